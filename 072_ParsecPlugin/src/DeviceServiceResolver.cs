@@ -5,6 +5,8 @@ using System.ServiceModel.Channels;
 using System.Threading.Tasks;
 using GUISDK.Helpers;
 using ParsecPlugin.Onvif.DeviceManagementService;
+using DeviceClient = MideDor.OnvifDeviceManagment.DeviceClient;
+using GetServicesResponse = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.GetServicesResponse;
 
 internal class DeviceServiceResolver
 {

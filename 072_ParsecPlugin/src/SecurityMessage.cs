@@ -10,6 +10,8 @@ using System.ServiceModel.Dispatcher;
 using GUISDK.Helpers;
 
 using ParsecPlugin.Onvif.Clients;
+using UsernameSecurityHeader = MideDor.DevCon.Onvif.Core.UsernameTokenHeader;
+using ClientInspectorBehavior = MideDor.DevCon.Onvif.Core.SecurityHeaderBehavior;
 
 /// <summary>
 /// Behavior для добавления заголовка Security во все запросы на стороне клиента

@@ -45,6 +45,12 @@ namespace MideDor.OnvifDeviceManagment
         {
             return Channel.GetServices(new GetServicesRequest()).Service;
         }
+
+        /// <summary>The device's services (072's DeviceServiceResolver reads their namespaces and addresses).</summary>
+        public System.Threading.Tasks.Task<GetServicesResponse> GetServicesAsync(bool includeCapability)
+        {
+            return System.Threading.Tasks.Task.Run(() => Channel.GetServices(new GetServicesRequest()));
+        }
     }
 }
 

@@ -13,7 +13,8 @@ using ParsecPlugin.Onvif.AccessControlService;
 // answered Denied. The ONVIF access-control client itself (PACSPort and its proxies) is not yet in the build.
 namespace ParsecPlugin.Onvif.AccessControlService
 {
-    internal enum Decision
+    [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/accesscontrol/wsdl")]
+    public enum Decision
     {
         Granted,
         Denied

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.ServiceModel;
 using ParsecPlugin.Onvif.AccessControlService;
-using ParsecPlugin.Two_Factor_Verification;
 
 namespace ParsecPlugin.TwoFactorVerification
 {
@@ -15,10 +14,10 @@ namespace ParsecPlugin.TwoFactorVerification
         public AccessControlClient(string address, string userName, string password)
         {
             var outerUri = new EndpointAddress(address);
-            var binding = _9kqFVORALsMvhq9IXVmnI5hIGdk._CuLElAOOdDdG84EfiMkFK0gJnUA();
+            var binding = BindingFactory.CreateNoneAddressingBinding();
             _client = new PACSPortClient(binding, outerUri);
             // Credentials are attached to the endpoint once, before any call.
-            _VeCzr5BPdHzfQeCCTB1SUi6SL4p._2elKbc0jymPZmI7eJGJar41USok(_client.Endpoint, userName, password);
+            _client.Endpoint.AddDigestCredentials(userName, password);
         }
 
         public async Task<AccessPointInfo[]> GetAccessPoints()

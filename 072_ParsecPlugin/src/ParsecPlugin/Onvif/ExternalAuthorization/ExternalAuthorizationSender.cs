@@ -1,5 +1,7 @@
 using ParsecPlugin.Onvif.AccessControlService;
 using System.Threading.Tasks;
+using OnvifDeviceServiceProxy = DeviceServiceResolver;
+using ExternalAuthorizationServiceProxy = ParsecPlugin.TwoFactorVerification.AccessControlClient;
 
 namespace ParsecPlugin.Onvif.ExternalAuthorization
 {
@@ -20,7 +22,7 @@ namespace ParsecPlugin.Onvif.ExternalAuthorization
         public async Task SendExternalAuthorization(string sourceAccessPointToken, string onvifFactorKey, Decision decision)
         {
             var deviceService = new OnvifDeviceServiceProxy(_serverSettings.GetDeviceService());
-            var externalAuthorizationAddress = await deviceService.GetExternalAuthorizationServiceAddress();
+            var externalAuthorizationAddress = await deviceService.GetAccessControlUrlAsync();
             var externalAuthorizationService = new ExternalAuthorizationServiceProxy(
                 externalAuthorizationAddress,
                 _serverSettings.UserName,
