@@ -6,10 +6,12 @@ using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Helpers;
-using GUISDK.Infrastructure;
 using GUISDK.Validators;
-using ParsecPlugin.Infrastructure.Core;
 using ParsecPlugin.Settings.GeneralSettings;
+using RelayCommand = GUISDK.Controls.RelayCommand;
+using ServiceConfig = ParsecPlugin.Onvif.OnvifServerSettings;
+using IInfoCommandCreator = ParsecPlugin.AccessPointList;
+using OnvifInfoCommandCreatorFactory = ParsecPlugin.AccessPointsApi;
 
 /// <summary>
 /// View model for testing an ONVIF connection with the entered port, user name and password; the
@@ -106,34 +108,34 @@ class GeneralSettingsViewModel_OnvifConnection: BaseViewModel{
 	private async Task<OnvifConnectionTestStatus> TestOnvifConnectionInternalAsync(ServiceConfig config){
 		try{
 			var infoCommandCreatorFactory = new OnvifInfoCommandCreatorFactory(config);
-			var infoCommandCreator = await infoCommandCreatorFactory.CreateAsync();
+			var infoCommandCreator = await infoCommandCreatorFactory.GetAccessPointsAsync();
 			// The creator is published before success is reported, so listeners get it first.
 			EmitInfoCommandCreator(infoCommandCreator);
 			return OnvifConnectionTestStatus.TestSuccessful;
 		}
 		catch(EndpointNotFoundException ex){
-			PluginLog.Error(ex, $"Onvif - Endpoint error while testing connection");
+			ParsecPlugin.ParsecLogger.LogException(ex, $"Onvif - Endpoint error while testing connection");
 			return OnvifConnectionTestStatus.NetworkError;
 		}
 		catch(FaultException ex){
 			// Credential faults are recognised only by their message text, case-insensitively; any
 			// other fault text counts as unknown.
 			if(ex.Message.ContainsInvariantIgnoreCase("No such user")){
-				PluginLog.Error(ex, "No such user");
+				ParsecPlugin.ParsecLogger.LogException(ex, "No such user");
 				return OnvifConnectionTestStatus.WrongUserName;
 			}
 			if(ex.Message.ContainsInvariantIgnoreCase("Password incorrect")){
-				PluginLog.Error(ex, "Password incorrect");
+				ParsecPlugin.ParsecLogger.LogException(ex, "Password incorrect");
 				return OnvifConnectionTestStatus.WrongPassword;
 			}
-			PluginLog.Error(ex, $"Onvif - Unknown error while testing connection");
+			ParsecPlugin.ParsecLogger.LogException(ex, $"Onvif - Unknown error while testing connection");
 			return OnvifConnectionTestStatus.UnknownError;
 		}
 		catch(TaskCanceledException){
 			return OnvifConnectionTestStatus.Timeout;
 		}
 		catch(Exception ex){
-			PluginLog.Error(ex, $"Onvif - Unknown error while testing connection");
+			ParsecPlugin.ParsecLogger.LogException(ex, $"Onvif - Unknown error while testing connection");
 			return OnvifConnectionTestStatus.UnknownError;
 		}
 	}

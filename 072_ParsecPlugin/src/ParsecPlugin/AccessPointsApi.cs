@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using ConnectionSettings = ParsecPlugin.Onvif.OnvifServerSettings;
+using DeviceApi = DeviceServiceResolver;
+using AccessControlApi = ParsecPlugin.TwoFactorVerification.AccessControlClient;
 
 namespace ParsecPlugin
 {
@@ -19,8 +22,8 @@ namespace ParsecPlugin
             // The device service is asked for the access control service address first, so only
             // the device service address has to be configured.
             var deviceApi = new DeviceApi(_settings.
-                GetDeviceServiceAddress());
-            var serviceAddress = await deviceApi.GetAccessControlServiceAddressAsync();
+                GetDeviceService());
+            var serviceAddress = await deviceApi.GetAccessControlUrlAsync();
 
             var accessControlApi = new AccessControlApi(serviceAddress, _settings.UserName,
                 _settings.UserPassword);

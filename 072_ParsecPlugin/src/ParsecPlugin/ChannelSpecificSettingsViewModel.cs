@@ -50,7 +50,7 @@ namespace ParsecPlugin
 
             // Cached territories fill the tree only when this flag is false, so the tree is not
             // empty before a download arrives.
-            if (!_paO79YNb375Tcpy8cvzYbiBmY0L._Hfm6E1S7JPudUSPf7shyJZLxK0x)
+            if (!ParsecChannelList.IsEmpty)
             {
                 LoadCachedTerritories();
             }
@@ -62,7 +62,7 @@ namespace ParsecPlugin
         /// </summary>
         public void UpdateTerritories(IList<_d8mWYsVzui20qxzBrjqYWyNAjSG> territoryNodes)
         {
-            _paO79YNb375Tcpy8cvzYbiBmY0L._T86LThISExJnOKxbeQar5T2NlaG(territoryNodes);
+            ParsecChannelList.UpdateDomains(territoryNodes);
 
             _territoriesTreeController.BuildTree(territoryNodes);
 
@@ -78,7 +78,7 @@ namespace ParsecPlugin
             return new ParsecChannelSpecificSettings
             {
                 DomainNameDeviceIdsDictionary = new Dictionary<string, List<Guid>>(_territoriesTreeController.SelectedDomainNameDeviceIdsDictionary),
-                FaceRecognitionChannelSettings = FaceRecognitionChannelSettingsVm._yKscSrfU53mF46iBCkYMnNWAmqr()
+                FaceRecognitionChannelSettings = FaceRecognitionChannelSettingsVm.GetSettings()
             };
         }
         
@@ -88,8 +88,8 @@ namespace ParsecPlugin
         /// </summary>
         private void LoadCachedTerritories()
         {
-            var cdList = _paO79YNb375Tcpy8cvzYbiBmY0L._Uvgj38PNcT2YY3gnX5Gbwlw7lIK().Where(cachedDomain => cachedDomain._OCsCh2FbfAu9SGOwYFhjfpAN9txA != null)
-                .Select(cachedDomain => cachedDomain._OCsCh2FbfAu9SGOwYFhjfpAN9txA).ToList();
+            var cdList = ParsecChannelList.GetEntries().Where(cachedDomain => cachedDomain.Domain != null)
+                .Select(cachedDomain => cachedDomain.Domain).ToList();
 
             if (!cdList.Any())
             {

@@ -2,6 +2,7 @@ using ParsecPlugin.Settings.GeneralSettings;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using _TtzjVFvDeEb04PvRr5NCZYw30Qu = ParsecPlugin.GUI.Pages.DomainConnectionSettingsWizardViewModel;
 
 namespace ParsecPlugin
 {

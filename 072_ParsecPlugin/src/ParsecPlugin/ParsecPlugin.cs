@@ -136,7 +136,7 @@ namespace ParsecPlugin
                 if (result ?? false)
                 {
                     pluginSettings.generalSettings =
-                        settingsEditor.GeneralConnectionSettingsVm.GetSettings();
+                        settingsEditor.GeneralConnectionSettingsVm.GetConnectionSettings();
                     pluginSettings.channelSpecificSettings =
                         settingsEditor.ChannelSpecificSpecificSettings.GetSettings();
                 }

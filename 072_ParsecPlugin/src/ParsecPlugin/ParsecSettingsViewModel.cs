@@ -24,11 +24,11 @@ namespace ParsecPlugin
 
             // Territories downloaded through the connection settings are pushed into the channel
             // tree, so the channel view model must exist before this subscription.
-            GeneralConnectionSettingsVm._OIza8yrBdbHAAIDABvxR7rb3Ib1b += HandleTerritoriesDownloaded;
+            GeneralConnectionSettingsVm.SessionStatusesReceived += HandleTerritoriesDownloaded;
 
-            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._vlI5YwjNMQM1FjnRManRLkkSudA += HandleOnvifDataReceived;
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm.NotifyInfoCommandCreator += HandleOnvifDataReceived;
 
-            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._aim1t7nfBloLsmhJnJQX5VZr0YK += HandleOnvifConnectionStateChanged;
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm.NotifyTestConnectionStatus += HandleOnvifConnectionStateChanged;
         }
 
         public _JeHQGkotsHYGikJ9POJdhiggUUl GeneralConnectionSettingsVm => _generalConnectionSettingsVm;
@@ -41,11 +41,11 @@ namespace ParsecPlugin
         /// </summary>
         public void Dispose()
         {
-            GeneralConnectionSettingsVm._OIza8yrBdbHAAIDABvxR7rb3Ib1b -= HandleTerritoriesDownloaded;
+            GeneralConnectionSettingsVm.SessionStatusesReceived -= HandleTerritoriesDownloaded;
 
-            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._vlI5YwjNMQM1FjnRManRLkkSudA -= HandleOnvifDataReceived;
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm.NotifyInfoCommandCreator -= HandleOnvifDataReceived;
 
-            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm._aim1t7nfBloLsmhJnJQX5VZr0YK -= HandleOnvifConnectionStateChanged;
+            GeneralConnectionSettingsVm.OnvifConnectionSettingsVm.NotifyTestConnectionStatus -= HandleOnvifConnectionStateChanged;
 
             GeneralConnectionSettingsVm.Dispose();
 
@@ -67,7 +67,7 @@ namespace ParsecPlugin
 
         private void HandleOnvifDataReceived(_1lF8BH22OCZjZnqzR0jajCfPrRG data)
         {
-            ChannelSpecificSpecificSettings.FaceRecognitionChannelSettingsVm._36qGmlaAByxmB8Ay9agSjUb5sfW(data);
+            ChannelSpecificSpecificSettings.FaceRecognitionChannelSettingsVm.Initialize(data);
         }
     }
 }

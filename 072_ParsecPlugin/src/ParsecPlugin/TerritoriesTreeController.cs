@@ -4,6 +4,7 @@ using ParsecPlugin.Parsec;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CheckableTreeViewModel = GUISDK.Controls.Trees.ViewModels.TreeViewModels.CheckableTreeViewModelWithIcon;
 
 namespace ParsecPlugin
 {
@@ -53,7 +54,7 @@ namespace ParsecPlugin
                 AddDomainTerritoryNode(territoryNode);
             }
 
-            _territoriesTreeView.ExpandAllTree();
+            _territoriesTreeView.ExpandAllTree(true);
         }
         
         private void AddDomainTerritoryNode(_d8mWYsVzui20qxzBrjqYWyNAjSG domainTerritoryNode)
@@ -62,7 +63,7 @@ namespace ParsecPlugin
 
             _rootFolderTreeElementVm.Children.Add(folderTreeElementVm);
 
-            AddChildTerritoryNodesToFolderTreeElementVm(domainTerritoryNode._SDJNimXOsUk7kpzVPxBGGdb3cLI, domainTerritoryNode.Name, folderTreeElementVm);
+            AddChildTerritoryNodesToFolderTreeElementVm(domainTerritoryNode.Children, domainTerritoryNode.Name, folderTreeElementVm);
         }
 
         /// <summary>
@@ -115,19 +116,19 @@ namespace ParsecPlugin
 
                 // Folders recurse with the same domain name, so devices at any depth are keyed by
                 // their top-level domain.
-                if (territoryNode._qXptwPUMI0wqbrrv7upRRMPnezb == TerritoryTypes.Folder)
+                if (territoryNode.Type == TerritoryTypes.Folder)
                 {
                     var folderTreeElementVm = new FolderTreeElementViewModel(territoryNode.Name);
 
                     parentFolderTreeElementVm.Children.Add(folderTreeElementVm);
 
-                    AddChildTerritoryNodesToFolderTreeElementVm(territoryNode._SDJNimXOsUk7kpzVPxBGGdb3cLI,
+                    AddChildTerritoryNodesToFolderTreeElementVm(territoryNode.Children,
                         domainName, folderTreeElementVm);
 
                     continue;
                 }
 
-                imagePath = territoryNode._qXptwPUMI0wqbrrv7upRRMPnezb == TerritoryTypes.Door ? "Entrance16" : "Sensor16";
+                imagePath = territoryNode.Type == TerritoryTypes.Door ? "Entrance16" : "Sensor16";
 
                 var treeElementVm = new TerritoryTreeElementViewModel(territoryNode.Id, territoryNode.Name,
                     domainName, imagePath);

@@ -8,7 +8,9 @@ namespace GUISDK.Validators
         Invalid,
         // people counting part: the report settings' validator names these
         Success = Valid,
-        InProgress = Invalid
+        InProgress = Invalid,
+        // Parsec's general settings: the status of a field that passed
+        NoError = Valid
     }
 
     /// <summary>The outcome of checking one value a user entered.</summary>

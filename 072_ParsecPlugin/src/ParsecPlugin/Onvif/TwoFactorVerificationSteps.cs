@@ -56,12 +56,8 @@ namespace ParsecPlugin.Onvif.AccessGrantedEvents
 namespace ParsecPlugin.Onvif
 {
     /// <summary>The ONVIF connection of the Parsec server: its address, port and login.</summary>
-    internal class OnvifConnectionSettings : IEquatable<OnvifConnectionSettings>
+    internal class OnvifConnectionSettings : OnvifServerSettings, IEquatable<OnvifConnectionSettings>
     {
-        public string Address { get; set; }
-        public int Port { get; set; }
-        public string UserName { get; set; }
-        public string UserPassword { get; set; }
 
         public bool Equals(OnvifConnectionSettings other) => other != null && Address == other.Address &&
             Port == other.Port && UserName == other.UserName && UserPassword == other.UserPassword;

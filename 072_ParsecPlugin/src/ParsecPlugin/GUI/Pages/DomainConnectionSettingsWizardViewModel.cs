@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GUISDK.Helpers;
-using GUISDK.Utils;
-using GUISDK.Utils.Extensions;
 using ParsecPlugin.Parsec;
 using ParsecPlugin.Parsec.Exceptions;
 using ParsecPlugin.Settings.GeneralSettings;
@@ -122,14 +120,14 @@ namespace ParsecPlugin.GUI.Pages
         IsConnecting = true;
         var domainConnectionSettings = ToDomainConnectionSettings();
         var session = await parsecClient.OpenSession(domainConnectionSettings);
-        var result = await session.GetTerritories();
+        var result = await session.GetAllTerritoriesAsync();
         TerritoriesDownloadingStatus = TerritoriesDownloadingStatus.DownloadingSuccess;
         return result;
       }
       catch (Exception exception)
       {
         TerritoriesDownloadingStatus = TerritoriesDownloadingStatus.DownloadingError;
-        ParsecPluginPackage.ParsecPluginPackage.Logger.LogException(
+        ParsecLogger.LogException(
           exception,
           $"The error occured while receiving territories of the domain \"{DomainName}\"");
         return null;

@@ -1,4 +1,4 @@
-using Localization.Strings.Plugins.Integration.Parsec.Onvif;
+using static Localization.Strings.Plugins.Integration.Parsec.Onvif;
 using GUISDK.Controls.Trees.ViewModels.TreeViewModels;
 
 namespace ParsecPlugin.Onvif.FaceRecognitionChannelSettings

@@ -4,6 +4,8 @@ using ParsecPlugin.Onvif.AccessControlService;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using IAccessControlServiceProxy = ParsecPlugin.AccessPointList;
+using OnvifObject = ParsecPlugin.AccessPointItem;
 
 namespace ParsecPlugin.Onvif.FaceRecognitionChannelSettings
 {
@@ -63,7 +65,7 @@ namespace ParsecPlugin.Onvif.FaceRecognitionChannelSettings
         /// </summary>
         private void FillTree(IAccessControlServiceProxy getTreeOnvifService, AllAccessPointsViewModel allAccessPointsViewModel)
         {
-            foreach (var device in getTreeOnvifService.Devices)
+            foreach (var device in getTreeOnvifService.AccessPoints)
             {
                 FillTreeOnvifObject(device, _channelSettings.AccessPointsIds, allAccessPointsViewModel, _accessPointsViewModels);
             }

@@ -1,6 +1,7 @@
 using GUISDK;
 using GUISDK.Helpers;
 using ParsecPlugin.Onvif.AccessControlService;
+using IAccessControlServiceProxy = ParsecPlugin.AccessPointList;
 
 namespace ParsecPlugin.Onvif.FaceRecognitionChannelSettings
 {

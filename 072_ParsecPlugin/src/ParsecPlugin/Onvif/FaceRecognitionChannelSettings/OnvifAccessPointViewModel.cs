@@ -1,6 +1,7 @@
 using GUISDK.Controls.Trees.ViewModels.TreeViewModels;
 using ParsecPlugin.Onvif.AccessControlService;
 using ParsecPlugin.Onvif.ExternalAuthorization;
+using OnvifObject = ParsecPlugin.AccessPointItem;
 
 namespace ParsecPlugin.Onvif.FaceRecognitionChannelSettings
 {

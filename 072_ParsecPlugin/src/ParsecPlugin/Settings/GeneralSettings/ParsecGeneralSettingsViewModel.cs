@@ -9,12 +9,17 @@ using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Helpers;
 using GUISDK.Validators;
-using ParsecPlugin.Logging;
 using ParsecPlugin.Settings.GeneralSettings;
+using RelayCommand = GUISDK.Controls.RelayCommand;
+using SessionStatus = ParsecPlugin.Parsec.TreeItemTerritory;
+using DomainViewModel = ParsecPlugin.GUI.Pages.DomainConnectionSettingsWizardViewModel;
+using DomainsCache = ParsecPlugin.ParsecChannelList;
+using ParsecHttpConnection = ParsecPlugin.Parsec.IntegrationServiceSoapClient;
+using OnvifConnectionSettingsViewModel = GeneralSettingsViewModel_OnvifConnection;
 
 namespace ParsecPlugin.Settings.GeneralSettings
 {
-    internal class ParsecGeneralSettingsViewModel : BaseViewModel, IDisposable
+    internal class ParsecGeneralSettingsViewModel : BaseViewModel, IDisposable, IOnvifConnection
     {
         #region fields
 
@@ -161,7 +166,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
         {
             // This is computed on every read and has no backing field, so the domain-list and
             // selection handlers must raise its notification.
-            get { return DomainsHelper.GetSelectedDomains(DomainsList).ToList().Count > 0; }
+            get { return DomainsList.GetSelected().ToList().Count > 0; }
         }
 
         public ValidationStatus PortValidationStatus
@@ -239,9 +244,9 @@ namespace ParsecPlugin.Settings.GeneralSettings
         {
             var result = CreateGeneralConnectionSettings();
             // Only selected domains are saved. With none selected, the array is empty.
-            var domains = DomainsHelper.GetSelectedDomains(DomainsList);
+            var domains = DomainsList.GetSelected();
             result.ConnectionSettingsToDomains = domains
-                .Select(d => d.ToConnectionSettings())
+                .Select(d => d.ToDomainConnectionSettings())
                 .ToArray();
             return result;
         }
@@ -254,7 +259,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
         {
             // Cached names are merged into the list built from the saved settings. Domains already
             // present are kept, and the rest are added unselected.
-            foreach (var column in DomainsCache.GetCachedTerritories())
+            foreach (var column in DomainsCache.GetEntries())
             {
                 var targetDomain = DomainsList.FirstOrDefault(d => d.DomainName == column.DomainName);
                 if (targetDomain == null)
@@ -263,15 +268,15 @@ namespace ParsecPlugin.Settings.GeneralSettings
                     {
                         DomainName = column.DomainName
                     };
-                    targetDomain.DomainSelectionChanged += HandleDomainSelectionChanged;
+                    targetDomain.IsSelectedChanged += HandleIsSelectedChanged;
                     DomainsList.Add(targetDomain);
                 }
                 // A cached entry with no parent domain marks the domain's territories as
                 // downloaded. Any entry with a parent marks them as not downloaded. When several
                 // entries share a domain name, the last one read decides the status.
-                targetDomain.TerritoriesDownloadingStatus = column.ParentDomain == null
-                    ? TerritoriesDownloadingStatus.TerritoriesDownloaded
-                    : TerritoriesDownloadingStatus.TerritoriesNotDownloaded;
+                targetDomain.TerritoriesDownloadingStatus = column.Domain == null
+                    ? TerritoriesDownloadingStatus.DownloadingSuccess
+                    : TerritoriesDownloadingStatus.NotDownloaded;
             }
 
             DomainsDownloadingStatus = DomainsDownloadingStatus.DownloadingSuccess;
@@ -323,7 +328,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex, "The error occurred while testing connection to domains");
+                ParsecLogger.LogException(ex, "The error occurred while testing connection to domains");
             }
             finally
             {
@@ -336,7 +341,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
             // One connection built from the current address and port is shared by all the domain
             // tests.
             var httpConnection = CreateHttpConnection();
-            var domains = DomainsHelper.GetSelectedDomains(DomainsList).ToList();
+            var domains = DomainsList.GetSelected().ToList();
             var statuses = new List<SessionStatus>(domains.Count);
 
             foreach (var domain in domains)
@@ -344,7 +349,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
                 // The check happens before each domain, so a test that is already in progress
                 // finishes before the cancellation takes effect.
                 cancellationToken.ThrowIfCancellationRequested();
-                var status = await domain.TestConnectionAsync(httpConnection);
+                var status = await domain.GetDomainTerritories(httpConnection);
                 // Domains that return no status are left out, so the result can be shorter than
                 // the selected list.
                 if (status != null)
@@ -377,7 +382,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
                 DomainsDownloadingStatus = DomainsDownloadingStatus.DownloadingSuccess;
                 // The cache is written only after the list and status have been updated. A
                 // cancelled or failed download leaves the previous cache untouched.
-                DomainsCache.SaveDomains(domains);
+                DomainsCache.UpdateDomainNames(domains);
             }
             catch (OperationCanceledException)
             {
@@ -385,7 +390,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
             catch (Exception ex)
             {
                 DomainsDownloadingStatus = DomainsDownloadingStatus.DownloadingError;
-                Logger.LogError(ex, "The error received while downloading domains");
+                ParsecLogger.LogException(ex, "The error received while downloading domains");
             }
             finally
             {
@@ -399,7 +404,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
         private Task<IList<String>> DownloadDomainsAsync()
         {
             var settings = CreateHttpConnection();
-            return settings.GetDomainsAsync();
+            return settings.GetDomains();
         }
 
         private void InitializeDomains(DomainConnectionSettings[] d)
@@ -411,7 +416,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
             }
 
             var domains = new ObservableCollection<DomainViewModel>();
-            DomainsHelper.FillDomains(domains, d);
+            domains.AddDomains(d);
             ReplaceDomainsList(domains);
             OnPropertyChanged("AreAllConnectionSettingsCorrect");
             DomainsDownloadingStatus = DomainsDownloadingStatus.DownloadingSuccess;
@@ -425,7 +430,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
                 // An existing view model is reused when the name matches, so its selection
                 // survives a re-download. Names missing from the server response drop out of the
                 // new list.
-                var settingsToDomain = DomainsHelper.GetOrCreateDomain(DomainsList, simpleDomain);
+                var settingsToDomain = DomainsList.GetOrCreate(simpleDomain);
                 settingsToDomains.Add(settingsToDomain);
             }
             ReplaceDomainsList(settingsToDomains);
@@ -435,7 +440,7 @@ namespace ParsecPlugin.Settings.GeneralSettings
         {
             foreach (var domain in d)
             {
-                domain.DomainSelectionChanged += HandleDomainSelectionChanged;
+                domain.IsSelectedChanged += HandleIsSelectedChanged;
             }
             // The old list is cleared only after the new one is built, because UpdateDomains reads
             // the current DomainsList to reuse existing domain view models.
@@ -448,13 +453,13 @@ namespace ParsecPlugin.Settings.GeneralSettings
         {
             foreach (var target in DomainsList)
             {
-                target.DomainSelectionChanged -= HandleDomainSelectionChanged;
+                target.IsSelectedChanged -= HandleIsSelectedChanged;
             }
 
             DomainsList.Clear();
         }
 
-        private void HandleDomainSelectionChanged(DomainViewModel d)
+        private void HandleIsSelectedChanged(DomainViewModel d)
         {
             OnPropertyChanged("AnyDomainSelected");
             OnPropertyChanged("AreAllConnectionSettingsCorrect");
