@@ -1,0 +1,80 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Events;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using ParsecIntegrationService;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 44 (part access7): 072's Parsec plug-in, registered through the server's plug-in host: its processor,
+    // attached to a channel, opens a session on the integration service (the stand-in stubs/ParsecIntegrationService on
+    // 127.0.0.1) and raises the events of the channel's chosen doors as the channel's ParsecEvent.
+    public class Access78Tests
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        private sealed class Camera : ICameraServiceProvider
+        {
+            public event NewRawFrameEventHandler NewRawFrame { add { } remove { } }
+            public void StartStream(ChannelStreamTypes t) { }
+            public void StopStream(ChannelStreamTypes t) { }
+            public void Release() { }
+            public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
+        }
+
+        private static Type T(string name) => typeof(PluginFactory).Assembly.GetType("ParsecPlugin." + name, true);
+
+        private static object Field(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
+
+        [Fact]
+        public void AnEventOfAChosenDoorBecomesTheChannelsParsecEvent()
+        {
+            var processorId = new Guid("296D3C81-AEFB-4B1C-9743-9ED1870BA5B6");
+            Assert.True(PluginFactory.GetDeviceRegistry().EventProcessorTypes.ContainsKey(processorId));
+            using (var service = new ParsecIntegrationServer())
+            {
+                service.AddDomain("SYSTEM", "parsec", "secret");
+                var door = Guid.NewGuid();
+
+                var general = Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
+                general.GetType().GetProperty("Address").SetValue(general, "127.0.0.1");
+                general.GetType().GetProperty("Port").SetValue(general, (ushort)service.Port);
+                var domains = Array.CreateInstance(T("Settings.GeneralSettings.DomainConnectionSettings"), 1);
+                domains.SetValue(Activator.CreateInstance(domains.GetType().GetElementType(), "SYSTEM", "parsec", "secret"), 0);
+                general.GetType().GetProperty("ConnectionSettingsToDomains").SetValue(general, domains);
+                var channelSettings = Activator.CreateInstance(T("Settings.ChannelSpecificSettings.ParsecChannelSpecificSettings"), true);
+                var doors = (IDictionary)channelSettings.GetType().GetProperty("DomainNameDeviceIdsDictionary").GetValue(channelSettings);
+                doors["SYSTEM"] = new List<Guid> { door };
+
+                var events = new DataQueue<CoreEvent>(100);
+                using (var channel = new RealTimeCameraChannel(true) { ChannelId = Guid.NewGuid(), CameraService = new Camera() })
+                {
+                    channel.AttachEventQueue(Guid.NewGuid(), events);
+                    channel.StartEventsProcessing();
+                    channel.AttachEventProcessor(processorId, new PluginSettings { generalSettings = general, channelSpecificSettings = channelSettings });
+                    service.RaiseEvent("SYSTEM", 590144, "ACCESS_GRANTED", Guid.NewGuid(), "Gate 2", "Ivanov I.");
+                    service.RaiseEvent("SYSTEM", 590144, "ACCESS_GRANTED", door, "Turnstile 1", "Petrov P.");
+                    CoreEvent e = null;
+                    var watch = Stopwatch.StartNew();
+                    while (e?.RawEvent?.GetType().FullName != "ParsecPlugin.EventReceiving.ParsecEvent" && watch.ElapsedMilliseconds < 60000)
+                        e = events.Dequeue(1000);
+                    Assert.Equal("ParsecPlugin.EventReceiving.ParsecEvent", e?.RawEvent?.GetType().FullName);
+                    Assert.Equal(channel.ChannelId, e.ChannelId);
+                    Assert.Equal("Turnstile 1", Field(e.RawEvent, "EventSource"));
+                    Assert.Equal("Petrov P.", Field(e.RawEvent, "Subject"));
+                    Assert.Equal(590144, Field(e.RawEvent, "EventCode"));
+                    Assert.Equal("ACCESS_GRANTED", Field(e.RawEvent, "EventType"));
+                }
+            }
+        }
+    }
+}
