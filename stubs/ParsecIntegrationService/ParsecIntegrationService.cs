@@ -23,6 +23,7 @@ namespace ParsecIntegrationService
         private readonly Dictionary<string, Tuple<string, string>> _logins = new Dictionary<string, Tuple<string, string>>();
         private readonly Dictionary<Guid, string> _sessions = new Dictionary<Guid, string>();
         private readonly List<Tuple<string, int, string>> _events = new List<Tuple<string, int, string>>();
+        private readonly List<Tuple<string, Guid, string, Guid>> _orgUnits = new List<Tuple<string, Guid, string, Guid>>();
         private readonly Thread _thread;
         private int _lastIndex;
 
@@ -44,6 +45,13 @@ namespace ParsecIntegrationService
         {
             lock (_logins)
                 _logins[domain] = Tuple.Create(userName, password);
+        }
+
+        /// <summary>Adds an organisational unit (a group of persons) to a domain, under its parent unit.</summary>
+        public void AddOrgUnit(string domain, Guid id, string name, Guid parentId)
+        {
+            lock (_logins)
+                _orgUnits.Add(Tuple.Create(domain, id, name, parentId));
         }
 
         /// <summary>Raises an event of a domain's territory (door): the service gives it the next index.</summary>
@@ -115,6 +123,14 @@ namespace ParsecIntegrationService
                         reply = "<GetHardwareEventsResolvedResult>" + string.Concat(_events
                             .Where(e => e.Item1 == domain && e.Item2 > from)
                             .Select(e => "<string>" + SecurityElement.Escape(e.Item3) + "</string>")) + "</GetHardwareEventsResolvedResult>";
+                        break;
+                    case "GetOrgUnitsHierarhy":
+                        string unitsDomain;
+                        if (!_sessions.TryGetValue(Guid.Parse(arg("sessionID")), out unitsDomain))
+                            throw new InvalidOperationException("No such session");
+                        reply = "<GetOrgUnitsHierarhyResult>" + string.Concat(_orgUnits.Where(u => u.Item1 == unitsDomain)
+                            .Select(u => $"<OrgUnit><ID>{u.Item2}</ID><NAME>{SecurityElement.Escape(u.Item3)}</NAME>" +
+                                         $"<PARENT_ID>{u.Item4}</PARENT_ID></OrgUnit>")) + "</GetOrgUnitsHierarhyResult>";
                         break;
                     case "CloseSession":
                         _sessions.Remove(Guid.Parse(arg("sessionID")));

@@ -76,5 +76,37 @@ namespace Backend.Tests
                 }
             }
         }
+            [Fact]
+        public void TheRegisteredFaceProviderListsTheDomainsOrgUnitsAsGroups()
+        {
+            var parsecSystemId = new Guid("A64D2A4C-867B-459F-94C3-9BE0F45681C8");
+            var factory = PluginFactory.GetDeviceRegistry().FaceProviderFactories[parsecSystemId];
+            using (var service = new ParsecIntegrationServer())
+            {
+                service.AddDomain("SYSTEM", "parsec", "secret");
+                var root = Guid.NewGuid();
+                var staff = Guid.NewGuid();
+                service.AddOrgUnit("SYSTEM", root, "Company", Guid.Empty);
+                service.AddOrgUnit("SYSTEM", staff, "Staff", root);
+                var syncId = Guid.NewGuid();
+                var json = "{\"secure\":false,\"host\":\"127.0.0.1\",\"port\":" + service.Port +
+                           ",\"login\":\"parsec\",\"password\":\"secret\",\"domain\":\"SYSTEM\"}";
+                var provider = factory.CreateConnectionAsync(json, syncId).Result;
+                try
+                {
+                    Assert.Equal(2, provider.GetGroupsCountAsync().Result);
+                    var groups = new List<Gardalor.ExternalSystemSync.ExternalGroupDescription>(provider.GetGroupsAsync(0, 100).Result);
+                    Assert.Equal(2, groups.Count);
+                    Assert.Equal(staff.ToString(), groups[1].ExternalId);
+                    Assert.Equal("Staff", groups[1].Name);
+                    Assert.Equal(syncId.ToString(), groups[1].ExternalSystemId);
+                    Assert.Equal(1, service.OpenSessions);
+                }
+                finally
+                {
+                    provider.Dispose();
+                }
+            }
+        }
     }
 }

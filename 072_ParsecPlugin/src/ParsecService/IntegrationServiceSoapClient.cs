@@ -194,7 +194,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetOrgUnitsHierarhyResponse> ParsecService.IntegrationServiceSoap.GetOrgUnitsHierarhyAsync(ParsecService.GetOrgUnitsHierarhyRequest request) {
-            return base.Channel.GetOrgUnitsHierarhyAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetOrgUnitsHierarhy(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetOrgUnitsHierarhyResponse> GetOrgUnitsHierarhyAsync(System.Guid sessionID) {
