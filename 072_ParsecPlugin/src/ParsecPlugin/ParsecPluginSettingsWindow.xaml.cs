@@ -12,5 +12,11 @@ namespace ParsecPlugin
             InitializeComponent();
             DataContext = viewModel;
         }
+
+        // The window's save button (its markup): ParsecEventProcessor.EditSettings takes the settings on a true result.
+        private void HandleSaveClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }
