@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using CommonTools.DataQueue;
 using Gardalor;
@@ -106,6 +107,38 @@ namespace Backend.Tests
                 {
                     provider.Dispose();
                 }
+            }
+        }
+            // The settings editor as ParsecEventProcessor.EditSettings makes it (ParsecSettingsESE over the saved settings):
+        // the domains saved before come back selected, and only the ones still selected are saved again.
+        [Fact]
+        public void TheSettingsEditorSavesOnlyTheSelectedDomains()
+        {
+            var general = Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
+            general.GetType().GetProperty("Address").SetValue(general, "127.0.0.1");
+            general.GetType().GetProperty("OnvifPort").SetValue(general, 8081);
+            var domains = Array.CreateInstance(T("Settings.GeneralSettings.DomainConnectionSettings"), 2);
+            domains.SetValue(Activator.CreateInstance(domains.GetType().GetElementType(), "SYSTEM", "parsec", "secret"), 0);
+            domains.SetValue(Activator.CreateInstance(domains.GetType().GetElementType(), "BRANCH", "guard", "pass"), 1);
+            general.GetType().GetProperty("ConnectionSettingsToDomains").SetValue(general, domains);
+            var channelSettings = Activator.CreateInstance(T("Settings.ChannelSpecificSettings.ParsecChannelSpecificSettings"), true);
+
+            var editor = (IDisposable)Activator.CreateInstance(T("ParsecSettingsViewModel"), Any, null, new[] { general, channelSettings }, null);
+            using (editor)
+            {
+                var generalVm = editor.GetType().GetProperty("GeneralConnectionSettingsVm").GetValue(editor);
+                var list = (IList)generalVm.GetType().GetProperty("DomainsList").GetValue(generalVm);
+                Assert.Equal(2, list.Count);
+                Assert.True((bool)list[1].GetType().GetProperty("IsSelected").GetValue(list[1]));
+                list[1].GetType().GetProperty("IsSelected").SetValue(list[1], false);
+
+                var saved = generalVm.GetType().GetMethod("GetConnectionSettings").Invoke(generalVm, null);
+                Assert.Equal("127.0.0.1", saved.GetType().GetProperty("Address").GetValue(saved));
+                Assert.Equal(8081, saved.GetType().GetProperty("OnvifPort").GetValue(saved));
+                var savedDomains = (Array)saved.GetType().GetProperty("ConnectionSettingsToDomains").GetValue(saved);
+                var domain = Assert.Single(savedDomains.Cast<object>());
+                Assert.Equal("SYSTEM", domain.GetType().GetProperty("DomainName").GetValue(domain));
+                Assert.Equal("secret", domain.GetType().GetProperty("Password").GetValue(domain));
             }
         }
     }
