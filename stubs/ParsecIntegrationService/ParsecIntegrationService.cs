@@ -124,6 +124,11 @@ namespace ParsecIntegrationService
                             .Where(e => e.Item1 == domain && e.Item2 > from)
                             .Select(e => "<string>" + SecurityElement.Escape(e.Item3) + "</string>")) + "</GetHardwareEventsResolvedResult>";
                         break;
+                    case "GetDomains":
+                        reply = "<GetDomainsResult>" + string.Concat(_logins.Keys.Select(d =>
+                            $"<Domain><NAME>{SecurityElement.Escape(d)}</NAME><VISITOR_CONTROL>false</VISITOR_CONTROL><IS_SYSTEM>false</IS_SYSTEM></Domain>")) +
+                                "</GetDomainsResult>";
+                        break;
                     case "GetOrgUnitsHierarhy":
                         string unitsDomain;
                         if (!_sessions.TryGetValue(Guid.Parse(arg("sessionID")), out unitsDomain))

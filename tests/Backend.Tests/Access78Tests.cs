@@ -141,5 +141,50 @@ namespace Backend.Tests
                 Assert.Equal("secret", domain.GetType().GetProperty("Password").GetValue(domain));
             }
         }
+            // The editor's general part downloads the service's domains (its download command): a domain it held keeps its
+        // view model and selection, a new one comes selected; the names go to the plug-in's domain cache.
+        [Fact]
+        public void DownloadingTheDomainsKeepsTheSelectionOfTheKnownOnes()
+        {
+            using (var service = new ParsecIntegrationServer())
+            {
+                service.AddDomain("SYSTEM", "parsec", "secret");
+                service.AddDomain("BRANCH", "guard", "pass");
+                var general = Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
+                general.GetType().GetProperty("Address").SetValue(general, "127.0.0.1");
+                general.GetType().GetProperty("Port").SetValue(general, (ushort)service.Port);
+                var domains = Array.CreateInstance(T("Settings.GeneralSettings.DomainConnectionSettings"), 1);
+                domains.SetValue(Activator.CreateInstance(domains.GetType().GetElementType(), "SYSTEM", "parsec", "secret"), 0);
+                general.GetType().GetProperty("ConnectionSettingsToDomains").SetValue(general, domains);
+                var channelSettings = Activator.CreateInstance(T("Settings.ChannelSpecificSettings.ParsecChannelSpecificSettings"), true);
+                var cache = T("ParsecChannelList");
+                var editor = (IDisposable)Activator.CreateInstance(T("ParsecSettingsViewModel"), Any, null, new[] { general, channelSettings }, null);
+                try
+                {
+                    var generalVm = editor.GetType().GetProperty("GeneralConnectionSettingsVm").GetValue(editor);
+                    var known = ((IList)generalVm.GetType().GetProperty("DomainsList").GetValue(generalVm))[0];
+                    known.GetType().GetProperty("IsSelected").SetValue(known, false);
+
+                    ((System.Windows.Input.ICommand)generalVm.GetType().GetProperty("DownloadDomainsCommand").GetValue(generalVm)).Execute(null);
+                    var watch = Stopwatch.StartNew();
+                    IList list;
+                    while (((list = (IList)generalVm.GetType().GetProperty("DomainsList").GetValue(generalVm)).Count != 2 ||
+                            (bool)generalVm.GetType().GetProperty("IsDownloadingDomains").GetValue(generalVm)) && watch.ElapsedMilliseconds < 30000)
+                        System.Threading.Thread.Sleep(20);
+
+                    Assert.Equal(2, list.Count);
+                    Assert.Same(known, list[0]);
+                    Assert.False((bool)known.GetType().GetProperty("IsSelected").GetValue(known));
+                    Assert.Equal("BRANCH", list[1].GetType().GetProperty("DomainName").GetValue(list[1]));
+                    Assert.True((bool)list[1].GetType().GetProperty("IsSelected").GetValue(list[1]));
+                    Assert.Equal(2, ((IList)cache.GetMethod("GetEntries", BindingFlags.Static | BindingFlags.Public).Invoke(null, null)).Count);
+                }
+                finally
+                {
+                    editor.Dispose();
+                    cache.GetMethod("UpdateDomainNames", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[] { new List<string>() });
+                }
+            }
+        }
     }
 }

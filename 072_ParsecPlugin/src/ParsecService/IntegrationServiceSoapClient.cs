@@ -2247,7 +2247,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetDomainsResponse> ParsecService.IntegrationServiceSoap.GetDomainsAsync(ParsecService.GetDomainsRequest request) {
-            return base.Channel.GetDomainsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetDomains(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetDomainsResponse> GetDomainsAsync() {
