@@ -1,7 +1,8 @@
 // Stand-in for the access-control system's SOAP integration service (IntegrationService.asmx) that 072's
 // IntegrationServiceSoapClient calls: an HttpListener on 127.0.0.1 answering the SOAP 1.1 operations the event
 // receivers call (OpenSession against its domains' logins, GetHardwareEventsResolved: the domain's events past the
-// index asked for, as the service's JSON strings, CloseSession), with the events a caller raises.
+// index asked for, as the service's JSON strings, CloseSession), the settings editor's GetDomains and face sync's
+// GetOrgUnitsHierarhy, with the events and org units a caller adds.
 using System;
 using System.Collections.Generic;
 using System.IO;
