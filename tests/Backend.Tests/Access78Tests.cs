@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 44 (part access7): 072's Parsec plug-in, registered through the server's plug-in host: its processor,
+    // Issue 44 (part access7): 072's Parsec plug-in (and 044's Orion two-factor verification, below), registered through the server's plug-in host: its processor,
     // attached to a channel, opens a session on the integration service (the stand-in stubs/ParsecIntegrationService on
     // 127.0.0.1) and raises the events of the channel's chosen doors as the channel's ParsecEvent.
     public class Access78Tests
@@ -183,6 +183,72 @@ namespace Backend.Tests
                 {
                     editor.Dispose();
                     cache.GetMethod("UpdateDomainNames", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[] { new List<string>() });
+                }
+            }
+        }
+            // 044's Orion plug-in, two-factor verification: with it on for the channel, the processor pairs the channel's
+        // recognized face with the Orion card event of the same person that waits for confirmation and opens the door
+        // through Orion's ControlItems (the stand-in stubs/OrionProSoap records the command), then raises the door-opened
+        // event. The channel's own events reach the processor through its ServerEventReceiver, as the server's
+        // DistributeCoreEvent hands them (the face recognizer's and the processor's own card event).
+        [Fact]
+        public void AFaceAndAWaitingCardOfOnePersonOpenTheDoorThroughOrion()
+        {
+            var processorId = new Guid("B8DB5BC2-3D5F-4C4E-8774-0F09238290D8");
+            using (var orion = new OrionProSoap.OrionProService())
+            {
+                orion.AddUser("operator", "secret");
+                orion.AddSection(1, "Hall");
+                orion.AddDeviceItem(7, "Reader 7", "READER");
+                orion.AddEventType(28, "Access request", false);
+                orion.AddEvent(new OrionProSoap.OrionProService.Event
+                {
+                    EventId = "1", EventTypeId = 28, EventDate = DateTime.Now.AddSeconds(-2), ItemId = 7, ItemType = "READER",
+                    SectionId = 1, LastName = "Petrov", FirstName = "Ivan", MiddleName = "Sergeevich", PersonId = 42, PassMode = 1,
+                    IsConfirmationWaiting = true
+                });
+                var asm = typeof(PluginFactory).Assembly;
+                var general = Activator.CreateInstance(asm.GetType("OrionPlugin.Settings.OrionGeneralSettings", true), true);
+                general.GetType().GetProperty("Address").SetValue(general, orion.Address);
+                general.GetType().GetProperty("Login").SetValue(general, "operator");
+                general.GetType().GetProperty("Password").SetValue(general, "secret");
+                var channelSettings = Activator.CreateInstance(asm.GetType("OrionPlugin.Settings.OrionChannelSettings", true), Any, null,
+                    new object[] { new List<int> { 7 }, new List<int>(), new List<int>(), true }, null);
+
+                var events = new DataQueue<CoreEvent>(100);
+                using (var channel = new RealTimeCameraChannel(true) { ChannelId = Guid.NewGuid(), CameraService = new Camera() })
+                {
+                    var receiver = new ServerEventReceiver(channel.ChannelId);
+                    channel.EventReceiver = receiver;
+                    receiver.Start();
+                    channel.AttachEventQueue(Guid.NewGuid(), events);
+                    channel.StartEventsProcessing();
+                    channel.AttachEventProcessor(processorId, new PluginSettings { generalSettings = general, channelSpecificSettings = channelSettings });
+                    CoreEvent card = null;
+                    var watch = Stopwatch.StartNew();
+                    while (card?.RawEvent?.GetType().FullName != "OrionPlugin.OrionEvent" && watch.ElapsedMilliseconds < 60000)
+                        card = events.Dequeue(1000);
+                    Assert.Equal("OrionPlugin.OrionEvent", card?.RawEvent?.GetType().FullName);
+
+                    var face = (FaceRecognition.Events.FaceDetectedNotifyEvent)System.Runtime.Serialization.FormatterServices
+                        .GetUninitializedObject(typeof(FaceRecognition.Events.FaceDetectedNotifyEvent));
+                    face.LastName = "Petrov";
+                    face.FirstName = "Ivan";
+                    face.Patronymic = "Sergeevich";
+                    face.ExternalId = "42";
+                    face.EventTime = card.RawEvent.EventTime;
+                    receiver.GenerateEvent(CoreEvent.CreateChannelEvent(channel.ChannelId, face, null, EventCategories.None));
+                    Assert.Empty(orion.Commands);
+                    receiver.GenerateEvent(card);
+
+                    CoreEvent opened = null;
+                    watch.Restart();
+                    while (opened?.RawEvent?.GetType().FullName != "OrionPlugin.OrionDoorOpenedEvent" && watch.ElapsedMilliseconds < 30000)
+                        opened = events.Dequeue(1000);
+                    Assert.Equal("OrionPlugin.OrionDoorOpenedEvent", opened?.RawEvent?.GetType().FullName);
+                    var command = Assert.Single(orion.Commands);
+                    Assert.Equal(42, command.Item1);
+                    Assert.Equal(new[] { 7 }, command.Item2);
                 }
             }
         }

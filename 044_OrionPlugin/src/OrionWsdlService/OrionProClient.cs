@@ -2856,7 +2856,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ControlItemsResponse> IOrionPro.ControlItemsAsync(ControlItemsRequest request) {
-            return base.Channel.ControlItemsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.ControlItems(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ControlItemsResponse> ControlItemsAsync(string Token, TItem[] Items, int Command, int Action, int PersonId) {
