@@ -188,12 +188,12 @@ namespace ParsecPlugin.Onvif.AccessControlService
 
         public System.Threading.Tasks.Task<GetAccessPointInfoListResponse> GetAccessPointInfoListAsync(GetAccessPointInfoListRequest request)
         {
-            return Channel.GetAccessPointInfoListAsync(request);
+            return System.Threading.Tasks.Task.Run(() => Channel.GetAccessPointInfoList(request)); // Mono's WCF runs a Task operation as a synchronous one
         }
 
         public System.Threading.Tasks.Task ExternalAuthorizationAsync(string AccessPointToken, string CredentialToken, string Reason, Decision Decision)
         {
-            return Channel.ExternalAuthorizationAsync(AccessPointToken, CredentialToken, Reason, Decision);
+            return System.Threading.Tasks.Task.Run(() => Channel.ExternalAuthorization(AccessPointToken, CredentialToken, Reason, Decision));
         }
     }
 }
