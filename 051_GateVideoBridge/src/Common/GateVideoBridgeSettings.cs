@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using Gardalor;
+using Gardalor.Util;
 using Gardalor.GUI;
 using Gate.Common;
 using GUISDK.Helpers;

@@ -5,7 +5,6 @@ using Gardalor.Config;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK.Helpers;
-using GUISDK.Plugins.MainMenu;
 using Gate.Common;
 using Gate.VideoBridge.Common;
 

@@ -1,0 +1,1 @@
+global using LogWrapper = Gate.VideoBridge.Log;
