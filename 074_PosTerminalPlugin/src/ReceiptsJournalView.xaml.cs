@@ -6,6 +6,7 @@ using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 
 internal partial class ReceiptsJournalView : UserControl, IDisposable
 {

@@ -5,6 +5,8 @@ using Gardalor.GUI;
 using GUISDK;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
+using GUISDK.Controls;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ICommand = System.Windows.Input.ICommand;

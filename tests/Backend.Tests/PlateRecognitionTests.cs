@@ -48,6 +48,7 @@ namespace Backend.Tests
             public VideoAnalyst Analyst;
             public IArchiveEventsReader ArchiveEventsReader { get { return new Archive(); } }
             public IPluginsConfigReader ConfigReader { get { return this; } }
+            public IInteractionController InteractionController { get { throw new NotSupportedException(); } }
             public IImageResizer ImageResizer { get { return null; } }
             public Gardalor.RealTimeFrameProviding.IToStringConverter ToStringConverter { get { return null; } }
             public bool CanUseDatabase { get { return true; } }

@@ -120,6 +120,7 @@ namespace Backend.Tests
             public Guid GetSystemIdByServer(Guid serverId) { throw new NotSupportedException(); }
             public string GetSystemName(Guid systemId) { throw new NotSupportedException(); }
             public IPluginsConfigReader ConfigReader => this;
+            public IInteractionController InteractionController => throw new NotSupportedException();
             public IArchiveEventsReader ArchiveEventsReader => this;
             public IToStringConverter ToStringConverter => throw new NotSupportedException();
             public bool CanUseDatabase => true;

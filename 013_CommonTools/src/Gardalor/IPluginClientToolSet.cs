@@ -22,6 +22,9 @@ namespace Gardalor
         /// <summary>The configuration as the plug-ins read it.</summary>
         IPluginsConfigReader ConfigReader { get; }
 
+        /// <summary>The client's own screens a plug-in asks for (full screen, archive export).</summary>
+        IInteractionController InteractionController { get; }
+
         /// <summary>A command for the plug-in's analyst on each channel (the server's ProcessPluginCommand): each channel's answer.</summary>
         System.Collections.Generic.Dictionary<System.Guid, object> SendChannelsCommand(System.Guid pluginId, System.Collections.Generic.List<System.Guid> channelIds, object command);
 

@@ -10,7 +10,7 @@ namespace Gardalor.GUI
     /// item (text, command, check state, sub-items) with its place (group, then order) and icon. CreateAdorner asks the
     /// item for the panel it shows over the menu element.
     /// </summary>
-    public class MenuAction : MenuItem
+    public class MenuAction : MenuItem, IMenuActionBehavior
     {
         public MenuAction(int group, int order, MenuAction parent = null)
         {
@@ -22,6 +22,14 @@ namespace Gardalor.GUI
         public MenuAction() : this(0, 0)
         {
         }
+
+        /// <summary>An item whose behaviour (how it shows and what its click does besides Click) is the given one; null: none.</summary>
+        public MenuAction(int group, int order, IMenuActionBehavior behavior) : this(group, order)
+        {
+            Behavior = behavior;
+        }
+
+        public IMenuActionBehavior Behavior { get; private set; }
 
         /// <summary>A sub-item of the parent's.</summary>
         public MenuAction(MenuAction parent) : this(0, 0, parent)
