@@ -4,7 +4,7 @@ using System.Windows.Data;
 using Gardalor;
 using Gardalor.GUI;
 using GUISDK.Helpers;
-using Localization.Strings.Plugins.Integration.Gate.GateVideoBridge.Settings;
+using static Localization.Strings.Plugins.Integration.Gate.GateVideoBridge.Settings;
 
 namespace Gate.VideoBridge.Gui.Settings
 {
