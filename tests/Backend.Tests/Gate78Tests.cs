@@ -54,5 +54,24 @@ namespace Backend.Tests
                     Directory.Delete(root.ConfigPaths, true);
             }
         }
+
+        // A damaged settings file does not stop the bridge's start: the error is logged and the defaults are taken.
+        [Fact]
+        public void DamagedSettingsFileGivesDefaults()
+        {
+            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate78-" + Guid.NewGuid().ToString("N")) };
+            Directory.CreateDirectory(root.ConfigPaths);
+            try
+            {
+                File.WriteAllBytes(Path.Combine(root.ConfigPaths, "GateVideoBridge.settings"), new byte[] { 1, 2, 3 });
+                GateVideoBridgeSettings.LoadSettings(root);
+                Assert.Equal("127.0.0.1", GateVideoBridgeSettings.Instance.ServerIp);
+                Assert.False(GateVideoBridgeSettings.Instance.IsApplicationStartScheduled);
+            }
+            finally
+            {
+                Directory.Delete(root.ConfigPaths, true);
+            }
+        }
     }
 }
