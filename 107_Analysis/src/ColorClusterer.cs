@@ -247,7 +247,7 @@ internal class ColorClusterer
             byte g2 = (byte)cluster.sg;
             byte b2 = (byte)cluster.sb;
             ColorConverter.RgbToHsv(r2, g2, b2, out cluster.sh, out cluster.ss, out cluster.sv);
-            cluster.isgrey = ColorConverter.IsGrey(r2, g2, b2);
+            cluster.isgrey = ColorConverter.IsAchromatic(r2, g2, b2);
 
             // Assumes ColorSpotCenters has at least six entries.
             for (int j = 0; j < 6; j++)

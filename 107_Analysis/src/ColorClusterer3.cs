@@ -425,7 +425,7 @@ public class ColorClusterer3
         for (int i = 0; i < N; i++)
         {
             ColorFlags par = ColorFlagsProvider.GetFlags(r[i], g[i], b[i]);
-            badAngle[i] = par.IsBlack || par.IsWhite || par.IsGray || par.IsColorless;
+            badAngle[i] = par.IsBlack || par.IsWhite || par.IsGray || par.IsNeutral;
         }
 
         int[] father = new int[Clusters.Count];

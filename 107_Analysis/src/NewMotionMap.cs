@@ -316,7 +316,7 @@ public class MotionMapRefiner
         {
             // An exception stops processing of all remaining objects. Cells of the current object
             // may still carry negative markers.
-            ErrorLogger.Err_Log(ex, "Ошибка заполнения пустот маски движения");
+            ErrorLogger.LogException(ex, "Ошибка заполнения пустот маски движения");
         }
     }
 
@@ -1106,7 +1106,7 @@ public class MotionMapRefiner
     }
 }
 
-public class ColorSample
+public class MotionColorSample
 {
     public byte Red;
     public byte Green;
