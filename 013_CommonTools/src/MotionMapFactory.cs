@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 
-public static class MotionMapFactory {
+public static partial class MotionMapFactory {
 
   public static MotionMap CreateFullCoverageMap(int width, int height)
   {

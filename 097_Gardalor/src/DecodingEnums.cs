@@ -205,6 +205,7 @@ namespace Gardalor
 		Linear,
 		NearestNeighbor,
 		ippNearestNeighbor,
+		ippResultQualityHigh,
 	}
 
 	/// <summary>The colour sampling of a JPEG picture.</summary>

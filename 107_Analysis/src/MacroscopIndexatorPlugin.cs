@@ -59,7 +59,7 @@ public class MacroscopIndexatorPlugin : MotionAnalysisScope, IPlugin
         // then have no queue to use.
         if (_tags.ChannelId != Guid.Empty)
         {
-            _indexWriter = SearchIndexFacade.GetQueue(_tags.ChannelId);
+            _indexWriter = SearchIndexFacade.GetIndexBuilder(_tags.ChannelId);
         }
 
         _isInited = true;
@@ -130,7 +130,7 @@ public class MacroscopIndexatorPlugin : MotionAnalysisScope, IPlugin
     {
         if (_tags != null)
         {
-            SearchIndexFacade.ReleaseQueue(_tags.ChannelId);
+            SearchIndexFacade.Destroy(_tags.ChannelId);
         }
     }
 
@@ -154,7 +154,7 @@ public class MacroscopIndexatorPlugin : MotionAnalysisScope, IPlugin
         if (!_initializeRules())
             return;
 
-        ImageRepacker.Repack(_inImage);
+        ImageRepacker.PrepareFrame(_inImage);
 
         // Group indexing runs only on an already segmented map; an unsegmented map is segmented
         // here and indexed from the next call onward.
@@ -204,7 +204,7 @@ public class MacroscopIndexatorPlugin : MotionAnalysisScope, IPlugin
         bool _isDrawn = _motionColorType.IsDrawn;
         bool _colorIndexation = _motionColorType.ColorIndexation;
 
-        Rect[] _mapResult = MotionGeometry.GetObjectRects(_map);
+        Rect[] _mapResult = _map.GetRelativeResponses();
 
         for (int i = 0; i < _map.MotionObjectsCount; i++)
         {
@@ -265,7 +265,7 @@ public class MacroscopIndexatorPlugin : MotionAnalysisScope, IPlugin
                     // used.
                     try
                     {
-                        ColorClusterer.NormalizeClusters(_clusters, i + 1,
+                        ColorClusterer.ComputeClusterFeatures(_clusters, i + 1,
                             _croppedMask.Width, _croppedMask.Height,
                             _croppedMask.Data, _croppedMask.Mask,
                             _croppedMask.Stride, _box);

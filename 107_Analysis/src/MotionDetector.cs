@@ -32,7 +32,7 @@ class MotionDetector : IDisposable, IHumanClassifier
             objectCount = motionMap.motionObjects.Count;
             for (int i = 0; i < objectCount; i++)
             {
-                System.Windows.Rect bounds = MotionGeometry.GetBoundingRect(motionMap.motionObjects[i]);
+                System.Windows.Rect bounds = motionMap.motionObjects[i].GetRect();
                 // Each box is clamped to the motion map; the width and height below are inclusive,
                 // hence the +1.
                 int left = Math.Max((int)bounds.Left, 0);

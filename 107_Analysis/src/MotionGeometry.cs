@@ -13,4 +13,10 @@ public static class MotionGeometry
     {
         return map.Source != MotionMapSource.NONE;
     }
+
+    /// <summary>The indexator splits a map of plain motion into its objects: from now on the map counts as segmented.</summary>
+    public static void Segment(MotionMap map)
+    {
+        map.Source = MotionMapSource.Plugin;
+    }
 }

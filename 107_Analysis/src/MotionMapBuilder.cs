@@ -41,7 +41,7 @@ public class MotionMapBuilder : IDisposable
 
         foreach (IHumanClassifier r in m_Bricks)
         {
-            r.InitSettings(m_Settings);
+            r.Initialize(m_Settings);
         }
         InitBPartIdentifier(path);
 
@@ -51,8 +51,8 @@ public class MotionMapBuilder : IDisposable
     {
         // Only the part identifier for the first class in the table is registered, so
         // GetObjectData throws for any detection whose Id differs.
-        int i = ClassTable.PartNames[0];
-        Gardalor.Analysis.IImageEncoder p = m_Settings.Points.CreateNewPart(path,i);
+        int i = ClassTable.ClassIndices[0];
+        Gardalor.Analysis.IImageEncoder p = m_Settings.Points.CreateEncoder(path,i);
         m_PartIdentifiers.Add(i, p);
     }
 
@@ -68,10 +68,10 @@ public class MotionMapBuilder : IDisposable
         for (int i = 0; i < result.motionObjects.Count; i++)
         {
             MotionObject motionObject = result.motionObjects[i];
-            DetectedObjectDescription description = motionObject.ObjectDescription as DetectedObjectDescription;
+            MotionObjectDescription description = motionObject.ObjectDescription as MotionObjectDescription;
             if (description != null)
             {
-                int actionIndex = description.GetTypeName();
+                int actionIndex = description.ObjectTypeIndex;
                 short id = (short) (i + 1);
                 // GetTypeName returns an index into the refiners table; a value outside it throws.
                 m_ContourOptimizer.refiners[actionIndex](outputImage, map, id, motionObject); 
@@ -89,8 +89,8 @@ public class MotionMapBuilder : IDisposable
         result = DetectionMerger.MergeDetections(result);
         foreach (DetectedObjectBase od in result)
         {
-            Point[] points = FeatureDrawingExtensions.GetFeaturePoints(od.Features, od.weight);
-            od.SetData(GetObjectData(outputImage, od, points));
+            Point[] points = FeatureDrawingExtensions.GetFeaturePoints(od.layers, od.weight);
+            od.SetSilhouette(GetObjectData(outputImage, od, points));
         }
         return result;
     }
@@ -141,11 +141,11 @@ public class MotionMapBuilder : IDisposable
 
             // Data is read as a row-major mask of Width*Height bytes; a shorter buffer would be
             // read past its end.
-            if (objectDataList[i].Data != null)
+            if (objectDataList[i].silhouette != null)
             {
                 unsafe
                 {
-                    fixed (byte* image = objectDataList[i].Data)
+                    fixed (byte* image = objectDataList[i].silhouette)
                     {
                         for (int y = 0; y < blobHeight; y++)
                         {
@@ -208,7 +208,7 @@ public class MotionMapBuilder : IDisposable
             }
             var ratObj = new MotionObject(xs[i].ToArray(), ys[i].ToArray(),  (short)width, (short)height);
             DetectedObjectBase od = objectDataList[i];
-            ratObj.ObjectDescription = od.GetDescription(false);
+            ratObj.ObjectDescription = od.CreateDescription(false);
             motionList.Add(ratObj);
         }
 

@@ -39,11 +39,11 @@ public static partial class MotionMapFactory
         if ((int) partType != (-1))
         {
             int action = (int) partType;
-            int index = ClassTable.PartNames[action];
+            int index = ClassTable.ClassIndices[action];
             // The detection spans the full image with a small fixed weight, acting only as a
             // description template.
             DetectedObjectBase od = ClassTable.InvokeFactory(0, 0, width, heigth, 1, index, 0.001);
-            ratObj.ObjectDescription = od.GetDescription(nightMode);
+            ratObj.ObjectDescription = od.CreateDescription(nightMode);
         }
         return ratObj;
     }
