@@ -40,6 +40,8 @@ internal partial class ChannelAnalyser
 		var motionMap = DetectMotion(image, decodedFrame.HasDependencies, out background);
 		if (HasAnalysts)
 			RunAnalysts(image, motionMap, background);
+		if (HasIndexators)
+			RunIndexators(image, motionMap, background);
 	}
 
 	/// <summary>
@@ -60,7 +62,7 @@ internal partial class ChannelAnalyser
 		try
 		{
 			motionMap = detector.Detect(new ImageDataFrame(image, hasDependencies));
-			if (HasAnalysts)
+			if (HasAnalysts || HasIndexators)
 				background = detector.GetBackgroundImage();
 		}
 		catch (Exception ex)

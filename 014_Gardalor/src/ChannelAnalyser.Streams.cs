@@ -201,6 +201,7 @@ internal partial class ChannelAnalyser
 	{
 		MotionDetectionCollector = null;
 		ReleaseAnalysts();
+		ReleaseIndexators();
 		_soundProcessor.Dispose();
 		_channelStreams.MainArchVideoFrameQueue.Dispose();
 		_channelStreams.AltArchVideoFrameQueue.Dispose();

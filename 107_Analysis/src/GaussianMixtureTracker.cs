@@ -4,15 +4,16 @@ using CommonTools.Indexing;
 using Gardalor.Analysis;
 
 /// <summary>
-/// The precise mode's motion classifier (MotionDetector): a motion object is of the registered kind whose scale
-/// (ClassTable.DefaultScales: the kind's height to width) its box comes nearest, within MaxScaleRatio of it; else none.
+/// The precise mode's motion classifier (MotionDetector): a motion object standing upright (at least MinUprightRatio as
+/// tall as wide) whose height (a share of the map's) lies within the settings' scale limits is a person, the first
+/// registered kind (ClassTable.ClassIndices[0], the one kind MotionMapBuilder encodes); any other is none (-1).
 /// </summary>
 public class GaussianMixtureTracker
 {
-    // An object's height to width may differ from its kind's by at most this factor (value chosen).
-    private const double MaxScaleRatio = 2.0;
+    // Height to width from which a moving object counts as a standing person (value chosen).
+    private const double MinUprightRatio = 1.2;
 
-    /// <summary>The mixture's sizes and the cameras' layout: the classification by scale needs none of them.</summary>
+    /// <summary>The mixture's sizes and the cameras' layout: the classification by shape needs none of them.</summary>
     public GaussianMixtureTracker(int components, int dimensions, CamerasPositions positions)
     {
     }
@@ -21,23 +22,11 @@ public class GaussianMixtureTracker
     public int ClassifyObject(MotionObject motionObject, Size mapSize, CascadeSettings settings)
     {
         System.Windows.Rect box = motionObject.GetRect();
-        if (box.IsEmpty || box.Width <= 0 || box.Height <= 0)
+        if (box.IsEmpty || box.Width <= 0 || box.Height < box.Width * MinUprightRatio)
             return -1;
         double relativeHeight = box.Height / mapSize.Height;
         if (relativeHeight < settings.MinScaleY || relativeHeight > settings.MaxScaleY)
             return -1;
-        double aspect = Math.Log(box.Height / box.Width);
-        int best = -1;
-        double bestDistance = Math.Log(MaxScaleRatio);
-        for (int kind = 0; kind < ClassTable.DefaultScales.Length; kind++)
-        {
-            double distance = Math.Abs(aspect - Math.Log(ClassTable.DefaultScales[kind]));
-            if (distance <= bestDistance)
-            {
-                bestDistance = distance;
-                best = ClassTable.ClassIndices[kind];
-            }
-        }
-        return best;
+        return ClassTable.ClassIndices[0];
     }
 }

@@ -5,7 +5,7 @@ using System;
 using System.Drawing;
 
 // ReSharper disable once CheckNamespace
-class MotionDetector : IDisposable, IHumanClassifier
+class PreciseMotionDetector : IDisposable, IHumanClassifier
 {
     private GaussianMixtureTracker _tracker;
     private CascadeSettings _settings;

@@ -35,7 +35,7 @@ public class MotionMapBuilder : IDisposable
         // The motion detector runs first and only in precise mode; the HOG detector is always
         // present.
         if(m_Settings.IsPreciseMode)
-            m_Bricks.Add(new MotionDetector());
+            m_Bricks.Add(new PreciseMotionDetector());
 
         m_Bricks.Add(new HogHumanDetector());
 

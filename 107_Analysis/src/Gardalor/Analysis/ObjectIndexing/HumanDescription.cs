@@ -3,7 +3,7 @@ using System;
 namespace Gardalor.Analysis.ObjectIndexing
 {
     [Serializable]
-    public class HumanDescription : MotionObjectDescription
+    public class HumanDescription : ObjectDescriptionBase
     {
         public HumanDescription(ObjectTopology topology, bool isDrawnByUser, bool obtainedByMixtureDistribution, double weight)
             : base(topology, isDrawnByUser, obtainedByMixtureDistribution, weight) { }

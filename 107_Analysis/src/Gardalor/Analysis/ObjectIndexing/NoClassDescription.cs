@@ -3,7 +3,7 @@ using System;
 namespace Gardalor.Analysis.ObjectIndexing
 {
     [Serializable]
-    public class NoClassDescription : MotionObjectDescription
+    public class NoClassDescription : ObjectDescriptionBase
     {
         public NoClassDescription(ObjectTopology topology, bool isDrawnByUser, bool obtainedByMixtureDistribution, double weight)
             : base(topology, isDrawnByUser, obtainedByMixtureDistribution, weight) { }
