@@ -17,6 +17,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("SearchIndexFacade")] // the search index is one static structure, which SearchTests initializes too
     public class Search78Tests
     {
         // A B, G, R picture: top half red, bottom half blue.

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("SearchIndexFacade")] // the search index is one static structure, which Search78Tests fills through the server too
     public class SearchTests
     {
         private static MacroscopIndex Person(double[] top, double[] legs)
