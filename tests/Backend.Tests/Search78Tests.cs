@@ -151,6 +151,19 @@ namespace Backend.Tests
                 Assert.NotEmpty(found);
                 Assert.Empty(SearchIndexFacade.GetIndexSearcher().FindSimilarObjectsIndexes(
                     Person(new double[] { 40, 250, 40 }, new double[] { 128, 128, 128 }), new List<Guid> { chDef.Id }));
+
+                // The places the index gives back for the stored objects (read by nothing built) are taken off its queue,
+                // which the channels share, so a later test reads only its own.
+                var queue = SearchIndexFacade.GetIndexBuilder(chDef.Id);
+                List<int> places = null;
+                Guid id = Guid.Empty, from = Guid.Empty;
+                DateTime time = DateTime.MinValue;
+                var quiet = Stopwatch.StartNew();
+                while (quiet.ElapsedMilliseconds < 300)
+                    if (queue.TryGetIndexes(ref places, ref id, ref time, ref from))
+                        quiet.Restart();
+                    else
+                        Thread.Sleep(10);
             }
         }
     }
