@@ -32,3 +32,9 @@ internal static class PriorityPosition
 {
     public const int Middle = 3;
 }
+
+/// <summary>The camera analysts' ids under the names the plate visualizer plug-in gives them (AnalystGuids).</summary>
+internal static class AnalystIds
+{
+    public static readonly Guid PlateRecognitionAnalystId = AnalystGuids.AnalystId2;
+}

@@ -53,6 +53,7 @@ namespace Backend.Tests
             public bool CanUseDatabase { get { return true; } }
             public bool CanUseReports { get { return true; } }
             public bool CanAccessEditingAnalystPluginsInClient { get { return true; } }
+            public IPluginInteractionController InteractionController { get { return null; } }
             // The client's command reaches the channel's analyst as the server hands it on.
             public Dictionary<Guid, object> SendChannelsCommand(Guid pluginId, List<Guid> channelIds, object command)
             {

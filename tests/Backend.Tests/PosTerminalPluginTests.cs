@@ -125,6 +125,7 @@ namespace Backend.Tests
             public bool CanUseDatabase => true;
             public bool CanUseReports => true;
             public bool CanAccessEditingAnalystPluginsInClient => true;
+            public IPluginInteractionController InteractionController => null;
             public Dictionary<Guid, object> SendChannelsCommand(Guid pluginId, List<Guid> channelIds, object command) => throw new NotSupportedException();
             public void SetEventsHandler(Guid subscriberId, Guid channelId, Action<Guid, RawEvent, bool> handler) => throw new NotSupportedException();
             public bool ConfigExists => true;

@@ -19,6 +19,9 @@ namespace Gardalor
 
         bool CanAccessEditingAnalystPluginsInClient { get; }
 
+        /// <summary>The client's windows a plug-in may use (the grid cell's full screen).</summary>
+        IPluginInteractionController InteractionController { get; }
+
         /// <summary>The configuration as the plug-ins read it.</summary>
         IPluginsConfigReader ConfigReader { get; }
 

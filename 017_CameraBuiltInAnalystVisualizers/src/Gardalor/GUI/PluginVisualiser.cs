@@ -134,6 +134,9 @@ namespace Gardalor.GUI
 
         /// <summary>Raised when the viewer has shown a frame of the archive.</summary>
         event Action ArchiveFrameVisualized;
+
+        /// <summary>Raised when the panel's cell is selected (true) or no longer is.</summary>
+        event Action<bool> SelectionChanged;
     }
 
     /// <summary>The archive viewer under a drawing panel.</summary>
