@@ -4,7 +4,7 @@ namespace Gardalor.GUI
     public interface IFullScreenController
     {
         /// <summary>The element shown now (null: none).</summary>
-        object PresentedUiElement { get; }
+        System.Windows.UIElement PresentedUiElement { get; }
 
         /// <summary>Shows the element full screen; the last flag: with the frames of the non-full-screen view.</summary>
         void Present(System.Windows.UIElement element, bool flag1, bool flag2, bool withNonFullScreenFrames);
