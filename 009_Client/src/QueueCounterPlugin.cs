@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 [System.Runtime.InteropServices.Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C")]
-internal sealed class QueueCounterPlugin : IPlugin
+internal sealed class QueueCounterClientPlugin : IPlugin
 {
     public Guid Id
     {

@@ -15,9 +15,9 @@ using QueueCounter.Common;
 /// This class is implemented as a partial class and inherits from the System.Windows.Window class.
 /// It is used to create and display a window for editing the queue detection zones of a channel.
 /// </remarks>
-internal sealed partial class SettingsWindow : Window, IComponentConnector, IDisposable
+internal sealed partial class QueueCounterSettingsWindow : Window, IComponentConnector, IDisposable
 {
-    public SettingsWindow()
+    public QueueCounterSettingsWindow()
     {
         InitializeComponent();
         // Bindings and handlers are wired only once a view model arrives as DataContext, not at

@@ -24,7 +24,7 @@ internal sealed class VideoAnalystClient : IVideoAnalystClient
 
         QueueCounterViewModel viewModel = new QueueCounterViewModel(deepCopy, channel, settingsHost);
 
-        using (SettingsWindow settingsDialog = new SettingsWindow())
+        using (QueueCounterSettingsWindow settingsDialog = new QueueCounterSettingsWindow())
         {
             settingsDialog.DataContext = viewModel;
             settingsDialog.Owner = AncestorHelper.FindActiveWindow();
@@ -40,7 +40,7 @@ internal sealed class VideoAnalystClient : IVideoAnalystClient
 
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        return SettingsCloner.DeepClone(channelSpecificSettings);
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public bool NeedFrameDecodingService()

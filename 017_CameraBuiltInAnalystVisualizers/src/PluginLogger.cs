@@ -8,6 +8,19 @@ public static class PluginLogger
 {
     public static IMcLogger Logger;
 
+    /// <summary>The crowd counter client's log, made under its plug-in's name.</summary>
+    public static void Initialize(IPluginHost host)
+    {
+        var logManager = host.GetLogManager();
+        logManager.CreateLogger("CrowdCounterClient");
+        Logger = logManager.GetLogger("CrowdCounterClient");
+    }
+
+    public static IMcLogger GetLogger()
+    {
+        return Logger;
+    }
+
     public static void LogException2(System.Exception ex, string message)
     {
         Logger?.LogException(ex, message);

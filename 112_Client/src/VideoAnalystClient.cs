@@ -12,7 +12,7 @@ using Localization;
 [PluginGUILocalizedName("Plugins.CrowdCounter.CrowdCounterPluginName")]
 [AssemblyMarker]
 [Guid("65051ABD-6493-4078-A187-628A1E04FCEF")]
-class VideoAnalystClient : IVideoAnalystClient
+class PluginClient : IVideoAnalystClient
 {
     CrowdCounterOptionsEditor _optionsEditor;
 
@@ -57,7 +57,7 @@ class VideoAnalystClient : IVideoAnalystClient
     //produce copy of thread safe (readonly) settings for passing around
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        return SettingsCloner.DeepClone<object>(channelSpecificSettings);
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
     public List<VideoAnalystZone> GetZones(object channelSpecificSettings)
     {

@@ -11,5 +11,7 @@ namespace CrowdCounter.Common
         Queue = 2,
         Object = 3,
         DEBUG = 4,
+        // The client's name for the mode it saves (the analyst's settings window saves Object).
+        Traffic = Object,
     }
 }

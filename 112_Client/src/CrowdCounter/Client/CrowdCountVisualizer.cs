@@ -18,7 +18,7 @@ namespace CrowdCounter.Client
 	/// </summary>
 	internal class CrowdCountVisualizer : Gardalor.GUI.PluginVisualiser
 	{
-		public override DrawingVisual Visual { get { return _drawingVisual; } }
+		public override DrawingVisual RenderVisual { get { return _drawingVisual; } }
 
 		readonly DrawingVisual _drawingVisual = new DrawingVisual();
 
@@ -66,7 +66,7 @@ namespace CrowdCounter.Client
 		{
 			// The checked state starts from the stored setting, so the overlay and the menu item
 			// agree at startup.
-			_visEditorAction = new MenuAction(priority: 3, groupOfActions: 2147483646, behavior: null)
+			_visEditorAction = new MenuAction(2147483646, 3)
 			{
 				IsCheckable = true,
 				IsPlugin = true,
@@ -74,9 +74,9 @@ namespace CrowdCounter.Client
 				Header = Localization.Strings.Plugins.CrowdCounter.ShowZonesMenuItem,
 				IsChecked = _visualizerParams.IsShowZones,
 				PathImage = GUISDK.Themes.PathIconDictionary.GetTemplateByName("HeatMap24Px"),
-				Command = new RelayCommand(onClick)
+				Command = new GUISDK.Controls.RelayCommand(onClick)
 			};
-			this.RegisterPluginMenuAction.Invoke(_visEditorAction);
+			this.RegisterPluginMenuAction(_visEditorAction);
 		}
 
 		private void onClick(object o)
@@ -199,7 +199,7 @@ namespace CrowdCounter.Client
 		/// <summary>
 		/// Activation forces the overlay on and redraws from the last event.
 		/// </summary>
-		protected override void OnActivated()
+		public override void OnActivated()
 		{
 			((System.Windows.Controls.MenuItem)_visEditorAction).IsChecked = true;
 			onClick(null);

@@ -5,16 +5,17 @@ using System.Runtime.InteropServices;
 using Gardalor;
 using CrowdCounter.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace CrowdCounter.Client
 {
-    [Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C")]
+    [Guid("65051ABD-6493-4078-A187-628A1E04FCEF")]
     internal class CrowdCounterPlugin : IPlugin
     {
         /// <summary>
         /// Must equal the class's Guid attribute so both identify the same plugin.
         /// </summary>
-        private static readonly Guid _id = new Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C");
+        private static readonly Guid _id = new Guid("65051ABD-6493-4078-A187-628A1E04FCEF");
 
         public Guid Id => _id;
         public string Name => Strings.Plugins.CrowdCounter.CrowdCounterPluginName;
