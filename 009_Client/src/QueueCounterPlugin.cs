@@ -2,12 +2,12 @@ using Gardalor;
 using System;
 using System.Collections.Generic;
 
-[System.Runtime.InteropServices.Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C")]
+[System.Runtime.InteropServices.Guid("35FC4843-AE5F-4954-8C38-B899224ED576")]
 internal sealed class QueueCounterClientPlugin : IPlugin
 {
     public Guid Id
     {
-        get { return new Guid("0D4F85D2-1859-490C-9644-66BAFCCB814C"); }
+        get { return new Guid("35FC4843-AE5F-4954-8C38-B899224ED576"); }
     }
 
     public string Name
@@ -22,7 +22,7 @@ internal sealed class QueueCounterClientPlugin : IPlugin
 
     public void Initialize(IPluginHost host)
     {
-        PluginBootstrapper.Initialize(host);
+        PluginContext.Initialize(host);
 
         host.RegisterAnalystClient(typeof(VideoAnalystClient));
 

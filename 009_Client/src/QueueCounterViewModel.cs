@@ -13,7 +13,8 @@ using Gardalor;
 using Gardalor.Analysis;
 using Localization;
 using QueueCounter.Common;
-using static PluginBootstrapper;
+using static PluginContext;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Per-channel settings view model. Holds copies of the detection zones so edits stay local until
@@ -120,7 +121,7 @@ internal class QueueCounterViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _ixjs1iAtASPaE2Pb0SzMzV10GUz().LogException(ex, "Queue Counter. Failed to recieve data from server.");
+            PluginLogger.LogException2(ex, "Queue Counter. Failed to recieve data from server.");
             // Null means the query itself failed, which is told apart from a reply of false.
             return null;
         }
@@ -156,7 +157,7 @@ internal class QueueCounterViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            _ixjs1iAtASPaE2Pb0SzMzV10GUz().LogException(ex, "Queue Counter. Failed to check module state.");
+            PluginLogger.LogException2(ex, "Queue Counter. Failed to check module state.");
         }
     }
     /// <summary>

@@ -20,5 +20,21 @@ namespace Backend.Tests
             var visualizer = registry.RTVisualizers.Single(p => p.Key.FullName == "CrowdCounter.Client.CrowdCountVisualizer");
             Assert.Equal(new[] { client.GUID }, visualizer.Value);
         }
+
+        // The queue counter's client (009) names the zones of its settings to the client by their ids and names.
+        [Fact]
+        public void QueueCounterClientPluginRegistersItsClientWhichNamesTheSettingsZones()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+
+            var type = registry.AnalystClientTypes.Single(t => t.FullName == "VideoAnalystClient");
+            Assert.Equal(new Guid("35FC4843-AE5F-4954-8C38-B899224ED576"), type.GUID);
+            Assert.Equal(new[] { type.GUID }, registry.RTVisualizers.Single(p => p.Key.FullName == "RealTimeVisualiser").Value);
+            var client = (Gardalor.Analysis.IVideoAnalystClient)Activator.CreateInstance(type, true);
+            var settings = QueueCounter.Common.ChannelSpecificSettings.GetDefaultSettings();
+            var zone = Assert.Single(client.GetZones(settings));
+            Assert.Equal(settings.DetectionZones[0].Id, zone.Id);
+            Assert.Equal(settings.DetectionZones[0].Name, zone.Name);
+        }
     }
 }

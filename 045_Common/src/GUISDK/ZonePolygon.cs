@@ -15,6 +15,9 @@ namespace GUISDK
             Points = new List<Point>();
         }
 
+        /// <summary>The zone's id (the settings' zone of that id; a new zone's is new).</summary>
+        public Guid Id { get; set; } = Guid.NewGuid();
+
         public string Name { get; set; }
 
         public List<Point> Points { get; set; }

@@ -17,6 +17,8 @@ using GUISDK.Themes;
 using QueueCounter.Client;
 using QueueCounter.Common;
 using QueueCounter.Common.Events;
+using GUI = Gardalor.GUI;
+using Strings = Localization.Strings;
 
 namespace QueueCounter.Client
 {
@@ -39,7 +41,7 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
     private readonly DrawingVisual _visual;
 
     private readonly Dictionary<Guid, IReadOnlyList<Rect>> _headsByZone;
-    private readonly FontSizeCalculator _fontSizeCalculator;
+    private readonly PanelGeometry _fontSizeCalculator;
     private readonly Dictionary<Guid, ZoneInfo> _zones;
     private readonly WarningOverlay _warningOverlay;
 
@@ -59,17 +61,17 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
         _zones = new Dictionary<Guid, ZoneInfo>();
         _headsByZone = new Dictionary<Guid, IReadOnlyList<Rect>>();
         _visual = new DrawingVisual();
-        _fontSizeCalculator = new FontSizeCalculator();
+        _fontSizeCalculator = new PanelGeometry();
         _warningOverlay = new WarningOverlay();
         _canDraw = true;
     }
 
-    public override DrawingVisual GetDrawingVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _visual;
+        get { return _visual; }
     }
 
-    public override void Setup(Guid channelId, IPluginClientToolSet plug, GUI.IPluginVisualizerSet host)
+    public override void Initialize(Guid channelId, IPluginClientToolSet plug, GUI.IPluginVisualizerSet host)
     {
         base.Initialize(channelId, plug, host);
 
@@ -151,25 +153,25 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
             DrawZones(dc, s, new List<ZoneInfo>() { zoneInf });
     }
 
-    public override void SetActive(bool mode)
+    public void SetActive(bool mode)
     {
         _isActive = mode;
         Redraw();
     }
 
-    public override void ClearVisual()
+    public override void Clear()
     {
         // Opening and closing an empty context clears the visual.
         _visual.RenderOpen().Close();
     }
 
-    public override void Teardown()
+    public override void Release()
     {
         ControlsContrainer.SizeChanged -= OnContainerSizeChanged;
-        Release();
+        base.Release();
     }
 
-    protected override void ActivateMenuItem()
+    public override void OnActivated()
     {
         _showQueuesMenuItem.IsChecked = true;
         OnShowQueuesToggled(null);
@@ -242,7 +244,7 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
         var textBackgroundColor =
             new SolidColorBrush(Color.FromArgb((byte) (StyleDictionary.ComponentOpacity * 255), 0, 0, 0));
 
-        var bfs = _fontSizeCalculator.CalculateFontSize(s.Width);
+        var bfs = _fontSizeCalculator.GetFontSize(s.Width);
         foreach (var z in zones)
         {
             var zoneName = z.Name;
@@ -313,7 +315,7 @@ internal sealed class RealTimeVisualiser : GUI.PluginVisualiser
             IsCheckable = true,
             Header = Strings.Plugins.QueueCounter.ShowQueues,
             IsChecked = _visualizerParams.ShowResults,
-            Command = new GUI.RelayCommand(OnShowQueuesToggled),
+            Command = new GUISDK.Controls.RelayCommand(OnShowQueuesToggled),
         };
 
         var pluginMain = new GUI.MenuAction(3, int.MaxValue - 1, null)

@@ -6,12 +6,14 @@ namespace GUISDK.Controls
 {
     public enum McMessageBoxButton
     {
-        Ok
+        Ok,
+        OK = Ok
     }
 
     public enum MessageBoxType
     {
-        Warning
+        Warning,
+        Information
     }
 
     /// <summary>The client's message box, over the owner window.</summary>
@@ -20,8 +22,8 @@ namespace GUISDK.Controls
         public static MessageBoxResult Show(Window owner, string text, string caption, McMessageBoxButton button, MessageBoxType type)
         {
             return owner != null
-                ? MessageBox.Show(owner, text, caption, MessageBoxButton.OK, MessageBoxImage.Warning)
-                : MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ? MessageBox.Show(owner, text, caption, MessageBoxButton.OK, type == MessageBoxType.Information ? MessageBoxImage.Information : MessageBoxImage.Warning)
+                : MessageBox.Show(text, caption, MessageBoxButton.OK, type == MessageBoxType.Information ? MessageBoxImage.Information : MessageBoxImage.Warning);
         }
 
         public static MessageBoxResult ShowInfo(Window owner, string text)
