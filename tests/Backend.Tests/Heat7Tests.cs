@@ -36,5 +36,28 @@ namespace Backend.Tests
             Assert.Equal(settings.DetectionZones[0].Id, zone.Id);
             Assert.Equal(settings.DetectionZones[0].Name, zone.Name);
         }
+
+        // The queue counter's settings screen (009): a zone added in the zone editor takes the last zone's smoothing,
+        // sensitivity and alert settings; a zone deleted in the editor (by its contour's id) leaves the settings.
+        [Fact]
+        public void QueueCounterSettingsScreenAddsZonesLikeTheLastAndRemovesThemByTheirContour()
+        {
+            var type = PluginFactory.GetDeviceRegistry().AnalystClientTypes.Single(t => t.FullName == "VideoAnalystClient").Assembly.GetType("QueueCounterViewModel");
+            var settings = QueueCounter.Common.ChannelSpecificSettings.GetDefaultSettings();
+            var first = settings.DetectionZones[0];
+            var viewModel = Activator.CreateInstance(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null,
+                new object[] { settings, Guid.NewGuid(), null }, null);
+            Func<QueueCounter.Common.ChannelSpecificSettings> build = () => (QueueCounter.Common.ChannelSpecificSettings)type.GetMethod("BuildChannelSettings").Invoke(viewModel, null);
+
+            var contour = new GUISDK.ZonePolygon("Zone 2");
+            type.GetMethod("OnAddNewZoneAction").Invoke(viewModel, new object[] { contour });
+            var added = build().DetectionZones.Single(z => z.Contour == contour);
+            Assert.Equal(first.Sensitivity, added.Sensitivity);
+            Assert.Equal(first.SmoothingMode, added.SmoothingMode);
+            Assert.NotEqual(first.Id, added.Id);
+
+            type.GetMethod("RemoveZoneById").Invoke(viewModel, new object[] { contour.Id });
+            Assert.Equal(first.Id, Assert.Single(build().DetectionZones).Id);
+        }
     }
 }
