@@ -9,7 +9,7 @@ namespace HeatMaps.GUI.Report
     /// <summary>
     /// <see cref="SelectableObjectDayOfWeek"/> serializer-friendly container. 
     /// </summary>
-    public class SelectableObjectDayOfWeek : GUISDK.ComboWithCheckBoxesItem
+    public class SelectableObjectDayOfWeek : FaceVACSPlugin.GUI.ComboWithCheckBoxesItem
     {
         public int DayOfWeek { get; set; }
 
