@@ -1,7 +1,8 @@
 // Stand-in for the access-control system's SOAP integration service (IntegrationService.asmx) that 072's
 // IntegrationServiceSoapClient calls: an HttpListener on 127.0.0.1 answering the SOAP 1.1 operations the event
 // receivers call (OpenSession against its domains' logins, GetHardwareEventsResolved: the domain's events past the
-// index asked for, as the service's JSON strings, CloseSession), with the events a caller raises.
+// index asked for, as the service's JSON strings, CloseSession), the settings editor's GetDomains and face sync's
+// GetOrgUnitsHierarhy, with the events and org units a caller adds.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +24,7 @@ namespace ParsecIntegrationService
         private readonly Dictionary<string, Tuple<string, string>> _logins = new Dictionary<string, Tuple<string, string>>();
         private readonly Dictionary<Guid, string> _sessions = new Dictionary<Guid, string>();
         private readonly List<Tuple<string, int, string>> _events = new List<Tuple<string, int, string>>();
+        private readonly List<Tuple<string, Guid, string, Guid>> _orgUnits = new List<Tuple<string, Guid, string, Guid>>();
         private readonly Thread _thread;
         private int _lastIndex;
 
@@ -44,6 +46,13 @@ namespace ParsecIntegrationService
         {
             lock (_logins)
                 _logins[domain] = Tuple.Create(userName, password);
+        }
+
+        /// <summary>Adds an organisational unit (a group of persons) to a domain, under its parent unit.</summary>
+        public void AddOrgUnit(string domain, Guid id, string name, Guid parentId)
+        {
+            lock (_logins)
+                _orgUnits.Add(Tuple.Create(domain, id, name, parentId));
         }
 
         /// <summary>Raises an event of a domain's territory (door): the service gives it the next index.</summary>
@@ -115,6 +124,19 @@ namespace ParsecIntegrationService
                         reply = "<GetHardwareEventsResolvedResult>" + string.Concat(_events
                             .Where(e => e.Item1 == domain && e.Item2 > from)
                             .Select(e => "<string>" + SecurityElement.Escape(e.Item3) + "</string>")) + "</GetHardwareEventsResolvedResult>";
+                        break;
+                    case "GetDomains":
+                        reply = "<GetDomainsResult>" + string.Concat(_logins.Keys.Select(d =>
+                            $"<Domain><NAME>{SecurityElement.Escape(d)}</NAME><VISITOR_CONTROL>false</VISITOR_CONTROL><IS_SYSTEM>false</IS_SYSTEM></Domain>")) +
+                                "</GetDomainsResult>";
+                        break;
+                    case "GetOrgUnitsHierarhy":
+                        string unitsDomain;
+                        if (!_sessions.TryGetValue(Guid.Parse(arg("sessionID")), out unitsDomain))
+                            throw new InvalidOperationException("No such session");
+                        reply = "<GetOrgUnitsHierarhyResult>" + string.Concat(_orgUnits.Where(u => u.Item1 == unitsDomain)
+                            .Select(u => $"<OrgUnit><ID>{u.Item2}</ID><NAME>{SecurityElement.Escape(u.Item3)}</NAME>" +
+                                         $"<PARENT_ID>{u.Item4}</PARENT_ID></OrgUnit>")) + "</GetOrgUnitsHierarhyResult>";
                         break;
                     case "CloseSession":
                         _sessions.Remove(Guid.Parse(arg("sessionID")));
