@@ -10,7 +10,7 @@ namespace FaceRecognition.Client
         /// Splits a 200-unit square into equal vertical stripes, one per color, left to right in
         /// list order. With 4 colors each stripe is 50 wide, so the third one starts at x = 100.
         /// </summary>
-        public static DrawingBrush GetBrushFromColor(List<Color> colors)
+        public static DrawingBrush GetBrushFromColor(this List<Color> colors)
         {
             int counter = 0;
             DrawingBrush brush = new DrawingBrush();
@@ -53,7 +53,7 @@ namespace FaceRecognition.Client
         /// shift on a negative int is arithmetic, but the byte cast keeps only the low 8 bits, so
         /// alpha comes out right.
         /// </summary>
-        public static Color GetColorFromInt(int color)
+        public static Color GetColorFromInt(this int color)
         {
             return Color.FromArgb(
                 (byte)(color >> 24), 

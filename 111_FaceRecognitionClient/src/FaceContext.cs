@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Gardalor;
 using FaceRecognition.Client.FaceDatabase;
+using FaceRecognition.Client.Common;
 
 namespace FaceRecognition.Client
 {

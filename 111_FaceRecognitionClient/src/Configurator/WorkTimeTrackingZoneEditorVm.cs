@@ -21,12 +21,12 @@ namespace FaceRecognition.Client.Configurator
             ChannelsTreeBuilderForExit.CheckedStateChanged += OnExitCamerasCheckedStateChanged;
             ChannelsTreeBuilderForEntrance.CheckedStateChanged += OnEntranceCamerasCheckedStateChanged;
 
-            DeleteWorkTimeZoneCommand = new Gardalor.GUI.RelayCommand(OnDeletingZone);
-            EditZoneCommand = new Gardalor.GUI.RelayCommand(o =>
+            DeleteWorkTimeZoneCommand = new GUISDK.Controls.RelayCommand(OnDeletingZone);
+            EditZoneCommand = new GUISDK.Controls.RelayCommand(o =>
             {
                 EditModeChanging?.Invoke(this);
             });
-            RenameWorkTimeZoneCommand = new Gardalor.GUI.RelayCommand(o =>
+            RenameWorkTimeZoneCommand = new GUISDK.Controls.RelayCommand(o =>
             {
                 IsEditorInRenameMode = !IsEditorInRenameMode;
             });

@@ -7,6 +7,7 @@ using Gardalor;
 using Gardalor.GUI;
 using FaceRecognition.Settings;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.Configurator
 {

@@ -8,6 +8,7 @@ using System.Windows.Media;
 using FaceRecognition.Client.Common;
 using FaceRecognition.Common;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using GUISDK.Controls;
 using GUISDK.GuiEngine;
 using GUISDK.Helpers;

@@ -14,6 +14,8 @@ using Localization.Strings;
 
 namespace FaceRecognition.Client.FaceDatabase
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
+
     /// <summary>
     /// View model for the face-group list; mirrors the client cache's groups as FaceDatabaseGroupVm
     /// items and writes edits back to the cache.

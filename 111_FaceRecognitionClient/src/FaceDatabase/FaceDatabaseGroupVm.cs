@@ -10,6 +10,7 @@ using FaceRecognition.Common;
 using GUISDK;
 using GUISDK.Helpers;
 using ContextMenuItem = GUISDK.ContextMenuItem;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.FaceDatabase
 {

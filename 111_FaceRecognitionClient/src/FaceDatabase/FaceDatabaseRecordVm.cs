@@ -1,6 +1,7 @@
 namespace FaceRecognition.Client.FaceDatabase
 {
     using System;
+    using FaceVACSPlugin.GUI;
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;

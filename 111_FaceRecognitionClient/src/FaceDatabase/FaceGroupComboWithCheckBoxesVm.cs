@@ -3,6 +3,7 @@ using System.Windows.Media;
 using FaceRecognition.Client.Common;
 using FaceRecognition.Common;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 
 namespace FaceRecognition.Client.FaceDatabase
 {
@@ -24,7 +25,7 @@ namespace FaceRecognition.Client.FaceDatabase
             IsSelected = isSelected;
             _initialCheckedState = isSelected;
             var colors = new List<Color> {color};
-            BackgroudColor = BrushColorIntConverterHelper.GetBrushFromColor(colors);
+            Color = BrushColorIntConverterHelper.GetBrushFromColor(colors);
         }
 
         public FaceDatabaseGroupVm Group;

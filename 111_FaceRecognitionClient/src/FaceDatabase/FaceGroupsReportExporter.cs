@@ -8,18 +8,18 @@ using System.Threading.Tasks;
 using System.Windows;
 using GUISDK.Controls;
 using GUISDK.Helpers;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 using Strings = Localization.Strings;
-using Border = MigraDoc.DocumentObjectModel.Border;
-using Cell = MigraDoc.DocumentObjectModel.Tables.Cell;
-using Document = MigraDoc.DocumentObjectModel.Document;
-using Paragraph = MigraDoc.DocumentObjectModel.Paragraph;
-using Table = MigraDoc.DocumentObjectModel.Tables.Table;
-using VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment;
+using Border = MigraDocCore.DocumentObjectModel.Border;
+using Cell = MigraDocCore.DocumentObjectModel.Tables.Cell;
+using Document = MigraDocCore.DocumentObjectModel.Document;
+using Paragraph = MigraDocCore.DocumentObjectModel.Paragraph;
+using Table = MigraDocCore.DocumentObjectModel.Tables.Table;
+using VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment;
 
 namespace FaceRecognition.Client.FaceDatabase
 {
@@ -81,7 +81,7 @@ namespace FaceRecognition.Client.FaceDatabase
             headerRow.Format.Alignment = ParagraphAlignment.Center;
             headerRow.VerticalAlignment = VerticalAlignment.Center;
             headerRow.Format.Font.Bold = true;
-            headerRow.Shading.Color = Color.FromRgb(220, 220, 220);
+            headerRow.Shading.Color = new Color(220, 220, 220);
 
             headerRow.Cells[0].AddParagraph(Strings.FaceRecognitionPlugin.Catalog.FaceGroupsReport.OrderNumber);
             headerRow.Cells[1].AddParagraph(Strings.FaceRecognitionPlugin.Catalog.FaceGroupsReport.Groups);
@@ -148,7 +148,7 @@ namespace FaceRecognition.Client.FaceDatabase
 
             // Borders are set after every row exists, because SetEdge only covers rows and columns
             // present when it is called.
-            table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box | Edge.Interior, BorderStyle.Single, 0.75);
+            table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, MigraDocCore.DocumentObjectModel.Tables.Edge.Box | MigraDocCore.DocumentObjectModel.Tables.Edge.Interior, BorderStyle.Single, 0.75);
         }
 
         private void FillReportTable(Table table, Dictionary<string, int> facesCountToGroupsMap)

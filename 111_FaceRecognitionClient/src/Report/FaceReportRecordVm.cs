@@ -10,6 +10,7 @@ using FaceRecognition.Client.Visualizing;
 using FaceRecognition.Common;
 using FaceRecognition.Events;
 using GUISDK;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.Report
 {

@@ -17,6 +17,7 @@ using FaceRecognition.Client.Report.Export;
 using FaceRecognition.Common;
 using FaceRecognition.Events;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using GUISDK.Controls;
 using GUISDK.GuiEngine;
 using GUISDK.Helpers;

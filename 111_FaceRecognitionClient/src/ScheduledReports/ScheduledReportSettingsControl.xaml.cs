@@ -11,6 +11,7 @@ using FaceRecognition.Common;
 using FaceRecognition.Settings;
 using Localization;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 
 namespace FaceRecognition.Client.ScheduledReports
 {

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.Visualizing
 {

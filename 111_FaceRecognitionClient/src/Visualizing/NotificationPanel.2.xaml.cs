@@ -3,6 +3,7 @@ using System.Linq.Expressions;
 using Gardalor.GUI;
 using FaceRecognition.Client.Common;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.Visualizing
 {

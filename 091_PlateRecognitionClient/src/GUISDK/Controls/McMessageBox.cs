@@ -6,12 +6,15 @@ namespace GUISDK.Controls
 {
     public enum McMessageBoxButton
     {
-        Ok
+        Ok,
+        OK = Ok,
+        YesNo
     }
 
     public enum MessageBoxType
     {
-        Warning
+        Warning,
+        Question
     }
 
     /// <summary>The client's message box, over the owner window.</summary>
@@ -19,9 +22,11 @@ namespace GUISDK.Controls
     {
         public static MessageBoxResult Show(Window owner, string text, string caption, McMessageBoxButton button, MessageBoxType type)
         {
+            var buttons = button == McMessageBoxButton.YesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK;
+            var image = type == MessageBoxType.Question ? MessageBoxImage.Question : MessageBoxImage.Warning;
             return owner != null
-                ? MessageBox.Show(owner, text, caption, MessageBoxButton.OK, MessageBoxImage.Warning)
-                : MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
+                ? MessageBox.Show(owner, text, caption, buttons, image)
+                : MessageBox.Show(text, caption, buttons, image);
         }
 
         public static MessageBoxResult ShowInfo(Window owner, string text)

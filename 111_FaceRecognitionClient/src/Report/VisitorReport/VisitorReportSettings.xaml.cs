@@ -12,6 +12,7 @@ using FaceRecognition.Client.Common;
 using FaceRecognition.Client.FaceDatabase;
 using FaceRecognition.Common;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using GUISDK.Reports;
 using Localization;
 

@@ -7,6 +7,7 @@ using FaceRecognition.Common;
 using FaceRecognition.Common.Extensions;
 using FaceRecognition.Settings;
 using GUISDK;
+using FaceVACSPlugin.GUI;
 using GUISDK.Helpers;
 using GUISDK.Reports;
 using Localization;
