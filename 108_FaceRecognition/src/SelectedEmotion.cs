@@ -9,6 +9,7 @@ namespace FaceRecognition
     [Flags]
     public enum SelectedEmotion
     {
+        Unknown = 0,
         [Description("FaceRecognitionPlugin.Reports.PositiveEmotionsShort")]  Positive = 0x01,
         [Description("FaceRecognitionPlugin.Reports.NeutralEmotionsShort")]  Neutral = 0x02,
         [Description("FaceRecognitionPlugin.Reports.NegativeEmotionsShort")]  Negative = 0x04

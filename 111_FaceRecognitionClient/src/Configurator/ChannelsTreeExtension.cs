@@ -10,7 +10,7 @@ namespace FaceRecognition.Client.Configurator
         public static IEnumerable<CheckableChannelTreeViewModel> GetCheckedChannels(CheckableChannelTreeBuilder channelsTreeBuilder)
         {
             // Tree items other than channels are dropped, so only cameras are returned.
-            return channelsTreeBuilder.GetCheckedChannels(null).Where(checkedItem => checkedItem.TreeItemType == TreeItemType.Channel);
+            return channelsTreeBuilder.GetCheckedChannels(null).Where(checkedItem => checkedItem.TreeItemType == TreeItemType.Camera);
         }
 
         /// <summary>

@@ -257,11 +257,11 @@ namespace FaceRecognition.Client.Report
 				case FaceEmotion.Neutral:
 					return SelectedEmotion.Neutral;
 
-				case FaceEmotion.Angry:
-					return SelectedEmotion.Angry;
+				case FaceEmotion.Sadness:
+					return SelectedEmotion.Negative;
 
-				case FaceEmotion.Happy:
-					return SelectedEmotion.Joyful;
+				case FaceEmotion.Happiness:
+					return SelectedEmotion.Positive;
 
 				case FaceEmotion.Unknown:
 					return SelectedEmotion.Unknown;
@@ -285,7 +285,7 @@ namespace FaceRecognition.Client.Report
 				return -1;
 			}
 
-			int result = -1 * DateTime.CompareTo(item.DateTime);
+			int result = -1 * DateTimeLocal.CompareTo(item.DateTimeLocal);
 			if (result != 0)
 			{
 				return result;

@@ -32,9 +32,9 @@ namespace FaceRecognition.Client.Visualizing
 
             // For a covered face, gender, age and emotion are hidden; int.MinValue marks an
             // unknown age.
-            Gender = rawEvent.IsFaceCovered ? FaceGender.Undefined : rawEvent.Gender;
+            Gender = rawEvent.IsFaceCovered ? FaceGender.Unknown : (FaceGender)rawEvent.Gender;
             Age = rawEvent.IsFaceCovered ? int.MinValue : rawEvent.Age;
-            Emotion = rawEvent.IsFaceCovered ? FaceEmotion.Undefined : rawEvent.Emotion;
+            Emotion = rawEvent.IsFaceCovered ? FaceEmotion.Unknown : (FaceEmotion)rawEvent.Emotion;
 
             this.FaceTemperatureDegreesCelsius = rawEvent.TemperatureDegreesCelsius;
             var alarmTemperatureDegreesCelsius = faceContext.GetAlarmTemperatureDegreesCelsiusOrDefault(channelId);

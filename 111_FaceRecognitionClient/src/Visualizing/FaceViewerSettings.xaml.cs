@@ -30,7 +30,7 @@ internal partial class FaceViewerSettings : UserControl
         SettingsSaved?.Invoke(newSettings);
         // Raise SettingsSaved before closing, so subscribers get the new settings while the
         // control is still in its window. If no McStyledWindow ancestor is found, nothing closes.
-        AncestorHelper.FindAncestor<GUISDK.Controls.McStyledWindow>(this)?.Close();
+        AncestorHelper.FindAncestor<Gardalor.GUI.McStyledWindow>(this)?.Close();
     }
 
     /// <summary>
@@ -38,6 +38,6 @@ internal partial class FaceViewerSettings : UserControl
     /// </summary>
     private void OnSettingsCanceled()
     {
-        AncestorHelper.FindAncestor<GUISDK.Controls.McStyledWindow>(this)?.Close();
+        AncestorHelper.FindAncestor<Gardalor.GUI.McStyledWindow>(this)?.Close();
     }
 }

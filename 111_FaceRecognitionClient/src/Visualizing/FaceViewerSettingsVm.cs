@@ -124,7 +124,7 @@ namespace FaceRecognition.Client.Visualizing
                                FacePanelAdditionalInfoType = SelectedItemTypes,
                                ShowAge = ShowAgeAndGender,
                                ShowEmotion = ShowEmotion,
-                               ViewMode = ShowMainInfo ? FacePanelViewModes.ShowAll : FacePanelViewModes.ShowForeignDossiers
+                               ViewMode = ShowMainInfo ? FacePanelViewModes.ShowAll : FacePanelViewModes.ShowNone
                              };
       var handler = SettingsSaved;
       if (handler != null)
