@@ -2,7 +2,7 @@ using Gardalor.Analysis.TrackerNS;
 using CommonTools.Algorithms.Tracking;
 using GUISDK;
 using GUISDK.Controls;
-using Localization.Strings.Plugins;
+using static Localization.Strings.Plugins;
 using System;
 using System.Linq;
 using System.Collections.ObjectModel;

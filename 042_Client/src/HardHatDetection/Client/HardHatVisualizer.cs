@@ -35,10 +35,7 @@ namespace HardHatDetection.Client
         private readonly WarningViewModel _componentsViewModel;
         private MenuAction _showWarningAction;
 
-        public override DrawingVisual GetDrawingVisual()
-        {
-            return _drawingVisual;
-        }
+        public override DrawingVisual RenderVisual => _drawingVisual;
 
         public HardHatVisualizer(Guid channelId) : base(channelId)
         {
@@ -96,13 +93,13 @@ namespace HardHatDetection.Client
                 _componentsViewModel.UpdateWarnings((StatusEvent)channelEvent);
         }
 
-        public override void ClearDrawing()
+        public override void Clear()
         {
             // Opening and closing an empty render clears everything drawn before.
             _drawingVisual.RenderOpen().Close();
         }
 
-        public override void ReleaseResources()
+        public override void Release()
         {
             ControlsContrainer.SizeChanged -= ControlsContrainer_SizeChanged;
             base.Release();
