@@ -11,6 +11,8 @@ using GUISDK;
 using HardHatDetection.Common;
 using CommonTools.Algorithms.Tracking;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
+using AlertEdit = AlertZoneDetails;
 
 using Strings = Localization.Strings;
 using System.Collections.ObjectModel;
@@ -164,12 +166,12 @@ class AlertSettingsViewModel : BaseViewModel
 
     void AddLineAlert(object notUsed)
     {
-        NewAlert(AlertZoneType.Line);
+        NewAlert(AlertZoneType.LineIntersection);
     }
 
     void AddZoneAlert(object notUsed)
     {
-        NewAlert(AlertZoneType.Area);
+        NewAlert(AlertZoneType.MovingInZone);
     }
 
     void DeleteAlert(object notUsed)

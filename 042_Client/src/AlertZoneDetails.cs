@@ -6,6 +6,7 @@ using CommonTools.Algorithms.Tracking;
 using GUISDK.Helpers;
 using HardHatDetection.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// View model for one alert zone or line, with validation of its shape, detection options and
@@ -40,7 +41,7 @@ class AlertZoneDetails : BaseViewModel
     /// </summary>
     public AlertZoneDetails()
     {
-        var zone = new AlertZone(AlertZoneType.Zone);
+        var zone = new AlertZone(AlertZoneType.MovingInZone);
         _zoneId = zone.ZoneId;
         AlertType = zone.Type;
         Name = zone.Name;
@@ -193,7 +194,7 @@ class AlertZoneDetails : BaseViewModel
     private void ValidatePoints()
     {
         // Only closed zones need a polygon check; lines always pass.
-        if (AlertType != AlertZoneType.Zone)
+        if (AlertType != AlertZoneType.MovingInZone)
         {
             MarkPropertyValid(() => Points);
             return;
@@ -237,7 +238,7 @@ class AlertZoneDetails : BaseViewModel
                 }
                 // Pairs sharing a vertex are passed too, so the result depends on how
                 // GeometryHelper treats touching ends.
-                if (GeometryHelper.DoSegmentsIntersect(p1, p2, p3, p4))
+                if (GeometryHelpers2.SegmentsIntersect(p1, p2, p3, p4))
                 {
                     MarkPropertyInvalid(() => Points, Localization.Strings.Plugins.HardHatDetection.InvalidZoneBoundariesHint);
                     return;

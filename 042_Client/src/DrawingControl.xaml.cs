@@ -78,13 +78,13 @@ partial class AlertZoneEditor
             _currentDrawingObject.ShapeChanged -= OnDrawingShapeChanged;
             _currentDrawingObject.Unload();
         }
-        if (AlertZoneType == AlertZoneType.Zone)
+        if (AlertZoneType == AlertZoneType.MovingInZone)
         {
             _currentDrawingObject = new DrawingPolyline(_drawingCanvas, false);
         }
         else
         {
-            _currentDrawingObject = new DrawingLine(_drawingCanvas, AlertZoneDirection.Left, Gardalor.Analysis.TrackerNS.PeopleCountingVariant.Virtual, false, false);
+            _currentDrawingObject = new DrawingLine(_drawingCanvas, AlertZoneDirection.DirectionOne, Gardalor.Analysis.TrackerNS.PeopleCountingVariant.Default, false, false);
         }
         _currentDrawingObject.Points = points;
         _currentDrawingObject.ShapeChanged += OnDrawingShapeChanged;

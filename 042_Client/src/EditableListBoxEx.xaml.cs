@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using GUISDK;
+using EditableTextBlock = FaceVACSPlugin.GUI.EditableTextBlock;
 
 public partial class EditableListBox : ListBox
 {

@@ -7,6 +7,7 @@ using CommonTools.Algorithms.Tracking;
 using GUISDK.Helpers;
 using HardHatDetection.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 [PluginHasSettings]
 [PluginGUILocalizedName("Plugins.HardHatDetection.DetectorTitle")]
@@ -52,7 +53,7 @@ sealed class HardHatVideoAnalystClient : IVideoAnalystClient
 
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        return SettingsCloner.DeepCopy(channelSpecificSettings);
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public bool NeedFrameDecodingService()
@@ -73,7 +74,7 @@ sealed class HardHatVideoAnalystClient : IVideoAnalystClient
         {
             // Each name is formatted with a zone or line template so the two kinds can be told
             // apart in lists.
-            var zoneClient = info.AlertZone.Type == AlertZoneType.Zone
+            var zoneClient = info.AlertZone.Type == AlertZoneType.MovingInZone
                 ? String.Format(Strings.Plugins.HardHatDetection.ZoneTemplateName, info.AlertZone.Name)
                 : String.Format(Strings.Plugins.HardHatDetection.LineTemplateName, info.AlertZone.Name);
             var zone = new VideoAnalystZone(info.AlertZone.ZoneId, zoneClient);

@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using MinMaxSizeEditor = GUISDK.Controls.MinMaxSizeEditor;
 using ZoneEditorBrush = GUISDK.ZoneEditorBrush;
+using NPTMAlertZone = AlertZoneDetails;
 
 partial class SafetyGearSettingsWindow
 {
@@ -26,11 +27,11 @@ partial class SafetyGearSettingsWindow
         if (addedItemsCount > 0)
         {
             var zone = e.AddedItems[0] as NPTMAlertZone;
-            if (zone != null && zone.AlertType == AlertZoneType.Line)
+            if (zone != null && zone.AlertType == AlertZoneType.LineIntersection)
             {
                 // Only OneToTwo maps to InToOut; TwoToOne and Both are both shown as OutToIn,
                 // which matches what Button_ChangeDirection draws.
-                var variant = zone.Direction == AlertZoneDirection.OneToTwo ? PeopleCountingVariant.InToOut : PeopleCountingVariant.OutToIn;
+                var variant = zone.Direction == AlertZoneDirection.DirectionOne ? PeopleCountingVariant.OnlyOut : PeopleCountingVariant.OnlyIn;
                 Viewer.SetLineDirection(zone.Direction, variant);
             }
         }
@@ -106,7 +107,7 @@ partial class SafetyGearSettingsWindow
                 return;
             }
 
-            ObservableCollection<ZoneBase> zones = zoneEditor.ZoneList;
+            var zones = zoneEditor.ZoneList;
             // An empty zone list on an accepted dialog keeps the previous detection zone rather
             // than clearing it.
             if (zones == null || !zones.Any())
@@ -132,18 +133,18 @@ partial class SafetyGearSettingsWindow
         // Both, OneToTwo and back to TwoToOne. Any other direction value is left as is.
         switch (settings.SelectedAlert.Direction)
         {
-            case AlertZoneDirection.TwoToOne:
+            case AlertZoneDirection.DirectionSecond:
                 settings.SelectedAlert.Direction = AlertZoneDirection.Both;
                 // Both is drawn with the OutToIn variant, like TwoToOne.
-                Viewer.SetLineDirection(AlertZoneDirection.Both, PeopleCountingVariant.OutToIn);
+                Viewer.SetLineDirection(AlertZoneDirection.Both, PeopleCountingVariant.OnlyIn);
                 break;
             case AlertZoneDirection.Both:
-                settings.SelectedAlert.Direction = AlertZoneDirection.OneToTwo;
-                Viewer.SetLineDirection(AlertZoneDirection.OneToTwo, PeopleCountingVariant.InToOut);
+                settings.SelectedAlert.Direction = AlertZoneDirection.DirectionOne;
+                Viewer.SetLineDirection(AlertZoneDirection.DirectionOne, PeopleCountingVariant.OnlyOut);
                 break;
-            case AlertZoneDirection.OneToTwo:
-                settings.SelectedAlert.Direction = AlertZoneDirection.TwoToOne;
-                Viewer.SetLineDirection(AlertZoneDirection.TwoToOne, PeopleCountingVariant.OutToIn);
+            case AlertZoneDirection.DirectionOne:
+                settings.SelectedAlert.Direction = AlertZoneDirection.DirectionSecond;
+                Viewer.SetLineDirection(AlertZoneDirection.DirectionSecond, PeopleCountingVariant.OnlyIn);
                 break;
         }
     }

@@ -3,12 +3,14 @@ using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using CommonTools.Algorithms.Tracking;
 using GUISDK;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 using GUISDK.Plugins.Tracking;
 using GUISDK.Themes;
 using HardHatDetection.Common;
 using HardHatDetection.Common.Events;
 using HardHatDetection.Common.TrajectoryStates;
 using Localization;
+using Strings = Localization.Strings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -163,7 +165,7 @@ namespace HardHatDetection.Client
                 arrowLine2P2 = default(Point), arrowLine3P1 = default(Point), arrowLine3P2 = default(Point);
             // Both arrows are drawn unless the direction is restricted. FirstSecond leaves out the
             // reversed arrow and SecondFirst leaves out the forward one.
-            if (line.Direction != AlertZoneDirection.FirstSecond)
+            if (line.Direction != AlertZoneDirection.DirectionOne)
             {
                 DrawArrowHelper.GetArrowCrd(false, p1.X, p1.Y, p2.X, p2.Y, ref arrowLine1P1, ref arrowLine1P2,
                     ref arrowLine2P1, ref arrowLine2P2, ref arrowLine3P1, ref arrowLine3P2);
@@ -172,7 +174,7 @@ namespace HardHatDetection.Client
                 context.DrawLine(pen, arrowLine3P1, arrowLine3P2);
             }
 
-            if (line.Direction != AlertZoneDirection.SecondFirst)
+            if (line.Direction != AlertZoneDirection.DirectionSecond)
             {
                 DrawArrowHelper.GetArrowCrd(true, p1.X, p1.Y, p2.X, p2.Y, ref arrowLine1P1, ref arrowLine1P2,
                     ref arrowLine2P1, ref arrowLine2P2, ref arrowLine3P1, ref arrowLine3P2);
@@ -245,11 +247,11 @@ namespace HardHatDetection.Client
                 var alarmStrings = new List<string>();
                 // The Detected values here mean that the item is missing. The archive path maps
                 // NoHardhat to SafetyHelmetDetected in the same way.
-                if (((SafetyGearTrajectoryState)trajectoryState).HeadDetectionResult == HeadDetectionResultType.SafetyHelmetDetected)
+                if (((SafetyGearTrajectoryState)trajectoryState).HeadDetectionResult == HeadDetectionResultType.HumanWithoutHardHat)
                     alarmStrings.Add(Strings.Plugins.HardHatDetection.NoHardhat);
-                if (((SafetyGearTrajectoryState)trajectoryState).SafetyVestResult == SafetyVestResultType.VestDetected)
+                if (((SafetyGearTrajectoryState)trajectoryState).SafetyVestResult == SafetyVestResultType.WithoutVest)
                     alarmStrings.Add(Strings.Plugins.HardHatDetection.NoSafetyVest);
-                if (((SafetyGearTrajectoryState)trajectoryState).ClothesColorResult == ClothesColorResultType.HighContrastWorkwearDetected)
+                if (((SafetyGearTrajectoryState)trajectoryState).ClothesColorResult == ClothesColorResultType.NoMatchColor)
                     alarmStrings.Add(Strings.Plugins.HardHatDetection.WorkwearMissing);
                 // A track still counts as alarming while its alarm frame count is above zero, even
                 // after Alarm is cleared.
@@ -373,9 +375,9 @@ namespace HardHatDetection.Client
             {
                 // Only one kind of violation is set for each alert event. The others are
                 // NothingFound, so exactly one label matches.
-                var headDetectionResult = baseAlarmEvent.ViolationType == HardHatDetectionViolationEventDetectionClass.NoHardhat ? HeadDetectionResultType.SafetyHelmetDetected : HeadDetectionResultType.NothingFound;
-                var safetyVestResult = baseAlarmEvent.ViolationType == HardHatDetectionViolationEventDetectionClass.NoSafetyVest ? SafetyVestResultType.VestDetected : SafetyVestResultType.NothingFound;
-                var clothesColorResult = baseAlarmEvent.ViolationType == HardHatDetectionViolationEventDetectionClass.NoWorkwear ? ClothesColorResultType.HighContrastWorkwearDetected : ClothesColorResultType.NothingFound;
+                var headDetectionResult = baseAlarmEvent.ViolationType == (int)ViolationType.NoHardHat ? HeadDetectionResultType.HumanWithoutHardHat : HeadDetectionResultType.Undefined;
+                var safetyVestResult = baseAlarmEvent.ViolationType == (int)ViolationType.NoSafetyVest ? SafetyVestResultType.WithoutVest : SafetyVestResultType.Undefined;
+                var clothesColorResult = baseAlarmEvent.ViolationType == (int)ViolationType.UniformColorMismatch ? ClothesColorResultType.NoMatchColor : ClothesColorResultType.Undefined;
 
                 alarmState = new SafetyGearTrajectoryState(headDetectionResult, safetyVestResult, clothesColorResult, baseAlarmEvent.Rect, true, 1, true, false, false, 0, 0, 0);
                 // First throws if no zone matches the event's AlertZoneId.

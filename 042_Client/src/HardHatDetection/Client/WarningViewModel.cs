@@ -1,6 +1,7 @@
 using HardHatDetection.Client;
 using HardHatDetection.Common.Events;
 using Localization;
+using Strings = Localization.Strings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
