@@ -11,6 +11,8 @@ using FaceRecognition.Common;
 using FaceRecognition.Settings;
 using Localization;
 using GUISDK;
+using GUISDK.Validators;
+using Strings = Localization.Strings;
 using FaceVACSPlugin.GUI;
 
 namespace FaceRecognition.Client.ScheduledReports
@@ -76,6 +78,10 @@ namespace FaceRecognition.Client.ScheduledReports
 		/// Always true; a failed group load is shown only through the validator.
 		/// </summary>
 		public bool AreSettingsValid => true;
+
+		bool IReportSettingsController.IsReady => AreSettingsValid;
+
+		event Action IReportSettingsController.DataChanged { add { SettingsChanged += value; } remove { SettingsChanged -= value; } }
 
 		/// <summary>
 		/// Builds new settings from the currently ticked groups and the recognized-faces flag.

@@ -8,7 +8,10 @@ namespace GUISDK.Validators
         Invalid,
         // people counting part: the report settings' validator names these
         Success = Valid,
-        InProgress = Invalid
+        InProgress = Invalid,
+        // face recognition part: the scheduled report's groups validator names these
+        Successful = Valid,
+        Error = Invalid
     }
 
     /// <summary>The outcome of checking one value a user entered.</summary>
