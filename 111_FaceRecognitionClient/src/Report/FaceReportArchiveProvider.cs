@@ -328,7 +328,7 @@ namespace FaceRecognition.Client.Report
             var selectedChannels = SelectedItemsStrict<Guid>.CreateStrictSelective(channels);
 
             _reportContext?.ThrowIfCancellationRequested();
-            var foundArchiveEvents = await archiveEventsReader.FindEventAsync(new SpecialEventsSearchParams(selectedChannels, EventId,
+            var foundArchiveEvents = await archiveEventsReader.FindSpecialEventsAsync(new SpecialEventsSearchParams(selectedChannels, EventId,
                 SelectedItems<EventCategories>.CreateAll(), fromTime, toTime, !sortByDesc, 0, count,
                 null, _queryOptions, true, null));
 
