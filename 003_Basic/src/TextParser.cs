@@ -17,4 +17,10 @@ public static class TextParser
     {
         return ExtractBetweenChars(text, key, startChars, endChars);
     }
+
+    /// <summary>The same extraction under the name the SDP and RTSP readers use (ConfigParser.ExtractValue).</summary>
+    public static string ExtractValue(string text, string key, char[] startChars, char[] endChars)
+    {
+        return ExtractBetweenChars(text, key, startChars, endChars);
+    }
 }

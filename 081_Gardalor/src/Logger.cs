@@ -66,5 +66,16 @@ static class Logger
     {
         ExceptionLogger.Value.LogDebug(string.Format("DebugException: {0}\r\n{1}", text, ex));
     }
+    // The names the 006 drivers call the same entries by: Info/Debug = WriteInfo/WriteDebug, Warn = Warning,
+    // Error (with or without the exception) = LogError/WriteExceptionInfo, LogException = WriteExceptionInfo,
+    // LogError2 with a tag (a GUID marking the place in the code) = WriteExceptionInfo of the text and tag.
+    public static void Info(String text) { WriteInfo(text); }
+    public static void Debug(String text) { WriteDebug(text); }
+    public static void LogDebug(String text) { WriteDebug(text); }
+    public static void Warn(String text) { Warning(text); }
+    public static void Error(String text) { LogError(text); }
+    public static void Error(Exception ex, String text) { WriteExceptionInfo(ex, text); }
+    public static void LogException(Exception ex, String text) { WriteExceptionInfo(ex, text); }
+    public static void LogError2(Exception ex, String text, String tag) { WriteExceptionInfo(ex, String.Format("{0} {1}", text, tag)); }
     #endregion
 }

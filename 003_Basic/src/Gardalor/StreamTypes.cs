@@ -10,6 +10,8 @@ namespace Gardalor
         Main = 1,
         MainStream = Main,
         Primary = Main,
+        // The base stream (the camera's stream 0), as 006's CameraConfigurator names the main one.
+        Base = Main,
         Extra = 2,
         AltStream = Extra,
         Extra2 = 3,

@@ -12,7 +12,7 @@ using System.ComponentModel;
 namespace Basic.Device.Analysts.AudioDetection
 {
   /// <summary>
-  /// Sequential codes 1–5, not bit flags. Unlike the other members, None (0) has no Description.
+  /// Sequential codes 1–6, not bit flags. Unlike the other members, None (0) has no Description.
   /// </summary>
   public enum AudioDetectionType
   {
@@ -26,6 +26,9 @@ namespace Basic.Device.Analysts.AudioDetection
     [Description("Plugins.Cameras.Analysts.AudioDetectionType.Explosion")]
     Explosion = 4,
     [Description("Plugins.Cameras.Analysts.AudioDetectionType.GlassBreak")]
-    GlassBreak = 5
+    GlassBreak = 5,
+    // The camera's general audio flag (006 AudioDetector).
+    [Description("Plugins.Cameras.Analysts.AudioDetectionType.ToneDetection")]
+    ToneDetection = 6
   }
 }

@@ -12,7 +12,7 @@ using System.ComponentModel;
 namespace Basic.Device.Analysts.Tampering
 {
   /// <summary>
-  /// Sequential codes 1–7, not bit flags, so each value names exactly one kind of tampering.
+  /// Sequential codes 1–8, not bit flags, so each value names exactly one kind of tampering.
   /// </summary>
   public enum TamperingType
   {
@@ -30,6 +30,9 @@ namespace Basic.Device.Analysts.Tampering
     [Description("Plugins.Cameras.Analysts.TamperingType.SignalLoss")]
     SignalLoss = 6,
     [Description("Plugins.Cameras.Analysts.TamperingType.ColorAbnormal")]
-    ColorAbnormal = 7
+    ColorAbnormal = 7,
+    // A moved camera's view; the camera's loss of focus is reported so (006 DefocusDetector).
+    [Description("Plugins.Cameras.Analysts.TamperingType.ViewpointChange")]
+    ViewpointChange = 8
   }
 }
