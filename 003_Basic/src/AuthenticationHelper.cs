@@ -54,6 +54,11 @@ public static class AuthenticationHelper
         }
     }
 
+    /// <summary>The names the 006 drivers call these by (BasicAuthEncoder.EncodeBasic/EncodeDigest, the same arguments).</summary>
+    public static string EncodeBasic(string userName, string password) { return ComputeBasicAuthToken(userName, password); }
+
+    public static string EncodeDigest(string userName, string password, string realm, string nonce, string method, string uri, string opaque = "") { return BuildDigestAuthorization(userName, password, realm, nonce, method, uri, opaque); }
+
     /// <summary>
     /// Digest response without qop: MD5(MD5(user:realm:password) : nonce : MD5(method:uri)), every
     /// hash as lowercase hex.

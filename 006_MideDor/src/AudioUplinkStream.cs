@@ -36,7 +36,7 @@ internal class AudioUplinkStream : CameraStreamBase
 
     protected override void PushSoundFrame(RawSoundFrame frame)
     {
-        _audioBuffer.Enqueue(frame);
+        _audioBuffer.AddSoundFrame(frame);
     }
 
     #endregion
@@ -86,7 +86,7 @@ internal class AudioUplinkStream : CameraStreamBase
     {
         while (!cancellationToken.IsCancellationRequested)
         {
-            var request = _audioBuffer.Dequeue();
+            var request = _audioBuffer.NextChunk();
             
             if (request != null)
             {

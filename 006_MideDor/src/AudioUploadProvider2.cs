@@ -30,7 +30,7 @@ internal class AudioUploadProvider2 : CameraStreamBase
 
 	protected override void PushSoundFrame(RawSoundFrame b)
 	{
-		audioBuffer.Add(b);
+		audioBuffer.AddSoundFrame(b);
 	}
 
 	protected override bool OpenStream(CancellationToken b)
@@ -65,7 +65,7 @@ internal class AudioUploadProvider2 : CameraStreamBase
 		// cancellation again.
 		while(!b.IsCancellationRequested)
 		{
-			byte[] r = audioBuffer.Take();
+			byte[] r = audioBuffer.NextChunk();
 			if (r != null)
 			{
 				stream.Write(r, 0, r.Length);

@@ -38,7 +38,7 @@
                 {
                     request += (_subParams.StreamType == Gardalor.StreamTypes.Primary ? 1 : 2).ToString();
                 }
-                string response = CameraHttpClient2.ExecuteGetRequest(commandExecutor, _conParams, request);
+                string response = HttpRequestExecutor.ExecuteGetRequest(commandExecutor, _conParams, request);
                 port = ParseRtspPort(response);
             }
             catch (System.Exception ex)
@@ -83,7 +83,7 @@
         private System.Version GetFirmwareVersion()
         {
             string request = "/ini.htm?softwareversion";
-            string response = CameraHttpClient2.ExecuteGetRequest(commandExecutor, _conParams, request);
+            string response = HttpRequestExecutor.ExecuteGetRequest(commandExecutor, _conParams, request);
             string versionText = firmwareVersionRegex.Match(response).Groups["version"].Value;
             System.Version version = new System.Version(versionText);
             return version;

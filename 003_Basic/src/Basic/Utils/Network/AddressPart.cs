@@ -9,5 +9,10 @@ namespace Basic.Utils.Network
         Port,
         MediaPath,
         KeyOption,
+        // The names the 006 drivers give the same parts (NetworkAddressHelper.GetAddressPart = AddressParser's).
+        Host = IpAddress, IP = IpAddress, Ip = IpAddress, Address = IpAddress, HostName = IpAddress, Hostname = IpAddress,
+        IPAddress = IpAddress, IpOnly = IpAddress, HostOrIP = IpAddress, IpOrHost = IpAddress, PureIpAddress = IpAddress,
+        PORT = Port, port = Port, PortOnly = Port, TCPPort = Port, PortNumber = Port,
+        Path = MediaPath, PATH = MediaPath,
     }
 }
