@@ -60,6 +60,12 @@ public class RequestSettings
         IsIpv6Enabled = isIpv6Enabled;
     }
 
+    /// <summary>AuthenticationType under the name the 006 drivers set it by (CgiRequest2.SetAuthenticationType).</summary>
+    public void SetAuthenticationType(WebRequestAuthenticationType authenticationType)
+    {
+        AuthenticationType = authenticationType;
+    }
+
     public RequestSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, string queryPath)
     {
         Address = string.Format("http://{0}{1}{2}", connectionParameters.Address, queryPath.StartsWith("/")?string.Empty:"/", queryPath);
@@ -155,6 +161,12 @@ public static class WebRequestFactory
                     else return new IPEndPoint(IPAddress.Any, 0);
                 };
 	}
+
+    /// <summary>The GET request under the name the 006 drivers create it by (WebRequestFactory.CreateWebRequest).</summary>
+    public static WebRequest CreateWebRequest(RequestSettings settings)
+    {
+        return CreateGetRequest(settings);
+    }
 
     public static WebRequest CreateGetRequest(RequestSettings settings)
     {

@@ -10,7 +10,7 @@ public class AxisFirmwareVersionProvider : CapabilitiesProviderBase
     {
     }
 
-    public override IAsyncResult BeginGetDeviceCapabilities(AsyncCallback callback, object asyncState)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object asyncState)
     {
         // The request times out after 15000 ms. The address is used as given inside the URL.
         var httpWebRequest = HttpHelper.CreateHttpWebRequest(string.Format("http://{0}/axis-cgi/admin/param.cgi?action=list&group=Properties.Firmware.Version", ConnectionParameters.Address), 15000, ConnectionParameters.IsIpv6Enabled);
@@ -26,7 +26,7 @@ public class AxisFirmwareVersionProvider : CapabilitiesProviderBase
         return asyncResult;
     }
 
-    public override DeviceCapabilities EndGetDeviceCapabilities(IAsyncResult asyncResult)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
     {
         string deviceInfoString = AsyncRequestHelper.EndGetDeviceCapabilities(asyncResult);
         // Takes everything after the first '=' in the response, e.g. the part after

@@ -29,7 +29,7 @@ public class DeviceCapabilitiesProvider : CapabilitiesProviderBase
     /// Asynchronously requests device capabilities.
     /// See <see cref="EndGetDeviceCapabilities"/> to get results.
     /// </summary>
-    public override IAsyncResult BeginGetDeviceCapabilities(AsyncCallback callback, object asyncState)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object asyncState)
     {
         // Delegate BeginInvoke runs GetStreamIds on a thread-pool thread.
         return _getStreamIdsFunc.BeginInvoke(ConnectionParameters, callback, asyncState);
@@ -39,7 +39,7 @@ public class DeviceCapabilitiesProvider : CapabilitiesProviderBase
     /// Blocking wait for device capabilities available.
     /// Must be invoked only once for each call to BeginGetDeviceCapabilities.
     /// </summary>
-    public override DeviceCapabilities EndGetDeviceCapabilities(IAsyncResult asyncResult)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
     {
         // EndInvoke blocks until the call finishes and rethrows any exception it raised.
         List<string> streams = _getStreamIdsFunc.EndInvoke(asyncResult);

@@ -28,7 +28,7 @@ public class DeviceInfoProvider : CapabilitiesProviderBase
 	/// <summary>
 	/// Запрашивает способности устройства
 	/// </summary>
-	public override IAsyncResult BeginGetDeviceInfo(AsyncCallback callback, object asyncState)
+	public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object asyncState)
 	{
 		var path = new CgiRequest2(ConnectionParameters, "/common/info.cgi");
 		WebRequest request = WebRequestFactory.CreateWebRequest(path);
@@ -39,7 +39,7 @@ public class DeviceInfoProvider : CapabilitiesProviderBase
 	/// <summary>
 	/// Завершает запрос на получение способностей устройства
 	/// </summary>
-	public override DeviceCapabilities EndGetDeviceInfo(IAsyncResult result)
+	public override DeviceCapabilities EndGetCapabilities(IAsyncResult result)
 	{
 		string response = result.ReadResponseAsUtf8String();
 		// The HTML wrapper is removed first so that "$" anchors on the key=value lines rather than

@@ -38,9 +38,9 @@ public class FirmwareVersionReader : CapabilitiesProviderBase
     #region Public impls
 
     /// <summary>
-    /// <see cref="CapabilitiesProviderBase.BeginReadVersion"/>
+    /// <see cref="CapabilitiesProviderBase.BeginGetCapabilities"/>
     /// </summary>
-    public override System.IAsyncResult BeginReadVersion(System.AsyncCallback cb, object stateObj)
+    public override System.IAsyncResult BeginGetCapabilities(System.AsyncCallback cb, object stateObj)
     {
         // The Properties.Firmware group holds both the Firmware.Version and the Firmware.BuildDate
         // lines.
@@ -54,9 +54,9 @@ public class FirmwareVersionReader : CapabilitiesProviderBase
     }
 
     /// <summary>
-    /// <see cref="CapabilitiesProviderBase.EndReadVersion"/>
+    /// <see cref="CapabilitiesProviderBase.EndGetCapabilities"/>
     /// </summary>
-    public override DeviceCapabilities EndReadVersion(System.IAsyncResult asyncResult)
+    public override DeviceCapabilities EndGetCapabilities(System.IAsyncResult asyncResult)
     {
         string firmResp = AsyncRequestHelper.EndReadString(asyncResult);
         // The response is decoded before matching, so the regexes run on plain text.
