@@ -46,8 +46,9 @@ internal static class StreamTypeConverter
             case ChannelStreamTypes.MjpegSecondary:
                 return StreamTypes.Mjpeg;
             case ChannelStreamTypes.ExtraStream: return StreamTypes.Extra;
-            // The camera's detector and inputs, which the server's channel starts on their own, come with its main stream.
-            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: return StreamTypes.Main;
+            // The camera's detector and inputs, which the server's channel starts on their own, and the sound sent to the
+            // camera (started on the first sound sent), come with its main stream.
+            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: case ChannelStreamTypes.AudioDirect: return StreamTypes.Main;
             default:
                 return StreamTypes.Undefined;
         }
