@@ -5,17 +5,17 @@ internal class AvStreamProvider : BaseAvStreamProvider
 {
 	public AvStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
-	protected override string GetStreamPath()
+	protected override string GetMediaPath()
 	{
 		// Main stream uses av0_0; every other sub-stream uses av0_1.
-		if (SubParams.StreamType == StreamTypes.Main)
+		if (SubParams.StreamType == Gardalor.StreamTypes.Main)
 		{
 			return "/av0_0";
 		}
 		return "/av0_1";
 	}
 
-	protected override int GetDefaultPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}

@@ -14,7 +14,7 @@ internal class CameraSubStream : BaseAvStreamProvider {
             configurator = new CameraConfigurator(conParams);
     }
 
-    protected override int GetRtspPort() {
+    protected override int GetTcpPort() {
         return configurator.GetRtspPort();
     }
 
