@@ -63,7 +63,7 @@ internal class HttpStreamProvider4 : RtspFrameProvider
     {
     }
 
-    protected override int GetHttpPort()
+    protected int GetHttpPort()
     {
         // The root page is read on every call, with a 15-second timeout.
         return PortResolver.ProbeHttpPort(credentials, string.Format("http://{0}/", conParams.Address));
@@ -80,9 +80,9 @@ internal class HttpStreamProvider4 : RtspFrameProvider
         string streamName = null;
 
         // Stream types other than primary and secondary return a null path.
-        if (subParams.StreamType == StreamTypes.primaryStream)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             streamName = "/main";
-        else if (subParams.StreamType == StreamTypes.secundaryStream)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
             streamName = "/sub";
 
         return streamName;
