@@ -4,8 +4,6 @@ using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
-using Basic.Device.Net;
-using Basic.FramesReading.MJPEG;
 using MideDor.DevCon.Toshiba.Basic.Parser;
 using Basic.Utils.Network;
 using System.Net;
@@ -23,7 +21,7 @@ public abstract class MjpegStreamBase : HttpFrameSourceBase
     /// Splits the HTTP body into JPEGs using the SOI and EOI markers. A null frame means the stream
     /// has ended and is raised as an error so the caller can reconnect.
     /// </summary>
-    protected override void ReadFrames(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         byte[] SOI = { 0xFF, 0xD8 };
         byte[] EOI = { 0xFF, 0xD9 };
@@ -55,7 +53,7 @@ public abstract class MjpegStreamBase : HttpFrameSourceBase
             FrameProviderBase3.PublishRawFrame(new_MJpeg_Frame);
 
             new_MJpeg_Frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(buf);
-            OnFrameReceived(new_MJpeg_Frame);
+            PushFrame(new_MJpeg_Frame);
         }
     }
 }
@@ -104,7 +102,7 @@ public class MjpegStream5 : MjpegStreamBase
         : base(conParams, subParams)
     {
         //из параметров выделяем ip адрес
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 
         //выделяем порт из строки
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
@@ -112,18 +110,19 @@ public class MjpegStream5 : MjpegStreamBase
         //составляем строку запроса, который мы будем посылать камере
         Path2 = "/GetData.cgi";
         ContentBase = string.Format("http://{0}:{1}{2}{3}", host, port, Path2, CalcParamStr(subParams));
+        credentials = new NetworkCredential(GetLoginName(), GetLoginPassword());
     }
 
     /// <summary>
     /// Returning null here and in GetLoginPassword means the base class gets no credentials for the
     /// stream request.
     /// </summary>
-    protected override string GetLoginName()
+    protected string GetLoginName()
     {
         return null;
     }
 
-    protected override string GetLoginPassword()
+    protected string GetLoginPassword()
     {
         return null;
     }
@@ -133,7 +132,7 @@ public class MjpegStream5 : MjpegStreamBase
         NetworkCredential conn = new NetworkCredential(conParams.Login, conParams.Password);
 
         //из параметров выделяем ip адрес
-        string IP = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        string IP = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 
         //выделяем порт из строки
         int PortCamera = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));

@@ -84,7 +84,7 @@ public class ToshibaPlugin : IPlugin
         devType.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         devType.DevTypeModelName = ModelNamesByGuid[devType.DeviceTypeGuid];
         devType.DevTypeBrandName = BrandName;
-        devType.Capabilities = DevType_Capabilities.ISupportEnableChannelAudio;
+        devType.Capabilities = DevType_Capabilities.Audio;
 
         // Only the first sub-stream's format decides whether the extra stream uses the MJPEG
         // provider.
@@ -93,7 +93,7 @@ public class ToshibaPlugin : IPlugin
                 CameraService dev = new CameraService(conParam, subParams);
                 if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    dev.StreamProviderTypes[ChannelStreamTypes.ExtraStream1] = typeof(MjpegStream5);
+                    dev.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegStream5);
                 }
                 return dev;
             };
@@ -114,8 +114,8 @@ public class ToshibaPlugin : IPlugin
             MediaStream_RegInfo msri = new MediaStream_RegInfo();
             msri.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
             msri.StreamFormat = VideoStreamFormats.MJPEG;
-            msri.ConnectionType = NetworkConnectionTypes.HttpBased;
-            msri.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream1;
+            msri.ConnectionType = NetworkConnectionTypes.Http;
+            msri.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
 
             // Both parameter arrays are created with two empty slots.
             msri.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
