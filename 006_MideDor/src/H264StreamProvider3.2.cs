@@ -32,7 +32,7 @@ internal class H264StreamProvider3 : RtspFrameProvider
         {
             auxiliaryText = $"/h264";
         }
-        else if (base.subParams.StreamType == StreamTypes.AdditionalStream)
+        else if (base.subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
             auxiliaryText = $"/h264";
         }

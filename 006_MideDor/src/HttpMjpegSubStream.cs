@@ -15,17 +15,18 @@ public class HttpMjpegSubStream : MjpegSubStreamBase3
     port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
     Path2 = "/stream.jpg";
     ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
+    credentials = new NetworkCredential(GetUserName(), GetPassword());
   }
 
   /// <summary>
   /// No credentials are supplied for this stream; login and password go unused here.
   /// </summary>
-  protected override string GetUserName()
+  protected string GetUserName()
   {
     return null;
   }
 
-  protected override string GetPassword()
+  protected string GetPassword()
   {
     return null;
   }

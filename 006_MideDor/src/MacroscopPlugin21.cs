@@ -86,9 +86,9 @@ public class MacroscopPlugin21 : IPlugin
 			var cameraService = new CameraService(conParam, subParams);
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
-				cameraService.StreamTypes[ChannelStreamTypes.ONVideo] = typeof(HttpMjpegSubStream);
-			else if(subParams[0].StreamFormat == VideoStreamFormats.VideoH264Mono)
-				cameraService.StreamTypes[ChannelStreamTypes.ONVideo] = typeof(RtspSubStream);
+				cameraService.StreamTypes[ChannelStreamTypes.Primary] = typeof(HttpMjpegSubStream);
+			else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
+				cameraService.StreamTypes[ChannelStreamTypes.Primary] = typeof(YCamRtspSubStream);
 
 			return cameraService;
 		};
@@ -98,8 +98,8 @@ public class MacroscopPlugin21 : IPlugin
 		{
 			if(subParams.StreamFormat == VideoStreamFormats.Jpeg)
 				HttpMjpegSubStream.SetCameraSettings(conParams, subParams);
-			else if (subParams.StreamFormat == VideoStreamFormats.VideoH264Mono)
-				RtspSubStream.SetCameraSettings(conParams, subParams);
+			else if (subParams.StreamFormat == VideoStreamFormats.H264)
+				YCamRtspSubStream.SetCameraSettings(conParams, subParams);
 
 			return true;
 		};
@@ -116,7 +116,7 @@ public class MacroscopPlugin21 : IPlugin
 
 		mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Http;
 
-		mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ONVideo;
+		mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		// Arrays of two default DeviceParameters values; no specific parameters are filled in.
 		mjpegStreamInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
@@ -129,11 +129,11 @@ public class MacroscopPlugin21 : IPlugin
 
 		h264StreamInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 
-		h264StreamInfo.StreamFormat = VideoStreamFormats.VideoH264Mono;
+		h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
 
 		h264StreamInfo.ConnectionType = NetworkConnectionTypes.RTSP;
 
-		h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ONVideo;
+		h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		h264StreamInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		h264StreamInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 

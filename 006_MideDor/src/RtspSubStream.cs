@@ -5,24 +5,25 @@ using System.Net;
 /// <summary>
 /// H.264 video over RTSP from "/live_mpeg4.sdp", on port 554 unless the address gives one.
 /// </summary>
-public class RtspSubStream : RtspFrameProvider7
+public class YCamRtspSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
-  public RtspSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+  public YCamRtspSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
   {
-    host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+    ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
     port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "554"));
-    Path2 = "/live_mpeg4.sdp";
+    auxiliaryText = "/live_mpeg4.sdp";
+    credentials = new NetworkCredential(GetUserName(), GetPassword());
   }
 
   /// <summary>
   /// No credentials are supplied for the RTSP session.
   /// </summary>
-  protected override string GetUserName()
+  protected string GetUserName()
   {
     return null;
   }
 
-  protected override string GetPassword()
+  protected string GetPassword()
   {
     return null;
   }

@@ -84,7 +84,7 @@ namespace Backend.Tests
 
         // A camera's MJPEG page on loopback: after the request it sends a JPEG picture as a part of a multipart answer every
         // 50 ms until the driver hangs up.
-        private static TcpListener MjpegCamera(byte[] jpeg, List<string> requests)
+        internal static TcpListener MjpegCamera(byte[] jpeg, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -236,6 +236,9 @@ namespace Gardalor.IpDevices.Registration
         WebInterfaceSupported = 1L << 54,
         WebCredentialsSupported = 1L << 55,
         SoundOutputSupported = OutputSound,
+        /// <summary>The device's reboot and power-off functions are offered even where not found (006 MacroscopPlugin21,
+        /// Y-Cam; nothing reads it: a free bit).</summary>
+        ForceEnablingOfRebootPowerOffDeviceFunctions = 1L << 20,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
