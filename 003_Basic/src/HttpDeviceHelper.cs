@@ -939,6 +939,11 @@ public static class HttpDeviceHelper
         }
     }
 
+    // The 006 drivers' CameraHttpClient3.SendRequest (about 380 calls; the name is joined to this class in
+    // 006_MideDor/src/Gardalor/CameraHttpClient3.cs): a GET's text, or a form POST's text.
+    public static string SendRequest(NetworkCredential credential, string fullUrl) => GetTextWithOptions(credential, fullUrl);
+    public static string SendRequest(NetworkCredential credential, string fullUrl, string postData, Encoding encoding) => PostFormText(credential, fullUrl, postData, encoding);
+
     public static string PostFormText(NetworkCredential credential, string fullUrl, string postData,
         Encoding encoding, bool separatedByStringBreak = false)
     {

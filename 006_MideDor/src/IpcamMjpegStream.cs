@@ -6,11 +6,11 @@ internal class IpcamMjpegStream : MjpegStream6
 		base(conParams, subParams)
 	{ }
 
-	protected override string GetUrlForConnection()
+	protected override string GetMediaPath()
 	{
 		// The main stream uses profile 1 and every other stream type uses profile 2; audiostream
 		// follows the sound setting.
-		var profileId = subParams.StreamType == Gardalor.StreamTypes.STREAM_MAIN ? "1" : "2";
+		var profileId = subParams.StreamType == Gardalor.StreamTypes.Main ? "1" : "2";
 		var audioStream = conParams.IsSoundOn ? "1" : "0";
 		return string.Format("/ipcam/stream.cgi?nowprofileid={0}&audiostream={1}", profileId, audioStream);
 	}

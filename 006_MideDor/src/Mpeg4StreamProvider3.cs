@@ -20,7 +20,7 @@ internal class Mpeg4StreamProvider3 : RtspFrameProvider
 
     #region - Protected Methods -
 
-    protected override Boolean OpenConnection(CancellationToken cancellationToken)
+    protected override Boolean OpenStream(CancellationToken cancellationToken)
     {
         SetServerAndPort(80);
         // The HTTP port is kept because the RTSP port lookup is made over HTTP on that port.
@@ -35,12 +35,12 @@ internal class Mpeg4StreamProvider3 : RtspFrameProvider
         {
             auxiliaryText = $"/mpeg4";
         }
-        else if (base.subParams.StreamType is StreamTypes.AdditionalStream)
+        else if (base.subParams.StreamType is Gardalor.StreamTypes.Extra)
         {
             auxiliaryText = $"/mpeg4";
         }
 
-        return base.OpenConnection(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
     #endregion
 }
