@@ -2,7 +2,7 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 
-public class HdVgaStreamSource: RtspStreamBase2
+public class HdVgaStreamSource: Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public HdVgaStreamSource(ConnectionParameters conParams, 
                                       SubStreamParameters subParams)
@@ -11,10 +11,10 @@ public class HdVgaStreamSource: RtspStreamBase2
     }
 
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Any stream type other than HD gets the VGA path.
-        if (subParams.StreamType != StreamTypes.HD)
+        if (subParams.StreamType != Gardalor.StreamTypes.Main)
             return "/VGA";
         return "/HD";
     }
@@ -23,7 +23,7 @@ public class HdVgaStreamSource: RtspStreamBase2
     /// <summary>
     /// 554 is the standard RTSP port.
     /// </summary>
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -6,23 +6,19 @@ using Gardalor;
 /// <summary>
 /// RTSP live stream. Main uses channel id 0 and every other stream type uses id 1.
 /// </summary>
-internal class MacroscopMediaStream : RtspStreamBase2
+internal class MacroscopMediaStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     private readonly DeviceInfoClient _rtspHelper;
     public MacroscopMediaStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
         // Listed in the order UDP first, then RTP over RTSP.
-        ConnectionTypes = new List<Basic.Protocols.RtspRtp.Rtsp.ConnectionType>()
-            {
-                Basic.Protocols.RtspRtp.Rtsp.ConnectionType.Udp,
-                Basic.Protocols.RtspRtp.Rtsp.ConnectionType.RtpOverRtsp
-            };
+        client.ConnectionOrder = Basic.Protocols.RtspRtp.Rtsp.RtspProtocolConnectionOrder.OnlyTCP;
         _rtspHelper = new DeviceInfoClient(conParams);
     }
     
 
-    protected override string GetStartStreamingParametrs()
+    protected override string GetMediaPath()
     {
         bool mainStream = SubParams.StreamType == Gardalor.StreamTypes.Main;
         int videoChannelId = mainStream ? 0 : 1;
@@ -45,7 +41,7 @@ internal class MacroscopMediaStream : RtspStreamBase2
         return startStreamingParams;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // Sends an HTTP query on each call. If the reply is empty or has no port in it, 554 is
         // used.

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-public class MacroscopStreamSource : RtspStreamBase2
+public class MacroscopStreamSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
 	public MacroscopStreamSource(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
@@ -13,7 +13,7 @@ public class MacroscopStreamSource : RtspStreamBase2
 	/// With the plugin's own profile, "Stream 3" maps to "/stream3"; a profile without a number
 	/// gives "/stream".
 	/// </summary>
-	protected override string GetMjpegRequestUrlPart()
+	protected override string GetMediaPath()
 	{
 		if (!base.SubParams.IsUsingCamProfileSetting)
 		{
@@ -24,14 +24,14 @@ public class MacroscopStreamSource : RtspStreamBase2
 		}
 		// With the camera's profile setting, only the main stream uses "/stream1" and every other
 		// stream type uses "/stream2".
-		if (base.SubParams.StreamType != StreamTypes.StreamType_Main)
+		if (base.SubParams.StreamType != Gardalor.StreamTypes.Main)
 		{
 			return "/stream2";
 		}
 		return "/stream1";
 	}
 
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}

@@ -4,16 +4,16 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Serves an RTSP stream and picks the path by stream type.
 /// </summary>
-class MainSubRtspStream : RtspStreamBase2
+class MainSubRtspStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public MainSubRtspStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     { }
 
-    protected override string GetStreamString()
+    protected override string GetMediaPath()
     {
         // Any stream type other than MAIN gets the "/sub" path.
-        if (SubParams.StreamType == StreamTypes.MAIN)
+        if (SubParams.StreamType == Gardalor.StreamTypes.Main)
         {
             return "/main";
         }
@@ -23,7 +23,7 @@ class MainSubRtspStream : RtspStreamBase2
     /// <summary>
     /// The port is fixed at the standard RTSP port 554 whatever the connection parameters say.
     /// </summary>
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Gardalor.RealTimeFrameProviding;
 
-internal class MilesightRtspSource : RtspStreamBase2
+internal class MilesightRtspSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     #region [Public const]
 
@@ -19,24 +19,21 @@ internal class MilesightRtspSource : RtspStreamBase2
         : base(conParams, subParams)
     {
         // Only interleaved TCP transport is attempted.
-        ConnectionTypes = new List<ConnectionType>
-        {
-            ConnectionType.TcpInterleaved
-        };
+        client.ConnectionOrder = Basic.Protocols.RtspRtp.Rtsp.RtspProtocolConnectionOrder.OnlyTCP;
     }
 
     #endregion [Constructors]
 
     #region [Overriden dependency property methods]
 
-    protected override string GetGetRequest()
+    protected override string GetMediaPath()
     {
         // The stream is requested at the root path.
         string result = "/";
         return result;
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return RtspPort;
     }

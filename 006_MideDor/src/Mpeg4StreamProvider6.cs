@@ -1,4 +1,4 @@
-class Mpeg4StreamProvider6 : RtspStreamBase2
+class Mpeg4StreamProvider6 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public Mpeg4StreamProvider6(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, 
         Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -6,13 +6,13 @@ class Mpeg4StreamProvider6 : RtspStreamBase2
     {
     }
 
-    protected override int GetServerPort()
+    protected override int GetTcpPort()
     {
         // MideDor
         return 554;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Main selects the "main" path; every other stream type, not just a sub stream, falls
         // through to the "sub" path.

@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// RTSP live stream whose media path is resolved per connection from the recorder.
 /// </summary>
-internal class NvrLiveSubStream : RtspStreamBase2
+internal class NvrLiveSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     private readonly NvrMediaPathResolver _mediaPathResolver;
 
@@ -20,7 +20,7 @@ internal class NvrLiveSubStream : RtspStreamBase2
     /// <summary>
     /// Always connects on the standard RTSP port 554, whatever port the connection uses.
     /// </summary>
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -4,22 +4,22 @@ using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-internal class OptimusRtspStreamProvider : RtspStreamBase2
+internal class OptimusRtspStreamProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
 	public OptimusRtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
 		// The stream can be fetched over plain RTP or tunnelled through HTTP.
-		this.ConnectionTypes = new List<ConnectionType>() { ConnectionType.Rtp, ConnectionType.RtpOverHttp };
+		this.client.ConnectionOrder = Basic.Protocols.RtspRtp.Rtsp.RtspProtocolConnectionOrder.FirstTCPThenHTTP;
 	}
 
-	protected override string GetStreamPath()
+	protected override string GetMediaPath()
 	{
 		// Any stream type other than Main gets the secondary path /ch01/1.
-		return this.subParams.StreamType != StreamTypes.Main ? "/ch01/1" : "/ch01/0";
+		return this.subParams.StreamType != Gardalor.StreamTypes.Main ? "/ch01/1" : "/ch01/0";
 	}
 
-	protected override int DefaultPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}
