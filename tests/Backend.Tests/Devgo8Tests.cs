@@ -174,5 +174,50 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // RTSP drivers of G-O files brought onto the built RtspFrameProvider (their base's path and port hooks under
+        // GetMediaPath/GetTcpPort, their transport lists as its connection order), started as a channel starts them:
+        // each asks the camera for its main stream's path on the channel's RTSP port and hands on the H.264 key frame.
+        [Theory]
+        [InlineData(typeof(MediaVideoRtspFrameProvider), "/media/video1")]
+        [InlineData(typeof(MainSubRtspStream), "/main")]
+        [InlineData(typeof(MilesightRtspSource), "/")]
+        [InlineData(typeof(OptimusRtspStreamProvider), "/ch01/0")]
+        [InlineData(typeof(HdVgaStreamSource), "/HD")]
+        [InlineData(typeof(MobotixRtspSource), "/main")]
+        [InlineData(typeof(Mpeg4StreamProvider6), "/mpeg4/ch01/main/av_stream")]
+        public void RtspDriverAsksForItsMainStreamPathAndHandsOnTheKeyFrame(Type driverType, string path)
+        {
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var camera = DevicePluginChannelTests.RtspCamera(sdp, stapA, requests);
+            try
+            {
+                PluginFactory.GetDeviceRegistry();
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "admin", "secret",
+                    false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } },
+                    null, null, null, false, false, false);
+                var driver = (CameraStreamBase)Activator.CreateInstance(driverType, conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+" + System.Text.RegularExpressions.Regex.Escape(path) + " ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
