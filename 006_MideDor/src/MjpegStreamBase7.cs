@@ -1,6 +1,4 @@
 using System.Threading;
-using GardalorException = Basic.Device.CameraService.GardalorException;
-using RealTimeFrameProvider = Gardalor.RealTimeFrameProvider;
 using NetworkStream = System.Net.Sockets.NetworkStream;
 using RawFrame = Gardalor.Frames.RawFrame;
 using RawMJPEGFrame = Gardalor.Frames.Video.RawMJPEGFrame;
@@ -16,13 +14,13 @@ public abstract class MjpegStreamBase7 : HttpStreamSource
     {
     }
 
-    protected override void RunReceiveLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        MultipartFrameReader2 reader = new MultipartFrameReader2(ResponseStream);
+        HeaderedBodyReader reader = new HeaderedBodyReader(ResponseStream);
 
         while (!token.IsCancellationRequested)
         {
-            byte[] part = reader.ReadNextPart();
+            byte[] part = reader.TakeFrame();
             if (part == null)
             {
                 throw new SubStreamException("Парсер возвратил пустой массив.");
@@ -42,7 +40,7 @@ public abstract class MjpegStreamBase7 : HttpStreamSource
             RawMJPEGFrame MJPEGFrame = new RawMJPEGFrame();
             FrameProviderBase3.PublishRawFrame(MJPEGFrame);
             MJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(image);
-            SendFrame(MJPEGFrame);
+            PushFrame(MJPEGFrame);
         }
     }
 }
