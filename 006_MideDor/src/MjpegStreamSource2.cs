@@ -16,7 +16,7 @@ public abstract class MjpegStreamSource2 : CameraStreamBase
         : base(conParams, subParams)
     {
         MjpegSource = new MjpegFrameAssembler(memoryManager);
-        MjpegSource.Timer = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
+        MjpegSource.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
     }
 
     protected override bool OpenStream(CancellationToken token)
@@ -35,6 +35,6 @@ public abstract class MjpegStreamSource2 : CameraStreamBase
     protected void OnMjpegFrame(RawMJPEGFrame frame)
     {
         SetTimeStamp(frame);
-        base.OnFrame(frame);
+        base.PushFrame(frame);
     }
 }
