@@ -12,7 +12,7 @@ public class OnvifRtspUnicastConnection : RtspFrameProvider
     public OnvifRtspUnicastConnection(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4.SetEnabled(force: true);
+        client.UseKeepAlive = true;
     }
 
     protected override int GetTcpPort()
