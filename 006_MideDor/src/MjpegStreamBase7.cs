@@ -7,7 +7,7 @@ using SubStreamParameters = Gardalor.RealTimeFrameProviding.SubStreamParameters;
 using NetworkCredential = System.Net.NetworkCredential;
 using SubStreamException = Basic.Device.CameraService.SubStreamException;
 
-public abstract class MjpegStreamBase7 : HttpStreamSource
+public abstract class MjpegStreamBase7 : LegacyHttpCameraStream
 {
     public MjpegStreamBase7(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -16,7 +16,7 @@ public abstract class MjpegStreamBase7 : HttpStreamSource
 
     protected override void PlaybackLoop(CancellationToken token)
     {
-        HeaderedBodyReader reader = new HeaderedBodyReader(ResponseStream);
+        HeaderedBodyReader reader = new HeaderedBodyReader(stream);
 
         while (!token.IsCancellationRequested)
         {
@@ -39,7 +39,7 @@ public abstract class MjpegStreamBase7 : HttpStreamSource
         {
             RawMJPEGFrame MJPEGFrame = new RawMJPEGFrame();
             FrameProviderBase3.PublishRawFrame(MJPEGFrame);
-            MJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(image);
+            MJPEGFrame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(image);
             PushFrame(MJPEGFrame);
         }
     }
