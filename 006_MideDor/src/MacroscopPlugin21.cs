@@ -88,7 +88,7 @@ public class MacroscopPlugin21 : IPlugin
 			if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
 				cameraService.StreamTypes[ChannelStreamTypes.Primary] = typeof(HttpMjpegSubStream);
 			else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
-				cameraService.StreamTypes[ChannelStreamTypes.Primary] = typeof(YCamRtspSubStream);
+				cameraService.StreamTypes[ChannelStreamTypes.Primary] = typeof(LiveMpeg4SdpSubStream);
 
 			return cameraService;
 		};
@@ -99,7 +99,7 @@ public class MacroscopPlugin21 : IPlugin
 			if(subParams.StreamFormat == VideoStreamFormats.Jpeg)
 				HttpMjpegSubStream.SetCameraSettings(conParams, subParams);
 			else if (subParams.StreamFormat == VideoStreamFormats.H264)
-				YCamRtspSubStream.SetCameraSettings(conParams, subParams);
+				LiveMpeg4SdpSubStream.SetCameraSettings(conParams, subParams);
 
 			return true;
 		};

@@ -5,9 +5,9 @@ using System.Net;
 /// <summary>
 /// H.264 video over RTSP from "/live_mpeg4.sdp", on port 554 unless the address gives one.
 /// </summary>
-public class YCamRtspSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
+public class LiveMpeg4SdpSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
-  public YCamRtspSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+  public LiveMpeg4SdpSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
   {
     ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
     port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "554"));

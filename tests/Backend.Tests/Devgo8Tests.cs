@@ -122,7 +122,7 @@ namespace Backend.Tests
 
         // The Y-Cam type (MacroscopPlugin21): a JPEG main stream comes from /stream.jpg on the address's HTTP port
         // (HttpMjpegSubStream), an H.264 one from /live_mpeg4.sdp over RTSP (RtspSubStream.cs, its class renamed
-        // YCamRtspSubStream beside the built RtspSubStream of another camera).
+        // LiveMpeg4SdpSubStream beside the built RtspSubStream of another camera).
         [Fact]
         public void YCamChannelStreamsItsJpegMainStreamFromStreamJpg()
         {
@@ -165,7 +165,7 @@ namespace Backend.Tests
                     Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid("361FFC25-8AC2-493c-BB26-45407FA3FB97"),
                     Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
-                }, typeof(YCamRtspSubStream), () => { lock (requests) return string.Join("|", requests); });
+                }, typeof(LiveMpeg4SdpSubStream), () => { lock (requests) return string.Join("|", requests); });
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                 lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/live_mpeg4\.sdp ", requests.First(r => r.StartsWith("DESCRIBE")));
             }
