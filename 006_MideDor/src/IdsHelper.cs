@@ -15,7 +15,7 @@ public static class StreamInfoProvider
     {
         try
         {
-            IList<VideoStreamInfo> streams = GetStreamsInfo(connParameters);
+            IList<CameraVideoStreamInfo> streams = GetStreamsInfo(connParameters);
             if (streams.Count > 0)
             {
                 return streams.Select(s => s.Id.ToString()).ToList();
@@ -23,11 +23,11 @@ public static class StreamInfoProvider
         }
         catch (Basic.Exceptions.CgiCommandExecutorException ex)
         {
-            Logger.WriteException(ex, "Не удалось выполнить запрос на получение идентификаторов потоков с камеры.");
+            Logger.WriteExceptionInfo(ex, "Не удалось выполнить запрос на получение идентификаторов потоков с камеры.");
         }
         catch (Newtonsoft.Json.JsonReaderException ex)
         {
-            Logger.WriteException(ex, "Не удалось распарсить информацию о потоках.");
+            Logger.WriteExceptionInfo(ex, "Не удалось распарсить информацию о потоках.");
         }
 
         // В случае если не удалось получить информацию, считаем что у нас 3 потока
@@ -40,7 +40,7 @@ public static class StreamInfoProvider
     /// Метод возвращает для каждого стрима его Id и потоковый формат данных.
     /// </summary>
     /// <param name="connParameters"></param>
-    public static IList<VideoStreamInfo> GetStreamsInfo(ConnectionParameters connParameters)
+    public static IList<CameraVideoStreamInfo> GetStreamsInfo(ConnectionParameters connParameters)
     {
         // Always queries channel 0, whatever channel the parameters hold.
         string content = CgiRequestExecutor.ExecuteGetRequest(HttpCgiClient, connParameters, "/LAPI/V1.0/Channel/0/Media/VideoEncode");
@@ -48,11 +48,11 @@ public static class StreamInfoProvider
         return ParseStreamsInfo(content);
     }
 
-    internal static IList<VideoStreamInfo> ParseStreamsInfo(string content)
+    internal static IList<CameraVideoStreamInfo> ParseStreamsInfo(string content)
     {
-        var streamInfos = new List<VideoStreamInfo>();
+        var streamInfos = new List<CameraVideoStreamInfo>();
         JObject o = JObject.Parse(content);
-        // Each VideoEncoderCfg entry yields one VideoStreamInfo, in array order.
+        // Each VideoEncoderCfg entry yields one CameraVideoStreamInfo, in array order.
         var videoEncoderCfgs = (JArray)o.SelectToken("Response.Data.VideoEncoderCfg");
         foreach (var infoToken in videoEncoderCfgs)
         {
@@ -61,7 +61,7 @@ public static class StreamInfoProvider
             JToken videoStreamCfg = infoToken.SelectToken("VideoStreamCfg");
             int encodeFmt = videoStreamCfg.Value<int>("EncodeFmt");
             // Any code other than 6, 13 and 3 leaves the format as Unknown.
-            var videoFormat = VideoStreamFormats.Unknown;
+            var videoFormat = VideoStreamFormats.Undefined;
 
             // H264 = 6
             if (encodeFmt == 6)
@@ -80,7 +80,7 @@ public static class StreamInfoProvider
             {
                 videoFormat = VideoStreamFormats.MJPEG;
             }
-            var info = new VideoStreamInfo(id, videoFormat);
+            var info = new CameraVideoStreamInfo(id, videoFormat);
             streamInfos.Add(info);
         }
 
@@ -88,9 +88,9 @@ public static class StreamInfoProvider
     }
 }
 
-public class VideoStreamInfo
+public class CameraVideoStreamInfo
 {
-    public VideoStreamInfo(int id, VideoStreamFormats videoStreamFormat)
+    public CameraVideoStreamInfo(int id, VideoStreamFormats videoStreamFormat)
     {
         Id = id;
         VideoStreamFormat = videoStreamFormat;
@@ -107,7 +107,7 @@ public class VideoStreamInfo
     { 
         // Two infos are equal only when both Id and format match; null or an object of another
         // type is never equal.
-        var tested = obj as VideoStreamInfo;
+        var tested = obj as CameraVideoStreamInfo;
         if (tested == null) return false;
 
         return tested.Id == this.Id 

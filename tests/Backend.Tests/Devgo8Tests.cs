@@ -221,5 +221,51 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // A camera's HTTP page on loopback that answers one request with the body given.
+        private static TcpListener HttpPage(string body, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var request = new byte[4096];
+                        int read = stream.Read(request, 0, request.Length);
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(request, 0, read));
+                        var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/json\r\nContent-Length: " +
+                            body.Length + "\r\n\r\n" + body);
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // IdsHelper.cs's StreamInfoProvider (its VideoStreamInfo renamed CameraVideoStreamInfo beside 003's built one): the
+        // stream ids and formats of the camera's LAPI encoder list; a reply it cannot read gives the three default ids.
+        [Theory]
+        [InlineData("{\"Response\":{\"Data\":{\"VideoEncoderCfg\":[{\"StreamID\":0,\"VideoStreamCfg\":{\"EncodeFmt\":6}},{\"StreamID\":5,\"VideoStreamCfg\":{\"EncodeFmt\":3}}]}}}", "0,5")]
+        [InlineData("not json", "0,1,2")]
+        public void StreamInfoProviderReadsTheStreamIdsOfTheCamerasEncoderList(string reply, string ids)
+        {
+            var requests = new List<string>();
+            var camera = HttpPage(reply, requests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                Assert.Equal(ids, string.Join(",", StreamInfoProvider.GetStreamIds(conParams)));
+                lock (requests) Assert.StartsWith("GET /LAPI/V1.0/Channel/0/Media/VideoEncode ", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
