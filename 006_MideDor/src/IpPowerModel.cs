@@ -56,7 +56,7 @@ public class IpPowerClient {
 
     public IpPowerDevType GetDeviceType() {
         var requestParameters = new RequestSettings(_connectionParameters, SetNameUrl);
-        requestParameters.SetAuthorizationString(BuildAuthCookie(_connectionParameters.Password));
+        requestParameters.Cookie = BuildAuthCookie(_connectionParameters.Password);
         var webRequest = WebRequestFactory.CreateGetRequest(requestParameters);
         var xmlString = _requestSender.DownloadString(webRequest, null, null, null);
         return ParseDeviceType(xmlString);
@@ -151,7 +151,7 @@ public class IpPowerClient {
 
     private string RequestPage(string requestUrl) {
         var requestParameters = new RequestSettings(_connectionParameters, requestUrl);
-        requestParameters.SetAuthorizationString(BuildAuthCookie(_connectionParameters.Password));
+        requestParameters.Cookie = BuildAuthCookie(_connectionParameters.Password);
         var webRequest = WebRequestFactory.CreateGetRequest(requestParameters);
         var response = _requestSender.DownloadString(webRequest, null, null, null);
         if(string.IsNullOrEmpty(response)) {
@@ -215,11 +215,11 @@ internal class IpPowerDigitalOutputs : DigitalOutputsControllerBase {
     private readonly Lazy<IpPowerClient.IpPowerDevType> _deviceType;
     private const string IoControlUrl = "/tgi/iocontrol.tgi";
     public IpPowerDigitalOutputs(ConnectionParameters conParams) : base(conParams) {
-        _client = new IpPowerClient(conParams, this.requestSender);
+        _client = new IpPowerClient(conParams, this.CommandExecutor);
         // The device type is fetched once, on first use, and then reused for the lifetime of this
         // instance.
         _deviceType = new Lazy<IpPowerClient.IpPowerDevType>(_client.GetDeviceType);
-        this.capabilities.OutputsStatesRequestSupported = true;
+        this.Capabilities.OutputsStatesRequestSupported = true;
     }
 
     public override void SetOutput(int portIndex, int portValue) {

@@ -267,5 +267,28 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // IpPowerModel.cs (the IP Power 9212 switch of AviosysDevicePlugin): the client sends the password in the
+        // switch's cookie, not in HTTP authentication, and tells the model from its /setname.htm page.
+        [Fact]
+        public void IpPowerClientSendsThePasswordCookieAndTellsTheModel()
+        {
+            var requests = new List<string>();
+            var camera = HttpPage("<html>IP POWER 9212 Deluxe</html>", requests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                Assert.Equal(IpPowerClient.IpPowerDevType.IpPowerV9212, new IpPowerClient(conParams, new CgiWebClient()).GetDeviceType());
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /setname.htm ", requests[0]);
+                    Assert.Contains("Cookie: admin=secret; Taifatech=yes", requests[0]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
