@@ -55,6 +55,9 @@ public static class TimeoutHelper
         return timeOut;
     }
 
+    // The 006 drivers' IntervalTimer.HasTimedOut (36 calls; the name is joined to this class in
+    // 006_MideDor/src/Gardalor/IntervalTimer.cs): the same arguments and work as TryExpire.
+    public static bool HasTimedOut(ref int? timeStamp, double timePeriod, bool justPass = false) => TryExpire(ref timeStamp, timePeriod, justPass);
     /// <summary>Whether the period passed since the time stamp (a tick count); if so the stamp becomes now.</summary>
     public static bool ShouldISendDummySound(ref int timeStamp, double timePeriod)
     {
