@@ -13,8 +13,8 @@ public class Mp4FrameProvider : RtspFrameProvider
 	{
         // Sets RTP as the connection order and turns the stream options on before any stream is
         // opened.
-        StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.Rtp);
-        StreamOptions4.SetEnabled(true);
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+        client.UseKeepAlive = true;
 	}
 
     protected override string GetMediaPath()
@@ -24,9 +24,9 @@ public class Mp4FrameProvider : RtspFrameProvider
 
     protected override int GetTcpPort()
     {
-        var uri = new CgiRequest2(conParams, @"/cgi-bin/view/param?action=list&group=General.System&group=General.Network.RTSP");
-        var req = WebRequestFactory.CreateWebRequest(uri);
-        var response = _httpReq.GetResponseString(req);
+        var uri = new RequestSettings(conParams, @"/cgi-bin/view/param?action=list&group=General.System&group=General.Network.RTSP");
+        var req = WebRequestFactory.CreateGetRequest(uri);
+        var response = _httpReq.DownloadString(req, null, null, null);
         
         // Checks the R0 port entry first and falls back to R1. A reply such as
         // "root.General.Network.RTSP.R0.Port=8554" yields 8554.

@@ -187,6 +187,7 @@ namespace Backend.Tests
         [InlineData(typeof(Mpeg4StreamProvider6), "/mpeg4/ch01/main/av_stream")]
         [InlineData(typeof(OnvifRtspUnicastConnection), "/rtsp/unicast/DefaultProfile-01")]
         [InlineData(typeof(LiveRtspStream), "/av0_1")]
+        [InlineData(typeof(Mp4FrameProvider), "/video.mp4")]
         public void RtspDriverAsksForItsMainStreamPathAndHandsOnTheKeyFrame(Type driverType, string path)
         {
             var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
