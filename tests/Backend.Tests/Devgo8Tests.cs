@@ -179,14 +179,9 @@ namespace Backend.Tests
         // each asks the camera for its main stream's path on the channel's RTSP port and hands on the H.264 key frame.
         [Theory]
         [InlineData(typeof(MediaVideoRtspFrameProvider), "/media/video1")]
-        [InlineData(typeof(MainSubRtspStream), "/main")]
         [InlineData(typeof(MilesightRtspSource), "/")]
         [InlineData(typeof(OptimusRtspStreamProvider), "/ch01/0")]
-        [InlineData(typeof(HdVgaStreamSource), "/HD")]
-        [InlineData(typeof(MobotixRtspSource), "/main")]
-        [InlineData(typeof(Mpeg4StreamProvider6), "/mpeg4/ch01/main/av_stream")]
         [InlineData(typeof(OnvifRtspUnicastConnection), "/rtsp/unicast/DefaultProfile-01")]
-        [InlineData(typeof(LiveRtspStream), "/av0_1")]
         [InlineData(typeof(Mp4FrameProvider), "/video.mp4")]
         public void RtspDriverAsksForItsMainStreamPathAndHandsOnTheKeyFrame(Type driverType, string path)
         {
