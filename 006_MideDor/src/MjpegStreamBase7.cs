@@ -1,6 +1,4 @@
 using System.Threading;
-using GardalorException = Basic.Device.CameraService.GardalorException;
-using RealTimeFrameProvider = Gardalor.RealTimeFrameProvider;
 using NetworkStream = System.Net.Sockets.NetworkStream;
 using RawFrame = Gardalor.Frames.RawFrame;
 using RawMJPEGFrame = Gardalor.Frames.Video.RawMJPEGFrame;
@@ -9,20 +7,20 @@ using SubStreamParameters = Gardalor.RealTimeFrameProviding.SubStreamParameters;
 using NetworkCredential = System.Net.NetworkCredential;
 using SubStreamException = Basic.Device.CameraService.SubStreamException;
 
-public abstract class MjpegStreamBase7 : HttpStreamSource
+public abstract class MjpegStreamBase7 : LegacyHttpCameraStream
 {
     public MjpegStreamBase7(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override void RunReceiveLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        MultipartFrameReader2 reader = new MultipartFrameReader2(ResponseStream);
+        HeaderedBodyReader reader = new HeaderedBodyReader(stream);
 
         while (!token.IsCancellationRequested)
         {
-            byte[] part = reader.ReadNextPart();
+            byte[] part = reader.TakeFrame();
             if (part == null)
             {
                 throw new SubStreamException("Парсер возвратил пустой массив.");
@@ -41,8 +39,8 @@ public abstract class MjpegStreamBase7 : HttpStreamSource
         {
             RawMJPEGFrame MJPEGFrame = new RawMJPEGFrame();
             FrameProviderBase3.PublishRawFrame(MJPEGFrame);
-            MJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(image);
-            SendFrame(MJPEGFrame);
+            MJPEGFrame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(image);
+            PushFrame(MJPEGFrame);
         }
     }
 }
