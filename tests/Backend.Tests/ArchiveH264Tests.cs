@@ -162,7 +162,8 @@ namespace Backend.Tests
             var stopCamera = new CancellationTokenSource();
             int port;
             var camera = RtspCamera(out port, stopCamera.Token);
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(_dir, "log"), "Cameras")));
+            // The camera log is not under _dir: the plug-in keeps its log manager (static) for the tests after this one.
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "backend-tests-log"), "Cameras")));
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
