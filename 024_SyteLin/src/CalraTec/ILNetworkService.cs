@@ -1936,20 +1936,6 @@ namespace CalraTec {
         public bool withPhoto;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsByTags", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsByTagsRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string[] tagsIds;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public bool withoutTags;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsEmployeeGroupsForReactionActionRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1960,24 +1946,6 @@ namespace CalraTec {
     public partial class GetAcsEmployeeGroupsForReactionEventRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string reactionEventId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsForReportParametersRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string reportId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public bool isShowRemoved;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsFull", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsFullRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public bool includeRemoved;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeIDsByTableNumbers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2240,18 +2208,6 @@ namespace CalraTec {
         public string id;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetCardTypesRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public CardTypeSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public SortOrder sortOrder;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetChildrenNets", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetChildrenNetsRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2446,36 +2402,6 @@ namespace CalraTec {
         public string employeeSearchId;
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
         public bool onlyCount;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePosition", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePositionRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionsForIncident", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePositionsForIncidentRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public EmployeePositionSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public SortOrder sortOrder;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositions", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePositionsRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public EmployeePositionSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public SortOrder sortOrder;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePostionsForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2834,38 +2760,16 @@ namespace CalraTec {
         public string id;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string vehicleId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public bool includeRemovedEmployees;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetOrganizationAssignmentsForEmployeeRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string vehicleId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationAssignmentsForVehicleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string vehicleId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public bool includeRemoved;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForEmployee", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetOrganizationForEmployeeRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string employeeId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationForVehicleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string vehicleId;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetPageFilteredEmployeesByGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3028,14 +2932,6 @@ namespace CalraTec {
         public string organizationId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSubdivisionsForVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetSubdivisionsForVehicleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string vehicleId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string organizationId;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetSwitchedOffLogDriversOfWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetSwitchedOffLogDriversOfWorkplaceRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3126,10 +3022,6 @@ namespace CalraTec {
     public partial class GetVehicleTypesOfReportParametersRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string reportId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetViolatorAcsEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetViolatorAcsEmployeeGroupRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetVisitorsScoreboardSettingsByWorkplaceModuleId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3484,18 +3376,6 @@ namespace CalraTec {
         public EmployeeInfo GetAcsEmployeeForRemoteTerminalResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsEmployeeGroup GetAcsEmployeeGroupResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsByTagsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsByTagsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsEmployeeGroup[] GetAcsEmployeeGroupsByTagsResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsForReactionActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsEmployeeGroupsForReactionActionResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3512,18 +3392,6 @@ namespace CalraTec {
     public partial class GetAcsEmployeeGroupsForReportParametersResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public AcsEmployeeGroupReportInfo[] GetAcsEmployeeGroupsForReportParametersResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsFullResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsFullResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsEmployeeGroup[] GetAcsEmployeeGroupsFullResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsEmployeeGroupsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsEmployeeGroup[] GetAcsEmployeeGroupsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeIDsByTableNumbersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3742,12 +3610,6 @@ namespace CalraTec {
         public CardTypeInfo GetCardTypeResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetCardTypesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetCardTypesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public CardTypesInfoData GetCardTypesResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetChildrenNetsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetChildrenNetsResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3896,24 +3758,6 @@ namespace CalraTec {
     public partial class GetEmployeePageForAlcoGroupResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public EmployeesInfoData GetEmployeePageForAlcoGroupResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePositionResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public LEmployeePositionInfo GetEmployeePositionResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionsForIncidentResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePositionsForIncidentResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public LEmployeePositionsData GetEmployeePositionsForIncidentResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePositionsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePositionsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public LEmployeePositionsData GetEmployeePositionsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePostionsForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4192,34 +4036,10 @@ namespace CalraTec {
         public NotificationState GetNotifyResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForEmployeeIncludeRemovedEmployeesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationAssignmentsForEmployeeResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForEmployeeResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationAssignmentsForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationAssignmentsForVehicleResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public Employee2OrganizationAssignmentFull[] GetOrganizationAssignmentsForVehicleResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForEmployeeResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetOrganizationForEmployeeResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public DictionaryElementInfo[] GetOrganizationForEmployeeResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetOrganizationForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetOrganizationForVehicleResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public DictionaryElementInfo[] GetOrganizationForVehicleResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetPageFilteredEmployeesByGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4360,12 +4180,6 @@ namespace CalraTec {
         public DictionaryElementInfo[] GetSubdivisionsForEmployeeResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetSubdivisionsForVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetSubdivisionsForVehicleResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public DictionaryElementInfo[] GetSubdivisionsForVehicleResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetSwitchedOffLogDriversOfWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetSwitchedOffLogDriversOfWorkplaceResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -4460,12 +4274,6 @@ namespace CalraTec {
     public partial class GetVehicleTypesOfReportParametersResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string[] GetVehicleTypesOfReportParametersResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetViolatorAcsEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetViolatorAcsEmployeeGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsEmployeeGroup GetViolatorAcsEmployeeGroupResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]

@@ -3,6 +3,7 @@ namespace CalraTec
     using System.CodeDom.Compiler;
     using System.ComponentModel;
     using System.Diagnostics;
+    using SyteLin.RusGuard.DAL.Entities.Entity.ACS;
     using System.ServiceModel;
     using System.Xml.Serialization;
 

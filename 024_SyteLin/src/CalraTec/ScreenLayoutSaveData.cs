@@ -1,5 +1,6 @@
 namespace CalraTec {
     using System.Xml.Serialization;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ScreenLayout;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.8.3928.0")]

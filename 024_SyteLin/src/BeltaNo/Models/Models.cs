@@ -189,7 +189,7 @@ namespace BeltaNo.Models
         
         private double PlanPercentValueField;
         
-        private BeltaNo.Models.ViolationType ViolationTypeField;
+        private RusGuard.Models.ViolationType ViolationTypeField;
         
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
             get {
@@ -281,7 +281,7 @@ namespace BeltaNo.Models
         }
         
         [global::System.Runtime.Serialization.DataMemberAttribute()]
-        public BeltaNo.Models.ViolationType ViolationType {
+        public RusGuard.Models.ViolationType ViolationType {
             get {
                 return this.ViolationTypeField;
             }

@@ -1,3 +1,5 @@
+using CalraTec;
+
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
