@@ -5,4 +5,7 @@ using System.ServiceModel;
 public interface IMonitoringService {
     [OperationContract(Action="http://www.beltanosecurity.ru/ILMonitoringService/Ping", ReplyAction="http://www.beltanosecurity.ru/ILMonitoringService/PingResponse")]
     void Ping();
+
+    [OperationContract(Action="http://www.beltanosecurity.ru/ILMonitoringService/Ping", ReplyAction="http://www.beltanosecurity.ru/ILMonitoringService/PingResponse")]
+    System.Threading.Tasks.Task PingAsync();
 }

@@ -4,7 +4,7 @@ namespace CalraTec {
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    public class LMonitoringServiceClient : System.ServiceModel.ClientBase<CalraTec.ILMonitoringService>, CalraTec.ILMonitoringService {
+    public class LMonitoringServiceClient : System.ServiceModel.ClientBase<global::IMonitoringService>, global::IMonitoringService {
         
         /// <summary>
         /// Конструктор по умолчанию

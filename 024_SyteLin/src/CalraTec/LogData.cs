@@ -150,8 +150,6 @@ namespace CalraTec {
 
     public partial class CardTypesInfoData { }
 
-    public partial class PhotoidentificationPersonalData { }
-
     // The entities the client's other pieces (.2, .4, .5, .6, .8) only hand on.
     public partial class AccessPointData { }
 
@@ -290,4 +288,10 @@ namespace CalraTec {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
     }
+}
+
+// The photo identification cell's personal data (named here by SyteLin's cell and remote terminal entities).
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.ScreenLayout.CellContent.PhotoIdentification
+{
+    public partial class PhotoidentificationPersonalData { }
 }

@@ -1,4 +1,5 @@
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
+    using CalraTec;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -273,7 +274,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
     "ity.IncidentDictionaries")]
     public class ViolatorFullInfo : ViolatorSaveInfo {
         private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.AcsEmployeeDocumentsData AcsEmployeeDocumentsDataField;
-        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.AcsEmployeeFull AcsEmployeeFullField;
+        private AcsEmployeeFull AcsEmployeeFullField;
         private string DetentionNameField;
         private DocumentFullInfo[] DocumentsDataField;
         private DocumentFullForActionInfo[] DocumentsForActionDataField;
@@ -295,7 +296,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
         }
 
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.AcsEmployeeFull AcsEmployeeFull {
+        public AcsEmployeeFull AcsEmployeeFull {
             get {
                 return this.AcsEmployeeFullField;
             }
