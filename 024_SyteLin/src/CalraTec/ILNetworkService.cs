@@ -1848,32 +1848,8 @@ namespace CalraTec {
         public string[] ids;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GeFilteredtDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GeFilteredtDriversRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string searchString;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public AccessPointSortType sortType;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessLevelsSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsAccessLevelsSlimInfoRequest {
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPointDrivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsAccessPointDriversRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPoints", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsAccessPointsRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string accessLevelId;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsBoxAccessElements", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2158,10 +2134,6 @@ namespace CalraTec {
         public string ownerId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAlcoGroupsSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAlcoGroupsSlimInfoRequest {
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllBranch", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAllBranchRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2358,12 +2330,6 @@ namespace CalraTec {
         public bool isCountingEmployeesEveryTime;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeeGroupsForAlcoGroupRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string groupID;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeeGroupsOfReactionActionRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2438,12 +2404,6 @@ namespace CalraTec {
         public string accessLevelId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeesOfReactionActionRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string actionId;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeesOfReactionEvent", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeesOfReactionEventRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2512,62 +2472,6 @@ namespace CalraTec {
         public SortOrder sortOrder;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroupByWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFolderForEmployeeGroupByWorkplaceRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string workpplaceId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string employeeGroupId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFolderForEmployeeGroupRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string userId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string employeeGroupId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersByWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFoldersByWorkplaceRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string workpplaceId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string folderId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public System.Nullable<int> left_key;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public bool isIncludeChilds;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolders", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFoldersRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string userId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string folderId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public System.Nullable<int> left_key;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public bool isIncludeChilds;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroupsByWorkplace", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFoldersWithEmployeeGroupsByWorkplaceRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string workpplaceId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string folderId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroups", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFoldersWithEmployeeGroupsRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string userId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public string folderId;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetFields", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetFieldsRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2582,10 +2486,6 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsForResources", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetFilterTagsForResourcesRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTags", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFilterTagsRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncident", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2828,12 +2728,6 @@ namespace CalraTec {
         public string cellId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetPositionCodes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetPositionCodesRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string alcoGroupId;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionEventsFromDevices", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetReactionEventsFromDevicesRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2842,12 +2736,6 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionExecuteProgramAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetReactionExecuteProgramActionRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionFullInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetReactionFullInfoRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string id;
     }
@@ -2982,10 +2870,6 @@ namespace CalraTec {
         public string resourceID;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTags", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetTagsRequest {
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetUidsKeys", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetUidsKeysRequest {
     }
@@ -3064,22 +2948,6 @@ namespace CalraTec {
         public bool includeRemovedEmployees;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkSchedulesByEmployeeIDRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string employeeID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public WorkScheduleSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public WorkSchedulesOwner workSchedulesOwner;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetWorkSchedulesSlimInfoRequest {
     }
@@ -3104,62 +2972,6 @@ namespace CalraTec {
         public string workZoneId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByDriverID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByDriverIDRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string driverID;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByEmployeeGroupIDRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string employeeGroupID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public WorkZoneSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public WorkZonesOwner workZonessOwner;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeIDIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByEmployeeIDIncludeRemovedEmployeesRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string employeeID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public WorkZoneSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public WorkZonesOwner workZonesOwner;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
-        public bool includeRemovedEmployees;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByEmployeeIDRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string employeeID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public WorkZoneSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public WorkZonesOwner workZonesOwner;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesOfReportParameters", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetWorkZonesOfReportParametersRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3178,12 +2990,6 @@ namespace CalraTec {
     public partial class Get_MELREMEX_DriverEventsPlaybackRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public int driverId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="LoadUserPass", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class LoadUserPassRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="Process", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3290,30 +3096,6 @@ namespace CalraTec {
     public partial class GeEmployeesViewResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public System.Data.DataSet GeEmployeesViewResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GeFilteredtDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GeFilteredtDriversResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AccessPointData GeFilteredtDriversResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessLevelsSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsAccessLevelsSlimInfoResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsAccessLevelSlimInfo[] GetAcsAccessLevelsSlimInfoResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPointDriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsAccessPointDriversResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsAccessPointDriverInfo[] GetAcsAccessPointDriversResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsAccessPointsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsAccessPointsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsAccessPointSlimInfo[] GetAcsAccessPointsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsBoxAccessElementsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3562,12 +3344,6 @@ namespace CalraTec {
         public AdditionalFieldValue[] GetAdditionalFieldsValueResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAlcoGroupsSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAlcoGroupsSlimInfoResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsAlcoGroupSlimInfo[] GetAlcoGroupsSlimInfoResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllBranchResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAllBranchResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3730,12 +3506,6 @@ namespace CalraTec {
         public EmployeesInfoData GetEmployeeForAlcoGroupResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeeGroupsForAlcoGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public EmployeeGroupForAlcoGroupFull[] GetEmployeeGroupsForAlcoGroupResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeeGroupsOfReactionActionResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3758,12 +3528,6 @@ namespace CalraTec {
     public partial class GetEmployeePageForAlcoGroupResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public EmployeesInfoData GetEmployeePageForAlcoGroupResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePostionsForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePostionsForAlcoGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public EmployeePositionSlimInfo[] GetEmployeePostionsForAlcoGroupResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3820,28 +3584,10 @@ namespace CalraTec {
         public LogData GetEventsResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroupByWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFolderForEmployeeGroupByWorkplaceResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public FavoriteFolderInfo GetFavoriteFolderForEmployeeGroupByWorkplaceResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFolderForEmployeeGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFolderForEmployeeGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public FavoriteFolderInfo GetFavoriteFolderForEmployeeGroupResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersByWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetFavoriteFoldersByWorkplaceResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public FavoriteFolderInfo[] GetFavoriteFoldersByWorkplaceResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFoldersResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public FavoriteFolderInfo[] GetFavoriteFoldersResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3850,34 +3596,10 @@ namespace CalraTec {
         public FavoriteFolderInfoWithEmployeeGroup[] GetFavoriteFoldersWithEmployeeGroupsByWorkplaceResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFavoriteFoldersWithEmployeeGroupsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFavoriteFoldersWithEmployeeGroupsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public FavoriteFolderInfoWithEmployeeGroup[] GetFavoriteFoldersWithEmployeeGroupsResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetFieldsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetFieldsResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public AdditionalFieldBase[] GetFieldsResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsByResourceIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFilterTagsByResourceIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ResourceFilterTagsData[] GetFilterTagsByResourceIDResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsForResourcesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFilterTagsForResourcesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ResourceFilterTagsData[] GetFilterTagsForResourcesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetFilterTagsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetFilterTagsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public FilterTagFullInfo[] GetFilterTagsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetIncidentResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4096,12 +3818,6 @@ namespace CalraTec {
         public ReactionExecuteProgramActionSlimInfo GetReactionExecuteProgramActionResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionFullInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetReactionFullInfoResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ReactionFullInfo GetReactionFullInfoResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionRecordVideoActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetReactionRecordVideoActionResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -4118,12 +3834,6 @@ namespace CalraTec {
     public partial class GetReactionSendSMSActionResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public ReactionSendSMSActionSlimInfo GetReactionSendSMSActionResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetReactionsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetReactionsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ReactionSlimInfo[] GetReactionsResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetRemoteTerminalInfoByWorkplaceModuleIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4222,18 +3932,6 @@ namespace CalraTec {
         public ReportTagsData[] GetTagsByReportIDResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsByResourceIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetTagsByResourceIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ResourceTagsData[] GetTagsByResourceIDResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetTagsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetTagsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public TagFullInfo[] GetTagsResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetUidsKeysResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetUidsKeysResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -4250,12 +3948,6 @@ namespace CalraTec {
     public partial class GetUserGroupsByUserIDResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LUserGroupsData GetUserGroupsByUserIDResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserPassesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetUserPassesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public UserPassSlimData[] GetUserPassesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4294,12 +3986,6 @@ namespace CalraTec {
         public WorkSchedulesData GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkSchedulesByEmployeeIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkSchedulesData GetWorkSchedulesByEmployeeIDResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetWorkSchedulesSlimInfoResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -4324,28 +4010,10 @@ namespace CalraTec {
         public WorkZonesAccessPointSlimInfo[] GetWorkZonesAccessPointsResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByDriverIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByDriverIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkZoneSlimInfo[] GetWorkZonesByDriverIDResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetWorkZonesByEmployeeGroupIDResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public WorkZonesData GetWorkZonesByEmployeeGroupIDResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkZonesData GetWorkZonesByEmployeeIDIncludeRemovedEmployeesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesByEmployeeIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkZonesByEmployeeIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkZonesData GetWorkZonesByEmployeeIDResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesOfReportParametersResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4370,12 +4038,6 @@ namespace CalraTec {
     public partial class Get_MELREMEX_DriverEventsPlaybackResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public MELREMEX_DriverEventPlaybackSlimInfo[] Get_MELREMEX_DriverEventsPlaybackResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="LoadUserPassResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class LoadUserPassResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public UserPassFullData LoadUserPassResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="PutNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
