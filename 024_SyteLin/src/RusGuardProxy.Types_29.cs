@@ -4,10 +4,10 @@
     "tity.ACS.Schedule")]
 public class CustomDay : CustomizableDayBase {
     
-    private SyteLin.RusGuard.DAL.Entities.Entity.ACS.Schedule.AcsCustomizableDayType dayTypeField;
+    private global::CustomizableDayType dayTypeField;
     
     [System.Runtime.Serialization.DataMemberAttribute()]
-    public SyteLin.RusGuard.DAL.Entities.Entity.ACS.Schedule.AcsCustomizableDayType DayType {
+    public global::CustomizableDayType DayType {
         get {
             return this.dayTypeField;
         }

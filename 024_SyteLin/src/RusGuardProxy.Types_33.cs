@@ -6,7 +6,7 @@ public class ScheduleSlimInfo : object, System.Runtime.Serialization.IExtensible
     
     private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
     
-    private SyteLin.RusGuard.DAL.Entities.Entity.ACS.Schedule.AcsScheduleType scheduleTypeField;
+    private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule.AcsScheduleType scheduleTypeField;
     
     private System.Guid idField;
     
@@ -22,7 +22,7 @@ public class ScheduleSlimInfo : object, System.Runtime.Serialization.IExtensible
     }
     
     [System.Runtime.Serialization.DataMemberAttribute()]
-    public SyteLin.RusGuard.DAL.Entities.Entity.ACS.Schedule.AcsScheduleType ScheduleType {
+    public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule.AcsScheduleType ScheduleType {
         get {
             return this.scheduleTypeField;
         }
