@@ -163,8 +163,6 @@ namespace CalraTec {
 
     public partial class AcsBoxAccessLevelElementSlimInfo { }
 
-    public partial class AcsBoxAccessLevelSlimInfo { }
-
     public partial class AcsConfiguratorInfo { }
 
     public partial class AcsCustomDay { }
@@ -294,4 +292,10 @@ namespace CalraTec {
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.ScreenLayout.CellContent.PhotoIdentification
 {
     public partial class PhotoidentificationPersonalData { }
+}
+
+// The box access level's slim info (named here by SyteLin's access point entity).
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.BoxAccessLevel
+{
+    public partial class AcsBoxAccessLevelSlimInfo { }
 }
