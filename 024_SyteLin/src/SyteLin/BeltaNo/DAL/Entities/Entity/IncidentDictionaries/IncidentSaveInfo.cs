@@ -1,4 +1,5 @@
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
+    using CalraTec;
 
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -267,7 +268,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
     "ity.IncidentDictionaries")]
     public class IncidentElementFullInfo : IncidentSaveInfo {
         private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.AcsEmployeeDocumentsData AcsEmployeeDocumentsDataField;
-        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.AcsEmployeeFull AcsEmployeeFullField;
+        private AcsEmployeeFull AcsEmployeeFullField;
         private string BranchNameField;
         private string DocumentTypeNameField;
         private string EmployeeFullNameField;
@@ -278,7 +279,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
         private string SecurityGroupNameField;
         private string SignificanceNameField;
         private TangiblesFullInfo[] TangiblesField;
-        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Vehicle.AcsVehicle VehicleField;
+        private AcsVehicle VehicleField;
         private string VehicleOrganizationNameField;
         private string ViolationNatureNameField;
         private string ViolationTheftMethodNameField;
@@ -296,7 +297,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
         }
 
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.AcsEmployeeFull AcsEmployeeFull {
+        public AcsEmployeeFull AcsEmployeeFull {
             get {
                 return this.AcsEmployeeFullField;
             }
@@ -406,7 +407,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries {
         }
 
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Vehicle.AcsVehicle Vehicle {
+        public AcsVehicle Vehicle {
             get {
                 return this.VehicleField;
             }
