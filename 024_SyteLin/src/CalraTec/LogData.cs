@@ -198,8 +198,6 @@ namespace CalraTec {
 
     public enum GroupTypeSearch { }
 
-    public partial class IncidentTypeInfo { }
-
     public partial class IncidentsFilter { }
 
     public partial class MELREMEX_Driver_SlimInfo { }
@@ -298,4 +296,11 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ScreenLayout.CellContent.PhotoIden
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.BoxAccessLevel
 {
     public partial class AcsBoxAccessLevelSlimInfo { }
+}
+
+// The incident type dictionary element (DictionaryElementInfo's known kind; no member read).
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries
+{
+    [System.Runtime.Serialization.DataContract(Name = "IncidentTypeInfo", Namespace = "http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries")]
+    public partial class IncidentTypeInfo : DictionaryElementInfo { }
 }
