@@ -150,8 +150,6 @@ namespace CalraTec {
 
     public partial class CardTypesInfoData { }
 
-    public partial class PhotoidentificationPersonalData { }
-
     // The entities the client's other pieces (.2, .4, .5, .6, .8) only hand on.
     public partial class AccessPointData { }
 
@@ -164,8 +162,6 @@ namespace CalraTec {
     public partial class AcsAlcoGroupSlimInfo { }
 
     public partial class AcsBoxAccessLevelElementSlimInfo { }
-
-    public partial class AcsBoxAccessLevelSlimInfo { }
 
     public partial class AcsConfiguratorInfo { }
 
@@ -201,8 +197,6 @@ namespace CalraTec {
     public partial class EmployeePositionSlimInfo { }
 
     public enum GroupTypeSearch { }
-
-    public partial class IncidentTypeInfo { }
 
     public partial class IncidentsFilter { }
 
@@ -290,4 +284,23 @@ namespace CalraTec {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
     }
+}
+
+// The photo identification cell's personal data (named here by SyteLin's cell and remote terminal entities).
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.ScreenLayout.CellContent.PhotoIdentification
+{
+    public partial class PhotoidentificationPersonalData { }
+}
+
+// The box access level's slim info (named here by SyteLin's access point entity).
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.BoxAccessLevel
+{
+    public partial class AcsBoxAccessLevelSlimInfo { }
+}
+
+// The incident type dictionary element (DictionaryElementInfo's known kind; no member read).
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries
+{
+    [System.Runtime.Serialization.DataContract(Name = "IncidentTypeInfo", Namespace = "http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries")]
+    public partial class IncidentTypeInfo : DictionaryElementInfo { }
 }
