@@ -10,6 +10,9 @@ using Gardalor.Config;
 /// </summary>
 internal interface IMessengerBotConnector : IService
 {
+    bool IsConnected { get; }
+    /// <summary>Raised when the connection is made or lost.</summary>
+    event Action IsConnectedChanged;
     Task ConnectAsync();
     Task DisconnectAsync();
     Task SendFrameAsync(FrameWithSystemToken frame);

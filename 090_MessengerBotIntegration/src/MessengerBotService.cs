@@ -8,11 +8,12 @@ using Gardalor.MessengerBotIntegration.DataTransferObject;
 using Gardalor.MessengerBotIntegrationDTO;
 using Gardalor.Network;
 using Gardalor.Util.TaskUtility;
+using ConfigProviderRequestSender = Gardalor.ConfigProviding.ConfigProvider;
 
 /// <summary>
 /// Keeps the bot link and channel session open or closed according to the bot service settings.
 /// </summary>
-internal class MessengerBotService : IService, IConfigChangeListener
+internal class MessengerBotService : IService, IMessengerConfigChangeListener
 {
     private static readonly IMcLogger Logger = LoggerFactory.GetLogger("MessengerBotService");
     private readonly ISessionControl _messengerBotChannelsMonitoring;
@@ -162,7 +163,7 @@ internal class MessengerBotService : IService, IConfigChangeListener
         var superUser = commonConfig.SuperUser;
         var superPass = commonConfig.SuperPass;
         var authInfo = AuthInfo.CreateFromStrings(superUser, superPass);
-        var configProviderRequestSender = new ConfigProviderRequestSender(serverUrls, authInfo);
+        var configProviderRequestSender = new ConfigProviderRequestSender(serverUrls.LocalUrl, authInfo, 15000);
         var storageId =
             await
                 TaskLauncher.RunLongRunningTaskAsync(
@@ -174,7 +175,7 @@ internal class MessengerBotService : IService, IConfigChangeListener
         var config =
                 await
                     TaskLauncher.RunLongRunningTaskAsync(
-                        () => configProviderRequestSender.GetFullConfig());
+                        () => configProviderRequestSender.GetSingleUserConfig());
         var failCounter = 0;
         // Tries at most four times: the counter goes up after each attempt and the loop keeps
         // going while it is three or less and the send has not succeeded.
