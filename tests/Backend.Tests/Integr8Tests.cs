@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Threading.Tasks;
 using Gardalor;
+using Gardalor.Analysis.FaceRecognition;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.MessengerBotIntegration.DataTransferObject;
@@ -73,6 +77,41 @@ namespace Backend.Tests
             {
                 run.Terminator.Terminate(0, "test");
             }
+        }
+
+        private sealed class Frames : IFaceImagePreparingService
+        {
+            public byte[] Frame;
+            public Task<byte[]> GetPhotoAsync(AuthInfo authInfo, Guid channelId, DateTime bestShotTime) { return Task.FromResult(Frame); }
+        }
+
+        // The face photo of a face event: the frame at the best shot with the face's place (fractions of the frame)
+        // marked, as JPEG; an empty frame gives no photo.
+        [Fact]
+        public void FaceImageServiceMarksTheFaceOnTheFrame()
+        {
+            byte[] jpeg;
+            using (var frame = new Bitmap(200, 100))
+            using (var stream = new MemoryStream())
+            {
+                using (var graphics = Graphics.FromImage(frame))
+                    graphics.Clear(Color.White);
+                frame.Save(stream, ImageFormat.Jpeg);
+                jpeg = stream.ToArray();
+            }
+            var frames = new Frames { Frame = jpeg };
+            var service = new FaceImageService(frames);
+            var photo = service.GetFacePhotoAsync(AuthInfo.GetDefault(), new FaceDetectedNotifyEventAttachments(Guid.NewGuid(), 0.25, 0.5, 0.5, 0.25, 0.9), Guid.NewGuid(), DateTime.Now).Result;
+            using (var marked = new Bitmap(new MemoryStream(photo)))
+            {
+                Assert.Equal(200, marked.Width);
+                var edge = marked.GetPixel(100, 50);
+                Assert.True(edge.R - edge.G > 50, edge.ToString());
+                Assert.True(marked.GetPixel(20, 20).G > 200, marked.GetPixel(20, 20).ToString());
+            }
+
+            frames.Frame = new byte[0];
+            Assert.Null(service.GetFacePhotoAsync(AuthInfo.GetDefault(), new FaceDetectedNotifyEventAttachments(Guid.NewGuid(), 0.25, 0.5, 0.5, 0.25, 0.9), Guid.NewGuid(), DateTime.Now).Result);
         }
     }
 }
