@@ -3,7 +3,7 @@ using System;
 public class PcReportTypeItem
 {
     public String Text { get; set; }
-    public Alrelin.ZalraRo.GUI.Report.PcReportType Value { get; set; }
+    public PeopleCounting.Client.GUI.Report.PcReportType Value { get; set; }
     /// <summary>
     /// Returns the text to display when the item is bound to a list.
     /// </summary>
