@@ -18,6 +18,9 @@ using Point = System.Windows.Point;
 using Tracking.Common;
 using Tracking.Common.Events;
 using TrackResolveEvent = Tracking.Common.Events.TrackResolveEvent;
+using Strings = Localization.Strings;
+using RelayCommand = GUISDK.Controls.RelayCommand;
+using Command = Tracking.Common.Command;
 
 class PeopleCountingVisualizer : PluginVisualiser
 {
@@ -25,7 +28,7 @@ class PeopleCountingVisualizer : PluginVisualiser
 
     private readonly DrawingVisual _mainDrawingVisual;
     private readonly PeopleCounterVisualizerView _view;
-    private readonly PeopleCountingViewModel _viewModel;
+    private readonly PeopleCountingMetricVm _viewModel;
 
     private readonly List<Trajectory> _trajectories = new List<Trajectory>();
 
@@ -65,7 +68,7 @@ class PeopleCountingVisualizer : PluginVisualiser
         _mainDrawingVisual = new DrawingVisual();
 
         _view = new PeopleCounterVisualizerView();
-        _viewModel = new PeopleCountingViewModel();
+        _viewModel = new PeopleCountingMetricVm();
     }
 
     public override DrawingVisual RenderVisual => _mainDrawingVisual;
@@ -87,7 +90,7 @@ class PeopleCountingVisualizer : PluginVisualiser
         var channelSettings = (ChannelSettings)settings.channelSpecificSettings;
         // With no channel settings the variant defaults to Count. Otherwise only the first alert's
         // variant is used, which assumes Alerts is non-empty.
-        var runTimeVariant = (channelSettings == null ? PeopleCountingVariant.Count : channelSettings.Alerts[0].PCVariant);
+        var runTimeVariant = (channelSettings == null ? PeopleCountingVariant.Default : channelSettings.Alerts[0].PCVariant);
 
 
         CreateMenu();
@@ -95,7 +98,7 @@ class PeopleCountingVisualizer : PluginVisualiser
         _view.DataContext = _viewModel;
 
         _viewModel.PeopleCountingVariant = runTimeVariant;
-        _viewModel.ZoneCountChanged += OnZoneCountChanged;
+        _viewModel.ZoneCountResetRequested += OnZoneCountChanged;
         ControlsContrainer.Children.Add(_view);
         ControlsContrainer.SizeChanged += OnControlsContainerSizeChanged;
         if (ArchiveMode)
@@ -313,14 +316,14 @@ class PeopleCountingVisualizer : PluginVisualiser
         bool arrowForward;
         // In Count mode the arrow follows Direction_PeopleCounting directly. For Exit the sense is
         // flipped, so the arrow points along the counted direction of the labelled event.
-        if (tae.PCVariant == PeopleCountingVariant.Count)
+        if (tae.PCVariant == PeopleCountingVariant.Default)
         {
-            arrowForward = (tae.Direction_PeopleCounting == Direction.InPoint0);
+            arrowForward = tae.IsFirstDirectionEnter_PeopleCounting;
         }
         else
         {
-            arrowForward = (tae.PCVariant == PeopleCountingVariant.Enter ? (tae.Direction_PeopleCounting == Direction.InPoint0) :
-                    (tae.Direction_PeopleCounting == Direction.InPoint1));
+            arrowForward = (tae.PCVariant == PeopleCountingVariant.OnlyIn ? tae.IsFirstDirectionEnter_PeopleCounting :
+                    !tae.IsFirstDirectionEnter_PeopleCounting);
         }
 
         DrawArrowHelper.GetArrowCrd(arrowForward, a1.X, a1.Y, a2.X, a2.Y, ref arrow1Start, ref arrow1End, ref arrow2Start, 
@@ -330,7 +333,7 @@ class PeopleCountingVisualizer : PluginVisualiser
         dc.DrawLine(pen, arrow2Start, arrow2End);
         dc.DrawLine(pen, arrow3Start, arrow3End);
         // Count lines get no entry/exit label.
-        if (tae.PCVariant == PeopleCountingVariant.Count)
+        if (tae.PCVariant == PeopleCountingVariant.Default)
             return;
         // текст "enter" и "exit" 
         var fontSize = StyleDictionary.SmallFontSize;
@@ -340,7 +343,7 @@ class PeopleCountingVisualizer : PluginVisualiser
             X1 = arrow1Start.X, X2 = arrow1End.X, 
             Y1 = arrow1Start.Y, Y2 = arrow1End.Y
         };
-        string txt = tae.PCVariant == PeopleCountingVariant.Enter ? Strings.Tracker.Visualisator.Entering : Strings.Tracker.Visualisator.Exiting;
+        string txt = tae.PCVariant == PeopleCountingVariant.OnlyIn ? Strings.Tracker.Visualisator.Entering : Strings.Tracker.Visualisator.Exiting;
         var textPosition = PeopleCountingHelpers.GetLabelPosition(line, txt, fontSize);
         var typeface = new Typeface(StyleDictionary.RegularFontFamily.Source);
         var textBrush = new SolidColorBrush(StyleDictionary.WhiteBrush.Color);
@@ -462,7 +465,7 @@ class PeopleCountingVisualizer : PluginVisualiser
         #endregion
 
         var channelIds = new List<Guid> { channelId };
-        var tlpCmd = new Command(CommandType.SetTrajectories);
+        var tlpCmd = new Command(CommandType.GetSettings);
         var args = new ChannelSettingsQuery(channelIds, tlpCmd, channelId);
         // If the work item cannot be queued, no flag is set, so the next event will try again.
         if (!ThreadPool.QueueUserWorkItem(RequestChannelSettings, args))
@@ -602,15 +605,15 @@ class PeopleCountingVisualizer : PluginVisualiser
                 var trackerSettings = settings.channelSpecificSettings;
                 var channelSettings = trackerSettings as ChannelSettings;
                 if (channelSettings != null)
-                    serverIsReady = (channelSettings.Alerts[0].PCMethod == PeopleCountingMethod.ObjectSegmentation
-                                       || (channelSettings.Alerts[0].PCMethod == PeopleCountingMethod.HybridPerspective));
+                    serverIsReady = (channelSettings.Alerts[0].PCMethod == PeopleCountingMethod.OpticalFlow
+                                       || (channelSettings.Alerts[0].PCMethod == PeopleCountingMethod.Mixed));
 
                 return serverIsReady;
             }
         }
         catch (Exception x)
         {
-            ErrorLogger.LogExceptionAsWarning(x, "Ошибка при определении, используется ли метод подсчета посетителей на основе оптического потока");
+            ErrorLogger.LogException(x, "Ошибка при определении, используется ли метод подсчета посетителей на основе оптического потока");
         }
 
         return serverIsReady;

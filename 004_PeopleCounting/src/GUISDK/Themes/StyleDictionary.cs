@@ -24,5 +24,14 @@ namespace GUISDK.Themes
 
         /// <summary>The grey behind a settings window's side panels.</summary>
         public static readonly SolidColorBrush MainGrayBackgroundBrush = Brushes.Gray;
+
+        /// <summary>The small text of the labels drawn over the video.</summary>
+        public const double SmallFontSize = 11;
+
+        /// <summary>The corner radius of the labels' backgrounds.</summary>
+        public const double CornerRadiusUnit = 2;
+
+        /// <summary>The opacity of what is shown disabled (and of the labels' dark backgrounds).</summary>
+        public const double DisabledOpacity = 0.5;
     }
 }

@@ -113,6 +113,9 @@ namespace Gardalor.Analysis
 
         /// <summary>The plug-in's state on the channel's server, as its analyst reports it (null: no answer).</summary>
         object GetAdditionalInfoFromServer();
+
+        /// <summary>Where the channel stands in the configuration: its root (the groups and channels the editors list).</summary>
+        ChannelSettingsInfo GetChannelSettingsInfo();
     }
 
     /// <summary>A live picture of the channel: its size, row length, pixel format and bytes.</summary>

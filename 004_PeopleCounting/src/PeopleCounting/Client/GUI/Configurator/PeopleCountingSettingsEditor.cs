@@ -57,14 +57,14 @@ namespace PeopleCounting.Client.GUI.Configurator
             CbCountingMethod.Items.Add(PeopleCountingMethod.OpticalFlow);
 
             cbOFSensitivity.Items.Clear();
-            cbOFSensitivity.Items.Add(OpticalFlowSensitivity.VeryLow);
             cbOFSensitivity.Items.Add(OpticalFlowSensitivity.Low);
+            cbOFSensitivity.Items.Add(OpticalFlowSensitivity.MediumLow);
             cbOFSensitivity.Items.Add(OpticalFlowSensitivity.Medium);
+            cbOFSensitivity.Items.Add(OpticalFlowSensitivity.MediumHigh);
             cbOFSensitivity.Items.Add(OpticalFlowSensitivity.High);
-            cbOFSensitivity.Items.Add(OpticalFlowSensitivity.VeryHigh);
 
             cbCountingVariant.ItemsSource = Enum.GetValues(typeof(PeopleCountingVariant)).Cast<PeopleCountingVariant>().ToList();
-            cbCountingVariant.SelectedItem = PeopleCountingVariant.Standard;
+            cbCountingVariant.SelectedItem = PeopleCountingVariant.Default;
 
             var periodDurations = Enum.GetValues(typeof(PeopleCountingReportPeriodDuration)).Cast<PeopleCountingReportPeriodDuration>().ToList();
             // Both combo boxes share one list of durations; the defaults differ, Day for keeping
@@ -108,7 +108,7 @@ namespace PeopleCounting.Client.GUI.Configurator
 
         public void AddTracks(TrackResolveEvent ev)
         {
-            PeopleCountingVisualizer.AppendTracks(ev, _tracks);
+            PeopleCountingVisualizer.ProcessTrackResolve(ev, _tracks);
             // Appending then pruning keeps the list bounded; tracks are only drawn on the next
             // OnNewFrameCame.
             PeopleCountingVisualizer.PruneStaleTrajectories(_tracks);

@@ -273,7 +273,7 @@ namespace PeopleCounting.Client.GUI.Configurator
             string warning = Strings.Common.Action.SaveFrameActionOpenFolderDialogWarning;
             string message = Strings.GUI.Tracker.DialogWindow.Warning;
             // The warning is always shown before the folder dialog opens.
-            McMessageBox.Show(null, warning, message, McMessageBoxButton.OK, MessageBoxType.Warning);
+            McMessageBox.Show(null, warning, message, McMessageBoxButton.Ok, MessageBoxType.Warning);
             SystemHelper.FolderBrowserDialog folderDlg = new SystemHelper.FolderBrowserDialog();
             bool flag = folderDlg.ShowDialog() == SystemHelper.DialogResult.OK;
             // The path changes only when the user confirms with OK; cancelling keeps the previous
