@@ -53,7 +53,7 @@ internal class PeopleCountingAnalystClient
 
        // A new resizer is made per SetSettings call and is handed to every analyst created by
        // CreateVideoAnalyst.
-       _imageResizer = new ImageResizer();
+       _imageResizer = ImageResizerProvider.GetResizer();
 
        var channelSettings =
          (Gardalor.Analysis.TrackerNS.ChannelSettings)settings.channelSpecificSettings;
@@ -193,7 +193,7 @@ internal class PeopleCountingAnalystClient
       // settings push.
       if (motionMap is null) return;
 
-       _videoAnalyst.Process(data, motionMap, null);
+       _videoAnalyst.ProcessFrame(data, motionMap, null);
 
       _peopleCountingSettingsControl.OnNewFrameCame(Width, Height);
 
@@ -214,7 +214,7 @@ internal class PeopleCountingAnalystClient
                               };
           
       // Only the first alert from the editor is sent, built on default channel settings.
-      _videoAnalyst.SetSettings(Guid.Empty, null, newPluginSettings);
+      _videoAnalyst.ShowSettings(Guid.Empty, null, newPluginSettings);
 
       // If the edit changes whether a flow counter is needed, the analyst cannot be updated in
       // place and is recreated; _lastSettings is refreshed in CreateVideoAnalyst.
@@ -231,7 +231,7 @@ internal class PeopleCountingAnalystClient
    {
       var result = new PeopleCountingVideoAnalyst();
       // Settings mode marks this analyst as the dialog preview.
-      result.SetSettingsMode(true);
+      result.ClusterEventsEnabled = true;
 
       var channelSettings = settings.channelSpecificSettings as ChannelSettings;
       // Null settings skip this check; an empty alert list gets one people-counting alert so the

@@ -26,5 +26,8 @@ namespace Gardalor.Config
 		public float MinObjWidth { get; set; }
 
 		public float MinObjHeight { get; set; }
+
+		/// <summary>The zone's cells over the picture (1: watched): the whole picture.</summary>
+		public byte[,] Map => new byte[,] { { 1 } };
 	}
 }
