@@ -3,7 +3,7 @@ using Gardalor;
 using Gardalor.Analysis;
 using GUISDK;
 
-internal class ArchiveFrameProvider : IFrameProvider, IDisposable
+internal class ArchiveFrameProvider : IShelfFrameProvider, IDisposable
 {
     private readonly ISettingsHost _settingsHost;
     private readonly ArchiveVideoViewer _archiveVideoViewer;
@@ -35,7 +35,7 @@ internal class ArchiveFrameProvider : IFrameProvider, IDisposable
         // A 32-bit frame is converted once and the 24-bit result replaces the stored frame, so
         // later calls return it without converting again.
         if (_lastFrame.BitsPerPixel == 32)
-            _lastFrame = ImageHelper.ConvertTo24Bit(_lastFrame);
+            _lastFrame = ImageDataTools.Convert32BitTo24(_lastFrame);
         return _lastFrame;
     }
 

@@ -1,8 +1,10 @@
 using System;
 using Localization;
+using Strings = Localization.Strings;
 using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 
 class ReportViewModel : BaseViewModel
 {

@@ -5,9 +5,9 @@ using GUISDK;
 
 internal class ShelfImageFinder : IShelfImageFinder
 {
-	private readonly IFrameProvider _frameProvider;
+	private readonly IShelfFrameProvider _frameProvider;
 
-	public ShelfImageFinder(IFrameProvider frameProvider) {
+	public ShelfImageFinder(IShelfFrameProvider frameProvider) {
 		_frameProvider = frameProvider;
 	}
 

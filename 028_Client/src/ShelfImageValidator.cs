@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows;
 using GUISDK;
 using Localization;
+using Strings = Localization.Strings;
 using ShelfFullness.Common;
 
 /// <summary>
@@ -159,7 +160,7 @@ class ShelfImageValidator
         // IndexOf finds the first equal entry, so the zone must occur once in the list and the
         // scaled list must be at least as long.
         int indexOfShelf = _shelvesList.IndexOf(shelf);
-        Point[] shelfOriginalContour = shelf.Contour.Points;
+        Point[] shelfOriginalContour = shelf.Contour.Points.ToArray();
 
         Point[] shelfScaledContour = _allScaledContours[indexOfShelf];
         if (AreContoursTheSame(shelfOriginalContour, shelfScaledContour))

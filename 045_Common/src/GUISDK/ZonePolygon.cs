@@ -15,6 +15,8 @@ namespace GUISDK
             Points = new List<Point>();
         }
 
+        public Guid Id { get; set; } = Guid.NewGuid();
+
         public string Name { get; set; }
 
         public List<Point> Points { get; set; }
