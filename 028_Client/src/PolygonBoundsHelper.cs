@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 /// <summary>
@@ -8,9 +9,9 @@ internal static class PolygonBoundsHelper
 {
     public static Rect GetBoundingBox(IEnumerable<Point> points)
     {
-        var bounds = Rect.Empty;
-        foreach (var point in points)
-            bounds.Union(point);
-        return bounds;
+        var list = points.ToList();
+        if (list.Count == 0)
+            return Rect.Empty;
+        return new Rect(new Point(list.Min(p => p.X), list.Min(p => p.Y)), new Point(list.Max(p => p.X), list.Max(p => p.Y)));
     }
 }
