@@ -19,7 +19,7 @@ public class AnalystClient :
         // channel setting starts from defaults.
         ActivityMonitoring.Common.ActivityMonitoringSettings csettings = src == null ? ActivityMonitoring.Common.ActivityMonitoringSettings.DefaultSettings() : new ActivityMonitoring.Common.ActivityMonitoringSettings(src);
 
-        var viewModel = new ActivityMonitoring.Client.GUI.AnalystSettingsViewModel(csettings, channel);
+        var viewModel = new ActivityMonitoring.GUI.AnalystSettingsViewModel(csettings, channel);
         // The dialog is owned by the single active window, if any; SingleOrDefault throws when
         // more than one window reports itself active.
         using (var attributeWindow = new AnalystSettingsView(viewModel) { DataContext = viewModel, Owner = System.Windows.Application.Current?.Windows.OfType<System.Windows.Window>().SingleOrDefault(x => x.IsActive) })
@@ -75,6 +75,6 @@ public class AnalystClient :
         // A missing or foreign settings object is replaced by new defaults, so the control always
         // has settings to show.
         ActivityMonitoring.Common.Report.ActivityMonitoringScheduledReportSettings settings = reportSettings as ActivityMonitoring.Common.Report.ActivityMonitoringScheduledReportSettings ?? new ActivityMonitoring.Common.Report.ActivityMonitoringScheduledReportSettings();
-        return new ScheduledReportSettingsControl(settings);
+        return new ActivityScheduledReportSettingsControl(settings);
     }
 }

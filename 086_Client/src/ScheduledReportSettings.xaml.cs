@@ -1,8 +1,9 @@
 using System;
 using System.Windows.Controls;
 using Gardalor.ScheduledReports;
+using ReportCapability = ActivityMonitoringReportCapability;
 
-public partial class ScheduledReportSettingsControl : UserControl, IControlableReportSettings
+public partial class ActivityScheduledReportSettingsControl : UserControl, IControlableReportSettings
 {
     private readonly ActivityMonitoring.Common.Report.ActivityMonitoringScheduledReportSettings settings;
 
@@ -10,7 +11,7 @@ public partial class ScheduledReportSettingsControl : UserControl, IControlableR
     /// Holds the settings object that is returned unchanged by GetReportSettings; the control has
     /// no fields of its own.
     /// </summary>
-    public ScheduledReportSettingsControl(ActivityMonitoring.Common.Report.ActivityMonitoringScheduledReportSettings settings)
+    public ActivityScheduledReportSettingsControl(ActivityMonitoring.Common.Report.ActivityMonitoringScheduledReportSettings settings)
     {
         InitializeComponent();
         this.settings = settings;

@@ -8,6 +8,7 @@ using ActivityMonitoring.Client;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK.Themes;
+using GUISDK.Controls;
 
 /// <summary>
 /// Выполняет отображения параметров Analyst-клиента.
@@ -19,7 +20,7 @@ internal class Visualiser : PluginVisualiser
     /// </summary>
     public Visualiser(Guid channelId) : base(channelId) {}
 
-    private readonly ZoneGeometry zoneGeometry = new ZoneGeometry();
+    private readonly ZoneLabelLayout zoneGeometry = new ZoneLabelLayout();
 
     private readonly DrawingVisual drawingVisual = new DrawingVisual();
 
@@ -56,9 +57,9 @@ internal class Visualiser : PluginVisualiser
 
     #region Methods
 
-    public override DrawingVisual GetVisualRoot()
+    public override DrawingVisual RenderVisual
     {
-        return drawingVisual;
+        get { return drawingVisual; }
     }
 
     public override void Initialize(Guid hostChannelId, Gardalor.IPluginClientToolSet initParams, Gardalor.GUI.IPluginVisualizerSet pluginVisualizerSet)
@@ -118,7 +119,7 @@ internal class Visualiser : PluginVisualiser
             var ev = (ActivityMonitoring.Common.ActivityMonitoringVisualisatorEvent)chEv;
             // A visualisator event carries its own activity; the inactive and active events set it
             // by type.
-            DrawObject(ev, ev.ZoneActivity);
+            DrawObject(ev, (ActivityMonitoring.Common.Activity)ev.ZoneActivity);
         }
         else if (chEv is ActivityMonitoring.Common.ActivityMonitoringInactiveEvent)
         {
@@ -145,7 +146,7 @@ internal class Visualiser : PluginVisualiser
         // fractions of the panel, e.g. X 0.25 on a 800 wide panel gives 200.
         realPanelWidth = drawingPanel.PanelWidth;
         realPanelHeight = drawingPanel.PanelHeight;
-        var metrics = zoneGeometry.GetTextMetrics(realPanelWidth);
+        var metrics = zoneGeometry.GetRelative(realPanelWidth);
         // RenderOpen replaces all previous content, so every known zone is redrawn each time.
         var rootDrawingContext = drawingVisual.RenderOpen();
         try
@@ -187,7 +188,7 @@ internal class Visualiser : PluginVisualiser
                     rootDrawingContext.DrawRectangle(null, pen, r);
 
                     // Текст рисуем только если достаточно разрешения
-                    if (zoneGeometry.IsTextMetricsAvaible(realPanelWidth))
+                    if (zoneGeometry.NeedDrawZoneName(realPanelWidth))
                     {
                         var formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, Math.Round(metrics), b);
 
@@ -258,7 +259,7 @@ internal class Visualiser : PluginVisualiser
 
     }
 
-    protected override void EnableByDefault()
+    public override void OnActivated()
     {
         ((MenuItem)showAnalystResultAction).IsChecked = true;
         OnShowActiveZonesButtonPress(null);
@@ -269,7 +270,7 @@ internal class Visualiser : PluginVisualiser
     /// </summary>
     private string GetZoneNameByGuidFromSettings(Guid zoneGuid)
     {
-        string zoneName = Localization.Strings.MacroscopSDK.ZoneDefaultName;
+        string zoneName = Localization.Strings.BrirarelSDK.ZoneDefaultName;
         foreach (var mz in аналитическиеНастройки.MonitoringZones.Where(x => x.Id.Equals(zoneGuid)))
         {
             zoneName = mz.Name;

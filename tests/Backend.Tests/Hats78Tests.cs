@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using ActivityMonitoring.Common;
+using Gardalor.Analysis;
 using Gardalor;
 using ShelfFullness.Common;
 using Xunit;
@@ -44,6 +47,24 @@ namespace Backend.Tests
             Assert.True(new ShelfImageValidator(new List<ShelfZone> { good }, new List<Point[]> { Square(0.2, 0.6) })
                 .TryValidate(out message));
             Assert.Equal(string.Empty, message);
+        }
+
+        // 086's client plug-in of the activity monitoring analyst, initialized by the server's plug-in host: its analyst
+        // client (the settings editor's side) copies a channel's settings with new zone ids and names their zones.
+        [Fact]
+        public void ActivityMonitoringClientCopiesSettingsWithNewZoneIds()
+        {
+            var host = new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "hats7-log-" + Guid.NewGuid().ToString("N")), "Cameras"));
+            new ActivityMonitoringClientPlugin().Initialize(host);
+            var analystId = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
+            var client = (IVideoAnalystClient)Activator.CreateInstance(host.AnalystClientTypes.Single(t => t.GUID == analystId));
+            Assert.Contains(host.RTVisualizers, v => v.Value.Contains(analystId));
+
+            var settings = ActivityMonitoringSettings.DefaultSettings();
+            var copy = (ActivityMonitoringSettings)client.GetChannelSpecificSettingsCopy(settings);
+            Assert.Equal(settings.MonitoringZones.Count, copy.MonitoringZones.Count);
+            Assert.NotEqual(settings.MonitoringZones[0].Id, copy.MonitoringZones[0].Id);
+            Assert.Equal(copy.MonitoringZones.Select(z => z.Id), client.GetZones(copy).Select(z => z.Id));
         }
     }
 }
