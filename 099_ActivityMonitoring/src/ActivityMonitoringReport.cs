@@ -183,7 +183,7 @@ internal class ActivityReportData
     /// <param name="monitoringCameras">Зоны мониторинга</param>
     /// <param name="startTime">Начало периода</param>
     /// <param name="endTime">Окончание периода</param>
-    public ActivityReportData(List<ZoneDescription> monitoringCameras, DateTime startTime, DateTime endTime)
+    public ActivityReportData(List<ActivityZoneDescription> monitoringCameras, DateTime startTime, DateTime endTime)
     {
         FromDate = startTime;
         ToDate = endTime;
@@ -191,7 +191,7 @@ internal class ActivityReportData
 
         // ZoneIds must be unique; Dictionary.Add throws on a duplicate. Each zone starts with no
         // periods added here.
-        foreach (ZoneDescription camer in monitoringCameras)
+        foreach (ActivityZoneDescription camer in monitoringCameras)
         {
             ZoneActivity worksheet = new ZoneActivity();
             worksheet.Title = camer.Name;

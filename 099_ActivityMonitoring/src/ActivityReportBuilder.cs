@@ -19,7 +19,7 @@ internal class ActivityReportBuilder
     {
         DateTime reportIntervalBeginLocal = pluginReportState.ReportIntervalBegin;
         DateTime reportIntervalEndLocal = pluginReportState.ReportIntervalEnd;
-        List<ZoneDescription> channelContentDescriptions = pluginReportState.ChannelContentDescriptions;
+        List<ActivityZoneDescription> channelContentDescriptions = pluginReportState.ChannelContentDescriptions;
         List<Guid> allChannels = pluginReportState.AllChannels;
 
         ActivityReportData reportState = new ActivityReportData(

@@ -29,7 +29,7 @@ namespace ActivityMonitoring.GUI.Report
         private readonly ReportSettingsControl _reportSettingsControl;
         private readonly ReportPresentationControl _reportPresentationControl;
         private readonly ChannelsTreeBuilder _channelsTreeBuilder;
-        private readonly List<ZoneDescription> _oneZoneChannelContentDescriptions = new List<ZoneDescription>();
+        private readonly List<ActivityZoneDescription> _oneZoneChannelContentDescriptions = new List<ActivityZoneDescription>();
 
         public override Guid PluginId
         {
@@ -132,7 +132,7 @@ namespace ActivityMonitoring.GUI.Report
 
                 // The leaf carries the channel id as Id and the zone id as ZoneId, which later
                 // match the ZoneId of archived events.
-                var desc = new ZoneDescription(mzone.Name, channelId, mzone.Id);
+                var desc = new ActivityZoneDescription(mzone.Name, channelId, mzone.Id);
 
                 //create and add TreeLeaf
                 var leaf = new ChannelsTreeNode(desc);
@@ -175,7 +175,7 @@ namespace ActivityMonitoring.GUI.Report
             var zoneNodes = tree.CheckedLeafs;
             foreach (ChannelsTreeNode node in zoneNodes)
             {
-                var description = (ZoneDescription)node.BaseDescription;
+                var description = (ActivityZoneDescription)node.BaseDescription;
                 _oneZoneChannelContentDescriptions.Add(description);
             }
         }
