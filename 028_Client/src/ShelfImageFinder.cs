@@ -31,7 +31,7 @@ internal class ShelfImageFinder : IShelfImageFinder
 		var width2 = (int) (r.Width * width);
 		var height2 = (int) (r.Height * height);
 		var imageSourceBoundary = new Rectangle(x, y, width2, height2);
-		var imageDataF17 = ImageHelper.Crop(lastCorrectedFrame, imageSourceBoundary);
+		var imageDataF17 = ImageDataTools.Crop(lastCorrectedFrame, imageSourceBoundary);
 		// Longest side is fitted to 300 pixels, e.g. a 600x200 crop becomes 300x100, assuming the
 		// helper keeps the aspect ratio.
 		var originSize =
@@ -46,14 +46,14 @@ internal class ShelfImageFinder : IShelfImageFinder
 	}
 
 	private static ImageData ResizeImage(ImageData image, Size size) {
-		image = ImageHelper.Normalize(image);
+		image = ImageDataTools.RemoveStridePadding(image);
 		return
-			ImageHelper.FromBitmap(
-				ResizeBitmap(BitmapConverter.ToBitmap(image), size.Width,
+			ImageDataTools.ToImageData(
+				ResizeBitmap(ImageConversion.ToBitmap(image), size.Width,
 					size.Height), image.Timestamp);
 	}
 
-	private static Bitmap ResizeBitmap(Image image, int width, int height) {
+	private static Bitmap ResizeBitmap(System.Drawing.Image image, int width, int height) {
 		var rectangle = new Rectangle(0, 0, width, height);
 		var bitmap = new Bitmap(width, height);
 		bitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
