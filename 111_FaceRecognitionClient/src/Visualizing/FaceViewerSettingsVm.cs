@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.Visualizing
 {
@@ -123,7 +124,7 @@ namespace FaceRecognition.Client.Visualizing
                                FacePanelAdditionalInfoType = SelectedItemTypes,
                                ShowAge = ShowAgeAndGender,
                                ShowEmotion = ShowEmotion,
-                               ViewMode = ShowMainInfo ? FacePanelViewModes.ShowAll : FacePanelViewModes.ShowForeignDossiers
+                               ViewMode = ShowMainInfo ? FacePanelViewModes.ShowAll : FacePanelViewModes.ShowNone
                              };
       var handler = SettingsSaved;
       if (handler != null)

@@ -10,7 +10,10 @@ namespace GUISDK.Validators
         Success = Valid,
         InProgress = Invalid,
         // Parsec's general settings: the status of a field that passed
-        NoError = Valid
+        NoError = Valid,
+        // face recognition part: the scheduled report's groups validator names these
+        Successful = Valid,
+        Error = Invalid
     }
 
     /// <summary>The outcome of checking one value a user entered.</summary>
