@@ -104,7 +104,7 @@ internal sealed class BlurTransformer : IVideoTransformer
 
                 // The frame is scaled first so that a row stride and size are set before the
                 // blanking pass.
-                _imageResizer.ScaleBgrV(originalImage, transformImage, ScaleQuality.Nn);
+                _imageResizer.ScaleBgrV(originalImage, transformImage, ScaleQuality.NearestNeighbor);
 
                 using (var destPtr = transformImage.TryGetUnsafeBytes())
                 {
@@ -148,7 +148,7 @@ internal sealed class BlurTransformer : IVideoTransformer
 
                 // Unmasked pixels keep the plain scaled image. Only masked pixels are overwritten
                 // below.
-                _imageResizer.ScaleBgrV(originalImage, transformImage, ScaleQuality.Nn);
+                _imageResizer.ScaleBgrV(originalImage, transformImage, ScaleQuality.NearestNeighbor);
 
                 using (var srcPtr = originalImage.TryGetUnsafeBytes())
                 using (var destPtr = transformImage.TryGetUnsafeBytes())
@@ -216,11 +216,11 @@ internal sealed class BlurTransformer : IVideoTransformer
     {
         switch (option)
         {
-            case BlurOptions.Small:
+            case BlurOptions.Low:
                 return 12;
             case BlurOptions.Medium:
                 return 18;
-            case BlurOptions.Large:
+            case BlurOptions.High:
                 return 30;
             default:
                 throw new ArgumentOutOfRangeException();

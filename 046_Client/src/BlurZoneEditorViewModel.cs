@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK;
+using GUISDK.Controls;
 using GUISDK.Controls.Polygon;
 using GUISDK.Controls.ResizingBorder;
 using GUISDK.Helpers;

@@ -40,7 +40,7 @@ internal partial class BlurringSettingsWindow : Window, IDisposable
 
   public ChannelSpecificSettings GetChannelSettings()
   {
-    return this._blurViewModel.GetClonedChannelSetting();
+    return this._blurViewModel.GetChannelSpecificSettings();
   }
 
   private void SetBindings()
@@ -57,7 +57,7 @@ internal partial class BlurringSettingsWindow : Window, IDisposable
     binding1.Path = new PropertyPath("SelectedZoneIndex", new object[0]);
     binding1.Mode = BindingMode.TwoWay;
     binding1.Source = (object) this._blurViewModel;
-    this.zoneControl.SetBinding(BlurZoneEditorView.ZoneIndexProperty, (BindingBase) binding1);
+    this.zoneControl.SetBinding(BlurZoneEditorView.SelectedZoneIndexProperty, (BindingBase) binding1);
     Binding binding2 = new Binding();
     binding2.Path = new PropertyPath("Blurs", new object[0]);
     binding2.Mode = BindingMode.TwoWay;

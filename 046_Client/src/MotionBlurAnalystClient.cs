@@ -21,7 +21,7 @@ internal sealed class MotionBlurAnalystClient : IVideoAnalystClient
         // a channel with no settings yet starts from the defaults.
         var newSettings = oldSettings == null ? ChannelSpecificSettings.GetDefaultSettings() : new ChannelSpecificSettings(oldSettings);
         var vm = new ChannelBlurViewModel(channel, newSettings);
-        var view = new SettingsView { DataContext = vm };
+        var view = new BlurringSettingsWindow { DataContext = vm };
 
         var result = view.ShowDialog();
         // Only an explicit true from ShowDialog counts as OK. A null or false result hands back
@@ -42,7 +42,7 @@ internal sealed class MotionBlurAnalystClient : IVideoAnalystClient
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
         // The host gets a copy, so its edits cannot alias the live settings object.
-        return SettingsCopier.CloneMustBeSerializable<object>(channelSpecificSettings);
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public MotionBlurAnalystClient()

@@ -21,7 +21,7 @@ internal class ZonePolygonFactory : IZonePolygonCreator
 			? GetDefaultZonePolygonCoordinates()
 			: GetMovedZonePolygonCoordinates(selectedZone);
 
-		return new ZonePolygon(zonePolygonName) { Points = zonePolygonCoords };
+		return new ZonePolygon(zonePolygonName, zonePolygonCoords.ToArray());
 	}
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Gardalor;
 
 /// <summary>Writes a line to the log of the part it is about (LoggableBase), formatted by that part.</summary>
 public static class LogService
@@ -11,6 +12,12 @@ public static class LogService
     public static void Error(LoggableBase source, Exception exception, string info)
     {
         source.Logger.LogException(exception, source.GetFormattedLogStr(info));
+    }
+
+    /// <summary>The log of the plug-in the caller belongs to (the host's log manager; null before the plug-in starts).</summary>
+    public static IMcLogMgr GetLoggerForAssembly()
+    {
+        return PluginServices.LogManager;
     }
 
     public static void Debug(LoggableBase source, Exception exception, string info)

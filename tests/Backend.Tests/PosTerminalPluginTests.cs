@@ -123,6 +123,7 @@ namespace Backend.Tests
             public IInteractionController InteractionController => throw new NotSupportedException();
             public IArchiveEventsReader ArchiveEventsReader => this;
             public IToStringConverter ToStringConverter => throw new NotSupportedException();
+            public Gardalor.IImageResizer ImageResizer => throw new NotSupportedException();
             public bool CanUseDatabase => true;
             public bool CanUseReports => true;
             public bool CanAccessEditingAnalystPluginsInClient => true;

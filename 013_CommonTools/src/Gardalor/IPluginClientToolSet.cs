@@ -13,6 +13,9 @@ namespace Gardalor
 
         IToStringConverter ToStringConverter { get; }
 
+        /// <summary>The client's picture scaler (the video transformers' frames).</summary>
+        IImageResizer ImageResizer { get; }
+
         bool CanUseDatabase { get; }
 
         bool CanUseReports { get; }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
 
 namespace GUISDK
@@ -10,13 +9,26 @@ namespace GUISDK
     public class ZonePolygon
     {
         public ZonePolygon(string name)
+            : this(name, new Point[0])
         {
-            Name = name;
-            Points = new List<Point>();
         }
+
+        public ZonePolygon(string name, Point[] points)
+            : this(Guid.NewGuid(), name, points)
+        {
+        }
+
+        public ZonePolygon(Guid id, string name, Point[] points)
+        {
+            Id = id;
+            Name = name;
+            Points = points;
+        }
+
+        public Guid Id { get; private set; }
 
         public string Name { get; set; }
 
-        public List<Point> Points { get; set; }
+        public Point[] Points { get; set; }
     }
 }

@@ -8,6 +8,8 @@ using Gardalor.Analysis;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using GUISDK.Controls;
+using Strings = Localization.Strings;
 using MotionBlur.Client;
 using MotionBlur.Common;
 using Timer = System.Timers.Timer;
@@ -21,14 +23,14 @@ internal sealed class MotionBlurVisualizer : PluginVisualiser
     private Timer _tryToConnectTimer;
     private readonly DrawingVisual _drawing;
 
-    public override IVideoTransformer GetVideoTransformer()
+    public override IVideoTransformer VideoTransformer
     {
-        return _transformer;
+        get { return _transformer; }
     }
 
-    public override DrawingVisual GetDrawingVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _drawing;
+        get { return _drawing; }
     }
 
     public MotionBlurVisualizer(Guid visualizerId) 
@@ -36,7 +38,7 @@ internal sealed class MotionBlurVisualizer : PluginVisualiser
     {
     }
 
-    public override void InitializeVisualizer(Guid visualizerId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
+    public override void Initialize(Guid visualizerId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
     {
         // The requester must exist before the transformer is built, because the transformer calls
         // it while drawing frames.
@@ -76,7 +78,7 @@ internal sealed class MotionBlurVisualizer : PluginVisualiser
         // nothing
     }
 
-    public override void OnReset()
+    public override void Clear()
     {
         // nothing
     }
