@@ -7,3 +7,8 @@ namespace MacroscopSDK
 namespace AnalyseSDK.AnalyseAPI
 {
 }
+
+// The namespace 103's client plug-in imports; nothing of it stands in the source.
+namespace GUISDK.EditorsSpecialized
+{
+}

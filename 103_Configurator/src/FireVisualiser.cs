@@ -1,4 +1,5 @@
 using Gardalor;
+using GUISDK.Controls;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK.Themes;
@@ -25,7 +26,7 @@ class FireVisualiser : SmokeFireVisualiser
 
     public override string PossibleFireEventName => Localization.Strings.Plugins.SmokeFireDetector.PossibleFireEventName;
 
-    public override DrawingVisual GetVisual() => eventsVisual;
+    public override DrawingVisual RenderVisual => eventsVisual;
 
     public override void Initialize(Guid pluginId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
     {
@@ -40,14 +41,14 @@ class FireVisualiser : SmokeFireVisualiser
         {
             IsPlugin = true,
             IsCheckable = true,
-            IsChecked = visualiserParams.IsShowFireEvents,
+            IsChecked = visualiserParams.DrawFire,
             Header = Localization.Strings.Plugins.SmokeFireDetector.ShowFireEvents,
             Command = new RelayCommand(x =>
             {
-                visualiserParams.IsShowFireEvents = showEventsMenu.IsChecked;
+                visualiserParams.DrawFire = showEventsMenu.IsChecked;
                 // Hiding the overlay also wipes what is already drawn, so no stale rectangle
                 // remains.
-                if (!visualiserParams.IsShowFireEvents)
+                if (!visualiserParams.DrawFire)
                 {
                     Clear();
                 }
@@ -59,7 +60,7 @@ class FireVisualiser : SmokeFireVisualiser
     public override void ProcessEvent(Guid channelId, RawEvent chEv, bool isAlarm)
     {
         // Events are dropped while the toggle is off, so nothing is redrawn.
-        if (!visualiserParams.IsShowFireEvents)
+        if (!visualiserParams.DrawFire)
             return;
 
         // Each call only draws for its own event type; other events fall through.
@@ -67,7 +68,7 @@ class FireVisualiser : SmokeFireVisualiser
         ProcessAlarmEvent<FireAlarmEvent>(chEv);
     }
 
-    protected override void CheckMenuByDefault()
+    protected override void ApplyDefaults()
     {
         // Running the command makes the stored flag match the checked state.
         showEventsMenu.IsChecked = true;

@@ -11,15 +11,15 @@ using System.Collections.Generic;
 [PluginGUILocalizedName("Plugins.SmokeFireDetector.PluginName")]
 public class SmokeFireDetectorAnalystClient : IVideoAnalystClient
 {
-    public PluginSettings SetSettings(Guid channel, ISettingsHost settingsHost, PluginSettings settings, object decodingService)
+    public PluginSettings SetSettings(Guid channel, ISettingsHost settingsHost, PluginSettings settings, object decodingService, IPluginClientToolSet pluginClientToolSet)
     {
         // Missing or foreign channel settings are replaced by defaults, so the cast below cannot
         // fail.
         if (!(settings.channelSpecificSettings is SmokeFireDetectorLogic.SmokeFireDetectorSettings))
-            settings.channelSpecificSettings = SmokeFireDetectorLogic.SmokeFireDetectorSettings.DefaultSettings();
+            settings.channelSpecificSettings = SmokeFireDetectorLogic.SmokeFireDetectorSettings.GetDefaultSettings();
 
         // The editor works on a copy, so a cancelled edit leaves the stored settings untouched.
-        var updatedSettings = ((SmokeFireDetectorLogic.SmokeFireDetectorSettings)settings.channelSpecificSettings).CreateCopy();
+        var updatedSettings = SettingsCloner.Clone<SmokeFireDetectorLogic.SmokeFireDetectorSettings>(settings.channelSpecificSettings);
 
         if (SmokeFireDetector.Client.Configurator.SmokeFireDetectorSettingsEditor.UpdateSettings(channel, settingsHost, ref updatedSettings))
             return new PluginSettings() { generalSettings = settings.generalSettings, channelSpecificSettings = updatedSettings };
@@ -31,6 +31,11 @@ public class SmokeFireDetectorAnalystClient : IVideoAnalystClient
     {
         // No zones are exposed; detection covers the whole frame.
         return new List<VideoAnalystZone>();
+    }
+
+    public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
+    {
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public bool NeedFrameDecodingService()

@@ -5,6 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 using GUISDK.EditorsSpecialized;
 using GUISDK.Themes;
 using Localization;
+using Strings = Localization.Strings;
 using SmokeFireDetector.Client.Configurator;
 using SmokeFireDetectorLogic;
 using System;
@@ -16,7 +17,7 @@ using System.Windows.Controls;
 /// Must stay equal to Id below; both name the same plugin.
 /// </summary>
 [System.Runtime.InteropServices.Guid("29962209-E2C7-4B0A-AC2A-A1581FD4EE4F")]
-public class SmokeFireDetectorPlugin : IPlugin
+public class SmokeFireDetectorClientPlugin : IPlugin
 {
     public Guid Id => new Guid("29962209-E2C7-4B0A-AC2A-A1581FD4EE4F");
 
@@ -27,7 +28,7 @@ public class SmokeFireDetectorPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Stored before registering anything so later code can read the host info.
-        PluginContext.appInfo = host.GetAppInfo();
+        SmokeFireHostContext.AppInfo = host.GetAppInfo();
 
         // Same GUID as on SmokeFireDetectorAnalystClient, so both visualisers receive that
         // analyst's events.

@@ -18,7 +18,10 @@ internal abstract class SmokeFireVisualiser : PluginVisualiser
     protected DrawingContext drawingContext;
     protected SmokeFireDetectorSettings settings;
     protected VisualiserParams visualiserParams;
-    readonly ScaleHelper scaleHelper = new ScaleHelper();
+    readonly PanelGeometry scaleHelper = new PanelGeometry();
+
+    /// <summary>The smoke and fire analyst (SmokeFireDetectorAnalystClient's id) whose channel settings are read.</summary>
+    protected static readonly Guid AnalystPluginId = new Guid("F41B3543-2738-4D8B-9FCE-E2399A7E9220");
 
     protected SmokeFireVisualiser(Guid pluginId) : base(pluginId)
     {
@@ -38,11 +41,11 @@ internal abstract class SmokeFireVisualiser : PluginVisualiser
 
         var channelSettings = (SmokeFireDetectorSettings) toolSet.ConfigReader.GetFullPluginSettingsForChannel(AnalystPluginId, pluginId).channelSpecificSettings;
         // Channels without stored settings fall back to defaults.
-        settings = channelSettings ?? SmokeFireDetectorSettings.DefaultSettings();
+        settings = channelSettings ?? SmokeFireDetectorSettings.GetDefaultSettings();
 
         var visualizerParams = visualizerSet.VisualizeParams;
         // Created on first use and shared through the host, so show flags live in one object.
-        visualizerParams.ParamsRef = visualizerParams.ParamsRef ?? VisualiserParams.Create();
+        visualizerParams.ParamsRef = visualizerParams.ParamsRef ?? new VisualiserParams();
         visualiserParams = (VisualiserParams)visualizerParams.ParamsRef;
     }
 
@@ -57,7 +60,7 @@ internal abstract class SmokeFireVisualiser : PluginVisualiser
         var e = (TVisAlarmEvent)chEv;
 
         // Off removes the overlay; any other state draws a rectangle.
-        if (e.State == DetectorState.Off)
+        if (e.State == DetectorState.Nothing)
         {
             Clear();
         }
@@ -67,7 +70,7 @@ internal abstract class SmokeFireVisualiser : PluginVisualiser
             // the event title.
             var brush = StyleDictionary.OrangeBrush;
             var title = PossibleFireEventName;
-            if (e.State == DetectorState.Confirmed)
+            if (e.State == DetectorState.Alarm)
             {
                 brush = new SolidColorBrush(Colors.Red);
                 title = FireEventName;
@@ -115,7 +118,7 @@ internal abstract class SmokeFireVisualiser : PluginVisualiser
                 var pointForText = new Point { X = r.Left + 1, Y = r.Bottom - textFontSize - 4 };
                 var formattedText = new FormattedText(title, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, font, Math.Round(textFontSize), brush);
                 // Text is skipped on panels too small for it; the border still draws.
-                if (scaleHelper.CanDrawText(panelSize))
+                if (scaleHelper.IsFitWidth(panelSize))
                     drawingContext.DrawText(formattedText, pointForText);
             }
         }

@@ -7,6 +7,7 @@ using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using SmokeFireDetectorLogic;
 using Gardalor;
+using GUISDK.Controls;
 
 /// <summary>
 /// Smoke counterpart of FireVisualiser; the Fire-named titles return smoke texts here.
@@ -28,9 +29,9 @@ class SmokeVisualiser : SmokeFireVisualiser
 
     public override string PossibleFireEventName => Localization.Strings.Plugins.SmokeFireDetector.PossibleSmokeEventName;
 
-    public override DrawingVisual GetVisual()
+    public override DrawingVisual RenderVisual
     {
-        return eventsVisual;
+        get { return eventsVisual; }
     }
 
     public override void Initialize(Guid pluginId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
@@ -46,12 +47,12 @@ class SmokeVisualiser : SmokeFireVisualiser
         {
             IsPlugin = true,
             IsCheckable = true,
-            IsChecked = visualiserParams.IsShowSmokeEvents,
+            IsChecked = visualiserParams.DrawSmoke,
             Header = Localization.Strings.Plugins.SmokeFireDetector.ShowSmokeEvents,
             Command = new RelayCommand(x =>
             {
-                visualiserParams.IsShowSmokeEvents = showEventsMenu.IsChecked;
-                if (!visualiserParams.IsShowSmokeEvents)
+                visualiserParams.DrawSmoke = showEventsMenu.IsChecked;
+                if (!visualiserParams.DrawSmoke)
                 {
                     // Hiding the overlay wipes the current drawing at once.
                     Clear();
@@ -64,14 +65,14 @@ class SmokeVisualiser : SmokeFireVisualiser
     public override void ProcessEvent(Guid channelId, RawEvent chEv, bool isAlarm)
     {
         // Nothing is drawn while the toggle is off.
-        if (!visualiserParams.IsShowSmokeEvents)
+        if (!visualiserParams.DrawSmoke)
             return;
 
         ProcessVisualisatorAlarmEvent<SmokeVisualisatorEvent>(chEv);
         ProcessAlarmEvent<SmokeAlarmEvent>(chEv);
     }
 
-    protected override void CheckMenuByDefault()
+    protected override void ApplyDefaults()
     {
         // Running the command makes IsShowSmokeEvents match the checked state.
         showEventsMenu.IsChecked = true;
