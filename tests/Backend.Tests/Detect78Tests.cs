@@ -1,5 +1,9 @@
 using System;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Gardalor;
 using Xunit;
 
 namespace Backend.Tests
@@ -30,6 +34,95 @@ namespace Backend.Tests
             Assert.Equal(new Guid("F41B3543-2738-4D8B-9FCE-E2399A7E9220"), client.GUID);
             foreach (var name in new[] { "FireVisualiser", "SmokeVisualiser" })
                 Assert.Equal(new[] { client.GUID }, registry.RTVisualizers.Single(p => p.Key.Name == name).Value);
+        }
+        private sealed class BgrFrame : IReferencedImage, IUnsafeBytes
+        {
+            private GCHandle _pin;
+
+            public BgrFrame(int width, int height)
+            {
+                Size = new Size(width, height);
+                Bytes = new byte[width * height * 3];
+            }
+
+            public byte[] Bytes { get; private set; }
+            public Size Size { get; private set; }
+            public int Stride { get { return Size.Width * 3; } }
+            public int BitPerPixel { get { return 24; } }
+            public IntPtr Ptr { get { return _pin.AddrOfPinnedObject(); } }
+            public int Length { get { return Bytes.Length; } }
+            public IUnsafeBytes CreateSubBytes(int offset) { throw new NotSupportedException(); }
+
+            public IUnsafeBytes TryGetUnsafeBytes()
+            {
+                _pin = GCHandle.Alloc(Bytes, GCHandleType.Pinned);
+                return this;
+            }
+
+            public void Dispose()
+            {
+                _pin.Free();
+            }
+
+            public byte Blue(int x, int y) { return Bytes[(y * Size.Width + x) * 3]; }
+            public byte Green(int x, int y) { return Bytes[(y * Size.Width + x) * 3 + 1]; }
+        }
+
+        private static IVideoTransformer CreateBlurTransformer(short[,] mask)
+        {
+            // 046's transformer as the motion blur visualizer makes it, the client's scaler its resizer (no requester:
+            // the mask is the one the analyst would answer).
+            var type = typeof(IImageResizer).Assembly.GetType("BlurTransformer", true);
+            var transformer = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, new object[] { null, ImageResizerProvider.GetResizer() }, null);
+            type.GetProperty("BlurOptions").SetValue(transformer, MotionBlur.Common.BlurOptions.Low);
+            // The mask is for the frame size: it comes (the visualizer's timer) after the first frame has set it.
+            ((IVideoTransformer)transformer).TransformFrame(Gradient(), new BgrFrame(32, 32));
+            type.GetProperty("MotionMask").SetValue(transformer, mask);
+            return (IVideoTransformer)transformer;
+        }
+
+        private static BgrFrame Gradient()
+        {
+            var frame = new BgrFrame(32, 32);
+            for (int y = 0; y < 32; y++)
+                for (int x = 0; x < 32; x++)
+                {
+                    frame.Bytes[(y * 32 + x) * 3] = (byte)x;
+                    frame.Bytes[(y * 32 + x) * 3 + 1] = (byte)y;
+                }
+            return frame;
+        }
+
+        // A mask cell (8x8 pixels) with motion is pixelated: its pixels take the colour of their block's top-left
+        // pixel (blocks of 12 at the low level); cells without motion keep the scaled frame.
+        [Fact]
+        public void BlurTransformerPixelatesOnlyTheCellsWithMotion()
+        {
+            var mask = new short[4, 4];
+            mask[0, 0] = 1;
+            var transformer = CreateBlurTransformer(mask);
+            var target = new BgrFrame(32, 32);
+
+            Assert.True(transformer.TransformFrame(Gradient(), target).IsTransformed);
+
+            Assert.Equal(0, target.Blue(5, 3));
+            Assert.Equal(0, target.Green(5, 3));
+            Assert.Equal(20, target.Blue(20, 9));
+            Assert.Equal(9, target.Green(20, 9));
+        }
+
+        // Until the analyst's mask has come the frame is blacked out, not shown unblurred.
+        [Fact]
+        public void BlurTransformerBlacksOutTheFrameWithoutAMask()
+        {
+            var transformer = CreateBlurTransformer(null);
+            var target = new BgrFrame(32, 32);
+
+            Assert.True(transformer.TransformFrame(Gradient(), target).IsTransformed);
+
+            Assert.Equal(0, target.Blue(20, 9));
+            Assert.Equal(0, target.Green(20, 9));
         }
     }
 }
