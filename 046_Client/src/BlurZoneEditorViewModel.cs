@@ -105,7 +105,7 @@ internal class BlurZoneEditorViewModel : BaseViewModel
 			return;
 		}
 
-		Zones[zoneIndex].Points = points;
+		Zones[zoneIndex].Points = points.ToList();
 	}
 
 	private void AddNewZone(object parameter = null)

@@ -21,7 +21,7 @@ internal class ZonePolygonFactory : IZonePolygonCreator
 			? GetDefaultZonePolygonCoordinates()
 			: GetMovedZonePolygonCoordinates(selectedZone);
 
-		return new ZonePolygon(zonePolygonName, zonePolygonCoords.ToArray());
+		return new ZonePolygon(zonePolygonName) { Points = zonePolygonCoords };
 	}
 
 	/// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace GUISDK
@@ -9,26 +11,24 @@ namespace GUISDK
     public class ZonePolygon
     {
         public ZonePolygon(string name)
-            : this(name, new Point[0])
         {
+            Name = name;
+            Points = new List<Point>();
         }
 
-        public ZonePolygon(string name, Point[] points)
-            : this(Guid.NewGuid(), name, points)
-        {
-        }
-
-        public ZonePolygon(Guid id, string name, Point[] points)
+        /// <summary>A zone of the settings (046's, 028's editors): its id, name and points.</summary>
+        public ZonePolygon(Guid id, string name, IEnumerable<Point> points)
         {
             Id = id;
             Name = name;
-            Points = points;
+            Points = points.ToList();
         }
 
-        public Guid Id { get; private set; }
+        /// <summary>The zone's id (the settings' zone of that id; a new zone's is new).</summary>
+        public Guid Id { get; set; } = Guid.NewGuid();
 
         public string Name { get; set; }
 
-        public Point[] Points { get; set; }
+        public List<Point> Points { get; set; }
     }
 }

@@ -7,8 +7,9 @@ using Gardalor.GUI;
 namespace GUISDK
 {
     /// <summary>
-    /// The client's archive video viewer (a renderer; plain stand-in): it is moved to a channel's moment and holds its
-    /// menu's actions; with no decoding and rendering here it shows no picture, so it has no current frame.
+    /// The client's archive video viewer (a renderer; plain stand-in): it is moved to a channel's moment, holds its
+    /// menu's actions and the event to draw over the frame of that moment; with no decoding and rendering here it shows
+    /// no picture, so it has no current frame.
     /// </summary>
     public class ArchiveVideoViewer : UserControl, IDisposable
     {
@@ -18,10 +19,43 @@ namespace GUISDK
 
         public List<MenuAction> ContextMenuActions { get; set; } = new List<MenuAction>();
 
+        public bool AreSelectedElementsShown { get; private set; }
+
+        /// <summary>The event drawn (or to draw once its frame has come) and its time.</summary>
+        public Guid VisualizedEventId { get; private set; }
+
+        public DateTime VisualizedEventTime { get; private set; }
+
+        public bool IsEventFrameWaited { get; private set; }
+
         public void SwitchToChannel(Guid channelId, DateTime timeUtc)
         {
             ChannelId = channelId;
+            MoveToNearestVideoFrame(timeUtc);
+        }
+
+        public void MoveToNearestVideoFrame(DateTime timeUtc)
+        {
             TimeUtc = timeUtc;
+        }
+
+        public void ShowSelectedElements(bool show)
+        {
+            AreSelectedElementsShown = show;
+        }
+
+        public void VisualizeEventImmediate(Guid eventId, DateTime eventTime)
+        {
+            VisualizedEventId = eventId;
+            VisualizedEventTime = eventTime;
+            IsEventFrameWaited = false;
+        }
+
+        public void VisualizeEventAfterFrameCame(Guid eventId, DateTime eventTime)
+        {
+            VisualizedEventId = eventId;
+            VisualizedEventTime = eventTime;
+            IsEventFrameWaited = true;
         }
 
         /// <summary>The full-size frame shown now; null while no frame is shown.</summary>
