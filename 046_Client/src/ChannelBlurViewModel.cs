@@ -100,7 +100,7 @@ class ChannelBlurViewModel : BaseViewModel
 		var blurZones = new List<BlurZone>();
 		foreach (ZoneViewModel zoneInfo in Zones)
 		{
-			var blurZone = new BlurZone(zoneInfo.Id, zoneInfo.Contour.Points, zoneInfo.Name);
+			var blurZone = new BlurZone(zoneInfo.Id, zoneInfo.Contour.Points.ToArray(), zoneInfo.Name);
 			blurZones.Add(blurZone);
 		}
 		return new ChannelSpecificSettings(blurZones, BlurOpt);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace GUISDK
@@ -13,6 +14,14 @@ namespace GUISDK
         {
             Name = name;
             Points = new List<Point>();
+        }
+
+        /// <summary>A zone of the settings (046's, 028's editors): its id, name and points.</summary>
+        public ZonePolygon(Guid id, string name, IEnumerable<Point> points)
+        {
+            Id = id;
+            Name = name;
+            Points = points.ToList();
         }
 
         /// <summary>The zone's id (the settings' zone of that id; a new zone's is new).</summary>
