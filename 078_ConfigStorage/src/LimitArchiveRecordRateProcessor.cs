@@ -1,6 +1,7 @@
 using System;
 using ConfigStorage;
 using Gardalor.Config;
+using Gardalor.IpDevices.Commands;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Serialization;
 using Gardalor;

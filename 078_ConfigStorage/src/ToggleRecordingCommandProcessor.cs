@@ -2,6 +2,7 @@ using System;
 using ConfigStorage;
 using Gardalor;
 using Gardalor.Config;
+using Gardalor.IpDevices.Commands;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Serialization;
 using ConfigStorage.RequestProcessors.Storage;

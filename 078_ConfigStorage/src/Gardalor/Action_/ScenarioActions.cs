@@ -117,6 +117,9 @@ namespace Gardalor
 	public enum RecordInitiatorTypes
 	{
 		/// <summary>A scenario of the video analytics (the REST scenarios' actions).</summary>
-		Analitic
+		Analitic,
+
+		/// <summary>An operator through the command API ("recording", "disablelimitarchiverecordrate").</summary>
+		Operator
 	}
 }

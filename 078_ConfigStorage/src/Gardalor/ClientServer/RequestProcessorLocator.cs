@@ -25,6 +25,8 @@ namespace Gardalor.ClientServer
 			{ "gettime", typeof(ServerTimeProcessor) },
 			{ "recordingondevice", typeof(SetRecordingModeCommandProcessor) },
 			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },
+			{ "recording", typeof(ToggleRecordingCommandProcessor) },
+			{ "disablelimitarchiverecordrate", typeof(LimitArchiveRecordRateProcessor) },
 		};
 
 		private readonly IServiceLocator _services;
