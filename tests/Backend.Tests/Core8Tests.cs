@@ -88,6 +88,30 @@ namespace Backend.Tests
             }
         }
 
+        // The face database size the licences allow is behind the licence: the running server finds the request's
+        // processor (not 404) and refuses it without a key (403).
+        [Fact]
+        public void FaceDatabaseSizeRequestIsAnsweredBehindTheLicence()
+        {
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("secret") };
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            var run = CameraServiceFactory.RunService<RootModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Execute(new Gardalor.ClientServer.FaceRecognitionLicense.FaceRecognDatabaseSizeRequest(
+                    new ServerUrls(url), Guid.Empty, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("secret")))));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+
         // "recording" turning a channel's recording on needs the minutes it is to run for: without them the
         // command is refused.
         [Fact]

@@ -66,6 +66,7 @@ namespace Gardalor
 			registry.Register<GetTimedServersConnectionsInfoRequestProcessor>();
 			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
 			registry.Register<GetSingleServerConfigFromStorageRequestProcessor>();
+			registry.Register<FaceRecognDatabaseSizeRequestProcessor>();
 			registry.Register<AttachSystemToStorageRequestProcessor>();
 			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
 			registry.Register<EmergencyCreateStorageRequestProcessor>();

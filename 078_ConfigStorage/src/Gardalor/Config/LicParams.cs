@@ -58,6 +58,9 @@ namespace Gardalor.Config
 
 		public int MaxFaceRecognChannels { get; set; }
 
+		/// <summary>The most persons the face database may hold (FaceRecognDatabaseSizeRequestProcessor); no key value gives it.</summary>
+		public int MaxFaceRecognDatabaseSize { get; set; }
+
 		public int MaxPlateRecognChannels { get; set; }
 
 		public int MaxPeopleCntChannels { get; set; }

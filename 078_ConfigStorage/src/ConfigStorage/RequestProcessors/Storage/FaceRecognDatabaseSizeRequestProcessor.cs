@@ -10,8 +10,8 @@ namespace ConfigStorage.RequestProcessors.Storage
     {
         private readonly IServerConfigProvider _configStorageReader;
 
-        public FaceRecognDatabaseSizeRequestProcessor(IConfigSynchronizer configStorageService, IConfigService serverProvidingService)
-            : base(serverProvidingService.ServerInfoProvider, configStorageService.ConfigStorageReader)
+        public FaceRecognDatabaseSizeRequestProcessor(IConfigSynchronizer configStorageService, IStorageService serverProvidingService)
+            : base(serverProvidingService, configStorageService.ConfigStorageReader)
         {
             _configStorageReader = configStorageService.ConfigStorageReader;
         }
