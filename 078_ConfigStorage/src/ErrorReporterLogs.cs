@@ -34,6 +34,12 @@ public static partial class ErrorReporter
 		GetLogger("Errors").LogException(exception, info);
 	}
 
+	/// <summary>WriteError under the name RunUserScenarioRequestProcessor calls.</summary>
+	public static void LogError(string info)
+	{
+		WriteError(info);
+	}
+
 	public static void WriteError(string info)
 	{
 		GetLogger("Errors").LogError(info);

@@ -67,6 +67,7 @@ namespace Gardalor
 			registry.Register<GetSingleServerCommonConfigInfoRequestProcessor>();
 			registry.Register<GetSingleServerConfigFromStorageRequestProcessor>();
 			registry.Register<FaceRecognDatabaseSizeRequestProcessor>();
+			registry.Register<RunUserScenarioRequestProcessor>();
 			registry.Register<AttachSystemToStorageRequestProcessor>();
 			registry.Register<GetMultiServerBackupCommonConfigInfoRequestProcessor>();
 			registry.Register<EmergencyCreateStorageRequestProcessor>();

@@ -18,6 +18,9 @@ namespace Gardalor.Config
 
 		public Guid Id { get; set; }
 
+		/// <summary>The name the user sees the scenario by (RunUserScenarioRequestProcessor: the event's initiator).</summary>
+		public string Name { get; set; }
+
 		public List<object> ScenarioActions { get; set; }
 	}
 

@@ -68,7 +68,7 @@ namespace ConfigStorage.RequestProcessors.Storage
 
 	        var userId = User.Id;
 	        var scenarioName = scenario.Name;
-	        var userData = ClientData.UserData;
+	        var userData = ClientData.ClientName;
 
 			var eventInitiator = new UserScenarioEventInitiator(channelId, userId, scenarioName, userData);
 
