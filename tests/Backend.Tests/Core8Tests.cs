@@ -112,6 +112,33 @@ namespace Backend.Tests
             }
         }
 
+        // A user scenario asked to run on a channel that has no scenario of that id is answered with an error status
+        // (no event is raised).
+        [Fact]
+        public void UserScenarioNotOnTheChannelIsAnsweredWithAnError()
+        {
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("secret") };
+            var channel = new SecChannel { Name = "cam" };
+            channel.UserScenarios.Add(new UserScenario { Name = "lights" });
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, channel);
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            var run = CameraServiceFactory.RunService<RootModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var answer = ServerExecutor.Execute(new RunUserScenarioRequest(new ServerUrls(url), channel.Id, Guid.NewGuid(),
+                    AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("secret"))));
+                Assert.Equal(UserScenarioStatus.Error, Assert.IsType<UserScenarioStatusResponse>(answer).Status);
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+
         // "recording" turning a channel's recording on needs the minutes it is to run for: without them the
         // command is refused.
         [Fact]
