@@ -71,14 +71,14 @@ namespace MideDor
             lengthReader = new PayloadLengthReader();
             // Casting 255 sets every bit of the direction flags, so all continuous move directions
             // are advertised as supported.
-            PtzCapabilities2.SupportedContiniousMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)MaxByteValue;
-            PtzCapabilities2.HomePositionSupports = true;
+            Capabilities.SupportedContiniousMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)MaxByteValue;
+            Capabilities.HomePositionSupports = true;
             secureConnection = useSecureConnection;
         }
 
         #endregion C-tor
 
-        protected override void StartContinuousMove(int xDirection, int yDirection)
+        protected override void MoveContinuous(int xDirection, int yDirection)
         {
             string directionName = BuildMoveCommand(xDirection, yDirection);
             SendCommand(directionName);
@@ -95,19 +95,19 @@ namespace MideDor
 
         #region IConnect members
 
-        public override void StartSession()
+        public override void Reinitialization()
         {
             // The PTZ port must be known before connecting; GetPtzPort falls back to 8091 on any
             // failure rather than throwing.
             ptzPort = GetPtzPort();
 
             tcpClient = SocketFactory.CreateClient(false, secureConnection);
-            tcpClient.Connect(GetAddress(), ptzPort);
+            tcpClient.Connect(Address, ptzPort);
             stream = tcpClient.GetStream();
 
             // Credentials are XML-escaped so quotes or angle brackets in a login or password
             // cannot break the attribute values. Dots here become newlines in BuildPacket.
-            string cmdStr = string.Format(@"<XML_TOPSEE>.<MESSAGE_HEADER.Msg_type=""USER_AUTH_MESSAGE"".Msg_code=""CMD_USER_AUTH"".Msg_flag=""0""./><MESSAGE_BODY>.<USER_AUTH_PARAM.Username=""{0}"".Password=""{1}"".AuthMethod=""1""/>.</MESSAGE_BODY>.</XML_TOPSEE>", System.Security.SecurityElement.Escape(GetConnectionParameters().UserName), System.Security.SecurityElement.Escape(GetConnectionParameters().Password));
+            string cmdStr = string.Format(@"<XML_TOPSEE>.<MESSAGE_HEADER.Msg_type=""USER_AUTH_MESSAGE"".Msg_code=""CMD_USER_AUTH"".Msg_flag=""0""./><MESSAGE_BODY>.<USER_AUTH_PARAM.Username=""{0}"".Password=""{1}"".AuthMethod=""1""/>.</MESSAGE_BODY>.</XML_TOPSEE>", System.Security.SecurityElement.Escape(Credentials.UserName), System.Security.SecurityElement.Escape(Credentials.Password));
             SendCommand(cmdStr);
 
             // Both threads start only after the auth message is written, so the first heartbeat
@@ -158,7 +158,7 @@ namespace MideDor
             // value is returned unchanged.
             presetListReceived.WaitOne(ResponseTimeoutMs);
 
-            return Presets;
+            return PresetNames;
         }
 
         public override void SetPresetPosition(int presetIndex)
@@ -191,8 +191,8 @@ namespace MideDor
         {
             try
             {
-                string httpGetUrl = string.Format(@"http://{0}:{1}{2}", GetAddress(), GetHttpPortNumber(), @"/cgi-bin/getptzport.cgi");
-                string dataJson = HttpHelper.ReadResponseText(GetConnectionParameters(), httpGetUrl, false, true, null, "\r\n", false, ResponseTimeoutMs);
+                string httpGetUrl = string.Format(@"http://{0}:{1}{2}", Address, ChannelIndex, @"/cgi-bin/getptzport.cgi");
+                string dataJson = HttpDeviceHelper.GetTextWithOptions(Credentials, httpGetUrl, false, true, null, "\r\n", false, ResponseTimeoutMs);
                 // The CGI reply is expected to be a bare port number; unparsable text yields 8091.
                 return Basic.ConvertHelper.StringToInt(dataJson, DefaultPtzPort);
             }
@@ -231,7 +231,7 @@ namespace MideDor
                             presetNames.Add(group.Value);
                         }
 
-                        Presets = presetNames.ToArray();
+                        PresetNames = presetNames.ToArray();
                         // Wakes GetPresetsNames only after Presets has been replaced.
                         presetListReceived.Set();
                     }
@@ -247,21 +247,21 @@ namespace MideDor
         {
             try
             {
-                HeaderChannel _frame = new HeaderChannel();
+                SingleParser _frame = new SingleParser();
                 // Appends HandleAnswer to any existing handler instead of replacing it.
-                _frame.SetFrameReceivedHandler(_frame.GetFrameReceivedHandler() + new ChunkHandler(HandleAnswer));
+                _frame.PacketHandler = _frame.PacketHandler + new PacketHandler(HandleAnswer);
 
-                ActiPacketReader _streamingStreamObj = new ActiPacketReader(stream, null);
-                ((IChunkReaderInit)_frame).InitializeParameters(_streamingStreamObj);
+                CustomStreamParser _streamingStreamObj = new CustomStreamParser(stream, null);
+                ((IParser)_frame).InitializeParameters(_streamingStreamObj);
 
                 var cancellationToken = context.Token;
                 // Blocks until cancellation or a stream error; errors are logged and end the
                 // thread without reconnecting.
-                _frame.ReadPackets<IpeyeMessageHeader>(cancellationToken);
+                _frame.ProcessPackets<IpeyeMessageHeader>(cancellationToken);
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex, "Ошибка при получение данных с камеры {D14D62D9-88E7-4AA3-81D1-C41B14E28AE1}");
+                Logger.LogError2(ex, "Ошибка при получение данных с камеры {D14D62D9-88E7-4AA3-81D1-C41B14E28AE1}");
             }
         }
 
@@ -272,7 +272,7 @@ namespace MideDor
         {
             try
             {
-                var pacer = new FramePacer2(KeepAliveIntervalMs);
+                var pacer = new Throttle(KeepAliveIntervalMs);
                 var cancellationToken = context.Token;
 
                 // Heartbeats go out every 10 s; a write failure ends the loop and stops all
@@ -280,7 +280,7 @@ namespace MideDor
                 while (!cancellationToken.IsCancellationRequested)
                 {
                     SendCommand(HeartbeatMessage);
-                    pacer.WaitNext();
+                    pacer.WaitIfNeeded();
                 }
             }
             catch (Exception ex)

@@ -14,7 +14,7 @@ namespace Gardalor.IpDevices.Registration
     /// ToPrimaryChannelType/ToSecondaryChannelType), which the plug-ins fill the map under. Through the interface this
     /// service takes the one for the other; other names pass as they are.
     /// </summary>
-    public class CameraService : CameraStreamProvider, ICameraServiceProvider
+    public partial class CameraService : CameraStreamProvider, ICameraServiceProvider
     {
         private static readonly global::Gardalor.StreamTypes[] ChannelStreams =
             { global::Gardalor.StreamTypes.Main, global::Gardalor.StreamTypes.Extra, global::Gardalor.StreamTypes.Extra2 };

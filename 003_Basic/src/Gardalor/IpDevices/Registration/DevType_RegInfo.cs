@@ -239,6 +239,11 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>The device's reboot and power-off functions are offered even where not found (006 MacroscopPlugin21,
         /// Y-Cam; nothing reads it: a free bit).</summary>
         ForceEnablingOfRebootPowerOffDeviceFunctions = 1L << 20,
+        // The IPEYE plug-in's names (006 MideDor/IpeyePlugin.cs); nothing reads them and every bit is taken, so each
+        // shares a bit already held.
+        MainStreamDecodingSupported = SupportsMainStream,
+        VideoWallRotationSupported = 1L << 22,
+        NetworkStreamingLoadDetectable = 1L << 23,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -289,6 +294,11 @@ namespace Gardalor.IpDevices.Registration
     public enum DeviceParameters : long
     {
         None = 0,
+        // The IPEYE plug-in's (006 MideDor/IpeyePlugin.cs): the motion detector's area, the sound, the detection zones.
+        MotionDetAreaWidth = 1,
+        MotionDetAreaHeight = 2,
+        Sound = 3,
+        DetectionRects = 4,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
