@@ -303,10 +303,6 @@ namespace Gardalor.IpDevices
 		AudioDirect = 1L << 33,
 		Event = 1L << 34,
 		ArchiveMask = PrimaryArchive | SecondaryArchive,
-		// The IPEYE plug-in's (006 MideDor/IpeyePlugin.cs) names: the main and second video over TCP or UDP (the one stream
-		// the channel starts, the transport being the connection's), its detection stream and the sound sent to the camera.
-		PrimaryTCP = Primary, PrimaryUDP = Primary, SecondaryTCP = ExtraStream, SecondaryUDP = ExtraStream,
-		MetaTCP = MotionDetector, MetaUDP = AudioDirect,
 		// The streams a proxied channel's processor (ProxyServerLiveStreamedRequestProcessor) switches by name: the
 		// video streams it lets start on their own, the sound streams it turns off when the channel has no sound, the
 		// camera's motion detection, the virtual skydome and the sound going to the camera.

@@ -50,23 +50,23 @@ namespace MideDor
                     ArchiveSourceProvider = new IpeyePtzCamera(conParam.Address, conParam.Login, conParam.Password, conParam.Id, null, false)
                 };
 
-                cameraService.SubStreamTypes[ChannelStreamTypes.MetaTCP] = typeof(Torvizo_TSeries_DetectionSubStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Torvizo_TSeries_DetectionSubStream);
                 // The MetaUDP slot carries reverse audio, not metadata.
-                cameraService.SubStreamTypes[ChannelStreamTypes.MetaUDP] = typeof(ReverseAudioSubStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(ReverseAudioSubStream);
 
                 // Own stream types are mapped only for MJPEG substreams; other formats keep the
                 // service defaults. subParams must have at least one element.
                 if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryTCP] = typeof(IpeyeVideoStream);
-                    cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryUDP] = typeof(IpeyeVideoStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(IpeyeVideoStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(IpeyeVideoStream);
                 }
 
                 // The secondary mapping applies only when exactly two substreams are given.
                 if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryTCP] = typeof(IpeyeVideoStream);
-                    cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryUDP] = typeof(IpeyeVideoStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(IpeyeVideoStream);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(IpeyeVideoStream);
                 }
 
                 return cameraService;
@@ -79,7 +79,7 @@ namespace MideDor
                 DeviceTypeGuid = new Guid(PluginGuidText),
                 StreamFormat = VideoStreamFormats.MJPEG, // MJPEG only format is supported
                 ConnectionType = NetworkConnectionTypes.Both,
-                Capabilities = { SupportedStreamTypes = ChannelStreamTypes.PrimaryTCP | ChannelStreamTypes.PrimaryUDP | ChannelStreamTypes.SecondaryTCP | ChannelStreamTypes.SecondaryUDP | ChannelStreamTypes.MetaTCP | ChannelStreamTypes.MetaUDP }
+                Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect }
             };
 
             mediaStreamInfo.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.MotionDetAreaWidth, DeviceParameters.MotionDetAreaHeight };
