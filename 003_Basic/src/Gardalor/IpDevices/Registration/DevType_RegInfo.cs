@@ -237,7 +237,7 @@ namespace Gardalor.IpDevices.Registration
         WebCredentialsSupported = 1L << 55,
         SoundOutputSupported = OutputSound,
         /// <summary>The device's reboot and power-off functions are offered even where not found (006 MacroscopPlugin21,
-        /// Y-Cam; nothing reads it: a free bit).</summary>
+        /// Y-Cam; nothing reads it, and every bit is taken: it shares bit 20).</summary>
         ForceEnablingOfRebootPowerOffDeviceFunctions = 1L << 20,
         // The IPEYE plug-in's names (006 MideDor/IpeyePlugin.cs); nothing reads them and every bit is taken, so each
         // shares a bit already held.
