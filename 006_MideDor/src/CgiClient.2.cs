@@ -7,13 +7,13 @@ using System.Net;
 /// Thin wrapper that sends one CGI GET per call to the camera in the connection parameters and
 /// returns the reply body.
 /// </summary>
-public class CgiClient
+public class BrinevanCgiClient
 {
 	private readonly ConnectionParameters _conParams;
 
 	private readonly CgiWebClient _requestSender = new CgiWebClient();
 
-	public CgiClient(ConnectionParameters conParams)
+	public BrinevanCgiClient(ConnectionParameters conParams)
 	{
 		this._conParams = conParams;
 	}
@@ -22,7 +22,7 @@ public class CgiClient
 	{
 		CgiRequest2 cgiRequest = new CgiRequest2(this._conParams, "/GetMotionDetect.cgi");
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
-		string result = this._requestSender.SendRequest(webRequest, null, null, null);
+		string result = this._requestSender.DownloadString(webRequest, null, null, null);
 		return result;
 	}
 
@@ -30,7 +30,7 @@ public class CgiClient
 	{
 		CgiRequest2 cgiRequest = new CgiRequest2(this._conParams, cgiPath);
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
-		string result = this._requestSender.SendRequest(webRequest, null, null, null);
+		string result = this._requestSender.DownloadString(webRequest, null, null, null);
 		return result;
 	}
 
@@ -38,7 +38,7 @@ public class CgiClient
 	{
 		CgiRequest2 cgiRequest = new CgiRequest2(this._conParams, "/GetGPIO.cgi");
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
-		string result = this._requestSender.SendRequest(webRequest, null, null, null);
+		string result = this._requestSender.DownloadString(webRequest, null, null, null);
 		return result;
 	}
 
@@ -50,7 +50,7 @@ public class CgiClient
 	{
 		CgiRequest2 cgiRequest = new CgiRequest2(this._conParams, string.Format("/SetGPIO.cgi?{0}", outputState));
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(cgiRequest);
-		string result = this._requestSender.SendRequest(webRequest, null, null, null);
+		string result = this._requestSender.DownloadString(webRequest, null, null, null);
 		return result;
 	}
 }

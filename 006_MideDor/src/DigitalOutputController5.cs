@@ -9,11 +9,11 @@ using System.Text.RegularExpressions;
 /// </summary>
 public class DigitalOutputController5 : DigitalOutputsControllerBase
 {
-	private readonly CgiClient _cgiClient;
+	private readonly BrinevanCgiClient _cgiClient;
 
 	public DigitalOutputController5(ConnectionParameters conParams) : base(conParams)
 	{
-		this._cgiClient = new CgiClient(conParams);
+		this._cgiClient = new BrinevanCgiClient(conParams);
 		// Tells the host that output states can be polled through GetOutputsStates.
 		Capabilities.OutputsStatesRequestSupported = true;
 	}
