@@ -22,7 +22,7 @@ public class BewardDigitalIo : DigitalOutputsControllerBase
     public override void Reinitialization()
     {
         base.Reinitialization();
-        outputsStateQuery = ContactStateQueries.CreateContactStateUpdateQuery(ConParams, Basic.Device.Alarm.DigitalPortType.Out,
+        outputsStateQuery = ContactStateQueries.CreateContactStateUpdateQuery(ConParams, Basic.Device.Alarm.DigitalPortType.Output,
             Paths.AdminParamPath, Paths.OutputPath);
     }
 
@@ -36,11 +36,11 @@ public class BewardDigitalIo : DigitalOutputsControllerBase
         var webRequest = WebRequestFactory.CreateGetRequest(cgiRequest);
         var webRequestHelper = new CgiWebClient(false);
 
-        var response = webRequestHelper.GetResponseString(webRequest, null, null, null);
+        var response = webRequestHelper.DownloadString(webRequest, null, null, null);
 
         if (string.IsNullOrEmpty(response))
         {
-            ErrorLogger.LogError("Ошибка при получение состоянии выходов Beward N-Series", "{6E37EC08-F21A-4CF9-8B85-A64D5ED01867}");
+            Logger.LogError("Ошибка при получение состоянии выходов Beward N-Series", "{6E37EC08-F21A-4CF9-8B85-A64D5ED01867}");
             return null;
         }
 
@@ -74,7 +74,7 @@ public class BewardDigitalIo : DigitalOutputsControllerBase
         var webRequest = WebRequestFactory.CreateGetRequest(cgiRequest);
 
         var webRequestHelper = new CgiWebClient(false);
-        webRequestHelper.GetResponseString(webRequest, null, null, null);
+        webRequestHelper.DownloadString(webRequest, null, null, null);
     }
 
     /// <summary>

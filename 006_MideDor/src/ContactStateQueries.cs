@@ -16,7 +16,7 @@ internal static class ContactStateQueries
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(conParams, contactCountQuery));
         var webRequestHelper = new CgiWebClient(false);
 
-        var content = webRequestHelper.GetResponseString(webRequest, null, null, null);
+        var content = webRequestHelper.DownloadString(webRequest, null, null, null);
 
         if (string.IsNullOrEmpty(content))
         {
@@ -40,14 +40,14 @@ internal static class ContactStateQueries
 
         switch (portType)
         {
-            case Basic.Device.Alarm.DigitalPortType.In:
+            case Basic.Device.Alarm.DigitalPortType.Input:
 
                 contactTypeName = "Input";
                 contactTypeTemplate = "NbrOfInputs";
                 contactUpdateQueryTemplate = "{0}?checkactive={1}";
 
                 break;
-            case Basic.Device.Alarm.DigitalPortType.Out:
+            case Basic.Device.Alarm.DigitalPortType.Output:
 
                 contactTypeName = "Output";
                 contactTypeTemplate = "NbrOfOutputs";

@@ -1,0 +1,16 @@
+using System.Text.RegularExpressions;
+
+/// <summary>
+/// Text helpers for camera CGI replies (written: named by 7 drivers of 006, standing nowhere).
+/// </summary>
+public static class ResponseDecoder
+{
+    /// <summary>
+    /// The reply with every whitespace character taken out ("output1 = 0\r\n" gives "output1=0"),
+    /// so the drivers' regexes match whatever spacing and line breaks the camera sends.
+    /// </summary>
+    public static string RemoveAllWhiteSpaces(string text)
+    {
+        return Regex.Replace(text, @"\s+", string.Empty);
+    }
+}
