@@ -135,7 +135,7 @@ namespace Backend.Tests
                 Assert.Equal(new[] { 1, 0 }, states.Select(p => p.Value).ToArray());
 
                 io.SetOutput(1, 1);
-                Assert.Contains("/cgi-bin/io/output.cgi?action=2:%5C", camera.Requests); // output 2 on ("\\"), URL-escaped
+                Assert.Contains("/cgi-bin/io/output.cgi?action=2:%5C", camera.Requests); // output 2 on (a backslash), URL-escaped
             }
             finally
             {
