@@ -14,10 +14,10 @@ internal static class CgiCommandClient
     {
         RequestSettings webRequestParameters = new RequestSettings(connectionParameters,
             commandQuery);
-        webRequestParameters.SetAuthentication(WebRequestAuthenticationType.Basic);
-        WebRequest request = RequestFactory.Create(webRequestParameters);
+        webRequestParameters.SetAuthenticationType(WebRequestAuthenticationType.Basic);
+        WebRequest request = WebRequestFactory.CreateWebRequest(webRequestParameters);
         // Returns the response body as text for the caller to log or ignore.
-        string result = Requester.Execute(request, null, null, null);
+        string result = Requester.DownloadString(request, null, null, null);
         return result;
     }
 }
