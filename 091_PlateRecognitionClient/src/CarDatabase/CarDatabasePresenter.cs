@@ -6,6 +6,7 @@ using Gardalor;
 using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
+using Gardalor.GUI;
 using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using GUISDK;
 using GUISDK.Helpers;
+using FaceVACSPlugin.GUI;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
 
@@ -48,7 +49,7 @@ namespace PlateRecognition.Client.CarDatabase
             get => NotifyPropertyGet(() => LicensePlateNumber);
             // Spaces are stripped on every assignment, so "A 123 BC" is stored as "A123BC"; a null
             // value depends on RemoveSpaces.
-            set => NotifyPropertySet(() => LicensePlateNumber, value.RemoveSpaces());
+            set => NotifyPropertySet(() => LicensePlateNumber, PlateNumberHelper.RemoveSpaces(value));
         }
 
         public string CarModel

@@ -1,6 +1,5 @@
 using System;
 using GUISDK;
-using GUISDK.CarGroups;
 using GUISDK.Controls;
 using GUISDK.Helpers;
 using static Localization.Strings.AutoVPRSPlugin;

@@ -12,14 +12,13 @@ using Gardalor.GUI;
 using Gardalor.GUI.Reports;
 using GUISDK;
 using GUISDK.Controls;
-using GUISDK.Extensions;
 using GUISDK.Helpers;
+using FaceVACSPlugin.GUI;
 using Localization;
 using PlateRecognition.Client.CarDatabase;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.ImportExport;
 using PlateRecognition.Client.Report;
-using PlateRecognition.Client.WiegandOutput;
 using PlateRecognition.Common;
 using LocalizationStrings = Localization.Strings.AutoVPRSPlugin.CarCatalog;
 
@@ -334,7 +333,7 @@ namespace PlateRecognition.Client.CarDatabase
                 // If nothing was selected, it is null and CloseRecordEditor skips the restore.
                 _lastSelectedItem = SelectedRecord;
                 SelectedRecord =
-                    new CarDatabaseRecordVm(newRecord, groups, isMainRecord: false, willBeAdded: true)
+                    new CarDatabaseRecordVm(newRecord, groups, isAlarm: false, isInCarDatabase: false)
                     {
                         DoubleClickCommand =
                             new RelayCommand(OnCarPlatesGridDoubleClick, o => _canEdit && !IsCtrlPressed)
@@ -595,7 +594,7 @@ namespace PlateRecognition.Client.CarDatabase
                 // This runs on a pool thread and adds to _allRecords there, so nothing may read
                 // _allRecords until the awaited task finishes.
                 foreach (var item in records.Select(carRecord =>
-                    new CarDatabaseRecordVm(carRecord, groups, isMainRecord: false, willBeAdded: true)
+                    new CarDatabaseRecordVm(carRecord, groups, isAlarm: false, isInCarDatabase: false)
                         {
                             DoubleClickCommand =
                                 new RelayCommand(OnCarPlatesGridDoubleClick,

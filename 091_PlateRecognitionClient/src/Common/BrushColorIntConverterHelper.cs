@@ -10,7 +10,7 @@ namespace PlateRecognition.Client.Common
         /// Builds a 200 by 200 brush split into equal vertical stripes, one for each colour; for
         /// example, four colours give stripes 50 units wide.
         /// </summary>
-        public static DrawingBrush GetBrushFromColor(List<Color> colors)
+        public static DrawingBrush GetBrushFromColor(this List<Color> colors)
         {
             double width = 200;
             double height = 200;
@@ -54,7 +54,7 @@ namespace PlateRecognition.Client.Common
         /// Unpacks ARGB from the bytes running from high to low; for example, 0xFF112233 gives
         /// A=255, R=0x11, G=0x22, B=0x33.
         /// </summary>
-        public static Color GetColorFromInt(int color)
+        public static Color GetColorFromInt(this int color)
         {
             return Color.FromArgb((byte)(color >> 24), //A(lpha)
                                     (byte)(color >> 16), //R(ed)

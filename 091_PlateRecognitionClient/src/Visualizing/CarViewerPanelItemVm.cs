@@ -1,7 +1,6 @@
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK.Helpers;
-using MacroscopSDK.VideoDecoderStuff;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.Report;
 using PlateRecognition.Common;

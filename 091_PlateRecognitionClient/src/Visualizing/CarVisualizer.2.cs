@@ -4,13 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Gardalor;
 using Gardalor.GUI;
-using Gardalor.GUI.MenuActions;
 using AutoVPRSPlugin;
-using AutoVPRSPlugin.ServerMessages;
 using GUISDK;
 using GUISDK.Controls;
-using GUISDK.Privileges;
-using GUISDK.StandardIcons.Other;
+using GUISDK.Themes;
 using GUISDK.Themes;
 using PlateRecognition.Common;
 using PlateRecognition.Client.Common;
@@ -42,7 +39,7 @@ namespace PlateRecognition.Client.Visualizing
         /// Null until Initialize or Clear has created the archive overlay, so live views return
         /// null here.
         /// </summary>
-        public override DrawingVisual NullableDrawingVisual
+        public override DrawingVisual RenderVisual
         {
             get
             {

@@ -30,6 +30,31 @@ namespace Gardalor.GUI
     /// <summary>The program's dialogs' window: a plain window of the program's style.</summary>
     public class McStyledWindow : Window
     {
+        private string _firstHeader;
+
+        public McStyledWindow()
+        {
+            // Back (Backspace, Alt+Left, the mouse's back button) leaves the second header's page.
+            CommandBindings.Add(new System.Windows.Input.CommandBinding(System.Windows.Input.NavigationCommands.BrowseBack, (sender, args) =>
+            {
+                if (_firstHeader == null)
+                    return;
+                Title = _firstHeader;
+                _firstHeader = null;
+                Back?.Invoke();
+            }));
+        }
+
+        /// <summary>Raised when the user goes back from the page the second header names (091's, 111's catalogues).</summary>
+        public event Action Back;
+
+        /// <summary>Shows a page of the window under a second header beside its title, left by Back.</summary>
+        public void ShowBackButtonWithSecondHeader(string secondHeader)
+        {
+            if (_firstHeader == null)
+                _firstHeader = Title;
+            Title = _firstHeader + " - " + secondHeader;
+        }
     }
 
     /// <summary>The demo edition's feedback form shown when it closes.</summary>

@@ -16,8 +16,6 @@ using System.Windows.Media.Imaging;
 
 using Gardalor;
 using Gardalor.Analysis;
-using Gardalor.IntegraNET.CallerIntegration;
-using Gardalor.IntegraNET.Common;
 
 using AutoVPRSPlugin;
 

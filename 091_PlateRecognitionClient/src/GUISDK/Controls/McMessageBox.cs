@@ -37,6 +37,12 @@ namespace GUISDK.Controls
                 : MessageBox.Show(text, string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
+        /// <summary>The message over the window that holds the element.</summary>
+        public static MessageBoxResult ShowInfo(DependencyObject ownerElement, string text)
+        {
+            return ShowInfo(Window.GetWindow(ownerElement), text);
+        }
+
         /// <summary>A yes/no question over the owner window; true for yes.</summary>
         public static bool ConfirmDlg(Window owner, string text)
         {
