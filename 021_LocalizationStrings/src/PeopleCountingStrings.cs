@@ -212,7 +212,7 @@ namespace Localization.Strings
             }
         }
 
-        public static class WindowPluginSettings
+        public static partial class WindowPluginSettings
         {
             public static string ErrorVersion
             {

@@ -1,6 +1,6 @@
 namespace Localization.Strings
 {
-    /// <summary>The texts 091's car catalogue window reads that no other strings class holds (keys by their path).</summary>
+    /// <summary>The texts 091's car catalogue window and settings editors read that no other strings class holds (keys by their path).</summary>
     public static partial class AutoVPRSPlugin
     {
         public static partial class CarCatalog
@@ -28,6 +28,196 @@ namespace Localization.Strings
             public static string ErorrTheSamePlate
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.CarCatalog.ErorrTheSamePlate"); }
+            }
+        }
+
+        public static partial class Messages
+        {
+            public static string CheckServerMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.CheckServerMessage"); }
+            }
+
+            public static string InstallMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.InstallMessage"); }
+            }
+
+            public static string ModuleCompleteNotFoundMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.ModuleCompleteNotFoundMessage"); }
+            }
+
+            public static string ModuleLightNotFoundMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Messages.ModuleLightNotFoundMessage"); }
+            }
+        }
+
+        public static partial class WindowPluginSettings
+        {
+            public static string DisableFastMode
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.DisableFastMode"); }
+            }
+
+            public static string DoYouWantSave
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.DoYouWantSave"); }
+            }
+
+            public static string EnableFastMode
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.EnableFastMode"); }
+            }
+
+            public static string MaxSize
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.MaxSize"); }
+            }
+
+            public static string MinSize
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.MinSize"); }
+            }
+
+            public static string NoKey
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.NoKey"); }
+            }
+
+            public static string NoKeyMessage1
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.NoKeyMessage1"); }
+            }
+
+            public static string NoKeyMessage2
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.NoKeyMessage2"); }
+            }
+
+            public static string ObligatorySettingsNotSet
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.ObligatorySettingsNotSet"); }
+            }
+
+            public static string PlateSizesSettings
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.PlateSizesSettings"); }
+            }
+
+            public static string PluginMode
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.PluginMode"); }
+            }
+
+            public static string RecognitionZones
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.RecognitionZones"); }
+            }
+
+            public static string SettingsExportError
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.SettingsExportError"); }
+            }
+
+            public static string SettingsImportError
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.SettingsImportError"); }
+            }
+
+            public static string SettingsImportSuccess
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.SettingsImportSuccess"); }
+            }
+
+            public static string TitleMinSize
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.TitleMinSize"); }
+            }
+
+            public static string TitleZones
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.TitleZones"); }
+            }
+
+            public static string TitlemaxSize
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.TitlemaxSize"); }
+            }
+
+            public static string Version
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.Version"); }
+            }
+        }
+
+        public static partial class LannoniaPluginSettings
+        {
+            public static string NotDetectedMode
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.NotDetectedMode"); }
+            }
+
+            public static string ParkingMode
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.ParkingMode"); }
+            }
+
+            public static string FastMode
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.FastMode"); }
+            }
+
+            public static string MinPlateWidth
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.MinPlateWidth"); }
+            }
+
+            public static string MinPlateHeight
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.MinPlateHeight"); }
+            }
+
+            public static string MaxPlateWidth
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.MaxPlateWidth"); }
+            }
+
+            public static string MaxPlateHeight
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.MaxPlateHeight"); }
+            }
+
+            public static string SettingsFileName
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.LannoniaPluginSettings.SettingsFileName"); }
+            }
+        }
+
+        public static partial class PlateSizeWindow
+        {
+            public static string PlateSize
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateSizeWindow.PlateSize"); }
+            }
+
+            public static string TbSizeWindow
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PlateSizeWindow.TbSizeWindow"); }
+            }
+        }
+
+        public static partial class PAZoneEditor
+        {
+            public static string Zones
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PAZoneEditor.Zones"); }
+            }
+
+            public static string TbPAZone
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PAZoneEditor.TbPAZone"); }
             }
         }
     }

@@ -9,10 +9,13 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using GUISDK.Themes;
 
 namespace PlateRecognition.Client.Configurator.Common
 {
+    using Image = System.Windows.Controls.Image;
+
     /// <summary>
     /// Логика взаимодействия для PaZoneEditor.xaml
     /// </summary>

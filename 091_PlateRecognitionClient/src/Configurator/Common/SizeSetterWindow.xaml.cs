@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Gardalor.GUI;
+using GUISDK.Controls;
 
 namespace PlateRecognition.Client.Configurator.Common
 {

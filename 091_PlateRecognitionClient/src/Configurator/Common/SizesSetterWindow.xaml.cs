@@ -1,4 +1,5 @@
 using Gardalor.GUI;
+using GUISDK.Controls;
 using PlateRecognition.Client.Configurator.VitSettingsEditor;
 using System;
 using System.Collections.Generic;

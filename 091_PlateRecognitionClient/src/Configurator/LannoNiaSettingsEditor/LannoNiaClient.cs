@@ -7,7 +7,6 @@ using AutoVPRSPlugin;
 
 using PlateRecognition.Client;
 using PlateRecognition.Client.Common;
-using PlateRecognition.Client.Configurator.ScheduledReports;
 using PlateRecognition.Common.Settings.LannoNia;
 
 using System;
@@ -18,6 +17,8 @@ using System.Windows;
 
 namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
 {
+    using PlateRecognition.Client.Configurator.ScheduledReports;
+
     [PluginGUILocalizedName("AutoVPRSPlugin.LannoniaFullPluginName")]
     [Guid("5E779E1C-6AC9-4561-A004-1F4B11760B31")]
     [PluginHasSettings]

@@ -24,6 +24,7 @@ using PlateRecognition.Client.Common;
 using PlateRecognition.Client.Configurator.Common;
 using PlateRecognition.Client.Configurator.Common.AutoSavePlateDirectoryEditor;
 using PlateRecognition.Client.Configurator.Common.DirectoryEditor;
+using PlateRecognition.Client.Utils.Extensions;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
 using PlateRecognition.Common.CountryParsing;
@@ -206,7 +207,7 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
                 var serverSettings = await GetInfoFromServerAsync();
                 // A null result (server call failed) or a missing state is treated as Undefined,
                 // which falls into the default branch below.
-                var moduleState = serverSettings?.CoreParameters.ModuleState ?? ModuleState.Undefined;
+                var moduleState = serverSettings?.CoreParameters.ModuleState ?? ModuleState.NotFound;
                 IsLoading = false;
                 switch (moduleState)
                 {
@@ -226,7 +227,7 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
                         Settings.ChannelSettings.ModuleEnableFastMode = null;
                         PluginVersion = Settings.GeneralSettings.Version;
                         break;
-                    case ModuleState.NotConfigured:
+                    case ModuleState.LicenseFileOrUsbKeyNotFound:
                         IsErrorOccured = true;
                         if (Settings.ChannelSettings == null)
                         {
@@ -237,7 +238,7 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
                         // serverSettings is non-null here because the state came from it.
                         PluginVersion = string.Format("{0}", serverSettings.CoreParameters.ModuleInfo);
                         break;
-                    case ModuleState.Configured:
+                    case ModuleState.Ready:
                         IsErrorOccured = false;
                         // Server settings are kept only in the Configured state. Restore defaults,
                         // export and import all read _serverSettings, so in the other states it

@@ -9,11 +9,13 @@ using Gardalor.ScheduledReports;
 using AutoVPRSPlugin;
 using AutoVPRSPlugin.Core.Events;
 using PlateRecognition.Client.Common;
-using PlateRecognition.Client.Configurator.ScheduledReports;
 using PlateRecognition.Common;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 {
+    using PlateRecognition.Client.Configurator.ScheduledReports;
+    using Settings = AutoVPRSPlugin.Settings;
+
     [Guid("B102C212-4E53-3BA0-83A3-E761274BCBA9")]
     [PluginHasSettings]
     [PluginHasRequiredSettings]
@@ -79,7 +81,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
         public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
         {
-            return ISettingsHostExtensions.CreateCopyOfCustomPluginSettings<object>(channelSpecificSettings);
+            return SettingsCloner.Clone<object>(channelSpecificSettings);
         }
 
         public List<VideoAnalystZone> GetZones(object channelSpecificSettings)

@@ -112,10 +112,10 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
 		public DetectionQuality DetectionQuality
 		{
-			get => Settings.ChannelSettings.PlateProbabilityMin.GetQuality();
+			get => QualityConverter.GetQuality(Settings.ChannelSettings.PlateProbabilityMin);
 			set
 			{
-				Settings.ChannelSettings.PlateProbabilityMin = value.GetValue();
+				Settings.ChannelSettings.PlateProbabilityMin = QualityConverter.GetValue(value);
 				NotifyPropertyChanged("DetectionQuality");
 			}
 		}
@@ -172,10 +172,10 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
 		public bool IsRemoteServerWindows
 		{
-			get => Settings.GeneralSettings.OSType == OSType.WindowsOS;
+			get => Settings.GeneralSettings.OSType == OSType.Windows;
 			set
 			{
-				Settings.GeneralSettings.OSType = value ? OSType.WindowsOS : OSType.Linux;
+				Settings.GeneralSettings.OSType = value ? OSType.Windows : OSType.Linux;
 				NotifyPropertyChanged(nameof(IsRemoteServerWindows));
 			}
 		}
@@ -559,7 +559,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
 		private void NumericOnly(object sender, TextCompositionEventArgs e)
 		{
-			e.Handled = e.Text.IsTextNumeric();
+			e.Handled = PlateNumberHelper.IsTextNumeric(e.Text);
 		}
 
 		private void OnRestoreDefaultsButtonClicked(object sender, RoutedEventArgs e)
