@@ -220,5 +220,56 @@ namespace Localization.Strings
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.PAZoneEditor.TbPAZone"); }
             }
         }
+
+        public static partial class Reports
+        {
+            public static string DateTime
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.DateTime"); }
+            }
+
+            public static string AlarmTooltip
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.AlarmTooltip"); }
+            }
+
+            public static string FullName
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.FullName"); }
+            }
+
+            public static string Groups
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.Groups"); }
+            }
+
+            public static string Model
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.Model"); }
+            }
+
+            public static string Color
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.Color"); }
+            }
+
+            public static string Direction
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.Direction"); }
+            }
+        }
+
+        public static partial class Visualizator
+        {
+            public static string ViewerSettings
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.ViewerSettings"); }
+            }
+
+            public static string HeaderSettings
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.HeaderSettings"); }
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GUISDK;
 using Localization;
+using Strings = Localization.Strings;
 using PlateRecognition.Common;
 using PlateRecognition.Client.Visualizing;
 using PlateRecognition.Client.CarDatabase;

@@ -230,7 +230,7 @@ namespace PlateRecognition.Client.Report
             if (item == null)
                 return -1;
 
-            var result = DateTime.CompareTo(item.DateTime);
+            var result = DateTimeLocal.CompareTo(item.DateTimeLocal);
             return result == 0 ? string.Compare(PlateStr, (item as CarReportRecordVm).PlateStr, StringComparison.Ordinal) : result;
         }
     }

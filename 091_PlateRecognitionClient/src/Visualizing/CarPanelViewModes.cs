@@ -13,7 +13,12 @@ namespace PlateRecognition.Client.Visualizing
     {
         ShowAll = 0,
         ShowOnlyIntercept,
-        ShowNone
+        ShowNone,
+
+        // The names the panel's settings give the same modes: the panel with its plates, or icons only.
+        Normal = ShowAll,
+        ShowSeveralPlates = ShowAll,
+        IconsOnly = ShowNone
     }
 
     /// <summary>

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using GUISDK.Controls;
 
 namespace PlateRecognition.Client.Visualizing
 {

@@ -343,7 +343,7 @@ namespace PlateRecognition.Client.Visualizing
             var recDesc = obj as GUISDK.IScrollableListViewItem;
             if (recDesc == null) return -1;
             // Negated so that newer events sort first.
-            int time = (-this.DateTime.CompareTo(recDesc.DateTime));
+            int time = (-this.DateTimeLocal.CompareTo(recDesc.DateTimeLocal));
             if (time != 0) return time;
             // Ties break on the plate text in reverse ordinal order; this assumes a non-null cast
             // result once the object passed the interface check.

@@ -11,6 +11,7 @@ using AutoVPRSPlugin;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.Report;
 using PlateRecognition.Common;
+using GUISDK.Controls;
 
 namespace PlateRecognition.Client.Visualizing
 {
@@ -319,7 +320,7 @@ namespace PlateRecognition.Client.Visualizing
                     try
                     {
                         var carRecords = await Task.Run(() => carContext.ClientCache.GetRecordsAsync());
-                        var result = await Task.Run(() => reader.GetSpecialEvents(
+                        var result = await Task.Run(() => reader.FindSpecialEvents(
                             new SpecialEventsSearchParams(
                                 SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid>{ channelid}),
                                 PluginDefinition.PlateEventId,
@@ -411,7 +412,7 @@ namespace PlateRecognition.Client.Visualizing
                     arcEvent.ChannelId,
                     carRecord,
                     carContext.PluginToolSet,
-                    arcEvent.EventCategory == Gardalor.RealTimeFrameProviding.EventCategories.EC_FromRealTimeSource)
+                    arcEvent.EventCategory == Gardalor.RealTimeFrameProviding.EventCategories.Alarm)
                 {
                     Direction = plateRecEv.Direction,
                     CarPanelAdditionalInfoType = carPanelAdditionalInfoType

@@ -67,9 +67,9 @@ namespace PlateRecognition.Client.Visualizing
             }
             else
             {
-                var carContext = CarContext.Create(_pluginToolSet, _channelId, AnalystPluginId);
+                var carContext = CarContext.Create(_pluginToolSet, _channelId, Id);
                 _carViewerPanelController?.Dispose();
-                _carViewerPanelController = new CarViewerPanelController(AnalystPluginId, carContext, _channelId,
+                _carViewerPanelController = new CarViewerPanelController(Id, carContext, _channelId,
                     ControlsContrainer, DrawPanel, pluginVisualizerSet.VisualizeParams);
 
                 InitMenuItems();
@@ -142,7 +142,7 @@ namespace PlateRecognition.Client.Visualizing
         {
             // Without channel-specific settings, plate recognition is treated as enabled and
             // barrier control as disabled.
-            if (_pluginToolSet.ConfigReader.GetFullPluginSettingsForChannel(AnalystPluginId, _channelId).channelSpecificSettings is ChannelSettings channelSettings)
+            if (_pluginToolSet.ConfigReader.GetFullPluginSettingsForChannel(Id, _channelId).channelSpecificSettings is ChannelSettings channelSettings)
             {
                 if (channelSettings.PluginPlateAnaliseEnabled)
                     _plateRecognEnabled = true;

@@ -132,6 +132,9 @@ namespace Gardalor.GUI
         /// <summary>Removes what was drawn on the panel.</summary>
         void ClearVisual();
 
+        /// <summary>The element the video frame is drawn on (091's panel cuts a plate's picture from it).</summary>
+        System.Windows.FrameworkElement GetDrawSurface();
+
         /// <summary>Raised when the viewer has shown a frame of the archive.</summary>
         event Action ArchiveFrameVisualized;
 
