@@ -4,13 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Gardalor;
 using Gardalor.GUI;
-using Gardalor.GUI.MenuActions;
 using AutoVPRSPlugin;
-using AutoVPRSPlugin.ServerMessages;
 using GUISDK;
 using GUISDK.Controls;
-using GUISDK.Privileges;
-using GUISDK.StandardIcons.Other;
+using GUISDK.Themes;
 using GUISDK.Themes;
 using PlateRecognition.Common;
 using PlateRecognition.Client.Common;
@@ -42,7 +39,7 @@ namespace PlateRecognition.Client.Visualizing
         /// Null until Initialize or Clear has created the archive overlay, so live views return
         /// null here.
         /// </summary>
-        public override DrawingVisual NullableDrawingVisual
+        public override DrawingVisual RenderVisual
         {
             get
             {
@@ -70,9 +67,9 @@ namespace PlateRecognition.Client.Visualizing
             }
             else
             {
-                var carContext = CarContext.Create(_pluginToolSet, _channelId, AnalystPluginId);
+                var carContext = CarContext.Create(_pluginToolSet, _channelId, Id);
                 _carViewerPanelController?.Dispose();
-                _carViewerPanelController = new CarViewerPanelController(AnalystPluginId, carContext, _channelId,
+                _carViewerPanelController = new CarViewerPanelController(Id, carContext, _channelId,
                     ControlsContrainer, DrawPanel, pluginVisualizerSet.VisualizeParams);
 
                 InitMenuItems();
@@ -145,7 +142,7 @@ namespace PlateRecognition.Client.Visualizing
         {
             // Without channel-specific settings, plate recognition is treated as enabled and
             // barrier control as disabled.
-            if (_pluginToolSet.ConfigReader.GetFullPluginSettingsForChannel(AnalystPluginId, _channelId).channelSpecificSettings is ChannelSettings channelSettings)
+            if (_pluginToolSet.ConfigReader.GetFullPluginSettingsForChannel(Id, _channelId).channelSpecificSettings is ChannelSettings channelSettings)
             {
                 if (channelSettings.PluginPlateAnaliseEnabled)
                     _plateRecognEnabled = true;
