@@ -97,7 +97,7 @@ public static class ArchiveHelper
         }
         catch (CgiCommandExecutorException ex)
         {
-            Logger.SendException(ex,
+            Logger.WriteExceptionInfo(ex,
                 @"Не удалось выполнить запрос на получание медиа пути к архиву на камере.");
             return false;
         }
@@ -119,7 +119,7 @@ public static class ArchiveHelper
         if (match.Success)
         {
             string fullAddress = match.Groups["fullAddress"].Value; // 192.168.1.123:554/media/record0
-            mediaPath = NetworkAddressHelper.ExtractAddressPart(fullAddress, AddressPart.Path, null);
+            mediaPath = NetworkAddressHelper.GetAddressPart(fullAddress, AddressPart.Path, null);
             return mediaPath != null;
         }
         return false;
@@ -140,7 +140,7 @@ public static class ArchiveHelper
         }
         catch (CgiCommandExecutorException ex)
         {
-            Logger.SendException(ex,
+            Logger.WriteExceptionInfo(ex,
                 @"Не удалось выполнить Cgi запрос на получение информации о часовом поясе камеры");
         }
 
