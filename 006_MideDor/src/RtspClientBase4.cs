@@ -3,6 +3,9 @@ using System.Text;
 using System.Net.Sockets;
 using System.Threading;
 using MideDor.DevCon.J2000.Basic.RTP.Core;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using AuthenticationType = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType;
 
 /// <summary>
 /// Runs the RTSP exchange in a fixed order through abstract request builders, reply checkers and

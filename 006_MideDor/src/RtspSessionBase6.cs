@@ -8,6 +8,8 @@ using System.Text;
 using System.Threading;
 
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 
 public abstract class RtspSessionBase6
 {

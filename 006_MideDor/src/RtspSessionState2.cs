@@ -1,4 +1,5 @@
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 
 public abstract class RtspSessionState2
 {

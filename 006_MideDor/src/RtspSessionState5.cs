@@ -1,4 +1,5 @@
 using MideDor.DevCon.J2000.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 
 /// <summary>
 /// Holds what the session replies yield; subclasses fill it through the three parse methods, each
@@ -45,6 +46,7 @@ public abstract class RtspSessionState5
     public bool IsReady = true;
     public bool IsSecondFlag;
     public string SpareNote;
+    public bool HasContentBase { get { return !string.IsNullOrEmpty(ContentBase2); } }
 
     /// <summary>
     /// Implementations may change fields before returning false, so a failed parse can leave
