@@ -31,11 +31,11 @@ public class RtspUrlResolver
 	public string GetMediaPath()
 	{
 		// The LAPI path uses argument 0, while the fallback path uses argument 1.
-		var streamType = StreamTypeMapper.ToLPrimaryOrLSecondary(this._subParams.StreamType, 0).ToString();
+		var streamType = this._subParams.StreamType.ApplyStreamOffset(0).ToString();
 		try
 		{
 			var rel = "/LAPI/V1.0/Channel/0/Media/LivingStream/" + streamType;
-			var resp = CameraHttpClient2.ExecuteGetRequest(_cgiExecutor, this._conParams, rel);
+			var resp = CgiRequestExecutor.ExecuteGetRequest(_cgiExecutor, this._conParams, rel);
 			var match = this._mediaPathRegex.Match(resp);
 			if (match.Success)
 			{
@@ -49,14 +49,14 @@ public class RtspUrlResolver
 			Logger.Error(ex, "Error changing the additional video stream settings on the camera");
 		}
 
-		var stIndex = StreamTypeMapper.ToLPrimaryOrLSecondary(this._subParams.StreamType, 1);
+		var stIndex = this._subParams.StreamType.ApplyStreamOffset(1);
 		var res2 = string.Format("/media/video{0}", stIndex);
 		return res2;
 	}
 
 	public int GetRtspPort()
 	{
-		var webPage = CameraHttpClient2.ExecuteGetRequest(_cgiExecutor, this._conParams, NetworkPortUrl);
+		var webPage = CgiRequestExecutor.ExecuteGetRequest(_cgiExecutor, this._conParams, NetworkPortUrl);
 
 		// 554 is the standard RTSP port. It is used when there is no response or no RtspPort
 		// field.
@@ -78,7 +78,7 @@ public class RtspUrlResolver
 
 	public static OutputSoundCodec GetOutputSoundCodec(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
 	{
-		var webPage = CameraHttpClient2.ExecuteGetRequest(new CgiCommandExecutor2(false), conParams, "/LAPI/V1.0/Channel/0/Media/AudioIn");
+		var webPage = CgiRequestExecutor.ExecuteGetRequest(new CgiCommandExecutor2(false), conParams, "/LAPI/V1.0/Channel/0/Media/AudioIn");
 		var m = System.Text.RegularExpressions.Regex.Match(webPage, @"(?<=AudioEncformat""\s*:\s*)\d+");
 		if (m.Success)
 		{
