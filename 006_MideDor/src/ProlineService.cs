@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 using System;
 using System.Text.RegularExpressions;
+using HttpRequestSender = CgiWebClient;
 
 #region Класс ProlineService
 

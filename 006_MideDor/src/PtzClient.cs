@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 /// Asks the device over HTTP for PTZ support and the PTZ session id.

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using HttpRequestSender = CgiWebClient;
 
 #endregion
 

@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 
 using Gardalor.RealTimeFrameProviding;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 ///     Получает количество терминалов ввода-вывода камеры.
