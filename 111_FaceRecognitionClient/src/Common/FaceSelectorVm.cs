@@ -17,11 +17,13 @@ using GUISDK.GuiEngine;
 using GUISDK.Helpers;
 using Localization.Strings;
 using Timer = System.Timers.Timer;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 #endregion
 
 namespace FaceRecognition.Client.Common
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
     /// <summary>
     /// Dialog model for marking a face. Each move of the face rect restarts a one-second inactivity
     /// timer. When it fires, the crop is sent for analysis, the landmarks are drawn, and the dialog

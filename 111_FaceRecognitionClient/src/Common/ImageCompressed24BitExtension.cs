@@ -9,7 +9,7 @@ namespace FaceRecognition.Client.Common
         /// <summary>
         /// Encodes one frame as JPEG at quality 90; the result is lossy.
         /// </summary>
-        public static ImageCompressed24Bit GetCompressedImage(BitmapFrame bs)
+        public static ImageCompressed24Bit GetCompressedImage(this BitmapFrame bs)
         {
             var encoder = new JpegBitmapEncoder
             {

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Gardalor.GUI;
 using FaceRecognition.Common;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.FaceDatabase
 {

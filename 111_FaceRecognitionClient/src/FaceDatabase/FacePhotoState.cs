@@ -7,6 +7,8 @@ namespace FaceRecognition.Client.FaceDatabase
     {
         Confirmed,
         Rejected,
-        NotProcessed
+        NotProcessed,
+        /// <summary>The older name of a stored photo's state (stored photos load as Confirmed).</summary>
+        Exists = Confirmed
     }
 }

@@ -5,6 +5,7 @@ using Gardalor.GUI;
 using FaceRecognition.Client.Common;
 using FaceRecognition.Common;
 using GUISDK.Helpers;
+using RelayCommand = GUISDK.Controls.RelayCommand;
 
 namespace FaceRecognition.Client.FaceDatabase
 {
