@@ -4,6 +4,7 @@ using Strings = Localization.Strings.Plugins.WorkTimeTracking;
 
 namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
     internal static class WorkTimeTrackingReportExportersConstants
     {
         /// <summary>
