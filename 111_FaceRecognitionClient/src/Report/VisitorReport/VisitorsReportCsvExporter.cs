@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Report.VisitorReport
 {
@@ -94,13 +95,13 @@ namespace FaceRecognition.Client.Report.VisitorReport
             headerString = $"{Strings.FaceRecognitionPlugin.Reports.Emotions}:";
             builder.AppendLine(headerString);
 
-            headerString = $"{Strings.FaceRecognitionPlugin.Reports.PositiveEmotion}: {emotionCounts[SelectedEmotion.Happy]}";
+            headerString = $"{Strings.FaceRecognitionPlugin.Reports.PositiveEmotion}: {emotionCounts[SelectedEmotion.Positive]}";
             builder.AppendLine(headerString);
 
             headerString = $"{Strings.FaceRecognitionPlugin.Reports.NeutralEmotion}: {emotionCounts[SelectedEmotion.Neutral]}";
             builder.AppendLine(headerString);
 
-            headerString = $"{Strings.FaceRecognitionPlugin.Reports.NegativeEmotion}: {emotionCounts[SelectedEmotion.Sad]}";
+            headerString = $"{Strings.FaceRecognitionPlugin.Reports.NegativeEmotion}: {emotionCounts[SelectedEmotion.Negative]}";
             builder.AppendLine(headerString);
 
             headerString = $"{Strings.FaceRecognitionPlugin.Reports.Age}:";
@@ -108,16 +109,16 @@ namespace FaceRecognition.Client.Report.VisitorReport
 
             // Range bounds are the integer values of the enum members, so the first range starts
             // at 0 and each range ends at the next member's value.
-            headerString = $"{0}-{(int)SelectedAgeRangeUpperValue.Youth}: {ageCounts[SelectedAgeRangeUpperValue.Youth]}";
+            headerString = $"{0}-{(int)SelectedAgeRangeUpperValue.Young}: {ageCounts[SelectedAgeRangeUpperValue.Young]}";
             builder.AppendLine(headerString);
 
-            headerString = $"{(int)SelectedAgeRangeUpperValue.Youth}-{(int)SelectedAgeRangeUpperValue.Adult}: {ageCounts[SelectedAgeRangeUpperValue.Adult]}";
+            headerString = $"{(int)SelectedAgeRangeUpperValue.Young}-{(int)SelectedAgeRangeUpperValue.Adult}: {ageCounts[SelectedAgeRangeUpperValue.Adult]}";
             builder.AppendLine(headerString);
 
-            headerString = $"{(int)SelectedAgeRangeUpperValue.Adult}-{(int)SelectedAgeRangeUpperValue.MiddleAge}: {ageCounts[SelectedAgeRangeUpperValue.MiddleAge]}";
+            headerString = $"{(int)SelectedAgeRangeUpperValue.Adult}-{(int)SelectedAgeRangeUpperValue.MiddleAged}: {ageCounts[SelectedAgeRangeUpperValue.MiddleAged]}";
             builder.AppendLine(headerString);
 
-            headerString = $"{(int)SelectedAgeRangeUpperValue.MiddleAge}-{(int)SelectedAgeRangeUpperValue.Old}: {ageCounts[SelectedAgeRangeUpperValue.Old]}";
+            headerString = $"{(int)SelectedAgeRangeUpperValue.MiddleAged}-{(int)SelectedAgeRangeUpperValue.Senior}: {ageCounts[SelectedAgeRangeUpperValue.Senior]}";
             builder.AppendLine(headerString);
         }
     }
