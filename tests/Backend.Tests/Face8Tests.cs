@@ -33,7 +33,7 @@ namespace Backend.Tests
                 var lines = File.ReadAllLines(path);
 
                 Assert.EndsWith(" 21", lines[0]);
-                Assert.EndsWith(": 6", lines.First(l => l.EndsWith(": 6")));
+                Assert.Contains(lines, l => l.EndsWith(": 6"));
                 // Positive, neutral and negative emotions in that order; the age ranges from 0 up to each bound.
                 Assert.Contains(lines, l => l.EndsWith(": 21"));
                 Assert.Contains(lines, l => l.EndsWith(": 23"));
