@@ -38,6 +38,12 @@ public partial class HeatMapSettingsWindow : Window
         PeriodComboBox.ItemsSource = list;
     }
 
+    // 037's HeatMapAnalystClient opens the window with the client's settings host too; this generation reads nothing from it.
+    public HeatMapSettingsWindow(Guid channelId, HeatMapChannelSpecificSettings channelSettings, HeatMapGeneralSettings generalSettings, Gardalor.Analysis.ISettingsHost settingsHost)
+        : this(channelId, channelSettings, generalSettings)
+    {
+    }
+
     public HeatMapGeneralSettings GetGeneralSettings()
     {
         return _context.GetGeneralSettings();

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
+using HeatMapGeneralSettings = HeatMaps.Logic.HeatMapGeneralSettings;
 
 [PluginHasSettings]
 [PluginHasRequiredSettings]
@@ -54,7 +55,7 @@ sealed class HeatMapAnalystClient : IVideoAnalystClient
     /// </summary>
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        return SettingsCloner.DeepCopy<object>(channelSpecificSettings);
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
     }
 
     public bool NeedFrameDecodingService()

@@ -8,7 +8,7 @@ using Gardalor;
 /// </summary>
 [Guid("662A045C-DF42-4728-9EFA-E36DD3CE053B")]
 
-class HeatMapPlugin : IPlugin
+class HeatMapClientPlugin : IPlugin
 {
 	public Guid Id { get { return new Guid("662A045C-DF42-4728-9EFA-E36DD3CE053B"); } }
 

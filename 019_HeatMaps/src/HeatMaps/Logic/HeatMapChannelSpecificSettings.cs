@@ -11,5 +11,16 @@ namespace HeatMaps.Logic
         public bool NeedToShowHeatMap { get; set; }
 
         public bool IsSaveHMData { get; set; }
+
+        public HeatMapChannelSpecificSettings()
+        {
+        }
+
+        // 037's HeatMapAnalystClient keeps a copy of the settings its window returns.
+        public HeatMapChannelSpecificSettings(HeatMapChannelSpecificSettings settings)
+        {
+            NeedToShowHeatMap = settings.NeedToShowHeatMap;
+            IsSaveHMData = settings.IsSaveHMData;
+        }
     }
 }

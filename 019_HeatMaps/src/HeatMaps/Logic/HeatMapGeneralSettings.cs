@@ -23,5 +23,12 @@ namespace HeatMaps.Logic
             // path.
             this.PathToSavedHMData = Path.Combine(PluginContext.AppInfo.CommonApplicationConfigPath, string.Format("Logs_{0}", new object[] { "HeatMapsData" }));
         }
+
+        // 037's HeatMapAnalystClient keeps a copy of the settings its window returns.
+        public HeatMapGeneralSettings(HeatMapGeneralSettings settings)
+        {
+            this.SaveHMDataUnloadPeriod = settings.SaveHMDataUnloadPeriod;
+            this.PathToSavedHMData = settings.PathToSavedHMData;
+        }
     }
 }
