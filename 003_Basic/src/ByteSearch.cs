@@ -44,4 +44,14 @@ public static class ByteSearch
             Size = size;
         }
     }
+
+    /// <summary>
+    /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); Length is its Count.
+    /// </summary>
+    public class ByteSegment : ByteArrayExtentions.ByteSegment
+    {
+        public ByteSegment(byte[] data, int offset, int count) : base(data, offset, count) { }
+
+        public int Length => Count;
+    }
 }

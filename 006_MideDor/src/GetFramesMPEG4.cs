@@ -28,7 +28,7 @@ public class GetFramesMPEG4
     public GetFramesMPEG4()
     {
         // Pool sizes are 16 MiB (16777216) and 512 KiB (524288).
-        BytesMemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216, 524288);
+        BytesMemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216, 524288);
         FrameBuffer = new RawFrame[512];
     }
 

@@ -14,7 +14,7 @@ public class Mpeg4FrameAssembler4
 	{
 		// Memory manager sized at 16777216 bytes (16 MiB) with 524288-byte (512 KiB) blocks; every
 		// assembled frame buffer is handed to it.
-		memoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288);
+		memoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288);
 		frameBuffer = new Gardalor.Frames.RawFrame[512];
 	}
 

@@ -9,7 +9,7 @@ public class Mpeg4FrameParser7 {
     /// A pool of 16777216 bytes (16 MiB) in blocks of 524288 (512 KiB), from which assembled frame
     /// buffers are taken.
     /// </summary>
-    protected IBytesMemoryManager MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216, 524288);
+    protected IBytesMemoryManager MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216, 524288);
     public FrameHandler FrameReceived;
 
     public Mpeg4FrameParser7() {

@@ -51,7 +51,7 @@ protected IBytesMemoryManager memoryManager;
 
 
 			public Mpeg4FrameParser9(){
-				memoryManager=MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L,524288);
+				memoryManager=PluginHostHolder.Host.CreateBytesMemoryManager(16777216L,524288);
 				frameBuffer=new RawFrame[512];
 
 			}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The stream drivers' limit of predicted frames between two key frames (13 out files compare their GOV counter with
+/// CameraSettings.MaxGovSize and throw "GOV too large" past it); declared nowhere, value 30 as the drivers' comments give it.
+/// </summary>
+public static class CameraSettings
+{
+    public const int MaxGovSize = 30;
+}
