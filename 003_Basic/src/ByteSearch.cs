@@ -46,12 +46,19 @@ public static class ByteSearch
     }
 
     /// <summary>
-    /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); Length is its Count.
+    /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
+    /// other names of its members: Array/Buffer = Data, Length/Size = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
         public ByteSegment(byte[] data, int offset, int count) : base(data, offset, count) { }
 
         public int Length => Count;
+
+        public int Size => Count;
+
+        public byte[] Array => Data;
+
+        public byte[] Buffer => Data;
     }
 }

@@ -14,7 +14,7 @@ public class Mpeg4FrameAssembler
     {
         // The memory manager is sized at 16 MiB total with 512 KiB blocks (16777216 = 16 *
         // 1048576, 524288 = 512 * 1024).
-        BytesMemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager( 16777216L, 524288 );
+        BytesMemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager( 16777216L, 524288 );
         FrameBuffer = new RawFrame[512];
     }
 

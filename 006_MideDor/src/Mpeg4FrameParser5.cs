@@ -22,7 +22,7 @@ public class Mpeg4FrameParser5
 
     public Mpeg4FrameParser5() 
     { 
-        MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288); 
+        MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288); 
         FrameBuffer = new RawFrame[512]; 
     } 
 

@@ -36,7 +36,7 @@ public class Mpeg4StreamSplitter
     public Mpeg4StreamSplitter()
     {
         // The arguments are passed as 16 MiB (16777216) and 512 KiB (524288).
-        memoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288);
+        memoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288);
         frameBuffer = new RawFrame[512];
     }
 
