@@ -46,7 +46,7 @@ public  class Mpeg4FrameAssembler5 {
 	public Mpeg4FrameAssembler5() {
 		// Bytes memory manager with 16 MiB and 512 KiB sizes, used to wrap the assembled frame
 		// buffers.
-		MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16 * 1024 * 1024, 512 * 1024);
+		MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16 * 1024 * 1024, 512 * 1024);
 		RecentFrames = new RawFrame[512];
 	}
 
@@ -191,7 +191,7 @@ public  class Mpeg4FrameAssembler5 {
 
 	protected RawMPEG4IFrame CreateIFrame(RawMPEG4IFrame frame) {
 		GovFrameCount = 0;
-		((RawVideoFrame)((RawFrame)frame)).SpecInitData = InitData;
+		((Gardalor.Frames.Video.RawVideoFrame)((RawFrame)frame)).SpecInitData = InitData;
 
 		return frame;
 	}
