@@ -31,6 +31,11 @@ namespace Backend.Tests
             var folder = Path.Combine(Path.GetTempPath(), "faces-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "Lee Ann.jpg"), new byte[] { 1, 2, 3 });
+            // The face module's port is the settings' port only while no common configuration names the server: one left
+            // in the machine's store by an earlier test is put aside for this test.
+            var commonConfigs = new[] { "", ".bak", ".tmp" }.Select(e => AppPaths.GetCommonConfigFilePath() + e).Where(File.Exists).ToList();
+            foreach (var file in commonConfigs)
+                File.Move(file, file + ".aside");
             var modifier = new SingleServerConfigModifier(false);
             var savedSettings = modifier.TryGetServerSettings();
             var syncId = Guid.NewGuid();
@@ -91,6 +96,11 @@ namespace Backend.Tests
                 else
                     new Gardalor.Util.CycledFileKeeper<ServerSettings>(AppPaths.GetServerSettingsFilePath()).Clear();
                 Directory.Delete(folder, true);
+                foreach (var file in commonConfigs)
+                {
+                    File.Delete(file);
+                    File.Move(file + ".aside", file);
+                }
             }
         }
     }
