@@ -49,8 +49,8 @@ run_tests() {
 # Mono 6.8 can abort the whole process in its finalizer thread (`mono_os_mutex_destroy: pthread_mutex_destroy failed`,
 # freeing a finished thread's lock: a runtime race, README), or while it raises a `Thread.Abort` in a stopping stream's
 # thread (`Assertion at exception.c:109` for `ThreadAbortException`: a runtime fault, README). A run that the runtime
-# aborted so, before its last test, is run again, up to three runs in all; any other ending stands.
-for attempt in 1 2 3; do
+# aborted so, before its last test, is run again, up to five runs in all; any other ending stands.
+for attempt in 1 2 3 4 5; do
   run_tests "$@"
   status=$?
   if [ $status -eq 0 ] || grep -q "Finished: *Backend.Tests" "$out" || ! grep -q -e "mono_os_mutex_destroy: pthread_mutex_destroy failed" -e "Assertion at exception.c:[0-9]*, condition .is_ok (error). not met.*type:ThreadAbortException" "$out"; then

@@ -46,11 +46,11 @@ public static class ThreadHelper
         if (thread == null)
             throw new ArgumentNullException("thread");
 
-        // Interrupt wakes a thread blocked in Sleep, Wait or Join, and Abort then ends it. A
-        // thread that has already finished is left alone.
+        // Abort wakes a thread blocked in Sleep, Wait or Join and ends it (an Interrupt just before it made Mono's
+        // runtime abort the whole process while raising the ThreadAbortException: README). A thread that has
+        // already finished is left alone.
         if (thread.IsAlive)
         {
-            thread.Interrupt();
             thread.Abort();
         }
     }

@@ -120,9 +120,8 @@ public class WorkerThread
     {
       return;
     }
-    // Interrupt wakes the thread from Sleep, Wait or Join, and Abort then raises
-    // ThreadAbortException in it.
-    ManagedThread.Interrupt();
+    // Abort wakes the thread from Sleep, Wait or Join and raises ThreadAbortException in it (an Interrupt
+    // just before it made Mono's runtime abort the whole process: README).
     ManagedThread.Abort();
   }
 

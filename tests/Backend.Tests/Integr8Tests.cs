@@ -4,7 +4,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading.Tasks;
+using ConfigStorage.StorageProviding;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.Analysis.FaceRecognition;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
@@ -14,6 +16,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("Environment.ExitCode")]
     public class Integr8Tests
     {
         private sealed class Connector : IMessengerBotConnector
@@ -51,6 +54,10 @@ namespace Backend.Tests
             {
                 ServerRuns.WaitForStart(run);
                 var reader = run.Services.Resolve<ISingleServerConfigReader>();
+                // The store this server is attached to stands elsewhere (a clean machine has none saved yet).
+                var common = reader.TryGetSingleServerConfig().Config;
+                var superUser = AuthInfo.CreateFromStrings(common.SuperUser, common.SuperPass);
+                run.Services.Resolve<IConfigServiceHost>().StorageService.SaveStorageInfo(superUser, new StorageInfo(superUser, new ServerLocation("http://127.0.0.1:9000", null), Guid.NewGuid()));
                 var connector = new Connector();
                 var monitor = new Monitor();
                 var service = new MessengerBotService(monitor, connector, reader);
@@ -76,6 +83,7 @@ namespace Backend.Tests
             finally
             {
                 run.Terminator.Terminate(0, "test");
+                run.Stop();
             }
         }
 
