@@ -11,6 +11,8 @@ namespace Gardalor.RealTimeFrameProviding
         None,
         Service,
         // web3: an alarm event (the HTTP API's IsAlarmEvent)
-        Alarm
+        Alarm,
+        // 111: an event read back from the archive (the face panel's archive items)
+        Archive
     }
 }

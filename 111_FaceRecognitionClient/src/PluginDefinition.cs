@@ -12,6 +12,8 @@ using Localization.Strings;
 
 namespace FaceRecognition.Client
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
+
     /// <summary>
     /// The attribute GUID and Id must stay identical; changing either breaks identification of the
     /// plugin by the host.

@@ -13,7 +13,7 @@ using BrirarelSDK;
 
 namespace FaceRecognition.Client.Common
 {
-    internal class ClientFaceUtils
+    internal static class ClientFaceUtils
     {
         /// <summary>
         /// Returns the ids of the channels that have the given analyst attached, in configuration
@@ -66,7 +66,7 @@ namespace FaceRecognition.Client.Common
         /// maxDim are returned unchanged. Width and Height are in DIPs, not pixels. Example:
         /// 600x400 becomes 300x200.
         /// </summary>
-        public static BitmapFrame ResizeFrame(BitmapFrame originalFrame, int maxDim = 300)
+        public static BitmapFrame ResizeFrame(this BitmapFrame originalFrame, int maxDim = 300)
         {
             var resultFrame = originalFrame;
             if (originalFrame.Width > maxDim || originalFrame.Height > maxDim)
@@ -93,7 +93,7 @@ namespace FaceRecognition.Client.Common
         /// Scales a 0..1 relative rect to pixels, truncating each value. The rect has to lie within
         /// the image, or CroppedBitmap will reject it.
         /// </summary>
-        public static BitmapFrame CreateCroppedFrame(BitmapFrame src, Rect cropRelRect)
+        public static BitmapFrame CreateCroppedFrame(this BitmapFrame src, Rect cropRelRect)
         {
             var cropRect = new Int32Rect(
                 (int)(cropRelRect.X * src.PixelWidth),

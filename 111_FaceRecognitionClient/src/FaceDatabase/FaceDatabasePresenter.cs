@@ -7,6 +7,7 @@ using FaceRecognition.Client.Common;
 using FaceRecognition.Events;
 using GUISDK;
 using GUISDK.Controls;
+using GUISDK.Styles;
 using GUISDK.GuiEngine;
 using Gardalor.GUI;
 using Localization.Strings;

@@ -1,5 +1,6 @@
 namespace FaceRecognition.Client.FaceDatabase
 {
+    using Strings = Localization.Strings;
     using System;
     using FaceVACSPlugin.GUI;
     using System.Collections.Generic;

@@ -18,6 +18,7 @@ using GUISDK.GuiEngine;
 using GUISDK.Helpers;
 using Localization.Strings;
 using CacheLoadingChangedEventArgs = PlateRecognition.Client.Common.CacheLoadingChangedEventArgs;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.FaceDatabase
 {

@@ -155,16 +155,4 @@ namespace FaceRecognition.Client.Report
             _reportVm.StartSearch(pluginFaceReportState, reportBuildingContext);
         }
     }
-
-    /// <summary>
-    /// Passed to Initialize; only RequiredFaceId is read by VisitorFaceReport, and each constructor
-    /// leaves the other property at its default.
-    /// </summary>
-    internal class FacePluginReportSettings : IPluginReportSettings
-    {
-        public FacePluginReportSettings(Guid requiredFaceId) => RequiredFaceId = requiredFaceId;
-        public FacePluginReportSettings(int selectedFaceIndex) => SelectedFaceIndex = selectedFaceIndex;
-        public Guid RequiredFaceId { get; }
-        public int SelectedFaceIndex { get; }
-    }
 }

@@ -10,6 +10,7 @@ using FaceRecognition.Common;
 using FaceRecognition.Events;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Visualizing
 {

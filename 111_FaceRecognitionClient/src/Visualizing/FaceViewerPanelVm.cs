@@ -18,6 +18,7 @@ using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Visualizing
 {

@@ -1,5 +1,6 @@
 namespace FaceRecognition.Client.Visualizing
 {
+    using Strings = Localization.Strings;
     using System;
     using System.Collections.Generic;
     using System.Windows;
@@ -360,7 +361,7 @@ namespace FaceRecognition.Client.Visualizing
         /// <param name="faceVisualizerParamsViewMode">Режим лиц.</param>
         private void ChangeFacePanelIconColor(FacePanelViewModes faceVisualizerParamsViewMode)
         {
-            _editSettingsMenuAction.PathBrush = faceVisualizerParamsViewMode == FacePanelViewModes.Show ? 
+            _editSettingsMenuAction.PathBrush = faceVisualizerParamsViewMode == FacePanelViewModes.ShowAll ? 
                 StyleDictionary.BlueBrush : StyleDictionary.LightBrush;
         }
 
@@ -373,7 +374,7 @@ namespace FaceRecognition.Client.Visualizing
             var filterParams = _faceViewerPanelController.GetFaceVisualizerParams();
             // Toggles between Show and Hide; the icon is recoloured and the menu item is
             // registered again so that the new brush is picked up.
-            filterParams.ViewMode = filterParams.ViewMode == FacePanelViewModes.Show ? FacePanelViewModes.Hide : FacePanelViewModes.Show;
+            filterParams.ViewMode = filterParams.ViewMode == FacePanelViewModes.ShowAll ? FacePanelViewModes.ShowNone : FacePanelViewModes.ShowAll;
 
             ChangeFacePanelIconColor(filterParams.ViewMode);
             RegisterPluginMenuAction(_editSettingsMenuAction);

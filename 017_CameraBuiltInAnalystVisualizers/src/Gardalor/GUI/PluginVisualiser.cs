@@ -19,6 +19,9 @@ namespace Gardalor.GUI
 
         public Guid Id { get; private set; }
 
+        /// <summary>The analyst the visualizer was registered for (its id, as 091's and 111's visualizers name it).</summary>
+        protected Guid AnalystPluginId => Id;
+
         /// <summary>What the visualizer draws.</summary>
         public abstract DrawingVisual RenderVisual { get; }
 

@@ -35,14 +35,28 @@ namespace Gardalor.GUI
         public McStyledWindow()
         {
             // Back (Backspace, Alt+Left, the mouse's back button) leaves the second header's page.
-            CommandBindings.Add(new System.Windows.Input.CommandBinding(System.Windows.Input.NavigationCommands.BrowseBack, (sender, args) =>
-            {
-                if (_firstHeader == null)
-                    return;
-                Title = _firstHeader;
-                _firstHeader = null;
-                Back?.Invoke();
-            }));
+            CommandBindings.Add(new System.Windows.Input.CommandBinding(System.Windows.Input.NavigationCommands.BrowseBack, (sender, args) => GoBack()));
+            BackCommand = new global::GUISDK.Controls.RelayCommand(o => GoBack());
+        }
+
+        /// <summary>Goes back as the window's back keys do (111's database leaves its group editor so).</summary>
+        public System.Windows.Input.ICommand BackCommand { get; }
+
+        private void GoBack()
+        {
+            if (_firstHeader == null)
+                return;
+            HideBackButton();
+            Back?.Invoke();
+        }
+
+        /// <summary>Leaves the second header's page without raising Back (its page ended by itself).</summary>
+        public void HideBackButton()
+        {
+            if (_firstHeader == null)
+                return;
+            Title = _firstHeader;
+            _firstHeader = null;
         }
 
         /// <summary>Raised when the user goes back from the page the second header names (091's, 111's catalogues).</summary>

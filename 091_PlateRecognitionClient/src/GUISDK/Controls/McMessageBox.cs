@@ -8,14 +8,16 @@ namespace GUISDK.Controls
     {
         Ok,
         OK = Ok,
-        YesNo
+        YesNo,
+        OkCancel
     }
 
     public enum MessageBoxType
     {
         Warning,
         Information,
-        Question
+        Question,
+        Error
     }
 
     /// <summary>The client's message box, over the owner window.</summary>
@@ -23,8 +25,8 @@ namespace GUISDK.Controls
     {
         public static MessageBoxResult Show(Window owner, string text, string caption, McMessageBoxButton button, MessageBoxType type)
         {
-            var buttons = button == McMessageBoxButton.YesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK;
-            var image = type == MessageBoxType.Question ? MessageBoxImage.Question : type == MessageBoxType.Information ? MessageBoxImage.Information : MessageBoxImage.Warning;
+            var buttons = button == McMessageBoxButton.YesNo ? MessageBoxButton.YesNo : button == McMessageBoxButton.OkCancel ? MessageBoxButton.OKCancel : MessageBoxButton.OK;
+            var image = type == MessageBoxType.Question ? MessageBoxImage.Question : type == MessageBoxType.Error ? MessageBoxImage.Error : type == MessageBoxType.Information ? MessageBoxImage.Information : MessageBoxImage.Warning;
             return owner != null
                 ? MessageBox.Show(owner, text, caption, buttons, image)
                 : MessageBox.Show(text, caption, buttons, image);

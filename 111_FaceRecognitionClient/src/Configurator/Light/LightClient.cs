@@ -11,6 +11,8 @@ using FaceRecognition.Settings;
 
 namespace FaceRecognition.Client.Configurator.Light
 {
+    using ScheduledReportSettingsControl = FaceRecognition.Client.ScheduledReports.ScheduledReportSettingsControl;
+
     [PluginHasSettings]
     [PluginGUILocalizedName("Plugins.FaceRecognitionLight.PluginName")]
     [Guid("74C3C7B3-21CC-440D-9AE4-8A041EADC240")]
