@@ -25,6 +25,9 @@ namespace Gardalor
 
 		int LegacyFaceDetectorMode { get; }
 
+		/// <summary>The camera's own analysts' settings as JSON (108's FaceTemperatureUtils reads the thermal ones).</summary>
+		string CameraBuiltInAnalystSettingsJson { get; }
+
 		/// <summary>The ids of the analysts attached to the channel.</summary>
 		System.Collections.Generic.List<Guid> AttachedAnalysts { get; }
 

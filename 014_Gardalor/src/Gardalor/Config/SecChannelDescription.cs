@@ -51,6 +51,11 @@ namespace Gardalor.Config
 			get { return _channel.ArchiveEnabled; }
 		}
 
+		public string CameraBuiltInAnalystSettingsJson
+		{
+			get { return _channel.CameraBuiltInAnalystSettingsJson; }
+		}
+
 		public bool IsLegacyFaceDetectorEnabled
 		{
 			get { return _channel.IsLegacyFaceDetectorEnabled; }

@@ -114,6 +114,10 @@ namespace Gardalor.Config
 		[field: System.Runtime.Serialization.OptionalField]
 		public int LegacyFaceDetectorMode { get; set; }
 
+		/// <summary>The camera's own analysts' settings (CameraBuiltInAnalystSettingsHolder as JSON, $type names kept).</summary>
+		[field: System.Runtime.Serialization.OptionalField]
+		public string CameraBuiltInAnalystSettingsJson { get; set; }
+
 		/// <summary>The interactive search of older configurations is on (its settings carried to the plug-in's).</summary>
 		[field: System.Runtime.Serialization.OptionalField]
 		public bool IsLegacyInteractiveSearchEnabled { get; set; }
