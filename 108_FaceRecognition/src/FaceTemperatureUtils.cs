@@ -45,7 +45,7 @@ namespace FaceRecognition
             }
             catch (Exception e)
             {
-                LogManager.LogMgr.LogException(e, "Camera thermal settings deserialization error.");
+                LogManager.LogException(e, "Camera thermal settings deserialization error.");
             }
             return 37.5f;
         }
