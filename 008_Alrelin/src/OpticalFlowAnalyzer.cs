@@ -165,8 +165,8 @@ internal class OpticalFlowAnalyzer
 
         var cropData = new LineData()
         {
-            Width = (short)Math.Floor(distance),
-            Height = (short)Math.Floor(deltaLength * 2),
+            X = (short)Math.Floor(distance),
+            Y = (short)Math.Floor(deltaLength * 2),
         };
 
         var center = GeometryHelpers.MidpointShort(startPointShort, endPointShort);

@@ -35,7 +35,7 @@ public struct IdCount
 public struct EdgeRef
 {
     public IdOwner Owner;
-    public unsafe SampleRange* Range;
+    public unsafe SampleRange* Map;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -46,7 +46,7 @@ public struct ElementShort
     /// With Pack = 8 the Int16 is padded up to the next boundary that the struct's widest member
     /// needs, so the size can exceed the sum of the field sizes.
     /// </summary>
-    public Int16 Value;
+    public Int16 LinedRectHitTestMode;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -65,7 +65,7 @@ public struct TrackedCursor
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
-public struct Grid
+public struct VectorGrid
 {
     public Int32 Columns;
     public Int32 Rows;
@@ -80,7 +80,7 @@ public struct Grid
 public struct LabelledSegment
 {
     public ValueHolder Node;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
     public ShortPoint Colour;
     public ShortPair Offset;
 }
@@ -105,14 +105,14 @@ public struct RangeMotion
 public struct NodeSegment
 {
     public ValueHolder Node;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
 public struct ColouredSpan
 {
     public ValueHolder Node;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
     public ShortPoint Colour;
     public ShortPair Offset;
     public Double Weight;

@@ -17,7 +17,7 @@ public unsafe struct TrackedBlob
 [StructLayout(LayoutKind.Sequential, Pack=8)]
 public unsafe struct IndexedItem
 {
-    public NativeOptionValue Item;
+    public NativeOptionValue Filter;
     public int Index;
 }
 
@@ -39,7 +39,7 @@ public unsafe struct Vector2F
 public unsafe struct RegionEntry
 {
     public IdOwner Region;
-    public Grid* Data;
+    public VectorGrid* Data;
 }
 
 /// <summary>
@@ -68,7 +68,7 @@ public unsafe struct FrameRecord
 public unsafe struct TrackingEntry
 {
     public ElementNode Key;
-    public SampleGrid Matrix;
+    public SampleGrid Map;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack=8)]
@@ -98,7 +98,7 @@ public unsafe struct CountedRef
 public unsafe struct SizedEntry
 {
     public ValueHolder Key;
-    public NativePointer Pointer;
+    public NativePointer Frame;
     public SizedBuffer Buffer;
 }
 
@@ -158,10 +158,10 @@ public struct ExplicitBlock
 }
 
 [StructLayout(LayoutKind.Sequential, Pack=8)]
-public unsafe struct RecordHeader
+public unsafe struct MaskRecordHeader
 {
     public ValueHolder Key;
-    public NativePointer Pointer;
+    public NativePointer Frame;
     public int Rows;
-    public int Columns;
+    public int Height;
 }

@@ -31,7 +31,7 @@ public struct BufferRef
 public struct SegmentSpan
 {
     public ElementNode Owner;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
     /// <summary>
     /// Two BufferRef values are embedded by value, so the struct's size grows with BufferRef; the
     /// native definition has to embed them by value as well.
@@ -48,21 +48,21 @@ public struct Cursor
     /// at least 0 and at most Length.
     /// </summary>
     public unsafe byte* Pointer;
-    public Int32 Position;
+    public Int32 Width;
     public Int32 Length;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
 public struct ScaledValue
 {
-    public IndexedItem Owner;
-    public Single Scale;
+    public IndexedItem Estimation;
+    public Single Sensitivity;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
 public struct IdHolder
 {
-    public IdValue Id;
+    public BrickIdValue Id;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -90,12 +90,12 @@ public struct Vector2
 public struct RegionSegmentMarker
 {
     public ElementNode Owner;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
     public NativePairArgs Marker;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
-public struct IdValue
+public struct BrickIdValue
 {
     /// <summary>
     /// Private with no accessors, so managed code can only copy the id or pass it through; its
@@ -128,13 +128,13 @@ public struct NodeRanking
 public struct SegmentContour
 {
     public IdHolder Id;
-    public unsafe ImageSegment* Segment;
+    public unsafe ImageSegment* Frame;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
 public struct IdOwner
 {
-    public IdValue Id;
+    public BrickIdValue Id;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -147,7 +147,7 @@ public struct OwnerOnly
 public struct OwnerSegment
 {
     public ElementNode Owner;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -206,7 +206,7 @@ public struct FloatCursor
 public struct CursorOwner
 {
     public IdOwner Owner;
-    public unsafe Cursor* Cursor;
+    public unsafe Cursor* Mask;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -253,14 +253,14 @@ public struct ComparisonBinding
 public struct SegmentId
 {
     public IdHolder Id;
-    public unsafe ImageSegment* Segment;
+    public unsafe ImageSegment* Frame;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
 public struct NodeSegmentOnly
 {
     public ValueHolder Node;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -274,7 +274,7 @@ public struct ElementFlag
 public struct NodeSegmentLink
 {
     public ValueHolder Node;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -353,7 +353,7 @@ public struct IndexedEntry
     /// <summary>
     /// Points must hold Count Vector3 entries of 12 bytes each, so Count = 5 needs 60 bytes.
     /// </summary>
-    public unsafe Vector3* Points;
+    public unsafe Vector3* Colors;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -385,7 +385,7 @@ public struct ApproximationBinding
 public struct ElementFlagged
 {
     public ValueHolder Node;
-    public ImageSegment Segment;
+    public ImageSegment Frame;
     /// <summary>
     /// A single Byte followed by CountedRef leaves padding before Label, set by Label's alignment
     /// under Pack = 8.

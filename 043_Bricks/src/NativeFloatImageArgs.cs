@@ -10,5 +10,5 @@ unsafe public struct NativeFloatImageArgs
     /// The header comes first so that this record can be read through a holder pointer.
     /// </summary>
     public IdHolder Header;
-    public FloatImage* ImageProbabilities;
+    public FloatImage* FloatImage;
 }

@@ -130,7 +130,7 @@ public struct NativeIntValue
 public struct NativeOptionValue
 {
     public RawValue Options;
-    public float Factor;
+    public float Threshold;
 }
 
 [StructLayout(LayoutKind.Sequential, Pack = 8)]

@@ -23,12 +23,10 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
     {
         hogClassifier = new CVHogSvmHumanClassifier();
         settings = cascadeSettings;
-        HogParameters initializableParameters = new HogParameters
+        TimedRegion initializableParameters = new TimedRegion
         {
-            _CzaLBGnkvM3cEtF8LqXsX7bFp9MA = settings.MaxScaleY,
-            _OpnYleF1WFm2nL3q5u12cPc3X6h = settings.MinScaleY,
-            _ZJ7aYkauK5lzfqqCOyegSeZ0V2x = DefaultThreshold,
-            _r4PcxUsPC5MBKwlJriT9KDWH9hf = new SearchOptions { _y1jVaNjmr1ewcYcRxUeYCDpgczl = (float)ScanStep }
+            Start = settings.MaxScaleY,
+            End = settings.MinScaleY
         };
 
         hogClassifier.Initialize(initializableParameters);
@@ -86,17 +84,17 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
                     {
                         // Timestamp ticks travel to the native side as an unsigned 64-bit value.
                         SafeImage safeImage = new SafeImage(unsafeBytes.Ptr, image.Size.Width, image.Size.Height, image.Stride, (ulong)((long)image.Timestamp.Ticks));
-                        NormalizedRegion[] rects = new NormalizedRegion[regions.Count];
+                        MotionVector[] rects = new MotionVector[regions.Count];
                         int index = 0;
 
                         // Motion regions are already normalized to 0..1 by ExpandNormalized, so
                         // they are copied across without any scaling.
                         foreach (System.Windows.Rect rect in regions)
                         {
-                            rects[index]._Rr7XihABixZKs4RUv03oCjHylZO._rBUYJuzexCSDTzGfbnhK2HDhG2k = (float)rect.X;
-                            rects[index]._Rr7XihABixZKs4RUv03oCjHylZO._QyLXSa9FNbHaLaraDJgLiBHvKIk = (float)rect.Y;
-                            rects[index]._W5X6MVXcP24Z6nRboHxparU7CFm._W3Rhviat9IQBsb3N0GGelPeNf1cA = (float)rect.Width;
-                            rects[index]._W5X6MVXcP24Z6nRboHxparU7CFm._c7BWEi8cVBIxKV0I5y8vevyJYzG = (float)rect.Height;
+                            rects[index].Position.X = (float)rect.X;
+                            rects[index].Position.Y = (float)rect.Y;
+                            rects[index].Velocity.X = (float)rect.Width;
+                            rects[index].Velocity.Y = (float)rect.Height;
                             index++;
                         }
 
@@ -112,7 +110,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
                                 for (int i = 0; i < safeClassificationResult.ResponseCount; i++)
                                 {
                                     Size frameSize = processedImage.Size;
-                                    NormalizedRegion region = safeClassificationResult[i]._gfX3gNOAMIucQcjuIpDtWYwC6Xq;
+                                    MotionVector region = safeClassificationResult[i].Rect;
                                     System.Windows.Rect pixelRect = ToPixelRect(region, frameSize);
 
                                     // Boxes that fail the height-versus-position check for the
@@ -125,7 +123,7 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
                                         // Every HOG detection gets weight 1.0, id 0 and the
                                         // classifier's score.
                                         _W4sctiQFiynpGQdRPYs9hT2m5nyA detection = new _W4sctiQFiynpGQdRPYs9hT2m5nyA(
-                                            pixelRect, 1.0, 0, safeClassificationResult[i]._w5nR7DSURJyII53hgSdxS0YYaTA)
+                                            pixelRect, 1.0, 0, safeClassificationResult[i].Score)
                                             {
                                                 IsMarked = false
                                             };
@@ -155,14 +153,14 @@ public class HogHumanDetector : IDisposable, IHumanClassifier
     /// The native result is normalized, so it is multiplied by the processed frame size. Example: x
     /// = 0.5 on a 550-wide frame gives 275.
     /// </summary>
-    private System.Windows.Rect ToPixelRect(NormalizedRegion region, Size frameSize)
+    private System.Windows.Rect ToPixelRect(MotionVector region, Size frameSize)
     {
-        NormalizedPoint origin = region._Rr7XihABixZKs4RUv03oCjHylZO;
-        NormalizedSize extent = region._W5X6MVXcP24Z6nRboHxparU7CFm;
-        float x = origin._rBUYJuzexCSDTzGfbnhK2HDhG2k * (float)frameSize.Width;
-        float y = origin._QyLXSa9FNbHaLaraDJgLiBHvKIk * (float)frameSize.Height;
-        float width = extent._W3Rhviat9IQBsb3N0GGelPeNf1cA * (float)frameSize.Width;
-        float height = extent._c7BWEi8cVBIxKV0I5y8vevyJYzG * (float)frameSize.Height;
+        Vector2 origin = region.Position;
+        Point22 extent = region.Velocity;
+        float x = origin.X * (float)frameSize.Width;
+        float y = origin.Y * (float)frameSize.Height;
+        float width = extent.X * (float)frameSize.Width;
+        float height = extent.Y * (float)frameSize.Height;
         return new System.Windows.Rect(x, y, width, height);
     }
 

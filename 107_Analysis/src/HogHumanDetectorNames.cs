@@ -3,3 +3,4 @@
 global using IImageView = Gardalor.IFrameBuffer;
 global using ReferencedImage = Gardalor.FrameBuffer;
 global using _W4sctiQFiynpGQdRPYs9hT2m5nyA = HumanObject;
+global using IClassifierHandle = System.IDisposable;

@@ -159,7 +159,7 @@ internal class IdOnly
     public string Id { get; set; }
 }
 
-internal class IdHolder
+internal class WiegandIdHolder
 {
     [JsonProperty("id")]
     public string Id { get; set; }

@@ -34,5 +34,5 @@ class WiegandSettings
     public string WiegandOutputInfo { get; set; }
 
     [JsonProperty("wiegand_csn_id")]
-    public IdHolder WiegandCsnId { get; set; }
+    public WiegandIdHolder WiegandCsnId { get; set; }
 }

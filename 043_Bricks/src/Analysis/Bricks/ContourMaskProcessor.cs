@@ -3,7 +3,7 @@ namespace Analysis.Bricks
     /// <summary>
     /// 외곽선 마스킹 처리기
     /// </summary>
-    public abstract class ContourMaskProcessor : Processor<NativeFloatValue, RecordHeader, CursorOwner>
+    public abstract class ContourMaskProcessor : Processor<NativeFloatValue, MaskRecordHeader, CursorOwner>
     {
         /// <summary>
         /// Shared by mask processors, so subclasses supply only the native constructor.

@@ -257,13 +257,13 @@ namespace Analysis.Bricks
         public SafeContour Contour1 { get { return new SafeContour(Target.Start); } }
         public SafeContour Contour2 { get { return new SafeContour(Target.End); } }
     }
-    public class SafeContourMaskProcessorData : SafeData<RecordHeader>
+    public class SafeContourMaskProcessorData : SafeData<MaskRecordHeader>
     {
         /// <summary>
         /// The mask width is stored in the native Rows field and the height in Height; the frame
         /// can be passed in but is not exposed by a property.
         /// </summary>
-        public SafeContourMaskProcessorData(SafeImage frame, int maskWidth, int maskHeight) { Target = new RecordHeader { Frame = frame.Target, Rows = maskWidth, Height = maskHeight }; }
+        public SafeContourMaskProcessorData(SafeImage frame, int maskWidth, int maskHeight) { Target = new MaskRecordHeader { Frame = frame.Target, Rows = maskWidth, Height = maskHeight }; }
         public int MaskWidth { get { return Target.Rows; } }
         public int MaskHeight { get { return Target.Height; } }
     }

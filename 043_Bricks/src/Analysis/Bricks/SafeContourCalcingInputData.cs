@@ -11,7 +11,7 @@ namespace Analysis.Bricks
 			{
 				// A new SafeMask wrapper is built on every read, around the mask stored in the
 				// target struct.
-				return new SafeMask( Target._8BmzaYq4UGRGS7wAudoDA0dEWas);
+				return new SafeMask( Target.Cursor);
 			}
 		}
 		public MotionVector ObjectRect
@@ -29,7 +29,7 @@ namespace Analysis.Bricks
 		{
 			Target = new TrackedCursor 
 						{ 
-							_8BmzaYq4UGRGS7wAudoDA0dEWas = objMap.Target, 
+							Cursor = objMap.Target, 
 							Motion = objRect
 						};
 		}

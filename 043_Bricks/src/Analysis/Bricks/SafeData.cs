@@ -178,7 +178,7 @@ namespace Analysis.Bricks
         }
     }
 
-    public class SafeAbsVectorMatrix : SafeData<Grid>
+    public class SafeAbsVectorMatrix : SafeData<VectorGrid>
     {
         public Int32 Width { get { return Target.Columns; } }
         public Int32 Height { get { return Target.Rows; } }
@@ -190,7 +190,7 @@ namespace Analysis.Bricks
             get { return Target.Cells[column + row * Target.Rows]; }
         }
 
-        internal SafeAbsVectorMatrix(Grid target) : base(target) { }
+        internal SafeAbsVectorMatrix(VectorGrid target) : base(target) { }
     }
 
     public class SafeCluster : SafeData<NodeLink>

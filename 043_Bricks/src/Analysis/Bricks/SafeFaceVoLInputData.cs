@@ -10,7 +10,7 @@ namespace Analysis.Bricks
 		{
 			Target = new LabelledSegment()
 						{
-							_8PIY22Z43oEdckJdTa0ZYJag4df = image.Target,
+							Frame = image.Target,
 							Colour = faceEllipseCenter,
 							Offset = faceEllipseHalfAxisSize
 						};

@@ -9,7 +9,7 @@ namespace Analysis.Bricks
 		{
 			Target = new NodeSegment()
 						{
-							_8PIY22Z43oEdckJdTa0ZYJag4df = image.Target
+							Frame = image.Target
 						};
 		}
 	}
