@@ -2,13 +2,13 @@ namespace Analysis.Bricks
 {
     public abstract class StaticObjectDetectorBase
         : Updatable<
-            MotionSample,
-            SegmentRecord,
-            PointerSlot>
+            RangeMotion,
+            SegmentSpan,
+            FrameRecord>
     {
-        unsafe protected override SafeData<PointerSlot> ConvertResult(IdWrapper* resptr)
+        unsafe protected override SafeData<FrameRecord> ConvertResult(IdOwner* resptr)
         {
-            PointerSlot* sodresptr = (PointerSlot*)resptr;
+            FrameRecord* sodresptr = (FrameRecord*)resptr;
             // The result is copied out by value from native memory before it is wrapped.
             return new SafeSODResult(*sodresptr);
         }
