@@ -42,4 +42,10 @@ public static class AnalystGuids
 
     public static readonly Guid AnalystId13 = new Guid("2CC2226D-6A13-4DAF-993A-10C7816616B1");
 
+    // The object detection and queue analysts' ids, under the names their descriptions read: the two ids above
+    // that no description names (which is which is not fixed by any file: taken in the order they stand).
+    public static readonly Guid ObjectDetectionAnalystGuid = AnalystId6;
+
+    public static readonly Guid QueueManagerAnalystGuid = AnalystId7;
+
 }

@@ -165,56 +165,6 @@ public static class PluginHostHolder
     }
 }
 
-public class BasicPlugin : Gardalor.IPlugin
-{
-    private readonly Guid _id = Guid.Parse("D3A7C77E-6B79-47BC-AD75-86FBC45B2E76");
-
-    public Guid Id
-    {
-        get
-        {
-            return _id;
-        }
-    }
-
-    public string Name
-    {
-        get
-        {
-            return "Basic";
-        }
-    }
-
-    public string Description
-    {
-        get
-        {
-            return string.Empty;
-        }
-    }
-
-    public void Initialize(Gardalor.IPluginHost host)
-    {
-        // Every LogFacade method goes through LogManager, so it is assigned before anything else
-        // here.
-        LogFacade.LogManager = host.GetCamerasLogManager();
-
-        VersionReporter.ReportVersion();
-
-        host.RegisterExternalEvent(typeof(CameraBuiltInThermalAlarmEvent));
-        host.RegisterExternalEvent(typeof(CameraLineCrossingDetectionEvent));
-        host.RegisterExternalEvent(typeof(CameraBuiltInPlateRecognitionEvent));
-        host.RegisterExternalEvent(typeof(CameraBuiltInIntrusionDetectionEvent));
-        host.RegisterExternalEvent(typeof(CameraBuiltInAreaEntranceEvent));
-        host.RegisterExternalEvent(typeof(CameraBuiltInAreaExitingEvent));
-
-        // Later code reads the factory through PluginHostHolder.Factory, which is null until this
-        // runs.
-        PluginHostHolder.SetPluginHostFactory(host.CreatePluginHostFabric());
-        LocalizationHelper.Initialize(host.GetLocalizationManager());
-    }
-}
-
 [Obsolete("Устарело от 30.09.2014. Следует использовать DigitalPort из сборки MacroscopSDK")]
 public class LegacyDigitalPort
 {

@@ -47,12 +47,12 @@ public class BasicPlugin : Gardalor.IPlugin
 		// Assigned first so that every later step of Initialize can already log through LogHelper.
 		LogHelper.LogManager = host.GetCamerasLogManager();
 
-		_zNXEKpERkcQjFJoBCk0ji0QoqAF._uyErjK4lghbcaud9Y1E16D7Zwbb();
+		VersionReporter.ReportVersion();
 
 		// Each supplied event type is registered with the host here; a type left out of this list
 		// is not registered by this plugin.
 		host.RegisterExternalEvent(typeof(CameraBuiltInThermalAlarmEvent));
-		host.RegisterExternalEvent(typeof(CameraLineCrossingDetectionEvent));
+		host.RegisterExternalEvent(typeof(Basic.Device.Analysts.LineCrossing.CameraLineCrossingDetectionEvent));
 		host.RegisterExternalEvent(typeof(CameraBuiltInPlateRecognitionEvent));
 		host.RegisterExternalEvent(typeof(CameraBuiltInIntrusionDetectionEvent));
 		host.RegisterExternalEvent(typeof(CameraBuiltInAreaEntranceEvent));
@@ -83,6 +83,6 @@ public class BasicPlugin : Gardalor.IPlugin
 		PluginHostContext.SetPluginHostFactory(host.CreatePluginHostFabric());
 
 		// The host's localization manager is handed over last, after all events are registered.
-		LocalizationProvider._A30aRRz9Zy39PV6xiLce088u1UU(host.GetLocalizationManager());
+		LocalizationHelper.Initialize(host.GetLocalizationManager());
 	}
 }

@@ -13,7 +13,8 @@ using System.Threading;
 /// </summary>
 public static class LogHelper
 {
-	public static Gardalor.IMcLogMgr LogManager;
+	// The one camera log holder, LogFacade's (the plug-ins set it under either name).
+	public static Gardalor.IMcLogMgr LogManager { get { return LogFacade.LogManager; } set { LogFacade.LogManager = value; } }
 
 	/// <summary>
 	/// Walks the whole InnerException chain. Any thread abort or interrupt anywhere in it

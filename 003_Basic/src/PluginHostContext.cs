@@ -8,8 +8,9 @@ public static class PluginHostContext
 	private static Gardalor.IPluginHostFactory pluginHostFactory;
 
 	public static Gardalor.IPluginHostFactory PluginHostFactory {
-		get { return pluginHostFactory; }
-		private set { pluginHostFactory = value; }
+		// The one holder, PluginHostHolder's, which the stream code reads.
+		get { return PluginHostHolder.Factory; }
+		private set { PluginHostHolder.SetPluginHostFactory(value); }
 	}
 
 	public static void SetPluginHostFactory(Gardalor.IPluginHostFactory factory)
