@@ -28,6 +28,9 @@ namespace GUISDK
 
         public bool IsEventFrameWaited { get; private set; }
 
+        /// <summary>The archive viewer it shows the channel's video in (a dossier beside it closes on its DossierClosing).</summary>
+        public ArchiveViewer ArcViewer { get; } = new ArchiveViewer();
+
         public void SwitchToChannel(Guid channelId, DateTime timeUtc)
         {
             ChannelId = channelId;
@@ -56,6 +59,17 @@ namespace GUISDK
             VisualizedEventId = eventId;
             VisualizedEventTime = eventTime;
             IsEventFrameWaited = true;
+        }
+
+        /// <summary>The event as the face panels pass it: its type's id and its time.</summary>
+        public void VisualizeEventImmediate(Gardalor.RealTimeFrameProviding.RawEvent rawEvent)
+        {
+            VisualizeEventImmediate(rawEvent.GetType().GUID, rawEvent.EventTime);
+        }
+
+        public void VisualizeEventAfterFrameCame(Gardalor.RealTimeFrameProviding.RawEvent rawEvent)
+        {
+            VisualizeEventAfterFrameCame(rawEvent.GetType().GUID, rawEvent.EventTime);
         }
 
         /// <summary>The full-size frame shown now; null while no frame is shown.</summary>

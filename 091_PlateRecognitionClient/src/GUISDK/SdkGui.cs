@@ -31,6 +31,11 @@ namespace GUISDK
         {
         }
 
+        /// <summary>The SDK's dark style of scroll viewers (the face panel's list): the source holds no resource dictionary of the SDK, so there is none to add.</summary>
+        public static void InitializeDarkScrollViewer()
+        {
+        }
+
         /// <summary>What the SDK's controls and the plug-ins' client parts get from the running client.</summary>
         public static class SdkGuiFabric
         {

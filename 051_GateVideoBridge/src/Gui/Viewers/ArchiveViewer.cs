@@ -33,6 +33,9 @@ namespace Gardalor.GUI
 
         public DateTime TimeUtc { get; private set; }
 
+        /// <summary>Raised when the viewer's user closes the dossier shown beside the video (the renderer's close button; none here).</summary>
+        public event Action DossierClosing;
+
         public void Initialize(ArchiveViewerInitParams initParams)
         {
             InitParams = initParams;

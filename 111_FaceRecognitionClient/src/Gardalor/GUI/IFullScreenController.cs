@@ -6,8 +6,8 @@ namespace Gardalor.GUI
         /// <summary>The element shown now (null: none).</summary>
         System.Windows.UIElement PresentedUiElement { get; }
 
-        /// <summary>Shows the element full screen (the three flags as the viewers' callers pass them).</summary>
-        void Present(System.Windows.UIElement element, bool canClose = true, bool closeOnEscape = true, bool isArchiveViewer = false);
+        /// <summary>Shows the element full screen (the three flags as the face viewer panel names them: the other elements hidden, a close button, the non-full-screen frames still coming).</summary>
+        void Present(System.Windows.UIElement element, bool hideOthers = true, bool allowClose = true, bool allowNonFullscreenFrames = false);
 
         /// <summary>Takes the presented element off the full-screen area.</summary>
         void Hide();
