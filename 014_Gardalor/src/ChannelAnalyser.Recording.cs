@@ -15,6 +15,8 @@ internal partial class ChannelAnalyser
 	{
 		if (_archiveWriter == null || _channelDef == null || !_channelDef.ArchiveEnabled)
 			return;
+		if (_channelStreams.Channel != null && !_channelStreams.Channel.IsRecording())
+			return;
 		if (_framesWriter == null)
 			_framesWriter = _archiveWriter.CreateFramesWriterStream(ArchiveTypes.Video, ChannelId);
 		_framesWriter.TryWriteAsync(frame.FrameWrapper);

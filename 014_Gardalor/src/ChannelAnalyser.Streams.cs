@@ -215,6 +215,9 @@ internal partial class ChannelAnalyser
 	/// </summary>
 	internal sealed class ChannelStreams
 	{
+		/// <summary>The live channel these queues are the archive controller of; it says whether it records.</summary>
+		public RealTimeCameraChannel Channel { get; set; }
+
 		private readonly Guid _mainArchiveQueueId = Guid.NewGuid();
 		private readonly Guid _altArchiveQueueId = Guid.NewGuid();
 		private readonly AnalyserFrameQueue _mainArchVideoFrameQueue = new AnalyserFrameQueue(ArchiveQueueSize);

@@ -84,6 +84,8 @@ namespace Gardalor.RealTimeFrameProviding
 		/// </summary>
 		public void ExecCommand(Gardalor.IpDevices.Commands.ChannelCommand command, bool executeAsync = true)
 		{
+			if (SwitchRecording(command))
+				return;
 			var service = CommandProcessor.IpDeviceCommandsService;
 			if (!executeAsync)
 			{
@@ -97,10 +99,58 @@ namespace Gardalor.RealTimeFrameProviding
 			});
 		}
 
+		private DateTime _manualRecordingEndUtc;
+		private bool _recordingStopped;
+		private System.Threading.Timer _manualRecordingEnd;
+
 		/// <summary>
-		/// The archive queues of the channel's analyser (its main and alternative video for the archive).
+		/// The recording commands are the channel's own (not its device's): an operator's start records the channel
+		/// for the command's duration, a stop stops its recording until a start; the archive-rate limit, which the
+		/// recording here does not apply (it takes every frame), is lifted as it stands. State.ArchiveRec follows.
 		/// </summary>
-		internal global::ChannelAnalyser.ChannelStreams ArchiveConroller { get; set; }
+		private bool SwitchRecording(Gardalor.IpDevices.Commands.ChannelCommand command)
+		{
+			var enable = command as Gardalor.IpDevices.Commands.EnableRecordingCommand;
+			if (enable == null && !(command is Gardalor.IpDevices.Commands.DisableRecordingCommand))
+				return command is Gardalor.IpDevices.Commands.LimitArchiveRecordRateCommand;
+			lock (_syncRoot)
+			{
+				_recordingStopped = enable == null;
+				_manualRecordingEndUtc = enable == null ? DateTime.MinValue : DateTime.UtcNow.AddMilliseconds(enable.DurationMs);
+				if (_manualRecordingEnd != null)
+					_manualRecordingEnd.Dispose();
+				_manualRecordingEnd = enable == null ? null : new System.Threading.Timer(_ => State.ArchiveRec = IsRecording(), null, enable.DurationMs, System.Threading.Timeout.Infinite);
+			}
+			State.ArchiveRec = IsRecording();
+			return true;
+		}
+
+		/// <summary>
+		/// Whether the channel's frames go to the archive now: during an operator's recording, else as its definition
+		/// says (ArchiveEnabled) unless an operator stopped it.
+		/// </summary>
+		internal bool IsRecording()
+		{
+			lock (_syncRoot)
+				return DateTime.UtcNow < _manualRecordingEndUtc || (!_recordingStopped && ChDef != null && ChDef.ArchiveEnabled);
+		}
+
+		private global::ChannelAnalyser.ChannelStreams _archiveConroller;
+
+		/// <summary>
+		/// The archive queues of the channel's analyser (its main and alternative video for the archive); they record
+		/// while the channel does (IsRecording).
+		/// </summary>
+		internal global::ChannelAnalyser.ChannelStreams ArchiveConroller
+		{
+			get { return _archiveConroller; }
+			set
+			{
+				_archiveConroller = value;
+				if (value != null)
+					value.Channel = this;
+			}
+		}
 
 		private readonly Dictionary<Guid, PluginSettings> _eventProcessors = new Dictionary<Guid, PluginSettings>();
 
