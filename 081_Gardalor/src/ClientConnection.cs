@@ -49,6 +49,12 @@ public class ClientConnection
 	/// <summary>The login of the user the client's request is answered for (null when none was authorised).</summary>
 	public string UserName { get; set; }
 
+	/// <summary>The client as a request's events name their initiator (SaveConfigRequestProcessor): ClientName.</summary>
+	public string UserData
+	{
+		get { return ClientName; }
+	}
+
 	public int InactivityTimeout { get; private set; }
 
 	public Guid ClientId { get; set; }

@@ -141,5 +141,27 @@ namespace Backend.Tests
                 Channels = null;
             }
         }
+
+        // SaveConfigRequest: the running server finds the storage's processor saving a client's configuration (not
+        // 404); it is behind the licence, so without a key the server refuses it (403) and saves nothing.
+        [Fact]
+        public void ConfigurationSaveIsAnsweredBehindTheLicence()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            var run = Run(out var url);
+            try
+            {
+                var saved = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Execute(new SaveConfigRequest(new ServerUrls(url),
+                    AuthInfo.CreateFromStrings("root", passHash), saved)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

@@ -55,6 +55,7 @@ namespace Gardalor
 			registry.Register<GetNonExistedPlansRequestProcessor>();
 			registry.Register<GetPlanRequestProcessor>();
 			registry.Register<SavePlanRequestProcessor>();
+			registry.Register<SaveConfigRequestProcessor>();
 			registry.Register<SaveServerPlatformInformationRequestProcessor>();
 			registry.Register<SaveServerIpRequestProcessor>();
 			registry.Register<SaveServerNetworkInfoRequestProcessor>();

@@ -190,6 +190,21 @@ namespace Gardalor.ClientServer
 	}
 
 	/// <summary>
+	/// Запрос на сохранение конфигурации системы в хранилище (SaveConfigRequestProcessor)
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	internal class SaveConfigRequest : CommandRequest
+	{
+		public CommonConfig CommonConfig;
+
+		public SaveConfigRequest(ServerUrls serverUrls, AuthInfo authInfo, CommonConfig commonConfig) : base(serverUrls, Guid.Empty, authInfo)
+		{
+			CommonConfig = commonConfig;
+		}
+	}
+
+	/// <summary>
 	/// Запрос на сохранение сведений о платформе сервера в хранилище
 	/// </summary>
 	[Serializable]

@@ -90,6 +90,15 @@ namespace Gardalor.Config
 		public IEnumerable<UserGroup> UserGroups => _userGroups;
 
 		/// <summary>
+		/// The groups of newConfig whose rights differ from those of the same group (by id) here (UserGroup.Equals
+		/// compares the rights); a group new in newConfig is not one of them.
+		/// </summary>
+		public IEnumerable<UserGroup> GetGroupsWithChangedRights(CommonConfig newConfig)
+		{
+			return newConfig.UserGroups.Where(group => _userGroups.Any(old => old.Id == group.Id && !old.Equals(group))).ToList();
+		}
+
+		/// <summary>
 		/// Names of the users taken out of a configuration cut down for one user, by their ids.
 		/// </summary>
 		public Dictionary<Guid, string> ShortUsersInfo { get; private set; }

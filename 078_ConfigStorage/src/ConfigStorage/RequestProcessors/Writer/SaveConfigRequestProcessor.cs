@@ -18,8 +18,8 @@ namespace ConfigStorage.RequestProcessors.Writer
 
         private const string ErrorString = "Во время применения конфигурации произошла ошибка при записывании событий в журнал";
 
-        public SaveConfigRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
-            : base(serverProvidingService.ServerInfoProvider, configStorageService.ConfigWriter)
+        public SaveConfigRequestProcessor(IStorageService serverProvidingService, IConfigSynchronizer configStorageService)
+            : base(serverProvidingService, configStorageService.ConfigWriter)
         {
             _authInfoChecker = configStorageService.AuthInfoChecker;
             _configStorageReader = configStorageService.ConfigStorageReader;
