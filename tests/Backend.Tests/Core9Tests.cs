@@ -163,5 +163,26 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+
+        // RedirectClientSideProcessorRequest (what the built RemoteCommandDispatcher sends the storage server for a
+        // client-side command): the running server finds its processor (not 404); it is behind the licence (403).
+        [Fact]
+        public void RedirectedClientSideCommandIsAnsweredBehindTheLicence()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            var run = Run(out var url);
+            try
+            {
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Execute(new Gardalor.ClientServer.RemoteClientControl.RedirectClientSideProcessorRequest(
+                    new ServerUrls(url), AuthInfo.CreateFromStrings("root", passHash), null)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

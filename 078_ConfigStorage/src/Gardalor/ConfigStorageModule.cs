@@ -56,6 +56,7 @@ namespace Gardalor
 			registry.Register<GetPlanRequestProcessor>();
 			registry.Register<SavePlanRequestProcessor>();
 			registry.Register<SaveConfigRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.RedirectClientSideProcessorRequestProcessor>();
 			registry.Register<SaveServerPlatformInformationRequestProcessor>();
 			registry.Register<SaveServerIpRequestProcessor>();
 			registry.Register<SaveServerNetworkInfoRequestProcessor>();

@@ -7,6 +7,11 @@ namespace CommonTools.DataQueue
     {
         protected internal Queue<T> Items;
 
+        /// <summary>A queue of DefaultMaxItemsSize items (the size of the streamed request processors' queues).</summary>
+        public DataQueue() : this(DefaultMaxItemsSize) { }
+
+        public const int DefaultMaxItemsSize = 512;
+
         public DataQueue(int maxItemsSize, bool needFullDecode = false, bool isVisualizatorQueue = false) : this(maxItemsSize, null, needFullDecode, isVisualizatorQueue) { }
 
         public DataQueue(int maxItemsSize, string groupName, bool needFullDecode = false, bool isVisualizatorQueue = false) : this(maxItemsSize, Int32.MaxValue, groupName, needFullDecode, isVisualizatorQueue) { }

@@ -1,4 +1,5 @@
 using System;
+using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RemoteClientControl;
@@ -14,16 +15,16 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
     class RedirectClientSideProcessorRequestProcessor : StreamedRequestProcessor<RedirectClientSideProcessorRequest, object>
     {
         private readonly DataQueue<object> _queue;
-        private readonly IConfigService _serverProvidingService;
-        private readonly IConfigSynchronizer _configStorageService;
-        private readonly CommandProcessorExecContext _commandProcessorExecContext;
+        private readonly IConfigServiceHost _serverProvidingService;
+        private readonly IServiceInitializer _configStorageService;
+        private readonly CommandContext _commandProcessorExecContext;
 
         public override string ToString()
         {
             return "RedirectClientSideProcessorRequestProcessor";
         }
         
-        public RedirectClientSideProcessorRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext)
+        public RedirectClientSideProcessorRequestProcessor(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService, CommandContext commandProcessorExecContext)
         {
             if (serverProvidingService == null)
             {
@@ -45,8 +46,8 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
         {
             try
             {
-                var helper = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
-                var response = helper.ExecuteCommand(request.ClientSideProcessor, _commandProcessorExecContext, request.AuthInfo);
+                var helper = new RemoteCommandDispatcher(_serverProvidingService, _configStorageService);
+                var response = helper.ExecuteCommand((CommandProcessor)request.ClientSideProcessor, _commandProcessorExecContext, request.AuthInfo);
                 _queue.Enqueue(response);
             }
             catch (Exception ex)
