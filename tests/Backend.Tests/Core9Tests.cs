@@ -184,5 +184,27 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+
+        // RemoteClientCommandResultRequest (a client application's result of a remote command, for the waiting
+        // RemoteCommandDispatcher): the running server finds its processor (not 404); it is behind the licence (403).
+        [Fact]
+        public void ClientsRemoteCommandResultIsAnsweredBehindTheLicence()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            var run = Run(out var url);
+            try
+            {
+                var result = new Gardalor.ClientServer.RemoteClientControl.RemoteClientCommandResult(Guid.NewGuid(), "done", null);
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Execute(new Gardalor.ClientServer.RemoteClientControl.RemoteClientCommandResultRequest(
+                    new ServerUrls(url), AuthInfo.CreateFromStrings("root", passHash), result)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

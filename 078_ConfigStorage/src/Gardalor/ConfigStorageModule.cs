@@ -57,6 +57,7 @@ namespace Gardalor
 			registry.Register<SavePlanRequestProcessor>();
 			registry.Register<SaveConfigRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.RedirectClientSideProcessorRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.ClientResponseRequestProcessor>();
 			registry.Register<SaveServerPlatformInformationRequestProcessor>();
 			registry.Register<SaveServerIpRequestProcessor>();
 			registry.Register<SaveServerNetworkInfoRequestProcessor>();

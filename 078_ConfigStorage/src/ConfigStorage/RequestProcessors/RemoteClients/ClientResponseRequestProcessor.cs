@@ -1,7 +1,6 @@
 using System;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RemoteClientControl;
-using LogMessage = Gardalor.Library.LogMessage;
 
 namespace ConfigStorage.RequestProcessors.RemoteClients
 {
@@ -11,13 +10,13 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
     [RequestProcessorRegInfo(NeedAuth = true, NeedConfig = true, NeedLicense = true, NeedSameVersion = false)]
     class ClientResponseRequestProcessor : RequestProcessor<RemoteClientCommandResultRequest>
     {
-        private readonly IConfigService _serverProvidingService;
-        private readonly IConfigSynchronizer _configStorageService;
+        private readonly IConfigServiceHost _serverProvidingService;
+        private readonly IServiceInitializer _configStorageService;
 
         /// <summary>
         /// Only the config service is checked for null; the synchronizer is stored as given.
         /// </summary>
-        public ClientResponseRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService)
+        public ClientResponseRequestProcessor(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService)
         {
             if (serverProvidingService == null)
             {
@@ -34,8 +33,8 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
         /// </summary>
         protected override void ProcessRequestInternal(RemoteClientCommandResultRequest request)
         {
-            var helper = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
-            helper.SetCommandResult(request.RemoteClientCommandResult);
+            var helper = new RemoteCommandDispatcher(_serverProvidingService, _configStorageService);
+            helper.OnRemoteCommandCompleted(request.RemoteClientCommandResult);
         }
     }
 }

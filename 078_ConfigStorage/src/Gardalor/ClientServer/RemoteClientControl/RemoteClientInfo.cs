@@ -86,6 +86,23 @@ namespace Gardalor.ClientServer.RemoteClientControl
 	}
 
 	/// <summary>
+	/// A client application's result of a remote command it ran (ClientResponseRequestProcessor hands it to the waiting
+	/// RemoteCommandDispatcher).
+	/// </summary>
+	[Serializable]
+	[GardalorSerializable]
+	public class RemoteClientCommandResultRequest : CommandRequest
+	{
+		public RemoteClientCommandResultRequest(ServerUrls serverUrls, AuthInfo authInfo, RemoteClientCommandResult remoteClientCommandResult)
+			: base(serverUrls, Guid.Empty, authInfo)
+		{
+			RemoteClientCommandResult = remoteClientCommandResult;
+		}
+
+		public RemoteClientCommandResult RemoteClientCommandResult { get; private set; }
+	}
+
+	/// <summary>
 	/// What a command sent to a client carries in its event (UnifiedExternalCommandEvent): the client-side processors.
 	/// </summary>
 	public interface ClientCommandPayload
