@@ -206,5 +206,32 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+
+        // The messenger's requests (a message sent to its recipients' clients, a message's reading confirmed): the
+        // running server finds their processors (not 404); they are behind the licence (403).
+        [Fact]
+        public void MessengerRequestsAreAnsweredBehindTheLicence()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            var run = Run(out var url);
+            try
+            {
+                var auth = AuthInfo.CreateFromStrings("root", passHash);
+                var message = new Gardalor.ClientServer.Messenger.Message();
+                message.Recipients.Add(new Gardalor.ClientServer.Messenger.MessageRecipient { Id = Guid.NewGuid() });
+                var sent = Assert.Throws<WebException>(() => ServerExecutor.Execute(new Gardalor.ClientServer.Messenger.SendMessageRequest(
+                    new ServerUrls(url), auth, Guid.Empty, message)));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)sent.Response).StatusCode);
+                var confirmed = Assert.Throws<WebException>(() => ServerExecutor.Execute(new Gardalor.ClientServer.Messenger.ConfirmMessageRequest(
+                    new ServerUrls(url), auth, Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid())));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)confirmed.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

@@ -58,6 +58,8 @@ namespace Gardalor
 			registry.Register<SaveConfigRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.RedirectClientSideProcessorRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.ClientResponseRequestProcessor>();
+			registry.Register<ConfigStorage.Messenger.SendMessageRequestProcessor>();
+			registry.Register<ConfigStorage.Messenger.ConfirmMessageRequestProcessor>();
 			registry.Register<SaveServerPlatformInformationRequestProcessor>();
 			registry.Register<SaveServerIpRequestProcessor>();
 			registry.Register<SaveServerNetworkInfoRequestProcessor>();

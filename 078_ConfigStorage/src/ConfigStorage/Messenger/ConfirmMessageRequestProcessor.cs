@@ -12,14 +12,14 @@ namespace ConfigStorage.Messenger
 	[RequestProcessorRegInfo(NeedAuth = true, NeedConfig = true, NeedLicense = true, NeedSameVersion = true)]
 	internal class ConfirmMessageRequestProcessor : RemoteClientCommandRequestProcessor<ConfirmMessageRequest>
 	{
-		private readonly IConfigService _serverProvidingService;
+		private readonly IConfigServiceHost _serverProvidingService;
 
-		private readonly IConfigSynchronizer _configStorageService;
+		private readonly IServiceInitializer _configStorageService;
 
-		private readonly CommandProcessorExecContext _commandProcessorExecContext;
+		private readonly Gardalor.CommandContext _commandProcessorExecContext;
 
-		public ConfirmMessageRequestProcessor(IConfigService serverProvidingService, 
-			IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext) 
+		public ConfirmMessageRequestProcessor(IConfigServiceHost serverProvidingService, 
+			IServiceInitializer configStorageService, Gardalor.CommandContext commandProcessorExecContext) 
 			: base(serverProvidingService, configStorageService, commandProcessorExecContext)
 		{
 			_serverProvidingService = serverProvidingService;
@@ -35,7 +35,7 @@ namespace ConfigStorage.Messenger
 		{
 			Logger.RegisterMetric("ConfirmMessage");
 			ClientSideProcessor clientCommandProcessor = GetClientCommandProcessor(request);
-			var scheduler = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
+			var scheduler = new RemoteCommandDispatcher(_serverProvidingService, _configStorageService);
 			scheduler.ExecuteCommand(clientCommandProcessor, _commandProcessorExecContext, request.AuthInfo);
 		}
 

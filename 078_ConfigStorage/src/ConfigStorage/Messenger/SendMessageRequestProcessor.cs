@@ -17,17 +17,17 @@ namespace ConfigStorage.Messenger
 	{
 		private SendMessageRequest _request;
 
-		private readonly IConfigService _serverProvidingService;
+		private readonly IConfigServiceHost _serverProvidingService;
 
-		private readonly IConfigSynchronizer _configStorageService;
+		private readonly IServiceInitializer _configStorageService;
 
-		private readonly CommandProcessorExecContext _commandProcessorExecContext;
+		private readonly Gardalor.CommandContext _commandProcessorExecContext;
 
 		private readonly IAuthorizator _authorizator;
 
 		public SendMessageRequestProcessor(IAuthorizator authorizator,
-			IConfigService serverProvidingService,
-			IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext) :
+			IConfigServiceHost serverProvidingService,
+			IServiceInitializer configStorageService, Gardalor.CommandContext commandProcessorExecContext) :
 			base(serverProvidingService, configStorageService, commandProcessorExecContext)
 		{
 			_authorizator = authorizator;
@@ -61,7 +61,7 @@ namespace ConfigStorage.Messenger
 			// One command is dispatched per recipient id; an empty recipient list sends nothing,
 			// and a repeated id sends the message again.
 			var clientIds = request.Message.Recipients.Select(recipientModel => recipientModel.Id);
-			var scheduler = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
+			var scheduler = new RemoteCommandDispatcher(_serverProvidingService, _configStorageService);
 			foreach (ClientSideProcessor clientCommandProcessor in clientIds.Select(GetClientCommandProcessor))
 			{
 				scheduler.ExecuteCommand(clientCommandProcessor, _commandProcessorExecContext, request.AuthInfo);

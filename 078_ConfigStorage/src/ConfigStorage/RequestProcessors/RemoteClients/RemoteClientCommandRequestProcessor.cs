@@ -10,13 +10,13 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
     /// </summary>
     abstract class RemoteClientCommandRequestProcessor<TRequestType> : RequestProcessor<TRequestType> where TRequestType : ServerRequest
     {
-        private readonly IConfigService _serverProvidingService;
-        private readonly IConfigSynchronizer _configStorageService;
-        private readonly CommandProcessorExecContext _commandProcessorExecContext;
+        private readonly IConfigServiceHost _serverProvidingService;
+        private readonly IServiceInitializer _configStorageService;
+        private readonly Gardalor.CommandContext _commandProcessorExecContext;
 
         protected abstract ClientSideProcessor GetClientCommandProcessor(TRequestType request);
         
-        protected RemoteClientCommandRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext)
+        protected RemoteClientCommandRequestProcessor(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService, Gardalor.CommandContext commandProcessorExecContext)
         {
             if (serverProvidingService == null)
             {
@@ -36,7 +36,7 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
             if (!clientProcessor.ValidateArguments())
                 return;
             
-            var helper = new RemoteClientCommandDispatcher(_serverProvidingService, _configStorageService);
+            var helper = new RemoteCommandDispatcher(_serverProvidingService, _configStorageService);
             helper.ExecuteCommand(clientProcessor, _commandProcessorExecContext, request.AuthInfo);
         }
     }

@@ -9,8 +9,30 @@ namespace Gardalor.ClientServer.RemoteClientControl.Processors
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public abstract class ClientSideProcessor : ClientCommandPayload
+	public abstract class ClientSideProcessor : ClientCommandPayload, CommandProcessor
 	{
+		/// <summary>A client-side command is never run by the server it reaches: RemoteCommandDispatcher sends it on.</summary>
+		public bool ExecuteOnTargetServer
+		{
+			get { return false; }
+		}
+
+		/// <summary>The request it is made from sets its members; nothing is left to check.</summary>
+		public virtual bool ValidateArguments()
+		{
+			return true;
+		}
+
+		public void InitCommandProcessor(Gardalor.Config.User user, System.Collections.Generic.IEnumerable<CommandArgument> arguments)
+		{
+		}
+
+		/// <summary>The client runs it (ExecuteInternal), not a server.</summary>
+		public object Execute(CommandContext commandContext)
+		{
+			throw new NotSupportedException(GetType().Name + " runs on the client.");
+		}
+
 		public Guid Id { get; set; } = Guid.NewGuid();
 
 		public Guid MonitorId { get; set; }
