@@ -64,6 +64,8 @@ public partial class PeopleCountingSettingsView : UserControl
     }
 }
 
+namespace PeopleCounting.Client.GUI.Report
+{
 /// <summary>
 /// Holds references to the channel list and variant map it receives; changes the caller makes to
 /// them later will show through.
@@ -88,4 +90,5 @@ public class ReportRequest
         PcVariants = pcVariants;
         PcVariantForAllChannels = pcVariantForAllChannels;
     }
+}
 }
