@@ -7,7 +7,7 @@ using System.Windows.Media.Imaging;
 using PeopleCounting.Client.GUI;
 using Size = System.Windows.Size;
 
-public static class BitmapConverter {
+public static class ReportBitmapConverter {
     /// <summary>
     ///     Конвертирует UIElement в RenderTargetBitmap.
     /// </summary>

@@ -14,7 +14,6 @@ using Gardalor.Analysis.TrackerNS;
 using Gardalor.DB.DAL;
 using Gardalor.DB.Interface;
 using Gardalor.GUI.Channels.Selector;
-using Localization.Strings.Plugins.PeopleCounting;
 using Gardalor.ScheduledReports.Common;
 using CommonTools;
 using CommonTools.ScheduledReports;

@@ -29,13 +29,13 @@ internal static class PcVariantHelper {
                 // OutOfBoundsDetection.
                 var pcVariant = channelSettings != null
                     ? channelSettings.Alerts[0].PCVariant
-                    : PeopleCountingVariant.OutOfBoundsDetection;
+                    : PeopleCountingVariant.Default;
                 // A duplicate channel id makes Add throw. That exception, like any other, is
                 // logged, and the partly filled dictionary is returned.
                 pcVariants.Add(channelId, pcVariant);
             }
         } catch (Exception ex) {
-            ErrorLogger.CreateAndWriteLogFileLine(ex,
+            ErrorLogger.LogException(ex,
                 $@"Ошибка при определении, используется ли метод подсчета посетителей на основе оптического потока");
         }
 
@@ -51,15 +51,15 @@ internal static class PcVariantHelper {
         bool allPixels1 = true;
         bool allPixels2 = true;
         foreach (var pair in pcVariants) {
-            if (pair.Value != PeopleCountingVariant.OpticalFlowBased) allPixels1 = false;
-            if (pair.Value != PeopleCountingVariant.Mixed) allPixels2 = false;
+            if (pair.Value != PeopleCountingVariant.OnlyIn) allPixels1 = false;
+            if (pair.Value != PeopleCountingVariant.OnlyOut) allPixels2 = false;
         }
 
         if (allPixels1)
-            return PeopleCountingVariant.OpticalFlowBased;
+            return PeopleCountingVariant.OnlyIn;
         else if (allPixels2)
-            return PeopleCountingVariant.Mixed;
+            return PeopleCountingVariant.OnlyOut;
 
-        return PeopleCountingVariant.OutOfBoundsDetection;
+        return PeopleCountingVariant.Default;
     }
 }

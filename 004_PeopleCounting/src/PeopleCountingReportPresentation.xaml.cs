@@ -157,8 +157,8 @@ public partial class PeopleCountingReportView : UserControl, INotifyPropertyChan
     {
         switch (pcVariantForAllChannels)
         {
-            case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.Variant1:
-            case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.Variant2:
+            case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.OnlyIn:
+            case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.OnlyOut:
                 ReportTypeComboBox.Items.Clear();
                 ReportTypeComboBox.Items.Add(new ReportTypeItem
                 {

@@ -46,12 +46,12 @@ internal abstract class ReportExporterBase
         ChartExiting.Background = anySolidColorBrush;
         ChartInside.Background = anySolidColorBrush;
 
-        var rts = BitmapConverter.RenderToBitmap(ChartEntering, ReportSize);
-        var rti = BitmapConverter.RenderToBitmap(ChartExiting, ReportSize);
-        var rtc = BitmapConverter.RenderToBitmap(ChartInside, ReportSize);
-        var bmpEntering = BitmapConverter.ToJpegBitmapImage(rts);
-        var bmpExiting = BitmapConverter.ToJpegBitmapImage(rti);
-        var bmpInside = BitmapConverter.ToJpegBitmapImage(rtc);
+        var rts = ReportBitmapConverter.RenderToBitmap(ChartEntering, ReportSize);
+        var rti = ReportBitmapConverter.RenderToBitmap(ChartExiting, ReportSize);
+        var rtc = ReportBitmapConverter.RenderToBitmap(ChartInside, ReportSize);
+        var bmpEntering = ReportBitmapConverter.ToJpegBitmapImage(rts);
+        var bmpExiting = ReportBitmapConverter.ToJpegBitmapImage(rti);
+        var bmpInside = ReportBitmapConverter.ToJpegBitmapImage(rtc);
 
         WriteableBitmap wrt;
         // All stacks entering, exiting and inside. Inside uses only its own chart, and every other
@@ -59,13 +59,13 @@ internal abstract class ReportExporterBase
         switch (ReportType)
         {
             case PcReportType.All:
-                wrt = BitmapConverter.StackVertically(bmpEntering, bmpExiting, bmpInside);
+                wrt = ReportBitmapConverter.StackVertically(bmpEntering, bmpExiting, bmpInside);
                 break;
             case PcReportType.Inside:
                 wrt = new WriteableBitmap(bmpInside);
                 break;
             default:
-                wrt = BitmapConverter.StackVertically(bmpEntering, bmpExiting);
+                wrt = ReportBitmapConverter.StackVertically(bmpEntering, bmpExiting);
                 break;
         }
 
@@ -98,14 +98,14 @@ internal class CsvReportExporter : ReportExporterBase
             // A channel missing from pcVariants throws KeyNotFoundException. The variant stays All
             // unless every channel agrees on Entering or on Inside, and an empty list leaves both
             // flags true, so it ends as Inside.
-            if (pcVariants[channelsId] != PeopleCountingVariant.PeopleCountingEntering)
+            if (pcVariants[channelsId] != PeopleCountingVariant.OnlyIn)
                 allChannelsEntering = false;
-            if (pcVariants[channelsId] != PeopleCountingVariant.PeopleCountingInside)
+            if (pcVariants[channelsId] != PeopleCountingVariant.OnlyOut)
                 allChannelsInside = false;
         }
-        var pcVariant = PeopleCountingVariant.PeopleCountingAll;
-        if (allChannelsEntering) pcVariant = PeopleCountingVariant.PeopleCountingEntering;
-        if (allChannelsInside) pcVariant = PeopleCountingVariant.PeopleCountingInside;
+        var pcVariant = PeopleCountingVariant.Default;
+        if (allChannelsEntering) pcVariant = PeopleCountingVariant.OnlyIn;
+        if (allChannelsInside) pcVariant = PeopleCountingVariant.OnlyOut;
 
         // The first channel is passed in as a representative, so channelsIds must hold at least
         // one entry or this throws.
@@ -126,10 +126,10 @@ internal class CsvReportExporter : ReportExporterBase
         {
             var dataCollectorStruct = new ReportRow
             {
-                Time = series.InSeriesTimestamps[i],
-                Entered = series.InSeries[i].Value,
-                Exited = series.OutSeries[i].Value,
-                Inside = series.InsideSeries[i].Value
+                Timestamp = series.InSeriesTimestamps[i],
+                InCount = series.InSeries[i].Value,
+                OutCount = series.OutSeries[i].Value,
+                TotalCount = series.InsideSeries[i].Value
             };
             listFromDataCollector.Add(dataCollectorStruct);
         }
@@ -226,11 +226,11 @@ internal class ExcelReportExporter : ReportExporterBase
             // The sheets to create depend on the combined variant of all channels. The data loop
             // below depends on each channel's own variant, so the two must agree, or a null
             // worksheet is written to.
-            if (_pcVariantsAll != PeopleCountingVariant.PeopleCountingInside)
+            if (_pcVariantsAll != PeopleCountingVariant.OnlyOut)
                 worksheetEnter = excelPackage.Workbook.Worksheets.Add(Strings.GUI.Tracker.MainWindowPC.Entering);
-            if (_pcVariantsAll != PeopleCountingVariant.PeopleCountingEntering)
+            if (_pcVariantsAll != PeopleCountingVariant.OnlyIn)
                 worksheetExit = excelPackage.Workbook.Worksheets.Add(Strings.GUI.Tracker.MainWindowPC.Exiting);
-            if (_pcVariantsAll == PeopleCountingVariant.PeopleCountingAll)
+            if (_pcVariantsAll == PeopleCountingVariant.Default)
                 worksheetInside = excelPackage.Workbook.Worksheets.Add(Strings.GUI.Tracker.MainWindowPC.Inside);
 
             var headers = new List<string>();
@@ -255,14 +255,14 @@ internal class ExcelReportExporter : ReportExporterBase
                     // Rows start at 2 because row 1 holds the headers, and columns start at 2
                     // because column 1 holds the timestamp. Each sheet keeps its own column
                     // counter, so a channel only takes a column on the sheets its variant reports.
-                    if (pcVariant != PeopleCountingVariant.PeopleCountingInside) worksheetEnter.Cells[2 + x, 2 + currentEnterCol].Value = series.InSeries[x].Value;
-                    if (pcVariant != PeopleCountingVariant.PeopleCountingEntering) worksheetExit.Cells[2 + x, 2 + currentExitCol].Value = series.OutSeries[x].Value;
-                    if (pcVariant == PeopleCountingVariant.PeopleCountingAll) worksheetInside.Cells[2 + x, 2 + currentInsideCol].Value = series.InsideSeries[x].Value;
+                    if (pcVariant != PeopleCountingVariant.OnlyOut) worksheetEnter.Cells[2 + x, 2 + currentEnterCol].Value = series.InSeries[x].Value;
+                    if (pcVariant != PeopleCountingVariant.OnlyIn) worksheetExit.Cells[2 + x, 2 + currentExitCol].Value = series.OutSeries[x].Value;
+                    if (pcVariant == PeopleCountingVariant.Default) worksheetInside.Cells[2 + x, 2 + currentInsideCol].Value = series.InsideSeries[x].Value;
                 }
 
-                if (pcVariant != PeopleCountingVariant.PeopleCountingInside) currentEnterCol++;
-                if (pcVariant != PeopleCountingVariant.PeopleCountingEntering) currentExitCol++;
-                if (pcVariant == PeopleCountingVariant.PeopleCountingAll) currentInsideCol++;
+                if (pcVariant != PeopleCountingVariant.OnlyOut) currentEnterCol++;
+                if (pcVariant != PeopleCountingVariant.OnlyIn) currentExitCol++;
+                if (pcVariant == PeopleCountingVariant.Default) currentInsideCol++;
             }
 
             #region formulas
@@ -309,7 +309,7 @@ internal class ExcelReportExporter : ReportExporterBase
                 for (var j = 0; j < _allSelectedChannels.Count; j++)
                 {
                     var pcVariant = _pcVariants[_allSelectedChannels[j]];
-                    if (pcVariant != PeopleCountingVariant.PeopleCountingInside)
+                    if (pcVariant != PeopleCountingVariant.OnlyOut)
                     {
                         worksheetEnter.Cells[1, 2 + currentEnterCol].Value = headers[j];
                         currentEnterCol++;
@@ -331,7 +331,7 @@ internal class ExcelReportExporter : ReportExporterBase
                 for (var j = 0; j < _allSelectedChannels.Count; j++)
                 {
                     var pcVariant = _pcVariants[_allSelectedChannels[j]];
-                    if (pcVariant != PeopleCountingVariant.PeopleCountingEntering)
+                    if (pcVariant != PeopleCountingVariant.OnlyIn)
                     {
                         worksheetExit.Cells[1, 2 + currentExitCol].Value = headers[j];
                         currentExitCol++;
@@ -351,7 +351,7 @@ internal class ExcelReportExporter : ReportExporterBase
                 for (var j = 0; j < _allSelectedChannels.Count; j++)
                 {
                     var pcVariant = _pcVariants[_allSelectedChannels[j]];
-                    if (pcVariant == PeopleCountingVariant.PeopleCountingAll)
+                    if (pcVariant == PeopleCountingVariant.Default)
                     {
                         worksheetInside.Cells[1, 2 + currentInsideCol].Value = headers[j];
                         currentInsideCol++;
@@ -369,11 +369,11 @@ internal class ExcelReportExporter : ReportExporterBase
             {
                 var date = series.InSeriesTimestamps[i];
 
-                if (_pcVariantsAll != PeopleCountingVariant.PeopleCountingInside)
+                if (_pcVariantsAll != PeopleCountingVariant.OnlyOut)
                     worksheetEnter.Cells[2 + i, 1].Value = date;
-                if (_pcVariantsAll != PeopleCountingVariant.PeopleCountingEntering)
+                if (_pcVariantsAll != PeopleCountingVariant.OnlyIn)
                     worksheetExit.Cells[2 + i, 1].Value = date;
-                if (_pcVariantsAll == PeopleCountingVariant.PeopleCountingAll)
+                if (_pcVariantsAll == PeopleCountingVariant.Default)
                     worksheetInside.Cells[2 + i, 1].Value = date;
             }
 
@@ -470,7 +470,7 @@ internal class PeopleCountingExportToPrinter : ReportExporterBase
         var wrt = CreateReportBitmap();
 
         var sp = new StackPanel();
-        var img = new Image { Stretch = Stretch.Uniform, Source = wrt };
+        var img = new System.Windows.Controls.Image { Stretch = Stretch.Uniform, Source = wrt };
         sp.Margin = new Thickness(20, 20, 20, 20);
         sp.Children.Add(img);
 

@@ -13,6 +13,9 @@ namespace GUISDK.Themes
 
         public static readonly SolidColorBrush LightBrush = Brushes.LightGray;
 
+        /// <summary>The near-white behind the report charts' pictures.</summary>
+        public static readonly SolidColorBrush VeryLightBrush = Brushes.WhiteSmoke;
+
         public static readonly SolidColorBrush DarkGrayBrush = Brushes.DarkGray;
 
         public static readonly SolidColorBrush DarkBrush = new SolidColorBrush(Color.FromRgb(0x2D, 0x2D, 0x30));

@@ -1,0 +1,94 @@
+// Stands in for the WPF Toolkit's chart controls (System.Windows.Controls.DataVisualization.Toolkit, not served): the charts, series and axes hold what the reports give them; nothing is drawn.
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace System.Windows.Controls.DataVisualization.Charting
+{
+    public interface ISeries
+    {
+    }
+
+    public enum AxisOrientation { None, X, Y }
+
+    public enum AxisLocation { Auto, Left, Top, Right, Bottom }
+
+    public enum DateTimeIntervalType { Auto, Milliseconds, Seconds, Minutes, Hours, Days, Weeks, Months, Years }
+
+    /// <summary>A chart: its title and its series (the XAML's children).</summary>
+    [ContentProperty("Series")]
+    public class Chart : Control
+    {
+        private readonly Collection<ISeries> _series = new Collection<ISeries>();
+
+        public Collection<ISeries> Series { get { return _series; } }
+
+        public object Title { get; set; }
+    }
+
+    /// <summary>A series of data points: the items and the paths of their values.</summary>
+    public abstract class DataPointSeries : Control, ISeries
+    {
+        public IEnumerable ItemsSource { get; set; }
+
+        public string DependentValuePath { get; set; }
+
+        public string IndependentValuePath { get; set; }
+
+        public object Title { get; set; }
+    }
+
+    /// <summary>Bars over an independent axis.</summary>
+    public class ColumnSeries : DataPointSeries
+    {
+        public Axis IndependentAxis { get; set; }
+
+        public Axis DependentRangeAxis { get; set; }
+    }
+
+    public abstract class Axis : Control
+    {
+        public AxisOrientation Orientation { get; set; }
+
+        public AxisLocation Location { get; set; }
+
+        public Style AxisLabelStyle { get; set; }
+
+        public bool ShowGridLines { get; set; }
+    }
+
+    /// <summary>A time axis from Minimum to Maximum, a label every Interval units of IntervalType.</summary>
+    public class DateTimeAxis : Axis
+    {
+        public static readonly DependencyProperty IntervalProperty =
+            DependencyProperty.Register("Interval", typeof(double?), typeof(DateTimeAxis), new PropertyMetadata(null));
+
+        public double? Interval
+        {
+            get { return (double?)GetValue(IntervalProperty); }
+            set { SetValue(IntervalProperty, value); }
+        }
+
+        public DateTimeIntervalType IntervalType { get; set; }
+
+        public DateTime? Minimum { get; set; }
+
+        public DateTime? Maximum { get; set; }
+    }
+
+    /// <summary>A time axis' label: its date shown through StringFormat.</summary>
+    public class DateTimeAxisLabel : Control
+    {
+        public static readonly DependencyProperty StringFormatProperty =
+            DependencyProperty.Register("StringFormat", typeof(string), typeof(DateTimeAxisLabel), new PropertyMetadata(null));
+
+        public string StringFormat
+        {
+            get { return (string)GetValue(StringFormatProperty); }
+            set { SetValue(StringFormatProperty, value); }
+        }
+    }
+}
