@@ -44,10 +44,10 @@ internal class KlassForDecorateMetricsSeriesControl {
     /// </summary>
     public void SetPcVariant(PeopleCountingVariant pcVariantTotal) {
         switch (pcVariantTotal) {
-            case PeopleCountingVariant.OpticalFlowBased:
+            case PeopleCountingVariant.OnlyIn:
                 seriesHistogramOpticalFlow.DataContext = null;
                 break;
-            case PeopleCountingVariant.Mixed:
+            case PeopleCountingVariant.OnlyOut:
                 seriesHistogramInt.DataContext = null;
                 break;
         }

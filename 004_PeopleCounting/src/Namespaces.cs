@@ -7,3 +7,4 @@ namespace Gardalor.GUI.Channels.Selector { }
 namespace Gardalor.Video.Common { }
 namespace PeopleCounting.Server.GUI.Report { }
 namespace Gardalor.Analysis.TrackerNS.Services { }
+namespace Gardalor.Server.Tracker { }

@@ -2,3 +2,5 @@
 global using ChannelCsvWriter = PeopleCountingCsvWriter;
 global using ReportRow = CountSnapshot;
 global using PrintableDocuments = PeopleCountingExportToPrinter;
+global using PeopleCountingChartWrapper = KlassForDecorateMetricsSeriesControl;
+global using PeopleCountingPluginReportViewModel = KlassForDecorateMetricsSeriesControl;
