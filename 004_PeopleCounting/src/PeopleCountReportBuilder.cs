@@ -8,6 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Server.Tracker;
 using GUISDK.Reports;
 using Localization;
+using Strings = Localization.Strings;
 
 /// <summary>
 /// Класс отвечает за построение отчёта для графика по времени с разбивкой по каналам
@@ -39,7 +40,7 @@ internal sealed class PeopleCountReportBuilder
     /// <summary>
     /// Формирование данных для графика
     /// </summary>
-    public PeopleCountingReportData BuildReport(ReportRequest pluginReportState, IReportBuildingContext reportBuildingContext)
+    public PeopleCountingReportData BuildReport(PeopleCounting.Client.GUI.Report.ReportRequest pluginReportState, IReportBuildingContext reportBuildingContext)
     {
         PeopleCountingVariant pcVariantTotal = pluginReportState.PcVariantForAllChannels;
 
@@ -47,8 +48,8 @@ internal sealed class PeopleCountReportBuilder
             () => _viewModel.ClearDataContext()
         );
 
-        DateTime begin = pluginReportState.BeginDateUTC;
-        DateTime end = pluginReportState.EndDateUTC;
+        DateTime begin = pluginReportState.Start;
+        DateTime end = pluginReportState.RealEnd;
         List<Guid> channelIds = pluginReportState.ChannelIds;
         int channelsNum = channelIds.Count;
 
@@ -71,15 +72,13 @@ internal sealed class PeopleCountReportBuilder
                 oneSelectedChannelList.ToSelectedItemsStrict(),
                 _evType,
                 SelectedItems<EventCategories>.CreateAll(),
-                beginExactValue: begin - _minInvokeTimeout,
-                endExactValue: end,
-                lessThanEqualBeginFilter: true,
-                pageIndex: 0,
-                pageSize: 1,
-                rawQuery: null,
-                rawQueryOptions: null,
-                useSemicolon: true,
-                streamsOrNull: null);
+                startTime: begin - _minInvokeTimeout,
+                finishTime: end,
+                isSearchFromBegin: true,
+                offset: 0,
+                limit: 1,
+                comment: null,
+                queryOptions: null);
 
             reportBuildingContext.ThrowIfCancellationRequested();
 
@@ -97,15 +96,13 @@ internal sealed class PeopleCountReportBuilder
                 oneSelectedChannelList.ToSelectedItemsStrict(),
                 _evType,
                 SelectedItems<EventCategories>.CreateAll(),
-                beginExactValue: begin,
-                endExactValue: end + _minInvokeTimeout,
-                lessThanEqualBeginFilter: false,
-                pageIndex: 0,
-                pageSize: 1,
-                rawQuery: null,
-                rawQueryOptions: null,
-                useSemicolon: true,
-                streamsOrNull: null);
+                startTime: begin,
+                finishTime: end + _minInvokeTimeout,
+                isSearchFromBegin: false,
+                offset: 0,
+                limit: 1,
+                comment: null,
+                queryOptions: null);
 
             reportBuildingContext.ThrowIfCancellationRequested();
 
@@ -126,8 +123,8 @@ internal sealed class PeopleCountReportBuilder
 
         //Не выводим данные если события нет, или в сервере неисправность
         if (
-            (periodOutCount == 0 && pcVariantTotal == PeopleCountingVariant.OnlyLineB) ||
-            (periodInCount == 0 && pcVariantTotal == PeopleCountingVariant.OnlyLineA) ||
+            (periodOutCount == 0 && pcVariantTotal == PeopleCountingVariant.OnlyOut) ||
+            (periodInCount == 0 && pcVariantTotal == PeopleCountingVariant.OnlyIn) ||
             (periodOutCount == 0 && periodInCount == 0)
             )
             throw new ReportBuildingException(Strings.GUI.Tracker.MainWindowPC.ShowMessageNoPersons);
@@ -161,12 +158,12 @@ internal sealed class PeopleCountReportBuilder
     /// channel is made per step.
     /// </summary>
     private void ProcessUpdateChartByMultipleSelect(
-        ReportRequest buildGraphState,
+        PeopleCounting.Client.GUI.Report.ReportRequest buildGraphState,
         IReportBuildingContext reportBuildingContext,
         PeopleCountingReportData reportData)
     {
-        DateTime beginDateUTC = buildGraphState.BeginDateUTC;
-        DateTime endDateUTC = buildGraphState.EndDateUTC;
+        DateTime beginDateUTC = buildGraphState.Start;
+        DateTime endDateUTC = buildGraphState.RealEnd;
         int dataDivisionType = buildGraphState.TimeModeIndex;
         List<Guid> selectedChannels = buildGraphState.ChannelIds;
         int channelsNum = selectedChannels.Count;
@@ -191,15 +188,13 @@ internal sealed class PeopleCountReportBuilder
                         oneChannelList.ToSelectedItemsStrict(),
                         _evType,
                         SelectedItems<EventCategories>.CreateAll(),
-                        beginExactValue: oneTimeStartUtc - _minInvokeTimeout,
-                        endExactValue: oneTimeEndUtc,
-                        lessThanEqualBeginFilter: true,
-                        pageIndex: 0,
-                        pageSize: 1,
-                        rawQuery: null,
-                        rawQueryOptions: null,
-                        useSemicolon: true,
-                        streamsOrNull: null);
+                        startTime: oneTimeStartUtc - _minInvokeTimeout,
+                        finishTime: oneTimeEndUtc,
+                        isSearchFromBegin: true,
+                        offset: 0,
+                        limit: 1,
+                        comment: null,
+                        queryOptions: null);
 
                     reportBuildingContext.ThrowIfCancellationRequested();
 
@@ -214,15 +209,13 @@ internal sealed class PeopleCountReportBuilder
                     oneChannelList.ToSelectedItemsStrict(),
                     _evType,
                     SelectedItems<EventCategories>.CreateAll(),
-                    beginExactValue: oneTimeStartUtc,
-                    endExactValue: oneTimeEndUtc + _minInvokeTimeout,
-                    lessThanEqualBeginFilter: false,
-                    pageIndex: 0,
-                    pageSize: 1,
-                    rawQuery: null,
-                    rawQueryOptions: null,
-                    useSemicolon: true,
-                    streamsOrNull: null);
+                    startTime: oneTimeStartUtc,
+                    finishTime: oneTimeEndUtc + _minInvokeTimeout,
+                    isSearchFromBegin: false,
+                    offset: 0,
+                    limit: 1,
+                    comment: null,
+                    queryOptions: null);
 
                 reportBuildingContext.ThrowIfCancellationRequested();
 
@@ -291,7 +284,7 @@ internal sealed class PeopleCountReportBuilder
             // than enter.
             transitPersonsForOneTimeProcess[org] = personsForOneTimeProcess[org] - exitPersonsForOneTimeProcess[org];
 
-            reportData.Records[org].TimeAxis.Add(startTimeLocal);
+            reportData.Records[org].InSeriesTimestamps.Add(startTimeLocal);
             reportData.Records[org].InSeries.Add(new KeyValuePair<string, int>(keyAxis, personsForOneTimeProcess[org]));
             reportData.Records[org].OutSeries.Add(new KeyValuePair<string, int>(keyAxis, exitPersonsForOneTimeProcess[org]));
             reportData.Records[org].InsideSeries.Add(new KeyValuePair<string, int>(keyAxis, transitPersonsForOneTimeProcess[org]));
@@ -304,7 +297,7 @@ internal sealed class PeopleCountReportBuilder
             totalTransitCount += transitPersonsForOneTimeProcess[org];
         }
 
-        reportData.Primary.TimeAxis.Add(startTimeLocal);
+        reportData.Primary.InSeriesTimestamps.Add(startTimeLocal);
         reportData.Primary.InSeries.Add(new KeyValuePair<string, int>(keyAxis, totalPersons));
         reportData.Primary.OutSeries.Add(new KeyValuePair<string, int>(keyAxis, totalExitCount));
         reportData.Primary.InsideSeries.Add(new KeyValuePair<string, int>(keyAxis, totalTransitCount));

@@ -25,5 +25,6 @@ public class PeopleCountingClientPlugin : IPlugin
       // This id is the Guid of PeopleCountingAnalystClient, tying the visualizer to that analyst.
       var visualizeIds = new System.Collections.Generic.List<Guid>() {Guid.Parse("3FD6A594-8795-44F9-B1E1-8D53112E518C")};
       host.RegisterRTVisualizer(typeof (PeopleCountingVisualizer),visualizeIds );
+      host.RegisterReport(typeof (PeopleCounting.Client.GUI.Report.PeopleCountingReport));
    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gardalor;
 using Gardalor.Analysis.TrackerNS;
 using Gardalor.Config;
@@ -46,6 +47,19 @@ namespace Backend.Tests
             var entrances = PcVariantHelper.GetPcVariants(reader, new List<Guid> { a.Id, b.Id });
             Assert.Equal(PeopleCountingVariant.OnlyIn, PcVariantHelper.GetPcVariantForAllChannels(entrances));
             Assert.Equal(PeopleCountingVariant.Default, PcVariantHelper.GetPcVariantForAllChannels(variants));
+        }
+
+        // The 2D client plug-in, loaded by the server's plug-in host, registers the people counting report, attached to the
+        // 2D and 3D analysts (Mono cannot load the report's WPF fields, so the type is read, not made).
+        [Fact]
+        public void ClientPluginRegistersTheReportForBothAnalysts()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "PeopleCounting.Client.GUI.Report.PeopleCountingReport");
+            var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportAttachToPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportAttachToPluginAttribute>().Select(a => a.PluginId).ToList();
+            Assert.Contains(AnalystId, attached);
+            Assert.Contains(new Guid("19E81851-F745-4F71-AE70-1D4B7BC3900B"), attached);
         }
 
         private sealed class NoArchive : Gardalor.Archiving.IArchiveEventsReader

@@ -48,7 +48,7 @@ namespace PeopleCounting.Client.GUI.Report
             _analyst3DId = new Guid("19e81851-f745-4f71-ae70-1d4b7bc3900b");
             _channelsTreeBuilder = new CheckableChannelTreeBuilder();
             _peopleCountingReportPresentation = new PeopleCountingReportView();
-            _peopleCountingReportPresentation.SetPcVariant(PeopleCountingVariant.Unknown);
+            _peopleCountingReportPresentation.SetPcVariant(PeopleCountingVariant.Default);
             _peopleCountingReportSettings = new PeopleCountingSettingsView();
             _peopleCountingChartWrapper = new PeopleCountingChartWrapper(_peopleCountingReportPresentation.InOutSeries,
                 _peopleCountingReportPresentation.InsideSeries, _peopleCountingReportPresentation.PrimarySeries);
@@ -75,7 +75,7 @@ namespace PeopleCounting.Client.GUI.Report
         {
             // Checked against the raw picked times, before any rounding; an equal start and end is
             // rejected too.
-            if (_peopleCountingReportSettings._startTime >= _peopleCountingReportSettings._endTime)
+            if (_peopleCountingReportSettings.DateTimeLocalStart >= _peopleCountingReportSettings.DateTimeLocalEnd)
             {
                 exception =
                     new ReportBuildingException(
@@ -98,8 +98,8 @@ namespace PeopleCounting.Client.GUI.Report
 
         protected override ReportRequest CreateReportState()
         {
-            DateTime t0 = _peopleCountingReportSettings._startTime;
-            DateTime t1 = _peopleCountingReportSettings._endTime;
+            DateTime t0 = _peopleCountingReportSettings.DateTimeLocalStart;
+            DateTime t1 = _peopleCountingReportSettings.DateTimeLocalEnd;
             int timeMode = _peopleCountingReportSettings.TimeModeIndex;
 
             // Both ends are floored to the step boundary, so a range starting at 10:37 with an
@@ -164,7 +164,7 @@ namespace PeopleCounting.Client.GUI.Report
 
             // Passes the exclusive end, not the widened one, so the axis covers exactly the
             // requested buckets.
-            _peopleCountingReportPresentation.SetXyHeights(timeMode, tt0, tt1_next);
+            _peopleCountingReportPresentation.UpdateChart(timeMode, tt0, tt1_next);
 
             var pluginReportState = new ReportRequest(tt0, tt1_d, timeMode, channelGuids,
                 pcVariants, pcVariant);
