@@ -10,6 +10,7 @@ using GUISDK;
 using HeatMaps.Logic;
 using Localization;
 using IPluginClientToolSet = Gardalor.IPluginClientToolSet;
+using Strings = Localization.Strings;
 
 namespace HeatMaps.GUI.Report
 {
@@ -398,7 +399,7 @@ namespace HeatMaps.GUI.Report
             catch (FormatException ex)
             {
                 RaiseExeptionOccured(Strings.Plugins.HeatMaps.HeatMapWrongRequestSettings);
-                Logger.HandleException(ex, "FillRequest");
+                LogHelper.LogException(ex, "FillRequest");
                 return null;
             }
         }
