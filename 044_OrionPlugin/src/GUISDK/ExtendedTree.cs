@@ -121,6 +121,11 @@ namespace GUISDK
         /// <summary>Drops the root and all under it: GetRoot makes a new one.</summary>
         public void ReCreateRootCollection() => Collection.Clear();
 
+        /// <summary>The checked nodes, told when a check changes (the builders of the reports' channel trees raise it).</summary>
+        public event Action<List<TreeViewModel>> CheckedStateChanged;
+
+        public void RaiseCheckedStateChanged(List<TreeViewModel> checkedNodes) => CheckedStateChanged?.Invoke(checkedNodes);
+
         /// <summary>Expands (or collapses) every node.</summary>
         public void ExpandAllTree(bool isExpanded)
         {

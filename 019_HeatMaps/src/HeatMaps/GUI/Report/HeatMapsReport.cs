@@ -6,6 +6,7 @@ using Gardalor.GUI;
 using Gardalor.GUI.Reports;
 using GUISDK;
 using GUISDK.Trees;
+using GUISDK.Reports;
 using Localization;
 using HeatMaps.GUI.Report;
 using Strings = Localization.Strings;
@@ -73,7 +74,7 @@ namespace HeatMaps.GUI.Report
 
             _heatMapsReportSettingsViewModel = new HeatMapsReportSettingsViewModel(_clientToolSet);
 
-            _heatMapsReportPresentationViewModel.ErrorOccurred += (s) => ShowInfo(_heatMapsReportPresentation, s);
+            _heatMapsReportPresentationViewModel.ErrorOccurred += (s) => GUIcommon.ShowInfo(_heatMapsReportPresentation, s);
 
             _heatMapsReportSettings = new HeatMapsReportSettingsView(_heatMapsReportSettingsViewModel);
 
