@@ -257,6 +257,10 @@ namespace Localization.Strings
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.Direction"); }
             }
+
+            public static string CarReportButton { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.CarReportButton"); } }
+            public static string ExportStarting { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.ExportStarting"); } }
+            public static string ExportHeader { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.ExportHeader"); } }
         }
 
         public static partial class Visualizator

@@ -13,6 +13,8 @@ namespace Gardalor.RealTimeFrameProviding
         // web3: an alarm event (the HTTP API's IsAlarmEvent)
         Alarm,
         // 111: an event read back from the archive (the face panel's archive items)
-        Archive
+        Archive,
+        // plates9: the opening event of a composite event (091's car report compares only it with the catalogue)
+        BeginComposite
     }
 }

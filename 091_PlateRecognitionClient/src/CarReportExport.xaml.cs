@@ -1,6 +1,5 @@
 using GUISDK.Controls;
 using PlateRecognition.Client.Common;
-using PlateRecognition.Client.Properties;
 using PlateRecognition.Client.Report;
 using PlateRecognition.Client.Report.Export;
 using PlateRecognition.Common;
@@ -12,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GUISDK.Helpers;
 using Gardalor.GUI;
+using WaitDialog = GUISDK.Controls.WaitDialog;
 
 namespace PlateRecognition.Client
 {

@@ -37,6 +37,13 @@ namespace GUISDK
 
         public IEnumerable<IScrollableListViewItem> GetItems() => _items.ToList();
 
+        /// <summary>Selects the row at the index (the first row when the index is past the end); nothing while the list is empty.</summary>
+        public void SelectFirstItemOrByIndex(int index = 0)
+        {
+            if (_items.Count > 0)
+                _list.SelectedIndex = index < _items.Count ? index : 0;
+        }
+
         public void StartSearch(IScrollableListViewArchiveProvider provider)
         {
             StopSearch();

@@ -9,6 +9,7 @@ using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin;
 using GUISDK;
+using GUISDK.Controls;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.Visualizing;
 using PlateRecognition.Common;
@@ -189,13 +190,13 @@ namespace PlateRecognition.Client.Report
                         {
                             // A full page with no parsed items would make Last throw; the catch
                             // below then logs it and any pairs left are skipped.
-                            if (partList.Last().DateTime > extrTime)
-                                extrTime = partList.Last().DateTime;
+                            if (partList.Last().DateTimeLocal > extrTime)
+                                extrTime = partList.Last().DateTimeLocal;
                         }
                         else
                         {
-                            if (partList.Last().DateTime < extrTime)
-                                extrTime = partList.Last().DateTime;
+                            if (partList.Last().DateTimeLocal < extrTime)
+                                extrTime = partList.Last().DateTimeLocal;
                         }
                     }
 
@@ -218,12 +219,12 @@ namespace PlateRecognition.Client.Report
                 {
                     // Keeps only items on the trusted side of the cut-off so merged pages have no
                     // gaps between sources.
-                    if (listItem.DateTime >= extrTime)
+                    if (listItem.DateTimeLocal >= extrTime)
                         resList.Add(listItem);
                 }
                 else
                 {
-                    if (listItem.DateTime <= extrTime)
+                    if (listItem.DateTimeLocal <= extrTime)
                         resList.Add(listItem);
                 }
 

@@ -10,6 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin;
 using GUISDK;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
 using Localization.Strings;
@@ -149,7 +150,7 @@ namespace PlateRecognition.Client.Report
 		{
 			_carReportExport.ResetFilters();
 
-			var window = new GUISDK.Controls.McStyledWindow
+			var window = new McStyledWindow
 			{
 				Content = _carReportExport,
 				Width = 520,
@@ -178,7 +179,7 @@ namespace PlateRecognition.Client.Report
 			// it is open.
 			_fullScreenController.Present(_archiveVideoViewer, false, true, true);
             
-			_fullScreenController.FullScreenClosed += FullScreenControllerOnClosed;
+			_fullScreenController.PresentedElementHidden += FullScreenControllerOnClosed;
 		}
 
 		private void ShowPreviewFullScreenOnCommand(object o)
@@ -189,7 +190,7 @@ namespace PlateRecognition.Client.Report
 		private void FullScreenControllerOnClosed()
 		{
 			_archiveVideoViewer.Visibility = Visibility.Hidden;
-			_fullScreenController.FullScreenClosed -= FullScreenControllerOnClosed;
+			_fullScreenController.PresentedElementHidden -= FullScreenControllerOnClosed;
 		}
 
 		private void AddToCarDatabase(object o)

@@ -73,7 +73,7 @@ namespace PlateRecognition.Client.Report
 
             foreach (var channel in channels)
             {
-                if (channel.TreeItemType == TreeItemType.ChannelTreeItem)
+                if (channel.TreeItemType == TreeItemType.Camera)
                 {
                     var tmp = channel;
                     channelsList.Add(tmp.Description.Id);

@@ -2,6 +2,8 @@ using Gardalor.GUI;
 using Gardalor.Archiving;
 using GUISDK;
 using GUISDK.Helpers;
+using GUISDK.Controls;
+using FaceVACSPlugin.GUI;
 using PlateRecognition.Client.CarDatabase;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
@@ -213,7 +215,7 @@ namespace PlateRecognition.Client.Report
         {
           // The plate fragment has its spaces removed and is wrapped in % on both sides, so it
           // matches anywhere in the first plate field.
-          queryOptions.AddComparison((int)CarRecord.HeaderIndex.Plate1, (ushort)ArchiveDbDataComparisonTypes.LIKE, $"%{plateString}%");
+          queryOptions.AddComparison((int)CarRecord.HeaderIndex.Plate1, ArchiveDbDataComparisonTypes.Like, $"%{plateString}%");
         }
       }
 
@@ -274,14 +276,14 @@ namespace PlateRecognition.Client.Report
       for (var curRecord = 0; curRecord < groupFilterCarIds.Count; curRecord++)
       {
         typeList.Add((int)CarRecord.HeaderIndex.Plate1);
-        compareType.Add((ArchiveDbDataComparisonTypes)ArchiveDbDataComparisonTypes.EQUAL);
+        compareType.Add((ArchiveDbDataComparisonTypes)ArchiveDbDataComparisonTypes.Equal);
       }
 
       // Если нету подходящих - добавляем условие, которое ни одному не подойдёт
       if(!groupFilterCarIds.Any())
       {
         typeList.Add((int)CarRecord.HeaderIndex.Plate1);
-        compareType.Add((ArchiveDbDataComparisonTypes)ArchiveDbDataComparisonTypes.EQUAL);
+        compareType.Add((ArchiveDbDataComparisonTypes)ArchiveDbDataComparisonTypes.Equal);
         groupFilterCarIds.Add("-1");
       }
 
@@ -330,7 +332,7 @@ namespace PlateRecognition.Client.Report
         if (item.IsSelected)
         {
           types.Add((int)CarRecord.HeaderIndex.Direction);
-          compareType.Add((ArchiveDbDataComparisonTypes)ArchiveDbDataComparisonTypes.EQUAL);
+          compareType.Add((ArchiveDbDataComparisonTypes)ArchiveDbDataComparisonTypes.Equal);
         }
       }
 

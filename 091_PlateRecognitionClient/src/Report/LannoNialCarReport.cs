@@ -2,12 +2,11 @@ using AutoVPRSPlugin;
 using GUISDK.Reports;
 using Gardalor.GUI.Reports;
 using Gardalor.GUI;
+using Gardalor;
 using PlateRecognition.Client.Common;
 using System;
-using AutoVPRSPlugin.ServerMessages;
 using System.Windows.Threading;
 using GUISDK.Controls;
-using GUISDK.Notifications.Messages;
 using PlateRecognition.Common;
 
 namespace PlateRecognition.Client.Report

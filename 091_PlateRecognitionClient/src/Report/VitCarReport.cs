@@ -9,7 +9,7 @@ using Gardalor.GUI.Reports;
 using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin;
 using GUISDK.Reports;
-using Localization.Strings;
+using Strings = Localization.Strings;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
 

@@ -31,6 +31,19 @@ namespace Gardalor.Archiving
 			Comment = comment;
 		}
 
+		/// <summary>The reports' form: categories, initiator types and initiators as plain selections (All: every value), no paging.</summary>
+		public UnifiedLogEventsSearchParams(SelectedItemsStrict<Guid> selectedChannels,
+			SelectedItems<EventCategories> selectedCategories, SelectedItemsStrict<Guid> selectedEventTypes,
+			DateTime? startTime, DateTime? finishTime, SelectedItems<EventInitiatorTypes> selectedInitiatorTypes,
+			SelectedItems<Guid> selectedInitiators, bool isSearchFromBegin, int offset = 0, int limit = 0, string comment = null)
+			: this(selectedChannels, SelectedItemsStrict<EventCategories>.CreateStrictSelective(selectedCategories.All
+					? Enum.GetValues(typeof(EventCategories)).Cast<EventCategories>().ToList() : selectedCategories.Items),
+				selectedEventTypes, startTime, finishTime, SelectedItemsStrict<EventInitiatorTypes>.CreateStrictSelective(selectedInitiatorTypes.All
+					? Enum.GetValues(typeof(EventInitiatorTypes)).Cast<EventInitiatorTypes>().ToList() : selectedInitiatorTypes.Items),
+				SelectedItemsStrict<Guid>.CreateStrictSelective(selectedInitiators.Items), isSearchFromBegin, offset, limit, comment)
+		{
+		}
+
 		public SelectedItemsStrict<Guid> SelectedChannels { get; private set; }
 		public SelectedItemsStrict<EventCategories> SelectedCategories { get; private set; }
 		public SelectedItemsStrict<Guid> SelectedEventTypes { get; private set; }

@@ -9,6 +9,13 @@ namespace PlateRecognition.Common
     [GardalorSerializable]
     public class CarRecord : IEquatable<CarRecord>
     {
+        /// <summary>The plate event's archive columns a query compares (the unified search's column numbers).</summary>
+        public enum HeaderIndex
+        {
+            Plate1 = 1,
+            Direction = 16
+        }
+
         [OptionalField]
         private string _externalOwnerId;
 

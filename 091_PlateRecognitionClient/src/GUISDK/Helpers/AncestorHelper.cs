@@ -6,7 +6,7 @@ namespace GUISDK.Helpers
     public static class AncestorHelper
     {
         /// <summary>The nearest element of the type above the given one in the visual tree (the logical one past its top); null when none is.</summary>
-        public static T FindAncestor<T>(DependencyObject element) where T : DependencyObject
+        public static T FindAncestor<T>(this DependencyObject element) where T : DependencyObject
         {
             while (element != null)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using AutoVPRSPlugin;
-using Localization.Strings;
+using Strings = Localization.Strings;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Common;
 using PlateRecognition.Export;
@@ -67,7 +67,7 @@ namespace PlateRecognition.Client.Report.Export
             }
         }
 
-        public async Task ExportAsync(CarReportSearchOptions carReportSearchOptions, CancellationToken cancellationToken)
+        public async Task ExportAsync(CarReportSearchOptions carReportSearchOptions, CancellationToken cancellationToken = default)
         {
             try
             {
