@@ -9,5 +9,14 @@ namespace PlateRecognition.Client
         public Loc(string key) : base(key)
         {
         }
+
+        // A key holding commas ({l:Loc text, more text}) reaches the extension cut at its commas: joined again.
+        public Loc(string part1, string part2) : base(part1 + ", " + part2)
+        {
+        }
+
+        public Loc(string part1, string part2, string part3) : base(part1 + ", " + part2 + ", " + part3)
+        {
+        }
     }
 }

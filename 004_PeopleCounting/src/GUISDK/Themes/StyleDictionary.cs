@@ -28,6 +28,9 @@ namespace GUISDK.Themes
         /// <summary>The small text of the labels drawn over the video.</summary>
         public const double SmallFontSize = 11;
 
+        /// <summary>The regular text size (WPF's own default; 091's plate labels on rows over 40 high).</summary>
+        public const double RegularFontSize = 12;
+
         /// <summary>The corner radius of the labels' backgrounds.</summary>
         public const double CornerRadiusUnit = 2;
 

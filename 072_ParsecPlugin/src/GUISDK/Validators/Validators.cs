@@ -13,7 +13,10 @@ namespace GUISDK.Validators
         NoError = Valid,
         // face recognition part: the scheduled report's groups validator names these
         Successful = Valid,
-        Error = Invalid
+        Error = Invalid,
+        // plates9: 091's scheduled report's groups converter (no message: nothing to flag; a message: wrong)
+        Undefined = Valid,
+        Wrong = Invalid
     }
 
     /// <summary>The outcome of checking one value a user entered.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using GUISDK;
+using GUISDK.Validators;
 
 namespace PlateRecognition.Client.Configurator.ScheduledReports
 {
