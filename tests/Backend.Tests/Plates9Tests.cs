@@ -5,12 +5,15 @@ using System.Linq;
 using System.Reflection;
 using AutoVPRSPlugin;
 using Gardalor;
+using Gardalor.Analysis;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.GUI;
 using Gardalor.RealTimeFrameProviding;
 using PlateRecognition.Client.CarDatabase;
 using PlateRecognition.Client.Common;
+using PlateRecognition.Client.Configurator.Common;
+using PlateRecognition.Commands;
 using PlateRecognition.Client.Report;
 using PlateRecognition.Client.Report.Export;
 using PlateRecognition.Common;
@@ -126,6 +129,67 @@ namespace Backend.Tests
             Assert.Contains("B777OP99", written);
             Assert.DoesNotContain("E555EE55", written);
             Assert.True(written.IndexOf("A123BC77", StringComparison.Ordinal) < written.IndexOf("B777OP99", StringComparison.Ordinal));
+        }
+    
+        // The settings window's host: the request goes to the plug-in on the channel's server, whose answer comes back.
+        private sealed class SettingsHost : ISettingsHost
+        {
+            public readonly List<object> Requests = new List<object>();
+            public object Answer;
+            public object CommonConfig { get { return null; } }
+            public void SetFramesHandler(OnFrameReceivedHandler handler) { }
+            public string ServerUrl { get { return "127.0.0.1"; } }
+            public object GetAdditionalInfoFromServer() { return null; }
+            public object GetAdditionalInfoFromServer(object request) { lock (Requests) Requests.Add(request); return Answer; }
+            public ChannelSettingsInfo GetChannelSettingsInfo() { return null; }
+        }
+
+        private sealed class Log : IMcLogger
+        {
+            public readonly List<string> Lines = new List<string>();
+            public string Name { get { return "AutoVPRS"; } }
+            private void Add(string line) { lock (Lines) Lines.Add(line); }
+            public void LogInfo(string info) { Add(info); }
+            public void LogError(string info) { Add(info); }
+            public void LogException(Exception e, string info) { Add(info + " " + e); }
+            public void LogDebug(string info) { Add(info); }
+            public void LogDebugException(Exception ex, string info) { Add(info + " " + ex); }
+            public void LogInfoException(Exception ex, string info) { Add(info + " " + ex); }
+        }
+
+        private static string CheckConnection(DataBaseSettingsVm vm)
+        {
+            vm.CheckDbConnectionCommand.Execute(null);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (vm.CheckDbResult == Localization.Strings.FaceRecognitionPlugin.SettingsWindow.CheckingInProgress && watch.ElapsedMilliseconds < 10000)
+                System.Threading.Thread.Sleep(20);
+            return vm.CheckDbResult;
+        }
+
+        // The database settings' check (091's configurator): the server is asked about the address being edited, not
+        // the saved one, and the saved settings stay as they were; the server's true is shown as success, anything
+        // else (no answer) as the server being unavailable.
+        [Fact]
+        public void DatabaseCheckAsksTheServerAboutTheEditedAddress()
+        {
+            // The client plug-in's log (its PluginDefinition sets it when the client loads it).
+            var log = new Log();
+            PlateRecognitionCommon.Logger = log;
+            var saved = new GeneralSettings { IsDedicated = true, IpAddress = "127.0.0.1", Port = 3050 };
+            var host = new SettingsHost { Answer = true };
+            var vm = new DataBaseSettingsVm(Guid.NewGuid(), new ToolSet(), saved, new ChannelSettings(), host);
+            vm.Port = 3051;
+
+            Assert.Equal(Localization.Strings.FaceRecognitionPlugin.SettingsWindow.Success, CheckConnection(vm));
+            var request = Assert.IsType<CheckRemoteDbConnCommand>(Assert.Single(host.Requests));
+            Assert.Equal(3051, request.GeneralSettings.Port);
+            Assert.Equal("127.0.0.1", request.GeneralSettings.IpAddress);
+            Assert.Equal(3050, saved.Port);
+
+            host.Answer = null;
+            Assert.Equal(Localization.Strings.FaceRecognitionPlugin.SettingsWindow.ServerIsNotAvailable, CheckConnection(vm));
+            lock (log.Lines)
+                Assert.Contains(log.Lines, l => l.Contains("127.0.0.1:3051"));
         }
     }
 }

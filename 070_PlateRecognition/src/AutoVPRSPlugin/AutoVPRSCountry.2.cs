@@ -119,6 +119,12 @@ namespace AutoVPRSPlugin
     [GardalorSerializable]
     public class GeneralSettings
     {
+        /// <summary>The settings a new server starts with (the constructor's: the local Firebird).</summary>
+        public static GeneralSettings GetDefaultSettings()
+        {
+            return new GeneralSettings();
+        }
+
         /// <summary>
         /// Kept as an int and marked optional, so data saved without it loads with 0 here.
         /// </summary>

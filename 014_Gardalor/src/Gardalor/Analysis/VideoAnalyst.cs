@@ -114,6 +114,9 @@ namespace Gardalor.Analysis
         /// <summary>The plug-in's state on the channel's server, as its analyst reports it (null: no answer).</summary>
         object GetAdditionalInfoFromServer();
 
+        /// <summary>The analyst's answer on the channel's server to the request (a command of the plug-in; null: its state, as above).</summary>
+        object GetAdditionalInfoFromServer(object request);
+
         /// <summary>Where the channel stands in the configuration: its root (the groups and channels the editors list).</summary>
         ChannelSettingsInfo GetChannelSettingsInfo();
     }

@@ -7,6 +7,7 @@ using Gardalor.Analysis;
 using Gardalor.GUI;
 using AutoVPRSPlugin;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 using Strings = Localization.Strings;
 using PlateRecognition.Commands;
 using PlateRecognition.Settings;
