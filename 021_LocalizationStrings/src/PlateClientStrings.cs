@@ -56,6 +56,8 @@ namespace Localization.Strings
 
         public static partial class WindowPluginSettings
         {
+            public static string SetDirection { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.SetDirection"); } }
+
             public static string DisableFastMode
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.DisableFastMode"); }

@@ -3,6 +3,7 @@ using System.Windows.Media.Imaging;
 using AutoVPRSPlugin.Util;
 using GUISDK.GuiEngine;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using static Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor.DirectionEditor
