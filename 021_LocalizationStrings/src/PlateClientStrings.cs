@@ -56,6 +56,8 @@ namespace Localization.Strings
 
         public static partial class WindowPluginSettings
         {
+            public static string SetDirection { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.SetDirection"); } }
+
             public static string DisableFastMode
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.WindowPluginSettings.DisableFastMode"); }
@@ -257,6 +259,10 @@ namespace Localization.Strings
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.Direction"); }
             }
+
+            public static string CarReportButton { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.CarReportButton"); } }
+            public static string ExportStarting { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.ExportStarting"); } }
+            public static string ExportHeader { get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Reports.ExportHeader"); } }
         }
 
         public static partial class Visualizator
