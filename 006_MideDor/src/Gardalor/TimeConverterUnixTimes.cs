@@ -1,0 +1,22 @@
+using System;
+
+// The Unix-time members the 006 archive readers call on TimeConverter (the rest of the class: 015 TimeConverter.cs).
+partial class TimeConverter
+{
+    static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+    /// <summary>The camera's time stamp of a moment: whole seconds since 1970-01-01 UTC (a local time is turned to UTC first).</summary>
+    public static uint ConvertToMacroscopUtcTime(DateTime time)
+    {
+        if (time.Kind == DateTimeKind.Local)
+            time = time.ToUniversalTime();
+        return (uint)(time - DateTime.SpecifyKind(UnixEpoch, time.Kind)).TotalSeconds;
+    }
+
+    /// <summary>The moment of a camera's time stamp (seconds since 1970-01-01 UTC), of the kind asked.</summary>
+    public static DateTime ToDateTimeFromUnixUtcTime(long seconds, DateTimeKind kind)
+    {
+        DateTime utc = UnixEpoch.AddSeconds(seconds);
+        return kind == DateTimeKind.Local ? utc.ToLocalTime() : DateTime.SpecifyKind(utc, kind);
+    }
+}
