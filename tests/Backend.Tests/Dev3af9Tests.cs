@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("LogFacade.LogManager")] // the drivers log through the host's camera log manager
+    public class Dev3af9Tests
+    {
+        // A camera's CGI pages on loopback: each GET is answered with what the page function gives for its path and query.
+        private sealed class CgiCamera
+        {
+            public readonly int Port;
+            public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+
+            public CgiCamera(Func<string, string> page)
+            {
+                _listener.Start();
+                Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var client = _listener.AcceptTcpClient();
+                            new Thread(() => Serve(client, page)) { IsBackground = true }.Start();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // the listener was stopped
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            private void Serve(TcpClient client, Func<string, string> page)
+            {
+                try
+                {
+                    using (client)
+                    {
+                        var stream = client.GetStream();
+                        stream.ReadTimeout = 10000;
+                        var header = new StringBuilder();
+                        var buffer = new byte[4096];
+                        while (!header.ToString().Contains("\r\n\r\n"))
+                        {
+                            int n = stream.Read(buffer, 0, buffer.Length);
+                            if (n <= 0)
+                                return;
+                            header.Append(Encoding.ASCII.GetString(buffer, 0, n));
+                        }
+                        string target = header.ToString().Split(' ')[1];
+                        Requests.Enqueue(target);
+                        string body = page(target);
+                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " +
+                            body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                        stream.Write(reply, 0, reply.Length);
+                    }
+                }
+                catch (Exception)
+                {
+                    // the client went away
+                }
+            }
+
+            public void Stop()
+            {
+                _listener.Stop();
+            }
+        }
+
+        private static ConnectionParameters Camera(int port)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev3af-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, true, false,
+                new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        [Fact]
+        public void ArchiveFragmentsAreListedPageByPageFromTheSystemCgi()
+        {
+            // The camera (ACTi, as ActiPlugin sets its archive provider) lists its records one a line; the first page
+            // ends with MOREDATA, so the provider asks again from offset 2.
+            var camera = new CgiCamera(target => target.EndsWith(",RECORDING,0")
+                ? "StartUTC=\"1700000000\" StopUTC=\"1700000600\"\r\nStartUTC=\"1700001000\" StopUTC=\"1700001060\"\r\nMOREDATA\r\n"
+                : "StartUTC=\"1700002000\" StopUTC=\"1700002030\"\r\n");
+            try
+            {
+                var provider = new ArchiveFragmentProvider6(Camera(camera.Port));
+                var from = new DateTime(2023, 11, 14, 0, 0, 0, DateTimeKind.Utc);
+                var fragments = provider.GetArchiveFragments(from, from.AddDays(1));
+
+                Assert.Equal(new[] { "/cgi-bin/system?USER=admin&PWD=secret&V2_QUERYLS=1699920000,1700006400,RECORDING,0",
+                    "/cgi-bin/system?USER=admin&PWD=secret&V2_QUERYLS=1699920000,1700006400,RECORDING,2" }, camera.Requests.ToArray());
+                Assert.Equal(3, fragments.Count);
+                Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc), fragments[0].StartTime);
+                Assert.Equal(TimeSpan.FromMinutes(10), fragments[0].Duration);
+                Assert.Equal(new DateTime(2023, 11, 14, 22, 46, 40, DateTimeKind.Utc), fragments[2].StartTime);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
