@@ -17,6 +17,13 @@ public static class HttpRequestExecutor
         return ExecuteRequest(commandExecutor, request, null);
     }
 
+    /// <summary>The same GET through any CGI executor (006 CgiDeviceClient hands its ICgiCommandExecutor).</summary>
+    public static string ExecuteGetRequest(ICgiCommandExecutor commandExecutor, ConnectionParameters connectionParameters, string query)
+    {
+        var request = WebRequestFactory.CreateGetRequest(new RequestSettings(connectionParameters, query));
+        return commandExecutor.ExecuteText(request, null, null, null);
+    }
+
     /// <summary>
     /// Same as ExecuteGetRequest but returns the raw response bytes, for binary payloads such as
     /// images.

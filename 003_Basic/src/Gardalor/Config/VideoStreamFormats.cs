@@ -8,6 +8,8 @@ namespace Gardalor.Config
     {
         None = 0,
         Undefined,
+        // 006 CgiDeviceClient's name of an encoding it does not know.
+        Unknown = Undefined,
         Invalid,
         Unsupported,
         Default,
