@@ -83,7 +83,7 @@ public static class CameraMedia
 		// The quote-delimited group is reduced to its address part; a null result makes the parse
 		// fail.
 		address = NetworkAddressHelper.
-            GetAddressPart(fullAddress, AddressPart.FullAddress);
+            GetAddressPart(fullAddress, AddressPart.FullAddress, null);
 
 		return address != null;
 	}

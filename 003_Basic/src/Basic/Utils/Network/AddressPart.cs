@@ -14,5 +14,7 @@ namespace Basic.Utils.Network
         IPAddress = IpAddress, IpOnly = IpAddress, HostOrIP = IpAddress, IpOrHost = IpAddress, PureIpAddress = IpAddress,
         PORT = Port, port = Port, PortOnly = Port, TCPPort = Port, PortNumber = Port,
         Path = MediaPath, PATH = MediaPath,
+        // 006 CameraMedia reads the record stream's path (its GetMediaPath) under this name.
+        FullAddress = MediaPath,
     }
 }
