@@ -11,7 +11,7 @@ internal static class AlphanumericKeyGenerator
     public static string ConvertHexToAlphanumericKey(string url)
     {
         var uuid = new byte[8];
-        var bib = BasicAuthEncoder.HexToBytes(url);
+        var bib = BasicAuthEncoder.ComputeMd5HashBytes(url);
 
         for(int i = 0, t = bib.Length / 2; i < t; i++)
         {
