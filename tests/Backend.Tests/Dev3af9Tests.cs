@@ -118,5 +118,31 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        [Fact]
+        public void DvripLoginPasswordIsTheEightCharacterMd5Key()
+        {
+            // The DVRIP-Web login (MideDor.6's Login, "EncryptType": "MD5") sends the password as eight characters made from
+            // the MD5 of the password, two bytes a character; an empty password gives the well-known "tlJwpbo6".
+            Assert.Equal("tlJwpbo6", AlphanumericKeyGenerator.ConvertHexToAlphanumericKey(""));
+        }
+
+        [Fact]
+        public void RecordStreamPathIsReadFromTheCamerasLapiReply()
+        {
+            // The camera answers the LAPI record stream request with its RTSP address; the archive stream takes its path.
+            var camera = new CgiCamera(target => "{\"Response\": {\"Data\": {\"URL\": \"rtsp://127.0.0.1:554/media/video1/record\"}}}");
+            try
+            {
+                string mediaPath;
+                Assert.True(CameraMedia.TryGetMediaPath(Camera(camera.Port), out mediaPath));
+                Assert.Equal("/LAPI/V1.0/Channel/0/Media/RecordStream", camera.Requests.Single());
+                Assert.Equal("/media/video1/record", mediaPath);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
