@@ -275,8 +275,8 @@ internal class ArchiveFragmentsClient
         // The hash input is "login,password,authId", joined with commas. The lower-case hash
         // string is then Base64-encoded.
         string uncodedString = string.Format("{0},{1},{2}", login, passw, authId);
-        string uncodedHash = BasicAuthEncoder.GetHashString(uncodedString).ToLower();
-        string hash = Base64Helpers.EncodeString(uncodedHash);
+        string uncodedHash = BasicAuthEncoder.ComputeMd5Hash(uncodedString).ToLower();
+        string hash = BitConverterHelper.ToBase64Ascii(uncodedHash);
         return hash;
     }
 

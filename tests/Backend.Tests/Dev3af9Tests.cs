@@ -23,6 +23,7 @@ namespace Backend.Tests
         {
             public readonly int Port;
             public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+            public readonly ConcurrentQueue<string> Bodies = new ConcurrentQueue<string>();
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
 
             public CgiCamera(Func<string, string> page)
@@ -63,11 +64,23 @@ namespace Backend.Tests
                                 return;
                             header.Append(Encoding.ASCII.GetString(buffer, 0, n));
                         }
-                        string target = header.ToString().Split(' ')[1];
+                        string text = header.ToString();
+                        string target = text.Split(' ')[1];
+                        var length = System.Text.RegularExpressions.Regex.Match(text, @"Content-Length:\s*(\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        int bodyStart = text.IndexOf("\r\n\r\n") + 4;
+                        var body = new StringBuilder(text.Substring(bodyStart));
+                        while (length.Success && body.Length < int.Parse(length.Groups[1].Value))
+                        {
+                            int n = stream.Read(buffer, 0, buffer.Length);
+                            if (n <= 0)
+                                break;
+                            body.Append(Encoding.ASCII.GetString(buffer, 0, n));
+                        }
+                        Bodies.Enqueue(body.ToString());
                         Requests.Enqueue(target);
-                        string body = page(target);
+                        string answer = page(target);
                         byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " +
-                            body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                            answer.Length + "\r\nConnection: close\r\n\r\n" + answer);
                         stream.Write(reply, 0, reply.Length);
                     }
                 }
@@ -138,6 +151,43 @@ namespace Backend.Tests
                 Assert.True(CameraMedia.TryGetMediaPath(Camera(camera.Port), out mediaPath));
                 Assert.Equal("/LAPI/V1.0/Channel/0/Media/RecordStream", camera.Requests.Single());
                 Assert.Equal("/media/video1/record", mediaPath);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void KedacomArchiveFragmentsAreListedInUtcWithTheHashedLogin()
+        {
+            // The Kedacom camera (as KedacomArchiveStream makes its provider) gives an authentication id, its zone (+03:00),
+            // an id for the prepared search, then the records in camera time, two pages.
+            var pages = new Queue<string>(new[]
+            {
+                "<root><recdata><begintime>2016-10-06T01:14:03</begintime><endtime>2016-10-06T01:29:42</endtime></recdata><isfinished>false</isfinished></root>",
+                "<root><recdata><begintime>2016-10-06T01:29:40</begintime><endtime>2016-10-06T01:40:00</endtime></recdata><isfinished>true</isfinished></root>"
+            });
+            var camera = new CgiCamera(target =>
+                target == "/kdsapi/link/authenticationid" ? "<contentroot><authenticationid>a1b2</authenticationid></contentroot>" :
+                target == "/kdsapi/system/time/info" ? "<contentroot><timezone>+03:00</timezone></contentroot>" :
+                target == "/kdsapi/rec/1/preparegetrecdata" ? "<contentroot><preparerecdatainfo><id>7</id></preparerecdatainfo></contentroot>" :
+                target == "/kdsapi/rec/1/getrecdata" ? pages.Dequeue() : "");
+            try
+            {
+                var provider = new ArchiveFragmentsProvider2(Camera(camera.Port), null);
+                var fragments = provider.GetArchiveFragments(new DateTime(2016, 10, 5, 21, 0, 0, DateTimeKind.Utc),
+                    new DateTime(2016, 10, 6, 21, 0, 0, DateTimeKind.Utc));
+
+                Assert.Equal(2, fragments.Count);
+                Assert.Equal(new DateTime(2016, 10, 5, 22, 14, 3), fragments[0].StartTime);
+                Assert.Equal(new DateTime(2016, 10, 5, 22, 29, 43), fragments[1].StartTime); // the overlap is cut off
+                string hash;
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                    hash = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes("admin,secret,a1b2")).Select(b => b.ToString("x2")));
+                string prepare = camera.Bodies.Single(b => b.Contains("<preparerecdataparam"));
+                Assert.Contains("<password>" + Convert.ToBase64String(Encoding.ASCII.GetBytes(hash)) + "</password>", prepare);
+                Assert.Contains("<begintime>2016-10-06T00:00:00</begintime>", prepare); // asked for in camera time
             }
             finally
             {
