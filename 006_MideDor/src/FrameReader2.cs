@@ -60,7 +60,7 @@ public class FrameReader2 : IDisposable
             // only as _remainder.
             using (Gardalor.IReferencedBytes packet = _memoryManager.CreateReferencedBytes(length))
             {
-                StreamHelper.ReadExactly(_stream, packet.Buffer,
+                StreamHelper.ReadFully(_stream, packet.Buffer,
                     packet.Offset, length);
                 ProcessPacket(packet);
             }
@@ -187,7 +187,7 @@ public class FrameReader2 : IDisposable
     /// </summary>
     private int ReadPacketLength()
     {
-        StreamHelper.ReadExactly(_stream, _headerBuffer, 0,
+        StreamHelper.ReadFully(_stream, _headerBuffer, 0,
             HeaderSize);
         if (ByteSearch.IndexOf2(_headerBuffer,
                 EndOfFileMarker, 0, EndOfFileMarker.Length) != -1)

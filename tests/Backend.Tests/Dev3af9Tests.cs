@@ -194,5 +194,50 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // A ZLAV packet of the recorder's stream: a 32-byte header with the length big-endian at offset 4, then the bytes.
+        private static byte[] ZlavPacket(byte[] content)
+        {
+            var header = new byte[32];
+            header[4] = (byte)(content.Length >> 8);
+            header[5] = (byte)content.Length;
+            return header.Concat(content).ToArray();
+        }
+
+        // A frame: ZLAV, its type at 4, sequence number (big-endian) at 8, time stamp (ms, big-endian) at 20, header
+        // of 36 (I frame) or 24 (P frame) bytes, the payload, zlav.
+        private static byte[] ZlavFrame(byte type, uint sequence, int stamp, byte[] payload)
+        {
+            var header = new byte[type == 0xfd ? 36 : 24];
+            Encoding.ASCII.GetBytes("ZLAV").CopyTo(header, 0);
+            header[4] = type;
+            new[] { (byte)(sequence >> 24), (byte)(sequence >> 16), (byte)(sequence >> 8), (byte)sequence }.CopyTo(header, 8);
+            new[] { (byte)(stamp >> 24), (byte)(stamp >> 16), (byte)(stamp >> 8), (byte)stamp }.CopyTo(header, 20);
+            return header.Concat(payload).Concat(Encoding.ASCII.GetBytes("zlav")).ToArray();
+        }
+
+        [Fact]
+        public void ZlavFramesSplitOverPacketsAreJoinedAndTimedUntilTheEndOfFile()
+        {
+            // An I frame in one packet, then a P frame 40 ms later cut over two packets, then the end-of-file header.
+            byte[] second = ZlavFrame(0xfc, 2, 1040, new byte[] { 7, 8, 9 });
+            var stream = new MemoryStream(ZlavPacket(ZlavFrame(0xfd, 1, 1000, new byte[] { 1, 2, 3, 4 }))
+                .Concat(ZlavPacket(second.Take(10).ToArray())).Concat(ZlavPacket(second.Skip(10).ToArray()))
+                .Concat(new byte[] { 0xbb, 0x11, 0xee }).Concat(new byte[29]).ToArray());
+            var frames = new List<Tuple<byte[], TimeSpan>>();
+            using (var reader = new FrameReader2(stream, new BytesMemoryManager(1024 * 1024, 4096)))
+            {
+                reader.FrameReceived += (sender, e) => frames.Add(Tuple.Create(
+                    e.Frame.Buffer.Skip(e.Frame.Offset).Take(e.Frame.Length).ToArray(), e.Timestamp));
+                Assert.Throws<MideDor.DevCon.GarvoLix.Models.GarvoLix_R04_08_LB.Archive.ArchiveException.EndOfFileException>(
+                    () => reader.ReadLoop(CancellationToken.None));
+            }
+
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, frames[0].Item1);
+            Assert.Equal(TimeSpan.Zero, frames[0].Item2);
+            Assert.Equal(new byte[] { 7, 8, 9 }, frames[1].Item1);
+            Assert.Equal(TimeSpan.FromMilliseconds(40), frames[1].Item2);
+        }
     }
 }

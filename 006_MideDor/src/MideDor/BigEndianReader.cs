@@ -5,6 +5,26 @@ using System;
 /// </summary>
 public class BigEndianReader
 {
+    static readonly BigEndianReader SharedReader = new BigEndianReader();
+
+    /// <summary>The one reader the drivers share (BigEndianReader.Instance(); it holds no state).</summary>
+    public static BigEndianReader Instance()
+    {
+        return SharedReader;
+    }
+
+    /// <summary>The 32-bit field held in the four bytes from offset, highest byte first.</summary>
+    public uint ReadUInt32(byte[] buffer, int offset)
+    {
+        return (uint)ReadInt32(buffer, offset);
+    }
+
+    /// <summary>The signed 32-bit field held in the four bytes from offset, highest byte first.</summary>
+    public int ReadInt32(byte[] buffer, int offset)
+    {
+        return (buffer[offset] << 24) | (buffer[offset + 1] << 16) | (buffer[offset + 2] << 8) | buffer[offset + 3];
+    }
+
     /// <summary>The length held in the four bytes from offset, highest byte first.</summary>
     public int ReadLength(byte[] buffer, int offset)
     {
