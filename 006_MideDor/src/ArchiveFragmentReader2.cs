@@ -34,7 +34,7 @@ class ArchiveFragmentReader2
             uint stop = to.ToUnixTimestamp();
 
             string command = string.Format("/cgi-bin/system?USER={0}&PWD={1}&V2_QUERYLS={2},{3},RECORDING,{4}", _conParams.Login, _conParams.Password, start, stop, max);
-            response = CameraHttpClient2.ExecuteGetRequest(_commandExecutor, _conParams, command);
+            response = HttpRequestExecutor.ExecuteGetRequest(_commandExecutor, _conParams, command);
 
             List<ArchiveFragment> parsedFragments = ParseFragments(response);
             _fragments.AddRange(parsedFragments);

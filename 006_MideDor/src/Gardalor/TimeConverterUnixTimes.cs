@@ -1,7 +1,8 @@
 using System;
 
-// The Unix-time members the 006 archive readers call on TimeConverter (the rest of the class: 015 TimeConverter.cs).
-partial class TimeConverter
+// The Unix-time members the 006 archive readers call on TimeConverter, some as extensions of the time (the rest of the
+// class: 015 TimeConverter.cs).
+static partial class TimeConverter
 {
     static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
@@ -18,5 +19,17 @@ partial class TimeConverter
     {
         DateTime utc = UnixEpoch.AddSeconds(seconds);
         return kind == DateTimeKind.Local ? utc.ToLocalTime() : DateTime.SpecifyKind(utc, kind);
+    }
+
+    /// <summary>ConvertToMacroscopUtcTime under the name the other archive readers call (time.ToUnixTimestamp()).</summary>
+    public static uint ToUnixTimestamp(this DateTime time)
+    {
+        return ConvertToMacroscopUtcTime(time);
+    }
+
+    /// <summary>ToDateTimeFromUnixUtcTime under the name the other archive readers call (seconds.FromUnixTimestamp(kind)).</summary>
+    public static DateTime FromUnixTimestamp(this long seconds, DateTimeKind kind)
+    {
+        return ToDateTimeFromUnixUtcTime(seconds, kind);
     }
 }
