@@ -239,5 +239,36 @@ namespace Backend.Tests
             Assert.Equal(new byte[] { 7, 8, 9 }, frames[1].Item1);
             Assert.Equal(TimeSpan.FromMilliseconds(40), frames[1].Item2);
         }
+
+        [Fact]
+        public void FirmwareVersionIsReadFromTheHtmlInfoPage()
+        {
+            // The camera's /common/info.cgi wraps its key=value lines in HTML; the capabilities give "version Build: build".
+            var camera = new CgiCamera(target => target == "/common/info.cgi"
+                ? "<html><body>\nmodel=DCS\n<br>version=2.01.04<br>\nbuild=1207<br>\n</body></html>" : "");
+            try
+            {
+                var provider = new DeviceInfoProvider(Camera(camera.Port));
+                DeviceCapabilities capabilities = null;
+                Exception failure = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    provider.BeginGetCapabilities(result =>
+                    {
+                        try { capabilities = provider.EndGetCapabilities(result); }
+                        catch (Exception ex) { failure = ex; }
+                        done.Set();
+                    }, null);
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+                }
+
+                Assert.Null(failure);
+                Assert.Equal("2.01.04 Build: 1207", capabilities.FirmwareVersion);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

@@ -13,4 +13,13 @@ public static class ResponseDecoder
     {
         return Regex.Replace(text, @"\s+", string.Empty);
     }
+
+    /// <summary>
+    /// The reply with its HTML markup taken out ("&lt;html&gt;&lt;body&gt;version=1.0&lt;br&gt;" gives "version=1.0"),
+    /// so a driver's line-anchored regexes read the key=value lines a CGI page wraps in HTML.
+    /// </summary>
+    public static string RemoveHtmlBody(string text)
+    {
+        return Regex.Replace(text, "<[^>]*>", string.Empty);
+    }
 }
