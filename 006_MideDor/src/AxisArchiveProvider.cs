@@ -33,7 +33,7 @@ public class AxisArchiveProvider : ArchiveFragmentProvider
 		HttpResponseReader obj = new HttpResponseReader(false);
 		RequestSettings httpRequest = new RequestSettings(ConParams, relativeAddr);
 		WebRequest webRequest = WebRequestFactory.CreateGetRequest(httpRequest);
-		string text = obj.ReadResponse(webRequest);
+		string text = obj.DownloadString(webRequest);
 		if (string.IsNullOrEmpty(text))
 		{
 			throw new ConnectionException("Не удалось поулчить список фрагментов");

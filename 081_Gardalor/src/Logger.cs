@@ -75,6 +75,7 @@ static class Logger
     public static void Warn(String text) { Warning(text); }
     public static void Error(String text) { LogError(text); }
     public static void Error(Exception ex, String text) { WriteExceptionInfo(ex, text); }
+    public static void LogError(Exception ex, String text) { WriteExceptionInfo(ex, text); }
     public static void LogException(Exception ex, String text) { WriteExceptionInfo(ex, text); }
     public static void LogError2(Exception ex, String text, String tag) { WriteExceptionInfo(ex, String.Format("{0} {1}", text, tag)); }
     #endregion

@@ -270,5 +270,33 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        [Fact]
+        public void AxisRecordingsOfTheSdCardAreListedInTimeOrder()
+        {
+            // The camera lists its SD card recordings out of order, the last one still running (no stop time).
+            var camera = new CgiCamera(target => target.StartsWith("/axis-cgi/record/list.cgi")
+                ? "<?xml version=\"1.0\"?><root><recordings totalnumberofrecordings=\"2\">" +
+                  "<recording diskid=\"SD_DISK\" recordingid=\"r2\" starttime=\"2020-05-01T12:00:00.000Z\" stoptime=\"\"/>" +
+                  "<recording diskid=\"SD_DISK\" recordingid=\"r1\" starttime=\"2020-05-01T10:00:00.000Z\" stoptime=\"2020-05-01T11:00:00.000Z\"/>" +
+                  "</recordings></root>" : "");
+            try
+            {
+                var provider = new AxisArchiveProvider(Camera(camera.Port));
+                var fragments = provider.GetArchiveFragments(new DateTime(2020, 5, 1, 0, 0, 0, DateTimeKind.Utc),
+                    new DateTime(2020, 5, 2, 0, 0, 0, DateTimeKind.Utc));
+
+                Assert.StartsWith("/axis-cgi/record/list.cgi?recordingid=all&diskid=SD_DISK&starttime=2020-05-01T00:00:00.0000000Z", camera.Requests.Single());
+                Assert.Equal(2, fragments.Count);
+                Assert.Equal(new DateTime(2020, 5, 1, 10, 0, 0, DateTimeKind.Utc), fragments[0].StartTime.ToUniversalTime());
+                Assert.Equal(TimeSpan.FromHours(1), fragments[0].Duration);
+                Assert.Equal(new DateTime(2020, 5, 1, 12, 0, 0, DateTimeKind.Utc), fragments[1].StartTime.ToUniversalTime());
+                Assert.True(fragments[1].EndTime > DateTime.UtcNow.AddMinutes(-3)); // still recording: up to two minutes ago
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
