@@ -170,8 +170,8 @@ public class CameraHttpClient
 			return true;
 		
 		//сравниваем версию устройства с версией 3.0.0.1
-		var versCurrentDev = new Version (GetFirmwareVersion());
-		return versCurrentDev.CompareTo (new Version(NEW_FW_VERS_BEGIN)) < 0;			
+		var versCurrentDev = new System.Version (GetFirmwareVersion());
+		return versCurrentDev.CompareTo (new System.Version(NEW_FW_VERS_BEGIN)) < 0;			
 	}
 	
 	private string RequestDevice(string path)
@@ -181,7 +181,7 @@ public class CameraHttpClient
 		CgiRequest2 m_Request = new CgiRequest2 (_connectionParameters, path);
 		m_Request.AuthenticationType = WebRequestAuthenticationType.BaseDigest;
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(m_Request);
-		return _httpRequestSender.GetStringRequestResult(webRequest, null, null, null);
+		return _httpRequestSender.DownloadString(webRequest, null, null, null);
 	}
 
 	

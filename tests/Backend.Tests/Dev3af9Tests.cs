@@ -298,5 +298,26 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        [Fact]
+        public void RtspPortIsReadFromTheNetworkConfigurationOfAFirmwareFrom3001On()
+        {
+            // Firmware 3.1 (not below 3.0.0.1) answers the port in its network configuration, RTSPPort(...value=8554).
+            var camera = new CgiCamera(target =>
+                target.StartsWith("/cgi-bin/SystemInformationConfiguration.cgi") ? "FirmwareVersion(format=version&value=3.1.0.0)\r\n" :
+                target.StartsWith("/cgi-bin/NetworkConfiguration.cgi") ? "NetWorkConfiguration(groupID=1000&RTSPName=\"LIVE\"&RTSPPort(description=\"RTSP\"&min=0&max=65535&value=8554)&HTTPv6Port=80)" :
+                target.StartsWith("/cgi-bin/getcamera.cgi") ? "rtspPort=\"7554\";" : "");
+            try
+            {
+                var client = new CameraHttpClient(Camera(camera.Port));
+                Assert.False(client.IsNewFw());
+                Assert.Equal(8554, client.GetRtspPort());
+                Assert.DoesNotContain("/cgi-bin/getcamera.cgi", camera.Requests);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

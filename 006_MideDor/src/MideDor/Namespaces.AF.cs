@@ -6,3 +6,4 @@ namespace Gardalor.Common.Util { }
 namespace Gardalor.RealTimeFrameProviding.StreamBuilder.Module.Common { }
 namespace Gardalor.RealTimeFrameProviding.StreamBuilder.Module.Factories { }
 namespace Gardalor.RealTimeFrameProviding.StreamBuilder.Module.Util { }
+namespace MideDor.DevCon.SyleBex.Models.Sylebex_CoProi20DA1RP.Detection { }
