@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using Basic.Deprecated;
 using MideDor.DevCon.J2000.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 
 public class Mpeg4RtspSessionState : RtspSessionState5
 {
