@@ -21,14 +21,14 @@ internal class HttpPtzController5 : PtzControllerBase
     {
     }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.HomePositionSupports = true;
         // 255 enables every step direction flag, while 0 for continuous moves leaves only step,
         // click-to-point and home moves.
-        PtzCapabilities2.SupportedStepMoveDirections = (PanTiltDirection) 255;
-        PtzCapabilities2.SupportedContiniousMoveDirections = (PanTiltDirection) 0;
-        PtzCapabilities2.MoveToSupports = true;
+        Capabilities.SupportedStepMoveDirections = (PanTiltDirection) 255;
+        Capabilities.SupportedContiniousMoveDirections = (PanTiltDirection) 0;
+        Capabilities.MoveToSupports = true;
     }
 
     public override void MoveTo(Point position, Size sourceSize)
@@ -54,8 +54,8 @@ internal class HttpPtzController5 : PtzControllerBase
     {
         // Both axes use the same range, MinStep to ZoomFactor, so a step is scaled into 1..10
         // before being sent as a relative move.
-        var moveX = ScaleStep(xStep, MinStep, ZoomFactor, true);
-        var moveY = ScaleStep(yStep, MinStep, ZoomFactor, true);
+        var moveX = ScaleSpeed(xStep, ZoomFactor, MinStep, true);
+        var moveY = ScaleSpeed(yStep, ZoomFactor, MinStep, true);
         MoveRelative(moveX, moveY);
     }
 
@@ -85,9 +85,9 @@ internal class HttpPtzController5 : PtzControllerBase
         var query = new CgiRequest2(ConParams, path);
         
         // The user agent is set before the request is created from the query.
-        query.SetUserAgent("Mozilla/4.0");
+        query.UserAgent = "Mozilla/4.0";
         var request = WebRequestFactory.CreateWebRequest(query);
-        var response = _requestSender.GetResponseString(request, null, null, null);
+        var response = _requestSender.DownloadString(request, null, null, null);
         var xml = XDocument.Parse(response);
         // Returns an empty array when the reply has no presetName elements; a reply that is not
         // XML makes Parse throw.

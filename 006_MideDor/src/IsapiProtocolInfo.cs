@@ -10,5 +10,5 @@ internal class IsapiProtocolInfo : PsiaIoPortControl
     {
     }
 
-    public override string ProtocolPrefix { get { return "/ISAPI"; } }
+    public override string RootPath { get { return "/ISAPI"; } }
 }
