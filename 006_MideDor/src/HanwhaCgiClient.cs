@@ -26,24 +26,24 @@ internal class HanwhaCgiClient
 /// </summary>
 public HanwhaCgiClient(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor = null)
         {
-            _cgiCommandExecutor = cgiCommandExecutor ?? CameraInfoProvider.GetCgiCommandExecutor();
+            _cgiCommandExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.Create();
             _conParams = conParams;
         }
 
         public int GetRtspPort()
         {
-            var responseData = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/network.cgi?msubmenu=rtsp&action=view");
+            var responseData = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/network.cgi?msubmenu=rtsp&action=view");
 
             // An empty response here, or an unmatched one below, is logged and falls back to 554,
             // so callers always get a port.
             if (string.IsNullOrEmpty(responseData)) {
-                Logger.WriteError("Failed to request RTSP-port", "{CC19E606-6A5E-48B9-8DF9-8A893F782100}");
+                Logger.LogError("Failed to request RTSP-port", "{CC19E606-6A5E-48B9-8DF9-8A893F782100}");
                 return 554;
             }
 
             var match = _rtspPortRegex.Match(responseData);
             if (!match.Success) {
-                Logger.WriteError("Failed to parse RTSP-port", "{4B48B0B3-5125-4B81-8824-2ABA96E4576E}");
+                Logger.LogError("Failed to parse RTSP-port", "{4B48B0B3-5125-4B81-8824-2ABA96E4576E}");
                 return 554;
             }
 
@@ -55,7 +55,7 @@ public HanwhaCgiClient(ConnectionParameters conParams, CgiCommandExecutor cgiCom
 
         public List<VideoProfile> GetVideoProfiles()
         {
-            var responseData = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/media.cgi?msubmenu=videoprofile&action=view");
+            var responseData = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, _conParams, "/stw-cgi/media.cgi?msubmenu=videoprofile&action=view");
             var profilesList = ParseVideoProfiles(responseData);
             return profilesList;
         }

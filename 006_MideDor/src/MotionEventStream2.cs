@@ -32,7 +32,7 @@ public class MotionEventStream2 : CameraStreamBase
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         auxiliaryText = "/httpapi/GetState?action=getinput&GIS_MOTION1=0";
-        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
     }
 
     protected override bool OpenStream(CancellationToken cancelToken)
@@ -61,7 +61,7 @@ public class MotionEventStream2 : CameraStreamBase
 
     private void LookupMovement()
     {
-        string sRes = HttpDeviceHelper.GetTextWithOptions(credentials, ContentBase);
+        string sRes = HttpDeviceHelper.GetTextWithOptions(credentials, auxiliaryLabel);
         ParseMessage(sRes);
     }
 
@@ -69,12 +69,12 @@ public class MotionEventStream2 : CameraStreamBase
     {
         // Takes the GIS_MOTION value between '=' and the next space. Anything other than "1",
         // including an empty reply, counts as no motion.
-        s_sGIS_MOTION = TruenCameraHelper.GetFieldValue(a_sMessage, "GIS_MOTION", new char[] { '=' }, new char[] { ' ' });
+        s_sGIS_MOTION = TextParser.GetFieldValue(a_sMessage, "GIS_MOTION", new char[] { '=' }, new char[] { ' ' });
 
         // While motion lasts, a start event is raised on every poll, not only on the first one.
         if (s_sGIS_MOTION == "1")
         {
-            OnMovementStarted(area);
+            OnMotionDetected(area);
             b_inMotionAlarmMode = true;
             return;
         }
@@ -82,7 +82,7 @@ public class MotionEventStream2 : CameraStreamBase
         // An end event is raised only once, on the first poll without motion after an alarm.
         if (b_inMotionAlarmMode)
         {
-            OnMovementEnded();
+            OnNoMotionDetected();
             b_inMotionAlarmMode = false;
         }
     }
