@@ -54,8 +54,8 @@ internal class HttpPtzController5 : PtzControllerBase
     {
         // Both axes use the same range, MinStep to ZoomFactor, so a step is scaled into 1..10
         // before being sent as a relative move.
-        var moveX = ScaleSpeed(xStep, ZoomFactor, MinStep, true);
-        var moveY = ScaleSpeed(yStep, ZoomFactor, MinStep, true);
+        var moveX = ScaleSpeed(xStep, MinStep, ZoomFactor, true);
+        var moveY = ScaleSpeed(yStep, MinStep, ZoomFactor, true);
         MoveRelative(moveX, moveY);
     }
 
