@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Queries the camera's CGI for the port and the profiles on every call; nothing is cached.
 /// </summary>
-internal class HanwhaStreamUrlProvider : RtspStreamBase
+internal class HanwhaStreamUrlProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
     {
         private readonly VideoProfileUriBuilder _rtspUrlBuilder;
         private readonly HanwhaCgiClient _profileInspector;
@@ -15,18 +15,18 @@ public HanwhaStreamUrlProvider(ConnectionParameters conParams, SubStreamParamete
             _profileInspector = new HanwhaCgiClient(conParams);
         }
 
-        protected override int GetRtspPort()
+        protected override int GetTcpPort()
         {
             var rtspPort = _profileInspector.GetRtspPort();
             return rtspPort;
         }
 
-        protected override string GetStreamUri()
+        protected override string GetMediaPath()
         {
             var profiles = _profileInspector.GetVideoProfiles();
             // An empty or unparsable profile response ends in a ConnectionException from the
             // channel filter, not in a fallback path.
-            var rtspPath = conParams.IsMultiChannelServer ? _rtspUrlBuilder.GetProfileUriForChannel(profiles, AnalystSettings.GetChannelNumberThatStartsFromZero(conParams)) : _rtspUrlBuilder.GetProfileUri(profiles);
+            var rtspPath = conParams.IsMultiChannelServer ? _rtspUrlBuilder.GetProfileUriForChannel(profiles, ConnectionHelper.GetChannelNumberThatStartsFromZero(conParams)) : _rtspUrlBuilder.GetProfileUri(profiles);
             return rtspPath;
         }
     }
