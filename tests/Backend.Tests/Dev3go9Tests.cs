@@ -156,6 +156,46 @@ namespace Backend.Tests
             }
         }
 
+        // HanwhaStreamUrlProvider (the Hanwha WiseNet stream of Plugin_, on the built RtspFrameProvider): started as a
+        // channel starts it, it takes the RTSP port and the path of the profile named in the channel's settings from the
+        // camera's CGI pages, and hands on the H.264 key frame.
+        [Fact]
+        public void HanwhaStreamUrlProviderStreamsTheProfileNamedInTheChannelsSettings()
+        {
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, rtspRequests);
+            var requests = new List<string>();
+            var camera = HttpCamera(path => path.StartsWith("/stw-cgi/network.cgi")
+                ? "Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n"
+                : "Channel.0.Profile.1.Name=MJPEG\r\nChannel.0.Profile.1.EncodingType=MJPEG\r\nChannel.0.Profile.1.Resolution=640x360\r\n" +
+                  "Channel.0.Profile.3.Name=Main\r\nChannel.0.Profile.3.EncodingType=H264\r\nChannel.0.Profile.3.Resolution=1920x1080\r\n", requests);
+            try
+            {
+                var driver = new HanwhaStreamUrlProvider(Camera(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264, Profile = "Main" });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/profile3/media\.smp ", rtspRequests.Find(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+                rtsp.Stop();
+            }
+        }
+
         // MotionEventStream2 (the Truen cameras' motion stream): the camera's motion input polled, a motion event over
         // the whole frame while it is set and one end event when it clears.
         [Fact]
