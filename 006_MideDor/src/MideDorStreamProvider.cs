@@ -16,19 +16,19 @@ public class HttpFrameProvider : RtspFrameProvider
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.SetRequestTimeout(80);
+        base.SetServerAndPort(80);
 
         // A null page is allowed here; both parsers then return their defaults.
         string page = CameraUrlHelper.MakeGetHtml(credentials, conParams.Address);
 
-        rtspPort = CameraUrlHelper.ParseRtspPort(page);
+        port = CameraUrlHelper.ParseRtspPort(page);
 
         auxiliaryText = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
 
         // rtspPort and auxiliaryText must be set before the base connect uses them.
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
     
 }
@@ -43,17 +43,17 @@ public class HttpFrameProviderAlt : RtspFrameProvider
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.SetRequestTimeout(80);
+        base.SetServerAndPort(80);
 
         string page = CameraUrlHelper.MakeGetHtml(credentials, conParams.Address);
 
-        rtspPort = CameraUrlHelper.ParseRtspPort(page);
+        port = CameraUrlHelper.ParseRtspPort(page);
 
         auxiliaryText = CameraUrlHelper.ParseMediaPath(page, subParams.StreamType, subParams.StreamFormat);
 
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 }
 
@@ -84,7 +84,7 @@ public static class CameraUrlHelper
             // HTTP.
             string uri = String.Format("http://{0}{1}", url, "/cgi-bin/net.cgi");
 
-            return HttpHelper.ReadResponseText(credentials, uri, false, true, null, "\r\n", false, 15000);
+            return HttpDeviceHelper.GetTextWithOptions(credentials, uri, false, true, null, "\r\n", false, 15000);
         }
         catch (ThreadAbortException)
         {
@@ -98,7 +98,7 @@ public static class CameraUrlHelper
         }
         catch (Exception exc)
         {
-            Logger.LogError2(exc, "8A599F5A-111C-49ED-BD62-544163F73408");
+            Logger.WriteExceptionInfo(exc, "8A599F5A-111C-49ED-BD62-544163F73408");
             return null;
         }
     }
@@ -131,7 +131,7 @@ public static class CameraUrlHelper
         }
         catch (Exception exc)
         {
-            Logger.LogError2(exc, "99D70A7F-B992-4FDF-BFCB-2682AF20A29C");
+            Logger.WriteExceptionInfo(exc, "99D70A7F-B992-4FDF-BFCB-2682AF20A29C");
             return stdPortValue;
         }
     }
@@ -185,7 +185,7 @@ public static class CameraUrlHelper
         }
         catch (Exception exc)
         {
-            Logger.LogError2(exc, "BFEAE7FE-D98A-462D-B299-368258ED4999");
+            Logger.WriteExceptionInfo(exc, "BFEAE7FE-D98A-462D-B299-368258ED4999");
             return CreateDefaultMediaPath(streamIndex, streamFormat);
         }
     }
