@@ -23,15 +23,15 @@ internal class GardalorRtspSoundProvider : CameraStreamBase
 
     protected override void PushSoundFrame(RawSoundFrame frame)
     {
-        _rtpOverUdpReceiver.AddData(frame);
+        _rtpOverUdpReceiver.AddSoundFrame(frame);
     }
 
     protected override bool OpenStream(CancellationToken token)
     {
         // Uses port 80 only when no port was configured.
         SetServerAndPort(80);
-        _client = SocketFactory.CreateClient(conParams.IsNarrow, GetConnectionTimeoutMs());
-        _client.Connect(ipAddress, _port);
+        _client = SocketFactory.CreateClient(conParams.IsNarrow);
+        _client.Connect(ipAddress, port);
         _stream = _client.GetStream();
         var reqStr = GetReqString();
         var reqStrEncoded = Encoding.UTF8.GetBytes(reqStr);
@@ -54,7 +54,7 @@ internal class GardalorRtspSoundProvider : CameraStreamBase
         while (!token.IsCancellationRequested)
         {
             byte[] bytes;
-            bytes = (_rtpOverUdpReceiver.GetFrameWithHeader());
+            bytes = (_rtpOverUdpReceiver.NextChunk());
             if (bytes != null)
             {
                 _stream.Write(bytes, 0, bytes.Length);
