@@ -233,6 +233,57 @@ namespace Backend.Tests
             }
         }
 
+        // GardalorRtspSoundProvider (sound to the camera): one long POST to /sendaudio, its headers sent on connect, then
+        // the client's sound in whole 4096-byte chunks as the body.
+        [Fact]
+        public void GardalorRtspSoundProviderPostsTheClientsSoundToTheCamera()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string head = null;
+            var body = new byte[4096];
+            var received = new ManualResetEventSlim();
+            var connected = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        stream.ReadTimeout = 10000;
+                        var text = new StringBuilder();
+                        while (!text.ToString().EndsWith("\r\n\r\n"))
+                            text.Append((char)stream.ReadByte());
+                        head = text.ToString();
+                        connected.Set();
+                        for (int read = 0; read < body.Length;)
+                            read += stream.Read(body, read, body.Length - read);
+                        received.Set();
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            var driver = new GardalorRtspSoundProvider(Camera(listener), new SubStreamParameters(StreamTypes.Main));
+            driver.StartSessionInternal();
+            try
+            {
+                Assert.True(connected.Wait(10000));
+                var sound = new byte[4096];
+                for (int i = 0; i < sound.Length; i++) sound[i] = (byte)i;
+                driver.SendSound(new Gardalor.Frames.Sound.RawG711UFrame(new BytesMemoryManager(1024 * 1024, 64 * 1024).CreateReferencedBytesFrom(sound, 0, sound.Length)));
+                Assert.True(received.Wait(10000));
+                Assert.StartsWith("POST /sendaudio HTTP/1.1\r\n", head);
+                Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")), head);
+                Assert.Equal(sound, body);
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                listener.Stop();
+            }
+        }
+
         // MotionEventStream2 (the Truen cameras' motion stream): the camera's motion input polled, a motion event over
         // the whole frame while it is set and one end event when it clears.
         [Fact]
