@@ -33,12 +33,12 @@ public class Mp4RtspSubStream : RtspFrameProvider
   protected override Int32 GetTcpPort()
   {
     // The RTSP port is looked up from the camera's parameter list each time the port is requested.
-    HttpRequestSender executor = new HttpRequestSender(false);
+    CgiWebClient executor = new CgiWebClient(false);
     // The list groups include General.Network.RTSP, which holds the R0.Port value parsed below.
     CgiRequest2 builder = new CgiRequest2(base.ConParams, "/cgi-bin/operator/param?action=list&group=Layout&group=Input&group=Output&group=General.System&group=General.Network.eth0.IPAddress&group=General.Network.UPnP&group=General.Network.RTSP");
 
     WebRequest request = WebRequestFactory.CreateWebRequest(builder);
-    String response = executor.ExecuteRequest(request);
+    String response = executor.DownloadString(request);
 
     // When the response is empty, the standard RTSP port 554 is used.
     if (String.IsNullOrEmpty(response))
@@ -64,7 +64,7 @@ public class Mp4RtspSubStream : RtspFrameProvider
   /// <returns>Вид RTSP-потока.</returns>
   protected override NetworkStreamType GetStreamType()
   {
-    return NetworkStreamType.MPEG4;
+    return NetworkStreamType.VideoOnly;
   }
 
   /// <summary>
