@@ -233,6 +233,42 @@ namespace Backend.Tests
             }
         }
 
+        // Mp4RtspSubStream (an RTSP-MPEG4 stream on the built RtspFrameProvider): its RTSP port read from the camera's
+        // parameter list (root.General.Network.RTSP.R0.Port), then /video.mp4 asked for on it.
+        [Fact]
+        public void Mp4RtspSubStreamAsksTheCameraForItsRtspPort()
+        {
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, rtspRequests);
+            var requests = new List<string>();
+            var camera = HttpCamera(path => "root.General.Network.RTSP.R0.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\n", requests);
+            try
+            {
+                var driver = new Mp4RtspSubStream(Camera(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests) Assert.StartsWith("GET /cgi-bin/operator/param?action=list&group=Layout", requests[0]);
+                lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/video\.mp4 ", rtspRequests.Find(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+                rtsp.Stop();
+            }
+        }
+
         // GardalorRtspSoundProvider (sound to the camera): one long POST to /sendaudio, its headers sent on connect, then
         // the client's sound in whole 4096-byte chunks as the body.
         [Fact]
