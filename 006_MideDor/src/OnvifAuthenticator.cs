@@ -6,6 +6,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.Text;
 using MideDor.DevCon.Onvif.Core;
+using ParsecPlugin.Onvif.Clients;
 
 /// <summary>
 /// Configures both transport-level HTTP authentication and the SOAP WS-Security header for a
@@ -53,9 +54,9 @@ class OnvifAuthenticator
         // The header takes its timestamp from this callback on each use rather than a fixed value.
         var callback = new Func<DateTime>(SyncTime);
 
-        var creds = new CredentialsInParameters(_credentialForSecurityElement.UserName, _credentialForSecurityElement.Password, callback, _securityPasswordType);
-        var securityHeader = new WsSecurityHeader(new MessageHeader[] { creds });
-        var securityHeaderBehavior = new SecurityHeaderInjectorBehavior(securityHeader);
+        var creds = new UsernameTokenHeader(_credentialForSecurityElement.UserName, _credentialForSecurityElement.Password, callback, _securityPasswordType);
+        var securityHeader = new SecurityHeaderInspector(new MessageHeader[] { creds });
+        var securityHeaderBehavior = new SecurityHeaderBehavior(securityHeader);
         source.Add(securityHeaderBehavior);
     }
 
