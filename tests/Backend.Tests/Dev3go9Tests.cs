@@ -320,6 +320,22 @@ namespace Backend.Tests
             }
         }
 
+        // OnvifAuthenticator (the ONVIF clients' binding and WS-Security set-up of OnvifDeviceContext/OnvifCapabilityProbe):
+        // Text credentials travel only in the WS-Security header (HTTP authentication off), CredentialsOnly only in HTTP
+        // Basic (no header).
+        [Theory]
+        [InlineData(ParsecPlugin.Onvif.Clients.SecurityPasswordType.Text, System.Net.AuthenticationSchemes.Anonymous, 1)]
+        [InlineData(ParsecPlugin.Onvif.Clients.SecurityPasswordType.CredentialsOnly, System.Net.AuthenticationSchemes.Basic, 0)]
+        public void OnvifAuthenticatorPutsTheCredentialsWhereThePasswordTypeSays(ParsecPlugin.Onvif.Clients.SecurityPasswordType type, System.Net.AuthenticationSchemes scheme, int headers)
+        {
+            var authenticator = new OnvifAuthenticator(new NetworkCredential("admin", "secret"), false, type);
+            var transport = authenticator.CreateBinding().Elements.Find<System.ServiceModel.Channels.HttpTransportBindingElement>();
+            Assert.Equal(scheme, transport.AuthenticationScheme);
+            var behaviors = new System.Collections.ObjectModel.Collection<System.ServiceModel.Description.IEndpointBehavior>();
+            authenticator.AddWsSecurityBehavior(behaviors);
+            Assert.Equal(headers, behaviors.Count);
+        }
+
         // MotionEventStream2 (the Truen cameras' motion stream): the camera's motion input polled, a motion event over
         // the whole frame while it is set and one end event when it clears.
         [Fact]
