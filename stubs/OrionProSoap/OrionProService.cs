@@ -3,7 +3,8 @@
 // namespace) that 044's Orion plug-in calls: an HTTP listener on 127.0.0.1 answering only the
 // operations the plug-in's client wrapper calls (login by MD5 password, token renewal, the sections, device items,
 // entry points, event types, COM ports and devices it loads, the items a login may control, events and their count
-// in a time window, ControlItems) from the users, items and events put in it.
+// in a time window, ControlItems; for face sync: persons, their count, a person by id, companies, a company by id) from the users,
+// items, events, persons and companies put in it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,6 +39,14 @@ namespace OrionProSoap
         private readonly List<Tuple<int, string, string>> _deviceItems = new List<Tuple<int, string, string>>();
         private readonly List<Tuple<int, string, bool>> _eventTypes = new List<Tuple<int, string, bool>>();
         private readonly List<Event> _events = new List<Event>();
+        private readonly List<Tuple<int, string>> _companies = new List<Tuple<int, string>>();
+        private readonly List<Person> _persons = new List<Person>();
+
+        public sealed class Person
+        {
+            public int Id; public string LastName; public string FirstName; public string MiddleName; public int CompanyId;
+            public bool IsDismissed; public byte[] Photo;
+        }
 
         public OrionProService()
         {
@@ -66,6 +75,10 @@ namespace OrionProSoap
         public void AddEventType(int id, string description, bool isAlarm) { lock (_lock) _eventTypes.Add(Tuple.Create(id, description, isAlarm)); }
 
         public void AddEvent(Event e) { lock (_lock) _events.Add(e); }
+
+        public void AddCompany(int id, string name) { lock (_lock) _companies.Add(Tuple.Create(id, name)); }
+
+        public void AddPerson(Person p) { lock (_lock) _persons.Add(p); }
 
         public void Dispose()
         {
@@ -180,6 +193,22 @@ namespace OrionProSoap
                     var items = Items(arg, "Items");
                     Commands.Add(Tuple.Create(int.Parse(arg("PersonId").InnerText), items.Select(i => int.Parse(Value(i, "ItemId"))).ToArray()));
                     return Result("TOperationResultItems", Array("TItem", items.Select(i => Int("ItemId", int.Parse(Value(i, "ItemId"))) + Str("ItemType", Value(i, "ItemType")))));
+                case "GetPersonsCount":
+                    return Result("TOperationResultInt", Int("OperationResult", _persons.Count));
+                case "GetPersons":
+                    var withoutPhoto = arg("WithoutPhoto")?.InnerText == "true";
+                    return Result("TOperationResultPersons", Array("TPersonData", _persons.Skip(int.Parse(arg("Offset").InnerText))
+                        .Take(int.Parse(arg("Count").InnerText)).Select(p => PersonXml(p, withoutPhoto))));
+                case "GetPersonById":
+                    var person = _persons.FirstOrDefault(p => p.Id == int.Parse(arg("Id").InnerText));
+                    return Result("TOperationResultPerson", person == null ? string.Empty
+                        : "<OperationResult>" + PersonXml(person, arg("WithoutPhoto")?.InnerText == "true") + "</OperationResult>");
+                case "GetCompanies":
+                    return Result("TOperationResultCompanies", Array("TCompany", _companies.Select(c => Int("Id", c.Item1) + Str("Name", c.Item2))));
+                case "GetCompanyById":
+                    var company = _companies.FirstOrDefault(c => c.Item1 == int.Parse(arg("Id").InnerText));
+                    return Result("TOperationResultCompany", company == null ? string.Empty
+                        : "<OperationResult>" + Int("Id", company.Item1) + Str("Name", company.Item2) + "</OperationResult>");
                 default:
                     throw new NotSupportedException("The Orion Pro stand-in does not answer " + operation);
             }
@@ -203,6 +232,12 @@ namespace OrionProSoap
             Str("LastName", e.LastName) + Str("FirstName", e.FirstName) + Str("MiddleName", e.MiddleName) + Int("ItemId", e.ItemId) +
             Str("ItemType", e.ItemType) + Int("SectionId", e.SectionId) + "<AccessFlags>" +
             Bool("IsNoRights", e.IsNoRights) + Bool("IsConfirmationWaiting", e.IsConfirmationWaiting) + "</AccessFlags>";
+
+        private string PersonXml(Person p, bool withoutPhoto) =>
+            Int("Id", p.Id) + Str("LastName", p.LastName) + Str("FirstName", p.FirstName) + Str("MiddleName", p.MiddleName) +
+            Str("Company", _companies.FirstOrDefault(c => c.Item1 == p.CompanyId)?.Item2) + Int("CompanyId", p.CompanyId) +
+            (withoutPhoto || p.Photo == null ? string.Empty : "<Photo>" + Convert.ToBase64String(p.Photo) + "</Photo>") +
+            Bool("IsDismissed", p.IsDismissed);
 
         private static string ResultType(string operation) =>
             operation == "GetEventsCount" || operation == "GetEntryPointsCount" ? "TOperationResultInt" : "TOperationResult";

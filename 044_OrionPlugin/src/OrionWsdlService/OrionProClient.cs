@@ -335,7 +335,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetPersonsResponse> IOrionPro.GetPersonsAsync(GetPersonsRequest request) {
-            return base.Channel.GetPersonsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetPersons(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetPersonsResponse> GetPersonsAsync(bool WithoutPhoto, int Offset, int Count, string[] Filter, bool IsEmployees, bool IsVisitors, string Token) {
@@ -364,7 +364,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetPersonsCountResponse> IOrionPro.GetPersonsCountAsync(GetPersonsCountRequest request) {
-            return base.Channel.GetPersonsCountAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetPersonsCount(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetPersonsCountResponse> GetPersonsCountAsync(string Token) {
@@ -389,7 +389,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetPersonByIdResponse> IOrionPro.GetPersonByIdAsync(GetPersonByIdRequest request) {
-            return base.Channel.GetPersonByIdAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetPersonById(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetPersonByIdResponse> GetPersonByIdAsync(int Id, bool WithoutPhoto, string Token) {
@@ -808,7 +808,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetCompaniesResponse> IOrionPro.GetCompaniesAsync(GetCompaniesRequest request) {
-            return base.Channel.GetCompaniesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetCompanies(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetCompaniesResponse> GetCompaniesAsync(bool IsEmployees, bool IsVisitors, string Token) {
@@ -836,7 +836,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetCompanyByIdResponse> IOrionPro.GetCompanyByIdAsync(GetCompanyByIdRequest request) {
-            return base.Channel.GetCompanyByIdAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetCompanyById(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetCompanyByIdResponse> GetCompanyByIdAsync(int Id, bool IsEmployees, bool IsVisitors, string Token) {
@@ -2753,7 +2753,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetLoginTokenResponse> IOrionPro.GetLoginTokenAsync(GetLoginTokenRequest request) {
-            return base.Channel.GetLoginTokenAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetLoginToken(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetLoginTokenResponse> GetLoginTokenAsync(string Login, string Md5Passw) {

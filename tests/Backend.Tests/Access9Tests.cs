@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gardalor;
+using ExternalSystemDataSync.Common;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 44 (part access9): 044's Orion face sync, registered through the server's plug-in host: the face provider the
+    // Orion plug-in registers logs in to Orion Pro's SOAP service (the stand-in stubs/OrionProSoap on 127.0.0.1) and lists
+    // its persons (the dismissed left out) and companies as the external system's persons and groups.
+    public class Access9Tests
+    {
+        private static readonly Guid OrionSystemId = new Guid("F8346B43-965A-4B76-91F6-AD2CC606EFF6");
+
+        private static string Settings(int port, string password) =>
+            "{\"secure\":false,\"host\":\"127.0.0.1\",\"port\":" + port + ",\"login\":\"operator\",\"password\":\"" + password + "\"}";
+
+        [Fact]
+        public void TheRegisteredOrionFaceProviderListsThePersonsAndCompanies()
+        {
+            var factory = PluginFactory.GetDeviceRegistry().FaceProviderFactories[OrionSystemId];
+            using (var orion = new OrionProSoap.OrionProService())
+            {
+                orion.AddUser("operator", "secret");
+                orion.AddCompany(3, "Staff");
+                orion.AddCompany(4, "Guards");
+                orion.AddPerson(new OrionProSoap.OrionProService.Person { Id = 42, LastName = "Petrov", FirstName = "Ivan", MiddleName = "Sergeevich", CompanyId = 3, Photo = new byte[] { 1, 2, 3 } });
+                orion.AddPerson(new OrionProSoap.OrionProService.Person { Id = 43, LastName = "Sidorov", FirstName = "Oleg", CompanyId = 4, IsDismissed = true });
+                var syncId = Guid.NewGuid();
+                var provider = factory.CreateConnectionAsync(Settings(orion.Port, "secret"), syncId).Result;
+                try
+                {
+                    Assert.Equal(2, provider.GetPersonsCountAsync().Result);
+                    var person = Assert.Single(provider.GetPersonsAsync(0, 100).Result);
+                    Assert.Equal("42", person.ExternalId);
+                    Assert.Equal("Petrov", person.SecondName);
+                    Assert.Equal("Sergeevich", person.Patronymic);
+                    Assert.Equal(syncId.ToString(), person.ExternalSystemId);
+
+                    var withPhoto = provider.FindPersonWithPhotoByIdAsync("42").Result;
+                    Assert.Equal(new[] { "3" }, withPhoto.ExternalGroupsIds);
+                    Assert.Equal(new[] { Convert.ToBase64String(new byte[] { 1, 2, 3 }) }, withPhoto.FaceImagesInBase64);
+                    Assert.Null(provider.FindPersonWithPhotoByIdAsync("43").Result);
+
+                    Assert.Equal(2, provider.GetGroupsCountAsync().Result);
+                    var groups = provider.GetGroupsAsync(0, 100).Result.ToList();
+                    Assert.Equal(new[] { "3", "4" }, groups.Select(g => g.ExternalId));
+                    Assert.Equal("Guards", groups[1].Name);
+                    Assert.Equal("Staff", provider.FindGroupByIdAsync("3").Result.Name);
+                }
+                finally
+                {
+                    provider.Dispose();
+                }
+            }
+        }
+
+        // A wrong password: the service refuses the login, and the factory reports a connection error, not a provider.
+        [Fact]
+        public void AWrongOrionPasswordIsAConnectionError()
+        {
+            var factory = PluginFactory.GetDeviceRegistry().FaceProviderFactories[OrionSystemId];
+            using (var orion = new OrionProSoap.OrionProService())
+            {
+                orion.AddUser("operator", "secret");
+                var error = Assert.Throws<AggregateException>(() => factory.CreateConnectionAsync(Settings(orion.Port, "wrong"), Guid.NewGuid()).Result);
+                Assert.IsType<ExternalSystemConnectionException>(error.InnerException);
+            }
+        }
+    }
+}
