@@ -2,7 +2,7 @@
 // it answers in the form the client writes its calls: Mono's WCF sends the rpc parts as literal XML in the operation's
 // namespace) that 044's Orion plug-in calls: an HTTP listener on 127.0.0.1 answering only the
 // operations the plug-in's client wrapper calls (login by MD5 password, token renewal, the sections, device items,
-// entry points, event types, COM ports and devices it loads, the items a login may control, events and their count
+// entry points, event types, COM ports and devices it loads, a section's items (the settings' connection test), the items a login may control, events and their count
 // in a time window, ControlItems; for face sync: persons, their count, a person by id, companies, a company by id) from the users,
 // items, events, persons and companies put in it.
 using System;
@@ -41,6 +41,7 @@ namespace OrionProSoap
         private readonly List<Event> _events = new List<Event>();
         private readonly List<Tuple<int, string>> _companies = new List<Tuple<int, string>>();
         private readonly List<Person> _persons = new List<Person>();
+        private readonly Dictionary<int, int> _itemSections = new Dictionary<int, int>();
 
         public sealed class Person
         {
@@ -75,6 +76,8 @@ namespace OrionProSoap
         public void AddEventType(int id, string description, bool isAlarm) { lock (_lock) _eventTypes.Add(Tuple.Create(id, description, isAlarm)); }
 
         public void AddEvent(Event e) { lock (_lock) _events.Add(e); }
+
+        public void AddSectionItem(int sectionId, int itemId) { lock (_lock) _itemSections[itemId] = sectionId; }
 
         public void AddCompany(int id, string name) { lock (_lock) _companies.Add(Tuple.Create(id, name)); }
 
@@ -171,6 +174,10 @@ namespace OrionProSoap
                 case "GetDevicesItems":
                     var types = Items(arg, "ItemTypes").Select(i => i.InnerText).ToList();
                     return Result("TOperationResultDeviceItems", Array("TDeviceItem", _deviceItems.Where(d => types.Count == 0 || types.Contains(d.Item3))
+                        .Select(d => Int("Id", d.Item1) + Str("Name", d.Item2) + Str("ItemType", d.Item3))));
+                case "GetSectionItems":
+                    var sectionId = int.Parse(Value(arg("Section"), "Id"));
+                    return Result("TOperationResultDeviceItems", Array("TDeviceItem", _deviceItems.Where(d => _itemSections.TryGetValue(d.Item1, out var s) && s == sectionId)
                         .Select(d => Int("Id", d.Item1) + Str("Name", d.Item2) + Str("ItemType", d.Item3))));
                 case "GetItemsForLogin":
                     return Result("TOperationResultItems", Array("TItem", _deviceItems.Select(d => Int("ItemId", d.Item1) + Str("ItemType", d.Item3))));

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Input;
 using Gardalor;
 using ExternalSystemDataSync.Common;
 using Xunit;
@@ -56,6 +59,56 @@ namespace Backend.Tests
                 }
             }
         }
+
+        // The Orion general settings' connection test (the settings window's view model, no WPF-typed field): it logs in
+        // and loads each section's readers, loops and relays for the channel tab; a wrong password ends as WrongAuth with
+        // no devices loaded.
+        [Fact]
+        public void TheSettingsConnectionTestLoadsTheSectionsDevices()
+        {
+            PluginFactory.GetDeviceRegistry();
+            using (var orion = new OrionProSoap.OrionProService())
+            {
+                orion.AddUser("operator", "secret");
+                orion.AddSection(1, "Hall");
+                orion.AddSection(2, "Yard");
+                orion.AddDeviceItem(7, "Reader 7", "READER");
+                orion.AddDeviceItem(8, "Relay 8", "RELAY");
+                orion.AddDeviceItem(9, "Zone 9", "ZONE");
+                orion.AddSectionItem(1, 7);
+                orion.AddSectionItem(1, 9);
+                orion.AddSectionItem(2, 8);
+                Assert.Equal("TestSuccessful", TestConnection(orion, "secret", out var loaded));
+                Assert.Equal(2, loaded.Count);
+                Assert.Equal("Reader 7", Assert.Single(Items(loaded[0], "DeviceReaders")));
+                Assert.Empty(Items(loaded[0], "DeviceLoops"));
+                Assert.Equal("Relay 8", Assert.Single(Items(loaded[1], "DeviceRelays")));
+
+                Assert.Equal("WrongAuth", TestConnection(orion, "wrong", out loaded));
+                Assert.Null(loaded);
+            }
+        }
+
+        private static string TestConnection(OrionProSoap.OrionProService orion, string password, out System.Collections.IList loaded)
+        {
+            var type = typeof(PluginFactory).Assembly.GetType("GeneralSettingsViewModel", true);
+            var vm = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                new object[] { orion.Address, "operator", password, false }, null);
+            System.Collections.IList devices = null;
+            var devicesLoaded = type.GetEvent("DevicesLoaded");
+            Action<object> handler = list => devices = (System.Collections.IList)list;
+            devicesLoaded.AddEventHandler(vm, Delegate.CreateDelegate(devicesLoaded.EventHandlerType, handler.Target, handler.Method));
+            ((ICommand)type.GetProperty("TestConnectionCommand").GetValue(vm)).Execute(null);
+            var deadline = DateTime.Now.AddSeconds(30);
+            while ((bool)type.GetProperty("IsCheckingConnection").GetValue(vm) && DateTime.Now < deadline)
+                Thread.Sleep(50);
+            loaded = devices;
+            return type.GetProperty("ConnectionStatus").GetValue(vm).ToString();
+        }
+
+        private static IEnumerable<string> Items(object section, string list) =>
+            ((System.Collections.IEnumerable)section.GetType().GetProperty(list).GetValue(section)).Cast<object>()
+            .Select(i => (string)i.GetType().GetProperty("Name").GetValue(i));
 
         // A wrong password: the service refuses the login, and the factory reports a connection error, not a provider.
         [Fact]

@@ -1908,7 +1908,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetSectionsResponse> IOrionPro.GetSectionsAsync(GetSectionsRequest request) {
-            return base.Channel.GetSectionsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetSections(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetSectionsResponse> GetSectionsAsync(string Token) {
@@ -2003,7 +2003,7 @@ namespace OrionWsdlService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetSectionItemsResponse> IOrionPro.GetSectionItemsAsync(GetSectionItemsRequest request) {
-            return base.Channel.GetSectionItemsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetSectionItems(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<GetSectionItemsResponse> GetSectionItemsAsync(TSection Section, string Token) {
