@@ -2,7 +2,8 @@
 // IntegrationServiceSoapClient calls: an HttpListener on 127.0.0.1 answering the SOAP 1.1 operations the event
 // receivers call (OpenSession against its domains' logins, GetHardwareEventsResolved: the domain's events past the
 // index asked for, as the service's JSON strings, CloseSession), the settings editor's GetDomains and face sync's
-// GetOrgUnitsHierarhy, with the events and org units a caller adds.
+// GetOrgUnitsHierarhy, GetOrgUnitsHierarhyWithPersons, GetPersonScheduleFixes and GetPerson (part access9), with the events,
+// org units and persons a caller adds.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +26,15 @@ namespace ParsecIntegrationService
         private readonly Dictionary<Guid, string> _sessions = new Dictionary<Guid, string>();
         private readonly List<Tuple<string, int, string>> _events = new List<Tuple<string, int, string>>();
         private readonly List<Tuple<string, Guid, string, Guid>> _orgUnits = new List<Tuple<string, Guid, string, Guid>>();
+        private readonly List<Person> _persons = new List<Person>();
         private readonly Thread _thread;
+
+        /// <summary>A person of a domain's org unit, with the schedule fix types set for it.</summary>
+        public sealed class Person
+        {
+            public string Domain; public Guid Id; public string FirstName; public string LastName; public string MiddleName;
+            public Guid OrgId; public byte[] Photo; public int[] ScheduleFixTypes = new int[0];
+        }
         private int _lastIndex;
 
         public ParsecIntegrationServer()
@@ -54,6 +63,17 @@ namespace ParsecIntegrationService
             lock (_logins)
                 _orgUnits.Add(Tuple.Create(domain, id, name, parentId));
         }
+
+        public void AddPerson(Person person)
+        {
+            lock (_logins)
+                _persons.Add(person);
+        }
+
+        private static string PersonXml(Person p, bool withPhoto) =>
+            $"<ID>{p.Id}</ID><FIRST_NAME>{SecurityElement.Escape(p.FirstName)}</FIRST_NAME><LAST_NAME>{SecurityElement.Escape(p.LastName)}</LAST_NAME>" +
+            $"<MIDDLE_NAME>{SecurityElement.Escape(p.MiddleName)}</MIDDLE_NAME><ORG_ID>{p.OrgId}</ORG_ID>" +
+            (withPhoto && p.Photo != null ? $"<PHOTO>{Convert.ToBase64String(p.Photo)}</PHOTO>" : "");
 
         /// <summary>Raises an event of a domain's territory (door): the service gives it the next index.</summary>
         public void RaiseEvent(string domain, int code, string codeName, Guid territoryId, string territoryName, string user)
@@ -137,6 +157,26 @@ namespace ParsecIntegrationService
                         reply = "<GetOrgUnitsHierarhyResult>" + string.Concat(_orgUnits.Where(u => u.Item1 == unitsDomain)
                             .Select(u => $"<OrgUnit><ID>{u.Item2}</ID><NAME>{SecurityElement.Escape(u.Item3)}</NAME>" +
                                          $"<PARENT_ID>{u.Item4}</PARENT_ID></OrgUnit>")) + "</GetOrgUnitsHierarhyResult>";
+                        break;
+                    case "GetOrgUnitsHierarhyWithPersons":
+                        string personsDomain;
+                        if (!_sessions.TryGetValue(Guid.Parse(arg("sessionID")), out personsDomain))
+                            throw new InvalidOperationException("No such session");
+                        const string xsi = "xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\"";
+                        reply = "<GetOrgUnitsHierarhyWithPersonsResult>" + string.Concat(_orgUnits.Where(u => u.Item1 == personsDomain)
+                            .Select(u => $"<BaseObject i:type=\"OrgUnit\" {xsi}><ID>{u.Item2}</ID><NAME>{SecurityElement.Escape(u.Item3)}</NAME>" +
+                                         $"<PARENT_ID>{u.Item4}</PARENT_ID></BaseObject>")) + string.Concat(_persons.Where(p => p.Domain == personsDomain)
+                            .Select(p => $"<BaseObject i:type=\"Person\" {xsi}>" + PersonXml(p, false) + "</BaseObject>")) +
+                                "</GetOrgUnitsHierarhyWithPersonsResult>";
+                        break;
+                    case "GetPersonScheduleFixes":
+                        var fixes = _persons.FirstOrDefault(p => p.Id == Guid.Parse(arg("personID")))?.ScheduleFixTypes ?? new int[0];
+                        reply = "<GetPersonScheduleFixesResult>" + string.Concat(fixes.Select(t => $"<PersonScheduleFix><TYPE_ID>{t}</TYPE_ID></PersonScheduleFix>")) +
+                                "</GetPersonScheduleFixesResult>";
+                        break;
+                    case "GetPerson":
+                        var found = _persons.FirstOrDefault(p => p.Id == Guid.Parse(arg("personID")));
+                        reply = found == null ? "" : "<GetPersonResult>" + PersonXml(found, true) + "</GetPersonResult>";
                         break;
                     case "CloseSession":
                         _sessions.Remove(Guid.Parse(arg("sessionID")));

@@ -12,7 +12,8 @@ namespace Backend.Tests
 {
     // Issue 44 (part access9): 044's Orion face sync, registered through the server's plug-in host: the face provider the
     // Orion plug-in registers logs in to Orion Pro's SOAP service (the stand-in stubs/OrionProSoap on 127.0.0.1) and lists
-    // its persons (the dismissed left out) and companies as the external system's persons and groups.
+    // its persons (the dismissed left out) and companies as the external system's persons and groups; its settings'
+    // connection test; 072's Parsec face sync lists the domain's persons (the stand-in stubs/ParsecIntegrationService).
     public class Access9Tests
     {
         private static readonly Guid OrionSystemId = new Guid("F8346B43-965A-4B76-91F6-AD2CC606EFF6");
@@ -109,6 +110,44 @@ namespace Backend.Tests
         private static IEnumerable<string> Items(object section, string list) =>
             ((System.Collections.IEnumerable)section.GetType().GetProperty(list).GetValue(section)).Cast<object>()
             .Select(i => (string)i.GetType().GetProperty("Name").GetValue(i));
+
+        // 072's Parsec face sync: the face provider the Parsec plug-in registers lists the domain's persons (those with a
+        // schedule fix of type 8 left out) from the org unit hierarchy with persons, and a person with photo and org unit.
+        [Fact]
+        public void TheRegisteredParsecFaceProviderListsTheDomainsPersons()
+        {
+            var factory = PluginFactory.GetDeviceRegistry().FaceProviderFactories[new Guid("A64D2A4C-867B-459F-94C3-9BE0F45681C8")];
+            using (var service = new ParsecIntegrationService.ParsecIntegrationServer())
+            {
+                service.AddDomain("SYSTEM", "parsec", "secret");
+                var staff = Guid.NewGuid();
+                service.AddOrgUnit("SYSTEM", staff, "Staff", Guid.Empty);
+                var ivan = new ParsecIntegrationService.ParsecIntegrationServer.Person
+                    { Domain = "SYSTEM", Id = Guid.NewGuid(), FirstName = "Ivan", LastName = "Petrov", MiddleName = "S", OrgId = staff, Photo = new byte[] { 9, 8 } };
+                var fixedOne = new ParsecIntegrationService.ParsecIntegrationServer.Person
+                    { Domain = "SYSTEM", Id = Guid.NewGuid(), FirstName = "Oleg", LastName = "Sidorov", OrgId = staff, ScheduleFixTypes = new[] { 8 } };
+                service.AddPerson(ivan);
+                service.AddPerson(fixedOne);
+                var json = "{\"secure\":false,\"host\":\"127.0.0.1\",\"port\":" + service.Port +
+                           ",\"login\":\"parsec\",\"password\":\"secret\",\"domain\":\"SYSTEM\"}";
+                var provider = factory.CreateConnectionAsync(json, Guid.NewGuid()).Result;
+                try
+                {
+                    Assert.Equal(1, provider.GetPersonsCountAsync().Result);
+                    var person = Assert.Single(provider.GetPersonsAsync(0, 100).Result);
+                    Assert.Equal(ivan.Id.ToString(), person.ExternalId);
+                    Assert.Equal("Petrov", person.SecondName);
+                    var withPhoto = provider.FindPersonWithPhotoByIdAsync(ivan.Id.ToString()).Result;
+                    Assert.Equal(new[] { staff.ToString() }, withPhoto.ExternalGroupsIds);
+                    Assert.Equal(new[] { Convert.ToBase64String(new byte[] { 9, 8 }) }, withPhoto.FaceImagesInBase64);
+                    Assert.Null(provider.FindPersonWithPhotoByIdAsync(fixedOne.Id.ToString()).Result);
+                }
+                finally
+                {
+                    provider.Dispose();
+                }
+            }
+        }
 
         // A wrong password: the service refuses the login, and the factory reports a connection error, not a provider.
         [Fact]

@@ -219,7 +219,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetOrgUnitsHierarhyWithPersonsResponse> ParsecService.IntegrationServiceSoap.GetOrgUnitsHierarhyWithPersonsAsync(ParsecService.GetOrgUnitsHierarhyWithPersonsRequest request) {
-            return base.Channel.GetOrgUnitsHierarhyWithPersonsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetOrgUnitsHierarhyWithPersons(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetOrgUnitsHierarhyWithPersonsResponse> GetOrgUnitsHierarhyWithPersonsAsync(System.Guid sessionID) {
@@ -376,7 +376,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetPersonResponse> ParsecService.IntegrationServiceSoap.GetPersonAsync(ParsecService.GetPersonRequest request) {
-            return base.Channel.GetPersonAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetPerson(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetPersonResponse> GetPersonAsync(System.Guid sessionID, System.Guid personID) {
@@ -2626,7 +2626,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetPersonScheduleFixesResponse> ParsecService.IntegrationServiceSoap.GetPersonScheduleFixesAsync(ParsecService.GetPersonScheduleFixesRequest request) {
-            return base.Channel.GetPersonScheduleFixesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetPersonScheduleFixes(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetPersonScheduleFixesResponse> GetPersonScheduleFixesAsync(System.Guid sessionID, System.Guid personID) {
