@@ -2,7 +2,7 @@
 // IntegrationServiceSoapClient calls: an HttpListener on 127.0.0.1 answering the SOAP 1.1 operations the event
 // receivers call (OpenSession against its domains' logins, GetHardwareEventsResolved: the domain's events past the
 // index asked for, as the service's JSON strings, CloseSession), the settings editor's GetDomains and face sync's
-// GetOrgUnitsHierarhy, GetOrgUnitsHierarhyWithPersons, GetPersonScheduleFixes and GetPerson (part access9), with the events,
+// GetOrgUnitsHierarhy, GetOrgUnitsHierarhyWithPersons, GetPersonScheduleFixes, GetPerson and GetOrgUnit (part access9), with the events,
 // org units and persons a caller adds.
 using System;
 using System.Collections.Generic;
@@ -173,6 +173,11 @@ namespace ParsecIntegrationService
                         var fixes = _persons.FirstOrDefault(p => p.Id == Guid.Parse(arg("personID")))?.ScheduleFixTypes ?? new int[0];
                         reply = "<GetPersonScheduleFixesResult>" + string.Concat(fixes.Select(t => $"<PersonScheduleFix><TYPE_ID>{t}</TYPE_ID></PersonScheduleFix>")) +
                                 "</GetPersonScheduleFixesResult>";
+                        break;
+                    case "GetOrgUnit":
+                        var unit = _orgUnits.FirstOrDefault(u => u.Item2 == Guid.Parse(arg("orgUnitID")));
+                        reply = unit == null ? "" : $"<GetOrgUnitResult><ID>{unit.Item2}</ID><NAME>{SecurityElement.Escape(unit.Item3)}</NAME>" +
+                                                    $"<PARENT_ID>{unit.Item4}</PARENT_ID></GetOrgUnitResult>";
                         break;
                     case "GetPerson":
                         var found = _persons.FirstOrDefault(p => p.Id == Guid.Parse(arg("personID")));

@@ -112,7 +112,7 @@ namespace Backend.Tests
             .Select(i => (string)i.GetType().GetProperty("Name").GetValue(i));
 
         // 072's Parsec face sync: the face provider the Parsec plug-in registers lists the domain's persons (those with a
-        // schedule fix of type 8 left out) from the org unit hierarchy with persons, and a person with photo and org unit.
+        // schedule fix of type 8 left out) from the org unit hierarchy with persons, and a person with photo and org unit, and finds the org unit.
         [Fact]
         public void TheRegisteredParsecFaceProviderListsTheDomainsPersons()
         {
@@ -141,6 +141,7 @@ namespace Backend.Tests
                     Assert.Equal(new[] { staff.ToString() }, withPhoto.ExternalGroupsIds);
                     Assert.Equal(new[] { Convert.ToBase64String(new byte[] { 9, 8 }) }, withPhoto.FaceImagesInBase64);
                     Assert.Null(provider.FindPersonWithPhotoByIdAsync(fixedOne.Id.ToString()).Result);
+                    Assert.Equal("Staff", provider.FindGroupByIdAsync(staff.ToString()).Result.Name);
                 }
                 finally
                 {

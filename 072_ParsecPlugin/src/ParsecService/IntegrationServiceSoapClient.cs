@@ -141,7 +141,7 @@ namespace ParsecService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecService.GetOrgUnitResponse> ParsecService.IntegrationServiceSoap.GetOrgUnitAsync(ParsecService.GetOrgUnitRequest request) {
-            return base.Channel.GetOrgUnitAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetOrgUnit(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecService.GetOrgUnitResponse> GetOrgUnitAsync(System.Guid sessionID, System.Guid orgUnitID) {
