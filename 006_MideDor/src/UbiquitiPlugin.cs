@@ -48,7 +48,7 @@ public class UbiquitiPlugin : IPlugin
     devType_RegInfo.DeviceTypeGuid = new Guid("5D05A5F6-32BA-4DA5-B0C0-0451C4A3843C");
     devType_RegInfo.DevTypeModelName = UbiquitiModelNames[devType_RegInfo.DeviceTypeGuid];
     devType_RegInfo.DevTypeBrandName = "Ubiquiti";
-    devType_RegInfo.Capabilities = DevType_Capabilities.StateMonitoring | DevType_Capabilities.StreamingManagement | DevType_Capabilities.PTZ;
+    devType_RegInfo.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.PTZ;
     devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
     {
       NetworkPortCatalog.DefaultPortDescriptor
@@ -57,28 +57,28 @@ public class UbiquitiPlugin : IPlugin
     {
       CameraService cameraService = new CameraService(conParam, subParams);
       cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof (UbiquitiStreamProvider);
-      cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof (UbiquitiStreamProvider);
+      cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof (UbiquitiStreamProvider);
       // Auxiliary and NightVision get a provider only when the camera has exactly two sub-streams
       // configured.
       if (subParams.Length == 2)
       {
-        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Auxiliary] = typeof (UbiquitiStreamProvider);
-        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.NightVision] = typeof (UbiquitiStreamProvider);
+        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof (UbiquitiStreamProvider);
+        cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof (UbiquitiStreamProvider);
       }
       return cameraService;
     };
     host.RegisterDevType(devType_RegInfo);
     MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
     mediaStream_RegInfo.DeviceTypeGuid = new Guid("5D05A5F6-32BA-4DA5-B0C0-0451C4A3843C");
-    mediaStream_RegInfo.StreamFormat = VideoStreamFormats.RTSP3;
-    mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.PrimaryStream;
+    mediaStream_RegInfo.StreamFormat = VideoStreamFormats.H264;
+    mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
     // One RTSP3 registration covers all four channel stream types, to match the provider mapping
     // above.
-    mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Auxiliary | Gardalor.IpDevices.ChannelStreamTypes.Alarm | Gardalor.IpDevices.ChannelStreamTypes.NightVision;
+    mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream;
     mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2]
     {
-      DeviceParameters.PTZ,
-      DeviceParameters.PTZ
+      DeviceParameters.None,
+      DeviceParameters.None
     };
     mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
     host.RegisterMediaStreamInfo(mediaStream_RegInfo);

@@ -36,7 +36,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
   public UbiquitiStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams)
   {
-    StreamOptions4.SetEnabled(true);
+    client.UseKeepAlive = true;
   }
 
   /// <summary>
@@ -73,7 +73,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
     if (profiles == null || profiles.Count == 0)
       this.videoProfile = (UbiquitiVideoProfile) null;
     else if (!this.subParams.IsUsingCamResolutionSetting)
-      this.videoProfile = this.SelectProfileByResolution((IEnumerable<UbiquitiVideoProfile>) profiles, this.subParams.VideoResolution);
+      this.videoProfile = this.SelectProfileByResolution((IEnumerable<UbiquitiVideoProfile>) profiles, new Resolution(this.subParams.VideoResolution.Width, this.subParams.VideoResolution.Height));
     else
       this.videoProfile = this.SelectProfileByStreamType(profiles, this.subParams.StreamType);
     return base.OpenStream(cancellationToken);
@@ -88,8 +88,8 @@ public class UbiquitiStreamProvider : RtspFrameProvider
   {
     try
     {
-      string statusUrl = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.GetHost(), (object) this.GetHttpPort(), (object) "/status.cgi");
-      Dictionary<string, string> dictionary = HttpHelper.GetResponseHeaders(this.credentials, statusUrl, false);
+      string statusUrl = string.Format((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "http://{0}:{1}{2}", (object) this.IpAddress, (object) this.HttpPort, (object) "/status.cgi");
+      Dictionary<string, string> dictionary = HttpDeviceHelper.GetResponseHTTPHeaders(this.credentials, statusUrl, false);
       if (dictionary == null || !dictionary.ContainsKey("Set-Cookie"))
       {
         Logger.LogError("Не удалось получить Cookie для получения видеопрофилей");
@@ -101,13 +101,13 @@ public class UbiquitiStreamProvider : RtspFrameProvider
         Logger.LogError("Не удалось распарсить Cookie для получения видеопрофилей");
         return (List<UbiquitiVideoProfile>) null;
       }
-      string url = string.Format((IFormatProvider) InvariantCulture.Instance, "http://{0}:{1}{2}", (object) this.GetHost(), (object) this.GetHttpPort(), (object) "/login.cgi");
+      string url = string.Format((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "http://{0}:{1}{2}", (object) this.IpAddress, (object) this.HttpPort, (object) "/login.cgi");
       string s = this.BuildLoginForm();
       byte[] bytes = Encoding.UTF8.GetBytes(s);
       // The login reply is ignored; a failed login shows up only as no profiles being parsed
       // below.
-      HttpHelper.ReadResponseText(this.credentials, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
-      string input = HttpHelper.ReadResponseText(this.credentials, statusUrl, str, false);
+      HttpDeviceHelper.PostBytesText(this.credentials, url, bytes, Encoding.UTF8, false, "multipart/form-data; boundary=----WebKitFormBoundaryoOeYvB24GRKoQ1pd", false, str);
+      string input = HttpDeviceHelper.GetTextWithCookie(this.credentials, statusUrl, str, false);
       MatchCollection matchCollection = UbiquitiStreamProvider.ProfileRegex.Matches(input);
       List<UbiquitiVideoProfile> profiles = new List<UbiquitiVideoProfile>();
       foreach (Match match in matchCollection)
@@ -140,7 +140,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
         if (profiles.Count == 0)
           return (UbiquitiVideoProfile) null;
         return profiles[0];
-      case StreamTypes.Auxiliary:
+      case Gardalor.StreamTypes.Extra:
         if (profiles.Count < 3)
           return (UbiquitiVideoProfile) null;
         return profiles[2];
@@ -161,7 +161,7 @@ public class UbiquitiStreamProvider : RtspFrameProvider
     {
       case Gardalor.StreamTypes.Main:
         return "/live/ch00_0";
-      case StreamTypes.Auxiliary:
+      case Gardalor.StreamTypes.Extra:
         return "/live/ch02_0";
       default:
         throw new UnsupportedException("Попытка выбрать не существующий тип потока");
@@ -174,6 +174,6 @@ public class UbiquitiStreamProvider : RtspFrameProvider
   /// </summary>
   private string BuildLoginForm()
   {
-    return string.Format((IFormatProvider) InvariantCulture.Instance, "------WebKitFormBoundaryoOeYvB24GRKoQ1pd\r\nContent-Disposition: form-data; name=\"uri\"\r\n\r\n /status.cgi\r\n------WebKitFormBoundaryoOeYvB24GRKoQ1pd\r\nContent-Disposition: form-data; name=\"username\"\r\n\r\n{0}\r\n------WebKitFormBoundaryoOeYvB24GRKoQ1pd\r\nContent-Disposition: form-data; name=\"password\"\r\n\r\n{1}\r\n------WebKitFormBoundaryoOeYvB24GRKoQ1pd--\r\n", (object) this.conParams.Login, (object) this.conParams.Password);
+    return string.Format((IFormatProvider) System.Globalization.CultureInfo.InvariantCulture, "------WebKitFormBoundaryoOeYvB24GRKoQ1pd\r\nContent-Disposition: form-data; name=\"uri\"\r\n\r\n /status.cgi\r\n------WebKitFormBoundaryoOeYvB24GRKoQ1pd\r\nContent-Disposition: form-data; name=\"username\"\r\n\r\n{0}\r\n------WebKitFormBoundaryoOeYvB24GRKoQ1pd\r\nContent-Disposition: form-data; name=\"password\"\r\n\r\n{1}\r\n------WebKitFormBoundaryoOeYvB24GRKoQ1pd--\r\n", (object) this.conParams.Login, (object) this.conParams.Password);
   }
 }

@@ -1,20 +1,13 @@
 using Gardalor.Config;
-using Gardalor.Config.XmlCompiler;
-using Gardalor.IpDevices.Errors;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.Onvif;
-using Gardalor.IpDevices.RtspStreaming;
 using Gardalor.IpDevices.Util;
-using Gardalor.PacketLogging;
 using Gardalor.Utilities;
 using Basic;
-using Basic.CommonUtil;
-using Basic.Config;
 
 /// <summary>
 /// Holds one stream entry parsed from the camera status page: RTSP port, media path and resolution.
 /// </summary>
-public class UbiquitiVideoProfile : VideoProfile
+public class UbiquitiVideoProfile : Gardalor.IpDevices.Util.VideoProfile
 {
   private int rtspPort;
   private string path;
