@@ -11,7 +11,7 @@ public class RtspStreamSource4 : RtspFrameProvider
 {
     public RtspStreamSource4(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        StreamOptions4.SetEnabled(true);
+        client.UseKeepAlive = true;
     }
 
     #region vitual Override region
@@ -26,18 +26,18 @@ public class RtspStreamSource4 : RtspFrameProvider
         // When sound is off the stream type is RvssVideoRtp; when sound is on it is CIF.
         if (!conParams.IsSoundOn)
         {
-            return NetworkStreamType.RvssVideoRtp;
+            return NetworkStreamType.VideoOnly;
         }
         else
         {
-            return NetworkStreamType.CIF;
+            return NetworkStreamType.VideoAndAudio;
         }
     }
 
     protected override string GetMediaPath()
     {
         // Compression substreams request /profile2; every other stream type requests /profile1.
-        if (this.subParams.StreamType == Gardalor.StreamTypes.Compression)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Extra)
             return @"/profile2";
         else
             return @"/profile1";

@@ -13,7 +13,7 @@ public class SavStreamProvider : RtspFrameProvider
     /// <summary>
     /// Sound samples from these streams are read most significant bit first.
     /// </summary>
-    public SavStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { StreamOptions4.SoundBitOrder = GBitOrder.MostSignificantFirst; }
+    public SavStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { client.BitOrder = GBitOrder.Msb; }
     
 
     /// <summary>
@@ -38,7 +38,7 @@ public class SavStreamProvider : RtspFrameProvider
                 else { return "/img/h264video2.sav"; }
             }
         }
-        else if (subParams.StreamFormat == VideoStreamFormats.JpegHttp)
+        else if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
         {
             if (conParams.IsSoundOn) { return "/img/jpgmedia.sav"; }
             else { return "/img/jpgvideo.sav"; }
