@@ -4,24 +4,25 @@ using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Protocols.RtspRtp.Rtsp;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
-public class PanasonicIProRtspStream : RtspStreamBase2
+public class PanasonicIProRtspStream : RtspFrameProvider
 {
     public PanasonicIProRtspStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
         // TCP is listed before HTTP.
-        this.connectionTypes = new[] { ConnectionType.TCP, ConnectionType.HTTP };
-        this.StreamOptions4.SetEnabled(true);
-        this.StreamOptions4.GBitOrder = GBitOrder.GardalorBitOrder;
+        this.client.ConnectionOrder = RtspProtocolConnectionOrder.FirstTCPThenHTTP;
+        this.client.UseKeepAlive = true;
+        this.client.BitOrder = default(GBitOrder);
     }
 
     #region Methods
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         // Master maps to camera stream 1; every other stream type maps to 2.
-        int cameraMediaNumber = this.SubParams.StreamType == StreamTypes.Master ? 1 : 2;
+        int cameraMediaNumber = this.subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2;
 
         // h264 для H.264 стримов.
         string getString = this.subParams.StreamFormat == VideoStreamFormats.MJPEG
@@ -30,7 +31,7 @@ public class PanasonicIProRtspStream : RtspStreamBase2
         return getString;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -18,7 +18,7 @@ public class PsiaSubStream : RtspFrameProvider
 {
     public PsiaSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        StreamOptions4.EnableKeepAlive(false);
+        client.UseKeepAlive = false;
     }
 
     protected override bool OpenStream(CancellationToken token)
@@ -45,7 +45,7 @@ public class PsiaSubStream : RtspFrameProvider
         try
         {
             string url = string.Format("http://{0}{1}", conParams.Address, "/ini.htm");
-            String[] lines = CameraHttpClient3.ReadResponseLines(credentials, url);
+            String[] lines = HttpDeviceHelper.GetLines(credentials, url);
             Logger.Log("Определение порта данных." +Environment.NewLine+ "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", lines));
             
             string buf = string.Empty;
@@ -54,7 +54,7 @@ public class PsiaSubStream : RtspFrameProvider
             foreach (var l in lines)
                 if (l.Contains("rtspport="))
                 {
-                    buf = KeyValueText.GetFieldValue(l, "rtspport", new char[] { '=' }, new char[] { '<' });
+                    buf = TextParser.GetFieldValue(l, "rtspport", new char[] { '=' }, new char[] { '<' });
                     break;
                 }
             return int.Parse(buf);
@@ -66,12 +66,12 @@ public class PsiaSubStream : RtspFrameProvider
         }
     }
 
-    protected override string MainChannelPath()
+    protected string MainChannelPath()
     {
         return "/0";
     }
 
-    protected override string SubChannelPath()
+    protected string SubChannelPath()
     {
         return "/1";
     }
