@@ -2,7 +2,7 @@ using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 
-internal class SimpleRtspProvider : CameraStreamBase
+internal class SimpleRtspProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
   public SimpleRtspProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
   {
@@ -11,16 +11,16 @@ internal class SimpleRtspProvider : CameraStreamBase
   /// <summary>
   /// Every stream type other than Major uses "/sub".
   /// </summary>
-  protected override string GetStreamPath()
+  protected override string GetMediaPath()
   {
-    if (SubParams.StreamType != StreamTypes.Major)
+    if (subParams.StreamType != Gardalor.StreamTypes.Main)
     {
       return "/sub";
     }
     return "/main";
   }
 
-  protected override int GetDefaultPort()
+  protected override int GetTcpPort()
   {
     // 554 is the standard RTSP port.
     return 554;

@@ -28,7 +28,7 @@ public class UnicStreamProvider : RtspFrameProvider
 	/// </summary>
 	public UnicStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
-		StreamOptions4.EnableKeepAlive(false);
+		client.UseKeepAlive = false;
 	}
 
 	#endregion
@@ -43,7 +43,7 @@ public class UnicStreamProvider : RtspFrameProvider
 		int		vRTSPPort;
 		try
 		{
-			Dictionary<string, string> vEGetAnswer = CameraHttpClient3.GetPageFields(credentials, string.Format("http://{0}{1}", conParams.Address, "/manager/network.html"));
+			Dictionary<string, string> vEGetAnswer = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", conParams.Address, "/manager/network.html"));
 
 			string			vRTSPTag = "";
 			// Looks for the page field whose key holds the NET_RTSPPORT input; if none matches,
@@ -58,7 +58,7 @@ public class UnicStreamProvider : RtspFrameProvider
 			}
 
 			// Takes the text between the quotes after value=; for example value="8554" gives 8554.
-			vRTSPTag = Utils.GetFieldValue(vRTSPTag, "value=", new char[] { '\"' }, new char[] { '\"' });
+			vRTSPTag = TextParser.GetFieldValue(vRTSPTag, "value=", new char[] { '\"' }, new char[] { '\"' });
 			if (!int.TryParse(vRTSPTag, out vRTSPPort))
 				return 554;
 		}
@@ -74,14 +74,14 @@ public class UnicStreamProvider : RtspFrameProvider
 	/// <summary>
 	/// The track path depends on StreamType; any value other than Default or Preview gives null.
 	/// </summary>
-	protected override string GetTrackPath()
+	protected override string GetMediaPath()
 	{
 		string		vTrackId = null;
-		if (subParams.StreamType == StreamTypes.Default)                                //--- видео
+		if (subParams.StreamType == Gardalor.StreamTypes.Default)                                //--- видео
 		{
 			vTrackId = GetStreamPathMain();
 		}
-		else if (subParams.StreamType == StreamTypes.Preview)                //--- доп поток видео
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)                //--- доп поток видео
 		{
 			vTrackId = GetStreamPathSub();
 		}
@@ -96,12 +96,12 @@ public class UnicStreamProvider : RtspFrameProvider
 		return vTrackId;
 	}
 
-    protected override string GetStreamPathMain()
+    protected string GetStreamPathMain()
     {
 	    return "/video1";
     }
 
-    protected override string GetStreamPathSub()
+    protected string GetStreamPathSub()
     {
 	    return "/video1s";
     }

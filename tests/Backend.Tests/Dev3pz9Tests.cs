@@ -113,13 +113,16 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
-        // RTSP drivers of P-Z files whose plug-ins are in other parts' files (CiscoCameraPlugin, MacroscopPlugin19, MacroscopPlugin11),
-        // started on their own as a channel starts them: each asks the camera for its main stream's path (no sound) on
-        // the channel's RTSP port and hands on the H.264 key frame.
+
+        // RTSP drivers of P-Z files whose plug-ins are out or in other parts' files (CiscoCameraPlugin, MacroscopPlugin19,
+        // MacroscopPlugin11, Truen.cs; SimpleRtspProvider is named by no plug-in), started on their own as a channel starts them: each asks the camera for its main
+        // stream's path (no sound) on the channel's RTSP port and hands on the H.264 key frame.
         [Theory]
         [InlineData(typeof(SavStreamProvider), "/img/h264video.sav")]
         [InlineData(typeof(RtspStreamSource4), "/profile1")]
         [InlineData(typeof(PanasonicIProRtspStream), "/MediaInput/h264/stream_1")]
+        [InlineData(typeof(UnicStreamProvider), "/video1")]
+        [InlineData(typeof(SimpleRtspProvider), "/main")]
         public void RtspDriverAsksForItsMainStreamPathAndHandsOnTheKeyFrame(Type driverType, string path)
         {
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
