@@ -156,5 +156,44 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+        // PsiaSubStream (as the built PortDiscoveryStream2): the RTSP port from the camera's /ini.htm on its web port, then
+        // the sub channel's path /1 on that port, whatever stream the channel asks for.
+        [Fact]
+        public void PsiaSubStreamReadsTheRtspPortFromTheCamerasIniPageAndAsksForTheSubChannel()
+        {
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, StapA, rtspRequests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var webRequests = new List<string>();
+            var web = WebCamera(request => Tuple.Create("Content-Type: text/html\r\n", "httpport=80<br>\r\nrtspport=" + rtspPort + "<br>\r\n"), webRequests);
+            try
+            {
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-3pz-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var driver = new PsiaSubStream(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (webRequests) Assert.StartsWith("GET /ini.htm ", webRequests[0]);
+                lock (rtspRequests) Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
+        }
     }
 }
