@@ -20,6 +20,11 @@ namespace FishEye.Client.GUI
             this.Viewer.Play(streamId);
         }
 
+        private void OnConfirmButtonClicked(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
+
         public void Dispose()
         {
             this.Viewer.Dispose();
