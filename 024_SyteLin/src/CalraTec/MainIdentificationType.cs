@@ -1,4 +1,4 @@
-namespace CalraTec {
+namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.AccessLevels.AcsAccesPoints {
     using System;
     using System.CodeDom.Compiler;
     using System.Xml.Serialization;

@@ -8,8 +8,6 @@ using System.Xml.Serialization;
 using SyteLin.BeltaNo.DAL.Entities.Driver;
 using SyteLin.BeltaNo.DAL.Entities.Entity.ACS.BoxAccessLevel;
 using SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule;
-using MainIdentificationType = CalraTec.MainIdentificationType;
-using PassageByRuleOfTwoPersonsMode = CalraTec.PassageByRuleOfTwoPersonsMode;
 
 namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.AccessLevels.AcsAccesPoints
 {
