@@ -202,8 +202,6 @@ namespace CalraTec {
 
     public partial class MELREMEX_Driver_SlimInfo { }
 
-    public partial class MELREMEX_IIDK_SlimInfo { }
-
     public partial class MELREMEX_Slave_SlimInfo { }
 
     public partial class PhotoBank { }

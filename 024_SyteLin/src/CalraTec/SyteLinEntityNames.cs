@@ -3,3 +3,5 @@ global using PhotoidentificationPersonalData = SyteLin.BeltaNo.DAL.Entities.Enti
 global using AcsBoxAccessLevelSlimInfo = SyteLin.BeltaNo.DAL.Entities.Entity.ACS.BoxAccessLevel.AcsBoxAccessLevelSlimInfo;
 global using IncidentTypeInfo = SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDictionaries.IncidentTypeInfo;
 global using DaySchedule = SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule.AcsDaySchedule;
+global using MELREMEX_IIDK_SlimInfo = MelremexIidkSlimInfo;
+global using SlaveInfo = SyteLin.BeltaNo.DAL.Entities.Entity.MELREMEX.MELREMEX_Slave_SlimInfo;
