@@ -163,6 +163,17 @@ public static class PluginHostHolder
     {
         get { return _factory; }
     }
+
+    /// <summary>The factory under the names the 006 frame assemblers read it by (MemoryManagerFactory).</summary>
+    public static Gardalor.IPluginHostFactory GetMemoryFactory()
+    {
+        return _factory;
+    }
+
+    public static Gardalor.IPluginHostFactory GetDefaultProvider()
+    {
+        return _factory;
+    }
 }
 
 [Obsolete("Устарело от 30.09.2014. Следует использовать DigitalPort из сборки MacroscopSDK")]
@@ -209,6 +220,17 @@ public class FixedBlockBuffer
     public byte[] Push(byte[] buffer)
     {
         return Push(buffer, 0, buffer.Length);
+    }
+
+    /// <summary>Push under the name the 006 stream providers call it by (G711Decoder.Decode).</summary>
+    public byte[] Decode(byte[] buffer)
+    {
+        return Push(buffer);
+    }
+
+    public byte[] Decode(byte[] buffer, int offset, int count)
+    {
+        return Push(buffer, offset, count);
     }
 
     /// <summary>
