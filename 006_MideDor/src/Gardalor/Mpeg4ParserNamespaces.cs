@@ -3,3 +3,4 @@
 namespace Basic.Types { }
 namespace Basic.CommonStructsAndTypes { }
 namespace Gardalor.FrameStreamingPlugins { }
+namespace Gardalor.Frames.Ids { }
