@@ -3,6 +3,7 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.ClientLib;
 using Gardalor.Config;
+using Gardalor.ConfigProviding;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Gate.VideoBridge.Gui;
@@ -21,7 +22,7 @@ namespace Gate.VideoBridge.Common
                 GateVideoBridgeSettings.Instance.ServerPort);
             ServerUrls serverUrls = new ServerUrls(serverUrl);
 			ServerInfoRequest infoRequest = new ServerInfoRequest(serverUrls);
-			ServerInfo serverInfo = (ServerInfo)infoRequest.Send();
+			ServerInfo serverInfo = (ServerInfo)ServerExecutor.Execute(infoRequest);
 			return serverInfo.ServerState;
 		}
 
@@ -42,7 +43,7 @@ namespace Gate.VideoBridge.Common
 			if (secChannel.IsProxyEnabled)
 			{
                 channel.CameraService = new ProxyCameraService(Kostyl.ChannelsConfigReader.ServerForChannelResolver, 
-                    Kostyl.MultiServerConfigReader, secChannel.ExtractConnectionParameters(), secChannel.ExtractSubStreamParameters());
+                    Kostyl.MultiServerConfigReader, secChannel.ExtractConnectionParameters(), secChannel.ExtractSubStreamParameters(), AuthInfo.GetCurrent());
 			}
 			else
 			{
@@ -80,7 +81,7 @@ namespace Gate.VideoBridge.Common
                     GateVideoBridgeSettings.Instance.ServerPort,
                     GateVideoBridgeSettings.Instance.UserName,
                     GateVideoBridgeSettings.Instance.UserPasswordHash, 
-                    UserType.Client);
+                    UserType.Native);
 
 				ClientConfigHolder.LoadConfig(credentials);
 				return true;

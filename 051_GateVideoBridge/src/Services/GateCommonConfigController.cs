@@ -4,7 +4,7 @@ using Gardalor.Config;
 namespace Gate.VideoBridge.Services
 {
     using Common;
-    using UtilityClasses;
+    using ConfigData = Gate.VideoBridge.Common.ClientConfigHolder;
 
     
     /// <summary>

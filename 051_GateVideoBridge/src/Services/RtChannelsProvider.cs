@@ -4,7 +4,6 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gate.VideoBridge.Common;
-using Gate.VideoBridge.Common.ServerInteractions.Events;
 
 namespace Gate.VideoBridge.Services
 {
