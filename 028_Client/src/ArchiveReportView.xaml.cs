@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Localization;
+using Strings = Localization.Strings;
 using ShelfFullness.Client.GUI.Report;
 using ShelfFullness.Common;
 using System.Windows.Controls.DataVisualization.Charting;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Controls.DataVisualization.Charting;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 using ShelfFullness.Common;
 
 class ChannelChartViewModel : BaseViewModel

@@ -8,10 +8,11 @@ using System.Windows.Controls.DataVisualization.Charting;
 using Gardalor.RangeProvider;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
+using Strings = Localization.Strings;
 using ShelfFullness.Common;
 using ShelfFullness.Common.Events;
 
-internal sealed class CsvReportExporter
+internal sealed class ShelfCsvReportExporter
 {
     /// <summary>
     /// Overwrites the target file and writes UTF-8 text: a header row and one row per event.
@@ -47,7 +48,7 @@ internal sealed class CsvReportExporter
             Guid shelfId = ci.Zone.Id;
             string strShelfName = ci.Zone.Name;
 
-            foreach (ShelfStateEvent evt in info.GetEvents(shelfId))
+            foreach (ShelfStateEvent evt in info.GetEventsFor(shelfId))
             {
                 // Local time in the current culture's general format, so the output differs
                 // between machines.
@@ -76,7 +77,7 @@ internal sealed class CsvReportExporter
 
         foreach (ZoneDescription item in shelfInfo)
         {
-            int eventsCount = info.GetEvents(item.Zone.Id).Count;
+            int eventsCount = info.GetEventsFor(item.Zone.Id).Count;
             res += eventsCount*85; //около 80 символов на строку
         }
 

@@ -67,11 +67,11 @@ namespace Backend.Tests
 
             Assert.Equal(new[] { start, start.AddHours(1), start.AddHours(2) }, buckets.Select(b => b.Timestamp));
             Assert.Equal(0.5f, buckets[0].Value, 3);
-            Assert.Equal(TimeSpan.FromMinutes(30), buckets[0].EmptyTime);
+            Assert.Equal(TimeSpan.FromMinutes(30), buckets[0].Duration);
             Assert.Equal(start.AddMinutes(10), buckets[0].Samples.Single().GetStartTime());
             Assert.Equal(start.AddMinutes(40), buckets[0].Samples.Single().GetEndTime());
             // A run still open at its last reading lasts one check interval (at least a minute) past it.
-            Assert.Equal(TimeSpan.FromMinutes(1), buckets[1].EmptyTime);
+            Assert.Equal(TimeSpan.FromMinutes(1), buckets[1].Duration);
             Assert.False(buckets[1].NoData);
             Assert.True(buckets[2].NoData);
             Assert.Equal(4, extractor.EventStore.GetEventsFor(zone.Id).Count);

@@ -338,7 +338,7 @@ namespace ShelfFullness.Client.GUI.Report
 
                 // Exports the raw events of the last build, not the bucketed values. Before any
                 // build EventStore is null.
-                CsvReportExporter.SaveCsv(_reportDataExtractor.EventStore, _shelfFullnessZoneContentDescriptions, dialog.FileName);
+                ShelfCsvReportExporter.SaveCsv(_reportDataExtractor.EventStore, _shelfFullnessZoneContentDescriptions, dialog.FileName);
             }
             catch (ReportBuildingException are)
             {
