@@ -26,6 +26,8 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
         public Collection<ISeries> Series { get { return _series; } }
 
+        public Collection<Axis> Axes { get; } = new Collection<Axis>();
+
         public object Title { get; set; }
     }
 
