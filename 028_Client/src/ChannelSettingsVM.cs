@@ -6,9 +6,11 @@ using System.Windows;
 using System.Windows.Input;
 using Gardalor.GUI;
 using GUISDK;
+using GUISDK.Controls;
 using GUISDK.Controls.Polygon;
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 using ShelfFullness.Common;
 
 /// <summary>
@@ -114,7 +116,7 @@ internal class ShelfZonesViewModel : BaseViewModel
 			return;
 		}
 
-		Zones[zoneIndex].Points = points;
+		Zones[zoneIndex].Points = points.ToList();
 	}
 
 	private void OnAddClick(object obj)
@@ -180,13 +182,13 @@ internal class ZonePolygonCreator : IZonePolygonFactory
 	public ZonePolygon CreateZonePolygon(int zonesCount, ZonePolygon selectedZone)
 	{
 		var defaultName =
-			string.Format("{0} {1}", Strings.MacroscopSDK.ShelfDefaultName, zonesCount + 1);
+			string.Format("{0} {1}", Strings.BrirarelSDK.ShelfDefaultName, zonesCount + 1);
 		// The first zone, or one with no source zone, gets a centred square from 0.34 to 0.66.
 		List<Point> points = zonesCount == 0 || selectedZone == null
 			? GetDefaultZonePolygonCoordinates()
 			: GetMovedZonePolygonCoordinates(selectedZone);
 
-		return new ZonePolygon(defaultName, points.ToArray());
+		return new ZonePolygon(Guid.NewGuid(), defaultName, points);
 	}
 
 	private List<Point> GetDefaultZonePolygonCoordinates()

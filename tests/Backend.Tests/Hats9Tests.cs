@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
+using GUISDK;
 using System.Windows.Controls.DataVisualization.Charting;
 using ShelfFullness.Common;
 using ShelfFullness.Common.Events;
@@ -9,7 +12,8 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issue 41, part hats9: the shelf report's chart step (028's ShelfReportBuilder, ArchiveReportView.xaml.cs) and its
-    // CSV export (028's CsvReportExporter), as ShelfReport joins them to the buckets and events of ReportDataExtractor.
+    // CSV export (028's CsvReportExporter), as ShelfReport joins them to the buckets and events of ReportDataExtractor;
+    // the shelf zone editor's model (028's ShelfZonesViewModel, ChannelSettingsVM.cs).
     public class Hats9Tests
     {
         private static ZoneDescription Zone(string channelName)
@@ -63,6 +67,33 @@ namespace Backend.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ZoneEditorStartsWithTheCentredSquareAddsShiftedCopiesAndKeepsOneZone()
+        {
+            var editor = new ShelfZonesViewModel { MaxZoneCount = 2 };
+            var deleted = new List<Guid>();
+            editor.ZoneDeleted += deleted.Add;
+
+            editor.SetZones(new ObservableCollection<ZonePolygon>());
+            Assert.Single(editor.Zones);
+            Assert.Equal(0.34, editor.Zones[0].Points.Min(p => p.X), 6);
+            Assert.Equal(0.66, editor.Zones[0].Points.Max(p => p.Y), 6);
+            Assert.False(editor.DeleteZoneCommand.CanExecute(null));
+
+            // A new zone is the selected one moved by 4 % of the frame, and becomes the selection.
+            editor.AddNewZoneCommand.Execute(null);
+            Assert.Equal(2, editor.Zones.Count);
+            Assert.Equal(0.38, editor.Zones[1].Points.Min(p => p.X), 6);
+            Assert.Equal(1, editor.PolygonEditorVm.SelectedZoneIndex);
+            Assert.False(editor.AddNewZoneCommand.CanExecute(null));
+
+            Guid second = editor.Zones[1].Id;
+            editor.DeleteZoneCommand.Execute(null);
+            Assert.Single(editor.Zones);
+            Assert.Equal(new[] { second }, deleted);
+            Assert.Equal(0, editor.SelectedZoneIndex);
         }
     }
 }
