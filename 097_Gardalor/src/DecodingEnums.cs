@@ -315,9 +315,6 @@ namespace Gardalor.IpDevices
 		MotionDetection = 1L << 48,
 		SkydomeVirtual = 1L << 49,
 		Audio = 1L << 50,
-		// 051's names: the camera's detector data (MdStream) and the sound sent to the camera.
-		SensorsData = MdStream,
-		TransmitSound = 1L << 51,
 	}
 }
 

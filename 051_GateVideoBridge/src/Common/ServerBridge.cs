@@ -52,8 +52,8 @@ namespace Gate.VideoBridge.Common
 
 		    channel.ChannelId = channelId;
 			channel.Name = secChannel.Name;
-			channel.DisableAutoStart(ChannelStreamTypes.SensorsData);
-			channel.DisableAutoStart(ChannelStreamTypes.TransmitSound);
+			channel.DisableAutoStart(ChannelStreamTypes.MdStream);
+			channel.DisableAutoStart(ChannelStreamTypes.AudioDirect);
 
             if (!secChannel.IsSoundOn)
 			{
@@ -62,12 +62,12 @@ namespace Gate.VideoBridge.Common
 
             if (!secChannel.IsTransmitSoundOn)
             {
-                channel.DisableStreamType(ChannelStreamTypes.TransmitSound);
+                channel.DisableStreamType(ChannelStreamTypes.AudioDirect);
             }
 
             if (!secChannel.IsCamMDEnabled)
             {
-                channel.DisableStreamType(ChannelStreamTypes.SensorsData);
+                channel.DisableStreamType(ChannelStreamTypes.MdStream);
             }
 
 			return channel;
