@@ -192,7 +192,7 @@ internal class HevcFrameAssembler {
 			return;
 		}
 		
-		SliceHeaderInfo builder = SliceHeaderParser.ParseSliceHeader(data, offset, size, this.ppsByIndex, this.spsByIndex, logger);
+		SliceHeaderInfo builder = HevcSliceHeaderParser.ParseSliceHeader(data, offset, size, this.ppsByIndex, this.spsByIndex, logger);
 		if (builder.FirstSliceInPicture) {
 			if (storedHeaderBytes != null && !multiSliceFrames) {
 				flushStoredHeader();

@@ -50,7 +50,7 @@ internal class SliceHeaderInfo
     #endregion Fields
 }
 
-internal class SliceHeaderParser
+internal class HevcSliceHeaderParser
 {
     public static SliceHeaderInfo ParseSliceHeader(
         byte[] data,
