@@ -47,7 +47,7 @@ public static class ByteSearch
 
     /// <summary>
     /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
-    /// other names of its members: Array/Buffer = Data, Length/Size = Count.
+    /// other names of its members: Array/Buffer/Bytes = Data, Length/Size = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
@@ -60,5 +60,7 @@ public static class ByteSearch
         public byte[] Array => Data;
 
         public byte[] Buffer => Data;
+
+        public byte[] Bytes => Data;
     }
 }

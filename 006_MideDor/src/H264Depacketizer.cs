@@ -91,7 +91,7 @@ public class H264Depacketizer
     }
     public H264Depacketizer()
     {
-        MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 0x80000);
+        MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 0x80000);
         RawFrames = new RawFrame[512];
     }
     public void Reset()

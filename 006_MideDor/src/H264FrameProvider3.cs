@@ -20,7 +20,7 @@ public abstract class H264FrameProvider3 : FrameProviderBase3
         Dispatcher.FrameReady = OnH264Frame;
     }
 
-    protected override bool InitializeState(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         Dispatcher.Reset();
 
@@ -38,6 +38,6 @@ public abstract class H264FrameProvider3 : FrameProviderBase3
     {
         PublishRawFrame(frame);
 
-        RaiseVideoFrame(frame);
+        PushFrame(frame);
     }
 }
