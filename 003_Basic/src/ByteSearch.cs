@@ -47,7 +47,7 @@ public static class ByteSearch
 
     /// <summary>
     /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
-    /// other names of its members: Array/Buffer/Bytes = Data, Length/Size = Count.
+    /// other names of its members: Array/Buffer/Bytes/Memory = Data, Index = Offset, Length/Size = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
@@ -62,5 +62,9 @@ public static class ByteSearch
         public byte[] Buffer => Data;
 
         public byte[] Bytes => Data;
+
+        public byte[] Memory => Data;
+
+        public int Index => Offset;
     }
 }

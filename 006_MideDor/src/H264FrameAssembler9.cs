@@ -5,11 +5,8 @@ using Gardalor.Frames;
 using Basic;
 using System.Runtime.InteropServices;
 using Gardalor.Metadata;
-using Basic.Computing;
 using Gardalor;
 using Gardalor.Frames.Video;
-using Gardalor.VideoProcessing;
-using MacroscopSDK.Services;
 
 using Basic.Parsing;
 using Basic.Parsing.ContentLevel;
@@ -74,7 +71,7 @@ public class H264FrameAssembler9 {
 
 	public H264FrameAssembler9() 
 	{
-		MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(1L*1024*1024*16, 1024*512);
+		MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(1L*1024*1024*16, 1024*512);
 		FrameSlots = new Gardalor.Frames.RawFrame[512];
 	}
 

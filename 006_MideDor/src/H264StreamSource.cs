@@ -18,7 +18,7 @@ public abstract class H264StreamSource : FrameProviderBase3
     /// Each new connection gets fresh stream ids and zeroed timestamps, and the assembler drops any
     /// partial frame left from the previous one.
     /// </summary>
-    protected override bool TryConnect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         frameWriter.Reset();
         StreamId = Guid.NewGuid();
@@ -30,6 +30,6 @@ public abstract class H264StreamSource : FrameProviderBase3
     protected void HandleH264Frame(RawH264Frame h264Frame)
     {
         FrameProviderBase3.PublishRawFrame(h264Frame);
-        base.OnVideoFrame(h264Frame);
+        PushFrame(h264Frame);
     }
 }

@@ -30,6 +30,9 @@ public class SliceHeaderParser
         return spsIdByPps.Count > 0;
     }
 
+    /// <summary>The assemblers' other name of HasParameterSets.</summary>
+    public bool IsReady() => HasParameterSets();
+
     /// <summary>
     /// Reads every SPS (NAL type 7) and PPS (NAL type 8) of the Annex B bytes. 0 when both were read,
     /// -1 otherwise.
@@ -59,6 +62,9 @@ public class SliceHeaderParser
         }
         return HasParameterSets() ? 0 : -1;
     }
+
+    /// <summary>The assemblers' other name of ParseParameterSets.</summary>
+    public int ParseInitData(byte[] data) => ParseParameterSets(data);
 
     private void ReadSps(BitReader reader)
     {
