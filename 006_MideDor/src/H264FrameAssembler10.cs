@@ -74,7 +74,7 @@ public class H264FrameAssembler10 {
     protected SliceHeaderParser SpecInitParser = new SliceHeaderParser ();
 
     public H264FrameAssembler10() {
-        MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16L*1024*1024, 512*1024);
+        MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16L*1024*1024, 512*1024);
         FrameSlots = new Gardalor.Frames.RawFrame[512];
     }
 

@@ -70,7 +70,7 @@ public class H264FrameAssembler3 {
 	/// Конструктор
 	/// </summary>
 	public H264FrameAssembler3() {
-        MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288);
+        MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288);
 		FramePool = new Gardalor.Frames.RawFrame[512];
 	}
     /// <summary>

@@ -76,7 +76,7 @@ public class H264RtpDepacketizer
     public H264RtpDepacketizer()
     {
         // Frame memory comes from a pooled manager of 16 MiB with 512 KiB blocks.
-        this.memoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager((long)(16777216), 512 * 1024);
+        this.memoryManager = PluginHostHolder.Host.CreateBytesMemoryManager((long)(16777216), 512 * 1024);
         
         this.rawFrames = new RawFrame[512];
     }

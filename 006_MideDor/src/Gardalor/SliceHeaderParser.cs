@@ -30,8 +30,10 @@ public class SliceHeaderParser
         return spsIdByPps.Count > 0;
     }
 
-    /// <summary>The assemblers' other name of HasParameterSets.</summary>
+    /// <summary>The assemblers' other names of HasParameterSets.</summary>
     public bool IsReady() => HasParameterSets();
+
+    public bool IsInitialized() => HasParameterSets();
 
     /// <summary>
     /// Reads every SPS (NAL type 7) and PPS (NAL type 8) of the Annex B bytes. 0 when both were read,
@@ -63,8 +65,10 @@ public class SliceHeaderParser
         return HasParameterSets() ? 0 : -1;
     }
 
-    /// <summary>The assemblers' other name of ParseParameterSets.</summary>
+    /// <summary>The assemblers' other names of ParseParameterSets.</summary>
     public int ParseInitData(byte[] data) => ParseParameterSets(data);
+
+    public int ParseSpecInitData(byte[] data) => ParseParameterSets(data);
 
     private void ReadSps(BitReader reader)
     {
