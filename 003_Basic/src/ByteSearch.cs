@@ -47,7 +47,7 @@ public static class ByteSearch
 
     /// <summary>
     /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
-    /// other names of its members: Array/Buffer/Bytes/Memory = Data, Index = Offset, Length/Size = Count.
+    /// other names of its members: Array/Buffer/Bytes/Memory/NaluData = Data, Index/NaluDataOffset = Offset, Length/Size/NaluLength = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
@@ -66,5 +66,11 @@ public static class ByteSearch
         public byte[] Memory => Data;
 
         public int Index => Offset;
+
+        public byte[] NaluData => Data;
+
+        public int NaluDataOffset => Offset;
+
+        public int NaluLength => Count;
     }
 }

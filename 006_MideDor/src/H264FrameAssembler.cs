@@ -1,4 +1,5 @@
 using Basic.Parsing.ContentLevel.H264;
+using Gardalor.Frames.Video;
 using System;
 using System.Collections.Generic;
 
@@ -67,7 +68,7 @@ public class H264FrameAssembler
 	public delegate void FrameReceivedHandler(Gardalor.Frames.Video.RawH264Frame _frame);
 	public H264FrameAssembler()
 	{
-		this.MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288);
+		this.MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288);
 		this.FramePool = new Gardalor.Frames.RawFrame[512];
 	}
 	public void Reset()

@@ -22,7 +22,7 @@ public class H264FrameAssembler2
 	/// </summary>
 	public H264FrameAssembler2()
 	{
-		MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16 * 1024 * 1024, 512 * 1024);
+		MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16 * 1024 * 1024, 512 * 1024);
 		FramePool = new RawFrame[512];
 	}
 	

@@ -35,6 +35,8 @@ public class SliceHeaderParser
 
     public bool IsInitialized() => HasParameterSets();
 
+    public bool SPPSReceived() => HasParameterSets();
+
     /// <summary>
     /// Reads every SPS (NAL type 7) and PPS (NAL type 8) of the Annex B bytes. 0 when both were read,
     /// -1 otherwise.
@@ -125,5 +127,11 @@ public class SliceHeaderParser
         if (separateColourPlaneBySps[spsId]) reader.ReadBits(2); // colour_plane_id
         frameNum = reader.ReadBits(log2MaxFrameNumBySps[spsId]);
         return firstMb;
+    }
+
+    /// <summary>The assemblers' other name of ParseSliceHeader.</summary>
+    public int ReadSliceHeader(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
     }
 }
