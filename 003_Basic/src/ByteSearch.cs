@@ -47,7 +47,8 @@ public static class ByteSearch
 
     /// <summary>
     /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
-    /// other names of its members: Array/Buffer/Bytes/Memory/NaluData = Data, Index/NaluDataOffset = Offset, Length/Size/NaluLength = Count.
+    /// other names of its members: Array/Buffer/Bytes/Memory/NaluData/DataArr/arr = Data, Index/NaluDataOffset/DataStart/offset = Offset,
+    /// Length/Size/NaluLength/DataLen/count = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
@@ -72,5 +73,17 @@ public static class ByteSearch
         public int NaluDataOffset => Offset;
 
         public int NaluLength => Count;
+
+        public byte[] DataArr => Data;
+
+        public int DataStart => Offset;
+
+        public int DataLen => Count;
+
+        public byte[] arr => Data;
+
+        public int offset => Offset;
+
+        public int count => Count;
     }
 }

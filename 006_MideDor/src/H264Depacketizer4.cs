@@ -72,7 +72,7 @@ public class H264Depacketizer4
 
     public H264Depacketizer4()
     {
-        memoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288);
+        memoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288);
         FrameCache = new RawFrame[512];
     }
 

@@ -80,7 +80,7 @@ public class H264FrameAssembler11
 
 	public H264FrameAssembler11()
 	{
-		memoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16777216L, 524288);
+		memoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16777216L, 524288);
 		pendingFrames = new RawFrame[512];
 	}
 

@@ -83,7 +83,7 @@ public class H264FrameParser3
     public H264FrameParser3()
     {
         // Frame bytes are taken from this shared memory manager and wrapped as referenced frames.
-        MemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(16 * 1024 * 1024, 512 * 1024);
+        MemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(16 * 1024 * 1024, 512 * 1024);
         PendingFrames = new RawFrame[512];
     }
 

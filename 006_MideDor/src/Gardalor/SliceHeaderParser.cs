@@ -37,6 +37,12 @@ public class SliceHeaderParser
 
     public bool SPPSReceived() => HasParameterSets();
 
+    public bool HasCreatedSPSPPS() => HasParameterSets();
+
+    public bool ContinueConditionCHECK() => HasParameterSets();
+
+    public bool IsNeedInitData() => HasParameterSets();
+
     /// <summary>
     /// Reads every SPS (NAL type 7) and PPS (NAL type 8) of the Annex B bytes. 0 when both were read,
     /// -1 otherwise.
@@ -71,6 +77,10 @@ public class SliceHeaderParser
     public int ParseInitData(byte[] data) => ParseParameterSets(data);
 
     public int ParseSpecInitData(byte[] data) => ParseParameterSets(data);
+
+    public int CheckArr(byte[] data) => ParseParameterSets(data);
+
+    public int Compare(byte[] data) => ParseParameterSets(data);
 
     private void ReadSps(BitReader reader)
     {
@@ -129,8 +139,23 @@ public class SliceHeaderParser
         return firstMb;
     }
 
-    /// <summary>The assemblers' other name of ParseSliceHeader.</summary>
+    /// <summary>The assemblers' other names of ParseSliceHeader.</summary>
     public int ReadSliceHeader(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int SliceHeaderParse(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int NALType5And1_DetectCALC(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int GetNalInfo(byte[] data, int offset, ref int sliceType, ref int frameNum)
     {
         return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
     }
