@@ -47,7 +47,8 @@ public static class ByteSearch
 
     /// <summary>
     /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
-    /// other names of its members: Array/Buffer/SourceData = Data, Length/Size/DataLength = Count, Pos = Offset.
+    /// other names of its members: Array/Buffer/SourceData/Bytes/Memory/NaluData/DataArr/arr = Data,
+    /// Pos/Index/NaluDataOffset/DataStart/offset = Offset, Length/Size/DataLength/NaluLength/DataLen/count = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
@@ -66,5 +67,29 @@ public static class ByteSearch
         public int DataLength => Count;
 
         public int Pos => Offset;
+
+        public byte[] Bytes => Data;
+
+        public byte[] Memory => Data;
+
+        public int Index => Offset;
+
+        public byte[] NaluData => Data;
+
+        public int NaluDataOffset => Offset;
+
+        public int NaluLength => Count;
+
+        public byte[] DataArr => Data;
+
+        public int DataStart => Offset;
+
+        public int DataLen => Count;
+
+        public byte[] arr => Data;
+
+        public int offset => Offset;
+
+        public int count => Count;
     }
 }
