@@ -8,6 +8,7 @@ using Gardalor.Analysis;
 using Gardalor.GUI;
 using AbandonedObject.Common;
 using Localization;
+using Strings = Localization.Strings;
 using Application = System.Windows.Application;
 using CommonTools;
 
@@ -25,7 +26,7 @@ internal class AbandonedObjectAnalystClient : IVideoAnalystClient
         var copySettings = sourceSettings == null
             ? AbandonedObjectSettings.DefaultSettings()
             : new AbandonedObjectSettings(sourceSettings);
-        var window = new SettingsWindow(channel, copySettings)
+        var window = new AbandonedObjectClientSettingsWindow(channel, copySettings)
         {
             Owner = Application.Current?.Windows
                 .OfType<Window>()

@@ -7,7 +7,7 @@ using Gardalor;
 /// Must stay equal to the Guid returned by Id below.
 /// </summary>
 [Guid("511C5456-DE53-4F00-87B2-1FEB8E7CCE21")]
-public class AbandonedObjectPlugin : IPlugin
+public class AbandonedObjectClientPlugin : IPlugin
 {
     #region Методы
 	public Guid Id { 

@@ -8,6 +8,7 @@ using AbandonedObject.Common;
 using Gardalor.GUI;
 using GUISDK.Themes;
 using Localization;
+using Strings = Localization.Strings;
 
 
 /// <summary>
@@ -45,7 +46,7 @@ class AbandonedObjectRenderer
         double height = _panel.PanelHeight;
         // Font size depends only on the panel width, so captions scale with the rendered video
         // width.
-        double fontSize = _metrics._rEwS6iW1CNWxU2WAHAjHd0LW98A(width);
+        double fontSize = _metrics.GetFontSize(width);
         DrawingContext context = _visual.RenderOpen();
         try
         {
@@ -69,12 +70,12 @@ class AbandonedObjectRenderer
                     double textTop = rect.Top - fontSize * 2 - 10 > 0 ? rect.Top - fontSize * 2 - 10 : rect.Bottom;
                     Point textOrigin = new Point(rect.Left, textTop);
                     var text = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), yellowBrush);
-                    if (data.State == AbandonedObjectState.Aquired)
+                    if (data.State == AbandonedObjectState.Warning)
                     {
                         context.DrawRectangle(null, yellowPen, rect);
                         text = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), yellowBrush);
                     }
-                    if (data.State == AbandonedObjectState.Confirmed)
+                    if (data.State == AbandonedObjectState.Alert)
                     {
                         // The caption backplate uses the theme's component opacity as alpha over
                         // black, e.g. 0.5 gives alpha 127.
@@ -89,7 +90,7 @@ class AbandonedObjectRenderer
                     }
                     // Captions are drawn only when the viewer allows them and the metrics accept
                     // this panel width.
-                    if (!_hideCaptions && _metrics._OGzyDwzek9ihX1KhreFWMiWcTvp(width))
+                    if (!_hideCaptions && _metrics.IsFitWidth(width))
                     {
                         string caption = Strings.Plugins.AbandonedObject.AbandonedObjectVis;
                         // Appearance time is converted to local time before formatting, so the
@@ -113,13 +114,13 @@ class AbandonedObjectRenderer
     {
         // Diagnostic rectangles are drawn only when the feature gate allows them. Otherwise the
         // method returns before opening the visual, so the existing drawing stays as it is.
-        if (!FeatureGate._NC8iY0m5cqxFCLwAfg3gJPgSrM8())
+        if (!FeatureGate.ShowUnmovableObjects())
         {
             return;
         }
         double width = _panel.PanelWidth;
         double height = _panel.PanelHeight;
-        double fontSize = _metrics._rEwS6iW1CNWxU2WAHAjHd0LW98A(width);
+        double fontSize = _metrics.GetFontSize(width);
         DrawingContext context = _visual.RenderOpen();
         try
         {
@@ -137,7 +138,7 @@ class AbandonedObjectRenderer
                     Point textOrigin = new Point(rect.Left, textTop);
                     var text = new FormattedText($"{0}", CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, typeface, Math.Round(fontSize), blueBrush);
                     context.DrawRectangle(null, bluePen, rect);
-                    if (_metrics._OGzyDwzek9ihX1KhreFWMiWcTvp(width))
+                    if (_metrics.IsFitWidth(width))
                     {
                         context.DrawText(text, textOrigin);
                     }

@@ -11,6 +11,8 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using AbandonedObject.Common;
 using Localization;
+using GUISDK.Controls;
+using Strings = Localization.Strings;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using Pen = System.Windows.Media.Pen;
@@ -47,9 +49,9 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
     #endregion
 
     #region Методы
-    public override DrawingVisual GetDrawingVisual()
+    public override DrawingVisual RenderVisual
     {
-        return visual;
+        get { return visual; }
     }
 
     public override void Initialize(Guid channelId, IPluginClientToolSet pluginClientToolSet, IPluginVisualizerSet pluginVisualizerSet)
@@ -130,7 +132,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
         // In archive mode objects are always drawn, whatever the menu state says.
         if (_paramsLocal.ShowResult || ArchiveMode)
         {
-            _mapperObj.MapPositions(_localizationsRealTime);
+            _mapperObj.DrawObjects(_localizationsRealTime);
         }
 
         // Static-object events are ignored unless the gate allows them.
@@ -144,7 +146,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
             // be added twice.
             if (deleteEvent.Id == Guid.Empty) _staticObjectPositions.Clear();
             else _staticObjectPositions.Add(deleteEvent.Rect);
-            _mapperObj.MapUnmovableObjects(_staticObjectPositions);
+            _mapperObj.DrawDetections(_staticObjectPositions);
         }
     }
 
@@ -188,11 +190,11 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
         {
             // An alarm entry is dropped, and a warning becomes Untracked, so a later alert for it
             // is not promoted again.
-            if (pos.State == AbandonedObjectState.AlarmState) _localizationsRealTime.Remove(pos);
-            if (pos.State == AbandonedObjectState.WarningState) pos.State = AbandonedObjectState.Untracked;
-            if (pos.State != AbandonedObjectState.AlarmState &&
-                pos.State != AbandonedObjectState.WarningState) continue;
-            _mapperObj.MapPositions(_localizationsRealTime);
+            if (pos.State == AbandonedObjectState.Alert) _localizationsRealTime.Remove(pos);
+            if (pos.State == AbandonedObjectState.Warning) pos.State = AbandonedObjectState.Untracked;
+            if (pos.State != AbandonedObjectState.Alert &&
+                pos.State != AbandonedObjectState.Warning) continue;
+            _mapperObj.DrawObjects(_localizationsRealTime);
             e.Handled = true;
             RemoveRect(rect);
             break;
@@ -222,7 +224,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
                 break;
             }
             
-            pos.State = AbandonedObjectState.AlarmState;
+            pos.State = AbandonedObjectState.Alert;
             result = false;
             break;
         }
@@ -239,7 +241,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
                 eventObj.ZoneId,
                 eventObj.AppearanceTime
             )
-        { State = AbandonedObjectState.WarningState };
+        { State = AbandonedObjectState.Warning };
         _localizationsRealTime.Add(newObj);
         AddRectObjectAsAlarm(eventObj.Rect, eventObj.Id);
     }
@@ -253,7 +255,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
                 eventObj.ZoneId,
                 eventObj.AppearanceTime
             )
-        { State = AbandonedObjectState.AlarmState };
+        { State = AbandonedObjectState.Alert };
         _localizationsRealTime.Add(newObj);
         AddRectObjectAsAlarm(eventObj.Rect, eventObj.Id);
     }
@@ -294,7 +296,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
                               Math.Abs(ControlsContrainer.Width - panelActualWidth) > 0.1;
             if (needResize || needRefresh)
             {
-                _mapperObj.MapPositions(_localizationsRealTime);
+                _mapperObj.DrawObjects(_localizationsRealTime);
                 ReDrawAlarm();
                 // A redraw requested through RequestRedraw is met by this reflow, so the next
                 // event does not clear the visual.
@@ -303,7 +305,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
         }
     }
 
-    public override void RequestRedraw()
+    public override void Clear()
     {
         _needClearVisualisation = true;
     }
@@ -322,7 +324,7 @@ internal class AbandonedObjectVisualiser : PluginVisualiser
         base.Release();
     }
 
-    protected override void OnActivated()
+    public override void OnActivated()
     {
         ((MenuItem)_viewMenu).IsChecked = true;
         MenuClick(null);

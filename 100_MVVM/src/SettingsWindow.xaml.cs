@@ -7,9 +7,10 @@ using GUISDK;
 using GUISDK.Controls;
 using AbandonedObject.Common;
 using Localization;
+using Strings = Localization.Strings;
 
 
-public partial class SettingsWindow: Window
+public partial class AbandonedObjectClientSettingsWindow: Window
 {
     /// <summary>
     /// Maps localized labels to alarm delays. The labels come from resources, so two equal
@@ -82,7 +83,7 @@ public partial class SettingsWindow: Window
     /// Settings is edited in place and not copied. A missing zone is replaced by an empty one, and
     /// ZoneExisted records that it was missing.
     /// </summary>
-    public SettingsWindow(Guid channelId, AbandonedObjectSettings settings)
+    public AbandonedObjectClientSettingsWindow(Guid channelId, AbandonedObjectSettings settings)
     {
         _channelId = channelId;
         InitializeComponent();
@@ -167,7 +168,7 @@ public partial class SettingsWindow: Window
             bool? result = dialog.ShowDialog();
             if (result == true)
             {
-                System.Collections.ObjectModel.ObservableCollection<ZoneBase> zoneList = editor.ZoneList;
+                IList<ZoneBase> zoneList = editor.ZoneList;
                 // An empty result leaves the previous zone in place rather than clearing it.
                 if (zoneList == null || zoneList.Count == 0)
                 {

@@ -10,7 +10,9 @@ namespace AbandonedObject.Common
         Deleting,
         Checking,
         Warning,
-        Alert
+        Alert,
+        // A warning the viewer dismissed (100's visualiser): its later alert is not shown again.
+        Untracked
     }
 
     public enum BackgroundUpdateMethod
