@@ -31,6 +31,13 @@ public class AbandonedObjectRecord
         AlertId = alertId;
     }
 
+    // The viewer's (100's visualiser) object: its id is the alert's, its zone the event's.
+    public Guid Id => AlertId;
+    public Guid ZoneId;
+    public string ZoneName;
+
+    public Rect GetRect() => BoundingRect;
+
     public DateTime ToDateTime()
     {
         // Timestamp is read as .NET ticks (100 ns units since 0001-01-01); a value outside the

@@ -13,13 +13,13 @@ using System.Windows;
 [PluginGUILocalizedName("Plugins.AbandonedObjectDetector.PluginName")]
 class AbandonedObjectDetectorClient : IVideoAnalystClient
 {
-    public PluginSettings SetSettings(Guid channel, ISettingsHost settingsHost, PluginSettings settings, object decodingService)
+    public PluginSettings SetSettings(Guid channel, ISettingsHost settingsHost, PluginSettings settings, object decodingService, IPluginClientToolSet pluginClientToolSet)
     {
         // A copy is taken before the dialog opens, so a cancelled dialog returns the values as
         // they were even if the dialog edited the passed object in place.
         var defaultSettingsChannel = new AnalystSettings(settings.channelSpecificSettings as AnalystSettings);
         var result = settings.channelSpecificSettings as AnalystSettings;
-        using (var settingsViewModel = new AnalystSettingsView(channel, result))
+        using (var settingsViewModel = new AbandonedObjectDetection.GUI.MVVM.AnalystSettingsView(channel, result))
         {
             // The owner is the single active window, or null when there is none. SingleOrDefault
             // would throw if more than one window reported being active.
@@ -59,4 +59,9 @@ class AbandonedObjectDetectorClient : IVideoAnalystClient
     }
 
     public bool NeedFrameDecodingService() => false;
+
+    public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
+    {
+        return SettingsCloner.Clone<object>(channelSpecificSettings);
+    }
 }

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using Gardalor;
 using System.Runtime.InteropServices;
 using Localization;
+using Strings = Localization.Strings;
 
 [Guid("511C5456-DE53-4F00-87B2-1FEB8E7CCE28")]
-public class AbandonedObjectDetectorPlugin : IPlugin
+public class AbandonedObjectDetectorClientPlugin : IPlugin
 {
     /// <summary>
     /// Must match the class's Guid attribute.
@@ -24,6 +25,6 @@ public class AbandonedObjectDetectorPlugin : IPlugin
 
         host.RegisterAnalystClient(typeof(AbandonedObjectDetectorClient));
         var attributeGuids = new List<Guid> {serverGuid};
-        host.RegisterRTVisualizer(typeof(AbandonedObjectVisualiser), attributeGuids);
+        host.RegisterRTVisualizer(typeof(AbandonedObjectDetectorVisualiser), attributeGuids);
     }
 }

@@ -15,12 +15,17 @@ using AbandonedObject.Common;
 using Strings = Localization.Strings;
 using Gardalor.Analysis.AbandonedObjectDetector;
 using Gardalor.GUI.Resources;
+using VisualiserParams = AbandonedObjectDetection.VisualiserParams;
+using AbandonedObjectWarningEvent = Gardalor.Analysis.AbandonedObjectDetector.AbandonedObjectWarningEvent;
+using AbandonedObjectAlertEvent = Gardalor.Analysis.AbandonedObjectDetector.AbandonedObjectAlertEvent;
+using AbandonedObjectDeleteEvent = Gardalor.Analysis.AbandonedObjectDetector.AbandonedObjectDeleteEvent;
+using GUISDK.Controls;
 
 /// <summary>
 /// Draws left-object frames on the live view and keeps a transparent clickable rectangle over each
 /// frame in ControlsContrainer, tagged with the alert id, so a click can acknowledge it.
 /// </summary>
-class AbandonedObjectVisualiser : PluginVisualiser
+class AbandonedObjectDetectorVisualiser : PluginVisualiser
 {
     //Переменные View
     protected IDrawingPanel Panel;
@@ -34,19 +39,19 @@ class AbandonedObjectVisualiser : PluginVisualiser
     private MenuAction _showResultsMenuAction;
     private bool _isClearRequested = false;
 
-    public AbandonedObjectVisualiser(Guid pluginId) : base(pluginId)
+    public AbandonedObjectDetectorVisualiser(Guid pluginId) : base(pluginId)
     {
     }
 
-    protected override void OnActivated()
+    public override void OnActivated()
     {
         _showResultsMenuAction.IsChecked = true;
         OnShowResultsToggled(null);
     }
 
-    public override DrawingVisual GetDrawingVisual()
+    public override DrawingVisual RenderVisual
     {
-        return _drawingVisual;
+        get { return _drawingVisual; }
     }
 
     public override void Initialize(Guid channelId, IPluginClientToolSet toolSet, IPluginVisualizerSet visualizerSet)
@@ -107,7 +112,7 @@ class AbandonedObjectVisualiser : PluginVisualiser
             {
                 // An alarm is dropped on click, while a warning stays in the list as Idle, which
                 // Redraw neither frames nor labels.
-                if (obj.State == AbanState.Alarm)
+                if (obj.State == AbanState.Alert)
                 {
                     // Returning right after Remove keeps the foreach from running over a changed
                     // list, which would throw.
@@ -152,7 +157,7 @@ class AbandonedObjectVisualiser : PluginVisualiser
     {
         var tmpAbanObj = new TrackedObject(alertEvent.Rect, alertEvent.EventTime.ToBinary(), alertEvent.AlertId)
         {
-            State = AbanState.Alarm,
+            State = AbanState.Alert,
             ZoneId = alertEvent.ZoneId,
             ZoneName = GetZoneName(alertEvent.ZoneId)
         };
@@ -229,7 +234,7 @@ class AbandonedObjectVisualiser : PluginVisualiser
     {
         // Unknown or missing zone ids fall back to the default zone name; only the first matching
         // zone is used.
-        string zoneName = Strings.MacroscopSDK.ZoneDefaultName;
+        string zoneName = Strings.BrirarelSDK.ZoneDefaultName;
 
         foreach (AodZone zones in _settings.ZonesWithSettings.Where(m => m.Base.Id.Equals(zoneId)))
         {
@@ -282,7 +287,7 @@ class AbandonedObjectVisualiser : PluginVisualiser
                             System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, tf, Math.Round(fontSize), orangeBrush);
                     }
 
-                    if (obj.State == AbanState.Alarm)
+                    if (obj.State == AbanState.Alert)
                     {
                         dc.DrawRectangle(null, redPen, r);
                         text = new FormattedText(Strings.Plugins.AbandonedObjectDetector.TextAlert + ": " + obj.ZoneName + ": " + Strings.Plugins.AbandonedObjectDetector.AbandonedObjectString,
@@ -290,7 +295,7 @@ class AbandonedObjectVisualiser : PluginVisualiser
                     }
 
                     // On a narrow panel only the frames are drawn, with no label.
-                    if (_textLayoutHelper.CanDrawText(_panelWidth))
+                    if (_textLayoutHelper.IsFitWidth(_panelWidth))
                     {
                         dc.DrawText(text, textOffseOnTop);
                     }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using AbandonedObjectDetection;
+using AbandonedObjectDetection.GUI.MVVM;
 using Gardalor;
 using Xunit;
 
@@ -19,6 +21,35 @@ namespace Backend.Tests
             Assert.Equal(new Guid("EDF48EE0-55B0-75C0-93A0-98E739AA6124"), client.GUID);
             var visualiser = registry.RTVisualizers.Single(p => p.Key.Name == "AbandonedObjectVisualiser");
             Assert.Equal(new[] { client.GUID }, visualiser.Value);
+        }
+
+        [Fact]
+        public void AbandonedObjectDetectorClientPluginRegistersItsSettingsClientAndVisualiserForTheAnalyst()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+
+            var client = registry.AnalystClientTypes.Single(t => t.Name == "AbandonedObjectDetectorClient");
+            Assert.Equal(new Guid("EDF48EE0-55B0-75C0-93A0-98E739AA6124"), client.GUID);
+            var visualiser = registry.RTVisualizers.Single(p => p.Key.Name == "AbandonedObjectDetectorVisualiser");
+            Assert.Equal(new[] { client.GUID }, visualiser.Value);
+        }
+
+        [Fact]
+        public void SettingsViewModelWritesTheWarningModeAndTheClampedObjectSizeIntoTheSelectedZone()
+        {
+            // 100's settings view model over its zone model (AnalystSettingsViewModel2) and 084's settings.
+            var settings = AnalystSettings.DefaultSettings();
+            var viewModel = new AnalystSettingsViewModel();
+            viewModel.LoadSettings(settings);
+
+            viewModel.WarningMode = true;
+            viewModel.MinSetterSet = new System.Windows.Size(0.0001, 0.0001);
+
+            var zone = settings.ZonesWithSettings[0].ZoneSettings;
+            Assert.Equal(ZoneAnalystMode.WithWarning, zone.ZoneAnalystMode);
+            Assert.True(zone.MinObjectWidthKoef > 0.0001);
+            Assert.Equal(zone.MinObjectWidthKoef, viewModel.MinSetterSet.Width);
+            Assert.Same(settings, viewModel.GetSettings());
         }
     }
 }

@@ -45,6 +45,9 @@ namespace GUISDK
             get { return (Size)GetValue(SettedSizeProperty); }
             set { SetValue(SettedSizeProperty, value); }
         }
+
+        /// <summary>The channel whose picture the size is picked on (100's abandoned object settings view).</summary>
+        public Guid ChannelId { get; set; }
     }
 }
 

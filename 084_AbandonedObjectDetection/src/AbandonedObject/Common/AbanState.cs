@@ -7,6 +7,8 @@ namespace AbandonedObject.Common
     {
         Deleting,
         Warning,
-        Alert
+        Alert,
+        // A warning the viewer dismissed (100's visualiser): kept, neither framed nor labelled.
+        Idle
     }
 }

@@ -29,7 +29,7 @@ namespace AbandonedObjectDetection.GUI.MVVM
             this._model = new AnalystSettingsViewModel2();
             // Pushes the new zone's stored values into the backing fields and raises change
             // notices, so the dialog always shows the zone just selected.
-            this._model.ZoneSelectedAction += this._model_UpdatedZoneSelection;
+            this._model.ZoneIndexChangedEvent += this._model_UpdatedZoneSelection;
         }
 
         #endregion
@@ -46,8 +46,8 @@ namespace AbandonedObjectDetection.GUI.MVVM
 
             // Minute limits count whole minutes including hours, so a 1 h 5 min bound becomes 65;
             // seconds in the bound are dropped.
-            _maxMinute = _model.GetMaxAlarmTime().Hours * 60 + _model.GetMaxAlarmTime().Minutes;
-            _minMinute = _model.GetMinAlarmTime().Hours * 60 + _model.GetMinAlarmTime().Minutes;
+            _maxMinute = _model.GetDefaultMaxDetectionTime().Hours * 60 + _model.GetDefaultMaxDetectionTime().Minutes;
+            _minMinute = _model.GetDefaultMinDetectionTime().Hours * 60 + _model.GetDefaultMinDetectionTime().Minutes;
 
             _minSettings = new Size(settings.ZonesWithSettings[0].ZoneSettings.MinObjectWidthKoef, settings.ZonesWithSettings[0].ZoneSettings.MinObjectHeightKoef);
             _maxSettings = new Size(settings.ZonesWithSettings[0].ZoneSettings.MaxObjectWidthKoef, settings.ZonesWithSettings[0].ZoneSettings.MaxObjectHeightKoef);
@@ -133,10 +133,10 @@ namespace AbandonedObjectDetection.GUI.MVVM
 
         public SceneType SceneType
         {
-            get { return _model.Settings.SceneType; }
+            get { return _model._Settings.SceneType; }
             set
             {
-                _model.Settings.SceneType = value;
+                _model._Settings.SceneType = value;
                 RaisePropertyChanged("SceneType");
             }
         }
@@ -151,7 +151,7 @@ namespace AbandonedObjectDetection.GUI.MVVM
                 if (_selectedIndex != value)
                 {
                     _selectedIndex = value;
-                    this._model.SelectZone(_selectedIndex);
+                    this._model.ZoneIndexChanged(_selectedIndex);
                     RaisePropertyChanged("SelectedIndex");
                 }
             }
@@ -170,19 +170,19 @@ namespace AbandonedObjectDetection.GUI.MVVM
         private ZoneAnalystMode _zoneAnalystMode;
         public bool WarningMode
         {
-            get { return this._zoneAnalystMode == ZoneAnalystMode.WarningEnabled; }
+            get { return this._zoneAnalystMode == ZoneAnalystMode.WithWarning; }
             set
             {
                 // Both branches push the mode to the model for the current zone; only the enum
                 // value differs.
                 if (value)
                 {
-                    _zoneAnalystMode = ZoneAnalystMode.WarningEnabled;
+                    _zoneAnalystMode = ZoneAnalystMode.WithWarning;
                     SetZoneAnalystMode();
                 }
                 else
                 {
-                    _zoneAnalystMode = ZoneAnalystMode.OnlyAlarmDetection;
+                    _zoneAnalystMode = ZoneAnalystMode.OnlyAlert;
                     SetZoneAnalystMode();
                 }
 
@@ -356,27 +356,27 @@ namespace AbandonedObjectDetection.GUI.MVVM
         {
             // All validation is done for the current SelectedIndex, so the zone must be selected
             // before the value is set.
-            return _model.ValidateMinimalObjectSizeSetter(setter, SelectedIndex);
+            return _model.SetNewMinSize(setter, SelectedIndex);
         }
 
         private Size ValidateMaxSizeSetter(Size setter)
         {
-            return _model.ValidateMaximumObjectSizeSetter(setter, SelectedIndex);
+            return _model.SetNewMaxSize(setter, SelectedIndex);
         }
 
         private TimeSpan ValidateAlarmTime(TimeSpan a)
         {
-            return _model.ValidateAlarmTime(a, SelectedIndex);
+            return _model.SetNewAlarmTime(a, SelectedIndex);
         }
 
         private TimeSpan ValidateWarningTime(TimeSpan w)
         {
-            return _model.ValidateWarningTime(w, SelectedIndex);
+            return _model.SetNewWarningTime(w, SelectedIndex);
         }
 
         private void SetZoneAnalystMode()
         {
-            _model.SetZoneAnalystMode(_zoneAnalystMode, SelectedIndex);
+            _model.SetNewMode(_zoneAnalystMode, SelectedIndex);
         }
       
         public AnalystSettings GetSettings()
@@ -391,7 +391,7 @@ namespace AbandonedObjectDetection.GUI.MVVM
 
         public void RemoveZone(Guid zoneId)
         {
-            _model.RemoveZone(zoneId);
+            _model.DeleteZone(zoneId);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

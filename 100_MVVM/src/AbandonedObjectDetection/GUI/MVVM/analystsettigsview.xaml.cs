@@ -35,8 +35,8 @@ namespace AbandonedObjectDetection.GUI.MVVM
             var newSettings = analystSettings ?? AnalystSettings.DefaultSettings ();
             _ViewModel.LoadSettings (newSettings);
 
-            SceneTypeComboBox.Items.Add (SceneType.Dynamic);
-            SceneTypeComboBox.Items.Add (SceneType.Static);
+            SceneTypeComboBox.Items.Add (SceneType.Outdoor);
+            SceneTypeComboBox.Items.Add (SceneType.Indoor);
 
             // New zones drawn in the editor and deletions made there are forwarded to the view
             // model, which holds the zone list.
