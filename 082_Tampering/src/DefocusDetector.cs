@@ -6,7 +6,7 @@ using Gardalor.Analysis;
 /// below that of the background, the scene is mostly background, and most pixels stay close to the
 /// background.
 /// </summary>
-public class DefocusDetector : TamperingDetectorBase
+public class TamperingDefocusDetector : TamperingDetectorBase
 {
     #region Consts
 
@@ -34,7 +34,7 @@ public class DefocusDetector : TamperingDetectorBase
 
     #region Constructors
 
-    public DefocusDetector()
+    public TamperingDefocusDetector()
     {
         _brightnessTrend = new DerivativeState { Latest = 0, Previous = 0, Older = 0, Slope = 0 };
         _updatedTrend = new DerivativeState { Latest = 0, Previous = 0, Older = 0, Slope = 0 };
