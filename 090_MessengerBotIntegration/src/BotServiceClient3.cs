@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using JsonSerializer = ResponseSerializer;
+using ResponseFactory = IResponseWorker;
 
 /// <summary>
 /// Each public method sends one HTTP request through _requestSender and turns the reply into a
@@ -16,7 +18,7 @@ using System.Threading.Tasks;
 /// </summary>
 internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserService
 {
-    public BotServiceClient3(ConfigManager cfgManager, IHttpRequestSender requestSender, ResponseFactory responseFactory)
+    public BotServiceClient3(MessengerBotIntegration.MessengerBotService2 cfgManager, IHttpRequestSender requestSender, ResponseFactory responseFactory)
     {
         this._cfgManager = cfgManager;
         this._requestSender = requestSender;
@@ -25,7 +27,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> ChangePasswordAsync(AccountCredential credentials, int confirmationCode)
     {
-        var url = _cfgManager.GetBaseUrl() + string.Format("api/v1/accounts/password?confirmationCode={0}", confirmationCode);
+        var url = _cfgManager.GetBotUrl() + string.Format("api/v1/accounts/password?confirmationCode={0}", confirmationCode);
         const string method = "PUT";
         // No header credentials are passed here; the credentials travel as the request body
         // instead, the same as in CreateAccountAsync.
@@ -40,14 +42,14 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
             var status = _responseFactory.MapStatusCode(response.StatusCode);
             // The logged URL leaves out the query string, so the confirmationCode parameter is
             // never written to the error log.
-            MethodDebugInfo(status, _cfgManager.GetBaseUrl() + "api/v1/accounts/password", method);
+            MethodDebugInfo(status, _cfgManager.GetBotUrl() + "api/v1/accounts/password", method);
             return new BotServiceResult(status);
         }
     }
 
     public async Task<BotServiceResult> RegisterUserAsync(AccountCredential credentials, Guid systemToken, BotUser user)
     {
-        var url = string.Format("{0}api/v1/systems/{1}/users", _cfgManager.GetBaseUrl(), systemToken);
+        var url = string.Format("{0}api/v1/systems/{1}/users", _cfgManager.GetBotUrl(), systemToken);
         const string method = "POST";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, user))
         {
@@ -64,7 +66,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
     public async Task<BotServiceResponse<IEnumerable<BotUser>>> GetRegisteredUsersAsync(AccountCredential credentials, Guid systemToken)
     {
         // The user list is read from the v2 endpoint, while user changes go through v1.
-        var url = string.Format("{0}api/v2/systems/{1}/users", _cfgManager.GetBaseUrl(), systemToken);
+        var url = string.Format("{0}api/v2/systems/{1}/users", _cfgManager.GetBotUrl(), systemToken);
         const string method = "GET";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, null))
         {
@@ -89,7 +91,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
     {
         // The path takes the token from the user object, so user.Token must be set before this
         // call.
-        var url = string.Format("{0}api/v1/systems/{1}/users/{2}", _cfgManager.GetBaseUrl(), systemToken, user.Token);
+        var url = string.Format("{0}api/v1/systems/{1}/users/{2}", _cfgManager.GetBotUrl(), systemToken, user.Token);
         const string method = "PUT";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, user))
         {
@@ -105,7 +107,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> DeleteUserAsync(AccountCredential credentials, Guid systemToken, Guid userToken)
     {
-        var url = string.Format("{0}api/v1/systems/{1}/users/{2}", _cfgManager.GetBaseUrl(), systemToken, userToken);
+        var url = string.Format("{0}api/v1/systems/{1}/users/{2}", _cfgManager.GetBotUrl(), systemToken, userToken);
         const string method = "DELETE";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, null))
         {
@@ -121,7 +123,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> CreateAccountAsync(AccountCredential credentials)
     {
-        var url = _cfgManager.GetBaseUrl() + "api/v2/accounts";
+        var url = _cfgManager.GetBotUrl() + "api/v2/accounts";
         const string method = "POST";
         using (var response = await _requestSender.SendRequestAsync(url, method, null, credentials))
         {
@@ -137,7 +139,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> CreateSystemAsync(AccountCredential credentials, Guid systemToken)
     {
-        var url = string.Format("{0}api/v1/systems/{1}", _cfgManager.GetBaseUrl(), systemToken);
+        var url = string.Format("{0}api/v1/systems/{1}", _cfgManager.GetBotUrl(), systemToken);
         const string method = "POST";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, null))
         {
@@ -155,14 +157,14 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
     {
         // This v1 URL ends with a trailing slash, unlike the v2 form below; the two paths are kept
         // as they are.
-        var url = string.Format("{0}api/v1/accounts/{1}/", _cfgManager.GetBaseUrl(), accountId);
+        var url = string.Format("{0}api/v1/accounts/{1}/", _cfgManager.GetBotUrl(), accountId);
         return GetLicenceParametersAsync(url, credentials);
     }
 
     public Task<BotServiceResponse<BotServiceLicenceParameters>> GetAccountAsync(AccountCredential credentials, string accountId, Guid systemToken)
     {
         // The v2 account lookup is scoped to one system through systemToken.
-        var url = string.Format("{0}api/v2/accounts/{1}/{2}", _cfgManager.GetBaseUrl(), accountId, systemToken);
+        var url = string.Format("{0}api/v2/accounts/{1}/{2}", _cfgManager.GetBotUrl(), accountId, systemToken);
         return GetLicenceParametersAsync(url, credentials);
     }
 
@@ -193,7 +195,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> UpdateAccountAsync(AccountCredential credentials, string accountId, BotServiceLicenceParameters licenceParameters)
     {
-        var url = string.Format("{0}api/v1/accounts/{1}/", _cfgManager.GetBaseUrl(), accountId);
+        var url = string.Format("{0}api/v1/accounts/{1}/", _cfgManager.GetBotUrl(), accountId);
         const string method = "PUT";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, licenceParameters))
         {
@@ -209,7 +211,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> DeleteSystemAsync(AccountCredential credentials, Guid systemToken)
     {
-        var url = string.Format("{0}api/v1/systems/{1}", _cfgManager.GetBaseUrl(), systemToken);
+        var url = string.Format("{0}api/v1/systems/{1}", _cfgManager.GetBotUrl(), systemToken);
         const string method = "DELETE";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, null))
         {
@@ -225,7 +227,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> SendEmailAsync(AccountCredential credentials, EmailParameters emailParameters)
     {
-        var url = string.Format("{0}api/v1/sendemail", _cfgManager.GetBaseUrl());
+        var url = string.Format("{0}api/v1/sendemail", _cfgManager.GetBotUrl());
         const string method = "POST";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, emailParameters))
         {
@@ -242,7 +244,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
     public async Task<BotServiceResult> SendInviteAsync(AccountCredential credentials, Guid systemToken, BotUser user)
     {
         // The user token goes into both the path and the request body.
-        var url = string.Format("{0}api/v1/systems/{1}/users/{2}/sendinvite", _cfgManager.GetBaseUrl(), systemToken, user.Token);
+        var url = string.Format("{0}api/v1/systems/{1}/users/{2}/sendinvite", _cfgManager.GetBotUrl(), systemToken, user.Token);
         const string method = "POST";
         using (var response = await _requestSender.SendRequestAsync(url, method, credentials, user))
         {
@@ -260,7 +262,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
     {
         // The enum value is formatted into the query through its ToString form, so renaming a
         // ConfirmationCodeType member changes the request.
-        var url = string.Format("{0}api/v2/{1}/confirmationcode/create?type={2}", _cfgManager.GetBaseUrl(), resource, confirmationCodeType);
+        var url = string.Format("{0}api/v2/{1}/confirmationcode/create?type={2}", _cfgManager.GetBotUrl(), resource, confirmationCodeType);
         const string method = "POST";
         // Confirmation-code requests send neither credentials nor a body; resource alone
         // identifies the target.
@@ -278,7 +280,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
 
     public async Task<BotServiceResult> ValidateConfirmationCodeAsync(string resource, int confirmationCode)
     {
-        var url = string.Format("{0}api/v2/{1}/confirmationcode/{2}/validate", _cfgManager.GetBaseUrl(), resource, confirmationCode);
+        var url = string.Format("{0}api/v2/{1}/confirmationcode/{2}/validate", _cfgManager.GetBotUrl(), resource, confirmationCode);
         const string method = "GET";
         using (var response = await _requestSender.SendRequestAsync(url, method, null, null))
         {
@@ -289,7 +291,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
             var status = _responseFactory.MapStatusCode(response.StatusCode);
             // The logged URL masks the confirmation code as "***" so the code itself never reaches
             // the error log; only the base URL and resource stay visible.
-            MethodDebugInfo(status, string.Format("{0}api/v2/{1}/confirmationcode/***/validate", _cfgManager.GetBaseUrl(), resource), method);
+            MethodDebugInfo(status, string.Format("{0}api/v2/{1}/confirmationcode/***/validate", _cfgManager.GetBotUrl(), resource), method);
             return new BotServiceResult(status);
         }
     }
@@ -338,7 +340,7 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
         LoggerFactory.LogError(string.Format("Error occurred while send request to bot service. Request Url: {0}, method: {1}, ", requestUrl, requestMethod) + string.Format("errorStatus: {0}", res));
     }
 
-    private readonly ConfigManager _cfgManager;
+    private readonly MessengerBotIntegration.MessengerBotService2 _cfgManager;
 
     private readonly IHttpRequestSender _requestSender;
 
