@@ -7,6 +7,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using JsonSerializer = ResponseSerializer;
 
 class BotServiceClient2 : IService, IHttpRequestSender
 {
@@ -41,7 +42,7 @@ class BotServiceClient2 : IService, IHttpRequestSender
             httpWebRequest.Proxy = _proxyFactory.CreateProxy(botServiceSettings.ProxySettings);
 
             if (accountCredential != null)
-                httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, BasicAuthEncoder.Encode(accountCredential.UserName, accountCredential.PasswordHash));
+                httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, "Basic " + BasicAuthEncoder.EncodeBasic(accountCredential.UserName, accountCredential.PasswordHash));
 
             // A POST always gets a JSON body, even when data is null; the serializer's output for
             // null is sent, so the request carries an explicit body and content type.

@@ -67,5 +67,6 @@ namespace Gardalor.MessengerBotIntegrationDTO
         public Guid SystemToken { get; set; }
         public AccountCredential CompanyAccount { get; set; }
         public bool IsBotServiceIntegrationDisabled { get; set; }
+        public Gardalor.Client.WebProxySettings ProxySettings { get; set; }
     }
 }
