@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Gardalor.Client;
+using Gardalor.Config;
+using Gardalor.MessengerBotIntegration;
+using Gardalor.MessengerBotIntegration.Responses;
+using Gardalor.MessengerBotIntegrationDTO;
+using MessengerBotIntegration;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // The bot service's users (090): BotUserService over BotServiceClient3 and BotServiceClient2 against a bot
+    // service stand-in on 127.0.0.1.
+    public class Integr9Tests
+    {
+        private sealed class ConfigReader : ICommonConfigReader
+        {
+            public readonly CommonConfig Config = new CommonConfig();
+
+            public CommonConfig GetCommonConfig() { return Config; }
+        }
+
+        [Fact]
+        public void BotUsersAreReadWithTheAccountAndShownOnlyForExistingGroups()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var group = new UserGroup();
+            var reader = new ConfigReader();
+            reader.Config.AddUserGroup(group);
+            var systemToken = Guid.NewGuid();
+            reader.Config.BotServiceSettings = new BotServiceSettings
+            {
+                SystemToken = systemToken,
+                CompanyAccount = new AccountCredential { UserName = "company", PasswordHash = "hash" }
+            };
+            var requests = new List<string>();
+            string authorization = null;
+            var bot = new HttpListener();
+            bot.Prefixes.Add(url);
+            bot.Start();
+            var serving = Task.Run(() =>
+            {
+                for (var i = 0; i < 2; i++)
+                {
+                    var context = bot.GetContext();
+                    requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+                    authorization = context.Request.Headers["Authorization"];
+                    var body = Encoding.UTF8.GetBytes(context.Request.HttpMethod == "GET"
+                        ? "[{\"Token\":\"" + Guid.NewGuid() + "\",\"Email\":\"a@mail\",\"GroupToken\":\"" + group.Id + "\"}," +
+                          "{\"Token\":\"" + Guid.NewGuid() + "\",\"Email\":\"b@mail\",\"GroupToken\":\"" + Guid.NewGuid() + "\"}]"
+                        : "");
+                    // A user that is registered already: the service answers Conflict.
+                    context.Response.StatusCode = context.Request.HttpMethod == "GET" ? 200 : 409;
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            var botUrl = new MessengerBotService2();
+            botUrl.SetBotUrl(url);
+            var users = new BotUserService(new BotServiceClient3(botUrl, new BotServiceClient2(reader, new ProxyFactory()), new StatusCodeMapper()), reader);
+            try
+            {
+                var answer = users.GetBotUsersAsync().Result;
+                Assert.Equal(ResultStatus.Success, answer.GetResultStatus());
+                Assert.Equal("a@mail", Assert.Single(answer.Data).Email);
+                Assert.Equal("b@mail", users.GetBotUserAsync("b@mail").Result.Data.Email);
+
+                var registered = users.RegisterUserAsync(new BotUser { Token = Guid.NewGuid(), Email = "c@mail", GroupToken = group.Id }).Result;
+                Assert.Equal(ResultStatus.Conflict, registered.GetResultStatus());
+                Assert.Single(users.GetCachedBotUsers());
+                Assert.True(serving.Wait(10000));
+                Assert.Equal(new[] { "GET /api/v2/systems/" + systemToken + "/users", "POST /api/v1/systems/" + systemToken + "/users" }, requests);
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("company:hash")), authorization);
+            }
+            finally
+            {
+                bot.Close();
+            }
+
+            // A service that does not answer: ConnectionError, and the list read before stays.
+            Assert.Equal(ResultStatus.ConnectionError, users.RefreshUsersAsync().Result.GetResultStatus());
+            Assert.Single(users.GetCachedBotUsers());
+            users.ClearCache();
+            Assert.Equal(ResultStatus.ConnectionError, users.GetBotUsersAsync().Result.GetResultStatus());
+            Assert.Empty(users.GetCachedBotUsers());
+        }
+    }
+}
