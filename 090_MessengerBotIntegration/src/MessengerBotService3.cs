@@ -10,6 +10,7 @@ using Microsoft.AspNet.SignalR.Client;
 using Gardalor.Util;
 using Gardalor.Util.Functions;
 using Gardalor.MessengerBotIntegrationDTO;
+using Gardalor.Client;
 
 class MessengerBotService3 : IService, IMessengerBotConnector
 {
@@ -27,9 +28,11 @@ class MessengerBotService3 : IService, IMessengerBotConnector
     private const int _minSecToReconnect = 5000;
     private const int _maxSecToReconnect = 15000;
 
-    private readonly ErrorReporter _connectionStateManager;
+    private readonly ConnectionErrorReporter _connectionStateManager;
 
     public event Action Recovered;
+
+    public event Action IsConnectedChanged;
 
     public MessengerBotService3(
         ISingleServerConfigReader singleServerConfigReader,
@@ -49,7 +52,7 @@ class MessengerBotService3 : IService, IMessengerBotConnector
         // This value is passed to the error reporter; read as milliseconds it is ten minutes.
         int resetReconnectAttemptsInterval = 600000;
         _connectionStateManager = 
-            new ErrorReporter(
+            new ConnectionErrorReporter(
                 _logger.Name, 
                 resetReconnectAttemptsInterval,
                 includeStackTraceOnError:false);
@@ -78,15 +81,15 @@ class MessengerBotService3 : IService, IMessengerBotConnector
                     {"ServerId", serverId.ToString()},
                     {"SystemToken", botServiceSettings.SystemToken.ToString()}
                 };
-        _connection = new HubConnection(_servicesUrlsHolder.GetBotServiceUrl(), queryString);
+        _connection = new HubConnection(_servicesUrlsHolder.GetBotUrl(), queryString);
         var userName = botServiceSettings.CompanyAccount.UserName;
         var passwordHash = botServiceSettings.CompanyAccount.PasswordHash;
-        var authHeaderValue = BasicAuthEncoder.DecorateCredentialsWithBasicAuth(userName, passwordHash);
+        var authHeaderValue = "Basic " + BasicAuthEncoder.EncodeBasic(userName, passwordHash);
 
         // Headers and proxy must be set before Start, because they are sent with the initial
         // negotiation request.
         _connection.Headers.Add("Authorization", authHeaderValue);
-        _connection.Proxy = _proxyFactory.GetProxyFromSettings(botServiceSettings.ProxySettings);
+        _connection.Proxy = _proxyFactory.CreateProxy(botServiceSettings.ProxySettings);
         _hubProxy = _connection.CreateHubProxy("VideoSurveillanceServerCommunicationHub");
         // The hub name and "ProcessRequest" must match the names the bot service uses, or requests
         // are never delivered.
@@ -105,7 +108,7 @@ class MessengerBotService3 : IService, IMessengerBotConnector
         var toPrint = "%%% Bot service integration running.";
         Console.WriteLine(toPrint);
         
-        LoggerFactory.GetDefaultLogger().LogInfo($"{toPrint} System token {systemToken}");
+        LoggerFactory.GetLogger().LogInfo($"{toPrint} System token {systemToken}");
     }
 
     public async Task DisconnectAsync()
@@ -113,7 +116,7 @@ class MessengerBotService3 : IService, IMessengerBotConnector
         // Unsubscribe before stopping so a deliberate stop does not trigger the automatic restart
         // in PerformReconnectAsync.
         _connection.Closed -= PerformReconnectAsync;
-        await TaskUtility.TaskLauncher.RunLongRunningTaskAsync(
+        await Gardalor.Util.TaskUtility.TaskLauncher.RunLongRunningTaskAsync(
             () =>
             {
                 _connection.Stop();
@@ -151,7 +154,7 @@ class MessengerBotService3 : IService, IMessengerBotConnector
         await _hubProxy.Invoke("PostServerInfo", serverInfo);
     }
     
-    public async Task<bool> TrySendConfigAsync(Config.CommonConfig commonConfig)
+    public async Task<bool> TrySendConfigAsync(Gardalor.Config.CommonConfig commonConfig)
     {
         var configWithToken 
             = new ConfigWithSystemToken
@@ -164,7 +167,7 @@ class MessengerBotService3 : IService, IMessengerBotConnector
         return await _hubProxy.Invoke<bool>("UpdateConfig", configWithToken);
     }
 
-    public async Task PostSystemEventAsync(SystemMonitoringEvent systemEvent)
+    public async Task SendMonitoringEventAsync(SystemMonitoringEvent systemEvent)
     {
         await _hubProxy.Invoke("PostSystemEvent", systemEvent);
     }
@@ -183,7 +186,7 @@ class MessengerBotService3 : IService, IMessengerBotConnector
                 $"MessengerBotService, request {request.Type} with parameters: {messengerRequestParametersStr} received");
             await _messengerRequestProcessorProvider
                 .OpenConnection(request.Type, this)
-                .ProcessMessageAsync(request);
+                .SendMessengerRequestAsync(request);
 
             _logger.LogInfo(
                 $"MessengerBotService, request {request.Type} with parameters: {messengerRequestParametersStr} processed successfully");
@@ -218,6 +221,8 @@ class MessengerBotService3 : IService, IMessengerBotConnector
     /// </summary>
     private void ConnectionOnStateChanged(StateChange c)
     {
+        if (c.NewState == ConnectionState.Connected || c.OldState == ConnectionState.Connected)
+            IsConnectedChanged?.Invoke();
         if (c.NewState != ConnectionState.Connected)
             return;
         OnRecovered();

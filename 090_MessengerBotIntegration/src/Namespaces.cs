@@ -4,3 +4,4 @@ namespace Gardalor.Common.Lib.Extensions { }
 namespace Gardalor.Common.Network { }
 namespace Gardalor.Common.Services { }
 namespace Gardalor.Common.Therads { }
+namespace Gardalor.Util.Functions { }

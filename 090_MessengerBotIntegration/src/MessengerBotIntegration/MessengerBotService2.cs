@@ -6,7 +6,7 @@ namespace MessengerBotIntegration
   /// <summary>
   /// Сочетает интерфейсы <see cref="Gardalor.IService" />
   /// </summary>
-  internal class MessengerBotService2 : MessengerBotServiceBase, Gardalor.IService
+  internal class MessengerBotService2 : MessengerBotServiceBase, Gardalor.IService, IServicesUrlsHolder
   {
     private const string BotUrlFileName = "BotUrl";
     private const string DefaultBotUrl = "https://bot.vendor.example/";
