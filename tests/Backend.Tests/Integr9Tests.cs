@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Gardalor.Client;
 using Gardalor.Config;
+using Gardalor.ConfigProviding;
 using Gardalor.MessengerBotIntegration;
 using Gardalor.MessengerBotIntegration.Responses;
 using Gardalor.MessengerBotIntegrationDTO;
@@ -92,6 +93,61 @@ namespace Backend.Tests
             users.ClearCache();
             Assert.Equal(ResultStatus.ConnectionError, users.GetBotUsersAsync().Result.GetResultStatus());
             Assert.Empty(users.GetCachedBotUsers());
+        }
+        private sealed class OwnServer : ISingleServerConfigReader
+        {
+            public readonly Guid ServerId = Guid.NewGuid();
+            public readonly CommonConfig Config = new CommonConfig();
+
+            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
+            public Guid TryGetServerId() => ServerId;
+        }
+
+        // The bot's hub client (MessengerBotService3) opens its hub at the bot service's address with this server's id,
+        // the system token and the company account; a service that refuses the hub fails the connect.
+        [Fact]
+        public void BotHubIsOpenedWithTheServerIdSystemTokenAndAccount()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var server = new OwnServer();
+            server.Config.BotServiceSettings = new BotServiceSettings
+            {
+                SystemToken = Guid.NewGuid(),
+                CompanyAccount = new AccountCredential { UserName = "company", PasswordHash = "hash" }
+            };
+            HttpListenerRequest negotiate = null;
+            var bot = new HttpListener();
+            bot.Prefixes.Add(url);
+            bot.Start();
+            var serving = Task.Run(() =>
+            {
+                var context = bot.GetContext();
+                negotiate = context.Request;
+                context.Response.StatusCode = 500;
+                context.Response.Close();
+            });
+            var botUrl = new MessengerBotService2();
+            botUrl.SetBotUrl(url);
+            var hub = new MessengerBotService3(server, botUrl, new ProxyFactory(), null);
+            try
+            {
+                var connect = hub.ConnectAsync();
+                Assert.True(serving.Wait(10000));
+                Assert.ThrowsAny<Exception>(() => connect.Wait(10000));
+                Assert.False(hub.IsConnected);
+                Assert.Equal("/signalr/negotiate", negotiate.Url.AbsolutePath);
+                Assert.Equal(server.ServerId.ToString(), negotiate.QueryString["ServerId"]);
+                Assert.Equal(server.Config.BotServiceSettings.SystemToken.ToString(), negotiate.QueryString["SystemToken"]);
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("company:hash")), negotiate.Headers["Authorization"]);
+            }
+            finally
+            {
+                hub.DisconnectAsync().Wait(10000);
+                bot.Close();
+            }
         }
     }
 }
