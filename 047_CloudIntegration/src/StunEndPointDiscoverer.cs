@@ -50,9 +50,9 @@ internal class StunEndPointDiscoverer : IService, ISocketHandshaker
 
     public async Task<PeerConnectionSettings> PerformHandshake(Socket socket)
     {
-        CloudResponse<StunServerInformation> response = await _accountService.GetStunServerInfo();
+        CloudResponse<StunServerInformation> response = await _accountService.GetStunServerInformationAsync();
         if (response.StatusCode != HttpStatusCode.OK)
-            return PeerConnectionSettings.Invalid;
+            return PeerConnectionSettings.Disabled;
         StunServerInformation stunServerInfo = response.Data;
 
         string host = stunServerInfo.Host;
@@ -84,7 +84,7 @@ internal class StunEndPointDiscoverer : IService, ISocketHandshaker
             }
         }
         cancelSource.Dispose();
-        return PeerConnectionSettings.Invalid;
+        return PeerConnectionSettings.Disabled;
     }
 
     #endregion Public Methods and Operators
@@ -121,7 +121,7 @@ internal class StunEndPointDiscoverer : IService, ISocketHandshaker
                 Thread.Sleep(_WaitingTime);
             }
         }
-        return PeerConnectionSettings.Invalid;
+        return PeerConnectionSettings.Disabled;
     }
 
     /// <summary>
