@@ -5,6 +5,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Gardalor.Client;
+using Gardalor.CloudIntegration;
+using Gardalor.CloudIntegration.DataTransferObjects;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.MessengerBotIntegration;
@@ -147,6 +149,70 @@ namespace Backend.Tests
             {
                 hub.DisconnectAsync().Wait(10000);
                 bot.Close();
+            }
+        }
+        private sealed class StunCloud : IScenarioRegistry
+        {
+            public int Port;
+
+            public Task<CloudResponse<StunServerInformation>> GetStunServerInformationAsync()
+            {
+                return Task.FromResult(new CloudResponse<StunServerInformation>(HttpStatusCode.OK, new StunServerInformation { Host = "127.0.0.1", Port = Port }, ""));
+            }
+        }
+
+        // The peer's public endpoint (047's StunEndPointDiscoverer): the STUN server the cloud names answers a binding
+        // request from the peer's socket with the address it saw (a STUN stand-in on 127.0.0.1 inside the test).
+        [Fact]
+        public void PeerHandshakeTakesThePublicEndPointTheStunServerSaw()
+        {
+            var stun = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            var serving = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var from = new IPEndPoint(IPAddress.Any, 0);
+                        var request = stun.Receive(ref from);
+                        var answer = new byte[32];
+                        answer[0] = 0x01;
+                        answer[1] = 0x01;
+                        answer[3] = 12;
+                        Buffer.BlockCopy(request, 4, answer, 4, 16);
+                        answer[21] = 0x20;
+                        answer[23] = 8;
+                        answer[25] = 0x01;
+                        var port = from.Port ^ 0x2112;
+                        answer[26] = (byte)(port >> 8);
+                        answer[27] = (byte)port;
+                        var address = from.Address.GetAddressBytes();
+                        var cookie = new byte[] { 0x21, 0x12, 0xA4, 0x42 };
+                        for (var i = 0; i < 4; i++)
+                            answer[28 + i] = (byte)(address[i] ^ cookie[i]);
+                        stun.Send(answer, answer.Length, from);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true };
+            serving.Start();
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            try
+            {
+                socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                var discoverer = new StunEndPointDiscoverer(new StunCloud { Port = ((IPEndPoint)stun.Client.LocalEndPoint).Port });
+                var handshake = discoverer.PerformHandshake(socket);
+                Assert.True(handshake.Wait(20000));
+                Assert.True(handshake.Result.Enabled);
+                Assert.Equal(socket.LocalEndPoint, handshake.Result.LocalEndPoint);
+                Assert.Equal(((IPEndPoint)socket.LocalEndPoint).Port, handshake.Result.RemoteEndPoint.Port);
+            }
+            finally
+            {
+                socket.Close();
+                stun.Close();
             }
         }
     }
