@@ -60,6 +60,9 @@ namespace Gardalor
 			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.ClientResponseRequestProcessor>();
 			registry.Register<ConfigStorage.Messenger.SendMessageRequestProcessor>();
 			registry.Register<ConfigStorage.Messenger.ConfirmMessageRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.SetGridInfoRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.SetViewInfoRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.RemoteClients.SetMessageOnMonitorRequestProcessor>();
 			registry.Register<SaveServerPlatformInformationRequestProcessor>();
 			registry.Register<SaveServerIpRequestProcessor>();
 			registry.Register<SaveServerNetworkInfoRequestProcessor>();

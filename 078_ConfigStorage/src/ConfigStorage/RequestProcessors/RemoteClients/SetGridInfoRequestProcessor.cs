@@ -11,7 +11,7 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
     [RequestProcessorRegInfo(NeedAuth = true, NeedConfig = true, NeedLicense = true, NeedSameVersion = true)]
     class SetGridInfoRequestProcessor : RemoteClientCommandRequestProcessor<SetGridInfoRemoteClientCommandRequest>
     {
-        public SetGridInfoRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext) : base(serverProvidingService, configStorageService, commandProcessorExecContext)
+        public SetGridInfoRequestProcessor(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService, Gardalor.CommandContext commandProcessorExecContext) : base(serverProvidingService, configStorageService, commandProcessorExecContext)
         {
         }
 

@@ -11,7 +11,7 @@ namespace ConfigStorage.RequestProcessors.RemoteClients
     [RequestProcessorRegInfo(NeedAuth = true, NeedConfig = true, NeedLicense = true, NeedSameVersion = true)]
     class SetMessageOnMonitorRequestProcessor : RemoteClientCommandRequestProcessor<SetMessageOnMonitorRequest>
     {
-        public SetMessageOnMonitorRequestProcessor(IConfigService serverProvidingService, IConfigSynchronizer configStorageService, CommandProcessorExecContext commandProcessorExecContext) : base(serverProvidingService, configStorageService, commandProcessorExecContext)
+        public SetMessageOnMonitorRequestProcessor(IConfigServiceHost serverProvidingService, IServiceInitializer configStorageService, Gardalor.CommandContext commandProcessorExecContext) : base(serverProvidingService, configStorageService, commandProcessorExecContext)
         {
         }
 
