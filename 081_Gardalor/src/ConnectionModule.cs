@@ -114,6 +114,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ArchiveRangesProcessor>();
 		// The enabled cameras' numbers and whether their signal comes ("getcameras").
 		registry.Register<CamerasProcessor>();
+		registry.Register<PtzExecuteProcessor>();
 		// The cameras this server runs with their devices, as XML (raw request "cameras").
 		registry.Register<CamerasRequestProcessor>();
 		// The server's cameras with the analytics modules attached to each, as JSON for a signed-in user.

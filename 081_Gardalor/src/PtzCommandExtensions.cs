@@ -28,7 +28,7 @@ internal static class PtzCommandExtensions
         T response = null;
         // Waits about 5 s overall, polling at most 1 s at a time; events of other types are
         // discarded.
-        while (!TimeoutHelper.IsTimedOut(ref startTicks, ResponseTimeoutMs))
+        while (!TimeoutHelper.IsTimeout(startTicks, ResponseTimeoutMs))
         {
             CoreEvent coreEvent = eventQueue.Dequeue(DequeueTimeoutMs);
             if (coreEvent == null)

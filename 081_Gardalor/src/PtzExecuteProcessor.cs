@@ -185,9 +185,9 @@ class PtzExecuteProcessor : DortevikRequestProcessorBase
 
         var streamStatistics = _rtChannel.GetStreamsStatistics();
 
-        if (!streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.Main, out var statistic)
-            && !streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.Additional, out statistic)
-            && !streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.AdditionalMotionDetection, out statistic)
+        if (!streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.SubStreamA, out var statistic)
+            && !streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.SubStreamB, out statistic)
+            && !streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.SubStreamC, out statistic)
             && !streamStatistics.TryGetStreamStatistics(ChannelStreamTypes.MotionDetection, out statistic))
         {
             throw new ChannelUnavailableException("Couldn't to get stream statisctic collector");

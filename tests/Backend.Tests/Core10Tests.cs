@@ -5,6 +5,10 @@ using Gardalor.ClientServer;
 using Gardalor.ClientServer.RemoteClientControl;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.IpDevices.Commands.PTZ;
+using Gardalor.IpDevices.Commands.PTZ.Position;
+using Gardalor.IpDevices.PTZ;
+using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
 namespace Backend.Tests
@@ -22,6 +26,23 @@ namespace Backend.Tests
             public Guid TryGetServerId() => Guid.Empty;
         }
 
+        private sealed class FreshSettings : Gardalor.Config.ConfigProviding.IServerSettingsCache
+        {
+            public ServerSettings GetCachedServerSettings() => new ServerSettings();
+        }
+
+        private sealed class NoLicence : ILicenseParametersReader
+        {
+            public LicParams LicenseParameters => null;
+        }
+
+        private sealed class NoChannels : IRtChannelsProvider
+        {
+            public bool IsRealTimeCameraChannelExist(Guid channelId) => false;
+            public RealTimeCameraChannel GetRealTimeCameraChannel(Guid channelId) => null;
+            public System.Collections.Generic.IEnumerable<RealTimeCameraChannel> GetAllRealTimeCameraChannels() => new RealTimeCameraChannel[0];
+        }
+
         private sealed class RootModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
@@ -35,6 +56,9 @@ namespace Backend.Tests
                 registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
                 registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer());
                 registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
+                registry.RegisterInstance<Gardalor.Config.ConfigProviding.IServerSettingsCache>(new FreshSettings());
+                registry.RegisterInstance<ILicenseParametersReader>(new NoLicence());
+                registry.RegisterInstance<IRtChannelsProvider>(new NoChannels());
             }
         }
 
@@ -92,6 +116,64 @@ namespace Backend.Tests
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
+        }
+            // "execute" (the Dortevik integration's PTZ commands, no sign-in) is refused with its JSON error while the
+        // server's settings leave the integration off (as a fresh server's do).
+        [Fact]
+        public void PtzExecuteOfTheDortevikIntegrationIsRefusedWhileItIsOff()
+        {
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("secret") };
+            var run = Run(out var url);
+            try
+            {
+                var refused = Assert.Throws<WebException>(() => WebRequest.Create(url + "execute?action=getposition").GetResponse().Dispose());
+                using (var answer = (HttpWebResponse)refused.Response)
+                using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                {
+                    Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
+                    Assert.Contains("Dortevik integration is not enabled in server settings", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class Camera : PtzControllerBase
+        {
+            public int ZoomedOut;
+            public override string[] GetPresetsNames() => new string[0];
+            public override AbsoluteCameraPosition GetAbsolutePosition() => new AbsoluteCameraPosition(30, -5, 2);
+            public override void StepZoomOut(int step) => ZoomedOut += step;
+        }
+
+        // The PTZ commands a running channel's device runs on its PTZ controller: a zoom step goes to the controller,
+        // and the position asked for comes back as the channel's event that the waiting caller takes.
+        [Fact]
+        public void RunningChannelsDeviceRunsPtzCommandsAndAnswersItsPosition()
+        {
+            var channelId = Guid.NewGuid();
+            var channel = new RealTimeCameraChannel(true, true) { ChannelId = channelId };
+            var receiver = new ServerEventReceiver(channelId);
+            receiver.Start();
+            channel.CommandProcessor = new ServerCommandProcessor(channel);
+            channel.CommandProcessor.IpDeviceCommandsService.EventReceiver = receiver;
+            channel.EventReceiver = receiver;
+            channel.StartEventsProcessing();
+            var camera = new Camera();
+            channel.CommandProcessor.IpDeviceCommandsService.SetPtzController(camera, new System.Collections.Generic.List<Gardalor.Tour.PtzTour>(),
+                Gardalor.Config.RotationModes.Default, Gardalor.Config.RotationModes.Default);
+
+            channel.ExecCommand(new ZoomPtzCommand(-10), false);
+            Assert.Equal(10, camera.ZoomedOut);
+
+            var position = channel.ExecutePtzCommandAndGetResponseEventOrNull<CameraAbsolutePositionPtzEvent>(new GetAbsolutePositionPtzCommand());
+            Assert.NotNull(position);
+            Assert.Equal(30, position.AbsoluteCameraPosition.PanAbsolutePositionInDegrees);
+            Assert.Equal(-5, position.AbsoluteCameraPosition.TiltAbsolutePositionInDegrees);
+            Assert.Equal(2, position.AbsoluteCameraPosition.ZoomAbsoluteFactor);
         }
     }
 }

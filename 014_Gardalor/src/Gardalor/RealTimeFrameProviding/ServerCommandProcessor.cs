@@ -111,6 +111,12 @@ namespace Gardalor.RealTimeFrameProviding
 				ServerContext.DistributeCoreEvent(generateEvent.CoreEvent);
 				return;
 			}
+			var ptzCommand = command as Gardalor.IpDevices.Commands.PtzCommand;
+			if (ptzCommand != null)
+			{
+				RunPtzCommand(ptzCommand);
+				return;
+			}
 			var setOutput = command as Gardalor.IpDevices.Commands.SetDigitalOutputCommand;
 			if (setOutput == null)
 				throw new NotSupportedException("Command " + command.GetType().Name + " is not run by the device.");
@@ -120,6 +126,75 @@ namespace Gardalor.RealTimeFrameProviding
 			if (controller == null)
 				throw new GardalorException("The channel's device has no digital outputs controller.");
 			controller.SetOutput(setOutput.OutputIndex, setOutput.OutputValue);
+		}
+
+		/// <summary>
+		/// Runs a PTZ command on the device's PTZ controller; the position asked for is answered as the channel's
+		/// CameraAbsolutePositionPtzEvent (through its event receiver). A position, picture-mode or relative command
+		/// needs a controller of version 3.2.
+		/// </summary>
+		private void RunPtzCommand(Gardalor.IpDevices.Commands.PtzCommand command)
+		{
+			IPtzController controller;
+			lock (_syncRoot)
+				controller = _ptzController;
+			if (controller == null)
+				throw new GardalorException("The channel's device has no PTZ controller.");
+			var controllerV32 = controller as IPtzControllerV32;
+			switch (command)
+			{
+				case Gardalor.IpDevices.Commands.PTZ.ZoomPtzCommand zoom:
+					if (zoom.Step > 0) controller.StepZoomIn(zoom.Step);
+					else if (zoom.Step < 0) controller.StepZoomOut(-zoom.Step);
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.MoveToPtzCommand moveTo:
+					controller.MoveTo(new System.Drawing.Point((int)moveTo.Point.X, (int)moveTo.Point.Y),
+						new System.Drawing.Size((int)moveTo.FrameSize.Width, (int)moveTo.FrameSize.Height));
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.ChangeFocusPtzCommand focus:
+					if (focus.Step > 0) controller.FocusFar(focus.Step);
+					else if (focus.Step < 0) controller.FocusNear(-focus.Step);
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.SetAutoFoucsPtzCommand _:
+					controller.SetAutoFocus();
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Iris.ChangeIrisPtzCommand iris:
+					if (iris.Step > 0) controller.IrisOpen(iris.Step);
+					else if (iris.Step < 0) controller.IrisClose(-iris.Step);
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Iris.SetAutoIrisPtzCommand _:
+					controller.SetAutoIris();
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Feature.SwitchInfraredLightPtzCommandWithSettingState light:
+					if (light.IsOn) controller.TurnOnInfraredLight(); else controller.TurnOffInfraredLight();
+					return;
+			}
+			if (controllerV32 == null)
+				throw new NotSupportedException("Command " + command.GetType().Name + " needs a PTZ controller of version 3.2.");
+			switch (command)
+			{
+				case Gardalor.IpDevices.Commands.PTZ.Position.GetAbsolutePositionPtzCommand _:
+					var receiver = EventReceiver as ServerEventReceiver;
+					if (receiver == null)
+						throw new GardalorException("The channel's device has no event receiver to answer with its position.");
+					receiver.GenerateEvent(CoreEvent.CreateChannelEvent(receiver.ChannelId,
+						new Gardalor.IpDevices.Commands.PTZ.Position.CameraAbsolutePositionPtzEvent(controllerV32.GetAbsolutePosition()),
+						InitiatorProvider.GetInitiator(SystemInitiatorTypes.System), EventCategories.None));
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Position.SetAbsolutePositionPtzCommand position:
+					controllerV32.SetAbsolutePosition(position.Pan, position.Tilt, position.Zoom);
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Position.SetRelativePositionPtzCommand relative:
+					controllerV32.SetRelativeCamerasPosition(relative.Pan, relative.Tilt, relative.Zoom);
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Feature.BackLightModePtzCommand backLight:
+					if (backLight.IsOn) controllerV32.TurnOnBackLightMode(); else controllerV32.TurnOffBackLightMode();
+					return;
+				case Gardalor.IpDevices.Commands.PTZ.Feature.BlackAndWhiteModePtzCommand blackAndWhite:
+					if (blackAndWhite.IsOn) controllerV32.TurnOnBlackAndWhiteMode(); else controllerV32.TurnOffBlackAndWhiteMode();
+					return;
+			}
+			throw new NotSupportedException("Command " + command.GetType().Name + " is not run by the device.");
 		}
 	}
 }
