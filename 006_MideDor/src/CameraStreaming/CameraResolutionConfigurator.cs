@@ -76,7 +76,7 @@ namespace CameraStreaming
             var bestSubstreamParameters = currentParameters[1];
 
             VideoMode selectedMode;
-            if (subStreamPars.StreamType == StreamTypes.Cam)
+            if (subStreamPars.StreamType == StreamTypes.Main)
             {
                 selectedMode = SelectVideoMode(allCapabilities, bestCameraParameters);
                 bestCameraParameters = selectedMode;
@@ -90,7 +90,7 @@ namespace CameraStreaming
 
             var needForceCameraResolution = false;
             //Если работаем с камерой
-            if (subStreamPars.StreamType == StreamTypes.Cam)
+            if (subStreamPars.StreamType == StreamTypes.Main)
             {
                 var captureMode = GetBestResolutionAndFrameRate();
                 var captureResolution = captureMode.resolution;
@@ -141,7 +141,7 @@ namespace CameraStreaming
             var frameRate = currentMode.frameRate;
             if (!subStreamPars.IsUsingCamResolutionSetting)
             {
-                resolution = GetClosestResultion(modes, subStreamPars.VideoResolution).resolution;
+                resolution = GetClosestResultion(modes, new Resolution(subStreamPars.VideoResolution.Width, subStreamPars.VideoResolution.Height)).resolution;
             }
             if (!subStreamPars.IsUsingCamFrameRateSetting)
             {
