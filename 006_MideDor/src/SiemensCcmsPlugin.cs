@@ -80,7 +80,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AltReadFileStreamProvider);
 			}
 			// The sub stream is optional, and its provider is chosen only when a second entry is
 			// present.
@@ -96,7 +96,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AltReadFileStreamProvider);
 				}
 			}
 			return customChannelStreamService;
@@ -107,7 +107,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.H265;
-		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.RTSP_UDP;
+		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.UDP;
 		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -115,7 +115,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo();
 		mediaStream_RegInfo2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStream_RegInfo2.StreamFormat = VideoStreamFormats.MJPEG;
-		mediaStream_RegInfo2.ConnectionType = NetworkConnectionTypes.RTSP_UDP;
+		mediaStream_RegInfo2.ConnectionType = NetworkConnectionTypes.UDP;
 		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStream_RegInfo2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -123,7 +123,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo();
 		mediaStream_RegInfo3.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 		mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.Mpeg4;
-		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.RTSP_UDP;
+		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.UDP;
 		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
