@@ -97,5 +97,28 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // Mpeg4StreamReader (VideoClasses.cs, the reader of 006's Mpeg4StreamProvider2): a P-VOP before the first key frame
+        // is dropped; the I-VOP comes out with the VOS, VO and VOL headers in front of it, and the next P-VOP after it.
+        [Fact]
+        public void Mpeg4StreamReaderDropsPFramesBeforeTheKeyFrameAndPutsTheHeadersInFrontOfIt()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "midedor-5pz-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            var reader = new Mpeg4StreamReader();
+            var frames = new List<Gardalor.Frames.Video.RawMPEG4Frame>();
+            reader.FrameReceived = frames.Add;
+            long timestamp = 0;
+            byte[][] chunks =
+            {
+                new byte[] { 0, 0, 1, 0xB0, 1 }, new byte[] { 0, 0, 1, 0xB5, 9 }, new byte[] { 0, 0, 1, 0x20, 0, 0x86 },
+                new byte[] { 0, 0, 1, 0xB6, 0x40, 7 }, new byte[] { 0, 0, 1, 0xB6, 0x10, 8 }, new byte[] { 0, 0, 1, 0xB6, 0x50, 9 }
+            };
+            foreach (var chunk in chunks)
+                reader.ProcessInput(chunk, 0, chunk.Length, Guid.Empty, ref timestamp);
+            Assert.Equal(2, frames.Count);
+            var key = Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0]);
+            Assert.Equal(chunks.Take(3).Concat(new[] { chunks[4] }).SelectMany(c => c).ToArray(), new ArraySegment<byte>(key.UndecodedRefData.Buffer, key.UndecodedRefData.Offset, key.UndecodedRefData.Length).ToArray());
+            Assert.IsType<Gardalor.Frames.Video.RawMPEG4PFrame>(frames[1]);
+        }
     }
 }
