@@ -76,11 +76,11 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AltReadFileStreamProvider);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AltReadFileStreamProvider);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
 			}
 			// The sub stream is optional, and its provider is chosen only when a second entry is
 			// present.
@@ -92,11 +92,11 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AltReadFileStreamProvider);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AltReadFileStreamProvider);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
 				}
 			}
 			return customChannelStreamService;
