@@ -88,5 +88,11 @@ namespace Gardalor.Archiving.InteractiveSearch
                 return 1;
             return Math.Max(1, DeserializedPatternIndexes.Count);
         }
+
+        /// <summary>The classes the search asks for (088's motion object store filters on them).</summary>
+        public List<PossibleClasses> GetDesiredClasses() => TypeOfObjects;
+
+        /// <summary>The subclasses the search asks for: these parameters name none, so the store does not filter on them.</summary>
+        public List<int> GetDesiredSubClasses() => new List<int>();
     }
 }

@@ -99,5 +99,12 @@ namespace Gardalor.RealTimeFrameProviding
 
         [EventFieldSaveableOrScenariesUsable(5)]
         public Guid Id;
+
+        /// <summary>The object's class and subclass, its track and its feature vector, as 088's PostgreSQL store keeps them
+        /// (columns objtype, objsubtype, trackid; the table moembeddings).</summary>
+        public int ObjType;
+        public int ObjSubType;
+        public Guid Trackid;
+        public float[] Embedding;
     }
 }
