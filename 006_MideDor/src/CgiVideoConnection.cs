@@ -10,7 +10,7 @@ internal class CgiVideoConnection : MjpegStream6
     public CgiVideoConnection(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         // The channel is sent as a bitmask with one bit per channel. For example, channel 3 gives
         // 2^2 = 4.
@@ -20,7 +20,7 @@ internal class CgiVideoConnection : MjpegStream6
             return $"/cgi-bin/net_jpeg.cgi?ch={ch}&push=1";
 
         // hq=1 selects the main stream; any other stream type gets 0.
-        var stream = SubParams.StreamType == StreamTypes.Main ? 1 : 0;
+        var stream = SubParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 0;
 
         var requestString =
             "/cgi-bin/net_video.cgi?"
@@ -84,8 +84,8 @@ internal class CgiVideoConnection : MjpegStream6
             receivedData.BeginOffset += 44;
             receivedData.Length -= 44;
 
-            FrameDispatcher2.Dispatch(
-                receivedData.Buffer, receivedData.BeginOffset, length, true, FrameCallback);
+            videoSource.Submit(
+                receivedData.Buffer, receivedData.BeginOffset, length, true, videoCodec);
 
             receivedData.BeginOffset += length;
             receivedData.Length -= length;

@@ -18,16 +18,16 @@ public class DigitalOutputController3 : DigitalOutputsControllerBase
 
 	#region DigitalOutputsBase override
 
-	public override void ResetOutput()
+	public override void Reinitialization()
 	{
-		HttpDeviceHelper.GetTextWithOptions(LogLogin, string.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device=0&Enable=0&rnd={1}", Address, _rand.Next(100000, 999999)));
+		HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device=0&Enable=0&rnd={1}", Address, _rand.Next(100000, 999999)));
 		// Turns impulse mode off for the device every time the outputs are reset.
 		Capabilities.ImpulseModeSupports = false;			
 	}
 
 	public override void SetOutput(int idChannel, int value)
 	{
-		HttpDeviceHelper.GetTextWithOptions(LogLogin, String.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device={1}&Enable={2}&rnd={3}", Address, idChannel, value, _rand.Next(100000, 999999)));
+		HttpDeviceHelper.GetTextWithOptions(Credential, String.Format("http://{0}/cgi-bin/admin/digitalio.cgi?device={1}&Enable={2}&rnd={3}", Address, idChannel, value, _rand.Next(100000, 999999)));
 	}
 
 	#endregion	
