@@ -16,7 +16,7 @@ internal class DLinkNipcaIoDevice : IoDeviceBase
 		Capabilities.OutputsStatesRequestSupported = true;
 	}
 
-	public override void SetOutputState(int index, int value)
+	public override void SetOutput(int index, int value)
 	{
 		string stateString;
 		// Any value other than 1 switches the output off.
@@ -36,18 +36,18 @@ internal class DLinkNipcaIoDevice : IoDeviceBase
 		// Output numbers on the camera start at 1, while index starts at 0.
 		string relativeUri = string.Format("/config/io.cgi?out{0}={1}", index + 1, stateString);
 		string requestUri = string.Format("http://{0}{1}", Address, relativeUri);
-		HttpRequestHelper.ExecuteRequest(Credentials, requestUri, false, true, null, "\r\n", false, 15000);
+		HttpDeviceHelper.GetTextWithOptions(Credential, requestUri, false, true, null, "\r\n", false, 15000);
 	}
 
 	public override List<DigitalPort> GetOutputsStates()
 	{
 		const string relativeUri = "/config/io.cgi";
 		string requestUri = string.Format("http://{0}{1}", Address, relativeUri);
-		string response = HttpRequestHelper.ExecuteRequest(Credentials, requestUri, true, true, null, "\n", false, 15000);
+		string response = HttpDeviceHelper.GetTextWithOptions(Credential, requestUri, true, true, null, "\n", false, 15000);
 
 		if (string.IsNullOrEmpty(response))
 		{
-			ErrorLogger.LogError("Не удалось запросить состояние выходов", "747A9228-80D8-4643-9274-26520C32DEB7");
+			LogHelper.LogError("Не удалось запросить состояние выходов", "747A9228-80D8-4643-9274-26520C32DEB7");
 
 			return null;
 		}
@@ -62,7 +62,7 @@ internal class DLinkNipcaIoDevice : IoDeviceBase
 			// the list.
 			if (string.IsNullOrEmpty(outState))
 			{
-				ErrorLogger.LogError(string.Format("Состояние тревожного выхода №{0} пусто. Исходная строка: {1}",
+				LogHelper.LogError(string.Format("Состояние тревожного выхода №{0} пусто. Исходная строка: {1}",
 					match.Groups["outIndex"].Value, response), "311DF557-F88F-4291-9FE1-294A1B7A3450");
 			}
 

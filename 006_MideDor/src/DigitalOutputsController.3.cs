@@ -12,12 +12,12 @@ internal class DigitalOutputsController : IoDeviceBase {
     public DigitalOutputsController(System.Func<System.IO.Stream> getDataStream, Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams) {
         this.getDataStream = getDataStream;
     }
-    public override void ReinitializeStream() {
+    public override void Reinitialization() {
         // SetOutputState writes to this stream, so this must run before the first SetOutputState.
         stream = getDataStream();
         base.Reinitialization();
     }
-    public override void SetOutputState(int outputNumber, int state) {
+    public override void SetOutput(int outputNumber, int state) {
         // Only output 0 exists. Any other number is ignored without an error.
         if (outputNumber != 0) {
             return;
