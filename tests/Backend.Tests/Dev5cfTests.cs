@@ -146,5 +146,45 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+        // The D-Link NIPCA outputs (DLinkNipcaIoDevice): output 0 is the camera's out1, switched through /config/io.cgi;
+        // the states are read from the same page's outN=on/off lines under the camera's own numbers.
+        [Fact]
+        public void DLinkNipcaIoDeviceSwitchesOut1AndReadsTheOutputsStates()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera("out1=on\nout2=off\n", requests);
+            try
+            {
+                var device = new DLinkNipcaIoDevice(Camera(camera));
+                device.SetOutput(0, 1);
+                var states = device.GetOutputsStates();
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /config/io.cgi?out1=on HTTP", requests[0]);
+                    Assert.StartsWith("GET /config/io.cgi HTTP", requests[1]);
+                }
+                Assert.Equal(new[] { "1:1", "2:0" }, states.Select(p => p.Index + ":" + p.Value).OrderBy(p => p).ToArray());
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The serial DVR channel's output controller (DigitalOutputsController.3.cs, made by DeviceChannel): once the
+        // outputs are re-initialised it writes the 13-byte switch command with the state in byte 12 to the channel's
+        // stream; only output 0 exists.
+        [Fact]
+        public void DeviceChannelOutputControllerWritesTheSwitchCommandForOutputZeroOnly()
+        {
+            var stream = new System.IO.MemoryStream();
+            Gardalor.IpDevices.IO.IDigitalOutputsController controller = new DigitalOutputsController(() => stream,
+                new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "admin", "secret",
+                    false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false));
+            controller.Reinitialization();
+            controller.SetOutput(1, 1);
+            controller.SetOutput(0, 5);
+            Assert.Equal(new byte[] { 40, 54, 105, 0, 5, 0, 0, 0, 0, 0, 0, 0, 1 }, stream.ToArray());
+        }
     }
 }
