@@ -1,7 +1,7 @@
 using System;
 
 public class CallEventDispatcher :
-    DigitalOutputsBase
+    DigitalOutputsControllerBase
 {
     
     private readonly Action onCode1003;
@@ -22,7 +22,7 @@ public class CallEventDispatcher :
         onCode1002 = code1002Handler;
     }
 
-    public override void DispatchCode(int code, int value)
+    public override void SetOutput(int code, int value)
     {
         // Only value 1 triggers a handler; any other value is ignored for every code.
         if (value == 1)

@@ -23,7 +23,7 @@ public class DigitalInputMonitor2 : CameraStreamBase
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         auxiliaryText = "/cgi-bin/io/input.cgi?check=1";
         
-        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
         
         // Connection succeeds only if the first poll returns at least one input, and that poll
         // also fills lastInputStates as the baseline.
@@ -49,7 +49,7 @@ public class DigitalInputMonitor2 : CameraStreamBase
         {
             // The indexer assumes every key polled now was present in the baseline; a new key
             // throws KeyNotFoundException.
-            currentInputStates = CameraHttpClient3.GetKeyValues(credentials, ContentBase, currentInputStates);
+            currentInputStates = CameraHttpClient3.GetKeyValuesInto(credentials, auxiliaryLabel, currentInputStates);
             
             foreach (string key in currentInputStates.Keys)
             {
@@ -58,7 +58,7 @@ public class DigitalInputMonitor2 : CameraStreamBase
                     lastInputStates[key] = currentInputStates[key];
                     // The input number is taken from the last character of the key only, so keys
                     // ending in two digits map by their final digit.
-                    RaiseInputChanged(ToInputIndex(key.Substring(key.Length-1,1)), num);
+                    OnInputSignalLevelChanged(ToInputIndex(key.Substring(key.Length-1,1)), num);
                     // Toggles per change, so an even number of changes in one poll leaves the flag
                     // unchanged.
                     variable_changed = variable_changed == true ? false : true;
@@ -81,7 +81,7 @@ public class DigitalInputMonitor2 : CameraStreamBase
     
     private bool RefreshInputStates()
     {
-        lastInputStates = CameraHttpClient3.GetKeyValues(credentials, ContentBase);
+        lastInputStates = CameraHttpClient3.GetKeyValues(credentials, auxiliaryLabel);
         
         if (lastInputStates.Count > 0)
         return true;
@@ -89,12 +89,12 @@ public class DigitalInputMonitor2 : CameraStreamBase
         return false;
     }
     
-    protected override string GetHealthStatus()
+    protected string GetHealthStatus()
     {
         return RefreshInputStates().ToString();
     }
 
-    protected override string GetStatus()
+    protected string GetStatus()
     {
         return RefreshInputStates().ToString();
     }

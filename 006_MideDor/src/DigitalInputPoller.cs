@@ -45,7 +45,7 @@ public class DigitalInputPoller : CameraStreamBase
 
         this.auxiliaryText = "/cgi-bin/dido/getdi.cgi";
 
-        this.ContentBase = string.Format("http://{0}:{1}{2}",
+        this.auxiliaryLabel = string.Format("http://{0}:{1}{2}",
             ipAddress, port, auxiliaryText);
 
         // проверяем доступность устройства по данному адресу
@@ -66,8 +66,8 @@ public class DigitalInputPoller : CameraStreamBase
     {
         while (IsPolling)
         {
-            CurrentStates = CameraHttpClient3.ReadParameters(
-                this.credentials, ContentBase, CurrentStates);
+            CurrentStates = CameraHttpClient3.GetKeyValuesInto(
+                this.credentials, auxiliaryLabel, CurrentStates);
 
             foreach (string state in CurrentStates.Keys)
             {
@@ -76,7 +76,7 @@ public class DigitalInputPoller : CameraStreamBase
                     PreviousStates[state] = CurrentStates[state];
                     // The input number is taken from the last character of the key, so "di1" gives
                     // 1; only single-digit numbers fit this form.
-                    base.OnInputStateChanged(
+                    base.OnInputSignalLevelChanged(
                         int.Parse(state.Substring(state.Length - 1, 1)),
                         int.Parse(PreviousStates[state]));
                 }
@@ -92,7 +92,7 @@ public class DigitalInputPoller : CameraStreamBase
 
     private bool RefreshStates()
     {
-        PreviousStates = CameraHttpClient3.ReadParameters(this.credentials, this.ContentBase);
+        PreviousStates = CameraHttpClient3.GetKeyValues(this.credentials, this.auxiliaryLabel);
 
         if (PreviousStates.Count <= 0)
         {
@@ -103,13 +103,13 @@ public class DigitalInputPoller : CameraStreamBase
     }
 
 
-    protected override string GetInitialStateText()
+    protected string GetInitialStateText()
     {
         return this.RefreshStates().ToString();
     }
 
 
-    protected override string GetCurrentStateText()
+    protected string GetCurrentStateText()
     {
         return this.RefreshStates().ToString();
     }
