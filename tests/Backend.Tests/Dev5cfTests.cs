@@ -26,6 +26,12 @@ namespace Backend.Tests
         // A camera's web server on loopback: records each request line and answers it with the given body, until stopped.
         private static TcpListener HttpCamera(string body, List<string> requests)
         {
+            return HttpCamera(index => body, requests);
+        }
+
+        // The same, answering the n-th request (from 0) with the body given for it.
+        private static TcpListener HttpCamera(Func<int, string> bodies, List<string> requests)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() =>
@@ -39,7 +45,12 @@ namespace Backend.Tests
                         {
                             var request = new byte[4096];
                             int read = stream.Read(request, 0, request.Length);
-                            lock (requests) requests.Add(Encoding.ASCII.GetString(request, 0, read).Split('\r')[0]);
+                            string body;
+                            lock (requests)
+                            {
+                                body = bodies(requests.Count);
+                                requests.Add(Encoding.ASCII.GetString(request, 0, read).Split('\r')[0]);
+                            }
                             var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
                             stream.Write(answer, 0, answer.Length);
                         }
@@ -185,6 +196,46 @@ namespace Backend.Tests
             controller.SetOutput(1, 1);
             controller.SetOutput(0, 5);
             Assert.Equal(new byte[] { 40, 54, 105, 0, 5, 0, 0, 0, 0, 0, 0, 0, 1 }, stream.ToArray());
+        }
+        // The Videotec-type input stream (MacroscopPlugin36's DigitalInputPoller): started as a channel starts it, it
+        // reads /cgi-bin/dido/getdi.cgi once for the inputs' first states, then polls it each second and reports the
+        // input whose state changed (di0 is the server's input 1).
+        [Fact]
+        public void DigitalInputPollerReportsTheInputWhoseStateChanged()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(index => index == 0 ? "di0=0\r\ndi1=0\r\n" : "di0=1\r\ndi1=0\r\n", requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var driver = new DigitalInputPoller(Camera(camera), new SubStreamParameters(StreamTypes.Main));
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                driver.EventReceived += (sender, args) =>
+                {
+                    var ev = args.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (ev != null) lock (events) events.Add(ev);
+                };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000));
+                    lock (events)
+                    {
+                        Assert.Equal(1, events[0].InputNumber);
+                        Assert.Equal(1, events[0].Level);
+                        Assert.Single(events);
+                    }
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests) Assert.StartsWith("GET /cgi-bin/dido/getdi.cgi HTTP", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
         }
     }
 }
