@@ -92,8 +92,6 @@ namespace CalraTec {
 
     public partial class LProperty { }
 
-    public partial class VariableInfo { }
-
     public partial class AcsEmployeeSchedule { }
 
     public enum NotificationState { }

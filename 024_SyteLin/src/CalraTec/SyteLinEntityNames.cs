@@ -5,3 +5,4 @@ global using IncidentTypeInfo = SyteLin.BeltaNo.DAL.Entities.Entity.IncidentDict
 global using DaySchedule = SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule.AcsDaySchedule;
 global using MELREMEX_IIDK_SlimInfo = MelremexIidkSlimInfo;
 global using SlaveInfo = SyteLin.BeltaNo.DAL.Entities.Entity.MELREMEX.MELREMEX_Slave_SlimInfo;
+global using VariableInfo = SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.VariableInfo;

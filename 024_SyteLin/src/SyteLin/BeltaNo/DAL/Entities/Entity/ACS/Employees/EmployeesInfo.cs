@@ -200,17 +200,17 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         
         private bool IsWorkZonesInheritedField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.AcsKeys.AcsKeyInfo[] KeysField;
+        private global::AcsKeyInfo[] KeysField;
         
         private System.DateTime ModificationDateTimeField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.LEmployeePositionInfo PositionField;
+        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.LEmployeePositionInfo PositionField;
         
         private System.Nullable<long> RowNumberField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking.WorkScheduleSlimInfo[] WorkSchedulesField;
+        private global::WorkScheduleSlimInfo[] WorkSchedulesField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking.WorkZoneSlimInfo[] WorkZonesField;
+        private global::WorkZoneSlimInfo[] WorkZonesField;
         
         [System.Runtime.Serialization.DataMemberAttribute()]
         public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.AccessLevels.AcsAccessLevelSlimInfo[] AccessLevels {
@@ -323,7 +323,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.AcsKeys.AcsKeyInfo[] Keys {
+        public global::AcsKeyInfo[] Keys {
             get {
                 return this.KeysField;
             }
@@ -343,7 +343,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.LEmployeePositionInfo Position {
+        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.LEmployeePositionInfo Position {
             get {
                 return this.PositionField;
             }
@@ -363,7 +363,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking.WorkScheduleSlimInfo[] WorkSchedules {
+        public global::WorkScheduleSlimInfo[] WorkSchedules {
             get {
                 return this.WorkSchedulesField;
             }
@@ -373,7 +373,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.TimeTracking.WorkZoneSlimInfo[] WorkZones {
+        public global::WorkZoneSlimInfo[] WorkZones {
             get {
                 return this.WorkZonesField;
             }
@@ -542,7 +542,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         
         private System.DateTime ModificationDateTimeField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.LEmployeePositionInfo PositionField;
+        private SyteLin.BeltaNo.DAL.Entities.Entity.ACS.LEmployeePositionInfo PositionField;
         
         [System.Runtime.Serialization.DataMemberAttribute()]
         public System.DateTime CreationDateTime {
@@ -605,7 +605,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Employees.LEmployeePositionInfo Position {
+        public SyteLin.BeltaNo.DAL.Entities.Entity.ACS.LEmployeePositionInfo Position {
             get {
                 return this.PositionField;
             }
