@@ -15,7 +15,7 @@ namespace System.Net {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="IPAddress", Namespace="http://schemas.datacontract.org/2004/07/System.Net")]
-    public partial class IPAddress : object, System.Runtime.Serialization.IExtensibleDataObject {
+    public partial class IPAddressData : object, System.Runtime.Serialization.IExtensibleDataObject {
         
         private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
         
@@ -100,11 +100,11 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter {
         
         private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Driver.LanCanConverterAddress LanCanConverterAddressField;
+        private SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter.LanCanConverterAddress LanCanConverterAddressField;
         
         private SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter.CanConverterAddress.TagEnum TagField;
         
-        private SyteLin.BeltaNo.DAL.Entities.Driver.UsbCanConverterAddress UsbCanConverterAddressField;
+        private SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter.UsbCanConverterAddress UsbCanConverterAddressField;
         
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
             get {
@@ -116,7 +116,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Driver.LanCanConverterAddress LanCanConverterAddress {
+        public SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter.LanCanConverterAddress LanCanConverterAddress {
             get {
                 return this.LanCanConverterAddressField;
             }
@@ -136,7 +136,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public SyteLin.BeltaNo.DAL.Entities.Driver.UsbCanConverterAddress UsbCanConverterAddress {
+        public SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter.UsbCanConverterAddress UsbCanConverterAddress {
             get {
                 return this.UsbCanConverterAddressField;
             }
@@ -169,11 +169,11 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver {
         
         private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
         
-        private System.Net.IPAddress GatewayField;
+        private System.Net.IPAddressData GatewayField;
         
-        private System.Net.IPAddress IPAddressField;
+        private System.Net.IPAddressData IPAddressField;
         
-        private System.Net.IPAddress MaskField;
+        private System.Net.IPAddressData MaskField;
         
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
             get {
@@ -185,7 +185,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public System.Net.IPAddress Gateway {
+        public System.Net.IPAddressData Gateway {
             get {
                 return this.GatewayField;
             }
@@ -195,7 +195,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public System.Net.IPAddress IPAddress {
+        public System.Net.IPAddressData IPAddress {
             get {
                 return this.IPAddressField;
             }
@@ -205,7 +205,7 @@ namespace SyteLin.BeltaNo.DAL.Entities.Driver {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public System.Net.IPAddress Mask {
+        public System.Net.IPAddressData Mask {
             get {
                 return this.MaskField;
             }

@@ -1,6 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Net;
+using IPAddress = System.Net.IPAddressData;
 using System.Runtime.Serialization;
 using SyteLin.BeltaNo.DAL.Entities.Entity;
 
