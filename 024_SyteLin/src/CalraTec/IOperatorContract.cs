@@ -6,6 +6,13 @@ namespace CalraTec
 	using System;
 	using System.Xml.Serialization;
 	using BeltaNo.Models;
+	using ViolationType = RusGuard.Models.ViolationType;
+	using DepartmentTreeItem = BeltaNo.Models.DepartmentTreeModel;
+	using DepartmentPeriodData = BeltaNo.Models.DataForPeriodModel;
+	using PresenceInWorkplaceData = BeltaNo.Models.DataOnPresenceInWorkplace;
+	using AbsenceInWorkplaceData = BeltaNo.Models.Absent;
+	using GraphData = BeltaNo.Models.DataForViolator;
+	using ViolationData = BeltaNo.Models.Violator;
 
 	[GeneratedCode("System.ServiceModel", "4.0.0.0")]
 	[ServiceContract(ConfigurationName="IOperatorContract")]

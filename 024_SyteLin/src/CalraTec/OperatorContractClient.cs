@@ -22,59 +22,59 @@ namespace CalraTec {
                 base(binding, remoteAddress) {
         }
         
-        public RusGuard.Models.DepartmentForSlimInfo[] GetDepartmentTree(System.Nullable<System.Guid> departmentId, bool isChild) {
+        public BeltaNo.Models.DepartmentTreeModel[] GetDepartmentTree(System.Nullable<System.Guid> departmentId, bool isChild) {
             return base.Channel.GetDepartmentTree(departmentId, isChild);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.DepartmentForSlimInfo[]> GetDepartmentTreeAsync(System.Nullable<System.Guid> departmentId, bool isChild) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.DepartmentTreeModel[]> GetDepartmentTreeAsync(System.Nullable<System.Guid> departmentId, bool isChild) {
             return base.Channel.GetDepartmentTreeAsync(departmentId, isChild);
         }
         
-        public RusGuard.Models.UserEmployeesByDepartmentInformation[] GetDataForPeriodByDepartments(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public BeltaNo.Models.DataForPeriodModel[] GetDataForPeriodByDepartments(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetDataForPeriodByDepartments(login, departmentsIds, startedOn, endedOn, type);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.UserEmployeesByDepartmentInformation[]> GetDataForPeriodByDepartmentsAsync(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.DataForPeriodModel[]> GetDataForPeriodByDepartmentsAsync(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetDataForPeriodByDepartmentsAsync(login, departmentsIds, startedOn, endedOn, type);
         }
         
-        public RusGuard.Models.UserEmployeesByDepartmentInformation[] GetDataForPeriodByDepartmentsDetail(string login, System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn) {
+        public BeltaNo.Models.DataForPeriodModel[] GetDataForPeriodByDepartmentsDetail(string login, System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn) {
             return base.Channel.GetDataForPeriodByDepartmentsDetail(login, departmentId, startedOn, endedOn);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.UserEmployeesByDepartmentInformation[]> GetDataForPeriodByDepartmentsDetailAsync(string login, System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.DataForPeriodModel[]> GetDataForPeriodByDepartmentsDetailAsync(string login, System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn) {
             return base.Channel.GetDataForPeriodByDepartmentsDetailAsync(login, departmentId, startedOn, endedOn);
         }
         
-        public RusGuard.Models.EmployeeWithIsPresentInfo[] GetIsPresentInWorkplace(System.Guid[] departmentsIds, System.DateTime startedOn) {
+        public BeltaNo.Models.DataOnPresenceInWorkplace[] GetIsPresentInWorkplace(System.Guid[] departmentsIds, System.DateTime startedOn) {
             return base.Channel.GetIsPresentInWorkplace(departmentsIds, startedOn);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.EmployeeWithIsPresentInfo[]> GetIsPresentInWorkplaceAsync(System.Guid[] departmentsIds, System.DateTime startedOn) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.DataOnPresenceInWorkplace[]> GetIsPresentInWorkplaceAsync(System.Guid[] departmentsIds, System.DateTime startedOn) {
             return base.Channel.GetIsPresentInWorkplaceAsync(departmentsIds, startedOn);
         }
         
-        public RusGuard.Models.EmployeeInfo[] GetAbscenceInWorkplace(System.Guid departmentId, System.DateTime startedOn) {
+        public BeltaNo.Models.Absent[] GetAbscenceInWorkplace(System.Guid departmentId, System.DateTime startedOn) {
             return base.Channel.GetAbscenceInWorkplace(departmentId, startedOn);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.EmployeeInfo[]> GetAbscenceInWorkplaceAsync(System.Guid departmentId, System.DateTime startedOn) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.Absent[]> GetAbscenceInWorkplaceAsync(System.Guid departmentId, System.DateTime startedOn) {
             return base.Channel.GetAbscenceInWorkplaceAsync(departmentId, startedOn);
         }
         
-        public RusGuard.Models.ViolationsPerDayInfo[] GetDataForGraph(System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public BeltaNo.Models.DataForViolator[] GetDataForGraph(System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetDataForGraph(departmentId, startedOn, endedOn, type);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.ViolationsPerDayInfo[]> GetDataForGraphAsync(System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.DataForViolator[]> GetDataForGraphAsync(System.Guid departmentId, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetDataForGraphAsync(departmentId, startedOn, endedOn, type);
         }
         
-        public RusGuard.Models.ViolationsPerDayInfo[] GetProblemDates(System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn) {
+        public BeltaNo.Models.DataForViolator[] GetProblemDates(System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn) {
             return base.Channel.GetProblemDates(departmentsIds, startedOn, endedOn);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.ViolationsPerDayInfo[]> GetProblemDatesAsync(System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.DataForViolator[]> GetProblemDatesAsync(System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn) {
             return base.Channel.GetProblemDatesAsync(departmentsIds, startedOn, endedOn);
         }
         
@@ -110,19 +110,19 @@ namespace CalraTec {
             return base.Channel.SaveSystematicViolationByLoginAsync(login, percentValue);
         }
         
-        public RusGuard.Models.ViolationInfo[] GetListOfViolations(System.Guid userId, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public BeltaNo.Models.Violator[] GetListOfViolations(System.Guid userId, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetListOfViolations(userId, departmentsIds, startedOn, endedOn, type);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.ViolationInfo[]> GetListOfViolationsAsync(System.Guid userId, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.Violator[]> GetListOfViolationsAsync(System.Guid userId, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetListOfViolationsAsync(userId, departmentsIds, startedOn, endedOn, type);
         }
         
-        public RusGuard.Models.ViolationInfo[] GetListOfViolationsByLogin(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public BeltaNo.Models.Violator[] GetListOfViolationsByLogin(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetListOfViolationsByLogin(login, departmentsIds, startedOn, endedOn, type);
         }
         
-        public System.Threading.Tasks.Task<RusGuard.Models.ViolationInfo[]> GetListOfViolationsByLoginAsync(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
+        public System.Threading.Tasks.Task<BeltaNo.Models.Violator[]> GetListOfViolationsByLoginAsync(string login, System.Guid[] departmentsIds, System.DateTime startedOn, System.DateTime endedOn, System.Nullable<RusGuard.Models.ViolationType> type) {
             return base.Channel.GetListOfViolationsByLoginAsync(login, departmentsIds, startedOn, endedOn, type);
         }
         
