@@ -1862,12 +1862,6 @@ namespace CalraTec {
     public partial class GetAcsBoxAccessLevelsSlimInfoRequest {
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsConfiguratorSettingsByWorkplaceModule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsConfiguratorSettingsByWorkplaceModuleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsCustomDay", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsCustomDayRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -1876,26 +1870,6 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsCustomDays", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsCustomDaysRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDayScheduleByOwner", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsDayScheduleByOwnerRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public AcsScheduleOwnerType owner;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsDayScheduleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedulesByOwner", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsDaySchedulesByOwnerRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsScheduleOwnerType owner;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2040,16 +2014,6 @@ namespace CalraTec {
         public bool withLost;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDaySchedule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsMultiDayScheduleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDaySchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsMultiDaySchedulesRequest {
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehicle", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsVehicleRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2076,16 +2040,6 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekFullSchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsWeekFullSchedulesRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekSchedule", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsWeekScheduleRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekSlimSchedules", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsWeekSlimSchedulesRequest {
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWorkDayWithTransfer", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2146,12 +2100,6 @@ namespace CalraTec {
         public SortOrder sortOrder;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllMaps", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAllMapsRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string mapsWorkplaceModuleId;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllNets", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAllNetsRequest {
     }
@@ -2184,30 +2132,6 @@ namespace CalraTec {
     public partial class GetChildrenNetsRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaim", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string claimId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserId", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimsForUserByUserIdRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string userId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserLogin", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimsForUserByUserLoginRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string login;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimsForUserGroupRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string userGroupId;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetDayTypesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2314,22 +2238,6 @@ namespace CalraTec {
         public string employeeId;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeeForAlcoGroupRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string alcoGroupId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public EmployeeSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public bool isCountingEmployeesEveryTime;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionAction", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeeGroupsOfReactionActionRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2348,26 +2256,6 @@ namespace CalraTec {
         public string reportId;
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
         public bool isShowRemoved;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePageForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePageForAlcoGroupRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string alcoGroupId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public EmployeeSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public EmployeesFilter filter;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
-        public string employeeSearchId;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=7)]
-        public bool onlyCount;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePostionsForAlcoGroup", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2590,38 +2478,6 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetLogMessageTypes", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetLogMessageTypesRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_Drivers", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_DriversRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string integrationPointId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDK_Slaves", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_IIDK_SlavesRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string iidkId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDKs", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_IIDKsRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_Recognition", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_RecognitionRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapById", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMapByIdRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapImage", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMapImageRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string id;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetMifareProfilesFullInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2882,20 +2738,6 @@ namespace CalraTec {
     public partial class GetUserPassesRequest {
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetUsersByUserGroupIDRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string userGroupID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public UserSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetVariable", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetVariableRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -2912,40 +2754,6 @@ namespace CalraTec {
     public partial class GetVisitorsScoreboardSettingsByWorkplaceModuleIdRequest {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string moduleId;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeGroupID", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkSchedulesByEmployeeGroupIDRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string employeeGroupID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public WorkScheduleSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public WorkSchedulesOwner workSchedulesOwner;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeIDIncludeRemovedEmployees", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public string employeeID;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=1)]
-        public int pageNumber;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=2)]
-        public int pageSize;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=3)]
-        public WorkScheduleSortedColumn sortedColumn;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=4)]
-        public SortOrder sortOrder;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=5)]
-        public WorkSchedulesOwner workSchedulesOwner;
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=6)]
-        public bool includeRemovedEmployees;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -2980,16 +2788,6 @@ namespace CalraTec {
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkZonesSlimInfo", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetWorkZonesSlimInfoRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkplaces", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkplacesRequest {
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="Get_MELREMEX_DriverEventsPlayback", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class Get_MELREMEX_DriverEventsPlaybackRequest {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public int driverId;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="Process", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3128,28 +2926,10 @@ namespace CalraTec {
         public AcsCustomDay[] GetAcsCustomDaysResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDayScheduleByOwnerResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsDayScheduleByOwnerResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsDaySchedule GetAcsDayScheduleByOwnerResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDayScheduleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsDayScheduleResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsDaySchedule GetAcsDayScheduleResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedulesByOwnerResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsDaySchedulesByOwnerResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public AcsDaySchedule[] GetAcsDaySchedulesByOwnerResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsDaySchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsDaySchedulesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsDaySchedule[] GetAcsDaySchedulesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsEmployeeForRemoteTerminalResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3260,18 +3040,6 @@ namespace CalraTec {
         public AcsKeyInfo[] GetAcsKeysForEmployeeWithLostResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDayScheduleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsMultiDayScheduleResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsMultiDaySchedule GetAcsMultiDayScheduleResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsMultiDaySchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsMultiDaySchedulesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsMultiDaySchedule[] GetAcsMultiDaySchedulesResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsVehicleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAcsVehicleResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3288,18 +3056,6 @@ namespace CalraTec {
     public partial class GetAcsVehiclesGuidsByGroupsResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string[] GetAcsVehiclesGuidsByGroupsResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekFullSchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsWeekFullSchedulesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsWeekScheduleFull[] GetAcsWeekFullSchedulesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekScheduleResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAcsWeekScheduleResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public AcsWeekScheduleFull GetAcsWeekScheduleResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAcsWeekSlimSchedulesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3350,12 +3106,6 @@ namespace CalraTec {
         public BranchData GetAllBranchResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllMapsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetAllMapsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MapInfo[] GetAllMapsResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetAllNetsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetAllNetsResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3390,30 +3140,6 @@ namespace CalraTec {
     public partial class GetChildrenNetsResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LNetInfo[] GetChildrenNetsResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ClaimInfo GetClaimResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimsForUserByUserIdResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ClaimInfo[] GetClaimsForUserByUserIdResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserByUserLoginResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimsForUserByUserLoginResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ClaimInfo[] GetClaimsForUserByUserLoginResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetClaimsForUserGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetClaimsForUserGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public ClaimInfo[] GetClaimsForUserGroupResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetDayTypesSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3500,12 +3226,6 @@ namespace CalraTec {
         public AcsEmployeeFaceVector[] GetEmployeeFacesResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeeForAlcoGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public EmployeesInfoData GetEmployeeForAlcoGroupResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeGroupsOfReactionActionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetEmployeeGroupsOfReactionActionResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3522,12 +3242,6 @@ namespace CalraTec {
     public partial class GetEmployeeGroupsOfReportParametersResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public string[] GetEmployeeGroupsOfReportParametersResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeePageForAlcoGroupResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetEmployeePageForAlcoGroupResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public EmployeesInfoData GetEmployeePageForAlcoGroupResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetEmployeeSchedulesIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3684,42 +3398,6 @@ namespace CalraTec {
     public partial class GetLogMessageTypesResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public LogMessageTypeSlimInfo[] GetLogMessageTypesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_DriversResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_DriversResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MELREMEX_Driver_SlimInfo[] GetMELREMEX_DriversResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDK_SlavesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_IIDK_SlavesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MELREMEX_Slave_SlimInfo[] GetMELREMEX_IIDK_SlavesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_IIDKsResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_IIDKsResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MELREMEX_IIDK_SlimInfo[] GetMELREMEX_IIDKsResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMELREMEX_RecognitionResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMELREMEX_RecognitionResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MELREMEX_Recognition_SlimInfo[] GetMELREMEX_RecognitionResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapByIdResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMapByIdResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MapInfo GetMapByIdResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetMapImageResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetMapImageResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public byte[] GetMapImageResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetMifareProfilesFullInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -3944,18 +3622,6 @@ namespace CalraTec {
         public PhotoBankShort[] GetUnResolvedPhotoBankDetailsResult;
     }
 
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUserGroupsByUserIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetUserGroupsByUserIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public LUserGroupsData GetUserGroupsByUserIDResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetUsersByUserGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetUsersByUserGroupIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public LUsersData GetUsersByUserGroupIDResult;
-    }
-
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetVariableResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
     public partial class GetVariableResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
@@ -3972,18 +3638,6 @@ namespace CalraTec {
     public partial class GetVisitorsScoreboardSettingsByWorkplaceModuleIdResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public VisitorsScoreboardWorkplaceModuleInfo GetVisitorsScoreboardSettingsByWorkplaceModuleIdResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeGroupIDResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkSchedulesByEmployeeGroupIDResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkSchedulesData GetWorkSchedulesByEmployeeGroupIDResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkSchedulesData GetWorkSchedulesByEmployeeIDIncludeRemovedEmployeesResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkSchedulesSlimInfoResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
@@ -4026,18 +3680,6 @@ namespace CalraTec {
     public partial class GetWorkZonesSlimInfoResponse {
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
         public WorkZoneSlimInfo[] GetWorkZonesSlimInfoResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="GetWorkplacesResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class GetWorkplacesResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public WorkplaceInfo[] GetWorkplacesResult;
-    }
-
-    [System.ServiceModel.MessageContractAttribute(WrapperName="Get_MELREMEX_DriverEventsPlaybackResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]
-    public partial class Get_MELREMEX_DriverEventsPlaybackResponse {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.rusguardsecurity.ru", Order=0)]
-        public MELREMEX_DriverEventPlaybackSlimInfo[] Get_MELREMEX_DriverEventsPlaybackResult;
     }
 
     [System.ServiceModel.MessageContractAttribute(WrapperName="PutNotifyResponse", WrapperNamespace="http://www.rusguardsecurity.ru", IsWrapped=true)]

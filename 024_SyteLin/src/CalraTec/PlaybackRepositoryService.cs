@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.ServiceModel;
 using System.Xml.Serialization;
+using SyteLin.BeltaNo.DAL.Entities.Entity.MELREMEX;
 
 namespace CalraTec
 {

@@ -3,6 +3,8 @@ namespace CalraTec
     using System.Diagnostics;
     using System.ServiceModel;
     using System.Xml.Serialization;
+    using SyteLin.BeltaNo.DAL.Entities.Entity.ACS.Schedule;
+    using SyteLin.RusGuard.DAL.Entities.Entity.Security;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
