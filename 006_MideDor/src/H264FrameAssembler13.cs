@@ -141,7 +141,7 @@ public class H264FrameAssembler13
 
         int length = 0;
         // Key frames get the SPS/PPS put in front so that each one can be decoded on its own.
-        if (frameType == H264_FrameTypes.IFrame)
+        if (frameType == H264_FrameTypes.I)
         {
             length += buffer.SpecInitData.Length;
         }
@@ -158,7 +158,7 @@ public class H264FrameAssembler13
         {
             int ipos = 0;
 
-            if (frameType == H264_FrameTypes.IFrame)
+            if (frameType == H264_FrameTypes.I)
             {
                 Buffer.BlockCopy(buffer.SpecInitData, 0, bytes, ipos, buffer.SpecInitData.Length);
                 ipos += buffer.SpecInitData.Length;
@@ -173,7 +173,7 @@ public class H264FrameAssembler13
             RawH264Frame rawFrame = null;
             switch (frameType)
             {
-                case H264_FrameTypes.PFrame:
+                case H264_FrameTypes.P:
                     // Delta frames are discarded until the first key frame, after start or after
                     // Reset.
                     if (!WaitingForKeyFrame)
@@ -183,13 +183,13 @@ public class H264FrameAssembler13
                     }
                     break;
 
-                case H264_FrameTypes.IFrame:
+                case H264_FrameTypes.I:
                     RawH264IFrame rawH264IFrame = new RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(bytes));
                     rawFrame = BuildIFrame(rawH264IFrame);
                     WaitingForKeyFrame = false;
                     break;
 
-                case H264_FrameTypes.BFrame:
+                case H264_FrameTypes.B:
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
 
                 default:
