@@ -22,7 +22,7 @@ public abstract class H264RtspProviderBase : FrameProviderBase3
     /// </summary>
     /// <param name="b">Marker for connection cancellation.</param>
     /// <returns>true - connection estabilished succesfully.</returns>
-    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         this.FrameAssembler.Reset();
         this.StreamId = Guid.NewGuid();
@@ -40,6 +40,6 @@ public abstract class H264RtspProviderBase : FrameProviderBase3
     protected void OnH264FrameReceived(RawH264Frame b)
     {
         FrameProviderBase3.PublishRawFrame(b);
-        base.EnqueueFrame(b);
+        base.PushFrame(b);
     }
 }
