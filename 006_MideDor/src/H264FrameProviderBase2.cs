@@ -8,16 +8,16 @@ public abstract class H264FrameProviderBase2 : FrameProviderBase3 {
 
     public H264FrameProviderBase2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { 
-        frameAssembler.FrameReady += OnH264FrameReceived;
+        frameAssembler.FrameReceived += OnH264FrameReceived;
     }
 
     protected void OnH264FrameReceived(RawH264Frame frame) {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.PushVideoFrame(frame);
+        base.PushFrame(frame);
     }
 
-    protected override bool Connect(System.Threading.CancellationToken cancellationToken) {
-        frameAssembler.ResetState();        
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
+        frameAssembler.Reset();        
         StreamId = Guid.NewGuid();
         FrameTimestamp = 0;
         MetadataStreamId = Guid.NewGuid();

@@ -11,14 +11,14 @@ public abstract class H264FrameProviderBase3 : FrameProviderBase3 {
     }
     protected void OnH264FrameReceived(Gardalor.Frames.Video.RawH264Frame frame) {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.RaiseVideoFrame(frame);
+        base.PushFrame(frame);
     }
     /// <summary>
     /// A fresh session gets new stream ids and zeroed timestamps, so frames from a previous
     /// connection are not continued.
     /// </summary>
-    protected override bool InitializeSession(System.Threading.CancellationToken token) {
-        Assembler.Reset();
+    protected override bool OpenStream(System.Threading.CancellationToken token) {
+        Assembler.ClearSpecInitData();
         StreamId = Guid.NewGuid();
         FrameTimestamp = 0;
         MetadataStreamId = Guid.NewGuid();
