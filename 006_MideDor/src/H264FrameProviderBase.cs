@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Basic.Utils.Media;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 
@@ -18,14 +17,14 @@ public abstract class H264FrameProviderBase : FrameProviderBase3 {
 	
 	protected void OnH264Frame(RawH264Frame b) {
 		FrameProviderBase3.PublishRawFrame(b);
-		base.OnVideoFrameReceived(b);
+		base.PushFrame(b);
 	}
 	
 	/// <summary>
 	/// Clears the assembler so a reconnect never glues leftovers of the old session onto new data;
 	/// fresh stream ids and zeroed timestamps start a new timeline.
 	/// </summary>
-	protected override bool Connect(CancellationToken b) {
+	protected override bool OpenStream(CancellationToken b) {
 		this.FrameSink.Reset();
 		this.StreamId = Guid.NewGuid();
 		this.FrameTimestamp = 0;

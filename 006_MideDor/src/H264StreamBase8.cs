@@ -1,11 +1,8 @@
 using System;
-using System.Ext;
 using System.Threading;
 using Gardalor;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Normalizing;
-using Gardalor.RealTimeFrameProviding.Normalizing.Decoding;
 using Basic.Device.CameraService;
 
 /// <summary>
@@ -25,7 +22,7 @@ public abstract class H264StreamBase8  : FrameProviderBase3
     /// <param name="subParams"></param>
     public H264StreamBase8(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        depacketizer.FrameReady = OnH264Frame;
+        depacketizer.FrameReceived = OnH264Frame;
     }
     
     /// <summary>
@@ -35,13 +32,13 @@ public abstract class H264StreamBase8  : FrameProviderBase3
     protected void OnH264Frame(RawH264Frame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        PushFrameToBuffer(frame);
+        PushFrame(frame);
     }
 
     /// <summary>
     /// Подготовка потока: сброс состояния парсера и идентификаторов сессии
     /// </summary>
-    protected override bool PrepareStream(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // Runs before each session, so fragments left from a broken connection are not joined to
         // new data.

@@ -1,11 +1,6 @@
 using Gardalor.Frames.Video;
-using Basic.Config;
 using Basic.Device.CameraService;
 using Basic.Frames;
-using Basic.Frames.Container;
-using Basic.Frames.Video;
-using Basic.GizmoClient;
-using Basic.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using MideDor.DevCon.Aviosys.Basic.Parser;
 using System;
@@ -35,7 +30,7 @@ public abstract class HttpCameraStreamBase2 : FrameProviderBase3
     /// Each open starts a new stream id and resets the timestamp to zero, so frames from an earlier
     /// connection are never mixed with the new one.
     /// </summary>
-    protected override bool OpenConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         StreamId = Guid.NewGuid();
         FrameTimestamp = 0L;
@@ -67,7 +62,7 @@ public abstract class HttpCameraStreamBase2 : FrameProviderBase3
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (Client != null)
         {
@@ -76,7 +71,7 @@ public abstract class HttpCameraStreamBase2 : FrameProviderBase3
         }
     }
 
-    protected override void ReadFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // The JPEG start-of-image marker serves as both the start and end border, so each frame
         // runs from one marker to the next.
@@ -116,7 +111,7 @@ public abstract class HttpCameraStreamBase2 : FrameProviderBase3
 
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
 
-            DeliverFrame(frame);
+            PushFrame(frame);
         }
     }
 }

@@ -19,11 +19,11 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 	{
 		TimeoutMs = 15000;
 		// Relative URLs get three times the base 15000 ms, that is 45000 ms.
-		if(UrlHasRelative())
+		if(IsNarrow)
 			TimeoutMs *= 3;
 	}
 
-	protected override bool TryConnect(CancellationToken cToken)
+	protected override bool OpenStream(CancellationToken cToken)
 	{
 		StreamId = Guid.NewGuid();
 		FrameTimestamp = 0;
@@ -103,7 +103,7 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 		}
 	}
 
-	protected override void CloseConnection()
+	protected override void ClearSources()
 	{
 		if(Request != null) {
 			// The request is aborted before the stream and response are closed.

@@ -8,9 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService; 
 using Basic.Utils.Cgi; 
 using Basic.Utils.Network; 
-using Basic.Device.DataMover; 
 using System.Web; 
-using Basic.Device.WebCameraService; 
 
 public abstract class HttpStreamSourceBase3: FrameProviderBase3 
 { 
@@ -25,23 +23,23 @@ public abstract class HttpStreamSourceBase3: FrameProviderBase3
         : base(conParams, subParams) 
     { 
         TimeoutMilliseconds = 15 * 1000; 
-        if (IsAuthorizationSet()) 
+        if (IsNarrow) 
         { 
             TimeoutMilliseconds *= 3; 
         } 
     } 
 
-    protected override bool OpenConnection(System.Threading.CancellationToken cancelToken) 
+    protected override bool OpenStream(System.Threading.CancellationToken cancelToken) 
     { 
         HttpStreamSourceBase3 self = this; 
         CgiRequest2 uri = new CgiRequest2(base.ConParams, ContentBase); 
-        uri.AddAuthentication(WebRequestAuthenticationType.Digest); 
+        uri.SetAuthenticationType(WebRequestAuthenticationType.Digest); 
         self.webRequest = WebRequestFactory.CreateWebRequest(uri); 
         ResponseStream = webRequest.GetResponse().GetResponseStream(); 
         return true; 
     } 
 
-    protected override void CloseConnection() 
+    protected override void ClearSources() 
     { 
         if (webRequest != null) 
         { 
