@@ -4,9 +4,7 @@ using System.Linq;
 using Gardalor;
 using Gardalor.Frames;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Sessions;
 using System.Security.Cryptography.X509Certificates;
-using Gardalor.SessionServicing;
 using System.Runtime.InteropServices;
 
 public class H264StreamParser
@@ -192,13 +190,13 @@ public class H264StreamParser
             return;
         }
 
-        Basic.Parsing.ContentLevel.H264.H264_FrameTypes type;
+        Gardalor.Frames.Video.H264_FrameTypes type;
 
         type = SliceHeaderParser.ToFrameType(
                                     b.SliceType);
 
         int size = 0;
-        if (type == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I)
+        if (type == Gardalor.Frames.Video.H264_FrameTypes.I)
         {
             size += b.SpecInitData.Length;
         }
@@ -212,7 +210,7 @@ public class H264StreamParser
         datas = new byte[size];
         int offset = 0;
 
-        if (type == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I)
+        if (type == Gardalor.Frames.Video.H264_FrameTypes.I)
         {
             System.Buffer.BlockCopy(b.SpecInitData, 0, datas,
                                     offset,
@@ -234,7 +232,7 @@ public class H264StreamParser
 
         switch (type)
         {
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.P:
+            case Gardalor.Frames.Video.H264_FrameTypes.P:
                 {
                     if (!AwaitingKeyFrame)
                     {
@@ -249,7 +247,7 @@ public class H264StreamParser
 
                     break;
                 }
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I:
+            case Gardalor.Frames.Video.H264_FrameTypes.I:
                 {
                     Gardalor.Frames.Video.RawH264IFrame rawFrame = new Gardalor.Frames.Video.RawH264IFrame(
                         BytesMemory.CreateReferencedBytesFrom(
@@ -259,7 +257,7 @@ public class H264StreamParser
                     AwaitingKeyFrame = false;
                     break;
                 }
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.B:
+            case Gardalor.Frames.Video.H264_FrameTypes.B:
                 {
                     throw new System.Exception(
                         "Неверный тип КАДРА : тип кадра = B");
