@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Basic.Parsing.ContentLevel.H264;
+using Gardalor.Frames.Video;
 
 public class H264FrameAssembler4
 {
@@ -137,11 +138,11 @@ public class H264FrameAssembler4
 
         Buffer.BlockCopy(_PpsArrData, 0, linked, _SpsArrData.Length, _PpsArrData.Length);
 
-        if (rawHelper.VerifySpecFrmProps(linked) == 0)
+        if (rawHelper.ParseParameterSets(linked) == 0)
         {
             SpecInitData = linked;
             localFrameBuffer.SpecInitData = SpecInitData;
-            ParameterSets.VerifySpecFrmProps(SpecInitData);
+            ParameterSets.ParseParameterSets(SpecInitData);
         }
     }
 
@@ -162,7 +163,7 @@ public class H264FrameAssembler4
         H264_FrameTypes currentFrame = SliceHeaderParser.ToFrameType(frameBuffer.NalSliceType);
 
         int fullArraySize = 0;
-        if (currentFrame == H264_FrameTypes.H264_I_Frame)
+        if (currentFrame == H264_FrameTypes.I)
             fullArraySize += frameBuffer.SpecInitData.Length;
 
         foreach (ByteSearch.ByteSegment segment in frameBuffer.Segments)
@@ -174,7 +175,7 @@ public class H264FrameAssembler4
         ret = new byte[fullArraySize];
 
         int pos = 0;
-        if (currentFrame == H264_FrameTypes.H264_I_Frame)
+        if (currentFrame == H264_FrameTypes.I)
         {
             Buffer.BlockCopy(frameBuffer.SpecInitData, 0, ret, pos, frameBuffer.SpecInitData.Length);
             pos += frameBuffer.SpecInitData.Length;
@@ -190,19 +191,19 @@ public class H264FrameAssembler4
 
         switch (currentFrame)
         {
-            case H264_FrameTypes.H264_P_Frame:
+            case H264_FrameTypes.P:
                 if (!AwaitingIFrame)
                 {
                     Gardalor.Frames.Video.RawH264PFrame rf = new Gardalor.Frames.Video.RawH264PFrame(MemoryManager.CreateReferencedBytesFrom(ret));
                     frame = CheckGovSize(rf);
                 }
                 break;
-            case H264_FrameTypes.H264_I_Frame:
+            case H264_FrameTypes.I:
                 Gardalor.Frames.Video.RawH264IFrame ig = new Gardalor.Frames.Video.RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(ret));
                 frame = FrameForIFrame(ig);
                 AwaitingIFrame = false;
                 break;
-            case H264_FrameTypes.H264_B_Frame:
+            case H264_FrameTypes.B:
                 throw new Exception("Неверный тип КАДРА : тип кадра = B");
             default:
                 throw new Exception("Неверный тип КАДРА (кадр не является I, P, B)");
@@ -272,14 +273,14 @@ public class H264FrameAssembler4
             return;
         }
         // don't need processing when no initdata
-        else if (ParameterSets.HasSpecInitData() == false)
+        else if (ParameterSets.HasParameterSets() == false)
             return;
 
         int iCutStart = 1; // = nal header size
 
         if (rawNalUnitType == 5 || rawNalUnitType == 1) // Type I or P
         {
-            iCutStart = ParameterSets.IsSliceMark(rbspData, offset + 4, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
+            iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 4, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
 
             _preH264HeaderSize = 0;
         }
@@ -300,7 +301,7 @@ public class H264FrameAssembler4
 
             if ((rbspData[offset + 5] & 0x80) == 0x80) // If it's the start:
             {
-                iCutStart = ParameterSets.IsSliceMark(rbspData, offset + 5, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
+                iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 5, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
 
                 _preH264HeaderSize = 5;
 
@@ -348,7 +349,7 @@ public class H264FrameAssembler4
 
             if ((rbspData[offset + 5] & 0x80) == 0x80) // If it's the start:
             {
-                iCutStart = ParameterSets.IsSliceMark(rbspData, offset + 5, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
+                iCutStart = ParameterSets.ParseSliceHeader(rbspData, offset + 5, ref localFrameBuffer.NalSliceType, ref _FramePartSize);
 
                 rbspData[offset + 6] = (byte)((rbspData[offset + 4] & 224) + (rbspData[offset + 5] & 0x1f));
 
