@@ -150,17 +150,17 @@ public class H264Depacketizer3
 
         int frameSize = 0;
 
-        if (FrameType == H264_FrameTypes.H264_IFrame) frameSize += frame_maker.SpecInitData.Length;
+        if (FrameType == H264_FrameTypes.I) frameSize += frame_maker.SpecInitData.Length;
 
         foreach (var nl in frame_maker.NalSegments)
-            frameSize += nl.NalSize;
+            frameSize += nl.Count;
 
         byte[] frameData = null;
         frameData = new byte[frameSize];
         {
             int shift = 0;
             //если I-кадр то вначале добавляем и спецификации
-            if (FrameType == H264_FrameTypes.H264_IFrame)
+            if (FrameType == H264_FrameTypes.I)
             {
                 Buffer.BlockCopy(frame_maker.SpecInitData, 0, frameData, shift, frame_maker.SpecInitData.Length);
                 shift += frame_maker.SpecInitData.Length;
@@ -168,26 +168,26 @@ public class H264Depacketizer3
             //далее добавляем по-очередно каждый нал юнит
             foreach (var nl in frame_maker.NalSegments)
             {
-                Buffer.BlockCopy(nl.rawdata, nl.NalOffset, frameData, shift, nl.NalSize);
-                shift += nl.NalSize;
+                Buffer.BlockCopy(nl.Bytes, nl.Offset, frameData, shift, nl.Count);
+                shift += nl.Count;
             }
         }
 
         switch (FrameType)
         {
-            case H264_FrameTypes.H264_PFrame:
+            case H264_FrameTypes.P:
                 if (!WaitingForKeyFrame)
                 {
                     RawH264PFrame pFrame = new RawH264PFrame(MemoryManager.CreateReferencedBytesFrom(frameData));
                     FrameH264 = PreparePFrame(pFrame);
                 }
                 break;
-            case H264_FrameTypes.H264_IFrame://если I-кадр
+            case H264_FrameTypes.I://если I-кадр
                 var iFrame = new RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(frameData));
                 FrameH264 = PrepareIFrame(iFrame);
                 WaitingForKeyFrame = false;
                 break;
-            case H264_FrameTypes.H264_BFrame:
+            case H264_FrameTypes.B:
                 throw new Exception("Неверный тип КАДРА : тип кадра = B");
             default:
                 throw new Exception("Неверный тип КАДРА (кадр не является I, P, B)");
@@ -246,12 +246,12 @@ public class H264Depacketizer3
             return;
         }
         // Мы еще не получили SPS и PPS -- бесполезные данные
-        if (!Parser.hasPreviousNalHeader()) return;
+        if (!Parser.HasParameterSets()) return;
 
         int first_mb_in_slice = 1;
         if (nalType == 5 || nalType == 1)
         {
-            first_mb_in_slice = Parser.GetNALheaderInfo(bytes, offset + 4, ref vl_frame_maker.SliceType, ref pics);
+            first_mb_in_slice = Parser.ParseSliceHeader(bytes, offset + 4, ref vl_frame_maker.SliceType, ref pics);
             _nalstart = 0;
         }
         else
@@ -287,7 +287,7 @@ public class H264Depacketizer3
                         return;
                     else if ((bytes[offset + 5] & 0x80) == 0x80)
                     {
-                        first_mb_in_slice = Parser.GetNALheaderInfo(bytes, offset + 5,
+                        first_mb_in_slice = Parser.ParseSliceHeader(bytes, offset + 5,
                             ref vl_frame_maker.SliceType, ref pics);
                         _nalstart = 5;
                         bytes[offset + 5] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F));
@@ -324,7 +324,7 @@ public class H264Depacketizer3
                         return;
                     else if ((bytes[offset + 5] & 0x80) == 0x80)
                     {
-                        first_mb_in_slice = Parser.GetNALheaderInfo(bytes, offset + 5,
+                        first_mb_in_slice = Parser.ParseSliceHeader(bytes, offset + 5,
                             ref vl_frame_maker.SliceType, ref pics);
 
                         bytes[offset + 6] = (byte)((bytes[offset + 4] & 0xE0) + (bytes[offset + 5] & 0x1F));

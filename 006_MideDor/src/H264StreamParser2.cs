@@ -86,11 +86,11 @@ public class H264StreamParser2 : H264FrameAssembler2
         System.Buffer.BlockCopy(m_spsData, 0, img, 0, m_spsData.Length);
         System.Buffer.BlockCopy(m_ppsData, 0, img, m_spsData.Length, m_ppsData.Length);
 
-        if (!ParameterSets.IsInitialized() && SpsPpsCache.UpdateDecoder(img) == 0)
+        if (!ParameterSets.IsInitialized() && SpsPpsCache.ParseParameterSets(img) == 0)
         {
             SpecInitData3 = img;
             m_frameBuffer.SpecInitData = SpecInitData3;
-            ParameterSets.UpdateDecoder(SpecInitData3);
+            ParameterSets.ParseParameterSets(SpecInitData3);
         }
     }
 
@@ -107,10 +107,10 @@ public class H264StreamParser2 : H264FrameAssembler2
             return;
         }
 
-        Basic.Parsing.ContentLevel.H264.H264_FrameTypes frameType = SliceHeaderParser.ToFrameType(frameBuffer.NalSliceType);
+        Gardalor.Frames.Video.H264_FrameTypes frameType = SliceHeaderParser.ToFrameType(frameBuffer.NalSliceType);
 
         int frameSize = 0;
-        if (frameType == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I)
+        if (frameType == Gardalor.Frames.Video.H264_FrameTypes.I)
         {
             frameSize += frameBuffer.SpecInitData.Length;
         }
@@ -121,7 +121,7 @@ public class H264StreamParser2 : H264FrameAssembler2
 
         byte[] frameData = new byte[frameSize];
         int frameOfset = 0;
-        if (frameType == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I)
+        if (frameType == Gardalor.Frames.Video.H264_FrameTypes.I)
         {
             Buffer.BlockCopy(frameBuffer.SpecInitData, 0, frameData, frameOfset, frameBuffer.SpecInitData.Length);
             frameOfset += frameBuffer.SpecInitData.Length;
@@ -135,17 +135,17 @@ public class H264StreamParser2 : H264FrameAssembler2
         RawH264Frame frame = null;
         switch (frameType)
         {
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.P:
+            case Gardalor.Frames.Video.H264_FrameTypes.P:
                 if (!WaitingForKeyFrame)
                 {
                     frame = CountPFrame(new RawH264PFrame(MemoryManager3.CreateReferencedBytesFrom(frameData)));
                 }
                 break;
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I:
+            case Gardalor.Frames.Video.H264_FrameTypes.I:
                 frame = CorrectGetFrameI(new RawH264IFrame(MemoryManager3.CreateReferencedBytesFrom(frameData)));
                 WaitingForKeyFrame = false;
                 break;
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.B:
+            case Gardalor.Frames.Video.H264_FrameTypes.B:
                 throw new System.Exception("Неверный тип КАДРА : тип кадра = B");
             default:
                 throw new System.Exception("Неверный тип КАДРА (кадр не является I, P, B)");
@@ -211,7 +211,7 @@ public class H264StreamParser2 : H264FrameAssembler2
         if ((rtpPaksetNaluType == 5)||(rtpPaksetNaluType == 1))
         {
            
-            if (m_frameBuffer.NalSliceType == -1) { currentSliceTypeForDecode = ParameterSets.ReadSliceType(packet, RTP_Begin+4, ref m_frameBuffer.NalSliceType, ref m_currentDelimiterOfset); }
+            if (m_frameBuffer.NalSliceType == -1) { currentSliceTypeForDecode = ParameterSets.ParseSliceHeader(packet, RTP_Begin+4, ref m_frameBuffer.NalSliceType, ref m_currentDelimiterOfset); }
             else { currentSliceTypeForDecode = 0; }
           
             m_nal_header_Ofset = 0;
@@ -232,7 +232,7 @@ public class H264StreamParser2 : H264FrameAssembler2
                 if ((packet[RTP_Begin+5] & 0x80) == (0x80))
                 {
                     
-                    if (m_frameBuffer.NalSliceType == -1) { currentSliceTypeForDecode = ParameterSets.ReadSliceType(packet, RTP_Begin+5, ref m_frameBuffer.NalSliceType, ref m_currentDelimiterOfset); }
+                    if (m_frameBuffer.NalSliceType == -1) { currentSliceTypeForDecode = ParameterSets.ParseSliceHeader(packet, RTP_Begin+5, ref m_frameBuffer.NalSliceType, ref m_currentDelimiterOfset); }
                     else { currentSliceTypeForDecode = 0; }
                     
                     m_nal_header_Ofset = 5;
@@ -281,7 +281,7 @@ public class H264StreamParser2 : H264FrameAssembler2
                 {
                     if (m_frameBuffer.NalSliceType == -1)
                     {
-                        currentSliceTypeForDecode = ParameterSets.ReadSliceType(packet, RTP_Begin + 5, ref m_frameBuffer.NalSliceType, ref m_currentDelimiterOfset);
+                        currentSliceTypeForDecode = ParameterSets.ParseSliceHeader(packet, RTP_Begin + 5, ref m_frameBuffer.NalSliceType, ref m_currentDelimiterOfset);
                     }
                     else
                     {
