@@ -19,11 +19,11 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 	{
 		TimeoutMs = 15000;
 		// Relative URLs get three times the base 15000 ms, that is 45000 ms.
-		if(IsNarrow)
+		if(UrlHasRelative())
 			TimeoutMs *= 3;
 	}
 
-	protected override bool OpenStream(CancellationToken cToken)
+	protected override bool TryConnect(CancellationToken cToken)
 	{
 		StreamId = Guid.NewGuid();
 		FrameTimestamp = 0;
@@ -103,7 +103,7 @@ public abstract class HttpContentTemplateServer : FrameProviderBase3
 		}
 	}
 
-	protected override void ClearSources()
+	protected override void CloseConnection()
 	{
 		if(Request != null) {
 			// The request is aborted before the stream and response are closed.
