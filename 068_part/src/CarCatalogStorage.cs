@@ -28,6 +28,24 @@ internal class CarCatalogStorage : IDisposable
 
     private readonly FirebirdSettings m_settings;
 
+    /// <summary>
+    /// The settings editor's check of a dedicated database server: whether the catalogue opens there with the connection
+    /// settings the analyst takes for a dedicated setup (the server's address and credentials, the file under its root).
+    /// </summary>
+    static public bool IsRemoteDbAvailable(AutoVPRSPlugin.GeneralSettings generalSettings)
+    {
+        var settings = new FirebirdSettings(Path.Combine(PlateRecognitionCommon.AppInfo.AppPath, "Databases", "PRDatabase.fdb"))
+        {
+            Host = generalSettings.IpAddress,
+            Port = generalSettings.Port,
+            UserName = generalSettings.User,
+            Password = generalSettings.Password,
+            UseOriginalPath = false
+        };
+        using (var catalogDb = new CarCatalogStorage(settings))
+            return catalogDb.IsDbExists();
+    }
+
     #region ConstructorsDestructor
 
     public void Dispose()

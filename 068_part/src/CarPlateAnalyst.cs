@@ -147,6 +147,11 @@ public abstract class CarPlateAnalyst : VideoAnalyst
     /// <returns>Результат обработки команды</returns>
     public override object ProcessCommand(object acceptedCommand)
     {
+        // The settings editor's database check: the edited server's catalogue opened as a dedicated setup opens it.
+        var checkDbCommand = acceptedCommand as CheckRemoteDbConnCommand;
+        if (checkDbCommand != null)
+            return CarCatalogStorage.IsRemoteDbAvailable(checkDbCommand.GeneralSettings);
+
         var commandMessage = acceptedCommand as CarCommand;
         if (commandMessage == null)
         {
