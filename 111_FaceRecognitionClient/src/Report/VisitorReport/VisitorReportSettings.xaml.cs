@@ -15,6 +15,8 @@ using GUISDK;
 using FaceVACSPlugin.GUI;
 using GUISDK.Reports;
 using Localization;
+using GUISDK.Controls;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Report.VisitorReport
 {
@@ -423,7 +425,7 @@ namespace FaceRecognition.Client.Report.VisitorReport
             // boxes checked.
             if (CbMale.IsChecked == true && CbFemale.IsChecked == true)
             {
-                gender = SelectedGender.AllGender;
+                gender = SelectedGender.Both;
             }
             else if (CbMale.IsChecked == true)
             {
@@ -440,8 +442,8 @@ namespace FaceRecognition.Client.Report.VisitorReport
             {
                 {SelectedAgeRangeUpperValue.Young, Ages[0].IsSelected},
                 {SelectedAgeRangeUpperValue.Adult, Ages[1].IsSelected},
-                {SelectedAgeRangeUpperValue.MiddleAge, Ages[2].IsSelected},
-                {SelectedAgeRangeUpperValue.Old, Ages[3].IsSelected}
+                {SelectedAgeRangeUpperValue.MiddleAged, Ages[2].IsSelected},
+                {SelectedAgeRangeUpperValue.Senior, Ages[3].IsSelected}
             };
 
             // Starts from Positive and removes it when that box is unchecked, then adds the other
@@ -501,7 +503,7 @@ namespace FaceRecognition.Client.Report.VisitorReport
             var resultList = new List<Guid>();
             foreach (var treeViewModel in treeViewModels)
             {
-                if (treeViewModel.TreeItemType != TreeItemType.Channel)
+                if (treeViewModel.TreeItemType != TreeItemType.Camera)
                 {
                     continue;
                 }
@@ -575,7 +577,7 @@ namespace FaceRecognition.Client.Report.VisitorReport
                 Groups.Clear();
                 foreach (var group in fgClringGroups)
                 {
-                    Groups.Add(new FaceGroupComboWithCheckBoxesVm(group, false, FaceRecognition.Client.Common.BrushColorIntConverterHelper.GetColorFromInt(group.Color)));
+                    Groups.Add(new FaceGroupComboWithCheckBoxesVm(group, false, FaceRecognition.Client.BrushColorIntConverterHelper.GetColorFromInt(group.Color)));
                 }
             }
             catch (FaceCommandLicenseException ex)
