@@ -276,6 +276,16 @@ namespace Localization.Strings
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.HeaderSettings"); }
             }
+
+            public static string Fullness
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.Fullness"); }
+            }
+
+            public static string ActualCountErrorMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.ActualCountErrorMessage"); }
+            }
         }
     }
 }
