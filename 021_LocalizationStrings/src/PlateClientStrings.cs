@@ -282,6 +282,11 @@ namespace Localization.Strings
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.Fullness"); }
             }
 
+            public static string ChangeOfParkingCount
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.ChangeOfParkingCount"); }
+            }
+
             public static string ActualCountErrorMessage
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.ActualCountErrorMessage"); }

@@ -34,6 +34,9 @@ namespace GUISDK.GuiEngine
         /// <summary>True after OK, false after Cancel, null while open.</summary>
         public bool? DialogResult { get; private set; }
 
+        /// <summary>The dialog was closed with OK (091's parking count dialog).</summary>
+        public bool IsOkPressed => DialogResult == true;
+
         /// <summary>Raised with the answer when OK or Cancel is chosen.</summary>
         public event Action<bool?> CloseRequested;
 

@@ -4,6 +4,7 @@ using Gardalor;
 using Gardalor.GUI;
 using GUISDK.GuiEngine;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 
 namespace PlateRecognition.Client.Visualizing.Parking
 {
