@@ -11,6 +11,7 @@ using Gardalor;
 using Microsoft.Win32;
 using PlateRecognition.Commands;
 using PlateRecognition.Common;
+using PlateRecognition.Settings;
 using Xunit;
 
 namespace Backend.Tests
@@ -60,6 +61,40 @@ namespace Backend.Tests
             Assert.Equal(false, analyst.ProcessCommand(new CheckRemoteDbConnCommand(settings)));
             Assert.True(watch.ElapsedMilliseconds < 30000);
             Assert.Null(analyst.ProcessCommand(settings));
+        }
+            // 091's parking zone row: over 85 % taken flags the zone, and the free places never go below zero.
+        [Fact]
+        public void ParkingZoneRowFlagsAFullZone()
+        {
+            var type = typeof(ParkingZoneSettings).Assembly.GetType("PlateRecognition.Client.Visualizing.Parking.ParkingZoneVm");
+            var zone = new ParkingZoneSettings { ZoneId = Guid.NewGuid(), ZoneName = "gate", MaxCount = 20 };
+            Func<long, object> row = count => Activator.CreateInstance(type, zone, count, true);
+            Func<object, string, object> get = (vm, name) => type.GetProperty(name).GetValue(vm);
+            Assert.Equal(false, get(row(17), "IsSpaceNotEnough"));
+            Assert.Equal(true, get(row(18), "IsSpaceNotEnough"));
+            Assert.Equal(2L, get(row(18), "FreePlaceCount"));
+            Assert.Equal(0L, get(row(22), "FreePlaceCount"));
+        }
+
+        // The count dialog takes a whole number from 0 to the zone's places and a comment; a wrong entry keeps the last count.
+        [Fact]
+        public void ParkingCountDialogTakesOnlyACountWithinTheZone()
+        {
+            var type = typeof(ParkingZoneSettings).Assembly.GetType("PlateRecognition.Client.Visualizing.Parking.ParkingZoneCountChangeAcceptorVm");
+            var vm = (GUISDK.GuiEngine.ViewModelWithOkCancelOptions)Activator.CreateInstance(type, "count", 5L, 50L);
+            Action<string, object> set = (name, value) => type.GetProperty(name).SetValue(vm, value);
+            set("NewAutoCountString", "50");
+            Assert.False(vm.OkCommand.CanExecute(null));
+            set("Comment", "recount");
+            Assert.True(vm.OkCommand.CanExecute(null));
+            set("NewAutoCountString", "51");
+            Assert.False(vm.OkCommand.CanExecute(null));
+            Assert.Equal(50L, type.GetProperty("NewAutoCount").GetValue(vm));
+            set("NewAutoCountString", "-1");
+            Assert.False(vm.OkCommand.CanExecute(null));
+            set("NewAutoCountString", "0");
+            vm.OkCommand.Execute(null);
+            Assert.True(vm.IsOkPressed);
         }
     }
 }
