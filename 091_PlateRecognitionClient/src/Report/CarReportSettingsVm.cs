@@ -267,7 +267,7 @@ namespace PlateRecognition.Client.Report
     /// <summary>
     /// Заполнить запрос по номерам автомобилей
     /// </summary>
-    private void FillGroupOptions(List<string> groupFilterCarIds, List<RawQueryOptions> queryOptionsList)
+    internal static void FillGroupOptions(List<string> groupFilterCarIds, List<RawQueryOptions> queryOptionsList)
     {
       var typeList = new List<int>();
       var compareType = new List<ArchiveDbDataComparisonTypes>();

@@ -7,7 +7,7 @@ using PlateRecognition.Client.CarDatabase;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.Report.Parking.Common;
 using PlateRecognition.Common;
-using PlateRecognition.Report.Parking.Common;
+using FaceVACSPlugin.GUI;
 using PlateRecognition.Report.Parking.Counting;
 using PlateRecognition.Settings;
 using System;
@@ -19,6 +19,8 @@ using System.Windows.Media;
 
 namespace PlateRecognition.Client.Report.Parking.Counting
 {
+	using Strings = Localization.Strings;
+
 	/// <summary>
 	/// Holds the filter state for the parking counting report and turns it into filter parameters
 	/// and raw archive query options.
@@ -37,10 +39,10 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 			// still default, so the available steps are only final once both dates are set.
 			FilterDateTimeLocalStart = DateTime.Now.AddDays(-1.0);
 			FilterDateTimeLocalEnd = DateTime.Now;
-			FilterGroups = new GUISDK.ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm>();
+			FilterGroups = new ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm>();
 			InitGroups();
 			carContext.DatabasePresenter.CarDatabaseClosed += InitGroups;
-			ParkingZones = new GUISDK.ComboWithCheckBoxesItems<ParkingZoneComboWithCheckBoxesVm>();
+			ParkingZones = new ComboWithCheckBoxesItems<ParkingZoneComboWithCheckBoxesVm>();
 			foreach (ParkingZoneSettings value in zones.Values)
 			{
 				ParkingZones.Add(new ParkingZoneComboWithCheckBoxesVm(value, isSelected: false));
@@ -48,12 +50,12 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 			// This is set after both dates so the step recalculation in the date setters does not
 			// overwrite it.
 			SelectedChartStep = ChartStep.Day;
-			ClearFiltersCommand = new Gardalor.GUI.RelayCommand(ClearFilters);
-			ExportCommand = new Gardalor.GUI.RelayCommand(delegate
+			ClearFiltersCommand = new GUISDK.Controls.RelayCommand(ClearFilters);
+			ExportCommand = new GUISDK.Controls.RelayCommand(delegate
 			{
 				this.ReportExporting?.Invoke();
 			});
-			_databaseDescriptionProvider = new PlateDatabaseDescriptionProvider(_carContext.PluginToolSet, pluginId);
+			_databaseDescriptionProvider = new PlateDatabaseDescriptionProvider(_carContext.PluginToolSet);
 			Databases = _databaseDescriptionProvider.GetAllDescriptions();
 			// Setting CurrentDatabase through NotifyPropertySet instead of the property keeps
 			// ReportChanging from firing during construction.
@@ -106,9 +108,9 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 			}
 		}
 
-		public GUISDK.ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm> FilterGroups { get; }
+		public ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm> FilterGroups { get; }
 
-		public GUISDK.ComboWithCheckBoxesItems<ParkingZoneComboWithCheckBoxesVm> ParkingZones { get; }
+		public ComboWithCheckBoxesItems<ParkingZoneComboWithCheckBoxesVm> ParkingZones { get; }
 
 		public string FilterPlateString
 		{
@@ -205,7 +207,7 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 			List<RawQueryOptions> queryOptionsList = new List<RawQueryOptions>();
 			if (FilterGroups.Count > 0 && FilterGroups.Any((CarGroupComboWithCheckBoxesVm a) => a.IsSelected))
 			{
-				DbEventFinder.FillGroupOptions(await GetQueryPlatesForGroupFilter(), queryOptionsList);
+				CarReportSettingsVm.FillGroupOptions(await GetQueryPlatesForGroupFilter(), queryOptionsList);
 			}
 			else
 			{
