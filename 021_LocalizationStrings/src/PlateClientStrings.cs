@@ -276,6 +276,21 @@ namespace Localization.Strings
             {
                 get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.HeaderSettings"); }
             }
+
+            public static string Fullness
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.Fullness"); }
+            }
+
+            public static string ChangeOfParkingCount
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.ChangeOfParkingCount"); }
+            }
+
+            public static string ActualCountErrorMessage
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Visualizator.ActualCountErrorMessage"); }
+            }
         }
     }
 }
