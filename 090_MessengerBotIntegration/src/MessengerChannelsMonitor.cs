@@ -70,9 +70,9 @@ internal class MessengerChannelsMonitor : IService, IDisposable, ISessionControl
         {
             // When the connector is unavailable, the event is dropped without being queued or
             // logged.
-            if (_botServiceConnection.Available)
+            if (_botServiceConnection.IsConnected)
             {
-                await _botServiceConnection.PostMonitoringEventAsync(eventData);
+                await _botServiceConnection.SendMonitoringEventAsync(eventData);
             }
         }
         catch (Exception ex)

@@ -7,9 +7,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.MessengerBotIntegration.DataTransferObject;
+using Gardalor.SelfDiagnostics.Issues;
 using Xunit;
 
 namespace Backend.Tests
@@ -105,6 +108,51 @@ namespace Backend.Tests
             {
                 listener.Stop();
             }
+        }
+
+        private sealed class Connector : IMessengerBotConnector
+        {
+            public readonly List<SystemMonitoringEvent> Events = new List<SystemMonitoringEvent>();
+            public bool IsConnected { get; set; }
+            public event Action IsConnectedChanged;
+            public Task ConnectAsync() { return Task.FromResult(0); }
+            public Task DisconnectAsync() { return Task.FromResult(0); }
+            public Task SendFrameAsync(FrameWithSystemToken frame) { return Task.FromResult(0); }
+            public Task SendServerInfoAsync(ServerInfoResponse serverSystemDesc) { return Task.FromResult(0); }
+            public Task<bool> TrySendConfigAsync(CommonConfig config) { return Task.FromResult(true); }
+            public Task SendNotificationAsync(Notification notification) { return Task.FromResult(0); }
+            public Task SendMonitoringEventAsync(SystemMonitoringEvent systemMonitoringEvent) { Events.Add(systemMonitoringEvent); return Task.FromResult(0); }
+            public Task RemoveChannelAsync(Guid channelId) { return Task.FromResult(0); }
+        }
+
+        // The bot's outage events: opened, the monitor posts a connection lost issue of the self-diagnostics as an
+        // outage of its source with the system's token (read at Open); other issues, a disconnected bot or a closed
+        // monitor post nothing.
+        [Fact]
+        public void MessengerChannelsMonitorPostsConnectionLostIssuesAsOutages()
+        {
+            var config = new CommonConfig();
+            config.BotServiceSettings.SystemToken = Guid.NewGuid();
+            var connector = new Connector { IsConnected = true };
+            var diagnostics = new SelfDiagnostics();
+            var monitor = new MessengerChannelsMonitor(connector, diagnostics, new ConfigReader { Config = config });
+            var source = Guid.NewGuid();
+
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+            monitor.Open();
+            diagnostics.AddIssue(new Issue(IssueCode.UnableToAuthenticate, source, "camera 1"));
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+            connector.IsConnected = false;
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+            connector.IsConnected = true;
+            monitor.Close();
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+
+            var posted = Assert.Single(connector.Events);
+            Assert.Equal(source, posted.EventSourceId);
+            Assert.Equal("camera 1", posted.EventSourceName);
+            Assert.Equal(SystemMonitoringEventTypes.Outage, posted.EventType);
+            Assert.Equal(config.BotServiceSettings.SystemToken, posted.SystemToken);
         }
     }
 }

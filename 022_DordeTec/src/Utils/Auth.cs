@@ -55,7 +55,10 @@ namespace Gardalor.SelfDiagnostics.Issues
     public enum IssueCode
     {
         /// <summary>A login could not be checked (parameter: the user name).</summary>
-        UnableToAuthenticate
+        UnableToAuthenticate,
+
+        /// <summary>A source (a channel, a device) lost its connection.</summary>
+        ConnectionLost
     }
 
     /// <summary>An issue with its parameters, as the message about it names them.</summary>
