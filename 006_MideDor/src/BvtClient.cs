@@ -70,11 +70,11 @@ class BvtClient
     {
         string loginPass = string.Format("LOGIN BVT/1.0\r\ncseq: 1\r\nusername: {0}\r\npassword: {1}\r\n\r\n", _conParams.Login, _conParams.Password);
 
-        StreamIo.WriteAll(_stream, Encoding.ASCII.GetBytes(loginPass));
+        StreamHelper.WriteBytes(_stream, Encoding.ASCII.GetBytes(loginPass));
         // The login reply is read as exactly 51 bytes; a shorter reply blocks or fails in
         // ReadExactly.
         var response = new byte[51];
-        StreamIo.ReadExactly(_stream, response, 0, 51);
+        StreamHelper.ReadFully(_stream, response, 0, 51);
 
         try
         {
@@ -82,7 +82,7 @@ class BvtClient
         }
         catch (BvtAuthException ex)
         {
-            ErrorLogger.Instance.LogError(ex.Message);
+            ErrorLogger.LogError(ex.Message);
             return false;
         }
 
@@ -106,11 +106,11 @@ class BvtClient
     {
         // The user id from login must be set first; OpenTalk is sent with cseq 1.
         string opentalk = string.Format("OPENTALK BVT/1.0\r\nuserid: {0} cseq: 1\r\n\r\n", _userId);
-        StreamIo.WriteAll(_stream, Encoding.ASCII.GetBytes(opentalk));
+        StreamHelper.WriteBytes(_stream, Encoding.ASCII.GetBytes(opentalk));
 
         // The 540-byte reply is read only to consume it from the stream.
         var response = new byte[540];
-        StreamIo.ReadExactly(_stream, response, 0, 540);
+        StreamHelper.ReadFully(_stream, response, 0, 540);
     }
 
     public void SendSoundFrame(RawSoundFrame frame)
@@ -122,10 +122,10 @@ class BvtClient
     public void SetupAlarm()
     {
         string alarm = string.Format("SETUPALARM BVT/1.0\r\nuserid: {0}\r\nlevel: 1\r\ncseq: 2\r\n\r\n", _userId);
-        StreamIo.WriteAll(_stream, Encoding.ASCII.GetBytes(alarm));
+        StreamHelper.WriteBytes(_stream, Encoding.ASCII.GetBytes(alarm));
         
         var response = new byte[17];
-        StreamIo.ReadExactly(_stream, response, 0, 17);
+        StreamHelper.ReadFully(_stream, response, 0, 17);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ class BvtClient
     {
         try
         {
-            StreamIo.ReadExactly(
+            StreamHelper.ReadFully(
                 _stream,
                 _buffer,
                 0,
@@ -150,7 +150,7 @@ class BvtClient
                 return answer;
             }
 
-            StreamIo.ReadExactly(
+            StreamHelper.ReadFully(
                 _stream,
                 _buffer,
                 HeaderSize,
@@ -169,12 +169,12 @@ class BvtClient
 
     private void SendKeepAlive()
     {
-        StreamIo.WriteAll(
+        StreamHelper.WriteBytes(
             _stream, Encoding.ASCII.GetBytes(KeepRequest));
     }
 
     public void CloseSocket()
     {
-        SocketCloser.Close(_tcpClient);
+        SocketCloser.ReleaseClient(_tcpClient);
     }
 }

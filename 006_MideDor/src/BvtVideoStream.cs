@@ -5,7 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Holds the talk-back session: start logs in and opens talk, stop closes the socket, and each
 /// sound frame is forwarded to the camera.
 /// </summary>
-class BvtVideoStream : ProtocolStreamBase    
+class BvtVideoStream : SoundQueueStreamBase    
 {
     private readonly BvtClient _ptzCommands;
 
@@ -15,7 +15,7 @@ class BvtVideoStream : ProtocolStreamBase
         _ptzCommands = new BvtClient(conParams);
     }
 
-    protected override bool TryStart()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {            
         // A failed login stops start-up before OpenTalk is sent.
         if (!_ptzCommands.OpenSession())
@@ -28,7 +28,7 @@ class BvtVideoStream : ProtocolStreamBase
         return true;
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {            
         _ptzCommands.CloseSocket();
     }
