@@ -27,7 +27,7 @@ internal class AlarmOutputController2 : DigitalOutputsControllerBase
     public override List<DigitalPort> GetOutputsStates()
     {
         string url = string.Format("http://{0}{1}", Address, "/cgi-bin/io/output.cgi?check=1");
-        Dictionary<string, string> values = HttpHelper.ReadKeyValues(Credential, url);
+        Dictionary<string, string> values = HttpDeviceHelper.GetKeyValues(Credential, url);
         List<DigitalPort> ports = new List<DigitalPort>();
         int index = 0;
         // Ports are numbered by reply order from 0, not by key; a non-numeric value throws.

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Frames.Sound;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices 2 (issue 29), part dev5ab (session 10): drivers of 006_MideDor/src (digits, A, B) brought in this round,
+    // against stand-in cameras on 127.0.0.1.
+    [Collection("LogFacade.LogManager")] // the drivers log through the host's camera log manager
+    public class Dev5abTests
+    {
+        private static ConnectionParameters Camera(string address, Dictionary<int, ExternalNetworkPortInfo> ports)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-5ab-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false, "admin", "secret",
+                false, false, false, false, ports, null, null, null, false, false, false);
+        }
+
+        private static string ReadRequest(Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (!Encoding.ASCII.GetString(bytes.ToArray()).EndsWith("\r\n\r\n"))
+            {
+                int b = stream.ReadByte();
+                if (b < 0) break;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        private static byte[] Padded(string text, int size)
+        {
+            var bytes = new byte[size];
+            Encoding.ASCII.GetBytes(text, 0, text.Length, bytes, 0);
+            return bytes;
+        }
+
+        // The BVT talk-back (BvtVideoStream over BvtClient, vendor TCP): a channel's loudspeaker stream logs in on the
+        // API port with the channel's credentials, opens talk with the user id the camera gave, then sends each sound
+        // frame behind its 8-byte header.
+        [Fact]
+        public void BvtTalkBackLogsInOpensTalkWithTheUserIdAndSendsEachSoundFrameBehindItsHeader()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new List<string>();
+            var sound = new List<byte>();
+            var soundDone = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        lock (requests) requests.Add(ReadRequest(stream));
+                        var login = Padded("BVT/1.0 200 OK\r\ncseq: 1\r\nuserid: 42\r\n\r\n", 51);
+                        stream.Write(login, 0, login.Length);
+                        lock (requests) requests.Add(ReadRequest(stream));
+                        var talk = Padded("BVT/1.0 200 OK\r\ncseq: 1\r\n\r\n", 540);
+                        stream.Write(talk, 0, talk.Length);
+                        for (int b; sound.Count < 8 + 160 && (b = stream.ReadByte()) >= 0; )
+                            lock (sound) sound.Add((byte)b);
+                        soundDone.Set();
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+
+            var camera = Camera("127.0.0.1", new Dictionary<int, ExternalNetworkPortInfo>
+                { { BvtClient.ApiPortKey, new ExternalNetworkPortInfo(((IPEndPoint)listener.LocalEndpoint).Port, true) } });
+            var service = new CameraService(camera, new[] { new SubStreamParameters(ChannelStreamTypes.AudioDirect.ToStreamType()) });
+            service.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(BvtVideoStream);
+            var payload = Enumerable.Range(0, 160).Select(i => (byte)i).ToArray();
+            try
+            {
+                service.SendSound(new RawG711AFrame(new ByteArrayReference(payload)));
+                Assert.True(soundDone.Wait(10000));
+                lock (requests)
+                {
+                    Assert.Equal("LOGIN BVT/1.0\r\ncseq: 1\r\nusername: admin\r\npassword: secret\r\n\r\n", requests[0]);
+                    Assert.Equal("OPENTALK BVT/1.0\r\nuserid: 42 cseq: 1\r\n\r\n", requests[1]);
+                }
+                lock (sound)
+                {
+                    Assert.Equal(new byte[] { 0xF0, 0xDE, 0xBC, 0xFA, 0x01, 0x00, 0x00, 0x04 }, sound.Take(8).ToArray());
+                    Assert.Equal(payload, sound.Skip(8).ToArray());
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
+                listener.Stop();
+            }
+        }
+
+        // A camera's web server on loopback: one request a connection, answered with the text answerFor gives.
+        private static TcpListener WebCamera(Func<string, string> answerFor, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            string request = ReadRequest(stream);
+                            lock (requests) requests.Add(request);
+                            string body = answerFor(request);
+                            var reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\nContent-Length: " +
+                                body.Length + "\r\n\r\n" + body);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // AxisFirmwareVersionProvider (the firmware version of AxisDevicePlugin's channels): the camera's parameter list
+        // of the firmware group, the value after its "=".
+        [Fact]
+        public void AxisFirmwareVersionIsTheValueOfTheCamerasFirmwareParameter()
+        {
+            var requests = new List<string>();
+            var web = WebCamera(request => "Properties.Firmware.Version=5.51.2", requests);
+            try
+            {
+                var provider = new AxisFirmwareVersionProvider(Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    new Dictionary<int, ExternalNetworkPortInfo>()));
+                DeviceCapabilities capabilities = null;
+                Exception failure = null;
+                using (var done = new ManualResetEventSlim())
+                {
+                    provider.BeginGetCapabilities(result =>
+                    {
+                        try { capabilities = provider.EndGetCapabilities(result); }
+                        catch (Exception ex) { failure = ex; }
+                        done.Set();
+                    }, null);
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+                }
+
+                Assert.Null(failure);
+                Assert.Equal("5.51.2", capabilities.FirmwareVersion);
+                lock (requests)
+                    Assert.StartsWith("GET /axis-cgi/admin/param.cgi?action=list&group=Properties.Firmware.Version ", requests.Single());
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+    }
+}
