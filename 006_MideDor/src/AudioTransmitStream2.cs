@@ -44,7 +44,7 @@ internal class AudioTransmitStream2 : CameraStreamBase
     /// </summary>
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        this._InitHttpPortNumber(80);
+        this.SetServerAndPort(80);
 
         //Запросим включение микрофона
         const string reqOption = ("/cgi-bin/operator/param?action=update&microphone=on");
@@ -90,10 +90,10 @@ internal class AudioTransmitStream2 : CameraStreamBase
                 Buffer.BlockCopy(endPart, 0, part, beginPart.Length + outFrame.UndecodedRefData.Length, endPart.Length);
 
                 RequestSettings request = new RequestSettings(this.ConParams, "/cgi-bin/operator/transmit");
-                HttpPostContent postData = new HttpPostContent(part);
+                WebRequestData postData = new WebRequestData(part);
                 // The declared boundary "--myboundary" is written in the body with a further "--"
                 // prefix, as in the header bytes above.
-                postData.SetContentType(@"multipart/form-data; boundary=--myboundary");
+                postData.ContentType = @"multipart/form-data; boundary=--myboundary";
 
                 WebRequest webRequest = WebRequestFactory.CreatePostRequest(request);
 

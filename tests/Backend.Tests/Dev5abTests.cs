@@ -121,10 +121,14 @@ namespace Backend.Tests
                         using (var stream = client.GetStream())
                         {
                             string request = ReadRequest(stream);
+                            var length = System.Text.RegularExpressions.Regex.Match(request, @"Content-Length: (\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                            var body = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
+                            for (int read = 0, n; read < body.Length && (n = stream.Read(body, read, body.Length - read)) > 0; read += n) { }
+                            request += Encoding.ASCII.GetString(body);
                             lock (requests) requests.Add(request);
-                            string body = answerFor(request);
+                            string answer = answerFor(request);
                             var reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\nContent-Length: " +
-                                body.Length + "\r\n\r\n" + body);
+                                answer.Length + "\r\n\r\n" + answer);
                             stream.Write(reply, 0, reply.Length);
                         }
                     }
@@ -165,6 +169,34 @@ namespace Backend.Tests
             }
             finally
             {
+                web.Stop();
+            }
+        }
+        // Beward N13xxx talk-back (AudioTransmitStream2, HTTP): the channel's loudspeaker stream switches the camera's
+        // microphone parameter on, then posts each G.711 mu-law frame as one part of the camera's multipart body.
+        [Fact]
+        public void BewardTalkBackSwitchesTheMicrophoneOnAndPostsEachFrameAsAMultipartPart()
+        {
+            var requests = new List<string>();
+            var web = WebCamera(request => "OK", requests);
+            var camera = Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>());
+            var service = new CameraService(camera, new[] { new SubStreamParameters(ChannelStreamTypes.AudioDirect.ToStreamType()) });
+            service.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream2);
+            try
+            {
+                service.SendSound(new RawG711UFrame(new ByteArrayReference(Encoding.ASCII.GetBytes("sound-1"))));
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count >= 2; }, 10000));
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/operator/param?action=update&microphone=on ", requests[0]);
+                    Assert.StartsWith("POST /cgi-bin/operator/transmit ", requests[1]);
+                    Assert.Contains("Content-Type: multipart/form-data; boundary=--myboundary", requests[1]);
+                    Assert.EndsWith("\r\n\r\n--myboundary\r\nContent-Type: audio/wav\r\nsound-1\r\n--myboundary\r\n", requests[1]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
                 web.Stop();
             }
         }
