@@ -25,16 +25,16 @@ internal class AudioTransmitStream : CameraStreamBase
 
     protected override void PushSoundFrame(RawSoundFrame frame)
     {
-        _audioBuffer.AddFrame(frame);
+        _audioBuffer.AddSoundFrame(frame);
     }
 
     protected override bool OpenStream(CancellationToken token)
     {
         // The default is set first, then replaced, so the connection always goes to port 7878.
         base.SetServerAndPort(80);
-        _port = 7878;
+        port = 7878;
         _tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _tcpClient.Connect(ipAddress, _port);
+        _tcpClient.Connect(ipAddress, port);
         _networkStream = _tcpClient.GetStream();
         OutputSoundCodec codec = OutputCodecProvider.GetOutputCodec(conParams);
         // Chunk size follows the codec: G.711 uses 512 bytes, G.726 scales with bitrate (16000
@@ -89,13 +89,13 @@ internal class AudioTransmitStream : CameraStreamBase
     /// </summary>
     protected override void PlaybackLoop(CancellationToken token)
     {
-        FramePacer2 pacer = new FramePacer2(65);
+        Throttle pacer = new Throttle(65);
         while (!token.IsCancellationRequested)
         {
-            byte[] chunk = _audioBuffer.TakeChunk();
+            byte[] chunk = _audioBuffer.NextChunk();
             if (chunk != null)
             {
-                pacer.Wait();
+                pacer.WaitIfNeeded();
                 _networkStream.Write(chunk, 0, chunk.Length);
             }
         }

@@ -200,5 +200,65 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+        // EverFocus talk-back (AudioTransmitStream, HTTP POST held open on the camera's audio port 7878): the codec the
+        // camera's audio settings select (G.711 here) fixes the chunk of 512 bytes; the Basic-authorized POST header
+        // goes first, then the queued sound in whole chunks.
+        [Fact]
+        public void EverFocusTalkBackPostsTheSoundInChunksOfItsCodecAfterTheAuthorizedHeader()
+        {
+            var requests = new List<string>();
+            var web = WebCamera(request => "AudioEncoding=pcm\r\n", requests);
+            var audio = new TcpListener(IPAddress.Loopback, 7878); // the port the driver always sends to
+            audio.Start();
+            var received = new List<byte>();
+            var chunkDone = new ManualResetEventSlim();
+            var headerDone = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = audio.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string header = ReadRequest(stream);
+                        lock (received) received.AddRange(Encoding.ASCII.GetBytes(header));
+                        headerDone.Set();
+                        for (int i = 0, b; i < 512 && (b = stream.ReadByte()) >= 0; i++)
+                            lock (received) received.Add((byte)b);
+                        chunkDone.Set();
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+
+            var camera = Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>());
+            var service = new CameraService(camera, new[] { new SubStreamParameters(ChannelStreamTypes.AudioDirect.ToStreamType()) });
+            service.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream);
+            var sound = Enumerable.Range(0, 640).Select(i => (byte)(i % 251)).ToArray();
+            try
+            {
+                // The first frame opens the stream (sound sent before the camera's codec is known is dropped).
+                service.SendSound(new RawG711UFrame(new ByteArrayReference(new byte[160])));
+                Assert.True(headerDone.Wait(10000));
+                for (int i = 0; i < 4; i++)
+                    service.SendSound(new RawG711UFrame(new ByteArrayReference(sound.Skip(160 * i).Take(160).ToArray())));
+                Assert.True(chunkDone.Wait(10000));
+                lock (received)
+                {
+                    string text = Encoding.ASCII.GetString(received.ToArray());
+                    Assert.StartsWith("POST /cgi-bin/audio/transmit.cgi HTTP/1.1\r\n", text);
+                    Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")) + "\r\n", text);
+                    int body = text.IndexOf("\r\n\r\n") + 4;
+                    Assert.Equal(sound.Take(512).ToArray(), received.Skip(body).ToArray());
+                }
+                lock (requests) Assert.StartsWith("GET /config.cgi?action=list&group=Audio ", requests.Single());
+            }
+            finally
+            {
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
+                audio.Stop();
+                web.Stop();
+            }
+        }
     }
 }
