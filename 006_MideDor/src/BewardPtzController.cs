@@ -26,8 +26,8 @@ internal class BewardPtzController : PtzControllerBase
 
     private readonly Dictionary<PtzMoveDirection, string> directionCommands = new Dictionary<PtzMoveDirection, string>()
     {
-        {PtzMoveDirection.Top, CommandUp},
-        {PtzMoveDirection.Bottom, CommandDown},
+        {PtzMoveDirection.Up, CommandUp},
+        {PtzMoveDirection.Down, CommandDown},
         {PtzMoveDirection.Left, CommandLeft},
         {PtzMoveDirection.Right, CommandRight}
     };
@@ -42,26 +42,26 @@ internal class BewardPtzController : PtzControllerBase
 
     #region PtzCore
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        this.PtzCapabilities2.ContiniousFocusSupports = this.PtzCapabilities2.ManualFocusSupports = true;
-        this.PtzCapabilities2.ZoomSupports = this.PtzCapabilities2.ContiniousZoomSupports = true;
-        this.PtzCapabilities2.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.All;
+        this.Capabilities.ContiniousFocusSupports = this.Capabilities.ManualFocusSupports = true;
+        this.Capabilities.ZoomSupports = this.Capabilities.ContiniousZoomSupports = true;
+        this.Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.All;
     }
 
-    protected override void FocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         SendPtzCommand(CommandFocusNear);
     }
 
-    protected override void FocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         SendPtzCommand(CommandFocusFar);
     }
 
-    protected override void Move(int horizontalSpeed, int verticalSpeed)
+    protected override void MoveContinuous(int horizontalSpeed, int verticalSpeed)
     {
-        PtzMoveDirection direction = PtzDirectionResolver2.GetDirection(horizontalSpeed, verticalSpeed);
+        PtzMoveDirection direction = PtzCommandHelper.GetMoveDirection(horizontalSpeed, verticalSpeed);
 
         this.SetSpeed(Math.Abs(horizontalSpeed), Math.Abs(verticalSpeed));
 
@@ -72,12 +72,12 @@ internal class BewardPtzController : PtzControllerBase
         }
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         SendPtzCommand(CommandZoomIn);
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         SendPtzCommand(CommandZoomOut);
     }
@@ -93,8 +93,8 @@ internal class BewardPtzController : PtzControllerBase
     /// <returns>Список имен.</returns>
     public override string[] GetPresetsNames()
     {
-        this.LoadPresets(20);
-        return this.Presets;
+        this.InitPresetNames(20);
+        return this.PresetNames;
     }
 
     /// <summary>
@@ -104,20 +104,20 @@ internal class BewardPtzController : PtzControllerBase
     public override void SetPresetPosition(int presetIndex)
     {
         string physPresetNum = String.Format("/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}", ConParams.Login, ConParams.Password, presetIndex + 1);
-        HttpRequestExecutor.ExecuteGetRequest(this.HttpCommandSender, ConParams, physPresetNum);
+        HttpRequestExecutor.ExecuteGetRequest(this.CgiExecutor, ConParams, physPresetNum);
     }
 
     private void SetSpeed(int horizontalSpeed, int verticalSpeed)
     {
         string request = String.Format("/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}", ConParams.Login,
             ConParams.Password, horizontalSpeed, verticalSpeed);
-        HttpRequestExecutor.ExecuteGetRequest(this.HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(this.CgiExecutor, ConParams, request);
     }
 
     private void SendPtzCommand(string command)
     {
         string request = String.Format(PtzCommandFormat, command, ConParams.Login, ConParams.Password);
-        HttpRequestExecutor.ExecuteGetRequest(this.HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(this.CgiExecutor, ConParams, request);
     }
 
     #endregion

@@ -260,5 +260,35 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+        // BewardPtzController (the PTZ of BewardDevicePlugin's B-series types): a continuous move sets the camera's pan and
+        // tilt speeds, then sends the direction's command; stop, and a preset called by its one-based number.
+        [Fact]
+        public void BewardPtzSetsTheSpeedsBeforeTheDirectionAndCallsPresetsByTheirOneBasedNumber()
+        {
+            var requests = new List<string>();
+            var web = WebCamera(request => "OK", requests);
+            try
+            {
+                var ptz = new BewardPtzController(Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>()));
+                ptz.Reinitialization();
+                Assert.True(ptz.GetCapabilities().ContiniousZoomSupports);
+                ptz.ContiniousMove(40, 0);
+                ptz.Stop();
+                ptz.SetPresetPosition(2);
+                Assert.Equal(20, ptz.GetPresetsNames().Length);
+                lock (requests)
+                {
+                    Assert.Equal(4, requests.Count);
+                    Assert.StartsWith("GET /cgi-bin/ptzsetting_cgi?action=set&user=admin&pwd=secret&HSpeed=40&VSpeed=0 ", requests[0]);
+                    Assert.StartsWith("GET /cgi-bin/ptz_cgi?action=Right&user=admin&pwd=secret ", requests[1]);
+                    Assert.StartsWith("GET /cgi-bin/ptz_cgi?action=Stop&user=admin&pwd=secret ", requests[2]);
+                    Assert.StartsWith("GET /cgi-bin/domecontrol_cgi?action=PresetCall&user=admin&pwd=secret&PresetNum=3 ", requests[3]);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
     }
 }
