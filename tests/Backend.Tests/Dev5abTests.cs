@@ -290,5 +290,39 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+        // BoschStreamSource (the RTSP streams of MacroscopPlugin2.2's Bosch type): the main H.264 stream is asked for as
+        // /1/h264major on the channel's RTSP port, and its key frame handed on.
+        [Fact]
+        public void BoschMainH264StreamAsksForTheMajorPathAndHandsOnTheKeyFrame()
+        {
+            byte[] stapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, requests);
+            try
+            {
+                var camera = Camera("127.0.0.1", new Dictionary<int, ExternalNetworkPortInfo>
+                    { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } });
+                var driver = new BoschStreamSource(camera, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests) Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "/1/h264major ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+            }
+        }
     }
 }
