@@ -46,5 +46,6 @@ class QueueCounterAnalystPlugin : Gardalor.IPlugin
         host.RegisterExternalEvent(typeof(QueueCounter.Common.QueueCountEvent));
         host.RegisterExternalEvent(typeof(QueueCounter.Common.QueueCountAlertEvent));
         host.RegisterExternalEvent(typeof(QueueCounter.QueueCountVisEvent));
+        host.RegisterReport(typeof(QueueCounter.GUI.Report.QueueCounterReport));
     }
 }

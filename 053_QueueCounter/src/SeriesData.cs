@@ -5,13 +5,13 @@ using System.Collections.Generic;
 /// One chart line: Label is the zone name and Points are (local time, peak count) pairs in event
 /// order.
 /// </summary>
-class SeriesData
+class QueueSeriesData
 {
     public string Label;
 
     public List<KeyValuePair<DateTime, int>> Points { get; set; }
 
-    public SeriesData()
+    public QueueSeriesData()
     {
         Points = new List<KeyValuePair<DateTime, int>>();
     }

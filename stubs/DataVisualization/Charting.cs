@@ -51,6 +51,11 @@ namespace System.Windows.Controls.DataVisualization.Charting
         public Axis DependentRangeAxis { get; set; }
     }
 
+    /// <summary>Points joined by a line.</summary>
+    public class LineSeries : DataPointSeries
+    {
+    }
+
     public abstract class Axis : Control
     {
         public AxisOrientation Orientation { get; set; }

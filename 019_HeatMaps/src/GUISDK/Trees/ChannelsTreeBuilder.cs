@@ -17,6 +17,17 @@ namespace GUISDK.Trees
         public IChannelDescription Description { get; }
     }
 
+    /// <summary>A node a report puts under a channel's node (BuildContentForChannelNode): what it stands for, e.g. a zone.</summary>
+    public class ChannelsTreeNode : TreeViewModel
+    {
+        public ChannelsTreeNode(object baseDescription)
+        {
+            BaseDescription = baseDescription;
+        }
+
+        public object BaseDescription { get; }
+    }
+
     /// <summary>
     /// Fills a report's channel tree (ExtendedTree) with the configuration's groups and the given channels, each a
     /// checkable node under its group; a check changing makes the tree tell its checked channel nodes.
@@ -24,6 +35,7 @@ namespace GUISDK.Trees
     public class ChannelsTreeBuilder : IDisposable
     {
         private readonly List<ChannelsTreeNodeChannel> _channels = new List<ChannelsTreeNodeChannel>();
+        private readonly List<ChannelsTreeNode> _contents = new List<ChannelsTreeNode>();
         private ExtendedTree _tree;
 
         /// <summary>
@@ -40,11 +52,31 @@ namespace GUISDK.Trees
                 AddObject(tree.GetRoot(), root, shown, hideEmptyGroups);
         }
 
+        /// <summary>
+        /// Puts under each channel's node the nodes create makes for it; from then on a check changing makes the tree
+        /// tell its checked content nodes instead of its channels.
+        /// </summary>
+        public void BuildContentForChannelNode(Func<ChannelsTreeNodeChannel, IEnumerable<ChannelsTreeNode>> create)
+        {
+            foreach (var channel in _channels)
+            {
+                foreach (var node in create(channel) ?? Enumerable.Empty<ChannelsTreeNode>())
+                {
+                    node.SelectionChanged += OnChannelSelectionChanged;
+                    _contents.Add(node);
+                    channel.Children.Add(node);
+                }
+            }
+        }
+
         public void Dispose()
         {
             foreach (var channel in _channels)
                 channel.SelectionChanged -= OnChannelSelectionChanged;
+            foreach (var node in _contents)
+                node.SelectionChanged -= OnChannelSelectionChanged;
             _channels.Clear();
+            _contents.Clear();
         }
 
         private bool AddObject(TreeViewModel parent, ISecObjectDescription obj, HashSet<Guid> shown, bool hideEmptyGroups)
@@ -72,7 +104,8 @@ namespace GUISDK.Trees
 
         private void OnChannelSelectionChanged(TreeViewModel node, bool isChecked)
         {
-            _tree?.RaiseCheckedStateChanged(_channels.Where(c => c.IsChecked == true).Cast<TreeViewModel>().ToList());
+            var nodes = _contents.Count > 0 ? _contents.Cast<TreeViewModel>() : _channels;
+            _tree?.RaiseCheckedStateChanged(nodes.Where(c => c.IsChecked == true).ToList());
         }
     }
 }

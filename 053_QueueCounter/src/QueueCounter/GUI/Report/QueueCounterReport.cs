@@ -8,6 +8,7 @@ using Gardalor.GUI.Reports;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK;
 using GUISDK.Trees;
+using GUISDK.Reports;
 using Localization;
 using System.Windows.Controls.DataVisualization.Charting;
 
@@ -19,9 +20,9 @@ namespace QueueCounter.GUI.Report
     /// <summary>
     /// Отчет о подсчете количества людей в зоне
     /// </summary>
-    [global::_adteHAfCnuhxfwTdpM4RD1fxPWu("AFB97843-1E21-432D-92D7-B7A8E271B321")]
-    [global::_0kgJOTBUks6ZDrV9VnrUuDM7sfb("Plugins.QueueCounter.GUI.Report.ShortName")]
-    public class QueueCounterReport : BasePluginReport<ReportPeriod>
+    [_adteHAfCnuhxfwTdpM4RD1fxPWu("AFB97843-1E21-432D-92D7-B7A8E271B321")]
+    [_0kgJOTBUks6ZDrV9VnrUuDM7sfb("Plugins.QueueCounter.GUI.Report.ShortName")]
+    public class QueueCounterReport : BasePluginReport<QueueReportPeriod>
     {
         #region Settings
 
@@ -136,14 +137,14 @@ namespace QueueCounter.GUI.Report
         /// <summary>
         /// Создает вспомогательный объект для построения отчета
         /// </summary>
-        protected override ReportPeriod CreateReportState()
+        protected override QueueReportPeriod CreateReportState()
         {
             var startTime = _reportSettingsControl.LocalStart;
             var endTime = _reportSettingsControl.LocalEnd;
             // Copied so a later tree change during a background build does not alter the list
             // being reported.
             var zoneParametrs = new List<DetectionZoneDescription>(_channelZoneNumDescritions);
-            return new ReportPeriod(startTime, endTime, zoneParametrs);
+            return new QueueReportPeriod(startTime, endTime, zoneParametrs);
         }
 
         #endregion
@@ -155,7 +156,7 @@ namespace QueueCounter.GUI.Report
         /// </summary>
         /// <param name="pluginReportState">Параметры, введенные пользователем</param>
         /// <param name="reportBuildingContext">Методы взаимодействия сервиса плагина</param>
-        protected override void BuildReportInBackgroundThread(ReportPeriod pluginReportState,
+        protected override void BuildReportInBackgroundThread(QueueReportPeriod pluginReportState,
 			IReportBuildingContext reportBuildingContext)
         {
             #region Запрос из архива
@@ -179,10 +180,10 @@ namespace QueueCounter.GUI.Report
 
             // Keyed by the zone's index in Entries, not by ZoneNumber, because zone numbers repeat
             // across channels.
-            var dataContexts = new Dictionary<int, SeriesData>();
+            var dataContexts = new Dictionary<int, QueueSeriesData>();
             for (var i = 0; i < channelZoneNumberDescritions.Count; i++)
             {
-                var itemSourceData = new SeriesData {Label = channelZoneNumberDescritions[i].Name};
+                var itemSourceData = new QueueSeriesData {Label = channelZoneNumberDescritions[i].Name};
 
                 dataContexts.Add(i, itemSourceData);
             }
@@ -335,9 +336,9 @@ namespace QueueCounter.GUI.Report
             }
         }
 
-        private void RedrawChart(Dictionary<int, SeriesData> dataContexts, List<DetectionZoneDescription> zoneParams)
+        private void RedrawChart(Dictionary<int, QueueSeriesData> dataContexts, List<DetectionZoneDescription> zoneParams)
         {
-            _reportPresentationControl._iRlDPPA4z1WS9JCwOgLDaYrg1EL.Series.Clear();
+            _reportPresentationControl.ReportChart.Series.Clear();
 
             for (var i = 0; i < zoneParams.Count; i++)
             {
@@ -355,7 +356,7 @@ namespace QueueCounter.GUI.Report
                         Title = title,
                         ItemsSource = dataContext.Points
                     };
-                    _reportPresentationControl._iRlDPPA4z1WS9JCwOgLDaYrg1EL.Series.Add(lineSeries);
+                    _reportPresentationControl.ReportChart.Series.Add(lineSeries);
                 }
             }
         }
@@ -396,7 +397,7 @@ namespace QueueCounter.GUI.Report
                 {
                     // A bad number skips only that item; the rest of the comment is still read.
                     ExceptionLogger.
-                        _2cnvynwhCEOryw2MLkx4aNYHZAE(ex, "QueueCounterReport:ParseEvComment");
+                        LogException(ex, "QueueCounterReport:ParseEvComment");
                     continue;
                 }
             }
@@ -407,7 +408,7 @@ namespace QueueCounter.GUI.Report
         /// Adds the point to the first selected zone matching both channel and zone number; without
         /// a match it is dropped.
         /// </summary>
-        private static void AddDataToSeries(Guid channelId, int zoneNumber, DateTime eventLocalTime, int cnt, List<DetectionZoneDescription> zoneNumDescritions, Dictionary<int, SeriesData> dataContexts)
+        private static void AddDataToSeries(Guid channelId, int zoneNumber, DateTime eventLocalTime, int cnt, List<DetectionZoneDescription> zoneNumDescritions, Dictionary<int, QueueSeriesData> dataContexts)
         {
             for (var i = 0; i < zoneNumDescritions.Count; i++)
             {

@@ -1,0 +1,26 @@
+using System;
+using System.Linq;
+using Gardalor;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 39, part plugs10: 053's queue counter report (QueueCounter.GUI.Report.QueueCounterReport), registered by the
+    // queue counter's plug-in as the server's plug-in host loads it. Its screens are WPF (not run under Mono), so the
+    // report's type is read, not made.
+    public class Plugs10Tests
+    {
+        [Fact]
+        public void QueueCounterPluginRegistersItsReportForTheQueueCounterAnalyst()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var analyst = new Guid("AFB97843-1E21-432D-92D7-B7A8E271B321");
+
+            Assert.True(registry.Analysts.ContainsKey(analyst));
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "QueueCounter.GUI.Report.QueueCounterReport");
+            var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
+            Assert.Equal(analyst, attached.PluginId);
+        }
+    }
+}
