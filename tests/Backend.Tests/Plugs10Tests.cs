@@ -5,9 +5,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 39, part plugs10: 053's queue counter report (QueueCounter.GUI.Report.QueueCounterReport), registered by the
-    // queue counter's plug-in as the server's plug-in host loads it. Its screens are WPF (not run under Mono), so the
-    // report's type is read, not made.
+    // Issue 39, part plugs10: 053's queue counter report and 011's crowd counter report, registered by their plug-ins
+    // as the server's plug-in host loads them. Their screens are WPF (not run under Mono), so the types are read, not made.
     public class Plugs10Tests
     {
         [Fact]
@@ -21,6 +20,19 @@ namespace Backend.Tests
             var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportPluginAttribute), false)
                 .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
             Assert.Equal(analyst, attached.PluginId);
+        }
+
+        // 011's crowd counter report, registered by the crowd counter's client plug-in (112) for its analyst client.
+        [Fact]
+        public void CrowdCounterClientPluginRegistersItsReportForTheCrowdCounter()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var client = registry.AnalystClientTypes.Single(t => t.FullName == "PluginClient");
+
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "CrowdCounter.GUI.Report.CrowdCounterReport");
+            var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
+            Assert.Equal(client.GUID, attached.PluginId);
         }
     }
 }

@@ -118,6 +118,9 @@ namespace GUISDK
             return Collection[0];
         }
 
+        /// <summary>The checked nodes with no nodes under them.</summary>
+        public List<TreeViewModel> CheckedLeafs => Collection.SelectMany(r => r.GetAllLeafs()).Where(n => n.IsChecked == true).ToList();
+
         /// <summary>Drops the root and all under it: GetRoot makes a new one.</summary>
         public void ReCreateRootCollection() => Collection.Clear();
 

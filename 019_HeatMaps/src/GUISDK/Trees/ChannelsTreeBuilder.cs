@@ -69,6 +69,14 @@ namespace GUISDK.Trees
             }
         }
 
+        /// <summary>Checks the channels' nodes whose channel is among channelIds and unchecks the others.</summary>
+        public void SetCheckedChannelsByGuid(IEnumerable<Guid> channelIds)
+        {
+            var ids = new HashSet<Guid>(channelIds ?? Enumerable.Empty<Guid>());
+            foreach (var channel in _channels)
+                channel.IsChecked = ids.Contains(channel.Description.Id);
+        }
+
         public void Dispose()
         {
             foreach (var channel in _channels)

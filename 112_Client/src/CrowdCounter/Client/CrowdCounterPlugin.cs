@@ -33,6 +33,7 @@ namespace CrowdCounter.Client
             // the Guid constructor.
             host.RegisterRTVisualizer(typeof(CrowdCountVisualizer), validChannels);
             host.RegisterAnalystClient(typeof(PluginClient));
+            host.RegisterReport(typeof(CrowdCounter.GUI.Report.CrowdCounterReport));
         }
     }
 }

@@ -9,6 +9,8 @@ using Gardalor.GUI.Reports;
 using Gardalor.RealTimeFrameProviding;
 using GUISDK;
 using GUISDK.Trees;
+using GUISDK.Reports;
+using CrowdCounter.Common;
 using Localization;
 
 namespace CrowdCounter.GUI.Report
@@ -239,6 +241,13 @@ namespace CrowdCounter.GUI.Report
 			});
 		}
 
+		/// <summary>The spacing of the chart's points: the found events' time span cut into pointCount parts.</summary>
+		private static TimeSpan GetPointInterval(FindSpecialEventsResult result, int pointCount)
+		{
+			var times = result.Events.Select(e => e.RawEvent.EventTime).ToList();
+			return TimeSpan.FromTicks((times.Max() - times.Min()).Ticks / pointCount);
+		}
+
 		/// <summary>
 		/// Comment format is "zone:count/..." pairs separated by ';'. For "0:5/9;1:3" zone 0 gives
 		/// 5 and zone 1 gives 3. Malformed pairs are skipped, and parse errors are logged and skip
@@ -273,7 +282,7 @@ namespace CrowdCounter.GUI.Report
 					}
 					catch (Exception e)
 					{
-						ErrorLogger.TraceException(e, "CrowdCounterReport:ParseEvComment");
+						ErrorLogger.LogException(e, "CrowdCounterReport:ParseEvComment");
 					}
 				}
 			}
