@@ -22,6 +22,7 @@ public class HeatMapPlugin : IPlugin
         host.RegisterAnalyst(typeof(HeatMapPlugin2));
         var supportedAnalysts = new List<Guid> { typeof(HeatMapPlugin2).GUID };
         host.RegisterRTVisualizer(typeof(HeatMapVisualizer), supportedAnalysts);
+        host.RegisterReport(typeof(HeatMaps.GUI.Report.HeatMapsReport));
         host.RegisterExternalEvent(typeof(HeatMapDbDumpEvent));
         host.RegisterExternalEvent(typeof(HeatMapBackgroundEvent));
         host.RegisterCameraFieldOfViewPictureProvider(typeof(HeatMapsFieldOfViewPictureProvider));

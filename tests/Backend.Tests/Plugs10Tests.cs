@@ -34,5 +34,20 @@ namespace Backend.Tests
                 .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
             Assert.Equal(client.GUID, attached.PluginId);
         }
+
+        // 019's heat map report (in since part heat10), now registered by 019's heat map plug-in as its other version
+        // (HeatMapPlugin.2.cs, left out) registers it, for the heat map analyst.
+        [Fact]
+        public void HeatMapPluginRegistersItsReportForTheHeatMapAnalyst()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var analyst = new Guid("EDF48EE0-78B0-45C0-93A0-98E739996124");
+
+            Assert.True(registry.Analysts.ContainsKey(analyst));
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "HeatMaps.GUI.Report.HeatMapsReport");
+            var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
+            Assert.Equal(analyst, attached.PluginId);
+        }
     }
 }
