@@ -47,14 +47,14 @@ internal class BvtProtocolClient
 		var authPackage = string.Format(
 			"LOGIN BVT/1.0\r\ncseq: 1\r\nusername: {0}\r\npassword: {1}\r\n\r\n",
 			_conParams.Login, _conParams.Password);
-		StreamHelper.WriteAll(_netStr, Encoding.ASCII.GetBytes(authPackage));
+		StreamHelper.WriteBytes(_netStr, Encoding.ASCII.GetBytes(authPackage));
 
 		// The login reply is read as exactly 51 bytes; a shorter reply blocks the read and a
 		// longer one leaves bytes that the next read will pick up.
 		const int size = 51;
 		byte[] responseBuffer = new byte[size];
 
-		StreamHelper.ReadExactly(_netStr, responseBuffer, 0, size);
+		StreamHelper.ReadFully(_netStr, responseBuffer, 0, size);
 
 		try
 		{
@@ -93,12 +93,12 @@ internal class BvtProtocolClient
 		// OpenTalk needs the user id from a successful login, and its 540-byte reply is read and
 		// then discarded.
 		var message = string.Format("OPENTALK BVT/1.0\r\nuserid: {0} cseq: 1\r\n\r\n", _userId);
-		StreamHelper.WriteAll(_netStr, Encoding.ASCII.GetBytes(message));
+		StreamHelper.WriteBytes(_netStr, Encoding.ASCII.GetBytes(message));
 
 		const int responseSize = 540;
 		byte[] responseBuffer = new byte[responseSize];
 
-		StreamHelper.ReadExactly(_netStr, responseBuffer, 0, responseSize);
+		StreamHelper.ReadFully(_netStr, responseBuffer, 0, responseSize);
 	}
 
 	public void SendSoundFrame(RawSoundFrame frame)
@@ -112,12 +112,12 @@ internal class BvtProtocolClient
 	{
 		// This request uses sequence number 2, and its 17-byte reply is read and discarded.
 		var message = string.Format("SETUPALARM BVT/1.0\r\nuserid: {0}\r\nlevel: 1\r\ncseq: 2\r\n\r\n", _userId);
-		StreamHelper.WriteAll(_netStr, Encoding.ASCII.GetBytes(message));
+		StreamHelper.WriteBytes(_netStr, Encoding.ASCII.GetBytes(message));
 
 		const int responseSize = 17;
 		byte[] responseBuffer = new byte[responseSize];
 
-		StreamHelper.ReadExactly(_netStr, responseBuffer, 0, responseSize);
+		StreamHelper.ReadFully(_netStr, responseBuffer, 0, responseSize);
 	}
 
 	private readonly byte[] _buffer = new byte[199];
@@ -128,7 +128,7 @@ internal class BvtProtocolClient
 		{
 			// The first 16 bytes decide the message type; a keep-alive fits in them, and any other
 			// message is read out to the full 199 bytes.
-			StreamHelper.ReadExactly(_netStr, _buffer, 0, 16);
+			StreamHelper.ReadFully(_netStr, _buffer, 0, 16);
 			var isKeepAlive = "KEEP BVT/1.0\r\n";
 
 			var response = Encoding.ASCII.GetString(_buffer, 0, 16);
@@ -138,7 +138,7 @@ internal class BvtProtocolClient
 				return response;
 			}
 			
-			StreamHelper.ReadExactly(_netStr, _buffer, 16, 183);
+			StreamHelper.ReadFully(_netStr, _buffer, 16, 183);
 			response = Encoding.ASCII.GetString(_buffer);
 			return response;
 		}
@@ -153,7 +153,7 @@ internal class BvtProtocolClient
 	private void KeepAlive()
 	{
 		var message = "KEEP BVT/1.0\r\ncseq: 0\r\n\r\n";
-		StreamHelper.WriteAll(_netStr, Encoding.ASCII.GetBytes(message));
+		StreamHelper.WriteBytes(_netStr, Encoding.ASCII.GetBytes(message));
 	}
 
 	public void Disconnect()

@@ -37,7 +37,7 @@ public class AlarmInputMonitor : CameraEventMonitor
         // only logged, and no notification is sent.
         if (int.TryParse(alarmInputStr, out var alarmInput))
         {
-            NotifyMetadataReceived(GENERAL_DATA_SOURCE_ID, alarmInput);
+            OnInputSignalLevelChanged(GENERAL_DATA_SOURCE_ID, alarmInput);
         }
         else
         {
@@ -48,7 +48,7 @@ public class AlarmInputMonitor : CameraEventMonitor
     /// <summary>
     /// There is nothing to release here; polling ends when the base loop's token is cancelled.
     /// </summary>
-    protected override void StopStreaming()
+    protected override void ClearSources()
     {
     }
 }

@@ -20,7 +20,7 @@ public abstract class CameraEventMonitor : CameraStreamBase
     {
         // Event monitors need only the HTTP port; there is no stream to connect before polling
         // starts.
-        SetDefaults(80);
+        SetServerAndPort(80);
 
         return true;
     }
@@ -29,7 +29,7 @@ public abstract class CameraEventMonitor : CameraStreamBase
     {
         try
         {
-            var metaQueryURL = string.Format("http://{0}:{1}{2}", ipAddress, _camHostPort, @"/cgi-bin/EventInfo_tag.cgi?EventInfo_tag=get");
+            var metaQueryURL = string.Format("http://{0}:{1}{2}", ipAddress, port, @"/cgi-bin/EventInfo_tag.cgi?EventInfo_tag=get");
 
             // Errors inside one poll are logged and polling goes on; only cancellation ends the
             // loop.
@@ -37,7 +37,7 @@ public abstract class CameraEventMonitor : CameraStreamBase
             {
                 try
                 {
-                    var wbData = HttpHelper.LoadDataFromURL(credentials, metaQueryURL);
+                    var wbData = HttpDeviceHelper.GetKeyValues(credentials, metaQueryURL);
 
                     // A response without this monitor's key is skipped without notifying anything.
                     if (wbData.ContainsKey(EventKey))
@@ -73,12 +73,12 @@ public abstract class CameraEventMonitor : CameraStreamBase
         }
     }
 
-    protected override string GetPrimaryPath()
+    protected virtual string GetPrimaryPath()
     {
         return null;
     }
 
-    protected override string GetFallbackPath()
+    protected virtual string GetFallbackPath()
     {
         return null;
     }

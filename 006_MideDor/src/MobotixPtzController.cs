@@ -11,14 +11,14 @@ internal class MobotixPtzController : PtzControllerBase
     {
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
         // Sixteen presets, addressed by the host as 0 to 15.
-        InitializePresets(16);
+        InitPresetNames(16);
 
-        PtzCapabilities.ZoomSupports = true;
-        PtzCapabilities.ContiniousZoomSupports = true;
-        PtzCapabilities.MoveToSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.MoveToSupports = true;
     }
 
     public override string[] GetPresetsNames()
@@ -37,28 +37,28 @@ internal class MobotixPtzController : PtzControllerBase
         }
     }
 
-    protected override void MoveRelative(int rotateArgument, int tiltArgument)
+    protected override void MoveContinuous(int rotateArgument, int tiltArgument)
     {
         string moveRel = string.Format(MoveRelativeFormat, rotateArgument, tiltArgument);
 
         SendClickCommand(moveRel);
     }
 
-    protected override void ResetPosition()
+    protected override void ResetPanTilt()
     {
         string moveRel = string.Format(MoveRelativeFormat, 0, 0);
 
         SendClickCommand(moveRel);
     }
 
-    protected override void ZoomIn(int zoomArgument)
+    protected override void ZoomInContinuous(int zoomArgument)
     {
         string zoom = string.Format(ZoomRelativeFormat, zoomArgument);
 
         SendClickCommand(zoom);
     }
 
-    protected override void ZoomOut(int zoomArgument)
+    protected override void ZoomOutContinuous(int zoomArgument)
     {
         string zoom = string.Format(ZoomRelativeFormat, -zoomArgument);
 

@@ -21,13 +21,14 @@ class NvcPtzController : PtzControllerBase
 
     private string ptz = "/nvc-cgi/ptz/ptz2.fcgi";
     private string ptzId;
+    private readonly CgiWebClient HttpCommandSender = new CgiWebClient();
 
-    public override void LoadCapabilities()
+    public override void Reinitialization()
     {
         string requestStr = "nvc-cgi/ptz/ptz2.fcgi?query=ptzinfo";
         CgiRequest2 request = new CgiRequest2(ConParams, requestStr);
         WebRequest wr = WebRequestFactory.CreateWebRequest(request);
-        Dictionary<string, string> dict = HttpCommandSender.ReadDictionary(wr, null, null, null);
+        Dictionary<string, string> dict = HttpCommandSender.ParseKeyValues(wr, null, null, null);
 
         // Without a ptzid no capability flag is set, so the controller stays without zoom, focus
         // or step moves.
@@ -36,12 +37,12 @@ class NvcPtzController : PtzControllerBase
         else
             return;
 
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.MaxMinZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = Capabilities.MaxMinZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = Capabilities.ContiniousFocusSupports = true;
         // Casting 255 sets the low eight bits, enabling every step direction the flag enum defines
         // there.
-        PtzCapabilities2.SupportedStepMoveDirections = (PanTiltDirection)255;
+        Capabilities.SupportedStepMoveDirections = (PanTiltDirection)255;
     }
 
     private void ExecuteRequest(string request)
@@ -51,9 +52,9 @@ class NvcPtzController : PtzControllerBase
 
     public override string[] GetPresetsNames()
     {
-        // Presets always get twenty entries; the camera is not asked how many it has.
-        base.InitPresets(20);
-        return Presets;
+        // PresetNames always get twenty entries; the camera is not asked how many it has.
+        base.InitPresetNames(20);
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int number)
@@ -63,7 +64,7 @@ class NvcPtzController : PtzControllerBase
         ExecuteRequest(string.Format(
             "ptzid={0}&gotodevicepreset={1}",
             ptzId,
-             Presets[number]));
+             PresetNames[number]));
     }
 
     public override void Stop()
@@ -72,29 +73,29 @@ class NvcPtzController : PtzControllerBase
         ExecuteRequest(string.Format("ptzid={0}&cpantiltzoommove=0,0,0", ptzId));
     }
 
-    protected override void PanTiltMove(int p, int t)
+    protected override void MoveContinuous(int p, int t)
     {
         ExecuteRequest(string.Format("ptzid={0}&cpantiltmove={1},{2}", ptzId, p, t));
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         ExecuteRequest(string.Format("ptzid={0}&czoommove={1}", ptzId, speed));
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         // Zoom out and focus far reuse the zoom-in and focus-near commands with the speed negated;
         // the sign picks the direction.
         ExecuteRequest(string.Format("ptzid={0}&czoommove={1}", ptzId, -speed));
     }
 
-    protected override void FocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         ExecuteRequest(string.Format("ptzid={0}&cfocusmove={1}", ptzId, speed));
     }
 
-    protected override void FocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         ExecuteRequest(string.Format("ptzid={0}&cfocusmove={1}", ptzId, -speed));
     }
