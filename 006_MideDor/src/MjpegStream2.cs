@@ -16,13 +16,13 @@ internal class MjpegStream2 : CameraStreamBase
     public MjpegStream2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         // A random key makes each stream instance request its own picture sequence.
-        _RequestKey = RandomSource.Next(0, int.MaxValue);
+        _RequestKey = RandomSource.NextRandom(0, int.MaxValue);
     }
 
     protected override bool OpenStream(CancellationToken cancelToken)
     {
         _FrameSource = new VideoStreamDecoder(memoryManager);
-        _FrameSource.FrameReceived += _ProcessRawFrame;
+        _FrameSource.FrameReceived += PushFrame;
         return true;
     }
 
@@ -49,7 +49,7 @@ internal class MjpegStream2 : CameraStreamBase
                 WebException webException = ex.InnerException as WebException;
                 // A 503 response is skipped and the request is sent again; any other failure ends
                 // the loop by rethrowing.
-                if (webException == null || HttpStatusHelper.GetStatusCode(webException) != HttpStatusCode.ServiceUnavailable)
+                if (webException == null || WebExceptionExtensions.GetHttpStatusCode(webException) != HttpStatusCode.ServiceUnavailable)
                 {
                     // With a 503 the loop retries at once, without any pause between requests.
                     throw;

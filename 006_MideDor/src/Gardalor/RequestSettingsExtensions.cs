@@ -1,0 +1,11 @@
+// SetUseCredentials, as the 006 drivers call it on a RequestSettings (MjpegStream2, RelayOutputController): whether the
+// request carries the camera's login. A RequestSettings made from ConnectionParameters always carries it, so true keeps
+// it and false drops it.
+public static class RequestSettingsExtensions
+{
+    public static void SetUseCredentials(this RequestSettings settings, bool useCredentials)
+    {
+        if (!useCredentials)
+            settings.Credentials = null;
+    }
+}

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Frames;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Events;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
+    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
+    // their plug-ins make them).
+    [Collection("LogFacade.LogManager")] // the drivers log through the host's log manager
+    public class Dev5moTests
+    {
+        private static ConnectionParameters Camera(TcpListener camera, Dictionary<int, ExternalNetworkPortInfo> ports = null)
+        {
+            // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev5mo-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            // A camera whose ports are all named apart is addressed by its host alone.
+            string address = ports == null ? "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port : "127.0.0.1";
+            return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, ports ?? new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        // A stand-in HTTP camera: answers each request (head and body, one a connection) with the body for its path.
+        private static TcpListener HttpCamera(Func<string, byte[]> answer, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            stream.ReadTimeout = 5000;
+                            var head = new StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)stream.ReadByte());
+                            var text = head.ToString();
+                            int at = text.IndexOf("Content-Length:", StringComparison.OrdinalIgnoreCase);
+                            if (at >= 0)
+                            {
+                                int length = int.Parse(text.Substring(at + 15, text.IndexOf('\r', at) - at - 15).Trim());
+                                var body = new byte[length];
+                                for (int read = 0; read < length;)
+                                    read += stream.Read(body, read, length - read);
+                                text += Encoding.UTF8.GetString(body);
+                            }
+                            lock (requests) requests.Add(text);
+                            byte[] reply = answer(text.Split(' ')[1]);
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + reply.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(bytes, 0, bytes.Length);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static TcpListener HttpCamera(Func<string, string> answer, List<string> requests)
+        {
+            return HttpCamera(path => Encoding.ASCII.GetBytes(answer(path)), requests);
+        }
+
+        private static string Last(List<string> requests)
+        {
+            lock (requests) return requests[requests.Count - 1];
+        }
+
+        // MobotixPtzController (made by MobotixPlugin.2): sixteen views, a view loaded as 1-based, moves and zooms as
+        // relative clicks on /control/click.cgi with the camera's login.
+        [Fact]
+        public void MobotixPtzControllerLoadsViewsAndMovesByClicks()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(path => "OK", requests);
+            try
+            {
+                var ptz = new MobotixPtzController(Camera(camera));
+                ptz.Reinitialization();
+                Assert.Equal(16, ptz.GetPresetsNames().Length);
+                ptz.SetPresetPosition(0);
+                Assert.StartsWith("GET /control/click.cgi?loadview=1 ", Last(requests));
+                Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")), Last(requests));
+                ptz.ContiniousMove(5, -3);
+                Assert.StartsWith("GET /control/click.cgi?moverel&x=5&y=-3 ", Last(requests));
+                ptz.ContiniousZoomOut(4);
+                Assert.StartsWith("GET /control/click.cgi?zoomrel=-4 ", Last(requests));
+                ptz.ContiniousZoomOut(0);
+                Assert.StartsWith("GET /control/click.cgi?zoomrel=0 ", Last(requests));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // NvcPtzController: the camera's ptzid read from the ptzinfo query names the device in every ptz2.fcgi command;
+        // zoom out is the zoom command with the speed negated.
+        [Fact]
+        public void NvcPtzControllerSendsCommandsForTheCamerasPtzId()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(path => path.Contains("query=ptzinfo") ? "ptzid=7\r\n" : "OK", requests);
+            try
+            {
+                var ptz = new NvcPtzController(Camera(camera));
+                ptz.Reinitialization();
+                Assert.StartsWith("GET /nvc-cgi/ptz/ptz2.fcgi?query=ptzinfo ", Last(requests));
+                Assert.True(ptz.GetCapabilities().ContiniousZoomSupports);
+                ptz.ContiniousZoomOut(3);
+                Assert.StartsWith("POST /nvc-cgi/ptz/ptz2.fcgi ", Last(requests));
+                Assert.EndsWith("ptzid=7&czoommove=-3", Last(requests));
+                ptz.Stop();
+                Assert.EndsWith("ptzid=7&cpantiltzoommove=0,0,0", Last(requests));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // BvtProtocolClient (the BVT cameras' control link on their port 6000, used by the BVT live stream and alarm
+        // plug-ins): the login's user id goes into the talk request; a reply without a user id refuses the login.
+        [Theory]
+        [InlineData("BVT/1.0 200 OK\r\nuserid: 42\r\ncseq: 1\r\n", true)]
+        [InlineData("BVT/1.0 401 Unauthorized\r\ncseq: 1\r\n\r\n\r\n\r\n", false)]
+        public void BvtProtocolClientLogsInAndOpensTalk(string loginReply, bool loggedIn)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var received = new StringBuilder();
+            var talked = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        stream.ReadTimeout = 5000;
+                        string Request()
+                        {
+                            var text = new StringBuilder();
+                            while (!text.ToString().EndsWith("\r\n\r\n"))
+                                text.Append((char)stream.ReadByte());
+                            lock (received) received.Append(text);
+                            return text.ToString();
+                        }
+                        Request();
+                        var login = Encoding.ASCII.GetBytes(loginReply.PadRight(51, ' '));
+                        stream.Write(login, 0, 51);
+                        if (Request().StartsWith("OPENTALK"))
+                        {
+                            stream.Write(new byte[540], 0, 540);
+                            talked.Set();
+                        }
+                    }
+                }
+                catch (Exception) { } // the client left
+            }) { IsBackground = true }.Start();
+            try
+            {
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                var client = new BvtProtocolClient(Camera(listener, new Dictionary<int, ExternalNetworkPortInfo> { { BvtProtocolClient.ControlPortKey, new ExternalNetworkPortInfo(port, true) } }));
+                Assert.Equal(loggedIn, client.Connect());
+                if (loggedIn)
+                {
+                    client.OpenTalk();
+                    Assert.True(talked.Wait(5000));
+                    lock (received) Assert.Contains("OPENTALK BVT/1.0\r\nuserid: 42 cseq: 1\r\n\r\n", received.ToString());
+                }
+                lock (received) Assert.StartsWith("LOGIN BVT/1.0\r\ncseq: 1\r\nusername: admin\r\npassword: secret\r\n\r\n", received.ToString());
+                client.Disconnect();
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        // MjpegStream2 (the MJPEG stream of IpDevPluginClass): one picture a request from /jpgmulreq, each under the
+        // stream's own key, handed on as a video frame.
+        [Fact]
+        public void MjpegStream2ReadsOnePictureARequest()
+        {
+            var requests = new List<string>();
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
+            var camera = HttpCamera(path => jpeg, requests);
+            var stream = new MjpegStream2(Camera(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+            var frames = new List<RawFrame>();
+            stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= 2; }, 10000));
+                lock (requests)
+                {
+                    Assert.Matches(@"^GET /jpgmulreq/1/image\.jpg\?key=\d+&lq= ", requests[0]);
+                    Assert.Equal(requests[0].Split(' ')[1], requests[1].Split(' ')[1]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                camera.Stop();
+            }
+        }
+
+        // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
+        // level of the camera's first input.
+        [Fact]
+        public void AlarmInputMonitorRaisesTheAlarmInputLevel()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(path => "Motion_Detection=0\r\nAlarm_in=1\r\n", requests);
+            var events = new List<RawEvent>();
+            var stream = new AlarmInputMonitor(Camera(camera), new SubStreamParameters(StreamTypes.Main));
+            stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Exists(e => e is InputSignalLevelChangedDeviceEvent); }, 10000));
+                lock (events)
+                {
+                    var input = (InputSignalLevelChangedDeviceEvent)events.Find(e => e is InputSignalLevelChangedDeviceEvent);
+                    Assert.Equal(1, input.InputNumber);
+                    Assert.Equal(1, input.Level);
+                }
+                lock (requests) Assert.StartsWith("GET /cgi-bin/EventInfo_tag.cgi?EventInfo_tag=get ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                camera.Stop();
+            }
+        }
+    }
+}
