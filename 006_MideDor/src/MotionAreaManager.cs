@@ -83,7 +83,7 @@ using System.Windows;
 		/// <summary>
 		/// Задача обновления настроек областей детекции движения
 		/// </summary>
-		private ThreadHelper updateThread;
+		private WorkerThread updateThread;
 		
 		/// <summary>
 		/// Кол-во байт в буфере координат векторов движения
@@ -176,7 +176,7 @@ using System.Windows;
 				}
 
 				// запрос активных областей события
-				var dic = CameraHttpClient3.GetParameters(Credentials2,
+				var dic = CameraHttpClient3.GetKeyValues(Credentials2,
 					String.Format("http://{0}{1}", address,
 						"/cgi-bin/action.fcgi?api=get_setup.event.motion"));
 				// Treats the response as three fixed keys plus two per area, e.g. 11 keys give (11
@@ -284,7 +284,7 @@ using System.Windows;
 		{
 			isRunning = true;
 			// запуск потока с циклом обновления настроек
-			this.updateThread = ThreadHelper.Start(new WorkerCallback(UpdateLoop));
+			this.updateThread = WorkerThread.Start(new ListenHandler(UpdateLoop));
 		}
 
 		/// <summary>

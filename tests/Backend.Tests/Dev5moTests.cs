@@ -220,6 +220,45 @@ namespace Backend.Tests
             }
         }
 
+        // MotionAreaManager (the motion areas of a DVR's motion streams): the areas read from the recorder's motion setup
+        // (a 12x8 cell mask each), an event message's bit mask turned into the triggered areas, the end of motion once.
+        [Fact]
+        public void MotionAreaManagerReportsTheTriggeredAreasOfTheRecordersSetup()
+        {
+            var requests = new List<string>();
+            var mask = new StringBuilder();
+            for (int row = 0; row < 8; row++)
+                for (int column = 0; column < 12; column++)
+                    mask.Append(row < 4 && column < 6 ? '1' : '0');
+            var camera = HttpCamera(path => "enable=1\r\nsensitivity=50\r\ncount=1\r\narea0=" + mask + "\r\nname0=Door\r\n", requests);
+            Camera(camera);
+            var detected = new List<System.Windows.Rect[]>();
+            int stopped = 0;
+            var manager = new MotionAreaManager(rects => { lock (detected) detected.Add(rects); }, () => Interlocked.Increment(ref stopped),
+                new NetworkCredential("admin", "secret"), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port);
+            manager.StartMonitoring();
+            try
+            {
+                var triggered = new byte[24];
+                triggered[15] = 1; // area 0's bit
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    manager.ProcessFrame(triggered);
+                    lock (detected) return detected.Count > 0;
+                }, 10000));
+                lock (detected) Assert.Equal(new System.Windows.Rect(0, 0, 0.5, 0.5), Assert.Single(detected[0]));
+                lock (requests) Assert.StartsWith("GET /cgi-bin/action.fcgi?api=get_setup.event.motion ", requests[0]);
+                manager.ProcessFrame(new byte[24]);
+                manager.ProcessFrame(new byte[24]);
+                Assert.Equal(1, stopped);
+            }
+            finally
+            {
+                manager.StopMonitoring();
+                camera.Stop();
+            }
+        }
+
         // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
         // level of the camera's first input.
         [Fact]
