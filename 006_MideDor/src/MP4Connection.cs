@@ -16,7 +16,7 @@ public abstract class MP4Connection : FrameProviderBase3 {
         _MjpegConverter.FrameReceived = MJPEG_FrameGenegated;
     }
 
-    protected override bool Prepare(CancellationToken token) {
+    protected override bool OpenStream(CancellationToken token) {
         // Clears the parser before the new session, so leftover data does not form a frame.
         _MjpegConverter.ResetState();
         StreamId = Guid.NewGuid();
@@ -32,6 +32,6 @@ public abstract class MP4Connection : FrameProviderBase3 {
     /// </summary>
     protected void MJPEG_FrameGenegated(RawMPEG4Frame frame) {
         PublishRawFrame(frame);
-        SendFrame(frame);
+        PushFrame(frame);
     }
 }
