@@ -14,13 +14,13 @@ public abstract class MjpegFrameProviderBase : FrameProviderBase3 {
 	
 	public MjpegFrameProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 		this.mjpegFrameSink = new MjpegFrameAssembler(this.ReferencedBytesFactory);
-		this.mjpegFrameSink.FrameReady += this.OnMjpegFrame;
+		this.mjpegFrameSink.FrameReceived += this.OnMjpegFrame;
 	}
 	
 	/// <summary>
 	/// Only starts a new stream id and timeline; the assembler is not reset here.
 	/// </summary>
-	protected override bool Connect(CancellationToken d) {
+	protected override bool OpenStream(CancellationToken d) {
 		this.StreamId = Guid.NewGuid();
 		this.FrameTimestamp = 0;
 		this.MetadataStreamId = Guid.NewGuid();
@@ -30,6 +30,6 @@ public abstract class MjpegFrameProviderBase : FrameProviderBase3 {
 
 	protected void OnMjpegFrame(RawMJPEGFrame b) {
 		FrameProviderBase3.PublishRawFrame(b);
-		base.OnVideoFrameReceived(b);
+		base.PushFrame(b);
 	}
 }

@@ -13,7 +13,7 @@ public abstract class Mpeg4RtspSourceBase : FrameProviderBase3
         FrameParser.FrameReceived = new Mpeg4FrameParser8.FrameHandler(OnFrameReceived);
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         FrameParser.Reset();
 
@@ -27,6 +27,6 @@ public abstract class Mpeg4RtspSourceBase : FrameProviderBase3
     protected void OnFrameReceived(RawMPEG4Frame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.ProcessVideoFrame(frame);
+        base.PushFrame(frame);
     }
 }
