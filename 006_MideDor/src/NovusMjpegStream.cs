@@ -21,27 +21,27 @@ public class NovusMjpegStream : HttpStreamSource2 {
         : base(conParams, subParams) {
     }
 
-    protected override bool OpenConnection(CancellationToken token) {
+    protected override bool OpenStream(CancellationToken token) {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
         Path2 = "";
 
         // The port is only updated for main or sub streams; an unparsable answer leaves it at 0
         // through TryParse, and the zero check below then refuses to connect.
-        if (subParams.StreamType == StreamTypes.MainStream)
+        if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
             int.TryParse(GetMainStreamPort(), out port);
-        else if (subParams.StreamType == StreamTypes.SubStream)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
             int.TryParse(GetSubStreamPort(), out port);
 
         if (port == 0) return false;
 
         ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
-        return base.OpenConnection(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetMainStreamPort() {
+    protected virtual string GetMainStreamPort() {
         return RequestMjpegPort();
     }
-    protected override string GetSubStreamPort() {
+    protected virtual string GetSubStreamPort() {
         return RequestMjpegPort();
     }
 
@@ -58,10 +58,10 @@ public class NovusMjpegStream : HttpStreamSource2 {
         return ResponseParser.GetFieldValue(answer, "MjpegPort", new char[] { '=' }, new char[0]);
     }
 
-    protected override void ReadFrames(CancellationToken token) {
+    protected override void PlaybackLoop(CancellationToken token) {
         HeaderedFrameReader parser = new HeaderedFrameReader(responseStream);
         while (!token.IsCancellationRequested) {
-            byte[] frame = parser.ReadFrame();
+            byte[] frame = parser.ReadBuffer();
             // An empty read ends the stream with an exception instead of looping on nothing.
             if (frame == null || frame.Length == 0) throw new SubStreamException("Novus_2DN_Mjpeg_Video. Парсер возвратил пустой массив.");
 
@@ -78,7 +78,7 @@ public class NovusMjpegStream : HttpStreamSource2 {
             RawMJPEGFrame frame = new RawMJPEGFrame();
             FrameProviderBase3.PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
-            OnFrameReceived(frame);
+            PushFrame(frame);
         }
     }
 

@@ -259,6 +259,46 @@ namespace Backend.Tests
             }
         }
 
+        // NovusMjpegStream (the Novus 2DN cameras' MJPEG): the MJPEG port asked of the camera, the pictures of the
+        // multipart stream on that port cut by their Content-Length and handed on.
+        [Fact]
+        public void NovusMjpegStreamReadsThePicturesOnTheReportedPort()
+        {
+            var requests = new List<string>();
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
+            var part = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n");
+            var multipart = new List<byte>();
+            for (int i = 0; i < 3; i++)
+            {
+                multipart.AddRange(part);
+                multipart.AddRange(jpeg);
+                multipart.AddRange(Encoding.ASCII.GetBytes("\r\n"));
+            }
+            TcpListener camera = null;
+            camera = HttpCamera(path => path.StartsWith("/cgi-bin/admin/param.cgi")
+                ? Encoding.ASCII.GetBytes("Network.HTTP.MjpegPort=" + ((IPEndPoint)camera.LocalEndpoint).Port + "\r\n")
+                : multipart.ToArray(), requests);
+            var stream = new NovusMjpegStream(Camera(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+            var frames = new List<RawFrame>();
+            stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= 2; }, 10000));
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0]);
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/admin/param.cgi?action=list&group=Network.HTTP.MjpegPort ", requests[0]);
+                    Assert.StartsWith("GET / ", requests[1]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                camera.Stop();
+            }
+        }
+
         // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
         // level of the camera's first input.
         [Fact]
