@@ -21,7 +21,7 @@ public class MjpegStream : MjpegStreamBase2
         SubStreamParameters subParams)
         : base(conParams, subParams)
     { }
-    protected override bool OpenConnection(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
@@ -29,14 +29,14 @@ public class MjpegStream : MjpegStreamBase2
         if (string.IsNullOrEmpty(path)) return false;
         Path2 = path;
         ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
-        return base.OpenConnection(ct);
+        return base.OpenStream(ct);
     }
-    protected override string ResolveStreamPath()
+    protected virtual string ResolveStreamPath()
     {
         string path = null;
         string dataStr = string.Format("http://{0}{1}", conParams.Address,
           "/cgi-bin/admin/getparam.cgi");
-        var dataSt = CameraHttpClient3.GetParameters(Credentials2, dataStr);
+        var dataSt = CameraHttpClient3.GetKeyValues(Credentials2, dataStr);
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + dataStr + Environment.NewLine + "Ответ: " + dataSt.Count.ToString());
         // Stream s0 wins if both are MJPEG. Access names arrive wrapped in quotes, which Substring
         // strips, so "'video.mjpg'" becomes "/video.mjpg". A missing key throws from the indexer.
@@ -47,7 +47,7 @@ public class MjpegStream : MjpegStreamBase2
         else path = string.Empty;
         return path;
     }
-    protected override string GetAuxPath()
+    protected virtual string GetAuxPath()
     {
         //возвращает строку лучшего перехватываемого потока. для деактивации вернуть null
         return null;
@@ -59,7 +59,7 @@ public class MjpegStream : MjpegStreamBase2
         int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         string pageForSetRequest = null;
         string dataStr = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/admin/getparam.cgi");
-        var dataSt = CameraHttpClient3.GetParameters(cred, dataStr);
+        var dataSt = CameraHttpClient3.GetKeyValues(cred, dataStr);
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + dataStr + Environment.NewLine + "Ответ: " + dataSt.Count.ToString());
         if (dataSt["videoin_c0_s0_codectype"] == "'mjpeg'")
             pageForSetRequest = "/cgi-bin/operator/setparam.cgi" + "?videoin_c0_s0_";

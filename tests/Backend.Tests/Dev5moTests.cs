@@ -299,6 +299,39 @@ namespace Backend.Tests
             }
         }
 
+        // MjpegStream (the MJPEG of IpDevicePlugin3's cameras, on MjpegStreamBase2): the stream whose codec is MJPEG
+        // looked up in the camera's parameters, its access name read as the path, the pictures cut by Content-Length.
+        [Fact]
+        public void MjpegStreamTakesThePathOfTheCamerasMjpegStream()
+        {
+            var requests = new List<string>();
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
+            var multipart = new List<byte>();
+            for (int i = 0; i < 3; i++)
+            {
+                multipart.AddRange(Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n"));
+                multipart.AddRange(jpeg);
+                multipart.AddRange(Encoding.ASCII.GetBytes("\r\n"));
+            }
+            var camera = HttpCamera(path => path.StartsWith("/cgi-bin/admin/getparam.cgi")
+                ? Encoding.ASCII.GetBytes("videoin_c0_s0_codectype='h264'\r\nvideoin_c0_s1_codectype='mjpeg'\r\nnetwork_http_s0_accessname='video.h264'\r\nnetwork_http_s1_accessname='video2.mjpg'\r\n")
+                : multipart.ToArray(), requests);
+            var stream = new MjpegStream(Camera(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+            var frames = new List<RawFrame>();
+            stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= 2; }, 10000));
+                lock (requests) Assert.StartsWith("GET /video2.mjpg ", requests[1]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                camera.Stop();
+            }
+        }
+
         // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
         // level of the camera's first input.
         [Fact]
