@@ -7,7 +7,7 @@ public abstract class Mpeg4StreamProvider : FrameProviderBase3 {
     public Mpeg4StreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams) {
         RtspMpeg4Reader.FrameReceived = new Mpeg4FrameAssembler.FrameReceivedHandler(OnMpeg4FrameReceived);
     }
-    protected override bool InitializeSession(CancellationToken token) {
+    protected override bool OpenStream(CancellationToken token) {
         RtspMpeg4Reader.Reset();
         StreamId = Guid.NewGuid();
         FrameTimestamp = 0L;
@@ -17,6 +17,6 @@ public abstract class Mpeg4StreamProvider : FrameProviderBase3 {
     }
     protected void OnMpeg4FrameReceived(RawMPEG4Frame frame) {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.PushVideoFrame(frame);
+        base.PushFrame(frame);
     }
 }

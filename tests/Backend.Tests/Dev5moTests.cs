@@ -332,6 +332,18 @@ namespace Backend.Tests
             }
         }
 
+        // MotionDetectionParser (the motion flag of a camera's event text): the "detected" item in either attribute
+        // order; no flag in text without MotionDetection or without that item.
+        [Theory]
+        [InlineData("<tt:Topic>MotionDetection</tt:Topic><tt:SimpleItem Name=\"detected\" Value=\"true\"/>", true)]
+        [InlineData("<tt:Topic>MotionDetection</tt:Topic><tt:SimpleItem Value=\"False\" Name=\"detected\"/>", false)]
+        [InlineData("<tt:Topic>MotionDetection</tt:Topic><tt:SimpleItem Name=\"state\" Value=\"true\"/>", null)]
+        [InlineData("<tt:Topic>AlarmIn</tt:Topic><tt:SimpleItem Name=\"detected\" Value=\"true\"/>", null)]
+        public void MotionDetectionParserReadsTheDetectedItem(string text, bool? detected)
+        {
+            Assert.Equal(detected, MotionDetectionParser.ParseMotionDetection(text));
+        }
+
         // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
         // level of the camera's first input.
         [Fact]
