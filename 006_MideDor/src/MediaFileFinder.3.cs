@@ -17,9 +17,9 @@ public class MediaFileFinder
 	protected Int32 objectId;
 	protected virtual Regex FragmentRegex { get { return DefaultFragmentRegex; } }
 
-	protected readonly CameraHttpClient
+	protected readonly CgiWebClient
 		httpClient =
-		new CameraHttpClient();
+		new CgiWebClient();
 
 	internal readonly Regex
 		objectIdRegex =

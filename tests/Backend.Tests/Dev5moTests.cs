@@ -344,6 +344,34 @@ namespace Backend.Tests
             Assert.Equal(detected, MotionDetectionParser.ParseMotionDetection(text));
         }
 
+        // MediaFileFinder (the recorders' mediaFileFind.cgi archive search): a finder made, the day's files asked for on
+        // the channel, the fragments within the range read, the finder closed and destroyed.
+        [Fact]
+        public void MediaFileFinderListsTheRecordersFragments()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(path => path.Contains("action=factory.create") ? "result=5\r\n"
+                : path.Contains("action=findNextFile")
+                    ? "found=2\r\nitems[0].StartTime=2026-01-02 10:00:00\r\nitems[0].EndTime=2026-01-02 11:00:00\r\n" +
+                      "items[1].StartTime=2026-01-03 10:00:00\r\nitems[1].EndTime=2026-01-03 11:00:00\r\n"
+                    : "OK\r\n", requests);
+            try
+            {
+                var fragments = new MediaFileFinder(Camera(camera)).FindArchiveFragments(new DateTime(2026, 1, 2, 0, 0, 0), new DateTime(2026, 1, 2, 23, 0, 0));
+                var fragment = Assert.Single(fragments);
+                Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Local).ToUniversalTime(), fragment.StartTime);
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/mediaFileFind.cgi?action=findFile&object=5&condition.Channel=0&condition.StartTime=2026-1-2", requests[1]);
+                    Assert.StartsWith("GET /cgi-bin/mediaFileFind.cgi?action=destroy&object=5 ", requests[requests.Count - 1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
         // level of the camera's first input.
         [Fact]
