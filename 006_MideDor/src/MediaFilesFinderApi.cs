@@ -14,7 +14,7 @@ using MideDor.DevCon.Melnonex.Cam.Archive;
 internal class MediaFilesFinderApi
 {
     private readonly ConnectionParameters _conParams;
-    private readonly CameraHttpClient _httpClient;
+    private readonly CgiWebClient _httpClient;
     internal readonly Regex _factoryIdRegex = new Regex(pattern: "result=(?<id>\\d+)", options: RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
     internal readonly Regex _foundCountRegex = new Regex("found=(?<count>\\d+)", options: RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
     internal readonly Regex _errorRegex = new Regex("Error", options: RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
@@ -31,7 +31,7 @@ internal class MediaFilesFinderApi
     public MediaFilesFinderApi(ConnectionParameters conParams)
     {
         _conParams = conParams;
-        _httpClient = new CameraHttpClient();
+        _httpClient = new CgiWebClient();
     }
 
     public List<ArchiveFragment> FindFragments(DateTime from, DateTime to)

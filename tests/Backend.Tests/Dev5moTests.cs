@@ -372,6 +372,34 @@ namespace Backend.Tests
             }
         }
 
+        // MediaFilesFinderApi (the recorder archive search of ArchiveSubStream.2): the dav and mp4 files of the range asked
+        // for, each file found read as a fragment; a day the recorder answers with an error is skipped.
+        [Fact]
+        public void MediaFilesFinderApiReadsTheFilesFound()
+        {
+            var requests = new List<string>();
+            string path = "/mnt/sd/2026-01-02/001/dav/10/10.00.00-11.00.00[R][0@0][0].dav".PadRight(62, '_');
+            var camera = HttpCamera(query => query.Contains("action=factory.create") ? "result=3\r\n"
+                : query.Contains("action=findNextFile")
+                    ? "found=1\r\nitems[0].EndTime=2026-01-02 11:00:00\r\nitems[0].FilePath=" + path + "\r\nitems[0].StartTime=2026-01-02 10:00:00\r\n"
+                    : "OK\r\n", requests);
+            try
+            {
+                var start = new DateTime(2026, 1, 2, 0, 0, 0, DateTimeKind.Local);
+                var fragment = Assert.Single(new MediaFilesFinderApi(Camera(camera)).FindFragments(start, start.AddHours(23)));
+                Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Local).ToUniversalTime(), fragment.StartTime.ToUniversalTime());
+                lock (requests)
+                {
+                    Assert.Contains(requests, r => r.StartsWith("GET /cgi-bin/mediaFileFind.cgi?action=findFile&object=3&condition.Channel=0&") && r.Contains("condition.Types[0]=dav&condition.Types[1]=mp4"));
+                    Assert.StartsWith("GET /cgi-bin/mediaFileFind.cgi?action=destroy&object=3 ", requests[requests.Count - 1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // AlarmInputMonitor (on CameraEventMonitor): the camera's event page polled, its Alarm_in value raised as the
         // level of the camera's first input.
         [Fact]
