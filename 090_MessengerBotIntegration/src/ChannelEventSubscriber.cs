@@ -36,17 +36,17 @@ internal class ChannelEventSubscriber : IService, IRealTimeFrameProvider
             }
 
             var commonConfig = _multiServerConfigProvider.GetFullConfig();
-            PortSettings port = _singleServerConfigReader.GetPortSettings();
+            Gardalor.ClientServer.PortSettings port = _singleServerConfigReader.GetPortSettings();
             // Info channels connect to the local server on its own TCP port, using the
             // multi-server config that was read when the service started.
-            InfoChannel.Initialize("127.0.0.1", port.GetTcpPort(), Gardalor.Network.NetworkProtocol.Tcp, commonConfig);
+            InfoChannel.Initialize("127.0.0.1", port.GetHttpPort(), commonConfig);
             var authInfo = new AuthInfo { UserName = commonConfig.SuperUser, Password = commonConfig.SuperPass };
-            InfoChannel.EstablishInfoChannels(commonConfig, authInfo);
+            InfoChannel.EstablishInfoChannels(commonConfig, authInfo, false);
             // Only channels with face detection are subscribed, with all event types for each.
             var facesChannels = ChannelWithFaces.GetAllChannelsWithFaces(commonConfig);
             foreach (var guid in facesChannels)
             {
-                var channel = InfoChannel.GetInfoChannelExReader(guid);
+                var channel = InfoChannel.GetInfoChannelByObjectId(guid);
                 SubscribeEvents(channel, guid);
             }
             _areInfoChannelsEstablished = true;
@@ -68,7 +68,7 @@ internal class ChannelEventSubscriber : IService, IRealTimeFrameProvider
                 infoChannel.ChannelEventCame -= InfoChannelEventCame;
                 var subscription = _channelEventSubscriptions[infoChannel];
                 infoChannel.UnsubscribeEvents(subscription);
-                infoChannel.ReleaseReader(false);
+                infoChannel.StopReading(false);
             }
             // Clearing the map and resetting the flag lets a later Start subscribe again from
             // scratch.

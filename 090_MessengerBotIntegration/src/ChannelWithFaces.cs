@@ -1,0 +1,2 @@
+// ChannelEventSubscriber's ChannelWithFaces.GetAllChannelsWithFaces is MessengerConfigConverter's.
+global using ChannelWithFaces = MessengerConfigConverter;
