@@ -577,13 +577,15 @@ public class FirebirdTable : ArchiveDbData
                         else if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.NotEqual)
                             _queryText.AppendFormat(@" {0} {1} ", GetColumnName(_item.ColIndex), @" IS NOT NULL ");
                     }
-                    else if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.InRange)
+                    else if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.InRange || _item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.Between)
                         _queryText.AppendFormat(@" ( {0} >= @{1} AND {0} <= @{2} ) ", GetColumnName(_item.ColIndex), param_i, (param_i + 1));
+                    else if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.LessOrUnknown)
+                        _queryText.AppendFormat(@" ( @{1} < {0} OR {0} IS NULL ) ", GetColumnName(_item.ColIndex), param_i);
                     else
                         _queryText.AppendFormat(@" {0} {1} @{2} ", GetColumnName(_item.ColIndex), _item.DbDataComparisonTypesString, param_i);
                 }
 
-                if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.InRange)
+                if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.InRange || _item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.Between)
                 {
                     // The data must be a Tuple<object, object>; its two bounds are converted with
                     // the column type.
@@ -594,6 +596,12 @@ public class FirebirdTable : ArchiveDbData
                     _queryCmd.Parameters.AddWithValue(@"@" + param_i, ConvertValueForDb(_cols[_item.ColIndex].type, tupleData.Item1));
                     param_i++;
                     _queryCmd.Parameters.AddWithValue(@"@" + param_i, ConvertValueForDb(_cols[_item.ColIndex].type, tupleData.Item2));
+                    param_i++;
+                }
+                else if (_item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.UnevaluatedIsEqual || _item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.UnevaluatedIsNotEqual
+                    || _item.DbDataComparisonTypes == ArchiveDbDataComparisonTypes.UnevaluatedIsMatching)
+                {
+                    _queryCmd.Parameters.AddWithValue(@"@" + param_i, _item.Data);
                     param_i++;
                 }
                 else

@@ -24,6 +24,7 @@ using GUISDK.Helpers;
 using GUISDK.IconSets;
 using GUISDK.Reports;
 using Gardalor;
+using WaitDialog = GUISDK.Controls.WaitDialog;
 
 namespace FaceRecognition.Client.Report
 {
@@ -673,17 +674,17 @@ namespace FaceRecognition.Client.Report
 
             if (male && female)
             {
-                selectedGender = SelectedGender.All;
+                selectedGender = SelectedGender.Both;
             }
 
             // Ages[0] to Ages[3] rely on the order in which InitAges adds Young, Adult, MiddleAge
             // and Old. Reordering that list changes which range each checkbox controls.
-            IDictionary<SelectedAgeRangeUpperValue, bool> selectedAgesWithUpperValue = new Dictionary<SelectedAgeRangeUpperValue, bool>
+            Dictionary<SelectedAgeRangeUpperValue, bool> selectedAgesWithUpperValue = new Dictionary<SelectedAgeRangeUpperValue, bool>
             {
                 {SelectedAgeRangeUpperValue.Young, Ages[0].IsSelected},
                 {SelectedAgeRangeUpperValue.Adult, Ages[1].IsSelected},
-                {SelectedAgeRangeUpperValue.MiddleAge, Ages[2].IsSelected},
-                {SelectedAgeRangeUpperValue.Old, Ages[3].IsSelected}
+                {SelectedAgeRangeUpperValue.MiddleAged, Ages[2].IsSelected},
+                {SelectedAgeRangeUpperValue.Senior, Ages[3].IsSelected}
             };
 
             // Emotion flags start as Positive only. Positive is cleared when its box is unchecked,
@@ -723,7 +724,7 @@ namespace FaceRecognition.Client.Report
 
             foreach (CheckableChannelTreeViewModel tree in checkedItems)
             {
-                if (tree.TreeItemType == TreeItemType.Channel)
+                if (tree.TreeItemType == TreeItemType.Camera)
                 {
                     var channelViewModel = tree;
                     checkedChannelsList.Add(channelViewModel.Description.Id);

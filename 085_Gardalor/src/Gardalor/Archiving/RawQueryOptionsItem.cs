@@ -19,12 +19,15 @@ namespace Gardalor.Archiving
                 switch (DbDataComparisonTypes)
                 {
                     case ArchiveDbDataComparisonTypes.Equal:
+                    case ArchiveDbDataComparisonTypes.UnevaluatedIsEqual:
                     case ArchiveDbDataComparisonTypes.EqualIn: return "=";
-                    case ArchiveDbDataComparisonTypes.NotEqual: return "<>";
+                    case ArchiveDbDataComparisonTypes.NotEqual:
+                    case ArchiveDbDataComparisonTypes.UnevaluatedIsNotEqual: return "<>";
                     case ArchiveDbDataComparisonTypes.GreaterOrEqual: return ">=";
                     case ArchiveDbDataComparisonTypes.LessOrEqual: return "<=";
                     case ArchiveDbDataComparisonTypes.Less: return "<";
-                    case ArchiveDbDataComparisonTypes.Like: return "LIKE";
+                    case ArchiveDbDataComparisonTypes.Like:
+                    case ArchiveDbDataComparisonTypes.UnevaluatedIsMatching: return "LIKE";
                     case ArchiveDbDataComparisonTypes.DmpEventsInlcudesItems: return "CONTAINING";
                     default: throw new ArgumentOutOfRangeException();
                 }

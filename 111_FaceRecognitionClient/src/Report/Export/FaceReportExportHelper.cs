@@ -12,6 +12,9 @@ using GUISDK.Controls.DocumentView;
 
 namespace FaceRecognition.Client.Report.Export
 {
+    // The strings' class, not 031's plug-in class of the same name in the global namespace.
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
+
     /// <summary>
     /// Asks for the target file, collects exported rows in memory and writes them as PDF, CSV or
     /// spreadsheet once the export finishes.

@@ -1,0 +1,5 @@
+// Namespaces the face client files name (using) whose classes they do not use.
+namespace GUISDK.IconSets { }
+namespace GUISDK.Controls.ReportExport { }
+namespace GUISDK.Resources { }
+namespace GUISDK.Controls.DocumentView { }
