@@ -108,7 +108,9 @@ public static class ArchiveDbConverter
     /// <summary>The fields and properties the type marks (EventFieldSaveableOrScenariesUsable) whose type a column can hold, by their index.</summary>
     private static IEnumerable<MemberInfo> SaveableMembers(Type eventType)
     {
-        return eventType.GetMembers(BindingFlags.Public | BindingFlags.Instance)
+        // Non-public fields too: 108's FaceDetectedNotifyEvent keeps its names in private char[] fields at places 2-6,
+        // and the callers' column numbers are the places (FindSpecialEvents adds the 4 shared columns).
+        return eventType.GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
             .Where(m => m is FieldInfo || (m is PropertyInfo && ((PropertyInfo)m).CanRead && ((PropertyInfo)m).CanWrite))
             .Select(m => new { Member = m, Attribute = m.GetCustomAttribute<EventFieldSaveableOrScenariesUsableAttribute>() })
             .Where(x => x.Attribute != null && DbType(MemberType(x.Member)).HasValue)
@@ -138,6 +140,7 @@ public static class ArchiveDbConverter
         if (type == typeof(string)) return ArchiveDbDataType.String;
         if (type == typeof(Guid)) return ArchiveDbDataType.Guid;
         if (type == typeof(byte[])) return ArchiveDbDataType.ByteArray;
+        if (type == typeof(char[])) return ArchiveDbDataType.SubString;
         return null;
     }
 
@@ -155,6 +158,7 @@ public static class ArchiveDbConverter
         if (value != null && type.IsEnum) value = Enum.ToObject(type, value);
         else if (value is double && type == typeof(float)) value = (float)(double)value;
         else if (value is int && type == typeof(bool)) value = (int)value != 0;
+        else if (value is string && type == typeof(char[])) value = ((string)value).ToCharArray();
         if (member is FieldInfo) ((FieldInfo)member).SetValue(target, value);
         else ((PropertyInfo)member).SetValue(target, value);
     }
