@@ -3,3 +3,9 @@ namespace GUISDK.IconSets { }
 namespace GUISDK.Controls.ReportExport { }
 namespace GUISDK.Resources { }
 namespace GUISDK.Controls.DocumentView { }
+namespace Gardalor.Forensic.API { }
+namespace Gardalor.GUI.ImageProcessing { }
+namespace GUISDK.MySqlVsQdb { }
+namespace GUISDK.OverlayAdorners { }
+namespace GUISDK.Properties { }
+namespace GUISDK.MyExtensions { }

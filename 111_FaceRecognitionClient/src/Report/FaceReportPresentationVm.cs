@@ -24,6 +24,9 @@ using MyExtensions = GUISDK.MyExtensions;
 
 namespace FaceRecognition.Client.Report
 {
+    // The strings' class, not 031's plug-in class of the same name in the global namespace.
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
+
     /// <summary>
     /// Holds selection state and context menu for the face list, and starts each search with a
     /// fresh archive provider.
@@ -137,7 +140,7 @@ namespace FaceRecognition.Client.Report
             faceReportArchiveProvider.ProgressChanged += ProgressChanged;
             faceReportArchiveProvider.SetParams(queryOptions, reportContext,
                                                 _facePluginReport.IsArchiveSearchAvailable,
-                                                _facePluginReport.IsFaceRecognitionAvailable, useOneDatabaseQdb: true);
+                                                _facePluginReport.IsFaceRecognitionAvailable);
 
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -348,7 +351,7 @@ namespace FaceRecognition.Client.Report
             _archiveVideoViewerWithFaceDossier.Visibility = Visibility.Visible;
             // Paired with the unsubscribe in FullScreenControllerOnHidden so each opening adds one
             // handler.
-            _fullScreenController.FullScreenClosed += FullScreenControllerOnHidden;
+            _fullScreenController.PresentedElementHidden += FullScreenControllerOnHidden;
             // Switching channel only when it differs from the last shown item avoids reloading the
             // same channel; otherwise the player just seeks.
             bool newChannel = _lastFullScreenItemVm == null || _lastFullScreenItemVm.ChannelId != SelectedItem.ChannelId;
@@ -372,7 +375,7 @@ namespace FaceRecognition.Client.Report
         private void FullScreenControllerOnHidden()
         {
             _archiveVideoViewerWithFaceDossier.Visibility = Visibility.Collapsed;
-            _fullScreenController.FullScreenClosed -= FullScreenControllerOnHidden;
+            _fullScreenController.PresentedElementHidden -= FullScreenControllerOnHidden;
         }
 
         private void AddToCatalog(FaceReportRecordVm faceReportRecordVm = null)
