@@ -37,11 +37,21 @@ namespace GUISDK
 
         public IEnumerable<IScrollableListViewItem> GetItems() => _items.ToList();
 
-        /// <summary>Selects the row at the index (the first row when the index is past the end); nothing while the list is empty.</summary>
-        public void SelectFirstItemOrByIndex(int index = 0)
+        /// <summary>The row SelectFirstItemOrByIndex selects (111's face reports set it to the row chosen before, then select on
+        /// their search's end).</summary>
+        public int SelectedItemIndex { get; set; }
+
+        /// <summary>Selects the row at SelectedItemIndex (the first row when the index is past the end); nothing while the list is empty.</summary>
+        public void SelectFirstItemOrByIndex()
         {
             if (_items.Count > 0)
-                _list.SelectedIndex = index < _items.Count ? index : 0;
+                _list.SelectedIndex = SelectedItemIndex < _items.Count ? SelectedItemIndex : 0;
+        }
+
+        /// <summary>The provider's search runs (111's face reports: an index search): no further page is asked till it ends.</summary>
+        public void OngoingRequest()
+        {
+            _isRequestInProcess = true;
         }
 
         public void StartSearch(IScrollableListViewArchiveProvider provider)
