@@ -43,7 +43,7 @@ namespace FaceRecognition.Client
         /// A channel id of Guid.Empty is accepted; how the provider treats it is up to the
         /// provider.
         /// </summary>
-        public static IFaceContext Create(Guid analystId, IPluginClientToolSet pluginToolSet, Guid channelIdOrEmpty)
+        public static IFaceContext Create(Guid analystId, IPluginClientToolSet pluginToolSet, Guid channelIdOrEmpty = default(Guid))
         {
             var faceDatabaseCache = GetFaceDatabaseCache(new FaceDatabaseRemoteProvider(analystId, pluginToolSet, channelIdOrEmpty));
             var faceDatabasePresenter = FaceDatabasePresenter.GetService(pluginToolSet, analystId, faceDatabaseCache);

@@ -9,3 +9,10 @@ namespace GUISDK.MySqlVsQdb { }
 namespace GUISDK.OverlayAdorners { }
 namespace GUISDK.Properties { }
 namespace GUISDK.MyExtensions { }
+namespace Gardalor.HttpDataTransfer { }
+namespace Gardalor.NewSdk { }
+namespace Gardalor.Server.ForensicEventsDataBase.Helpers { }
+namespace FaceRecognition.Common.Server.Requests { }
+namespace FaceRecognition.Common.Server.Responses { }
+namespace GUISDK.Client.ListViewersHelpers.ListViewerDataProvider { }
+namespace Localization.Localizers { }

@@ -27,6 +27,7 @@ using GUISDK.Reports;
 using Localization.Localizers;
 using Localization.Strings;
 using MyExtensions = GUISDK.MyExtensions;
+using Strings = Localization.Strings;
 
 namespace FaceRecognition.Client.Report
 {
