@@ -1,12 +1,7 @@
 using Gardalor.Config;
 using Gardalor.Frames.Video;
-using Basic.Config;
 using Basic.Device.CameraService;
 using Basic.Frames;
-using Basic.Frames.Container;
-using Basic.Frames.Video;
-using Basic.GizmoClient;
-using Basic.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using System.Net;
 using System.Threading;
@@ -25,24 +20,24 @@ public class MjpegCameraStream2 : HttpCameraStreamBase2
     /// Parses host and port from the address before the base opens the socket; port 80 is used when
     /// the address has none.
     /// </summary>
-    protected override bool OpenConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // int.Parse throws if the port part is not a number, and the connection attempt fails.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        return base.OpenConnection(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>
     /// No cookie header and no request suffix are added for this camera.
     /// </summary>
-    protected override string GetCookieHeader()
+    protected string GetCookieHeader()
     {
         return null;
     }
 
-    protected override string GetRequestSuffix()
+    protected string GetRequestSuffix()
     {
         return null;
     }

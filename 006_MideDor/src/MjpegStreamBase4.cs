@@ -1,11 +1,8 @@
 using System;
-using System.Ext;
 using System.Threading;
 using Gardalor;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Normalizing;
-using Gardalor.RealTimeFrameProviding.Normalizing.Decoding;
 using Basic.Device.CameraService;
 
 /// <summary>
@@ -25,7 +22,7 @@ public abstract class MjpegStreamBase4 : HttpStreamSourceBase3
     /// <summary>
     /// Метод получения видеопотока от камеры
     /// </summary>
-    protected override void ReadFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         //новый ид-р сессии - нужно очистить буфер
         StreamId = Guid.NewGuid();
@@ -64,7 +61,7 @@ public abstract class MjpegStreamBase4 : HttpStreamSourceBase3
             var frame = new RawMJPEGFrame();
             FrameProviderBase3.PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
-            PushFrameToBuffer(frame);
+            PushFrame(frame);
         }
     }
 }

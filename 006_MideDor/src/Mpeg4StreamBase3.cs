@@ -1,11 +1,8 @@
-using System.Ext;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Normalizing;
-using Gardalor.RealTimeFrameProviding.Normalizing.Decoding;
 using Basic.Device.CameraService;
 
 /// <summary>
@@ -27,7 +24,7 @@ public abstract class Mpeg4StreamBase3 : HttpStreamSourceBase3
     /// <summary>
     /// Метод получения видеопотока от камеры
     /// </summary>
-    protected override void ReadFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // A new parser is built on each session, so no partial frame data carries over from a
         // previous connection.
@@ -57,7 +54,7 @@ public abstract class Mpeg4StreamBase3 : HttpStreamSourceBase3
     protected void OnMpeg4Frame(RawMPEG4Frame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        PushFrameToBuffer(frame);
+        PushFrame(frame);
     }
 
     /// <summary>
@@ -75,7 +72,7 @@ public abstract class Mpeg4StreamBase3 : HttpStreamSourceBase3
             if (singleFrameData == null || singleFrameData.Length == 0) continue;
             // FrameTimestamp is passed by ref, so the parser advances the shared timestamp for
             // each frame.
-            frameParser.HandleFrameData(singleFrameData, 0, singleFrameData.Length, StreamId, ref FrameTimestamp);
+            frameParser.HandleFrameData(singleFrameData, 0, singleFrameData.Length, StreamId, ref startTicks);
         }
     }
 }
