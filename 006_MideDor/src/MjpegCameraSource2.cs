@@ -5,9 +5,7 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding; 
 using Basic.Device.CameraService; 
 using Basic.Utils.Network; 
-using Basic.Device.DataMover; 
 using System.Web; 
-using Basic.Device.WebCameraService; 
 
 public class MjpegCameraSource2: MjpegStreamBase4 
 { 
@@ -21,12 +19,12 @@ public class MjpegCameraSource2: MjpegStreamBase4
 	} 
 
 
-	protected override string GetExtraQueryString() 
+	protected string GetExtraQueryString() 
 	{ 
 		return null; 
 	} 
 
-	protected override string GetExtraHeaders() 
+	protected string GetExtraHeaders() 
 	{ 
 		return null; 
 	} 

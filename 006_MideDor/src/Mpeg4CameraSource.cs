@@ -7,9 +7,7 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding; 
 using Basic.Device.CameraService; 
 using Basic.Utils.Network; 
-using Basic.Device.DataMover; 
 using System.Web; 
-using Basic.Device.WebCameraService; 
 
 public class Mpeg4CameraSource: MjpegStreamBase4 
 { 
@@ -23,12 +21,12 @@ public class Mpeg4CameraSource: MjpegStreamBase4
 	} 
 
 
-	protected override string GetExtraQueryString() 
+	protected string GetExtraQueryString() 
 	{ 
 		return null; 
 	} 
 
-	protected override string GetExtraHeaders() 
+	protected string GetExtraHeaders() 
 	{ 
 		return null; 
 	} 
