@@ -32,7 +32,7 @@ public abstract class HttpStreamSourceBase3: FrameProviderBase3
     protected override bool OpenStream(System.Threading.CancellationToken cancelToken) 
     { 
         HttpStreamSourceBase3 self = this; 
-        CgiRequest2 uri = new CgiRequest2(base.ConParams, ContentBase); 
+        CgiRequest2 uri = new CgiRequest2(base.ConParams, Path2); 
         uri.SetAuthenticationType(WebRequestAuthenticationType.Digest); 
         self.webRequest = WebRequestFactory.CreateWebRequest(uri); 
         ResponseStream = webRequest.GetResponse().GetResponseStream(); 
