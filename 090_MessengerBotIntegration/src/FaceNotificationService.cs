@@ -23,7 +23,7 @@ internal class FaceNotificationService : IService, IFrameEventSink
 	private readonly IFaceClientProvider _faceDataProviderResolver;
 	private readonly ISingleServerConfigReader _singleServerConfigReader;
 	private readonly IAuthorizator _authorizator;
-	private readonly ArchiveFrameProvider _archiveFrameProvider;
+	private readonly FaceImageService _archiveFrameProvider;
 	private ISmartAssistantClient _client;
 
 	/// <summary>
@@ -33,7 +33,7 @@ internal class FaceNotificationService : IService, IFrameEventSink
 	private readonly object _subscribersLockObject = new object();
 
 	public FaceNotificationService(IRealTimeFrameProvider multiServerEventReceiver,
-		IFramesReceiver framesReceiver,
+		IFaceImagePreparingService framesReceiver,
 		IMultiServerConfigProvider multiServerConfigProvider,
 		IFaceClientProvider faceDataProviderResolver,
 		ISingleServerConfigReader singleServerConfigReader,
@@ -44,7 +44,7 @@ internal class FaceNotificationService : IService, IFrameEventSink
 		_faceDataProviderResolver = faceDataProviderResolver;
 		_singleServerConfigReader = singleServerConfigReader;
 		_authorizator = authorizator;
-		_archiveFrameProvider = new ArchiveFrameProvider(framesReceiver);
+		_archiveFrameProvider = new FaceImageService(framesReceiver);
 		_multiServerEventReceiver.EventReceived += NotifyUsersAboutReceivedEventAsync;
 	}
 
@@ -113,11 +113,11 @@ internal class FaceNotificationService : IService, IFrameEventSink
 		// result. Person details are requested only once, with the first subscriber's credentials
 		// and module.
 		var subscriberToGetPersonData = eventSubscribers.First();
-		var person = await GetPersonDataAsync(faceEvent.FaceId, subscriberToGetPersonData.AuthInfo, subscriberToGetPersonData.ModuleForGetPersonData);
+		var person = await GetPersonDataAsync(faceEvent.FaceId, subscriberToGetPersonData.AuthInfo, subscriberToGetPersonData.FaceRecognitionModuleName);
 		var channel = commonConfig.ChannelsConfig.SecChannels.FirstOrDefault(secChannel => secChannel.Id == coreEvent.ChannelId);
 		var serverId = _singleServerConfigReader.TryGetServerId();
 		// One message carries every recipient's identifier, so a single send reaches all of them.
-		var usersToNotificationIds = eventSubscribers.Select(subscriber => subscriber.NotificationUserId).ToList();
+		var usersToNotificationIds = eventSubscribers.Select(subscriber => subscriber.SmartAssistantUserId).ToList();
 		var personData = new PersonNotificationResponse
 		{
 			ServerId = serverId,
@@ -148,7 +148,7 @@ internal class FaceNotificationService : IService, IFrameEventSink
 
 		// StartAsync is awaited before every send.
 		await Notifier.StartAsync();
-		await Notifier.SendAsync(SmartAssistantMethod.PostNotifyPerson, message);
+		await Notifier.SendCommandAsync(SmartAssistantMethod.PostNotifyPerson, message);
 	}
 
 	private async Task<PayloadWrapper<DetailedPersonDescription>> GetPersonDataAsync(Guid personId, AuthInfo authInfo, string module)
@@ -161,7 +161,7 @@ internal class FaceNotificationService : IService, IFrameEventSink
 
 		var personData = await _faceDataProviderResolver
 			.GetFaceClient()
-			.GetDetailedPersonDescriptionAsync(authInfo, requestParameters);
+			.GetPerson(authInfo, requestParameters);
 
 		return personData;
 	}

@@ -1,6 +1,17 @@
+using MessengerBotIntegration;
+// The plug-in's base and registries are the hosting framework's (014/src/Hosting); its contracts stand under these names in 090.
+using PluginBase = RegistrationModule;
+using StartContext = ModuleRegistry;
+using TypeRegistry = ServiceRegistry2;
+using CommandRegistry = ProcessorRegistry;
+using IFrameSnapshotService = IFaceImagePreparingService;
+using IMessengerBotService = IServicesUrlsHolder;
+using IBotServiceClientExtension = IUserService;
+using CommandNames = ServiceCommandNames;
+
 class MessengerBotPlugin : PluginBase
 {
-    public override void OnStart(StartContext startContext, ExecutionContext context)
+    public override void RegisterModules(StartContext startContext, ExecutionContext context)
     {
     }
 
@@ -8,7 +19,7 @@ class MessengerBotPlugin : PluginBase
     /// Several interfaces map to classes from the same family, so each line must pair the right
     /// contract with its implementation.
     /// </summary>
-    public override void RegisterTypeHandlers(TypeRegistry registry, ExecutionContext context)
+    public override void RegisterServices(TypeRegistry registry, ExecutionContext context)
     {
         registry.Register<IResponseWorker, StatusCodeMapper>();
         registry.Register<IHttpRequestSender, BotServiceClient2>();
@@ -21,7 +32,7 @@ class MessengerBotPlugin : PluginBase
         registry.Register<IMessengerBotConnector, MessengerBotService3>();
         // The config listener and the connector are separate classes, so config changes reach the
         // service only through MessengerBotService.
-        registry.Register<IConfigChangeListener, MessengerBotService>();
+        registry.Register<IMessengerConfigChangeListener, MessengerBotService>();
         registry.Register<IMessengerBotService, MessengerBotService2>();
         registry.Register<IBotUserStore, BotUserService>();
         registry.Register<ISmartAssistantRequestHandler, SmartAssistantService>();
@@ -35,7 +46,7 @@ class MessengerBotPlugin : PluginBase
         registry.Register<IFrameSnapshotService, FrameSnapshotService>();
     }
 
-    public override void OnRegisterCommands(CommandRegistry registry, ExecutionContext context)
+    public override void RegisterProcessors(CommandRegistry registry, ExecutionContext context)
     {
         // Registers every name CommandNames returns, so a new bot command is picked up by adding
         // it there.
