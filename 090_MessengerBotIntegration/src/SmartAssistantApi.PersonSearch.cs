@@ -16,16 +16,16 @@ internal class PersonSearchService
 {
     private readonly SpecialEventsFinder _specialEventsFinder;
     private readonly IMultiServerConfigProvider _multiServerConfigProvider;
-    private readonly FacePhotoProvider _facePhotoProvider;
+    private readonly FaceImageService _facePhotoProvider;
 
     public PersonSearchService(
         IMultiServerConfigProvider multiServerConfigProvider,
-        ArchiveConnection archiveConnection,
-        ArchiveFrameProvider frameProvider)
+        IArchiveServerInfoSource archiveConnection,
+        IFaceImagePreparingService frameProvider)
     {
         _specialEventsFinder = new SpecialEventsFinder(archiveConnection);
         _multiServerConfigProvider = multiServerConfigProvider;
-        _facePhotoProvider = new FacePhotoProvider(frameProvider);
+        _facePhotoProvider = new FaceImageService(frameProvider);
     }
 
     public async Task<List<PersonSearchResult>> FindPersonsAsync(
@@ -38,7 +38,7 @@ internal class PersonSearchService
     {
         var config = _multiServerConfigProvider.GetFullConfig();
         var channels = SelectedItemsStrict<Guid>.CreateStrictSelective(
-            SharedFaceChannelsRepresentative.GetAllChannelsWithFaces(config));
+            new List<Guid>(MessengerConfigConverter.GetAllChannelsWithFaces(config)));
         var eventType = new Guid("427F1CC3-2C2F-4F50-8865-56AE99C3610D");
         var selectedCategories = SelectedItems<EventCategories>.CreateAll();
         // The upper bound is clamped to the current UTC time, so a future end never reaches the

@@ -15,18 +15,18 @@ class SmartAssistantService : Gardalor.IService, ISmartAssistantRequestHandler
     private readonly IMobilePushDeviceProvider _mobilePushDeviceProvider;
     private readonly IMobilePushSender _mobilePushSender;
     private readonly IMultiServerConfigProvider _multiServerConfigProvider;
-    private readonly ArchiveConnection _archiveInfoService;
+    private readonly IArchiveServerInfoSource _archiveInfoService;
     private readonly IFrameEventSink _smartAssistantEventNotificator;
-    private readonly IFramesReceiver _framesReceiver;
+    private readonly IFaceImagePreparingService _framesReceiver;
     private readonly Gardalor.Config.IAuthorizator _authorizator;
     private readonly IVideoServerProvider _videoServerProvider;
     private readonly Gardalor.ConfigProviding.IServersConfigReader _serversConfigReader;
 
     public SmartAssistantService(
         IMultiServerConfigProvider multiServerConfigProvider,
-        ArchiveConnection archiveInfoService,
+        IArchiveServerInfoSource archiveInfoService,
         IFrameEventSink smartAssistantEventNotificator,
-        IFramesReceiver framesReceiver,
+        IFaceImagePreparingService framesReceiver,
         IFaceClientProvider faceDataProviderResolver,
         IQueueClientProvider queueDataProviderResolver,
         IMobilePushDeviceProvider mobilePushDeviceProvider,

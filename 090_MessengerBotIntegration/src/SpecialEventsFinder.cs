@@ -19,10 +19,10 @@ using Gardalor.Common.Therads;
 
 internal class SpecialEventsFinder
 {
-    private readonly ArchiveConnection _archiveConnection;
-    private readonly ISpecialEventsResultMerger _resultHelper = new SpecialEventsResultMerger();
+    private readonly IArchiveServerInfoSource _archiveConnection;
+    private readonly IResultMerger _resultHelper = new ResultMerger();
     private readonly TaskAggregator _eventFindingTasksAggregator = new TaskAggregator();
-    public SpecialEventsFinder(ArchiveConnection archiveConnection)
+    public SpecialEventsFinder(IArchiveServerInfoSource archiveConnection)
     {
         _archiveConnection = archiveConnection;
     }
@@ -43,7 +43,7 @@ internal class SpecialEventsFinder
         if (searchParams.SelectedChannels.Nothing ||
             searchParams.SelectedCategories.Nothing)
         {
-            return _resultHelper.EnsureResultCount(allResults, searchParams);
+            return _resultHelper.EnrichGuiNames(allResults, searchParams);
         }
 
         var results = new ConcurrentBag<FindSpecialEventsResult>();
@@ -60,14 +60,14 @@ internal class SpecialEventsFinder
             // Waits with no timeout, since -1 means infinite. Clear then resets the shared
             // aggregator for the next search. Two overlapping searches on the same instance would
             // share it.
-            _eventFindingTasksAggregator.WaitAll(-1);
+            _eventFindingTasksAggregator.WhenAll().Wait();
             _eventFindingTasksAggregator.Clear();
 
             // ConcurrentBag has no ordering, so results are merged in arbitrary order and ordering
             // is left to the merger.
             foreach (var result in results)
             {
-                allResults = _resultHelper.AggregateResult(allResults, result);
+                allResults = _resultHelper.Merge(allResults, result);
             }
         }
         catch (Exception ex)
@@ -77,7 +77,7 @@ internal class SpecialEventsFinder
 
         // Shapes the merged result with the same call as on the empty path, whether or not servers
         // failed.
-        return _resultHelper.EnsureResultCount(allResults, searchParams);
+        return _resultHelper.EnrichGuiNames(allResults, searchParams);
     }
 
     private void RequestEventsAndAggregate(SpecialEventsSearchParams searchParams, SecServer server, ConcurrentBag<FindSpecialEventsResult> results)
@@ -100,7 +100,7 @@ internal class SpecialEventsFinder
         var authInfo = AuthInfo.GetCurrent();
 
         var optionsList = new List<FindSpecialEventsOptions>();
-        var mainArchiveOptions = GetFindSpecialEventsOptions(searchParams, ArchiveTypes.Main);
+        var mainArchiveOptions = GetFindSpecialEventsOptions(searchParams, ArchiveTypes.Archive);
         optionsList.Add(mainArchiveOptions);
 
         // The main archive is always queried. The source video archive is queried only when
@@ -114,20 +114,20 @@ internal class SpecialEventsFinder
         var serverResult = new FindSpecialEventsResult();
         foreach (var findSpecialEventsOptions in optionsList)
         {
-            var specialEventRequest = new SpecialEventsRequest(serverUrls, authInfo, findSpecialEventsOptions);
+            var specialEventRequest = new SpecialEventsRequest(serverUrls.LocalUrl, authInfo, findSpecialEventsOptions);
             try
             {
-                using (var client = new ServerRequestClient(specialEventRequest))
+                using (var client = new VideoServerHttpClient(specialEventRequest))
                 {
                     // A result of another type, or null, is skipped. A failing archive is logged
                     // and does not discard the other archive's results.
-                    var result = client.SendRequest() as FindSpecialEventsResult;
+                    var result = client.SendRequestAndGetData() as FindSpecialEventsResult;
                     if (result == null)
                     {
                         continue;
                     }
 
-                    serverResult = _resultHelper.AggregateResult(serverResult, result);
+                    serverResult = _resultHelper.Merge(serverResult, result);
                 }
             }
             catch (Exception ex)
@@ -168,11 +168,11 @@ internal class SpecialEventsFinder
         return servers;
     }
 
-    private static bool HasArchiveType(ArchiveConnection archiveConnection, ArchiveTypes checkableArchiveType, Guid checkableServerGuid)
+    private static bool HasArchiveType(IArchiveServerInfoSource archiveConnection, ArchiveTypes checkableArchiveType, Guid checkableServerGuid)
     {
         // A server missing from the archive info, or with a null entry or a null type list, counts
         // as lacking the archive type.
-        if (!archiveConnection.GetArchiveServerInfo().TryGetValue(checkableServerGuid, out var archiveServerInfo))
+        if (!archiveConnection.GetArchiveServerInfos().TryGetValue(checkableServerGuid, out var archiveServerInfo))
         {
             return false;
         }

@@ -35,6 +35,8 @@ namespace Gardalor.NewArchive
 		MainArchive,
 		CHIPSDevice,
 		SecurOS3,
+		// The source (unprocessed) video archive a server may also keep: 090's SpecialEventsFinder asks it when the archive info lists it.
+		SourceVideoArchive,
 	}
 
 	/// <summary>

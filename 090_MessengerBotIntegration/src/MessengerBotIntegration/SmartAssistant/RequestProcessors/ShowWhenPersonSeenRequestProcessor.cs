@@ -13,19 +13,19 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 	/// </summary>
 	internal class ShowWhenPersonSeenRequestProcessor : SmartAssistantReplyingRequestProcessor<ShowWhenPersonSeenRequestParameters, PayloadWrapper<List<PersonSearchResult>>>
 	{
-		private readonly FaceDetectedEventFinder _faceDetectedEventFinder;
+		private readonly PersonSearchService _faceDetectedEventFinder;
 
 		public ShowWhenPersonSeenRequestProcessor(
 			ISmartAssistantClient smartAssistantConnection,
 			Gardalor.MessengerBotIntegration.DataTransferObject.SmartAssistantRequest smartAssistantRequest,
 			IMultiServerConfigProvider fullConfig,
-			ArchiveConnection archiveInfoService,
-			FramesReceiver framesReceiver)
+			IArchiveServerInfoSource archiveInfoService,
+			IFaceImagePreparingService framesReceiver)
 			: base(smartAssistantConnection, smartAssistantRequest)
 		{
 			// Each processor builds its own finder, so nothing found by one request carries over
 			// to the next.
-			_faceDetectedEventFinder = new FaceDetectedEventFinder(fullConfig, archiveInfoService, framesReceiver);
+			_faceDetectedEventFinder = new PersonSearchService(fullConfig, archiveInfoService, framesReceiver);
 		}
 
 		protected override async Task<PayloadWrapper<List<PersonSearchResult>>> ProcessRequestAsync(ShowWhenPersonSeenRequestParameters requestParams)
@@ -36,7 +36,7 @@ namespace MessengerBotIntegration.SmartAssistant.RequestProcessors
 				requestParams.FinishTimeUtc,
 				requestParams.MaxEntryCount,
 				requestParams.SearchLastAppearance,
-				AuthInfo);
+				UserAuthInfo);
 			// Any failure in the search is thrown out of this method and is never turned into a
 			// non-OK code here.
 			return new PayloadWrapper<List<PersonSearchResult>>
