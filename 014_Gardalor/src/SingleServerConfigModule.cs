@@ -16,6 +16,7 @@ public class SingleServerConfigModule : RegistrationModule
 		builder.Register<UpdateModule>();
 		builder.Register<DependencyRegistrationVisitor>();
 		builder.Register<Gardalor.Config.CommonConfigModule<CommonConfigService>>();
+		builder.Register<MessengerBotPlugin>();
 	}
 
 	public override void RegisterServices(ServiceRegistry2 builder, ExecutionContext context)

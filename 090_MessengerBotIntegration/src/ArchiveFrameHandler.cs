@@ -20,7 +20,7 @@ internal class ArchiveFrameHandler : MessengerRequestProcessorBase {
 	/// <summary>
 	/// Returns null, with no exception, when no frame is found or when any error occurs.
 	/// </summary>
-	protected override async Task<MessengerFrame>
+	protected override async Task<FrameWithDateDisposibleWrapper>
 		GetFrameAsync( MessengerRequestParameters parameters ) {
 		try {
 			// The requested time is treated as local time and turned into UTC using the base
@@ -46,7 +46,7 @@ internal class ArchiveFrameHandler : MessengerRequestProcessorBase {
 
 			// The session is disposed once its bytes have been copied into the reply frame.
 			using( DecodingFrameSession decodedFrame = frameSession ) {
-				return new MessengerFrame( decodedFrame.GetFrameBytes(),
+				return new FrameWithDateDisposibleWrapper( new System.Drawing.Bitmap( new System.IO.MemoryStream( decodedFrame.GetFrameBytes() ) ),
 										   frameTime );
 			}
 		} catch( Exception exception ) {

@@ -33,18 +33,18 @@ internal class DecodingFrameHandler : MessengerRequestProcessorBase
     /// Returns null when the provider has no frame for the channel, so the base class must accept a
     /// null result as "no frame".
     /// </summary>
-    protected override Task<FrameInfo> GetFrameAsync(MessengerRequestParameters requestParameters)
+    protected override Task<FrameWithDateDisposibleWrapper> GetFrameAsync(MessengerRequestParameters requestParameters)
     {
         if (!_decodingFrameProvider.TryGetFrame(requestParameters.ChannelId, out DecodingFrameSession frame))
         {
-            return Task.FromResult((FrameInfo)null);
+            return Task.FromResult((FrameWithDateDisposibleWrapper)null);
         }
 
         // The session is disposed before the method returns, so both the bytes and the timestamp
         // are read inside the using block, while it is still alive.
         using (frame)
         {
-            return Task.FromResult(new FrameInfo(frame.GetFrameBytes(), ((ChannelFrameInfo)frame).GetUtcTicks()));
+            return Task.FromResult(new FrameWithDateDisposibleWrapper(new System.Drawing.Bitmap(new System.IO.MemoryStream(frame.GetFrameBytes())), frame.FrameTime));
         }
     }
 }

@@ -21,7 +21,7 @@ internal class MessengerRequestRouter : IService,
 	private readonly IIpDevicePackInfo
 		_ipDevicePackInfo;
 
-	private readonly IPlatformServicesProvider
+	private readonly DaemonConnectionInfo
 		_platformServicesProvider;
 
 	private readonly IServerReserving _serverReserving;
@@ -46,12 +46,11 @@ internal class MessengerRequestRouter : IService,
 								   ISingleServerConfigReader serverConfigReader,
 								   IServerStatusService serverStatusService,
 								   IIpDevicePackInfo ipDevicePackInfo,
-								   IPlatformServicesProvider platformServicesProvider,
+								   DaemonConnectionInfo platformServicesProvider,
 								   IServerReserving serverReserving,
 								   IVideoServerProvider videoServerProvider,
 								   DecodingFrameProvider decodingFrameProvider,
-								   ILicenseParametersReader licenseParametersReader,
-								   IProductTypeServicesProvider productTypeServicesProvider ) {
+								   ILicenseParametersReader licenseParametersReader ) {
 		if( commonConfigReader == null ) {
 			throw new ArgumentNullException( "commonConfigReader" );
 		}
@@ -134,14 +133,12 @@ internal class MessengerRequestRouter : IService,
 		// A fresh collector and getter are built on each server-info request, so nothing from an
 		// earlier summary is kept.
 		case RequestTypes.ServerInfoRequestType:
-			IServerInfoGetter serverInfoGetter =
-				new IServerInfoGetter( new ServerInfoCollector( _serverConfigReader,
+			ServerInfoProvider serverInfoGetter =
+				new ServerInfoProvider( new ServerInfoFiller( _serverConfigReader,
 																_serverStatusService,
 																_ipDevicePackInfo,
 																_platformServicesProvider,
-																_serverReserving,
-																_videoServerProvider,
-																_licenseParametersReader ) );
+																_serverReserving ) );
 			return new ServerInfoRequestHandler( _singleServerConfigReader,
 												 serverInfoGetter,
 												 _realTimeChannelsProvider,

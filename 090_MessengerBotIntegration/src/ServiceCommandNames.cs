@@ -10,4 +10,12 @@ internal sealed class ServiceCommandNames
     public const string UpdateConfigCommand = "UpdateConfig";
     public const string PostSystemEventCommand = "PostSystemEvent";
     public const string DeleteSystemCommand = "DeleteSystem";
+
+    /// <summary>
+    /// Every command name above (MessengerBotPlugin registers them all).
+    /// </summary>
+    public static string[] GetAll()
+    {
+        return new[] { SendMessageCommand, PostFrameCommand, PostServerInfoCommand, UpdateConfigCommand, PostSystemEventCommand, DeleteSystemCommand };
+    }
 }

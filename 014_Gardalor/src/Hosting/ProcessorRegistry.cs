@@ -10,6 +10,8 @@ public class ProcessorRegistry
 	private readonly Dictionary<Type, object> _handlers = new Dictionary<Type, object>();
 	private readonly Dictionary<Type, Type> _replyTypes = new Dictionary<Type, Type>();
 
+	private readonly List<string> _commandNames = new List<string>();
+
 	public IList<Type> ProcessorTypes
 	{
 		get { return _processorTypes; }
@@ -37,5 +39,15 @@ public class ProcessorRegistry
 	public void RegisterMessage<TRequest, TResponse>()
 	{
 		_replyTypes[typeof(TRequest)] = typeof(TResponse);
+	}
+
+	/// <summary>
+	/// Adds the names of the commands a module answers (MessengerBotPlugin), each once.
+	/// </summary>
+	public void RegisterCommands(IEnumerable<string> commandNames)
+	{
+		foreach (var name in commandNames)
+			if (!_commandNames.Contains(name))
+				_commandNames.Add(name);
 	}
 }
