@@ -44,6 +44,8 @@ class MessengerBotPlugin : PluginBase
         registry.Register<IFrameEventSink, FaceNotificationService>();
         registry.Register<IRealTimeFrameProvider, ChannelEventSubscriber>();
         registry.Register<IFrameSnapshotService, FrameSnapshotService>();
+        // FrameSnapshotService and DecodingFrameProvider ask this server's own address of it.
+        registry.Register<IDaemonService, DaemonService>();
     }
 
     public override void RegisterProcessors(CommandRegistry registry, ExecutionContext context)
