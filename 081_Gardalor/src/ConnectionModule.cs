@@ -59,6 +59,9 @@ public class ConnectionModule : RegistrationModule
 		// A mobile device subscribing to the server's push notifications, unsubscribing, or asking whether it is
 		// subscribed (raw request "mobilepush").
 		registry.Register<global::MobilePushRequestProcessor>();
+		// Several channels' live or archive video in one answer for a client session ("data"): a session is opened, and
+		// its channels are set by the session's updates.
+		registry.Register<DataRawRequestProcessor>();
 		registry.Register<ArchiveEventsRequestProcessor>();
 		// A signed-in user's search of the archive's events of one type, as the HTTP API's event JSON ("specialarchiveevents").
 		registry.Register<Gardalor.ClientServer.SpecialArchiveEventsRequestProcessor>();

@@ -26,17 +26,17 @@ internal class DataRawRequestProcessor :
         _serverSettings = serverSettingsCache.GetCachedServerSettings();
     }
 
-    protected override void ApplyResponseHeaders()
+    protected override void SetResponseHeaders()
     {
         // Keep-alive is only set for HTTP/1.1 and later clients.
-        if (GetClient().ProtocolVersion >= new Version(1,1))
+        if (HttpRequestContext.ProtocolVersion >= new System.Version(1,1))
         {
-            GetOutgoingHttpInfo().SetKeepAlive(true);
+            GetResponse().SetKeepAlive(true);
         }
         // These headers together stop caching by HTTP/1.1 clients, HTTP/1.0 clients and proxies.
-        GetOutgoingHttpInfo().SetHeader("Cache-Control", "no-cache,no-store,max-age=0,must-revalidate");//http/1.1
-        GetOutgoingHttpInfo().SetHeader("Pragma", "no-cache"); //http/1.0
-        GetOutgoingHttpInfo().SetHeader("Expires", "Sat, 26 Jul 1997 05:00:00 GMT");//http
+        GetResponse().AddHeader("Cache-Control", "no-cache,no-store,max-age=0,must-revalidate");//http/1.1
+        GetResponse().AddHeader("Pragma", "no-cache"); //http/1.0
+        GetResponse().AddHeader("Expires", "Sat, 26 Jul 1997 05:00:00 GMT");//http
     }
 
     public Guid SessionId
@@ -54,7 +54,7 @@ internal class DataRawRequestProcessor :
             if (_serverSettings != null &&
                 _serverSettings.GatewaySettings.ForbidGateway)
             {
-                StringHelpers.SendHttpStringData(GetHttpProcessingContext().GetOutgoingHttpInfo(), HttpStatusCode.Forbidden, "SymeZo is forbidden");
+                SendResponse(HttpStatusCode.Forbidden, "SymeZo is forbidden");
                 return;
             }
 
@@ -66,9 +66,9 @@ internal class DataRawRequestProcessor :
             }
 
             string update = "";
-            if (GetResourceUriParams().ContainsKey("update"))
+            if (QueryParameters.ContainsKey("update"))
             {
-                update = GetResourceUriParams()["update"];
+                update = QueryParameters["update"];
             }
 
             if (string.IsNullOrEmpty(update))
@@ -110,9 +110,9 @@ internal class DataRawRequestProcessor :
     Guid GetSession()
     {
         string session = "";
-        if (GetResourceUriParams().ContainsKey("session"))
+        if (QueryParameters.ContainsKey("session"))
         {
-            session = GetResourceUriParams()["session"];
+            session = QueryParameters["session"];
         }
 
         if (string.IsNullOrEmpty(session))
@@ -150,9 +150,9 @@ internal class DataRawRequestProcessor :
 
         // The request stream is closed before streaming begins; frames go out through a separate
         // writer over the response output stream, which stays open until a write fails.
-        GetClient().GetStream().Close();
+        HttpRequestContext.InputStream.Close();
 
-        using (var outgoingHttpInfo = _platformServicesProvider.GetOutgoingHttpInfoFactory().CreateBasicInfo(GetOutgoingHttpInfo().GetOutputStream(), 3, 0))
+        using (var outgoingHttpInfo = _platformServicesProvider.GetWriterFactory().CreateWriter(GetResponse().GetOutputStream(), 3, 0))
         {
             // The opening heartbeat is written right away; if the client has already gone, the
             // method returns and the finally block in ProcessRequest removes the session.
@@ -189,7 +189,7 @@ internal class DataRawRequestProcessor :
 
                 // A heartbeat goes out only after 2.5 seconds with nothing sent, since each data
                 // write also resets the timer.
-                if (TimeoutHelper.IsDurationOut(hearBeatTime, 2500d))
+                if (TimeoutHelper.IsTimeout(hearBeatTime, 2500d))
                 {
                     var dataSentOK = outgoingHttpInfo.Write(heartBeatBuffer, 0,
                                                             heartBeatBuffer.Length, false);
@@ -211,7 +211,7 @@ internal class DataRawRequestProcessor :
             }
         }
     }
-    bool ProcessFinalData(MediaFrame archData, ChannelWriter stream)
+    bool ProcessFinalData(Gardalor.ClientServer.RawProcessors.MediaFrame archData, ResponseStreamWriter stream)
     {
         var custBuf = ConvertQueryResultToWire(archData);
 
@@ -226,11 +226,11 @@ internal class DataRawRequestProcessor :
         }
         return true;
     }
-    bool SendFinalData(ChannelWriter stream, byte[] custBuf)
+    bool SendFinalData(ResponseStreamWriter stream, byte[] custBuf)
     {
         // Every 5 seconds the chunk size is recomputed as a third of the writer's free space, e.g.
         // 30000 bytes free gives 10000-byte writes.
-        if (TimeoutHelper.IsDurationOut(ref _lastByteSendingTimeMsec, 5000d))
+        if (TimeoutHelper.ShouldISendDummySound(ref _lastByteSendingTimeMsec, 5000d))
         {
             _maxBytesCountToSend = (int)(stream.GetBytesAvailableForWriteCount() / 3);
         }
@@ -258,7 +258,7 @@ internal class DataRawRequestProcessor :
         }
         return true;
     }
-    byte[] ConvertQueryResultToWire(MediaFrame arch)
+    byte[] ConvertQueryResultToWire(Gardalor.ClientServer.RawProcessors.MediaFrame arch)
     {
         byte[] custBuf = null;
         // A null IsSynchronized marks an ordinary frame; true marks end of archive and false marks
@@ -313,9 +313,9 @@ internal class DataRawRequestProcessor :
         return custBuf;
     }
 
-    MediaFrame ExtractData(ref int currentCam)
+    Gardalor.ClientServer.RawProcessors.MediaFrame ExtractData(ref int currentCam)
     {
-        MediaFrame data;
+        Gardalor.ClientServer.RawProcessors.MediaFrame data;
         lock (_dataInfo)
         {
             // The indexer throws if the session was removed, for example after a dropped
@@ -348,7 +348,7 @@ internal class DataRawRequestProcessor :
         return data;
     }
 
-    static MediaFrame GetExtractorFromList(List<RawHttpDataWorker> queries, ref int currentCam, int endCam)
+    static Gardalor.ClientServer.RawProcessors.MediaFrame GetExtractorFromList(List<RawHttpDataWorker> queries, ref int currentCam, int endCam)
     {
         while (currentCam < endCam)
         {
@@ -368,7 +368,7 @@ internal class DataRawRequestProcessor :
         // An update request carries an XML DataQueryParams body. It adds workers for new query
         // ids, keeps existing ones, and stops and removes any id missing from the posted list, so
         // each post replaces the full set.
-        using (StreamReader reader = new StreamReader(GetClient().GetStream(), Encoding.UTF8))
+        using (StreamReader reader = new StreamReader(HttpRequestContext.InputStream, Encoding.UTF8))
         {
             XmlSerializer serializer = new XmlSerializer(typeof(DataQueryParams));
             DataQueryParams queryCams = (DataQueryParams)serializer.Deserialize(reader);
@@ -395,12 +395,12 @@ internal class DataRawRequestProcessor :
                         continue;
                     }
 
-                    var cookie = GetAuthenticationCookie();
+                    var cookie = HttpRequestContext.Cookies["RelayState"];
                     // Each query gets its own queue, which the registration loop drains through
                     // FrameReader.
                     var workQueue = new AsyncRawHttpDataWorkerResultQueue(5, false, false);
 
-                    var dataQueryInfo = new RawHttpDataWorker(GetRequestedUserId(), camInfo, workQueue,
+                    var dataQueryInfo = new RawHttpDataWorker(ChannelAccessContext, camInfo, workQueue,
                                             cookie != null ? cookie.Value : null);
                     dataQueryInfo.Start();
 

@@ -54,6 +54,12 @@ public class ResponseStreamWriter : IDisposable
 		}
 	}
 
+	/// <summary>The room left for writes held back: none, as each buffer is written through.</summary>
+	public long GetBytesAvailableForWriteCount()
+	{
+		return 0;
+	}
+
 	public void Dispose()
 	{
 		try

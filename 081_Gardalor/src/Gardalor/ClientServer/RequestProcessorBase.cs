@@ -230,6 +230,46 @@ namespace Gardalor.ClientServer
             WriteText(HttpStatusCode.OK, "text/html", html);
         }
 
+        /// <summary>A request the processor refuses: 400 with the reason as text.</summary>
+        protected void SendBadRequest(string message)
+        {
+            SendResponse(HttpStatusCode.BadRequest, message);
+        }
+
+        /// <summary>A text of the server's answers in the server's language (the key when none is given).</summary>
+        public static string GetLocalizedString(string text)
+        {
+            return global::Localization.LocalizationManager.Instance.Translate(text);
+        }
+
+        /// <summary>
+        /// The header of a part of a data stream ("data": the parts of several channels in one answer), as the
+        /// server's multipart streams write theirs (boundary "myboundary").
+        /// </summary>
+        public static byte[] GetHeaderDescriptionForDataExchange(string contentType, int contentLength, DateTime time)
+        {
+            return Encoding.ASCII.GetBytes(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "--myboundary\r\nContent-Type: {0}\r\nContent-Length: {1}\r\nTimestamp: {2:o}\r\nBinaryTimestamp: {3}\r\n\r\n",
+                contentType, contentLength, time, time.ToBinary()));
+        }
+
+        /// <summary>
+        /// The header of a frame of one query of a data stream: the part's header with whether it is archive or live
+        /// video (DataType) and the query it answers (QueryId).
+        /// </summary>
+        public static byte[] GetHeaderForDataExchangeHttpInfo(string contentType, string dataType, int contentLength, DateTime time, Guid queryId)
+        {
+            return Encoding.ASCII.GetBytes(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "--myboundary\r\nContent-Type: {0}\r\nContent-Length: {1}\r\nTimestamp: {2:o}\r\nBinaryTimestamp: {3}\r\nDataType: {4}\r\nQueryId: {5}\r\n\r\n",
+                contentType, contentLength, time, time.ToBinary(), dataType, queryId));
+        }
+
+        /// <summary>An empty part: it keeps a data stream's connection alive while there is nothing to send.</summary>
+        protected byte[] GetFloatingDataResponseBufferInBytes()
+        {
+            return GetHeaderDescriptionForDataExchange("text/plain", 0, DateTime.UtcNow);
+        }
+
         protected void WriteText(HttpStatusCode statusCode, string contentType, string text)
         {
             var bytes = Encoding.UTF8.GetBytes(text);
