@@ -30,7 +30,7 @@ public class ClassifierXmlWriter
     /// </summary>
     public void WriteStage(ClassifierNode stage)
     {
-        var lastStageIndex = stage.ToInitialInfo();
+        var lastStageIndex = stage.GetInitialInfo();
         _writer.WriteStartElement("stage");
         // A stage without a classifier still gets an element, so nesting stays intact.
         if(lastStageIndex.Background != null)
@@ -68,7 +68,7 @@ public class ClassifierXmlWriter
             var featureIndex = classifier.Features[i];
             WriteFeatureIndex(featureIndex);
             _writer.WriteStartElement("weight");
-            _writer.WriteString(classifier.Weights[i].ToString(CultureInfo.InvariantCulture));
+            _writer.WriteString(classifier.weights[i].ToString(CultureInfo.InvariantCulture));
             _writer.WriteEndElement();
             _writer.WriteEndElement();
         }
@@ -96,7 +96,7 @@ public class ClassifierXmlWriter
         foreach (var simpleIndex in features)
         {
             _writer.WriteStartElement("simpleFeature");
-            _writer.WriteString(XmlValueReader.FormatIntArray(simpleIndex));
+            _writer.WriteString(Gardalor.ParserXml.XmlValueReader.FormatIntArray(simpleIndex));
             _writer.WriteEndElement();
         }
     }
