@@ -11,10 +11,11 @@ namespace Gardalor.Analysis
 	public enum PossibleClasses
 	{
 		Unknown = -1,
-		Empty = 0,
-		Person = 1,
-		Vehicle = 2,
-		Misc = 3,
+		// Person, Vehicle and 2 (a head) in 107's ClassTable order: it registers kinds 0-2 with the human, car and head factories.
+		Person = 0,
+		Vehicle = 1,
+		Empty = 3,
+		Misc = 4,
 		Any = Unknown,
 		Undefined = Unknown,
 		NONE = Unknown,
