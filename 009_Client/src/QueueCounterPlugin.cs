@@ -31,5 +31,6 @@ internal sealed class QueueCounterClientPlugin : IPlugin
         var channelIds = new List<Guid> { Guid.Parse("35FC4843-AE5F-4954-8C38-B899224ED576") };
 
         host.RegisterRTVisualizer(typeof(RealTimeVisualiser), channelIds);
+        host.RegisterReport(typeof(QueueCounter.Client.GUI.Report.QueueCounterReport));
     }
 }

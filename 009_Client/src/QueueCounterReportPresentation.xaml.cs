@@ -4,10 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.DataVisualization.Charting;
 using QueueCounter.Client.GUI.Report;
 
-  public partial class QueueCounterReportPresentation : INotifyPropertyChanged
+  public partial class QueueCounterReportPresentationControl : INotifyPropertyChanged
   {
 
-    public QueueCounterReportPresentation()
+    public QueueCounterReportPresentationControl()
     {
       InitializeComponent();
     }

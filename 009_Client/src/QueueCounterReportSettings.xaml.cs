@@ -6,7 +6,7 @@ using GUISDK;
 using MacroscopSDK;
 using QueueCounter.Common;
 
-  public partial class QueueCounterReportSettings
+  public partial class QueueCounterReportSettingsControl
   {
     /// <summary>
     /// Evaluated once per process, so the default range is the hour before the type was first used,
@@ -19,19 +19,19 @@ using QueueCounter.Common;
 
     public static readonly DependencyProperty DateTimeLocalStartProperty = DependencyProperty.Register(
       nameof(DateTimeLocalStart), typeof(DateTime),
-      typeof(QueueCounterReportSettings), new PropertyMetadata(StartDateValue));
+      typeof(QueueCounterReportSettingsControl), new PropertyMetadata(StartDateValue));
 
     public static readonly DependencyProperty DateTimeLocalEndProperty = DependencyProperty.Register(
       nameof(DateTimeLocalEnd), typeof(DateTime),
-      typeof(QueueCounterReportSettings), new PropertyMetadata(EndDateValue));
+      typeof(QueueCounterReportSettingsControl), new PropertyMetadata(EndDateValue));
 
     public static readonly DependencyProperty AggregateReportProperty = DependencyProperty.Register(
       nameof(AggregateReport), typeof(bool),
-      typeof(QueueCounterReportSettings));
+      typeof(QueueCounterReportSettingsControl));
 
     #endregion
 
-    public QueueCounterReportSettings()
+    public QueueCounterReportSettingsControl()
     {
       InitializeComponent();
     }

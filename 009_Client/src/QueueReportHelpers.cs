@@ -24,7 +24,7 @@ internal static class QueueReportHelpers
             {
                 var ruleId = Convert.ToInt32(ruleParts[0]);
                 var regionsIndex = 0;
-                if (ruleMsgs.Any(entry => entry.ru == ruleId))
+                if (ruleMsgs.Any(entry => entry.ZoneMaxAllowedCount == ruleId))
                 {
                     var ruleIdStr = ruleParts[1].Split('/');
                     // A negative count drops the entry, so such a rule gets no key in the result.
@@ -39,7 +39,7 @@ internal static class QueueReportHelpers
             }
             catch (Exception ex)
             {
-                PluginBootstrapper.GetLogger().LogException(ex, @"QueueCounterReport:ParseEvComment");
+                PluginLogger.LogException2(ex, @"QueueCounterReport:ParseEvComment");
             }
         }
 

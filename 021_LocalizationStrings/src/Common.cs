@@ -13,6 +13,11 @@ namespace Localization.Strings
 
         #region Строки литералов
 
+        /// <summary>The queue counter report's settings (009's QueueCounterReportSettings.xaml).</summary>
+        public static string PleaseSelectChannels { get { return LocalizationManager.Instance.Translate("Common.PleaseSelectChannels"); } }
+
+        public static string ShowAvailableOnly { get { return LocalizationManager.Instance.Translate("Common.ShowAvailableOnly"); } }
+
         /// <summary>
         /// The key literal is separate from the property name. Renaming the property keeps the old
         /// key, and editing the literal needs a matching entry in every language resource.

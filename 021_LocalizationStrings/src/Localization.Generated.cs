@@ -265,6 +265,8 @@ namespace Localization.Strings
                     /// </summary>
                     public static string NewStringID { get { return LocalizationManager.Instance.Translate("Plugins.QueueCounter.GUI.Report.NewStringID"); } }
                     public static string AggregatedData { get { return LocalizationManager.Instance.Translate("Plugins.QueueCounter.GUI.Report.AggregatedData"); } }
+                    public static string Number { get { return LocalizationManager.Instance.Translate("Plugins.QueueCounter.GUI.Report.Number"); } }
+                    public static string QueueCount { get { return LocalizationManager.Instance.Translate("Plugins.QueueCounter.GUI.Report.QueueCount"); } }
                 }
             }
         }

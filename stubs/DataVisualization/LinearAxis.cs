@@ -3,5 +3,10 @@ namespace System.Windows.Controls.DataVisualization.Charting
 {
     public class LinearAxis : Axis
     {
+        public double? Minimum { get; set; }
+
+        public double? Interval { get; set; }
+
+        public object Title { get; set; }
     }
 }

@@ -15,5 +15,9 @@ namespace System.Windows.Controls.DataVisualization.Charting
         public Style DataPointStyle { get; set; }
 
         public object Title { get; set; }
+
+        public System.Windows.Data.Binding DependentValueBinding { get; set; }
+
+        public System.Windows.Data.Binding IndependentValueBinding { get; set; }
     }
 }

@@ -25,6 +25,13 @@ namespace GUISDK
             Name = description?.Name;
         }
 
+        /// <summary>A node with its first check state (the reports' zone nodes under a channel).</summary>
+        public CheckableChannelTreeViewModel(TreeItemType itemType, ISecObjectOrChanelDescription description, bool isChecked)
+            : this(itemType, description)
+        {
+            IsChecked = isChecked;
+        }
+
         public TreeItemType TreeItemType => ItemType;
 
         public ISecObjectOrChanelDescription Description { get; }
@@ -39,8 +46,11 @@ namespace GUISDK
         private readonly List<CheckableChannelTreeViewModel> _channels = new List<CheckableChannelTreeViewModel>();
         private IExtendedTree _tree;
 
-        /// <summary>A camera's check changed (the node is passed).</summary>
-        public event Action<object> CheckedStateChanged;
+        /// <summary>A camera's (or a content node's) check changed (the node is passed).</summary>
+        public event Action<CheckableChannelTreeViewModel> CheckedStateChanged;
+
+        /// <summary>The top node the tree shows: the first under the tree's root.</summary>
+        public TreeViewModel TopVisibleNode => _tree?.GetRoot().Children.FirstOrDefault();
 
         /// <summary>
         /// Builds the tree anew: the groups below root, each with its cameras among channelIds; hideEmptyGroups leaves out
@@ -59,6 +69,23 @@ namespace GUISDK
         public void ExpandAllTree(bool isExpanded)
         {
             _tree?.ExpandAllTree(isExpanded);
+        }
+
+        /// <summary>
+        /// Puts the nodes made for each camera (a report's zones) under its node; from then on they count as the
+        /// tree's checkable nodes (their checks are told, GetCheckedChannels lists them by their kind).
+        /// </summary>
+        public void BuildContentForChannelNode(Func<CheckableChannelTreeViewModel, IEnumerable<CheckableChannelTreeViewModel>> create)
+        {
+            foreach (var channel in _channels.Where(c => c.TreeItemType == TreeItemType.Camera).ToList())
+            {
+                foreach (var node in create(channel) ?? Enumerable.Empty<CheckableChannelTreeViewModel>())
+                {
+                    node.CheckedStateChanged += OnChannelCheckedStateChanged;
+                    _channels.Add(node);
+                    channel.Children.Add(node);
+                }
+            }
         }
 
         public void SetCheckedChannelsByGuid(IEnumerable<Guid> channelIds)
@@ -109,7 +136,7 @@ namespace GUISDK
 
         private void OnChannelCheckedStateChanged(CheckableTreeViewModel node)
         {
-            CheckedStateChanged?.Invoke(node);
+            CheckedStateChanged?.Invoke((CheckableChannelTreeViewModel)node);
         }
 
         private void Clear()

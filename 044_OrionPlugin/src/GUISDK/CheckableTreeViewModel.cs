@@ -9,7 +9,9 @@ namespace GUISDK
         RemoteDevice,
         CheckableItem,
         // people counting part: a camera of a channel tree (CheckableChannelTreeBuilder)
-        Camera
+        Camera,
+        // 009's queue counter report: a zone of a camera (QueueCounterReport.AddZonesToChannelInTree)
+        Merger
     }
 
     /// <summary>

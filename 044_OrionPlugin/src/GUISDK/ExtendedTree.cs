@@ -107,6 +107,13 @@ namespace GUISDK
             ItemsSource = Collection;
         }
 
+        /// <summary>How nodes are picked, what the tree lists, whether PTZ channels are greyed (009's report settings set them).</summary>
+        public TreeSelectionMode SelectionMode { get; set; }
+
+        public ExtendedTreeMode ExtendedTreeMode { get; set; }
+
+        public bool ModeChannelPTZDisabled { get; set; }
+
         /// <summary>The tree's top nodes (the root, once GetRoot made it).</summary>
         public ObservableCollection<TreeViewModel> Collection { get; } = new ObservableCollection<TreeViewModel>();
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using Gardalor;
 using Gardalor.Archiving;
+using Gardalor.GUI;
 using Gardalor.GUI.Reports;
 using Gardalor.RealTimeFrameProviding;
 using System.Windows.Controls.DataVisualization;
@@ -12,6 +13,7 @@ using GUISDK;
 using GUISDK.Reports;
 using Localization;
 using QueueCounter.Common;
+using Strings = Localization.Strings;
 
 namespace QueueCounter.Client.GUI.Report
 {
@@ -167,7 +169,7 @@ namespace QueueCounter.Client.GUI.Report
         /// </summary>
         private Dictionary<int, CountHistory> GetReportData(ReportRequest pluginReportState, IReportBuildingContext reportBuildingContext)
         {
-            var channelZoneDescritions = pluginReportState.ChannelZoneDescritions;
+            var channelZoneDescritions = pluginReportState.Channels;
             // Идентификаторы каналов
             var channels = new List<Guid>();
             // One archive query is run per channel, even when several zones of that channel are
@@ -217,7 +219,7 @@ namespace QueueCounter.Client.GUI.Report
                 {
                     foreach (var l in eventsContext.Keys)
                     {
-                        QueueReportHelpers.AddCounterValue(eventContext.ChannelId, l, eventContext.EventTime.ToLocalTime(), eventsContext[l], pluginReportState.ChannelZoneDescritions, dataContexts);
+                        QueueReportHelpers.AddCounterValue(eventContext.ChannelId, l, eventContext.EventTime.ToLocalTime(), eventsContext[l], pluginReportState.Channels, dataContexts);
                     }
                     // The window restarts empty, so a zone with no events in the next window gets
                     // no point for it.
@@ -243,7 +245,7 @@ namespace QueueCounter.Client.GUI.Report
             foreach (var eventDescription in channels)
             {
                 var searchParam = new SpecialEventsSearchParams(
-                    SelectedItemsStrict<Guid>.CreateStrictSelective(new[]
+                    SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid>
                     {
                         eventDescription
                     }),
@@ -266,7 +268,7 @@ namespace QueueCounter.Client.GUI.Report
 
                 foreach (var ev in inputData.Events)
                 {
-                    var res = ParseChannelEvent(ev, eventDescription, pluginReportState.ChannelZoneDescritions);
+                    var res = ParseChannelEvent(ev, eventDescription, pluginReportState.Channels);
                     foreach (var i in res)
                     {
                         // Times are converted to local time here, and again where the points are
@@ -295,7 +297,7 @@ namespace QueueCounter.Client.GUI.Report
                 // its position in the selected list, and FindIndex gives -1 when no selected
                 // description has that channel and zone number.
                 var num = channelZoneNumDescritions.FindIndex(e =>
-                    e.Id == channel && e.ZoneNumber == info.Key);
+                    e.Id == channel && e.ZoneMaxAllowedCount == info.Key);
                 // Add throws if two entries resolve to the same index within one event.
                 eventContext.Add(num, info.Value);
             }
@@ -390,7 +392,7 @@ namespace QueueCounter.Client.GUI.Report
             // Полный набор биннов
             var bins = QueueReportHelpers.CreateTimeBins(reportState.StartTime, reportState.EndTime);
 
-            var channelZoneDescriptions = reportState.ChannelZoneDescritions;
+            var channelZoneDescriptions = reportState.Channels;
             // Цветовая палетка
             var palette =
                 _reportPresentationControl.FindResource("ChartPalette") as ResourceDictionaryCollection;
