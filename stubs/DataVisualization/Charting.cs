@@ -79,11 +79,33 @@ namespace System.Windows.Controls.DataVisualization.Charting
             set { SetValue(IntervalProperty, value); }
         }
 
-        public DateTimeIntervalType IntervalType { get; set; }
+        // Dependency properties, as the toolkit's: 009's queue report view binds them.
+        public static readonly DependencyProperty IntervalTypeProperty =
+            DependencyProperty.Register("IntervalType", typeof(DateTimeIntervalType), typeof(DateTimeAxis), new PropertyMetadata(DateTimeIntervalType.Auto));
 
-        public DateTime? Minimum { get; set; }
+        public static readonly DependencyProperty MinimumProperty =
+            DependencyProperty.Register("Minimum", typeof(DateTime?), typeof(DateTimeAxis), new PropertyMetadata(null));
 
-        public DateTime? Maximum { get; set; }
+        public static readonly DependencyProperty MaximumProperty =
+            DependencyProperty.Register("Maximum", typeof(DateTime?), typeof(DateTimeAxis), new PropertyMetadata(null));
+
+        public DateTimeIntervalType IntervalType
+        {
+            get { return (DateTimeIntervalType)GetValue(IntervalTypeProperty); }
+            set { SetValue(IntervalTypeProperty, value); }
+        }
+
+        public DateTime? Minimum
+        {
+            get { return (DateTime?)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
+        }
+
+        public DateTime? Maximum
+        {
+            get { return (DateTime?)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
+        }
     }
 
     /// <summary>A time axis' label: its date shown through StringFormat.</summary>
