@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.Analysis.ActivityMonitoring;
+using ActivityMonitoring.Common;
 
 /// <summary>
 /// Holds the events, merged periods and chart points for one zone.
@@ -38,7 +39,7 @@ internal class ActivityMonitoringDataContext
 
         ActivityEvent added = Events[Events.Count - 1];
 
-        if (added.ActMonActivity == Activity.ActivityDetected)
+        if (added.ActMonActivity == Activity.Active)
         {
             if (Activities.Count == 0)
             {

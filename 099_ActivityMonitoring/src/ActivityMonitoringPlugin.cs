@@ -39,5 +39,6 @@ public class ActivityMonitoringServerPlugin : IPlugin
         host.RegisterExternalEvent(typeof(ActivityMonitoringInactiveEvent));
         host.RegisterExternalEvent(typeof(ActivityMonitoringVisualisatorEvent));
         host.RegisterExternalEvent(typeof(ActivityMonitoringReportEvent));
+        host.RegisterReport(typeof(ActivityMonitoring.GUI.Report.StaffActivityReport));
     }
 }

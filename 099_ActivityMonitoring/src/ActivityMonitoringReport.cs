@@ -7,6 +7,7 @@ using System.Xaml;
 using Gardalor.Analysis.ActivityMonitoring;
 using Gardalor.Common;
 using Gardalor.GUI.Reports;
+using GUISDK.Reports;
 using MacroscopSDKChannel = Macroscop.SDK.Channel;
 using MacroscopSDKServer = Macroscop.SDK.Server;
 using OfficeOpenXml;
@@ -104,7 +105,7 @@ internal class ExcelReportWriter
                 // maxRow keeps the lowest data row over all zones; if no zone has periods it stays
                 // 0, so "Total" lands in row 1 over the title and the durations land in row 2.
                 int rowCounter = 4;
-				foreach (ActivityPeriod item in reportData.ZoneActivities[zoneId].Periods)
+				foreach (ActivityPeriod item in reportData.ZoneActivities[zoneId].Activities)
 				{
                     worksheet.Cells[rowCounter, colCounter * 2 - 1].Style.Numberformat.Format = "yyyy.mm.dd hh:mm:ss";
                     worksheet.Cells[rowCounter, colCounter * 2 - 1].Value = item.StartTime.ToLocalTime();
@@ -213,7 +214,7 @@ internal class ActivityReportData
         {
             if (camId == zoneId)
             {
-                foreach (ActivityPeriod activityInterval in ZoneActivities[camId].Periods)
+                foreach (ActivityPeriod activityInterval in ZoneActivities[camId].Activities)
                 {
                     if(activityInterval.EndTime == DateTime.MaxValue)
                     {

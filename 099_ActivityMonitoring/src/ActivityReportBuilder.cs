@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.Analysis.ActivityMonitoring;
+using ActivityMonitoring.Common;
 using Gardalor;
 
 /// <summary>
@@ -15,7 +16,7 @@ internal class ActivityReportBuilder
     public static ActivityReportData BuildReportData(
         ActivityReportState pluginReportState,
         IArchiveEventsReader archiveEventsReader,
-        Gardalor.GUI.Reports.IReportBuildingContext reportBuildingContext)
+        GUISDK.Reports.IReportBuildingContext reportBuildingContext)
     {
         DateTime reportIntervalBeginLocal = pluginReportState.ReportIntervalBegin;
         DateTime reportIntervalEndLocal = pluginReportState.ReportIntervalEnd;

@@ -9,6 +9,8 @@ using GUISDK.Trees;
 using Gardalor.Analysis.ActivityMonitoring;
 using Microsoft.Win32;
 using GUISDK;
+using GUISDK.Reports;
+using ActivityMonitoring.Common;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows;
 
@@ -26,8 +28,8 @@ namespace ActivityMonitoring.GUI.Report
 
         private readonly Guid _analystId;
         private IPluginClientToolSet _pluginClientToolSet;
-        private readonly ReportSettingsControl _reportSettingsControl;
-        private readonly ReportPresentationControl _reportPresentationControl;
+        private readonly StaffActivityReportSettings _reportSettingsControl;
+        private readonly StaffActivityReportPresentation _reportPresentationControl;
         private readonly ChannelsTreeBuilder _channelsTreeBuilder;
         private readonly List<ActivityZoneDescription> _oneZoneChannelContentDescriptions = new List<ActivityZoneDescription>();
 
@@ -42,11 +44,11 @@ namespace ActivityMonitoring.GUI.Report
             // this id is among their attached analysts.
             _analystId = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
             _channelsTreeBuilder = new ChannelsTreeBuilder();
-            _reportSettingsControl = new ReportSettingsControl();
-            _reportPresentationControl = new ReportPresentationControl();
+            _reportSettingsControl = new StaffActivityReportSettings();
+            _reportPresentationControl = new StaffActivityReportPresentation();
             // Export is wired once here, so it may fire before any report has been built, when the
             // report data is still null.
-            _reportPresentationControl.Export += new Action<string, string>(OnExportOccured);
+            _reportPresentationControl.ExportRequested += new Action<string, string>(OnExportOccured);
         }
 
         public override void Dispose()
@@ -149,7 +151,7 @@ namespace ActivityMonitoring.GUI.Report
         /// </summary>
         protected override bool IsInvalidInputParams(out ReportBuildingException exception)
         {
-            if (_reportSettingsControl.BeginTime >= _reportSettingsControl.EndTime)
+            if (_reportSettingsControl.DateTimeLocalStart >= _reportSettingsControl.DateTimeLocalEnd)
             {
                 exception = new ReportBuildingException(
                     Localization.LocalizationManager.Instance.Translate("GUI.Report.MessageWrongTime"));
@@ -186,8 +188,8 @@ namespace ActivityMonitoring.GUI.Report
         /// </summary>
         protected override ActivityReportState CreateReportState()
         {
-            DateTime reportIntervalBeginLocal = _reportSettingsControl.BeginTime;
-            DateTime reportIntervalEndLocal = _reportSettingsControl.EndTime;
+            DateTime reportIntervalBeginLocal = _reportSettingsControl.DateTimeLocalStart;
+            DateTime reportIntervalEndLocal = _reportSettingsControl.DateTimeLocalEnd;
 
             GetZoneList(_reportSettingsControl.ChannelTree);
 
@@ -227,7 +229,7 @@ namespace ActivityMonitoring.GUI.Report
         /// </summary>
         private void RedrawChart(Dictionary<Guid, ActivityMonitoringDataContext> dataContexts)
         {
-            _reportPresentationControl.chart.Series.Clear();
+            _reportPresentationControl.ReportChart.Series.Clear();
 
             foreach (Guid guid in dataContexts.Keys)
             {
@@ -240,7 +242,7 @@ namespace ActivityMonitoring.GUI.Report
                     ItemsSource = currentContext.ChartPoints
                 };
 
-                _reportPresentationControl.chart.Series.Add(lSeries);
+                _reportPresentationControl.ReportChart.Series.Add(lSeries);
             }
         }
 
@@ -248,7 +250,7 @@ namespace ActivityMonitoring.GUI.Report
         {
             try
             {
-                Window window = GUIcommon.FindAncestor<Window>(_reportPresentationControl.LayoutRoot);
+                Window window = GUIcommon.FindAncestor<Window>(_reportPresentationControl.RootView);
                 SaveFileDialog saveFileDialog = new SaveFileDialog()
                 {
                     FileName = fileName,
@@ -263,14 +265,14 @@ namespace ActivityMonitoring.GUI.Report
             }
             catch (ReportBuildingException ex)
             {
-                string msg = ex.LocalizedMessage;
-                ShowInfo(_reportPresentationControl.LayoutRoot, msg);
+                string msg = ex.Message;
+                GUIcommon.ShowInfo(_reportPresentationControl.RootView, msg);
             }
             catch (Exception ex)
             {
                 string msgWrongPath = Localization.LocalizationManager.Instance.Translate("GUI.Report.MessageNoSaveFileDialog");
                 ErrorLogger.LogError(ex, "SaveFileDialog" + msgWrongPath);
-                ShowInfo(_reportPresentationControl.LayoutRoot, msgWrongPath);
+                GUIcommon.ShowInfo(_reportPresentationControl.RootView, msgWrongPath);
             }
         }
     }
