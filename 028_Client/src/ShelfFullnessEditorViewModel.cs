@@ -8,7 +8,7 @@ using System.Windows.Input;
 using Gardalor;
 using Gardalor.GUI;
 using GUISDK;
-using GUISDK.Controls.MessageBox;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 using ShelfFullness.Common;
 using Point = System.Windows.Point;
@@ -44,7 +44,7 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
         _shelfImageProvider = shelfImageProvider;
         ShelfZoneEditorVm = new ShelfZonesViewModel();
         ShelfZoneEditorVm.ZoneAdded += OnZoneAdded;
-        ShelfZoneEditorVm.ZoneRemoved += OnZoneRemoved;
+        ShelfZoneEditorVm.ZoneDeleted += OnZoneRemoved;
         ShelfImageWithBoundsVm = new ShelfImageWithBoundsViewModel();
 
         Shelves = new ObservableCollection<ShelfViewModel>();
@@ -141,7 +141,7 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
         {
             var detectionZone = new ShelfFullnessZone(
                 shelfFullnessZone.Id,
-                shelfFullnessZone.Contour.Points,
+                shelfFullnessZone.Contour.Points.ToArray(),
                 shelfFullnessZone.Name,
                 shelfFullnessZone.EmptinessThreshold,
                 shelfFullnessZone.Interval,
@@ -191,8 +191,8 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
         // The empty-shelf image always starts null.
         if (Zones.Count == 0)
         {
-            threshold = ShelfFullness.Common.Threshold.Small;
-            interval = CheckInterval.Minute1;
+            threshold = ShelfFullness.Common.Threshold.Threshold20;
+            interval = CheckInterval.CheckInterval60Sec;
             sourceImageSize = new Size(0, 0);
         }
         else
@@ -208,7 +208,7 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
         // index-aligned.
         Shelves.Add(newShelf);
         Zones.Add(newContour);
-        _shelfContours.Add(newZonePolygon.Points);
+        _shelfContours.Add(newZonePolygon.Points.ToArray());
     }
 
     private void OnZoneRemoved(Guid zoneId)
@@ -238,7 +238,7 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
         {
             var newShelf = new ShelfViewModel(contour.Name, contour.EmptinessThreshold, contour.Interval);
             Shelves.Add(newShelf);
-            _shelfContours.Add(contour.Contour.Points);
+            _shelfContours.Add(contour.Contour.Points.ToArray());
         }
     }
 
@@ -253,7 +253,7 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
             selectedZone.Interval,
             _shelfImage,
             _imageAutoSize);
-        _shelfContours[SelectedZoneIndex] = selectedZone.Contour.Points;
+        _shelfContours[SelectedZoneIndex] = selectedZone.Contour.Points.ToArray();
         DrawShelfImage();
     }
 
@@ -306,7 +306,7 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
                 }
                 catch (Exception ex)
                 {
-                    Logger.ErrorException(ex, "Error occurred trying to find shelf image");
+                    ShelfFullnessClientPlugin.Logger.LogException(ex, "Error occurred trying to find shelf image");
                     return null;
                 }
             });
@@ -359,9 +359,9 @@ internal sealed class ShelfFullnessEditorViewModel : BaseViewModel
             ShelfImageWithBoundsVm.ShelfImage = null;
             return;
         }
-        var bitmapSource = BitmapImageUtils.BitmapSourceFromBitmap(BitmapConverter.ToBitmap(_shelfImage));
+        var bitmapSource = BitmapConverter.ToBitmapSource(ImageConversion.ToBitmap(_shelfImage));
         // The preview draws the selected zone's contour over its captured image.
-        var contourBounds = Zones[SelectedZoneIndex].Contour.Points;
+        var contourBounds = Zones[SelectedZoneIndex].Contour.Points.ToArray();
         ShelfImageWithBoundsVm.SetShelfImage(contourBounds, bitmapSource);
     }
 

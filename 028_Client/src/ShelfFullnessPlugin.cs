@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using Gardalor;
 
 [Guid("700B7D96-28CF-4D5D-9806-E15250599C90")]
-internal sealed class ShelfFullnessPlugin : IPlugin
+internal sealed class ShelfFullnessClientPlugin : IPlugin
 {
 	private static IMcLogger _logger;
 

@@ -16,6 +16,7 @@ using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Controls.Polygon;
 using Localization;
+using Strings = Localization.Strings;
 
 using ShelfFullness.Client;
 using ShelfFullness.Common;
@@ -63,12 +64,12 @@ internal class ShelfFullnessVisualiser : PluginVisualiser
 	/// Returns _visual, which is never assigned here; drawing goes through ControlsContrainer
 	/// children instead.
 	/// </summary>
-	public override DrawingVisual GetVisual()
+	public override DrawingVisual RenderVisual
 	{
-		return _visual;
+		get { return _visual; }
 	}
 
-	public override void Setup(
+	public override void Initialize(
 		Guid recordChannelGuid,
 		IPluginClientToolSet pluginClientToolset,
 		IPluginVisualizerSet pluginVisualizerSet)
@@ -242,7 +243,7 @@ internal class ShelfFullnessVisualiser : PluginVisualiser
 	private void DrawZoneAlarmState(Point[] polygon, string zoneName, int fullnessPercent)
 	{
 		this.UpdatePanels();
-		var zonePolygon = new ZonePolygon(zoneName, polygon);
+		var zonePolygon = new ZonePolygon(Guid.NewGuid(), zoneName, polygon);
 		var zone = new List<ZonePolygon>() { zonePolygon };
 		if (!_isEditionMode)
 		{
@@ -270,7 +271,7 @@ internal class ShelfFullnessVisualiser : PluginVisualiser
 		{
 			var name = z.Name;
 			var points = z.PolygonPoints.ToArray();
-			var polygon = new ZonePolygon(name, points);
+			var polygon = new ZonePolygon(Guid.NewGuid(), name, points);
 			polygons.Add(polygon);
 		}
 		this.DrawZones(polygons);

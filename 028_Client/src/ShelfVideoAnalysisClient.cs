@@ -8,7 +8,7 @@ using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.GUI;
 using GUISDK;
-using GUISDK.Controls.MessageBox;
+using GUISDK.Controls;
 using GUISDK.Helpers;
 using ShelfFullness.Common;
 
@@ -59,7 +59,7 @@ internal sealed class ShelfVideoAnalysisClient : IVideoAnalystClient
 
 	public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
 	{
-		return SettingsCloner.DeepCopy<object>(channelSpecificSettings);
+		return SettingsCloner.Clone<object>(channelSpecificSettings);
 	}
 
 	public bool NeedFrameDecodingService()

@@ -4,9 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using ActivityMonitoring.Common;
 using Gardalor;
+using Gardalor.Analysis;
 using Gardalor.Analysis.ActivityMonitoring;
 using Gardalor.Archiving;
 using Gardalor.RealTimeFrameProviding;
+using ShelfFullness.Common;
 using Xunit;
 
 namespace Backend.Tests
@@ -81,6 +83,30 @@ namespace Backend.Tests
 
             var active = (TimeSpan)data.GetType().GetMethod("GetActiveDuration").Invoke(data, new object[] { zone, start, start.AddHours(3) });
             Assert.Equal(TimeSpan.FromMinutes(5), active);
+        }
+
+        // 028's shelf fullness client plug-in (700B7D96), loaded by the plug-in host: its analyst client (the settings
+        // editor's side, 4DB4D1D7) and its visualiser for that client's id (WPF: named, not made). The client copies a
+        // channel's settings whole (the editor edits the copy) and names their zones.
+        [Fact]
+        public void ShelfClientPluginRegistersItsAnalystClientAndVisualiser()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var clientId = new Guid("4DB4D1D7-1F67-440F-9ED2-182C78184105");
+            var clientType = registry.AnalystClientTypes.Single(t => t.GUID == clientId);
+            Assert.Equal("ShelfVideoAnalysisClient", clientType.Name);
+            Assert.Equal(new[] { clientId }, registry.RTVisualizers.Single(p => p.Key.Name == "ShelfFullnessVisualiser").Value);
+
+            var client = (IVideoAnalystClient)Activator.CreateInstance(clientType);
+            var zone = new ShelfFullnessZone(Guid.NewGuid(), new[] { new System.Windows.Point(0.1, 0.1), new System.Windows.Point(0.5, 0.1), new System.Windows.Point(0.5, 0.5) },
+                "Shelf 1", Threshold.Threshold40, CheckInterval.CheckInterval30Sec, null, new System.Drawing.Size(640, 480));
+            var settings = new ShelfFullnessSettings(new List<ShelfFullnessZone> { zone });
+            var copy = (ShelfFullnessSettings)client.GetChannelSpecificSettingsCopy(settings);
+
+            Assert.NotSame(settings.DetectionZones, copy.DetectionZones);
+            var named = Assert.Single(client.GetZones(copy));
+            Assert.Equal(zone.Id, named.Id);
+            Assert.Equal("Shelf 1", named.Name);
         }
     }
 }

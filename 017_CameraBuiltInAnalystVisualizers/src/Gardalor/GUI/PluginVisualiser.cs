@@ -89,6 +89,16 @@ namespace Gardalor.GUI
         public virtual void Clear()
         {
         }
+
+        /// <summary>Drawing paused while the channel's zones are edited, resumed after (028's shelf visualiser).</summary>
+        public virtual void SetDrawingSuspended(bool isEditing)
+        {
+        }
+
+        /// <summary>The visualizer's contours asked to be shown (028's shelf visualiser).</summary>
+        protected virtual void OnShowContoursRequested()
+        {
+        }
     }
 
     /// <summary>What the client gives a visualizer to draw with.</summary>

@@ -350,7 +350,7 @@ namespace ShelfFullness.Client.GUI.Report
             catch (Exception e)
             {
                 string errorMessageText = Localization.LocalizationManager.Instance.Translate("GUI.Report.MessageNoSaveFileDialog");
-                ShelfFullnessPlugin.Logger.LogException(e, "SaveFileDialog" + errorMessageText);
+                ShelfFullnessClientPlugin.Logger.LogException(e, "SaveFileDialog" + errorMessageText);
                 ShowInfo(_reportPresentationControl.View, errorMessageText);
             }
         }
