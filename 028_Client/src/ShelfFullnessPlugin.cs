@@ -62,5 +62,7 @@ internal sealed class ShelfFullnessClientPlugin : IPlugin
 		};
 
 		host.RegisterRTVisualizer(typeof(ShelfFullnessVisualiser), targets);
+
+		host.RegisterReport(typeof(ShelfFullness.Client.GUI.Report.ShelfReport));
 	}
 }

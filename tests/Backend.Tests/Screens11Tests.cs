@@ -86,7 +86,7 @@ namespace Backend.Tests
         }
 
         // 028's shelf fullness client plug-in (700B7D96), loaded by the plug-in host: its analyst client (the settings
-        // editor's side, 4DB4D1D7) and its visualiser for that client's id (WPF: named, not made). The client copies a
+        // editor's side, 4DB4D1D7), its visualiser and its report for that client's id (WPF: named, not made). The client copies a
         // channel's settings whole (the editor edits the copy) and names their zones.
         [Fact]
         public void ShelfClientPluginRegistersItsAnalystClientAndVisualiser()
@@ -96,6 +96,9 @@ namespace Backend.Tests
             var clientType = registry.AnalystClientTypes.Single(t => t.GUID == clientId);
             Assert.Equal("ShelfVideoAnalysisClient", clientType.Name);
             Assert.Equal(new[] { clientId }, registry.RTVisualizers.Single(p => p.Key.Name == "ShelfFullnessVisualiser").Value);
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "ShelfFullness.Client.GUI.Report.ShelfReport");
+            Assert.Equal(clientId, report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportAttachToPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportAttachToPluginAttribute>().Single().PluginId);
 
             var client = (IVideoAnalystClient)Activator.CreateInstance(clientType);
             var zone = new ShelfFullnessZone(Guid.NewGuid(), new[] { new System.Windows.Point(0.1, 0.1), new System.Windows.Point(0.5, 0.1), new System.Windows.Point(0.5, 0.5) },

@@ -25,6 +25,13 @@ namespace GUISDK
             Name = description?.Name;
         }
 
+        /// <summary>A node made with its check set (028's shelf report's zone nodes, made unchecked).</summary>
+        public CheckableChannelTreeViewModel(TreeItemType itemType, ISecObjectOrChanelDescription description, bool isChecked)
+            : this(itemType, description)
+        {
+            IsChecked = isChecked;
+        }
+
         public TreeItemType TreeItemType => ItemType;
 
         public ISecObjectOrChanelDescription Description { get; }
@@ -54,6 +61,23 @@ namespace GUISDK
             var shown = new HashSet<Guid>(channelIds ?? Enumerable.Empty<Guid>());
             if (root != null)
                 AddObject(tree.GetRoot(), root, shown, hideEmptyGroups);
+        }
+
+        /// <summary>
+        /// Puts under each camera node the content nodes (a channel's zones, say) the given function makes for it; they are
+        /// checkable like the cameras and found by GetCheckedChannels by their kind (028's shelf report).
+        /// </summary>
+        public void BuildContentForChannelNode(Func<CheckableChannelTreeViewModel, IEnumerable<CheckableChannelTreeViewModel>> createContent)
+        {
+            foreach (var channel in _channels.Where(c => c.TreeItemType == TreeItemType.Camera).ToList())
+            {
+                foreach (var content in createContent(channel))
+                {
+                    content.CheckedStateChanged += OnChannelCheckedStateChanged;
+                    _channels.Add(content);
+                    channel.Children.Add(content);
+                }
+            }
         }
 
         public void ExpandAllTree(bool isExpanded)

@@ -9,7 +9,9 @@ namespace GUISDK
         RemoteDevice,
         CheckableItem,
         // people counting part: a camera of a channel tree (CheckableChannelTreeBuilder)
-        Camera
+        Camera,
+        // part screens11: a zone of a camera, a content node under it (028's ShelfReport)
+        ChannelZoneWithContent
     }
 
     /// <summary>

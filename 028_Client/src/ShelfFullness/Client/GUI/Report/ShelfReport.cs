@@ -253,7 +253,7 @@ namespace ShelfFullness.Client.GUI.Report
                 ChannelChartViewModel reportDataCalculatorChannel;
                 try
                 {
-                    reportDataCalculatorChannel = shelfReportDataCalculator.GetChannel(channelId);
+                    reportDataCalculatorChannel = shelfReportDataCalculator.SelectReportBlock(channelId);
                 }
                 catch (NullReferenceException)
                 {
@@ -261,7 +261,7 @@ namespace ShelfFullness.Client.GUI.Report
                     continue;
                 }
 
-                List<ShelfReportDataItem> reportSeriesData = shelfReportDataCalculator.GetSeriesData(dataItems, reportDataCalculatorChannel.IntervalTypeX);
+                List<ShelfReportDataItem> reportSeriesData = shelfReportDataCalculator.GetChartItems(dataItems, reportDataCalculatorChannel.IntervalTypeX);
 
                 // для вычисления максимального значения по оси Y
                 reportDataCalculatorChannel.MaxValueY = reportSeriesData.Max(item => item.Value);
@@ -344,14 +344,14 @@ namespace ShelfFullness.Client.GUI.Report
             {
                 // Known report errors show their own localized message. Any other error is logged
                 // and shown as a generic save failure.
-                string errorMessageText = are.LocalizedMessage;
-                ShowInfo(_reportPresentationControl.View, errorMessageText);
+                string errorMessageText = are.Message;
+                GUIcommon.ShowInfo(_reportPresentationControl.View, errorMessageText);
             }
             catch (Exception e)
             {
                 string errorMessageText = Localization.LocalizationManager.Instance.Translate("GUI.Report.MessageNoSaveFileDialog");
                 ShelfFullnessClientPlugin.Logger.LogException(e, "SaveFileDialog" + errorMessageText);
-                ShowInfo(_reportPresentationControl.View, errorMessageText);
+                GUIcommon.ShowInfo(_reportPresentationControl.View, errorMessageText);
             }
         }
     }
