@@ -66,26 +66,26 @@ namespace GUISDK
                 AddObject(tree.GetRoot(), root, shown, hideEmptyGroups);
         }
 
-        public void ExpandAllTree(bool isExpanded)
-        {
-            _tree?.ExpandAllTree(isExpanded);
-        }
-
         /// <summary>
-        /// Puts the nodes made for each camera (a report's zones) under its node; from then on they count as the
-        /// tree's checkable nodes (their checks are told, GetCheckedChannels lists them by their kind).
+        /// Puts under each camera node the content nodes (a channel's zones, say) the given function makes for it; they are
+        /// checkable like the cameras and found by GetCheckedChannels by their kind (the 009 queue and 028 shelf reports).
         /// </summary>
-        public void BuildContentForChannelNode(Func<CheckableChannelTreeViewModel, IEnumerable<CheckableChannelTreeViewModel>> create)
+        public void BuildContentForChannelNode(Func<CheckableChannelTreeViewModel, IEnumerable<CheckableChannelTreeViewModel>> createContent)
         {
             foreach (var channel in _channels.Where(c => c.TreeItemType == TreeItemType.Camera).ToList())
             {
-                foreach (var node in create(channel) ?? Enumerable.Empty<CheckableChannelTreeViewModel>())
+                foreach (var content in createContent(channel))
                 {
-                    node.CheckedStateChanged += OnChannelCheckedStateChanged;
-                    _channels.Add(node);
-                    channel.Children.Add(node);
+                    content.CheckedStateChanged += OnChannelCheckedStateChanged;
+                    _channels.Add(content);
+                    channel.Children.Add(content);
                 }
             }
+        }
+
+        public void ExpandAllTree(bool isExpanded)
+        {
+            _tree?.ExpandAllTree(isExpanded);
         }
 
         public void SetCheckedChannelsByGuid(IEnumerable<Guid> channelIds)

@@ -11,7 +11,9 @@ namespace GUISDK
         // people counting part: a camera of a channel tree (CheckableChannelTreeBuilder)
         Camera,
         // 009's queue counter report: a zone of a camera (QueueCounterReport.AddZonesToChannelInTree)
-        Merger
+        Merger,
+        // a zone of a camera, a content node under it (028's ShelfReport)
+        ChannelZoneWithContent
     }
 
     /// <summary>
