@@ -18,7 +18,15 @@ namespace Gardalor
 		Unknown,
 		Unconfigured,
 		Invalid,
-		NoLicense
+		NoLicense,
+		// The names 051's connection page (ConnectionSettingsPage) reads the server's state by.
+		Active = Started,
+		Undefined = Unknown,
+		NotConfigured = Unconfigured,
+		ConfigurationError = Invalid,
+		InvalidLicense = NoLicense,
+		ArchiveDisaster,
+		PortAlreadyUsed
 	}
 
 	/// <summary>

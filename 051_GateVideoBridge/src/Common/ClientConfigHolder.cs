@@ -1,7 +1,9 @@
 using System;
 using Gardalor.Configurator;
 using Gardalor.ConfigProviding;
+using Gardalor;
 using Gardalor.Config;
+using Gardalor.ClientServer;
 
 namespace Gate.VideoBridge.Common
 {
@@ -24,6 +26,16 @@ namespace Gate.VideoBridge.Common
             {
                 throw new ConfigProviderException("Could not get the configuration from " + serverUrl, ex);
             }
+        }
+
+        /// <summary>
+        /// Makes the credentials this client's own (AuthInfo.GetCurrent): the channels the bridge then opens on the
+        /// settings' server ask with them (SyncThread calls it after the configuration has loaded).
+        /// </summary>
+        public static void Authorize(AuthInfo authInfo)
+        {
+            NetworkProtocolProvider.SetClientInitArgs(new ClientInitArgs(GateVideoBridgeSettings.Instance.ServerIp,
+                GateVideoBridgeSettings.Instance.ServerPort, NetworkProtocolProvider.GetNetworkProtocol(), authInfo, Guid.NewGuid()));
         }
     }
 }

@@ -7,5 +7,11 @@ namespace Gate.VideoBridge.Common
         {
             return string.Format("http://{0}:{1}", serverIp, serverPort);
         }
+
+        /// <summary>The same address under the name 051's connection page calls it by (UserCommonSettings).</summary>
+        public static string GetServerAdress(string serverIp, int serverPort)
+        {
+            return GetServerFullUrl(serverIp, serverPort);
+        }
     }
 }

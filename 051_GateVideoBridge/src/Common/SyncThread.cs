@@ -16,6 +16,10 @@ using GUISDK.Helpers;
 
 namespace Gate.VideoBridge.Common
 {
+    using Gardalor.Configurator;
+    using ClientLib = ClientConfigHolder;
+    using Logger = Gate.VideoBridge.Log;
+
     /// <summary>
     /// Signs the configured user in against the server configuration, loads camera channels, and
     /// schedules a full stop-and-start when the server configuration changes.
@@ -59,7 +63,7 @@ namespace Gate.VideoBridge.Common
         /// the constructor body, so it sees whatever value an earlier instance left there, or null
         /// for the first instance.
         /// </summary>
-        private readonly IClientRealTimeSystemEventsChannel _clientRealTimeSystemEventsChannel = new ClientRealTimeSystemEventsChannel(_connectionServersUrlsStorage);
+        private readonly IClientRealTimeSystemEventsChannel _clientRealTimeSystemEventsChannel = new ClientRealTimeSystemEventsChannel();
         private readonly Guid _systemEventsSubscriberId = new Guid("A066CFF0-8DFE-4F2A-B8E4-8E662F555038");
 
         private void CmnConfigChangeEventHandler(object sender, NewChannelEventEventArgs ea)
@@ -119,7 +123,7 @@ namespace Gate.VideoBridge.Common
                         GateVideoBridgeSettings.Instance.ServerPort,
                         GateVideoBridgeSettings.Instance.UserName,
                         GateVideoBridgeSettings.Instance.UserPasswordHash,
-                        UserType.User);
+                        UserType.Native);
 
                 GuiSystemContext.SetCurrentUser(userCredentials);
                 // If the user cannot be set, the rights below stay as they are and no exception is

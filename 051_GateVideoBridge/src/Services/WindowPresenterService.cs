@@ -4,13 +4,14 @@ using Gardalor.RealTimeFrameProviding;
 using Gate.Common;
 using Gate.VideoBridge.Common;
 using Gate.VideoBridge.Gui.Windows;
-using Localization.Strings.Plugins.Integration.Gate;
+using static Localization.Strings.Plugins.Integration.Gate;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Windows;
 using ArchiveViewerSettings = Gardalor.GUI.ArchiveViewerSettings;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace Gate.VideoBridge.Services
 {

@@ -7,7 +7,7 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gate.VideoBridge.Common;
-using Localization.Strings.Plugins.Integration.Gate;
+using static Localization.Strings.Plugins.Integration.Gate;
 using Strings = Localization.Strings;
 
 namespace Gate.VideoBridge.Gui.Settings
