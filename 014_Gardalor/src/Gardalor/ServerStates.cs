@@ -19,12 +19,13 @@ namespace Gardalor
 		Unconfigured,
 		Invalid,
 		NoLicense,
-		// The names 051's connection page (ConnectionSettingsPage) reads the server's state by.
-		Active = Started,
-		Undefined = Unknown,
-		NotConfigured = Unconfigured,
-		ConfigurationError = Invalid,
-		InvalidLicense = NoLicense,
+		// The states 051's connection page (ConnectionSettingsPage) names, each its own value (the states are written
+		// out by name, so no second name for a value).
+		Active,
+		Undefined,
+		NotConfigured,
+		ConfigurationError,
+		InvalidLicense,
 		ArchiveDisaster,
 		PortAlreadyUsed
 	}

@@ -11,19 +11,16 @@ namespace Gardalor.GUI
             Gardalor.Config.IChannelsConfigReader channelsConfigReader, Gardalor.Config.IMultiServerConfigReader multiServerConfigReader,
             Gardalor.Config.User user)
         {
-            ArchiveFramesReceiverFabric = archiveFramesReceiverFabric;
-            ChannelsConfigReader = channelsConfigReader;
-            MultiServerConfigReader = multiServerConfigReader;
-            User = user;
+            _archiveFramesReceiverFabric = archiveFramesReceiverFabric;
+            _channelsConfigReader = channelsConfigReader;
+            _multiServerConfigReader = multiServerConfigReader;
+            _user = user;
         }
 
-        public ArchiveFramesReceiverFabric ArchiveFramesReceiverFabric { get; private set; }
-
-        public Gardalor.Config.IChannelsConfigReader ChannelsConfigReader { get; private set; }
-
-        public Gardalor.Config.IMultiServerConfigReader MultiServerConfigReader { get; private set; }
-
-        public Gardalor.Config.User User { get; private set; }
+        private readonly ArchiveFramesReceiverFabric _archiveFramesReceiverFabric;
+        private readonly Gardalor.Config.IChannelsConfigReader _channelsConfigReader;
+        private readonly Gardalor.Config.IMultiServerConfigReader _multiServerConfigReader;
+        private readonly Gardalor.Config.User _user;
     }
 
     /// <summary>An archive viewer's settings: where it reads the archive from.</summary>
@@ -31,9 +28,9 @@ namespace Gardalor.GUI
     {
         public ArchiveViewerSettings(ArchiveIntervalsAndFramesReceiver framesReceiver)
         {
-            FramesReceiver = framesReceiver;
+            _framesReceiver = framesReceiver;
         }
 
-        public ArchiveIntervalsAndFramesReceiver FramesReceiver { get; private set; }
+        private readonly ArchiveIntervalsAndFramesReceiver _framesReceiver;
     }
 }

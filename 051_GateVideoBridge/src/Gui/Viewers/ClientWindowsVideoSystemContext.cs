@@ -6,11 +6,9 @@ namespace Gardalor
     /// </summary>
     public class ClientWindowsVideoSystemContext
     {
-        public bool IsInitialized { get; private set; }
-
+        /// <summary>Nothing to set up: no decoding or rendering here.</summary>
         public void Initialize()
         {
-            IsInitialized = true;
         }
     }
 
