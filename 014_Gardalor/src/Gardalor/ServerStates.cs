@@ -18,7 +18,16 @@ namespace Gardalor
 		Unknown,
 		Unconfigured,
 		Invalid,
-		NoLicense
+		NoLicense,
+		// The states 051's connection page (ConnectionSettingsPage) names, each its own value (the states are written
+		// out by name, so no second name for a value).
+		Active,
+		Undefined,
+		NotConfigured,
+		ConfigurationError,
+		InvalidLicense,
+		ArchiveDisaster,
+		PortAlreadyUsed
 	}
 
 	/// <summary>
