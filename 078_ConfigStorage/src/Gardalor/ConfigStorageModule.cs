@@ -33,6 +33,7 @@ namespace Gardalor
 			registry.Register<IVideoServerBehaviour, VideoserverBehaviour>();
 			// The Client API's cameras (/api/cameras/{id}: a camera's analytics settings for the clients).
 			registry.Register<Gardalor.Rest.IRestResourcesResolver, CameraResourceResolver>();
+			registry.Register<Gardalor.ClientServer.SelfDiagnostics.ISelfDiagnostics, SelfDiagnostics2>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -87,6 +88,8 @@ namespace Gardalor
 			// The configuration's REST API (raw request "configure"): the store's users, groups, channels, servers, ...
 			registry.Register<ConfigureRequestProcessor>();
 			registry.Register<ServerInfoRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ForceRemoveIssueProcessor>();
 		}
 	}
 }

@@ -27,6 +27,7 @@ namespace Gardalor.ClientServer
 			{ "setdeviceoutput", typeof(SetDigitalOutputProcessor) },
 			{ "recording", typeof(ToggleRecordingCommandProcessor) },
 			{ "disablelimitarchiverecordrate", typeof(LimitArchiveRecordRateProcessor) },
+			{ "getissues", typeof(SelfDiagnosticsReportProcessor) },
 		};
 
 		private readonly IServiceLocator _services;

@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.SelfDiagnostics;
 using Gardalor.SelfDiagnostics;
+using CommonTools.DataQueue;
 
 namespace ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo
 {

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gardalor.ClientServer.SelfDiagnostics;
+using Gardalor.SelfDiagnostics.Issues;
+
+/// <summary>
+/// The issues of the server's self-diagnostics, one per issue code, server and camera (registered by
+/// ConfigStorageModule as ISelfDiagnostics; SelfDiagnosticsReportProcessor takes it by this name).
+/// </summary>
+public class SelfDiagnostics2 : ISelfDiagnostics
+{
+	private readonly List<IssueState> _issues = new List<IssueState>();
+
+	public IEnumerable<IssueState> GetIssues()
+	{
+		lock (_issues)
+			return _issues.ToList();
+	}
+
+	public IEnumerable<IssueState> GetCurrentIssuesStates()
+	{
+		return GetIssues();
+	}
+
+	public void RemoveIssue(IssueCode id, Guid serverId, Guid cameraId)
+	{
+		lock (_issues)
+			_issues.RemoveAll(i => i.Id == id && i.ServerId == serverId && i.CameraId == cameraId);
+	}
+}
+
+namespace Gardalor.SelfDiagnostics.Issues
+{
+	/// <summary>An issue the self-diagnostics holds: its code and the server and camera it stands for.</summary>
+	public class IssueState
+	{
+		public IssueState(IssueCode id)
+		{
+			Id = id;
+		}
+
+		public IssueCode Id { get; private set; }
+
+		public Guid ServerId { get; set; }
+
+		public Guid CameraId { get; set; }
+	}
+}
+
+namespace Gardalor.SelfDiagnostics
+{
+	/// <summary>An issue between the self-diagnostics' state and what is sent to clients.</summary>
+	public static class SelfDiagnosticsIssueConverter
+	{
+		public static SelfDiagnosticsIssue ToDto(IssueState issueState)
+		{
+			return new SelfDiagnosticsIssue { Id = issueState.Id, ServerId = issueState.ServerId, CameraId = issueState.CameraId };
+		}
+
+		public static SelfDiagnosticsIssue ToModel(this IssueState issueState)
+		{
+			return ToDto(issueState);
+		}
+	}
+}
