@@ -5,8 +5,11 @@
 /// </summary>
 public class DisabledFeaturesInfo
 {
+    [Newtonsoft.Json.JsonProperty("VideowallDisabled")]
     private readonly bool _videowallDisabled;
+    [Newtonsoft.Json.JsonProperty("MonitoringDisabled")]
     private readonly bool _monitoringDisabled;
+    [Newtonsoft.Json.JsonProperty("RestApiDisabled")]
     private readonly bool _restApiDisabled;
 
     /// <summary>The REST API (/configure) is a licensed feature too: left out unless a licence says otherwise.</summary>

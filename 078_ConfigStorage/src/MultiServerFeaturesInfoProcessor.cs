@@ -12,9 +12,9 @@ using Gardalor.Config;
 	RequestProcessorType = typeof(MultiServerFeaturesInfoProcessor))]
 internal class MultiServerFeaturesInfoProcessor : RawRequestProcessor
 {
-	private readonly IConfigService _serverProvidingService;
+	private readonly ICommonConfigReader _serverProvidingService;
 
-	public MultiServerFeaturesInfoProcessor(IConfigService serverProvidingService)
+	public MultiServerFeaturesInfoProcessor(ICommonConfigReader serverProvidingService)
 	{
 		_serverProvidingService = serverProvidingService;
 	}
@@ -29,19 +29,19 @@ internal class MultiServerFeaturesInfoProcessor : RawRequestProcessor
 		try
 		{
 			var multiServerDisabledFeaturesInfo = LicenseFeaturesFormatter.Format(
-				_serverProvidingService.SecurityServerConfigurationProvidingService.GetConfig()
+				_serverProvidingService.GetCommonConfig()
 					.Servers.Select(x => x.LicParams.GetDisabledFeaturesInfo())
 			);
 
 			var stringToSend = ResponseSerializer.Serialize(multiServerDisabledFeaturesInfo);
-			SendResponse(HttpStatusCode.OK, stringToSend, true);
+			Finish(HttpStatusCode.OK, stringToSend, true);
 		}
 		catch (Exception ex)
 		{
 			ErrorReporter.LogError(
 				ex,
 				"Error while send multi server disabled features info. (2BEDB746-6904-44E3-966B-EF6E1BF6B1E8)");
-			SendResponse(
+			Finish(
 				HttpStatusCode.InternalServerError,
 				"Can't read disabled features info.",
 				true);

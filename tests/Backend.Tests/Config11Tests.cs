@@ -83,6 +83,15 @@ namespace Backend.Tests
             return ((HttpWebResponse)refused.Response).StatusCode;
         }
 
+        private static string Get(string url, string passHash)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:" + passHash));
+            using (var answer = (HttpWebResponse)request.GetResponse())
+            using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
         private static string AdminConfig()
         {
             var passHash = MD5Helper.MD5Hash("secret");
@@ -100,12 +109,7 @@ namespace Backend.Tests
             var run = Run(out var url);
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create(url + "command?type=getissues");
-                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:" + passHash));
-                string body;
-                using (var answer = (HttpWebResponse)request.GetResponse())
-                using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
-                    body = reader.ReadToEnd();
+                var body = Get(url + "command?type=getissues", passHash);
                 var token = JToken.Parse(body);
                 if (token.Type == JTokenType.String)
                     token = JToken.Parse((string)token);
@@ -131,6 +135,30 @@ namespace Backend.Tests
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new SelfDiagnosticsGetIssuesRequest(new ServerUrls(url), auth)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new SelfDiagnosticsForceRemoveIssueRequest(new ServerUrls(url), auth,
                     new SelfDiagnosticsIssue { Id = Gardalor.SelfDiagnostics.Issues.IssueCode.ConnectionLost, ServerId = Guid.NewGuid() })));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+    
+        // "multiserverfeaturesinfo": the features the system's licences leave out, from its servers' licences; the
+        // videowall is left out of the system as soon as one server's licence leaves it out.
+        [Fact]
+        public void MultiServerFeaturesLeaveOutWhatOneServersLicenceLeavesOut()
+        {
+            var passHash = AdminConfig();
+            Config.AddServer(new SecServer { Id = Guid.NewGuid(), Name = "first", LicParams = new LicParams { IsVideoWallDisabled = false } });
+            var run = Run(out var url);
+            try
+            {
+                Func<JObject> get = () => JObject.Parse(Get(url + "multiserverfeaturesinfo", passHash));
+                var one = get();
+                Assert.False((bool)one["VideowallDisabled"]);
+                Assert.True((bool)one["RestApiDisabled"]);
+                Config.AddServer(new SecServer { Id = Guid.NewGuid(), Name = "second", LicParams = new LicParams { IsVideoWallDisabled = true } });
+                Assert.True((bool)get()["VideowallDisabled"]);
             }
             finally
             {

@@ -88,6 +88,7 @@ namespace Gardalor
 			// The configuration's REST API (raw request "configure"): the store's users, groups, channels, servers, ...
 			registry.Register<ConfigureRequestProcessor>();
 			registry.Register<ServerInfoRequestProcessor>();
+			registry.Register<MultiServerFeaturesInfoProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ForceRemoveIssueProcessor>();
 		}

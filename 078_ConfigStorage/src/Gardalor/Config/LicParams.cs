@@ -116,6 +116,15 @@ namespace Gardalor.Config
 
 		public bool IsVideoWallDisabled { get; set; }
 
+		/// <summary>
+		/// The features this licence leaves out (MultiServerFeaturesInfoProcessor): its videowall flag; monitoring and the
+		/// REST API, which no licence value names, left out as the storage's registered DisabledFeaturesInfo leaves them.
+		/// </summary>
+		public DisabledFeaturesInfo GetDisabledFeaturesInfo()
+		{
+			return new DisabledFeaturesInfo(IsVideoWallDisabled, true);
+		}
+
 		/// <summary>Whether the licence grants the Dortevik integration (configurator's licence viewer).</summary>
 		public bool DortevikIntegration { get; set; }
 
