@@ -122,16 +122,18 @@ namespace Backend.Tests
             }
         }
 
-        // The client's self-diagnostics requests (the issues standing, an issue removed by hand): the running server
-        // finds their processors; they are behind the licence, so without a key it refuses them (403).
+        // The client's configuration (CommonConfigRequest, as 065's ConfigProvider sends it) and the self-diagnostics
+        // requests (the issues standing, an issue removed by hand): the running server finds their processors; they
+        // are behind the licence, so without a key it refuses them (403).
         [Fact]
-        public void IssueRequestsAreAnsweredBehindTheLicence()
+        public void ConfigAndIssueRequestsAreAnsweredBehindTheLicence()
         {
             var passHash = AdminConfig();
             var run = Run(out var url);
             try
             {
                 var auth = AuthInfo.CreateFromStrings("root", passHash);
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new CommonConfigRequest(url, auth)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new SelfDiagnosticsGetIssuesRequest(new ServerUrls(url), auth)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new SelfDiagnosticsForceRemoveIssueRequest(new ServerUrls(url), auth,
                     new SelfDiagnosticsIssue { Id = Gardalor.SelfDiagnostics.Issues.IssueCode.ConnectionLost, ServerId = Guid.NewGuid() })));

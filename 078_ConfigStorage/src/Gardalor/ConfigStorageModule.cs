@@ -89,6 +89,7 @@ namespace Gardalor
 			registry.Register<ConfigureRequestProcessor>();
 			registry.Register<ServerInfoRequestProcessor>();
 			registry.Register<MultiServerFeaturesInfoProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ForceRemoveIssueProcessor>();
 		}

@@ -3,6 +3,7 @@ using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor;
 using System;
+using CommonTools.DataQueue;
 
 namespace ConfigStorage.RequestProcessors.Reader
 {
@@ -12,7 +13,7 @@ namespace ConfigStorage.RequestProcessors.Reader
 	[RequestProcessorRegInfo(NeedSameVersion = true, CanExecuteWhenIncorrectState = false, NeedConfig = false, NeedLicense = true, NeedAuth = true)]
 	internal class GetSingleUserConfigRequestProcessor : StreamedRequestProcessor<CommonConfigRequest, CommonConfig>
 	{
-		private readonly IConfigService _serverProvidingService;
+		private readonly IConfigServiceHost _serverProvidingService;
 
 		private DataQueue<CommonConfig> _queue;
 
@@ -25,7 +26,7 @@ namespace ConfigStorage.RequestProcessors.Reader
 			get { return _workDone; }
 		}
 
-		public GetSingleUserConfigRequestProcessor(IConfigService serverProvidingService)
+		public GetSingleUserConfigRequestProcessor(IConfigServiceHost serverProvidingService)
 		{
 			// Capacity 1 together with MaxSentObjects = 1 means exactly one config is sent per
 			// request.
@@ -57,7 +58,7 @@ namespace ConfigStorage.RequestProcessors.Reader
 			{
 				// The local copy is preferred only when the client asks for
 				// ClientsConfigPriority.Local.
-				var config = _serverProvidingService.ConfigStorageService.TryGetConfigForUser(request.AuthInfo, request.ServerUrl, request.ClientsConfigPriority == ClientsConfigPriority.Local);
+				var config = _serverProvidingService.ConfigStorageService.GetSingleUserConfig(request.AuthInfo, request.ServerUrl, _serverProvidingService.SingleServerConfigReader.TryGetServerId());
 				if (config == null)
 				{
 					return new ConfigStorageException(string.Format("{0}: не удалось получить односерверную конфигурацию", this));
