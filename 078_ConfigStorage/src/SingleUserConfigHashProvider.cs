@@ -12,13 +12,13 @@ using Gardalor.ConfigProviding;
 /// </summary>
 class SingleUserConfigHashProvider : IService, ISingleUserConfigHashService
 {
-    private readonly IConfigService _configService;
+    private readonly IConfigServiceHost _configService;
     private readonly SingleUserConfigHashCache _singleUserConfigHashCache;
     private readonly ConcurrentDictionary<Guid, SemaphoreSlim> _userSemaphores;
     private readonly ICommonConfigController _commonConfigController;
 
     public SingleUserConfigHashProvider(
-        IConfigService serverProvidingService, 
+        IConfigServiceHost serverProvidingService, 
         ICommonConfigController commonConfigController)
     {
         _configService = serverProvidingService;
@@ -43,7 +43,7 @@ class SingleUserConfigHashProvider : IService, ISingleUserConfigHashService
                 return new SingleUserConfigHash { HashString = singleUserConfigHashFromCache, ConfigId = configId, UserId = user.Id };
             }
             var authInfo = user.GetAuthInfo();
-            var config = _configService.UserConfigReader.TryGetConfigForUser(authInfo, serverUrl, true);
+            var config = _configService.ConfigStorageService.GetSingleUserConfig(authInfo, serverUrl, _configService.SingleServerConfigReader.TryGetServerId());
             if (config == null)
             {
                 throw new ConfigStorageException("SynchronizedSingleUserConfigHashProvider: не удалось получить односерверную конфигурацию.");

@@ -122,7 +122,7 @@ namespace Backend.Tests
             }
         }
 
-        // The client's configuration (CommonConfigRequest, as 065's ConfigProvider sends it) and the self-diagnostics
+        // The client's configuration (CommonConfigRequest, as 065's ConfigProvider sends it) and its hash, and the self-diagnostics
         // requests (the issues standing, an issue removed by hand): the running server finds their processors; they
         // are behind the licence, so without a key it refuses them (403).
         [Fact]
@@ -134,6 +134,7 @@ namespace Backend.Tests
             {
                 var auth = AuthInfo.CreateFromStrings("root", passHash);
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new CommonConfigRequest(url, auth)));
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new Gardalor.Config.ConfigHash.Requests.GetSingleUserConfigHashRequest(new ServerUrls(url), auth)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new SelfDiagnosticsGetIssuesRequest(new ServerUrls(url), auth)));
                 Assert.Equal(HttpStatusCode.Forbidden, Refusal(new SelfDiagnosticsForceRemoveIssueRequest(new ServerUrls(url), auth,
                     new SelfDiagnosticsIssue { Id = Gardalor.SelfDiagnostics.Issues.IssueCode.ConnectionLost, ServerId = Guid.NewGuid() })));

@@ -34,6 +34,7 @@ namespace Gardalor
 			// The Client API's cameras (/api/cameras/{id}: a camera's analytics settings for the clients).
 			registry.Register<Gardalor.Rest.IRestResourcesResolver, CameraResourceResolver>();
 			registry.Register<Gardalor.ClientServer.SelfDiagnostics.ISelfDiagnostics, SelfDiagnostics2>();
+			registry.Register<ISingleUserConfigHashService, SingleUserConfigHashProvider>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -90,6 +91,7 @@ namespace Gardalor
 			registry.Register<ServerInfoRequestProcessor>();
 			registry.Register<MultiServerFeaturesInfoProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigHashRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ForceRemoveIssueProcessor>();
 		}
