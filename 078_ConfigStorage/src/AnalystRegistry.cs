@@ -17,6 +17,12 @@ internal static class AnalystRegistry
         return PluginFactory.GetDeviceRegistry();
     }
 
+    /// <summary>The server's plug-in host, whose event descriptions the plate events' export reads (PlateEventStreamer).</summary>
+    public static ServerPluginHost GetCurrent()
+    {
+        return PluginFactory.GetDeviceRegistry();
+    }
+
     public static EventCatalog GetGlobalConfiguration()
     {
         return EventCatalog.GetServerConfig();
