@@ -8,6 +8,7 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using ConfigStorage.RequestProcessors.RawProcessors;
+using PlateRecognizedEventExport = ConfigStorage.RequestProcessors.RawProcessors.PlateRecognizedEventExport;
 
 /// <summary>
 /// Authenticated raw request that streams a channel's plate events as a chunked JSON array. The
@@ -25,14 +26,14 @@ internal class PlateEventsExportProcessor : RawRequestProcessor
         
     private readonly ArchiveSource _archiveSource;
     private readonly ServerStateSource _serverStateSource;
-    private readonly IConfigService _configService;
+    private readonly IConfigServiceHost _configService;
     /// <summary>
     /// Marks whether the next record is the first in the array, so that no comma is written before
     /// it. It is reset before each stream.
     /// </summary>
     private volatile bool _isFirstRecord = true;
     
-    public PlateEventsExportProcessor(IConfigService configService, ArchiveSource archiveSource, ServerStateSource serverStateSource)
+    public PlateEventsExportProcessor(IConfigServiceHost configService, ArchiveSource archiveSource, ServerStateSource serverStateSource)
     {
         _archiveSource = archiveSource;
         _serverStateSource = serverStateSource;
@@ -43,14 +44,14 @@ internal class PlateEventsExportProcessor : RawRequestProcessor
     {
         GetResponse().SetSendChunked(true);
         GetResponse().AddHeader("Access-Control-Allow-Origin", "*");
-        ApplyResponseDefaults();
+        ApplyResponseSettings();
     }
 
     public override void Execute()
     {
         try
         {
-            DebugLog.Write("AutoVprsExport", new string[0]);
+            HttpLog.LogComment("AutoVprsExport", new string[0]);
 
             // The request body is not used, so the input stream is closed before any work starts.
             GetRequest().GetInputStream().Close();
@@ -123,13 +124,13 @@ internal class PlateEventsExportProcessor : RawRequestProcessor
                 return;
             }
 
-            if (_serverStateSource.GetState() != ServerStates.ACTIVE)
+            if (_serverStateSource.GetState() != ServerStates.Started)
             {
                 WriteError("Server state is not active");
                 return;
             }
 
-            var config = _configService.CommonConfigProvider.GetConfig();
+            var config = _configService.ConfigStorageService.GetConfig();
             var requiredChannelBindings = config.TryGetBindings(channelId);
 
             if (requiredChannelBindings == null)
@@ -140,7 +141,7 @@ internal class PlateEventsExportProcessor : RawRequestProcessor
                 return;
             }
 
-            if (IsPlateEventsArchiveForbiddenForUser(User, requiredChannelBindings))
+            if (IsPlateEventsArchiveForbiddenForUser(config.GetAuthorizedUser(GetAuthInfo()), requiredChannelBindings))
             {
                 WriteError(
                     HttpStatusCode.OK, "User has no access to specified channel plate recognition archive events");

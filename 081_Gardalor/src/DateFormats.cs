@@ -4,4 +4,7 @@
 public static class DateFormats
 {
     public const string DateTimeFormat = "dd.MM.yyyy HH:mm:ss.fff";
+
+    /// <summary>A time in UTC as ISO 8601 gives it (078's plate events' export).</summary>
+    public const string IsoUtc = "yyyy-MM-dd'T'HH:mm:ss.fff'Z'";
 }

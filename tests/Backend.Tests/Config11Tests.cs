@@ -169,5 +169,32 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
+    
+        // "autovprs_export" (a channel's plate events as JSON): a query without a channel is refused (400); a full query
+        // goes on to the server's state, which only a running ServerHost holds: with none (these modules alone) it fails.
+        [Fact]
+        public void PlateEventsExportChecksItsQueryAndTheServersState()
+        {
+            var passHash = AdminConfig();
+            var run = Run(out var url);
+            try
+            {
+                Func<string, Tuple<HttpStatusCode, string>> refusal = query =>
+                {
+                    var refused = Assert.Throws<WebException>(() => Get(url + "autovprs_export?" + query, passHash));
+                    using (var answer = (HttpWebResponse)refused.Response)
+                    using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                        return Tuple.Create(answer.StatusCode, reader.ReadToEnd());
+                };
+                Assert.Equal(Tuple.Create(HttpStatusCode.BadRequest, "channelid option required"), refusal("starttime=2020-01-02-03-04-05-006"));
+                Assert.Equal(Tuple.Create(HttpStatusCode.InternalServerError, ""),
+                    refusal("channelid=" + Guid.NewGuid() + "&starttime=2020-01-02-03-04-05-006&finishtime=2020-01-03-03-04-05-006"));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
     }
 }

@@ -90,6 +90,7 @@ namespace Gardalor
 			registry.Register<ConfigureRequestProcessor>();
 			registry.Register<ServerInfoRequestProcessor>();
 			registry.Register<MultiServerFeaturesInfoProcessor>();
+			registry.Register<PlateEventsExportProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigHashRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();

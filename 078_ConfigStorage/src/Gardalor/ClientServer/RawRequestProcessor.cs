@@ -17,6 +17,12 @@ namespace Gardalor.ClientServer
 
 		protected virtual void ConfigureResponseHeaders()
 		{
+			PrepareResponse();
+		}
+
+		/// <summary>The answer's headers under the name the plate events' export sets them by (PlateEventsExportProcessor).</summary>
+		protected virtual void PrepareResponse()
+		{
 			ApplyResponseSettings();
 		}
 
@@ -28,6 +34,23 @@ namespace Gardalor.ClientServer
 		/// <summary>The answer; a processor that answers in ProcessRequest itself (the older ones) has none here.</summary>
 		public virtual void ExecuteRequest()
 		{
+			Execute();
+		}
+
+		/// <summary>The answer under the name the plate events' export gives it (PlateEventsExportProcessor).</summary>
+		public virtual void Execute()
+		{
+		}
+
+		/// <summary>A refusal as text: 400 Bad Request unless another status is given (PlateEventsExportProcessor).</summary>
+		protected void WriteError(string message)
+		{
+			WriteError(HttpStatusCode.BadRequest, message);
+		}
+
+		protected void WriteError(HttpStatusCode statusCode, string message)
+		{
+			SendResponse(statusCode, message);
 		}
 
 		/// <summary>The request and its answer under the names the older raw processors use (109's RawAllRequestProcessor).</summary>
@@ -81,6 +104,11 @@ namespace Gardalor.ClientServer
 		public RawHttpRequest(HttpListenerRequest request) : base(request)
 		{
 			_request = request;
+		}
+
+		public string GetPathAndQuery()
+		{
+			return _request.Url.PathAndQuery;
 		}
 
 		public string GetRawUrl()

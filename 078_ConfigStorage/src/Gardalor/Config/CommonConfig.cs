@@ -225,6 +225,12 @@ namespace Gardalor.Config
 		}
 
 		/// <summary>The channel's bindings; null when it has none.</summary>
+		/// <summary>The address of the server with the id (PlateEventsExportProcessor sends a client there).</summary>
+		public string GetServerUrl(Guid serverId)
+		{
+			return Servers.First(server => server.Id == serverId).GetServerUrl();
+		}
+
 		public ChannelBindings TryGetBindings(Guid channelId)
 		{
 			ChannelBindings bindings;
