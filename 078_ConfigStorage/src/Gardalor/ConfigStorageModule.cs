@@ -33,6 +33,8 @@ namespace Gardalor
 			registry.Register<IVideoServerBehaviour, VideoserverBehaviour>();
 			// The Client API's cameras (/api/cameras/{id}: a camera's analytics settings for the clients).
 			registry.Register<Gardalor.Rest.IRestResourcesResolver, CameraResourceResolver>();
+			registry.Register<Gardalor.ClientServer.SelfDiagnostics.ISelfDiagnostics, SelfDiagnostics2>();
+			registry.Register<ISingleUserConfigHashService, SingleUserConfigHashProvider>();
 		}
 
 		public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -87,6 +89,12 @@ namespace Gardalor
 			// The configuration's REST API (raw request "configure"): the store's users, groups, channels, servers, ...
 			registry.Register<ConfigureRequestProcessor>();
 			registry.Register<ServerInfoRequestProcessor>();
+			registry.Register<MultiServerFeaturesInfoProcessor>();
+			registry.Register<PlateEventsExportProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigHashRequestProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();
+			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ForceRemoveIssueProcessor>();
 		}
 	}
 }
