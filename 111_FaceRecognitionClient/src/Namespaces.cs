@@ -16,3 +16,4 @@ namespace FaceRecognition.Common.Server.Requests { }
 namespace FaceRecognition.Common.Server.Responses { }
 namespace GUISDK.Client.ListViewersHelpers.ListViewerDataProvider { }
 namespace Localization.Localizers { }
+namespace GUISDK.Behaviours { }

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Controls.DataVisualization;
 
 namespace System.Windows.Controls.DataVisualization.Charting
 {
@@ -29,6 +30,9 @@ namespace System.Windows.Controls.DataVisualization.Charting
         public Collection<Axis> Axes { get; } = new Collection<Axis>();
 
         public object Title { get; set; }
+
+        /// <summary>The styles of the data points, one a point in turn (the visitor report's pies).</summary>
+        public ResourceDictionaryCollection Palette { get; set; }
     }
 
     /// <summary>A series of data points: the items and the paths of their values.</summary>

@@ -22,6 +22,12 @@ namespace FaceRecognition.Client.Configurator
             return String.Join(", ", cameras.Select(c => c.Name));
         }
 
+        /// <summary>The same list of a report's channels (the work time report's entry and exit cameras).</summary>
+        public static string GetCamerasString(this IEnumerable<Gardalor.IChannelDescription> cameras)
+        {
+            return String.Join(", ", cameras.Select(c => c.Name));
+        }
+
         public static List<Guid> GetCheckedChannelsIds(CheckableChannelTreeBuilder channelsTreeBuilder)
         {
             return GetCheckedChannels(channelsTreeBuilder).Select(checkedItem => checkedItem.Description.Id).ToList();

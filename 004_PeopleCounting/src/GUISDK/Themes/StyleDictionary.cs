@@ -25,6 +25,15 @@ namespace GUISDK.Themes
 
         public static readonly SolidColorBrush BlueBrush = Brushes.DodgerBlue;
 
+        /// <summary>The visitor report's pie slices (111; values chosen, named by their colours).</summary>
+        public static readonly SolidColorBrush GreenBrushClient = Brushes.MediumSeaGreen;
+        public static readonly SolidColorBrush LightGreenBrushClient = Brushes.LightGreen;
+        public static readonly SolidColorBrush DarkYellowBrushClient = Brushes.Goldenrod;
+        public static readonly SolidColorBrush OrangeBrushForMouseOver = Brushes.DarkOrange;
+        public static readonly SolidColorBrush BlueBrushForMouseOver = Brushes.RoyalBlue;
+        public static readonly SolidColorBrush MediumGrayBrush = Brushes.Gray;
+        public static readonly SolidColorBrush RedBrush = Brushes.Red;
+
         /// <summary>The grey behind a settings window's side panels.</summary>
         public static readonly SolidColorBrush MainGrayBackgroundBrush = Brushes.Gray;
 

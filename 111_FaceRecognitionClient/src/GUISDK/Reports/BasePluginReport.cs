@@ -55,6 +55,12 @@ namespace GUISDK.Reports
             IFullScreenController reportFullScreenController);
 
         /// <summary>Checks the settings before a build; true with the reason when they cannot be built.</summary>
+        /// <summary>A message to the user over the report's control (the reports' warnings).</summary>
+        protected static void ShowInfo(System.Windows.DependencyObject owner, string text)
+        {
+            GUIcommon.ShowInfo(owner, text);
+        }
+
         protected abstract bool IsInvalidInputParams(out ReportBuildingException exception);
 
         /// <summary>Takes the settings' state on the user-interface thread.</summary>

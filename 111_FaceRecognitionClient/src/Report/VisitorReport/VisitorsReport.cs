@@ -12,6 +12,7 @@ using FaceRecognition.Common;
 using GUISDK.Helpers;
 using GUISDK.Reports;
 using Localization;
+using Strings = Localization.Strings;
 using Microsoft.Win32;
 using Style = System.Windows.Style;
 

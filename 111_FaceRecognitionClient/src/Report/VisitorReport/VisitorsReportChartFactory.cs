@@ -3,6 +3,7 @@ using FaceRecognition.Common;
 using GUISDK.Helpers;
 using GUISDK.Themes;
 using Localization.Strings;
+using Strings = Localization.Strings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -217,10 +218,10 @@ namespace FaceRecognition.Client.Report.VisitorReport
 
             // Each selected age range is appended after the gender text, separated by a comma. The
             // indexer throws if any of these keys is missing from SelectedAgeRanges.
-            if (ages[SelectedAgeRangeUpperValue.Youth]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.Young}");
+            if (ages[SelectedAgeRangeUpperValue.Young]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.Young}");
             if (ages[SelectedAgeRangeUpperValue.Adult]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.Adult}");
-            if (ages[SelectedAgeRangeUpperValue.MiddleAge]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.MiddleAge}");
-            if (ages[SelectedAgeRangeUpperValue.Old]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.Old}");
+            if (ages[SelectedAgeRangeUpperValue.MiddleAged]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.MiddleAge}");
+            if (ages[SelectedAgeRangeUpperValue.Senior]) resultBuilder.Append($", {Strings.FaceRecognitionPlugin.Reports.Old}");
 
             return resultBuilder.ToString();
         }

@@ -23,6 +23,7 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
     using GUISDK.Reports;
 
     using Localization;
+    using Strings = Localization.Strings;
 
     using Brushes = System.Windows.Media.Brushes;
 
@@ -332,8 +333,7 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
                 true,
                 0,
                 int.MaxValue,
-                null,
-                ComparisonType.Begin);
+                null);
 
             var options = new FaceReportSearchOptions(new RawQueryOptions(), param, FilterParameters.GetEmptyFilterParameters());
 
@@ -445,7 +445,7 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
 
             // Pages come newest first, so the last item is the oldest one, and its time becomes
             // the end of the next page.
-            DateTime? dateTimeEndUtcNew = scrollableListViewItems.LastOrDefault()?.DateTime;
+            DateTime? dateTimeEndUtcNew = scrollableListViewItems.LastOrDefault()?.DateTimeLocal.ToUniversalTime();
 
             // An empty page means the archive is exhausted. The build then ends without filling
             // the report.

@@ -17,6 +17,8 @@ using System.Threading.Tasks;
 
 namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
 {
+    using FaceRecognitionPlugin = Localization.Strings.FaceRecognitionPlugin;
+
     internal class WorkTimeTrackingReportExporter
     {
         private static int _firstEntranceColumnIndex;
@@ -272,12 +274,12 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
         {
             _orangeFontCellStyle = workbook.CreateCellStyle();
             var orangeFont = workbook.CreateFont();
-            orangeFont.Color = IndexedColors.ORANGE.Index;
+            orangeFont.Color = IndexedColors.Orange.Index;
             _orangeFontCellStyle.SetFont(orangeFont);
 
             _grayCellStyle = workbook.CreateCellStyle();
-            _grayCellStyle.FillPattern = FillPatternType.SOLID_FOREGROUND;
-            _grayCellStyle.FillForegroundColor = IndexedColors.GREY_25_PERCENT.Index;
+            _grayCellStyle.FillPattern = FillPattern.SolidForeground;
+            _grayCellStyle.FillForegroundColor = IndexedColors.Grey25Percent.Index;
         }
 
         private HSSFWorkbook CreateWorkBook()

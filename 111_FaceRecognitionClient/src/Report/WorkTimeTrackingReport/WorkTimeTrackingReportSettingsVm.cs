@@ -1,23 +1,17 @@
 using Gardalor;
 using Gardalor.GUI;
-using Client;
 using FaceRecognition.Client.Common;
 using FaceRecognition.Client.FaceDatabase;
 using FaceRecognition.Common;
-using FaceRecognition.Common.Extensions;
 using FaceRecognition.Settings;
 using GUISDK;
 using FaceVACSPlugin.GUI;
 using GUISDK.Helpers;
+using GUISDK.Controls;
 using GUISDK.Reports;
 using Localization;
 using Localization.Strings;
-using MacroscopSDK.Data;
-using MacroscopSDK.Data.FaceDatabase;
-using MacroscopSDK.SecObjects;
-using MacroscopSDK.SecObjects.ChannelsList;
-using MacroscopSDK.SecObjects.ObjectProperty;
-using Src.FaceRecognition.Common.Workaround;
+using Strings = Localization.Strings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -280,7 +274,7 @@ namespace FaceRecognition.Client.Report.WorkTimeTrackingReport
                 Groups.Clear();
                 foreach (var group in groups)
                 {
-                    var @new = new FaceGroupComboWithCheckBoxesVm(group, false);
+                    var @new = new FaceGroupComboWithCheckBoxesVm(group, false, FaceRecognition.Client.BrushColorIntConverterHelper.GetColorFromInt(group.Color));
                     Groups.Add(@new);
                 }
             }
