@@ -15,5 +15,23 @@ namespace PlateRecognition.Common
         public static IPluginAppInfo AppInfo;
         public static IMcLogger Logger;
         public static IMcLogger ReplicationLogger;
+
+        /// <summary>The client's tool set, handed over by the plate menu item's Initialize.</summary>
+        public static IPluginClientToolSet HostToolSet;
+
+        /// <summary>The channels with a plate engine attached, as the tool set's configuration lists them.</summary>
+        public static List<IChannelDescription> ChannelsWithPlateRecognition
+        {
+            get
+            {
+                var result = new List<IChannelDescription>();
+                if (HostToolSet == null)
+                    return result;
+                foreach (var channel in HostToolSet.ConfigReader.GetChannels())
+                    if (channel.AttachedAnalysts != null && channel.AttachedAnalysts.Exists(RecognitionEnginesIds.Contains))
+                        result.Add(channel);
+                return result;
+            }
+        }
     }
 }
