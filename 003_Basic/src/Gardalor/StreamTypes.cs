@@ -42,5 +42,8 @@ namespace Gardalor
         ST_ALTERNATIVE = Extra,
         ST_SECOND_ALTERNATIVE = Extra2,
         ST_THIRD_ALTERNATIVE = Extra3,
+        // The metadata and event streams 065's VideoStreamCatalog asks a device type about (values of their own).
+        Metadata = 12,
+        Event = 13,
     }
 }

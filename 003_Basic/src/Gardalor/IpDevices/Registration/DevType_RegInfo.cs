@@ -134,6 +134,10 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>The device gives supplemental snapshots (065's DevTypeCapabilityChecker.HasCapability2097152).</summary>
         CapabilitySupportsSupplementalSnapshots = 2097152,
 
+        /// <summary>065's VideoStreamCatalog's names: the sub stream, and the metadata/event streams (one flag).</summary>
+        CapabilitySupportsSubStream = SupportsSubStream,
+        CapabilitySupportsMetadataStream = EventStreamSupported,
+
         // The names 006's Colin plug-in (MacroscopPlugin.2.cs) gives its device type; nothing reads them or fixes
         // their bits, so each takes a bit of its own.
         Emitter = 1L << 32,
