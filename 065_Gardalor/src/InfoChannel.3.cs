@@ -571,6 +571,21 @@ public class InfoChannel : LoggableBase
     return ( _infoChannels.ContainsKey( serverByObject.Id ) ) ? _infoChannels[ serverByObject.Id ] : null;
   }
 
+  // The reserving server's info channel of a channel (InfoChannel.2.cs's, which 065's InfoChannelReceiver calls).
+  public static InfoChannel GetByReservingChannel(Guid channelId)
+  {
+    if (_commonConfig == null)
+      return null;
+
+    SecServer server = _commonConfig.GetReservingServerByChannel(channelId);
+    if (server == null)
+      return null;
+
+    // Unlike GetInfoChannelByObjectId, this throws KeyNotFoundException when the reserving server has no
+    // established channel.
+    return _infoChannels[server.Id];
+  }
+
   public static InfoChannel GetInfoChannelByServerId( Guid serverId )
   {
     SecServer server = EndpointFormatter.GetServerResolver()( serverId );

@@ -23,7 +23,7 @@ public class InfoChannelReceiver : Gardalor.RealTimeFrameProviding.EventReceiver
             return;
         }
         base.ApplyChannelEventTypes(receivingChannelEventTypes);
-        InfoChannel.GetByChannel(base.ChannelId).SubscribeChannelEvents(new Gardalor.RealTimeFrameProviding.ChannelEventSubscription(base.ChannelId, receivingChannelEventTypes));
+        InfoChannel.GetInfoChannelByObjectId(base.ChannelId).SubscribeChannelEvents(new Gardalor.RealTimeFrameProviding.ChannelEventSubscription(base.ChannelId, receivingChannelEventTypes));
     }
 
     public override void StartReceiving()
@@ -33,7 +33,7 @@ public class InfoChannelReceiver : Gardalor.RealTimeFrameProviding.EventReceiver
             return;
         }
         base.Start();
-        InfoChannel infoChannel = InfoChannel.GetByChannel(base.ChannelId);
+        InfoChannel infoChannel = InfoChannel.GetInfoChannelByObjectId(base.ChannelId);
         SubscribeToInfoChannel(infoChannel);
         // The reserving channel is used only when the main one is neither connected nor connecting
         // at start.
@@ -55,8 +55,8 @@ public class InfoChannelReceiver : Gardalor.RealTimeFrameProviding.EventReceiver
     {
         infoChannel.ChannelEventCame -= new Gardalor.RealTimeFrameProviding.NewChannelEventEventHandler(InfoChannelEventCame);
         infoChannel.ChannelEventCame += new Gardalor.RealTimeFrameProviding.NewChannelEventEventHandler(InfoChannelEventCame);
-        infoChannel.ConnectionBroken -= new System.EventHandler(OnInfoChannelConnectionBroken);
-        infoChannel.ConnectionBroken += new System.EventHandler(OnInfoChannelConnectionBroken);
+        infoChannel.Disconnected -= new System.EventHandler(OnInfoChannelConnectionBroken);
+        infoChannel.Disconnected += new System.EventHandler(OnInfoChannelConnectionBroken);
         infoChannel.Connected -= new System.EventHandler(OnInfoChannelConnected);
         infoChannel.Connected += new System.EventHandler(OnInfoChannelConnected);
         infoChannel.SubscribeChannelEvents(new Gardalor.RealTimeFrameProviding.ChannelEventSubscription(base.ChannelId, base.ReceivingChannelEventTypes));
@@ -92,7 +92,7 @@ public class InfoChannelReceiver : Gardalor.RealTimeFrameProviding.EventReceiver
             return;
         }
 
-        InfoChannel infoChannel = InfoChannel.GetByChannel(base.ChannelId);
+        InfoChannel infoChannel = InfoChannel.GetInfoChannelByObjectId(base.ChannelId);
         UnsubscribeFromInfoChannel(infoChannel);
         InfoChannel reservingChannel = InfoChannel.GetByReservingChannel(base.ChannelId);
         if (reservingChannel != null)
@@ -106,7 +106,7 @@ public class InfoChannelReceiver : Gardalor.RealTimeFrameProviding.EventReceiver
     {
         // Requests removal of all event types for this channel, whatever subset was applied.
         infoChannel.UnsubscribeEvents(new Gardalor.RealTimeFrameProviding.ChannelEventSubscription(base.ChannelId, Gardalor.RealTimeFrameProviding.ChannelEventTypes.All));
-        infoChannel.ConnectionBroken -= new System.EventHandler(OnInfoChannelConnectionBroken);
+        infoChannel.Disconnected -= new System.EventHandler(OnInfoChannelConnectionBroken);
         infoChannel.Connected -= new System.EventHandler(OnInfoChannelConnected);
         infoChannel.ChannelEventCame -= new Gardalor.RealTimeFrameProviding.NewChannelEventEventHandler(InfoChannelEventCame);
     }

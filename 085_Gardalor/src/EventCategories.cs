@@ -15,6 +15,8 @@ namespace Gardalor.RealTimeFrameProviding
         // 111: an event read back from the archive (the face panel's archive items)
         Archive,
         // plates9: the opening event of a composite event (091's car report compares only it with the catalogue)
-        BeginComposite
+        BeginComposite,
+        // client11: 065's InfoChannelReceiver files the info channel's connection events under it (a value of its own)
+        Default
     }
 }

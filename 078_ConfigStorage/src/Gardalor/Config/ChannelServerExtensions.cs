@@ -21,6 +21,13 @@ namespace Gardalor.Config
 			return config.ChannelsBindings.TryGetValue(channelId, out bindings) ? config.GetServer(bindings.ReplicationServerId) : null;
 		}
 
+		/// <summary>The server that takes the channel over while its own is away (065's InfoChannel.GetByReservingChannel).</summary>
+		public static SecServer GetReservingServerByChannel(this CommonConfig config, Guid channelId)
+		{
+			ChannelBindings bindings;
+			return config.ChannelsBindings.TryGetValue(channelId, out bindings) ? config.GetServer(bindings.ReservedServerId) : null;
+		}
+
 		/// <summary>
 		/// The server that owns the channel; a channel without bindings gets them.
 		/// </summary>
