@@ -74,7 +74,7 @@ internal class ArchiveSourceProvider : IService, IServerConnectionService
 			return requests;
 
 		var isDevice = DeviceArchiveSettings.DeviceArchiveSynchronizationEnabled(chDef);
-		var protocol = NetworkProtocolProvider.GetProtocolToUse();
+		var protocol = NetworkProtocolProvider.GetNetworkProtocol();
 		var mainServerUrls = primeSrv.GetServerUrls(protocol);
 
 		requests.Add(new RemoteArchiveInfo(mainServerUrls, ArchiveTypes.EventArchive, authInfo,
@@ -142,7 +142,7 @@ internal class ArchiveSourceProvider : IService, IServerConnectionService
 
 		if(_multiServerConfigReader.ConfigExists)
 		{
-			foreach(var pair in _archiveInfoService.GetArchiveServers())
+			foreach(var pair in _archiveInfoService.GetArchiveServerInfos())
 			{
 				var serverId = pair.Key;
 				ServerUrls oldUrl = new ServerUrls(string.Empty, string.Empty);
@@ -202,7 +202,7 @@ internal class ArchiveSourceProvider : IService, IServerConnectionService
 
 		if(_multiServerConfigReader.ConfigExists)
 		{
-			foreach(var pair in _archiveInfoService.GetArchiveServers())
+			foreach(var pair in _archiveInfoService.GetArchiveServerInfos())
 			{
 				var serverId = pair.Key;
 

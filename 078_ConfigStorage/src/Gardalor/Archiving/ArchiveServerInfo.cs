@@ -19,5 +19,12 @@ namespace Gardalor.Archiving
 		public List<ArchiveTypes> AvailableArchiveTypes { get; set; }
 
 		public string ServerName { get; set; }
+
+		/// <summary>The server's addresses, and its one address of older configurations (065's ArchiveSourceProvider
+		/// matches a server's archive info by them).</summary>
+		[field: NonSerialized]
+		public Gardalor.ClientServer.ServerUrls ServerUrls { get; set; }
+
+		public string ServerUrl { get; set; }
 	}
 }

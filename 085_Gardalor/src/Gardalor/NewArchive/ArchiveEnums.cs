@@ -37,6 +37,12 @@ namespace Gardalor.NewArchive
 		SecurOS3,
 		// The source (unprocessed) video archive a server may also keep: 090's SpecialEventsFinder asks it when the archive info lists it.
 		SourceVideoArchive,
+		// 065's ArchiveSourceProvider's names of a channel's archives on a server: the event (main) archive, the
+		// operational one, the reserving server's; the device's own archive (a value of its own).
+		EventArchive = MainArchive,
+		OperatorArchive = OPERATIONAL,
+		ReservingArchive = Reserve,
+		DeviceArchive = SourceVideoArchive + 1,
 	}
 
 	/// <summary>
