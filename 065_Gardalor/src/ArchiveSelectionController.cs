@@ -86,7 +86,7 @@ internal class ArchiveSelectionController : IDataSyncTarget
 		_maxDeviationSeconds = remoteArchiveInfos.Min(remoteArchiveInfo => remoteArchiveInfo.LeadSeconds);
 		_syncManager.ReplaceSources(playbackParams, remoteArchiveInfos);
 
-		var distances = ArchiveFragmentUtils.ComputeDistances(_syncManager.GetCachedResponses(), playbackParams.StartTime);
+		var distances = ArchiveFragmentUtils.CalculateDistances(_syncManager.GetCachedResponses(), playbackParams.StartTime);
 
 		if (!distances.Any())
 		{

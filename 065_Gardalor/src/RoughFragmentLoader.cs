@@ -83,7 +83,7 @@ internal class RoughFragmentLoader : IEventDescriptorProvider
             if (!_RemoteRemoteArchiveHelper.IsUnregisteredServer(archive.Servers, archive.AuthInfo))
             {
                 var request = new GetFragmentsRudeRequest(archive.Servers, playbackParams.ChannelId,
-                    archive.ArchiveKind, MediaTypes.Video, playbackParams.StartTime, archive.AuthInfo) {TimeoutMs = 10000};
+                    archive.ArchiveKind, Gardalor.NewArchive.MediaTypes.Video, playbackParams.StartTime, archive.AuthInfo) {TimeoutMs = 10000};
 
                 using (var client = new ServerClient(request))
                 {
@@ -97,9 +97,9 @@ internal class RoughFragmentLoader : IEventDescriptorProvider
                 }
             }
         }
-        catch (Gardalor.ClientServer.ClientLib.ServerConnectionException) // сетевуха
+        catch (Gardalor.ClientServer.ServerConnectionException) // сетевуха
         {
-            ErrorLogger.LogWarning("Сетевая ошибка при получении грубых фрагментов");
+            ErrorLogger.ReportMessage("Сетевая ошибка при получении грубых фрагментов");
         }
         catch (OutOfMemoryException)
         {

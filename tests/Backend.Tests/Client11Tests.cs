@@ -88,6 +88,12 @@ namespace Backend.Tests
                 Assert.Equal(main.GetServerUrls(Gardalor.Network.NetworkProtocol.Http), sources[0].Servers);
                 Assert.Empty(provider.GetArchiveSources(Guid.NewGuid(), auth));
 
+                // The rough fragments of each source (RoughFragmentLoader): the server refuses them without a licence, so
+                // each source's group is empty and left to the detailed loading.
+                var groups = new RoughFragmentLoader(provider).LoadFragments(new PlaybackParams(channel.Id, DateTime.UtcNow.AddHours(-1)), sources);
+                Assert.Equal(sources.Count, groups.Count);
+                Assert.All(groups, group => Assert.True(group.IsComplete && group.Fragments.Count == 0));
+
                 NetworkProtocolProvider.SetClientInitArgs(new ClientInitArgs("127.0.0.1", port, Gardalor.Network.NetworkProtocol.Http, auth, Guid.NewGuid()));
                 var intervals = new ArchiveIntervalsService(provider).GetArchiveIntervalsAsync(new List<Guid> { channel.Id },
                     DateTime.Today.AddDays(-1), DateTime.Today).Result;
@@ -99,6 +105,24 @@ namespace Backend.Tests
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
+        }
+            // The archive chosen to play from (ArchiveFragmentUtils.CalculateDistances): the one whose fragments come
+        // nearest the time, on a tie the one of lower rank; groups left to the detailed loading are not chosen.
+        [Fact]
+        public void NearestArchiveComesFirstAndATieGoesToTheLowerRank()
+        {
+            var time = new DateTime(2026, 12, 1, 10, 7, 0, DateTimeKind.Utc);
+            Func<int, RemoteArchiveInfo> archive = rank => new RemoteArchiveInfo(new ServerUrls("http://127.0.0.1:" + (8080 + rank) + "/"), ArchiveTypes.MainArchive, null, rank, 30);
+            Func<int, int, List<RecordFragment>> fragment = (from, to) => new List<RecordFragment>
+                { new RecordFragment(time.Date.AddHours(10).AddMinutes(from), time.Date.AddHours(10).AddMinutes(to), FragmentTypes.Video) };
+            var far = new ArchiveFragmentGroup(archive(1), fragment(0, 5), false);
+            var nearHigh = new ArchiveFragmentGroup(archive(9), fragment(8, 9), false);
+            var nearLow = new ArchiveFragmentGroup(archive(3), fragment(5, 6), false);
+            var pending = new ArchiveFragmentGroup(archive(0), fragment(6, 8), true);
+
+            var distances = ArchiveFragmentUtils.CalculateDistances(new[] { far, nearHigh, pending, nearLow }, time);
+            Assert.Equal(new[] { nearLow.Archive, nearHigh.Archive, far.Archive }, distances.Select(pair => pair.Key).ToArray());
+            Assert.Equal(new[] { 60.0, 60.0, 120.0 }, distances.Select(pair => pair.Value).ToArray());
         }
     }
 }

@@ -14,6 +14,11 @@ namespace Gardalor.NewArchive
 		Complete,
 		intact,
 		Continuous,
+		// 065's ArchiveFragmentUtils: the kinds of fragments whose overlaps it trims (an authenticated fragment, a
+		// motion one, one of both), values of their own.
+		Authenticity,
+		Motion,
+		Both,
 	}
 
 	/// <summary>
