@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Relays system events from every info channel to this channel's subscribers and forwards
 /// generated system events to the server.
 /// </summary>
-public class ServerSystemEventsChannel : Gardalor.RealTimeFrameProviding.RealTimeSystemEventsChannel, IServerSystemEventsChannel, Gardalor.RealTimeFrameProviding.IRealTimeSystemEventsChannel
+public class ServerSystemEventsChannel : Gardalor.RealTimeFrameProviding.RealTimeSystemEventsChannel, IServerSystemEventsChannel, IServerEventGenerator, Gardalor.RealTimeFrameProviding.IRealTimeSystemEventsChannel
 {
     private readonly SystemEventSender _systemEventSender;
 

@@ -124,5 +124,51 @@ namespace Backend.Tests
             Assert.Equal(new[] { nearLow.Archive, nearHigh.Archive, far.Archive }, distances.Select(pair => pair.Key).ToArray());
             Assert.Equal(new[] { 60.0, 60.0, 120.0 }, distances.Select(pair => pair.Value).ToArray());
         }
+            private sealed class NoRtChannels : IRtChannelsController
+        {
+            public void AddRtChannel(Guid channelId) { }
+            public void StartRtChannel(Guid channelId) { }
+            public void StopRtChannel(Guid channelId) { }
+            public void RemoveRtChannel(Guid channelId) { }
+            public void RemoveAllRtChannels() { }
+            public event Action<Guid> RtChannelStarted { add { } remove { } }
+            public event Action<Guid> RtChannelRemoved { add { } remove { } }
+        }
+
+        // The client's system events channel as its subscription manager fills it: the selection it pushes to the
+        // info channels is what its subscribers want.
+        private sealed class SystemEventsChannel : ServerSystemEventsChannel
+        {
+            public SelectedItems<Guid> Selection { get { return SelectedItemsForAllSubscribers; } }
+        }
+
+        [System.Runtime.InteropServices.Guid("5B0D6B8E-2C53-4C4B-9E0A-1F7C11D0A001")]
+        private sealed class DoorOpened : RawEvent { }
+
+        [System.Runtime.InteropServices.Guid("5B0D6B8E-2C53-4C4B-9E0A-1F7C11D0A002")]
+        private sealed class DoorClosed : RawEvent { }
+
+        // A subscriber's new subscription replaces its old one; UnsubscribeAll leaves the channel wanting nothing.
+        [Fact]
+        public void SystemEventSubscriptionOfAnIdIsReplacedAndAllAreDropped()
+        {
+            var channel = new SystemEventsChannel();
+            var manager = new SystemEventSubscriptionManager(new NoRtChannels(), channel);
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            NewChannelEventEventHandler handler = (sender, e) => { };
+
+            manager.SubscribeSystemEvent(first, typeof(DoorOpened), handler);
+            manager.SubscribeSystemEvent(first, typeof(DoorClosed), handler);
+            Assert.False(channel.Selection.Contains(typeof(DoorOpened).GUID));
+            Assert.True(channel.Selection.Contains(typeof(DoorClosed).GUID));
+
+            manager.SubscribeSystemEvent(second, handler);
+            Assert.True(channel.Selection.All);
+            manager.UnsubscribeSystemEvent(second);
+            Assert.False(channel.Selection.All);
+
+            manager.UnsubscribeAll();
+            Assert.False(channel.Selection.Contains(typeof(DoorClosed).GUID));
+        }
     }
 }
