@@ -14,7 +14,7 @@ public class DigitalOutputController2 : DigitalOutputsControllerBase
     {
         // The reset drives output 1 low; "L" is the low level and "H" is the high level in this
         // request.
-        HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}{1}", deviceAddress, "/cgi-bin/setdo.cgi?do1=L"));
+        HttpDeviceHelper.GetTextWithOptions(Credential, string.Format("http://{0}{1}", Address, "/cgi-bin/setdo.cgi?do1=L"));
 
         // The reset also marks impulse mode as unsupported for this device.
         Capabilities.ImpulseModeSupports = false;
@@ -24,7 +24,7 @@ public class DigitalOutputController2 : DigitalOutputsControllerBase
     {
         HttpDeviceHelper.GetTextWithOptions(
                 Credential,
-                string.Format("http://{0}{1}", deviceAddress, string.Format("/cgi-bin/setdo.cgi?do{0}={1}", wiperNum, IntToString(value))));
+                string.Format("http://{0}{1}", Address, string.Format("/cgi-bin/setdo.cgi?do{0}={1}", wiperNum, IntToString(value))));
     }
 
     private string IntToString(int value)
@@ -49,11 +49,11 @@ public class DigitalInputMonitor : CameraStreamBase
     protected override bool OpenStream(CancellationToken token)
     {
         ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        devicePort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         auxiliaryText = "/cgi-bin/getdi.cgi";
 
-        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, devicePort, auxiliaryText);
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         // The connection counts as running only when the first input read returns at least one
         // entry, which also fills previousStates as the baseline.
@@ -74,7 +74,7 @@ public class DigitalInputMonitor : CameraStreamBase
         {
             // GetDigitalInputs is passed currentStates, which is cleared after each pass, so each
             // poll starts from an empty set.
-            currentStates = CameraHttpClient3.GetDigitalInputs(credentials, ContentBase, currentStates);
+            currentStates = CameraHttpClient3.GetKeyValuesInto(credentials, auxiliaryLabel, currentStates);
 
             foreach (var key in currentStates.Keys)
             {
@@ -85,7 +85,7 @@ public class DigitalInputMonitor : CameraStreamBase
 
                     // The input number is taken from the last character of the key and made
                     // zero-based, so "di2" gives 1.
-                    base.OnInfo(Key(key.Substring(key.Length-1,1)), IntToString(previousStates[key]));
+                    base.OnInputSignalLevelChanged(Key(key.Substring(key.Length-1,1)), IntToString(previousStates[key]));
                 }
             }
 
@@ -98,7 +98,7 @@ public class DigitalInputMonitor : CameraStreamBase
 
     private bool SynchronousGetDigitalInput()
     {
-        previousStates = CameraHttpClient3.GetDigitalInputs(credentials, ContentBase);
+        previousStates = CameraHttpClient3.GetKeyValues(credentials, auxiliaryLabel);
 
         if (previousStates.Count <= 0) {
             return false;
@@ -106,12 +106,12 @@ public class DigitalInputMonitor : CameraStreamBase
         return true;
     }
 
-    protected override string GetHealthText()
+    protected string GetHealthText()
     {
         return SynchronousGetDigitalInput().ToString();
     }
 
-    protected override string GetStatusText()
+    protected string GetStatusText()
     {
         return SynchronousGetDigitalInput().ToString();
     }
