@@ -14,8 +14,8 @@ class MilesightIoDevice : AlarmControllerBase
     /// </summary>
     public MilesightIoDevice(ConnectionParameters connParams): base(connParams)
     {
-        _cgiCommandExecutor = DefaultCgiCommandExecutor;
-        OutputCapabilities.OutputsStatesRequestSupported = true;
+        _cgiCommandExecutor = CommandExecutor;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     public MilesightIoDevice(ConnectionParameters connectionParameters, CgiCommandExecutor cgiCommandExecutor)
@@ -28,12 +28,12 @@ class MilesightIoDevice : AlarmControllerBase
     {
         const string path = "/cgi-bin/operator/operator.cgi?action=get.event.io&format=inf";
 
-        string response = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
+        string response = HttpHelper2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
 
         // A camera that does not answer yields an empty list, not an exception.
         if (response == null)
         {
-            Logger.LogWarning(
+            Logger.Warning(
                 $"Can not get outputs states from camera. Camera does not respond to request.");
 
             return new List<DigitalPort>();
@@ -46,11 +46,11 @@ class MilesightIoDevice : AlarmControllerBase
         return ports;
     }
 
-    public override void SetOutputState(int index, int state)
+    public override void SetOutput(int index, int state)
     {
         string subPath = $"/cgi-bin/operator/operator.cgi?action=trigger.event.io&trigger_alarm_output_{index}={state}";
 
-        string result = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, subPath);
+        string result = HttpHelper2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, subPath);
 
         // Only a reply beginning with OK, in any case, counts as success. A failure is logged but
         // not thrown.
@@ -63,7 +63,7 @@ class MilesightIoDevice : AlarmControllerBase
            $"Camera did not return positive response after changing state of output {index}. " +
            $"Response:{Environment.NewLine}{result}";
 
-        Logger.LogWarning(message);
+        Logger.Warning(message);
     }
 
     static int ParseAlarmOutputsCount(string response)
@@ -72,7 +72,7 @@ class MilesightIoDevice : AlarmControllerBase
 
         if (!match.Success)
         {
-            Logger.LogWarning("Correct alarm output count is not received. Message:" + Environment.NewLine + response);
+            Logger.Warning("Correct alarm output count is not received. Message:" + Environment.NewLine + response);
 
             // A missing count makes ParseAlarmOutputs return no ports.
             return 0;
@@ -96,7 +96,7 @@ class MilesightIoDevice : AlarmControllerBase
 
         if (matches.Count == 0)
         {
-            Logger.LogWarning("Correct alarm outputs states are not received. Message:" + Environment.NewLine + response);
+            Logger.Warning("Correct alarm outputs states are not received. Message:" + Environment.NewLine + response);
 
             return ports;
         }

@@ -1,6 +1,6 @@
 using System.Threading;
 
-    public abstract class MjpegSubStreamBase6 : HttpStreamProviderBase
+    public abstract class MjpegSubStreamBase6 : HttpStreamSourceBase3
 	{
 		public MjpegSubStreamBase6( Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams ) : base( conParams, subParams )
 		{
@@ -9,7 +9,7 @@ using System.Threading;
         /// <summary>
         /// Cuts JPEG pictures from FFD8 to FFD9, keeping both markers.
         /// </summary>
-        protected override void ReadMjpegLoop( CancellationToken stopMark)
+        protected override void PlaybackLoop( CancellationToken stopMark)
 		{
 			var startMarker = new byte[] { 0xff, 0xd8 };
 			var endMarker = new byte[] { 0xff, 0xd9 };
@@ -32,7 +32,7 @@ using System.Threading;
 					// Published before the picture data is attached.
 					FrameProviderBase3.PublishRawFrame( frame );
                     frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom( frameData );
-                    base.EnqueueFrame( frame );
+                    base.PushFrame( frame );
 				}
 			}
 		}

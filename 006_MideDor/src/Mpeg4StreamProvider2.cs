@@ -5,7 +5,7 @@ public abstract class Mpeg4StreamProvider2 : FrameProviderBase3 {
 		Reader.FrameReceived = new Mpeg4StreamReader.FrameReceivedHandler(OnFrameReceived);
 	}
 
-	protected override bool StartSession(System.Threading.CancellationToken cancellationToken) {
+	protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 		Reader.Reset();
 		StreamId = System.Guid.NewGuid();
 		FrameTimestamp = 0L;
@@ -16,6 +16,6 @@ public abstract class Mpeg4StreamProvider2 : FrameProviderBase3 {
 
 	protected void OnFrameReceived(Gardalor.Frames.Video.RawMPEG4Frame frame) {
 		FrameProviderBase3.PublishRawFrame((Gardalor.Frames.RawFrame)frame);
-		base.DeliverFrame((Gardalor.Frames.RawFrame)frame);
+		base.PushFrame((Gardalor.Frames.RawFrame)frame);
 	}
 }
