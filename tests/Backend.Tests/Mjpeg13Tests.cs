@@ -121,5 +121,33 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // The Milesight relay controller (MilesightIoDevice, internal, made by the Milesight plug-in as the device's
+        // IoDevice): asks operator.cgi for the relay states, keeps the reported count of outputs sorted by index, a
+        // logical state "0" being output on; switching sends trigger.event.io for the output.
+        [Fact]
+        public void MilesightIoDeviceReadsTheRelayStatesAndTriggersAnOutput()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(index => index == 0
+                ? "io_relayoutput_num=2\r\nio_relayoutput_logicalstate_3=0\r\nio_relayoutput_logicalstate_2=1\r\nio_relayoutput_logicalstate_1=0\r\n"
+                : "OK", requests);
+            try
+            {
+                var type = typeof(BasicPlugin).Assembly.GetType("MilesightIoDevice", true);
+                var device = (Gardalor.IpDevices.IO.IDigitalOutputsController)Activator.CreateInstance(type, Camera(camera));
+                var states = device.GetOutputsStates();
+                device.SetOutput(2, 1);
+                Assert.Equal(new[] { "1:1", "2:0" }, states.ConvertAll(p => p.Index + ":" + p.Value).ToArray());
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/operator/operator.cgi?action=get.event.io&format=inf HTTP", requests[0]);
+                    Assert.StartsWith("GET /cgi-bin/operator/operator.cgi?action=trigger.event.io&trigger_alarm_output_2=1 HTTP", requests[1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
