@@ -1,3 +1,4 @@
+using CameraWebClient = CgiWebClient;
 using System;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
@@ -16,7 +17,7 @@ public static class IoPortCountReader
     public static InputsAndOutputsCount GetInputsAndOutputsCount(ConnectionParameters connParams)
     {
         // An empty or missing page is treated as a failure rather than as zero ports.
-        string webPageContent = HttpRequester.ExecuteGetRequest(WebClient, connParams, "/cgi_get?page=javahmi.htm");
+        string webPageContent = HttpHelper2.ExecuteGetRequest(WebClient, connParams, "/cgi_get?page=javahmi.htm");
 
         if (string.IsNullOrEmpty(webPageContent))
         {
