@@ -149,5 +149,25 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // The remote I/O module's port counts (ModbusTcpCommunicationHelper.cs, IoPortCountReader, as the ICP DAS I/O
+        // device reads them): DICH/DOCH of the module's HMI page; a page without them is a parsing failure.
+        [Fact]
+        public void IoPortCountReaderReadsTheCountsOfTheHmiPage()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera(index => index == 0 ? "var DICH=8;\r\nvar DOCH=4;\r\n" : "<html></html>", requests);
+            try
+            {
+                var counts = IoPortCountReader.GetInputsAndOutputsCount(Camera(camera));
+                Assert.Equal(8, counts.InputPortsCount);
+                Assert.Equal(4, counts.OutputsCount);
+                Assert.Throws<Basic.Exceptions.ParsingException>(() => IoPortCountReader.GetInputsAndOutputsCount(Camera(camera)));
+                lock (requests) Assert.StartsWith("GET /cgi_get?page=javahmi.htm HTTP", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
