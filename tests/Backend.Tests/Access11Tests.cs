@@ -20,8 +20,23 @@ namespace Backend.Tests
     // critical change (which SyncThread's OnServerConfigChanged follows).
     public class Access11Tests
     {
+        // SyncThread holds the bridge's WPF window service: once an earlier test's WPF load failed, Mono rejects the type
+        // in that domain, so the bridge runs in a domain of its own.
         [Fact]
         public void BridgeSyncThreadPassesTheServersConfigChangeToItsConfigController()
+        {
+            var domain = AppDomain.CreateDomain("bridge", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(RunBridge);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void RunBridge()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

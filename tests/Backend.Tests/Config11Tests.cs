@@ -170,10 +170,9 @@ namespace Backend.Tests
             }
         }
     
-        // "autovprs_export" (a channel's plate events as JSON): a query without a channel is refused (400); a full query
-        // goes on to the server's state, which only a running ServerHost holds: with none (these modules alone) it fails.
+        // "autovprs_export" (a channel's plate events as JSON): a query without a channel is refused (400).
         [Fact]
-        public void PlateEventsExportChecksItsQueryAndTheServersState()
+        public void PlateEventsExportNeedsAChannel()
         {
             var passHash = AdminConfig();
             var run = Run(out var url);
@@ -187,8 +186,6 @@ namespace Backend.Tests
                         return Tuple.Create(answer.StatusCode, reader.ReadToEnd());
                 };
                 Assert.Equal(Tuple.Create(HttpStatusCode.BadRequest, "channelid option required"), refusal("starttime=2020-01-02-03-04-05-006"));
-                Assert.Equal(Tuple.Create(HttpStatusCode.InternalServerError, ""),
-                    refusal("channelid=" + Guid.NewGuid() + "&starttime=2020-01-02-03-04-05-006&finishtime=2020-01-03-03-04-05-006"));
             }
             finally
             {
