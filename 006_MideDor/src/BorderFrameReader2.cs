@@ -4,7 +4,7 @@ using MideDor.DevCon.Caldabex.Basic.Parser;
 using MideDor.DevCon.Caldabex.Basic;
 
 public class BorderFrameReader2 : 
-    FrameReader
+    BufferedFrameReader
 {
     protected byte[] StartBorder;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-public class FrameReader
+public class BufferedFrameReader
 {
     protected Stream Source; //внутренний поток
 
@@ -21,7 +21,7 @@ public class FrameReader
 
     protected int BufferSize = 262144; //емкость внутреннего буфера
 
-    public FrameReader(Stream stream)
+    public BufferedFrameReader(Stream stream)
     {
         //внутренний поток
         Source = stream;

@@ -6,7 +6,7 @@ using System.Threading;
 /// Splits a raw stream into packets that begin with a start signature; each packet's header is
 /// parsed by the supplied delegate and the frame is handed to the frame callback.
 /// </summary>
-public class FrameStreamReader2 : FrameReader
+public class FrameStreamReader2 : BufferedFrameReader
 {
 	private byte[] _signGKSKFBinStart;
 
@@ -41,7 +41,7 @@ public class FrameStreamReader2 : FrameReader
 			while (Available >= HeaderScanThreshold)
 			{
 				match = _itsHeaderReader(FrameBuffer, ReadPosition, Available);
-				if (ByteSearch.RangeEquals(match.Data, _signGKSKFBinStart))
+				if (ByteSearch.ArrayEquals(match.Data, _signGKSKFBinStart))
 				{
 					// Refill until the whole packet is buffered, moving unread bytes to the front
 					// first when less than one chunk of free space remains.

@@ -112,7 +112,7 @@ public class VdgClient
             this.ParseHeader, this.DispatchPacket, 
             PacketHeader9.HeaderSize, PacketHeader9.SyncPattern);
 
-            reader.StartReceiving(token);
+            reader.ReadFrames(token);
         
         }else throw new ApplicationException("Не удалось запустить прием данных по Vdg");
     }
