@@ -57,7 +57,7 @@ public class VdgClient
             // Shortening the timeouts before Abort keeps a blocked read from waiting out the full
             // 15-second limit.
             Request.Timeout = 1;
-            Request.ReadWriteTimeout = 1;
+            if (ResponseStream != null) ResponseStream.ReadTimeout = 1; // ReadWriteTimeout: refused once the request is sent
 
             Request.Abort();
         }
