@@ -4,7 +4,7 @@ using MideDor.DevCon.Caldabex.Basic.Parser;
 using MideDor.DevCon.Caldabex.Basic;
 
 public class BorderFrameReader2 : 
-    BufferedFrameReader
+    FrameBufferReader
 {
     protected byte[] StartBorder;
 
@@ -23,7 +23,7 @@ public class BorderFrameReader2 :
     public BorderFrameReader2(Stream stream, byte[] startBorder, byte[] endBorder, IncomingBorder borderKind) :
             base(stream)
     {
-        HeaderScanThreshold = System.Math.Max(startBorder.Length, endBorder.Length);
+        LastFrameSize = System.Math.Max(startBorder.Length, endBorder.Length);
         StartBorder = startBorder;
         EndBorder = endBorder;
         BorderKind = borderKind;
@@ -33,33 +33,33 @@ public class BorderFrameReader2 :
         EndIndex = -1;
     }
 
-    public override byte[] ReadFrame()
+    public override byte[] GetFrameData()
     {
         byte[] frame = null;
         bool endNotFound = false;
         while (ReferenceEquals(frame, null))
         {
-            if (Available > HeaderScanThreshold)
+            if (BytesAvailable > LastFrameSize)
             {
                 if (awaitingStart)
                 {
-                    StartIndex = ByteSearch.IndexOf2(FrameBuffer, StartBorder, ReadPosition, Available);
+                    StartIndex = ByteSearch.IndexOf2(Buffer, StartBorder, ReadOffset, BytesAvailable);
                     if (StartIndex == -1)
                     {
-                        ReadPosition = FilledLength - StartBorder.Length;
-                        Available = FilledLength - ReadPosition;
+                        ReadOffset = WriteOffset - StartBorder.Length;
+                        BytesAvailable = WriteOffset - ReadOffset;
                     }
                     else
                     {
-                        if (((StartIndex + StartBorder.Length) == FilledLength))
+                        if (((StartIndex + StartBorder.Length) == WriteOffset))
                         {
-                            System.Buffer.BlockCopy(FrameBuffer, StartIndex, FrameBuffer, 0, StartBorder.Length);
+                            System.Buffer.BlockCopy(Buffer, StartIndex, Buffer, 0, StartBorder.Length);
                             StartIndex = 0;
-                            FilledLength = StartBorder.Length;
+                            WriteOffset = StartBorder.Length;
                         }
 
-                        ReadPosition = StartIndex + StartBorder.Length;
-                        Available = FilledLength - ReadPosition;
+                        ReadOffset = StartIndex + StartBorder.Length;
+                        BytesAvailable = WriteOffset - ReadOffset;
 
                         awaitingStart = false;
                         awaitingEnd = true;
@@ -69,17 +69,17 @@ public class BorderFrameReader2 :
 
                 if (awaitingEnd)
                 {
-                    EndIndex = ByteSearch.IndexOf2(FrameBuffer, EndBorder, ReadPosition, Available);
+                    EndIndex = ByteSearch.IndexOf2(Buffer, EndBorder, ReadOffset, BytesAvailable);
                     if (EndIndex == -1)
                     {
-                        ReadPosition = FilledLength - EndBorder.Length;
-                        Available = FilledLength - ReadPosition;
+                        ReadOffset = WriteOffset - EndBorder.Length;
+                        BytesAvailable = WriteOffset - ReadOffset;
                         endNotFound = true;
                     }
                     else
                     {
-                        ReadPosition = EndIndex;
-                        Available = FilledLength - ReadPosition;
+                        ReadOffset = EndIndex;
+                        BytesAvailable = WriteOffset - ReadOffset;
 
                         awaitingStart = true;
                         awaitingEnd = false;
@@ -92,25 +92,25 @@ public class BorderFrameReader2 :
                                 length = EndIndex - (StartIndex + StartBorder.Length);
 
                                 frame = new byte[length];
-                                System.Buffer.BlockCopy(FrameBuffer, StartIndex + StartBorder.Length, frame, 0, length);
+                                System.Buffer.BlockCopy(Buffer, StartIndex + StartBorder.Length, frame, 0, length);
                                 break;
                             case IncomingBorder.First:
                                 length = EndIndex - StartIndex;
 
                                 frame = new byte[length];
-                                System.Buffer.BlockCopy(FrameBuffer, StartIndex, frame, 0, length);
+                                System.Buffer.BlockCopy(Buffer, StartIndex, frame, 0, length);
                                 break;
                             case IncomingBorder.Last:
                                 length = EndIndex + EndBorder.Length - (StartIndex + StartBorder.Length);
 
                                 frame = new byte[length];
-                                System.Buffer.BlockCopy(FrameBuffer, StartIndex + StartBorder.Length, frame, 0, length);
+                                System.Buffer.BlockCopy(Buffer, StartIndex + StartBorder.Length, frame, 0, length);
                                 break;
                             case IncomingBorder.Both:
                                 length = EndIndex + EndBorder.Length - StartIndex;
 
                                 frame = new byte[length];
-                                System.Buffer.BlockCopy(FrameBuffer, StartIndex, frame, 0, length);
+                                System.Buffer.BlockCopy(Buffer, StartIndex, frame, 0, length);
                                 break;
                         }
 
@@ -120,36 +120,36 @@ public class BorderFrameReader2 :
                 }
             }
 
-            if (Available <= HeaderScanThreshold)
+            if (BytesAvailable <= LastFrameSize)
             {
                 if (StartIndex > 0 
-                    && BufferSize - FilledLength < ReadChunkSize)
+                    && BufferCapacity - WriteOffset < MaxGrowthChunk)
                 {
-                    System.Buffer.BlockCopy(FrameBuffer, StartIndex, FrameBuffer, 0, FilledLength - StartIndex);
-                    FilledLength -= StartIndex;
+                    System.Buffer.BlockCopy(Buffer, StartIndex, Buffer, 0, WriteOffset - StartIndex);
+                    WriteOffset -= StartIndex;
                     StartIndex = 0;
                     if (endNotFound)
                     {
-                        ReadPosition = FilledLength - EndBorder.Length;
+                        ReadOffset = WriteOffset - EndBorder.Length;
                     }
                     else
                     {
-                        ReadPosition = StartBorder.Length;
+                        ReadOffset = StartBorder.Length;
                     }
 
-                    Available = FilledLength - ReadPosition;
+                    BytesAvailable = WriteOffset - ReadOffset;
                     endNotFound = false;
                 }
 
-                if (StartIndex == -1 && BufferSize - FilledLength < ReadChunkSize)
+                if (StartIndex == -1 && BufferCapacity - WriteOffset < MaxGrowthChunk)
                 {
-                    System.Buffer.BlockCopy(FrameBuffer, ReadPosition, FrameBuffer, 0, FilledLength - ReadPosition);
-                    FilledLength -= ReadPosition;
-                    ReadPosition = 0;
-                    Available = FilledLength - ReadPosition;
+                    System.Buffer.BlockCopy(Buffer, ReadOffset, Buffer, 0, WriteOffset - ReadOffset);
+                    WriteOffset -= ReadOffset;
+                    ReadOffset = 0;
+                    BytesAvailable = WriteOffset - ReadOffset;
                 }
 
-                if (FillBuffer(ReadChunkSize) <= 0) break;
+                if (ReadBytes(MaxGrowthChunk) <= 0) break;
             }
         }
 

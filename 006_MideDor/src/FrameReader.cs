@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-public class BufferedFrameReader
+public class FrameReader
 {
     protected Stream Source; //внутренний поток
 
@@ -21,7 +21,7 @@ public class BufferedFrameReader
 
     protected int BufferSize = 262144; //емкость внутреннего буфера
 
-    public BufferedFrameReader(Stream stream)
+    public FrameReader(Stream stream)
     {
         //внутренний поток
         Source = stream;

@@ -6,7 +6,7 @@ using System.Threading;
 /// Splits a raw stream into packets that begin with a start signature; each packet's header is
 /// parsed by the supplied delegate and the frame is handed to the frame callback.
 /// </summary>
-public class FrameStreamReader2 : BufferedFrameReader
+public class FrameStreamReader2 : FrameBufferReader
 {
 	private byte[] _signGKSKFBinStart;
 
@@ -18,7 +18,7 @@ public class FrameStreamReader2 : BufferedFrameReader
 	{
 		_itsHeaderReader = ihr;
 		_onFrame = of;
-		HeaderScanThreshold = packetHeaderLength;
+		LastFrameSize = packetHeaderLength;
 		_signGKSKFBinStart = signGKSKFBinStart;
 	}
 
@@ -28,75 +28,75 @@ public class FrameStreamReader2 : BufferedFrameReader
 		int read = 0;
 		while (!cancel.IsCancellationRequested)
 		{
-			read = FillBuffer(ReadChunkSize);
+			read = ReadBytes(MaxGrowthChunk);
 			if (read <= 0)
 			{
 				throw new Exception("Ошибка чтения из сокета 1");
 			}
 			// Too few bytes to parse a header; read more before scanning.
-			if (Available < HeaderScanThreshold)
+			if (BytesAvailable < LastFrameSize)
 			{
 				continue;
 			}
-			while (Available >= HeaderScanThreshold)
+			while (BytesAvailable >= LastFrameSize)
 			{
-				match = _itsHeaderReader(FrameBuffer, ReadPosition, Available);
+				match = _itsHeaderReader(Buffer, ReadOffset, BytesAvailable);
 				if (ByteSearch.ArrayEquals(match.Data, _signGKSKFBinStart))
 				{
 					// Refill until the whole packet is buffered, moving unread bytes to the front
 					// first when less than one chunk of free space remains.
-					while (Available < match.Position)
+					while (BytesAvailable < match.Position)
 					{
-						if (BufferSize - FilledLength < ReadChunkSize)
+						if (BufferCapacity - WriteOffset < MaxGrowthChunk)
 						{
-							Buffer.BlockCopy(FrameBuffer, ReadPosition, FrameBuffer, 0, Available);
-							ReadPosition = 0;
-							FilledLength = Available;
+							System.Buffer.BlockCopy(Buffer, ReadOffset, Buffer, 0, BytesAvailable);
+							ReadOffset = 0;
+							WriteOffset = BytesAvailable;
 						}
-						read = FillBuffer(ReadChunkSize);
+						read = ReadBytes(MaxGrowthChunk);
 						if (read <= 0)
 						{
 							throw new Exception("Ошибка чтения из сокета 2");
 						}
 					}
-					// Skips to the payload; match.Position is measured from the old ReadPosition,
-					// so Available must be recomputed after it.
-					ReadPosition += match.Position;
-					Available = FilledLength - ReadPosition;
-					_onFrame(FrameBuffer, ReadPosition, match.Count, match.Delimiter);
+					// Skips to the payload; match.Position is measured from the old ReadOffset,
+					// so BytesAvailable must be recomputed after it.
+					ReadOffset += match.Position;
+					BytesAvailable = WriteOffset - ReadOffset;
+					_onFrame(Buffer, ReadOffset, match.Count, match.Delimiter);
 				}
 				else
 				{
-					int found = ByteSearch.IndexOf2(FrameBuffer, _signGKSKFBinStart, ReadPosition, Available);
+					int found = ByteSearch.IndexOf2(Buffer, _signGKSKFBinStart, ReadOffset, BytesAvailable);
 					if (found != -1)
 					{
-						ReadPosition = found;
-						Available = FilledLength - ReadPosition;
+						ReadOffset = found;
+						BytesAvailable = WriteOffset - ReadOffset;
 					}
 					else
 					{
 						// Keep only the last signature-length bytes so a signature split across
 						// reads is still found by the next search.
 						bool nextFound = false;
-						Buffer.BlockCopy(FrameBuffer, FilledLength - _signGKSKFBinStart.Length, FrameBuffer, 0, _signGKSKFBinStart.Length);
-						ReadPosition = 0;
-						FilledLength = Available = _signGKSKFBinStart.Length;
+						System.Buffer.BlockCopy(Buffer, WriteOffset - _signGKSKFBinStart.Length, Buffer, 0, _signGKSKFBinStart.Length);
+						ReadOffset = 0;
+						WriteOffset = BytesAvailable = _signGKSKFBinStart.Length;
 						// Stops when the buffer cannot take another full chunk; if no signature
 						// turned up by then, the stream counts as lost.
-						while (!nextFound && BufferSize - FilledLength >= ReadChunkSize)
+						while (!nextFound && BufferCapacity - WriteOffset >= MaxGrowthChunk)
 						{
-							read = Source.Read(FrameBuffer, FilledLength, ReadChunkSize);
+							read = SourceStream.Read(Buffer, WriteOffset, MaxGrowthChunk);
 							if (read <= 0)
 							{
 								break;
 							}
-							FilledLength += read;
-							Available = FilledLength - ReadPosition;
-							found = ByteSearch.IndexOf2(FrameBuffer, _signGKSKFBinStart, ReadPosition, Available);
+							WriteOffset += read;
+							BytesAvailable = WriteOffset - ReadOffset;
+							found = ByteSearch.IndexOf2(Buffer, _signGKSKFBinStart, ReadOffset, BytesAvailable);
 							if (found != -1)
 							{
-								ReadPosition = found;
-								Available = FilledLength - ReadPosition;
+								ReadOffset = found;
+								BytesAvailable = WriteOffset - ReadOffset;
 								nextFound = true;
 							}
 						}
@@ -109,13 +109,13 @@ public class FrameStreamReader2 : BufferedFrameReader
 			}
 			// Compact leftover bytes to the front so the next FillBuffer always appends after a
 			// partial packet.
-			if (Available != 0)
+			if (BytesAvailable != 0)
 			{
-				Buffer.BlockCopy(FrameBuffer, ReadPosition, FrameBuffer, 0, Available);
+				System.Buffer.BlockCopy(Buffer, ReadOffset, Buffer, 0, BytesAvailable);
 			}
-			ReadPosition = 0;
-			FilledLength = Available;
-			EnsureCapacity(ReadChunkSize);
+			ReadOffset = 0;
+			WriteOffset = BytesAvailable;
+			EnsureCapacity(MaxGrowthChunk);
 		}
 	}
 }

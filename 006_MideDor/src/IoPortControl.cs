@@ -18,7 +18,7 @@ class IoPortControl : DigitalOutputsControllerBase
     public IoPortControl(ConnectionParameters conParams)
         : base(conParams)
     {
-        Capabilities.OutputsStatesRequestSupported = true;
+        OutputsCapabilities.OutputsStatesRequestSupported = true;
     }
 
     public virtual string PsiaRootPath
@@ -26,13 +26,13 @@ class IoPortControl : DigitalOutputsControllerBase
         get { return "/PSIA"; }
     }
 
-    public override void Reinitialization()
+    public override void ConfigureCapabilities()
     {
         string url = PsiaRootPath + "/System/IO/outputs";
         var request = new RequestSettings(ConParams, url);
 
         var webRequest = WebRequestFactory.CreateGetRequest(request);
-        string res = _requester.DownloadString(webRequest, null, null, null);
+        string res = _requester.SendRequest(webRequest, null, null, null);
 
         if (!String.IsNullOrEmpty(res))
         {
@@ -51,7 +51,7 @@ class IoPortControl : DigitalOutputsControllerBase
         }
     }
 
-    public override void SetOutput(int outputNumber, int state)
+    public override void SetOutputState(int outputNumber, int state)
     {
         string portId = _outputPortIds[outputNumber];
         // Any state other than 1 is sent as low.
@@ -61,10 +61,10 @@ class IoPortControl : DigitalOutputsControllerBase
         string url = string.Format("{0}/System/IO/outputs/{1}/trigger", PsiaRootPath, portId);
 
         var request = new RequestSettings(ConParams, url);
-        var postStream = new WebRequestData(xmlSetStateOutput, Encoding.UTF8);
+        var postStream = new RequestBody(xmlSetStateOutput, Encoding.UTF8);
 
         var webRequest = WebRequestFactory.CreatePutRequest(request);
-        string content = _requester.DownloadString(webRequest, postStream, null, null);
+        string content = _requester.SendRequest(webRequest, postStream, null, null);
 
         if (String.IsNullOrEmpty(content))
         {
@@ -80,7 +80,7 @@ class IoPortControl : DigitalOutputsControllerBase
         var request = new RequestSettings(ConParams, url);
 
         var webRequest = WebRequestFactory.CreateGetRequest(request);
-        string res = _requester.DownloadString(webRequest, null, null, null);
+        string res = _requester.SendRequest(webRequest, null, null, null);
 
         if (!String.IsNullOrEmpty(res))
         {
