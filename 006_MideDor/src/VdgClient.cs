@@ -57,7 +57,7 @@ public class VdgClient
             // Shortening the timeouts before Abort keeps a blocked read from waiting out the full
             // 15-second limit.
             Request.Timeout = 1;
-            Request.ReadWriteTimeout = 1;
+            if (ResponseStream != null) ResponseStream.ReadTimeout = 1; // ReadWriteTimeout: refused once the request is sent
 
             Request.Abort();
         }
@@ -112,7 +112,7 @@ public class VdgClient
             this.ParseHeader, this.DispatchPacket, 
             PacketHeader9.HeaderSize, PacketHeader9.SyncPattern);
 
-            reader.StartReceiving(token);
+            reader.ReadFrames(token);
         
         }else throw new ApplicationException("Не удалось запустить прием данных по Vdg");
     }
