@@ -25,7 +25,7 @@ public static class CameraHttpHelper
                 var responseString = HttpDeviceHelper.GetTextWithOptions(credential, $"http://{hostStr}/http.asp", false, true, null, "\r\n", false, 15000);
                 if (!string.IsNullOrEmpty(responseString))
                 {
-                    var result = RegexUtils.GetFieldValue(responseString, "old_spook_port", "Number",
+                    var result = TextParser.GetFieldValue(responseString, "old_spook_port",
                         new[] { '(' }, new[] { ')' });
                     // Throws on a missing or non-numeric value. That exception is logged and the
                     // method returns false, with port left at -1.
@@ -50,7 +50,7 @@ public static class CameraHttpHelper
 
     public static List<string> GetProfileNames(NetworkCredential credential, string url)
     {
-        var names = HttpHelper.ReadResponseLines(credential, url, null, false, 15000);
+        var names = HttpDeviceHelper.GetLines(credential, url, null, false, 15000);
         _presetResNames.Clear();
         foreach (var item in names)
         {

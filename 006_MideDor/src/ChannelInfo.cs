@@ -1,7 +1,7 @@
 /// <summary>
 /// Plain channel record. The parameterless constructor leaves Channel at 0 and all strings null.
 /// </summary>
-public class ChannelInfo
+public class ChannelRecord
 {
     private int _channel;
     private string _address;
@@ -11,10 +11,10 @@ public class ChannelInfo
     public string Address { get => _address; set => _address = value; }
     public string UserName { get => _userName; set => _userName = value; }
     public string Password { get => _password; set => _password = value; }
-    public ChannelInfo()
+    public ChannelRecord()
     {
     }
-    public ChannelInfo(int channel, string address)
+    public ChannelRecord(int channel, string address)
     {
         Channel = channel;
         Address = address;

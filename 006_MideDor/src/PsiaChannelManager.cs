@@ -16,12 +16,12 @@ public class PsiaChannelManager
 	// Path to element in PSIA response for setting Rtp/Tcp mode
 	private const string PathToRtpElem = "./psia:Transport/psia:Unicast/psia:rtpTransportType";
 
-	private readonly List<ChannelInfo> _psiaChanelsList;
+	private readonly List<ChannelRecord> _psiaChanelsList;
 	private readonly string URI;
 	private readonly NetworkCredential _networkCredential;
 	private readonly Gardalor.StreamTypes _streamTypes;
 
-    private ChannelInfo ActualChannel;
+    private ChannelRecord ActualChannel;
 
 	/// <summary>
 	/// Rtsp port of the selected channel
@@ -54,7 +54,7 @@ public class PsiaChannelManager
 	public PsiaChannelManager (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.StreamTypes selectedStreamType) {
 		URI = conParams.Address;
 		_networkCredential = new NetworkCredential (conParams.Login, conParams.Password);
-		_psiaChanelsList = new List<ChannelInfo> ();
+		_psiaChanelsList = new List<ChannelRecord> ();
 		_streamTypes = selectedStreamType;
 	}
 	// Set up PSIA channels on camera to work correctly
@@ -76,7 +76,7 @@ public class PsiaChannelManager
 			var portNumberNode = node.SelectSingleNode("./psia:Transport/psia:rtspPortNo",nsmgr);
 			var portNumber = int.Parse(portNumberNode.InnerText);
 			// Fill elements of psiaChannel for convenient
-			var psiaChannel = new ChannelInfo{
+			var psiaChannel = new ChannelRecord{
 			    Address = idNode.InnerText,
 			    Channel = portNumber
 			};
@@ -93,9 +93,9 @@ public class PsiaChannelManager
 			throw new Basic.Device.CameraService.SubStreamException("There are no PSIA channels on the device. {24168108-077B-4C11-8770-C10DC8626905}");
 		}
 
-		if (_streamTypes == Gardalor.StreamTypes.HighQualityStream) {
+		if (_streamTypes == Gardalor.StreamTypes.Main) {
 			ActualChannel = _psiaChanelsList [0];
-		} else if (_streamTypes == Gardalor.StreamTypes.SecondaryQualityStream) {
+		} else if (_streamTypes == Gardalor.StreamTypes.Alternative) {
 			if (_psiaChanelsList.Count < 2) {
 				throw new Basic.Device.CameraService.SubStreamException("There is no PSIA channel for alternative flow{6C472507-C447-4EE9-9746-606847EF13DF}}");
 			}
@@ -123,7 +123,7 @@ public class PsiaChannelManager
 	private XmlDocument PutXmlAsync(string uri,XmlDocument doc){
 		try {
 			Logger.Log ("Sending Put-request: XML with camera settings");
-            var content = CameraHttpClient3.HttpPut(_networkCredential, uri, doc.OuterXml, Encoding.UTF8, "application/xml");
+            var content = CameraHttpClient3.PutLines(_networkCredential, uri, doc.OuterXml, "application/xml", Encoding.UTF8);
 			Logger.Log("Put-query result: " + content);
 			var responseDocument = new XmlDocument();
 			responseDocument.XmlResolver = null;
@@ -136,7 +136,7 @@ public class PsiaChannelManager
 		}
 	}
 	// Set up current PSIA Channel transmission via RTP
-	private bool EnableRtpTCPOnPSIAChannel(ChannelInfo channel){
+	private bool EnableRtpTCPOnPSIAChannel(ChannelRecord channel){
 		if (channel.UserName.Equals (RtpTcp))
 			return true;
 		var uri ="http://"+ URI + channel.Password + PSIA_VideoCapabilities;
