@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
+    // stand-in camera on 127.0.0.1.
+    [Collection("LogFacade.LogManager")]
+    public class Devacps13Tests
+    {
+        // A stand-in camera: answers each GET with the body pages maps its path to (404 otherwise), one request a connection.
+        private static TcpListener Camera(Dictionary<string, string> pages, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var c = listener.AcceptTcpClient())
+                        using (var s = c.GetStream())
+                        {
+                            var head = new StringBuilder();
+                            while (!head.ToString().Contains("\r\n\r\n"))
+                            {
+                                int b = s.ReadByte();
+                                if (b < 0) break;
+                                head.Append((char)b);
+                            }
+                            string path = head.ToString().Split(' ')[1];
+                            lock (requests) requests.Add(head.ToString().Split('\r')[0]);
+                            string body;
+                            byte[] reply = Encoding.ASCII.GetBytes(pages.TryGetValue(path, out body)
+                                ? "HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body
+                                : "HTTP/1.0 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            s.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static ConnectionParameters Params(TcpListener camera)
+        {
+            return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
+                false, false, false, false, "admin", "admin", false, false, true, false,
+                new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        // CameraHttpHelper.TryGetSpookPort (of H264StreamProvider4): asks the camera's http.asp and reads the number
+        // between the brackets after old_spook_port.
+        [Fact]
+        public void CameraHttpHelperReadsTheSpookPortFromHttpAsp()
+        {
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string>
+            {
+                { "/http.asp", "var http_port = Number(80);\r\nvar old_spook_port = Number(6002);\r\n" }
+            }, requests);
+            try
+            {
+                int port;
+                Assert.True(CameraHttpHelper.TryGetSpookPort(new NetworkCredential("admin", "admin"),
+                    "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, out port));
+                Assert.Equal(6002, port);
+                Assert.Contains("GET /http.asp HTTP/1.1", requests);
+            }
+            finally { camera.Stop(); }
+        }
+
+        // PsiaChannelManager: reads the camera's PSIA channels list and takes the second channel for the alternative
+        // stream (its RTSP port and path); a channel already on RTP/TCP needs no PUT.
+        [Fact]
+        public void PsiaChannelManagerTakesTheSecondChannelForTheAlternativeStream()
+        {
+            const string ns = "xmlns=\"urn:psialliance-org\"";
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string>
+            {
+                { "/PSIA/Streaming/channels", "<?xml version=\"1.0\"?><StreamingChannelList " + ns + ">" +
+                    "<StreamingChannel><id>101</id><Transport><rtspPortNo>554</rtspPortNo><Unicast><rtpTransportType>RTP/TCP</rtpTransportType></Unicast></Transport></StreamingChannel>" +
+                    "<StreamingChannel><id>102</id><Transport><rtspPortNo>8554</rtspPortNo><Unicast><rtpTransportType>RTP/TCP</rtpTransportType></Unicast></Transport></StreamingChannel>" +
+                    "</StreamingChannelList>" }
+            }, requests);
+            try
+            {
+                var manager = new PsiaChannelManager(Params(camera), Gardalor.StreamTypes.Alternative);
+                manager.LoadChannels();
+                Assert.Equal(8554, manager.RtspPort);
+                Assert.Equal("/PSIA/Streaming/channels/102", manager.UrlExtension);
+                Assert.Equal(new[] { "GET /PSIA/Streaming/channels HTTP/1.1" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+    }
+}
