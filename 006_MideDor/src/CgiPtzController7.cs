@@ -12,37 +12,39 @@ class CgiPtzController7 : PtzControllerBase
 
     private const string PtzCgiPath = "/cgi-bin/ptz.cgi";
 
+    private readonly CgiWebClient HttpCommandSender = new CgiWebClient();
+
     public CgiPtzController7(ConnectionParameters conParams)
         : base(conParams)
     {
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
         // Only zoom and manual focus are offered. No pan or tilt step directions are exposed.
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.None;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.None;
     }
 
     public override void StepZoomIn(int step)
     {
         // The sign is written into the text, so a negative step yields "+-" or "--" in the value.
-        var postData = new PostDataBuilder("rzoom=+" + (step * StepMagnitude));
+        var postData = new WebRequestData("rzoom=+" + (step * StepMagnitude));
         HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override void StepZoomOut(int step)
     {
-        var postData = new PostDataBuilder("rzoom=-" + (step * StepMagnitude));
+        var postData = new WebRequestData("rzoom=-" + (step * StepMagnitude));
         HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override void FocusFar(int step)
     {
-        var postData = new PostDataBuilder("rfocus=" + (step * StepMagnitude));
+        var postData = new WebRequestData("rfocus=" + (step * StepMagnitude));
         HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 
     public override void FocusNear(int step)
     {
-        var postData = new PostDataBuilder("rfocus=-" + (step * StepMagnitude));
+        var postData = new WebRequestData("rfocus=-" + (step * StepMagnitude));
         HttpRequestExecutor.ExecutePostRequest(HttpCommandSender, ConParams, PtzCgiPath, postData);
     }
 

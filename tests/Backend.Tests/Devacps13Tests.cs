@@ -36,10 +36,13 @@ namespace Backend.Tests
                                 head.Append((char)b);
                             }
                             string path = head.ToString().Split(' ')[1];
-                            lock (requests) requests.Add(head.ToString().Split('\r')[0]);
-                            string body;
-                            byte[] reply = Encoding.ASCII.GetBytes(pages.TryGetValue(path, out body)
-                                ? "HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body
+                            var length = System.Text.RegularExpressions.Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                            var body = new StringBuilder();
+                            for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)s.ReadByte());
+                            lock (requests) requests.Add(head.ToString().Split(' ')[0] + " " + path + (body.Length > 0 ? " " + body : ""));
+                            string page;
+                            byte[] reply = Encoding.ASCII.GetBytes(pages.TryGetValue(path, out page)
+                                ? "HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page
                                 : "HTTP/1.0 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
                             s.Write(reply, 0, reply.Length);
                         }
@@ -73,7 +76,7 @@ namespace Backend.Tests
                 Assert.True(CameraHttpHelper.TryGetSpookPort(new NetworkCredential("admin", "admin"),
                     "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, out port));
                 Assert.Equal(6002, port);
-                Assert.Contains("GET /http.asp HTTP/1.1", requests);
+                Assert.Contains("GET /http.asp", requests);
             }
             finally { camera.Stop(); }
         }
@@ -98,7 +101,24 @@ namespace Backend.Tests
                 manager.LoadChannels();
                 Assert.Equal(8554, manager.RtspPort);
                 Assert.Equal("/PSIA/Streaming/channels/102", manager.UrlExtension);
-                Assert.Equal(new[] { "GET /PSIA/Streaming/channels HTTP/1.1" }, requests.ToArray());
+                Assert.Equal(new[] { "GET /PSIA/Streaming/channels" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+    
+        // CgiPtzController7 (the PTZ of BrickcomPlugin): a zoom step of 3 is posted to ptz.cgi as rzoom=+30 (10 camera
+        // units a step).
+        [Fact]
+        public void CgiPtzController7PostsTheZoomStepToPtzCgi()
+        {
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string> { { "/cgi-bin/ptz.cgi", "OK" } }, requests);
+            try
+            {
+                var ptz = new CgiPtzController7(Params(camera));
+                ptz.StepZoomIn(3);
+                ptz.FocusNear(2);
+                Assert.Equal(new[] { "POST /cgi-bin/ptz.cgi rzoom=+30", "POST /cgi-bin/ptz.cgi rfocus=-20" }, requests.ToArray());
             }
             finally { camera.Stop(); }
         }
