@@ -7,6 +7,8 @@ using Gardalor.RealTimeFrameProviding;
 
 public class AxisPtzController : PtzControllerBase
 {
+    private readonly CgiWebClient HttpCommandSender = new CgiWebClient();
+
     private Nullable<int> _lastX, _lastY;
     private readonly ConnectionParameters _conParams;
     /// <summary>
@@ -18,7 +20,7 @@ public class AxisPtzController : PtzControllerBase
 	public AxisPtzController(ConnectionParameters conParams)
 		: base(conParams)
 	{
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.HomePositionSupports = true;
         _conParams = conParams;
 	}
 
@@ -26,7 +28,7 @@ public class AxisPtzController : PtzControllerBase
     {
         var req = WebRequestFactory.CreateWebRequest(
             new CgiRequest2(_conParams, "/cgi-bin/operator/param?action=list&group=PTZ.PresetPos"));
-        var response = HttpCommandSender.GetResponseLines(req);
+        var response = HttpCommandSender.ReadResponseLines(req);
         List<string> presetNames = new List<string>();
 
         foreach (var line in response)
@@ -40,20 +42,20 @@ public class AxisPtzController : PtzControllerBase
 
         // The cached list is what SetPresetPosition indexes, so preset numbers stay valid only
         // until this list is refreshed.
-        Presets = presetNames.ToArray();
+        PresetNames = presetNames.ToArray();
 
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int preset)
     {
         // Indexes past the cached list are ignored and send nothing. Presets must have been loaded
         // by GetPresetsNames first.
-        if (preset >= Presets.Length) return;
+        if (preset >= PresetNames.Length) return;
         var req = WebRequestFactory.CreateWebRequest(
-             new CgiRequest2(_conParams, string.Format("/cgi-bin/operator/ptzset?gotoserverpresetname={0}", Presets[preset])));
+             new CgiRequest2(_conParams, string.Format("/cgi-bin/operator/ptzset?gotoserverpresetname={0}", PresetNames[preset])));
 
-        HttpCommandSender.GetResponseLines(req);
+        HttpCommandSender.ReadResponseLines(req);
     }
 
     public override void MoveToHome()
@@ -61,7 +63,7 @@ public class AxisPtzController : PtzControllerBase
         var req = WebRequestFactory.CreateWebRequest(
             new CgiRequest2(_conParams, "/cgi-bin/operator/ptzset?move=home"));
 
-        HttpCommandSender.GetResponseLines(req);
+        HttpCommandSender.ReadResponseLines(req);
     }
 
     public override void Stop()
@@ -69,14 +71,14 @@ public class AxisPtzController : PtzControllerBase
         var req = WebRequestFactory.CreateWebRequest(
             new CgiRequest2(_conParams, "/cgi-bin/operator/ptzset?move=stop"));
 
-        HttpCommandSender.GetResponseLines(req);
+        HttpCommandSender.ReadResponseLines(req);
         // Clearing the last direction lets the next move after a stop be sent even if it repeats
         // the earlier direction.
         _lastX = null;
         _lastY = null;
     }
 
-    protected override void ContinuousMove(int x, int y)
+    protected override void MoveContinuous(int x, int y)
     {
         var moveX = Math.Sign(x);
         var moveY = Math.Sign(y);
@@ -135,6 +137,6 @@ public class AxisPtzController : PtzControllerBase
         var req = WebRequestFactory.CreateWebRequest(
             new CgiRequest2(_conParams, string.Format("/cgi-bin/operator/ptzset?move={0}&move=repeat", dir)));
 
-        HttpCommandSender.GetResponseLines(req);
+        HttpCommandSender.ReadResponseLines(req);
     }
 }

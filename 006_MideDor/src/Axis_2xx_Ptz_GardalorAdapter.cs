@@ -3,6 +3,8 @@ using System.Net;
 using Gardalor.RealTimeFrameProviding;
 
 internal class Axis_2xx_Ptz_GardalorAdapter : PtzControllerBase {
+    private readonly CgiWebClient HttpCommandSender = new CgiWebClient();
+
     private readonly ConnectionParameters _conParams;
 
     public Axis_2xx_Ptz_GardalorAdapter(ConnectionParameters conParams) : base(conParams) {
@@ -17,9 +19,9 @@ internal class Axis_2xx_Ptz_GardalorAdapter : PtzControllerBase {
     /// Only zoom and focus are offered; pan/tilt moves are disabled by clearing both direction
     /// masks.
     /// </summary>
-    public override void Init() {
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.AutoFocusSupports = true;
-        PtzCapabilities2.SupportedContiniousMoveDirections = PtzCapabilities2.SupportedStepMoveDirections = 0;
+    public override void Reinitialization() {
+        Capabilities.ZoomSupports = Capabilities.ManualFocusSupports = Capabilities.AutoFocusSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = Capabilities.SupportedStepMoveDirections = 0;
     }
 
     public override void FocusFar(int timeMs) {
@@ -52,6 +54,6 @@ internal class Axis_2xx_Ptz_GardalorAdapter : PtzControllerBase {
     private void SendOpticsRequest(string stringRequest) {
         var webRequestParameters = new CgiRequest2(_conParams, stringRequest);
         WebRequest httpWebRequest = WebRequestFactory.CreateWebRequest(webRequestParameters);
-        HttpCommandSender.SendRequest(httpWebRequest, null, null, null);
+        HttpCommandSender.DownloadString(httpWebRequest, null, null, null);
     }
 }

@@ -25,30 +25,30 @@ public class PtzCameraController4 : PtzControllerBase
 		: base(b, c, e)
 	{
 		this._queueId = f;
-		this.SetPresetCount(20);
+		this.InitPresetNames(20);
 	}
 	#endregion
 
 	#region Hook
 
-	public override void ConfigureCapabilities()
+	public override void Reinitialization()
 	{
-		this.PtzCapabilities2.AbsoluteZoomSupports =
-			this.PtzCapabilities2.AreaZoomSupports =
-			this.PtzCapabilities2.MaxMinZoomSupports =
-			this.PtzCapabilities2.MoveToSupports = false;
+		this.Capabilities.AbsoluteZoomSupports =
+			this.Capabilities.AreaZoomSupports =
+			this.Capabilities.MaxMinZoomSupports =
+			this.Capabilities.MoveToSupports = false;
 
-		this.PtzCapabilities2.ZoomSupports =
-			this.PtzCapabilities2.ContiniousZoomSupports = true;
+		this.Capabilities.ZoomSupports =
+			this.Capabilities.ContiniousZoomSupports = true;
 
-		this.PtzCapabilities2.SupportedStepMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)0xff;
+		this.Capabilities.SupportedStepMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)0xff;
 	}
 	#endregion
 
-	#region Presets
+	#region PresetNames
 	public override string[] GetPresetsNames()
 	{
-		return this.Presets;
+		return this.PresetNames;
 	}
 	#endregion
 
@@ -237,19 +237,19 @@ public class PtzCameraController4 : PtzControllerBase
 	}
 
 	// ONVIF Move to direction
-	protected override void SendMoveCommand(int horizontal, int vertical)
+	protected override void MoveContinuous(int horizontal, int vertical)
 	{
 		this.EnqueueCommand(this.BuildMoveCommand(horizontal, vertical));
 	}
 
 	// ONVIF Zoom in
-	protected override void SendZoomInCommand(int v)
+	protected override void ZoomInContinuous(int v)
 	{
 		this.EnqueueCommand(this._zoomInCommand);
 	}
 
 	// ONVIF Zoom out
-	protected override void SendZoomOutCommand(int v)
+	protected override void ZoomOutContinuous(int v)
 	{
 		this.EnqueueCommand(this._zoomOutCommand);
 	}

@@ -8,6 +8,8 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 class SeeComSnpAfPtzController : PtzControllerBase
 {
+    private readonly CgiWebClient HttpCommandSender = new CgiWebClient();
+
     public SeeComSnpAfPtzController(ConnectionParameters connParams) : base(connParams)
     {
     }
@@ -27,20 +29,20 @@ class SeeComSnpAfPtzController : PtzControllerBase
     }
 
 
-    public override void SetCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.ManualFocusSupports = true;
 
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.AutoFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.AutoFocusSupports = true;
 
         // No pan or tilt directions are offered, so the host should not issue step or continuous
         // moves.
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.None;
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.None;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
     }
 
     public override void SetAutoFocus()
@@ -65,26 +67,26 @@ class SeeComSnpAfPtzController : PtzControllerBase
     /// The speed is sent as its own request before the motion command, so the motion runs at the
     /// speed just set.
     /// </summary>
-    protected override void FocusIn(int vector)
+    protected override void FocusNearContinuous(int vector)
     {
         SetSpeed(vector);
         SendCommand("focusin");
     }
 
-    protected override void FocusOut(int scope)
+    protected override void FocusFarContinuous(int scope)
     {
         SetSpeed(scope);
         SendCommand("focusout");
     }
 
 
-    protected override void ZoomIn(int vector)
+    protected override void ZoomInContinuous(int vector)
     {
         SetSpeed(vector);
         SendCommand("zoomin");
     }
 
-    protected override void ZoomOut(int scope)
+    protected override void ZoomOutContinuous(int scope)
     {
         SetSpeed(scope);
         SendCommand("zoomout");
@@ -104,7 +106,7 @@ class SeeComSnpAfPtzController : PtzControllerBase
     {
         // The host speed is mapped backwards onto MinSpeed..MaxSpeed (0..4 here) before it goes to
         // the camera.
-        var rSpeed = base.CalculateReverseSpeed(speed, MinSpeed, MaxSpeed, false);
+        var rSpeed = base.ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
 
         var cgiText = String.Format("/vb.htm?language=ie&ptzspeed={0}", rSpeed);
 
