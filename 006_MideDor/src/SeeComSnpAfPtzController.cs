@@ -106,7 +106,7 @@ class SeeComSnpAfPtzController : PtzControllerBase
     {
         // The host speed is mapped backwards onto MinSpeed..MaxSpeed (0..4 here) before it goes to
         // the camera.
-        var rSpeed = base.ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
+        var rSpeed = base.ConvertCamSpeed(speed, MinSpeed, MaxSpeed, keepSign: false);
 
         var cgiText = String.Format("/vb.htm?language=ie&ptzspeed={0}", rSpeed);
 

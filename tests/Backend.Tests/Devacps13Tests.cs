@@ -14,7 +14,7 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class Devacps13Tests
     {
-        // A stand-in camera: answers each GET with the body pages maps its path to (404 otherwise), one request a connection.
+        // A stand-in camera: answers each request with the body pages maps its path to ("OK" otherwise), one request a connection.
         private static TcpListener Camera(Dictionary<string, string> pages, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -41,9 +41,8 @@ namespace Backend.Tests
                             for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)s.ReadByte());
                             lock (requests) requests.Add(head.ToString().Split(' ')[0] + " " + path + (body.Length > 0 ? " " + body : ""));
                             string page;
-                            byte[] reply = Encoding.ASCII.GetBytes(pages.TryGetValue(path, out page)
-                                ? "HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page
-                                : "HTTP/1.0 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            if (!pages.TryGetValue(path, out page)) page = "OK";
+                            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
                             s.Write(reply, 0, reply.Length);
                         }
                     }
@@ -121,6 +120,76 @@ namespace Backend.Tests
                 Assert.Equal(new[] { "POST /cgi-bin/ptz.cgi rzoom=+30", "POST /cgi-bin/ptz.cgi rfocus=-20" }, requests.ToArray());
             }
             finally { camera.Stop(); }
+        }
+    
+        // SeeComSnpAfPtzController: a continuous zoom first sets the speed (the host's 0..100 mapped backwards onto the
+        // camera's 0..4), then sends the zoom command through vb.htm.
+        [Fact]
+        public void SeeComSnpAfPtzControllerSetsTheSpeedBeforeTheZoomCommand()
+        {
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string>(), requests);
+            try
+            {
+                var ptz = new SeeComSnpAfPtzController(Params(camera));
+                ptz.ContiniousZoomIn(100);
+                Assert.Equal(new[] { "GET /vb.htm?language=ie&ptzspeed=0", "GET /vb.htm?language=ie&ipncptz=zoomin" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // AxisPtzController: reads the preset names from the PTZ.PresetPos parameter list and goes to a preset by its name.
+        [Fact]
+        public void AxisPtzControllerGoesToAPresetByTheNameTheCameraListed()
+        {
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/operator/param?action=list&group=PTZ.PresetPos", "root.PTZ.PresetPos.P0.Name=x\r\nroot.PTZ.PresetPos.P1.Pos=Gate\r\nroot.PTZ.PresetPos.P2.Pos=Yard\r\n" }
+            }, requests);
+            try
+            {
+                var ptz = new AxisPtzController(Params(camera));
+                Assert.Equal(new[] { "Gate", "Yard" }, ptz.GetPresetsNames());
+                ptz.SetPresetPosition(1);
+                Assert.Equal("GET /cgi-bin/operator/ptzset?gotoserverpresetname=Yard", requests[1]);
+            }
+            finally { camera.Stop(); }
+        }
+
+        // Axis_2xx_Ptz_GardalorAdapter: a short zoom step asks opticssetup.cgi for the small step, a long one for the big one.
+        [Fact]
+        public void Axis2xxAdapterAsksOpticsSetupForTheZoomStep()
+        {
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string>(), requests);
+            try
+            {
+                var ptz = new Axis_2xx_Ptz_GardalorAdapter(Params(camera));
+                ptz.StepZoomIn(10);
+                ptz.StepZoomOut(100);
+                Assert.Equal(new[] { "GET /axis-cgi/opticssetup.cgi?rzoom=+minstep", "GET /axis-cgi/opticssetup.cgi?rzoom=-bigstep" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // PtzCameraController4: its Pelco-D commands go to the channel's queue shared through SubStreamExchangePlace.
+        [Fact]
+        public void PtzCameraController4QueuesThePelcoCommandsForItsChannel()
+        {
+            var id = Guid.NewGuid();
+            var queue = new Basic.Queues.DataQueue<string>(16);
+            Basic.Deprecated.SubStreamExchangePlace<Guid, Basic.Queues.DataQueue<string>>.AddIfNotExists(id, queue);
+            try
+            {
+                var ptz = new PtzCameraController4("127.0.0.1", "admin", "admin", id);
+                ptz.ContiniousZoomIn(50);
+                ptz.ContiniousZoomOut(50);
+                ptz.Stop();
+                Assert.Equal(new[] { "0xff010020000021", "0xff010040000041", "0xff010000000001&pause=10&cmd=0xff010000000001" },
+                    queue.DequeueAll().ToArray());
+            }
+            finally { Basic.Deprecated.SubStreamExchangePlace<Guid, Basic.Queues.DataQueue<string>>.RemoveIfExists(id); }
         }
     }
 }
