@@ -27,20 +27,20 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
         : base(conParams)
     {
         // Every instance reports that output states can be requested.
-        CntrlCaps.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     }
 
     /// <summary>
     /// Загружает кол-во выходов устройства
     /// </summary>
-    public override void LoadCapabilities()
+    public override void Reinitialization()
     {
         RequestSettings request =
             new RequestSettings(ConParams, "/axis-cgi/operator/param.cgi?action=list&group=Output");
 
         WebRequest httpRequest = WebRequestFactory.CreateGetRequest(request);
 
-        string decodedResult = RequestExecutor.GetResponseAsString(httpRequest, null, null, null);
+        string decodedResult = CommandExecutor.DownloadString(httpRequest, null, null, null);
         if (decodedResult == null)
             throw new DigitalOutputsControllerException("Ошибка выполнения запроса для получения количества тревожных выходов");
 
@@ -58,7 +58,7 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
     /// </summary>
     /// <param name="portNumber">Номер порта</param>
     /// <param name="value">Значение порта</param>
-    public override void SetOutputState(int portNumber, int value)
+    public override void SetOutput(int portNumber, int value)
     {
         // Device outputs are 1-based, so port 0 becomes output 1. For example, port 0 with value 1
         // sends "action=1:/".
@@ -69,7 +69,7 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
 
         WebRequest httpRequest = WebRequestFactory.CreateGetRequest(request);
 
-        RequestExecutor.GetResponseAsString(httpRequest, null, null, null);
+        CommandExecutor.DownloadString(httpRequest, null, null, null);
     }
 
     /// <summary>
@@ -104,7 +104,7 @@ public class AxisDigitalOutputsController : DigitalOutputsControllerBase
 
         WebRequest httpRequest = WebRequestFactory.CreateGetRequest(axisReq);
 
-        List<string> lstParams = RequestExecutor.GetResponseAsList(httpRequest, null, null, null);
+        List<string> lstParams = CommandExecutor.ReadResponseLines(httpRequest, null, null, null);
 
         if (lstParams == null)
             throw new DigitalOutputsControllerException("Ошибка выполнения запроса для получения состояния тревожных выходов");

@@ -191,5 +191,27 @@ namespace Backend.Tests
             }
             finally { Basic.Deprecated.SubStreamExchangePlace<Guid, Basic.Queues.DataQueue<string>>.RemoveIfExists(id); }
         }
+    
+        // AxisDigitalOutputsController (of AxisDevicePlugin): reads the number of outputs, asks output.cgi for all of them
+        // (1-based) and hands their states back 0-based.
+        [Fact]
+        public void AxisDigitalOutputsControllerReadsTheStatesOfAllOutputs()
+        {
+            var requests = new List<string>();
+            var camera = Camera(new Dictionary<string, string>
+            {
+                { "/axis-cgi/operator/param.cgi?action=list&group=Output", "root.Output.NbrOfOutputs=2\r\n" },
+                { "/axis-cgi/io/output.cgi?check=1,2", "output1=1\r\noutput2=0\r\n" }
+            }, requests);
+            try
+            {
+                var outputs = new AxisDigitalOutputsController(Params(camera));
+                outputs.Reinitialization();
+                var states = outputs.GetOutputsStates();
+                Assert.Equal(new[] { "0=1", "1=0" }, states.ConvertAll(p => p.Index + "=" + p.Value).ToArray());
+                Assert.Equal("GET /axis-cgi/io/output.cgi?check=1,2", requests[1]);
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
