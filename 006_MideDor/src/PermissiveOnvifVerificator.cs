@@ -13,8 +13,8 @@ public class PermissiveOnvifVerificator : OnvifDeviceVerificator
 	/// <summary>
 	/// Ignores the device data and the base regexes, so every device passes verification.
 	/// </summary>
-	public override VerificationType Verify(DeviceInformation deviceInformation)
+	public override VerificationType IdentifyDevice(DeviceInformation deviceInformation)
 	{
-		return VerificationType.Success;
+		return VerificationType.Allowed;
 	}
 }

@@ -213,5 +213,13 @@ namespace Backend.Tests
             }
             finally { camera.Stop(); }
         }
+    
+        // PermissiveOnvifVerificator: the ONVIF finder's verificator that takes any device, whatever its brand and model.
+        [Fact]
+        public void PermissiveOnvifVerificatorAllowsAnyDevice()
+        {
+            var device = new Gardalor.IpDevices.Discovery.DeviceInformation { IpAddress = "127.0.0.1", BrandName = "Nobody", ModelName = "X-1" };
+            Assert.Equal(Gardalor.IpDevices.Discovery.VerificationType.Allowed, new PermissiveOnvifVerificator().IdentifyDevice(device));
+        }
     }
 }
