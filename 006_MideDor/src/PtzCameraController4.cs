@@ -45,7 +45,7 @@ public class PtzCameraController4 : PtzControllerBase
 	}
 	#endregion
 
-	#region PresetNames
+	#region Presets
 	public override string[] GetPresetsNames()
 	{
 		return this.PresetNames;
