@@ -152,6 +152,16 @@ public abstract class CarPlateAnalyst : VideoAnalyst
         if (checkDbCommand != null)
             return CarCatalogStorage.IsRemoteDbAvailable(checkDbCommand.GeneralSettings);
 
+        // The file window's catalogue commands (070 DbClient) are carried out as car commands on the same catalogue.
+        var databaseCommand = acceptedCommand as AutoVPRSPlugin.Core.Commands.Database.DatabaseCommand;
+        if (databaseCommand != null)
+        {
+            var databaseTask = Task.Run(async () => await DatabaseCatalogCommandHandler.ExecuteAsync(databaseCommand, carCommandService));
+            if (!databaseTask.Wait(60000))
+                throw new TimeoutException("Car->ProcessCommand");
+            return databaseTask.Result;
+        }
+
         var commandMessage = acceptedCommand as CarCommand;
         if (commandMessage == null)
         {
