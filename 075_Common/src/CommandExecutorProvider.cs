@@ -23,6 +23,8 @@ class CommandExecutorProvider
 		_executorTypes.Add(typeof(RemovePersonsCommand), typeof(RemovePersonsCommandHandler));
 		_executorTypes.Add(typeof(GetPortraitsCommand), typeof(GetRecordCommandHandler));
 		_executorTypes.Add(typeof(GetFacePatternsCommand), typeof(GetFacePatternsExecutor));
+		// The client's visitor report (111 VisitorsReport).
+		_executorTypes.Add(typeof(BuildVisitorReportCommand), typeof(BuildVisitorReportExecutor));
 	}
 
 	public FaceCommandExecutor CreateExecutor(FaceCommand command)

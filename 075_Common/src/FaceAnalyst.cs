@@ -110,7 +110,8 @@ public abstract class FaceAnalyst : VideoAnalyst {
         // This runs even when initialization failed, so the command handler always gets its
         // dependencies, some of which may still be null. It is then shut down straight away on
         // failure.
-        commandHandler.Initialize(settings.ChannelSettings, indexSerializer, faceIndexStorage, GenerateEvent, databaseProvider);
+        commandHandler.Initialize(settings.ChannelSettings, indexSerializer, faceIndexStorage, GenerateEvent, databaseProvider,
+          analystToolSet?.ArchiveEventsReader);
         if (initializationFailed) {
           commandHandler.Shutdown();
         }

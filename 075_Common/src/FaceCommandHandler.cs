@@ -32,6 +32,7 @@ class FaceCommandHandler : IEventContext
 	public Gardalor.Action_.GenerateEventDelegate GenerateEventDelegate { get; }
 
 	public IFaceDatabaseProvider FaceDatabaseProvider => _faceDatabaseProvider;
+	public Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader { get; set; }
 	/// <summary>
 	/// Executors check this flag and skip work once the owning service has been shut down.
 	/// </summary>

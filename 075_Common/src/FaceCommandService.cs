@@ -23,9 +23,10 @@ class FaceCommandService : IFaceCommandHandler
 						 IFaceIndexStorage storage,
 						 Gardalor.Action_.GenerateEventDelegate generateEvent,
 
-						 IFaceDatabaseProvider faceDatabaseProvider)
+						 IFaceDatabaseProvider faceDatabaseProvider,
+						 Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null)
 	{
-		_handler = new FaceCommandHandler(indexSerializer, storage, generateEvent, faceDatabaseProvider);
+		_handler = new FaceCommandHandler(indexSerializer, storage, generateEvent, faceDatabaseProvider) { ArchiveEventsReader = archiveEventsReader };
 		if( _isShutdown )
 		{
 			_handler.IsDisabled = true;

@@ -8,4 +8,6 @@ interface IEventContext
     IIndexSerializer IndexSerializer { get; }
     IFaceIndexStorage IndexStorage { get; }
     IFaceDatabaseProvider FaceDatabaseProvider { get; }
+    // The archive's events, for the reports built on the server (the analyst's tool set's reader; null without one).
+    Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader { get; }
 }

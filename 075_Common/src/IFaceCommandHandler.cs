@@ -7,7 +7,8 @@ using FaceRecognition.Settings;
 interface IFaceCommandHandler
 {
 	void Initialize(FaceRecognition.Settings.ChannelSettings channelSettings, IIndexSerializer indexSerializer, IFaceIndexStorage storage,
-		Gardalor.Action_.GenerateEventDelegate generateEvent, IFaceDatabaseProvider faceDatabaseProvider);
+		Gardalor.Action_.GenerateEventDelegate generateEvent, IFaceDatabaseProvider faceDatabaseProvider,
+		Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null);
 	void Shutdown();
 	System.Threading.Tasks.Task<FaceCommandResult> ExecuteAsync(FaceCommand command, IFaceAnalyzer analyzer);
 }

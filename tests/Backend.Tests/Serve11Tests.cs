@@ -20,6 +20,11 @@ using PlateRecognition.Common.Settings.LannoNia;
 using AutoVPRSPlugin.Core.Commands.Database;
 using AutoVPRSPlugin.Database;
 using PlateRecognition.Common.Database;
+using FaceRecognition;
+using FaceRecognition.Commands;
+using FaceRecognition.Common;
+using FaceRecognition.Events;
+using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
 namespace Backend.Tests
@@ -156,6 +161,125 @@ namespace Backend.Tests
             finally
             {
                 analyst.Dispose();
+            }
+        }
+
+        // Part serve11 (issue 42): the client's visitor report (111 VisitorsReport) sends BuildVisitorReportCommand to the
+        // first selected channel's face analyst (075 FaceAnalyst, loaded by the host); the analyst reads the channel's
+        // face events of the period from the archive (its tool set's reader) and counts them an hour at a time, in all
+        // and once a visitor.
+        private sealed class FaceArchive : IArchiveEventsReader
+        {
+            public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
+            public readonly List<SpecialEventsSearchParams> Asked = new List<SpecialEventsSearchParams>();
+            public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { return new List<RawChannelInfo>(); }
+            public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { return new List<EventTypeInfo>(); }
+            public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { return new FindUnifiedLogEventsResult(); }
+            public System.Threading.Tasks.Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams) { return System.Threading.Tasks.Task.FromResult(new FindUnifiedLogEventsResult()); }
+            public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams searchParams)
+            {
+                Asked.Add(searchParams);
+                return new FindSpecialEventsResult(null, Events.Skip(searchParams.Offset).Take(searchParams.Limit).ToArray());
+            }
+            public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+                out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest)
+            {
+                width = height = stride = format = 0;
+                bytes = null;
+                frameTime = null;
+                return false;
+            }
+        }
+
+        private sealed class FaceTools : IPluginAnalystToolSet
+        {
+            public FaceArchive Archive = new FaceArchive();
+            public IArchiveEventsReader ArchiveEventsReader { get { return Archive; } }
+            public IPluginsConfigReader ConfigReader { get { return null; } }
+            public IImageResizer ImageResizer { get { return null; } }
+        }
+
+        private sealed class ArchivedFace : IArchiveEvent
+        {
+            public Guid ChannelId { get; set; }
+            public RawEvent RawEvent { get; set; }
+            public EventCategories EventCategory { get { return EventCategories.None; } }
+        }
+
+        private static ArchivedFace Face(Guid channel, DateTime time, Guid person, Guid trajectory, int age, FaceGender gender, FaceEmotion emotion)
+        {
+            return new ArchivedFace
+            {
+                ChannelId = channel,
+                RawEvent = new FaceDetectedNotifyEvent(time, person, "", person != Guid.Empty, "", "", "", "", "", new System.Windows.Rect(0, 0, 10, 10),
+                    null, 0, age, gender, null, emotion, 1, trajectory, false, false)
+            };
+        }
+
+        [Fact]
+        public void VisitorReportIsCountedFromTheChannelsFaceEvents()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            var analyst = host.CreateAnalyst(new Guid("a202c213-5e53-4ba0-93a3-a761274bcba8"));
+            var sdkPath = (string)typeof(FaceAnalyst).GetMethod("GetSdkPath", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(analyst, null);
+            var serverDir = Path.Combine("/tmp", sdkPath);
+            foreach (var dir in new[] { sdkPath, serverDir })
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Directory.CreateDirectory(Path.Combine(sdkPath, "etc"));
+            File.WriteAllText(Path.Combine(sdkPath, "etc", "frsdk.cfg"), "FRSDK.Substitutions.INSTALLDIR = MAINDIR\n");
+            Directory.CreateDirectory(serverDir);
+            var chmod = new ProcessStartInfo("sh", "-c \"chmod 777 $DIR\"") { UseShellExecute = false };
+            chmod.EnvironmentVariables["DIR"] = serverDir; // the Firebird server writes there
+            Process.Start(chmod).WaitForExit();
+            var tools = new FaceTools();
+            var channel = Guid.NewGuid();
+            var start = new DateTime(2026, 3, 2, 9, 0, 0, DateTimeKind.Utc);
+            Guid person = Guid.NewGuid(), trajectory = Guid.NewGuid();
+            tools.Archive.Events.Add(Face(channel, start.AddMinutes(10), person, Guid.Empty, 25, FaceGender.Male, FaceEmotion.Happiness));
+            tools.Archive.Events.Add(Face(channel, start.AddMinutes(20), person, Guid.Empty, 25, FaceGender.Male, FaceEmotion.Happiness));
+            tools.Archive.Events.Add(Face(channel, start.AddMinutes(70), Guid.Empty, trajectory, 50, FaceGender.Female, FaceEmotion.Neutral));
+            tools.Archive.Events.Add(Face(channel, start.AddMinutes(80), person, Guid.Empty, 25, FaceGender.Male, FaceEmotion.Sadness));
+            try
+            {
+                analyst.Initialize(channel, tools, new PluginEnvironment
+                {
+                    pluginSettings = new PluginSettings { channelSpecificSettings = new FaceRecognition.Settings.ChannelSettings(), generalSettings = new FaceRecognition.Settings.GeneralSettings() }
+                });
+                var ages = new Dictionary<SelectedAgeRangeUpperValue, bool>
+                {
+                    { SelectedAgeRangeUpperValue.Young, true }, { SelectedAgeRangeUpperValue.Adult, true },
+                    { SelectedAgeRangeUpperValue.MiddleAged, true }, { SelectedAgeRangeUpperValue.Senior, true }
+                };
+                var reportId = Guid.NewGuid();
+                var all = SelectedEmotion.Positive | SelectedEmotion.Neutral | SelectedEmotion.Negative;
+                var result = (BuildVisitorReportCommandResult)analyst.ProcessCommand(new BuildVisitorReportCommand(start, start.AddHours(2),
+                    new List<Guid> { channel }, SelectedTimeStep.Hour, ages, SelectedGender.Both, all, new List<FaceGroup>(), reportId, false));
+
+                Assert.False(result.IsCommandFail);
+                Assert.Equal(reportId, result.ReporId);
+                Assert.False(result.IsReportBuildingExecuting);
+                Assert.Equal(new[] { 2, 2 }, result.VisitorsCounts);
+                Assert.Equal(new[] { 1, 2 }, result.UniqueVisitorsCounts);
+                Assert.Equal(3, result.GenderCounts[FaceGender.Male]);
+                Assert.Equal(1, result.UniqueGenderCounts[FaceGender.Male]);
+                Assert.Equal(1, result.UniqueAgeCounts[SelectedAgeRangeUpperValue.Senior]);
+                Assert.Equal(2, result.EmotionCounts[SelectedEmotion.Positive]);
+                Assert.Equal(1, result.UniqueEmotionCounts[SelectedEmotion.Positive]);
+                var asked = tools.Archive.Asked.Single();
+                Assert.Equal(typeof(FaceDetectedNotifyEvent).GUID, asked.SelectedEventTypeId);
+                Assert.Equal(new[] { channel }, asked.SelectedChannels.Items);
+                Assert.Equal(start, asked.StartTime);
+
+                // No emotion chosen: the filter cannot be built, and the report is refused.
+                var refused = (BuildVisitorReportCommandResult)analyst.ProcessCommand(new BuildVisitorReportCommand(start, start.AddHours(2),
+                    new List<Guid> { channel }, SelectedTimeStep.Hour, ages, SelectedGender.Both, SelectedEmotion.Unknown, new List<FaceGroup>(), reportId, false));
+                Assert.True(refused.IsCommandFail);
+            }
+            finally
+            {
+                analyst.Dispose();
+                foreach (var dir in new[] { sdkPath, serverDir })
+                    if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
 
