@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MideDor.MimeNo.KD.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Свойства, получаемые при запросах

@@ -1,4 +1,3 @@
-using MideDor.DevCon.GarvoLix.Video;
 
 public class FrameHeader
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Gardalor.ConnectionParsing;
 using Gardalor.Config;
-using Gardalor.LogService;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;

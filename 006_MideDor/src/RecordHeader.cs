@@ -1,8 +1,5 @@
 using System.Net.NetworkInformation;
 using MideDor.DevCon.GarvoLix;
-using MideDor.DevCon.GarvoLix.Output;
-using MideDor.DevCon.GarvoLix.Video;
-using MCS_SDK3;
 
 public class RecordHeader {
 	public readonly int Marker;

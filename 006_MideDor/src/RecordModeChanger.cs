@@ -1,5 +1,4 @@
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 
 /// <summary>
 /// Maps command codes 1000 to 1004 onto archive record modes. Any other code goes to the base

@@ -1,5 +1,4 @@
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 
 // Переключает режим записи канала по командам выходов
 internal class RecordModeController : PsiaIoPortControl

@@ -1,5 +1,4 @@
 using System;
-using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 using Gardalor.RealTimeFrameProviding;
 using System.Xml.Linq;
 

@@ -1,5 +1,4 @@
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 using System.Xml.Linq;
 
 // Класс отвечает за изменение режима записи канала

@@ -1,7 +1,6 @@
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames;
-using Gardalor.Data.DeviceDataAccess;
 using Basic.Protocols.RtspRtp.Rtsp;
 using System;
 using Gardalor.Config;

@@ -9,10 +9,7 @@ using Basic.Deprecated;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using Basic.Checksums;
 using Basic.Utils.String;
-using GardalorSdk.Interfaces.VideoStreamProviding;
-using GardalorSdk.Server.VideoStreamProviding;
 
 /// <summary>
 /// Keeps the control stream in SubStreamExchangePlace under StreamGuid, so the keep-alive loop and

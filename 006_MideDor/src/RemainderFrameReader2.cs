@@ -3,7 +3,6 @@ using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
 using System.IO;
 using MacroscopSDK;
-using Gardalor.SystemControl;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 

@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Debugging;
-using Gardalor.Api;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
-using Gardalor.IteratorFormating;
 using Gardalor.Frames;
 using Basic;
 using Basic.Diagnostics;
 using Basic.Utils.Memory;
 using Basic.Utils.Network;
 using Basic.Utils.Time;
-using Basic.Security;
 
 public class RombPlugin: IPlugin
 {

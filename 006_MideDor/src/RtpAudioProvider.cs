@@ -5,9 +5,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP;
 using Gardalor.Frames.Sound;
 using Basic.Deprecated;
 using Gardalor.Frames.Video;
-using Gardalor.Math;
 using System.IO;
-using Gardalor.Translator;
 using System.Web;
 
 /// <summary>

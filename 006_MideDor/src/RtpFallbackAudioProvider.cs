@@ -7,7 +7,6 @@ using Basic.Deprecated;
 using Gardalor.Frames.Video;
 using System.IO;
 using System.Web;
-using ProtocolEntities;
 
 /// <summary>
 /// Tries RTP over HTTP first and reconnects with RTSP over TCP when that Start returns false. Audio

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
-using Basic.WithSound;
-using Intellect.Utils;
 using Basic.Utils;
 using Basic.Deprecated;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using Gardalor.Interface;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
@@ -9,8 +8,6 @@ using Gardalor.Frames.Sound;
 using Basic.Deprecated;
 
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
-using MideDor.DevCon.CALLEVEL.Basic.RTP.RTP;
-using MideDor.DevCon.CALLEVEL.Basic.RTP.RTSP;
 
 /// <summary>
 /// Uses RTSP over TCP only, on whatever Port holds when Connect runs.

@@ -1,6 +1,4 @@
 using System;
-using MideDor.DevCon.Romb.Models;
-using MideDor.DevCon.Romb.Models._0712.Video;
 
 /// <summary>
 /// Видеопакет: заголовок пакета, заголовок кадра и данные

@@ -5,10 +5,8 @@ using System.IO;
 
 using Gardalor.Frames.Video;
 using Gardalor.Frames.Sound;
-using Gardalor.Frames.ED;
 
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Cam;
 
 using MideDor.DevCon.SimpleIP.Basic.RTP.Core;
 using System.Globalization;

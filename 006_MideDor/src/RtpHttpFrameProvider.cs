@@ -10,7 +10,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 
-using MideDor.DevCon.KD.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public abstract class RtpHttpFrameProvider : RtpVideoFrameProvider
 {

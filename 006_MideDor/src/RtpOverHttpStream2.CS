@@ -1,13 +1,10 @@
 using System;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Collections;
-using Basic.Config;
 using Basic.Data;
 using Basic.Protocols.RtspRtp.Sdp;
-using ContBox.Errors;
 using Gardalor.Utils;
 using System.Collections.Specialized;
-using MideDor.VideoServiceProviding;
 using System.Web;
 
 public class RtpOverHttpStream2 : RtpOverHttpStreamBase

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Gardalor.Config;
-using Gardalor.KnownEntityTypes;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames;
 using Basic;
 using Basic.Deprecated;
 using Basic.Threading;
-using MideDor.DevCon.Novus.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Gardalor.Frames.Sound;
 using Basic.Utils.Network;
 

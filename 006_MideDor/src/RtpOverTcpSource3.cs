@@ -1,5 +1,4 @@
 using Gardalor.Frames;
-using Gardalor.References;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
 using System;

@@ -3,7 +3,6 @@ using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Concurrent;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
 
 /// <summary>

@@ -9,7 +9,7 @@ using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using Gardalor.Config;
 
-using MideDor.DevCon.KD.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
-using MideDor.DevCon.Torrodor.Basic.RTSP;
-using MideDor.DevCon.Torrodor.Basic.Sockets;
-using MideDor.DevCon.Torrodor.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Обработчик дополнительного описания параметров реального времени (SDP). - для MideDor

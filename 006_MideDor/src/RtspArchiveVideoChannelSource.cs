@@ -7,7 +7,6 @@ using Basic.Data;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Storage.Archive;
 using Gardalor.IpDevices.Storage.Archive;
-using Basic.Protocols.RtspRtp.Rpp;
 using Basic.Protocols.RtspRtp.Rtsp;
 
 public class ArchiveFragmentProvider3 : ArchiveProviderBase

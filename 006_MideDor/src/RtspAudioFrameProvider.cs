@@ -6,22 +6,12 @@ using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.Devices.Cameras.CallFlags;
 using Gardalor.Frames;
-using Gardalor.Frames.Binary;
-using Gardalor.Frames.Header;
 using Gardalor.Frames.Sound;
-using Gardalor.Frames.Subtitles;
-using Gardalor.Frames.System;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using GardalorDebug;
-using GardalorDebug.Devices.Cameras.CallFlags;
-using GardalorDebug.Frames;
 using Basic;
 using Basic.Deprecated;
-using Basic.Exception;
-using BasicSysLog;
 
 /// <summary>
 /// Подключение поточного видео к IP-камерам, работащим по протоколу RTP/RTSP.

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Text;
 using Basic.Device.CameraService;
 using Basic.Deprecated;
-using rtp;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
 using Basic.Utils;
-using MideDor.DevCon.Ganz.Basic.RTSP.Object;
 
 public abstract class RtspAudioVideoProvider : StreamProviderBase5
 {

@@ -2,18 +2,11 @@ using System;
 using System.Text;
 using Basic;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Collections;
 using Gardalor.Frames;
 using Gardalor.Frames.Sound;
-using Gardalor.SystemForGardalorPackage;
-using Basic.ExternalCameras.IPCamDir.IPCam;
-using Basic.ExternalCameras.IPCamDir.IPCam.RTP;
-using Basic.ExternalCameras.IPCamDir.IPCam.RTP.Core;
 using Gardalor.Config;
-using MideDor.DevCon.GarvoLix.Basic.RTP.Core;
-using Gardalor.Adapters;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Threading;
-using Activety;
 using EncodingFormats = Basic.Deprecated.EncodingFormats;
 
 public abstract class RtspAudioVideoProvider : RtspVideoProviderBase

@@ -5,8 +5,6 @@ using MideDor.DevCon.CNB.Basic.RTP;
 using MideDor.DevCon.CNB.Basic.RTP.Core;
 using Basic.Deprecated;
 using Gardalor.Frames;
-using Basic.Logger;
-using Gardalor.EventArgs;
 using Gardalor.RealTimeFrameProviding;
 
 public abstract class RtspAudioVideoSource : MjpegFrameSource

@@ -1,7 +1,5 @@
 using MideDor.DevCon.CNB.Basic;
 using MideDor.DevCon.CNB.Basic.RTP.Core;
-using MideDor.DevCon.CNB.Basic.RTSP.RTP;
-using MideDor.DevCon.CNB.Basic.RTSP.RTP.Decoding;
 using System;
 using System.Runtime.CompilerServices;
 

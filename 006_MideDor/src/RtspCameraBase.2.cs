@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using MacroscopSDK;
 using MideDor.DevCon.CNB.Basic.RTP.Core;
-using MideDor.Properties;
 
 /// <summary>
 /// Subclasses provide the transport, the request text and the response parsing. This class fixes

@@ -1,5 +1,4 @@
 using Gardalor.Frames;
-using Gardalor.Frames.Rgb;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Deprecated;

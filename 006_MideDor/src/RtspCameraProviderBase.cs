@@ -1,12 +1,11 @@
 using Gardalor.Frames.Sound;
-using Gardalor.MediaUtils;
 using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Globalization;
 using System.Text;
 using System.Threading;
 using System.Collections.Concurrent;
-using MideDor.DevCon.Novus.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public abstract class RtspCameraProviderBase : H264RtspProviderBase
 {

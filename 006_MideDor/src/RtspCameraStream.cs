@@ -2,7 +2,7 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.MimeNo.CALLEVEL.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Text;
-using MideDor.DevCon.GarvoLix.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Абстрактный класс, инкапсулирует логику взаимодействия с камерой.

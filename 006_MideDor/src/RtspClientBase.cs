@@ -4,7 +4,7 @@ using System;
 using System.Net.Sockets;
 using System.IO;
 using System.Text;
-using MideDor.DevCon.KD.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 #endregion Using Directives
 

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Net;
-using MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Abstract RTSP-over-TCP client: owns the socket and builds DESCRIBE, SETUP, PLAY and TEARDOWN

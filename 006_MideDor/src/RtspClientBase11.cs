@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using Gardalor.RealTimeFrameProviding;
 using System.IO;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
-using MideDor.DevCon.EasyN.Basic.RTP.Client.RTPSessions;
 using System.Collections.Generic;
 using Basic.Utils.Network;
 

@@ -1,6 +1,6 @@
 using System.Text;
 using System.Net.Sockets;
-using MideDor.DevCon.Novus.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Runs the RTSP exchange: DESCRIBE, then SETUP for each track the stream type needs, then PLAY,

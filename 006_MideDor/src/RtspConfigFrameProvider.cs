@@ -4,10 +4,8 @@ using System.IO;
 
 using Gardalor.Frames.Video;
 using Gardalor.Frames.Sound;
-using Gardalor.Frames.ED;
 
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Cam;
 
 using MideDor.DevCon.SimpleIP.Basic.RTP.Core;
 

@@ -9,7 +9,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using Basic.Deprecated;
-using MideDor.DevCon.GarvoLix.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 #region DevCon implementation
 public abstract class RtspFrameProvider5 : MjpegFrameProviderBase2

@@ -10,7 +10,6 @@ using System.Net.Sockets;
 using Basic.Deprecated.SharedPlace;
 using Basic.Protocols.RtspRtp;
 using Basic.Protocols.RtspRtp.Rtp;
-using Basic.Protocols.RtspRtp.Rtcp;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Gardalor.Config;
 

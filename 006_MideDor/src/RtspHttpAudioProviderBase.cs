@@ -7,7 +7,7 @@ using Basic.Utils.Media;
 using Basic.Utils.Network;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.MimeNo.ZalraRex.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Adds RTSP audio to the MJPEG base: video payloads feed the MJPEG assembler and audio is wrapped

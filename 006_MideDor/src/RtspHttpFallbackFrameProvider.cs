@@ -5,9 +5,6 @@ using System.Text;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.Compro.Basic.Panelled;
-using MideDor.DevCon.Compro.Basic.Panelled.Video;
-using MideDor.DevCon.Compro.Basic.ONVIF;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
 
 /// <summary>

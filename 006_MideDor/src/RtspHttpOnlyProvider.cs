@@ -2,23 +2,14 @@ using System;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
 using System.Threading;
-using Gardalor.Utilities.Conversion;
-using Gardalor.Streaming;
-using MideDor.DevCon.KD.Basic.RTP.RTSP;
-using MideDor.DevCon.KD.Basic.RTP.Core;
-using Gardalor.Patrols.EventData;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Globalization;
-using Gardalor.Patrols.EventWeb.XMLSerializers;
 using Gardalor.Utilities;
-using Gardalor.WebUtils;
 using Gardalor.Frames;
-using Gardalor.Frames.Metadata;
-using Gardalor.Frames.MPEG4;
 using Gardalor.Frames.Sound;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Sockets;
-using Gardalor.Frames.H264;
 using Basic.Deprecated;
 
 /// <summary>

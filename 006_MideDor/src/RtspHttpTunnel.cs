@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
-using MideDor.DevCon.Linksys.Basic.RTP.Core;
-using DRANODOR.MideDor.Common;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// RTSP over HTTP tunnel connection.

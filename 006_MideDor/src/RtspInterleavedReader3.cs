@@ -1,5 +1,3 @@
-using Gardalor.IpDevices.Detection;
-using Gardalor.Network.Multicast;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -6,13 +6,9 @@ using System.IO;
 using System.Net.Sockets;
 
 using MideDor.DevCon.Obdalix.Basic.RTP.Core;
-using MideDor.DevCon.Obdalix.Basic.RTP.Client;
-using MideDor.DevCon.Obdalix.Basic.RTP.Network;
 using Basic;
 using Basic.Deprecated;
 using Gardalor.Config;
-using MideDor.Classes;
-using MideDor.DevCon.ONVIF.media.wsdl;
 using System.Net.NetworkInformation;
 using System.ServiceModel;
 

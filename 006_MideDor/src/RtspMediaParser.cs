@@ -4,8 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using Basic.Deprecated;
-using MideDor.DevCon.KD.Basic.RTP.Core;
-using MideDor.DevCon.KD.Basic;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspMediaParser : RtspParserBase3
 {

@@ -4,11 +4,7 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.IO;
 
-using MideDor.DevCon.KD.Basic;
-using MideDor.DevCon.KD.Basic.RTP;
-using MideDor.DevCon.KD.Basic.RTP.RFC2326;
-using MideDor.DevCon.KD.Basic.RTP.RFC3550;
-using MideDor.DevCon.KD.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
  
 /// <summary>
 /// RTSP-сессия с передачей дополнительных данных кодека при запуске приема

@@ -1,4 +1,4 @@
-using MideDor.DevCon.Linksys.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Microsoft.CSharp;
 using System.Xml.Xsl;
 using System.Xml.XPath;

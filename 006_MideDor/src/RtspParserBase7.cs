@@ -1,4 +1,4 @@
-using MideDor.DevCon.GarvoLix.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Holds the state from parsing one RTSP session. Subclasses fill it from the DESCRIBE, SETUP and

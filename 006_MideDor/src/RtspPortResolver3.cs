@@ -9,16 +9,8 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
-using Gardalor.ZAVODMODULS;
-using Gardalor.Common.Logging.LogObjectFactories;
 using Gardalor.Config;
-using Gardalor.Common.Logging.Interfaces;
-using Gardalor.Common.XmlConfig;
-using Basic.Dynamic;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.ErrorHandling;
-using Gardalor.CctvProviderFramework;
-using Gardalor.CctvProviderFramework.DeviceFactories;
 
 public static class RtspPortResolver3
 {

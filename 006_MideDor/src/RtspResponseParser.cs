@@ -5,7 +5,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using MideDor.DevCon.Acumen.Basic.RTP;
-using MideDor.DevCon.Acumen.Basic.RTP.RTPPacket;
 using MideDor.DevCon.Acumen.Basic.RTP.Core;
 using Basic.Deprecated;
 

@@ -1,8 +1,6 @@
 using System.Text.RegularExpressions;
 using Basic;
 using Basic.Deprecated;
-using MideDor.DevCon.Base;
-using MideDor.DevCon.Caldabex.DriverCore;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 using System;

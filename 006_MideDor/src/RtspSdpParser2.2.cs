@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.IO;
-using LtvGorizontSDK;
 using MideDor.DevCon.SimpleIP.Basic.RTP.Core;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;

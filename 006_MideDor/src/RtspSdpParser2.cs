@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using MideDor.DevCon.Linksys.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.IO;
 using Microsoft.CSharp;
 using System.Xml.Xsl;

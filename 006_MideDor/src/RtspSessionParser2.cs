@@ -6,7 +6,7 @@ using System.Text;
 using Basic;
 using Basic.Deprecated;
 using Gardalor.Config;
-using MideDor.DevCon.ALVETEC.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspSessionParser2 : RtspSessionState5
 {

@@ -2,7 +2,7 @@ using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Deprecated;
-using MideDor.DevCon.Novus.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -2,7 +2,6 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using Basic.Utils.Threading.Worker;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;

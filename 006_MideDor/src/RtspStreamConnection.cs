@@ -10,7 +10,6 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Gardalor;
 using Gardalor.Frames.Sound;
 
-using MideDor.DevCon.CALLEVEL.NVR.NVR_0840.Video;
 
 public class RtspStreamConnection : RtspSessionBase {
 

@@ -1,11 +1,7 @@
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Framework.Basic.Text;
-using Gardalor.Framework.Basic;
 using Gardalor.IpDevices;
 
-using Gardalor.Framework.Text.Support;
 
-using Gardalor.StreamServicesFramework.Diagnostic;
 
 internal class RtspStreamProvider2 : StreamProviderBase
 {

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Threading;
 using Basic.Utils.Network;
-using MideDor.DevCon.ZalvarenPro.Core;
 
 /// <summary>
 /// Provider for ZalvarenStream. It connects to stream "0" for the main stream and "1" for substream 1.

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Text;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Sessions;
 using Gardalor.Frames.Video;
 using Basic.Deprecated;
 using Basic;
 using Gardalor.Frames.Sound;
-using MideDor.DevCon.Novus.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 //*******************************************************************************************************
 public abstract class RtspStreamProviderBase3 : VideoStreamProviderBase

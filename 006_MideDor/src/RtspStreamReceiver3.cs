@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 
 using Gardalor;
-using Gardalor.Network.RTP;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System.IO;
 

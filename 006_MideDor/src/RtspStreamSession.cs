@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 
 
-using MideDor.DevCon.Linksys.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 
 

@@ -3,9 +3,8 @@ using System.Threading;
 using System.Collections.Generic;
 
 using Gardalor.Config;
-using Gardalor.Media.VLC;
 
-using MideDor.DevCon.ALVETEC.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 using Basic;
 using Basic.Deprecated;

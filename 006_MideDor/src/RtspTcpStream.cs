@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using Basic.Utils.Network;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Utils.Concurrency;
 
 public abstract class RtspTcpStream : CameraStreamBase
 {

@@ -6,16 +6,10 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using Gardalor.Config;
-using Gardalor.Devices.VideoSystems.VideoFormat;
 using Basic;
-using Basic.AddressingXML.DataModel;
-using Basic.DataModel;
 using Basic.Deprecated;
-using LtvGorizontSDK;
-using LtvGorizontVideoSdk;
 using Microsoft.Win32.SafeHandles;
-using MideDor.MimeNo.GallaDor.Basic;
-using MideDor.MimeNo.GallaDor.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspTrackParser : RtspParserBase
 {

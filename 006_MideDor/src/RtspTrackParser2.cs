@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Linq;
 using System.Net.Sockets;
-using Basic.NetLib;
 using Basic.Utils;
 using Basic.Deprecated;
 using System.Text.RegularExpressions;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MideDor.DevCon.Novus.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Net.Sockets;
 using System.Net;
 using System.IO;

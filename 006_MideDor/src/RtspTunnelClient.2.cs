@@ -5,10 +5,7 @@ using System.Net.Sockets;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Video;
-using Gardalor.Video.RTSP;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
-using MideDor.DevCon.Vivotek.Basic.RTP.rtcp;
-using MideDor.DevCon.Vivotek.Basic.RTP.rtp;
 
 /// <summary>
 /// Класс для обслуживания одной камеры (mobotix).

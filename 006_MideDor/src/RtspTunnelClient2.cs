@@ -1,6 +1,6 @@
 using System;
 using System.Net.Sockets;
-using MideDor.DevCon.KD.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public abstract class RtspTunnelClient2 : Connection {
     protected TcpClient _tcpClientCommand;

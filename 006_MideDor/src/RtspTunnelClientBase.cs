@@ -1,9 +1,7 @@
 using System;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
 using System.Net.Sockets;
-using Gardalor.Video.RTSP;
 using System.IO;
-using MideDor.DevCon.Vivotek.Basic.RTP.rtcp;
 
 /// <summary>
 /// Adds the HTTP tunnel on top of the RTSP client: a GET connection carries the camera's replies

@@ -9,7 +9,7 @@ using Basic.Utils.Network;
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.MimeNo.ZalraRex.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// MPEG-4 base with RTSP: it tries RTSP over HTTP first, then plain TCP on port 554.

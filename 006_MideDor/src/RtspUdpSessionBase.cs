@@ -1,5 +1,4 @@
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
-using MideDor.DevCon.GallaDor.Basic.Utils;
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -2,22 +2,12 @@ using System;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.Devices.Cameras.CallFlags;
 using Gardalor.Frames;
-using Gardalor.Frames.Binary;
-using Gardalor.Frames.Header;
 using Gardalor.Frames.Sound;
-using Gardalor.Frames.Subtitles;
-using Gardalor.Frames.System;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using GardalorDebug;
-using GardalorDebug.Devices.Cameras.CallFlags;
-using GardalorDebug.Frames;
-using MacroscopIPA;
 using Basic;
 using Basic.Deprecated;
-using Basic.Exception;
 
 /// <summary>
 /// Подключение поточного видео к IP-камерам.

@@ -1,11 +1,8 @@
 using System;
 using Basic;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.Collections;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
-using Gardalor.SystemForGardalorPackage;
-using Gardalor.Adapters;
 
 public abstract class RtspVideoProviderBase : FrameProviderBase3
 {
