@@ -25,26 +25,26 @@ public abstract class HttpFallbackFrameProvider : RtpFrameProviderBase
 
     protected override bool Connect(CancellationToken cancellationToken)
     {
-        MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.None;
+        MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.None;
         if (conParams.IsSoundOn)
         {
-            streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+            streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
         }
         else
         {
-            streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
         }
         // Metadata is added on top of the sound choice, so the four combinations map to four
         // stream types.
         if (conParams.IsCamMDEnabled)
         {
-            if (streamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+            if (streamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
             {
-                streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
+                streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
             }
             else
             {
-                streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
+                streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
             }
         }
         // The base call resets the depacketizer, stream ids and timestamps before any session can
@@ -198,24 +198,24 @@ public abstract class TcpFrameProvider2 : RtpFrameProviderBase
 
     protected override bool Connect(CancellationToken cancellationToken)
     {
-        MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.None;
+        MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.None;
         if (conParams.IsSoundOn)
         {
-            streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+            streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
         }
         else
         {
-            streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
         }
         if (conParams.IsCamMDEnabled)
         {
-            if (streamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+            if (streamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
             {
-                streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
+                streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
             }
             else
             {
-                streamType = MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
+                streamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
             }
         }
         base.Connect(cancellationToken);

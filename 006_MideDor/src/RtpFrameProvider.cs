@@ -30,12 +30,12 @@ public abstract class RtpFrameProvider : FrameProviderBase3
 
     protected override bool Connect()
     {
-        MideDor.DevCon.Huviron.Basic.RTP.Core.RtspStreamType tp = MideDor.DevCon.Huviron.Basic.RTP.Core.RtspStreamType.None;
+        MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType tp = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.None;
 
         if ( conParams.IsSoundOn) {
-            tp = MideDor.DevCon.Huviron.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+            tp = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
         } else {
-            tp = MideDor.DevCon.Huviron.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            tp = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
         }
 
         // Gives the connection a new stream and channel identity with zeroed counters before the

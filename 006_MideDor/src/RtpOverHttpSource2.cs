@@ -40,12 +40,12 @@ public abstract class RtpOverHttpSource2 : RtspSourceBase
 
             if (conParams.IsSoundOn)
             {
-                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
+                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
             else
             {
-                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
+                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
 
@@ -80,12 +80,12 @@ public abstract class RtpOverHttpSource2 : RtspSourceBase
             Port = 554;
             if (conParams.IsSoundOn)
             {
-                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
+                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
             else
             {
-                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
+                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
 

@@ -34,12 +34,12 @@ public abstract class RtpOverTcpSource3 : RtspSourceBase
         {
             if (conParams.IsSoundOn)
             {
-                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoAndAudio,
+                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio,
                     Host, Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
             else
             {
-                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoOnly,
+                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly,
                     Host, Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
 

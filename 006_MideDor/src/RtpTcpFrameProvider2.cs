@@ -18,19 +18,19 @@ public abstract class RtpTcpFrameProvider2 : FrameProviderBase4
 
 	protected override bool Connect()
 	{
-		global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType rtspStreamtype = global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.None;
+		global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType rtspStreamtype = global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.None;
 		if (this.conParams.IsSoundOn) {
-			rtspStreamtype = global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+			rtspStreamtype = global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
 		} else {
-			rtspStreamtype = global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoOnly;
+			rtspStreamtype = global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 		}
 		
 		// Если камера сообщает метаданные, добавляем соответствующий тип потока
 		if (this.conParams.IsCamMDEnabled) {
-			if (rtspStreamtype == global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio) {
-				rtspStreamtype = global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
+			if (rtspStreamtype == global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio) {
+				rtspStreamtype = global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
 			} else {
-				rtspStreamtype = global::MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
+				rtspStreamtype = global::MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
 			}
 		}
 

@@ -16,7 +16,7 @@ public abstract class RtpVideoFrameProvider : FrameProviderBase3
 		Mpeg4Parser.FrameReceived = new Mpeg4StreamParser.FrameReceivedHandler(OnVideoFrame);
 	}
 
-	protected override bool Connect(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		Mpeg4Parser.Reset();
 

@@ -4,6 +4,7 @@ using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// <summary>
 /// RTSP session over TCP whose description yields H.264 parameter sets; before reading, SPS and PPS
 /// are sent to the video callback ahead of any frame.

@@ -3,7 +3,7 @@
 /// ahead of the stream and gives the video channel no frame start bytes.
 /// </summary>
 public class RtspBasicSource : RtspTcpConnection {
-	public RtspBasicSource (string login, string password, MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool connectionFlag, bool keepAlive, bool metadataValid, bool enabledByDefault, bool extendedMode, bool parseConfigHex, bool transportFlag) : base (login, password, streamType, host, port, path, connectionFlag, transportFlag) {
+	public RtspBasicSource (string login, string password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool connectionFlag, bool keepAlive, bool metadataValid, bool enabledByDefault, bool extendedMode, bool parseConfigHex, bool transportFlag) : base (login, password, streamType, host, port, path, connectionFlag, transportFlag) {
 		// The parser is created here, before any reply is parsed, since every override forwards
 		// replies to it.
 		SessionState = new RtspResponseParser12();
@@ -71,18 +71,18 @@ public class RtspBasicSource : RtspTcpConnection {
 	public override void StartReceiving (System.Action<byte[], bool> onVideo, System.Action<byte[], bool> onAudio, System.Action<byte[], bool> onMetadata, System.Action<byte[]> onRaw, System.Threading.CancellationToken cancellationToken) {
 
 		System.Collections.Generic.List<FrameChannelState> channels = new System.Collections.Generic.List<FrameChannelState> ();
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
 			// The null frame start argument means video payloads reach onVideo without prefix
 			// bytes.
 			var videoChannel = new FrameChannelState (System.Convert.ToByte (SessionState.InterleavedRtpChannel), System.Convert.ToByte (SessionState.InterleavedRtcpChannel), SessionState.VideoPayloadType, null, false, onVideo, onRaw);
 			channels.Add (videoChannel);
 		}
 		// Audio has its own interleaved channel pair, taken from the audio SETUP reply.
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly) {
 			var audioChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ParsedInterleavedRtpChannel), System.Convert.ToByte (SessionState.ParsedInterleavedRtcpChannel), SessionState.AudioPayloadType, null, false, onAudio, onRaw);
 			channels.Add (audioChannel);
 		}
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
 			var metadataChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ChannelRtpId), System.Convert.ToByte (SessionState.ChannelRtcpId), SessionState.MetadataPayloadType, null, false, onMetadata, onRaw);
 			channels.Add (metadataChannel);
 		}

@@ -3,6 +3,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 public class RtspCameraStream2 : InterleavedRtspSession
 {
   public RtspCameraStream2(string manufacturer, string firmwareVersion, NetworkStreamType streamType, string address, int port, string path, bool useTcp, bool useRtcp, bool isRealTimeMode, bool useUdp, bool useInterleaved, bool useSecureChannel, bool useDigest) :

@@ -2,6 +2,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public abstract partial class RtspClient3
 {

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 
 using System.Net;
 using System.Net.Sockets;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 
 public abstract partial class RtspClient3

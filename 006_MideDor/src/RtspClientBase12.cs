@@ -2,6 +2,7 @@ using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using System;
 using System.Net.Sockets;
 using System.Text;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Runs the RTSP session steps. Subclasses supply the transport (OpenTunnel, SendCommand,
@@ -12,7 +13,7 @@ public abstract class RtspClientBase12
     /// <summary>
     /// Статический метод для посылки данных камере по протоколу RTSP.
     /// </summary>
-    public static bool WriteToStream(NetworkStream stream, string data, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType commandType)
+    public static bool WriteToStream(NetworkStream stream, string data, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         try
         {
@@ -41,13 +42,13 @@ public abstract class RtspClientBase12
     /// <param name="timeout">Продолжительность таймаута в миллисекундах.</param>
     /// <param name="commandType">Тип команды RTSP.</param>
     /// <returns>Данные в формате строки.</returns>
-    public static string ReadFromStream(NetworkStream stream, byte[] responseTail, int timeout, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType commandType)
+    public static string ReadFromStream(NetworkStream stream, byte[] responseTail, int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         try
         {
             // TEARDOWN never reads a reply, so Exchange reports failure for it through the null
             // returned here.
-            if (stream == null || commandType == MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType.Teardown)
+            if (stream == null || commandType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Teardown)
             {
                 return null;
             }
@@ -56,7 +57,7 @@ public abstract class RtspClientBase12
             byte[] data_buffer = new byte[102400];
             // PLAY is read one byte per call so the loop can stop as soon as the header terminator
             // arrives; other commands read up to 5120 bytes per call.
-            int read_messageAvailable = ((commandType != MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType.Play)? 5120 : 1);
+            int read_messageAvailable = ((commandType != MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Play)? 5120 : 1);
             int response_tailPos = -1;
             int cnt = 0;
             int i=0;
@@ -69,7 +70,7 @@ public abstract class RtspClientBase12
                 {
                     Array.Resize(ref data_buffer, data_buffer.Length * 2);
                 }
-                if (commandType == MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType.Play)
+                if (commandType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Play)
                 {
                     // Only PLAY replies are scanned for responseTail. A match at position 0 does
                     // not count, so the search must find the tail after at least one byte.
@@ -119,7 +120,7 @@ public abstract class RtspClientBase12
     protected bool UseKeepAlive;
     protected string Uri;
     protected string Host;
-    protected MideDor.DevCon.CALLEVEL.Basic.RTP.Core.AuthenticationType Authentication;
+    protected MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType Authentication;
 
     protected RtspParserBase3 SessionState;
 
@@ -139,7 +140,7 @@ public abstract class RtspClientBase12
     /// <summary>
     /// Reads and writes go straight to SessionState and need it to be non-null.
     /// </summary>
-    public MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType StreamType
+    public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType StreamType
     {
         get
         {
@@ -184,7 +185,7 @@ public abstract class RtspClientBase12
         return true;
     }
 
-    public RtspClientBase12(string uri, string host, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useInterleaved, bool useKeepAlive)
+    public RtspClientBase12(string uri, string host, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useInterleaved, bool useKeepAlive)
     {
         Uri = uri;
         Host = host;
@@ -232,7 +233,7 @@ public abstract class RtspClientBase12
         string query_Options = BuildOptionsRequest();
         string response_Options = string.Empty;
 
-        if (!Exchange(query_Options, out response_Options, ResponseTimeoutMs, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType.Options))
+        if (!Exchange(query_Options, out response_Options, ResponseTimeoutMs, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Options))
         {
             return false;
         }
@@ -346,9 +347,9 @@ public abstract class RtspClientBase12
         return ValidateTeardownResponse(response_Teardown);
     }
 
-    protected abstract bool SendCommand(string data, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType commandType);
+    protected abstract bool SendCommand(string data, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType);
 
-    protected abstract string ReadResponse(int timeout, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType commandType);
+    protected abstract string ReadResponse(int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType);
     protected abstract bool OpenTunnel();
     protected abstract string BuildOptionsRequest();
     protected abstract bool ValidateOptionsResponse(string responseSDP);
@@ -378,7 +379,7 @@ public abstract class RtspClientBase12
     /// null, or anything throws. The response is always assigned, and is empty unless a reply was
     /// read.
     /// </summary>
-    protected bool Exchange(string data, out string response, int timeout, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspCommandType commandType)
+    protected bool Exchange(string data, out string response, int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         response = string.Empty;
         try

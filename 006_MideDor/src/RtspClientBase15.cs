@@ -2,6 +2,7 @@ using System;
 using System.Net.Sockets;
 using MideDor.DevCon.EasyN.Basic;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Класс для для работы потока по протоколу RTSP и RTP поверх TCP.

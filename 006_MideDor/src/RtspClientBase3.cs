@@ -5,6 +5,8 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using MideDor.DevCon.IPc.Basic.RTP.Core;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using AuthenticationType = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType;
 
 public abstract class RtspClientBase3
 {

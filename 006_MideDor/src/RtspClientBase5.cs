@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using MideDor.DevCon.Huviron.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Base for an RTSP client session: OPTIONS, DESCRIBE, SETUP video and/or audio, PLAY, TEARDOWN.

@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using MideDor.DevCon.IPc.Basic.RTP.Core;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using AuthenticationType = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType;
 
 public abstract class RtspClientBase8 {
     protected string Host;

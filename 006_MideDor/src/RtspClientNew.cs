@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using MideDor.DevCon.Huviron.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 
 public class RtspPlainSource : RtspTcpSession

@@ -3,6 +3,7 @@ using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// <summary>
 /// Variant that passes a single codec configuration blob to the video callback before reading.
 /// </summary>

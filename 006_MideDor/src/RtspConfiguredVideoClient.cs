@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// This client uses the _FOsI8ptGrXnfT2F0lnHKvw7lmod parser and sends its ConfigBytes to the video

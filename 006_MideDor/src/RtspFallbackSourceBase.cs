@@ -38,12 +38,12 @@ public abstract class RtspFallbackSourceBase : ChannelStreamSourceBase
 			rtspClient = new RtspAudioVideoSource(
 				conParams.Login,
 				conParams.Password,
-				MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio
+				MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio
 				, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
 		}
 		else
 		{
-			rtspClient = new RtspAudioVideoSource(conParams.Login, conParams.Password, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
+			rtspClient = new RtspAudioVideoSource(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
 		}
 		// A false result here only triggers the fallback; an exception from this call is not
 		// caught and leaves Connect without trying TCP.
@@ -58,11 +58,11 @@ public abstract class RtspFallbackSourceBase : ChannelStreamSourceBase
 			port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.port, "554"));
 			if (conParams.IsSoundOn)
 			{
-				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
+				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
 			}
 			else
 			{
-				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
+				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
 			}
 			result = rtspClient.Connect();
 		}

@@ -3,7 +3,7 @@
 /// to the video handler before any streamed data.
 /// </summary>
 public class RtspFrameStartSource : RtspTcpConnection {
-	public RtspFrameStartSource (string login, string password, MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool connectionFlag, bool keepAlive, bool metadataValid, bool enabledByDefault, bool extendedMode, bool parseConfigHex, bool transportFlag) : base (login, password, streamType, host, port, path, connectionFlag, transportFlag) {
+	public RtspFrameStartSource (string login, string password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool connectionFlag, bool keepAlive, bool metadataValid, bool enabledByDefault, bool extendedMode, bool parseConfigHex, bool transportFlag) : base (login, password, streamType, host, port, path, connectionFlag, transportFlag) {
 		// The parser must exist before the base class issues requests, because every Parse
 		// override below forwards the reply to it.
 		SessionState = new RtspH264Parser();
@@ -74,7 +74,7 @@ public class RtspFrameStartSource : RtspTcpConnection {
 		System.Collections.Generic.List<FrameChannelState> channels = new System.Collections.Generic.List<FrameChannelState> ();
 		// Video is received for every stream kind that includes video, with or without audio and
 		// metadata.
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
 			var videoChannel = new FrameChannelState (System.Convert.ToByte (SessionState.InterleavedRtpChannel), System.Convert.ToByte (SessionState.InterleavedRtcpChannel), SessionState.VideoPayloadType, FrameStartCodes.GetFrameStartBytes (Gardalor.Config.VideoStreamFormats.Mjpeg), false, onVideo, onRaw);
 			channels.Add (videoChannel);
 			// The SPS and then PPS go out flagged true before the reader starts, so the handler
@@ -82,11 +82,11 @@ public class RtspFrameStartSource : RtspTcpConnection {
 			onVideo ((SessionState as RtspH264Parser).SpsBytes, true);
 			onVideo ((SessionState as RtspH264Parser).PpsBytes, true);
 		}
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly) {
 			var audioChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ParsedInterleavedRtpChannel), System.Convert.ToByte (SessionState.ParsedInterleavedRtcpChannel), SessionState.AudioPayloadType, null, false, onAudio, onRaw);
 			channels.Add (audioChannel);
 		}
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
 			var metadataChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ChannelRtpId), System.Convert.ToByte (SessionState.ChannelRtcpId), SessionState.MetadataPayloadType, null, false, onMetadata, onRaw);
 			channels.Add (metadataChannel);
 		}

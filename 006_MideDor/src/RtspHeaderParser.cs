@@ -134,9 +134,9 @@ public class RtspHeaderParser : RtspParserBase2
             }
 
             MediaChannels.Reset();
-            if (RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly ||
-                RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio ||
-                RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
+            if (RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly ||
+                RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio ||
+                RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
             {
                 // The audio section is searched in s, which already starts at the video section.
                 // This only works when the audio section comes after the video section.
@@ -222,9 +222,9 @@ public class RtspHeaderParser : RtspParserBase2
                     Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
                 }
             }
-            if (RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.MetadataOnly ||
-                RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata ||
-                RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
+            if (RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.MetadataOnly ||
+                RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata ||
+                RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata)
             {
                 // The audio match is taken again, and then the next "m=" after it, so metadata is
                 // taken as the media section that follows audio. If there is no audio section, the
@@ -256,20 +256,20 @@ public class RtspHeaderParser : RtspParserBase2
                 }
             }
             // A video-only request clears both flags, so the result is always VideoOnly.
-            if (RequestedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly)
+            if (RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly)
             {
                 MediaChannels.HasAudio = false;
                 MediaChannels.AudioReady = false;
             }
             // The result depends only on the two flags, so video is always assumed to be present.
             if (MediaChannels.AudioReady && MediaChannels.HasAudio)
-                ResolvedStreamType = MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
+                ResolvedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata;
             else if (MediaChannels.AudioReady && !MediaChannels.HasAudio)
-                ResolvedStreamType = MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
+                ResolvedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata;
             else if (!MediaChannels.AudioReady && MediaChannels.HasAudio)
-                ResolvedStreamType = MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+                ResolvedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
             else if (!MediaChannels.AudioReady && !MediaChannels.HasAudio)
-                ResolvedStreamType = MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly;
+                ResolvedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 
             return true;
         }

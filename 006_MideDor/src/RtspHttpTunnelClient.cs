@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Net;
 using System.Globalization;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Tunnels the streaming control protocol over two HTTP connections tied by one session cookie.

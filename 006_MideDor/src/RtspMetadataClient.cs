@@ -5,7 +5,7 @@ using System;
 /// </summary>
 public class RtspMetadataClient : RtspTunnelBase
 {
-	public RtspMetadataClient(string proxyAuthenticate, string server, MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseOption, bool keepAlive,
+	public RtspMetadataClient(string proxyAuthenticate, string server, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseOption, bool keepAlive,
 		bool metadataValid, bool enabledByDefault, bool additionalOption,
 		bool parseConfigHex, bool extendedOption)
 		: base(proxyAuthenticate, server, streamType, host, port, path, baseOption, extendedOption)
@@ -115,16 +115,16 @@ public class RtspMetadataClient : RtspTunnelBase
 		if
 		(
 			(SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio
 			 ||
 			 SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly
 			 ||
 			 SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				 .VideoaAndAudioAndMetadata ||
 			 SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				 .VideoAndMetadata)
 		)
 		{
@@ -159,12 +159,12 @@ public class RtspMetadataClient : RtspTunnelBase
 		if
 		(
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio
 			||
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly ||
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly ||
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				.VideoaAndAudioAndMetadata
 		)
 		{
@@ -179,10 +179,10 @@ public class RtspMetadataClient : RtspTunnelBase
 			channels.Add(audioChannel);
 		}
 		if (SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				.VideoAndMetadata ||
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				.VideoaAndAudioAndMetadata)
 		{
 			FrameChannelState metadataChannel =

@@ -3,7 +3,7 @@
 /// session description that is passed to the video handler first.
 /// </summary>
 public class RtspMetadataSource : RtspTcpConnection {
-	public RtspMetadataSource (string login, string password, MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool connectionFlag, bool keepAlive, bool metadataValid, bool enabledByDefault, bool extendedMode, bool parseConfigHex, bool transportFlag) : base (login, password, streamType, host, port, path, connectionFlag, transportFlag) {
+	public RtspMetadataSource (string login, string password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool connectionFlag, bool keepAlive, bool metadataValid, bool enabledByDefault, bool extendedMode, bool parseConfigHex, bool transportFlag) : base (login, password, streamType, host, port, path, connectionFlag, transportFlag) {
 		// Must be set before the handshake, because the Parse overrides forward every reply to
 		// this object.
 		SessionState = new RtspHeaderParser();
@@ -71,7 +71,7 @@ public class RtspMetadataSource : RtspTcpConnection {
 	public override void StartReceiving (System.Action<byte[], bool> onVideo, System.Action<byte[], bool> onAudio, System.Action<byte[], bool> onMetadata, System.Action<byte[]> onRaw, System.Threading.CancellationToken cancellationToken) {
 
 		System.Collections.Generic.List<FrameChannelState> channels = new System.Collections.Generic.List<FrameChannelState> ();
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
 			var videoChannel = new FrameChannelState (System.Convert.ToByte (SessionState.InterleavedRtpChannel), System.Convert.ToByte (SessionState.InterleavedRtcpChannel), SessionState.VideoPayloadType, FrameStartCodes.GetFrameStartBytes (Gardalor.Config.VideoStreamFormats.Mjpeg), false, onVideo, onRaw);
 			channels.Add (videoChannel);
 			// The configuration block is sent only when it exists and is longer than 4 bytes; a
@@ -82,12 +82,12 @@ public class RtspMetadataSource : RtspTcpConnection {
 				onVideo ((SessionState as RtspHeaderParser).ConfigBytes, true);
 			}
 		}
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly) {
 			var audioChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ParsedInterleavedRtpChannel), System.Convert.ToByte (SessionState.ParsedInterleavedRtcpChannel), SessionState.AudioPayloadType, null, false, onAudio, onRaw);
 			channels.Add (audioChannel);
 		}
 		// Metadata is received only for the two stream kinds that include it.
-		if (SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
+		if (SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || SessionState.ResolvedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata) {
 			var metadataChannel = new FrameChannelState (System.Convert.ToByte (SessionState.ChannelRtpId), System.Convert.ToByte (SessionState.ChannelRtcpId), SessionState.MetadataPayloadType, null, false, onMetadata, onRaw);
 			channels.Add (metadataChannel);
 		}

@@ -9,6 +9,7 @@ using System.Threading;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using Gardalor.Config;
 using Basic.Deprecated;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspStreamSource2 : UdpRtspSession
 {

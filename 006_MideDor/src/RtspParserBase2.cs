@@ -54,8 +54,8 @@ abstract public class RtspParserBase2
 
         public string ExtraHeaderText;
 
-        public MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType RequestedStreamType;
-        public MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType ResolvedStreamType;
+        public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType RequestedStreamType;
+        public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType ResolvedStreamType;
 
         /// <summary>
         /// ParseSdp resets this first, then sets the audio and metadata flags that decide

@@ -1,4 +1,5 @@
 using Basic; using System.Linq; using System.Net; using System.Xml.Linq; using System.IO; using System.Collections; using System.Xml; using System.Xml.XPath; using System.Runtime.Serialization.Json; using System.Text; using System.Collections.Generic; using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Shared state for RTSP reply parsers. The subclass fills the fields from DESCRIBE and SETUP
@@ -46,9 +47,9 @@ public abstract class RtspParserBase3
     /// <summary>
     /// Set by the caller before ParseDescribe; it decides whether audio is parsed at all.
     /// </summary>
-    public MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType RequestedStreamType;
+    public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType RequestedStreamType;
 
-    public MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType StreamType;
+    public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType StreamType;
 
     public int SessionTimeout;
 

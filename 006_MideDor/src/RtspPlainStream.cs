@@ -3,6 +3,7 @@ using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// <summary>
 /// Variant with no start-code prefix and no codec configuration pushed ahead of the media.
 /// </summary>

@@ -30,8 +30,8 @@ public class RtspPortTrackParser : RtspSessionState2
 
         VideoTrackId = "track" + StringFieldParser.GetFieldValue(response, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
-        if (RequestedStreamType == MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.AudioOnly || 
-            RequestedStreamType == MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+        if (RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || 
+            RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
         {
             // Audio is searched only in the text after the video section.
             response = StringFieldParser.GetFieldValue(response, "audio", new char[] { ' ' }, new char[0]);
@@ -83,16 +83,16 @@ public class RtspPortTrackParser : RtspSessionState2
                 stream.Close();
                 // VideoAndAudio is set for AudioOnly requests too, since video fields were parsed
                 // first.
-                ActualStreamType = MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+                ActualStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
             }
             else
             {
-                ActualStreamType = MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoOnly;
+                ActualStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
                 Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
             }
         }
         else
-            ActualStreamType = MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            ActualStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 
         return true;
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Config;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspProcHTTPSingleStreamChannel : RtspSingleStreamClient
 {

@@ -3,6 +3,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Базовый класс для потоков, основанных на UDP

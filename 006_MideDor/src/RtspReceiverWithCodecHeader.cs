@@ -4,6 +4,7 @@ using System.Linq;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System.Net.Sockets;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Класс, поддерживающий UDP-соединение с IP-камерой

@@ -90,7 +90,7 @@ public class RtspResponseParser6 : RtspResponseParserBase
 			configBytes[j] = (byte)(nibbles[j * 2] * 16 + nibbles[j * 2 + 1]);
 		}
 		ConfigData = configBytes;
-		if (DesiredStreamType == MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType.AudioOnly || DesiredStreamType == MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+		if (DesiredStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || DesiredStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
 		{
 			description = StringParser.GetFieldValue(description, "audio", new char[1] { ' ' }, new char[0]);
 			string audioPayload = StringParser.GetFieldValue(description, "RTP/AVP", new char[1] { ' ' }, new char[3] { '%', '?', ' ' });
@@ -135,17 +135,17 @@ public class RtspResponseParser6 : RtspResponseParserBase
 				memoryStream.Read(AudioConfigData, 0, (int)memoryStream.Length);
 				binaryWriter.Close();
 				memoryStream.Close();
-				StreamType = MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+				StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
 			}
 			else
 			{
-				StreamType = MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType.VideoOnly;
+				StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 				Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
 			}
 		}
 		else
 		{
-			StreamType = MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType.VideoOnly;
+			StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 		}
 		return true;
 	}

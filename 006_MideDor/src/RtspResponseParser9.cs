@@ -124,7 +124,7 @@ public class RtspResponseParser9 : RtspParserBase3
         this.ConfigBytes = configBytes;
         // Audio is read only when the caller asked for it; otherwise StreamType is forced to
         // VideoOnly even if the SDP has an audio section.
-        if (this.RequestedStreamType == MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.AudioOnly || this.RequestedStreamType == MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+        if (this.RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || this.RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
         {
             // The search for audio starts from the already-trimmed video section, so this only
             // works when the audio media line comes after the video one.
@@ -179,17 +179,17 @@ public class RtspResponseParser9 : RtspParserBase3
                 stream.Read(this.AudioConfigBlob, 0, (int)stream.Length);
                 writer.Close();
                 stream.Close();
-                this.StreamType = MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+                this.StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
             }
             else
             {
-                this.StreamType = MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly;
+                this.StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
                 Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
             }
         }
         else
         {
-            this.StreamType = MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            this.StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
         }
 
         return true;

@@ -40,9 +40,9 @@ public abstract class RtspResponseParserBase
 
 	public string ControlUrl;
 
-	public MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType DesiredStreamType;
+	public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType DesiredStreamType;
 
-	public MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core.RtspStreamType StreamType;
+	public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType StreamType;
 
 	public abstract bool ParseMediaDescription(string description, bool flag);
 

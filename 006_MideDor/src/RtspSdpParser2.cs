@@ -101,7 +101,7 @@ public class RtspSdpParser2 : RtspParserBase6
 			configBytes[index] = (byte)((nibbles[index * 2] * 16) + nibbles[index * 2 + 1]);
 		}
 		ConfigBytes = configBytes;
-		if (RequestedStreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.AudioOnly || RequestedStreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+		if (RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
 		{
 			response = StringFieldParser.GetFieldValue(response, "audio", new char[] { ' ' }, new char[0]);
 			audioPayload = StringFieldParser.GetFieldValue(response, "RTP/AVP", new char[] { ' ' }, new char[3] { '%', '?', ' ' });

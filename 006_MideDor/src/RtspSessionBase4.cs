@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Net.Sockets;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public abstract class RtspSessionBase4
 {
@@ -65,9 +66,9 @@ public abstract class RtspSessionBase4
 
     public abstract void StartFrameReceiving(System.Action<byte[], bool> videoHandler, System.Action<byte[], bool> audioHandler, System.Threading.CancellationToken cancellationToken);
 
-    protected abstract bool SendRequest(string request, MideDor.DevCon.EasyN.Basic.RTP.Core.RtspCommandType commandType);
+    protected abstract bool SendRequest(string request, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType);
 
-    protected abstract string ReceiveResponse(int timeout, MideDor.DevCon.EasyN.Basic.RTP.Core.RtspCommandType commandType);
+    protected abstract string ReceiveResponse(int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType);
 
     protected abstract bool IsConnected();
 
@@ -94,7 +95,7 @@ public abstract class RtspSessionBase4
     /// <summary>
     /// Метод посылает данные камере. При ошибке возвращает false.
     /// </summary>
-    public static bool SendCommand(System.Net.Sockets.NetworkStream stream, string command, MideDor.DevCon.EasyN.Basic.RTP.Core.RtspCommandType commandType)
+    public static bool SendCommand(System.Net.Sockets.NetworkStream stream, string command, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         try
         {
@@ -116,13 +117,13 @@ public abstract class RtspSessionBase4
     /// <summary>
     /// Метод принимает данные с камеры. При ошибке возвращает null.
     /// </summary>
-    public static string ReadResponse(System.Net.Sockets.NetworkStream stream, byte[] terminator, int waitTimeout, MideDor.DevCon.EasyN.Basic.RTP.Core.RtspCommandType commandType)
+    public static string ReadResponse(System.Net.Sockets.NetworkStream stream, byte[] terminator, int waitTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         try
         {
             // Teardown never reads a reply here: null is returned at once, so an exchange that
             // relies on this method for Teardown reports failure.
-            if (stream == null || commandType == MideDor.DevCon.EasyN.Basic.RTP.Core.RtspCommandType.Teardown) return null;
+            if (stream == null || commandType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Teardown) return null;
             byte[] buffer = new byte[102400];
             int chunkSize = 1;
             // Play reads one byte at a time so reading stops right at the end of the reply header
@@ -197,7 +198,7 @@ public abstract class RtspSessionBase4
     /// <summary>
     /// streamType is accepted but not stored, and connection is not set here.
     /// </summary>
-    public RtspSessionBase4(string host, string path, MideDor.DevCon.EasyN.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useTcp, bool useUdp)
+    public RtspSessionBase4(string host, string path, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useTcp, bool useUdp)
     {
         this.host = host;
         this.path = path;

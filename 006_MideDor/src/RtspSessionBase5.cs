@@ -1,5 +1,5 @@
 public abstract class RtspSessionBase5 {
-    public static bool WriteRequest(System.Net.Sockets.NetworkStream stream, string request, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType commandType) {
+    public static bool WriteRequest(System.Net.Sockets.NetworkStream stream, string request, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType) {
         try {
             if (stream == null || string.IsNullOrEmpty(request)) {
                 return false;
@@ -13,14 +13,14 @@ public abstract class RtspSessionBase5 {
         }
     }
 
-    public static string ReadResponse(System.Net.Sockets.NetworkStream stream, byte[] terminator, int timeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType commandType) {
+    public static string ReadResponse(System.Net.Sockets.NetworkStream stream, byte[] terminator, int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType) {
         try {
-            if (stream == null || commandType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Teardown) {
+            if (stream == null || commandType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Teardown) {
                 return null;
             }
             byte[] buffer = new byte[102400];
             int chunkSize = 1;
-            if (commandType != MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Play) {
+            if (commandType != MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Play) {
                 chunkSize = 5120;
             }
             int terminatorIndex = -1;
@@ -31,7 +31,7 @@ public abstract class RtspSessionBase5 {
                 while (totalRead + chunkSize > buffer.Length) {
                     System.Array.Resize(ref buffer, buffer.Length * 2);
                 }
-                if (commandType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Play) {
+                if (commandType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Play) {
                     terminatorIndex = ByteSearch.IndexOf2(buffer, terminator, 0, totalRead);
                     if (terminatorIndex > 0) {
                         break;
@@ -57,7 +57,7 @@ public abstract class RtspSessionBase5 {
         }
     }
 
-    public MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType StreamType {
+    public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType StreamType {
         get {
             return SessionState.StreamType;
         }
@@ -77,7 +77,7 @@ public abstract class RtspSessionBase5 {
     protected string ControlUrl;
     protected RtspParserBase6 SessionState;
 
-    public RtspSessionBase5(string url, string controlUrl, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool enableKeepAlive, bool enableAuthentication) {
+    public RtspSessionBase5(string url, string controlUrl, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool enableKeepAlive, bool enableAuthentication) {
         Url = url;
         ControlUrl = controlUrl;
         Host = host;
@@ -100,15 +100,15 @@ public abstract class RtspSessionBase5 {
         if (!SendDescribe()) {
             return false;
         }
-        if (StreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.None) {
+        if (StreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.None) {
             return false;
         }
-        if (StreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.VideoAndAudio || StreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.VideoOnly) {
+        if (StreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || StreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly) {
             if (!SendSetupVideo()) {
                 return false;
             }
         }
-        if (StreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.VideoAndAudio || StreamType == MideDor.DevCon.Linksys.Basic.RTP.Core.RtspStreamType.AudioOnly) {
+        if (StreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || StreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly) {
             if (!SendSetupAudio()) {
                 return false;
             }
@@ -130,14 +130,14 @@ public abstract class RtspSessionBase5 {
     protected bool SendOptionsRequest() {
         string request = CreateOptionsRequest();
         string response = string.Empty;
-        return SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Options) && ValidateOptionsResponse(response);
+        return SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Options) && ValidateOptionsResponse(response);
     }
 
     protected bool SendDescribe() {
         string request = CreateDescribeRequest();
         Logger.Log("Начинается отправление DESCRIBE." + System.Environment.NewLine + "Запрос: " + request);
         string response = string.Empty;
-        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Describe)) {
+        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Describe)) {
             return false;
         }
         Logger.Log("Принят ответ на запрос DESCRIBE." + System.Environment.NewLine + "Ответ: " + response);
@@ -148,7 +148,7 @@ public abstract class RtspSessionBase5 {
         string request = CreateSetupVideoRequest();
         Logger.Log("Начинается отправление SETUP VIDEO." + System.Environment.NewLine + "Запрос: " + request);
         string response = string.Empty;
-        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.SetupVideo)) {
+        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.SetupVideo)) {
             return false;
         }
         Logger.Log("Принят ответ на запрос SETUP VIDEO." + System.Environment.NewLine + "Ответ: " + response);
@@ -159,7 +159,7 @@ public abstract class RtspSessionBase5 {
         string request = CreateSetupAudioRequest();
         Logger.Log("Начинается отправление SETUP AUDIO." + System.Environment.NewLine + "Запрос: " + request);
         string response = string.Empty;
-        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.SetupAudio)) {
+        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.SetupAudio)) {
             return false;
         }
         Logger.Log("Принят ответ на запрос SETUP AUDIO." + System.Environment.NewLine + "Ответ: " + response);
@@ -170,7 +170,7 @@ public abstract class RtspSessionBase5 {
         string request = CreatePlayRequest();
         Logger.Log("Начинается отправление PLAY." + System.Environment.NewLine + "Запрос: " + request);
         string response = string.Empty;
-        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Play)) {
+        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Play)) {
             return false;
         }
         Logger.Log("Принят ответ на запрос PLAY." + System.Environment.NewLine + "Ответ: " + response);
@@ -181,16 +181,16 @@ public abstract class RtspSessionBase5 {
         string request = CreateTeardownRequest();
         Logger.Log("Начинается отправление TEARDOWN." + System.Environment.NewLine + "Запрос: " + request);
         string response = string.Empty;
-        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType.Teardown)) {
+        if (!SendRequestAndReceive(request, out response, ReadTimeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Teardown)) {
             return false;
         }
         Logger.Log("Принят ответ на запрос TEARDOWN." + System.Environment.NewLine + "Ответ: " + response);
         return ValidateTeardownResponse(response);
     }
 
-    protected abstract bool SendRequest(string request, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType commandType);
+    protected abstract bool SendRequest(string request, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType);
 
-    protected abstract string ReceiveResponse(int timeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType commandType);
+    protected abstract string ReceiveResponse(int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType);
 
     protected abstract bool SendOptions();
 
@@ -218,7 +218,7 @@ public abstract class RtspSessionBase5 {
 
     protected abstract bool ValidateTeardownResponse(string response);
 
-    protected bool SendRequestAndReceive(string request, out string response, int timeout, MideDor.DevCon.Linksys.Basic.RTP.Core.RtspCommandType commandType) {
+    protected bool SendRequestAndReceive(string request, out string response, int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType) {
         response = string.Empty;
         try {
             if (!SendRequest(request, commandType)) {

@@ -25,7 +25,7 @@ public class RtspSessionPlain : RtspConnectionBase
    /// Only the host, port, path and the two base flags reach the base class; the remaining flags
    /// are stored on the session parser.
    /// </summary>
-   public RtspSessionPlain(string reservedTextB, string reservedTextC, MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseFlag, bool reservedFlagC, bool reservedFlagB, bool readyFlag, bool reservedFlagD, bool configPresent, bool secondBaseFlag)
+   public RtspSessionPlain(string reservedTextB, string reservedTextC, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseFlag, bool reservedFlagC, bool reservedFlagB, bool readyFlag, bool reservedFlagD, bool configPresent, bool secondBaseFlag)
 		: base(reservedTextB, reservedTextC, streamType, host, port, path, baseFlag, secondBaseFlag)
     {
         // The parser is created first so the property assignments below have a target.
@@ -99,19 +99,19 @@ public class RtspSessionPlain : RtspConnectionBase
     public override void StartReceiving(System.Action<byte[], bool> onVideo, System.Action<byte[], bool> onAudio, System.Action<byte[], bool> onMetadata, System.Action<byte[]> onPacket)
     {
         var tracks = new System.Collections.Generic.List<OutgoingRtpPacket>();
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
         {
             // Convert.ToByte throws on non-numeric channel text or values above 255, so a
             // malformed SETUP reply surfaces here.
             var videoPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.RtpChannelText), System.Convert.ToByte(this.SessionInfo.RtcpChannelText), this.SessionInfo.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.JPEG), false, onVideo, onPacket);
             tracks.Add(videoPacket);
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.AudioOnly)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly)
         {
             var audioPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.SecondRtpChannelText), System.Convert.ToByte(this.SessionInfo.SecondRtcpChannelText), this.SessionInfo.AudioPayloadType, null, false, onAudio, onPacket);
             tracks.Add(audioPacket);
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
         {
             var metadataPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.ThirdRtpChannelText), System.Convert.ToByte(this.SessionInfo.ThirdRtcpChannelText), this.SessionInfo.MetadataPayloadType, null, false, onMetadata, onPacket);
             tracks.Add(metadataPacket);

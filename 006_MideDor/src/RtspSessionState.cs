@@ -1,4 +1,5 @@
 using System;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Shared per-session state for an RTSP connection. Subclasses supply the request, response,

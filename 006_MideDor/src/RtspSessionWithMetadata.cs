@@ -25,7 +25,7 @@ public class RtspSessionWithMetadata : RtspConnectionBase
    /// Only the host, port, path and the two base flags reach the base class; the remaining flags
    /// are stored on the session parser.
    /// </summary>
-   public RtspSessionWithMetadata(string reservedTextB, string reservedTextC, MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseFlag, bool reservedFlagC, bool reservedFlagB, bool readyFlag, bool reservedFlagD, bool configPresent, bool secondBaseFlag)
+   public RtspSessionWithMetadata(string reservedTextB, string reservedTextC, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseFlag, bool reservedFlagC, bool reservedFlagB, bool readyFlag, bool reservedFlagD, bool configPresent, bool secondBaseFlag)
 		: base(reservedTextB, reservedTextC, streamType, host, port, path, baseFlag, secondBaseFlag)
     {
         // StartReceiving later casts the parser back to RtspSessionParser5, so this type must stay
@@ -100,7 +100,7 @@ public class RtspSessionWithMetadata : RtspConnectionBase
     public override void StartReceiving(System.Action<byte[], bool> onVideo, System.Action<byte[], bool> onAudio, System.Action<byte[], bool> onMetadata, System.Action<byte[]> onPacket)
     {
         var tracks = new System.Collections.Generic.List<OutgoingRtpPacket>();
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
         {
             var videoPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.RtpChannelText), System.Convert.ToByte(this.SessionInfo.RtcpChannelText), this.SessionInfo.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.JPEG), false, onVideo, onPacket);
             tracks.Add(videoPacket);
@@ -112,12 +112,12 @@ public class RtspSessionWithMetadata : RtspConnectionBase
                 onVideo.Invoke(((RtspSessionParser5)this.SessionInfo).AudioCodecInfo, true);
             }
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.AudioOnly)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly)
         {
             var audioPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.SecondRtpChannelText), System.Convert.ToByte(this.SessionInfo.SecondRtcpChannelText), this.SessionInfo.AudioPayloadType, null, false, onAudio, onPacket);
             tracks.Add(audioPacket);
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
         {
             var metadataPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.ThirdRtpChannelText), System.Convert.ToByte(this.SessionInfo.ThirdRtcpChannelText), this.SessionInfo.MetadataPayloadType, null, false, onMetadata, onPacket);
             tracks.Add(metadataPacket);

@@ -25,7 +25,7 @@ public class RtspSessionWithSignals : RtspConnectionBase
     /// Only the host, port, path and the two base flags reach the base class; the remaining flags
     /// are stored on the session parser instead.
     /// </summary>
-    public RtspSessionWithSignals(string reservedTextB, string reservedTextC, MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseFlag, bool reservedFlagC, bool reservedFlagB, bool readyFlag, bool reservedFlagD, bool configPresent, bool secondBaseFlag)
+    public RtspSessionWithSignals(string reservedTextB, string reservedTextC, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseFlag, bool reservedFlagC, bool reservedFlagB, bool readyFlag, bool reservedFlagD, bool configPresent, bool secondBaseFlag)
 		: base(reservedTextB, reservedTextC, streamType, host, port, path, baseFlag, secondBaseFlag)
     {
         // The parser must be created before the flag assignments below, and StartReceiving later
@@ -100,7 +100,7 @@ public class RtspSessionWithSignals : RtspConnectionBase
     public override void StartReceiving(System.Action<byte[], bool> onVideo, System.Action<byte[], bool> onAudio, System.Action<byte[], bool> onMetadata, System.Action<byte[]> onPacket)
     {
         var tracks = new System.Collections.Generic.List<OutgoingRtpPacket>();
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
         {
             // Channel texts come from the SETUP replies; Convert.ToByte throws on null-free
             // non-numeric text or values above 255.
@@ -111,12 +111,12 @@ public class RtspSessionWithSignals : RtspConnectionBase
             onVideo.Invoke(((RtspTransportParser)this.SessionInfo).SpsBytes, true);
             onVideo.Invoke(((RtspTransportParser)this.SessionInfo).PpsBytes, true);
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.AudioOnly)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly)
         {
             var audioPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.SecondRtpChannelText), System.Convert.ToByte(this.SessionInfo.SecondRtcpChannelText), this.SessionInfo.AudioPayloadType, null, false, onAudio, onPacket);
             tracks.Add(audioPacket);
         }
-        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.KD.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
+        if (this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata || this.SessionInfo.NegotiatedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndMetadata)
         {
             var metadataPacket = new OutgoingRtpPacket(System.Convert.ToByte(this.SessionInfo.ThirdRtpChannelText), System.Convert.ToByte(this.SessionInfo.ThirdRtcpChannelText), this.SessionInfo.MetadataPayloadType, null, false, onMetadata, onPacket);
             tracks.Add(metadataPacket);

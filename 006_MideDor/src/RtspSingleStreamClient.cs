@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// This client uses RtspPortTrackParser and passes frames with no start bytes and no codec header.

@@ -35,11 +35,11 @@ public abstract class RtspSourceBase : ChannelStreamSourceBase
 		{
 			if (conParams.IsSoundOn)
 			{
-				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
+				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
 			}
 			else
 			{
-				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
+				rtspClient = new RtspAudioVideoStream(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, UseMetadata, conParams.IsIpv6Enabled);
 			}
 
 			// Connection failures, whether a false result or an exception, both come back as

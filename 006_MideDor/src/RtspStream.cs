@@ -1,19 +1,19 @@
-internal class RtspStream : CameraStreamBase
+internal class RtspStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public RtspStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Primary maps to /ch2. Every other stream type, including secondary, maps to /ch3.
-        if (SubParams.StreamType == Gardalor.StreamTypes.Primary)
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary)
             return "/ch2";
         else
             return "/ch3";
     }
 
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         // This is the standard RTSP port.
         return 554;

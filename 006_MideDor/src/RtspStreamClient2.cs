@@ -2,6 +2,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspStreamClient2 : RtspTunnelClient3
 {

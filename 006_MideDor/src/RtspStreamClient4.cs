@@ -6,6 +6,7 @@ using System.Threading;
 using Gardalor.Frames.Sound;
 
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 #endregion
 
 /// <summary>

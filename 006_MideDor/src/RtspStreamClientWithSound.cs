@@ -16,6 +16,7 @@ using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using Basic;
 
 using Gardalor.Frames.Sound;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 #endregion
 
 /// <summary>

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Gardalor;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System.IO;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Receives a camera stream over RTSP on TCP. Each Handle*Response override runs the base handling

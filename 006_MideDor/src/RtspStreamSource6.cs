@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Net.Sockets;
 using MideDor.DevCon.Sellaro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 public class RtspStreamSource6 : TunnelledRtspClient
 {

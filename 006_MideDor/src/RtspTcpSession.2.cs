@@ -2,6 +2,7 @@ using System;
 using System.Net.Sockets;
 
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Base for the RTSP clients that run over one TcpClient. Each Build* method makes one request and

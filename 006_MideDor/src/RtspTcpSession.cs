@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 
 using MideDor.DevCon.Huviron.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// This class carries the RTSP handshake over one TcpClient. The base class drives the order

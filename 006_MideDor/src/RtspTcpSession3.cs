@@ -4,7 +4,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     /// <summary>
     ///Конструктор класса RTP
     ///</summary>
-    public RtspTcpSession3(string host, string requestPath, MideDor.DevCon.J2000.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useTcp)
+    public RtspTcpSession3(string host, string requestPath, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string userName, int port, string password, bool useTcp)
         : base(host, requestPath, streamType, userName, port, password, useTcp)
     {
     }
@@ -57,7 +57,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             return false;
         }
     }
-    protected override bool SendCommand(string command, MideDor.DevCon.J2000.Basic.RTP.Core.RtspCommandType commandType)
+    protected override bool SendCommand(string command, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         try
         {
@@ -73,7 +73,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             return false;
         }
     }
-    protected override System.String ReceiveResponse(int timeout, MideDor.DevCon.J2000.Basic.RTP.Core.RtspCommandType commandType)
+    protected override System.String ReceiveResponse(int timeout, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType commandType)
     {
         try
         {
@@ -113,7 +113,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     protected override string BuildDescribeCommand()
     {
         System.String DESCRIBE_COMMAND = "";
-        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
             DESCRIBE_COMMAND = System.String.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n",
                                                     Host,
@@ -124,11 +124,11 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         else
         {
             string AUTHORIZATION = "";
-            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic)
             {
                 AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
@@ -138,7 +138,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
                                                                            Session.DigestChallenge.Uri,
                                                                            "");
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
@@ -160,16 +160,16 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         {
             if (response.Contains("Digest") && !response.Contains("qop"))
             {
-                AuthenticationMode = MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop;
+                AuthenticationMode = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop;
                 Session.DigestChallenge = new DigestChallenge10(response, "rtsp://" + Host + RequestPath);
             }
             else if (response.Contains("Basic"))
             {
-                AuthenticationMode = MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic;
+                AuthenticationMode = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic;
             }
             else if (response.Contains("Digest") && response.Contains("qop"))
             {
-                AuthenticationMode = MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop;
+                AuthenticationMode = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop;
                 throw new System.Exception("На камере используется Digest-аутентификация с полем qop.");
             }
             return false;
@@ -185,7 +185,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     protected override string BuildSetupCommand()
     {
         System.String SETUP_COMMAND = "";
-        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
             SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
                                                     Session.ContentBase,
@@ -196,11 +196,11 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         else
         {
             string AUTHORIZATION = "";
-            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic)
             {
                 AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
@@ -210,7 +210,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
                                                                            Session.DigestChallenge.Uri,
                                                                            "");
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
@@ -247,7 +247,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             stream = RequestPath.Substring(0, posOfSymb);
         }
         System.String SETUP_COMMAND = "";
-        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
 
             SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
@@ -260,11 +260,11 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         else
         {
             string AUTHORIZATION = "";
-            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic)
             {
                 AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
@@ -274,7 +274,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
                                                                            Session.DigestChallenge.Uri,
                                                                            "");
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
@@ -303,7 +303,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     protected override string BuildPlayCommand()
     {
         System.String PLAY_COMMAND = "";
-        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
 
             PLAY_COMMAND = System.String.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nRange: npt=0.000-\r\n\r\n",
@@ -314,11 +314,11 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         else
         {
             string AUTHORIZATION = "";
-            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic)
             {
                 AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
@@ -328,7 +328,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
                                                                            Session.DigestChallenge.Uri,
                                                                            "");
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
@@ -356,7 +356,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     protected override string BuildTeardownCommand()
     {
         System.String TEARDOWN_COMMAND = "";
-        if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Without)
+        if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
             TEARDOWN_COMMAND = System.String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n",
                                                     Session.ContentBase,
@@ -367,11 +367,11 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         else
         {
             string AUTHORIZATION = "";
-            if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.Basic)
+            if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Basic)
             {
                 AUTHORIZATION = "Basic " + BasicAuthEncoder.EncodeBasic(UserName, Password);
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop)
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
@@ -381,7 +381,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
                                                                            Session.DigestChallenge.Uri,
                                                                            "");
             }
-            else if (AuthenticationMode == MideDor.DevCon.J2000.Basic.RTP.Core.AuthenticationType.DigestWithQop)
+            else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }

@@ -2,6 +2,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// RTSP-клиент, работающий через HTTP-туннель.

@@ -2,6 +2,7 @@ using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System;
 using System.Net;
 using System.Net.Sockets;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Adds per-track UDP sockets and receiver threads on top of the TCP control session.

@@ -5,6 +5,7 @@ using System.Threading;
 using Gardalor.Config;
 
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// This client uses SdpTrackParser and sends SPS and PPS to the video handler before any frames

@@ -5,7 +5,7 @@ using System;
 /// </summary>
 public class RtspVideoAudioMetadataClient : RtspTunnelBase
 {
-	public RtspVideoAudioMetadataClient(string proxyAuthenticate, string server, MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseOption, bool keepAlive,
+	public RtspVideoAudioMetadataClient(string proxyAuthenticate, string server, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType streamType, string host, int port, string path, bool baseOption, bool keepAlive,
 		bool metadataValid, bool enabledByDefault, bool additionalOption,
 		bool parseConfigHex, bool extendedOption)
 		: base(proxyAuthenticate, server, streamType, host, port, path, baseOption, extendedOption)
@@ -116,16 +116,16 @@ public class RtspVideoAudioMetadataClient : RtspTunnelBase
 		if
 		(
 			(SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio
 			 ||
 			 SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoOnly
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly
 			 ||
 			 SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				 .VideoaAndAudioAndMetadata ||
 			 SessionState.ResolvedStreamType ==
-			 MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			 MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				 .VideoAndMetadata)
 		)
 		{
@@ -155,12 +155,12 @@ public class RtspVideoAudioMetadataClient : RtspTunnelBase
 		if
 		(
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.VideoAndAudio
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio
 			||
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType.AudioOnly ||
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly ||
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				.VideoaAndAudioAndMetadata
 		)
 		{
@@ -176,10 +176,10 @@ public class RtspVideoAudioMetadataClient : RtspTunnelBase
 			channels.Add(audioChannel);
 		}
 		if (SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				.VideoAndMetadata ||
 			SessionState.ResolvedStreamType ==
-			MideDor.DevCon.Novus.Basic.RTP.Core.RtspStreamType
+			MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType
 				.VideoaAndAudioAndMetadata)
 		{
 			FrameChannelState metadataChannel =

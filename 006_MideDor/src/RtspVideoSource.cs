@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 
 ///Клиент для получения H.264 видеопотока по протоколу RTSP через TCP.
