@@ -166,7 +166,7 @@ public abstract class RtspClientBase15 : RtspSessionBase4
         // for one request skips a number. The Authorization value is the Base64 of host + ":" +
         // path.
         string result = String.Format("DESCRIBE {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: Basic {3}\r\nAccept: application/sdp\r\n\r\n",
-            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, Base64Helper.Encode(host + ":" + path));
+            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
 
         return result;
     }
@@ -202,7 +202,7 @@ public abstract class RtspClientBase15 : RtspSessionBase4
         // The track name from connection.SessionId is appended after a slash to RequestUrl. This
         // request carries no Session header, unlike the audio SETUP, PLAY and TEARDOWN.
         string result = String.Format("SETUP {0}/{4} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: Basic {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, Base64Helper.Encode(host + ":" + path), connection.SessionId);
+            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path), connection.SessionId);
 
         return result;
     }
@@ -250,7 +250,7 @@ public abstract class RtspClientBase15 : RtspSessionBase4
         // Session header uses connection.Server, which the video SETUP response must have filled
         // first.
         string result = String.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nSession: {4}\r\nUser-Agent: {5}\r\nAuthorization: Basic {6}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-            userName, cameraName, connection.UserName, cSeq++, connection.Server, ClientInfo.UserAgent, Base64Helper.Encode(host + ":" + path));
+            userName, cameraName, connection.UserName, cSeq++, connection.Server, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
 
         return result;
     }
@@ -284,7 +284,7 @@ public abstract class RtspClientBase15 : RtspSessionBase4
         // connection.Server must already hold the session value taken from a SETUP response; if it
         // is empty the Session header is sent with no value.
         string result = String.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: Basic {3}\r\nSession: {4}\r\n\r\n",
-            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, Base64Helper.Encode(host + ":" + path), connection.Server);
+            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path), connection.Server);
 
         return result;
     }
@@ -317,7 +317,7 @@ public abstract class RtspClientBase15 : RtspSessionBase4
     {
         // Like PLAY, TEARDOWN sends the session value kept in connection.Server.
         string result = String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: Basic {3}\r\nSession: {4}\r\n\r\n",
-            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, Base64Helper.Encode(host + ":" + path), connection.Server);
+            connection.RequestUrl, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path), connection.Server);
 
         return result;
     }

@@ -236,7 +236,7 @@ public abstract class RtspSessionBase4
         if (!DescribeStream()) return false;
         // The stream type is checked only after Describe, so a value set on the connection while
         // describing is the one that counts. _Default ends the start with no Setup or Play.
-        if (this.StreamType == RtspStreamType._Default) return false;
+        if (this.StreamType == RtspStreamType.None) return false;
         // SetupVideo
         if (this.StreamType == RtspStreamType.VideoAndAudio || this.StreamType == RtspStreamType.VideoOnly)
             if (!SetupVideo()) return false;
