@@ -27,7 +27,7 @@ public abstract class RtpStreamBase2 : FrameProviderBase3
     {
         // Each frame is published raw before it goes on to the base video processing.
         FrameProviderBase3.PublishRawFrame(frame);
-        base.ProcessVideoFrame(frame);
+        base.PushFrame(frame);
     }
 
     protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)

@@ -32,6 +32,6 @@ public abstract class RtpVideoFrameProvider : FrameProviderBase3
 	protected void OnVideoFrame(RawMPEG4Frame frame)
 	{
 		FrameProviderBase3.PublishRawFrame(frame);
-		base.PushVideoFrame(frame);
+		base.PushFrame(frame);
 	}
 }
