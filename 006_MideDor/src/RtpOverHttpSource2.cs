@@ -1,5 +1,4 @@
 using Gardalor.Frames;
-using Gardalor.References;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
 using System;
@@ -41,12 +40,12 @@ public abstract class RtpOverHttpSource2 : RtspSourceBase
 
             if (conParams.IsSoundOn)
             {
-                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
+                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
             else
             {
-                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
+                RtspSessionField = new RtspHttpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
 
@@ -81,12 +80,12 @@ public abstract class RtpOverHttpSource2 : RtspSourceBase
             Port = 554;
             if (conParams.IsSoundOn)
             {
-                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
+                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
             else
             {
-                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.MimeNo.EasyN.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
+                RtspSessionField = new RtspTcpSession2(conParams.Login, conParams.Password, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, Host,
                     Port, Path, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
 

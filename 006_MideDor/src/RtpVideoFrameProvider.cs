@@ -16,7 +16,7 @@ public abstract class RtpVideoFrameProvider : FrameProviderBase3
 		Mpeg4Parser.FrameReceived = new Mpeg4StreamParser.FrameReceivedHandler(OnVideoFrame);
 	}
 
-	protected override bool Connect(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		Mpeg4Parser.Reset();
 
@@ -32,6 +32,6 @@ public abstract class RtpVideoFrameProvider : FrameProviderBase3
 	protected void OnVideoFrame(RawMPEG4Frame frame)
 	{
 		FrameProviderBase3.PublishRawFrame(frame);
-		base.PushVideoFrame(frame);
+		base.PushFrame(frame);
 	}
 }

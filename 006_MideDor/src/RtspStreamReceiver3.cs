@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 
 using Gardalor;
-using Gardalor.Network.RTP;
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
 using System.IO;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Receives a camera stream over RTSP on TCP. Each Handle*Response override runs the base handling

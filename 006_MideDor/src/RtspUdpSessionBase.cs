@@ -1,8 +1,8 @@
 using MideDor.DevCon.GallaDor.Basic.RTP.Core;
-using MideDor.DevCon.GallaDor.Basic.Utils;
 using System;
 using System.Net;
 using System.Net.Sockets;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Adds per-track UDP sockets and receiver threads on top of the TCP control session.
