@@ -331,22 +331,27 @@ public class SeeComPlugin : IPlugin
 /// RTSP stream on port 554 by default; the main stream uses the base URL and any other stream
 /// appends "/1".
 /// </summary>
-internal class SeeComSnpRtspStream : RtspStreamBase2
+internal class SeeComSnpRtspStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     public SeeComSnpRtspStream(ConnectionParameters conParams,
                                SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
-    protected override string GetUrlSuffix()
+    protected override string GetMediaPath()
     {
-        var isMainStream = base.SubParams.StreamType == StreamTypes.Main;
+        return base.GetMediaPath() + GetUrlSuffix();
+    }
+
+    protected string GetUrlSuffix()
+    {
+        var isMainStream = base.subParams.StreamType == Gardalor.StreamTypes.Main;
 
         var result = isMainStream ? String.Empty : "/1";
 
         return result;
     }
 
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
