@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils;
@@ -13,16 +14,16 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
         }
 
-        protected override bool OpenConnection()
+        protected override bool OpenStream(CancellationToken token)
         {
             // Host falls back to the whole address and the port falls back to 80. int.Parse throws
             // on a non-numeric port. Host, Port and Path are set before ContentBase is composed
             // and before the base opens.
-            Host = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
-            Port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+            ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+            port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
             Path = "/ipcam/mpeg4.cgi";
-            ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
-            return base.OpenConnection();
+            ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, Path);
+            return base.OpenStream(token);
         }
 
         /// <summary>

@@ -9,14 +9,14 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         /// <summary>
         /// Each stream starts waiting for config, with fixed header bytes and nothing buffered.
         /// </summary>
-        public override void ResetState()
+        public override void Reset()
         {
-            waitingForConfig = true;
-            visualObjectSequenceHeader = new byte[] { 0x00, 0x00, 0x01, 0xb0, 0x03 };
-            visualObjectHeader = new byte[] { 0x00, 0x00, 0x01, 0xb5, 0x0c, 0x20, 0x20, 0x20, 0x2f };
-            configData = null;
-            pendingFrame = null;
-            chunks.Clear();
+            IsWaitingForKeyFrame = true;
+            SequenceHeader = new byte[] { 0x00, 0x00, 0x01, 0xb0, 0x03 };
+            VisualObjectHeader = new byte[] { 0x00, 0x00, 0x01, 0xb5, 0x0c, 0x20, 0x20, 0x20, 0x2f };
+            VideoObjectLayerHeader = null;
+            CombinedHeaderData = null;
+            PendingSegments.Clear();
         }
     }
 }

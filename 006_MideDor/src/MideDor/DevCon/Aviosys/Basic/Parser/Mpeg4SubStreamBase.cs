@@ -1,3 +1,4 @@
+using System.Threading;
 using Gardalor.Config;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
@@ -20,18 +21,18 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
         {
         }
 
-        protected override void ReadFrames()
+        protected override void PlaybackLoop(CancellationToken token)
         {
             // A new sink is made on every ReadFrames call, so no buffered data survives a
             // reconnect. The handler is bound before any data is pushed.
             mpeg4Sink = new Mpeg4Sink();
-            mpeg4Sink.FrameReady =
-                new Mpeg4FrameAssembler.Mpeg4FrameHandler(OnMpeg4Frame);
-            mpeg4Sink.ResetState();
-            MjpegStreamParser chunkByHeader = new MjpegStreamParser(networkStream);
+            mpeg4Sink.FrameReceived =
+                new Mpeg4FrameAssembler.FrameReceivedHandler(OnMpeg4Frame);
+            mpeg4Sink.Reset();
+            CameraStreaming.ContentLengthStreamReader chunkByHeader = new CameraStreaming.ContentLengthStreamReader(networkStream);
             while (true)
             {
-                byte[] array = chunkByHeader.ReadNext();
+                byte[] array = chunkByHeader.ReadMessageBody();
                 if (array == null || array.Length == 0)
                 {
                     throw new SubStreamException(
@@ -48,21 +49,21 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                 return;
             }
             var list = JpegFrameSplitter.SplitAtStartMarkers(b,
-                FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.VSF_MPEG4));
+                FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
             foreach (var bb in list)
             {
                 // FrameIndex is passed by ref, so the sink can update the counter the base class
                 // uses.
                 mpeg4Sink.PushData(bb, 0, bb.Length, 
-                    StreamId, ref FrameIndex);
+                    StreamId, ref startTicks);
             }
         }
 
         protected void OnMpeg4Frame(RawMPEG4Frame b)
         {
             // InitFrame runs before DeliverFrame, so the frame carries stream and sequence data.
-            InitFrame(b);
-            DeliverFrame(b);
+            StampFrame(b);
+            PushFrame(b);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
         {
         }
 
-        protected override Boolean OpenConnection(System.Threading.CancellationToken token)
+        protected override Boolean OpenStream(System.Threading.CancellationToken token)
         {
             // With no port in the address, port 80 is used.
             host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
@@ -29,25 +29,25 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
                 "80"));
 
             // For any stream type other than Live or Archive, Path2 is left unchanged from before.
-            if (subParams.StreamType == StreamTypes.Live)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main)
             {
                 Path2 = GetPrimaryPath();
             }
-            else if (subParams.StreamType == StreamTypes.Archive)
+            else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
             {
                 Path2 = GetSecondaryPath();
             }
 
             ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
-            return base.OpenConnection(token);
+            return base.OpenStream(token);
         }
 
-        protected override String GetPrimaryPath()
+        protected String GetPrimaryPath()
         {
             return "/video/mjpg.cgi?profileid=1";
         }
 
-        protected override String GetSecondaryPath()
+        protected String GetSecondaryPath()
         {
             return "/video/mjpg.cgi?profileid=2";
         }
@@ -66,7 +66,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             String url = null;
             String postData = null;
             String suffix = null;
-            if (subParams.StreamType == StreamTypes.Live)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main)
             {
                 suffix = "1";
             }
