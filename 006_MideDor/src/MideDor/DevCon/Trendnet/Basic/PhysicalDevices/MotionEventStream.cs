@@ -39,7 +39,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
                 Path2);
         }
 
-        protected override void ReadLoop(System.Threading.CancellationToken token)
+        protected override void PlaybackLoop(System.Threading.CancellationToken token)
         {
             // Frames are lines bounded by CR LF on both sides, so each packet is one line of the
             // event text.
@@ -62,23 +62,23 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
                 // ignored.
                 if (text.Contains("motion_detected_1=on"))
                 {
-                    RaiseMotionStarted(motionRegions);
+                    OnMotionDetected(motionRegions);
                 }
                 else if (text.Contains("motion_detected_1=off"))
                 {
-                    RaiseMotionStopped();
+                    OnNoMotionDetected();
                 }
             }
         }
 
-        protected override String GetPrimaryPath()
+        protected String GetPrimaryPath()
         {
             // Returns null because this stream always uses the fixed event path set in the
             // constructor.
             return null;
         }
 
-        protected override String GetSecondaryPath()
+        protected String GetSecondaryPath()
         {
             return null;
         }

@@ -30,13 +30,13 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
         {
             // The read timeout is 15000 ms, or 45000 ms on a narrow channel.
             ReadTimeoutMs = 15000;
-            if (base.IsNarrowChannel())
+            if (base.IsNarrow)
             {
                 ReadTimeoutMs *= 3;
             }
         }
 
-        protected override Boolean SendRequest(System.Threading.CancellationToken token)
+        protected override Boolean OpenStream(System.Threading.CancellationToken token)
         {
             // A failed connect is only logged there, so CameraClient may be null afterwards and
             // GetStream below then throws.
@@ -85,7 +85,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             }
         }
 
-        protected override void CloseConnection()
+        protected override void ClearSources()
         {
             // Закрыть NetworkStream.
             if (CameraStream != null)
