@@ -130,5 +130,64 @@ namespace Backend.Tests
             Assert.IsType<Gardalor.Frames.Video.RawMPEG4PFrame>(frames[1]);
             Assert.Equal(pVop, Bytes(frames[1]));
         }
+            // Trendnet MotionEventStream (on TcpStreamBase): GET /cgi/web_event.cgi over a plain socket with the
+        // credentials sent up front; the camera's "motion_detected_1" lines become motion over the whole frame and its end.
+        [Fact]
+        public void TrendnetMotionEventStreamTurnsTheCamerasEventLinesIntoMotionEvents()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = new List<string>();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var c = listener.AcceptTcpClient())
+                    using (var s = c.GetStream())
+                    {
+                        var head = new List<byte>();
+                        while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n"))
+                        {
+                            int b = s.ReadByte();
+                            if (b < 0) break;
+                            head.Add((byte)b);
+                        }
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(head.ToArray()));
+                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\nmotion_detected_1=on\r\n\r\nmotion_detected_1=off\r\n\r\n");
+                        s.Write(reply, 0, reply.Length);
+                        Thread.Sleep(5000);
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            var stream = new MideDor.DevCon.Trendnet.Basic.PhysicalDevices.MotionEventStream(Params(listener),
+                new SubStreamParameters(Gardalor.StreamTypes.Main));
+            var events = new List<object>();
+            stream.EventReceived += (sender, e) =>
+            {
+                if (e.Event is Gardalor.IpDevices.Events.MotionDetectedDeviceEvent || e.Event is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent)
+                    lock (events) events.Add(e.Event);
+            };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000));
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                listener.Stop();
+            }
+            lock (requests)
+            {
+                Assert.StartsWith("GET /cgi/web_event.cgi HTTP/1.1\r\n", requests[0]);
+                Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")) + "\r\n", requests[0]);
+            }
+            lock (events)
+            {
+                Assert.IsType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>(events[0]);
+                Assert.IsType<Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent>(events[1]);
+            }
+        }
     }
 }
