@@ -189,5 +189,52 @@ namespace Backend.Tests
                 Assert.IsType<Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent>(events[1]);
             }
         }
+            // Torvizo V-Series finder (on 003's UdpDeviceFinderBase): broadcasts the vendor's query to UDP 10000 from port
+        // 9999 (the finder's own ports); a camera answering with its web and video ports is found with both.
+        [Fact]
+        public void TorvizoFinderFindsACameraAnsweringTheBroadcastQueryWithItsPorts()
+        {
+            var probes = new List<string>();
+            using (var camera = new UdpClient())
+            {
+                camera.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                camera.Client.Bind(new IPEndPoint(IPAddress.Any, 10000));
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            var probe = Encoding.ASCII.GetString(camera.Receive(ref from));
+                            lock (probes) probes.Add(probe);
+                            byte[] answer = Encoding.UTF8.GetBytes("DEVICERESULT^V2000^00:11:22:33:44:55^8080^7000");
+                            camera.Send(answer, answer.Length, new IPEndPoint(IPAddress.Loopback, from.Port));
+                        }
+                    }
+                    catch (Exception) { } // the test closed the camera
+                }) { IsBackground = true }.Start();
+
+                var finder = new MideDor.DevCon.Torvizo.Models.V_Series.TorvizoDeviceFinder();
+                var found = new List<Gardalor.IpDevices.Discovery.DeviceInformation>();
+                finder.DeviceFound += (sender, e) => { lock (found) found.Add(e.DeviceInformation); };
+                finder.StartSearch();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (found) return found.Count > 0; }, 10000));
+                }
+                finally
+                {
+                    finder.StopSearch();
+                }
+                lock (probes) Assert.Equal("DEVICEQUERY^100", probes[0]);
+                var device = found[0];
+                Assert.Equal("Torvizo", device.BrandName);
+                Assert.Equal("127.0.0.1", device.IpAddress);
+                Assert.Equal(8080, device.Ports["WebPort"].Value);
+                Assert.Equal(7000, device.Ports[""].Value);
+                Assert.Equal(5566, device.Ports[""].DefaultValue);
+            }
+        }
     }
 }
