@@ -28,7 +28,7 @@ namespace MideDor
         {
             Assembler.FrameReceived = OnH264FrameReceived;
         }
-        protected override bool OpenConnection(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // Reset clears any partial frame left from the previous connection before new NAL
             // units arrive.
@@ -44,7 +44,7 @@ namespace MideDor
         protected void OnH264FrameReceived(RawH264Frame frame)
         {
             FrameProviderBase3.PublishRawFrame(frame);
-            base.ProcessVideoFrame(frame);
+            base.PushFrame(frame);
         }
     }
 }
