@@ -91,7 +91,7 @@ public class ActiPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
         h265Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
-        MediaStreamRegistrar.RegisterMediaStream(host, h265Info);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, h265Info);
     }
 
     private void RegisterLegacyDeviceType(IPluginHost host)

@@ -418,7 +418,7 @@ class BewardDevicePlugin : IPlugin
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
         // H265 omits Playback, so the archive only plays back MJPEG and H264 streams. It also goes
         // through MediaStreamRegistrar instead of registering directly on the host.
-        MediaStreamRegistrar.RegisterMediaStreamInfo(plugHost, h265RegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(plugHost, h265RegInfo);
     }
     private void RegisterBdSeries(IPluginHost plugHost)
     {
@@ -506,7 +506,7 @@ class BewardDevicePlugin : IPlugin
         };
         h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
-        MediaStreamRegistrar.RegisterMediaStreamInfo(plugHost, h265RegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(plugHost, h265RegInfo);
     }
     private void RegisterNSeries1xxx(IPluginHost plugHost)
     {
@@ -822,7 +822,7 @@ class BewardDevicePlugin : IPlugin
         };
         h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
-        MediaStreamRegistrar.RegisterMediaStreamInfo(plugHost, h265RegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(plugHost, h265RegInfo);
     }
     static BewardDevicePlugin()
     {

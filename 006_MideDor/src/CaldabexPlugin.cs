@@ -599,7 +599,7 @@ public class CaldabexPlugin : IPlugin
                                                                            ChannelStreamTypes.ExtraJpegStream |
                                                                            ChannelStreamTypes.MotionDetection;
         // ====================================
-        MediaStreamRegistrar.Register(b, mjpegStreamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(b, mjpegStreamInfo);
 
         var mpeg4StreamInfo = new MediaStream_RegInfo
         {

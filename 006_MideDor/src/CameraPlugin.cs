@@ -925,7 +925,7 @@ public class CameraPlugin : IPlugin
 
         // H265 goes through MediaStreamRegistrar.Register and not directly through
         // host.RegisterMediaStreamInfo. It is the only entry in this plugin registered that way.
-        MediaStreamRegistrar.Register(host,
+        MediaStreamRegistrar.RegisterIfKnownFormat(host,
             new MediaStream_RegInfo
             {
                 DeviceTypeGuid = new Guid(WiseNetGuid),

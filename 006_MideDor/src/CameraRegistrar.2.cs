@@ -180,6 +180,6 @@ class CameraRegistrar
                                                            | ChannelStreamTypes.LiveAndArchiveAudioThird;
         // Unlike the three entries above, H265 goes through MediaStreamRegistrar and not straight
         // to host.RegisterMediaStreamInfo.
-        MediaStreamRegistrar.RegisterMediaStream(host, streamInfoH265);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfoH265);
     }
 }

@@ -76,7 +76,7 @@ using System.Collections.Generic;
 
 				Gardalor.IpDevices.Registration.MediaStream_RegInfo r_MediaStreamInfo = pr_MediaStreamInfo;
 				
-				MediaStreamRegistrar.RegisterMediaStreamSupplentaryEx(camServ, r_MediaStreamInfo);
+				MediaStreamRegistrar.RegisterIfKnownFormat(camServ, r_MediaStreamInfo);
 
 				return planerTrack_Info;
 		}

@@ -176,6 +176,6 @@ internal static class DevTypeRegistrar2
 
         // The H.264 entry goes through MediaStreamRegistrar instead of
         // host.RegisterMediaStreamInfo like the other two.
-        MediaStreamRegistrar.RegisterMediaStream(host, mediaStreamInfo3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaStreamInfo3);
     }
 }

@@ -122,7 +122,7 @@ internal class DeviceTypeRegistrar
                                                             | ChannelStreamTypes.DetectionSubStream;
         // MPEG4 goes through MediaStreamRegistrar._PrepareMpeg4RegInfo rather than straight to
         // RegisterMediaStreamInfo like the other two formats.
-        MediaStreamRegistrar._PrepareMpeg4RegInfo(pluginHost, mpeg4RegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(pluginHost, mpeg4RegInfo);
     }
 
 }

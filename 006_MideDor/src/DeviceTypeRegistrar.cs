@@ -132,6 +132,6 @@ internal class DeviceTypeRegistrar
         h265StreamInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes) 7807;
         // H.265 goes through MediaStreamRegistrar with the same host, not
         // host.RegisterMediaStreamInfo.
-        MediaStreamRegistrar.Register(host, h265StreamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, h265StreamInfo);
     }
 }

@@ -152,6 +152,6 @@ internal class DeviceTypeRegistrar2
 
         mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubVideo | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.Alarm | ChannelStreamTypes.MainArchive | ChannelStreamTypes.SubArchive;
 
-        MediaStreamRegistrar.Register(host, mpeg4StreamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mpeg4StreamInfo);
     }
 }

@@ -89,7 +89,7 @@ internal class DeviceTypeRegistration2
         mediaStreamJpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AnyStream;
         // MJPEG is registered through MediaStreamRegistrar rather than directly on the host like
         // the other two formats.
-        MediaStreamRegistrar.RegisterMediaStreamInfo(host, mediaStreamJpegRegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaStreamJpegRegInfo);
 
         var mediaStreamRegInfoIp = new MediaStream_RegInfo
         {

@@ -147,7 +147,7 @@ class DiscoveryDeviceRegistration
                                ChannelStreamTypes.ConfigureMotionDetectionZones |
                                ChannelStreamTypes.Encoding;
 
-        MediaStreamRegistrar.RegisterMediaStream(host, mediaStreamRegInfo_MPEG4);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaStreamRegInfo_MPEG4);
 
         var mediaStreamRegInfo_H264 = new MediaStream_RegInfo
         {

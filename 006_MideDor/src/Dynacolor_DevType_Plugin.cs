@@ -224,7 +224,7 @@ internal static class EvcPtRegistration
         streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
         // MPEG-4 goes through MediaStreamRegistrar rather than directly through
         // host.RegisterMediaStreamInfo like the H.264 and MJPEG entries.
-        MediaStreamRegistrar.Register(host, streamInfo_3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo_3);
 
         MediaStream_RegInfo streamInfo_4 = new MediaStream_RegInfo()
         {
@@ -335,7 +335,7 @@ internal static class EvcDnRegistration
         };
 
         streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
-        MediaStreamRegistrar.Register(host, streamInfo_3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo_3);
 
         MediaStream_RegInfo streamInfo_4 = new MediaStream_RegInfo()
         {

@@ -184,7 +184,7 @@ public class GeoVisionPlugin : IPlugin {
         smtMPEGstreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJpegMainStrm  | ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegSub1Strm;
         // This format goes through MediaStreamRegistrar, while the two formats above are passed to
         // the host directly.
-        MediaStreamRegistrar.RegisterMediaStream( host, smtMPEGstreamInfo );
+        MediaStreamRegistrar.RegisterIfKnownFormat( host, smtMPEGstreamInfo );
     }
 
 

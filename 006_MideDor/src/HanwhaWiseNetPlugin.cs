@@ -179,7 +179,7 @@ class HanwhaWiseNetPlugin : IPlugin
 		};
 
 		// The H.265 entry goes through the registrar helper, the other two straight to the host.
-		MediaStreamRegistrar.Register(host, info);
+		MediaStreamRegistrar.RegisterIfKnownFormat(host, info);
 		#endregion
 	}
 	#endregion

@@ -170,7 +170,7 @@ public class KedacomPlugin : IPlugin
             }
         });
 
-        MediaStreamRegistrar.Register(host, new MediaStream_RegInfo
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
             StreamFormat = VideoStreamFormats.MJPEG,

@@ -320,7 +320,7 @@ public class LtvCameraPlugin : IPlugin
         info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)79;
         // The third format goes through MediaStreamRegistrar, not host.RegisterMediaStreamInfo
         // directly like the two formats above.
-        MediaStreamRegistrar.Register(host, info);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, info);
     }
 
     /// <summary>
@@ -421,7 +421,7 @@ public class LtvCameraPlugin : IPlugin
         info.StreamFormat = (VideoStreamFormats)4;
         info.ConnectionType = (NetworkConnectionTypes)2;
         info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)143;
-        MediaStreamRegistrar.Register(host, info);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, info);
     }
 
     /// <summary>

@@ -254,7 +254,7 @@ public class MacroscopPlugin16 : IPlugin
 		};
 		// This third format goes through MediaStreamRegistrar rather than RegisterMediaStreamInfo
 		// directly, unlike the two entries above.
-		MediaStreamRegistrar.Register(b, objectToRegister3);
+		MediaStreamRegistrar.RegisterIfKnownFormat(b, objectToRegister3);
 	}
 
 	private void RegisterBoDiXx(IPluginHost b)

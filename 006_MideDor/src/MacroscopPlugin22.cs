@@ -190,7 +190,7 @@ public class MacroscopPlugin22 : IPlugin
                                  };
             // H.265 goes through MediaStreamRegistrar rather than pluginHost directly. The NVR and
             // PRO methods do the same, while the basic type registers H.265 directly.
-            MediaStreamRegistrar.RegisterMediaStreamInfo(pluginHost, mediaStreamRegInfo);
+            MediaStreamRegistrar.RegisterIfKnownFormat(pluginHost, mediaStreamRegInfo);
     }
 
     /// <summary>
@@ -252,7 +252,7 @@ public class MacroscopPlugin22 : IPlugin
                                          ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
                                          Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 },
                                  };
-            MediaStreamRegistrar.RegisterMediaStreamInfo(pluginHost, mediaStreamRegInfo);
+            MediaStreamRegistrar.RegisterIfKnownFormat(pluginHost, mediaStreamRegInfo);
     }
 
     /// <summary>
@@ -431,7 +431,7 @@ public class MacroscopPlugin22 : IPlugin
                                      ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
                                      Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 | ChannelStreamTypes.AudioInput | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
                              };
-        MediaStreamRegistrar.RegisterMediaStreamInfo(pluginHost, mediaStreamRegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(pluginHost, mediaStreamRegInfo);
         #endregion
     }
     #endregion

@@ -152,7 +152,7 @@ public class MacroscopPlugin23 : IPlugin
 		m.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection;
 		// This MPEG entry goes through MediaStreamRegistrar, while the other formats call the host
 		// directly.
-		MediaStreamRegistrar.RegisterMediaStream(b, m);
+		MediaStreamRegistrar.RegisterIfKnownFormat(b, m);
 		MediaStream_RegInfo p = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = c.DeviceTypeGuid, 

@@ -176,7 +176,7 @@ public class MacroscopPlugin26 : IPlugin
         // The H.264 stream info goes through MediaStreamRegistrar rather than
         // host.RegisterMediaStreamInfo as the MJPEG one does. The same device type therefore ends
         // up registered through two different paths.
-        MediaStreamRegistrar.RegisterMediaStreamForDevType(host, devStreamOnvifMediumDynamic);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, devStreamOnvifMediumDynamic);
     }
 
     /// <summary>
@@ -240,7 +240,7 @@ public class MacroscopPlugin26 : IPlugin
                                                     | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic }
         };
 
-        MediaStreamRegistrar.RegisterMediaStreamForDevType(host, devStreamOnvifMediumDynamic);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, devStreamOnvifMediumDynamic);
     }       
 
     /// <summary>
@@ -475,7 +475,7 @@ public class MacroscopPlugin26 : IPlugin
                 | ChannelStreamTypes.OnvifMainStreamMediumDynamic
             }
         };
-        MediaStreamRegistrar.RegisterMediaStreamForDevType(host, devStreamOnvifMediumDynamic);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, devStreamOnvifMediumDynamic);
     }
 
     /// <summary>

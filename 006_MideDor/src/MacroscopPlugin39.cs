@@ -145,7 +145,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         host.RegisterMediaStreamInfo(PFormatMediaStreamRegInfo);
 
         var JFormatMediaStreamRegInfo = KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats.JPEG);
-        MediaStreamRegistrar.Register(host, JFormatMediaStreamRegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, JFormatMediaStreamRegInfo);
     }
 
     /// <summary>
@@ -321,7 +321,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         host.RegisterMediaStreamInfo(PFormatMediaStreamRegInfo);
 
         var JFormatMediaStreamRegInfo = CreateMediaStreamRegInfo(VideoStreamFormats.JPEG);
-        MediaStreamRegistrar.Register(host, JFormatMediaStreamRegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, JFormatMediaStreamRegInfo);
     }
 
     /// <summary>

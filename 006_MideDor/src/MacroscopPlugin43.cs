@@ -222,6 +222,6 @@ public class MacroscopPlugin43 : IPlugin
 
         // This format goes through MediaStreamRegistrar and not host.RegisterMediaStreamInfo like
         // the other two formats.
-        MediaStreamRegistrar.Register(host, msreg3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, msreg3);
     }
 }

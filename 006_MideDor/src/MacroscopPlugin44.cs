@@ -210,6 +210,6 @@ public class MacroscopPlugin44: IPlugin
 
         // H.265 is registered through MediaStreamRegistrar instead of
         // host.RegisterMediaStreamInfo, unlike the other two formats.
-        MediaStreamRegistrar.RegisterMediaStreamInfo(host, mStreamRegInfo265);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mStreamRegInfo265);
     }
 }

@@ -237,6 +237,6 @@ public class MacroscopPlugin6 : IPlugin
         MediaStream_RegInfo mediaStream_Info4 = mediaStream_RegInfo4;
         // The last format goes through MediaStreamRegistrar, unlike the three direct host calls
         // above.
-        MediaStreamRegistrar.RegisterMediaStreamInfo(b, mediaStream_Info4);
+        MediaStreamRegistrar.RegisterIfKnownFormat(b, mediaStream_Info4);
     }
 }

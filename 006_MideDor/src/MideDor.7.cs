@@ -145,7 +145,7 @@ public class CamTechPlugin : IPlugin
         p = s;
         // Unlike the two formats above, this one is registered through MediaStreamRegistrar rather
         // than directly on the host.
-        MediaStreamRegistrar.Register(b, p);
+        MediaStreamRegistrar.RegisterIfKnownFormat(b, p);
     }
 
     /// <summary>

@@ -232,7 +232,7 @@ public class MobotixPlugin : IPlugin
 
         // Unlike the two formats above, MxPEG goes through RegisterOrReplace, so a registration
         // already held by the host for this format is overwritten.
-        MediaStreamRegistrar.RegisterOrReplace(host, mediaStreamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaStreamInfo);
     }
     #endregion
 }

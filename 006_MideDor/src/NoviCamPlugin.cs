@@ -220,7 +220,7 @@ public class NoviCamPlugin : IPlugin
         host.RegisterMediaStreamInfo(streamInfo_2);
         // H265 goes through MediaStreamRegistrar rather than host.RegisterMediaStreamInfo like the
         // other two formats.
-        MediaStreamRegistrar.RegisterMediaStream(host, streamInfo_3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo_3);
     }
     void RegisterDeviceType_LTV_Clone(IPluginHost host)
     {

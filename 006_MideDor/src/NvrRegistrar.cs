@@ -121,6 +121,6 @@ internal static class NvrRegistrar
             ChannelStreamTypes.RealLowLatency |
             ChannelStreamTypes.Verification;
 
-        MediaStreamRegistrar.RegisterMediaStream(host, mSdk2ChannelMediaStreamReg);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mSdk2ChannelMediaStreamReg);
     }
 }

@@ -213,7 +213,7 @@ public class UniviewPlugin : IPlugin
                                                           ChannelStreamTypes.SS_Tv4 |
                                                           ChannelStreamTypes.SS_Tv6 |
                                                           ChannelStreamTypes.SS_Tv7;
-        MediaStreamRegistrar.RegisterMediaStreamInfo(host, camMpgRegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, camMpgRegInfo);
     }
 
     #endregion

@@ -429,7 +429,7 @@ public class Plugin : Gardalor.IPlugin
         host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
         var extraMediaStreamRegInfo = CreateMediaStreamRegInfo(Gardalor.Config.VideoStreamFormats.H264);
-        MediaStreamRegistrar.Register(host, extraMediaStreamRegInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, extraMediaStreamRegInfo);
     }
 
     /// <summary>

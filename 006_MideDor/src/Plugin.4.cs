@@ -282,7 +282,7 @@ public class NoviCamPlugin : IPlugin
 
         // The MPEG-4 format goes through MediaStreamRegistrar rather than
         // host.RegisterMediaStreamInfo.
-        MediaStreamRegistrar.RegisterMediaStream(host, mediaReg3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaReg3);
     }
 
     #endregion
@@ -433,7 +433,7 @@ public static class DeviceRegistrar
         mediaReg3.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.ExtraRtspPath, DeviceParameters.ExtraRtspPath };
         // As in the plugin, the MPEG-4 format is registered through MediaStreamRegistrar, while
         // the other two formats go straight to the host.
-        MediaStreamRegistrar.RegisterMediaStream(host, mediaReg3);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaReg3);
     }
 
     /// <summary>

@@ -292,7 +292,7 @@ static class ADSeriesCommon
 
             // H.265 is registered through MediaStreamRegistrar, while the other formats call
             // host.RegisterMediaStreamInfo directly.
-            MediaStreamRegistrar.Register(host, mediaStream);
+            MediaStreamRegistrar.RegisterIfKnownFormat(host, mediaStream);
         }
     }
 

@@ -625,7 +625,7 @@ public class SpezVisionPlugin : IPlugin
 
         // H265 goes through MediaStreamRegistrar rather than b.RegisterMediaStreamInfo, unlike
         // every other stream in this plugin.
-        MediaStreamRegistrar.Register(b, h265Stream);
+        MediaStreamRegistrar.RegisterIfKnownFormat(b, h265Stream);
     }
 
     private readonly Regex SpezVisionVendorRegex = new Regex("spezvision", RegexOptions.IgnoreCase);

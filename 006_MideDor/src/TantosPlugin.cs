@@ -435,7 +435,7 @@ public class TantosPlugin : IPlugin
 		                               	});
 		// H265 is registered through MediaStreamRegistrar rather than directly on the host, and
 		// lists only audio types.
-		MediaStreamRegistrar.RegisterMediaStream(b, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		MediaStreamRegistrar.RegisterIfKnownFormat(b, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                                                     	{
 		                                                     		DeviceTypeGuid = new Guid(PleModelGuid),
 		                                                     		StreamFormat = VideoStreamFormats.H265,

@@ -313,7 +313,7 @@ internal static class NvrDeviceRegistrar
           ChannelStreamTypes.StreamType5 |
           ChannelStreamTypes.StreamType6;
 
-        MediaStreamRegistrar.RegisterMediaStream(host, streamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo);
       }
     }
   }

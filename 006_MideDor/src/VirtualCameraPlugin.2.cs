@@ -166,7 +166,7 @@ public class VirtualCameraPlugin : Gardalor.IPlugin
             | Gardalor.IpDevices.ChannelStreamTypes.Sensors
             | Gardalor.IpDevices.ChannelStreamTypes.Alarms;
         Gardalor.IpDevices.Registration.MediaStream_RegInfo hevcStreamInfo = hevcInfo;
-        MediaStreamRegistrar._tmODKQdidRVWErrdBlcz73VJunw(host, hevcStreamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, hevcStreamInfo);
 
         Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Info = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
         mpeg4Info.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
@@ -194,6 +194,6 @@ public class VirtualCameraPlugin : Gardalor.IPlugin
             | Gardalor.IpDevices.ChannelStreamTypes.Sensors
             | Gardalor.IpDevices.ChannelStreamTypes.Alarms;
         Gardalor.IpDevices.Registration.MediaStream_RegInfo mxpegStreamInfo = mxpegInfo;
-        MediaStreamRegistrar._tmODKQdidRVWErrdBlcz73VJunw(host, mxpegStreamInfo);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, mxpegStreamInfo);
     }
 }

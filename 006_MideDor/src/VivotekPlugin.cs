@@ -550,7 +550,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
         // The fourth format is registered through MediaStreamRegistrar with the same host rather
         // than by calling host.RegisterMediaStreamInfo directly.
-        MediaStreamRegistrar.Register(host, regInfo4);
+        MediaStreamRegistrar.RegisterIfKnownFormat(host, regInfo4);
     }
 
     /// <summary>
