@@ -45,20 +45,20 @@ public class H264StreamProvider4 : RtspFrameProvider
         }
         // When no known profile is found, the path stays empty.
         auxiliaryText = subParams.StreamType == Gardalor.StreamTypes.Primary ? expStr : musStr;
-        if (!CameraHttpHelper.TryGetSpookPort(credentials, conParams.Address, out _port))
+        if (!CameraHttpHelper.TryGetSpookPort(credentials, conParams.Address, out port))
         {
             // If the camera's port query fails, the default RTSP port 554 is used.
-            _port = 554;
+            port = 554;
         }
         return base.OpenStream(token);
     }
 
-    protected override string GetMainStreamUrl()
+    protected string GetMainStreamUrl()
     {
         return null;
     }
 
-    protected override string GetSubStreamUrl()
+    protected string GetSubStreamUrl()
     {
         return null;
     }
