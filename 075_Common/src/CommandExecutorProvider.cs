@@ -25,6 +25,12 @@ class CommandExecutorProvider
 		_executorTypes.Add(typeof(GetFacePatternsCommand), typeof(GetFacePatternsExecutor));
 		// The client's visitor report (111 VisitorsReport).
 		_executorTypes.Add(typeof(BuildVisitorReportCommand), typeof(BuildVisitorReportExecutor));
+		// The client's face database (111 FaceDatabaseRemoteProvider) and the face report's search (FaceReportArchiveProvider).
+		_executorTypes.Add(typeof(GetFaceStatusCommand), typeof(GetFaceStatusExecutor));
+		_executorTypes.Add(typeof(NeedUpdateIndicesCommand), typeof(NeedUpdateIndicesExecutor));
+		_executorTypes.Add(typeof(FindFaceDataCommand), typeof(FindFaceDataExecutor));
+		_executorTypes.Add(typeof(FindSimilarRecordsCommand), typeof(FindSimilarRecordsExecutor));
+		_executorTypes.Add(typeof(FindFaceCommand), typeof(FindFaceExecutor));
 	}
 
 	public FaceCommandExecutor CreateExecutor(FaceCommand command)

@@ -24,9 +24,9 @@ class FaceCommandService : IFaceCommandHandler
 						 Gardalor.Action_.GenerateEventDelegate generateEvent,
 
 						 IFaceDatabaseProvider faceDatabaseProvider,
-						 Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null)
+						 Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null, IFaceRecognitionModule recognitionModule = null)
 	{
-		_handler = new FaceCommandHandler(indexSerializer, storage, generateEvent, faceDatabaseProvider) { ArchiveEventsReader = archiveEventsReader };
+		_handler = new FaceCommandHandler(indexSerializer, storage, generateEvent, faceDatabaseProvider) { ArchiveEventsReader = archiveEventsReader, RecognitionModule = recognitionModule };
 		if( _isShutdown )
 		{
 			_handler.IsDisabled = true;

@@ -10,4 +10,6 @@ interface IEventContext
     IFaceDatabaseProvider FaceDatabaseProvider { get; }
     // The archive's events, for the reports built on the server (the analyst's tool set's reader; null without one).
     Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader { get; }
+    // The engine, whose storages compare a sought face with the archive's (FindFaceExecutor; null before it is made).
+    IFaceRecognitionModule RecognitionModule { get; }
 }

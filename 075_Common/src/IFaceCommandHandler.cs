@@ -8,7 +8,7 @@ interface IFaceCommandHandler
 {
 	void Initialize(FaceRecognition.Settings.ChannelSettings channelSettings, IIndexSerializer indexSerializer, IFaceIndexStorage storage,
 		Gardalor.Action_.GenerateEventDelegate generateEvent, IFaceDatabaseProvider faceDatabaseProvider,
-		Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null);
+		Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null, IFaceRecognitionModule recognitionModule = null);
 	void Shutdown();
 	System.Threading.Tasks.Task<FaceCommandResult> ExecuteAsync(FaceCommand command, IFaceAnalyzer analyzer);
 }
