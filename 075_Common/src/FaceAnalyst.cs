@@ -111,7 +111,7 @@ public abstract class FaceAnalyst : VideoAnalyst {
         // dependencies, some of which may still be null. It is then shut down straight away on
         // failure.
         commandHandler.Initialize(settings.ChannelSettings, indexSerializer, faceIndexStorage, GenerateEvent, databaseProvider,
-          analystToolSet?.ArchiveEventsReader, recognitionModule);
+          analystToolSet?.ArchiveEventsReader, recognitionModule, videoSourseId);
         if (initializationFailed) {
           commandHandler.Shutdown();
         }

@@ -34,6 +34,7 @@ class FaceCommandHandler : IEventContext
 	public IFaceDatabaseProvider FaceDatabaseProvider => _faceDatabaseProvider;
 	public Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader { get; set; }
 	public IFaceRecognitionModule RecognitionModule { get; set; }
+	public System.Guid ChannelId { get; set; }
 	/// <summary>
 	/// Executors check this flag and skip work once the owning service has been shut down.
 	/// </summary>

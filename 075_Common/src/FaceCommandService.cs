@@ -24,9 +24,10 @@ class FaceCommandService : IFaceCommandHandler
 						 Gardalor.Action_.GenerateEventDelegate generateEvent,
 
 						 IFaceDatabaseProvider faceDatabaseProvider,
-						 Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null, IFaceRecognitionModule recognitionModule = null)
+						 Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null, IFaceRecognitionModule recognitionModule = null,
+						 Guid channelId = default(Guid))
 	{
-		_handler = new FaceCommandHandler(indexSerializer, storage, generateEvent, faceDatabaseProvider) { ArchiveEventsReader = archiveEventsReader, RecognitionModule = recognitionModule };
+		_handler = new FaceCommandHandler(indexSerializer, storage, generateEvent, faceDatabaseProvider) { ArchiveEventsReader = archiveEventsReader, RecognitionModule = recognitionModule, ChannelId = channelId };
 		if( _isShutdown )
 		{
 			_handler.IsDisabled = true;

@@ -12,7 +12,8 @@ using FaceRecognition.Events;
 
 /// <summary>
 /// The server side of the face report's search by likeness (111 FaceReportArchiveProvider): the face events of the
-/// command's channels (all the archive's channels when none is named) in the period, in the asked order, whose index
+/// analyst's channel, when the command names it or names none (the client sends the command to each channel and joins
+/// their answers, so each channel answers for itself), in the period, in the asked order, whose index
 /// matches the sought one at Threshold percent or above (compared by the engine's own storage). One page of the archive
 /// is read at a command: the answer says whether events are left and which part of the period is still to search
 /// (from one tick past the last event read), so the client asks again from there.
@@ -33,8 +34,8 @@ class FindFaceExecutor : FaceCommandExecutor
 			// The sought face is the only member of a storage of its own; an event matches when the storage finds it.
 			var sought = context.RecognitionModule.GetStorage();
 			sought.AddIndex(context.IndexSerializer.Decompress(new FaceCompressedIndex(c.Index)), Guid.Empty);
-			var channels = c.Channels != null && c.Channels.Count > 0 ? c.Channels
-				: context.ArchiveEventsReader.GetChannels(null).Select(ch => ch.Id).ToList();
+			var channels = c.Channels == null || c.Channels.Count == 0 || c.Channels.Contains(context.ChannelId)
+				? new List<Guid> { context.ChannelId } : new List<Guid>();
 			var read = context.ArchiveEventsReader.FindSpecialEvents(new SpecialEventsSearchParams(
 				SelectedItemsStrict<Guid>.CreateStrictSelective(channels), typeof(FaceDetectedNotifyEvent).GUID,
 				SelectedItems<EventCategories>.CreateAll(), c.FromTimeUtc, c.ToTimeUtc, !c.SortByDesc, 0, PageSize,

@@ -12,4 +12,6 @@ interface IEventContext
     Gardalor.Archiving.IArchiveEventsReader ArchiveEventsReader { get; }
     // The engine, whose storages compare a sought face with the archive's (FindFaceExecutor; null before it is made).
     IFaceRecognitionModule RecognitionModule { get; }
+    // The analyst's channel, the one whose archive FindFaceExecutor searches.
+    System.Guid ChannelId { get; }
 }

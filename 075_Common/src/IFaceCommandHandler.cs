@@ -8,7 +8,8 @@ interface IFaceCommandHandler
 {
 	void Initialize(FaceRecognition.Settings.ChannelSettings channelSettings, IIndexSerializer indexSerializer, IFaceIndexStorage storage,
 		Gardalor.Action_.GenerateEventDelegate generateEvent, IFaceDatabaseProvider faceDatabaseProvider,
-		Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null, IFaceRecognitionModule recognitionModule = null);
+		Gardalor.Archiving.IArchiveEventsReader archiveEventsReader = null, IFaceRecognitionModule recognitionModule = null,
+		System.Guid channelId = default(System.Guid));
 	void Shutdown();
 	System.Threading.Tasks.Task<FaceCommandResult> ExecuteAsync(FaceCommand command, IFaceAnalyzer analyzer);
 }

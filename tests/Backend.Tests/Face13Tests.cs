@@ -249,6 +249,8 @@ namespace Backend.Tests
                 // Newest first, as many as there are.
                 var desc = FindFace(tools, new FindFaceCommand(sought, 25, start, start.AddHours(1), true, new List<Guid> { tools.ChannelId }, 90));
                 Assert.Equal(new[] { start.AddMinutes(3), start.AddMinutes(1) }, desc.Faces.Select(f => f.RawEvent.EventTime));
+                // A command naming only another channel: that channel's analyst answers it, this one finds nothing.
+                Assert.Empty(FindFace(tools, new FindFaceCommand(sought, 25, start, start.AddHours(1), true, new List<Guid> { Guid.NewGuid() }, 90)).Faces);
             }
             finally
             {
