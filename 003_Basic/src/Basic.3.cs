@@ -125,6 +125,12 @@ public sealed class RtspStreamSettings
         UseNalUnitValidation = bypass;
     }
 
+    // 006's streams (BrickcomSecondStreamProvider...): the User-Agent header of the RTSP requests (ProductName).
+    public void SetUserAgent(string userAgent)
+    {
+        ProductName = userAgent;
+    }
+
     public int BufferSize { get; set; }
 
     public string StreamOptions { get; set; }

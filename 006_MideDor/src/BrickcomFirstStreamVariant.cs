@@ -20,7 +20,7 @@ public class BrickcomFirstStreamVariant : RtspFrameProvider
         //Устанавливаем порт
         base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
-        this.RtspPort = 554;
+        this.port = 554;
         //Если идентификатор потока "MainStream", то выбираем "/stream1"
         if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
             this.auxiliaryText = "/stream1";
@@ -30,11 +30,11 @@ public class BrickcomFirstStreamVariant : RtspFrameProvider
     /// <summary>
     /// Null means no custom path overrides auxiliaryText.
     /// </summary>
-    protected override string GetCustomPath()
+    protected string GetCustomPath()
     {
         return null;
     }
-    protected override string GetCustomQuery()
+    protected string GetCustomQuery()
     {
         return null;
     }

@@ -25,9 +25,9 @@ public class BrickcomSecondStreamProvider : RtspFrameProvider
         //Устанавливаем порт
         base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
-        this.RtspPort = 554;
+        this.port = 554;
         //Если идентификатор потока "SubStream", то выбираем "/stream2"
-        if (this.subParams.StreamType == Gardalor.StreamTypes.SubStream)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Sub)
             this.auxiliaryText = "/stream2";
 
         return base.OpenStream(b);
@@ -35,14 +35,14 @@ public class BrickcomSecondStreamProvider : RtspFrameProvider
     /// <summary>
     /// Returning null leaves the path to auxiliaryText and the base class.
     /// </summary>
-    protected override string GetCustomPath()
+    protected string GetCustomPath()
     {
         return null;
     }
     /// <summary>
     /// No extra query string is added to the stream address.
     /// </summary>
-    protected override string GetCustomQuery()
+    protected string GetCustomQuery()
     {
         return null;
     }

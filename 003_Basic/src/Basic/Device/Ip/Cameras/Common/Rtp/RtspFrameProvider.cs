@@ -27,6 +27,9 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
     public abstract class RtspFrameProvider : CameraStreamBase
     {
         protected RtspStreamSettings client;
+
+        // The streams' settings object (006's RTSP streams set their user agent through it): the client settings above.
+        protected RtspStreamSettings StreamOptions4 { get { return client; } }
         private readonly RateLimitedLogger debugLog = new RateLimitedLogger(300000, false);
         protected RtspConnectionBase transport;
         protected List<RtpChannelDescription> rtpChannels;
