@@ -131,6 +131,18 @@ public sealed class RtspStreamSettings
         ProductName = userAgent;
     }
 
+    // 006's Axis streams: the RTSP session timeout (seconds; the keep-alive goes at half of it).
+    public void SetTimeout(int seconds)
+    {
+        Timeout = seconds;
+    }
+
+    // 006's Axis streams: the audio encoding (AudioEncodingFormat).
+    public void SetEncodingType(EncodingFormats format)
+    {
+        AudioEncodingFormat = format;
+    }
+
     public int BufferSize { get; set; }
 
     public string StreamOptions { get; set; }

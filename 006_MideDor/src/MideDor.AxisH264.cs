@@ -30,15 +30,15 @@ public class RtspH264Provider : RtspFrameProvider
     {
         // Port 80 is needed first because the RTSP port is queried over HTTP on _camHostPort,
         // which is then overwritten with the RTSP port.
-        SetDefaults(80);
+        SetServerAndPort(80);
 
         // Create an RTSP request params object
-        _requestParams = new RtspPortResolver4(credentials, ipAddress, _camHostPort);
+        _requestParams = new RtspPortResolver4(credentials, ipAddress, port);
         // Obtain the RTSP port
-        _camHostPort = _requestParams.GetRTSPPort(RtspPortResolver4.RtspCmdPortKey, RtspPortResolver4.DefaultRtspPort);
+        port = _requestParams.GetRTSPPort(RtspPortResolver4.RtspCmdPortKey, RtspPortResolver4.DefaultRtspPort);
 
         // Define the RTSP H.264 part
-        if (subParams.StreamType == StreamTypes.SubStream1)
+        if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
             auxiliaryText = GetPrimaryPath();
         }
@@ -48,17 +48,17 @@ public class RtspH264Provider : RtspFrameProvider
         }
 
         // Add the RTSP H.264 URI
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, _camHostPort, auxiliaryText);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         return base.OpenStream(cancelToken);
     }
 
-    protected override string GetPrimaryPath()
+    protected string GetPrimaryPath()
     {
         return @"/h264";
     }
 
-    protected override string GetFallbackPath()
+    protected string GetFallbackPath()
     {
         return @"/3gpp";
     }

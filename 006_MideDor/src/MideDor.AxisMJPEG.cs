@@ -25,28 +25,28 @@ public class RtspMjpegProvider : RtspFrameProvider
     /// </summary>
     protected override bool OpenStream(CancellationToken cancelToken)
     {
-        SetDefaults(80);
+        SetServerAndPort(80);
 
         // Create an RTSP request params object
-        _requestParams = new RtspPortResolver4(credentials, ipAddress, _camHostPort);
+        _requestParams = new RtspPortResolver4(credentials, ipAddress, port);
         // Obtain the RTSP port
-        _camHostPort = _requestParams.GetRTSPPort(RtspPortResolver4.RtspCmdPortKey, RtspPortResolver4.DefaultRtspPort);
+        port = _requestParams.GetRTSPPort(RtspPortResolver4.RtspCmdPortKey, RtspPortResolver4.DefaultRtspPort);
 
         // Define the RTSP MJPEG part
         auxiliaryText = GetFallbackPath();
 
         // Add the RTSP MJPEG URI
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, _camHostPort, auxiliaryText);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         return base.OpenStream(cancelToken);
     }
 
-    protected override string GetPrimaryPath()
+    protected string GetPrimaryPath()
     {
         return null;
     }
 
-    protected override string GetFallbackPath()
+    protected string GetFallbackPath()
     {
         return @"/mjpeg";
     }

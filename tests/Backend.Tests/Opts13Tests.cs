@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.IpDevices;
@@ -21,23 +22,25 @@ namespace Backend.Tests
         private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
 
-        // The camera's RTSP port (554 in the stream) is the stand-in's port, entered as the channel's external RTSP port.
-        private static ConnectionParameters Camera(TcpListener rtsp)
+        // An address without a port: the camera's RTSP port (554 in the stream) is the stand-in's, entered as the channel's
+        // external RTSP port.
+        private static ConnectionParameters Camera(TcpListener rtsp, string address)
         {
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "opts13-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
-            return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "admin", "secret", false, false, false, false,
-                new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
+            return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false, "admin", "secret", false, false, false, false,
+                address.Contains(":") ? new Dictionary<int, ExternalNetworkPortInfo>()
+                    : new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
                 null, null, null, false, false, false);
         }
 
-        private static string Describe(Func<ConnectionParameters, CameraStreamBase> create)
+        private static string Describe(Func<TcpListener, string> address, Func<ConnectionParameters, CameraStreamBase> create)
         {
             var requests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(H264Sdp, StapA, requests);
             try
             {
-                var driver = create(Camera(rtsp));
+                var driver = create(Camera(rtsp, address(rtsp)));
                 var frames = new List<Gardalor.Frames.RawFrame>();
                 driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
                 driver.StartSessionInternal();
@@ -58,12 +61,62 @@ namespace Backend.Tests
             }
         }
 
+        // A stand-in HTTP camera: answers each request (one a connection) with the body given.
+        private static TcpListener HttpCamera(string body, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            stream.ReadTimeout = 5000;
+                            var head = new StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)stream.ReadByte());
+                            lock (requests) requests.Add(head.ToString());
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // RtspH264Provider (Axis): the RTSP port comes from the camera's Network_Set.cgi over HTTP; the main stream asks
+        // for /3gpp there and hands on the key frame.
+        [Fact]
+        public void AxisH264StreamTakesTheRtspPortFromNetworkSet()
+        {
+            var requests = new List<string>();
+            TcpListener http = null;
+            try
+            {
+                var describe = Describe(rtsp =>
+                {
+                    http = HttpCamera("RTSPCmdPort=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", requests);
+                    return "127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port;
+                }, c => new RtspH264Provider(c, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 }));
+                Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/3gpp ", describe);
+                lock (requests) Assert.StartsWith("GET /cgi-bin/Network_Set.cgi?portInfo_tag=get ", requests[0]);
+            }
+            finally
+            {
+                http?.Stop();
+            }
+        }
+
         // BrickcomSecondStreamProvider: the sub stream asks for /stream2 on the RTSP port, with the Brickcom player's
         // user agent, and hands on the key frame.
         [Fact]
         public void BrickcomSecondStreamDescribesStream2WithTheBrickcomUserAgent()
         {
-            var describe = Describe(c => new BrickcomSecondStreamProvider(c, new SubStreamParameters(StreamTypes.Sub) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 }));
+            var describe = Describe(rtsp => "127.0.0.1", c => new BrickcomSecondStreamProvider(c, new SubStreamParameters(StreamTypes.Sub) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 }));
             Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/stream2 ", describe);
             Assert.Contains("User-Agent: BRICKCOM_MEDIA_PLAYER (LIVE555 Streaming Media v2007.08.03)\r\n", describe);
         }

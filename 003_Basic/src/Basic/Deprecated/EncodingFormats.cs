@@ -43,6 +43,8 @@ namespace Basic.Deprecated
     MPEGLevel3 = 22,
     AudioG726 = 23,
     AudioWAMR = 24,
-    ADPCM = 25
+    ADPCM = 25,
+    // 006's Axis streams (RtspH264Provider, RtspMjpegProvider) set it as their encoding
+    Windows1251 = 28
   }
 }

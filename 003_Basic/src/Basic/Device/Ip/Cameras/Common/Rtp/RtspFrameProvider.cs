@@ -30,6 +30,9 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
 
         // The streams' settings object (006's RTSP streams set their user agent through it): the client settings above.
         protected RtspStreamSettings StreamOptions4 { get { return client; } }
+
+        // The stream's RTSP URI as 006's Axis streams compose it (the base composes the same from Host, Port and MediaPath).
+        protected string ContentBase;
         private readonly RateLimitedLogger debugLog = new RateLimitedLogger(300000, false);
         protected RtspConnectionBase transport;
         protected List<RtpChannelDescription> rtpChannels;
