@@ -29,7 +29,7 @@ public class BrickcomFirstStreamProvider : RtspFrameProvider
         //Устанавливаем порт
         base.SetServerAndPort(80);
         //Устанавливаем протокол: RTSP-потоковый
-        this.RtspPort = 554;
+        this.port = 554;
         //Если идентификатор потока "MainStream", то выбираем "/stream1"
         if (this.subParams.StreamType == Gardalor.StreamTypes.MainStream)
             this.auxiliaryText = "/stream1";
@@ -40,11 +40,11 @@ public class BrickcomFirstStreamProvider : RtspFrameProvider
         return base.OpenStream(b);
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         // The base connection is closed first. The detection helper is released only when camera
         // motion detection is enabled. Setting it to null makes a second close skip this block.
-        base.CloseConnection();
+        base.ClearSources();
         if (this.conParams.IsCamMDEnabled && (this.DetectionHelper != null))
         {
             this.DetectionHelper.FreeResources();
