@@ -7,23 +7,23 @@ public class Hi3510PtzController : PtzControllerBase
 
     public Hi3510PtzController(string address, string login, string password)
         : base(address, login, password) { }
-    public override void Initialize() { }
+    public override void Reinitialization() { }
     public override string[] GetPresetsNames() { return null; }
     public override void SetPresetPosition(int preset) { }
 
     public override void Stop()
     {
         if (moveThread != null) 
-        { ThreadHelper.AbortThread(moveThread); moveThread = null; } 
+        { ThreadHelper.StopThread(moveThread); moveThread = null; } 
         string[] commands = BuildCommands(0, 0);
-        HttpHelper3.SendGetRequest(base.GetCredentials(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
     }
 
-    protected override void Move(int pan, int tilt)
+    protected override void MoveContinuous(int pan, int tilt)
     {
         string[] commands = BuildCommands(pan, tilt);
         if (commands.Length == 1)
-        { HttpHelper3.SendGetRequest(base.GetCredentials(), commands[0]); return; }
+        { HttpDeviceHelper.SendRequest(Credentials, commands[0]); return; }
         if (moveThread == null) 
         { 
             moveThread = new Thread(MoveLoop, 1024 * 100) { IsBackground = true };
@@ -40,14 +40,14 @@ public class Hi3510PtzController : PtzControllerBase
             {
                 foreach (string command in commands)
                 {
-                    HttpHelper3.SendGetRequest(base.GetCredentials(), command);
-                    ThreadHelper.Sleep(500);
+                    HttpDeviceHelper.SendRequest(Credentials, command);
+                    ThreadHelper.SleepSafely(500);
                 }
             }
         }
         catch (Exception ex)
         {
-            Logger.ErrorException(ex, "Ошибка в потоке выполнения PTZ-команд для эмуляции непрерывного движения");
+            Logger.WriteExceptionInfo(ex, "Ошибка в потоке выполнения PTZ-команд для эмуляции непрерывного движения");
         }
     }
 
@@ -63,27 +63,27 @@ public class Hi3510PtzController : PtzControllerBase
         {
             commands = new string[count];
             if (pan > 0 && tilt > 0)
-            { commands[0] = string.Format("{0}{1}right", base.GetBaseUrl(), ptzPath); commands[1] = string.Format("{0}{1}up", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}right", BaseUrl, ptzPath); commands[1] = string.Format("{0}{1}up", BaseUrl, ptzPath); }
             else if (pan > 0 && tilt < 0)
-            { commands[0] = string.Format("{0}{1}right", base.GetBaseUrl(), ptzPath); commands[1] = string.Format("{0}{1}down", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}right", BaseUrl, ptzPath); commands[1] = string.Format("{0}{1}down", BaseUrl, ptzPath); }
             else if (pan < 0 && tilt > 0)
-            { commands[0] = string.Format("{0}{1}left", base.GetBaseUrl(), ptzPath); commands[1] = string.Format("{0}{1}up", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}left", BaseUrl, ptzPath); commands[1] = string.Format("{0}{1}up", BaseUrl, ptzPath); }
             else if (pan < 0 && tilt < 0)
-            { commands[0] = string.Format("{0}{1}left", base.GetBaseUrl(), ptzPath); commands[1] = string.Format("{0}{1}down", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}left", BaseUrl, ptzPath); commands[1] = string.Format("{0}{1}down", BaseUrl, ptzPath); }
         }
         if (count == 1)
         {
             commands = new string[count];
             if (pan > 0 && tilt == 0)
-            { commands[0] = string.Format("{0}{1}right", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}right", BaseUrl, ptzPath); }
             else if (pan < 0 && tilt == 0)
-            { commands[0] = string.Format("{0}{1}left", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}left", BaseUrl, ptzPath); }
             else if (pan == 0 && tilt > 0)
-            { commands[0] = string.Format("{0}{1}up", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}up", BaseUrl, ptzPath); }
             else if (pan == 0 && tilt < 0)
-            { commands[0] = string.Format("{0}{1}down", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}down", BaseUrl, ptzPath); }
             else if (pan == 0 && tilt == 0)
-            { commands[0] = string.Format("{0}{1}stop", base.GetBaseUrl(), ptzPath); }
+            { commands[0] = string.Format("{0}{1}stop", BaseUrl, ptzPath); }
         }
         return commands;
     }
