@@ -16,28 +16,28 @@ class FocusZoomCameraService : PtzControllerBase
     {
     }
 
-    public override void SetSupportedCapabilities()
+    public override void Reinitialization()
     {
-        SupportsSet.ZoomSupports = true;
-        SupportsSet.AutoFocusSupports = true;
-        SupportsSet.ContiniousZoomSupports = true;
-        SupportsSet.ManualFocusSupports = true;
-        SupportsSet.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.AutoFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
         // No pan or tilt directions, so only the zoom and focus overrides below are reachable.
-        SupportsSet.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+        Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
     }
 
     public override string[] GetPresetsNames()
     {
-        return presetNames;
+        return PresetNames;
     }
 
     public override void SetAutoFocus()
     {
-        CameraHttpClient2.ExecuteGetRequest(CameraHttpClient4, ConParams, CgiBinVideoIn + "=autoFocus");
+        HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, CgiBinVideoIn + "=autoFocus");
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         double devzVal = ToDevzoomValue(speed);
         var devFocusValue = -1;
@@ -45,28 +45,28 @@ class FocusZoomCameraService : PtzControllerBase
         this.AdjustFocusContinuously(Action_Focus, devzVal, devFocusValue);
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         double devzVal = ToDevzoomValue(speed);
         var devFocusValue = -1;
         this.AdjustFocusContinuously(Action_Focus, -devzVal, devFocusValue);
     }
 
-    protected override void FocusIn(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         double devFocusValue = ToDevzoomValue(speed);
         var devzValue = -1;
         this.AdjustFocusContinuously(Action_Focus, devzValue, devFocusValue);
     }
 
-    protected override void FocusOut(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         double devFocusValue = ToDevzoomValue(speed);
         var devzValue = -1;
         this.AdjustFocusContinuously(Action_Focus, devzValue, -devFocusValue);
     }
 
-    protected override void StopZoom()
+    protected override void ResetZoom()
     {
         // Stopping sends 0 on the axis being stopped and -1 on the other.
         var devzVal = 0d;
@@ -74,7 +74,7 @@ class FocusZoomCameraService : PtzControllerBase
         this.AdjustFocusContinuously(Action_Focus, devzVal, devFocusVal);
     }
 
-    protected override void StopFocus()
+    protected override void ResetFocus()
     {
         var devzVal = -1d;
         var devFocusVal = 0;
@@ -101,6 +101,6 @@ class FocusZoomCameraService : PtzControllerBase
         string fzp = zoom.ToString("N2").Replace(',', '.');
         string fzn = focus.ToString("N2").Replace(',', '.');
         string resource = CgiBinVideoIn + "=" + action + "&focus=" + fzn + "&zoom=" + fzp;
-        CameraHttpClient2.ExecuteGetRequest(CameraHttpClient4, ConParams, resource);
+        HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, resource);
     }
 }
