@@ -582,6 +582,16 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
         PresetNames[i] = (i + 1).ToString(CultureInfo.InvariantCulture);
     }
 
+    /// <summary>
+    /// Seconds the device takes to reach its home position (PtzController4 gives 20).
+    /// </summary>
+    protected int SecondsPerPlaceHome { get; private set; }
+
+    protected void SetSecondsPerPlaceHome(int seconds)
+    {
+      SecondsPerPlaceHome = seconds;
+    }
+
     #endregion Вспомогательные методы.
 
     #region Вспомогательные методы для выполнения непрерывного управления PTZ-оборудованием

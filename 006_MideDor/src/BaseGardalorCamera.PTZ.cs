@@ -25,23 +25,23 @@ public class PtzController4 : PtzControllerBase
 	#region Открытые методы.
 	#region Базовая реализация.
 	/// Задает возможности PTZ камеры
-	public override void InitializeCapabilities()
+	public override void Reinitialization()
 	{
 		// По умолчанию
 		_autoFocusDisabled = false;
 
 		// Задаем основные возможности
-		PtzCapabilities2.MoveToSupports = true;
+		Capabilities.MoveToSupports = true;
 		// Zoom, manual focus and auto focus are set true in one chained assignment.
-		PtzCapabilities2.ZoomSupports =
-			PtzCapabilities2.ManualFocusSupports =
-			PtzCapabilities2.AutoFocusSupports = true;
+		Capabilities.ZoomSupports =
+			Capabilities.ManualFocusSupports =
+			Capabilities.AutoFocusSupports = true;
 		// Continuous zoom and focus are reported so that the Continuous* and Stop* overrides below
 		// get used.
-		PtzCapabilities2.ContiniousZoomSupports = true;
-		PtzCapabilities2.ContiniousFocusSupports = true;
+		Capabilities.ContiniousZoomSupports = true;
+		Capabilities.ContiniousFocusSupports = true;
 		// The home position maps to preset 0, which the camera receives as preset number 1.
-		PtzCapabilities2.HomePositionSupports = true;
+		Capabilities.HomePositionSupports = true;
 	}
 	/// Получает имена пресетов камеры
 	public override String[] GetPresetsNames()
@@ -49,7 +49,7 @@ public class PtzController4 : PtzControllerBase
 		// The preset names come from the base class; this controller does not query the camera for
 		// them.
 		return
-			Presets;
+			PresetNames;
 	}
 
 	/// Переходит в положение пресета
@@ -57,10 +57,10 @@ public class PtzController4 : PtzControllerBase
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}",
-				GetBaseUrl(),
+				BaseUrl,
 				preset + 1),
 			false, true, null, "\r\n", false, 15000);
 	}
@@ -96,10 +96,10 @@ public class PtzController4 : PtzControllerBase
 
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}/cgi-bin/com/ptz.cgi?center={1},{2}&imageheight=378&imagewidth=472",
-				GetBaseUrl(),
+				BaseUrl,
 				x,
 				y),
 			false, true, null, "\r\n", false, 15000);
@@ -110,42 +110,42 @@ public class PtzController4 : PtzControllerBase
 	/// <summary>
 	/// Zero pan and tilt speeds stop the movement.
 	/// </summary>
-	protected override void StopPanTilt()
+	protected override void ResetPanTilt()
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0",
-				GetBaseUrl()),
+				BaseUrl),
 			false, true, null, "\r\n", false, 15000);
 	}
 
 	/// <summary>
 	/// A zoom speed of zero stops the zoom.
 	/// </summary>
-	protected override void StopZoom()
+	protected override void ResetZoom()
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouszoommove=0",
-				GetBaseUrl()),
+				BaseUrl),
 			false, true, null, "\r\n", false, 15000);
 	}
 
 	/// <summary>
 	/// A focus speed of zero stops the focus.
 	/// </summary>
-	protected override void StopFocus()
+	protected override void ResetFocus()
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0",
-				GetBaseUrl()),
+				BaseUrl),
 			false, true, null, "\r\n", false, 15000);
 	}
 	#endregion
@@ -153,14 +153,14 @@ public class PtzController4 : PtzControllerBase
 	/// <summary>
 	/// Positive and negative values set the direction, passed through unchanged.
 	/// </summary>
-	protected override void ContinuousPanTilt(int x, int y)
+	protected override void MoveContinuous(int x, int y)
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}",
-				GetBaseUrl(),
+				BaseUrl,
 				x,
 				y),
 			false, true, null, "\r\n", false, 15000);
@@ -169,14 +169,14 @@ public class PtzController4 : PtzControllerBase
 	/// <summary>
 	/// A positive speed zooms in; ZoomOut sends the same speed negated.
 	/// </summary>
-	protected override void ContinuousZoomIn(int speed)
+	protected override void ZoomInContinuous(int speed)
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}",
-				GetBaseUrl(),
+				BaseUrl,
 				speed),
 			false, true, null, "\r\n", false, 15000);
 	}
@@ -185,14 +185,14 @@ public class PtzController4 : PtzControllerBase
 	/// A minus sign is put in front, so the speed is expected to be non-negative; a negative value
 	/// would produce "--".
 	/// </summary>
-	protected override void ContinuousZoomOut(int speed)
+	protected override void ZoomOutContinuous(int speed)
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}",
-				GetBaseUrl(),
+				BaseUrl,
 				speed),
 			false, true, null, "\r\n", false, 15000);
 	}
@@ -209,24 +209,24 @@ public class PtzController4 : PtzControllerBase
 
 		// Команда автоматического режима
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/ptz_3x.cgi?autofocus=zoomaf",
-				GetBaseUrl()),
+				BaseUrl),
 			false, true, null, "\r\n", false, 15000);
 
 		// Команда для мотор-зум
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/ptz_mot.cgi?autofocus=caliaf",
-				GetBaseUrl()),
+				BaseUrl),
 			false, true, null, "\r\n", false, 15000);
 	}
 	#endregion
 	#region Manual-управление.
 	/// "Наезжает" на объект
-	protected override void ContinuousFocusNear(int speed)
+	protected override void FocusNearContinuous(int speed)
 	{
 		// Если автофокус не выключен, выключим его
 		if (!_autoFocusDisabled)
@@ -235,15 +235,15 @@ public class PtzController4 : PtzControllerBase
 
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuousfocusmove=-{1}",
-				GetBaseUrl(),
+				BaseUrl,
 				speed),
 			false, true, null, "\r\n", false, 15000);
 	}
 	/// "Отъезжает" от объекта
-	protected override void ContinuousFocusFar(int speed)
+	protected override void FocusFarContinuous(int speed)
 	{
 		// Если автофокус не выключен, выключим его
 		if (!_autoFocusDisabled)
@@ -252,10 +252,10 @@ public class PtzController4 : PtzControllerBase
 
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?continuousfocusmove={1}",
-				GetBaseUrl(),
+				BaseUrl,
 				speed),
 			false, true, null, "\r\n", false, 15000);
 	}
@@ -268,10 +268,10 @@ public class PtzController4 : PtzControllerBase
 	{
 		// Создаем и выполняем запрос
 		HttpDeviceHelper.GetTextWithOptions(
-			GetConnectionParameters(),
+			Credentials,
 			String.Format(
 				"{0}cgi-bin/com/ptz.cgi?autofocus={1}",
-				GetBaseUrl(),
+				BaseUrl,
 				mode),
 			false, true, null, "\r\n", false, 15000);
 	}
