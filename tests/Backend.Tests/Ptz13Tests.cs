@@ -121,5 +121,28 @@ namespace Backend.Tests
             }
             finally { camera.Stop(); }
         }
+
+        // PtzController4 (BaseGardalorCamera.PTZ): a manual focus move first turns the camera's autofocus off, then
+        // sends the signed continuous focus move; a zero speed stops the focus.
+        [Fact]
+        public void PtzController4TurnsAutofocusOffBeforeAFocusMove()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new PtzController4(Params(camera));
+                ptz.Reinitialization();
+                ptz.ContiniousFocusNear(40);
+                ptz.ContiniousFocusNear(0);
+                lock (requests) Assert.Equal(new[]
+                {
+                    "GET /cgi-bin/com/ptz.cgi?autofocus=off",
+                    "GET /cgi-bin/com/ptz.cgi?continuousfocusmove=-40",
+                    "GET /cgi-bin/com/ptz.cgi?continuousfocusmove=0"
+                }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
