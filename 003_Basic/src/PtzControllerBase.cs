@@ -592,6 +592,16 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
       SecondsPerPlaceHome = seconds;
     }
 
+    /// <summary>
+    /// Fewest milliseconds between two commands to the device (Epn3600PtzController gives 20).
+    /// </summary>
+    protected int MinCommandInterval { get; private set; }
+
+    protected void SetMinCommandInterval(int milliseconds)
+    {
+      MinCommandInterval = milliseconds;
+    }
+
     #endregion Вспомогательные методы.
 
     #region Вспомогательные методы для выполнения непрерывного управления PTZ-оборудованием

@@ -53,12 +53,12 @@ public class Epn3600PtzController : PtzControllerBase
     public Epn3600PtzController(string b, string c, string e, Guid f) : base(b, c, e, f, default(int?), default(int?), default(int?))
     {
         // 255 sets every direction flag, so all continuous directions are supported.
-        PtzCapabilities2.SupportedContiniousMoveDirections = (PanTiltDirection)AllFlags;
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.MoveToSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = (PanTiltDirection)AllFlags;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.MoveToSupports = true;
         base.SetMinCommandInterval(20);
     }
 
@@ -71,13 +71,13 @@ public class Epn3600PtzController : PtzControllerBase
             ':'
         });
         string body = string.Format("video=2&xml=<CMD>00080101<TEXT>{0}</TEXT></CMD>", text);
-        string url = string.Format("http://{0}:{1}{2}", base.GetHost(), base.GetPort(), "/cgi-bin/cgiStream");
-        HttpDeviceHelper.GetTextWithOptions(base.GetCredentials(), url, body, Encoding.UTF8, false);
+        string url = string.Format("http://{0}:{1}{2}", Address, ChannelIndex, "/cgi-bin/cgiStream");
+        HttpDeviceHelper.PostFormText(Credentials, url, body, Encoding.UTF8, false);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     /// <summary>
@@ -101,19 +101,19 @@ public class Epn3600PtzController : PtzControllerBase
         this.SendCommand(this._stopCommand);
     }
 
-    protected override void StartPanTilt(int panSpeed, int tiltSpeed)
+    protected override void MoveContinuous(int panSpeed, int tiltSpeed)
     {
         FillPanTiltCommand(panSpeed, tiltSpeed);
         this.SendCommand(this._panTiltCommand);
     }
 
-    protected override void StartZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         this.SetZoomFocusAction(PtzAction.ZoomIn);
         this.SendCommand(this._zoomFocusCommand);
     }
 
-    protected override void StartZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         this.SetZoomFocusAction(PtzAction.ZoomOut);
         this.SendCommand(this._zoomFocusCommand);
@@ -166,15 +166,15 @@ public class Epn3600PtzController : PtzControllerBase
         this.SendCommand(this._moveToCommand);
     }
 
-    protected override void StartFocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
-        this.SetZoomFocusAction(PtzAction.FocusIn);
+        this.SetZoomFocusAction(PtzAction.FocusFar);
         this.SendCommand(this._zoomFocusCommand);
     }
 
-    protected override void StartFocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
-        this.SetZoomFocusAction(PtzAction.FocusOut);
+        this.SetZoomFocusAction(PtzAction.FocusNear);
         this.SendCommand(this._zoomFocusCommand);
     }
 
@@ -246,10 +246,10 @@ public class Epn3600PtzController : PtzControllerBase
         case PtzAction.ZoomOut:
             code = Epn3600PtzController.EPN3600_ZoomActionAction.ZoomWide;
             break;
-        case PtzAction.FocusOut:
+        case PtzAction.FocusNear:
             code = Epn3600PtzController.EPN3600_ZoomActionAction.FocusNear;
             break;
-        case PtzAction.FocusIn:
+        case PtzAction.FocusFar:
             code = Epn3600PtzController.EPN3600_ZoomActionAction.FocusFar;
             break;
         }
