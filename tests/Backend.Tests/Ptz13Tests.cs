@@ -15,7 +15,7 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class Ptz13Tests
     {
-        // A stand-in camera: answers each request with "OK", one request a connection, and notes "METHOD path".
+        // A stand-in camera: answers each request with "OK", one request a connection, and notes "METHOD path [body]".
         private static TcpListener Camera(List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -37,7 +37,10 @@ namespace Backend.Tests
                                 head.Append((char)b);
                             }
                             string[] parts = head.ToString().Split(' ');
-                            lock (requests) requests.Add(parts[0] + " " + parts[1]);
+                            var length = System.Text.RegularExpressions.Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                            var body = new StringBuilder();
+                            for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)s.ReadByte());
+                            lock (requests) requests.Add(parts[0] + " " + parts[1] + (body.Length > 0 ? " " + body : ""));
                             byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nOK");
                             s.Write(reply, 0, reply.Length);
                         }
@@ -140,6 +143,25 @@ namespace Backend.Tests
                     "GET /cgi-bin/com/ptz.cgi?autofocus=off",
                     "GET /cgi-bin/com/ptz.cgi?continuousfocusmove=-40",
                     "GET /cgi-bin/com/ptz.cgi?continuousfocusmove=0"
+                }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // Epn3600PtzController: a pan left at 60 with a tilt at 30 is one pan/tilt frame posted to cgiStream: reverse flag
+        // 1 (left), speed codes 0x1F (51-75) and 0x14 (26-50), checksum 28 + 31 + 20 + 1.
+        [Fact]
+        public void Epn3600PostsAPanTiltFrameWithSpeedCodesAndChecksum()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new Epn3600PtzController(Address(camera), "admin", "admin", Guid.NewGuid());
+                ptz.ContiniousMove(-60, 30);
+                lock (requests) Assert.Equal(new[]
+                {
+                    "POST /cgi-bin/cgiStream video=2&xml=<CMD>00080101<TEXT>0xFC:0x01:0x20:0x00:0x1F:0x00:0x14:0x50</TEXT></CMD>"
                 }, requests.ToArray());
             }
             finally { camera.Stop(); }
