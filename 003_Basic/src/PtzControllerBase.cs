@@ -582,6 +582,26 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
         PresetNames[i] = (i + 1).ToString(CultureInfo.InvariantCulture);
     }
 
+    /// <summary>
+    /// Seconds the device takes to reach its home position (PtzController4 gives 20).
+    /// </summary>
+    protected int SecondsPerPlaceHome { get; private set; }
+
+    protected void SetSecondsPerPlaceHome(int seconds)
+    {
+      SecondsPerPlaceHome = seconds;
+    }
+
+    /// <summary>
+    /// Fewest milliseconds between two commands to the device (Epn3600PtzController gives 20).
+    /// </summary>
+    protected int MinCommandInterval { get; private set; }
+
+    protected void SetMinCommandInterval(int milliseconds)
+    {
+      MinCommandInterval = milliseconds;
+    }
+
     #endregion Вспомогательные методы.
 
     #region Вспомогательные методы для выполнения непрерывного управления PTZ-оборудованием
