@@ -14,7 +14,7 @@ using Gardalor.Archiving;
 using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin;
 using AutoVPRSPlugin.Database;
-using AutoVPRSPlugin.PluginConfig;
+using static AutoVPRSPlugin.PluginConfig;
 using GUISDK;
 using MacroscopSDK;
 using DbClient = PlateRecognition.Common.Database.DbClient;

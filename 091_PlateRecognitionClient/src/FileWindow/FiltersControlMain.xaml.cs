@@ -6,7 +6,7 @@ namespace PlateRecognition.Client.FileWindow
     using System.Windows.Controls;
     using Common;
     using PlateRecognition.Common.Database;
-    using Localization.Strings.AutoVPRSPlugin;
+    using static Localization.Strings.AutoVPRSPlugin;
     using AutoVPRSPlugin.Database;
 
     /// <summary>

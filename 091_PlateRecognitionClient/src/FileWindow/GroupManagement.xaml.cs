@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using AutoVPRSPlugin;
+using AutoVPRSPlugin.Database;
 using Strings = Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Common;
 using PlateRecognition.Client.FileWindow.ColorPicker;

@@ -12,6 +12,8 @@ using AutoVPRSPlugin.Core.Commands.Barrier;
 using AutoVPRSPlugin.Database;
 using CommonTools.DataQueue;
 using Localization;
+using Strings = Localization.Strings;
+using GUISDK.Controls;
 using PlateRecognition.Common;
 using PlateRecognition.Common.Database;
 using Gardalor.GUI;

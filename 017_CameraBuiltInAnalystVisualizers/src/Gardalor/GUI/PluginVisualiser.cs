@@ -22,8 +22,14 @@ namespace Gardalor.GUI
         /// <summary>The analyst the visualizer was registered for (its id, as 091's and 111's visualizers name it).</summary>
         protected Guid AnalystPluginId => Id;
 
+        /// <summary>The same id under the name 091's plate visualizer gives it.</summary>
+        protected Guid PluginId => Id;
+
         /// <summary>What the visualizer draws.</summary>
-        public abstract DrawingVisual RenderVisual { get; }
+        public virtual DrawingVisual RenderVisual => NullableDrawingVisual;
+
+        /// <summary>What the visualizer draws, null while it has nothing (091's visualizers give it by this name).</summary>
+        public virtual DrawingVisual NullableDrawingVisual => null;
 
         /// <summary>The panel it draws on.</summary>
         protected IDrawingPanel DrawPanel { get; private set; }

@@ -24,5 +24,18 @@ namespace AutoVPRSPlugin.Database
         public string CarBrand = string.Empty;
         public string CarColor = string.Empty;
         public List<Guid> GroupsIds = new List<Guid>();
+
+        /// <summary>The car's groups as the client's group cache holds them (ids it has not loaded are left out).</summary>
+        public List<DBGroup> GetGroups()
+        {
+            var list = new List<DBGroup>();
+            foreach (Guid groupId in GroupsIds)
+            {
+                DBGroup group = PlateRecognition.Common.Database.DbClient.GetGroup(groupId);
+                if (group != null)
+                    list.Add(group);
+            }
+            return list;
+        }
     }
 }

@@ -4,7 +4,7 @@ using Gardalor;
 
 namespace PlateRecognition.Common
 {
-    public static class PlateRecognitionCommon
+    public static partial class PlateRecognitionCommon
     {
         /// <summary>
         /// Builds a new list on every access, so changes made by callers are not kept. The order
