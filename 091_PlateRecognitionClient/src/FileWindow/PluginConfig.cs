@@ -14,7 +14,7 @@ namespace AutoVPRSPlugin
     /// between runs in AutoVPRSPlugin.conf beside the program, as the face client's PluginConfig (038) keeps its own.
     /// </summary>
     [Serializable]
-    public class Config
+    public class PlateClientConfig
     {
         public CatalogConfig CatalogConfig = new CatalogConfig();
         public ObserveConfig ObserveConfig = new ObserveConfig();
@@ -45,7 +45,7 @@ namespace AutoVPRSPlugin
     {
         private const string ConfigName = "AutoVPRSPlugin.conf";
 
-        public static Config Config = new Config();
+        public static PlateClientConfig Config = new PlateClientConfig();
 
         private static string FilePath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigName);
 
@@ -75,7 +75,7 @@ namespace AutoVPRSPlugin
                     if (!File.Exists(FilePath))
                         return;
                     using (var stream = new FileStream(FilePath, FileMode.Open))
-                        Config = new BinaryFormatter().Deserialize(stream) as Config ?? new Config();
+                        Config = new BinaryFormatter().Deserialize(stream) as PlateClientConfig ?? new PlateClientConfig();
                 }
             }
             catch (Exception ex)

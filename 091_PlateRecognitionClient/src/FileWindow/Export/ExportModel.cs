@@ -10,6 +10,7 @@ using AutoVPRSPlugin.Database;
 using PlateRecognition.Common;
 using PlateRecognition.Common.Export;
 using Localization;
+using Strings = Localization.Strings;
 
 namespace PlateRecognition.Client.FileWindow.Export
 {

@@ -12,6 +12,7 @@ using AutoVPRSPlugin;
 using Localization.Strings;
 using static Localization.Strings.AutoVPRSPlugin;
 using Gardalor.GUI;
+using GUISDK.Controls;
 using Gardalor.Archiving;
 using PlateRecognition.Common;
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using Localization;
+using Strings = Localization.Strings;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using System;
