@@ -51,6 +51,57 @@ namespace Localization.Strings
             }
         }
 
+        public static string Header
+        {
+            get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Header"); }
+        }
+
+        public static partial class Enums
+        {
+            public static string In
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Enums.In"); }
+            }
+
+            public static string Out
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Enums.Out"); }
+            }
+
+            public static string Unknown
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Enums.Unknown"); }
+            }
+        }
+
+        public static partial class Catalog
+        {
+            public static string ImportSuccess
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.ImportSuccess"); }
+            }
+
+            public static string ImportFail
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.ImportFail"); }
+            }
+
+            public static string IncorrectFormat
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.IncorrectFormat"); }
+            }
+
+            public static string ImportFileAccessErrore
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.ImportFileAccessErrore"); }
+            }
+
+            public static string ErrorCatalog
+            {
+                get { return LocalizationManager.Instance.Translate(@"AutoVPRSPlugin.Catalog.ErrorCatalog"); }
+            }
+        }
+
         public static partial class GroupManagment
         {
             public static string NewGroup

@@ -17,6 +17,8 @@ namespace Gardalor.RealTimeFrameProviding
         // plates9: the opening event of a composite event (091's car report compares only it with the catalogue)
         BeginComposite,
         // client11: 065's InfoChannelReceiver files the info channel's connection events under it (a value of its own)
-        Default
+        Default,
+        // plates091: 091's plate archive files a plate event of alarm level 0 under it (the alarm ones under Alarm)
+        NonAlarm
     }
 }

@@ -16,5 +16,11 @@ namespace Gardalor
         {
             return toolSet.ArchiveEventsReader;
         }
+
+        /// <summary>Lets go of an archive reader that holds anything (091's archive window closing); others hold nothing.</summary>
+        public static void Dispose(this Archiving.IArchiveEventsReader reader)
+        {
+            (reader as IDisposable)?.Dispose();
+        }
     }
 }

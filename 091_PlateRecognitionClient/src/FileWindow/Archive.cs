@@ -927,7 +927,7 @@ namespace PlateRecognition.Client.FileWindow
                     // currently shown. Otherwise it seeks within the current channel.
                     if (_curParams.CurrentId == tmpRecord.ChannelId)
                     {
-                        ArchiveVideoViewer.FindNearestVideoFrame(tmpRecord.LocalPlateTime.ToUniversalTime());
+                        ArchiveVideoViewer.MoveToNearestVideoFrame(tmpRecord.LocalPlateTime.ToUniversalTime());
                     }
                     else
                     {

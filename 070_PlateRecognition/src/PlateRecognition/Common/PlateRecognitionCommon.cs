@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gardalor;
+using Gardalor.Archiving;
 
 namespace PlateRecognition.Common
 {
@@ -20,16 +21,16 @@ namespace PlateRecognition.Common
         public static IPluginClientToolSet HostToolSet;
 
         /// <summary>The channels with a plate engine attached, as the tool set's configuration lists them.</summary>
-        public static List<IChannelDescription> ChannelsWithPlateRecognition
+        public static List<RawChannelInfo> ChannelsWithPlateRecognition
         {
             get
             {
-                var result = new List<IChannelDescription>();
+                var result = new List<RawChannelInfo>();
                 if (HostToolSet == null)
                     return result;
                 foreach (var channel in HostToolSet.ConfigReader.GetChannels())
                     if (channel.AttachedAnalysts != null && channel.AttachedAnalysts.Exists(RecognitionEnginesIds.Contains))
-                        result.Add(channel);
+                        result.Add(new RawChannelInfo(channel.Id, channel.Name, string.Empty));
                 return result;
             }
         }

@@ -49,7 +49,7 @@ namespace PlateRecognition.Common.Database
             return true;
         }
 
-        public static bool CarsReInitialize(DbFilter filter, int offset, int count)
+        public static bool CarsReInitialize(DbFilter filter = null, int offset = 0, int count = 0)
         {
             var result = DatabaseCommandProcessor.Process(new GetCarsCmd(filter, offset, count));
             if (result == null || !result.IsOk)
