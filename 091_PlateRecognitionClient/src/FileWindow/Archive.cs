@@ -14,7 +14,7 @@ using Gardalor.Archiving;
 using Gardalor.RealTimeFrameProviding;
 using AutoVPRSPlugin;
 using AutoVPRSPlugin.Database;
-using AutoVPRSPlugin.PluginConfig;
+using static AutoVPRSPlugin.PluginConfig;
 using GUISDK;
 using MacroscopSDK;
 using DbClient = PlateRecognition.Common.Database.DbClient;
@@ -927,7 +927,7 @@ namespace PlateRecognition.Client.FileWindow
                     // currently shown. Otherwise it seeks within the current channel.
                     if (_curParams.CurrentId == tmpRecord.ChannelId)
                     {
-                        ArchiveVideoViewer.FindNearestVideoFrame(tmpRecord.LocalPlateTime.ToUniversalTime());
+                        ArchiveVideoViewer.MoveToNearestVideoFrame(tmpRecord.LocalPlateTime.ToUniversalTime());
                     }
                     else
                     {
