@@ -60,6 +60,7 @@ namespace MideDor
         protected bool secureConnection;
 
         readonly System.Threading.AutoResetEvent presetListReceived = new System.Threading.AutoResetEvent(false);
+        readonly object packetWriteLock = new object();
 
         #endregion Fields
 
@@ -298,9 +299,13 @@ namespace MideDor
             byte[] packet = BuildPacket(command);
 
             // Wire format: 4-byte signature, 4-byte big-endian payload length, then ASCII XML. The
-            // signature is written separately, so the length covers only the XML.
-            stream.Write(IpeyeMessageHeader.SignatureBytes, 0, IpeyeMessageHeader.SignatureBytes.Length);
-            stream.Write(packet, 0, packet.Length);
+            // signature is written separately, so the length covers only the XML. The keep-alive thread sends too: one
+            // message at a time, or the two writes of each interleave on the wire.
+            lock (packetWriteLock)
+            {
+                stream.Write(IpeyeMessageHeader.SignatureBytes, 0, IpeyeMessageHeader.SignatureBytes.Length);
+                stream.Write(packet, 0, packet.Length);
+            }
         }
         private byte[] BuildPacket(string command)
         {
