@@ -99,6 +99,21 @@ namespace PlateRecognition.Client.Common
         }
 
         /// <summary>
+        /// A plain grey picture of the given size, shown where the archive has no frame (091's traffic report previews).
+        /// </summary>
+        public static BitmapFrame GenerateNoDataImageTemplate(int width, int height)
+        {
+            var stride = width * 3;
+            var pixels = new byte[stride * height];
+            for (var i = 0; i < pixels.Length; i++)
+                pixels[i] = 0x80;
+
+            var image = BitmapFrame.Create(BitmapSource.Create(width, height, 96, 96, PixelFormats.Bgr24, null, pixels, stride));
+            image.Freeze();
+            return image;
+        }
+
+        /// <summary>
         /// Создает изображение из текущего видимого окна
         /// </summary>
         /// <param name="frameworkElement">Элемент UI, с которого получается скриншот</param>

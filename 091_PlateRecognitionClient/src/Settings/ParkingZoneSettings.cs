@@ -20,5 +20,8 @@ namespace PlateRecognition.Settings
 
         /// <summary>The zone's channels.</summary>
         public List<Guid> AllChannels { get; set; } = new List<Guid>();
+
+        /// <summary>How long a car may stay in the zone, in minutes (091's traffic report compares the stay with it).</summary>
+        public int MaxAllowedTimeMinutes { get; set; }
     }
 }

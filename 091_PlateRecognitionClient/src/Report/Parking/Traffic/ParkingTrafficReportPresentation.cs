@@ -156,10 +156,10 @@ namespace PlateRecognition.Client.Report.Parking.Traffic
             // Each group name goes on its own line. A record with no groups gives an empty string.
             GroupsString = string.Join(Environment.NewLine, record.Groups.Select(g => g.Name));
 
-            OpenEntryTimeCommand = new Gardalor.GUI.RelayCommand(o => OpenArchive(EntryTimeUtc));
-            OpenExitTimeCommand = new Gardalor.GUI.RelayCommand(o => OpenArchive(ExitTimeUtc));
-            LoadPreviewCommand = new Gardalor.GUI.RelayCommand(o => LoadImagesAsync());
-            UnloadPreviewCommand = new Gardalor.GUI.RelayCommand(o => UnloadImages());
+            OpenEntryTimeCommand = new GUISDK.Controls.RelayCommand(o => OpenArchive(EntryTimeUtc));
+            OpenExitTimeCommand = new GUISDK.Controls.RelayCommand(o => OpenArchive(ExitTimeUtc));
+            LoadPreviewCommand = new GUISDK.Controls.RelayCommand(o => LoadImagesAsync());
+            UnloadPreviewCommand = new GUISDK.Controls.RelayCommand(o => UnloadImages());
         }
 
         private void OpenArchive(DateTime time)
@@ -174,9 +174,9 @@ namespace PlateRecognition.Client.Report.Parking.Traffic
         /// </summary>
         private async Task<BitmapFrame> LoadImageAsync(DateTime time, CancellationToken cancellationToken)
         {
-            var noDataTemplate = Common.CarUtils.GenerateNoDataImageTemplate(120, 70);
+            var noDataTemplate = Client.Common.CarUtils.GenerateNoDataImageTemplate(120, 70);
             var imageData =
-                await _archiveEventsReader.GetArchiveFrameAsync(_channelId, time, ArchiveFrameSearchDirection.AnyVicinity);
+                await _archiveEventsReader.FindPrevArchiveFrameAsync(_channelId, time, FrameSearchDirection.Nearest);
 
             cancellationToken.ThrowIfCancellationRequested();
 
