@@ -163,6 +163,9 @@ namespace AutoVPRSPlugin
         public string Password { get; set; }
         public string Version { get; set; }
 
+        /// <summary>The parking zones (091's visualizer, counting report and Vit settings read them; null in data saved without them).</summary>
+        public List<ParkingZoneSettings> ParkingZones { get; set; }
+
         public OSType OSType
         {
             get => (OSType)_osType;

@@ -21,6 +21,8 @@ using PlateRecognition.Settings;
 
 namespace PlateRecognition.Client.Report.Parking.Counting
 {
+    using Strings = Localization.Strings;
+
     /// <summary>
     /// Base for the counting reports. Subclasses only supply PluginId, which selects the plugin
     /// settings and the car context.
@@ -186,7 +188,7 @@ namespace PlateRecognition.Client.Report.Parking.Counting
                     Strings.FaceRecognitionPlugin.Reports.ExportData,
                     Strings.GUI.Archive.Report.Export,
                     McMessageBoxButton.Ok,
-                    MessageBoxType.Info);
+                    MessageBoxType.Information);
             }
             catch (Exception exception)
             {
@@ -262,7 +264,7 @@ namespace PlateRecognition.Client.Report.Parking.Counting
             // The context is recreated before CreateSettingsReport because the new settings view
             // model is built with _carContext.
             _carContext =
-                CarContext.Create(_reportSettingsVm.CurrentDatabase, _pluginToolSet, PluginId);
+                CarContext.Create(_reportSettingsVm.CurrentDatabase, _pluginToolSet);
             CreateSettingsReport();
 
             RaiseSettingsChanged();
