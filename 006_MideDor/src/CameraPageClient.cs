@@ -10,10 +10,10 @@
         public string ReadCameraPage(string path, string method)
         {
             string result = string.Empty;
-            string address = AnalystSettings.GetIpAddress(_connectionParameters);
+            string address = ConnectionParametersExtensions.GetIpAddress(_connectionParameters);
             // Uses the port given in the address, or 80 when there is none.
-            int port = AnalystSettings.GetNetworkPortFromAddress(_connectionParameters, 80);
-            string url = BuildUrl(address, port, path, AnalystSettings.IsSecureConnectionEnabled(_connectionParameters));
+            int port = ConnectionParametersExtensions.GetNetworkPortFromAddress(_connectionParameters, 80);
+            string url = BuildUrl(address, port, path, ConnectionParametersExtensions.IsSecureConnectionEnabled(_connectionParameters));
             // This is built outside the try, so a malformed address throws to the caller instead
             // of returning empty.
             System.Uri uri = new System.Uri(url);

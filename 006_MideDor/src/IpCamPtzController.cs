@@ -23,19 +23,19 @@ internal class IpCamPtzController : PtzControllerBase
     public IpCamPtzController(ConnectionParameters conParams) : base(conParams)
     {
         _internalCommandsHelper = new CameraPageClient(conParams);
-        SetInnerActionSleepTime(20);
+        SetMinCommandInterval(20);
     }
 
     #endregion
 
     #region Методы, переопределенные от вышестоящих классов
 
-    public override void Initialize()
+    public override void Reinitialization()
     {
         _currentAction = PtzAction.No;
 
-        _cameraInfo.SupportedContiniousMoveDirections = PanTiltDirection.All;
-        _cameraInfo.ContiniousZoomSupports = _cameraInfo.ZoomSupports = _cameraInfo.AutoFocusSupports = _cameraInfo.ContiniousFocusSupports = _cameraInfo.ManualFocusSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.All;
+        Capabilities.ContiniousZoomSupports = Capabilities.ZoomSupports = Capabilities.AutoFocusSupports = Capabilities.ContiniousFocusSupports = Capabilities.ManualFocusSupports = true;
     }
 
     public override void Stop()
@@ -53,8 +53,8 @@ internal class IpCamPtzController : PtzControllerBase
                 messageString = string.Format(ZoomMessageFormatString, 0); 
                 break;
 
-            case PtzAction.FocusOut:
-            case PtzAction.FocusIn:
+            case PtzAction.FocusFar:
+            case PtzAction.FocusNear:
                 messageString = string.Format(ZoomAndFocusContinuousActionMessageFormatString, 0); 
                 break;
             
@@ -83,7 +83,7 @@ internal class IpCamPtzController : PtzControllerBase
 
     public override string[] GetPresetsNames()
     {
-        return presetNames;
+        return PresetNames;
     }
 
     #region Методы фокусировки и перемещения устройства по вертикали и горизонтали
@@ -92,26 +92,26 @@ internal class IpCamPtzController : PtzControllerBase
     /// Only the direction is sent; the percent argument is not used. A repeated call is ignored
     /// until Stop or a different action.
     /// </summary>
-    protected override void FocusFar(int tiltPercent)
+    protected override void FocusFarContinuous(int tiltPercent)
     {
-        if (_currentAction == PtzAction.FocusOut)
+        if (_currentAction == PtzAction.FocusFar)
         {
             return;
         }
         // Focus far is sent as +1 and focus near as -1 on the same continuous-focus variable.
         string actionString = string.Format(ZoomAndFocusContinuousActionMessageFormatString, 1);
-        _currentAction = PtzAction.FocusOut;
+        _currentAction = PtzAction.FocusFar;
         _SendRealMessage(actionString);
     }
 
-    protected override void FocusNear(int tiltPercent)
+    protected override void FocusNearContinuous(int tiltPercent)
     {
-        if (_currentAction == PtzAction.FocusIn)
+        if (_currentAction == PtzAction.FocusNear)
         {
             return;
         }
         string actionString = string.Format(ZoomAndFocusContinuousActionMessageFormatString, -1);
-        _currentAction = PtzAction.FocusIn;
+        _currentAction = PtzAction.FocusNear;
         _SendRealMessage(actionString);
     }
 
@@ -119,14 +119,14 @@ internal class IpCamPtzController : PtzControllerBase
     /// Unlike zoom and focus, this is not skipped when already moving, so a speed change is always
     /// sent.
     /// </summary>
-    protected override void _PanTilt(int pan, int tilt)
+    protected override void MoveContinuous(int pan, int tilt)
     {
         // The upper bound passed to the conversion is (int)(100 * 0.4) = 40.
         const double percentToRawScale = (double)40 / 100;
         const int scale = 3;
 
-        int actualPan = _ConvertFromPercents(pan, scale, (int)(100 * percentToRawScale), true);
-        int actualTilt = _ConvertFromPercents(tilt, scale, (int)(100 * percentToRawScale), true);
+        int actualPan = ScaleSpeed(pan, (int)(100 * percentToRawScale), scale, true);
+        int actualTilt = ScaleSpeed(tilt, (int)(100 * percentToRawScale), scale, true);
 
         // %2C is a URL-encoded comma between pan and tilt. For example, 40 and 0 give
         // "pt.manual.move.continuous=40%2C0".
@@ -139,7 +139,7 @@ internal class IpCamPtzController : PtzControllerBase
     
     #region Методы <Zoom In>, <Zoom Out>
 
-    protected override void ZoomIn(int zoomPercent)
+    protected override void ZoomInContinuous(int zoomPercent)
     {
         if (_currentAction == PtzAction.ZoomIn)
         {
@@ -150,7 +150,7 @@ internal class IpCamPtzController : PtzControllerBase
         _SendRealMessage(actionString);
     }
 
-    protected override void ZoomOut(int zoomPercent)
+    protected override void ZoomOutContinuous(int zoomPercent)
     {
         if (_currentAction == PtzAction.ZoomOut)
         {

@@ -45,6 +45,8 @@ namespace Basic.Device.Ptz.Enums
     StopMove,
     StopZoom,
     StopFocus,
+    // No action under way (IpCamPtzController's state before any command and after Stop).
+    No,
   }
 
   /// <summary>
