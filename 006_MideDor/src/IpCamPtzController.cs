@@ -125,8 +125,8 @@ internal class IpCamPtzController : PtzControllerBase
         const double percentToRawScale = (double)40 / 100;
         const int scale = 3;
 
-        int actualPan = ScaleSpeed(pan, (int)(100 * percentToRawScale), scale, true);
-        int actualTilt = ScaleSpeed(tilt, (int)(100 * percentToRawScale), scale, true);
+        int actualPan = ScaleSpeed(pan, scale, (int)(100 * percentToRawScale), true);
+        int actualTilt = ScaleSpeed(tilt, scale, (int)(100 * percentToRawScale), true);
 
         // %2C is a URL-encoded comma between pan and tilt. For example, 40 and 0 give
         // "pt.manual.move.continuous=40%2C0".

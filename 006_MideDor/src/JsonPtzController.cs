@@ -47,10 +47,10 @@ internal class JsonPtzController : PtzControllerBase
 			: base(conParams)
 	{
 		// Presets are initialised with 20 entries, which GetPresetsNames returns.
-		base.InitializePresets(20);
+		base.InitPresetNames(20);
 		_directionCodes = CreateDirectionCodes();
 
-		base.PtzCapabilities2.SupportedContiniousMoveDirections =
+		base.Capabilities.SupportedContiniousMoveDirections =
 				Gardalor.IpDevices.PTZ.PanTiltDirection.Down |
 				Gardalor.IpDevices.PTZ.PanTiltDirection.DownLeft |
 				Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight |
@@ -60,22 +60,22 @@ internal class JsonPtzController : PtzControllerBase
 				Gardalor.IpDevices.PTZ.PanTiltDirection.UpLeft |
 				Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight;
 
-		base.PtzCapabilities2.ManualFocusSupports =
-				base.PtzCapabilities2.ContiniousFocusSupports = true;
+		base.Capabilities.ManualFocusSupports =
+				base.Capabilities.ContiniousFocusSupports = true;
 
-		base.PtzCapabilities2.ZoomSupports =
-				base.PtzCapabilities2.ContiniousZoomSupports = true;
+		base.Capabilities.ZoomSupports =
+				base.Capabilities.ContiniousZoomSupports = true;
 
-		base.PtzCapabilities2.ManualIrisSupports = true;
+		base.Capabilities.ManualIrisSupports = true;
 	}
 
 	#endregion
 
 	#region Other Methods
 
-	protected override void Move(int horizontalSpeed, int verticalSpeed)
+	protected override void MoveContinuous(int horizontalSpeed, int verticalSpeed)
 	{
-		PtzMoveDirection direction = PtzDirectionResolver2.GetDirection(horizontalSpeed, verticalSpeed);
+		PtzMoveDirection direction = PtzCommandHelper.GetMoveDirection(horizontalSpeed, verticalSpeed);
 		// Throws KeyNotFoundException for any direction missing from the eight codes, such as no
 		// movement.
 		int actionCoordinate = this._directionCodes[direction];
@@ -91,7 +91,7 @@ internal class JsonPtzController : PtzControllerBase
 	}
 	public override string[] GetPresetsNames()
 	{
-		return Presets;
+		return PresetNames;
 	}
 	public override void SetPresetPosition(int presetIndex)
 	{
@@ -102,7 +102,7 @@ internal class JsonPtzController : PtzControllerBase
 		this.SendCommand(PtzUrl, ptzCommand);
 	}
 
-	protected override void ZoomIn(int speed)
+	protected override void ZoomInContinuous(int speed)
 	{
 		string ptzCommand = string.Format(
 				PtzCommandTemplate, 11, MoveStartValue, this.ToDeviceSpeed(speed));
@@ -110,7 +110,7 @@ internal class JsonPtzController : PtzControllerBase
 		this.SendCommand(PtzUrl, ptzCommand);
 	}
 
-	protected override void ZoomOut(int speed)
+	protected override void ZoomOutContinuous(int speed)
 	{
 		string ptzCommand = string.Format(
 				PtzCommandTemplate, 12, MoveStartValue, this.ToDeviceSpeed(speed));
@@ -118,7 +118,7 @@ internal class JsonPtzController : PtzControllerBase
 		this.SendCommand(PtzUrl, ptzCommand);
 	}
 
-	protected override void FocusNear(int speed)
+	protected override void FocusNearContinuous(int speed)
 	{
 		string ptzCommand = string.Format(
 				PtzCommandTemplate, 13, MoveStartValue, this.ToDeviceSpeed(speed));
@@ -126,7 +126,7 @@ internal class JsonPtzController : PtzControllerBase
 		this.SendCommand(PtzUrl, ptzCommand);
 	}
 
-	protected override void FocusFar(int speed)
+	protected override void FocusFarContinuous(int speed)
 	{
 		string ptzCommand = string.Format(
 				PtzCommandTemplate, 14, MoveStartValue, this.ToDeviceSpeed(speed));
@@ -160,7 +160,7 @@ internal class JsonPtzController : PtzControllerBase
 
 	protected string SendCommand(string url, string command)
 	{
-		string ipAddress = ConnectionHelper.GetIpAddress(ConParams);
+		string ipAddress = ConnectionParametersExtensions.GetIpAddress(ConParams);
 		string login = ConParams.Login;
 		string password = ConParams.Password;
 
@@ -169,15 +169,15 @@ internal class JsonPtzController : PtzControllerBase
 		string post = string.Format(AuthTemplate, ipAddress, login, password);
 		post += command;
 
-		CgiRequest2 request = new CgiRequest2(ConParams, url);
+		RequestSettings request = new RequestSettings(ConParams, url);
 		request.EnableAuthentication(true);
 
-		PostContent content = new PostContent(post);
-		content.SetContentType("application/json");
+		WebRequestData content = new WebRequestData(post);
+		content.ContentType = "application/json";
 
 		WebRequest webRequest = WebRequestFactory.CreatePostRequest(request);
 
-		return this._requestSender.Send(webRequest, content, null, null);
+		return this._requestSender.DownloadString(webRequest, content, null, null);
 	}
 
 	private Dictionary<PtzMoveDirection, int> CreateDirectionCodes()
@@ -188,16 +188,16 @@ internal class JsonPtzController : PtzControllerBase
 			{ PtzMoveDirection.Down, 22 },
 			{ PtzMoveDirection.Left, 23 },
 			{ PtzMoveDirection.Right, 24 },
-			{ PtzMoveDirection.UpLeft, 25 },
-			{ PtzMoveDirection.UpRight, 26 },
-			{ PtzMoveDirection.DownLeft, 27 },
-			{ PtzMoveDirection.DownRight, 28 }
+			{ PtzMoveDirection.Up | PtzMoveDirection.Left, 25 },
+			{ PtzMoveDirection.Up | PtzMoveDirection.Right, 26 },
+			{ PtzMoveDirection.Down | PtzMoveDirection.Left, 27 },
+			{ PtzMoveDirection.Down | PtzMoveDirection.Right, 28 }
 		};
 	}
 
 	private int ToDeviceSpeed(int speed)
 	{
-		return base.ConvertSpeed(speed, MinSpeed, MaxSpeed, false);
+		return base.ScaleSpeed(speed, MinSpeed, MaxSpeed, false);
 	}
 
 	#endregion
