@@ -234,6 +234,7 @@ public static class AddressParser
     {
         var uri = new Uri(url, UriKind.RelativeOrAbsolute);
 
-        return uri.IsAbsoluteUri;
+        // Mono takes "/path" for an absolute file URI; as on .NET it is a relative one here.
+        return uri.IsAbsoluteUri && !url.StartsWith("/");
     }
 }

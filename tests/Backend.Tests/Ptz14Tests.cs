@@ -100,5 +100,26 @@ namespace Backend.Tests
             }
             finally { camera.Stop(); }
         }
+        // JsonPtzController: a diagonal move posts the JSON command with its direction code and the speed scaled to
+        // 1..10; Stop posts the stop flag with the first code.
+        [Fact]
+        public void JsonMovesAndStopsThroughFrmPtz()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new JsonPtzController(Params(camera));
+                ptz.ContiniousMove(30, 40);
+                ptz.Stop();
+                const string auth = "{\"param\":{\"ip\":\"127.0.0.1\",\"username\":\"admin\",\"pwd\":\"admin\"},";
+                lock (requests) Assert.Equal(new[]
+                {
+                    "POST //goform//frmPTZ " + auth + "\"data\":{\"type\":3,\"ch\":1,\"oper\":{\"code\":26,\"start\":0,\"speed\":6}}}",
+                    "POST //goform//frmPTZ " + auth + "\"data\":{\"type\":3,\"ch\":1,\"oper\":{\"code\":21,\"start\":1,\"speed\":0}}}"
+                }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
