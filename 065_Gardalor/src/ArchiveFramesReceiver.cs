@@ -39,7 +39,7 @@ internal class ArchiveFramesReceiver
     public bool IsActive => _opened;
     private bool _opened;
 
-    private readonly IDataSyncTarget _syncTarget;
+    private readonly ArchiveSelectionController _syncTarget;
     private readonly IServerConnectionService _remArcHelper;
 
     public ArchiveFramesReceiver(IServerConnectionService remArcHelper)
@@ -48,13 +48,13 @@ internal class ArchiveFramesReceiver
             throw new ArgumentNullException("remoteArchivesHelper");
 
         IEventDescriptorProvider provider = new RoughFragmentLoader(remArcHelper);
-        _syncTarget = new ArchiveRangeCalculator(provider);
+        _syncTarget = new ArchiveSelectionController(provider);
         _remArcHelper = remArcHelper;
 
         // Handlers are subscribed once here, so the current-state fields change only through these
         // two events and MarkInactive or StartReceiving.
         _syncTarget.ArchiveChanged += OnArchiveRangesChanged;
-        _syncTarget.ArchiveLost += OnArchiveRangeNotInRange;
+        _syncTarget.Finished += OnArchiveRangeNotInRange;
     }
 
     public void MarkInactive()
@@ -62,7 +62,7 @@ internal class ArchiveFramesReceiver
         _opened = false;
     }
 
-    public void ProcessFrame(RawVideoFrame frame)
+    public void ProcessFrame(Gardalor.Frames.Video.RawVideoFrame frame)
     {
         if (frame == null)
             throw new ArgumentNullException(nameof(frame));

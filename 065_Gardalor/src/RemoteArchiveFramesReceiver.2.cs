@@ -10,6 +10,9 @@ using Gardalor.Frames.Video;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using JetBrains.Annotations;
+// The other version's names: the one-request client (065's RequestExecutor), the archive sources' logger.
+using ServerRequestExecutor = Gardalor.ClientServer.RequestExecutor;
+using ArchiveSourceService = ArchiveSourceProvider;
 
 // ReSharper disable once CheckNamespace
 
@@ -17,7 +20,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
 {
     private readonly string _forceServerUrl;
 
-    private readonly RemoteArchiveReceiver _archiveReceiver;
+    private readonly ArchiveFramesReceiver _archiveReceiver;
 
     private DateTime? _lastReceivedTime;
 
@@ -42,12 +45,12 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
     private int _lastActivityTick = Environment.TickCount;
 
     public RemoteArchiveFramesReceiver(ArchiveFramesReceiverParams receiverParams,
-        FrameCallback framesDistributor, int maxBufferedVideoFrames, Gardalor.AuthInfo authInfo, string forceServerUrl, IRemoteArchivesHelper remoteArchivesHelper)
+        Gardalor.Archiving.FrameCallback framesDistributor, int maxBufferedVideoFrames, Gardalor.AuthInfo authInfo, string forceServerUrl, IServerConnectionService remoteArchivesHelper)
         : base(receiverParams, framesDistributor, maxBufferedVideoFrames)
     {
         _authInfo = authInfo;
         _forceServerUrl = forceServerUrl;
-        _archiveReceiver = new RemoteArchiveReceiver(remoteArchivesHelper);
+        _archiveReceiver = new ArchiveFramesReceiver(remoteArchivesHelper);
     }
 
     /// <summary>
@@ -59,13 +62,13 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
         var receiverParams = state as ArchiveFramesReceiverParams;
         if (receiverParams == null)
         {
-            ErrorReporter.ReportError("Unexpected error in RemoteArchive Receiving");
+            ErrorReporter.LogError("Unexpected error in RemoteArchive Receiving");
             return;
         }
         try
         {
             ArchiveSourceService.Logger.LogDebug("Initialize: find archives");
-            _archiveReceiver.ReceiveArchiveFrames(receiverParams, _forceServerUrl, _authInfo);
+            _archiveReceiver.StartReceiving(receiverParams, new ServerUrls(_forceServerUrl), _authInfo);
             var isFirstAttempt = true;
             while (!IsStopping)
             {
@@ -81,16 +84,16 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
                 }
                 // Cleared before each connection so that a later IsActive reading reflects only
                 // what happens on this connection.
-                _archiveReceiver.Deactivate();
+                _archiveReceiver.MarkInactive();
                 var request = CreateRequest(receiverParams, isFirstAttempt);
                 // Only the first request uses the caller's search type; reconnections search
                 // plainly forward or backward from the current timestamp.
                 isFirstAttempt = false;
                 ArchiveSourceService.Logger.LogDebug(string.Format(
                     "Try connect: url={0}, timeLocal={1:O}, type={2}",
-                    _archiveReceiver.ServerUrl,
-                    _archiveReceiver.CurrentTimestamp.ToLocalTime(),
-                    _archiveReceiver.ArchiveType));
+                    _archiveReceiver.CurrentUrls,
+                    _archiveReceiver.CurrentTimeStamp.ToLocalTime(),
+                    _archiveReceiver.CurrentArchiveType));
                 using (var executor = new ServerRequestExecutor(request))
                 {
                     ArchiveSourceService.Logger.LogDebug("Connected to archive");
@@ -99,7 +102,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
                         // A new connection starts from empty buffers and a fresh activity tick, so
                         // frames from the dropped connection are never sent.
                         ResetState();
-                        RawVideoFrame lastVideoFrame = null;
+                        Gardalor.Frames.Video.RawVideoFrame lastVideoFrame = null;
                         while (!IsStopping)
                         {
                             var received = ReceiveObject(executor);
@@ -118,10 +121,10 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
                                         // Remembered so that the next video splitter can record
                                         // this frame's time; the splitter clears it again after
                                         // use.
-                                        lastVideoFrame = (RawVideoFrame) frameWrapper.Frame;
+                                        lastVideoFrame = (Gardalor.Frames.Video.RawVideoFrame) frameWrapper.Frame;
                                         continue;
                                     }
-                                    if (frameWrapper.IsSoundFrame())
+                                    if (frameWrapper.IsSoundFrame)
                                     {
                                         ProcessSound(receiverParams, frameWrapper, executor);
                                         continue;
@@ -192,7 +195,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
 
     private ArchiveFramesRequest CreateRequest(ArchiveFramesReceiverParams receiverParams, bool isFirstAttempt)
     {
-        var link = new FrameLink(receiverParams.ChannelId, _archiveReceiver.CurrentTimestamp, null);
+        var link = new FrameLink(receiverParams.ChannelId, _archiveReceiver.CurrentTimeStamp, null);
         var soundLink = receiverParams.SoundLink == null ? null : link;
         // Example: a first request may use a special search type, while a reconnect with IsForward
         // true always uses SearchTypes.Forward.
@@ -200,8 +203,8 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
         var requestParams = new ArchiveFramesReceiverParams(receiverParams.GroupId, receiverParams.ChannelId, link,
             soundLink, receiverParams.SessionId, receiverParams.IsForward, receiverParams.Speed, receiverParams.CanSkipFrames, receiverParams.ForceOnlyI, receiverParams.ForceOnlyIfromDb,
             receiverParams.OneVideoFrameOnly, searchType, receiverParams.DisableOldArchive);
-        return new ArchiveFramesRequest(_archiveReceiver.ServerUrl, requestParams, MaxBufferedVideoFrames,
-            _authInfo, _archiveReceiver.ArchiveType);
+        return new ArchiveFramesRequest(_archiveReceiver.CurrentUrls.LocalUrl, requestParams, MaxBufferedVideoFrames,
+            _authInfo, _archiveReceiver.CurrentArchiveType);
     }
 
     private void ResetState()
@@ -224,9 +227,9 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
             return null;
         }
         // Example: if the last read was 15 000 ms or more ago, the connection counts as stalled.
-        if (TimeHelper.IsTimeElapsed(_lastActivityTick, 15*1000))
+        if (SecurityConfig.IsTimeElapsed(_lastActivityTick, 15*1000))
         {
-            _archiveReceiver.Stop();
+            _archiveReceiver.Restart();
             throw new ReceiveTimeoutException("no activity detected");
         }
         var received = executor.ReceiveObject();
@@ -235,7 +238,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
         _lastActivityTick = Environment.TickCount;
         if (received == null)
         {
-            _archiveReceiver.Stop();
+            _archiveReceiver.Restart();
             throw new ReceiveTimeoutException("received null object");
         }
         return received;
@@ -252,7 +255,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
         _lastActivityTick = Environment.TickCount;
         if (received == null)
         {
-            _archiveReceiver.Stop();
+            _archiveReceiver.Restart();
             throw new ReceiveTimeoutException("no link after video frame");
         }
         var link = received as FrameLink;
@@ -274,7 +277,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
         _lastActivityTick = Environment.TickCount;
         if (received == null)
         {
-            _archiveReceiver.Stop();
+            _archiveReceiver.Restart();
             throw new ReceiveTimeoutException("no link after sound frame");
         }
         var link = received as FrameLink;
@@ -294,13 +297,13 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
     /// notice, so running out of one archive moves on to the next one instead of ending playback.
     /// </summary>
     private void ProcessVideoSplitter(ServerTransferDataSplitter splitter,
-        ArchiveFramesReceiverParams receiverParams, RawVideoFrame lastVideoFrame)
+        ArchiveFramesReceiverParams receiverParams, Gardalor.Frames.Video.RawVideoFrame lastVideoFrame)
     {
         if (splitter.IsEndOfData == true)
         {
             // End of data tells the archive receiver to look for a following archive; if it finds
             // one, IsActive below turns this into a switch.
-            _archiveReceiver.Start();
+            _archiveReceiver.Stop();
         }
         else if (lastVideoFrame != null)
         {
@@ -366,14 +369,14 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
     /// </summary>
     private void ClearVideoFrames()
     {
-        RawFramesExtenstions.DelConsumersForIEnumerable(_rawVideoFrames);
+        RawFramesExtensions.DelConsumersForIEnumerable(_rawVideoFrames);
         _rawVideoFrames.Clear();
         _videoFrameLinks.Clear();
     }
 
     private void ClearSoundFrames()
     {
-        RawFramesExtenstions.DelConsumersForIEnumerable(_rawSoundFrames);
+        RawFramesExtensions.DelConsumersForIEnumerable(_rawSoundFrames);
         _rawSoundFrames.Clear();
         _soundFrameLinks.Clear();
     }

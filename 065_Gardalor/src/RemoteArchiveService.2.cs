@@ -6,9 +6,9 @@ using Gardalor.ClientServer.ClientLib;
 
 public class RemoteArchiveService : ArchiveFramesReceiverFabric, IService
 {
-    private readonly IRemoteArchivesHelper _remoteArchivesHelper;
+    private readonly IServerConnectionService _remoteArchivesHelper;
 
-    public RemoteArchiveService(IRemoteArchivesHelper remoteArchivesHelper)
+    public RemoteArchiveService(IServerConnectionService remoteArchivesHelper)
     {
         if (remoteArchivesHelper == null)
         {
@@ -21,12 +21,12 @@ public class RemoteArchiveService : ArchiveFramesReceiverFabric, IService
     /// Falls back to the current client user when none is given; throws if neither exists.
     /// </summary>
     public ArchiveFramesReceiverBase GetFramesReceiver(ArchiveFramesReceiverParams receiverParams,
-        FrameCallback framesDistributor, int maxBufferedVideoFrames,
+        Gardalor.Archiving.FrameCallback framesDistributor, int maxBufferedVideoFrames,
         Gardalor.Config.User user = null, string forceServerUrl = null)
     {
         if (user == null)
         {
-            user = ClientApp.CurrentUser;
+            user = Gardalor.ClientServer.NetworkProtocolProvider.CurrentUser;
         }
         if (user == null)
         {

@@ -43,6 +43,10 @@ namespace Gardalor.NewArchive
 		OperatorArchive = OPERATIONAL,
 		ReservingArchive = Reserve,
 		DeviceArchive = SourceVideoArchive + 1,
+		// 065's ArchiveFramesReceiver: the two depths of a server's archive asked when the server is given (the second
+		// first); values of their own.
+		Archive2Depth,
+		Archive1Depth,
 	}
 
 	/// <summary>
@@ -80,5 +84,7 @@ namespace Gardalor.NewArchive
 		// The gateway's reads (098): the video from a time on (its HLS and raw streams), one frame (its FLV).
 		Video,
 		OneShot,
+		// 065's RemoteArchiveFramesReceiver: a reconnection's plain forward read (Backward's other direction).
+		Forward,
 	}
 }
