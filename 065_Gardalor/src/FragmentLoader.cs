@@ -8,6 +8,8 @@ using Gardalor.ClientServer;
 using Gardalor.Archiving;
 using Gardalor.ClientServer.ClientLib;
 using Gardalor.NewArchive;
+// The other version's name of the one-request client (065's RequestExecutor).
+using ServerRequestExecutor = Gardalor.ClientServer.RequestExecutor;
 
 /// <summary>
 /// Загружает из архивов клипы и выдаёт информацию о них наружу.
@@ -99,7 +101,7 @@ public class FragmentLoader : IFragmentsReceiver
         }
         catch (ServerConnectionException)
         {
-            ErrorLogger.ReportError("Сетевая ошибка при получении фрагментов.");
+            ErrorLogger.LogError("Сетевая ошибка при получении фрагментов.");
         }
         catch (OutOfMemoryException)
         {
@@ -123,7 +125,7 @@ public class FragmentLoader : IFragmentsReceiver
 
         // A response that is not a fragment array, including null, yields an empty list.
         using (ServerRequestExecutor executor = new ServerRequestExecutor(request))
-            if (executor.GetResponse() is VideoFragment[] fragments)
+            if (executor.Execute() is VideoFragment[] fragments)
                 return fragments.ToList();
 
         return new List<VideoFragment>();

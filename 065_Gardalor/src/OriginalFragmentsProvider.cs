@@ -3,8 +3,6 @@ using Gardalor.Archiving;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.ClientLib;
 using Gardalor.NewArchive;
-// The other version's name of the one-request client (065's RequestExecutor).
-using ServerRequestExecutor = Gardalor.ClientServer.RequestExecutor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,9 +10,9 @@ using System.Threading.Tasks;
 
 public class OriginalFragmentsProvider : IFragmentsProvider
 {
-    private readonly IServerConnectionService _remoteArchivesHelper;
+    private readonly IRemoteArchivesHelper _remoteArchivesHelper;
 
-    public OriginalFragmentsProvider(IServerConnectionService remoteArchivesHelper)
+    public OriginalFragmentsProvider(IRemoteArchivesHelper remoteArchivesHelper)
     {
         if (remoteArchivesHelper == null)
         {
@@ -35,7 +33,7 @@ public class OriginalFragmentsProvider : IFragmentsProvider
 
         List<VideoFragment> fragments = new List<VideoFragment>();
 
-        List<RemoteArchiveInfo> archives = _remoteArchivesHelper.GetArchiveSources(channelId, credentials);
+        List<RemoteArchiveInfo> archives = _remoteArchivesHelper.GetFragments(channelId, credentials);
 
         // A single source is queried on the calling thread, so no task is created.
         if (archives.Count == 1)
@@ -70,7 +68,7 @@ public class OriginalFragmentsProvider : IFragmentsProvider
 
             result.Sort();
 
-            return ArchiveFragmentUtils.TrimOverlappingVideoFragments(result);
+            return ArchiveFragmentUtils.TrimOverlappingFragments(result);
         }
     }
 
@@ -80,7 +78,7 @@ public class OriginalFragmentsProvider : IFragmentsProvider
         {
             // Failures are caught per source, so one source failing leaves the fragments from the
             // others in place.
-            List<VideoFragment> received = _remoteArchivesHelper.IsUnregisteredServer(archive.Servers, credentials) ? new List<VideoFragment>() : RequestFragments(channelId, from, to, interval, archive.Servers, archive.ArchiveKind, credentials);
+            List<VideoFragment> received = _remoteArchivesHelper.IsUrlAvailable(archive.Url, credentials) ? new List<VideoFragment>() : RequestFragments(channelId, from, to, interval, archive.Url, archive.ArchiveType, credentials);
 
             lock (lockObject)
             {
@@ -89,7 +87,7 @@ public class OriginalFragmentsProvider : IFragmentsProvider
         }
         catch (ServerConnectionException)
         {
-            LoggerFactory.LogWarning("Сетевая ошибка при получении фрагментов.");
+            ErrorReporter.ReportWarning("Сетевая ошибка при получении фрагментов.");
         }
         catch (OutOfMemoryException)
         {
@@ -98,11 +96,11 @@ public class OriginalFragmentsProvider : IFragmentsProvider
         }
         catch (Exception exception)
         {
-            ErrorReporter.LogError(exception, "Произошла ошибка при получении фрагментов.");
+            ErrorReporter.ReportError(exception, "Произошла ошибка при получении фрагментов.");
         }
     }
 
-    private List<VideoFragment> RequestFragments(Guid channelId, DateTime from, DateTime to, int interval, ServerUrls url, ArchiveTypes archiveType, AuthInfo credentials)
+    private List<VideoFragment> RequestFragments(Guid channelId, DateTime from, DateTime to, int interval, string url, ArchiveTypes archiveType, AuthInfo credentials)
     {
         GetFragmentsIntervalRequest request = new GetFragmentsIntervalRequest(url, channelId, from, to, interval, archiveType, credentials)
         {

@@ -39,6 +39,6 @@ public class RemoteArchiveService : ArchiveFramesReceiverFabric, IService
     public IFragmentsProvider CreateFragmentsReceiver(AuthInfo authInfo)
     {
         // The authInfo argument is not passed on; the provider gets only the helper.
-        return new OriginalFragmentsProvider(_remoteArchivesHelper);
+        return new FragmentLoader(_remoteArchivesHelper);
     }
 }

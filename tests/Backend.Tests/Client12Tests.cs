@@ -39,7 +39,7 @@ namespace Backend.Tests
         // The client's archive frames receiver (RemoteArchiveService, the client's ArchiveFramesReceiverFabric) against the
         // running server: the channel's archive sources are its server's archives (ArchiveSourceProvider), their
         // fragments are asked of the server, which gives none without a licence, so no archive is chosen and the
-        // receiver ends the session with an end notice and completes.
+        // receiver ends the session with an end notice and completes; the fragments provider finds none.
         [Fact]
         public void RemoteArchiveReceiverEndsTheSessionWhenTheServerGivesNoArchive()
         {
@@ -72,6 +72,12 @@ namespace Backend.Tests
                 Assert.Equal(session, end.sessionId);
                 Assert.Null(end.frame);
                 Assert.False(taker.Messages.TryTake(out end));
+
+                // The channel's recorded fragments (FragmentLoader, the fabric's fragments provider): asked of each
+                // source on the running server, which gives none without a licence.
+                var fragments = fabric.CreateFragmentsReceiver(user.GetAuthInfo()).GetOriginalFragments(channel.Id,
+                    DateTime.UtcNow.AddHours(-1), DateTime.UtcNow, 100, user.GetAuthInfo());
+                Assert.Empty(fragments);
             }
             finally
             {
