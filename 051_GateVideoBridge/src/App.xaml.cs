@@ -2,6 +2,8 @@ using Gardalor;
 using Gate.VideoBridge.Services;
 using System;
 using System.Windows;
+using GardalorApp = ServiceRun;
+using AppCreationParams = CommandLineOptions;
 
 namespace Gate.VideoBridge
 {
@@ -16,9 +18,9 @@ namespace Gate.VideoBridge
 
             // Run builds the module graph around the given constructor. Create must follow before
             // startup is announced.
-            _gardalorApp = GardalorApp.Run<GateVideoBridgeModule>(constructor, appCreationParams);
+            _gardalorApp = CameraServiceFactory.RunService<GateVideoBridgeModule>(constructor, appCreationParams);
 
-            _gardalorApp.Create();
+            _gardalorApp.Start();
             AppStartupNotifier.NotifyStarted();
         }
 
@@ -26,7 +28,7 @@ namespace Gate.VideoBridge
         {
             // This relies on startup having assigned _gardalorApp; an exit before that point throws
             // here.
-            _gardalorApp.Destroy("");
+            _gardalorApp.Stop();
         }
 
         [STAThread]

@@ -14,33 +14,33 @@ namespace Gate.VideoBridge
     /// Root module of the bridge. The sub-modules and services registered here are what
     /// AppConstructor later resolves from the service locator.
     /// </summary>
-    internal class GateVideoBridgeModule : ClientApplicationModule
+    internal class GateVideoBridgeModule : RegistrationModule
     {
-        public override void RegisterSubModules(IModuleRegistrator moduleRegistrator, IEnvironment environment)
+        public override void RegisterModules(ModuleRegistry moduleRegistrator, ExecutionContext environment)
         {
-            moduleRegistrator.AddModule<GateCommonConfigModule>();
-            moduleRegistrator.AddModule<ConfigProvidingClientServicesModule>();
-            moduleRegistrator.AddModule<RealTimeFrameProvidingClientServicesModule>();
+            moduleRegistrator.Register<GateCommonConfigModule>();
+            moduleRegistrator.Register<ConfigProvidingClientServicesModule>();
+            moduleRegistrator.Register<RealTimeFrameProvidingClientServicesModule>();
             // The generic common-config module is bound to the Gate controller, which is also
             // registered below as ICommonConfigController.
-            moduleRegistrator.AddModule<CommonConfigModule<Services.GateCommonConfigController>>();
-            moduleRegistrator.AddModule<ClientFrameworkFacadeModule>();
-            moduleRegistrator.AddModule<GuiModule>();
-            moduleRegistrator.AddModule<GateAppModeModule>();
-            moduleRegistrator.AddModule<ServerAvailabilityModule>();
+            moduleRegistrator.Register<CommonConfigModule<Services.GateCommonConfigController>>();
+            moduleRegistrator.Register<ClientFrameworkFacadeModule>();
+            moduleRegistrator.Register<GuiModule>();
+            moduleRegistrator.Register<GateAppModeModule>();
+            moduleRegistrator.Register<ServerAvailabilityModule>();
         }
 
-        public override void RegisterServices(IServiceRegistrator serviceRegistrator, IEnvironment environment)
+        public override void RegisterServices(ServiceRegistry2 serviceRegistrator, ExecutionContext environment)
         {
-            serviceRegistrator.RegisterService<IServiceBuilderFactory, ServiceBuilderFactory>();
-            serviceRegistrator.RegisterService<ICommonConfigController, Gate.VideoBridge.Services.GateCommonConfigController>();
-            serviceRegistrator.RegisterService<IAppMode, GateAppMode>();
-            serviceRegistrator.RegisterService<IRtChannelsProvider, RtChannelsProvider>();
+            serviceRegistrator.Register<IServiceBuilderFactory, ServiceBuilderFactory>();
+            serviceRegistrator.Register<ICommonConfigController, Gate.VideoBridge.Services.GateCommonConfigController>();
+            serviceRegistrator.Register<IAppMode, GateAppMode>();
+            serviceRegistrator.Register<IRtChannelsProvider, RtChannelsProvider>();
             // The config reader is registered as a ready-made instance, not by type.
-            ISingleServerConfigReader singleServerConfigReader = new SingleServerConfigReader();
-            serviceRegistrator.RegisterService(singleServerConfigReader);
-            serviceRegistrator.RegisterService<IClientFrameworkInitParamsSupplier, ClientFrameworkInitParamsSupplier>();
-            serviceRegistrator.RegisterService<IClientConfigRootPathProvider, ClientConfigRootPathProvider>();
+            ISingleServerConfigReader singleServerConfigReader = new SingleServerConfigModifier(true);
+            serviceRegistrator.RegisterInstance<ISingleServerConfigReader>(singleServerConfigReader);
+            serviceRegistrator.Register<IClientFrameworkInitParamsSupplier, ClientFrameworkInitParamsSupplier>();
+            serviceRegistrator.Register<IClientConfigRootPathProvider, ClientConfigRootPathProvider>();
         }
     }
 }

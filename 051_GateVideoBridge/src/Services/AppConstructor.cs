@@ -20,13 +20,14 @@ using GateVideoBridgeTrayContextMenuRes = Localization.Strings.Plugins.Integrati
 namespace Gate.VideoBridge.Services
 {
     using Common;
+    using ServiceHost = System.ServiceModel.ServiceHost;
 
     
     /// <summary>
     /// Builds the bridge at startup. It resolves services, opens the named-pipe window service and
     /// keeps only one copy running. Then it creates the tray icon and starts synchronization.
     /// </summary>
-    class AppConstructor : IAppConstructor
+    class AppConstructor : IChannelEvents
     {
         Mutex mutex;
         IDecodingClientService _decodingClientService;
@@ -36,27 +37,27 @@ namespace Gate.VideoBridge.Services
 
         public void Construct(IServiceLocator serviceLocator)
         {
-            _commonConfigController = serviceLocator.GetService<ICommonConfigController>();
-            _archiveInfoService = serviceLocator.GetService<IArchiveInfoService>();
-            _decodingClientService = serviceLocator.GetService<IDecodingClientService>();
-            IAuthorizator authorizator = serviceLocator.GetService<IAuthorizator>();
-            IGeneralConfigParamsReader generalConfigReader = serviceLocator.GetService<IGeneralConfigParamsReader>();
+            _commonConfigController = serviceLocator.Resolve<ICommonConfigController>();
+            _archiveInfoService = serviceLocator.Resolve<IArchiveInfoService>();
+            _decodingClientService = serviceLocator.Resolve<IDecodingClientService>();
+            IAuthorizator authorizator = serviceLocator.Resolve<IAuthorizator>();
+            IGeneralConfigParamsReader generalConfigReader = serviceLocator.Resolve<IGeneralConfigParamsReader>();
             // ClientSettings needs these dependencies before any client setting is read.
             ClientSettings.SetDependencies(authorizator, generalConfigReader);
 
             IClientLocalConfigReader localConfigReader =
-                serviceLocator.GetService<IClientLocalConfigReader>();
-            IChannelsConfigReader channelsConfigReader = serviceLocator.GetService<IChannelsConfigReader>();
+                serviceLocator.Resolve<IClientLocalConfigReader>();
+            IChannelsConfigReader channelsConfigReader = serviceLocator.Resolve<IChannelsConfigReader>();
             IColorEstimatorFactory colorEstimatorFactory = _decodingClientService.GetColorEstimatorFactory();
 
-            ISynchronizationService synchronizationService = serviceLocator.GetService<ISynchronizationService>();
-            IFrameProvidingService frameProvidingService = serviceLocator.GetService<IFrameProvidingService>();
-            IGlobalRenderService renderService = serviceLocator.GetService<IGlobalRenderService>();
-            IAppMode appMode = serviceLocator.GetService<IAppMode>();
+            ISynchronizationService synchronizationService = serviceLocator.Resolve<ISynchronizationService>();
+            IFrameProvidingService frameProvidingService = serviceLocator.Resolve<IFrameProvidingService>();
+            IGlobalRenderService renderService = serviceLocator.Resolve<IGlobalRenderService>();
+            IAppMode appMode = serviceLocator.Resolve<IAppMode>();
 
-            var realTimeCameraChannelsProvider  = (RtChannelsProvider)serviceLocator.GetService<IRtChannelsProvider>();
+            var realTimeCameraChannelsProvider  = (RtChannelsProvider)serviceLocator.Resolve<IRtChannelsProvider>();
             IClientConfigRootPathProvider clientConfigRootPathProvider1 =
-                serviceLocator.GetService<IClientConfigRootPathProvider>();
+                serviceLocator.Resolve<IClientConfigRootPathProvider>();
             // Settings are loaded here, before the settings form and the sync thread are created.
             GateVideoBridgeSettings.LoadSettings(clientConfigRootPathProvider1);
             SdkGui.InitializeStandartResources();
@@ -68,11 +69,11 @@ namespace Gate.VideoBridge.Services
             // dependencies. The null arguments stay unset.
             VideoViewerInitParamsDependencyInjector.InitSingleton(injector);
 
-            IServerAvailabilityService serverAvailabilityService = serviceLocator.GetService<IServerAvailabilityService>();
-            IMultiServerConfigReader multiServerConfigReader = serviceLocator.GetService<IMultiServerConfigReader>();
-            WindowPresenterService service = new WindowPresenterService(realTimeCameraChannelsProvider, serverAvailabilityService, channelsConfigReader, multiServerConfigReader, appMode);
+            ArchiveFramesReceiverFabric archiveFramesReceiverFabric = serviceLocator.Resolve<ArchiveFramesReceiverFabric>();
+            IMultiServerConfigReader multiServerConfigReader = serviceLocator.Resolve<IMultiServerConfigReader>();
+            WindowPresenterService service = new WindowPresenterService(realTimeCameraChannelsProvider, archiveFramesReceiverFabric, channelsConfigReader, multiServerConfigReader, null);
             windowServiceHost = new ServiceHost(service, new Uri("net.pipe://localhost"));
-            windowServiceHost.AddServiceEndpoint(typeof(IWindowPresenter), new NetNamedPipeBinding(), "GateBridge");
+            windowServiceHost.AddServiceEndpoint(typeof(IWindowPresenterService), new NetNamedPipeBinding(), "GateBridge");
             windowServiceHost.Open();
 
             Kostyl.ChannelsConfigReader = channelsConfigReader;
@@ -108,21 +109,21 @@ namespace Gate.VideoBridge.Services
             }
             catch (Exception ex)
             {
-                Tracer.TraceException(ex, "An exception occurred while checking for running of another application instance.");
+                Log.Error(ex, "An exception occurred while checking for running of another application instance.");
             };
             // Also reached when creating the mutex threw, because createdNew then stays false.
             if (!createdNew)
             {
-                Tracer.TraceWarning("Another application instance is running, closing of current application...");
+                Log.PrintMessage("Another application instance is running, closing of current application...");
                 System.Windows.Application.Current.Shutdown();
                 return;
             };
 
             ServerBridge.Instance = new ServerBridge();
             SettingsForm.Instance = new SettingsForm();
-            ICommonConfigController commonConfigController = serviceLocator.GetService<ICommonConfigController>();
-            IGateAppModeProvider appModeProvider = serviceLocator.GetService<IGateAppModeProvider>();
-            SyncThread.Instance = new SyncThread(commonConfigController, realTimeCameraChannelsProvider, service, appModeProvider);
+            ICommonConfigController commonConfigController = serviceLocator.Resolve<ICommonConfigController>();
+            ServerUrlStorage serverUrlStorage = serviceLocator.Resolve<ServerUrlStorage>();
+            SyncThread.Instance = new SyncThread(commonConfigController, realTimeCameraChannelsProvider, service, serverUrlStorage);
             Kostyl.TrayIcon = new NotifyIcon();
             Kostyl.TrayIcon.Icon = GateVideoBridge.ProgramIcon;
             Kostyl.TrayIcon.BalloonTipIcon = ToolTipIcon.Info;
@@ -153,7 +154,7 @@ namespace Gate.VideoBridge.Services
             ApplicationStartScheduler.ScheduleApplicationStart();
         }
 
-        public void Run(IApplicationTerminator appTerminator)
+        public void Run(ApplicationTerminator appTerminator)
         {
             IArchiveInfoRequestCreator archiveInfoRequestCreator = new ClientAppArchiveInfoRequestCreator();
             // A new GUID is passed on every start.
@@ -167,7 +168,7 @@ namespace Gate.VideoBridge.Services
             try
             {
                 windowServiceHost?.Close();
-                _archiveInfoService?.Stop();
+                _archiveInfoService?.Release();
                 _decodingClientService?.Dispose();
                 if (Kostyl.TrayIcon != null) Kostyl.TrayIcon.Dispose();
                 if (SyncThread.Instance != null) SyncThread.Instance.Stop();
@@ -179,7 +180,7 @@ namespace Gate.VideoBridge.Services
             }
             catch (Exception ex)
             {
-                Tracer.TraceException(ex, "Error in Application_Exit");
+                Log.Error(ex, "Error in Application_Exit");
             }
         }
     }

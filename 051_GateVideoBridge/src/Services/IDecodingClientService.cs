@@ -1,0 +1,13 @@
+using System;
+
+namespace Gardalor.GUI
+{
+    /// <summary>
+    /// The client's decoding service (051's AppConstructor, 101's bridge): it gives the colour estimators the video
+    /// viewers are made with and is disposed when the program ends.
+    /// </summary>
+    public interface IDecodingClientService : IDisposable
+    {
+        IColorEstimatorFactory GetColorEstimatorFactory();
+    }
+}
