@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using BeltaNoConfiguration;
 using BeltaNoLib.Common;
 using MiteNo.lib;
+using AcsEmployee = CalraTec.AcsEmployee;
 
 namespace MiteNo
 {
