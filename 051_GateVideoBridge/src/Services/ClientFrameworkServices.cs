@@ -1,4 +1,3 @@
-using System.IO;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
@@ -46,18 +45,6 @@ namespace Gardalor.GUI
         {
             Authorizator = authorizator;
             GeneralConfigReader = generalConfigReader;
-        }
-    }
-
-    /// <summary>
-    /// The client's configuration folder: the program data folder's Client (the bridge keeps its
-    /// GateVideoBridge.settings there).
-    /// </summary>
-    public class ClientConfigRootPathProvider : IClientConfigRootPathProvider
-    {
-        public string ConfigPaths
-        {
-            get { return Path.Combine(AppDataLocator.GetAppDataPath(), "Client"); }
         }
     }
 }
