@@ -6,9 +6,10 @@ using Gardalor.SelfDiagnostics.Issues;
 
 /// <summary>
 /// The issues of the server's self-diagnostics, one per issue code, server and camera (registered by
-/// ConfigStorageModule as ISelfDiagnostics; SelfDiagnosticsReportProcessor takes it by this name).
+/// ConfigStorageModule as ISelfDiagnostics; SelfDiagnosticsReportProcessor takes it by this name). An issue raised
+/// (ISelfDiagnosticsEditor.AddIssue: SelfDiagnosticsActionProcessor) stands until it is removed.
 /// </summary>
-public class SelfDiagnostics2 : ISelfDiagnostics
+public class SelfDiagnostics2 : ISelfDiagnostics, ISelfDiagnosticsEditor
 {
 	private readonly List<IssueState> _issues = new List<IssueState>();
 
@@ -28,6 +29,20 @@ public class SelfDiagnostics2 : ISelfDiagnostics
 		lock (_issues)
 			_issues.RemoveAll(i => i.Id == id && i.ServerId == serverId && i.CameraId == cameraId);
 	}
+
+	public void AddIssue(IssueState issue)
+	{
+		lock (_issues)
+		{
+			_issues.RemoveAll(i => i.Id == issue.Id && i.ServerId == issue.ServerId && i.CameraId == issue.CameraId);
+			_issues.Add(issue);
+		}
+	}
+
+	public void RemoveIssue(IssueState issue)
+	{
+		RemoveIssue(issue.Id, issue.ServerId, issue.CameraId);
+	}
 }
 
 namespace Gardalor.SelfDiagnostics.Issues
@@ -45,6 +60,30 @@ namespace Gardalor.SelfDiagnostics.Issues
 		public Guid ServerId { get; set; }
 
 		public Guid CameraId { get; set; }
+
+		/// <summary>Who raised the issue (SelfDiagnosticsActionProcessor: "HttpApi").</summary>
+		public string Target { get; set; }
+
+		/// <summary>What the issue is about, as its message names it (a load: the percentage).</summary>
+		public string Context { get; set; }
+
+		/// <summary>Where the issue stands: raised, or done when it is removed.</summary>
+		public IssueStatus TargetState { get; set; }
+	}
+
+	/// <summary>Where an issue stands (SelfDiagnosticsActionProcessor removes an issue as Done).</summary>
+	public enum IssueStatus
+	{
+		Active,
+		Done
+	}
+
+	/// <summary>The self-diagnostics as the code that raises and clears issues takes it (SelfDiagnosticsActionProcessor).</summary>
+	public interface ISelfDiagnosticsEditor
+	{
+		void AddIssue(IssueState issue);
+
+		void RemoveIssue(IssueState issue);
 	}
 }
 

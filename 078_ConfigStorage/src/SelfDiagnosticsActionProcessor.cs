@@ -1,8 +1,9 @@
 using Gardalor.Config;
 
 using Gardalor.SelfDiagnostics.Issues;
+using Gardalor.ClientServer.SelfDiagnostics;
 
-internal class SelfDiagnosticsActionProcessor : ClientCommandProcessor
+internal class SelfDiagnosticsActionProcessor : ClientCommandProcessorBase
 {
     private readonly ISelfDiagnosticsEditor _selfDiagnostics;
 
@@ -13,7 +14,7 @@ internal class SelfDiagnosticsActionProcessor : ClientCommandProcessor
     {
         _selfDiagnostics = (ISelfDiagnosticsEditor)selfDiagnostics;
     }
-    protected override object CreateResponse(ChannelContext context)
+    protected override object ExecuteCommand(IChannelCommandHost context)
     {
         switch(Problem)
         {

@@ -58,7 +58,16 @@ namespace Gardalor.SelfDiagnostics.Issues
         UnableToAuthenticate,
 
         /// <summary>A source (a channel, a device) lost its connection.</summary>
-        ConnectionLost
+        ConnectionLost,
+
+        /// <summary>The archive could not be written (078's SelfDiagnosticsActionProcessor, "simulateproblem").</summary>
+        Archive,
+
+        /// <summary>The processor is loaded (parameter: the load in percent; SelfDiagnosticsActionProcessor).</summary>
+        HighLoadCpu,
+
+        /// <summary>The memory is loaded (parameter: the load in percent; SelfDiagnosticsActionProcessor).</summary>
+        HighLoadMemory
     }
 
     /// <summary>An issue with its parameters, as the message about it names them.</summary>

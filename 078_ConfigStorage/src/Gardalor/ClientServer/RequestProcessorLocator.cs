@@ -28,6 +28,7 @@ namespace Gardalor.ClientServer
 			{ "recording", typeof(ToggleRecordingCommandProcessor) },
 			{ "disablelimitarchiverecordrate", typeof(LimitArchiveRecordRateProcessor) },
 			{ "getissues", typeof(SelfDiagnosticsReportProcessor) },
+			{ "simulateproblem", typeof(SelfDiagnosticsActionProcessor) },
 		};
 
 		private readonly IServiceLocator _services;
