@@ -1,6 +1,7 @@
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors;
 using Gardalor.Config;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 
 /// <summary>
 /// Base for channel requests: validates parameters and channel state, then lets the owning server
@@ -10,7 +11,7 @@ internal abstract class ChannelRequestProcessorBase : RawRequestProcessor
 {
     #region Поля
     private readonly IPlatformServicesProvider _platformServicesProvider;
-    private readonly IConfigServiceHost _serverProvidingService;
+    private readonly ICommonConfigReader _serverProvidingService;
     /// <summary>
     /// Timeout passed to the proxy when a request is forwarded to the owning server; subclasses may
     /// change it before forwarding.
@@ -21,7 +22,7 @@ internal abstract class ChannelRequestProcessorBase : RawRequestProcessor
     #region Конструкторы
     public ChannelRequestProcessorBase(IPlatformServicesProvider platformServicesProvider,
         IRequestValidator requestValidator, IAuthorizator authorizator,
-        IConfigServiceHost serverProvidingService, IChannelsConfigReader channelsConfigReader)
+        ICommonConfigReader serverProvidingService, IChannelsConfigReader channelsConfigReader)
         : base(requestValidator, authorizator, channelsConfigReader)
     {
         _platformServicesProvider = platformServicesProvider;
@@ -48,7 +49,7 @@ internal abstract class ChannelRequestProcessorBase : RawRequestProcessor
         
         // Looks the channel up in the current configuration on each call, so a channel removed
         // since startup is reported as not found.
-        SecChannel = _serverProvidingService.ConfigService.GetConfig().ChannelsConfig.GetChannel(GetRequestedChannelId());
+        SecChannel = _serverProvidingService.GetCommonConfig().ChannelsConfig.GetChannel(GetRequestedChannelId());
         if (SecChannel == null)
         {
             SendTextResponse("Channel is not found");
@@ -70,15 +71,15 @@ internal abstract class ChannelRequestProcessorBase : RawRequestProcessor
     /// </summary>
     protected bool ForwardToServerIfNeeded()
     {
-        if (ChannelAccessChecker.IsLocalChannel(GetRequestedChannelId()))
+        if (ServerContext.HasServerChannel(GetRequestedChannelId()))
         {
             return false;
         }
 
-        var serverConfigInfo = _serverProvidingService.ConfigService.GetConfig().GetServerByChannel(GetRequestedChannelId());
+        var serverConfigInfo = _serverProvidingService.GetCommonConfig().GetServerByChannel(GetRequestedChannelId());
         var url = serverConfigInfo.GetServerUrl();
         // Runs synchronously, so the response is complete once this returns.
-        new ProxyRequestProcessor(_platformServicesProvider, RequestContext, url, requestTimeoutMs).Process();
+        HttpProxyHelper.ProxyRequestTo(RequestContext, url, requestTimeoutMs, System.Threading.CancellationToken.None);
         return true;
     }
     #endregion

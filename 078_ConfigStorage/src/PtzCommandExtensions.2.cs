@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Runtime.CompilerServices;
 
-internal static class PtzCommandExtensions
+internal static class PtzCommandExtensions2
 {
     /// <summary>
     /// Start commands are the continuous ones that need the automatic delayed stop.

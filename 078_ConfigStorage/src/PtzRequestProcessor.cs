@@ -8,6 +8,9 @@ using Gardalor.ClientServer.RawProcessors;
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Commands;
+using Gardalor.IpDevices.Commands.PTZ;
+using Gardalor.Util;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.Statistics;
@@ -18,7 +21,7 @@ using Newtonsoft.Json;
 internal class PtzRequestProcessor : ChannelRequestProcessorBase
 {
     private readonly IVideoServerBehaviour _videoServerBehaviour;
-    private readonly IConfigServiceHost _serverProvidingService;
+    private readonly ICommonConfigReader _serverProvidingService;
     /// <summary>
     /// Per-request id, so attaching and detaching the event queue never touches queues of other
     /// concurrent requests.
@@ -43,7 +46,7 @@ internal class PtzRequestProcessor : ChannelRequestProcessorBase
 
     public PtzRequestProcessor(IPlatformServicesProvider platformServicesProvider,
         IRequestValidator requestValidator, IAuthorizator authorizator,
-        IVideoServerBehaviour videoserverBehaviour, IConfigServiceHost serverProvidingService, IChannelsConfigReader channelsConfigReader)
+        IVideoServerBehaviour videoserverBehaviour, ICommonConfigReader serverProvidingService, IChannelsConfigReader channelsConfigReader)
         : base(platformServicesProvider, requestValidator, authorizator, serverProvidingService, channelsConfigReader)
     {
         _videoServerBehaviour = videoserverBehaviour;
@@ -125,7 +128,7 @@ internal class PtzRequestProcessor : ChannelRequestProcessorBase
 
     private Resolution GetResolution()
     {
-        if (_rtChannel.GetStreamsStatistics().TryGetStreamStatistics(ChannelStreamTypes.VideoAudio, out StreamStatistics ms)
+        if (_rtChannel.GetStreamsStatistics().TryGetStreamStatistics(ChannelStreamTypes.SubStreamA, out StreamStatistics ms)
             && ms.TryGetStreamSize(out StreamSizeStatistic ss))
         {
             return new Resolution { Width = ss.Size.Width, Height = ss.Size.Height };
@@ -176,7 +179,7 @@ internal class PtzRequestProcessor : ChannelRequestProcessorBase
         if (receivedEvent is PtzCapabilitiesEvent cEvent)
         {
             var pc = cEvent.Capabilities;
-            resBytes = Serialize(new CameraCapabilities
+            resBytes = Serialize(new Gardalor.ClientServer.RawProcessors.CameraCapabilities
             {
                 PtzCapabilities = pc,
                 Resolution = resolutionInfo
@@ -435,7 +438,7 @@ internal class PtzRequestProcessor : ChannelRequestProcessorBase
                                 RequestParameters["is_ajax"] == "true";
 
         // A null CanPTZ counts as denied.
-        if (!CurrentUser.Group.CanPTZ.GetValueOrDefault())
+        if (!CurrentUser.Group.CanPTZ)
         {
             SendTextResponse(@"User is not allowed to access PTZ");
             return false;

@@ -8,6 +8,9 @@ using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.IpDevices.Commands;
+using Gardalor.IpDevices.PTZ;
+using Gardalor.RealTimeFrameProviding;
 using Gardalor.SelfDiagnostics.Issues;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -137,6 +140,79 @@ namespace Backend.Tests
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
+        }
+
+        private static string GetAs(string url, string user, string passHash)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Timeout = 30000;
+            request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + passHash));
+            using (var answer = (HttpWebResponse)request.GetResponse())
+            using (var reader = new System.IO.StreamReader(answer.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
+        // "ptz" (a user's PTZ command on a channel's camera): a user whose group may not use PTZ, a request without a
+        // channel, a channel the configuration does not hold and a channel without PTZ are each refused with the reason.
+        [Fact]
+        public void PtzRequestIsRefusedWithItsReason()
+        {
+            var passHash = AdminConfig();
+            Config.AddUser(new User { Name = "viewer", PassHash = passHash, Group = new UserGroup { Name = "Viewers", CanPTZ = false } });
+            Config.Users.First(u => u.Name == "admin").Group.CanPTZ = true;
+            var fixedCamera = new SecChannel { Name = "fixed", IsPTZ = false };
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, fixedCamera);
+            var run = Run(out var url);
+            try
+            {
+                Assert.Equal("User is not allowed to access PTZ", GetAs(url + "ptz?command=stop&channelid=" + fixedCamera.Id, "viewer", passHash));
+                Assert.Equal("Parameter 'channelid' is not presented", GetAs(url + "ptz?command=stop", "admin", passHash));
+                Assert.Equal("Channel is not found", GetAs(url + "ptz?command=stop&channelid=" + Guid.NewGuid(), "admin", passHash));
+                Assert.Equal("PTZ is not switched on camera", GetAs(url + "ptz?command=stop&channelid=" + fixedCamera.Id, "admin", passHash));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class Camera : PtzControllerBase
+        {
+            public string Moved;
+            public int Preset = -1;
+            public override string[] GetPresetsNames() => new[] { "door", "gate" };
+            public override void SetPresetPosition(int presetIndex) => Preset = presetIndex;
+            protected override void MoveContinuous(int panSpeed, int tiltSpeed) => Moved = panSpeed + "," + tiltSpeed;
+        }
+
+        // The "ptz" request's commands as a running channel's device runs them on its PTZ controller: a continuous
+        // move, a preset by its number (the first is 1), and the presets and capabilities asked for, answered as the
+        // channel's events.
+        [Fact]
+        public void RunningChannelsDeviceRunsThePtzRequestsCommands()
+        {
+            var channelId = Guid.NewGuid();
+            var channel = new RealTimeCameraChannel(true, true) { ChannelId = channelId };
+            var receiver = new ServerEventReceiver(channelId);
+            receiver.Start();
+            channel.CommandProcessor = new ServerCommandProcessor(channel);
+            channel.CommandProcessor.IpDeviceCommandsService.EventReceiver = receiver;
+            channel.EventReceiver = receiver;
+            channel.StartEventsProcessing();
+            var camera = new Camera();
+            channel.CommandProcessor.IpDeviceCommandsService.SetPtzController(camera, new System.Collections.Generic.List<Gardalor.Tour.PtzTour>(),
+                Gardalor.Config.RotationModes.Default, Gardalor.Config.RotationModes.Default);
+
+            channel.ExecCommand(new StartMovePtzCommand(StreamTypes.MainStream, 3, -2), false);
+            Assert.Equal("3,-2", camera.Moved);
+            channel.ExecCommand(new GoToPresetPtzCommand(2), false);
+            Assert.Equal(1, camera.Preset);
+
+            var presets = channel.ExecutePtzCommandAndGetResponseEventOrNull<PtzPresetRefreshEvent>(new PresetsQueryPtzCommand());
+            Assert.Equal(new[] { "door", "gate" }, Assert.IsType<PtzPresetRefreshEvent>(presets).PresetsNames);
+            var capabilities = channel.ExecutePtzCommandAndGetResponseEventOrNull<PtzCapabilitiesEvent>(new GetCapabilitiesPtzCommand());
+            Assert.NotNull(Assert.IsType<PtzCapabilitiesEvent>(capabilities).Capabilities);
         }
     }
 }

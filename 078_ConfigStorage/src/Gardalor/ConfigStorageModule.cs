@@ -91,6 +91,8 @@ namespace Gardalor
 			registry.Register<ServerInfoRequestProcessor>();
 			registry.Register<MultiServerFeaturesInfoProcessor>();
 			registry.Register<PlateEventsExportProcessor>();
+			// The HTTP "ptz": a user's PTZ command on a channel's camera (its presets and capabilities asked, as XML or JSON).
+			registry.Register<PtzRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigHashRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();

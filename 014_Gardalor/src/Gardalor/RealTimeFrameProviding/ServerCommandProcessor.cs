@@ -168,6 +168,42 @@ namespace Gardalor.RealTimeFrameProviding
 				case Gardalor.IpDevices.Commands.PTZ.Feature.SwitchInfraredLightPtzCommandWithSettingState light:
 					if (light.IsOn) controller.TurnOnInfraredLight(); else controller.TurnOffInfraredLight();
 					return;
+				// The commands of the HTTP "ptz" request (078's PtzRequestProcessor); a start runs until a stop (speed 0: the
+				// controller stops that motion).
+				case Gardalor.IpDevices.Commands.StopPtzCommand _:
+					controller.Stop();
+					return;
+				case Gardalor.IpDevices.Commands.MovePtzCommand move:
+					controller.StepMove(move.PanStep, move.TiltStep);
+					return;
+				case Gardalor.IpDevices.Commands.StartMovePtzCommand startMove:
+					controller.ContiniousMove(startMove.PanSpeed, startMove.TiltSpeed);
+					return;
+				case Gardalor.IpDevices.Commands.StartZoomPtzCommand startZoom:
+					if (startZoom.Speed >= 0) controller.ContiniousZoomIn(startZoom.Speed);
+					else controller.ContiniousZoomOut(-startZoom.Speed);
+					return;
+				case Gardalor.IpDevices.Commands.StartChangeFocusPtzCommand startFocus:
+					if (startFocus.Speed >= 0) controller.ContiniousFocusFar(startFocus.Speed);
+					else controller.ContiniousFocusNear(-startFocus.Speed);
+					return;
+				case Gardalor.IpDevices.Commands.ShowRectPtzCommand showRect:
+					controller.ShowRect(new System.Drawing.Rectangle((int)showRect.Rect.X, (int)showRect.Rect.Y, (int)showRect.Rect.Width, (int)showRect.Rect.Height),
+						new System.Drawing.Size((int)showRect.FrameSize.Width, (int)showRect.FrameSize.Height));
+					return;
+				case Gardalor.IpDevices.Commands.GoHomePtzCommand _:
+					controller.MoveToHome();
+					return;
+				case Gardalor.IpDevices.Commands.GoToPresetPtzCommand preset:
+					// The command's preset number counts from 1, the controller's preset index from 0.
+					controller.SetPresetPosition(preset.PresetNumber - 1);
+					return;
+				case Gardalor.IpDevices.Commands.PresetsQueryPtzCommand _:
+					RaisePtzEvent(new Gardalor.IpDevices.Commands.PtzPresetRefreshEvent(controller.GetPresetsNames()));
+					return;
+				case Gardalor.IpDevices.Commands.GetCapabilitiesPtzCommand _:
+					RaisePtzEvent(new Gardalor.IpDevices.Commands.PtzCapabilitiesEvent(controller.GetCapabilities()));
+					return;
 			}
 			if (controllerV32 == null)
 				throw new NotSupportedException("Command " + command.GetType().Name + " needs a PTZ controller of version 3.2.");
@@ -195,6 +231,16 @@ namespace Gardalor.RealTimeFrameProviding
 					return;
 			}
 			throw new NotSupportedException("Command " + command.GetType().Name + " is not run by the device.");
+		}
+
+		/// <summary>A PTZ query's answer, raised as the channel's event (through its event receiver).</summary>
+		private void RaisePtzEvent(RawEvent ptzEvent)
+		{
+			var receiver = EventReceiver as ServerEventReceiver;
+			if (receiver == null)
+				throw new GardalorException("The channel's device has no event receiver to answer the PTZ query.");
+			receiver.GenerateEvent(CoreEvent.CreateChannelEvent(receiver.ChannelId, ptzEvent,
+				InitiatorProvider.GetInitiator(SystemInitiatorTypes.System), EventCategories.None));
 		}
 	}
 }

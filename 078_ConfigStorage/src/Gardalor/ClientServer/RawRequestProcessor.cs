@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using Gardalor.Config;
 
 namespace Gardalor.ClientServer
 {
@@ -9,6 +10,115 @@ namespace Gardalor.ClientServer
 	/// </summary>
 	public abstract class RawRequestProcessor : RequestProcessorBase
 	{
+		private readonly IAuthorizator _authorizator;
+		private User _currentUser;
+
+		protected RawRequestProcessor()
+		{
+		}
+
+		/// <summary>
+		/// A channel's raw request (ChannelRequestProcessorBase): the request validator, the authorizator that names
+		/// the request's user (CurrentUser) and the channels' configuration.
+		/// </summary>
+		protected RawRequestProcessor(RequestValidator requestValidator, IAuthorizator authorizator, IChannelsConfigReader channelsConfigReader)
+		{
+			RequestValidator = requestValidator;
+			_authorizator = authorizator;
+			ChannelsConfigReader = channelsConfigReader;
+		}
+
+		protected RequestValidator RequestValidator { get; private set; }
+
+		protected IChannelsConfigReader ChannelsConfigReader { get; private set; }
+
+		/// <summary>The channel of the request, once ValidateChannel has found it.</summary>
+		protected Gardalor.Config.SecChannel SecChannel { get; set; }
+
+		/// <summary>The request's query parameters by name (ChannelRequestProcessorBase's name).</summary>
+		protected Dictionary<string, string> RequestParameters
+		{
+			get { return GetQueryParameters(); }
+		}
+
+		/// <summary>The request and its answer, to pass them on to another server.</summary>
+		protected ProcessorHttpContext RequestContext
+		{
+			get { return GetContext(); }
+		}
+
+		protected HttpListenerResponse Response
+		{
+			get { return HttpResponse; }
+		}
+
+		/// <summary>
+		/// The configuration's user the request's credentials name; the super user, whom the configuration does not
+		/// hold, as an administrator with every right.
+		/// </summary>
+		protected User CurrentUser
+		{
+			get
+			{
+				if (_currentUser == null && _authorizator != null)
+				{
+					var authInfo = GetAuthInfo();
+					_currentUser = _authorizator.TryGetAuthenticatedUser(authInfo);
+					if (_currentUser == null && _authorizator.AuthenticateSuperUser(authInfo))
+						_currentUser = new User { Name = authInfo.UserName, PassHash = authInfo.Password, Group = new UserGroup { Name = authInfo.UserName, IsAdmin = true, CanPTZ = true, CanManageRec = true } };
+				}
+				return _currentUser;
+			}
+		}
+
+		/// <summary>The channel the query names ("channelid"); Guid.Empty without one.</summary>
+		protected System.Guid GetRequestedChannelId()
+		{
+			string text;
+			System.Guid channelId;
+			return RequestParameters.TryGetValue("channelid", out text) && System.Guid.TryParse(text, out channelId) ? channelId : System.Guid.Empty;
+		}
+
+		protected System.Guid GetChannelId()
+		{
+			return GetRequestedChannelId();
+		}
+
+		/// <summary>Checks the request's channel; a refusal is answered by the check. By default every request passes.</summary>
+		protected virtual bool ValidateChannel()
+		{
+			return true;
+		}
+
+		/// <summary>The answer as plain text (200), as the channel requests answer both their result and their refusals.</summary>
+		protected void SendTextResponse(string text)
+		{
+			SendResponse(HttpStatusCode.OK, text, "text/plain");
+		}
+
+		/// <summary>A value as the answer's body: JSON, else XML (the channel requests' "responsetype").</summary>
+		protected static byte[] Serialize(object value, bool json)
+		{
+			if (json)
+				return System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+			using (var stream = new System.IO.MemoryStream())
+			{
+				new System.Xml.Serialization.XmlSerializer(value.GetType()).Serialize(stream, value);
+				return stream.ToArray();
+			}
+		}
+
+		/// <summary>Headers that keep the answer out of caches; set before the request is processed. By default none.</summary>
+		protected virtual void SetNoCacheHeaders()
+		{
+		}
+
+		public override void ProcessRequest()
+		{
+			SetNoCacheHeaders();
+			base.ProcessRequest();
+		}
+
 		public override void Process()
 		{
 			ConfigureResponseHeaders();

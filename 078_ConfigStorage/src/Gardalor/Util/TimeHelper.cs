@@ -25,5 +25,14 @@ namespace Gardalor.Util
 		{
 			return unchecked((uint)(Environment.TickCount - startTick)) > intervalMs;
 		}
+
+		/// <summary>
+		/// True when more than timeoutMs has passed since startTick (PtzRequestProcessor's limit of its whole wait, so the
+		/// stamp is left as it is).
+		/// </summary>
+		public static bool IsTimeoutElapsed(ref int startTick, int timeoutMs)
+		{
+			return IsElapsed(startTick, timeoutMs);
+		}
 	}
 }
