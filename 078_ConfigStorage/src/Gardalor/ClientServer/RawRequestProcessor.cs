@@ -113,10 +113,10 @@ namespace Gardalor.ClientServer
 		{
 		}
 
-		public override void ProcessRequest()
+		protected override void SetResponseHeaders()
 		{
+			base.SetResponseHeaders();
 			SetNoCacheHeaders();
-			base.ProcessRequest();
 		}
 
 		public override void Process()
