@@ -46,6 +46,7 @@ class MessengerBotPlugin : PluginBase
         registry.Register<IFrameSnapshotService, FrameSnapshotService>();
         // FrameSnapshotService and DecodingFrameProvider ask this server's own address of it.
         registry.Register<IDaemonService, DaemonService>();
+        registry.Register<IMobilePushDeviceProvider, MobilePushDeviceProvider>();
     }
 
     public override void RegisterProcessors(CommandRegistry registry, ExecutionContext context)
@@ -53,5 +54,8 @@ class MessengerBotPlugin : PluginBase
         // Registers every name CommandNames returns, so a new bot command is picked up by adding
         // it there.
         registry.RegisterCommands(CommandNames.GetAll());
+        registry.Register<ConnectToSmartAssistantRequestProcessor>();
+        registry.Register<MessengerBotIntegration.SmartAssistant.RequestProcessors.ServerDiagnosticInfoRequestProcessor>();
+        registry.Register<WebSocketCommandHandler>();
     }
 }
