@@ -65,6 +65,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ArchiveEventsRequestProcessor>();
 		// A signed-in user's search of the archive's events of one type, as the HTTP API's event JSON ("specialarchiveevents").
 		registry.Register<Gardalor.ClientServer.SpecialArchiveEventsRequestProcessor>();
+		// The stretches of motion in the archives of the channels a signed-in user may see, merged within a tolerance
+		// ("motionfragments"), or the same request passed on to another server.
+		registry.Register<MotionFragmentsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
 		registry.Register<EventsProcessor>();
 		// The live events of the channels a signed-in user may watch, as the HTTP API's event JSON, one a line ("event").

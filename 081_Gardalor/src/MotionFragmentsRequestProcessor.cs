@@ -11,6 +11,7 @@ using Gardalor.ClientServer.RawProcessors.MotionFragments;
 using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using ArchiveInfoService = IArchiveServerInfoSource;
 
 [RawRequestProcessorRegInfo(
     RequestProcessorType = typeof(MotionFragmentsRequestProcessor),
@@ -34,6 +35,17 @@ internal class MotionFragmentsRequestProcessor : RequestProcessorBase
         _archiveInfoService = archiveInfoService;
         _motionFragmentsProcessor = new MotionFragmentMerger();
     }
+
+    // The request, its answer, query and user as this processor names them: the base's own.
+    private HttpListenerRequest Request => HttpRequestContext;
+
+    private ProcessorHttpResponse Response => GetResponse();
+
+    private Dictionary<string, string> Query => QueryParameters;
+
+    private User User => _authorizator.TryGetAuthenticatedUser(ChannelAccessContext);
+
+    private static IMcLogger RequestLog => LoggerFactory.GetLogger("Access");
 
     public override void Process()
     {
@@ -88,7 +100,7 @@ internal class MotionFragmentsRequestProcessor : RequestProcessorBase
             endDate,
             camerasIds,
             limit,
-            ArchiveTypes.Motion);
+            ArchiveTypes.Motiondetection);
 
         var motionDetectedEventsFromCloudArchive = new List<IArchiveEvent>();
         if (IsCloudArchiveAvailable(_archiveInfoService))
@@ -147,7 +159,7 @@ internal class MotionFragmentsRequestProcessor : RequestProcessorBase
     private List<IArchiveEvent> FindSpecialEvents(FindSpecialEventsOptions findOptions)
     {
         _videoServerProvider
-            .VideoServerInstance
+            .ArchiveReader
             .FindSpecialEvents(findOptions, out var specialEvents);
 
         return specialEvents;
@@ -183,9 +195,9 @@ internal class MotionFragmentsRequestProcessor : RequestProcessorBase
 
     private bool IsCloudArchiveAvailable(ArchiveInfoService archiveInfoService)
     {
-        Guid mainArchiveId = _videoServerProvider.GetMainArchiveId();
+        Guid mainArchiveId = _videoServerProvider.ServerUid;
 
-        if (!archiveInfoService.InfoResults.TryGetValue(mainArchiveId, out var archiveInfo))
+        if (!archiveInfoService.GetArchiveServerInfos().TryGetValue(mainArchiveId, out var archiveInfo))
             return false;
 
         if (archiveInfo == null)
@@ -206,7 +218,7 @@ internal class MotionFragmentsRequestProcessor : RequestProcessorBase
         try
         {
             var headers = new ForwardHeaders();
-            HttpClientHelper.AddAuthHeaders(headers, User.GetAuthInfo());
+            HttpClientHelper.SetAuthInfo(headers, User.GetAuthInfo());
 
             var outputBuffer = HttpClientHelper.GetAsync(headers, serverUrlsLocal)
                 .GetAwaiter()

@@ -350,6 +350,17 @@ namespace Gardalor.ClientServer
             _response.ContentType = contentType;
         }
 
+        /// <summary>The answer's length ("motionfragments" sets it as a property).</summary>
+        public long ContentLength
+        {
+            set { _response.ContentLength64 = value; }
+        }
+
+        public Stream OutputStream
+        {
+            get { return _response.OutputStream; }
+        }
+
         public void AddHeader(string name, string value)
         {
             _response.AddHeader(name, value);

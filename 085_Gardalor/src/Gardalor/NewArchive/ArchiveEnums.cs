@@ -43,6 +43,8 @@ namespace Gardalor.NewArchive
 		OperatorArchive = OPERATIONAL,
 		ReservingArchive = Reserve,
 		DeviceArchive = SourceVideoArchive + 1,
+		// The cloud archive a server may also keep: 081's "motionfragments" reads its motion too when the archive info lists it.
+		Cloud = DeviceArchive + 1,
 	}
 
 	/// <summary>
