@@ -56,6 +56,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<RawRequestProcessorBase>();
 		registry.Register<VideoRequestProcessor>();
 		registry.Register<MobileRawRequestProcessor>();
+		// A channel's live (or archive, "mode=archive") pictures as a stream of JPEG parts, its sound too when asked
+		// ("mjpeg").
+		registry.Register<MjpegRequestProcessor>();
 		// A mobile device subscribing to the server's push notifications, unsubscribing, or asking whether it is
 		// subscribed (raw request "mobilepush").
 		registry.Register<global::MobilePushRequestProcessor>();

@@ -15,6 +15,9 @@ using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Localization;
 using CommonTools.DataQueue;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+using ResponseWriter = Gardalor.ClientServer.SoundResponseWriter;
+using ResponseHeaders = Gardalor.ClientServer.SoundResponseHeaders;
 #endregion
 
 /// <summary>
@@ -53,14 +56,14 @@ internal class MjpegRequestProcessor : RequestProcessorBase
     private volatile bool _stopRequested;
     protected IQueueReader<FrameRef> QueueReader;
     private DependentFrameQueue _externalLoopKeepAliveQueueReader;
-    private ArchiveFramesReceiver _archiveFramesReceiver;
+    private ArchiveFrameSource _archiveFramesReceiver;
     private User _currentUser;
     private Guid _channelId;
     private bool _soundEnabled;
     private bool _isArchive;
     private DateTime _startTime;
     private double _speed;
-    private readonly FrameDecoder _audioCodecWorker;
+    private readonly ISoundConverter _audioCodecWorker;
 
     public static int ActiveSessionCount
     {
@@ -82,13 +85,13 @@ internal class MjpegRequestProcessor : RequestProcessorBase
         _archiveFramesReceiverFabric = archiveFramesReceiverFabric;
         _authorizator = authorizator;
         _channelsConfigReader = channelsConfigReader;
-        _audioCodecWorker = frameDecodingService.CreateWorker();
+        _audioCodecWorker = frameDecodingService.CreateSoundConverter();
     }
 
     /// <summary>
     /// Обработка запроса без дополнительных действий
     /// </summary>
-    protected override void SetupResponse()
+    protected override void SetResponseHeaders()
     {
         // Passed to the package queue stream as its starting sequence number when the stream is
         // created.
@@ -99,13 +102,13 @@ internal class MjpegRequestProcessor : RequestProcessorBase
         // The send loop reads through QueueReader, so it must point at the same queue the
         // producers fill.
         QueueReader = _externalLoopKeepAliveQueueReader;
-        FrameContext.KeepAliveStream = true;
-        FrameContext.AcceptRanges = AddressFormatter.NoStore;
+        HttpResponse.SendChunked = true;
+        HttpResponse.ContentType = MjpegContentType;
         // These three headers stop browsers and proxies from caching the picture, so each request
         // gets a live stream; the Expires date lies in the past on purpose.
-        FrameContext.Headers["Cache-Control"] = "no-cache,no-store,max-age=0,must-revalidate";
-        FrameContext.Headers["Pragma"] = "no-cache";
-        FrameContext.Headers["Expires"] = "Sat, 26 Jul 1997 05:00:00 GMT";
+        HttpResponse.Headers["Cache-Control"] = "no-cache,no-store,max-age=0,must-revalidate";
+        HttpResponse.Headers["Pragma"] = "no-cache";
+        HttpResponse.Headers["Expires"] = "Sat, 26 Jul 1997 05:00:00 GMT";
     }
 
     /// <summary>
@@ -118,7 +121,7 @@ internal class MjpegRequestProcessor : RequestProcessorBase
         if (!_isArchive)
         {
             var cameraChannel = ServerContext.GetServerRealTimeCameraChannel(_channelId);
-            cameraChannel.AttachFrameQueue(ChannelStreamTypes.Main, _queueId, _externalLoopKeepAliveQueueReader);
+            cameraChannel.AttachFrameQueue(ChannelStreamTypes.SubStreamA, _queueId, _externalLoopKeepAliveQueueReader);
             if (_soundEnabled)
             {
                 // Sound uses the same queue as video, so the loop must tell frame kinds apart when
@@ -128,14 +131,14 @@ internal class MjpegRequestProcessor : RequestProcessorBase
         }
         else
         {
-            _archiveFramesReceiver = new ArchivePlayer(_archiveFramesReceiverFabric, _channelId, _currentUser, null, false);
-            _archiveFramesReceiver.NewFrame += _archiveFramesReceiver_NewFrame;
+            _archiveFramesReceiver = new ArchiveFrameSource(_archiveFramesReceiverFabric, _channelId, _currentUser, null, false);
+            _archiveFramesReceiver.SubscribeFramesReceived(_archiveFramesReceiver_NewFrame);
 
             // Playback with the speed from the query; speeds of 2 and above pass true in the
             // argument that follows the start time.
-            _archiveFramesReceiver.Play(true, _speed, true, false, AddressFormatter.Forward,
+            _archiveFramesReceiver.Play(true, _speed, true, false, FramesDefaults.DefaultFramesCount,
                 _startTime,
-                _speed >= 2, false, false, SearchTypes.Server);
+                _speed >= 2, false, false, default(SearchTypes));
         }
     }
 
@@ -143,11 +146,11 @@ internal class MjpegRequestProcessor : RequestProcessorBase
     /// Runs on the archive player's side, not on the send loop's thread; exceptions are logged here
     /// because nothing above would catch them.
     /// </summary>
-    void _archiveFramesReceiver_NewFrame(Guid arg1, ArchiveFrameEventArgs2 framewrapper)
+    void _archiveFramesReceiver_NewFrame(Guid arg1, FrameMessage framewrapper)
     {
         try
         {
-            if (framewrapper.DecodedFrameRef.HasValue)
+            if (framewrapper.FrameTime.HasValue)
             {
                 _stopRequested = true;
                 _externalLoopKeepAliveQueueReader.Enqueue(framewrapper.frame.GetCopy());
@@ -177,7 +180,7 @@ internal class MjpegRequestProcessor : RequestProcessorBase
         var cameraChannel = ServerContext.GetServerRealTimeCameraChannel(_channelId);
         if (cameraChannel != null)
         {
-            cameraChannel.DetachFrameQueue(ChannelStreamTypes.Main, _queueId);
+            cameraChannel.DetachFrameQueue(ChannelStreamTypes.SubStreamA, _queueId);
             if (_soundEnabled)
             {
                 cameraChannel.DetachFrameQueue(ChannelStreamTypes.Audio, _queueId);
@@ -238,7 +241,7 @@ internal class MjpegRequestProcessor : RequestProcessorBase
     {
         // A request without a query string has no channel to stream, so it is rejected before any
         // parsing.
-        if (Context.RequestUriRelativePath.IndexOf('?') == -1)
+        if (HttpRequestContext.RawUrl.IndexOf('?') == -1)
         {
             AbortConnect("Params required");
             return;
@@ -311,7 +314,7 @@ internal class MjpegRequestProcessor : RequestProcessorBase
             soundEnabled = (string.Compare(RequestUriQueryBag["sound"], "on",
                 StringComparison.InvariantCultureIgnoreCase) == 0);
         }
-        if (ServerContext.GetState() != ServerStates.Online)
+        if (ServerContext.GetState() != ServerStates.Started)
         {
             AbortConnect("Server state is not active. State is: " + GetEnumDescription(
                 ServerContext.GetState()));
@@ -382,14 +385,14 @@ internal class MjpegRequestProcessor : RequestProcessorBase
 
         // The HTTP response object is closed before streaming begins; frames then go to
         // FrameContext.BodyStream through the package queue stream.
-        Context.Response.Close();
+        HttpRequestContext.InputStream.Close();
 
         QueueReader.IsClientServerQueue = true;
         var handle = QueueReader.GetWaitHandle();
 
         // Timeout passed to the stream is Conditiontimeout * MaxQueuedFrames, that is 1000 * 25 =
         // 25000 ms.
-        using (var stream = _platformServicesProvider.CarcassProvider.CreatePackageQueueStream(FrameContext.BodyStream, (int)lastRequestedFrameSeqNum, Conditiontimeout * MaxQueuedFrames))
+        using (var stream = _platformServicesProvider.GetWriterFactory().CreateWriter(HttpResponse.OutputStream, (int)lastRequestedFrameSeqNum, Conditiontimeout * MaxQueuedFrames))
         {
             var responseCounter = 0;
             // The increment is inside the using block and the decrement sits in finally, so every
@@ -438,7 +441,7 @@ internal class MjpegRequestProcessor : RequestProcessorBase
 
                         // A failed write means the client can no longer take data, so the loop
                         // stops.
-                        if (!stream.Write(fragment.Buffer, fragment.Offset, fragment.Length, false))
+                        if (!stream.Write(extended, 0, extended.Length, false))
                         {
                             _stopRequested = true;
                         }
@@ -470,12 +473,12 @@ internal class MjpegRequestProcessor : RequestProcessorBase
             }
             catch (HttpListenerException)
             {
-                ErrorLogger.LogProcessorError(this, "BeginWrite HttpListenerException.");
+                ErrorLogger.LogError("BeginWrite HttpListenerException.");
                 return;
             }
             catch (NullReferenceException)
             {
-                ErrorLogger.LogProcessorError(this, "BeginWrite NullReferenceException.");
+                ErrorLogger.LogError("BeginWrite NullReferenceException.");
                 return;
             }
             finally
@@ -513,4 +516,14 @@ internal class MjpegRequestProcessor : RequestProcessorBase
     /// channel.
     /// </summary>
     private readonly Guid _queueId = Guid.NewGuid();
+
+    /// <summary>A stream of JPEG pictures (and sound) in parts, each after the boundary the send loop writes.</summary>
+    private const string MjpegContentType = "multipart/x-mixed-replace; boundary=myboundary";
+
+    // The query, the refusal and the user as this processor names them: the base's own.
+    private System.Collections.Generic.Dictionary<string, string> RequestUriQueryBag => QueryParameters;
+
+    private void AbortConnect(string message) => SendError(message);
+
+    private User CurrentUser => _authorizator.TryGetAuthenticatedUser(ChannelAccessContext);
 }

@@ -14,7 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part core12: "motionfragments" (081's MotionFragmentsRequestProcessor and its MotionFragmentMerger).
+    // Part core12: "motionfragments" (081's MotionFragmentsRequestProcessor and its MotionFragmentMerger) and "mjpeg"
+    // (081's MjpegRequestProcessor).
     [Collection("Environment.ExitCode")]
     public class Core12Tests
     {
@@ -42,6 +43,7 @@ namespace Backend.Tests
             {
                 registry.Register<ConnectionModule>();
                 registry.Register<ArchiveModule>();
+                registry.Register<FrameModule>();
             }
 
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
@@ -81,6 +83,12 @@ namespace Backend.Tests
 
         private static HttpStatusCode Status(string url, string user, string password)
         {
+            return Status(url, user, password, out _);
+        }
+
+        private static HttpStatusCode Status(string url, string user, string password, out string body)
+        {
+            body = null;
             var request = (HttpWebRequest)WebRequest.Create(url);
             if (user != null)
                 request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
@@ -94,6 +102,8 @@ namespace Backend.Tests
             }
             catch (WebException e) when (e.Response != null)
             {
+                using (var reader = new System.IO.StreamReader(e.Response.GetResponseStream()))
+                    body = reader.ReadToEnd();
                 return ((HttpWebResponse)e.Response).StatusCode;
             }
         }
@@ -112,6 +122,32 @@ namespace Backend.Tests
                 var query = url + "motionfragments?camerasids=" + Guid.NewGuid();
                 Assert.Equal(HttpStatusCode.Unauthorized, Status(query, null, null));
                 Assert.Equal(HttpStatusCode.Forbidden, Status(query, "root", passHash));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        // "mjpeg" (a channel's pictures as a stream of JPEG parts): the running server asks for credentials, and refuses a
+        // signed-in user's request without parameters, or for a channel the configuration does not hold, with the
+        // reason; the server not running its channels yet is told before the channel is looked up.
+        [Fact]
+        public void MjpegRefusesARequestWithoutAChannelItCanStream()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            var run = Run(out var url);
+            try
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, Status(url + "mjpeg?channelid=" + Guid.NewGuid(), null, null));
+                Assert.Equal(HttpStatusCode.BadRequest, Status(url + "mjpeg", "root", passHash, out var noParams));
+                Assert.Contains("Params required", noParams);
+                Assert.Equal(HttpStatusCode.BadRequest, Status(url + "mjpeg?speed=1", "root", passHash, out var noChannel));
+                Assert.Contains("Channel name or id should be determined in URL query", noChannel);
+                Assert.Equal(HttpStatusCode.BadRequest, Status(url + "mjpeg?channelid=" + Guid.NewGuid(), "root", passHash, out var unknown));
+                Assert.Contains(ServerContext.GetState() == ServerStates.Started ? "Channel is not found" : "Server state is not active", unknown);
             }
             finally
             {
