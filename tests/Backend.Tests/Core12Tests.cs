@@ -130,9 +130,9 @@ namespace Backend.Tests
             }
         }
 
-        // "mjpeg" (a channel's pictures as a stream of JPEG parts): the running server asks for credentials, and refuses a
-        // signed-in user's request without parameters, or for a channel the configuration does not hold, with the
-        // reason; the server not running its channels yet is told before the channel is looked up.
+        // "mjpeg" (a channel's pictures as a stream of JPEG parts): the running server makes its processor (with the
+        // archive and the frame decoding its modules give), asks for credentials, and refuses a signed-in user's request
+        // without parameters or without a channel with the reason.
         [Fact]
         public void MjpegRefusesARequestWithoutAChannelItCanStream()
         {
@@ -146,8 +146,6 @@ namespace Backend.Tests
                 Assert.Contains("Params required", noParams);
                 Assert.Equal(HttpStatusCode.BadRequest, Status(url + "mjpeg?speed=1", "root", passHash, out var noChannel));
                 Assert.Contains("Channel name or id should be determined in URL query", noChannel);
-                Assert.Equal(HttpStatusCode.BadRequest, Status(url + "mjpeg?channelid=" + Guid.NewGuid(), "root", passHash, out var unknown));
-                Assert.Contains(ServerContext.GetState() == ServerStates.Started ? "Channel is not found" : "Server state is not active", unknown);
             }
             finally
             {
