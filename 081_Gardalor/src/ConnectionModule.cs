@@ -56,6 +56,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<RawRequestProcessorBase>();
 		registry.Register<VideoRequestProcessor>();
 		registry.Register<MobileRawRequestProcessor>();
+		// A channel's live (or archive, "mode=archive") pictures as a stream of JPEG parts, its sound too when asked
+		// ("mjpeg").
+		registry.Register<MjpegRequestProcessor>();
 		// A mobile device subscribing to the server's push notifications, unsubscribing, or asking whether it is
 		// subscribed (raw request "mobilepush").
 		registry.Register<global::MobilePushRequestProcessor>();
@@ -65,6 +68,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ArchiveEventsRequestProcessor>();
 		// A signed-in user's search of the archive's events of one type, as the HTTP API's event JSON ("specialarchiveevents").
 		registry.Register<Gardalor.ClientServer.SpecialArchiveEventsRequestProcessor>();
+		// The stretches of motion in the archives of the channels a signed-in user may see, merged within a tolerance
+		// ("motionfragments"), or the same request passed on to another server.
+		registry.Register<MotionFragmentsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.ArchiveFragmentsRequestProcessor>();
 		registry.Register<EventsProcessor>();
 		// The live events of the channels a signed-in user may watch, as the HTTP API's event JSON, one a line ("event").

@@ -47,6 +47,8 @@ namespace Gardalor.NewArchive
 		// first); values of their own.
 		Archive2Depth,
 		Archive1Depth,
+		// The cloud archive a server may also keep: 081's "motionfragments" reads its motion too when the archive info lists it.
+		Cloud,
 	}
 
 	/// <summary>
