@@ -12,7 +12,7 @@ internal class SearchSettingsProvider : ISearchSettings
 	/// </summary>
 	public string TimeFormat()
 	{
-		if (!DisplaySettings.IsMillisecondsEnabled())
+		if (!FeatureFlags.ShowMilliseconds)
 		{
 			return "T";
 		}
