@@ -14,7 +14,8 @@ using Gardalor.RealTimeFrameProviding;
 /// and a client's cross-camera tracking result is kept on the archive's drive (TrackingResultSaveRequestProcessor);
 /// a client's search of the archive's saved events of one type (SpecialEventsRequest) and of its unified log
 /// (UnifiedLogEventsRequest) is answered from its events database (SpecialEventsRequestProcessor,
-/// UnifiedLogEventsRequestProcessor).
+/// UnifiedLogEventsRequestProcessor); a client's interactive search of the motion objects (InteractiveSearchRequest)
+/// is answered from the motion object store with the analysis factory's indexator (InteractiveSearchRequestProcessor).
 /// </summary>
 public class ArchiveModule : RegistrationModule
 {
@@ -27,6 +28,7 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<ArchiveReader, ServerArchiveReader>();
 		registry.Register<ArchiveScheduler, ArchiveService>();
 		registry.Register<ArchiveFramesReceiverFabric, ArchiveService>();
+		registry.Register<AnalyseFabric, AnalysisServiceFactory>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -38,6 +40,7 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.GetFragmentsRudeRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.SpecialEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.UnifiedLogEventsRequestProcessor>();
+		registry.Register<InteractiveSearch.Common.InteractiveSearchRequestProcessor>();
 	}
 }
 

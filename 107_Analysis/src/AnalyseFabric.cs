@@ -14,6 +14,9 @@ public interface AnalyseFabric
     IDescriptorFactory CreateDescriptorFactory();
 
     SearchIndexProvider CreateIndexProvider();
+
+    /// <summary> The indexator the interactive search builds its examples' indexes with (088's InteractiveSearchWorker). </summary>
+    IIndexator CreateIndexator();
 }
 
 /// <summary> Splits a frame into grown regions: a label for each pixel and the size of each region. </summary>

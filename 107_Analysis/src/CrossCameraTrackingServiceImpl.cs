@@ -45,6 +45,12 @@ public class AnalysisServiceFactory : AnalyseFabric, Gardalor.IService
     {
         return SearchIndexFacade.GetInstance();
     }
+
+    /// <summary> As the newer version of this factory (088's McPostgreSqlStorage.cs) makes it. </summary>
+    public IIndexator CreateIndexator()
+    {
+        return new MotionIndexSelector();
+    }
 }
 
 public class TrackingAdapter : ITrackingPipelineFactory

@@ -1,11 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Gardalor.Analysis;
+using Gardalor.Archiving;
+using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.Config;
+using Gardalor.NewArchive;
+using Gardalor.RealTimeFrameProviding;
+using InteractiveSearch.Common;
 using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("Environment.ExitCode")]
     public class Track12Tests
     {
         // The client search's settings (027's SearchSettingsProvider, which TrackingServiceFactory hands the searches):
@@ -34,6 +42,77 @@ namespace Backend.Tests
             Assert.Equal(new List<Guid> { door, hall }, byServer[first.Id]);
             Assert.Equal(new List<Guid> { gate }, byServer[second.Id]);
             Assert.Equal("T", settings.TimeFormat());
+        }
+
+        private sealed class ConfigReader : ICommonConfigReader
+        {
+            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
+        }
+
+        // The server's interactive search of the motion objects (088's InteractiveSearchWorker, which the
+        // InteractiveSearchRequestProcessor reads): the PostgreSQL server named in the archive's settings is searched
+        // over the server's archive (ArchiveSource), the found objects come one at a time, then the search's end; the
+        // number of objects asked for ends the search early.
+        [Fact]
+        public void InteractiveSearchFindsTheStoredMotionObjectsOfTheArchivesDatabase()
+        {
+            var configPath = Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveConfig");
+            var saved = File.Exists(configPath) ? File.ReadAllBytes(configPath) : null;
+            var archivePath = Path.Combine(Path.GetTempPath(), "track12-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                using (var server = new PostgreSqlServer())
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(configPath));
+                    var settings = new ArchiveConfig(configPath);
+                    settings.PostgreSqlConfig = new ArchiveConfig.ArchivePostgreSqlConfig { Port = server.Port, User = "postgres" };
+                    Assert.True(settings.Serialize());
+
+                    var channel = Guid.NewGuid();
+                    var now = DateTime.UtcNow;
+                    var store = new PostgreSqlMotionStorage(ArchiveDatabaseConfig.CreateModbConfig("127.0.0.1", server.Port, "postgres", ""));
+                    var person = new MotionObjectEvent { EventTime = now.AddSeconds(-20), Id = Guid.NewGuid(), L = 0.1, T = 0.1, R = 0.3, B = 0.6, Data = new byte[] { 1 }, ObjType = (int)PossibleClasses.Person, Trackid = Guid.NewGuid() };
+                    var car = new MotionObjectEvent { EventTime = now.AddSeconds(-10), Id = Guid.NewGuid(), L = 0.6, T = 0.5, R = 0.9, B = 0.8, Data = new byte[] { 2 }, ObjType = (int)PossibleClasses.Vehicle, Trackid = Guid.NewGuid() };
+                    store.AddMotionObjectAsync(channel, person).Wait();
+                    store.AddMotionObjectAsync(channel, car).Wait();
+
+                    var archive = new ArchiveSource(new ArchiveManager2(new ArchiveConfig(archivePath), true, new ArchiveDrivesService(), null, new ConfigReader()));
+                    Func<int, List<Guid>> search = count =>
+                    {
+                        var searchParams = new InteractiveSearchParams
+                        {
+                            ChannelParams = new List<InteractiveSearchChannelParams> { new InteractiveSearchChannelParams { Channel = channel, FromTime = now.AddMinutes(-1), ToTime = now } },
+                            fromTime = now.AddMinutes(-1),
+                            toTime = now,
+                            forward = true,
+                            objectsNum = count
+                        };
+                        var worker = new InteractiveSearchWorker(new AnalysisServiceFactory(), archive, searchParams, ArchiveTypes.MainArchive);
+                        var found = new List<Guid>();
+                        for (var i = 0; i < 10; i++)
+                        {
+                            var result = worker.GetNext(5000);
+                            Assert.NotNull(result);
+                            if (result.FramePart != null)
+                                found.Add(result.FramePart.id);
+                            if (result.SearchState.SearchFinished)
+                                return found;
+                        }
+                        throw new InvalidOperationException("the search did not end");
+                    };
+
+                    Assert.Equal(new[] { person.Id, car.Id }, search(10));
+                    Assert.Equal(new[] { person.Id }, search(1));
+                }
+            }
+            finally
+            {
+                if (saved != null)
+                    File.WriteAllBytes(configPath, saved);
+                else if (File.Exists(configPath))
+                    File.Delete(configPath);
+                File.Delete(archivePath);
+            }
         }
 
         private static Guid AddChannel(CommonConfig config, string name, bool indexed, SecServer server)

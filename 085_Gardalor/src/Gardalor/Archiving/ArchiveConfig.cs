@@ -8,7 +8,7 @@ namespace Gardalor.Archiving
     /// The server's archive settings, as kept in its XML file. A zero size or count means the archive's own default
     /// (worked out by whoever reads it); FirebirdConfig says where the event databases are served.
     /// </summary>
-    public class ArchiveConfig
+    public partial class ArchiveConfig
     {
         private string _filePath;
 

@@ -29,6 +29,16 @@ namespace Gardalor.Archiving.InteractiveSearch
 
 		/// <summary>The tracker part of the search: tracks that cross a line (null: none).</summary>
 		public TrackerSearchParams TrackerSearchParams;
+
+		/// <summary>What is searched for: the motion objects (by default) or the archive's frame parts (088's InteractiveSearchWorker).</summary>
+		public FramePartType FramePartType;
+	}
+
+	/// <summary>What an interactive search finds (written from 088's InteractiveSearchWorker).</summary>
+	public enum FramePartType
+	{
+		MovingObject,
+		Frame
 	}
 
 	/// <summary>

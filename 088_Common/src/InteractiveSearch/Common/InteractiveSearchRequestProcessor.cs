@@ -4,12 +4,14 @@ using Gardalor;
 using Gardalor.Analysis;
 using Gardalor.Analysis.VideoAnalysts;
 using Gardalor.Archiving;
+using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.Search;
 
 using InteractiveSearch.Common;
+using CommonTools.DataQueue;
 
 namespace InteractiveSearch.Common;
 
@@ -51,8 +53,37 @@ internal class InteractiveSearchRequestProcessor : StreamedRequestProcessor<Inte
         MaxSentObjects = 5;
     }
 
+    protected override bool _WorkDone => _finished;
+
+    /// <summary>
+    /// Starts the search worker over the server's archive (its main archive: the request names no other).
+    /// </summary>
+    protected override void _Initialize(InteractiveSearchRequest request)
+    {
+        _request = request;
+        _getFramePartBufferHelper = new InteractiveSearchWorker(_analyseSystemFabric, ArchiveServiceLocator.GetInstance(), request.SearchParams, ArchiveTypes.MainArchive);
+    }
+
+    /// <summary>
+    /// Sends the worker's next answer: a found frame part, else the search's state (kept alive, or over).
+    /// </summary>
     protected override void _PrepareDataForSending(InteractiveSearchRequest request)
     {
+        var result = _getFramePartBufferHelper?.GetNext(5000);
+        if (result == null || _queue == null)
+        {
+            return;
+        }
+        if (result.FramePart != null)
+        {
+            _queue.Enqueue(result.FramePart);
+            _foundCnt++;
+        }
+        else
+        {
+            _queue.Enqueue(result.SearchState);
+        }
+        _finished = result.SearchState.SearchFinished;
     }
 
     protected override void _Release()

@@ -72,7 +72,7 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
 
         // An empty PostgreSQL user in the loaded config counts as unset, and the defaults are used
         // in its place.
-        string config = ConfigLoader.GetDefaultConfigSource();
+        string config = AppPaths.GetArchiveConfigPath();
         var settings = ArchiveConfig.Deserialize(config, config);
 
         ArchiveConfig.ArchivePostgreSqlConfig dbSettings;
@@ -160,7 +160,7 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
                 }
                 else
                 {
-                    spf.RegisterSuccess();
+                    spf.Reset();
                 }
 
                 if (Terminated)
@@ -207,7 +207,7 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
         // tracks are matched to motion objects.
         if (searchParams.TrackerSearchParams == null)
         {
-            return _moDbStorage.GetPortion(channels, searchParams, out links);
+            return _moDbStorage.GetInteractiveSearchResult(channels, searchParams, out links);
         }
 
         _archive.GetPortion(channels, searchParams, _archiveType, out List<FramePartLink>? trackerObjects);
@@ -248,7 +248,7 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
             List<FramePartLink> movingObjects;
 
             // Поиск объектов движения
-            _moDbStorage.GetPortion(channels, searchParams, out movingObjects);
+            _moDbStorage.GetInteractiveSearchResult(channels, searchParams, out movingObjects);
             if (movingObjects.Count == 0)
             {
                 // Объекты больше не найдены
@@ -296,7 +296,7 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
         {
             // This takes the last link's time before filtering, so the progress time covers
             // results that the filter drops.
-            _lastSearchTime = links[^1].timestmp;
+            _lastSearchTime = links[links.Count - 1].timestmp;
         }
 
         // Проверка на включен ли индексатор
