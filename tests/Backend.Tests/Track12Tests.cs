@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.Analysis;
 using Gardalor.Archiving;
 using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.Config;
+using Gardalor.ConfigProviding;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using InteractiveSearch.Common;
@@ -112,6 +116,38 @@ namespace Backend.Tests
                 else if (File.Exists(configPath))
                     File.Delete(configPath);
                 File.Delete(archivePath);
+            }
+        }
+
+        // The running server answers a client's interactive search (InteractiveSearchRequest) with 088's processor, built
+        // by its locator with the request validator and the analysis factory its archive module registers; the search
+        // reads the server's archive, so a server without one cannot start it.
+        [Fact]
+        public void RunningServerAnswersAnInteractiveSearchWithItsProcessor()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                var root = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var urls = new ServerUrls("http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/");
+                var search = new InteractiveSearchParams { ChannelParams = new List<InteractiveSearchChannelParams>(), objectsNum = 10 };
+                var request = new InteractiveSearchRequest(urls, root, search);
+                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50126), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
+
+                var processor = run.Services.Resolve<IRequestProcessorLocator>().ProcessRequest(request, new RequestParameters(client, null, null, null, null, root, null));
+                Assert.IsType<InteractiveSearchRequestProcessor>(processor);
+                Assert.Null(ServerContext.GetArchiveReader());
+                Assert.Equal("archive", Assert.Throws<ArgumentNullException>(() => processor.Process(request)).ParamName);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
             }
         }
 
