@@ -8,16 +8,16 @@ using System.Threading.Tasks;
 /// One shared motion storage for all cameras; every member that touches shared state runs under a
 /// lock.
 /// </summary>
-public class ArchiveStorageManager
+public class MoDbStorageManager
 {
-	public static ArchiveStorageManager Instance
+	public static MoDbStorageManager Instance
 	{
 		get
 		{
 			lock (InstanceLock)
 			{
 				return _instance
-					?? (_instance = new ArchiveStorageManager());
+					?? (_instance = new MoDbStorageManager());
 			}
 		}
 	}
@@ -83,7 +83,7 @@ public class ArchiveStorageManager
 		foreach (var cameraId in _cameraIds)
 		{
 			_eventsReader.FindVideoFrameNearest(cameraId, DateTime.MinValue, out _, out _, out _, out _, out _,
-				out DateTime? firstFrameTs, ArchiveFrameSearchDirection.Forward);
+				out DateTime? firstFrameTs, FrameSearchDirection.Next);
 			if (firstFrameTs != null && firstFrameTs > timeStamp)
 			{
 				timeStamp = firstFrameTs.Value;
@@ -97,14 +97,14 @@ public class ArchiveStorageManager
 	private readonly List<Guid> _cameraIds = new List<Guid>();
 	private DateTime _lastFlushTime = DateTime.MinValue;
 
-	private ArchiveStorageManager()
+	private MoDbStorageManager()
 	{
 	}
 
 
 	private static readonly object InstanceLock = new object();
 	private const int FlushIntervalSeconds = 60;
-	private static ArchiveStorageManager _instance;
+	private static MoDbStorageManager _instance;
 	private PostgreSqlMotionStorage _storage;
 	private IArchiveEventsReader _eventsReader;
 }
