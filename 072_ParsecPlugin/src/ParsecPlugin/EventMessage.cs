@@ -1,4 +1,5 @@
 using ParsecPlugin.Onvif.EventsCoreService;
+using SimpleItemList = ParsecPlugin.Onvif.EventsCoreService.AttributeConfiguration;
 
 namespace ParsecPlugin
 {
@@ -8,7 +9,7 @@ namespace ParsecPlugin
     /// the message's outer XML.
     /// </summary>
     [System.Xml.Serialization.XmlRootAttribute(ElementName = "Message")]
-    public class EventMessage
+    public class OnvifEventMessage // renamed: Parsec.EventMessage, the integration service's event, holds the name in ParsecPlugin.cs
     {
         private SimpleItemList _source;
 

@@ -4,9 +4,9 @@ namespace ParsecPlugin
 {
     class EventNotification
     {
-        private EventMessage _message;
+        private OnvifEventMessage _message;
 
-        public EventMessage Message
+        public OnvifEventMessage Message
         {
             get
             {
@@ -40,7 +40,7 @@ namespace ParsecPlugin
         {
             // Deserializing the outer XML includes the Message element itself, which is why
             // EventMessage is rooted at that name.
-            var xmlMessage = XmlHelper.Deserialize<EventMessage>(
+            var xmlMessage = Onvif.EventsCoreService.XmlHelper.Deserialize<OnvifEventMessage>(
                 message.Message
                     .OuterXml);
 

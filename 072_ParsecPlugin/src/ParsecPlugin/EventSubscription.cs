@@ -1,5 +1,8 @@
 using System;
 using System.Threading.Tasks;
+using ParsecPlugin.Onvif.EventsCoreService;
+using ConnectionSettings = ParsecPlugin.Onvif.OnvifServerSettings;
+using EventsApi = ParsecPlugin.Onvif.EventsCoreService.EventsSubscriber;
 
 namespace ParsecPlugin
 {
@@ -58,18 +61,18 @@ namespace ParsecPlugin
             {
                 try
                 {
-                    var pullPoint = await _eventsApi.CreatePullPointSubscriptionAsync();
+                    var pullPoint = await _eventsApi.CreateSubscription();
 
                     // Disposal is only seen between pulls, so the loop may keep waiting on one
                     // pending pull after Dispose.
                     while (!_disposed)
                     {
                         var messages = await pullPoint.PullMessagesAsync();
-                        Logger.Info(string.Format("Got {0} mesages", messages.Length));
+                        ParsecLogger.LogInfo(string.Format("Got {0} mesages", messages.Length));
                         foreach (var message in messages)
                         {
-                            Logger.Info(string.Format("Got {0} mesages", message.Topic));
-                            Logger.Info(string.Format("Message: \n {0}",
+                            ParsecLogger.LogInfo(string.Format("Got {0} mesages", message.Topic));
+                            ParsecLogger.LogInfo(string.Format("Message: \n {0}",
                                 message.Message.OuterXml));
                             var notification = EventNotification.CreateFromOnvifMessage(message);
                             // Handlers run on the loop's thread, and a throwing handler drops the
@@ -84,7 +87,7 @@ namespace ParsecPlugin
                 }
                 catch (Exception exception)
                 {
-                    Logger.Error(exception, "An error occurred while receiving events");
+                    ParsecLogger.LogException(exception, "An error occurred while receiving events");
                     // Waits five seconds before creating a new pull point, so a failing device is
                     // not retried in a tight loop.
                     await Task.Delay(5000);

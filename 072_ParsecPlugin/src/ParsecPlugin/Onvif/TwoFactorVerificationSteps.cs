@@ -10,7 +10,7 @@ using ParsecPlugin.Onvif.AccessControlService;
 // The ONVIF one- and two-factor verification steps ParsecEventProcessor names and no file holds (written from its
 // calls): the access-control system's verification request (its token and key) and the channel's face recognition
 // are steps; when every condition holds over the steps gathered, the verification is granted, else each request is
-// answered Denied. The ONVIF access-control client itself (PACSPort and its proxies) is not yet in the build.
+// answered Denied. The access-control system's events come through the ONVIF events client (EventSubscription).
 namespace ParsecPlugin.Onvif.AccessControlService
 {
     [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/accesscontrol/wsdl")]
@@ -79,7 +79,50 @@ namespace ParsecPlugin.Onvif
         public Task<IAccessControlClient> CreateResourceAsync(OnvifConnectionSettings settings,
             CancellationToken cancellationToken)
         {
-            throw new NotSupportedException("The ONVIF access-control client (PACSPort) is not in the build.");
+            return Task.FromResult<IAccessControlClient>(new OnvifAccessControlClient(settings));
+        }
+    }
+
+    /// <summary>
+    /// The access-control system's events as its ONVIF pull point gives them: a request of the access point
+    /// (topic AccessControl/Request/...) is a verification event (its access point and credential token, which the
+    /// decision is sent for); any other event naming an access point is an access-control event.
+    /// </summary>
+    internal class OnvifAccessControlClient : IAccessControlClient
+    {
+        private readonly EventSubscription _subscription;
+
+        public OnvifAccessControlClient(OnvifConnectionSettings settings)
+        {
+            _subscription = EventSubscription.Create(settings);
+            _subscription.EventReceived += OnEventReceived;
+        }
+
+        public event Action<AccessControlEvent> EventReceived;
+
+        private void OnEventReceived(EventNotification notification)
+        {
+            var source = notification.Message?.Source?.Items;
+            var accessPointToken = source?.FirstOrDefault(i => i.Name == "AccessPointToken")?.Value;
+            if (accessPointToken == null)
+                return;
+            AccessControlEvent accessControlEvent;
+            if ((notification.Topic ?? "").Contains("AccessControl/Request"))
+                accessControlEvent = new VerificationEvent
+                {
+                    AccessPointToken = accessPointToken,
+                    VerificationToken = accessPointToken,
+                    Key = notification.Message.Data?.Items?.FirstOrDefault(i => i.Name == "CredentialToken")?.Value
+                };
+            else
+                accessControlEvent = new AccessControlEvent { AccessPointToken = accessPointToken };
+            EventReceived?.Invoke(accessControlEvent);
+        }
+
+        public void Dispose()
+        {
+            _subscription.EventReceived -= OnEventReceived;
+            _subscription.Dispose();
         }
     }
 

@@ -4,6 +4,9 @@ using System.ServiceModel.Channels;
 using System.Threading.Tasks;
 using System.Xml;
 using ParsecPlugin.Onvif.EventsCoreService;
+using OnvifSettings = ParsecPlugin.Onvif.OnvifServerSettings;
+using EventServiceUrlReader = DeviceServiceResolver;
+using OnvifBinding = BindingFactory;
 
 namespace ParsecPlugin.Onvif.EventsCoreService
 {
@@ -20,13 +23,13 @@ namespace ParsecPlugin.Onvif.EventsCoreService
             _configuration = configuration;
         }
 
-        public async Task<PullPointSubscription> CreateSubscription()
+        public async Task<PullPointSubscriptionSession> CreateSubscription()
         {
             // The event service URL is read from the stored attribute list before any client
             // exists, so a missing entry fails the whole call.
-            var eventsClient = CreateEventPortTypeClient(await new EventServiceUrlReader(_configuration.GetAttribute()).GetEventServiceUrl(), _configuration.UserName, _configuration.UserPassword);
+            var eventsClient = CreateEventPortTypeClient(await new EventServiceUrlReader(_configuration.GetDeviceService()).GetEventsUrlAsync(), _configuration.UserName, _configuration.UserPassword);
             var pullPointClient = await CreatePullPointSubscriptionClient(eventsClient, _configuration.UserName, _configuration.UserPassword);
-            return new PullPointSubscription(pullPointClient);
+            return new PullPointSubscriptionSession(pullPointClient);
         }
 
         private static EventPortTypeClient CreateEventPortTypeClient(string serviceUrl, string userName, string password)
@@ -34,8 +37,8 @@ namespace ParsecPlugin.Onvif.EventsCoreService
             var endpointAddress = new EndpointAddress(serviceUrl);
             // Credentials are set on the client and also applied by OnvifAuthentication to the
             // endpoint.
-            var client = new EventPortTypeClient(OnvifBinding.CreateBinding(), endpointAddress) { ClientCredentials = { UserName = { UserName = userName, Password = password } } };
-            OnvifAuthentication.SetBinding(client.Endpoint, userName, password);
+            var client = new EventPortTypeClient(OnvifBinding.CreateNoneAddressingBinding(), endpointAddress) { ClientCredentials = { UserName = { UserName = userName, Password = password } } };
+            client.Endpoint.AddDigestCredentials(userName, password);
             return client;
         }
 
@@ -45,13 +48,13 @@ namespace ParsecPlugin.Onvif.EventsCoreService
 
             // The subscription address comes from the device's reply and may differ from the event
             // service address.
-            Logger.WriteVerbose(string.Format("Created subscription to {0}", pullPointSubscribtionReference.Address.Value));
+            ParsecLogger.LogMessage(string.Format("Created subscription to {0}", pullPointSubscribtionReference.Address.Value));
 
             var pullPointAddress = new EndpointAddress(pullPointSubscribtionReference.Address.Value);
             // The pull point gets its own client with the same binding and credentials, because
             // calls go to the address the device returned.
-            var pullpointClient = new PullPointSubscriptionClient(OnvifBinding.CreateBinding(), pullPointAddress);
-            OnvifAuthentication.SetBinding(pullpointClient.Endpoint, userName, password);
+            var pullpointClient = new PullPointSubscriptionClient(OnvifBinding.CreateNoneAddressingBinding(), pullPointAddress);
+            pullpointClient.Endpoint.AddDigestCredentials(userName, password);
 
             return pullpointClient;
         }

@@ -9,11 +9,11 @@ namespace ParsecPlugin.Onvif.EventsCoreService
     /// <summary>
     /// Subscription manager for pull point subscriptions.
     /// </summary>
-    internal class PullPointSubscription
+    internal class PullPointSubscriptionSession // renamed: the contract interface PullPointSubscription holds the name
     {
         private readonly PullPointSubscriptionClient _pullPointClient;
 
-        public PullPointSubscription(PullPointSubscriptionClient pullPointClient)
+        public PullPointSubscriptionSession(PullPointSubscriptionClient pullPointClient)
         {
             _pullPointClient = pullPointClient;
         }

@@ -299,7 +299,7 @@ namespace ParsecPlugin.Onvif.EventsCoreService {
         }
         
         public System.Threading.Tasks.Task<ParsecPlugin.Onvif.EventsCoreService.CreatePullPointSubscriptionResponse> CreatePullPointSubscriptionAsync(ParsecPlugin.Onvif.EventsCoreService.CreatePullPointSubscriptionRequest request) {
-            return base.Channel.CreatePullPointSubscriptionAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.CreatePullPointSubscription(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
@@ -538,7 +538,7 @@ namespace ParsecPlugin.Onvif.EventsCoreService {
         }
         
         public System.Threading.Tasks.Task<ParsecPlugin.Onvif.EventsCoreService.PullMessagesResponse> PullMessagesAsync(ParsecPlugin.Onvif.EventsCoreService.PullMessagesRequest request) {
-            return base.Channel.PullMessagesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.PullMessages(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
@@ -588,7 +588,7 @@ namespace ParsecPlugin.Onvif.EventsCoreService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<ParsecPlugin.Onvif.EventsCoreService.UnsubscribeResponse1> ParsecPlugin.Onvif.EventsCoreService.PullPointSubscription.UnsubscribeAsync(ParsecPlugin.Onvif.EventsCoreService.UnsubscribeRequest request) {
-            return base.Channel.UnsubscribeAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Unsubscribe(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<ParsecPlugin.Onvif.EventsCoreService.UnsubscribeResponse1> UnsubscribeAsync(ParsecPlugin.Onvif.EventsCoreService.Unsubscribe Unsubscribe) {
