@@ -22,6 +22,7 @@ internal class DeviceServiceResolver
         Binding binding = BindingFactory.CreateNoneAddressingBinding();
 
         _client = new DeviceClient(binding, address);
+        _client.ClientCredentials.UserName.UserName = "anonymous"; // Mono's WCF asks a user name for the HTTP Digest transport (used only on a challenge); GetServices is asked with no login
     }
 
     public async Task<string> GetAccessControlUrlAsync()

@@ -18,6 +18,7 @@ namespace ParsecPlugin.TwoFactorVerification
             _client = new PACSPortClient(binding, outerUri);
             // Credentials are attached to the endpoint once, before any call.
             _client.Endpoint.AddDigestCredentials(userName, password);
+            _client.ClientCredentials.UserName.UserName = userName; // Mono's WCF asks a user name for the HTTP Digest transport
         }
 
         public async Task<AccessPointInfo[]> GetAccessPoints()

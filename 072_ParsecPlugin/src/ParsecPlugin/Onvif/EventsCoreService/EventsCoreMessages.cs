@@ -112,7 +112,7 @@ namespace ParsecPlugin.Onvif.EventsCoreService
         [XmlElement(Order = 1)] public TopicExpressionType Topic { get; set; }
         [XmlElement(Order = 2)] public EndpointReferenceType ProducerReference { get; set; }
         /// <summary>The element the wsnt:Message element holds (tt:Message).</summary>
-        [XmlElement(Order = 3)] public NotificationMessageHolderTypeMessage MessageHolder { get; set; }
+        [XmlElement("Message", Order = 3)] public NotificationMessageHolderTypeMessage MessageHolder { get; set; }
 
         [XmlIgnore] public XmlElement Message => MessageHolder?.Any;
     }

@@ -38,7 +38,7 @@ namespace ParsecPlugin.Onvif.EventsCoreService
             // Credentials are set on the client and also applied by OnvifAuthentication to the
             // endpoint.
             var client = new EventPortTypeClient(OnvifBinding.CreateNoneAddressingBinding(), endpointAddress) { ClientCredentials = { UserName = { UserName = userName, Password = password } } };
-            client.Endpoint.AddDigestCredentials(userName, password);
+            OnvifAuthentication.SetBinding(client.Endpoint, userName, password);
             return client;
         }
 
@@ -54,7 +54,7 @@ namespace ParsecPlugin.Onvif.EventsCoreService
             // The pull point gets its own client with the same binding and credentials, because
             // calls go to the address the device returned.
             var pullpointClient = new PullPointSubscriptionClient(OnvifBinding.CreateNoneAddressingBinding(), pullPointAddress);
-            pullpointClient.Endpoint.AddDigestCredentials(userName, password);
+            OnvifAuthentication.SetBinding(pullpointClient.Endpoint, userName, password);
 
             return pullpointClient;
         }
