@@ -2,7 +2,7 @@
 // 127.0.0.1 answering the SOAP 1.2 operations its clients call: the device service's GetServices (the events and
 // access-control services' addresses), the event service's CreatePullPointSubscription, the pull point's PullMessages
 // (each subscription its own: the access-control events a caller raises, each once) and Unsubscribe, and the access-control service's
-// ExternalAuthorization (each decision recorded).
+// GetAccessPointInfoList (the access points a caller adds) and ExternalAuthorization (each decision recorded).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +23,7 @@ namespace ParsecOnvifService
         private readonly object _sync = new object();
         private readonly List<Queue<string>> _pullPoints = new List<Queue<string>>();
         private readonly List<Tuple<string, string, string>> _decisions = new List<Tuple<string, string, string>>();
+        private readonly List<Tuple<string, string>> _accessPoints = new List<Tuple<string, string>>();
         private readonly Thread _thread;
 
         public ParsecOnvifServer()
@@ -45,6 +46,12 @@ namespace ParsecOnvifService
         public IList<Tuple<string, string, string>> Decisions
         {
             get { lock (_decisions) return _decisions.ToList(); }
+        }
+
+        public void AddAccessPoint(string token, string name)
+        {
+            lock (_sync)
+                _accessPoints.Add(Tuple.Create(token, name));
         }
 
         /// <summary>Raises an access-control event of an access point: the topic's source names the access point, its data the credential.</summary>
@@ -127,6 +134,14 @@ namespace ParsecOnvifService
                         break;
                     case "Unsubscribe":
                         result = "<wsnt:UnsubscribeResponse xmlns:wsnt=\"http://docs.oasis-open.org/wsn/b-2\"/>";
+                        break;
+                    case "GetAccessPointInfoList":
+                        var limit = int.Parse(arg("Limit") ?? "0");
+                        lock (_sync)
+                            result = "<tac:GetAccessPointInfoListResponse xmlns:tac=\"http://www.onvif.org/ver10/accesscontrol/wsdl\">" +
+                                     string.Concat(_accessPoints.Take(limit).Select(a =>
+                                         $"<tac:AccessPointInfo token=\"{SecurityElement.Escape(a.Item1)}\"><tac:Name>{SecurityElement.Escape(a.Item2)}</tac:Name></tac:AccessPointInfo>")) +
+                                     "</tac:GetAccessPointInfoListResponse>";
                         break;
                     case "ExternalAuthorization":
                         lock (_decisions)

@@ -90,5 +90,51 @@ namespace Backend.Tests
                 Assert.Equal(0, holder.GetType().GetProperty("ConsumersCount").GetValue(holder));
             }
         }
+
+        private static object _captured;
+
+        private static void Capture<TValue>(TValue value) => _captured = value;
+
+        // The general settings' ONVIF connection test (the settings screen's view model, as the screen makes it): it
+        // asks the device service for the access-control service and lists its access points, which the face
+        // recognition channel settings offer.
+        [Fact]
+        public void TheOnvifConnectionTestListsTheSystemsAccessPoints()
+        {
+            using (var onvif = new ParsecOnvifServer())
+            {
+                onvif.AddAccessPoint("door-1", "Turnstile 1");
+                onvif.AddAccessPoint("door-2", "Gate 2");
+                var general = Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
+                general.GetType().GetProperty("Address").SetValue(general, "127.0.0.1");
+                general.GetType().GetProperty("OnvifPort").SetValue(general, onvif.Port);
+                general.GetType().GetProperty("OnvifUserName").SetValue(general, "operator");
+                general.GetType().GetProperty("OnvifPassword").SetValue(general, "secret");
+                var settingsVm = (IDisposable)Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralSettingsViewModel"),
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
+                    null, new[] { general }, null);
+                try
+                {
+                    var onvifVm = settingsVm.GetType().GetProperty("OnvifConnectionSettingsVm").GetValue(settingsVm);
+                    var notify = onvifVm.GetType().GetEvent("NotifyInfoCommandCreator");
+                    _captured = null;
+                    notify.AddEventHandler(onvifVm, Delegate.CreateDelegate(notify.EventHandlerType,
+                        typeof(Access12Tests).GetMethod("Capture", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                            .MakeGenericMethod(T("AccessPointList"))));
+                    ((System.Windows.Input.ICommand)onvifVm.GetType().GetProperty("TestOnvifConnectionCommand").GetValue(onvifVm)).Execute(null);
+                    Func<string> status = () => onvifVm.GetType().GetProperty("OnvifConnectionTestStatus").GetValue(onvifVm).ToString();
+                    WaitFor(() => status() != "NotTested", 30000);
+                    Assert.Equal("TestSuccessful", status());
+                    var points = ((System.Collections.IEnumerable)_captured.GetType().GetProperty("AccessPoints").GetValue(_captured)).Cast<object>()
+                        .Select(p => p.GetType().GetProperty("Id").GetValue(p) + "=" + p.GetType().GetProperty("Name").GetValue(p)).ToList();
+                    Assert.Equal(new[] { "door-1=Turnstile 1", "door-2=Gate 2" }, points);
+                }
+                finally
+                {
+                    settingsVm.Dispose();
+                    _captured = null;
+                }
+            }
+        }
     }
 }
