@@ -11,12 +11,12 @@ class AlarmOutputsController : AlarmControllerBase
     : base(conParams)
   {
     // Setting this flag tells the base class that GetOutputsStates can be called.
-    OutputCapabilities.OutputsStatesRequestSupported = true;
+    Capabilities.OutputsStatesRequestSupported = true;
   }
 
-  public override void _rbShvLaofyVVA1CeWgxK9pOkPTE()
+  public override void Reinitialization()
   {
-    var response = CameraHttpClient2.ExecuteGetRequest(HttpResponseReader, ConParams, "/stw-cgi/io.cgi?msubmenu=alarmoutput&action=view");
+    var response = CgiRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, "/stw-cgi/io.cgi?msubmenu=alarmoutput&action=view");
 
     // A null response throws, so the output count is never set from a failed request.
     if (response == null)
@@ -27,14 +27,14 @@ class AlarmOutputsController : AlarmControllerBase
     var matches = AlarmOutputTypeRegex.Matches(response);
 
     // Вне диапазона Int32 быть не может, т.к. длина строки ограничена.
-    OutputCapabilities.OutputsCount = matches.Count;
+    Capabilities.OutputsCount = matches.Count;
   } // _rbShvLaofyVVA1CeWgxK9pOkPTE
 
   public override List<DigitalPort> GetOutputsStates()
   {
     const string OutputsStatesRequest = "/stw-cgi/eventstatus.cgi?msubmenu=eventstatus&action=check";
 
-    var response = CameraHttpClient2.ExecuteGetRequest(HttpResponseReader, ConParams, OutputsStatesRequest);
+    var response = CgiRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, OutputsStatesRequest);
     // Unlike the capabilities request, a failed or empty states response gives an empty list
     // rather than an exception.
     if (string.IsNullOrEmpty(response))
@@ -43,7 +43,7 @@ class AlarmOutputsController : AlarmControllerBase
     return ParseOutputsStates(response);
   } // GetOutputsStates
 
-  public override void SetOutputState(int portIndex, int value)
+  public override void SetOutput(int portIndex, int value)
   {
     // Only 1 switches the output on. Any other value, such as 2 or -1, switches it off.
     var stringValue = value == 1 ? "On" : "Off";
@@ -54,7 +54,7 @@ class AlarmOutputsController : AlarmControllerBase
                 + string.Format("&action=control&AlarmOutput.{0}.State={1}", portIndex + 1, stringValue)
                 + string.Format("&AlarmOutput.{0}.ManualDuration=Always", portIndex + 1);
 
-    var response = CameraHttpClient2.ExecuteGetRequest(HttpResponseReader, ConParams, request);
+    var response = CgiRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, request);
     // Any body other than "OK" (in any case) is treated as a failure, and the message includes
     // what came back.
     if (response == null || !response.Equals("OK", System.StringComparison.InvariantCultureIgnoreCase)) // инвариантность очевидна

@@ -8,7 +8,7 @@ using Basic.Device.Alarm.DigitalOutputs;
 /// <summary>
 /// Relay output controller of the IP camera
 /// </summary>
-internal class RelayOutputController : AlarmControllerBase
+internal class ThreadRelayOutputController : AlarmControllerBase
 {
     private string _threadID;
     private readonly Func<string> _getThreadId;
@@ -20,7 +20,7 @@ internal class RelayOutputController : AlarmControllerBase
     /// </summary>
     /// <param name="getThreadId">getting а stream identification</param>
     /// <param name="conParams">connection parameters</param>
-    public RelayOutputController(Func<string> getThreadId, ConnectionParameters conParams) : base(conParams)
+    public ThreadRelayOutputController(Func<string> getThreadId, ConnectionParameters conParams) : base(conParams)
     {
         _getThreadId = getThreadId;
     }
@@ -29,7 +29,7 @@ internal class RelayOutputController : AlarmControllerBase
     /// <summary>
     /// Refreshes the stream identification used by the output commands
     /// </summary>
-    public override void UpdateThreadId()
+    public override void Reinitialization()
     {
         // SetOutputState reads this value. Until this method runs it is null, and String.Format
         // writes a null argument as an empty THREAD_ID.
@@ -42,8 +42,8 @@ internal class RelayOutputController : AlarmControllerBase
     /// <returns></returns>
     public override DigitalOutputsCapabilities GetCapabilities()
     {
-        OutputCapabilities.OutputsStatesRequestSupported = true;
-        return OutputCapabilities;
+        Capabilities.OutputsStatesRequestSupported = true;
+        return Capabilities;
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ internal class RelayOutputController : AlarmControllerBase
     {
         var requestGetPorts = new RequestSettings(ConParams, _urlGetPorts);
         var webResponse = WebRequestFactory.CreateGetRequest(requestGetPorts);
-        var portStates = HttpResponseReader.RequestDataAsString(webResponse, null, null, null);
+        var portStates = CommandExecutor.DownloadString(webResponse, null, null, null);
 
         // A null or empty reply raises an exception instead of returning an empty list.
         if (string.IsNullOrEmpty(portStates))
@@ -79,7 +79,7 @@ internal class RelayOutputController : AlarmControllerBase
     /// </summary>
     /// <param name="output">output number</param>
     /// <param name="state">state written to the relay output</param>
-    public override void SetOutputState(Int32 output, Int32 state)
+    public override void SetOutput(Int32 output, Int32 state)
     {
         // The output number is not part of the URL, so the state always goes to RELAYOUT[0].
         var url = String.Format(_urlSetPort, state, _threadID);
@@ -87,7 +87,7 @@ internal class RelayOutputController : AlarmControllerBase
         // This write asks for credentials; the status read in GetOutputsStates does not.
         request.SetUseCredentials(true);
         var webResponse = WebRequestFactory.CreateGetRequest(request);
-        var answer = HttpResponseReader.RequestDataAsString(webResponse, null, null, null);
+        var answer = CommandExecutor.DownloadString(webResponse, null, null, null);
 
         // The change counts as done only when the reply contains "success", in any letter case.
         if (string.IsNullOrEmpty(answer) || answer.IndexOf("success", StringComparison.InvariantCultureIgnoreCase) == -1)
