@@ -32,7 +32,7 @@ internal class ThermalAlarmAnalyst : CameraStreamBase
         // only after a reconnect.
         var rect = _thermalClient.GetMeasureArea();
 
-        while (!_JaLsUKuTPODFtI2NrKOBwJsoLFI && !cancellationToken.IsCancellationRequested)
+        while (!isRunning && !cancellationToken.IsCancellationRequested)
         {
             bool trigger = _thermalClient.IsAlarmTriggered();
             if (trigger)

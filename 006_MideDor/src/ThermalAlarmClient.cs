@@ -18,7 +18,7 @@ internal class ThermalAlarmClient
     /// Maps camera coordinates (0..80) onto normalized 0..1 frame coordinates. For example, 40
     /// gives 0.5.
     /// </summary>
-    private readonly RangeMapper _rangeMapper = new RangeMapper(80.0D, 0.0D, 1.0D, 0.0D);
+    private readonly RangeMapper2 _rangeMapper = new RangeMapper2(80.0D, 0.0D, 1.0D, 0.0D);
     private readonly CgiWebClient _requestSender = new CgiWebClient();
 
     public ThermalAlarmClient(ConnectionParameters connectionParameters)
@@ -62,7 +62,7 @@ internal class ThermalAlarmClient
 
         // The error logger is constructed with 60000, so this message is not repeated on every
         // connect.
-        _errorLogger._W5XV9vRwJJirrSnoQO9MBcpBItH("NoActiveThermalZone", "Adjust the alarm area on the thermal imaging camera", false);
+        _errorLogger.ThrottledError("NoActiveThermalZone", "Adjust the alarm area on the thermal imaging camera", false);
     }
 
     public Rect GetMeasureArea()
@@ -73,16 +73,16 @@ internal class ThermalAlarmClient
         string x = SendCgiMeasFuncsRequest("x", _thermalMaxTempFuncId);
         // Coordinates are parsed with the current culture, unlike the temperature, which uses the
         // invariant culture.
-        rect.X = _rangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(Convert.ToDouble(x));
+        rect.X = _rangeMapper.ToTarget(Convert.ToDouble(x));
 
         x = SendCgiMeasFuncsRequest("y", _thermalMaxTempFuncId);
-        rect.Y = _rangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(Convert.ToDouble(x));
+        rect.Y = _rangeMapper.ToTarget(Convert.ToDouble(x));
 
         x = SendCgiMeasFuncsRequest("width", _thermalMaxTempFuncId);
-        rect.Width = _rangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(Convert.ToDouble(x));
+        rect.Width = _rangeMapper.ToTarget(Convert.ToDouble(x));
 
         x = SendCgiMeasFuncsRequest("height", _thermalMaxTempFuncId);
-        rect.Height = _rangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(Convert.ToDouble(x));
+        rect.Height = _rangeMapper.ToTarget(Convert.ToDouble(x));
 
         return rect;
     }
