@@ -21,6 +21,9 @@ public class AlarmFrameProvider : CameraStreamBase
 
     private bool alarmRaised;
 
+    // The status page's full URL, made once from the address (FrameProviderBase's ContentBase, which CameraStreamBase lacks).
+    private readonly string ContentBase;
+
     /// <summary>
     ///     Конструктор
     /// </summary>
@@ -66,7 +69,7 @@ public class AlarmFrameProvider : CameraStreamBase
             HandleAlarmValue(valStr);
 
             // Paces the loop so the camera is queried roughly every 200 ms.
-            nextGenerationTimer.WaitNext();
+            nextGenerationTimer.WaitIfNeeded();
         }
     }
 
@@ -79,7 +82,7 @@ public class AlarmFrameProvider : CameraStreamBase
             {
                 // Fires the start only once per alarm; alarmRaised suppresses repeats while the
                 // camera keeps reporting 1.
-                SetAlarmState(0, 1);
+                OnInputSignalLevelChanged(0, 1);
                 alarmRaised = true;
             }
         }
@@ -90,7 +93,7 @@ public class AlarmFrameProvider : CameraStreamBase
             {
                 // Fires the stop only if a start was sent, so a camera idle at startup reports
                 // nothing.
-                SetAlarmState(0, 0);
+                OnInputSignalLevelChanged(0, 0);
                 alarmRaised = false;
             }
         }
