@@ -9,6 +9,7 @@ using Gardalor.IpDevices.Registration;
 using System.Net;
 
 using Gardalor.Types;
+using Gardalor.RealTimeFrameProviding;
 using System.Text.RegularExpressions;
 
 public static class OutputCodecResolver
@@ -26,7 +27,7 @@ public static class OutputCodecResolver
 		};
 
 		var html
-		  = HttpHelper.ReadResponseText(credential, string.Format("http://{0}{1}", conParam.Address, "/audio.html"), true, true, null, "\r\n", false, 15000);
+		  = HttpDeviceHelper.GetTextWithOptions(credential, string.Format("http://{0}{1}", conParam.Address, "/audio.html"), true, true, null, "\r\n", false, 15000);
 
 		// An unreachable page or empty reply falls back to G.711 rather than failing.
 		if (string.IsNullOrEmpty(html))
