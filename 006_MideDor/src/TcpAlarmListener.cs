@@ -7,7 +7,7 @@ using Basic.Utils.Network;
 /// <summary>
 /// Listens for motion alarms on TCP port 5656 and reports motion over the whole frame.
 /// </summary>
-public class TcpAlarmListener : EventListenerBase
+public class TcpAlarmListener : CameraStreamBase
 {
     private TcpClient _client;
     private System.IO.Stream _stream;
@@ -22,17 +22,17 @@ public class TcpAlarmListener : EventListenerBase
     {
     }
 
-    protected override bool OpenStream()
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
     {
-        _address = AddressResolver.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
-        _port = int.Parse(AddressResolver.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         _motion = false;
 
         // This overwrites the port parsed from the address, so the connection always goes to 5656.
         Orbit_Configuration();
 
-        _client = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _client.Connect(_address, _port);
+        _client = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        _client.Connect(ipAddress, port);
         _stream = _client.GetStream();
 
         return true;
@@ -40,10 +40,10 @@ public class TcpAlarmListener : EventListenerBase
 
     void Orbit_Configuration()
     {
-        _port = 5656;
+        port = 5656;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (_client != null)
         {
@@ -55,7 +55,7 @@ public class TcpAlarmListener : EventListenerBase
         }
     }
 
-    protected override void ReceiveLoop()
+    protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
     {
         Byte[] data = new Byte[1024];
         int quarter = 1024;
@@ -71,12 +71,12 @@ public class TcpAlarmListener : EventListenerBase
             if (data[0] > 48)
             {
                 _motion = true;
-                OnMotion(_fullRectangle);
+                OnMotionDetected(_fullRectangle);
             }
             else if (_motion)
             {
                 _motion = false;
-                OnMotionEnd();
+                OnNoMotionDetected();
             }
         }
     }
