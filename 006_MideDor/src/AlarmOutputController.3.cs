@@ -4,28 +4,28 @@ using System.Text.RegularExpressions;
 using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 
-public class AlarmOutputController : DigitalOutputsControllerBase
+public class AlarmPortOutputController : DigitalOutputsControllerBase
 {
 	private const string ON_CMD_STRING = "out_oper=useron&";
 	private const string OFF_CMD_STRING = "out_oper=useroff&";
 
 	private string _res;
 
-	public AlarmOutputController(ConnectionParameters conParams)
+	public AlarmPortOutputController(ConnectionParameters conParams)
 		: base(conParams)
 	{
 	}
 
     public override void Reinitialization()
     {
-        DeviceCapabilities2.ImpulseModeSupports = false;
+        Capabilities.ImpulseModeSupports = false;
     }
 
 	public override DigitalOutputsCapabilities GetCapabilities()
 	{
 		_res = null;
 
-        return DeviceCapabilities2;
+        return Capabilities;
 	}
 
     public override void SetOutput(int number, int state)
@@ -64,7 +64,7 @@ public class AlarmOutputController : DigitalOutputsControllerBase
 		{
 			const string uri = "/cgi-bin/action.fcgi";
 			string requestString = string.Format("http://{0}{1}", Address, uri);
-			HttpHelper3.SendRequest(Credential, requestString, str, System.Text.Encoding.ASCII);
+			HttpDeviceHelper.SendRequest(Credential, requestString, str, System.Text.Encoding.ASCII);
 		}
 		catch (Exception ex)
 		{
@@ -79,7 +79,7 @@ public class AlarmOutputController : DigitalOutputsControllerBase
 			const string path = "/cgi-bin/action.fcgi";
 			string requestString = string.Format("http://{0}{1}", Address, path);
 			string post = "action=get_setup&menu=event.alarm_port";
-			_res = HttpHelper3.SendRequest(Credential, requestString, post, System.Text.Encoding.ASCII);
+			_res = HttpDeviceHelper.SendRequest(Credential, requestString, post, System.Text.Encoding.ASCII);
 			return true;
 		}
 		catch (Exception ex)

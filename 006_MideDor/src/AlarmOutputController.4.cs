@@ -1,15 +1,15 @@
 using Gardalor.RealTimeFrameProviding;
 
-internal class AlarmOutputController : IoDeviceBase
+internal class AlarmOutCgiController : IoDeviceBase
 {
-  public AlarmOutputController(ConnectionParameters conParams)
+  public AlarmOutCgiController(ConnectionParameters conParams)
     : base(conParams)
   {
   }
 
-  public override void SetAlarmOutput(int output, int status)
+  public override void SetOutput(int output, int status)
   {
-    HttpRequestExecutor.ExecuteGetRequest(Transport, ConParams,
+    HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams,
       string.Format("/cgi-bin/alarmout_cgi?action=set&Output={0}&user={1}&pwd={2}&Status={3}", output, ConParams.Login, ConParams.Password, status));
   }
 }

@@ -1,6 +1,6 @@
 using Gardalor.RealTimeFrameProviding;
 
-internal class AlarmOutputController : AlarmControllerBase
+internal class ManualAlarmOutController : AlarmControllerBase
 {
     /// <summary>
     /// {0} is the only format placeholder. Any literal brace added to this template must be doubled
@@ -9,12 +9,12 @@ internal class AlarmOutputController : AlarmControllerBase
     private const string ManualAlarmOutRequestTemplate =
         "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n\t\t\t<config version=\"1.0\" xmlns=\"http://www.ipc.com/ver10\">\r\n\t\t\t\t<action>\r\n\t\t\t\t\t<status>{0}</status>\r\n\t\t\t\t</action>\r\n\t\t\t</config>";
 
-    public AlarmOutputController(ConnectionParameters conParams)
+    public ManualAlarmOutController(ConnectionParameters conParams)
         : base(conParams)
     {
     }
 
-    public override void SetManualAlarmOut(int alarmIndex, int value)
+    public override void SetOutput(int alarmIndex, int value)
     {
         // alarmIndex is zero-based, but the device numbers outputs from 1. For example, index 0
         // sends /ManualAlarmOut/1.
@@ -23,6 +23,6 @@ internal class AlarmOutputController : AlarmControllerBase
         string status = value == 0 ? "false" : "true";
         string commandPath = string.Format("/ManualAlarmOut/{0}", alarmNumber);
         string requestContent = string.Format(ManualAlarmOutRequestTemplate, status);
-        CameraHttpClient2.ExecutePostRequest((CgiCommandExecutor)HttpResponseReader, ConParams, commandPath, requestContent);
+        CgiRequestExecutor.ExecutePostRequest(CommandExecutor, ConParams, commandPath, requestContent);
     }
 }

@@ -1,7 +1,7 @@
 using System;
 
-class RelayOutputController : DigitalOutputsControllerBase {
-    public RelayOutputController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
+class GpoRelayOutputController : DigitalOutputsControllerBase {
+    public GpoRelayOutputController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
         : base(conParams) { }
 
     public override void SetOutput(int gpioPort, int val) {
@@ -10,10 +10,10 @@ class RelayOutputController : DigitalOutputsControllerBase {
         String dUrl = String.Format("http://{0}/vb.htm?", Address);
         // Only 1 switches the relay on; every other value sends setgpo=0.
         if (val == 1) {
-            url = HttpHelper4.SendRequest(Credential, dUrl + "setgpo=1", false, true, null, "\r\n", false, 15000);
+            url = HttpDeviceHelper.GetTextWithOptions(Credential, dUrl + "setgpo=1", false, true, null, "\r\n", false, 15000);
         }
         else {
-            url = HttpHelper4.SendRequest(Credential, dUrl + "setgpo=0", false, true, null, "\r\n", false, 15000);
+            url = HttpDeviceHelper.GetTextWithOptions(Credential, dUrl + "setgpo=0", false, true, null, "\r\n", false, 15000);
         }
 
         // A null or empty reply counts as failure; it is logged, not thrown.
