@@ -205,5 +205,58 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+        // The output drivers that stand under a taken name (built renamed): each switches output 0 (or 1) on with the
+        // request its camera takes.
+        private static string[] Switch(string typeName, int output, Func<string, string, string> answer)
+        {
+            var requests = new List<string>();
+            var camera = MideDorPartHTests.HttpCamera(answer, requests);
+            try
+            {
+                var outputs = (IDigitalOutputsController)Create(typeName, Params(camera));
+                outputs.Reinitialization();
+                outputs.SetOutput(output, 1);
+                lock (requests) return requests.Select(r => Uri.UnescapeDataString(r.Split('\r')[0] + " " + r.Substring(r.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4))).ToArray();
+            }
+            finally { camera.Stop(); }
+        }
+
+        // AlarmPortOutputController (AlarmOutputController.3.cs): reads the alarm port setup and posts it back with
+        // out_oper switched to useron.
+        [Fact]
+        public void AlarmPortOutputControllerPostsTheAlarmPortSetupBackWithTheOutputOn()
+        {
+            var requests = Switch("AlarmPortOutputController", 0, (line, body) =>
+                body.StartsWith("action=get_setup") ? "&in_oper=on&out_oper=useroff&delay=5&" : "OK");
+            Assert.Equal(new[]
+            {
+                "POST /cgi-bin/action.fcgi HTTP/1.1 action=get_setup&menu=event.alarm_port",
+                "POST /cgi-bin/action.fcgi HTTP/1.1 action=set_setup&menu=event.alarm_port&in_oper=on&out_oper=useron&delay=5&",
+            }, requests);
+        }
+
+        // AlarmOutCgiController (AlarmOutputController.4.cs): alarmout_cgi with the output number as given and the login.
+        [Fact]
+        public void AlarmOutCgiControllerSetsTheOutputThroughAlarmoutCgi()
+        {
+            Assert.Equal(new[] { "GET /cgi-bin/alarmout_cgi?action=set&Output=1&user=admin&pwd=secret&Status=1 HTTP/1.1 " },
+                Switch("AlarmOutCgiController", 1, (line, body) => "OK"));
+        }
+
+        // ManualAlarmOutController (AlarmOutputController.cs): output 0 is ManualAlarmOut/1, its status true in the XML.
+        [Fact]
+        public void ManualAlarmOutControllerPostsTheStatusToTheOutputNumberedFromOne()
+        {
+            var request = Switch("ManualAlarmOutController", 0, (line, body) => "<status>success</status>").Single();
+            Assert.StartsWith("POST /ManualAlarmOut/1 HTTP/1.1 ", request);
+            Assert.Contains("<status>true</status>", request);
+        }
+
+        // GpoRelayOutputController (RelayOutputController.3.cs): vb.htm's setgpo=1.
+        [Fact]
+        public void GpoRelayOutputControllerSetsTheGpo()
+        {
+            Assert.Equal(new[] { "GET /vb.htm?setgpo=1 HTTP/1.1 " }, Switch("GpoRelayOutputController", 0, (line, body) => "OK setgpo"));
+        }
     }
 }
