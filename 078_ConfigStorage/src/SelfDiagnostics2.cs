@@ -7,11 +7,14 @@ using Gardalor.SelfDiagnostics.Issues;
 /// <summary>
 /// The issues of the server's self-diagnostics, one per issue code, server and camera (registered by
 /// ConfigStorageModule as ISelfDiagnostics; SelfDiagnosticsReportProcessor takes it by this name). An issue raised
-/// (ISelfDiagnosticsEditor.AddIssue: SelfDiagnosticsActionProcessor) stands until it is removed.
+/// (ISelfDiagnosticsEditor.AddIssue: SelfDiagnosticsActionProcessor) stands until it is removed; each issue added is
+/// handed to <see cref="IssueAdded"/> (090's SelfDiagnostics passes it on to the bot's MessengerChannelsMonitor).
 /// </summary>
 public class SelfDiagnostics2 : ISelfDiagnostics, ISelfDiagnosticsEditor
 {
 	private readonly List<IssueState> _issues = new List<IssueState>();
+
+	public event Action<IssueState> IssueAdded;
 
 	public IEnumerable<IssueState> GetIssues()
 	{
@@ -37,6 +40,7 @@ public class SelfDiagnostics2 : ISelfDiagnostics, ISelfDiagnosticsEditor
 			_issues.RemoveAll(i => i.Id == issue.Id && i.ServerId == issue.ServerId && i.CameraId == issue.CameraId);
 			_issues.Add(issue);
 		}
+		IssueAdded?.Invoke(issue);
 	}
 
 	public void RemoveIssue(IssueState issue)

@@ -2,12 +2,19 @@ using System;
 using Gardalor.SelfDiagnostics.Issues;
 
 /// <summary>
-/// The server's self-diagnostics as the bot's channel monitor watches it (<c>MessengerChannelsMonitor</c>): an issue
-/// that is added is handed to every handler given to <see cref="OnIssueAdd"/>.
+/// The server's self-diagnostics as the bot's channel monitor watches it (<c>MessengerChannelsMonitor</c>): a view
+/// over the server's one store (078's <c>SelfDiagnostics2</c>, registered as ISelfDiagnostics); an issue added there
+/// is handed, as an <see cref="Issue"/> of its camera (else its server) named by its target, to every handler given
+/// to <see cref="OnIssueAdd"/>.
 /// </summary>
 internal class SelfDiagnostics
 {
     private event ScheduledAction IssueAdded;
+
+    public SelfDiagnostics(SelfDiagnostics2 store)
+    {
+        store.IssueAdded += i => AddIssue(new Issue(i.Id, i.CameraId != Guid.Empty ? i.CameraId : i.ServerId, i.Target));
+    }
 
     public void OnIssueAdd(ScheduledAction handler)
     {

@@ -134,7 +134,7 @@ namespace Backend.Tests
             var config = new CommonConfig();
             config.BotServiceSettings.SystemToken = Guid.NewGuid();
             var connector = new Connector { IsConnected = true };
-            var diagnostics = new SelfDiagnostics();
+            var diagnostics = new SelfDiagnostics(new SelfDiagnostics2());
             var monitor = new MessengerChannelsMonitor(connector, diagnostics, new ConfigReader { Config = config });
             var source = Guid.NewGuid();
 
