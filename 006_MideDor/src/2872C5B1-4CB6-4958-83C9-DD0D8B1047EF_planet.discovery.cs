@@ -1,5 +1,4 @@
 using Gardalor.Frames;
-using Gardalor.Frames.Sf;
 using Gardalor.Frames.Video;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
@@ -15,10 +14,10 @@ using Gardalor.Logging;
 /// Finds devices by broadcasting a fixed four-byte request. Every sender that replies is reported
 /// as an ST-series ONVIF device on port 8000.
 /// </summary>
-public class StDeviceFinder : DeviceFinderBase2
+public class StDeviceFinder : UdpDeviceFinderBase
 {
     public const int ServicePort = 8000;
-    protected override byte[] DiscoveryPacket
+    protected override byte[] SearchPayload
     {
         get
         {
@@ -26,19 +25,16 @@ public class StDeviceFinder : DeviceFinderBase2
         }
     }
 
-    public override string DeviceFinderName
+    public override string GetName()
     {
-        get
-        {
             return "ST_DeviceFinder";
-        }
     }
 
-    protected override void InitializeSocket()
+    protected override void OnSearchStarting()
     {
         // Both timeouts are 15000 ms. Replies are read on local port 3000, and the request goes to
         // port 2000.
-        discoverySocket = new System.Net.Sockets.UdpClient()
+        udpClient = new System.Net.Sockets.UdpClient()
         {
             Client =
             {
@@ -49,20 +45,20 @@ public class StDeviceFinder : DeviceFinderBase2
 
         // ReuseAddress and non-exclusive use let other sockets on this host bind port 3000 at the
         // same time.
-        discoverySocket.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket,
+        udpClient.Client.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket,
                                             System.Net.Sockets.SocketOptionName.ReuseAddress,
                                             true);
-        discoverySocket.ExclusiveAddressUse = false;
+        udpClient.ExclusiveAddressUse = false;
 
         IPEndPoint ep = new IPEndPoint(System.Net.IPAddress.Any, 3000);
-        discoverySocket.Client.Bind(ep);
+        udpClient.Client.Bind(ep);
     }
 
     /// <summary>
     /// The payload c is not examined, so any datagram arriving on the socket yields a device entry.
     /// If the sender has no address, the result is null.
     /// </summary>
-    protected override DeviceInformation CreateDeviceInformation(IPEndPoint b, byte[] c)
+    protected override DeviceInformation ParseResponse(IPEndPoint b, byte[] c)
     {
         DeviceInformation di = null;
 
@@ -85,11 +81,10 @@ public class StDeviceFinder : DeviceFinderBase2
         return di;
     }
 
-    protected override void SendDiscoveryPacket(byte[] b)
+    protected override void SendPayload(byte[] b)
     {
         // The argument b is ignored and the static request is always sent.
-        UdpSender.Send(discoverySocket,
-                            DiscoveryRequest,
+        udpClient.Send(DiscoveryRequest,
                             DiscoveryRequest.Length,
                             new IPEndPoint(IPAddress.Broadcast, 2000));
         
@@ -98,7 +93,7 @@ public class StDeviceFinder : DeviceFinderBase2
     private static readonly byte[] DiscoveryRequest = { 0xAA, 0xAA, 0x00, 0x00 };
 
 
-    protected override string ErrorMessage
+    protected override string ServiceName
     {
         get
         {

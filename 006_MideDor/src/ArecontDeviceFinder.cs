@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using Gardalor.IpDevices.Discovery;
 
-class ArecontDeviceFinder : DeviceFinderBase2
+class ArecontDeviceFinder : UdpDeviceFinderBase
 {
     #region private data
 
@@ -14,46 +14,46 @@ class ArecontDeviceFinder : DeviceFinderBase2
 	                                                                 
     #endregion
 
-    #region DeviceFinderBase2 overrides
+    #region UdpDeviceFinderBase overrides
     
-    public override string FinderName()
+    public override string GetName()
     {
         return "ArecontDeviceFinder{4C0F3BBB-CE3F-4978-B091-BD2F6639FE18}";
     }
 
-    protected override string ErrorMessage()
+    protected override string ServiceName { get
     {
         return "Ошибка при поиске устройств с помощью Arecont Device Finder {4C0F3BBB-CE3F-4978-B091-BD2F6639FE18}";
-    }
+    } }
 
-    protected override byte[] ProbePayload()
+    protected override byte[] SearchPayload { get
     {
         return _agentData;
-    }
+    } }
 
     private static readonly byte[] _agentData = 
     { 0x41, 0x72, 0x65, 0x63, 0x6F, 0x6E, 0x74, 0x5F, 0x56, 0x69, 0x73, 0x69, 0x6F, 0x6E, 0x2D, 0x41, 0x56, 0x32, 0x30, 0x30, 0x30, 0x01 };
     
-    protected override void _InitializeSocket()
+    protected override void OnSearchStarting()
     {
         // The probe goes to the limited broadcast address, so only devices on the local segment
         // receive it.
         _targetEndPoint = new IPEndPoint(System.Net.IPAddress.Broadcast, _agentListenPort);
 
         // Each send and receive waits at most 15 seconds.
-        discoverySocket = new UdpClient() { Client = { ReceiveTimeout = 15000, SendTimeout = 15000} };
+        udpClient = new UdpClient() { Client = { ReceiveTimeout = 15000, SendTimeout = 15000} };
 
         // Address reuse together with non-exclusive use lets this socket share its local address
         // with other sockets.
-        discoverySocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-        discoverySocket.ExclusiveAddressUse = false;
+        udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        udpClient.ExclusiveAddressUse = false;
         // Port 0 lets the system pick any free local port for the replies.
-        discoverySocket.Client.Bind(new IPEndPoint(System.Net.IPAddress.Any, 0));            
+        udpClient.Client.Bind(new IPEndPoint(System.Net.IPAddress.Any, 0));            
     }
 
-    protected override void SendProbe(byte[] req)
+    protected override void SendPayload(byte[] req)
     {
-        UdpSender.SendData(discoverySocket, req, req.Length, _targetEndPoint);
+        udpClient.Send(req, req.Length, _targetEndPoint);
     }
 
     protected override DeviceInformation ParseResponse(System.Net.IPEndPoint ep, byte[] agentData)

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 internal class GnsBSeriesDeviceFinder : UdpDeviceDiscovery
 {
-    public override string GetFinderName()
+    public override string GetName()
 	{
 		return "Gns B-Series DeviceFinder";
 	}
@@ -25,8 +25,8 @@ internal class GnsBSeriesDeviceFinder : UdpDeviceDiscovery
 		}
     }
 
-	protected override string GetSearchFailedText()
+	protected override string ServiceName { get
 	{
 		return "Ошибка при поиске GNS B-серии";
-	}
+	} }
 }

@@ -9,20 +9,20 @@ using Gardalor.IpDevices.Discovery;
 /// <summary>
 /// Finds cameras by broadcasting a fixed UDP payload and matching a model pattern in the replies.
 /// </summary>
-internal class MelradexDeviceFinder : DeviceFinderBase2
+internal class MelradexDeviceFinder : UdpDeviceFinderBase
 {   
-   public override string GetProductName()
+   public override string GetName()
    {
       return "Melradex_DeviceFinder";
    }
 
-   protected override void Init()
+   protected override void OnSearchStarting()
    {
       // Listens on the same UDP port the request is broadcast to.
-      discoverySocket = SocketFactory2.CreateSocket(null, 63096, false, true, false, true);
+      udpClient = UdpClientFactory.Create(null, 63096, false, true, false, true);
    }
 
-   protected override DeviceInformation ParseDiscoveryResponse(IPEndPoint ipEndPoint, byte[] buffer)
+   protected override DeviceInformation ParseResponse(IPEndPoint ipEndPoint, byte[] buffer)
    {
       DeviceInformation di = null;
       IPAddress ipAdd = ipEndPoint.Address;
@@ -43,20 +43,20 @@ internal class MelradexDeviceFinder : DeviceFinderBase2
       return di;
    }
        
-   protected override byte[] GetDiscoveryPayload()
+   protected override byte[] SearchPayload { get
    {
     return discoveryPayload;
-   }
+   } }
 
-   protected override string GetErrorMessage()
+   protected override string ServiceName { get
    {
       return @"Ошибка при поиске устройств с помощью Melradex DeviceFinder        {0CAB70D5-E7EC-4058-8FAA-2A6E4E65C8A6}";
-   }
+   } }
 
-   protected override void SendDiscoveryRequest(byte[] payload)
+   protected override void SendPayload(byte[] payload)
    {
       // The payload argument is not used; the static payload is always sent.
-      UdpSender.SendTo(discoverySocket, discoveryPayload, discoveryPayload.Length, new IPEndPoint(IPAddress.Broadcast, 63096));
+      udpClient.Send(discoveryPayload, discoveryPayload.Length, new IPEndPoint(IPAddress.Broadcast, 63096));
    }
 
    static private readonly byte[] discoveryPayload = new byte[] 

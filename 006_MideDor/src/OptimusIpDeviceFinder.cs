@@ -6,7 +6,7 @@ using Gardalor.IpDevices.Discovery;
 using Basic;
 using Basic.Protocols.Http;
 
-internal class OptimusIpDeviceFinder : DeviceFinderBase2
+internal class OptimusIpDeviceFinder : UdpDeviceFinderBase
 {
 	private const int ProbePort = 3000;
 	private const int ListenPort = 6001;
@@ -14,21 +14,18 @@ internal class OptimusIpDeviceFinder : DeviceFinderBase2
 	private static readonly IPAddress multicastAddress = IPAddress.Parse(MulticastAddressText);
 	private IPEndPoint multicastEndPoint;
 
-	public override string DisplayName
+	public override string GetName()
 	{
-		get
-		{
 			return "OptimusIP P-Series Device Finder";
-		}
 	}
 
-	protected override void InitializeSocket()
+	protected override void OnSearchStarting()
 	{
 		// Probes go to the multicast group on port 3000, and replies are read on local port 6001
 		// after joining the group.
 		this.multicastEndPoint = new IPEndPoint(OptimusIpDeviceFinder.multicastAddress, 3000);
-		this.discoverySocket = SocketFactory2.CreateUdpClient(null, 6001, false, true, false, false);
-		this.discoverySocket.JoinMulticastGroup(IPAddress.Parse("234.56.78.9"));
+		this.udpClient = UdpClientFactory.Create(null, 6001, false, true, false, false);
+		this.udpClient.JoinMulticastGroup(IPAddress.Parse("234.56.78.9"));
 	}
 
 	protected override DeviceInformation ParseResponse(IPEndPoint endPoint, byte[] data)
@@ -52,7 +49,7 @@ internal class OptimusIpDeviceFinder : DeviceFinderBase2
 		return null;
 	}
 
-	protected override byte[] ProbeMessage
+	protected override byte[] SearchPayload
 	{
 		get
 		{
@@ -60,7 +57,7 @@ internal class OptimusIpDeviceFinder : DeviceFinderBase2
 		}
 	}
 
-	protected override string FailureMessage
+	protected override string ServiceName
 	{
 		get
 		{
@@ -68,8 +65,8 @@ internal class OptimusIpDeviceFinder : DeviceFinderBase2
 		}
 	}
 
-	protected override void SendPacket(byte[] packet)
+	protected override void SendPayload(byte[] packet)
 	{
-		UdpSender.Send(this.discoverySocket, packet, packet.Length, this.multicastEndPoint);
+		udpClient.Send(packet, packet.Length, this.multicastEndPoint);
 	}
 }

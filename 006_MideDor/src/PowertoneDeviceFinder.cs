@@ -7,7 +7,7 @@ using Gardalor.IpDevices.Discovery;
 /// <summary>
 /// Поиск устройств Powertone широковещательным запросом.
 /// </summary>
-public class PowertoneDeviceFinder : DeviceFinderBase2
+public class PowertoneDeviceFinder : UdpDeviceFinderBase
 {
     /// <summary>
     /// Used both as the local bind port and as the broadcast target port.
@@ -24,36 +24,36 @@ public class PowertoneDeviceFinder : DeviceFinderBase2
 
     private readonly IPEndPoint broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, DiscoveryPort);
 
-    protected override byte[] GetProbeMessage()
+    protected override byte[] SearchPayload { get
     {
         return ProbeMessage;
-    }
+    } }
 
-    protected override string GetErrorMessage()
+    protected override string ServiceName { get
     {
         return "Ошибка при поиске устройств с помощью Powertone Device Finder     E6B437C8-4CF6-42E3-8FDD-75D59E9FC43A";
-    }
+    } }
 
-    public override string GetDeviceFinderName()
+    public override string GetName()
     {
         return "Powertone_PWTSeries_DeviceFinder";
     }
 
-    protected override void CreateSocket()
+    protected override void OnSearchStarting()
     {
-        discoverySocket = SocketFactory2.CreateUdpSocket(null, DiscoveryPort, false, true, false, true);
+        udpClient = UdpClientFactory.Create(null, DiscoveryPort, false, true, false, true);
     }
 
     /// <summary>
     /// Each received reply triggers a new broadcast of the probe, so discovery keeps probing while
     /// answers come in.
     /// </summary>
-    protected override void OnResponseReceived(byte[] response)
+    protected override void SendPayload(byte[] response)
     {
-        UdpSender.Send(discoverySocket, ProbeMessage, ProbeMessage.Length, broadcastEndPoint);
+        udpClient.Send(ProbeMessage, ProbeMessage.Length, broadcastEndPoint);
     }
 
-    protected override DeviceInformation ParseDeviceInformation(IPEndPoint endPoint, byte[] data)
+    protected override DeviceInformation ParseResponse(IPEndPoint endPoint, byte[] data)
     {
         // The model field ends at offset 188 (164 + 24); shorter replies are dropped rather than
         // read past their end.

@@ -7,7 +7,7 @@ class TantosDeviceFinder : UdpDeviceDiscovery
 {
 	#region overrides of UdpDeviceDiscovery
 
-	public override string GetDisplayName()
+	public override string GetName()
 	{
 		return "Tantos TSiDVm211F DeviceFinder";
 	}
@@ -23,9 +23,9 @@ class TantosDeviceFinder : UdpDeviceDiscovery
 		get { return new Regex("Tantos", RegexOptions.IgnoreCase); }
 	}
 
-	protected override string GetErrorMessage()
+	protected override string ServiceName { get
 	{
 		return "Ошибка при поиске Tantos TSiDVm211F-серии";
-	}
+	} }
 	#endregion
 }

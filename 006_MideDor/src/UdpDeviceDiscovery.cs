@@ -10,7 +10,7 @@ using Gardalor.IpDevices.Discovery;
 /// Finds cameras by listening on a multicast group instead of sending a probe; subclasses supply
 /// the reply pattern and the brand name.
 /// </summary>
-public abstract class UdpDeviceDiscovery : DeviceFinderBase2
+public abstract class UdpDeviceDiscovery : UdpDeviceFinderBase
 {
     const int deviceInformationPort = 30003;
     const string multicastAddress = "234.5.6.7";
@@ -25,11 +25,11 @@ public abstract class UdpDeviceDiscovery : DeviceFinderBase2
         get;
     }
 
-    protected override void SetupDiscoveryClient()
+    protected override void OnSearchStarting()
     {
-        discoverySocket = SocketFactory2.CreateUdpClient(String.Empty, deviceInformationPort, false, true, false, true);
+        udpClient = UdpClientFactory.Create(String.Empty, deviceInformationPort, false, true, false, true);
         // The socket must join the group, or replies sent to the multicast address never reach it.
-        discoverySocket.JoinMulticastGroup(IPAddress.Parse(multicastAddress));
+        udpClient.JoinMulticastGroup(IPAddress.Parse(multicastAddress));
     }
 
     /// <summary>
@@ -57,12 +57,12 @@ public abstract class UdpDeviceDiscovery : DeviceFinderBase2
     /// <summary>
     /// No probe is built; discovery depends on replies arriving on the listening port.
     /// </summary>
-    protected override byte[] CreateProbe()
+    protected override byte[] SearchPayload { get
     {
          return null;
-    }
+    } }
 
-    protected override void OnDataSent(byte[] discPacket)
+    protected override void SendPayload(byte[] discPacket)
     {
 
     }
