@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor.IpDevices.Discovery;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
+    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
+    [Collection("LogFacade.LogManager")]
+    public class Dev15Tests
+    {
+        private static DeviceFinderBase Finder(string name) =>
+            (DeviceFinderBase)Activator.CreateInstance(typeof(UdpDeviceFinderBase).Assembly.GetType(name, true), true);
+
+        private static List<DeviceInformation> Search(DeviceFinderBase finder, Action whileSearching)
+        {
+            var found = new List<DeviceInformation>();
+            finder.DeviceFound += (sender, e) => { lock (found) found.Add(e.DeviceInformation); };
+            finder.StartSearch();
+            try
+            {
+                whileSearching();
+                Assert.True(SpinWait.SpinUntil(() => { lock (found) return found.Count > 0; }, 10000));
+            }
+            finally
+            {
+                finder.StopSearch();
+            }
+            return found;
+        }
+
+        // ACTi finder: broadcasts its probe to UDP 6005 and listens there; a camera answering with its 184-byte
+        // record naming "ACTi" is found as an ONVIF device at the answer's address.
+        [Fact]
+        public void ActiFinderFindsACameraAnsweringItsBroadcastProbe()
+        {
+            var probes = new List<string>();
+            using (var camera = new UdpClient())
+            {
+                camera.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                camera.ExclusiveAddressUse = false;
+                // Bound to the broadcast address: it hears the probe, while the answer sent to 127.0.0.1:6005 reaches only the finder.
+                camera.Client.Bind(new IPEndPoint(IPAddress.Broadcast, 6005));
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            byte[] probe = camera.Receive(ref from);
+                            lock (probes) probes.Add(Encoding.ASCII.GetString(probe));
+                            byte[] answer = new byte[200];
+                            Encoding.ASCII.GetBytes("ACTi KCM-5311").CopyTo(answer, 40);
+                            camera.Send(answer, answer.Length, new IPEndPoint(IPAddress.Loopback, 6005));
+                        }
+                    }
+                    catch (Exception) { } // the test closed the camera
+                }) { IsBackground = true }.Start();
+
+                var found = Search(Finder("AcTiDeviceFinder"), () => { });
+                lock (probes) Assert.Equal("80503736", probes[0]);
+                Assert.Equal("ACTi", found[0].BrandName);
+                Assert.Equal("127.0.0.1", found[0].IpAddress);
+                Assert.True(found[0].SupportsOnvif);
+                Assert.Equal("ACTi_DeviceFinder", found[0].FinderName);
+            }
+        }
+
+        // GNS B-series finder (UdpDeviceDiscovery): sends nothing, listens on UDP 30003 for the cameras' announcements;
+        // an announcement of another series is dropped, a B-series one is found with its model.
+        [Fact]
+        public void GnsFinderFindsOnlyBSeriesAnnouncements()
+        {
+            using (var camera = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var target = new IPEndPoint(IPAddress.Loopback, 30003);
+                var found = Search(Finder("GnsBSeriesDeviceFinder"), () =>
+                {
+                    var stop = DateTime.UtcNow.AddSeconds(10);
+                    new Thread(() =>
+                    {
+                        try
+                        {
+                            while (DateTime.UtcNow < stop)
+                            {
+                                foreach (var text in new[] { "model=GNS-C12", "model=GNS - B12 fw 1.0" })
+                                {
+                                    byte[] b = Encoding.ASCII.GetBytes(text);
+                                    camera.Send(b, b.Length, target);
+                                }
+                                Thread.Sleep(200);
+                            }
+                        }
+                        catch (Exception) { } // the test closed the camera
+                    }) { IsBackground = true }.Start();
+                });
+                lock (found)
+                    foreach (var device in found)
+                    {
+                        Assert.Equal("GNS", device.BrandName);
+                        Assert.Equal("GNS - B12", device.ModelName);
+                        Assert.Equal("127.0.0.1", device.IpAddress);
+                    }
+            }
+        }
+    }
+}
