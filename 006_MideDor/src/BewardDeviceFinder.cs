@@ -2,7 +2,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
-internal class BewardDeviceFinder : DeviceFinderBase2
+internal class BewardDeviceFinder : Gardalor.IpDevices.Discovery.UdpDeviceFinderBase
 {
     private readonly static byte[] discoveryProbe =
         {
@@ -22,26 +22,26 @@ internal class BewardDeviceFinder : DeviceFinderBase2
     /// </summary>
     public const string DiscoveryResponseKey = "BewardDiscoveryResponseKey";
 
-    public override string FinderName
+    public override string GetName()
     {
-        get { return BewardManager.name; }
+        return "Beward_DeviceFinder";
     }
 
-    protected override void CreateUdpClient()
+    protected override void OnSearchStarting()
     {
-        discoverySocket = SocketFactory2.CreateUdpSocket(null, ListenPort, false, true, false, false);
+        udpClient = UdpClientFactory.Create(null, ListenPort, false, true, false, false);
     }
 
-    protected override void SendProbe(byte[] data)
+    protected override void SendPayload(byte[] data)
     {
-        UdpSender.Send(discoverySocket, data, data.Length, new IPEndPoint(IPAddress.Broadcast, SendPort));
+        udpClient.Send(data, data.Length, new IPEndPoint(IPAddress.Broadcast, SendPort));
     }
 
-    protected override Gardalor.IpDevices.Discovery.DeviceInformation ParseDiscoveryResponse(IPEndPoint remoteEndPoint, byte[] receiveData)
+    protected override Gardalor.IpDevices.Discovery.DeviceInformation ParseResponse(IPEndPoint remoteEndPoint, byte[] receiveData)
     {
         // Reverses the encoding described above: base64 first, then each byte XORed with 0xFF to
         // get back ASCII text.
-        var answerData = Base64Converter.Decode(Encoding.ASCII.GetString(receiveData));
+        var answerData = BitConverterHelper.DecodeBase64(Encoding.ASCII.GetString(receiveData));
 
         for (int i = 0; i < answerData.Length; i++)
             answerData[i] = (byte)(answerData[i] ^ 0xFF);
@@ -67,12 +67,12 @@ internal class BewardDeviceFinder : DeviceFinderBase2
         return deviceInfo;
     }
 
-    protected override byte[] ProbePayload
+    protected override byte[] SearchPayload
     {
         get { return discoveryProbe; }
     }
 
-    protected override string ErrorMessage
+    protected override string ServiceName
     {
         get { return "Ошибка при поиске Beward BD-серии"; }
     }
