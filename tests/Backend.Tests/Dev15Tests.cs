@@ -109,5 +109,42 @@ namespace Backend.Tests
                     }
             }
         }
+
+        // Beward BD-series finder: broadcasts its probe to UDP 6666 and reads the answers on 6667; an answer (ASCII, each
+        // byte XOR 0xFF, then Base64) is decoded and kept whole under DiscoveryResponseKey for the plug-in's reading.
+        [Fact]
+        public void BewardFinderDecodesTheCamerasAnswer()
+        {
+            const string record = "u4aRnryQk5CN08/Configuration/CamerasParameters/_8085_8088_0_10/P08DAwMD/MAC=002107FA081B/IP=127.0.0.1/Port=80/PortRTSP=554";
+            var probes = new List<string>();
+            using (var camera = new UdpClient())
+            {
+                camera.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                camera.Client.Bind(new IPEndPoint(IPAddress.Any, 6666));
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            byte[] probe = camera.Receive(ref from);
+                            lock (probes) probes.Add(Encoding.ASCII.GetString(probe));
+                            byte[] plain = Encoding.ASCII.GetBytes(record);
+                            for (int i = 0; i < plain.Length; i++)
+                                plain[i] ^= 0xFF;
+                            byte[] answer = Encoding.ASCII.GetBytes(Convert.ToBase64String(plain));
+                            camera.Send(answer, answer.Length, new IPEndPoint(IPAddress.Loopback, 6667));
+                        }
+                    }
+                    catch (Exception) { } // the test closed the camera
+                }) { IsBackground = true }.Start();
+
+                var found = Search(Finder("BewardDeviceFinder"), () => { });
+                lock (probes) Assert.Equal("u4aRnryQk5CN08/P08DAwMD/", probes[0]);
+                Assert.Equal("127.0.0.1", found[0].IpAddress);
+                Assert.Equal(record, found[0].AdditionalParameters["BewardDiscoveryResponseKey"]);
+            }
+        }
     }
 }
