@@ -11,7 +11,7 @@ using Gardalor.IpDevices.Discovery;
 /// Класс, добавляющий поиск Honeywell Equip в ПО Gardalor.
 /// </summary>
 internal class EquipDeviceFinder :
-	DeviceFinderBase
+	UdpDeviceFinderBase
 { 
     #region props
 
@@ -24,7 +24,7 @@ internal class EquipDeviceFinder :
     //////////////////////////////////////////////////
     /// <summary>Возвращает идентификатор драйвера устройства</summary>
     /// <returns>Идентификатор драйвера устройства</returns>
-    public override string DeviceFinderName()
+    public override string GetName()
     {
         return "EQUIP_DeviceFinder";
     } // DeviceFinderName
@@ -34,9 +34,9 @@ internal class EquipDeviceFinder :
     /// <summary>
     /// Перегруженный метод, позволяющий изменить параметры сокета 
     /// </summary>
-    protected override void CreateSocket()
+    protected override void OnSearchStarting()
     {
-        UdpSocket = UdpSocketFactory.Create(
+        udpClient = UdpClientFactory.Create(
             null,                        // Локальный адрес
             5353,                        // Локальный порт
             false,
@@ -55,10 +55,10 @@ internal class EquipDeviceFinder :
     //////////////////////////////////////////////////
     /// <summary>Возвращает сообщение об ошибке</summary>
     /// <returns>Сообщение об ошибке</returns>
-    protected override string ErrorMessage()
+    protected override string ServiceName { get
     {
         return "Ошибка при поиске устройств с помощью EQUIP Device Finder {691E0E39-F788-45F0-9D8B-7D08CEBDFFB3}";
-    } // ErrorMessage
+    } } // ErrorMessage
 
     //////////////////////////////////////////////////
     /// <summary>
@@ -80,10 +80,10 @@ internal class EquipDeviceFinder :
     //////////////////////////////////////////////////
     /// <summary>Возвращает набор байт, которые высылаем в запросе</summary>
     /// <returns></returns>
-    protected override byte[] ProbeMessage()
+    protected override byte[] SearchPayload { get
     {
         return probeMessage;
-    } // ProbeMessage
+    } } // ProbeMessage
     #endregion props
 
     #region func
@@ -92,7 +92,7 @@ internal class EquipDeviceFinder :
     /// <summary>
     /// Вспомогательный метод, позволяющий дополнить информацию об устройстве
     /// </summary>
-    protected override DeviceInformation ParseDeviceInformation(System.Net.IPEndPoint remoteAddress, byte[] data)
+    protected override DeviceInformation ParseResponse(System.Net.IPEndPoint remoteAddress, byte[] data)
     {
         var response = Encoding.UTF8.GetString(data);
         var match = this.responseRegex.Match(response);
@@ -116,10 +116,9 @@ internal class EquipDeviceFinder :
     /// <summary>
     /// Перегруженный метод, выполняющий отправку запроса
     /// </summary>
-    protected override void SendProbe(byte[] request)
+    protected override void SendPayload(byte[] request)
     {
-        UdpSender.Send(
-            UdpSocket, 
+        udpClient.Send(
             probeMessage, 
             probeMessage.Length, 
             new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, 5353)); // универсальный адрес, указывающий, что доставка отправленного пакета должна выполняться всем компьютерам в локальной сети

@@ -4,24 +4,24 @@ using Gardalor.IpDevices.Discovery;
 /// <summary>
 /// Класс, осуществляет проверку обнаруженого устройства, опрашивая его.
 /// </summary>
-internal class EquipDeviceVerifier : DeviceVerifierBase
+internal class EquipDeviceVerifier : IDeviceVerificator
 {
-    public override VerificationType Verify(DeviceInformation deviceInformation)
+    public VerificationType IdentifyDevice(DeviceInformation deviceInformation)
     {
         string discoveryString;
         if (!deviceInformation.AdditionalParameters.TryGetValue(EquipDeviceFinder.DiscoveryResponseKey, 
             out discoveryString))
         {
-            return VerificationType.DenyImmediately;
+            return VerificationType.Denied;
         }
 
         if (!string.IsNullOrEmpty(discoveryString)
             && IsEquipResponse(discoveryString))
         {
-            return VerificationType.AllowImmediately;
+            return VerificationType.Allowed;
         }
 
-        return VerificationType.DenyImmediately;
+        return VerificationType.Denied;
     }
 
     private static bool IsEquipResponse(string response)

@@ -1,22 +1,22 @@
-    internal class LtvDeviceFinder : DeviceDiscoveryBase
+    internal class LtvDeviceFinder : Gardalor.IpDevices.Discovery.UdpDeviceFinderBase
     {
         private const int DiscoveryPort = 37020;
         private const string ProbeTemplate = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Probe><Uuid>{0}</Uuid><Types>inquiry</Types></Probe>";
         private readonly System.Net.IPAddress multicastAddress = System.Net.IPAddress.Parse("239.255.255.250");
-        public override string DeviceFinderName()
+        public override string GetName()
         {
             return "LTV M-Series DeviceFinder";
         }
-        protected override void JoinDiscoveryGroup()
+        protected override void OnSearchStarting()
         {
-            udpClient = SocketFactory2.CreateUdpClient(null, new System.Nullable<int>(DiscoveryPort), false, true, false, true);
+            udpClient = UdpClientFactory.Create(null, new System.Nullable<int>(DiscoveryPort), false, true, false, true);
             udpClient.JoinMulticastGroup(multicastAddress);
         }
-        protected override void LeaveDiscoveryGroup()
+        protected override void OnSearchStopping()
         {
             udpClient.DropMulticastGroup(multicastAddress);
         }
-        protected override Gardalor.IpDevices.Discovery.DeviceInformation ParseDeviceInformation(System.Net.IPEndPoint endPoint, byte[] data)
+        protected override Gardalor.IpDevices.Discovery.DeviceInformation ParseResponse(System.Net.IPEndPoint endPoint, byte[] data)
         {
             // ASCII decoding turns any byte above 127 into '?', so only ASCII content in the reply
             // arrives intact.
@@ -47,17 +47,17 @@
             string model = description.Value;
             return new Gardalor.IpDevices.Discovery.DeviceInformation() { BrandName = "LTV", ModelName = model, SupportsOnvif = true, IpAddress = endPoint.Address.ToString() };
         }
-        protected override byte[] ProbeData()
+        protected override byte[] SearchPayload { get
         {
             // Each call makes a new GUID, so every probe carries a distinct Uuid.
             return System.Text.Encoding.ASCII.GetBytes(string.Format(ProbeTemplate, (object)System.Guid.NewGuid()));
-        }
-        protected override string SearchErrorMessage()
+        } }
+        protected override string ServiceName { get
         {
-            return string.Format("Error searching for devices using {0}", (object)Name);
-        }
-        protected override void SendProbe(byte[] probe)
+            return string.Format("Error searching for devices using {0}", (object)GetName());
+        } }
+        protected override void SendPayload(byte[] probe)
         {
-            UdpSender.Send(udpClient, ProbeData(), ProbeData().Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, DiscoveryPort));
+            udpClient.Send(SearchPayload, SearchPayload.Length, new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, DiscoveryPort));
         }
     }
