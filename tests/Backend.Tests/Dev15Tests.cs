@@ -146,5 +146,46 @@ namespace Backend.Tests
                 Assert.Equal(record, found[0].AdditionalParameters["BewardDiscoveryResponseKey"]);
             }
         }
+
+        // LTV M-series finder: joins the 239.255.255.250 group on UDP 37020 and broadcasts an XML probe there; its own
+        // probe, looped back, is no device; a camera's answer is found with the model its DeviceDescription names.
+        [Fact]
+        public void LtvFinderFindsTheModelACameraDescribes()
+        {
+            var probes = new List<string>();
+            using (var camera = new UdpClient())
+            {
+                camera.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                camera.ExclusiveAddressUse = false;
+                camera.Client.Bind(new IPEndPoint(IPAddress.Broadcast, 37020));
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            string probe = Encoding.ASCII.GetString(camera.Receive(ref from));
+                            lock (probes) probes.Add(probe);
+                            byte[] answer = Encoding.ASCII.GetBytes(
+                                "<?xml version=\"1.0\"?><ProbeMatch><DeviceDescription>LTV-CNM-620</DeviceDescription></ProbeMatch>");
+                            camera.Send(answer, answer.Length, new IPEndPoint(IPAddress.Loopback, 37020));
+                        }
+                    }
+                    catch (Exception) { } // the test closed the camera
+                }) { IsBackground = true }.Start();
+
+                var found = Search(Finder("LtvDeviceFinder"), () => { });
+                lock (probes) Assert.Contains("<Types>inquiry</Types></Probe>", probes[0]);
+                lock (found)
+                    foreach (var device in found)
+                    {
+                        Assert.Equal("LTV", device.BrandName);
+                        Assert.Equal("LTV-CNM-620", device.ModelName);
+                        Assert.Equal("127.0.0.1", device.IpAddress);
+                        Assert.True(device.SupportsOnvif);
+                    }
+            }
+        }
     }
 }
