@@ -21,10 +21,10 @@ class TantosEventSubscription
 	}
 
 	private readonly ConnectionParameters _conParams;
-	private readonly CommandExecutor _commandExecutor;
+	private readonly CgiWebClient _commandExecutor;
 	private int _sessionId;
 
-	public TantosEventSubscription(CommandExecutor commandExecutor, ConnectionParameters conParams)
+	public TantosEventSubscription(CgiWebClient commandExecutor, ConnectionParameters conParams)
 	{
 		_commandExecutor = commandExecutor;
 		_conParams = conParams;
@@ -144,8 +144,8 @@ class TantosEventSubscription
 	private string PerformRequest(string content)
 	{
 		CgiRequest2 requestCreator = new CgiRequest2(_conParams, @"/tdkcgi");
-		HttpPostBodyWriter httpPostBodyWriter = new HttpPostBodyWriter(content);
-		String result = HttpRequestHelper.PerformHttpCommand(_commandExecutor, requestCreator, httpPostBodyWriter);
+		WebRequestData httpPostBodyWriter = new WebRequestData(content);
+		String result = HttpRequestHelper.ExecutePostRequestBody(_commandExecutor, requestCreator, httpPostBodyWriter);
 		return result;
 	}
 }
