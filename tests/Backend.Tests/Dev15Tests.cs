@@ -187,5 +187,74 @@ namespace Backend.Tests
                     }
             }
         }
+
+        // TantosEventSubscription (TantosMdSubscriber.cs): subscribes to the camera's events by an XML POST to /tdkcgi and
+        // polls with its session id; when the camera has forgotten the session it subscribes again and the poll gives "",
+        // the next poll (with the new id) gives the camera's message list.
+        [Fact]
+        public void TantosSubscriptionRenewsAForgottenSession()
+        {
+            var bodies = new List<string>();
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    int sessions = 0;
+                    while (true)
+                    {
+                        using (var c = camera.AcceptTcpClient())
+                        using (var st = c.GetStream())
+                        {
+                            var head = new StringBuilder();
+                            while (!head.ToString().Contains("\r\n\r\n"))
+                            {
+                                int b = st.ReadByte();
+                                if (b < 0) break;
+                                head.Append((char)b);
+                            }
+                            var length = System.Text.RegularExpressions.Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                            var body = new StringBuilder();
+                            for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)st.ReadByte());
+                            string text = body.ToString();
+                            lock (bodies) bodies.Add(head.ToString().Split(' ')[0] + " " + head.ToString().Split(' ')[1] + " " + text);
+                            string page = "<envelope><body><error>0</error></body></envelope>";
+                            if (text.Contains("get.event.subscribe"))
+                                page = "<envelope><body><content><id>" + (++sessions) + "</id></content></body></envelope>";
+                            else if (text.Contains("<id>1</id>"))
+                                page = "<envelope><body><content><messagelist><error>subscribe id is not exist</error></messagelist></content></body></envelope>";
+                            else if (text.Contains("<id>2</id>"))
+                                page = "<envelope><body><error>0</error><content><messagelist><message>motion</message></messagelist></content></body></envelope>";
+                            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
+                            st.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the camera
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var parameters = new Gardalor.RealTimeFrameProviding.ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
+                    false, false, false, false, "admin", "secret", false, false, true, false,
+                    new Dictionary<int, Gardalor.RealTimeFrameProviding.ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var type = typeof(UdpDeviceFinderBase).Assembly.GetType("TantosEventSubscription", true);
+                object subscription = Activator.CreateInstance(type, new CgiWebClient(true), parameters);
+                type.GetMethod("Subscribe").Invoke(subscription, null);
+                var poll = type.GetMethod("GetEventMessage");
+                Assert.Equal("", poll.Invoke(subscription, null));
+                Assert.Contains("<message>motion</message>", (string)poll.Invoke(subscription, null));
+                lock (bodies)
+                {
+                    Assert.Equal(4, bodies.Count);
+                    Assert.StartsWith("POST /tdkcgi ", bodies[0]);
+                    Assert.Contains("<username>admin</username><password>secret</password>", bodies[0]);
+                    Assert.Contains("<command>get.event.message</command><content><id>1</id>", bodies[1]);
+                    Assert.Contains("get.event.subscribe", bodies[2]);
+                    Assert.Contains("<id>2</id>", bodies[3]);
+                }
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
