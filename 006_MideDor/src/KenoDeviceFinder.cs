@@ -8,7 +8,7 @@ using Gardalor.IpDevices.Discovery;
 /// Finds KENO KN-PVN1BR cameras by sending a fixed UDP probe to port 10000 and listening on the
 /// same port.
 /// </summary>
-internal class KenoDeviceFinder : DeviceFinderBase3
+internal class KenoDeviceFinder : BroadcastDiscoveryFinder
 {
     private const int DiscoveryPort = 10000;
 
@@ -32,25 +32,25 @@ internal class KenoDeviceFinder : DeviceFinderBase3
                                                       0x3E, 0x0A
                                                   };
 
-    protected override byte[] GetProbeMessage()
+    protected override byte[] SearchPayload { get
     {
         return ProbeMessage;
-    }
+    } }
 
-    protected override string GetErrorMessage()
+    protected override string ServiceName { get
     {
         return "An error occurred while searching for devices with KENO KN_PVN1BR Device Finder";
+    } }
+
+    protected override void OnSearchStarting()
+    {
+        udpClient = UdpClientFactory.Create(null, DiscoveryPort, false, true, false, true);
     }
 
-    protected override int GetListenPort()
+    protected override int BroadcastPort { get
     {
         return DiscoveryPort;
-    }
-
-    protected override int GetSendPort()
-    {
-        return DiscoveryPort;
-    }
+    } }
 
     protected override DeviceInformation ParseResponse(IPEndPoint endPoint, byte[] data)
     {
