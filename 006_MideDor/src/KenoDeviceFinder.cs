@@ -45,6 +45,7 @@ internal class KenoDeviceFinder : BroadcastDiscoveryFinder
     protected override void OnSearchStarting()
     {
         udpClient = UdpClientFactory.Create(null, DiscoveryPort, false, true, false, true);
+        udpClient.EnableBroadcast = true; // the probe goes to the interfaces' broadcast addresses
     }
 
     protected override int BroadcastPort { get

@@ -256,5 +256,39 @@ namespace Backend.Tests
             }
             finally { camera.Stop(); }
         }
+
+        // KENO KN-PVN1BR finder (on 003's BroadcastDiscoveryFinder): listens on UDP 10000; an answer declaring its device
+        // type gives the camera with the HTTP and RTSP ports it names.
+        [Fact]
+        public void KenoFinderReadsThePortsTheCameraAnnounces()
+        {
+            using (var camera = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var target = new IPEndPoint(IPAddress.Loopback, 10000);
+                var found = Search(Finder("KenoDeviceFinder"), () =>
+                {
+                    var stop = DateTime.UtcNow.AddSeconds(10);
+                    new Thread(() =>
+                    {
+                        try
+                        {
+                            while (DateTime.UtcNow < stop)
+                            {
+                                byte[] b = Encoding.UTF8.GetBytes("<MESSAGE><DeviceType>IPC-289-1CH</DeviceType>\n<HttpPort>8080</HttpPort><RtspPort>8554</RtspPort></MESSAGE>");
+                                camera.Send(b, b.Length, target);
+                                Thread.Sleep(200);
+                            }
+                        }
+                        catch (Exception) { } // the test closed the camera
+                    }) { IsBackground = true }.Start();
+                });
+                var device = found[0];
+                Assert.Equal("KENO", device.BrandName);
+                Assert.Equal("127.0.0.1", device.IpAddress);
+                Assert.Equal(8080, device.Ports["WebPort"].Value);
+                Assert.Equal(8554, device.Ports[""].Value);
+                Assert.Equal(554, device.Ports[""].DefaultValue);
+            }
+        }
     }
 }
