@@ -3,3 +3,5 @@ namespace CommonTools.AppServices.Logging { }
 namespace Interfaces.FileWindow { }
 // Named by 091's BaseParkingCountingReport in a using directive; it takes nothing from it.
 namespace PlateRecognition.Report.Parking.Common { }
+// Named by 091's AutoSearchResult in a using directive; it takes nothing from it.
+namespace Gardalor.DataTypes { }

@@ -241,12 +241,16 @@ namespace PlateRecognition.Client.FileWindow
     {
         public DBGroup Group;
 
+        /// <summary>Raised when the group is checked or unchecked (091's unified search, AutoSearchParams).</summary>
+        public event Action SelectionChange;
+
         public GroupItem(DBGroup group, bool isSelected)
             : base(group.Name)
         {
             Group = group;
             IsSelected = isSelected;
             Color = new System.Windows.Media.SolidColorBrush(group.GetColor());
+            StateChanged += item => SelectionChange?.Invoke();
         }
     }
 }

@@ -7,6 +7,7 @@ using Localization;
 using Gardalor.Search;
 using PlateRecognition.Common;
 using PlateRecognition.Common.Database;
+using Strings = Localization.Strings;
 
 namespace PlateRecognition.Client.UnifiedSearch
 {
@@ -37,7 +38,7 @@ namespace PlateRecognition.Client.UnifiedSearch
 
       public override SearchFilterType GetFilterType()
       {
-         return SearchFilterType.sfPlate;
+         return SearchFilterType.AutoPlate;
       }
 
       public override bool HasSettings

@@ -5,6 +5,8 @@ using Gardalor.Search;
 using AutoVPRSPlugin;
 using static Localization.Strings.AutoVPRSPlugin;
 using PlateRecognition.Common.Database;
+using AutoVPRSPlugin.Database;
+using GUISDK.Controls;
 using PlateRecognition.Client.Common;
 using PlateRecognition.Client.FileWindow;
 using System.ComponentModel;

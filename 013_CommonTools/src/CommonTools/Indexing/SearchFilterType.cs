@@ -13,6 +13,8 @@ namespace CommonTools.Indexing
 		Position,
 		LineCross,
 		Faces,
+		// The plate filter of 091's unified search (AutoSearchFilterBase, AutoSearchLogic).
+		AutoPlate,
 		LastFilter
 	}
 }

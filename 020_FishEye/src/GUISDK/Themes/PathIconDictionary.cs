@@ -7,9 +7,11 @@ namespace GUISDK.Themes
     public static class PathIconDictionary
     {
         /// <summary>The application's geometry resource of that name; null where it holds none (the source ships no icon dictionary).</summary>
-        public static Geometry GetTemplateByName(string name)
+        /// (A path geometry, as 091's unified search filter takes it: another geometry is converted.)
+        public static PathGeometry GetTemplateByName(string name)
         {
-            return Application.Current?.TryFindResource(name) as Geometry;
+            var geometry = Application.Current?.TryFindResource(name) as Geometry;
+            return geometry == null ? null : geometry as PathGeometry ?? PathGeometry.CreateFromGeometry(geometry);
         }
     }
 }

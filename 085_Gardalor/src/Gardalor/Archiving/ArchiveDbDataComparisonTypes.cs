@@ -27,6 +27,8 @@ namespace Gardalor.Archiving
         /// <summary>Between the two values of a Tuple&lt;object, object&gt;, both ends included (an age range).</summary>
         Between,
         /// <summary>The value is less than the column's, or the column holds none (NULL: saved before the field was).</summary>
-        LessOrUnknown
+        LessOrUnknown,
+        /// <summary>NOT LIKE: the directions 091's unified search (AutoSearchLogic) leaves out.</summary>
+        NotLike
     }
 }

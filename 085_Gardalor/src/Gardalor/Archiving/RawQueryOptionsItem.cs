@@ -28,6 +28,7 @@ namespace Gardalor.Archiving
                     case ArchiveDbDataComparisonTypes.Less: return "<";
                     case ArchiveDbDataComparisonTypes.Like:
                     case ArchiveDbDataComparisonTypes.UnevaluatedIsMatching: return "LIKE";
+                    case ArchiveDbDataComparisonTypes.NotLike: return "NOT LIKE";
                     case ArchiveDbDataComparisonTypes.DmpEventsInlcudesItems: return "CONTAINING";
                     default: throw new ArgumentOutOfRangeException();
                 }
