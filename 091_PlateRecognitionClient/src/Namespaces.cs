@@ -5,3 +5,6 @@ namespace Interfaces.FileWindow { }
 namespace PlateRecognition.Report.Parking.Common { }
 // Named by 091's AutoSearchResult in a using directive; it takes nothing from it.
 namespace Gardalor.DataTypes { }
+// Named by 091's WindowPluginSettings in using directives; it takes nothing from them.
+namespace Common.VisualElements { }
+namespace PlateRecognition.Client.Controls { }

@@ -19,16 +19,17 @@ using PlateRecognition.Client.Controls;
 using PlateRecognition.Common;
 using ChannelSettings = AutoVPRSPlugin.ChannelSettings;
 using DetectionQuality = PlateRecognition.Client.Common.DetectionQuality;
-using Settings = AutoVPRSPlugin.Settings;
 using SizesSetterWindow = PlateRecognition.Client.Configurator.Common.SizesSetterWindow;
 using PluginStrings = Localization.Strings.AutoVPRSPlugin;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 {
+    using Settings = AutoVPRSPlugin.Settings;
+
     /// <summary>
     /// Логика взаимодействия для WindowPluginSettings.xaml
     /// </summary>
-    public partial class WindowPluginSettings : Window
+    public partial class VitPluginSettingsWindow : Window
     {
         private ISettingsHost _host;
         private readonly Guid _channelId;
@@ -44,7 +45,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
 
 
-        public WindowPluginSettings(ISettingsHost settingsHost, Guid channelId)
+        public VitPluginSettingsWindow(ISettingsHost settingsHost, Guid channelId)
         {
             // This is filled before InitializeComponent so the Qualities list exists before any
             // XAML binding to it is evaluated.
