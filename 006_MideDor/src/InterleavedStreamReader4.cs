@@ -39,7 +39,7 @@ public class InterleavedStreamReader4
         uint ssrcID = 0;
         uint eventDateT = (UInt32)(DateTime.Now.Second - 1034301696);
         byte[] rtcpSndPacket = new byte[] { 0x24, 0x01, 0x00, 0x34 };
-        byte[] srpacket = ReceiverReportPacket.BuildReceiverReport(ssrcID, eventDateT, 0, 0, 0, 0, 0, 0);
+        byte[] srpacket = ReceiverReport.BuildReceiverReport(ssrcID, eventDateT, 0, 0, 0, 0, 0, 0);
         byte[] scdpPacket = SourceDescriptionPacket4.BuildSourceDescription(ssrcID, 1, 10, Dns.GetHostName());
         rtcpSndPacket = ByteArrayJoiner.Concat2(rtcpSndPacket, srpacket).ToArray();
         rtcpSndPacket = ByteArrayJoiner.Concat2(rtcpSndPacket, scdpPacket).ToArray();

@@ -29,7 +29,7 @@ public class RtspResponseParser11 : RtspSessionState4
 
         // Content-Base overrides ContentBaseUrl only when it is present, otherwise the earlier
         // value stays.
-        string ContentBase = Utils.GetFieldValue(SDP, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
+        string ContentBase = ResponseParser.GetFieldValue(SDP, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
         if (!string.IsNullOrEmpty(ContentBase))
         {
             ContentBaseUrl = ContentBase;
@@ -39,9 +39,9 @@ public class RtspResponseParser11 : RtspSessionState4
         System.Text.RegularExpressions.Regex videoRegex = new System.Text.RegularExpressions.Regex("m\\s?=\\s?video");
         System.Text.RegularExpressions.Match videoMatch = videoRegex.Match(SDP);
         //strip off everything before video "m"
-        SDP = Utils.GetFieldValue(SDP, videoMatch.Value, new char[] { ' ' }, new char[0]);
-        VideoRtpProfile = Utils.GetFieldValue(SDP, "0", new char[] { ' ' }, new char[] { ' ' });
-        VIDEOport = Utils.GetFieldValue(SDP, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+        SDP = ResponseParser.GetFieldValue(SDP, videoMatch.Value, new char[] { ' ' }, new char[0]);
+        VideoRtpProfile = ResponseParser.GetFieldValue(SDP, "0", new char[] { ' ' }, new char[] { ' ' });
+        VIDEOport = ResponseParser.GetFieldValue(SDP, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
         // Without a video payload type the parse fails, and nothing after this point is set.
         if (!string.IsNullOrEmpty(VIDEOport))
         {
@@ -55,16 +55,16 @@ public class RtspResponseParser11 : RtspSessionState4
 
         // The track id is read only for aggregate sessions and always gets the "track" prefix
         // back.
-        if (Aggregate) VideoTrackId = "track" + Utils.GetFieldValue(SDP, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+        if (Aggregate) VideoTrackId = "track" + ResponseParser.GetFieldValue(SDP, "trac", new char[] { 'k' }, new char[] { '%', '?' });
 
-        VideoControlUrl = Utils.GetFieldValue(SDP, "control", new char[] { ':' }, new char[] { '%' });
+        VideoControlUrl = ResponseParser.GetFieldValue(SDP, "control", new char[] { ':' }, new char[] { '%' });
         // Only control values containing "rtsp" are kept. Anything else is cleared to empty.
         VideoControlUrl = (VideoControlUrl.Contains("rtsp")) ? VideoControlUrl : ""; 
         if (RequiresConfig)
         {
             // An empty config fails the whole parse when RequiresConfig is set, even though a
             // video payload type was found.
-            string config_num = Utils.GetFieldValue(SDP, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
+            string config_num = ResponseParser.GetFieldValue(SDP, "config", new char[] { '=' }, new char[] { ';', '%', '.', ',', ' ', '\t' });
             if (config_num == string.Empty)
             {
                 return false;
@@ -132,25 +132,25 @@ public class RtspResponseParser11 : RtspSessionState4
             videoRegex = new System.Text.RegularExpressions.Regex("m\\s?=\\s?audio");
             videoMatch = videoRegex.Match(SDP);
             //strip off everything before audio "m"
-            SDP = Utils.GetFieldValue(SDP, videoMatch.Value, new char[] { ' ' }, new char[0]);
+            SDP = ResponseParser.GetFieldValue(SDP, videoMatch.Value, new char[] { ' ' }, new char[0]);
 
-            AUDIOport = Utils.GetFieldValue(SDP, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            AUDIOport = ResponseParser.GetFieldValue(SDP, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
             if (!string.IsNullOrEmpty(AUDIOport))
             {
                 AudioPayloadType = int.Parse(AUDIOport);
 
                 if (Aggregate)
                 {
-                    AudioTrackId = "track" + Utils.GetFieldValue(SDP, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                    AudioTrackId = "track" + ResponseParser.GetFieldValue(SDP, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                 }
 
-                AudioControlUrl = Utils.GetFieldValue(SDP, "control", new char[] { ':' }, new char[] { '%' });
+                AudioControlUrl = ResponseParser.GetFieldValue(SDP, "control", new char[] { ':' }, new char[] { '%' });
                 AudioControlUrl = (AudioControlUrl.Contains("rtsp")) ? AudioControlUrl : "";
 
                 // Lowercasing makes the codec name match case-insensitive. The mode and type
                 // values written below are therefore lowercase too.
                 string _sdp = SDP.ToLower();
-                string AudioFormat1 = Utils.GetFieldValue(_sdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
+                string AudioFormat1 = ResponseParser.GetFieldValue(_sdp, "rtpmap", new char[] { ' ' }, new char[] { '/' });
                 MemoryStream memStream = new MemoryStream();
                 BinaryWriter writer = new BinaryWriter(memStream);
 
@@ -159,7 +159,7 @@ public class RtspResponseParser11 : RtspSessionState4
                 if (AudioFormat1.Contains("mpeg"))
                 {
                     _encoding_name = Basic.Deprecated.EncodingFormats.MPEG.ToString();
-                    string mode = Utils.GetFieldValue(_sdp, "mode", new char[] { ';' }, new char[] { '%' });
+                    string mode = ResponseParser.GetFieldValue(_sdp, "mode", new char[] { ';' }, new char[] { '%' });
                     // Layout is a 4-byte little-endian int holding the name's character count,
                     // then the name as UTF-8, then the raw mode bytes with no length prefix. For
                     // "MPEG" that is 04 00 00 00, then four name bytes, then the mode text.
@@ -173,7 +173,7 @@ public class RtspResponseParser11 : RtspSessionState4
                     _encoding_name = Basic.Deprecated.EncodingFormats.G726.ToString();
                     // The text between "726-" and "/" in the lowercased SDP is the type suffix. It
                     // is appended raw after the name, just like the mode above.
-                    string type = Utils.GetFieldValue(_sdp, "726", new char[] { '-' }, new char[] { '/' });
+                    string type = ResponseParser.GetFieldValue(_sdp, "726", new char[] { '-' }, new char[] { '/' });
                     writer.Write(_encoding_name.Length);
                     writer.Write(Encoding.UTF8.GetBytes(_encoding_name));
                     writer.Write(Encoding.UTF8.GetBytes(type));
@@ -214,10 +214,10 @@ public class RtspResponseParser11 : RtspSessionState4
             videoRegex = new System.Text.RegularExpressions.Regex("m\\s?=\\s?audio");
             videoMatch = videoRegex.Match(SDP);
 
-            SDP = Utils.GetFieldValue(SDP, videoMatch.Value, new char[] { ' ' }, new char[0]);
-            SDP = Utils.GetFieldValue(SDP, "m=", new char[] { ' ' }, new char[0]);
+            SDP = ResponseParser.GetFieldValue(SDP, videoMatch.Value, new char[] { ' ' }, new char[0]);
+            SDP = ResponseParser.GetFieldValue(SDP, "m=", new char[] { ' ' }, new char[0]);
 
-            METAport = Utils.GetFieldValue(SDP, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
+            METAport = ResponseParser.GetFieldValue(SDP, "RTP/AVP", new char[] { ' ' }, new char[] { '%', '?', ' ' });
 
             if (!string.IsNullOrEmpty(METAport))
             {
@@ -225,10 +225,10 @@ public class RtspResponseParser11 : RtspSessionState4
 
                 if (Aggregate)
                 {
-                    MetadataTrackId = "track" + Utils.GetFieldValue(SDP, "trac", new char[] { 'k' }, new char[] { '%', '?' });
+                    MetadataTrackId = "track" + ResponseParser.GetFieldValue(SDP, "trac", new char[] { 'k' }, new char[] { '%', '?' });
                 }
 
-                MetadataControlUrl = Utils.GetFieldValue(SDP, "control", new char[] { ':' }, new char[] { '%' });
+                MetadataControlUrl = ResponseParser.GetFieldValue(SDP, "control", new char[] { ':' }, new char[] { '%' });
                 MetadataControlUrl = (MetadataControlUrl.Contains("rtsp")) ? MetadataControlUrl : "";
                 Capabilities.IsFailed = true;
             }
@@ -258,7 +258,7 @@ public class RtspResponseParser11 : RtspSessionState4
 
     public override bool ParseSetupResponse(string request, bool VideoAndMetadata)
     {
-        string timeout = Utils.GetFieldValue(request, "timeout", new char[] { '=' }, new char[0]);
+        string timeout = ResponseParser.GetFieldValue(request, "timeout", new char[] { '=' }, new char[0]);
         if (string.IsNullOrEmpty(timeout))
         {
             // A reply with no timeout field gets 15 seconds. A non-numeric value makes int.Parse
@@ -270,7 +270,7 @@ public class RtspResponseParser11 : RtspSessionState4
             TimeoutSeconds = int.Parse(timeout);
         }
 
-        SessionId = Utils.GetFieldValue(request, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
+        SessionId = ResponseParser.GetFieldValue(request, "Session", new char[] { ':' }, new char[] { ';', '\n', '\r' });
         // A reply without a Session value fails, and the channel and port fields stay as they
         // were.
         if (string.IsNullOrEmpty(SessionId))
@@ -281,10 +281,10 @@ public class RtspResponseParser11 : RtspSessionState4
         // Interleaved (TCP) channels take precedence. The client_port pair is used as the
         // start/end only when there is no interleaved field, so these strings may hold either
         // channel or port numbers.
-        SetupInterleavedStart = Utils.GetFieldValue(request, "interleaved", new char[] { '=' }, new char[] { '-' });
+        SetupInterleavedStart = ResponseParser.GetFieldValue(request, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (string.IsNullOrEmpty(SetupInterleavedStart))
         {
-            SetupInterleavedStart = Utils.GetFieldValue(request, "client_port", new char[] { '=' }, new char[] { '-' });
+            SetupInterleavedStart = ResponseParser.GetFieldValue(request, "client_port", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(SetupInterleavedStart))
             {
                 return false;
@@ -293,10 +293,10 @@ public class RtspResponseParser11 : RtspSessionState4
 
         // The end value is taken after '-'. It fails independently of the start value, so a pair
         // with no '-' fails the setup.
-        SetupInterleavedEnd = Utils.GetFieldValue(request, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        SetupInterleavedEnd = ResponseParser.GetFieldValue(request, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(SetupInterleavedEnd))
         {
-            SetupInterleavedEnd = Utils.GetFieldValue(request, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            SetupInterleavedEnd = ResponseParser.GetFieldValue(request, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(SetupInterleavedEnd))
             {
                 return false;
@@ -307,13 +307,13 @@ public class RtspResponseParser11 : RtspSessionState4
         string lport;
         // Port fields are optional. When absent, the previous value is kept rather than reset to
         // zero.
-        lport = Utils.GetFieldValue(request, "client_port", new char[] { '=' }, new char[] { '-' });
+        lport = ResponseParser.GetFieldValue(request, "client_port", new char[] { '=' }, new char[] { '-' });
         if (!string.IsNullOrEmpty(lport))
         {
             SetupClientRtpPort = int.Parse(lport);
         }
 
-        lport = Utils.GetFieldValue(request, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        lport = ResponseParser.GetFieldValue(request, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!string.IsNullOrEmpty(lport))
         {
             SetupClientRtcpPort = int.Parse(lport);
@@ -321,13 +321,13 @@ public class RtspResponseParser11 : RtspSessionState4
         //get server port numbers
         string hport;
 
-        hport = Utils.GetFieldValue(request, "server_port", new char[] { '=' }, new char[] { '-' });
+        hport = ResponseParser.GetFieldValue(request, "server_port", new char[] { '=' }, new char[] { '-' });
         if (!string.IsNullOrEmpty(hport))
         {
             SetupServerRtpPort = int.Parse(hport);
         }
 
-        hport = Utils.GetFieldValue(request, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        hport = ResponseParser.GetFieldValue(request, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!string.IsNullOrEmpty(hport))
         {
             SetupServerRtcpPort = int.Parse(hport);
@@ -341,20 +341,20 @@ public class RtspResponseParser11 : RtspSessionState4
     /// </summary>
     public override bool ParseAltSetupResponse(string ret, bool VideoAndMetadata)
     {
-        AltSetupInterleavedStart = Utils.GetFieldValue(ret, "interleaved", new char[] { '=' }, new char[] { '-' });
+        AltSetupInterleavedStart = ResponseParser.GetFieldValue(ret, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (string.IsNullOrEmpty(AltSetupInterleavedStart))
         {
-            AltSetupInterleavedStart = Utils.GetFieldValue(ret, "client_port", new char[] { '=' }, new char[] { '-' });
+            AltSetupInterleavedStart = ResponseParser.GetFieldValue(ret, "client_port", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(AltSetupInterleavedStart))
             {
                 return false;
             }
         }
 
-        AltSetupInterleavedEnd = Utils.GetFieldValue(ret, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        AltSetupInterleavedEnd = ResponseParser.GetFieldValue(ret, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(AltSetupInterleavedEnd))
         {
-            AltSetupInterleavedEnd = Utils.GetFieldValue(ret, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            AltSetupInterleavedEnd = ResponseParser.GetFieldValue(ret, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(AltSetupInterleavedEnd))
             {
                 return false;
@@ -363,13 +363,13 @@ public class RtspResponseParser11 : RtspSessionState4
 
         //get client port numbers
         string lport;
-        lport = Utils.GetFieldValue(ret, "client_port", new char[] { '=' }, new char[] { '-' });
+        lport = ResponseParser.GetFieldValue(ret, "client_port", new char[] { '=' }, new char[] { '-' });
         if (!string.IsNullOrEmpty(lport))
         {
             AltSetupClientRtpPort = int.Parse(lport);
         }
 
-        lport = Utils.GetFieldValue(ret, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        lport = ResponseParser.GetFieldValue(ret, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!string.IsNullOrEmpty(lport))
         {
             AltSetupClientRtcpPort = int.Parse(lport);
@@ -377,13 +377,13 @@ public class RtspResponseParser11 : RtspSessionState4
         //get server port numbers
         string hport;
 
-        hport = Utils.GetFieldValue(ret, "server_port", new char[] { '=' }, new char[] { '-' });
+        hport = ResponseParser.GetFieldValue(ret, "server_port", new char[] { '=' }, new char[] { '-' });
         if (!string.IsNullOrEmpty(hport))
         {
             AltSetupServerRtpPort = int.Parse(hport);
         }
 
-        hport = Utils.GetFieldValue(ret, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        hport = ResponseParser.GetFieldValue(ret, "server_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (!string.IsNullOrEmpty(hport))
         {
             AltSetupServerRtcpPort = int.Parse(hport);
@@ -398,20 +398,20 @@ public class RtspResponseParser11 : RtspSessionState4
     /// </summary>
     public override bool ParseMetaSetupResponse(string ret, bool VideoAndMetadata)
     {
-        MetaSetupInterleavedStart = Utils.GetFieldValue(ret, "interleaved", new char[] { '=' }, new char[] { '-' });
+        MetaSetupInterleavedStart = ResponseParser.GetFieldValue(ret, "interleaved", new char[] { '=' }, new char[] { '-' });
         if (string.IsNullOrEmpty(MetaSetupInterleavedStart))
         {
-            MetaSetupInterleavedStart = Utils.GetFieldValue(ret, "client_port", new char[] { '=' }, new char[] { '-' });
+            MetaSetupInterleavedStart = ResponseParser.GetFieldValue(ret, "client_port", new char[] { '=' }, new char[] { '-' });
             if (string.IsNullOrEmpty(MetaSetupInterleavedStart))
             {
                 return false;
             }
         }
 
-        MetaSetupInterleavedEnd = Utils.GetFieldValue(ret, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+        MetaSetupInterleavedEnd = ResponseParser.GetFieldValue(ret, "interleaved", new char[] { '-' }, new char[] { ';', '\n', '\r' });
         if (string.IsNullOrEmpty(MetaSetupInterleavedEnd))
         {
-            MetaSetupInterleavedEnd = Utils.GetFieldValue(ret, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
+            MetaSetupInterleavedEnd = ResponseParser.GetFieldValue(ret, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });
             if (string.IsNullOrEmpty(MetaSetupInterleavedEnd))
             {
                 return false;
@@ -524,11 +524,11 @@ public class DigestAuthChallenge
     /// </summary>
     public DigestAuthChallenge(string header, string uri)
     {
-        Realm = Utils.GetFieldValue(header, "realm=", new char[] { '"' }, new char[] { '"' });
-        Nonce = Utils.GetFieldValue(header, "nonce=", new char[] { '"' }, new char[] { '"' });
+        Realm = ResponseParser.GetFieldValue(header, "realm=", new char[] { '"' }, new char[] { '"' });
+        Nonce = ResponseParser.GetFieldValue(header, "nonce=", new char[] { '"' }, new char[] { '"' });
         if (header.Contains("qop"))
         {
-            Qop = Utils.GetFieldValue(header, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = ResponseParser.GetFieldValue(header, "qop=", new char[] { '"' }, new char[] { ',' });
         }
         Uri = uri;
     }

@@ -5,6 +5,8 @@ public struct TrackFlags2
 {
     public bool IsSetUp;
     public bool IsFailed;
+    // set by RtspResponseParser11 from the DESCRIBE reply's audio track
+    public bool HasAudio;
 
     public void Reset()
     {

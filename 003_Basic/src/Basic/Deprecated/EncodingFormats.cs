@@ -45,6 +45,9 @@ namespace Basic.Deprecated
     AudioWAMR = 24,
     ADPCM = 25,
     // 006's Axis streams (RtspH264Provider, RtspMjpegProvider) set it as their encoding
-    Windows1251 = 28
+    Windows1251 = 28,
+    // 006's RtspResponseParser11 (Livestream.LocalDevCon.cs) names its video and audio encodings by these
+    MPEG = 29,
+    ALAW = 30
   }
 }
