@@ -10,24 +10,24 @@ public class EventImageStream : FrameProviderBase3
 
     public EventImageStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.CompleteAddress, conParams.Address);
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         Path2 = @"/cgi-bin/event/event_viewer.cgi?trigger=0";
         ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
     }
 
-    protected override bool StartSession(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         _lastFileName = "";
         PollEvents();
         return true;
     }
     
-    protected override void OnStop()
+    protected override void ClearSources()
     {
     }
 
-    protected override void PollLoop(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
         while (!b.IsCancellationRequested)
         {
@@ -50,7 +50,7 @@ public class EventImageStream : FrameProviderBase3
         {
             if (ar[i] == template)
             {
-                newFileName = HtmlParser.GetFieldValue(ar[i + 1], "content", new[] { '>' }, new[] { '<' });
+                newFileName = TextParser.GetFieldValue(ar[i + 1], "content", new[] { '>' }, new[] { '<' });
                 if (!string.IsNullOrEmpty(_lastFileName))
                 {
                     break;
@@ -70,7 +70,7 @@ public class EventImageStream : FrameProviderBase3
             if (_eventActive)
             {
                 _eventActive = false;
-                OnMotionEnded();
+                OnNoMotionDetected();
             }
         }
 
