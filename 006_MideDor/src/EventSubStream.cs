@@ -20,36 +20,36 @@ public class EventSubStream : LegacyHttpCameraStream
     {
     }
 
-    protected override bool TryConnect(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/cnb-cgi/event.cgi";
+        auxiliaryText = "/cnb-cgi/event.cgi";
 
-        ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-        TimeoutMs = 16000;
+        timeoutMs = 16000;
 
-        return base.TryConnect(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
-        base.CloseConnection();
+        base.ClearSources();
     }
 
-    protected override void ReadLoop(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // The stream is split into messages on CRLF delimiters.
         byte[] byteEndOfResponse = Encoding.UTF8.GetBytes("\r\n");
-        DelimitedFrameReader reader = new DelimitedFrameReader(
-                ResponseStream, byteEndOfResponse, byteEndOfResponse, IncomingBorder.First);
+        BoundaryFrameReader reader = new BoundaryFrameReader(
+                stream, byteEndOfResponse, byteEndOfResponse, MideDor.DevCon.Sanyo.Basic.Parser.IncomingBorder.First);
 
         while (!cancelToken.IsCancellationRequested)
         {
             try
             {
-                byte[] respBuff = reader.GetFrameBytes();
+                byte[] respBuff = reader.ReadFrame();
 
                 // An empty frame is thrown as an error, but the catch below swallows it, so the
                 // loop keeps reading until cancelled.
@@ -73,12 +73,12 @@ public class EventSubStream : LegacyHttpCameraStream
         }
     }
 
-    protected override string GetExtraPath()
+    protected string GetExtraPath()
     {
         return null;
     }
 
-    protected override string GetExtraQuery()
+    protected string GetExtraQuery()
     {
         return null;
     }
@@ -88,7 +88,7 @@ public class EventSubStream : LegacyHttpCameraStream
         try
         {
             // The state value runs from "&on=" up to the carriage return.
-            string state = FieldParser.GetFieldValue(eventText, "&on", new char[] { '=' }, new char[] { '\r' });
+            string state = TextParser.GetFieldValue(eventText, "&on", new char[] { '=' }, new char[] { '\r' });
 
             // Only an "on" event is handled. The input is shown active for three seconds and then
             // reset, and this thread blocks for that time.
@@ -96,13 +96,13 @@ public class EventSubStream : LegacyHttpCameraStream
             {
                 int sensorId;
                 // If the sensor number fails to parse, sensorId stays 0.
-                int.TryParse(FieldParser.GetFieldValue(eventText, "sensor", new char[] { '=' }, new char[] { '&' }), out sensorId);
+                int.TryParse(TextParser.GetFieldValue(eventText, "sensor", new char[] { '=' }, new char[] { '&' }), out sensorId);
 
-                SetInputState(sensorId, 1);
+                OnInputSignalLevelChanged(sensorId, 1);
 
                 ThreadHelper.Wait(3000);
 
-                SetInputState(sensorId, 0);
+                OnInputSignalLevelChanged(sensorId, 0);
             }
         }
         catch (Exception)
