@@ -40,11 +40,11 @@ using System.Text.RegularExpressions;
         {
             bool isCounterpartsFound = false;
 
-            int forwardIndex = readPosition; //нынешняя позиция
+            int forwardIndex = frameStart; //нынешняя позиция
             int backwardIndex = forwardIndex; //начало строки, со смещением для нескольких ретюернов и ньюлайнов
 
             //я так понимаю оудет несколько хедеров, какие-то из них обрабатываеются
-            for ( int i = forwardIndex + 1; !isCounterpartsFound && i < writePosition; ++i )
+            for ( int i = forwardIndex + 1; !isCounterpartsFound && i < bufferEnd; ++i )
             {
                 // forwardIndex trails i by one byte, so this matches a CR followed by LF.
                 if ( buffer[forwardIndex] == '\r' && buffer[i] == '\n' )
@@ -90,12 +90,12 @@ using System.Text.RegularExpressions;
             }
             if ( isCounterpartsFound )
             {
-                readPosition = backwardIndex;
-                availableBytes = writePosition - readPosition;
+                frameStart = backwardIndex;
+                availableBytes = bufferEnd - frameStart;
             }
             else
             {
-                // On failure readPosition is left as it was, so the same bytes are scanned again
+                // On failure frameStart is left as it was, so the same bytes are scanned again
                 // once more data has arrived.
                 contentLength = -1;
             }
@@ -138,9 +138,9 @@ using System.Text.RegularExpressions;
                 if ( availableBytes >= contentLength && isHeaderFound )
                 {
                     result = new byte[contentLength];
-                    System.Buffer.BlockCopy( buffer, readPosition, result, 0, contentLength );
-                    readPosition += contentLength;
-                    availableBytes = writePosition - readPosition;
+                    System.Buffer.BlockCopy( buffer, frameStart, result, 0, contentLength );
+                    frameStart += contentLength;
+                    availableBytes = bufferEnd - frameStart;
                     isHeaderFound = false;
                     return result;
                 }
@@ -154,26 +154,26 @@ using System.Text.RegularExpressions;
                 {
                     // Once free space is less than one read chunk, unread bytes are moved to the
                     // buffer start before reading more.
-                    if ( bufferSize - writePosition < InitialBufferSize )
+                    if ( bufferCapacity - bufferEnd < readChunkSize )
                     {
-                        if ( availableBytes != 0 && readPosition != 0 )
+                        if ( availableBytes != 0 && frameStart != 0 )
                         {
-                            if ( availableBytes + readPosition <= buffer.Length )
+                            if ( availableBytes + frameStart <= buffer.Length )
                             {
-                                System.Buffer.BlockCopy( buffer, readPosition, buffer, 0, availableBytes );
+                                System.Buffer.BlockCopy( buffer, frameStart, buffer, 0, availableBytes );
                             }
                             else
                             {
                                 throw new Exception( @"Ошибка: " + availableBytes.ToString() +
-                                    @" + " + readPosition.ToString() + @" > " + buffer.Length.ToString() );
+                                    @" + " + frameStart.ToString() + @" > " + buffer.Length.ToString() );
                             }
                         }
-                        readPosition = 0;
-                        writePosition = availableBytes;
+                        frameStart = 0;
+                        bufferEnd = availableBytes;
                     }
 
                     // A read of zero bytes is taken as end of stream and gives null.
-                    if ( ReadData( InitialBufferSize ) == 0 )
+                    if ( ReadFromStream( readChunkSize ) == 0 )
                     {
                         return null;
                     }

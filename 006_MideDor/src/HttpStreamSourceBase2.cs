@@ -17,11 +17,11 @@ public abstract class HttpStreamSourceBase2 : FrameProviderBase3
     public HttpStreamSourceBase2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         // Extended timeout mode triples the 15-second request and read timeout.
-        if (this.IsNarrow)
+        if (this.UseExtendedTimeout())
             Timeout *= 3;
     }
 
-    protected override bool OpenStream(CancellationToken cToken)
+    protected override bool Connect(CancellationToken cToken)
     {
         // Each connect attempt gets a fresh stream id and restarts frame timestamps at zero.
         StreamId = Guid.NewGuid();
@@ -116,7 +116,7 @@ public abstract class HttpStreamSourceBase2 : FrameProviderBase3
         }
     }
 
-    protected override void ClearSources()
+    protected override void Disconnect()
     {
         // The request is aborted before the stream and response are closed; each field is cleared
         // so a repeated Disconnect does nothing.

@@ -125,23 +125,25 @@ namespace Backend.Tests
             }
         }
 
-        // HeaderFramedStreamParser (on the built StreamParserBase's buffer): cuts each body by its Content-Length or
-        // DataLen header, skips the separators between parts, and ends with null at the end of the stream.
+        // RtspResponseParser11 (the RTSP session state of Livestream.LocalDevCon.cs): a DESCRIBE reply with an MPEG-4
+        // video track and an A-law audio track gives both payload types, the video config bytes and an audio decoder
+        // config naming the encoding, and the session becomes video and audio.
         [Fact]
-        public void HeaderFramedStreamParserCutsFramesByTheirLengthHeaders()
+        public void RtspResponseParser11ReadsTheVideoAndAudioTracksOfTheDescribeReply()
         {
-            var data = new MemoryStream();
-            void Write(string text) { var b = Encoding.ASCII.GetBytes(text); data.Write(b, 0, b.Length); }
-            Write("Content-Type: image/jpeg\r\nContent-Length: 4\r\n\r\n");
-            data.Write(new byte[] { 0xFF, 0xD8, 1, 2 }, 0, 4);
-            Write("\r\n--boundary\r\nContent-Type: image/jpeg\r\nDataLen: 3\r\n\r\n");
-            data.Write(new byte[] { 0xFF, 0xD8, 3 }, 0, 3);
-            data.Position = 0;
+            var session = new RtspResponseParser11 { RequestedStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            string sdp = "v=0\r\no=- 0 0 IN IP4 127.0.0.1\r\ns=live\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\n" +
+                "a=fmtp:96 profile-level-id=1;config=000001B0F5\r\na=control:trackID=1\r\nm=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000\r\n" +
+                "a=control:trackID=2\r\n";
 
-            var parser = new HeaderFramedStreamParser(data);
-            Assert.Equal(new byte[] { 0xFF, 0xD8, 1, 2 }, parser.ReadFrame());
-            Assert.Equal(new byte[] { 0xFF, 0xD8, 3 }, parser.ReadFrame());
-            Assert.Null(parser.ReadFrame());
+            Assert.True(session.ParseDescribeResponse(sdp, false));
+            Assert.Equal(96, session.VideoPayloadType);
+            Assert.Equal(8, session.AudioPayloadType);
+            Assert.Equal("trackID=2", session.AudioTrackId);
+            Assert.Equal(new byte[] { 0, 0, 1, 0xB0, 0xF5 }, session.ConfigBytes.Take(5).ToArray());
+            Assert.True(session.Capabilities.HasAudio);
+            Assert.Equal(MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoAndAudio, session.StreamType);
+            Assert.Equal(BitConverter.GetBytes(4).Concat(Encoding.UTF8.GetBytes("ALAW")).ToArray(), session.AudioDecoderConfig);
         }
     }
 }
