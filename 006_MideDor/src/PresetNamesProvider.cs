@@ -15,9 +15,9 @@ internal class PresetNamesProvider : JsonPtzController
     {
         // Rebuilt on each call, so the Presets property always holds twenty entries after this
         // returns.
-        Presets = new string[20];
+        PresetNames = new string[20];
         for (int i = 0; i < 20; i++)
-            Presets[i] = i.ToString(CultureInfo.InvariantCulture);
-        return Presets;
+            PresetNames[i] = i.ToString(CultureInfo.InvariantCulture);
+        return PresetNames;
     }
 }
