@@ -12,12 +12,12 @@ public class PathSelectingRtspStream : RtspFrameProvider
 
 	protected override bool OpenStream(CancellationToken b)
 	{
-		base._B9diI2TsLT9N6WWVZLCQoc1DTjq(554);
+		base.SetServerAndPort(554);
 		if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
 		{
 			this.auxiliaryText = "/ch0.h264";
 		}
-		else if (this.subParams.StreamType == StreamTypes.Alternative)
+		else if (this.subParams.StreamType == Gardalor.StreamTypes.Alternative)
 		{
 			this.auxiliaryText = "/ch1.h264";
 		}

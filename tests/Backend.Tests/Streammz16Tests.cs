@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Gardalor;
+using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
+using MideDor;
 using Xunit;
 
 namespace Backend.Tests
@@ -79,6 +83,39 @@ namespace Backend.Tests
                 }, requests.ToArray());
             }
             finally { camera.Stop(); }
+        }
+        // PathSelectingRtspStream (Macroscop's MJPEG sub-streams of MacroscopPlugin2, on the built RtspFrameProvider):
+        // port 554 unless the address names one, /ch1.h264 asked for on the alternative stream, and the H.264 key frame
+        // handed on.
+        [Fact]
+        public void PathSelectingRtspStreamAsksForTheAlternativePath()
+        {
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, rtspRequests);
+            try
+            {
+                // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "streammz16-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                IpDevicesCommon.SystemStarted = true;
+                var driver = new PathSelectingRtspStream(Params(rtsp), new SubStreamParameters(StreamTypes.Alternative) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/ch1\.h264 ", rtspRequests.Find(r => r.StartsWith("DESCRIBE")));
+            }
+            finally { rtsp.Stop(); }
         }
     }
 }
