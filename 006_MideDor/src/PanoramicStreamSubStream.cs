@@ -1,12 +1,13 @@
 using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
-internal class PanoramicStreamSubStream : StreamProviderBase
+internal class PanoramicStreamSubStream : RtspFrameProvider
 {
     public PanoramicStreamSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override string StreamingChannelPath()
+    protected override string GetMediaPath()
     {
         var panoramicMode = (PanoramicModeAreaNumber)ConParams.PanoramicMode;
         // The area number is followed by "01". For example, area 2 gives /Streaming/Channels/201.
@@ -14,7 +15,7 @@ internal class PanoramicStreamSubStream : StreamProviderBase
         return path;
     }
 
-    protected override int DefaultPort()
+    protected override int GetTcpPort()
     {
         // 554 is the standard RTSP port.
         return 554;

@@ -117,5 +117,39 @@ namespace Backend.Tests
             }
             finally { rtsp.Stop(); }
         }
+        // PanoramicStreamSubStream (a fisheye camera's area as its own RTSP stream, on the built RtspFrameProvider): the
+        // channel's panoramic area 2 asks for /Streaming/Channels/201, on the RTSP port set for the channel (554 by default).
+        [Fact]
+        public void PanoramicStreamSubStreamAsksForItsAreasChannel()
+        {
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, rtspRequests);
+            try
+            {
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "streammz16-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty,
+                    false, false, false, false, "admin", "admin", false, false, true, false,
+                    new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
+                    new PanoramicModeAreaNumber(2), null, null, false, false, false);
+                var driver = new PanoramicStreamSubStream(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/Streaming/Channels/201 ", rtspRequests.Find(r => r.StartsWith("DESCRIBE")));
+            }
+            finally { rtsp.Stop(); }
+        }
     }
 }
