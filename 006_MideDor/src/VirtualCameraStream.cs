@@ -30,7 +30,7 @@ public class VirtualCameraStream : MjpegStream6
     {
     }
 
-    protected override int GetNetworkPort()
+    protected override int GetDefaultPort()
     {
         // The storage is keyed by the default port; an externally defined value wins over the port
         // taken from the address.
@@ -44,7 +44,7 @@ public class VirtualCameraStream : MjpegStream6
     /// Example: H264, type 1, multichannel channel 3, sound on gives
     /// "/h264/alternative/channel3/playsound".
     /// </summary>
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         string path = string.Empty;
         switch (subParams.StreamFormat)

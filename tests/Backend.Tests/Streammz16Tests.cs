@@ -151,5 +151,38 @@ namespace Backend.Tests
             }
             finally { rtsp.Stop(); }
         }
+        // VirtualCameraStream (a virtual camera's live stream, on 006's MjpegStream6): the port set for 9090 and a path
+        // built from the format, the stream (its own table keys the main one as 0) and the channel of a multi-channel
+        // server; the JPEG pictures come through as frames.
+        [Fact]
+        public void VirtualCameraStreamAsksForFormatStreamAndChannel()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var camera = MideDorPartGOTests.MjpegCamera(jpeg, requests);
+            try
+            {
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "streammz16-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 3, Guid.Empty,
+                    true, false, false, false, "admin", "admin", false, false, true, false,
+                    new Dictionary<int, ExternalNetworkPortInfo> { { 9090, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } },
+                    null, null, null, false, false, false);
+                var driver = new VirtualCameraStream(conParams, new SubStreamParameters((StreamTypes)0) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests) Assert.StartsWith("GET /mjpeg/main/channel3 ", requests[0]);
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
