@@ -10,24 +10,24 @@ internal class PtzCameraControl3 : PtzControllerBase
         : base(b, c, e, f, m)
     {
         // GetPresetsNames returns exactly this fixed set of 8 presets.
-        this.SetPresetCount(8);
+        InitPresetNames(8);
     }
 
     #region constructor
     #endregion
     #region overrides
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.MoveToSupports = true;
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.All;
+        Capabilities.MoveToSupports = true;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
         // Only stepped and absolute moves are declared; continuous pan/tilt is not.
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+        Capabilities.HomePositionSupports = true;
     }
 
     public override String[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(Int32 index)
@@ -35,13 +35,13 @@ internal class PtzCameraControl3 : PtzControllerBase
 
         // The camera numbers presets from 1, so the zero-based index is sent plus one (index 0
         // goes as ptzpreset=1).
-        HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?ptzpreset={1}", GetHost(), index + 1));
+        HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?ptzpreset={1}", Host, index + 1));
 
     }
 
     public override void MoveToHome()
     {
-        HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?ptzgohome=1", GetHost()));
+        HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?ptzgohome=1", Host));
     }
 
     public override void StepMove(Int32 x, Int32 y)
@@ -51,7 +51,7 @@ internal class PtzCameraControl3 : PtzControllerBase
         Int32 panStep = ClampDirection(x);
         Int32 tiltStep = ClampDirection(y);
 
-        HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?ptzmove={1},{2}", GetHost(), panStep, tiltStep));
+        HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?ptzmove={1},{2}", Host, panStep, tiltStep));
     }
 
     private Int32 ClampDirection(Int32 value)
@@ -98,19 +98,19 @@ internal class PtzCameraControl3 : PtzControllerBase
         {
             // Every quadrant sends the same request with half the computed values. A point with X
             // == centerX and Y >= centerY matches both of the lower branches, so it is sent twice.
-            HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", GetHost(), panPosition / 2, tiltPosition / 2));
+            HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", Host, panPosition / 2, tiltPosition / 2));
         }
         if (positionInImage.X > centerX && positionInImage.Y < centerY)
         {
-            HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", GetHost(), panPosition / 2, tiltPosition / 2));
+            HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", Host, panPosition / 2, tiltPosition / 2));
         }
         if (positionInImage.X < centerX && positionInImage.Y >= centerY)
         {
-            HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", GetHost(), panPosition / 2, tiltPosition / 2));
+            HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", Host, panPosition / 2, tiltPosition / 2));
         }
         if (positionInImage.X >= centerX && positionInImage.Y >= centerY)
         {
-            HttpHelper.SendRequest(this.GetCredentials(), String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", GetHost(), panPosition / 2, tiltPosition / 2));
+            HttpDeviceHelper.SendRequest(Credentials, String.Format("http://{0}/setup.cgi?language=ie&ptzduration=1&ptzmoveto={1},{2}", Host, panPosition / 2, tiltPosition / 2));
         }
     }
 

@@ -17,20 +17,20 @@ public class PtzController6 : PtzControllerBase
     /// <summary>
     /// Метод вызывается для инициализации ptz-устройства.
     /// </summary>
-    public override void Initialize()
+    public override void Reinitialization()
     {
         // Pan, tilt and zoom speeds are set to 100 before presets are read.
-        CameraHttpClient3.SendRequest(
-            GetConnectionParameters(),
-            string.Format(@"{0}api/param?camera.motion.pan.speed=100", GetCgiUrlBase()));
+        HttpDeviceHelper.SendRequest(
+            Credentials,
+            string.Format(@"{0}api/param?camera.motion.pan.speed=100", BaseUrl));
 
-        CameraHttpClient3.SendRequest(
-            GetConnectionParameters(),
-            string.Format(@"{0}api/param?camera.motion.tilt.speed=100", GetCgiUrlBase()));
+        HttpDeviceHelper.SendRequest(
+            Credentials,
+            string.Format(@"{0}api/param?camera.motion.tilt.speed=100", BaseUrl));
 
-        CameraHttpClient3.SendRequest(
-            GetConnectionParameters(),
-            string.Format(@"{0}api/param?camera.motion.zoom.speed=100", GetCgiUrlBase()));
+        HttpDeviceHelper.SendRequest(
+            Credentials,
+            string.Format(@"{0}api/param?camera.motion.zoom.speed=100", BaseUrl));
 
         var presetsIDs = new List<string>();
         var counter = 0;
@@ -38,13 +38,13 @@ public class PtzController6 : PtzControllerBase
         // queried; position 0 serves as home in MoveToHome.
         while (counter < 19)
         {
-            string[] responseLines = CameraHttpClient3.GetResponseLines(
-                        GetConnectionParameters(),
-                        string.Format(@"{0}api/param?camera.position({1}).status", GetCgiUrlBase(), ++counter));
+            string[] responseLines = HttpDeviceHelper.GetLines(
+                        Credentials,
+                        string.Format(@"{0}api/param?camera.position({1}).status", BaseUrl, ++counter));
 
             // Assumes the status field is on the fifth response line. A shorter response throws
             // IndexOutOfRangeException.
-            var status = QueryStringParser.GetFieldValue(responseLines[4], "status", new[] { '=' }, new[] { '&' });
+            var status = TextParser.GetFieldValue(responseLines[4], "status", new[] { '=' }, new[] { '&' });
             // if camera returns registered status, this position is present on the camera
             if (status == "registered")
             {
@@ -53,38 +53,38 @@ public class PtzController6 : PtzControllerBase
         }
         // Holds camera position numbers as strings in ascending order. Only registered positions
         // are included, so the indexes are dense.
-        Presets = presetsIDs.ToArray();
+        PresetNames = presetsIDs.ToArray();
 
-        PtzCapabilities2.MaxMinZoomSupports = true;
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.AbsoluteZoomSupports = PtzCapabilities2.MoveToSupports = PtzCapabilities2.AreaZoomSupports = false;
-        PtzCapabilities2.HomePositionSupports = true;
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
-        PtzCapabilities2.ContiniousZoomSupports = false;
+        Capabilities.MaxMinZoomSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.AbsoluteZoomSupports = Capabilities.MoveToSupports = Capabilities.AreaZoomSupports = false;
+        Capabilities.HomePositionSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+        Capabilities.ContiniousZoomSupports = false;
 
         // The later assignment wins, so continuous zoom ends up reported as supported.
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.All;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetId)
     {
-        // presetId is an index into Presets, not a camera position number. An index outside the
+        // presetId is an index into PresetNames, not a camera position number. An index outside the
         // array throws.
-        CameraHttpClient3.SendRequest(GetConnectionParameters(),
-                            string.Format(@"{0}api/param?camera.position({1}).status=goto", GetCgiUrlBase(),
-                                Presets[presetId]));
+        HttpDeviceHelper.SendRequest(Credentials,
+                            string.Format(@"{0}api/param?camera.position({1}).status=goto", BaseUrl,
+                                PresetNames[presetId]));
     }
 
     public override void MoveToHome()
     {
-        CameraHttpClient3.SendRequest(GetConnectionParameters(),
-                           string.Format(@"{0}api/param?camera.position(0).status=goto", GetCgiUrlBase()));
+        HttpDeviceHelper.SendRequest(Credentials,
+                           string.Format(@"{0}api/param?camera.position(0).status=goto", BaseUrl));
     }
 
     public override void StepMove(int xSteps, int ySteps)
@@ -93,7 +93,7 @@ public class PtzController6 : PtzControllerBase
 
         foreach (var request in requests)
         {
-            CameraHttpClient3.SendRequest(GetConnectionParameters(), request);
+            HttpDeviceHelper.SendRequest(Credentials, request);
             // Waits 100 ms between commands so that pan and tilt are sent as separate moves.
             ThreadHelper.Wait(100);
         }
@@ -101,20 +101,20 @@ public class PtzController6 : PtzControllerBase
 
     public override void StepZoomIn(int steps)
     {
-        var requests = GetStepZoomRequests(steps, ZoomAction.ZoomIn);
+        var requests = GetStepZoomRequests(steps, ZoomAction.Tele);
         foreach (var req in requests)
         {
-            CameraHttpClient3.SendRequest(GetConnectionParameters(), req);
+            HttpDeviceHelper.SendRequest(Credentials, req);
             ThreadHelper.Wait(100);
         }
     }
 
     public override void StepZoomOut(int steps)
     {
-        var requests = GetStepZoomRequests(steps, ZoomAction.ZoomOut);
+        var requests = GetStepZoomRequests(steps, ZoomAction.Wide);
         foreach (var req in requests)
         {
-            CameraHttpClient3.SendRequest(GetConnectionParameters(), req);
+            HttpDeviceHelper.SendRequest(Credentials, req);
             ThreadHelper.Wait(100);
         }
     }
@@ -122,16 +122,16 @@ public class PtzController6 : PtzControllerBase
     public override void ZoomTele()
     {
         // 99.99 is used as the far end of the zoom range, and ZoomWide uses 0.00 as the near end.
-        string request = string.Format(@"{0}api/param?camera.motion.zoom=99.99", GetCgiUrlBase());
+        string request = string.Format(@"{0}api/param?camera.motion.zoom=99.99", BaseUrl);
 
-        CameraHttpClient3.SendRequest(GetConnectionParameters(), request);
+        HttpDeviceHelper.SendRequest(Credentials, request);
     }
 
     public override void ZoomWide()
     {
-        string request = string.Format(@"{0}api/param?camera.motion.zoom=0.00", GetCgiUrlBase());
+        string request = string.Format(@"{0}api/param?camera.motion.zoom=0.00", BaseUrl);
 
-        CameraHttpClient3.SendRequest(GetConnectionParameters(), request);
+        HttpDeviceHelper.SendRequest(Credentials, request);
     }
 
     private string[] GetStepZoomRequests(int steps, ZoomAction zoomAction)
@@ -144,18 +144,18 @@ public class PtzController6 : PtzControllerBase
         string[] urls = null;
         switch (zoomAction)
         {
-            case ZoomAction.ZoomIn:
+            case ZoomAction.Tele:
                 // The sign is written literally, so the value is a relative change rather than an
                 // absolute zoom.
                 urls = new[]
                 {
-                string.Format(@"{0}api/param?camera.motion.zoom=+{1}", GetCgiUrlBase(), delta)
+                string.Format(@"{0}api/param?camera.motion.zoom=+{1}", BaseUrl, delta)
             };
                 break;
-            case ZoomAction.ZoomOut:
+            case ZoomAction.Wide:
                 urls = new[]
                 {
-                    string.Format(@"{0}api/param?camera.motion.zoom=-{1}", GetCgiUrlBase(), delta)
+                    string.Format(@"{0}api/param?camera.motion.zoom=-{1}", BaseUrl, delta)
             };
                 break;
         }
@@ -185,23 +185,23 @@ public class PtzController6 : PtzControllerBase
             // positive ones. Magnitudes are always sent as absolute values with an explicit sign.
             if (stepWidth > 0 && stepHeight > 0)
             {
-                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=-{1}", GetCgiUrlBase(), deltaN);
-                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=-{1}", GetCgiUrlBase(), deltaM);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=-{1}", BaseUrl, deltaN);
+                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=-{1}", BaseUrl, deltaM);
             }
             else if (stepWidth > 0 && stepHeight < 0)
             {
-                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=-{1}", GetCgiUrlBase(), deltaN);
-                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=+{1}", GetCgiUrlBase(), deltaM);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=-{1}", BaseUrl, deltaN);
+                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=+{1}", BaseUrl, deltaM);
             }
             else if (stepWidth < 0 && stepHeight > 0)
             {
-                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=+{1}", GetCgiUrlBase(), deltaN);
-                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=-{1}", GetCgiUrlBase(), deltaM);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=+{1}", BaseUrl, deltaN);
+                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=-{1}", BaseUrl, deltaM);
             }
             else if (stepWidth < 0 && stepHeight < 0)
             {
-                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=+{1}", GetCgiUrlBase(), deltaN);
-                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=+{1}", GetCgiUrlBase(), deltaM);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=+{1}", BaseUrl, deltaN);
+                urls[1] = string.Format(@"{0}api/param?camera.motion.tilt=+{1}", BaseUrl, deltaM);
             }
         }
         // When both step counts are zero, neither branch runs and null is returned.
@@ -210,16 +210,16 @@ public class PtzController6 : PtzControllerBase
             urls = new string[commandCount];
             if ((stepWidth > 0) && (stepHeight == 0))
             {
-                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=-{1}", GetCgiUrlBase(), deltaN);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=-{1}", BaseUrl, deltaN);
             }
             else if ((stepWidth < 0) && (stepHeight == 0))
             {
-                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=+{1}", GetCgiUrlBase(), deltaN);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.pan=+{1}", BaseUrl, deltaN);
             }
             else if ((stepWidth == 0) && (stepHeight > 0))
-                urls[0] = string.Format(@"{0}api/param?camera.motion.tilt=-{1}", GetCgiUrlBase(), deltaM);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.tilt=-{1}", BaseUrl, deltaM);
             else if ((stepWidth == 0) && (stepHeight < 0))
-                urls[0] = string.Format(@"{0}api/param?camera.motion.tilt=+{1}", GetCgiUrlBase(), deltaM);
+                urls[0] = string.Format(@"{0}api/param?camera.motion.tilt=+{1}", BaseUrl, deltaM);
         }
         return urls;
     }
