@@ -52,29 +52,29 @@ public class CgiPtzController5 : PtzControllerBase
         : base(address, login, password)
     {
         // Preset numbers 0..23 are valid; SetPresetPosition encodes the number as two hex digits.
-        SetPresetsCount(24);
+        InitPresetNames(24);
     }
 
     /// <summary>
     /// Only continuous, stepped zoom and step moves in all directions are advertised. Absolute and
     /// area zoom and move-to are not.
     /// </summary>
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.AbsoluteZoomSupports =
-        PtzCapabilities2.MaxMinZoomSupports =
-        PtzCapabilities2.AreaZoomSupports =
-        PtzCapabilities2.MoveToSupports = false;
+        Capabilities.AbsoluteZoomSupports =
+        Capabilities.MaxMinZoomSupports =
+        Capabilities.AreaZoomSupports =
+        Capabilities.MoveToSupports = false;
 
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
 
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.All;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int nPresetNumber)
@@ -83,16 +83,16 @@ public class CgiPtzController5 : PtzControllerBase
         // preset 23 sends 0x18 and 0x28 (lowercase hex).
         string iCommand = string.Format("0xFA:0x76:0x20:0x00:0x{0}:0x00:0x{1}", (nPresetNumber + 1).ToString("x2"), (nPresetNumber + 17).ToString("x2")); //Команда уже с преобразованием номера предустановлки
 
-        CameraHttpClient3.SendRequest(GetCredentials(),
+        HttpDeviceHelper.SendRequest(Credentials,
         string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-        GetBaseUrl(), iCommand));
+        BaseUrl, iCommand));
     }
 
     public override void Stop()
     {
-        CameraHttpClient3.SendRequest(GetCredentials(),
+        HttpDeviceHelper.SendRequest(Credentials,
             string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-            GetBaseUrl(),
+            BaseUrl,
             StopCommand));
     }
 
@@ -104,7 +104,7 @@ public class CgiPtzController5 : PtzControllerBase
     {
         string[] iCommands = BuildMoveCommands(panVal, tiltVal);
 
-        CameraHttpClient3.SendRequest(GetCredentials(), iCommands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, iCommands[0]);
         // The pause sets how far the head travels before Stop is sent.
         ThreadHelper.Wait(100);
         Stop();
@@ -113,17 +113,17 @@ public class CgiPtzController5 : PtzControllerBase
     /// <summary>
     /// The move keeps running until Stop is called.
     /// </summary>
-    protected override void OnContinuousMove(int panVal, int tiltVal)
+    protected override void MoveContinuous(int panVal, int tiltVal)
     {
         string[] iCommands = BuildMoveCommands(panVal, tiltVal);
-        CameraHttpClient3.SendRequest(GetCredentials(), iCommands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, iCommands[0]);
     }
 
     public override void StepZoomIn(int zoomVal)
     {
-        CameraHttpClient3.SendRequest(GetCredentials(),
+        HttpDeviceHelper.SendRequest(Credentials,
             string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-            GetBaseUrl(),
+            BaseUrl,
             ZoomInCommand));
         // The same 100 ms run-then-stop as StepMove. zoomVal is not used, so the zoom speed is
         // always the one fixed in ZoomInCommand.
@@ -133,27 +133,27 @@ public class CgiPtzController5 : PtzControllerBase
 
     public override void StepZoomOut(int zoomVal)
     {
-        CameraHttpClient3.SendRequest(GetCredentials(),
+        HttpDeviceHelper.SendRequest(Credentials,
             string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-            GetBaseUrl(),
+            BaseUrl,
             ZoomOutCommand));
         ThreadHelper.Wait(100);
         Stop();
     }
 
-    protected override void OnZoomIn(int zoomVal)
+    protected override void ZoomInContinuous(int zoomVal)
     {
-        CameraHttpClient3.SendRequest(GetCredentials(),
+        HttpDeviceHelper.SendRequest(Credentials,
             string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-            GetBaseUrl(),
+            BaseUrl,
             ZoomInCommand));
     }
 
-    protected override void OnZoomOut(int zoomVal)
+    protected override void ZoomOutContinuous(int zoomVal)
     {
-        CameraHttpClient3.SendRequest(GetCredentials(),
+        HttpDeviceHelper.SendRequest(Credentials,
             string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-            GetBaseUrl(),
+            BaseUrl,
             ZoomOutCommand));
     }
 
@@ -274,7 +274,7 @@ public class CgiPtzController5 : PtzControllerBase
 
 
         comands[0] = string.Format("{0}cgi-bin/cgiStream?video=2&xml=<CMD>00080101<TEXT>{1}</TEXT></CMD>",
-                        GetBaseUrl(), e);
+                        BaseUrl, e);
 
         return comands;
     }

@@ -17,29 +17,29 @@ public class CgiPtzController8 : PtzControllerBase
         : base(id, name, address)
     {
 
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.MoveToSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.Down | Gardalor.IpDevices.PTZ.PanTiltDirection.Left
-            | Gardalor.IpDevices.PTZ.PanTiltDirection.Left_Down | Gardalor.IpDevices.PTZ.PanTiltDirection.Left_Up
-            | Gardalor.IpDevices.PTZ.PanTiltDirection.Right | Gardalor.IpDevices.PTZ.PanTiltDirection.Right_Down | Gardalor.IpDevices.PTZ.PanTiltDirection.Right_Up
+        Capabilities.ZoomSupports = Capabilities.MoveToSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.Down | Gardalor.IpDevices.PTZ.PanTiltDirection.Left
+            | Gardalor.IpDevices.PTZ.PanTiltDirection.DownLeft | Gardalor.IpDevices.PTZ.PanTiltDirection.UpLeft
+            | Gardalor.IpDevices.PTZ.PanTiltDirection.Right | Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight | Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight
             | Gardalor.IpDevices.PTZ.PanTiltDirection.Up;
        
-        // Twenty preset slots; SetPresetPosition indexes Presets directly, so a number outside
+        // Twenty preset slots; SetPresetPosition indexes PresetNames directly, so a number outside
         // 0..19 throws.
-        SetPresetsCount(20);
+        InitPresetNames(20);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetNumber)
     {
         // The preset's stored name, not its number, is sent as the execution value.
-        CameraHttpClient3.SendRequest(
-             base.GetLogoutCommand()
-            , String.Format("{0}cgi-bin/opecmd.cgi?ope=11&execution={1}", this.GetProtocol(), Presets[presetNumber]));
+        HttpDeviceHelper.SendRequest(
+             Credentials
+            , String.Format("{0}cgi-bin/opecmd.cgi?ope=11&execution={1}", BaseUrl, PresetNames[presetNumber]));
     }
 
     public override void Stop()
@@ -48,7 +48,7 @@ public class CgiPtzController8 : PtzControllerBase
         {
             // Stop cancels only the last continuous action: a zoom after a pan makes Stop end the
             // zoom and leave the pan running.
-            case (Basic.Device.Ptz.Enums.PtzAction.PanTiltBasic):
+            case (Basic.Device.Ptz.Enums.PtzAction.Move):
                 StopMove();
                 break;
             case (Basic.Device.Ptz.Enums.PtzAction.ZoomIn):
@@ -66,8 +66,8 @@ public class CgiPtzController8 : PtzControllerBase
         // A zero rate selects the stop-zoom code 11.
         string[] commands = GetZoomCommand(0);
 
-        CameraHttpClient3.SendRequest(
-             base.GetLogoutCommand()
+        HttpDeviceHelper.SendRequest(
+             Credentials
             , commands[0]);
     }
 
@@ -76,8 +76,8 @@ public class CgiPtzController8 : PtzControllerBase
         // Zero on both axes selects the stop-move code 12.
         string[] commands = GetMoveCommand(0, 0);
 
-        CameraHttpClient3.SendRequest(
-             base.GetLogoutCommand()
+        HttpDeviceHelper.SendRequest(
+             Credentials
             , commands[0]);
     }
 
@@ -85,7 +85,7 @@ public class CgiPtzController8 : PtzControllerBase
     {
         string[] commands = GetMoveCommand(horizontalRate, verticalRate);
 
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
         // A step is one second of continuous motion at the camera's own speed; the rate only
         // chooses direction, and the calling thread blocks meanwhile.
         ThreadHelper.Wait(1000);
@@ -93,19 +93,19 @@ public class CgiPtzController8 : PtzControllerBase
         StopMove();
     }
 
-    protected override void Move(int horizontalRate, int verticalRate)
+    protected override void MoveContinuous(int horizontalRate, int verticalRate)
     {
-        lastAction = Basic.Device.Ptz.Enums.PtzAction.PanTiltBasic;
+        lastAction = Basic.Device.Ptz.Enums.PtzAction.Move;
 
         string[] commands = GetMoveCommand(horizontalRate, verticalRate);
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
     }
 
     public override void StepZoomIn(int zoomRate)
     {
         string[] commands = GetZoomCommand(zoomRate);
 
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
 
         ThreadHelper.Wait(1000);
 
@@ -118,29 +118,29 @@ public class CgiPtzController8 : PtzControllerBase
         // instead.
         string[] commands = GetZoomCommand(-zoomRate);
 
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
 
         ThreadHelper.Wait(1000);
 
         StopZoom();
     }
 
-    protected override void ZoomIn(int zoomRate)
+    protected override void ZoomInContinuous(int zoomRate)
     {
         lastAction = Basic.Device.Ptz.Enums.PtzAction.ZoomIn;
 
         string[] commands = GetZoomCommand(zoomRate);
 
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
     }
 
-    protected override void StartZoomOut(int zoomRate)
+    protected override void ZoomOutContinuous(int zoomRate)
     {
         lastAction = Basic.Device.Ptz.Enums.PtzAction.ZoomOut;
 
         string[] commands = GetZoomCommand(-zoomRate);
 
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), commands[0]);
+        HttpDeviceHelper.SendRequest(Credentials, commands[0]);
     }
 
     public override void MoveTo(Point winPoint, Size winSize)
@@ -208,14 +208,14 @@ public class CgiPtzController8 : PtzControllerBase
        * направление_по_вертикали&tilt_percent=скорость_перемещения_по_вертикали
        */
 
-        CameraHttpClient3.SendRequest(GetLogoutCommand(), String.Format("{0}cgi-bin/opecmd.cgi?ope=20&pan_dir={1}&pan_percent={2}&tilt_dir={3}&tilt_percent={4}",
-            GetProtocol(), pan_dir, pan_perc, tilt_dir, tilt_perc));
+        HttpDeviceHelper.SendRequest(Credentials, String.Format("{0}cgi-bin/opecmd.cgi?ope=20&pan_dir={1}&pan_percent={2}&tilt_dir={3}&tilt_percent={4}",
+            BaseUrl, pan_dir, pan_perc, tilt_dir, tilt_perc));
     }
 
     public override void SetAutoFocus()
     {
-        CameraHttpClient3.SendRequest(base.GetLogoutCommand(), String.Format("{0}cgi-bin/opecmd.cgi?ope=49&action=3",
-            GetProtocol()));
+        HttpDeviceHelper.SendRequest(Credentials, String.Format("{0}cgi-bin/opecmd.cgi?ope=49&action=3",
+            BaseUrl));
     }
 
     #region Методы работы с командами камеры
@@ -236,15 +236,15 @@ public class CgiPtzController8 : PtzControllerBase
         // Only the sign of the rate matters; its size never reaches the camera.
         if (zoomRate > 0)
         {
-            zoomCommands[0] = String.Format("{0}{1}9", GetProtocol(), cmd); // +Zoom
+            zoomCommands[0] = String.Format("{0}{1}9", BaseUrl, cmd); // +Zoom
         }
         else if (zoomRate < 0)
         {
-            zoomCommands[0] = String.Format("{0}{1}10", GetProtocol(), cmd); // -Zoom
+            zoomCommands[0] = String.Format("{0}{1}10", BaseUrl, cmd); // -Zoom
         }
         else if (zoomRate == 0)
         {
-            zoomCommands[0] = String.Format("{0}{1}11", GetProtocol(), cmd); //Stop zoom command
+            zoomCommands[0] = String.Format("{0}{1}11", BaseUrl, cmd); //Stop zoom command
         }
         #endregion
         #endregion
@@ -270,40 +270,40 @@ public class CgiPtzController8 : PtzControllerBase
         // direction 1 for the upper half.
         if (horizontalRate > 0 && verticalRate > 0)
         {
-            commands[0] = String.Format("{0}{1}3", GetProtocol(), cmd); //right down
+            commands[0] = String.Format("{0}{1}3", BaseUrl, cmd); //right down
         }
         else if (horizontalRate > 0 && verticalRate < 0)
         {
-            commands[0] = String.Format("{0}{1}8", GetProtocol(), cmd); //right up
+            commands[0] = String.Format("{0}{1}8", BaseUrl, cmd); //right up
         }
         else if (horizontalRate < 0 && verticalRate > 0)
         {
-            commands[0] = String.Format("{0}{1}1", GetProtocol(), cmd); //left down
+            commands[0] = String.Format("{0}{1}1", BaseUrl, cmd); //left down
         }
         else if (horizontalRate < 0 && verticalRate < 0)
         {
-            commands[0] = String.Format("{0}{1}6", GetProtocol(), cmd); //left up
+            commands[0] = String.Format("{0}{1}6", BaseUrl, cmd); //left up
         }
         else if (horizontalRate > 0 && verticalRate == 0)
         {
-            commands[0] = String.Format("{0}{1}5", GetProtocol(), cmd); //right
+            commands[0] = String.Format("{0}{1}5", BaseUrl, cmd); //right
         }
         else if (horizontalRate < 0 && verticalRate == 0)
         {
-            commands[0] = String.Format("{0}{1}4", GetProtocol(), cmd); //left
+            commands[0] = String.Format("{0}{1}4", BaseUrl, cmd); //left
         }
         else if (horizontalRate == 0 && verticalRate > 0)
         {
-            commands[0] = String.Format("{0}{1}2", GetProtocol(), cmd); //down
+            commands[0] = String.Format("{0}{1}2", BaseUrl, cmd); //down
         }
         else if (horizontalRate == 0 && verticalRate < 0)
         {
-            commands[0] = String.Format("{0}{1}7", GetProtocol(), cmd); //up
+            commands[0] = String.Format("{0}{1}7", BaseUrl, cmd); //up
         }
         else if (horizontalRate == 0 && verticalRate == 0)
         {
             // Every sign combination is covered, so commands[0] is always set.
-            commands[0] = String.Format("{0}{1}12", GetProtocol(), cmd); //stop move
+            commands[0] = String.Format("{0}{1}12", BaseUrl, cmd); //stop move
         }
         #endregion
         #endregion
