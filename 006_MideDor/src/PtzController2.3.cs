@@ -4,7 +4,7 @@ using Basic.Device.Ptz;
 using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
 
-internal class PtzController2 : PtzDeviceBase
+internal class PtzController2 : PtzControllerBase
 {
   private const string PtzCommandFormat =
     "/cgi-bin/ptz_cgi?action={0}&user={1}&pwd={2}";
@@ -34,7 +34,7 @@ internal class PtzController2 : PtzDeviceBase
   {
   }
 
-  public override void ConfigureCapabilities()
+  public override void Reinitialization()
   {
     Capabilities.ContiniousFocusSupports =
       Capabilities.ManualFocusSupports = true;
@@ -44,20 +44,20 @@ internal class PtzController2 : PtzDeviceBase
       PanTiltDirection.All;
   }
 
-  public override void ContiniousFocusFar(int speed)
+  protected override void FocusFarContinuous(int speed)
   {
     SendPtzCommand(FocusFarCommand);
   }
 
-  public override void ContiniousFocusNear(int speed)
+  protected override void FocusNearContinuous(int speed)
   {
     SendPtzCommand(FocusNearCommand);
   }
 
-  public override void ContiniousMove(int panSpeed, int tiltSpeed)
+  protected override void MoveContinuous(int panSpeed, int tiltSpeed)
   {
     PtzMoveDirection direction =
-      DirectionResolver.GetDirection(panSpeed, tiltSpeed);
+      PtzDirections.GetMoveDirection(panSpeed, tiltSpeed);
     SetPtzSpeed(Math.Abs(panSpeed), Math.Abs(tiltSpeed));
     string ptzMoveDirection;
     if (directionCommands.TryGetValue(direction,
@@ -67,12 +67,12 @@ internal class PtzController2 : PtzDeviceBase
     }
   }
 
-  public override void ContiniousZoomIn(int speed)
+  protected override void ZoomInContinuous(int speed)
   {
     SendPtzCommand(ZoomInCommand);
   }
 
-  public override void ContiniousZoomOut(int speed)
+  protected override void ZoomOutContinuous(int speed)
   {
     SendPtzCommand(ZoomOutCommand);
   }
@@ -84,8 +84,8 @@ internal class PtzController2 : PtzDeviceBase
 
   public override String[] GetPresetsNames()
   {
-    base.FillPresetNames(20);
-    return presetNames;
+    InitPresetNames(20);
+    return PresetNames;
   }
 
   public override void SetPresetPosition(int presetIndex)
@@ -94,7 +94,7 @@ internal class PtzController2 : PtzDeviceBase
       string.Format(
         "/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}",
         ConParams.Login, ConParams.Password, (presetIndex + 1));
-    HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
+    HttpHelper2.ExecuteGetRequest(CgiExecutor, ConParams,
       setPreset);
   }
 
@@ -105,7 +105,7 @@ internal class PtzController2 : PtzDeviceBase
         "/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}",
         ConParams.Login, ConParams.Password, horizontalSpeed, verticalSpeed);
 
-    HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
+    HttpHelper2.ExecuteGetRequest(CgiExecutor, ConParams,
       speedCommand);
   }
 
@@ -113,7 +113,7 @@ internal class PtzController2 : PtzDeviceBase
   {
     string ptzCommand = string.Format(PtzCommandFormat,
       command, ConParams.Login, ConParams.Password);
-    HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
+    HttpHelper2.ExecuteGetRequest(CgiExecutor, ConParams,
       ptzCommand);
   }
 }
