@@ -26,12 +26,12 @@ class WiseNetPtzController : PtzControllerBase
 
 
 	#region InitializeCapabilities
-	public override void InitializeCapabilities()
+	public override void Reinitialization()
 	{
-		PtzCapabilities2.ZoomSupports = true;
-		PtzCapabilities2.ContiniousZoomSupports = true;
-		PtzCapabilities2.HomePositionSupports = true;
-		PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.All;
+		Capabilities.ZoomSupports = true;
+		Capabilities.ContiniousZoomSupports = true;
+		Capabilities.HomePositionSupports = true;
+		Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.All;
 	}
 	#endregion
 
@@ -40,9 +40,9 @@ class WiseNetPtzController : PtzControllerBase
 	public override string[] GetPresetsNames()
 	{
 		// Refreshes the cached presets on every call, so the list follows the camera.
-		Presets = GetPresetsFromCamera();
+		PresetNames = GetPresetsFromCamera();
 
-		return Presets;
+		return PresetNames;
 	}
 	#region GetPresetsFromCamera
 	private string[] GetPresetsFromCamera()
@@ -99,7 +99,7 @@ class WiseNetPtzController : PtzControllerBase
 
 
 	#region ContinuousMove
-	protected override void ContinuousMove(int x, int y)
+	protected override void MoveContinuous(int x, int y)
 	{
 		ExecuteGetRequest(_commonNormalizedCameraMoving + string.Format("&Pan={0}&Tilt={1}", x, y));
 	}
@@ -107,7 +107,7 @@ class WiseNetPtzController : PtzControllerBase
 
 
 	#region ContinuousZoomIn
-	protected override void ContinuousZoomIn(int zoomSpeed)
+	protected override void ZoomInContinuous(int zoomSpeed)
 	{
 		// Zoom in and zoom out share the parameter and differ only by sign.
 		ExecuteGetRequest(_commonNormalizedCameraMoving + string.Format("&Zoom={0}", zoomSpeed));
@@ -116,7 +116,7 @@ class WiseNetPtzController : PtzControllerBase
 
 
 	#region ContinuousZoomOut
-	protected override void ContinuousZoomOut(int zoomSpeed)
+	protected override void ZoomOutContinuous(int zoomSpeed)
 	{
 		// Negating the speed reverses the zoom direction.
 		ExecuteGetRequest(_commonNormalizedCameraMoving + string.Format("&Zoom={0}", -zoomSpeed));
@@ -136,7 +136,7 @@ class WiseNetPtzController : PtzControllerBase
 	#region ExecuteGetRequest
 	private string ExecuteGetRequest(string url)
 	{
-		return HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, url);
+		return HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, url);
 	}
 	#endregion
 
