@@ -50,8 +50,8 @@ class PtzCameraControl : PtzControllerBase
 
   public override void StepMove(int xDirect, int yDirect)
   {
-    int posX = ScaleSpeed(xDirect, MaxStepValue, MinStepValue, true);
-    int posY = ScaleSpeed(yDirect, MaxStepValue, MinStepValue, true);
+    int posX = ScaleSpeed(xDirect, MinStepValue, MaxStepValue, true);
+    int posY = ScaleSpeed(yDirect, MinStepValue, MaxStepValue, true);
     _moveRelativeTo(posX, posY);
   }
 
