@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using Gardalor.IpDevices.PTZ;
 using Basic.Device.Ptz.Enums;
-using MideDor.Common.PTZ;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
@@ -21,19 +20,19 @@ public class ActiPtzController : PtzControllerBase
     {
     }
 
-    public override void SetCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.MoveToSupports
-            = PtzCapabilities2.AreaZoomSupports
-            = PtzCapabilities2.MaxMinZoomSupports = false;
+        Capabilities.MoveToSupports
+            = Capabilities.AreaZoomSupports
+            = Capabilities.MaxMinZoomSupports = false;
 
-        PtzCapabilities2.ContiniousZoomSupports
-            = PtzCapabilities2.ZoomSupports
-            = PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.ContiniousZoomSupports
+            = Capabilities.ZoomSupports
+            = Capabilities.HomePositionSupports = true;
 
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.All;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
 
-        PtzCapabilities2.AutoFocusSupports = PtzCapabilities2.ManualFocusSupports = true;
+        Capabilities.AutoFocusSupports = Capabilities.ManualFocusSupports = true;
     }
 
     public override string[] GetPresetsNames()
@@ -44,25 +43,25 @@ public class ActiPtzController : PtzControllerBase
         // the name. Names containing spaces or other non-word characters are therefore not
         // matched.
         var match = Regex.Matches(resultData, @"(?<presetNumber>\d+),(\w+,)+(?<presetName>\w+)");
-        this.Presets = new string[match.Count];
+        this.PresetNames = new string[match.Count];
         int localIndex = 0;
         _presetNumbers.Clear();
         foreach (Match presetMatch in match)
         {
-            this.Presets[localIndex] = presetMatch.Groups["presetName"].Value;
+            this.PresetNames[localIndex] = presetMatch.Groups["presetName"].Value;
             int tmpPresetNumber = int.Parse(presetMatch.Groups["presetNumber"].Value);
             // Dictionary.Add throws if two presets share the same name.
             _presetNumbers.Add(presetMatch.Groups["presetName"].Value, tmpPresetNumber);
             localIndex++;
         }
-        return this.Presets;
+        return this.PresetNames;
     }
 
     public override void SetPresetPosition(int presetIndex)
     {
-        // Presets must first be filled by GetPresetsNames. An index out of range, or a name
+        // PresetNames must first be filled by GetPresetsNames. An index out of range, or a name
         // missing from the map, throws.
-        string command = string.Format(@"PTZ_PRESET_GO={0}", _presetNumbers[Presets[presetIndex]]);
+        string command = string.Format(@"PTZ_PRESET_GO={0}", _presetNumbers[PresetNames[presetIndex]]);
         SendCommand(command);
     }
 
@@ -131,7 +130,7 @@ public class ActiPtzController : PtzControllerBase
         StopMove();
     }
 
-    protected override void StartMove(int x, int y)
+    protected override void MoveContinuous(int x, int y)
     {
         _isMoving = true;
         string command = BuildMoveCommand(x, y);
@@ -150,25 +149,25 @@ public class ActiPtzController : PtzControllerBase
         SendCommand(command);
     }
 
-    protected override void StartZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         _isMoving = false;
         // Speed 1 is sent as a single stepped zoom of 100 instead of a continuous zoom.
         if (speed == 1) StepZoomIn(100);
         else
         {
-            string command = BuildZoomCommand(speed, ZoomAction.In);
+            string command = BuildZoomCommand(speed, ZoomAction.Tele);
             SendCommand(command);
         }
     }
 
-    protected override void StartZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         _isMoving = false;
         if (speed == 1) StepZoomOut(100);
         else
         {
-            string command = BuildZoomCommand(speed, ZoomAction.Out);
+            string command = BuildZoomCommand(speed, ZoomAction.Wide);
             SendCommand(command);
         }
     }
@@ -181,11 +180,11 @@ public class ActiPtzController : PtzControllerBase
         string cmd = string.Empty;
         switch (action)
         {
-            case ZoomAction.In:
+            case ZoomAction.Tele:
                 cmd = string.Format(@"ZOOM=TELE,0x{0}", tmpSpeed);
                 break;
 
-            case ZoomAction.Out:
+            case ZoomAction.Wide:
                 cmd = string.Format(@"ZOOM=WIDE,0x{0}", tmpSpeed);
                 break;
         }

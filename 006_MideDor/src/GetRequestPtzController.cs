@@ -20,8 +20,8 @@ internal class GetRequestPtzController : PtzControllerBase
 	/// <summary>
 	/// Host speeds 0..100 map to camera speeds 1..21, e.g. 50 becomes about 11 after rounding.
 	/// </summary>
-	private readonly RangeMapper _speedMapper
-			= new RangeMapper(100, 0, 21, 1);
+	private readonly RangeMapper2 _speedMapper
+			= new RangeMapper2(100, 0, 21, 1);
 
 	#endregion
 
@@ -36,20 +36,20 @@ internal class GetRequestPtzController : PtzControllerBase
 
 	#region Other Methods
 
-	public override void InitializeCapabilities()
+	public override void Reinitialization()
 	{
-		base.PtzCapabilities2.ContiniousFocusSupports =
-				base.PtzCapabilities2.ManualFocusSupports = true;
+		base.Capabilities.ContiniousFocusSupports =
+				base.Capabilities.ManualFocusSupports = true;
 
-		base.PtzCapabilities2.ZoomSupports =
-				base.PtzCapabilities2.ContiniousZoomSupports = true;
+		base.Capabilities.ZoomSupports =
+				base.Capabilities.ContiniousZoomSupports = true;
 	}
 
-	protected override void Move(int horizontalSpeed, int verticalSpeed)
+	protected override void MoveContinuous(int horizontalSpeed, int verticalSpeed)
 	{
-		PtzMoveDirection direction = PtzDirectionResolver2.GetDirection(horizontalSpeed, verticalSpeed);
-		int horSpeed = (int)Math.Round(this._speedMapper.Map(Math.Abs(horizontalSpeed)));
-		int verSpeed = (int)Math.Round(this._speedMapper.Map(Math.Abs(verticalSpeed)));
+		PtzMoveDirection direction = PtzCommandHelper.GetMoveDirection(horizontalSpeed, verticalSpeed);
+		int horSpeed = (int)Math.Round(this._speedMapper.ToTarget(Math.Abs(horizontalSpeed)));
+		int verSpeed = (int)Math.Round(this._speedMapper.ToTarget(Math.Abs(verticalSpeed)));
 
 		int aSpeed = 0;
 		int control = 0;
@@ -79,22 +79,22 @@ internal class GetRequestPtzController : PtzControllerBase
 		{
 			aSpeed = Math.Max(horSpeed, verSpeed);
 
-			if (direction == PtzMoveDirection.UpLeft)
+			if (direction == (PtzMoveDirection.Up | PtzMoveDirection.Left))
 				control = 5;
 
-			else if (direction == PtzMoveDirection.DownLeft)
+			else if (direction == (PtzMoveDirection.Down | PtzMoveDirection.Left))
 				control = 6;
 
-			else if (direction == PtzMoveDirection.UpRight)
+			else if (direction == (PtzMoveDirection.Up | PtzMoveDirection.Right))
 				control = 7;
 
-			else if (direction == PtzMoveDirection.DownRight)
+			else if (direction == (PtzMoveDirection.Down | PtzMoveDirection.Right))
 				control = 8;
 		}
 
 		// If the direction is none of the eight, control stays 0, the same value Stop sends.
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				$"/vb.htm?control={control}&speed={aSpeed}&point=0");
 	}
@@ -102,7 +102,7 @@ internal class GetRequestPtzController : PtzControllerBase
 	public override void Stop()
 	{
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				"/vb.htm?control=0&speed=0&point=0");
 	}
@@ -110,7 +110,7 @@ internal class GetRequestPtzController : PtzControllerBase
 	public override void SetPresetPosition(int presetIndex)
 	{
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				$"/vb.htm?control=15&speed=34&point={presetIndex + 1}");
 	}
@@ -126,42 +126,42 @@ internal class GetRequestPtzController : PtzControllerBase
 		return res;
 	}
 
-	protected override void ZoomIn(int requestedSpeed)
+	protected override void ZoomInContinuous(int requestedSpeed)
 	{
-		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
+		int speed = (int)Math.Round(this._speedMapper.ToTarget(Math.Abs(requestedSpeed)));
 
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				$"/vb.htm?control=9&speed={speed}&point=0");
 	}
 
-	protected override void ZoomOut(int requestedSpeed)
+	protected override void ZoomOutContinuous(int requestedSpeed)
 	{
-		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
+		int speed = (int)Math.Round(this._speedMapper.ToTarget(Math.Abs(requestedSpeed)));
 
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				$"/vb.htm?control=10&speed={speed}&point=0");
 	}
 
-	protected override void FocusFar(int requestedSpeed)
+	protected override void FocusFarContinuous(int requestedSpeed)
 	{
-		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
+		int speed = (int)Math.Round(this._speedMapper.ToTarget(Math.Abs(requestedSpeed)));
 
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				$"/vb.htm?control=11&speed={speed}&point=0");
 	}
 
-	protected override void FocusNear(int requestedSpeed)
+	protected override void FocusNearContinuous(int requestedSpeed)
 	{
-		int speed = (int)Math.Round(this._speedMapper.Map(Math.Abs(requestedSpeed)));
+		int speed = (int)Math.Round(this._speedMapper.ToTarget(Math.Abs(requestedSpeed)));
 
 		HttpRequestExecutor.ExecuteGetRequest(
-				HttpCommandSender,
+				CgiExecutor,
 				ConParams,
 				$"/vb.htm?control=12&speed={speed}&point=0");
 	}
