@@ -197,5 +197,58 @@ namespace Backend.Tests
             }
             finally { camera.Stop(); }
         }
+
+        // ActiPtzController: a continuous zoom sends the TELE command with the speed mapped to 1..7; Stop after a zoom
+        // stops the zoom, not the pan.
+        [Fact]
+        public void ActiStopsTheZoomItStarted()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = new ActiPtzController(Params(camera));
+                ptz.ContiniousZoomIn(50);
+                ptz.Stop();
+                lock (requests) Assert.Equal(new[]
+                {
+                    "GET /cgi-bin/encoder?USER=admin&PWD=admin&ZOOM=TELE,0x4", "GET /cgi-bin/encoder?USER=admin&PWD=admin&ZOOM=STOP"
+                }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // GetRequestPtzController: a diagonal up-left at full speed is control 5 at the camera's top speed 21.
+        [Fact]
+        public void GetRequestPtzControllerMovesDiagonallyAtTopSpeed()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = Make("GetRequestPtzController", Params(camera));
+                ptz.ContiniousMove(-100, 100);
+                lock (requests) Assert.Equal(new[] { "GET /vb.htm?control=5&speed=21&point=0" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // MobotixPtzControl: presets 0..15 load views 1..16 through click.cgi; another number sends nothing.
+        [Fact]
+        public void MobotixLoadsViewsForPresetsOnly()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests);
+            try
+            {
+                var ptz = Make("MobotixPtzControl", Params(camera));
+                ptz.Reinitialization();
+                ptz.SetPresetPosition(16);
+                ptz.SetPresetPosition(3);
+                Assert.Equal(16, ptz.GetPresetsNames().Length);
+                lock (requests) Assert.Equal(new[] { "GET /control/click.cgi?loadview=4" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
     }
 }
