@@ -15,24 +15,24 @@ class MobotixPtzControl : PtzControllerBase
     #endregion
 
     #region Реализация PtzControllerBase
-    public override void Reinitialization()
+    public override void ConfigureCapabilities()
     {
         // 16 levels, matching the 16 presets accepted by SetPresetPosition.
-        InitPresetNames(16);
+        InitLevelsRange(16);
 
-        Capabilities.ZoomSupports = true;
-        Capabilities.ContiniousZoomSupports = true;
-        Capabilities.MoveToSupports = true;
+        PtzCapabilities2.ZoomSupports = true;
+        PtzCapabilities2.ContiniousZoomSupports = true;
+        PtzCapabilities2.MoveToSupports = true;
     }
 
     public override string[] GetPresetsNames()
     {
-        return PresetNames;
+        return Presets;
     }
 
     public override void SetPresetPosition(int presetNum)
     {
-        // PresetNames are 0-based here and 1-based on the camera, so 0 to 15 becomes 1 to 16; other
+        // Presets are 0-based here and 1-based on the camera, so 0 to 15 becomes 1 to 16; other
         // numbers are ignored.
         if (presetNum >= 0 && presetNum <= 15)
         {
@@ -41,25 +41,25 @@ class MobotixPtzControl : PtzControllerBase
         }
     }
 
-    protected override void MoveContinuous(int horizontal, int vertical)
+    protected override void CgiMoveTo(int horizontal, int vertical)
     {
         string request = String.Format(pattern_UV, horizontal, vertical);
         ExecCommand(request);
     }
 
-    public override void MoveToHome()
+    protected override void MoveToHome()
     {
         string request = String.Format(pattern_UV, 0, 0);
         ExecCommand(request);
     }
 
-    protected override void ZoomInContinuous(int level)
+    protected override void ZoomIn(int level)
     {
         string request = String.Format(pattern_Zo, level);
         ExecCommand(request);
     }
 
-    protected override void ZoomOutContinuous(int level)
+    protected override void ZoomOut(int level)
     {
         // The same relative zoom command is used for both directions, the sign giving the
         // direction, and 0 stops.
@@ -67,7 +67,7 @@ class MobotixPtzControl : PtzControllerBase
         ExecCommand(request);
     }
 
-    protected override void ResetZoom()
+    protected override void StopZoom()
     {
         string request = String.Format(pattern_Zo, 0);
         ExecCommand(request);

@@ -4,7 +4,7 @@ using Basic.Device.Ptz;
 using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
 
-internal class PtzController2 : PtzControllerBase
+internal class PtzController2 : PtzDeviceBase
 {
   private const string PtzCommandFormat =
     "/cgi-bin/ptz_cgi?action={0}&user={1}&pwd={2}";
@@ -34,7 +34,7 @@ internal class PtzController2 : PtzControllerBase
   {
   }
 
-  public override void Reinitialization()
+  public override void ConfigureCapabilities()
   {
     Capabilities.ContiniousFocusSupports =
       Capabilities.ManualFocusSupports = true;
@@ -44,20 +44,20 @@ internal class PtzController2 : PtzControllerBase
       PanTiltDirection.All;
   }
 
-  protected override void FocusFarContinuous(int speed)
+  public override void ContiniousFocusFar(int speed)
   {
     SendPtzCommand(FocusFarCommand);
   }
 
-  protected override void FocusNearContinuous(int speed)
+  public override void ContiniousFocusNear(int speed)
   {
     SendPtzCommand(FocusNearCommand);
   }
 
-  protected override void MoveContinuous(int panSpeed, int tiltSpeed)
+  public override void ContiniousMove(int panSpeed, int tiltSpeed)
   {
     PtzMoveDirection direction =
-      PtzDirections.GetMoveDirection(panSpeed, tiltSpeed);
+      DirectionResolver.GetDirection(panSpeed, tiltSpeed);
     SetPtzSpeed(Math.Abs(panSpeed), Math.Abs(tiltSpeed));
     string ptzMoveDirection;
     if (directionCommands.TryGetValue(direction,
@@ -67,12 +67,12 @@ internal class PtzController2 : PtzControllerBase
     }
   }
 
-  protected override void ZoomInContinuous(int speed)
+  public override void ContiniousZoomIn(int speed)
   {
     SendPtzCommand(ZoomInCommand);
   }
 
-  protected override void ZoomOutContinuous(int speed)
+  public override void ContiniousZoomOut(int speed)
   {
     SendPtzCommand(ZoomOutCommand);
   }
@@ -84,8 +84,8 @@ internal class PtzController2 : PtzControllerBase
 
   public override String[] GetPresetsNames()
   {
-    InitPresetNames(20);
-    return PresetNames;
+    base.FillPresetNames(20);
+    return presetNames;
   }
 
   public override void SetPresetPosition(int presetIndex)
@@ -94,7 +94,7 @@ internal class PtzController2 : PtzControllerBase
       string.Format(
         "/cgi-bin/domecontrol_cgi?action=PresetCall&user={0}&pwd={1}&PresetNum={2}",
         ConParams.Login, ConParams.Password, (presetIndex + 1));
-    HttpHelper2.ExecuteGetRequest(CgiExecutor, ConParams,
+    HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
       setPreset);
   }
 
@@ -105,7 +105,7 @@ internal class PtzController2 : PtzControllerBase
         "/cgi-bin/ptzsetting_cgi?action=set&user={0}&pwd={1}&HSpeed={2}&VSpeed={3}",
         ConParams.Login, ConParams.Password, horizontalSpeed, verticalSpeed);
 
-    HttpHelper2.ExecuteGetRequest(CgiExecutor, ConParams,
+    HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
       speedCommand);
   }
 
@@ -113,7 +113,7 @@ internal class PtzController2 : PtzControllerBase
   {
     string ptzCommand = string.Format(PtzCommandFormat,
       command, ConParams.Login, ConParams.Password);
-    HttpHelper2.ExecuteGetRequest(CgiExecutor, ConParams,
+    HttpHelper2.ExecuteGetRequest(HttpTransport, ConParams,
       ptzCommand);
   }
 }

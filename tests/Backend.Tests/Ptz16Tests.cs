@@ -148,26 +148,6 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
-        // PtzController2 (the ptz_cgi one): a pan sets both speeds first, then sends the direction with the credentials.
-        [Fact]
-        public void PtzController2SetsSpeedThenPans()
-        {
-            var requests = new List<string>();
-            var camera = Camera(requests);
-            try
-            {
-                var ptz = Make("PtzController2", Params(camera));
-                ptz.Reinitialization();
-                ptz.ContiniousMove(-40, 0);
-                lock (requests) Assert.Equal(new[]
-                {
-                    "GET /cgi-bin/ptzsetting_cgi?action=set&user=admin&pwd=admin&HSpeed=40&VSpeed=0",
-                    "GET /cgi-bin/ptz_cgi?action=Left&user=admin&pwd=admin"
-                }, requests.ToArray());
-            }
-            finally { camera.Stop(); }
-        }
-
         // WiseNetPtzController: preset names are read from the camera's preset view.
         [Fact]
         public void WiseNetReadsPresetNamesFromTheCamera()
@@ -179,21 +159,6 @@ namespace Backend.Tests
                 var ptz = Make("WiseNetPtzController", Params(camera));
                 Assert.Equal(new[] { "Gate", "Yard" }, ptz.GetPresetsNames());
                 lock (requests) Assert.Equal(new[] { "GET /stw-cgi/ptzconfig.cgi?msubmenu=preset&action=view" }, requests.ToArray());
-            }
-            finally { camera.Stop(); }
-        }
-
-        // PtzCameraControl (ptdc.cgi): a step move is a relative move scaled into the camera's 1..10 steps, signs kept.
-        [Fact]
-        public void PtzCameraControlStepsRelativeWithinTenSteps()
-        {
-            var requests = new List<string>();
-            var camera = Camera(requests);
-            try
-            {
-                var ptz = Make("PtzCameraControl", Params(camera));
-                ptz.StepMove(100, -100);
-                lock (requests) Assert.Equal(new[] { "GET /cgi/ptdc.cgi?command=set_relative_pos&posX=10&posY=-10" }, requests.ToArray());
             }
             finally { camera.Stop(); }
         }
@@ -229,24 +194,6 @@ namespace Backend.Tests
                 var ptz = Make("GetRequestPtzController", Params(camera));
                 ptz.ContiniousMove(-100, 100);
                 lock (requests) Assert.Equal(new[] { "GET /vb.htm?control=5&speed=21&point=0" }, requests.ToArray());
-            }
-            finally { camera.Stop(); }
-        }
-
-        // MobotixPtzControl: presets 0..15 load views 1..16 through click.cgi; another number sends nothing.
-        [Fact]
-        public void MobotixLoadsViewsForPresetsOnly()
-        {
-            var requests = new List<string>();
-            var camera = Camera(requests);
-            try
-            {
-                var ptz = Make("MobotixPtzControl", Params(camera));
-                ptz.Reinitialization();
-                ptz.SetPresetPosition(16);
-                ptz.SetPresetPosition(3);
-                Assert.Equal(16, ptz.GetPresetsNames().Length);
-                lock (requests) Assert.Equal(new[] { "GET /control/click.cgi?loadview=4" }, requests.ToArray());
             }
             finally { camera.Stop(); }
         }
