@@ -602,6 +602,16 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
       MinCommandInterval = milliseconds;
     }
 
+    /// <summary>
+    /// Speed the device moves at when a command names none (PsiaSerialPtzController gives 20).
+    /// </summary>
+    protected int MoveSpeed { get; private set; }
+
+    protected void SetMoveSpeed(int speed)
+    {
+      MoveSpeed = speed;
+    }
+
     #endregion Вспомогательные методы.
 
     #region Вспомогательные методы для выполнения непрерывного управления PTZ-оборудованием

@@ -59,9 +59,9 @@ public class PsiaSerialPtzController : PtzControllerBase
     /// </summary>
     public PsiaSerialPtzController(string address, string login, string password, Guid cameraId) : base(address, login, password, cameraId, null, null, null)
     {
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.MoveToSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
+        Capabilities.ZoomSupports = Capabilities.ManualFocusSupports = Capabilities.MoveToSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
 
         SetMoveSpeed(20);
     }
@@ -70,10 +70,10 @@ public class PsiaSerialPtzController : PtzControllerBase
     /// Must run before any command is sent, because every command posts to commandUrl and it stays
     /// null until this sets it.
     /// </summary>
-    public override void ResolveCommandUrl()
+    public override void Reinitialization()
     {
         serialPortId = GetSerialPortId();
-        commandUrl = string.Format("http://{0}{1}", GetHost(), string.Format("/PSIA/System/Serial/ports/{0}/command", serialPortId));
+        commandUrl = string.Format("http://{0}{1}", Host, string.Format("/PSIA/System/Serial/ports/{0}/command", serialPortId));
     }
 
     /// <summary>
@@ -85,8 +85,8 @@ public class PsiaSerialPtzController : PtzControllerBase
         var s = "1";
         try
         {
-            string getRequest = string.Format("http://{0}{1}", GetHost(), "/PSIA/PTZ/channels");
-            string response = HttpHelper.ReadResponseText(GetCredentials(),
+            string getRequest = string.Format("http://{0}{1}", Host, "/PSIA/PTZ/channels");
+            string response = HttpDeviceHelper.GetTextWithOptions(Credentials,
                                                               getRequest,
                                                               true, true, null, "\r\n", false, 15000);
             var xmlDoc = new XmlDocument();
@@ -116,12 +116,12 @@ public class PsiaSerialPtzController : PtzControllerBase
     /// </summary>
     private string[] LoadPresets()
     {
-        return Presets;
+        return PresetNames;
     }
     public override string[] GetPresetsNames()
     {
-        Presets = LoadPresets();
-        return Presets;
+        PresetNames = LoadPresets();
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int preset)
@@ -143,20 +143,20 @@ public class PsiaSerialPtzController : PtzControllerBase
             data = WrapCommand(string.Format("FA7620000{0}0000", hexstring));
         }
 
-        HttpHelper.ReadResponseText(GetCredentials(),commandUrl, data, XmlContentType, Encoding.UTF8, false, true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8, false, true);
     }
 
     public override void Stop()
     {
         string data = WrapCommand(StopCommand);
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8, true, true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8, true, true);
     }
     
-    protected override void Move(int panSpeed, int tiltSpeed)
+    protected override void MoveContinuous(int panSpeed, int tiltSpeed)
     {
 
         string data = BuildMoveCommand(panSpeed, tiltSpeed);
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8, true, true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8, true, true);
     }
 
      /// <summary>
@@ -343,15 +343,15 @@ public class PsiaSerialPtzController : PtzControllerBase
     /// <summary>
     /// Sends a fixed command string each time, so the param value has no effect on the request.
     /// </summary>
-    protected override void FocusNear(int param)
+    protected override void FocusNearContinuous(int param)
     {
         var data = WrapCommand(SpeedUpCommand);
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8,false,true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8,false,true);
     }
-    protected override void FocusFar(int param)
+    protected override void FocusFarContinuous(int param)
     {
         var data = WrapCommand(SpeedDownCommand);
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8, false, true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8, false, true);
     }
 
     /// <summary>
@@ -477,22 +477,22 @@ public class PsiaSerialPtzController : PtzControllerBase
             }
         }
         // Exactly one request is sent per call, even when the default command is used.
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8, false,true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8, false,true);
     }
     /// <summary>
     /// The param value is not used. Each call sends the same tele command.
     /// </summary>
-    protected override void ZoomIn(int param)
+    protected override void ZoomInContinuous(int param)
     {
         
         var data = WrapCommand(ZoomTeleCommand);
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8,false,true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8,false,true);
     }
-    protected override void ZoomOut(int param)
+    protected override void ZoomOutContinuous(int param)
     {
         
         var data = WrapCommand(ZoomWideCommand);
-        HttpHelper.ReadResponseText(GetCredentials(), commandUrl, data, XmlContentType, Encoding.UTF8, false, true);
+        HttpDeviceHelper.PutText(Credentials, commandUrl, data, XmlContentType, Encoding.UTF8, false, true);
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class Ptz16Tests
     {
-        // A stand-in camera: notes "METHOD path" (unescaped) of each request, one request a connection, and answers with
+        // A stand-in camera: notes "METHOD path [body]" (path unescaped) of each request, one request a connection, and answers with
         // the text the responder gives for the path.
         private static TcpListener Camera(List<string> requests, Func<string, string> answer = null)
         {
@@ -39,7 +39,10 @@ namespace Backend.Tests
                             }
                             string[] parts = head.ToString().Split(' ');
                             string path = Uri.UnescapeDataString(parts[1]);
-                            lock (requests) requests.Add(parts[0] + " " + path);
+                            var length = System.Text.RegularExpressions.Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                            var body = new StringBuilder();
+                            for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)s.ReadByte());
+                            lock (requests) requests.Add(parts[0] + " " + path + (body.Length > 0 ? " " + body : ""));
                             string text = answer == null ? "OK" : answer(path);
                             byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + text.Length +
                                 "\r\nConnection: close\r\n\r\n" + text);
@@ -194,6 +197,29 @@ namespace Backend.Tests
                 var ptz = Make("GetRequestPtzController", Params(camera));
                 ptz.ContiniousMove(-100, 100);
                 lock (requests) Assert.Equal(new[] { "GET /vb.htm?control=5&speed=21&point=0" }, requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // PsiaSerialPtzController: initialisation takes the serial port from the camera's first PTZ channel id; Stop then
+        // puts the stop frame to that port's command.
+        [Fact]
+        public void PsiaSerialSendsStopToThePortTheCameraNames()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests, path => path == "/PSIA/PTZ/channels"
+                ? "<PTZChannelList xmlns=\"urn:psialliance-org\"><PTZChannel><id>3</id></PTZChannel></PTZChannelList>" : "");
+            try
+            {
+                var ptz = new PsiaSerialPtzController(Address(camera), "admin", "admin", Guid.NewGuid());
+                ptz.Reinitialization();
+                ptz.Stop();
+                lock (requests) Assert.Equal(new[]
+                {
+                    "GET /PSIA/PTZ/channels",
+                    "PUT /PSIA/System/Serial/ports/3/command <SerialCommand version=\"1.0\" xmlns=\"urn:psialliance-org\"><serialPortId>" +
+                    "</serialPortId><chainNo>0</chainNo><command>FA01200000001B</command></SerialCommand>"
+                }, requests.ToArray());
             }
             finally { camera.Stop(); }
         }
