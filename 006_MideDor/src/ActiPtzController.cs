@@ -59,7 +59,7 @@ public class ActiPtzController : PtzControllerBase
 
     public override void SetPresetPosition(int presetIndex)
     {
-        // PresetNames must first be filled by GetPresetsNames. An index out of range, or a name
+        // Presets must first be filled by GetPresetsNames. An index out of range, or a name
         // missing from the map, throws.
         string command = string.Format(@"PTZ_PRESET_GO={0}", _presetNumbers[PresetNames[presetIndex]]);
         SendCommand(command);

@@ -24,7 +24,7 @@ public class CgiPtzController8 : PtzControllerBase
             | Gardalor.IpDevices.PTZ.PanTiltDirection.Right | Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight | Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight
             | Gardalor.IpDevices.PTZ.PanTiltDirection.Up;
        
-        // Twenty preset slots; SetPresetPosition indexes PresetNames directly, so a number outside
+        // Twenty preset slots; SetPresetPosition indexes Presets directly, so a number outside
         // 0..19 throws.
         InitPresetNames(20);
     }

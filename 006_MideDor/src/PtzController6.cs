@@ -74,7 +74,7 @@ public class PtzController6 : PtzControllerBase
 
     public override void SetPresetPosition(int presetId)
     {
-        // presetId is an index into PresetNames, not a camera position number. An index outside the
+        // presetId is an index into Presets, not a camera position number. An index outside the
         // array throws.
         HttpDeviceHelper.SendRequest(Credentials,
                             string.Format(@"{0}api/param?camera.position({1}).status=goto", BaseUrl,
