@@ -22,9 +22,9 @@ namespace MideDor
         /// Records the last continuous or step command so that Stop can send the matching stop
         /// request.
         /// </summary>
-        PtzAction lastAction;
+        PtzAction lastAction = PtzAction.No;
 
-        public override void InitializeCapabilities()
+        public override void Reinitialization()
         {
             // Setting the flag first makes the next call a no-op, so no autofocus-off request goes
             // out during initialisation.
@@ -33,23 +33,23 @@ namespace MideDor
 
             var presets = new List<string>();
 
-            // Presets are named "1" to "20". The index passed to SetPresetPosition selects from
+            // PresetNames are named "1" to "20". The index passed to SetPresetPosition selects from
             // this array, so id 0 means preset "1".
             for (int i = 1; i <= 20; i++)
             {
                 presets.Add(i.ToString());
             }
 
-            Presets = presets.ToArray();
+            PresetNames = presets.ToArray();
 
-            PtzCapabilities2.MoveToSupports = PtzCapabilities2.ZoomSupports = PtzCapabilities2.MaxMinZoomSupports =
-                PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.AutoFocusSupports = true;
-            PtzCapabilities2.HomePositionSupports = true;
-            PtzCapabilities2.ContiniousZoomSupports = true;
-            PtzCapabilities2.ContiniousFocusSupports = true;
+            Capabilities.MoveToSupports = Capabilities.ZoomSupports = Capabilities.MaxMinZoomSupports =
+                Capabilities.ManualFocusSupports = Capabilities.AutoFocusSupports = true;
+            Capabilities.HomePositionSupports = true;
+            Capabilities.ContiniousZoomSupports = true;
+            Capabilities.ContiniousFocusSupports = true;
 
-            PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right |
-                PanTiltDirection.UpLeft | PanTiltDirection.UpRight | PanTiltDirection.DownLeft | PanTiltDirection.DownRight | PanTiltDirection.Stop;
+            Capabilities.SupportedStepMoveDirections = PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right |
+                PanTiltDirection.UpLeft | PanTiltDirection.UpRight | PanTiltDirection.DownLeft | PanTiltDirection.DownRight | PanTiltDirection.None;
 
         }
 
@@ -57,13 +57,13 @@ namespace MideDor
 
         public override string[] GetPresetsNames()
         {
-            return Presets;
+            return PresetNames;
         }
 
         public override void SetPresetPosition(int id)
         {
             // An id outside 0..19 throws an index exception before any request is sent.
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", GetBaseUrl(), Presets[id]));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", BaseUrl, PresetNames[id]));
         }
 
         #endregion
@@ -72,7 +72,7 @@ namespace MideDor
 
         public override void MoveToHome()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?move=home", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?move=home", BaseUrl));
         }
 
         #endregion
@@ -85,19 +85,19 @@ namespace MideDor
             // set, sends nothing.
             switch (lastAction)
             {
-                case PtzAction.Hold:
+                case PtzAction.Move:
                     stopPanTilt();
                     break;
-                case PtzAction.StepZoomIn:
+                case PtzAction.ZoomIn:
                     stopZoomCommand();
                     break;
-                case PtzAction.StepZoomOut:
+                case PtzAction.ZoomOut:
                     stopZoomCommand();
                     break;
-                case PtzAction.StepFocusOut:
+                case PtzAction.FocusNear:
                     stopFocusCommand();
                     break;
-                case PtzAction.StepFocusIn:
+                case PtzAction.FocusFar:
                     stopFocusCommand();
                     break;
             }
@@ -105,17 +105,17 @@ namespace MideDor
 
         void stopPanTilt()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", BaseUrl));
         }
 
         void stopZoomCommand()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", BaseUrl));
         }
 
         void stopFocusCommand()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", BaseUrl));
         }
 
         #endregion
@@ -130,19 +130,19 @@ namespace MideDor
         {
             var directiveString = getStepMoveDirectiveString(panDirection, tiltDirection);
 
-            CameraHttpClient3.SendRequest(GetCredentials(), directiveString[0]);
+            CameraHttpClient3.SendRequest(Credentials, directiveString[0]);
         }
 
         #endregion
 
         #region Move Ptz
 
-        protected override void moveContinuousPanTilt(int pan, int tilt)
+        protected override void MoveContinuous(int pan, int tilt)
         {
             // Marks a pan/tilt move so that Stop sends continuouspantiltmove=0,0.
-            lastAction = PtzAction.Hold;
+            lastAction = PtzAction.Move;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", GetBaseUrl(), pan, tilt));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", BaseUrl, pan, tilt));
         }
 
         #endregion
@@ -151,36 +151,36 @@ namespace MideDor
 
         public override void StepZoomIn(int xspeed)
         {
-            lastAction = PtzAction.StepZoomIn;
+            lastAction = PtzAction.ZoomIn;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?rzoom={1}", GetBaseUrl(), xspeed));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?rzoom={1}", BaseUrl, xspeed));
         }
 
         public override void StepZoomOut(int xspeed)
         {
             // Any zoom value works here because Stop handles StepZoomIn and StepZoomOut in the
             // same way.
-            lastAction = PtzAction.StepZoomIn;
+            lastAction = PtzAction.ZoomIn;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?rzoom=-{1}", GetBaseUrl(), xspeed));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?rzoom=-{1}", BaseUrl, xspeed));
         }
 
         /// <summary>
         /// The speed is sent unchanged. ContinuousZoomOut adds a leading minus sign, so a negative
         /// speed there produces "--n".
         /// </summary>
-        protected override void moveContinuousZoom(int speed)
+        protected override void ZoomInContinuous(int speed)
         {
-            lastAction = PtzAction.StepZoomIn;
+            lastAction = PtzAction.ZoomIn;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", GetBaseUrl(), speed));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", BaseUrl, speed));
         }
 
-        protected override void ContinuousZoomOut(int speed)
+        protected override void ZoomOutContinuous(int speed)
         {
-            lastAction = PtzAction.StepZoomIn;
+            lastAction = PtzAction.ZoomIn;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", GetBaseUrl(), speed));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", BaseUrl, speed));
         }
 
         /// <summary>
@@ -189,12 +189,12 @@ namespace MideDor
         /// </summary>
         public override void ZoomTele()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=100", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=100", BaseUrl));
         }
 
         public override void ZoomWide()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-100", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-100", BaseUrl));
         }
 
         #endregion
@@ -205,7 +205,7 @@ namespace MideDor
         {
             // The stream value in the query string ends with a trailing space, which is sent as
             // part of the request.
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/com/ptz.cgi?center={1},{2}&imageheight={3}&imagewidth={4}&stream=jpeg ", GetBaseUrl(), point.X, point.Y, size.Height, size.Width));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/com/ptz.cgi?center={1},{2}&imageheight={3}&imagewidth={4}&stream=jpeg ", BaseUrl, point.X, point.Y, size.Height, size.Width));
         }
 
         #endregion
@@ -214,7 +214,7 @@ namespace MideDor
 
         public override void SetAutoFocus()
         {
-            CameraHttpClient3.SendRequest(GetCredentials(), String.Format("{0}cgi-bin/ptz_HD.cgi?autofocus=on", GetBaseUrl()));
+            CameraHttpClient3.SendRequest(Credentials, String.Format("{0}cgi-bin/ptz_HD.cgi?autofocus=on", BaseUrl));
             // Clearing the lock makes the next manual focus command send autofocus=off first.
             _lockAutoFocus = false;
         }
@@ -222,23 +222,23 @@ namespace MideDor
         /// <summary>
         /// Manual focus needs autofocus switched off before the move, so it is turned off first.
         /// </summary>
-        protected override void moveContinuousFocusOut(int speed)
+        protected override void FocusNearContinuous(int speed)
         {
             turnOffAutoFocus();
 
-            lastAction = PtzAction.StepFocusOut;
+            lastAction = PtzAction.FocusNear;
 
             // The sign sets the direction: negative moves the focus out and positive moves it far.
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/ptz_HD.cgi?continuousfocusmove=-{1}", GetBaseUrl(), speed));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/ptz_HD.cgi?continuousfocusmove=-{1}", BaseUrl, speed));
         }
 
-        protected override void ContinuousFocusFar(int speed)
+        protected override void FocusFarContinuous(int speed)
         {
             turnOffAutoFocus();
 
-            lastAction = PtzAction.StepFocusIn;
+            lastAction = PtzAction.FocusFar;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/ptz_HD.cgi?continuousfocusmove={1}", GetBaseUrl(), speed));
+            CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/ptz_HD.cgi?continuousfocusmove={1}", BaseUrl, speed));
         }
 
         void turnOffAutoFocus()
@@ -247,7 +247,7 @@ namespace MideDor
             if (_lockAutoFocus == false)
             {
                 //Отряхивание автофокуса
-                CameraHttpClient3.SendRequest(GetCredentials(), String.Format("{0}cgi-bin/com/ptz.cgi?autofocus=off", GetBaseUrl()));
+                CameraHttpClient3.SendRequest(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?autofocus=off", BaseUrl));
                 _lockAutoFocus = true;
             }
         }
@@ -266,36 +266,36 @@ namespace MideDor
 
             if ((panDirection > 0) && (tiltDirection > 0))
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=upright", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=upright", BaseUrl);
             }
             else if (panDirection > 0 && tiltDirection < 0)
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=downright", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=downright", BaseUrl);
             }
             else if (panDirection < 0 && tiltDirection > 0)
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=upleft",  GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=upleft",  BaseUrl);
             }
             else if (panDirection < 0 && tiltDirection < 0)
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=downleft", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=downleft", BaseUrl);
             }
 
             if ((panDirection > 0) && (tiltDirection == 0))
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=right", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=right", BaseUrl);
             }
             else if (panDirection < 0 && tiltDirection == 0)
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=left", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=left", BaseUrl);
             }
             else if (panDirection == 0 && tiltDirection > 0)
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=up", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=up", BaseUrl);
             }
             else if (panDirection == 0 && tiltDirection < 0)
             {
-                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=down", GetBaseUrl());
+                pairs[0] = string.Format("{0}cgi-bin/com/ptz.cgi?move=down", BaseUrl);
             }
 
             return pairs;
