@@ -1,6 +1,6 @@
 using System;
 
-static class DoubleExtensions
+static class DoubleNearlyEqualExtensions
 {
 	/// <summary>
 	/// Absolute tolerance of 0.01: 1.005 equals 1.0, while 1.01 does not, because the difference is
