@@ -15,12 +15,12 @@ class AccessUnitEventMonitor
     private readonly int _eventsRequestIntervalMs;
     private string _subscriptionId;
 
-    public AccessUnitEventMonitor(ConnectionParameters conParams, HttpRequestSender cgiCommandExecutor, int eventsRequestIntervalMs)
+    public AccessUnitEventMonitor(ConnectionParameters conParams, CgiWebClient cgiCommandExecutor, int eventsRequestIntervalMs)
     {
         _conParams = conParams;
         _requestSender = cgiCommandExecutor;
         _eventsRequestIntervalMs = eventsRequestIntervalMs;
-        _logger = Logger.GetLogger("2N_AccessUnit");
+        _logger = LoggerFactory.GetLogger("2N_AccessUnit");
     }
 
     public void Subscribe()
@@ -90,7 +90,7 @@ class AccessUnitEventMonitor
 
         foreach (var eventData in events.Events)
         {
-            var eventTime = TimeConverter.FromUnixTime(eventData.UtcTime, DateTimeKind.Utc);
+            var eventTime = TimeConverter.ToDateTimeFromUnixUtcTime(eventData.UtcTime, DateTimeKind.Utc);
             // The description needs the whole batch because the matching authentication event is a
             // separate entry in the same pull.
             var cardValidState = GetCardDescription(eventData, events.Events);
