@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Gardalor;
+using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -7,9 +13,56 @@ namespace Backend.Tests
 {
     // Devices 2-4 (issues 24, 29-31), part other16a (session 12): the thermal camera's face capture entry
     // (006_MideDor/src/FaceCapture.cs, FaceCaptureRecord.cs), read from the JSON the camera sends, where the
-    // flags come as text.
+    // flags come as text; the 2N access unit's log subscription (AccessUnitEventMonitor) against a stand-in unit.
+    [Collection("LogFacade.LogManager")]
     public class Other16aTests
     {
+        private static ConnectionParameters Params(TcpListener camera)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "other16a-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        private static string[] Lines(List<string> requests)
+        {
+            lock (requests) return requests.Select(r => Uri.UnescapeDataString(r.Split('\r')[0])).ToArray();
+        }
+
+        // AccessUnitEventMonitor: Subscribe keeps the id the unit answers, the pull and the unsubscribe carry it; a
+        // subscription the unit refuses leaves no id, so nothing is pulled.
+        [Fact]
+        public void AccessUnitEventMonitorSubscribesPullsWithTheIdAndResubscribes()
+        {
+            var requests = new List<string>();
+            bool refuse = false;
+            var unit = MideDorPartHTests.HttpCamera((line, body) =>
+                refuse ? "{\"success\":false,\"error\":{\"code\":8}}"
+                : line.Contains("/api/log/subscribe") ? "{\"success\":true,\"result\":{\"id\":\"42\"}}"
+                : line.Contains("/api/log/pull") ? "{\"success\":true,\"result\":{\"events\":[]}}"
+                : "{\"success\":true}", requests);
+            try
+            {
+                var monitor = Activator.CreateInstance(T("AccessUnitEventMonitor"), Params(unit), new CgiWebClient(), 2500);
+                T("AccessUnitEventMonitor").GetMethod("Subscribe").Invoke(monitor, null);
+                T("AccessUnitEventMonitor").GetMethod("PullEvents").Invoke(monitor, null);
+                T("AccessUnitEventMonitor").GetMethod("Resubscribe").Invoke(monitor, null);
+                Assert.Equal(new[]
+                {
+                    "GET /api/log/subscribe?include=-2&filter=CardEntered,UserAuthenticated HTTP/1.1",
+                    "GET /api/log/pull?id=42 HTTP/1.1",
+                    "GET /api/log/unsubscribe?id=42 HTTP/1.1",
+                    "GET /api/log/subscribe?include=-2&filter=CardEntered,UserAuthenticated HTTP/1.1",
+                }, Lines(requests));
+
+                refuse = true;
+                var refused = Activator.CreateInstance(T("AccessUnitEventMonitor"), Params(unit), new CgiWebClient(), 2500);
+                T("AccessUnitEventMonitor").GetMethod("Subscribe").Invoke(refused, null);
+                T("AccessUnitEventMonitor").GetMethod("PullEvents").Invoke(refused, null);
+                Assert.Equal(5, Lines(requests).Length);
+            }
+            finally { unit.Stop(); }
+        }
         private static Type T(string name) => typeof(PluginFactory).Assembly.GetType(name, true);
 
         [Fact]
