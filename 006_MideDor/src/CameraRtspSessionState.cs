@@ -1,5 +1,6 @@
 using Basic.Deprecated;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 using System;
 using System.IO;
 using System.Text;

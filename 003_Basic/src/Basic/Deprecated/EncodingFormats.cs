@@ -48,6 +48,9 @@ namespace Basic.Deprecated
     Windows1251 = 28,
     // 006's RtspResponseParser11 (Livestream.LocalDevCon.cs) names its video and audio encodings by these
     MPEG = 29,
-    ALAW = 30
+    ALAW = 30,
+    // 006's CameraRtspSessionState names its G.726 and AMR audio configs by these
+    G_726 = 31,
+    AMRReal = 32
   }
 }
