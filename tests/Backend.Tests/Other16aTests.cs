@@ -84,5 +84,30 @@ namespace Backend.Tests
             Assert.Equal(38.2, (double)record.GetProperty("CurrTemperature").GetValue(face), 3);
             Assert.Equal(37.5, (double)record.GetProperty("AlarmTemperature").GetValue(face), 3);
         }
+
+        // CameraRtspSessionState: the DESCRIBE answer of an MPEG-4 camera with G.726 sound gives the video payload
+        // type, track and decoder config, and an audio config naming G_726 with its bit rate; SETUP's answer gives
+        // the session and the interleaved channels.
+        [Fact]
+        public void CameraRtspSessionStateReadsTheCamerasSdpAndTransport()
+        {
+            const string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Camera\r\nt=0 0\r\n" +
+                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B001000001B5090000010000000120008440FA282C2090A21F\r\na=control:trackID=1\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-32/8000\r\na=control:trackID=2\r\n";
+            var state = new CameraRtspSessionState { RequestedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+
+            Assert.True(state.ParseMediaDescription(sdp, false));
+            Assert.Equal(96, state.VideoPayloadType);
+            Assert.Equal(new byte[] { 0x00, 0x00, 0x01, 0xB0, 0x01 }, state.ConfigBytes.Take(5).ToArray());
+            Assert.Equal(97, state.AudioPayloadType);
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, state.ActualStreamType);
+            Assert.Equal("G_726", System.Text.Encoding.ASCII.GetString(state.AudioConfig, 4, 5));
+
+            Assert.True(state.ParseSessionTransport("RTSP/1.0 200 OK\r\nCSeq: 3\r\nSession: 5A3F;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n", false));
+            Assert.Equal("5A3F", state.SessionId.Trim());
+            Assert.Equal("0", state.ChannelFirst);
+            Assert.Equal("1", state.ChannelSecond);
+            Assert.False(new CameraRtspSessionState().ParseSessionTransport("RTSP/1.0 454 Session Not Found\r\n\r\n", false));
+        }
     }
 }
