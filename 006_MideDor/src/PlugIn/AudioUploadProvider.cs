@@ -23,13 +23,13 @@ namespace PlugIn {
         }
 
         protected override void PushSoundFrame(RawSoundFrame rawSoundFrame) {
-            audioBuffer.Add(rawSoundFrame);
+            audioBuffer.AddSoundFrame(rawSoundFrame);
         }
 
         protected override Boolean OpenStream(CancellationToken cancellationToken) {
 
             // Defaults to port 80 when the address carries none.
-            ParseAddress(80);
+            SetServerAndPort(80);
 
             tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
             tcpClient.Connect(ipAddress, port);
@@ -55,7 +55,7 @@ namespace PlugIn {
         /// </summary>
         protected override void PlaybackLoop(CancellationToken cancellationToken) {
             while (!cancellationToken.IsCancellationRequested) {
-                Byte[] chunk1024 = audioBuffer.TakeChunk();
+                Byte[] chunk1024 = audioBuffer.NextChunk();
                 if (chunk1024 != null) {
                     uploadStream.Write(chunk1024, 0, chunk1024.Length);
                 }
