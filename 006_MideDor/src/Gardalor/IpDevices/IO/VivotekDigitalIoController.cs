@@ -9,7 +9,7 @@ namespace Gardalor.IpDevices.IO
 {
     public class VivotekDigitalIoController : IoDeviceBase
     {
-        private readonly CameraHttpClient httpClient = new CameraHttpClient(false);
+        private readonly CgiWebClient httpClient = new CgiWebClient(false);
 
         public VivotekDigitalIoController(ConnectionParameters conParams) : base(conParams)
         {
@@ -18,17 +18,17 @@ namespace Gardalor.IpDevices.IO
 
         public override void SetOutput(int outputNumber, int outputValue)
         {
-            PsiaRequest request = new PsiaRequest(this.ConParams, string.Format("/cgi-bin/dido/setdo.cgi?do{0}={1}", outputNumber, outputValue));
-            WebRequest webRequest = WebRequestFactory.Create(request);
-            string respString = this.httpClient.GetResponseString(webRequest);
+            RequestSettings request = new RequestSettings(this.ConParams, string.Format("/cgi-bin/dido/setdo.cgi?do{0}={1}", outputNumber, outputValue));
+            WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+            string respString = this.httpClient.DownloadString(webRequest);
         }
 
         public override List<DigitalPort> GetOutputsStates()
         {
             List<DigitalPort> ports = new List<DigitalPort>();
-            PsiaRequest request = new PsiaRequest(this.ConParams, string.Format("/cgi-bin/dido/getdo.cgi"));
-            WebRequest webRequest = WebRequestFactory.Create(request);
-            string respString = this.httpClient.GetResponseString(webRequest);
+            RequestSettings request = new RequestSettings(this.ConParams, string.Format("/cgi-bin/dido/getdo.cgi"));
+            WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+            string respString = this.httpClient.DownloadString(webRequest);
 
             var matches = Regex.Matches(respString, @"do(?<doNumber>\d+)\s*=\s*(?<doValue>\d+)");
             foreach (Match match in matches)
