@@ -83,5 +83,57 @@ namespace Backend.Tests
             Assert.Contains("Content-Length: 15436800", head);
             Assert.Equal(sound.Take(240).ToArray(), body.ToArray());
         }
+            // A camera's web server on loopback: records each request line and answers every request with the given body.
+        private static TcpListener HttpCamera(string body, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            client.ReceiveTimeout = 10000;
+                            var request = new byte[4096];
+                            int read = stream.Read(request, 0, request.Length);
+                            lock (requests) requests.Add(Encoding.ASCII.GetString(request, 0, read).Split('\r')[0]);
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+                            stream.Write(answer, 0, answer.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // Gardalor/IpDevices/IO/VivotekDigitalIoController (VerintDevicePlugin's IoController): an output is switched
+        // through /cgi-bin/dido/setdo.cgi?doN=V and the states are read from getdo.cgi's doN=V lines.
+        [Fact]
+        public void VivotekDigitalIoControllerSwitchesAnOutputAndReadsTheOutputsStates()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera("do0=0\r\ndo1=1\r\n", requests);
+            try
+            {
+                var device = new Gardalor.IpDevices.IO.VivotekDigitalIoController(Params(camera));
+                device.SetOutput(1, 1);
+                var states = device.GetOutputsStates();
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /cgi-bin/dido/setdo.cgi?do1=1 HTTP", requests[0]);
+                    Assert.StartsWith("GET /cgi-bin/dido/getdo.cgi HTTP", requests[requests.Count - 1]);
+                }
+                Assert.Equal(new[] { "0:0", "1:1" }, states.Select(p => p.Index + ":" + p.Value).ToArray());
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
