@@ -3,7 +3,7 @@ namespace CameraStreaming
     using StreamHelpers;
     using Gardalor.RealTimeFrameProviding;
 
-    public class GpioRelayOutput : OutputControllerBase
+    public class GpioRelayOutput : DigitalOutputsControllerBase
     {
         public GpioRelayOutput(ConnectionParameters address) : base(address)
         {
@@ -13,18 +13,18 @@ namespace CameraStreaming
         /// <summary>
         /// Always drives device output 1 low and turns off impulse mode, whatever port was in use.
         /// </summary>
-        public override void TurnOffOutput()
+        public override void Reinitialization()
         {
-            HttpHelper2.SendGetRequest(credentials, string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}", host, 1, 0));
-            capabilities.ImpulseModeSupports = false;
+            HttpDeviceHelper.SendRequest(Credential, string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}", Address, 1, 0));
+            Capabilities.ImpulseModeSupports = false;
         }
 
-        public override void SetOutputState(int portNumber, int value)
+        public override void SetOutput(int portNumber, int value)
         {
             // Only port 0 is handled. The device numbers outputs from 1, so 0 is sent as 1.
             if (portNumber == 0)
             {
-                HttpHelper2.SendGetRequest(credentials, string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}", host, ToDevicePortNumber(portNumber), value));
+                HttpDeviceHelper.SendRequest(Credential, string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}", Address, ToDevicePortNumber(portNumber), value));
             }
         }
 
