@@ -135,5 +135,30 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // CameraStreaming/GpioRelayOutput (on 003's DigitalOutputsControllerBase): only output 0 exists, sent as the
+        // device's Out1 through /SetGPIO.cgi; re-initialising the outputs drives Out1 low.
+        [Fact]
+        public void GpioRelayOutputSwitchesOnlyOutputZeroAsOut1()
+        {
+            var requests = new List<string>();
+            var camera = HttpCamera("OK", requests);
+            try
+            {
+                var output = new CameraStreaming.GpioRelayOutput(Params(camera));
+                output.SetOutput(0, 1);
+                output.SetOutput(1, 1);
+                output.Reinitialization();
+                lock (requests)
+                {
+                    Assert.Equal(2, requests.Count(r => r.StartsWith("GET /SetGPIO.cgi")));
+                    Assert.StartsWith("GET /SetGPIO.cgi?Out1STA=1 HTTP", requests.First(r => r.StartsWith("GET /SetGPIO.cgi")));
+                    Assert.StartsWith("GET /SetGPIO.cgi?Out1STA=0 HTTP", requests.Last(r => r.StartsWith("GET /SetGPIO.cgi")));
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
