@@ -1,5 +1,6 @@
 using System;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Basic.Deprecated;
 
 /// <summary>
@@ -190,7 +191,7 @@ public class SdpConfigTrackParser : RtspClientBase6
             text, "client_port", new char[] { '=' }, new char[] { '-' });
         if (!string.IsNullOrEmpty(s))
         {
-            ClientRtpPort = int.Parse(s);
+            RtpPort = int.Parse(s);
         }
         s = FieldParser.GetFieldValue(
             text, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });

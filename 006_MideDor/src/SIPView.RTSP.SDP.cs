@@ -1,4 +1,5 @@
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Basic.Deprecated;
 
 /// <summary>
@@ -163,7 +164,7 @@ public class SdpVideoTrackParser : RtspClientBase6
             text, "client_port", new char[] { '=' }, new char[] { '-' });
         if (!string.IsNullOrEmpty(s))
         {
-            ClientRtpPort = int.Parse(s);
+            RtpPort = int.Parse(s);
         }
         s = FieldParser.GetFieldValue(
             text, "client_port", new char[] { '-' }, new char[] { ';', '\n', '\r' });

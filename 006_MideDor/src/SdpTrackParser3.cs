@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using MideDor.DevCon.EasyN.Basic;
 using System.IO;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Basic.Deprecated;
 
 /// <summary>

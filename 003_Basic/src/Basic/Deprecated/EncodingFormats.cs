@@ -48,6 +48,13 @@ namespace Basic.Deprecated
     Windows1251 = 28,
     // 006's RtspResponseParser11 (Livestream.LocalDevCon.cs) names its video and audio encodings by these
     MPEG = 29,
-    ALAW = 30
+    ALAW = 30,
+    // 006's SdpTrackParser3 and SIPView.RTSP.SDP*.cs write these names (ToString) into their audio config
+    vsdMPEG4 = 31,
+    adsADPCM = 32,
+    adsAMR = 33,
+    adsPCM = 34,
+    // 006's SIPView.RTSP.SDP*.cs name an mpeg4-generic audio track by this
+    MPEG4GenericAudio = 35
   }
 }
