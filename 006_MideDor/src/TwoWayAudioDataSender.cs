@@ -23,7 +23,7 @@ public class AudioChannelClient
 		// concurrent callers trigger only one request.
 		_channelId = new Lazy<string>(new Func<string>(LoadChannelId), isThreadSafe: true);
 	}
-	private static readonly HttpRequester _httpRequester = new HttpRequester(isLoop: false);
+	private static readonly HttpRequester _httpRequester = new HttpRequester(false);
 	public string ChannelId => _channelId.Value;
 	public virtual string AudioChannelsPath => "/PSIA/Custom/SelfExt/TwoWayAudio/channels";
 	public OutputSoundCodec GetOutputSoundCodec()
@@ -74,7 +74,7 @@ public class AudioChannelClient
 				string url = $"{AudioChannelsPath}/{ChannelId}/{text2}";
 				RequestSettings request = new RequestSettings(_conParams, url);
 				WebRequest webRequest = WebRequestFactory.CreatePutRequest(request);
-				_httpRequester.ExecuteRequest(webRequest, new RequestBody(string.Empty), null, null);
+				_httpRequester.DownloadString(webRequest, new WebRequestData(string.Empty), null, null);
 			}
 		}
 	}
@@ -106,7 +106,7 @@ public class AudioChannelClient
 	{
 		RequestSettings request = new RequestSettings(_conParams, url);
 		WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
-		string result = _httpRequester.ExecuteRequest(webRequest, null, null, null);
+		string result = _httpRequester.DownloadString(webRequest, null, null, null);
 		return result;
 	}
 }

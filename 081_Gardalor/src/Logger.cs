@@ -74,6 +74,8 @@ static class Logger
     public static void LogDebug(String text) { WriteDebug(text); }
     public static void Warn(String text) { Warning(text); }
     public static void Error(String text) { LogError(text); }
+    // Error with a tag (006's AudioChannelClient, TwoWayAudioDataSender.cs) = LogError with the tag.
+    public static void Error(String text, String tag) { LogError(text, tag); }
     public static void Error(Exception ex, String text) { WriteExceptionInfo(ex, text); }
     public static void LogError(Exception ex, String text) { WriteExceptionInfo(ex, text); }
     public static void LogException(Exception ex, String text) { WriteExceptionInfo(ex, text); }
