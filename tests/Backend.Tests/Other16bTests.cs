@@ -59,6 +59,23 @@ namespace Backend.Tests
             return listener;
         }
 
+        // PanoramicModeResolver (the Axis panoramic cameras' view area for the stream URI): a view area named by the
+        // configured mode and enabled on the camera gives its 1-based number, a disabled one the default "1", and a quad
+        // camera the "quad" source.
+        [Fact]
+        public void PanoramicModeResolverPicksTheEnabledViewAreaOfTheCamera()
+        {
+            var resolve = typeof(PanoramicMode).Assembly.GetType("PanoramicModeResolver")
+                .GetMethod("GetPanoramicMode", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            const string parameters = "root.Image.I0.Name=Overview\nroot.Image.I0.Enabled=yes\n" +
+                                      "root.Image.I1.Name=View Area 1\nroot.Image.I1.Enabled=no\n" +
+                                      "root.Image.I2.Name=Panorama\nroot.Image.I2.Enabled=yes\n";
+
+            Assert.Equal("3", resolve.Invoke(null, new object[] { new PanoramicMode("Panorama"), parameters }));
+            Assert.Equal("1", resolve.Invoke(null, new object[] { new PanoramicMode("VIEWAREA1"), parameters }));
+            Assert.Equal("quad", resolve.Invoke(null, new object[] { new PanoramicMode("Quad"), "root.Image.Source=quad\n" + parameters }));
+        }
+
         // IsapiAudioChannelClient (TwoWayAudioDataSender.cs, the two-way audio of the ISAPI cameras): the codec comes
         // from the channel list, the channel id from its first <id>, and "open" is sent only while the channel is off.
         [Fact]
