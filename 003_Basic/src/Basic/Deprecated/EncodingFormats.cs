@@ -51,6 +51,13 @@ namespace Basic.Deprecated
     ALAW = 30,
     // 006's CameraRtspSessionState names its G.726 and AMR audio configs by these
     G_726 = 31,
-    AMRReal = 32
+    AMRReal = 32,
+    // 006's SdpTrackParser3 and SIPView.RTSP.SDP*.cs write these names (ToString) into their audio config
+    vsdMPEG4 = 33,
+    adsADPCM = 34,
+    adsAMR = 35,
+    adsPCM = 36,
+    // 006's SIPView.RTSP.SDP*.cs name an mpeg4-generic audio track by this
+    MPEG4GenericAudio = 37
   }
 }
