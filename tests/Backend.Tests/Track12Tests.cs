@@ -77,8 +77,8 @@ namespace Backend.Tests
                     var store = new PostgreSqlMotionStorage(ArchiveDatabaseConfig.CreateModbConfig("127.0.0.1", server.Port, "postgres", ""));
                     var person = new MotionObjectEvent { EventTime = now.AddSeconds(-20), Id = Guid.NewGuid(), L = 0.1, T = 0.1, R = 0.3, B = 0.6, Data = new byte[] { 1 }, ObjType = (int)PossibleClasses.Person, Trackid = Guid.NewGuid() };
                     var car = new MotionObjectEvent { EventTime = now.AddSeconds(-10), Id = Guid.NewGuid(), L = 0.6, T = 0.5, R = 0.9, B = 0.8, Data = new byte[] { 2 }, ObjType = (int)PossibleClasses.Vehicle, Trackid = Guid.NewGuid() };
-                    store.AddMotionObjectAsync(channel, person).Wait();
-                    store.AddMotionObjectAsync(channel, car).Wait();
+                    Assert.True(store.AddMotionObjectAsync(channel, person).Wait(30000));
+                    Assert.True(store.AddMotionObjectAsync(channel, car).Wait(30000));
 
                     var archive = new ArchiveSource(new ArchiveManager2(new ArchiveConfig(archivePath), true, new ArchiveDrivesService(), null, new ConfigReader()));
                     Func<int, List<Guid>> search = count =>
