@@ -112,7 +112,12 @@ namespace Backend.Tests
             foreach (var r in new[] { new[] { -30, 5, 2 }, new[] { 20, 7, 2 }, new[] { 50, 9, 3 }, new[] { 130, 12, 6 } })
                 archive.Readings.Add(new PeopleCountingEvent { EventTime = nine.AddMinutes(r[0]), InCount = r[1], OutCount = r[2] });
 
-            var analyst = PluginFactory.GetDeviceRegistry().CreateAnalyst(AnalystId);
+            // The server's plug-in host loaded the analyst's plug-in and both common ones, which register its readings' event.
+            var host = PluginFactory.GetDeviceRegistry();
+            foreach (var name in new[] { "PeopleCounting.Server", "PeopleCounting.Common", "PeopleCounting3D.Common" })
+                Assert.Contains(host.Plugins, p => p.Name == name);
+            Assert.Contains(typeof(PeopleCountingEvent), host.ExternalEventTypes);
+            var analyst = host.CreateAnalyst(AnalystId);
             analyst.GenerateEvent = (rawEvent, isAlarm) => { };
             analyst.ReplaceMotionDetector = detector => { };
             analyst.Initialize(archive.Channel, new AnalystToolSet(new CommonConfigHolder(new CommonConfig()), archive), new PluginEnvironment
