@@ -12,4 +12,10 @@ internal static class DiagnosticLog
     {
         ErrorLogger.Warning(message);
     }
+
+    /// <summary>A diagnostic line (082's debug tools, 056's tracker library): the log's debug level.</summary>
+    public static void Write(string message)
+    {
+        ErrorLogger.LogDebug(message);
+    }
 }

@@ -74,7 +74,7 @@ System.Convert.ToString(number) +
             string path = BuildNumberedPath(@"D:\Tampering\Comp results\PluginDebug\images\", frameNumber, ".png");
             bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
 
-            System.Drawing.Bitmap backgroundBitmap = BitmapFactory.CreateGrayscale(backgroundImage.Background.Size.Width, backgroundImage.Background.Size.Height, backgroundImage.Background.Data);
+            System.Drawing.Bitmap backgroundBitmap = CreateGrayscaleBitmap(backgroundImage.Background.Data, backgroundImage.Background.Size);
             path = BuildNumberedPath(@"D:\Tampering\Comp results\PluginDebug\background\", frameNumber, ".png");
             backgroundBitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
 
