@@ -1,12 +1,13 @@
 using GUISDK.Helpers;
 using Localization;
+using Strings = Localization.Strings;
 using SmokeFireDetectorLogic;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 
 // ReSharper disable once CheckNamespace
-internal class WarningViewModel : BaseViewModel
+internal class SmokeFireWarningViewModel : BaseViewModel
 {
     /// <summary>
     /// Holds each status event type seen so far; entries are only added, never removed, so a
@@ -14,7 +15,7 @@ internal class WarningViewModel : BaseViewModel
     /// </summary>
     private readonly HashSet<Type> _reportedEventTypes;
 
-    public WarningViewModel()
+    public SmokeFireWarningViewModel()
     {
         _reportedEventTypes = new HashSet<Type>();
     }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Gardalor;
+using Strings = Localization.Strings;
+using SmokeFireDetectorLogic;
 using Tampering.Common;
 using Xunit;
 
@@ -44,6 +46,24 @@ namespace Backend.Tests
             Assert.Equal(TamperingSensitivity.Low, settings.MovedCameraSensitivity);
             Assert.Equal(TamperingSensitivity.Medium, settings.LighteringSensitivity);
             Assert.Equal(TamperingSensitivity.Medium, settings.DefocusingSensitivity);
+        }
+
+        // 103's smoke and fire warning view model (the older visualiser's notification panel): each kind of status
+        // reported stays in the text, another status event rebuilds it from those recorded, a debug event replaces it.
+        [Fact]
+        public void SmokeFireWarningsStayUntilADebugLineReplacesThem()
+        {
+            var viewModel = new SmokeFireWarningViewModel();
+
+            viewModel.HandleStatusEvent(new ModuleNotInstalledEvent());
+            viewModel.HandleStatusEvent(new GpuNotWorkingEvent());
+            viewModel.HandleStatusEvent(new StatusEvent());
+            var nl = Environment.NewLine;
+            Assert.Equal(Strings.Plugins.NeuroLibFull + nl + Strings.FaceRecognitionPlugin.Visualiser.GpuErrorHeader + nl, viewModel.WarningText);
+
+            var time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            viewModel.HandleFireDebugEvent(new FireDebugEvent("flame 0.8", time));
+            Assert.Equal(time.ToLocalTime().ToString("T") + nl + "flame 0.8", viewModel.WarningText);
         }
     }
 }
