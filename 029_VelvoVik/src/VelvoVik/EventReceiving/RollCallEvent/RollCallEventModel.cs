@@ -23,10 +23,9 @@ namespace VelvoVik.EventReceiving.RollCallEvent
         [JsonProperty("markedSafeRecordEventData")]
         public MarkedSafeRecord MarkedSafeRecordEventData { get; set; }
     }
-}
 
 /// <summary>
-/// Declared outside the namespace, so it lives in the global namespace.
+/// Declared after the model, inside its namespace (the global UserInfo is RequestBodies.cs').
 /// </summary>
 internal class MusterEventData
 {
@@ -50,4 +49,5 @@ internal class UserInfo
     public int Id { get; set; }
     [JsonProperty("name")]
     public string Name { get; set; }
+}
 }
