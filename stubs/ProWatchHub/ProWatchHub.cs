@@ -131,7 +131,7 @@ namespace ProWatchHubStandIn
                 var header = request.Headers["Authorization"];
                 var user = header == null ? "" : Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))).Split(':')[0];
                 if (!_users.Contains(user))
-                    Reply(context, 401, "Not a valid Pro-Watch user");
+                    Reply(context, 401, "Not a valid Pro-Watch user", "Not a valid Pro-Watch user");
                 else
                     lock (_lock)
                         Reply(context, 200, new JArray(LogicalDevices).ToString());
@@ -235,10 +235,13 @@ namespace ProWatchHubStandIn
             }
         }
 
-        private static void Reply(HttpListenerContext context, int status, string text)
+        // The system tells a refusal in the reply's reason phrase too, which the client's error message carries.
+        private static void Reply(HttpListenerContext context, int status, string text, string reason = null)
         {
             var bytes = Encoding.UTF8.GetBytes(text);
             context.Response.StatusCode = status;
+            if (reason != null)
+                context.Response.StatusDescription = reason;
             context.Response.ContentType = "application/json; charset=UTF-8";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);

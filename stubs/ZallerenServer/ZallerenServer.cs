@@ -138,7 +138,8 @@ namespace ZallerenServerStandIn
                 NameValueForm(request, out var form);
                 if (request.HttpMethod != "POST" || form["grant_type"] != "password" || form["username"] != _user || form["password"] != _password)
                 {
-                    Reply(context, 400, "{\"error\":\"invalid_grant\"}");
+                    // A refused sign-in is told as an unauthorized client, the answer the plug-in's connection test reads.
+                    Reply(context, 401, "{\"error\":\"invalid_client\"}");
                     return;
                 }
                 var issued = Guid.NewGuid().ToString("N");
