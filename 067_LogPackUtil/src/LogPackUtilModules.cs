@@ -25,12 +25,18 @@ namespace LogPackUtil
 
 namespace GUISDK
 {
-    /// <summary>What the screens ask of the user (the program's dialogs); none of its members is called yet.</summary>
+    /// <summary>What the screens ask of the user (the program's dialogs): 033's archive player shows its messages through it.</summary>
     public interface IUserInteractiveService
     {
+        void ShowInfo(string message);
     }
 
     public class UserInteractiveService : IUserInteractiveService
     {
+        /// <summary>The message in the SDK's message box over the program's main window.</summary>
+        public void ShowInfo(string message)
+        {
+            Controls.McMessageBox.ShowInfo(System.Windows.Application.Current?.MainWindow, message);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using Gardalor;
 using Gardalor.GUI;
 using System.Windows;
+using GUISDK;
 
 namespace ArchivePlayer
 {
@@ -11,7 +12,7 @@ namespace ArchivePlayer
 		/// </summary>
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
-			ClientModule selvoTraModule = ClientModule.Instance<SelvoTra.SelvoTraModule>(new SelvoTra.SelvoTraConstructor(), new CommandLineArguments(e.Args, true));
+			AppContainer selvoTraModule = AppContainer.BuildContainer<SelvoTra.SelvoTraModule>(new SelvoTra.SelvoTraConstructor(), new CommandLineOptions(e.Args, true));
 			SensorScreenHelper.FixWpfTabletSupportProblems();
 			selvoTraModule.Start();
 			ResourceInitializer.Initialize();

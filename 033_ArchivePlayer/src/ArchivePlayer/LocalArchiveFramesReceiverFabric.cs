@@ -3,16 +3,17 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using System;
 using Gardalor;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
 
 namespace ArchivePlayer
 {
 	public class LocalArchiveFramesReceiverFabric : IArchiveFramesReceiverFabric, IService
 	{
-		public IFramesReceiver GetFramesReceiver(ArchiveFramesReceiverParams receiverParams, IFramesDistributor framesDistributor, int maxBufferedVideoFrames, User user = null, ServerUrls forceServerUrls = null)
+		public ArchiveFramesReceiverBase GetFramesReceiver(ArchiveFramesReceiverParams receiverParams, Gardalor.Archiving.FrameCallback framesDistributor, int maxBufferedVideoFrames, User user = null, string forceServerUrls = null)
 		{
 			// Frames come from the archive currently opened in MainWindow; user and
 			// forceServerUrls go unused here.
-			return new ArchiveFramesReceiver(receiverParams, framesDistributor, maxBufferedVideoFrames, new ArchiveReaderWrapper(MainWindow.GetArchiveReader()), MainWindow.GetArchiveType());
+			return new ArchiveReadFramesReceiver(receiverParams, framesDistributor, maxBufferedVideoFrames, new ReaderSource(MainWindow.GetArchiveReader()), MainWindow.GetArchiveType());
 		}
 
 		public IFragmentsReceiver CreateFragmentsReceiver(Gardalor.AuthInfo authInfo)

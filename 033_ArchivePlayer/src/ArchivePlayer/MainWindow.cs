@@ -16,13 +16,18 @@ using Gardalor.GUI.Security.DigitalSignature;
 using GUISDK;
 using GUISDK.Controls;
 using GUISDK.Helpers;
-using Localization.Strings.GUI;
+using AviConverter = Localization.Strings.GUI.AviConverter;
 using MainWindow_Strings = Localization.Strings.SelvoTra.MainWindow;
 using SelvoTra;
 using ArchivePlayer.Controls;
 using ArchivePlayer.New_Archive;
 using Gardalor.GenericArchiveParsing;
 using Gardalor.GUI.Converter;
+using BrirarelArchive = ArchiveManager2;
+using BrirarelArchiveFileDirect = ArchiveStore;
+using AppTerminator = ApplicationTerminator;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+using McArchivePlayerInitParams = Gardalor.GUI.ArchiveIntervalsAndFramesReceiver;
 
 namespace ArchivePlayer
 {
@@ -61,7 +66,7 @@ namespace ArchivePlayer
         /// </summary>
         private static ArchiveChannelType _selectedArchiveChannelType;
 
-        public static IArchiveReader GetArchiveReader()
+        public static ArchiveReader GetArchiveReader()
         {
             return _archive;
         }
@@ -75,8 +80,8 @@ namespace ArchivePlayer
         /// Both folder names are relative to a drive root; SelectDefaultFoldersButton_Click joins
         /// them to each drive's root directory.
         /// </summary>
-        private readonly string _oldArchiveFolder = Path.Combine(ArchiveFolders.GetArchiveFolderName(), "files");
-        private readonly string _newArchiveFolder = ArchiveFolders.GetArchiveFolderName();
+        private readonly string _oldArchiveFolder = Path.Combine(ArchivePathDefaults.GetDefaultArchiveFolder(), "files");
+        private readonly string _newArchiveFolder = ArchivePathDefaults.GetDefaultArchiveFolder();
         /// <summary>
         /// Every 30 seconds the tick calls ManageArchiveFileHandles(false) on the archive and logs
         /// any exception instead of throwing it.
@@ -285,7 +290,7 @@ namespace ArchivePlayer
                                                            DriveId = archLogicDriveConf.ArchiveLogicDriveId,
                                                            DriveName = Path.GetPathRoot(pathConfig),
                                                            Path = archPath.Substring(3),
-                                                           DriveStatus = ArchiveDriveStatus.ArchiveNormalWork,
+                                                           DriveStatus = ArchiveDriveStatus.Alive,
                                                            DriveType = DriveType.Fixed,
                                                            EmergencyDrive = false,
                                                            EnableDatabaseOnDrive = false,
@@ -309,7 +314,7 @@ namespace ArchivePlayer
             var maxHoleResolver = new ArchivePlayerMaxHoleResolver(conf);
 
             // The 16777216 bytes here are 16 MiB.
-            _archive.InitializeNewArchive(conf, archiveDrives, maxHoleResolver, 16777216L, storeIndexesInMemory: true, detectAdditionalLogicDrives: _hasOldArchive);
+            _archive.InitializeNewArchive(conf, archiveDrives, maxHoleResolver, 16777216L, readonlyMode: true, forceHasOldArchive: _hasOldArchive);
 
             foreach (ArchiveFileInfo afi in _archive.GetArchiveFileInfoHolder().GetArchiveFileInfos())
             {
@@ -339,16 +344,16 @@ namespace ArchivePlayer
         /// </summary>
         public static ArchiveChannelType ConvertArchiveTypeToArchiveChannelType(ArchiveTypes archiveType)
         {
-            if (archiveType == ArchiveTypes.Main)
+            if (archiveType == ArchiveTypes.MainArchive)
                 return ArchiveChannelType.Main;
 
             if (archiveType == ArchiveTypes.Reserve)
                 return ArchiveChannelType.Reserve;
 
-            if (archiveType == ArchiveTypes.SdCards)
+            if (archiveType == ArchiveTypes.DeviceArchive)
                 return ArchiveChannelType.Sd;
 
-            if (archiveType == ArchiveTypes.Duplicates)
+            if (archiveType == ArchiveTypes.Duplicate)
                 return ArchiveChannelType.Dubl;
 
             return ArchiveChannelType.Other;
@@ -361,18 +366,18 @@ namespace ArchivePlayer
         public static ArchiveTypes ConvertArchiveChannelTypeToArchiveType(ArchiveChannelType archiveType)
         {
             if (archiveType == ArchiveChannelType.Main)
-                return ArchiveTypes.Main;
+                return ArchiveTypes.MainArchive;
 
             if (archiveType == ArchiveChannelType.Reserve)
                 return ArchiveTypes.Reserve;
 
             if (archiveType == ArchiveChannelType.Sd)
-                return ArchiveTypes.SdCards;
+                return ArchiveTypes.DeviceArchive;
 
             if (archiveType == ArchiveChannelType.Dubl)
-                return ArchiveTypes.Duplicates;
+                return ArchiveTypes.Duplicate;
 
-            return ArchiveTypes.Main;
+            return ArchiveTypes.MainArchive;
         }
 
         /// <summary>
@@ -385,7 +390,7 @@ namespace ArchivePlayer
 
             if (_archive == null)
             {
-                _archive = new BrirarelArchive(conf, false, AppDataFolders.GetInstance().GetBaseDirectoryAppDataFolder(), _frameDecodingService, _commonConfigReader);
+                _archive = new BrirarelArchive(conf, false, AppDataLocator.GetAppDataPath(), _frameDecodingService, _commonConfigReader);
                 _archive.ManageArchiveFileHandles(BrirarelArchive.MainArchiveRingId, false);
             }
             return conf;
@@ -416,7 +421,7 @@ namespace ArchivePlayer
                             if (!string.IsNullOrEmpty(Path.GetExtension(filePath)))
                                 continue;
 
-                            if (BrirarelArchiveFileDirect.TryDetectNumBlockSizeAndRestoreArchive(filePath, out archId, out firstFilePositiion, out archFileHeader)
+                            if (BrirarelArchiveFileDirect.TryReadHeader(filePath, out archId, out firstFilePositiion, out archFileHeader)
                                     && archId != Guid.Empty && firstFilePositiion != null && archFileHeader != null)
                             {
                                 if (!archFileHeader.MinDateTime.HasValue)
@@ -490,7 +495,7 @@ namespace ArchivePlayer
                                         BrirarelArchive.MainArchiveRingId,
                                         archFileHeader.LogicDriveId);
 
-                                    _archive.ArchiveInfoHolder.GetArchiveFileInfo(logicDriveForInitializePreArchive.GetCurMediaFile()).DeserializedHeader = archFileHeader;
+                                    _archive.ArchiveInfoHolder.GetArchiveFileInfo(logicDriveForInitializePreArchive.GetCurMediaFile()).Header = archFileHeader;
                                 }
                             }
                         }
@@ -609,7 +614,7 @@ namespace ArchivePlayer
 
                 DateTime? srchTime = _archive.ArchiveInfoHolder.FindMinDate(BrirarelArchive.MainArchiveRingId, id, FrameTypes.Video);
 
-                DateTime? selChannelTime = _archive.GetArchiveFileInfoHolder().GetMinDateTime(id, archType, MediaTypes.Video);
+                DateTime? selChannelTime = _archive.GetArchiveFileInfoHolder().GetMinDateTime(id, archType, Gardalor.NewArchive.MediaTypes.Video);
 
                 if (selChannelTime != null && (srchTime == null || srchTime > selChannelTime))
                     srchTime = selChannelTime;
@@ -619,7 +624,7 @@ namespace ArchivePlayer
 
                 DateTime? srchTime2 = _archive.ArchiveInfoHolder.GetLastFrameTime(id, FrameTypes.Video);
 
-                DateTime? selChannelTime2 = _archive.GetArchiveFileInfoHolder().GetMaxDateTime(id, archType, MediaTypes.Video);
+                DateTime? selChannelTime2 = _archive.GetArchiveFileInfoHolder().GetMaxDateTime(id, archType, Gardalor.NewArchive.MediaTypes.Video);
 
                 if (selChannelTime2 != null && (srchTime2 == null || srchTime2 < selChannelTime2))
                     srchTime2 = selChannelTime2;
@@ -632,9 +637,9 @@ namespace ArchivePlayer
 
                 string channelName = string.Empty;
 
-                if (afd != null && afd.DeserializedHeader != null && afd.DeserializedHeader.ChannelsGuids.Contains(id))
+                if (afd != null && afd.Header != null && afd.Header.ChannelsGuids.Contains(id))
                 {
-                    ArchiveFileHeaderItem fhi = afd.DeserializedHeader.GetHeaderItem_THREAD_UNSAFE(id);
+                    ArchiveFileHeaderItem fhi = afd.Header.GetHeaderItem_THREAD_UNSAFE(id);
                     if (fhi != null && fhi.FirstIndependentFramePosition != null)
                     {
                         if (fhi.FirstIndependentFrameDateTime != null)
@@ -695,7 +700,7 @@ namespace ArchivePlayer
             {
                 Log.HandleException(exc);
             }
-            _appTerminator.Terminate();
+            _appTerminator.Terminate(0, "Archive player closed");
         }
 
         /// <summary>
@@ -793,13 +798,13 @@ namespace ArchivePlayer
 
             channelName = string.Empty;
 
-            if (afd != null && afd.DeserializedHeader != null && afd.DeserializedHeader.ChannelsGuids.Contains(srcId) &&
-                afd.DeserializedHeader.GetHeaderItem_THREAD_UNSAFE(srcId) != null)
+            if (afd != null && afd.Header != null && afd.Header.ChannelsGuids.Contains(srcId) &&
+                afd.Header.GetHeaderItem_THREAD_UNSAFE(srcId) != null)
             {
                 if (_archive.ArchiveInfoHolder.FindMinDate(BrirarelArchive.MainArchiveRingId, srcId, FrameTypes.Video).HasValue)
                 {
                     if (_archive.ArchiveInfoHolder.GetLastFrameTime(srcId, FrameTypes.Video).HasValue)
-                        channelName = afd.DeserializedHeader.GetHeaderItem_THREAD_UNSAFE(srcId).ChName;
+                        channelName = afd.Header.GetHeaderItem_THREAD_UNSAFE(srcId).ChName;
                 }
             }
 

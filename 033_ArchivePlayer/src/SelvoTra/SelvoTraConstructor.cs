@@ -1,13 +1,10 @@
-using IApplicationConstructor = Gardalor.g9yUWbF6mBIypsuEv2eaKCR7hioM._YmyX4O3y5VGkEg39jgI2kYaMawg;
-using IMainApplicationTerminator = Gardalor.g9yUWbF6mBIypsuEv2eaKCR7hioM._2rK5h4qQhej7Dp8Ko9hWuGSLHNe;
-using IServiceLocator = Gardalor.g9yUWbF6mBIypsuEv2eaKCR7hioM._RUCzCtFeClvlvRyG8dA8XOe68Tmb;
-using Mediator = Gardalor.gze0IUe88NTnobLPLc9ShKwGaBI.gze0IUe88NTnobLPLc9ShKwGaBI._H6JvEWwGeBTgl13z3iYSyw6HNlb;
-using Logger = Gardalor.Logging._nrBaJxQV03eDLBWiad4CQTsDr2DA;
-using IArchiveIntervalsProvider = Gardalor.U6dfSxVIu1sHZ8eK0juUelmdrTEm.Zqq54B1DX7cbEVeVEJs8rNgD6yI.U6dfSxVIu1sHZ8eK0juUelmdrTEm._VbwbMMzMxo6WyNmomtbFDURwL8I;
-using IoCContainer = Gardalor.IoC.IoC.Interfaces.xvDGLHPkIXf8zZtiosyYCgJVIfE._bXad54ORMeMeM61Ai3NeItYwEPz;
-using IFrameDecodingService = Gardalor.RealTimeFrameProviding._nLzghPvmoOBDipz9LGWDqDpJIjX;
-using IArchiveFramesReceiverFabric = Gardalor.RealTimeFrameProviding._5k7Dznhs7emphlO5hSH9eAz6UPP;
-using IDecodedVideoProviderCreator = Gardalor.RealTimeFrameProviding._8KVNkwtVszmjVjw5Af1lCQVDXNo;
+using IApplicationConstructor = IChannelEvents;
+using IMainApplicationTerminator = ApplicationTerminator;
+using Mediator = Gardalor.GUI.Mediator;
+using IArchiveIntervalsProvider = Gardalor.GUI.IArchiveIntervalsProvider;
+using IoCContainer = ServiceRegistry2;
+using IArchiveFramesReceiverFabric = ArchiveFramesReceiverFabric;
+using IDecodedVideoProviderCreator = Gardalor.RealTimeFrameProviding.IDecodedVideoProviderCreator;
 using System.Windows;
 using ArchivePlayer;
 
@@ -53,7 +50,7 @@ namespace SelvoTra
                 _channelsConfigReader, decVideoProvider, unityContainer, mediator, renderService, null, _archiveIntervalsProvider,
                 null, null, null));
 
-            Logger.Write("StartArchiveLocalPlayer");
+            Gardalor.GUI.Log.Write("StartArchiveLocalPlayer");
         }
 
         /// <summary>

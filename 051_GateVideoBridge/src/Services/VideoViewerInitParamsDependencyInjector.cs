@@ -7,7 +7,7 @@ namespace Gardalor.GUI
     /// Holds, for the whole program, the services the video viewers created later are set up with (051's
     /// AppConstructor makes it once and stores it with InitSingleton; the arguments a program passes null stay unset).
     /// </summary>
-    public class VideoViewerInitParamsDependencyInjector
+    public partial class VideoViewerInitParamsDependencyInjector
     {
         public VideoViewerInitParamsDependencyInjector(IClientLocalConfigReader localConfigReader,
             IChannelsConfigReader channelsConfigReader, IColorEstimatorFactory colorEstimatorFactory,

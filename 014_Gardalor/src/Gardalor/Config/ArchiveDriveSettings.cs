@@ -32,5 +32,8 @@ namespace Gardalor.Config
 		public bool EnableArchiveOnDrive { get; set; }
 
 		public bool DuplicateDrive { get; set; }
+
+		/// <summary>The drive is the emergency one (033's archive player sets it false for the folders it opens).</summary>
+		public bool EmergencyDrive { get; set; }
 	}
 }

@@ -7,9 +7,12 @@ namespace Gardalor.GUI
     /// The settings an archive viewer is opened with by a program or plug-in: the channel shown (ChDef, found from
     /// the id given) and what the viewer allows on it.
     /// </summary>
-    public abstract class PluginArchiveViewerInitParam
+    public abstract class PluginArchiveViewerInitParam : ArchiveViewerInitParams
     {
         protected SecChannel ChDef;
+
+        /// <summary>The channels' configuration the viewer reads the channel's settings from.</summary>
+        public IChannelsConfigReader ChannelsConfigReader { get; set; }
 
         public Guid ChannelId { get; private set; }
 

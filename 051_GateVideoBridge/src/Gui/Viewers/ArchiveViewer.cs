@@ -23,7 +23,7 @@ namespace Gardalor.GUI
     /// The client's archive video viewer (a renderer; plain stand-in): it is set up, given its settings and moved to a
     /// channel's moment; with no decoding and rendering here it shows no picture.
     /// </summary>
-    public class ArchiveViewer : UserControl, IDisposable
+    public partial class ArchiveViewer : UserControl, IDisposable
     {
         public ArchiveViewerInitParams InitParams { get; private set; }
 

@@ -24,7 +24,7 @@ namespace Gardalor.GUI
     }
 
     /// <summary>An archive viewer's settings: where it reads the archive from.</summary>
-    public class ArchiveViewerSettings : VideoViewerSettings
+    public partial class ArchiveViewerSettings : VideoViewerSettings
     {
         public ArchiveViewerSettings(ArchiveIntervalsAndFramesReceiver framesReceiver)
         {

@@ -15,6 +15,16 @@ namespace Gardalor.Config
 
 		public SecObject RootSecObject => _rootSecObject;
 
+		public ChannelsConfig()
+		{
+		}
+
+		/// <summary>A tree under the given root group (033's archive player: one channel's config).</summary>
+		public ChannelsConfig(SecObject rootSecObject)
+		{
+			_rootSecObject = rootSecObject;
+		}
+
 		/// <summary>
 		/// Every group of the tree, the root first.
 		/// </summary>

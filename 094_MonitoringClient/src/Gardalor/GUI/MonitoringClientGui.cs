@@ -25,7 +25,7 @@ namespace Gardalor.GUI
     }
 
     /// <summary>The client screens' log.</summary>
-    public static class Log
+    public static partial class Log
     {
         public static void Err(Exception exception, string message)
         {
