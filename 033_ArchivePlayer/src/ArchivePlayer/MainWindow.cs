@@ -459,7 +459,7 @@ namespace ArchivePlayer
                                                                                       fhi.ChName,
                                                                                       fhi.ArchiveChannelType);
 
-                                        DateTime? frameTime = archFileHeader.GetLastFrameDateTime(fhi.SrcId, FrameTypes.Video);
+                                        DateTime? frameTime = archFileHeader.GetLastFrameDateTime(fhi.SrcId, FrameTypes.Image);
                                         if (frameTime != null)
                                             _archive.ArchiveInfoHolder.SetDateCache(fhi.SrcId, frameTime.Value, archId, FrameTypes.Video);
 

@@ -184,7 +184,7 @@ namespace Gardalor.Archiving
 		public DateTime? FindMinDate(Guid ringId, Guid channelId, FrameTypes frameType)
 		{
 			return GetArchiveFiles(ringId).Where(file => file.Header != null && file.Header.ChannelsGuids.Contains(channelId))
-				.Select(file => file.Header.GetFirstFrameDateTime(channelId, frameType)).Where(time => time.HasValue).Min();
+				.Select(file => file.Header.GetFirstFrameDateTime(channelId, HeaderFrameType(frameType))).Where(time => time.HasValue).Min();
 		}
 
 		/// <summary>
@@ -193,6 +193,7 @@ namespace Gardalor.Archiving
 		/// </summary>
 		public ArchiveFileBase FindArchiveFile(Guid ringId, Guid channelId, DateTime time, bool forward, FrameTypes frameType)
 		{
+			frameType = HeaderFrameType(frameType);
 			var spans = GetArchiveFiles(ringId).Where(file => file.Header != null && file.Header.ChannelsGuids.Contains(channelId))
 				.Select(file => new { File = file, From = file.Header.GetFirstFrameDateTime(channelId, frameType), To = file.Header.GetLastFrameDateTime(channelId, frameType) })
 				.Where(span => span.From.HasValue).ToList();
@@ -203,6 +204,12 @@ namespace Gardalor.Archiving
 				? spans.Where(span => span.From > time).OrderBy(span => span.From).FirstOrDefault()
 				: spans.Where(span => (span.To ?? span.From) < time).OrderByDescending(span => span.To ?? span.From).FirstOrDefault();
 			return near == null ? null : near.File;
+		}
+
+		/// <summary>A file's header keeps the video frames as Image (ArchiveFileHeader.UpdateHeaderInfo); the player asks Video.</summary>
+		private static FrameTypes HeaderFrameType(FrameTypes frameType)
+		{
+			return frameType == FrameTypes.Video ? FrameTypes.Image : frameType;
 		}
 
 		public bool ContainsArchiveDrive(Guid logicDriveId)
