@@ -67,6 +67,15 @@ namespace Backend.Tests
             }
         }
 
+        // 059's Andromeda plug-in is loaded by the server's plug-in host from the server's library and registers its
+        // scenario action there, where the server's scenarios find it.
+        [Fact]
+        public void TheAndromedaPluginRegistersItsActionWithTheServersPluginHost()
+        {
+            var actions = PluginFactory.GetDeviceRegistry().ExternalActionTypes;
+            Assert.Equal(typeof(Andromeda.AndromedaExternalAction), actions[typeof(Andromeda.AndromedaExternalAction).GUID]);
+        }
+
         private static ArchiveStore MakeFile(string folder, Guid channel, DateTime from, DateTime to)
         {
             var fileId = Guid.NewGuid();
