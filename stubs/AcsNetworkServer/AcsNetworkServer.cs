@@ -1,7 +1,7 @@
 // Stand-in for the access-control server's network service (LNetworkService, SOAP over HTTP) that the RusGuard
-// integration's client (CalraTec.LNetworkServiceClient) talks to: the session operations and the event log's pages, on
-// one HTTP port of 127.0.0.1. It keeps the sessions it opened and the log of events it is handed, numbers each event
-// and answers the log's pages from it.
+// integration's client (CalraTec.LNetworkServiceClient) talks to: the session operations, the event log's pages and the
+// employee register (groups, employees, their photos), on one HTTP port of 127.0.0.1. It keeps the sessions it opened,
+// the log of events it is handed (numbering each event) and the groups and employees it is handed, and answers from them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,6 +35,25 @@ namespace AcsNetworkServer
         [OperationContract(Action = Contract.Ns + "/ILNetworkService/GetEvents", ReplyAction = Contract.Ns + "/ILNetworkService/GetEventsResponse")]
         [XmlSerializerFormat(SupportFaults = true)]
         GetEventsResponse GetEvents(GetEventsRequest request);
+
+        [OperationContract(Action = Contract.Ns + "/ILNetworkService/GetAcsEmployeeGroups", ReplyAction = Contract.Ns + "/ILNetworkService/GetAcsEmployeeGroupsResponse")]
+        [XmlSerializerFormat(SupportFaults = true)]
+        GetAcsEmployeeGroupsResponse GetAcsEmployeeGroups(GetAcsEmployeeGroupsRequest request);
+
+        [OperationContract(Action = Contract.Ns + "/ILNetworkService/GetAcsEmployees", ReplyAction = Contract.Ns + "/ILNetworkService/GetAcsEmployeesResponse")]
+        GetAcsEmployeesResponse GetAcsEmployees(GetAcsEmployeesRequest request);
+
+        [OperationContract(Action = Contract.Ns + "/ILNetworkService/GetAcsEmployee", ReplyAction = Contract.Ns + "/ILNetworkService/GetAcsEmployeeResponse")]
+        [XmlSerializerFormat(SupportFaults = true)]
+        GetAcsEmployeeResponse GetAcsEmployee(GetAcsEmployeeRequest request);
+
+        [OperationContract(Action = Contract.Ns + "/ILNetworkService/GetAcsEmployeePhotoInfos", ReplyAction = Contract.Ns + "/ILNetworkService/GetAcsEmployeePhotoInfosResponse")]
+        [XmlSerializerFormat(SupportFaults = true)]
+        GetAcsEmployeePhotoInfosResponse GetAcsEmployeePhotoInfos(GetAcsEmployeePhotoInfosRequest request);
+
+        [OperationContract(Action = Contract.Ns + "/ILNetworkService/GetAcsEmployeePhoto", ReplyAction = Contract.Ns + "/ILNetworkService/GetAcsEmployeePhotoResponse")]
+        [XmlSerializerFormat(SupportFaults = true)]
+        GetAcsEmployeePhotoResponse GetAcsEmployeePhoto(GetAcsEmployeePhotoRequest request);
     }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
@@ -43,6 +62,9 @@ namespace AcsNetworkServer
         private readonly object _lock = new object();
         private readonly List<LogMessage> _log = new List<LogMessage>();
         private readonly HashSet<string> _sessions = new HashSet<string>();
+        private readonly List<AcsEmployeeGroup> _groups = new List<AcsEmployeeGroup>();
+        private readonly List<AcsEmployeeFull> _employees = new List<AcsEmployeeFull>();
+        private readonly Dictionary<string, List<byte[]>> _photos = new Dictionary<string, List<byte[]>>();
         private readonly System.ServiceModel.ServiceHost _host;
         private long _lastId;
 
@@ -73,6 +95,70 @@ namespace AcsNetworkServer
                 _log.Add(message);
                 return message.Id;
             }
+        }
+
+        // Puts a top-level group (with the groups under it) in the register.
+        public void AddGroup(AcsEmployeeGroup group)
+        {
+            lock (_lock)
+                _groups.Add(group);
+        }
+
+        // Puts an employee and the employee's photos (numbered from 0 in the order given) in the register.
+        public void AddEmployee(AcsEmployeeFull employee, params byte[][] photos)
+        {
+            lock (_lock)
+            {
+                _employees.Add(employee);
+                _photos[employee.ID] = photos.ToList();
+            }
+        }
+
+        public GetAcsEmployeeGroupsResponse GetAcsEmployeeGroups(GetAcsEmployeeGroupsRequest request)
+        {
+            lock (_lock)
+                return new GetAcsEmployeeGroupsResponse(_groups.ToArray());
+        }
+
+        // One page of the employees (the removed ones only if asked for), in the order they were added.
+        public GetAcsEmployeesResponse GetAcsEmployees(GetAcsEmployeesRequest request)
+        {
+            lock (_lock)
+            {
+                var all = _employees.Where(e => request.isShowRemoved || !e.IsRemoved).ToList();
+                var page = all.Skip(request.pageNumber * request.pageSize).Take(request.pageSize)
+                    .Select(e => new AcsEmployeeSlim { Id = e.ID, FirstName = e.FirstName, SecondName = e.SecondName, LastName = e.LastName })
+                    .ToArray();
+                var pageCount = request.pageSize == 0 ? 0 : (all.Count + request.pageSize - 1) / request.pageSize;
+                return new GetAcsEmployeesResponse { GetAcsEmployeesResult = new EmployeesInfoData2 { PageCount = pageCount, Value = page } };
+            }
+        }
+
+        public GetAcsEmployeeResponse GetAcsEmployee(GetAcsEmployeeRequest request)
+        {
+            lock (_lock)
+                return new GetAcsEmployeeResponse { GetAcsEmployeeResult = _employees.FirstOrDefault(e => e.ID == request.id) };
+        }
+
+        public GetAcsEmployeePhotoInfosResponse GetAcsEmployeePhotoInfos(GetAcsEmployeePhotoInfosRequest request)
+        {
+            lock (_lock)
+            {
+                var infos = _employees.Where(e => (request.includeRemovedEmployees || !e.IsRemoved) && _photos[e.ID].Count > 0)
+                    .Select(e => new AcsEmployeePhotosInfo
+                    {
+                        Id = e.ID,
+                        Photos = Enumerable.Range(0, _photos[e.ID].Count).Select(n => new AcsEmployeePhotoInfo { PhotoNumber = n }).ToArray()
+                    })
+                    .ToArray();
+                return new GetAcsEmployeePhotoInfosResponse { GetAcsEmployeePhotoInfosResult = infos };
+            }
+        }
+
+        public GetAcsEmployeePhotoResponse GetAcsEmployeePhoto(GetAcsEmployeePhotoRequest request)
+        {
+            lock (_lock)
+                return new GetAcsEmployeePhotoResponse { GetAcsEmployeePhotoResult = _photos[request.employeeId][request.photoNumber] };
         }
 
         public string Connect()

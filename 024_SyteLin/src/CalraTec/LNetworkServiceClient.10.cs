@@ -25,7 +25,7 @@ namespace CalraTec {
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<GetAcsEmployeesResponse> ILNetworkService.GetAcsEmployeesAsync(GetAcsEmployeesRequest request) {
-            return base.Channel.GetAcsEmployeesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetAcsEmployees(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         /// <summary>
@@ -281,7 +281,7 @@ namespace CalraTec {
         /// Подключение для сессии с прикладным приложением
         /// </summary>
         public System.Threading.Tasks.Task<string> ConnectAsync() {
-            return base.Channel.ConnectAsync();
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Connect()); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         /// <summary>

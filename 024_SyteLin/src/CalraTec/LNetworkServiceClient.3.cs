@@ -370,7 +370,7 @@ namespace CalraTec
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CalraTec.GetAcsEmployeeResponse> CalraTec.ILNetworkService.GetAcsEmployeeAsync(CalraTec.GetAcsEmployeeRequest request)
         {
-            return base.Channel.GetAcsEmployeeAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetAcsEmployee(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<CalraTec.GetAcsEmployeeResponse> GetAcsEmployeeAsync(string id)
@@ -597,7 +597,7 @@ namespace CalraTec
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CalraTec.GetAcsEmployeePhotoInfosResponse> CalraTec.ILNetworkService.GetAcsEmployeePhotoInfosAsync(CalraTec.GetAcsEmployeePhotoInfosRequest request)
         {
-            return base.Channel.GetAcsEmployeePhotoInfosAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetAcsEmployeePhotoInfos(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<CalraTec.GetAcsEmployeePhotoInfosResponse> GetAcsEmployeePhotoInfosAsync(bool includeRemovedEmployees)
@@ -631,7 +631,7 @@ namespace CalraTec
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CalraTec.GetAcsEmployeePhotoResponse> CalraTec.ILNetworkService.GetAcsEmployeePhotoAsync(CalraTec.GetAcsEmployeePhotoRequest request)
         {
-            return base.Channel.GetAcsEmployeePhotoAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.GetAcsEmployeePhoto(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
         
         public System.Threading.Tasks.Task<CalraTec.GetAcsEmployeePhotoResponse> GetAcsEmployeePhotoAsync(string employeeId, int photoNumber)

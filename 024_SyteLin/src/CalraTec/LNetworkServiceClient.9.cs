@@ -427,7 +427,7 @@ namespace CalraTec
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         Task<GetAcsEmployeeGroupsResponse> ILNetworkService.GetAcsEmployeeGroupsAsync(GetAcsEmployeeGroupsRequest request)
         {
-            return this.Channel.GetAcsEmployeeGroupsAsync(request);
+            return System.Threading.Tasks.Task.Run(() => this.Channel.GetAcsEmployeeGroups(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
 
         public Task<GetAcsEmployeeGroupsResponse> GetAcsEmployeeGroupsAsync()
@@ -516,7 +516,7 @@ namespace CalraTec
         [EditorBrowsable(EditorBrowsableState.Advanced)]
         Task<GetAcsEmployeeGroupResponse> ILNetworkService.GetAcsEmployeeGroupAsync(GetAcsEmployeeGroupRequest request)
         {
-            return this.Channel.GetAcsEmployeeGroupAsync(request);
+            return System.Threading.Tasks.Task.Run(() => this.Channel.GetAcsEmployeeGroup(request)); // Mono's WCF runs a Task operation as a synchronous one returning a Task
         }
 
         public Task<GetAcsEmployeeGroupResponse> GetAcsEmployeeGroupAsync(string id)

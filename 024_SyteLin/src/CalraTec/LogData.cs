@@ -72,9 +72,10 @@ namespace CalraTec {
 
     public partial class AdditionalFieldValue { }
 
-    public enum EmployeeGroupType { }
+    // Default (0): the value of a group or employee that names none; the XML and data contract serializers need a name for it.
+    public enum EmployeeGroupType { Default = 0 }
 
-    public enum EmployeeCategory { }
+    public enum EmployeeCategory { Default = 0 }
 
     public partial class LogMessageTypeSlimInfo {
         public LogMsgType LogMesssageType { get; set; }

@@ -284,22 +284,31 @@ namespace CalraTec {
     [System.Runtime.Serialization.DataContractAttribute(Name="EmployeeSortedColumn", Namespace="http://www.beltano.ru/")]
     public enum EmployeeSortedColumn : int {
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         CategoryName = 0,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         DepartmentName = 1,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         DivisionName = 2,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         FullName = 3,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         IsRemoved = 4,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         LastAccessTime = 5,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         LocationName = 6,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         PersonnelNumber = 7,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         RoomNumber = 8,
     }
     
@@ -307,12 +316,16 @@ namespace CalraTec {
     [System.Runtime.Serialization.DataContractAttribute(Name="SortOrder", Namespace="http://www.beltano.ru/")]
     public enum SortOrder : int {
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         Asc = 0,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         Desc = 1,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         None = 2,
         
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         Ascending = 3,
     }
     
