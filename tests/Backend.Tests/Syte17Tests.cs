@@ -73,6 +73,40 @@ namespace Backend.Tests
             }
         }
 
+        private sealed class Log : IMcLogger
+        {
+            public readonly List<string> Lines = new List<string>();
+            public string Name { get { return "RusGuard"; } }
+            private void Add(string line) { lock (Lines) Lines.Add(line); }
+            public void LogInfo(string info) { Add(info); }
+            public void LogError(string info) { Add(info); }
+            public void LogException(Exception e, string info) { Add(info); }
+            public void LogDebug(string info) { Add(info); }
+            public void LogDebugException(Exception ex, string info) { Add(info); }
+            public void LogInfoException(Exception ex, string info) { Add(info); }
+        }
+
+        // The settings window's connection test (GeneralSettingsViewModel's command runs RusGuardClient.TestConnectionAsync):
+        // a session opens on the server; a port nothing listens on is "can't connect", written to the plug-in's log.
+        [Fact]
+        public void ConnectionTestTellsAReachableServerFromAClosedPort()
+        {
+            var log = new Log();
+            using (var server = new NetworkServer(FreePort()))
+            {
+                var settings = new RusGuardGeneralSettings { ServerPath = server.Url, UserName = "Admin", Password = "" };
+                var status = RusGuardClient.TestConnectionAsync(settings, log);
+                Assert.True(status.Wait(30000));
+                Assert.Equal(ConnectionStatus.Ok, status.Result);
+                Assert.Equal(1, server.SessionCount);
+            }
+            var closed = new RusGuardGeneralSettings { ServerPath = "http://127.0.0.1:" + FreePort() + "/LNetworkServer/LNetworkService.svc" };
+            var refused = RusGuardClient.TestConnectionAsync(closed, log);
+            Assert.True(refused.Wait(30000));
+            Assert.Equal(ConnectionStatus.CantConnect, refused.Result);
+            Assert.Contains("Can't connect", Assert.Single(log.Lines));
+        }
+
         [Fact]
         public void PersonAskedForBeforeTheGroupsWereReadIsAnExternalSystemError()
         {
