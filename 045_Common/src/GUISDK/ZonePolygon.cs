@@ -16,7 +16,9 @@ namespace GUISDK
             Points = new List<Point>();
         }
 
-        /// <summary>A zone of the settings (046's, 028's editors): its id, name and points.</summary>
+        /// <summary>A zone of the settings (046's, 028's editors): its id, name and points; the REST settings' JSON
+        /// (045 `PluginSettingsConverter`) reads a contour back through it.</summary>
+        [Newtonsoft.Json.JsonConstructor]
         public ZonePolygon(Guid id, string name, IEnumerable<Point> points)
         {
             Id = id;

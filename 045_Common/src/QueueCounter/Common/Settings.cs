@@ -56,11 +56,11 @@ namespace QueueCounter.Common
 
         private readonly Guid _id;
 
-        public QueueDetectionZone(Guid id, GUISDK.ZonePolygon contour, SmoothingMode smoothingTime, Sensitivity sensitivity, int maxAllowedCount, bool shouldAlertOnMaxCount)
+        public QueueDetectionZone(Guid id, GUISDK.ZonePolygon contour, SmoothingMode smoothingMode, Sensitivity sensitivity, int maxAllowedCount, bool shouldAlertOnMaxCount)
         {
             _id = id;
             Contour = contour;
-            SmoothingMode = smoothingTime;
+            SmoothingMode = smoothingMode;
             Sensitivity = sensitivity;
             MaxAllowedCount = maxAllowedCount;
             ShouldAlertOnMaxCount = shouldAlertOnMaxCount;
