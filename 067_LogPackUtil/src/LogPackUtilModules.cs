@@ -25,12 +25,25 @@ namespace LogPackUtil
 
 namespace GUISDK
 {
-    /// <summary>What the screens ask of the user (the program's dialogs); none of its members is called yet.</summary>
+    /// <summary>What the screens ask of the user (the program's dialogs; 091's VitSettingsVm).</summary>
     public interface IUserInteractiveService
     {
+        void ShowInfo(string text);
+
+        /// <summary>The user's yes (true) or no to the question, in a dialog over the owner (the active window when null).</summary>
+        bool GetUserConfirmation(string text, System.Windows.Window owner);
     }
 
     public class UserInteractiveService : IUserInteractiveService
     {
+        public void ShowInfo(string text)
+        {
+            GUISDK.Controls.McMessageBox.ShowInfo((System.Windows.Window)null, text);
+        }
+
+        public bool GetUserConfirmation(string text, System.Windows.Window owner)
+        {
+            return GUISDK.Controls.McMessageBox.ConfirmDlg(owner, text);
+        }
     }
 }

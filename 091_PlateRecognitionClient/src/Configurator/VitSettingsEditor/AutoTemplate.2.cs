@@ -23,8 +23,20 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
             {
                 NotifyPropertySet(() => IsSelected, value);
                 // Raised on every set, even when the value is unchanged.
-                TemplateCheckedChanged?.Invoke();
+                if (_needNotifyIsSelectedChanged)
+                    TemplateCheckedChanged?.Invoke();
             }
+        }
+
+        /// <summary>While false, IsSelected raises no TemplateCheckedChanged (SetIsSelected, as AutoTemplate.cs).</summary>
+        private bool _needNotifyIsSelectedChanged = true;
+
+        /// <summary>Sets IsSelected without raising TemplateCheckedChanged (TemplatesSettingsVm's programmatic changes).</summary>
+        public void SetIsSelected(bool isSelected)
+        {
+            _needNotifyIsSelectedChanged = false;
+            IsSelected = isSelected;
+            _needNotifyIsSelectedChanged = true;
         }
     }
 }

@@ -17,6 +17,45 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
             UsedAutoTemplates = new ObservableCollection<AutoTemplate>();
         }
 
+        /// <summary>
+        /// The country with its templates' pictures (CountryWithTemplates.2's constructor, as TemplatesSettingsVm creates
+        /// it): checking any template selects the country.
+        /// </summary>
+        public CountryWithTemplates(VitCountry country) : this()
+        {
+            Country = country;
+            foreach (var autoTemplate in country.Templates)
+            {
+                var template = new AutoTemplate { TemplateNumber = autoTemplate.TemplateNumber, TemplateImage = CreateBitmap(autoTemplate.TemplateImage) };
+                AutoTemplates.Add(template);
+                template.TemplateCheckedChanged += CheckCountryIfAnyTemplateChecked;
+            }
+
+            CheckCountryIfAnyTemplateChecked();
+        }
+
+        /// <summary>The template's picture (decoded at once, as VitSettingsEditor does); null when it cannot be decoded.</summary>
+        private static System.Windows.Media.Imaging.BitmapSource CreateBitmap(byte[] imageBytes)
+        {
+            try
+            {
+                using (var stream = new System.IO.MemoryStream(imageBytes))
+                {
+                    var bitmap = new System.Windows.Media.Imaging.BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    bitmap.StreamSource = stream;
+                    bitmap.EndInit();
+                    bitmap.Freeze();
+                    return bitmap;
+                }
+            }
+            catch (System.Exception)
+            {
+                return null;
+            }
+        }
+
         public VitCountry Country { get; set; }
 
         public ObservableCollection<AutoTemplate> AutoTemplates { get; set; }

@@ -129,7 +129,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
 		public ChannelSettings GetChannelSettings()
 		{
-			ChannelSettings settings = ChannelSettings.GetDefaultSettings();
+			ChannelSettings settings = ChannelSettings.Default();
 			DataBaseSettingsVm.UpdateChannelSettings(settings);
 			// ref lets this call replace the instance. The barrier step runs after it so it writes
 			// into the instance that is returned.

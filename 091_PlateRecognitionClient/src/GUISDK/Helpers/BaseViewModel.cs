@@ -51,10 +51,16 @@ namespace GUISDK.Helpers
             }
         }
 
+        /// <summary>Raised when a property is marked valid or invalid and AreAllPropertiesValid may have changed (091's settings views).</summary>
+        public event Action AreAllPropertiesValidChanged;
+
         protected void MarkPropertyValid<T>(Expression<Func<T>> property)
         {
             if (_invalidProperties.Remove(GetName(property)))
+            {
                 OnPropertyChanged(nameof(AreAllPropertiesValid));
+                AreAllPropertiesValidChanged?.Invoke();
+            }
         }
 
         /// <summary>Marks the property invalid with the message the view shows (empty when none is given).</summary>
@@ -64,7 +70,10 @@ namespace GUISDK.Helpers
             bool wasValid = !_invalidProperties.ContainsKey(name);
             _invalidProperties[name] = message ?? string.Empty;
             if (wasValid)
+            {
                 OnPropertyChanged(nameof(AreAllPropertiesValid));
+                AreAllPropertiesValidChanged?.Invoke();
+            }
         }
 
         protected void OnPropertyChanged(string propertyName)
