@@ -14,5 +14,8 @@ namespace PlateRecognition
             new ScheduledReportType(),
             ScheduledReportType.Xlsx
         };
+
+        /// <summary>What the report holds, as the report editor chose it (091's VitClient keeps it in step).</summary>
+        public PlateRecognition.Report.Parking.Counting.ScheduledReportContentType ScheduledReportContentType { get; set; }
     }
 }

@@ -82,9 +82,9 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
         public IScheduledReportSettingsControl CreateReportSettingsControl(IScheduledReportSettings reportSettings, IPluginClientToolSet pluginClientToolSet)
         {
             var settings = reportSettings as PlateScheduledReportSettings ?? PlateScheduledReportSettings.GetDefaultSettings();
-            var settingsEditor = new ScheduledReportSettingsEditorVm();
             var capability = new PlateScheduledReportCapability();
-            var control = new ScheduledReportSettingsControl(settingsEditor, capability);
+            var control = new ScheduledReportSettingsControl(new List<PlateRecognition.Settings.ParkingZoneSettings>(), capability);
+            var settingsEditor = control.ViewModel;
 
             // The Guid is the same as this class's Guid attribute; Guid.Empty means no particular
             // channel, so the report covers the database for the whole plugin.

@@ -33,6 +33,10 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
 
         public bool AreSettingsValid => ViewModel.AreAllPropertiesValid;
 
+        bool IReportSettingsController.IsReady => AreSettingsValid;
+
+        event Action IReportSettingsController.DataChanged { add { SettingsChanged += value; } remove { SettingsChanged -= value; } }
+
         public IScheduledReportSettings GetReportSettings() => ViewModel.GetReportSettings();
 
         public void SetReportPeriod(TimeSpan period)

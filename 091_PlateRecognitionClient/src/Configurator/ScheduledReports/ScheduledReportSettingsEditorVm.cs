@@ -6,6 +6,7 @@ using AutoVPRSPlugin;
 using AutoVPRSPlugin.Core.Events;
 using GUISDK;
 using GUISDK.Helpers;
+using FaceVACSPlugin.GUI;
 using Localization.Strings;
 using PlateRecognition.Client.CarDatabase;
 using PlateRecognition.Client.Common;
@@ -45,7 +46,7 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
             }
 
             SelectedScheduledReportContentType = ScheduledReportContentType.PlateNumbers;
-            SelectedChartStep = ChartStep.Hours;
+            SelectedChartStep = ChartStep.Hour;
         }
 
         public ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm> FilterGroups
@@ -188,7 +189,7 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
                 if (!_carContext.ClientCache.CacheLoadingCompleted)
                 {
                     string name = GetPluginNameById(_analystId);
-                    ValidationMessage = string.Format(FaceRecognitionPlugin.Reports.ScheduledReportGroupsError, name);
+                    ValidationMessage = string.Format(Localization.Strings.FaceRecognitionPlugin.Reports.ScheduledReportGroupsError, name);
                     return;
                 }
 
@@ -213,7 +214,7 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
             catch (Exception)
             {
                 string name = GetPluginNameById(_analystId);
-                ValidationMessage = string.Format(FaceRecognitionPlugin.Reports.ScheduledReportGroupsError, name);
+                ValidationMessage = string.Format(Localization.Strings.FaceRecognitionPlugin.Reports.ScheduledReportGroupsError, name);
             }
         }
 

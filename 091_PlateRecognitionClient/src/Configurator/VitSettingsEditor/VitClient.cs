@@ -6,12 +6,13 @@ using AutoVPRSPlugin;
 using AutoVPRSPlugin.Util;
 using GUISDK.Helpers;
 using PlateRecognition.Client.Common;
-using PlateRecognition.Client.Configurator.ScheduledReports;
 using PlateRecognition.Client.Configurator.VitSettingsEditor.DirectionEditor;
 using PlateRecognition.Settings;
 
 namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 {
+    using PlateRecognition.Client.Configurator.ScheduledReports;
+
     /// <summary>
     /// The Guid here is repeated as a string when looking up general settings and building the
     /// report context. All of them must stay equal.
@@ -31,7 +32,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
         {
             // Missing or mistyped settings fall back to defaults, so the editor always opens with
             // a complete set.
-            var channelSettings = settings.channelSpecificSettings as ChannelSettings ?? ChannelSettings.GetDefaultSettings();
+            var channelSettings = settings.channelSpecificSettings as ChannelSettings ?? ChannelSettings.Default();
             var generalSettings = settings.generalSettings as GeneralSettings ?? GeneralSettings.GetDefaultSettings();
             var viewModel = new VitSettingsVm(settingsHost, channelId, pluginClientToolSet, generalSettings, channelSettings);
             viewModel.Initialize();
