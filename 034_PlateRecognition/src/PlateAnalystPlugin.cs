@@ -266,7 +266,17 @@ internal class PlateAnalystPlugin : PluginAnalystBase
         }
     }
 
-    public override object GetAdditionalInfo() => BuildSettingsSnapshot() as SettingsWithAllowedCountries;
+    // The settings windows (091's VitSettingsWindow, VitSettingsEditor) read the server's settings with whether a key is
+    // loaded and the SDK installed.
+    public override object GetAdditionalInfo() => new PlateRecognition.Settings.Vit.Settings.SettingsTranslationOutput(
+        BuildSettingsSnapshot() as SettingsWithAllowedCountries, IsKeyLoaded(), SpecialPaths.IsInstalledSdkVersionActual());
+
+    // The key's loader reads the key once and fails for good when there is none.
+    private static bool IsKeyLoaded()
+    {
+        try { return HaspKeyLoader.GetEnabledFeatureIds().Count > 0; }
+        catch (TypeInitializationException) { return false; }
+    }
 
     public void LoadSettings(byte[] data)
     {
