@@ -20,20 +20,11 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 
         public RecognitionSettingsVm(ISettingsHost settingsHost, Guid channelId, IPluginClientToolSet toolSet, ChannelSettings channelSettings)
         {
-            SettingsHost = settingsHost;
-            ChannelId = channelId;
-            ToolSet = toolSet;
             _channelSettings = channelSettings;
             PlateMinWidth = channelSettings.PlateMinSize;
             PlateMaxWidth = channelSettings.PlateMaxSize;
             FrameAnalysisZones = new List<Rect>(channelSettings.FrameAnalisedZones ?? new List<Rect>());
         }
-
-        public ISettingsHost SettingsHost { get; }
-
-        public Guid ChannelId { get; }
-
-        public IPluginClientToolSet ToolSet { get; }
 
         /// <summary>Raised when settings imported from a file replace the edited ones (the window then closes).</summary>
         public event Action SettingsImported;

@@ -22,21 +22,10 @@ namespace PlateRecognition.Client.Configurator.Common.ParkingZones
             GeneralSettings generalSettings,
             IPluginsConfigReader configReader)
         {
-            HostSettings = hostSettings;
-            AnalystId = entityTypeEventModule;
-            ConfigReader = configReader;
             // Copies, so that a cancelled window leaves the loaded settings as they were.
             ParkingZones = new ObservableCollection<ParkingZoneSettings>(
                 (parkingZones ?? new List<ParkingZoneSettings>()).Select(Copy));
         }
-
-        /// <summary>The server the channel belongs to (whose channels a zone may take).</summary>
-        public ISecObjectDescription HostSettings { get; }
-
-        /// <summary>The analyst whose zones these are.</summary>
-        public Guid AnalystId { get; }
-
-        public IPluginsConfigReader ConfigReader { get; }
 
         public ObservableCollection<ParkingZoneSettings> ParkingZones
         {
