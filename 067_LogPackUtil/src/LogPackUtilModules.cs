@@ -25,10 +25,14 @@ namespace LogPackUtil
 
 namespace GUISDK
 {
-    /// <summary>What the screens ask of the user (the program's dialogs): 033's archive player shows its messages through it.</summary>
+    /// <summary>What the screens ask of the user (the program's dialogs): 033's archive player shows its messages
+    /// through it, 091's VitSettingsVm asks its questions.</summary>
     public interface IUserInteractiveService
     {
         void ShowInfo(string message);
+
+        /// <summary>The user's yes (true) or no to the question, in a dialog over the owner (the active window when null).</summary>
+        bool GetUserConfirmation(string text, System.Windows.Window owner);
     }
 
     public class UserInteractiveService : IUserInteractiveService
@@ -37,6 +41,11 @@ namespace GUISDK
         public void ShowInfo(string message)
         {
             Controls.McMessageBox.ShowInfo(System.Windows.Application.Current?.MainWindow, message);
+        }
+
+        public bool GetUserConfirmation(string text, System.Windows.Window owner)
+        {
+            return GUISDK.Controls.McMessageBox.ConfirmDlg(owner, text);
         }
     }
 }
