@@ -31,8 +31,9 @@ namespace GUISDK
     {
         void ShowInfo(string message);
 
-        /// <summary>The user's yes (true) or no to the question, in a dialog over the owner (the active window when null).</summary>
-        bool GetUserConfirmation(string text, System.Windows.Window owner);
+        /// <summary>The user's yes (true) or no to the question, in a dialog over the owner window (the active window when
+        /// null); the owner is typed loosely so that the service resolves where no window system loads.</summary>
+        bool GetUserConfirmation(string text, object owner);
     }
 
     public class UserInteractiveService : IUserInteractiveService
@@ -43,9 +44,9 @@ namespace GUISDK
             Controls.McMessageBox.ShowInfo(System.Windows.Application.Current?.MainWindow, message);
         }
 
-        public bool GetUserConfirmation(string text, System.Windows.Window owner)
+        public bool GetUserConfirmation(string text, object owner)
         {
-            return GUISDK.Controls.McMessageBox.ConfirmDlg(owner, text);
+            return GUISDK.Controls.McMessageBox.ConfirmDlg(owner as System.Windows.Window, text);
         }
     }
 }
