@@ -4,7 +4,8 @@
 /// (RunServerUpdateRequestProcessor), both over the server's ServerUpdateService (ServiceModule); an update archive a
 /// configuring client sends, unpacked and handed to the updater (InstallUpdateRequestProcessor); the client update
 /// package the updater registered: a client's download of its installer (DownloadUpdateRequestProcessor) and whether
-/// the client updates on its own (AutoUpdateStatusRequestProcessor, behind the licence).
+/// the client updates on its own (AutoUpdateStatusRequestProcessor, behind the licence); a signed-in user's start of
+/// the updater program already in the update folder, which ends the server (raw "update_server", UpdateServerProcessor).
 /// </summary>
 public class UpdateModule : RegistrationModule
 {
@@ -15,5 +16,6 @@ public class UpdateModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.InstallUpdateRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.DownloadUpdateRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.RawProcessors.AutoUpdateStatusRequestProcessor>();
+		registry.Register<global::UpdateServerProcessor>();
 	}
 }

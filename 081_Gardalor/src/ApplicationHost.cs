@@ -15,4 +15,10 @@ public static class ApplicationHost
         Process.Start(new ProcessStartInfo(args[0], arguments) { UseShellExecute = false });
         Environment.Exit(exitCode);
     }
+
+    /// <summary>Ends the program with the code (UpdateServerProcessor, once the updater that replaces it runs).</summary>
+    public static void Exit(int exitCode)
+    {
+        Environment.Exit(exitCode);
+    }
 }

@@ -50,6 +50,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<WebSocketSupportRequestProcessor>();
 		// The web client's files under Web/ beside the program (raw request "web") and its cross-domain policy.
 		registry.Register<WebRequestProcessor>();
+		// "silverlight": answered by the same static files' processor (StaticFileRequestProcessor).
+		registry.Register<SilverlightRequestProcessor>();
 		registry.Register<CrossDomainPolicyProcessor>();
 		// The raw requests the gateway answers ("site", "video", "mobile", "archiveevents", "archivefragments", "events",
 		// "flv", "channelstatus").

@@ -12,8 +12,8 @@ internal class UpdateServerProcessor : RequestProcessorBase {
         _serverUpdater = new ServerUpdater(servicesProvider);
     }
 
-    public override void Execute() {
-        LoggerFactory.RegisterLogger("Upgrade", "[%date]%n%message%n%n");
+    public override void ProcessRequest() {
+        LoggerFactory.InitializeNewLogFromMemory("Upgrade", "[%date]%n%message%n%n");
         IMcLogger logger = LoggerFactory.GetLogger("Upgrade");
         _fileName = GetContext().GetRequest().GetQueryParams()["filename"];
         if (string.IsNullOrEmpty(_fileName)

@@ -204,6 +204,12 @@ namespace Gardalor.ClientServer
             DoEmptyRequestProcess();
         }
 
+        /// <summary>The base's own work on the request (SilverlightRequestProcessor): Process.</summary>
+        protected void DoWorkCore()
+        {
+            Process();
+        }
+
         protected void DoEmptyRequestProcess()
         {
             HttpResponse.StatusCode = (int)HttpStatusCode.OK;
@@ -330,6 +336,12 @@ namespace Gardalor.ClientServer
         public Stream InStream()
         {
             return _request.InputStream;
+        }
+
+        /// <summary>The request's query parameters (null for one not given).</summary>
+        public NameValueCollection GetQueryParams()
+        {
+            return _request.QueryString;
         }
     }
 
