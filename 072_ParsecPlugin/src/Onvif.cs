@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-internal class NamedItem
+internal class OnvifNamedItem
 {
     [JsonProperty("id")]
     public string Id { get; set; }
@@ -14,7 +14,7 @@ internal class NamedItemContainer
     /// <summary>
     /// This has no JsonProperty, so it is written as "Items", unlike the lower-case item fields.
     /// </summary>
-    public System.Collections.Generic.List<NamedItem> Items
+    public System.Collections.Generic.List<OnvifNamedItem> Items
     {
         get;
         set;

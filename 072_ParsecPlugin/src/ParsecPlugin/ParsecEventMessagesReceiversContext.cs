@@ -38,7 +38,7 @@ namespace ParsecPlugin
             foreach (var eventMessagesReceiver in _receivers)
             {
                 eventMessagesReceiver
-                    .MessageReceived += OnMessageReceived;
+                    .EventReceived += OnMessageReceived;
             }
         }
 
@@ -53,7 +53,7 @@ namespace ParsecPlugin
         {
             foreach (var receiver in _receivers)
             {
-                receiver.MessageReceived -= OnMessageReceived;
+                receiver.EventReceived -= OnMessageReceived;
             }
 
             // Raised after unsubscribing, so no message reaches this context while the manager

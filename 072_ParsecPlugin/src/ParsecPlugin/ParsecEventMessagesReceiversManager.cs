@@ -99,7 +99,7 @@ namespace ParsecPlugin
                     domainConnectionSettings.DomainName,
                     out var connectionContext))
                 {
-                    connectionContext.Receiver.Configure(
+                    connectionContext.Receiver.Start(
                         parsecHostConfiguration,
                         domainConnectionSettings);
                 }
@@ -161,7 +161,7 @@ namespace ParsecPlugin
                 (int)_currentGeneralSettings.Port);
 
             var result = new ParsecEventMessagesReceiver();
-            result.Configure(parsecHostConfiguration, domainConnectionSettings);
+            result.Start(parsecHostConfiguration, domainConnectionSettings);
             return result;
         }
 

@@ -58,7 +58,7 @@ namespace ParsecPlugin
                 {
                     ParsecLogger.LogInfo($"Start receiving events from the domain {settings.DomainName}.");
 
-                    using (var session = await connector._yNK7tcva1ilCPXVwPtEAAqekdf(settings))
+                    using (var session = await connector.OpenSession(settings))
                     {
                         await PollEventsAsync(session, token);
                     }
@@ -83,7 +83,7 @@ namespace ParsecPlugin
 
             while (!token.IsCancellationRequested)
             {
-                var events = await session._eUSWuFKuq9Ndr1sM6NNTQIfsbnI(lastIndex);
+                var events = await session.GetEventsResolvedAsync(lastIndex);
 
                 foreach (var message in events)
                 {
