@@ -25,6 +25,7 @@ namespace Backend.Tests
         [Fact]
         public void TheServicesEventsOfTheChannelsDoorsReachTheChannel()
         {
+            PluginFactory.GetDeviceRegistry(); // loads the plug-in, which sets up its log (ParsecLogger)
             var asm = typeof(ParsecIntegrationServer).Assembly;
             Type T(string name) => asm.GetType("ParsecPlugin." + name, true);
             using (var service = new ParsecIntegrationServer())
