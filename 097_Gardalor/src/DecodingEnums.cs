@@ -315,6 +315,10 @@ namespace Gardalor.IpDevices
 		MotionDetection = 1L << 48,
 		SkydomeVirtual = 1L << 49,
 		Audio = 1L << 50,
+		// The client's live channels (110 ClientRealTimeCameraChannelsController): the extra secondary stream, which
+		// does not start on its own, and the sound-only stream, which the client never takes.
+		ExtraSec = 1L << 51,
+		AudioDataOnly = 1L << 52,
 	}
 }
 

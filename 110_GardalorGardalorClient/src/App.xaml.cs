@@ -6,6 +6,7 @@ namespace Gardalor.GardalorClient
     using Gardalor.GUI;
     using Gardalor.GUI.Themes;
     using global::Common.Logging;
+    using global::GUISDK;
 
     /// <summary>
     ///     Interaction logic for App.xaml
@@ -18,7 +19,7 @@ namespace Gardalor.GardalorClient
         /// </summary>
         private volatile bool _started;
         private IMcLogger _logger;
-        private IApplication _app;
+        private AppContainer _app;
         private ClientConstructor _clientConstructor;
 
         private void ApplicationStartup(object sender, StartupEventArgs e)
@@ -44,8 +45,8 @@ namespace Gardalor.GardalorClient
                 Dispatcher.Thread.Name = "Main";
                 _clientConstructor = new ClientConstructor();
 
-                _app = AppFactory.CreateApp<GardalorClientModule>(_clientConstructor, new StartArgs(e.Args));
-                _app.Run();
+                _app = AppContainer.BuildContainer<GardalorClientModule>(_clientConstructor, new CommandLineOptions(e.Args, false));
+                _app.Start();
                 _started = true;
             }
             catch (Exception ex)
@@ -98,7 +99,7 @@ namespace Gardalor.GardalorClient
         private void ApplicationExit(object sender, ExitEventArgs e)
         {
             _started = false;
-            _app.ProcessShutdown("");
+            _app.Release(0, "");
             // The process is ended with code 0 after shutdown processing, whatever exit code e
             // carries.
             Environment.Exit(0);

@@ -163,7 +163,7 @@ namespace Gardalor.GardalorClient
 		/// </summary>
 		private CommonConfig RequestNewCommonConfig()
 		{
-			var oldCredentials = User.GetCurrentCredentials();
+			var oldCredentials = NetworkProtocolProvider.GetClientInitArgs();
 
 			var oldCommonConfig = GetCommonConfig();
 
@@ -171,7 +171,7 @@ namespace Gardalor.GardalorClient
 
 			foreach (var server in oldCommonConfig.Servers)
 			{
-				var serverUrl = HostHelper.construct_url_from_ip_and_port(server.Ip, server.Port);
+				var serverUrl = EndpointFormatter.CreateServerUri(server.Ip, server.Port);
 
 				try
 				{

@@ -5,10 +5,13 @@ namespace Gardalor.GardalorClient
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.Linq;
+	using Gardalor.ClientServer;
 	using Gardalor.Config;
 	using Gardalor.Config.ConfigProviding;
 	using Gardalor.IpDevices;
+	using CommandProcessor = Gardalor.IpDevices.Commands.CommandProcessor;
 	using Gardalor.RealTimeFrameProviding;
+	using static SymeZo.CommonConfigExtensions;
 
 	/// <summary>
 	/// Client-side cache of live channels keyed by channel Id and built from the current common
@@ -22,14 +25,14 @@ namespace Gardalor.GardalorClient
 		/// </summary>
 		private CommonConfig _oldCommonConfig;
 
-		private readonly ICommonConfigReader _commonConfigReader;
+		private readonly ICommonConfigController _commonConfigReader;
 		private readonly ChannelsConfigReader _channelsConfigReader;
 		private readonly Dictionary<Guid, RealTimeCameraChannel> _rtChannels;
 		private readonly object _rtChannelsLocker = new object();
 
 		#region API
 
-		public ClientRealTimeCameraChannelsController(ICommonConfigReader commonConfigReader)
+		public ClientRealTimeCameraChannelsController(ICommonConfigController commonConfigReader)
 		{
 			_commonConfigReader = commonConfigReader;
 			_channelsConfigReader = new ChannelsConfigReader(commonConfigReader);
@@ -253,7 +256,7 @@ namespace Gardalor.GardalorClient
 			channel.Name = chDef.Name;
 			// Command and extra-secondary streams do not start on their own; audio-only is always
 			// disabled.
-			channel.DisableAutoStart(ChannelStreamTypes.Cmd);
+			channel.DisableAutoStart(ChannelStreamTypes.MdStream);
 
 			channel.DisableAutoStart(ChannelStreamTypes.ExtraSec);
 			channel.DisableStreamType(ChannelStreamTypes.AudioDataOnly);
@@ -262,13 +265,13 @@ namespace Gardalor.GardalorClient
 
 			// A group barred from the main stream loses both Main and ExtraMain, which covers the
 			// audio carried on them.
-			if (User.CurrentUser != null && User.CurrentUser.Group != null && User.CurrentUser.Group.CanReceiveMainStream == false)
+			if (NetworkProtocolProvider.CurrentUser != null && NetworkProtocolProvider.CurrentUser.Group != null && NetworkProtocolProvider.CurrentUser.Group.CanReceiveMainStream == false)
 			{
-				channel.DisableStreamType(ChannelStreamTypes.Main);
-				channel.DisableAutoStart(ChannelStreamTypes.Main);
+				channel.DisableStreamType(ChannelStreamTypes.SubStreamA);
+				channel.DisableAutoStart(ChannelStreamTypes.SubStreamA);
 
-				channel.DisableStreamType(ChannelStreamTypes.ExtraMain);
-				channel.DisableAutoStart(ChannelStreamTypes.ExtraMain);
+				channel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
+				channel.DisableAutoStart(ChannelStreamTypes.SoundMainStream);
 			}
 
 			// With sound off, the streams that carry audio (ExtraMain, Sec) are disabled. With
@@ -276,21 +279,21 @@ namespace Gardalor.GardalorClient
 			// as supported. An unknown format leaves it enabled.
 			if (chDef.IsSoundOn == false)
 			{
-				channel.DisableStreamType(ChannelStreamTypes.ExtraMain);
-				channel.DisableStreamType(ChannelStreamTypes.Sec);
+				channel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
+				channel.DisableStreamType(ChannelStreamTypes.SoundAltStream);
 			}
 			else
 			{
 				if (RtfrReferences.I.RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.MainStreamSettings.StreamFormat))
 				{
-					if ((RtfrReferences.I.RtfrReferences[chDef.DevTypeId][chDef.MainStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & ChannelStreamTypes.ExtraMain) == 0)
-						channel.DisableStreamType(ChannelStreamTypes.ExtraMain);
+					if ((RtfrReferences.I.RtfrReferences[chDef.DevTypeId][chDef.MainStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & ChannelStreamTypes.SoundMainStream) == 0)
+						channel.DisableStreamType(ChannelStreamTypes.SoundMainStream);
 				}
 
 				if (RtfrReferences.I.RtfrReferences[chDef.DevTypeId].ContainsKey(chDef.AlternativeStreamSettings.StreamFormat))
 				{
-					if ((RtfrReferences.I.RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & ChannelStreamTypes.Sec) == 0)
-						channel.DisableStreamType(ChannelStreamTypes.Sec);
+					if ((RtfrReferences.I.RtfrReferences[chDef.DevTypeId][chDef.AlternativeStreamSettings.StreamFormat].Capabilities.SupportedStreamTypes & ChannelStreamTypes.SoundAltStream) == 0)
+						channel.DisableStreamType(ChannelStreamTypes.SoundAltStream);
 				}
 			}
 
@@ -300,7 +303,7 @@ namespace Gardalor.GardalorClient
 
 			if (!chDef.IsCamMDEnabled)
 			{
-				channel.DisableStreamType(ChannelStreamTypes.Cmd);
+				channel.DisableStreamType(ChannelStreamTypes.MdStream);
 			}
 
 			#endregion
@@ -329,7 +332,7 @@ namespace Gardalor.GardalorClient
 				}
 				else
 				{
-					cs = new ProxyCameraServiceProvider(channelsConfigReader.ServerForChannelResolver, multiServerConfigReader, ch, chDef.ExtractSubStreamParameters());
+					cs = new ProxyCameraServiceProvider(channelsConfigReader.ServerForChannelResolver, multiServerConfigReader, ch, chDef.ExtractSubStreamParameters(), AuthInfo.GetCurrent());
 				}
 			}
 			else
@@ -425,11 +428,11 @@ namespace Gardalor.GardalorClient
 			{
 				// Proxy commands are routed through the server; only direct channels attach the
 				// PTZ and output controllers of the camera service.
-				cp = new ProxyCommandProcessor(User.CurrentUser.GetAuthInfo(), _channelsConfigReader);
+				cp = new ProxyCommandProcessor(NetworkProtocolProvider.CurrentUser.GetAuthInfo(), _channelsConfigReader.ServerForChannelResolver);
 			}
 			else
 			{
-				cp = new DestinationCommandProcessor(User.CurrentUser.GetAuthInfo(), _channelsConfigReader);
+				cp = new DestinationCommandProcessor(NetworkProtocolProvider.CurrentUser.GetAuthInfo(), _channelsConfigReader.ServerForChannelResolver);
 				cp.IpDeviceCommandsService.EventReceiver = er;
 
 				if (chDef.IsPTZ)
@@ -439,7 +442,7 @@ namespace Gardalor.GardalorClient
 
 				if (chDef.IsIOProcessingOn)
 				{
-					cp.IpDeviceCommandsService.SetDigitalOutputsController(cameraService.GetDigitalOutputsController());
+					cp.IpDeviceCommandsService.SetDigitalOutputController(cameraService.GetDigitalOutputsController());
 				}
 			}
 

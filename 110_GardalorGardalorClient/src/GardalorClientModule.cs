@@ -20,19 +20,19 @@ namespace Gardalor.GardalorClient
     using Gardalor.ThreadHandling;
     using Gardalor.VideosReport.VideoProvider;
     using Gardalor.VideosReport.VideoStitching;
-    using GUISDK;
-    using GUISDK.GuiEngine;
-    using GUISDK.SmallSearchResultsContainer;
-    using GUISDK.WatermarkContainer;
-    using GUISDK.WorkWithArchive;
+    using global::GUISDK;
+    using global::GUISDK.GuiEngine;
+    using global::GUISDK.SmallSearchResultsContainer;
+    using global::GUISDK.WatermarkContainer;
+    using global::GUISDK.WorkWithArchive;
 
     /// <summary>
     /// Root feature module of the client. It declares which sub-modules load with it and which
     /// service implementations its container hands out.
     /// </summary>
-    internal class GardalorClientModule : FeatureModule
+    internal class GardalorClientModule : RegistrationModule
     {
-        public override void RegisterSubModules(IModuleRegistrator moduleRegistrator, IRunEnvironment environment)
+        public override void RegisterModules(ModuleRegistry moduleRegistrator, ExecutionContext environment)
         {
             moduleRegistrator.Register<PlatformServiceModule>();
             moduleRegistrator.Register<ApplicationStorageModule>();
@@ -50,7 +50,7 @@ namespace Gardalor.GardalorClient
             moduleRegistrator.Register<LanguageProvidingModule>();
         }
 
-        public override void RegisterServices(IServiceRegistrator serviceRegistrator, IRunEnvironment environment)
+        public override void RegisterServices(ServiceRegistry2 serviceRegistrator, ExecutionContext environment)
         {
             serviceRegistrator.Register<IPlatformService, PlatformService>();
             serviceRegistrator.Register<ISharedMemoryBufferService, SharedMemoryBufferService>();
