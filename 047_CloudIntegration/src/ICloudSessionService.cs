@@ -10,4 +10,7 @@ interface ICloudSessionService : Gardalor.IService
     /// </summary>
     Task LinkCloudAccountAsync(CloudAccountCredentials credentials, int value, System.Guid id);
     Task RefreshSessionAsync();
+
+    /// <summary>The session was lost (not closed by RefreshSessionAsync).</summary>
+    event System.Action Disconnected;
 }

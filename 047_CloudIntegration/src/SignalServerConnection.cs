@@ -45,16 +45,16 @@ internal class SignalServerConnection : IService, ICloudSessionService
     /// </summary>
     public async Task LinkCloudAccountAsync(CloudAccountCredentials credentials, int timeout, Guid serverId)
     {
-        CloudResponse<SignalServerInformation> signalServerInformation = await _cloudApiClient.GetSignalServerInformation(
+        CloudResponse<SignalServerInformation> signalServerInformation = await _cloudApiClient.GetSignalServerAsync(
             credentials,
             timeout,
             serverId);
 
-        if (signalServerInformation.HttpStatusCode != HttpStatusCode.OK)
+        if (signalServerInformation.StatusCode != HttpStatusCode.OK)
         {
             throw new SignalServerConnectionException(
                 "Error during receive signal server url. " +
-                $"Status code: {signalServerInformation.HttpStatusCode}");
+                $"Status code: {signalServerInformation.StatusCode}");
         }
 
         string signalServerUrl = $"{signalServerInformation.Data.ServerUrl}/videoServerWs?ServerId={serverId}";
@@ -104,7 +104,7 @@ internal class SignalServerConnection : IService, ICloudSessionService
             }
             case WebSocketCloseStatusExtension.InvalidCloudUserCredentials:
             {
-                _peerServer.Close(PeerCloseStatusCode.Disconnected);
+                _peerServer.DisconnectAll(PeerCloseStatusCode.Disconnected);
                 break;
             }
             default:
@@ -158,23 +158,23 @@ internal class SignalServerConnection : IService, ICloudSessionService
 
         // Creating the peer comes before building the reply, because the reply carries the peer's
         // server endpoints.
-        IPeerConnection peer = await _peerServer.CreateNewServerPeer(
+        IPeerConnection peer = await _peerServer.ConnectPeerAsync(
             clientInternalEndpoint,
             clientExternalEndpoint,
             infoForServer.EncryptionInfo,
             clientConnectionInfo.ServerConnectionDelayInfo);
 
-        Loggers.PeerToPeerLogger.LogDebug($"Peer created {peer.GetServerExternalEndpoint()} {peer.GetServerInternalEndpoint()}");
+        Loggers.PeerToPeerLogger.LogDebug($"Peer created {peer.ExternalEndPoint} {peer.InternalEndPoint}");
 
         var response = new SignalServerResponse { RequestId = signalServerRequest.RequestId };
 
         response.ServerInfo = new PeerServerConnectionInfo
         {
-            ServerExternalAddress = new AddressInfo(peer.GetServerExternalEndpoint()),
-            ServerInternalAddress = new AddressInfo(peer.GetServerInternalEndpoint())
+            ServerExternalAddress = new AddressInfo(peer.ExternalEndPoint),
+            ServerInternalAddress = new AddressInfo(peer.InternalEndPoint)
         };
 
-        Loggers.PeerToPeerLogger.LogDebug($"Send response for client with server info {peer.GetServerExternalEndpoint()} {peer.GetServerInternalEndpoint()}");
+        Loggers.PeerToPeerLogger.LogDebug($"Send response for client with server info {peer.ExternalEndPoint} {peer.InternalEndPoint}");
 
         string serializedResponse = JsonHelper.Serialize(response);
 

@@ -11,6 +11,7 @@ using Gardalor.CloudIntegration.DataTransferObjects;
 using Gardalor.Config;
 using Gardalor.ConfigProviding.Requests;
 using Gardalor.Util;
+using ConfigProviderRequestSender = Gardalor.ConfigProviding.ConfigProvider;
 
 
 // ReSharper disable once CheckNamespace
@@ -67,35 +68,35 @@ internal class SystemInformationUpdater : Gardalor.IService, CloudSystemInformat
         CloudAccountCredentials cloudAccountCredentials = previousCloudSettings.CloudAccountCredentials;
         // CancellationToken.None lets the disable request run to completion even if the caller's
         // token is cancelled.
-        await cloudApiClient.DisableSystemAsync(cloudAccountCredentials, previousCloudSettings.PeerToPeerSettings.SystemId, CancellationToken.None);
+        await cloudApiClient.SystemByIdAsync(cloudAccountCredentials, previousCloudSettings.PeerToPeerSettings.SystemId, CancellationToken.None);
     }
 
     private static async Task<CommonConfig> TryGetFullConfigAsync(SecServer currentServer, CommonConfig singleServerConfig)
     {
         ConfigProviderRequestSender configProviderRequestSender;
         {
-            ServerUrls urlsDefault = currentServer.GetServerUrls();
+            ServerUrls urlsDefault = currentServer.GetServerUrls(Gardalor.Network.NetworkProtocol.Http);
             string superUser = singleServerConfig.SuperUser;
             string superPass = singleServerConfig.SuperPass;
             AuthInfo superAdmin = AuthInfo.CreateFromStrings(superUser, superPass);
-            configProviderRequestSender = new ConfigProviderRequestSender(urlsDefault, superAdmin);
+            configProviderRequestSender = new ConfigProviderRequestSender(urlsDefault.LocalUrl, superAdmin, 15000);
         }
-        Guid actualGuidOfServer = await TaskUtility.TaskLauncher.RunLongRunningTaskAsync(configProviderRequestSender.GetStorageId);
+        Guid actualGuidOfServer = await Gardalor.Util.TaskUtility.TaskLauncher.RunLongRunningTaskAsync(configProviderRequestSender.GetStorageId);
         Guid targetGuidOfServer = currentServer.Id;
         // A storage id that differs from the configured server id means the server was deleted or
         // replaced, so null is returned and nothing is sent.
         bool serverIsNotDeleted = targetGuidOfServer.Equals(actualGuidOfServer);
         if (!serverIsNotDeleted)
             return null;
-        CommonConfig fullConfig = await TaskUtility.TaskLauncher.RunLongRunningTaskAsync(configProviderRequestSender.GetFullConfig);
+        CommonConfig fullConfig = await Gardalor.Util.TaskUtility.TaskLauncher.RunLongRunningTaskAsync(configProviderRequestSender.GetSingleUserConfig);
         return fullConfig;
     }
 
     private async Task<bool> SendSystemInformationAsync(CloudAccountCredentials credentials, SystemInformation systemInformation)
     {
-        CloudResponseBase cloudResponse = await cloudApiClient.UpdateSystemInformationAsync(credentials, systemInformation);
+        CloudResponseBase cloudResponse = await cloudApiClient.SaveSystemServersAsync(credentials, systemInformation);
         // Only HTTP 200 counts as success; any other status makes the caller retry.
-        if (cloudResponse.GetStatusCode() == HttpStatusCode.OK)
+        if (cloudResponse.StatusCode == HttpStatusCode.OK)
         {
             Loggers.PeerToPeerLogger.LogInfo("Sending system information process done successfully");
             return true;

@@ -133,6 +133,9 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
     /// <summary>A system of the cloud account as the cloud stores it (the REST API's /system).</summary>
     public class SystemInformation
     {
+        public int SystemId { get; set; }
+
+        public System.Collections.Generic.List<SystemServerInformation> ServersInformation { get; set; }
     }
 
     /// <summary>The cloud account's connection (the REST API's /connection).</summary>
@@ -144,6 +147,11 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
     /// <summary>A client's end points, sent to a peer server's signal server.</summary>
     public class PeerClientConnectionInfo
     {
+        public AddressInfo ClientExternalAddress { get; set; }
+
+        public AddressInfo ClientInternalAddress { get; set; }
+
+        public ServerConnectionDelayInfo ServerConnectionDelayInfo { get; set; }
     }
 
     /// <summary>The end points of a peer server, as the signal server answers a client.</summary>
@@ -154,6 +162,9 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
     /// <summary>The external and internal end points of a newly created peer.</summary>
     public class PeerServerConnectionInfo
     {
+        public AddressInfo ServerExternalAddress { get; set; }
+
+        public AddressInfo ServerInternalAddress { get; set; }
     }
 }
 
@@ -162,6 +173,9 @@ namespace CloudIntegration.PeerToPeer.SignalServerIntegration.Dto
     /// <summary>A client's end points as the signal server hands them to the peer server.</summary>
     public class PeerClientConnectionInfoForServer
     {
+        public Gardalor.CloudIntegration.DataTransferObjects.PeerClientConnectionInfo ClientConnectionInfo { get; set; }
+
+        public Gardalor.CloudIntegration.DataTransferObjects.EncryptionInfo EncryptionInfo { get; set; }
     }
 }
 

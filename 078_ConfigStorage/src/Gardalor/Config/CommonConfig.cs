@@ -126,6 +126,8 @@ namespace Gardalor.Config
 
 		public Gardalor.MessengerBotIntegrationDTO.BotServiceSettings BotServiceSettings { get; set; } = new Gardalor.MessengerBotIntegrationDTO.BotServiceSettings();
 
+		public Gardalor.CloudIntegration.CloudSettings CloudSettings { get; set; } = new Gardalor.CloudIntegration.CloudSettings();
+
 		public List<ArchiveMarkCategory> ArchiveMarkCategories { get; set; }
 
 		/// <summary>

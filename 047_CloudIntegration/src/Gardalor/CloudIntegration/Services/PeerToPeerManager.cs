@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Gardalor.CloudIntegration.PeerToPeer;
-using Gardalor.CloudIntegration.PeerToPeer.SignalServerIntegration.Exceptions;
+using CloudIntegration.PeerToPeer.SignalServerIntegration.Exceptions;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.Util;
@@ -36,7 +36,7 @@ namespace Gardalor.CloudIntegration.Services
             _cloudSystemInformationUpdater = cloudSystemInformationUpdater;
             _peerServer = peerServer;
 
-            _signalServerConnection.ConnectingFailed += OnSignalServerConnectionFailed;
+            _signalServerConnection.Disconnected += OnSignalServerConnectionFailed;
         }
 
         public async Task UpdatePeerToPeerSettingsAsync([NotNull] CommonConfig config)
@@ -62,7 +62,7 @@ namespace Gardalor.CloudIntegration.Services
                     await DisconnectFromSignalServerAsync();
 
                     // Runs whether or not a signal-server session was open.
-                    _peerServer.DisconnectClient(PeerCloseStatusCode.None);
+                    _peerServer.DisconnectAll(PeerCloseStatusCode.None);
                 }
                 else if (!_isSignalServerConnected || needUpdateConnection)
                 {
@@ -101,7 +101,7 @@ namespace Gardalor.CloudIntegration.Services
                 {
                     await DisconnectFromSignalServerAsync();
 
-                    _peerServer.DisconnectClient(PeerCloseStatusCode.None);
+                    _peerServer.DisconnectAll(PeerCloseStatusCode.None);
 
                     _isPeerToPeerEnabled = false;
                 }
