@@ -3,6 +3,7 @@ using System.Net;
 using System.Threading;
 using Gardalor;
 using Gardalor.CloudIntegration.PeerToPeer;
+using CloudIntegration.PeerToPeer;
 using Gardalor.Util;
 
 internal class PeerToPeerConnection : IPeerConnection

@@ -8,6 +8,7 @@ using LiteNetLib.Layers;
 using Gardalor;
 using Gardalor.ClientServer.ClientLib;
 using Gardalor.CloudIntegration;
+using Gardalor.CloudIntegration.CloudBroker;
 using Gardalor.CloudIntegration.DataTransferObjects;
 using Gardalor.CloudIntegration.PeerToPeer;
 using Gardalor.Config;
@@ -84,7 +85,7 @@ internal class ServerPeerManager : IService, IPeerManager {
         var cancellation = new CancellationTokenSource(30000);
         bool connected;
         try {
-            connected = await _peerConnectionEvent.WaitOneAsync(cancellation.Token);
+            connected = await _peerConnectionEvent.WaitOneAsync(Timeout.Infinite, cancellation.Token);
         } catch (TaskCanceledException) { connected = false; }
         if (connected && _peers.ContainsKey(serverId))
             return _peers[serverId];
@@ -107,7 +108,7 @@ internal class ServerPeerManager : IService, IPeerManager {
             ServerConnectionDelayInfo = delayInfo
         };
 
-        var serverConnectionInfoForClient = await _peerConnectionService.GetServerConnectionInfoAsync(credentials, serverId, clientConnectionInfo);
+        var serverConnectionInfoForClient = await _peerConnectionService.GetPeerServerConnectionInfoAsync(credentials, serverId, clientConnectionInfo);
         var encryptionInfo = serverConnectionInfoForClient.EncryptionInfo;
         netManager.ExtraPacketLayer = new XorEncryptLayer(encryptionInfo.Key);
         var packetSerializer = new PeerPacketSerializer(_bytesMemoryManager, encryptionInfo.EncryptionSalt);
@@ -143,8 +144,8 @@ internal class ServerPeerManager : IService, IPeerManager {
             _peers.TryRemove(key, out removedPeer);
             removedPeer.PeerDisconnected -= OnPeerDisconnected;
             removedPeer.PeerConnected -= OnPeerConnected;
-            if (e.GetCloseStatusCode() == PeerCloseStatusCode.UnknownPeerId)
-                _cloudCredentialsChangedProcessor.ProcessCredentialsChanged();
+            if (e.CloseStatusCode == PeerCloseStatusCode.UnknownPeerId)
+                _cloudCredentialsChangedProcessor.NotifyConfigChanged();
             if (_pendingServerId != key) return;
             _peerConnectionEvent.Set();
         } catch (Exception exception) {

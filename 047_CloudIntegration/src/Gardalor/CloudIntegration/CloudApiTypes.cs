@@ -110,7 +110,10 @@ namespace Gardalor.CloudIntegration.PeerToPeer
     {
         None,
         PeerCall,
-        Disconnected
+        Disconnected,
+
+        // ServerPeerManager: the server knows no peer of the client's id (the account's credentials changed).
+        UnknownPeerId
     }
 }
 
@@ -142,6 +145,15 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
     public class CloudUserConnectionInformation
     {
         public string ServerUrl { get; set; }
+
+        /// <summary>The account's own system's main server (none: the account has no system of its own).</summary>
+        public SystemServerConnectionInformation MainServerConnectionInformation { get; set; }
+    }
+
+    /// <summary>A server of the account's system as the cloud tells a client to reach it.</summary>
+    public class SystemServerConnectionInformation
+    {
+        public SystemServerInformation SystemServerInformation { get; set; }
     }
 
     /// <summary>A client's end points, sent to a peer server's signal server.</summary>
@@ -157,6 +169,9 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
     /// <summary>The end points of a peer server, as the signal server answers a client.</summary>
     public class PeerServerConnectionInfoForClient
     {
+        public EncryptionInfo EncryptionInfo { get; set; }
+
+        public PeerServerConnectionInfo ServerConnectionInfo { get; set; }
     }
 
     /// <summary>The external and internal end points of a newly created peer.</summary>

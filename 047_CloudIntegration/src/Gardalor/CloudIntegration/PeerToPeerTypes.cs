@@ -172,3 +172,59 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
 }
 
 namespace Gardalor.Util.NLogWrapper { }
+
+/// <summary>The client's peer link to a server of the cloud account (<c>ServerPeerManager</c>).</summary>
+internal interface IPeerManager : Gardalor.IService
+{
+    IPeerConnection GetOrCreatePeer(CloudAccountCredentials credentials, string serverUrl);
+}
+
+/// <summary>The cloud account's connection as the cloud last told it (the client's sign-in keeps it).</summary>
+internal interface CloudUserConnectionInformationProvider : Gardalor.IService
+{
+    CloudUserConnectionInformation GetConnectionInformation();
+}
+
+/// <summary>A peer link failed.</summary>
+[Serializable]
+public class PeerToPeerException : Gardalor.GardalorException
+{
+    public PeerToPeerException(string message) : base(message)
+    {
+    }
+
+    public PeerToPeerException(string message, Exception inner) : base(message, inner)
+    {
+    }
+}
+
+/// <summary>A peer link could not be made.</summary>
+[Serializable]
+public class PeerConnectionException : PeerToPeerException
+{
+    public PeerConnectionException(string message) : base(message)
+    {
+    }
+
+    public PeerConnectionException(string message, Exception inner) : base(message, inner)
+    {
+    }
+}
+
+/// <summary>The NAT could not be punched (no public end point found).</summary>
+[Serializable]
+public class NatPunchFailedException : PeerToPeerException
+{
+    public NatPunchFailedException(string message) : base(message)
+    {
+    }
+}
+
+/// <summary>The other end did not answer in time.</summary>
+[Serializable]
+public class PeerTimeoutException : PeerToPeerException
+{
+    public PeerTimeoutException(string message) : base(message)
+    {
+    }
+}
