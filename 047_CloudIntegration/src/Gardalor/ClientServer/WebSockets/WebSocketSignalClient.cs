@@ -81,7 +81,7 @@ namespace Gardalor.ClientServer.WebSockets
         public async Task CloseConnectionAsync()
         {
             _closing = true;
-            if (_socket.State == WebSocketState.Open)
+            if (_socket.State == WebSocketState.Open || _socket.State == WebSocketState.CloseReceived)
                 await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
         }
 
