@@ -207,7 +207,10 @@ namespace Backend.Tests
                             + "\"ClientExternalAddress\":{\"Address\":\"203.0.113.7\",\"Port\":6000},\"ServerConnectionDelayInfo\":{\"IsNeedDelayServerConnection\":true,\"DelayServerConnectionMs\":3000}},"
                             + "\"EncryptionInfo\":{\"Key\":\"AQID\",\"EncryptionSalt\":\"BAU=\"}}}";
                         WriteFrame(stream, 2, Encoding.UTF8.GetBytes(request));
+                        // The answer (a control frame may come first).
                         var frame = ReadFrame(stream);
+                        while (frame.Item1 != 1 && frame.Item1 != 2)
+                            frame = ReadFrame(stream);
                         reply = Encoding.UTF8.GetString(frame.Item2);
                         // The signal server refuses the account (its close code for it).
                         WriteFrame(stream, 8, new byte[] { 4000 >> 8, 4000 & 0xFF });
