@@ -110,7 +110,10 @@ namespace Gardalor.CloudIntegration.PeerToPeer
     {
         None,
         PeerCall,
-        Disconnected
+        Disconnected,
+
+        // ServerPeerManager: the server knows no peer of the client's id (the account's credentials changed).
+        UnknownPeerId
     }
 }
 
@@ -133,27 +136,50 @@ namespace Gardalor.CloudIntegration.DataTransferObjects
     /// <summary>A system of the cloud account as the cloud stores it (the REST API's /system).</summary>
     public class SystemInformation
     {
+        public int SystemId { get; set; }
+
+        public System.Collections.Generic.List<SystemServerInformation> ServersInformation { get; set; }
     }
 
     /// <summary>The cloud account's connection (the REST API's /connection).</summary>
     public class CloudUserConnectionInformation
     {
         public string ServerUrl { get; set; }
+
+        /// <summary>The account's own system's main server (none: the account has no system of its own).</summary>
+        public SystemServerConnectionInformation MainServerConnectionInformation { get; set; }
+    }
+
+    /// <summary>A server of the account's system as the cloud tells a client to reach it.</summary>
+    public class SystemServerConnectionInformation
+    {
+        public SystemServerInformation SystemServerInformation { get; set; }
     }
 
     /// <summary>A client's end points, sent to a peer server's signal server.</summary>
     public class PeerClientConnectionInfo
     {
+        public AddressInfo ClientExternalAddress { get; set; }
+
+        public AddressInfo ClientInternalAddress { get; set; }
+
+        public ServerConnectionDelayInfo ServerConnectionDelayInfo { get; set; }
     }
 
     /// <summary>The end points of a peer server, as the signal server answers a client.</summary>
     public class PeerServerConnectionInfoForClient
     {
+        public EncryptionInfo EncryptionInfo { get; set; }
+
+        public PeerServerConnectionInfo ServerConnectionInfo { get; set; }
     }
 
     /// <summary>The external and internal end points of a newly created peer.</summary>
     public class PeerServerConnectionInfo
     {
+        public AddressInfo ServerExternalAddress { get; set; }
+
+        public AddressInfo ServerInternalAddress { get; set; }
     }
 }
 
@@ -162,6 +188,9 @@ namespace CloudIntegration.PeerToPeer.SignalServerIntegration.Dto
     /// <summary>A client's end points as the signal server hands them to the peer server.</summary>
     public class PeerClientConnectionInfoForServer
     {
+        public Gardalor.CloudIntegration.DataTransferObjects.PeerClientConnectionInfo ClientConnectionInfo { get; set; }
+
+        public Gardalor.CloudIntegration.DataTransferObjects.EncryptionInfo EncryptionInfo { get; set; }
     }
 }
 
