@@ -41,6 +41,7 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.SpecialEventsRequestProcessor>();
 		registry.Register<Gardalor.ClientServer.UnifiedLogEventsRequestProcessor>();
 		registry.Register<InteractiveSearch.Common.InteractiveSearchRequestProcessor>();
+		registry.Register<InteractiveSearch.Common.CrossCameraTracking.CrossCameraTrackingStepRequestProcessor>();
 	}
 }
 

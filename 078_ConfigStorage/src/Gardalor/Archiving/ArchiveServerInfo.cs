@@ -10,7 +10,7 @@ namespace Gardalor.Archiving
 	/// </summary>
 	[Serializable]
 	[GardalorSerializable]
-	public class ArchiveServerInfo
+	public partial class ArchiveServerInfo
 	{
 		public DateTime? MinArchiveTime { get; set; }
 

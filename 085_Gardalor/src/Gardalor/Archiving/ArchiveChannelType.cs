@@ -15,5 +15,7 @@ namespace Gardalor.Archiving
         OPERATIONAL_VIDEO,
         COMMON_VIDEO,
         AUDIO,
+        /// <summary>Every kind of channel (088's cross-camera step processor asks the archive info for all).</summary>
+        All,
     }
 }

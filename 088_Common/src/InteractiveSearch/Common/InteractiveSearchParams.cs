@@ -12,6 +12,42 @@ namespace Gardalor.Archiving.InteractiveSearch
 	{
 		public List<InteractiveSearchChannelParams> ChannelParams { get; set; }
 
+		public InteractiveSearchParams()
+		{
+		}
+
+		/// <summary>A copy of another search with lists of its own (written from 088's cross-camera step processor,
+		/// which cuts each copy down to one channel and its own examples).</summary>
+		public InteractiveSearchParams(InteractiveSearchParams other)
+		{
+			fromTime = other.fromTime;
+			toTime = other.toTime;
+			objectsNum = other.objectsNum;
+			ChannelParams = new List<InteractiveSearchChannelParams>(other.ChannelParams ?? new List<InteractiveSearchChannelParams>());
+			forward = other.forward;
+			place = other.place;
+			minSizeW = other.minSizeW;
+			minSizeH = other.minSizeH;
+			maxSizeW = other.maxSizeW;
+			maxSizeH = other.maxSizeH;
+			TrackerSearchParams = other.TrackerSearchParams;
+			FramePartType = other.FramePartType;
+			IndexatorSearchParams ip = other.IndexatorParams;
+			if (ip != null)
+				IndexatorParams = new IndexatorSearchParams
+				{
+					FormatId = ip.FormatId,
+					DeserializedPatternIndexes = new List<AbstractIndex>(ip.DeserializedPatternIndexes),
+					ObjectPatterns = new List<IndexatorPattern>(ip.ObjectPatterns),
+					TypeOfObjects = new List<Gardalor.Analysis.PossibleClasses>(ip.TypeOfObjects),
+					SearchCondition = ip.SearchCondition,
+					Threshold = ip.Threshold,
+					StrongSearch = ip.StrongSearch,
+					IsInterCameraSearch = ip.IsInterCameraSearch,
+					comparerParams = ip.comparerParams
+				};
+		}
+
 		/// <summary>Searching forward in time from fromTime (true) or back from toTime.</summary>
 		public bool forward;
 

@@ -26,6 +26,12 @@ namespace Gardalor.Archiving
         public DateTime SearchTime;
         public bool SearchFinished;
 
+        /// <summary>Set when no searched channel holds video in its range (088's cross-camera step processor).</summary>
+        public bool NoArchive;
+
+        /// <summary>A state with nothing set (088's cross-camera step processor sets NoArchive on a copy).</summary>
+        public static readonly ArchiveFramePartResultStatus Empty = new ArchiveFramePartResultStatus();
+
         public ArchiveFramePartResultStatus(DateTime searchTime, bool searchFinished)
         {
             SearchTime = searchTime;

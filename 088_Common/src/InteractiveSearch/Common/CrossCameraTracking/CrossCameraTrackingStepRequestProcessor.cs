@@ -7,6 +7,8 @@ using Gardalor.Analysis.CrossCameraTracking;
 using Gardalor.Archiving;
 using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.ClientServer;
+using CommonTools.DataQueue;
+using Gardalor.RealTimeFrameProviding;
 
 
 namespace InteractiveSearch.Common.CrossCameraTracking
@@ -79,7 +81,7 @@ namespace InteractiveSearch.Common.CrossCameraTracking
                 if(kvı.Value.Count > 3)
                 {
                     List<int> mergedListast = new List<int>();
-                    MotionIndexSelector.ClusterIndexes(kvı.Value.Select(z => z.GetDeserializedIndex()).ToList(), 2, mergedListast, 1);
+                    MotionIndexSelector.ClusterIndexes(kvı.Value.Select(z => (MotionObjectIndex)z.GetDeserializedIndex()).ToList(), 2, mergedListast, 1);
                     if (mergedListast.Count > 0)
                     {
                         // Cluster results are positions in this channel's sample list. An
@@ -160,7 +162,7 @@ namespace InteractiveSearch.Common.CrossCameraTracking
 
                 // A finished result closes the current channel iteration. Any other result is
                 // streamed to the client.
-                if (c.Result.SearchFinished)
+                if (c.SearchState.SearchFinished)
                 {
                     IterationFinishResultHandling(c, request);
                 }
@@ -174,7 +176,7 @@ namespace InteractiveSearch.Common.CrossCameraTracking
             catch (Exception ex)
             {
                 // Errors are logged and swallowed, so the next call to this method runs again.
-                ErrorLogger.LogWritterAsyncDeveloper(ex, "Ошибка при обработке данных для межкамерного трекинга.");
+                ErrorLogger.LogException(ex, "Ошибка при обработке данных для межкамерного трекинга.");
             }
         }
 
@@ -254,7 +256,7 @@ namespace InteractiveSearch.Common.CrossCameraTracking
         protected virtual void InitSearchWorkers(InteractiveSearchParams searchParams, CrossCameraTrackingProcessStepRequest request)
         {
             _searchWorker = new InteractiveSearchWorker(_analyseSystemFabric,
-                                                         ArchiveServices.GetInstance(), searchParams, request.ArchiveType);
+                                                         ArchiveServiceLocator.GetInstance(), searchParams, request.ArchiveType);
             _groupTrackingSearchWorker = new CrossCameraTrackingSearchWorker();
         }
         /// <summary>
@@ -262,8 +264,8 @@ namespace InteractiveSearch.Common.CrossCameraTracking
         /// </summary>
         private void ResultHandling(ArchiveFramePartResult res)
         {
-            _queue.Enqueue(res.Result);
-            _queue.Enqueue(res.FirstFinishedObject);
+            _queue.Enqueue(res.SearchState);
+            _queue.Enqueue(res.FramePart);
             _foundCnt++;
         }
         private void SetNextInteractiveSearchChannelParams(CrossCameraTrackingProcessStepRequest request)

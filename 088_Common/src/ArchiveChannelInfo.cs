@@ -1,0 +1,18 @@
+using System;
+
+namespace Gardalor.Archiving
+{
+	/// <summary>
+	/// One channel of a server's archive info: the times of its first and last stored frames (written from 088's
+	/// cross-camera step processor, which checks that a searched range holds video).
+	/// </summary>
+	[Serializable]
+	public class ArchiveChannelInfo
+	{
+		public Guid Id { get; set; }
+
+		public DateTime? FirstFrameTime { get; set; }
+
+		public DateTime? LastFrameTime { get; set; }
+	}
+}
