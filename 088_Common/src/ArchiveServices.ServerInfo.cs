@@ -1,33 +1,31 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Gardalor.Archiving;
 
 public partial class ArchiveServices
 {
 	/// <summary>
-	/// The loaded archive's info as its stored files give it (written from 088's cross-camera step processor): the
-	/// whole archive's first and last times and, per channel, the times of its first and last stored files. False
-	/// while no archive is loaded. The one caller asks for every kind of channel (ArchiveChannelType.All).
+	/// The server's archive info as its drives give it (written from 088's cross-camera step processor): the
+	/// archive's first and last times and its channels of the asked kind (All: every channel). The drives keep
+	/// their first and last times for the whole archive only, so each channel is given those. False while the
+	/// server has no archive.
 	/// </summary>
 	public bool TryGetArchiveServerInfoFromBase(bool forceReload, ArchiveChannelType channelType, out ArchiveServerInfo serverInfo)
 	{
 		serverInfo = null;
-		if (_archive == null)
+		ArchiveManager2 archive = ServerContext.GetArchiveReader() as ArchiveManager2;
+		ArchiveStorageManager drives = archive == null ? null : archive.DriveCollection;
+		if (drives == null)
 			return false;
-		ArchiveInfo info = GetArchiveInfo();
+		DateTime? first = drives.GetMinTime();
+		DateTime? last = drives.GetMaxTime();
+		List<Guid> channels = channelType == ArchiveChannelType.All ? drives.GetChannelIds() : drives.GetChannelIds(channelType);
 		serverInfo = new ArchiveServerInfo
 		{
-			MinArchiveTime = info.GetState(),
-			MaxArchiveTime = info.GetLastTime(),
-			ChannelsInfo = info.GetAllEntries()
-				.GroupBy(e => e.ArchiveKey.UniqueMediaKey)
-				.Select(g => new ArchiveChannelInfo
-				{
-					Id = g.Key,
-					FirstFrameTime = g.Min(e => e.Begin),
-					LastFrameTime = g.Max(e => e.End)
-				})
-				.ToList()
+			MinArchiveTime = first,
+			MaxArchiveTime = last,
+			ChannelsInfo = channels.Select(id => new ArchiveChannelInfo { Id = id, FirstFrameTime = first, LastFrameTime = last }).ToList()
 		};
 		return true;
 	}
