@@ -15,6 +15,9 @@ public partial class DispatchingEventDtoConverter : IEventDtoConverter
 
     public IEnumerable<Type> GetHandledEventTypes() => handledEventTypes.Value;
 
+    /// <summary>The event types a plug-in registered a converter for (IEventDtoConverter; ResponseConstructor, Convert).</summary>
+    public IEnumerable<Type> SupportedEventTypes => GetHandledEventTypes();
+
     #endregion
 
     #region Public Methods and Operators

@@ -7,4 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 internal interface IEventDtoConverter
 {
     EventDtoBase Convert(CoreEvent rawEvent);
+
+    /// <summary>The raw event types Convert takes (ResponseConstructor checks an event's exact type against them).</summary>
+    System.Collections.Generic.IEnumerable<System.Type> SupportedEventTypes { get; }
 }
