@@ -21,6 +21,9 @@ internal class ArchiveServerEventDtoConverter : IEventDtoConverter
     #region Public Methods
 
     public IEnumerable<Type> GetHandledEventTypes() => handledEventTypes.Value;
+
+    /// <summary>The raw event types marked for the archive server (IEventDtoConverter; ResponseConstructor).</summary>
+    public IEnumerable<Type> SupportedEventTypes => GetHandledEventTypes();
     #endregion
 
     #region Public Methods and Operators
