@@ -11,7 +11,7 @@ public class MjpegFrameReader : FrameReaderBase
 
     public MjpegFrameReader(Stream s) : base(s)
     {
-        MinHeaderLength = "Content-Length".Length;
+        HeaderProbeLength = "Content-Length".Length;
         bHeaderRecieved = false;
         expectedLength = -1;
         contentType = string.Empty;
@@ -20,9 +20,9 @@ public class MjpegFrameReader : FrameReaderBase
     private bool ParseHeader()
     {
         bool result = false;
-        int iLastIndex = ReadPosition;
+        int iLastIndex = FrameStart;
         int iFoundIndex = iLastIndex;
-        // Scans CRLF-terminated header lines starting at ReadPosition; iLastIndex trails i by one
+        // Scans CRLF-terminated header lines starting at FrameStart; iLastIndex trails i by one
         // so each pair of adjacent bytes is tested for CR LF.
         for (int i = iLastIndex + 1; !result && i < BufferEnd; i++)
         {
@@ -62,9 +62,9 @@ public class MjpegFrameReader : FrameReaderBase
         if (result)
         {
             // On success the body starts right after the blank line; on failure the length is
-            // reset so a later pass parses the header again from ReadPosition.
-            ReadPosition = iFoundIndex;
-            Available = BufferEnd - ReadPosition;
+            // reset so a later pass parses the header again from FrameStart.
+            FrameStart = iFoundIndex;
+            AvailableBytes = BufferEnd - FrameStart;
         }
         else
             expectedLength = -1;
@@ -75,13 +75,13 @@ public class MjpegFrameReader : FrameReaderBase
     private int ParseFrameLength(string value)
     {
         int len;
-        // Lengths that do not fit an int or exceed MaxFrameSize are treated as bad camera data.
-        if (!int.TryParse(value, out len) || len > MaxFrameSize)
+        // Lengths that do not fit an int or exceed MaxBufferSize are treated as bad camera data.
+        if (!int.TryParse(value, out len) || len > MaxBufferSize)
             throw new IOException("Размер кадра " + value + " б (камера шлёт неверные данные)");
         return len;
     }
 
-    public override byte[] ReadFrame()
+    public override byte[] ReadSegment()
     {
         byte[] result = null;
         expectedLength = -1;
@@ -90,39 +90,39 @@ public class MjpegFrameReader : FrameReaderBase
         {
             // When no header has been parsed, expectedLength is -1, so the check on
             // bHeaderRecieved is what stops an empty copy.
-            if (Available >= expectedLength && bHeaderRecieved)
+            if (AvailableBytes >= expectedLength && bHeaderRecieved)
             {
                 result = new byte[expectedLength];
-                System.Buffer.BlockCopy(Buffer, ReadPosition, result, 0, expectedLength);
-                ReadPosition += expectedLength;
-                Available = BufferEnd - ReadPosition;
+                System.Buffer.BlockCopy(Buffer, FrameStart, result, 0, expectedLength);
+                FrameStart += expectedLength;
+                AvailableBytes = BufferEnd - FrameStart;
                 bHeaderRecieved = false;
                 return result;
             }
 
-            if (Available > MinHeaderLength && !bHeaderRecieved)
+            if (AvailableBytes > HeaderProbeLength && !bHeaderRecieved)
             {
                 bHeaderRecieved = ParseHeader();
             }
 
-            if (!bHeaderRecieved || Available < expectedLength)
+            if (!bHeaderRecieved || AvailableBytes < expectedLength)
             {
                 // When the free tail is shorter than one read chunk, unconsumed bytes are moved to
                 // the front before reading, so the buffer only grows for frames larger than that.
                 if (BufferCapacity - BufferEnd < ReadChunkSize)
                 {
-                    if (Available != 0 && ReadPosition != 0)
+                    if (AvailableBytes != 0 && FrameStart != 0)
                     {
-                        if (Available + ReadPosition <= Buffer.Length)
-                            System.Buffer.BlockCopy(Buffer, ReadPosition, Buffer, 0, Available);
+                        if (AvailableBytes + FrameStart <= Buffer.Length)
+                            System.Buffer.BlockCopy(Buffer, FrameStart, Buffer, 0, AvailableBytes);
                         else
-                            throw new Exception("Ошибка: " + Available.ToString() + " + " + ReadPosition.ToString() + " > " + Buffer.Length.ToString());
+                            throw new Exception("Ошибка: " + AvailableBytes.ToString() + " + " + FrameStart.ToString() + " > " + Buffer.Length.ToString());
                     }
-                    ReadPosition = 0;
-                    BufferEnd = Available;
+                    FrameStart = 0;
+                    BufferEnd = AvailableBytes;
                 }
                 // End of stream returns null even if part of a frame is buffered.
-                if (ReadFromStream(ReadChunkSize) == 0)
+                if (ReadMore(ReadChunkSize) == 0)
                     return null;
             }
         }

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 public class MultipartFrameReader4 : FrameReaderBase
 {
 	/// <summary>
-	/// True once a header block with a positive length has been parsed and ReadOffset sits on the
+	/// True once a header block with a positive length has been parsed and FrameStart sits on the
 	/// frame body.
 	/// </summary>
 	private bool headerParsed;
@@ -17,7 +17,7 @@ public class MultipartFrameReader4 : FrameReaderBase
 	public MultipartFrameReader4(Stream source) : base(source)
 	{
 		// Headers are not scanned until more bytes than this marker length are buffered.
-		MarkerLength = "Content-Length".Length;
+		HeaderProbeLength = "Content-Length".Length;
 		
 		headerParsed = false;
 		contentLength = -1;
@@ -28,13 +28,13 @@ public class MultipartFrameReader4 : FrameReaderBase
 	private bool ParseHeaders()
 	{
 		bool found = false;
-		int previous = ReadOffset;
+		int previous = FrameStart;
 		int lineStart = previous;
 		int current = previous + 1;
 		
 		// Walks byte pairs looking for CRLF; each CRLF closes one header line starting at
 		// lineStart.
-		for (; !found && current < WriteOffset; current++)
+		for (; !found && current < BufferEnd; current++)
 		{
 			if (Buffer[previous] == Convert.ToByte('\r') && Buffer[current] == Convert.ToByte('\n'))
 			{
@@ -79,12 +79,12 @@ public class MultipartFrameReader4 : FrameReaderBase
 		{
 			// current was incremented after the final LF, so the body starts right after the blank
 			// line.
-			ReadOffset = current;
-			AvailableBytes = WriteOffset - ReadOffset;
+			FrameStart = current;
+			AvailableBytes = BufferEnd - FrameStart;
 		}
 		else
 		{
-			// On an incomplete header block the length is cleared and ReadOffset is kept, so the
+			// On an incomplete header block the length is cleared and FrameStart is kept, so the
 			// whole block is scanned again after the next read.
 			contentLength = -1;
 		}
@@ -97,12 +97,12 @@ public class MultipartFrameReader4 : FrameReaderBase
 		int length;
 		// Rejects non-numeric values and any length above the buffer limit before it is used to
 		// size a frame.
-		if (!int.TryParse(value, out length) || length > MaxFrameBufferSize)
+		if (!int.TryParse(value, out length) || length > MaxBufferSize)
 			throw new IOException("Неверный размер кадра в заголовке (камера шлёт неверные данные)");
 		return length;
 	}
 
-	public override byte[] ReadFrame()
+	public override byte[] ReadSegment()
 	{
 		byte[] frame = null;
 		// Length starts at -1, so the copy branch needs headerParsed to be true, not just enough
@@ -115,35 +115,35 @@ public class MultipartFrameReader4 : FrameReaderBase
 			if (AvailableBytes >= contentLength && headerParsed)
 			{
 				frame = new byte[contentLength];
-				System.Buffer.BlockCopy(Buffer, ReadOffset, frame, 0, contentLength);
-				ReadOffset += contentLength;
-				AvailableBytes = WriteOffset - ReadOffset;
+				System.Buffer.BlockCopy(Buffer, FrameStart, frame, 0, contentLength);
+				FrameStart += contentLength;
+				AvailableBytes = BufferEnd - FrameStart;
 				headerParsed = false;
 				return frame;
 			}
 
-			if (AvailableBytes > MarkerLength && !headerParsed)
+			if (AvailableBytes > HeaderProbeLength && !headerParsed)
 				headerParsed = ParseHeaders();
 			if (!headerParsed || AvailableBytes < contentLength)
 			{
 				// Compacts only when less than one read chunk is free at the end; unread bytes
 				// move to index 0.
-				if (BufferCapacity - WriteOffset < ReadChunkSize)
+				if (BufferCapacity - BufferEnd < ReadChunkSize)
 				{
-					if (AvailableBytes != 0 && ReadOffset != 0)
+					if (AvailableBytes != 0 && FrameStart != 0)
 					{
-						if (AvailableBytes + ReadOffset <= Buffer.Length)
-							System.Buffer.BlockCopy(Buffer, ReadOffset, Buffer, 0, AvailableBytes);
+						if (AvailableBytes + FrameStart <= Buffer.Length)
+							System.Buffer.BlockCopy(Buffer, FrameStart, Buffer, 0, AvailableBytes);
 						else
-							throw new Exception("Ошибка: " + AvailableBytes.ToString() + " + " + ReadOffset.ToString() + " > " + Buffer.Length.ToString());
+							throw new Exception("Ошибка: " + AvailableBytes.ToString() + " + " + FrameStart.ToString() + " > " + Buffer.Length.ToString());
 					}
-					ReadOffset = 0;
-					WriteOffset = AvailableBytes;
+					FrameStart = 0;
+					BufferEnd = AvailableBytes;
 				}
 
 				// A zero-byte read means end of stream; any partial frame is dropped and null is
 				// returned.
-				if (FillBuffer(ReadChunkSize) == 0)
+				if (ReadMore(ReadChunkSize) == 0)
 					return null;
 			}
 		}
