@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 public class MultipartFrameReader4 : FrameReaderBase
 {
 	/// <summary>
-	/// True once a header block with a positive length has been parsed and FrameStart sits on the
+	/// True once a header block with a positive length has been parsed and ReadOffset sits on the
 	/// frame body.
 	/// </summary>
 	private bool headerParsed;
@@ -17,7 +17,7 @@ public class MultipartFrameReader4 : FrameReaderBase
 	public MultipartFrameReader4(Stream source) : base(source)
 	{
 		// Headers are not scanned until more bytes than this marker length are buffered.
-		HeaderProbeLength = "Content-Length".Length;
+		MarkerLength = "Content-Length".Length;
 		
 		headerParsed = false;
 		contentLength = -1;
@@ -28,13 +28,13 @@ public class MultipartFrameReader4 : FrameReaderBase
 	private bool ParseHeaders()
 	{
 		bool found = false;
-		int previous = FrameStart;
+		int previous = ReadOffset;
 		int lineStart = previous;
 		int current = previous + 1;
 		
 		// Walks byte pairs looking for CRLF; each CRLF closes one header line starting at
 		// lineStart.
-		for (; !found && current < BufferEnd; current++)
+		for (; !found && current < WriteOffset; current++)
 		{
 			if (Buffer[previous] == Convert.ToByte('\r') && Buffer[current] == Convert.ToByte('\n'))
 			{
@@ -79,12 +79,12 @@ public class MultipartFrameReader4 : FrameReaderBase
 		{
 			// current was incremented after the final LF, so the body starts right after the blank
 			// line.
-			FrameStart = current;
-			AvailableBytes = BufferEnd - FrameStart;
+			ReadOffset = current;
+			AvailableBytes = WriteOffset - ReadOffset;
 		}
 		else
 		{
-			// On an incomplete header block the length is cleared and FrameStart is kept, so the
+			// On an incomplete header block the length is cleared and ReadOffset is kept, so the
 			// whole block is scanned again after the next read.
 			contentLength = -1;
 		}
@@ -97,12 +97,12 @@ public class MultipartFrameReader4 : FrameReaderBase
 		int length;
 		// Rejects non-numeric values and any length above the buffer limit before it is used to
 		// size a frame.
-		if (!int.TryParse(value, out length) || length > MaxBufferSize)
+		if (!int.TryParse(value, out length) || length > MaxFrameBufferSize)
 			throw new IOException("Неверный размер кадра в заголовке (камера шлёт неверные данные)");
 		return length;
 	}
 
-	public override byte[] ReadSegment()
+	public override byte[] ReadFrame()
 	{
 		byte[] frame = null;
 		// Length starts at -1, so the copy branch needs headerParsed to be true, not just enough
@@ -115,35 +115,35 @@ public class MultipartFrameReader4 : FrameReaderBase
 			if (AvailableBytes >= contentLength && headerParsed)
 			{
 				frame = new byte[contentLength];
-				System.Buffer.BlockCopy(Buffer, FrameStart, frame, 0, contentLength);
-				FrameStart += contentLength;
-				AvailableBytes = BufferEnd - FrameStart;
+				System.Buffer.BlockCopy(Buffer, ReadOffset, frame, 0, contentLength);
+				ReadOffset += contentLength;
+				AvailableBytes = WriteOffset - ReadOffset;
 				headerParsed = false;
 				return frame;
 			}
 
-			if (AvailableBytes > HeaderProbeLength && !headerParsed)
+			if (AvailableBytes > MarkerLength && !headerParsed)
 				headerParsed = ParseHeaders();
 			if (!headerParsed || AvailableBytes < contentLength)
 			{
 				// Compacts only when less than one read chunk is free at the end; unread bytes
 				// move to index 0.
-				if (BufferCapacity - BufferEnd < ReadChunkSize)
+				if (BufferCapacity - WriteOffset < ReadChunkSize)
 				{
-					if (AvailableBytes != 0 && FrameStart != 0)
+					if (AvailableBytes != 0 && ReadOffset != 0)
 					{
-						if (AvailableBytes + FrameStart <= Buffer.Length)
-							System.Buffer.BlockCopy(Buffer, FrameStart, Buffer, 0, AvailableBytes);
+						if (AvailableBytes + ReadOffset <= Buffer.Length)
+							System.Buffer.BlockCopy(Buffer, ReadOffset, Buffer, 0, AvailableBytes);
 						else
-							throw new Exception("Ошибка: " + AvailableBytes.ToString() + " + " + FrameStart.ToString() + " > " + Buffer.Length.ToString());
+							throw new Exception("Ошибка: " + AvailableBytes.ToString() + " + " + ReadOffset.ToString() + " > " + Buffer.Length.ToString());
 					}
-					FrameStart = 0;
-					BufferEnd = AvailableBytes;
+					ReadOffset = 0;
+					WriteOffset = AvailableBytes;
 				}
 
 				// A zero-byte read means end of stream; any partial frame is dropped and null is
 				// returned.
-				if (ReadMore(ReadChunkSize) == 0)
+				if (FillBuffer(ReadChunkSize) == 0)
 					return null;
 			}
 		}
