@@ -7,7 +7,6 @@ using System.IO;
 using System.Text;
 
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.SystemForGardalorPackage;
 
 public class InterleavedRtpReader
 {
