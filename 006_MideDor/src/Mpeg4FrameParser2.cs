@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.Frames.Video;
 using Gardalor.Frames;
+using Basic.Math;
 
 /// <summary>
 /// Assembles MPEG-4 frames from start-code packets: configuration headers are cached, other packets
