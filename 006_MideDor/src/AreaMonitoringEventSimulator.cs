@@ -5,18 +5,18 @@ using System.Threading;
 using Basic.Data;
 using Basic.Device.Analysts.AreaMonitoring;
 
-class AreaMonitoringEventSimulator : FrameProviderBase2
+class AreaMonitoringEventSimulator : CameraStreamBase
 {
     public AreaMonitoringEventSimulator(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool _GetAnalystConfig(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }
 
-    protected override void OnSetup()
+    protected override void ClearSources()
     {
     }
 
@@ -24,9 +24,9 @@ class AreaMonitoringEventSimulator : FrameProviderBase2
     /// Five area events in fixed order, 500 ms apart, then a 2 s pause: 4 × 500 + 2000 gives a 4 s
     /// pass.
     /// </summary>
-    protected override void _GetAnalystEvents(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        while (!_appClosed && !token.IsCancellationRequested)
+        while (isRunning && !token.IsCancellationRequested)
         {
             // The boundary is empty, so no region coordinates are sent, and one list is shared by
             // all five events.

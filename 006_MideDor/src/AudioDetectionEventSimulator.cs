@@ -3,18 +3,18 @@ using System.Threading;
 using Basic.Data;
 using Basic.Device.Analysts.AudioDetection;
 
-class AudioDetectionEventSimulator : FrameProviderBase2
+class AudioDetectionEventSimulator : CameraStreamBase
 {
     public AudioDetectionEventSimulator(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool _GetAnalystConfig(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }
 
-    protected override void OnSetup()
+    protected override void ClearSources()
     {
     }
 
@@ -22,15 +22,15 @@ class AudioDetectionEventSimulator : FrameProviderBase2
     /// Five audio alarm types in fixed order, 500 ms apart, then a 2 s pause, giving a 4 s pass.
     /// Cancellation is checked only between passes.
     /// </summary>
-    protected override void _GetAnalystEvents(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        while (!_appClosed && !token.IsCancellationRequested)
+        while (isRunning && !token.IsCancellationRequested)
         {
             SendCameraBuiltInAnalystEvent(new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Scream));
             Thread.Sleep(500);
             SendCameraBuiltInAnalystEvent(new CameraBuiltInAudioDetectionEvent(AudioDetectionType.GlassBreak));
             Thread.Sleep(500);
-            SendCameraBuiltInAnalystEvent(new CameraBuiltInAudioDetectionEvent(AudioDetectionType.GunShot));
+            SendCameraBuiltInAnalystEvent(new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Gunshot));
             Thread.Sleep(500);
             SendCameraBuiltInAnalystEvent(new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Explosion));
             Thread.Sleep(500);

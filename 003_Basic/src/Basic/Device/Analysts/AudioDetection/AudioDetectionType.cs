@@ -29,6 +29,9 @@ namespace Basic.Device.Analysts.AudioDetection
     GlassBreak = 5,
     // The camera's general audio flag (006 AudioDetector).
     [Description("Plugins.Cameras.Analysts.AudioDetectionType.ToneDetection")]
-    ToneDetection = 6
+    ToneDetection = 6,
+    // A crash sound (006 AudioDetectionEventSimulator).
+    [Description("Plugins.Cameras.Analysts.AudioDetectionType.Crash")]
+    Crash = 7
   }
 }
