@@ -18,23 +18,24 @@ public class DynacolorPtzControl : PtzController4
     /// <summary>
     /// Получения возможностей поворотной камеры;
     /// </summary>
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
+        base.Reinitialization();
         // Queries the camera's PTZ info. If the reply lists no move set, all pan/tilt moves are
         // reported as unsupported, but the zoom and focus settings below still apply.
         if (!EnableContinuousMFunction())
         {
-            panTiltOptions.MoveToSupports = false;
-            panTiltOptions.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
-            panTiltOptions.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+            Capabilities.MoveToSupports = false;
+            Capabilities.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+            Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
         }
 
         // Zoom and focus support is declared unconditionally, whatever the info query returned.
-        panTiltOptions.ZoomSupports = true;
-        panTiltOptions.ManualFocusSupports = true;
-        panTiltOptions.AutoFocusSupports = true;
-        panTiltOptions.ContiniousZoomSupports = true;
-        panTiltOptions.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.AutoFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
     }
 
     /// <summary>
