@@ -26,7 +26,7 @@ class AreaMonitoringEventSimulator : CameraStreamBase
     /// </summary>
     protected override void PlaybackLoop(CancellationToken token)
     {
-        while (isRunning && !token.IsCancellationRequested)
+        while (!isRunning && !token.IsCancellationRequested)
         {
             // The boundary is empty, so no region coordinates are sent, and one list is shared by
             // all five events.

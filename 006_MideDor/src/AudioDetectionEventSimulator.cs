@@ -24,7 +24,7 @@ class AudioDetectionEventSimulator : CameraStreamBase
     /// </summary>
     protected override void PlaybackLoop(CancellationToken token)
     {
-        while (isRunning && !token.IsCancellationRequested)
+        while (!isRunning && !token.IsCancellationRequested)
         {
             SendCameraBuiltInAnalystEvent(new CameraBuiltInAudioDetectionEvent(AudioDetectionType.Scream));
             Thread.Sleep(500);
