@@ -4,7 +4,7 @@ using System.Text;
 using System.IO;
 using Gardalor.Config;
 using Basic.Deprecated;
-using MideDor.DevCon.Linksys.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 #region Capturer Specific
 

@@ -83,5 +83,33 @@ namespace Backend.Tests
                 LiveStreamStop.Await(stream.StopSessionInternal, stream);
             }
         }
+        // RtspSdpMediaParser (Capturer.cs): the camera's DESCRIBE answer gives the video payload type, track and the SPS/PPS
+        // with the H.264 start code before each; a G.726 audio line gives the audio codec config; the SETUP answer its
+        // session, timeout and interleaved channels.
+        [Fact]
+        public void RtspSdpMediaParserReadsTheSdpAndTheSetupAnswer()
+        {
+            var parser = new RtspSdpMediaParser();
+            parser.RequestedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+            Assert.True(parser.ParseSdp("v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;sprop-parameter-sets=Z0IAKQ==,aM48gA==\r\na=control:track1\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-32/8000\r\na=control:track2\r\n", false));
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal("track1", parser.VideoTrackId);
+            var start = FrameStartMarkers.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264);
+            Assert.Equal(start.Concat(Convert.FromBase64String("Z0IAKQ==")).ToArray(), parser.SpsData);
+            Assert.Equal(start.Concat(Convert.FromBase64String("aM48gA==")).ToArray(), parser.PpsData);
+            Assert.Equal(97, parser.AudioPayloadType);
+            Assert.Equal("track2", parser.AudioTrackId);
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.StreamType);
+            Assert.Equal(new byte[] { 4, 0, 0, 0 }.Concat(System.Text.Encoding.ASCII.GetBytes("G72632")).ToArray(), parser.AudioDecoderConfig);
+
+            Assert.True(parser.ParseSessionHeaders("RTSP/1.0 200 OK\r\nCSeq: 3\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\nSession: 12345678;timeout=60\r\n\r\n", false));
+            Assert.Equal("12345678", parser.SessionId.Trim());
+            Assert.Equal(60, parser.SessionTimeout);
+            Assert.Equal("0", parser.PrimaryInterleavedStart);
+            Assert.Equal("1", parser.PrimaryInterleavedEnd);
+            Assert.False(parser.ParseSessionHeaders("RTSP/1.0 200 OK\r\nCSeq: 3\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n", false));
+        }
     }
 }
