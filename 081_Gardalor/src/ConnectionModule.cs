@@ -61,6 +61,8 @@ public class ConnectionModule : RegistrationModule
 		// A channel's live (or archive, "mode=archive") pictures as a stream of JPEG parts, its sound too when asked
 		// ("mjpeg").
 		registry.Register<MjpegRequestProcessor>();
+		// A stretch of a channel's archive as an MP4 file ("downloadarchivefile").
+		registry.Register<DownloadArchiveFileProcessor>();
 		// A mobile device subscribing to the server's push notifications, unsubscribing, or asking whether it is
 		// subscribed (raw request "mobilepush").
 		registry.Register<global::MobilePushRequestProcessor>();

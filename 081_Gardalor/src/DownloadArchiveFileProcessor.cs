@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Gardalor.Archiving;
+using Gardalor.Archiving.ArchiveExport;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;
@@ -12,7 +13,7 @@ class DownloadArchiveFileProcessor : DortevikRequestProcessorBase
     private readonly IMultiServerConfigReader _multiServerConfigReader;
     private readonly IChannelsConfigReader _channelsConfigReader;
     private readonly FrameDecodingService _frameDecodingService;
-    private readonly IArchiveService _systemServer;
+    private readonly ArchiveScheduler _systemServer;
     private readonly PlatformServices _platformServices;
 
     public DownloadArchiveFileProcessor(IChannelsConfigReader channelsConfigReader,
@@ -26,7 +27,7 @@ class DownloadArchiveFileProcessor : DortevikRequestProcessorBase
         _channelsConfigReader = channelsConfigReader;
         _frameDecodingService = frameDecodingService;
         _multiServerConfigReader = multiServerConfigReader;
-        var msServer = videoServerProvider.GetSingleServer();
+        var msServer = videoServerProvider.ArchiveReader;
         _systemServer = new ArchiveService(msServer);
         _platformServices = platformServicesProvider.GetPlatformServices();
     }
@@ -71,7 +72,7 @@ class DownloadArchiveFileProcessor : DortevikRequestProcessorBase
     {
         var tyriedSecChannel = _channelsConfigReader.FindChannelConfig(cameraId).ChDef;
         var archiveChannelType = new ArchiveChannelInfo(tyriedSecChannel.Id, tyriedSecChannel.Name, false,
-            RotationModes.no, tyriedSecChannel.DevTypeId, false);
+            RotationModes.None, tyriedSecChannel.DevTypeId, false);
 
         archiveStream = archiveProvider.ExportToStream(archiveChannelType, false, fromDateTime, toDateTime,
             30d, false);
@@ -81,11 +82,11 @@ class DownloadArchiveFileProcessor : DortevikRequestProcessorBase
 
     private void SendStreamFileToRespose(Stream exportedData, string outputFileName)
     {
-        using (var channelWriter = _platformServices.CreateChannelWriter(Response.OutputStream, 5, 0))
+        using (var channelWriter = _platformServices.CreateChannelWriter(HttpResponse.OutputStream, 5, 0))
         {
-            Response.ContentLength = exportedData.Length;
-            Response.SendChunked = false;
-            Response.AddHeader("Content-disposition", "attachment; filename=" + outputFileName);
+            HttpResponse.ContentLength64 = exportedData.Length;
+            HttpResponse.SendChunked = false;
+            HttpResponse.AddHeader("Content-disposition", "attachment; filename=" + outputFileName);
 
             var buffer = new byte[1024 * 1024 * 2];
 

@@ -136,6 +136,12 @@ public class PlatformServices
 		return SymeZo.PlatformAdapterFactory.PlatformAdapter.GetSystemServicesProvider();
 	}
 
+	/// <summary>A writer of an answer stream (DownloadArchiveFileProcessor), as the server's data connections make it.</summary>
+	public Gardalor.ClientServer.ChannelWriter CreateChannelWriter(System.IO.Stream stream, int windowSize, int timeoutMs)
+	{
+		return new Gardalor.ClientServer.TcpDataServer().DataTransmit(stream, windowSize, timeoutMs);
+	}
+
 	/// <summary>The computer's drive of that name ("C:\\", a mount point); null when there is none.</summary>
 	public System.IO.DriveInfo GetDrive(string driveName)
 	{
