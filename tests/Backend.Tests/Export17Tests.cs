@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Basic.Parsing.ContentLevel;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.Archiving.ArchiveExport;
+using Gardalor.ClientServer;
+using Gardalor.ClientServer.RawProcessors.ArchiveExport;
+using Gardalor.Config;
+using Gardalor.Frames;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Part export17 (issue 27): 081's "downloadarchivefile" (DownloadArchiveFileProcessor, ConnectionModule) and the
+    // archive export engine it runs (ArchiveExportProcessor: a channel's archive frames into an MP4 file).
+    [Collection("Environment.ExitCode")]
+    public class Export17Tests
+    {
+        static readonly DateTime Start = new DateTime(2026, 1, 1, 10, 0, 0, DateTimeKind.Utc);
+
+        // The archive's frames of a channel as the server's receivers hand them over: a key frame with SPS/PPS, then
+        // P frames 40 ms apart, then the end notice.
+        sealed class Receiver : ArchiveFramesReceiverBase
+        {
+            public Receiver(ArchiveFramesReceiverParams p, Gardalor.Archiving.FrameCallback d, int max) : base(p, d, max) { }
+
+            protected override void ExecuteReceiving(object state)
+            {
+                var p = (ArchiveFramesReceiverParams)state;
+                for (int i = 0; i < 5; i++)
+                {
+                    var frame = new RawFrameWrapper(i == 0
+                        ? (RawFrame)new RawH264IFrame(new ByteArrayReference(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0, 0x1E, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84 }))
+                        : new RawH264PFrame(new ByteArrayReference(new byte[] { 0, 0, 0, 1, 0x41, 0x9A, (byte)i })));
+                    frame.TimeStamp = Start.AddMilliseconds(40 * i);
+                    using (var m = new ArchiveFramesMessage(p.SessionId, FrameTypes.Video, new FrameRef(frame, p.ChannelId), p.VideoLink))
+                        FramesDistributor.SendMessage(m);
+                }
+                FramesDistributor.SendMessage(new ArchiveFramesMessage(p.SessionId, FrameTypes.Video, null, null, true));
+                FramesDistributor.SetCompleted(true);
+            }
+        }
+
+        sealed class Fabric : ArchiveFramesReceiverFabric
+        {
+            public ArchiveFramesReceiverBase GetFramesReceiver(ArchiveFramesReceiverParams receiverParams, Gardalor.Archiving.FrameCallback framesDistributor,
+                int maxBufferedVideoFrames, User user = null, string forceServerUrl = null)
+            {
+                return new Receiver(receiverParams, framesDistributor, maxBufferedVideoFrames);
+            }
+        }
+
+        // Runs one export as ArchiveFileExporter does; the error type, or null when it completed.
+        static ExportArchiveErrorType? Export(string path, DateTime from, DateTime to)
+        {
+            ExportArchiveErrorType? error = null;
+            var done = new ManualResetEvent(false);
+            var channel = new ArchiveChannelInfo(Guid.NewGuid(), "cam", false, RotationModes.None, Guid.Empty, false);
+            IArchiveExportProcessor processor = new ArchiveExportProcessor(null, c => done.Set(), e => { error = e; done.Set(); },
+                (f, id, n, key) => { }, id => { }, id => { }, new ArchiveChannelContext(new Fabric(), null, null, null));
+            using (processor)
+            {
+                processor.StartExport(new ArchiveExportRequest(new List<ArchiveChannelInfo> { channel }, false, from, to,
+                    ExportType.VideoAsFirstChannel, new List<string> { path }, 25, ChannelFilterFactory.Create(), CameraFilterFactory.Create(), false, true, true));
+                Assert.True(done.WaitOne(10000));
+            }
+            return error;
+        }
+
+        static byte[] Bytes(TimedChunk frame) => frame.Chunk.Buffer.Skip(frame.Chunk.BeginOffset).Take(frame.Chunk.Length).ToArray();
+
+        // The frames within the stretch come out as an MP4 file that the archive's MP4 reader reads back: the key frame
+        // with its SPS and PPS, then the P frames, 40 ms apart; the frame past the end is left out.
+        [Fact]
+        public void ExportWritesTheStretchsFramesAsAnMp4File()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "export17-" + Guid.NewGuid().ToString("N") + ".mp4");
+            try
+            {
+                Assert.Null(Export(path, Start, Start.AddMilliseconds(130)));
+                using (var reader = ReaderFactory.Create(new MemoryStream(File.ReadAllBytes(path))))
+                {
+                    TimedChunk frame;
+                    Assert.Equal(ReadFrameStatus.Success, reader.ReadFrame(out frame));
+                    Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0, 0x1E, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84 }, Bytes(frame));
+                    for (int i = 1; i < 4; i++)
+                    {
+                        Assert.Equal(ReadFrameStatus.Success, reader.ReadFrame(out frame));
+                        Assert.Equal(new byte[] { 0, 0, 0, 1, 0x41, 0x9A, (byte)i }, Bytes(frame));
+                        Assert.Equal(TimeSpan.FromMilliseconds(40 * i), frame.Duration);
+                    }
+                    Assert.Equal(ReadFrameStatus.EndOfFile, reader.ReadFrame(out frame));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // A stretch with no frames is the exporter's error, and nothing is written; a file in a folder that is not
+        // there is the destination folder's error.
+        [Fact]
+        public void ExportOfAnEmptyStretchOrIntoAMissingFolderFails()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "export17-" + Guid.NewGuid().ToString("N") + ".mp4");
+            Assert.Equal(ExportArchiveErrorType.ExporterError, Export(path, Start.AddHours(-2), Start.AddHours(-1)));
+            Assert.False(File.Exists(path));
+            Assert.Equal(ExportArchiveErrorType.DestinationDirectoryError,
+                Export(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "x.mp4"), Start, Start.AddSeconds(1)));
+        }
+
+        // "downloadarchivefile" is behind the integration's licence: without a key the running server answers 400 with
+        // the processor's message, whatever the camera and times.
+        [Fact]
+        public void DownloadArchiveFileWithoutTheLicenceIsRefused()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var request = (HttpWebRequest)WebRequest.Create(url + "downloadarchivefile?cameraid=" + Guid.NewGuid() +
+                    "&fromdatetime=2026-01-01T10:00:00&todatetime=2026-01-01T10:01:00");
+                request.Timeout = 10000;
+                request.ReadWriteTimeout = 10000;
+                request.KeepAlive = false;
+                var e = Assert.Throws<WebException>(() => request.GetResponse().Dispose());
+                var answer = (HttpWebResponse)e.Response;
+                Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
+                using (var body = new StreamReader(answer.GetResponseStream()))
+                    Assert.Contains("Dortevik integration is not enabled in server settings", body.ReadToEnd());
+            });
+        }
+    }
+}
