@@ -118,10 +118,13 @@ namespace Backend.Tests
         }
 
         // "downloadarchivefile" is behind the integration's licence: without a key the running server answers 400 with
-        // the processor's message, whatever the camera and times.
+        // the processor's message, whatever the camera and times. The processor reads the server's settings as the
+        // server last read them from its store: on a fresh machine the first start only writes them, so the request is
+        // tried on the start after it.
         [Fact]
         public void DownloadArchiveFileWithoutTheLicenceIsRefused()
         {
+            ClientServerProcsTests.WithServer((url, services) => { });
             ClientServerProcsTests.WithServer((url, services) =>
             {
                 var request = (HttpWebRequest)WebRequest.Create(url + "downloadarchivefile?cameraid=" + Guid.NewGuid() +
@@ -131,9 +134,11 @@ namespace Backend.Tests
                 request.KeepAlive = false;
                 var e = Assert.Throws<WebException>(() => request.GetResponse().Dispose());
                 var answer = (HttpWebResponse)e.Response;
-                Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
+                string text;
                 using (var body = new StreamReader(answer.GetResponseStream()))
-                    Assert.Contains("Dortevik integration is not enabled in server settings", body.ReadToEnd());
+                    text = body.ReadToEnd();
+                Assert.True(HttpStatusCode.BadRequest == answer.StatusCode, answer.StatusCode + " " + text);
+                Assert.Contains("Dortevik integration is not enabled in server settings", text);
             });
         }
     }

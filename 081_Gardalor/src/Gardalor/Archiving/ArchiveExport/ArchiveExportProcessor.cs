@@ -35,8 +35,6 @@ namespace Gardalor.ClientServer.RawProcessors.ArchiveExport
 	/// </summary>
 	public sealed class ArchiveExportProcessor : IArchiveExportProcessor
 	{
-		private const uint Timescale = 90000;
-
 		private readonly FrameDecodingService _frameDecodingService;
 		private readonly Action<ArchiveExportCompletion> _completed;
 		private readonly Action<ExportArchiveErrorType> _error;
