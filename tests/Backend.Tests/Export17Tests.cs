@@ -13,6 +13,8 @@ using Gardalor.ClientServer.RawProcessors.ArchiveExport;
 using Gardalor.Config;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
+using Gardalor.NewArchive;
+using GardalorServer;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -76,21 +78,87 @@ namespace Backend.Tests
 
         static byte[] Bytes(TimedChunk frame) => frame.Chunk.Buffer.Skip(frame.Chunk.BeginOffset).Take(frame.Chunk.Length).ToArray();
 
-        // The frames within the stretch come out as an MP4 file that the archive's MP4 reader reads back: the key frame
-        // with its SPS and PPS, then the P frames, 40 ms apart; the frame past the end is left out.
+        // With the server running, H.264 frames written into its archive (a drive loaded as the server loads it) are
+        // exported through the server's archive frames receivers as an MP4 file that the archive's MP4 reader reads
+        // back: the key frame with its SPS and PPS, then the P frames 40 ms apart; frames past the end are left out.
         [Fact]
-        public void ExportWritesTheStretchsFramesAsAnMp4File()
+        public void ExportReadsTheFramesTheServersArchiveKeeps()
         {
-            var path = Path.Combine(Path.GetTempPath(), "export17-" + Guid.NewGuid().ToString("N") + ".mp4");
+            var dir = Path.Combine(Path.GetTempPath(), "export17-" + Guid.NewGuid().ToString("N"));
+            var driveId = Guid.NewGuid();
+            var baseDir = Path.Combine(dir, "drive1");
+            Directory.CreateDirectory(baseDir);
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
+            var config = new ArchiveConfig(Path.Combine(dir, "archive.xml"));
+            var drives = new List<ArchiveDriveSettings>
+            {
+                new ArchiveDriveSettings { DriveName = dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000, EnableArchiveOnDrive = true },
+            };
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            ArchiveManager2 archive = null;
+            var path = Path.Combine(dir, "out.mp4");
             try
             {
-                Assert.Null(Export(path, Start, Start.AddMilliseconds(130)));
+                ServerRuns.WaitForStart(run);
+                ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
+                var configController = run.Services.Resolve<ICommonConfigController>();
+                archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
+                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+                archive.Init();
+
+                var channelId = Guid.NewGuid();
+                var writer = archive.CreateFramesWriterStream(ArchiveTypes.MainArchive, channelId);
+                var seq = Guid.NewGuid();
+                var start = DateTime.UtcNow.AddSeconds(-10);
+                start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerMillisecond));
+                for (int i = 0; i < 10; i++)
+                {
+                    var frame = new RawFrameWrapper(i == 0
+                        ? (RawFrame)new RawH264IFrame(new ByteArrayReference(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0, 0x1E, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84 }))
+                        : new RawH264PFrame(new ByteArrayReference(new byte[] { 0, 0, 0, 1, 0x41, 0x9A, (byte)i })));
+                    frame.Id = new FrameId { SeqId = seq, NumInSeq = i };
+                    if (i > 0)
+                    {
+                        frame.PrevFrameId = new FrameId { SeqId = seq, NumInSeq = i - 1 };
+                        frame.DependenciesCount = i;
+                    }
+                    frame.TimeStamp = start.AddMilliseconds(40 * i);
+                    Assert.True(writer.TryWriteAsync(frame));
+                }
+                var request = new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channelId);
+                List<RecordFragment> fragments = null;
+                for (var deadline = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < deadline; Thread.Sleep(200))
+                {
+                    using (var reader = archive.GetMediaReader(request))
+                        fragments = reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+                    if (fragments.Count > 0 && fragments[0].ToTimeUtc >= start.AddMilliseconds(360))
+                        break;
+                }
+                Assert.NotEmpty(fragments);
+
+                var registry = new ServiceRegistry2();
+                new ArchiveModule().RegisterServices(registry, new global::ExecutionContext(null));
+                registry.RegisterInstance<ArchiveReader>(archive);
+                ExportArchiveErrorType? error = null;
+                var done = new ManualResetEvent(false);
+                IArchiveExportProcessor processor = new ArchiveExportProcessor(null, c => done.Set(), e => { error = e; done.Set(); },
+                    (f, id, n, key) => { }, id => { }, id => { }, new ArchiveChannelContext(registry.Resolve<ArchiveFramesReceiverFabric>(), null, null, null));
+                using (processor)
+                {
+                    processor.StartExport(new ArchiveExportRequest(new List<ArchiveChannelInfo> { new ArchiveChannelInfo(channelId, "cam", false, RotationModes.None, Guid.Empty, false) },
+                        false, start, start.AddMilliseconds(200), ExportType.VideoAsFirstChannel, new List<string> { path }, 25,
+                        ChannelFilterFactory.Create(), CameraFilterFactory.Create(), false, true, true));
+                    Assert.True(done.WaitOne(30000));
+                }
+                Assert.Null(error);
                 using (var reader = ReaderFactory.Create(new MemoryStream(File.ReadAllBytes(path))))
                 {
                     TimedChunk frame;
                     Assert.Equal(ReadFrameStatus.Success, reader.ReadFrame(out frame));
                     Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0, 0x1E, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84 }, Bytes(frame));
-                    for (int i = 1; i < 4; i++)
+                    for (int i = 1; i <= 5; i++)
                     {
                         Assert.Equal(ReadFrameStatus.Success, reader.ReadFrame(out frame));
                         Assert.Equal(new byte[] { 0, 0, 0, 1, 0x41, 0x9A, (byte)i }, Bytes(frame));
@@ -101,7 +169,13 @@ namespace Backend.Tests
             }
             finally
             {
-                File.Delete(path);
+                if (archive != null)
+                    archive.Shutdown();
+                foreach (var drive in drives)
+                    ServerContext.ServerSettings.archiveDrivesList.Remove(drive);
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+                try { Directory.Delete(dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
         }
 
