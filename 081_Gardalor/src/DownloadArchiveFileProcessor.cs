@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Gardalor.Archiving;
-using Gardalor.Archiving.ArchiveExport;
+using ArchiveChannelInfo = Gardalor.Archiving.ArchiveExport.ArchiveChannelInfo;
 using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.Config.ConfigProviding;

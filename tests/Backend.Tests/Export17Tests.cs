@@ -8,6 +8,7 @@ using Basic.Parsing.ContentLevel;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Archiving.ArchiveExport;
+using ArchiveChannelInfo = Gardalor.Archiving.ArchiveExport.ArchiveChannelInfo;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors.ArchiveExport;
 using Gardalor.Config;

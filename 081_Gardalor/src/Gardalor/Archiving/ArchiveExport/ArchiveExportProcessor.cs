@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using Gardalor.Archiving;
 using Gardalor.Archiving.ArchiveExport;
+using ArchiveChannelInfo = Gardalor.Archiving.ArchiveExport.ArchiveChannelInfo;
 using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
