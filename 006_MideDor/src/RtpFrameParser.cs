@@ -52,7 +52,7 @@ public class RtpFrameParser
         if (inclVos)
             length += this.ParameterSets.Length;
         foreach (ByteSearch.ByteSegment frameBuffer in PendingChunks)
-            length += frameBuffer.vosAndVosoLength;
+            length += frameBuffer.Count;
         byte[] toBytes = new byte[length];
         int dstOffset = 0;
         if (inclVos)
@@ -62,8 +62,8 @@ public class RtpFrameParser
         }
         foreach (ByteSearch.ByteSegment frameBuffer in this.PendingChunks)
         {
-            Buffer.BlockCopy((Array) frameBuffer.data, frameBuffer.offset, (Array) toBytes, dstOffset, frameBuffer.vosAndVosoLength);
-            dstOffset += frameBuffer.vosAndVosoLength;
+            Buffer.BlockCopy((Array) frameBuffer.Data, frameBuffer.offset, (Array) toBytes, dstOffset, frameBuffer.Count);
+            dstOffset += frameBuffer.Count;
         }
         return this.memoryManager.CreateReferencedBytesFrom(toBytes);
     }

@@ -48,7 +48,7 @@ public class RtspDepacketizer {
         int SumToChangeMem = 0;
         if (init) SumToChangeMem += codecHeader.Length;
         foreach (ByteSearch.ByteSegment struNal in pendingSegments)
-            SumToChangeMem += struNal.size;
+            SumToChangeMem += struNal.Size;
 
         Byte[] MemToChange = null;
         MemToChange = new Byte[SumToChangeMem];
@@ -61,8 +61,8 @@ public class RtspDepacketizer {
         }
 
         foreach (ByteSearch.ByteSegment struNal in pendingSegments) {
-            System.Buffer.BlockCopy(struNal.data, struNal.offset, MemToChange, offset, struNal.size);
-            offset += struNal.size;
+            System.Buffer.BlockCopy(struNal.Data, struNal.offset, MemToChange, offset, struNal.Size);
+            offset += struNal.Size;
         }
         return memoryManager.CreateReferencedBytesFrom(MemToChange);
     }

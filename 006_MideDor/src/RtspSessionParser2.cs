@@ -61,7 +61,7 @@ public class RtspSessionParser2 : RtspSessionState5
 		// gives SPS "Z0IAKeKQ" and PPS "aM48gA". With no comma, Substring throws.
 		var sps = sprop.Substring(0, sprop.IndexOf(","));
 		var pps = sprop.Substring(sprop.IndexOf(",") + 1, sprop.Length - sprop.IndexOf(",") - 1);
-		byte[] startCode = VideoStreamFormats.Rtsp264.GetFrameStartBytes();
+		byte[] startCode = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264Rtsp);
 		SpsBytes = ByteArrayJoiner.Concat2(startCode, Convert.FromBase64String(sps)).ToArray();
 		PpsBytes = ByteArrayJoiner.Concat2(startCode, Convert.FromBase64String(pps)).ToArray();
 
@@ -116,13 +116,13 @@ public class RtspSessionParser2 : RtspSessionState5
 				}
 				else if (codecType.Contains("pcma"))
 				{
-					device = EncodingFormats.G711a.ToString();
+					device = EncodingFormats.G711A.ToString();
 					configAudioStreamWriter.Write(device.Length);
 					configAudioStreamWriter.Write(Encoding.UTF8.GetBytes(device));
 				}
 				else if (codecType.Contains("pcmu"))
 				{
-					device = EncodingFormats.G711u.ToString();
+					device = EncodingFormats.G711U.ToString();
 					configAudioStreamWriter.Write(device.Length);
 					configAudioStreamWriter.Write(Encoding.UTF8.GetBytes(device));			
 				}

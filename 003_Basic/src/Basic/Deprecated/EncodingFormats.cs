@@ -58,6 +58,8 @@ namespace Basic.Deprecated
     adsAMR = 35,
     adsPCM = 36,
     // 006's SIPView.RTSP.SDP*.cs name an mpeg4-generic audio track by this
-    MPEG4GenericAudio = 37
+    MPEG4GenericAudio = 37,
+    // 006's RtspSessionParser2 names an AAC track carried in ADTS frames by this
+    AACADTS = 38
   }
 }
