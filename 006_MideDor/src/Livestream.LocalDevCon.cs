@@ -495,6 +495,10 @@ public abstract class RtspSessionState4
 
     public string VideoRtpProfile;
     public string ContentBaseUrl;
+    // The query part of the request path ("?ch=1" or ""), set by the RTSP client before DESCRIBE.
+    public string QueryString;
+    // Whether the DESCRIBE answer gave a Content-Base; the client builds one from the path otherwise.
+    public bool HasContentBase { get { return !string.IsNullOrEmpty(ContentBaseUrl); } }
     public string RequestUrl;
     public string PendingControlUrl;
     public string PendingMetadataName;

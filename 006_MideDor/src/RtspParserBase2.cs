@@ -73,6 +73,10 @@ abstract public class RtspParserBase2
         public DigestAuthorization Authorization;
         public string VideoFormatText;
         public string ContentBase;
+        // The query part of the request path ("?ch=1" or ""), set by the RTSP client before DESCRIBE.
+        public string QueryString;
+        // Whether the DESCRIBE answer gave a Content-Base; the client builds one from the path otherwise.
+        public bool HasContentBase { get { return !string.IsNullOrEmpty(ContentBase); } }
 
         public string AuthorizationText;
 

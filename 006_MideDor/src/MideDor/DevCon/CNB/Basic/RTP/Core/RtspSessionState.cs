@@ -56,6 +56,10 @@ namespace MideDor.DevCon.CNB.Basic.RTP.Core
         /// </summary>
         public string VideoPayloadType;    //Номер видео потока
         public string ContentBase;
+        // The query part of the request path ("?ch=1" or ""), set by the RTSP client before DESCRIBE.
+        public string QueryString;
+        // Whether the DESCRIBE answer gave a Content-Base; the client builds one from the path otherwise.
+        public bool HasContentBase { get { return !string.IsNullOrEmpty(ContentBase); } }
         public string AuthorizationMessage;  //Авторизационное сообщение
         public string Location;
         public string Accept;
