@@ -17,7 +17,7 @@ class ArchiveSearchProvider : ArchiveProviderBase
     /// Every search logs in again and sends three POST requests; no login handle is kept between
     /// calls.
     /// </summary>
-    public override List<ArchiveFragment> FindArchiveFragments(DateTime startTime, DateTime endTime)
+    public override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
     {
         List<ArchiveFragment> archives = _archQueryProcessor.FindArchiveFragments(startTime, endTime);
         return archives;
@@ -168,8 +168,8 @@ class UniviewArchiveClient
         // gives "110001000100000001", and channel 12 gives "11000c000100000c".
         string resourceCode = String.Format("1100{0:x2}00010000{1:x2}", channelNum, channelNum);
         // Both ends of the range are sent as Unix seconds.
-        long beginInSeconds = TimeConverter.ToUnixTimeSeconds(start);
-        long endInSeconds = TimeConverter.ToUnixTimeSeconds(end);
+        long beginInSeconds = TimeConverter.ConvertToMacroscopUtcTime(start);
+        long endInSeconds = TimeConverter.ConvertToMacroscopUtcTime(end);
 
         var json = string.Format("json=" +
                                  "{{" +
@@ -211,8 +211,8 @@ class UniviewArchiveClient
         {
             long first = long.Parse(matchInterval.Groups["begin"].Value);
             long last = long.Parse(matchInterval.Groups["end"].Value);
-            DateTime startTime = TimeConverter.UnixTimeStampToDateTime(first, DateTimeKind.Utc);
-            DateTime endTime = TimeConverter.UnixTimeStampToDateTime(last, DateTimeKind.Utc);
+            DateTime startTime = TimeConverter.ToDateTimeFromUnixUtcTime(first, DateTimeKind.Utc);
+            DateTime endTime = TimeConverter.ToDateTimeFromUnixUtcTime(last, DateTimeKind.Utc);
             var media = new ArchiveFragment(startTime, endTime);
             archives.Add(media);
         }
