@@ -17,7 +17,7 @@ internal static class RtspHelper
       "http://{0}/cgi-bin/rtsp_cgi?action=get&user={1}&pwd={2}", address,
       credentials.UserName, credentials.Password);
     string response =
-      HttpDeviceHelper.GetTextWithOptions(credentials,
+      HttpRequestSender.SendRequest(credentials,
         getRootProp, false, true, null, "\r\n", false, 15000);
 
     if (string.IsNullOrEmpty(response))

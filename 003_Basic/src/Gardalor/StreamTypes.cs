@@ -45,8 +45,5 @@ namespace Gardalor
         // The metadata and event streams 065's VideoStreamCatalog asks a device type about (values of their own).
         Metadata = 12,
         Event = 13,
-        // The drivers' archive (playback) stream and sub-frame stream (006 RtspHelper.2, BasicCameraStream, MideDorCommands).
-        Archive = 14,
-        Subframe = 15,
     }
 }
