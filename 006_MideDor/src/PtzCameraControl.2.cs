@@ -14,17 +14,17 @@ class PtzCameraControl : PtzControllerBase
   public PtzCameraControl(ConnectionParameters conParams) : base(conParams)
   { }
 
-  public override void Reinitialization()
+  public override void InitCapabilities()
   {
-    Capabilities.HomePositionSupports = true;
-    Capabilities.SupportedStepMoveDirections =
+    PtzCapabilities.HomePositionSupports = true;
+    PtzCapabilities.SupportedStepMoveDirections =
       PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left |
       PanTiltDirection.Right | PanTiltDirection.UpLeft | PanTiltDirection.DownLeft |
       PanTiltDirection.UpRight | PanTiltDirection.DownRight;
     // No continuous movement is offered, so the head moves only by steps, click-to-point, home and
     // presets.
-    Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
-    Capabilities.MoveToSupports = true;
+    PtzCapabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+    PtzCapabilities.MoveToSupports = true;
   }
 
   public override void MoveTo(Point normPoint, Size viewSize)
@@ -50,8 +50,8 @@ class PtzCameraControl : PtzControllerBase
 
   public override void StepMove(int xDirect, int yDirect)
   {
-    int posX = ScaleSpeed(xDirect, MaxStepValue, MinStepValue, true);
-    int posY = ScaleSpeed(yDirect, MaxStepValue, MinStepValue, true);
+    int posX = RoundStepValue(xDirect, MinStepValue, MaxStepValue, true);
+    int posY = RoundStepValue(yDirect, MinStepValue, MaxStepValue, true);
     _moveRelativeTo(posX, posY);
   }
 
@@ -82,7 +82,7 @@ class PtzCameraControl : PtzControllerBase
     string commandStr = "/eng/admin/cam_control.cgi";
 
     var request = new RequestSettings(ConParams, commandStr);
-    request.UserAgent = "Mozilla/4.0";
+    request.SetUserAgent("Mozilla/4.0");
 
     WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
     string responceStr = _responseReader.DownloadString(webRequest, null, null, null);
