@@ -36,6 +36,11 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<IArchiveQueryService, RawQueryChannelRegistry>();
 		registry.Register<IMediaStreamController, ConcurrencyLimiter>();
 		registry.Register<Gardalor.ConfigProviding.IServersConfigReader, CommonConfigServersReader>();
+		// A web-socket client's subscription to a channel's events: the sessions (each a worker on the live channel, their
+		// events in one queue), the event responses (the plug-ins' DTOs or the raw events) and the connection's sender.
+		registry.Register<ISessionManager, EventSubscriptionManager2>();
+		registry.Register<IResponseBuilder, ResponseConstructor>();
+		registry.Register<IEventSubscriptionService, EventSenderCommandProcessorService>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -96,6 +101,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.StartMediaStreamCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.StopMediaStreamsCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.ReceivedMessagesReportCommandProcessor>();
+		// A web-socket client subscribing to a channel's events and unsubscribing (EventSenderCommandProcessorService).
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.SubscribeEventsCommandProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.UnsubscribeEventsCommandProcessor>();
 		// A web-socket client's command to a channel's analytics plug-in, answered with the analyst's result.
 		registry.Register<Gardalor.Network.WebSockets.Dto.ExecutePluginCommandCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();

@@ -26,7 +26,7 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
 
     private ConnectionController _connectionController;
 
-    private ISingleUserConfigProvider _singleUserConfigProvider;
+    private ICommonConfigReader _singleUserConfigProvider;
 
     private CommonConfig _currentSingleUserConfig;
 
@@ -36,7 +36,7 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
 
     private bool _isDisposed;
 
-    private readonly IMcLogger _logger = LoggerFactory._FlebcpnfPQyJtYB7o2ZUhOD5gffA("CommandProcessors");
+    private readonly IMcLogger _logger = LoggerFactory.CreateLogger("CommandProcessors");
 
     private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
@@ -84,10 +84,10 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
         // instead of starting a second event loop on the same queue.
         _isStarted = true;
         _connectionController = connectionController;
-        _singleUserConfigProvider = GetConfigProvider(connectionController._OhQ7vfDqTAWF8lgAtF8hoM07Reh());
+        _singleUserConfigProvider = GetConfigProvider(connectionController.GetAuthInfo());
         // The initial config must be loaded here, before subscriptions, because IsAccessGranted
         // and ReloadConfigAsync read _currentSingleUserConfig.
-        _currentSingleUserConfig = _singleUserConfigProvider.GetSingleUserConfig(ClientsConfigPriority.Server);
+        _currentSingleUserConfig = _singleUserConfigProvider.GetCommonConfig();
         TaskLauncher.LaunchTask(StartSendingEventsTask, "Error during sending events in EventSenderCommandProcessorService.");
     }
 
@@ -106,19 +106,19 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
             return;
         }
         bool isDto = subscribeCommand.SubscribeEventsParams.EventFormat == EventFormat.Dto;
-        if (_sessionManager._4yRoAWqJAer2AlukOdARo8j1mhh(subscribeCommand.RequestId, cameraId, _connectionController._OhQ7vfDqTAWF8lgAtF8hoM07Reh(), isDto))
+        if (_sessionManager.TryRegister(subscribeCommand.RequestId, cameraId, _connectionController.GetAuthInfo(), isDto))
         {
             // The format is stored per service, not per subscription, so the latest successful
             // subscribe decides the format ProcessEventsAsync uses for every queued event on this
             // connection.
             _eventFormat = subscribeCommand.SubscribeEventsParams.EventFormat;
-            CommandResponse response = _commandResponseFactory._r6VvQhrkP5RDXJZV1Vk7jKo9pId(subscribeCommand);
-            await _connectionController._594TvG5IiY1QGiUBnCrhVvrIOFG(response);
+            CommandResponse response = _commandResponseFactory.CreateEmptySuccessMessage(subscribeCommand);
+            await _connectionController.SendResponseAsync(response);
         }
         else
         {
-            CommandResponse errorResponse = _commandResponseFactory._bc77cjkVqCxOjqs512aASniwyiK("Error while subscribing on events. Possible reasons: subscriber already exists, or RT channel is not initialized yet", subscribeCommand);
-            await _connectionController._594TvG5IiY1QGiUBnCrhVvrIOFG(errorResponse);
+            CommandResponse errorResponse = _commandResponseFactory.CreateErrorMessage("Error while subscribing on events. Possible reasons: subscriber already exists, or RT channel is not initialized yet", subscribeCommand);
+            await _connectionController.SendResponseAsync(errorResponse);
         }
     }
 
@@ -129,16 +129,16 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
             throw new ObjectDisposedException("EventSenderCommandProcessorService");
         }
         CommandResponse response = _sessionManager.IsRegistered(unsubscribeCommand.RequestId)
-            ? _commandResponseFactory._r6VvQhrkP5RDXJZV1Vk7jKo9pId(unsubscribeCommand)
-            : _commandResponseFactory._bc77cjkVqCxOjqs512aASniwyiK("Events subscriber not found.", unsubscribeCommand);
-        await _connectionController._594TvG5IiY1QGiUBnCrhVvrIOFG(response);
+            ? _commandResponseFactory.CreateEmptySuccessMessage(unsubscribeCommand)
+            : _commandResponseFactory.CreateErrorMessage("Events subscriber not found.", unsubscribeCommand);
+        await _connectionController.SendResponseAsync(response);
     }
 
     private async Task ProcessEventsAsync(CancellationToken cancellationToken)
     {
         while (!cancellationToken.IsCancellationRequested)
         {
-            EventQueueItem item = await _sessionManager._OYB0CV8lhCOOT3ac9w6UxVPuu1h(cancellationToken);
+            EventQueueItem item = await _sessionManager.DequeueAsync(cancellationToken);
             // A null item is skipped and the loop waits again, so a dequeue that yields nothing
             // does not stop event streaming.
             if (item == null)
@@ -158,7 +158,7 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
             {
                 continue;
             }
-            await _connectionController._594TvG5IiY1QGiUBnCrhVvrIOFG(response);
+            await _connectionController.SendResponseAsync(response);
         }
     }
 
@@ -168,7 +168,7 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
         {
             // Any failure while resolving the user or checking rights is logged and rethrown, so
             // it reaches the caller of SubscribeEventsAsync.
-            User user = _currentSingleUserConfig.FindUserByAuthInfo(_connectionController._OhQ7vfDqTAWF8lgAtF8hoM07Reh());
+            User user = _currentSingleUserConfig.GetAuthorizedUser(_connectionController.GetAuthInfo());
             return _currentSingleUserConfig.IsGrantedRtForUser(user, cameraId);
         }
         catch (Exception ex)
@@ -178,24 +178,23 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
         }
     }
 
-    private ISingleUserConfigProvider GetConfigProvider(AuthInfo authInfo)
+    private ICommonConfigReader GetConfigProvider(AuthInfo authInfo)
     {
-        NetworkProtocol protocol = NetworkProtocolFactory._rjX1ZcJ20XxrYvG4ebT5ULItd6c();
-        // The provider is built from the URLs of the first server in the server config, using the
-        // protocol chosen by the factory.
-        return new ConfigProvider(_singleServerConfigReader.TryGetSingleServerConfig().Config.Servers.First().GetServerUrls(protocol), authInfo);
+        // The configuration this server holds (as StartMediaStreamCommandProcessor reads it); the user is found in it
+        // by the connection's credentials (IsAccessGranted).
+        return _commonConfigController;
     }
 
     private async Task SendResponseAsync(Guid requestId)
     {
-        CommandResponse response = _commandResponseFactory._1vuPWPuADV9mlU77lYeMOKRPPvk(requestId, CommandType.SubscribeEvents);
-        await _connectionController._594TvG5IiY1QGiUBnCrhVvrIOFG(response);
+        CommandResponse response = _commandResponseFactory.CreateAccessForbiddenMessage(requestId);
+        await _connectionController.SendResponseAsync(response);
     }
 
     private async Task SendSubscriberNotFoundAsync(Guid requestId)
     {
-        CommandResponse response = _commandResponseFactory._bc77cjkVqCxOjqs512aASniwyiK(requestId, CommandType.SubscribeEvents, "Events subscriber not found.");
-        await _connectionController._594TvG5IiY1QGiUBnCrhVvrIOFG(response);
+        CommandResponse response = _commandResponseFactory.CreateErrorMessage(requestId, CommandType.SubscribeEvents, "Events subscriber not found.");
+        await _connectionController.SendResponseAsync(response);
     }
 
     private void OnConfigOnServerChanged()
@@ -258,6 +257,6 @@ internal class EventSenderCommandProcessorService : IService, IDisposable, IEven
 
     private CommonConfig LoadSingleUserConfig()
     {
-        return _singleUserConfigProvider.GetSingleUserConfig(ClientsConfigPriority.Server);
+        return _singleUserConfigProvider.GetCommonConfig();
     }
 }

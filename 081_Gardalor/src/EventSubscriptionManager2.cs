@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Gardalor;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Holds one session per subscriber and funnels every session's events into one shared queue of
@@ -15,20 +16,23 @@ internal class EventSubscriptionManager2 : IService, IDisposable, ISessionManage
     private const int QueueSize = 1000;
     private readonly Gardalor.RealTimeFrameProviding.IRtChannelsProvider _rtChannelsProvider;
     private readonly GatewayAddressProvider _gatewayAddressProvider;
+    private readonly Gardalor.RealTimeFrameProviding.IRtChannelsController _rtChannelsController;
     private readonly ConcurrentDictionary<Guid, SessionInfo> _sessions = new ConcurrentDictionary<Guid, SessionInfo>();
     private readonly AsyncDataQueue<EventQueueItem> _eventQueue = new AsyncDataQueue<EventQueueItem>(QueueSize);
 
     public EventSubscriptionManager2(Gardalor.RealTimeFrameProviding.IRtChannelsProvider rtChannelsProvider,
-        VideoServerProvider videoServerProvider)
+        VideoServerProvider videoServerProvider, Gardalor.RealTimeFrameProviding.IRtChannelsController rtChannelsController)
     {
         _rtChannelsProvider = rtChannelsProvider;
-        _rtChannelsProvider.RtChannelAdded += OnRtChannelAdded;
+        // A channel (re)added is a live channel started (IRtChannelsController.RtChannelStarted).
+        _rtChannelsController = rtChannelsController;
+        _rtChannelsController.RtChannelStarted += OnRtChannelAdded;
         _gatewayAddressProvider = videoServerProvider.GetGatewayAddressProvider();
     }
 
     public void Dispose()
     {
-        _rtChannelsProvider.RtChannelAdded -= OnRtChannelAdded;
+        _rtChannelsController.RtChannelStarted -= OnRtChannelAdded;
 
         // Each key is removed and its session stopped and disposed before the shared queue goes
         // away.
@@ -38,7 +42,7 @@ internal class EventSubscriptionManager2 : IService, IDisposable, ISessionManage
         _eventQueue.Dispose();
     }
 
-    public async Task<EventQueueItem> DequeueEventAsync(CancellationToken cancellationToken)
+    public async Task<EventQueueItem> DequeueAsync(CancellationToken cancellationToken)
     {
         // Null items are skipped, so callers get null only after cancellation.
         while (!cancellationToken.IsCancellationRequested)
@@ -50,7 +54,7 @@ internal class EventSubscriptionManager2 : IService, IDisposable, ISessionManage
         return null;
     }
 
-    public bool Subscribe(Guid subscriberId, Guid channelId, AuthInfo authInfo, bool isArchive)
+    public bool TryRegister(Guid subscriberId, Guid channelId, AuthInfo authInfo, bool isArchive)
     {
         try
         {
@@ -106,7 +110,8 @@ internal class EventSubscriptionManager2 : IService, IDisposable, ISessionManage
         // Archive subscriptions read from the video server; live ones read from the real-time
         // channel.
         if (isArchive)
-            return new VideoServerEventReceiver(_gatewayAddressProvider, _eventQueue, channelId, subscriberId, authInfo);
+            // The video server's channels run in this server (RealTimeChannelManager): its channel's worker reads them.
+            return new CameraEventReceiverWorker(subscriberId, _rtChannelsProvider.GetRealTimeCameraChannel(channelId), _eventQueue, QueueSize);
 
         Gardalor.RealTimeFrameProviding.RealTimeCameraChannel realTimeCameraChannel = _rtChannelsProvider.GetRealTimeCameraChannel(channelId);
         return new CameraEventReceiverWorker(subscriberId, realTimeCameraChannel, _eventQueue,
@@ -124,7 +129,7 @@ internal class EventSubscriptionManager2 : IService, IDisposable, ISessionManage
             IsRegistered(session.ConnectionId);
             // Subscribes again with the stored arguments so the session attaches to the channel
             // that was just added.
-            Subscribe(session.ConnectionId, session.SessionId,
+            TryRegister(session.ConnectionId, session.SessionId,
                 session.AuthInfo, session.IsActive);
         }
     }

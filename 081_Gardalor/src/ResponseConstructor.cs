@@ -59,7 +59,7 @@ internal class ResponseConstructor : IService, IResponseBuilder
                 Event = eventDto,
             };
 
-            response = _responseFactory.CreateResponse(requestId, commandType, responseParams, settings: settings);
+            response = _responseFactory.CreateSuccessResponse(requestId, commandType, responseParams, settings);
 
             return true;
         }
