@@ -12,7 +12,6 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using GardalorServer;
-using PeopleCounting.Common;
 using Tracking.Common.Events;
 using Xunit;
 
