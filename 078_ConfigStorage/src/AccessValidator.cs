@@ -167,6 +167,23 @@ internal class AccessValidator : IService, RequestValidator
 		return null;
 	}
 
+	// Written from its step sibling and RequestAccessValidator's start method (107's start processor calls it).
+	public Exception ValidateGroupTrackingStartRequest(CrossCameraTrackingStartRequest request, ClientConnection clientData)
+	{
+		try
+		{
+			var user = _authorizator.TryGetAuthenticatedUser(request.AuthInfo);
+			if (!IsAccessSuccess(request.Parameters.ChannelId, user, checkArchive: true))
+				return new ServerAccessDeniedException(request.GetType().Name);
+			return null;
+		}
+		catch (Exception e)
+		{
+			ErrorReporter.WriteError(e.ToString());
+			return e;
+		}
+	}
+
 	public Exception ValidateGroupTrackingProcessStepRequest(CrossCameraTrackingProcessStepRequest request, ClientConnection clientData)
 	{
 		try

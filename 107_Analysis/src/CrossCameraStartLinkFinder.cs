@@ -21,10 +21,10 @@ internal partial class CrossCameraStartLinkFinder
     /// </summary>
     private double _maxObjectHeight = 1;
     private double _maxObjectWidth = 1;
-    private readonly ArchiveEventsReaderFactory _archiveEventsReaderFactory;
+    private readonly ClientNetworkSystemFabric _archiveEventsReaderFactory;
     private readonly Gardalor.Config.IChannelsConfigReader _channelsConfigReader;
 
-    public CrossCameraStartLinkFinder(ArchiveEventsReaderFactory archiveEventsReaderFactory,
+    public CrossCameraStartLinkFinder(ClientNetworkSystemFabric archiveEventsReaderFactory,
                                       Gardalor.Config.IChannelsConfigReader channelsConfigReader)
     {
         if (archiveEventsReaderFactory == null)
@@ -36,7 +36,7 @@ internal partial class CrossCameraStartLinkFinder
         _channelsConfigReader = channelsConfigReader;
     }
 
-    public List<Gardalor.Archiving.FramePartLink> GetCrossCameraLinks(ArchiveEventsReader reader,
+    public List<Gardalor.Archiving.FramePartLink> GetCrossCameraLinks(Gardalor.Archiving.ArchiveSource reader,
                                                                     Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartParameters parameters)
     {
         List<Gardalor.Archiving.FramePartLink> framePartLinks = null;
@@ -95,7 +95,7 @@ internal partial class CrossCameraStartLinkFinder
         return framePartLinks;
     }
 
-    public List<Gardalor.Archiving.FramePartLink> FindNearestIndexedLinks(ArchiveEventsReader reader,
+    public List<Gardalor.Archiving.FramePartLink> FindNearestIndexedLinks(Gardalor.Archiving.ArchiveSource reader,
                                                                         System.Guid channelId, System.DateTime timestamp,
                                                                         Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction, TimeSpan timeShift)
     {
@@ -112,7 +112,7 @@ internal partial class CrossCameraStartLinkFinder
             var channelIds = new List<System.Guid> { channelId };
 
             List<Gardalor.Archiving.FramePartLink> foundFpLinks;
-            var flag = reader.SearchLinks(channelIds,
+            var flag = reader.GetPortion(channelIds,
                                           searchParams,
                                           Gardalor.NewArchive.ArchiveTypes.FramePartLink,
                                           out foundFpLinks);
@@ -174,7 +174,7 @@ internal partial class CrossCameraStartLinkFinder
         }
     }
 
-    private List<Gardalor.Archiving.FramePartLink> FindFramePartLinksFromPreviouslyIndexedFrame(out Gardalor.Analysis.MotionMap motionMap, ArchiveEventsReader reader,
+    private List<Gardalor.Archiving.FramePartLink> FindFramePartLinksFromPreviouslyIndexedFrame(out Gardalor.Analysis.MotionMap motionMap, Gardalor.Archiving.ArchiveSource reader,
                                                                                               System.Guid channelId, ref DateTime originalFrameUtcTime, 
                                                                                               Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection searchDirection,
                                                                                               bool isStart)
@@ -182,7 +182,7 @@ internal partial class CrossCameraStartLinkFinder
         return ReindexNearestFrame(out motionMap, reader, channelId, originalFrameUtcTime, searchDirection, isStart);
     }
 
-    private List<Gardalor.Archiving.FramePartLink> ReindexNearestFrame(out Gardalor.Analysis.MotionMap motionMap, ArchiveEventsReader reader,
+    private List<Gardalor.Archiving.FramePartLink> ReindexNearestFrame(out Gardalor.Analysis.MotionMap motionMap, Gardalor.Archiving.ArchiveSource reader,
                                                                      Guid channelId, DateTime originalFrameUtcTime,
                                                                      Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection searchDirection,
                                                                      bool isStart)
@@ -212,7 +212,7 @@ internal partial class CrossCameraStartLinkFinder
         var tempHeight = (int)Math.Round(imageData.Size.Height / scaleTemp);
         var size = new System.Drawing.Size(tempWidth, tempHeight);
 
-        imageData = ImageResizer.Resize(imageData, size, Gardalor.IppScaleQuality.Linear);
+        imageData = ImageScaler.Resize(imageData, size, Gardalor.IppScaleQuality.Linear);
 
         // Each empty pass enlarges the image and retries. The sizes are 480x360, then 640x480,
         // then 800x600. After the 2.5 pass the loop ends even if nothing was found. Each resize
@@ -246,7 +246,7 @@ internal partial class CrossCameraStartLinkFinder
                 size = new System.Drawing.Size((int)(BaseWidth*num), 
                                                (int)(BaseHeight*num));
 
-                imageData = ImageResizer.Resize(imageData, size, Gardalor.IppScaleQuality.Linear);
+                imageData = ImageScaler.Resize(imageData, size, Gardalor.IppScaleQuality.Linear);
                 num = num + ScaleStep;
             }
         }
@@ -297,7 +297,7 @@ internal partial class CrossCameraStartLinkFinder
             // The response rectangle is relative to the frame. This keeps it comparable across the
             // different scales used in the retry loop.
             var rect = motionMap.motionObjects[k].GetRelativeResponse();
-            var objDesc = (IndexedObjectDescription)motionMap.motionObjects[k].ObjectDescription;
+            var objDesc = (Gardalor.Analysis.ObjectIndexing.MotionObjectDescription)motionMap.motionObjects[k].ObjectDescription;
             if (objDesc != null)
             {
                 var index = objDesc.GetIndex();
@@ -323,7 +323,7 @@ internal partial class CrossCameraStartLinkFinder
     private bool TryReadNearestFrame(Guid channelId, DateTime originalFrameUtcTime, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection searchDirection,
                                      out DateTime frameTime, out Gardalor.ImageData imageData)
     {
-        var reader = _archiveEventsReaderFactory.CreateReader();
+        var reader = _archiveEventsReaderFactory.CreateArchiveEventsReader();
 
         var direction = ToArchiveSearchDirection(searchDirection);
 
@@ -353,22 +353,22 @@ internal partial class CrossCameraStartLinkFinder
         return true;
     }
 
-    private Gardalor.Archiving.ArchiveFrameSearchDirection ToArchiveSearchDirection(Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction)
+    private Gardalor.Archiving.FrameSearchDirection ToArchiveSearchDirection(Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction)
     {
         switch(direction)
         {
             case Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Both:
-                return Gardalor.Archiving.ArchiveFrameSearchDirection.Nearest;
+                return Gardalor.Archiving.FrameSearchDirection.Nearest;
             case Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left:
-                return Gardalor.Archiving.ArchiveFrameSearchDirection.Backward;
+                return Gardalor.Archiving.FrameSearchDirection.Prev;
             case Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Right:
-                return Gardalor.Archiving.ArchiveFrameSearchDirection.Forward;
+                return Gardalor.Archiving.FrameSearchDirection.Next;
             default:
-                return Gardalor.Archiving.ArchiveFrameSearchDirection.Nearest;
+                return Gardalor.Archiving.FrameSearchDirection.Nearest;
         }
     }
 
-    private bool TryBuildMotionMapFromLinks(ArchiveEventsReader reader, Guid channelId, bool isStart, DateTime frRefUtcT, System.Drawing.Size size, out Gardalor.Analysis.MotionMap motionMap)
+    private bool TryBuildMotionMapFromLinks(Gardalor.Archiving.ArchiveSource reader, Guid channelId, bool isStart, DateTime frRefUtcT, System.Drawing.Size size, out Gardalor.Analysis.MotionMap motionMap)
     {
         motionMap = null;
 
@@ -381,7 +381,7 @@ internal partial class CrossCameraStartLinkFinder
         var finishTime = frRefUtcT + timespan;
 
         var searchParams = CreateSearchParams(channelIds, startTime, finishTime, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Right);
-        reader.SearchLinks(channelIds,
+        reader.GetPortion(channelIds,
                            searchParams,
                            Gardalor.NewArchive.ArchiveTypes.FramePartLink,
                            out fp_links);
@@ -409,7 +409,7 @@ internal partial class CrossCameraStartLinkFinder
         return true;
     }
 
-    private bool TryFindLinksAtStep(ArchiveEventsReader reader, System.Guid channelId, DateTime timestamp, int step, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction, out List<Gardalor.Archiving.FramePartLink> links)
+    private bool TryFindLinksAtStep(Gardalor.Archiving.ArchiveSource reader, System.Guid channelId, DateTime timestamp, int step, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction, out List<Gardalor.Archiving.FramePartLink> links)
     {
         links = null;
         double num = 0.0;
@@ -446,7 +446,7 @@ internal partial class CrossCameraStartLinkFinder
     }
 
 
-    private bool TryFindLinksBothDirections(ArchiveEventsReader reader, Guid channelId, DateTime provRefUtcTime,
+    private bool TryFindLinksBothDirections(Gardalor.Archiving.ArchiveSource reader, Guid channelId, DateTime provRefUtcTime,
                                             ref List<Gardalor.Archiving.FramePartLink> framePartLinks, 
                                             DateTime prevRefTime, 
                                             TimeSpan timeShift, DateTime forwardRefTime)
@@ -488,7 +488,7 @@ internal partial class CrossCameraStartLinkFinder
         }
     }
 
-    private bool TryFindLinksBackward(ArchiveEventsReader reader, Guid channelId, ref List<Gardalor.Archiving.FramePartLink> links, DateTime timestamp, TimeSpan timeShift)
+    private bool TryFindLinksBackward(Gardalor.Archiving.ArchiveSource reader, Guid channelId, ref List<Gardalor.Archiving.FramePartLink> links, DateTime timestamp, TimeSpan timeShift)
     {
         var selectedIndex = FindNearestIndexedLinks(reader, channelId, timestamp, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left, timeShift);
         if (selectedIndex == null || selectedIndex.Count == 0)
@@ -500,7 +500,7 @@ internal partial class CrossCameraStartLinkFinder
     }
 
 
-    private bool TryFindLinksForward(ArchiveEventsReader reader, Guid channelId, ref List<Gardalor.Archiving.FramePartLink> links, DateTime timestamp, TimeSpan timeShift)
+    private bool TryFindLinksForward(Gardalor.Archiving.ArchiveSource reader, Guid channelId, ref List<Gardalor.Archiving.FramePartLink> links, DateTime timestamp, TimeSpan timeShift)
     {
         var selectedIndex = FindNearestIndexedLinks(reader, channelId, timestamp, Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Right, timeShift);        
         if (selectedIndex == null || selectedIndex.Count == 0)
@@ -511,7 +511,7 @@ internal partial class CrossCameraStartLinkFinder
         return true;
     }
 
-    private List<Gardalor.Archiving.FramePartLink> ReindexNeighbourFrames(ArchiveEventsReader reader, Guid channelId, DateTime timestamp, 
+    private List<Gardalor.Archiving.FramePartLink> ReindexNeighbourFrames(Gardalor.Archiving.ArchiveSource reader, Guid channelId, DateTime timestamp, 
                                                                         Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection direction, bool isStart)
     {
         switch(direction)
@@ -527,7 +527,7 @@ internal partial class CrossCameraStartLinkFinder
         }
     }
 
-    private List<Gardalor.Archiving.FramePartLink> ReindexBothNeighbours(ArchiveEventsReader reader, Guid channelId, System.DateTime timestamp, bool isStart)
+    private List<Gardalor.Archiving.FramePartLink> ReindexBothNeighbours(Gardalor.Archiving.ArchiveSource reader, Guid channelId, System.DateTime timestamp, bool isStart)
     {
         // The neighbours are one SearchStep on each side of the timestamp. The right one is read
         // forward and the left one backward.
@@ -569,7 +569,7 @@ internal partial class CrossCameraStartLinkFinder
         }
     }
 
-    private List<Gardalor.Archiving.FramePartLink> ReindexPreviousFrame(ArchiveEventsReader reader, Guid channelId, System.DateTime timestamp, bool isStart)
+    private List<Gardalor.Archiving.FramePartLink> ReindexPreviousFrame(Gardalor.Archiving.ArchiveSource reader, Guid channelId, System.DateTime timestamp, bool isStart)
     {
         var timeShift = timestamp - GroupingConstants.SearchStep;
         Gardalor.Analysis.MotionMap item;
@@ -578,7 +578,7 @@ internal partial class CrossCameraStartLinkFinder
                                                              isStart);
     }
 
-    private List<Gardalor.Archiving.FramePartLink> ReindexNextFrame(ArchiveEventsReader reader, Guid channelId, System.DateTime timestamp, bool isStart)
+    private List<Gardalor.Archiving.FramePartLink> ReindexNextFrame(Gardalor.Archiving.ArchiveSource reader, Guid channelId, System.DateTime timestamp, bool isStart)
     {
         var timeShift = timestamp + GroupingConstants.SearchStep;
         Gardalor.Analysis.MotionMap item;
@@ -592,9 +592,9 @@ internal partial class CrossCameraStartLinkFinder
         var list = new List<Gardalor.Archiving.FramePartLink>();
         foreach (var current in links)
         {
-            // Every link's index is deserialized and cast to BrirarelIndex. Links whose pattern is
+            // Every link's index is deserialized and cast to MacroscopIndex. Links whose pattern is
             // not a HumanIndex are dropped.
-            var indexDesc = (BrirarelIndex)IndexSerializer.GetInstance().Deserialize(current.index);
+            var indexDesc = (MacroscopIndex)IndexSerializer.GetInstance().Deserialize(current.index);
             if (indexDesc.Pattern is Gardalor.Analysis.ObjectIndexing.HumanIndex)
             {
                 list.Add(current);
@@ -603,11 +603,11 @@ internal partial class CrossCameraStartLinkFinder
         links = list;
     }
 
-    private bool HasRequiredClusters(BrirarelIndex index)
+    private bool HasRequiredClusters(MacroscopIndex index)
     {
         var flag = false;
         var flag2 = false;
-        foreach (var current in index.Pattern.Clusters)
+        foreach (var current in index.Pattern.Parts)
         {
             if (current.ClusterId == 3)
             {
@@ -664,7 +664,7 @@ internal partial class CrossCameraStartLinkFinder
 
         foreach (var framePartLink in links)
         {
-            var desc = (BrirarelIndex)IndexSerializer.GetInstance().Deserialize(framePartLink.index);
+            var desc = (MacroscopIndex)IndexSerializer.GetInstance().Deserialize(framePartLink.index);
             if (desc.Pattern == null)
             {
                 list.Add(framePartLink);

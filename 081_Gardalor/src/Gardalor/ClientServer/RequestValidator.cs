@@ -28,6 +28,8 @@ namespace Gardalor.ClientServer
 
 		Exception ValidateConfigRequest(ServerRequest request, ClientConnection clientData);
 
+		Exception ValidateGroupTrackingStartRequest(CrossCameraTrackingStartRequest request, ClientConnection clientData);
+
 		Exception ValidateGroupTrackingProcessStepRequest(CrossCameraTrackingProcessStepRequest request, ClientConnection clientData);
 
 		bool CanReceiveSound(ServerRequest request, ClientConnection clientData);

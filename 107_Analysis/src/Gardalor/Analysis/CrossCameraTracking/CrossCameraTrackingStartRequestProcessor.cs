@@ -5,6 +5,8 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.Archiving;
 using Gardalor.GeoBricks;
+using CommonTools.DataQueue;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
 
 namespace Gardalor.Analysis.CrossCameraTracking
 {
@@ -13,18 +15,18 @@ namespace Gardalor.Analysis.CrossCameraTracking
         StreamedRequestProcessor<CrossCameraTrackingStartRequest, object>
     {
         private readonly IRequestValidator _requestValidator;
-        private readonly CrossCameraTrackingObjectFinder _crossCameraTrackingObjectFinder;
+        private readonly CrossCameraStartLinkFinder _crossCameraTrackingObjectFinder;
 		private readonly DataQueue<object> _queue;
 		private bool _workDone;
 
-        public CrossCameraTrackingStartRequestProcessor(IRequestValidator requestValidator, ArchiveEventsReaderFactory archiveEventsReaderFactory,
+        public CrossCameraTrackingStartRequestProcessor(IRequestValidator requestValidator, ClientNetworkSystemFabric archiveEventsReaderFactory,
             IChannelsConfigReader channelsConfigReader)
 		{
 			// Queue capacity 1 matches MaxSentObjects = 1: this processor sends exactly one
 			// object, the whole link list.
 			_queue = new DataQueue<object>(1, false, false);
 		    _requestValidator = requestValidator;
-			_crossCameraTrackingObjectFinder = new CrossCameraTrackingObjectFinder(archiveEventsReaderFactory, channelsConfigReader);
+			_crossCameraTrackingObjectFinder = new CrossCameraStartLinkFinder(archiveEventsReaderFactory, channelsConfigReader);
 
             queueReader = _queue;
 			MaxSentObjects = 1;
