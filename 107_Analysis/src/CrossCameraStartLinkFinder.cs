@@ -225,7 +225,7 @@ internal partial class CrossCameraStartLinkFinder
             // tempHeight.
             if (!flag)
             {
-                motionMap = MotionGeometry.CreateMotionMap(tempWidth, 
+                motionMap = MotionMapFactory.CreateFromRegions(tempWidth, 
                                                            tempHeight, 
                                                            new List<System.Windows.Rect>
                                                         {
@@ -265,10 +265,10 @@ internal partial class CrossCameraStartLinkFinder
                 ChannelId = Guid.Empty,
                 ObjectActivationThreshold = isStart ? -0.5 : -0.6
             };
-            analysisFactory.Configure(indexator);
+            analysisFactory.SetParameters(indexator);
 
             Gardalor.ImageData _temp;
-            var _previousMotionMap = analysisFactory.DetectObjects(imageData, motionMap, out _temp);
+            var _previousMotionMap = analysisFactory.DetectMotion(imageData, motionMap, out _temp);
 
             // Indexing and collection run only when detection produced at least one object.
             // Otherwise the group is left as it was.
@@ -276,13 +276,13 @@ internal partial class CrossCameraStartLinkFinder
             {
                 // The frame is indexed with storage, tracking and background update all turned
                 // off. Results are only collected into the list below.
-                var settings = new FrameSettings
+                var settings = new Gardalor.Analysis.FrameSettings
                 {
                     StoreResult = false,
                     TrackObjects = false,
                     UpdateBackground = false
                 };
-                analysisFactory.IndexObjects(_temp, _previousMotionMap, null, settings);
+                analysisFactory.IndexFrame(_temp, _previousMotionMap, null, settings);
 
                 CollectFramePartLinks(channelId, retrievedFrameReferenceUtcTime, group, _previousMotionMap);
             }
@@ -397,7 +397,7 @@ internal partial class CrossCameraStartLinkFinder
             // When isStart is false, regions are inflated by 10% before detection. For a start
             // frame they are kept at their recorded size.
             var appropriateInflation = isStart ? 1 : 1.1;
-            motionMap = MotionGeometry.CreateMotionMap(size.Width, size.Height, selectedIndexes, 1, appropriateInflation);
+            motionMap = MotionMapFactory.CreateFromRegions(size.Width, size.Height, selectedIndexes, 1, appropriateInflation);
         }
 
         // A null map, meaning no usable links, makes the caller fall back to a whole-frame region.
@@ -681,7 +681,7 @@ internal partial class CrossCameraStartLinkFinder
         // The flag is false only for Left, and true for Right, Both and any other value.
         var num = !(direction == Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartSearchDirection.Left);
 
-        var interactiveSearchParams = new Gardalor.Archiving.InteractiveSearch.InteractiveSearchParams(Gardalor.Archiving.FramePartType.Index, 
+        var interactiveSearchParams = new Gardalor.Archiving.InteractiveSearch.InteractiveSearchParams(Gardalor.Archiving.InteractiveSearch.FramePartType.Index, 
                                                                                                        startTime, finishTime, 
                                                                             rect, 0, 1, 0, 1, 100, 
                                                                             null, null, num, true, null, null)

@@ -27,6 +27,19 @@ public sealed class IndexSerializer
 			_indexTypes[sample.GetFormatId()] = indexType;
 	}
 
+	/// <summary>
+	/// A new analysis scope of the indexator the plug-ins registered (the first of the server's indexator types, made as
+	/// 014's ChannelAnalyser makes its indexators), to index a single frame (107's CrossCameraStartLinkFinder); null when
+	/// no indexator is registered. The caller configures and disposes it.
+	/// </summary>
+	public Gardalor.Analysis.MotionAnalysisScope CreateAnalysisScope()
+	{
+		AnalysisInitializer.Initialize(false);
+		foreach (Type type in PluginFactory.GetDeviceRegistry().IndexatorTypes)
+			return (Gardalor.Analysis.MotionAnalysisScope)Activator.CreateInstance(type);
+		return null;
+	}
+
 	public AbstractIndex Deserialize(byte[] data)
 	{
 		if (data == null || data.Length < GuidSize)

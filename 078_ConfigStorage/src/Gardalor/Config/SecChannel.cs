@@ -271,6 +271,12 @@ namespace Gardalor.Config
 
 		public float MaxIxObjHeight { get; set; }
 
+		// The camera's perspective (written from its callers: 107's CrossCameraStartLinkFinder filters the found objects'
+		// heights by it when enabled; 081's camera commands and 065's configuration check read and set it).
+		public bool PerspectiveEnable { get; set; }
+
+		public Gardalor.Analysis.PerspectiveSettings PerspectiveSettings { get; set; }
+
 		// The motion detector's settings: its zones, how often it looks (AnalyzeTemp frames a second, the optimized
 		// rate or independent frames only) and the smallest object over the whole picture.
 		public List<MDZoneDef> Zones { get; set; }

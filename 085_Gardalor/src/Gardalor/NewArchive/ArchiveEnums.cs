@@ -49,6 +49,8 @@ namespace Gardalor.NewArchive
 		Archive1Depth,
 		// The cloud archive a server may also keep: 081's "motionfragments" reads its motion too when the archive info lists it.
 		Cloud,
+		// The indexed frame-part links of a channel: 107's CrossCameraStartLinkFinder searches them for a tracking's start (a value of its own).
+		FramePartLink,
 	}
 
 	/// <summary>

@@ -18,6 +18,30 @@ namespace Gardalor.Archiving.InteractiveSearch
 
 		/// <summary>A copy of another search with lists of its own (written from 088's cross-camera step processor,
 		/// which cuts each copy down to one channel and its own examples).</summary>
+		/// <summary>A whole search in one call (written from its callers, 107's CrossCameraStartLinkFinder, 019's and 065's
+		/// searches): what is found, the time range, the part of the frame, the objects' size limits (parts of the frame:
+		/// least and most width, least and most height), how many, the channels, the tracker part, the direction and the
+		/// indexator part. The 13th and 14th arguments are kept by no field (every caller passes true/false and null).</summary>
+		public InteractiveSearchParams(FramePartType framePartType, DateTime fromTime, DateTime toTime, System.Windows.Rect place,
+			double minSizeW, double maxSizeW, double minSizeH, double maxSizeH, int objectsNum,
+			List<InteractiveSearchChannelParams> channelParams, TrackerSearchParams trackerSearchParams, bool forward,
+			bool unusedFlag, object unusedParams, IndexatorSearchParams indexatorParams)
+		{
+			FramePartType = framePartType;
+			this.fromTime = fromTime;
+			this.toTime = toTime;
+			this.place = place;
+			this.minSizeW = minSizeW;
+			this.maxSizeW = maxSizeW;
+			this.minSizeH = minSizeH;
+			this.maxSizeH = maxSizeH;
+			this.objectsNum = objectsNum;
+			ChannelParams = channelParams;
+			TrackerSearchParams = trackerSearchParams;
+			this.forward = forward;
+			IndexatorParams = indexatorParams;
+		}
+
 		public InteractiveSearchParams(InteractiveSearchParams other)
 		{
 			fromTime = other.fromTime;
@@ -74,7 +98,9 @@ namespace Gardalor.Archiving.InteractiveSearch
 	public enum FramePartType
 	{
 		MovingObject,
-		Frame
+		Frame,
+		// The indexed frame parts (their objects' indexes): 107's CrossCameraStartLinkFinder searches them (a value of its own).
+		Index
 	}
 
 	/// <summary>

@@ -7,7 +7,7 @@ namespace Gardalor.Analysis
 	/// An indexator's work on a channel's frames (MacroscopIndexatorPlugin): settings, motion detection and classification on a
 	/// picture, indexing the motion objects of a frame, and the channel's index queue (StoreObject in, FindIndexes out).
 	/// </summary>
-	public abstract class MotionAnalysisScope
+	public abstract class MotionAnalysisScope : IDisposable
 	{
 		public abstract Guid PluginId();
 
@@ -26,6 +26,14 @@ namespace Gardalor.Analysis
 		public abstract void ReleaseSource();
 
 		public abstract void Shutdown();
+
+		/// <summary>Ends a scope made for one piece of work (107's CrossCameraStartLinkFinder uses one a frame): released
+		/// and shut down as 014's ChannelAnalyser releases its indexators.</summary>
+		public void Dispose()
+		{
+			ReleaseSource();
+			Shutdown();
+		}
 	}
 
 	/// <summary>How a frame is indexed (MotionAnalysisScope.IndexFrame): objects drawn by the user, colours only, colours read from a file.</summary>
@@ -36,5 +44,13 @@ namespace Gardalor.Analysis
 		public bool ColorIndexation;
 
 		public bool LoadColorsFromFile;
+
+		// Set by 107's CrossCameraStartLinkFinder, all false (the frame is only indexed, its objects' indexes read back):
+		// IndexFrame itself stores, tracks and updates no background (014's ChannelAnalyser stores what it indexed).
+		public bool StoreResult;
+
+		public bool TrackObjects;
+
+		public bool UpdateBackground;
 	}
 }
