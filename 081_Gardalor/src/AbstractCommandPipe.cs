@@ -83,7 +83,7 @@ internal class AbstractCommandPipe : ICameraAnalyser
         var result = await _serverConnection.SendCommandAsync(command);
         using var ms = new MemoryStream(result.Payload());
 
-        return ObjectSerializer.DeserializeObject<object>(ms);
+        return ObjectSerializer.Deserialize<object>(ms);
     }
 
     /// <summary>
@@ -202,7 +202,7 @@ internal class AbstractCommandPipe : ICameraAnalyser
                 return null;
             }
 
-            var data = RawFrameSerializer.Serialize(frameRef.FrameWrapper, channelId);
+            var data = WebSocketRawFrameSerializer.Serialize(frameRef.FrameWrapper, channelId);
 
             return data;
         }

@@ -9,7 +9,7 @@ using System.Linq;
 /// <summary>
 /// Layout: header, serialized wrapper, 4-byte ref data length, ref data, 16-byte camera id.
 /// </summary>
-static class RawFrameSerializer
+static class WebSocketRawFrameSerializer
 {
   private const int GuidLength = 16;
 
@@ -23,7 +23,7 @@ static class RawFrameSerializer
 
       var binder = new TypeNameAssemblyExcludingSerializationBinder();
 
-      ObjectSerializer._YeGxn8b9cn7cvk7IFYfmIozsVBH(ms, rawFrame, binder);
+      ObjectSerializer.Serialize(ms, rawFrame, binder);
 
       // Write ref data
       byte[] result = rawFrame.UndecodedRefData.Buffer;
@@ -57,7 +57,7 @@ static class RawFrameSerializer
 
       var binder = new TypeNameAssemblyExcludingSerializationBinder();
 
-      var rawFrame = ObjectSerializer._dNrjxzlHftrbO0ZDabbzepLOcxaA<RawFrameWrapper>(ms, binder);
+      var rawFrame = ObjectSerializer.Deserialize<RawFrameWrapper>(ms, binder);
 
       var b1 = new byte[4];
       ms.Read(b1, 0, b1.Length);

@@ -1,6 +1,7 @@
 namespace Gardalor.Frames.Video
 {
     /// <summary>A video frame that is one whole JPEG picture.</summary>
+    [System.Serializable, GardalorSerializable]
     public class RawMJPEGFrame : RawVideoFrame
     {
         public RawMJPEGFrame()

@@ -6,6 +6,7 @@ namespace Gardalor.Frames
     /// A coded frame as it came from a device: its undecoded bytes, the time it was taken, and (for frames a
     /// decoder can start from) the codec's initialization data.
     /// </summary>
+    [System.Serializable, GardalorSerializable]
     public abstract class RawFrame
     {
         protected RawFrame()
@@ -17,6 +18,8 @@ namespace Gardalor.Frames
             UndecodedRefData = undecodedRefData;
         }
 
+        // The bytes are not serialized with the frame: its holders send them apart (the web-socket RawFrameSerializer).
+        [field: System.NonSerialized]
         public IReferencedBytes UndecodedRefData { get; set; }
 
         public DateTime TimeStamp { get; set; }

@@ -1,6 +1,7 @@
 namespace Gardalor.Frames.Video
 {
     /// <summary>An H.265 (HEVC) frame in Annex B form (start codes before each NAL unit).</summary>
+    [System.Serializable, GardalorSerializable]
     public abstract class RawHevcFrame : RawVideoFrame
     {
         protected RawHevcFrame()
@@ -14,6 +15,7 @@ namespace Gardalor.Frames.Video
     }
 
     /// <summary>An H.265 key frame; it carries the parameter sets (VPS, SPS, PPS) a decoder starts from.</summary>
+    [System.Serializable, GardalorSerializable]
     public class RawHevcIFrame : RawHevcFrame
     {
         public RawHevcIFrame()
@@ -37,6 +39,8 @@ namespace Gardalor.Frames.Video
         }
     }
 
+    [System.Serializable, GardalorSerializable]
+
     public class RawHevcPFrame : RawHevcFrame
     {
         public RawHevcPFrame()
@@ -48,6 +52,8 @@ namespace Gardalor.Frames.Video
         {
         }
     }
+
+    [System.Serializable, GardalorSerializable]
 
     public class RawHevcBFrame : RawHevcFrame
     {

@@ -1,6 +1,7 @@
 namespace Gardalor.Frames.Video
 {
     /// <summary>A coded video frame.</summary>
+    [System.Serializable, GardalorSerializable]
     public abstract class RawVideoFrame : RawFrame
     {
         protected RawVideoFrame()
@@ -38,6 +39,7 @@ namespace Gardalor.Frames.Video
     }
 
     /// <summary>An H.264 frame in Annex B form (start codes before each NAL unit).</summary>
+    [System.Serializable, GardalorSerializable]
     public abstract class RawH264Frame : RawVideoFrame
     {
         protected RawH264Frame()
@@ -53,6 +55,7 @@ namespace Gardalor.Frames.Video
     }
 
     /// <summary>An H.264 key frame; it carries the parameter sets (SPS, PPS) a decoder starts from.</summary>
+    [System.Serializable, GardalorSerializable]
     public class RawH264IFrame : RawH264Frame
     {
         public RawH264IFrame()
@@ -122,6 +125,8 @@ namespace Gardalor.Frames.Video
         }
     }
 
+    [System.Serializable, GardalorSerializable]
+
     public class RawH264PFrame : RawH264Frame
     {
         public RawH264PFrame()
@@ -135,6 +140,8 @@ namespace Gardalor.Frames.Video
 
         public override H264_FrameTypes FrameType => H264_FrameTypes.P;
     }
+
+    [System.Serializable, GardalorSerializable]
 
     public class RawH264BFrame : RawH264Frame
     {
@@ -151,6 +158,7 @@ namespace Gardalor.Frames.Video
     }
 
     /// <summary>An MPEG-4 Part 2 frame: the VOP with its start code (and, for a key frame, the headers before it).</summary>
+    [System.Serializable, GardalorSerializable]
     public abstract class RawMPEG4Frame : RawVideoFrame
     {
         protected RawMPEG4Frame()
@@ -164,6 +172,7 @@ namespace Gardalor.Frames.Video
     }
 
     /// <summary>An MPEG-4 key frame; it carries the VOS, VO and VOL headers a decoder starts from.</summary>
+    [System.Serializable, GardalorSerializable]
     public class RawMPEG4IFrame : RawMPEG4Frame
     {
         public RawMPEG4IFrame()
@@ -176,6 +185,8 @@ namespace Gardalor.Frames.Video
             SpecInitData = headers;
         }
     }
+
+    [System.Serializable, GardalorSerializable]
 
     public class RawMPEG4PFrame : RawMPEG4Frame
     {

@@ -10,6 +10,7 @@ namespace Gardalor.RealTimeFrameProviding
 	/// sequence (Id, and PrevFrameId when it follows on the frame before it), how many frames before it it needs to
 	/// be decoded, when it was received, and additional data its source attached.
 	/// </summary>
+	[Serializable, GardalorSerializable]
 	public class RawFrameWrapper
 	{
 		public FrameId Id;
