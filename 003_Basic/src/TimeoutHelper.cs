@@ -58,6 +58,16 @@ public static class TimeoutHelper
     // The 006 drivers' IntervalTimer.HasTimedOut (36 calls; the name is joined to this class in
     // 006_MideDor/src/Gardalor/IntervalTimer.cs): the same arguments and work as TryExpire.
     public static bool HasTimedOut(ref int? timeStamp, double timePeriod, bool justPass = false) => TryExpire(ref timeStamp, timePeriod, justPass);
+    /// <summary>Whether more than the period (ms) passed from the start to now; if so the start becomes now (081's
+    /// analytics-server camera command waits for the configuration so).</summary>
+    public static bool IsTimeoutExpired(DateTime now, ref DateTime start, double timePeriod)
+    {
+        if ((now - start).TotalMilliseconds <= timePeriod)
+            return false;
+        start = now;
+        return true;
+    }
+
     /// <summary>Whether the period passed since the time stamp (a tick count); if so the stamp becomes now.</summary>
     public static bool ShouldISendDummySound(ref int timeStamp, double timePeriod)
     {

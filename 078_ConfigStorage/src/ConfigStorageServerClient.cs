@@ -164,6 +164,15 @@ class ConfigStorageServerClient : IServerConfigClient
         }
     }
 
+    /// <summary>Saves the system's configuration in the storage (SaveConfigRequestProcessor).</summary>
+    public void SaveConfig(Gardalor.Config.CommonConfig config)
+    {
+        var request = new SaveConfigRequest(_serverUrls, _authInfo, config);
+        request.TimeoutMs = _timeoutMs;
+        var error = ServerRequestExecutor.ExecuteCommand(request);
+        if (error != null) { throw new ConfigStorageException(Strings.ConfigStorage.Errors.CommonConfigException, error); }
+    }
+
     public void SendServerBytes(byte[] planBytes, Guid serverId)
     {
         var request = new SavePlanRequest(_serverUrls, _authInfo, serverId, planBytes);

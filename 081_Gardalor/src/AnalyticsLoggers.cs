@@ -6,6 +6,6 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 internal static class AnalyticsLoggers
 {
-  public static readonly IMcLogger AnalyticsServerLogger = LoggerFactory._FlebcpnfPQyJtYB7o2ZUhOD5gffA("AnalyticsServer");
-  public static readonly IMcLogger ArchiveServerLogger = LoggerFactory._FlebcpnfPQyJtYB7o2ZUhOD5gffA("ArchiveServer");
+  public static readonly IMcLogger AnalyticsServerLogger = LoggerFactory.GetLogger("AnalyticsServer");
+  public static readonly IMcLogger ArchiveServerLogger = LoggerFactory.GetLogger("ArchiveServer");
 }

@@ -27,6 +27,8 @@ public class ConnectionModule : RegistrationModule
 		// Where the gateway is, for the raw requests passed on to it.
 		registry.Register<VideoServerProvider, VideoServerProvider>();
 		registry.Register<IVideoServerProvider, VideoServerProvider>();
+		// The analytics servers' balancer an analytics server asks before it takes a camera.
+		registry.Register<RemoteVideoAnalyticsServerProvider, RemoteVideoAnalyticsServerProvider>();
 		// The cameras' stream statistics a web-socket client asks for, read from this server's own HTTP API.
 		registry.Register<ICameraStatisticsService, StreamsStatisticsService>();
 		// The remote clients' connections other servers count here, per user, against the group's limit.
@@ -98,6 +100,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.ReceivedMessagesReportCommandProcessor>();
 		// A web-socket client's command to a channel's analytics plug-in, answered with the analyst's result.
 		registry.Register<Gardalor.Network.WebSockets.Dto.ExecutePluginCommandCommandProcessor>();
+		// Another server's camera to analyse, added to this analytics server's configuration for the connection's life.
+		registry.Register<Gardalor.Network.WebSockets.Dto.CreateVideoAnalyticsServerCameraCommandProcessor>();
 		registry.Register<StatusRequestProcessor>();
 		registry.Register<DrivesInfoRequestProcessor>();
 		registry.Register<CheckLogicDriveRequestProcessor>();

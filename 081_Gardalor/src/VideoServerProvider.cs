@@ -33,6 +33,14 @@ public class VideoServerProvider : IVideoServerProvider
 
 	public ArchiveReader ArchiveReader => ServerContext.GetArchiveReader();
 
+	/// <summary>This server is an analytics server (its entry of the configuration, SecServer.VideoAnalyticsServer): it
+	/// takes the cameras other servers send it to analyse; a server that is not one archives them.</summary>
+	public bool IsVideoServer()
+	{
+		var server = ServerContext.Config?.GetServer(ServerContext.GetServerId());
+		return server != null && server.IsVideoAnalyticsServer();
+	}
+
 	public ProviderUriFactory GetProviderUriFactory()
 	{
 		return _providerUriFactory;

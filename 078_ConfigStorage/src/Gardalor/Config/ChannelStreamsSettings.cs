@@ -25,6 +25,22 @@ namespace Gardalor.Config
 		public ChannelStreamSettings this[StreamTypes streamType]
 		{
 			get { return new ChannelStreamSettings(_channel, streamType == StreamTypes.Sub ? StreamTypes.Extra : streamType); }
+			// The stream's parameters are kept where the getter reads them (081's analytics-server camera command).
+			set
+			{
+				var kind = streamType == StreamTypes.Sub ? StreamTypes.Extra : streamType;
+				if (kind == StreamTypes.Main)
+					_channel.MainStreamSettings = value.Parameters;
+				else if (kind == StreamTypes.Extra)
+					_channel.AlternativeStreamSettings = value.Parameters;
+				else
+				{
+					ChannelStreamState state;
+					if (!_channel.StreamStates.TryGetValue(kind, out state))
+						_channel.StreamStates[kind] = state = new ChannelStreamState();
+					state.Parameters = value.Parameters;
+				}
+			}
 		}
 
 		public IEnumerator<KeyValuePair<StreamTypes, ChannelStreamSettings>> GetEnumerator()

@@ -205,6 +205,12 @@ namespace Gardalor.Config
 		/// </summary>
 		public Dictionary<Guid, byte[]> AnalystsSettings { get; set; }
 
+		/// <summary>The camera's perspective the analysts size objects by, when on (081's analytics-server camera command
+		/// sets it from the camera's analytics settings).</summary>
+		public bool PerspectiveEnable { get; set; }
+
+		public Gardalor.Analysis.PerspectiveSettings PerspectiveSettings { get; set; }
+
 		/// <summary>
 		/// The channel's number on its device, and the credentials the device is connected with.
 		/// </summary>

@@ -98,13 +98,13 @@ namespace Gardalor.Network.WebSockets.Dto
                     // Set only after the camera is confirmed present; if any step before this
                     // throws, the id stays empty and ReleaseAsync removes nothing.
                     _createdCameraId = secChannel.Id;
-                    var cr = CommandResponseFactory.CreateSuccessResponse(command);
+                    var cr = CommandResponseFactory.CreateEmptySuccessMessage(command);
                     await ConnectionController.SendResponseAsync(cr);
                 }
                 catch (Exception ex)
                 {
                     AnalyticsLoggers.AnalyticsServerLogger.LogException(ex, @"Ошибка при добавлении камеры на сервер аналитики. (F1DF3CB6-6700-4D2F-8071-6B753AEA38F2)");
-                    var v = CommandResponseFactory.CreateErrorResponse(ex.Message, command);
+                    var v = CommandResponseFactory.CreateErrorMessage(ex.Message, command);
                     await ConnectionController.SendResponseAsync(v);
                 }
             }
@@ -135,7 +135,7 @@ namespace Gardalor.Network.WebSockets.Dto
             , WebSocketCloseStatus status
             , BaseClientCommand command)
         {
-            var response = CommandResponseFactory.CreateErrorResponse(message, command.CommandType);
+            var response = CommandResponseFactory.CreateErrorMessage(message, command.CommandType);
             AnalyticsLoggers.AnalyticsServerLogger.LogError(message);
             await ConnectionController.SendResponseAsync(response);
             await ConnectionController.CloseConnectionAsync(status, message);
@@ -146,7 +146,7 @@ namespace Gardalor.Network.WebSockets.Dto
             return await _remoteVideoAnalyticsServerProvider.TryAuthorizeAsync(new AnalyticsServerRequest
             {
                 CameraId = analyticsCameraInfo.CameraId,
-                AnalystsIds = analyticsCameraInfo.AnalystsSettings.Keys.ToList()
+                AnalystIds = analyticsCameraInfo.AnalystsSettings.Keys.ToList()
             }, authInfo);
         }
 
@@ -198,13 +198,13 @@ namespace Gardalor.Network.WebSockets.Dto
         private async Task ApplyConfigAsync(CommonConfig config)
         {
             var authInfo = Gardalor.AuthInfo.GetCurrent();
-            var networkProtocol = global::NetworkProtocolFactory.GetNetworkProtocol();
+            var networkProtocol = NetworkProtocolProvider.GetNetworkProtocol();
             var serverId = _singleServerConfigReader.TryGetServerId();
             // Finds this server's own entry to get the URLs the config is saved through; the code
             // assumes the entry exists, since FirstOrDefault returns null otherwise.
             var serverAtConfig = config.Servers.FirstOrDefault(server => server.Id == serverId);
             var serverUrls = serverAtConfig.GetServerUrls(networkProtocol);
-            var provider = new Gardalor.ConfigProviding.Requests.ConfigProviderRequestSender(serverUrls, authInfo);
+            var provider = new ConfigStorageServerClient(serverUrls, authInfo);
 
             // SaveConfig is synchronous, so it runs as a long-running task to keep the async
             // caller from blocking.
@@ -258,12 +258,9 @@ namespace Gardalor.Network.WebSockets.Dto
             // Without stream settings the channel is saved with no entry in StreamsSettings.
             if (cameraInfo.StreamSettings != null)
             {
-                var streamSettings = new CameraStreamSettings(streamType)
-                {
-                    Parameters = cameraInfo.StreamSettings,
-                    RotationMode = (cameraInfo.StreamRotationMode),
-                };
+                var streamSettings = new ChannelStreamSettings(cameraInfo.StreamSettings);
                 secChannel.StreamsSettings[streamType] = (streamSettings);
+                secChannel.StreamsSettings[streamType].RotationMode = (cameraInfo.StreamRotationMode);
             }
 
             if (cameraInfo.AnalystsSettings != null)
@@ -279,7 +276,7 @@ namespace Gardalor.Network.WebSockets.Dto
                         continue;
 
                     var analystSettings = cameraInfo.AnalystsSettings[analystId];
-                    (secChannel.AttachedAnalystsForEditing).Add(analystId);
+                    (secChannel.AnalyticModules).Add(analystId);
                     (secChannel.AnalystsSettings).Add(analystId, analystSettings);
                 }
             }
