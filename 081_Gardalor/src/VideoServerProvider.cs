@@ -8,9 +8,11 @@ public class VideoServerProvider : IVideoServerProvider
 {
 	private readonly GatewayAddressProvider _gatewayAddressProvider;
 	private readonly ProviderUriFactory _providerUriFactory;
+	private readonly Gardalor.ConfigProviding.ISingleServerConfigReader _singleServerConfigReader;
 
-	public VideoServerProvider(IServerSettingsCache serverSettingsCache)
+	public VideoServerProvider(IServerSettingsCache serverSettingsCache, Gardalor.ConfigProviding.ISingleServerConfigReader singleServerConfigReader)
 	{
+		_singleServerConfigReader = singleServerConfigReader;
 		_gatewayAddressProvider = new GatewayAddressProvider(serverSettingsCache);
 		_providerUriFactory = new ProviderUriFactory(serverSettingsCache);
 	}
@@ -33,11 +35,11 @@ public class VideoServerProvider : IVideoServerProvider
 
 	public ArchiveReader ArchiveReader => ServerContext.GetArchiveReader();
 
-	/// <summary>This server is an analytics server (its entry of the configuration, SecServer.VideoAnalyticsServer): it
+	/// <summary>This server is an analytics server (its entry of its configuration, SecServer.VideoAnalyticsServer): it
 	/// takes the cameras other servers send it to analyse; a server that is not one archives them.</summary>
 	public bool IsVideoServer()
 	{
-		var server = ServerContext.Config?.GetServer(ServerContext.GetServerId());
+		var server = _singleServerConfigReader.TryGetSingleServerConfig()?.Config?.GetServer(_singleServerConfigReader.TryGetServerId());
 		return server != null && server.IsVideoAnalyticsServer();
 	}
 
