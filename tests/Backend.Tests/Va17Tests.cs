@@ -32,7 +32,7 @@ namespace Backend.Tests
             public Task CloseConnectionAsync(WebSocketCloseStatus closeStatus, string statusDescription) { Closed = closeStatus; return Task.CompletedTask; }
         }
 
-        private static CommandResponse Create(IServiceLocator services, Connection connection, Guid camera, Action<CommandProcessorRegistry> whileOpen = null)
+        private static CommandResponse Create(IServiceLocator services, Connection connection, Guid camera, Action<CommandProcessorRegistry> whileOpen = null, bool withStream = true)
         {
             var processors = new CommandProcessorRegistry(services.Resolve<ICommandProcessorsFactory>());
             var requestId = Guid.NewGuid();
@@ -42,7 +42,7 @@ namespace Backend.Tests
                 analyzeTemp = 5,
                 analystsSettings = new Dictionary<Guid, byte[]>(),
                 attachedAnalystsForEditing = new List<Guid>(),
-                streamSettings = new SubStreamParameters(StreamTypes.Main) { LiveFrameRate = 12 },
+                streamSettings = withStream ? new SubStreamParameters(StreamTypes.Main) { LiveFrameRate = 12 } : null,
             };
             try
             {
@@ -91,6 +91,11 @@ namespace Backend.Tests
 
                     // The server saves the camera in the store with the credentials it runs with.
                     NetworkProtocolProvider.SetClientInitArgs(new ClientInitArgs("127.0.0.1", new Uri(url).Port, NetworkProtocol.Http, ClientServerProcsTests.Admin, Guid.Empty));
+                    // A camera with no stream to analyse is answered with the error; the connection stays open.
+                    var noStream = new Connection(ClientServerProcsTests.Admin);
+                    Assert.Equal(MessageCode.Error, Create(services, noStream, camera, withStream: false).MessageCode);
+                    Assert.Null(noStream.Closed);
+                    Assert.False(Stored(services).ChannelsConfig.HasSecChannel(camera));
                     var admin = new Connection(ClientServerProcsTests.Admin);
                     SecChannel created = null;
                     var answer = Create(services, admin, camera, processors => created = Stored(services).ChannelsConfig.GetChannel(camera));
