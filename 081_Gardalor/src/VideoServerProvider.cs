@@ -8,11 +8,11 @@ public class VideoServerProvider : IVideoServerProvider
 {
 	private readonly GatewayAddressProvider _gatewayAddressProvider;
 	private readonly ProviderUriFactory _providerUriFactory;
-	private readonly Gardalor.ConfigProviding.ISingleServerConfigReader _singleServerConfigReader;
+	private readonly IServiceLocator _services;
 
-	public VideoServerProvider(IServerSettingsCache serverSettingsCache, Gardalor.ConfigProviding.ISingleServerConfigReader singleServerConfigReader)
+	public VideoServerProvider(IServerSettingsCache serverSettingsCache, IServiceLocator services)
 	{
-		_singleServerConfigReader = singleServerConfigReader;
+		_services = services;
 		_gatewayAddressProvider = new GatewayAddressProvider(serverSettingsCache);
 		_providerUriFactory = new ProviderUriFactory(serverSettingsCache);
 	}
@@ -39,7 +39,8 @@ public class VideoServerProvider : IVideoServerProvider
 	/// takes the cameras other servers send it to analyse; a server that is not one archives them.</summary>
 	public bool IsVideoServer()
 	{
-		var server = _singleServerConfigReader.TryGetSingleServerConfig()?.Config?.GetServer(_singleServerConfigReader.TryGetServerId());
+		var reader = _services.Resolve<Gardalor.ConfigProviding.ISingleServerConfigReader>();
+		var server = reader.TryGetSingleServerConfig()?.Config?.GetServer(reader.TryGetServerId());
 		return server != null && server.IsVideoAnalyticsServer();
 	}
 
