@@ -8,9 +8,11 @@ public class VideoServerProvider : IVideoServerProvider
 {
 	private readonly GatewayAddressProvider _gatewayAddressProvider;
 	private readonly ProviderUriFactory _providerUriFactory;
+	private readonly IServiceLocator _services;
 
-	public VideoServerProvider(IServerSettingsCache serverSettingsCache)
+	public VideoServerProvider(IServerSettingsCache serverSettingsCache, IServiceLocator services)
 	{
+		_services = services;
 		_gatewayAddressProvider = new GatewayAddressProvider(serverSettingsCache);
 		_providerUriFactory = new ProviderUriFactory(serverSettingsCache);
 	}
@@ -32,6 +34,15 @@ public class VideoServerProvider : IVideoServerProvider
 	public System.Guid ServerUid => ServerContext.GetServerId();
 
 	public ArchiveReader ArchiveReader => ServerContext.GetArchiveReader();
+
+	/// <summary>This server is an analytics server (its entry of its configuration, SecServer.VideoAnalyticsServer): it
+	/// takes the cameras other servers send it to analyse; a server that is not one archives them.</summary>
+	public bool IsVideoServer()
+	{
+		var reader = _services.Resolve<Gardalor.ConfigProviding.ISingleServerConfigReader>();
+		var server = reader.TryGetSingleServerConfig()?.Config?.GetServer(reader.TryGetServerId());
+		return server != null && server.IsVideoAnalyticsServer();
+	}
 
 	public ProviderUriFactory GetProviderUriFactory()
 	{
