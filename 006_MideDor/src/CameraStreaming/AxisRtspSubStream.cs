@@ -7,7 +7,7 @@ using Basic.Utils.Cgi;
 
 namespace CameraStreaming
 {
-  internal class AxisRtspSubStream : StreamHelpers.RtspMotionStreamBase
+  internal class AxisRtspSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
   {
     public AxisRtspSubStream(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
     {
@@ -15,24 +15,24 @@ namespace CameraStreaming
 
     protected override bool OpenStream(CancellationToken token)
     {
-      ParseAddress(80);
+      SetServerAndPort(80);
       //Запрос HTTP порта RTSP потока.
-      var httpPort = Port;
+      var httpPort = port;
       // Read the RTSP port over the HTTP port parsed above, then overwrite Port with it.
-      Port = ConfigReader.ReadPort(
-        $"http://{Host}:{httpPort}{"/axis-cgi/admin/param.cgi?action=list&group=Network.RTSP.Port"}",
+      port = CameraHelper.ReadRtspPort(
+        $"http://{ipAddress}:{httpPort}{"/axis-cgi/admin/param.cgi?action=list&group=Network.RTSP.Port"}",
         Credentials);
 
       // Both stream types use the same "/mpeg4" path; any other type leaves RtspPath unchanged.
-      if (SubStreamSettings.StreamType == StreamTypes.MainStream)
+      if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
       {
-        RtspPath = ""
+        auxiliaryText = ""
                       + "/mpeg4"
                       ;
       }
-      else if (SubStreamSettings.StreamType == StreamTypes.SubStream)
+      else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
       {
-        RtspPath = ""
+        auxiliaryText = ""
                       + "/mpeg4"
                       ;
       }

@@ -8,7 +8,7 @@ namespace CameraStreaming
 {
   #region MJPEG
 
-  internal class CgiRtspSubStream : StreamHelpers.RtspMotionStreamBase
+  internal class CgiRtspSubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
   {
     public CgiRtspSubStream(ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
     {
@@ -18,24 +18,24 @@ namespace CameraStreaming
     protected override bool OpenStream(CancellationToken token)
     {
       // Default HTTP port is 80 when the address gives none.
-      ParseAddress(80);
+      SetServerAndPort(80);
       //Запрос HTTP порта RTSP потока.
-      var httpPort = Port;
-      Port = ConfigReader.ReadPort(
-        $"http://{Host}:{httpPort}{"/config.cgi?action=list&group=Network.RTSP.Port"}",
+      var httpPort = port;
+      port = CameraHelper.ReadRtspPort(
+        $"http://{ipAddress}:{httpPort}{"/config.cgi?action=list&group=Network.RTSP.Port"}",
         Credentials);
 
       // Main and sub stream use the same path; only the resolution query differs. Any other stream
       // type leaves RtspPath unchanged.
-      if (SubStreamSettings.StreamType == StreamTypes.MainStream)
+      if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
       {
-        RtspPath = ""
+        auxiliaryText = ""
                       + "/mpeg4/media.amp"
                       + BuildResolutionQuery();
       }
-      else if (SubStreamSettings.StreamType == StreamTypes.SubStream)
+      else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
       {
-        RtspPath = ""
+        auxiliaryText = ""
                       + "/mpeg4/media.amp" //видеопоток на субпотоке всегда нулевой
                       + BuildResolutionQuery();
       }
@@ -52,16 +52,16 @@ namespace CameraStreaming
 
       // A resolution chosen in the settings wins; otherwise a fixed default per stream type is
       // sent.
-      if (!SubStreamSettings.IsUsingCamResolutionSetting)
+      if (!subParams.IsUsingCamResolutionSetting)
       {
-        var resolution = StreamHelpers.CameraFormatConverter.ToCameraResolution(SubStreamSettings.VideoResolution);
+        var resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
 
         query.Add("resolution", resolution);
 
-        return StreamHelpers.AppSettings.ToQueryString(query);
+        return ClientInfo.ToQueryString(query);
       }
 
-      if (SubStreamSettings.StreamType == StreamTypes.MainStream)
+      if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
       {
         return "?resolution=1920x1080";
       }

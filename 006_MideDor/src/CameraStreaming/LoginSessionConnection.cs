@@ -17,7 +17,7 @@ namespace CameraStreaming
     /// <summary>
     /// Logs in through a form post to get a session id that every stream and logout URL needs.
     /// </summary>
-    internal class LoginSessionConnection : RealTimeConnectionBase
+    internal class LoginSessionConnection : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
     {
         private string _sessionId;
         private readonly CgiWebClient _httpSession = new();
@@ -35,8 +35,8 @@ namespace CameraStreaming
             string relativeUri = "/login.cs";
             // Credentials are inserted without URL encoding, so characters such as & or = change
             // the form fields.
-            string postData = string.Format("action=login&userName={0}&password={1}", GetConnectionParameters().Login, GetConnectionParameters().Password);
-            string stringForCheck = HttpRequestExecutor.ExecutePostRequest(_httpSession, GetConnectionParameters(), relativeUri, postData);
+            string postData = string.Format("action=login&userName={0}&password={1}", conParams.Login, conParams.Password);
+            string stringForCheck = HttpRequestExecutor.ExecutePostRequest(_httpSession, conParams, relativeUri, postData);
             Match match = _sessionIdRegex.Match(stringForCheck);
             // A reply without sessionID=digits counts as failed authorization.
             if (!match.Success)
@@ -51,22 +51,22 @@ namespace CameraStreaming
         {
             // Logout uses the stored session id; it is null if the login never succeeded.
             string relativeUri = string.Format("/logout.cs?sessionID={0}&action=logout", _sessionId);
-            HttpRequestExecutor.ExecuteGetRequest(_httpSession, GetConnectionParameters(), relativeUri);
+            HttpRequestExecutor.ExecuteGetRequest(_httpSession, conParams, relativeUri);
             base.ClearSources();
         }
 
-        protected override string BuildStreamUrl()
+        protected override string GetMediaPath()
         {
             // The main stream maps to channel 1 and any other type maps to channel 3.
-            var streamType = GetSubStreamParameters().StreamType == StreamTypes.Main ? 1 : 3;
-            var channel = GetSubStreamParameters().StreamType == StreamTypes.Main ? "Channel1" : "Channel3";
+            var streamType = subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 3;
+            var channel = subParams.StreamType == Gardalor.StreamTypes.Main ? "Channel1" : "Channel3";
             return string.Format("/StreamingSetting?version=1.0&sessionID={0}&action=getRTSPStream&ChannelID={1}&ChannelName={2}&EncoderPort=0", _sessionId, streamType, channel);
         }
 
         /// <summary>
         /// The RTSP port is always 554, whatever port the connection settings give.
         /// </summary>
-        protected override int GetRtspPort()
+        protected override int GetTcpPort()
         {
             return 554;
         }

@@ -3,7 +3,7 @@ namespace CameraStreaming
     using Gardalor.RealTimeFrameProviding;
     using StreamHelpers;
 
-    internal class RtspStreamDriver : RtspMotionStreamBase
+    internal class RtspStreamDriver : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
     {
         public RtspStreamDriver(ConnectionParameters param, SubStreamParameters subParam) : base(param, subParam)
         {
@@ -12,13 +12,13 @@ namespace CameraStreaming
         /// H264 picks the path by stream type; every other format and type gets mjpeg. The
         /// credentials travel Base64-encoded inside the path.
         /// </summary>
-        protected override string BuildRtspPath()
+        protected override string GetMediaPath()
         {
-            var pass = Base64Helper.EncodeCredentials(GetParams().Login, GetParams().Password);
+            var pass = AuthenticationHelper.ComputeBasicAuthToken(conParams.Login, conParams.Password);
             string cmd;
-            if (subStreamParams.StreamType == Gardalor.StreamTypes.Recording && subStreamParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main && subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 cmd = "/h264&basic_auth=";
-            else if (subStreamParams.StreamType == Gardalor.StreamTypes.Viewing && subStreamParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
+            else if (subParams.StreamType == Gardalor.StreamTypes.Extra && subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 cmd = "/h264-2&basic_auth=";
             else
                 cmd = "/mjpeg&basic_auth=";
@@ -26,7 +26,7 @@ namespace CameraStreaming
             return cmd + pass;
         }
 
-        protected override int GetRtspPort()
+        protected override int GetTcpPort()
         {
             // Fixed port; any port in the device address is not used for RTSP.
             return 554;
