@@ -56,7 +56,7 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
     {
         // Rejects a client whose internal or external end point matches a peer that is already
         // tracked. Only peers that already have a worker list are compared.
-        if (_allNetworkWorkers.Keys.Any(p => p.GetRemoteEndPoint().Equals(clientInternalEndPoint) || p.GetRemoteEndPoint().Equals(clientExternalEndPoint)))
+        if (_allNetworkWorkers.Keys.Any(p => p.RemoteEndPoint.Equals(clientInternalEndPoint) || p.RemoteEndPoint.Equals(clientExternalEndPoint)))
         {
             throw new PeerConnectionException("Peer with same client end point exist:"
                 + String.Format("clientInternalEndPoint={0},", clientInternalEndPoint)
@@ -68,7 +68,7 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
         // Handlers are attached before the session is returned, so the first message cannot be
         // missed. DisposeServerPeer detaches them.
         session.MessageReceived += OnMessageReceived;
-        session.Disconnected += OnPeerDisconnected;
+        session.PeerDisconnected += OnPeerDisconnected;
 
         return session;
     }
@@ -105,7 +105,7 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
             return;
         }
 
-        serverPeer.Execute(closeStatusCode);
+        serverPeer.Close(closeStatusCode);
 
         List<INetworkWorker> removedClientSessionNetworkWorkers;
         _allNetworkWorkers.TryRemove(serverPeer, out removedClientSessionNetworkWorkers);
@@ -124,7 +124,7 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
         }
 
         serverPeer.MessageReceived -= OnMessageReceived;
-        serverPeer.Disconnected -= OnPeerDisconnected;
+        serverPeer.PeerDisconnected -= OnPeerDisconnected;
     }
 
     private void OnMessageReceived(object sender, MessageReceivedEventArgs e)
@@ -146,7 +146,7 @@ internal class PeerServerService : Gardalor.IService, IMobileRegistry
 
         // The request's remote end point is always overwritten with the peer connection's actual
         // remote end point.
-        peerInitializeMessage.PeerRequestData.RemoteEndPoint = serverPeer.GetRemoteEndPoint();
+        peerInitializeMessage.PeerRequestData.RemoteEndPoint = serverPeer.RemoteEndPoint;
 
         // The buffer is sized 16 MiB (1024 * 1024 * 16 bytes) with a 512 KiB (512 * 1024) second
         // argument. ReadTimeout is 60000 ms, which is 60 seconds.

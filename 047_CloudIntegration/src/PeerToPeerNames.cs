@@ -3,3 +3,7 @@
 global using MessageSerializer = BinarySerializer;
 // ServerPeerManager's message factory is PeerConnector's: the messages XORed with the link's salt.
 global using PeerPacketSerializer = XorEncrypt;
+// PeerServerService's stream buffers are the memory manager its peers' messages take (same sizes as ServerPeerManager's).
+global using StreamBufferFactory = BytesMemoryManagerFactory;
+// The peer service's multi-server disabled features provider is 078's (the REST resources take it under the same name).
+global using DisabledFeaturesProvider = DisabledFeaturesInfoProvider;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-internal class ConcurrencyLimiter : Gardalor.IService, IMediaStreamController, DataQueryCallback
+internal partial class ConcurrencyLimiter : Gardalor.IService, IMediaStreamController, DataQueryCallback
 {
   private const double RecoveryMargin = 0.1;
   private const uint OverloadConfirmations = 2;

@@ -63,7 +63,7 @@ namespace Backend.Tests
             public void DisconnectAll(PeerCloseStatusCode closeStatusCode) { lock (Calls) Calls.Add("close " + closeStatusCode); }
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             var until = DateTime.UtcNow.AddSeconds(30);
             while (!condition())
@@ -282,7 +282,7 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class StunCloud : IScenarioRegistry
+        internal sealed class StunCloud : IScenarioRegistry
         {
             public int Port;
 
@@ -293,7 +293,7 @@ namespace Backend.Tests
         }
 
         // The STUN server the cloud names: it answers a binding request with the address it saw.
-        private static UdpClient StartStun()
+        internal static UdpClient StartStun()
         {
             var stun = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             new Thread(() =>
@@ -352,7 +352,7 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class Account : CloudUserConnectionInformationProvider
+        internal sealed class Account : CloudUserConnectionInformationProvider
         {
             public Guid ServerId;
             public CloudUserConnectionInformation GetConnectionInformation()
@@ -361,12 +361,12 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class NoConfig : ICommonConfigReader
+        internal sealed class NoConfig : ICommonConfigReader
         {
             public CommonConfig GetCommonConfig() { return null; }
         }
 
-        private sealed class CredentialsChanged : CloudCredentialsChangedProcessor
+        internal sealed class CredentialsChanged : CloudCredentialsChangedProcessor
         {
             public void NotifyConfigChanged() { }
         }

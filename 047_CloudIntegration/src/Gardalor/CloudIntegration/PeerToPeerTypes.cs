@@ -80,6 +80,44 @@ namespace Gardalor.CloudIntegration.PeerToPeer
         public Guid RequestId { get; set; }
     }
 
+    /// <summary>
+    /// A client's request over a peer link (<c>PeerServerService</c> starts a network worker for it): its body follows
+    /// on the same channel and request id as <see cref="PeerFrameMessage"/>s, the answer comes back the same way.
+    /// </summary>
+    [Serializable]
+    [GardalorSerializable]
+    public class InitializeRequestPeerMessage : PeerMessageBase
+    {
+        public PeerRequestData PeerRequestData { get; set; }
+    }
+
+    /// <summary>What a peer request asks for: the path and query it would have over HTTP, and where it comes from
+    /// (the server sets it to the peer link's remote end point).</summary>
+    [Serializable]
+    [GardalorSerializable]
+    public class PeerRequestData
+    {
+        public string Url { get; set; }
+
+        [field: NonSerialized]
+        public System.Net.IPEndPoint RemoteEndPoint { get; set; }
+    }
+
+    /// <summary>
+    /// A stretch of a request's or an answer's bytes on a peer link's channel; the last one of a stream has
+    /// <see cref="IsLast"/> set, and an answer's last one carries its status code (as HTTP's).
+    /// </summary>
+    [Serializable]
+    [GardalorSerializable]
+    public class PeerFrameMessage : PeerMessageBase
+    {
+        public byte[] Data { get; set; }
+
+        public bool IsLast { get; set; }
+
+        public int StatusCode { get; set; }
+    }
+
     public class MessageReceivedEventArgs : EventArgs
     {
         public MessageReceivedEventArgs(PeerMessageBase message)

@@ -16,7 +16,7 @@ namespace Gardalor.ClientServer
     /// of those registered with RequestProcessorRegInfo whose request type it is; the answer's body is the
     /// processor's objects serialized one after another, or, with status 500, the exception it ended in.
     /// </summary>
-    public class ClientServerMgr : IDisposable, AuthResult, IRequestProcessorLocator
+    public class ClientServerMgr : IDisposable, AuthResult, IRequestProcessorLocator, IWorkerObserver
     {
         private readonly Dictionary<string, RawRequestProcessorRegInfoAttribute> _rawProcessors =
             new Dictionary<string, RawRequestProcessorRegInfoAttribute>(StringComparer.OrdinalIgnoreCase);
@@ -155,11 +155,25 @@ namespace Gardalor.ClientServer
 
         private void ProcessServerRequest(HttpListenerContext context)
         {
-            var request = (ServerRequest)BinarySerializer.DeserializeSafe(ReadAll(context.Request.InputStream));
+            var query = context.Request.QueryString.AllKeys.Where(k => k != null)
+                .ToDictionary(k => k, k => context.Request.QueryString[k]);
+            AnswerServerRequest(context.Request.InputStream, context.Response.OutputStream, context.Request.RemoteEndPoint,
+                query, status => context.Response.StatusCode = status, contentType => context.Response.ContentType = contentType);
+        }
+
+        /// <summary>
+        /// A binary request read from the input answered on the output (an HTTP request's, or a network worker's: a
+        /// peer's over the cloud's peer link, 047's PeerServerService); the status and content type go to the setters
+        /// before the answer's bytes.
+        /// </summary>
+        public void AnswerServerRequest(System.IO.Stream input, System.IO.Stream output, IPEndPoint remoteEndPoint,
+            IReadOnlyDictionary<string, string> query, Action<int> setStatusCode, Action<string> setContentType)
+        {
+            var request = (ServerRequest)BinarySerializer.DeserializeSafe(ReadAll(input));
             Type processorType;
             if (!_requestProcessors.TryGetValue(request.GetType(), out processorType))
             {
-                context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                setStatusCode((int)HttpStatusCode.NotFound);
                 return;
             }
             var regInfo = (RequestProcessorRegInfoAttribute)processorType
@@ -171,17 +185,17 @@ namespace Gardalor.ClientServer
             // processor needs it is refused.
             if (regInfo == null)
             {
-                context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                setStatusCode((int)HttpStatusCode.Unauthorized);
                 return;
             }
             if (regInfo.NeedAuth && !IsAuthorized(request.AuthInfo))
             {
-                context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                setStatusCode((int)HttpStatusCode.Unauthorized);
                 return;
             }
             if (regInfo.NeedLicense)
             {
-                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                setStatusCode((int)HttpStatusCode.Forbidden);
                 return;
             }
             IList<object> answer;
@@ -190,18 +204,16 @@ namespace Gardalor.ClientServer
                 // The parameters carry the client (where it connects from, its id and type from the query) and its
                 // answer stream. A locator that hands a request not to be passed on to its own processor (the proxying
                 // locator) sets no parameters on it: they are set here.
-                var query = context.Request.QueryString.AllKeys.Where(k => k != null)
-                    .ToDictionary(k => k, k => context.Request.QueryString[k]);
-                var client = ClientFactory.CreateClient(context.Request.RemoteEndPoint, 0, query);
+                var client = ClientFactory.CreateClient(remoteEndPoint, 0, query);
                 // An authorised request's client is the user its credentials name.
                 if (regInfo.NeedAuth)
                     client.UserName = request.AuthInfo.UserName;
-                var parameters = new RequestParameters(client, context.Response.OutputStream, null, null,
+                var parameters = new RequestParameters(client, output, null, null,
                     new AuthorizedUserContext(regInfo.NeedAuth ? GetAuthorizedUser(request.AuthInfo) : null), request.AuthInfo, null);
                 var processor = _answering.ProcessRequest(request, parameters);
                 if (processor == null)
                 {
-                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                    setStatusCode((int)HttpStatusCode.NotFound);
                     return;
                 }
                 if (!request.IsProxy && processor is ChannelHandle)
@@ -211,19 +223,19 @@ namespace Gardalor.ClientServer
             catch (Exception ex)
             {
                 _logger.LogException(ex, "Ошибка при обработке запроса " + request.GetType().Name);
-                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
-                BinarySerializer.Serialize(context.Response.OutputStream, ex);
+                setStatusCode((int)HttpStatusCode.InternalServerError);
+                BinarySerializer.Serialize(output, ex);
                 return;
             }
-            context.Response.ContentType = "application/octet-stream";
+            setContentType("application/octet-stream");
             // A null answer is sent as none (the client's ServerExecutor.Execute reads no object as null).
             foreach (var item in answer.Where(i => i != null))
             {
                 var serialized = item as SerializedResponseData;
                 if (serialized != null)
-                    context.Response.OutputStream.Write(serialized.Bytes, 0, serialized.Bytes.Length);
+                    output.Write(serialized.Bytes, 0, serialized.Bytes.Length);
                 else
-                    BinarySerializer.Serialize(context.Response.OutputStream, item);
+                    BinarySerializer.Serialize(output, item);
             }
         }
 
