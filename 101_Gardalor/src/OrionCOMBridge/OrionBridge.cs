@@ -236,8 +236,6 @@ namespace Gardalor.OrionCOMBridge
                     if (!isConnected)
                         return;
 
-                    orionCoreInterface = null;
-                    isConnected = false;
                     if (serverStatusChecker != null)
                     {
                         serverStatusChecker.InterruptAndStop();
@@ -250,6 +248,8 @@ namespace Gardalor.OrionCOMBridge
                     OrionDatagram datagram = new OrionDatagram(OrionOpcode.ClientIsClosing);
                     Instance.Send(datagram);
                     Logger.Warning("OK");
+                    orionCoreInterface = null;
+                    isConnected = false;
 
                     try
                     {

@@ -6,7 +6,7 @@ using System.ComponentModel;
 
 namespace Gardalor.OrionCOMPacket
 {
-    public enum OrionOpcode
+    public enum OrionEventOpcode
     {
         [Description("Пакет неактивен")]
         NOP,
@@ -29,7 +29,7 @@ namespace Gardalor.OrionCOMPacket
     /// CAMERA_CONNECT | CAMERA_SHOW = 0x0011.
     /// </summary>
     [Flags]
-    public enum OrionCameraEvent
+    public enum OrionCameraEventFlags
     {
         [Description("Нет события")]
         NOP = 0x0000,
