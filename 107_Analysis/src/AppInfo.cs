@@ -12,6 +12,12 @@ public static class AppInfo
 		return AppDomain.CurrentDomain.BaseDirectory;
 	}
 
+	/// <summary>The program's file (its folder is GetAppPath()): the neuro tracking finds its trained network beside it.</summary>
+	public static string GetExecutablePath()
+	{
+		return Path.Combine(GetAppPath(), AppDomain.CurrentDomain.FriendlyName);
+	}
+
 	public static string GetCommonPluginsDir()
 	{
 		return Path.Combine(AppDataLocator.GetAppDataPath(), "Plugins");

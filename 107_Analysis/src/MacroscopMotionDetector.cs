@@ -13,7 +13,7 @@ using Analysis.Bricks;
 
 #region Motion detector
 
-public class MacroscopMotionDetector : MotionDetectorBase, IPlugin
+public partial class MacroscopMotionDetector : ZoneDetectorBase, IPlugin
 {
     private const byte LOWVARCOEFF = 10;
 
@@ -127,7 +127,7 @@ public class MacroscopMotionDetector : MotionDetectorBase, IPlugin
     int randomization_level = 6;
     private int skipCounter;
     private DateTime setInitialVariancesTime = DateTime.MinValue;
-    DateTime lastUpdateTime = _BFa4hzHUmJgMWfABfSj4ligM2OD._ZgvV9ozJgSoVc04GP1lK0ACZ9gC;
+    DateTime lastUpdateTime = DateTime.MinValue;
 
     public MacroscopMotionDetector()
         : base()
@@ -149,7 +149,7 @@ public class MacroscopMotionDetector : MotionDetectorBase, IPlugin
         randomOffset = rnd.Next(randomization_level);
     }
 
-    public override BackgroundImage _K1EiAGlw1Hz0q2UKr9jIVBc9AAC()
+    public override BackgroundImage GetBackgroundImage()
     {
         // The background grid is AGL_MOTION_ROWS by AGL_MOTION_COLS cells. Both counts are 0 until
         // they are set, and then the flat arrays are empty.
@@ -159,7 +159,7 @@ public class MacroscopMotionDetector : MotionDetectorBase, IPlugin
         // row-major order.
         bool[] brr2 = ToFlatArray<bool>(framesSincePresence, len);
 
-        return MotionDetectorBase._D7fotNyW5XibwR4lvl0KTSR1u3J(AGL_MOTION_COLS, AGL_MOTION_ROWS, brr, brr2);
+        return ZoneDetectorBase.CreateGreyBackgroundImage(AGL_MOTION_COLS, AGL_MOTION_ROWS, brr, brr2);
     }
 
     /// <summary>

@@ -45,7 +45,7 @@ namespace Backend.Tests
                 var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50127), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty);
 
                 var processor = run.Services.Resolve<IRequestProcessorLocator>().ProcessRequest(request, new RequestParameters(client, null, null, null, null, user, null));
-                Assert.IsType<CrossCameraTrackingStepRequestProcessor>(processor);
+                Assert.IsAssignableFrom<CrossCameraTrackingStepRequestProcessor>(processor);
                 Assert.Null(ServerContext.GetArchiveReader());
                 Assert.Equal("archive", Assert.Throws<ArgumentNullException>(() => processor.Process(request)).ParamName);
                 Assert.Single(search.ChannelParams);

@@ -39,5 +39,18 @@ namespace Gardalor.Analysis
 		public abstract BackgroundImage GetBackgroundImage();
 
 		protected abstract void OnZonesChanged();
+
+		/// <summary>
+		/// A learned background of one grey byte a cell (width by height cells, row by row) and, a cell each, whether
+		/// the cell is background now.
+		/// </summary>
+		protected static BackgroundImage CreateGreyBackgroundImage(int width, int height, byte[] background, bool[] isBackground)
+		{
+			return new BackgroundImage
+			{
+				Background = new ImageData(width, height, background, System.DateTime.Now, 8, width),
+				IsBackground = isBackground
+			};
+		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Gardalor.Analysis.NeuroTracking;
+using Gardalor.Archiving;
 
 namespace Gardalor.Analysis.CrossCameraTracking
 {
@@ -74,7 +75,7 @@ namespace Gardalor.Analysis.CrossCameraTracking
             {
                 var queryClusters = ClusterBuilder.BuildObjectClusters(
                     ( MacroscopIndex ) IndexSerializer.GetInstance().Deserialize(
-                        results[ i ].Pattern.index ),
+                        results[ i ].FramePart.index ),
                     Guid.Empty );
 
                 double[] x2 = VectorMath.ToVector(

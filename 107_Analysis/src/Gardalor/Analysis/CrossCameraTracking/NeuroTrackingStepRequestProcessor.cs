@@ -1,3 +1,7 @@
+using InteractiveSearch.Common;
+using InteractiveSearch.Common.CrossCameraTracking;
+using IRequestValidator = Gardalor.ClientServer.RequestValidator;
+
 namespace Gardalor.Analysis.CrossCameraTracking
 {
     public class NeuroTrackingStepRequestProcessor
@@ -16,9 +20,9 @@ namespace Gardalor.Analysis.CrossCameraTracking
             CrossCameraTrackingProcessStepRequest request )
         {
             SearchWorker =
-                new Archiving.InteractiveSearchWorker(
+                new InteractiveSearchWorker(
                     AnalyseSystemFabric,
-                    ArchiveServiceLocator.GetArchiveService(),
+                    ArchiveServiceLocator.GetInstance(),
                     searchParams, request.ArchiveType );
 
             // With exactly one deserialized pattern index, that index is used directly; otherwise
