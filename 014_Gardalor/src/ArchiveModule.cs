@@ -42,6 +42,7 @@ public class ArchiveModule : RegistrationModule
 		registry.Register<Gardalor.ClientServer.UnifiedLogEventsRequestProcessor>();
 		registry.Register<InteractiveSearch.Common.InteractiveSearchRequestProcessor>();
 		registry.Register<InteractiveSearch.Common.CrossCameraTracking.CrossCameraTrackingStepRequestProcessor>();
+		// The neuro tracking step derives 088's and takes the same request: registered after it, it answers.
 		registry.Register<Gardalor.Analysis.CrossCameraTracking.NeuroTrackingStepRequestProcessor>();
 		registry.Register<Gardalor.Analysis.CrossCameraTracking.CrossCameraTrackingStartRequestProcessor>();
 	}
