@@ -140,12 +140,12 @@ public partial class ArchiveManager2
 		DriveCollection.UpdateArchiveTimes(eventTime);
 	}
 
-	private readonly System.Collections.Concurrent.ConcurrentQueue<CoreEvent> _eventsQueue = new System.Collections.Concurrent.ConcurrentQueue<CoreEvent>();
+	private readonly NonLockingArchiveFrameQueue<QueuedCoreEvent> _eventsQueue = new NonLockingArchiveFrameQueue<QueuedCoreEvent>();
 
 	/// <summary>Queues the event for the events database (as ArchiveManager2.WriteEventAsync); the worker saves it on its next pass.</summary>
 	public void WriteEventAsync(CoreEvent coreEvent)
 	{
-		_eventsQueue.Enqueue(coreEvent);
+		_eventsQueue.Enqueue(new QueuedCoreEvent(coreEvent));
 	}
 
 	/// <summary>
@@ -155,21 +155,23 @@ public partial class ArchiveManager2
 	/// </summary>
 	private void SaveQueuedEvents()
 	{
-		CoreEvent coreEvent;
-		while (_eventsQueue.TryDequeue(out coreEvent))
-		{
-			if (!_isUseDatabase || coreEvent.RawEvent == null
-				|| !(DriveCollection.HasChannel(coreEvent.ChannelId) || coreEvent.ChannelId == CoreEvent.SystemEventId))
-				continue;
-			try
+		QueuedCoreEvent queuedEvent;
+		while ((queuedEvent = _eventsQueue.Dequeue()) != null)
+			using (queuedEvent)
 			{
-				WriteEvent(coreEvent, coreEvent.RawEvent.EventTime);
+				CoreEvent coreEvent = queuedEvent.CoreEvent;
+				if (!_isUseDatabase || coreEvent.RawEvent == null
+					|| !(DriveCollection.HasChannel(((IQueuedEvent)queuedEvent).ChannelId) || ((IQueuedEvent)queuedEvent).ChannelId == CoreEvent.SystemEventId))
+					continue;
+				try
+				{
+					WriteEvent(coreEvent, ((IQueuedEvent)queuedEvent).EventTime);
+				}
+				catch (Exception ex)
+				{
+					LoggerFactory.LogException(ex, "Ошибка при сохранении события в архив.");
+				}
 			}
-			catch (Exception ex)
-			{
-				LoggerFactory.LogException(ex, "Ошибка при сохранении события в архив.");
-			}
-		}
 	}
 
 	/// <summary>Registers the logic drive with its ring's archive (false when the ring has none, or the drive's folders can't be made).</summary>

@@ -2265,12 +2265,12 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 		}
 	}
 
-	public IMediaReader<MediaReadRequest> CreateMediaReader( MediaReadRequest request )
+	public IMediaReader<MediaRequest> CreateMediaReader( MediaRequest request )
 	{
 		return _archiveSet.OpenMediaReader( request, true );
 	}
 
-	public IArchiveFrameReader CreateFrameReader( IArchiveReaderSource archiveIndexContainer, MediaReadRequest request )
+	public IArchiveFrameReader CreateFrameReader( IArchiveReaderSource archiveIndexContainer, MediaRequest request )
 	{
 		return new RawFramesStream( _frameDecodingService, archiveIndexContainer, request );
 	}
