@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Threading;
 using Gardalor.NewArchive;
+using Archive;
 
 /// <summary>
 /// Класс для работы с холдером индексов и хранителем файлов

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
+using Archive;
 
 /// <summary>
 /// Pending files wait here; Requeue returns one after a failed attempt.

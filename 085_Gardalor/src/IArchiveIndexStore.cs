@@ -1,3 +1,4 @@
+using Archive;
 /// <summary>
 /// Holds archive indexes between being added and being taken.
 /// </summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Gardalor.NewArchive;
+using Archive;
 
 /// <summary>
 /// Writes, deletes and saves archive files and indexes.

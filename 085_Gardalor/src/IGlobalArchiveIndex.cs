@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.NewArchive;
+using Archive;
 
 /// <summary>Глобальный индекс архива</summary>
 internal interface IArchiveWriter

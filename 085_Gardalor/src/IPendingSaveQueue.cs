@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Archive;
 
 /// <summary>
 /// Queue of archive indexes waiting to be saved; the dequeue returns one index and a batch

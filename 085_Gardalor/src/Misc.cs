@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.NewArchive;
+using Archive;
 
 /// <summary>
 /// Writes archive indexes and the links from files to them, and runs a background worker.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
+using Archive;
 
 class MediaTypeCode
 {

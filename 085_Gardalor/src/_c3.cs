@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using Archive;
 
 /// <summary>
 /// Holds the loaded file initializers together with the list of indexes; a lookup here matches an

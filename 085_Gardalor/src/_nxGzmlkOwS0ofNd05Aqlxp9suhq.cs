@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Gardalor.NewArchive;
+using Archive;
 
 /// <summary>
 ///  Класс пытается восстановить файл без индексной информации
