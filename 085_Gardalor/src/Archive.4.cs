@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Archive;
+using Gardalor.NewArchive;
 
 /// <summary>
 /// Loads an archive index and returns the writer for it. The raw handles and the segment locator

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using Gardalor.NewArchive;
 
 /// <summary>
 /// Groups several storage containers behind one reader and routes each file to the container that

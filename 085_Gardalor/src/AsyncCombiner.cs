@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Archive;
+using Gardalor.NewArchive;
 
 class WriteQueuePair
 {

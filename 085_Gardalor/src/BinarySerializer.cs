@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Archive;
+using Gardalor.NewArchive;
 
 internal static class BinarySerializer
 {

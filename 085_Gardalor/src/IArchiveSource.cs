@@ -1,4 +1,5 @@
 using System;
+using Gardalor.NewArchive;
 
 /// <summary>
 /// One archive source with its own Id and a drive index. ReleaseResources frees what LoadAchive

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using Gardalor.NewArchive;
 
 /// <summary>
 /// Класс PendingQueueStore представляет собой реализцию менеджера очередей.
