@@ -3,6 +3,7 @@ using System.Linq;
 using Gardalor;
 using Gardalor.Archiving.ExternalSync;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 class ArchiveReplicationWorker
 {

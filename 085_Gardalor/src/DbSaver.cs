@@ -5,6 +5,7 @@ using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.RealTimeFrameProviding;
+using CommonTools.DataQueue;
 
 /// <summary>
 /// Абстрактный класс для работы с БД записи в архив.
