@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using Archive;
+using Gardalor.NewArchive;
 
 internal static class BinarySerializer
 {
