@@ -47,7 +47,7 @@ public abstract partial class CrossCameraSearchBase : ArchivedPart {
     public bool HasResult {
         get { return this.hasResult; }
     }
-    private ChannelDelayTable channelDelayTable;
+    private ISearchSession channelDelayTable;
     private readonly AnalyseSystemFactory analyseSystemFactory;
     public ExcludedObject CreateFrameWrapper() {
         return new SearchFrameWrapper(CreateRequestPart());
@@ -182,7 +182,7 @@ public abstract partial class CrossCameraSearchBase : ArchivedPart {
         // The parameter name passed to the exception differs from the actual parameter name.
         if (factory == null) { throw new ArgumentNullException("analyseSystemFabric"); }
         this.analyseSystemFactory = factory;
-        this.channelGroups = context.GetChannelGroups();
+        this.channelGroups = ((IndexatorChannelMapper)context).ServerChannelMap();
         // Needs analyseSystemFactory, so it must run after that field is assigned.
         this.InitializeDelayTable();
         this.isEnabled = true;
@@ -210,7 +210,7 @@ public abstract partial class CrossCameraSearchBase : ArchivedPart {
     }
     private static InteractiveSearchParams CreateSearchParams(DateTime from, DateTime to) {
         var area = new Rect(0, 0, 1, 1);
-        return new InteractiveSearchParams(FramePartType.Video, from, to, area,
+        return new InteractiveSearchParams(FramePartType.MovingObject, from, to, area,
           0, 1, 0, 1, 10000, null, null, true,
           true, null, null);
     }
@@ -294,7 +294,7 @@ public abstract partial class CrossCameraSearchBase : ArchivedPart {
         // Without configured plans there is no delay table, and AdjustChannelTimes leaves the
         // channel ranges unchanged.
         if (plans == null) { return; }
-        this.channelDelayTable = this.analyseSystemFactory.CreateChannelDelayTable();
+        this.channelDelayTable = this.analyseSystemFactory.CreateSearchSession();
         this.channelDelayTable.Initialize(plans);
     }
     private void AdjustChannelTimes(DateTime from, DateTime to, List<InteractiveSearchChannelParams> channels, List<FramePartWithReqId> frameParts) {
@@ -351,7 +351,7 @@ public abstract partial class CrossCameraSearchBase : ArchivedPart {
     /// </summary>
     private void ApplyStartDelays(DateTime from, DateTime partTime, List<
       InteractiveSearchChannelParams> channels, Guid channelId) {
-        var delays = this.channelDelayTable.GetDelays(channelId, partTime);
+        var delays = this.channelDelayTable.EstimateDurations(channelId, partTime);
         for (var i = 0; i < channels.Count; i++) {
             var channelParams = channels[i];
             var channel = channelParams.Channel;
@@ -376,7 +376,7 @@ public abstract partial class CrossCameraSearchBase : ArchivedPart {
     /// </summary>
     private void ApplyEndDelays(DateTime partTime, DateTime to, List<
       InteractiveSearchChannelParams> channels, Guid channelId) {
-        var delays = this.channelDelayTable.GetDelays(channelId, partTime);
+        var delays = this.channelDelayTable.EstimateDurations(channelId, partTime);
         for (var i = 0; i < channels.Count; i++) {
             var channelParams = channels[i];
             var channel = channelParams.Channel;

@@ -65,7 +65,7 @@ public class CrossCameraTrackingClient: CameraTrackingBase
         {
             using (CommandRequestExecutor executor = new CommandRequestExecutor(new CrossCameraTrackingStartRequest(string.Empty, startParameters.ChannelId, AuthInfo, startParameters)))
             {
-                object response = executor.Execute();
+                object response = executor.GetPrepRetVal();
                 // A stop during the blocking call makes the response be dropped rather than
                 // stored.
                 if (stopped)

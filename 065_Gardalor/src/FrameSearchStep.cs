@@ -9,6 +9,7 @@ using Gardalor.Archiving.InteractiveSearch;
 using Gardalor.NewArchive;
 
 using Gardalor.RealTimeFrameProviding;
+using SymeZo;
 
 
 public class FrameSearchStep : CrossCameraSearchBase
@@ -33,8 +34,8 @@ public class FrameSearchStep : CrossCameraSearchBase
         this._frameDecodingService = frameDecodingService;
         // Reads framePartLink without checking it, so a null link throws here. The null check in
         // StartInteractiveSearch never gets to run for it.
-        _ActiveDate = framePartLink.timestmp;
-        _FirstActiveDate = _ActiveDate;
+        endTime = framePartLink.timestmp;
+        startTime = endTime;
     }
 
 
@@ -73,7 +74,7 @@ public class FrameSearchStep : CrossCameraSearchBase
             }
             else
             {
-                using (var decoder = _frameDecodingService.GetDecoder(false))
+                using (var decoder = _frameDecodingService.GetSyncDecoder(false))
                 {
                     using (var meta = decoder.DecodeVideoFrame(framePart.frame, true))
                     {

@@ -7,6 +7,8 @@ namespace Gardalor.Archiving.InteractiveSearch
     /// and time it was seen at, and how it was chosen (drawn by hand, or one of the examples a cross-camera search
     /// started from).
     /// </summary>
+    [Serializable]
+    [GardalorSerializable]
     public class IndexatorPattern
     {
         public IndexatorPattern(byte[] index)

@@ -16,8 +16,8 @@ public class IndexatorPatternSearchStep : CrossCameraSearchBase
         _motionObjectFrame = motionObjectFrame;
         // The step is anchored at the moment the pattern was stored, and the oldest reached time
         // starts at that same moment.
-        TimeStamp = indexatorPattern.TimeStamp;
-        OldestTime = TimeStamp;
+        endTime = indexatorPattern.TimeStamp;
+        startTime = endTime;
     }
 
     public override bool StartInteractiveSearch(CrossCameraTrackingStepSearchDirection direction, List<ExcludedObject> results, List<Guid> notTakenResults)

@@ -6,7 +6,7 @@ using Gardalor.Config;
 /// The walking times between cameras that a cross-camera search reckons with (PlanRouteGraph): set up from the
 /// plans, then when an object seen on some cameras can reach the others and how long each camera is from one.
 /// </summary>
-internal interface ISearchSession
+public interface ISearchSession
 {
     void Initialize(List<Plan> planList);
 

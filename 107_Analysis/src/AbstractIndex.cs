@@ -7,6 +7,7 @@ using System.IO;
 /// tell the type of a stored index.
 /// </summary>
 [Serializable]
+[GardalorSerializable]
 public abstract class AbstractIndex
 {
 	protected const int GuidSize = 16;

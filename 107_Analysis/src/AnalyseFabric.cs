@@ -17,6 +17,9 @@ public interface AnalyseFabric
 
     /// <summary> The indexator the interactive search builds its examples' indexes with (088's InteractiveSearchWorker). </summary>
     IIndexator CreateIndexator();
+
+    /// <summary> The walking times between the plans' cameras a client's cross-camera search reckons with (065's CrossCameraSearchBase). </summary>
+    ISearchSession CreateSearchSession();
 }
 
 /// <summary> Splits a frame into grown regions: a label for each pixel and the size of each region. </summary>

@@ -31,4 +31,10 @@ public static class Constants
 	/// <summary>The index distance under which a tracker takes two sightings for the same object (TrajectoryMatcher); also
 	/// the "moved" value of its box comparison, which only has to lie above the "unmoved" 0. The search's MostDistance.</summary>
 	public const double _hA5ackgF7BNnTDsjHCYphSPYIhM = MostDistance;
+
+	/// <summary>How long (seconds) a client's cross-camera search step waits for its server's answer (065's ChannelSearcher).</summary>
+	public const double MaxSearchDuration = 60;
+
+	/// <summary>The time a cross-camera tracking step searches before or after the track found so far (065's CrossCameraSearchBase).</summary>
+	public static readonly System.TimeSpan CrossCameraSearchInterval = System.TimeSpan.FromMinutes(1);
 }

@@ -51,6 +51,12 @@ public class AnalysisServiceFactory : AnalyseFabric, Gardalor.IService
     {
         return new MotionIndexSelector();
     }
+
+    /// <summary> As the newer version of this factory (088's McPostgreSqlStorage.cs) makes it. </summary>
+    public ISearchSession CreateSearchSession()
+    {
+        return new PlanRouteGraph();
+    }
 }
 
 public class TrackingAdapter : ITrackingPipelineFactory

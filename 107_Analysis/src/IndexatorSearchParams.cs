@@ -28,6 +28,8 @@ namespace Gardalor.Archiving.InteractiveSearch
     /// The indexator part of an interactive search: the example indexes, the object types searched
     /// for, the distance threshold and how many examples an index must match.
     /// </summary>
+    [Serializable]
+    [GardalorSerializable]
     public class IndexatorSearchParams
     {
         public IndexatorSearchParams()

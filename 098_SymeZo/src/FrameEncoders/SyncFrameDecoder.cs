@@ -56,6 +56,12 @@ namespace SymeZo
 
         public FrameEncodingFormats Codec => _info == null ? default(FrameEncodingFormats) : _info.EncodingFormat;
 
+        /// <summary>Another reference to the same picture, released on its own (065's FrameSearchStep).</summary>
+        public DecodedVideoFrame Clone()
+        {
+            return new DecodedVideoFrame((BufferKey)_picture.CreateReferencedCopy());
+        }
+
         public void Dispose()
         {
             _picture.Dispose();

@@ -57,6 +57,15 @@ namespace Gardalor.ClientServer
 			if (request == null)
 				throw new ArgumentNullException(nameof(request));
 			_request = request;
+			// A request without an address (065's CrossCameraTrackingClient's start) goes to its channel's server in the
+			// configuration, else to the server the client logged in to.
+			if (string.IsNullOrEmpty(request.ServerUrl))
+			{
+				var config = RuntimeContext.Config;
+				var bindings = config == null ? null : config.TryGetBindings(request.ChannelId);
+				request.SetServerUrls(new ServerUrls(bindings != null && config.HasServer(bindings.ServerId)
+					? config.GetServer(bindings.ServerId).GetServerUrl() : EndpointFormatter.LoginServerUri));
+			}
 		}
 
 		/// <summary>False once the streamed answer has ended or the executor is disposed.</summary>
@@ -69,7 +78,15 @@ namespace Gardalor.ClientServer
 		{
 			if (!_isExecuted)
 			{
-				_answer = ServerExecutor.Execute(_request);
+				try
+				{
+					_answer = ServerExecutor.Execute(_request);
+				}
+				catch (WebException ex) when (ex.Response == null)
+				{
+					// As RequestExecutor: the server was not reached (what 065's CrossCameraTrackingClient catches).
+					throw new ServerConnectionException("Сервер " + _request.ServerUrl + " недоступен", ex);
+				}
 				_isExecuted = true;
 			}
 			return _answer;

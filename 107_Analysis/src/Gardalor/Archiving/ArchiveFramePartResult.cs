@@ -32,10 +32,23 @@ namespace Gardalor.Archiving
         /// <summary>A state with nothing set (088's cross-camera step processor sets NoArchive on a copy).</summary>
         public static readonly ArchiveFramePartResultStatus Empty = new ArchiveFramePartResultStatus();
 
+        /// <summary>The channel of the part found (065's client search sets it: a frame part's state).</summary>
+        public Guid Channel;
+
+        /// <summary>Set on the state of a part found (065's client search: its start frame part).</summary>
+        public bool Found;
+
         public ArchiveFramePartResultStatus(DateTime searchTime, bool searchFinished)
         {
             SearchTime = searchTime;
             SearchFinished = searchFinished;
+        }
+
+        public ArchiveFramePartResultStatus(DateTime searchTime, bool searchFinished, bool found, Guid channel)
+            : this(searchTime, searchFinished)
+        {
+            Found = found;
+            Channel = channel;
         }
     }
 }

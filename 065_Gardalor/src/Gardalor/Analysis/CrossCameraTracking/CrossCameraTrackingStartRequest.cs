@@ -35,5 +35,8 @@ namespace Gardalor.Analysis.CrossCameraTracking
 		public CrossCameraTrackingStartSearchDirection SearchDirection { get; set; }
 
 		public bool IsStart { get; set; }
+
+		// How fast the tracking lowers its likeness threshold (065's CrossCameraTrackingClient sets it; no processor reads it).
+		public ThresholdDecreaseRate DecreaseRate { get; set; }
 	}
 }
