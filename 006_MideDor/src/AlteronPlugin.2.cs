@@ -65,7 +65,7 @@ public class AlteronPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // This sets a process-wide static, so it is assigned before any model is registered.
-        Logger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterType1Device(host);
         RegisterType2Device(host);

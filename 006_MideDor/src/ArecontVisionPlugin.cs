@@ -150,7 +150,7 @@ public class ArecontVisionPlugin : IPlugin
 	/// </summary>
 	public void Initialize(IPluginHost host)
 	{
-		ErrorLogger.LogManager = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterDeviceTypes(host);
 	}
 }

@@ -87,8 +87,8 @@ public class AxisDevicePlugin : IPlugin
             // map to the same channel, the later one overwrites the earlier.
             foreach (SubStreamParameters sp in subParams)
             {
-                var ch  = StreamTypeMapper.GetVideoStreamType(sp.StreamType);
-                var ch2 = StreamTypeMapper.GetAudioStreamType(sp.StreamType);
+                var ch  = StreamTypeExtensions.ToPrimaryChannelType(sp.StreamType);
+                var ch2 = StreamTypeExtensions.ToSecondaryChannelType(sp.StreamType);
 
                 Type substrType, auxsubstrType;
                 if (sp.StreamFormat == VideoStreamFormats.H264)
@@ -289,8 +289,8 @@ public class AxisDevicePlugin : IPlugin
             t.SubStreamTypes[ChannelStreamTypes.DetectorResultsStream] = typeof(Axis_Detection_SubStream);
             foreach (SubStreamParameters sp in subParams)
             {
-                var ch = StreamTypeMapper.GetVideoStreamType(sp.StreamType);
-                var ch2 = StreamTypeMapper.GetAudioStreamType(sp.StreamType);
+                var ch = StreamTypeExtensions.ToPrimaryChannelType(sp.StreamType);
+                var ch2 = StreamTypeExtensions.ToSecondaryChannelType(sp.StreamType);
 
                 // Any format that is not H264, MJPEG included, is served by the motion stream type
                 // for both the video and the audio slot.

@@ -31,7 +31,7 @@ public class BolidPlugin : IPlugin
 		_cameraIdTypeMap.Add(new Guid(CAMERA_ID_1), "VCI");
 		foreach (Guid id in _cameraIdTypeMap.Keys)
 		{
-			DeviceModelRegistry.AddHardwareIdType(id, _cameraIdTypeMap[id]);
+			DeviceTypeRegistry.RegisterModel(id, _cameraIdTypeMap[id]);
 		}
 	}
 

@@ -109,8 +109,8 @@ public class CameraDevicePlugin : IPlugin
 			// that handler as well.
 			foreach (SubStreamParameters subStreamParameters in subParams)
 			{
-				ChannelStreamTypes primaryType = StreamTypeMapper.GetPrimaryType(subStreamParameters.StreamType);
-				ChannelStreamTypes secondaryType = StreamTypeMapper.GetSecondaryType(subStreamParameters.StreamType);
+				ChannelStreamTypes primaryType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+				ChannelStreamTypes secondaryType = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 				service.StreamClasses[primaryType] = typeof(BersanMjpegStreamProvider);
 				service.StreamClasses[secondaryType] = typeof(BersanMjpegStreamProvider);
 			}

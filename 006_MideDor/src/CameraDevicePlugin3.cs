@@ -129,8 +129,8 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 				// empty array leaves only the alarm, detection, meta and backup slots.
 				foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
 				{
-					Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeMapper.GetVideoStreamType(subStreamParameters.StreamType);
-					Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeMapper.GetAudioStreamType(subStreamParameters.StreamType);
+					Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+					Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 					service.SubStreamTypes[key] = typeof(BersanMjpegStreamProvider);
 					service.SubStreamTypes[key2] = typeof(BersanMjpegStreamProvider);
 				}
@@ -179,8 +179,8 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// with a given StreamType wins.
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
 			{
-				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeMapper.GetVideoStreamType(subStreamParameters.StreamType);
-				Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeMapper.GetAudioStreamType(subStreamParameters.StreamType);
+				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+				Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 				service.SubStreamTypes[key] = typeof(BersanMjpegStreamProvider);
 				service.SubStreamTypes[key2] = typeof(BersanMjpegStreamProvider);
 			}
@@ -474,8 +474,8 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// StreamTypeMapper.
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
 			{
-				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeMapper.GetVideoStreamType(subStreamParameters.StreamType);
-				Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeMapper.GetAudioStreamType(subStreamParameters.StreamType);
+				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+				Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 				service.SubStreamTypes[key] = typeof(BersanMjpegStreamProvider);
 				service.SubStreamTypes[key2] = typeof(BersanMjpegStreamProvider);
 			}
@@ -861,8 +861,8 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(GenericSubStream);
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
 			{
-				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeMapper.GetVideoStreamType(subStreamParameters.StreamType);
-				Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeMapper.GetAudioStreamType(subStreamParameters.StreamType);
+				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+				Gardalor.IpDevices.ChannelStreamTypes key2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 				service.SubStreamTypes[key] = typeof(BersanMjpegStreamProvider);
 				service.SubStreamTypes[key2] = typeof(BersanMjpegStreamProvider);
 			}

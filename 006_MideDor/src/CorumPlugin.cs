@@ -189,7 +189,7 @@ public class CorumPlugin : Gardalor.IPlugin
     {
         // The log manager is set before registration, so registration already runs with the host's
         // camera log in place.
-        Logger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceTypes(host);
     }
 

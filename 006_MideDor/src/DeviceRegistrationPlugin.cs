@@ -98,8 +98,8 @@ public class DeviceRegistrationPlugin : IPlugin
             // entry. With an empty array, only the Events provider is set.
             foreach (var subParam in subParams)
             {
-                var videoType = StreamTypeMapper.ToVideoStreamType(subParam.StreamType);
-                var audioType = StreamTypeMapper.ToAudioStreamType(subParam.StreamType);
+                var videoType = StreamTypeExtensions.ToPrimaryChannelType(subParam.StreamType);
+                var audioType = StreamTypeExtensions.ToSecondaryChannelType(subParam.StreamType);
                 service.StreamProviderTypes[videoType] = typeof(BersanMjpegStreamProvider);
                 service.StreamProviderTypes[audioType] = typeof(BersanMjpegStreamProvider);
             }

@@ -17,8 +17,8 @@ internal class DeviceTypeRegistration {
             // Each sub-stream's primary and secondary types are served by the standard provider.
             // Later entries overwrite earlier ones for the same type.
             foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParam in subStreamParams) {
-                Gardalor.IpDevices.ChannelStreamTypes primaryType = StreamTypeMapper.GetPrimaryStreamType(subStreamParam.StreamType);
-                Gardalor.IpDevices.ChannelStreamTypes secondaryType = StreamTypeMapper.GetSecondaryStreamType(subStreamParam.StreamType);
+                Gardalor.IpDevices.ChannelStreamTypes primaryType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParam.StreamType);
+                Gardalor.IpDevices.ChannelStreamTypes secondaryType = StreamTypeExtensions.ToSecondaryChannelType(subStreamParam.StreamType);
                 cameraService.StreamProviderTypes[primaryType] = typeof(StandardSubStreamProvider);
                 cameraService.StreamProviderTypes[secondaryType] = typeof(StandardSubStreamProvider);
             }

@@ -58,7 +58,7 @@ public class DynacolorPlugin : Gardalor.IPlugin
 	/// </summary>
 	public void Initialize(Gardalor.IPluginHost host)
 	{
-		ErrorLogger.LogManager =
+		LogFacade.LogManager =
 			host.GetCamerasLogManager();
 
 		RegisterDeviceTypes(host);

@@ -360,7 +360,7 @@ public class EverFocusPlugin: IPlugin {
 			// entries map to the same slot, the later one overwrites the earlier one with the same
 			// type. An empty array leaves only the audio, alarm and detection slots set.
 			foreach(var parameters in subParams) {
-				var streamType = StreamTypeMapper.GetVideoStreamType(parameters.StreamType);
+				var streamType = StreamTypeExtensions.ToPrimaryChannelType(parameters.StreamType);
 				var bitrateStreamType = StreamTypeMapper.GetBitrateStreamType(parameters.StreamType);
 				service.StreamProviderTypes[streamType] = typeof(PsiaStreamProvider);
 				service.StreamProviderTypes[bitrateStreamType] = typeof(PsiaStreamProvider);
@@ -396,7 +396,7 @@ public class EverFocusPlugin: IPlugin {
 			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(EverFocus_EMN2320_DetectionSubStream);
 			service.StreamProviderTypes[ChannelStreamTypes.Int] = typeof(AudioUploadProvider);
 			foreach(Gardalor.RealTimeFrameProviding.SubStreamParameters parameters in subParams) {
-				var streamType = StreamTypeMapper.GetVideoStreamType(parameters.StreamType);
+				var streamType = StreamTypeExtensions.ToPrimaryChannelType(parameters.StreamType);
 				var bitrateStreamType = StreamTypeMapper.GetBitrateStreamType(parameters.StreamType);
 				service.StreamProviderTypes[streamType] = typeof(PsiaStreamProvider);
 				service.StreamProviderTypes[bitrateStreamType] = typeof(PsiaStreamProvider);

@@ -130,7 +130,7 @@ public class GeoVisionPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        ErrorLogger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterBulletCamera(host);
         RegisterFisheyeCamera(host);

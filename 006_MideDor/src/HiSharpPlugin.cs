@@ -35,7 +35,7 @@ public class HiSharpPlugin : IPlugin
     public void Initialize(IPluginHost host)
     {
         // Logger gets the host's camera log manager before any device type is registered.
-        Logger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         AddDeviceId00CE1965(host);
         AddDeviceIdD139B331(host);
     }

@@ -11,17 +11,17 @@ public HttpMjpegStream(ConnectionParameters conParams,SubStreamParameters subPar
 /// The port defaults to 80 when the address does not name one, and an address without a host part
 /// is used as the host unchanged.
 /// </summary>
-protected override bool OpenConnection(System.Threading.CancellationToken cancellationToken){
+protected override bool OpenStream(System.Threading.CancellationToken cancellationToken){
 				host=NetworkAddressHelper.GetAddressPart(conParams.Address,AddressPart.Host,conParams.Address);
 				port=Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address,AddressPart.Port,"80"));
 				Path2=@"/mjpeg.cgi";
 				ContentBase=String.Format("http://{0}:{1}{2}",host,port,Path2);
-				return base.OpenConnection(cancellationToken);
+				return base.OpenStream(cancellationToken);
 				}
-			protected override string GetRequestHeader(){
+			protected string GetRequestHeader(){
 				return null;
 				}
-			protected override string GetRequestBody(){
+			protected string GetRequestBody(){
 				return null;
 				}
 				public static void SetCameraSettings(ConnectionParameters conParams,SubStreamParameters subParams)

@@ -400,7 +400,7 @@ public class UmbrellaPlugin : IPlugin {
       // the same provider. If two entries map to the same type, the later one wins. With an empty
       // subParams, only the alarm and audio streams are mapped.
       foreach (var streamSubParams in subParams) {
-        var videoStreamType = StreamTypeMapper.ToVideoStreamType(streamSubParams.StreamType);
+        var videoStreamType = StreamTypeExtensions.ToPrimaryChannelType(streamSubParams.StreamType);
         var jpegStreamType = StreamTypeMapper.ToJpegStreamType(streamSubParams.StreamType);
 
         cam.StreamProviderTypes[videoStreamType] = typeof(SoundSubStreamProvider);

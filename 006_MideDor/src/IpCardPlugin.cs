@@ -31,7 +31,7 @@ internal class IpCardPlugin : IPlugin
         _devTypeGuidParameters.Add(new Guid(_ipCardIii), "IP Card 2.2");
         foreach (var guid in _devTypeGuidParameters.Keys)
         {
-            DeviceModelRegistry.Register(guid, _devTypeGuidParameters[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, _devTypeGuidParameters[guid]);
         }
     }
 

@@ -7,13 +7,13 @@ using Gardalor.RealTimeFrameProviding;
 public JpegStreamSource(ConnectionParameters conParams,SubStreamParameters subParams):base(conParams,subParams){
 
 				}
-protected override void ReadFrames(CancellationToken cancellationToken){
-				var parser=new HeaderFramedStreamParser(responseStream);
+protected override void PlaybackLoop(CancellationToken cancellationToken){
+				var parser=new HeaderedBodyReader(responseStream);
 
 				// A null frame means the parser lost the stream. Throwing it as a
 				// SubStreamException ends this read loop.
 				while(!cancellationToken.IsCancellationRequested){
-					byte[] frameData=parser.ReadFrame();
+					byte[] frameData=parser.TakeFrame();
 					if(frameData==null){
 						throw new SubStreamException("Парсер возвратил пустой массив.");
 						}

@@ -146,7 +146,7 @@ public class IdisDevicePlugin : IPlugin
     // or RegisterSeries reads IdisModelNames.
     IdisModelNames.Add(new Guid(IdisDeviceTypeGuid), "DC-XXXXX");
     foreach (Guid item in IdisModelNames.Keys)
-        DeviceModelRegistry.RegisterDeviceName(item, IdisModelNames[item]);
+        DeviceTypeRegistry.RegisterModel(item, IdisModelNames[item]);
   }
 
   public Guid Id

@@ -22,7 +22,7 @@ public class IpCamDevicePlugin : IPlugin
     IpCamModelNames.Add(new Guid(IpCamDeviceTypeGuid), "IP-Cam");
 
     foreach (Guid guid in IpCamModelNames.Keys)
-      DeviceModelRegistry.RegisterDeviceName(guid, IpCamModelNames[guid]);
+      DeviceTypeRegistry.RegisterModel(guid, IpCamModelNames[guid]);
   }
 
   public Guid Id

@@ -207,7 +207,7 @@ public class MelnonexPlugin : IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        ErrorLogger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterHcviSeries(host);
         RegisterIpcSdSeries(host);
     }

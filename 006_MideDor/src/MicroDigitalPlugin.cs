@@ -164,7 +164,7 @@ public class MicroDigitalPlugin : IPlugin
 
         foreach (Guid key in ModelNames.Keys)
         {
-            DeviceModelRegistry.Register(key, ModelNames[key]);
+            DeviceTypeRegistry.RegisterModel(key, ModelNames[key]);
         }
     }
 

@@ -70,7 +70,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
             // Only the first substream's format decides whether the Media channel is read through
             // HttpMjpegStream.
             if(subParams[0].StreamFormat==VideoStreamFormats.MPEG4){
-                cs.StreamSourceTypes[ChannelStreamTypes.Media]=typeof(HttpMjpegStream);
+                cs.StreamSourceTypes[ChannelStreamTypes.Primary]=typeof(HttpMjpegStream);
             }
             return cs;
         };
@@ -89,7 +89,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
         reg.DeviceTypeGuid=new Guid(DeviceTypeGuidText);
         reg.StreamFormat=VideoStreamFormats.MPEG4;
         reg.ConnectionType=NetworkConnectionTypes.Http;
-        reg.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Media;
+        reg.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Primary;
         // Both parameter arrays hold default(DeviceParameters) entries, which mean no parameter.
         // The first entry of the device list joins the three supported flags with a bitwise OR.
         reg.Capabilities.SupportedExtraParameters=new DeviceParameters[2];

@@ -37,7 +37,7 @@ public class MacroscopDevicePlugin : IPlugin
         // Создание списка соответствий GUID'а модели и строкового названии модели камеры
         foreach (Guid guid in ModelNames.Keys)
         {
-            DeviceModelRegistry.AddModel(guid, ModelNames[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, ModelNames[guid]);
         }
     }
     #endregion
@@ -60,7 +60,7 @@ public class MacroscopDevicePlugin : IPlugin
     }
     public void Initialize(IPluginHost host)
     {
-        Logger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterSupportedCameras(host);
     }
 

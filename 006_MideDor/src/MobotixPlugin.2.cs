@@ -25,7 +25,7 @@ public class MobotixPlugin : IPlugin
 
         foreach (Guid id in ModelNames.Keys)
         {
-            DeviceModelRegistry.RegisterModel(id,
+            DeviceTypeRegistry.RegisterModel(id,
                 ModelNames[id]);
         }
     }
@@ -49,7 +49,7 @@ public class MobotixPlugin : IPlugin
     {
         // Set before registration so every stream and command logs through the host's camera log
         // manager.
-        Logger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterDeviceType(host);
     }
 

@@ -38,7 +38,7 @@ public class OnvifPlugin : IPlugin
 		// Only one model exists, so this registers the single compatible device.
 		foreach (var guid in DeviceModels.Keys)
         {
-            DeviceModelRegistry.AddMessage(guid, DeviceModels[guid]);
+            DeviceTypeRegistry.RegisterModel(guid, DeviceModels[guid]);
         }
     }
 

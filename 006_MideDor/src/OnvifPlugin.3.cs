@@ -52,7 +52,7 @@ public class OnvifPlugin : Gardalor.IPlugin
     {
         // The log manager is set before registration, so anything logged while registering uses
         // the host's manager.
-        ErrorLogger.LogManager = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
         RegisterMySelfInServer(host);
     }
 

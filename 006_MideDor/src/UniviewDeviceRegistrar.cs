@@ -68,8 +68,8 @@ public static class UniviewDeviceRegistrar
         // there. An empty array leaves only the fixed entries.
         foreach (var subParam in subParams)
         {
-          var primaryType = StreamTypeMapper.GetPrimaryStreamType(subParam.StreamType);
-          var secondaryType = StreamTypeMapper.GetSecondaryStreamType(subParam.StreamType);
+          var primaryType = StreamTypeExtensions.ToPrimaryChannelType(subParam.StreamType);
+          var secondaryType = StreamTypeExtensions.ToSecondaryChannelType(subParam.StreamType);
           cam.StreamProviderTypes[primaryType] = typeof(SubStreamSource);
           cam.StreamProviderTypes[secondaryType] = typeof(SubStreamSource);
         }

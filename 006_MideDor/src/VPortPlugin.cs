@@ -28,7 +28,7 @@ public class VPortPlugin : IPlugin
 
         foreach (Guid id in ModelNames.Keys)
         {
-            DeviceModelRegistry.RegisterModel(id,
+            DeviceTypeRegistry.RegisterModel(id,
                 ModelNames[id]);
         }
     }

@@ -248,6 +248,8 @@ namespace Gardalor.IpDevices.Registration
         MainStreamDecodingSupported = SupportsMainStream,
         VideoWallRotationSupported = 1L << 22,
         NetworkStreamingLoadDetectable = 1L << 23,
+        /// <summary>Micronet's (006 MicronetPlugin) name of the sub-stream capability.</summary>
+        Substreams = SupportsSubStream,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -303,6 +305,11 @@ namespace Gardalor.IpDevices.Registration
         MotionDetAreaHeight = 2,
         Sound = 3,
         DetectionRects = 4,
+        /// <summary>The frame rate, resolution and compression of an MPEG-4 stream set through the camera's settings page
+        /// (006 MicronetPlugin, OR'ed together: each its own bit).</summary>
+        MacroscopMpeg4_FrameRate = 1L << 8,
+        MacroscopMpeg4_Resolution = 1L << 9,
+        MacroscopMpeg4_CompressionRate = 1L << 10,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
