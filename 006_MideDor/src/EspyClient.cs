@@ -31,7 +31,7 @@ public abstract class FileWatchFrameSourceBase : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken b)
     {
         _vpu265Parser = new VideoStreamDecoder(memoryManager);
-        _vpu265Parser.OnAnalyzeFrame += OnAnalyzeFrame_Handler;
+        _vpu265Parser.FrameReceived += PushFrame;
 
         // Directory.GetFiles returns full paths, and Path.Combine keeps a rooted second argument,
         // so the read below opens the listed file.
@@ -86,7 +86,7 @@ public abstract class FileWatchFrameSourceBase : CameraStreamBase
         // Empty files are skipped without reaching the parser.
         if (frameBuf == null || frameBuf.Length == 0)
             return;
-        _vpu265Parser.Analyze(frameBuf, true, _statsHolderLive);
+        _vpu265Parser.Submit(frameBuf, true, _statsHolderLive);
     }
 
     protected override bool OpenStream(CancellationToken b)

@@ -25,7 +25,7 @@ public abstract class SequentialFileFrameSourceBase : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken b)
     {
         _vpu265SampleParser = new VideoStreamDecoder(memoryManager);
-        _vpu265SampleParser.OnAnalyzeFrame += OnAnalyzeFrame_Handler;
+        _vpu265SampleParser.FrameReceived += PushFrame;
 
         string dir = subParams.AdditionalParams;
         // The parser must be created first, because StartPlayback resets its sequence.
@@ -65,7 +65,7 @@ public abstract class SequentialFileFrameSourceBase : CameraStreamBase
     private void StartPlayback()
     {
         _fileNameIndex = 1;
-        _vpu265SampleParser.AnalyzeSequenceReset();
+        _vpu265SampleParser.Flush();
     }
 
     private void AnalyzeFrame(byte[] frameBuf)
@@ -74,10 +74,10 @@ public abstract class SequentialFileFrameSourceBase : CameraStreamBase
         // Analyze.
         if (frameBuf == null || frameBuf.Length == 0)
         {
-            _vpu265SampleParser.AnalyzeSequenceReset();
+            _vpu265SampleParser.Flush();
         }
 
-        _vpu265SampleParser.Analyze(frameBuf, true, _statsHolderLive);
+        _vpu265SampleParser.Submit(frameBuf, true, _statsHolderLive);
     }
 
     protected override bool OpenStream(CancellationToken b)

@@ -69,11 +69,11 @@ public class MacroscopPlugin8 : IPlugin
             // format leaves the service without a physical engine.
             if (subParams[0].StreamFormat == VideoStreamFormats.VPU) // VPU
             {
-                svc.StreamClasses[ChannelStreamTypes.Physical] = typeof(FileWatchFrameSource);
+                svc.StreamClasses[ChannelStreamTypes.Primary] = typeof(FileWatchFrameSource);
             }
             if (subParams[0].StreamFormat == VideoStreamFormats.H265) // H.265
             {
-                svc.StreamClasses[ChannelStreamTypes.Physical] = typeof(SequentialFileFrameSource);
+                svc.StreamClasses[ChannelStreamTypes.Primary] = typeof(SequentialFileFrameSource);
             }
             return svc;
         };
@@ -85,7 +85,7 @@ public class MacroscopPlugin8 : IPlugin
         mediaStream.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         mediaStream.StreamFormat = VideoStreamFormats.VPU;
         mediaStream.ConnectionType = NetworkConnectionTypes.TCP_IP;
-        mediaStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Physical;
+        mediaStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // These arrays are created with two empty entries.
         mediaStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -95,7 +95,7 @@ public class MacroscopPlugin8 : IPlugin
         mediaStreamh265.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         mediaStreamh265.StreamFormat = VideoStreamFormats.H265;
         mediaStreamh265.ConnectionType = NetworkConnectionTypes.TCP_IP;
-        mediaStreamh265.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Physical;
+        mediaStreamh265.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mediaStreamh265.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamh265.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStreamh265);

@@ -39,5 +39,7 @@ namespace Gardalor.Config
         // numbers (40 to 49, clear of the codecs').
         /// <summary>A format of the device's own, told apart by the stream's content types (006 MacroscopPlugin28).</summary>
         Custom = 40,
+        /// <summary>The sample reader's (006 MacroscopPlugin8) timestamped-folder format: each file one picture.</summary>
+        VPU,
     }
 }

@@ -250,6 +250,8 @@ namespace Gardalor.IpDevices.Registration
         NetworkStreamingLoadDetectable = 1L << 23,
         /// <summary>Micronet's (006 MicronetPlugin) name of the sub-stream capability.</summary>
         Substreams = SupportsSubStream,
+        /// <summary>The sample reader's (006 MacroscopPlugin8) name of a video-only source.</summary>
+        IPVideoOnly = Video,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -294,6 +296,8 @@ namespace Gardalor.IpDevices.Registration
         ExternalPort = 1 << 29,
         /// <summary>The stream's sound and video over one connection (006 MacroscopPlugin10).</summary>
         AudioAndVideo = 1 << 28,
+        /// <summary>The sample reader's (006 MacroscopPlugin8) name of its TCP connection.</summary>
+        TCP_IP = Tcp,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
