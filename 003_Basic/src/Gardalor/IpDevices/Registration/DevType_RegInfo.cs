@@ -248,6 +248,10 @@ namespace Gardalor.IpDevices.Registration
         MainStreamDecodingSupported = SupportsMainStream,
         VideoWallRotationSupported = 1L << 22,
         NetworkStreamingLoadDetectable = 1L << 23,
+        /// <summary>Micronet's (006 MicronetPlugin) name of the sub-stream capability.</summary>
+        Substreams = SupportsSubStream,
+        /// <summary>The sample reader's (006 MacroscopPlugin8) name of a video-only source.</summary>
+        IPVideoOnly = Video,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -292,6 +296,8 @@ namespace Gardalor.IpDevices.Registration
         ExternalPort = 1 << 29,
         /// <summary>The stream's sound and video over one connection (006 MacroscopPlugin10).</summary>
         AudioAndVideo = 1 << 28,
+        /// <summary>The sample reader's (006 MacroscopPlugin8) name of its TCP connection.</summary>
+        TCP_IP = Tcp,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
@@ -303,6 +309,11 @@ namespace Gardalor.IpDevices.Registration
         MotionDetAreaHeight = 2,
         Sound = 3,
         DetectionRects = 4,
+        /// <summary>The frame rate, resolution and compression of an MPEG-4 stream set through the camera's settings page
+        /// (006 MicronetPlugin, OR'ed together: each its own bit).</summary>
+        MacroscopMpeg4_FrameRate = 1L << 8,
+        MacroscopMpeg4_Resolution = 1L << 9,
+        MacroscopMpeg4_CompressionRate = 1L << 10,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
