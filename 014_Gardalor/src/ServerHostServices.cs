@@ -57,6 +57,8 @@ public interface ServerComponent
 
 public interface ConnectionManager
 {
+    /// <summary>A frame another server sent over the web socket for the camera <paramref name="recipient"/>.</summary>
+    void ApplyConnectionDataReceived(System.Guid recipient, Gardalor.Frames.RawFrame frame);
 }
 
 /// <summary>

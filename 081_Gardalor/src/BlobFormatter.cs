@@ -13,4 +13,10 @@ public static class BlobFormatter
             text.Append(b.ToString("X2"));
         return text.ToString();
     }
+
+    /// <summary>The text base64 carries (UTF-8): a domain user's password as a web-socket client sends it.</summary>
+    public static string DecodeBase64(string text)
+    {
+        return Encoding.UTF8.GetString(System.Convert.FromBase64String(text));
+    }
 }

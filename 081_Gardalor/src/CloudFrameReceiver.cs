@@ -4,6 +4,7 @@ using System.Net.WebSockets;
 using Gardalor;
 using Gardalor.CloudProviding;
 using Gardalor.Config;
+using Gardalor.ClientServer.WebSockets;
 
 internal class CloudFrameReceiver : IDisposable
 {
@@ -39,7 +40,7 @@ internal class CloudFrameReceiver : IDisposable
 
             if (!_isAuthorized)
             {
-                _connectionController.WebSocketClose(WebSocketCloseStatus.ProtocolError,
+                _connectionController.CloseConnectionAsync(WebSocketCloseStatus.ProtocolError,
                     "incorrect authorization command.");
 
                 return;

@@ -43,6 +43,9 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ISessionManager, EventSubscriptionManager2>();
 		registry.Register<IResponseBuilder, ResponseConstructor>();
 		registry.Register<IEventSubscriptionService, EventSenderCommandProcessorService>();
+		registry.Register<ConnectionManager, WebSocketRawFramesDistributor>();
+		registry.Register<IExternalBinaryFramesProvider, ExternalBinaryFramesProvider>();
+		registry.Register<Gardalor.ClientServer.WebSockets.MainWebSocketHost, Gardalor.ClientServer.WebSockets.MainWebSocketHost>();
 	}
 
 	public override void RegisterProcessors(ProcessorRegistry registry, ExecutionContext context)
@@ -95,6 +98,7 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<ClientApiResourceController>();
 		registry.Register<GetLogsRequestProcessor>();
 		registry.Register<ChannelStatisticRequestProcessor>();
+		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.LoadCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.CommandProcessors.KeepAliveCommandProcessor>();
 		registry.Register<Gardalor.ClientServer.Owin.WebSockets.CommandProcessors.GetStreamsStatisticsCommandProcessor>();
 		registry.Register<Gardalor.Network.WebSockets.Dto.TryAddClientConnectionCommandProcessor>();

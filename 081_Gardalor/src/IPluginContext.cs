@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// What a plugin receives from the host: its switch, settings and a way to run socket work.
 /// </summary>
-public interface IPluginContext
+public interface IPluginContext : IWebSocketSession
 {
     bool IsEnabled { get; }
 

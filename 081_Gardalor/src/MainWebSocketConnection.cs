@@ -13,16 +13,17 @@ using System.Net.WebSockets;
 using System.Text;
 using Gardalor.ActiveDirectory;
 using Gardalor.CloudProviding;
+using TaskUtility = Gardalor.Util.TaskUtility;
 
 [RoutePrefix("/ws")]
-internal partial class MainWebSocketConnection : WebSocketConnection, ConnectionController
+internal partial class MainWebSocketConnection : WebSocketController, ConnectionController
 {
     private readonly IAuthorizator _authorizator;
     private readonly ICommandProcessor _commandProcessorsStorage;
     private readonly CommandResponseFactory _commandResponseFactory;
     private readonly ICommonConfigController _commonConfigController;
     private readonly ConnectionManager _webSocketRawFramesDistributor;
-    private readonly IVideoServerProvider _videoServerProvider;
+    private readonly VideoServerProvider _videoServerProvider;
     private readonly CloudFrameReceiver _binaryFramesHandler;
     private AuthInfo _clientAuthInfo;
     private AuthInfo _serverAuthInfo;
@@ -36,7 +37,7 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
         ICommonConfigController commonConfigController,
         ConnectionManager webSocketRawFramesDistributor,
         IExternalBinaryFramesProvider externalBinaryFramesProvider,
-        IVideoServerProvider videoServerProvider) : base(2621440)
+        VideoServerProvider videoServerProvider) : base(2621440)
     {
         _commandProcessorsStorage = commandProcessorsStorage;
         _authorizator = authorizator;
@@ -117,13 +118,13 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
         catch (CommandProcessorNotFoundException ex)
         {
             _logger.LogException(ex, "Не смогли найти обработчик на команду от клиента.");
-            await SendResponseAsync(_commandResponseFactory.CreateErrorCommand("unknown command", clientCommand));
+            await SendResponseAsync(_commandResponseFactory.CreateErrorMessage("unknown command", clientCommand));
         }
         catch (Exception ex)
         {
             _logger.LogException(ex, $"Ошибка при обработке команды: {clientCommand?.CommandType}");
             if (clientCommand != null)
-                await SendResponseAsync(_commandResponseFactory.CreateErrorCommand("unknown error while process command", clientCommand.CommandType));
+                await SendResponseAsync(_commandResponseFactory.CreateErrorMessage("unknown error while process command", clientCommand.CommandType));
         }
     }
 
@@ -147,7 +148,7 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
         {
             // Once authorized, only frames beginning with the raw frame prefix are forwarded; any
             // other binary data is dropped silently.
-            if (command.Take(RawFrameSerializer.Prefix.Length).SequenceEqual(RawFrameSerializer.Prefix))
+            if (command.Take(WebSocketRawFrameSerializer.FrameHeader.Length).SequenceEqual(WebSocketRawFrameSerializer.FrameHeader))
             {
                 var rawFrameHandler = new RawFrameHandler(_webSocketRawFramesDistributor);
                 await rawFrameHandler.ProcessFrameAsync(command);
@@ -208,7 +209,7 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
         // A session already receiving transcoded video is closed when the user's group no longer
         // allows transcoding from a mobile server.
         if (authorizeResult.User != null && TranscodedStreamId != Guid.Empty
-            && !authorizeResult.User.Group.CanGetTranscodedVideoFromMobileServer)
+            && authorizeResult.User.Group.CanGetTranscodedVideoFromMobileServer != true)
         {
             var response = _commandResponseFactory.CreateTranscodingNotAllowedCommand(Guid.NewGuid());
             await SendResponseAsync(response);
@@ -267,10 +268,10 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
                 response = _commandResponseFactory.CreateAuthorizedCommand(authorizeCommand);
                 break;
             case AuthStatus.LicenseLimitExceeded:
-                response = _commandResponseFactory.CreateLicenseLimitExceededCommand(authorizeCommand.RequestId);
+                response = _commandResponseFactory.CreateConnectionLimitMessage(authorizeCommand.RequestId);
                 break;
             case AuthStatus.UserBlocked:
-                response = _commandResponseFactory.CreateUserBlockedCommand(authorizeCommand.RequestId);
+                response = _commandResponseFactory.CreateUserBlockedMessage(authorizeCommand.RequestId);
                 break;
             default:
                 response = _commandResponseFactory.CreateAuthorizationFailedCommand(authorizeCommand);
@@ -288,7 +289,7 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
             && Protocol == NetworkProtocol.WebSocket);
         if (isWebSocketCommand)
         {
-            var authCommand = _commandResponseFactory.CreatePayloadNotAllowedCommand();
+            var authCommand = _commandResponseFactory.CreateHttpDeniedMessage();
             await SendResponseAsync(authCommand);
 
             await CloseConnectionAsync(WebSocketCloseStatus.ProtocolError, "http denied.");
@@ -323,7 +324,7 @@ internal partial class MainWebSocketConnection : WebSocketConnection, Connection
     static AuthInfo PasswordEncoder(AuthInfo authInfo)
     {
         // Only AD users are converted; other user types keep their credentials unchanged.
-        if (authInfo.UserType != UserType.AD)
+        if (authInfo.UserType != UserType.ActiveDirectory)
             return authInfo;
 
         // The AD password arrives base64-encoded; it is decoded, encrypted, and then presented as

@@ -34,7 +34,7 @@ internal class RawFrameHandler
 #pragma warning disable PC001
         try
         {
-            return RawFrameSerializer.Deserialize(data);
+            return WebSocketRawFrameSerializer.Deserialize(data);
         }
         catch (Exception ex)
         {

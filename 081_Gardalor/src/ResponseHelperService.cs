@@ -5,7 +5,7 @@ using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets.Dto;
 using Newtonsoft.Json;
 
-internal class ResponseHelperService : IService, CommandResponseFactory
+internal partial class ResponseHelperService : IService, CommandResponseFactory
 {
     public CommandResponse CreateSuccessResponse(Guid requestId, CommandType commandType, SuccessParams responseParams, JsonSerializerSettings serializerSettings)
     {

@@ -44,6 +44,9 @@ public class VideoServerProvider : IVideoServerProvider
 		return server != null && server.IsVideoAnalyticsServer();
 	}
 
+	/// <summary>This server is a mobile (vehicle) server: nothing in the configuration marks one, so no server is.</summary>
+	public bool IsServerMobile => false;
+
 	public ProviderUriFactory GetProviderUriFactory()
 	{
 		return _providerUriFactory;

@@ -76,7 +76,7 @@ public abstract class WebSocketController : WebSocketHandlerBase
         {
             // When a send is cancelled during shutdown, the cancellation is swallowed and the call
             // completes quietly; SendRawAsync and SendMessageAsync let it propagate instead.
-            await _connection.SendFragmentAsync(data, endOfMessage, _cancellation.Token);
+            await _connection.SendChunkAsync(data, endOfMessage, _cancellation.Token);
         }
         catch (TaskCanceledException)
         {
@@ -90,12 +90,12 @@ public abstract class WebSocketController : WebSocketHandlerBase
 
     public Task SendRawAsync(ArraySegment<byte> data, bool endOfMessage)
     {
-        return _connection.SendMessageAsync(data, endOfMessage, _cancellation.Token);
+        return _connection.SendAsync(data, endOfMessage, _cancellation.Token);
     }
 
     public Task SendMessageAsync(ArraySegment<byte> data, bool endOfMessage, WebSocketMessageType messageType)
     {
-        return _connection.SendAsync(data, messageType, endOfMessage, _cancellation.Token);
+        return _connection.SendMessageAsync(data, messageType, endOfMessage, _cancellation.Token);
     }
 
     public async Task RunAsync(IPluginContext context)

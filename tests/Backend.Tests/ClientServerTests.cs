@@ -312,7 +312,7 @@ namespace Backend.Tests
             try
             {
                 var processors = app.Locator.Resolve<ICommandProcessor>();
-                Assert.Throws<CommandProcessorNotFoundException>(() => processors.ProcessCommand(CommandType.Load, null));
+                Assert.Throws<CommandProcessorNotFoundException>(() => processors.ProcessCommand(CommandType.DebugResources, null));
 
                 bytes = WebSocketMessageSerializer.Serialize(app.Locator.Resolve<CommandResponseFactory>().CreateErrorMessage("unknown command", command));
                 message = WebSocketMessageSerializer.Deserialize(bytes);

@@ -70,6 +70,13 @@ namespace Gardalor
         public bool DisableStreamStatistic { get; set; }
 
         public bool DisableDbBackups { get; set; }
+
+        /// <summary>The largest web-socket message a client may send, in MB (WebSocketController: its 2.5 MB buffer
+        /// doubles up to this).</summary>
+        public int MaxWebSocketMessageSizeMb { get; set; } = 10;
+
+        /// <summary>The port the server's web socket (webapi/ws) listens on beside its HTTP port; 0: a free port.</summary>
+        public int WebSocketPort { get; set; }
     }
 
     /// <summary>The GUI's debug switches (the standalone server's tray icon).</summary>

@@ -9,6 +9,8 @@ namespace Gardalor
 		Native,
 		CloudScreenshotGenerator,
 		External,
-		ActiveDirectory
+		ActiveDirectory,
+		// A directory user whose password the server has encrypted (a web-socket client's ActiveDirectory sign-in).
+		DomainUser
 	}
 }

@@ -7,6 +7,8 @@ namespace Gardalor.Network
 	{
 		Http,
 		Https,
-		P2P
+		P2P,
+		WebSocket,
+		WebSocketSecure
 	}
 }

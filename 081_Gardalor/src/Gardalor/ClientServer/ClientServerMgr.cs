@@ -26,6 +26,7 @@ namespace Gardalor.ClientServer
         private readonly IServiceLocator _services;
         private Thread _listenThread;
         private IRequestProcessorLocator _answering;
+        private Gardalor.ClientServer.WebSockets.MainWebSocketHost _webSocketHost;
 
         /// <summary>
         /// The outermost locator a web session is starting (AuthSession.IsOpen), set while it starts: the manager it
@@ -57,6 +58,8 @@ namespace Gardalor.ClientServer
             _listener.Start();
             _listenThread = new Thread(Listen) { IsBackground = true, Name = "ClientServerMgr" };
             _listenThread.Start();
+            _webSocketHost = _services?.TryResolve<Gardalor.ClientServer.WebSockets.MainWebSocketHost>();
+            _webSocketHost?.Start();
             _logger.LogInfo("Приём запросов: " + string.Join(", ", prefixes));
         }
 
@@ -66,6 +69,9 @@ namespace Gardalor.ClientServer
             _listener = null;
             if (listener != null)
                 listener.Close();
+            var webSocketHost = _webSocketHost;
+            _webSocketHost = null;
+            webSocketHost?.Dispose();
         }
 
         public void Dispose()

@@ -35,5 +35,11 @@ namespace Gardalor.ClientServer.WebSockets
         CommandResponse CreateUserBlockedMessage(Guid requestId);
 
         CommandResponse CreateAccessForbiddenMessage(Guid requestId);
+
+        CommandResponse CreateAuthorizedCommand(BaseClientCommand authorizeCommand);
+
+        CommandResponse CreateAuthorizationFailedCommand(BaseClientCommand authorizeCommand);
+
+        CommandResponse CreateTranscodingNotAllowedCommand(Guid requestId);
     }
 }

@@ -1,0 +1,140 @@
+using System;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Gardalor;
+using Gardalor.ClientServer.WebSockets;
+using Gardalor.Network.WebSockets.Dto;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Part proc27 (issue 27): 081's web-socket connection (MainWebSocketConnection over WebSocketController), served by
+    // the running main server at webapi/ws on its web-socket port (MainWebSocketHost, started with the client server):
+    // a client signs in with its first message, then its commands reach the command processors ConnectionModule
+    // registers; a failed sign-in, or binary data before one, ends the connection.
+    [Collection("Environment.ExitCode")]
+    public class Proc27Tests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        private static ClientWebSocket Connect(IServiceLocator services)
+        {
+            var port = services.Resolve<MainWebSocketHost>().Port;
+            Assert.True(port > 0);
+            var socket = new ClientWebSocket();
+            using (var timeout = new CancellationTokenSource(Wait))
+                socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/webapi/ws"), timeout.Token).Wait();
+            return socket;
+        }
+
+        private static void SendText(ClientWebSocket socket, object command)
+        {
+            var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(command));
+            using (var timeout = new CancellationTokenSource(Wait))
+                socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, timeout.Token).Wait();
+        }
+
+        // The next message of the server: its answer (null once the server closed the socket).
+        private static CommandResponse Receive(ClientWebSocket socket)
+        {
+            var buffer = new byte[1 << 16];
+            var count = 0;
+            WebSocketReceiveResult result;
+            using (var timeout = new CancellationTokenSource(Wait))
+                do
+                {
+                    result = socket.ReceiveAsync(new ArraySegment<byte>(buffer, count, buffer.Length - count), timeout.Token).Result;
+                    count += result.Count;
+                }
+                while (!result.EndOfMessage);
+            if (result.MessageType == WebSocketMessageType.Close)
+                return null;
+            Assert.Equal(WebSocketMessageType.Binary, result.MessageType);
+            var data = new byte[count];
+            Array.Copy(buffer, data, count);
+            return WebSocketMessageSerializer.Deserialize(data);
+        }
+
+        private static AuthorizeCommand SignIn(AuthInfo user)
+        {
+            return new AuthorizeCommand
+            {
+                RequestId = Guid.NewGuid(),
+                CommandType = CommandType.Auth,
+                AuthorizeCommandParameters = new AuthorizeParameters { AuthInfo = user, ClientId = Guid.NewGuid(), ClientType = ClientType.Desktop },
+            };
+        }
+
+        private static string Message(CommandResponse response)
+        {
+            return JsonConvert.DeserializeObject<ErrorResponse>(Encoding.UTF8.GetString(response.Payload, 0, response.PayloadLength)).ErrorParams.Message;
+        }
+
+        [Fact]
+        public void ASignedInClientsCommandsAreAnsweredByTheRegisteredProcessors()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                using (var socket = Connect(services))
+                {
+                    var signIn = SignIn(ClientServerProcsTests.Viewer);
+                    SendText(socket, signIn);
+                    var signedIn = Receive(socket);
+                    Assert.Equal(signIn.RequestId, signedIn.RequestId);
+                    Assert.Equal(CommandType.Auth, signedIn.CommandType);
+                    Assert.Equal(MessageCode.Ok, signedIn.MessageCode);
+
+                    var keepAlive = new BaseClientCommand { RequestId = Guid.NewGuid(), CommandType = CommandType.KeepAlive };
+                    SendText(socket, keepAlive);
+                    var ack = Receive(socket);
+                    Assert.Equal(keepAlive.RequestId, ack.RequestId);
+                    Assert.Equal(MessageCode.Ack, ack.MessageCode);
+
+                    var load = new BaseClientCommand { RequestId = Guid.NewGuid(), CommandType = CommandType.Load };
+                    SendText(socket, load);
+                    var loaded = Receive(socket);
+                    Assert.Equal(load.RequestId, loaded.RequestId);
+                    Assert.Equal(MessageCode.Ok, loaded.MessageCode);
+
+                    var unserved = new BaseClientCommand { RequestId = Guid.NewGuid(), CommandType = CommandType.DebugResources };
+                    SendText(socket, unserved);
+                    var refused = Receive(socket);
+                    Assert.Equal(unserved.RequestId, refused.RequestId);
+                    Assert.Equal(MessageCode.Error, refused.MessageCode);
+                    Assert.Equal("unknown command", Message(refused));
+                }
+            });
+        }
+
+        [Fact]
+        public void AFailedSignInOrBinaryDataBeforeOneEndsTheConnection()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                using (var socket = Connect(services))
+                {
+                    var signIn = SignIn(AuthInfo.CreateFromStrings("viewer", MD5Helper.MD5Hash("wrong")));
+                    SendText(socket, signIn);
+                    var refused = Receive(socket);
+                    Assert.Equal(signIn.RequestId, refused.RequestId);
+                    Assert.Equal(MessageCode.Error, refused.MessageCode);
+                    Assert.Equal("Authorization failed.", Message(refused));
+                    Assert.Null(Receive(socket));
+                    Assert.Equal(WebSocketCloseStatus.ProtocolError, socket.CloseStatus);
+                    Assert.Equal("authorization failed.", socket.CloseStatusDescription);
+                }
+                using (var socket = Connect(services))
+                {
+                    using (var timeout = new CancellationTokenSource(Wait))
+                        socket.SendAsync(new ArraySegment<byte>(new byte[] { 1, 2, 3, 4, 5 }), WebSocketMessageType.Binary, true, timeout.Token).Wait();
+                    Assert.Null(Receive(socket));
+                    Assert.Equal(WebSocketCloseStatus.ProtocolError, socket.CloseStatus);
+                    Assert.Equal("incorrect authorization command.", socket.CloseStatusDescription);
+                }
+            });
+        }
+    }
+}
