@@ -14,13 +14,16 @@ using Gardalor.VideoAnalyticsServer;
 using System.Text;
 using System.Threading.Tasks;
 using CommandType = Gardalor.ClientServer.WebSockets.CommandType;
+using Gardalor.ClientServer;
+using CommonTools.DataQueue;
+using Gardalor.Analysis;
 
 internal class AbstractCommandPipe : ICameraAnalyser
 {
     private readonly IVideoAnalyticsEventSink _videoAnalyticsServerEventsDistributor;
     private readonly CoreEventsDistributor _coreEventsDistributor;
     private readonly RealTimeCameraChannel _realTimeCameraChannel;
-    private readonly VideoAnalyticsServersConnectionFactory _videoAnalyticsServerConnectionFactory;
+    private readonly IVideoAnalyticsConnector _videoAnalyticsServerConnectionFactory;
     private WebSocketConnection _serverConnection;
     private bool _connected;
     private ChannelStreamTypes _streamType;
@@ -30,7 +33,7 @@ internal class AbstractCommandPipe : ICameraAnalyser
     private readonly SemaphoreSlim _startPerformSemaphore = new(1, 1);
 
 
-    public AbstractCommandPipe(RealTimeCameraChannel realTimeCameraChannel, VideoAnalyticsServersConnectionFactory videoAnalyticsServerConnectionFactory, IVideoAnalyticsEventSink videoAnalyticsServerEventsDistributor, CoreEventsDistributor coreEventsDistributor)
+    public AbstractCommandPipe(RealTimeCameraChannel realTimeCameraChannel, IVideoAnalyticsConnector videoAnalyticsServerConnectionFactory, IVideoAnalyticsEventSink videoAnalyticsServerEventsDistributor, CoreEventsDistributor coreEventsDistributor)
     {
         _realTimeCameraChannel = realTimeCameraChannel;
         _videoAnalyticsServerConnectionFactory = videoAnalyticsServerConnectionFactory;
@@ -173,7 +176,7 @@ internal class AbstractCommandPipe : ICameraAnalyser
                         continue;
                     }
 
-                    await _serverConnection.SendDataAsync(data);
+                    await _serverConnection.SendBytesAsync(data);
                 }
                 catch (Exception)
                 {
@@ -216,8 +219,8 @@ internal class AbstractCommandPipe : ICameraAnalyser
 
     private void DistributeRawEvent(RawEvent rawEvent)
     {
-        var initiator = SystemInitiatorProvider.GetInitiator(SystemInitiatorTypes.VideoAnalyticsServer);
-        var coreEvent = CoreEvent.CreateChannelEvent(_realTimeCameraChannel.ChannelId, rawEvent, initiator);
+        var initiator = InitiatorProvider.GetInitiator(SystemInitiatorTypes.VideoAnalyticsServer);
+        var coreEvent = CoreEvent.CreateChannelEvent(_realTimeCameraChannel.ChannelId, rawEvent, initiator, EventCategories.None);
 
         _coreEventsDistributor.DistributeCoreEvent(coreEvent);
     }

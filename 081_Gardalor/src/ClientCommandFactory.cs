@@ -2,6 +2,8 @@ using Gardalor;
 using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets.Dto;
 using System;
+using Gardalor.Analysis;
+using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.VideoAnalyticsServer;
 using MotionDetectionSettings = Gardalor.Network.WebSockets.Dto.MotionDetectionSettings;
@@ -32,7 +34,7 @@ internal static class ClientCommandFactory
         return new SubscribeEventsCommand
         {
             RequestId = Guid.NewGuid(),
-            CommandType = CommandType.SubscribeOnEvents,
+            CommandType = CommandType.SubscribeEvents,
             SubscribeEventsParams = subscribeOnEventParams
         };
     }
@@ -61,7 +63,7 @@ internal static class ClientCommandFactory
         var authorizeCommand = new AuthorizeCommand
         {
             RequestId = Guid.NewGuid(),
-            CommandType = CommandType.Authorize,
+            CommandType = CommandType.Auth,
             AuthorizeCommandParameters = authorizeCommandParameters
         };
         return authorizeCommand;
@@ -86,7 +88,7 @@ internal static class ClientCommandFactory
                 AnalystsSettings = secChannel.AnalystsSettings,
                 StreamRotationMode = rotationMode,
                 StreamSettings = subStreamParameters,
-                AttachedAnalystsForEditing = secChannel.AttachedAnalystsForEditing
+                AttachedAnalystsForEditing = secChannel.AnalyticModules
             }
         };
 

@@ -28,7 +28,7 @@ public class WebSocketConnection : IDisposable
 	/// </summary>
 	private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
 	private readonly ConcurrentDictionary<Guid, TaskCompletionSource<CommandResponse>> _pendingRequests = new ConcurrentDictionary<Guid, TaskCompletionSource<CommandResponse>>();
-	private WebSocketClient _webSocketClient;
+	private WebSocketSignalClient _webSocketClient;
 	private readonly System.Timers.Timer _keepAliveTimer = new System.Timers.Timer(KeepAliveIntervalMs);
 	private bool _isConnectedPreviously = true;
 	private int _waitMilisecondsToReconnect = 5000;
@@ -123,7 +123,7 @@ public class WebSocketConnection : IDisposable
 	public async Task SendBytesAsync(byte[] data)
 	{
 		if (!IsConnected)
-			throw new WebSocketClosedException();
+			throw new WebSocketClosedException(WebSocketCloseStatus.Empty);
 
 		await _sendLock.WaitAsync();
 		try
@@ -139,7 +139,7 @@ public class WebSocketConnection : IDisposable
 	public async Task<CommandResponse> SendCommandAsync(BaseClientCommand command)
 	{
 		if (!IsConnected)
-			throw new WebSocketClosedException();
+			throw new WebSocketClosedException(WebSocketCloseStatus.Empty);
 
 		try
 		{
@@ -147,7 +147,7 @@ public class WebSocketConnection : IDisposable
 		}
 		catch (InvalidOperationException)
 		{
-			throw new WebSocketClosedException();
+			throw new WebSocketClosedException(WebSocketCloseStatus.Empty);
 		}
 	}
 
@@ -254,10 +254,10 @@ public class WebSocketConnection : IDisposable
 		if (IsConnected)
 			await CloseConnectionAsync();
 
-		_webSocketClient = new WebSocketClient(url, _connectionInfo.Login,
+		_webSocketClient = new WebSocketSignalClient(url, _connectionInfo.Login,
 					 _connectionInfo.Password, 0u);
-        _webSocketClient.RegisterMessage(OnMessageReceived);
-        _webSocketClient.RegisterClosedMethod(OnWebSocketClosed);
+        _webSocketClient.SetOnReceivedHandler(OnMessageReceived);
+        _webSocketClient.SetOnConnectionClosedHandler(OnWebSocketClosed);
         await _webSocketClient.ConnectAsync();
         SetConnection(true);
         // CloseConnectionAsync detaches this handler, so each connect adds it exactly once as long
@@ -275,7 +275,7 @@ public class WebSocketConnection : IDisposable
         _keepAliveTimer.Stop();
         if (_webSocketClient != null)
         {
-            await _webSocketClient.CloseAsync();
+            await _webSocketClient.CloseConnectionAsync();
             DisposeWebSocket();
         }
     }
@@ -321,8 +321,8 @@ public class WebSocketConnection : IDisposable
 
 	private void DisposeWebSocket()
 	{
-		_webSocketClient.UnregisterMessage(OnMessageReceived);
-		_webSocketClient.UnregisterClosedMethod(OnWebSocketClosed);
+		_webSocketClient.SetOnReceivedHandler(null);
+		_webSocketClient.SetOnConnectionClosedHandler(null);
 		_webSocketClient.Dispose();
 		_webSocketClient = null;
 	}
@@ -374,7 +374,7 @@ public class WebSocketConnection : IDisposable
 
 		try
 		{
-			await SendCommandAsync(new KeepAliveCommand { CommandType = CommandType.KeepAliveCommand, RequestId = Guid.NewGuid() });
+			await SendCommandAsync(new KeepAliveCommand { CommandType = CommandType.KeepAlive, RequestId = Guid.NewGuid() });
 		}
 		catch (Exception)
 		{

@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets.Dto;
 using Newtonsoft.Json;
@@ -133,6 +134,51 @@ namespace Backend.Tests
                     Assert.Null(Receive(socket));
                     Assert.Equal(WebSocketCloseStatus.ProtocolError, socket.CloseStatus);
                     Assert.Equal("incorrect authorization command.", socket.CloseStatusDescription);
+                }
+            });
+        }
+
+        // 081's client web-socket connection (WebSocketConnection, the analytics pipe's link) to the running server's
+        // web socket: it signs in by its Authorization header, its commands are matched with their answers, a closed
+        // connection refuses commands; a refused sign-in drops the link (and its retry stops on disconnect).
+        [Fact]
+        public void TheClientConnectionSignsInByItsHeaderAndItsCommandsAreAnswered()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var wsUrl = new ServerUrls("http://127.0.0.1:" + services.Resolve<MainWebSocketHost>().Port + "/");
+                using (var monitor = new ServersUrlAvailabilityMonitor())
+                {
+                    using (var connection = new WebSocketConnection(new WebSocketConnectionInfo(wsUrl, ClientServerProcsTests.Viewer), monitor))
+                    {
+                        var signedIn = new TaskCompletionSource<CommandResponse>();
+                        connection.MessageReceived += message => signedIn.TrySetResult(message);
+                        connection.ConnectAsync().Wait();
+                        Assert.True(connection.IsConnected);
+                        Assert.True(signedIn.Task.Wait(Wait));
+                        Assert.Equal(CommandType.Auth, signedIn.Task.Result.CommandType);
+                        Assert.Equal(MessageCode.Ok, signedIn.Task.Result.MessageCode);
+
+                        var keepAlive = ClientCommandFactory.CreateKeepAliveCommand();
+                        var ack = connection.SendCommandAsync(keepAlive).Result;
+                        Assert.Equal(keepAlive.RequestId, ack.RequestId);
+                        Assert.Equal(MessageCode.Ack, ack.MessageCode);
+
+                        connection.DisconnectAsync().Wait();
+                        Assert.False(connection.IsConnected);
+                        var closed = Assert.Throws<AggregateException>(() => connection.SendCommandAsync(keepAlive).Wait());
+                        Assert.IsType<WebSocketClosedException>(closed.InnerException);
+                    }
+                    var wrong = AuthInfo.CreateFromStrings("viewer", MD5Helper.MD5Hash("wrong"));
+                    using (var connection = new WebSocketConnection(new WebSocketConnectionInfo(wsUrl, wrong), monitor))
+                    {
+                        var dropped = new ManualResetEventSlim();
+                        connection.Disconnected += () => dropped.Set();
+                        connection.ConnectAsync().Wait();
+                        Assert.True(dropped.Wait(Wait));
+                        Assert.False(connection.IsConnected);
+                        connection.DisconnectAsync().Wait();
+                    }
                 }
             });
         }

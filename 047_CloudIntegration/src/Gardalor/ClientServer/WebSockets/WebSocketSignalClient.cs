@@ -77,6 +77,31 @@ namespace Gardalor.ClientServer.WebSockets
             }
         }
 
+        /// <summary>Sends bytes as one binary message (WebSocketConnection's frames).</summary>
+        public Task SendAsync(byte[] data)
+        {
+            return Send(new ArraySegment<byte>(data), WebSocketMessageType.Binary);
+        }
+
+        /// <summary>Sends text as one text message (WebSocketConnection's JSON commands).</summary>
+        public Task SendAsync(string text)
+        {
+            return Send(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text);
+        }
+
+        private async Task Send(ArraySegment<byte> data, WebSocketMessageType type)
+        {
+            await _sendLock.WaitAsync();
+            try
+            {
+                await _socket.SendAsync(data, type, true, CancellationToken.None);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
+        }
+
         /// <summary>Closes the socket; the closed handler is not told of a close asked for here.</summary>
         public async Task CloseConnectionAsync()
         {
