@@ -5,6 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.VideoAnalyticsServer;
+using GardalorServer;
 using Gardalor.ClientServer.WebSockets;
 using Gardalor.Network.WebSockets.Dto;
 using Newtonsoft.Json;
@@ -179,6 +185,85 @@ namespace Backend.Tests
                         Assert.False(connection.IsConnected);
                         connection.DisconnectAsync().Wait();
                     }
+                }
+            });
+        }
+
+        sealed class Camera : ICameraServiceProvider
+        {
+            public event NewRawFrameEventHandler NewRawFrame { add { } remove { } }
+            public void StartStream(ChannelStreamTypes t) { }
+            public void StopStream(ChannelStreamTypes t) { }
+            public void Release() { }
+            public void SendSound(Gardalor.Frames.Sound.RawSoundFrame frame) { }
+            public Gardalor.IpDevices.PTZ.IPtzController GetPtzController() { return null; }
+            public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
+        }
+
+        // The analytics server the pipe is sent to: the running server's own web socket (the connectors that find a
+        // configured analytics server are out); its subscription is the real "SubscribeEvents" command.
+        sealed class ToTheServersWebSocket : IVideoAnalyticsConnector
+        {
+            private readonly ServerUrls _urls;
+            private readonly IClientHost _monitor;
+            public WebSocketConnection Connection;
+            public BaseClientCommand Subscription;
+            public readonly TaskCompletionSource<CommandResponse> Subscribed = new TaskCompletionSource<CommandResponse>();
+            public ToTheServersWebSocket(ServerUrls urls, IClientHost monitor) { _urls = urls; _monitor = monitor; }
+            public Task<WebSocketConnection> CreateConnectionAsync(SecChannel secChannel)
+            {
+                Connection = new WebSocketConnection(new WebSocketConnectionInfo(_urls, ClientServerProcsTests.Admin), _monitor);
+                return Task.FromResult(Connection);
+            }
+            public async Task SubscribeOnVideoAnalyticsServerEventsAsync(WebSocketConnection connection, SecChannel secChannel, CancellationToken cancellationToken)
+            {
+                Subscription = ClientCommandFactory.CreateSubscribeEventsCommand(secChannel.Id);
+                Subscribed.TrySetResult(await connection.SendCommandAsync(Subscription));
+            }
+        }
+
+        sealed class Sink : IVideoAnalyticsEventSink
+        {
+            public void OnVideoAnalyticsEvent(VideoAnalyticsServerEvent serverEvent) { }
+        }
+
+        // 081's analytics pipe (AbstractCommandPipe) of a started channel: it connects to the analytics server's web
+        // socket (the running server's), signs in, subscribes there to the camera's events; stopped, it disconnects.
+        [Fact]
+        public void TheAnalyticsPipeConnectsSubscribesAndReportsToItsChannel()
+        {
+            ClientServerProcsTests.WithServer((url, services) =>
+            {
+                var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
+                devType.GetCameraService = (conParams, subParams) => new Camera();
+                PluginFactory.GetDeviceRegistry().RegisterDevType(devType);
+                var channel = new SecChannel { Name = "cam", DevTypeId = devType.DeviceTypeGuid, Ip = "127.0.0.1:1", MainStreamSettings = new SubStreamParameters(StreamTypes.Main) };
+                var common = services.Resolve<ICommonConfigController>().GetCommonConfig();
+                common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
+                var channels = (RealTimeChannelManager)services.Resolve<IRtChannelsController>();
+                channels.AddChannelInServer(channel.Id, ChannelInServerType.Default);
+                channels.StartRtChannel(channel.Id);
+                try
+                {
+                    var live = channels.GetRealTimeCameraChannel(channel.Id);
+                    using (var monitor = new ServersUrlAvailabilityMonitor())
+                    {
+                        var server = new ToTheServersWebSocket(new ServerUrls("http://127.0.0.1:" + services.Resolve<MainWebSocketHost>().Port + "/"), monitor);
+                        var pipe = new AbstractCommandPipe(live, server, new Sink(), new CoreEventsDistributor());
+                        pipe.StartAsync().Wait();
+                        Assert.True(server.Subscribed.Task.Wait(Wait));
+                        Assert.Equal(server.Subscription.RequestId, server.Subscribed.Task.Result.RequestId);
+                        Assert.Equal(MessageCode.Ok, server.Subscribed.Task.Result.MessageCode);
+                        Assert.True(server.Connection.IsConnected);
+
+                        pipe.StopAsync().Wait();
+                        Assert.False(server.Connection.IsConnected);
+                    }
+                }
+                finally
+                {
+                    channels.RemoveRtChannel(channel.Id);
+                    common.ChannelsConfig.RemoveSecChannel(channel.Id);
                 }
             });
         }
