@@ -42,6 +42,9 @@ public abstract class ArchivedPart
 public abstract class ExcludedObject
 {
     public abstract DateTime GetTime();
+
+    /// <summary>The channel the part was seen on (the plan timeline groups a track's parts by it).</summary>
+    public abstract Guid GetChannelId();
 }
 
 /// <summary>A found frame part as the track keeps it: its time is its link's.</summary>
@@ -57,6 +60,11 @@ public class SearchFrameWrapper : ExcludedObject
     public override DateTime GetTime()
     {
         return FramePart.Link.timestmp;
+    }
+
+    public override Guid GetChannelId()
+    {
+        return FramePart.Link.srcid;
     }
 
     public static FramePartWithReqId GetFramePart(ExcludedObject item)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
+namespace ClientLib {
 internal class Trajectory
 {
     private List<TrajectoryPart> segments;
@@ -65,4 +66,5 @@ internal class Trajectory
         }
         return description;
     }
+}
 }

@@ -63,7 +63,7 @@ namespace ClientLib
             {
                 throw new MissingConfigException();
             }
-            LinkedTrajectoryPart part = trajectory.CreatePartAt(time);
+            LinkedTrajectoryPart part = trajectory.GetPointAt(time);
             // The plan is looked up separately from the segment, through the per-plan intervals
             // kept by the writer.
             part.PlanInfo = writer.GetPlanInfoAt(time);

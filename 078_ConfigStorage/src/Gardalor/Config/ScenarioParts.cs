@@ -57,6 +57,12 @@ namespace Gardalor.Config
 
 		/// <summary>Scales plan units into the distance the walking speed of the cross-camera model is given in.</summary>
 		public double ScaleFactor { get; set; }
+
+		/// <summary>The camera of the channel placed on this plan, or null (the plan timeline's camera positions).</summary>
+		public PlansCamera GetCameraById(Guid channelId)
+		{
+			return cameras == null ? null : cameras.Find(x => x.channel_id == channelId);
+		}
 	}
 
 	/// <summary>
