@@ -1,12 +1,12 @@
 using System;
 using Gardalor;
 
-public class AnalysisServiceFactory : IService, IAnalysisServiceFactory
+public class TrackingServiceFactory : IService, IAnalysisServiceFactory
 {
     private readonly AnalyseSystemFactory _analyseSystemFabric;
     private readonly FrameDecodingService _frameDecodingService;
 
-    public AnalysisServiceFactory(AnalyseSystemFactory analyseSystemFabric, FrameDecodingService frameDecodingService)
+    public TrackingServiceFactory(AnalyseSystemFactory analyseSystemFabric, FrameDecodingService frameDecodingService)
     {
         if (analyseSystemFabric == null)
         {
@@ -35,7 +35,7 @@ public class AnalysisServiceFactory : IService, IAnalysisServiceFactory
 
     public IServiceContext CreateServiceContext()
     {
-        return new CrossCameraTrackingStepInitResult
+        return new ClientLib.PlanTrajectoryService
         {
             IsOrthogonal = false
         };
