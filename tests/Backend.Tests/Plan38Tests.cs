@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using ClientLib;
+using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Xunit;
@@ -13,6 +14,16 @@ namespace Backend.Tests
     public class Plan38Tests
     {
         static readonly DateTime T0 = new DateTime(2026, 12, 16, 10, 0, 0, DateTimeKind.Utc);
+
+        // The client's factory is given a decoder it does not use for the timeline.
+        sealed class NoDecoding : FrameDecodingService
+        {
+            public Gardalor.RealTimeFrameProviding.RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData) { throw new NotSupportedException(); }
+            public DecodedAsyncDistributor CreateCpuAsyncDistributor(Gardalor.RealTimeFrameProviding.IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber) { throw new NotSupportedException(); }
+            public ISoundConverter CreateSoundConverter() { throw new NotSupportedException(); }
+            public Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric() { throw new NotSupportedException(); }
+            public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
+        }
 
         // A part the client's search found, as its engine queues it (FramePartWithReqId over the server's link) and
         // the track keeps it (SearchFrameWrapper).
@@ -43,7 +54,8 @@ namespace Backend.Tests
             }
         }
 
-        // 065's PlanTrajectoryService places a tracked object's found parts on the plan: the parts (given out of order)
+        // The client's service factory (065's, built as TrackingServiceFactory) makes the plan timeline, 065's
+        // PlanTrajectoryService, which places a tracked object's found parts on the plan: the parts (given out of order)
         // are grouped by camera, the object stands at a camera until the middle of its sightings there and then
         // moves in a straight line toward the next camera, reaching it at the middle of that camera's sightings.
         [Fact]
@@ -53,7 +65,7 @@ namespace Backend.Tests
             var plan = PlanWith(new PlansCamera { channel_id = hall, abscissa = 0, ordinata = 0 }, new PlansCamera { channel_id = door, abscissa = 100, ordinata = 0 });
             WithPlans(new List<Plan> { plan }, () =>
             {
-                var service = new PlanTrajectoryService();
+                var service = (PlanTrajectoryService)new TrackingServiceFactory(new AnalysisServiceFactory(), new NoDecoding()).CreateServiceContext();
                 service.SetSourceParts(new List<ExcludedObject> { Found(door, 14), Found(hall, 0), Found(door, 10), Found(hall, 4) });
 
                 Assert.Equal(new Point(0, 0), service.CreatePartAt(T0.AddSeconds(1)).Point);
@@ -108,6 +120,24 @@ namespace Backend.Tests
                 Assert.Equal(T0.AddSeconds(14), intervals[1].EndTime);
                 Assert.Same(intervals[0], leaving.PlanInfo);
                 Assert.Same(intervals[1], entering.PlanInfo);
+            });
+        }
+
+        // In orthogonal mode the object moves along right angles: from the first camera up to the second camera's
+        // row, then along it (the turn timed by the legs' lengths), not in a straight line.
+        [Fact]
+        public void OrthogonalModeMovesAlongRightAngles()
+        {
+            Guid hall = Guid.NewGuid(), door = Guid.NewGuid();
+            var plan = PlanWith(new PlansCamera { channel_id = hall, abscissa = 0, ordinata = 0 }, new PlansCamera { channel_id = door, abscissa = 100, ordinata = 100 });
+            WithPlans(new List<Plan> { plan }, () =>
+            {
+                var service = new PlanTrajectoryService { IsOrthogonal = true };
+                service.SetSourceParts(new List<ExcludedObject> { Found(hall, 0), Found(hall, 4), Found(door, 10), Found(door, 14) });
+
+                Assert.Equal(new Point(0, 40), service.CreatePartAt(T0.AddSeconds(4)).Point);
+                Assert.Equal(new Point(0, 70), service.CreatePartAt(T0.AddSeconds(5.5)).Point);
+                Assert.Equal(new Point(30, 100), service.CreatePartAt(T0.AddSeconds(8.5)).Point);
             });
         }
 
