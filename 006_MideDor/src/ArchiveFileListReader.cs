@@ -26,14 +26,14 @@ internal class ArchiveFileListReader
         requestSender = new CgiWebClient();
     }
 
-    public List<ArchiveRecord> ReadArchiveRecords(DateTime dateTimeFrom, DateTime dateTimeTo)
+    public List<ArchiveFileRecord> ReadArchiveRecords(DateTime dateTimeFrom, DateTime dateTimeTo)
     {
         // Requests are serialised per camera address, so that file listings for the same device
         // never overlap.
         using (new Basic.Utils.Threading.HashLock<string>(_connectionParameters.Address))
         {
             string beawrdQueryResult = HttpRequestExecutor.ExecuteGetRequest(requestSender, _connectionParameters, "/cgi-bin/admin/storagemanagement.cgi?action=list");
-            List<ArchiveRecord> archiveFragments = ParseArchiveRecords(dateTimeFrom, dateTimeTo, beawrdQueryResult);
+            List<ArchiveFileRecord> archiveFragments = ParseArchiveRecords(dateTimeFrom, dateTimeTo, beawrdQueryResult);
             return archiveFragments;
         }
     }
@@ -41,13 +41,13 @@ internal class ArchiveFileListReader
     /// <summary>
     /// Keeps only the files that overlap the range, sorted by start time.
     /// </summary>
-    internal static List<ArchiveRecord> ParseArchiveRecords(DateTime dateTimeFrom, DateTime dateTimeTo, string beawrdQueryResult)
+    internal static List<ArchiveFileRecord> ParseArchiveRecords(DateTime dateTimeFrom, DateTime dateTimeTo, string beawrdQueryResult)
     {
         var matches = FileListRegex.Matches(beawrdQueryResult);
-        var neArchiveFragments = new List<ArchiveRecord>();
+        var neArchiveFragments = new List<ArchiveFileRecord>();
         foreach (Match match in matches)
         {
-            ArchiveRecord neArchiveFragment = WrapMatch(dateTimeFrom, dateTimeTo, match);
+            ArchiveFileRecord neArchiveFragment = WrapMatch(dateTimeFrom, dateTimeTo, match);
             if (neArchiveFragment != null)
             {
                 neArchiveFragments.Add(neArchiveFragment);
@@ -57,9 +57,9 @@ internal class ArchiveFileListReader
         return neArchiveFragments;
     }
 
-    private static ArchiveRecord WrapMatch(DateTime dateTimeFrom, DateTime dateTimeTo, Match match)
+    private static ArchiveFileRecord WrapMatch(DateTime dateTimeFrom, DateTime dateTimeTo, Match match)
     {
-        ArchiveRecord neArchiveFragment = ArchiveFragmentFactory(match);
+        ArchiveFileRecord neArchiveFragment = ArchiveFragmentFactory(match);
         // This is an overlap test with exclusive bounds, so a file ending exactly at dateTimeFrom
         // is left out.
         if (dateTimeFrom < neArchiveFragment.GetEndTime() && neArchiveFragment.GetStartTime() < dateTimeTo)
@@ -70,7 +70,7 @@ internal class ArchiveFileListReader
         return null;
     }
 
-    public static ArchiveRecord ArchiveFragmentFactory(Match match)
+    public static ArchiveFileRecord ArchiveFragmentFactory(Match match)
     {
         string startDateTimeString = match.Groups["startDate"].Value + match.Groups["startTime"].Value;
         // The start stamp in the file name is read as local time and converted to UTC.
@@ -88,7 +88,7 @@ internal class ArchiveFileListReader
         // int.Parse throws for a size too large for int; the regex only limits the minimum digit
         // count.
         int fileSize = int.Parse(match.Groups["fileSize"].Value);
-        ArchiveRecord neArchiveFragment = new ArchiveRecord(startDateTime, stopDateTime, pathToArchiveFragment, fileSize);
+        ArchiveFileRecord neArchiveFragment = new ArchiveFileRecord(startDateTime, stopDateTime, pathToArchiveFragment, fileSize);
         return neArchiveFragment;
     }
 }

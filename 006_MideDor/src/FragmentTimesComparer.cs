@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-class FragmentTimesComparer : IComparer<ArchiveRecord>
+class FragmentTimesComparer : IComparer<ArchiveFileRecord>
 {
     /// <summary>
     /// Compares by start time only, so records that start at the same moment may end up in any
     /// order.
     /// </summary>
-    public int Compare(ArchiveRecord x, ArchiveRecord y)
+    public int Compare(ArchiveFileRecord x, ArchiveFileRecord y)
     {
         return x.GetStartTime().CompareTo(y.GetStartTime());
     }
