@@ -29,7 +29,7 @@ internal static class ArchivePathBuilder
 	/// <param name="indexSearchResult">Результат поиска.</param>
 	/// <param name="storagePath">Путь к корневой папке архива.</param>
 	/// <returns>Полный путь файла в файловой системе.</returns>
-	public static string BuildFilePath(IndexSearchResult indexSearchResult, string storagePath)
+	public static string BuildFilePath(ServerIdName indexSearchResult, string storagePath)
 	{
 		// Index files sit under the index root folder; a Guid.Empty second id puts the file
 		// straight in that root, since Path.Combine keeps the empty segment as a no-op, e.g.
@@ -130,7 +130,7 @@ internal static class ArchivePathBuilder
 	/// <param name="folderId">Идентификатор папки.</param>
 	/// <param name="storagePath">Путь к корневой папке архива.</param>
 	/// <returns>Полный путь папки в файловой системе.</returns>
-	public static string BuildFilePath(RecordSearchResult recordSearchResult, Guid folderId, string storagePath)
+	public static string BuildFilePath(ArchiveMediaDescriptionKey recordSearchResult, Guid folderId, string storagePath)
 	{
 		var archiveKey = recordSearchResult.ArchiveKey;
 		// Must match the directory part of the archive file path exactly, or deleting a folder

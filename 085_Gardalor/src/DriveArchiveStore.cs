@@ -5,7 +5,7 @@ using System.IO;
 using Gardalor.NewArchive;
 
 /// <inheritdoc />
-internal class DriveArchiveStore : IStorageDriveHdd
+internal class DriveArchiveStore : IArchiveStorage
 {
 	public StorageDriveInfo StorageDrive { get; }
 
@@ -53,13 +53,13 @@ internal class DriveArchiveStore : IStorageDriveHdd
 	public IFrameStream OpenStream(ArchiveFile archiveFile)
 	{
 		// Read-only mode is not checked here, so streams are opened on read-only drives too.
-		return HddFileStream.OpenStream(ArchivePathBuilder.BuildFilePath(archiveFile, StorageDrive.StoragePath), 4096);
+		return HddFileStream.OpenRead(ArchivePathBuilder.BuildFilePath(archiveFile, StorageDrive.StoragePath), 4096);
 	}
 
 	/// <inheritdoc />
-	public IFrameStream OpenStream(IndexSearchResult indexSearchResult)
+	public IFrameStream OpenStream(ServerIdName indexSearchResult)
 	{
-		return HddFileStream.OpenStream(ArchivePathBuilder.BuildFilePath(indexSearchResult, StorageDrive.StoragePath), 4096);
+		return HddFileStream.OpenRead(ArchivePathBuilder.BuildFilePath(indexSearchResult, StorageDrive.StoragePath), 4096);
 	}
 
 	/// <inheritdoc />
@@ -74,18 +74,18 @@ internal class DriveArchiveStore : IStorageDriveHdd
 		if (IsReadOnly)
 			throw new ArchiveInternalException($"Попытка создать файловый поток на запись для архивного файла в режиме readonly, по пути {fileName}");
 
-		return HddFileStream.ReadSamples(fileName, fileSize, checkFileExists, ExternalRecordsBuferSizeMb);
+		return HddFileStream.OpenWrite(fileName, fileSize, checkFileExists, ExternalRecordsBuferSizeMb);
 	}
 
 	/// <inheritdoc />
-	public IDataStream ReadSamples(IndexSearchResult indexSearchResult, long fileSize)
+	public IDataStream ReadSamples(ServerIdName indexSearchResult, long fileSize)
 	{
 		var fileName = ArchivePathBuilder.BuildFilePath(indexSearchResult, StorageDrive.StoragePath);
 
 		if (IsReadOnly)
 			throw new ArchiveInternalException($"Попытка создать файловый поток на запись для архивного индекса в режиме readonly, по пути {fileName}");
 
-		return HddFileStream.ReadSamples(fileName, fileSize, false, ExternalRecordsBuferSizeMb);
+		return HddFileStream.OpenWrite(fileName, fileSize, false, ExternalRecordsBuferSizeMb);
 	}
 
 	/// <inheritdoc />
@@ -96,12 +96,12 @@ internal class DriveArchiveStore : IStorageDriveHdd
 		if (IsReadOnly)
 			throw new ArchiveInternalException($"Попытка создать файловый поток на запись для индекса папки с архивными файлами в режиме readonly, по пути {fileName}");
 
-		return HddFileStream.ReadSamples(fileName, fileSize, false, ExternalRecordsBuferSizeMb);
+		return HddFileStream.OpenWrite(fileName, fileSize, false, ExternalRecordsBuferSizeMb);
 	}
 
 	private IFrameStream OpenStream(FolderKey folderInfo)
 	{
-		return HddFileStream.OpenStream(ArchivePathBuilder.BuildFilePath(folderInfo, StorageDrive.StoragePath), 4096);
+		return HddFileStream.OpenRead(ArchivePathBuilder.BuildFilePath(folderInfo, StorageDrive.StoragePath), 4096);
 	}
 
 	/// <inheritdoc />
@@ -140,7 +140,7 @@ internal class DriveArchiveStore : IStorageDriveHdd
 	}
 
 	/// <inheritdoc />
-	public bool IsAvailable(IndexSearchResult indexSearchResult)
+	public bool IsAvailable(ServerIdName indexSearchResult)
 	{
 		if (IsReadOnly)
 			return false;
@@ -193,18 +193,18 @@ internal class DriveArchiveStore : IStorageDriveHdd
 
 		try
 		{
-			value = ExternalArchiveDrivesInfo.GetDriveInfo(StorageDriveInfoPath.StoragePath).AvailableFreeSpace;
+			value = ExternalArchiveDrivesInfo.GetDriveInfo(StorageDrive.StoragePath).AvailableFreeSpace;
 			return true;
 		}
 		catch (Exception ex)
 		{
-			ArchiveLogs.ErrorLogger.LogInfoException(ex, $"Не смогли узнать свободное место для диска {StorageDriveInfoPath.StoragePath}");
+			ArchiveLogs.ErrorLogger.LogInfoException(ex, $"Не смогли узнать свободное место для диска {StorageDrive.StoragePath}");
 			return false;
 		}
 	}
 
 	/// <inheritdoc />
-	public bool TryDeleteFolder(RecordSearchResult recordSearchResult, Guid folderId)
+	public bool TryDeleteFolder(ArchiveMediaDescriptionKey recordSearchResult, Guid folderId)
 	{
 		if (IsReadOnly)
 			return false;
@@ -370,7 +370,7 @@ internal class DriveArchiveStore : IStorageDriveHdd
 		var path = string.Empty;
 		try
 		{
-			path = Path.Combine(StorageDriveInfoPath.StoragePath, channel.ToString("N"), ((int)archiveType).ToString(CultureInfo.InvariantCulture), fileAndMediaArchive.Key);
+			path = Path.Combine(StorageDrive.StoragePath, channel.ToString("N"), ((int)archiveType).ToString(CultureInfo.InvariantCulture), fileAndMediaArchive.Key);
 			if (!Directory.Exists(path))
 				return foldersInFileAndMediaArchive;
 
@@ -401,13 +401,13 @@ internal class DriveArchiveStore : IStorageDriveHdd
 
 		try
 		{
-			path = Path.Combine(StorageDriveInfoPath.StoragePath, channel.ToString("N"), ((int)archiveType).ToString(CultureInfo.InvariantCulture),
+			path = Path.Combine(StorageDrive.StoragePath, channel.ToString("N"), ((int)archiveType).ToString(CultureInfo.InvariantCulture),
 				fileAndMediaArchive.Key, $"{folderName.ToString("N")}.fidx");
 			// The .fidx folder index is preferred; if it is absent, or reading or parsing it
 			// fails, the code falls through to listing the folder's files.
 			if (File.Exists(path))
 			{
-				var folderKey = new FolderKey(new RecordSearchResult(archiveType, fileAndMediaArchive.MediaType, channel, fileAndMediaArchive.SubType), folderName);
+				var folderKey = new FolderKey(new ArchiveMediaDescriptionKey(archiveType, fileAndMediaArchive.MediaType, channel, fileAndMediaArchive.SubType), folderName);
 				using (var diskStream = OpenStream(folderKey))
 				{
 					GuidArrayRecord entityIndexFileFolder;
@@ -431,7 +431,7 @@ internal class DriveArchiveStore : IStorageDriveHdd
 		path = string.Empty;
 		try
 		{
-			path = Path.Combine(StorageDriveInfoPath.StoragePath, channel.ToString("N"), ((int)archiveType).ToString(CultureInfo.InvariantCulture),
+			path = Path.Combine(StorageDrive.StoragePath, channel.ToString("N"), ((int)archiveType).ToString(CultureInfo.InvariantCulture),
 				fileAndMediaArchive.Key, folderName.ToString("N"));
 			if (!Directory.Exists(path))
 				return foldersInFileAndMediaArchive;

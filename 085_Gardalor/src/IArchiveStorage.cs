@@ -10,21 +10,21 @@ internal interface IArchiveStorage
 {
     DateTime GetTimestamp(ArchiveFile file);
     IFrameStream OpenStream(ArchiveFile file);
-    IFrameStream OpenStream(FrameReference frame);
+    IFrameStream OpenStream(ServerIdName frame);
     IDataStream ReadSamples(ArchiveFile file, long offset, bool flag);
-    IDataStream ReadSamples(FrameReference frame, long offset);
+    IDataStream ReadSamples(ServerIdName frame, long offset);
     IDataStream ReadSamples(FolderKey folder, long offset);
     /// <summary>
     /// Returns false when the flag cannot be read; flag is meaningful only on true.
     /// </summary>
     bool TryReadFlag(ArchiveFile file, out bool flag);
-    bool IsAvailable(FrameReference frame);
+    bool IsAvailable(ServerIdName frame);
     bool IsValid(FolderKey folder);
     /// <summary>
     /// Returns false when the size cannot be obtained; size is meaningful only on true.
     /// </summary>
-    bool TryGetSize(out long size);
-    bool ContainsId(RecordKey key, Guid id);
+    bool TryGetFreeSpaceInBytes(out long size);
+    bool TryDeleteFolder(ArchiveMediaDescriptionKey key, Guid id);
     IEnumerable<Guid> GetChannelIds();
     IEnumerable<ArchiveTypes> GetArchiveTypes(Guid channelId);
     IEnumerable<MediaTypeCode> GetArchiveRanges(Guid channelId, ArchiveTypes archiveType);
@@ -36,6 +36,6 @@ internal interface IArchiveStorage
     /// Enumerates ids for one channel, archive type and code, relative to the given last id.
     /// </summary>
     IEnumerable<Guid> GetIdsBetween(Guid channelId, ArchiveTypes archiveType, MediaTypeCode code, Guid lastId);
-    IEnumerable<Guid> GetAllIds();
+    IEnumerable<Guid> GetFolders();
     IEnumerable<Guid> GetIdsForChannel(Guid channelId);
 }

@@ -6,7 +6,7 @@ using Archive;
 
 class MediaTypeCode
 {
-	public readonly MediaTypes MediaType;
+	public readonly Gardalor.NewArchive.MediaTypes MediaType;
 	public readonly int SubType;
 
 	public string Key
@@ -20,7 +20,7 @@ class MediaTypeCode
 		}
 	}
 
-	public MediaTypeCode(MediaTypes mediaType, int subType)
+	public MediaTypeCode(Gardalor.NewArchive.MediaTypes mediaType, int subType)
 	{
 		MediaType = mediaType;
 		SubType = subType;

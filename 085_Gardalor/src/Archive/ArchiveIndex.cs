@@ -17,14 +17,14 @@ namespace Archive
     class ArchiveIndex
     {
         nint[] _handles;
-        public readonly TBArchiveFolder2 Folder;
+        public readonly FolderKey Folder;
 
         public nint[] Handles
         {
             get { return _handles; } 
             private set { _handles = value; }
         }
-        public ArchiveIndex(TBArchiveFolder2 folder,nint[] sortedPointers)
+        public ArchiveIndex(FolderKey folder,nint[] sortedPointers)
         {
             Folder = folder;
             Handles = sortedPointers;
@@ -36,7 +36,7 @@ namespace Archive
                 // Header, folder, a 4-byte field, then every record's serialized size; with a
                 // 10-byte header, 20-byte folder and records of 8 and 12 bytes, Size is 10+20+4+20
                 // = 54.
-                return SerializationHelper.GetHeaderSize() + Folder.SerializedSize + 4 +
+                return SerializationHelper.GetHeaderSize() + Folder.ByteSize + 4 +
                        Handles.Sum(intPtr => ArchiveRecord.FromNative(intPtr).SerializedSize);
             }
         }
@@ -47,7 +47,7 @@ namespace Archive
                 return false;
             var index = (ArchiveIndex) obj;
 
-            if (!Folder.ValueEquals(index.Folder))
+            if (!Folder.Equals(index.Folder))
                 return false;
             if (Handles.Length != index.Handles.Length)
                 return false;
