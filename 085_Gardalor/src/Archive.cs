@@ -39,12 +39,12 @@ class ArchiveIndexPreloader : QueuedFlushScheduler
 
 class DriveCacheService
   {
-  private readonly StorageDrive _StorageDrive;
+  private readonly DriveArchiveStore _StorageDrive;
   private readonly IArchiveWriter _ArchiveIndexGenerator;
   private readonly ISequenceFilter _FolderIndexGenerator;
   private readonly IFileLinkUpdater _CachedManager;
 
-  public StorageDrive StorageDrive
+  public DriveArchiveStore StorageDrive
     {
     get { return _StorageDrive; }
     }
@@ -86,7 +86,7 @@ class DriveCacheService
       }
     }
 
-  public DriveCacheService(StorageDrive storageDrive,
+  public DriveCacheService(DriveArchiveStore storageDrive,
     IArchiveWriter archiveIndexGenerator, IFileLinkUpdater cachedManager,
     ISequenceFilter folderIndexGenerator)
     {
@@ -123,7 +123,7 @@ class DriveCacheService
           // The whole index file is read into memory in one call; the length is cast to int, so
           // this relies on the file staying within int range.
           BinarySerializer.ReadFileCollection(file.ReadBytes((int)file.Length), 0,
-            _StorageDrive.DriveInfo.DriveId, out fileIndexSection, out blocks);
+            _StorageDrive.StorageDrive.DriveId, out fileIndexSection, out blocks);
           }
 
         tr.UnregisterPath("Конец загрузки индекса с диска");
@@ -283,7 +283,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
 
   private readonly Dictionary<Guid, DateTime> _MaintenanceTime = new Dictionary<Guid, DateTime>();
   private readonly Object _Monitor = new Object();
-  private List<StorageDrive> _Drives = new List<StorageDrive>();
+  private List<DriveArchiveStore> _Drives = new List<DriveArchiveStore>();
 
   /// <summary>
   /// Возвращает объединённые типы драйвов, на которые недавно велась запись
@@ -300,7 +300,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
           continue;
 
         // Drives that have write times but are not in the list from SetDrives contribute no type.
-        StorageDrive current = _Drives.Find((d) => d.DriveInfo.DriveId.Equals(item.Key));
+        DriveArchiveStore current = _Drives.Find((d) => d.StorageDrive.DriveId.Equals(item.Key));
 
         if (current != null)
           driveType |= CalculateDriveType(current);
@@ -310,12 +310,12 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
       }
     }
 
-  private static ArchiveTypes CalculateDriveType(StorageDrive current)
+  private static ArchiveTypes CalculateDriveType(DriveArchiveStore current)
     {
     // A drive flagged both duplicate and emergency counts as duplicate only.
-    if (current.DriveInfo.DuplicateDrive)
+    if (current.StorageDrive.DuplicateDrive)
       return ArchiveTypes.Duplicate;
-    else if (current.DriveInfo.EmergencyDrive)
+    else if (current.StorageDrive.EmergencyDrive)
       return ArchiveTypes.Emergency;
     else
       return ArchiveTypes.Primary;
@@ -325,7 +325,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
   /// Сохраняет локальный список драйвов для дальнейшего использования
   /// </summary>
   /// <param name="storageDrives">Список драйвов для сохранения</param>
-  public void SetDrives(List<StorageDrive> storageDrives)
+  public void SetDrives(List<DriveArchiveStore> storageDrives)
     {
     lock (_Monitor)
       {
@@ -344,7 +344,7 @@ class DriveStatus : IComparable<DriveStatus>
   /// <summary>
   /// The drive.
   /// </summary>
-  private StorageDrive _Drive;
+  private DriveArchiveStore _Drive;
   /// <summary>
   /// The start.
   /// </summary>
@@ -364,7 +364,7 @@ class DriveStatus : IComparable<DriveStatus>
   /// <summary>
   /// Gets the drive.
   /// </summary>
-  public StorageDrive Drive
+  public DriveArchiveStore Drive
     {
     get { return _Drive; }
     private set { _Drive = value; }
@@ -409,7 +409,7 @@ class DriveStatus : IComparable<DriveStatus>
   /// <param name="start">The start.</param>
   /// <param name="end">The end.</param>
   /// <param name="isPinned">The pinned.</param>
-  public DriveStatus(StorageDrive drive, bool offline, double start, double end, bool isPinned)
+  public DriveStatus(DriveArchiveStore drive, bool offline, double start, double end, bool isPinned)
     {
     IsPinned = isPinned;
     Offline = offline;

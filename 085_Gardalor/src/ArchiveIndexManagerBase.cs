@@ -28,7 +28,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     protected readonly object SyncRoot = new object();
     DateTime _lastProcessTime = DateTime.UtcNow;
 
-    protected readonly ArchiveAccessDrive StorageDrive;
+    protected readonly DriveArchiveStore StorageDrive;
     protected readonly ILinkTable FilesKeeper;
     protected readonly ArchiveIndexesHolder ArchiveIndexesHolder;
     readonly GroupedIndexRouter _indexRouter;
@@ -44,7 +44,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// All five dependencies are required. The router is built over the same groupper used by
     /// SeparateToDeepnessesGroups.
     /// </summary>
-    protected ArchiveIndexManagerBase(ArchiveAccessDrive storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FilesGroupper filesGrouppingByDeepness)
+    protected ArchiveIndexManagerBase(DriveArchiveStore storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FilesGroupper filesGrouppingByDeepness)
     {
         if (storageDrive == null) throw new ArgumentNullException("storageDrive");
         if (archiveIndexesHolder == null) throw new ArgumentNullException("archiveIndexesHolder");
@@ -95,7 +95,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// </summary>
     public void Flush()
     {
-        if (StorageDrive.OnlyForRead)
+        if (StorageDrive.IsReadOnly)
             return;
         // A HashSet removes duplicates; the snapshot is taken under one lock and handed to the
         // router under a second one.
@@ -124,7 +124,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="file"></param>
     public void QueueFile(FileAccessEvent file)
     {
-        if (StorageDrive.OnlyForRead)
+        if (StorageDrive.IsReadOnly)
             return;
         lock (SyncRoot)
         {
@@ -143,7 +143,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="deletingFile"></param>
     public void DeleteFile(FileAccessEvent deletingFile)
     {
-        if (StorageDrive.OnlyForRead)
+        if (StorageDrive.IsReadOnly)
             return;
         var counter = new ArchiveTimer(1500);
         counter.Start("");
@@ -394,7 +394,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                 {
                     // The whole stream is read into memory; its length is cast to int.
                     BinarySerializer.ReadFileCollection(data.ReadBytes((int)data.Length), 0,
-                        StorageDrive.Drive.DriveId, out nextIndex,
+                        StorageDrive.StorageDrive.DriveId, out nextIndex,
                         out FolderSnapshot[] filesLinksFromNextIndex);
                     for (int i = 0; i < nextIndex.Handles.Length; i++)
                     {
@@ -543,7 +543,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                         ArchiveIndexesHolder.Initializers.TryDeleteValue((ArchiveFile)itemIndexLifeMark);
                         if (ArchiveIndexesHolder.Initializers.FilesCount(itemIndexLifeMark.Description, itemIndexLifeMark.Second) == 0)
                         {
-                            StorageDrive.DeleteFolderWith2Level(itemIndexLifeMark.Description, itemIndexLifeMark.Second);
+                            StorageDrive.TryDeleteFolder(itemIndexLifeMark.Description, itemIndexLifeMark.Second);
                         }
                         // The native record is freed only for files known to Initializers; unknown
                         // files are just taken off the queue.

@@ -5,7 +5,7 @@ using Archive;
 
 internal class ArchiveLoader : IArchiveOpener
 {
-    private readonly StorageDrive _storageDrive;
+    private readonly DriveArchiveStore _storageDrive;
     private readonly IArchiveWriter _archiveWriter;
     private readonly WriterState _state;
     private readonly ISequenceFilter _folderIndexGenerator;
@@ -16,7 +16,7 @@ internal class ArchiveLoader : IArchiveOpener
     /// </summary>
     private readonly FoundStoryTimes _storyTimes = new FoundStoryTimes(new List<double>() { 30, 90, 365 * 1, 365 * 2 });
 
-    public ArchiveLoader(StorageDrive storageDrive, ISequenceFilter folderIndexGenerator,
+    public ArchiveLoader(DriveArchiveStore storageDrive, ISequenceFilter folderIndexGenerator,
         ILinkTable filesKeeper, IFileLinkUpdater fileLinkUpdater, bool logExecutionTime)
     {
         if (ReferenceEquals(storageDrive, null))
@@ -51,7 +51,7 @@ internal class ArchiveLoader : IArchiveOpener
         IPathRegistry oIndexProgress = new ExecutionTimeLogger(ArchiveLogs.InfoLogger, _logExecutionTime);
         MemoryCollector.Collect();
         oIndexProgress.RegisterPath(
-            "Начало загрузки архива по пути " + _storageDrive.Info.StoragePath + ".");
+            "Начало загрузки архива по пути " + _storageDrive.StorageDrive.StoragePath + ".");
         // Files must be loaded and matched before any index is removed or recovery is built, since
         // both work on the state this fills.
         LoadFiles(fileLinkUpdater);
@@ -72,7 +72,7 @@ internal class ArchiveLoader : IArchiveOpener
         // written.
         _archiveWriter.Flush();
         oIndexProgress.UnregisterPath(
-            "Finish load archive from " + _storageDrive.Info.StoragePath +
+            "Finish load archive from " + _storageDrive.StorageDrive.StoragePath +
             "." + " Was load " + filePointers.Count + " files.");
         MemoryCollector.Collect();
         return _archiveWriter;
@@ -188,7 +188,7 @@ internal class ArchiveLoader : IArchiveOpener
                         {
                             UniqueFileInfo fileInfo = new UniqueFileInfo(archiveType, archiveInit.TypeId, driveArchiveEntityId,
                                 archiveInit.SubType);
-                            var streamKey = new StreamKey(fileInfo, _storageDrive.Info.DriveId,
+                            var streamKey = new StreamKey(fileInfo, _storageDrive.StorageDrive.DriveId,
                                 fileArchiveEntityId,
                                 storageFileId);
 
@@ -212,7 +212,7 @@ internal class ArchiveLoader : IArchiveOpener
         MemoryCollector.Collect();
         prStaNum.RegisterPath("Начало загрузки индексов.");
         int cntIndex = 0;
-        foreach (Guid channelId in _storageDrive.GetIndexChannelIds())
+        foreach (Guid channelId in _storageDrive.GetFolders())
         {
             foreach (Guid indexId in _storageDrive.GetIdsForChannel(channelId))
             {
@@ -245,7 +245,7 @@ internal class ArchiveLoader : IArchiveOpener
                 prStaNum.UnregisterPath("TryLoadIndex.streamRead");
                 prStaNum.RegisterPath("");
                 FolderSnapshot[] fileInfoLinks;
-                Guid driveId = _storageDrive.Info.DriveId;
+                Guid driveId = _storageDrive.StorageDrive.DriveId;
                 BinarySerializer.ReadFileCollection(data, 0, driveId, out index, out fileInfoLinks);
                 prStaNum.UnregisterPath("TryLoadIndex.FromBytes");
                 prStaNum.RegisterPath("");

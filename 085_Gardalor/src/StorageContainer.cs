@@ -62,7 +62,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         Guid containerId,
         long deleteFilesPortionInBytes,
         double archiveTailMaxFragmentationInMinutes,
-        List<StorageDrive> storageDrives,
+        List<DriveArchiveStore> storageDrives,
         IArchiveCleaner externalArchiveFreeSpaceCleaner,
         IDownloadRegistry mediaDescriptionsInfo,
         IArchiveFileIndex filesCache,
@@ -210,7 +210,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             string driveIds = string.Empty;
             foreach (DriveHandleSet info in fileLoadingInfo)
             {
-                driveIds += info.Drive.StorageDriveInfo.StoragePath + Environment.NewLine;
+                driveIds += info.Drive.StorageDrive.StoragePath + Environment.NewLine;
             }
 
             ArchiveLogs.InfoLogger.LogInfo(string.Format("Следующий набор дисков для загрузки в одном потоке:\n{0}", driveIds));
@@ -244,7 +244,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         _driveManagers.Clear();
         foreach (DriveCacheService storageDriveManager in _driveManagersCollection)
         {
-            _driveManagers.Add(storageDriveManager.StorageDrive.StorageDriveInfo.DriveId, storageDriveManager);
+            _driveManagers.Add(storageDriveManager.StorageDrive.StorageDrive.DriveId, storageDriveManager);
         }
 
         IPathRegistry processLog = new ExecutionTimeLogger(ArchiveLogs.InfoLogger, true);
@@ -361,7 +361,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         }
         catch (Exception ex)
         {
-            ArchiveLogs.ErrorLogger.LogInfoException(ex, string.Format("Неожидаемая ошибка при загрузке архива с диска {0}", info.Drive.StorageDriveInfo.StoragePath));
+            ArchiveLogs.ErrorLogger.LogInfoException(ex, string.Format("Неожидаемая ошибка при загрузке архива с диска {0}", info.Drive.StorageDrive.StoragePath));
         }
         finally
         {
@@ -397,14 +397,14 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
         // Every drive gets the same full channel state. Because of this, any single drive is
         // enough for LoadLastWorkInfo to restore the channel information.
-        foreach (StorageDrive drive in Drives)
+        foreach (DriveArchiveStore drive in Drives)
         {
             // Kept outside the try so that the failure log can name the path that was being
             // written.
             string path = string.Empty; 
             try
             {
-                path = Path.Combine(drive.StorageDriveInfo.StoragePath, LastWorkInfoFileName);
+                path = Path.Combine(drive.StorageDrive.StoragePath, LastWorkInfoFileName);
                 RecordTable saveWorkInfo = Context.GetCurrentState();
                 byte[] data = new byte[saveWorkInfo.SerializedSize];
                 BinarySerializer.Write(saveWorkInfo, data, 0);
@@ -505,23 +505,23 @@ internal partial class StorageContainer : ArchiveWriterBase2
             foreach (var item in _driveManagers)
             {
                 ArchiveTypes archiveType = context.Owner.Description.ArchiveKey.ArchiveType;
-                if ((archiveType == ArchiveTypes.Reserve && item.Value.StorageDrive.StorageDriveInfo.DuplicateDrive)
-                    || (archiveType != ArchiveTypes.Reserve && !item.Value.StorageDrive.StorageDriveInfo.DuplicateDrive))
+                if ((archiveType == ArchiveTypes.Reserve && item.Value.StorageDrive.StorageDrive.DuplicateDrive)
+                    || (archiveType != ArchiveTypes.Reserve && !item.Value.StorageDrive.StorageDrive.DuplicateDrive))
                 {
                     driveManagers.Add(item.Key, item.Value);
                 }
             }
         }
 
-        List<StorageDrive> simpleDrives = new List<StorageDrive>();
-        List<StorageDrive> emergencyDrives = new List<StorageDrive>();
+        List<DriveArchiveStore> simpleDrives = new List<DriveArchiveStore>();
+        List<DriveArchiveStore> emergencyDrives = new List<DriveArchiveStore>();
         foreach (var item in driveManagers)
         {
-            StorageDrive drive = item.Value.StorageDrive;
+            DriveArchiveStore drive = item.Value.StorageDrive;
             // Drives that are reported unavailable are left out of both lists.
-            if (Settings.IsDriveAvailable(drive.StorageDriveInfo.DriveId, true))
+            if (Settings.IsDriveAvailable(drive.StorageDrive.DriveId, true))
             {
-                if (drive.StorageDriveInfo.EmergencyDrive)
+                if (drive.StorageDrive.EmergencyDrive)
                 {
                     emergencyDrives.Add(drive);
                 }
@@ -656,19 +656,19 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
     private SessionEntry TryCreateFile(
         ArchiveContext context, 
-        List<StorageDrive> drives)
+        List<DriveArchiveStore> drives)
     {
         ArchiveTimer processLog = new ArchiveTimer(1500);
         processLog.AddEvent("");
 
         // Drives are tried in the order returned by GetSortedDrivesByFillFactor, and the first
         // drive that succeeds wins.
-        List<StorageDrive> sortedDrives = GetSortedDrivesByFillFactor(drives, context).ToList();
+        List<DriveArchiveStore> sortedDrives = GetSortedDrivesByFillFactor(drives, context).ToList();
         processLog.UnregisterPath("StorageContainerUtils.GetSortedDrivesByPriorityToCreateFile");
 
         bool driveInfoUpdated = false;
 
-        foreach (StorageDrive drive in sortedDrives)
+        foreach (DriveArchiveStore drive in sortedDrives)
         {
             long fileSize = _sizeEstimator.CalculateGap(context, drive);
             ChannelUsage usage = new ChannelUsage(context, fileSize);
@@ -677,7 +677,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             // Если памяти недостаточно и необходимо настроить, то проведем обновление статистики по диску
             if (!StorageContainerUtils.IsDiskSpaceSetup(possibility, false))
             {
-                DriveCacheService driveManager = _driveManagers[drive.StorageDriveInfo.DriveId];
+                DriveCacheService driveManager = _driveManagers[drive.StorageDrive.DriveId];
                 if (!driveInfoUpdated)
                 {
                     _asyncExecutor.ExecuteAsync(() => RecalculateDrivesSpace(sortedDrives, fileSize));
@@ -692,7 +692,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             {
                 processLog.AddEvent("");
 
-                SessionEntry result = TryCreateFileOnDrive(usage, drive.StorageDriveInfo);
+                SessionEntry result = TryCreateFileOnDrive(usage, drive.StorageDrive);
                 processLog.UnregisterPath("TryCreateFileOnDrive");
                 if (result != null)
                 {
@@ -711,33 +711,33 @@ internal partial class StorageContainer : ArchiveWriterBase2
     /// </summary>
     /// <param name="drives">Изначальный перечень дисков, который будем сортировать.</param>
     /// <param name="context">Информация по текущей записи.</param>
-    private IEnumerable<StorageDrive> GetSortedDrivesByFillFactor(List<StorageDrive> drives, ArchiveContext context)
+    private IEnumerable<DriveArchiveStore> GetSortedDrivesByFillFactor(List<DriveArchiveStore> drives, ArchiveContext context)
     {
         ArchiveTimer processLog = new ArchiveTimer(1500);
         processLog.AddEvent("");
 
         // MinValue stands for "not set yet": the first drive's time always becomes the minimum.
         DateTime min = DateTime.MinValue;
-        Dictionary<StorageDrive, DateTime> driveTimeTakenChange = new Dictionary<StorageDrive, DateTime>();
-        foreach (StorageDrive drive in drives)
+        Dictionary<DriveArchiveStore, DateTime> driveTimeTakenChange = new Dictionary<DriveArchiveStore, DateTime>();
+        foreach (DriveArchiveStore drive in drives)
         {
-            DateTime time = StorageContainerUtils.GetDriveTakenChangeTime(drive.StorageDriveInfo.DriveId, Drive, _externalArchiveFreeSpaceCleaner);
+            DateTime time = StorageContainerUtils.GetDriveTakenChangeTime(drive.StorageDrive.DriveId, Drive, _externalArchiveFreeSpaceCleaner);
             if (min == DateTime.MinValue || time < min)
             {
                 min = time;
             }
 
-            FileIndex.SetWriteSpeedForDrive(drive.StorageDriveInfo.DriveId, time);
+            FileIndex.SetWriteSpeedForDrive(drive.StorageDrive.DriveId, time);
             driveTimeTakenChange[drive] = time;
         }
 
         processLog.UnregisterPath("Sorting Drives Step 1");
 
-        List<StorageDrive> firstList = new List<StorageDrive>();
-        List<StorageDrive> secondList = new List<StorageDrive>();
+        List<DriveArchiveStore> firstList = new List<DriveArchiveStore>();
+        List<DriveArchiveStore> secondList = new List<DriveArchiveStore>();
 
         processLog.AddEvent("");
-        foreach (StorageDrive item in drives)
+        foreach (DriveArchiveStore item in drives)
         {
             long fileSize = _sizeEstimator.CalculateGap(context, item);
             FlaggedValue possibility = SpaceTracker.FindIndex(item, fileSize);
@@ -758,7 +758,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             if (stepTwo)
             {
                 secondList.Add(item);
-                FileIndex.RemovePendingCount(item.StorageDriveInfo.DriveId);
+                FileIndex.RemovePendingCount(item.StorageDrive.DriveId);
             }
             else
             {
@@ -776,15 +776,15 @@ internal partial class StorageContainer : ArchiveWriterBase2
             Throttle.RemoveOutdatedLocks();
         }
 
-        IEnumerable<StorageDrive> sortedList1 = StorageContainerUtils.GetSortedByFillFactor(firstList, DriveWriters, Throttle);
+        IEnumerable<DriveArchiveStore> sortedList1 = StorageContainerUtils.GetSortedByFillFactor(firstList, DriveWriters, Throttle);
         processLog.UnregisterPath("Sorting Drives Step 3");
 
         processLog.AddEvent("");
-        IEnumerable<StorageDrive> sortedList2 = StorageContainerUtils.GetSortedByFillFactor(secondList, DriveWriters, Throttle);
+        IEnumerable<DriveArchiveStore> sortedList2 = StorageContainerUtils.GetSortedByFillFactor(secondList, DriveWriters, Throttle);
 
         processLog.UnregisterPath("Sorting Drives Step 4");
 
-        List<StorageDrive> sortedList = new List<StorageDrive>();
+        List<DriveArchiveStore> sortedList = new List<DriveArchiveStore>();
         sortedList.AddRange(sortedList1);
         sortedList.AddRange(sortedList2);
 
@@ -1074,12 +1074,12 @@ internal partial class StorageContainer : ArchiveWriterBase2
         }
     }
 
-    private static void LoadLastWorkInfo(StorageDrive drive, IDownloadRegistry registry)
+    private static void LoadLastWorkInfo(DriveArchiveStore drive, IDownloadRegistry registry)
     {
         string path = string.Empty;
         try
         {
-            path = Path.Combine(drive.StorageDriveInfo.StoragePath, LastWorkInfoFileName);
+            path = Path.Combine(drive.StorageDrive.StoragePath, LastWorkInfoFileName);
             // A missing file is not an error. The channel information then simply starts empty.
             if (!ArchiveFileHelper.Exists(path))
             {

@@ -14,7 +14,7 @@ internal class StorageDriveSelector : IDriveSelector
     /// Guards UsedBytes on every tracked drive; one lock covers them all.
     /// </summary>
     private readonly object _syncRoot;
-    public StorageDriveSelector(IEnumerable<StorageDrive> storageDrives)
+    public StorageDriveSelector(IEnumerable<DriveArchiveStore> storageDrives)
     {
         _drives=new List<TrackedDriveInfo>();
         _syncRoot=new object();
@@ -22,23 +22,23 @@ internal class StorageDriveSelector : IDriveSelector
             throw new ArgumentNullException("storageDrives");
         foreach (var storageDrive in storageDrives)
         {
-            _drives.Add(new TrackedDriveInfo(storageDrive.Info));
+            _drives.Add(new TrackedDriveInfo(storageDrive.StorageDrive));
         }
     }
 
-    public FlaggedValue FindIndex(StorageDrive storageDrive,
+    public FlaggedValue FindIndex(DriveArchiveStore storageDrive,
                                   long         minSize)
     {
         if(null==storageDrive)
             throw new ArgumentNullException("storageDrive");
         // Throws if the drive was not passed to the constructor.
-        var drive = _drives.First(a => a.DriveId == storageDrive.Info.DriveId);
+        var drive = _drives.First(a => a.DriveId == storageDrive.StorageDrive.DriveId);
         long physicalFreeSpace=0;//свободное место на зиске
         var timeforsome=new ArchiveTimer(100);
         timeforsome.RegisterPath("");
         long availablespace;
         var rez =
-            storageDrive.TryGetAvailableSpaceInBytes(out availablespace);
+            storageDrive.TryGetFreeSpaceInBytes(out availablespace);
         timeforsome.UnregisterPath("TryGetAvailableSpaceInBytes");
         if (rez)
             physicalFreeSpace= availablespace - drive.KeepFreeBytes - 2147483648;//резервирование под файловую систему
@@ -49,7 +49,7 @@ internal class StorageDriveSelector : IDriveSelector
             // configuration; the smaller of this and physical space is used.
             var currfreespace = drive.MaxStorageBytes - drive.UsedBytes;//свободное место согласно текущей базе
             timeforsome.RegisterPath("");
-            currfreespace -= storageDrive.Storage.GetDriveOccupiedBytes(); //рассчитанная свободное на диске место
+            currfreespace -= storageDrive.ExternalOccupiedSpace.GetDriveOccupiedBytes(); //рассчитанная свободное на диске место
             timeforsome.UnregisterPath("GetDriveOccupiedBytes");
             if (currfreespace < physicalFreeSpace)
                 physicalFreeSpace = currfreespace;

@@ -16,12 +16,12 @@ internal class IndexlessFileRecovery
     /// </summary>
     private readonly WriterState _loaderResult;
     private readonly ISequenceFilter _folderIndexGenerator;
-    private readonly StorageDrive _storageDrive;
+    private readonly DriveArchiveStore _storageDrive;
     private readonly IArchiveWriter _archiveIndexGenerator;
     private readonly bool _workMode; // какой нам режим работы
     private readonly FileGroupingByDepth _filesGrouping;
 
-    public IndexlessFileRecovery(WriterState archiveLoaderResult, ISequenceFilter folderIndexGenerator, StorageDrive storageDrive, IArchiveWriter archiveIndexGenerator, FileGroupingByDepth filesGrouppingByDeepness, Boolean workMode)
+    public IndexlessFileRecovery(WriterState archiveLoaderResult, ISequenceFilter folderIndexGenerator, DriveArchiveStore storageDrive, IArchiveWriter archiveIndexGenerator, FileGroupingByDepth filesGrouppingByDeepness, Boolean workMode)
     {
         if (archiveLoaderResult == null)
         {
