@@ -38,13 +38,13 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// Файлы, держим некоторое время после запихивания в архива
     /// </summary>
     readonly ValueTimelines _waitingFiles;
-    readonly FilesGroupper _filesGroupper;
+    readonly FileGroupingByDepth _filesGroupper;
 
     /// <summary>
     /// All five dependencies are required. The router is built over the same groupper used by
     /// SeparateToDeepnessesGroups.
     /// </summary>
-    protected ArchiveIndexManagerBase(DriveArchiveStore storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FilesGroupper filesGrouppingByDeepness)
+    protected ArchiveIndexManagerBase(DriveArchiveStore storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FileGroupingByDepth filesGrouppingByDeepness)
     {
         if (storageDrive == null) throw new ArgumentNullException("storageDrive");
         if (archiveIndexesHolder == null) throw new ArgumentNullException("archiveIndexesHolder");
@@ -66,13 +66,13 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="file"></param>
     /// <param name="frame"></param>
     /// <returns></returns>
-    public bool TryGetFrame(ArchiveFile file, out IndexLifeMark frame)
+    public bool TryGetFrame(ArchiveFile file, out ServerIdName frame)
     {
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
             counter.Start("");
-            frame = default(IndexLifeMark);
+            frame = default(ServerIdName);
             if (!ArchiveIndexesHolder.Initializers.TryGetValue(file, out FileAssociationPair indexIds))
             {
                 counter.UnregisterPath("TryGetIndexInitializer return false 1");
@@ -485,7 +485,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             if (cntNull>0)
                 ArchiveLogs.ErrorLogger.LogInfo($"cnt null fileLinks = {cntNull}/{addedFilesDatas.Count}");
             // A new index gets a fresh Guid and Guid.Empty as the second part of its mark.
-            var result = new ArchiveIndex(new IndexLifeMark(Guid.NewGuid(), Guid.Empty), usedFiles.ToArray());
+            var result = new ArchiveIndex(new ServerIdName(Guid.NewGuid(), Guid.Empty), usedFiles.ToArray());
             // If the save fails, nothing leaves the waiting list, so the same files are tried
             // again on a later pass.
             if (TrySaveArchiveIndex(result, allFileLinks.ToArray()))

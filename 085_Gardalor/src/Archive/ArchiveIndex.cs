@@ -17,14 +17,14 @@ namespace Archive
     class ArchiveIndex
     {
         nint[] _handles;
-        public readonly FolderKey Folder;
+        public readonly ServerIdName Folder;
 
         public nint[] Handles
         {
             get { return _handles; } 
             private set { _handles = value; }
         }
-        public ArchiveIndex(FolderKey folder,nint[] sortedPointers)
+        public ArchiveIndex(ServerIdName folder,nint[] sortedPointers)
         {
             Folder = folder;
             Handles = sortedPointers;
@@ -36,7 +36,7 @@ namespace Archive
                 // Header, folder, a 4-byte field, then every record's serialized size; with a
                 // 10-byte header, 20-byte folder and records of 8 and 12 bytes, Size is 10+20+4+20
                 // = 54.
-                return SerializationHelper.GetHeaderSize() + Folder.ByteSize + 4 +
+                return SerializationHelper.GetHeaderSize() + Folder.SerializedSize + 4 +
                        Handles.Sum(intPtr => ArchiveRecord.FromNative(intPtr).SerializedSize);
             }
         }
@@ -47,7 +47,7 @@ namespace Archive
                 return false;
             var index = (ArchiveIndex) obj;
 
-            if (!Folder.Equals(index.Folder))
+            if (!Folder.ValueEquals(index.Folder))
                 return false;
             if (Handles.Length != index.Handles.Length)
                 return false;
@@ -91,7 +91,7 @@ namespace Archive
         bool _isTerminating;
         readonly ISequenceFilter _folderIndexGenerator;
 
-        public ArchiveIndexGenerator(TArchiveBase archive, ISequenceFilter folderIndexGenerator, IndexHolder indexesHolder, ILinkTable linkTable, IFileLinkUpdater fileLinkUpdater, IGCurrentVideoFPSAccessor currentVideoFPS) : base(archive, indexesHolder, linkTable, fileLinkUpdater, currentVideoFPS)
+        public ArchiveIndexGenerator(DriveArchiveStore archive, ISequenceFilter folderIndexGenerator, ArchiveIndexesHolder indexesHolder, ILinkTable linkTable, IFileLinkUpdater fileLinkUpdater, FileGroupingByDepth currentVideoFPS) : base(archive, indexesHolder, linkTable, fileLinkUpdater, currentVideoFPS)
         {
             _terminated = new ManualResetEvent(false);
             // During drive shutdown no worker thread is started and the generator argument is not
