@@ -11,8 +11,8 @@ namespace Gardalor.NewArchive
     /// </summary>
     internal class FileInitializerDictionary<T>
     {
-        private readonly Dictionary<GuidGuidPair, MediaDescriptionHolder<T>>
-            _descriptionHolders = new Dictionary<GuidGuidPair, MediaDescriptionHolder<T>>();
+        private readonly Dictionary<ArchiveMediaDescriptionKey, MediaDescriptionHolder<T>>
+            _descriptionHolders = new Dictionary<ArchiveMediaDescriptionKey, MediaDescriptionHolder<T>>();
 
         /// <summary>
         /// Adds any missing description or folder level first. Writing an existing file id replaces
@@ -112,7 +112,7 @@ namespace Gardalor.NewArchive
         /// <summary>
         /// Returns 0 rather than failing when the description or folder is unknown.
         /// </summary>
-        public int FilesCount(GuidGuidPair description, Guid folderId)
+        public int FilesCount(ArchiveMediaDescriptionKey description, Guid folderId)
         {
             if (!_descriptionHolders.TryGetValue(description, out var descriptionHolder))
             {
