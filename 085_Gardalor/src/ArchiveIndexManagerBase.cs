@@ -28,7 +28,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     protected readonly object SyncRoot = new object();
     DateTime _lastProcessTime = DateTime.UtcNow;
 
-    protected readonly ArchiveAccessDrive StorageDrive;
+    protected readonly DriveArchiveStore StorageDrive;
     protected readonly ILinkTable FilesKeeper;
     protected readonly ArchiveIndexesHolder ArchiveIndexesHolder;
     readonly GroupedIndexRouter _indexRouter;
@@ -38,13 +38,13 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// Файлы, держим некоторое время после запихивания в архива
     /// </summary>
     readonly ValueTimelines _waitingFiles;
-    readonly FilesGroupper _filesGroupper;
+    readonly FileGroupingByDepth _filesGroupper;
 
     /// <summary>
     /// All five dependencies are required. The router is built over the same groupper used by
     /// SeparateToDeepnessesGroups.
     /// </summary>
-    protected ArchiveIndexManagerBase(ArchiveAccessDrive storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FilesGroupper filesGrouppingByDeepness)
+    protected ArchiveIndexManagerBase(DriveArchiveStore storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FileGroupingByDepth filesGrouppingByDeepness)
     {
         if (storageDrive == null) throw new ArgumentNullException("storageDrive");
         if (archiveIndexesHolder == null) throw new ArgumentNullException("archiveIndexesHolder");
@@ -66,13 +66,13 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="file"></param>
     /// <param name="frame"></param>
     /// <returns></returns>
-    public bool TryGetFrame(ArchiveFile file, out IndexLifeMark frame)
+    public bool TryGetFrame(ArchiveFile file, out ServerIdName frame)
     {
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
             counter.Start("");
-            frame = default(IndexLifeMark);
+            frame = default(ServerIdName);
             if (!ArchiveIndexesHolder.Initializers.TryGetValue(file, out FileAssociationPair indexIds))
             {
                 counter.UnregisterPath("TryGetIndexInitializer return false 1");
@@ -95,7 +95,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// </summary>
     public void Flush()
     {
-        if (StorageDrive.OnlyForRead)
+        if (StorageDrive.IsReadOnly)
             return;
         // A HashSet removes duplicates; the snapshot is taken under one lock and handed to the
         // router under a second one.
@@ -124,7 +124,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="file"></param>
     public void QueueFile(FileAccessEvent file)
     {
-        if (StorageDrive.OnlyForRead)
+        if (StorageDrive.IsReadOnly)
             return;
         lock (SyncRoot)
         {
@@ -143,7 +143,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="deletingFile"></param>
     public void DeleteFile(FileAccessEvent deletingFile)
     {
-        if (StorageDrive.OnlyForRead)
+        if (StorageDrive.IsReadOnly)
             return;
         var counter = new ArchiveTimer(1500);
         counter.Start("");
@@ -394,7 +394,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                 {
                     // The whole stream is read into memory; its length is cast to int.
                     BinarySerializer.ReadFileCollection(data.ReadBytes((int)data.Length), 0,
-                        StorageDrive.Drive.DriveId, out nextIndex,
+                        StorageDrive.StorageDrive.DriveId, out nextIndex,
                         out FolderSnapshot[] filesLinksFromNextIndex);
                     for (int i = 0; i < nextIndex.Handles.Length; i++)
                     {
@@ -485,7 +485,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             if (cntNull>0)
                 ArchiveLogs.ErrorLogger.LogInfo($"cnt null fileLinks = {cntNull}/{addedFilesDatas.Count}");
             // A new index gets a fresh Guid and Guid.Empty as the second part of its mark.
-            var result = new ArchiveIndex(new IndexLifeMark(Guid.NewGuid(), Guid.Empty), usedFiles.ToArray());
+            var result = new ArchiveIndex(new ServerIdName(Guid.NewGuid(), Guid.Empty), usedFiles.ToArray());
             // If the save fails, nothing leaves the waiting list, so the same files are tried
             // again on a later pass.
             if (TrySaveArchiveIndex(result, allFileLinks.ToArray()))
@@ -543,7 +543,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                         ArchiveIndexesHolder.Initializers.TryDeleteValue((ArchiveFile)itemIndexLifeMark);
                         if (ArchiveIndexesHolder.Initializers.FilesCount(itemIndexLifeMark.Description, itemIndexLifeMark.Second) == 0)
                         {
-                            StorageDrive.DeleteFolderWith2Level(itemIndexLifeMark.Description, itemIndexLifeMark.Second);
+                            StorageDrive.TryDeleteFolder(itemIndexLifeMark.Description, itemIndexLifeMark.Second);
                         }
                         // The native record is freed only for files known to Initializers; unknown
                         // files are just taken off the queue.

@@ -17,14 +17,14 @@ namespace Archive
     class ArchiveIndex
     {
         nint[] _handles;
-        public readonly TBArchiveFolder2 Folder;
+        public readonly ServerIdName Folder;
 
         public nint[] Handles
         {
             get { return _handles; } 
             private set { _handles = value; }
         }
-        public ArchiveIndex(TBArchiveFolder2 folder,nint[] sortedPointers)
+        public ArchiveIndex(ServerIdName folder,nint[] sortedPointers)
         {
             Folder = folder;
             Handles = sortedPointers;
@@ -91,7 +91,7 @@ namespace Archive
         bool _isTerminating;
         readonly ISequenceFilter _folderIndexGenerator;
 
-        public ArchiveIndexGenerator(TArchiveBase archive, ISequenceFilter folderIndexGenerator, IndexHolder indexesHolder, ILinkTable linkTable, IFileLinkUpdater fileLinkUpdater, IGCurrentVideoFPSAccessor currentVideoFPS) : base(archive, indexesHolder, linkTable, fileLinkUpdater, currentVideoFPS)
+        public ArchiveIndexGenerator(DriveArchiveStore archive, ISequenceFilter folderIndexGenerator, ArchiveIndexesHolder indexesHolder, ILinkTable linkTable, IFileLinkUpdater fileLinkUpdater, FileGroupingByDepth currentVideoFPS) : base(archive, indexesHolder, linkTable, fileLinkUpdater, currentVideoFPS)
         {
             _terminated = new ManualResetEvent(false);
             // During drive shutdown no worker thread is started and the generator argument is not
