@@ -5,18 +5,18 @@ using System.Threading;
 using Basic.Data;
 using Basic.Device.Analysts.LeftAndRemovedObjects;
 
-class LeftObjectEventSimulator : FrameProviderBase2
+class LeftObjectEventSimulator : CameraStreamBase
 {
     public LeftObjectEventSimulator(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool _GetAnalystConfig(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }
 
-    protected override void OnSetup()
+    protected override void ClearSources()
     {
     }
 
@@ -24,9 +24,9 @@ class LeftObjectEventSimulator : FrameProviderBase2
     /// Left then removed object, 500 ms apart, then 2 s idle, so a pass lasts 2.5 s. The empty
     /// boundary sends no region.
     /// </summary>
-    protected override void _GetAnalystEvents(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        while (!_appClosed && !token.IsCancellationRequested)
+        while (!isRunning && !token.IsCancellationRequested)
         {
             var boundary = new List<PointF>();
 

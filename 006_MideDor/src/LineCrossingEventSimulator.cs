@@ -3,20 +3,21 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Device.Analysts.LineCrossing;
+using CameraLineCrossingDetectionEvent = Basic.Device.Analysts.LineCrossing.CameraLineCrossingDetectionEvent;
 
-public class LineCrossingEventSimulator : FrameProviderBase2
+public class LineCrossingEventSimulator : CameraStreamBase
 {
     public LineCrossingEventSimulator(ConnectionParameters conParams, SubStreamParameters subParams) 
         : base(conParams, subParams)
     {
     }
 
-    protected override bool _GetAnalystConfig(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }
 
-    protected override void OnSetup()
+    protected override void ClearSources()
     {
     }
 
@@ -24,9 +25,9 @@ public class LineCrossingEventSimulator : FrameProviderBase2
     /// Three objects take turns, each taking 6 s, then a 5 s pause, so a pass lasts 3 × 6 + 5 = 23
     /// s.
     /// </summary>
-    protected override void _GetAnalystEvents(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        while (!_appClosed && !token.IsCancellationRequested)
+        while (!isRunning && !token.IsCancellationRequested)
         {
             _GenerateEvent(1, 250);
             _GenerateEvent(2, 500);

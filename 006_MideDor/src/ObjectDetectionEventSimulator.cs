@@ -4,19 +4,19 @@ using Basic.Data;
 using Basic.Device.Analysts.ObjectDetection;
 using Basic.Device.Analysts.ObjectDetection.Events;
 
-class ObjectDetectionEventSimulator : FrameProviderBase2
+class ObjectDetectionEventSimulator : CameraStreamBase
 {
     public ObjectDetectionEventSimulator(ConnectionParameters conParams, SubStreamParameters subParams) 
         : base(conParams, subParams)
     {
     }
 
-    protected override bool _GetAnalystConfig(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }
 
-    protected override void OnSetup()
+    protected override void ClearSources()
     {
     }
 
@@ -24,9 +24,9 @@ class ObjectDetectionEventSimulator : FrameProviderBase2
     /// Face, person and plate detections, then one vehicle event per vehicle type. Seven 500 ms
     /// gaps plus the 2 s pause give a 5.5 s pass.
     /// </summary>
-    protected override void _GetAnalystEvents(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        while (!_appClosed && !token.IsCancellationRequested)
+        while (!isRunning && !token.IsCancellationRequested)
         {
             SendCameraBuiltInAnalystEvent(new CameraBuiltInFaceDetectionEvent());
             Thread.Sleep(500);
@@ -36,7 +36,7 @@ class ObjectDetectionEventSimulator : FrameProviderBase2
             Thread.Sleep(500);
             SendCameraBuiltInAnalystEvent(new CameraBuiltInVehicleDetectionEvent(ObjectDetectionVehicleType.Car));
             Thread.Sleep(500);
-            SendCameraBuiltInAnalystEvent(new CameraBuiltInVehicleDetectionEvent(ObjectDetectionVehicleType.Lorry));
+            SendCameraBuiltInAnalystEvent(new CameraBuiltInVehicleDetectionEvent(ObjectDetectionVehicleType.Truck));
             Thread.Sleep(500);
             SendCameraBuiltInAnalystEvent(new CameraBuiltInVehicleDetectionEvent(ObjectDetectionVehicleType.Bus));
             Thread.Sleep(500);

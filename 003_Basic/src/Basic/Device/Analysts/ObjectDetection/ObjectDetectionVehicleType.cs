@@ -27,6 +27,8 @@ namespace Basic.Device.Analysts.ObjectDetection
     [Description("Plugins.Cameras.Analysts.ObjectDetectionType.Bus")]
     Bus = 4,
     [Description("Plugins.Cameras.Analysts.ObjectDetectionType.Truck")]
-    Truck = 5
+    Truck = 5,
+    [Description("Plugins.Cameras.Analysts.ObjectDetectionType.Other")]
+    Other = 6
   }
 }
