@@ -26,7 +26,7 @@ internal static class ChanceHelper
 internal static class CoreEventExtension
 {
 	/// <summary>A system event is one filed under no channel (CoreEvent.SystemEventId).</summary>
-	internal static bool IsSystemEvent(CoreEvent coreEvent)
+	internal static bool IsSystemEvent(this CoreEvent coreEvent)
 	{
 		return coreEvent.ChannelId == CoreEvent.SystemEventId;
 	}

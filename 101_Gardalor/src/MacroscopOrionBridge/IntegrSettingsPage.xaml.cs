@@ -59,7 +59,7 @@ namespace Gardalor.MacroscopOrionBridge
                 }
                 catch (Exception ex)
                 {
-                    ExceptionLogger.Log(ex, "Ошибка при определении адреса");
+                    ExceptionLogger.LogException(ex, "Ошибка при определении адреса");
                 }
             }
             else
@@ -139,17 +139,17 @@ namespace Gardalor.MacroscopOrionBridge
                         {
                             if (!SyncThread.Instance.ChannelsList.ContainsKey(channelId))
                             {
-                                rtChannel = MacroscopBridge.Instance.CreateRealTimeCameraChannel(channelId, true);
+                                rtChannel = VideoServerBridge.Instance.CreateRealTimeCameraChannel(channelId, true);
                                 SyncThread.Instance.ChannelsList.Add(channelId, rtChannel);
                             }
                         }
 
-                        var viewRtChannel = MacroscopBridge.Instance.CreateRealTimeCameraChannel(channelId, false);
+                        var viewRtChannel = VideoServerBridge.Instance.CreateRealTimeCameraChannel(channelId, false);
                         RtViewer.GoToChannel(viewRtChannel.ChannelId);
                     }
                     catch (Exception ex)
                     {
-                        ExceptionLogger.Log(ex, string.Empty);
+                        ExceptionLogger.LogException(ex, string.Empty);
                     }
                     orionIdTextBox.Text = Settings.Instance.OrionIds[Settings.Instance.MacroscopIds.IndexOf(channelId)].ToString();
                 }

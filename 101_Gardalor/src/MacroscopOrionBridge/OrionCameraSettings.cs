@@ -6,5 +6,7 @@ namespace Gardalor.MacroscopOrionBridge
     [Serializable]
     public class OrionCameraSettings
     {
+        /// <summary>Whether the camera's motion alarms go to the alarm system (its EnableMDetector/DisableMDetector commands set it).</summary>
+        public bool IsMDEnabled { get; set; } = true;
     }
 }

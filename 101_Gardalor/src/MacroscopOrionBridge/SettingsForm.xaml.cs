@@ -42,7 +42,7 @@ namespace Gardalor.MacroscopOrionBridge
 
                         StackPanel sp = new StackPanel();
                         sp.Orientation = Orientation.Horizontal;
-                        Image img = new Image();
+                        System.Windows.Controls.Image img = new System.Windows.Controls.Image();
                         img.Source = new BitmapImage(uri);
                         img.Width = img.Height = 16;
                         sp.Children.Add(img);
@@ -66,7 +66,7 @@ namespace Gardalor.MacroscopOrionBridge
                 }
                 catch (Exception ex)
                 {
-                    ExceptionLogger.Log(ex, string.Empty);
+                    ExceptionLogger.LogException(ex, string.Empty);
                 }
             };
             Application.Current.Dispatcher.BeginInvoke(callback, SDKCommon.DefaultPluginDispatcherPriority);
@@ -123,7 +123,7 @@ namespace Gardalor.MacroscopOrionBridge
 
         private void ShowMacroscopSettingsBox()
         {
-            MacroscopSettingsPage setting = new MacroscopSettingsPage();
+            ServerSettingsPage setting = new ServerSettingsPage();
             pagePlace.Content = setting;
         }
 

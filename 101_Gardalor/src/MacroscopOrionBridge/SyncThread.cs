@@ -13,6 +13,7 @@ using Gardalor.MacroscopSDK.Plugins;
 using Gardalor.Config;
 using Gardalor.ArchiveFramesProviding;
 using Gardalor.MacroscopSDK;
+using CommonTools.DataQueue;
 
 namespace Gardalor.MacroscopOrionBridge
 {
@@ -49,7 +50,7 @@ namespace Gardalor.MacroscopOrionBridge
         private volatile bool _orionIsReadyToGetDatagrams;
         private int _monitorPositionOffset;
         private ThreadWrapper _syncThread;
-        private readonly IClientRealTimeSystemEventsChannel _clientRealTimeSystemEventsChannel = new ClientRealTimeSystemEventsChannel(_connectionServersUrlsStorage);
+        private readonly IClientRealTimeSystemEventsChannel _clientRealTimeSystemEventsChannel = new ClientRealTimeSystemEventsChannel();
         private readonly ChannelEventQueue _channelsEventQueue = new ChannelEventQueue(8*1024, false);
         private readonly CommonContext _context;
 
@@ -154,11 +155,11 @@ namespace Gardalor.MacroscopOrionBridge
                                 // form's own channel created below with `false`.
                                 if (!_channelsList.ContainsKey(channelId))
                                 {
-                                    RealTimeCameraChannel rtChannel = MacroscopBridge.Instance.CreateRealTimeCameraChannel(channelId, true);
+                                    RealTimeCameraChannel rtChannel = VideoServerBridge.Instance.CreateRealTimeCameraChannel(channelId, true);
                                     Instance.ChannelsList.Add(channelId, rtChannel);
                                 }
                             }
-                            RealTimeCameraChannel channel = MacroscopBridge.Instance.CreateRealTimeCameraChannel(channelId, false);
+                            RealTimeCameraChannel channel = VideoServerBridge.Instance.CreateRealTimeCameraChannel(channelId, false);
                             monitor.SetRtChannel(channel);
                             monitor.Topmost = topmost;
                             monitor.Show();
@@ -298,7 +299,7 @@ namespace Gardalor.MacroscopOrionBridge
                 }
 
                 this._cmnConf = ClientContextWithSc.ClientCmnConfig;
-                ConnectionAuthInfo adminLogin = new ConnectionAuthInfo(Settings.Instance.ServerIP, serverPort, Settings.Instance.UserName, Settings.Instance.UserPasswordHash, UserType.Remote);
+                ConnectionAuthInfo adminLogin = new ConnectionAuthInfo(Settings.Instance.ServerIP, serverPort, Settings.Instance.UserName, Settings.Instance.UserPasswordHash, UserType.Native);
                 CurrentUserHandler.SetCurrentUser(adminLogin);
                 // The plug-in user may neither change channel modes nor manage recording through
                 // the normal UI.
@@ -441,7 +442,7 @@ namespace Gardalor.MacroscopOrionBridge
                 Detach();
                 Kostyl.SetSyncThreadStatus(SyncThreadStatus.GettingConfiguration);
                 Program.Log("Получение конфигурации...");
-                while (threadArgs.IsNotCanceled && !MacroscopBridge.Instance.GetConfigFromServer())
+                while (threadArgs.IsNotCanceled && !VideoServerBridge.Instance.GetConfigFromServer())
                 {
                     ThreadUtils.SleepSmart(500);
                 }
@@ -475,7 +476,7 @@ namespace Gardalor.MacroscopOrionBridge
                         }
                         RealTimeCameraChannel rtChannel;
 
-                        rtChannel = MacroscopBridge.Instance.CreateRealTimeCameraChannel(macroscopId, true);
+                        rtChannel = VideoServerBridge.Instance.CreateRealTimeCameraChannel(macroscopId, true);
                         
                         //если канал не создался тогда добавляем его в список каналов для удаления
                         if (rtChannel == null)
@@ -629,9 +630,9 @@ namespace Gardalor.MacroscopOrionBridge
                                     }
                                     if (packet.EventType == OrionCameraEvent.OnShowMonitor)
                                     {
-                                        if (Settings.Instance.MonitorsShowType == MonitorsShowType.InProgram)
+                                        if (Settings.Instance.MonitorsShowType == MonitorsShowType.InClient)
                                         {
-                                            MacroscopBridge.Instance.ShowInAlarmMonitorRequest(channelId);
+                                            VideoServerBridge.Instance.ShowInAlarmMonitorRequest(channelId);
                                         }
                                         else
                                         {
@@ -719,7 +720,7 @@ namespace Gardalor.MacroscopOrionBridge
                                                 {
                                                     bool recStart = eventType == OrionCameraEvent.OnCameraRecordBegin;
                                                     Guid channelId = Settings.Instance.MacroscopIds[orionIndex];
-                                                    if (MacroscopBridge.Instance.SwitchManualRecCommand(channelId, recStart))
+                                                    if (VideoServerBridge.Instance.SwitchManualRecCommand(channelId, recStart))
                                                     {
                                                         currentDatagram.AddPacket(new OrionEventPacket(macroscopID, eventType, DateTime.Now));
                                                     }
@@ -731,7 +732,7 @@ namespace Gardalor.MacroscopOrionBridge
                                                 else if (eventType == OrionCameraEvent.OnPTZCommand)
                                                 {
                                                     Guid channelId = Settings.Instance.MacroscopIds[orionIndex];
-                                                    MacroscopBridge.Instance.SetPresetCommand(channelId, presetNum);
+                                                    VideoServerBridge.Instance.SetPresetCommand(channelId, presetNum);
                                                 }
                                             }
                                             OrionBridge.Instance.Send(currentDatagram);
@@ -858,7 +859,7 @@ namespace Gardalor.MacroscopOrionBridge
                             }
                             else
                             {
-                                rtChannel = MacroscopBridge.Instance.CreateRealTimeCameraChannel(channelId, true);
+                                rtChannel = VideoServerBridge.Instance.CreateRealTimeCameraChannel(channelId, true);
                                 _channelsList.Add(channelId, rtChannel);
                             }
                             // The newly bound camera starts delivering events. Its state entry is
@@ -905,7 +906,7 @@ namespace Gardalor.MacroscopOrionBridge
             Dictionary<Guid, VideoViewForm> activeMonitors = Instance.ActiveMonitors;
             var result = new Point();
 
-            if (Settings.Instance.MonitorsLocationSetting == MonitorsLocationSetting.AtCenter)
+            if (Settings.Instance.MonitorsLocationSetting == MonitorsLocationSettings.Cascade)
             {
                 lock (activeMonitors)
                 {

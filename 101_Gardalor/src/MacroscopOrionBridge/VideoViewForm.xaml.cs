@@ -20,7 +20,7 @@ namespace Gardalor.MacroscopOrionBridge
         /// Builds one live viewer and one archive viewer. Both stay in the grid, and only one of
         /// them is visible at a time.
         /// </summary>
-        public VideoViewForm(IArchiveFramesReceiverFabric archiveFramesReceiverFabric, IChannelsConfigReader channelsConfigReader, IMultiServerConfigReader multiServerConfigReader)
+        public VideoViewForm(ArchiveFramesReceiverFabric archiveFramesReceiverFabric, IChannelsConfigReader channelsConfigReader, IMultiServerConfigReader multiServerConfigReader)
         {
             InitializeComponent();
 
