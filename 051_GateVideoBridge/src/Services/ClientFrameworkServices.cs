@@ -19,9 +19,14 @@ namespace Gardalor.GUI
     {
     }
 
-    /// <summary>The client's decoding service: one colour estimator factory; nothing to release.</summary>
-    public class DecodingClientService : IDecodingClientService
+    /// <summary>The client's decoding service: one colour estimator factory; its own tools interface; nothing to release.</summary>
+    public class DecodingClientService : IDecodingClientService, IApp
     {
+        public IApp GetToolsInterface()
+        {
+            return this;
+        }
+
         private readonly IColorEstimatorFactory _colorEstimatorFactory = new ColorEstimatorFactory();
 
         public IColorEstimatorFactory GetColorEstimatorFactory()

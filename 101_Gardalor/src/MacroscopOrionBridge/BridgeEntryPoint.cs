@@ -10,18 +10,21 @@ using Gardalor.GUI.MainWindow;
 using Gardalor.MacroscopOrionBridge.Properties;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
+using IApplicationConstructor = IChannelEvents;
+using IServiceRegistrator = ServiceRegistry2;
+using IApplicationTerminator = ApplicationTerminator;
 
 namespace Gardalor.MacroscopOrionBridge
 {
     public partial class App : System.Windows.Application
     {
-        private Gardalor.Application _gardalorApp;
+        private ServiceRun _gardalorApp;
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             IApplicationConstructor appContructor = new AppConstructor();
-            _gardalorApp = Gardalor.Application.CreateAndStart<MacroscopOrionBridgeModule>(appContructor, new CommandLineArgs(e.Args, true));
-            _gardalorApp.ShowMainWindow();
+            _gardalorApp = CameraServiceFactory.RunService<OrionBridgeAppModule>(appContructor, new CommandLineOptions(e.Args, true));
+            _gardalorApp.Start();
             WindowsManager.ShowAndRegistrMainWindow();
         }
 
@@ -107,13 +110,13 @@ namespace Gardalor.MacroscopOrionBridge
             }
             catch (Exception e)
             {
-                Logger.Exception(e, "Error checking whether another instance of the application is running.");
+                ErrorLogger.LogException(e, "Error checking whether another instance of the application is running.");
             }
             if (!allowedNewInstance)
             {
                 // Shutdown happens before settings and the tray icon are created, so a second
                 // instance never shows an icon.
-                Logger.Error("Another instance of the application has already been launched, closed");
+                ErrorLogger.LogError("Another instance of the application has already been launched, closed");
                 System.Windows.Application.Current.Shutdown();
                 return;
             }
@@ -125,7 +128,7 @@ namespace Gardalor.MacroscopOrionBridge
                 Settings.Instance = new Settings();
             }
 
-            MacroscopBridge.Instance = new MacroscopBridge();
+            VideoServerBridge.Instance = new VideoServerBridge();
             SettingsForm.Instance = new SettingsForm();
             // The located IRtChannelsProvider must be a SyncThread, or this cast throws
             // InvalidCastException.
@@ -135,7 +138,7 @@ namespace Gardalor.MacroscopOrionBridge
             Kostyl.ChannelsSubMenu = new System.Windows.Forms.MenuItem("Каналы Macroscop");
             Kostyl.ChannelsSubMenu.Enabled = false;
             Kostyl.TrayIcon = new System.Windows.Forms.NotifyIcon();
-            Kostyl.TrayIcon.Icon = Resources.MacroscopIcon;
+            Kostyl.TrayIcon.Icon = Gate.VideoBridge.Properties.Resources.ProgramIcon;
             Kostyl.TrayIcon.BalloonTipIcon = System.Windows.Forms.ToolTipIcon.Info; 
             Kostyl.TrayIcon.Text = "Интеграция Macroscop - АРМ \"Орион\"";
             Kostyl.TrayIcon.BalloonTipTitle = "Статус работы";
@@ -204,7 +207,7 @@ namespace Gardalor.MacroscopOrionBridge
             }
             catch (Exception ex)
             {
-                Logger.Exception(ex, "Error in Application_Exit");
+                ErrorLogger.LogException(ex, "Error in Application_Exit");
             }
         }
     }

@@ -5,3 +5,4 @@ namespace Gardalor.Antlr.Runtime { }
 namespace Gardalor.SDK.Statistics.Contract { }
 namespace Gardalor.MacroscopSDK.Plugins { }
 namespace MacroscopSDK.GUISDKCommon.Utility { }
+namespace Gardalor.MacroscopOrionBridge.Properties { }
