@@ -119,6 +119,8 @@ public class ReplicationWorker
 /// </summary>
 public interface ArchiveScheduler : ArchiveFramesReceiverFabric
 {
+	/// <summary>The recorded fragments of the archive ("exportarchive" asks whether a stretch holds any).</summary>
+	IFragmentsProvider CreateFragmentsReceiver(Gardalor.AuthInfo authInfo);
 }
 
 /// <summary>

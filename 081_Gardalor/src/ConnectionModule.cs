@@ -73,6 +73,8 @@ public class ConnectionModule : RegistrationModule
 		registry.Register<MjpegRequestProcessor>();
 		// A stretch of a channel's archive as an MP4 file ("downloadarchivefile").
 		registry.Register<DownloadArchiveFileProcessor>();
+		// A stretch of a channel's archive as an MP4 file for a signed-in user ("exportarchive").
+		registry.Register<ExportArchiveProcessor>();
 		// A mobile device subscribing to the server's push notifications, unsubscribing, or asking whether it is
 		// subscribed (raw request "mobilepush").
 		registry.Register<global::MobilePushRequestProcessor>();

@@ -8,7 +8,7 @@ namespace Gardalor.ClientServer
 	/// A raw (HTTP) request's processor that sets its answer's headers first (ConfigureResponseHeaders) and then
 	/// answers (ExecuteRequest): the request's query parameters by name, its address and what it accepts.
 	/// </summary>
-	public abstract class RawRequestProcessor : RequestProcessorBase
+	public abstract partial class RawRequestProcessor : RequestProcessorBase
 	{
 		private readonly IAuthorizator _authorizator;
 		private User _currentUser;

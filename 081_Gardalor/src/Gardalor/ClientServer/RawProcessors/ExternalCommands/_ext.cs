@@ -12,6 +12,8 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RawProcessors.ExternalCommands;
+using Gardalor.Archiving.ArchiveExport;
+using SymeZo;
 
 namespace Gardalor.ClientServer.RawProcessors.ExternalCommands
 {
@@ -33,7 +35,7 @@ namespace Gardalor.ClientServer.RawProcessors.ExternalCommands
 public abstract class HttpResponseProcessor
 {
     private readonly Action<HttpStatusCode, string, string> _sendResponse;
-    protected readonly _aflt61FUequnDr0C8hVTo0ltlpj Context;
+    protected readonly ResponseFormatter Context;
     protected const string SuccessMessage = "Success";
     /// <summary>
     /// Every code passed to SendError must have an entry here, or ToHttpStatusCode throws.
@@ -53,7 +55,7 @@ public abstract class HttpResponseProcessor
     /// </summary>
     public static HttpResponseProcessor Create(Action<HttpStatusCode, string, string> sendResponse, Dictionary<string, string> query, NameValueCollection headers)
     {
-        _aflt61FUequnDr0C8hVTo0ltlpj context = _aflt61FUequnDr0C8hVTo0ltlpj.Create(query, headers, false);
+        ResponseFormatter context = ResponseFormatter.Create(query, headers, false);
         if (HttpRequestHelpers.IsJsonpRequest(query))
         {
             return new JsonResponseProcessor(sendResponse, context);
@@ -67,7 +69,7 @@ public abstract class HttpResponseProcessor
 
     protected abstract string ContentType { get; }
 
-    protected HttpResponseProcessor(Action<HttpStatusCode, string, string> sendResponse, _aflt61FUequnDr0C8hVTo0ltlpj context)
+    protected HttpResponseProcessor(Action<HttpStatusCode, string, string> sendResponse, ResponseFormatter context)
     {
         _sendResponse = sendResponse;
         Context = context;
@@ -129,12 +131,12 @@ public abstract class HttpResponseProcessor
 /// </summary>
 internal class ResponseObjectProcessor : HttpResponseProcessor
 {
-    public ResponseObjectProcessor(Action<HttpStatusCode, string, string> sendResponse, _aflt61FUequnDr0C8hVTo0ltlpj context)
+    public ResponseObjectProcessor(Action<HttpStatusCode, string, string> sendResponse, ResponseFormatter context)
         : base(sendResponse, context)
     {
     }
 
-    protected override string ContentType => Context._4R1BV2MHFWMn4M0Bp8ebrKtW21f;
+    protected override string ContentType => Context.ContentType;
 
     protected override string FormatSuccessBody(object result)
     {
@@ -142,23 +144,23 @@ internal class ResponseObjectProcessor : HttpResponseProcessor
         // document.
         if (result == null)
         {
-            result = new Response()
+            result = new Gardalor.ClientServer.RawProcessors.ExternalCommands.Response()
             {
                 Code = 0,
                 Message = SuccessMessage
             };
         }
-        return Context._DECaT3sq8v6EvKrL8R2sPKy3a9A(result);
+        return Context.Format(result);
     }
 
     protected override string FormatError(McOldLegacyStatusCode statusCode, string message)
     {
-        Response response = new Response()
+        Gardalor.ClientServer.RawProcessors.ExternalCommands.Response response = new Gardalor.ClientServer.RawProcessors.ExternalCommands.Response()
         {
             Code = (int)statusCode,
             Message = message
         };
-        return Context._DECaT3sq8v6EvKrL8R2sPKy3a9A(response);
+        return Context.Format(response);
     }
 }
 
@@ -167,7 +169,7 @@ internal class ResponseObjectProcessor : HttpResponseProcessor
 /// </summary>
 internal class PlainTextResponseProcessor : HttpResponseProcessor
 {
-    public PlainTextResponseProcessor(Action<HttpStatusCode, string, string> sendResponse, _aflt61FUequnDr0C8hVTo0ltlpj context)
+    public PlainTextResponseProcessor(Action<HttpStatusCode, string, string> sendResponse, ResponseFormatter context)
         : base(sendResponse, context)
     {
     }
@@ -176,7 +178,7 @@ internal class PlainTextResponseProcessor : HttpResponseProcessor
 
     protected override string FormatSuccessBody(object result)
     {
-        string body = Context._DECaT3sq8v6EvKrL8R2sPKy3a9A(result);
+        string body = Context.Format(result);
         return FormatText(McOldLegacyStatusCode.Success, SuccessMessage, body);
     }
 
@@ -211,7 +213,7 @@ internal class PlainTextResponseProcessor : HttpResponseProcessor
 /// </summary>
 internal class JsonResponseProcessor : HttpResponseProcessor
 {
-    public JsonResponseProcessor(Action<HttpStatusCode, string, string> sendResponse, _aflt61FUequnDr0C8hVTo0ltlpj context)
+    public JsonResponseProcessor(Action<HttpStatusCode, string, string> sendResponse, ResponseFormatter context)
         : base(sendResponse, context)
     {
     }
@@ -221,7 +223,7 @@ internal class JsonResponseProcessor : HttpResponseProcessor
     protected override string FormatSuccessBody(object result)
     {
         JsonResult jsonResult = CreateResult(result, McOldLegacyStatusCode.Success, SuccessMessage);
-        return Context._DECaT3sq8v6EvKrL8R2sPKy3a9A(jsonResult);
+        return Context.Format(jsonResult);
     }
 
     private static JsonResult CreateResult(object result, McOldLegacyStatusCode statusCode, string message)
@@ -244,7 +246,7 @@ internal class JsonResponseProcessor : HttpResponseProcessor
         // Errors carry a null Result, so clients must read Info.ErrorCode to tell success from
         // failure.
         JsonResult jsonResult = CreateResult(null, statusCode, message);
-        return Context._DECaT3sq8v6EvKrL8R2sPKy3a9A(jsonResult);
+        return Context.Format(jsonResult);
     }
 
     [Serializable]
@@ -270,7 +272,7 @@ internal class JsonResponseProcessor : HttpResponseProcessor
 
 [RawRequestProcessorRegInfo(NeedAuth = true, RequestName = "exportarchive", RequestProcessorType = typeof(ExportArchiveProcessor))]
 
-internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
+internal class ExportArchiveProcessor : RawRequestProcessor
 {
     /// <summary>
     /// At most 5 exports run at once across all requests.
@@ -289,7 +291,7 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
 
     private readonly FrameDecodingService _frameDecodingService;
 
-    private readonly _5k7Dznhs7emphlO5hSH9eAz6UPP _archiveFramesReceiverFabric;
+    private readonly ArchiveScheduler _archiveFramesReceiverFabric;
 
     private readonly IMultiServerConfigReader _multiServerConfigReader;
 
@@ -299,14 +301,14 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
 
     private const int MaxWaitingExportTasksCount = 5;
 
-    public ExportArchiveProcessor(RequestValidator requestValidator, IAuthorizator authorizator, IChannelsConfigReader channelsConfigReader, FrameDecodingService frameDecodingService, _5k7Dznhs7emphlO5hSH9eAz6UPP archiveFramesReceiverFabric, IMultiServerConfigReader multiServerConfigReader, PlatformServicesProvider platformServicesProvider)
+    public ExportArchiveProcessor(RequestValidator requestValidator, IAuthorizator authorizator, IChannelsConfigReader channelsConfigReader, FrameDecodingService frameDecodingService, ArchiveScheduler archiveFramesReceiverFabric, IMultiServerConfigReader multiServerConfigReader, PlatformServicesProvider platformServicesProvider)
         : base(requestValidator, authorizator, channelsConfigReader)
     {
         _channelsConfigReader = channelsConfigReader;
         _frameDecodingService = frameDecodingService;
         _archiveFramesReceiverFabric = archiveFramesReceiverFabric;
         _multiServerConfigReader = multiServerConfigReader;
-        _platformServices = platformServicesProvider._9G45zBnObkZEJVbPwcu75CqMYQJ();
+        _platformServices = platformServicesProvider.GetPlatformServices();
     }
 
     public override void Execute()
@@ -315,7 +317,7 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
 
         _COIr6yByKrFPz5Di6nwi7NRbA4();
 
-        _FH3SVwSMdDBhd249LLqcLSlcIk0();
+        ValidateChannel();
 
         // Both bounds are required. When parsing fails the helper returns false and the request
         // ends here.
@@ -345,7 +347,7 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
         {
             if (_waitingTasks.Count >= MaxWaitingExportTasksCount)
             {
-                _nIEQk3nBE71L4gcg7cVO5CoJHvl(HttpStatusCode.ServiceUnavailable, "The export queue is full. Try later.");
+                SendResponse(HttpStatusCode.ServiceUnavailable, "The export queue is full. Try later.");
                 return;
             }
             _waitingTasks.Add(this);
@@ -381,7 +383,7 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
     {
         if (fromTime >= toTime)
         {
-            _nIEQk3nBE71L4gcg7cVO5CoJHvl(HttpStatusCode.BadRequest, "Parameter \"totime\" must be greater than parameter \"fromtime\"");
+            SendResponse(HttpStatusCode.BadRequest, "Parameter \"totime\" must be greater than parameter \"fromtime\"");
             return false;
         }
 
@@ -389,7 +391,7 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
         // but one second longer is rejected.
         if ((toTime - fromTime).TotalSeconds > 3600d)
         {
-            _nIEQk3nBE71L4gcg7cVO5CoJHvl(HttpStatusCode.BadRequest, $"The time interval should not exceed {3600} seconds");
+            SendResponse(HttpStatusCode.BadRequest, $"The time interval should not exceed {3600} seconds");
             return false;
         }
 
@@ -399,17 +401,17 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
         int fragmentsCount = _archiveFramesReceiverFabric.CreateFragmentsReceiver(authInfo).GetOriginalFragments(ChannelId, fromTime, toTime, 50000, authInfo).Count;
         if (fragmentsCount == 0)
         {
-            _nIEQk3nBE71L4gcg7cVO5CoJHvl(HttpStatusCode.NotFound, "Archive not found");
+            SendResponse(HttpStatusCode.NotFound, "Archive not found");
             return false;
         }
 
         return true;
     }
 
-    private void ExportArchive(IChannelDescription channel, DateTime fromTime, DateTime toTime, bool useTimestamps, double fps, bool sound, bool fromDevice)
+    private void ExportArchive(Gardalor.Config.SecChannel channel, DateTime fromTime, DateTime toTime, bool useTimestamps, double fps, bool sound, bool fromDevice)
     {
         ArchiveChannelContext context = new ArchiveChannelContext(_archiveFramesReceiverFabric, _channelsConfigReader, _multiServerConfigReader, base.User);
-        ArchiveChannelInfo channelInfo = new ArchiveChannelInfo(channel.Id, channel.Name, fromDevice, RotationModes.No, channel.DevTypeId, sound);
+        ArchiveChannelInfo channelInfo = new ArchiveChannelInfo(channel.Id, channel.Name, fromDevice, RotationModes.None, channel.DevTypeId, sound);
         using (ArchiveFileExporter exporter = new ArchiveFileExporter(_frameDecodingService, context))
         {
             using (FileStream stream = exporter.ExportToStream(channelInfo, sound, fromTime, toTime, fps, useTimestamps))
@@ -425,7 +427,7 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
                 }
                 else
                 {
-                    _nIEQk3nBE71L4gcg7cVO5CoJHvl(HttpStatusCode.OK, exporter.Result.ToString());
+                    SendResponse(HttpStatusCode.OK, exporter.Result.ToString());
                 }
             }
         }
@@ -433,13 +435,13 @@ internal class ExportArchiveProcessor : _BQwxcu0UsO3nXIVAICHV2RCnFlB
 
     private void SendFile(Stream stream, string fileName)
     {
-        using (ChannelWriter writer = _platformServices._K3EzEnXI0SVtlplTVBo6GCEI8Yd(_2FRawtsQFWSE49jxcT6qokBjFmvA()._JY3lodA0bqmLfvnJaRpNvOdWfPcA(), 5, 0))
+        using (ChannelWriter writer = _platformServices.CreateChannelWriter(GetResponse().GetOutputStream(), 5, 0))
         {
             // The content length is set from the stream before any data is written.
-            _2FRawtsQFWSE49jxcT6qokBjFmvA()._ZTtjvsxN9uy00GEGqe5iJpx6lIf(stream.Length);
-            _2FRawtsQFWSE49jxcT6qokBjFmvA()._S2UQ2vLaan1u5CN8ZEdg2R74JlZ(false);
-            _2FRawtsQFWSE49jxcT6qokBjFmvA()._PqOWKS7HfZ7h8UnRrSnZfu8sIlH("application/octet-stream");
-            _2FRawtsQFWSE49jxcT6qokBjFmvA()._FOWF5SFEOeHcXP37daX9OgnGWlM("Content-disposition", "attachment; filename=" + fileName);
+            GetResponse().SetContentLength64(stream.Length);
+            GetResponse().SetSendChunked(false);
+            GetResponse().SetContentType("application/octet-stream");
+            GetResponse().AddHeader("Content-disposition", "attachment; filename=" + fileName);
             // Copies in 2 MB chunks so a file of up to an hour is never held whole in memory.
             byte[] buffer = new byte[2097152];
             int bytesRead;
