@@ -27,7 +27,7 @@ internal class PackedDateTimeConverter
     public static DateTime DeserializeDateTime(byte[] bytes, int offset)
     {
         var dat = ((BigEndianReader)BigEndianReader.Instance())
-            .GetInt32(bytes, offset);
+            .ReadInt32(bytes, offset);
 
         int year = (dat >> 26) + 2000;
         int month = (dat >> 22) & 0x0f;
@@ -51,7 +51,7 @@ internal class PackedDateTimeConverter
                    | (time.Minute << 6)
                    | time.Second;
 
-        return ((BigEndianReader)BigEndianReader.Instance()).GetBytes(date);
+        return ((BigEndianReader)BigEndianReader.Instance()).GetLengthBytes(date);
     }
 
     public static IReferencedBytes EncodeDateTimeToBuffer(DateTime time, IBytesMemoryManager manager)

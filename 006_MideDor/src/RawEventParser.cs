@@ -56,7 +56,7 @@ internal static class RawEventParser
                 }).ToList();
 
         // The result is ordered as tracking, tampering, smoke, then flame events.
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(conParams, AnalystType.TrackingMetadataEvent))
+        if (conParams.IsCameraBuiltInAnalystEnabled(AnalystGuids.TrackingMetadataAnalystId))
         {
             // Tracking needs the whole notification element because it reads the object id from
             // Key. The other analysts work from topic strings alone.
@@ -69,19 +69,19 @@ internal static class RawEventParser
         var eventTopics = isNotificationTrue.Select(
             x => GetTopic(x)).ToList();
 
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(conParams, AnalystType.TamperingEvent))
+        if (conParams.IsCameraBuiltInAnalystEnabled(AnalystGuids.TamperingAnalystId))
         {
             var tamperingEvents = ParseTamperingEvents(eventTopics);
             result.AddRange(tamperingEvents);
         }
 
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(conParams, AnalystType.SmokeAndFogDetectionEvent))
+        if (conParams.IsCameraBuiltInAnalystEnabled(AnalystGuids.AnalystId5))
         {
             var smokeEvents = ParseSmokeEvents(eventTopics);
             result.AddRange(smokeEvents);
         }
 
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(conParams, AnalystType.FlameDetectionEvent))
+        if (conParams.IsCameraBuiltInAnalystEnabled(AnalystGuids.AnalystId11))
         {
             var flameEvents = ParseFlameEvents(eventTopics);
             result.AddRange(flameEvents);
@@ -198,22 +198,22 @@ internal static class RawEventParser
     {
         if (NumberParser.Eq(eventTopic, "GlobalChange"))
         {
-            return TamperingType.GlobalChange;
+            return TamperingType.Tampering;
         }
 
         if (NumberParser.Eq(eventTopic, "SignalTooBright"))
         {
-            return TamperingType.OverExposed;
+            return TamperingType.SignalTooBright;
         }
 
         if (NumberParser.Eq(eventTopic, "SignalTooDark"))
         {
-            return TamperingType.UnderExposed;
+            return TamperingType.SignalTooDark;
         }
 
         if (NumberParser.Eq(eventTopic, "SignalTooBlurry"))
         {
-            return TamperingType.OutOfFocus;
+            return TamperingType.DefocusDetection;
         }
 
         if (NumberParser.Eq(eventTopic, "SignalLoss"))
@@ -228,12 +228,12 @@ internal static class RawEventParser
     {
         if (NumberParser.Eq(eventTopic, "ObjectInField"))
         {
-            return TrackingEventType.ObjectFollowing;
+            return TrackingEventType.ObjectInField;
         }
 
         if (NumberParser.Eq(eventTopic, "CrossingLine"))
         {
-            return TrackingEventType.CrossLine;
+            return TrackingEventType.CrossingLine;
         }
 
         if (NumberParser.Eq(eventTopic, "Loitering"))

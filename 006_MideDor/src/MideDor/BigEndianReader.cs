@@ -52,6 +52,15 @@ public class BigEndianReader
     {
         return new[] { (byte)(length >> 24), (byte)(length >> 16), (byte)(length >> 8), (byte)length };
     }
+
+    /// <summary>The four bytes of value, highest byte first, in a buffer of the given memory manager (the archive's packed times).</summary>
+    public Gardalor.IReferencedBytes ToReferencedBytes(int value, Gardalor.IBytesMemoryManager manager)
+    {
+        var bytes = manager.CreateReferencedBytes(4);
+        for (int i = 0; i < 4; i++)
+            bytes[i] = (byte)(value >> (24 - 8 * i));
+        return bytes;
+    }
 }
 
 /// <summary>The reader of a packet's payload length, as the headers hold it.</summary>

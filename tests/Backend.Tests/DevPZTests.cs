@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Basic.Device.Analysts.Tampering;
+using Basic.Device.Analysts.TrackingMetadata;
+using Gardalor;
+using Gardalor.CameraAnalytics.Settings;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices 4 (issues 24, 31), part devPZ (session 14): files P-Z directly in 006_MideDor/src: the camera's built-in
+    // analytics events read off its metadata stream, and the archive's packed frame times.
+    public class DevPZTests
+    {
+        // A camera's ONVIF metadata stream: an object, a tracking alarm on it, a tampering alarm, a flame alarm that is
+        // over (Value false), and a tampering topic whose analyst the channel does not have enabled is not asked for.
+        private const string MetadataStream =
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" +
+            "<tt:MetadataStream xmlns:tt=\"http://www.onvif.org/ver10/schema\" xmlns:wsnt=\"http://docs.oasis-open.org/wsn/b-2\">" +
+            "<tt:VideoAnalytics><tt:Frame UtcTime=\"2024-05-06T07:08:09.100Z\">" +
+            "<tt:Object ObjectId=\"17\"><tt:Appearance><tt:Shape><tt:BoundingBox left=\"10\" top=\"20\" right=\"110\" bottom=\"220\"/>" +
+            "<tt:CenterOfGravity x=\"60\" y=\"120\"/></tt:Shape></tt:Appearance></tt:Object>" +
+            "</tt:Frame></tt:VideoAnalytics>" +
+            "<tt:Event>" +
+            "<wsnt:NotificationMessage><wsnt:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">CrossingLine</wsnt:Topic>" +
+            "<wsnt:Message><tt:Message UtcTime=\"2024-05-06T07:08:09.100Z\" PropertyOperation=\"Changed\">" +
+            "<tt:Key><tt:SimpleItem Name=\"ObjectId\" Value=\"17\"/></tt:Key>" +
+            "<tt:Data><tt:SimpleItem Name=\"State\" Value=\"true\"/></tt:Data></tt:Message></wsnt:Message></wsnt:NotificationMessage>" +
+            "<wsnt:NotificationMessage><wsnt:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">SignalTooBlurry</wsnt:Topic>" +
+            "<wsnt:Message><tt:Message UtcTime=\"2024-05-06T07:08:09.100Z\" PropertyOperation=\"Changed\">" +
+            "<tt:Data><tt:SimpleItem Name=\"State\" Value=\"True\"/></tt:Data></tt:Message></wsnt:Message></wsnt:NotificationMessage>" +
+            "<wsnt:NotificationMessage><wsnt:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">FlameDetected</wsnt:Topic>" +
+            "<wsnt:Message><tt:Message UtcTime=\"2024-05-06T07:08:09.100Z\" PropertyOperation=\"Changed\">" +
+            "<tt:Data><tt:SimpleItem Name=\"State\" Value=\"false\"/></tt:Data></tt:Message></wsnt:Message></wsnt:NotificationMessage>" +
+            "</tt:Event></tt:MetadataStream>";
+
+        private static ConnectionParameters Channel(params Guid[] enabledAnalysts)
+        {
+            return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false)
+            {
+                EnabledCameraBuiltInAnalystsSettings = enabledAnalysts.Select(id => new CameraBuiltInAnalystSettings { Id = id }).ToArray()
+            };
+        }
+
+        // As the metadata stream handler reads a document: the tt: and wsnt: prefixes taken off, the objects parsed
+        // first and handed to the events' parser.
+        private static List<RawEvent> ParseAsTheStreamDoes(ConnectionParameters conParams)
+        {
+            var metadataXml = XElement.Parse(MetadataStream.Replace("tt:", string.Empty).Replace("wsnt:", string.Empty));
+            var objects = CameraMetadataParser.ParseObjects(metadataXml);
+            return RawEventParser.ParseEvents(conParams, metadataXml, objects);
+        }
+
+        [Fact]
+        public void RawEventParserRaisesTheEnabledAnalystsAlarmsOfTheMetadataStreamWithTheirObjects()
+        {
+            var events = ParseAsTheStreamDoes(Channel(AnalystGuids.TrackingMetadataAnalystId, AnalystGuids.TamperingAnalystId, AnalystGuids.AnalystId11));
+
+            Assert.Equal(2, events.Count);
+            var tracking = Assert.IsType<CameraBuiltInTrackingAlarmEvent>(events[0]);
+            Assert.Equal(17, tracking.ObjectId);
+            Assert.Equal((int)TrackingEventType.CrossingLine, tracking.EventType);
+            Assert.Equal("CrossingLine", tracking.SourceName);
+            var tampering = Assert.IsType<CameraBuiltInTamperingEvent>(events[1]);
+            Assert.Equal((int)TamperingType.DefocusDetection, tampering.TamperingType);
+
+            // Without the tracking analyst enabled for the channel only the tampering alarm is raised.
+            Assert.IsType<CameraBuiltInTamperingEvent>(Assert.Single(ParseAsTheStreamDoes(Channel(AnalystGuids.TamperingAnalystId))));
+        }
+
+        [Fact]
+        public void PackedDateTimeConverterPacksAndReadsTheArchivesFrameTimes()
+        {
+            var time = new DateTime(2021, 3, 15, 10, 20, 30);
+            // 21 years after 2000 in the top six bits, then month, day, hour, minute and second.
+            byte[] packed = { 0x54, 0xDE, 0xA5, 0x1E };
+
+            Assert.Equal(packed, PackedDateTimeConverter.EncodeDateTime(time));
+            Assert.Equal(time, PackedDateTimeConverter.DeserializeDateTime(new byte[] { 0xFF }.Concat(packed).ToArray(), 1));
+            Assert.Equal(new byte[4], PackedDateTimeConverter.EncodeDateTime(DateTime.MinValue));
+            Assert.Equal(new byte[] { 0x07, 0xE5, 3, 15, 10, 20, 30 }, PackedDateTimeConverter.SerializeDateTime(time));
+            using (var buffer = PackedDateTimeConverter.EncodeDateTimeToBuffer(time, new BytesMemoryManager(1 << 10, 16)))
+                Assert.Equal(packed, Enumerable.Range(0, 4).Select(i => buffer[i]).ToArray());
+        }
+    }
+}
