@@ -141,7 +141,7 @@ class PtzCommandBuilder
 		// The hex digest is lower-cased before encoding, and the case changes the result.
 		var hash = MD5Helper.MD5Hash(passwordHashStr).ToLower();
 
-		var encodedHash = Base64Decoder.Convert(hash);
+		var encodedHash = BitConverterHelper.ToBase64Ascii(hash);
 
 		return encodedHash;
 	}
@@ -152,23 +152,23 @@ class PtzCommandBuilder
 	static readonly Dictionary<Enum, string> CommandMacros = new Dictionary<Enum, string>()
 	{
 		//pan / tile
-		{PtzAction.MOVING_LEFT, "moveleft"},
-		{PtzAction.MOVING_LEFT_UP, "move_leftup"},
-		{PtzAction.MOVING_UP, "moveup"},
-		{PtzAction.MOVING_RIGHT_UP, "move_rightup"},
-		{PtzAction.MOVING_RIGHT, "moveright"},
-		{PtzAction.MOVING_RIGHT_DOWN, "move_rightdown"},
-		{PtzAction.MOVING_DOWN, "movedown"},
-		{PtzAction.MOVING_LEFT_DOWN, "move_leftdown"},
-		{PtzAction.MOVING_STOP, "movestop"},
+		{PtzAction.MoveLeft, "moveleft"},
+		{PtzAction.MoveLeftUp, "move_leftup"},
+		{PtzAction.MoveUp, "moveup"},
+		{PtzAction.MoveRightUp, "move_rightup"},
+		{PtzAction.MoveRight, "moveright"},
+		{PtzAction.MoveRightDown, "move_rightdown"},
+		{PtzAction.MoveDown, "movedown"},
+		{PtzAction.MoveLeftDown, "move_leftdown"},
+		{PtzAction.StopMove, "movestop"},
 		//zoom
-		{ZoomAction.In, "zoomtele"},
-		{ZoomAction.Out, "zoomwide"},
-		{ZoomAction.MOVING_STOP, "zoomstop"},
+		{ZoomAction.Tele, "zoomtele"},
+		{ZoomAction.Wide, "zoomwide"},
+		{ZoomAction.Stop, "zoomstop"},
 		//focus
 		{FocusAction.Auto, "focusauto"},
-		{FocusAction.FocusNear, "focusnear"},
-		{FocusAction.FocusFar, "focusfar"},
-		{FocusAction.MOVING_STOP, "focusstop"}
+		{FocusAction.Near, "focusnear"},
+		{FocusAction.Far, "focusfar"},
+		{FocusAction.Stop, "focusstop"}
 	};
 }

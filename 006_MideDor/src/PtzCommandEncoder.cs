@@ -78,25 +78,25 @@ public static class PtzCommandEncoder
     /// </summary>
     static readonly Dictionary<Enum, byte[]> s_dictActionToByteValues = new Dictionary<Enum, byte[]>
     {
-        { PtzAction.STOP, new byte[] {0x00, 0x00} },
+        { PtzAction.StopAllCommands, new byte[] {0x00, 0x00} },
         { PtzAction.MoveRight, new byte[] {0x00, 0x02} },
         { PtzAction.MoveLeft, new byte[] {0x00, 0x04} },
         { PtzAction.MoveUp, new byte[] {0x00, 0x08} },
         { PtzAction.MoveDown, new byte[] {0x00, 0x10} },
-        { PtzAction.MoveUpLeft, new byte[] {0x00, 0x0C} },
-        { PtzAction.MoveDownLeft, new byte[] {0x00, 0x14} },
-        { PtzAction.MoveUpRight, new byte[] {0x00, 0x0A} },
-        { PtzAction.MoveDownRight, new byte[] {0x00, 0x12} },
-        { PtzAction.LightOn, new byte[] {0x00, 0x07} },
+        { PtzAction.MoveLeftUp, new byte[] {0x00, 0x0C} },
+        { PtzAction.MoveLeftDown, new byte[] {0x00, 0x14} },
+        { PtzAction.MoveRightUp, new byte[] {0x00, 0x0A} },
+        { PtzAction.MoveRightDown, new byte[] {0x00, 0x12} },
+        { PtzAction.CallPreset, new byte[] {0x00, 0x07} },
 
-        { ZoomAction.ZoomIn, new byte[] { 0x00, 0x20 } },
-        { ZoomAction.ZoomOut, new byte[] { 0x00, 0x40 } },
+        { ZoomAction.Tele, new byte[] { 0x00, 0x20 } },
+        { ZoomAction.Wide, new byte[] { 0x00, 0x40 } },
 
-        { FocusAction.FocusFar, new byte[] { 0x01, 0x00 } },
-        { FocusAction.FocusNear, new byte[] { 0x00, 0x80 } },
+        { FocusAction.Far, new byte[] { 0x01, 0x00 } },
+        { FocusAction.Near, new byte[] { 0x00, 0x80 } },
         { FocusAction.Auto, new byte[] {0x00, 0x2B } },
 
-        { IrisAction.IrisOpen, new byte[] { 0x02, 0x00 } },
-        { IrisAction.IrisClose, new byte[] { 0x04, 0x00 } },
+        { IrisAction.Open, new byte[] { 0x02, 0x00 } },
+        { IrisAction.Close, new byte[] { 0x04, 0x00 } },
     };
 }

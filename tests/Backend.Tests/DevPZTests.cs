@@ -73,6 +73,37 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void PtzCommandEncoderBuildsThePelcoDPacketWithItsChecksumAndSendsNothingForAnActionItHasNoCommandFor()
+        {
+            var memory = new BytesMemoryManager(1 << 10, 16);
+
+            // Sync, address 1, pan right (00 02) at pan and tilt speed 0x20, checksum 1 + 2 + 0x20 + 0x20 = 0x43.
+            Assert.Equal("FF010002202043", PtzCommandEncoder.EncodeCommand(memory, 1, Basic.Device.Ptz.Enums.PtzAction.MoveRight, 0x20, 0x20));
+            // Go to preset 5 (00 07), the checksum keeping the sum's low byte: 0xFF + 7 + 5 = 0x10B.
+            Assert.Equal("FFFF000700050B", PtzCommandEncoder.EncodeCommand(memory, 0xFF, Basic.Device.Ptz.Enums.PtzAction.CallPreset, 0, 5));
+            // Focus stop has no Pelco command in the table: an empty command, nothing to send.
+            Assert.Equal(string.Empty, PtzCommandEncoder.EncodeCommand(memory, PtzCommandEncoder.DefaultDeviceAddress, Basic.Device.Ptz.Enums.FocusAction.Stop));
+        }
+
+        [Fact]
+        public void PtzCommandBuilderWrapsEachMoveInTheSignedXmlRequestAndRefusesAnActionWithoutAMacro()
+        {
+            var builder = new PtzCommandBuilder("admin", "secret", "http://127.0.0.1/");
+            string hash;
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                hash = string.Concat(md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes("admin,secret,http://127.0.0.1/")).Select(b => b.ToString("x2")));
+            string auth = "<authenticationinfo type=\"7.0\"><username>admin</username><password>" +
+                Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(hash)) + "</password><authenticationid>http://127.0.0.1/</authenticationid></authenticationinfo>";
+
+            Assert.Equal("<contentroot>" + auth + "<ptzparam xmlns=\"http://www.kedacom.com/ver10/XMLSchema\" version=\"1.0\">" +
+                "<ptzevent>move_leftup</ptzevent><panspeed>5</panspeed><tilspeed>6</tilspeed></ptzparam></contentroot>",
+                builder.BuildPanTiltCommand(Basic.Device.Ptz.Enums.PtzAction.MoveLeftUp, 5, 6));
+            Assert.Contains("<ptzevent>zoomwide</ptzevent><ispspeed>3</ispspeed>", builder.BuildZoomCommand(Basic.Device.Ptz.Enums.ZoomAction.Wide, 3));
+            Assert.Contains("<ptzevent>focusstop</ptzevent>", builder.BuildFocusCommand(Basic.Device.Ptz.Enums.FocusAction.Stop, 1));
+            Assert.Throws<KeyNotFoundException>(() => builder.BuildPanTiltCommand(Basic.Device.Ptz.Enums.PtzAction.CallPreset, 1, 1));
+        }
+
+        [Fact]
         public void PackedDateTimeConverterPacksAndReadsTheArchivesFrameTimes()
         {
             var time = new DateTime(2021, 3, 15, 10, 20, 30);
