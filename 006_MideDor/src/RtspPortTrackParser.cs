@@ -49,7 +49,7 @@ public class RtspPortTrackParser : RtspSessionState2
                 // G.726 the bit rate.
                 if (audioCodec.Contains("mpeg"))
                 {
-                    formatName = Basic.Deprecated.EncodingFormats.MPEG4_GENERIC.ToString();
+                    formatName = Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString();
                     string mode = StringFieldParser.GetFieldValue(response, "mode", new char[] { ';' }, new char[] { '%' });
                     writer.Write(formatName.Length);
                     writer.Write(Encoding.ASCII.GetBytes(formatName));
@@ -65,13 +65,13 @@ public class RtspPortTrackParser : RtspSessionState2
                 }
                 else if (audioCodec.Contains("AMR"))
                 {
-                    formatName = Basic.Deprecated.EncodingFormats.AMR_WB.ToString();
+                    formatName = Basic.Deprecated.EncodingFormats.AMR.ToString();
                     writer.Write(formatName.Length);
                     writer.Write(Encoding.ASCII.GetBytes(formatName));
                 }
                 else
                 {
-                    formatName = Basic.Deprecated.EncodingFormats.PCM_16.ToString();
+                    formatName = Basic.Deprecated.EncodingFormats.PCM.ToString();
                     writer.Write(formatName.Length);
                     writer.Write(Encoding.ASCII.GetBytes(formatName));
                 }

@@ -112,7 +112,7 @@ public class RtspResponseParser6 : RtspResponseParserBase
 				}
 				else if (rtpMap.Contains("726"))
 				{
-					formatName = Basic.Deprecated.EncodingFormats.ADPCM_DVI.ToString();
+					formatName = Basic.Deprecated.EncodingFormats.G726.ToString();
 					string bitRate = StringParser.GetFieldValue(description, "726", new char[1] { '-' }, new char[1] { '/' });
 					binaryWriter.Write(formatName.Length);
 					binaryWriter.Write(Encoding.ASCII.GetBytes(formatName));
@@ -126,7 +126,7 @@ public class RtspResponseParser6 : RtspResponseParserBase
 				}
 				else
 				{
-					formatName = Basic.Deprecated.EncodingFormats.PCM_MU_LAW.ToString();
+					formatName = Basic.Deprecated.EncodingFormats.G711U.ToString();
 					binaryWriter.Write(formatName.Length);
 					binaryWriter.Write(Encoding.ASCII.GetBytes(formatName));
 				}

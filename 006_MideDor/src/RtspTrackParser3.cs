@@ -222,7 +222,7 @@ public class RtspTrackParser3 : RtspTrackBase
             // takes the first.
             if (rtpmap.Contains("mpeg"))
             {
-                ort = (Basic.Deprecated.EncodingFormats.Vorbis).ToString();
+                ort = (Basic.Deprecated.EncodingFormats.MPEG4_AAC).ToString();
                 string mode = StringParser.GetFieldValue(response, "mode", new char[]
 				{
                     ';'
@@ -236,7 +236,7 @@ public class RtspTrackParser3 : RtspTrackBase
 			}
             else if (rtpmap.Contains("726"))
             {
-                ort = (Basic.Deprecated.EncodingFormats.G726_24).ToString();
+                ort = (Basic.Deprecated.EncodingFormats.G726).ToString();
                 string bitrate = StringParser.GetFieldValue(response, "726", new char[]
 				{
 					'-'
@@ -250,13 +250,13 @@ public class RtspTrackParser3 : RtspTrackBase
 			}
             else if (rtpmap.Contains("AMR"))
             {
-                ort = (Basic.Deprecated.EncodingFormats.G726_8).ToString();
+                ort = (Basic.Deprecated.EncodingFormats.AMR).ToString();
 				binaryWriter.Write (ort.Length);
 				binaryWriter.Write (Encoding.ASCII.GetBytes (ort));
 			}
 			else
 			{
-                ort = (Basic.Deprecated.EncodingFormats.G711_8).ToString();
+                ort = (Basic.Deprecated.EncodingFormats.G711).ToString();
 				binaryWriter.Write (ort.Length);
 				binaryWriter.Write (Encoding.ASCII.GetBytes (ort));
 			}

@@ -54,7 +54,7 @@ public class H264SdpParser2 : RtspTrackBase
         // PPS "aM4".
         string ppsString = VsSpropParameterSets.Substring(VsSpropParameterSets.IndexOf(",") + 1, VsSpropParameterSets.Length - VsSpropParameterSets.IndexOf(",") - 1);
 
-        var startBytes = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.SVS);
+        var startBytes = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264);
         SpsBytes = ByteArrayJoiner.Concat2(startBytes, Convert.FromBase64String(spsString)).ToArray();
         PpsBytes = ByteArrayJoiner.Concat2(startBytes, Convert.FromBase64String(ppsString)).ToArray();
         
@@ -79,7 +79,7 @@ public class H264SdpParser2 : RtspTrackBase
             string codecName = string.Empty;
             if (rtpMap.Contains("mpeg"))
             {
-                codecName = EncodingFormats.MPEG4AacLc.ToString();
+                codecName = EncodingFormats.MPEG4_AAC.ToString();
                 string config = ResponseFieldReader.GetFieldValue(sdp, "mode", new char[] { ';' }, new char[] { '%' });
                 // The config blob layout is a 4-byte little-endian name length, the ASCII name,
                 // and then optional codec-specific ASCII bytes.
@@ -100,7 +100,7 @@ public class H264SdpParser2 : RtspTrackBase
             }
             else if (rtpMap.Contains("AMR"))
             {
-                codecName = EncodingFormats.AMRNB.ToString();
+                codecName = EncodingFormats.AMR.ToString();
                 bw.Write(codecName.Length);
                 bw.Write(Encoding.ASCII.GetBytes(codecName));
             }
@@ -227,7 +227,7 @@ public class GenericSdpParser : RtspTrackBase
             string codecName = string.Empty;
             if (rtpMap.Contains("mpeg"))
             {
-                codecName = EncodingFormats.MPEG4AacLc.ToString();
+                codecName = EncodingFormats.MPEG4_AAC.ToString();
                 string config = ResponseFieldReader.GetFieldValue(response, "mode", new char[] { ';' }, new char[] { '%' });
                 bw.Write(codecName.Length);
                 bw.Write(Encoding.ASCII.GetBytes(codecName));
@@ -243,7 +243,7 @@ public class GenericSdpParser : RtspTrackBase
             }
             else if (rtpMap.Contains("AMR"))
             {
-                codecName = EncodingFormats.AMRNB.ToString();
+                codecName = EncodingFormats.AMR.ToString();
                 bw.Write(codecName.Length);
                 bw.Write(Encoding.ASCII.GetBytes(codecName));
             }

@@ -103,6 +103,73 @@ namespace Backend.Tests
             Assert.Throws<KeyNotFoundException>(() => builder.BuildPanTiltCommand(Basic.Device.Ptz.Enums.PtzAction.CallPreset, 1, 1));
         }
 
+        // A camera's DESCRIBE answer (the SDP), H.264 or MPEG-4 video and one audio track.
+        private static string Sdp(string videoLines, string audioLines)
+        {
+            return "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session streamed by the camera\r\nt=0 0\r\n" + videoLines + audioLines;
+        }
+
+        private const string H264Video = "m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+            "a=fmtp:96 packetization-mode=1;profile-level-id=42001e;sprop-parameter-sets=Z0IAHpWgLQ==,aM44gA==\r\na=control:trackID=1\r\n";
+
+        private const string Mpeg4Video = "m=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\n" +
+            "a=fmtp:96 profile-level-id=1;config=000001B001000001B5;\r\na=control:trackID=1\r\n";
+
+        // The audio set-up the parsers hand the decoder: the format's name (length first), then its parameter text.
+        private static string AudioConfig(byte[] config)
+        {
+            return System.Text.Encoding.ASCII.GetString(config, 4, BitConverter.ToInt32(config, 0)) + "|" +
+                System.Text.Encoding.ASCII.GetString(config, 4 + BitConverter.ToInt32(config, 0), config.Length - 4 - BitConverter.ToInt32(config, 0));
+        }
+
+        [Fact]
+        public void H264SdpParserReadsTheParameterSetsAndAnAmrTrackOffTheDescribeAnswer()
+        {
+            var parser = new H264SdpParser2 { RequestedStreamType = MideDor.DevCon.Vivotek.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            Assert.True(parser.ParseMediaDescription(Sdp(H264Video, "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 AMR/8000\r\na=control:trackID=2\r\n"), false));
+
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0x2D }, parser.SpsBytes);
+            Assert.Equal(new byte[] { 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80 }, parser.PpsBytes);
+            Assert.Equal(97, parser.AudioPayloadType);
+            Assert.Equal("AMR|", AudioConfig(parser.AudioConfigBytes));
+            Assert.Equal(MideDor.DevCon.Vivotek.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.NegotiatedStreamType);
+        }
+
+        [Fact]
+        public void RtspResponseParser6ReadsTheMpeg4ConfigAndTakesAnUnnamedAudioCodecForMuLaw()
+        {
+            var parser = new RtspResponseParser6 { DesiredStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            Assert.True(parser.ParseMediaDescription(Sdp(Mpeg4Video, "m=audio 0 RTP/AVP 0\r\na=rtpmap:0 PCMU/8000\r\na=control:trackID=2\r\n"), false));
+
+            Assert.Equal(new byte[] { 0, 0, 1, 0xB0, 1, 0, 0, 1, 0xB5 }, parser.ConfigData.Take(9).ToArray());
+            Assert.Equal(29, parser.ConfigData.Length);
+            Assert.Equal("G711U|", AudioConfig(parser.AudioConfigData));
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.StreamType);
+        }
+
+        [Fact]
+        public void RtspTrackParser3WritesAnMpeg4CamerasG726BitRateIntoTheAudioSetUp()
+        {
+            var parser = new RtspTrackParser3 { RequestedStreamType = MideDor.DevCon.Vivotek.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            Assert.True(parser.ParseMediaDescription(Sdp(Mpeg4Video, "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-32/8000\r\na=control:trackID=2\r\n"), false));
+
+            Assert.Equal("G726|32", AudioConfig(parser.AudioConfigBytes));
+            Assert.Equal(MideDor.DevCon.Vivotek.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.NegotiatedStreamType);
+        }
+
+        [Fact]
+        public void RtspPortTrackParserWritesAnAacTracksModeIntoTheAudioSetUp()
+        {
+            var parser = new RtspPortTrackParser { RequestedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            Assert.True(parser.ParseMediaDescription(Sdp(H264Video, "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 mpeg4-generic/16000/1\r\n" +
+                "a=fmtp:97 streamtype=5;profile-level-id=15;mode=AAC-hbr;config=1408;sizelength=13\r\na=control:trackID=2\r\n"), false));
+
+            Assert.Equal("trackID=2", parser.AudioTrackId);
+            Assert.Equal("MPEG4GenericAudio|", AudioConfig(parser.AudioConfig).Substring(0, "MPEG4GenericAudio|".Length));
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.ActualStreamType);
+        }
+
         [Fact]
         public void PackedDateTimeConverterPacksAndReadsTheArchivesFrameTimes()
         {

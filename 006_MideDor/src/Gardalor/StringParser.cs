@@ -1,0 +1,3 @@
+// StringParser, as 006's SDP/RTSP parsers name it (`StringParser.GetFieldValue(text, key, startChars, endChars)`), is 003's TextParser:
+// the same static member with the same four arguments, cutting a field's value out of a response.
+global using StringParser = TextParser;
