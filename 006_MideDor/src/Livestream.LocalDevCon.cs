@@ -441,6 +441,7 @@ public abstract class RtspSessionState4
     public string MetadataControlUrl = "";
 
     public bool RequiresConfig = true;
+    public bool UseTrackIds = true;
     #endregion
 
     #region Public RtspSessionState4 Members

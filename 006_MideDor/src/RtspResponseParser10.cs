@@ -90,7 +90,7 @@ public class RtspResponseParser10 : RtspSessionState4
             SPropParameterSetsH264Sps = SPropParameterSetsH264.Substring(0, SPropParameterSetsH264.IndexOf(","));
             SPropParameterSetsH264Pps = SPropParameterSetsH264.Substring(SPropParameterSetsH264.IndexOf(",") + 1, SPropParameterSetsH264.Length - SPropParameterSetsH264.IndexOf(",") - 1);
         }
-        byte[] buffer = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mpeg4VideoConfig);
+        byte[] buffer = FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264);
         // When RequiresConfig is false both strings stay empty, so SpsBytes and PpsBytes hold only
         // the start-code prefix.
         SpsBytes = (from j in ByteArrayJoiner.Concat2(buffer, Convert.FromBase64String(SPropParameterSetsH264Sps)) select j).ToArray();
@@ -139,7 +139,7 @@ public class RtspResponseParser10 : RtspSessionState4
                 string fullName = string.Empty;
                 if (audioFormat.Contains("mpeg"))
                 {
-                    fullName = EncodingFormats.MPEG4_GENERIC.ToString();
+                    fullName = EncodingFormats.MPEG4GenericAudio.ToString();
                     string mode = StringFieldParser.GetFieldValue(lCaseeBuf, "mode", new char[] { ';' }, new char[] { '%' });  //ищем настройки кодека (добавляем вручную)
 
                     // Layout: a 4-byte int character count, then the name's UTF-8 bytes, then any
@@ -150,7 +150,7 @@ public class RtspResponseParser10 : RtspSessionState4
                 }
                 else if (audioFormat.Contains("726"))
                 {
-                    fullName = EncodingFormats.G721.ToString();
+                    fullName = EncodingFormats.G726.ToString();
                     string bitrate = StringFieldParser.GetFieldValue(lCaseeBuf, "726", new char[] { '-' }, new char[] { '/' }); //ищем битрейт кодека (добавляем вручную)
 
                     binaryWriter.Write(fullName.Length);

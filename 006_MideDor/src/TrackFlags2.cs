@@ -7,6 +7,7 @@ public struct TrackFlags2
     public bool IsFailed;
     // set by RtspResponseParser11 from the DESCRIBE reply's audio track
     public bool HasAudio;
+    public bool HasMetadata;
 
     public void Reset()
     {

@@ -171,6 +171,25 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void RtspResponseParser10ReadsTheVideoAudioAndMetadataTracksOfACamerasDescribeAnswer()
+        {
+            var parser = new RtspResponseParser10 { RequestedStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata };
+            string answer = "RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Base: rtsp://127.0.0.1/media/\r\nContent-Type: application/sdp\r\n\r\n" +
+                Sdp(H264Video, "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-32/8000\r\na=control:trackID=2\r\n" +
+                    "m=application 0 RTP/AVP 107\r\na=rtpmap:107 vnd.onvif.metadata/90000\r\na=control:trackID=3\r\n");
+            Assert.True(parser.ParseDescribeResponse(answer, false));
+
+            Assert.Equal("rtsp://127.0.0.1/media/", parser.ContentBaseUrl);
+            Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0x2D }, parser.SpsBytes);
+            Assert.Equal("trackID=1", parser.VideoTrackId);
+            Assert.Equal("trackID=2", parser.AudioTrackId);
+            Assert.Equal("G726|32", AudioConfig(parser.AudioDecoderConfig));
+            Assert.Equal(107, parser.MetadataPayloadType);
+            Assert.Equal("trackID=3", parser.MetadataTrackId);
+            Assert.Equal(MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType.VideoaAndAudioAndMetadata, parser.StreamType);
+        }
+
+        [Fact]
         public void PackedDateTimeConverterPacksAndReadsTheArchivesFrameTimes()
         {
             var time = new DateTime(2021, 3, 15, 10, 20, 30);
