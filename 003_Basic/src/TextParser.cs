@@ -23,4 +23,12 @@ public static class TextParser
     {
         return ExtractBetweenChars(text, key, startChars, endChars);
     }
+
+    /// <summary>A track's control path put after the stream's path with one '/' between them, as the RTSP sessions
+    /// address SETUP ("/live.sdp" and "trackID=1" give "/live.sdp/trackID=1"); AddressParser.CombineUrl does the same
+    /// for an absolute base.</summary>
+    public static string CombineUrl(string basePath, string relativePath)
+    {
+        return basePath.TrimEnd('/') + "/" + relativePath.TrimStart('/');
+    }
 }

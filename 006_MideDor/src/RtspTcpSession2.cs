@@ -198,7 +198,7 @@ public abstract class RtspTcpSession2 : RtspSessionBase5
 			SessionState.DefaultTrackCount++,
 			ClientInfo.UserAgent,
 			SessionState.SessionId,
-			Base64Helper.Encode(Url + ":" + ControlUrl));
+			BitConverterHelper.ToBase64Ascii(Url + ":" + ControlUrl));
 
 		return strData;
 	}
@@ -244,7 +244,7 @@ public abstract class RtspTcpSession2 : RtspSessionBase5
 			Path,
 			SessionState.DefaultTrackCount++,
 			ClientInfo.UserAgent,
-			Base64Helper.Encode(Url + ":" + ControlUrl));
+			BitConverterHelper.ToBase64Ascii(Url + ":" + ControlUrl));
 
 		return strData;
 	}
@@ -287,7 +287,7 @@ public abstract class RtspTcpSession2 : RtspSessionBase5
 			TextParser.CombineUrl(Path, SessionState.VideoTrackId),
 			SessionState.DefaultTrackCount++,
 			ClientInfo.UserAgent,
-			Base64Helper.Encode(Url + ":" + ControlUrl));
+			BitConverterHelper.ToBase64Ascii(Url + ":" + ControlUrl));
 
 		return strData;
 	}
@@ -344,7 +344,7 @@ public abstract class RtspTcpSession2 : RtspSessionBase5
 			SessionState.DefaultTrackCount++,
 			SessionState.SessionId,
 			ClientInfo.UserAgent,
-			Base64Helper.Encode(Url + ":" + ControlUrl));
+			BitConverterHelper.ToBase64Ascii(Url + ":" + ControlUrl));
 
 		return strData;
 	}
@@ -387,7 +387,7 @@ public abstract class RtspTcpSession2 : RtspSessionBase5
 			Path,
 			SessionState.DefaultTrackCount++,
 			ClientInfo.UserAgent,
-			Base64Helper.Encode(Url + ":" + ControlUrl),
+			BitConverterHelper.ToBase64Ascii(Url + ":" + ControlUrl),
 			SessionState.SessionId);
 
 		return strData;
@@ -431,7 +431,7 @@ public abstract class RtspTcpSession2 : RtspSessionBase5
 			Path,
 			SessionState.DefaultTrackCount++,
 			ClientInfo.UserAgent,
-			Base64Helper.Encode(Url + ":" + ControlUrl),
+			BitConverterHelper.ToBase64Ascii(Url + ":" + ControlUrl),
 			SessionState.SessionId);
 
 		return strData;
