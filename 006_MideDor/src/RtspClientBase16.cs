@@ -569,8 +569,8 @@ public abstract class RtspClientBase16
     {
         // Session2 is never set in this class, so StreamType and the SETUP steps need a subclass
         // to assign it first.
-        get { return Session2.StreamType; }
-        set { Session2.StreamType = value; }
+        get { return (RtspStreamType)Session2.StreamType; }
+        set { Session2.StreamType = (MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType)value; }
     }
 
     /// <summary>

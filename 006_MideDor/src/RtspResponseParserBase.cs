@@ -40,6 +40,14 @@ public abstract class RtspResponseParserBase
 
 	public string ControlUrl;
 
+	// The path's query part ('?' on) and the Content-Base the session addresses its SETUP to (RtspClientBase16 sets
+	// both; HasContentBase = a Content-Base was read or set), as RtspSessionState4 holds them.
+	public string QueryString;
+
+	public string ContentBase;
+
+	public bool HasContentBase { get { return !string.IsNullOrEmpty(ContentBase); } }
+
 	public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType DesiredStreamType;
 
 	public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType StreamType;
