@@ -159,20 +159,22 @@ namespace Backend.Tests
                     {
                         var signedIn = new TaskCompletionSource<CommandResponse>();
                         connection.MessageReceived += message => signedIn.TrySetResult(message);
-                        connection.ConnectAsync().Wait();
+                        Assert.True(connection.ConnectAsync().Wait(Wait));
                         Assert.True(connection.IsConnected);
                         Assert.True(signedIn.Task.Wait(Wait));
                         Assert.Equal(CommandType.Auth, signedIn.Task.Result.CommandType);
                         Assert.Equal(MessageCode.Ok, signedIn.Task.Result.MessageCode);
 
                         var keepAlive = ClientCommandFactory.CreateKeepAliveCommand();
-                        var ack = connection.SendCommandAsync(keepAlive).Result;
+                        var sent = connection.SendCommandAsync(keepAlive);
+                        Assert.True(sent.Wait(Wait));
+                        var ack = sent.Result;
                         Assert.Equal(keepAlive.RequestId, ack.RequestId);
                         Assert.Equal(MessageCode.Ack, ack.MessageCode);
 
-                        connection.DisconnectAsync().Wait();
+                        Assert.True(connection.DisconnectAsync().Wait(Wait));
                         Assert.False(connection.IsConnected);
-                        var closed = Assert.Throws<AggregateException>(() => connection.SendCommandAsync(keepAlive).Wait());
+                        var closed = Assert.Throws<AggregateException>(() => connection.SendCommandAsync(keepAlive).Wait(Wait));
                         Assert.IsType<WebSocketClosedException>(closed.InnerException);
                     }
                     var wrong = AuthInfo.CreateFromStrings("viewer", MD5Helper.MD5Hash("wrong"));
@@ -180,10 +182,10 @@ namespace Backend.Tests
                     {
                         var dropped = new ManualResetEventSlim();
                         connection.Disconnected += () => dropped.Set();
-                        connection.ConnectAsync().Wait();
+                        Assert.True(connection.ConnectAsync().Wait(Wait));
                         Assert.True(dropped.Wait(Wait));
                         Assert.False(connection.IsConnected);
-                        connection.DisconnectAsync().Wait();
+                        Assert.True(connection.DisconnectAsync().Wait(Wait));
                     }
                 }
             });
@@ -250,13 +252,13 @@ namespace Backend.Tests
                     {
                         var server = new ToTheServersWebSocket(new ServerUrls("http://127.0.0.1:" + services.Resolve<MainWebSocketHost>().Port + "/"), monitor);
                         var pipe = new AbstractCommandPipe(live, server, new Sink(), new CoreEventsDistributor());
-                        pipe.StartAsync().Wait();
+                        Assert.True(pipe.StartAsync().Wait(Wait));
                         Assert.True(server.Subscribed.Task.Wait(Wait));
                         Assert.Equal(server.Subscription.RequestId, server.Subscribed.Task.Result.RequestId);
                         Assert.Equal(MessageCode.Ok, server.Subscribed.Task.Result.MessageCode);
                         Assert.True(server.Connection.IsConnected);
 
-                        pipe.StopAsync().Wait();
+                        Assert.True(pipe.StopAsync().Wait(Wait));
                         Assert.False(server.Connection.IsConnected);
                     }
                 }
