@@ -32,8 +32,6 @@ namespace Backend.Tests
             {
                 service.AddDomain("SYSTEM", "parsec", "secret");
                 var door = Guid.NewGuid();
-                service.RaiseEvent("SYSTEM", 590144, "ACCESS_GRANTED", Guid.NewGuid(), "Gate 2", "Ivanov I.");
-                service.RaiseEvent("SYSTEM", 590144, "ACCESS_GRANTED", door, "Turnstile 1", "Petrov P.");
 
                 var general = Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
                 general.GetType().GetProperty("Address").SetValue(general, "127.0.0.1");
@@ -52,6 +50,10 @@ namespace Backend.Tests
                     Delegate.CreateDelegate(received.EventHandlerType, this, GetType().GetMethod("OnMessage", Any)) });
                 using (context)
                 {
+                    // Raised once the handler is attached: the receiver's first poll may come before it, and what it
+                    // reads then goes to no handler and is not read again.
+                    service.RaiseEvent("SYSTEM", 590144, "ACCESS_GRANTED", Guid.NewGuid(), "Gate 2", "Ivanov I.");
+                    service.RaiseEvent("SYSTEM", 590144, "ACCESS_GRANTED", door, "Turnstile 1", "Petrov P.");
                     Assert.True(_messages.TryTake(out var message, 30000));
                     Assert.Equal(door, Get(message, "EventSourceId"));
                     Assert.Equal("Turnstile 1", Get(message, "EventSource"));
