@@ -10,7 +10,7 @@ using Basic.Utils.Network;
 
 using Basic.Device.CameraService;
 
-using MideDor.DevCon.IQinVision.Basic.Parser;
+using MideDor.DevCon.Aviosys.Basic.Parser;
 
 /// <summary>
 /// Reads an HTTP response stream and cuts out whole JPEG images, from the start marker to the end
@@ -29,7 +29,7 @@ public abstract class MjpegSubStreamBase4 : HttpSubStream
         byte[] endMarker = new byte[] { 255, 217 };
 
         // Both keeps the markers in each frame, so every image handed on begins with FF D8.
-        BorderFrameReader3 frameReader = new BorderFrameReader3(ResponseStream, startMarker, endMarker, IncomingBorder.Both);
+        BorderFrameReader4 frameReader = new BorderFrameReader4(ResponseStream, startMarker, endMarker, IncomingBorder.Both);
 
         while (!stopProcess.IsCancellationRequested)
         {

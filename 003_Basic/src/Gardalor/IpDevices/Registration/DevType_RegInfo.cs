@@ -252,6 +252,8 @@ namespace Gardalor.IpDevices.Registration
         Substreams = SupportsSubStream,
         /// <summary>The sample reader's (006 MacroscopPlugin8) name of a video-only source.</summary>
         IPVideoOnly = Video,
+        /// <summary>IQinVision's (006 IQinVisionPlugin) name of the plain JPEG pictures stream.</summary>
+        MJPEG = HasNormalJpgStream,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
