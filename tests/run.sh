@@ -14,7 +14,7 @@ if [ -r /etc/mono/config ]; then
 fi
 run_tests() {
   out=$(mktemp)
-  mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Backend.Tests/bin/Release/net48/Backend.Tests.dll "$@" > "$out" 2>&1 &
+  mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Backend.Tests/bin/Release/net48/Backend.Tests.dll -verbose "$@" > "$out" 2>&1 &
   runner=$!
   tail -n +1 -f "$out" --pid=$runner &
   waited=0

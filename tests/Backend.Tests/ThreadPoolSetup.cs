@@ -12,13 +12,18 @@ namespace Backend.Tests
 {
     // The whole suite runs in one process, where the servers of many tests keep pool threads waiting in their listener
     // and collector loops; Mono's pool adds threads slowly, so a later test's requests could starve and the run hang
-    // (seen in full runs under load). The pool starts with enough threads for the suite.
+    // (seen in full runs under load). The pool starts with enough threads for the suite. The servers of the suite's
+    // tests all answer on one port (8080), and the process's clients share its connections: a request that an earlier
+    // test's poller or stream still holds open can keep later tests' requests waiting for one of the two connections a
+    // host:port gets by default until they time out (a whole run's server tests timed out once, in an order of the
+    // classes that xunit draws anew each run), so the process may open as many as its tests need.
     internal static class ThreadPoolSetup
     {
         [ModuleInitializer]
         internal static void Initialize()
         {
             ThreadPool.SetMinThreads(128, 128);
+            System.Net.ServicePointManager.DefaultConnectionLimit = 512;
         }
     }
 }
