@@ -109,7 +109,7 @@ public class CameraConfig
         string value = Regex.Match(httpResponce, "(?<=Sensitivity=)(\\d+)").Value;
 
         // The camera value is inverted, so Sensitivity=30 gives 70. A parse result of 0 gives 100.
-        return 100 - NumberParser.ParseOrDefault(value, 0);
+        return 100 - NumberParser.ToInt32(value, 0);
     }
     
     /// <summary>
@@ -117,7 +117,7 @@ public class CameraConfig
     /// </summary>
     public string GetMediaPath(StreamTypes streamType, VideoStreamFormats streamFormat)
     {            
-        var wholeResponce = CameraHttpClient2.ExecuteGetRequest(_commandExecutor, _conParameters, "cgi-bin/admin/param.cgi?action=list&group=Network.RTSP");
+        var wholeResponce = HttpRequestExecutor.ExecuteGetRequest(_commandExecutor, _conParameters, "cgi-bin/admin/param.cgi?action=list&group=Network.RTSP");
         string mediaPath;
 
         if (TryParseMediaPath(wholeResponce, streamType, out mediaPath))

@@ -1,11 +1,24 @@
 // SetUseCredentials, as the 006 drivers call it on a RequestSettings (MjpegStream2, RelayOutputController): whether the
 // request carries the camera's login. A RequestSettings made from ConnectionParameters always carries it, so true keeps
 // it and false drops it.
+// AddToHeaders and SetTimeout, as CameraCgiSession calls them: AddToHeaders("ISPN=<id>") adds a cookie to the request's
+// Cookie header (after those already there, "; " between), SetTimeout(true) gives the request the long timeout that
+// WebRequestFactory gives a narrow link (45 s instead of 15 s).
 public static class RequestSettingsExtensions
 {
     public static void SetUseCredentials(this RequestSettings settings, bool useCredentials)
     {
         if (!useCredentials)
             settings.Credentials = null;
+    }
+
+    public static void AddToHeaders(this RequestSettings settings, string cookie)
+    {
+        settings.Cookie = string.IsNullOrEmpty(settings.Cookie) ? cookie : settings.Cookie + "; " + cookie;
+    }
+
+    public static void SetTimeout(this RequestSettings settings, bool longTimeout)
+    {
+        settings.IsNarrow = longTimeout;
     }
 }

@@ -32,4 +32,12 @@ static partial class TimeConverter
     {
         return ToDateTimeFromUnixUtcTime(seconds, kind);
     }
+
+    /// <summary>The milliseconds since 1970-01-01 UTC of a moment (CameraCgiSession's login key; a local time is turned to UTC first).</summary>
+    public static long ToUnixMilliseconds(DateTime time)
+    {
+        if (time.Kind == DateTimeKind.Local)
+            time = time.ToUniversalTime();
+        return (long)(time - DateTime.SpecifyKind(UnixEpoch, time.Kind)).TotalMilliseconds;
+    }
 }
