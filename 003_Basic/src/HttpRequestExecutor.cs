@@ -59,6 +59,13 @@ public static class HttpRequestExecutor
         return ExecuteRequest(commandExecutor, request, queryData);
     }
 
+    /// <summary>ExecutePostRequestBody under the name 006's BersanDeviceClient calls (HttpRequestHelper.ExecutePost), its body
+    /// a RequestBody (WebRequestData's other name: the same bytes and content type).</summary>
+    public static string ExecutePost(CgiWebClient commandExecutor, RequestSettings requestSettings, RequestBody body)
+    {
+        return ExecutePostRequestBody(commandExecutor, requestSettings, CgiWebClientNames.ToRequestData(body));
+    }
+
     /// <summary>
     /// String body is wrapped as UTF-8 with the form-urlencoded content type from WebRequestData.
     /// </summary>

@@ -279,7 +279,7 @@ public class BersanDeviceClient {
   private static string GetPasswordHash(string login, string password, string realm, string random) {
     // Nested hash: the inner part hashes login:realm:password, the outer part hashes
     // login:random:inner, and the password is then appended.
-    return BasicAuthEncoder.Encode(login + ":" + random + ":" + BasicAuthEncoder.Encode(login + ":" + realm + ":" + password)) + password;
+    return BasicAuthEncoder.ComputeMd5Hash(login + ":" + random + ":" + BasicAuthEncoder.ComputeMd5Hash(login + ":" + realm + ":" + password)) + password;
   }
 
   /// <summary>

@@ -251,7 +251,7 @@ public class CameraVideoConfigurator
         if (!_subParams.IsUsingCamResolutionSetting)
         {
             VideoMode possibleMode =
-                FindClosest(availableResolutions, _subParams.VideoResolution);
+                FindClosest(availableResolutions, new Resolution(_subParams.VideoResolution.Width, _subParams.VideoResolution.Height));
             newResolution = possibleMode.Resolution;
         }
         if (!_subParams.IsUsingCamFrameRateSetting)
@@ -396,7 +396,7 @@ public class CameraVideoConfigurator
             profile.Resolution.Width, profile.Resolution.Height, profile.FrameRate);
         // Exceptions from building the request are not caught, unlike failures while sending it.
         var srv = new CgiRequest2(_conParams, VideoEncodeMethod);
-        WebRequest sendRequest = WebRequestFactory.CreateRequest(srv);
+        WebRequest sendRequest = WebRequestFactory.CreatePostRequest(srv);
         var requestBody = new RequestBody(data);
         try
         {
@@ -423,7 +423,7 @@ public class CameraVideoConfigurator
         string data = string.Format(VideoInModeBody, res.Resolution.Width,
                                     res.Resolution.Height, res.FrameRate);
         var serv = new CgiRequest2(_conParams, VideoInModeMethod);
-        WebRequest request = WebRequestFactory.CreateRequest(serv);
+        WebRequest request = WebRequestFactory.CreatePostRequest(serv);
         var reqBody = new RequestBody(data);
         string response = _requestSender.SendRequest(request, reqBody, null, null);
         if (!IntParser.ContainsIgnoreCase(response, "succeed"))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -46,6 +47,16 @@ namespace Backend.Tests
                                     head.Add((byte)b);
                                 }
                                 string request = Encoding.ASCII.GetString(head.ToArray());
+                                // The request's body, when it has one, is read whole and kept after the head.
+                                string length = Header(request, "Content-Length");
+                                if (length != null)
+                                {
+                                    var content = new byte[int.Parse(length)];
+                                    for (int read = 0, n; read < content.Length; read += n)
+                                        if ((n = stream.Read(content, read, content.Length - read)) <= 0)
+                                            break;
+                                    request += Encoding.UTF8.GetString(content);
+                                }
                                 lock (Requests) Requests.Add(request);
                                 string body = responder(request.Split('\r')[0]);
                                 var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length +
@@ -127,6 +138,71 @@ namespace Backend.Tests
                 Assert.Equal("/live.sdp", config.GetMediaPath(StreamTypes.Major, VideoStreamFormats.H264));
                 lock (camera.Requests)
                     Assert.All(camera.Requests, r => Assert.StartsWith("GET /cgi-bin/admin/param.cgi?action=list&group=Network.RTSP HTTP/1.1", r));
+            }
+        }
+
+        [Fact]
+        public void BersanDeviceClientLogsInTwoStepsAndReadsTheRtspPortFromTheMulticall()
+        {
+            using (var camera = new HttpCamera(line =>
+            {
+                if (line.StartsWith("POST /RPC2_Login "))
+                    return "{\"error\":{\"code\":268632079},\"params\":{\"encryption\":\"Default\",\"random\":\"4C1D37\",\"realm\":\"Login to 4K00A\"},\"session\":\"77aa-1\"}";
+                return "{\"id\":29,\"params\":{\"table\":{\"Enable\" : true, \"Port\" : 8554, \"RTP\" : {\"EndPort\" : 40000}}},\"result\":true}";
+            }))
+            {
+                var client = new BersanDeviceClient(camera.Connection());
+
+                Assert.Equal(8554, client.GetRtspPort());
+                lock (camera.Requests)
+                {
+                    Assert.Equal(4, camera.Requests.Count);
+                    Assert.EndsWith("\"params\":{\"userName\":\"admin\",\"password\":\"\",\"clientType\":\"Web3.0\"},\"id\":10000}", camera.Requests[0]);
+                    Assert.Null(Header(camera.Requests[0], "Cookie"));
+                    // The second step sends the hash of the challenge under its session: MD5(login:random:MD5(login:realm:password)),
+                    // then the password.
+                    string hash = Md5("admin:4C1D37:" + Md5("admin:Login to 4K00A:secret")) + "secret";
+                    Assert.StartsWith("POST /RPC2_Login HTTP/1.1", camera.Requests[1]);
+                    Assert.EndsWith("{\"method\":\"global.login\",\"session\":\"77aa-1\",\"params\":{\"userName\":\"admin\",\"password\":\"" + hash +
+                        "\",\"clientType\":\"Web3.0\"},\"id\":10000}", camera.Requests[1]);
+                    Assert.StartsWith("POST /RPC2 HTTP/1.1", camera.Requests[2]);
+                    Assert.Contains("{\"method\":\"system.multicall\"", camera.Requests[2]);
+                    Assert.Equal("DhWebClientSessionID=77aa-1", Header(camera.Requests[2], "Cookie"));
+                    Assert.Contains("\"method\" : \"global.logout\"", camera.Requests[3]);
+                }
+            }
+        }
+
+        private static string Md5(string text)
+        {
+            using (var md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
+        }
+
+        [Fact]
+        public void CameraVideoConfiguratorSetsTheSecondStreamToTheNearestResolutionAndTheChannelsFrameRate()
+        {
+            string caps = "<?xml version=\"1.0\"?><DeviceCap xmlns=\"http://www.uniview.com/ver10/schema\"><VinMode>1920*1080*30,1280*720*60</VinMode>" +
+                          "<Resolution1>1280*720,704*576,640*360</Resolution1></DeviceCap>";
+            string encode = "{ \"StreamNum\": 3, \"VideoEncoderCfg\": [ { \"StreamID\": 0, \"VideoStreamCfg\": { \"IsEnable\": 1, \"Resolution\": " +
+                            "{ \"Width\": 1920, \"Height\": 1080 }, \"FrameRate\": 25 } }, { \"StreamID\": 1, \"VideoStreamCfg\": { \"IsEnable\": 1, " +
+                            "\"Resolution\": { \"Width\": 1280, \"Height\": 720 }, \"FrameRate\": 25 } } ] }";
+            using (var camera = new HttpCamera(line => line.StartsWith("GET /device_cap.xml ") ? caps
+                : line.StartsWith("GET ") ? encode : "{ \"Response\": { \"StatusString\": \"Succeed\" } }"))
+            {
+                var subParams = new SubStreamParameters(StreamTypes.Extra) { VideoResolution = new System.Drawing.Size(720, 480), LiveFrameRate = 12 };
+
+                new CameraVideoConfigurator(camera.Connection(), subParams).ApplyVideoSettings();
+
+                lock (camera.Requests)
+                {
+                    Assert.Equal(3, camera.Requests.Count);
+                    Assert.StartsWith("GET /LAPI/V1.0/Channel/0/Media/VideoEncode HTTP/1.1", camera.Requests[1]);
+                    Assert.StartsWith("POST /LAPI/V1.0/Channel/0/Media/VideoEncode HTTP/1.1", camera.Requests[2]);
+                    // The first stream keeps what the camera has; the second takes 704x576, the nearest of its list, at 12 fps.
+                    Assert.Contains("\"StreamID\":0,\"VideoStreamCfg\":{\"IsEnable\":1,\"EncodeFmt\":6,\"Resolution\":{\"Width\":1920,\"Height\":1080},\"BitRate\":5120,\"FrameRate\":25,", camera.Requests[2]);
+                    Assert.Contains("\"StreamID\":1,\"VideoStreamCfg\":{\"IsEnable\":1,\"EncodeFmt\":6,\"Resolution\":{\"Width\":704,\"Height\":576},\"BitRate\":2048,\"FrameRate\":12,", camera.Requests[2]);
+                }
             }
         }
 

@@ -4,6 +4,7 @@
 // AddToHeaders and SetTimeout, as CameraCgiSession calls them: AddToHeaders("ISPN=<id>") adds a cookie to the request's
 // Cookie header (after those already there, "; " between), SetTimeout(true) gives the request the long timeout that
 // WebRequestFactory gives a narrow link (45 s instead of 15 s).
+// SetNarrow, SetCookie and SetCredentials, as BersanDeviceClient calls them: its IsNarrow, Cookie and Credentials.
 public static class RequestSettingsExtensions
 {
     public static void SetUseCredentials(this RequestSettings settings, bool useCredentials)
@@ -20,5 +21,20 @@ public static class RequestSettingsExtensions
     public static void SetTimeout(this RequestSettings settings, bool longTimeout)
     {
         settings.IsNarrow = longTimeout;
+    }
+
+    public static void SetNarrow(this RequestSettings settings, bool isNarrow)
+    {
+        settings.IsNarrow = isNarrow;
+    }
+
+    public static void SetCookie(this RequestSettings settings, string cookie)
+    {
+        settings.Cookie = cookie;
+    }
+
+    public static void SetCredentials(this RequestSettings settings, System.Net.NetworkCredential credentials)
+    {
+        settings.Credentials = credentials;
     }
 }
