@@ -212,7 +212,7 @@ public class DuplexAudioSender
                     }
 
                     // The 10 ms pause paces chunks so the camera isn't flooded.
-                    ThreadHelper.Sleep(WAITING_INTERVAL_IN_MILLISECONDS);
+                    ThreadHelper.Wait(WAITING_INTERVAL_IN_MILLISECONDS);
                 }
                 catch (ThreadInterruptedException)
                 {
@@ -250,7 +250,7 @@ public class DuplexAudioSender
             if (_sendingThread != null)
             {
                 // The thread field is not cleared, and a later Start creates a new thread.
-                ThreadHelper.Abort(_sendingThread);
+                ThreadHelper.StopThread(_sendingThread);
             }
         }
         catch (ThreadAbortException)

@@ -207,6 +207,43 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void DuplexAudioSenderWritesTheHostsSoundToTheCameraInHeadedChunksOf800Bytes()
+        {
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            DuplexAudioSender sender = null;
+            try
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, ((IPEndPoint)camera.LocalEndpoint).Port);
+                    using (var accepted = camera.AcceptTcpClient())
+                    using (var received = accepted.GetStream())
+                    {
+                        received.ReadTimeout = 10000;
+                        sender = new DuplexAudioSender(client.GetStream(), new object());
+                        sender.Start();
+                        var sound = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
+
+                        sender.SendAudioFrame(new Gardalor.Frames.Sound.RawG711UFrame(new ByteArrayReference(sound)));
+
+                        // One chunk: the 800 whole bytes behind the header ($, channel 1, 804, 0x0F0F, 800); the rest waits.
+                        var chunk = new byte[808];
+                        for (int read = 0, n; read < chunk.Length; read += n)
+                            Assert.True((n = received.Read(chunk, read, chunk.Length - read)) > 0);
+                        Assert.Equal(new byte[] { 0x24, 0x01, 0x03, 0x24, 0x0F, 0x0F, 0x03, 0x20 }, chunk.Take(8));
+                        Assert.Equal(sound.Take(800), chunk.Skip(8));
+                    }
+                }
+            }
+            finally
+            {
+                sender?.Stop();
+                camera.Stop();
+            }
+        }
+
+        [Fact]
         public void CounterEventParserListsEveryCounterSeenWithItsLatestValue()
         {
             // A camera's metadata stream as the metadata handler hands it on (the tt:/wsnt: prefixes taken off).
