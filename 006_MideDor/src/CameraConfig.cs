@@ -138,10 +138,10 @@ public class CameraConfig
 
         if (streams.Count < 1) return false;
         // The Add stream needs a second Accessname entry.
-        if (streamType == StreamTypes.Add && streams.Count < 2) return false;
+        if (streamType == StreamTypes.Extra && streams.Count < 2) return false;
 
         // Entries are taken in reply order, not by the number in StreamN.
-        int index = (streamType == StreamTypes.Major ? 0 : 1);
+        int index = (streamType == StreamTypes.Main ? 0 : 1);
         // Accessname=live.sdp becomes "/live.sdp".
         mediaPath = "/" + streams[index].Groups[1].Value;
 
@@ -153,10 +153,10 @@ public class CameraConfig
         // Second-stream defaults differ from the first only by the "_2" suffix. MJPEG has one
         // path, and any other format gets "/mpeg4".
         if (streamFormat == VideoStreamFormats.H264)
-            return streamType == StreamTypes.Major ? "/h264":"/h264_2";
+            return streamType == StreamTypes.Main ? "/h264":"/h264_2";
 
         if (streamFormat == VideoStreamFormats.H265)
-            return streamType == StreamTypes.Major ? "/h265" : "/h265_2";
+            return streamType == StreamTypes.Main ? "/h265" : "/h265_2";
 
         if (streamFormat == VideoStreamFormats.Mjpeg)
             return "/jpeg";

@@ -134,8 +134,8 @@ namespace Backend.Tests
             {
                 var config = new CameraConfig(camera.Connection());
 
-                Assert.Equal("/live2.sdp", config.GetMediaPath(StreamTypes.Add, VideoStreamFormats.H264));
-                Assert.Equal("/live.sdp", config.GetMediaPath(StreamTypes.Major, VideoStreamFormats.H264));
+                Assert.Equal("/live2.sdp", config.GetMediaPath(StreamTypes.Extra, VideoStreamFormats.H264));
+                Assert.Equal("/live.sdp", config.GetMediaPath(StreamTypes.Main, VideoStreamFormats.H264));
                 lock (camera.Requests)
                     Assert.All(camera.Requests, r => Assert.StartsWith("GET /cgi-bin/admin/param.cgi?action=list&group=Network.RTSP HTTP/1.1", r));
             }

@@ -45,8 +45,5 @@ namespace Gardalor
         // The metadata and event streams 065's VideoStreamCatalog asks a device type about (values of their own).
         Metadata = 12,
         Event = 13,
-        // CameraConfig's names: the major stream (its first RTSP access name) and the additional one (its second).
-        Major = Main,
-        Add = Extra,
     }
 }
