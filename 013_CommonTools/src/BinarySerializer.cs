@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 // ReSharper disable once CheckNamespace
-public static class BinarySerializer
+public static partial class BinarySerializer
 {
     /// <summary>
     ///     Сериализует объект в поток.

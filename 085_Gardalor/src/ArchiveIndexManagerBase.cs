@@ -30,7 +30,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
 
     protected readonly DriveArchiveStore StorageDrive;
     protected readonly ILinkTable FilesKeeper;
-    protected readonly ArchiveIndexesHolder ArchiveIndexesHolder;
+    protected readonly LoadedIndexes ArchiveIndexesHolder;
     readonly GroupedIndexRouter _indexRouter;
     readonly IFileLinkUpdater _cacheManager;
 
@@ -44,7 +44,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// All five dependencies are required. The router is built over the same groupper used by
     /// SeparateToDeepnessesGroups.
     /// </summary>
-    protected ArchiveIndexManagerBase(DriveArchiveStore storageDrive, ArchiveIndexesHolder archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FileGroupingByDepth filesGrouppingByDeepness)
+    protected ArchiveIndexManagerBase(DriveArchiveStore storageDrive, LoadedIndexes archiveIndexesHolder, ILinkTable filesKeeper, IFileLinkUpdater cacheManager, FileGroupingByDepth filesGrouppingByDeepness)
     {
         if (storageDrive == null) throw new ArgumentNullException("storageDrive");
         if (archiveIndexesHolder == null) throw new ArgumentNullException("archiveIndexesHolder");
@@ -66,12 +66,12 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// <param name="file"></param>
     /// <param name="frame"></param>
     /// <returns></returns>
-    public bool TryGetFrame(ArchiveFile file, out ServerIdName frame)
+    public bool TryGetFrame(ArchiveStreamKey file, out ServerIdName frame)
     {
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
-            counter.Start("");
+            counter.RegisterPath("");
             frame = default(ServerIdName);
             if (!ArchiveIndexesHolder.Initializers.TryGetValue(file, out FileAssociationPair indexIds))
             {
@@ -84,7 +84,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                 return false;
             }
             // The frame returned is that of the first associated index.
-            frame = ArchiveIndexesHolder.FindEntryByGuid(indexIds.FirstId).Initializer;
+            frame = ArchiveIndexesHolder.FindEntryByGuid(indexIds.FirstId).Folder;
             counter.UnregisterPath("TryGetIndexInitializer return true");
             return true;
         }
@@ -103,7 +103,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
-            counter.Start("");
+            counter.RegisterPath("");
             foreach (ArchiveIndex archiveIndex in ArchiveIndexesHolder.Indexes)
                 allIndexes.Add(archiveIndex);
             counter.UnregisterPath("StartMergeIndex step 1");
@@ -111,7 +111,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
-            counter.Start("");
+            counter.RegisterPath("");
             foreach (ArchiveIndex index in allIndexes)
                 _indexRouter.AddEntry(index);
             counter.UnregisterPath("StartMergeIndex step 2");
@@ -129,7 +129,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
-            counter.Start("");
+            counter.RegisterPath("");
             _waitingFiles.PrimaryValues.Add(
                 new ValueWithTime<FileAccessEvent>(file, DateTime.UtcNow));
             counter.UnregisterPath("AddFileToIndex");
@@ -146,29 +146,29 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         if (StorageDrive.IsReadOnly)
             return;
         var counter = new ArchiveTimer(1500);
-        counter.Start("");
+        counter.RegisterPath("");
         lock (SyncRoot)
         {
             counter.UnregisterPath("Lock on DelFileFromIndex");
-            counter.Start("");
+            counter.RegisterPath("");
             // Linear search by address; its cost grows with the number of waiting files, which the
             // timer label records.
             var deletingFileInWaiting = _waitingFiles.PrimaryValues
-                .Find(waiting => waiting.Value.Address.Equals(deletingFile.Address));
+                .Find(waiting => waiting.Value.Pointer.Equals(deletingFile.Pointer));
             counter.UnregisterPath($"_waitingAddingFiles.Find size = {_waitingFiles.PrimaryValues.Count}");
             // A file still waiting was never written to an index, so dropping it from the queue
             // and freeing its native record is enough.
             if (deletingFileInWaiting != null)
             {
-                counter.Start("");
+                counter.RegisterPath("");
                 _waitingFiles.PrimaryValues.Remove(deletingFileInWaiting);
                 counter.UnregisterPath("_waitingAddingFiles.Remove");
-                counter.Start("");
-                ArchiveRecord.FreeNative(deletingFile.Address);
+                counter.RegisterPath("");
+                ArchiveRecord.FreeNative(deletingFile.Pointer);
                 counter.UnregisterPath("File.DestroyFile");
                 return;
             }
-            counter.Start("");
+            counter.RegisterPath("");
             // A file that may already be in an index is queued and handled on the next
             // ProcessArchiveIndexes pass.
             _waitingFiles.SecondaryValues.Add(new ValueWithTime<FileAccessEvent>(deletingFile, DateTime.UtcNow));
@@ -197,14 +197,14 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         lock (SyncRoot)
         {
             var counter = new ArchiveTimer(1500);
-            counter.Start("");
+            counter.RegisterPath("");
             // The router and the file cache are updated under one lock, so a merge pass never sees
             // the new index without its files, or the reverse.
             _indexRouter.AddEntry(newIndex);
             foreach (var d in addedFilesDatas)
             {
                 _waitingFiles.PrimaryValues.Remove(d);
-                AddFileToIndexesCache((ArchiveFile)d.Value.Record.Key, newIndex);
+                AddFileToIndexesCache((ArchiveStreamKey)d.Value.Record.GetHeader(), newIndex);
             }
             counter.UnregisterPath("CreateNewIndexFromAddedFiles");
         }
@@ -228,7 +228,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             lock (SyncRoot)
             {
                 var counter = new ArchiveTimer(1500);
-                counter.Start("");
+                counter.RegisterPath("");
                 filesDatas = FilesDatasWaiting(final);
                 filesForDelete = FilesDatasWaitingDelete();
                 counter.UnregisterPath("ProcessArchiveIndexes step 1");
@@ -244,7 +244,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             lock (SyncRoot)
             {
                 var counter = new ArchiveTimer(1500);
-                counter.Start("");
+                counter.RegisterPath("");
                 foreach (IPendingSaveQueue oneIndex in _indexRouter.GetGroups())
                     MergeToBigIndex(oneIndex);
                 counter.UnregisterPath("ProcessArchiveIndexes step 2");
@@ -288,7 +288,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         var counter = new ArchiveTimer(1500);
         lock (SyncRoot)
         {
-            counter.Start("");
+            counter.RegisterPath("");
             indexesForDelete.AddRange(_waitingFiles.DoubleValues);
             counter.UnregisterPath("ProcessWaitingDeletingIndexes step 1");
         }
@@ -297,11 +297,11 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             var deletingIndexes = new List<ValueWithTime<ArchiveIndex>>();
             foreach (var d in indexesForDelete)
                 if (Math.Abs(d.Time.Subtract(DateTime.UtcNow).TotalSeconds) > 5000 &&
-                    StorageDrive.IsAvailable(d.Value.Initializer))
+                    StorageDrive.IsAvailable(d.Value.Folder))
                     deletingIndexes.Add(d);
             lock (SyncRoot)
             {
-                counter.Start("");
+                counter.RegisterPath("");
                 foreach (ValueWithTime<ArchiveIndex> index in deletingIndexes)
                 {
                     // Only the in-memory index list changes here; nothing on the drive is deleted.
@@ -320,7 +320,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         List<ArchiveIndex> oldIndexesForDelete;
         lock (SyncRoot)
         {
-            counter.Start("");
+            counter.RegisterPath("");
             // A batch is the merged index together with the old indexes it replaces; nothing to
             // merge returns at once.
             if (!oldIndexAndItsDatas.TryDequeueBatch(out resultBigIndex, out oldIndexesForDelete))
@@ -347,15 +347,15 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
         {
             lock (SyncRoot)
             {
-                counter.Start("");
+                counter.RegisterPath("");
                 // The file is associated with the new index before its old associations are
                 // removed, all under one lock, so a lookup never sees the file without any index.
                 foreach (nint filePtr in resultBigIndex.Handles)
                 {
                     var file = ArchiveRecord.FromNative(filePtr);
-                    AddFileToIndexesCache((ArchiveFile)file.Key, resultBigIndex);
+                    AddFileToIndexesCache((ArchiveStreamKey)file.GetHeader(), resultBigIndex);
                     foreach (ArchiveIndex oldIndexForDelete in oldIndexesForDelete)
-                        DelFileFromIndexesCache((ArchiveFile)file.Key, oldIndexForDelete);
+                        DelFileFromIndexesCache((ArchiveStreamKey)file.GetHeader(), oldIndexForDelete);
                 }
                 foreach (ArchiveIndex oldIndexForDelete in oldIndexesForDelete)
                 {
@@ -390,7 +390,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             ArchiveIndex nextIndex = null;
             try
             {
-                using (var data = StorageDrive.OpenStream(index.Initializer))
+                using (var data = StorageDrive.OpenStream(index.Folder))
                 {
                     // The whole stream is read into memory; its length is cast to int.
                     BinarySerializer.ReadFileCollection(data.ReadBytes((int)data.Length), 0,
@@ -409,7 +409,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                         {
                             var currentFileAddress = index.Handles[idx];
                             FilesKeeper.SetLinks(currentFileAddress, filesLinksFromNextIndex[i]);
-                            _cacheManager.LinkFile(new FileAccessEvent((ArchiveFileInfo)file, currentFileAddress),
+                            _cacheManager.LinkFile(new FileAccessEvent(file, currentFileAddress),
                                 filesLinksFromNextIndex[i]);
                         }
                     }
@@ -468,7 +468,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             var cntNull = 0;
             foreach (var addedFilesData in addedFilesDatas)
             {
-                nint fileAddress = addedFilesData.Value.Address;
+                nint fileAddress = addedFilesData.Value.Pointer;
 
                 var fileLinks = FilesKeeper.GetLinks(fileAddress);
                 // Files without links are left out of the new index and stay in PrimaryValues,
@@ -505,16 +505,16 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             lock (SyncRoot)
             {
                 var counter = new ArchiveTimer(1500);
-                counter.Start("");
+                counter.RegisterPath("");
                 double sumIndexesSize = 0;
                 int sumIndexesCount = 0;
 
                 foreach (var itemForDelete in filesForDelete)
                 {
                     var pair = itemForDelete;
-                    StreamKey itemIndexLifeMark = pair.Value.Record.Key;
+                    ArchiveStreamKey itemIndexLifeMark = pair.Value.Record.GetHeader();
                     // у нас индексов-ключей много для одного файла, в зависимости от времени добавления
-                    if (ArchiveIndexesHolder.Initializers.TryGetValue((ArchiveFile)itemIndexLifeMark,
+                    if (ArchiveIndexesHolder.Initializers.TryGetValue((ArchiveStreamKey)itemIndexLifeMark,
                         out FileAssociationPair indexIds))
                     {
                         // мы его протаскиваем по индексам
@@ -525,7 +525,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                             sumIndexesCount++;
                             // Matches by the record read from the address, not by the raw address.
                             int idx = Array.FindIndex(index.Handles,
-                                address => ArchiveRecord.FromNative(address).Equals(ArchiveRecord.FromNative(pair.Value.Address)));
+                                address => ArchiveRecord.FromNative(address).Equals(ArchiveRecord.FromNative(pair.Value.Pointer)));
                             if (idx >= 0)
                             {
                                 index.RemoveAt(idx);
@@ -540,14 +540,14 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
                         // Once the file is gone from every index, its association is dropped; if
                         // no file is left for that Description and Second pair, their folder is
                         // removed from the drive.
-                        ArchiveIndexesHolder.Initializers.TryDeleteValue((ArchiveFile)itemIndexLifeMark);
-                        if (ArchiveIndexesHolder.Initializers.FilesCount(itemIndexLifeMark.Description, itemIndexLifeMark.Second) == 0)
+                        ArchiveIndexesHolder.Initializers.TryDeleteValue((ArchiveStreamKey)itemIndexLifeMark);
+                        if (ArchiveIndexesHolder.Initializers.FilesCount(itemIndexLifeMark.Description, itemIndexLifeMark.FolderId) == 0)
                         {
-                            StorageDrive.TryDeleteFolder(itemIndexLifeMark.Description, itemIndexLifeMark.Second);
+                            StorageDrive.TryDeleteFolder(itemIndexLifeMark.Description, itemIndexLifeMark.FolderId);
                         }
                         // The native record is freed only for files known to Initializers; unknown
                         // files are just taken off the queue.
-                        ArchiveRecord.FreeNative(pair.Value.Address);
+                        ArchiveRecord.FreeNative(pair.Value.Pointer);
                     }
 
                     _waitingFiles.SecondaryValues.Remove(pair);
@@ -573,7 +573,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
     /// </summary>
     /// <param name="old"></param>
     /// <param name="index"></param>
-    void DelFileFromIndexesCache(ArchiveFile old, ArchiveIndex index)
+    void DelFileFromIndexesCache(ArchiveStreamKey old, ArchiveIndex index)
     {
         if (!ArchiveIndexesHolder.Initializers.TryGetValue(old, out FileAssociationPair indexIds))
             return;
@@ -588,7 +588,7 @@ internal abstract class ArchiveIndexManagerBase : IArchiveWriter
             ArchiveIndexesHolder.Initializers.SetValue(old, indexIds);
     }
 
-    void AddFileToIndexesCache(ArchiveFile newValue, ArchiveIndex index)
+    void AddFileToIndexesCache(ArchiveStreamKey newValue, ArchiveIndex index)
     {
         if (!ArchiveIndexesHolder.Initializers.TryGetValue(newValue,
             out FileAssociationPair indexIds))

@@ -46,7 +46,7 @@ internal static class ArchivePathBuilder
 	/// <param name="archiveFile">Архивный файл.</param>
 	/// <param name="storagePath">Путь к корневой папке архива.</param>
 	/// <returns>Полный путь файла в файловой системе.</returns>
-	public static string BuildFilePath(ArchiveFile archiveFile, string storagePath)
+	public static string BuildFilePath(ArchiveStreamKey archiveFile, string storagePath)
 	{
 		var description = archiveFile.Description;
 		var archiveKey = description.ArchiveKey;
@@ -54,7 +54,7 @@ internal static class ArchivePathBuilder
 		// hex digits, no dashes) and the archive type as its invariant integer, so listing methods
 		// can parse the names back.
 		return Path.Combine(storagePath,
-			archiveKey.ChannelIdent.ToString("N"),
+			archiveKey.UniqueMediaKey.ToString("N"),
 			((int)archiveKey.ArchiveType).ToString(CultureInfo.InvariantCulture),
 			new MediaTypeCode(archiveKey.MediaType, description.Index).Key,
 			archiveFile.FolderId.ToString("N"),
@@ -73,7 +73,7 @@ internal static class ArchivePathBuilder
 		// The folder index lies beside its folder, not inside it: the same path as the folder but
 		// with the .fidx extension appended to the folder id.
 		return Path.Combine(storagePath,
-			archiveKey.ChannelIdent.ToString("N"),
+			archiveKey.UniqueMediaKey.ToString("N"),
 			((int)archiveKey.ArchiveType).ToString(CultureInfo.InvariantCulture),
 			new MediaTypeCode(archiveKey.MediaType, folderKey.Description.Index).Key,
 			folderKey.FolderId.ToString("N") + FolderIndexFileExtension);
@@ -136,7 +136,7 @@ internal static class ArchivePathBuilder
 		// Must match the directory part of the archive file path exactly, or deleting a folder
 		// would miss the files' real location.
 		return Path.Combine(storagePath,
-			archiveKey.ChannelIdent.ToString("N"),
+			archiveKey.UniqueMediaKey.ToString("N"),
 			((int)archiveKey.ArchiveType).ToString(CultureInfo.InvariantCulture),
 			new MediaTypeCode(archiveKey.MediaType, recordSearchResult.Index).Key,
 			folderId.ToString("N"));

@@ -322,7 +322,7 @@ abstract class PendingSaveQueueBase : IPendingSaveQueue
             }
             // A merged index with a new Guid is built even when the batch falls short. Callers
             // should check the return value before using it.
-            a = new ArchiveIndex(new IndexIdentity(System.Guid.NewGuid(), System.Guid.Empty), t.ToArray());
+            a = new ArchiveIndex(new ServerIdName(System.Guid.NewGuid(), System.Guid.Empty), t.ToArray());
             return HasEnoughFiles(t);
         }
     }
@@ -367,7 +367,7 @@ class WriterState
 
     public readonly System.Collections.Generic.List<nint> FilePointers = new System.Collections.Generic.List<nint>();
 
-    public readonly System.Collections.Generic.List<ArchiveFile> PendingArchives = new System.Collections.Generic.List<ArchiveFile>();
+    public readonly System.Collections.Generic.List<ArchiveStreamKey> PendingArchives = new System.Collections.Generic.List<ArchiveStreamKey>();
 
     public readonly System.Collections.Generic.List<ArchiveIndex> Indexes = new System.Collections.Generic.List<ArchiveIndex>();
 

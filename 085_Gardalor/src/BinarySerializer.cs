@@ -6,7 +6,7 @@ using System.Text;
 using Archive;
 using Gardalor.NewArchive;
 
-internal static class BinarySerializer
+static partial class BinarySerializer
 {
     public static Int32 Write(Boolean value, Byte[] buffer, Int32 offset)
     {
@@ -123,7 +123,7 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Write(DateRange value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(DateRange value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         // ToBinary keeps the DateTime Kind along with the ticks, so FromBinary gives back the same
@@ -133,7 +133,7 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out DateRange value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out DateRange value)
     {
         Int32 position = offset;
         Int64 startBinary;
@@ -147,13 +147,13 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Write(IndexedArchiveKey value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(ArchiveMediaDescriptionKey value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
             buffer,
             ref position,
-            IndexedArchiveKey.TypeId);
+            ArchiveMediaDescriptionKey.SerializedSize);
         // The field order here (archive type, media type, source id, index) must match the order
         // in Read.
         var key = value.ArchiveKey;
@@ -161,12 +161,12 @@ internal static class BinarySerializer
         // the same for stored data to load.
         position += BinarySerializer.Write((Int32)key.ArchiveType, buffer, position);
         position += BinarySerializer.Write((Int32)key.MediaType, buffer, position);
-        position += BinarySerializer.Write(key.SourceId, buffer, position);
+        position += BinarySerializer.Write(key.UniqueMediaKey, buffer, position);
         position += BinarySerializer.Write(value.Index, buffer, position);
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out IndexedArchiveKey value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out ArchiveMediaDescriptionKey value)
     {
         Int32 position = offset;
         Int32 size = default;
@@ -181,60 +181,60 @@ internal static class BinarySerializer
         position += BinarySerializer.Read(buffer, position, out sourceId);
         Int32 index = 0;
         // The trailing index is read only when the header's size value equals
-        // IndexedArchiveKey.TypeId. Any other header leaves index at 0, so entries without the
+        // ArchiveMediaDescriptionKey.SerializedSize. Any other header leaves index at 0, so entries without the
         // index field still load.
-        if (size == IndexedArchiveKey.TypeId)
+        if (size == ArchiveMediaDescriptionKey.SerializedSize)
         {
             position += BinarySerializer.Read(buffer, position, out index);
         }
-        value = new IndexedArchiveKey(archiveType, mediaType, sourceId, index);
+        value = new ArchiveMediaDescriptionKey(archiveType, mediaType, sourceId, index);
         // Returns the size from the header, not the bytes read here, so the caller's position
         // moves by the recorded size.
         return size;
     }
 
-    public static Int32 Write(StreamKey value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(ArchiveStreamKey value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
             buffer,
             ref position,
-            StreamKey.TypeId);
+            ArchiveStreamKey.SizeInBytes);
         // Id comes first on disk but last in the StreamKey constructor; Read reorders the values
         // to match.
-        position += BinarySerializer.Write(value.Id, buffer, position);
+        position += BinarySerializer.Write(value.FileId, buffer, position);
         position += BinarySerializer.Write(value.Description, buffer, position);
-        position += BinarySerializer.Write(value.ServerId, buffer, position);
-        position += BinarySerializer.Write(value.ChannelId, buffer, position);
+        position += BinarySerializer.Write(value.DriveId, buffer, position);
+        position += BinarySerializer.Write(value.FolderId, buffer, position);
         return position - offset + 8;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out StreamKey value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out ArchiveStreamKey value)
     {
         Int32 position = offset;
         Int32 size = default;
         SerializationHelper.ReadHeader(buffer, ref position, ref size);
         Guid id;
         position += BinarySerializer.Read(buffer, position, out id);
-        IndexedArchiveKey description;
+        ArchiveMediaDescriptionKey description;
         position += BinarySerializer.Read(buffer, position, out description);
         Guid serverId;
         position += BinarySerializer.Read(buffer, position, out serverId);
         Guid channelId;
         position += BinarySerializer.Read(buffer, position, out channelId);
-        value = new StreamKey(description, serverId, channelId, id);
+        value = new ArchiveStreamKey(description, serverId, channelId, id);
         return size;
     }
 
-    public static Int32 Write(ArchiveTimestamp value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(ChunkTimeKey value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         position += BinarySerializer.Write(value.Time.ToBinary(), buffer, position);
-        position += BinarySerializer.Write(value.Sequence, buffer, position);
+        position += BinarySerializer.Write(value.Ordinal, buffer, position);
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out ArchiveTimestamp value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out ChunkTimeKey value)
     {
         Int32 position = offset;
         Int64 timeBinary;
@@ -242,7 +242,7 @@ internal static class BinarySerializer
         var time = DateTime.FromBinary(timeBinary);
         Int64 sequence;
         position += BinarySerializer.Read(buffer, position, out sequence);
-        value = new ArchiveTimestamp(time, sequence);
+        value = new ChunkTimeKey(time, sequence);
         return position - offset;
     }
 
@@ -268,7 +268,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(FileIdentity value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(FileIdentity value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(buffer, ref position, value.SerializedSize);
@@ -281,14 +281,14 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out FileIdentity value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out FileIdentity value)
     {
         Int32 position = offset;
         Int32 size = default;
         SerializationHelper.ReadHeader(buffer, ref position, ref size);
-        ArchiveTimestamp timestamp;
+        ChunkTimeKey timestamp;
         position += BinarySerializer.Read(buffer, position, out timestamp);
-        ArchiveTimestamp volume;
+        ChunkTimeKey volume;
         position += BinarySerializer.Read(buffer, position, out volume);
         Int64 length;
         position += BinarySerializer.Read(buffer, position, out length);
@@ -304,7 +304,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(FolderSnapshot value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(FolderSnapshot value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
@@ -325,17 +325,17 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out FolderSnapshot value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out FolderSnapshot value)
     {
         Int32 position = offset;
         Int32 size = default;
         SerializationHelper.ReadHeader(buffer, ref position, ref size);
         Int32 fileCount;
         position += BinarySerializer.Read(buffer, position, out fileCount);
-        // The 16 is the serialized size of one ArchiveTimestamp: an 8-byte time followed by an
+        // The 16 is the serialized size of one ChunkTimeKey: an 8-byte time followed by an
         // 8-byte sequence.
         ValidateElementCount(fileCount, buffer, position, 16);
-        var files = new ArchiveTimestamp[fileCount];
+        var files = new ChunkTimeKey[fileCount];
         for (var index = 0; index < fileCount; index++)
         {
             position += BinarySerializer.Read(buffer, position, out files[index]);
@@ -353,7 +353,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(
+    internal static Int32 Write(
         ArchiveRecord record, FolderSnapshot snapshot, Byte[] buffer, Int32 offset)
     {
         var position = offset;
@@ -361,7 +361,7 @@ internal static class BinarySerializer
             buffer,
             ref position,
             record.SerializedSize + snapshot.SerializedSize);
-        position += BinarySerializer.Write(record.Key, buffer, position);
+        position += BinarySerializer.Write(record.GetHeader(), buffer, position);
         // Status is stored as Int32 and read back as FileStatuses, so its numeric values must stay
         // the same.
         position += BinarySerializer.Write((Int32)record.Status, buffer, position);
@@ -372,13 +372,13 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(
+    internal static Int32 Read(
         Byte[] buffer, Int32 offset, out IntPtr handle, out FolderSnapshot snapshot, out Guid serverId)
     {
         Int32 position = offset;
         Int32 size = default;
         SerializationHelper.ReadHeader(buffer, ref position, ref size);
-        StreamKey key;
+        ArchiveStreamKey key;
         position += BinarySerializer.Read(buffer, position, out key);
         // The stored server id is handed back separately so the caller can compare it with the
         // current server and rebind the record.
@@ -395,7 +395,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(GuidPair value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(ServerIdName value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
@@ -407,7 +407,7 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out GuidPair value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out ServerIdName value)
     {
         Int32 position = offset;
         Int32 size = default;
@@ -416,11 +416,11 @@ internal static class BinarySerializer
         position += BinarySerializer.Read(buffer, position, out first);
         Guid second;
         position += BinarySerializer.Read(buffer, position, out second);
-        value = new GuidPair(first, second);
+        value = new ServerIdName(first, second);
         return size;
     }
 
-    public static Int32 Write(
+    internal static Int32 Write(
         ArchiveIndex index, FolderSnapshot[] snapshots, Byte[] buffer, Int32 offset)
     {
         var position = offset;
@@ -429,8 +429,8 @@ internal static class BinarySerializer
         SerializationHelper.WriteHeader(
             buffer,
             ref position,
-            index.Size + snapshots.Sum(fileLink => fileLink.SerializedSize));
-        position += BinarySerializer.Write(index.Link, buffer, position);
+            index.Size + snapshots.Sum(fileLink => fileLink.Size));
+        position += BinarySerializer.Write(index.Folder, buffer, position);
         // The handle count is written before the entries so the reader can size its arrays first.
         position += BinarySerializer.Write(index.Handles.Length, buffer, position);
         // snapshots is indexed in step with Handles, so it must have at least as many entries as
@@ -445,13 +445,13 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 ReadFileCollection(
+    internal static Int32 ReadFileCollection(
         Byte[] buffer, Int32 offset, Guid serverId, out ArchiveIndex index, out FolderSnapshot[] snapshots)
     {
         Int32 position = offset;
         Int32 size = default;
         SerializationHelper.ReadHeader(buffer, ref position, ref size);
-        GuidPair link;
+        ServerIdName link;
         position += BinarySerializer.Read(buffer, position, out link);
         Int32 count;
         position += BinarySerializer.Read(buffer, position, out count);
@@ -475,7 +475,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(RecordTable value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(RecordTable value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
@@ -494,7 +494,7 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out RecordTable value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out RecordTable value)
     {
         Int32 position = offset;
         Int32 size = default;
@@ -504,20 +504,20 @@ internal static class BinarySerializer
         // The records here vary in size, so the count is checked against a fixed upper limit
         // instead of the remaining buffer length.
         ValidateCount(count);
-        var pairs = new KeyValuePair<IndexedArchiveKey, StoredRecord>[count];
+        var pairs = new KeyValuePair<ArchiveMediaDescriptionKey, StoredRecord>[count];
         for (var item = 0; item < count; item++)
         {
-            IndexedArchiveKey key;
+            ArchiveMediaDescriptionKey key;
             position += BinarySerializer.Read(buffer, position, out key);
             StoredRecord record;
             position += BinarySerializer.Read(buffer, position, out record);
-            pairs[item] = new KeyValuePair<IndexedArchiveKey, StoredRecord>(key, record);
+            pairs[item] = new KeyValuePair<ArchiveMediaDescriptionKey, StoredRecord>(key, record);
         }
         value = new RecordTable(pairs);
         return size;
     }
 
-    public static Int32 Write(StoredRecord value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(StoredRecord value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
@@ -530,7 +530,7 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out StoredRecord value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out StoredRecord value)
     {
         Int32 position = offset;
         Int32 size = default;
@@ -547,7 +547,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(FolderKey value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(FolderKey value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
@@ -560,12 +560,12 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out FolderKey value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out FolderKey value)
     {
         Int32 position = offset;
         Int32 size = default;
         SerializationHelper.ReadHeader(buffer, ref position, ref size);
-        IndexedArchiveKey description;
+        ArchiveMediaDescriptionKey description;
         position += BinarySerializer.Read(buffer, position, out description);
         Guid folderId;
         position += BinarySerializer.Read(buffer, position, out folderId);
@@ -573,7 +573,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(GuidArrayRecord value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(GuidArrayRecord value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         SerializationHelper.WriteHeader(
@@ -590,7 +590,7 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out GuidArrayRecord value)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out GuidArrayRecord value)
     {
         Int32 position = offset;
         Int32 size = default;
@@ -610,7 +610,7 @@ internal static class BinarySerializer
         return size;
     }
 
-    public static Int32 Write(ArchiveHeader value, Byte[] buffer, Int32 offset)
+    internal static Int32 Write(ArchiveHeader value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
         // The signature goes first, so Read can check it before reading the remaining fields.
@@ -625,10 +625,10 @@ internal static class BinarySerializer
         return position - offset;
     }
 
-    public static Int32 Read(Byte[] buffer, Int32 offset, out ArchiveHeader header)
+    internal static Int32 Read(Byte[] buffer, Int32 offset, out ArchiveHeader header)
     {
         Int32 position = offset;
-        StreamKey stamp;
+        ArchiveStreamKey stamp;
         Int64 headerOffset, length;
         Byte[] signature;
         position += BinarySerializer.Read(
@@ -663,9 +663,9 @@ internal static class BinarySerializer
     private static void RebindServer(IntPtr handle, Guid serverId)
     {
         var record = ArchiveRecord.FromNative(handle);
-        var key = record.Key;
-        var rebound = new StreamKey(key.Description, serverId, key.ChannelId, key.Id);
-        ArchiveRecord.WriteNative(handle, rebound, record.Status, record.Identity);
+        var key = record.GetHeader();
+        var rebound = new ArchiveStreamKey(key.Description, serverId, key.FolderId, key.FileId);
+        ArchiveRecord.WriteNative(handle, rebound, record.Status, record.GetVersion());
     }
 
     /// <summary>

@@ -34,7 +34,7 @@ internal class DriveArchiveStore : IArchiveStorage
 	}
 
 	/// <inheritdoc />
-	public DateTime GetTimestamp(ArchiveFile archiveFile)
+	public DateTime GetTimestamp(ArchiveStreamKey archiveFile)
 	{
 		try
 		{
@@ -50,7 +50,7 @@ internal class DriveArchiveStore : IArchiveStorage
 	}
 
 	/// <inheritdoc />
-	public IFrameStream OpenStream(ArchiveFile archiveFile)
+	public IFrameStream OpenStream(ArchiveStreamKey archiveFile)
 	{
 		// Read-only mode is not checked here, so streams are opened on read-only drives too.
 		return HddFileStream.OpenRead(ArchivePathBuilder.BuildFilePath(archiveFile, StorageDrive.StoragePath), 4096);
@@ -63,10 +63,10 @@ internal class DriveArchiveStore : IArchiveStorage
 	}
 
 	/// <inheritdoc />
-	public IDataStream ReadSamples(ArchiveFile archiveFile, long fileSize, bool checkFileExists)
+	public IDataStream ReadSamples(ArchiveStreamKey archiveFile, long fileSize, bool checkFileExists)
 	{
 		var stopwath = new ArchiveTimer(1500);
-		stopwath.Start("");
+		stopwath.RegisterPath("");
 		var fileName = ArchivePathBuilder.BuildFilePath(archiveFile, StorageDrive.StoragePath);
 		stopwath.UnregisterPath("StorageDriveHddUtils.GetFullName");
 
@@ -105,7 +105,7 @@ internal class DriveArchiveStore : IArchiveStorage
 	}
 
 	/// <inheritdoc />
-	public bool TryReadFlag(ArchiveFile archiveFile, out bool fileExist)
+	public bool TryReadFlag(ArchiveStreamKey archiveFile, out bool fileExist)
 	{
 		// fileExist is true only when this call actually deleted the file; a missing file still
 		// counts as success with fileExist false.
@@ -119,7 +119,7 @@ internal class DriveArchiveStore : IArchiveStorage
 		try
 		{
 			var stopwath = new ArchiveTimer(1500);
-			stopwath.Start("");
+			stopwath.RegisterPath("");
 			recordFile = ArchivePathBuilder.BuildFilePath(archiveFile, StorageDrive.StoragePath);
 			if (!File.Exists(recordFile))
 			{
@@ -341,10 +341,10 @@ internal class DriveArchiveStore : IArchiveStorage
 			if (!ArchivePathBuilder.TryParseIntFileName(parts[0], out valueInt))
 				continue;
 
-			if (!Enum.IsDefined(typeof(MediaTypes), valueInt))
+			if (!Enum.IsDefined(typeof(Gardalor.NewArchive.MediaTypes), valueInt))
 				continue;
 
-			var mediaType = (MediaTypes)valueInt;
+			var mediaType = (Gardalor.NewArchive.MediaTypes)valueInt;
 			if (parts.Length > 1)
 			{
 				var externalArchiveId = 0;
@@ -413,7 +413,7 @@ internal class DriveArchiveStore : IArchiveStorage
 					GuidArrayRecord entityIndexFileFolder;
 					// Reads the whole file in one call; the length is cast to int, so the index is
 					// assumed to fit in one array.
-					BinarySerializer.FolderIndexFromBytes(diskStream.ReadBytes((int)diskStream.Length), 0, out entityIndexFileFolder);
+					BinarySerializer.Read(diskStream.ReadBytes((int)diskStream.Length), 0, out entityIndexFileFolder);
 					return entityIndexFileFolder.Guids;
 				}
 			}
@@ -496,7 +496,7 @@ internal class DriveArchiveStore : IArchiveStorage
 	public IEnumerable<Guid> GetIdsForChannel(Guid channel)
 	{
 		var stopwatch = new ArchiveTimer(1000);
-		stopwatch.Start("");
+		stopwatch.RegisterPath("");
 		var indexes = new List<Guid>();
 
 		string[] indexFiles;

@@ -4,7 +4,7 @@ using Gardalor.NewArchive;
 
 internal static class FileRecovery
 {
-	public static bool TryRecover(StreamKey key, IFrameStream stream, out IntPtr handle, out FolderSnapshot snapshot, out long validLength)
+	public static bool TryRecover(ArchiveStreamKey key, IFrameStream stream, out IntPtr handle, out FolderSnapshot snapshot, out long validLength)
 	{
 		validLength = 0L;
 		handle = IntPtr.Zero;

@@ -8,16 +8,16 @@ using Gardalor.NewArchive;
 /// </summary>
 internal interface IArchiveStorage
 {
-    DateTime GetTimestamp(ArchiveFile file);
-    IFrameStream OpenStream(ArchiveFile file);
+    DateTime GetTimestamp(ArchiveStreamKey file);
+    IFrameStream OpenStream(ArchiveStreamKey file);
     IFrameStream OpenStream(ServerIdName frame);
-    IDataStream ReadSamples(ArchiveFile file, long offset, bool flag);
+    IDataStream ReadSamples(ArchiveStreamKey file, long offset, bool flag);
     IDataStream ReadSamples(ServerIdName frame, long offset);
     IDataStream ReadSamples(FolderKey folder, long offset);
     /// <summary>
     /// Returns false when the flag cannot be read; flag is meaningful only on true.
     /// </summary>
-    bool TryReadFlag(ArchiveFile file, out bool flag);
+    bool TryReadFlag(ArchiveStreamKey file, out bool flag);
     bool IsAvailable(ServerIdName frame);
     bool IsValid(FolderKey folder);
     /// <summary>

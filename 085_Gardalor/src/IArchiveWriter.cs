@@ -17,7 +17,7 @@ internal interface IArchiveWriter
     /// Returns false when the index could not be saved.
     /// </summary>
     bool TrySaveArchiveIndex(ArchiveIndex index, FolderSnapshot[] fileLinkses);
-    bool TryGetFrame(ArchiveFile file, out ServerIdName frame);
+    bool TryGetFrame(ArchiveStreamKey file, out ServerIdName frame);
     void Flush();
     void WriteFileLinks(List<ValueWithTime<FileAccessEvent>> files, List<FolderSnapshot> snapshots, ArchiveIndex index);
 }

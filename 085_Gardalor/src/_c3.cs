@@ -20,7 +20,7 @@ class LoadedIndexes{
 
     public ArchiveIndex FindEntryByGuid(Guid guid){
         foreach(ArchiveIndex info in Indexes){
-            if(info.Key.First.Equals(guid)){
+            if(info.Folder.First.Equals(guid)){
                 return info;
             }
         }
@@ -69,25 +69,25 @@ internal struct FileAssociationPair : IEnumerable<Guid>{
     }
 
     public bool ContainsAssociation(ArchiveIndex index){
-        return _firstId.Equals(index.Key.First) || _secondId.Equals(index.Key.First);
+        return _firstId.Equals(index.Folder.First) || _secondId.Equals(index.Folder.First);
     }
 
     public void RemoveAssociation(ArchiveIndex index){
-        if(_firstId.Equals(index.Key.First)){
+        if(_firstId.Equals(index.Folder.First)){
             // Shifts the second slot into the first so a single association always sits in the
             // first slot.
             _firstId = _secondId;
             _secondId = Guid.Empty;
-        }else if(_secondId.Equals(index.Key.First)){
+        }else if(_secondId.Equals(index.Folder.First)){
             _secondId = Guid.Empty;
         }
     }
 
     public void AddAssociation(ArchiveIndex index){
         if(_firstId.Equals(Guid.Empty)){
-            _firstId = index.Key.First;
+            _firstId = index.Folder.First;
         }else if(_secondId.Equals(Guid.Empty)){
-            _secondId = index.Key.First;
+            _secondId = index.Folder.First;
         }else{
             // A file can belong to at most two indexes; a third association is rejected.
             throw new ArchiveInternalException("Попытка добавить ассоциацию к файлу третьего индекса");

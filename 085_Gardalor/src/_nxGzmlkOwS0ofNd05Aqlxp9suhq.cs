@@ -62,7 +62,7 @@ internal class IndexlessFileRecovery
             log.RegisterPath("Начало восстановления файлов без индекса.");
 
             Int32 recoveredCount = 0;
-            List<ValueWithTime<ArchiveFile>> files = GetFilesSortedByTime();
+            List<ValueWithTime<ArchiveStreamKey>> files = GetFilesSortedByTime();
 
             // One batch per depth group; the last group also takes files whose depth is unknown or
             // above every threshold.
@@ -72,9 +72,9 @@ internal class IndexlessFileRecovery
                 groups[groupNumber] = new List<NativeHandleBinding>();
             }
 
-            foreach (ValueWithTime<ArchiveFile> item in files)
+            foreach (ValueWithTime<ArchiveStreamKey> item in files)
             {
-                ArchiveFile file = item.Value;
+                ArchiveStreamKey file = item.Value;
                 IntPtr handle;
                 FolderSnapshot snapshot;
                 if (TryRepairFile(_folderIndexGenerator, file, out handle, out snapshot)) // получилось восстановить наш файл
@@ -85,7 +85,7 @@ internal class IndexlessFileRecovery
                     // A repaired file without a snapshot is counted but never put into any index.
                     if (snapshot != null)
                     {
-                        Int32 groupIndex = _filesGrouping.GetGroupIndex((ArchiveFileInfo)ArchiveRecord.FromNative(handle));
+                        Int32 groupIndex = _filesGrouping.GetGroupIndex(ArchiveRecord.FromNative(handle));
 
                         List<NativeHandleBinding> group = groups[groupIndex];
                         // The batch is flushed before the new file is added, so a saved batch
@@ -117,7 +117,7 @@ internal class IndexlessFileRecovery
         }
     }
 
-    private static void ReportProgress(Int32 recoveredCount, List<ValueWithTime<ArchiveFile>> files)
+    private static void ReportProgress(Int32 recoveredCount, List<ValueWithTime<ArchiveStreamKey>> files)
     {
         // Logs only on every tenth recovered file, e.g. at 10/250, 20/250.
         if (recoveredCount % 10 == 0)
@@ -130,7 +130,7 @@ internal class IndexlessFileRecovery
         // Size is summed anew on every call, so each added file costs a pass over the whole batch.
         // A batch is saved once the serialized sizes reach 1048576 bytes or it holds more than
         // 1000 files.
-        Boolean sizeExceeded = group.Sum(repairedFileInfo => ArchiveRecord.FromNative(repairedFileInfo.Handle).SerializedSize + repairedFileInfo.Kind.SerializedSize) >= maxGroupSize;
+        Boolean sizeExceeded = group.Sum(repairedFileInfo => ArchiveRecord.FromNative(repairedFileInfo.Handle).SerializedSize + repairedFileInfo.Kind.Size) >= maxGroupSize;
         const Int32 maxFilesCount = 1000;
         Boolean countExceeded = group.Count > maxFilesCount;
 
@@ -145,18 +145,18 @@ internal class IndexlessFileRecovery
         }
     }
 
-    private List<ValueWithTime<ArchiveFile>> GetFilesSortedByTime()
+    private List<ValueWithTime<ArchiveStreamKey>> GetFilesSortedByTime()
     {
         IPathRegistry log = new ExecutionTimeLogger(ArchiveLogs.RepairLogger, _workMode);
         log.RegisterPath(String.Format("Старт сортировки файлов для восстановления {0}", _loaderResult.PendingArchives.Count));
-        List<ValueWithTime<ArchiveFile>> result = new List<ValueWithTime<ArchiveFile>>(_loaderResult.PendingArchives.Count);
-        foreach (ArchiveFile file in _loaderResult.PendingArchives)
+        List<ValueWithTime<ArchiveStreamKey>> result = new List<ValueWithTime<ArchiveStreamKey>>(_loaderResult.PendingArchives.Count);
+        foreach (ArchiveStreamKey file in _loaderResult.PendingArchives)
         {
             DateTime time = _storageDrive.GetTimestamp(file);
-            result.Add(new ValueWithTime<ArchiveFile>(file, time));
+            result.Add(new ValueWithTime<ArchiveStreamKey>(file, time));
         }
         // Sorts oldest first, so files go into batches and indexes in time order.
-        result.Sort((ValueWithTime<ArchiveFile> first, ValueWithTime<ArchiveFile> second) => first.Time.CompareTo(second.Time));
+        result.Sort((ValueWithTime<ArchiveStreamKey> first, ValueWithTime<ArchiveStreamKey> second) => first.Time.CompareTo(second.Time));
         log.UnregisterPath(String.Format("Конец сортировки файлов для восстановления {0}", _loaderResult.PendingArchives.Count));
         return result;
     }
@@ -168,7 +168,7 @@ internal class IndexlessFileRecovery
             List<IntPtr> handles = group.Select(repairingFileInfo => repairingFileInfo.Handle).ToList();
             List<FolderSnapshot> snapshots = group.Select(repairingFileInfo => repairingFileInfo.Kind).ToList();
             // Each batch gets a fresh GUID as the first key part and Guid.Empty as the second.
-            ArchiveIndex index = new ArchiveIndex(new IndexKey(Guid.NewGuid(), Guid.Empty), handles.ToArray());
+            ArchiveIndex index = new ArchiveIndex(new ServerIdName(Guid.NewGuid(), Guid.Empty), handles.ToArray());
             // A failed save is not logged or retried here; the batch is cleared by the caller
             // either way.
             if (_archiveIndexGenerator.TrySaveArchiveIndex(index, snapshots.ToArray()))
@@ -178,7 +178,7 @@ internal class IndexlessFileRecovery
         }
     }
 
-    private Boolean TryRepairFile(ISequenceFilter filter, ArchiveFile file, out IntPtr handle, out FolderSnapshot snapshot)
+    private Boolean TryRepairFile(ISequenceFilter filter, ArchiveStreamKey file, out IntPtr handle, out FolderSnapshot snapshot)
     {
         handle = IntPtr.Zero;
         snapshot = null;
@@ -194,7 +194,7 @@ internal class IndexlessFileRecovery
                 streamLength = stream.Length;
                 // On failure the file's folder is passed to the filter, per the comment, so it is
                 // handled again later.
-                if (!FileRecovery.TryRepairFile(file, stream, out handle, out snapshot, out repairedLength)) // Файл с ошибочным слоем класса, добавляем в повторную обработку
+                if (!FileRecovery.TryRecover(file, stream, out handle, out snapshot, out repairedLength)) // Файл с ошибочным слоем класса, добавляем в повторную обработку
                 {
                     FolderKey folderKey = new FolderKey(file.Description, file.FolderId);
                     filter.IsValid(folderKey);
@@ -219,15 +219,15 @@ internal class IndexlessFileRecovery
 
                 data.SetLength(repairedLength);
 
-                FileIdentity identity = record.Identity;
+                FileIdentity identity = record.GetVersion();
 
                 // Only the length changes; the other identity fields are copied from the record.
-                FileIdentity updatedIdentity = new FileIdentity(identity.Name, identity.Volume, repairedLength, identity.VolumeId, identity.FileId, identity.Policy);
+                FileIdentity updatedIdentity = new FileIdentity(identity.Created, identity.Volume, repairedLength, identity.VolumeId, identity.FileId, identity.Policy);
 
                 // The updated identity is written back into the same native record that will be
                 // indexed.
                 ArchiveRecord.WriteNative(handle,
-                                          record.StreamKey,
+                                          record.GetHeader(),
                                           record.Status,
                                           updatedIdentity);
             }
@@ -265,11 +265,11 @@ internal class FileGroupingByDepth
         }
     }
 
-    public Int32 GetGroupIndex(ArchiveFileInfo fileInfo)
+    public Int32 GetGroupIndex(ArchiveRecord fileInfo)
     {
         Int32 errorGroup = _depthThresholds.Count; // номер для обработки
 
-        Double depth = fileInfo.Identity.Policy.Y; // разлет в пикселах
+        Double depth = fileInfo.GetVersion().Policy.Y; // разлет в пикселах
         // NaN and positive infinity go to the last group. Negative infinity fits the first
         // threshold.
         if (Double.IsNaN(depth) || Double.IsPositiveInfinity(depth)) // если разлет неизвестен, помечаем файл, как ошибочный
@@ -311,7 +311,7 @@ internal class GroupedIndexRouter
         if (index.Handles.Length != 0) // только для файлов с индексом
         {
             // An index is grouped by the depth of its first file only.
-            Int32 groupIndex = _filesGrouping.GetGroupIndex((ArchiveFileInfo)ArchiveRecord.FromNative(index.Handles[0]));
+            Int32 groupIndex = _filesGrouping.GetGroupIndex(ArchiveRecord.FromNative(index.Handles[0]));
             _queues[groupIndex].Enqueue(index);
         }
     }

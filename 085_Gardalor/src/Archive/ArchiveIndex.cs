@@ -91,7 +91,7 @@ namespace Archive
         bool _isTerminating;
         readonly ISequenceFilter _folderIndexGenerator;
 
-        public ArchiveIndexGenerator(DriveArchiveStore archive, ISequenceFilter folderIndexGenerator, ArchiveIndexesHolder indexesHolder, ILinkTable linkTable, IFileLinkUpdater fileLinkUpdater, FileGroupingByDepth currentVideoFPS) : base(archive, indexesHolder, linkTable, fileLinkUpdater, currentVideoFPS)
+        public ArchiveIndexGenerator(DriveArchiveStore archive, ISequenceFilter folderIndexGenerator, LoadedIndexes indexesHolder, ILinkTable linkTable, IFileLinkUpdater fileLinkUpdater, FileGroupingByDepth currentVideoFPS) : base(archive, indexesHolder, linkTable, fileLinkUpdater, currentVideoFPS)
         {
             _terminated = new ManualResetEvent(false);
             // During drive shutdown no worker thread is started and the generator argument is not
@@ -134,10 +134,10 @@ namespace Archive
             {
                 // The buffer must hold the index plus every snapshot's allocated size, and the
                 // same length is requested from storage.
-                var streamLength = index.Size + items.Sum(item => item.AllocSize);
+                var streamLength = index.Size + items.Sum(item => item.Size);
                 var buffer=new byte[streamLength];
               
-                BinarySerializer.Copy(index, items, buffer, 0);
+                BinarySerializer.Write(index, items, buffer, 0);
 
                 using (var indexStream = StorageDrive.ReadSamples(index.Folder, streamLength))
                 {
@@ -159,9 +159,9 @@ namespace Archive
         {
             // Groups initializer keys by stream description and drops duplicate ids, so each
             // folder key is handed on only once.
-            var toAdd = new Dictionary<StreamDescription, List<Guid>>();
+            var toAdd = new Dictionary<ArchiveMediaDescriptionKey, List<Guid>>();
 
-            foreach (var item in ArchiveIndexesHolder.Initializers)
+            foreach (var item in ArchiveIndexesHolder.Initializers.GetEnumerator())
             {
                 var key = item.Key;
                 List<Guid> list;
@@ -170,8 +170,8 @@ namespace Archive
                     list = new List<Guid>();
                     toAdd[key.Description] = list;
                 }
-                if (!list.Contains(key.Id))
-                    list.Add(key.Id);
+                if (!list.Contains(key.FolderId))
+                    list.Add(key.FolderId);
             }
             foreach (var t in toAdd)
             {

@@ -18,7 +18,7 @@ namespace Gardalor.NewArchive
         /// Adds any missing description or folder level first. Writing an existing file id replaces
         /// its entry, so duplicates never accumulate.
         /// </summary>
-        public void SetValue(ArchiveFile fileInitializer, T data)
+        public void SetValue(ArchiveStreamKey fileInitializer, T data)
         {
             if (!_descriptionHolders.TryGetValue(fileInitializer.Description, out MediaDescriptionHolder<T> descriptionHolder))
             {
@@ -32,16 +32,16 @@ namespace Gardalor.NewArchive
                 descriptionHolder.FolderHolders.Add(fileInitializer.FolderId, folderHolder);
             }
 
-            // The cast through object throws InvalidCastException at runtime if ArchiveFile is not
-            // a StreamKey.
+            // The file and its key are one record (ArchiveStreamKey), so the cast through object
+            // only copies it.
             folderHolder.DataMap[fileInitializer.FileId] =
-                new KeyValuePair<StreamKey, T>((StreamKey)(object)fileInitializer, data);
+                new KeyValuePair<ArchiveStreamKey, T>((ArchiveStreamKey)(object)fileInitializer, data);
         }
 
         /// <summary>
         /// Returns false and default(T) as soon as any of the three levels is missing.
         /// </summary>
-        public bool TryGetValue(ArchiveFile fileInitializer, out T value)
+        public bool TryGetValue(ArchiveStreamKey fileInitializer, out T value)
         {
             value = default(T);
             if (!_descriptionHolders.TryGetValue(fileInitializer.Description, out MediaDescriptionHolder<T> descriptionHolder))
@@ -54,7 +54,7 @@ namespace Gardalor.NewArchive
                 return false;
             }
 
-            if (!folderHolder.DataMap.TryGetValue(fileInitializer.FileId, out KeyValuePair<StreamKey, T> valuePair))
+            if (!folderHolder.DataMap.TryGetValue(fileInitializer.FileId, out KeyValuePair<ArchiveStreamKey, T> valuePair))
             {
                 return false;
             }
@@ -63,7 +63,7 @@ namespace Gardalor.NewArchive
             return true;
         }
 
-        public bool TryDeleteValue(ArchiveFile fileInitializer)
+        public bool TryDeleteValue(ArchiveStreamKey fileInitializer)
         {
             if (!_descriptionHolders.TryGetValue(fileInitializer.Description, out var descriptionHolder))
             {
@@ -95,7 +95,7 @@ namespace Gardalor.NewArchive
         /// Yields key/value pairs lazily over the live dictionaries, so changing this map while
         /// enumerating throws.
         /// </summary>
-        public IEnumerable<KeyValuePair<StreamKey, T>> GetEnumerator()
+        public IEnumerable<KeyValuePair<ArchiveStreamKey, T>> GetEnumerator()
         {
             foreach (var mediaPair in _descriptionHolders)
             {
@@ -134,8 +134,8 @@ namespace Gardalor.NewArchive
 
         private class FolderHolder<T3>
         {
-            public readonly Dictionary<Guid, KeyValuePair<StreamKey, T3>>
-                DataMap = new Dictionary<Guid, KeyValuePair<StreamKey, T3>>();
+            public readonly Dictionary<Guid, KeyValuePair<ArchiveStreamKey, T3>>
+                DataMap = new Dictionary<Guid, KeyValuePair<ArchiveStreamKey, T3>>();
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Gardalor.NewArchive
 	internal class WriteHistoryTracker
 	{
 		public DateRange[] Segments;
-		public ArchiveTimestamp[] Marks;
+		public ChunkTimeKey[] Marks;
 		public FileIdentity CurrentInfo;
 
 		private bool justCreated = true;
@@ -66,7 +66,7 @@ namespace Gardalor.NewArchive
 		public WriteHistoryTracker(FileIdentity currentInfo)
 		{
 			Segments = new DateRange[] { };
-			Marks = new ArchiveTimestamp[] { };
+			Marks = new ChunkTimeKey[] { };
 			CurrentInfo = currentInfo;
 		}
 
@@ -83,12 +83,12 @@ namespace Gardalor.NewArchive
 		private void UpdateMoverTimesArray(bool previousFileIsFinished, DateTime time, long size)
 		{
 			// CurrentInfo
-			var info = new ArchiveTimestamp(time, size);
+			var info = new ChunkTimeKey(time, size);
 			// On the first write only, the Created stamp keeps its time but takes the size of this
 			// first write.
 			if (justCreated)
 				CurrentInfo = new FileIdentity(
-					new ArchiveTimestamp(CurrentInfo.Created.Time, size),
+					new ChunkTimeKey(CurrentInfo.Created.Time, size),
 					CurrentInfo.Volume,
 					CurrentInfo.Length,
 					CurrentInfo.VolumeId,
@@ -139,9 +139,9 @@ namespace Gardalor.NewArchive
 		/// <summary>
 		/// Arrays grow by one element per append, copying the old contents each time.
 		/// </summary>
-		private void MoverArrayAddElement(int length, ArchiveTimestamp el)
+		private void MoverArrayAddElement(int length, ChunkTimeKey el)
 		{
-			var newTimesArray = new ArchiveTimestamp[length + 1];
+			var newTimesArray = new ChunkTimeKey[length + 1];
 			Array.Copy(Marks, newTimesArray, length);
 			newTimesArray[length] = el;
 			Marks = newTimesArray;
