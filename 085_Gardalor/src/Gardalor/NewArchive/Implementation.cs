@@ -14,7 +14,7 @@ namespace Gardalor.NewArchive
 	/// </summary>
 	internal abstract class ArchiveReaderBase2 : ArchiveReaderBase, IArchiveReader, IArchiveLoader
 	{
-		protected abstract IChannelArchive ResolveReader(Camera camera);
+		protected abstract IChannelArchive ResolveReader(ChannelItem camera);
 		protected abstract IChannelArchive ResolveReader(Guid storageSpaceGuid);
 
 		public abstract void LoadArchive();
@@ -40,7 +40,7 @@ namespace Gardalor.NewArchive
 		/// <summary>
 		/// Returns null when no channel archive resolves for the camera.
 		/// </summary>
-		public Gardalor.NewArchive.IMediaReader<Camera> OpenMediaReader(Camera camera, bool waitingForNextFile = false)
+		public Gardalor.NewArchive.IMediaReader<ChannelItem> OpenMediaReader(ChannelItem camera, bool waitingForNextFile = false)
 		{
 			var container = ResolveReader(camera);
 			if (container == null)
