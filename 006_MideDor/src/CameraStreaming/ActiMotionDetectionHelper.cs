@@ -19,7 +19,7 @@ namespace CameraStreaming
         {
             if (Regex.IsMatch(Encoding.UTF8.GetString(framesPacket), "ACTi9"))
             {
-                if ((framesPacket[12] >> area.GetAreaIndex() & 0x1) != 0)
+                if ((framesPacket[12] >> area.Index & 0x1) != 0)
                 {
                     return true;
                 }
@@ -49,11 +49,11 @@ namespace CameraStreaming
                 if (allArea[1].Value != "1")
                     continue;
 
-                int num = StreamHelpers.IntParser.ParseOrDefault(allArea[0].Value, 0);
-                int left = StreamHelpers.IntParser.ParseOrDefault(allArea[2].Value, 0);
-                int top = StreamHelpers.IntParser.ParseOrDefault(allArea[3].Value, 0);
-                int width = StreamHelpers.IntParser.ParseOrDefault(allArea[4].Value, 0);
-                int height = StreamHelpers.IntParser.ParseOrDefault(allArea[5].Value, 0);
+                int num = Basic.ConvertHelper.StringToInt(allArea[0].Value, 0);
+                int left = Basic.ConvertHelper.StringToInt(allArea[2].Value, 0);
+                int top = Basic.ConvertHelper.StringToInt(allArea[3].Value, 0);
+                int width = Basic.ConvertHelper.StringToInt(allArea[4].Value, 0);
+                int height = Basic.ConvertHelper.StringToInt(allArea[5].Value, 0);
 
                 AddArea(new IAlarmArea(num, left, top, width, height, resolution.Item1, resolution.Item2, 50, false));
             }
@@ -69,8 +69,8 @@ namespace CameraStreaming
             if (result != null)
             {
                 Match match = Regex.Match(result, "(?<=N)(?<X>\\d+)(x)(?<Y>\\d+)");
-                width = StreamHelpers.IntParser.ParseOrDefault(match.Groups["X"].Value, 0);
-                height = StreamHelpers.IntParser.ParseOrDefault(match.Groups["Y"].Value, 0);
+                width = Basic.ConvertHelper.StringToInt(match.Groups["X"].Value, 0);
+                height = Basic.ConvertHelper.StringToInt(match.Groups["Y"].Value, 0);
             }
             return Tuple.Create(width, height);
         }

@@ -78,6 +78,6 @@ namespace MideDor.DevCon.VeldeDor.Models.DS_2XXXXXX.Alarms.Thermal.Json
         /// before using it.
         /// </summary>
         [JsonProperty("faceCapture")]
-        public CameraStreaming.FaceCaptureRecord[] FaceCapture { get; set; }
+        public FaceCaptureRecord[] FaceCapture { get; set; }
     }
 }

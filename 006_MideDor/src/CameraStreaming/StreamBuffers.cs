@@ -1,4 +1,5 @@
 using MideDor.DevCon.Novus.Models.Video;
+using MideDor.DevCon.Vidigi.Basic.Video;
 
 namespace CameraStreaming
 {

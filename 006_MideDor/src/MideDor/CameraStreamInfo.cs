@@ -15,7 +15,7 @@ namespace MideDor
   public class CameraStreamInfo
   {
     private readonly ConnectionParameters _conParams;
-    private readonly CameraHttpClient _httpClient = new CameraHttpClient(false);
+    private readonly CgiWebClient _httpClient = new CgiWebClient(false);
 
     public CameraStreamInfo(ConnectionParameters conParams)
     {
@@ -28,12 +28,12 @@ namespace MideDor
     /// </summary>
     public Int32 GetRtspPort(String url)
     {
-      PsiaRequest request = new PsiaRequest(_conParams, url);
-      WebRequest webRequest = WebRequestFactory.Create(request);
-      String response = _httpClient.GetResponseString(webRequest);
+      RequestSettings request = new RequestSettings(_conParams, url);
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+      String response = _httpClient.DownloadString(webRequest);
       if (String.IsNullOrEmpty(response))
       {
-        ErrorLogger.Write("A5686D00-861F-48AD-9D09-BF480EE908C1");
+        ErrorLogger.LogError("A5686D00-861F-48AD-9D09-BF480EE908C1");
         return 554;
       }
       // IntParser.Parse gets an empty string when the field is absent, so the default 554 covers
@@ -48,12 +48,12 @@ namespace MideDor
     /// </summary>
     public String GetAccessName(String url)
     {
-      PsiaRequest request = new PsiaRequest(_conParams, url);
-      WebRequest webRequest = WebRequestFactory.Create(request);
-      String response = _httpClient.GetResponseString(webRequest);
+      RequestSettings request = new RequestSettings(_conParams, url);
+      WebRequest webRequest = WebRequestFactory.CreateGetRequest(request);
+      String response = _httpClient.DownloadString(webRequest);
       if (String.IsNullOrEmpty(response))
       {
-        ErrorLogger.Write("0213CB6C-2A39-486C-92B3-255055A3B2A4");
+        ErrorLogger.LogError("0213CB6C-2A39-486C-92B3-255055A3B2A4");
         return null;
       }
       // The greedy capture runs to the last quote on the line, so any later quoted value on that
