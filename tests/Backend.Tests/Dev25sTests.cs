@@ -169,5 +169,104 @@ namespace Backend.Tests
                 http.Stop();
             }
         }
+
+        private static byte[] Rtp(ushort seq, bool marker, byte[] payload)
+        {
+            int length = 12 + payload.Length;
+            return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
+                0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
+        }
+
+        // The camera's RTSP server on loopback: answers with the given SDP and, after PLAY, sends the given RTP payloads
+        // interleaved on channel 0 (the last one of each round with the marker) until the driver hangs up.
+        private static TcpListener RtspCamera(string sdp, byte[][] frame, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            string answer = head + "Session: 7\r\n\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            else if (request.StartsWith("SETUP"))
+                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            stream.Write(bytes, 0, bytes.Length);
+                            for (ushort seq = 1; request.StartsWith("PLAY"); seq += (ushort)frame.Length)
+                            {
+                                bytes = frame.SelectMany((payload, i) => Rtp((ushort)(seq + i), i == frame.Length - 1, payload)).ToArray();
+                                stream.Write(bytes, 0, bytes.Length);
+                                Thread.Sleep(50);
+                            }
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // Starts the driver as the channel does, waits for its first frame and stops it; the test ends only when the
+        // driver's worker has ended.
+        private static Gardalor.Frames.RawFrame FirstFrame(CameraStreamBase driver)
+        {
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            driver.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                lock (frames) return frames[0];
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+            }
+        }
+
+        private static readonly byte[] Sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+        private static readonly byte[] Pps = { 0x68, 0xCE, 0x38, 0x80 };
+        private static readonly byte[] Idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+            "a=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        // MacroscopPlugin20's H.264 stream (and GeoVision's, JVC's JPEG one beside it): the RTSP port read off the camera's
+        // parameter page, the main stream's path "/h264_2".
+        [Fact]
+        public void H264FrameProvider5AsksTheCameraForItsRtspPortAndStreamsTheMainPath()
+        {
+            var requests = new List<string>();
+            var rtsp = RtspCamera(H264Sdp, new[] { Sps, Pps, Idr }, requests);
+            var http = HttpCamera(line => "Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", requests);
+            try
+            {
+                var driver = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("MideDor.H264FrameProvider5", true),
+                    Camera(((IPEndPoint)http.LocalEndpoint).Port),
+                    new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+                Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(FirstFrame(driver));
+
+                lock (requests)
+                {
+                    Assert.Equal("GET /cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port HTTP/1.1", requests[0]);
+                    Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/h264_2 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                }
+            }
+            finally
+            {
+                http.Stop();
+                rtsp.Stop();
+            }
+        }
     }
 }

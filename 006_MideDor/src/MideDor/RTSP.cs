@@ -18,16 +18,16 @@ namespace MideDor
         public H264FrameProvider5(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
         {
-            StreamOptions4.EnableKeepAlive(true);
+            StreamOptions4.UseKeepAlive = true;
         }
 
-        protected override bool RetrieveStreams(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // The ipAddress part is taken from conParams.Address, and the whole address is the fallback
             // when no ipAddress part can be split out.
             ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 
-            if (subParams.StreamType == StreamTypes.Aux)
+            if (subParams.StreamType == Gardalor.StreamTypes.Extra)
                 auxiliaryText = GetAuxStreamUri();
             else if (subParams.StreamType == Gardalor.StreamTypes.Main)
                 auxiliaryText = GetMainStreamUri();
@@ -36,28 +36,28 @@ namespace MideDor
             // and no connection is attempted.
             if (String.IsNullOrEmpty(auxiliaryText)) return false;
 
-            ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, _port, auxiliaryText);
+            ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-            return base.RetrieveStreams(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         /// <summary>
         /// The Aux substream maps to "/h264" and the Main stream to "/h264_2".
         /// </summary>
-        protected override string GetAuxStreamUri()
+        protected string GetAuxStreamUri()
         {
             getPorts();
             return "/h264";
         }
 
-        protected override string GetMainStreamUri()
+        protected string GetMainStreamUri()
         {
             getPorts();
             return "/h264_2";
         }
 
         /// <summary>
-        /// Asks the camera for its RTSP port on every stream request and stores it in _port for the
+        /// Asks the camera for its RTSP port on every stream request and stores it in port for the
         /// address built in RetrieveStreams.
         /// </summary>
         void getPorts()
@@ -71,7 +71,7 @@ namespace MideDor
 
             // Int32.Parse throws when the response has no numeric "Port" value, so a camera that
             // answers without the field fails the stream setup.
-            _port = Int32.Parse(TextParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
+            port = Int32.Parse(TextParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
         }
     }
 
@@ -82,11 +82,11 @@ namespace MideDor
         {
         }
 
-        protected override bool RetrieveStreams(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
 
-            if (subParams.StreamType == StreamTypes.Aux)
+            if (subParams.StreamType == Gardalor.StreamTypes.Extra)
                 auxiliaryText = GetAuxStreamUri();
             else if (subParams.StreamType == Gardalor.StreamTypes.Main)
                 auxiliaryText = GetMainStreamUri();
@@ -94,21 +94,21 @@ namespace MideDor
             if (String.IsNullOrEmpty(auxiliaryText)) return false;
 
             // Uses the same port lookup and address format as the H.264 provider.
-            ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, _port, auxiliaryText);
+            ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-            return base.RetrieveStreams(cancellationToken);
+            return base.OpenStream(cancellationToken);
         }
 
         /// <summary>
         /// Both substreams share the "/jpeg" path, so Aux and Main request the same stream.
         /// </summary>
-        protected override string GetAuxStreamUri()
+        protected string GetAuxStreamUri()
         {
             getPorts();
             return "/jpeg";
         }
 
-        protected override string GetMainStreamUri()
+        protected string GetMainStreamUri()
         {
             getPorts();
             return "/jpeg";
@@ -123,7 +123,7 @@ namespace MideDor
                           "Запрос: " + string.Format("http://{0}/cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port", conParams.Address) + Environment.NewLine +
                           "Ответ: " + response);
 
-            _port = Int32.Parse(TextParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
+            port = Int32.Parse(TextParser.GetFieldValue(response, "Port", new[] { '=' }, new char[0]));
         }
     }
 }
