@@ -22,6 +22,13 @@ public static class ByteSearch
     public static bool RangeEquals(byte[] first, int firstOffset, int firstCount, byte[] second, int secondOffset, int secondCount)
         => ByteArrayExtentions.ContentEquals(first, firstOffset, firstCount, second, secondOffset, secondCount);
 
+    // The H.264 assemblers' names of IndexOf and RangeEquals.
+    public static int IndexOfSequence(byte[] arraySource, byte[] arrayPattern, int startIndex, int count)
+        => ByteArrayExtentions.IndexOf(arraySource, arrayPattern, startIndex, count);
+
+    public static bool RegionEquals(byte[] first, int firstOffset, int firstCount, byte[] second, int secondOffset, int secondCount)
+        => ByteArrayExtentions.ContentEquals(first, firstOffset, firstCount, second, secondOffset, secondCount);
+
     public static bool ArrayEquals(byte[] first, byte[] second)
         => ByteArrayExtentions.ContentEquals(first, second);
 
@@ -47,8 +54,8 @@ public static class ByteSearch
 
     /// <summary>
     /// The drivers' name for ByteArrayExtentions.ByteSegment (a stretch of a buffer: Data, Offset, Count); the drivers'
-    /// other names of its members: Array/Buffer/SourceData/Bytes/Memory/NaluData/DataArr/arr = Data,
-    /// Pos/Index/NaluDataOffset/DataStart/offset = Offset, Length/Size/DataLength/NaluLength/DataLen/count = Count.
+    /// other names of its members: Array/Buffer/SourceData/Bytes/Memory/NaluData/DataArr/arr/buffer/source = Data,
+    /// Pos/Index/NaluDataOffset/DataStart/offset/start = Offset, Length/Size/DataLength/NaluLength/DataLen/count = Count.
     /// </summary>
     public class ByteSegment : ByteArrayExtentions.ByteSegment
     {
@@ -91,5 +98,17 @@ public static class ByteSearch
         public int offset => Offset;
 
         public int count => Count;
+
+        public byte[] buffer => Data;
+
+        public byte[] source => Data;
+
+        public int start => Offset;
+    }
+
+    /// <summary>The H.264 assemblers' name for ByteSegment (a NAL unit's stretch of the buffer).</summary>
+    public class NalSegment : ByteSegment
+    {
+        public NalSegment(byte[] data, int offset, int count) : base(data, offset, count) { }
     }
 }

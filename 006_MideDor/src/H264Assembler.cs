@@ -26,7 +26,7 @@ public class H264Assembler
         }
         int posStart, posEnd;
 
-        posStart = ByteHelper.IndexOfSequence(b, pattern, 0, b.Length);
+        posStart = ByteSearch.IndexOfSequence(b, pattern, 0, b.Length);
 
         while (posStart >= 0)
         {
@@ -34,7 +34,7 @@ public class H264Assembler
             {
                 break;
             }
-            posEnd = ByteHelper.IndexOfSequence(b, pattern, (posStart + pattern.Length), b.Length - posStart - pattern.Length);
+            posEnd = ByteSearch.IndexOfSequence(b, pattern, (posStart + pattern.Length), b.Length - posStart - pattern.Length);
 
             // IndexOfSequence returns a negative value when no further start code exists; then the
             // last piece runs to the end of the input.
@@ -78,7 +78,7 @@ public class H264Assembler
         /// <summary>
         /// Массив массивов байт данных кадра
         /// </summary>
-        public List<ByteHelper.NalSegment> Segments = new List<ByteHelper.NalSegment>();
+        public List<ByteSearch.NalSegment> Segments = new List<ByteSearch.NalSegment>();
         /// <summary>
         /// Последний тип заголовка кадра
         /// </summary>
@@ -160,23 +160,23 @@ public class H264Assembler
     {
         if (frameBuffer._NALsliceType == -1)
         {
-            Logger.PrintError("frameBuffer.NALsliceType == -1");
+            Logger.Log("frameBuffer.NALsliceType == -1");
             return;
         }
         if (frameBuffer._specInitData == null)
         {
-            Logger.PrintError("frameBuffer.SpecInitData == null");
+            Logger.Log("frameBuffer.SpecInitData == null");
             return;
         }
 
-        Basic.Parsing.ContentLevel.H264.H264_FrameTypes ft = SliceHeaderParser.ToFrameType(frameBuffer._NALsliceType);
+        H264_FrameTypes ft = SliceHeaderParser.ToFrameType(frameBuffer._NALsliceType);
         int frameSize = 0;
         // Only IDR frames get SPS+PPS prepended, so each key frame can be decoded on its own.
-        if (ft == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.IDR_Frame)
+        if (ft == H264_FrameTypes.I)
         {
             frameSize += frameBuffer._specInitData.Length;
         }
-        foreach (ByteHelper.NalSegment ad in frameBuffer.Segments)
+        foreach (ByteSearch.NalSegment ad in frameBuffer.Segments)
         {
             frameSize += ad.count;
         }
@@ -185,12 +185,12 @@ public class H264Assembler
         frameData = new byte[frameSize];
 
         int indx = 0;
-        if (ft == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.IDR_Frame)
+        if (ft == H264_FrameTypes.I)
         {
             Buffer.BlockCopy(frameBuffer._specInitData, 0, frameData, indx, frameBuffer._specInitData.Length);
             indx += frameBuffer._specInitData.Length;
         }
-        foreach (ByteHelper.NalSegment ad in frameBuffer.Segments)
+        foreach (ByteSearch.NalSegment ad in frameBuffer.Segments)
         {
             Buffer.BlockCopy(ad.buffer, ad.offset, frameData, indx, ad.count);
             indx += ad.count;
@@ -199,7 +199,7 @@ public class H264Assembler
         RawH264Frame frame = null;
         switch (ft)
         {
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.P_Frame:
+            case H264_FrameTypes.P:
                 // P frames are dropped until the first IDR, because they cannot be decoded without
                 // a preceding key frame.
                 if (!this.WaitingForKeyFrame)
@@ -208,12 +208,12 @@ public class H264Assembler
                     frame = this._smotrette_gov_PFrame(pframe);
                 }
                 break;
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.IDR_Frame:
+            case H264_FrameTypes.I:
                 var iframe = new RawH264IFrame(this.memoryManager.CreateReferencedBytesFrom(frameData));
                 frame = this._smotrette_gov_IFrame(iframe);
                 this.WaitingForKeyFrame = false;
                 break;
-            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.B_Frame:
+            case H264_FrameTypes.B:
                 // B frames are not supported; the exception propagates out of the decoding call
                 // while the segments are still in the buffer.
                 throw new Exception("Неверный тип КАДРА : тип кадра = B");
@@ -247,7 +247,7 @@ public class H264Assembler
             bool rd = false;
             if (type == 7)
             {
-                if (!ByteHelper.RegionEquals(this._specInitSPS, 0, this._specInitSPS == null ? 0 : this._specInitSPS.Length, buffer, offset, length))
+                if (!ByteSearch.RegionEquals(this._specInitSPS, 0, this._specInitSPS == null ? 0 : this._specInitSPS.Length, buffer, offset, length))
                 {
                     this._specInitSPS = new byte[length];
                     Array.Copy(buffer, offset, this._specInitSPS, 0, length);
@@ -256,7 +256,7 @@ public class H264Assembler
             }
             else
             {
-                if (!ByteHelper.RegionEquals(this._specInitPPS, 0, this._specInitPPS == null ? 0 : this._specInitPPS.Length, buffer, offset, length))
+                if (!ByteSearch.RegionEquals(this._specInitPPS, 0, this._specInitPPS == null ? 0 : this._specInitPPS.Length, buffer, offset, length))
                 {
                     this._specInitPPS = new byte[length];
                     Array.Copy(buffer, offset, this._specInitPPS, 0, length);
@@ -418,11 +418,11 @@ public class H264Assembler
 
         if (this._RTP_use_common_header)
         {
-            this._frameBuffer.Segments.Add(new ByteHelper.NalSegment(new byte[] { 0x00, 0x00, 0x00, 0x01 }, 0, 4));
+            this._frameBuffer.Segments.Add(new ByteSearch.NalSegment(new byte[] { 0x00, 0x00, 0x00, 0x01 }, 0, 4));
         }
         // Segments reference the caller's buffer without copying, so it must stay unchanged until
         // blockDone flushes the frame.
-        this._frameBuffer.Segments.Add(new ByteHelper.NalSegment(buffer, offset + this._offsetFromNALbegining, length - this._offsetFromNALbegining));
+        this._frameBuffer.Segments.Add(new ByteSearch.NalSegment(buffer, offset + this._offsetFromNALbegining, length - this._offsetFromNALbegining));
         this._lastAddedFrameNALsliceType = this._specType;
 
         // blockDone marks the last packet of an access unit; segments are joined into one frame
@@ -466,12 +466,12 @@ public class H264Assembler
     protected RawH264PFrame _smotrette_gov_PFrame(RawH264PFrame frame)
     {
         ++this.GovCounter;
-        // More consecutive P frames than Settings.MaxGovLength raises an error so the camera's
+        // More consecutive P frames than CameraSettings.MaxGovSize raises an error so the camera's
         // keyframe interval can be reduced; the counter is not reset, so every further P frame
         // also throws until an IDR arrives.
-        if (this.GovCounter > Settings.MaxGovLength)
+        if (this.GovCounter > CameraSettings.MaxGovSize)
         {
-            throw new ApplicationException("Слишком большой размер GOV (более " + Settings.MaxGovLength + "), уменьшите размер GOV в настройке камеры.");
+            throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
         }
         return frame;
     }

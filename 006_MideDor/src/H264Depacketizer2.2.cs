@@ -5,6 +5,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using Basic;
 using Basic.Parsing.ContentLevel.H264;
+using NalHelpers = ByteSearch;
 
 /// <summary>
 /// Сборка кадров H.264 из NAL-блоков.
@@ -459,8 +460,8 @@ public class H264Depacketizer2
 
     protected RawH264PFrame CheckGovLength( RawH264PFrame frame )
     {
-        if ( ++GovFrameCount > H264Limits.MaxGovLength )
-            throw new ApplicationException("Слишком большой размер GOV (более " + H264Limits.MaxGovLength + "), уменьшите размер GOV в настройке камеры.");
+        if ( ++GovFrameCount > CameraSettings.MaxGovSize )
+            throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
 
         return frame;
     }

@@ -5,6 +5,7 @@ using Basic.Parsing.ContentLevel.H264;
 
 using Gardalor.Frames.Video;
 using Gardalor.Frames;
+using DataVerify = ByteSearch;
 
 /// <summary>
 /// Вспомогательный класс для очередного пакета данных H264 (NAL Unit)
@@ -140,18 +141,18 @@ public class H264Depacketizer5
     {
         if (frameBuffer.NALsliceType == -1)
         {
-            Logger.PostTraceEventConsoleFailure("frameBuffer.NALsliceType == -1");
+            Logger.Log("frameBuffer.NALsliceType == -1");
             return;
         }
         if (frameBuffer.SpecInitData == null)
         {
-            Logger.PostTraceEventConsoleFailure("frameBuffer.SpecInitData == null");
+            Logger.Log("frameBuffer.SpecInitData == null");
             return;
         }
         H264_FrameTypes nalFrameType = SliceHeaderParser.ToFrameType(frameBuffer.NALsliceType);
         int frameSize = 0;
         // Для Keyframe добавим перед количеством байт SpecInit
-        if (nalFrameType == H264_FrameTypes.IDR_I_Frame)
+        if (nalFrameType == H264_FrameTypes.I)
             frameSize += frameBuffer.SpecInitData.Length;
 
         foreach (DataVerify.NalSegment nextNALU in frameBuffer.NalSegments)
@@ -161,7 +162,7 @@ public class H264Depacketizer5
 
         int offset = 0;
         // Для Keyframe добавим перед количеством байт SpecInit
-        if (nalFrameType == H264_FrameTypes.IDR_I_Frame)
+        if (nalFrameType == H264_FrameTypes.I)
         {
             Buffer.BlockCopy(frameBuffer.SpecInitData, 0, @frameRaw, offset, frameBuffer.SpecInitData.Length);
             offset += frameBuffer.SpecInitData.Length;
@@ -176,19 +177,19 @@ public class H264Depacketizer5
         RawH264Frame frame = null;
         switch (nalFrameType)
         {
-            case H264_FrameTypes.P_Frame:
+            case H264_FrameTypes.P:
                 if (!AwaitingKeyFrame)
                 {
                     RawH264PFrame rh264Pframe = new RawH264PFrame(MemoryManager.CreateReferencedBytesFrom(@frameRaw));
                     frame = ProcessingFrameP(rh264Pframe);
                 }
                 break;
-            case H264_FrameTypes.IDR_I_Frame:
+            case H264_FrameTypes.I:
                 RawH264IFrame rh264Iframe = new RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(@frameRaw));
                 frame = PrepareIFrame(rh264Iframe);
                 AwaitingKeyFrame = false;
                 break;
-            case H264_FrameTypes.B_Frame:
+            case H264_FrameTypes.B:
                 throw new Exception("Неверный тип КАДРА : тип кадра = B");
             default:
                 throw new Exception("Неверный тип КАДРА (кадр не является I, P, B)");
@@ -269,7 +270,7 @@ public class H264Depacketizer5
             NALsliceType == 4 /*data partition C NAL unit*/ ||
             (NALsliceType >= 9 && NALsliceType <= 23) /*reserved*/))
         {
-            Logger.PostTraceEventConsoleFailure("H.264 Предупреждение: пришел NalUnit с типом = " + NALsliceType);
+            Logger.Log("H.264 Предупреждение: пришел NalUnit с типом = " + NALsliceType);
             return;
         }
         // попался FU-A пакет (фрагмент непрерывно следующий за заголовком)
@@ -389,9 +390,9 @@ public class H264Depacketizer5
     /// <param name="b">Фрейм сформированный после обработки nal-unit</param>
     protected RawH264PFrame ProcessingFrameP(RawH264PFrame b)
     {
-        if (++GovFrameCount > SequenceHeader.MaxGovLength)
+        if (++GovFrameCount > CameraSettings.MaxGovSize)
             throw new ApplicationException(
-                "Слишком большой размер GOV (более " + SequenceHeader.MaxGovLength + "), уменьшите размер GOV в настройке камеры.");
+                "Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
         return b;
     }
     //</regionProcessingFrame>

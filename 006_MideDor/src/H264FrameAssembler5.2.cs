@@ -4,6 +4,7 @@ using Gardalor;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using Basic.Parsing.ContentLevel.H264;
+using ByteUtils = ByteSearch;
 
 public class H264FrameAssembler5 {
     public delegate void FrameHandler(RawH264Frame frame);
@@ -101,7 +102,7 @@ public class H264FrameAssembler5 {
 
         H264_FrameTypes frameType = SliceHeaderParser.ToFrameType(buffer.NalSliceType);
         int size = 0;
-        if (frameType == H264_FrameTypes.I_Frame) {
+        if (frameType == H264_FrameTypes.I) {
             size += buffer.SpecInitData.Length;  // если I-кадр - то добавляем размер SPS+PPS
         }
 
@@ -113,7 +114,7 @@ public class H264FrameAssembler5 {
         frameData = new byte[size];  // копирование всех NAL'ов в правильный массив
         {
             int position = 0;  // сдвиг к текущему месту в frameData 
-            if (frameType == H264_FrameTypes.I_Frame) {
+            if (frameType == H264_FrameTypes.I) {
                 Buffer.BlockCopy(buffer.SpecInitData, 0, frameData, position, buffer.SpecInitData.Length);
                 position += buffer.SpecInitData.Length;
             }
@@ -128,7 +129,7 @@ public class H264FrameAssembler5 {
         frame = null;
         
         switch (frameType) {
-            case H264_FrameTypes.P_Frame:
+            case H264_FrameTypes.P:
                 if (AwaitingKeyFrame) {
                     break;  // не добавляем P-кадры, которые получены до первого I-кадра, потому что нет SPS/PPS..
                 }
@@ -138,7 +139,7 @@ public class H264FrameAssembler5 {
 
                 frame = PreparePFrame(pFrame);
                 break;
-            case H264_FrameTypes.I_Frame: {
+            case H264_FrameTypes.I: {
                     RawH264IFrame iFrame;
                     
                     iFrame = new RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(frameData));
@@ -146,7 +147,7 @@ public class H264FrameAssembler5 {
                     frame = PrepareIFrame(iFrame);
                     AwaitingKeyFrame = false;
                 } break;
-            case H264_FrameTypes.B_Frame:
+            case H264_FrameTypes.B:
                 throw new System.Exception("Неверный тип КАДРА : тип кадра = B");  // не придёт..
             default:
                 throw new System.Exception("Неверный тип КАДРА (кадр не является I, P, B)");
@@ -345,8 +346,8 @@ public class H264FrameAssembler5 {
     }
     
     protected RawH264PFrame PreparePFrame(RawH264PFrame frame) {
-        if (++GopFrameCount > VideoLimits.MaxGovLength) {
-            throw new ApplicationException("Слишком большой размер GOV (более " + VideoLimits.MaxGovLength + "), уменьшите размер GOV в настройке камеры.");
+        if (++GopFrameCount > CameraSettings.MaxGovSize) {
+            throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
         }
 
         return frame;

@@ -6,6 +6,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Video;
 
 using Basic.Parsing.ContentLevel.H264;
+using H264Utils = ByteSearch;
 
 public class H264FrameAssembler8
 {
@@ -125,14 +126,14 @@ public class H264FrameAssembler8
 
     protected void DecodeFrame(FrameBuffer frameBuffer, Guid sourceId, ref long frameNumber)
     {
-        if (frameBuffer.SliceType == -1) { Logger.Write("frameBuffer.NALsliceType == -1"); return; }
-        if (frameBuffer.SpecInitData == null) { Logger.Write("frameBuffer.SpecInitData == null"); return; }
+        if (frameBuffer.SliceType == -1) { Logger.Log("frameBuffer.NALsliceType == -1"); return; }
+        if (frameBuffer.SpecInitData == null) { Logger.Log("frameBuffer.SpecInitData == null"); return; }
 
         H264_FrameTypes frameType = SliceHeaderParser.ToFrameType(frameBuffer.SliceType);
 
         int size = 0;
         // Key frames carry the SPS+PPS in front of their slices so each can be decoded alone.
-        if (frameType == H264_FrameTypes.I_frame)
+        if (frameType == H264_FrameTypes.I)
             size += frameBuffer.SpecInitData.Length;
 
         foreach (H264Utils.NalSegment segment in frameBuffer.Segments)
@@ -142,7 +143,7 @@ public class H264FrameAssembler8
         data = new byte[size];
 
         int position = 0;
-        if (frameType == H264_FrameTypes.I_frame)
+        if (frameType == H264_FrameTypes.I)
         {
             System.Buffer.BlockCopy(frameBuffer.SpecInitData, 0, data, position, frameBuffer.SpecInitData.Length);
             position += frameBuffer.SpecInitData.Length;
@@ -157,23 +158,23 @@ public class H264FrameAssembler8
         RawH264Frame frame = null;
         switch (frameType)
         {
-            case H264_FrameTypes.P_frame:
+            case H264_FrameTypes.P:
                 if (!AwaitingKeyFrame)
                 {
                     RawH264PFrame pFrame = new RawH264PFrame(MemoryManager.CreateReferencedBytesFrom(data));
                     frame = CountGovFrame(pFrame);
                 }
                 break;
-            case H264_FrameTypes.I_frame:
+            case H264_FrameTypes.I:
                 RawH264IFrame iFrame = new RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(data));
                 frame = AttachParameterSets(iFrame);
                 AwaitingKeyFrame = false;
                 break;
-            case H264_FrameTypes.B_frame:
+            case H264_FrameTypes.B:
                 // B frames are not supported and stop processing by throwing.
                 throw new System.Exception("Неверный тип КАДРА : тип кадра = B");
             default:
-                Logger.Write("Неверный тип КАДРА (кадр " + frameNumber + " не является I, P, B)");
+                Logger.Log("Неверный тип КАДРА (кадр " + frameNumber + " не является I, P, B)");
                 break;
         }
 
@@ -267,7 +268,7 @@ public class H264FrameAssembler8
         }
         else if (nalType == 0 || nalType == 2 || nalType == 3 || nalType == 4 || (nalType >= 9 && nalType <= 23))
         {
-            Logger.Write("H.264 Предупреждение: пришел NalUnit с типом = " + nalType);
+            Logger.Log("H.264 Предупреждение: пришел NalUnit с типом = " + nalType);
             return;
         }
         else if (nalType == 28)
@@ -404,9 +405,9 @@ public class H264FrameAssembler8
 
     protected RawH264PFrame CountGovFrame(RawH264PFrame frame)
     {
-        if (++GovFrameCount > StreamSettings.MaxGovLength)
+        if (++GovFrameCount > CameraSettings.MaxGovSize)
         {
-            throw new System.ApplicationException("Слишком большой размер GOV (более " + StreamSettings.MaxGovLength + "), уменьшите размер GOV в настройке камеры.");
+            throw new System.ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
         }
 
         return frame;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Basic.Parsing.ContentLevel.H264;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
+using ByteArrayHelper = ByteSearch;
 
 public class H264FrameExtractor
 {
@@ -110,13 +111,13 @@ public class H264FrameExtractor
     {
         if (unit.SliceType == -1)
         {
-            Logger.Write("frameBuffer.NALsliceType == -1");
+            Logger.Log("frameBuffer.NALsliceType == -1");
             return;
         }
 
         if (unit.SpecInitData == null)
         {
-            Logger.Write("frameBuffer.SpecInitData == null");
+            Logger.Log("frameBuffer.SpecInitData == null");
             return;
         }
 
@@ -247,12 +248,12 @@ public class H264FrameExtractor
                 case 3:
                 case 4:
                 case 0:
-                    Logger.Write("H.264 Предупреждение: пришел NalUnit с типом = " + nalType);
+                    Logger.Log("H.264 Предупреждение: пришел NalUnit с типом = " + nalType);
                     return;
                 default:
                     if (nalType >= 9 && nalType <= 23)
                     {
-                        Logger.Write("H.264 Предупреждение: пришел NalUnit с типом = " + nalType);
+                        Logger.Log("H.264 Предупреждение: пришел NalUnit с типом = " + nalType);
                         return;
                     }
 
@@ -382,9 +383,9 @@ public class H264FrameExtractor
 
     protected RawH264PFrame PreparePFrame(RawH264PFrame frame)
     {
-        if (++GovCounter > VideoLimits.MaxGovLength)
+        if (++GovCounter > CameraSettings.MaxGovSize)
         {
-            throw new ApplicationException("Слишком большой размер GOV (более " + VideoLimits.MaxGovLength + "), уменьшите размер GOV в настройке камеры.");
+            throw new ApplicationException("Слишком большой размер GOV (более " + CameraSettings.MaxGovSize + "), уменьшите размер GOV в настройке камеры.");
         }
 
         return frame;

@@ -43,6 +43,12 @@ public class SliceHeaderParser
 
     public bool IsNeedInitData() => HasParameterSets();
 
+    public bool CheckNeedRead() => HasParameterSets();
+
+    public bool CheckPrefix() => HasParameterSets();
+
+    public bool NewSPSandPPSreceived() => HasParameterSets();
+
     /// <summary>
     /// Reads every SPS (NAL type 7) and PPS (NAL type 8) of the Annex B bytes. 0 when both were read,
     /// -1 otherwise.
@@ -81,6 +87,12 @@ public class SliceHeaderParser
     public int CheckArr(byte[] data) => ParseParameterSets(data);
 
     public int Compare(byte[] data) => ParseParameterSets(data);
+
+    public int ValidateSPS(byte[] data) => ParseParameterSets(data);
+
+    public int SetNewRawFrame(byte[] data) => ParseParameterSets(data);
+
+    public int Parse(byte[] data) => ParseParameterSets(data);
 
     private void ReadSps(BitReader reader)
     {
@@ -156,6 +168,26 @@ public class SliceHeaderParser
     }
 
     public int GetNalInfo(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int ReadFrameNumberReturnFirstMb(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int UpdateNALsliceType(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int DecodeNalUnitAndSEI(byte[] data, int offset, ref int sliceType, ref int frameNum)
+    {
+        return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
+    }
+
+    public int ParseSlice(byte[] data, int offset, ref int sliceType, ref int frameNum)
     {
         return ParseSliceHeader(data, offset, ref sliceType, ref frameNum);
     }
