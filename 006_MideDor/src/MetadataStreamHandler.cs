@@ -80,8 +80,8 @@ internal class MetadataStreamHandler
 
             //Статусные сообщения
             if (
-                AnalystSettings.IsCameraBuiltInAnalystEnabled(
-                    _conParams, AnalystType.InformationStrings))
+                _conParams.IsCameraBuiltInAnalystEnabled(
+                    AnalystGuids.AnalystId12))
             {
                 var evt = _informationEventRaiser.CreateCounterEvent(
                     metadataXml);
@@ -90,7 +90,7 @@ internal class MetadataStreamHandler
         }
         catch (Exception e)
         {
-            Logger.Exception(e, "Error while parse metadata");
+            Logger.Error(e, "Error while parse metadata");
         }
 
         // Raising happens outside the try, so a subscriber exception is not logged here and

@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using Basic.Device.Analysts.InformationStrings;
+using Basic.Device.Analysts.TrackingMetadata;
+using Gardalor.CameraAnalytics.Settings;
+using Gardalor.RealTimeFrameProviding;
 using Gardalor;
 using Gardalor.Frames.Video;
 using Xunit;
@@ -115,6 +120,46 @@ namespace Backend.Tests
             var extractor = new H264FrameExtractor();
             extractor.FrameReceived = frames.Add;
             AssertCameraStream(extractor.ParseNalUnit, frames);
+        }
+
+        // A camera's ONVIF metadata stream as it comes off the wire in two pieces: an object, and a counter rule's
+        // notification (topic ".../ObjectCounter", value 5).
+        private const string MetadataHead =
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" +
+            "<tt:MetadataStream xmlns:tt=\"http://www.onvif.org/ver10/schema\" xmlns:wsnt=\"http://docs.oasis-open.org/wsn/b-2\">" +
+            "<tt:VideoAnalytics><tt:Frame UtcTime=\"2024-05-06T07:08:09.100Z\">" +
+            "<tt:Object ObjectId=\"17\"><tt:Appearance><tt:Shape><tt:BoundingBox left=\"10\" top=\"20\" right=\"110\" bottom=\"220\"/>" +
+            "<tt:CenterOfGravity x=\"60\" y=\"120\"/></tt:Shape></tt:Appearance></tt:Object>" +
+            "</tt:Frame></tt:VideoAnalytics>";
+
+        private const string MetadataTail =
+            "<tt:Event>" +
+            "<wsnt:NotificationMessage><wsnt:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">RuleEngine/ObjectCounter</wsnt:Topic>" +
+            "<wsnt:Message><tt:Message UtcTime=\"2024-05-06T07:08:09.100Z\" PropertyOperation=\"Changed\">" +
+            "<tt:Data><tt:SimpleItem Name=\"Count\" Value=\"5\"/></tt:Data></tt:Message></wsnt:Message></wsnt:NotificationMessage>" +
+            "</tt:Event></tt:MetadataStream>";
+
+        [Fact]
+        public void MetadataStreamHandlerRaisesTheObjectsAndTheCountersOfADocumentOnceItsEndHasCome()
+        {
+            // The channel has the camera's object counter (information strings) analyst enabled.
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false)
+            {
+                EnabledCameraBuiltInAnalystsSettings = new[] { new CameraBuiltInAnalystSettings { Id = AnalystGuids.AnalystId12 } }
+            };
+            var handler = new MetadataStreamHandler(conParams);
+            var events = new List<RawEvent>();
+            handler.AnalystEventReceived += events.Add;
+
+            handler.OnDataReceived(MetadataHead);
+            Assert.Empty(events);
+            handler.OnDataReceived(MetadataTail);
+
+            Assert.Equal(2, events.Count);
+            var obj = Assert.IsType<CameraBuiltInTrackingMetadataEvent>(events[0]);
+            var counters = Assert.IsType<CameraBuiltInUpdatingInformationStringsEvent>(events[1]);
+            Assert.Equal(new[] { "ObjectCounter: 5" }, counters.DisplayingStings);
         }
     }
 }
