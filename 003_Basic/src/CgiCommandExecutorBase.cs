@@ -43,6 +43,23 @@ public abstract class CgiCommandExecutorBase : ICgiCommandExecutor
         return GetHeaders(request, options);
     }
 
+    // The names the 006 camera clients (SurveonCameraClient, IpCardDigitalOutputs) call these by: the reply's text, the
+    // reply's headers, and a command whose reply is not read.
+    public string ExecuteRequestGetStringResponse(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null)
+    {
+        return DownloadString(request, options, requestParams, cookies);
+    }
+
+    public Dictionary<string, string> ExecutePostRequestGetHeaders(WebRequest request, WebRequestData options)
+    {
+        return GetHeaders(request, options);
+    }
+
+    public void Send(WebRequest request, WebRequestData options)
+    {
+        DownloadString(request, options);
+    }
+
     public Dictionary<string, string> ExecuteHeadersWithCookies(WebRequest request, WebRequestData options = null, Dictionary<string, string> requestParams = null, List<Cookie> cookies = null)
     {
         Dictionary<string, string> headers = requestParams ?? new Dictionary<string, string>();

@@ -3,6 +3,7 @@ using System.Net;
 using Gardalor.Config;
 using Gardalor.Frames.Video;
 using Basic.Exceptions;
+using PostBody = WebRequestData;
 
 /// <summary>
 /// Switches the device outputs with HTTP posts that carry the login user and session id as a
@@ -30,7 +31,7 @@ public class IpCardDigitalOutputs : DigitalOutputsControllerBase
     public override void Reinitialization()
     {
         sessionId = cameraClient.GetSessionId();
-        Reinitialization();
+        base.Reinitialization();
     }
 
     public override void SetOutput(int outputIndex, int state)

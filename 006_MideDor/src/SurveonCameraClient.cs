@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MideDor.DevCon.Surveon.Models;
+using HttpPostMessageBodyContent = WebRequestData;
 
 /// <summary>
 /// Every public call logs in again through GetSessionId, so no session is cached between calls and
@@ -228,7 +229,7 @@ public class SurveonCameraClient
 
         if (string.IsNullOrEmpty(match.Value))
         {
-            ErrorLogger.LogError("Ошибка при получении параметров разрешения видеопотока", "{2A5EEB39-B977-447B-BB0E-D9C0DF907D19}");
+            Logger.LogError("Ошибка при получении параметров разрешения видеопотока", "{2A5EEB39-B977-447B-BB0E-D9C0DF907D19}");
             return null;
         }
 
@@ -242,7 +243,7 @@ public class SurveonCameraClient
 
             if (string.IsNullOrEmpty(match.Value))
             {
-                ErrorLogger.LogError("Ошибка при получении разрешения видеопотока", "{601DDA43-67D3-487D-A761-54F178394649}");
+                Logger.LogError("Ошибка при получении разрешения видеопотока", "{601DDA43-67D3-487D-A761-54F178394649}");
                 return null;
             }
 

@@ -8,4 +8,16 @@ public static class RequestSettingsExtensions
         if (!useCredentials)
             settings.Credentials = null;
     }
+
+    // AddHeader/SetCookie, as SurveonCameraClient and IpCardDigitalOutputs call them with "loginUser=<login>; sessionId=<id>":
+    // the cookie the request carries.
+    public static void AddHeader(this RequestSettings settings, string cookie)
+    {
+        settings.Cookie = cookie;
+    }
+
+    public static void SetCookie(this RequestSettings settings, string cookie)
+    {
+        settings.Cookie = cookie;
+    }
 }

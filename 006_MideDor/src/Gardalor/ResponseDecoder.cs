@@ -22,4 +22,13 @@ public static class ResponseDecoder
     {
         return Regex.Replace(text, "<[^>]*>", string.Empty);
     }
+
+    /// <summary>
+    /// The reply with its HTML character references decoded ("&amp;lt;option&amp;gt;" gives "&lt;option&gt;"), as
+    /// SurveonCameraClient reads the camera's settings page.
+    /// </summary>
+    public static string HtmlDecode(string text)
+    {
+        return System.Net.WebUtility.HtmlDecode(text);
+    }
 }
