@@ -16,23 +16,23 @@ public static class PresetJsonParser
 		return statusString == "Succeed";
 	}
 
-	public static PresetEntry[] ParsePresetList(string json)
+	public static PtzPreset[] ParsePresetList(string json)
 	{
-		PresetEntry[] presets = 
+		PtzPreset[] presets = 
             ParsePresets(json, "Presets", "PresetNum");
 
 		return presets;
 	}
 
-	public static PresetEntry[] ParsePresetInfos(string json)
+	public static PtzPreset[] ParsePresetInfos(string json)
 	{
-		PresetEntry[] presets = 
+		PtzPreset[] presets = 
             ParsePresets(json, "PresetInfos", "Total");
 
 		return presets;
 	}
 
-	private static PresetEntry[] ParsePresets(string json, string arrayName, string countName)
+	private static PtzPreset[] ParsePresets(string json, string arrayName, string countName)
 	{
 		JObject root = JObject.Parse(json);
 
@@ -44,14 +44,14 @@ public static class PresetJsonParser
 
 		JArray presets = (JArray)data.SelectToken(arrayName);
 
-		PresetEntry[] jsonPresets = new PresetEntry[count];
+		PtzPreset[] jsonPresets = new PtzPreset[count];
 
 		for (int i = 0; i < jsonPresets.Length; i++)
 		{
 			int id = presets[i].Value<int>("ID");
 			string name = presets[i].Value<string>("Name");
 
-			jsonPresets[i] = new PresetEntry(id, name);
+			jsonPresets[i] = new PtzPreset(id, name);
 		}
 
 		return jsonPresets;

@@ -21,7 +21,7 @@ public class PtzPresetController
 		}
 
 		string response; ;
-		PresetEntry[] positions;
+		PtzPreset[] positions;
 
 		if (_isLapiV08)
 		{
@@ -40,9 +40,9 @@ public class PtzPresetController
 			positions = PresetJsonParser.ParsePresetList(response);
 		}
 
-		this._presetCatalog = new PresetCatalog(positions);
+		this._presetCatalog = new PresetList(positions);
 
-		return this._presetCatalog.GetPresets();
+		return this._presetCatalog.GetNames();
 	}
 
 	/// <summary>
@@ -56,25 +56,25 @@ public class PtzPresetController
 			throw new InvalidOperationException("Can not set preset position. Preset controller is not initialized.");
 		}
 
-		int presetId = _presetCatalog.GetPresetId(presetIndex);
+		int presetId = _presetCatalog.GetIdByIndex(presetIndex);
 
 		CgiRequest2 method;
-		RequestBody body;
+		WebRequestData body;
 
 		if (_isLapiV08)
 		{
 			method = new CgiRequest2(_connectionParameters,
 				string.Format("/LAPI/V1.0/Channels/0/PTZ/Presets/{0}/goto", presetId));
-			body = new RequestBody("{}");
+			body = new WebRequestData("{}");
 		}
 		else
 		{
 			method = new CgiRequest2(_connectionParameters, "/LAPI/V1.0/PTZ/GoPreset");
-			body = new RequestBody(string.Format("{{\"ID\":{0}}}", presetId));
+			body = new WebRequestData(string.Format("{{\"ID\":{0}}}", presetId));
 		}
 
 		HttpRequestHelper.
-			ExecuteRequest(_requestSender, method, body);	
+			ExecutePutRequest(_requestSender, method, body);	
 	}
 	#endregion
 
@@ -115,9 +115,9 @@ public class PtzPresetController
 	#endregion
 
 	#region Fields
-	static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+	static readonly CgiWebClient _requestSender = new CgiWebClient();
 	readonly ConnectionParameters _connectionParameters;
-	PresetCatalog _presetCatalog;
+	PresetList _presetCatalog;
 	bool _isInitialized;
 	bool _isLapiV08;
 	#endregion

@@ -44,7 +44,7 @@ public class RtspStreamConfigurator
 
     #region Fields (readonly)
 
-    private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+    private static readonly CgiWebClient _requestSender = new CgiWebClient();
     private readonly ConnectionParameters _conParams;
     private readonly SubStreamParameters _subParams;
 
@@ -76,8 +76,8 @@ public class RtspStreamConfigurator
         // When the camera profile setting is used, the profile number comes from the stream type.
         // Otherwise the user-entered profile string is put into the URL unchanged.
         string profile = _subParams.IsUsingCamProfileSetting
-                         ? StreamTypeMapper
-                             .GetProfile(_subParams.StreamType).ToString()
+                         ? _subParams.StreamType
+                             .ApplyStreamOffset(1).ToString()
                          : _subParams.Profile;
 
         try
@@ -133,7 +133,7 @@ public class RtspStreamConfigurator
     public static OutputSoundCodec GetOutputSoundCodec(ConnectionParameters conParams)
     {
         // This call uses its own sender built with false, not the shared static one.
-        string response = HttpRequestHelper.ExecuteGetRequest(new HttpRequestSender(false),
+        string response = HttpRequestHelper.ExecuteGetRequest(new CgiWebClient(false),
                                                               conParams, "/LAPI/V1.0/Channel/0/Media/AudioIn");
         Match codec = Regex.Match(response, @"(?<=AudioEncformat""\s*:\s*)\d+");
         if (codec.Success)
