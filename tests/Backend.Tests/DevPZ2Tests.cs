@@ -8,13 +8,15 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Gardalor;
+using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
 namespace Backend.Tests
 {
     // Devices 4 (issue 31, with 24), part devPZ2 (session 15): the LAPI camera's PTZ preset controller and its stream
-    // configurator (006_MideDor/src, P-R), each against a stand-in camera web server on 127.0.0.1.
+    // configurator, the DRS camera's RTSP port resolver (006_MideDor/src, P-R), each against a stand-in camera web server
+    // on 127.0.0.1.
     public class DevPZ2Tests
     {
         private static ConnectionParameters Camera(TcpListener http)
@@ -37,8 +39,8 @@ namespace Backend.Tests
         }
 
         // The camera's web server on loopback: answers each request with the text given for its path (404 for another
-        // path), one request a connection; the request line, headers and body are kept.
-        private static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests)
+        // path), one request a connection, with the given extra header lines; the request line, headers and body are kept.
+        private static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests, string extraHeaders = "")
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -64,7 +66,7 @@ namespace Backend.Tests
                             string status = pages.TryGetValue(path, out body) ? "200 OK" : "404 Not Found";
                             body = body ?? "";
                             var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/json\r\nContent-Length: " +
-                                body.Length + "\r\nConnection: close\r\n\r\n" + body);
+                                body.Length + "\r\n" + extraHeaders + "Connection: close\r\n\r\n" + body);
                             stream.Write(bytes, 0, bytes.Length);
                         }
                     }
@@ -151,6 +153,54 @@ namespace Backend.Tests
                 var main = new RtspStreamConfigurator(conParams, new SubStreamParameters(StreamTypes.Main) { IsUsingCamProfileSetting = true });
                 Assert.Equal("/media/video1", main.GetRtspMediaPath());
                 lock (requests) Assert.StartsWith("GET /LAPI/V1.0/Channel/0/Media/LivingStream/1 ", requests.Last());
+            }
+            finally
+            {
+                http.Stop();
+            }
+        }
+
+        [Fact]
+        public void DrsPortResolver_LogsInAndReadsThePortOfTheStreamsFormatWithTheSessionCookie()
+        {
+            var requests = new List<string>();
+            var http = HttpCamera(new Dictionary<string, string>
+            {
+                { "/cgi/drsLogin", "<config><rtspPort>8554</rtspPort><rtspPort2>8555</rtspPort2></config>" },
+            }, requests, "Set-cookie: session=4711;\r\n");
+            try
+            {
+                var conParams = Camera(http);
+
+                Assert.Equal(8554, RtspPortResolver3.GetRtspPort(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }));
+                Assert.Equal(8555, RtspPortResolver3.GetRtspPort(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.JPEG }));
+                Assert.Equal(554, RtspPortResolver3.GetRtspPort(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 }));
+
+                lock (requests)
+                {
+                    Assert.Equal(6, requests.Count);
+                    Assert.StartsWith("POST /cgi/drsLogin ", requests[0]);
+                    Assert.EndsWith("action=login&username=admin&password=secret", requests[0]);
+                    Assert.StartsWith("POST /cgi/drsLogin ", requests[1]);
+                    Assert.Contains("Cookie: session=4711; viewsize=0; stream_id=h264\r\n", requests[1]);
+                    Assert.EndsWith("action=drsConfig&config_action=GetStreamingConfig", requests[1]);
+                }
+            }
+            finally
+            {
+                http.Stop();
+            }
+        }
+
+        [Fact]
+        public void DrsPortResolver_RefusesWrongCredentials()
+        {
+            var http = HttpCamera(new Dictionary<string, string> { { "/cgi/drsLogin", "error: not auth" } }, new List<string>(),
+                "Set-cookie: session=0;\r\n");
+            try
+            {
+                Assert.Throws<Gardalor.IpDevices.Exceptions.UnauthorizedException>(() => RtspPortResolver3.GetRtspPort(Camera(http),
+                    new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }));
             }
             finally
             {
