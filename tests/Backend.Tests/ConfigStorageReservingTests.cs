@@ -125,17 +125,29 @@ namespace Backend.Tests
             var receiver = new ServerAvailabilityReceiver(new NoStore(), new OwnId(own.Id),
                 new ReservingChannelLauncher(listener), new Backup(config));
             receiver.Refresh();
+            try
+            {
+                Guid channelId;
+                // While it answers, nothing is taken over.
+                Assert.False(listener.ReservingStarted.TryTake(out channelId, 3000));
+                Assert.Equal(new[] { watched.Id }, receiver.WatchedServerIds);
 
-            Guid channelId;
-            // While it answers, nothing is taken over.
-            Assert.False(listener.ReservingStarted.TryTake(out channelId, 3000));
-            Assert.Equal(new[] { watched.Id }, receiver.WatchedServerIds);
-
-            server.Close();
-            Assert.True(listener.ReservingStarted.TryTake(out channelId, 15000));
-            Assert.Equal(reserved.Id, channelId);
-            // Taken over once: later polls of the still silent server start nothing again.
-            Assert.False(listener.ReservingStarted.TryTake(out channelId, 2500));
+                server.Close();
+                Assert.True(listener.ReservingStarted.TryTake(out channelId, 15000));
+                Assert.Equal(reserved.Id, channelId);
+                // Taken over once: later polls of the still silent server start nothing again.
+                Assert.False(listener.ReservingStarted.TryTake(out channelId, 2500));
+            }
+            finally
+            {
+                // The receiver's collector polls for the process's life: with the binding gone it watches nothing, so
+                // it posts no more to the closed port, which a later test's stand-in may be given.
+                server.Close();
+                config.ChannelsBindings.Remove(reserved.Id);
+                receiver.Refresh();
+                for (var i = 0; i < 100 && receiver.WatchedServerIds.Count > 0; i++)
+                    Thread.Sleep(100);
+            }
         }
     }
 }
