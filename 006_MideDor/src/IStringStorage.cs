@@ -17,6 +17,10 @@ public interface IStringStorage
 	void WriteValue(string key, string value);
 
 	void Remove(string key);
+
+	string PostAndRead(string url, string data);
+
+	void PostAsync(string url, string data);
 }
 
 /// <summary>
@@ -70,7 +74,7 @@ internal static class PanasonicCorrectionNative
 /// Pack = 1 removes padding, so the layout is exactly 20 bytes: three ints, two ushorts, one int.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
-internal struct RawFrameHeader
+internal struct CameraRawFrameHeader
 {
 	public int ValueA;
 

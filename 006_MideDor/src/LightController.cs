@@ -159,7 +159,7 @@ internal class LightController
 
     private void _enableLight()
     {
-        string lightInfo = _deviceControlCb.ReadResponseFromCameraViaHttp(_BASE_LIGHT_CONTROLL_CGI_PATH,
+        string lightInfo = _deviceControlCb.PostAndRead(_BASE_LIGHT_CONTROLL_CGI_PATH,
                 @"{""apiVersion"":""1.0"", ""method"":""getLightInformation""}");
         if (string.IsNullOrEmpty(lightInfo))
         {
@@ -189,7 +189,7 @@ internal class LightController
         foreach (var lightId in _supportedIrLightsList)
         {
             string commandStr = _getLightCommandString(statusCmd, lightId);
-            _deviceControlCb.SendCommandToCameraViaHttp(_BASE_LIGHT_CONTROLL_CGI_PATH, commandStr);
+            _deviceControlCb.PostAsync(_BASE_LIGHT_CONTROLL_CGI_PATH, commandStr);
         }
     }
 
