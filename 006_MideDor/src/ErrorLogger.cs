@@ -51,9 +51,21 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogInfo(info);
 	}
 
+	/// <summary>A warning with the id of the place that logs it (a GUID the callers give), as Warning writes it.</summary>
+	public static void Warn(string info, string id)
+	{
+		Warning(info + " (" + id + ")");
+	}
+
 	public static void LogError(string info)
 	{
 		GetLogger(CommonLogName).LogError(info);
+	}
+
+	/// <summary>An error with the id of the place that logs it (a GUID the callers give).</summary>
+	public static void LogError(string info, string id)
+	{
+		LogError(info + " (" + id + ")");
 	}
 
 	public static void LogError(Exception exception, string info)

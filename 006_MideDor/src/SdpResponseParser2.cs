@@ -6,6 +6,7 @@ using Basic.Deprecated;
 using Gardalor.Config;
 using System.Text.RegularExpressions;
 using MideDor.DevCon.CNB.Basic.RTP.Core;
+using Utils = TextParser;
 
 /// <summary>
 /// Parses the SDP from DESCRIBE and the Session and Transport headers from SETUP, keeping H.264
@@ -66,7 +67,7 @@ public class SdpResponseParser2 : RtspSessionState
             VideoPayloadNumber = int.Parse( Utils.GetFieldValue( receivedMsgTmp, "rtpmap", new char[] { ':' }, new char[] { ' ', 'H' } ) ); ; 
         }
 
-        if ( _correctModeOn )
+        if ( UseTrackNames )
         {
             VideoTrackUrl = "track" + Utils.GetFieldValue( receivedMsgTmp, "trac", new char[] { 'k' }, new char[] { '%', '?' } );
         }
@@ -106,7 +107,7 @@ public class SdpResponseParser2 : RtspSessionState
             {
                 AudioPayloadType = int.Parse( pathString );
 
-                if ( _correctModeOn )
+                if ( UseTrackNames )
                 {
                     AudioTrackUrl = "track" + Utils.GetFieldValue( receivedMsgTmp, "trac", new char[] { 'k' }, new char[] { '%', '?' } ); ;
                 }
@@ -133,7 +134,7 @@ public class SdpResponseParser2 : RtspSessionState
                 }
                 else if ( format.Contains("726"))
                 {
-                    encodeType = EncodingFormats.ADPCM726.ToString();
+                    encodeType = EncodingFormats.G726.ToString();
                     string rate = Utils.GetFieldValue( receivedMsgTmp, "726", new char[] { '-' }, new char[] { '/' } );
                     writer.Write( encodeType.Length );
                     writer.Write( Encoding.UTF8.GetBytes( encodeType ) );
@@ -142,13 +143,13 @@ public class SdpResponseParser2 : RtspSessionState
                 }
                 else if ( format.Contains("amr"))
                 {
-                    encodeType = EncodingFormats.AMRNB.ToString();
+                    encodeType = EncodingFormats.AMR.ToString();
                     writer.Write( encodeType.Length );
                     writer.Write( Encoding.UTF8.GetBytes( encodeType ) );
                 }
                 else
                 {
-                    encodeType = EncodingFormats.PCMU.ToString();
+                    encodeType = EncodingFormats.G711U.ToString();
                     writer.Write( encodeType.Length );
                     writer.Write( Encoding.UTF8.GetBytes( encodeType ) );
                 }

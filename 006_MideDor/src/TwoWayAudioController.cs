@@ -6,7 +6,7 @@ public class TwoWayAudioController {
     private const string DefaultChannelId = "1";
     private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters _conParams;
     private readonly System.Lazy<string> _channelId;
-    private readonly CameraHttpClient _httpClient = new CameraHttpClient(false);
+    private readonly CgiWebClient _httpClient = new CgiWebClient(false);
     private readonly object _syncRoot = new object();
     public TwoWayAudioController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) {
         _conParams = conParams;
@@ -33,7 +33,7 @@ public class TwoWayAudioController {
         // missing.
         codecNameCopy = System.Text.RegularExpressions.Regex.Match(codecName, "(?<=<audioCompressionType>)(.*)(?=</audioCompressionType>)").ToString();
         if (codecNameCopy == "G.726") {
-            return new Gardalor.IpDevices.OutputSoundCodecs.G726OutputSoundCodec(16000, Gardalor.Frames.Sound.GBitOrder.StandartTrue, 8000, 80);
+            return new Gardalor.IpDevices.OutputSoundCodecs.G726OutputSoundCodec(16000, Gardalor.Frames.Sound.GBitOrder.Normal, 8000, 80);
         }
         if (codecNameCopy == "G.711ulaw") {
             return new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(320);
@@ -58,10 +58,10 @@ public class TwoWayAudioController {
             }
             var enableString = enable ? "open" : "close";
             var path = string.Format("{0}/{1}/{2}", ChannelsPath, ChannelId, enableString);
-            var request = new PsiaRequest(_conParams, path);
+            var request = new RequestSettings(_conParams, path);
             var webRequest = WebRequestFactory.CreatePostRequest(request);
             // Posts an empty body to the open or close path. The response is not checked.
-            _httpClient.Send(webRequest, new PostRequestContent(string.Empty), null, null);
+            _httpClient.DownloadString(webRequest, new WebRequestData(string.Empty), null, null);
         }
     }
     private string DefineChannelId() {
@@ -92,9 +92,9 @@ public class TwoWayAudioController {
         return "1";
     }
     private string GetPsiaResponse(string pathForService) {
-        var onvifDescription = new PsiaRequest(_conParams, pathForService);
+        var onvifDescription = new RequestSettings(_conParams, pathForService);
         var deviceInfoRequest = WebRequestFactory.CreateGetRequest(onvifDescription);
-        var result = _httpClient.Send(deviceInfoRequest, null, null, null);
+        var result = _httpClient.DownloadString(deviceInfoRequest, null, null, null);
         return result;
     }
 }

@@ -29,7 +29,7 @@ internal class UdpAudioUplink : CameraStreamBase
 
     protected override void PushSoundFrame(RawSoundFrame frame)
     {
-        _audioBuffer.Enqueue(frame);
+        _audioBuffer.AddSoundFrame(frame);
     }
 
     #endregion
@@ -41,7 +41,7 @@ internal class UdpAudioUplink : CameraStreamBase
         // The default port is set but the socket below connects to the fixed port 5432 instead.
         SetServerAndPort(80);
 
-        _udpClient = SocketFactory2.CreateUdpClient(null, null, exclusiveAddressUse: false, false, base.GetAddressFamily(), reuseAddress: false);
+        _udpClient = UdpClientFactory.Create(null, null, false, false, base.UsesIpv6, reuseAddress: false);
         // Connecting a UDP client only fixes the remote endpoint; no packet is sent, so an
         // unreachable camera is not detected here.
         _udpClient.Connect(ipAddress, 5432);
@@ -66,11 +66,11 @@ internal class UdpAudioUplink : CameraStreamBase
     {
         while (!cancellationToken.IsCancellationRequested)
         {
-            var request = _audioBuffer.Dequeue();
+            var request = _audioBuffer.NextChunk();
 
             if (request != null)
             {
-                UdpSender.Send(_udpClient, request, request.Length);
+                UdpClientExtensions.Send(_udpClient, request, request.Length);
             }
         }
     }
