@@ -4,6 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using MideDor.DevCon.CNB.Basic.RTP.Core;
 using EncodingFormats = Basic.Deprecated.EncodingFormats;
+using TextHelper = TextParser;
 
 /// <summary>
 /// Parses the session description into the shared session info fields; ConfigBytes holds the
@@ -53,7 +54,7 @@ public class SdpDescriptionParser2 : RtspResponseParser3
             return false;
         }
 
-        if (this.TrackIdSeparator)
+        if (this.UseTrackNames)
         {
             this.VideoTrackUrl = "track" + TextHelper.GetFieldValue(srcAnswer, "trac", new[] { 'k' }, new[] { '%', '?' });
         }
@@ -161,7 +162,7 @@ public class SdpDescriptionParser2 : RtspResponseParser3
                 this.AudioPayloadType = int.Parse(sproAPayloadType);
 
 
-                if (this.TrackIdSeparator)
+                if (this.UseTrackNames)
                 {
                     this.AudioTrackUrl = "track" + TextHelper.GetFieldValue(srcAnswer, "trac", new[] { 'k' }, new[] { '%', '?' });
                 }
@@ -189,7 +190,7 @@ public class SdpDescriptionParser2 : RtspResponseParser3
                 // containing both "mpeg" and "726" counts as MPEG audio.
                 if (audioFormatName.Contains("mpeg"))
                 {
-                    Encoding = EncodingFormats.MpegAudio.ToString();
+                    Encoding = EncodingFormats.MPEGAudio.ToString();
                     //ищем номер конфигурации
                     var mode = TextHelper.GetFieldValue(srcAnswer, "mode", new[] { ';' }, new[] { '%' });
 
@@ -220,7 +221,7 @@ public class SdpDescriptionParser2 : RtspResponseParser3
                 }
                 else
                 {
-                    Encoding = EncodingFormats.Unknown.ToString();
+                    Encoding = EncodingFormats.Undefined.ToString();
                     bw.Write(Encoding.Length);
                     bw.Write(UTF8Encoding.UTF8.GetBytes(Encoding));
                 }

@@ -72,6 +72,33 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SdpDescriptionParser2ReadsTheMpeg4ConfigOfTheVideoAndTheAacModeOfTheAudioOfTheDescribe()
+        {
+            const string config = "000001B001000001B58913000001000000012000C48D8800F50A04169463000001B24C61766335322E3132332E30";
+            var parser = new SdpDescriptionParser2 { RequestedStreamType = MideDor.DevCon.CNB.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+
+            Assert.True(parser.ParseSdp(
+                "RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Base: rtsp://127.0.0.1/mpeg4/\r\nContent-Type: application/sdp\r\n\r\n" +
+                "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=MPEG-4 Stream\r\nt=0 0\r\n" +
+                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=" + config + "\r\n" +
+                "a=control:rtsp://127.0.0.1/mpeg4/track1\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 mpeg4-generic/16000/1\r\n" +
+                "a=fmtp:97 streamtype=5;profile-level-id=15;mode=AAC-hbr;config=1408;sizeLength=13;indexLength=3;indexDeltaLength=3\r\n" +
+                "a=control:rtsp://127.0.0.1/mpeg4/track2\r\n", false));
+
+            Assert.Equal("rtsp://127.0.0.1/mpeg4/", parser.ContentBase);
+            Assert.Equal(96, parser.VideoPayloadNumber);
+            Assert.Equal("rtsp://127.0.0.1/mpeg4/track1", parser.VideoControlUrl);
+            Assert.Equal(Enumerable.Range(0, config.Length / 2).Select(i => Convert.ToByte(config.Substring(i * 2, 2), 16)).ToArray(), parser.ConfigBytes);
+            Assert.Equal(97, parser.AudioPayloadType);
+            Assert.Equal("track2", parser.AudioTrackUrl);
+            // The audio decoder's descriptor: the codec name's length, the name, then what follows the AAC mode.
+            Assert.Equal(BitConverter.GetBytes(9).Concat(Encoding.UTF8.GetBytes("MPEGAudio" + "config=1408;sizelength=13;indexlength=3;indexdeltalength=3")).ToArray(),
+                parser.AudioCodecConfig);
+            Assert.Equal(MideDor.DevCon.CNB.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.NegotiatedStreamType);
+        }
+
+        [Fact]
         public void TwoWayAudioControllerReadsTheCamerasChannelAndCodecAndOpensTheChannelOnlyWhenItIsOff()
         {
             const string channels = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><TwoWayAudioChannelList version=\"1.0\" " +
