@@ -185,28 +185,34 @@ namespace Backend.Tests
             var random = new Random();
             var address = new IPAddress(new byte[] { 127, (byte)random.Next(1, 255), (byte)random.Next(1, 255), (byte)random.Next(2, 255) });
             var camera = new UdpClient(new IPEndPoint(address, 5432));
-            camera.Client.ReceiveTimeout = 10000;
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devsz2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
-            Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
-            var uplink = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("UdpAudioUplink", true),
-                Camera(address.ToString()), new SubStreamParameters(StreamTypes.Main));
-            var connected = new ManualResetEventSlim();
-            uplink.Connected += (sender, args) => connected.Set();
-            byte[] sound = Enumerable.Range(0, 500).Select(i => (byte)i).ToArray();
             try
             {
-                uplink.StartSessionInternal();
-                Assert.True(connected.Wait(20000));
-                using (var memory = new BytesMemoryManager(1 << 20, 4096))
-                    uplink.SendSound(new RawG711UFrame(memory.CreateReferencedBytesFrom(sound, 0, sound.Length)));
+                camera.Client.ReceiveTimeout = 10000;
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devsz2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
+                var uplink = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("UdpAudioUplink", true),
+                    Camera(address.ToString()), new SubStreamParameters(StreamTypes.Main));
+                var connected = new ManualResetEventSlim();
+                uplink.Connected += (sender, args) => connected.Set();
+                byte[] sound = Enumerable.Range(0, 500).Select(i => (byte)i).ToArray();
+                try
+                {
+                    uplink.StartSessionInternal();
+                    Assert.True(connected.Wait(20000));
+                    using (var memory = new BytesMemoryManager(1 << 20, 4096))
+                        uplink.SendSound(new RawG711UFrame(memory.CreateReferencedBytesFrom(sound, 0, sound.Length)));
 
-                var from = new IPEndPoint(IPAddress.Any, 0);
-                Assert.Equal(sound.Take(200).ToArray(), camera.Receive(ref from));
-                Assert.Equal(sound.Skip(200).Take(200).ToArray(), camera.Receive(ref from));
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    Assert.Equal(sound.Take(200).ToArray(), camera.Receive(ref from));
+                    Assert.Equal(sound.Skip(200).Take(200).ToArray(), camera.Receive(ref from));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(uplink.StopSessionInternal, uplink);
+                }
             }
             finally
             {
-                LiveStreamStop.Await(uplink.StopSessionInternal, uplink);
                 camera.Close();
             }
         }
