@@ -62,12 +62,6 @@ public static class ErrorLogger
 		GetLogger(CommonLogName).LogError(info);
 	}
 
-	/// <summary>An error with the id of the place that logs it (a GUID the callers give).</summary>
-	public static void LogError(string info, string id)
-	{
-		LogError(info + " (" + id + ")");
-	}
-
 	public static void LogError(Exception exception, string info)
 	{
 		GetLogger(CommonLogName).LogException(exception, info);

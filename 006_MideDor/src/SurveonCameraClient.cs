@@ -30,10 +30,10 @@ public class SurveonCameraClient
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/checkLogin.cgi");
 
         // Login, password and date go into the form body as they are, without URL encoding.
-        var bodyContent = new WebRequestData(string.Format("username={0}&password={1}&localDate={2}", _conParameters.Login, _conParameters.Password, DateTime.Now.ToString("yyyy-MM-dd")));
+        var bodyContent = new HttpPostMessageBodyContent(string.Format("username={0}&password={1}&localDate={2}", _conParameters.Login, _conParameters.Password, DateTime.Now.ToString("yyyy-MM-dd")));
         var webRequest = WebRequestFactory.CreatePostRequest(httpsWebRequest);
 
-        var responseHeaders = httpApiHelper.ExecuteHeaders(webRequest, bodyContent);
+        var responseHeaders = httpApiHelper.ExecutePostRequestGetHeaders(webRequest, bodyContent);
 
         // A missing cookie gives an empty string while a cookie without a session id gives null;
         // callers test both with IsNullOrEmpty.
@@ -62,11 +62,11 @@ public class SurveonCameraClient
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/event/getMotion.cgi");
         // The session is passed as a cookie-style header built from the login name and the session
         // id, as in every call after login.
-        httpsWebRequest.Cookie = string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session);
+        httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
-        var bodyContent = new WebRequestData("type=0");
+        var bodyContent = new HttpPostMessageBodyContent("type=0");
         var webRequest = WebRequestFactory.CreatePostRequest(httpsWebRequest);
-        var response = httpApiHelper.ExecuteText(webRequest, bodyContent, null, null);
+        var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, bodyContent, null, null);
 
         return response;
     }
@@ -79,11 +79,11 @@ public class SurveonCameraClient
             return false;
 
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/event/saveMotion.cgi");
-        httpsWebRequest.Cookie = string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session);
+        httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
-        var bodyContent = new WebRequestData(xml);
+        var bodyContent = new HttpPostMessageBodyContent(xml);
         var webRequest = WebRequestFactory.CreatePostRequest(httpsWebRequest);
-        var response = httpApiHelper.ExecuteText(webRequest, bodyContent, null, null);
+        var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, bodyContent, null, null);
 
         // The result is true whenever a session was obtained; the device's reply is not examined.
         return true;
@@ -117,12 +117,12 @@ public class SurveonCameraClient
             return portTypeDefaultPort;
 
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/liveview/GetCameraParameter.cgi");
-        httpsWebRequest.Cookie = string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session);
+        httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
-        var bodyContent = new WebRequestData("type=1");
+        var bodyContent = new HttpPostMessageBodyContent("type=1");
         var webRequest = WebRequestFactory.CreatePostRequest(httpsWebRequest);
 
-        var response = httpApiHelper.ExecuteText(webRequest, bodyContent, null, null);
+        var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, bodyContent, null, null);
 
         if (string.IsNullOrEmpty(response))
             return portTypeDefaultPort;
@@ -167,11 +167,11 @@ public class SurveonCameraClient
             return streamDefaultPath;
 
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/network/network_port.cgi");
-        httpsWebRequest.Cookie = string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session);
+        httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
         var webRequest = WebRequestFactory.CreateGetRequest(httpsWebRequest);
 
-        var response = httpApiHelper.ExecuteText(webRequest, null, null, null);
+        var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, null, null, null);
 
         if (string.IsNullOrEmpty(response))
             return streamDefaultPath;
@@ -208,14 +208,14 @@ public class SurveonCameraClient
             return null;
 
         RequestSettings httpsWebRequest = new RequestSettings(_conParameters, "/cgi-bin/video/getVideoStream.cgi");
-        httpsWebRequest.Cookie = string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session);
+        httpsWebRequest.AddHeader(string.Format("loginUser={0}; sessionId={1}", _conParameters.Login, session));
 
         var webRequest = WebRequestFactory.CreateGetRequest(httpsWebRequest);
 
-        var response = httpApiHelper.ExecuteText(webRequest, null, null, null);
+        var response = httpApiHelper.ExecuteRequestGetStringResponse(webRequest, null, null, null);
         // The reply is HTML-decoded before matching, so encoded markup matches the plain-text
         // pattern.
-        response = System.Net.WebUtility.HtmlDecode(response);
+        response = ResponseDecoder.HtmlDecode(response);
 
         if (string.IsNullOrEmpty(response))
             return null;

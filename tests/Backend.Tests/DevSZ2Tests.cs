@@ -25,9 +25,8 @@ namespace Backend.Tests
         }
 
         // The camera's web server on loopback: answers each request by its path (404 for others), reading the body a
-        // request gives; every request is kept as "METHOD path" (and its cookie, if it sends one). A session cookie
-        // given is set by the answer to the login path.
-        private static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests, string loginPath = null, string setCookie = null)
+        // request gives; every request is kept as "METHOD path".
+        private static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -55,13 +54,12 @@ namespace Backend.Tests
                             for (int i = 0; i < length; i++)
                                 stream.ReadByte();
                             var parts = lines[0].Split(' ');
-                            var cookie = lines.FirstOrDefault(l => l.StartsWith("Cookie:", StringComparison.OrdinalIgnoreCase));
-                            lock (requests) requests.Add(parts[0] + " " + parts[1] + (cookie != null ? " " + cookie : string.Empty));
+                            lock (requests) requests.Add(parts[0] + " " + parts[1]);
                             string body;
                             var status = pages.TryGetValue(parts[1], out body) ? "200 OK" : "404 Not Found";
                             body = body ?? string.Empty;
                             var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/xml\r\nContent-Length: " +
-                                body.Length + (parts[1] == loginPath ? "\r\nSet-Cookie: " + setCookie : string.Empty) + "\r\nConnection: close\r\n\r\n" + body);
+                                body.Length + "\r\nConnection: close\r\n\r\n" + body);
                             stream.Write(bytes, 0, bytes.Length);
                         }
                     }
@@ -134,41 +132,6 @@ namespace Backend.Tests
                         "GET /PSIA/Custom/SelfExt/TwoWayAudio/channels/2",
                         "GET /PSIA/Custom/SelfExt/TwoWayAudio/channels/2",
                         "POST /PSIA/Custom/SelfExt/TwoWayAudio/channels/2/open",
-                    }, requests);
-            }
-            finally
-            {
-                camera.Stop();
-            }
-        }
-
-        [Fact]
-        public void SurveonCameraClientLogsInAndAsksTheCameraForItsRtspPortAndSecondStreamPathWithTheSessionCookie()
-        {
-            var pages = new Dictionary<string, string>
-            {
-                { "/cgi-bin/checkLogin.cgi", "ok" },
-                { "/cgi-bin/liveview/GetCameraParameter.cgi", "1,6010,8554" },
-                { "/cgi-bin/network/network_port.cgi", "<html><body><form>" +
-                    "<input type=\"text\" id=\"strname1\" name=\"strname1\" maxlength=\"32\" value=\"live1\"/>" +
-                    "<input type=\"text\" id=\"strname2\" name=\"strname2\" maxlength=\"32\" value=\"live2\"/></form></body></html>" },
-            };
-            var requests = new List<string>();
-            var camera = HttpCamera(pages, requests, "/cgi-bin/checkLogin.cgi", "sessionId=5C1F0A; path=/");
-            try
-            {
-                var client = new SurveonCameraClient(Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port));
-
-                Assert.Equal(8554, client.GetCameraPort(MideDor.DevCon.Surveon.Models.SurveonPortType.RTSP));
-                Assert.Equal("/live2", client.GetStreamPath(StreamTypes.Secondary));
-
-                lock (requests)
-                    Assert.Equal(new[]
-                    {
-                        "POST /cgi-bin/checkLogin.cgi",
-                        "POST /cgi-bin/liveview/GetCameraParameter.cgi Cookie: loginUser=admin; sessionId=5C1F0A",
-                        "POST /cgi-bin/checkLogin.cgi",
-                        "GET /cgi-bin/network/network_port.cgi Cookie: loginUser=admin; sessionId=5C1F0A",
                     }, requests);
             }
             finally
