@@ -26,9 +26,9 @@ public class ArchiveSearcher
         get { return "maxSearchMatchResults"; }
     }
 
-    private static readonly Version LocalTimeVersionLimit = new Version("5.4");
+    private static readonly System.Version LocalTimeVersionLimit = new System.Version("5.4");
 
-    private static readonly CameraHttpClient VersionHttpClient = new CameraHttpClient(false);
+    private static readonly CgiWebClient VersionHttpClient = new CgiWebClient(false);
     private static readonly string DeviceInfoPath = "/PSIA/System/deviceInfo";
     /// <summary>
     /// Captures the text after "V" inside firmwareVersion, so "V5.3.1" yields "5.3.1".
@@ -36,14 +36,14 @@ public class ArchiveSearcher
     private static readonly Regex FirmwareVersionRegex = new Regex("(?<=(<firmwareVersion>\\s?V)).+(?=(</firmwareVersion>))");
 
     private readonly string _trackId;
-    private readonly CameraHttpClient _httpClient;
+    private readonly CgiWebClient _httpClient;
     private readonly ConnectionParameters _conParams;
 
     private readonly Lazy<bool> _isLocalTime;
 
     public ArchiveSearcher(ConnectionParameters conParams, string trackId)
     {
-        _httpClient = new CameraHttpClient(false);
+        _httpClient = new CgiWebClient(false);
 
         _conParams = conParams;
         _trackId = trackId;
@@ -52,11 +52,11 @@ public class ArchiveSearcher
         _isLocalTime = new Lazy<bool>(() => IsVersionWithLocalTime(conParams), LazyThreadSafetyMode.ExecutionAndPublication);
     }
 
-    private static Version GetVersion(ConnectionParameters conParams)
+    private static System.Version GetVersion(ConnectionParameters conParams)
     {
         var resp = HttpRequestExecutor.ExecuteGetRequest(VersionHttpClient, conParams, DeviceInfoPath);
         var version = FirmwareVersionRegex.Match(resp).Value;
-        var parse = new Version(version);
+        var parse = new System.Version(version);
         return parse;
     }
 
@@ -88,11 +88,11 @@ public class ArchiveSearcher
 
             var searchId = guid;
             var xml = BuildSearchRequest(_trackId, position, startTime, endTime, searchId, extraParameters);
-            var sUri = new PsiaRequest(_conParams, "/PSIA/ContentMgmt/search");
-            var content = new HttpStringContent(xml, Encoding.UTF8);
+            var sUri = new RequestSettings(_conParams, "/PSIA/ContentMgmt/search");
+            var content = new WebRequestData(xml, Encoding.UTF8);
 
-            WebRequest request = WebRequestFactory.CreateRequest(sUri);
-            string resp = _httpClient.PostContent(request, content);
+            WebRequest request = WebRequestFactory.CreatePostRequest(sUri);
+            string resp = _httpClient.DownloadString(request, content);
             // An empty response skips parsing and repeats the same request, so the loop keeps
             // polling until the device answers.
             if (!string.IsNullOrEmpty(resp))
@@ -182,7 +182,7 @@ public class ArchiveSearcher
             requestXml.Element("CMSearchDescription").Add(
                 extraParameters.Elements().Select(param => param));
         }
-        return XmlDocumentWriter.ToXmlString(requestXml);
+        return XmlExtensions.ToXmlString(requestXml);
     }
 
     private string FormatTime(DateTime time)

@@ -49,7 +49,7 @@ internal class CameraSession
         }
     }
 
-    private readonly CameraHttpClient httpClient = new CameraHttpClient();
+    private readonly CgiWebClient httpClient = new CgiWebClient();
 
     private readonly Regex idRegex =
         new Regex("\"id\"\\s*:\\s*(?<id>\\d+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
@@ -94,7 +94,7 @@ internal class CameraSession
     private int RequestUserId()
     {
         // The same timestamp fills both nocache and _, so this URL is unique on every call.
-        string b = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeFormatter.ToTimestamp(DateTime.UtcNow));
+        string b = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         string value = ExecuteGet(b);
         Match match = idRegex.Match(value);
         if (match.Success)
@@ -110,30 +110,30 @@ internal class CameraSession
     private bool SaveCgiSession()
     {
         string b = "/api/login/session/save";
-        PsiaRequest d = new PsiaRequest(_conPrams, b);
+        RequestSettings d = new RequestSettings(_conPrams, b);
         d.SetCookie(string.Format("PHPSESSID={0}", SessionId));
-        PsiaRequest c = d;
+        RequestSettings c = d;
         WebRequest req = WebRequestFactory.CreatePostRequest(c);
-        PostData dataForPostRequest = new PostData(
+        WebRequestData dataForPostRequest = new WebRequestData(
             $"ses%5Bcgisession%5D={UserId}");
-        string value = httpClient.ExecuteRequest(req, dataForPostRequest);
+        string value = httpClient.DownloadString(req, dataForPostRequest);
         LoginResponse response = JsonConvert.DeserializeObject<LoginResponse>(value);
         return !response.HasError;
     }
 
     public void RequestLastNmea()
     {
-        string b = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, TimeFormatter.ToTimestamp(DateTime.UtcNow));
+        string b = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         ExecuteGet(b);
     }
 
     private string ExecuteGet(string b)
     {
-        PsiaRequest q = new PsiaRequest(_conPrams, b);
+        RequestSettings q = new RequestSettings(_conPrams, b);
         q.SetCookie(string.Format("PHPSESSID={0}", SessionId));
-        PsiaRequest c = q;
+        RequestSettings c = q;
         WebRequest req = WebRequestFactory.CreateGetRequest(c);
-        return httpClient.ExecuteRequest(req);
+        return httpClient.DownloadString(req);
     }
 
     public void Logout()
