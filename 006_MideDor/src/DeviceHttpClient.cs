@@ -28,7 +28,7 @@ public class DeviceHttpClient
     {
         // Пустой запрос только для получения вызова заголовка для дальнейшего вычисления кода авторизации
         ExecuteRequest("PUT", @"/LAPI/V1.0/System/Security/Login", "");
-        return _authenticator.GetNonce();
+        return _authenticator.Nonce;
     }
 
 
@@ -43,8 +43,8 @@ public class DeviceHttpClient
     private string BuildSearchRequestBody(DateTime startTime, DateTime endTime, string login, string userLoginHandle)
     {
         string packageHeaders = string.Format("1100{0:x2}00010000{1:x2}", _channelNum, _channelNum);
-        long fromTime = startTime.ToUnixTime();
-        long toTime = endTime.ToUnixTime();
+        long fromTime = startTime.ToUnixTimestamp();
+        long toTime = endTime.ToUnixTimestamp();
 
         string body = string.Format("json={{" +
                                     "\"cmd\":78," +
@@ -139,8 +139,8 @@ public class DeviceHttpClient
     private void UpdateAuthenticator(WebResponse response, string uri)
     {
         string authenticationHeader = response.Headers["WWW-Authenticate"];
-        DigestAuthenticator authenticator = new DigestAuthenticator(_credential, uri);
-        _authenticator = authenticator.ParseChallenge(authenticationHeader);
+        AuthenticationParser authenticator = new AuthenticationParser(_credential, uri);
+        _authenticator = (DigestAuthenticator2)authenticator.GetAuthenticationProvider(authenticationHeader);
     }
 
     private bool TrySendRequest(Uri requestUri, string method, string body, out HttpWebResponse httpWebResponse)
@@ -150,11 +150,11 @@ public class DeviceHttpClient
 
         WriteRequestBody(request, body);
 
-        bool hasAuthenticationRights = _authenticator != null && !string.IsNullOrEmpty(_authenticator.GetNonce());
+        bool hasAuthenticationRights = _authenticator != null && !string.IsNullOrEmpty(_authenticator.Nonce);
 
         if (hasAuthenticationRights)
         {
-            string authentication = _authenticator.GetAuthorizationHeader(method);
+            string authentication = _authenticator.Process(method);
             request.Headers.Add("Authorization", authentication);
         }
 

@@ -56,7 +56,8 @@ namespace Backend.Tests
                                 }
                                 lock (Requests) Requests.Add(request);
                                 string body = responder(request.Split('\r')[0]);
-                                var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length +
+                                // A reply given whole (status line first) goes out as it is.
+                                var bytes = Encoding.ASCII.GetBytes(body.StartsWith("HTTP/1.1 ") ? body : "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length +
                                     "\r\nConnection: close\r\n\r\n" + body);
                                 stream.Write(bytes, 0, bytes.Length);
                             }
@@ -150,6 +151,47 @@ namespace Backend.Tests
                     // The second page starts after the two fragments received, under the same search id.
                     Assert.Contains("<searchResultPosition>2</searchResultPosition>", posts[1]);
                     Assert.Equal(SearchId(posts[0]), SearchId(posts[1]));
+                }
+            }
+        }
+
+        [Fact]
+        public void DeviceHttpClientAnswersTheDigestChallengeAndSearchesTheRecordsUnderIt()
+        {
+            bool challenged = false;
+            using (var camera = new HttpCamera(line =>
+            {
+                if (!challenged)
+                {
+                    challenged = true;
+                    return "HTTP/1.1 401 Unauthorized\r\nWWW-Authenticate: Digest realm=\"LAPI\", nonce=\"6b1f0c\", qop=\"auth\"\r\n" +
+                           "Content-Length: 0\r\nConnection: close\r\n\r\n";
+                }
+                return line.StartsWith("POST ") ? "{\"Response\":{\"ResponseCode\":0}}" : "";
+            }))
+            {
+                var client = new DeviceHttpClient(camera.Connection());
+
+                Assert.Equal("6b1f0c", client.GetLoginNonce());
+                string found = client.SearchRecords("/cgi-bin/main-cgi", new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc),
+                    new DateTime(2026, 12, 1, 1, 0, 0, DateTimeKind.Utc), "5", "3");
+
+                Assert.Equal("{\"Response\":{\"ResponseCode\":0}}", found);
+                lock (camera.Requests)
+                {
+                    Assert.Equal(3, camera.Requests.Count);
+                    Assert.StartsWith("PUT /LAPI/V1.0/System/Security/Login HTTP/1.1", camera.Requests[0]);
+                    Assert.Null(Header(camera.Requests[0], "Authorization"));
+                    // The challenge is answered on the repeated request and on those after it.
+                    Assert.StartsWith("PUT /LAPI/V1.0/System/Security/Login HTTP/1.1", camera.Requests[1]);
+                    Assert.StartsWith("Digest ", Header(camera.Requests[1], "Authorization"));
+                    Assert.Contains("nonce=\"6b1f0c\"", Header(camera.Requests[1], "Authorization"));
+                    Assert.StartsWith("POST /cgi-bin/main-cgi HTTP/1.1", camera.Requests[2]);
+                    Assert.Contains("nonce=\"6b1f0c\"", Header(camera.Requests[2], "Authorization"));
+                    // Channel 1's package header, the task number, the range in Unix seconds, the user and the login handle.
+                    Assert.EndsWith("json={\"cmd\":78,\"astResourceCode\":[\"1100010001000001\"],\"focusCamCode\":\"1100010001000001\"," +
+                        "\"u32RecordType\":0,\"u32StoretypeCount\":0,\"u32Task_No\":3,\"u32Begin\":1796083200,\"u32End\":1796086800," +
+                        "\"u32StorStream\":0,\"szUserName\":\"admin\",\"u32UserLoginHandle\":5}", camera.Requests[2]);
                 }
             }
         }
