@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
 using Archive;
 using Gardalor.NewArchive;
+using ArchiveSourceKey = ArchiveMediaKey; // the write queue's key: the chunk's stream description (MediaChunk.Description)
+using LayerKey = ArchiveMediaDescriptionKey; // a stream and its thinning layer, the same two constructor arguments
 
 class WriteQueuePair
 {
@@ -76,15 +78,15 @@ static class ArchiveWriteHelpers
         }
         // A stale head is served before any time comparison, so a far-future frame cannot stall
         // its queue behind every real-time chunk.
-        if (IsStale(e.Frame.Time))
+        if (IsStale(e.DataFromSql.TimeStamp))
         {
             return a;
         }
-        if (IsStale(i.Frame.Time))
+        if (IsStale(i.DataFromSql.TimeStamp))
         {
             return b;
         }
-        if (e.Frame.Time < i.Frame.Time)
+        if (e.DataFromSql.TimeStamp < i.DataFromSql.TimeStamp)
         {
             return a;
         }
@@ -97,8 +99,8 @@ static class ArchiveWriteHelpers
     public static MediaChunk BuildWriteEntry(WriteRecord a, MediaChunk b)
     {
         byte[] d = SerializeHeader(a);
-        Gardalor.IReferencedBytes e = ReferencedBytesFactory.Create(d);
-        return MediaChunk.Create(b.SourceKey, b.Frame, (byte[])null, e);
+        Gardalor.IReferencedBytes e = ByteArrayFactory.Create(d);
+        return MediaChunk.Create(b.Description, b.DataFromSql, (byte[])null, e);
     }
 
     public static byte[] SerializeHeader(WriteRecord a)
@@ -106,7 +108,7 @@ static class ArchiveWriteHelpers
         ArchiveHeader e = a.Header;
         // The buffer is exactly RecordSize bytes, which is the length MatchesSignature insists on
         // when a header is read back.
-        byte[] b = new byte[ArchiveHeader.RecordSize];
+        byte[] b = new byte[ArchiveHeader.HeaderSize];
         BinarySerializer.Write(e, b, 0);
         return b;
     }
@@ -131,7 +133,7 @@ static class ArchiveWriteHelpers
     /// </summary>
     public static System.Collections.Generic.List<ThinningLayer> FindMatchingCandidates(LayerThrottle a, MediaChunk b, IDownloadRegistry e)
     {
-        System.Collections.Generic.List<ThinningLayer> i = e.GetEntries(b.SourceKey);
+        System.Collections.Generic.List<ThinningLayer> i = e.GetEntries(b.Description);
         return SortDescending(FilterAccepted(a, i, b));
     }
 
@@ -149,8 +151,8 @@ static class ArchiveWriteHelpers
         foreach (ThinningLayer x in b)
         {
             // Each candidate layer is judged as though this chunk were written to it, using the
-            // chunk's real data size and frame time.
-            ChunkDescriptor cx = new ChunkDescriptor(new LayerKey(e.SourceKey, x.Layer), e.GetDataSize(), e.Frame.Time);
+            // chunk's frame time.
+            ThrottleRequest cx = new ThrottleRequest(new LayerKey(e.Description, x.Layer), false, e.DataFromSql.TimeStamp);
             if (a.ShouldAccept(cx))
             {
                 i.Add(x);
@@ -178,7 +180,7 @@ class TimedLayerKey
     }
 }
 
-class ArchiveHeader
+class ArchiveHeader2
 {
     public readonly long Offset;
     public readonly long Length;
@@ -192,16 +194,16 @@ class ArchiveHeader
         {
             // For example, with a 32-byte signature a record is StreamKey.SizeInBytes + 48 bytes,
             // where the 16 bytes are the two long fields.
-            return StreamKey.SizeInBytes + 16 + Signature.Length;
+            return ArchiveStreamKey.SizeInBytes + 16 + Signature.Length;
         }
     }
 
-    public ArchiveHeader()
+    public ArchiveHeader2()
         : this(0L, 0L, default(StreamKey))
     {
     }
 
-    public ArchiveHeader(long a, long b, StreamKey e)
+    public ArchiveHeader2(long a, long b, StreamKey e)
     {
         Offset = a;
         Length = b;
@@ -305,8 +307,8 @@ abstract class PendingSaveQueueBase : IPendingSaveQueue
             x.Sort(delegate (ArchiveIndex e, ArchiveIndex i)
             {
                 // Each index is ordered by the earliest file timestamp among its handles.
-                System.DateTime db = System.Linq.Enumerable.Min(e.Handles, filePtr => ArchiveRecord.FromNative(filePtr).FileInfo.Timestamp.Time);
-                System.DateTime @do = System.Linq.Enumerable.Min(i.Handles, filePtr => ArchiveRecord.FromNative(filePtr).FileInfo.Timestamp.Time);
+                System.DateTime db = System.Linq.Enumerable.Min(e.Handles, filePtr => ArchiveRecord.FromNative(filePtr).GetVersion().Created.Time);
+                System.DateTime @do = System.Linq.Enumerable.Min(i.Handles, filePtr => ArchiveRecord.FromNative(filePtr).GetVersion().Created.Time);
                 return db.CompareTo(@do);
             });
             foreach (ArchiveIndex ch in x)
@@ -347,7 +349,7 @@ static class FilePointerSorter
     /// </summary>
     public static void SortByTime(System.Collections.Generic.List<nint> a)
     {
-        System.Collections.Generic.List<FileAccessEvent> b = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(a, intPtr => new FileAccessEvent((ArchiveFileInfo)ArchiveRecord.FromNative(intPtr), intPtr)));
+        System.Collections.Generic.List<FileAccessEvent> b = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(a, intPtr => new FileAccessEvent(ArchiveRecord.FromNative(intPtr), intPtr)));
         b.Sort(CompareByTime);
         a.Clear();
         a.AddRange(System.Linq.Enumerable.Select(b, sortedFile => sortedFile.Pointer));
@@ -355,9 +357,9 @@ static class FilePointerSorter
 
     private static int CompareByTime(FileAccessEvent a, FileAccessEvent b)
     {
-        ArchiveTimestamp e = a.Record.FileInfo.Timestamp;
+        ChunkTimeKey e = a.Record.GetVersion().Created;
         System.DateTime i = e.Time;
-        return i.CompareTo(b.Record.FileInfo.Timestamp.Time);
+        return i.CompareTo(b.Record.GetVersion().Created.Time);
     }
 }
 

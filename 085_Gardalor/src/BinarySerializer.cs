@@ -271,8 +271,8 @@ static partial class BinarySerializer
     internal static Int32 Write(FileIdentity value, Byte[] buffer, Int32 offset)
     {
         Int32 position = offset;
-        SerializationHelper.WriteHeader(buffer, ref position, value.SerializedSize);
-        position += BinarySerializer.Write(value.Timestamp, buffer, position);
+        SerializationHelper.WriteHeader(buffer, ref position, value.Size);
+        position += BinarySerializer.Write(value.Created, buffer, position);
         position += BinarySerializer.Write(value.Volume, buffer, position);
         position += BinarySerializer.Write(value.Length, buffer, position);
         position += BinarySerializer.Write(value.FileId, buffer, position);
@@ -310,7 +310,7 @@ static partial class BinarySerializer
         SerializationHelper.WriteHeader(
             buffer,
             ref position,
-            value.SerializedSize);
+            value.Size);
         // Each list is written as a count followed by its elements: files first, then folders.
         position += BinarySerializer.Write(value.Files.Length, buffer, position);
         foreach (var file in value.Files)
@@ -360,12 +360,12 @@ static partial class BinarySerializer
         SerializationHelper.WriteHeader(
             buffer,
             ref position,
-            record.SerializedSize + snapshot.SerializedSize);
+            record.SerializedSize + snapshot.Size);
         position += BinarySerializer.Write(record.GetHeader(), buffer, position);
         // Status is stored as Int32 and read back as FileStatuses, so its numeric values must stay
         // the same.
         position += BinarySerializer.Write((Int32)record.Status, buffer, position);
-        position += BinarySerializer.Write(record.Identity, buffer, position);
+        position += BinarySerializer.Write(record.GetVersion(), buffer, position);
         // The snapshot is written inside this entry's header, so the header size covers both
         // record and snapshot.
         position += BinarySerializer.Write(snapshot, buffer, position);
@@ -382,7 +382,7 @@ static partial class BinarySerializer
         position += BinarySerializer.Read(buffer, position, out key);
         // The stored server id is handed back separately so the caller can compare it with the
         // current server and rebind the record.
-        serverId = key.ServerId;
+        serverId = key.DriveId;
         Int32 statusValue;
         position += BinarySerializer.Read(buffer, position, out statusValue);
         var status = (Gardalor.NewArchive.FileStatuses)statusValue;
@@ -615,13 +615,13 @@ static partial class BinarySerializer
         Int32 position = offset;
         // The signature goes first, so Read can check it before reading the remaining fields.
         position += BinarySerializer.Write(
-            ArchiveHeader.Signature2,
+            ArchiveHeader.Magic,
             buffer,
             position);
         // Stamp, offset and length follow the signature in this order, which Read repeats.
-        position += BinarySerializer.Write(value.Stamp, buffer, position);
-        position += BinarySerializer.Write(value.Offset, buffer, position);
-        position += BinarySerializer.Write(value.Length, buffer, position);
+        position += BinarySerializer.Write(value.Id, buffer, position);
+        position += BinarySerializer.Write(value.DataOffset, buffer, position);
+        position += BinarySerializer.Write(value.IndexOffset, buffer, position);
         return position - offset;
     }
 
@@ -634,15 +634,15 @@ static partial class BinarySerializer
         position += BinarySerializer.Read(
             buffer,
             position,
-            ArchiveHeader.Signature2.Length,
+            ArchiveHeader.Magic.Length,
             out signature);
-        // Every signature byte must equal ArchiveHeader.Signature2 at the same position, or the
+        // Every signature byte must equal ArchiveHeader.Magic at the same position, or the
         // header is rejected before any other field is read.
         if (
             signature.Where(
                 (item, index) =>
                     {
-                        return !(item == ArchiveHeader.Signature2[index]);
+                        return !(item == ArchiveHeader.Magic[index]);
                     }).Any())
         {
             throw new Gardalor.NewArchive.ArchiveInternalException("Заголовок ссылки не прошел валидацию.");

@@ -5,7 +5,7 @@ using System.IO;
 using Gardalor.NewArchive;
 
 /// <inheritdoc />
-internal class DriveArchiveStore : IArchiveStorage
+internal partial class DriveArchiveStore : IArchiveStorage
 {
 	public StorageDriveInfo StorageDrive { get; }
 

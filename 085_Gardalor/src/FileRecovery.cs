@@ -12,18 +12,18 @@ internal static class FileRecovery
 		try
 		{
 			FileIdentity identity = default(FileIdentity);
-			byte[] array = stream.ReadBytes(identity.SerializedSize);
+			byte[] array = stream.ReadBytes(identity.Size);
 			validLength = stream.Length;
 			try
 			{
-				BinarySerializer.ReadFrom(array, 0, out identity);
+				BinarySerializer.Read(array, 0, out identity);
 			}
 			catch (Exception)
 			{
 				return false;
 			}
 			WriteHistoryTracker tracker = new WriteHistoryTracker(identity);
-			int offset = identity.SerializedSize;
+			int offset = identity.Size;
 			while (true)
 			{
 				StoredRecord2 record = new StoredRecord2((long)offset);

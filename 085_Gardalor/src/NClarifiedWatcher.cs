@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Data;
 using FirebirdSql.Data.FirebirdClient;
 
-class StoredRecord2 : StoredRecord {
+class StoredRecord2 : FileRecordHeader {
     private int FormatTag;
     private int RecordType;
     private long DateTag;
@@ -265,7 +265,7 @@ class RecordSnapshot
         return new ChunkData
         {
             Key = val.Key.KeyData,
-            Record = new StoredRecord(val.Record.fileSize)
+            Record = new FileRecordHeader(val.Record.fileSize)
         };
     }
 

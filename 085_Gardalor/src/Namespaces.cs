@@ -30,3 +30,4 @@ namespace Gardalor.Search { }
 namespace Gardalor.Securus { }
 namespace Gardalor.Tasks { }
 namespace Gardalor.Util.ThreadUtility { }
+namespace _SBM_Client { }

@@ -11,4 +11,20 @@ internal class RecordTable
     {
         Pairs = pairs;
     }
+
+    /// <summary>
+    /// Its length as BinarySerializer writes it: the header, a 4-byte count and each pair's key and record.
+    /// </summary>
+    public int SerializedSize
+    {
+        get
+        {
+            int size = SerializationHelper.GetHeaderSize() + 4;
+            foreach (var pair in Pairs)
+            {
+                size += ArchiveMediaDescriptionKey.SerializedSize + pair.Value.SerializedSize;
+            }
+            return size;
+        }
+    }
 }

@@ -22,4 +22,13 @@ internal class StoredRecord
         Label = label;
         Layer = layer;
     }
+
+    /// <summary>
+    /// Its length as BinarySerializer writes it: the header, the depth range, the archive's Guid and the name (a 4-byte
+    /// count and its UTF-16 bytes); the layer is not written.
+    /// </summary>
+    public int SerializedSize
+    {
+        get { return SerializationHelper.GetHeaderSize() + Kind.SerializedSize + 16 + 4 + System.Text.Encoding.Unicode.GetByteCount(Label); }
+    }
 }

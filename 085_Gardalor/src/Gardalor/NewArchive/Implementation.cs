@@ -12,7 +12,7 @@ namespace Gardalor.NewArchive
 	/// Base for archive readers that route each call to the channel archive resolved by camera or
 	/// by storage space guid.
 	/// </summary>
-	internal abstract class ArchiveReaderBase2 : ArchiveReaderBase, IArchiveReader, IArchiveLoader
+	internal abstract partial class ArchiveReaderBase2 : ArchiveReaderBase, IArchiveReader, IArchiveLoader
 	{
 		protected abstract IChannelArchive ResolveReader(ChannelItem camera);
 		protected abstract IChannelArchive ResolveReader(Guid storageSpaceGuid);
@@ -27,7 +27,7 @@ namespace Gardalor.NewArchive
 		{
 			var timer = new ArchiveTimer(1500);
 			timer.RegisterPath("");
-			var container = ResolveReader(chunk.StorageSpaceGuid);
+			var container = ResolveReader(chunk.Description.UniqueMediaKey);
 			timer.UnregisterPath("ArchiveWriterReadingBase.GetMediaContainer");
 			container.Attach(chunk);
 		}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A chunk read from an archive file with the position of its record (RecordSnapshot.ToData). Written from its callers
+/// (issue 25).
+/// </summary>
+internal class ChunkData
+{
+    public Gardalor.NewArchive.MediaChunk Key;
+    public FileRecordHeader Record;
+}
