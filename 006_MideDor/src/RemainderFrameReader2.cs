@@ -3,6 +3,7 @@ using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
 using System.IO;
 using MacroscopSDK;
+using MideDor.DevCon.CNB.Basic.RTP.Core;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 

@@ -1,4 +1,5 @@
 using System;
+using MideDor.DevCon.Beward.Models.B_Series.Video;
 
 /// <summary>
 /// Видеопакет: заголовок пакета, заголовок кадра и данные
@@ -86,9 +87,9 @@ public class FrameHeader7
         timestamp = (_64FramesHead[index + 8] | (_64FramesHead[index + 9] << 8) | (_64FramesHead[index + 10] << 16) | (_64FramesHead[index + 11] << 24));
         // For these two series dataLength includes a 32-byte FrameDescriptor, which is subtracted;
         // for example 1032 gives 1000.
-        if (Series == BSeriesType.B2_9xx || Series == BSeriesType.B10xx) H264StreamSize = dataLength - FrameDescriptor.Size;
+        if (Series == BSeriesType.B10_29_Series) H264StreamSize = dataLength - FrameDescriptor.Size;
         // Any series not named here leaves H264StreamSize at 0.
-        if (Series == BSeriesType.B9xx) H264StreamSize = dataLength;
+        if (Series == BSeriesType.B9Series) H264StreamSize = dataLength;
     }
     /// <summary>
     /// Размер заголовка

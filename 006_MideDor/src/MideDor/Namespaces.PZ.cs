@@ -1,0 +1,3 @@
+// The namespaces that top-level 006 files of the range P-R import ("using") while no built file declares them
+// (part devPZ3; 006_MideDor/src/MideDor/Namespaces.cs holds the subfolders' ones): declared here so that those directives resolve.
+namespace MideDor.DevCon.Romb.Models._0712.Video { }
