@@ -944,6 +944,53 @@ public static class HttpDeviceHelper
     public static string SendRequest(NetworkCredential credential, string fullUrl) => GetTextWithOptions(credential, fullUrl);
     public static string SendRequest(NetworkCredential credential, string fullUrl, string postData, Encoding encoding) => PostFormText(credential, fullUrl, postData, encoding);
 
+    // The 006 PTZ drivers' CameraHttpClient3.StartRepeatingRequests (CgiPtzDriver's continuous moves and zooms), as its
+    // other version WebTextFetcher.StartPolling of the out 003_Basic/src/Basic.2.cs: the urls are asked in turn for at
+    // most 15 s, a failed request ends it, and with content given it ends once every url's first reply line has held
+    // one of those texts. The interval (100 ms for moves, 1500 ms for zooms, as its callers say) is the pause after
+    // each round. WorkerThread.Stop ends it sooner.
+    public static WorkerThread StartRepeatingRequests(NetworkCredential credential, string[] urls, int interval, string[] content)
+    {
+        return WorkerThread.StartWithState(null, context =>
+        {
+            DateTime start = DateTime.Now;
+            bool[] matched = content != null ? new bool[urls.Length] : null;
+            try
+            {
+                int i = 0;
+                while (!context.Token.IsCancellationRequested && (DateTime.Now - start).TotalSeconds <= 15d)
+                {
+                    if (urls.Length > 0)
+                    {
+                        string[] lines = GetLines(credential, urls[i]);
+                        if (lines == null)
+                            return;
+
+                        if (matched != null)
+                        {
+                            string body = lines.Length == 0 ? "" : lines[0];
+                            foreach (string text in content)
+                                if (body.IndexOf(text) != -1)
+                                    matched[i] = true;
+
+                            if (Array.TrueForAll(matched, m => m))
+                                return;
+                        }
+                    }
+
+                    if (++i >= urls.Length)
+                    {
+                        i = 0;
+                        Thread.Sleep(interval);
+                    }
+                }
+            }
+            catch (UnauthorizedException) { }
+            catch (ThreadInterruptedException) { }
+            catch (ThreadAbortException) { }
+        });
+    }
+
     public static string PostFormText(NetworkCredential credential, string fullUrl, string postData,
         Encoding encoding, bool separatedByStringBreak = false)
     {

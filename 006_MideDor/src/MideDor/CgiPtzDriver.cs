@@ -11,7 +11,7 @@ namespace MideDor
     /// </summary>
     class CgiPtzDriver : PtzControllerBase
     {
-        private WorkerThread _requestLoop;
+        protected WorkerThread _requestLoop;
 
         public CgiPtzDriver(String address, String login, String password)
             : base(address, login, password)
@@ -19,11 +19,11 @@ namespace MideDor
 
         }
 
-        public override void LoadPresets()
+        public override void Reinitialization()
         {
             // Capabilities and preset names come from one sysinfo.cgi request; presets are listed
             // in that dictionary's enumeration order.
-            Dictionary<String, String> parameters = CameraHttpClient3.GetParameters(GetCredentials(), GetBaseUrl() + "cgi-bin/sysinfo.cgi");
+            Dictionary<String, String> parameters = CameraHttpClient3.GetKeyValues(Credentials, BaseUrl + "cgi-bin/sysinfo.cgi");
 
             var presetNames = new List<string>();
             bool ptzChecked = false, just_preset_1_is_supported = false;
@@ -31,12 +31,12 @@ namespace MideDor
 
             // Clears capability flags before parsing so values from an earlier call do not remain;
             // here clearing bit 16 turns off ZoomSupports only, continuous zoom stays on.
-            PtzCapabilities2.AbsoluteZoomSupports = PtzCapabilities2.AreaZoomSupports = PtzCapabilities2.MaxMinZoomSupports = PtzCapabilities2.MoveToSupports = false;
+            Capabilities.AbsoluteZoomSupports = Capabilities.AreaZoomSupports = Capabilities.MaxMinZoomSupports = Capabilities.MoveToSupports = false;
 
             //по умолчанию
-            PtzCapabilities2.ZoomSupports = PtzCapabilities2.ContiniousZoomSupports = PtzCapabilities2.HomePositionSupports = true;
+            Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = Capabilities.HomePositionSupports = true;
 
-            PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.AllDirections;
+            Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
 
             foreach (var x in parameters)
             {
@@ -66,13 +66,13 @@ namespace MideDor
                             ((aa & 16) == 0)
                         )
                         {
-                            PtzCapabilities2.ZoomSupports = false;
+                            Capabilities.ZoomSupports = false;
                         }
 
                         if (
                             ((aa & 32) != 0))
                         {
-                            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/camctrl.cgi?focus=near");
+                            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/camctrl.cgi?focus=near");
                         }
                     };
 
@@ -111,7 +111,7 @@ namespace MideDor
                 }
             }
 
-            Presets = presetNames.ToArray();
+            PresetNames = presetNames.ToArray();
         
         }
 
@@ -128,7 +128,7 @@ namespace MideDor
 
         public override string[] GetPresetsNames()
         {
-            return Presets;
+            return PresetNames;
         }
         /// <summary>
         /// The preset name, not its index, is sent to recall.cgi; index must be within Presets.
@@ -139,13 +139,13 @@ namespace MideDor
             // camera at once.
             Stop();
 
-            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/recall.cgi?recall=" + Presets[index]);
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/recall.cgi?recall=" + PresetNames[index]);
         }
         public override void MoveToHome()
         {
             Stop();
 
-            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/camctrl.cgi?move=home");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/camctrl.cgi?move=home");
         }
         public override void Stop()
         {
@@ -166,30 +166,30 @@ namespace MideDor
             // magnitude the speed.
             if (panSpeed != 0)
             {
-                u = GetBaseUrl() + "cgi-bin/camctrl.cgi?&speedpan=" + speedpan.ToString() + "&move=";
+                u = BaseUrl + "cgi-bin/camctrl.cgi?&speedpan=" + speedpan.ToString() + "&move=";
                 if (panSpeed > 0)
                     u += "right";
                 else
                     u += "left";
 
-                CameraHttpClient3.SendRequest(GetCredentials(), u);
+                CameraHttpClient3.SendRequest(Credentials, u);
             }
 
             if (tiltSpeed != 0)
             {
-                u = GetBaseUrl() + "cgi-bin/camctrl.cgi?&speedtilt=" + speedtilt.ToString() + "&move=";
+                u = BaseUrl + "cgi-bin/camctrl.cgi?&speedtilt=" + speedtilt.ToString() + "&move=";
 
                 if (tiltSpeed > 0)
                     u += "up";
                 else
                     u += "down";
 
-                CameraHttpClient3.SendRequest(GetCredentials(), u);
+                CameraHttpClient3.SendRequest(Credentials, u);
             }
 
         }
 
-        protected override void StartMove(int panSpeed, int tiltSpeed)
+        protected override void MoveContinuous(int panSpeed, int tiltSpeed)
         {
             Stop();
 
@@ -211,13 +211,13 @@ namespace MideDor
 
             if (cnt == 2)
             {
-                vs[0] = GetBaseUrl() + "cgi-bin/camctrl.cgi?&speedpan=" + speedpan.ToString() + "&move=";
+                vs[0] = BaseUrl + "cgi-bin/camctrl.cgi?&speedpan=" + speedpan.ToString() + "&move=";
                 if (panSpeed > 0)
                     vs[0] += "right";
                 else
                     vs[0] += "left";
 
-                vs[1] = GetBaseUrl() + "cgi-bin/camctrl.cgi?&speedtilt=" + speedtilt.ToString() + "&move=";
+                vs[1] = BaseUrl + "cgi-bin/camctrl.cgi?&speedtilt=" + speedtilt.ToString() + "&move=";
 
                 if (tiltSpeed > 0)
                     vs[1] += "up";
@@ -228,7 +228,7 @@ namespace MideDor
             {
                 if (panSpeed != 0)
                 {
-                    vs[0] = GetBaseUrl() + "cgi-bin/camctrl.cgi?&speedpan=" + speedpan.ToString() + "&move=";
+                    vs[0] = BaseUrl + "cgi-bin/camctrl.cgi?&speedpan=" + speedpan.ToString() + "&move=";
                     if (panSpeed > 0)
                         vs[0] += "right";
                     else
@@ -236,7 +236,7 @@ namespace MideDor
                 }
                 else
                 {
-                    vs[0] = GetBaseUrl() + "cgi-bin/camctrl.cgi?&speedtilt=" + speedtilt.ToString() + "&move=";
+                    vs[0] = BaseUrl + "cgi-bin/camctrl.cgi?&speedtilt=" + speedtilt.ToString() + "&move=";
 
                     if (tiltSpeed > 0)
                         vs[0] += "up";
@@ -246,7 +246,7 @@ namespace MideDor
             }
 
             // Moves repeat every 100 ms until Stop ends the loop.
-            _requestLoop = CameraHttpClient3.StartRepeatingRequests(GetCredentials(), vs, 100, null);
+            _requestLoop = CameraHttpClient3.StartRepeatingRequests(Credentials, vs, 100, null);
             
         }
 
@@ -258,7 +258,7 @@ namespace MideDor
             // go below -5.
             Int32 speedzoom = 10 * (zoomSpeed - 1) / (100 - 1) - 5;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=tele");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=tele");
         }
 
         public override void StepZoomOut(int zoomSpeed)
@@ -267,31 +267,31 @@ namespace MideDor
 
             Int32 speedzoom = 10 * (zoomSpeed - 1) / (100 - 1) - 5;
 
-            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=wide");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=wide");
         }
 
-        protected override void StartZoomIn(int zoomSpeed)
+        protected override void ZoomInContinuous(int zoomSpeed)
         {
             Stop();
 
             Int32 speedzoom = 10 * (zoomSpeed - 1) / (100 - 1) - 5;
 
-            var vs = new string[] { GetBaseUrl() + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=tele" };
+            var vs = new string[] { BaseUrl + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=tele" };
 
             // Continuous zoom repeats only every 1500 ms, much slower than the 100 ms used for
             // moves.
-            _requestLoop = CameraHttpClient3.StartRepeatingRequests(GetCredentials(), vs, 1500, null);
+            _requestLoop = CameraHttpClient3.StartRepeatingRequests(Credentials, vs, 1500, null);
         }
 
-        protected override void StartZoomOut(int zoomSpeed)
+        protected override void ZoomOutContinuous(int zoomSpeed)
         {
             Stop();
 
             Int32 speedzoom = 10 * (zoomSpeed - 1) / (100 - 1) - 5;
 
-            var vs = new string[] { GetBaseUrl() + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=wide" };
+            var vs = new string[] { BaseUrl + "cgi-bin/camctrl.cgi?speedzoom=" + speedzoom.ToString() + "&zoom=wide" };
 
-            _requestLoop = CameraHttpClient3.StartRepeatingRequests(GetCredentials(), vs, 1500, null);
+            _requestLoop = CameraHttpClient3.StartRepeatingRequests(Credentials, vs, 1500, null);
         }
     }
 }

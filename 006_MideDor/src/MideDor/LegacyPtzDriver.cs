@@ -13,7 +13,6 @@ namespace MideDor
     {
 		private string _cameraName;
 
-        private WorkerThread _requestLoop;
 
         public LegacyPtzDriver(String address, String login, String password)
             : base(address, login, password)
@@ -21,11 +20,11 @@ namespace MideDor
             
         }
 
-        public override void LoadPresets()
+        public override void Reinitialization()
         {
             // Capabilities and preset names come from one sysinfo.cgi request; presets are listed
             // in that dictionary's enumeration order.
-            Dictionary<String, String> parameters = CameraHttpClient3.GetParameters(GetCredentials(), GetBaseUrl() + "cgi-bin/sysinfo.cgi");
+            Dictionary<String, String> parameters = CameraHttpClient3.GetKeyValues(Credentials, BaseUrl + "cgi-bin/sysinfo.cgi");
 
             
             var presetNames = new List<string>();
@@ -35,9 +34,9 @@ namespace MideDor
 
             // Clears all capability flags before parsing so values from an earlier call do not
             // remain.
-            PtzCapabilities2.AbsoluteZoomSupports = PtzCapabilities2.AreaZoomSupports = PtzCapabilities2.MaxMinZoomSupports = PtzCapabilities2.MoveToSupports = false;
+            Capabilities.AbsoluteZoomSupports = Capabilities.AreaZoomSupports = Capabilities.MaxMinZoomSupports = Capabilities.MoveToSupports = false;
             //по умолчанию
-            PtzCapabilities2.ZoomSupports = PtzCapabilities2.ContiniousZoomSupports = true;
+            Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = true;
 
             #region CAMERA CAPABILITIES
 
@@ -71,7 +70,7 @@ namespace MideDor
                             ((aa & 16) == 0)
                             )
                         {
-                            PtzCapabilities2.ZoomSupports = PtzCapabilities2.ContiniousZoomSupports = false;
+                            Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = false;
                         }
 
                         // With bit 32 set, focus is sent to near here and then overridden by the
@@ -79,7 +78,7 @@ namespace MideDor
                         if (
                             ((aa & 32) != 0))
                         {
-                            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/camctrl.cgi?focus=near");
+                            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/camctrl.cgi?focus=near");
                         }
                     };
 
@@ -118,10 +117,10 @@ namespace MideDor
                 }
             };
 
-            Presets = presetNames.ToArray();
+            PresetNames = presetNames.ToArray();
 
             //по умолчанию автофокус
-            CameraHttpClient3.SendRequest(GetCredentials(), GetBaseUrl() + "cgi-bin/camctrl.cgi?focus=auto");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "cgi-bin/camctrl.cgi?focus=auto");
             #endregion
         }
 		public override void CleanUp() {
