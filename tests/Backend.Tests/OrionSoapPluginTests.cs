@@ -47,9 +47,6 @@ namespace Backend.Tests
                 orion.AddDeviceItem(7, "Reader 7", "READER");
                 orion.AddDeviceItem(8, "Reader 8", "READER");
                 orion.AddEventType(28, "Access granted", false);
-                var time = DateTime.Now.AddSeconds(-2);
-                orion.AddEvent(new OrionProSoap.OrionProService.Event { EventId = "1", EventTypeId = 28, EventDate = time, ItemId = 8, ItemType = "READER", SectionId = 1, LastName = "Petrov" });
-                orion.AddEvent(new OrionProSoap.OrionProService.Event { EventId = "2", EventTypeId = 28, EventDate = time.AddMilliseconds(10), ItemId = 7, ItemType = "READER", SectionId = 1, LastName = "Ivanov" });
 
                 var general = Make("OrionPlugin.Settings.OrionGeneralSettings");
                 general.GetType().GetProperty("Address").SetValue(general, orion.Address);
@@ -63,10 +60,17 @@ namespace Backend.Tests
                     channel.AttachEventQueue(Guid.NewGuid(), events);
                     channel.StartEventsProcessing();
                     channel.AttachEventProcessor(processorId, new PluginSettings { generalSettings = general, channelSpecificSettings = channelSettings });
+                    // The processor starts its poller after its login and loads, looking back five seconds from then: the
+                    // reader events are raised again, with new ids, each second until one comes through.
                     CoreEvent e = null;
                     var watch = Stopwatch.StartNew();
-                    while (e?.RawEvent?.GetType().FullName != "OrionPlugin.OrionEvent" && watch.ElapsedMilliseconds < 60000)
+                    for (var id = 1; e?.RawEvent?.GetType().FullName != "OrionPlugin.OrionEvent" && watch.ElapsedMilliseconds < 60000; id += 2)
+                    {
+                        var time = DateTime.Now;
+                        orion.AddEvent(new OrionProSoap.OrionProService.Event { EventId = id.ToString(), EventTypeId = 28, EventDate = time, ItemId = 8, ItemType = "READER", SectionId = 1, LastName = "Petrov" });
+                        orion.AddEvent(new OrionProSoap.OrionProService.Event { EventId = (id + 1).ToString(), EventTypeId = 28, EventDate = time.AddMilliseconds(10), ItemId = 7, ItemType = "READER", SectionId = 1, LastName = "Ivanov" });
                         e = events.Dequeue(1000);
+                    }
                     Assert.Equal("OrionPlugin.OrionEvent", e?.RawEvent?.GetType().FullName);
                     Assert.Equal(channel.ChannelId, e.ChannelId);
                     Assert.Equal("Ivanov", Get(e.RawEvent, "PersonLastName"));
