@@ -124,12 +124,6 @@ namespace Backend.Tests
                 orion.AddSection(1, "Hall");
                 orion.AddDeviceItem(7, "Reader 7", "READER");
                 orion.AddEventType(28, "Access request", false);
-                orion.AddEvent(new OrionProSoap.OrionProService.Event
-                {
-                    EventId = "1", EventTypeId = 28, EventDate = DateTime.Now.AddSeconds(-2), ItemId = 7, ItemType = "READER",
-                    SectionId = 1, LastName = "Petrov", FirstName = "Ivan", MiddleName = "Sergeevich", PersonId = 42, PassMode = 1,
-                    IsConfirmationWaiting = true
-                });
                 var asm = typeof(PluginFactory).Assembly;
                 var general = Activator.CreateInstance(asm.GetType("OrionPlugin.Settings.OrionGeneralSettings", true), true);
                 general.GetType().GetProperty("Address").SetValue(general, orion.Address);
@@ -147,10 +141,20 @@ namespace Backend.Tests
                     channel.AttachEventQueue(Guid.NewGuid(), events);
                     channel.StartEventsProcessing();
                     channel.AttachEventProcessor(processorId, new PluginSettings { generalSettings = general, channelSpecificSettings = channelSettings });
+                    // The processor's poller starts after its login and loads, looking back five seconds from then: the card
+                    // event is raised again, with a new id, each second until one comes through.
                     CoreEvent card = null;
                     var watch = Stopwatch.StartNew();
-                    while (card?.RawEvent?.GetType().FullName != "OrionPlugin.OrionEvent" && watch.ElapsedMilliseconds < 60000)
+                    for (var id = 1; card?.RawEvent?.GetType().FullName != "OrionPlugin.OrionEvent" && watch.ElapsedMilliseconds < 60000; id++)
+                    {
+                        orion.AddEvent(new OrionProSoap.OrionProService.Event
+                        {
+                            EventId = id.ToString(), EventTypeId = 28, EventDate = DateTime.Now, ItemId = 7, ItemType = "READER",
+                            SectionId = 1, LastName = "Petrov", FirstName = "Ivan", MiddleName = "Sergeevich", PersonId = 42, PassMode = 1,
+                            IsConfirmationWaiting = true
+                        });
                         card = events.Dequeue(1000);
+                    }
                     Assert.Equal("OrionPlugin.OrionEvent", card?.RawEvent?.GetType().FullName);
 
                     var face = (FaceRecognition.Events.FaceDetectedNotifyEvent)System.Runtime.Serialization.FormatterServices
