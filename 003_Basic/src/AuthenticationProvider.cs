@@ -3,4 +3,15 @@
 /// </summary>
 public abstract class AuthenticationProvider
 {
+    /// <summary>
+    /// The Authorization header's value for a request of the given method (the VeldeDor sound output's name, its
+    /// DigestSession being this): the Digest answer to the challenge, or the Basic token of the credentials.
+    /// </summary>
+    public string BuildAuthorizationHeader(string method)
+    {
+        var digest = this as DigestAuthenticator;
+        if (digest != null)
+            return digest.Authenticate(method);
+        return ((BasicAuthenticationDataProvider)this).GetAuthorizationHeader(null);
+    }
 }

@@ -51,13 +51,13 @@ internal class MacroscopPlugin45 : IPlugin
             DeviceTypeGuid = guid,
             DevTypeBrandName = BrandName,
             DevTypeModelName = ModelNames[guid],
-            Capabilities = (DevType_Capabilities.DigitalOutputs | DevType_Capabilities.OutputControlsSupport),
+            Capabilities = (DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DigitalOutputs),
             GetCameraService = delegate(ConnectionParameters conParameters, SubStreamParameters[] subParameters)
             {
                 var service = new CameraService(conParameters, subParameters);
                 // Both the primary stream and custom streams use the alarm sub stream class.
                 service.SubStreamTypes[ChannelStreamTypes.CustomStreamType] = typeof(MideDor.DevCon.ConceptSmokeScreen.IO.IpCardAlarmSubStream);
-                service.SubStreamTypes[ChannelStreamTypes.PrimaryStream] = typeof(MideDor.DevCon.ConceptSmokeScreen.IO.IpCardAlarmSubStream);
+                service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MideDor.DevCon.ConceptSmokeScreen.IO.IpCardAlarmSubStream);
                 return service;
             }
         };
@@ -71,7 +71,7 @@ internal class MacroscopPlugin45 : IPlugin
             ConnectionType = NetworkConnectionTypes.TCP,
             Capabilities =
             {
-                SupportedStreamTypes = (ChannelStreamTypes.PrimaryStream | ChannelStreamTypes.CustomStreamType)
+                SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.CustomStreamType)
             }
         };
         host.RegisterMediaStreamInfo(mediaStreamInfo);

@@ -6,6 +6,7 @@ using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using DevCon.Tmp.Foundation.Net;
+using DigestSession = AuthenticationProvider;
 
 internal class AudioOutputConnection
 {
@@ -50,10 +51,10 @@ internal class AudioOutputConnection
 
                 var nc = ConnectionHelper.GetCredential(_conParams);
 
-                DigestAuthenticator da = new DigestAuthenticator(nc, _requestUri);
+                HttpAuthenticator da = new HttpAuthenticator(nc, _requestUri);
 
                 // Create security object 
-                DigestSession digest = da.CreateSession(res.Body);
+                DigestSession digest = da.CreateAuthenticator(res.Body);
 
                 // Generated authorization header
                 var authorization = digest.BuildAuthorizationHeader("PUT");
@@ -118,7 +119,7 @@ internal class AudioOutputConnection
         ITcpClient tcpClient = tcpClientFactory.CreateTcpClient(conParams);
         tcpClient.Connect(host, port);
         // Get network stream
-        NetworkStream tcpStream = tcpClient.GetStream();
+        Stream tcpStream = tcpClient.GetStream();
         return tcpStream;
     }
 

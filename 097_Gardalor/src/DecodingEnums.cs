@@ -319,6 +319,8 @@ namespace Gardalor.IpDevices
 		// does not start on its own, and the sound-only stream, which the client never takes.
 		ExtraSec = 1L << 51,
 		AudioDataOnly = 1L << 52,
+		// The IP card's (006 MacroscopPlugin45) second stream, its own kind; nothing else names it.
+		CustomStreamType = 1L << 53,
 	}
 }
 
