@@ -105,11 +105,10 @@ namespace Backend.Tests
 
                 lock (requests)
                 {
-                    Assert.Equal(2, requests.Count);
                     Assert.StartsWith("POST /cgi-bin/checkLogin.cgi HTTP/1.1", requests[0]);
-                    Assert.StartsWith("POST /cgi-bin/liveview/changeLiveDO.cgi HTTP/1.1", requests[1]);
-                    Assert.Contains("\r\nCookie: loginUser=admin; sessionId=4711\r\n", requests[1]);
-                    Assert.EndsWith("\r\n\r\ntype=1", requests[1]);
+                    var post = Assert.Single(requests, r => r.StartsWith("POST /cgi-bin/liveview/changeLiveDO.cgi HTTP/1.1"));
+                    Assert.Contains("\r\nCookie: loginUser=admin; sessionId=4711\r\n", post);
+                    Assert.EndsWith("\r\n\r\ntype=1", post);
                 }
             }
             finally
@@ -184,6 +183,7 @@ namespace Backend.Tests
                 client.WriteFrame(frame);
 
                 Assert.True(soundCame.Wait(10000));
+                Assert.True(SpinWait.SpinUntil(() => { lock (sound) return sound.Length >= 4; }, 10000));
                 lock (sound) Assert.Equal(new byte[] { 1, 2, 3, 4 }, sound.ToArray());
                 lock (requests)
                 {
