@@ -4,7 +4,9 @@ using System.Windows;
 
 using Gardalor;
 using Gardalor.NewArchive;
+using DataType = ArchiveMediaDescriptionKey; // StorageContainer hands GetOrAddLimiter the stream's layer key
 using Gardalor.Util;
+using Archive;
 
 using MacroscopSDK;
 
@@ -108,15 +110,15 @@ class DriveCacheService
   public FolderSnapshot LoadFolderIndex(FileAccessEvent fileEvent, ICursorProvider cursorProvider)
     {
     FolderSnapshot pos = null;
-    ArchiveFrame frame;
-    if (_ArchiveIndexGenerator.TryGetFrame((ArchiveFile)fileEvent.Record.IndexFile, out frame))
+    ServerIdName frame;
+    if (_ArchiveIndexGenerator.TryGetFrame(fileEvent.Record.GetHeader(), out frame))
       {
       ArchiveIndex fileIndexSection = null;
       try
         {
         FolderSnapshot[] blocks;
         IPathRegistry tr = new ExecutionTimeLogger(ArchiveLogs.InfoLogger, true);
-        tr.LogInfo("Начало загрузки индекса с диска");
+        tr.RegisterPath("Начало загрузки индекса с диска");
 
         using (IFrameStream file = _StorageDrive.OpenStream(frame))
           {
@@ -131,7 +133,7 @@ class DriveCacheService
         // The handles and blocks arrays are parallel: the block at the matching handle index is
         // the snapshot for this event. No match leaves the result null.
         int i = Array.FindIndex(fileIndexSection.Handles,
-          (IntPtr h) => ArchiveRecord.FromNative(h).Equals(ArchiveRecord.FromNative(fileEvent.Handle)));
+          h => ArchiveRecord.FromNative(h).Equals(ArchiveRecord.FromNative(fileEvent.Pointer)));
 
         if (i >= 0)
           {
@@ -219,13 +221,13 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
       // seconds are left out there.
       _MaintenanceTime[driveId] = DateTime.UtcNow;
 
-      int approximateLength = archSect.GetApproximateLength();
+      int approximateLength = archSect.GetSize();
 
       _TotalArchivedBytes += approximateLength;
 
       // Учитываем записанные видео и аудио
-      FrameTypes currentFrameType = archSect.FilterSettings.MediaType == MediaTypes.Video ? FrameTypes.VideoWithIndex : FrameTypes.Audio;
-      if (currentFrameType == FrameTypes.VideoWithIndex)
+      FrameTypes currentFrameType = archSect.Description.MediaType == Gardalor.NewArchive.MediaTypes.Video ? FrameTypes.Video : FrameTypes.Audio;
+      if (currentFrameType == FrameTypes.Video)
         {
         ++_TotalVideoArchivedBytesInside;
         }
@@ -254,7 +256,7 @@ class TransferRateMonitor : IChannelSink, IArchiveTypeProvider
         // 2000 per second.
         _TotalUsedSpaceBytes = (_TotalArchivedBytes - _InsideArchivedBytes) / ((currentTickCount - _InsideTickCount) / 1000);
 
-        if (currentFrameType == FrameTypes.VideoWithIndex)
+        if (currentFrameType == FrameTypes.Video)
           {
           // The video and audio totals count chunks, not bytes, so this rate is chunks per second;
           // it is refreshed only when a video chunk arrives past the interval.

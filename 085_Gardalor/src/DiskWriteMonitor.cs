@@ -92,7 +92,7 @@ internal class DiskWriteMonitor : IDriveEventSink
 
                 message += Environment.NewLine;
 
-                ArchiveLoggers.WorkLogger.LogInfo(message);
+                ArchiveLogs.WorkLogger.LogInfo(message);
 
                 // Counters reset so each log covers only the interval since the previous one.
                 _lowPriorityCounts.Clear();

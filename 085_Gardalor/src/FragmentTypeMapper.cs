@@ -1,5 +1,6 @@
 using System;
 using Gardalor.NewArchive;
+using RecordMode = ArchiveMediaDescriptionKey; // the stream's record layer (FilesCache's ArchiveDescription): Index 0 record, 1 alarm, 2 pre-alarm
 
 static class FragmentTypeMapper
 {

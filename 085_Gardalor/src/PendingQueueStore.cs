@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using Gardalor.NewArchive;
+using ArchiveDescription = ArchiveMediaKey; // the write queue's key (WriteQueuePair.Provider): the chunk's stream description
 
 /// <summary>
 /// Класс PendingQueueStore представляет собой реализцию менеджера очередей.
