@@ -4,6 +4,7 @@ using System.IO;
 using Gardalor;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
+using Archive;
 using Xunit;
 
 namespace Backend.Tests
@@ -64,6 +65,75 @@ namespace Backend.Tests
             Assert.Null(table.GetLinks(big.Pointer));
             Assert.Null(table.GetLinks(files[1].Pointer));
             Assert.NotNull(table.GetLinks(files[2].Pointer));
+        }
+
+        private class NoNewFolders : ISequenceFilter
+        {
+            public bool IsReady(FolderKey folder)
+            {
+                return false;
+            }
+
+            public bool IsValid(FolderKey folder)
+            {
+                return true;
+            }
+        }
+
+        [Fact]
+        public void AFilesLinksSavedInItsFolderIndexAreLoadedBackFromTheDrive()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "arch25g-" + Guid.NewGuid().ToString("N"));
+            var handle = IntPtr.Zero;
+            var other = IntPtr.Zero;
+            ArchiveIndexGenerator generator = null;
+            try
+            {
+                var driveId = Guid.NewGuid();
+                var drive = new DriveArchiveStore(new StorageDriveInfo(driveId, root, 0, 1L << 30, 4096), new NoExternalSpace(), null, 1);
+                var description = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid());
+                var start = new DateTime(2026, 12, 16, 9, 0, 0, DateTimeKind.Utc);
+                var key = new ArchiveStreamKey(description, driveId, Guid.NewGuid(), Guid.NewGuid());
+                var identity = new FileIdentity(new ChunkTimeKey(start, 0), new ChunkTimeKey(start, 0), 4096, driveId, key.FileId, default(PointD));
+                handle = ArchiveRecord.AllocateNative(key, FileStatuses.Reading, identity);
+                var otherKey = new ArchiveStreamKey(description, driveId, key.FolderId, Guid.NewGuid());
+                other = ArchiveRecord.AllocateNative(otherKey, FileStatuses.Reading, identity);
+
+                // The folder's index holds the file; the initializers map the file to the index.
+                var index = new ArchiveIndex(new ServerIdName(Guid.NewGuid(), Guid.NewGuid()), new nint[] { handle });
+                var association = new FileAssociationPair();
+                association.AddAssociation(index);
+                var initializers = new FileInitializerDictionary<FileAssociationPair>();
+                initializers.SetValue(key, association);
+                var table = new FileLinkCache();
+                var linksCache = new ArchiveIndexPreloader(table, 1L << 20);
+                generator = new ArchiveIndexGenerator(drive, new NoNewFolders(), new LoadedIndexes(initializers, new List<ArchiveIndex> { index }),
+                    table, linksCache, new FileGroupingByDepth(new List<double> { 1 }));
+
+                var links = new FolderSnapshot(new[] { new ChunkTimeKey(start, 0), new ChunkTimeKey(start.AddSeconds(1), 7) },
+                    new[] { new DateRange(start, start.AddSeconds(1)) });
+                Assert.True(generator.TrySaveArchiveIndex(index, new[] { links }));
+
+                var service = new DriveCacheService(drive, generator, linksCache, new NoNewFolders());
+                var loaded = service.LoadFolderIndex(new FileAccessEvent(ArchiveRecord.FromNative(handle), handle), null);
+                Assert.NotNull(loaded);
+                Assert.Equal(links.Files, loaded.Files);
+                Assert.Equal(links.Folders, loaded.Folders);
+
+                // A file no index holds has no links to load.
+                Assert.Null(service.LoadFolderIndex(new FileAccessEvent(ArchiveRecord.FromNative(other), other), null));
+            }
+            finally
+            {
+                if (generator != null)
+                    generator.TerminateAndWait(5000);
+                if (handle != IntPtr.Zero)
+                    ArchiveRecord.FreeNative(handle);
+                if (other != IntPtr.Zero)
+                    ArchiveRecord.FreeNative(other);
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
         }
 
         [Fact]
