@@ -93,13 +93,13 @@ public partial class ArchiveManager2
 			if (frames.Count == count)
 				store.TryCloseRead(true);
 		}
-		return frames.Count == 0 ? null : new ChannelStreamReader(request.StreamId, frames.OrderBy(f => f.Time).ToList());
+		return frames.Count == 0 ? null : new ChannelStreamReader(request, frames.OrderBy(f => f.Time).ToList());
 	}
 
 	/// <summary>The stream's reader as CreateStreamReader gives it; an empty reader when the archive holds none of the stream.</summary>
 	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request)
 	{
-		return CreateStreamReader(request) ?? new ChannelStreamReader(request.StreamId, new List<StoredFrame>());
+		return CreateStreamReader(request) ?? new ChannelStreamReader(request, new List<StoredFrame>());
 	}
 
 	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request)
@@ -126,11 +126,14 @@ public partial class ArchiveManager2
 		private readonly Guid _channelId;
 		private readonly List<StoredFrame> _frames;
 
-		public ChannelStreamReader(Guid channelId, List<StoredFrame> frames)
+		public ChannelStreamReader(MediaRequest request, List<StoredFrame> frames)
 		{
-			_channelId = channelId;
+			_channelId = request.StreamId;
 			_frames = frames;
+			Description = request;
 		}
+
+		public MediaRequest Description { get; private set; }
 
 		/// <summary>At the frame the search finds: after or before the time for the After/Next and Before/Prev kinds, else the nearest.</summary>
 		public MediaStream CreateStream(DateTime time, SearchTypes searchType)
@@ -233,7 +236,7 @@ public partial class ArchiveManager2
 
 	/// <summary>
 	/// The first read gives the stream's frame, the next ones the frames after (or before) the last given, at least
-	/// TimeInterval ms apart; with LoadDepends each frame comes with the frames from its key frame up to it.
+	/// SkipTime ms apart; with OnlyIFrames each frame comes with the frames from its key frame up to it.
 	/// </summary>
 	private sealed class ChannelDependencyStream : DependencyStream
 	{
@@ -246,19 +249,19 @@ public partial class ArchiveManager2
 			_stream = stream;
 		}
 
-		public RawFrameWithDependencies[] Read(ReadOptions options, out MediaStreamStatuses status)
+		public RawFrameWithDependencies[] Read(ReadParams options, out MediaStreamStatuses status)
 		{
 			var result = new List<RawFrameWithDependencies>();
 			var frames = _stream.Frames;
-			while (result.Count < options.Count)
+			while (result.Count < options.FramesCount)
 			{
 				var index = _stream.Index;
 				if (_stream.Started)
 				{
 					var from = frames[index].Time;
 					do
-						index += options.ForwardNow ? 1 : -1;
-					while (index >= 0 && index < frames.Count && Math.Abs((frames[index].Time - from).TotalMilliseconds) < options.TimeInterval);
+						index += options.ReadForvard ? 1 : -1;
+					while (index >= 0 && index < frames.Count && Math.Abs((frames[index].Time - from).TotalMilliseconds) < options.SkipTime);
 				}
 				if (index < 0 || index >= frames.Count)
 					break;
@@ -268,7 +271,7 @@ public partial class ArchiveManager2
 				var read = new RawFrameWithDependencies { Chunk = _archive.ReadStoredFrame(frames[index]) };
 				if (read.Chunk == null)
 					break;
-				if (options.LoadDepends && !frames[index].IsKey)
+				if (options.OnlyIFrames && !frames[index].IsKey)
 				{
 					var key = frames.FindLastIndex(index, f => f.IsKey);
 					read.Dependencies = frames.Skip(Math.Max(key, 0)).Take(index - Math.Max(key, 0)).Select(_archive.ReadStoredFrame).ToArray();

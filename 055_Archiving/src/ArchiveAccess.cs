@@ -90,22 +90,24 @@ public interface MediaStream : IDisposable
 /// </summary>
 public interface DependencyStream : IDisposable
 {
-	RawFrameWithDependencies[] Read(ReadOptions options, out MediaStreamStatuses status);
+	RawFrameWithDependencies[] Read(ReadParams options, out MediaStreamStatuses status);
 }
 
 /// <summary>
-/// How many frames one read gives and in which direction; LoadDepends: each frame comes with its dependencies;
-/// TimeInterval: milliseconds of frames skipped between two frames given.
+/// How many frames one read gives and in which direction; OnlyIFrames: key frames only (set for backward reads and
+/// skips; 055's reader asks it as "load depends"), each frame given with its dependencies; SkipTime: milliseconds of
+/// frames skipped between two frames given. One class under the names the archive engine's streams give it (ReadOptions,
+/// ReadParameters, ArchiveReadParametrs, FileReadRequest, ChunkReadOptions; issue 25, part arch25e).
 /// </summary>
-public class ReadOptions
+public class ReadParams
 {
-	public int Count { get; set; }
+	public int FramesCount { get; set; }
 
-	public bool ForwardNow { get; set; }
+	public bool ReadForvard { get; set; }
 
-	public bool LoadDepends { get; set; }
+	public bool OnlyIFrames { get; set; }
 
-	public int TimeInterval { get; set; }
+	public int SkipTime { get; set; }
 }
 
 /// <summary>
@@ -124,12 +126,14 @@ public class RawFrameWithDependencies
 }
 
 /// <summary>
-/// How a read of an archive stream ended.
+/// How a read of an archive stream ended; Error: the stream found no file (left) to read from (the archive engine's
+/// MediaContinuousReader, part arch25e).
 /// </summary>
 public enum MediaStreamStatuses
 {
 	OK,
 	EOF,
+	Error,
 }
 
 namespace Gardalor.NewArchive
@@ -139,6 +143,9 @@ namespace Gardalor.NewArchive
 	/// </summary>
 	public interface IMediaReader<T> : IDisposable
 	{
+		/// <summary>The stream the reader reads (the engine's readers: the stream's layer key, which gives its thinning depth).</summary>
+		T Description { get; }
+
 		/// <summary>A stream from the frame the search type finds at the time.</summary>
 		MediaStream CreateStream(DateTime time, SearchTypes searchType);
 

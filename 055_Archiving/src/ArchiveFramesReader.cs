@@ -169,7 +169,7 @@ public class ArchiveFrameReader : IDisposable, ArchiveFrameReader2
                 stream = reader.CreateStream(requestedFrameLink.timestmp, searchType);
 
                 dependencyStream = archiveAccess.CreateSyncStreamReader(stream, request);
-                var result = dependencyStream.Read(new ReadOptions { Count = 1, ForwardNow = forwardNow, LoadDepends = tryGardalor, TimeInterval = tuplesToSkip }, out var readStatus);
+                var result = dependencyStream.Read(new ReadParams { FramesCount = 1, ReadForvard = forwardNow, OnlyIFrames = tryGardalor, SkipTime = tuplesToSkip }, out var readStatus);
                 if (readStatus == MediaStreamStatuses.OK)
                 {
                     var first = result[0];
@@ -198,12 +198,12 @@ public class ArchiveFrameReader : IDisposable, ArchiveFrameReader2
             }
             else
             {
-                var result = dependencyStream.Read(new ReadOptions
+                var result = dependencyStream.Read(new ReadParams
                 {
-                    Count = count,
-                    ForwardNow = forwardNow,
-                    LoadDepends = tryGardalor,
-                    TimeInterval = tuplesToSkip
+                    FramesCount = count,
+                    ReadForvard = forwardNow,
+                    OnlyIFrames = tryGardalor,
+                    SkipTime = tuplesToSkip
                 }, out var readStatus);
 
 

@@ -30,7 +30,7 @@ public class ArchiveStatistics
 				MediaStreamStatuses status;
 				do
 				{
-					var read = frames.Read(new ReadOptions { Count = 100, ForwardNow = true }, out status);
+					var read = frames.Read(new ReadParams { FramesCount = 100, ReadForvard = true }, out status);
 					if (read == null || read.Length == 0)
 						break;
 					foreach (var frame in read)

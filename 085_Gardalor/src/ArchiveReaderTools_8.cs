@@ -4,6 +4,10 @@ using System.Linq;
 
 using Gardalor.NewArchive;
 using Common.Logging;
+using ChunkEntry = RecordBatch; // a block read: its head chunk and the chunks it depends on
+using ChunkReadOptions = ReadParams; // what a read asks for, under its built name
+using IReaderFactory = IArchiveReaderFactory; // the archive file readers' factory under its built name
+using MediaDescription = ArchiveMediaDescriptionKey; // a stream's layer key under its built name
 
 using Object = System.Object;
 using String = System.String;
@@ -12,7 +16,7 @@ internal class ChunkHelpers
 {
     public static bool IsPendingOrNeedsDependencies(IDataWriter writer)
     {
-        return writer.ReadingStatus == FileReadingStatuses.Unknown || writer.ReadingStatus == FileReadingStatuses.NeedDependens;
+        return writer.ReadingStatus == FileReadingStatuses.Success || writer.ReadingStatus == FileReadingStatuses.NeedDependens;
     }
 
     public static bool IsEndOfFileOrError(IDataWriter writer)
@@ -46,7 +50,7 @@ internal class ChunkHelpers
 
         // When KeyFramesOnly is set, only frames with index zero can pass. This check runs before
         // the null check on previous, so it also applies to the very first chunk.
-        if (candidate.Chunk.Key.Header.FrameIndex > 0 && options.KeyFramesOnly)
+        if (candidate.Chunk.Key.DataFromSql.DependenciesCount > 0 && options.OnlyIFrames)
         {
             return false;
         }
@@ -59,7 +63,7 @@ internal class ChunkHelpers
         // A frame with an index above zero is kept only when its index is exactly one more than
         // the last kept frame's index. A gap in indexes therefore drops every following non-zero
         // frame until a frame with index zero arrives.
-        if (candidate.Chunk.Key.Header.FrameIndex > 0 && candidate.Chunk.Key.Header.FrameIndex != previous.Chunk.Key.Header.FrameIndex + 1)
+        if (candidate.Chunk.Key.DataFromSql.DependenciesCount > 0 && candidate.Chunk.Key.DataFromSql.DependenciesCount != previous.Chunk.Key.DataFromSql.DependenciesCount + 1)
         {
             return false;
         }
@@ -67,7 +71,7 @@ internal class ChunkHelpers
         // The spacing check is symmetric because of Math.Abs, so it works when reading forward or
         // backward. For example, a previous chunk at 10:00:00.000 and a candidate at 10:00:00.040
         // are 40 ms apart, and the candidate is kept only if MinIntervalMs is 40 or less.
-        return Math.Abs(previous.Chunk.Key.Header.Time.Subtract(candidate.Chunk.Key.Header.Time).TotalSeconds) * 1000 >= options.MinIntervalMs;
+        return Math.Abs(previous.Chunk.Key.DataFromSql.TimeStamp.Subtract(candidate.Chunk.Key.DataFromSql.TimeStamp).TotalSeconds) * 1000 >= options.SkipTime;
     }
 
     /// <summary>
@@ -83,7 +87,7 @@ internal class ChunkHelpers
             {
                 chunks[index] = new MediaChunkWithDependencies
                 {
-                    Chunk = RecordSnapshot.ToData(entries[index].chunk),
+                    Chunk = RecordSnapshot.ToData(entries[index].Head),
 
                     Dependencies = RecordSnapshot.ToDataArray(entries[index].items),
                 };
@@ -101,7 +105,7 @@ internal class ChunkHelpers
     {
         var chunkSet = new ChunkSet
         {
-            Status = MediaStreamStatuses.Unknown,
+            Status = MediaStreamStatuses.OK,
 
             Chunks = new MediaChunkWithDependencies[entries.Length],
         };
@@ -111,7 +115,7 @@ internal class ChunkHelpers
             {
                 chunkSet.Chunks[index] = new MediaChunkWithDependencies
                 {
-                    Chunk = RecordSnapshot.ToData(entries[index].chunk),
+                    Chunk = RecordSnapshot.ToData(entries[index].Head),
 
                     Dependencies = RecordSnapshot.ToDataArray(entries[index].items),
                 };
@@ -122,14 +126,14 @@ internal class ChunkHelpers
     }
 
 
-    public static IDataWriter ReadFileStatus(ChunkReadOptions options, IArchiveReader reader)
+    public static IDataWriter ReadFileStatus(ChunkReadOptions options, IArchiveSearcher reader)
     {
         // Seeks to the first record of the current file when reading forward and to its last
         // record when reading backward.
-        return reader.SeekRecord(options.IsForward ? reader.CurrentFile.Record.Period.First.Time : reader.CurrentFile.Record.Period.Last.Time, SearchTypes.ExactForward, false);
+        return reader.SeekRecord(options.ReadForvard ? reader.CurrentFile.Record.GetVersion().Created.Time : reader.CurrentFile.Record.GetVersion().Volume.Time, SearchTypes.ExactForward, false);
     }
 
-    public static IArchiveReader SwitchReader(bool forward, IArchiveReader reader, IReaderFactory factory)
+    public static IArchiveSearcher SwitchReader(bool forward, IArchiveSearcher reader, IReaderFactory factory)
     {
         // The old reader is disposed only after its CurrentFile has been used to find the
         // neighbour. It is disposed even when no neighbour exists and null is returned.
@@ -158,7 +162,7 @@ internal class ArchiveMediaReader : MediaReaderBase
         _source = source;
     }
 
-    public override IArchiveReader TryCreateReader(DateTime dateTime, SearchTypes searchType)
+    public override IArchiveSearcher TryCreateReader(DateTime dateTime, SearchTypes searchType)
     {
         // Проверяем кол-во попыток и время обработки
         var file = FindFile(dateTime, searchType);
@@ -189,7 +193,7 @@ internal class ArchiveMediaReader : MediaReaderBase
     }
 
 
-    public override IArchiveReader TryCreateNextReader(FileAccessEvent file)
+    public override IArchiveSearcher TryCreateNextReader(FileAccessEvent file)
     {
         var next = TryFindNextFile(file);
         if (next == null)
@@ -201,7 +205,7 @@ internal class ArchiveMediaReader : MediaReaderBase
     }
 
 
-    public override IArchiveReader TryCreatePrevReader(FileAccessEvent file)
+    public override IArchiveSearcher TryCreatePrevReader(FileAccessEvent file)
     {
         var previous = TryFindPrevFile(file);
         if (previous == null)
@@ -221,17 +225,17 @@ internal class ArchiveMediaReader : MediaReaderBase
 
     public override FileAccessEvent TryFindNextFile(FileAccessEvent file)
     {
-        return _source.Drive.FindNextFile(file);
+        return _source.Drive.GetNextFile(file);
     }
 
 
     public override FileAccessEvent TryFindPrevFile(FileAccessEvent file)
     {
-        return _source.Drive.FindPrevFile(file);
+        return _source.Drive.GetPreviousFile(file);
     }
 
 
-    public override IArchiveReader TryCreateReader(FileAccessEvent file)
+    public override IArchiveSearcher TryCreateReader(FileAccessEvent file)
     {
         return _source.CreateFileReader(file);
     }
@@ -239,13 +243,13 @@ internal class ArchiveMediaReader : MediaReaderBase
 
     public override List<RecordFragment> FindFragmentsRude(DateTime queryTimeUtc)
     {
-        return _source.Drive.FindFragmentsRude(Description, queryTimeUtc);
+        return _source.Drive.GetRecordFragments(Description, queryTimeUtc);
     }
 
 
     public override List<Gardalor.Archiving.ArchiveDateTimeInterval> FindArchiveDateTimeIntervals(DateTime fromTimeUtc, DateTime toTimeUtc)
     {
-        return _source.Drive.FindArchiveDateTimeIntervals(Description, fromTimeUtc, toTimeUtc);
+        return _source.Drive.GetTimeIntervals(Description, fromTimeUtc, toTimeUtc);
     }
 }
 
@@ -275,11 +279,11 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
 
     #region Реализация необходимых сущностей
 
-    public abstract IArchiveReader TryCreateReader(DateTime dateTime, SearchTypes searchType);
+    public abstract IArchiveSearcher TryCreateReader(DateTime dateTime, SearchTypes searchType);
 
-    public abstract IArchiveReader TryCreateNextReader(FileAccessEvent file);
+    public abstract IArchiveSearcher TryCreateNextReader(FileAccessEvent file);
 
-    public abstract IArchiveReader TryCreatePrevReader(FileAccessEvent file);
+    public abstract IArchiveSearcher TryCreatePrevReader(FileAccessEvent file);
 
     protected abstract FileAccessEvent FindFile(DateTime searchTimeUtc, SearchTypes searchType);
 
@@ -287,7 +291,7 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
 
     public abstract FileAccessEvent TryFindPrevFile(FileAccessEvent file);
 
-    public abstract IArchiveReader TryCreateReader(FileAccessEvent file);
+    public abstract IArchiveSearcher TryCreateReader(FileAccessEvent file);
 
     public abstract List<RecordFragment> FindFragmentsRude(DateTime queryTimeUtc);
 
@@ -310,7 +314,7 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
         }
     }
 
-    public IArchiveReaderSource CreateStream(DateTime searchTimeUtc, SearchTypes searchType)
+    public MediaStream CreateStream(DateTime searchTimeUtc, SearchTypes searchType)
     {
         lock (_syncRoot)
         {
@@ -369,7 +373,7 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
             {
                 filesLooked += 1;
                 // The walk stops at the first file that starts after the end of the query.
-                if (file.Record.Period.First.Time > toTimeUtc)
+                if (file.Record.GetVersion().Created.Time > toTimeUtc)
                 {
                     break;
                 }
@@ -380,7 +384,7 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
                     break;
                 }
 
-                var fileId = file.Record.Identity.Id;
+                var fileId = file.Record.GetVersion().FileId;
 
                 // A file id seen twice means next-file navigation has looped, so the walk stops
                 // instead of repeating.
@@ -394,7 +398,7 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
 
                 // Ranges come from the link table when it has an entry for the file. Otherwise the
                 // file is opened briefly, and a file that cannot be opened adds no ranges.
-                var links = _linkTable.GetLinks(file.Handle);
+                var links = _linkTable.GetLinks(file.Pointer);
                 var ranges = links != null ? links.Folders : null;
 
                 if (links == null)

@@ -1,7 +1,8 @@
 using System.Linq;
 using Gardalor.NewArchive;
+using _UjXocSLearJonzn1dx5GK8DwPTRA = RecordBatch; // the block read: its head and the items it depends on
 
-internal class ClusterChainReader
+internal partial class ClusterChainReader
 {
   /// <summary>
   /// Walks a chain of linked headers backwards from the given record. When readAll is false only
@@ -25,8 +26,8 @@ internal class ClusterChainReader
       result.Chunks[0] = new _UjXocSLearJonzn1dx5GK8DwPTRA
       {
         items = new RecordSnapshot[0],
-        _6e8TMhea7fj3HSoBRpD7K1LFitcA = readChunk(
-          record._m27dAWcRxTXBHcfncOy7E9RKHOl)
+        Head = readChunk(
+          record.Offset)
       };
       return result;
     }
@@ -53,11 +54,11 @@ internal class ClusterChainReader
           record.UpdatedTicks
          );
       }
-      var offset = record._m27dAWcRxTXBHcfncOy7E9RKHOl;
+      var offset = record.Offset;
       var voffsets = result.Chunks[0];
       if (isFirst)
       {
-        voffsets._6e8TMhea7fj3HSoBRpD7K1LFitcA = readChunk(offset);
+        voffsets.Head = readChunk(offset);
       } else
       {
         voffsets.items[index] = readChunk(offset);
@@ -91,11 +92,11 @@ internal class ClusterChainReader
   public static bool HasAdjustOffsets(
     _UjXocSLearJonzn1dx5GK8DwPTRA a)
   {
-    return a._6e8TMhea7fj3HSoBRpD7K1LFitcA
+    return a.Head
           .Key
-          ._6e8TMhea7fj3HSoBRpD7K1LFitcA
-          ._67JOZLAPFnDIylOWxsKtMPPdALn
-          ._NalDVmFvru8qO4NZNCH0oj0WjQl;
+          .KeyData
+          .DataFromSql
+          .IsSourceStreamHasBFrames;
   }
 
   /// <summary>
@@ -117,7 +118,7 @@ internal class ClusterChainReader
       index++)
     {
       info.items[index] =
-        info._6e8TMhea7fj3HSoBRpD7K1LFitcA;
+        info.Head;
     }
   }
 
@@ -125,7 +126,7 @@ internal class ClusterChainReader
   private static bool IsPartCountEnough(
     _UjXocSLearJonzn1dx5GK8DwPTRA a)
   {
-    return a._8lvWCVOVE3bNDRG5yHETiau7mEi >= 0x4;
+    return a.ItemCount >= 0x4;
   }
 
 
@@ -138,12 +139,12 @@ internal class ClusterChainReader
   {
     var first = result.Chunks[0];
     var isEmpty =
-      first._6e8TMhea7fj3HSoBRpD7K1LFitcA
+      first.Head
       .Record.Size == 0;
     
     // An empty head record (Size 0) starts the dependency chain from itself, otherwise from the
     // oldest item already read.
-    var prmOffsetStruct = isEmpty ? first._6e8TMhea7fj3HSoBRpD7K1LFitcA : first.items[0];
+    var prmOffsetStruct = isEmpty ? first.Head : first.items[0];
     var status = result.Status;
     RecordSnapshot[] headers;
     
@@ -208,7 +209,7 @@ internal class ClusterChainReader
       }
 
   var chunk =
-    readChunk(header._m27dAWcRxTXBHcfncOy7E9RKHOl);
+    readChunk(header.Offset);
   headers[index] = chunk;
 
   if (isFirst)

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
+using _KbHeRcaVSezPmHfH29NLaW6SPAK = ArchiveMediaKey; // the stream read (its description), under its built name
+using _GGD1waIJoQ0A3pRgA4olte1TDun = ArchiveMediaDescriptionKey; // one thinning layer of it, under its built name
 
 
 internal class CompositeMediaReader : 
@@ -30,7 +32,7 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
     /// An ArchiveInternalException while opening the stream gives an empty stream instead of an
     /// error.
     /// </summary>
-    public IArchiveReaderSource CreateStream(
+    public MediaStream CreateStream(
       DateTime searchTimeUtc,
       SearchTypes searchType)
     {
@@ -64,7 +66,7 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
               GetMergeIntervalSec(reader.Description);
 
             var merged =
-              FragmentMerger._82Hgl9XtbtjHaweanMcEs0HyVxs(
+              FragmentMerger.MergeFragments(
                 found, 
                 intervalSec);
 
@@ -87,7 +89,7 @@ Gardalor.NewArchive.IMediaReader<_KbHeRcaVSezPmHfH29NLaW6SPAK>
               GetMergeIntervalSec(reader.Description);
 
             var merged =
-              FragmentMerger._82Hgl9XtbtjHaweanMcEs0HyVxs(
+              FragmentMerger.MergeFragments(
                 found,
                 intervalSec);
 

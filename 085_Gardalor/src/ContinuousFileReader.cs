@@ -1,5 +1,6 @@
 using System;
 using Gardalor.NewArchive;
+using FileReadingParameters = ReadParams; // what a read asks for, under its built name
 
 /// <summary>
 /// Passes each written record to the continueReading callback given at construction.

@@ -14,4 +14,13 @@ public static class DateExtension
             elapsed = elapsed.Duration();
         return elapsed.TotalMilliseconds >= intervalMs;
     }
+
+    /// <summary>
+    /// True when at least timeoutMs milliseconds of Environment.TickCount have passed since enterTime (a TickCount
+    /// taken earlier; the archive's RawFramesStream resets it after each frame read).
+    /// </summary>
+    public static bool HasTimedOut(ref int enterTime, int timeoutMs)
+    {
+        return unchecked(Environment.TickCount - enterTime) >= timeoutMs;
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using Gardalor.NewArchive;
+using ReadParameters = ReadParams; // what a read asks for, under its built name
 
 /// <summary>
 /// This stream always reports EndOfFile with no chunks, whatever the read parameters are.
@@ -8,7 +9,7 @@ internal class EmptyMediaStream : IMediaStreamBase<MediaChunkWithDependencies>, 
 {
 	public MediaChunkWithDependencies[] Read(ReadParameters readParams, out MediaStreamStatuses status)
 	{
-		status = MediaStreamStatuses.EndOfFile;
+		status = MediaStreamStatuses.EOF;
 		return new MediaChunkWithDependencies[0];
 	}
 

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.NewArchive;
+using ChunkEntry = RecordBatch; // a block read: its head chunk and the chunks it depends on
+using FileReadingResult = ContinuousFileReader; // a seek's result, which reads the next batches on
+using FileReadRequest = ReadParams; // what a read asks for, under its built name
 
 /// <summary>
 /// Base for archive readers: seeks a record by time, then serves batches of following chunks
 /// through the returned result. All public entry points lock syncRoot.
 /// </summary>
-internal abstract class FileReaderBase : IDisposable, IArchiveReader
+internal abstract class FileReaderBase : IDisposable, IArchiveSearcher
 {
     private FileReadingResult _result;
     private StoredRecord2 _lastReadFileLink;
@@ -44,7 +47,7 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
             var counter = 0;
             // A file waiting for deletion is reported as a read error without touching its
             // contents.
-            if (ArchiveRecord.FromNative(CurrentFile.Handle).FileStatus == FileStatuses.WaitingDeletion)
+            if (ArchiveRecord.FromNative(CurrentFile.Pointer).Status == FileStatuses.WaitingDeletion)
             {
                 return HandleErrorDuringFileRead();
             }
@@ -72,12 +75,12 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
 
                 _result = new FileReadingResult(ReadFileData)
                 {
-                    Result = result.Status,
-                    Results = result.Chunks
+                    ReadingStatus = result.Status,
+                    Batches = result.Chunks
                 };
                 // Later batches continue from the first chunk of this read, so ReadFileData needs
                 // this link set before it can run.
-                _lastReadFileLink = _result.Results[0].Header.Record;
+                _lastReadFileLink = _result.Batches[0].Head.Record;
                 return _result;
             }
             catch (Exception ex)
@@ -105,14 +108,14 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
             if (readRequest == null)
                 throw new ArgumentNullException("mediaReadParams");
 
-            var chunksCount = readRequest.BufferSize;
+            var chunksCount = readRequest.FramesCount;
             if (chunksCount < 1)
                 throw new ArgumentOutOfRangeException("mediaReadParams");
 
             var filesNode = new ChunkEntry[chunksCount];
             // The batch array replaces the previous results even if it ends up only partly filled;
             // unread slots stay null.
-            _result.Results = filesNode;
+            _result.Batches = filesNode;
             var internalErrorCounter = 0;
             var chunksRead = 0;
             // Stops after a full batch or after MaxReadAttempts failed reads, whichever comes
@@ -121,15 +124,15 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
             {
                 // Rechecked every iteration because the file can be marked for deletion while a
                 // batch is being read.
-                if (ArchiveRecord.FromNative(CurrentFile.Handle).FileStatus == FileStatuses.WaitingDeletion)
+                if (ArchiveRecord.FromNative(CurrentFile.Pointer).Status == FileStatuses.WaitingDeletion)
                 {
-                    _result.Result = FileReadingStatuses.ReadErrorOccured;
+                    _result.ReadingStatus = FileReadingStatuses.ReadErrorOccured;
                     return;
                 }
 
                 DateTime? lastChunkTime = null;
                 if (chunksRead > 0)
-                    lastChunkTime = filesNode[chunksRead - 1].Header.Key.Values.ContentHeader.Timestamp;
+                    lastChunkTime = filesNode[chunksRead - 1].Head.Key.KeyData.DataFromSql.TimeStamp;
 
                 _lastReadFileLink = FileReaderHelpers.GetNextFileLink(
                     _lastReadFileLink,
@@ -145,14 +148,14 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
 
                 // Records with a non-zero size are skipped unless the read is backward and not
                 // playing.
-                var requiresSources = !readRequest.Backward || readRequest.IsPlaying;
+                var requiresSources = readRequest.ReadForvard || readRequest.OnlyIFrames;
                 var restartReading = false;
                 // Chunks closer in time to the previous one than Discontinuity (milliseconds) are
                 // skipped; e.g. with Discontinuity 500, chunks 0.3 s apart give 300 < 500 and the
                 // second is dropped.
                 if (chunksRead > 0)
-                    restartReading = Math.Abs(filesNode[chunksRead - 1].Header.Key.Values.ContentHeader.Timestamp.Subtract(_lastReadFileLink.Timestamp).TotalSeconds) * 1000 <
-                                            readRequest.Discontinuity;
+                    restartReading = Math.Abs(filesNode[chunksRead - 1].Head.Key.KeyData.DataFromSql.TimeStamp.Subtract(_lastReadFileLink.Timestamp).TotalSeconds) * 1000 <
+                                            readRequest.SkipTime;
 
                 // The non-short-circuit | is used, but both sides are plain booleans, so the
                 // result matches ||.
@@ -162,7 +165,7 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
                     {
                         filesNode[chunksRead] = new ChunkEntry
                         {
-                            Header = ReadChunkData(_lastReadFileLink.Position)
+                            Head = ReadChunkData(_lastReadFileLink.Offset)
                         };
                         chunksRead++;
                     }
@@ -192,7 +195,7 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
                 status = FileReadingStatuses.ReachEndOfFile;
             }
 
-            _result.Result = status;
+            _result.ReadingStatus = status;
         }
     }
 
@@ -205,7 +208,7 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
     {
         _result = new FileReadingResult(ReadFileData)
         {
-            Result = FileReadingStatuses.ReachEndOfFile,
+            ReadingStatus = FileReadingStatuses.ReachEndOfFile,
         };
         return _result;
     }
@@ -214,7 +217,7 @@ internal abstract class FileReaderBase : IDisposable, IArchiveReader
     {
         _result = new FileReadingResult(ReadFileData)
         {
-            Result = FileReadingStatuses.ReadErrorOccured,
+            ReadingStatus = FileReadingStatuses.ReadErrorOccured,
         };
         return _result;
     }

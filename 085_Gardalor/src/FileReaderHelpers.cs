@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.NewArchive;
+using ArchiveTimestamp = ChunkTimeKey; // a record's time and position in its file, under its built name
+using FileReadRequest = ReadParams; // what a read asks for, under its built name
+using SearchTypesExtensions = ArchiveInfoUtils; // the search-type checks, under their built name
 
 /// <summary>
 /// Navigation over the record chain of a file: time search and stepping to the next record, sharing
@@ -21,15 +24,15 @@ internal class FileReaderHelpers
     public static StoredRecord2 GetNextFileLink(StoredRecord2 current,
         FileReadRequest readRequest,
         HeaderReader reader,
-        IArchiveReader caller,
+        IArchiveSearcher caller,
         ILinkTable index,
         DateTime? lastChunkTime,
         ref int redirectionCounter)
     {
         // Backward reads follow CreatedTicks and forward reads follow UpdatedTicks as the position
         // of the next record.
-        var nextPosition = readRequest.Backward ? current.CreatedTicks : current.UpdatedTicks;
-        return GetNextFileLink(current.Position, nextPosition, readRequest.Backward, readRequest.Discontinuity,
+        var nextPosition = !readRequest.ReadForvard ? current.CreatedTicks : current.UpdatedTicks;
+        return GetNextFileLink(current.Offset, nextPosition, !readRequest.ReadForvard, readRequest.SkipTime,
             reader, caller, lastChunkTime, ref redirectionCounter);
     }
 
@@ -38,7 +41,7 @@ internal class FileReaderHelpers
         HeaderReader reader,
         out StoredRecord2 result,
         ref int redirectionCounter,
-        IArchiveReader caller,
+        IArchiveSearcher caller,
         ILinkTable index)
     {
         result = null;
@@ -51,9 +54,9 @@ internal class FileReaderHelpers
         if (!IsEventInInterval(currentFile, time, searchType))
             return false;
 
-        var fileInfo = ArchiveRecord.FromNative(currentFile.Handle).FileInfoRecord;
+        var fileInfo = ArchiveRecord.FromNative(currentFile.Pointer).GetVersion();
         // Starting point when no file entry passes the time test below.
-        var startFile = reverse ? fileInfo.First : fileInfo.Volume;
+        var startFile = reverse ? fileInfo.Created : fileInfo.Volume;
         var files = reverse
             ? Enumerable.Reverse(caller.GetFileLinks().Files).ToList()
             : caller.GetFileLinks().Files.ToList();
@@ -67,7 +70,7 @@ internal class FileReaderHelpers
                 // time test.
                 if (searchType == SearchTypes.ByWholeFile)
                 {
-                    result = DoGetFileLink(file.Sequence, reverse, reader, ref redirectionCounter, caller);
+                    result = DoGetFileLink(file.Ordinal, reverse, reader, ref redirectionCounter, caller);
                     return result != null;
                 }
                 startFile = file;
@@ -81,7 +84,7 @@ internal class FileReaderHelpers
             if (files.Any())
             {
                 var file = files.Last();
-                result = DoGetFileLink(file.Sequence, reverse, reader, ref redirectionCounter, caller);
+                result = DoGetFileLink(file.Ordinal, reverse, reader, ref redirectionCounter, caller);
                 return result != null;
             }
             return false;
@@ -89,7 +92,7 @@ internal class FileReaderHelpers
 
         if (!SearchTypesExtensions.IsNoSearchType(searchType))
         {
-            var position = startFile.Sequence;
+            var position = startFile.Ordinal;
             // Walks the chain until a record satisfies the search type, the chain ends, or the
             // error budget is spent.
             while (redirectionCounter < MaxReadAttempts && !IsPositionOutOfRange(currentFile, position))
@@ -121,7 +124,7 @@ internal class FileReaderHelpers
             // Nearest search: keeps the record with the smallest absolute time difference and
             // stops once the distance grows while moving away from the target.
             var bestDistance = TimeSpan.MaxValue;
-            var position = startFile.Sequence;
+            var position = startFile.Ordinal;
             while (redirectionCounter < MaxReadAttempts && !IsPositionOutOfRange(currentFile, position))
             {
                 var record = DoGetFileLink(position, reverse, reader, ref redirectionCounter, caller);
@@ -152,7 +155,7 @@ internal class FileReaderHelpers
         bool forward,
         int discontinuity,
         HeaderReader reader,
-        IArchiveReader caller,
+        IArchiveSearcher caller,
         DateTime? lastChunkTime,
         ref int redirectionCounter)
     {
@@ -174,7 +177,7 @@ internal class FileReaderHelpers
 
         while (redirectionCounter < MaxReadAttempts)
         {
-            if (IsPositionOutOfRange(caller.CurrentFile, current.Sequence))
+            if (IsPositionOutOfRange(caller.CurrentFile, current.Ordinal))
                 return null;
 
             // Entries closer to the last chunk than the discontinuity are skipped without reading
@@ -183,7 +186,7 @@ internal class FileReaderHelpers
                 Math.Abs(lastChunkTime.Value.Subtract(current.Time).TotalMilliseconds) < discontinuity)
             {
                 ArchiveTimestamp following;
-                if (!TryGetAdjacentFile(current.Sequence, forward, caller, out following))
+                if (!TryGetAdjacentFile(current.Ordinal, forward, caller, out following))
                     return null;
                 current = following;
                 continue;
@@ -191,7 +194,7 @@ internal class FileReaderHelpers
 
             try
             {
-                var record = reader(current.Sequence);
+                var record = reader(current.Ordinal);
                 // When stepping by files, only records with zero size are returned; others move on
                 // to the next entry.
                 if (!skipByFiles || record.Size == 0)
@@ -205,7 +208,7 @@ internal class FileReaderHelpers
             }
 
             ArchiveTimestamp next;
-            if (!TryGetAdjacentFile(current.Sequence, forward, caller, out next))
+            if (!TryGetAdjacentFile(current.Ordinal, forward, caller, out next))
                 return null;
             current = next;
         }
@@ -217,7 +220,7 @@ internal class FileReaderHelpers
         bool reverse,
         HeaderReader reader,
         ref int redirectionCounter,
-        IArchiveReader caller)
+        IArchiveSearcher caller)
     {
         // Zero discontinuity forces plain chain following starting at position; -1 is never used
         // as a position here.
@@ -227,7 +230,7 @@ internal class FileReaderHelpers
     /// <summary>
     /// Returns the first entry past position in the given direction; false when none remains.
     /// </summary>
-    private static bool TryGetAdjacentFile(long position, bool forward, IArchiveReader caller, out ArchiveTimestamp result)
+    private static bool TryGetAdjacentFile(long position, bool forward, IArchiveSearcher caller, out ArchiveTimestamp result)
     {
         result = default(ArchiveTimestamp);
         IEnumerable<ArchiveTimestamp> files;
@@ -238,8 +241,8 @@ internal class FileReaderHelpers
 
         foreach (var file in files)
         {
-            if ((forward && file.Sequence > position) ||
-                (!forward && file.Sequence < position))
+            if ((forward && file.Ordinal > position) ||
+                (!forward && file.Ordinal < position))
             {
                 result = file;
                 return true;
@@ -258,7 +261,7 @@ internal class FileReaderHelpers
         var reverse = searchType == SearchTypes.After ||
             searchType == SearchTypes.AfterOrEqual ||
             SearchTypesExtensions.IsNoSearchType(searchType);
-        var fileInfo = ArchiveRecord.FromNative(file.Handle).FileInfoRecord;
+        var fileInfo = ArchiveRecord.FromNative(file.Pointer).GetVersion();
 
         if (time > fileInfo.Volume.Time && reverse && !SearchTypesExtensions.IsNoSearchType(searchType))
             return false;
@@ -267,10 +270,10 @@ internal class FileReaderHelpers
             (searchType == SearchTypes.After || searchType == SearchTypes.Before))
             return false;
 
-        if (time < fileInfo.First.Time && !reverse && !SearchTypesExtensions.IsNoSearchType(searchType))
+        if (time < fileInfo.Created.Time && !reverse && !SearchTypesExtensions.IsNoSearchType(searchType))
             return false;
 
-        if (time == fileInfo.First.Time && !reverse &&
+        if (time == fileInfo.Created.Time && !reverse &&
             (searchType == SearchTypes.After || searchType == SearchTypes.Before))
             return false;
 
@@ -279,8 +282,8 @@ internal class FileReaderHelpers
 
     private static bool IsPositionOutOfRange(FileAccessEvent file, long position)
     {
-        var fileInfo = ArchiveRecord.FromNative(file.Handle).FileInfoRecord;
+        var fileInfo = ArchiveRecord.FromNative(file.Pointer).GetVersion();
         // -1 marks the end of a chain; positions beyond the last sequence are outside this file.
-        return position == -1L || position > fileInfo.Volume.Sequence;
+        return position == -1L || position > fileInfo.Volume.Ordinal;
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Gardalor.NewArchive;
+using RecordMode = ArchiveMediaDescriptionKey; // a stream's layer key under its built name (MediaReaderBase.FindFragments)
 
 static class FragmentTypeMapper
 {

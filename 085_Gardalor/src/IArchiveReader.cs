@@ -4,7 +4,7 @@ using System;
 /// <summary>
 /// Reader over a single archive file; CurrentFile is the file it is positioned in.
 /// </summary>
-internal interface IArchiveReader : IDisposable
+internal interface IArchiveSearcher : IDisposable
 {
 	FileAccessEvent CurrentFile
 	{

@@ -6,8 +6,8 @@ using System;
 /// </summary>
 internal interface IArchiveReaderFactory
 {
-	IArchiveReader TryCreateReader(DateTime dateTime, SearchTypes searchType);
-	IArchiveReader TryCreateReader(FileAccessEvent file);
-	IArchiveReader TryCreateNextReader(FileAccessEvent file);
-	IArchiveReader TryCreatePrevReader(FileAccessEvent file);
+	IArchiveSearcher TryCreateReader(DateTime dateTime, SearchTypes searchType);
+	IArchiveSearcher TryCreateReader(FileAccessEvent file);
+	IArchiveSearcher TryCreateNextReader(FileAccessEvent file);
+	IArchiveSearcher TryCreatePrevReader(FileAccessEvent file);
 }

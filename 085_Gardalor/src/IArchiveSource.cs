@@ -5,7 +5,7 @@ using Gardalor.NewArchive;
 /// One archive source with its own Id and a drive index. ReleaseResources frees what LoadAchive
 /// acquired.
 /// </summary>
-internal interface IArchiveSource
+internal partial interface IArchiveSource
 {
 	Guid Id
 	{
@@ -17,7 +17,7 @@ internal interface IArchiveSource
 		get;
 	}
 
-	IArchiveReader CreateFileReader(FileAccessEvent file);
+	IArchiveSearcher CreateFileReader(FileAccessEvent file);
 
 	void ApplyChange(MediaChunk chunk);
 

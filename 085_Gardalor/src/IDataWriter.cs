@@ -1,9 +1,10 @@
 using System;
+using DataRecord = ReadParams; // what a read asks for: how many chunks, which way, key frames only, the skip
 
 /// <summary>
 /// Disposable writer for data records.
 /// </summary>
-internal interface IDataWriter : IDisposable
+internal partial interface IDataWriter : IDisposable
 {
     void WriteRecord(DataRecord record);
 }

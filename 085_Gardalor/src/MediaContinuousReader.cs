@@ -5,11 +5,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using ArchiveReaderProvider = IArchiveReaderFactory; // the archive file readers' factory under its built name
+using ChunkBlock = RecordBatch; // a block read: its head chunk and the chunks it depends on
 
 internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependencies>, IDisposable, IArchiveReaderSource
 {
-    private readonly IMcLogger _Logger = LoggerFactory.CreateLogger("ArchiveServerSelects");
-    private IArchiveReader _m_curReader;
+    private readonly IMcLogger _Logger = LoggerFactory.GetLogger("ArchiveServerSelects");
+    private IArchiveSearcher _m_curReader;
     private IDataWriter _curReadingResult;
     public event Action<IArchiveReaderSource> Disposing;
     private readonly ArchiveReaderProvider _readerProvider;
@@ -84,7 +86,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                     // In key-frames-only mode a non-zero frame version marks a dependent frame, so
                     // its first dependency is returned as a standalone chunk instead. The stream
                     // then steps back one key frame.
-                    if (this._m_ResultChunks[0].Chunk.Key.FrameInfo.Version == 0)
+                    if (this._m_ResultChunks[0].Chunk.Key.DataFromSql.DependenciesCount == 0)
                     {
                         chunkWithDependencies = this._m_ResultChunks[0];
                     }
@@ -142,7 +144,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
     {
         this._m_curReader = null;
         this._curReadingResult = null;
-        IArchiveReader archiveReader = this._readerProvider.TryCreateReader(firstDate, searchType);
+        IArchiveSearcher archiveReader = this._readerProvider.TryCreateReader(firstDate, searchType);
         if (archiveReader == null)
         {
             this.SetErrorState();
@@ -151,11 +153,11 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
         {
             // With no explicit search direction, the reader first searches one way; if that fails,
             // a new reader moved one file with SwitchReader(false) is searched the other way.
-            if (SearchTypeHelpers.IsNoSearchType(searchType))
+            if (ArchiveInfoUtils.IsNoSearchType(searchType))
             {
                 if (this.InternalTrySearchFile(firstDate, searchType, archiveReader, true))
                     return;
-                IArchiveReader reader = this._readerProvider.TryCreateReader(firstDate, searchType);
+                IArchiveSearcher reader = this._readerProvider.TryCreateReader(firstDate, searchType);
                 if (reader == null)
                 {
                     this.SetErrorState();
@@ -186,7 +188,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
     private bool InternalTrySearchFile(
         DateTime firstDate,
         SearchTypes searchType,
-        IArchiveReader reader,
+        IArchiveSearcher reader,
         bool isLow)
     {
         while (true)
@@ -196,12 +198,12 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
             this.ClearCurSearchFile();
             this._m_curReader = reader;
             this._curReadingResult = this._m_curReader.SeekRecord(firstDate, searchType, true);
-            if (this._curReadingResult.Status == FileReadingStatuses.OK)
+            if (this._curReadingResult.ReadingStatus == FileReadingStatuses.Success)
             {
                 this.ReadyToRead();
                 return true;
             }
-            if (this._curReadingResult.Status == FileReadingStatuses.NeedDependens)
+            if (this._curReadingResult.ReadingStatus == FileReadingStatuses.NeedDependens)
             {
                 if (this.InternalTryReadLastDependencies())
                 {
@@ -213,11 +215,11 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 // Dependencies could not be completed from earlier files, so decoding restarts
                 // from the start of this file instead of the requested time.
                 this._curReadingResult = this._m_curReader.SeekRecord(firstDate, SearchTypes.FromStartFile, false);
-                if (this._curReadingResult.Status == FileReadingStatuses.OK)
+                if (this._curReadingResult.ReadingStatus == FileReadingStatuses.Success)
                 {
                     // The block read from the file start is filled in place before it is published
                     // as the first result.
-                    ClusterChainReader.FillBlock(ref this._curReadingResult.Results[0]);
+                    ClusterChainReader.FillBlock(ref this._curReadingResult.Batches[0]);
                     this.ReadyToRead();
                     return true;
                 }
@@ -232,30 +234,30 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
 
     private bool InternalTryReadLastDependencies()
     {
-        ChunkBlock result = this._curReadingResult.Results[0];
+        ChunkBlock result = this._curReadingResult.Batches[0];
         // Number of dependency slots still empty in the first block; each step back into an
         // earlier file fills some of them, and zero means the dependencies are complete.
-        int num = result.SlotCount - result.LoadedCount;
-        IArchiveReader reader = this._readerProvider.TryCreatePrevReader(this._m_curReader.CurrentFile);
+        int num = result.SlotCount - result.FilledCount;
+        IArchiveSearcher reader = this._readerProvider.TryCreatePrevReader(this._m_curReader.CurrentFile);
         while (true)
         {
             if (num == 0)
                 return true;
             if (reader == null)
                 break;
-            IArchiveReader curReader = reader;
-            ArchiveTimestamp lastTimeStamp = reader.CurrentFile.Record.Information.LastTimeStamp;
+            IArchiveSearcher curReader = reader;
+            ChunkTimeKey lastTimeStamp = reader.CurrentFile.Record.GetVersion().Volume;
             IDataWriter read = curReader.SeekRecord(lastTimeStamp.Time, SearchTypes.End, true);
             try
             {
-                ChunkBlock previous = read.Results[0];
+                ChunkBlock previous = read.Batches[0];
                 // A block from the earlier file with a different chunk time is accepted only when
                 // the current chunk is last in its chain and one of its own items has that time.
-                if (previous.Chunk.Record.Time != result.Chunk.Record.Time)
+                if (previous.Head.Record.Timestamp != result.Head.Record.Timestamp)
                 {
                     if (!ClusterChainReader.IsChunkLast(result))
                         return false;
-                    if (!Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(chunk => chunk != null && chunk.Record.Time == previous.Chunk.Record.Time)))
+                    if (!Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(chunk => chunk != null && chunk.Record.Timestamp == previous.Head.Record.Timestamp)))
                         return false;
                 }
                 if (num < previous.SlotCount)
@@ -271,17 +273,17 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                     // When the block starts at record index 0, or already holds an index-0 record,
                     // the loaded records are shifted right by prepending previous.SlotCount empty
                     // slots, so the earlier file's frames have room in front of them.
-                    if (result.Chunk.Record.Index == 0 && result.items.Length == num2 || Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(ch =>
+                    if (result.Head.Record.Size == 0 && result.items.Length == num2 || Enumerable.Any<RecordSnapshot>((IEnumerable<RecordSnapshot>)result.items, (Func<RecordSnapshot, bool>)(ch =>
                    {
                        if (ch != null)
-                           return ch.Record.Index == 0;
+                           return ch.Record.Size == 0;
                        return false;
                    })))
                     {
                         List<RecordSnapshot> recordSnapshotList = Enumerable.ToList<RecordSnapshot>((IEnumerable<RecordSnapshot>)new RecordSnapshot[previous.SlotCount]);
                         recordSnapshotList.AddRange((IEnumerable<RecordSnapshot>)list);
                         result.items = recordSnapshotList.ToArray();
-                        num = result.SlotCount - result.LoadedCount;
+                        num = result.SlotCount - result.FilledCount;
                     }
                     if (num < previous.SlotCount)
                         return false;
@@ -289,9 +291,9 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 // Slots are filled from the back: the earlier file's key chunk takes the last free
                 // slot, then its loaded items are copied in reverse order in front of it. The loop
                 // stops at index3 > 0, so only LoadedCount - 1 items are copied.
-                result.items[--num] = previous.Chunk;
+                result.items[--num] = previous.Head;
                 int index2 = previous.ItemCount - 1;
-                for (int index3 = previous.LoadedCount - 1; index3 > 0; --index3)
+                for (int index3 = previous.FilledCount - 1; index3 > 0; --index3)
                     result.items[--num] = previous.items[index2--];
             }
             finally
@@ -308,7 +310,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
 
     private void ReadyToRead()
     {
-        ChunkSet chunkSet = ChunkHelpers.CreateChunkSet(this._curReadingResult.Results);
+        ChunkSet chunkSet = ChunkHelpers.CreateChunkSet(this._curReadingResult.Batches);
         this._m_curState = chunkSet.Status;
         this._m_ResultChunks = chunkSet.Chunks;
     }
@@ -349,7 +351,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 // CollectChunksToKeep reconciles it with _firstChunk and the chunks already
                 // collected.
                 if (ChunkHelpers.IsPendingOrNeedsDependencies(this._curReadingResult))
-                    ChunkHelpers.CollectChunksToKeep(ref this._firstChunk, this._m_ResultChunks, this._curReadingResult.Results, readParams, ref index);
+                    ChunkHelpers.CollectChunksToKeep(ref this._firstChunk, this._m_ResultChunks, this._curReadingResult.Batches, readParams, ref index);
             }
             else
             {
@@ -364,7 +366,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                     SkipTime = readParams.SkipTime
                 };
                 this._curReadingResult.WriteRecord(readParams1);
-                ChunkHelpers.CollectChunksToKeep(ref this._firstChunk, this._m_ResultChunks, this._curReadingResult.Results, readParams, ref index);
+                ChunkHelpers.CollectChunksToKeep(ref this._firstChunk, this._m_ResultChunks, this._curReadingResult.Batches, readParams, ref index);
             }
         }
         // TickCount is in milliseconds, so the division gives seconds; for example, 450 ticks is
@@ -394,9 +396,9 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
             // distance is measured from the last collected frame.
             if (index > 0)
             {
-                DateTime dateTime = resultChunks[index - 1].Chunk.Key.FrameInfo.TimeStamp;
-                double totalMilliseconds1 = Math.Abs(dateTime.Subtract(nextFile.Record.Information.FirstTimeStamp.Time).TotalMilliseconds);
-                double totalMilliseconds2 = Math.Abs(dateTime.Subtract(nextFile.Record.Information.LastTimeStamp.Time).TotalMilliseconds);
+                DateTime dateTime = resultChunks[index - 1].Chunk.Key.DataFromSql.TimeStamp;
+                double totalMilliseconds1 = Math.Abs(dateTime.Subtract(nextFile.Record.GetVersion().Created.Time).TotalMilliseconds);
+                double totalMilliseconds2 = Math.Abs(dateTime.Subtract(nextFile.Record.GetVersion().Volume.Time).TotalMilliseconds);
                 // A file whose first and last timestamps both lie within SkipTime ms of the last
                 // frame is skipped. For example, with SkipTime 5000, a file 1200 ms and 3400 ms
                 // away is skipped, while one whose far end is 6000 ms away is used.

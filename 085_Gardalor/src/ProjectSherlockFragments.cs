@@ -24,7 +24,7 @@ class ChronologicalEvent : IComparable<ChronologicalEvent>
 	}
 }
 
-class FragmentMerger
+partial class FragmentMerger
 {
 	/// <summary>
 	/// Every merged span takes the first fragment's type; an empty input returns an empty list.

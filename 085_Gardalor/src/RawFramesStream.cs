@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using Gardalor;
 using Gardalor.NewArchive;
+using IArchiveFrameReader = DependencyStream; // a stream of frames each with its dependencies, under its built name
+using ArchiveReadParametrs = ReadParams; // what a read asks for, under its built name
 
 /// <summary>
 /// Предназначен для чтения сырых кадров из архивных чанков с учетом зависимостей кадров.
@@ -58,7 +60,7 @@ internal class RawFramesStream : IDisposable, IMediaStreamBase<RawFrameWithDepen
             throw new ObjectDisposedException("RawFramesStream");
 
         // The result is sized to the request and trimmed to the number actually read at the end.
-        var result = new RawFrameWithDependencies[readParams.RecordsCount];
+        var result = new RawFrameWithDependencies[readParams.FramesCount];
 
         int scuccessfullReads = 0;
 
@@ -68,10 +70,10 @@ internal class RawFramesStream : IDisposable, IMediaStreamBase<RawFrameWithDepen
         {
             var rawFrameReadParams = new ArchiveReadParametrs
             {
-                Direction = readParams.Direction,
-                RecordsCount = readParams.RecordsCount - scuccessfullReads,
-                TimeOut = readParams.TimeOut,
-                NeedPrefetch = readParams.NeedPrefetch
+                ReadForvard = readParams.ReadForvard,
+                FramesCount = readParams.FramesCount - scuccessfullReads,
+                SkipTime = readParams.SkipTime,
+                OnlyIFrames = readParams.OnlyIFrames
             };
 
             var chunkWithDependenciesArray = _rawFramesStream.Read(rawFrameReadParams, out status);
@@ -93,7 +95,7 @@ internal class RawFramesStream : IDisposable, IMediaStreamBase<RawFrameWithDepen
                 }
             }
         }
-        while (scuccessfullReads < readParams.RecordsCount && !DateExtension.HasTimedOut(ref enterTime, 1000 * 60));
+        while (scuccessfullReads < readParams.FramesCount && !DateExtension.HasTimedOut(ref enterTime, 1000 * 60));
 
         // With no frames read, EOF overrides whatever status the source gave.
         if (scuccessfullReads == 0)
@@ -134,7 +136,7 @@ internal class RawFramesStream : IDisposable, IMediaStreamBase<RawFrameWithDepen
                 Gardalor.RealTimeFrameProviding.RawFrameWrapper dependency;
 
                 if (!_rawFrameToMediaChunkConverter.TryCreateRawFrame(
-                    chunkData.Chunk, _streamDescription, out dependency))
+                    chunkData.Key, _streamDescription, out dependency))
                 {
                     result = false;
                     // After one failed dependency the rest are skipped, but the main chunk is
@@ -150,7 +152,7 @@ internal class RawFramesStream : IDisposable, IMediaStreamBase<RawFrameWithDepen
         Gardalor.RealTimeFrameProviding.RawFrameWrapper chunk;
 
         if (_rawFrameToMediaChunkConverter.TryCreateRawFrame(
-            withDependencies.Chunk.Chunk, _streamDescription, out chunk))
+            withDependencies.Chunk.Key, _streamDescription, out chunk))
         {
             rawFrame.Chunk = chunk;
         }

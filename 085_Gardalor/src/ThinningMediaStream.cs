@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.NewArchive;
+using ReadParameters = ReadParams; // what a read asks for, under its built name
+using StorageDescription = ArchiveMediaDescriptionKey; // the thinning layer key of a stream under its built name
 
 /// <summary>
 /// Reads one archive layer at a time and moves to another layer when the current one runs out or a
@@ -10,14 +12,14 @@ using Gardalor.NewArchive;
 internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies>, IDisposable, IArchiveReaderSource
 {
     private readonly IArchiveSource _archiveSource;
-    private readonly ArchiveInfo _archiveInfo;
+    private readonly StreamDescription _archiveInfo;
     private readonly bool _seekVideoIFrame;
     private DateTime _lastReadTime;
     private IMediaReader<StorageDescription> _reader;
     private IArchiveReaderSource _stream;
 
     public ThinningMediaStream(
-        ArchiveInfo listData,
+        StreamDescription listData,
         IArchiveSource orchestrator,
         DateTime playPosition,
         SearchTypes searchType,
@@ -62,7 +64,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
 
         // Reverse reads never switch layers here, so an empty reverse read returns what was
         // merged.
-        if (readParams.IsReverse == false && 
+        if (readParams.ReadForvard && 
             IsNoData(result, status) && 
             TrySwitchToDeeperLayer(storages, readParams) == false)
         {
@@ -128,7 +130,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
         {
             var descLayerDeepness = _reader.Description.Index;
             var workDescLayerDeepness = desc.Segment.Index;
-            if ((readParams.IsReverse == false) && 
+            if ((readParams.ReadForvard) && 
                 (workDescLayerDeepness > descLayerDeepness))
             {
                 OpenStream(
@@ -150,7 +152,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
     {
         // Both conditions are required: an empty array with any other status is not treated as end
         // of layer.
-        return dataList.Length == 0 && status == MediaStreamStatuses.NoData;
+        return dataList.Length == 0 && status == MediaStreamStatuses.Error;
     }
 
     private void MergeChunks(
@@ -164,7 +166,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
         // dropped.
         foreach (var currentItem in dataList)
         {
-            var readSpan = currentItem.Chunk.Info.Period.Begin;
+            var readSpan = currentItem.Chunk.Key.DataFromSql.TimeStamp;
             var compareStorage = SelectEntry(storages, readSpan);
             if (!IsChunkAcceptable(readParams, compareStorage))
             {
@@ -194,7 +196,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
             storageDescription,
             _archiveSource,
             _seekVideoIFrame);
-        _stream = _reader.CreateStream(playPosition, searchType);
+        _stream = (IArchiveReaderSource)_reader.CreateStream(playPosition, searchType);
     }
 
     private bool IsChunkAcceptable(
@@ -213,7 +215,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
         // where a chunk belonging to a shallower layer is rejected.
         return compareStorage.Segment.Equals(_reader.Description) ||
                curLayerDeepness < compareLayerDeepness ||
-               readParams.IsReverse == false;
+               readParams.ReadForvard;
     }
 
     private void ReadRemaining(
@@ -222,19 +224,19 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
         ref MediaStreamStatuses status)
     {
         // A reverse read that reached no data stops here instead of recursing.
-        if ((status == MediaStreamStatuses.NoData) && readParams.IsReverse)
+        if ((status == MediaStreamStatuses.Error) && !readParams.ReadForvard)
         {
             return;
         }
 
-        if (readParams.MaxCount - reads.Count > 0)
+        if (readParams.FramesCount - reads.Count > 0)
         {
             var newParams = new ReadParameters
             {
-                Filter = readParams.Filter,
-                MaxCount = readParams.MaxCount - reads.Count,
-                IsReverse = readParams.IsReverse,
-                Options = readParams.Options
+                OnlyIFrames = readParams.OnlyIFrames,
+                FramesCount = readParams.FramesCount - reads.Count,
+                ReadForvard = readParams.ReadForvard,
+                SkipTime = readParams.SkipTime
             };
 
             var read = Read(newParams, out status);
@@ -273,14 +275,14 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
 
     private bool TryGetMinIndexDate(StorageDescription storageDescription, out DateTime date)
     {
-        return _archiveSource.Drive.TryGetMinIndexDate(storageDescription, out date);
+        return _archiveSource.Drive.TryGetStartTime(storageDescription, out date);
     }
 
     private void UpdateLastReadTime(List<MediaChunkWithDependencies> list)
     {
         if (list != null && list.Any())
         {
-            _lastReadTime = list.Last().Chunk.Info.Period.Begin;
+            _lastReadTime = list.Last().Chunk.Key.DataFromSql.TimeStamp;
         }
     }
 }

@@ -233,7 +233,7 @@ namespace Backend.Tests
             using (var frames = archive.CreateSyncStreamReader(stream, null))
             {
                 MediaStreamStatuses status;
-                var read = frames.Read(new ReadOptions { Count = 1, ForwardNow = true }, out status);
+                var read = frames.Read(new ReadParams { FramesCount = 1, ReadForvard = true }, out status);
                 Assert.True(Math.Abs((Assert.Single(read).Chunk.TimeStamp - newTime).TotalMilliseconds) < 1);
             }
         }
