@@ -1,6 +1,6 @@
 using System;
 using Gardalor.NewArchive;
-using RecordMode = ArchiveMediaDescriptionKey; // a stream's layer key under its built name (MediaReaderBase.FindFragments)
+using RecordMode = ArchiveMediaDescriptionKey; // the stream's record layer (FilesCache's ArchiveDescription): Index 0 record, 1 alarm, 2 pre-alarm
 
 static class FragmentTypeMapper
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
-using RecordKey = ArchiveMediaDescriptionKey; // a stream's layer key under its built name
+using RecordKey = ArchiveMediaDescriptionKey; // the thinning layer key of a stream under its built name
 
 /// <summary>
 /// Index of archive files and their time intervals, looked up by record key, channel and time.
