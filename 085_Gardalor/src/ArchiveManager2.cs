@@ -2066,7 +2066,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 			_descriptionRegistry = new MediaDescriptionStore();
 
 			List<IArchiveSource> dbs = new List<IArchiveSource>();
-			List<IStorageDrive> drives = new List<IStorageDrive>();
+			List<DriveArchiveStore> drives = new List<DriveArchiveStore>();
 
 			_hasDuplicateDrive = false;
 

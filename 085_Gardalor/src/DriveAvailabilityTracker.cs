@@ -6,13 +6,13 @@ using System.Collections.Generic;
 /// </summary>
 internal class DriveAvailabilityTracker : IDriveAvailability
 {
-    private readonly List<Drive> _allDrives;
+    private readonly List<DriveArchiveStore> _allDrives;
     private readonly bool _writerOnly;
 
     private readonly object _lockObject = new object();
     private readonly List<Guid> _unavailableDrives = new List<Guid>();
 
-    public DriveAvailabilityTracker(List<Drive> allDrives, bool writerOnly)
+    public DriveAvailabilityTracker(List<DriveArchiveStore> allDrives, bool writerOnly)
     {
         _allDrives = allDrives;
         _writerOnly = writerOnly;
@@ -95,11 +95,11 @@ internal class DriveAvailabilityTracker : IDriveAvailability
     /// </summary>
     private bool CheckDriveAvailable(Guid driveId)
     {
-        var drive = _allDrives.Find(d => d.info.DriveId.Equals(driveId));
+        var drive = _allDrives.Find(d => d.StorageDrive.DriveId.Equals(driveId));
         if (drive == null)
         {
             return false;
         }
-        return drive.GetTotalFreeSpace(out _);
+        return drive.TryGetFreeSpaceInBytes(out _);
     }
 }

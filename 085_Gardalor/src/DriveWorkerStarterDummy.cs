@@ -4,9 +4,9 @@ using System.Linq;
 
 internal class DriveWorkerStarterDummy : ISequenceFilter
 {
-    private readonly Drive _drive;
+    private readonly DriveArchiveStore _drive;
 
-    internal DriveWorkerStarterDummy(Drive drive)
+    internal DriveWorkerStarterDummy(DriveArchiveStore drive)
     {
         if (drive == null)
         {
@@ -23,7 +23,7 @@ internal class DriveWorkerStarterDummy : ISequenceFilter
     {
         try
         {
-            if (File.Exists(ArchivePathBuilder.BuildFilePath(mediaDescription, _drive.info.StoragePath)))
+            if (File.Exists(ArchivePathBuilder.BuildFilePath(mediaDescription, _drive.StorageDrive.StoragePath)))
             {
                 return false;
             }
@@ -47,7 +47,7 @@ internal class DriveWorkerStarterDummy : ISequenceFilter
             using (var fileStream = _drive.ReadSamples(fileIndex.Child, fileIndex.SerializedSize))
             {
                 var data = new byte[fileIndex.SerializedSize];
-                BinarySerializer.Serialize(fileIndex, data, 0);
+                BinarySerializer.Write(fileIndex, data, 0);
                 fileStream.Write(data, 0, data.Length);
             }
         }
@@ -72,7 +72,7 @@ internal class DriveWorkerStarterDummy : ISequenceFilter
     private GuidArrayRecord GetFileIndex(FolderKey mediaDescription)
     {
         var archiveDescription = mediaDescription.Description.ArchiveKey;
-        var fileInitializers = _drive.GetIdsBetween(archiveDescription.ChannelId, archiveDescription.ArchiveType,
+        var fileInitializers = _drive.GetIdsBetween(archiveDescription.UniqueMediaKey, archiveDescription.ArchiveType,
             new MediaTypeCode(archiveDescription.MediaType, mediaDescription.Description.Index), mediaDescription.FolderId);
         return new GuidArrayRecord(fileInitializers.ToArray(), mediaDescription);
     }

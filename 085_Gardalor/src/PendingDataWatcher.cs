@@ -15,7 +15,7 @@ internal class PendingDataWatcher : IArchiveEventHandler
 
     public void OnArchiveEvent(SynchronizerRegistry watchdog)
     {
-        using (IEnumerator<KeyValuePair<StreamDescriptor, SyncHolder>> entries = watchdog.GetEntries())
+        using (IEnumerator<KeyValuePair<FileKey, SyncHolder>> entries = watchdog.GetEnumerator())
         {
             while (entries.MoveNext())
             {
