@@ -9,7 +9,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     public readonly SynchronizerRegistry Synchronizers;
 
     protected IDriveAvailability Settings;
-    protected IFreeSpaceTracker SpaceTracker;
+    protected IIndexStore SpaceTracker;
     protected bool IsReadOnly;
     protected readonly List<DriveWithCrc> Drives;
     protected readonly List<IIndexedFlagSet> DriveWriters;

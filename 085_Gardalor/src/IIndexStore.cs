@@ -5,7 +5,7 @@ using System;
 /// </summary>
 internal interface IIndexStore
 {
-	FlaggedValue FindIndex(IndexKey key, long position);
+	FlaggedValue FindIndex(DriveArchiveStore key, long position);
 
 	void AddIndex(Guid id, long position);
 

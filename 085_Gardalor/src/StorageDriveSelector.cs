@@ -7,7 +7,7 @@ using StorageDriveInfo = Gardalor.NewArchive.StorageDriveInfo;
 /// Works out writable space per drive from both the disk's real free space and the configured
 /// storage limit.
 /// </summary>
-internal class StorageDriveSelector : IDriveSelector
+internal class StorageDriveSelector : IIndexStore
 {
     private readonly List<TrackedDriveInfo> _drives;
     /// <summary>
