@@ -1,7 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using DiskDescriptor = ArchiveRecord; // the file record a native handle holds (FileHandleRecord.Disk)
-using FileHandleInfo = ArchiveRecord;
 
 
 internal class AccrualChain
@@ -27,7 +25,7 @@ internal class AccrualChain
 		double result = _accumulatedDays;
 		if (_handles.Count > 0)
 		{
-			result += DurationDays((DiskDescriptor)FileHandleInfo.FromNative(System.Linq.Enumerable.Last(_handles)));
+			result += DurationDays((DiskDescriptor)FileHandleInfo.FromHandle(System.Linq.Enumerable.Last(_handles)));
 		}
 		return result;
 	}
@@ -40,7 +38,7 @@ internal class AccrualChain
 	{
 		if (_handles.Count > 0)
 		{
-			DiskDescriptor argument = (DiskDescriptor)FileHandleInfo.FromNative(System.Linq.Enumerable.Last(_handles));
+			DiskDescriptor argument = (DiskDescriptor)FileHandleInfo.FromHandle(System.Linq.Enumerable.Last(_handles));
 			_accumulatedDays += DurationDays(argument);
 			_accumulatedDays += GapDays(argument, item.Disk);
 		}
@@ -62,20 +60,20 @@ internal class AccrualChain
 		if (num == 0)
 		{
 			_accumulatedDays -= DurationDays(mEntry);
-			_accumulatedDays -= GapDays(mEntry, (DiskDescriptor)FileHandleInfo.FromNative(_handles[num + 1]));
+			_accumulatedDays -= GapDays(mEntry, (DiskDescriptor)FileHandleInfo.FromHandle(_handles[num + 1]));
 			return;
 		}
 		if (num == _handles.Count - 1)
 		{
-			DiskDescriptor argument = (DiskDescriptor)FileHandleInfo.FromNative(_handles[num - 1]);
+			DiskDescriptor argument = (DiskDescriptor)FileHandleInfo.FromHandle(_handles[num - 1]);
 			_accumulatedDays -= DurationDays(argument);
 			_accumulatedDays -= GapDays(argument, mEntry);
 			return;
 		}
 		// Removing from the middle drops both gaps around the item and bridges its neighbours with
 		// one new gap.
-		DiskDescriptor mEntry2 = (DiskDescriptor)FileHandleInfo.FromNative(_handles[num - 1]);
-		DiskDescriptor mEntry3 = (DiskDescriptor)FileHandleInfo.FromNative(_handles[num + 1]);
+		DiskDescriptor mEntry2 = (DiskDescriptor)FileHandleInfo.FromHandle(_handles[num - 1]);
+		DiskDescriptor mEntry3 = (DiskDescriptor)FileHandleInfo.FromHandle(_handles[num + 1]);
 		_accumulatedDays -= DurationDays(mEntry);
 		_accumulatedDays -= GapDays(mEntry2, mEntry);
 		_accumulatedDays -= GapDays(mEntry, mEntry3);
@@ -86,11 +84,11 @@ internal class AccrualChain
 	{
 		try
 		{
-			return Math.Max(0.0, (disk.GetVersion().Volume.Time - disk.GetVersion().Created.Time).TotalDays);
+			return Math.Max(0.0, (disk.Range.End.Time - disk.Range.Start.Time).TotalDays);
 		}
 		catch (ArgumentOutOfRangeException ex)
 		{
-			ArchiveLogs.ErrorLogger.LogInfoException(ex, "Ошибка в DateTime.Subtract()");
+			ArchiveLoggers.ErrorLogger.LogInfoException(ex, "Ошибка в DateTime.Subtract()");
 			return 0.0;
 		}
 	}
@@ -101,7 +99,7 @@ internal class AccrualChain
 		{
 			// A negative gap counts as zero, and a gap of one day or more is dropped. For example,
 			// an end at 10:00 and a next start at 16:00 give 0.25.
-			double num = Math.Max(0.0, (second.GetVersion().Created.Time - first.GetVersion().Volume.Time).TotalDays);
+			double num = Math.Max(0.0, (second.Range.Start.Time - first.Range.End.Time).TotalDays);
 			if (num >= 1.0)
 			{
 				num = 0.0;
@@ -110,7 +108,7 @@ internal class AccrualChain
 		}
 		catch (ArgumentOutOfRangeException ex)
 		{
-			ArchiveLogs.ErrorLogger.LogInfoException(ex, "Ошибка в DateTime.Subtract()");
+			ArchiveLoggers.ErrorLogger.LogInfoException(ex, "Ошибка в DateTime.Subtract()");
 			return 0.0;
 		}
 	}
@@ -119,7 +117,7 @@ internal class AccrualChain
 	{
 		try
 		{
-			double num = Math.Max(0.0, (time - disk.GetVersion().Volume.Time).TotalDays);
+			double num = Math.Max(0.0, (time - disk.Range.End.Time).TotalDays);
 			if (num >= 1.0)
 			{
 				num = 0.0;
@@ -128,7 +126,7 @@ internal class AccrualChain
 		}
 		catch (ArgumentOutOfRangeException ex)
 		{
-			ArchiveLogs.ErrorLogger.LogInfoException(ex, "Ошибка в DateTime.Subtract()");
+			ArchiveLoggers.ErrorLogger.LogInfoException(ex, "Ошибка в DateTime.Subtract()");
 			return 0.0;
 		}
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Archiving;
 using Gardalor.NewArchive;
-using RecordKey = ArchiveMediaDescriptionKey; // a stream layer's key, as IRecordLookup.cs has it
 
 /// <summary>
 /// Index of archive files and their time intervals, looked up by record key, channel and time.

@@ -3,9 +3,9 @@ using MacroscopSDK;
 /// <summary>
 /// Finds the thinning layer entry for a drive.
 /// </summary>
-internal interface IThinningLayerLookup { ThinningLayer FindEntry(ArchiveMediaDescriptionKey id);}
+internal interface IThinningLayerLookup { ThinningLayer FindEntry(ArchiveDrive id);}
 
 /// <summary>
 /// Builds an archive time span from a length in days, fractions allowed.
 /// </summary>
-internal interface ITimeSpanFactory{ISyncScopeProvider CreateTimeSpan(double days);}
+internal interface ITimeSpanFactory{ArchiveTimeSpan CreateTimeSpan(double days);}

@@ -1,5 +1,4 @@
 using System;
-using ArchiveFile = ArchiveStreamKey; // the layer's file record (part arch25c)
 
 /// <summary>
 /// Keeps the set of tracked archive files and their sizes.

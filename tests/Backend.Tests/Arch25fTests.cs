@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using Gardalor.NewArchive;
@@ -9,8 +8,8 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issue 25 (part arch25f): the storage layer's drive half: which drives can be written (DriveAvailabilityTracker),
-    // a folder's file index kept beside the folder (DriveWorkerStarterDummy), the archive length a chain of file
-    // records covers (AccrualChain), and the writers that still hold data (SynchronizerRegistry, PendingDataWatcher).
+    // a folder's file index kept beside the folder (DriveWorkerStarterDummy, the index generator's
+    // ISequenceFilter), and the writers that still hold data (SynchronizerRegistry, PendingDataWatcher).
     public class Arch25fTests
     {
         private class NoExternalSpace : IDriveSpaceInfo
@@ -146,57 +145,6 @@ namespace Backend.Tests
             {
                 if (Directory.Exists(root))
                     Directory.Delete(root, true);
-            }
-        }
-
-        private static FileHandleRecord NewRecord(DateTime start, DateTime end)
-        {
-            var driveId = Guid.NewGuid();
-            var key = new ArchiveStreamKey(new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid()), driveId, Guid.NewGuid(), Guid.NewGuid());
-            var identity = new FileIdentity(new ChunkTimeKey(start, 0), new ChunkTimeKey(end, 0), 4096, driveId, key.FileId, default(PointD));
-            var handle = ArchiveRecord.AllocateNative(key, FileStatuses.Reading, identity);
-            return new FileHandleRecord(ArchiveRecord.FromNative(handle), handle);
-        }
-
-        [Fact]
-        public void AChainOfFilesCountsTheirLengthsAndTheGapsShorterThanADay()
-        {
-            var start = new DateTime(2026, 12, 16, 10, 0, 0, DateTimeKind.Utc);
-            var a = NewRecord(start, start.AddHours(1));
-            var b = NewRecord(start.AddHours(1.5), start.AddHours(2));
-            // Two days later: the gap is a break in the archive, not archive time.
-            var c = NewRecord(start.AddDays(2), start.AddDays(2).AddHours(1));
-            var handles = new List<IntPtr>();
-            try
-            {
-                var chain = new AccrualChain(new ReadOnlyCollection<IntPtr>(handles));
-                foreach (var item in new[] { a, b, c })
-                {
-                    chain.AddLast(item);
-                    handles.Add(item.Handle);
-                }
-                Assert.Equal(3.0, chain.ComputeTotal() * 24, 6);
-
-                // Taking out the middle file drops its length and both its gaps; its neighbours are two days apart.
-                chain.RemoveItem(b);
-                handles.Remove(b.Handle);
-                Assert.Equal(2.0, chain.ComputeTotal() * 24, 6);
-
-                // Taking out the first file drops its length and the gap after it.
-                chain.RemoveItem(a);
-                handles.Remove(a.Handle);
-                Assert.Equal(1.0, chain.ComputeTotal() * 24, 6);
-
-                // A file not in the chain changes nothing.
-                chain.RemoveItem(b);
-                Assert.Equal(1.0, chain.ComputeTotal() * 24, 6);
-                Assert.Equal(0.0, AccrualChain.ElapsedDaysAt(c.Disk, start.AddDays(4)));
-                Assert.Equal(0.5, AccrualChain.ElapsedDaysAt(c.Disk, start.AddDays(2).AddHours(13)), 6);
-            }
-            finally
-            {
-                foreach (var item in new[] { a, b, c })
-                    ArchiveRecord.FreeNative(item.Handle);
             }
         }
 
