@@ -3,5 +3,6 @@
 global using StreamDescription = ArchiveMediaKey;
 global using MediaStreamDescriptor = ArchiveMediaKey;
 // The writers' key (FileKey: SynchronizerRegistry's one writer per key, ArchiveSet's reader per key, looked up in the
-// stream descriptions registry) is that stream description too.
-global using FileKey = ArchiveMediaKey;
+// stream descriptions registry) is a stream layer's: StorageContainer's HddGuid (made as new HddGuid(description, index),
+// read from a file's ArchiveIndex.Description), the built ArchiveMediaDescriptionKey.
+global using FileKey = ArchiveMediaDescriptionKey;

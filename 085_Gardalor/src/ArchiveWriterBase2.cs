@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Gardalor.NewArchive;
+using DriveWithCrc = DriveArchiveStore; // the drive (the manager's list; its settings are its StorageDrive)
 
 internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSource, ISessionConverter
 {
@@ -49,15 +50,15 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
             {
                 ISessionConverter converter = this;
                 var layerThrottle = new LayerThrottle(new ConfigThinningRuleProvider(Context));
-                DriveWriters.Add(new DriveWriter(new EventContext(drives[i]._driveWithSettings.DriveId, archiveFileIndex, Synchronizers, _pendingQueues, _channelItems, channelSink, converter, _ioStats, Channel, Context, callbacks, drives[i]._driveWithSettings.SequentialWriteFramesCount, layerThrottle)));
+                DriveWriters.Add(new DriveWriter(new EventContext(drives[i].StorageDrive.DriveId, archiveFileIndex, Synchronizers, _pendingQueues, _channelItems, channelSink, converter, _ioStats, Channel, Context, callbacks, drives[i].StorageDrive.SequentialWriteFramesCount, layerThrottle)));
             }
         }
         // Delete executors are created even in read-only mode, one per drive id; a duplicate drive
         // id makes Add throw.
         foreach (var drive in drives)
         {
-            var executor = new NamedAsyncExecutor(string.Format("async file delete executor driveId={0}", drive._driveWithSettings.DriveId));
-            _asyncFileDeleteExecutors.Add(drive._driveWithSettings.DriveId, executor);
+            var executor = new NamedAsyncExecutor(string.Format("async file delete executor driveId={0}", drive.StorageDrive.DriveId));
+            _asyncFileDeleteExecutors.Add(drive.StorageDrive.DriveId, executor);
         }
     }
 
@@ -122,7 +123,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
                 // A new Random per call is seeded from the clock, so streams first seen in the
                 // same tick may land on the same drive.
                 var driveCrc = Drives[new Random().Next(Drives.Count)];
-                _channelItems.AddItem(driveCrc._driveWithSettings.DriveId, path2Syncrinizer);
+                _channelItems.AddItem(driveCrc.StorageDrive.DriveId, path2Syncrinizer);
             }
             writeSynchronizer = _pendingQueues.GetStatus(path2Syncrinizer);
             _streamWriteSynchronizers.Value.Add(path2Syncrinizer, writeSynchronizer);
@@ -257,7 +258,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
                 executeInfo.BeginCheckPoint("");
                 if (SpaceManager.CanFreeSpace())
                 {
-                    SpaceManager.TryFreeSpace(driveWithStatus._driveWithSettings.DriveId, out long freeSpace);
+                    SpaceManager.TryFreeSpace(driveWithStatus.StorageDrive.DriveId, out long freeSpace);
                 }
                 executeInfo.UnregisterPath("DeleteOldArchiveFilesIfNeed");
             }

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using HddGuid = ArchiveMediaDescriptionKey; // a stream layer's key (FileKey)
 
 internal partial class StorageContainer : ArchiveWriterBase2
 {

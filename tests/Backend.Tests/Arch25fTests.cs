@@ -152,20 +152,23 @@ namespace Backend.Tests
         public void OnlyTheWritersThatStillHoldDataAreReported()
         {
             var registry = new SynchronizerRegistry();
-            var video = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid());
-            var sound = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Audio, video.UniqueMediaKey);
-            var idle = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid());
-            // One holder per stream, whoever asks.
-            Assert.Same(registry.GetSynchronizer(video), registry.GetSynchronizer(new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, video.UniqueMediaKey)));
-            registry.GetSynchronizer(video).FileWriter = new Writer { Pending = true };
-            registry.GetSynchronizer(sound).FileWriter = new Writer { Pending = false };
+            var channel = Guid.NewGuid();
+            var main = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel);
+            // The same stream's thinned layer is written by a writer of its own.
+            var thinned = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel, 1);
+            var idle = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Audio, channel);
+            // One holder per stream layer, whoever asks.
+            Assert.Same(registry.GetSynchronizer(main), registry.GetSynchronizer(new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)));
+            Assert.NotSame(registry.GetSynchronizer(main), registry.GetSynchronizer(thinned));
+            registry.GetSynchronizer(main).FileWriter = new Writer { Pending = true };
+            registry.GetSynchronizer(thinned).FileWriter = new Writer { Pending = false };
             registry.GetSynchronizer(idle);
 
             var reported = new List<SyncHolder>();
             IArchiveEventHandler watcher = new PendingDataWatcher(reported.Add);
             watcher.OnArchiveEvent(registry);
 
-            Assert.Equal(new[] { registry.GetSynchronizer(video) }, reported);
+            Assert.Equal(new[] { registry.GetSynchronizer(main) }, reported);
             Assert.Equal(3, registry.GetKeys().Count);
         }
     }
