@@ -41,29 +41,29 @@ class AudioReceiver : AudioFrameReceiverBase
   {
     // When the address has no explicit part, host falls back to the whole address and port to 80;
     // a non-numeric port makes int.Parse throw.
-    Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-    Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+    host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+    port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
     Path = "/audio.cgi";
-    ContentBase = String.Format("http://{0}:{1}{2}", Host, Port, Path);
+    ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path);
   }
 
-  protected override bool StartAudio()
+  protected override bool OpenStream(System.Threading.CancellationToken token)
   {
     // почему-то для аудио камеры требуется "раздеть", перед тем как она захочет выдать нам аудио.
     EsablishAudioStream(true);
 
     // теперь "одеваем" нормальный http-продьюсер
-    base.StartAudio();
+    base.OpenStream(token);
 
     // посылаем первый читающий запрос.
-    StreamIo.ReadExactly(ResponseStream, _audioBuffer, 0, 44);
+    StreamExtensions.ReadFully(networkStream, _audioBuffer, 0, 44);
     return true;
   }
 
-  protected override void StopAudio()
+  protected override void ClearSources()
   {
     EsablishAudioStream(false);
-    base.StopAudio();
+    base.ClearSources();
   }
 
   private void EsablishAudioStream(bool mute)
@@ -78,13 +78,13 @@ class AudioReceiver : AudioFrameReceiverBase
   }
 
 
-  protected override void ReceiveAudioLoop()
+  protected override void PlaybackLoop(System.Threading.CancellationToken token)
   {
     while (true)
     {
       // В буфер будет записан следующий блок аудиоданных.
-      StreamIo.ReadExactly(
-        ResponseStream,
+      StreamExtensions.ReadFully(
+        networkStream,
         _audioBuffer,
         0,
         audioBufferSize);
@@ -102,7 +102,7 @@ class AudioReceiver : AudioFrameReceiverBase
   private void OnAudioData(byte[] audioData)
   {
     // Данные из аудио-потока будем использовать без копирования.
-    var referencedAudio = ReferencedBytes.CreateReferencedBytesFrom(audioData);
+    var referencedAudio = memoryManager.CreateReferencedBytesFrom(audioData);
 
     // Each frame carries 256 bytes, which is 128 samples of 16-bit mono, or 8 ms at 16 kHz.
     var audioFrame = new RawPCMFrame(
@@ -113,8 +113,8 @@ class AudioReceiver : AudioFrameReceiverBase
       GBitOrder.LittleEndian);
 
     // Обновление времени поступления фрейма.
-    FrameProviderBase2.UpdateReceiveTime(audioFrame);
+    FrameProviderBase2.StampFrame(audioFrame);
     // Вызов колбэка для фрейма.
-    base.RaiseFrameReceived(audioFrame);
+    base.PushFrame(audioFrame);
   }
 }

@@ -14,26 +14,26 @@ public abstract class RtpStreamProviderBase: FrameProviderBase2
     public RtpStreamProviderBase( ConnectionParameters conParams, SubStreamParameters subParams ) : base( conParams, subParams )
     {
         // The handler is wired once here, and Reset in ConnectCamera keeps it.
-        FrameAssembler.FrameAssembled = new H264FrameAssembler.FrameAssembledHandler( OnH264FrameReceived );
+        FrameAssembler.FrameReceived = new H264FrameAssembler.FrameReceivedHandler( OnH264FrameReceived );
     }
 
     /// <summary>
     /// Выполняет попытку подключения и возвращает успешность операции
     /// </summary>
-    protected override bool ConnectCamera()
+    protected override bool OpenStream( System.Threading.CancellationToken token )
     {
         // Each connect discards partial assembler state and starts new identifiers with zero
         // counters, so frames from two connections never mix.
         FrameAssembler.Reset();
         StreamId = Guid.NewGuid();
-        FrameIndex = 0L;
-        ChannelId = Guid.NewGuid();
-        ChannelSequence = 0L;
+        startTicks = 0L;
+        streamId = Guid.NewGuid();
+        endTicks = 0L;
         return true;
     }
     protected void OnH264FrameReceived( RawH264Frame frame )
     {
-        FrameProviderBase2.PrepareFrame( frame );
-        base.OnVideoFrame( frame );
+        FrameProviderBase2.StampFrame( frame );
+        base.PushFrame( frame );
     }
 }

@@ -3,3 +3,8 @@
 // the drivers' other names for its members are forwarders in LegacyFrameProvider. The first commit's
 // FrameProviderBase3.cs (an MJPEG base on the Aviosys FrameProviderBase2) stays out (README, part fpb3).
 global using FrameProviderBase3 = LegacyFrameProvider;
+// FrameProviderBase2, the base the first commit's 006 streams name most (57 files derive from it, ~130 name it), is the
+// same LegacyFrameProvider: the same two-parameter constructor, a stream id with its frame counter and a second id with
+// its counter (StreamId/FrameIndex/ChannelId/ChannelSequence = sessionId/startTicks/streamId/endTicks), the static
+// frame stamp, the frame push; each file's own names for its hooks and members are renamed in it (README, part dev24c).
+global using FrameProviderBase2 = LegacyFrameProvider;

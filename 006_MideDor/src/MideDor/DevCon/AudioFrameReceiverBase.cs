@@ -21,16 +21,26 @@ public abstract class AudioFrameReceiverBase : LegacyFrameProvider
     {
     }
 
-    protected abstract string GetAccessCode();
+    // The access code and path hooks of the sub-streams that build their request from them (the Aviosys MJPEG and
+    // MPEG-4 ones); a stream that sets ContentBase itself (AudioReceiver) leaves them.
+    protected virtual string GetAccessCode()
+    {
+        return null;
+    }
 
-    protected abstract string GetStreamPath();
+    protected virtual string GetStreamPath()
+    {
+        return null;
+    }
 
     protected override bool OpenStream(CancellationToken token)
     {
         // Every open starts a new stream whose frames count from zero.
         sessionId = Guid.NewGuid();
         startTicks = 0;
-        ClearSources();
+        // Only the previous response is closed here: a subclass's ClearSources is its stream's stop (AudioReceiver
+        // mutes the camera there), which an open must not run.
+        CloseResponse();
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ContentBase);
         request.Credentials = credentials;
         request.KeepAlive = false;
@@ -40,6 +50,11 @@ public abstract class AudioFrameReceiverBase : LegacyFrameProvider
     }
 
     protected override void ClearSources()
+    {
+        CloseResponse();
+    }
+
+    private void CloseResponse()
     {
         WebResponse r = response;
         response = null;
