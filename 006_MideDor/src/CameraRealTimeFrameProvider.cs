@@ -10,23 +10,23 @@ using Gardalor.RealTimeFrameProviding;
 
 public abstract class CameraRealTimeFrameProvider : FrameProviderBase2
 {
-    protected ConnectionEventKind frameDispatcher;
+    protected MjpegFrameAssembler frameDispatcher;
 
     public CameraRealTimeFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        frameDispatcher = new ConnectionEventKind(ReferencedBytes);
-        frameDispatcher.MjpegFrameReceived = new ConnectionEventKind.MjpegFrameHandler(OnMjpegFrame);
+        frameDispatcher = new MjpegFrameAssembler(memoryManager);
+        frameDispatcher.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
     }
 
-    protected override bool Connect()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // Each call starts a new stream and channel identity and resets both counters, so frame
         // numbering restarts at zero on every connect.
         StreamId = Guid.NewGuid();
-        FrameIndex = 0L;
-        ChannelId = Guid.NewGuid();
-        ChannelSequence = 0L;
+        startTicks = 0L;
+        streamId = Guid.NewGuid();
+        endTicks = 0L;
         return true;
     }
 
@@ -36,7 +36,7 @@ public abstract class CameraRealTimeFrameProvider : FrameProviderBase2
     /// </summary>
     protected void OnMjpegFrame(RawMJPEGFrame frame)
     {
-        FrameProviderBase2.RegisterFrame(frame);
-        base.PublishVideoFrame(frame);
+        FrameProviderBase2.StampFrame(frame);
+        base.PushFrame(frame);
     }
 }

@@ -11,32 +11,32 @@ using MideDor.DevCon.Ganz.Basic.RTP.Core;
 /// </summary>
 public abstract class RtpSourceBase : FrameProviderBase2
 {
-    protected ConnectionEventKind FrameRelay;
+    protected MjpegFrameAssembler FrameRelay;
 
 	public RtpSourceBase(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
     {
-        this.FrameRelay = new ConnectionEventKind(this.ReferencedBytes);
-        this.FrameRelay.FrameAvailable = new ConnectionEventKind.MjpegFrameAvailable(this.HandleMjpegFrame);
+        this.FrameRelay = new MjpegFrameAssembler(this.memoryManager);
+        this.FrameRelay.FrameReceived = new MjpegFrameAssembler.FrameHandler(this.HandleMjpegFrame);
     }
 
     /// <summary>
     /// Each connection starts a new stream and channel with counters at zero. No network work is
     /// done here.
     /// </summary>
-    protected override bool Connect()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         this.StreamId = Guid.NewGuid();
-        this.FrameIndex = 0;
-        this.ChannelId = Guid.NewGuid();
-        this.ChannelSequence = 0;
+        this.startTicks = 0;
+        this.streamId = Guid.NewGuid();
+        this.endTicks = 0;
 
         return true;
     }
 
     protected void HandleMjpegFrame(RawMJPEGFrame rawFrame)
     {
-        SoundFrameHandler(rawFrame);
-        base.ProcessNewStreamVideo(rawFrame);
+        StampFrame(rawFrame);
+        base.PushFrame(rawFrame);
     }
 }

@@ -9,25 +9,25 @@ using Gardalor.Frames.Video;
 /// </summary>
 public abstract class RtpVideoStreamBase : FrameProviderBase2
 {
-	protected ConnectionEventKind videoBuffer;
+	protected MjpegFrameAssembler videoBuffer;
 	public RtpVideoStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
-		videoBuffer = new ConnectionEventKind(m_RtpReceiver);
-		videoBuffer.FrameReceived = new ConnectionEventKind.FrameHandler(OnMjpegFrameReceived);
+		videoBuffer = new MjpegFrameAssembler(memoryManager);
+		videoBuffer.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrameReceived);
 	}
-	protected override bool Connect()
+	protected override bool OpenStream(System.Threading.CancellationToken token)
 	{
 		// Each connect starts a new stream and channel id with index and sequence back at zero.
 		StreamId = Guid.NewGuid();
-		FrameIndex = 0;
-		ChannelId = Guid.NewGuid();
-		ChannelSequence = 0;
+		startTicks = 0;
+		streamId = Guid.NewGuid();
+		endTicks = 0;
 		return true;
 	}
 	protected void OnMjpegFrameReceived(RawMJPEGFrame rf)
 	{
-		FrameProviderBase2.RegisterFrame(rf);
-		base.CreateNewRawFrameEvent(rf);
+		FrameProviderBase2.StampFrame(rf);
+		base.PushFrame(rf);
 	}
 }

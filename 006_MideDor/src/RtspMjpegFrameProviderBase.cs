@@ -7,28 +7,28 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 public abstract class RtspMjpegFrameProviderBase : FrameProviderBase2
 {
-    protected ConnectionEventKind payloadReceiver;
+    protected MjpegFrameAssembler payloadReceiver;
     
     public RtspMjpegFrameProviderBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
         // Assembled MJPEG frames from payloadReceiver go to OnMjpegFrameReceived and from there to
         // OnVideoFrame.
-        payloadReceiver = new ConnectionEventKind(ReferencedBytes);            
-        payloadReceiver.MjpegFrameReceived = new ConnectionEventKind.MjpegFrameHandler(OnMjpegFrameReceived);
+        payloadReceiver = new MjpegFrameAssembler(memoryManager);            
+        payloadReceiver.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrameReceived);
     }
 
     #region Параметры потокового видео
 
-    protected override bool ConnectStream()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // Each connect starts a new stream and channel with counters at zero, so frames after a
         // reconnect are not numbered as part of the earlier stream.
         StreamId = Guid.NewGuid();
-        FrameIndex = 0;
+        startTicks = 0;
 
-        ChannelId = Guid.NewGuid();
-        ChannelSequence = 0;
+        streamId = Guid.NewGuid();
+        endTicks = 0;
 
         // Always succeeds; derived classes open the actual session.
         return true;
@@ -37,7 +37,7 @@ public abstract class RtspMjpegFrameProviderBase : FrameProviderBase2
 
     protected void OnMjpegFrameReceived(RawMJPEGFrame b)
     {            
-        FrameProviderBase2.PrepareFrame(b);
-        base.OnVideoFrame(b);
+        FrameProviderBase2.StampFrame(b);
+        base.PushFrame(b);
     }
 }
