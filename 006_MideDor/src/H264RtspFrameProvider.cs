@@ -6,25 +6,25 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 
 public abstract class H264RtspFrameProvider : FrameProviderBase2 {
-	protected FrameDispatcher6 Dispatcher = new FrameDispatcher6();
+	protected H264FrameAssembler Dispatcher = new H264FrameAssembler();
 
 	public H264RtspFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {
 		// Frames completed by the dispatcher go to statistics first, then to subscribers.
-		Dispatcher.FrameReceived = new FrameDispatcher6.FrameReceivedHandler(OnH264FrameReceived);
+		Dispatcher.FrameReceived = new H264FrameAssembler.FrameReceivedHandler(OnH264FrameReceived);
 	}
 
 	/// <summary>
 	/// Each connect starts a new stream. Leftover partial data is dropped and indexes restart from
 	/// zero under new ids.
 	/// </summary>
-	protected override bool Connect() {
+	protected override bool OpenStream(System.Threading.CancellationToken token) {
 		Dispatcher.Reset();
 
 		StreamId = System.Guid.NewGuid();
-		FrameIndex = 0;
-		ChannelId = System.Guid.NewGuid();
-		ChannelSequence = 0;
+		startTicks = 0;
+		streamId = System.Guid.NewGuid();
+		endTicks = 0;
 		return true;
 	}
 
@@ -32,7 +32,7 @@ public abstract class H264RtspFrameProvider : FrameProviderBase2 {
 	/// Обработчик получения кадра H.264 из потока.
 	/// </summary>
 	protected void OnH264FrameReceived(RawH264Frame frame) {
-		FrameProviderBase2.UpdateStatistics(frame);
-		base.PublishVideoFrame(frame);
+		FrameProviderBase2.StampFrame(frame);
+		base.PushFrame(frame);
 	}
 }

@@ -9,28 +9,28 @@ using Gardalor.RealTimeFrameProviding;
 public abstract class H264StreamProviderBase2
     : FrameProviderBase2
 {
-    protected FrameDispatcher5 dispatcher = new FrameDispatcher5();
+    protected H264FrameAssembler13 dispatcher = new H264FrameAssembler13();
 
     public H264StreamProviderBase2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        dispatcher.FrameReady = new FrameDispatcher5.FrameReadyHandler(OnH264Frame);
+        dispatcher.FrameReady = new H264FrameAssembler13.FrameReadyHandler(OnH264Frame);
     }
 
     protected void OnH264Frame(RawH264Frame frame)
     {
-        FrameProviderBase2.PrepareFrame(frame);
-        base.VideoFrameReceived(frame);
+        FrameProviderBase2.StampFrame(frame);
+        base.PushFrame(frame);
     }
 
-    protected override bool Connect()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // Each connection starts with an empty dispatcher and new ids with zeroed counters, so
         // frames from an earlier session are not numbered into the new one.
         dispatcher.Reset();
 
-        StreamId = Guid.NewGuid(); FrameIndex = 0;
-        ChannelId = Guid.NewGuid(); ChannelSequence = 0;
+        StreamId = Guid.NewGuid(); startTicks = 0;
+        streamId = Guid.NewGuid(); endTicks = 0;
 
         return true;
     }
