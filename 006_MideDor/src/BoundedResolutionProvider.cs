@@ -8,7 +8,7 @@ internal class BoundedResolutionProvider : UdpAudioUplink
     {
         // The two buffer sizes are handed to AudioBuffer as given; this class changes nothing else
         // in the UDP audio uplink.
-        audioBuffer = new AudioBuffer(750, 1000);
+        _audioBuffer = new AudioBuffer(750, 1000);
     }
     #endregion
 }

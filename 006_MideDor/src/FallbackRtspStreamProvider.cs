@@ -14,7 +14,7 @@ public class FallbackRtspStreamProvider : RtspFrameProvider
     public FallbackRtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) 
     { 
         cameraClient=new SurveonCameraClient(base.ConParams); 
-        StreamOptions4.EnableKeepAlive(false); 
+        StreamOptions4.UseKeepAlive = false; 
     } 
 
     protected override bool OpenStream(CancellationToken b) 
@@ -23,7 +23,7 @@ public class FallbackRtspStreamProvider : RtspFrameProvider
         // on each start.
         SetServerAndPort(80);
         auxiliaryText = cameraClient.GetStreamPath(subParams.StreamType); 
-        StreamPort = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
+        port = cameraClient.GetCameraPort(SurveonPortType.RTSP); 
         return base.OpenStream(b); 
     } 
 } 
