@@ -74,13 +74,13 @@ public class AvtechPtzController : PtzControllerBase
         var presetsOfCamera = new List<string>();
         var request = new RequestSettings(_conParams, _cRequestForPresetsList);
         var webRequest = WebRequestFactory.CreateGetRequest(request);
-        var response = HttpCommandSender.SendRequest(webRequest, null, null, null);
+        var response = CgiExecutor.ExecuteText(webRequest, null, null, null);
 
         // An empty or missing reply leaves the previous name map and returns an empty array
         // instead of throwing.
         if (string.IsNullOrEmpty(response))
         {
-            ErrorLogger.LogError("Ошибка при получении пресетов PTZ-камеры", "{DDC9FB17-6199-408F-9ECB-81AB09C52E71}");
+            LogHelper.LogError("Ошибка при получении пресетов PTZ-камеры", "{DDC9FB17-6199-408F-9ECB-81AB09C52E71}");
             return presetsOfCamera.ToArray();
         }
 
@@ -103,19 +103,19 @@ public class AvtechPtzController : PtzControllerBase
     public override string[] GetPresetsNames()
     {
         // Caches the list so that SetPresetPosition can turn an index back into a name.
-        Presets = LoadPresetNames();
-        return Presets;
+        PresetNames = LoadPresetNames();
+        return PresetNames;
     }
 
     // Переопределение информации о типе камере и ее операнд
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         var hasPan = false;
         var hasTilt = false;
 
         var request = new RequestSettings(_conParams, _cRequestForCapabilityInfo);
         var webRequest = WebRequestFactory.CreateGetRequest(request);
-        string response = HttpCommandSender.SendRequest(webRequest, null, null, null);
+        string response = CgiExecutor.ExecuteText(webRequest, null, null, null);
 
         // The repeated group keeps every comma-separated item as a separate capture, e.g.
         // "Capability.PTZ=Pan,Tilt,Zoom" gives three captures. With no match the loop runs zero
@@ -123,46 +123,46 @@ public class AvtechPtzController : PtzControllerBase
         Match match = Regex.Match(response, @"Capability\.PTZ=((?<Capability>\w+),?)+");
         // Reset first so that flags from an earlier call do not survive a camera that now reports
         // fewer features.
-        PtzCapabilities2.SupportedContiniousMoveDirections = 0;
+        Capabilities.SupportedContiniousMoveDirections = 0;
 
         foreach(Capture capture in match.Groups["Capability"].Captures)
         {
             if(capture.Value == "Pan")
             {
-                PtzCapabilities2.SupportedContiniousMoveDirections |= PanTiltDirection.MoveR
-                    | PanTiltDirection.MoveL;
+                Capabilities.SupportedContiniousMoveDirections |= PanTiltDirection.Right
+                    | PanTiltDirection.Left;
                 hasPan = true;
             }
             if(capture.Value == "Tilt")
             {
-                PtzCapabilities2.SupportedContiniousMoveDirections |= PanTiltDirection.MoveU
-                    | PanTiltDirection.MoveD;
+                Capabilities.SupportedContiniousMoveDirections |= PanTiltDirection.Up
+                    | PanTiltDirection.Down;
                 hasTilt = true;
             }
             if(capture.Value == "Focus")
             {
-                PtzCapabilities2.ContiniousFocusSupports = PtzCapabilities2.ManualFocusSupports = true;
+                Capabilities.ContiniousFocusSupports = Capabilities.ManualFocusSupports = true;
             }
             if(capture.Value == "Zoom")
             {
-                PtzCapabilities2.ContiniousZoomSupports =
-                PtzCapabilities2.ZoomSupports = true;
+                Capabilities.ContiniousZoomSupports =
+                Capabilities.ZoomSupports = true;
             }
             if(capture.Value == "HotPoint")
             {
-                PtzCapabilities2.MoveToSupports = true;
+                Capabilities.MoveToSupports = true;
             }
         }
 
         // Diagonal moves are announced only when both axes exist.
         if(hasPan && hasTilt)
         {
-            PtzCapabilities2.SupportedContiniousMoveDirections |= PanTiltDirection.MoveRU | PanTiltDirection.MoveRD
-                    | PanTiltDirection.MoveLU | PanTiltDirection.MoveLD;
+            Capabilities.SupportedContiniousMoveDirections |= PanTiltDirection.UpRight | PanTiltDirection.DownRight
+                    | PanTiltDirection.UpLeft | PanTiltDirection.DownLeft;
         }
 
         // No step moves are offered; only continuous directions are.
-        PtzCapabilities2.SupportedStepMoveDirections = 0;
+        Capabilities.SupportedStepMoveDirections = 0;
 
         // Must run after all flags are set so the base class picks up the new values.
         base.Reinitialization();
@@ -171,41 +171,41 @@ public class AvtechPtzController : PtzControllerBase
     // Позиционирование по пресету
     public override void SetPresetPosition(int presetId)
     {
-        // presetId indexes the cached Presets array rather than the camera id, so GetPresetsNames
+        // presetId indexes the cached PresetNames array rather than the camera id, so GetPresetsNames
         // must have run first; an index outside that array throws.
-        var presetString = Presets[presetId];
+        var presetString = PresetNames[presetId];
         var postData = string.Format(_cPreset, presetString);
         var request = new RequestSettings(_conParams, postData);
         var webRequest = WebRequestFactory.CreateGetRequest(request);
-        var response = HttpCommandSender.SendRequest(webRequest, null, null, null);
+        var response = CgiExecutor.ExecuteText(webRequest, null, null, null);
     }
 
     // Движения камеры
-    protected override void StepLeft(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         var postData = string.Format(_cPostDataMacAttr, _cInZoomIn);
         SendSetValueRequest(_cSerialSettings, postData);
     }
 
-    protected override void StepRight(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         var postData = string.Format(_cPostDataMacAttr, _cInZoomOut);
         SendSetValueRequest(_cSerialSettings, postData);
     }
 
-    protected override void StepUp(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         var postData = string.Format(_cPostDataMacAttr, _cFocusNear);
         SendSetValueRequest(_cSerialSettings, postData);
     }
 
-    protected override void StepDown(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         var postData = string.Format(_cPostDataMacAttr, _cFocusFar);
         SendSetValueRequest(_cSerialSettings, postData);
     }
 
-    protected override void _Move(int p_Dir, int v_Dir)
+    protected override void MoveContinuous(int p_Dir, int v_Dir)
     {
         // When both directions are zero, no branch matches and an empty data field is posted.
         var postData = string.Empty;
@@ -264,7 +264,7 @@ public class AvtechPtzController : PtzControllerBase
         // passes silently.
         var postDataObj = new WebRequestData(postData);
         var webRequest = WebRequestFactory.CreatePostRequest(request);
-        var response = HttpCommandSender.SendRequest(webRequest, postDataObj, null, null);
+        var response = CgiExecutor.ExecuteText(webRequest, postDataObj, null, null);
     }
 }
 
@@ -308,7 +308,7 @@ class AvtechAudioOutput : CameraStreamBase
     // Установка соединения с камерой и отправка запроса на передачу звука
     protected override bool OpenStream(CancellationToken cancelToken)
     {
-        base.Sleep(80);
+        base.SetServerAndPort(80);
 
         // Надо каждый раз ОБЯЗАТЕЛЬНО очищать элементы из очереди выходного звука для
         // избежания их скопления до предельного значения 16
@@ -350,7 +350,7 @@ class AvtechAudioOutput : CameraStreamBase
                     UndecodedRefData.Length);
                 // Pacing after each write keeps the camera's buffer from being flooded faster than
                 // it plays.
-                timer.WaitNextFrame();
+                timer.WaitIfNeeded();
             }
         }
     }

@@ -42,9 +42,9 @@ namespace Backend.Tests
             return Encoding.ASCII.GetString(bytes.ToArray());
         }
 
-        // A Surveon camera's web server on loopback: the login form gives the session cookie, the other pages are
-        // answered by their path; one request a connection, each request kept with its body.
-        private static TcpListener SurveonCamera(Dictionary<string, string> pages, List<string> requests)
+        // A camera's web server on loopback: pages answered by their path and query (empty for others), the Surveon login
+        // form giving the session cookie; one request a connection, each request kept with its body.
+        private static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -93,7 +93,7 @@ namespace Backend.Tests
             var rtspRequests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, rtspRequests);
             var requests = new List<string>();
-            var http = SurveonCamera(new Dictionary<string, string>
+            var http = HttpCamera(new Dictionary<string, string>
             {
                 { "/cgi-bin/network/network_port.cgi", "<form><input type=\"text\" id=\"strname1\" name=\"strname1\" maxlength=\"16\" value=\"live0\"/></form>" },
                 { "/cgi-bin/liveview/GetCameraParameter.cgi", "1,6010," + ((IPEndPoint)rtsp.LocalEndpoint).Port },
@@ -166,6 +166,90 @@ namespace Backend.Tests
             finally
             {
                 camera.Close();
+            }
+        }
+            // AvtechPtzController: the capabilities read from Capability.cgi (pan and tilt give the eight directions, zoom the
+        // continuous zoom); a continuous move and a zoom go to the camera's serial port as the PTZ protocol's packets.
+        [Fact]
+        public void AvtechPtzControllerReadsItsCapabilitiesAndWritesTheMoveAndZoomPacketsToTheSerialPort()
+        {
+            var requests = new List<string>();
+            var http = HttpCamera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/nobody/Capability.cgi?action=get", "Capability.PTZ=Pan,Tilt,Zoom\r\n" },
+            }, requests);
+            try
+            {
+                var ptz = new AvtechPtzController(Camera("127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>()));
+                ptz.Reinitialization();
+                Assert.Equal(Gardalor.IpDevices.PTZ.PanTiltDirection.All, ptz.GetCapabilities().SupportedContiniousMoveDirections);
+                Assert.True(ptz.GetCapabilities().ContiniousZoomSupports);
+                Assert.False(ptz.GetCapabilities().ContiniousFocusSupports);
+
+                ptz.ContiniousMove(0, 40);
+                ptz.ContiniousZoomIn(10);
+
+                lock (requests)
+                {
+                    Assert.Equal(3, requests.Count);
+                    Assert.StartsWith("POST /cgi-bin/user/Serial.cgi ", requests[1]);
+                    Assert.EndsWith("\r\n\r\naction=write&device=MASTER&channel=1&data=07 D0 01 55 4A EF C8 C8 00 23&profile=1", requests[1]);
+                    Assert.StartsWith("POST /cgi-bin/user/Serial.cgi ", requests[2]);
+                    Assert.EndsWith("\r\n\r\naction=write&device=MASTER&channel=1&data=07 D0 01 55 4B FE FF 6E 00 23&profile=1", requests[2]);
+                }
+            }
+            finally
+            {
+                http.Stop();
+            }
+        }
+
+        // AvtechAudioOutput: the sound to the camera's speaker: one POST head to Audio.cgi with the camera's credentials, then
+        // the G.711 bytes on the same connection.
+        [Fact]
+        public void AvtechAudioOutputPostsToAudioCgiAndWritesTheSoundAfterTheHead()
+        {
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            try
+            {
+                var output = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("AvtechAudioOutput", true),
+                    Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, new Dictionary<int, ExternalNetworkPortInfo>()), new SubStreamParameters(StreamTypes.Main));
+                var connected = new ManualResetEventSlim();
+                output.Connected += (sender, args) => connected.Set();
+                byte[] sound = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+                try
+                {
+                    output.StartSessionInternal();
+                    var accept = camera.AcceptTcpClientAsync();
+                    Assert.True(accept.Wait(20000));
+                    using (var client = accept.Result)
+                    using (var stream = client.GetStream())
+                    {
+                        stream.ReadTimeout = 10000;
+                        string head = ReadRequest(stream);
+                        Assert.StartsWith("POST /cgi-bin/supervisor/Audio.cgi HTTP/1.1\r\n", head);
+                        Assert.Contains("\r\nAuthorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")) + "\r\n", head);
+                        var body = new byte["action=transmit&mode=mono&sample_bits=8&sample_rate=8000".Length];
+                        for (int read = 0, n; read < body.Length && (n = stream.Read(body, read, body.Length - read)) > 0; read += n) { }
+                        Assert.Equal("action=transmit&mode=mono&sample_bits=8&sample_rate=8000", Encoding.ASCII.GetString(body));
+
+                        Assert.True(connected.Wait(20000));
+                        using (var memory = new BytesMemoryManager(1 << 20, 4096))
+                            output.SendSound(new RawG711UFrame(memory.CreateReferencedBytesFrom(sound, 0, sound.Length)));
+                        var received = new byte[sound.Length];
+                        for (int read = 0, n; read < received.Length && (n = stream.Read(received, read, received.Length - read)) > 0; read += n) { }
+                        Assert.Equal(sound, received);
+                    }
+                }
+                finally
+                {
+                    LiveStreamStop.Await(output.StopSessionInternal, output);
+                }
+            }
+            finally
+            {
+                camera.Stop();
             }
         }
     }
