@@ -19,33 +19,33 @@ internal class CameraPtzController : PtzControllerBase
     {
     }
 
-    public override void ApplyCapabilities()
+    public override void Reinitialization()
     {
-        _framePacer.Wait();
+        _framePacer.WaitIfNeeded();
 
-        PtzCapabilities2.ContiniousZoomSupports =
-            PtzCapabilities2.ZoomSupports =
-            PtzCapabilities2.ContiniousFocusSupports =
-            PtzCapabilities2.ManualFocusSupports =
-            PtzCapabilities2.AreaZoomSupports =
-            PtzCapabilities2.MoveToSupports =
-            PtzCapabilities2.HomePositionSupports =
-            PtzCapabilities2.AutoFocusSupports =
-            PtzCapabilities2.InfraredLightSupports =
-            PtzCapabilities2.WasherControlSupports =
-            PtzCapabilities2.WipersControlSupports = true;
+        Capabilities.ContiniousZoomSupports =
+            Capabilities.ZoomSupports =
+            Capabilities.ContiniousFocusSupports =
+            Capabilities.ManualFocusSupports =
+            Capabilities.AreaZoomSupports =
+            Capabilities.MoveToSupports =
+            Capabilities.HomePositionSupports =
+            Capabilities.AutoFocusSupports =
+            Capabilities.InfraredLightSupports =
+            Capabilities.WasherControlSupports =
+            Capabilities.WipersControlSupports = true;
 
         // Raw flag value enabling all continuous move directions.
-        PtzCapabilities2.SupportedContiniousMoveDirections = (PanTiltDirection)255;
+        Capabilities.SupportedContiniousMoveDirections = (PanTiltDirection)255;
     }
 
     public override string[] GetPresetsNames()
     {
-        _framePacer.Wait();
+        _framePacer.WaitIfNeeded();
 
-        // The list is rebuilt on every call and stored in Presets before being returned; a preset
+        // The list is rebuilt on every call and stored in PresetNames before being returned; a preset
         // number's position in this array selects its name.
-        Presets = new string[]
+        PresetNames = new string[]
         {
             "Garage", "Door", "Street", "Hallway", "Gate",
             "Main entry", "Highway", "Lobby", "Playroom", "Bedroom",
@@ -54,7 +54,7 @@ internal class CameraPtzController : PtzControllerBase
             "Reception", "Living room", "Kitchen", "Buttery", "Store"
         };
 
-        return Presets;
+        return PresetNames;
     }
 
     /// <summary>
@@ -64,7 +64,7 @@ internal class CameraPtzController : PtzControllerBase
     {
     }
 
-    protected override void ContinuousMove(int horizontalSpeed, int verticalSpeed)
+    protected override void MoveContinuous(int horizontalSpeed, int verticalSpeed)
     {
     }
 
@@ -72,11 +72,11 @@ internal class CameraPtzController : PtzControllerBase
     {
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
     }
 
@@ -84,11 +84,11 @@ internal class CameraPtzController : PtzControllerBase
     {
     }
 
-    protected override void FocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
     }
 
-    protected override void FocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
     }
 

@@ -252,5 +252,22 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+            // CameraPtzController (CameraPtzController.2.cs, the virtual IP camera's simulated PTZ): every control offered, all
+        // the move directions, and the fixed list of 25 named presets.
+        [Fact]
+        public void SimulatedCameraPtzControllerOffersEveryControlAndTwentyFiveNamedPresets()
+        {
+            var ptz = (PtzControllerBase)Activator.CreateInstance(typeof(PtzControllerBase).Assembly.GetType("CameraPtzController", true),
+                Camera("127.0.0.1", new Dictionary<int, ExternalNetworkPortInfo>()));
+            ptz.Reinitialization();
+            var capabilities = ptz.GetCapabilities();
+            Assert.Equal(Gardalor.IpDevices.PTZ.PanTiltDirection.All, capabilities.SupportedContiniousMoveDirections);
+            Assert.True(capabilities.ContiniousZoomSupports && capabilities.AreaZoomSupports && capabilities.HomePositionSupports && capabilities.WipersControlSupports);
+
+            var presets = ptz.GetPresetsNames();
+            Assert.Equal(25, presets.Length);
+            Assert.Equal("Garage", presets[0]);
+            Assert.Equal("Store", presets[24]);
+        }
     }
 }
