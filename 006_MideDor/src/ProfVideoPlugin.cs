@@ -48,8 +48,8 @@ public class ProfVideoPlugin : Gardalor.IPlugin
         d.DevTypeBrandName = BRAND_NAME;
         d.Capabilities =
             DevType_Capabilities.RESERVED              | // reserved bit
-            DevType_Capabilities.SupportsPtz           | // device supports PTZ control
-            DevType_Capabilities.SupportsTwoWayAudio;    // device supports audio playback
+            DevType_Capabilities.Ptz           | // device supports PTZ control
+            DevType_Capabilities.OutputSound;    // device supports audio playback
 
         d.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -64,16 +64,16 @@ public class ProfVideoPlugin : Gardalor.IPlugin
             // these stream types without a handler.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
             {
-                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(PvCamVideoDecoder);
-                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AlarmStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(PvCamVideoDecoder);
             }
 
             // The length check comes first so a single-substream configuration never reads
             // subParams[1].
             if (subParams.Length == 2 && subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
             {
-                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream] = typeof(PvCamVideoDecoder);
-                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(PvCamVideoDecoder);
+                pvc.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(PvCamVideoDecoder);
             }
 
             return pvc;
@@ -87,7 +87,7 @@ public class ProfVideoPlugin : Gardalor.IPlugin
         m.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         m.ConnectionType = NetworkConnectionTypes.RTP;
         // No extra or device parameter arrays are set here, unlike the other two plugins.
-        m.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.AdditionalJpegStream | Gardalor.IpDevices.ChannelStreamTypes.AlarmStream | Gardalor.IpDevices.ChannelStreamTypes.AdditionalAlarmStream;
+        m.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream;
 
         b.RegisterMediaStreamInfo(m);
     }

@@ -300,6 +300,8 @@ namespace Gardalor.IpDevices.Registration
         AudioAndVideo = 1 << 28,
         /// <summary>The sample reader's (006 MacroscopPlugin8) name of its TCP connection.</summary>
         TCP_IP = Tcp,
+        /// <summary>Over RTP (006 ProfVideoPlugin's H.264 stream; nothing reads it or fixes a bit: bit 7).</summary>
+        RTP = 1 << 7,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>

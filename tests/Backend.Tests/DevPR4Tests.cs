@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 31, 24 (part devPR4, session 16): the camera plug-ins of 006_MideDor/src's files P-R that came in, loaded by
+    // the server's plug-in host, each type's channel streaming from a stand-in camera on 127.0.0.1.
+    [Collection("LogFacade.LogManager")] // the plug-ins and their drivers log through the host's camera log manager
+    public class DevPR4Tests
+    {
+        private static readonly Guid ProfVideoType = new Guid("33B99607-1B8E-4244-86F4-61FB2C3DBFE4");
+
+        private static string ReadRequest(Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (bytes.Count < 4 || !bytes.Skip(bytes.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        private static byte[] Rtp(ushort seq, bool marker, byte[] payload)
+        {
+            int length = 12 + payload.Length;
+            return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
+                0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
+        }
+
+        // The camera's RTSP server on loopback: answers with the given SDP and, after PLAY, sends the given RTP payloads
+        // interleaved on channel 0 (the last one of each round with the marker) every 50 ms until the driver hangs up.
+        private static TcpListener RtspCamera(string sdp, byte[][] frame, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            string answer = head + "Session: 7\r\n\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            else if (request.StartsWith("SETUP"))
+                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            stream.Write(bytes, 0, bytes.Length);
+                            for (ushort seq = 1; request.StartsWith("PLAY"); seq += (ushort)frame.Length)
+                            {
+                                bytes = frame.SelectMany((payload, i) => Rtp((ushort)(seq + i), i == frame.Length - 1, payload)).ToArray();
+                                stream.Write(bytes, 0, bytes.Length);
+                                Thread.Sleep(50);
+                            }
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static readonly byte[] Sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+        private static readonly byte[] Pps = { 0x68, 0xCE, 0x38, 0x80 };
+        private static readonly byte[] Idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+            "a=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        // ProfVideoPlugin: the server's plug-in host registers the PV-IPxx type; a channel of it with the H.264 format
+        // asks the camera's RTSP port (the channel's port 554) for the path its address gives and hands the camera's
+        // H.264 key frame to the server's main stream.
+        [Fact]
+        public void ProfVideoChannelStreamsTheCamerasH264FromTheAddressesPath()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("ProfVideo PV-IPxx", registry.DevTypes[ProfVideoType].DevTypeBrandName + " " + registry.DevTypes[ProfVideoType].DevTypeModelName);
+            Assert.True(registry.RtfrReferences[ProfVideoType].ContainsKey(VideoStreamFormats.H264));
+
+            var requests = new List<string>();
+            var camera = RtspCamera(H264Sdp, new[] { Sps, Pps, Idr }, requests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = ProfVideoType, Ip = "127.0.0.1/live/ch0", Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+                };
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(chDef);
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<PvCamVideoDecoder>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (frames)
+                    {
+                        Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+                        Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                    }
+                    lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/live/ch0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
