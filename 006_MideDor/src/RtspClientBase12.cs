@@ -164,7 +164,7 @@ public abstract class RtspClientBase12
             return false;
         // StreamType is read from SessionState, which must be set by this point, otherwise the
         // property throws.
-        if (StreamType == RtspStreamType.Unknown)
+        if (StreamType == RtspStreamType.None)
             return false;
         // Video is set up before audio, so with VideoAndAudio the audio SETUP follows the video
         // SETUP.

@@ -135,5 +135,39 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // RtspClientBase12 (with its session state RtspParserBase3): the reply to PLAY is read byte by byte up to the
+        // end of its headers, so the camera's interleaved RTP sent right behind it stays in the stream for the receiver;
+        // TEARDOWN reads no reply.
+        [Fact]
+        public void RtspClientBase12ReadsThePlayReplyUpToItsHeadersEndAndLeavesTheRtpBehindIt()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                    using (var camera = listener.AcceptTcpClient())
+                    using (var cameraStream = camera.GetStream())
+                    using (var stream = client.GetStream())
+                    {
+                        const string reply = "RTSP/1.0 200 OK\r\nCSeq: 4\r\nSession: 7\r\n\r\n";
+                        var bytes = Encoding.ASCII.GetBytes(reply).Concat(Rtp(1, true, Idr)).ToArray();
+                        cameraStream.Write(bytes, 0, bytes.Length);
+
+                        var tail = Encoding.ASCII.GetBytes("\r\n\r\n");
+                        Assert.Equal(reply, RtspClientBase12.ReadFromStream(stream, tail, 200, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Play));
+                        Assert.Equal(0x24, stream.ReadByte()); // the interleaved packet's '$'
+                        Assert.Null(RtspClientBase12.ReadFromStream(stream, tail, 200, MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType.Teardown));
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
