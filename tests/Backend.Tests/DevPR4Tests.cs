@@ -64,7 +64,7 @@ namespace Backend.Tests
                             if (request.StartsWith("DESCRIBE"))
                                 answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
                             else if (request.StartsWith("SETUP"))
-                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+                                answer = head + "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\nSession: 7;timeout=60\r\n\r\n";
                             var bytes = Encoding.ASCII.GetBytes(answer);
                             stream.Write(bytes, 0, bytes.Length);
                             for (ushort seq = 1; request.StartsWith("PLAY"); seq += (ushort)frame.Length)
@@ -167,6 +167,59 @@ namespace Backend.Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        // RtspStreamSession (the Linksys cameras' RTSP session over TCP, with its SDP parser RtspSdpParser2): on a new
+        // connection DESCRIBE, SETUP of the described video track and PLAY on the camera's address and path with the login as Basic
+        // authorization; streaming hands on the MPEG-4 configuration the SDP gives (flagged as configuration), then the
+        // payloads of the camera's interleaved RTP packets with their marker.
+        [Fact]
+        public void RtspStreamSessionPlaysTheDescribedVideoTrackAndHandsOnItsConfigurationThenItsPayloads()
+        {
+            const string config = "000001B001000001B50900000100000001200086C400670C281E0A21";
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\n" +
+                "a=fmtp:96 profile-level-id=1;config=" + config + "\r\na=control:trackID=1\r\n";
+            var vop = new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30 };
+            var requests = new List<string>();
+            var camera = RtspCamera(sdp, new[] { vop }, requests);
+            var session = new RtspStreamSession("admin", "secret", MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, "127.0.0.1",
+                ((IPEndPoint)camera.LocalEndpoint).Port, "/img/media.sav", false, false, false);
+            var received = new List<Tuple<byte[], bool>>();
+            var cancel = new CancellationTokenSource();
+            Thread streaming = null;
+            try
+            {
+                Assert.True(session.StartSession());
+                streaming = new Thread(() =>
+                {
+                    try { session.StartStreaming((data, flag) => { lock (received) received.Add(Tuple.Create(data, flag)); }, (data, flag) => { }, cancel.Token); }
+                    catch (Exception) { } // the session was stopped under the reader
+                }) { IsBackground = true };
+                streaming.Start();
+                Assert.True(SpinWait.SpinUntil(() => { lock (received) return received.Count > 1; }, 10000));
+                lock (received)
+                {
+                    Assert.True(received[0].Item2);
+                    Assert.Equal(Enumerable.Range(0, config.Length / 2).Select(i => Convert.ToByte(config.Substring(i * 2, 2), 16)), received[0].Item1.Take(config.Length / 2));
+                    Assert.Equal(vop, received[1].Item1);
+                    Assert.True(received[1].Item2);
+                }
+                lock (requests)
+                {
+                    Assert.Equal(new[] { "DESCRIBE", "SETUP", "PLAY" }, requests.Select(r => r.Split(' ')[0]));
+                    Assert.StartsWith("DESCRIBE rtsp://127.0.0.1/img/media.sav RTSP/1.0", requests[0]);
+                    Assert.StartsWith("SETUP rtsp://127.0.0.1/img/media.sav/trackID=1 RTSP/1.0", requests[1]);
+                    Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")), requests[0]);
+                }
+            }
+            finally
+            {
+                cancel.Cancel();
+                session.StopSession();
+                camera.Stop();
+                if (streaming != null)
+                    Assert.True(streaming.Join(10000));
             }
         }
     }

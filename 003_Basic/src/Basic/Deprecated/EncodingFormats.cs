@@ -60,6 +60,12 @@ namespace Basic.Deprecated
     // 006's SIPView.RTSP.SDP*.cs name an mpeg4-generic audio track by this
     MPEG4GenericAudio = 37,
     // 006's RtspSessionParser2 names an AAC track carried in ADTS frames by this
-    AACADTS = 38
+    AACADTS = 38,
+    // 006's RtspSdpParser2 writes these names (ToString) into its audio config: MPEG-4 audio, G.726, AMR, and A-law
+    // for any other track
+    Mpeg4ES = 39,
+    Adpcm4Dvi = 40,
+    AmrNb = 41,
+    Pcma = 42
   }
 }
