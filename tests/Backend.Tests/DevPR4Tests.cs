@@ -222,5 +222,30 @@ namespace Backend.Tests
                     Assert.True(streaming.Join(10000));
             }
         }
+
+        // RtspResponseParser9 (a reply parser on RtspParserBase3): DESCRIBE's SDP gives the video track, its payload
+        // type and its MPEG-4 configuration; the audio track (here G.726 at 32 kbit/s) is read only when sound was asked
+        // for, its config naming the codec and its rate.
+        [Fact]
+        public void RtspResponseParser9ReadsTheVideoTrackAndTheAudioTrackOnlyWhenSoundWasAskedFor()
+        {
+            string describe = "RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Base: rtsp://127.0.0.1/mpeg4/\r\nContent-Type: application/sdp\r\n\r\n" +
+                "v=0\r\ns=Session\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B001\r\n" +
+                "a=control:trackID=1\r\nm=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-32/8000\r\na=control:trackID=2\r\n";
+            var withSound = new RtspResponseParser9 { RequestedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+            Assert.True(withSound.ParseDescribe(describe, false));
+            Assert.Equal(96, withSound.VideoPayloadType);
+            Assert.Equal("trackID=1", withSound.VideoTrackId);
+            Assert.Equal(new byte[] { 0, 0, 1, 0xB0, 1 }, withSound.ConfigBytes.Take(5));
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, withSound.StreamType);
+            Assert.Equal(97, withSound.AudioPayloadType);
+            Assert.Equal("trackID=2", withSound.AudioTrackId);
+            Assert.Equal(BitConverter.GetBytes(7).Concat(Encoding.UTF8.GetBytes("G726_24" + "32")), withSound.AudioConfigBlob);
+
+            var videoOnly = new RtspResponseParser9 { RequestedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly };
+            Assert.True(videoOnly.ParseDescribe(describe, false));
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly, videoOnly.StreamType);
+            Assert.Null(videoOnly.AudioConfigBlob);
+        }
     }
 }

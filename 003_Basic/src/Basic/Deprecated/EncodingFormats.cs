@@ -66,6 +66,10 @@ namespace Basic.Deprecated
     Mpeg4ES = 39,
     Adpcm4Dvi = 40,
     AmrNb = 41,
-    Pcma = 42
+    Pcma = 42,
+    // 006's RtspResponseParser9 writes these names (ToString) into its audio config: G.726 (its rate after it), AMR and A-law
+    G726_24 = 43,
+    AMRNB = 44,
+    ALaw = 45
   }
 }
