@@ -135,7 +135,7 @@ namespace MideDor
 
         private static double ToNormDelta(int delta)
         {
-            return RangeMapper.Map(delta,
+            return RangeMapper2.ToTarget(delta,
                 -100, 100,
                 -0.5, 0.5);
         }
