@@ -73,6 +73,15 @@ public class RequestSettings
         IsNarrow = connectionParameters.IsNarrow;
         IsIpv6Enabled = connectionParameters.IsIpv6Enabled;
     }
+
+    /// <summary>The one option 006's AxisCameraCommands sets on its requests (CgiRequest2.SetOption(false)): its other
+    /// version (CameraStreaming/PtzCamera.cs, AxisHttpClient) sets UseAuthentication = false there, so with false the
+    /// request goes out without the channel's credentials.</summary>
+    public void SetOption(bool useAuthentication)
+    {
+        if (!useAuthentication)
+            Credentials = null;
+    }
 }
 
 public static class WebRequestFactory

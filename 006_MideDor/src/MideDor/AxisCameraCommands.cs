@@ -2,10 +2,12 @@ using System;
 using System.Net;
 
 using Gardalor.RealTimeFrameProviding;
+using HttpRequestSender = CgiWebClient;
+using AsyncRequestSender = AsyncHttpStreamReader;
 
 namespace MideDor
 {
-    class AxisCameraCommands : IStringStorage
+    partial class AxisCameraCommands : IStringStorage
     {
         public AxisCameraCommands(ConnectionParameters conParams)
         {
@@ -31,13 +33,13 @@ namespace MideDor
             var request = CreateRequest(url, false);
             var body = new RequestBody(data);
 
-            _asyncSender.BeginSend(request, body, OnCommandCompleted, request);
+            _asyncSender.BeginRequest(request, CgiWebClientNames.ToRequestData(body), OnCommandCompleted, request);
         }
 
         public void Remove(String url)
         {
             var request = CreateRequest(url);
-            _asyncSender.BeginSend(request, null, OnCommandCompleted, request);
+            _asyncSender.BeginRequest(request, null, OnCommandCompleted, request);
         }
 
         /// <summary>
@@ -48,7 +50,7 @@ namespace MideDor
         {
             try
             {
-                _asyncSender.EndSend(result);
+                _asyncSender.EndRequest(result);
             }
             catch (Exception ex)
             {
@@ -92,7 +94,7 @@ namespace MideDor
             if (!String.IsNullOrEmpty(data))
                 body = new RequestBody(data);
 
-            var response = _requestSender.Send(request, body);
+            var response = _requestSender.SendRequest(request, body, null, null);
             return response;
         }
 
