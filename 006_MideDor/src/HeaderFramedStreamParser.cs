@@ -44,7 +44,7 @@ using System.Text.RegularExpressions;
             int backwardIndex = forwardIndex; //начало строки, со смещением для нескольких ретюернов и ньюлайнов
 
             //я так понимаю оудет несколько хедеров, какие-то из них обрабатываеются
-            for ( int i = forwardIndex + 1; !isCounterpartsFound && i < bufferEnd; ++i )
+            for ( int i = forwardIndex + 1; !isCounterpartsFound && i < writePosition; ++i )
             {
                 // forwardIndex trails i by one byte, so this matches a CR followed by LF.
                 if ( buffer[forwardIndex] == '\r' && buffer[i] == '\n' )
@@ -91,7 +91,7 @@ using System.Text.RegularExpressions;
             if ( isCounterpartsFound )
             {
                 frameStart = backwardIndex;
-                availableBytes = bufferEnd - frameStart;
+                availableBytes = writePosition - frameStart;
             }
             else
             {
@@ -140,7 +140,7 @@ using System.Text.RegularExpressions;
                     result = new byte[contentLength];
                     System.Buffer.BlockCopy( buffer, frameStart, result, 0, contentLength );
                     frameStart += contentLength;
-                    availableBytes = bufferEnd - frameStart;
+                    availableBytes = writePosition - frameStart;
                     isHeaderFound = false;
                     return result;
                 }
@@ -154,7 +154,7 @@ using System.Text.RegularExpressions;
                 {
                     // Once free space is less than one read chunk, unread bytes are moved to the
                     // buffer start before reading more.
-                    if ( bufferCapacity - bufferEnd < readChunkSize )
+                    if ( bufferSize - writePosition < readChunkSize )
                     {
                         if ( availableBytes != 0 && frameStart != 0 )
                         {
@@ -169,7 +169,7 @@ using System.Text.RegularExpressions;
                             }
                         }
                         frameStart = 0;
-                        bufferEnd = availableBytes;
+                        writePosition = availableBytes;
                     }
 
                     // A read of zero bytes is taken as end of stream and gives null.

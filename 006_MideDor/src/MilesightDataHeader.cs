@@ -1,5 +1,8 @@
 using System;
 using Basic.Parsing.TransportLevel.Custom;
+using NalUnitValidator = H264VideoCodec;
+using FrameBuffer6 = JpegVideoCodec;
+using HevcVideoDecoder = HevcVideoCodec;
 
 internal class MilesightDataHeader : CustomHeaderBase
 {
@@ -14,7 +17,7 @@ internal class MilesightDataHeader : CustomHeaderBase
 
     private readonly PayloadLengthReader _masks = new PayloadLengthReader();
 
-    private CameraSettings _codec;
+    private VideoCodec2 _codec;
     private uint _timestamp;
 
     private readonly byte[] _signature = {0x33, 0x22, 0x11, 0x00};
@@ -26,7 +29,7 @@ internal class MilesightDataHeader : CustomHeaderBase
         return true;
     }
 
-    public CameraSettings Codec
+    public VideoCodec2 Codec
     {
         get => _codec;
         private set => _codec = value;
@@ -41,12 +44,12 @@ internal class MilesightDataHeader : CustomHeaderBase
     protected override void _Initialize(byte[] dataBuffer, int startIndex)
     {
         HeaderLength = HeaderLengthSize;
-        PayloadLength = _masks.GetIntValue(dataBuffer, startIndex + PayloadLengthOffset);
+        PayloadLength = _masks.ReadInt32(dataBuffer, startIndex + PayloadLengthOffset);
         // Packet length is the header plus the payload length read from the header.
         PacketLength = PayloadLength + HeaderLength;
-        var transportType = _masks.GetIntValue(dataBuffer, startIndex + TransportSessionOffset);
+        var transportType = _masks.ReadInt32(dataBuffer, startIndex + TransportSessionOffset);
         SetTransportSession(transportType);
-        Timestamp = _masks.GetUintValue(dataBuffer, startIndex + TimestampOffset);
+        Timestamp = _masks.ReadUInt32(dataBuffer, startIndex + TimestampOffset);
     }
 
     /// <summary>
