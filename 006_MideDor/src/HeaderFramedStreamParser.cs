@@ -44,7 +44,7 @@ using System.Text.RegularExpressions;
             int backwardIndex = forwardIndex; //начало строки, со смещением для нескольких ретюернов и ньюлайнов
 
             //я так понимаю оудет несколько хедеров, какие-то из них обрабатываеются
-            for ( int i = forwardIndex + 1; !isCounterpartsFound && i < writePosition; ++i )
+            for ( int i = forwardIndex + 1; !isCounterpartsFound && i < bufferEnd; ++i )
             {
                 // forwardIndex trails i by one byte, so this matches a CR followed by LF.
                 if ( buffer[forwardIndex] == '\r' && buffer[i] == '\n' )
@@ -91,7 +91,7 @@ using System.Text.RegularExpressions;
             if ( isCounterpartsFound )
             {
                 frameStart = backwardIndex;
-                availableBytes = writePosition - frameStart;
+                availableBytes = bufferEnd - frameStart;
             }
             else
             {
@@ -140,7 +140,7 @@ using System.Text.RegularExpressions;
                     result = new byte[contentLength];
                     System.Buffer.BlockCopy( buffer, frameStart, result, 0, contentLength );
                     frameStart += contentLength;
-                    availableBytes = writePosition - frameStart;
+                    availableBytes = bufferEnd - frameStart;
                     isHeaderFound = false;
                     return result;
                 }
@@ -154,7 +154,7 @@ using System.Text.RegularExpressions;
                 {
                     // Once free space is less than one read chunk, unread bytes are moved to the
                     // buffer start before reading more.
-                    if ( bufferSize - writePosition < readChunkSize )
+                    if ( bufferCapacity - bufferEnd < readChunkSize )
                     {
                         if ( availableBytes != 0 && frameStart != 0 )
                         {
@@ -169,7 +169,7 @@ using System.Text.RegularExpressions;
                             }
                         }
                         frameStart = 0;
-                        writePosition = availableBytes;
+                        bufferEnd = availableBytes;
                     }
 
                     // A read of zero bytes is taken as end of stream and gives null.

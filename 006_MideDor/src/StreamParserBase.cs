@@ -6,27 +6,27 @@ protected Stream stream;
 protected byte[] buffer;
 protected const int MaxBufferSize=20971520;//20 MB - макс размер буфера
 protected int remainingThreshold;
-protected const int readChunkSize=102400;//инициальный размер буфер - 100 KB 
+protected const int InitialBufferSize=102400;//инициальный размер буфер - 100 KB 
 protected int writePosition;
 protected int availableBytes;
-protected int frameStart;
+protected int readPosition;
 protected int bufferSize=262144;
 
 			public StreamParserBase(Stream stream){
 				this.stream=stream;
 				buffer=new byte[bufferSize];
-				frameStart=0;
+				readPosition=0;
 				writePosition=0;
 				availableBytes=0;
 				}
 				//remainingMinBufferLen-обязательный размер свободного буфера.
 				//читает данные.возвращает количество прочитанных байт.
-				public int ReadFromStream(int remainingMinBufferLen)
+				public int ReadData(int remainingMinBufferLen)
 				{
 					EnsureCapacity(remainingMinBufferLen);
 					int readN=stream.Read(buffer,writePosition,remainingMinBufferLen);
 					writePosition+=readN;
-					availableBytes=writePosition-frameStart;
+					availableBytes=writePosition-readPosition;
 					return readN;
 				}
 				//увеличивает буфер в случае нехватки памяти remainingMinBufferLen

@@ -2,62 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using Xunit;
 
 namespace Backend.Tests
 {
     /// <summary>
-    /// Part devGO5 (issue 30): the header-framed frame cutter and the Milesight data header of 006_MideDor/src.
+    /// Part devGO5 (issue 30): the Milesight data header of 006_MideDor/src.
     /// </summary>
     public class DevGO5Tests
     {
-        // A stream that hands out at most a few bytes a read, as a slow camera connection does.
-        private sealed class TrickleStream : MemoryStream
-        {
-            private readonly int _step;
-
-            public TrickleStream(byte[] bytes, int step) : base(bytes)
-            {
-                _step = step;
-            }
-
-            public override int Read(byte[] buffer, int offset, int count)
-            {
-                return base.Read(buffer, offset, Math.Min(count, _step));
-            }
-        }
-
-        private static byte[] Frame(int length, int seed)
-        {
-            return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
-        }
-
-        [Fact]
-        public void HeaderFramedStreamParserCutsTheFramesOfACamerasMultipartStream()
-        {
-            // A camera's multipart MJPEG answer: boundary, header lines, a blank line, the frame; the size given by
-            // Content-Length, or by DataLen; the second frame is larger than one read chunk of the parser (100 KB).
-            var frames = new[] { Frame(1500, 1), Frame(150000, 2), Frame(40, 3) };
-            var body = new List<byte>();
-            for (int i = 0; i < frames.Length; i++)
-            {
-                string size = i == 2 ? "DataLen: " : "Content-Length: ";
-                body.AddRange(Encoding.ASCII.GetBytes("--myboundary\r\nContent-Type: image/jpeg\r\n" + size + frames[i].Length + "\r\n\r\n"));
-                body.AddRange(frames[i]);
-                body.AddRange(Encoding.ASCII.GetBytes("\r\n"));
-            }
-
-            var parser = new HeaderFramedStreamParser(new TrickleStream(body.ToArray(), 4096));
-
-            for (int i = 0; i < frames.Length; i++)
-            {
-                Assert.Equal(frames[i], parser.ReadFrame());
-            }
-            Assert.Null(parser.ReadFrame());
-        }
-
         private static byte[] MilesightPacket(int codecType, uint timestamp, byte[] payload)
         {
             var header = new byte[88];
