@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Windows;
 using System.Threading;
+using MacroscopH264Packet = RtpPacket17;
 
 public class InterleavedReader
 {
@@ -96,11 +97,11 @@ public class InterleavedReader
                     if (portCorrect)
                     {
                         MacroscopH264Packet reader = new MacroscopH264Packet(buffer, position, packetLength);
-                        if (reader.CodecId == protocolInfo.SpsCodecId)
+                        if (reader.PayloadType == protocolInfo.MetadataPayloadType)
                         {
                             eventPortIdle++;
                         }
-                        else if (reader.CodecId == protocolInfo.DefaultPayloadType)
+                        else if (reader.PayloadType == protocolInfo.DefaultPayloadType)
                         {
                             if (eventPortIdle > 0 && eventPortMetaId != reader.Timestamp)
                             {
@@ -117,10 +118,10 @@ public class InterleavedReader
                         {
                             eventPortMetaLost = reader.Timestamp;
                         }
-                        else if (eventPortMetaLost != reader.Timestamp && protocolInfo.DefaultPayloadType == reader.CodecId)
+                        else if (eventPortMetaLost != reader.Timestamp && protocolInfo.DefaultPayloadType == reader.PayloadType)
                         {
                             //Тривиальный случай, когда потеря, если Rtp отличается все равно нужно устанавливать
-                            reader.IsDisposed = true;
+                            reader.Marker = true;
                             eventPortMetaLost = reader.Timestamp;
                         }
 
@@ -128,7 +129,7 @@ public class InterleavedReader
 
                         foreach (SendRequest portItem in portList)
                         {
-                            if (portItem.Channel == channel && portItem.Timestamp == reader.CodecId)
+                            if (portItem.Channel == channel && portItem.Timestamp == reader.PayloadType)
                             {
                                 isHaveEventPort = true;
                                 break;
@@ -141,7 +142,7 @@ public class InterleavedReader
                             bool packetRamain = false;
                             foreach (SendRequest portItem in portList)
                             {
-                                if (portItem.Channel == channel && portItem.Timestamp == reader.CodecId)
+                                if (portItem.Channel == channel && portItem.Timestamp == reader.PayloadType)
                                 {
                                     lastPacket = portItem.SequenceNumber;
                                     packetLost = portItem.IsPending;
@@ -149,13 +150,13 @@ public class InterleavedReader
                                 }
                             }
 
-                            if (((ushort)(currPacket - lastPacket) == 1 || reader.CodecId == protocolInfo.SpsCodecId) || packetLost)
+                            if (((ushort)(currPacket - lastPacket) == 1 || reader.PayloadType == protocolInfo.MetadataPayloadType) || packetLost)
                             {
                                 if (eventPortIdle > 10)
                                 {
                                     foreach (SendRequest lItemPort in portList)
                                     {
-                                        if (lItemPort.Timestamp == protocolInfo.SpsCodecId)
+                                        if (lItemPort.Timestamp == protocolInfo.MetadataPayloadType)
                                         {
                                             lItemPort.CompletedCallback(idleData, true);
                                             eventPortIdle = 0;
@@ -165,7 +166,7 @@ public class InterleavedReader
                                 //Пакет по порядку
                                 foreach (SendRequest lItemPort in portList)
                                 {
-                                    if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.CodecId)
+                                    if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.PayloadType)
                                     {
                                         byte[] data = null;
                                         if (lItemPort.Payload != null)
@@ -174,24 +175,24 @@ public class InterleavedReader
                                             {
                                                 data = new byte[reader.PayloadLength + lItemPort.Payload.Length];
                                                 Buffer.BlockCopy(lItemPort.Payload, 0, data, 0, lItemPort.Payload.Length);
-                                                Buffer.BlockCopy(reader.Buffer, reader.PayloadOffset, data, lItemPort.Payload.Length, reader.PayloadLength);
+                                                Buffer.BlockCopy(reader.PacketBytes, reader.PayloadOffset, data, lItemPort.Payload.Length, reader.PayloadLength);
                                             }
                                             else
                                             {
                                                 data = new byte[reader.PayloadLength];
-                                                Buffer.BlockCopy(reader.Buffer, reader.PayloadOffset, data, 0, reader.PayloadLength);
+                                                Buffer.BlockCopy(reader.PacketBytes, reader.PayloadOffset, data, 0, reader.PayloadLength);
                                             }
                                         }
                                         else
                                         {
                                             data = new byte[reader.PayloadLength];
-                                            Buffer.BlockCopy(reader.Buffer, reader.PayloadOffset, data, 0, reader.PayloadLength);
+                                            Buffer.BlockCopy(reader.PacketBytes, reader.PayloadOffset, data, 0, reader.PayloadLength);
                                         }
                                         if (data != null && data.Length > 0)
                                         {
                                             if (lItemPort.CompletedCallback != null)
                                             {
-                                                lItemPort.CompletedCallback(data, reader.IsDisposed);
+                                                lItemPort.CompletedCallback(data, reader.Marker);
                                             }
                                         }
                                         break;
@@ -203,21 +204,21 @@ public class InterleavedReader
                                 //Пронумерованный пакет с пропуском
                                 foreach (SendRequest lItemPort in portList)
                                 {
-                                    if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.CodecId)
+                                    if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.PayloadType)
                                     {
                                         //Пакет с номером отличающимся от предыдущего или устанавливаем флаг пропущенного пакета
-                                        lItemPort.CompletedCallback(null, reader.IsDisposed);
+                                        lItemPort.CompletedCallback(null, reader.Marker);
                                         break;
                                     }
                                 }
                             }
                             foreach (SendRequest lItemPort in portList)
                             {
-                                if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.CodecId)
+                                if (lItemPort.Channel == channel && lItemPort.Timestamp == reader.PayloadType)
                                 {
                                     lItemPort.SequenceNumber = currPacket;
                                     lItemPort.IsPending = false;
-                                    if (reader.IsDisposed)
+                                    if (reader.Marker)
                                     {
                                         lItemPort.IsPending = true;
                                     }
