@@ -66,6 +66,18 @@ public class RequestSettings
         AuthenticationType = authenticationType;
     }
 
+    /// <summary>AllowAutoRedirect and Cookie under the names the 006 drivers set them by (CgiRequest2.SetAllowRedirect,
+    /// CgiRequest2.SetCookie).</summary>
+    public void SetAllowRedirect(bool allowAutoRedirect)
+    {
+        AllowAutoRedirect = allowAutoRedirect;
+    }
+
+    public void SetCookie(string cookie)
+    {
+        Cookie = cookie;
+    }
+
     public RequestSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, string queryPath)
     {
         Address = string.Format("http://{0}{1}{2}", connectionParameters.Address, queryPath.StartsWith("/")?string.Empty:"/", queryPath);

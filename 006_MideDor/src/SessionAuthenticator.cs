@@ -4,6 +4,7 @@ using Basic;
 using Basic.Protocols.Http;
 using System.Net;
 using System.Text.RegularExpressions;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 /// Gets a PHPSESSID session from the web interface and then posts the login credentials under it.
@@ -25,7 +26,7 @@ class SessionAuthenticator
 		b.SetAllowRedirect(false);
 		var c = WebRequestFactory.CreatePostRequest(b);
 
-		var d = _httpSender.GetResponseHeaders(c, new RequestBody());
+		var d = _httpSender.GetHeaders(c, new WebRequestData());
 
 		if (!d.ContainsKey("Set-Cookie")) { return false; }
 
@@ -42,11 +43,11 @@ class SessionAuthenticator
 	{
 		const string b = "/content/login.php";
 		var c = string.Format("username={0}&password={1}", _conParams.Login, _conParams.Password);
-		var d = new RequestBody(c);
+		var d = new WebRequestData(c);
 		var e = new CgiRequest2(_conParams, b);
 		e.SetCookie(string.Format("PHPSESSID={0}", a));
 		var f = WebRequestFactory.CreatePostRequest(e);
 
-		_httpSender.Send(f, d, null, null);
+		_httpSender.DownloadString(f, d, null, null);
 	}
 }

@@ -2,14 +2,14 @@ using System;
 using System.Text.RegularExpressions;
 using Gardalor.IpDevices.Discovery;
 
-public class TorvizoVerifier : DefaultDeviceVerificator
+public class TorvizoVerifier : IDeviceVerificator
 {
-    public override VerificationType Verify(DeviceInformation device)
+    public VerificationType IdentifyDevice(DeviceInformation device)
     {
         string response;
         if (!device.AdditionalParameters.TryGetValue("CaldabexDiscoveryResponseKey", out response))
         {
-            return VerificationType.NoMatch;
+            return VerificationType.Denied;
         }
 
         // Takes the quoted value after HostName in the response. The result is an empty string
@@ -26,9 +26,9 @@ public class TorvizoVerifier : DefaultDeviceVerificator
                 hostName.Equals("x series", StringComparison.InvariantCultureIgnoreCase) ||
                 hostName.Equals("x-series", StringComparison.InvariantCultureIgnoreCase))
             {
-                return VerificationType.CompletelyMatch;
+                return VerificationType.Allowed;
             }
         }
-        return VerificationType.NoMatch;
+        return VerificationType.Denied;
     }
 }

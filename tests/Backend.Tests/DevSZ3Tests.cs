@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Gardalor.IpDevices.Discovery;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
+    // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
+    public class DevSZ3Tests
+    {
+        private static ConnectionParameters Camera(string address)
+        {
+            return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+        }
+
+        // The camera's web interface on loopback: answers each request by its path with the given extra header lines
+        // (404 for others); every request is kept as "METHOD path|Cookie header|body".
+        private static TcpListener HttpCamera(Dictionary<string, string> headersByPath, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            client.ReceiveTimeout = 10000;
+                            var head = new List<byte>();
+                            while (head.Count < 4 || !head.Skip(head.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+                            {
+                                int b = stream.ReadByte();
+                                if (b < 0)
+                                    break;
+                                head.Add((byte)b);
+                            }
+                            var lines = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.None);
+                            var length = lines.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                                .Select(l => int.Parse(l.Substring(15).Trim())).FirstOrDefault();
+                            var body = new byte[length];
+                            for (int read = 0; read < length;)
+                            {
+                                int n = stream.Read(body, read, length - read);
+                                if (n <= 0)
+                                    break;
+                                read += n;
+                            }
+                            var cookie = lines.Where(l => l.StartsWith("Cookie:", StringComparison.OrdinalIgnoreCase))
+                                .Select(l => l.Substring(7).Trim()).FirstOrDefault();
+                            var parts = lines[0].Split(' ');
+                            lock (requests) requests.Add(parts[0] + " " + parts[1] + "|" + cookie + "|" + Encoding.ASCII.GetString(body));
+                            string extra;
+                            var status = headersByPath.TryGetValue(parts[1], out extra) ? "200 OK" : "404 Not Found";
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\n" + (extra ?? string.Empty) +
+                                "Content-Type: text/html\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void TorvizoVerifierAllowsOnlyADeviceWhoseDiscoveryAnswerNamesATorvizoXSeriesHost()
+        {
+            IDeviceVerificator verifier = new TorvizoVerifier();
+            Func<string, DeviceInformation> found = answer =>
+            {
+                var device = new DeviceInformation { IpAddress = "127.0.0.1" };
+                if (answer != null)
+                    device.AdditionalParameters["CaldabexDiscoveryResponseKey"] = answer;
+                return device;
+            };
+
+            Assert.Equal(VerificationType.Allowed, verifier.IdentifyDevice(found("{\"HostName\" : \"Torvizo X Series\", \"Port\": 80}")));
+            Assert.Equal(VerificationType.Allowed, verifier.IdentifyDevice(found("{\"HostName\":\"x-series\"}")));
+            Assert.Equal(VerificationType.Denied, verifier.IdentifyDevice(found("{\"HostName\":\"IPCAM\"}")));
+            Assert.Equal(VerificationType.Denied, verifier.IdentifyDevice(found(null)));
+        }
+
+        [Fact]
+        public void SessionAuthenticatorTakesThePhpSessionOfTheFirstAnswerAndPostsTheLoginUnderIt()
+        {
+            var pages = new Dictionary<string, string>
+            {
+                { "/", "Set-Cookie: PHPSESSID=5f2c9a; path=/\r\n" },
+                { "/content/login.php", string.Empty },
+            };
+            var requests = new List<string>();
+            var camera = HttpCamera(pages, requests);
+            try
+            {
+                var type = typeof(RequestSettings).Assembly.GetType("SessionAuthenticator", true);
+                var authenticator = Activator.CreateInstance(type, Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port));
+                var arguments = new object[] { null };
+
+                Assert.True((bool)type.GetMethod("TryLogin").Invoke(authenticator, arguments));
+
+                Assert.Equal("5f2c9a", arguments[0]);
+                lock (requests)
+                    Assert.Equal(new[]
+                    {
+                        "POST /||",
+                        "POST /content/login.php|PHPSESSID=5f2c9a|username=admin&password=secret",
+                    }, requests);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void SessionAuthenticatorFailsWithoutPostingTheLoginWhenTheFirstAnswerGivesNoSession()
+        {
+            var pages = new Dictionary<string, string> { { "/", "Set-Cookie: lang=en; path=/\r\n" } };
+            var requests = new List<string>();
+            var camera = HttpCamera(pages, requests);
+            try
+            {
+                var type = typeof(RequestSettings).Assembly.GetType("SessionAuthenticator", true);
+                var authenticator = Activator.CreateInstance(type, Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port));
+                var arguments = new object[] { null };
+
+                Assert.False((bool)type.GetMethod("TryLogin").Invoke(authenticator, arguments));
+
+                Assert.Equal(string.Empty, arguments[0]);
+                lock (requests)
+                    Assert.Equal(new[] { "POST /||" }, requests);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
