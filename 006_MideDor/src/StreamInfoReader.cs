@@ -9,6 +9,7 @@ using Basic.Exceptions;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using HttpRequestSender = CgiWebClient;
 
 public class StreamInfo
 {
@@ -98,7 +99,7 @@ public static class StreamInfoReader
                 switch (enableFormat)
                 {
                     case 6:
-                        format = VideoStreamFormats.H264Main;
+                        format = VideoStreamFormats.H264;
                         break;
                     case 13:
                         format = VideoStreamFormats.H265;

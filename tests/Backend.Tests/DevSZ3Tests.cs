@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Gardalor;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
@@ -14,6 +16,7 @@ namespace Backend.Tests
 {
     // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
     // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
+    [Collection("LogFacade.LogManager")] // the camera's HTTP client logs a refused query through the host's log manager
     public class DevSZ3Tests
     {
         private static ConnectionParameters Camera(string address)
@@ -23,8 +26,9 @@ namespace Backend.Tests
         }
 
         // The camera's web interface on loopback: answers each request by its path with the given extra header lines
-        // (404 for others); every request is kept as "METHOD path|Cookie header|body".
-        private static TcpListener HttpCamera(Dictionary<string, string> headersByPath, List<string> requests)
+        // and body ("ok" when none is given; 404 for other paths); every request is kept as "METHOD path|Cookie header|body".
+        private static TcpListener HttpCamera(Dictionary<string, string> headersByPath, List<string> requests,
+            Dictionary<string, string> bodiesByPath = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -63,8 +67,11 @@ namespace Backend.Tests
                             lock (requests) requests.Add(parts[0] + " " + parts[1] + "|" + cookie + "|" + Encoding.ASCII.GetString(body));
                             string extra;
                             var status = headersByPath.TryGetValue(parts[1], out extra) ? "200 OK" : "404 Not Found";
+                            string page = null;
+                            if (bodiesByPath == null || !bodiesByPath.TryGetValue(parts[1], out page))
+                                page = "ok";
                             var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\n" + (extra ?? string.Empty) +
-                                "Content-Type: text/html\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+                                "Content-Type: text/html\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
                             stream.Write(bytes, 0, bytes.Length);
                         }
                     }
@@ -141,6 +148,50 @@ namespace Backend.Tests
                 Assert.Equal(string.Empty, arguments[0]);
                 lock (requests)
                     Assert.Equal(new[] { "POST /||" }, requests);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void StreamInfoReaderGivesTheIdsAndFormatsOfTheStreamsTheUniviewCameraHasEnabled()
+        {
+            const string path = "/LAPI/V1.0/Channel/0/Media/VideoEncode";
+            const string answer = "{\"Response\":{\"ResponseURL\":\"/LAPI/V1.0/Channel/0/Media/VideoEncode\",\"ResponseCode\":0," +
+                "\"ResponseString\":\"Succeed\",\"Data\":{\"Num\":3,\"VideoEncoderCfg\":[" +
+                "{\"StreamID\":0,\"VideoStreamCfg\":{\"IsEnable\":1,\"EncodeFmt\":13,\"Resolution\":{\"Width\":2560,\"Height\":1440}}}," +
+                "{\"StreamID\":1,\"VideoStreamCfg\":{\"IsEnable\":1,\"EncodeFmt\":6,\"Resolution\":{\"Width\":720,\"Height\":576}}}," +
+                "{\"StreamID\":2,\"VideoStreamCfg\":{\"IsEnable\":0,\"EncodeFmt\":3,\"Resolution\":{\"Width\":352,\"Height\":288}}}]}}}";
+            var requests = new List<string>();
+            var camera = HttpCamera(new Dictionary<string, string> { { path, string.Empty } }, requests,
+                new Dictionary<string, string> { { path, answer } });
+            try
+            {
+                var address = Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port);
+
+                Assert.Equal(new[] { "0", "1" }, StreamInfoReader.GetStreamIds(address));
+                Assert.Equal(new[] { new StreamInfo(0, Gardalor.Config.VideoStreamFormats.H265), new StreamInfo(1, Gardalor.Config.VideoStreamFormats.H264) },
+                    StreamInfoReader.GetStreamsInfo(address));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void StreamInfoReaderFallsBackToTheThreeStandardStreamsWhenTheCameraRefusesTheQuery()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "devsz3-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var requests = new List<string>();
+            var camera = HttpCamera(new Dictionary<string, string>(), requests);
+            try
+            {
+                Assert.Equal(new[] { "0", "1", "2" }, StreamInfoReader.GetStreamIds(Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port)));
+                lock (requests)
+                    Assert.Equal(new[] { "GET /LAPI/V1.0/Channel/0/Media/VideoEncode||" }, requests);
             }
             finally
             {
