@@ -7,6 +7,7 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
+using HttpRequestSender = CgiWebClient;
 
 public class RtspUrlBuilder
 {
@@ -43,7 +44,7 @@ public class RtspUrlBuilder
 		{
 			case VideoStreamFormats.H264:
 				return "/video.h264";
-			case VideoStreamFormats.MP4V:
+			case VideoStreamFormats.MPEG4:
 				return "/video.mp4";
 			case VideoStreamFormats.MJPEG:
 				return "/video.mjpg";
@@ -68,7 +69,7 @@ public class RtspUrlBuilder
 	{
 		// Any stream other than the common stream uses the second RTSP entry (R1 and video.pro2).
 		// The common stream uses R0.
-		return _subStreamParameters.StreamType != StreamTypes.СommonStream ? 1 : 0;
+		return _subStreamParameters.StreamType != StreamTypes.Main ? 1 : 0;
 	}
 
 	public void LoadRtspSettings()
@@ -85,7 +86,7 @@ public class RtspUrlBuilder
 			WebRequest webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParameters,
 				"/cgi-bin/operator/param?action=list&group=General.Network.RTSP"));
 
-			Dictionary<string, string> pageSettings = _rtspSettingsProvider.GetResponse(webRequest, null, null, null);
+			Dictionary<string, string> pageSettings = _rtspSettingsProvider.ParseKeyValues(webRequest, null, null, null);
 			if (pageSettings == null)
 			{
 				Logger.LogError(
@@ -131,31 +132,31 @@ public class RtspStreamProvider4 : RtspFrameProvider
 	{
 		_RtspUrlRequester = new RtspUrlBuilder(conParams, subParams);
 		// Fast-connect tries HTTP tunnelling before TCP. Otherwise TCP comes before HTTP.
-		StreamOptions4.SetRtspConnectionOrder(_RtspUrlRequester.IsFastConnect ?
-			RtspProtocolConnectionOrder.UdpThenHttpThenTcp : RtspProtocolConnectionOrder.UdpThenTcpThenHttp);
-		StreamOptions4.SetEnabled(true);
+		StreamOptions4.ConnectionOrder = _RtspUrlRequester.IsFastConnect ?
+			RtspProtocolConnectionOrder.FirstHTTPThenTCP : RtspProtocolConnectionOrder.FirstTCPThenHTTP;
+		StreamOptions4.UseKeepAlive = true;
 	}
 
-	protected override bool PrepareConnection(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 		// Settings are reloaded on every connection attempt, before the base class reads the URL
 		// and port.
 		_RtspUrlRequester.LoadRtspSettings();
-		return base.PrepareConnection(cancellationToken);
+		return base.OpenStream(cancellationToken);
 	}
 
-	protected override string GetStreamUrl()
+	protected override string GetMediaPath()
 	{
 		return _RtspUrlRequester.Path();
 	}
 
-	protected override int GetServerRtspPort()
+	protected override int GetTcpPort()
 	{
 		return _RtspUrlRequester.GetServerRtspPort();
 	}
 
 	protected override NetworkStreamType GetStreamType()
 	{
-		return NetworkStreamType.Rtsp;
+		return NetworkStreamType.VideoAndAudio;
 	}
 }

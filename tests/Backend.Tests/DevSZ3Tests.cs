@@ -8,7 +8,10 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
+using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -197,6 +200,71 @@ namespace Backend.Tests
             {
                 camera.Stop();
             }
+        }
+
+        // The RTSP driver of the SightCtrl API (RtspStreamProvider4), mapped to the channel's main video as its plug-ins
+        // (CameraDevicePlugin3, BewardDevicePlugin, out) map it: before connecting it reads the camera's RTSP parameters
+        // page and asks for the media path and on the port the page gives.
+        [Fact]
+        public void RtspStreamProvider4StreamsTheH264OfThePathAndPortTheCamerasRtspParametersGive()
+        {
+            const string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+                "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
+            var annexB = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
+            var units = new[] { annexB.Skip(4).Take(21), annexB.Skip(29).Take(4), annexB.Skip(36) }.Select(u => u.ToArray());
+            var keyFrame = new byte[] { 0x78 }.Concat(units.SelectMany(u => new[] { (byte)(u.Length >> 8), (byte)u.Length }.Concat(u))).ToArray();
+            const string page = "/cgi-bin/operator/param?action=list&group=General.Network.RTSP";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, keyFrame, rtspRequests);
+            var webRequests = new List<string>();
+            var web = HttpCamera(new Dictionary<string, string> { { page, string.Empty } }, webRequests, new Dictionary<string, string>
+            {
+                { page, "root.General.Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\nroot.General.Network.RTSP.R0.UMEDIA=live/ch00_0\r\n" },
+            });
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                PluginFactory.GetDeviceRegistry(); // the plug-in host the streams take their memory from
+                var service = new CameraService(Camera("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port),
+                    new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 } });
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
+                var frames = new List<NewRawFrameEventArgs>();
+                service.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                service.StartStream(ChannelStreamTypes.Primary);
+                var driver = service.GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<RtspStreamProvider4>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(service.Release, driver);
+                }
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (webRequests) Assert.Equal("GET " + page + "||", webRequests[0]);
+                lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/live/ch00_0 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
+        }
+
+        [Fact]
+        public void RtspUrlBuilderTakesTheFixedProPathsWithoutAskingTheCameraOnAFastConnect()
+        {
+            var main = new RtspUrlBuilder(Camera("127.0.0.1:1"), new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, AdditionalParams = "fastconnect = true" });
+            var extra = new RtspUrlBuilder(Camera("127.0.0.1:1"), new SubStreamParameters(StreamTypes.Extra) { StreamFormat = VideoStreamFormats.H264, AdditionalParams = "fastconnect=true" });
+
+            main.LoadRtspSettings();
+            extra.LoadRtspSettings();
+
+            Assert.True(main.IsFastConnect);
+            Assert.Equal("/video.pro1", main.Path());
+            Assert.Equal("/video.pro2", extra.Path());
+            Assert.Equal(554, main.GetServerRtspPort());
         }
     }
 }
