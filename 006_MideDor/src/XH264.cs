@@ -1,8 +1,9 @@
 using System;
 using System.IO;
 using System.Text;
-using MideDor.DevCon.GarvoLix.Basic.Deprecated;
-using MideDor.DevCon.GarvoLix.Basic.RTP.Core;
+using Basic.Deprecated;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+using RvUtils = TextParser;
 
 public class XH264 : RtspParserBase7
 {
@@ -72,7 +73,7 @@ public class XH264 : RtspParserBase7
                 string sFormat = string.Empty;
                 if (strMode.Contains("mpeg"))
                 {
-                    sFormat = EncodingFormats.ACC.ToString();
+                    sFormat = EncodingFormats.AAC.ToString();
                     string strModeType = RvUtils.GetFieldValue(sdp_lower, "mode", new char[] { ';' }, new char[] { '%'});
                     // The blob layout is the name length as a 4-byte int, then the UTF-8 name,
                     // then any mode text with no length prefix. The length is counted in chars,
@@ -83,7 +84,7 @@ public class XH264 : RtspParserBase7
                 }
                 else if (strMode.Contains("726"))
                 {
-                    sFormat = EncodingFormats.G726_32Kbps.ToString();
+                    sFormat = EncodingFormats.G726.ToString();
                     string strMode726 = RvUtils.GetFieldValue(sdp_lower, "726", new char[] { '-' }, new char[] { '/' });
                     writer.Write(sFormat.Length);
                     writer.Write(Encoding.UTF8.GetBytes(sFormat));
@@ -98,7 +99,7 @@ public class XH264 : RtspParserBase7
                 else
                 {
                     // Any rtpmap that is not mpeg, 726 or amr is treated as PCMU.
-                    sFormat = EncodingFormats.PCMU.ToString();
+                    sFormat = EncodingFormats.G711U.ToString();
                     writer.Write(sFormat.Length);
                     writer.Write(Encoding.UTF8.GetBytes(sFormat));
                 }

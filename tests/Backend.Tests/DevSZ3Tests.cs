@@ -266,5 +266,36 @@ namespace Backend.Tests
             Assert.Equal("/video.pro2", extra.Path());
             Assert.Equal(554, main.GetServerRtspPort());
         }
+
+        // An H.264 camera's DESCRIBE answer with G.726 sound (the GarvoLix RTSP server's track names), then its SETUP
+        // answer over TCP.
+        [Fact]
+        public void XH264ReadsTheTracksAndTheG726SoundOfTheDescribeAndTheSessionAndChannelsOfTheSetup()
+        {
+            var parser = new XH264 { RequestedStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+
+            Assert.True(parser.ParseSessionDescription(
+                "RTSP/1.0 200 OK\r\nCSeq: 2\r\nContent-Base: rtsp://127.0.0.1/h264/\r\nContent-Type: application/sdp\r\n\r\n" +
+                "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=H.264 Stream\r\nt=0 0\r\n" +
+                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\na=control:track1\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-32/8000\r\na=control:track2\r\n", false));
+
+            Assert.Equal("rtsp://127.0.0.1/h264/", parser.ContentBase);
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal("track1", parser.VideoTrackId);
+            Assert.Equal(97, parser.AudioPayloadType);
+            Assert.Equal("track2", parser.AudioTrackId);
+            // The audio decoder's descriptor: the codec name's length, the name, then the bit rate after "726-".
+            Assert.Equal(BitConverter.GetBytes(4).Concat(Encoding.UTF8.GetBytes("G726" + "32")).ToArray(), parser.AudioSpecificConfig);
+            Assert.Equal(MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.StreamType);
+
+            Assert.True(parser.ParseSetupResponse("RTSP/1.0 200 OK\r\nCSeq: 3\r\nSession: 12345678;timeout=60\r\n" +
+                "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n", true));
+
+            Assert.Equal(" 12345678", parser.SessionId); // what follows the colon, as the answer gives it
+            Assert.Equal(60, parser.SessionTimeout);
+            Assert.Equal("0", parser.RtpChannel);
+            Assert.Equal("1", parser.RtcpChannel);
+        }
     }
 }
