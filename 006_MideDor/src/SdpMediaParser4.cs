@@ -4,7 +4,8 @@ using System.Text;
 using MideDor.DevCon.Melradex.Basic.RTP.Core;
 
 using MideDor.DevCon.Melradex.Basic;
-using MideDor.DevCon.Melradex.Basic.Deprecated;
+using Basic.Deprecated;
+using LinesHelper = TextParser;
 using System.IO;
 
 /// <summary>
@@ -80,10 +81,10 @@ public class SdpMediaParser4 : RtspParserBase
                 }
                 else if (audioLine.Contains("726"))
                 {
-                    Name = EncodingFormats.G726_16.ToString();
+                    Name = EncodingFormats.G726.ToString();
 
                     // Takes the text between '-' and '/', so "G726-16/8000" gives "16". The name
-                    // stays G726_16 whatever rate is given.
+                    // stays G726 whatever rate is given.
                     string Config = LinesHelper.GetFieldValue(line, "726", new char[] { '-' }, new char[] { '/' });
 
                     bw.Write((int)Name.Length);
@@ -92,7 +93,7 @@ public class SdpMediaParser4 : RtspParserBase
                 }
                 else if (audioLine.Contains("AMR"))
                 {
-                    Name = EncodingFormats.AMR_NB.ToString();
+                    Name = EncodingFormats.AMR.ToString();
 
                     bw.Write((int)Name.Length);
                     bw.Write(Encoding.ASCII.GetBytes(Name));

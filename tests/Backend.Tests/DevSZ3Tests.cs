@@ -297,5 +297,35 @@ namespace Backend.Tests
             Assert.Equal("0", parser.RtpChannel);
             Assert.Equal("1", parser.RtcpChannel);
         }
+
+        // An MPEG-4 camera's DESCRIBE answer with AAC sound (the Melradex RTSP server's track names), then its SETUP
+        // answer over UDP.
+        [Fact]
+        public void SdpMediaParser4ReadsTheTracksAndTheAacModeOfTheDescribeAndThePortsOfTheSetup()
+        {
+            var parser = new SdpMediaParser4 { RequestedStreamType = MideDor.DevCon.Melradex.Basic.RTP.Core.RtspStreamType.VideoAndAudio };
+
+            Assert.True(parser.ParseMediaDescription(
+                "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=MPEG-4 Stream\r\nt=0 0\r\n" +
+                "m=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\na=control:track1\r\n" +
+                "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 mpeg4-generic/16000/1\r\n" +
+                "a=fmtp:97 streamtype=5;mode=AAC-hbr;config=1408\r\na=control:track2\r\n", false));
+
+            Assert.Equal(96, parser.VideoPayloadType);
+            Assert.Equal("track1", parser.TrackIdVideo);
+            Assert.Equal(97, parser.AudioPayloadType);
+            Assert.Equal("track2", parser.TrackIdAudio);
+            // The audio decoder's descriptor: the codec name's length, the name, then what follows the AAC mode.
+            Assert.Equal(BitConverter.GetBytes(3).Concat(Encoding.ASCII.GetBytes("AAC" + "config=1408")).ToArray(), parser.AudioConfigBlob);
+            Assert.Equal(MideDor.DevCon.Melradex.Basic.RTP.Core.RtspStreamType.VideoAndAudio, parser.StreamType);
+
+            Assert.True(parser.ParseSessionHeaders("RTSP/1.0 200 OK\r\nCSeq: 3\r\nSession: 87654321\r\n" +
+                "Transport: RTP/AVP;unicast;client_port=5000-5001;server_port=6970-6971\r\n\r\n", false));
+
+            Assert.Equal(" 87654321", parser.SessionId); // what follows the colon, as the answer gives it
+            Assert.Equal("5000", parser.SessionRtpChannels);
+            Assert.Equal(5000, parser.SessionClientRtpPort);
+            Assert.Equal(6971, parser.SessionServerRtcpPort);
+        }
     }
 }
