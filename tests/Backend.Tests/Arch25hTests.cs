@@ -16,7 +16,7 @@ namespace Backend.Tests
     // Issue 25 (part arch25h): the archive engine's read-back by time. A stretch written on a DriveArchiveStore drive
     // and recovered after a restart (FileRecovery) is read through the engine's media reader (ArchiveMediaReader), its
     // stream (MediaContinuousReader) over a file reader on the FileReaderBase seek and batch reads, and the frame stream
-    // (RawFramesStream).
+    // (RawFramesStream); and the storage layer's free space per drive for writing (StorageDriveSelector).
     public class Arch25hTests
     {
         private class NoExternalSpace : IDriveSpaceInfo
@@ -273,5 +273,46 @@ namespace Backend.Tests
             }
         }
 
+        // The space tracker the writers ask before a file is opened on a drive: the configured limit less the bytes
+        // allotted there and those other archives occupy (or the disk's free space less its reserve, when smaller);
+        // 0 when less than asked; a drive whose free space cannot be read is flagged.
+        [Fact]
+        public void TheDriveForWritingIsChosenByItsFreeSpace()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "arch25h-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                const long limit = 64L << 20;
+                var external = new NoExternalSpace();
+                var first = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "a"), 0, limit, 4096), external, new ArchiveDrivesService(), 1);
+                var second = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "b"), 0, limit, 4096), new NoExternalSpace(), new ArchiveDrivesService(), 1);
+                var unreadable = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "c"), 0, limit, 4096), new NoExternalSpace(), null, 1);
+                IIndexStore tracker = new StorageDriveSelector(new[] { first, second, unreadable });
+
+                var space = tracker.FindIndex(first, 1L << 20);
+                Assert.True(space.Enabled);
+                Assert.Equal(limit, space.Position);
+
+                // Files written on the first drive and other archives there leave it less than a 16 MiB file needs.
+                tracker.AddIndex(first.StorageDrive.DriveId, 40L << 20);
+                external.Occupied = 10L << 20;
+                Assert.Equal(0, tracker.FindIndex(first, 16L << 20).Position);
+                Assert.Equal(limit - (50L << 20), tracker.FindIndex(first, 1L << 20).Position);
+                Assert.Equal(limit, tracker.FindIndex(second, 16L << 20).Position);
+
+                // A file deleted gives its bytes back.
+                tracker.RemoveIndex(first.StorageDrive.DriveId, 40L << 20);
+                Assert.Equal(limit - (10L << 20), tracker.FindIndex(first, 16L << 20).Position);
+
+                space = tracker.FindIndex(unreadable, 1L << 20);
+                Assert.False(space.Enabled);
+                Assert.Equal(0, space.Position);
+            }
+            finally
+            {
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
+        }
     }
 }
