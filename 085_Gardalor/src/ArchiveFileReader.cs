@@ -10,7 +10,7 @@ internal partial class ArchiveFileReader : FileReaderBase
 	/// <summary>
 	/// Возвращает описание файла
 	/// </summary>
-	public override FileAccessEvent Source
+	public override FileAccessEvent CurrentFile
 	{
 		get
 		{
@@ -60,7 +60,7 @@ internal partial class ArchiveFileReader : FileReaderBase
     /// Загружает заголовок данных
     /// </summary>
     /// <param name="targetOffset">Сдвиг заголовка данных</param>
-    protected override StoredRecord2 LoadDataBlockHeader(long targetOffset)
+    protected override StoredRecord2 GetFileLinkByFilePosition(long targetOffset)
     {
         StoredRecord2 dataBlockHeader = new StoredRecord2(targetOffset);
         byte[] headerBlock;
