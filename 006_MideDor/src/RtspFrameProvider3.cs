@@ -4,21 +4,18 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Protocols.RtspRtp.Rtsp;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using System.Security.Authentication;
 
-public class RtspFrameProvider3 : RtspStreamBase2
+public class RtspFrameProvider3 : RtspFrameProvider
 {
     private readonly RtspUrlBuilder _rtspSession;
 
 	public RtspFrameProvider3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
 	{
-        // Transports are listed in this order: TCP, then HTTP, then UDP.
-        ConnectionTypes = new List<ConnectionType>() {
-                ConnectionType.TCP,
-                ConnectionType.HTTP,
-                ConnectionType.UDP
-            };
+        // Transports are tried in this order: TCP, then HTTP (the base speaks no UDP).
+        StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.FirstTCPThenHTTP;
 
         _rtspSession = new RtspUrlBuilder(conParams, subParams);
 	}
@@ -27,19 +24,19 @@ public class RtspFrameProvider3 : RtspStreamBase2
     /// Loads the camera's RTSP settings first, so the path and port read later by the base class
     /// come from them.
     /// </summary>
-    protected override bool Initialize(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         _rtspSession.LoadRtspSettings();
-        return base.Initialize(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetStreamAddress()
+    protected override string GetMediaPath()
     {
         return _rtspSession.Path();
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
-        return _rtspSession.GetPort();
+        return _rtspSession.GetServerRtspPort();
     }
 }
