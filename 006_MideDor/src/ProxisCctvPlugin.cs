@@ -34,7 +34,7 @@ public class ProxisCctvPlugin : IPlugin
 	}
 	/// <summary>
 	/// The IP series is registered through EvcDnRegistration and the PT series through
-	/// PtSeriesRegistration.
+	/// EvcPtRegistration.
 	/// </summary>
 	private static void RegisterIpSeries(IPluginHost b)
 	{
@@ -44,6 +44,6 @@ public class ProxisCctvPlugin : IPlugin
 	private static void RegisterPtSeries(IPluginHost b)
 	{
 		var a = new Guid(PtSeriesId);
-		PtSeriesRegistration.Register(b, a, ManufacturerName, ModelNames[a]);
+		EvcPtRegistration.Register(b, a, ManufacturerName, ModelNames[a]);
 	}
 }
