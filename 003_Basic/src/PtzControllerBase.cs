@@ -274,7 +274,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     /// Zero on both axes means stop rather than a zero-speed move. The flag is set only after
     /// MoveContinuous returns, so a throwing device call leaves the state not moving.
     /// </summary>
-    public void ContiniousMove(int panSpeed, int tiltSpeed)
+    public virtual void ContiniousMove(int panSpeed, int tiltSpeed)
     {
       if ((panSpeed == 0) && (tiltSpeed == 0))
       {
@@ -289,7 +289,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     /// <summary>
     /// Zoom in and zoom out share one flag; any zero speed stops zoom regardless of direction.
     /// </summary>
-    public void ContiniousZoomIn(int speed)
+    public virtual void ContiniousZoomIn(int speed)
     {
       if (speed == 0)
       {
@@ -301,7 +301,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
       _isZoomMoving = true;
     }
 
-    public void ContiniousZoomOut(int speed)
+    public virtual void ContiniousZoomOut(int speed)
     {
       if (speed == 0)
       {
@@ -316,7 +316,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     /// <summary>
     /// Focus near and far share one flag, the same way zoom does.
     /// </summary>
-    public void ContiniousFocusNear(int speed)
+    public virtual void ContiniousFocusNear(int speed)
     {
       if (speed == 0)
       {
@@ -328,7 +328,7 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
       _isFocusMoving = true;
     }
 
-    public void ContiniousFocusFar(int speed)
+    public virtual void ContiniousFocusFar(int speed)
     {
       if (speed == 0)
       {
@@ -610,6 +610,22 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     protected void SetMoveSpeed(int speed)
     {
       MoveSpeed = speed;
+    }
+
+    /// <summary>
+    /// Checks a speed against the device's range before it is sent (HttpPtzController2 gives 0..4 and false). Out of the
+    /// range it throws when throwIfOutOfRange is set; otherwise it is logged as a warning and the speed goes as given.
+    /// </summary>
+    protected void CheckDivecePTZSpeedVariable(int speed, int minValue, int maxValue, bool throwIfOutOfRange)
+    {
+      if (speed >= minValue && speed <= maxValue)
+        return;
+
+      string message = string.Format("PTZ speed {0} is outside the device's range {1}..{2}", speed, minValue, maxValue);
+      if (throwIfOutOfRange)
+        throw new ArgumentOutOfRangeException("speed", speed, message);
+
+      ErrorLogger.Warning(message);
     }
 
     #endregion Вспомогательные методы.

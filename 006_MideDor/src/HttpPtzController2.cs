@@ -18,19 +18,19 @@ internal class HttpPtzController2 : PtzDeviceBase
   {
   }
 
-  public override void InitializeCapabilities()
+  public override void Reinitialization()
   {
-    SupportedCapabilities.ContiniousFocusSupports = true;
-    SupportedCapabilities.ManualFocusSupports = true;
-    SupportedCapabilities.ZoomSupports = true;
-    SupportedCapabilities.ContiniousZoomSupports = true;
+    Capabilities.ContiniousFocusSupports = true;
+    Capabilities.ManualFocusSupports = true;
+    Capabilities.ZoomSupports = true;
+    Capabilities.ContiniousZoomSupports = true;
 
-    SupportedCapabilities.ContiniousFocusSupports = true;
-    SupportedCapabilities.AutoFocusSupports = true;
+    Capabilities.ContiniousFocusSupports = true;
+    Capabilities.AutoFocusSupports = true;
 
     // Поворот и наклон не поддерживаются
-    SupportedCapabilities.SupportedStepMoveDirections = PanTiltDirection.None;
-    SupportedCapabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+    Capabilities.SupportedStepMoveDirections = PanTiltDirection.None;
+    Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
   }
 
   #region Члены IDeviceController
@@ -85,14 +85,14 @@ internal class HttpPtzController2 : PtzDeviceBase
   private void Move(string direction)
   {
     string uri = string.Format("/vb.htm?language=ie&ipncptz={0}", direction);
-    HttpRequestExecutor.ExecuteGetRequest(Uri_BaseUri, ConParams, uri);
+    HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, uri);
   }
 
   private void SendMessageToDevice(int speed)
   {
     CheckDivecePTZSpeedVariable(speed, C_MIN_SPEED_VALUE_MIN, C_MIN_SPEED_VALUE_MAX, false);
     string uri = string.Format("/vb.htm?language=ie&ptzspeed={0}", speed);
-    HttpRequestExecutor.ExecuteGetRequest(Uri_BaseUri, ConParams, uri);
+    HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, uri);
   }
 
   /// <summary>
