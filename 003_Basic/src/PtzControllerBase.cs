@@ -613,6 +613,17 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     }
 
     /// <summary>
+    /// Slowest continuous speed the device takes (GoformPtzDevice gives 20); what the driver's base did with a slower
+    /// request can't be told from its callers, so nothing reads it yet.
+    /// </summary>
+    protected int MinimumContiniousSpeed { get; private set; }
+
+    protected void SetMinimumContiniousSpeed(int speed)
+    {
+      MinimumContiniousSpeed = speed;
+    }
+
+    /// <summary>
     /// Checks a speed against the device's range before it is sent (HttpPtzController2 gives 0..4 and false). Out of the
     /// range it throws when throwIfOutOfRange is set; otherwise it is logged as a warning and the speed goes as given.
     /// </summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Gardalor.RealTimeFrameProviding;
-using Basic.Device.Ptz;
+using Basic.Device.Ptz.Enums;
 
 /// <summary>
 /// Every command is a JSON POST whose body is the login object followed by a data object; the two
@@ -25,7 +25,7 @@ class GoformPtzDevice : PtzDeviceBase
     private const string PtzStart1 = "1";
 
     private readonly Dictionary<PtzMoveDirection, int> _directionsSpecCommands;
-    private readonly CameraHttpClient _httpWebRequestExecutor = new CameraHttpClient(false);
+    private readonly ICgiCommandExecutor _httpWebRequestExecutor = new CgiWebClient();
 
 
     public GoformPtzDevice(ConnectionParameters conParams) : base(conParams)
@@ -46,7 +46,7 @@ class GoformPtzDevice : PtzDeviceBase
 
     public override void ContiniousMove(int x, int y)
     {
-        var dir = DirectionResolver.GetDirection(x,y);
+        var dir = PtzCommandHelper.GetMoveDirection(x,y);
         // The indexer throws KeyNotFoundException for any direction missing from the table, so a
         // resolved direction outside the eight listed ones fails here before any request is sent.
         var realCommandCode = _directionsSpecCommands[dir];
@@ -62,7 +62,7 @@ class GoformPtzDevice : PtzDeviceBase
 
     public override string[] GetPresetsNames()
     {
-        return presetNames;
+        return PresetNames;
     }
 
 
@@ -127,7 +127,7 @@ class GoformPtzDevice : PtzDeviceBase
 
     protected string SendCommand(string endpoint, string data)
     {
-        var ip = CameraConnectionHelper.GetIpAddress(ConParams);
+        var ip = ConnectionParametersExtensions.GetIpAddress(ConParams);
         var user = ConParams.Login;
         var password = ConParams.Password;
 
@@ -137,12 +137,12 @@ class GoformPtzDevice : PtzDeviceBase
 
         var fullbody = header + data;
 
-        var req = new PsiaRequest(ConParams, endpoint);
-        req.SetKeepAlive(true);
-        var post = new RequestPostContext(fullbody);
-        post.SetContentType("application/json");
-        var request = WebRequestFactory.CreateHttpWebRequest(req);
-        return _httpWebRequestExecutor.Execute(request, post, null, null);
+        var req = new RequestSettings(ConParams, endpoint);
+        req.KeepAlive = true;
+        var post = new WebRequestData(fullbody);
+        post.ContentType = "application/json";
+        var request = WebRequestFactory.CreatePostRequest(req);
+        return _httpWebRequestExecutor.ExecuteText(request, post, null, null);
     }
 
 
@@ -154,10 +154,10 @@ class GoformPtzDevice : PtzDeviceBase
                    {PtzMoveDirection.Left, 22},
                    {PtzMoveDirection.Up, 23},
                    {PtzMoveDirection.Down, 24},
-                   {PtzMoveDirection.UpRight, 25},
-                   {PtzMoveDirection.UpLeft, 26},
-                   {PtzMoveDirection.DownRight, 27},
-                   {PtzMoveDirection.DownLeft, 28}
+                   {PtzMoveDirection.Up | PtzMoveDirection.Right, 25},
+                   {PtzMoveDirection.Up | PtzMoveDirection.Left, 26},
+                   {PtzMoveDirection.Down | PtzMoveDirection.Right, 27},
+                   {PtzMoveDirection.Down | PtzMoveDirection.Left, 28}
                };
     }
 
@@ -167,6 +167,6 @@ class GoformPtzDevice : PtzDeviceBase
     /// </summary>
     private int SpeedToReal(int val)
     {
-        return ConvertSpeedToReal(val, MinSpeed, MaxSpeed, false);
+        return ConvertCamSpeed(val, MaxSpeed, MinSpeed, keepSign: false);
     }
 }

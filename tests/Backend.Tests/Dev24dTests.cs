@@ -15,7 +15,7 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class Dev24dTests
     {
-        // A stand-in camera: notes "METHOD path" (path unescaped) of each request, one request a connection, answers 200 OK.
+        // A stand-in camera: notes "METHOD path [body]" (path unescaped) of each request, one request a connection, answers 200 OK.
         private static TcpListener Camera(List<string> requests, CountdownEvent seen)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -38,7 +38,10 @@ namespace Backend.Tests
                                 head.Append((char)b);
                             }
                             string[] parts = head.ToString().Split(' ');
-                            lock (requests) requests.Add(parts[0] + " " + Uri.UnescapeDataString(parts[1]));
+                            var length = System.Text.RegularExpressions.Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                            var body = new StringBuilder();
+                            for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)s.ReadByte());
+                            lock (requests) requests.Add(parts[0] + " " + Uri.UnescapeDataString(parts[1]) + (body.Length > 0 ? " " + body : ""));
                             byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nOK");
                             s.Write(reply, 0, reply.Length);
                         }
@@ -100,6 +103,35 @@ namespace Backend.Tests
                 lock (requests)
                     Assert.Equal(new[] { "GET /vb.htm?language=ie&ptzspeed=50", "GET /vb.htm?language=ie&ipncptz=fosucin" },
                         requests.ToArray());
+            }
+            finally { camera.Stop(); }
+        }
+
+        // GoformPtzDevice (made by the Honeywell plug-in with the channel's connection parameters): a diagonal move is one
+        // JSON post to /goform/frmPTZ, the login object then the direction's code (up-right 25) with the vector's length
+        // (x=30, y=40: 50) scaled into the camera's 1..10; the stop is the first direction's code with start=1 and speed 0.
+        [Fact]
+        public void GoformPtzDevicePostsDiagonalMoveAndStopAsJson()
+        {
+            var requests = new List<string>();
+            var seen = new CountdownEvent(2);
+            var camera = Camera(requests, seen);
+            try
+            {
+                var ptz = (IPtzController)Activator.CreateInstance(
+                    typeof(PtzControllerBase).Assembly.GetType("GoformPtzDevice", true), Params(camera));
+                ptz.ContiniousMove(30, 40);
+                ptz.Stop();
+                Assert.True(seen.Wait(10000));
+                const string login = "{\"param\":{\"ip\":\"127.0.0.1\",\"username\":\"admin\",\"pwd\":\"admin\"},";
+                lock (requests)
+                {
+                    Assert.Equal(2, requests.Count);
+                    Assert.Equal("POST //goform//frmPTZ " + login + "\"data\":{\"type\":3,\"ch\":1,\"oper\":{\"code\":25,\"start\":0,\"speed\":5}}}",
+                        requests[0]);
+                    Assert.Equal("POST //goform//frmPTZ " + login + "\"data\":{\"type\":3,\"ch\":1,\"oper\":{\"code\":21,\"start\":1,\"speed\":0}}}",
+                        requests[1]);
+                }
             }
             finally { camera.Stop(); }
         }
