@@ -47,6 +47,6 @@ internal class FirebirdConstants
     /// <summary>
     /// Ветвь хранения настроек Firebird в реестре
     /// </summary>
-    public static readonly System.String FirebirdServerInstancesPath = RegistryHelper.getCombinedPath(@"Firebird Project\Firebird Server\Instances\", CommonTools.RegistryKey.RegistryKeyLocation.localMachineSoftware);
+    public static readonly System.String FirebirdServerInstancesPath = CommonTools.RegistryKey.RegistryKeyLocation.Hklm.ToKeyPath() + @"\Firebird Project\Firebird Server\Instances\";
     #endregion
 }
