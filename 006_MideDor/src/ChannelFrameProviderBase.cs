@@ -1,6 +1,5 @@
 using System;
 
-using Gardalor.Interface;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
@@ -10,12 +9,12 @@ public abstract class ChannelFrameProviderBase : FrameProviderBase9
 {
     protected int ChannelIndex; //< Канал, с которого идет прием у видекодера.
 
-    protected FrameFilterChain FrameChain = new FrameFilterChain();
+    protected H264FrameAssembler FrameChain = new H264FrameAssembler();
 
     public ChannelFrameProviderBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        FrameChain.H264FrameHandler = OnH264Frame;
+        FrameChain.FrameReceived = OnH264Frame;
         ChannelIndex = conParams.ChannelNum;
         // Multi-channel servers number channels from 1, so the index becomes zero-based and is
         // clamped at 0. ChannelNum 1 or 0 both give 0, and otherwise ChannelNum is used as is.
@@ -30,7 +29,7 @@ public abstract class ChannelFrameProviderBase : FrameProviderBase9
     public ChannelFrameProviderBase(ConnectionParameters conParams, ArchiveSubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        FrameChain.H264FrameHandler = OnH264Frame;
+        FrameChain.FrameReceived = OnH264Frame;
         ChannelIndex = conParams.ChannelNum;
         if (conParams.IsMultiChannelServer)
         {
@@ -40,7 +39,7 @@ public abstract class ChannelFrameProviderBase : FrameProviderBase9
         }
     }
 
-    protected override bool Connect()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // Clears filter state from a previous session. This always returns true.
         FrameChain.Reset();
@@ -57,7 +56,7 @@ public abstract class ChannelFrameProviderBase : FrameProviderBase9
     {
         StampCurrentTime(b);
         // base. calls the FrameProviderBase9 implementation directly, bypassing any override of
-        // ProceedFrame.
-        base.ProceedFrame(b);
+        // PushFrame.
+        base.PushFrame(b);
     }
 }

@@ -10,7 +10,7 @@ using Gardalor.Frames.Video;
 /// </summary>
 public abstract class RtpFrameStreamBase : FrameProviderBase9
 {
-    protected ConnectionEventKind MjpegRelay;
+    protected MjpegFrameAssembler MjpegRelay;
 
     /// <summary>
     /// Конструктор класса протокола.
@@ -26,15 +26,15 @@ public abstract class RtpFrameStreamBase : FrameProviderBase9
     {
         // The relay is created once per instance over ReferencedBytes, and its FrameReady is wired
         // here, before any stream is opened.
-        MjpegRelay = new ConnectionEventKind(ReferencedBytes);
-        MjpegRelay.FrameReady = new ConnectionEventKind.FrameReadyHandler(OnMjpegFrame);
+        MjpegRelay = new MjpegFrameAssembler(memoryManager);
+        MjpegRelay.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
     }
 
     /// <summary>
     /// Базовое подключение всегда считается успешным.
     /// </summary>
     /// <returns></returns>
-    protected override bool TryOpenStreamBase()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // Derived classes call this first and then connect, so this step never fails by itself.
         return true;
@@ -61,6 +61,6 @@ public abstract class RtpFrameStreamBase : FrameProviderBase9
         // The stamp is set first so the frame already has its time when the base handlers receive
         // it.
         _UpdateUTCNow(_RawMJPEGFrame);
-        base.OnPrepairedRawFrame(_RawMJPEGFrame);
+        base.PushFrame(_RawMJPEGFrame);
     }
 }

@@ -8,3 +8,7 @@ global using FrameProviderBase3 = LegacyFrameProvider;
 // its counter (StreamId/FrameIndex/ChannelId/ChannelSequence = sessionId/startTicks/streamId/endTicks), the static
 // frame stamp, the frame push; each file's own names for its hooks and members are renamed in it (README, part dev24c).
 global using FrameProviderBase2 = LegacyFrameProvider;
+// FrameProviderBase9, the base 39 of the first commit's 006 streams name, is 003's CameraStreamBase itself (the same
+// two constructors, the address/port/credentials, the memory manager, the parser hook, the frame and event pushes; the
+// files use none of LegacyFrameProvider's ids); each file's own names for its hooks are renamed in it (README, dev24e).
+global using FrameProviderBase9 = CameraStreamBase;
