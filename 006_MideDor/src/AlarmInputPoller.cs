@@ -17,37 +17,37 @@ public class AlarmInputPoller : FrameProviderBase9
     public AlarmInputPoller(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // Port 80 is used when the address has none.
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        auxiliaryText = "/cgi-bin/action.fcgi?api=get_setup.event.status";
-        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        Path = "/cgi-bin/action.fcgi?api=get_setup.event.status";
+        ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
     }
 
-    protected override bool OpenStream(System.Threading.CancellationToken token)
+    protected override bool StartPolling()
     {
         // Reset so that the first active reading after a start raises an event.
         _isEventMotion = false;
         return _isWorked = true;
     }
 
-    protected override void ClearSources()
+    protected override void StopPolling()
     {
         _isWorked = false;
     }
 
-    protected override void PlaybackLoop(System.Threading.CancellationToken token)
+    protected override void PollLoop()
     {
         // One poll every 200 ms at most.
-        var ltimer = new FramePacer2(TIMEOUT_IN_MS);
+        var ltimer = new FramePacer(TIMEOUT_IN_MS);
         while (_isWorked)
         {
-            var response = CameraHttpClient3.GetLines(credentials, auxiliaryLabel);
+            var response = HttpHelper3.GetResponseLines(CameraCredentials, ContentBase);
             // The fourth response line is expected to hold rise_alarm. A shorter response throws.
             var message = ConfigParser.ExtractValue(response[3], "rise_alarm", new[] { '=' }, new[] { ' ' });
 
             RaiseAlarmEvent(message);
-            ltimer.WaitIfNeeded();
+            ltimer.Wait();
         }
     }
 
@@ -58,7 +58,7 @@ public class AlarmInputPoller : FrameProviderBase9
         {
             if (!_isEventMotion)
             {
-                OnInputSignalLevelChanged(0, 1);
+                RaiseAlarmEvent(0, 1);
                 _isEventMotion = true;
             }
         }
@@ -66,7 +66,7 @@ public class AlarmInputPoller : FrameProviderBase9
         {
             if (_isEventMotion)
             {
-                OnInputSignalLevelChanged(0, 0);
+                RaiseAlarmEvent(0, 0);
                 _isEventMotion = false;
             }
         }
