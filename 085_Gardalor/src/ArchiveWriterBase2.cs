@@ -15,7 +15,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     protected readonly List<DriveWithCrc> Drives;
     protected readonly List<IIndexedFlagSet> DriveWriters;
     protected readonly IDownloadRegistry Context;
-    private readonly IWriteQueueSource _pendingQueues;
+    private readonly IWriteStatusProvider _pendingQueues;
     protected readonly IPositionStore Throttle;
     protected readonly IChannelCountListener FileIndex;
     private readonly IChannelItemRegistry _channelItems;

@@ -9,33 +9,33 @@ internal class FileMediaChunkHeaderFactory311
     public static IReferencedBytes CreateFileMediaChunk(FileMediaChunkReadState state, long prevChunkEndPosition, long chunkDownPosition, IBytesMemoryManager bytesMemoryManager)
     {
         MediaChunk chunk = state.Chunk;
-        TimeRangeInfo validPxlChunksTimeRange = chunk.ValidPxlChunksTimeRange;
+        var validPxlChunksTimeRange = chunk.DataFromSql; // one frame: its time is the range
         ArchiveTimer currentDebugInfo = new ArchiveTimer(1500);
-        currentDebugInfo.PushMemberInfoToStack("");
-        int dbDceMetaDataSize = chunk.GetDbDceMetaDataSize();
-        StoredRecord2 mediaHeader = new StoredRecord2(prevChunkEndPosition, dbDceMetaDataSize, chunkDownPosition, validPxlChunksTimeRange.MinServerDateTime, validPxlChunksTimeRange.MaxServerDateTime, state.ChunkIndex);
+        currentDebugInfo.RegisterPath("");
+        int dbDceMetaDataSize = chunk.GetSize();
+        StoredRecord2 mediaHeader = new StoredRecord2(prevChunkEndPosition, dbDceMetaDataSize, chunkDownPosition, validPxlChunksTimeRange.TimeStamp, state.ChunkIndex, 0);
         currentDebugInfo.UnregisterPath("new FileMediaChunkHeader");
-        currentDebugInfo.PushMemberInfoToStack("");
+        currentDebugInfo.RegisterPath("");
         // The version has to be set before HeaderTotalLength is read below.
         mediaHeader.SetVersion(StoredRecord2.SerializedSize);
         currentDebugInfo.UnregisterPath("SetHeaderTotalLength");
         // Total size is the header plus the metadata; e.g. a 64-byte header with 100 bytes of
         // metadata gives 164.
-        int num = mediaHeader.HeaderTotalLength + dbDceMetaDataSize;
-        currentDebugInfo.PushMemberInfoToStack("");
+        int num = mediaHeader.Version + dbDceMetaDataSize;
+        currentDebugInfo.RegisterPath("");
         // The stored position is where this block ends, so the next chunk can start there.
         mediaHeader.SetCreatedTicks(prevChunkEndPosition + num);
         currentDebugInfo.UnregisterPath("SetNextFilePosition");
-        currentDebugInfo.PushMemberInfoToStack("");
+        currentDebugInfo.RegisterPath("");
         IReferencedBytes referencedBytes = bytesMemoryManager.CreateReferencedBytes(num);
         currentDebugInfo.UnregisterPath(string.Format("bytesMemoryManager.CreateReferencedBytes in bytes = {0}", num));
-        currentDebugInfo.PushMemberInfoToStack("");
+        currentDebugInfo.RegisterPath("");
         mediaHeader.WriteTo(referencedBytes.Buffer, referencedBytes.Offset);
         currentDebugInfo.UnregisterPath("mediaHeader.ToBytes, mediaHeadeLength");
-        currentDebugInfo.PushMemberInfoToStack("");
+        currentDebugInfo.RegisterPath("");
         byte[] buffer = referencedBytes.Buffer;
         // The metadata is written right after the header in the same buffer.
-        int offset = referencedBytes.Offset + mediaHeader.HeaderTotalLength;
+        int offset = referencedBytes.Offset + mediaHeader.Version;
         chunk.WriteMetaDataTo(buffer, offset);
         currentDebugInfo.UnregisterPath(string.Format("Buffer.BlockCopy in bytes = {0}", num));
         return referencedBytes;

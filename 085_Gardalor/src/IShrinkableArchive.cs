@@ -2,7 +2,7 @@ using System;
 
 internal interface IShrinkableArchive : IDisposable
 {
-    WritingResult OpenRecord(RecordHeader header);
+    WritingResult OpenRecord(FileMediaChunkReadState header);
     bool HasPendingData();
     /// <summary>
     /// Reports through shrinkedBytes how many bytes the shrink freed.

@@ -1,6 +1,6 @@
 internal interface IWriteStatusProvider
 {
     int GetStatusCount();
-    WriteQueuePair GetStatus(ChannelItem item);
-    bool HasStatus(ChannelItem item);
+    WriteQueuePair GetStatus(ArchiveMediaKey item);
+    bool HasStatus(ArchiveMediaKey item);
 }

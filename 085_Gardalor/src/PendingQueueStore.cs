@@ -10,7 +10,7 @@ using ArchiveDescription = ArchiveMediaKey; // the write queue's key (WriteQueue
 /// Каждый видеоэлемент, поступающий на запись, попадает в очередь, которую создает данный класс. 
 /// Очереди создаются по уникальным описаниям.
 /// </summary>
-internal class PendingQueueStore : IQueueManager
+internal class PendingQueueStore : IWriteStatusProvider
 {
     /// <summary>
     /// One queue per description. GetOrAdd creates a queue on first request, so GetStatus never

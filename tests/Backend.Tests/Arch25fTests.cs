@@ -24,7 +24,7 @@ namespace Backend.Tests
         {
             public bool Pending;
 
-            public WritingResult OpenRecord(RecordHeader header)
+            public WritingResult OpenRecord(FileMediaChunkReadState header)
             {
                 return new WritingResult(WritingStatuses.Success);
             }

@@ -31,7 +31,7 @@ namespace Backend.Tests
 
         // The drive's file index as the storage container keeps it (FilesCache, still out): the recovered files in
         // time order.
-        private class FileList : IArchiveFileIndex
+        internal class FileList : IArchiveFileIndex
         {
             public readonly List<FileAccessEvent> Files = new List<FileAccessEvent>();
 
@@ -69,7 +69,7 @@ namespace Backend.Tests
 
         // A file reader as the drive's concrete reader (ArchiveFileReader, still out) is one: a record's header and its
         // chunk read at a position of the file; the seek and the batches are FileReaderBase's own.
-        private sealed class DriveFileReader : FileReaderBase
+        internal sealed class DriveFileReader : FileReaderBase
         {
             private readonly FileAccessEvent _file;
             private readonly IFrameStream _stream;
@@ -119,7 +119,7 @@ namespace Backend.Tests
         }
 
         // The drive as the media readers see it: its file index, its files' link snapshots and a reader per file.
-        private class DriveSource : IArchiveSource
+        internal class DriveSource : IArchiveSource
         {
             public readonly FileList Index = new FileList();
             public readonly FileLinkCache Links = new FileLinkCache();
@@ -146,7 +146,7 @@ namespace Backend.Tests
             public ArchiveIoStats GetStatus() { throw new NotSupportedException(); }
         }
 
-        private sealed class NoDecoders : IDecoderFactory
+        internal sealed class NoDecoders : IDecoderFactory
         {
             public DecoderBase CreateFrameDecoder(FrameDecoderTypes decoderType, DecodingSubscriberParams parameters, IppDeinterlacingMethod deinterlacingMethod = IppDeinterlacingMethod.Auto) { throw new NotSupportedException(); }
             public DxvaBalancer GetDxvaBalancer() { throw new NotSupportedException(); }

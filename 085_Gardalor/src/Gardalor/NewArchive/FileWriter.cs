@@ -1,4 +1,6 @@
 using System;
+using CameraMetaWithVideoData = FileMediaChunkReadState; // the chunk to write with its index
+using VideoPrimitivesHelpers = FileMediaChunkHeaderFactory311; // the chunk's header and data as written
 namespace Gardalor.NewArchive
 {
 	using Gardalor;
@@ -63,7 +65,7 @@ namespace Gardalor.NewArchive
 
 		protected ArchiveWriterBase(FileAccessEvent fileInfo, IBytesMemoryManager bytesStore, ILinkTable lay)
 		{
-			_writeHistory = new WriteHistoryTracker(fileInfo.Record.Identity);
+			_writeHistory = new WriteHistoryTracker(fileInfo.Record.GetVersion());
 			source = fileInfo;
 			_bytesStore = bytesStore;
 			Notifier = lay;
@@ -75,18 +77,18 @@ namespace Gardalor.NewArchive
 			lock (_lockObj)
 			{
 				var header1 = metaWithVideoData.Chunk;
-				var header = header1.Header;
+				var header = header1.DataFromSql;
 				_lastWriteTime = DateTime.UtcNow;
 				// A chunk more than 20 minutes from the last recorded write time publishes links
 				// and is refused; only files that already hold data are checked.
-				if (_currentFileSize > 0 && Math.Abs((header.Timestamp - _writeHistory.CurrentInfo.Volume.Time).TotalMinutes) > 20)
+				if (_currentFileSize > 0 && Math.Abs((header.TimeStamp - _writeHistory.CurrentInfo.Volume.Time).TotalMinutes) > 20)
 				{
 					CloseFileForWriting();
 					return new WritingResult(WritingStatuses.AbnormalTimeOffset);
 				}
 				if (_isFinished)
 					return new WritingResult(WritingStatuses.FileAlreadyClosedForWriting);
-				var lastUpdate = header.Timestamp;
+				var lastUpdate = header.TimeStamp;
 				// The header holding the file identity is written only once, before the first
 				// chunk.
 				if (_currentFileSize == 0)
@@ -117,7 +119,7 @@ namespace Gardalor.NewArchive
 						return new WritingResult(WritingStatuses.FileAlreadyClosedForWriting);
 					}
 					// The result records the offset where this chunk starts and its length.
-					currentFileSize = new WritingResult(WritingStatuses.Success, new ArchiveHeader(_currentFileSize, buffer.Length, source.Record.Descriptor));
+					currentFileSize = new WritingResult(WritingStatuses.Success, new ArchiveHeader(_currentFileSize, buffer.Length, source.Record.GetHeader()));
 					var previousFileSize = _currentFileSize;
 					timer.RegisterPath("");
 					_currentFileSize = WriteSegment(buffer.Buffer, buffer.Offset, buffer.Length);
@@ -126,15 +128,15 @@ namespace Gardalor.NewArchive
 				}
 				timer.RegisterPath("");
 				// _previousFileSize now holds the start offset of the chunk just written.
-				_writeHistory.RecordWrite(header1.IsKeyFrame(), lastUpdate, _previousFileSize);
+				_writeHistory.RecordWrite(header1.DataFromSql.DependenciesCount == 0, lastUpdate, _previousFileSize);
 				// Links are published again at least every 1000 ms while writing continues.
 				_fileClosedForWriting = false;
 				if (TimeoutChecks.RestartIfElapsed(ref _lastWriteTimeForLongTimeOffsetStopwatchTotalMs, TimeOffsetCheckDelayMs))
 					CloseFileForWriting();
 				// The native record is rewritten after every chunk so it carries the latest write
 				// time and offset.
-				var info = ArchiveRecord.FromNative(source.Handle);
-				ArchiveRecord.WriteNative(source.Handle, info.Descriptor, info.Status, _writeHistory.CurrentInfo);
+				var info = ArchiveRecord.FromNative(source.Pointer);
+				ArchiveRecord.WriteNative(source.Pointer, info.GetHeader(), info.Status, _writeHistory.CurrentInfo);
 				timer.UnregisterPath("_fileLinksUpdater.Update");
 				return currentFileSize;
 			}
@@ -145,7 +147,7 @@ namespace Gardalor.NewArchive
 		void CloseFileForWriting()
 		{
 			_fileClosedForWriting = true;
-			Notifier.SetLinks(source.Handle, new FolderSnapshot(_writeHistory.Marks, _writeHistory.Segments));
+			Notifier.SetLinks(source.Pointer, new FolderSnapshot(_writeHistory.Marks, _writeHistory.Segments));
 		}
 		#endregion
 
@@ -185,8 +187,8 @@ namespace Gardalor.NewArchive
 		#region GetMediaHeaderBytes
 		byte[] GetMediaHeaderBytes()
 		{
-			var bytes = new byte[_writeHistory.CurrentInfo.SerializedSize];
-			BinarySerializer.Serialize(_writeHistory.CurrentInfo, bytes, 0);
+			var bytes = new byte[_writeHistory.CurrentInfo.Size];
+			BinarySerializer.Write(_writeHistory.CurrentInfo, bytes, 0);
 			return bytes;
 		}
 		#endregion

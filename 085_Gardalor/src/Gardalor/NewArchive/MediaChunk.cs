@@ -56,6 +56,12 @@ namespace Gardalor.NewArchive
             return _data.SerializedSize;
         }
 
+        /// <summary>Пишет запись кадра (<see cref="GetSize"/> байт) в буфер с позиции <paramref name="offset"/>.</summary>
+        public void WriteMetaDataTo(byte[] buffer, int offset)
+        {
+            _data.WriteTo(buffer, offset);
+        }
+
         /// <summary>Длина сжатых данных кадра (байты к записи).</summary>
         public int GetDataLength()
         {

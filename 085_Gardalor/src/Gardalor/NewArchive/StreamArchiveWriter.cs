@@ -55,8 +55,8 @@ namespace Gardalor.NewArchive
 			shrinkedBytes = prevFileSize - newFileSize;
 
 			var record = ArchiveRecord.FromNative(
-				Archive().Handle);
-			var fileLinksInfo = record.Identity;
+				Archive().Pointer);
+			var fileLinksInfo = record.GetVersion();
 			var newFileLinksInfo = new FileIdentity(
 				fileLinksInfo.Created,
 				fileLinksInfo.Volume,
@@ -65,8 +65,8 @@ namespace Gardalor.NewArchive
 				fileLinksInfo.FileId,
 				fileLinksInfo.Policy);
 			ArchiveRecord.WriteNative(
-				Archive().Handle,
-				record.Descriptor,
+				Archive().Pointer,
+				record.GetHeader(),
 				record.Status,
 				newFileLinksInfo);
 		}
