@@ -10,11 +10,11 @@ internal class EventContext
 	public Guid Id { get; private set; }
 	public IArchiveFileIndex Source { get; private set; }
 	public SynchronizerRegistry Category { get; private set; }
-	public IArchiveTarget Target { get; private set; }
+	public IWriteStatusProvider Target { get; private set; }
 	public IChannelItemRegistry Store { get; private set; }
 	public IChannelSink Delivery { get; private set; }
-	public ArchiveMetadata Metadata { get; private set; }
-	public ArchiveRoutingKey RoutingKey { get; private set; }
+	public ISessionConverter Metadata { get; private set; }
+	public ArchiveIoCounter RoutingKey { get; private set; }
 	public ILinkTable Channel { get; private set; }
 	public IDownloadRegistry Priority { get; private set; }
 	public LayerThrottle Timestamp { get; private set; }
@@ -25,7 +25,7 @@ internal class EventContext
 	/// Arguments are not in property order: localization becomes Filter, fps becomes RetryCount and
 	/// stream becomes Timestamp, so callers must pass them by position as declared here.
 	/// </summary>
-	public EventContext( Guid source, IArchiveFileIndex hybridCache, SynchronizerRegistry databaseProvider, IArchiveTarget server, IChannelItemRegistry sourceStore, IChannelSink cameraService, ArchiveMetadata task, ArchiveRoutingKey taskExecution, ILinkTable uiLogger, IDownloadRegistry applicationService, ArchiveCallbacks localization, int fps, LayerThrottle stream )
+	public EventContext( Guid source, IArchiveFileIndex hybridCache, SynchronizerRegistry databaseProvider, IWriteStatusProvider server, IChannelItemRegistry sourceStore, IChannelSink cameraService, ISessionConverter task, ArchiveIoCounter taskExecution, ILinkTable uiLogger, IDownloadRegistry applicationService, ArchiveCallbacks localization, int fps, LayerThrottle stream )
 	{
 		Id = source;
 		Source = hybridCache;
