@@ -10,8 +10,9 @@ using Gardalor.Frames.Video;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Utils;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
-public class DefaultSubStream2 : RtspStreamBase2
+public class DefaultSubStream2 : RtspFrameProvider
 {
     private readonly CameraConfigReader _configReader;
 
@@ -24,16 +25,16 @@ public class DefaultSubStream2 : RtspStreamBase2
     /// <summary>
     /// The RTSP port comes from the camera configuration, not from a fixed value.
     /// </summary>
-    protected override int GetStreamPort()
+    protected override int GetTcpPort()
     {
         return this._configReader.GetRtspPort();
     }
 
-    protected override String GetStreamPath()
+    protected override String GetMediaPath()
     {
         // Only the Primary stream type maps to /stream1. Every other stream type falls back to
         // /stream2.
-        if (this.subParams.StreamType == StreamTypes.Primary)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Primary)
         {
             return "/stream1";
         }

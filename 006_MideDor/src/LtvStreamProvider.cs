@@ -1,4 +1,4 @@
-    internal class LtvStreamProvider : RtspStreamBase
+    internal class LtvStreamProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
     {
         private readonly CameraPortResolver portResolver;
         public LtvStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -7,11 +7,11 @@
             // One resolver per provider means path and port share a single firmware detection.
             portResolver = new CameraPortResolver(conParams, subParams);
         }
-        protected override string GetStreamPath()
+        protected override string GetMediaPath()
         {
             return portResolver.GetStreamPath();
         }
-        protected override int GetRtspPort()
+        protected override int GetTcpPort()
         {
             return portResolver.GetRtspPort();
         }

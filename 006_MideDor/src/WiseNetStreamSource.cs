@@ -4,11 +4,12 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Util;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RTSP;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
 /// <summary>
 /// RTSP source whose port and path are both read from the camera over HTTP before connecting.
 /// </summary>
-class WiseNetStreamSource : RtspStreamBase2
+class WiseNetStreamSource : RtspFrameProvider
 {
 	#region Private Data Members
 	private readonly CameraProfileResolver _substitution;
@@ -26,7 +27,7 @@ class WiseNetStreamSource : RtspStreamBase2
 
 
 	#region GetRtspPort
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		// Falls back to 554 when the camera gives no usable answer.
 		int port = _queryProcessor.GetRtspPort();
@@ -38,7 +39,7 @@ class WiseNetStreamSource : RtspStreamBase2
 
 
 	#region FormRtspUrlSubstitution
-	protected override string FormRtspUrlSubstitution()
+	protected override string GetMediaPath()
 	{
 		// Profiles are queried again on each URL build, so edits made on the camera take effect on
 		// reconnect.

@@ -1,25 +1,26 @@
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
 /// <summary>
 /// RTSP stream for one camera substream, with the URL built by MediaPathBuilder2.
 /// </summary>
-internal class BoschRtspSubStream : RtspStreamBase2
+internal class BoschRtspSubStream : RtspFrameProvider
 {
 
     public BoschRtspSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4.SetEnabled(true);
-        // Only one connection type is offered, the default value of ConnectionType.
-        ConnectionTypes = new[] { default(ConnectionType) };
+        StreamOptions4.UseKeepAlive = true;
+        // Only one connection type is offered: TCP, the default value of ConnectionType.
+        StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 
     /// <summary>
     /// Возвращает путь к потоку видео.
     /// </summary>
     /// <returns>Путь к потоку видео.</returns>
-    protected override string CreateMediaPath()
+    protected override string GetMediaPath()
     {
         return MediaPathBuilder2.CreateMediaPath(ConParams, SubParams);
     }
@@ -28,7 +29,7 @@ internal class BoschRtspSubStream : RtspStreamBase2
     /// Возвращает порт для связи со сдинственным потоком камеры.
     /// </summary>
     /// <returns>Порт камеры.</returns>
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // The port is fixed at 554, whatever port the connection parameters hold.
         return 554;

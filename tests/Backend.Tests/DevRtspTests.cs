@@ -28,7 +28,7 @@ namespace Backend.Tests
 
         // The camera's web interface on loopback: answers a GET of a path it knows with that page, others with 404; every
         // request line is kept as "METHOD path".
-        private static TcpListener WebCamera(Dictionary<string, string> pages, List<string> requests)
+        internal static TcpListener WebCamera(Dictionary<string, string> pages, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
