@@ -32,6 +32,7 @@ namespace Backend.Tests
         [InlineData(typeof(LtvStreamProvider), "/ini.htm?rtspport", "rtspport={0}", "/ini.htm?softwareversion", "softwareversion=IPC_v4.3.0", "/Streaming/channels/1")]
         [InlineData(typeof(BoschRtspSubStream), null, null, null, null, "/?h26x=4&inst=1")]
         [InlineData(typeof(StreamTypePathProvider), null, null, null, null, "/main")]
+        [InlineData(typeof(H264Stream), null, null, null, null, "/mobotix.h264")]
         public void RtspDriverAsksForItsPathOnItsPortAndHandsOnTheKeyFrame(Type driverType, string portPage, string portAnswer,
             string otherPage, string otherAnswer, string path)
         {
