@@ -23,7 +23,8 @@ namespace Backend.Tests
 
         // Each driver asks for its main stream's path (H.264, profile "H.264", no sound) on its RTSP port and hands on the
         // key frame. Drivers that read the port from the camera get it from the pages given ({0} is the RTSP port); the
-        // others' fixed 554 is mapped to the stand-in's port as a user maps it.
+        // others' fixed 554 is mapped to the stand-in's port as a user maps it (SessionStreamProvider logs in first and
+        // asks for the path under the session id of the login's answer).
         [Theory]
         [InlineData(typeof(DefaultSubStream2), "/cgi-bin/cmd/system?user=admin&pwd=secret&V2_PORT_RTSP", "V2_PORT_RTSP='{0}'", null, null, "/stream1")]
         [InlineData(typeof(WiseNetStreamSource), "/stw-cgi/network.cgi?msubmenu=rtsp&action=view", "Port={0}",
@@ -33,6 +34,8 @@ namespace Backend.Tests
         [InlineData(typeof(BoschRtspSubStream), null, null, null, null, "/?h26x=4&inst=1")]
         [InlineData(typeof(StreamTypePathProvider), null, null, null, null, "/main")]
         [InlineData(typeof(H264Stream), null, null, null, null, "/mobotix.h264")]
+        [InlineData(typeof(SessionStreamProvider), null, null, "/login.cs", "sessionID=42",
+            "/StreamingSetting?version=1.0&sessionID=42&action=getRTSPStream&ChannelID=1&ChannelName=Channel1&EncoderPort=0")]
         public void RtspDriverAsksForItsPathOnItsPortAndHandsOnTheKeyFrame(Type driverType, string portPage, string portAnswer,
             string otherPage, string otherAnswer, string path)
         {
