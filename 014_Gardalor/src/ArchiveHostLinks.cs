@@ -11,10 +11,10 @@ public partial class ArchiveManager2
 	/// Adds the channel with its thinning plan; false when the archive already keeps it. The drive collection learns
 	/// the channel too (as ArchiveManager2.RegisterArchiveChannel tells it), so the channel's events are saved.
 	/// </summary>
-	public bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, ThinningPlan thinningPlan)
+	public bool RegisterArchiveChannel(Guid archiveId, Guid chanelId, string chanelName, ArchiveChannelType archiveType, ThinningPlan thinningPlan)
 	{
-		DriveCollection.AddChannel(channelId, name, channelType);
-		return AddChannel(channelId, serverId, name, channelType, (object)thinningPlan);
+		DriveCollection.AddChannel(chanelId, chanelName, archiveType);
+		return AddChannel(chanelId, archiveId, chanelName, archiveType, (object)thinningPlan);
 	}
 }
 

@@ -11,7 +11,7 @@ using Gardalor.Config;
 /// </summary>
 public interface IArchiveContext
 {
-	long GetStorageUsage();
+	long GetWriteSpeed();
 }
 
 /// <summary>
@@ -141,13 +141,13 @@ public abstract class ArchiveChannelManager
 	protected abstract void WorkerLoop();
 
 	/// <summary>Asks the worker to stop; it ends after its current pass.</summary>
-	public void Stop()
+	public void RequestStop()
 	{
 		_stopRequested = true;
 	}
 
 	/// <summary>Waits up to waitStopMs for the worker to end; true when it has ended (or never ran).</summary>
-	public bool Has(int waitStopMs)
+	public bool WaitWorkerStop(int waitStopMs)
 	{
 		Thread workerThread;
 		lock (_workerLock)
@@ -169,12 +169,6 @@ public abstract class ArchiveChannelManager
 /// </summary>
 public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
 {
-	/// <summary>
-	/// The server's own archive: the ring id its logic drives' configs name and its channels are registered under
-	/// (the archive engine's source id, ArchiveManager2.ServerSourceId).
-	/// </summary>
-	public static Guid DefaultArchiveId { get { return ServerSourceId; } }
-
 	private const int WorkerPassMs = 1000;
 	private const int ConfigSaveIntervalMs = 30100;
 
@@ -214,7 +208,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 	}
 
 	/// <summary>The archive's config (its archive id among it), as the archive was made with.</summary>
-	public ArchiveConfig ArchiveInfo
+	public ArchiveConfig CurrentConfig
 	{
 		get { return _config; }
 	}
@@ -268,7 +262,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 	}
 
 	/// <summary>Starts the archive's worker (after the channels are added).</summary>
-	public void StartCheck()
+	public void Start()
 	{
 		StartWorker("ArchiveManager2");
 	}
@@ -276,7 +270,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 	/// <summary>Asks the worker to stop and takes the archive's channels out of the active count.</summary>
 	public void Release()
 	{
-		Stop();
+		RequestStop();
 		lock (_lockObject)
 		{
 			var enabled = _channels.Values.Count(c => c.IsEnabled);
@@ -293,10 +287,10 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 			return _systemState;
 	}
 
-	/// <summary>Starts the archive: its worker runs (as StartCheck starts it), its events and frames writers too, and the state is Run.</summary>
+	/// <summary>Starts the archive: its worker runs (as Start starts it), its events and frames writers too, and the state is Run.</summary>
 	public void Init()
 	{
-		StartCheck();
+		Start();
 		StartEventsWriter();
 		StartFramesWriter();
 		lock (_lockObject)
@@ -306,10 +300,10 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 	/// <summary>Stops the archive's worker and its frames and events writers and waits for them to end; the state is Stop.</summary>
 	public void Shutdown()
 	{
-		Stop();
+		RequestStop();
 		StopFramesWriter();
 		StopEventsWriter(30000);
-		Has(Timeout.Infinite);
+		WaitWorkerStop(Timeout.Infinite);
 		lock (_lockObject)
 			_systemState = ArchiveSystemState.Stop;
 	}
@@ -323,18 +317,12 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 		get { return new StoredBytesScanTask(this); }
 	}
 
-	/// <summary>Waits up to waitStopMs for the worker to end.</summary>
-	public bool IsIndexInRange(int waitStopMs)
-	{
-		return Has(waitStopMs);
-	}
-
 	public override long GetTotalBytes()
 	{
 		return Interlocked.Read(ref _totalBytes);
 	}
 
-	public long GetStorageUsage()
+	public long GetWriteSpeed()
 	{
 		return Interlocked.Read(ref _bytesPerSecond);
 	}
@@ -348,7 +336,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 	/// This archive's info for the servers asking for it: the cached one unless forceReload is set (the cache is
 	/// filled on the first call).
 	/// </summary>
-	public bool TryGetArchiveServerInfo(bool forceReload, ArchiveChannelType channelType, ref ArchiveServerInfo serverInfo)
+	public bool TryGetArchiveServerInfo(bool forceReload, ArchiveChannelType channelType, out ArchiveServerInfo serverInfo)
 	{
 		lock (_lockObject)
 		{

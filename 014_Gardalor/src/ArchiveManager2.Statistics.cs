@@ -31,7 +31,7 @@ public partial class ArchiveManager2
 
 	public long GetArchiveWriteBytesPerSecond()
 	{
-		return GetStorageUsage();
+		return GetWriteSpeed();
 	}
 
 	public bool HasAllDrivesCorrupted()

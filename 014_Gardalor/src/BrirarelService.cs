@@ -260,7 +260,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
             // The heartbeat watchdog starts only when the settings ask for a reboot on archive
             // problems.
-            if (archiveManager.ArchiveInfo != null && archiveManager.ArchiveInfo.IsRebootIfArchiveProblemDetected)
+            if (archiveManager.CurrentConfig != null && archiveManager.CurrentConfig.IsRebootIfArchiveProblemDetected)
             {
                 StartThreadWithArgument(MonitorHeartbeat, Module.ab<string>(2047610584u), archiveManager);
             }

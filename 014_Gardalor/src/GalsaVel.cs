@@ -178,7 +178,7 @@ public partial class ServerHost
 					// archive that was just initialised. Read errors are logged and leave the
 					// current config in place.
 					ArchiveReplicationConfig archiveReplicationConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
-					if (archiveReplicationConfig != null && archiveReplicationConfig.ArchiveId == this.archiveManager.ArchiveInfo.ArchiveId)
+					if (archiveReplicationConfig != null && archiveReplicationConfig.ArchiveId == this.archiveManager.CurrentConfig.ArchiveId)
 					{
 						this.archiveReplicationConfig = archiveReplicationConfig;
 					}

@@ -75,7 +75,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
   }
   private global::System.EventHandler serverChanged;
 
-  private readonly global::System.Guid defaultArchiveId = global::ArchiveManager2.DefaultArchiveId;
+  private readonly global::System.Guid defaultArchiveId = global::ArchiveManager2.ServerSourceId;
 
   /// <summary>
   /// -1 marks that no config revision has been seen yet.
@@ -132,7 +132,7 @@ public partial class ServerHost : global::IIntArrayPair, global::IChannelHost, g
           // A fresh object replaces the old one instead of being mutated. Readers under
           // replicationLock therefore see either the old or the new config whole.
           global::Gardalor.Archiving.ArchiveReplicationConfig config = new global::Gardalor.Archiving.ArchiveReplicationConfig();
-          config.ArchiveId = this.archiveManager.ArchiveInfo.ArchiveId;
+          config.ArchiveId = this.archiveManager.CurrentConfig.ArchiveId;
           config.IsEnableManualReplication = value;
           // The field is assigned before serializing. If serialization throws, memory holds the
           // new value while the stored copy may not.

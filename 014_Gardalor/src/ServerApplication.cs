@@ -404,11 +404,11 @@ public partial class ServerHost
 	/// </summary>
 	internal static bool TryGetArchiveServerInfo(ArchiveManager2 channelSet, bool flag, ArchiveChannelType channelType, ref ArchiveServerInfo serverInfo)
 	{
-		return channelSet.TryGetArchiveServerInfo(flag, channelType, ref serverInfo);
+		return channelSet.TryGetArchiveServerInfo(flag, channelType, out serverInfo);
 	}
 	internal static long GetStorageUsage(IArchiveContext context)
 	{
-		return context.GetStorageUsage();
+		return context.GetWriteSpeed();
 	}
 	internal static Dictionary<Guid, ArchiveServerInfo> GetArchiveServerInfos(IArchiveServerInfoSource source)
 	{

@@ -54,7 +54,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     /// </summary>
     internal static bool AddArchiveChannel(ArchiveManager2 channelSet, Guid serverId, Guid channelId, string name, ArchiveChannelType channelType, ThinningPlan registration)
     {
-        return channelSet.AddChannel(channelId, serverId, name, channelType, registration);
+        return channelSet.RegisterArchiveChannel(serverId, channelId, name, channelType, registration);
     }
     internal static ThinningPlan CreateEmptyThinningPlan()
     {
@@ -66,7 +66,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static void StartArchiveCheck(ArchiveManager2 channelSet)
     {
-        channelSet.StartCheck();
+        channelSet.Start();
     }
     internal static string GetArchiveCriticalProblemText()
     {
@@ -705,7 +705,7 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     }
     internal static bool IsIndexInRange(ArchiveManager2 channelSet, int index)
     {
-        return channelSet.IsIndexInRange(index);
+        return channelSet.WaitWorkerStop(index);
     }
     internal static void ReleaseBuffers(ServerStateHolder holder)
     {

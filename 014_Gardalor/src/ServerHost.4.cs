@@ -162,7 +162,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
             {
                 Console.WriteLine(Module.y<string>(3612454933u));
                 ClientNotifier.Write(this, Module.v<string>(4124641250u));
-                archiveManager.Stop();
+                archiveManager.RequestStop();
                 Console.WriteLine(Module.w<string>(516118843u));
                 ClientNotifier.Write(this, Module.z<string>(3452082427u));
             }
@@ -184,7 +184,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                     try
                     {
                         ArchiveReplicationConfig repConfig = ArchiveReplicationConfig.Deserialize(AppPaths.GetArchiveReplicationConfigFilePath());
-                        if (repConfig != null && repConfig.ArchiveId == archiveManager.ArchiveInfo.ArchiveId)
+                        if (repConfig != null && repConfig.ArchiveId == archiveManager.CurrentConfig.ArchiveId)
                         {
                             archiveReplicationConfig = repConfig;
                         }

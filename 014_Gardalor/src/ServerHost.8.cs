@@ -190,7 +190,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					try
 					{
 						ArchiveReplicationConfig arc = CreateReplicationConfig();
-						arc.ArchiveId = archiveManager.ArchiveInfo.ArchiveId;
+						arc.ArchiveId = archiveManager.CurrentConfig.ArchiveId;
 						arc.IsEnableManualReplication = value;
 
 						archiveReplicationConfig = arc;

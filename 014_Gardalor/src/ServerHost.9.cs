@@ -567,7 +567,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static void FinishPollingWorker(ArchiveChannelManager manager)
 	{
-		manager.Stop();
+		manager.RequestStop();
 	}
 
 	internal static void FinishScopeHandle(ScopeHandle handle)
@@ -586,7 +586,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 
 	internal static bool IsPollingWorkerActive(ArchiveChannelManager manager, int index)
 	{
-		return manager.Has(index);
+		return manager.WaitWorkerStop(index);
 	}
 
 	internal static bool HasChannelSetItem(ChannelAnalyser analyser, int index)

@@ -38,7 +38,7 @@ namespace Gardalor.Archiving
                 links = null;
                 return 0;
             }
-            return queryService.FindTrackedElements(ArchiveManager2.DefaultArchiveId, channels, searchParams, archiveType, out links);
+            return queryService.FindTrackedElements(ArchiveManager2.ServerSourceId, channels, searchParams, archiveType, out links);
         }
 
         /// <summary>The saved frame parts of the channels (the frames the search asks for).</summary>
@@ -50,7 +50,7 @@ namespace Gardalor.Archiving
                 links = null;
                 return 0;
             }
-            return queryService.FindFaceDetections(ArchiveManager2.DefaultArchiveId, channels, searchParams, archiveType, out links);
+            return queryService.FindFaceDetections(ArchiveManager2.ServerSourceId, channels, searchParams, archiveType, out links);
         }
     }
 }

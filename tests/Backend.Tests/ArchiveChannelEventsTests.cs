@@ -50,7 +50,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
@@ -80,9 +80,9 @@ namespace Backend.Tests
                 common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
 
                 archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
-                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveManager2.DefaultArchiveId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+                archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
+                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveManager2.ServerSourceId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));

@@ -153,7 +153,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(baseDir);
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir).Serialize();
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             var drives = new List<ArchiveDriveSettings>
             {
@@ -183,8 +183,8 @@ namespace Backend.Tests
                 var configController = run.Services.Resolve<ICommonConfigController>();
                 var binding = run.Services.Resolve<IChannelBindingSource>();
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), binding, configController);
-                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+                archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };

@@ -196,7 +196,7 @@ namespace Backend.Tests
             var oldTime = DateTime.UtcNow.AddDays(-40);
             var newTime = DateTime.UtcNow.AddDays(-2);
             // The drive's current part (the files' dbId) as the drive's config keeps it.
-            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir);
+            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir);
             driveConfig.CurInit(dbId, oldTime, newTime.AddSeconds(2));
             driveConfig.Serialize();
             var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
@@ -204,15 +204,15 @@ namespace Backend.Tests
 
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+            archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
             Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
             var plan = ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, new ArchiveQueue(true));
-            Assert.True(archive.AddChannel(channel, ArchiveManager2.DefaultArchiveId, "Cam", ArchiveChannelType.Main, plan));
+            Assert.True(archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel, "Cam", ArchiveChannelType.Main, plan));
 
             archive.Init();
             try
@@ -250,14 +250,14 @@ namespace Backend.Tests
             Directory.CreateDirectory(Path.Combine(newRoot, "archive"));
             Directory.CreateDirectory(Path.Combine(foreignRoot, "archive"));
             var foreignDriveId = Guid.NewGuid();
-            new ArchiveLogicDriveConfig(Path.Combine(foreignRoot, "archive", "ArchiveLogicDrive.xml"), foreignDriveId, ArchiveManager2.DefaultArchiveId, Path.Combine(foreignRoot, "archive")) { ArchiveId = Guid.NewGuid() }.Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(foreignRoot, "archive", "ArchiveLogicDrive.xml"), foreignDriveId, ArchiveManager2.ServerSourceId, Path.Combine(foreignRoot, "archive")) { ArchiveId = Guid.NewGuid() }.Serialize();
             var fresh = new ArchiveDriveSettings { DriveName = newRoot, Path = "archive", MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var foreign = new ArchiveDriveSettings { DriveName = foreignRoot, Path = "archive", DriveId = foreignDriveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var drives = new List<ArchiveDriveSettings> { fresh, foreign };
             var foundIds = new List<Guid>();
             var foundNames = new List<string>();
 
-            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, foundNames, config, ArchiveManager2.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, foundNames, config, ArchiveManager2.ServerSourceId);
 
             Assert.Equal(ArchiveDriveStatus.Correct, fresh.DriveStatus);
             var configPath = Path.Combine(newRoot, "archive", "ArchiveLogicDrive.xml");
@@ -265,13 +265,13 @@ namespace Backend.Tests
             Assert.NotEqual(Guid.Empty, fresh.DriveId);
             Assert.Equal(fresh.DriveId, written.ArchiveLogicDriveId);
             Assert.Equal(config.ArchiveId, written.ArchiveId);
-            Assert.Equal(ArchiveManager2.DefaultArchiveId, written.RingId);
+            Assert.Equal(ArchiveManager2.ServerSourceId, written.RingId);
             Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveConfigFilesNotMatch, foreign.DriveStatus);
 
             var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+            archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var correct = new List<ArchiveDriveSettings> { fresh };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveManager2.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveManager2.ServerSourceId);
             Assert.True(archive.DriveCollection.ContainsLogicDrive(fresh.DriveId));
         }
 
@@ -284,13 +284,13 @@ namespace Backend.Tests
             var root = Path.Combine(_dir, "hdd1");
             Directory.CreateDirectory(Path.Combine(root, "archive"));
             var driveId = Guid.NewGuid();
-            new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
             var first = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var second = new ArchiveDriveSettings { DriveName = root, Path = "archive", DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 };
             var drives = new List<ArchiveDriveSettings> { first, second };
             var foundIds = new List<Guid>();
 
-            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesConfigs(new ArchiveDrivesService(), drives, drives, foundIds, new List<string>(), config, ArchiveManager2.ServerSourceId);
 
             Assert.Equal(ArchiveDriveStatus.Correct, first.DriveStatus);
             Assert.Equal(ArchiveDriveStatus.ErrorArchiveDriveDublicateId, second.DriveStatus);
@@ -307,23 +307,23 @@ namespace Backend.Tests
             var filesFolder = Path.Combine(baseDir, ArchiveManager.FilesFolderName);
             Directory.CreateDirectory(filesFolder);
             var oldTime = DateTime.UtcNow.AddDays(-40);
-            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir);
+            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir);
             driveConfig.CurInit(dbId, oldTime, oldTime.AddSeconds(2));
             driveConfig.Serialize();
             var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
 
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+            archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
             var queue = new ArchiveQueue(true);
-            archive.AddChannel(channel, ArchiveManager2.DefaultArchiveId, "Cam", ArchiveChannelType.Main,
+            archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel, "Cam", ArchiveChannelType.Main,
                 ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, queue));
-            archive.AddChannel(Guid.NewGuid(), ArchiveManager2.DefaultArchiveId, "NoDepth", ArchiveChannelType.Main,
+            archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, Guid.NewGuid(), "NoDepth", ArchiveChannelType.Main,
                 ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "NoDepth" }, queue));
 
             archive.DeleteFilesByChannelsDeepness();

@@ -114,7 +114,7 @@ namespace Backend.Tests
             Guid driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(baseDir);
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir).Serialize();
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
             var drives = new List<ArchiveDriveSettings>
             {
@@ -147,8 +147,8 @@ namespace Backend.Tests
                 // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
                 var configController = run.Services.Resolve<ICommonConfigController>();
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+                archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 // The channel: a camera of a device type a plug-in registered, its archive on, in the server's config.
@@ -218,8 +218,8 @@ namespace Backend.Tests
                 using (var reader = archive.GetMediaReader(request))
                     recorded = reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
                 var reloaded = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                reloaded.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+                reloaded.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 using (var reader = reloaded.GetMediaReader(request))
                     Assert.Equal(recorded.Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)), reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)));
                 Assert.Equal(recorded.Last().ToTimeUtc, reloaded.DriveCollection.GetLastFrameTime(channel.Id, FrameTypes.Video));

@@ -89,7 +89,7 @@ namespace Backend.Tests
             var driveId = Guid.NewGuid();
             var baseDir = Path.Combine(dir, "drive1");
             Directory.CreateDirectory(baseDir);
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir).Serialize();
             var config = new ArchiveConfig(Path.Combine(dir, "archive.xml"));
             var drives = new List<ArchiveDriveSettings>
             {
@@ -105,8 +105,8 @@ namespace Backend.Tests
                 ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
                 var configController = run.Services.Resolve<ICommonConfigController>();
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
-                archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+                archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 var channelId = Guid.NewGuid();

@@ -48,13 +48,13 @@ namespace Backend.Tests
             {
                 var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 archive.AddArchivePath(dir);
-                archive.StartCheck();
+                archive.Start();
                 for (var i = 0; i < 50 && archive.GetTotalBytes() != 1000; i++)
                     Thread.Sleep(100);
                 Assert.Equal(1000, archive.GetTotalBytes());
 
                 archive.Release();
-                Assert.True(archive.IsIndexInRange(5000));
+                Assert.True(archive.WaitWorkerStop(5000));
             }
             finally
             {

@@ -25,13 +25,13 @@ namespace Backend.Tests
             {
                 ArchiveChannelManager archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 Assert.Equal(0, archive.WorkerPassCount);
-                ((ArchiveManager2)archive).StartCheck();
+                ((ArchiveManager2)archive).Start();
                 for (var i = 0; i < 50 && archive.WorkerPassCount < 2; i++)
                     Thread.Sleep(100);
                 Assert.True(archive.WorkerPassCount >= 2);
 
                 ((ArchiveManager2)archive).Release();
-                Assert.True(archive.Has(5000));
+                Assert.True(archive.WaitWorkerStop(5000));
                 var stalled = archive.WorkerPassCount;
                 Thread.Sleep(1500);
                 Assert.Equal(stalled, archive.WorkerPassCount);

@@ -101,7 +101,7 @@ namespace Backend.Tests
             var driveId = Guid.NewGuid();
             var baseDir = Path.Combine(_dir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
-            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.DefaultArchiveId, baseDir).Serialize();
+            new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes there
             var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
@@ -109,12 +109,12 @@ namespace Backend.Tests
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
             var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveManager2.DefaultArchiveId, true);
+            archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.DefaultArchiveId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
             Assert.True(archive.StartArchiveWriter());
             var element = new TrackElementEvent
             {

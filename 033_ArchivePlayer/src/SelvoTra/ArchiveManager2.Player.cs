@@ -16,10 +16,10 @@ public partial class ArchiveManager2
 {
 	private readonly ArchiveInfoHolder _archiveInfoHolder = new ArchiveInfoHolder();
 
-	/// <summary>The ring the player's archive files are taken into: the archive's own (DefaultArchiveId).</summary>
+	/// <summary>The ring the player's archive files are taken into: the archive's own (ServerSourceId).</summary>
 	public static Guid MainArchiveRingId
 	{
-		get { return DefaultArchiveId; }
+		get { return ServerSourceId; }
 	}
 
 	/// <summary>The archive over a folder of the user's (the player's): drives are this machine's, no database.</summary>

@@ -37,7 +37,7 @@ namespace Gardalor.ClientServer
             {
                 ArchiveServerInfo info = null;
                 // The server name is filled only when the lookup succeeds.
-                if (ServerContext.GetCameraDataProvider().TryGetArchiveServerInfo(true, request.ArchiveChannelType, ref info) && info != null)
+                if (ServerContext.GetCameraDataProvider().TryGetArchiveServerInfo(true, request.ArchiveChannelType, out info) && info != null)
                 {
                     FillServerName(info);
                 }
