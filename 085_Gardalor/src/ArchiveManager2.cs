@@ -10,6 +10,7 @@ using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Util;
+using IArchiveFrameReader = DependencyStream; // a stream of frames each with its dependencies, as RawFramesStream.cs names it
 
 public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, ArchiveWriter, ArchiveSynchronizer
 {
@@ -2270,7 +2271,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 		return _archiveSet.OpenMediaReader( request, true );
 	}
 
-	public IArchiveFrameReader CreateFrameReader( IArchiveReaderSource archiveIndexContainer, MediaRequest request )
+	internal IArchiveFrameReader CreateFrameReader( IArchiveReaderSource archiveIndexContainer, MediaRequest request )
 	{
 		return new RawFramesStream( _frameDecodingService, archiveIndexContainer, request );
 	}
