@@ -8,9 +8,9 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 internal class ArchiveChunkDataForInsert
 {
-    public readonly DateTime TimeStamp;
+    public DateTime TimeStamp; // set from its record's header when read back (ArchiveFileReader)
     public readonly FrameId FrameId;
-    public readonly int DependenciesCount;
+    public int DependenciesCount; // likewise
     public readonly FrameEncodingFormats EncodingFormat;
     public readonly bool IsSourceStreamHasBFrames;
 

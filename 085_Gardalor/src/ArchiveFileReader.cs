@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Gardalor.NewArchive;
+using ChunkEntry = ChunkKey; // a chunk read from a record, under its built name
 
 
 /// <summary>
@@ -33,7 +35,7 @@ internal partial class ArchiveFileReader : FileReaderBase
             if (disposed) throw new ObjectDisposedException("FileReader");
             if (fileLinks != null) return fileLinks;
 
-            IntPtr fileLinksTargetPosition = source.FileLinksTarget;
+            IntPtr fileLinksTargetPosition = source.Pointer;
 
             var retval = index.GetLinks(fileLinksTargetPosition);
 
@@ -41,7 +43,7 @@ internal partial class ArchiveFileReader : FileReaderBase
             // snapshot is cached so later calls return at once.
             fileLinks = retval ?? linkLoader.LoadFileLinks(source);
             fileLinks = fileLinks 
-                ?? new FolderSnapshot(new ArchiveTimestamp[0], new DateRange[0]);
+                ?? new FolderSnapshot(new ChunkTimeKey[0], new DateRange[0]);
             
 			return fileLinks;
 		}
@@ -75,7 +77,7 @@ internal partial class ArchiveFileReader : FileReaderBase
 
         // A header is accepted only if it records its own offset and the expected size; anything
         // else means the offset does not point at a block header.
-        if ((dataBlockHeader.DataOffset != targetOffset) || (dataBlockHeader.HeaderSize != StoredRecord2.SerializedSize))
+        if ((dataBlockHeader.Offset != targetOffset) || (dataBlockHeader.HeaderSize != StoredRecord2.SerializedSize))
             throw new Gardalor.NewArchive.ArchiveInternalException(
                 "Заголовок данных не прошел валидацию");
 
@@ -99,13 +101,13 @@ internal partial class ArchiveFileReader : FileReaderBase
             byte[] header = stream.ReadBytes(StoredRecord2.SerializedSize);
             dataBlockHeader.ReadFrom(header, 0);
 
-            if ((dataBlockHeader.DataOffset != targetOffset) || (dataBlockHeader.HeaderSize != StoredRecord2.SerializedSize))
+            if ((dataBlockHeader.Offset != targetOffset) || (dataBlockHeader.HeaderSize != StoredRecord2.SerializedSize))
                 throw new Gardalor.NewArchive.ArchiveInternalException(
                     "Заголовок данных не прошел валидацию");
 
             // Position and read are done under the same cursor so another reader cannot move the
             // shared stream between them.
-            stream.Position = dataBlockHeader.DataOffset + dataBlockHeader.HeaderSize;
+            stream.Position = dataBlockHeader.Offset + dataBlockHeader.HeaderSize;
 
             headerBlock = stream.ReadBytes(dataBlockHeader.Sequence);
         }
@@ -114,18 +116,18 @@ internal partial class ArchiveFileReader : FileReaderBase
 
         // A payload starting with the archive signature holds no media, only a pointer to where
         // the block was moved on another storage drive.
-        if (ArchiveHeader.MatchesSignature(valueHeader.CompressedData))
+        if (ArchiveHeader.HasValidMagic(valueHeader.UndecodedUserData))
         {
             ArchiveHeader archiveHeader;
-            BinarySerializer.Deserialize(valueHeader.CompressedData.Buffer, valueHeader.CompressedData.Offset, out archiveHeader);
+            BinarySerializer.Read(valueHeader.UndecodedUserData.Buffer, valueHeader.UndecodedUserData.Offset, out archiveHeader);
 
-            using (IFrameStream chunkStream = filesById[archiveHeader.Stamp.DriveId].StorageDrive.OpenStream((ArchiveFile)archiveHeader.Stamp))
+            using (IFrameStream chunkStream = filesById[archiveHeader.Id.DriveId].StorageDrive.OpenStream(archiveHeader.Id))
             {
                 // The stored length counts the moved block's own header, so it is skipped and
                 // subtracted; a length of 100 with a 32-byte header reads 68 bytes from offset +
                 // 32.
-                chunkStream.Position = archiveHeader.Offset + StoredRecord2.SerializedSize;
-                headerBlock = chunkStream.ReadBytes((int)archiveHeader.Length - StoredRecord2.SerializedSize);
+                chunkStream.Position = archiveHeader.DataOffset + StoredRecord2.SerializedSize;
+                headerBlock = chunkStream.ReadBytes((int)archiveHeader.IndexOffset - StoredRecord2.SerializedSize);
             }
 
             // The placeholder chunk is released before being replaced by the chunk read from the
@@ -134,9 +136,9 @@ internal partial class ArchiveFileReader : FileReaderBase
             valueHeader = MediaChunk.FromBytes(headerBlock);
         }
 
-        valueHeader.IntermodalGuid = CurrentFile.Record.CardDescriptor.Description.IntermodalGuid;
-        valueHeader.Properties.Timestamp = dataBlockHeader.Timestamp;
-        valueHeader.Properties.DataSize = dataBlockHeader.Size;
+        valueHeader.Description = CurrentFile.Record.GetHeader().Description.ArchiveKey;
+        valueHeader.DataFromSql.TimeStamp = dataBlockHeader.Timestamp;
+        valueHeader.DataFromSql.DependenciesCount = dataBlockHeader.Size;
 
         // The header checksum is carried as the chunk index of the returned entry.
         chunkEntry = new ChunkEntry(valueHeader) {ChunkIndex = dataBlockHeader.Checksum};

@@ -5,4 +5,16 @@
 internal class ChunkKey
 {
     public Gardalor.NewArchive.MediaChunk KeyData;
+
+    /// <summary>The record header's checksum, as ArchiveFileReader hands it with the chunk.</summary>
+    public int ChunkIndex;
+
+    public ChunkKey()
+    {
+    }
+
+    public ChunkKey(Gardalor.NewArchive.MediaChunk keyData)
+    {
+        KeyData = keyData;
+    }
 }

@@ -15,7 +15,7 @@ namespace Gardalor.NewArchive
         }
 
         /// <summary>Описание потока, которому принадлежит кадр.</summary>
-        public ArchiveMediaKey Description { get; private set; }
+        public ArchiveMediaKey Description { get; set; }
 
         /// <summary>Данные кадра для строки архива (время, идентификатор, зависимости, формат).</summary>
         public ArchiveChunkDataForInsert DataFromSql { get; private set; }
@@ -46,6 +46,21 @@ namespace Gardalor.NewArchive
                 UndecodedRefData = bytes
             };
             return new MediaChunk(record) { Description = description, DataFromSql = data, UndecodedUserData = undecoded };
+        }
+
+        /// <summary>
+        /// Кадр, прочитанный из данных записи файла архива (в форме <see cref="MediaChunkData"/>, как она пишется);
+        /// время и число зависимостей кадра берутся из заголовка записи, описание потока из файла (ArchiveFileReader).
+        /// </summary>
+        public static MediaChunk FromBytes(byte[] bytes)
+        {
+            var record = new MediaChunkData();
+            record.ReadFrom(bytes, 0);
+            return new MediaChunk(record)
+            {
+                DataFromSql = new ArchiveChunkDataForInsert(default(System.DateTime), record.FrameId, 0, record.EncodingFormat, false),
+                UndecodedUserData = new ByteArrayReference(record.UndecodedRefData)
+            };
         }
 
         /// <summary>
