@@ -1,7 +1,7 @@
 using Gardalor.NewArchive;
 using System;
 
-internal abstract class ArchiveReaderBase : IArchiveStorage, IMediaWriterTarget, IMediaReaderProvider
+internal abstract class DriveArchiveReaderBase : IArchiveStorage, IMediaWriterTarget, IMediaReaderProvider
 {
 	protected abstract IArchiveManager GetManager(MediaDescription media);
 

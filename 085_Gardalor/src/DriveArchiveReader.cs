@@ -9,7 +9,7 @@ using System.Threading;
 /// Routes reads to the manager of the drive holding a media description, one manager per drive
 /// given at construction.
 /// </summary>
-internal class DriveArchiveReader : ArchiveReaderBase
+internal class DriveArchiveReader : DriveArchiveReaderBase
 {
   private readonly _BdppwEDSKDD9v6p00ICCrXdIRGP mediaDescriptions;
 

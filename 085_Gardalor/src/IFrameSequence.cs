@@ -5,6 +5,6 @@ using System.Collections.Generic;
 /// </summary>
 interface IFrameSequence
 {
-	void AddFrame(ArchiveFile file);
-	List<ArchiveFile> GetFramesFrom(long position, List<FrameSegment> segments);
+	void AddFrame(FileAccessEvent file);
+	List<FileAccessEvent> GetFramesFrom(long position, List<FrameSegment> segments);
 }

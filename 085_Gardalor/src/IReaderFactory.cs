@@ -1,7 +1,7 @@
 /// <summary>
 /// Each reader is created for one playback speed, passed as a double.
 /// </summary>
-interface IReaderFactory
+interface IMediaArchiveFactory
 {
 	IMediaArchive CreateReader(double speed);
 }
