@@ -645,7 +645,7 @@ internal class FilesCache : IArchiveFileIndex
             ArchiveDescription description = fileInfo.Record.ArchiveDescription.Description;
             if (!FileGroups.TryGetValue(description, out archDescrFilesCache))
             {
-                archDescrFilesCache = new MediaDescription(description, DescriptionsInfo, _drives_avaliblity, _deepness_calculator);
+                archDescrFilesCache = new DescriptionFilesCache(description, DescriptionsInfo, _drives_avaliblity, _deepness_calculator);
                 FileGroups.Add(description, archDescrFilesCache);
                 Add_files_cache_per_archive_dict(fileInfo, archDescrFilesCache);
                 return;

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Holds the current native file handle for one media description; zero means no current file.
 /// </summary>
-internal class MediaDescription : StorageSequence, IFileCatalog
+internal class DescriptionFilesCache : StorageSequence, IFileCatalog
 {
     private readonly IDownloadRegistry _mediaDescriptionsInfo;
     private readonly IDeepnessCalculator _deepnessCalculator;
@@ -17,7 +17,7 @@ internal class MediaDescription : StorageSequence, IFileCatalog
         {
             return null;
         }
-        return new FileAccessEvent((ArchiveFileInfo)ArchiveRecord.FromNative(this._nativeHandle), this._nativeHandle);
+        return new FileAccessEvent(ArchiveRecord.FromNative(this._nativeHandle), this._nativeHandle);
     }
     public object GetSyncRoot()
     {
@@ -52,7 +52,7 @@ internal class MediaDescription : StorageSequence, IFileCatalog
     /// A null registry is rejected here, because GetDescription would otherwise fail later;
     /// deepnessCalculator is not checked.
     /// </summary>
-    public MediaDescription(ArchiveMediaDescriptionKey description, IDownloadRegistry mediaDescriptionsInfo, IDriveAvailability driveAvailability, IDeepnessCalculator deepnessCalculator) : base(driveAvailability)
+    public DescriptionFilesCache(ArchiveMediaDescriptionKey description, IDownloadRegistry mediaDescriptionsInfo, IDriveAvailability driveAvailability, IDeepnessCalculator deepnessCalculator) : base(driveAvailability)
     {
         if (mediaDescriptionsInfo == null)
         {
@@ -67,7 +67,7 @@ internal class MediaDescription : StorageSequence, IFileCatalog
     {
         // The file is attached first and only then becomes the current handle.
         this.AttachFile(fileEvent);
-        this._nativeHandle = fileEvent.Handle;
+        this._nativeHandle = fileEvent.Pointer;
     }
     public void ClearFiles()
     {

@@ -5,7 +5,7 @@ using System.Linq;
 /// <summary>
 /// Хранитель хранилища, у него порядок снизу верх
 /// </summary>
-internal abstract class StorageSequence : IFileChain
+internal abstract class StorageSequence : IFileTree
 {
 	private readonly IDriveAvailability _settings;
 	private long _sumOfSizeInMiB;
@@ -19,10 +19,10 @@ internal abstract class StorageSequence : IFileChain
 		_settings = settings;
 	}
 
-	public double GetSourceDeepnessInDays(DateTime time)
+	public double GetTimeValue(DateTime time)
 	{
 		ArchiveTimer t = new ArchiveTimer(1500);
-        t.SchedMesage("start GetSourceDeepnessInDays");
+        t.RegisterPath("start GetSourceDeepnessInDays");
         double len = _filesStorages.Sum(pair => pair.TotalCost());
         t.UnregisterPath("GetSourceDeepnessInDays 1 (_filesStorages.Count): " + _filesStorages.Count);
         double IntraStorageDeepnessInDays = CalculateMaxHoleSizeInDays();
@@ -45,7 +45,7 @@ internal abstract class StorageSequence : IFileChain
 		var archProvider = provider.Record;
 		// The size is added before placement, so it counts even when a new chain has to be
 		// created.
-		_sumOfSizeInMiB += archProvider.Header.FrameDataSizeInBytes;
+		_sumOfSizeInMiB += archProvider.GetVersion().Length;
 		// Order matters: a chain whose first file precedes the new file by under 24 hours wins
 		// before the most recently used chain is tried.
 		if (CheckIfProviderCanBeAttachedToItsStorage(provider))
@@ -58,15 +58,15 @@ internal abstract class StorageSequence : IFileChain
 	private void NewStorageHolderCreationPlusProviderAdding(FileAccessEvent provider)
 	{
 		var archProvider = provider.Record;
-		var pKey = provider.KeyFromChamber;
+		var pKey = provider.Pointer;
 		int tmpIndex = _filesStorages.Count;
 		// Walks back to the first chain whose last file is not later than the new one, keeping
 		// chains ordered by time. For example, with chain ends at 10:00 and 12:00 and a file at
 		// 11:00, the new chain goes at index 1.
 		while (tmpIndex > 0)
 		{
-			if (archProvider.Header.ImageTimeStamp.Time >=
-			    _filesStorages[tmpIndex - 1].Last.Record.Header.ImageTimeStamp.Time)
+			if (archProvider.GetVersion().Created.Time >=
+			    _filesStorages[tmpIndex - 1].Last.Record.GetVersion().Created.Time)
 				break;
 			--tmpIndex;
 		}
@@ -83,7 +83,7 @@ internal abstract class StorageSequence : IFileChain
 	private bool CheckIfProviderCanBeAttachedToLastStorage(FileAccessEvent provider)
 	{
 		var archProvider = provider.Record;
-		var pKey = provider.KeyFromChamber;
+		var pKey = provider.Pointer;
 		// Chains holding 50000 files or more take no further files and are skipped here and in the
 		// nearest-start search.
 		var flagEveryThingIsOk =
@@ -92,8 +92,8 @@ internal abstract class StorageSequence : IFileChain
 			_lastStorageHolder.Last != null;
 		if (flagEveryThingIsOk)
 		{
-			var lastTime = archProvider.Header.ImageTimeStamp.Time;
-			var lastStorageTime = _lastStorageHolder.Last.Record.Header.EndTimeStamp.Time;
+			var lastTime = archProvider.GetVersion().Created.Time;
+			var lastStorageTime = _lastStorageHolder.Last.Record.GetVersion().Volume.Time;
 		    var lastStorageLastProviderFlag = true;
 		    // Joins only if the file starts within 10 minutes either side of the last chain's
 		    // final end time.
@@ -123,9 +123,9 @@ internal abstract class StorageSequence : IFileChain
 		{
 			if (filesStorage.Count < 50000)
 			{
-				var time = filesStorage.First.Record.Header.ImageTimeStamp.Time;
+				var time = filesStorage.First.Record.GetVersion().Created.Time;
 
-				double timeDifference = archProvider.Header.ImageTimeStamp.Time.Subtract(time).TotalMinutes;
+				double timeDifference = archProvider.GetVersion().Created.Time.Subtract(time).TotalMinutes;
 				// Only chains starting at or before the file are candidates; the one with the
 				// nearest start wins, and ties keep the earlier chain in list order.
 				if (timeDifference >= 0 && bestFileDelta > timeDifference)
@@ -138,7 +138,7 @@ internal abstract class StorageSequence : IFileChain
 		if (bestStorage != null && bestFileDelta < maxFileDeltaValue)
 		{
 			bestStorage.AttachFile(provider);
-			_dicOfProvidersReference[provider.KeyFromChamber] = bestStorage.Id;
+			_dicOfProvidersReference[provider.Pointer] = bestStorage.Id;
 			return true;
 		}
 		return false;
@@ -146,10 +146,10 @@ internal abstract class StorageSequence : IFileChain
 
 	public void AddFile(FileAccessEvent provider)
 	{
-		var pKey = provider.KeyFromChamber;
+		var pKey = provider.Pointer;
 		var archProvider = provider.Record;
 		// The size is subtracted even when the key is unknown and nothing is removed.
-		_sumOfSizeInMiB -= archProvider.Header.FrameDataSizeInBytes;
+		_sumOfSizeInMiB -= archProvider.GetVersion().Length;
 		Guid providersGUID;
 		if (!_dicOfProvidersReference.TryGetValue(pKey, out providersGUID))
 			return;
@@ -174,8 +174,8 @@ internal abstract class StorageSequence : IFileChain
 			         ChainCache storage2)
 			{
 				var firstTime1 =
-					storage1.First.Record.Header.ImageTimeStamp.Time;
-				return (firstTime1).CompareTo(storage2.First.Record.Header.ImageTimeStamp.Time);
+					storage1.First.Record.GetVersion().Created.Time;
+				return (firstTime1).CompareTo(storage2.First.Record.GetVersion().Created.Time);
 			});
 	}
 
@@ -207,8 +207,8 @@ internal abstract class StorageSequence : IFileChain
     public FileAccessEvent GetParent(FileAccessEvent provider)
 	{
 		Guid storageId;
-		if (!_dicOfProvidersReference.TryGetValue(provider.KeyFromChamber, out storageId))
-			return AllEntries.FirstOrDefault(p => p.Record.Header.ImageTimeStamp.Time > provider.Record.Header.ImageTimeStamp.Time);
+		if (!_dicOfProvidersReference.TryGetValue(provider.Pointer, out storageId))
+			return AllEntries.FirstOrDefault(p => p.Record.GetVersion().Created.Time > provider.Record.GetVersion().Created.Time);
 		int index = _filesStorages.FindIndex(pa => pa.Id.Equals(storageId));
 		if (index >= 0)
 		{
@@ -231,8 +231,8 @@ internal abstract class StorageSequence : IFileChain
 	public FileAccessEvent GetNextSibling(FileAccessEvent provider)
 	{
 		Guid storageId;
-		if (!_dicOfProvidersReference.TryGetValue(provider.KeyFromChamber, out storageId))
-			return EnumerateEntries.FirstOrDefault(p => p.Record.Header.ImageTimeStamp.Time < provider.Record.Header.ImageTimeStamp.Time);
+		if (!_dicOfProvidersReference.TryGetValue(provider.Pointer, out storageId))
+			return EnumerateEntries.FirstOrDefault(p => p.Record.GetVersion().Created.Time < provider.Record.GetVersion().Created.Time);
 		int index = _filesStorages.FindIndex(pa => pa.Id.Equals(storageId));
 		if (index >= 0)
 		{

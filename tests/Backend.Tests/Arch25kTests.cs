@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Gardalor;
 using Gardalor.Archiving;
+using Gardalor.Config;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Archive;
@@ -230,6 +231,70 @@ namespace Backend.Tests
                     ArchiveRecord.FreeNative(handle);
                 if (Directory.Exists(root))
                     Directory.Delete(root, true);
+            }
+        }
+
+        // A stream's archive depth (StorageSequence/ChainCache as the drive's file index keeps them per media
+        // description): its files' days and the gaps between them shorter than the channel's allowed hole (the archive
+        // config's, through ArchiveHoleSizeProvider), files more than a day apart in separate chains.
+        [Fact]
+        public void AStreamsDepthCountsItsFilesAndTheGapsShorterThanTheAllowedHole()
+        {
+            var handles = new List<IntPtr>();
+            try
+            {
+                var common = new CommonConfig();
+                var channel = new SecChannel { Name = "cam", ArchiveEnabled = true };
+                common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
+                var holes = new ArchiveHoleSizeProvider(new CommonConfigHolder(common),
+                    new Gardalor.Archiving.ArchiveConfig { ArchiveMaxHoleSizeForDeepnessCalculationInDays = 0.5 });
+                var description = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
+                var driveId = Guid.NewGuid();
+                var files = new DescriptionFilesCache(description, new MediaDescriptionStore(),
+                    new DriveAvailabilityTracker(new List<DriveArchiveStore>(), false), holes);
+                Func<double, double, FileAccessEvent> file = (from, to) =>
+                {
+                    var key = new ArchiveStreamKey(description, driveId, Guid.NewGuid(), Guid.NewGuid());
+                    var identity = new FileIdentity(new ChunkTimeKey(Start.AddHours(from), 0), new ChunkTimeKey(Start.AddHours(to), 0),
+                        4096, driveId, key.FileId, default(PointD));
+                    var handle = ArchiveRecord.AllocateNative(key, FileStatuses.Reading, identity);
+                    handles.Add(handle);
+                    return new FileAccessEvent(ArchiveRecord.FromNative(handle), handle);
+                };
+
+                // Hours 0-2, 3-5 (a 1 h gap, counted), 20-22 (a 15 h gap, over the 12 h hole: not counted): one chain.
+                var a = file(0, 2);
+                var b = file(3, 5);
+                var c = file(20, 22);
+                foreach (var f in new[] { a, b, c })
+                    files.RemoveFile(f); // the class's name for adding a file as its current one
+                Assert.Equal(7 / 24.0, files.GetTimeValue(Start.AddHours(22)), 9);
+                Assert.Equal(9 / 24.0, files.GetTimeValue(Start.AddHours(24)), 9);
+                Assert.Equal(7 / 24.0, files.GetTimeValue(Start.AddHours(40)), 9);
+
+                // A file more than a day after the chain's first starts another; the gap between chains is clipped too.
+                var d = file(50, 51);
+                files.RemoveFile(d);
+                Assert.Equal(8 / 24.0, files.GetTimeValue(Start.AddHours(51)), 9);
+                Assert.Equal(d.Pointer, files.GetParent(c).Pointer);
+                Assert.Equal(c.Pointer, files.GetNextSibling(d).Pointer);
+                Assert.Equal(b.Pointer, files.GetParent(a).Pointer);
+                Assert.Null(files.GetParent(d));
+                Assert.Equal(a.Pointer, files.GetFirstEntry().Pointer);
+                Assert.Equal(d.Pointer, files.GetCurrentEntry().Pointer);
+                DateTime oldest;
+                Assert.True(files.TryGetFileTime(driveId, out oldest));
+                Assert.Equal(Start, oldest);
+
+                // A file taken out (AddFile, the class's name) takes its days and its gaps with it.
+                files.AddFile(b);
+                Assert.Equal(5 / 24.0, files.GetTimeValue(Start.AddHours(51)), 9);
+                Assert.Equal(c.Pointer, files.GetParent(a).Pointer);
+            }
+            finally
+            {
+                foreach (var handle in handles)
+                    ArchiveRecord.FreeNative(handle);
             }
         }
     }
