@@ -2,8 +2,13 @@ using System;
 using System.Collections.Generic;
 using Gardalor.NewArchive;
 using Archive;
+using ArchiveFile = ArchiveStreamKey; // the storage layer's file record under its built name (part arch25c)
+using FoundStoryTimes = FileGroupingByDepth; // the depth groups IndexlessFileRecovery and ArchiveIndexGenerator take
+using IndexLinkSource = LoadedIndexes;
+using ArchiveLocation = ServerIdName; // an index's two Guids: index file, folder
+using UniqueFileInfo = ArchiveMediaDescriptionKey;
 
-internal class ArchiveLoader : IArchiveOpener
+internal class ArchiveLoader : IDriveArchiveOpener
 {
     private readonly DriveArchiveStore _storageDrive;
     private readonly IArchiveWriter _archiveWriter;
@@ -87,7 +92,7 @@ internal class ArchiveLoader : IArchiveOpener
         // IsAvailable returns true.
         foreach (ArchiveIndex index in _state.Indexes)
         {
-            if (_storageDrive.IsAvailable(index.Location))
+            if (_storageDrive.IsAvailable(index.Folder))
             {
                 cntRemove++;
             }
@@ -107,7 +112,7 @@ internal class ArchiveLoader : IArchiveOpener
         }
         // Files still in the dictionary were claimed by no index, so they are queued as pending
         // for IndexlessFileRecovery.
-        foreach (KeyValuePair<StreamKey, ArchiveFile> file in files)
+        foreach (KeyValuePair<ArchiveStreamKey, ArchiveFile> file in files.GetEnumerator())
         {
             _state.PendingArchives.Add(file.Value);
         }
@@ -127,8 +132,8 @@ internal class ArchiveLoader : IArchiveOpener
             ArchiveRecord record = ArchiveRecord.FromNative(filePtr);
             // Every handle of the index is linked here, including handles whose file is not on the
             // drive.
-            fileLinkUpdater.LinkFile(new FileAccessEvent((ArchiveFileInfo)record, filePtr), _filesKeeper.GetLinks(filePtr));
-            StreamKey fileToken = record.Key;
+            fileLinkUpdater.LinkFile(new FileAccessEvent(record, filePtr), _filesKeeper.GetLinks(filePtr));
+            ArchiveStreamKey fileToken = record.GetHeader();
             ArchiveFile file;
             if (files.TryGetValue((ArchiveFile)fileToken, out file))
             {
@@ -163,7 +168,7 @@ internal class ArchiveLoader : IArchiveOpener
             _state.Indexes.Add(index);
             return;
         }
-        ArchiveIndex completedIndex = new ArchiveIndex(index.Location, foundHandles.ToArray());
+        ArchiveIndex completedIndex = new ArchiveIndex(index.Folder, foundHandles.ToArray());
         _state.CompletedIndexes.Add(completedIndex);
     }
 
@@ -186,9 +191,9 @@ internal class ArchiveLoader : IArchiveOpener
                         foreach (Guid storageFileId in
                             _storageDrive.GetIdsBetween(driveArchiveEntityId, archiveType, archiveInit, fileArchiveEntityId))
                         {
-                            UniqueFileInfo fileInfo = new UniqueFileInfo(archiveType, archiveInit.TypeId, driveArchiveEntityId,
+                            UniqueFileInfo fileInfo = new UniqueFileInfo(archiveType, archiveInit.MediaType, driveArchiveEntityId,
                                 archiveInit.SubType);
-                            var streamKey = new StreamKey(fileInfo, _storageDrive.StorageDrive.DriveId,
+                            var streamKey = new ArchiveStreamKey(fileInfo, _storageDrive.StorageDrive.DriveId,
                                 fileArchiveEntityId,
                                 storageFileId);
 

@@ -5,7 +5,7 @@ internal class DriveHandleSet
 	/// <summary>
 	/// Диск
 	/// </summary>
-	private readonly _ZrCBAe2nVP0y7BF6nCASD24AFgZ _drive;
+	private readonly DriveArchiveStore _drive;
 
 	/// <summary>
 	/// Дескрипторы
@@ -17,7 +17,7 @@ internal class DriveHandleSet
 	/// </summary>
 	private IndexlessFileRecovery _status;
 
-	public _ZrCBAe2nVP0y7BF6nCASD24AFgZ Drive
+	public DriveArchiveStore Drive
 	{
 		get
 		{
@@ -48,7 +48,7 @@ internal class DriveHandleSet
 		}
 	}
 
-	public DriveHandleSet(_ZrCBAe2nVP0y7BF6nCASD24AFgZ drive, List<System.IntPtr> handles)
+	public DriveHandleSet(DriveArchiveStore drive, List<System.IntPtr> handles)
 	{
 		_drive = drive;
 		_handles = handles;

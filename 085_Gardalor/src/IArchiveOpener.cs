@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Opens the archive writer and also returns native handles and recovery state for files without an
 /// index.
 /// </summary>
-internal interface IArchiveOpener
+internal interface IDriveArchiveOpener
 {
     IArchiveWriter OpenArchive(IFileLinkUpdater updater, out List<IntPtr> handles, out IndexlessFileRecovery recovery);
 }
