@@ -74,7 +74,7 @@ namespace Backend.Tests
                 // After a restart: the drive loaded from its folder.
                 var table = new FileLinkCache();
                 var linksCache = new ArchiveIndexPreloader(table, 1L << 20);
-                var loader = new ArchiveLoader(drive, new NoNewFolders(), table, linksCache, false);
+                var loader = new ArchiveLoader(drive, new DriveWorkerStarterDummy(drive), table, linksCache, false);
                 List<IntPtr> files;
                 IndexlessFileRecovery recovery;
                 var writer = loader.OpenArchive(linksCache, out files, out recovery);
