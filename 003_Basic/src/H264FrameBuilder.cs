@@ -284,7 +284,7 @@ public class H264FrameBuilder
 	public void ProcessSingleNal(byte[] buffer, int offset, int count)
 	{
 		// Empty units and units the subclass rejects are dropped before the header byte is read.
-		if (count < 1 || !this.ShouldProcessNal(buffer, offset, count))
+		if (count < 1 || !this.ShouldProcessNal(buffer, offset, count) || (this.NalFilter != null && !this.NalFilter(buffer, offset, count)))
 		{
 			return;
 		}
@@ -402,6 +402,9 @@ public class H264FrameBuilder
 	}
 
 	public bool ResyncOnReset { get; set; } = true;
+
+	// The owner's filter of the units (VideoStreamDecoder's PreprocessH264Data); a unit it refuses is dropped.
+	public Func<byte[], int, int, bool> NalFilter;
 
 	/// <summary>
 	/// Equals 0x01000000, the start code read as a 32-bit value, for use by the scanner's search.

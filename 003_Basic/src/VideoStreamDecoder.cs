@@ -160,6 +160,22 @@ public class VideoStreamDecoder
     }
 
     /// <summary>
+    /// Each H.264 NAL unit (without its start code) before it enters the frame; a unit refused is dropped.
+    /// </summary>
+    protected virtual bool PreprocessH264Data(byte[] payload, int offset, int length)
+    {
+        return true;
+    }
+
+    /// <summary>
+    /// Each MPEG-4 unit the stream parser splits off, before it is parsed; a unit refused gives no frame.
+    /// </summary>
+    protected virtual bool PreprocessMpeg4Data(byte[] payload, int offset, int length)
+    {
+        return true;
+    }
+
+    /// <summary>
     /// Создать декодер для H265
     /// </summary>
     /// <returns></returns>
@@ -209,6 +225,10 @@ public class VideoStreamDecoder
     {
         // The parser may return null for data that does not complete a frame. Nothing is raised
         // then.
+        if (!PreprocessMpeg4Data(payload, offset, count))
+        {
+            return;
+        }
         var frame = mpeg4Decoder.Parse(payload, offset, count);
         if (frame != null)
         {
@@ -363,6 +383,7 @@ public class VideoStreamDecoder
         if (h264Decoder == null)
         {
             h264Decoder = CreateH264Decoder(codec.UseNalUnitValidation);
+            h264Decoder.NalFilter = PreprocessH264Data;
             H264ParameterSets parameterSets = codec.ParameterSets;
             if (parameterSets != null)
             {

@@ -11,7 +11,7 @@ using Basic.Utils.Network;
 public abstract class SingleChannelStreamBase : FrameProviderBase9 {
     private FrameAssembler3 _frameAssembler;
     protected StreamClient    _client;
-    private readonly IFrameContext _frameContext = new ByteChunkQueue();
+    private readonly IFrameContext _frameContext = new PlainVideoCodec();
     
     public SingleChannelStreamBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -44,12 +44,12 @@ public abstract class SingleChannelStreamBase : FrameProviderBase9 {
     /// </summary>
     protected override void SetupPipeline() {
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameAssembled += OnFrameReceived;
+        _frameAssembler.FrameReceived += OnFrameReceived;
         _client.SetHandlers(OnChunkReceived, OnChunkIgnored);
     }
 
     protected virtual void OnChunkReceived(ByteDataChunk b) {
-        _frameAssembler.AddChunk(b, true, _frameContext);
+        _frameAssembler.Submit(b, true, _frameContext);
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ public abstract class A_RtpStreamProtocol : RtspFrameProviderBase
     /// <summary>
     /// One instance is passed with every video chunk to FeedStreamData for the life of this object.
     /// </summary>
-    readonly IFrameContext soundAligner = new DefaultChunkPool();
+    readonly IFrameContext soundAligner = new RawVideoCodec();
 
     /// <summary>
     /// Конструктор класса A_RtpStreamProtocol.
@@ -129,7 +129,7 @@ public abstract class A_RtpStreamProtocol : RtspFrameProviderBase
         // The providers must exist before startStreaming, whose callbacks use them. StreamClient
         // must already be set by TryOpenStreamWithFallback.
         frameProvider = new FrameAssembler3(ReferencedBytes);
-        frameProvider.OnPrepairedRawFrame += base.OnPrepairedRawFrame;
+        frameProvider.FrameReceived += base.OnPrepairedRawFrame;
 
         soundProvider = new RtpSoundStreamToFrameProvider(ReferencedBytes);
         soundProvider.OnPrepairedRawSoundFrame += base.OnPrepairedRawSoundFrame;
@@ -148,10 +148,10 @@ public abstract class A_RtpStreamProtocol : RtspFrameProviderBase
         // than joined with later data.
         if (b == null || b.Length == 0)
         {
-            frameProvider.Reset();
+            frameProvider.Flush();
             return;
         }
-        frameProvider.FeedStreamData(b, c, soundAligner);
+        frameProvider.Submit(b, c, soundAligner);
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ public class ArchiveFrameProvider2 : FrameProviderBase9
     public ArchiveFrameProvider2(ConnectionParameters conParams, ArchiveSubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _frameContext = new ChunkQueue();
+        _frameContext = new H264VideoCodec(false);
         MaxPacketSize = 80;
 
         // The pacer reads the timestamp through a callback, so it always sees the value from the
@@ -125,7 +125,7 @@ public class ArchiveFrameProvider2 : FrameProviderBase9
     protected override void BeginPlayback()
     {
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameAssembled += EnqueueFrame;
+        _frameAssembler.FrameReceived += EnqueueFrame;
         FrameCallbackSlot headerReader = ServiceLocator.CreateBorderReader<FrameCallbackSlot>(PacketSource);
         headerReader.CustomHeaderReaded += OnCustomHeaderRead;
         headerReader.WaitHeader<MideDor.DevCon.CALLEVEL.NVR.NVR_6.Archive.LtvNvr6_ArchiveHeader>();
@@ -160,7 +160,7 @@ public class ArchiveFrameProvider2 : FrameProviderBase9
     /// </summary>
     protected virtual void ProcessFrameData(ByteDataChunk data)
     {
-        _frameAssembler.Parse(data, true, _frameContext);
+        _frameAssembler.Submit(data, true, _frameContext);
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ public abstract class AudioVideoProviderBase : FrameProviderBase9
     protected MotionStreamBase connection;
     protected int streamNumber;
 
-    private readonly IFrameContext chunkQueue = new ByteChunkQueue();
+    private readonly IFrameContext chunkQueue = new PlainVideoCodec();
     private readonly IAudioFormat audioFormat = new BigEndianAudioPayload(8000, Gardalor.Frames.Sound.GBitOrder.MsbFirst);
 
     public AudioVideoProviderBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -68,7 +68,7 @@ public abstract class AudioVideoProviderBase : FrameProviderBase9
         // The assemblers are created and subscribed before Start, so the first chunks delivered
         // already have somewhere to go.
         frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReady += OnVideoFrame;
+        frameAssembler.FrameReceived += OnVideoFrame;
 
         audioAssembler = new AudioFrameAssembler(ReferencedBytes);
         audioAssembler.SoundFrameReady += OnSoundFrame;
@@ -78,7 +78,7 @@ public abstract class AudioVideoProviderBase : FrameProviderBase9
 
     private void OnVideoData(Basic.Data.ByteDataChunk b)
     {
-        frameAssembler.Push(b, true, chunkQueue);
+        frameAssembler.Submit(b, true, chunkQueue);
     }
 
     private void OnAudioData(Basic.Data.ByteDataChunk b)

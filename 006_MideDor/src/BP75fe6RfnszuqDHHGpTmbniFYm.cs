@@ -16,7 +16,7 @@ public abstract class RtspVideoSource: RtpFrameStreamBase
 	private RtspAudioFrameDecoder _soundFrameDecoder;
 	private FrameAssembler3 _videoFrameDecoder;
 	protected bool AudioEnabled = true;
-	private readonly IFrameContext _cameraSideTextNotice = new ChunkBuffer();
+	private readonly IFrameContext _cameraSideTextNotice = new JpegVideoCodec();
 	
 	public RtspVideoSource(ConnectionParameters conParams, SubStreamParameters subParams): base(conParams, subParams)
 	{
@@ -64,7 +64,7 @@ public abstract class RtspVideoSource: RtpFrameStreamBase
 		// The decoders are created before Подписаться so that the first callbacks find them set.
 		// Client must already have been created by opening.
 		_videoFrameDecoder = new FrameAssembler3(ReferencedBytes);
-		_videoFrameDecoder.PushVideoFrame += PushVideoFrame;
+		_videoFrameDecoder.FrameReceived += PushVideoFrame;
 		_soundFrameDecoder = new RtspAudioFrameDecoder(ReferencedBytes);
 		_soundFrameDecoder.PushSoundFrame += PushSoundFrame;
 
@@ -75,7 +75,7 @@ public abstract class RtspVideoSource: RtpFrameStreamBase
 		// Empty payloads are never passed to the assembler.
 		if (b == null || b.Length == 0) return;
 
-		_videoFrameDecoder.AddVideoFrame(b, c, _cameraSideTextNotice);
+		_videoFrameDecoder.Submit(b, c, _cameraSideTextNotice);
 	}
 	
 	protected virtual void OnAudioPacket(byte[] b, bool c)
@@ -157,7 +157,7 @@ public abstract class ViDecoderV2CameraDriver: ChannelFrameProviderBase
 	protected G711Decoder AudioConverter =
 		new G711Decoder(RawG711UFrame.Granularity());
 	
-	private readonly IFrameContext _cameraSideTextNotice = new ChunkQueue();
+	private readonly IFrameContext _cameraSideTextNotice = new H264VideoCodec(false);
 	
 	public ViDecoderV2CameraDriver(ConnectionParameters conParams, SubStreamParameters subParams): base(conParams, subParams)
 	{
@@ -210,7 +210,7 @@ public abstract class ViDecoderV2CameraDriver: ChannelFrameProviderBase
 	protected override void Subscribe()
 	{
 		_videoFrameDecoder = new FrameAssembler3(ReferencedBytes);
-		_videoFrameDecoder.PushVideoFrame += PushVideoFrame;
+		_videoFrameDecoder.FrameReceived += PushVideoFrame;
 		_soundFrameDecoder = new RtspAudioFrameDecoder(ReferencedBytes);
 		_soundFrameDecoder.PushSoundFrame += PushSoundFrame;
 
@@ -220,7 +220,7 @@ public abstract class ViDecoderV2CameraDriver: ChannelFrameProviderBase
 	{
 		if (b == null || b.Length == 0) return;
 
-		_videoFrameDecoder.AddVideoFrame(b, c, _cameraSideTextNotice);
+		_videoFrameDecoder.Submit(b, c, _cameraSideTextNotice);
 	}
 	
 	protected virtual void OnAudioPacket(byte[] b, bool c)

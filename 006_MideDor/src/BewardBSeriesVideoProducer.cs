@@ -87,7 +87,7 @@ public class BewardBSeriesVideoProducer : CameraStreamBase
 
         // The assembler is created before the channel runs, because OnPayloadLoaded uses it for
         // every payload.
-        mSignatureHelper = new FrameAssembler3(FrameBufferSize);
+        mSignatureHelper = new FrameAssembler2(FrameBufferSize);
         HeaderChannel channel = ServiceLocator.Resolve<HeaderChannel>(TransportStream);
         // The handler is attached before Run so no payload arrives without a subscriber.
         channel.PayloadHandler += new ChunkHandler(OnPayloadLoaded);
@@ -109,7 +109,7 @@ public class BewardBSeriesVideoProducer : CameraStreamBase
         BewardFrameHeader bHeader = (BewardFrameHeader)header;
 
         // A null result means the frame is not yet complete or was rejected, so nothing is pushed.
-        ByteDataChunk bChunk = mSignatureHelper.ProcessSignatureAndGetPayload(chunk, bHeader);
+        ByteDataChunk bChunk = mSignatureHelper.ProcessPacket(chunk, bHeader);
         if (bChunk == null)
             return;
 
@@ -249,7 +249,7 @@ public class BewardBSeriesVideoProducer : CameraStreamBase
     const int AAC_HEADER_LENGTH = 7;
 
     BewardVideoSession mBRtspClient;
-    FrameAssembler3 mSignatureHelper;
+    FrameAssembler2 mSignatureHelper;
     readonly VideoCodec2 mVideoCodec;
     readonly BewardDeviceClient mBUriParser;
     protected VideoStreamDecoder VideoSource;

@@ -16,7 +16,7 @@ public abstract class CorumStreamBase : FrameProviderBase9
     protected MotionDetectionPoller motionDetector;
 
     private bool motionDetectionEnabled;
-    private readonly IFrameContext frameContext = new DefaultChunkPool();
+    private readonly IFrameContext frameContext = new RawVideoCodec();
 
     public CorumStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -84,15 +84,15 @@ public abstract class CorumStreamBase : FrameProviderBase9
     protected override void SubscribeToSources()
     {
         frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReady += OnVideoFrame;
+        frameAssembler.FrameReceived += OnVideoFrame;
 
         // These fixed chunks are appended before SetHandlers, so they reach the assembler ahead of
         // any camera video.
         byte[] chunk1 = new byte[] { 0x00, 0x00, 0x01, 0xB0, 0x01 };
         byte[] chunk2 = new byte[] { 0x00, 0x00, 0x01, 0xB5, 0x09 };
 
-        this.frameAssembler.Append(chunk1, 0, chunk1.Length, true, frameContext);
-        this.frameAssembler.Append(chunk2, 0, chunk2.Length, true, frameContext);
+        this.frameAssembler.Submit(chunk1, 0, chunk1.Length, true, frameContext);
+        this.frameAssembler.Submit(chunk2, 0, chunk2.Length, true, frameContext);
 
         videoStream.SetHandlers(
             OnVideoChunk,
@@ -104,7 +104,7 @@ public abstract class CorumStreamBase : FrameProviderBase9
 
     private void OnVideoChunk(Basic.Data.ByteDataChunk b)
     {
-        this.frameAssembler.Append(b, true, frameContext);
+        this.frameAssembler.Submit(b, true, frameContext);
     }
 
     private void OnAudioChunk(Basic.Data.ByteDataChunk b)

@@ -8,7 +8,7 @@ using Basic.Data;
 public abstract class DualChannelStreamBase : FrameProviderBase9 {
     private FrameAssembler3 _frameAssembler;
     protected StreamClient    _client;
-    private readonly IFrameContext _frameContext = new ChunkQueue();
+    private readonly IFrameContext _frameContext = new H264VideoCodec(false);
     
     public DualChannelStreamBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -38,12 +38,12 @@ public abstract class DualChannelStreamBase : FrameProviderBase9 {
     /// </summary>
     protected override void SetupPipeline() {
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameAssembled += OnFrameReceived;
+        _frameAssembler.FrameReceived += OnFrameReceived;
         _client.SetHandlers(OnChunkReceived, OnChunkIgnored);
     }
 
     protected virtual void OnChunkReceived(ByteDataChunk b) {
-        _frameAssembler.AddChunk(b, true, _frameContext);
+        _frameAssembler.Submit(b, true, _frameContext);
     }
 
     protected virtual void OnChunkIgnored(ByteDataChunk b) {

@@ -23,7 +23,7 @@ public class DvrCameraStream : CameraStreamBase
     private VideoStreamDecoder videoSource;
     private AudioFrameDispatcher soundSource;
     private NalUnitValidator nalValidator;
-    private FrameAssembler3 frameAssembler;
+    private FrameAssembler2 frameAssembler;
     private readonly ConnectionInfo connectionInfo;
     private NetworkStream networkStream;
     private readonly int channelIndex;
@@ -74,7 +74,7 @@ public class DvrCameraStream : CameraStreamBase
     protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
         // Chunks are reassembled in a buffer of 30720 bytes (30 KiB).
-        this.frameAssembler = new FrameAssembler3(30720);
+        this.frameAssembler = new FrameAssembler2(30720);
         // NAL unit validation is off unless the extra parameter "usenalunitvalidation" turns it
         // on.
         var flag = this.GetExtraParameter("usenalunitvalidation", false);
@@ -115,7 +115,7 @@ public class DvrCameraStream : CameraStreamBase
             return;
         }
         // The assembler returns null until a chunk completes a frame, and then nothing is pushed.
-        var dataChunk = frameAssembler.Assemble(chunk, header);
+        var dataChunk = frameAssembler.ProcessPacket(chunk, header);
         if (dataChunk != null)
         {
             // The last 8 bytes of each assembled chunk are dropped from its length before the

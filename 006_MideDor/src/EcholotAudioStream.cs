@@ -32,7 +32,7 @@ public class EcholotAudioStream : FrameProviderBase9
     public EcholotAudioStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _frameContext = new ByteChunkQueue();
+        _frameContext = new PlainVideoCodec();
         // 8000 Hz, 16-bit, mono PCM is 16000 bytes per second, so the 1600-byte read buffer holds
         // 100 ms of sound.
         _soundFormat = new PcmAudioDecoder(8000, 16, 1, GBitOrder.MostSignificantBitFirst);
@@ -42,7 +42,7 @@ public class EcholotAudioStream : FrameProviderBase9
         _soundFrameAssembler = new SoundFrameAssembler(PacketPool);
         _soundFrameAssembler.SoundFrame += SoundFrameAssemblerSoundFrame;
         _videoFrameAssembler = new FrameAssembler3(PacketPool);
-        _videoFrameAssembler.ExtractedVideoFrame += VideoFrameAssemblerVideoFrame;
+        _videoFrameAssembler.FrameReceived += VideoFrameAssemblerVideoFrame;
     }
 
     protected override bool Connect()
@@ -99,6 +99,6 @@ public class EcholotAudioStream : FrameProviderBase9
 
     private void AssemblyAndSendFrame(byte[] data)
     {
-        _videoFrameAssembler.AssemblyFrame(data, true, _frameContext);
+        _videoFrameAssembler.Submit(data, true, _frameContext);
     }
 }

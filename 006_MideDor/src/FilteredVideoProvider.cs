@@ -11,7 +11,7 @@ public class FilteredVideoProvider : BaseFrameProvider
 {
     private FrameAssembler3 _videoFrameDecoder;
 
-    private readonly IFrameContext _MessageProtocol = new ChunkQueue();
+    private readonly IFrameContext _MessageProtocol = new H264VideoCodec(false);
 
     public FilteredVideoProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -31,13 +31,13 @@ public class FilteredVideoProvider : BaseFrameProvider
         // A new filter is built on each call of RunReceiveLoop, so every run starts with an empty
         // assembler and one FrameDecoded subscription.
         _videoFrameDecoder = new SeiFilter(ReferencedBytes);
-        _videoFrameDecoder.FrameDecoded += OnFrameDecoded;
+        _videoFrameDecoder.FrameReceived += OnFrameDecoded;
         var reader = ServiceLocator.CreateBorderReader<IChunkSource>(StreamSource);
         // Бесконечный опрос камеры
         while (true)
         {
             var packet = reader.ReadPacket();
-            _videoFrameDecoder.AddRawData(packet, false, _MessageProtocol);
+            _videoFrameDecoder.Submit(packet, false, _MessageProtocol);
         }
     }
 

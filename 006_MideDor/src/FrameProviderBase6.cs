@@ -40,7 +40,7 @@ public abstract class FrameProviderBase6
 		// Only speeds strictly above 2.0 count as fast, so 2.0 is not fast and 4.0 is.
 		isFastSpeed = subParams.Speed > 2.0;
 		videoFrameSource = new FrameAssembler3(bytesMemoryManager);
-		videoFrameSource.VideoFrameReady += OnVideoFrame;
+		videoFrameSource.FrameReceived += OnVideoFrame;
 		soundFrameSource = new SoundFrameAssembler(bytesMemoryManager);
 		soundFrameSource.SoundFrameReady += RaiseSoundFrame;
 	}

@@ -8,7 +8,7 @@ public abstract class FrameStreamSource : FrameProviderBase9
     CameraClient _client;
     FramePacer _pacer;
     FrameAssembler3 _assembler;
-    readonly IFrameContext _context = new ChunkQueue();
+    readonly IFrameContext _context = new H264VideoCodec(false);
 
     public FrameStreamSource(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -50,7 +50,7 @@ public abstract class FrameStreamSource : FrameProviderBase9
     protected override void WireHandlers()
     {
         _assembler = new FrameAssembler3(ReferencedBytes);
-        _assembler.FrameReady += OnFrameReceived;
+        _assembler.FrameReceived += OnFrameReceived;
         // The assembler and its handler must exist before receiving starts, since chunks go
         // straight to it.
         _client.StartReceiving(OnChunkReceived);
@@ -64,11 +64,11 @@ public abstract class FrameStreamSource : FrameProviderBase9
         // A null or empty chunk drops any partly assembled frame.
         if (b == null || b.Length <= 0)
         {
-            _assembler.Reset();
+            _assembler.Flush();
             return;
         }
 
-        _assembler.AddChunk(b, true, _context);
+        _assembler.Submit(b, true, _context);
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ public class GoformVideoProvider : FrameProviderBase9
     private FrameAssembler3 m_videoPacketizer;
     private StreamSink m_audioStreamSink;
     private ChunkRouter m_videoStreamSink;
-    private readonly IFrameContext m_vsync = new DefaultChunkPool();
+    private readonly IFrameContext m_vsync = new RawVideoCodec();
     private readonly IAudioFormat m_async = new DefaultChunkTagSet();
     private readonly ChunkMarker m_chunkMarker = new ChunkMarker();
 
@@ -121,10 +121,10 @@ public class GoformVideoProvider : FrameProviderBase9
         byte[] videoEndBoundary = new byte[] { 0x00, 0x00, 0x01, 0xB5, 0x09 };
 
         this.m_videoPacketizer = new FrameAssembler3(ReferencedBytes);
-        this.m_videoPacketizer.RawVideoFrameReady += base.OnRawVideoFrame;
+        this.m_videoPacketizer.FrameReceived += base.OnRawVideoFrame;
         // Both marker sequences go into the assembler once, before any stream data.
-        this.m_videoPacketizer.Write(packetStart, true, this.m_vsync);
-        this.m_videoPacketizer.Write(videoEndBoundary, true, this.m_vsync);
+        this.m_videoPacketizer.Submit(packetStart, true, this.m_vsync);
+        this.m_videoPacketizer.Submit(videoEndBoundary, true, this.m_vsync);
 
         this.m_audioStreamSink = new StreamSink(ReferencedBytes);
         this.m_audioStreamSink.RawSoundFrameReady += base.OnRawSoundFrame;
@@ -179,7 +179,7 @@ public class GoformVideoProvider : FrameProviderBase9
 
     protected virtual void OnVideoByteDataChunk_(ByteDataChunk chunk)
     {
-        m_videoPacketizer.Write(chunk, true, this.m_vsync);
+        m_videoPacketizer.Submit(chunk, true, this.m_vsync);
     }
 
 }

@@ -67,7 +67,7 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 	protected PacketReader FrameReceiver;
 
 	protected readonly IFrameContext timeSource =
-		new ChunkQueue();
+		new H264VideoCodec(false);
 
 	protected FrameAssembler3 FrameSource;
 
@@ -90,15 +90,15 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 	{
 	}
 
-	protected override bool PerformAuthentication()
+	protected override bool OpenStream(System.Threading.CancellationToken token)
 	{
 		Nonce = new byte[4];
 		var rc = System.Security.Cryptography.RandomNumberGenerator.Create();
 		rc.GetBytes(Nonce);
 
 		SessionToken = ComputeSessionToken(
-			Host,		// IP
-			Port,		// Port
+			ipAddress,		// IP
+			port,		// Port
 			conParams.Login,					// Name
 			conParams.Password,					// Password
 			Nonce,
@@ -111,8 +111,8 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 		}
 
 		if (!SendProbeRequest(
-			Host,		// IP
-			Port,		// Port
+			ipAddress,		// IP
+			port,		// Port
 			SessionToken,
 			Nonce,
 			conParams.IsIpv6Enabled
@@ -121,8 +121,8 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 			return false;
 		}
 		if (!SendRegisterRequest(
-			Host,		// IP
-			Port,		// Port
+			ipAddress,		// IP
+			port,		// Port
 			SessionToken,
 			Nonce,
 			conParams.IsIpv6Enabled
@@ -310,11 +310,11 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 		return ExchangeOnce(ref client, ref stream, host, port, request, response, 0x94, ref count, "", isIpv6Enabled);
 	}
 
-	protected override void InitializeFrameReceiving()
+	protected override void PlaybackLoop(System.Threading.CancellationToken token)
 	{
 		FrameSource = new FrameAssembler3(
-		ReferencedBytes);
-		FrameSource.FrameReady += OnFrameReceived;
+		memoryManager);
+		FrameSource.FrameReceived += OnFrameReceived;
 		FrameReceiver = new PacketReader(ControlStream,
 			ParseFrameHeader,
 			ProcessPayload,
@@ -323,7 +323,7 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 		FrameReceiver.ReadPackets();
 	}
 
-	protected override void DisconnectControl()
+	protected override void ClearSources()
 	{
 		CloseSocket(ref ControlClient, ref ControlStream);
 	}
@@ -338,7 +338,7 @@ abstract public class HandshakeFrameProvider : FrameProviderBase9
 
 			if (header->StartCode == 0xBA010000)
 			{
-				FrameSource.Reset();
+				FrameSource.Flush();
 				return new StreamPacket(
 					FrameHeader.StartMarker,
 					FrameHeader.HeaderLength,

@@ -14,7 +14,7 @@ public abstract class HeaderedAudioVideoProviderBase : FrameProviderBase9
     protected int streamNumber;
 
     private bool headerSent;
-    private readonly IFrameContext chunkPool = new DefaultChunkPool();
+    private readonly IFrameContext chunkPool = new RawVideoCodec();
     private readonly IAudioFormat audioFormat = new BigEndianAudioPayload(8000, Gardalor.Frames.Sound.GBitOrder.MsbFirst);
 
     private Byte[] videoHeader =
@@ -73,7 +73,7 @@ public abstract class HeaderedAudioVideoProviderBase : FrameProviderBase9
     protected override void ConnectPipelines()
     {
         frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReady += OnVideoFrame;
+        frameAssembler.FrameReceived += OnVideoFrame;
 
         audioAssembler = new AudioFrameAssembler(ReferencedBytes);
         audioAssembler.SoundFrameReady += OnSoundFrame;
@@ -86,10 +86,10 @@ public abstract class HeaderedAudioVideoProviderBase : FrameProviderBase9
         // True only for the first chunk after Open; the header is pushed ahead of that chunk.
         if (!headerSent)
         {
-            frameAssembler.Push(videoHeader, false, chunkPool);
+            frameAssembler.Submit(videoHeader, false, chunkPool);
             headerSent = true;
         }
-        frameAssembler.Push(b, true, chunkPool);
+        frameAssembler.Submit(b, true, chunkPool);
     }
 
     private void OnAudioData(Basic.Data.ByteDataChunk b)

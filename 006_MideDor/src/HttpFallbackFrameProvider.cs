@@ -23,7 +23,7 @@ public abstract class HttpFallbackFrameProvider : ChannelFrameProviderBase
     private FrameAssembler3 _frameAssembler;
     private SoundFrameAssembler _soundFrameAssembler;
     protected bool IsStreamingEnabled = true;
-    private readonly IFrameContext _frameContext = new ChunkQueue();
+    private readonly IFrameContext _frameContext = new H264VideoCodec(false);
 
     public HttpFallbackFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -87,7 +87,7 @@ public abstract class HttpFallbackFrameProvider : ChannelFrameProviderBase
         // Both assemblers must exist before SetHandlers, because payload callbacks can arrive once
         // handlers are set. RtspClient must already have been created by Connect.
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameAssembled += ProceedFrame;
+        _frameAssembler.FrameReceived += ProceedFrame;
         _soundFrameAssembler = new SoundFrameAssembler(ReferencedBytes);
         _soundFrameAssembler.SoundFrameAssembled += ProceedSoundFrame;
         RtspClient.SetHandlers(OnVideoPayload, OnMediaPayload, OnPacketReceived);
@@ -99,7 +99,7 @@ public abstract class HttpFallbackFrameProvider : ChannelFrameProviderBase
             return;
 
         // One frame context serves every packet, and it is kept across reconnects.
-        _frameAssembler.AddPacket(b, c, _frameContext);
+        _frameAssembler.Submit(b, c, _frameContext);
     }
 
     protected virtual void OnMediaPayload(byte[] b, bool c)

@@ -17,7 +17,7 @@ public abstract class HttpFrameStreamBase : BaseFrameProvider
     /// <summary>
     /// This context is passed to every Retransmit call of the video assembler.
     /// </summary>
-    private readonly IFrameContext _border = new ByteChunkQueue();
+    private readonly IFrameContext _border = new PlainVideoCodec();
 
     private FrameAssembler3 _rdp;
     private SoundReceiver _rds;
@@ -34,7 +34,7 @@ public abstract class HttpFrameStreamBase : BaseFrameProvider
     protected override void ProcessStream()
     {
         this._rdp = new FrameAssembler3(this.ReferencedBytes);
-        this._rdp.FrameParsed += this.OnVideoFrameParsed;
+        this._rdp.FrameReceived += this.OnVideoFrameParsed;
 
         this._rds = new SoundReceiver(this.ReferencedBytes);
         this._rds.SoundFrameReceived += this.OnSoundFrameReceived;
@@ -58,7 +58,7 @@ public abstract class HttpFrameStreamBase : BaseFrameProvider
 
     private void RetransmitVideo(ByteDataChunk b)
     {
-        this._rdp.Retransmit(b, true, this._border);
+        this._rdp.Submit(b, true, this._border);
     }
 
     private void ProcessSoundChunk(ByteDataChunk b, MediaChunkReader httpReceiverJpg)

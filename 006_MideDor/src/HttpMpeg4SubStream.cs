@@ -23,7 +23,7 @@ public abstract class RtspStreamBase2 : BaseFrameProvider {
 	/// <summary>
 	/// This pool is passed to every Retransmit call of the video assembler.
 	/// </summary>
-	private readonly IFrameContext _chunkPool = new DefaultChunkPool();
+	private readonly IFrameContext _chunkPool = new RawVideoCodec();
 
 	private FrameAssembler3 _rdp;
 	private SoundReceiver _rds;
@@ -38,7 +38,7 @@ public abstract class RtspStreamBase2 : BaseFrameProvider {
 	/// </summary>
 	protected override void ProcessStream() {
 		this._rdp = new FrameAssembler3(this.ReferencedBytes);
-		this._rdp.FrameParsed += this.OnVideoFrameParsed;
+		this._rdp.FrameReceived += this.OnVideoFrameParsed;
 
 		// The sound receiver is created only in this branch, so ProcessSoundChunk is reached only
 		// when _rds exists.
@@ -88,7 +88,7 @@ public abstract class RtspStreamBase2 : BaseFrameProvider {
 	}
 
 	private void RetransmitVideo(ByteDataChunk b) {
-		this._rdp.Retransmit(b, true, this._chunkPool);
+		this._rdp.Submit(b, true, this._chunkPool);
 	}
 
 	private void ProcessSoundChunk(ByteDataChunk b, MediaChunkReader httpReceiverJpg) {

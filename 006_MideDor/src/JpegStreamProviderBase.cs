@@ -9,7 +9,7 @@ public abstract class JpegStreamProviderBase : BaseFrameProvider
 {
     private FrameAssembler3 _videoFrameDecoder;
 
-    private readonly IFrameContext _LowmjMessageProtocol = new ByteChunkQueue();
+    private readonly IFrameContext _LowmjMessageProtocol = new PlainVideoCodec();
 
     public JpegStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -19,7 +19,7 @@ public abstract class JpegStreamProviderBase : BaseFrameProvider
     {
         // Created on each call of RunReceiveLoop, with a fresh FrameDecoded subscription.
         _videoFrameDecoder = new FrameAssembler3(ReferencedBytes);
-        _videoFrameDecoder.FrameDecoded += OnFrameDecoded;
+        _videoFrameDecoder.FrameReceived += OnFrameDecoded;
         var reader = ServiceLocator.CreateBorderReader<IChunkSource>(StreamSource);
         // Бесконечный процесс опроса камеры.
         while (true)
@@ -43,6 +43,6 @@ public abstract class JpegStreamProviderBase : BaseFrameProvider
         // Null or empty packets are skipped rather than handed to the assembler.
         if (packet == null || packet.Length <= 0)
             return;
-        _videoFrameDecoder.AddRawData(packet, true, _LowmjMessageProtocol);
+        _videoFrameDecoder.Submit(packet, true, _LowmjMessageProtocol);
     }
 }

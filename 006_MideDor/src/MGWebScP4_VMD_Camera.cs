@@ -13,7 +13,7 @@ public abstract class MjpegStreamProvider3 : BaseFrameProvider
 {
 
     FrameAssembler3 _frameAssembler;
-    readonly IFrameContext _frameContext = new ByteChunkQueue();
+    readonly IFrameContext _frameContext = new PlainVideoCodec();
 
     public MjpegStreamProvider3(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
@@ -22,7 +22,7 @@ public abstract class MjpegStreamProvider3 : BaseFrameProvider
     protected override void ReadFrames()
     {
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameReady += FrameGeneration;
+        _frameAssembler.FrameReceived += FrameGeneration;
         var onvif = ServiceLocator.CreateBorderReader<IChunkSource>(_streamSource);
         // The read loop has no exit; it stops only when reading throws.
         while (true)
@@ -44,7 +44,7 @@ public abstract class MjpegStreamProvider3 : BaseFrameProvider
 
     private void ParseDataNOP(ByteDataChunk byte_data_chunk)
     {
-        _frameAssembler.AppendChunk(byte_data_chunk, true, _frameContext);
+        _frameAssembler.Submit(byte_data_chunk, true, _frameContext);
     }
 }
 

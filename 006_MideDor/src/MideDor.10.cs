@@ -51,7 +51,7 @@ public abstract class CameraStreamBase2 : FrameProviderBase9
     {
         // One context object is kept for the whole life of the provider and is passed with every
         // video chunk.
-        _frameContext = new ChunkQueue();
+        _frameContext = new H264VideoCodec(false);
 
         // When the address has no host part, the whole address is used as the host.
         Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
@@ -97,7 +97,7 @@ public abstract class CameraStreamBase2 : FrameProviderBase9
     protected override void InitializePipeline()
     {
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.VideoFrameReady += new Action<RawVideoFrame>(base.OnVideoFrame);
+        _frameAssembler.FrameReceived += new Action<RawVideoFrame>(base.OnVideoFrame);
 
         _soundAssembler = new SoundAssembler(ReferencedBytes);
         _soundAssembler.SoundFrameReady += new Action<RawSoundFrame>(base.OnSoundFrame);
@@ -120,7 +120,7 @@ public abstract class CameraStreamBase2 : FrameProviderBase9
         }
 
         // "Отправим" сборщику данные
-        _frameAssembler.PushChunk(b, true, _frameContext);
+        _frameAssembler.Submit(b, true, _frameContext);
     }
 
     /// <summary>
@@ -333,7 +333,7 @@ public abstract class BasicCameraStreamBase : FrameProviderBase9
     /// <summary>
     /// Отправщик 
     /// </summary>
-    private readonly IFrameContext _frameContext = new ByteChunkQueue();
+    private readonly IFrameContext _frameContext = new PlainVideoCodec();
 
     #endregion
 
@@ -369,7 +369,7 @@ public abstract class BasicCameraStreamBase : FrameProviderBase9
     protected override void InitializePipeline()
     {
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.VideoFrameReady += new Action<RawVideoFrame>(base.OnVideoFrame);
+        _frameAssembler.FrameReceived += new Action<RawVideoFrame>(base.OnVideoFrame);
 
         _soundAssembler = new SoundAssembler(ReferencedBytes);
         _soundAssembler.SoundFrameReady += new Action<RawSoundFrame>(base.OnSoundFrame);
@@ -396,7 +396,7 @@ public abstract class BasicCameraStreamBase : FrameProviderBase9
         }
 
         // "Отправим" сборщику данные
-        _frameAssembler.PushChunk(b, true, _frameContext);
+        _frameAssembler.Submit(b, true, _frameContext);
     }
 
     protected virtual void OnAudioChunk(ByteDataChunk b, byte c)

@@ -155,15 +155,15 @@ internal abstract class DLinkVideoStreamBase : DLinkStreamBase
 		switch (subParams.StreamFormat)
 		{
 			case VideoStreamFormats.H264:
-				frameContext = new ChunkQueue();
+				frameContext = new H264VideoCodec(false);
 				formatName = "H264";
 				break;
 			case VideoStreamFormats.MPEG4:
-				frameContext = new DefaultChunkPool();
+				frameContext = new RawVideoCodec();
 				formatName = "MPEG4";
 				break;
 			case VideoStreamFormats.MJPEG:
-				frameContext = new ByteChunkQueue();
+				frameContext = new PlainVideoCodec();
 				formatName = "MJPEG";
 				break;
 		}
@@ -188,7 +188,7 @@ internal abstract class DLinkVideoStreamBase : DLinkStreamBase
 	protected override void StartReading()
 	{
 		frameAssembler = new FrameAssembler3(ReferencedBytes);
-		frameAssembler.NewFrame += new Action<RawVideoFrame>(base.OnNewFrame);
+		frameAssembler.FrameReceived += new Action<RawVideoFrame>(base.OnNewFrame);
 	}
 
 	private void SetPanoramicMode(PanoramicMode panoramicMode)
@@ -208,7 +208,7 @@ internal abstract class DLinkVideoStreamBase : DLinkStreamBase
 
 	protected void ProcessChunk(ByteDataChunk chunk)
 	{
-		frameAssembler.AddChunk(chunk, true, frameContext);
+		frameAssembler.Submit(chunk, true, frameContext);
 	}
 }
 

@@ -7,7 +7,7 @@ public class DLinkH264Stream : AudioStreamBase
 	/// <summary>
 	/// One queue context is shared by every chunk read on this connection.
 	/// </summary>
-	private readonly IFrameContext _seqErrCounter = new ChunkQueue();
+	private readonly IFrameContext _seqErrCounter = new H264VideoCodec(false);
 
 	public DLinkH264Stream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
@@ -23,14 +23,14 @@ public class DLinkH264Stream : AudioStreamBase
 	{
 		_iframeBuilder = new H264VideoSource(ReferencedBytes);
 		// Subscribed before the first chunk is read, so no assembled frame goes unreported.
-		_iframeBuilder.NewFrame += base.OnNewFrame;
+		_iframeBuilder.FrameReceived += base.OnNewFrame;
 
 		var incomeStreamReader = ServiceLocator.CreateBorderReader
 			<IChunkSource>(IncomingStream);
 		while (true)
 		{
 			var data = incomeStreamReader.ReadChunk();
-			_iframeBuilder.AddChunk(data, true, _seqErrCounter);
+			_iframeBuilder.Submit(data, true, _seqErrCounter);
 		}
 	}
 

@@ -34,7 +34,7 @@ class StreamFrameProvider : FrameProviderBase9
         protected FrameType? currentFrameType = null;
         private int? secNumber = null; 
         protected readonly ChunkQueue2 chunkQueue = new ChunkQueue2(10);
-        private readonly IFrameContext frameContext = new ChunkQueue();
+        private readonly IFrameContext frameContext = new H264VideoCodec(false);
         private readonly IAudioFormat audioFormat = new DefaultAudioFormat();
         private readonly BigEndianReader bigEndianReader = new BigEndianReader();
 
@@ -93,7 +93,7 @@ class StreamFrameProvider : FrameProviderBase9
         protected virtual void InitFramesOptimizer()
         {
             videoReader = new FrameAssembler3(ReferencedBytes);
-            videoReader.RawVideoFrameCreated += OnNewRawVideoFrame;
+            videoReader.FrameReceived += OnNewRawVideoFrame;
         }
 
     protected bool IsNewSecond(int secs)
@@ -284,7 +284,7 @@ class StreamFrameProvider : FrameProviderBase9
 
         if (currentFrameType == FrameType.IFrame || currentFrameType == FrameType.PFrame)
         {
-            videoReader.AddData(itemData, true, frameContext);                
+            videoReader.Submit(itemData, true, frameContext);                
         }
         else if (conParams.IsSoundOn && currentFrameType == FrameType.G711Frame)
         {
@@ -297,7 +297,7 @@ class StreamFrameProvider : FrameProviderBase9
     {
         currentFrameType = null;
         chunkQueue.Clear();
-        videoReader.Clear();
+        videoReader.Flush();
     }
 
 }

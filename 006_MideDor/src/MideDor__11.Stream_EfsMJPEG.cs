@@ -21,7 +21,7 @@ public abstract class MideDor_EfsMJPEG : FrameProviderBase9
 
 	private bool _lastPacketWasSound = false;
 
-	private readonly IFrameContext bufferDoubler = new DefaultChunkPool();
+	private readonly IFrameContext bufferDoubler = new RawVideoCodec();
 
 	private readonly IAudioFormat _bitFlowStreamInfo = new BigEndianAudioPayload(/* sampleRate = */ 8000, GBitOrder.Clockwise);
 
@@ -80,7 +80,7 @@ public abstract class MideDor_EfsMJPEG : FrameProviderBase9
 		// The assemblers and their handlers are created first because chunks can arrive as soon as
 		// streaming starts.
 		videoHelper = new FrameAssembler3(ReferencedBytes);
-		videoHelper.NewRawFrame += new Action<RawVideoFrame>(video_NewFrame);
+		videoHelper.FrameReceived += new Action<RawVideoFrame>(video_NewFrame);
 
 		soundHelper = new SoundFrameHelper(ReferencedBytes);
 		soundHelper.NewRawFrame += new Action<RawSoundFrame>(sound_NewFrame);
@@ -94,10 +94,10 @@ public abstract class MideDor_EfsMJPEG : FrameProviderBase9
 		{
 			// The prefix goes in without a sync point. Only the camera's own chunks are marked as
 			// sync points.
-			videoHelper.InsertRawData(bigPack, /*generateSyncPoint*/ false, bufferDoubler);
+			videoHelper.Submit(bigPack, /*generateSyncPoint*/ false, bufferDoubler);
 			_lastPacketWasSound = true;
 		}
-		videoHelper.InsertRawData(dataChunk, /*generateSyncPoint*/ true, bufferDoubler);
+		videoHelper.Submit(dataChunk, /*generateSyncPoint*/ true, bufferDoubler);
 	}
 
 	private void Streamer_AudioDataReady(ByteDataChunk dataChunk)

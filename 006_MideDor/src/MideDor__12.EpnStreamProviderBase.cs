@@ -17,7 +17,7 @@ public abstract class EpnStreamProviderBase : FrameProviderBase9
 
 	protected int videoStreamID;
 
-	protected IFrameContext VideoContext = new ByteChunkQueue();
+	protected IFrameContext VideoContext = new PlainVideoCodec();
 
 	private readonly IAudioFormat _audioFormat = new BigEndianAudioPayload(/* sampleRate = */ 8000, GBitOrder.Clockwise);
 
@@ -72,7 +72,7 @@ public abstract class EpnStreamProviderBase : FrameProviderBase9
 		// The handlers must exist before streaming starts, and PrepareStream must already have
 		// created StreamSession.
 		VideoAssembler = new FrameAssembler3(ReferencedBytes);
-		VideoAssembler.NewRawFrame += new Action<RawVideoFrame>(video_NewFrame);
+		VideoAssembler.FrameReceived += new Action<RawVideoFrame>(video_NewFrame);
 
 		soundHelper = new SoundFrameHelper(ReferencedBytes);
 		soundHelper.NewRawFrame += new Action<RawSoundFrame>(sound_NewFrame);
@@ -83,7 +83,7 @@ public abstract class EpnStreamProviderBase : FrameProviderBase9
 	private void Streamer_VideoDataReady(ByteDataChunk dataChunk)
 	{
 		// Every video chunk is marked as a sync point.
-		VideoAssembler.InsertRawData(dataChunk, /*generateSyncPoint*/ true, VideoContext);
+		VideoAssembler.Submit(dataChunk, /*generateSyncPoint*/ true, VideoContext);
 	}
 
 	private void Streamer_AudioDataReady(ByteDataChunk dataChunk)

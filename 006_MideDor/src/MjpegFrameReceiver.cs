@@ -12,7 +12,7 @@ class MjpegFrameReceiver : FrameProviderBase9
   private MjpegStreamReader tcpClient_;
   private FrameAssembler3 _streamReader;
 
-  private readonly IFrameContext _frameContext = new ByteChunkQueue();
+  private readonly IFrameContext _frameContext = new PlainVideoCodec();
 
   public MjpegFrameReceiver(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams)
@@ -54,7 +54,7 @@ class MjpegFrameReceiver : FrameProviderBase9
 
   private void ProcessChunk(ByteDataChunk b)
   {
-    _streamReader.PutData(b, true, _frameContext);
+    _streamReader.Submit(b, true, _frameContext);
   }
 
 

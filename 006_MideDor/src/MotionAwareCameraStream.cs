@@ -16,7 +16,7 @@ public abstract class MotionAwareCameraStream : FrameProviderBase9
 
     private bool isMotionDetectorStarted;
 
-    private readonly IFrameContext frameContext = new ChunkBuffer();
+    private readonly IFrameContext frameContext = new JpegVideoCodec();
 
     public MotionAwareCameraStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -75,13 +75,13 @@ public abstract class MotionAwareCameraStream : FrameProviderBase9
         // The assembler must exist before the handlers are set, because OnVideoChunk appends to
         // it.
         frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReady += OnVideoFrame;
+        frameAssembler.FrameReceived += OnVideoFrame;
         VideoClient.SetHandlers(OnVideoChunk, OnAudioChunk, OnExtraChunk, OnMotionChunk);
     }
 
     private void OnVideoChunk(Basic.Data.ByteDataChunk chunk)
     {
-        frameAssembler.Append(chunk, true, frameContext);
+        frameAssembler.Submit(chunk, true, frameContext);
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ public abstract class MotionDetectingStreamBase :
 
     private readonly IFrameContext
         frameContext =
-            new ChunkQueue();
+            new H264VideoCodec(false);
 
     /// <summary>
     /// This is protected so subclasses can reach the assembler. It stays null until
@@ -98,7 +98,7 @@ public abstract class MotionDetectingStreamBase :
                 ReferencedBytes,
                 motionDetector);
 
-        videoSource._7DwBifMDNzOFA80zpxB5o8VXSTab +=
+        videoSource.FrameReceived +=
             base._85uLHNyqMPn5N9FXccbjGDPx7kH;
         // This needs the session from Start. After Stop it is null and the call throws.
         streamSession._xleyuemLetrypSACwpyt4Qqm4DA(
@@ -114,7 +114,7 @@ public abstract class MotionDetectingStreamBase :
         Basic.Data.ByteDataChunk chunk,
         ChunkContext context)
     {
-        videoSource._FvyCeFUPEXiytpSSUDK9mqgymFP(
+        videoSource.Submit(
             chunk, true, frameContext);
     }
 

@@ -27,7 +27,7 @@ public abstract class MotionStreamProviderBase :
 
     private readonly IFrameContext
         frameContext =
-            new DefaultChunkPool();
+            new RawVideoCodec();
 
     private FrameAssembler3
         frameAssembler;
@@ -94,7 +94,7 @@ public abstract class MotionStreamProviderBase :
                 ReferencedBytes,
                 motionDetector);
 
-        frameAssembler._7DwBifMDNzOFA80zpxB5o8VXSTab +=
+        frameAssembler.FrameReceived +=
             base._85uLHNyqMPn5N9FXccbjGDPx7kH;
 
         // These bytes go into the assembler once, flagged false instead of the true used for live
@@ -104,11 +104,11 @@ public abstract class MotionStreamProviderBase :
         byte[] visualObjectHeader = new byte[]{0, 0, 1, 0xb5, 137, 19};
 
         // The visual object header is fed first, then the sequence header.
-        frameAssembler._FvyCeFUPEXiytpSSUDK9mqgymFP(
+        frameAssembler.Submit(
             visualObjectHeader, false, frameContext
         );
 
-        frameAssembler._FvyCeFUPEXiytpSSUDK9mqgymFP(
+        frameAssembler.Submit(
             sequenceHeader, false, frameContext
         );
 
@@ -125,7 +125,7 @@ public abstract class MotionStreamProviderBase :
         Basic.Data.ByteDataChunk chunk,
         ChunkContext context)
     {
-        frameAssembler._FvyCeFUPEXiytpSSUDK9mqgymFP(
+        frameAssembler.Submit(
             chunk, true, frameContext);
     }
 

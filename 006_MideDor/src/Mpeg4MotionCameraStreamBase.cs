@@ -16,7 +16,7 @@ public abstract class Mpeg4MotionCameraStreamBase : FrameProviderBase9
 
     private bool isMotionDetectorStarted;
 
-    private readonly IFrameContext chunkPool = new DefaultChunkPool();
+    private readonly IFrameContext chunkPool = new RawVideoCodec();
 
     public Mpeg4MotionCameraStreamBase(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -82,7 +82,7 @@ public abstract class Mpeg4MotionCameraStreamBase : FrameProviderBase9
     protected override void ConfigureHandlers()
     {
         frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReady += OnVideoFrame;
+        frameAssembler.FrameReceived += OnVideoFrame;
         // 176 (0xB0) and 181 (0xB5) are the MPEG-4 visual object sequence and visual object start
         // codes.
         byte[] sequenceHeader = new byte[5]
@@ -103,14 +103,14 @@ public abstract class Mpeg4MotionCameraStreamBase : FrameProviderBase9
         };
         // These headers are appended before the handlers are set, so they reach the assembler
         // ahead of any camera data.
-        frameAssembler.Append(sequenceHeader, 0, sequenceHeader.Length, true, chunkPool);
-        frameAssembler.Append(objectHeader, 0, objectHeader.Length, true, chunkPool);
+        frameAssembler.Submit(sequenceHeader, 0, sequenceHeader.Length, true, chunkPool);
+        frameAssembler.Submit(objectHeader, 0, objectHeader.Length, true, chunkPool);
         VideoClient.SetHandlers(OnVideoChunk, OnAudioChunk, OnExtraChunk, OnMotionChunk);
     }
 
     private void OnVideoChunk(Basic.Data.ByteDataChunk chunk)
     {
-        frameAssembler.Append(chunk, true, chunkPool);
+        frameAssembler.Submit(chunk, true, chunkPool);
     }
 
     /// <summary>

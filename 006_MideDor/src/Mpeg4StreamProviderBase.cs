@@ -13,7 +13,7 @@ public abstract class Mpeg4StreamProviderBase : FrameProviderBase9
     private FrameAssembler3 frameAssembler;
     protected VideoStreamReader Reader;
     protected byte[] StartCode;
-    private readonly IFrameContext frameContext = new DefaultChunkPool();
+    private readonly IFrameContext frameContext = new RawVideoCodec();
     #endregion
 
     #region Methods
@@ -65,12 +65,12 @@ public abstract class Mpeg4StreamProviderBase : FrameProviderBase9
     protected override void AttachHandlers()
     {
         frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReady += OnVideoFrame;
+        frameAssembler.FrameReceived += OnVideoFrame;
 
         byte[] SubHeader = new byte[] { 0, 0, 1, 0xb0, 1 };
         byte[] PacketHeader = new byte[] { 0, 0, 1, 0xb5, 0x9 };
-        frameAssembler.Push(SubHeader, 0, SubHeader.Length, true, frameContext);
-        frameAssembler.Push(PacketHeader, 0, PacketHeader.Length, true, frameContext);
+        frameAssembler.Submit(SubHeader, 0, SubHeader.Length, true, frameContext);
+        frameAssembler.Submit(PacketHeader, 0, PacketHeader.Length, true, frameContext);
 
         Reader.SetHandlers( OnVideoData, OnAudioData, OnAudioHeader, OnMotionData);
     }
@@ -78,7 +78,7 @@ public abstract class Mpeg4StreamProviderBase : FrameProviderBase9
     private void OnVideoData(Basic.Data.ByteDataChunk b)
     {
         // Each chunk goes straight to the assembler, which raises FrameReady into OnVideoFrame.
-        frameAssembler.Push(b, true, frameContext);
+        frameAssembler.Submit(b, true, frameContext);
     }
 
     private void OnAudioData(Basic.Data.ByteDataChunk b)

@@ -410,7 +410,7 @@ public abstract class CameraStreamBase : FrameProviderBase9
 
     private Guid _reference = Guid.NewGuid();
 
-    private readonly IFrameContext _frameContext = new ChunkQueue();
+    private readonly IFrameContext _frameContext = new H264VideoCodec(false);
 
     /// <summary>
     /// Holds at most 32 frames between the polling thread and ProcessFrames.
@@ -666,7 +666,7 @@ public abstract class CameraStreamBase : FrameProviderBase9
     protected override void ProcessFrames()
     {
         _parser = new FrameAssembler3( ReferencedBytes );
-        _parser.FrameReady += ApplyTimestamp;
+        _parser.FrameReceived += ApplyTimestamp;
 
         while ( !_stopFlag )
         {
@@ -683,7 +683,7 @@ public abstract class CameraStreamBase : FrameProviderBase9
                 // The frame's bytes are disposed once they have been handed to the assembler.
                 using ( IReferencedBytes bytes = so.Bytes )
                 {
-                    _parser.ParseRawVideoFrame( bytes.Buffer, bytes.Offset, bytes.Length, true, _frameContext );                    
+                    _parser.Submit( bytes.Buffer, bytes.Offset, bytes.Length, true, _frameContext );                    
                 }
             }
         }

@@ -19,7 +19,7 @@ public abstract class RtpFrameProvider2 : ChannelFrameProviderBase
     private SoundFrameAssembler _soundFrameAssembler;
     protected bool IsStreamingEnabled = true;
     protected G711Decoder SoundAssembler = new G711Decoder(RawG711UFrame.Granularity()); //Для декодирования звука из потока G711
-    private readonly IFrameContext _frameContext = new ChunkQueue();
+    private readonly IFrameContext _frameContext = new H264VideoCodec(false);
 
     public RtpFrameProvider2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -74,7 +74,7 @@ public abstract class RtpFrameProvider2 : ChannelFrameProviderBase
         // Both assemblers must exist before SetHandlers, because callbacks can arrive as soon as
         // handlers are set.
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameAssembled += ProceedFrame;
+        _frameAssembler.FrameReceived += ProceedFrame;
         _soundFrameAssembler = new SoundFrameAssembler(ReferencedBytes);
         _soundFrameAssembler.SoundFrameAssembled += ProceedSoundFrame;
         RtspClient.SetHandlers(OnVideoPayload, OnMediaPayload, OnPacketReceived);
@@ -86,7 +86,7 @@ public abstract class RtpFrameProvider2 : ChannelFrameProviderBase
             return;
 
         // One frame context serves every packet, and it is kept across reconnects.
-        _frameAssembler.AddPacket(b, c, _frameContext);
+        _frameAssembler.Submit(b, c, _frameContext);
     }
 
     protected virtual void OnMediaPayload(byte[] b, bool c)

@@ -25,7 +25,7 @@ public abstract class RtspFrameStream : RtpFrameStreamBase
     /// </summary>
     protected Boolean IsEnabled = true;
 
-    readonly IFrameContext soundAligner = new ChunkBuffer();
+    readonly IFrameContext soundAligner = new JpegVideoCodec();
 
     /// <summary>
     /// Конструктор протокола
@@ -91,7 +91,7 @@ public abstract class RtspFrameStream : RtpFrameStreamBase
         // New providers are made on each call. They must exist before startStreaming, whose
         // callbacks use them, and StreamClient must already be set by TryOpenStreamBase.
         frameProvider = new FrameAssembler3(ReferencedBytes);
-        frameProvider.OnPrepairedRawFrame += base.OnPrepairedRawFrame;
+        frameProvider.FrameReceived += base.OnPrepairedRawFrame;
 
         soundProvider = new RtpSoundStreamToFrameProvider(ReferencedBytes);
         soundProvider.OnPrepairedRawSoundFrame += base.OnPrepairedRawSoundFrame;
@@ -109,7 +109,7 @@ public abstract class RtspFrameStream : RtpFrameStreamBase
         // A null or empty chunk is dropped without touching the assembler.
         if (b == null || b.Length == 0)
             return;
-        frameProvider.FeedStreamData(b, c, soundAligner);
+        frameProvider.Submit(b, c, soundAligner);
     }
 
     /// <summary>

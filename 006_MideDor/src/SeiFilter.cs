@@ -9,12 +9,11 @@ internal class SeiFilter : FrameAssembler3
     {
     }
 
-    protected override bool AcceptNalUnit(byte[] buffer, int offset, int length)
+    protected override bool PreprocessH264Data(byte[] buffer, int offset, int length)
     {
         // The low five bits hold the NAL unit type, and type 6 (SEI) is skipped.
         if ((buffer[offset] & 0x1F) == 6)
         {
-            SkipCurrentUnit();
             return false;
         }
         return true;

@@ -29,7 +29,7 @@ public abstract class SurveonStreamProviderBase :
     /// </summary>
     private readonly IFrameContext
         frameContext =
-            new ByteChunkQueue();
+            new PlainVideoCodec();
 
     #endregion
 
@@ -88,7 +88,7 @@ public abstract class SurveonStreamProviderBase :
 
         // The output handler is attached before the chunk callbacks are registered, so no
         // assembled frame is produced with nobody listening.
-        frameAssembler._7DwBifMDNzOFA80zpxB5o8VXSTab +=
+        frameAssembler.FrameReceived +=
             base._85uLHNyqMPn5N9FXccbjGDPx7kH;
 
         // This needs the session created by Start. After Stop the session is null and this call
@@ -105,7 +105,7 @@ public abstract class SurveonStreamProviderBase :
     protected virtual void OnChunkReceived(ByteDataChunk chunk,
         ChunkContext context)
     {
-        frameAssembler._FvyCeFUPEXiytpSSUDK9mqgymFP(
+        frameAssembler.Submit(
             chunk, true, frameContext);
     }
 

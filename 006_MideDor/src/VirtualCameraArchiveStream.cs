@@ -135,7 +135,7 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
         // A new assembler is created on every start. Its handler is attached before the base start
         // so that no frame is assembled unhandled.
         _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler._7DwBifMDNzOFA80zpxB5o8VXSTab += OnFrameAssembled;
+        _frameAssembler.FrameReceived += OnFrameAssembled;
 
         base.StartFrameSource();
     }
@@ -195,6 +195,6 @@ class VirtualCameraArchiveStream : ArchiveSubStreamBase
     {
         // Every received chunk goes to the assembler. Complete frames come back through
         // OnFrameAssembled.
-        _frameAssembler._FvyCeFUPEXiytpSSUDK9mqgymFP(chunk, true, _EsKZlnCsRm6F4tq3W5NoEeh293H);
+        _frameAssembler.Submit(chunk, true, _EsKZlnCsRm6F4tq3W5NoEeh293H);
     }
 }

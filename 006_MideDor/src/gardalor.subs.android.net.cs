@@ -409,7 +409,7 @@ public abstract class StreamCameraBase2 : BaseFrameProvider
 
     private SoundAssembler soundAssembler;
 
-    private readonly IFrameContext frameContext = new ChunkQueue();
+    private readonly IFrameContext frameContext = new H264VideoCodec(false);
 
     protected StreamCameraBase2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -424,7 +424,7 @@ public abstract class StreamCameraBase2 : BaseFrameProvider
         {
             referencedBytes.Buffer[referencedBytes.Offset] = 0;
             Buffer.BlockCopy(b.Buffer, b.BeginOffset, referencedBytes.Buffer, referencedBytes.Offset + 1, b.Length);
-            videoAssembler.AddData(referencedBytes.Buffer, referencedBytes.Offset, referencedBytes.Length, false, frameContext);
+            videoAssembler.Submit(referencedBytes.Buffer, referencedBytes.Offset, referencedBytes.Length, false, frameContext);
         }
     }
 
@@ -433,7 +433,7 @@ public abstract class StreamCameraBase2 : BaseFrameProvider
         // Both assemblers and their handlers are created before the first chunk is read, so no
         // frame is raised without a subscriber.
         videoAssembler = new SeiFilter(ReferencedBytes);
-        videoAssembler.FrameReady += OnVideoFrameReceived;
+        videoAssembler.FrameReceived += OnVideoFrameReceived;
         soundAssembler = new SoundAssembler(ReferencedBytes);
         soundAssembler.SoundFrameReady += OnSoundFrameReceived;
         if (conParams.IsSoundOn)

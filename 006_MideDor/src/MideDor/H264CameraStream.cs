@@ -20,7 +20,7 @@ namespace MideDor
         protected AudioHeader Session;
         protected MotionDetectionPoller MotionDetector;
         private bool isMotionDetectionEnabled;
-        private readonly IFrameContext frameContext = new ChunkQueue();
+        private readonly IFrameContext frameContext = new H264VideoCodec(false);
 
         protected CameraStreamBase3(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
@@ -76,14 +76,14 @@ namespace MideDor
         {
             // Uses VideoReader, so StartStreams must have created it before this runs.
             frameAssembler = new FrameAssembler3(ReferencedBytes);
-            frameAssembler.FrameReady += new Action<RawVideoFrame>(OnFrameAssembled);
+            frameAssembler.FrameReceived += new Action<RawVideoFrame>(OnFrameAssembled);
             VideoReader.SetHandlers(new Action<ByteDataChunk>(OnVideoData), new Action<ByteDataChunk>(OnAudioData),
                 new Action<ByteDataChunk>(OnAuxData), new Action<ByteDataChunk>(OnMotionData));
         }
 
         private void OnVideoData(ByteDataChunk chunk)
         {
-            frameAssembler.ProcessChunk(chunk, true, frameContext);
+            frameAssembler.Submit(chunk, true, frameContext);
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace MideDor
         protected VideoStreamReader VideoReader;
         protected MotionDetectionPoller MotionDetector;
         private bool isMotionDetectionEnabled;
-        private readonly IFrameContext frameContext = new ChunkBuffer();
+        private readonly IFrameContext frameContext = new JpegVideoCodec();
 
         public JpegCameraStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
@@ -79,7 +79,7 @@ namespace MideDor
         {
             // Uses VideoReader, so StartStreams must have created it before this runs.
             frameAssembler = new FrameAssembler3(ReferencedBytes);
-            frameAssembler.FrameReady = new Action<RawVideoFrame>(OnFrameAssembled);
+            frameAssembler.FrameReceived = new Action<RawVideoFrame>(OnFrameAssembled);
             VideoReader.SetHandlers(
                 new Action<ByteDataChunk>(OnVideoData),
                 new Action<ByteDataChunk>(OnAudioData),
@@ -89,7 +89,7 @@ namespace MideDor
 
         private void OnVideoData(ByteDataChunk chunk)
         {
-            frameAssembler.ProcessChunk(chunk, true, frameContext);
+            frameAssembler.Submit(chunk, true, frameContext);
         }
 
         /// <summary>

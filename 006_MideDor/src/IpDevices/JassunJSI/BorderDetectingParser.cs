@@ -10,11 +10,11 @@ namespace IpDevices.JassunJSI
         /// <summary>
         /// A chunk whose first byte is 'f' flushes the buffer after its header and yields no frame.
         /// </summary>
-        protected override bool PerformCoreFrameTypeAction(byte[] buffer, int offset, int bufferSize)
+        protected override bool PreprocessMpeg4Data(byte[] buffer, int offset, int bufferSize)
         {
             if (buffer[offset] == 102) // 102 == 'f'
             {
-                FlushBufferAfterHeader();
+                Flush();
                 return false;
             }
             return true;

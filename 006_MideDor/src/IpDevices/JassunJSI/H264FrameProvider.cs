@@ -32,7 +32,7 @@ namespace IpDevices.JassunJSI
         /// A single buffer that every call in the read loop reuses for the lifetime of the
         /// provider.
         /// </summary>
-        private readonly IFrameContext _readBuffer = new ChunkQueue();
+        private readonly IFrameContext _readBuffer = new H264VideoCodec(false);
 
         #endregion
 
@@ -156,13 +156,13 @@ namespace IpDevices.JassunJSI
         protected override void RunReadLoop()
         {
             _reader = new FrameAssembler3(_bytesMemoryManager);
-            _reader.FrameReady += new Action<RawVideoFrame>(OnFrameReady);
+            _reader.FrameReceived += new Action<RawVideoFrame>(OnFrameReady);
             IChunkSource reader = ServiceLocator.CreateBorderReader<IChunkSource>(_maxRead);
 
             while (true)
             {
                 ByteDataChunk data = reader.ReadBytes();
-                _reader.OnNextData(data, true, _readBuffer);
+                _reader.Submit(data, true, _readBuffer);
             }
         }
 

@@ -28,7 +28,7 @@ namespace IpDevices.JassunJSI
         private FrameAssembler3 _reader;
         protected TcpClient _socket;
         protected Stream _stream;
-        private readonly IFrameContext _readBuffer = new DefaultChunkPool();
+        private readonly IFrameContext _readBuffer = new RawVideoCodec();
 
         #endregion
 
@@ -133,14 +133,14 @@ namespace IpDevices.JassunJSI
             // BorderDetectingParser drops chunks that begin with 'f' instead of emitting them as
             // frames.
             _reader = new BorderDetectingParser(_bytesMemoryManager);
-            _reader.FrameReady += new Action<RawVideoFrame>(OnFrameReady);
+            _reader.FrameReceived += new Action<RawVideoFrame>(OnFrameReady);
             IChunkSource reader = ServiceLocator.CreateBorderReader<IChunkSource>(_maxRead);
 
             // No exit path; the loop stops only on an exception from reading or parsing.
             while (true)
             {
                 ByteDataChunk data = reader.ReadBytes();
-                _reader.OnNextData(data, false, _readBuffer);
+                _reader.Submit(data, false, _readBuffer);
             }
         }
 

@@ -25,7 +25,7 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
         private NetworkStream _stream;
         private int _port;
         private byte[] _startCode = new byte[] { 0, 0, 0, 1 };
-        private readonly IFrameContext _frameContext = new ChunkQueue();
+        private readonly IFrameContext _frameContext = new H264VideoCodec(false);
         private readonly IAudioFormat _audioFormat = new PcmAudioDecoder(8000, 16, 1, GBitOrder.LeastSignificantFirst);
         private readonly ByteDataChunk _chunk = new ByteDataChunk();
         private readonly bool _hasAlternativeStream;
@@ -116,12 +116,12 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
         protected override void ReceiveLoop()
         {
             this._mainVideoAssembler = new FrameAssembler3(this.ReferencedBytes);
-            this._mainVideoAssembler.FrameReady += this.OnPrimaryVideoFrame;
+            this._mainVideoAssembler.FrameReceived += this.OnPrimaryVideoFrame;
 
             if (this._hasAlternativeStream)
             {
                 this._alternativeVideoAssembler = new FrameAssembler3(this.ReferencedBytes);
-                this._alternativeVideoAssembler.FrameReady += this.OnAlternateVideoFrame;
+                this._alternativeVideoAssembler.FrameReceived += this.OnAlternateVideoFrame;
             }
 
             this._soundAssembler = new SoundFrameAssembler(this.ReferencedBytes);
@@ -177,12 +177,12 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
 
             if (streamType == ChannelStreamTypes.Primary)
             {
-                this._mainVideoAssembler.ProcessChunk(chunk, true, this._frameContext);
+                this._mainVideoAssembler.Submit(chunk, true, this._frameContext);
                 return;
             }
             if (streamType == ChannelStreamTypes.ExtraStream)
             {
-                this._alternativeVideoAssembler.ProcessChunk(chunk, true, this._frameContext);
+                this._alternativeVideoAssembler.Submit(chunk, true, this._frameContext);
             }
         }
 
