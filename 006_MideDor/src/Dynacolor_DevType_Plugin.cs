@@ -143,7 +143,7 @@ internal static class EvcPtRegistration
             DeviceTypeGuid = devTypeId,
             DevTypeBrandName = devTypeBrandName,
             DevTypeModelName = devTypeModelName,
-            Capabilities = (DevType_Capabilities.SupportsAudio | DevType_Capabilities.SupportsPTZ | DevType_Capabilities.SupportsDigitalOutput | DevType_Capabilities.SupportsCameraMD),
+            Capabilities = (DevType_Capabilities.SupportsAudio | DevType_Capabilities.SupportsPTZ | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.MotionDetection),
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
             NetworkPortCatalog.DefaultPortDescriptor,
@@ -208,7 +208,7 @@ internal static class EvcPtRegistration
         {
             DeviceTypeGuid = devTypeId,
             ConnectionType = NetworkConnectionTypes.RtspMulticast,
-            StreamFormat = VideoStreamFormats.H264_RTP
+            StreamFormat = VideoStreamFormats.H264
         };
 
         streamInfo_1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
@@ -218,7 +218,7 @@ internal static class EvcPtRegistration
         {
             DeviceTypeGuid = devTypeId,
             ConnectionType = NetworkConnectionTypes.RtspMulticast,
-            StreamFormat = VideoStreamFormats.MPEG4_RTP
+            StreamFormat = VideoStreamFormats.MPEG4
         };
 
         streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
@@ -266,7 +266,7 @@ internal static class EvcDnRegistration
             DeviceTypeGuid = devTypeId,
             DevTypeBrandName = devTypeBrandName,
             DevTypeModelName = devTypeModelName,
-            Capabilities = (DevType_Capabilities.SupportsAudio | DevType_Capabilities.SupportsPTZ | DevType_Capabilities.SupportsDigitalOutput | DevType_Capabilities.SupportsCameraMD),
+            Capabilities = (DevType_Capabilities.SupportsAudio | DevType_Capabilities.SupportsPTZ | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.MotionDetection),
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
             NetworkPortCatalog.DefaultPortDescriptor,
@@ -321,7 +321,7 @@ internal static class EvcDnRegistration
         {
             DeviceTypeGuid = devTypeId,
             ConnectionType = NetworkConnectionTypes.RtspMulticast,
-            StreamFormat = VideoStreamFormats.H264_RTP,
+            StreamFormat = VideoStreamFormats.H264,
         };
 
         streamInfo_1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;
@@ -331,7 +331,7 @@ internal static class EvcDnRegistration
         {
             DeviceTypeGuid = devTypeId,
             ConnectionType = NetworkConnectionTypes.RtspMulticast,
-            StreamFormat = VideoStreamFormats.MPEG4_RTP
+            StreamFormat = VideoStreamFormats.MPEG4
         };
 
         streamInfo_3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AdditionalMain | ChannelStreamTypes.SubSub | ChannelStreamTypes.Additional1;

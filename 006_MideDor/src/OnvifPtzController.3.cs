@@ -27,22 +27,22 @@ public class OnvifPtzController : PtzControllerBase
     /// <summary>
     /// Must run before any other call, since every command uses ptzSupport.
     /// </summary>
-    public override void InitFocusSupports()
+    public override void Reinitialization()
     {
         ptzSupport = new PtzSession(conParams, null, false, isUsingOnlyExternalPort);
         ptzSupport.SubscribeOnPtzEvents();
-        PtzCapabilities.ManualFocusSupports = ptzSupport.ManualFocusSupports;
-        PtzCapabilities.AutoFocusSupports = ptzSupport.AutoFocusSupports;
+        Capabilities.ManualFocusSupports = ptzSupport.ManualFocusSupports;
+        Capabilities.AutoFocusSupports = ptzSupport.AutoFocusSupports;
         // Remembers the camera's autofocus state so the first manual focus step can switch it off.
-        if (PtzCapabilities.AutoFocusSupports)
+        if (Capabilities.AutoFocusSupports)
         {
             AutoFocusWasEnabled = ptzSupport.AutoFocusIsEnabled;
         }
         // Zoom, home and continuous focus are reported as supported without asking the camera.
-        PtzCapabilities.ZoomSupports = true;
-        PtzCapabilities.ContiniousZoomSupports = true;
-        PtzCapabilities.HomePositionSupports = true;
-        PtzCapabilities.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.HomePositionSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
     }
 
     public override void CleanUp()
@@ -98,17 +98,17 @@ public class OnvifPtzController : PtzControllerBase
         ptzSupport.GoToHomePosition();
     }
 
-    protected override void StartZoomIn()
+    public override void ZoomTele()
     {
         // The two flags select zoom in or zoom out.
         ptzSupport.SetContentZoom(true, false);
     }
-    protected override void StartZoomOut()
+    public override void ZoomWide()
     {
         ptzSupport.SetContentZoom(false, true);
     }
 
-    protected override void StopZoom()
+    protected override void ResetZoom()
     {
         ptzSupport.StopZoom();
     }
@@ -118,12 +118,12 @@ public class OnvifPtzController : PtzControllerBase
         ptzSupport.MoveTo(x, y);
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         ptzSupport.Zoom(speed);
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         // Zoom out is the same call with the speed negated, for example speed 3 becomes -3.
         ptzSupport.Zoom(-speed);
@@ -151,7 +151,7 @@ public class OnvifPtzController : PtzControllerBase
     /// <summary>
     /// Manual focus turns autofocus off once, then moves; SetAutoFocus turns it back on.
     /// </summary>
-    protected override void FocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         if (AutoFocusWasEnabled)
         {
@@ -161,7 +161,7 @@ public class OnvifPtzController : PtzControllerBase
         ptzSupport.FocusNearOrFar(speed);
     }
 
-    protected override void FocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         if (AutoFocusWasEnabled)
         {

@@ -321,6 +321,11 @@ namespace Gardalor.IpDevices
 		AudioDataOnly = 1L << 52,
 		// The IP card's (006 MacroscopPlugin45) second stream, its own kind; nothing else names it.
 		CustomStreamType = 1L << 53,
+		// The Dynacolor plug-in's (006 Dynacolor_DevType_Plugin.cs) second main stream, third stream and extra stream;
+		// nothing fixes their bits.
+		AdditionalMain = 1L << 54,
+		SubSub = 1L << 55,
+		Additional1 = 1L << 56,
 	}
 }
 

@@ -302,6 +302,8 @@ namespace Gardalor.IpDevices.Registration
         TCP_IP = Tcp,
         /// <summary>Over RTP (006 ProfVideoPlugin's H.264 stream; nothing reads it or fixes a bit: bit 7).</summary>
         RTP = 1 << 7,
+        /// <summary>RTSP with multicast media (006 Dynacolor_DevType_Plugin.cs; nothing reads it or fixes a bit: bit 8).</summary>
+        RtspMulticast = 1 << 8,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>

@@ -23,6 +23,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     None = 0,
     ForbidUsingAdditionalParameters = 1,
     StrongCheckingOnly = 2,
-    BrandVerificationOnly = 4
+    BrandVerificationOnly = 4,
+    // The Dynacolor plug-in's (006 Dynacolor_DevType_Plugin.cs) flag for its ONVIF verificator; nothing reads it or fixes a bit.
+    AnyAttributeMatched = 8
   }
 }
