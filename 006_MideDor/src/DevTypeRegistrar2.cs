@@ -30,11 +30,11 @@ internal static class DevTypeRegistrar2
                                      DeviceTypeGuid = cameraId,
                                      DevTypeModelName = modelName,
                                      DevTypeBrandName = brandName,
-                                     Capabilities = DevType_Capabilities.ConnectionChecking
-                                                    | DevType_Capabilities.VideoReceiving
-                                                    | DevType_Capabilities.PtzCameraControlling
-                                                    | DevType_Capabilities.AlarmInputs
-                                                    | DevType_Capabilities.AlarmOutputs
+                                     Capabilities = DevType_Capabilities.CheckMediaConnection
+                                                    | DevType_Capabilities.Video
+                                                    | DevType_Capabilities.Ptz
+                                                    | DevType_Capabilities.DigitalInputs
+                                                    | DevType_Capabilities.DigitalOutputs
                                                     | DevType_Capabilities.ExternalNetworkPorts,
 
                                      ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -66,7 +66,7 @@ internal static class DevTypeRegistrar2
                                                                     typeof (SeeComSnpAfSeekingSubStream);
 
                                                                 cameraSrvrProvider.
-                                                                    StreamClasses[ChannelStreamTypes.MainAudio
+                                                                    StreamClasses[ChannelStreamTypes.SoundMainStream
                                                                         ] =
                                                                     typeof (SeeComSnpAfSeekingSubStream);
 
@@ -97,7 +97,7 @@ internal static class DevTypeRegistrar2
 
                                                                     cameraSrvrProvider.
                                                                         StreamClasses[
-                                                                            ChannelStreamTypes.SubAudio
+                                                                            ChannelStreamTypes.SoundAltStream
                                                                         ] =
                                                                         typeof (SeeComSnpAfSeekingSubStream);
                                                                 }
@@ -125,8 +125,8 @@ internal static class DevTypeRegistrar2
         mediaStreamInfo1.Capabilities.SupportedStreamTypes
             = ChannelStreamTypes.Primary
               | ChannelStreamTypes.ExtraStream
-              | ChannelStreamTypes.MainAudio
-              | ChannelStreamTypes.SubAudio
+              | ChannelStreamTypes.SoundMainStream
+              | ChannelStreamTypes.SoundAltStream
               | ChannelStreamTypes.MainVideoOverlay
               | ChannelStreamTypes.MainPrimaryOverlay;
 
@@ -147,8 +147,8 @@ internal static class DevTypeRegistrar2
         mediaStreamInfo2.Capabilities.SupportedStreamTypes
             = ChannelStreamTypes.Primary
               | ChannelStreamTypes.ExtraStream
-              | ChannelStreamTypes.MainAudio
-              | ChannelStreamTypes.SubAudio
+              | ChannelStreamTypes.SoundMainStream
+              | ChannelStreamTypes.SoundAltStream
               | ChannelStreamTypes.MainVideoOverlay
               | ChannelStreamTypes.MainPrimaryOverlay;
 
@@ -169,8 +169,8 @@ internal static class DevTypeRegistrar2
         mediaStreamInfo3.Capabilities.SupportedStreamTypes
             = ChannelStreamTypes.Primary
               | ChannelStreamTypes.ExtraStream
-              | ChannelStreamTypes.MainAudio
-              | ChannelStreamTypes.SubAudio
+              | ChannelStreamTypes.SoundMainStream
+              | ChannelStreamTypes.SoundAltStream
               | ChannelStreamTypes.MainVideoOverlay
               | ChannelStreamTypes.MainPrimaryOverlay;
 

@@ -113,8 +113,8 @@ public class SeeComPlugin : IPlugin
         devTypeRegInfo.DevTypeBrandName = SeeComBrandName;
 
         // Connection is checked by ping rather than the general connection check used for SNC.
-        devTypeRegInfo.Capabilities = DevType_Capabilities.ConnectionCheckingByPing
-                                      | DevType_Capabilities.VideoReceiving
+        devTypeRegInfo.Capabilities = DevType_Capabilities.CheckMediaConnection
+                                      | DevType_Capabilities.Video
                                       | DevType_Capabilities.ExternalNetworkPorts;
 
 
@@ -131,7 +131,7 @@ public class SeeComPlugin : IPlugin
                                    [ChannelStreamTypes.Primary] = typeof(HttpStreamProvider4);
 
                                cameraSrvrProvider.StreamClasses
-                                   [ChannelStreamTypes.MainAudio] = typeof(HttpStreamProvider4);
+                                   [ChannelStreamTypes.SoundMainStream] = typeof(HttpStreamProvider4);
 
                                // Sub channels exist only when exactly two sub-stream parameter
                                // sets are given.
@@ -141,7 +141,7 @@ public class SeeComPlugin : IPlugin
                                        [ChannelStreamTypes.ExtraStream] = typeof(HttpStreamProvider4);
 
                                    cameraSrvrProvider.StreamClasses
-                                       [ChannelStreamTypes.SubAudio] = typeof(HttpStreamProvider4);
+                                       [ChannelStreamTypes.SoundAltStream] = typeof(HttpStreamProvider4);
                                }
 
                                return cameraSrvrProvider;
@@ -164,8 +164,8 @@ public class SeeComPlugin : IPlugin
         // Only MPEG-4 offers main channels; MPEG-2 and JPEG are registered for sub channels only.
         mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
                                                             | ChannelStreamTypes.ExtraStream
-                                                            | ChannelStreamTypes.MainAudio
-                                                            | ChannelStreamTypes.SubAudio;
+                                                            | ChannelStreamTypes.SoundMainStream
+                                                            | ChannelStreamTypes.SoundAltStream;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo);
 
@@ -181,7 +181,7 @@ public class SeeComPlugin : IPlugin
                                            = NetworkConnectionTypes.StandardRtspOverHttp
                                    };
 
-        mediaStreamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAudio;
+        mediaStreamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundAltStream;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo1);
 
@@ -197,7 +197,7 @@ public class SeeComPlugin : IPlugin
                                            = NetworkConnectionTypes.StandardRtspOverHttp
                                    };
 
-        mediaStreamInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAudio;
+        mediaStreamInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundAltStream;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo2);
     }
@@ -236,8 +236,8 @@ public class SeeComPlugin : IPlugin
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = SeeComBrandName;
 
-        devTypeRegInfo.Capabilities = DevType_Capabilities.ConnectionChecking
-                                      | DevType_Capabilities.VideoReceiving
+        devTypeRegInfo.Capabilities = DevType_Capabilities.CheckMediaConnection
+                                      | DevType_Capabilities.Video
                                       | DevType_Capabilities.ExternalNetworkPorts;
                                       
 
@@ -253,7 +253,7 @@ public class SeeComPlugin : IPlugin
                 [ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
 
             cameraSrvrProvider.StreamClasses
-                [ChannelStreamTypes.MainAudio] = typeof(PsiaMpeg4Stream2);
+                [ChannelStreamTypes.SoundMainStream] = typeof(PsiaMpeg4Stream2);
 
             if (subParams.Length == 2)
             {
@@ -261,7 +261,7 @@ public class SeeComPlugin : IPlugin
                     [ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
 
                 cameraSrvrProvider.StreamClasses
-                    [ChannelStreamTypes.SubAudio] = typeof(PsiaMpeg4Stream2);
+                    [ChannelStreamTypes.SoundAltStream] = typeof(PsiaMpeg4Stream2);
             }
 
             return cameraSrvrProvider;
@@ -285,8 +285,8 @@ public class SeeComPlugin : IPlugin
         // SNC registers only MPEG-4, covering main and sub channels with their audio.
         mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
                                                             | ChannelStreamTypes.ExtraStream
-                                                            | ChannelStreamTypes.MainAudio
-                                                            | ChannelStreamTypes.SubAudio;
+                                                            | ChannelStreamTypes.SoundMainStream
+                                                            | ChannelStreamTypes.SoundAltStream;
 
         host.RegisterMediaStreamInfo(mediaStreamInfo);
     }

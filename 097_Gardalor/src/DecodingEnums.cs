@@ -326,6 +326,9 @@ namespace Gardalor.IpDevices
 		AdditionalMain = 1L << 54,
 		SubSub = 1L << 55,
 		Additional1 = 1L << 56,
+		// The SeeCom SNP AF type's (006 DevTypeRegistrar2.cs) two overlay streams (served by its alarm stream); nothing fixes their bits.
+		MainVideoOverlay = 1L << 57,
+		MainPrimaryOverlay = 1L << 58,
 	}
 }
 

@@ -304,6 +304,8 @@ namespace Gardalor.IpDevices.Registration
         RTP = 1 << 7,
         /// <summary>RTSP with multicast media (006 Dynacolor_DevType_Plugin.cs; nothing reads it or fixes a bit: bit 8).</summary>
         RtspMulticast = 1 << 8,
+        /// <summary>RTSP tunnelled over HTTP (006 SeeCom's Plugin.2.cs; nothing reads it or fixes a bit: bit 9).</summary>
+        StandardRtspOverHttp = 1 << 9,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>

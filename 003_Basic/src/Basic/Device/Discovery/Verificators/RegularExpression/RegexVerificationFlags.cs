@@ -25,6 +25,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     StrongCheckingOnly = 2,
     BrandVerificationOnly = 4,
     // The Dynacolor plug-in's (006 Dynacolor_DevType_Plugin.cs) flag for its ONVIF verificator; nothing reads it or fixes a bit.
-    AnyAttributeMatched = 8
+    AnyAttributeMatched = 8,
+    // SeeCom's (006 Plugin.2.cs) flag for its regex verificator; nothing reads it or fixes a bit.
+    MatchModeLogicalAndWithoutNegation = 16
   }
 }
