@@ -1,18 +1,13 @@
 using System;
 using System.Text;
-using Gardalor.Camera.FrameProducing;
-using Gardalor.Camera.FrameProducing.Onvif;
-using Gardalor.Camera.FrameProducing.Onvif.Protocol.Events;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.Frames;
 using System.Threading;
-using Gardalor.Camera.FrameProducing.Internal;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Utils;
-using Gardalor.Camera.FrameProducing.RealTime;
 using System.Net.Sockets;
 using System.IO;
 
@@ -37,11 +32,11 @@ public class AudioPushStream : AudioStreamBase
         this._partHeader = Encoding.UTF8.GetBytes(text);
     }
 
-    protected override bool OpenConnection(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        base.InitializeEndPoint(80);
+        base.SetServerAndPort(80);
         this._tcpClient = SocketFactory.CreateClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
-        this._tcpClient.Connect(this.host, this.port);
+        this._tcpClient.Connect(this.ipAddress, this.port);
         this._networkStream = this._tcpClient.GetStream();
         // Each new connection resets this flag, so the POST header is sent again at the start of
         // every reconnect.
@@ -49,7 +44,7 @@ public class AudioPushStream : AudioStreamBase
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         // The stream is obtained from the client and is not closed on its own here. It is reopened
         // with the next connection.
@@ -59,11 +54,11 @@ public class AudioPushStream : AudioStreamBase
 
     private String BuildRequestHeader()
     {
-        String text = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password);
+        String text = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password);
         return String.Format("POST /cgi-bin/cmd/encoder?SEND_AUDIO HTTP/1.1\r\nContent-Type: multipart/x-mixed-replace;boundary=----------AoutBoundary\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\nAuthorization: {0}\r\n\r\n", text);
     }
 
-    protected override void SendFrame(RawSoundFrame frame)
+    protected override void ProcessSoundFrame(RawSoundFrame frame)
     {
         int num = 0;
         // The HTTP request header is sent once per connection, ahead of the first audio part.

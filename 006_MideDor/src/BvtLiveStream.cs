@@ -17,7 +17,7 @@ internal class BvtLiveStream : AudioStreamBase
     /// The token is not checked, and exceptions from connecting or OpenTalk are passed up to the
     /// caller.
     /// </summary>
-    protected override bool TryStart(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         if (!_melnonexControl.Connect())
         {
@@ -28,12 +28,12 @@ internal class BvtLiveStream : AudioStreamBase
         return true;
     }
 
-    protected override void Stop()
+    protected override void ClearSources()
     {
         _melnonexControl.Disconnect();
     }
 
-    protected override void WriteSoundFrame_Impl(RawSoundFrame frame)
+    protected override void ProcessSoundFrame(RawSoundFrame frame)
     {
         _melnonexControl.SendSoundFrame(frame);
     }

@@ -18,18 +18,18 @@ internal class VeldedorAudioSubStream : AudioStreamBase
         _twoWayAudioChannel = new IsapiTwoWayAudioChannel(conParams);
     }
 
-    protected override bool TryConnect(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // Default HTTP port 80 is set before connecting.
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
         // Audio must be enabled on the device before the audioData connection is opened.
         _twoWayAudioChannel.SetAudioEnabled(true);
         var apiUrl = $"{_twoWayAudioChannel.AudioChannelsPath}/{_twoWayAudioChannel.ChannelId}/audioData";
 
-        return OutputSoundClient.TryCreateOutputSoundClient(conParams, apiUrl, ProtocolVersion, DeviceConnector, b, out _outputSoundClient);
+        return OutputSoundClient.TryCreateOutputSoundClient(conParams, apiUrl, ProtocolVersion, tcpClientFactory, b, out _outputSoundClient);
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         // Disables the channel before closing the client; the client may be null if connecting
         // failed.
@@ -37,7 +37,7 @@ internal class VeldedorAudioSubStream : AudioStreamBase
         _outputSoundClient?.Dispose();
     }
 
-    protected override void ProcessFrame(RawSoundFrame b)
+    protected override void ProcessSoundFrame(RawSoundFrame b)
     {
         _outputSoundClient.WriteFrame(b.UndecodedRefData);
     }
