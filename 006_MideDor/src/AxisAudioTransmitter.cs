@@ -13,8 +13,8 @@ using Basic.Exceptions;
     {
         protected TcpClient tcpClient;
         protected System.IO.Stream stream;
-        private DigestAuthenticator digestAuthenticator;
-        private DigestChallenge digestChallenge;
+        private HttpAuthenticator digestAuthenticator;
+        private AuthenticationProvider digestChallenge;
         private readonly Regex httpStatusRegex;
 
         public AxisAudioTransmitter(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) 
@@ -37,7 +37,7 @@ using Basic.Exceptions;
 
             if (digestChallenge != null)
             {
-                authStr = string.Format("Authorization: {0}\r\n", digestChallenge.GetAuthorizationHeader("POST"));
+                authStr = string.Format("Authorization: {0}\r\n", digestChallenge.BuildAuthorizationHeader("POST"));
             }
 
             var request =
@@ -50,7 +50,7 @@ using Basic.Exceptions;
                     "Content-Type: audio/basic\r\n" +
                     "Content-Length: 0\r\n" +
                     "{3}\r\n",
-                    Path2, ClientInfo.UserAgent, host, authStr);
+                    auxiliaryText, ClientInfo.UserAgent, ipAddress, authStr);
             return request;
         }
 
@@ -83,7 +83,7 @@ using Basic.Exceptions;
             {
                 if (digestChallenge == null)
                 {
-                    digestChallenge = digestAuthenticator.ParseChallenge(response);
+                    digestChallenge = digestAuthenticator.CreateAuthenticator(response);
                     Connect();
                     return;
                 }
@@ -93,8 +93,8 @@ using Basic.Exceptions;
 
         private void Connect()
         {
-            tcpClient = SocketFactory.CreateClient(IsSlowConnection(), conParams.IsIpv6Enabled);
-            tcpClient.Connect(host, port);
+            tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            tcpClient.Connect(ipAddress, port);
             stream = ConnectionHelper.IsSecureConnectionEnabled(ConParams) ?
                 CreateSslStream(tcpClient) : tcpClient.GetStream();
 
@@ -105,23 +105,23 @@ using Basic.Exceptions;
 
         protected override bool OpenStream(CancellationToken b)
         {
-            SetDefaultPort(80);
-            Path2 = AudioPath + "/transmit.cgi";
+            SetServerAndPort(80);
+            auxiliaryText = AudioPath + "/transmit.cgi";
             var scheme = ConnectionHelper.IsSecureConnectionEnabled(conParams) ? "https" : "http";
-            ContentBase = string.Format(@"{0}://{1}:{2}{3}", scheme, host, port, Path2);
-            digestAuthenticator = new DigestAuthenticator(GetCredentials(), Path2);
+            auxiliaryLabel = string.Format(@"{0}://{1}:{2}{3}", scheme, ipAddress, port, auxiliaryText);
+            digestAuthenticator = new HttpAuthenticator(credentials, auxiliaryText);
             digestChallenge = null;
             Connect();
             return true;
         }
 
-        protected override void CloseStream()
+        protected override void ClearSources()
         {
             stream.Dispose();
             SocketCloser.ReleaseClient(tcpClient);
         }
 
-        protected override void SendFrame(RawSoundFrame b)
+        protected override void ProcessSoundFrame(RawSoundFrame b)
         {
             ReadResponseStatus();
             stream.Write(b.UndecodedRefData.Buffer, b.UndecodedRefData.Offset, b.UndecodedRefData.Length);
@@ -130,7 +130,7 @@ using Basic.Exceptions;
         private System.IO.Stream CreateSslStream(TcpClient b)
         {
             var stream = new System.Net.Security.SslStream(b.GetStream(), true);
-            stream.AuthenticateAsClient(host);
+            stream.AuthenticateAsClient(ipAddress);
             return stream;
         }
     }

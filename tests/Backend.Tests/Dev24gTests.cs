@@ -204,5 +204,52 @@ namespace Backend.Tests
                 Assert.Contains("PUT " + channels + "/3/close", requests.Skip(4));
             }
         }
+
+        // AxisAudioTransmitter: the POST to transmit.cgi goes out unauthenticated; a 401 read back before a frame is sent
+        // makes it connect again with the Digest answer to the camera's challenge, and the sound follows that request.
+        [Fact]
+        public void AxisAudioTransmitterAnswersTheDigestChallengeOnANewConnectionAndSendsTheSoundThere()
+        {
+            var requests = new List<string>();
+            byte[] sound = null;
+            var soundCame = new ManualResetEventSlim();
+            var camera = Camera(stream =>
+            {
+                string request = ReadHead(stream);
+                lock (requests) requests.Add(request);
+                if (!request.Contains("Authorization:"))
+                {
+                    var challenge = Encoding.ASCII.GetBytes("HTTP/1.0 401 Unauthorized\r\nWWW-Authenticate: Digest realm=\"axis\", nonce=\"n0nce\", qop=\"auth\"\r\n\r\n");
+                    stream.Write(challenge, 0, challenge.Length);
+                    while (stream.ReadByte() >= 0) { } // the frames sent before the challenge was read
+                    return;
+                }
+                sound = Read(stream, 3);
+                soundCame.Set();
+            });
+            var service = Loudspeaker(typeof(AxisAudioTransmitter), Address(camera));
+            try
+            {
+                // Frames go out until one follows the authorized request (those before the 401 was read are lost).
+                for (int i = 0; i < 100 && !soundCame.Wait(100); i++)
+                    service.SendSound(new RawG711UFrame(new ByteArrayReference(new byte[] { 9, 8, 7 })));
+                Assert.True(soundCame.IsSet);
+                Assert.Equal(new byte[] { 9, 8, 7 }, sound);
+                lock (requests)
+                {
+                    Assert.Equal(2, requests.Count);
+                    Assert.StartsWith("POST /axis-cgi/audio/transmit.cgi HTTP/1.0\r\n", requests[0]);
+                    Assert.DoesNotContain("Authorization:", requests[0]);
+                    Assert.StartsWith("POST /axis-cgi/audio/transmit.cgi HTTP/1.0\r\n", requests[1]);
+                    Assert.Matches("\r\nAuthorization: Digest username=\"admin\",.*realm=\"axis\".*nonce=\"n0nce\".*uri=\"/axis-cgi/audio/transmit.cgi\"", requests[1]);
+                    Assert.Contains("Content-Type: audio/basic\r\n", requests[1]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
+                camera.Stop();
+            }
+        }
     }
 }
