@@ -507,6 +507,9 @@ public abstract class RtspSessionState4
     public bool HasVideoTrack;
     public bool HasAudioTrack;
     public string LastRequestLine;
+    // The request counter and the Authorization value the RTSP client (RtspStreamClient) sends with each request.
+    public int CSeq;
+    public string Authorization;
 }
 
 public class DigestAuthChallenge

@@ -125,7 +125,7 @@ public abstract class RtspStreamClient : RtspClientBase14
 
 (UseTcp, AutoReconnect);
 
-            TcpConnection.Connect(Host, ServerPort);
+            TcpConnection.Connect(Host, Port);
 
 
 
@@ -181,7 +181,7 @@ public abstract class RtspStreamClient : RtspClientBase14
 
                 return
 
-                    WriteRequestInfo(
+                    SendData(
 
 TcpConnection.GetStream(), request, rtspType);
 
@@ -233,7 +233,7 @@ TcpConnection.GetStream(), request, rtspType);
 
                 return
 
-ReadResponseInfo(
+ReceiveData(
 
 TcpConnection.GetStream(), HeaderTerminator,
 
@@ -304,7 +304,7 @@ SessionData.CSeq++, "ProVideo Filter V1.0");
         // The status code is the token after "RTSP/1.0" in the status line. An empty result means
         // no status line was found. A non-numeric token makes Convert.ToInt32 throw, and this
         // method does not catch it.
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -350,7 +350,7 @@ SessionData.CSeq++, "ProVideo Filter V1.0");
 
 "USer-Agent: {4}\r\n\r\n",
 
-                Host, ServerPort, Path, SessionData.CSeq++,
+                Host, Port, Path, SessionData.CSeq++,
 
 "ProVideo Filter V1.0");
 
@@ -385,13 +385,13 @@ UserName, Password);
 
 BasicAuthEncoder.
 
-CreateAuthenticationDigest(
+EncodeDigest(
 
 UserName, Password,
 
-SessionData.Digest.Realm, SessionData.Digest.Nonce,
+SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce,
 
-"DESCRIBE", SessionData.Digest.Uri, "");
+"DESCRIBE", SessionData.CredInfo.Uri, "");
 
             }
 
@@ -441,7 +441,7 @@ SessionData.Authorization);
 
     {
 
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -468,9 +468,9 @@ SessionData.Authorization);
 
                 AuthMode = AuthenticationType.DigestWithoutQop;
 
-                // The Digest challenge is kept in SessionData.Digest. Every later Digest request
+                // The Digest challenge is kept in SessionData.CredInfo. Every later Digest request
                 // (SETUP, PLAY, TEARDOWN) builds its response from this realm, nonce and URI.
-                SessionData.Digest = new DigestAuthChallenge(response, "rtsp://" +
+                SessionData.CredInfo = new DigestAuthChallenge(response, "rtsp://" +
 
 Host + Path);
 
@@ -519,11 +519,11 @@ Host + Path);
 
     {
 
-        string addr = SessionData.BaseUrl;
+        string addr = SessionData.ContentBaseUrl;
 
-        string url = SessionData.VideoControl == "" ? addr + (addr.Substring
+        string url = SessionData.VideoControlUrl == "" ? addr + (addr.Substring
 
-(addr.Length - 1) == "/" ? SessionData.VideoTrack : "/" + SessionData.VideoTrack) : SessionData.VideoControl;
+(addr.Length - 1) == "/" ? SessionData.VideoTrackId : "/" + SessionData.VideoTrackId) : SessionData.VideoControlUrl;
 
 
 
@@ -573,13 +573,13 @@ UserName, Password);
 
                 authStr = "Digest " +
 
-                    BasicAuthEncoder.CreateAuthenticationDigest(
+                    BasicAuthEncoder.EncodeDigest(
 
                     UserName, Password,
 
-SessionData.Digest.Realm, SessionData.Digest.Nonce,
+SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce,
 
-"SETUP", SessionData.Digest.Uri, "");
+"SETUP", SessionData.CredInfo.Uri, "");
 
             }
 
@@ -621,7 +621,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
     {
 
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -678,11 +678,11 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
 
 
-        string addr = SessionData.BaseUrl;
+        string addr = SessionData.ContentBaseUrl;
 
-        string url = SessionData.AudioControl == "" ? addr + (addr.Substring
+        string url = SessionData.AudioControlUrl == "" ? addr + (addr.Substring
 
-(addr.Length - 1) == "/" ? SessionData.AudioTrack : "/" + SessionData.AudioTrack) : SessionData.AudioControl;
+(addr.Length - 1) == "/" ? SessionData.AudioTrackId : "/" + SessionData.AudioTrackId) : SessionData.AudioControlUrl;
 
 
 
@@ -704,7 +704,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "Transport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
 
-                url, SessionData.CSeq++, SessionData.SessionID, ClientInfo.UserAgent);
+                url, SessionData.CSeq++, SessionData.SessionId, ClientInfo.UserAgent);
 
         }
 
@@ -732,13 +732,13 @@ UserName, Password);
 
                 authStr = "Digest " +
 
-                    BasicAuthEncoder.CreateAuthenticationDigest(
+                    BasicAuthEncoder.EncodeDigest(
 
                     UserName, Password,
 
-SessionData.Digest.Realm, SessionData.Digest.Nonce,
+SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce,
 
-"SETUP", SessionData.Digest.Uri, "");
+"SETUP", SessionData.CredInfo.Uri, "");
 
             }
 
@@ -766,7 +766,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "Transport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
 
-                url, SessionData.CSeq++, SessionData.SessionID, ClientInfo.UserAgent, SessionData.Authorization);
+                url, SessionData.CSeq++, SessionData.SessionId, ClientInfo.UserAgent, SessionData.Authorization);
 
         }
 
@@ -782,7 +782,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
     {
 
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -810,15 +810,15 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
     {
 
-        string addr = SessionData.BaseUrl;
+        string addr = SessionData.ContentBaseUrl;
 
         // This sets up the timestamp track the same way as video and audio, on channels 4-5 and
         // within the existing session.
-        string url = SessionData.TimestampControl == "" ? addr + (addr.Substring
+        string url = SessionData.MetadataControlUrl == "" ? addr + (addr.Substring
 
-(addr.Length - 1) == "/" ? SessionData.TimestampTrack : "/" + SessionData.TimestampTrack) :
+(addr.Length - 1) == "/" ? SessionData.MetadataTrackId : "/" + SessionData.MetadataTrackId) :
 
-SessionData.TimestampControl;
+SessionData.MetadataControlUrl;
 
 
 
@@ -840,7 +840,7 @@ SessionData.TimestampControl;
 
                 "Transport: RTP/AVP/TCP;unicast;interleaved=4-5\r\n\r\n",
 
-                url, SessionData.CSeq++, SessionData.SessionID, ClientInfo.UserAgent);
+                url, SessionData.CSeq++, SessionData.SessionId, ClientInfo.UserAgent);
 
         }
 
@@ -868,13 +868,13 @@ UserName, Password);
 
                 authStr = "Digest " +
 
-                    BasicAuthEncoder.CreateAuthenticationDigest(
+                    BasicAuthEncoder.EncodeDigest(
 
                     UserName, Password,
 
-SessionData.Digest.Realm, SessionData.Digest.Nonce,
+SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce,
 
-"SETUP", SessionData.Digest.Uri, "");
+"SETUP", SessionData.CredInfo.Uri, "");
 
             }
 
@@ -902,7 +902,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "User-Agent: {4}\r\n\r\n",
 
-                url, SessionData.CSeq++, SessionData.SessionID, SessionData.Authorization, ClientInfo.UserAgent);
+                url, SessionData.CSeq++, SessionData.SessionId, SessionData.Authorization, ClientInfo.UserAgent);
 
         }
 
@@ -918,7 +918,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
     {
 
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -964,7 +964,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "Range: npt=0.000-\r\n\r\n",
 
-                SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionID);
+                SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId);
 
         }
 
@@ -992,13 +992,13 @@ UserName, Password);
 
                 authStr = "Digest " +
 
-                    BasicAuthEncoder.CreateAuthenticationDigest(
+                    BasicAuthEncoder.EncodeDigest(
 
                     UserName, Password,
 
-SessionData.Digest.Realm, SessionData.Digest.Nonce,
+SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce,
 
-"PLAY", SessionData.Digest.Uri, "");
+"PLAY", SessionData.CredInfo.Uri, "");
 
             }
 
@@ -1024,7 +1024,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "Session: {4}\r\n\r\n",
 
-                SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.Authorization, SessionData.SessionID);
+                SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.Authorization, SessionData.SessionId);
 
         }
 
@@ -1040,7 +1040,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
     {
 
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -1082,7 +1082,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "Session: {3}\r\n\r\n",
 
-                SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionID);
+                SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId);
 
         }
 
@@ -1110,13 +1110,13 @@ UserName, Password);
 
                 authStr = "Digest " +
 
-                    BasicAuthEncoder.CreateAuthenticationDigest(
+                    BasicAuthEncoder.EncodeDigest(
 
                     UserName, Password,
 
-SessionData.Digest.Realm, SessionData.Digest.Nonce,
+SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce,
 
-"TEARDOWN", SessionData.Digest.Uri, "");
+"TEARDOWN", SessionData.CredInfo.Uri, "");
 
             }
 
@@ -1142,7 +1142,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
                 "Session: {4}\r\n\r\n",
 
-                SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.Authorization, SessionData.SessionID);
+                SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.Authorization, SessionData.SessionId);
 
         }
 
@@ -1158,7 +1158,7 @@ SessionData.Digest.Realm, SessionData.Digest.Nonce,
 
     {
 
-        string codeStr = RTSPResponseParser.GetFieldValue
+        string codeStr = ResponseParser.GetFieldValue
 
 (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
