@@ -19,7 +19,7 @@ internal static class ArchiveEraseLog
 	/// </summary>
 	static ArchiveEraseLog()
 	{
-		Logger = LoggerFactory._YTi2o3obT7eW3bC1yuYFJMrGloc(LoggerName);
+		Logger = LoggerFactory.GetLogger(LoggerName);
 		IsEnabled = Gardalor.DebugParams.Instance.DebugLoggerParams.EnableLogArchiveDeletingFiles;
 	}
 
@@ -30,28 +30,28 @@ internal static class ArchiveEraseLog
 			return;
 		}
 
-		string logMessage = string.Format("SrcId:{0:N}\t", file.Record._ixLlbK7FJU7TGgmo3YLHm6D6Dol.Description._iMJbKRydhURCs0T4nReM95XaVsb._Fas4sizEZV9ZRRm8XQ0lg1KC5Pe) +
-			string.Format("N:({0})\t", file.Record._ixLlbK7FJU7TGgmo3YLHm6D6Dol.Description._jZogQUxd07AAn6I91OCvNW9nweq) +
-			string.Format("FID {0:N}\t", file.Record._ixLlbK7FJU7TGgmo3YLHm6D6Dol._Pzfpe5DwTAVBWMSYbO7eAh1DEUO) +
-			string.Format("FFS [{0:G}]\t", file.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._l3k9Mg6cuPNBkosfTEqz8Ladbh9A._4rnxCFYMYKoBKKkUhMzKGnwP8aW) +
-			string.Format("FLS [{0:G}]\t", file.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._D4CqJchAbQbQ7P1agAh7RjGyPlg._4rnxCFYMYKoBKKkUhMzKGnwP8aW) +
+		string logMessage = string.Format("SrcId:{0:N}\t", file.Record.GetHeader().Description.ArchiveKey.UniqueMediaKey) +
+			string.Format("N:({0})\t", file.Record.GetHeader().Description.Index) +
+			string.Format("FID {0:N}\t", file.Record.GetHeader().FileId) +
+			string.Format("FFS [{0:G}]\t", file.Record.GetVersion().Created.Time) +
+			string.Format("FLS [{0:G}]\t", file.Record.GetVersion().Volume.Time) +
 			string.Format("[{0}]", debugMessage);
 
 		Logger.LogInfo(logMessage);
 	}
 
-	public static void LogCacheDescription(IFileCatalog cache, string operationMessage)
+	public static void LogCacheDescription(DescriptionFilesCache cache, string operationMessage)
 	{
 		if (!IsEnabled)
 		{
 			return;
 		}
 
-		var description = cache.Description;
-		var storageId = description._iMJbKRydhURCs0T4nReM95XaVsb._Fas4sizEZV9ZRRm8XQ0lg1KC5Pe;
-		var number = description._jZogQUxd07AAn6I91OCvNW9nweq;
-		var groupDescription = (int)description._iMJbKRydhURCs0T4nReM95XaVsb._IL0aN5MxRglEEfCH5MbXLbvOhUiA;
-		var mediumDescription = (int)description._iMJbKRydhURCs0T4nReM95XaVsb._Efj8GaAVMoBkGDCrY2O1GzeVkof;
+		var description = cache.GetMediaKey();
+		var storageId = description.ArchiveKey.UniqueMediaKey;
+		var number = description.Index;
+		var groupDescription = (int)description.ArchiveKey.ArchiveType;
+		var mediumDescription = (int)description.ArchiveKey.MediaType;
 
 		string message =
 			string.Format("N: ({0}/{1}/{2}) ", number, groupDescription, mediumDescription) +
@@ -61,7 +61,7 @@ internal static class ArchiveEraseLog
 		Logger.LogInfo(message);
 	}
 
-	public static void LogCacheEntries(List<IFileCatalog> caches, string operationMessage)
+	public static void LogCacheEntries(List<DescriptionFilesCache> caches, string operationMessage)
 	{
 		if (!IsEnabled)
 		{
@@ -85,44 +85,44 @@ internal static class ArchiveEraseLog
 			double deepMinutes = 0;
 			double deepMinArchiveMinutes = 0;
 			double minDeep = 0;
-			var description = cache.Description;
+			var description = cache.GetMediaKey();
 
-			var groupDescription = (int)description._iMJbKRydhURCs0T4nReM95XaVsb._IL0aN5MxRglEEfCH5MbXLbvOhUiA;
-			var mediumDescription = (int)description._iMJbKRydhURCs0T4nReM95XaVsb._Efj8GaAVMoBkGDCrY2O1GzeVkof;
+			var groupDescription = (int)description.ArchiveKey.ArchiveType;
+			var mediumDescription = (int)description.ArchiveKey.MediaType;
 
-			lock (cache._SP73k0Y2C7zDYXeRuuIZ4ruXOin)
+			lock (cache.GetSyncRoot())
 			{
-				cacheItemsCount = cache.Count;
+				cacheItemsCount = cache.TotalCount;
 				if (cacheItemsCount != 0)
 				{
 					// Only the first non-busy file is reported for each cache; the loop stops at
 					// the first match.
-					foreach (var file in cache._Bg4QtsTtsyBJSUqQMw55KV81FBc)
+					foreach (var file in cache.AllEntries)
 					{
 						if (ArchiveFileChecks.IsFileBusy(file))
 						{
 							continue;
 						}
 
-						fileStartTime = file.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._l3k9Mg6cuPNBkosfTEqz8Ladbh9A._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
-						fileEndTime = file.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._D4CqJchAbQbQ7P1agAh7RjGyPlg._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
-						fileId = file.Record._ixLlbK7FJU7TGgmo3YLHm6D6Dol._Pzfpe5DwTAVBWMSYbO7eAh1DEUO;
+						fileStartTime = file.Record.GetVersion().Created.Time;
+						fileEndTime = file.Record.GetVersion().Volume.Time;
+						fileId = file.Record.GetHeader().FileId;
 
 						// The result is in days despite the variable name. Example: an end time 36
 						// hours before now gives 1.5.
 						deepMinutes = (dt - fileEndTime).TotalDays;
-						deepMinArchiveMinutes = cache._1xPTeuzDtxAAes3izIbUhBk2i8n._xczcXu4xTOWyGxIitB3t8nRPRDo;
-						minDeep = cache._1xPTeuzDtxAAes3izIbUhBk2i8n._miPdoW7zvkvzMSjCYbW7de9muGF;
+						deepMinArchiveMinutes = cache.GetDescription().X;
+						minDeep = cache.GetDescription().Y;
 						break;
 					}
 				}
 			}
 
 			message.AppendLine(
-				string.Format("N: ({0}/{1}/{2}/{3:D5}) ", description._jZogQUxd07AAn6I91OCvNW9nweq, groupDescription, mediumDescription, cacheItemsCount) +
+				string.Format("N: ({0}/{1}/{2}/{3:D5}) ", description.Index, groupDescription, mediumDescription, cacheItemsCount) +
 						string.Format("MT({0:G}) ", fileEndTime) +
 						string.Format("Deep: ({0:F4} {1:F4} {2:F4}) ", deepMinArchiveMinutes, deepMinutes, minDeep) +
-						string.Format("ID: ({0:N}) ", cache.Description._iMJbKRydhURCs0T4nReM95XaVsb._Fas4sizEZV9ZRRm8XQ0lg1KC5Pe) +
+						string.Format("ID: ({0:N}) ", cache.GetMediaKey().ArchiveKey.UniqueMediaKey) +
 						string.Format("FFT: ([{0:G} -- {1:G}]) ", fileStartTime, fileEndTime) +
 						string.Format("FFID {0:N} ", fileId));
 		}
@@ -130,7 +130,7 @@ internal static class ArchiveEraseLog
 		Logger.LogInfo(message.ToString());
 	}
 
-	public static void LogCacheEntriesWithDepth(List<_ZrCBAe2nVP0y7BF6nCASD24AFgZ> drives, bool minDeepnessExceed, List<IFileCatalog> processingCaches, string operationMessage)
+	public static void LogCacheEntriesWithDepth(List<IArchiveStorage> drives, bool minDeepnessExceed, List<DescriptionFilesCache> processingCaches, string operationMessage)
 	{
 		if (!IsEnabled)
 		{
@@ -152,32 +152,32 @@ internal static class ArchiveEraseLog
 			double deepMinutes = 0;
 			double deepMinArchiveMinutes = 0;
 			double minDeep = 0;
-			var description = cache.Description;
+			var description = cache.GetMediaKey();
 
-			var groupDescription = (int)description._iMJbKRydhURCs0T4nReM95XaVsb._IL0aN5MxRglEEfCH5MbXLbvOhUiA;
-			var mediumDescription = (int)description._iMJbKRydhURCs0T4nReM95XaVsb._Efj8GaAVMoBkGDCrY2O1GzeVkof;
+			var groupDescription = (int)description.ArchiveKey.ArchiveType;
+			var mediumDescription = (int)description.ArchiveKey.MediaType;
 
-			lock (cache._SP73k0Y2C7zDYXeRuuIZ4ruXOin)
+			lock (cache.GetSyncRoot())
 			{
-				cacheItemsCount = cache.Count;
+				cacheItemsCount = cache.TotalCount;
 				if (cacheItemsCount != 0)
 				{
 					// Files that are busy or that lie on none of the given drives are skipped;
 					// each skip is also logged per file.
-					foreach (var file in cache._Bg4QtsTtsyBJSUqQMw55KV81FBc)
+					foreach (var file in cache.AllEntries)
 					{
 						if (ArchiveFileChecks.IsFileBusy(file) || !ArchiveFileChecks.HasStorageDriveFor(file, drives))
 						{
 							continue;
 						}
 
-						fileStartTime = file.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._l3k9Mg6cuPNBkosfTEqz8Ladbh9A._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
-						fileEndTime = file.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._D4CqJchAbQbQ7P1agAh7RjGyPlg._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
-						fileId = file.Record._ixLlbK7FJU7TGgmo3YLHm6D6Dol._Pzfpe5DwTAVBWMSYbO7eAh1DEUO;
+						fileStartTime = file.Record.GetVersion().Created.Time;
+						fileEndTime = file.Record.GetVersion().Volume.Time;
+						fileId = file.Record.GetHeader().FileId;
 
 						deepMinutes = (dt - fileEndTime).TotalDays;
-						deepMinArchiveMinutes = cache._1xPTeuzDtxAAes3izIbUhBk2i8n._xczcXu4xTOWyGxIitB3t8nRPRDo;
-						minDeep = cache._1xPTeuzDtxAAes3izIbUhBk2i8n._miPdoW7zvkvzMSjCYbW7de9muGF;
+						deepMinArchiveMinutes = cache.GetDescription().X;
+						minDeep = cache.GetDescription().Y;
 						break;
 					}
 				}
@@ -185,11 +185,11 @@ internal static class ArchiveEraseLog
 
 			// The fifth array element is not referenced by the format string and is not printed.
 			message.AppendLine(
-				string.Format("N: ({0}/{1}/{2}/{3:D5}) ", new object[] { description._jZogQUxd07AAn6I91OCvNW9nweq, groupDescription, mediumDescription, cacheItemsCount, fileEndTime }) +
+				string.Format("N: ({0}/{1}/{2}/{3:D5}) ", new object[] { description.Index, groupDescription, mediumDescription, cacheItemsCount, fileEndTime }) +
 						string.Format("MT({0:G}) ", fileEndTime) +
 						string.Format("Deep: ({0:F4} {1:F4} {2:F4}) ", new object[] { deepMinArchiveMinutes, deepMinutes, minDeep }) +
 						string.Format("CUR > MIN ({0}) ", deepMinutes > deepMinArchiveMinutes) +
-						string.Format("ID: ({0:N}) ", cache.Description._iMJbKRydhURCs0T4nReM95XaVsb._Fas4sizEZV9ZRRm8XQ0lg1KC5Pe) +
+						string.Format("ID: ({0:N}) ", cache.GetMediaKey().ArchiveKey.UniqueMediaKey) +
 						string.Format("FFT: ([{0:G} -- {1:G}]) ", fileStartTime, fileEndTime) +
 						string.Format("FFID {0:N} ", fileId));
 		}

@@ -8,7 +8,7 @@ internal static class ArchiveFileChecks
 	/// </summary>
 	internal static bool IsFileBusy(FileAccessEvent file)
 	{
-		if (ArchiveRecord.FromNative(file._Kp8eYCF9lsKF9rBVWJ7ONz6kbed)._DJVbGfamabDWIFidUY9d0MfXydTA != Gardalor.NewArchive.FileStatuses.Reading)
+		if (ArchiveRecord.FromNative(file.Pointer).Status != Gardalor.NewArchive.FileStatuses.Reading)
 		{
 			ArchiveEraseLog.LogFileStatus(file, "file writing or waiting deletion");
 			return true;
@@ -17,10 +17,10 @@ internal static class ArchiveFileChecks
 		return false;
 	}
 
-	internal static bool HasStorageDriveFor(FileAccessEvent file, System.Collections.Generic.List<_ZrCBAe2nVP0y7BF6nCASD24AFgZ> drives)
+	internal static bool HasStorageDriveFor(FileAccessEvent file, System.Collections.Generic.List<IArchiveStorage> drives)
 	{
 		// Match on drive id; an empty drive list always gives false.
-		var result = drives.Any(a => file.Record._ixLlbK7FJU7TGgmo3YLHm6D6Dol._nKY57EX8XyslC6Fk1mqSbENXRvM == a._x0pPnKhuyoardsCBpbksGdrPsAq.DriveId);
+		var result = drives.Any(a => file.Record.GetHeader().DriveId == a.StorageDrive.DriveId);
 		if (!result)
 		{
 			ArchiveEraseLog.LogFileStatus(file, "no storage drive for file");

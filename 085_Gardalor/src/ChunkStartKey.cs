@@ -1,6 +1,3 @@
-/// <summary>
-/// The key of a chunk by its start (UsageTally, WeightedChunk); written from its callers, which compare it by reference and with null only.
-/// </summary>
-internal class ChunkStartKey
-{
-}
+// The key UsageTally adds bytes up by (and WeightedChunk weighs): a drive, as FileDeletionScheduler, its one user,
+// charges the files it picks to the drive they lie on (issue 25, part arch25o; the empty class written before is gone).
+global using ChunkStartKey = IArchiveStorage;

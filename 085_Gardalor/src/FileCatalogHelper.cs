@@ -3,21 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
-/// Вспомогательные методы для <see cref="IFileCatalog"/>
+/// Вспомогательные методы для <see cref="DescriptionFilesCache"/>
 /// </summary>
 internal static class FileCatalogHelper
 {
 	/// <summary>
 	/// Групирует и сортирует кеши по описанию
 	/// </summary>
-	public static IEnumerable<List<IFileCatalog>>
-		GroupByDescription(IEnumerable<IFileCatalog> caches)
+	public static IEnumerable<List<DescriptionFilesCache>>
+		GroupByDescription(IEnumerable<DescriptionFilesCache> caches)
 	{
 		// Caches are grouped by the whole description key, so every list holds only caches that
 		// share that key.
 		var sortedList = (
 			from cacheForOneDescription in caches
-			group cacheForOneDescription by cacheForOneDescription.Description._iMJbKRydhURCs0T4nReM95XaVsb
+			group cacheForOneDescription by cacheForOneDescription.GetMediaKey().ArchiveKey
 			into cacheForOneDescriptions
 			select cacheForOneDescriptions.ToList()).ToList();
 
@@ -36,11 +36,11 @@ internal static class FileCatalogHelper
 	/// <summary>
 	/// Получает кеш по номеру
 	/// </summary>
-	public static IFileCatalog FindUniqueEntry(List<IFileCatalog> sortedCaches, int descriptionNumber)
+	public static DescriptionFilesCache FindUniqueEntry(List<DescriptionFilesCache> sortedCaches, int descriptionNumber)
 	{
 		// Only the first cache with this number is taken; later caches with the same number are
 		// ignored.
-		var firstElement = sortedCaches.FirstOrDefault(a => a.Description._jZogQUxd07AAn6I91OCvNW9nweq == descriptionNumber);
+		var firstElement = sortedCaches.FirstOrDefault(a => a.GetMediaKey().Index == descriptionNumber);
 
 		if (firstElement == null)
 		{
@@ -49,7 +49,7 @@ internal static class FileCatalogHelper
 
 		// The cache is refused when any cache with a lower number must be removed before it, so
 		// lower numbers keep precedence.
-		if (sortedCaches.Where(a => a.Description._jZogQUxd07AAn6I91OCvNW9nweq < descriptionNumber).Any(a => MustBeRemovedBefore(firstElement, a)))
+		if (sortedCaches.Where(a => a.GetMediaKey().Index < descriptionNumber).Any(a => MustBeRemovedBefore(firstElement, a)))
 		{
 			return null;
 		}
@@ -60,11 +60,11 @@ internal static class FileCatalogHelper
 	/// <summary>
 	/// Сравнивает кеши по минимальной глубине архива
 	/// </summary>
-	private static int CompareByArchiveDepth(IFileCatalog a, IFileCatalog b)
+	private static int CompareByArchiveDepth(DescriptionFilesCache a, DescriptionFilesCache b)
 	{
 		// Ascending order of minimum archive depth; equal depths give zero, and List.Sort does not
 		// keep their original order.
-		return a._1xPTeuzDtxAAes3izIbUhBk2i8n._xczcXu4xTOWyGxIitB3t8nRPRDo.CompareTo(b._1xPTeuzDtxAAes3izIbUhBk2i8n._xczcXu4xTOWyGxIitB3t8nRPRDo);
+		return a.GetDescription().X.CompareTo(b.GetDescription().X);
 	}
 
 	/// <summary>
@@ -78,7 +78,7 @@ internal static class FileCatalogHelper
 	/// Кеш, для которого нужно место
 	/// </param>
 	private static bool MustBeRemovedBefore(
-		IFileCatalog a, IFileCatalog b)
+		DescriptionFilesCache a, DescriptionFilesCache b)
 	{
 		// The three times are copied out under each cache's own lock, so only one lock is held at
 		// a time.
@@ -86,26 +86,26 @@ internal static class FileCatalogHelper
 		DateTime bEndNoGapTimeUtc;
 		DateTime removeTimeUtc;
 
-		lock (b._SP73k0Y2C7zDYXeRuuIZ4ruXOin)
+		lock (b.GetSyncRoot())
 		{
 			// An empty cache has no time range and never forces removal.
-			if (b.Count == 0)
+			if (b.TotalCount == 0)
 			{
 				return false;
 			}
 
-			bStartNoGapTimeUtc = b._wo67YhbV5L7kugtyl6l7N3P4vce.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._l3k9Mg6cuPNBkosfTEqz8Ladbh9A._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
-			bEndNoGapTimeUtc = b._wo67YhbV5L7kugtyl6l7N3P4vce.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._D4CqJchAbQbQ7P1agAh7RjGyPlg._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
+			bStartNoGapTimeUtc = b.GetFirstEntry().Record.GetVersion().Created.Time;
+			bEndNoGapTimeUtc = b.GetFirstEntry().Record.GetVersion().Volume.Time;
 		}
 
-		lock (a._SP73k0Y2C7zDYXeRuuIZ4ruXOin)
+		lock (a.GetSyncRoot())
 		{
-			if (a.Count == 0)
+			if (a.TotalCount == 0)
 			{
 				return false;
 			}
 
-			removeTimeUtc = a._wo67YhbV5L7kugtyl6l7N3P4vce.Record._CoOAfOqUYuqxgaJ8FDc6Z899UFm._D4CqJchAbQbQ7P1agAh7RjGyPlg._4rnxCFYMYKoBKKkUhMzKGnwP8aW;
+			removeTimeUtc = a.GetFirstEntry().Record.GetVersion().Volume.Time;
 		}
 
 		// True when the removal time of a is not before the start or the end of b. Example: b

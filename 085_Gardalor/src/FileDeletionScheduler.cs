@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CacheDescription = ArchiveMediaDescriptionKey; // the stream description key
+using FileOnFsEntirieWithAccessTimeAndSize = IArchiveStorage; // a drive, as IFileLinkCollector takes it
+using FileCatalogGrouping = FileCatalogHelper;
+using FileAccessEventHelper = ArchiveFileChecks;
 
 /// <summary>
 ///     Менеджер файлов
@@ -9,7 +13,7 @@ internal class FileDeletionScheduler : IFileLinkCollector
 {
     private readonly object _fileCache;
 
-    private readonly Dictionary<CacheDescription, IFileCatalog> _cacheForDescriptionsMap;
+    private readonly Dictionary<CacheDescription, DescriptionFilesCache> _cacheForDescriptionsMap;
 
     private FilesCache _filesCache;
 
@@ -19,7 +23,7 @@ internal class FileDeletionScheduler : IFileLinkCollector
 
     private readonly object _dictionaryForRecordingAsLocker = new object();
 
-    public FileDeletionScheduler(Dictionary<CacheDescription, IFileCatalog> cacheForDescriptionsMap, object fileCache, FilesCache filesCache)
+    public FileDeletionScheduler(Dictionary<CacheDescription, DescriptionFilesCache> cacheForDescriptionsMap, object fileCache, FilesCache filesCache)
     {
         if (cacheForDescriptionsMap == null)
         {
@@ -125,7 +129,7 @@ internal class FileDeletionScheduler : IFileLinkCollector
     {
         lock (_dictionaryForRecordingAsLocker)
         {
-            long totalSize = resultFile.Record.Identity.Length;
+            long totalSize = resultFile.Record.GetVersion().Length;
             _fileByLengthMap.AddBytes(owner, totalSize);
             _filesUsedForProbablyNextRecord.Add(new PendingDeletion()
             {
@@ -142,7 +146,7 @@ internal class FileDeletionScheduler : IFileLinkCollector
     /// </summary>
     private bool AddFileWithMinTimeToDeleteList(List<FileOnFsEntirieWithAccessTimeAndSize> driveDescriptorsList, bool fileSpaceLeft, int priority)
     {
-        var deviceDescriptions = new List<IFileCatalog>();
+        var deviceDescriptions = new List<DescriptionFilesCache>();
 
         // Values are copied under the shared cache lock so the map can change while the rest runs
         // unlocked.
@@ -155,11 +159,11 @@ internal class FileDeletionScheduler : IFileLinkCollector
 
         // Only groups containing a catalog of this priority take part.
         var descriptionsGroup = FileCatalogGrouping.GroupByDescription(deviceDescriptions).Where(group =>
-                group.Any(d => d.Description.Index == priority))
+                group.Any(d => d.GetMediaKey().Index == priority))
             .ToList();
 
 
-        var descriptionsGroupResult = new List<IFileCatalog>();
+        var descriptionsGroupResult = new List<DescriptionFilesCache>();
         foreach (var group in descriptionsGroup)
         {
             if (!group.Any())
@@ -186,7 +190,7 @@ internal class FileDeletionScheduler : IFileLinkCollector
         if (!descriptionsGroupResult.Any())
             return false;
 
-        IFileCatalog resultDescription = FindLessMinimalTimeDeviceDescription(descriptionsGroupResult, fileSpaceLeft, driveDescriptorsList);
+        DescriptionFilesCache resultDescription = FindLessMinimalTimeDeviceDescription(descriptionsGroupResult, fileSpaceLeft, driveDescriptorsList);
 
         if (resultDescription == null)
             return false;
@@ -209,24 +213,24 @@ internal class FileDeletionScheduler : IFileLinkCollector
     /// <summary>
     /// Выбрать девайс с минимальным временем доступа
     /// </summary>
-    private static IFileCatalog FindLessMinimalTimeDeviceDescription(IEnumerable<IFileCatalog> descriptionCollectionsMap, bool fileSpaceLeft, List<FileOnFsEntirieWithAccessTimeAndSize> driveDescriptorsList)
+    private static DescriptionFilesCache FindLessMinimalTimeDeviceDescription(IEnumerable<DescriptionFilesCache> descriptionCollectionsMap, bool fileSpaceLeft, List<FileOnFsEntirieWithAccessTimeAndSize> driveDescriptorsList)
     {
         DateTime minimalDateTimeDescriptionEntirie = DateTime.MaxValue;
-        IFileCatalog resultDescription = null;
-        foreach (IFileCatalog fileSystemDescriptionEntirie in descriptionCollectionsMap)
+        DescriptionFilesCache resultDescription = null;
+        foreach (DescriptionFilesCache fileSystemDescriptionEntirie in descriptionCollectionsMap)
         {
-            lock (fileSystemDescriptionEntirie.SyncRoot)
+            lock (fileSystemDescriptionEntirie.GetSyncRoot())
             {
-                foreach (FileAccessEvent driveDescription in fileSystemDescriptionEntirie.Entries)
+                foreach (FileAccessEvent driveDescription in fileSystemDescriptionEntirie.AllEntries)
                 {
                     if (FileAccessEventHelper.IsFileBusy(driveDescription)
                         || !FileAccessEventHelper.HasStorageDriveFor(driveDescription, driveDescriptorsList))
                         continue;
 
-                    var currentMinWriteTime = driveDescription.Record.Identity.Volume.Time;
+                    var currentMinWriteTime = driveDescription.Record.GetVersion().Volume.Time;
 
                     var currentTime = DateTime.UtcNow;
-                    var isCurrentScanExpired = CurrentScanIsExpired(currentMinWriteTime, currentTime, fileSystemDescriptionEntirie.Policy);
+                    var isCurrentScanExpired = CurrentScanIsExpired(currentMinWriteTime, currentTime, fileSystemDescriptionEntirie.GetDescription());
 
                     if ((fileSpaceLeft && isCurrentScanExpired) || (!fileSpaceLeft && !isCurrentScanExpired))
                     {
@@ -249,27 +253,27 @@ internal class FileDeletionScheduler : IFileLinkCollector
     /// Takes the first usable entry only; if it does not match the expiry mode or has no matching
     /// drive, the whole call fails rather than looking further.
     /// </summary>
-    private static bool GetFileWithMinimalAccessTime(IFileCatalog description, bool minimalSpaceLeft, List<FileOnFsEntirieWithAccessTimeAndSize> driveDescriptorsList, out FileAccessEvent resultDescription, out FileOnFsEntirieWithAccessTimeAndSize resultFile)
+    private static bool GetFileWithMinimalAccessTime(DescriptionFilesCache description, bool minimalSpaceLeft, List<FileOnFsEntirieWithAccessTimeAndSize> driveDescriptorsList, out FileAccessEvent resultDescription, out FileOnFsEntirieWithAccessTimeAndSize resultFile)
     {
         resultDescription = null;
         resultFile = null;
 
-        lock (description.SyncRoot)
+        lock (description.GetSyncRoot())
         {
-            foreach (var drive in description.Entries)
+            foreach (var drive in description.AllEntries)
             {
                 if (FileAccessEventHelper.IsFileBusy(drive)
                     || !FileAccessEventHelper.HasStorageDriveFor(drive, driveDescriptorsList))
                     continue;
 
                 var currentTime = DateTime.UtcNow;
-                var isCurrentScanExpired = CurrentScanIsExpired(drive.Record.Identity.Volume.Time, currentTime, description.Policy);
+                var isCurrentScanExpired = CurrentScanIsExpired(drive.Record.GetVersion().Volume.Time, currentTime, description.GetDescription());
 
                 if (minimalSpaceLeft != isCurrentScanExpired)
                     return false;
 
                 FileOnFsEntirieWithAccessTimeAndSize filesOnFsEntirie = driveDescriptorsList
-                    .FirstOrDefault(item => item.File.DriveId == drive.Record.Location.DriveId);
+                    .FirstOrDefault(item => item.StorageDrive.DriveId == drive.Record.GetHeader().DriveId);
                 if (filesOnFsEntirie == null)
                     return false;
 

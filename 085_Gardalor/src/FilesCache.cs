@@ -6,6 +6,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Gardalor.NewArchive;
+using ArchiveDescription = ArchiveMediaDescriptionKey; // the stream description key
+using DriveSearchInfo = IArchiveStorage; // a drive, as IArchiveFileIndex takes it
+using SearchTypeMatcher = ArchiveInfoUtils;
+using FileGroupingTools = FileCatalogHelper;
+using FileUsageTools = ArchiveFileChecks;
 
 /// <summary>
 /// Index of archive files, one catalog per archive description. Locking is two-level: SyncRoot
@@ -18,7 +23,7 @@ internal class FilesCache : IArchiveFileIndex
     private readonly IFileLinkCollector _files_cache;
     private readonly IDriveAvailability _drives_avaliblity;
 
-    internal readonly Dictionary<ArchiveDescription, IFileCatalog> FileGroups;
+    internal readonly Dictionary<ArchiveDescription, DescriptionFilesCache> FileGroups;
 
     protected readonly ILinkTable Options;
 
@@ -41,7 +46,7 @@ internal class FilesCache : IArchiveFileIndex
         if (drivesAvailabilty == null)
             throw new ArgumentNullException("drivesAvailabilty");
 
-        FileGroups = new Dictionary<ArchiveDescription, IFileCatalog>();
+        FileGroups = new Dictionary<ArchiveDescription, DescriptionFilesCache>();
 
         // The scheduler gets the live dictionary, not a copy, so groups created later are visible
         // to it.
@@ -56,9 +61,9 @@ internal class FilesCache : IArchiveFileIndex
     public FileAccessEvent GetFileByKey(ArchiveDescription archiveDescription)
     {
         ArchiveTimer timing = new ArchiveTimer(1500);
-        timing.LogEntrance("");
+        timing.RegisterPath("");
 
-        IFileCatalog archDescrFilesCache;
+        DescriptionFilesCache archDescrFilesCache;
 
         // The global lock is held only for the lookup and released before the catalog lock is
         // taken. A slow catalog operation therefore never blocks lookups for other channels.
@@ -70,21 +75,21 @@ internal class FilesCache : IArchiveFileIndex
             }
         }
         timing.UnregisterPath("TryGetLastFile Step 1");
-        timing.LogEntrance("");
+        timing.RegisterPath("");
 
         // The catalog may be changed between the two locks. LatestFile is read under the catalog's
         // own lock so the value is consistent at the moment of reading.
-        lock (archDescrFilesCache.SyncRoot)
+        lock (archDescrFilesCache.GetSyncRoot())
         {
             timing.UnregisterPath("TryGetLastFile Step 2");
-            return archDescrFilesCache.LatestFile;
+            return archDescrFilesCache.GetCurrentEntry();
         }
     }
 
     public List<FileAccessEvent> GetFilesAfter(long sizeKBytes_free_space, List<DriveSearchInfo> drivesSearcher)
     {
         ArchiveTimer timing = new ArchiveTimer(1500);
-        timing.LogEntrance("");
+        timing.RegisterPath("");
 
         List<FileAccessEvent> files = _files_cache.GetFilesAfter(sizeKBytes_free_space, drivesSearcher);
 
@@ -100,7 +105,7 @@ internal class FilesCache : IArchiveFileIndex
         lock (SyncRoot)
         {
             ArchiveTimer timing = new ArchiveTimer(1500);
-            timing.LogEntrance("");
+            timing.RegisterPath("");
 
             _files_cache.AddFile(fileInfo);
 
@@ -108,15 +113,15 @@ internal class FilesCache : IArchiveFileIndex
 
             if (LoggingEnabled)
             {
-                IFileCatalog filesCachePerArchiveDescriptions = FileGroups[fileInfo.Record.ArchiveDescription.Description];
+                DescriptionFilesCache filesCachePerArchiveDescriptions = FileGroups[fileInfo.Record.GetHeader().Description];
 
                 // The last field is the file's age in days, measured from its end time to now.
                 // DateTimeEnd.Value throws if the end time is unset.
                 ArchiveLogs.DebugLogger.LogInfo(string.Format("Delete {0}, Depness={1:F1}, TotalFiles={2}, File LiveTime={3:f1}",
-                            fileInfo.Record.ArchiveDescription.Name,
-                            filesCachePerArchiveDescriptions._depness_list_statistics.X,
-                            filesCachePerArchiveDescriptions.Count,
-                            (DateTime.UtcNow - fileInfo.Record.FileTimeInterval.DateTimeEnd.Value).TotalDays));
+                            fileInfo.Record.GetHeader().Description.ArchiveKey.UniqueMediaKey,
+                            filesCachePerArchiveDescriptions.GetDescription().X,
+                            filesCachePerArchiveDescriptions.TotalCount,
+                            (DateTime.UtcNow - fileInfo.Record.GetVersion().Volume.Time).TotalDays));
             }
         }
     }
@@ -128,16 +133,16 @@ internal class FilesCache : IArchiveFileIndex
 
     public void SetFileSize(FileAccessEvent fileInfo, long size)
     {
-        IFileCatalog files;
+        DescriptionFilesCache files;
         lock (SyncRoot)
         {
-            ArchiveDescription description = fileInfo.Record.ArchiveDescription.Description;
+            ArchiveDescription description = fileInfo.Record.GetHeader().Description;
             if (!FileGroups.TryGetValue(description, out files))
             {
                 return;
             }
         }
-        lock (files.SyncRoot)
+        lock (files.GetSyncRoot())
         {
             files.SetFileSize(fileInfo, size);
         }
@@ -147,28 +152,28 @@ internal class FilesCache : IArchiveFileIndex
     /// Must be called without the global lock held, or with it held only while creating a brand-new
     /// group. Otherwise the global-then-catalog lock order still holds.
     /// </summary>
-    private void Add_files_cache_per_archive_dict(FileAccessEvent fileInfo, IFileCatalog archDescrFilesCache)
+    private void Add_files_cache_per_archive_dict(FileAccessEvent fileInfo, DescriptionFilesCache archDescrFilesCache)
     {
-        lock (archDescrFilesCache.SyncRoot)
+        lock (archDescrFilesCache.GetSyncRoot())
         {
             archDescrFilesCache.RemoveFile(fileInfo);
             if (LoggingEnabled)
             {
-                IFileCatalog filesCachePerArchiveDescriptions = archDescrFilesCache;
+                DescriptionFilesCache filesCachePerArchiveDescriptions = archDescrFilesCache;
 
                 ArchiveLogs.DebugLogger.LogInfo(string.Format("Add {0}, Depness={1:F1}, TotalFiles={2}",
-                                            fileInfo.Record.ArchiveDescription.Name,
-                                            filesCachePerArchiveDescriptions._depness_list_statistics.X,
-                                            filesCachePerArchiveDescriptions.Count
+                                            fileInfo.Record.GetHeader().Description.ArchiveKey.UniqueMediaKey,
+                                            filesCachePerArchiveDescriptions.GetDescription().X,
+                                            filesCachePerArchiveDescriptions.TotalCount
                                         ));
 
             }
         }
     }
 
-    public FileAccessEvent TryFindFile(ArchiveDescription ArchiveDescription, DateTime DateTime, SearchTypes E_SearchTypes)
+    public FileAccessEvent FindFile(ArchiveDescription ArchiveDescription, DateTime DateTime, SearchTypes E_SearchTypes)
     {
-        IFileCatalog archDescrFilesCache;
+        DescriptionFilesCache archDescrFilesCache;
         lock (SyncRoot)
         {
             if (!FileGroups.TryGetValue(ArchiveDescription, out archDescrFilesCache))
@@ -176,10 +181,10 @@ internal class FilesCache : IArchiveFileIndex
                 return null;
             }
         }
-        lock (archDescrFilesCache.SyncRoot)
+        lock (archDescrFilesCache.GetSyncRoot())
         {
             ArchiveTimer timing = new ArchiveTimer(1500);
-            timing.LogEntrance("");
+            timing.RegisterPath("");
 
             FileAccessEvent closest = null;
             TimeSpan itermin = TimeSpan.MaxValue;
@@ -187,7 +192,7 @@ internal class FilesCache : IArchiveFileIndex
             // Stops at the first file that IsOutOfRange accepts. Otherwise keeps the file with the
             // smallest distance among those that MatchesNoSearchType accepts. Ties keep the
             // earlier file in list order.
-            foreach (FileAccessEvent iter in archDescrFilesCache._files_list)
+            foreach (FileAccessEvent iter in archDescrFilesCache.EnumerateEntries)
             {
                 if (SearchTypeMatcher.IsOutOfRange(iter, DateTime, E_SearchTypes))
                 {
@@ -209,7 +214,7 @@ internal class FilesCache : IArchiveFileIndex
             // the first distinct file is returned. An empty list gives null.
             if (!SearchTypeMatcher.IsNoSearchType(E_SearchTypes))
             {
-                return archDescrFilesCache._files_list_with_no_duplicates.FirstOrDefault();
+                return archDescrFilesCache.AllEntries.FirstOrDefault();
             }
 
             timing.UnregisterPath("FilesCache.TryFindFile");
@@ -220,19 +225,19 @@ internal class FilesCache : IArchiveFileIndex
 
     public FileAccessEvent GetNextFile(FileAccessEvent fi)
     {
-        IFileCatalog files;
+        DescriptionFilesCache files;
 
         lock (SyncRoot)
         {
-            if (!FileGroups.TryGetValue(fi.Record.ArchiveDescription.Description, out files))
+            if (!FileGroups.TryGetValue(fi.Record.GetHeader().Description, out files))
             {
                 return null;
             }
         }
-        lock (files.SyncRoot)
+        lock (files.GetSyncRoot())
         {
             ArchiveTimer timing = new ArchiveTimer(1500);
-            timing.LogEntrance("");
+            timing.RegisterPath("");
 
             // Next and previous are resolved by the catalog's own ordering: GetParent for next,
             // GetNextSibling for previous.
@@ -245,18 +250,18 @@ internal class FilesCache : IArchiveFileIndex
 
     public FileAccessEvent GetPreviousFile(FileAccessEvent refFi)
     {
-        IFileCatalog files;
+        DescriptionFilesCache files;
         lock (SyncRoot)
         {
-            if (!FileGroups.TryGetValue(refFi.Record.ArchiveDescription.Description, out files))
+            if (!FileGroups.TryGetValue(refFi.Record.GetHeader().Description, out files))
             {
                 return null;
             }
         }
-        lock (files.SyncRoot)
+        lock (files.GetSyncRoot())
         {
             ArchiveTimer timing = new ArchiveTimer(1500);
-            timing.LogEntrance("");
+            timing.RegisterPath("");
 
             FileAccessEvent result = files.GetNextSibling(refFi);
 
@@ -273,16 +278,16 @@ internal class FilesCache : IArchiveFileIndex
     {
         // The values are copied under the global lock so the dictionary is never enumerated while
         // another thread adds a group.
-        List<IFileCatalog> files = new List<IFileCatalog>();
+        List<DescriptionFilesCache> files = new List<DescriptionFilesCache>();
         lock (SyncRoot)
         {
             files.AddRange(FileGroups.Values);
         }
 
         ArchiveTimer timing = new ArchiveTimer(1500);
-        timing.LogEntrance("");
+        timing.RegisterPath("");
 
-        foreach (IFileCatalog filecache in files)
+        foreach (DescriptionFilesCache filecache in files)
         {
             ArchiveDescriptionInfo info;
 
@@ -302,11 +307,11 @@ internal class FilesCache : IArchiveFileIndex
     public List<FileAccessEvent> GetAllFiles()
     {
         ArchiveTimer timing = new ArchiveTimer(1500);
-        timing.LogEntrance("");
+        timing.RegisterPath("");
 
         List<FileAccessEvent> result = new List<FileAccessEvent>();
 
-        List<IFileCatalog> files = new List<IFileCatalog>();
+        List<DescriptionFilesCache> files = new List<DescriptionFilesCache>();
         lock (SyncRoot)
         {
             files.AddRange(FileGroups.Values);
@@ -314,7 +319,7 @@ internal class FilesCache : IArchiveFileIndex
 
         ArchiveEraseLog.LogCacheEntries(files, "GetFilesForDeleteByMaxDeepness");
 
-        foreach (List<IFileCatalog> ArrFiles in FileGroupingTools.GroupByDescription(files))
+        foreach (List<DescriptionFilesCache> ArrFiles in FileGroupingTools.GroupByDescription(files))
         {
             if (ArrFiles.Any())
             {
@@ -323,7 +328,7 @@ internal class FilesCache : IArchiveFileIndex
                 // are removed for as long as the depth condition holds.
                 if (ArrFiles.Count == 1)
                 {
-                    foreach (IFileCatalog filecache in ArrFiles)
+                    foreach (DescriptionFilesCache filecache in ArrFiles)
                     {
                         List<FileAccessEvent> erased;
 
@@ -340,7 +345,7 @@ internal class FilesCache : IArchiveFileIndex
                     // 0 is drained fully. Indexes 1 and 2 give up at most one file each per call.
                     for (int i = 0; i < 3; i++)
                     {
-                        IFileCatalog filecache = FileGroupingTools.FindUniqueEntry(ArrFiles, i);
+                        DescriptionFilesCache filecache = FileGroupingTools.FindUniqueEntry(ArrFiles, i);
                         if (filecache != null)
                         {
                             bool onlyOne = i > 0;
@@ -369,7 +374,7 @@ internal class FilesCache : IArchiveFileIndex
 
         List<RecordFragment> ListfragmentsInfo = new List<RecordFragment>();
 
-        IFileCatalog ArchDescrFilesCache;
+        DescriptionFilesCache ArchDescrFilesCache;
         lock (SyncRoot)
         {
             if (!this.FileGroups.TryGetValue(Description, out ArchDescrFilesCache))
@@ -377,12 +382,12 @@ internal class FilesCache : IArchiveFileIndex
                     return ListfragmentsInfo;
             }
         }
-        lock (ArchDescrFilesCache.SyncRoot)
+        lock (ArchDescrFilesCache.GetSyncRoot())
         {
             ArchiveTimer timing = new ArchiveTimer(1500);
-            timing.LogEntrance("");
+            timing.RegisterPath("");
 
-            if (ArchDescrFilesCache.Count == 0)
+            if (ArchDescrFilesCache.TotalCount == 0)
             {
                 return ListfragmentsInfo;
             }
@@ -394,11 +399,11 @@ internal class FilesCache : IArchiveFileIndex
             double min_plus = double.MaxValue;
 
 
-            foreach (FileAccessEvent fileEvent in ArchDescrFilesCache._files_list_with_no_duplicates)
+            foreach (FileAccessEvent fileEvent in ArchDescrFilesCache.AllEntries)
             {
                 try
                 {
-                    double diff_min = fileEvent.Record.FileTimeInterval.DateTimeBeg.Value.Subtract(DateTime).TotalDays;
+                    double diff_min = fileEvent.Record.GetVersion().Created.Time.Subtract(DateTime).TotalDays;
 
                     if (diff_min >= 0)
                     {
@@ -424,24 +429,24 @@ internal class FilesCache : IArchiveFileIndex
             double minutes_ken_onen__plus = min_plus + 1d;
             double minutes_ken_onen__minus = min_minus + 1d;
 
-            foreach (FileAccessEvent fileEvent in ArchDescrFilesCache._files_list_with_no_duplicates)
+            foreach (FileAccessEvent fileEvent in ArchDescrFilesCache.AllEntries)
             {
                 try
                 {
-                    ArchiveFileInfo ArchiveInfo = fileEvent.Record;
+                    ArchiveRecord ArchiveInfo = fileEvent.Record;
 
-                    double value_min = ArchiveInfo.FileTimeInterval.DateTimeBeg.Value.Subtract(DateTime).TotalDays;
+                    double value_min = ArchiveInfo.GetVersion().Created.Time.Subtract(DateTime).TotalDays;
 
                     if ((value_min >= 0 && Math.Abs(value_min) <= minutes_ken_onen__plus) ||
                         (value_min < 0 && Math.Abs(value_min) <= minutes_ken_onen__minus))
                     {
-                        RecordFragment frag = new RecordFragment(ArchiveInfo.FileTimeInterval.DateTimeBeg.Value,
-                            ArchiveInfo.FileTimeInterval.DateTimeEnd.Value, FragmentType);
+                        RecordFragment frag = new RecordFragment(ArchiveInfo.GetVersion().Created.Time,
+                            ArchiveInfo.GetVersion().Volume.Time, FragmentType);
 
                         // Each fragment is merged into the list through AddFragmentToList with the
                         // 120 parameter, so the result can hold fewer entries than the matching
                         // files.
-                        FragListTools.AddFragmentToList(ListfragmentsInfo, frag, 120d);
+                        FragmentMerger.AddFragment(ListfragmentsInfo, frag, 120d);
                     }
                 }
                 catch (ArgumentOutOfRangeException Exc)
@@ -465,7 +470,7 @@ internal class FilesCache : IArchiveFileIndex
             timeIntervalEnd = swap;
         }
 
-        IFileCatalog filesCachePerArchiveDescriptions;
+        DescriptionFilesCache filesCachePerArchiveDescriptions;
 
         List<ArchiveDateTimeInterval> archiveDateTimeIntervals = new List<ArchiveDateTimeInterval>();
 
@@ -477,22 +482,22 @@ internal class FilesCache : IArchiveFileIndex
             }
         }
 
-        lock (filesCachePerArchiveDescriptions.SyncRoot)
+        lock (filesCachePerArchiveDescriptions.GetSyncRoot())
         {
             ArchiveTimer timing = new ArchiveTimer(1500);
-            timing.LogEntrance("");
+            timing.RegisterPath("");
 
-            if (filesCachePerArchiveDescriptions.Count == 0)
+            if (filesCachePerArchiveDescriptions.TotalCount == 0)
             {
                 return archiveDateTimeIntervals;
             }
 
-            foreach (FileAccessEvent archiveFileInfo in filesCachePerArchiveDescriptions._files_list_with_no_duplicates)
+            foreach (FileAccessEvent archiveFileInfo in filesCachePerArchiveDescriptions.AllEntries)
             {
-                ArchiveFileInfo archiveInfo = archiveFileInfo.Record;
+                ArchiveRecord archiveInfo = archiveFileInfo.Record;
 
-                DateTime currTimeBeg = archiveInfo.FileTimeInterval.DateTimeBeg.Value;
-                DateTime currTimeEnd = archiveInfo.FileTimeInterval.DateTimeEnd.Value;
+                DateTime currTimeBeg = archiveInfo.GetVersion().Created.Time;
+                DateTime currTimeEnd = archiveInfo.GetVersion().Volume.Time;
 
                 // A file whose end lies before its begin is treated as the interval between the
                 // two times.
@@ -513,7 +518,7 @@ internal class FilesCache : IArchiveFileIndex
                 currTimeBeg = DateTimeBounds.LaterOf(currTimeBeg, timeIntervalBeg);
                 currTimeEnd = DateTimeBounds.EarlierOf(currTimeEnd, timeIntervalEnd);
 
-                archiveDateTimeIntervals.Add(new ArchiveDateTimeInterval(currTimeBeg, currTimeEnd, archiveDescription.ArchiveKey.DataRotationType));
+                archiveDateTimeIntervals.Add(new ArchiveDateTimeInterval(currTimeBeg, currTimeEnd, archiveDescription.ArchiveKey.UniqueMediaKey));
             }
 
             // Clipped intervals are merged per day before they are returned.
@@ -533,9 +538,9 @@ internal class FilesCache : IArchiveFileIndex
     {
         lock (SyncRoot)
         {
-            foreach (IFileCatalog fileinfo in this.FileGroups.Values)
+            foreach (DescriptionFilesCache fileinfo in this.FileGroups.Values)
             {
-                lock (fileinfo.SyncRoot)
+                lock (fileinfo.GetSyncRoot())
                 {
                     fileinfo.ClearFiles();
                 }
@@ -547,10 +552,10 @@ internal class FilesCache : IArchiveFileIndex
     {
         lock (SyncRoot)
         {
-            IFileCatalog cache;
+            DescriptionFilesCache cache;
             if (this.FileGroups.TryGetValue(ArchiveDescription, out cache))
             {
-                lock (cache.SyncRoot)
+                lock (cache.GetSyncRoot())
                 {
                     cache.ClearFiles();
                 }
@@ -564,7 +569,7 @@ internal class FilesCache : IArchiveFileIndex
     /// </summary>
     public bool TryGetLastTime(Guid Sid, out DateTime FileType)
     {
-        List<IFileCatalog> files = new List<IFileCatalog>();
+        List<DescriptionFilesCache> files = new List<DescriptionFilesCache>();
         lock (SyncRoot)
         {
             files.AddRange(FileGroups.Values);
@@ -572,9 +577,9 @@ internal class FilesCache : IArchiveFileIndex
 
         FileType = DateTime.MinValue;
 
-        foreach (IFileCatalog archDescrFilesCache in files)
+        foreach (DescriptionFilesCache archDescrFilesCache in files)
         {
-            lock (archDescrFilesCache.SyncRoot)
+            lock (archDescrFilesCache.GetSyncRoot())
             {
                 DateTime time;
                 if (archDescrFilesCache.TryGetFileTime(Sid, out time))
@@ -592,7 +597,7 @@ internal class FilesCache : IArchiveFileIndex
     {
         archiveDateTimeBegin = DateTime.MinValue;
 
-        IFileCatalog filesCachePerArchiveDescriptions;
+        DescriptionFilesCache filesCachePerArchiveDescriptions;
         lock (SyncRoot)
         {
             if (!FileGroups.TryGetValue(ArchiveDescription, out filesCachePerArchiveDescriptions))
@@ -601,34 +606,34 @@ internal class FilesCache : IArchiveFileIndex
             }
         }
 
-        lock (filesCachePerArchiveDescriptions.SyncRoot)
+        lock (filesCachePerArchiveDescriptions.GetSyncRoot())
         {
-            if (filesCachePerArchiveDescriptions.Count == 0)
+            if (filesCachePerArchiveDescriptions.TotalCount == 0)
             {
                 return false;
             }
             // EarliestFile is safe to dereference here only because Count was checked under the
             // same lock.
-            DateTime result = filesCachePerArchiveDescriptions.EarliestFile.Record.FileTimeInterval.DateTimeBeg.Value;
+            DateTime result = filesCachePerArchiveDescriptions.GetFirstEntry().Record.GetVersion().Created.Time;
             archiveDateTimeBegin = result;
         }
         return true;
     }
 
-    private static bool TryGetInfo(IFileCatalog files, out ArchiveDescriptionInfo info)
+    private static bool TryGetInfo(DescriptionFilesCache files, out ArchiveDescriptionInfo info)
     {
-        lock (files.SyncRoot)
+        lock (files.GetSyncRoot())
         {
             info = null;
-            if (files.Count == 0)
+            if (files.TotalCount == 0)
                 return false;
 
             // Begin comes from the earliest file's start and end from the last file's end. Both
             // must be read under one lock to be consistent.
-            DateTime begin = files.EarliestFile.Record.FileTimeInterval.DateTimeBeg.Value;
-            DateTime end = files.LastFile.Record.FileTimeInterval.DateTimeEnd.Value;
+            DateTime begin = files.GetFirstEntry().Record.GetVersion().Created.Time;
+            DateTime end = files.GetLastEntry().Record.GetVersion().Volume.Time;
 
-            info = new ArchiveDescriptionInfo(files.Description.ArchiveKey, files.Description.Index, begin, end, files.DeepnessStatistics, files.GetDeepness(DateTime.UtcNow));
+            info = new ArchiveDescriptionInfo(files.GetMediaKey().ArchiveKey, files.GetMediaKey().Index, begin, end);
             return true;
         }
     }
@@ -639,10 +644,10 @@ internal class FilesCache : IArchiveFileIndex
     /// </summary>
     private void AddFileToGroup(FileAccessEvent fileInfo)
     {
-        IFileCatalog archDescrFilesCache;
+        DescriptionFilesCache archDescrFilesCache;
         lock (SyncRoot)
         {
-            ArchiveDescription description = fileInfo.Record.ArchiveDescription.Description;
+            ArchiveDescription description = fileInfo.Record.GetHeader().Description;
             if (!FileGroups.TryGetValue(description, out archDescrFilesCache))
             {
                 archDescrFilesCache = new DescriptionFilesCache(description, DescriptionsInfo, _drives_avaliblity, _deepness_calculator);
@@ -658,12 +663,12 @@ internal class FilesCache : IArchiveFileIndex
     /// Despite the name, this method takes the catalog lock itself. Callers must not hold the
     /// global lock in a way that would invert the lock order.
     /// </summary>
-    private static bool TryGetInfo_without_lock(IFileCatalog filesCachePerArchiveDescriptions, out List<FileAccessEvent> erased, bool onlyOne = false)
+    private static bool TryGetInfo_without_lock(DescriptionFilesCache filesCachePerArchiveDescriptions, out List<FileAccessEvent> erased, bool onlyOne = false)
     {
         erased = new List<FileAccessEvent>();
-        lock (filesCachePerArchiveDescriptions.SyncRoot)
+        lock (filesCachePerArchiveDescriptions.GetSyncRoot())
         {
-            double alias = filesCachePerArchiveDescriptions._depness_list_statistics.Y;
+            double alias = filesCachePerArchiveDescriptions.GetDescription().Y;
 
             // A non-positive depth limit means no limit is set, and nothing is removed.
             if (PointD.IsNonPositive(alias))
@@ -673,20 +678,20 @@ internal class FilesCache : IArchiveFileIndex
 
             do
             {
-                if (filesCachePerArchiveDescriptions.Count == 0)
+                if (filesCachePerArchiveDescriptions.TotalCount == 0)
                     break;
 
                 // Removal always goes from the earliest file and stops at the first busy one.
                 // Newer files are never taken ahead of an older file that is still in use.
-                if (FileUsageTools.IsFileBusy(filesCachePerArchiveDescriptions.EarliestFile))
+                if (FileUsageTools.IsFileBusy(filesCachePerArchiveDescriptions.GetFirstEntry()))
                     break;
 
                 // Removal stops once the current depth drops below the limit. Each removal is
                 // expected to shrink the depth, which ends the loop.
-                if (filesCachePerArchiveDescriptions.GetDeepness(DateTime.UtcNow) < alias)
+                if (filesCachePerArchiveDescriptions.GetTimeValue(DateTime.UtcNow) < alias)
                     break;
 
-                FileAccessEvent fileInfo = filesCachePerArchiveDescriptions.EarliestFile;
+                FileAccessEvent fileInfo = filesCachePerArchiveDescriptions.GetFirstEntry();
                 erased.Add(fileInfo);
 
                 // The catalog's AddFile call is what takes the file out of the catalog. Without

@@ -38,4 +38,5 @@ internal interface IArchiveStorage
     IEnumerable<Guid> GetIdsBetween(Guid channelId, ArchiveTypes archiveType, MediaTypeCode code, Guid lastId);
     IEnumerable<Guid> GetFolders();
     IEnumerable<Guid> GetIdsForChannel(Guid channelId);
+    Gardalor.NewArchive.StorageDriveInfo StorageDrive { get; }
 }

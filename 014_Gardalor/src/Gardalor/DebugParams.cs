@@ -17,6 +17,7 @@ namespace Gardalor
             DebugServerParams = new DebugServerParams();
             DebugVisualizationParams = new DebugVisualizationParams();
             DebugSmartAssistantParams = new DebugSmartAssistantParams();
+            DebugLoggerParams = new DebugLoggerParams();
         }
 
         public static DebugParams Instance
@@ -29,6 +30,8 @@ namespace Gardalor
         public DebugVisualizationParams DebugVisualizationParams { get; set; }
 
         public DebugSmartAssistantParams DebugSmartAssistantParams { get; set; }
+
+        public DebugLoggerParams DebugLoggerParams { get; set; }
 
         internal static string FilePath
         {
@@ -50,6 +53,8 @@ namespace Gardalor
                             loaded.DebugVisualizationParams = new DebugVisualizationParams();
                         if (loaded.DebugSmartAssistantParams == null)
                             loaded.DebugSmartAssistantParams = new DebugSmartAssistantParams();
+                        if (loaded.DebugLoggerParams == null)
+                            loaded.DebugLoggerParams = new DebugLoggerParams();
                         return loaded;
                     }
                 }
@@ -89,5 +94,11 @@ namespace Gardalor
     public class DebugSmartAssistantParams
     {
         public string WebServiceAddress { get; set; }
+    }
+
+    /// <summary>The extra logs' switches (ArchiveEraseLog: the archive's clean-up choices, log "ArchiveErase").</summary>
+    public class DebugLoggerParams
+    {
+        public bool EnableLogArchiveDeletingFiles { get; set; }
     }
 }
