@@ -3,6 +3,7 @@ using System.Text;
 using System.IO;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
 using Gardalor;
 using Gardalor.Frames.Video;
@@ -58,7 +59,7 @@ namespace IpDevices.JassunJSI
                     "GET /api/video?encode=h264 HTTP/1.1\r\n" +
                     "Host: {0}\r\n\r\n"
                     ,
-                    Host
+                    ipAddress
                 );
             return request;
         }
@@ -69,14 +70,14 @@ namespace IpDevices.JassunJSI
         private string GetVideoStreamByRequest()
         {
             string request;
-            if (subParams.StreamType == StreamTypes.MainStream)
+            if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
             {
                 request =
                     string.Format(
                         "GET /api/video?encode=h264(1) HTTP/1.1\r\n" +
                         "Host: {0}\r\n\r\n"
                         ,
-                        Host
+                        ipAddress
                     );
             }
             else
@@ -86,7 +87,7 @@ namespace IpDevices.JassunJSI
                         "GET /api/video?encode=h264(2) HTTP/1.1\r\n" +
                         "Host: {0}\r\n\r\n"
                         ,
-                        Host
+                        ipAddress
                     );
             }
             return request;
@@ -96,14 +97,14 @@ namespace IpDevices.JassunJSI
         /// Each attempt opens its own socket, so the first socket is closed before the retry
         /// replaces it. This returns false only when both requests are refused.
         /// </summary>
-        protected override bool ConnectWithFallback()
+        protected override bool OpenStream(CancellationToken token)
         {
-            DataChunkConnector(80);
+            SetServerAndPort(80);
             if (GetVideoStreamRequest(GetVideoStreamByRequest()))
             {
                 return true;
             }
-            CloseSocket();
+            ClearSources();
             return GetVideoStreamRequest(GetContinuousVideoStreamRequest());
         }
 
@@ -114,33 +115,33 @@ namespace IpDevices.JassunJSI
         /// </summary>
         private bool GetVideoStreamRequest(string request)
         {
-            _socket = SocketFactory.Create(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            _socket.Connect(Host, Port);
+            _socket = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            _socket.Connect(ipAddress, port);
             _stream = _socket.GetStream();
 
             byte[] data = Encoding.UTF8.GetBytes(request);
             _stream.Write(data, 0, data.Length);
 
-            string str_response = ResponseReader.ReadResponse(_stream);
+            string str_response = TcpExtensions.ReadLine(_stream);
 
             if (!Regex.IsMatch(str_response, "200\\s*OK"))
             {
-                Logger.RecordWarning("Запрос: " + request);
+                Logger.Warning("Запрос: " + request);
                 // An empty reply is logged as a bad request instead of being echoed back.
                 if (string.IsNullOrEmpty(str_response))
                 {
-                    Logger.RecordWarning("Неверный запрос для получения видеопотока");
+                    Logger.Warning("Неверный запрос для получения видеопотока");
                 }
                 else
                 {
-                    Logger.RecordWarning("Ответ на запрос: " + str_response);
+                    Logger.Warning("Ответ на запрос: " + str_response);
                 }
                 return false;
             }
             return true;
         }
 
-        protected override void CloseSocket()
+        protected override void ClearSources()
         {
             if (_socket != null)
             {
@@ -150,29 +151,29 @@ namespace IpDevices.JassunJSI
         }
 
         /// <summary>
-        /// There is no break, so this loop ends only when reading or parsing throws. It passes
+        /// The loop ends at the stop or when reading or parsing throws. It passes
         /// true, where the MPEG-4 provider passes false.
         /// </summary>
-        protected override void RunReadLoop()
+        protected override void PlaybackLoop(CancellationToken token)
         {
-            _reader = new FrameAssembler3(_bytesMemoryManager);
-            _reader.FrameReceived += new Action<RawVideoFrame>(OnFrameReady);
-            IChunkSource reader = ServiceLocator.CreateBorderReader<IChunkSource>(_maxRead);
+            _reader = new FrameAssembler3(memoryManager);
+            _reader.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(PushFrame);
+            PatternParser2 reader = frameAssembler.CreateParser<PatternParser2>(frameSource);
 
-            while (true)
+            while (!token.IsCancellationRequested)
             {
-                ByteDataChunk data = reader.ReadBytes();
+                ByteDataChunk data = reader.ReadChunk(token);
                 _reader.Submit(data, true, _readBuffer);
             }
         }
 
-        protected override ChunkParser CreatePattern()
+        protected override ChunkParser CreateRtpParser()
         {
             return new BorderPatternMatcher(
                 _stream,
-                Delimiters.DefaultTimeout,
-                Delimiters.DefaultTimeout,
-                IncomingBorder.Begin
+                H264FrameBuilder.StartCode,
+                H264FrameBuilder.StartCode,
+                IncomingBorder.First
                 );
         }
 

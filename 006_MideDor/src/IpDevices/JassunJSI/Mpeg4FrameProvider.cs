@@ -3,6 +3,7 @@ using System.Text;
 using System.IO;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
 using Gardalor;
 using Gardalor.Frames.Video;
@@ -50,7 +51,7 @@ namespace IpDevices.JassunJSI
                     "GET /api/video?encode=mpeg4 HTTP/1.1\r\n" +
                     "Host: {0}\r\n\r\n"
                     ,
-                    Host
+                    ipAddress
                 );
             return request;
         }
@@ -67,7 +68,7 @@ namespace IpDevices.JassunJSI
                     "GET /api/video?encode=mpeg4(2) HTTP/1.1\r\n" +
                     "Host: {0}\r\n\r\n"
                     ,
-                    Host
+                    ipAddress
                 );
             return request;
         }
@@ -76,14 +77,14 @@ namespace IpDevices.JassunJSI
         /// The refused socket is closed before the retry opens a new one. This returns false only
         /// if both requests fail.
         /// </summary>
-        protected override bool ConnectWithFallback()
+        protected override bool OpenStream(CancellationToken token)
         {
-            DataChunkConnector(80);
+            SetServerAndPort(80);
             if (GetVideoStreamRequest(GetVideoStreamByRequest()))
             {
                 return true;
             }
-            CloseSocket();
+            ClearSources();
             return GetVideoStreamRequest(GetContinuousVideoStreamRequest());
         }
 
@@ -94,32 +95,32 @@ namespace IpDevices.JassunJSI
         /// </summary>
         private bool GetVideoStreamRequest(string request)
         {
-            _socket = SocketFactory.Create(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            _socket.Connect(Host, Port);
+            _socket = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            _socket.Connect(ipAddress, port);
             _stream = _socket.GetStream();
 
             byte[] data = Encoding.UTF8.GetBytes(request);
             _stream.Write(data, 0, data.Length);
 
-            string str_response = ResponseReader.ReadResponse(_stream);
+            string str_response = TcpExtensions.ReadLine(_stream);
 
             if (!Regex.IsMatch(str_response, "200\\s*OK"))
             {
-                Logger.RecordWarning("Запрос: " + request);
+                Logger.Warning("Запрос: " + request);
                 if (string.IsNullOrEmpty(str_response))
                 {
-                    Logger.RecordWarning("Неверный запрос для получения видеопотока");
+                    Logger.Warning("Неверный запрос для получения видеопотока");
                 }
                 else
                 {
-                    Logger.RecordWarning("Ответ на запрос: " + str_response);
+                    Logger.Warning("Ответ на запрос: " + str_response);
                 }
                 return false;
             }
             return true;
         }
 
-        protected override void CloseSocket()
+        protected override void ClearSources()
         {
             if (_socket != null)
             {
@@ -128,29 +129,29 @@ namespace IpDevices.JassunJSI
             }
         }
 
-        protected override void RunReadLoop()
+        protected override void PlaybackLoop(CancellationToken token)
         {
             // BorderDetectingParser drops chunks that begin with 'f' instead of emitting them as
             // frames.
-            _reader = new BorderDetectingParser(_bytesMemoryManager);
-            _reader.FrameReceived += new Action<RawVideoFrame>(OnFrameReady);
-            IChunkSource reader = ServiceLocator.CreateBorderReader<IChunkSource>(_maxRead);
+            _reader = new BorderDetectingParser(memoryManager);
+            _reader.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(PushFrame);
+            PatternParser2 reader = frameAssembler.CreateParser<PatternParser2>(frameSource);
 
-            // No exit path; the loop stops only on an exception from reading or parsing.
-            while (true)
+            // The loop stops at the stop or on an exception from reading or parsing.
+            while (!token.IsCancellationRequested)
             {
-                ByteDataChunk data = reader.ReadBytes();
+                ByteDataChunk data = reader.ReadChunk(token);
                 _reader.Submit(data, false, _readBuffer);
             }
         }
 
-        protected override ChunkParser CreatePattern()
+        protected override ChunkParser CreateRtpParser()
         {
             return new BorderPatternMatcher(
                 _stream,
-                ByteStreamBase.DefaultTimeout,
-                ByteStreamBase.DefaultTimeout,
-                IncomingBorder.Begin
+                Mpeg4FrameParser.StartCodePrefix,
+                Mpeg4FrameParser.StartCodePrefix,
+                IncomingBorder.First
                 );
         }
 
