@@ -24,12 +24,12 @@ internal class ArchiveSet : ArchiveReaderBase2{
     /// including misses.
     /// </summary>
     private
-        readonly ThreadLocal<Dictionary<FileKey, IChannelArchive>>
+        readonly ThreadLocal<Dictionary<StreamDescription, IChannelArchive>>
         _readerCache =
-            new ThreadLocal<Dictionary<FileKey, IChannelArchive>>(
+            new ThreadLocal<Dictionary<StreamDescription, IChannelArchive>>(
                 () =>
                     new Dictionary
-                        <FileKey, IChannelArchive>());
+                        <StreamDescription, IChannelArchive>());
 
     public ArchiveSet(
         IDownloadRegistry mediaDescriptionsInfo,List<IArchiveSource> storageContainers)
@@ -49,13 +49,13 @@ internal class ArchiveSet : ArchiveReaderBase2{
             if (null == storageContainer)
                 throw new ArgumentOutOfRangeException("storageContainers");
             _archives.TryAdd(
-                storageContainer.ContainerId,
+                storageContainer.Id,
                 new ArchiveStorageAdapter(storageContainer));
         }
     }
 
     protected override IChannelArchive ResolveReader(
-        FileKey fileId)
+        StreamDescription fileId)
     {
         IChannelArchive ret;
         // A cached null is returned as a hit, so a file unknown at first lookup stays unresolved
@@ -116,7 +116,7 @@ internal class ArchiveSet : ArchiveReaderBase2{
     {
         foreach (IChannelArchive archive in _archives.Values.ToList())
         {
-            archive.Refresh();
+            archive.UpdateDescriptionsFiles();
         }
     }
 

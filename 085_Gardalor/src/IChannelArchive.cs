@@ -9,10 +9,10 @@ internal interface IChannelArchive
 {
     void Attach(MediaChunk chunk);
     bool HasSlot(Guid channelId, int slot);
-    IMediaReader<ChannelItem> OpenReader(ChannelItem item, bool flag);
+    IMediaReader<StreamDescription> OpenReader(StreamDescription item, bool flag);
     void Start();
     void Stop();
     IEnumerable<ArchiveDescriptionInfo> GetAllEntries();
-    void Clear();
+    void UpdateDescriptionsFiles();
     ArchiveIoStats GetState();
 }

@@ -12,9 +12,9 @@ namespace Gardalor.NewArchive
 	/// Base for archive readers that route each call to the channel archive resolved by camera or
 	/// by storage space guid.
 	/// </summary>
-	internal abstract partial class ArchiveReaderBase2 : ArchiveReaderBase, IArchiveReader, IArchiveLoader
+	internal abstract partial class ArchiveReaderBase2 : IArchiveLoader
 	{
-		protected abstract IChannelArchive ResolveReader(ChannelItem camera);
+		protected abstract IChannelArchive ResolveReader(StreamDescription camera);
 		protected abstract IChannelArchive ResolveReader(Guid storageSpaceGuid);
 
 		public abstract void LoadArchive();
@@ -40,7 +40,7 @@ namespace Gardalor.NewArchive
 		/// <summary>
 		/// Returns null when no channel archive resolves for the camera.
 		/// </summary>
-		public Gardalor.NewArchive.IMediaReader<ChannelItem> OpenMediaReader(ChannelItem camera, bool waitingForNextFile = false)
+		public Gardalor.NewArchive.IMediaReader<StreamDescription> OpenMediaReader(StreamDescription camera, bool waitingForNextFile = false)
 		{
 			var container = ResolveReader(camera);
 			if (container == null)
