@@ -17,12 +17,12 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     protected readonly IDownloadRegistry Context;
     private readonly IWriteStatusProvider _pendingQueues;
     protected readonly IPositionStore Throttle;
-    protected readonly IChannelCountListener FileIndex;
+    protected readonly IChannelStateListener FileIndex;
     private readonly IChannelItemRegistry _channelItems;
     private readonly ArchiveIoCounter _ioStats;
     private readonly ILinkTable _linkTable;
     private readonly Dictionary<Guid, NamedAsyncExecutor> _asyncFileDeleteExecutors;
-    private readonly ThreadLocal<Dictionary<Path2Syncronizer, WriteQueuePair>> _streamWriteSynchronizers;
+    private readonly ThreadLocal<Dictionary<ArchiveMediaKey, WriteQueuePair>> _streamWriteSynchronizers;
 
     public ILinkTable LinkTable => _linkTable;
 
@@ -35,7 +35,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
         _channelItems = new InMemorySubscriptionStore();
         _ioStats = new ArchiveIoCounter();
         _asyncFileDeleteExecutors = new Dictionary<Guid, NamedAsyncExecutor>();
-        _streamWriteSynchronizers = new ThreadLocal<Dictionary<Path2Syncronizer, WriteQueuePair>>(() => new Dictionary<Path2Syncronizer, WriteQueuePair>());
+        _streamWriteSynchronizers = new ThreadLocal<Dictionary<ArchiveMediaKey, WriteQueuePair>>(() => new Dictionary<ArchiveMediaKey, WriteQueuePair>());
         Settings = drivesAvailability;
         Context = downloadRegistry;
         Drives = drives;
@@ -63,13 +63,13 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     }
 
     public abstract IArchiveFileIndex Drive { get; }
-    public abstract Guid ArchiveId { get; }
+    public abstract Guid Id { get; }
     public abstract FolderSnapshot LoadFileLinks(FileAccessEvent file);
     protected abstract long MaxAge { get; }
     protected abstract IArchiveCleaner SpaceManager { get; }
     public abstract void LoadAchive();
     public abstract void UpdateDescriptionsFiles();
-    public abstract IArchiveReader CreateFileReader(FileAccessEvent file);
+    public abstract IArchiveSearcher CreateFileReader(FileAccessEvent file);
     protected abstract SessionEntry CreateFileOnAvailableDrive(ArchiveContext p0);
     protected abstract PointD CreateFileWriter(FileKey p0);
     protected abstract bool CheckLastFile(FileAccessEvent p0);

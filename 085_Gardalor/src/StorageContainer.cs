@@ -13,14 +13,14 @@ using HddGuid = ArchiveMediaDescriptionKey; // a stream layer's key (FileKey)
 
 internal partial class StorageContainer : ArchiveWriterBase2
 {
-    public override IArchiveFileIndex GetFilesCache()
+    public override IArchiveFileIndex Drive
     {
-        return _filesCache;
+        get { return _filesCache; }
     }
 
-    public override Guid ContainerId()
+    public override Guid Id
     {
-        return _containerId;
+        get { return _containerId; }
     }
 
     protected override long MaxAge
@@ -68,7 +68,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         IDownloadRegistry mediaDescriptionsInfo,
         IArchiveFileIndex filesCache,
         IDriveAvailability drivesAvailability,
-        FreeSpaceCalculator availableSpaceCalculator,
+        StorageDriveSelector availableSpaceCalculator,
         IChannelSink writeStatisticUpdater,
         ILinkTable filesKeeper,
         ICommonConfigReader commonConfigReader,
@@ -152,7 +152,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         _descriptionSaver = new DescriptionSaver(DoShortenAndClose);
         _filesCache = filesCache;
         SpaceTracker = availableSpaceCalculator;
-        readLock = new RecordingPlaybackSemaphores(semaphoreOptions);
+        readLock = new ULocker(semaphoreOptions);
         _locker = CreateReadWriteLocker.Create(64L * 1024L * 1024L, 8 * 1024 * 1024);
         _sizeEstimator = new StorageSizeEstimator(new ChannelArchiveModeProvider(commonConfigReader));
         _maxParallelTasksForLoadArchive = maxParallelTasksForLoadArchive;
@@ -249,7 +249,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         }
 
         IPathRegistry processLog = new ExecutionTimeLogger(ArchiveLogs.InfoLogger, true);
-        processLog.AddEvent("Вся информация с жестких дисков прочитана.");
+        processLog.RegisterPath("Вся информация с жестких дисков прочитана.");
 
         MemoryCollector.Collect();
 
@@ -261,13 +261,13 @@ internal partial class StorageContainer : ArchiveWriterBase2
             }
         }
 
-        processLog.AddEvent(string.Format("Начинаем сортировку архивных файлов, количество файлов : {0}", allFiles.Count));
+        processLog.RegisterPath(string.Format("Начинаем сортировку архивных файлов, количество файлов : {0}", allFiles.Count));
         // The handles from all drives are sorted together before they are registered, so the cache
         // and the channel records are filled in the order the sorter defines rather than drive by
         // drive.
         FilePointerSorter.Sort(allFiles);
         processLog.UnregisterPath(string.Format("Закончена сортировка архивных файлов, количество файлов : {0}", allFiles.Count));
-        processLog.AddEvent(string.Format("Начинаем добавлять файлы в структуры хранения файлов архива."));
+        processLog.RegisterPath(string.Format("Начинаем добавлять файлы в структуры хранения файлов архива."));
 
         // Progress logging and memory collection run every sqrt(N) files, at least once every 1
         // file. For example, 1,000,000 files give a batch of 1000, which means about 1000 log
@@ -280,17 +280,17 @@ internal partial class StorageContainer : ArchiveWriterBase2
             try
             {
                 ArchiveRecord fileHeader = ArchiveRecord.FromNative(file);
-                FileAccessEvent fileEvent = new FileAccessEvent((ArchiveFileInfo)fileHeader, file);
+                FileAccessEvent fileEvent = new FileAccessEvent(fileHeader, file);
                 _filesCache.RemoveFile(fileEvent);
-                SpaceTracker.AddIndex(fileHeader.ArchiveIndex.DriveId, fileHeader.Header.FileSize);
+                SpaceTracker.AddIndex(fileHeader.GetHeader().DriveId, fileHeader.GetVersion().Length);
 
                 StoredRecord storedRecord;
-                HddGuid description = fileHeader.ArchiveIndex.Description;
+                HddGuid description = fileHeader.GetHeader().Description;
                 // The return value is ignored. For a channel that is not yet known, the default
                 // StoredRecord is used and only its Label is carried over into the new record.
                 Context.TryGetEntry(description, out storedRecord);
 
-                StoredRecord newRecord = new StoredRecord(fileHeader.Header.Kind, _containerId, storedRecord.Label, ThinningLayer.Disabled);
+                StoredRecord newRecord = new StoredRecord(fileHeader.GetVersion().Policy, _containerId, storedRecord.Label, ThinningLayer.Disabled);
                 Context.Register(description, newRecord);
 
                 currentCount++;
@@ -298,7 +298,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 {
                     MemoryCollector.Collect();
                     processLog.UnregisterPath(string.Format("Добавлена следующая порция файлов в структуры архива, файлов добавлено : {0}", currentCount));
-                    processLog.AddEvent(string.Empty);
+                    processLog.RegisterPath(string.Empty);
                     currentCount = 0;
                 }
             }
@@ -337,8 +337,8 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
             LoadLastWorkInfo(info.Drive, Context);
 
-            DriveSequenceFilter sequenceFilter = new DriveSequenceFilter(info.Drive);
-            ArchiveLoader archiveLoader = new ArchiveLoader(info.Drive, sequenceFilter, Notifier, linkUpdater, true);
+            DriveWorkerStarterDummy sequenceFilter = new DriveWorkerStarterDummy(info.Drive);
+            ArchiveLoader archiveLoader = new ArchiveLoader(info.Drive, sequenceFilter, LinkTable, linkUpdater, true);
 
             List<IntPtr> files;
             IndexlessFileRecovery recovery;
@@ -418,7 +418,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         }
     }
 
-    public override IArchiveReader CreateFileReader(FileAccessEvent fileEvent)
+    public override IArchiveSearcher CreateFileReader(FileAccessEvent fileEvent)
     {
         try
         {
@@ -429,18 +429,18 @@ internal partial class StorageContainer : ArchiveWriterBase2
             using (readLock.GetCursor())
             {
                 rawFileReader = GetDriveManager(fileEvent).StorageDrive.OpenStream(
-                    (ArchiveFile)fileEvent.Record.ArchiveIndex);
+                    fileEvent.Record.GetHeader());
             }
 
             IFileLinkLoader linkLoader = this;
             // A successful open marks the drive as available again, which undoes any earlier
             // failure.
-            Settings.SetDriveAsAvailable(fileEvent.Record.ArchiveIndex.DriveId);
-            return new ArchiveFileReader(rawFileReader, fileEvent, linkLoader, readLock, Notifier, _driveManagers);
+            Settings.SetDriveAsAvailable(fileEvent.Record.GetHeader().DriveId);
+            return new ArchiveFileReader(rawFileReader, fileEvent, linkLoader, readLock, LinkTable, _driveManagers);
         }
         catch (Exception ex)
         {
-            Settings.SetDriveAsUnavailable(fileEvent.Record.ArchiveIndex.DriveId);
+            Settings.SetDriveAsUnavailable(fileEvent.Record.GetHeader().DriveId);
             ArchiveLogs.ErrorLogger.LogInfoException(ex, "Не смогли создать IFileReader.");
             return null;
         }
@@ -454,33 +454,33 @@ internal partial class StorageContainer : ArchiveWriterBase2
         // to the caller.
         if (fileLinks != null)
         {
-            Notifier.SetLinks(fileEvent.Pointer, fileLinks);
+            LinkTable.SetLinks(fileEvent.Pointer, fileLinks);
             driveManager.CachedManager.LinkFile(fileEvent, fileLinks);
         }
 
         return fileLinks;
     }
 
-    protected override PointD GetChannelPoint(HddGuid description)
+    protected override PointD CreateFileWriter(HddGuid description)
     {
         StoredRecord storedRecord;
         Context.TryGetEntry(description, out storedRecord);
         return storedRecord.Kind;
     }
 
-    protected override void FinishFileWriting(FileAccessEvent fileEvent)
+    protected override void SetFileStatusReading(FileAccessEvent fileEvent)
     {
         // The status is rewritten to Reading in the native header, and the header is then read
         // again so that the queued event carries the updated status.
         ArchiveRecord fileHeader = ArchiveRecord.FromNative(fileEvent.Pointer);
-        ArchiveRecord.WriteNative(fileEvent.Pointer, fileHeader.ArchiveIndex, FileStatuses.Reading, fileHeader.Header);
+        ArchiveRecord.WriteNative(fileEvent.Pointer, fileHeader.GetHeader(), FileStatuses.Reading, fileHeader.GetVersion());
         fileHeader = ArchiveRecord.FromNative(fileEvent.Pointer);
 
-        Guid driveId = fileEvent.Record.ArchiveIndex.DriveId;
+        Guid driveId = fileEvent.Record.GetHeader().DriveId;
         DriveCacheService driveManager;
         if (_driveManagers.TryGetValue(driveId, out driveManager))
         {
-            driveManager.ArchiveIndexGenerator.QueueFile(new FileAccessEvent((ArchiveFileInfo)fileHeader, fileEvent.Pointer));
+            driveManager.ArchiveIndexGenerator.QueueFile(new FileAccessEvent(fileHeader, fileEvent.Pointer));
             return;
         }
 
@@ -490,7 +490,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
     protected override void OnFileDeletionScheduled(FileAccessEvent fileEvent)
     {
         ArchiveRecord fileHeader = ArchiveRecord.FromNative(fileEvent.Pointer);
-        ArchiveRecord.WriteNative(fileEvent.Pointer, fileHeader.ArchiveIndex, FileStatuses.WaitingDeletion, fileHeader.Header);
+        ArchiveRecord.WriteNative(fileEvent.Pointer, fileHeader.GetHeader(), FileStatuses.WaitingDeletion, fileHeader.GetVersion());
     }
 
     /// <summary>
@@ -545,28 +545,28 @@ internal partial class StorageContainer : ArchiveWriterBase2
         return createdFile;
     }
 
-    protected override bool TryDeleteFile(FileAccessEvent fileEvent)
+    protected override bool CheckLastFile(FileAccessEvent fileEvent)
     {
         try
         {
-            ArchiveFileInfo fileInfo = fileEvent.Record;
-            FolderKey folderKey = new FolderKey(fileInfo.ArchiveIndex.Description, fileInfo.ArchiveIndex.FolderId);
+            ArchiveRecord fileInfo = fileEvent.Record;
+            FolderKey folderKey = new FolderKey(fileInfo.GetHeader().Description, fileInfo.GetHeader().FolderId);
             ArchiveTimer processLog = new ArchiveTimer(1500);
-            processLog.AddEvent("");
+            processLog.RegisterPath("");
 
-            ISequenceFilter folderIndexGenerator = GetFolderIndexGenerator(fileInfo.ArchiveIndex.DriveId);
+            ISequenceFilter folderIndexGenerator = GetFolderIndexGenerator(fileInfo.GetHeader().DriveId);
             processLog.UnregisterPath("GetFolderIndexGenerator(file.FileInitializer.DriveId)");
 
-            processLog.AddEvent("");
+            processLog.RegisterPath("");
 
             // The result of this check is not used.
             folderIndexGenerator.IsValid(folderKey);
             processLog.UnregisterPath("folderIndexGenerator.TryDeleteFolderIndex(folderIndexInitializer)");
-            processLog.AddEvent("");
+            processLog.RegisterPath("");
 
             bool fileDeletedNow;
             bool result = GetDriveManager(fileEvent).StorageDrive.TryReadFlag(
-                (ArchiveFile)fileInfo.ArchiveIndex,
+                fileInfo.GetHeader(),
                 out fileDeletedNow);
             processLog.UnregisterPath("GetDriveManager(file).StorageDrive.TryDeleteFile(file.FileInitializer, out fileDeletedNow)");
 
@@ -575,16 +575,16 @@ internal partial class StorageContainer : ArchiveWriterBase2
             // removed right now.
             if (result)
             {
-                processLog.AddEvent("");
+                processLog.RegisterPath("");
                 _filesCache.AddFile(fileEvent);
                 processLog.UnregisterPath("_filesCache.DeleteFile(file);");
 
-                Notifier.RemoveLinks(fileEvent.Pointer);
+                LinkTable.RemoveLinks(fileEvent.Pointer);
 
                 if (fileDeletedNow)
                 {
-                    SpaceTracker.RemoveIndex(fileInfo.ArchiveIndex.DriveId, fileInfo.Header.FileSize);
-                    processLog.AddEvent("");
+                    SpaceTracker.RemoveIndex(fileInfo.GetHeader().DriveId, fileInfo.GetVersion().Length);
+                    processLog.RegisterPath("");
                     GetDriveManager(fileEvent).ArchiveIndexGenerator.DeleteFile(fileEvent);
                     processLog.UnregisterPath("GetDriveManager(file).ArchiveIndexGenerator.DelFileFromIndex(file);");
                 }
@@ -660,7 +660,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         List<DriveArchiveStore> drives)
     {
         ArchiveTimer processLog = new ArchiveTimer(1500);
-        processLog.AddEvent("");
+        processLog.RegisterPath("");
 
         // Drives are tried in the order returned by GetSortedDrivesByFillFactor, and the first
         // drive that succeeds wins.
@@ -691,7 +691,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             // A drive is used only if it passes the strict check (true).
             if (StorageContainerUtils.IsDiskSpaceSetup(possibility, true))
             {
-                processLog.AddEvent("");
+                processLog.RegisterPath("");
 
                 SessionEntry result = TryCreateFileOnDrive(usage, drive.StorageDrive);
                 processLog.UnregisterPath("TryCreateFileOnDrive");
@@ -715,7 +715,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
     private IEnumerable<DriveArchiveStore> GetSortedDrivesByFillFactor(List<DriveArchiveStore> drives, ArchiveContext context)
     {
         ArchiveTimer processLog = new ArchiveTimer(1500);
-        processLog.AddEvent("");
+        processLog.RegisterPath("");
 
         // MinValue stands for "not set yet": the first drive's time always becomes the minimum.
         DateTime min = DateTime.MinValue;
@@ -737,7 +737,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         List<DriveArchiveStore> firstList = new List<DriveArchiveStore>();
         List<DriveArchiveStore> secondList = new List<DriveArchiveStore>();
 
-        processLog.AddEvent("");
+        processLog.RegisterPath("");
         foreach (DriveArchiveStore item in drives)
         {
             long fileSize = _sizeEstimator.CalculateGap(context, item);
@@ -769,7 +769,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
         processLog.UnregisterPath("Sorting Drives Step 2");
 
-        processLog.AddEvent("");
+        processLog.RegisterPath("");
 
         // Outdated locks are cleared at most once every 600000 ms, which is 10 minutes.
         if (TimeoutChecks.RestartIfElapsed(ref _watchTimeForSaveLinks, 600000d))
@@ -780,7 +780,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         IEnumerable<DriveArchiveStore> sortedList1 = StorageContainerUtils.GetSortedByFillFactor(firstList, DriveWriters, Throttle);
         processLog.UnregisterPath("Sorting Drives Step 3");
 
-        processLog.AddEvent("");
+        processLog.RegisterPath("");
         IEnumerable<DriveArchiveStore> sortedList2 = StorageContainerUtils.GetSortedByFillFactor(secondList, DriveWriters, Throttle);
 
         processLog.UnregisterPath("Sorting Drives Step 4");
@@ -815,21 +815,21 @@ internal partial class StorageContainer : ArchiveWriterBase2
             {
                 RotatingSessionId sessionId = GetOrAddLimiter(driveInfo.DriveId, description);
                 Guid originalId = sessionId.GetId();
-                entry.session = ArchiveBuilder.Build(attempt, driveInfo, sessionId, Notifier);
+                entry.session = ArchiveBuilder.Build(attempt, driveInfo, sessionId, LinkTable);
 
                 ArchiveTimer b2 = new ArchiveTimer(1500);
-                b2.AddEvent("");
+                b2.RegisterPath("");
 
                 if (TryCreateFileOnDrive(entry.session, out entry.owner))
                 {
                     b2.UnregisterPath("TryCreateCompiledFile");
-                    b2.AddEvent("");
+                    b2.RegisterPath("");
 
                     // The session id is advanced only after a successful creation. If the id
                     // changed, the folder for the previous id is reported to the folder index
                     // generator.
                     sessionId.Advance();
-                    SpaceTracker.AddIndex(driveInfo.DriveId, entry.session.Record.Header.FileSize);
+                    SpaceTracker.AddIndex(driveInfo.DriveId, entry.session.Record.GetVersion().Length);
 
                     Guid currentId = sessionId.GetId();
                     if (!originalId.Equals(currentId))
@@ -846,7 +846,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 // The native header and the links of a failed attempt are released before the next
                 // attempt. Otherwise every failed attempt would leave them behind.
                 ArchiveRecord.FreeNative(entry.session.Pointer);
-                Notifier.RemoveLinks(entry.session.Pointer);
+                LinkTable.RemoveLinks(entry.session.Pointer);
             }
         }
         catch (Exception ex)
@@ -869,14 +869,14 @@ internal partial class StorageContainer : ArchiveWriterBase2
         try
         {
             IDataStream stream = GetDriveManager(file).StorageDrive.ReadSamples(
-                (ArchiveFile)file.Record.ArchiveIndex,
-                file.Record.Header.FileSize,
+                file.Record.GetHeader(),
+                file.Record.GetVersion().Length,
                 false);
             // The record and the result of this lookup are not used.
             StoredRecord storedRecord;
-            Context.TryGetEntry(file.Record.ArchiveIndex.Description, out storedRecord);
+            Context.TryGetEntry(file.Record.GetHeader().Description, out storedRecord);
 
-            archiveFile = new StreamArchiveWriter(file, stream, _locker, Notifier);
+            archiveFile = new StreamArchiveWriter(file, stream, _locker, LinkTable);
         }
         catch (Exception ex)
         {
@@ -927,7 +927,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
                             // it is.
                             if (ArchiveRecord.FromNative(lastFile.Pointer).Status == default(FileStatuses))
                             {
-                                FinishFileWriting(lastFile);
+                                SetFileStatusReading(lastFile);
                             }
                         }
                     }
@@ -942,7 +942,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
     private DriveCacheService GetDriveManager(FileAccessEvent file)
     {
-        return _driveManagers[file.Record.ArchiveIndex.DriveId];
+        return _driveManagers[file.Record.GetHeader().DriveId];
     }
 
     private void DoShortenAndClose(SyncHolder dataForClose)
@@ -958,8 +958,8 @@ internal partial class StorageContainer : ArchiveWriterBase2
             // The file is shortened to its real size. The reduced size curSize is then subtracted
             // from the space counter and from the recorded file size.
             dataForClose.FileWriter.ShrinkFile(out curSize);
-            SpaceTracker.RemoveIndex(dataForClose.FileWriter.CurrentFile.Record.ArchiveIndex.DriveId, curSize);
-            FinishFileWriting(dataForClose.FileWriter.CurrentFile);
+            SpaceTracker.RemoveIndex(dataForClose.FileWriter.CurrentFile.Record.GetHeader().DriveId, curSize);
+            SetFileStatusReading(dataForClose.FileWriter.CurrentFile);
 
             Drive.SetFileSize(dataForClose.FileWriter.CurrentFile, -curSize);
         }
@@ -1048,7 +1048,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 OnFileDeletionScheduled(file);
             }
 
-            if (!TryDeleteFile(file))
+            if (!CheckLastFile(file))
             {
                 newFiles.Add(file);
             }
@@ -1107,7 +1107,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         {
             ChannelDescription description = item.Description;
             HddGuid hddGuid = new HddGuid(description, item.Index);
-            PointD point = GetChannelPoint(hddGuid);
+            PointD point = CreateFileWriter(hddGuid);
             // A single channel with a non-positive value turns off depth-based deletion for the
             // whole archive.
             if (PointD.IsNonPositive(point.Y))
