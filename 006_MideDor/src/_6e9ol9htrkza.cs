@@ -6,17 +6,17 @@ using Basic.Device.Ptz.Enums;
 
 class PtzController5: PtzControllerBase
 {
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.SupportedContiniousMoveDirections = PtzDirectionResolver2.AllDirections;
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.All;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.ManualFocusSupports = true;
 
         // Twenty preset slots are offered; SetPresetPosition shifts each slot index up by one for
         // the camera.
-        CreatePresets(20);
+        InitPresetNames(20);
     }
 
     public PtzController5(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
@@ -25,7 +25,7 @@ class PtzController5: PtzControllerBase
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
    public override void SetPresetPosition(int b)
@@ -35,7 +35,7 @@ class PtzController5: PtzControllerBase
        var presetParam = string.Format("&PTZCTRL.no={0}", b + 1);
        // Preset recall shares the PTZCTRL action request with movement; only the action code and
        // the extra parameter differ.
-       var presetRequest = PtzActionCommands[PtzAction.GotoPreset];
+       var presetRequest = PtzActionCommands[PtzAction.CallPreset];
        SendPtzCommand(presetRequest, presetParam);       
    }
 
@@ -46,20 +46,20 @@ class PtzController5: PtzControllerBase
     /// </summary>
     private static readonly Dictionary<PtzAction, string> PtzActionCommands = new Dictionary<PtzAction, string>()
     {
-        {PtzAction.Stop, "0"},
-        {PtzAction.Up, "2"},
-        {PtzAction.Down, "3"},
-        {PtzAction.Left, "4"},
-        {PtzAction.Right, "5"},
-        {PtzAction.LeftUp, "6"},
-        {PtzAction.RightUp, "7"},
-        {PtzAction.LeftDown, "8"},
-        {PtzAction.RightDown, "9"},
-        {PtzAction.GotoPreset, "11"},
+        {PtzAction.StopMove, "0"},
+        {PtzAction.MoveUp, "2"},
+        {PtzAction.MoveDown, "3"},
+        {PtzAction.MoveLeft, "4"},
+        {PtzAction.MoveRight, "5"},
+        {PtzAction.MoveLeftUp, "6"},
+        {PtzAction.MoveRightUp, "7"},
+        {PtzAction.MoveLeftDown, "8"},
+        {PtzAction.MoveRightDown, "9"},
+        {PtzAction.CallPreset, "11"},
         {PtzAction.ZoomIn, "13"},
         {PtzAction.ZoomOut, "14"},
-        {PtzAction.FocusIn, "15"},
-        {PtzAction.FocusOut, "16"},
+        {PtzAction.FocusNear, "15"},
+        {PtzAction.FocusFar, "16"},
     };
 
 
@@ -67,11 +67,11 @@ class PtzController5: PtzControllerBase
     /// The camera takes one speed for both axes, so the faster axis sets it. For example, pan -3
     /// and tilt 5 send speed=5; the sign only picks the direction.
     /// </summary>
-    protected override void MovePanTilt(int b, int c)
+    protected override void MoveContinuous(int b, int c)
     {
         // The direction comes from the signs of both speeds. Only actions listed in
         // PtzActionCommands can be looked up below.
-        PtzAction action = PtzDirectionResolver2.GetPtzAction(b, c);
+        PtzAction action = PtzCommandHelper.GetPtzAction(b, c);
 
         int panSpeed = Math.Abs(b);
         int tiltSpeed = Math.Abs(c);
@@ -86,13 +86,13 @@ class PtzController5: PtzControllerBase
     /// <summary>
     /// The speed argument is ignored; the zoom request carries no speed parameter.
     /// </summary>
-    protected override void ZoomIn(int b)
+    protected override void ZoomInContinuous(int b)
     {
         var zoomInCmd = PtzActionCommands[PtzAction.ZoomIn];
         SendPtzCommand(zoomInCmd);
     }
 
-    protected override void ZoomOut(int b)
+    protected override void ZoomOutContinuous(int b)
     {
         var zoomOutCmd = PtzActionCommands[PtzAction.ZoomOut];
         SendPtzCommand(zoomOutCmd);
@@ -101,21 +101,21 @@ class PtzController5: PtzControllerBase
     /// <summary>
     /// Near focus maps to the FocusIn code and far focus to FocusOut.
     /// </summary>
-    protected override void FocusNear(int b)
+    protected override void FocusNearContinuous(int b)
     {
-        var focusInCmd = PtzActionCommands[PtzAction.FocusIn];
+        var focusInCmd = PtzActionCommands[PtzAction.FocusNear];
         SendPtzCommand(focusInCmd);
     }
 
-    protected override void FocusFar(int b)
+    protected override void FocusFarContinuous(int b)
     {
-        var focusOutCmd = PtzActionCommands[PtzAction.FocusOut];
+        var focusOutCmd = PtzActionCommands[PtzAction.FocusFar];
         SendPtzCommand(focusOutCmd);
     }
 
     public override void Stop()
     {
-        var haltCmd = PtzActionCommands[PtzAction.Stop];
+        var haltCmd = PtzActionCommands[PtzAction.StopMove];
         SendPtzCommand(haltCmd);
     }
 
@@ -126,7 +126,7 @@ class PtzController5: PtzControllerBase
     private void SendPtzCommand(string ptzAction, string parameterString = "")
     {
         string uri = @"/cgi-bin/control.cgi?action=update&group=PTZCTRL&channel=0" + String.Format("&PTZCTRL.action={0}", ptzAction) + String.Format("{0}", parameterString);
-        HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, uri);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, uri);
     }       
 }
 
@@ -184,8 +184,8 @@ public class SanetronPlugin : Gardalor.IPlugin
         devTypeRegInfo.DevTypeBrandName = BrandName;
 
         devTypeRegInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Zoom
-            | Gardalor.IpDevices.Registration.DevType_Capabilities.IPtz
-            | Gardalor.IpDevices.Registration.DevType_Capabilities.SubStreams;
+            | Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz
+            | Gardalor.IpDevices.Registration.DevType_Capabilities.Substreams;
 
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
         {
@@ -195,8 +195,8 @@ public class SanetronPlugin : Gardalor.IPlugin
         devTypeRegInfo.GetCameraService =
             (conParam, subParams) =>
             {
-                var service = new CameraService(conParam, subParams);
-                service.PtzControl = new PtzController5(conParam);
+                var service = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams);
+                service.PtzController = new PtzController5(conParam);
                 service.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(SeeComSnpRtspStream);
                 service.StreamTypeMap[Gardalor.IpDevices.ChannelStreamTypes.Tv] = typeof (SeeComSnpRtspStream);
                 // The two additional stream types are mapped only when exactly two sub-stream
@@ -216,7 +216,7 @@ public class SanetronPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(DeviceTypeGuidString),
             StreamFormat = Gardalor.Config.VideoStreamFormats.JPEGMpeg4,
 
-            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.FixedTcp
+            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Tcp
                 | Gardalor.IpDevices.Registration.NetworkConnectionTypes.Udp,
 
             Capabilities =

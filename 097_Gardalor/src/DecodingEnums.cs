@@ -329,6 +329,9 @@ namespace Gardalor.IpDevices
 		// The SeeCom SNP AF type's (006 DevTypeRegistrar2.cs) two overlay streams (served by its alarm stream); nothing fixes their bits.
 		MainVideoOverlay = 1L << 57,
 		MainPrimaryOverlay = 1L << 58,
+		// The Sanetron type's (006 _6e9ol9htrkza.cs) second main stream and second extra stream; nothing fixes their bits.
+		Tv = 1L << 59,
+		Additional2 = 1L << 60,
 	}
 }
 

@@ -13,9 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug4, session 17): the SeeCom, Dynacolor (EVC) and ProxisCctv plug-ins loaded by the
-    // server's plug-in host, an SNP AF channel streaming from a stand-in RTSP camera and the SNP AF alarm stream polling
-    // a stand-in web camera's inputs, on 127.0.0.1.
+    // Issues 29-31, 24 (part devPlug4, session 17): the SeeCom, Dynacolor (EVC), ProxisCctv and Sanetron plug-ins loaded
+    // by the server's plug-in host, an SNP AF channel streaming from a stand-in RTSP camera, the SNP AF alarm stream
+    // polling a stand-in web camera's inputs and the Sanetron PTZ driving one, on 127.0.0.1.
     [Collection("LogFacade.LogManager")] // the plug-ins and their drivers log through the host's camera log manager
     public class DevPlug4Tests
     {
@@ -23,7 +23,7 @@ namespace Backend.Tests
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
-        // The three plug-ins register their types with the server's host; a channel of the SNP AF type (its H.264 main
+        // The four plug-ins register their types with the server's host; a channel of the SNP AF type (its H.264 main
         // stream, SeeComSnpAfSeekingSubStream) asks the camera's RTSP port (the channel's port 554) for the base path (the
         // main stream's, no "/1") and hands the key frame to the server's main stream.
         [Fact]
@@ -35,7 +35,7 @@ namespace Backend.Tests
                 { SeeComPlugin.SncDeviceTypeGuid, "SeeCOM SNC series" }, { SeeComPlugin.SnpDeviceTypeGuid, "SeeCOM SNP series" },
                 { SeeComPlugin.SnpAfDeviceTypeGuid, "SeeCOM SNP AF Series" }, { "A3CE5560-5C7E-4BC4-B5D1-F1AADF5DEC35", "PROXISCCTV PX-IP series" },
                 { "B1BCFC4B-00F7-4ACE-9E9B-ED8F299558F7", "PROXISCCTV PX-PT series" }, { "E8A69892-EA34-4D82-A318-0D6DDE964813", "EVC-DN series" },
-                { "B14C9AA0-B8D3-4EA4-AE11-B66C5A329B22", "EVC-PT series" }
+                { "B14C9AA0-B8D3-4EA4-AE11-B66C5A329B22", "EVC-PT series" }, { SanetronPlugin.DeviceTypeGuidString, "SANETRON SN-NH6RC130H" }
             };
             foreach (var name in names)
             {
@@ -115,6 +115,39 @@ namespace Backend.Tests
                     LiveStreamStop.Await(driver.StopSessionInternal, driver);
                 }
                 lock (requests) Assert.Equal("GET /vb.htm?paratest=dicurstatus", requests[0]);
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
+        // PtzController5 (the Sanetron channel's PTZ, as its camera service hands it): a move goes as the action of its
+        // direction with the faster axis' speed, a preset as action 11 with the camera's number (the server's plus one),
+        // the stop as action 0, each a GET of the camera's PTZCTRL group.
+        [Fact]
+        public void SanetronPtzSendsTheMovePresetAndStopActions()
+        {
+            const string group = "/cgi-bin/control.cgi?action=update&group=PTZCTRL&channel=0&PTZCTRL.action=";
+            var paths = new[] { group + "6&PTZCTRL.speed=5", group + "11&PTZCTRL.no=1", group + "0" };
+            var requests = new List<string>();
+            var web = DevRtspTests.WebCamera(paths.ToDictionary(path => path, path => "OK"), requests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "ptz", DevTypeId = new Guid(SanetronPlugin.DeviceTypeGuidString), IsPTZ = true,
+                    Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main)
+                };
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+                var ptz = ((CameraStreamProvider)cameraService).GetPtzController();
+                Assert.IsType<PtzController5>(ptz);
+                ptz.Reinitialization();
+                ptz.ContiniousMove(-3, 5);
+                ptz.SetPresetPosition(0);
+                ptz.Stop();
+                lock (requests) Assert.Equal(paths.Select(path => "GET " + path), requests);
             }
             finally
             {

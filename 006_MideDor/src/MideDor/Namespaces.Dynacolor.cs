@@ -2,3 +2,5 @@
 // declared here so that those directives resolve.
 namespace Gardalor.Api { }
 namespace Gardalor.IpDevices.Alarms { }
+// The namespace that _6e9ol9htrkza.cs (part devPlug4) imports while no built file declares it.
+namespace Gardalor.IpDevices.Control { }

@@ -41,5 +41,7 @@ namespace Gardalor.Config
         Custom = 40,
         /// <summary>The sample reader's (006 MacroscopPlugin8) timestamped-folder format: each file one picture.</summary>
         VPU,
+        /// <summary>JPEG pictures and MPEG-4 from one device (006 _6e9ol9htrkza.cs, Sanetron); nothing fixes its number.</summary>
+        JPEGMpeg4 = 50,
     }
 }
