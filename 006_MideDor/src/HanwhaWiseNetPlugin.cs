@@ -83,11 +83,11 @@ class HanwhaWiseNetPlugin : IPlugin
 			DevTypeModelName = _listIdModel[model],
 		};
 
-		devTypeInfo.Capabilities = DevType_Capabilities.HasPTZ | DevType_Capabilities.HasMixedModeSupport
-								 | DevType_Capabilities.InputDeviceTime | DevType_Capabilities.InputCameraTimeZone
-								 | DevType_Capabilities.RtspMotionJpegSupports | DevType_Capabilities.SupportsMultiCastVideoStreamType
-								 | DevType_Capabilities.UsesNamedPresets | DevType_Capabilities.FullDuplexAudioSupports
-								 | DevType_Capabilities.UserDefinedAreasSupports;
+		devTypeInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.MultiformatStreamSupport
+								 | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport
+								 | DevType_Capabilities.HasNormalJpgStream | DevType_Capabilities.None
+								 | DevType_Capabilities.PresetsSupport | DevType_Capabilities.Audio | DevType_Capabilities.OutputSound
+								 | DevType_Capabilities.MotionDetection;
 
 		devTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
 		{
@@ -106,10 +106,10 @@ class HanwhaWiseNetPlugin : IPlugin
 
 				// Main and I-frame-only main streams share one source type; the resolver picks the
 				// profile.
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(WiseNetStreamSource);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(WiseNetStreamSource);
 				cameraService.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(WiseNetStreamSource);
 
-				cameraService.StreamClasses[ChannelStreamTypes.DetectionStream] = typeof(MideDor.DevCon.Hanwha.Models.WiseNet.Detection.Hanwha_WiseNet_DetectionSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Hanwha.Models.WiseNet.Detection.Hanwha_WiseNet_DetectionSubStream);
 
 				// Sub-stream sources are mapped only when two stream parameter sets are supplied.
 				if (subParams.Length == 2)
@@ -130,13 +130,13 @@ class HanwhaWiseNetPlugin : IPlugin
 			DeviceTypeGuid = model,
 			
 			StreamFormat = VideoStreamFormats.Jpeg,
-			ConnectionType = NetworkConnectionTypes.RTSP_Push,
+			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 			Capabilities =
 			{
-				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream
+				SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 									 | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly
-									 | ChannelStreamTypes.DetectionStream,
+									 | ChannelStreamTypes.MdStream,
 				SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Mode, DeviceParameters.Mode }
 			}
 		};
@@ -148,13 +148,13 @@ class HanwhaWiseNetPlugin : IPlugin
 			DeviceTypeGuid = model,
 
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.RTSP_Push,
+			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 			Capabilities =
 			{
-				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream
+				SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 									 | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly
-									 | ChannelStreamTypes.DetectionStream,
+									 | ChannelStreamTypes.MdStream,
 				SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Mode, DeviceParameters.Mode }
 			}
 		};
@@ -167,13 +167,13 @@ class HanwhaWiseNetPlugin : IPlugin
 			DeviceTypeGuid = model,
 
 			StreamFormat = VideoStreamFormats.H265,
-			ConnectionType = NetworkConnectionTypes.RTSP_Push,
+			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 			Capabilities =
 			{
-				SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream
+				SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 									 | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly
-									 | ChannelStreamTypes.DetectionStream,
+									 | ChannelStreamTypes.MdStream,
 				SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Mode, DeviceParameters.Mode }
 			}
 		};

@@ -329,6 +329,9 @@ namespace Gardalor.IpDevices
 		// The SeeCom SNP AF type's (006 DevTypeRegistrar2.cs) two overlay streams (served by its alarm stream); nothing fixes their bits.
 		MainVideoOverlay = 1L << 57,
 		MainPrimaryOverlay = 1L << 58,
+		// The Hanwha WiseNet type's (006 HanwhaWiseNetPlugin.cs) key-frame-only copies of its main and extra stream; nothing fixes their bits.
+		MainStreamIframeOnly = 1L << 59,
+		SubStreamIframeOnly = 1L << 60,
 	}
 }
 

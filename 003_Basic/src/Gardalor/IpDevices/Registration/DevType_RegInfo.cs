@@ -322,6 +322,8 @@ namespace Gardalor.IpDevices.Registration
         MacroscopMpeg4_FrameRate = 1L << 8,
         MacroscopMpeg4_Resolution = 1L << 9,
         MacroscopMpeg4_CompressionRate = 1L << 10,
+        // The Hanwha WiseNet type's (006 HanwhaWiseNetPlugin.cs) extra parameter, twice a stream; nothing reads it.
+        Mode = 5,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>

@@ -1,0 +1,6 @@
+// The namespaces that HanwhaWiseNetPlugin.cs (part devPlug5) imports ("using") while no built file declares them:
+// declared here so that those directives resolve.
+namespace Gardalor.IpDevices.SharedDeviceConnections { }
+namespace Gardalor.IpDevices.Util.RtspClient.TimeLimited { }
+namespace Gardalor.IpDevices.VideoRecordersAndNVR.NVRs { }
+namespace Gardalor.IpDevices.VideoRecordersAndNVR.VideoEncoders { }
