@@ -332,6 +332,9 @@ namespace Gardalor.IpDevices
 		// The Sanetron type's (006 _6e9ol9htrkza.cs) second main stream and second extra stream; nothing fixes their bits.
 		Tv = 1L << 59,
 		Additional2 = 1L << 60,
+		// The Hanwha WiseNet type's (006 HanwhaWiseNetPlugin.cs) key-frame-only copies of its main and extra stream; nothing fixes their bits.
+		MainStreamIframeOnly = 1L << 61,
+		SubStreamIframeOnly = 1L << 62,
 	}
 }
 
