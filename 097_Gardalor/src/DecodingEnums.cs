@@ -334,7 +334,7 @@ namespace Gardalor.IpDevices
 		Additional2 = 1L << 60,
 		// The Hanwha WiseNet type's (006 HanwhaWiseNetPlugin.cs) key-frame-only copies of its main and extra stream; nothing fixes their bits.
 		MainStreamIframeOnly = 1L << 61,
-		SubStreamIframeOnly = 1L << 62,
+		SubStreamIframeOnly = 1L << 63,
 	}
 }
 
