@@ -13,7 +13,7 @@ internal class FileMediaChunkHeaderFactory311
         ArchiveTimer currentDebugInfo = new ArchiveTimer(1500);
         currentDebugInfo.RegisterPath("");
         int dbDceMetaDataSize = chunk.GetSize();
-        StoredRecord2 mediaHeader = new StoredRecord2(prevChunkEndPosition, dbDceMetaDataSize, chunkDownPosition, validPxlChunksTimeRange.TimeStamp, state.ChunkIndex, 0);
+        StoredRecord2 mediaHeader = new StoredRecord2(prevChunkEndPosition, dbDceMetaDataSize, chunkDownPosition, validPxlChunksTimeRange.TimeStamp, validPxlChunksTimeRange.DependenciesCount, state.ChunkIndex);
         currentDebugInfo.UnregisterPath("new FileMediaChunkHeader");
         currentDebugInfo.RegisterPath("");
         // The version has to be set before HeaderTotalLength is read below.

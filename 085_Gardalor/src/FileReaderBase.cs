@@ -146,9 +146,9 @@ internal abstract class FileReaderBase : IDisposable, IArchiveSearcher
                 if (_lastReadFileLink == null)
                     break;
 
-                // Records with a non-zero size are skipped unless the read is backward and not
-                // playing.
-                var requiresSources = readRequest.ReadForvard || readRequest.OnlyIFrames;
+                // Records with a non-zero size (frames that depend on earlier ones) are skipped when
+                // the read is backward or takes only I-frames.
+                var requiresSources = !readRequest.ReadForvard || readRequest.OnlyIFrames;
                 var restartReading = false;
                 // Chunks closer in time to the previous one than Discontinuity (milliseconds) are
                 // skipped; e.g. with Discontinuity 500, chunks 0.3 s apart give 300 < 500 and the

@@ -29,10 +29,10 @@ internal class FileReaderHelpers
         DateTime? lastChunkTime,
         ref int redirectionCounter)
     {
-        // Backward reads follow CreatedTicks and forward reads follow UpdatedTicks as the position
-        // of the next record.
-        var nextPosition = !readRequest.ReadForvard ? current.CreatedTicks : current.UpdatedTicks;
-        return GetNextFileLink(current.Offset, nextPosition, !readRequest.ReadForvard, readRequest.SkipTime,
+        // Forward reads follow CreatedTicks (where the next record starts) and backward reads follow
+        // UpdatedTicks (the previous record's offset) as the position of the next record.
+        var nextPosition = readRequest.ReadForvard ? current.CreatedTicks : current.UpdatedTicks;
+        return GetNextFileLink(current.Offset, nextPosition, readRequest.ReadForvard, readRequest.SkipTime,
             reader, caller, lastChunkTime, ref redirectionCounter);
     }
 

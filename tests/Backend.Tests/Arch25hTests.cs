@@ -157,8 +157,9 @@ namespace Backend.Tests
 
         private static readonly DateTime Start = new DateTime(2026, 12, 16, 10, 0, 0, DateTimeKind.Utc);
 
-        // Writes one file of the stream: a key frame each second after Start, each record's header linking forward to
-        // the next (the last to none), its data the frame's chunk; then recovers the file as after a restart.
+        // Writes one file of the stream: a key frame each second after Start, each record's header linking, as the
+        // writer does, to where the next starts and back to the previous (the first to none), its data the frame's
+        // chunk; then recovers the file as after a restart.
         private static void WriteFile(DriveSource source, Guid driveId, ArchiveMediaDescriptionKey description,
             Guid sequence, List<IntPtr> handles, params int[] seconds)
         {
@@ -170,7 +171,7 @@ namespace Backend.Tests
                 var head = new byte[identity.Size];
                 BinarySerializer.Write(identity, head, 0);
                 stream.Write(head, 0, head.Length);
-                long offset = head.Length;
+                long offset = head.Length, previous = -1L;
                 for (var i = 0; i < seconds.Length; i++)
                 {
                     var data = new MediaChunkData
@@ -182,12 +183,13 @@ namespace Backend.Tests
                     var payload = new byte[data.SerializedSize];
                     data.WriteTo(payload, 0);
                     var end = offset + StoredRecord2.SerializedSize + payload.Length;
-                    var record = new StoredRecord2(offset, payload.Length, end, i == seconds.Length - 1 ? -1L : end,
+                    var record = new StoredRecord2(offset, payload.Length, end, previous,
                         Start.AddSeconds(seconds[i]), 0, 0);
                     var header = new byte[StoredRecord2.SerializedSize];
                     record.WriteTo(header, 0);
                     stream.Write(header, 0, header.Length);
                     stream.Write(payload, 0, payload.Length);
+                    previous = offset;
                     offset = end;
                 }
             }

@@ -14,7 +14,8 @@ namespace Backend.Tests
     // Issue 25 (part arch25j): the archive engine's file writer. Frames written by StreamArchiveWriter (ArchiveWriterBase,
     // each chunk's header and data made by FileMediaChunkHeaderFactory311) into a file preallocated on a
     // DriveArchiveStore drive are recovered after a restart (FileRecovery) and read back by time through the built read
-    // side, as in Arch25hTests; a chunk that does not fit closes the file for writing.
+    // side, as in Arch25hTests; a chunk that does not fit closes the file for writing. Odd frames depend on the key frame
+    // before them: a forward read gives every frame in one read, each record's links lead on and back as the readers take them; the writer marks the key frames as the recovery does.
     public class Arch25jTests
     {
         private static readonly DateTime Start = new DateTime(2026, 12, 16, 11, 0, 0, DateTimeKind.Utc);
@@ -48,7 +49,8 @@ namespace Backend.Tests
                     do
                     {
                         var chunk = MediaChunk.Create(source.Description,
-                            new ArchiveChunkDataForInsert(Start.AddSeconds(written), new FrameId { SeqId = sequence, NumInSeq = written }, 0, FrameEncodingFormats.H264I, false),
+                            new ArchiveChunkDataForInsert(Start.AddSeconds(written), new FrameId { SeqId = sequence, NumInSeq = written }, written % 2,
+                                written % 2 == 0 ? FrameEncodingFormats.H264I : FrameEncodingFormats.H264P, false),
                             null, new ByteArrayReference(new byte[] { 0, 0, 0, 1, (byte)written }));
                         result = writer.OpenRecord(new FileMediaChunkReadState(chunk));
                         if (result.WritingStatuses == WritingStatuses.Success)
@@ -67,6 +69,8 @@ namespace Backend.Tests
                 using (var stream = source.Store.OpenStream(key))
                     Assert.True(FileRecovery.TryRecover(key, stream, out handle, out snapshot, out validLength));
                 handles.Add(handle);
+                // The writer marked the key frames, as the recovery does.
+                Assert.Equal(snapshot.Files, links.GetLinks(handles[0]).Files);
                 source.Links.SetLinks(handle, snapshot);
                 var file = new FileAccessEvent(ArchiveRecord.FromNative(handle), handle);
                 source.Keys[file] = key;
@@ -82,12 +86,12 @@ namespace Backend.Tests
                         using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start.AddSeconds(second), SearchTypes.AfterOrEqual), source.Description))
                         {
                             MediaStreamStatuses status;
-                            var read = frames.Read(new ReadParams { FramesCount = 1, ReadForvard = true }, out status);
+                            // From the first frame: all of them, in order, in one read; from the last: that one.
+                            var read = frames.Read(new ReadParams { FramesCount = written - second, ReadForvard = true }, out status);
                             Assert.Equal(MediaStreamStatuses.OK, status);
-                            var frame = Assert.Single(read);
-                            Assert.Equal(Start.AddSeconds(second), frame.Chunk.TimeStamp);
-                            Assert.Equal(sequence, frame.Chunk.Id.SeqId);
-                            Assert.Equal(second, frame.Chunk.Id.NumInSeq);
+                            Assert.Equal(Enumerable.Range(second, written - second).Select(s => Start.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
+                            Assert.Equal(Enumerable.Range(second, written - second).Select(s => (long)s), read.Select(f => f.Chunk.Id.NumInSeq));
+                            Assert.All(read, f => Assert.Equal(sequence, f.Chunk.Id.SeqId));
                         }
                     }
                 }

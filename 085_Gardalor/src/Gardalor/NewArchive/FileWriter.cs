@@ -127,8 +127,9 @@ namespace Gardalor.NewArchive
 					_previousFileSize = previousFileSize;
 				}
 				timer.RegisterPath("");
-				// _previousFileSize now holds the start offset of the chunk just written.
-				_writeHistory.RecordWrite(header1.DataFromSql.DependenciesCount == 0, lastUpdate, _previousFileSize);
+				// _previousFileSize now holds the start offset of the chunk just written; a frame that
+				// depends on others gets no mark (as FileRecovery: record Size > 0).
+				_writeHistory.RecordWrite(header1.DataFromSql.DependenciesCount > 0, lastUpdate, _previousFileSize);
 				// Links are published again at least every 1000 ms while writing continues.
 				_fileClosedForWriting = false;
 				if (TimeoutChecks.RestartIfElapsed(ref _lastWriteTimeForLongTimeOffsetStopwatchTotalMs, TimeOffsetCheckDelayMs))
