@@ -1,11 +1,12 @@
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Pattern;
+using System.Threading;
 
 /// <summary>
 /// Базовый поставщик кадров из потока JPEG изображений.
 /// </summary>
-public abstract class JpegStreamProviderBase : BaseFrameProvider
+public abstract class JpegStreamProviderBase : HttpStreamSourceBase
 {
     private FrameAssembler3 _videoFrameDecoder;
 
@@ -15,27 +16,27 @@ public abstract class JpegStreamProviderBase : BaseFrameProvider
     {
     }
 
-    protected override void RunReceiveLoop()
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        // Created on each call of RunReceiveLoop, with a fresh FrameDecoded subscription.
-        _videoFrameDecoder = new FrameAssembler3(ReferencedBytes);
-        _videoFrameDecoder.FrameReceived += OnFrameDecoded;
-        var reader = ServiceLocator.CreateBorderReader<IChunkSource>(StreamSource);
-        // Бесконечный процесс опроса камеры.
-        while (true)
+        // Created on each call of PlaybackLoop, with a fresh FrameDecoded subscription.
+        _videoFrameDecoder = new FrameAssembler3(memoryManager);
+        _videoFrameDecoder.FrameReceived += new System.Action<Gardalor.Frames.Video.RawVideoFrame>(PushFrame);
+        var reader = frameAssembler.CreateParser<PatternParser2>(frameSource);
+        // Опрос камеры до остановки.
+        while (!token.IsCancellationRequested)
         {
-            var packet = reader.ReadPacket();
+            var packet = reader.ReadChunk(token);
             ProcessPacket(packet);
         }
     }
 
-    protected override ChunkParser CreateParser()
+    protected override ChunkParser CreateRtpParser()
     {
         // FF D8 and FF D9 are the JPEG start-of-image and end-of-image markers, so each packet
         // spans one picture.
         var startMarker = new byte[] { 0xff, 0xd8 };
         var endMarker = new byte[] { 0xff, 0xd9 };
-        return new BorderPatternMatcher(TextEncoding, startMarker, endMarker, IncomingBorder.TotalSearch);
+        return new BorderPatternMatcher(responseStream, startMarker, endMarker, IncomingBorder.Both);
     }
 
     private void ProcessPacket(ByteDataChunk packet)

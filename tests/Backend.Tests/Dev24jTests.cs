@@ -53,6 +53,12 @@ namespace Backend.Tests
         // (SPS, PPS, IDR slice) until the client hangs up, any other gets 404.
         private static TcpListener Camera(List<string> requests, params string[] served)
         {
+            return Camera(requests, "video/h264", StartCode.Concat(Sps).Concat(StartCode).Concat(Pps).Concat(StartCode).Concat(Idr).ToArray(), served);
+        }
+
+        // The same camera sending `part` of `contentType` over and over (part dev24k's JPEG stream too).
+        internal static TcpListener Camera(List<string> requests, string contentType, byte[] part, string[] served)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() =>
@@ -75,12 +81,11 @@ namespace Backend.Tests
                                     string line = request.Substring(0, request.IndexOf("\r\n"));
                                     lock (requests) requests.Add(line);
                                     bool ok = served.Contains(line);
-                                    var head = Encoding.ASCII.GetBytes(ok ? "HTTP/1.1 200 OK\r\nContent-Type: video/h264\r\n\r\n" : "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n");
+                                    var head = Encoding.ASCII.GetBytes(ok ? "HTTP/1.1 200 OK\r\nContent-Type: " + contentType + "\r\n\r\n" : "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n");
                                     stream.Write(head, 0, head.Length);
                                     while (ok)
                                     {
-                                        var frame = StartCode.Concat(Sps).Concat(StartCode).Concat(Pps).Concat(StartCode).Concat(Idr).ToArray();
-                                        stream.Write(frame, 0, frame.Length);
+                                        stream.Write(part, 0, part.Length);
                                         Thread.Sleep(20);
                                     }
                                 }

@@ -25,6 +25,8 @@ namespace Gardalor
         Low = 11,
         // The multicast streams: the main one (sent on the multicast port) and the alternative one (on the next port).
         Constant = Main,
+        // 006's HTTP cameras ask the first image path (/image1) for it.
+        Multicast = Main,
         VideoAudio = Extra,
         // The gateway's names (098): its default stream is the main one; the alternative one is asked for as the
         // secondary (its HLS, which maps it to the channel's Sub stream) or as the alternative.
