@@ -8,7 +8,7 @@ using Basic.Parsing.TransportLevel;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
-internal class PrefixedChunkParser : ChunkParserBase
+internal class PrefixedChunkParser : FrameParserBase
 {
 	#region Private fields
 
@@ -23,7 +23,7 @@ internal class PrefixedChunkParser : ChunkParserBase
 	/// <summary>
 	/// Gets parser type
 	/// </summary>
-	public override ParserType ParserKind
+	public override ParserType ParserType
 	{
 		get
 		{
@@ -35,7 +35,7 @@ internal class PrefixedChunkParser : ChunkParserBase
 	/// Initializes parser using some parameters instance
 	/// </summary>
 	/// <param name="parameters">Some parameters instance</param>
-	public override void InitializeFromParameters( IChunkSource parameters )
+	public override void InitializeParameters( ParserParameters parameters )
 	{
 		base.InitializeParameters( parameters );
 
@@ -52,7 +52,7 @@ internal class PrefixedChunkParser : ChunkParserBase
 		_chunkLength = parameter.PrefixLength;
 		// TryFindChunk searches only when strictly more than one full chunk length of bytes is
 		// available.
-		MinimumDataLength = _chunkLength;
+		RequiredLength = _chunkLength;
 	}
 
 	/// <summary>
@@ -69,22 +69,22 @@ internal class PrefixedChunkParser : ChunkParserBase
 			if( result )
 				break;
 
-			if( AvailableLength <= MinimumDataLength )
+			if( dataRecievedCount <= RequiredLength )
 				ReadMoreData();
 		}
 
 		// When cancellation ends the loop first, this returns whatever CurrentChunk already holds,
 		// which can be an earlier chunk.
-		return CurrentChunk;
+		return DataChunk;
 	}
 	#endregion
 
 	private bool TryFindChunk()
 	{
-		if( AvailableLength <= MinimumDataLength )
+		if( dataRecievedCount <= RequiredLength )
 			return false;
 
-		_prefixPosition = RtspResponseParser.IndexOf( DataBuffer, _prefix, ReadOffset, AvailableLength );
+		_prefixPosition = ByteSearch.IndexOf( Buffer, _prefix, StartOffset, dataRecievedCount );
 
 		if( _prefixPosition != -1 )
 		{
@@ -94,8 +94,8 @@ internal class PrefixedChunkParser : ChunkParserBase
 
 		// Keeps the last prefix-length bytes, because a prefix may be split across two reads. With
 		// 1000 bytes filled and an 8-byte prefix, the next search starts at 992.
-		ReadOffset = FilledLength - _prefix.Length;
-		AvailableLength = FilledLength - ReadOffset;
+		StartOffset = DataEnd - _prefix.Length;
+		dataRecievedCount = DataEnd - StartOffset;
 
 		return false;
 	}
@@ -104,33 +104,33 @@ internal class PrefixedChunkParser : ChunkParserBase
 	{
 		// The prefix ends exactly at the end of the filled data, so it is moved to the buffer
 		// start and the rest of the chunk is appended after it.
-		if( ( _prefixPosition + _prefix.Length ) == FilledLength )
+		if( ( _prefixPosition + _prefix.Length ) == DataEnd )
 		{
-			Buffer.BlockCopy( DataBuffer, _prefixPosition, DataBuffer, 0, _prefix.Length );
+			System.Buffer.BlockCopy( Buffer, _prefixPosition, Buffer, 0, _prefix.Length );
 			_prefixPosition = 0;
-			FilledLength = _prefix.Length;
+			DataEnd = _prefix.Length;
 		}
 
 		// The chunk starts at the prefix itself, so the prefix is counted inside the chunk length.
-		ReadOffset = _prefixPosition + _chunkLength;
-		AvailableLength = FilledLength - ReadOffset;
-		CurrentChunk.BeginOffset = _prefixPosition;
-		CurrentChunk.Length = _chunkLength;
+		StartOffset = _prefixPosition + _chunkLength;
+		dataRecievedCount = DataEnd - StartOffset;
+		DataChunk.BeginOffset = _prefixPosition;
+		DataChunk.Length = _chunkLength;
 	}
 
 	private void ReadMoreData()
 	{
 		// Unread bytes are moved to the front only when no prefix has been located and less than
 		// 102400 bytes of capacity remain. This makes room for the read below.
-		if( _prefixPosition == -1 && ( BufferCapacity - FilledLength ) < 102400 )
+		if( _prefixPosition == -1 && ( BufferCapacity - DataEnd ) < 102400 )
 		{
-			Buffer.BlockCopy( DataBuffer, ReadOffset, DataBuffer, 0, FilledLength - ReadOffset );
-			FilledLength -= ReadOffset;
-			ReadOffset = 0;
-			AvailableLength = FilledLength - ReadOffset;
+			System.Buffer.BlockCopy( Buffer, StartOffset, Buffer, 0, DataEnd - StartOffset );
+			DataEnd -= StartOffset;
+			StartOffset = 0;
+			dataRecievedCount = DataEnd - StartOffset;
 		}
 
-		base.ReadMoreData( 102400 );
+		ReadFromStream( 102400 );
 	}
 }
 
@@ -138,7 +138,7 @@ internal class PrefixedChunkParser : ChunkParserBase
 /// The constructor's terminatingSequence becomes the prefix that is searched for, and maximumSize
 /// becomes the fixed chunk length.
 /// </summary>
-internal class StreamParserParameters : IChunkSource
+internal class StreamParserParameters : ParserParameters
 {
 	private readonly byte[] _prefixBytes;
 	private readonly int _prefixLength;

@@ -13,5 +13,7 @@ namespace Basic.Parsing.TransportLevel
         HttpPayloadParser,
         /// <summary>A device's own packets, each a 16-byte header and its payload, on one stream (006 MideDorConnection's StreamWorker).</summary>
         One_Stream_With_RTD,
+        /// <summary>Fixed-length byte chunks, each starting at a prefix (006 MideDor15's PrefixedChunkParser).</summary>
+        Byte,
     }
 }
