@@ -10,20 +10,20 @@ public class IpCamHttpStream : IpCamHttpStreamBase
     public IpCamHttpStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address,
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address,
             AddressPart.Address, conParams.Address);
         // Uses port 80 when the address has none.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address,
             AddressPart.Port, "80"));
-        requestPath = "/ipcam/";
-        if (subParams.StreamType == StreamTypes.Main)
-            requestPath +=  "avc.cgi";
+        auxiliaryText = "/ipcam/";
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
+            auxiliaryText +=  "avc.cgi";
         else
-            requestPath += "avccif.cgi";
+            auxiliaryText += "avccif.cgi";
 
         // Audio is requested only when sound is enabled for the connection.
         if (conParams.IsSoundOn)
-            requestPath += "?audiostream=1";
-        streamUrl = string.Format("http://{0}:{1}{2}",  host, port,  requestPath);
+            auxiliaryText += "?audiostream=1";
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}",  ipAddress, port,  auxiliaryText);
     }
 }

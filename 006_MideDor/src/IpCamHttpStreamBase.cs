@@ -11,39 +11,39 @@ using Basic.Utils.Network;
 /// </summary>
 public abstract class IpCamHttpStreamBase : LegacyHttpCameraStream
 {
-    private readonly CameraSettings nalUnitValidator;
-    private VideoFrameSource videoFrameSource;
-    private SoundFrameSource soundFrameSource;
+    private readonly VideoCodec2 nalUnitValidator;
+    private VideoStreamDecoder videoFrameSource;
+    private AudioFrameDispatcher soundFrameSource;
 
-    private readonly AudioCodec audioCodec = new G711UCodec();
+    private readonly CodecBase audioCodec = new G711UCodec();
     protected IpCamHttpStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
         // NAL unit validation is off unless the "usenalunitvalidation" setting enables it.
-        bool useValidation = GetBoolSetting("usenalunitvalidation", false);
-        nalUnitValidator = new NalUnitValidator(useValidation);
+        bool useValidation = GetAdditionalParam("usenalunitvalidation", false);
+        nalUnitValidator = new H264VideoCodec(useValidation);
     }
 
     protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // Sources are built per read loop, so each reconnect starts with fresh frame state.
-        videoFrameSource = new VideoFrameSource(memoryManager);
-        videoFrameSource.FrameReady += new Action<RawVideoFrame>(OnVideoFrame);
-        soundFrameSource = new SoundFrameSource(memoryManager);
-        soundFrameSource.FrameReady += new Action<Gardalor.Frames.Sound.RawSoundFrame>(OnSoundFrame);
+        videoFrameSource = new VideoStreamDecoder(memoryManager);
+        videoFrameSource.FrameReceived += PushFrame;
+        soundFrameSource = new AudioFrameDispatcher(memoryManager);
+        soundFrameSource.FrameReceived += PushSecondaryFrame;
 
 
-        ChunkReader chunkReader = new ChunkReader(dataStream);
+        LegacyHttpParser chunkReader = new LegacyHttpParser(stream);
 
-        while (!isStopping && !cancellationToken.IsCancellationRequested)
+        while (!isRunning && !cancellationToken.IsCancellationRequested)
         {
             ByteDataChunk chunk = chunkReader.ReadChunk(cancellationToken);
             // Routing relies on the content type of the current chunk; chunks of other types are
             // read and dropped.
-            if (chunkReader.GetContentType().Contains("image"))
-                videoFrameSource.ProcessChunk(chunk, true, nalUnitValidator);
-            else if (chunkReader.GetContentType().Contains("wav"))
-                soundFrameSource.ProcessChunk(chunk, audioCodec);
+            if (chunkReader.ContentType.Contains("image"))
+                videoFrameSource.Submit(chunk, true, nalUnitValidator);
+            else if (chunkReader.ContentType.Contains("wav"))
+                soundFrameSource.PushPayload(chunk, audioCodec);
         }
     }
 }

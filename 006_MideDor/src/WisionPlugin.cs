@@ -66,10 +66,10 @@ public class WisionPlugin : Gardalor.IPlugin
             CameraService d = new CameraService(conParam, subParams);
             // All four stream types use the same HTTP stream class; the stream type then picks the
             // script.
-            d.StreamClasses[ChannelStreamTypes.FirstJPEGSubStream] = typeof(IpCamHttpStream);
-            d.StreamClasses[ChannelStreamTypes.SecondJPEGSubStream] = typeof(IpCamHttpStream);
-            d.StreamClasses[ChannelStreamTypes.FirstH264SubStream] = typeof(IpCamHttpStream);
-            d.StreamClasses[ChannelStreamTypes.SecondH264SubStream] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.Primary] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.Primary] = typeof(IpCamHttpStream);
+            d.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(IpCamHttpStream);
             return d;
         };
 
@@ -79,8 +79,8 @@ public class WisionPlugin : Gardalor.IPlugin
         e.DeviceTypeGuid = new Guid(WisionDeviceTypeGuid);
         e.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
         // Connection type is single-part MJPEG even though the declared format is MPEG-4.
-        e.ConnectionType = NetworkConnectionTypes.MjpgSinglePart;
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All_H264Streams | ChannelStreamTypes.All_JpegStreams;
+        e.ConnectionType = NetworkConnectionTypes.Http;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         // Both parameter arrays hold two entries, each left at the enum's default value.
         e.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 

@@ -16,7 +16,7 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class Cam11Tests
     {
-        private static TcpListener Camera(List<string> requests, params byte[][] parts)
+        internal static TcpListener Camera(List<string> requests, params byte[][] parts)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
