@@ -76,22 +76,22 @@ public class FazeraPlugin : Gardalor.IPlugin
         i.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.Video;
 
         // Besides the default port, the Caldabex detection port is exposed for this device.
-        i.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor, CaldabexPlugin.CaldabexDetectionPort };
+        i.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor, CaldabexAlertPlugin.CaldabexPortDescriptor };
 
         i.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService d = new CameraService(conParam, subParams);
 
             // PTZ substreams reuse a detection substream type from another vendor's model.
-            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.All_PTZSubStreams] = typeof(MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
-            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.FirstH264SubStream] = typeof(FazeraSubStream);
-            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.FirstJPEGSubStream] = typeof(FazeraSubStream);
+            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
+            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(DefaultSubStream);
+            d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(DefaultSubStream);
 
             // Second-stream types are mapped only when exactly two substreams are configured.
             if (subParams.Length == 2)
             {
-                d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.SecondH264SubStream] = typeof(FazeraSubStream);
-                d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.SecondJPEGSubStream] = typeof(FazeraSubStream);
+                d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(DefaultSubStream);
+                d.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(DefaultSubStream);
             }
 
             return d;
@@ -103,10 +103,10 @@ public class FazeraPlugin : Gardalor.IPlugin
         {
             DeviceTypeGuid = new Guid(FazeraDeviceTypeGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
-            ConnectionType = NetworkConnectionTypes.RTSP_Passive
+            ConnectionType = NetworkConnectionTypes.Rtsp
         };
         // Declares the stream types the host may request for this device.
-        j.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All_H264Streams | ChannelStreamTypes.FirstJPEGSubStream | ChannelStreamTypes.All_PTZSubStreams;
+        j.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 
         MediaStream_RegInfo l = j;
         host.RegisterMediaStreamInfo(l);

@@ -25,6 +25,7 @@ namespace Backend.Tests
             var expected = new Dictionary<Guid, string>
             {
                 { WisionType, "Wision WS-A5P201" },
+                { new Guid("F52C5134-78CB-401C-A0DF-9C2723C5A38E"), "Fazera zIPCam AIR(22-720, 30-1080)" },
             };
             foreach (var type in expected)
                 Assert.Equal(type.Value, registry.DevTypes[type.Key].DevTypeBrandName + " " + registry.DevTypes[type.Key].DevTypeModelName);
