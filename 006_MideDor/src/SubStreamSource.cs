@@ -1,25 +1,26 @@
 using Gardalor.RealTimeFrameProviding;
 
 using Basic;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
-internal class SubStreamSource : RtspStreamBase2
+internal class SubStreamSource : RtspFrameProvider
 {
-    private readonly RtspPathProvider _rtspPathProvider;
+    private readonly RtspUrlResolver _rtspPathProvider;
 
     public SubStreamSource(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _rtspPathProvider = new RtspPathProvider(conParams, subParams);
+        _rtspPathProvider = new RtspUrlResolver(conParams, subParams);
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
     protected override string GetMediaPath()
     {
-        string path = _rtspPathProvider.GetRtspMediaPath();
+        string path = _rtspPathProvider.GetMediaPath();
         return path;
     }
 }
