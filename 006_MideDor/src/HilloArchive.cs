@@ -7,10 +7,10 @@ using System.Collections.Generic;
 /// Thin adapter that forwards archive listing to RecordsUrlBuilder with the same connection
 /// parameters.
 /// </summary>
-internal class ArchiveFragmentReader2 : ArchiveProviderBase
+internal class ArchiveFragmentReader5 : ArchiveProviderBase
 {
     private readonly RecordsUrlBuilder _RecordsReader;
-    public ArchiveFragmentReader2(ConnectionParameters conParams) : base(conParams)
+    public ArchiveFragmentReader5(ConnectionParameters conParams) : base(conParams)
     {
         _RecordsReader = new RecordsUrlBuilder(ConParams);
     }

@@ -7,6 +7,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Storage.Archive;
 using System;
 using System.Collections.Generic;
+using MideDor;
 
 public static class PluginRegistrar
 {
@@ -22,26 +23,26 @@ public static class PluginRegistrar
             DevTypeBrandName = brandName,
             DevTypeModelName = modelName,
             GetDiscoveryKit = () => discoveryKit,
-            Capabilities = DevType_Capabilities.TimeSync | DevType_Capabilities.Eventing | DevType_Capabilities.EmbeddedArchive
-                | DevType_Capabilities.DeviceCapabilities | DevType_Capabilities.ExternalDevicesPorts,
+            Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.EventStreamSupported | DevType_Capabilities.Archive
+                | DevType_Capabilities.AgeCommand | DevType_Capabilities.ExternalNetworkPorts,
             StorageType = DeviceStorageType.Embedded,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor },
             GetCameraService = (conParams, subParams) =>
             {
                 CameraService cameraService = new CameraService(conParams, subParams);
                 cameraService.CapabilitiesProvider = new DeviceCapabilitiesProvider2(conParams);
-                cameraService.ArchiveFragmentProvider = new ArchiveFragmentReader2(conParams);
-                // Both archive channels use the same reader type, but only ArchiveV1 appears in
+                cameraService.ArchiveFragmentProvider = new ArchiveFragmentReader5(conParams);
+                // Both archive channels use the same reader type, but only PrimaryArchive appears in
                 // the supported types registered below.
-                cameraService.StreamClasses[ChannelStreamTypes.ArchiveV1] = typeof(ArchiveSubStream3);
-                cameraService.StreamClasses[ChannelStreamTypes.ArchiveV2] = typeof(ArchiveSubStream3);
-                cameraService.StreamClasses[ChannelStreamTypes.V1] = typeof(SubStreamSource);
-                cameraService.StreamClasses[ChannelStreamTypes.V3] = typeof(SubStreamSource);
-                // V2 and V4 are bound only when exactly two substreams are supplied.
+                cameraService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream3);
+                cameraService.StreamClasses[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveSubStream3);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(SubStreamSource);
+                cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(SubStreamSource);
+                // ExtraStream and ExtraArchiveStream are bound only when exactly two substreams are supplied.
                 if (subParams.Length == 2)
                 {
-                    cameraService.StreamClasses[ChannelStreamTypes.V2] = typeof(SubStreamSource);
-                    cameraService.StreamClasses[ChannelStreamTypes.V4] = typeof(SubStreamSource);
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SubStreamSource);
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(SubStreamSource);
                 }
                 return cameraService;
             }
@@ -52,7 +53,7 @@ public static class PluginRegistrar
             NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()
             {
-                SupportedStreamTypes = ChannelStreamTypes.V1 | ChannelStreamTypes.V2 | ChannelStreamTypes.V3 | ChannelStreamTypes.V4 | ChannelStreamTypes.ArchiveV1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimaryArchive,
                 SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Resolution, DeviceParameters.Resolution }
             });
     }

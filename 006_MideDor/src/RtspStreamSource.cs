@@ -9,7 +9,7 @@ internal class RtspStreamSource : SubStreamSource
 {
     public RtspStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        // Listed in order: multicast UDP first, then TCP interleaved, then plain UDP.
-        ConnectionTypes = new List<ConnectionType>() { ConnectionType.UDP_MULTICAST, ConnectionType.TCP_INTERLEAVED, ConnectionType.UDP };
+        // Of multicast UDP, TCP interleaved and plain UDP the base speaks TCP interleaved only.
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 }

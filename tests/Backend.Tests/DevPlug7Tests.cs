@@ -15,7 +15,7 @@ namespace Backend.Tests
 {
     // Issues 29-31, 24 (part devPlug7, session 18): SubStreamSource, the live stream driver of the Hillo/Uniview
     // registrars (PluginRegistrar.cs, UniviewDeviceRegistrar.cs), on 003's RtspFrameProvider with the built Uniview LAPI
-    // path reader, started as a channel starts it against a stand-in camera on 127.0.0.1 (part devRtsp's web camera,
+    // path reader, and RtspStreamSource on it (RTSP over TCP), started as a channel starts it against a stand-in camera on 127.0.0.1 (part devRtsp's web camera,
     // DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port).
     [Collection("LogFacade.LogManager")]
     public class DevPlug7Tests
@@ -25,9 +25,9 @@ namespace Backend.Tests
         // The path is the one the camera's LAPI LivingStream answer gives (host part dropped); without that page the
         // fixed /media/video<n> (n = 1 for the main stream).
         [Theory]
-        [InlineData("{\"Response\": {\"Data\": \"rtsp://192.168.0.13:554/unicast/c1/s0/live\"}}", "/unicast/c1/s0/live")]
-        [InlineData(null, "/media/video1")]
-        public void SubStreamSourceAsksForTheLapiPathOnPort554AndHandsOnTheKeyFrame(string lapiAnswer, string path)
+        [InlineData("SubStreamSource", "{\"Response\": {\"Data\": \"rtsp://192.168.0.13:554/unicast/c1/s0/live\"}}", "/unicast/c1/s0/live")]
+        [InlineData("RtspStreamSource", null, "/media/video1")]
+        public void DriverAsksForTheLapiPathOnPort554AndHandsOnTheKeyFrame(string driverName, string lapiAnswer, string path)
         {
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
@@ -47,7 +47,7 @@ namespace Backend.Tests
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", false, false, false, false, ports, null, null, null, false, false, false);
                 var subParams = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 };
-                var driver = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("SubStreamSource", true), conParams, subParams);
+                var driver = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType(driverName, true), conParams, subParams);
                 var frames = new List<Gardalor.Frames.RawFrame>();
                 driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
                 driver.StartSessionInternal();
