@@ -107,7 +107,7 @@ class ArchivePlaybackStream3 : AudioStreamBase
 
     protected override IChunkSource CreateSubStream()
     {
-        return new ArchiveSubStream(StreamProvider.GetStream(), null);
+        return new CustomStreamParser(StreamProvider.GetStream(), null);
     }
 
     /// <summary>

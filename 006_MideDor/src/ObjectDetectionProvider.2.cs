@@ -8,7 +8,7 @@ using Basic.Utils.Network;
 /// <summary>
 /// Получение от камеры данных о срабатывании зон детектирования.
 /// </summary>
-public class ObjectDetectionProvider : BaseFrameProvider
+public class ObjectDetectionProvider : HttpStreamSourceBase
 {
     /// <summary>
     /// Словарь зон детектирования.
@@ -53,28 +53,28 @@ public class ObjectDetectionProvider : BaseFrameProvider
 
     public ObjectDetectionProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        Host = NetworkAddressHelper.ParseAddress(conParams.Address, AddressPart.Host, conParams.Address);
-        Port = int.Parse(NetworkAddressHelper.ParseAddress(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // Zone triggers are read as a stream from this path, while the zone layout is read and
         // written through separate commands below.
-        Path = "/command/mddata.cgi";
-        ContentBase = string.Format("http://{0}:{1}{2}", Host, Port, Path);
+        auxiliaryText = "/command/mddata.cgi";
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
         _DetectionRectangles = new Dictionary<string, DetectionArea>();
         _triggeredRegions = new List<string>();
         _isCheckedDetection = false;
         _isTriggered = false;
     }
 
-    protected override bool IsReady()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // ConfigureDetection returns empty only when posting the default zone failed, and the
         // provider then reports itself not ready.
         if (string.IsNullOrEmpty(ConfigureDetection()))
             return false;
-        return base.IsReady();
+        return base.OpenStream(token);
     }
 
-    protected override void ResetState()
+    protected override void ClearSources()
     {
         // The lock is shared with CheckDetectorSupporting, which may be running on a pool thread
         // at the same time.
@@ -83,17 +83,17 @@ public class ObjectDetectionProvider : BaseFrameProvider
             _DetectionRectangles.Clear();
         }
         _triggeredRegions.Clear();
-        base.ResetState();
+        base.ClearSources();
     }
 
-    protected override void RunReceiveLoop()
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
         // Holds the timer state for the periodic zone re-read across loop iterations.
         int? endTime = 0;
-        var readInquery = ServiceLocator.CreateBorderReader<IChunkSource>(StreamSource);
-        while (true)
+        var readInquery = frameAssembler.CreateParser<PatternParser2>(frameSource);
+        while (!token.IsCancellationRequested)
         {
-            var responsePacket = readInquery.ReadPacket();
+            var responsePacket = readInquery.ReadChunk(token);
             // Splitting on CR and '=' makes the text alternate name, value, name, value. A
             // trailing element without a partner is left out by the loop bound.
             var lines = Encoding.ASCII.GetString(responsePacket.Buffer, responsePacket.BeginOffset, responsePacket.Length).Split(
@@ -126,7 +126,7 @@ public class ObjectDetectionProvider : BaseFrameProvider
                 }
                 var resultRects = new System.Windows.Rect[rects.Count];
                 rects.CopyTo(resultRects);
-                OnObjectsDetected(resultRects);
+                OnMotionDetected(resultRects);
             }
             else
             {
@@ -135,12 +135,12 @@ public class ObjectDetectionProvider : BaseFrameProvider
                 if (_isTriggered)
                 {
                     _isTriggered = false;
-                    OnStopObjectDetected();
+                    OnNoMotionDetected();
                 }
             }
             // Cleared for every packet so each event reflects only the current packet.
             _triggeredRegions.Clear();
-            if (LastTickTimer.HasTimeElapsed(ref endTime, 60000, false))
+            if (TimeoutHelper.TryExpire(ref endTime, 60000, false))
             {
                 // The zone list is re-read on a pool thread so the HTTP inquiry does not stall
                 // packet reading. The dictionary lock covers that concurrent access.
@@ -149,13 +149,13 @@ public class ObjectDetectionProvider : BaseFrameProvider
         }
     }
 
-    protected override ChunkParser CreateParser()
+    protected override ChunkParser CreateRtpParser()
     {
         // Parts are framed between a CR LF CR LF sequence and a '--' marker.
-        return new BorderPatternMatcher(TextEncoding, new byte[] { 0x0D, 0x0A, 0x0D, 0x0A }, new byte[] { Convert.ToByte('-'), Convert.ToByte('-') }, IncomingBorder.SeparatorNext);
+        return new BorderPatternMatcher(responseStream, new byte[] { 0x0D, 0x0A, 0x0D, 0x0A }, new byte[] { Convert.ToByte('-'), Convert.ToByte('-') }, IncomingBorder.NoBorders);
     }
 
-    protected override string ConfigureDetection()
+    protected string ConfigureDetection()
     {
         string explanation = string.Empty;
         // Runs synchronously so the zone count below reflects the camera's configuration as just
@@ -182,7 +182,7 @@ public class ObjectDetectionProvider : BaseFrameProvider
         return explanation;
     }
 
-    protected override string GetOptionalRequest()
+    protected string GetOptionalRequest()
     {
         return null;
     }
@@ -193,7 +193,7 @@ public class ObjectDetectionProvider : BaseFrameProvider
         {
             // Only the first line of the reply is used. Its settings are '&'-separated name=value
             // pairs.
-            var lines = HttpHelper3.Get(CameraCredentials, string.Format("http://{0}:{1}{2}", Host, Port, "/command/inquiry.cgi?inq=objectdetection"));
+            var lines = HttpDeviceHelper.GetLines(credentials, string.Format("http://{0}:{1}{2}", ipAddress, port, "/command/inquiry.cgi?inq=objectdetection"));
             var everything = lines[0].Split(new[] { '&' });
             if (everything.Length == 0)
                 throw new ApplicationException("Количество настроек у детектора равно нулю");
@@ -237,7 +237,7 @@ public class ObjectDetectionProvider : BaseFrameProvider
         {
             // Every failure is logged and swallowed, so callers see only whatever the dictionary
             // holds.
-            Logger.LogError(ex, string.Format("http://{0}:{1}{2}", Host, Port, "/command/inquiry.cgi?inq=objectdetection"));
+            Logger.LogError(ex, string.Format("http://{0}:{1}{2}", ipAddress, port, "/command/inquiry.cgi?inq=objectdetection"));
         }
     }
 
@@ -253,11 +253,11 @@ public class ObjectDetectionProvider : BaseFrameProvider
             // Content-Length uses the string length, which equals the byte count only because the
             // body is ASCII-encoded below.
             var inquiry = string.Format("POST {0} HTTP/1.1\r\nConnection: Close\r\nCache-Control: no-cache\r\nHost: {1}\r\nContent-Length: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
-                "/command/objectdetection.cgi", Host, postData.Length, BasicAuthEncoder.CreateHttp10BasicCredential(CameraCredentials.UserName, CameraCredentials.Password));
+                "/command/objectdetection.cgi", ipAddress, postData.Length, AuthenticationHelper.ComputeBasicAuthToken(credentials.UserName, credentials.Password));
             Byte[] inquiryBytes = Encoding.ASCII.GetBytes(inquiry);
             Byte[] PostdataBytes = Encoding.ASCII.GetBytes(postData);
-            var tcpClient = SocketFactory.TunePort(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            tcpClient.Connect(Host, Port);
+            var tcpClient = TcpClientFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+            tcpClient.Connect(ipAddress, port);
             var stream = tcpClient.GetStream();
             // Headers and body go out as two writes and the camera's reply is not read, so "OK"
             // means only that the data was written.
@@ -268,7 +268,7 @@ public class ObjectDetectionProvider : BaseFrameProvider
         }
         catch (Exception ex)
         {
-            // An empty return tells ConfigureDetection, and through it IsReady, that the default
+            // An empty return tells ConfigureDetection, and through it OpenStream, that the default
             // setup failed.
             Logger.LogError(ex, string.Empty);
             return string.Empty;

@@ -550,7 +550,7 @@ public abstract class RtspStreamProvider : FrameProviderBase3
                 new RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(data));
         }
 
-        BaseFrameProvider.PrepareFrame(soundFrame);
+        LegacyFrameProvider.StampFrame(soundFrame);
         base.PushFrame(soundFrame);
     }
 
