@@ -19,13 +19,14 @@ public partial class ArchiveManager2
 }
 
 /// <summary>
-/// The archive's event sink: where the archive's issues go.
+/// The archive's event sink: where the archive's issues go. Named ArchiveContext by its first-commit callers
+/// (ServerHost.2.cs, BrirarelService.cs), renamed there: 085's ArchiveContext (a new file's channel) is another class.
 /// </summary>
-internal partial class ArchiveContext : NotificationTarget
+internal partial class ArchiveEventSink : NotificationTarget
 {
 	public NotificationTarget Target { get; private set; }
 
-	public ArchiveContext(NotificationTarget target)
+	public ArchiveEventSink(NotificationTarget target)
 	{
 		Target = target;
 	}

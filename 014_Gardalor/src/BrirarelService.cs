@@ -638,7 +638,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
 
         Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
 
-        ArchiveContext eventSink = CreateEventSink(channelStateTracker);
+        ArchiveEventSink eventSink = CreateEventSink(channelStateTracker);
         IssueNotifier issueTracker = CreateIssueTracker();
         IssueNotifier issueRecorder = CreateIssueRecorder();
         IssueNotifier issueMonitor = CreateIssueMonitor();

@@ -153,9 +153,9 @@ public partial class ServerHost : IServerConfigSource, IChannelConfigSource, IAr
     {
         channel.Close();
     }
-    internal static ArchiveContext CreateEventSink(NotificationTarget target)
+    internal static ArchiveEventSink CreateEventSink(NotificationTarget target)
     {
-        return new ArchiveContext(target);
+        return new ArchiveEventSink(target);
     }
     internal static IssueNotifier CreateIssueTracker()
     {

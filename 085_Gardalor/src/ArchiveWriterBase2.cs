@@ -50,7 +50,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
             {
                 ISessionConverter converter = this;
                 var layerThrottle = new LayerThrottle(new ConfigThinningRuleProvider(Context));
-                DriveWriters.Add(new DriveWriter(new EventContext(drives[i].StorageDrive.DriveId, archiveFileIndex, Synchronizers, _pendingQueues, _channelItems, channelSink, converter, _ioStats, Channel, Context, callbacks, drives[i].StorageDrive.SequentialWriteFramesCount, layerThrottle)));
+                DriveWriters.Add(new ChunksWriter(new EventContext(drives[i].StorageDrive.DriveId, archiveFileIndex, Synchronizers, _pendingQueues, _channelItems, channelSink, converter, _ioStats, _linkTable, Context, callbacks, drives[i].StorageDrive.SequentialWriteFramesCount, layerThrottle)));
             }
         }
         // Delete executors are created even in read-only mode, one per drive id; a duplicate drive
@@ -76,25 +76,25 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     protected abstract void SetFileStatusReading(FileAccessEvent p0);
     protected abstract void OnFileDeletionScheduled(FileAccessEvent p0);
 
-    public SessionEntry Convert(FileDetail a)
+    public SessionEntry Convert(ChannelOwner a)
     {
         var executeInfo = new ArchiveTimer(1500);
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         var s2 = Synchronizers.GetSynchronizer(a.Key);
         executeInfo.UnregisterPath("SyncHolder.GetSynchronizer");
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         var fileOld = Drive.GetFileByKey(a.Key);
         executeInfo.UnregisterPath("FilesCache.TryGetLastFile");
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         // Before a new file is created for the key, an existing temporary file with that key is
         // switched to reading status.
-        if (fileOld != null && ArchiveRecord.FromNative(fileOld.StatusData).FileStatus == FileStatuses.Temporary)
+        if (fileOld != null && ArchiveRecord.FromNative(fileOld.Pointer).Status == FileStatuses.WritingAndReading)
         {
             SetFileStatusReading(fileOld);
         }
         executeInfo.UnregisterPath("SetFileStatusAsReading");
         var fileWriter = CreateFileWriter(a.Key);
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         var fileForCreate = CreateNewFile(s2, a, fileOld, fileWriter);
         executeInfo.UnregisterPath("CreateNewFile");
         return fileForCreate;
@@ -104,7 +104,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     {
         if (IsReadOnly)
             throw new ArchiveInternalException("Попытка записи в архив в режиме только чтения.");
-        var path2Syncrinizer = a.Path2Syncrinizer;
+        var path2Syncrinizer = a.Description;
         // The thread-local cache means each writer thread resolves a stream's write queue only
         // once; later chunks on that thread skip the shared queue store.
         if (!_streamWriteSynchronizers.Value.TryGetValue(path2Syncrinizer, out var writeSynchronizer))
@@ -128,7 +128,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
             writeSynchronizer = _pendingQueues.GetStatus(path2Syncrinizer);
             _streamWriteSynchronizers.Value.Add(path2Syncrinizer, writeSynchronizer);
         }
-        var currentFramePacket = a.GetCurrentFramePacket();
+        var currentFramePacket = a;
         // Stats are counted before enqueueing, so the counter includes chunks still waiting to be
         // written.
         _ioStats.AddChunk(currentFramePacket);
@@ -139,7 +139,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     {
         // Throws if no drive writer has this id, and always in read-only mode, where the writer
         // list is never created.
-        return DriveWriters.Find(writer => writer.Id == a).HasSlot(b);
+        return DriveWriters.Find(writer => writer.DriveId == a).HasSlot(b);
     }
 
     public virtual void ReleaseResources()
@@ -162,7 +162,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
         return _ioStats;
     }
 
-    private SessionEntry CreateNewFile(SyncHolder a, FileDetail b, FileAccessEvent e, PointD i)
+    private SessionEntry CreateNewFile(SyncHolder a, ChannelOwner b, FileAccessEvent e, PointD i)
     {
         var executeInfo = new ArchiveTimer(1500);
         // The previous writer is disposed and cleared under the holder's lock, so no thread can
@@ -171,13 +171,13 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
         {
             if (a.FileWriter != null)
             {
-                executeInfo.BeginCheckPoint("");
+                executeInfo.RegisterPath("");
                 a.FileWriter.Dispose();
                 a.FileWriter = null;
                 executeInfo.UnregisterPath("writeSynchronizer.FileWriter.Dispose();");
             }
         }
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         var context = new ArchiveContext(b, e, i, false);
         var fileForCreate = CreateFileOnAvailableDrive(context);
         executeInfo.UnregisterPath("TryCreateFile");
@@ -191,13 +191,13 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
         {
             a.FileWriter = fileForCreate.owner;
         }
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         Drive.RemoveFile(fileForCreate.session);
-        long fileSizeInBytes = fileForCreate.session.Record.FolderInfo.FileSizeInBytes;
+        long fileSizeInBytes = fileForCreate.session.Record.GetVersion().Length;
         // The new file's size is recorded against its drive, both as position and as a
         // channel-count change, so space accounting includes it at once.
-        Throttle.SetPosition(fileForCreate.session.Record.Drive.Id, fileSizeInBytes);
-        FileIndex.OnChannelCountChanged(fileForCreate.session.Record.Drive.Id, fileSizeInBytes);
+        Throttle.SetPosition(fileForCreate.session.Record.GetHeader().DriveId, fileSizeInBytes);
+        FileIndex.OnChannelCountChanged(fileForCreate.session.Record.GetHeader().DriveId, fileSizeInBytes);
         executeInfo.UnregisterPath("FilesCache.AddFile(createResult.File)");
         return fileForCreate;
     }
@@ -211,7 +211,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
 
     private void DeleteDriveFilesAsync(List<DriveWithCrc> drives, long spaceToFree)
     {
-        var groupedFiles = Drive.GetFilesAfter(MaxAge, drives).GroupBy(file => file.Record.Drive.Id);
+        var groupedFiles = Drive.GetFilesAfter(MaxAge, drives.ToList<IArchiveStorage>()).GroupBy(file => file.Record.GetHeader().DriveId);
         foreach (var groupedFile in groupedFiles)
         {
             var driveId = groupedFile.Key;
@@ -230,12 +230,12 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
     private void DeleteFilesAsyncInternal(List<FileAccessEvent> filesForDelere)
     {
         var executeInfo = new ArchiveTimer(2000);
-        executeInfo.BeginCheckPoint("");
+        executeInfo.RegisterPath("");
         foreach (var file in filesForDelere)
         {
             // Deletion is scheduled only once per file; files already waiting for deletion go
             // straight to the last-file check.
-            if (ArchiveRecord.FromNative(file.StatusData).FileStatus != FileStatuses.WaitingDeletion)
+            if (ArchiveRecord.FromNative(file.Pointer).Status != FileStatuses.WaitingDeletion)
             {
                 OnFileDeletionScheduled(file);
             }
@@ -255,7 +255,7 @@ internal abstract partial class ArchiveWriterBase2 : IFileLinkLoader, IArchiveSo
                 && getDriveFreeSpaceResult.Position <= 0)
             {
                 var executeInfo = new ArchiveTimer(2000);
-                executeInfo.BeginCheckPoint("");
+                executeInfo.RegisterPath("");
                 if (SpaceManager.CanFreeSpace())
                 {
                     SpaceManager.TryFreeSpace(driveWithStatus.StorageDrive.DriveId, out long freeSpace);

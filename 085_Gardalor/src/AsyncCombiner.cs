@@ -124,7 +124,7 @@ static class ArchiveWriteHelpers
 
     public static bool IsTerminalStatus(WriteRecord a)
     {
-        return a.Status == Gardalor.NewArchive.WriteStatus.WrittenToDb || a.Status == Gardalor.NewArchive.WriteStatus.WrittenToDisk;
+        return a.Status == Gardalor.NewArchive.WriteStatus.NoRecord || a.Status == Gardalor.NewArchive.WriteStatus.WrittenToDisk;
     }
 
     /// <summary>

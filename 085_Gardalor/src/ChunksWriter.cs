@@ -15,7 +15,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
     private bool workerWasAlreadyStopped;
 
     private event Action WritingErrorOccurred;
-    private event Action<Guid, MediaTypes, int> RecordCreated;
+    private event Action<Guid, Gardalor.NewArchive.MediaTypes, int> RecordCreated;
 
     public Guid DriveId
     {
@@ -38,7 +38,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
         WritingErrorOccurred?.Invoke();
     }
 
-    private void HandleRecordCreated(Guid deviceId, MediaTypes mediaType, int length)
+    private void HandleRecordCreated(Guid deviceId, Gardalor.NewArchive.MediaTypes mediaType, int length)
     {
         RecordCreated?.Invoke(deviceId, mediaType, length);
     }
@@ -60,8 +60,8 @@ internal partial class ChunksWriter : IIndexedFlagSet
 
         chunkWriterContext = context;
 
-        WritingErrorOccurred += context.Filter.WritingErrorOccurred;
-        RecordCreated += context.Filter.RecordCreated;
+        WritingErrorOccurred += context.Filter.clearCallback;
+        RecordCreated += context.Filter.chunkCallback;
         // The worker thread starts from inside the constructor, after both event subscriptions are
         // made.
         ThreadWrapper.Run(WorkFunc, String.Format("ChunksWriter driveId = {0}", chunkWriterContext.Id));
@@ -73,9 +73,9 @@ internal partial class ChunksWriter : IIndexedFlagSet
         lock (syncWorkerWasAlreadyStopped)
         {
             var result = 0;
-            foreach (var id in chunkWriterContext.GetAllTransmissionIds())
+            foreach (var id in chunkWriterContext.GetItems())
             {
-                var pool = chunkWriterContext.Target.GetOrCreateChunkPoolForTransmission(id);
+                var pool = chunkWriterContext.Target.GetStatus(id);
                 result += pool.WriteQueue.Count;
             }
             return result;
@@ -110,7 +110,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
             try
             {
                 var dbg = new ArchiveTimer(1500);
-                dbg.After("");
+                dbg.RegisterPath("");
 
                 queueIsEmpty = WriteChunksFromQueue();
                 dbg.UnregisterPath("ChunksWriter.DoWork");
@@ -134,16 +134,16 @@ internal partial class ChunksWriter : IIndexedFlagSet
     private bool WriteChunksFromQueue()
     {
         var dbg = new ArchiveTimer(1500);
-        dbg.After("");
+        dbg.RegisterPath("");
 
         WriteQueuePair maxPool = null;
         // Picks one pool per pass via SelectNextArchive across all transmissions of this drive;
         // stays null when none is chosen.
         lock (syncWorkerWasAlreadyStopped)
         {
-            foreach (var transmissionId in chunkWriterContext.GetAllTransmissionIds())
+            foreach (var transmissionId in chunkWriterContext.GetItems())
             {
-                var curPool = chunkWriterContext.Target.GetOrCreateChunkPoolForTransmission(transmissionId);
+                var curPool = chunkWriterContext.Target.GetStatus(transmissionId);
                 maxPool = ArchiveWriteHelpers.SelectNextArchive(maxPool, curPool);
             }
         }
@@ -166,7 +166,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
             return false;
         }
 
-        dbg.After("");
+        dbg.RegisterPath("");
 
         // записывает кадры из очереди и выдает статус окончательной записи самой "старшей" трансмиссии.
         WriteChunksFromQueue(maxPool);
@@ -178,7 +178,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
     // записывает кадры из очереди и выдает статус окончательной записи самой "старшей" трансмиссии.
     private void WriteChunksFromQueue(WriteQueuePair maxPool)
     {
-        chunkWriterContext.Store.Lock(chunkWriterContext.Id, maxPool.Provider);
+        chunkWriterContext.Store.RemoveItem(chunkWriterContext.Id, maxPool.Provider);
         // Unlock is called with whatever id the write loop last reported, which starts as the
         // drive id and changes only when a chunk is attempted.
         Guid best = chunkWriterContext.Id;
@@ -196,7 +196,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
         }
         finally
         {
-            chunkWriterContext.Store.Unlock(best, maxPool.Provider);
+            chunkWriterContext.Store.AddItem(best, maxPool.Provider);
         }
     }
 
@@ -208,7 +208,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
         for (var i = 0; i < chunkWriterContext.RetryCount; i++)
         {
             var dbg = new ArchiveTimer(1500);
-            dbg.After("");
+            dbg.RegisterPath("");
             if (workerStopped)
             {
                 attemptCounter++;
@@ -251,7 +251,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
         {
             return new StatusWithId(msgCh.Status, chunkWriterContext.Id);
         }
-        var firstId = msgCh.Header.Record.Id;
+        var firstId = msgCh.Header.Id.DriveId;
 
         // Each remaining layer gets its own entry built from the first written record; a failure
         // on these layers does not change the status returned.
@@ -261,7 +261,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
             {
                 if (TryWriteChunk(transmisionChunk, x).Status == WriteStatus.Ok)
                 {
-                    firstId = msgCh.Header.Record.Id;
+                    firstId = msgCh.Header.Id.DriveId;
                 }
             }
         }
@@ -271,13 +271,13 @@ internal partial class ChunksWriter : IIndexedFlagSet
 
     private WriteRecord TryWriteChunk(MediaChunk chunk, ThinningLayer layer)
     {
-        var target = new WriteTarget(chunk.Owner, layer.Layer);
+        var target = new FileKey(chunk.Description, layer.Layer);
         var result = TryWriteChunk(chunk, target);
         // On a terminal status one new file is requested and the write is retried exactly once;
         // the second result is returned as is.
         if (ArchiveWriteHelpers.IsTerminalStatus(result))
         {
-            TryStartNewFile(new ChunkInfo(target, chunk.Video.ShiftIntervalHundredNanosecs));
+            TryStartNewFile(new ChannelOwner(target, chunk.DataFromSql.TimeStamp));
             result = TryWriteChunk(chunk, target);
         }
         return result;
@@ -293,7 +293,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
         {
             if (res == WriteStatus.Ok)
             {
-                totalBytesWritten += chunk.BufferData.Length;
+                totalBytesWritten += chunk.GetDataLength();
                 // Every 10 s the bytes written since the last report are logged, in bytes and in
                 // MiB, then the counter restarts; 3145728 bytes logs as 3.
                 if (TimeoutChecks.RestartIfElapsed(ref progressCalculator, progressReportIntervalMs))
@@ -302,20 +302,20 @@ internal partial class ChunksWriter : IIndexedFlagSet
                     totalBytesWritten = 0;
                 }
 
-                HandleRecordCreated(chunk.Owner.DeviceId, chunk.Owner.MediaType, chunk.BufferData.Length);
+                HandleRecordCreated(chunk.Description.UniqueMediaKey, chunk.Description.MediaType, chunk.GetDataLength());
 
-                chunkWriterContext.Delivery.PostprocessWrite(Id, chunk);
+                chunkWriterContext.Delivery.Submit(DriveId, chunk);
             }
-            chunkWriterContext.RoutingKey.HandleCurrChunk(chunk);
+            chunkWriterContext.RoutingKey.RemoveChunk(chunk);
         }
         // The chunk is disposed here after all handlers, so nothing may keep it after
         // HandleCurrChunk returns.
         chunk?.Dispose();
     }
 
-    private void TryStartNewFile(ChunkInfo info)
+    private void TryStartNewFile(ChannelOwner info)
     {
-        var msg = chunkWriterContext.Metadata.GetOrCreateFileForChunk(info);
+        var msg = chunkWriterContext.Metadata.Convert(info);
         if (msg == null)
         {
             RaiseWritingErrorOccurred();
@@ -323,16 +323,16 @@ internal partial class ChunksWriter : IIndexedFlagSet
         }
     }
 
-    private WriteRecord TryWriteChunk(MediaChunk chunk, WriteTarget target)
+    private WriteRecord TryWriteChunk(MediaChunk chunk, FileKey target)
     {
         try
         {
-            var video = chunk.Video;
+            var video = chunk.DataFromSql;
             var dbg = new ArchiveTimer(1500);
-            dbg.After("");
+            dbg.RegisterPath("");
             var synchronizer = chunkWriterContext.Category.GetSynchronizer(target);
             dbg.UnregisterPath("SyncHolder.GetSynchronizer");
-            dbg.After("");
+            dbg.RegisterPath("");
             lock (synchronizer.SyncRoot)
             {
                 dbg.UnregisterPath("Lock on writeSynchronizer.ObjLocker");
@@ -344,24 +344,24 @@ internal partial class ChunksWriter : IIndexedFlagSet
                 }
                 // Chunk index 0 starts a new sequence and bumps ReferenceCount, which becomes the
                 // ChunkIndex of the file context.
-                if (video.ChunkIndex == 0)
+                if (video.DependenciesCount == 0)
                 {
                     ++synchronizer.ReferenceCount;
                 }
                 // Continuation chunks must follow the last written index exactly: after index 4,
                 // only 5 is accepted; anything else is Incomplete.
-                if (video.ChunkIndex > 0 && synchronizer.OwnerThreadId + 1 != video.ChunkIndex)
+                if (video.DependenciesCount > 0 && synchronizer.OwnerThreadId + 1 != video.DependenciesCount)
                 {
                     return new WriteRecord(WriteStatus.Incomplete);
                 }
-                var fWr = new FileWritingContext(chunk) { ChunkIndex = synchronizer.ReferenceCount };
-                dbg.After("");
-                var lastFile = chunkWriterContext.Source.TryGetLastFile(target);
+                var fWr = new FileMediaChunkReadState(chunk) { ChunkIndex = synchronizer.ReferenceCount };
+                dbg.RegisterPath("");
+                var lastFile = chunkWriterContext.Source.GetFileByKey(target);
                 dbg.UnregisterPath("Lock FilesCache.TryGetLastFile");
                 bool noWritableFile;
                 // A writer is reused only when the last file exists and its native record is
                 // Valid; otherwise NoRecord is returned so the caller opens a new file.
-                if (lastFile != null && ArchiveRecord.FromNative(lastFile.Handle).Status == ArchiveRecordStatus.Valid)
+                if (lastFile != null && ArchiveRecord.FromNative(lastFile.Pointer).Status == FileStatuses.WritingAndReading)
                 {
                     noWritableFile = synchronizer.FileWriter == null;
                 }
@@ -375,8 +375,8 @@ internal partial class ChunksWriter : IIndexedFlagSet
                     WritingResult msg = default(WritingResult);
                     try
                     {
-                        dbg.After("");
-                        msg = synchronizer.FileWriter.WriteChunk(fWr);
+                        dbg.RegisterPath("");
+                        msg = synchronizer.FileWriter.OpenRecord(fWr);
                         dbg.UnregisterPath("writerSynchronizer.FileWriter.WriteChunk");
                     }
                     catch (Exception ex)
@@ -385,11 +385,11 @@ internal partial class ChunksWriter : IIndexedFlagSet
                         ArchiveLogs.ErrorLogger.LogInfoException(ex, "Не смогли дописать кадр в предыдущий файл.");
                     }
 
-                    if (!OLD && msg.Result == WritingStatuses.Successful)
+                    if (!OLD && msg.WritingStatuses == WritingStatuses.Success)
                     {
                         // The written index is stored so the next continuation check expects index
                         // + 1.
-                        synchronizer.OwnerThreadId = video.ChunkIndex;
+                        synchronizer.OwnerThreadId = video.DependenciesCount;
 
                         return new WriteRecord(WriteStatus.Ok, msg.Details);
                     }
@@ -398,7 +398,7 @@ internal partial class ChunksWriter : IIndexedFlagSet
                     // is Failed; neither status asks for a new file here.
                     if (OLD)
                     {
-                        if (video.ChunkIndex > 0)
+                        if (video.DependenciesCount > 0)
                         {
                             return new WriteRecord(WriteStatus.Incomplete);
                         }
@@ -406,16 +406,16 @@ internal partial class ChunksWriter : IIndexedFlagSet
                     }
                     // An abnormal time offset closes and drops the current writer so the next
                     // write starts a new file; a first chunk then falls through to NoRecord.
-                    if (msg.Result == WritingStatuses.AbnormalTimeOffset)
+                    if (msg.WritingStatuses == WritingStatuses.AbnormalTimeOffset)
                     {
-                        chunkWriterContext.Source.ThrowAbnormalTimeOffset(target);
+                        chunkWriterContext.Source.RemoveByChannel(target);
 
                         if (synchronizer.FileWriter != null)
                         {
                             synchronizer.FileWriter.Dispose();
                             synchronizer.FileWriter = null;
                         }
-                        if (video.ChunkIndex > 0)
+                        if (video.DependenciesCount > 0)
                         {
                             return new WriteRecord(WriteStatus.Incomplete);
                         }

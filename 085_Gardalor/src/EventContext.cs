@@ -46,7 +46,7 @@ internal class EventContext
 	/// Returns a snapshot of the items the store holds under this event's Id; later store changes
 	/// do not show in it.
 	/// </summary>
-	public ReadOnlyCollection<ChannelItem> GetItems()
+	public ReadOnlyCollection<StreamDescription> GetItems()
 	{
 		return Store.GetItems( Id );
 	}

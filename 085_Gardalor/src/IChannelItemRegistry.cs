@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 
 internal interface IChannelItemRegistry
 {
-    void AddItem(Guid channelId, ChannelItem item);
-    void RemoveItem(Guid channelId, ChannelItem item);
-    ReadOnlyCollection<ChannelItem> GetItems(Guid channelId);
+    void AddItem(Guid channelId, StreamDescription item);
+    void RemoveItem(Guid channelId, StreamDescription item);
+    ReadOnlyCollection<StreamDescription> GetItems(Guid channelId);
 }

@@ -1,4 +1,4 @@
 internal interface ISessionConverter
 {
-    SessionEntry Convert(SessionData data);
+    SessionEntry Convert(ChannelOwner data);
 }

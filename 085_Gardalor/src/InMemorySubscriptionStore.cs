@@ -10,52 +10,52 @@ internal class InMemorySubscriptionStore : IChannelItemRegistry
 {
 	private readonly object _syncRoot = new object();
 
-	private readonly Dictionary<Guid, List<ChannelItem>> _itemsByChannel = new Dictionary<Guid, List<ChannelItem>>();
+	private readonly Dictionary<Guid, List<StreamDescription>> _itemsByChannel = new Dictionary<Guid, List<StreamDescription>>();
 
-	public void AddItem( Guid cameraId, ChannelItem key )
+	public void AddItem( Guid cameraId, StreamDescription key )
 	{
 		lock ( _syncRoot )
 		{
-			List<ChannelItem> keys;
+			List<StreamDescription> keys;
 			if ( !_itemsByChannel.TryGetValue( cameraId, out keys ) )
 			{
-				keys = new List<ChannelItem>();
+				keys = new List<StreamDescription>();
 				_itemsByChannel.Add( cameraId, keys );
 			}
 			keys.Add( key );
 		}
 	}
 
-	public void RemoveItem( Guid cameraId, ChannelItem key )
+	public void RemoveItem( Guid cameraId, StreamDescription key )
 	{
 		lock ( _syncRoot )
 		{
-			List<ChannelItem> keys;
+			List<StreamDescription> keys;
 			// Removing from an unknown channel still creates an empty entry for it.
 			if ( !_itemsByChannel.TryGetValue( cameraId, out keys ) )
 			{
-				keys = new List<ChannelItem>();
+				keys = new List<StreamDescription>();
 				_itemsByChannel.Add( cameraId, keys );
 			}
 			keys.Remove( key );
 		}
 	}
 
-	public ReadOnlyCollection<ChannelItem> GetItems( Guid cameraId )
+	public ReadOnlyCollection<StreamDescription> GetItems( Guid cameraId )
 	{
 		lock ( _syncRoot )
 		{
-			List<ChannelItem> keys;
+			List<StreamDescription> keys;
 			// Reading an unknown channel also adds an empty entry, so the map grows with every new
 			// id queried.
 			if ( !_itemsByChannel.TryGetValue( cameraId, out keys ) )
 			{
-				keys = new List<ChannelItem>();
+				keys = new List<StreamDescription>();
 				_itemsByChannel.Add( cameraId, keys );
 			}
 			// Copies the list inside the lock so callers can enumerate it while others add or
 			// remove.
-			return new ReadOnlyCollection<ChannelItem>( keys.ToList() );
+			return new ReadOnlyCollection<StreamDescription>( keys.ToList() );
 		}
 	}
 }

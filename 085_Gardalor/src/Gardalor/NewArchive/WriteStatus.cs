@@ -2,8 +2,9 @@ namespace Gardalor.NewArchive
 {
 	/// <summary>
 	/// The outcome of writing one chunk to the archive (ChunksWriter, AsyncCombiner's WriteRecord): written, failed,
-	/// written in part, no record to write to, written in a simulation, and the two final states, in the database and on
-	/// disk. Written from its callers (issue 25).
+	/// written in part, no file to write to (the writer then opens a new file and tries once more:
+	/// ArchiveWriteHelpers.IsTerminalStatus, whose WrittenToDb is NoRecord, part arch25q), written in a simulation, and
+	/// WrittenToDisk, which no built writer returns. Written from its callers (issue 25).
 	/// </summary>
 	internal enum WriteStatus
 	{
@@ -12,7 +13,6 @@ namespace Gardalor.NewArchive
 		Incomplete,
 		NoRecord,
 		SimulationOk,
-		WrittenToDb,
 		WrittenToDisk
 	}
 }
