@@ -14,7 +14,8 @@ namespace Backend.Tests
     // A stream's frames handed to the base (ApplyChange) are queued, taken by the drive's writer thread and written into
     // archive files on a DriveArchiveStore drive: the first frame opens a file (through ISessionConverter, the base's
     // Convert), a frame that no longer fits closes it, the next file is opened and the old one set to reading; after
-    // the files are recovered from the drive they hold every frame, in order, one after another. The base's file
+    // the files are recovered from the drive they hold every frame, in order, one after another; a key frame more than
+    // 20 minutes from the file's last frame goes to a new file. The base's file
     // opening is abstract (StorageContainer's, out): here it makes a StreamArchiveWriter on the drive, as arch25j's test.
     public class Arch25qTests
     {
@@ -23,71 +24,126 @@ namespace Backend.Tests
         [Fact]
         public void QueuedFramesAreWrittenIntoOneFileAfterAnother()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25q-" + Guid.NewGuid().ToString("N"));
-            var handles = new List<IntPtr>();
-            try
+            using (var rig = new Rig())
             {
-                var driveId = Guid.NewGuid();
-                var channel = Guid.NewGuid();
-                var stream = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel);
-                var description = new ArchiveMediaDescriptionKey(stream, 0);
-                var registry = new MediaDescriptionStore();
-                registry.Register(description, new StoredRecord(new PointD(0.5, 2.5), Guid.NewGuid(), "cam", ThinningLayer.Disabled));
-                var drive = new DriveArchiveStore(new StorageDriveInfo(driveId, root, 0, 1L << 30, 4096), new NoSpace(), null, 1);
-                var drives = new List<DriveArchiveStore> { drive };
-                var holes = new ArchiveHoleSizeProvider(new CommonConfigHolder(new CommonConfig()), new Gardalor.Archiving.ArchiveConfig());
-                var availability = new DriveAvailabilityTracker(drives, false);
-                var links = new FileLinkCache();
-                var index = new FilesCache(registry, availability, links, holes);
-                var saved = new List<int>();
-                var failed = 0;
-                var callbacks = new ArchiveCallbacks(() => failed++, (id, type, length) => saved.Add(length));
-                var container = new Container(availability, drives, index, links, registry, callbacks, handles);
                 const int frames = 200;
-                var sequence = Guid.NewGuid();
                 for (var i = 0; i < frames; i++)
-                {
-                    // Odd frames depend on the key frame before them.
-                    container.ApplyChange(MediaChunk.Create(stream,
-                        new ArchiveChunkDataForInsert(Start.AddSeconds(i), new FrameId { SeqId = sequence, NumInSeq = i }, i % 2,
-                            i % 2 == 0 ? FrameEncodingFormats.H264I : FrameEncodingFormats.H264P, false),
-                        null, new ByteArrayReference(new byte[] { 0, 0, 0, 1, (byte)i })));
-                }
+                    rig.Queue(Start.AddSeconds(i), i % 2); // odd frames depend on the key frame before them
 
                 // The drive's writer empties the queue.
-                Assert.True(container.CheckDriveState(driveId, 20000));
-                container.ReleaseResources();
-                Assert.Equal(0, failed);
-                Assert.Equal(frames, saved.Count);
-                Assert.Equal(0, container.GetStatus().GetCount());
+                rig.WaitWritten();
+                Assert.Equal(frames, rig.Saved);
+                Assert.Equal(0, rig.Container.GetStatus().GetCount());
                 // More than one file was needed; each but the last was set to reading when the next one opened.
-                Assert.InRange(container.Files.Count, 2, frames - 1);
-                Assert.Equal(container.Files.Take(container.Files.Count - 1).Select(f => f.Pointer), container.SetToReading);
-                Assert.Equal(container.Files.Last().Pointer, index.GetFileByKey(description).Pointer);
+                var files = rig.Container.Files;
+                Assert.InRange(files.Count, 2, frames - 1);
+                Assert.Equal(files.Take(files.Count - 1).Select(f => f.Pointer), rig.Container.SetToReading);
+                Assert.Equal(files.Last().Pointer, rig.Index.GetFileByKey(rig.Description).Pointer);
 
                 // After a restart: the files recovered from the drive hold the frames one after another.
                 var next = Start;
-                foreach (var file in container.Files)
+                foreach (var identity in rig.Recover())
                 {
-                    IntPtr handle;
-                    FolderSnapshot snapshot;
-                    long validLength;
-                    using (var data = drive.OpenStream(file.Record.GetHeader()))
-                        Assert.True(FileRecovery.TryRecover(file.Record.GetHeader(), data, out handle, out snapshot, out validLength));
-                    handles.Add(handle);
-                    var identity = ArchiveRecord.FromNative(handle).GetVersion();
                     Assert.Equal(next, identity.Created.Time);
                     Assert.True(identity.Volume.Time >= identity.Created.Time);
                     next = identity.Volume.Time.AddSeconds(1);
                 }
                 Assert.Equal(Start.AddSeconds(frames), next);
             }
-            finally
+        }
+
+        [Fact]
+        public void AKeyFrameFarFromTheFilesTimeGoesToANewFile()
+        {
+            using (var rig = new Rig())
             {
-                foreach (var handle in handles)
+                var late = Start.AddMinutes(30);
+                rig.Queue(Start, 0);
+                rig.Queue(Start.AddSeconds(1), 1);
+                // More than 20 minutes after the file's last frame: the file is given up, a new one holds the rest.
+                rig.Queue(late, 0);
+                rig.Queue(late.AddSeconds(1), 1);
+
+                rig.WaitWritten();
+                Assert.Equal(4, rig.Saved);
+                Assert.Equal(2, rig.Container.Files.Count);
+                var recovered = rig.Recover();
+                Assert.Equal(new[] { Start, late }, recovered.Select(f => f.Created.Time));
+                Assert.Equal(new[] { Start.AddSeconds(1), late.AddSeconds(1) }, recovered.Select(f => f.Volume.Time));
+            }
+        }
+
+        // A write base on one DriveArchiveStore drive in a temp dir, with a FilesCache index of the stream's layer 0.
+        private class Rig : IDisposable
+        {
+            private readonly string _root = Path.Combine(Path.GetTempPath(), "arch25q-" + Guid.NewGuid().ToString("N"));
+            private readonly List<IntPtr> _handles = new List<IntPtr>();
+            private readonly Guid _driveId = Guid.NewGuid();
+            private readonly Guid _sequence = Guid.NewGuid();
+            private readonly ArchiveMediaKey _stream;
+            private readonly DriveArchiveStore _drive;
+            private int _failed;
+            private int _count;
+            public readonly ArchiveMediaDescriptionKey Description;
+            public readonly FilesCache Index;
+            public readonly Container Container;
+            public int Saved;
+
+            public Rig()
+            {
+                _stream = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid());
+                Description = new ArchiveMediaDescriptionKey(_stream, 0);
+                var registry = new MediaDescriptionStore();
+                registry.Register(Description, new StoredRecord(new PointD(0.5, 2.5), Guid.NewGuid(), "cam", ThinningLayer.Disabled));
+                _drive = new DriveArchiveStore(new StorageDriveInfo(_driveId, _root, 0, 1L << 30, 4096), new NoSpace(), null, 1);
+                var drives = new List<DriveArchiveStore> { _drive };
+                var holes = new ArchiveHoleSizeProvider(new CommonConfigHolder(new CommonConfig()), new Gardalor.Archiving.ArchiveConfig());
+                var availability = new DriveAvailabilityTracker(drives, false);
+                var links = new FileLinkCache();
+                Index = new FilesCache(registry, availability, links, holes);
+                var callbacks = new ArchiveCallbacks(() => _failed++, (id, type, length) => Saved++);
+                Container = new Container(availability, drives, Index, links, registry, callbacks, _handles);
+            }
+
+            public void Queue(DateTime time, int dependencies)
+            {
+                Container.ApplyChange(MediaChunk.Create(_stream,
+                    new ArchiveChunkDataForInsert(time, new FrameId { SeqId = _sequence, NumInSeq = _count }, dependencies,
+                        dependencies == 0 ? FrameEncodingFormats.H264I : FrameEncodingFormats.H264P, false),
+                    null, new ByteArrayReference(new byte[] { 0, 0, 0, 1, (byte)_count })));
+                _count++;
+            }
+
+            public void WaitWritten()
+            {
+                Assert.True(Container.CheckDriveState(_driveId, 20000));
+                Container.ReleaseResources();
+                Assert.Equal(0, _failed);
+            }
+
+            // Each file as FileRecovery reads it back from the drive.
+            public List<FileIdentity> Recover()
+            {
+                var result = new List<FileIdentity>();
+                foreach (var file in Container.Files)
+                {
+                    IntPtr handle;
+                    FolderSnapshot snapshot;
+                    long validLength;
+                    using (var data = _drive.OpenStream(file.Record.GetHeader()))
+                        Assert.True(FileRecovery.TryRecover(file.Record.GetHeader(), data, out handle, out snapshot, out validLength));
+                    _handles.Add(handle);
+                    result.Add(ArchiveRecord.FromNative(handle).GetVersion());
+                }
+                return result;
+            }
+
+            public void Dispose()
+            {
+                foreach (var handle in _handles)
                     ArchiveRecord.FreeNative(handle);
-                if (Directory.Exists(root))
-                    Directory.Delete(root, true);
+                if (Directory.Exists(_root))
+                    Directory.Delete(_root, true);
             }
         }
 
