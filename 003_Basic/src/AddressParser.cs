@@ -72,7 +72,7 @@ public static class AddressParser
     /// Both patterns split an address into ip, port, path and "%"-separated keys. The first pattern
     /// allows an empty path, the second requires one.
     /// </summary>
-    public static string GetAddressPart(string uriString, Basic.Utils.Network.AddressPart addressPart, string defaultVal)
+    public static string GetAddressPart(this string uriString, Basic.Utils.Network.AddressPart addressPart, string defaultVal)
     {
         //Для ссылок формата http://127.0.0.1:8080/autoconfig_path.xml
         var regexPathFirst = new Regex(@"(?<ip>(.+(?=:|])[]])|[^:]*,|([^:/%]+)):?(?<port>[:\d+]+)?(?<path>/[^%]*)?%?(?<keys>.+)?");

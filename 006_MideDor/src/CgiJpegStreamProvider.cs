@@ -8,7 +8,7 @@ using Basic.Utils.Network;
 /// <summary>
 /// Reads single JPEG images from the camera's cgi-bin endpoints.
 /// </summary>
-public class CgiJpegStreamProvider : MjpegStreamProvider3
+public class CgiJpegStreamProvider : HttpMjpegStreamProvider3
 {
 
     public CgiJpegStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
@@ -21,32 +21,32 @@ public class CgiJpegStreamProvider : MjpegStreamProvider3
     }
 
 
-    protected override bool ResolveStreamUrl()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
 
-        Host = conParams.Address.GetAddressPart(AddressPart.Host, conParams.Address);
+        ipAddress = conParams.Address.GetAddressPart(AddressPart.Host, conParams.Address);
         // The port defaults to 80 when the address has none.
-        Port = Int32.Parse(conParams.Address.GetAddressPart(AddressPart.Port, "80"));
-        Path = @"/cgi-bin";
+        port = Int32.Parse(conParams.Address.GetAddressPart(AddressPart.Port, "80"));
+        auxiliaryText = @"/cgi-bin";
 
         // A multi-channel server uses /cgi-bin/video.jpg?cam=N for its channel number; a single
         // camera uses /cgi-bin/quad.jpg.
         if (conParams.IsMultiChannelServer)
         {
 
-            ContentBase = String.Format(@"http://{0}:{1}{2}{3}", Host, Port, Path,
+            ContentBase = String.Format(@"http://{0}:{1}{2}{3}", ipAddress, port, auxiliaryText,
                                                                          String.Format(@"/video.jpg?cam={0}", conParams.ChannelNum));
         }
         else
         {
-            ContentBase = String.Format(@"http://{0}:{1}{2}{3}", Host, Port, Path,
+            ContentBase = String.Format(@"http://{0}:{1}{2}{3}", ipAddress, port, auxiliaryText,
                                                                          "/quad.jpg");
         }
 
-        return base.ResolveStreamUrl();
+        return base.OpenStream(token);
     }
 
-    protected override string GetStreamLabel() { return null; }
+    protected override string GetUserAgent() { return null; }
 
-    protected override string GetStreamDetail() { return null; }
+    protected override string GetReferer() { return null; }
 }

@@ -44,7 +44,8 @@ public abstract class HttpStreamSourceBase : LegacyFrameProvider
         LogFacade.LogDebugMessage("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel);
         request = (HttpWebRequest)HttpWebRequest.Create(auxiliaryLabel);
         request.Method = "GET";
-        request.UserAgent = QueryStringHelper.ProductName;
+        request.UserAgent = GetUserAgent();
+        request.Referer = GetReferer();
         request.Timeout = timeoutMs;
         request.ReadWriteTimeout = timeoutMs;
 
@@ -65,6 +66,10 @@ public abstract class HttpStreamSourceBase : LegacyFrameProvider
         responseStream = response.GetResponseStream();
         return true;
     }
+
+    // The user agent and referer the GET sends; a camera type may send none (null).
+    protected virtual string GetUserAgent() { return QueryStringHelper.ProductName; }
+    protected virtual string GetReferer() { return null; }
 
     /// <summary>
     /// Закрытие соединения

@@ -9,37 +9,37 @@ using Basic.Data;
 /// <summary>
 /// Cuts JPEG frames out of the camera stream and hands each finished frame to FrameGeneration.
 /// </summary>
-public abstract class MjpegStreamProvider3 : BaseFrameProvider
+public abstract class HttpMjpegStreamProvider3 : HttpStreamSourceBase
 {
 
     FrameAssembler3 _frameAssembler;
     readonly IFrameContext _frameContext = new PlainVideoCodec();
 
-    public MjpegStreamProvider3(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
+    public HttpMjpegStreamProvider3(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
 
 
-    protected override void ReadFrames()
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
-        _frameAssembler = new FrameAssembler3(ReferencedBytes);
-        _frameAssembler.FrameReceived += FrameGeneration;
-        var onvif = ServiceLocator.CreateBorderReader<IChunkSource>(_streamSource);
-        // The read loop has no exit; it stops only when reading throws.
-        while (true)
+        _frameAssembler = new FrameAssembler3(memoryManager);
+        _frameAssembler.FrameReceived += PushFrame;
+        var onvif = frameAssembler.CreateParser<PatternParser2>(frameSource);
+        // The read loop ends at the stop.
+        while (!token.IsCancellationRequested)
         {
-            var ret = onvif.ReadChunk();
+            var ret = onvif.ReadChunk(token);
             ParseDataNOP(ret);
         }
     }
 
-    protected override ChunkParser CreateJpegPattern()
+    protected override ChunkParser CreateRtpParser()
     {
         // https://en.wikipedia.org/wiki/JPEG_File_Interchange_Format#File_format_structure
         byte[] startMark = new byte[] { 255, 216 };
         // JPEG start-of-image (FF D8) and end-of-image (FF D9) markers mark where each frame
         // begins and ends.
         byte[] endMark = new byte[] { 255, 217 };
-        return new BorderPatternMatcher(_inputSource, startMark, endMark, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.MultiPattern);
+        return new BorderPatternMatcher(responseStream, startMark, endMark, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.Both);
     }
 
     private void ParseDataNOP(ByteDataChunk byte_data_chunk)
@@ -107,7 +107,7 @@ public class MotionRegionConverter
         foreach (var rectCoord in rectCoords)
         {
             // With width 640, a block at X 160 and Width 320 becomes x 0.25 and width 0.5.
-            if ((rectCoord.Kind == 1) && (rectCoord.Mode == 1))// показание прямоугольника - и добавим его
+            if ((rectCoord.Kind == 1) && (rectCoord.Subtype == 1))// показание прямоугольника - и добавим его
             {
                 rectangles.Add(new Rect(ScaleX(rectCoord.X), 
                                         ScaleY(rectCoord.Y),

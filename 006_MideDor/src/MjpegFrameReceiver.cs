@@ -9,7 +9,7 @@ using Basic.Data;
 /// </summary>
 class MjpegFrameReceiver : FrameProviderBase9
 {
-  private MjpegStreamReader tcpClient_;
+  private HttpStreamClient tcpClient_;
   private FrameAssembler3 _streamReader;
 
   private readonly IFrameContext _frameContext = new PlainVideoCodec();
@@ -18,32 +18,32 @@ class MjpegFrameReceiver : FrameProviderBase9
     : base(conParams, subParams)
   { }
 
-  protected override bool OpenStream()
+  protected override bool OpenStream(System.Threading.CancellationToken token)
   {
-    // Port 80 is always used for video, whatever port the connection address names.
+    // Port 80 is used for video where the connection address names no port.
     const int mjpgSourcePort = 80;
-    base.SetPort(mjpgSourcePort);
-    Path = "/mjpeg.cgi";
-    MjpegRequest request = new MjpegRequest();
-    request.SetKeepAlive(true);
-    tcpClient_ = new MjpegStreamReader(Host, Port, Path, CameraCredentials, request, base.GetConnectionTimeout());
+    base.SetServerAndPort(mjpgSourcePort);
+    auxiliaryText = "/mjpeg.cgi";
+    HttpRequestSettings request = new HttpRequestSettings();
+    request.PreemptiveAuth = true;
+    tcpClient_ = new HttpStreamClient(ipAddress, port, auxiliaryText, credentials, ConnectionParametersExtensions.IsSecureConnectionEnabled(conParams), request, UsesIpv6);
     // CreateParser reads the content type and boundary from tcpClient_, so it depends on
     // OpenStream having created and connected it first.
-    tcpClient_.Connect();
+    tcpClient_.Open();
     return true;
   }
 
-  protected override void ReceiveLoop()
+  protected override void PlaybackLoop(System.Threading.CancellationToken token)
   {
-    _streamReader = new FrameAssembler3(ReferencedBytes);
-    _streamReader.FrameReceived += new Action<RawVideoFrame>(base.OnFrameReceived);
+    _streamReader = new FrameAssembler3(memoryManager);
+    _streamReader.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(base.PushFrame);
 
-    var parser = new ChunkReader();
-    ((IParserInitializer)parser).InitializeParameters(DataStream);
-    while (true)
+    var parser = new HttpMultipartParser();
+    ((IParser)parser).InitializeParameters(frameSource);
+    while (!token.IsCancellationRequested)
     {
-      ByteDataChunk bytes = ((IChunkSource)parser).ReadChunk();
-      // The loop has no other exit; a null or empty chunk ends reception by throwing.
+      ByteDataChunk bytes = parser.ReadChunk(token);
+      // The loop ends at the stop; a null or empty chunk ends reception by throwing.
       if (bytes == null || bytes.Length <= 0)
       {
         throw new Exception("HTTP_TDP_FrameReceiver. Парсер возвратил пустой массив.");
@@ -58,16 +58,16 @@ class MjpegFrameReceiver : FrameProviderBase9
   }
 
 
-  protected override void CloseStream()
+  protected override void ClearSources()
   {
-    tcpClient_.Disconnect();
+    tcpClient_.Close();
   }
 
-  protected override ChunkParser CreateParser()
+  protected override ChunkParser CreateRtpParser()
   {
-    return new FrameParser(
-      tcpClient_.GetContentType(),
-      tcpClient_.GetBoundary(), 
+    return new ParserConfigurationStore(
+      tcpClient_.ResponseStream,
+      tcpClient_.ResponseHeaders, 
       null);
 
   }
