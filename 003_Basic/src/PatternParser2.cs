@@ -14,13 +14,13 @@ using Basic.Data;
 /// </summary>
 public class PatternParser2 : FrameParserBase
 {
-    private bool _first;
-    private bool _part;
-    private int _firstindex;
-    private int _lastindex;
-    private byte[] _startBorder;
-    private byte[] _finishBorder;
-    private IncomingBorder _border;
+    protected bool _first;
+    protected bool _part;
+    protected int _firstindex;
+    protected int _lastindex;
+    protected byte[] _startBorder;
+    protected byte[] _finishBorder;
+    protected IncomingBorder _border;
 
     public PatternParser2()
     {

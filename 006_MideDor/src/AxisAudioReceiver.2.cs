@@ -1,9 +1,5 @@
 using System.IO;
-using Basic.Caches;
 using Basic.Parsing.TransportLevel.Pattern;
-using Basic.Tasks;
-using Basic.TimeDevices;
-using Basic.WindowsExtentions;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 
@@ -18,12 +14,12 @@ public class AxisAudioReceiver : AxisAudioStreamReaderBase
     /// Port 80 is set as the default before ContentBase is built. ContentBase must hold the full
     /// URL, including Path.
     /// </summary>
-    protected override bool OpenStream()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
-        base.SetDefaultPort(80);
-        this.Path = "/axis-cgi/audio/receive.cgi?httptype=multipart";
+        base.SetServerAndPort(80);
+        this.Path2 = "/axis-cgi/audio/receive.cgi?httptype=multipart";
         base.ContentBase =
-            string.Format("http://{0}:{1}{2}", this.Host, Port, this.Path);
-        return base.OpenStream();
+            string.Format("http://{0}:{1}{2}", this.host, port, this.Path2);
+        return base.OpenStream(token);
     }
 }

@@ -13,15 +13,15 @@ public abstract class AxisAudioStreamReaderBase : HttpStreamSourceBase
     }
 
     /// <summary>
-    /// The loop has no exit and ends only through an exception.
+    /// The loop ends at the stop (the parser returns at the cancellation).
     /// </summary>
-    protected override void ReceiveAudioFrames()
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
-        _frameAssembler = new SoundFrameAssembler(ReferencedBytes);
-        _frameAssembler.FrameReady += OnSoundFrame;
+        _frameAssembler = new SoundFrameAssembler(ReferencedBytesFactory);
+        _frameAssembler.FrameReceived += PushFrame;
         // "noBoundary" is used when Content-Type carries no boundary parameter.
         string boundary = "noBoundary";
-        var contentType = Response.Headers[System.Net.HttpResponseHeader.ContentType];
+        var contentType = response.Headers[System.Net.HttpResponseHeader.ContentType];
         if (contentType != null)
         {
             var parts = contentType.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
@@ -37,47 +37,47 @@ public abstract class AxisAudioStreamReaderBase : HttpStreamSourceBase
         // Parts are split on CR LF followed by the bare boundary text, without a "--" prefix.
         byte[] firstBoundaryBuffer = new byte[] { 13, 10 };
         byte[] nextBoundaryBuffer = firstBoundaryBuffer.Concat(Encoding.ASCII.GetBytes(boundary)).ToArray();
-        var parseParams = new BorderPatternMatcher(DataStream,
-            firstBoundaryBuffer, nextBoundaryBuffer, IncomingBorder.NONECHANGE);
+        var parseParams = new BorderPatternMatcher(responseStream,
+            firstBoundaryBuffer, nextBoundaryBuffer, IncomingBorder.NoBorders);
 
-        var handler = new MultipartStreamParser();
-        ((IParserInitializer)handler).InitializeParameters(parseParams);
-        while (true)
+        var handler = new HttpBodyChunkParser();
+        ((IParser)handler).InitializeParameters(parseParams);
+        while (!token.IsCancellationRequested)
         {
-            var bdc = handler.ReadChunk();
+            var bdc = handler.Read(token);
             // The header checks run in order and the first match wins. Chunks of any other type
             // are dropped.
-            if (handler.CurrentHeader.Contains("mpeg"))
+            if (handler.ContentType.Contains("mpeg"))
             {
                 // config is read as hexadecimal, while the lengths are read as decimal.
-                var config = int.Parse(ConfigParser.ExtractValue(handler.CurrentHeader, "config", new[] { '=' }, new[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-                var sizeLength = int.Parse(ConfigParser.ExtractValue(handler.CurrentHeader, "SizeLength", new[] { '=' }, new[] { ';' }));
-                var indexLength = int.Parse(ConfigParser.ExtractValue(handler.CurrentHeader, "IndexLength", new[] { '=' }, new[] { ';' }));
-                var deltaLength = int.Parse(ConfigParser.ExtractValue(handler.CurrentHeader, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+                var config = int.Parse(ConfigParser.ExtractValue(handler.ContentType, "config", new[] { '=' }, new[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+                var sizeLength = int.Parse(ConfigParser.ExtractValue(handler.ContentType, "SizeLength", new[] { '=' }, new[] { ';' }));
+                var indexLength = int.Parse(ConfigParser.ExtractValue(handler.ContentType, "IndexLength", new[] { '=' }, new[] { ';' }));
+                var deltaLength = int.Parse(ConfigParser.ExtractValue(handler.ContentType, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
                 int ratio;
                 // bitrate is optional; if it is missing or unreadable, ratio stays 0.
-                int.TryParse(ConfigParser.ExtractValue(handler.CurrentHeader, "bitrate", new[] { '=' }, new[] { ';' }), out ratio);
-                _frameAssembler.AddChunk(bdc, new AacAudioFormat(config, deltaLength, indexLength, sizeLength, ratio));
+                int.TryParse(ConfigParser.ExtractValue(handler.ContentType, "bitrate", new[] { '=' }, new[] { ';' }), out ratio);
+                _frameAssembler.PushPayload(bdc, new AacConfigCodec(config.ToString("X4"), sizeLength, indexLength, deltaLength, ratio));
             }
-            else if (handler.CurrentHeader.Contains("G723"))
+            else if (handler.ContentType.Contains("G723"))
             {
-                _frameAssembler.AddChunk(bdc, new TimedAudioFormat(24000, GBitOrder.InAudio, 8000));
+                _frameAssembler.PushPayload(bdc, new G726Codec(24000, GBitOrder.Msb, 8000));
             }
-            else if (handler.CurrentHeader.Contains("G726"))
+            else if (handler.ContentType.Contains("G726"))
             {
                 int ratio;
                 // This reads the digits after "726-" up to the line end. For example, "G726-32"
                 // gives 32, and an unreadable value gives 0.
-                int.TryParse(ConfigParser.ExtractValue(handler.CurrentHeader, "726", new[] { '-' }, new[] { '\r', '\n' }), out ratio);
-                _frameAssembler.AddChunk(bdc, new TimedAudioFormat(ratio, GBitOrder.InAudio, 8000));
+                int.TryParse(ConfigParser.ExtractValue(handler.ContentType, "726", new[] { '-' }, new[] { '\r', '\n' }), out ratio);
+                _frameAssembler.PushPayload(bdc, new G726Codec(ratio, GBitOrder.Msb, 8000));
             }
-            else if (handler.CurrentHeader.Contains("ADPCM"))
+            else if (handler.ContentType.Contains("ADPCM"))
             {
-                _frameAssembler.AddChunk(bdc, new TimedAudioFormat(32000, GBitOrder.InAudio, 8000));
+                _frameAssembler.PushPayload(bdc, new G726Codec(32000, GBitOrder.Msb, 8000));
             }
-            else if (handler.CurrentHeader.Contains("basic"))
+            else if (handler.ContentType.Contains("basic"))
             {
-                _frameAssembler.AddChunk(bdc, new BasicSoundFormat());
+                _frameAssembler.PushPayload(bdc, new G711UCodec());
             }
         }
     }

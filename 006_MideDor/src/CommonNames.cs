@@ -33,7 +33,7 @@ public abstract class SoundAndVideoStreamBase: CommonCameraStream
         _parser.OnSomeFrameParsed += Handle;
 
         _audioParser = new SoundDepacketizer(ByteRefFactory);
-        _audioParser.OnSomeFrameParsed += Handle;
+        _audioParser.FrameReceived += Handle;
 
         //loop startLogic body
         if (conParams.IsSoundOn)
@@ -51,14 +51,14 @@ public abstract class SoundAndVideoStreamBase: CommonCameraStream
                 {
                     if (resp.GetContentType().Contains("PCMU"))
                     {
-                        _audioParser.CopySound(bdc, new AudioSampleSettings());
+                        _audioParser.PushPayload(bdc, new AudioSampleSettings());
                     }
                     else if (resp.GetContentType().Contains("adpcm"))
                     {
                         // The text between "audio/" and the next 'k' is read as kbit/s, so "32"
                         // gives a rate of 32000. The sample rate is always 8000.
                         string dataRate = ResponseParser.BetweenStrings(resp.GetContentType(), "audio", new char[] { '/' }, new char[] { 'k' });
-                        _audioParser.CopySound(bdc, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
+                        _audioParser.PushPayload(bdc, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
                     }
                     else
                     {
@@ -122,7 +122,7 @@ public abstract class JpegStreamBase : CommonCameraStream
         _parser.OnSomeFrameParsed += Handle;
 
         _audioParser = new SoundDepacketizer(ByteRefFactory);
-        _audioParser.OnSomeFrameParsed += Handle;
+        _audioParser.FrameReceived += Handle;
 
         var resp = new MediaReader(resp_stream);
         while (!ProcessingIsBroken && !cancellationToken.IsCancellationRequested)
@@ -152,7 +152,7 @@ public abstract class JpegStreamBase : CommonCameraStream
     {
         if (resp.GetContentType().Contains("PCMU"))
         {
-            _audioParser.CopySound(dataChunk, new AudioSampleSettings());
+            _audioParser.PushPayload(dataChunk, new AudioSampleSettings());
             return;
         }
         if (resp.GetContentType().Contains("adpcm"))
@@ -160,7 +160,7 @@ public abstract class JpegStreamBase : CommonCameraStream
             // For a content type with "audio/32k", the rate is 32 × 1000 = 32000. int.Parse throws
             // if no number is found.
             string dataRate = ResponseParser.BetweenStrings(resp.GetContentType(), "audio", new char[] { '/' }, new char[] { 'k' });
-            _audioParser.CopySound(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
+            _audioParser.PushPayload(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
             return;
         }
 
@@ -197,7 +197,7 @@ public abstract class Mpeg4StreamBase : CommonCameraStream
             // The audio parser exists only when sound is on, because PushAfToParser is reached
             // only on that path.
             _audioParser = new SoundDepacketizer(ByteRefFactory);
-            _audioParser.OnSomeFrameParsed += Handle;
+            _audioParser.FrameReceived += Handle;
 
             var resp = new MediaReader(resp_stream);
             while (!ProcessingIsBroken && !cancellationToken.IsCancellationRequested)
@@ -240,13 +240,13 @@ public abstract class Mpeg4StreamBase : CommonCameraStream
     {
         if (resp.GetContentType().Contains("PCMU"))
         {
-            _audioParser.CopySound(dataChunk, new AudioSampleSettings());
+            _audioParser.PushPayload(dataChunk, new AudioSampleSettings());
             return;
         }
         if (resp.GetContentType().Contains("adpcm"))
         {
             string dataRate = ResponseParser.BetweenStrings(resp.GetContentType(), "audio", new char[] { '/' }, new char[] { 'k' });
-            _audioParser.CopySound(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
+            _audioParser.PushPayload(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
             return;
         }
 

@@ -75,7 +75,7 @@ public abstract class EvFocusHeaderStreamProviderBase : FrameProviderBase2
         videoDecoder = new ArchiveFrameDecoder(ByteRefFactory);
         videoDecoder.VideoFrameReady += OnVideoFrame;
         soundDepacketizer = new SoundDepacketizer(ByteRefFactory);
-        soundDepacketizer.SoundFrameReady += OnSoundFrame;
+        soundDepacketizer.FrameReceived += OnSoundFrame;
         streamer.Receive(OnVideoData, OnAudioData, null, cancellationToken);
     }
 
@@ -94,6 +94,6 @@ public abstract class EvFocusHeaderStreamProviderBase : FrameProviderBase2
 
     private void OnAudioData(ByteDataChunk chunk)
     {
-        soundDepacketizer.Depacketize(chunk, soundDecoder);
+        soundDepacketizer.PushPayload(chunk, soundDecoder);
     }
 }

@@ -70,7 +70,7 @@ public abstract class EvFocusStreamProviderBase : FrameProviderBase2
         videoDecoder = new ArchiveFrameDecoder(ByteRefFactory);
         videoDecoder.VideoFrameReady += OnVideoFrame;
         soundDepacketizer = new SoundDepacketizer(ByteRefFactory);
-        soundDepacketizer.SoundFrameReady += OnSoundFrame;
+        soundDepacketizer.FrameReceived += OnSoundFrame;
         streamer.Receive(OnVideoData, OnAudioData, null, cancellationToken);
     }
 
@@ -81,6 +81,6 @@ public abstract class EvFocusStreamProviderBase : FrameProviderBase2
 
     private void OnAudioData(ByteDataChunk chunk)
     {
-        soundDepacketizer.Depacketize(chunk, soundDecoder);
+        soundDepacketizer.PushPayload(chunk, soundDecoder);
     }
 }

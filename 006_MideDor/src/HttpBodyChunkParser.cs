@@ -10,14 +10,14 @@ using IncomingBorder = Basic.Parsing.TransportLevel.Pattern.IncomingBorder;
 /// Splits a buffered HTTP stream into body chunks. Each chunk is taken only after a header block
 /// ending in an empty line has been seen with a Content-Type, and that type is kept for the caller.
 /// </summary>
-public class HttpBodyChunkParser : ChunkReader3
+public class HttpBodyChunkParser : PatternParser2
 {
     private bool _waitHeaderEnd = false;
     private string _contentType;
 
     public override ParserType ParserType
     {
-        get { return ParserType.HttpBody; }
+        get { return ParserType.HttpPayloadParser; }
     }
 
     public HttpBodyChunkParser()
@@ -32,15 +32,15 @@ public class HttpBodyChunkParser : ChunkReader3
     private bool WaitForHeaderEnd()
     {
         bool found = false;
-        int prev = readPosition;
+        int prev = StartOffset;
         int i;
-        for (i = prev + 1; !found && i < bufferLength; i++)
+        for (i = prev + 1; !found && i < DataEnd; i++)
         {
             // prev always trails i by one byte, so this matches a CR immediately followed by LF.
-            if (buffer[prev] == '\r' && buffer[i] == '\n')
+            if (Buffer[prev] == '\r' && Buffer[i] == '\n')
             {
-                string line = Encoding.ASCII.GetString(buffer, readPosition, prev - readPosition);
-                readPosition = i + 1;  // за конец бяем \r\n
+                string line = Encoding.ASCII.GetString(Buffer, StartOffset, prev - StartOffset);
+                StartOffset = i + 1;  // за конец бяем \r\n
                 line.ToLower();
                 if (line.StartsWith("content-type", System.StringComparison.OrdinalIgnoreCase))
                 {
@@ -59,8 +59,8 @@ public class HttpBodyChunkParser : ChunkReader3
         {
             // The loop increments i once more after the match, so i - 2 points at the final LF.
             // The body boundary search then starts from there.
-            readPosition = i - 2;
-            remaining = bufferLength - readPosition;
+            StartOffset = i - 2;
+            dataRecievedCount = DataEnd - StartOffset;
         }
         return found;
     }
@@ -73,91 +73,91 @@ public class HttpBodyChunkParser : ChunkReader3
         while (!ct.IsCancellationRequested)
         {
             // начала маркера границы
-            if (remaining > remainingThreshold && this._waitHeaderEnd)
+            if (dataRecievedCount > RequiredLength && this._waitHeaderEnd)
             {
-                if (searchingEnd)
+                if (_first)
                 {
-                    startIndex = ByteSearch.IndexOf2(buffer, startPattern, readPosition, remaining);
-                    if (startIndex == -1)
+                    _firstindex = ByteSearch.IndexOf2(Buffer, _startBorder, StartOffset, dataRecievedCount);
+                    if (_firstindex == -1)
                     {
-                        // Keeps the last startPattern.Length bytes for the next search, so a
+                        // Keeps the last _startBorder.Length bytes for the next search, so a
                         // pattern split across two appends is still found.
-                        readPosition = bufferLength - startPattern.Length;
-                        remaining = bufferLength - readPosition;
+                        StartOffset = DataEnd - _startBorder.Length;
+                        dataRecievedCount = DataEnd - StartOffset;
                     }
                     else
                     {
                         // The pattern ends exactly at the buffer end. It is moved to offset 0 so
-                        // the next append continues right after it and startIndex stays valid.
-                        if (startIndex + startPattern.Length == bufferLength)
+                        // the next append continues right after it and _firstindex stays valid.
+                        if (_firstindex + _startBorder.Length == DataEnd)
                         {
                             // переносим данные в начало буфера чтобы не начинать чтение сначала
-                            System.Buffer.BlockCopy(buffer, startIndex, buffer, 0, startPattern.Length);
-                            startIndex = 0;
-                            bufferLength = startPattern.Length;
+                            System.Buffer.BlockCopy(Buffer, _firstindex, Buffer, 0, _startBorder.Length);
+                            _firstindex = 0;
+                            DataEnd = _startBorder.Length;
                         }
 
-                        readPosition = startIndex + startPattern.Length;
-                        remaining = bufferLength - readPosition;
-                        searchingEnd = false;
-                        searchingStart = true;
+                        StartOffset = _firstindex + _startBorder.Length;
+                        dataRecievedCount = DataEnd - StartOffset;
+                        _first = false;
+                        _part = true;
                         continue;
                     }
                 }
 
-                if (searchingStart)
+                if (_part)
                 {
-                    endIndex = ByteSearch.IndexOf2(buffer, endPattern, readPosition, remaining);
-                    if (endIndex == -1)
+                    _lastindex = ByteSearch.IndexOf2(Buffer, _finishBorder, StartOffset, dataRecievedCount);
+                    if (_lastindex == -1)
                     {
                         // продолжаем чтение
-                        readPosition = bufferLength - endPattern.Length;
-                        remaining = bufferLength - readPosition;
+                        StartOffset = DataEnd - _finishBorder.Length;
+                        dataRecievedCount = DataEnd - StartOffset;
                         incompleteChunk = true; // указывает что в предыдущий раз был неполный фрагмент
                     }
                     else
                     {
-                        readPosition = endIndex;
-                        remaining = bufferLength - readPosition;
-                        searchingEnd = true;
-                        searchingStart = false;
+                        StartOffset = _lastindex;
+                        dataRecievedCount = DataEnd - StartOffset;
+                        _first = true;
+                        _part = false;
                         // выделение данных
 
-                        switch (chunkBorder)
+                        switch (_border)
                         {
-                            case IncomingBorder.Full:
+                            case IncomingBorder.NoBorders:
                                 {
-                                    int length = endIndex - (startIndex + startPattern.Length);
-                                    currentChunk.BeginOffset = startIndex + startPattern.Length;
-                                    currentChunk.Length = length;
+                                    int length = _lastindex - (_firstindex + _startBorder.Length);
+                                    DataChunk.BeginOffset = _firstindex + _startBorder.Length;
+                                    DataChunk.Length = length;
                                 }
                                 break;
-                            case IncomingBorder.ContentStart:
+                            case IncomingBorder.First:
                                 {
-                                    int length = endIndex - startIndex;
-                                    currentChunk.BeginOffset = startIndex;
-                                    currentChunk.Length = length;
+                                    int length = _lastindex - _firstindex;
+                                    DataChunk.BeginOffset = _firstindex;
+                                    DataChunk.Length = length;
                                 }
                                 break;
-                            case IncomingBorder.ContentEnd:
+                            case IncomingBorder.Last:
                                 {
-                                    int length = endIndex + endPattern.Length - (startIndex + startPattern.Length);
-                                    currentChunk.BeginOffset = startIndex + startPattern.Length;
-                                    currentChunk.Length = length;
+                                    int length = _lastindex + _finishBorder.Length - (_firstindex + _startBorder.Length);
+                                    DataChunk.BeginOffset = _firstindex + _startBorder.Length;
+                                    DataChunk.Length = length;
                                 }
                                 break;
-                            case IncomingBorder.BordersOnly:
+                            case IncomingBorder.Both:
                                 {
-                                    int length = endIndex + endPattern.Length - startIndex;
-                                    currentChunk.BeginOffset = startIndex;
-                                    currentChunk.Length = length;
+                                    int length = _lastindex + _finishBorder.Length - _firstindex;
+                                    DataChunk.BeginOffset = _firstindex;
+                                    DataChunk.Length = length;
                                 }
                                 break;
                             default:
                                 break;
                         }
 
-                        startIndex = endIndex = -1;
+                        _firstindex = _lastindex = -1;
                         // Clearing this makes the next Read parse a fresh header block before
                         // looking for the next body.
                         this._waitHeaderEnd = false;
@@ -166,43 +166,43 @@ public class HttpBodyChunkParser : ChunkReader3
                 }
             }
 
-            if (remaining > remainingThreshold && !this._waitHeaderEnd)
+            if (dataRecievedCount > RequiredLength && !this._waitHeaderEnd)
             {
                 this._waitHeaderEnd = this.WaitForHeaderEnd();
             }
 
-            if (remaining <= remainingThreshold || !this._waitHeaderEnd) // нужно заново обнулять и буфер перепополнится
+            if (dataRecievedCount <= RequiredLength || !this._waitHeaderEnd) // нужно заново обнулять и буфер перепополнится
             {
                 // Compacts the buffer so the pending chunk begins at 0 and the offsets remain
                 // valid after appending more data.
-                if (startIndex > 0 && streamOffset - bufferLength < 102400)
+                if (_firstindex > 0 && BufferCapacity - DataEnd < 102400)
                 {
-                    System.Buffer.BlockCopy(buffer, startIndex, buffer, 0, bufferLength - startIndex);
-                    bufferLength -= startIndex;
-                    startIndex = 0;
+                    System.Buffer.BlockCopy(Buffer, _firstindex, Buffer, 0, DataEnd - _firstindex);
+                    DataEnd -= _firstindex;
+                    _firstindex = 0;
                     // пересчитываем смещения
                     if (incompleteChunk)
-                        readPosition = bufferLength - endPattern.Length;
-                    else readPosition = startPattern.Length;
-                    remaining = bufferLength - readPosition;
+                        StartOffset = DataEnd - _finishBorder.Length;
+                    else StartOffset = _startBorder.Length;
+                    dataRecievedCount = DataEnd - StartOffset;
                     incompleteChunk = false;
                 }
 
                 // With no chunk in progress, unread bytes are shifted to the front and consumed
                 // data is dropped.
-                if (startIndex == -1 && streamOffset - bufferLength < 102400)
+                if (_firstindex == -1 && BufferCapacity - DataEnd < 102400)
                 {
-                    System.Buffer.BlockCopy(buffer, readPosition, buffer, 0, bufferLength - readPosition);
-                    bufferLength -= readPosition;
-                    readPosition = 0;
-                    remaining = bufferLength - readPosition;
+                    System.Buffer.BlockCopy(Buffer, StartOffset, Buffer, 0, DataEnd - StartOffset);
+                    DataEnd -= StartOffset;
+                    StartOffset = 0;
+                    dataRecievedCount = DataEnd - StartOffset;
                 }
 
                 // дополняем буфер
-                base.Append(102400);
+                base.ReadFromStream(102400);
             }
         }
-        return currentChunk;
+        return DataChunk;
     }
 
     public string ContentType

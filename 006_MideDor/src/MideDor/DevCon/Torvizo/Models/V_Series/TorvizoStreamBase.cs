@@ -125,7 +125,7 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
             }
 
             this._soundAssembler = new SoundFrameAssembler(this.ReferencedBytes);
-            this._soundAssembler.SoundFrameReady += this.OnSoundFrame;
+            this._soundAssembler.FrameReceived += this.OnSoundFrame;
 
             var source = ServiceLocator.CreateBorderReader<IChunkSource>(this.BorderReader);
             while (true)
@@ -200,7 +200,7 @@ namespace MideDor.DevCon.Torvizo.Models.V_Series
         {
             if (chunk == null || chunk.Length == 0)
                 return;
-            this._soundAssembler.ProcessChunk(chunk, this._audioFormat);
+            this._soundAssembler.PushPayload(chunk, this._audioFormat);
         }
 
         protected void ProcessDetectionChunk(ByteDataChunk chunk)
