@@ -71,7 +71,7 @@ public abstract class AudioVideoProviderBase : FrameProviderBase9
         frameAssembler.FrameReceived += OnVideoFrame;
 
         audioAssembler = new AudioFrameAssembler(ReferencedBytes);
-        audioAssembler.SoundFrameReady += OnSoundFrame;
+        audioAssembler.FrameReceived += OnSoundFrame;
 
         connection.Start(OnVideoData, OnAudioData, null);
     }
@@ -83,6 +83,6 @@ public abstract class AudioVideoProviderBase : FrameProviderBase9
 
     private void OnAudioData(Basic.Data.ByteDataChunk b)
     {
-        audioAssembler.Process(b, audioFormat);
+        audioAssembler.PushPayload(b, audioFormat);
     }
 }

@@ -76,7 +76,7 @@ public abstract class HeaderedAudioVideoProviderBase : FrameProviderBase9
         frameAssembler.FrameReceived += OnVideoFrame;
 
         audioAssembler = new AudioFrameAssembler(ReferencedBytes);
-        audioAssembler.SoundFrameReady += OnSoundFrame;
+        audioAssembler.FrameReceived += OnSoundFrame;
 
         connection.Start(OnVideoData, OnAudioData, null);
     }
@@ -94,6 +94,6 @@ public abstract class HeaderedAudioVideoProviderBase : FrameProviderBase9
 
     private void OnAudioData(Basic.Data.ByteDataChunk b)
     {
-        audioAssembler.Process(b, audioFormat);
+        audioAssembler.PushPayload(b, audioFormat);
     }
 }

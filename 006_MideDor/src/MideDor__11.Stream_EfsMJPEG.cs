@@ -83,7 +83,7 @@ public abstract class MideDor_EfsMJPEG : FrameProviderBase9
 		videoHelper.FrameReceived += new Action<RawVideoFrame>(video_NewFrame);
 
 		soundHelper = new SoundFrameHelper(ReferencedBytes);
-		soundHelper.NewRawFrame += new Action<RawSoundFrame>(sound_NewFrame);
+		soundHelper.FrameReceived += new Action<RawSoundFrame>(sound_NewFrame);
 
 		StreamSession.StartVideoAndAudioStreaming(new Action<ByteDataChunk>(Streamer_VideoDataReady), new Action<ByteDataChunk>(Streamer_AudioDataReady), null);
 	}
@@ -102,6 +102,6 @@ public abstract class MideDor_EfsMJPEG : FrameProviderBase9
 
 	private void Streamer_AudioDataReady(ByteDataChunk dataChunk)
 	{
-		soundHelper.InsertRawData(dataChunk, _bitFlowStreamInfo);
+		soundHelper.PushPayload(dataChunk, _bitFlowStreamInfo);
 	}
 }

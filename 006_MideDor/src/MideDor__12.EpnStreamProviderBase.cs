@@ -75,7 +75,7 @@ public abstract class EpnStreamProviderBase : FrameProviderBase9
 		VideoAssembler.FrameReceived += new Action<RawVideoFrame>(video_NewFrame);
 
 		soundHelper = new SoundFrameHelper(ReferencedBytes);
-		soundHelper.NewRawFrame += new Action<RawSoundFrame>(sound_NewFrame);
+		soundHelper.FrameReceived += new Action<RawSoundFrame>(sound_NewFrame);
 
 		StreamSession.StartVideoAndAudioStreaming(new Action<ByteDataChunk>(Streamer_VideoDataReady), new Action<ByteDataChunk>(Streamer_AudioDataReady), null);
 	}
@@ -89,6 +89,6 @@ public abstract class EpnStreamProviderBase : FrameProviderBase9
 	private void Streamer_AudioDataReady(ByteDataChunk dataChunk)
 	{
 		// Audio is decoded with the 8000 Hz format.
-		soundHelper.InsertRawData(dataChunk, _audioFormat);
+		soundHelper.PushPayload(dataChunk, _audioFormat);
 	}
 }
