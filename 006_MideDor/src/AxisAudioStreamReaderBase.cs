@@ -61,7 +61,7 @@ public abstract class AxisAudioStreamReaderBase : HttpStreamSourceBase
             }
             else if (handler.ContentType.Contains("G723"))
             {
-                _frameAssembler.PushPayload(bdc, new G726Codec(24000, GBitOrder.Msb, 8000));
+                _frameAssembler.PushPayload(bdc, new TimedAudioFormat(24000, GBitOrder.Msb, 8000));
             }
             else if (handler.ContentType.Contains("G726"))
             {
@@ -69,15 +69,15 @@ public abstract class AxisAudioStreamReaderBase : HttpStreamSourceBase
                 // This reads the digits after "726-" up to the line end. For example, "G726-32"
                 // gives 32, and an unreadable value gives 0.
                 int.TryParse(ConfigParser.ExtractValue(handler.ContentType, "726", new[] { '-' }, new[] { '\r', '\n' }), out ratio);
-                _frameAssembler.PushPayload(bdc, new G726Codec(ratio, GBitOrder.Msb, 8000));
+                _frameAssembler.PushPayload(bdc, new TimedAudioFormat(ratio, GBitOrder.Msb, 8000));
             }
             else if (handler.ContentType.Contains("ADPCM"))
             {
-                _frameAssembler.PushPayload(bdc, new G726Codec(32000, GBitOrder.Msb, 8000));
+                _frameAssembler.PushPayload(bdc, new TimedAudioFormat(32000, GBitOrder.Msb, 8000));
             }
             else if (handler.ContentType.Contains("basic"))
             {
-                _frameAssembler.PushPayload(bdc, new G711UCodec());
+                _frameAssembler.PushPayload(bdc, new BasicSoundFormat());
             }
         }
     }

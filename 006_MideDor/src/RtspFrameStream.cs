@@ -94,7 +94,7 @@ public abstract class RtspFrameStream : RtpFrameStreamBase
         frameProvider.FrameReceived += base.OnPrepairedRawFrame;
 
         soundProvider = new RtpSoundStreamToFrameProvider(ReferencedBytes);
-        soundProvider.OnPrepairedRawSoundFrame += base.OnPrepairedRawSoundFrame;
+        soundProvider.FrameReceived += base.OnPrepairedRawSoundFrame;
         
         StreamClient.startStreaming(OnVideoData, OnAudioDataReceived, OnAudioEndReceived);
     }
@@ -141,21 +141,21 @@ public abstract class RtspFrameStream : RtpFrameStreamBase
             Int32 bitrate;
             // Unlike the fields above, a missing or bad bitrate leaves 0 instead of throwing.
             Int32.TryParse(ConfigParser.ExtractValue(strFormat, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
-            soundProvider.FeedSoundastreamMetaData(b, new AacAudioFormat(config, indexDeltaLength, indexLength, sizeLength, bitrate));
+            soundProvider.PushPayload(b, new AacAudioFormat(config, indexDeltaLength, indexLength, sizeLength, bitrate));
         }
         else if (string.Compare(encodingFormat, EncodingFormats.L16.ToString(), true) == 0)
         {
-            soundProvider.FeedSoundastreamMetaData(b, new BasicSoundFormat());
+            soundProvider.PushPayload(b, new BasicSoundFormat());
         }
         else if (string.Compare(encodingFormat, EncodingFormats.G726.ToString(), true) == 0)
         {
             string bitratestr = Encoding.UTF8.GetString(metadata, 4 + sizeData, metadata.Length - 4 - sizeData);
             // The parameter text is a whole number scaled by 1000, so "32" gives 32000.
-            soundProvider.FeedSoundastreamMetaData(b, new TimedAudioFormat(int.Parse(bitratestr) * 1000, GBitOrder.Straight, 8000));
+            soundProvider.PushPayload(b, new TimedAudioFormat(int.Parse(bitratestr) * 1000, GBitOrder.Straight, 8000));
         }
         else if (string.Compare(encodingFormat, EncodingFormats.Opus.ToString(), true) == 0)
         {
-            soundProvider.FeedSoundastreamMetaData(b, new DefaultAudioConfig());
+            soundProvider.PushPayload(b, new DefaultAudioConfig());
         }
     }
 
