@@ -510,6 +510,7 @@ public abstract class RtspSessionState4
     // The request counter and the Authorization value the RTSP client (RtspStreamClient) sends with each request.
     public int CSeq;
     public string Authorization;
+    public bool AllowVideoOnly;
 }
 
 public class DigestAuthChallenge

@@ -91,7 +91,7 @@ public class RtspResponseParser : RtspSessionState4
 				string strMediaFormat = string.Empty;
 				if (encoding.Contains("mpeg"))
 				{										
-					strMediaFormat = EncodingFormats.AUDIO_ENC_AAC_LATM.ToString();
+					strMediaFormat = EncodingFormats.MPEG4GenericAudio.ToString();
 					string mode = RtspMessageHelper.GetFieldValue(srcSSrc, "mode", new char[] { ';' }, new char[] { '%' });
 
 					// The config layout is a 4-byte Int32 character count, then the format name in
@@ -103,7 +103,7 @@ public class RtspResponseParser : RtspSessionState4
 				}
 				else if (encoding.Contains("726"))
 				{					
-					strMediaFormat = EncodingFormats.AUDIO_ENC_ADPCM_G726.ToString();
+					strMediaFormat = EncodingFormats.G726.ToString();
 					string g726 = RtspMessageHelper.GetFieldValue(srcSSrc, "726", new char[] { '-' }, new char[] { '/' });
 
 					sw.Write(strMediaFormat.Length);
@@ -112,14 +112,14 @@ public class RtspResponseParser : RtspSessionState4
 				}
 				else if (encoding.Contains("amr"))
 				{
-					strMediaFormat = EncodingFormats.AUDIO_ENC_AMR.ToString();
+					strMediaFormat = EncodingFormats.AMR.ToString();
 					sw.Write(strMediaFormat.Length);
 					sw.Write(Encoding.UTF8.GetBytes(strMediaFormat));
 				}
 				else
 				{
 					// Any encoding that is not mpeg, 726 or amr is recorded as G.711 A-law.
-					strMediaFormat = EncodingFormats.AUDIO_ENC_A_LAW_G711.ToString();
+					strMediaFormat = EncodingFormats.G711A.ToString();
 					sw.Write(strMediaFormat.Length);
 					sw.Write(Encoding.UTF8.GetBytes(strMediaFormat));
 				}
@@ -130,11 +130,11 @@ public class RtspResponseParser : RtspSessionState4
 				ms.Read(AudioDecoderConfig, 0, (int)ms.Length);
 				sw.Close();
 				ms.Close();
-				Capabilities.IsAudioTrackAvailable = true;
+				Capabilities.HasAudio = true;
 			}
 			else
 			{
-				Capabilities.IsAudioTrackAvailable = false;
+				Capabilities.HasAudio = false;
 
 				Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
 			}			
@@ -158,11 +158,11 @@ public class RtspResponseParser : RtspSessionState4
 				}
 				MetadataControlUrl = RtspMessageHelper.GetFieldValue(srcStr, "control", new char[]{':'}, new char[]{'%'});
 				MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
-				Capabilities.IsMetadataTrackAvailable = true;
+				Capabilities.HasMetadata = true;
 			}
 			else
 			{
-				Capabilities.IsMetadataTrackAvailable = false;
+				Capabilities.HasMetadata = false;
 
 				Logger.LogError("В RTP-сообщении отсутствует информация для метадаты. Возможно, устройство не поддерживает метаданные.");
 			}
@@ -171,25 +171,25 @@ public class RtspResponseParser : RtspSessionState4
 		// VideoOnly clears both flags, which are only set inside the blocks above.
 		if (RequestedStreamType == RtspStreamType.VideoOnly)
 		{
-			Capabilities.IsAudioTrackAvailable    = false;
-			Capabilities.IsMetadataTrackAvailable       = false;
+			Capabilities.HasAudio    = false;
+			Capabilities.HasMetadata       = false;
 		}
 
 		// StreamType reports what the camera actually offered, which can be less than
 		// RequestedStreamType.
-		if (Capabilities.IsMetadataTrackAvailable && Capabilities.IsAudioTrackAvailable)
+		if (Capabilities.HasMetadata && Capabilities.HasAudio)
 		{
 			StreamType = RtspStreamType.VideoaAndAudioAndMetadata;
 		}
-		else if(Capabilities.IsMetadataTrackAvailable && !Capabilities.IsAudioTrackAvailable)
+		else if(Capabilities.HasMetadata && !Capabilities.HasAudio)
 		{
 			StreamType = RtspStreamType.VideoAndMetadata;
 		}
-		else if (!Capabilities.IsMetadataTrackAvailable && Capabilities.IsAudioTrackAvailable)
+		else if (!Capabilities.HasMetadata && Capabilities.HasAudio)
 		{
 			StreamType = RtspStreamType.VideoAndAudio;
 		}
-		else if (!Capabilities.IsMetadataTrackAvailable && !Capabilities.IsAudioTrackAvailable)
+		else if (!Capabilities.HasMetadata && !Capabilities.HasAudio)
 		{
 			StreamType = RtspStreamType.VideoOnly;
 		}

@@ -6,7 +6,7 @@ using MideDor.DevCon.Acumen.Basic.RTP.Core;
 /// <summary>
 /// Мажорный конечный автомат, отвечающий за RTSP подключение
 /// </summary>
-public class RtspSource: RtspStreamClient
+public class RtspSourcePlain: RtspStreamClient
 {
   //------------------------------------------------------------------------------------------
   /// <summary>
@@ -24,7 +24,7 @@ public class RtspSource: RtspStreamClient
   /// <param name="disable_audio_rtcp_receiver_report">Не отправлять Receiver Report для аудио?</param>
   /// <param name="disable_check_ntp">Не контролировать NTP-дату в кадрах видео?</param>
   /// <param name="allowvideoonly">При неработоспособности аудио-потока ссылаться на поток выбранный пользователем</param>
-	public RtspSource(string host, string user, RtspStreamType streamType, string ip, int port, string ch_path, bool useRtcpKeepAlive, bool disable_send_get_parameters, bool send_udp_keep, bool disable_audio_rtcp_receiver_report, bool allowvideoonly, bool disable_check_ntp, bool disable_tcp) : base(host,user,streamType,ip,port,ch_path,useRtcpKeepAlive,disable_tcp)
+	public RtspSourcePlain(string host, string user, RtspStreamType streamType, string ip, int port, string ch_path, bool useRtcpKeepAlive, bool disable_send_get_parameters, bool send_udp_keep, bool disable_audio_rtcp_receiver_report, bool allowvideoonly, bool disable_check_ntp, bool disable_tcp) : base(host,user,streamType,ip,port,ch_path,useRtcpKeepAlive,disable_tcp)
 	{
 	  // The base constructor has already run, so Path and the connection are set before the
 	  // session data is built here.
@@ -110,7 +110,7 @@ public class RtspSource: RtspStreamClient
 	}
 
 	//Effects: Принять данные и отправить в устройства прорисовки
-	public override void ReceiveLoop(System.Action<byte[],bool> frameReceivedAction,
+	public override void StartReceiving(System.Action<byte[],bool> frameReceivedAction,
 		System.Action<byte[], bool> audioFrameReceivedAction,
 		System.Action<byte[], bool> metadataFrameReceivedAction,
 		System.Action<byte[]> sdpReceivedAction,
@@ -158,8 +158,8 @@ public class RtspSource: RtspStreamClient
 	  // Both stream arguments are the same TCP stream. ReceiveLoop blocks until the token is
 	  // cancelled.
 	  if (clients.Count > 0) {
-	    InterleavedStreamReader timer
-	      = new InterleavedStreamReader(TcpConnection.GetStream(), TcpConnection.GetStream(), clients,
+	    CameraStreaming.InterleavedRtpReader timer
+	      = new CameraStreaming.InterleavedRtpReader(TcpConnection.GetStream(), TcpConnection.GetStream(), clients,
 			                       SessionData);
 	    timer.ReceiveLoop(token);
 	    return;

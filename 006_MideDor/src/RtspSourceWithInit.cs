@@ -110,7 +110,7 @@ public class RtspSourceWithInit: RtspStreamClient
 	}
 
 	//Effects: Принять данные и отправить в устройства прорисовки
-	public override void ReceiveLoop(System.Action<byte[],bool> frameReceivedAction,
+	public override void StartReceiving(System.Action<byte[],bool> frameReceivedAction,
 		System.Action<byte[], bool> audioFrameReceivedAction,
 		System.Action<byte[], bool> metadataFrameReceivedAction,
 		System.Action<byte[]> sdpReceivedAction,
@@ -162,8 +162,8 @@ public class RtspSourceWithInit: RtspStreamClient
 	  // The reader gets the same TCP stream for both of its stream arguments. This call blocks
 	  // until the token is cancelled.
 	  if (clients.Count > 0) {
-	    InterleavedStreamReader timer
-	      = new InterleavedStreamReader(TcpConnection.GetStream(),
+	    CameraStreaming.InterleavedRtpReader timer
+	      = new CameraStreaming.InterleavedRtpReader(TcpConnection.GetStream(),
 				                               TcpConnection.GetStream(),clients,
 				                               SessionData);
 	    timer.ReceiveLoop(token);

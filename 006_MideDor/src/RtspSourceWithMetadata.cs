@@ -109,7 +109,7 @@ public class RtspSourceWithMetadata: RtspStreamClient
 	}
 
 	//Effects: Принять данные и отправить в устройства прорисовки
-	public override void ReceiveLoop(System.Action<byte[],bool> frameReceivedAction,
+	public override void StartReceiving(System.Action<byte[],bool> frameReceivedAction,
 		System.Action<byte[], bool> audioFrameReceivedAction,
 		System.Action<byte[], bool> metadataFrameReceivedAction,
 		System.Action<byte[]> sdpReceivedAction,
@@ -162,8 +162,8 @@ public class RtspSourceWithMetadata: RtspStreamClient
 	  // Both stream arguments are the same TCP stream. The call blocks until the token is
 	  // cancelled.
 	  if (clients.Count > 0) {
-	    InterleavedStreamReader timer
-	      = new InterleavedStreamReader(TcpConnection.GetStream(),
+	    CameraStreaming.InterleavedRtpReader timer
+	      = new CameraStreaming.InterleavedRtpReader(TcpConnection.GetStream(),
 				                               TcpConnection.GetStream(),clients,
 				                               SessionData);
 	    timer.ReceiveLoop(token);

@@ -17,9 +17,9 @@ namespace CameraStreaming
         Stream stream;
         Stream rtcpStream;
         System.Collections.Generic.List<StreamChannel> channels;
-        RtspSessionContext session;
+        RtspSessionState4 session;
 
-        public InterleavedRtpReader(Stream stream, Stream rtcpStream, System.Collections.Generic.List<StreamChannel> channels, RtspSessionContext session)
+        public InterleavedRtpReader(Stream stream, Stream rtcpStream, System.Collections.Generic.List<StreamChannel> channels, RtspSessionState4 session)
         {
             this.stream = stream;
             this.rtcpStream = rtcpStream;
@@ -42,13 +42,13 @@ namespace CameraStreaming
             // report plus SDES that follow.
             byte[] rtcpPacket = new byte[] { 0x24, 0x01, 0x00, 0x34 };
 
-            byte[] receiverReport = RtcpPacketBuilder.BuildReceiverReport(remoteSsrc,
+            byte[] receiverReport = RtcpReceiverReport2.BuildReceiverReport(remoteSsrc,
                 localSsrc, 0, 0, 0, 0, 0, 0);
-            byte[] sdes = SdesPacketBuilder.Build(remoteSsrc,
+            byte[] sdes = RtcpSourceDescription.BuildSourceDescription(remoteSsrc,
                 1, 10, System.Net.Dns.GetHostName()); 
 
-            rtcpPacket = StreamHelpers.ByteArrayJoiner.Join(rtcpPacket, receiverReport).ToArray();
-            rtcpPacket = StreamHelpers.ByteArrayJoiner.Join(rtcpPacket, sdes).ToArray();
+            rtcpPacket = ByteArrayJoiner.Join(rtcpPacket, receiverReport).ToArray();
+            rtcpPacket = ByteArrayJoiner.Join(rtcpPacket, sdes).ToArray();
 
             int? rtcpTimer = default(int?);
             int payloadLength = 0;
@@ -128,17 +128,17 @@ namespace CameraStreaming
                             RtpPacket packet = new RtpPacket(buffer, position, payloadLength);
                             // Payload is passed on only when its offset and length fall inside the
                             // packet and the array.
-                            bool payloadInBounds = packet.Data != null
+                            bool payloadInBounds = packet.PacketBytes != null
                                 && packet.PayloadOffset >= 0
                                 && packet.PayloadLength >= 0
                                 && packet.PayloadLength <= payloadLength - 12
-                                && packet.PayloadOffset + packet.PayloadLength <= packet.Data.Length;
+                                && packet.PayloadOffset + packet.PayloadLength <= packet.PacketBytes.Length;
                             // The last seen SSRC is echoed in the keep-alive RTCP report.
                             remoteSsrc = packet.Ssrc;
 
                             // In this mode a change of video timestamp marks the packet as a frame
                             // end, for streams that do not set the marker bit reliably.
-                            if (session.TrackSsrc)
+                            if (session.HasAudioTrack)
                             {
                                 if (lastTimestamp == 0)
                                 {
@@ -198,14 +198,14 @@ namespace CameraStreaming
                                                     frame = new byte[packet.PayloadLength + channels[i].prefixData.Length];
                                                     Buffer.BlockCopy(channels[i].prefixData, 0,
                                                         frame, 0, channels[i].prefixData.Length);
-                                                    Buffer.BlockCopy(packet.Data, packet.PayloadOffset,
+                                                    Buffer.BlockCopy(packet.PacketBytes, packet.PayloadOffset,
                                                         frame, channels[i].prefixData.Length, packet.PayloadLength);
                                                 }
                                             }
                                             if (frame == null)
                                             {
                                                 frame = new byte[packet.PayloadLength];
-                                                Buffer.BlockCopy(packet.Data, packet.PayloadOffset, frame, 0, packet.PayloadLength);
+                                                Buffer.BlockCopy(packet.PacketBytes, packet.PayloadOffset, frame, 0, packet.PayloadLength);
                                             }
                                             if (frame != null && frame.Length > 0)
                                             {
@@ -333,12 +333,12 @@ namespace CameraStreaming
 
                 
                 #region RTCP
-                // Keep-alive runs at most once per outer read, once KeepAliveInterval seconds have
+                // Keep-alive runs at most once per outer read, once TimeoutSeconds seconds have
                 // elapsed.
                 if (session.KeepAliveEnabled
-                    && StreamHelpers.IntervalTimer.IsElapsed(ref rtcpTimer, session.KeepAliveInterval * 1000.0, false))
+                    && IntervalTimer.HasTimedOut(ref rtcpTimer, session.TimeoutSeconds * 1000.0, false))
                 {
-                    if (session.SendRtcpReports)
+                    if (session.SupportsTcpInterleaving)
                     {
                         // Offsets 8..11 and 40..43 are SSRC fields inside the prebuilt report and
                         // SDES, after the 4-byte interleaved header; they are patched with the
@@ -362,7 +362,7 @@ namespace CameraStreaming
                             }
                             else
                             {
-                                if (session.Base64Encode)
+                                if (session.HasVideoTrack)
                                 {
                                     rtcpStream.Write(encodedRtcp, 0, encodedRtcp.Length);
                                 }
@@ -375,14 +375,14 @@ namespace CameraStreaming
                         }
                         catch (Exception ex)
                         {
-                            StreamHelpers.Logger.Error(ex, "Error when sending data Camera via RTCP: \n");
+                            Logger.Error(ex, "Error when sending data Camera via RTCP: \n");
                         }
                     }
                     else
                     {
                         // CSeq is increased for each request, so the reply read back above matches
                         // a fresh sequence number.
-                        string request = string.Format("GET_PARAMETER {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nAuthorization: {3}\r\n\r\n", session.Url, session.CSeq++, session.SessionId, session.Authorization);
+                        string request = string.Format("GET_PARAMETER {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nAuthorization: {3}\r\n\r\n", session.ContentBaseUrl, session.CSeq++, session.SessionId, session.Authorization);
                         byte[] requestBytes = System.Text.Encoding.ASCII.GetBytes(request);
 
                         try
@@ -399,7 +399,7 @@ namespace CameraStreaming
                         }
                         catch (Exception ex)
                         {
-                            StreamHelpers.Logger.Error(ex, "Error when sending data Camera via RTCP: \n");
+                            Logger.Error(ex, "Error when sending data Camera via RTCP: \n");
                         }
                     }
                 }

@@ -11,7 +11,7 @@ namespace CameraStreaming
         #region Fields
         
         public readonly byte Version = 2;
-        public readonly bool Marker;
+        public bool Marker;
         public readonly ushort SequenceNumber;
         public readonly uint Timestamp;
         public readonly uint Ssrc;
