@@ -20,7 +20,7 @@ public class FrameStartMarkers
 		{
 			return Mpeg4FrameParser.StartCodePrefix;
 		}
-		else if (vsf == Gardalor.Config.VideoStreamFormats.H264)
+		else if (vsf == Gardalor.Config.VideoStreamFormats.H264 || vsf == Gardalor.Config.VideoStreamFormats.H265)
 		{
 			return H264FrameBuilder.StartCode;
 		}

@@ -49,7 +49,7 @@ namespace MideDor
         /// <returns>возвращает состояние 
         ///успешное/не успешное 
         ///установления соединения с камерой</returns>
-        protected override bool OpenConnection(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             RtspStreamType streamType = RtspStreamType.None;
             if (conParams.IsSoundOn)
@@ -71,8 +71,8 @@ namespace MideDor
             // Run before the client is created so that stream ids and timestamps are fresh for
             // this connection. Unlike the H.264 source, exceptions from creating or connecting the
             // client are not caught here.
-            base.OpenConnection(cancellationToken);
-            Connection = new RtspSource(
+            base.OpenStream(cancellationToken);
+            Connection = new RtspSourcePlain(
                 conParams.Login,
                 conParams.Password,
                 streamType,
@@ -93,7 +93,7 @@ namespace MideDor
         /// <summary>
         /// процедура закрытия соединения с камерой
         /// </summary>
-        protected override void CloseConnection()
+        protected override void ClearSources()
         {
             try
             {
@@ -115,10 +115,10 @@ namespace MideDor
         /// <summary>
         /// Process the video stream
         /// </summary>
-        protected override void StartReceiving(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             // Запуск обработки потоков
-            Connection.ProcessStreams(
+            Connection.StartReceiving(
                         OnVideoData,
                         OnSoundData,
                         OnMetadataReceived,
@@ -138,7 +138,7 @@ namespace MideDor
                 return;
             // The whole payload is appended; the assembler decides where JPEG frames begin and
             // end, so the key-frame flag is not used.
-            VideoBuffer.AddData(frameData, 0, frameData.Length);
+            VideoBuffer.ProcessData(frameData, 0, frameData.Length);
         }
         /// <summary>
         ///  Получение аудио фреймов
@@ -150,12 +150,12 @@ namespace MideDor
             if (frameData == null || frameData.Length == 0)
                 return;
             //Подговка данных аудиопотока
-            int codecNameLength = BitConverter.ToInt32(Connection.Session.AudioFormatInfo, 0);
-            string codecName = Encoding.UTF8.GetString(Connection.Session.AudioFormatInfo, 4, codecNameLength).Trim();
+            int codecNameLength = BitConverter.ToInt32(Connection.Session.AudioDecoderConfig, 0);
+            string codecName = Encoding.UTF8.GetString(Connection.Session.AudioDecoderConfig, 4, codecNameLength).Trim();
             RawSoundFrame frame = null;
             if (string.Compare(codecName, EncodingFormats.AAC.ToString(), true) == 0)
             {
-                string fmtp = Encoding.UTF8.GetString(Connection.Session.AudioFormatInfo, 4 + codecNameLength, Connection.Session.AudioFormatInfo.Length - 4 - codecNameLength);
+                string fmtp = Encoding.UTF8.GetString(Connection.Session.AudioDecoderConfig, 4 + codecNameLength, Connection.Session.AudioDecoderConfig.Length - 4 - codecNameLength);
                 Int32 config = Int32.Parse(TextParser.GetFieldValue(fmtp, "config", new char[1] { '=' }, new char[1] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
                 Int32 sizeLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "SizeLength", new char[1] { '=' }, new char[1] { ';' }));
                 Int32 indexLength = Int32.Parse(TextParser.GetFieldValue(fmtp, "IndexLength", new char[1] { '=' }, new char[1] { ';' }));
@@ -184,7 +184,7 @@ namespace MideDor
             else if (string.Compare(codecName, EncodingFormats.G726.ToString(), true) == 0)
             {
                 // The G726 bitrate text is in kbit/s; "24" gives 24000 bit/s.
-                string bitRateText = Encoding.UTF8.GetString(Connection.Session.AudioFormatInfo, 4 + codecNameLength, Connection.Session.AudioFormatInfo.Length - 4 - codecNameLength);
+                string bitRateText = Encoding.UTF8.GetString(Connection.Session.AudioDecoderConfig, 4 + codecNameLength, Connection.Session.AudioDecoderConfig.Length - 4 - codecNameLength);
                 frame = new RawG726Frame(
                    memoryManager.CreateReferencedBytesFrom(frameData), int.Parse(bitRateText) * 1000, GBitOrder.BigEndian);
             }
@@ -197,7 +197,7 @@ namespace MideDor
             // With an unmatched codec (G.711 A-law included), frame stays null and is still passed
             // on here.
             FrameProviderBase3.PublishRawFrame(frame);
-            base.ProcessSoundFrame(frame);
+            base.PushSecondaryFrame(frame);
         }
         /// <summary>
         /// Получение метаданных

@@ -53,7 +53,7 @@ namespace MideDor
         /// <returns>возвращает состояние 
         ///успешное/не успешное 
         ///установления соединения с камерой</returns>
-        protected override bool OpenConnection(CancellationToken cancellationToken)
+        protected override bool OpenStream(CancellationToken cancellationToken)
         {
             // Sound adds audio to the request and camera motion detection adds metadata on top,
             // giving four possible stream types.
@@ -77,7 +77,7 @@ namespace MideDor
             // Must run before the RTSP client is created: the base resets the assembler and issues
             // a new stream id and zero timestamps, so frames from the new connection never
             // continue the old stream.
-            base.OpenConnection(cancellationToken);
+            base.OpenStream(cancellationToken);
 
 
             try
@@ -111,7 +111,7 @@ namespace MideDor
         /// <summary>
         /// процедура закрытия соединения с камерой
         /// </summary>
-        protected override void CloseConnection()
+        protected override void ClearSources()
         {
             try
             {
@@ -134,10 +134,10 @@ namespace MideDor
         /// <summary>
         /// Process the video stream
         /// </summary>
-        protected override void StartReceiving(CancellationToken cancellationToken)
+        protected override void PlaybackLoop(CancellationToken cancellationToken)
         {
             // Запуск обработки потоков
-            Connection.ProcessStreams(
+            Connection.StartReceiving(
                         OnVideoData,
                         OnSoundData,
                         OnMetadataReceived,
@@ -168,9 +168,9 @@ namespace MideDor
                 {
                     // FrameTimestamp is passed by reference, so the depacketizer can advance the
                     // shared video timestamp as frames complete.
-                    Assembler.ProcessNalUnit(parts[i], 0, parts[i].Length, false, StreamId, ref FrameTimestamp);
+                    Assembler.ProcessNalUnit(parts[i], 0, parts[i].Length, false, StreamId, ref startTicks);
                 }
-                Assembler.ProcessNalUnit(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, isKeyFrame, StreamId, ref FrameTimestamp);
+                Assembler.ProcessNalUnit(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, isKeyFrame, StreamId, ref startTicks);
             }
         }
         /// <summary>
@@ -184,13 +184,13 @@ namespace MideDor
             if (frameData == null || frameData.Length == 0)
                 return;
             //Подговка данных аудиопотока
-            int codecNameLength = BitConverter.ToInt32(Connection.Session.AudioFormatInfo, 0);
-            string codecName = Encoding.UTF8.GetString(Connection.Session.AudioFormatInfo, 4, codecNameLength).Trim();
+            int codecNameLength = BitConverter.ToInt32(Connection.Session.AudioDecoderConfig, 0);
+            string codecName = Encoding.UTF8.GetString(Connection.Session.AudioDecoderConfig, 4, codecNameLength).Trim();
             RawSoundFrame frame = null;
             // Codec names are compared case-insensitively, so "aac" from the session matches AAC.
             if (string.Compare(codecName, EncodingFormats.AAC.ToString(), true) == 0)
             {
-                string fmtp = Encoding.ASCII.GetString(Connection.Session.AudioFormatInfo, 4 + codecNameLength, Connection.Session.AudioFormatInfo.Length - 4 - codecNameLength);
+                string fmtp = Encoding.ASCII.GetString(Connection.Session.AudioDecoderConfig, 4 + codecNameLength, Connection.Session.AudioDecoderConfig.Length - 4 - codecNameLength);
                 // config is parsed as hexadecimal; SizeLength, IndexLength and IndexDeltaLength as
                 // decimal. A missing or malformed field throws here, so every AAC packet needs all
                 // four.
@@ -231,7 +231,7 @@ namespace MideDor
             {
                 // For G726 the parameter part is the bitrate in kbit/s as plain text; multiplied
                 // by 1000, "32" becomes 32000 bit/s.
-                string bitRateText = Encoding.ASCII.GetString(Connection.Session.AudioFormatInfo, 4 + codecNameLength, Connection.Session.AudioFormatInfo.Length - 4 - codecNameLength);
+                string bitRateText = Encoding.ASCII.GetString(Connection.Session.AudioDecoderConfig, 4 + codecNameLength, Connection.Session.AudioDecoderConfig.Length - 4 - codecNameLength);
                 frame = new RawG726Frame(
                    memoryManager.CreateReferencedBytesFrom(frameData), int.Parse(bitRateText) * 1000, GBitOrder.BigEndian);
             }
@@ -245,7 +245,7 @@ namespace MideDor
             FrameProviderBase3.PublishRawFrame(frame);
             // Each sound frame is published raw first and then handed to the base for processing,
             // the same order used for video.
-            base.ProcessSoundFrame(frame);
+            base.PushSecondaryFrame(frame);
         }
         /// <summary>
         /// Получение метаданных

@@ -16,13 +16,13 @@ namespace MideDor {
 			IsKeepAliveEnabled = false;
 		}
 
-		protected override bool OpenConnection(System.Threading.CancellationToken cancellationToken) {
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			// host is the bare IP because ConnectDataChannel connects to host with the discovered
 			// DataPort, not the configured port.
 			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);;
 			Path2 = "/";
 			// Short-circuit: no data channel is opened unless the port query parsed.
-			return QueryServerInfo() && base.OpenConnection(cancellationToken);
+			return QueryServerInfo() && base.OpenStream(cancellationToken);
 		}
 
 		private bool QueryServerInfo() {
@@ -34,7 +34,7 @@ namespace MideDor {
 			string[] parts = serverInfo.Split(';');
 			if(parts != null && parts.Length > 3) {
 				// A field that does not parse leaves the port at 0 and still returns true.
-				int.TryParse(parts[2], out Port);
+				int.TryParse(parts[2], out port);
 				int.TryParse(parts[3], out DataPort);
 				return true;
 			}

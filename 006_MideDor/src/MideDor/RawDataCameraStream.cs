@@ -16,11 +16,11 @@ namespace MideDor {
 			IsKeepAliveEnabled = false;
 		}
 
-		protected override bool OpenConnection(System.Threading.CancellationToken cancellationToken) {
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) {
 			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);;
 			// Empty path: the stream is taken from the data port, not an HTTP path.
 			Path2 = "";
-			return QueryServerInfo() && base.OpenConnection(cancellationToken);
+			return QueryServerInfo() && base.OpenStream(cancellationToken);
 		}
 
 		private bool QueryServerInfo() {
@@ -30,7 +30,7 @@ namespace MideDor {
 			string[] parts = serverInfo.Split(';');
 			if(parts != null && parts.Length > 3) {
 				// Unparsable fields leave ports at 0 while the method still reports success.
-				int.TryParse(parts[2], out Port);
+				int.TryParse(parts[2], out port);
 				int.TryParse(parts[3], out DataPort);
 				return true;
 			}

@@ -27,9 +27,9 @@ namespace MideDor {
 		public RawDataCameraStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) {}
 
-		protected override bool OpenConnection(CancellationToken cancellationToken) {
+		protected override bool OpenStream(CancellationToken cancellationToken) {
 			ConnectDataChannel();
-			return base.OpenConnection(cancellationToken);
+			return base.OpenStream(cancellationToken);
 		}
 
 		protected override void OnVideoData(byte[] data, bool isLastPacket) {
@@ -37,10 +37,10 @@ namespace MideDor {
 				return;
 			}
 			// Starts at offset 4, dropping a four-byte header from every packet.
-			FrameBuffer4.PushData(data, 4, data.Length);
+			VideoBuffer.ProcessData(data, 4, data.Length - 4);
 		}
 
-		protected override void CloseConnection() {
+		protected override void ClearSources() {
 			try {
 				if(KeepAliveWorker != null) {
 					// Set before Stop so the loop exits at its next check even if Stop only
@@ -56,7 +56,7 @@ namespace MideDor {
 				}
 			} catch(Exception ) {
 			}
-			base.CloseConnection();
+			base.ClearSources();
 		}
 
 		private void ConnectDataChannel() {

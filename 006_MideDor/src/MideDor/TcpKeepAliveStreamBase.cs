@@ -15,7 +15,7 @@ using Gardalor.RealTimeFrameProviding.Packing;
 namespace MideDor {
 	/// <summary>
 	/// Opens the data channel before the base connection and drives a keep-alive thread; the data
-	/// stream is shared through SubStreamExchangePlace under StreamGuid so sub-streams use one
+	/// stream is shared through SubStreamExchangePlace under channelId so sub-streams use one
 	/// socket.
 	/// </summary>
 	public abstract class TcpKeepAliveStreamBase : H264CameraSource2 {
@@ -31,14 +31,14 @@ namespace MideDor {
 		/// The data channel must be up before the base connection runs, since the keep-alive worker
 		/// starts inside ConnectDataChannel.
 		/// </summary>
-		protected override bool OpenConnection(CancellationToken cancellationToken) {
+		protected override bool OpenStream(CancellationToken cancellationToken) {
 			ConnectDataChannel();
-			return base.OpenConnection(cancellationToken);
+			return base.OpenStream(cancellationToken);
 		}
 
-		protected override void CloseConnection() {
+		protected override void ClearSources() {
 			if(KeepAliveWorker != null) {
-				LockedStream3 lockedStream = SubStreamExchangePlace<Guid, LockedStream3>.GetItem(StreamGuid);
+				LockedStream3 lockedStream = SubStreamExchangePlace<Guid, LockedStream3>.GetItem(channelId);
 				if(lockedStream != null) {
 					// The socket is closed under the same lock the keep-alive loop holds while
 					// writing and reading, so the loop never uses a half-closed stream.
@@ -51,9 +51,9 @@ namespace MideDor {
 				KeepAliveWorker.Stop();
 			}
 			// Removal runs even when no worker was started, so a stale entry cannot be picked up
-			// by the next connection with the same StreamGuid.
-			SubStreamExchangePlace<Guid, LockedStream3>.RemoveIfExists(StreamGuid);
-			base.CloseConnection();
+			// by the next connection with the same channelId.
+			SubStreamExchangePlace<Guid, LockedStream3>.RemoveIfExists(channelId);
+			base.ClearSources();
 		}
 
 		private void ConnectDataChannel() {
@@ -66,9 +66,9 @@ namespace MideDor {
 			// Reads up to 9 bytes of the auth reply; the content is not checked, so a rejected
 			// login shows up only later.
 			int bytesRead = DataStream.Read(response, 0, 9);
-			// AddIfNotExists keeps the first stream registered for this StreamGuid; a later
+			// AddIfNotExists keeps the first stream registered for this channelId; a later
 			// connect with the same key does not replace it.
-			SubStreamExchangePlace<Guid, LockedStream3>.AddIfNotExists(StreamGuid, new LockedStream3(DataStream));
+			SubStreamExchangePlace<Guid, LockedStream3>.AddIfNotExists(channelId, new LockedStream3(DataStream));
 			StopRequested = false;
 			KeepAliveWorker = WorkerThread.Start(new ListenHandler(KeepAliveLoop));
 		}
@@ -84,7 +84,7 @@ namespace MideDor {
 				while(!StopRequested && !token.IsCancellationRequested) {
 					// A command is sent every 3000 ms, after the first wait, not at start.
 					WorkerThread.SleepSafely(3000);
-					LockedStream3 lockedStream = SubStreamExchangePlace<Guid, LockedStream3>.GetItem(StreamGuid);
+					LockedStream3 lockedStream = SubStreamExchangePlace<Guid, LockedStream3>.GetItem(channelId);
 					if(lockedStream != null) {
 						lock(lockedStream.SyncLock) {
 							lockedStream.BaseStream.Write(command, 0, command.Length);
