@@ -1,7 +1,8 @@
 using System;
 using Gardalor.Config;
+using MediaDescription = ArchiveMediaDescriptionKey; // the stream's layer key: its channel is the key's UniqueMediaKey
 
-internal class ChannelArchiveModeProvider : IChannelModeProvider
+internal class ChannelArchiveModeProvider : IChannelArchiveModeProvider
 {
 	private const ChannelArchiveModes DefaultArchiveMode = ChannelArchiveModes.Both;
 
@@ -28,7 +29,7 @@ internal class ChannelArchiveModeProvider : IChannelModeProvider
 		{
 			// The config is read again at most every 5 minutes; in between, the cached copy is
 			// used.
-			if (HiResTimer.HasTimedOut(ref _lastRefreshTick, 5 * 60 * 1000))
+			if (TimeoutChecks.RestartIfElapsed(ref _lastRefreshTick, 5 * 60 * 1000))
 			{
 				// If this read returns null, every call returns the default until the next
 				// refresh.
@@ -40,7 +41,7 @@ internal class ChannelArchiveModeProvider : IChannelModeProvider
 				return DefaultArchiveMode;
 			}
 
-			SecChannel secChannel = _commonConfig.ChannelsConfig.GetChannel(mediaDescription.ChannelId);
+			SecChannel secChannel = _commonConfig.ChannelsConfig.GetChannel(mediaDescription.ArchiveKey.UniqueMediaKey);
 
 			if (secChannel == null)
 			{

@@ -2,5 +2,5 @@ using Gardalor.Config;
 
 internal interface IChannelArchiveModeProvider
 {
-	ChannelArchiveModes GetChannelArchiveMode(ArchiveFileHandle mediaDescription);
+	ChannelArchiveModes GetChannelArchiveMode(ArchiveMediaDescriptionKey mediaDescription);
 }
