@@ -1,5 +1,6 @@
 using System;
 using Gardalor.NewArchive;
+using ArchiveTimestamp = ChunkTimeKey; // a record's time and position in its file, under its built name
 
 internal static class ArchiveBuilder
 {
@@ -9,10 +10,10 @@ internal static class ArchiveBuilder
         // links to no earlier record.
         var makeInfo = description.Channel.Session != null;
         var channelId = makeInfo
-            ? description.Channel.Session.Record.Identity.FileId
+            ? description.Channel.Session.Record.GetVersion().FileId
             : Guid.NewGuid();
         var groupId = makeInfo
-            ? description.Channel.Session.Record.Header.Id
+            ? description.Channel.Session.Record.GetVersion().VolumeId
             : Guid.NewGuid();
         var fileId = Guid.NewGuid();
         //Сами выставляем время создания файла
@@ -34,11 +35,11 @@ internal static class ArchiveBuilder
             );
 
 
-        // Advances the group id sequence for primary or secondary stream; each call yields the
-        // next id.
-        var fileservice = iwd.NextGroupId(description.Channel.IsSecondary);
+        // The folder id of the drive's rotating sequence for the stream; a forced context takes a
+        // new one.
+        var fileservice = iwd.GetId(description.Channel.IsSecondary);
         //Creating ContextHeader 
-        StreamKey contextheader = new StreamKey(description.Channel.Owner.Key,
+        ArchiveStreamKey contextheader = new ArchiveStreamKey(description.Channel.Owner.Key,
                                                       storageDriveInfo.DriveId,
                                                       fileservice,
                                                       channelId);
@@ -54,7 +55,6 @@ internal static class ArchiveBuilder
 
         var fileEvent =
             new FileAccessEvent(
-                (ArchiveFileInfo)
                 ArchiveRecord.FromNative(fileToken),
                 fileToken
                 );

@@ -2,6 +2,7 @@ using Gardalor.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ArchiveDrive = DriveArchiveStore; // the drives StorageContainer sorts; its Settings the drive's StorageDrive
 
 internal class ArchiveDriveHelper
 {
@@ -19,19 +20,19 @@ internal class ArchiveDriveHelper
 		Dictionary<Guid, int> countsByDrive = new Dictionary<Guid, int>();
 		foreach (ArchiveDrive drive in drives)
 		{
-			totalSizeLimit += (double)drive.Settings.MaxStorageBytes;
-			totalFreeSpace += positionStore.GetPosition(drive.Settings.DriveId);
+			totalSizeLimit += (double)drive.StorageDrive.MaxStorageBytes;
+			totalFreeSpace += positionStore.GetPosition(drive.StorageDrive.DriveId);
 			// First throws if a drive has no matching flag set, so each drive needs exactly one
 			// entry; a duplicate drive id throws on Add.
-			int count = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.Settings.DriveId).GetCount();
+			int count = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.StorageDrive.DriveId).GetCount();
 			totalCount += (double)count;
-			countsByDrive.Add(drive.Settings.DriveId, count);
+			countsByDrive.Add(drive.StorageDrive.DriveId, count);
 		}
 		List<DriveInfoForSort> list = new List<DriveInfoForSort>();
 		foreach (ArchiveDrive drive in drives)
 		{
-			Guid driveId = drive.Settings.DriveId;
-			double driveRelativeSizeLimit = SafeDivide(drive.Settings.MaxStorageBytes, totalSizeLimit);
+			Guid driveId = drive.StorageDrive.DriveId;
+			double driveRelativeSizeLimit = SafeDivide(drive.StorageDrive.MaxStorageBytes, totalSizeLimit);
 			// The position store value is used as free space; each drive gets its share of the
 			// total, 0 when the total is zero.
 			double driveRelativeFreeSpace = SafeDivide(positionStore.GetPosition(driveId), totalFreeSpace);
@@ -40,8 +41,8 @@ internal class ArchiveDriveHelper
 			// total count is over 1000; e.g. 2 drives, counts 900 and 300: 0.75 > 0.5, so the
 			// first is overused.
 			bool isDriveOverusageArchive = SafeDivide(driveCount, totalCount) > SafeDivide(totalCount / (double)drives.Count, totalCount) && totalCount > 1000.0;
-			IIndexedFlagSet flagSet = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.Settings.DriveId);
-			DriveInfoForSort item = new DriveInfoForSort(drive, flagSet.Flags, driveRelativeSizeLimit, driveRelativeFreeSpace, isDriveOverusageArchive);
+			IIndexedFlagSet flagSet = flagSets.First((IIndexedFlagSet v) => v.DriveId == drive.StorageDrive.DriveId);
+			DriveInfoForSort item = new DriveInfoForSort(drive, flagSet.IsFinished, driveRelativeSizeLimit, driveRelativeFreeSpace, isDriveOverusageArchive);
 			list.Add(item);
 		}
 		// The order comes from the comparison defined on DriveInfoForSort.

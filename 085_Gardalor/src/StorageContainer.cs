@@ -149,7 +149,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         _containerId = containerId;
         _deleteFilesPortionInBytes = deleteFilesPortionInBytes;
         _archiveTailMaxFragmentationInMinutes = archiveTailMaxFragmentationInMinutes;
-        _descriptionSaver = new DescriptionSaver(DoShortenAndClose);
+        _descriptionSaver = new PendingDataWatcher(DoShortenAndClose);
         _filesCache = filesCache;
         SpaceTracker = availableSpaceCalculator;
         readLock = new ULocker(semaphoreOptions);
@@ -190,7 +190,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         fileLinksCacheLimit = Math.Max(fileLinksCacheLimit, 10L);
 
         // The limit is held in megabytes up to here and converted to bytes only at this point.
-        _localLinksCache = new LocalLinksCache(filesKeeper, fileLinksCacheLimit * 1024L * 1024L);
+        _localLinksCache = new ArchiveIndexPreloader(filesKeeper, fileLinksCacheLimit * 1024L * 1024L);
 
         _asyncExecutor = new NamedAsyncExecutor("storage container async files delete executor");
     }
@@ -676,7 +676,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             FlaggedValue possibility = SpaceTracker.FindIndex(drive, fileSize);
 
             // Если памяти недостаточно и необходимо настроить, то проведем обновление статистики по диску
-            if (!StorageContainerUtils.IsDiskSpaceSetup(possibility, false))
+            if (!ArchiveDriveHelper.IsUsable(possibility, false))
             {
                 DriveCacheService driveManager = _driveManagers[drive.StorageDrive.DriveId];
                 if (!driveInfoUpdated)
@@ -688,8 +688,8 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 }
             }
 
-            // A drive is used only if it passes the strict check (true).
-            if (StorageContainerUtils.IsDiskSpaceSetup(possibility, true))
+            // A drive is used only if it passes the check that lets a zero position through (true).
+            if (ArchiveDriveHelper.IsUsable(possibility, true))
             {
                 processLog.RegisterPath("");
 
@@ -722,7 +722,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         Dictionary<DriveArchiveStore, DateTime> driveTimeTakenChange = new Dictionary<DriveArchiveStore, DateTime>();
         foreach (DriveArchiveStore drive in drives)
         {
-            DateTime time = StorageContainerUtils.GetDriveTakenChangeTime(drive.StorageDrive.DriveId, Drive, _externalArchiveFreeSpaceCleaner);
+            DateTime time = ArchiveDriveHelper.GetMinArchiveTime(drive.StorageDrive.DriveId, Drive, _externalArchiveFreeSpaceCleaner);
             if (min == DateTime.MinValue || time < min)
             {
                 min = time;
@@ -777,11 +777,11 @@ internal partial class StorageContainer : ArchiveWriterBase2
             Throttle.RemoveOutdatedLocks();
         }
 
-        IEnumerable<DriveArchiveStore> sortedList1 = StorageContainerUtils.GetSortedByFillFactor(firstList, DriveWriters, Throttle);
+        IEnumerable<DriveArchiveStore> sortedList1 = ArchiveDriveHelper.SortDrives(firstList, DriveWriters, Throttle);
         processLog.UnregisterPath("Sorting Drives Step 3");
 
         processLog.RegisterPath("");
-        IEnumerable<DriveArchiveStore> sortedList2 = StorageContainerUtils.GetSortedByFillFactor(secondList, DriveWriters, Throttle);
+        IEnumerable<DriveArchiveStore> sortedList2 = ArchiveDriveHelper.SortDrives(secondList, DriveWriters, Throttle);
 
         processLog.UnregisterPath("Sorting Drives Step 4");
 
@@ -815,7 +815,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             {
                 RotatingSessionId sessionId = GetOrAddLimiter(driveInfo.DriveId, description);
                 Guid originalId = sessionId.GetId();
-                entry.session = ArchiveBuilder.Build(attempt, driveInfo, sessionId, LinkTable);
+                entry.session = ArchiveBuilder.CreateFileEvent(attempt, driveInfo, sessionId, LinkTable);
 
                 ArchiveTimer b2 = new ArchiveTimer(1500);
                 b2.RegisterPath("");

@@ -1,10 +1,12 @@
 using Gardalor.Config;
+using MediaDescription = ArchiveMediaDescriptionKey; // the stream's layer key the mode provider reads
+using DriveConfiguration = IArchiveStorage; // the drive StorageContainer hands the estimator (IGapCalculator's)
 
 internal class StorageSizeEstimator : IGapCalculator
 {
-	private readonly IChannelModeProvider _channelModeProvider;
+	private readonly IChannelArchiveModeProvider _channelModeProvider;
 
-	public StorageSizeEstimator(IChannelModeProvider archiveConfigProvider)
+	public StorageSizeEstimator(IChannelArchiveModeProvider archiveConfigProvider)
 	{
 		_channelModeProvider = archiveConfigProvider;
 	}
@@ -12,14 +14,14 @@ internal class StorageSizeEstimator : IGapCalculator
 	public long CalculateGap(ArchiveContext a, DriveConfiguration driveConfig)
 	{
 		//MaxStorageBytes < 100GB
-		if (driveConfig.Storage.MaxStorageBytes < 100 * 1024.0 * 1024 * 1024)
+		if (driveConfig.StorageDrive.MaxStorageBytes < 100 * 1024.0 * 1024 * 1024)
 		{
-			return driveConfig.Storage.OneFileLengthInBytes;
+			return driveConfig.StorageDrive.OneFileLengthInBytes;
 		}
 
-		long oneFileLengthInMb = driveConfig.Storage.OneFileLengthInBytes;
+		long oneFileLengthInMb = driveConfig.StorageDrive.OneFileLengthInBytes;
 		var archiveMode = GetLocationsMultiplier(a.Owner.Source.Description);
-		int onlyOnePlancticturePostProcessingCoeff = GetSizeCoefficient(driveConfig.Storage.MaxStorageBytes);
+		int onlyOnePlancticturePostProcessingCoeff = GetSizeCoefficient(driveConfig.StorageDrive.MaxStorageBytes);
 
 		// For example, a 2 TB drive with mode Both gives the file length times 4 times 2, which is
 		// 8 times the file length.
