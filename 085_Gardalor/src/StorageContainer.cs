@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using HddGuid = ArchiveMediaDescriptionKey; // a stream layer's key (FileKey)
+using ArchiveFileHelper = Gardalor.Util.FileHelper; // the drive's channel info file: exists, read, write, delete
 
 internal partial class StorageContainer : ArchiveWriterBase2
 {
@@ -265,7 +266,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         // The handles from all drives are sorted together before they are registered, so the cache
         // and the channel records are filled in the order the sorter defines rather than drive by
         // drive.
-        FilePointerSorter.Sort(allFiles);
+        FilePointerSorter.SortByTime(allFiles);
         processLog.UnregisterPath(string.Format("Закончена сортировка архивных файлов, количество файлов : {0}", allFiles.Count));
         processLog.RegisterPath(string.Format("Начинаем добавлять файлы в структуры хранения файлов архива."));
 
@@ -1096,7 +1097,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             ArchiveLogs.ErrorLogger.LogInfoException(ex, string.Format("Не смогли прочитать информационный файл о каналах по пути {0}. Удаляем битый файл", path));
             // A file that cannot be read is deleted, so the same error is not raised again on the
             // next start.
-            ArchiveFileHelper.Delete(path);
+            ArchiveFileHelper.TryDeleteIfExist(path);
         }
     }
 
