@@ -815,7 +815,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             foreach (ChannelUsage attempt in attempts)
             {
                 RotatingSessionId sessionId = GetOrAddLimiter(driveInfo.DriveId, description);
-                Guid originalId = sessionId.GetId();
+                Guid originalId = sessionId.PeekId();
                 entry.session = ArchiveBuilder.CreateFileEvent(attempt, driveInfo, sessionId, LinkTable);
 
                 ArchiveTimer b2 = new ArchiveTimer(1500);
@@ -829,10 +829,10 @@ internal partial class StorageContainer : ArchiveWriterBase2
                     // The session id is advanced only after a successful creation. If the id
                     // changed, the folder for the previous id is reported to the folder index
                     // generator.
-                    sessionId.Advance();
+                    sessionId.IncrementUsage();
                     SpaceTracker.AddIndex(driveInfo.DriveId, entry.session.Record.GetVersion().Length);
 
-                    Guid currentId = sessionId.GetId();
+                    Guid currentId = sessionId.PeekId();
                     if (!originalId.Equals(currentId))
                     {
                         ISequenceFilter folderIndexGenerator = GetFolderIndexGenerator(driveInfo.DriveId);
