@@ -1018,7 +1018,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
     private void ResetLastActionsStateTime(ref int iResetLastActionsStateTime, IMcLogger doIndividualCounters)
     {
-        if (TimeoutChecks.RestartIfElapsed(ref iResetLastActionsStateTime, 120000d) && LoggerFactory.IsVerboseEnabled())
+        if (TimeoutChecks.RestartIfElapsed(ref iResetLastActionsStateTime, 120000d) && LoggerFactory.IsDetailedLoggingEnabled())
         {
             string info = string.Empty;
             foreach (IIndexedFlagSet driveWriter in DriveWriters)
@@ -1090,7 +1090,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
             RecordTable lastWorkInfo;
             BinarySerializer.Read(ArchiveFileHelper.ReadAllBytes(path), 0, out lastWorkInfo);
-            registry.Restore(lastWorkInfo);
+            registry.RestoreState(lastWorkInfo);
         }
         catch (Exception ex)
         {
@@ -1106,7 +1106,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         double maxMinutes = 0d;
         foreach (ArchiveDescriptionInfo item in Drive.GetAllEntries())
         {
-            ChannelDescription description = item.Description;
+            ArchiveMediaKey description = item.ArchiveKey;
             HddGuid hddGuid = new HddGuid(description, item.Index);
             PointD point = CreateFileWriter(hddGuid);
             // A single channel with a non-positive value turns off depth-based deletion for the
