@@ -1,8 +1,8 @@
 internal interface IIndexedFlagSet
 {
     System.Guid DriveId { get; }
-    bool IsFinished { get; }
     int GetCount();
     bool Contains(int index);
     bool HasSlot(int index);
+    bool IsFinished { get; }
 }

@@ -20,7 +20,7 @@ internal class StorageSizeEstimator : IGapCalculator
 		}
 
 		long oneFileLengthInMb = driveConfig.StorageDrive.OneFileLengthInBytes;
-		var archiveMode = GetLocationsMultiplier(a.Owner.Source.Description);
+		var archiveMode = GetLocationsMultiplier(a.Owner.Key);
 		int onlyOnePlancticturePostProcessingCoeff = GetSizeCoefficient(driveConfig.StorageDrive.MaxStorageBytes);
 
 		// For example, a 2 TB drive with mode Both gives the file length times 4 times 2, which is
