@@ -4,4 +4,5 @@ internal interface IIndexedFlagSet
     int GetCount();
     bool Contains(int index);
     bool HasSlot(int index);
+    bool IsFinished { get; }
 }

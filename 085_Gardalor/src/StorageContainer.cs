@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using HddGuid = ArchiveMediaDescriptionKey; // a stream layer's key (FileKey)
+using ArchiveFileHelper = Gardalor.Util.FileHelper; // the drive's channel info file: exists, read, write, delete
 
 internal partial class StorageContainer : ArchiveWriterBase2
 {
@@ -149,7 +150,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         _containerId = containerId;
         _deleteFilesPortionInBytes = deleteFilesPortionInBytes;
         _archiveTailMaxFragmentationInMinutes = archiveTailMaxFragmentationInMinutes;
-        _descriptionSaver = new DescriptionSaver(DoShortenAndClose);
+        _descriptionSaver = new PendingDataWatcher(DoShortenAndClose);
         _filesCache = filesCache;
         SpaceTracker = availableSpaceCalculator;
         readLock = new ULocker(semaphoreOptions);
@@ -190,7 +191,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         fileLinksCacheLimit = Math.Max(fileLinksCacheLimit, 10L);
 
         // The limit is held in megabytes up to here and converted to bytes only at this point.
-        _localLinksCache = new LocalLinksCache(filesKeeper, fileLinksCacheLimit * 1024L * 1024L);
+        _localLinksCache = new ArchiveIndexPreloader(filesKeeper, fileLinksCacheLimit * 1024L * 1024L);
 
         _asyncExecutor = new NamedAsyncExecutor("storage container async files delete executor");
     }
@@ -265,7 +266,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         // The handles from all drives are sorted together before they are registered, so the cache
         // and the channel records are filled in the order the sorter defines rather than drive by
         // drive.
-        FilePointerSorter.Sort(allFiles);
+        FilePointerSorter.SortByTime(allFiles);
         processLog.UnregisterPath(string.Format("Закончена сортировка архивных файлов, количество файлов : {0}", allFiles.Count));
         processLog.RegisterPath(string.Format("Начинаем добавлять файлы в структуры хранения файлов архива."));
 
@@ -676,7 +677,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             FlaggedValue possibility = SpaceTracker.FindIndex(drive, fileSize);
 
             // Если памяти недостаточно и необходимо настроить, то проведем обновление статистики по диску
-            if (!StorageContainerUtils.IsDiskSpaceSetup(possibility, false))
+            if (!ArchiveDriveHelper.IsUsable(possibility, false))
             {
                 DriveCacheService driveManager = _driveManagers[drive.StorageDrive.DriveId];
                 if (!driveInfoUpdated)
@@ -688,8 +689,8 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 }
             }
 
-            // A drive is used only if it passes the strict check (true).
-            if (StorageContainerUtils.IsDiskSpaceSetup(possibility, true))
+            // A drive is used only if it passes the check that lets a zero position through (true).
+            if (ArchiveDriveHelper.IsUsable(possibility, true))
             {
                 processLog.RegisterPath("");
 
@@ -722,7 +723,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         Dictionary<DriveArchiveStore, DateTime> driveTimeTakenChange = new Dictionary<DriveArchiveStore, DateTime>();
         foreach (DriveArchiveStore drive in drives)
         {
-            DateTime time = StorageContainerUtils.GetDriveTakenChangeTime(drive.StorageDrive.DriveId, Drive, _externalArchiveFreeSpaceCleaner);
+            DateTime time = ArchiveDriveHelper.GetMinArchiveTime(drive.StorageDrive.DriveId, Drive, _externalArchiveFreeSpaceCleaner);
             if (min == DateTime.MinValue || time < min)
             {
                 min = time;
@@ -777,11 +778,11 @@ internal partial class StorageContainer : ArchiveWriterBase2
             Throttle.RemoveOutdatedLocks();
         }
 
-        IEnumerable<DriveArchiveStore> sortedList1 = StorageContainerUtils.GetSortedByFillFactor(firstList, DriveWriters, Throttle);
+        IEnumerable<DriveArchiveStore> sortedList1 = ArchiveDriveHelper.SortDrives(firstList, DriveWriters, Throttle);
         processLog.UnregisterPath("Sorting Drives Step 3");
 
         processLog.RegisterPath("");
-        IEnumerable<DriveArchiveStore> sortedList2 = StorageContainerUtils.GetSortedByFillFactor(secondList, DriveWriters, Throttle);
+        IEnumerable<DriveArchiveStore> sortedList2 = ArchiveDriveHelper.SortDrives(secondList, DriveWriters, Throttle);
 
         processLog.UnregisterPath("Sorting Drives Step 4");
 
@@ -814,8 +815,8 @@ internal partial class StorageContainer : ArchiveWriterBase2
             foreach (ChannelUsage attempt in attempts)
             {
                 RotatingSessionId sessionId = GetOrAddLimiter(driveInfo.DriveId, description);
-                Guid originalId = sessionId.GetId();
-                entry.session = ArchiveBuilder.Build(attempt, driveInfo, sessionId, LinkTable);
+                Guid originalId = sessionId.PeekId();
+                entry.session = ArchiveBuilder.CreateFileEvent(attempt, driveInfo, sessionId, LinkTable);
 
                 ArchiveTimer b2 = new ArchiveTimer(1500);
                 b2.RegisterPath("");
@@ -828,10 +829,10 @@ internal partial class StorageContainer : ArchiveWriterBase2
                     // The session id is advanced only after a successful creation. If the id
                     // changed, the folder for the previous id is reported to the folder index
                     // generator.
-                    sessionId.Advance();
+                    sessionId.IncrementUsage();
                     SpaceTracker.AddIndex(driveInfo.DriveId, entry.session.Record.GetVersion().Length);
 
-                    Guid currentId = sessionId.GetId();
+                    Guid currentId = sessionId.PeekId();
                     if (!originalId.Equals(currentId))
                     {
                         ISequenceFilter folderIndexGenerator = GetFolderIndexGenerator(driveInfo.DriveId);
@@ -1017,7 +1018,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
     private void ResetLastActionsStateTime(ref int iResetLastActionsStateTime, IMcLogger doIndividualCounters)
     {
-        if (TimeoutChecks.RestartIfElapsed(ref iResetLastActionsStateTime, 120000d) && LoggerFactory.IsVerboseEnabled())
+        if (TimeoutChecks.RestartIfElapsed(ref iResetLastActionsStateTime, 120000d) && LoggerFactory.IsDetailedLoggingEnabled())
         {
             string info = string.Empty;
             foreach (IIndexedFlagSet driveWriter in DriveWriters)
@@ -1089,14 +1090,14 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
             RecordTable lastWorkInfo;
             BinarySerializer.Read(ArchiveFileHelper.ReadAllBytes(path), 0, out lastWorkInfo);
-            registry.Restore(lastWorkInfo);
+            registry.RestoreState(lastWorkInfo);
         }
         catch (Exception ex)
         {
             ArchiveLogs.ErrorLogger.LogInfoException(ex, string.Format("Не смогли прочитать информационный файл о каналах по пути {0}. Удаляем битый файл", path));
             // A file that cannot be read is deleted, so the same error is not raised again on the
             // next start.
-            ArchiveFileHelper.Delete(path);
+            ArchiveFileHelper.TryDeleteIfExist(path);
         }
     }
 
@@ -1105,7 +1106,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         double maxMinutes = 0d;
         foreach (ArchiveDescriptionInfo item in Drive.GetAllEntries())
         {
-            ChannelDescription description = item.Description;
+            ArchiveMediaKey description = item.ArchiveKey;
             HddGuid hddGuid = new HddGuid(description, item.Index);
             PointD point = CreateFileWriter(hddGuid);
             // A single channel with a non-positive value turns off depth-based deletion for the
