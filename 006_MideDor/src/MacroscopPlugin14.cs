@@ -88,7 +88,7 @@ public class MacroscopPlugin14 : IPlugin
 	private void RegisterModel6xxx(IPluginHost host)
 	{
 		Guid deviceTypeGuid = new Guid(Model6xxxGuid);
-		DevType_RegInfo regInfo = OnvifDevTypeRegistrar.RegisterDevType(host, deviceTypeGuid, ModelNames[deviceTypeGuid], BrandName, false, false);
+		DevType_RegInfo regInfo = DiscoveryRegistrar.Register(host, deviceTypeGuid, BrandName, ModelNames[deviceTypeGuid], null);
 		// A new discovery kit is built on each call, but both regexes are shared static instances.
 		regInfo.GetDiscoveryKit = () =>
 		{
@@ -110,7 +110,7 @@ public class MacroscopPlugin14 : IPlugin
 		// Matches the vendor and model text in any letter case; "4151IR1" must appear in the model
 		// string.
 		regInfo.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex("ACTIVECAM", RegexOptions.IgnoreCase), new Regex("4151IR1", RegexOptions.IgnoreCase), null, RegexVerificationFlags.None);
-		regInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.AlternativeStream;
+		regInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.SupportsSubStream;
 		// subParams must hold at least one entry; a second entry adds the alternative stream and
 		// any further entries are ignored.
 		regInfo.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
@@ -120,24 +120,24 @@ public class MacroscopPlugin14 : IPlugin
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FormatPathStream);
-				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(FormatPathStream);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(FormatPathStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FormatPathStream);
-				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(FormatPathStream);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(FormatPathStream);
 			}
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
 					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FormatPathStream);
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(FormatPathStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(FormatPathStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
 					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FormatPathStream);
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(FormatPathStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(FormatPathStream);
 				}
 			}
 			return service;
@@ -150,7 +150,7 @@ public class MacroscopPlugin14 : IPlugin
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http
 		};
-		h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		host.RegisterMediaStreamInfo(h264Info);
 		MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo
 		{
@@ -158,15 +158,14 @@ public class MacroscopPlugin14 : IPlugin
 			StreamFormat = VideoStreamFormats.MJPEG,
 			ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http
 		};
-		mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		host.RegisterMediaStreamInfo(mjpegInfo);
 	}
 
 	private void RegisterModel23xxx(IPluginHost host)
 	{
 		Guid deviceTypeGuid = new Guid(Model23xxxGuid);
-		// The empty final argument is passed as is to the generic registrar.
-		GenericDevTypeRegistrar.RegisterDevType(host, deviceTypeGuid, ModelNames[deviceTypeGuid], BrandName, "");
+		DiscoveryRegistrar.Register(host, deviceTypeGuid, BrandName, ModelNames[deviceTypeGuid], null);
 	}
 
 	private void RegisterModel4031(IPluginHost host)
@@ -179,7 +178,7 @@ public class MacroscopPlugin14 : IPlugin
 		regInfo.DevTypeBrandName = BrandName;
 		regInfo.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex("ACTIVECAM", RegexOptions.IgnoreCase), new Regex("4031", RegexOptions.IgnoreCase), null, RegexVerificationFlags.None);
 		// NetworkPorts makes the server use the port descriptors listed below.
-		regInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.AlternativeStream | DevType_Capabilities.NetworkPorts;
+		regInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.ExternalNetworkPorts;
 		regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor
@@ -192,29 +191,29 @@ public class MacroscopPlugin14 : IPlugin
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PortSetStream);
-				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(PortSetStream);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PortSetStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PortSetQueryStream);
-				service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(PortSetQueryStream);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PortSetQueryStream);
 			}
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
 					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PortSetStream);
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(PortSetStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PortSetStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
 					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PortSetQueryStream);
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(PortSetQueryStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PortSetQueryStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
 				{
 					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PortSetSecondaryStream);
-					service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(PortSetSecondaryStream);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PortSetSecondaryStream);
 				}
 			}
 			return service;
@@ -229,7 +228,7 @@ public class MacroscopPlugin14 : IPlugin
 		streamInfo.DeviceTypeGuid = new Guid(Model4031Guid);
 		streamInfo.StreamFormat = VideoStreamFormats.H264;
 		streamInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		// Both parameter arrays have two slots left at their default values.
 		streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -239,7 +238,7 @@ public class MacroscopPlugin14 : IPlugin
 		streamInfo.DeviceTypeGuid = new Guid(Model4031Guid);
 		streamInfo.StreamFormat = VideoStreamFormats.MJPEG;
 		streamInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
-		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio;
+		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		mjpegInfo = streamInfo;
@@ -249,7 +248,7 @@ public class MacroscopPlugin14 : IPlugin
 		streamInfo.StreamFormat = VideoStreamFormats.MPEG4;
 		streamInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
 		// MPEG4 is registered only for the alternative stream, matching the provider choice above.
-		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlternativeAudio;
+		streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
 		streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		mpeg4Info = streamInfo;
