@@ -55,14 +55,14 @@ class ReplicationArchive : ArchiveChannelBase
 		_replicationIntervalSource.MaxEndTime = _synchronizationParamProvider.MaxEndTime;
 
 		// The copy pass runs only while IsSyncDue is true.
-		Synchronize(_synchronizationParamProvider.IsSyncDue);
+		ChangeSynchronizableStateVideo(_synchronizationParamProvider.IsSyncDue);
 	}
 
 	public override void NotifyAboutRealtimeVideoFrame(RawFrameWrapper rawFrame)
 	{
 	}
 
-	protected override IDateQueue OnConstructReadInfrastructure()
+	protected override IDateQueue GetVideoSynchronizationSource()
 	{
 		_replicationIntervalSource = new SyncWindow(_synchronizationParamProvider.MinStartTime, _synchronizationParamProvider.MaxEndTime);
 		return _replicationIntervalSource;

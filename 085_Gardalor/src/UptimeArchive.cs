@@ -27,17 +27,17 @@ class UptimeArchive : ArchiveChannelBase
 	public override void Synchronize()
 	{
 		// Данный синхронизатор всегда работает
-		Synchronize(true);
+		ChangeSynchronizableStateVideo(true);
 	}
 
 	public override void NotifyAboutRealtimeVideoFrame(RawFrameWrapper rawFrame)
 	{
-		// Throws if called before OnConstructReadInfrastructure or after ReleaseResources, since
+		// Throws if called before GetVideoSynchronizationSource or after ReleaseResources, since
 		// the sender is null then.
 		_synchronousFrameSender.NotifyAboutRealtimeVideoFrame(rawFrame);
 	}
 
-	protected override IDateQueue OnConstructReadInfrastructure()
+	protected override IDateQueue GetVideoSynchronizationSource()
 	{
 		_synchronousFrameSender = new SynchronousFrameSender(ChannelId);
 		// Restores spans saved earlier on disk before the sender is handed out as the queue.
