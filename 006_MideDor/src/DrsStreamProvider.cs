@@ -12,7 +12,7 @@ class DrsStreamProvider : RtspFrameProvider
     public DrsStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4.SetEnabled(true);
+        StreamOptions4.UseKeepAlive = true;
     }
 
     protected override string GetMediaPath()

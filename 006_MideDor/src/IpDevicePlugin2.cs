@@ -1,4 +1,5 @@
 using Gardalor;
+using Gardalor.IpDevices.Registration;
 using System;
 using System.Collections.Generic;
 
@@ -35,8 +36,8 @@ internal class IpDevicePlugin2 : IPlugin
 			{
 				CameraService m = new CameraService(conParam, subParams);
 				m.DigitalOutputsController = new SwitchDigitalOutputs(conParam);
-				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(MideDor.DevCon._2N.Models.AccessUnit.IO.AccessUnitAlarmSubStream);
-				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Video] = typeof(MideDor.DevCon._2N.Models.AccessUnit.IO.AccessUnitAlarmSubStream);
+				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(MideDor.DevCon._2N.Models.AccessUnit.IO.AccessUnitAlarmSubStream);
+				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MideDor.DevCon._2N.Models.AccessUnit.IO.AccessUnitAlarmSubStream);
 				return m;
 			};
 		b.RegisterDevType(c);
@@ -45,8 +46,8 @@ internal class IpDevicePlugin2 : IPlugin
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo s = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
 		s.DeviceTypeGuid = e;
 		s.StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg;
-		s.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Ip4;
-		s.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Video | Gardalor.IpDevices.ChannelStreamTypes.MetaData;
+		s.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.IP;
+		s.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.IO;
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo f = s;
 		b.RegisterMediaStreamInfo(f);
 	}
@@ -119,9 +120,9 @@ internal class IpDevicePlugin2 : IPlugin
 				m.DigitalOutputsController = new SwitchDigitalOutputs(conParam);
 				// Video and audio use the same RTSP stream type, matching the H264 over RTSP entry
 				// below.
-				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Video] = typeof(H264RtspStream);
-				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Audio] = typeof(H264RtspStream);
-				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(MideDor.DevCon._2N.IO.TwoNIpBaseAlarmSubStream);
+				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(H264RtspStream);
+				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(H264RtspStream);
+				m.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(MideDor.DevCon._2N.IO.TwoNIpBaseAlarmSubStream);
 				return m;
 			};
 		b.RegisterDevType(c);
@@ -131,7 +132,7 @@ internal class IpDevicePlugin2 : IPlugin
 		x.DeviceTypeGuid = e;
 		x.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		x.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Rtsp;
-		x.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Video | Gardalor.IpDevices.ChannelStreamTypes.Audio | Gardalor.IpDevices.ChannelStreamTypes.MetaData;
+		x.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.IO;
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo f = x;
 		b.RegisterMediaStreamInfo(f);
 	}

@@ -70,7 +70,7 @@ public class WatchMasterIpPlugin : IPlugin
             info.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex("WatchMaster"), new Regex("WatchMaster"), new NetworkCredential("admin", "1234"), RegexVerificationFlags.None);
             info.DevTypeModelName = WatchMasterIpPlugin.ModelNames[info.DeviceTypeGuid];
             info.DevTypeBrandName = WatchMasterIpPlugin.DevTypeName;
-            info.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.SupportsControl |
+            info.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz |
                         Gardalor.IpDevices.Registration.DevType_Capabilities.SupportsMainStream |
                         Gardalor.IpDevices.Registration.DevType_Capabilities.SupportsSubStream |
                         Gardalor.IpDevices.Registration.DevType_Capabilities.SupportsAudio;
@@ -79,21 +79,21 @@ public class WatchMasterIpPlugin : IPlugin
             };
             info.GetCameraService = (cParams, subParams) =>
             {
-                // The ONVIF controller supplies the PTZ support behind SupportsControl.
+                // The ONVIF controller supplies the PTZ support behind Ptz.
                 var service = new CameraService(cParams, subParams) { ArchiveSourceProvider = new OnvifPtzController(cParams, false) };
                 #region serviceChooser
                 // One provider type serves every channel; it chooses the stream by format itself.
                 Type t = typeof(DrsStreamProvider);
 
-                service.CamServices[ChannelStreamTypes.MAIN_STREAM] = t;
-                service.CamServices[ChannelStreamTypes.AUDIO] = t;
+                service.StreamClasses[ChannelStreamTypes.Primary] = t;
+                service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = t;
 
                 // Sub stream and its audio are wired only when two stream parameter sets are
                 // given.
                 if (subParams.Length == 2)
                 {
-                    service.CamServices[ChannelStreamTypes.SUB_STREAM] = t;
-                    service.CamServices[ChannelStreamTypes.SUB_AUDIO] = t;
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = t;
+                    service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = t;
                 }
                 #endregion
                 return service;
@@ -108,8 +108,8 @@ public class WatchMasterIpPlugin : IPlugin
             // Two media stream entries share the device GUID, one per format; DrsStreamProvider
             // treats any non-jpg format as H.264.
             info.StreamFormat = VideoStreamFormats.JPEG;
-            info.ConnectionType = NetworkConnectionTypes.HttpMjpeg;
-            info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAIN_STREAM | ChannelStreamTypes.SUB_STREAM;
+            info.ConnectionType = NetworkConnectionTypes.Http;
+            info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
             // Arrays of length two, one slot per stream.
             info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -118,9 +118,9 @@ public class WatchMasterIpPlugin : IPlugin
         {
             var info = new MediaStream_RegInfo();
             info.DeviceTypeGuid = new Guid(WatchMasterIpPlugin.WatchMasterDeviceGuid);
-            info.StreamFormat = VideoStreamFormats.h264_High;
-            info.ConnectionType = NetworkConnectionTypes.HttpMjpeg;
-            info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAIN_STREAM | ChannelStreamTypes.SUB_STREAM;
+            info.StreamFormat = VideoStreamFormats.H264;
+            info.ConnectionType = NetworkConnectionTypes.Http;
+            info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
             info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(info);

@@ -1,3 +1,5 @@
 // The namespaces that top-level 006 files of the range P-R import ("using") while no built file declares them
 // (part devPZ3; 006_MideDor/src/MideDor/Namespaces.cs holds the subfolders' ones): declared here so that those directives resolve.
 namespace MideDor.DevCon.Romb.Models._0712.Video { }
+// WatchMasterIpPlugin.cs (part devPlug9)
+namespace Gardalor.CctvProviderFramework.DeviceFactories { }
