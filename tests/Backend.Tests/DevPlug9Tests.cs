@@ -75,5 +75,40 @@ namespace Backend.Tests
                 rtsp.Stop();
             }
         }
+
+        // IpDevicePlugin2: the inputs/events stream of an Access Unit channel is AccessUnitAlarmSubStream, which subscribes
+        // to the unit's log, pulls with the id the unit answered and unsubscribes it when the channel stops.
+        [Fact]
+        public void AccessUnitChannelEventsStreamSubscribesPullsAndUnsubscribes()
+        {
+            var requests = new List<string>();
+            var unit = MideDorPartHTests.HttpCamera((line, body) =>
+                line.Contains("/api/log/subscribe") ? "{\"success\":true,\"result\":{\"id\":\"42\"}}"
+                : line.Contains("/api/log/pull") ? "{\"success\":true,\"result\":{\"events\":[]}}"
+                : "{\"success\":true}", requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "unit", DevTypeId = new Guid("FE2BC2C9-00D0-40CE-9A36-5AB97AF0CB49"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)unit.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            cameraService.StartStream(ChannelStreamTypes.IO);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+            Func<string[]> lines = () => { lock (requests) return requests.Select(r => r.Split('\r')[0]).ToArray(); };
+            try
+            {
+                Assert.Equal("AccessUnitAlarmSubStream", driver.GetType().Name);
+                Assert.True(SpinWait.SpinUntil(() => lines().Contains("GET /api/log/pull?id=42 HTTP/1.1"), 10000), string.Join("|", lines()));
+                Assert.StartsWith("GET /api/log/subscribe?include=-1&filter=CardEntered,UserAuthenticated ", Uri.UnescapeDataString(lines()[0]));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+            }
+            Assert.True(SpinWait.SpinUntil(() => lines().Contains("GET /api/log/unsubscribe?id=42 HTTP/1.1"), 10000), string.Join("|", lines()));
+            unit.Stop();
+        }
     }
 }
