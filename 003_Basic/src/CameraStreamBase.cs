@@ -473,6 +473,13 @@ public abstract class CameraStreamBase : IDisposable, CameraConnection
 	/// clears every flag so the next loss reports only fresh activity. With no flags set, no event
 	/// is raised.
 	/// </summary>
+	// How far a connection attempt has come (percent), as the drivers report it before a step that may block; nothing
+	// shows it, so it goes to the debug log (written from the callers, part dev24r).
+	protected void SetConnectionProgress(int percent)
+	{
+		LogFacade.LogDebugMessage(string.Format("Подключение: {0}%", percent));
+	}
+
 	protected void HandleIfNoDataConnection()
 	{
 		bool flag = false;

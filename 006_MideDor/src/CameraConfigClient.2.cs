@@ -32,14 +32,14 @@ internal class CameraConfigClient
     public string FetchStreamInfo()
     {
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/config/stream_info.cgi"));
-        var response = _httpHelper.SendGetResponse(webRequest);
+        var response = _httpHelper.DownloadString(webRequest);
 
         if (string.IsNullOrEmpty(response))
         {
             throw new ConnectionException("Ошибка при получении видео профилей");
         }
 
-        return ResponseDecoder.Decode(response);
+        return ResponseDecoder.HtmlDecode(response);
     }
 
     /// <summary>
@@ -178,7 +178,7 @@ internal class CameraConfigClient
     {
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams,
             "/config/rtspurl.cgi"));
-        var response = _httpHelper.SendGetResponse(webRequest);
+        var response = _httpHelper.DownloadString(webRequest);
 
         if (string.IsNullOrEmpty(response))
         {
@@ -232,7 +232,7 @@ internal class CameraConfigClient
     public int GetRtspPort()
     {
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/config/network.cgi"));
-        var response = _httpHelper.SendGetResponse(webRequest);
+        var response = _httpHelper.DownloadString(webRequest);
 
         // If the response is empty or carries no port, the default RTSP port 554 is used.
         if (string.IsNullOrEmpty(response))
@@ -252,7 +252,7 @@ internal class CameraConfigClient
     public string GetModelName()
     {
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/common/info.cgi"));
-        var response = _httpHelper.SendGetResponse(webRequest);
+        var response = _httpHelper.DownloadString(webRequest);
 
         // An empty string means the model is unknown; this method never throws on a missing model.
         if (string.IsNullOrEmpty(response))
@@ -273,11 +273,11 @@ internal class CameraConfigClient
     /// <summary>
     ///     Подбирает нужный формат аудио
     /// </summary>
-    public AudioCodec GetAudioCodecConfig()
+    public CodecBase GetAudioCodecConfig()
     {
         // Only audio profile 1 is queried.
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/config/audio.cgi?profileid=1"));
-        var response = _httpHelper.SendGetResponse(webRequest);
+        var response = _httpHelper.DownloadString(webRequest);
 
         if (string.IsNullOrEmpty(response))
         {
@@ -303,7 +303,7 @@ internal class CameraConfigClient
     /// </summary>
     internal static readonly Regex codecInfoRegex = new Regex(@"codec=(?<codecName>.*)samplerate=(?<samplerate>\d+).*channel=(?<channelsCount>\d+).*bitrate=(?<bitrate>\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
-    internal static AudioCodec ParseAudioCodecConfig(string response)
+    internal static CodecBase ParseAudioCodecConfig(string response)
     {
         // If there is no match, the groups are empty and int.Parse throws FormatException; a null
         // response throws earlier. Callers must expect these exceptions instead of a null return.
@@ -337,7 +337,7 @@ internal class CameraConfigClient
     public OutputSoundCodec GetOutputSoundCodec()
     {
         var webRequest = WebRequestFactory.CreateWebRequest(new CgiRequest2(_conParams, "/config/stream_info.cgi"));
-        var response = _httpHelper.SendGetResponses(webRequest);
+        var response = _httpHelper.ReadResponseLines(webRequest);
 
         if (response == null)
         {

@@ -2,7 +2,6 @@ using System.Threading;
 
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
-using Gardalor.EventFraming;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
 
@@ -20,26 +19,27 @@ class DLinkFrameProvider : DLinkFrameProviderBase
     {
     }
 
-    protected override void ReceiveFrames(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // Has to run first so the assembler exists before the first PushChunk.
-        base.ReceiveFrames(cancelToken);
+        base.PlaybackLoop(cancelToken);
 
-        ChunkReader2 reader = ServiceLocator.Resolve<ChunkReader2>(_provider);
+        HttpMultipartParser reader = new HttpMultipartParser();
+        ((IParser)reader).InitializeParameters(frameSource);
 
         // The flag and the token are checked only between chunks. A blocked ReadChunk ends only
         // through the token it is given.
-        while (!_stopRequested && !cancelToken.IsCancellationRequested)
+        while (!isRunning && !cancelToken.IsCancellationRequested)
         {
-            ByteDataChunk chunk = ((ChunkReader3)reader).ReadChunk(cancelToken);
+            ByteDataChunk chunk = reader.ReadChunk(cancelToken);
             PushChunk(chunk);
         }
     }
 
-    protected override TransportPattern CreateProvider()
+    protected override ChunkParser CreateRtpParser()
     {
-        ArecontRequestHeaders headers = new ArecontRequestHeaders();
+        HttpParserSettings headers = new HttpParserSettings();
 
-        return new ArecontTransport(_videoRequestHttpHeader.GetStream(), _videoRequestHttpHeader.GetAddress(), headers);
+        return new ParserConfigurationStore(_videoRequestHttpHeader.ResponseStream, _videoRequestHttpHeader.ResponseHeaders, headers);
     }
 }

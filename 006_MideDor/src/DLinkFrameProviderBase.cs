@@ -7,6 +7,9 @@ using Gardalor.Frames;
 using Basic.Data;
 
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Video.Http;
+using NalUnitValidator = H264VideoCodec;
+using ChunkSink = RawVideoCodec;
+using FrameBuffer6 = PlainVideoCodec;
 
 /// <summary>
 /// Base for the vendor's HTTP video providers. It picks a stream parser and a format token from the
@@ -14,9 +17,9 @@ using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Video.Http;
 /// </summary>
 abstract class DLinkFrameProviderBase : DLinkStreamBase
 {
-    private VideoFrameSource _videoFramesAssembler;
+    private FrameAssembler3 _videoFramesAssembler;
 
-    private readonly CameraSettings _videoParser;
+    private readonly IFrameContext _videoParser;
 
     private readonly string _multipartAdditionSignature;
     
@@ -30,7 +33,7 @@ abstract class DLinkFrameProviderBase : DLinkStreamBase
         {
             case VideoStreamFormats.H264:
                 // Defaults to false when the camera settings do not have the key.
-                bool useNalUnitValidation = GetCameraSettingsValue("usenalunitvalidation", false);
+                bool useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
                 _videoParser = new NalUnitValidator(useNalUnitValidation);
                 _multipartAdditionSignature = "H264";
                 break;
@@ -53,7 +56,7 @@ abstract class DLinkFrameProviderBase : DLinkStreamBase
         return requestBuilder.GetStreamUrl(userAgentToken, _multipartAdditionSignature, subParams.StreamType);
     }
 
-    protected override bool PrepareConnection(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // The display mode has to be set before the stream URL is requested, because
         // base.PrepareConnection opens the HTTP session.
@@ -62,15 +65,15 @@ abstract class DLinkFrameProviderBase : DLinkStreamBase
             SetPanoramicMode(conParams.PanoramicMode);
         }
 
-        return base.PrepareConnection(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
-    protected override void ReceiveFrames(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // A new assembler is made on every receive pass. Derived classes call this before they
         // push any chunk, or PushChunk would use a null or old assembler.
-        _videoFramesAssembler = new VideoFrameSource(ReferencedBytesFactory);
-        _videoFramesAssembler.VideoFrameFounded += OnVideoFrameFounded;
+        _videoFramesAssembler = new FrameAssembler3(memoryManager);
+        _videoFramesAssembler.FrameReceived += PushFrame;
     }
 
     private void SetPanoramicMode(PanoramicMode panoramicMode)
@@ -93,13 +96,13 @@ abstract class DLinkFrameProviderBase : DLinkStreamBase
 
         // Waits up to 15000 ms. Any failure here comes out of PrepareConnection before the stream
         // is opened.
-        HttpDeviceHelper.GetTextWithOptions(Credentials2, url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(credentials, url, false, true, null, "\r\n", false, 15000);
     }
 
     protected void PushChunk(ByteDataChunk buffer)
     {
         // Each chunk goes through the parser chosen for the stream format.
-        _videoFramesAssembler.ParseBuffer(buffer, true, _videoParser);
+        _videoFramesAssembler.Submit(buffer, true, _videoParser);
         
     }      
 }

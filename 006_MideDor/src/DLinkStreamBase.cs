@@ -18,7 +18,7 @@ abstract class DLinkStreamBase : CameraStreamBase
     #region Поля и свойства
     protected CameraConfigClient requestBuilder;
 
-    protected AlarmSession _videoRequestHttpHeader;
+    protected HttpStreamClient _videoRequestHttpHeader;
 
     protected abstract string BuildStreamUrl(string userAgentToken);
     #endregion Поля и свойства
@@ -42,15 +42,17 @@ abstract class DLinkStreamBase : CameraStreamBase
         // The stream path comes back from the camera and is passed to BuildStreamUrl as its
         // argument.
         string tokenStr = GetStreamPath();
+        // The address and port the video comes from: port 80 where the address names none, as DLink_DCS_7010L_Cam does.
+        SetServerAndPort(80);
         auxiliaryText = BuildStreamUrl(tokenStr);
-        _videoRequestHttpHeader = new AlarmSession(
+        _videoRequestHttpHeader = new HttpStreamClient(
             ipAddress,
             port,
             auxiliaryText,
             credentials,
             ConnectionHelper.IsSecureConnectionEnabled(conParams),
-            (ArecontAuthOptions)null,
-            GetHttpTimeout());
+            (HttpRequestSettings)null,
+            UsesIpv6);
 
         // The session is open by the time CreateProvider reads its stream and address.
         _videoRequestHttpHeader.Open();
