@@ -12,7 +12,7 @@ internal class CameraStreamSource : DLinkFrameProvider
         // This returns the whole config text rather than a path; BuildStreamUrl later extracts the
         // path from it.
         return CameraConfigHelper.FetchVideoConfig(
-            base.GetCredentials(), base.ConParams.Address);
+            base.Credentials, base.ConParams.Address);
     }
     protected override string BuildStreamUrl(string config)
     {

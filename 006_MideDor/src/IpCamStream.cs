@@ -12,6 +12,6 @@ class IpCamStream : DLinkFrameProvider
     {
         // Main streams request profile 1 and every other stream type requests profile 2; audio is
         // always switched off in this URL.
-        return "/ipcam/stream.cgi?nowprofileid=" + (SubParams.StreamType == StreamTypes.Main ? "1" : "2") + "&audiostream=0";
+        return "/ipcam/stream.cgi?nowprofileid=" + (SubParams.StreamType == Gardalor.StreamTypes.Main ? "1" : "2") + "&audiostream=0";
     }
 }
