@@ -9,13 +9,13 @@ using System.Collections.Generic;
 /// Archive playback base for these cameras: RTSP on port 554, one-second seek steps and normal
 /// speed.
 /// </summary>
-public abstract class ArchiveStreamBase4 : ArchiveStreamBase2
+public abstract class ArchiveStreamBase4 : ArchiveFrameSourceBase
 {
 	#region Methods
 	#region Protected override
 	protected abstract override List<ArchiveFragment> GetArchiveFragments(DateTime startTimeUtc, DateTime endTimeUtc);
 
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}
@@ -36,12 +36,12 @@ public abstract class ArchiveStreamBase4 : ArchiveStreamBase2
 		return DefaultMediaPath;
 	}
 
-	protected override TimeSpan GetSeekInterval()
+	protected override TimeSpan GetFrameDuration()
 	{
 		return TimeSpan.FromSeconds(1);
 	}
 
-	protected override string GetPlaybackSpeed()
+	protected override string GetScale()
 	{
 		return "1.000000";
 	}
@@ -50,24 +50,24 @@ public abstract class ArchiveStreamBase4 : ArchiveStreamBase2
 	/// The video format is read from the camera for each stream, so the Jpeg set in the constructor
 	/// is only a starting value.
 	/// </summary>
-	protected override RtspRequest CreateArchiveStream(ArchiveStreamSettings settings)
+	protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings settings)
 	{
-		VideoStreamFormats videoFormat = ArchiveFragmentReader3.GetArchiveVideoFormat(base.ConParams);
+		VideoStreamFormats videoFormat = ArchiveHelper.GetArchiveVideoFormat(base.ConParams);
 		// The clock range is built from the same start and end as the playback request, so both
 		// describe one time window.
-		ClockRangeQuery nlsParams = new ClockRangeQuery(_startTime, 
-            _endTime);
+		ClockRange nlsParams = new ClockRange(ActualStartTime, 
+            ActualEndTime);
 
 		settings.VideoFormat = videoFormat;
-		return new ArchivePlaybackRequest(
-            settings, DeviceConnector, _startTime, 
-            _endTime, _playbackOptions, 
+		return new RtspPlayRequest(
+            settings, tcpClientFactory, ActualStartTime, 
+            ActualEndTime, ScaleText, 
             null, nlsParams);
 	}
 
-    protected override NetworkStreamType GetNetworkStreamType()
+    protected override NetworkStreamType GetStreamType()
     {
-        return NetworkStreamType.Multicast;
+        return NetworkStreamType.VideoOnly;
     }
 
 	#endregion

@@ -8,13 +8,12 @@ using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Device.Storage.Archive;
 using Basic.Protocols.RtspRtp;
-using Basic.Protocols.RtspRtp.Network;
 using Basic.Protocols.RtspRtp.Rtsp;
 
 /// <summary>
 ///     Архивный стрим устройства Melnonex.
 /// </summary>
-public class MelnonexArchiveSubStream : ArchiveSubStreamBase
+public class MelnonexArchiveSubStream : ArchiveFrameSourceBase
 {
     /// <summary>
     /// Holds the fragments from the last LoadArchiveFragments call; GetMediaPath indexes into it,
@@ -31,7 +30,8 @@ public class MelnonexArchiveSubStream : ArchiveSubStreamBase
         // stream's lifetime only.
         _archiveServiceHelper = new MelnonexArchiveClient(conParams);
 
-        StreamOptions2.SetConnectionOrder(RtspProtocolConnectionOrder.RtspRtp);
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+        client.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
 
     #region overrides
@@ -42,10 +42,10 @@ public class MelnonexArchiveSubStream : ArchiveSubStreamBase
     /// </summary>
     protected override string GetMediaPath()
     {
-        return _archiveFragments[CurrentFragmentIndex].MediaPath;
+        return _archiveFragments[FragmentIndex].MediaPath;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
@@ -54,7 +54,7 @@ public class MelnonexArchiveSubStream : ArchiveSubStreamBase
     /// Keeps the typed list for media paths and hands the base class a plain ArchiveFragment copy
     /// of the same items.
     /// </summary>
-    protected override List<ArchiveFragment> LoadArchiveFragments(DateTime startTime, DateTime endTime)
+    protected override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
     {
         _archiveFragments = _archiveServiceHelper.GetArchiveFragments(startTime, endTime);
         var result = _archiveFragments.Cast<ArchiveFragment>().ToList();
@@ -64,30 +64,35 @@ public class MelnonexArchiveSubStream : ArchiveSubStreamBase
     /// <summary>
     /// Zero because fragment times are already converted to UTC by the archive client.
     /// </summary>
-    protected override TimeSpan GetTimeOffset()
+    protected TimeSpan GetTimeOffset()
     {
         return TimeSpan.Zero;
     }
 
-    protected override string GetSpeedText()
+    protected override TimeSpan GetFrameDuration()
+    {
+        return TimeSpan.Zero;
+    }
+
+    protected override string GetScale()
     {
         // Invariant culture keeps the decimal point as '.', e.g. 0.5 stays "0.5" on a
         // comma-decimal system.
         return ArchiveSubParams.Speed.ToString(CultureInfo.InvariantCulture);
     }
 
-    protected override FragmentSource CreateFragmentSource(StreamRequest request)
+    protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings request)
     {
         // The range is measured from the start of the current fragment, since playback opens that
         // fragment's own file.
-        var rangeSink = new ArchiveRangeSink(RequestStartTime, ArchiveFragments[CurrentFragmentIndex].StartTime);
+        var rangeSink = new ArchiveRangeSink(ActualStartTime, Fragments[FragmentIndex].StartTime);
 
         var requestInfo = new ConceptArchiveRtspRequestInfo(
             request,
-            TcpClientFactory,
-            RequestStartTime,
-            RequestEndTime,
-            SpeedRtpString,
+            tcpClientFactory,
+            ActualStartTime,
+            ActualEndTime,
+            ScaleText,
             rangeSink);
 
         return requestInfo;
@@ -104,15 +109,15 @@ public class MelnonexArchiveSubStream : ArchiveSubStreamBase
 /// <summary>
 /// RTSP sub-stream whose PLAY request carries a Range and a Speed header for archive replay.
 /// </summary>
-internal class ConceptArchiveRtspRequestInfo : RtspSubStreamBase
+internal class ConceptArchiveRtspRequestInfo : RtspPlayRequest
 {
     public ConceptArchiveRtspRequestInfo(
-        StreamRequest request,
+        RtspStreamSettings request,
         ITcpClientFactory tcpClientFactory,
         DateTime start,
         DateTime end,
         string speedRtpString = "1.000",
-        ArchiveTrackSink trackSink = null) : base(
+        IPlayRange trackSink = null) : base(
             request,
             tcpClientFactory,
             start,
@@ -127,20 +132,19 @@ internal class ConceptArchiveRtspRequestInfo : RtspSubStreamBase
     /// </summary>
     protected override string BuildPlayRequest()
     {
-        // TrackSink defaults to null in the constructor, so this stream needs a sink passed in or
-        // the call fails.
-        var rangeStr = TrackSink.GetRangeHeader();
-        var result = $"PLAY {RtspSessionInfo.RequestUrl} RTSP/1.0\r\n"
-                        + $"CSeq: {RtspSessionInfo.RequestNum++}\r\n"
-                        + $"User-Agent: {RtspSessionInfo.RtspAgentString}\r\n"
+        // Without a sink passed in, the range is the clock range of the start and end times.
+        var rangeStr = Range.FormatRange();
+        var result = $"PLAY {StreamInfo.LastSdpResponse} RTSP/1.0\r\n"
+                        + $"CSeq: {StreamInfo.ChannelCount++}\r\n"
+                        + $"User-Agent: {StreamInfo.ServerName}\r\n"
                         + $"Range: {rangeStr}\r\n"
-                        + $"Session: {RtspSessionInfo.SessionId}\r\n"
-                        + $"Speed: {SpeedRtpString}\r\n";
+                        + $"Session: {StreamInfo.SessionId}\r\n"
+                        + $"Speed: {ScaleText}\r\n";
 
         // Если используется аутентификация, то добавляем ее заголовки
-        if (AuthenticationType != AuthenticationType.None)
+        if (AuthType != AuthenticationType.None)
         {
-            var recurceptRequestPart = GetAuthenticatedRequestString("PLAY");
+            var recurceptRequestPart = BuildAuthorizationHeader("PLAY");
             result += recurceptRequestPart;
         }
 
@@ -154,7 +158,7 @@ internal class ConceptArchiveRtspRequestInfo : RtspSubStreamBase
 /// <summary>
 /// Builds an open-ended npt range that seeks inside a fragment file to the requested start time.
 /// </summary>
-internal class ArchiveRangeSink : ArchiveTrackSink
+internal class ArchiveRangeSink : IPlayRange
 {
     private readonly DateTime _fragmentStartTime;
     private readonly DateTime _startTime;
@@ -165,7 +169,7 @@ internal class ArchiveRangeSink : ArchiveTrackSink
         _startTime = startTime;
     }
 
-    public string GetRangeHeader()
+    public string FormatRange()
     {
         // Rounded to whole seconds. For example, a request at 10:00:30 inside a fragment starting
         // at 10:00:00 gives "npt=30.000-". A start before the fragment gives a negative value.

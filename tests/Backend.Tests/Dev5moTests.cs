@@ -32,7 +32,7 @@ namespace Backend.Tests
         }
 
         // A stand-in HTTP camera: answers each request (head and body, one a connection) with the body for its path.
-        private static TcpListener HttpCamera(Func<string, byte[]> answer, List<string> requests)
+        internal static TcpListener HttpCamera(Func<string, byte[]> answer, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -70,7 +70,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        private static TcpListener HttpCamera(Func<string, string> answer, List<string> requests)
+        internal static TcpListener HttpCamera(Func<string, string> answer, List<string> requests)
         {
             return HttpCamera(path => Encoding.ASCII.GetBytes(answer(path)), requests);
         }
