@@ -21,4 +21,12 @@ public class ArchiveDescriptionInfo
     public DateTime Begin { get; private set; }
 
     public DateTime End { get; private set; }
+
+    /// <summary>
+    /// How many days back the stream's earliest file reaches from now (the storage container's archive depth).
+    /// </summary>
+    public double DeepnessDays
+    {
+        get { return (DateTime.UtcNow - Begin).TotalDays; }
+    }
 }

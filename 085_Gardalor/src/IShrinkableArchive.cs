@@ -8,4 +8,8 @@ internal interface IShrinkableArchive : IDisposable
     /// Reports through shrinkedBytes how many bytes the shrink freed.
     /// </summary>
     void ShrinkFile(out long shrinkedBytes);
+    /// <summary>
+    /// The file being written.
+    /// </summary>
+    FileAccessEvent Archive();
 }

@@ -154,7 +154,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         _filesCache = filesCache;
         SpaceTracker = availableSpaceCalculator;
         readLock = new ULocker(semaphoreOptions);
-        _locker = CreateReadWriteLocker.Create(64L * 1024L * 1024L, 8 * 1024 * 1024);
+        _locker = BytesMemoryManagerFactory.Create(64L * 1024L * 1024L, 8 * 1024 * 1024);
         _sizeEstimator = new StorageSizeEstimator(new ChannelArchiveModeProvider(commonConfigReader));
         _maxParallelTasksForLoadArchive = maxParallelTasksForLoadArchive;
 
@@ -168,9 +168,9 @@ internal partial class StorageContainer : ArchiveWriterBase2
         {
             try
             {
-                MemoryStatus memoryStatus = EventCatalog.Create().GetSystemInfo().GetMemoryModule().GetMemoryStatus();
-                long totalPhysLimitBytes = memoryStatus.TotalPhys;
-                long availablePhysLimitBytes = memoryStatus.AvailablePhys;
+                SymeZo.PhysicalMemoryInfo memoryStatus = SymeZo.PlatformAdapterFactory.PlatformAdapter.GetSystemServicesProvider().GetSystemEnvironmentServices().GetMemoryInfo();
+                long totalPhysLimitBytes = memoryStatus.TotalPhysical;
+                long availablePhysLimitBytes = memoryStatus.AvailablePhysical;
                 fileLinksCacheLimit = Math.Min(fileLinksCacheLimit, availablePhysLimitBytes / 1024 / 1024 / 10);
 
                 ArchiveLogs.InfoLogger.LogInfo(string.Format("Размер физической памяти RAM: {0:0.00} Мб", totalPhysLimitBytes / 1024.0 / 1024.0));
@@ -351,9 +351,8 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
             info.Handles.AddRange(files);
 
-            // Links that the writer produces are pushed into the shared cache that every drive
-            // uses.
-            archiveWriter.FileLinked += _localLinksCache.LinkFile;
+            // Links that the writer produces go into the shared cache that every drive uses: the
+            // loader made the writer with that cache as its link updater.
 
             DriveCacheService storageDriveManager = new DriveCacheService(info.Drive, archiveWriter, _localLinksCache, sequenceFilter);
             lock (_addedFilesCriticalSection)
@@ -506,7 +505,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         {
             foreach (var item in _driveManagers)
             {
-                ArchiveTypes archiveType = context.Owner.Description.ArchiveKey.ArchiveType;
+                ArchiveTypes archiveType = context.Owner.Key.ArchiveKey.ArchiveType;
                 if ((archiveType == ArchiveTypes.Reserve && item.Value.StorageDrive.StorageDrive.DuplicateDrive)
                     || (archiveType != ArchiveTypes.Reserve && !item.Value.StorageDrive.StorageDrive.DuplicateDrive))
                 {
@@ -682,7 +681,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 DriveCacheService driveManager = _driveManagers[drive.StorageDrive.DriveId];
                 if (!driveInfoUpdated)
                 {
-                    _asyncExecutor.ExecuteAsync(() => RecalculateDrivesSpace(sortedDrives, fileSize));
+                    _asyncExecutor.ExecuteAsync(() => DeleteFilesAsync(sortedDrives, fileSize));
 
                     possibility = SpaceTracker.FindIndex(drive, fileSize);
                     driveInfoUpdated = true;
@@ -729,7 +728,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
                 min = time;
             }
 
-            FileIndex.SetWriteSpeedForDrive(drive.StorageDrive.DriveId, time);
+            FileIndex.OnChannelTimeUpdated(drive.StorageDrive.DriveId, time);
             driveTimeTakenChange[drive] = time;
         }
 
@@ -760,7 +759,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
             if (stepTwo)
             {
                 secondList.Add(item);
-                FileIndex.RemovePendingCount(item.StorageDrive.DriveId);
+                FileIndex.OnChannelRemoved(item.StorageDrive.DriveId);
             }
             else
             {
@@ -775,7 +774,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
         // Outdated locks are cleared at most once every 600000 ms, which is 10 minutes.
         if (TimeoutChecks.RestartIfElapsed(ref _watchTimeForSaveLinks, 600000d))
         {
-            Throttle.RemoveOutdatedLocks();
+            Throttle.Flush();
         }
 
         IEnumerable<DriveArchiveStore> sortedList1 = ArchiveDriveHelper.SortDrives(firstList, DriveWriters, Throttle);
@@ -801,14 +800,14 @@ internal partial class StorageContainer : ArchiveWriterBase2
         try
         {
             ArchiveContext context = usage.Channel;
-            HddGuid description = usage.Channel.Owner.Description;
+            HddGuid description = usage.Channel.Owner.Key;
             // Up to three attempts are made on the same drive: first the original context, then
             // the same context with the second argument set to null, and finally that context with
             // the forced flag set to true.
             ChannelUsage[] attempts = new ChannelUsage[]
             {
                 usage,
-                new ChannelUsage(new ArchiveContext(context.Owner, null, context.Parameters, context.IsForced), usage.UsedBytes),
+                new ChannelUsage(new ArchiveContext(context.Owner, null, context.Parameters, context.IsSecondary), usage.UsedBytes),
                 new ChannelUsage(new ArchiveContext(context.Owner, null, context.Parameters, true), usage.UsedBytes)
             };
 
@@ -902,7 +901,7 @@ internal partial class StorageContainer : ArchiveWriterBase2
 
     private void DisposeLastWorkAndDescriptionFiles()
     {
-        using (IEnumerator<KeyValuePair<HddGuid, SyncHolder>> iterator = Synchronizers.GetIterator())
+        using (IEnumerator<KeyValuePair<HddGuid, SyncHolder>> iterator = Synchronizers.GetEnumerator())
         {
             while (iterator.MoveNext())
             {
@@ -959,10 +958,10 @@ internal partial class StorageContainer : ArchiveWriterBase2
             // The file is shortened to its real size. The reduced size curSize is then subtracted
             // from the space counter and from the recorded file size.
             dataForClose.FileWriter.ShrinkFile(out curSize);
-            SpaceTracker.RemoveIndex(dataForClose.FileWriter.CurrentFile.Record.GetHeader().DriveId, curSize);
-            SetFileStatusReading(dataForClose.FileWriter.CurrentFile);
+            SpaceTracker.RemoveIndex(dataForClose.FileWriter.Archive().Record.GetHeader().DriveId, curSize);
+            SetFileStatusReading(dataForClose.FileWriter.Archive());
 
-            Drive.SetFileSize(dataForClose.FileWriter.CurrentFile, -curSize);
+            Drive.SetFileSize(dataForClose.FileWriter.Archive(), -curSize);
         }
         catch (Exception ex)
         {

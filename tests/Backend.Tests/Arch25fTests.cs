@@ -39,6 +39,11 @@ namespace Backend.Tests
                 shrinkedBytes = 0;
             }
 
+            public FileAccessEvent Archive()
+            {
+                return null;
+            }
+
             public void Dispose()
             {
             }
