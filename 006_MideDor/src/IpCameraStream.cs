@@ -4,7 +4,7 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 
-public class IpCameraStream : AudioVideoStreamBase3
+public class IpCameraStream : IpCamHttpStreamBase
 {
     public IpCameraStream(ConnectionParameters conParams,
       SubStreamParameters subParams)
@@ -12,35 +12,35 @@ public class IpCameraStream : AudioVideoStreamBase3
     {
     }
 
-    protected override bool BuildStreamUrl(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Falls back to the whole address as host when it has no explicit host part.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // Port defaults to 80; a non-numeric port makes int.Parse throw.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        // For any stream type other than Main or Alternative, Path2 keeps its previous value.
-        if (subParams.StreamType == StreamTypes.Main)
+        // For any stream type other than Main or Alternative, auxiliaryText keeps its previous value.
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = GetAvcPath();
+            auxiliaryText = GetAvcPath();
         }
-        else if (subParams.StreamType == StreamTypes.Alternative)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Alternative)
         {
-            Path2 = GetAvcCifPath();
+            auxiliaryText = GetAvcCifPath();
         }
 
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
         // The base class builds the actual connection from the fields set above.
-        return base.BuildStreamUrl(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override string GetAvcPath()
+    protected string GetAvcPath()
     {
         // The main stream path asks for audio along with video.
         return "/ipcam/avc.cgi?audiostream=1";
     }
 
-    protected override string GetAvcCifPath()
+    protected string GetAvcCifPath()
     {
         return "/ipcam/avccif.cgi?audiostream=1";
     }

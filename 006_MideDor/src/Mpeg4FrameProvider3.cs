@@ -22,37 +22,37 @@ public class Mpeg4FrameProvider3 : MultipartAvStreamBase
     }
 
     /// <summary>
-    /// Sets ContentBase before calling the base reset, which clears HeaderSent and then runs the
-    /// base provider reset.
+    /// Sets auxiliaryLabel before calling the base open, which clears HeaderSent and then opens the
+    /// stream.
     /// </summary>
-    protected override bool ResetStreamState(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
         // The port defaults to 80; a port part that is not numeric throws.
         port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
 		//--- основной поток
-		if (subParams.StreamType == StreamTypes.Default)					
+		if (subParams.StreamType == Gardalor.StreamTypes.Default)					
 		{                                                                          
-		    Path2 = GetStreamPathMain();
+		    auxiliaryText = GetStreamPathMain();
 		}	
 																						//--- доп поток
-		else if (subParams.StreamType == StreamTypes.Preview)				
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)				
 		{
-		    Path2 = GetStreamPathSub();
+		    auxiliaryText = GetStreamPathSub();
 		}                                                                            
 
-	    ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+	    auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-		return base.ResetStreamState(cancellationToken);
+		return base.OpenStream(cancellationToken);
     }
 
-	protected override string GetStreamPathMain()
+	protected string GetStreamPathMain()
 	{
 		return "/ipcam/mpeg4.cgi?audiostream=1";
 	}
 
-	protected override string GetStreamPathSub()
+	protected string GetStreamPathSub()
 	{
 		// Unlike the main stream, the sub stream uses the separate mpeg4cif.cgi source.
 		return "/ipcam/mpeg4cif.cgi?audiostream=1";

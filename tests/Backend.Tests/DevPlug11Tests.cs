@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 29-31, 24 (part devPlug11, session 19): the Unic UIP-250HD plug-in (MacroscopPlugin18) loaded by the
+    // server's plug-in host, and a channel of its type streaming from a stand-in camera on 127.0.0.1 (Cam11Tests'
+    // multipart camera).
+    [Collection("LogFacade.LogManager")] // the plug-ins and their drivers log through the host's camera log manager
+    public class DevPlug11Tests
+    {
+        private static readonly Guid Uip250HdType = new Guid("F149B57C-424E-4490-A4EC-D645D52B646C");
+
+        [Fact]
+        public void ServersPluginHostRegistersTheUnicType()
+        {
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[Uip250HdType];
+            Assert.Equal("Unic UIP-250HD", type.DevTypeBrandName + " " + type.DevTypeModelName);
+        }
+
+        // An MJPEG main stream of a UIP-250HD channel is MjpegFrameProvider4 (on JpegAudioStreamBase): it asks for
+        // /ipcam/mjpeg.cgi?audiostream=1 on the channel's address and hands each picture part to the server's main stream.
+        [Fact]
+        public void Uip250HdMjpegChannelStreamsThePicturesOfIpcamMjpegCgi()
+        {
+            byte[] jpeg = new byte[4000];
+            jpeg[0] = 0xFF; jpeg[1] = 0xD8; jpeg[3998] = 0xFF; jpeg[3999] = 0xD9;
+            var requests = new List<string>();
+            var camera = Cam11Tests.Camera(requests, jpeg);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = Uip250HdType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<MjpegFrameProvider4>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                lock (frames)
+                {
+                    Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+                    Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+                }
+                lock (requests) Assert.StartsWith("GET /ipcam/mjpeg.cgi?audiostream=1 ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+    }
+}
