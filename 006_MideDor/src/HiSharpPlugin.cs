@@ -6,7 +6,7 @@ using Gardalor.Devices;
 using Gardalor.IpDevices.Discovery;
 
 /// <summary>
-/// Registers a HI SHARP camera type and an NVR type through separate registrars, with null finders.
+/// Registers a HI SHARP camera type and an NVR type by brand and model, with no discovery kit.
 /// </summary>
 public class HiSharpPlugin : IPlugin
 {
@@ -50,14 +50,14 @@ public class HiSharpPlugin : IPlugin
     {
         Guid deviceTypeId = new Guid(_deviceModel00CE1965);
         string deviceTypeName = DeviceModeNames[deviceTypeId];
-        IpcamDeviceRegistrar.AddEquipment(host, deviceTypeId, _deviceManufacturerName, deviceTypeName, null, null);
+        DiscoveryRegistrar.Register(host, deviceTypeId, _deviceManufacturerName, deviceTypeName, null);
     }
 
     private static void AddDeviceIdD139B331(IPluginHost host) 
     {
         Guid deviceTypeId = new Guid(_deviceModelD139B331);
         string deviceTypeName = DeviceModeNames[deviceTypeId];
-        NvrDeviceRegistrar.AddEquipment(host, deviceTypeId, _deviceManufacturerName, deviceTypeName, null, null);
+        DiscoveryRegistrar.Register(host, deviceTypeId, _deviceManufacturerName, deviceTypeName, null);
     }
 
     private readonly static Dictionary<Guid, string> DeviceModeNames;

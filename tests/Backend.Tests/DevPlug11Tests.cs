@@ -10,19 +10,26 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug11, session 19): the Unic UIP-250HD plug-in (MacroscopPlugin18) loaded by the
-    // server's plug-in host, and a channel of its type streaming from a stand-in camera on 127.0.0.1 (Cam11Tests'
-    // multipart camera).
+    // Issues 29-31, 24 (part devPlug11, session 19): the Unic UIP-250HD (MacroscopPlugin18) and HI SHARP plug-ins loaded
+    // by the server's plug-in host, and a channel of the Unic type streaming from a stand-in camera on 127.0.0.1
+    // (Cam11Tests' multipart camera).
     [Collection("LogFacade.LogManager")] // the plug-ins and their drivers log through the host's camera log manager
     public class DevPlug11Tests
     {
         private static readonly Guid Uip250HdType = new Guid("F149B57C-424E-4490-A4EC-D645D52B646C");
 
         [Fact]
-        public void ServersPluginHostRegistersTheUnicType()
+        public void ServersPluginHostRegistersTheTypesOfThePlugins()
         {
-            var type = PluginFactory.GetDeviceRegistry().DevTypes[Uip250HdType];
-            Assert.Equal("Unic UIP-250HD", type.DevTypeBrandName + " " + type.DevTypeModelName);
+            var registry = PluginFactory.GetDeviceRegistry();
+            var expected = new Dictionary<Guid, string>
+            {
+                { Uip250HdType, "Unic UIP-250HD" },
+                { new Guid("00CE1965-A37B-45FE-AF61-9CF95FBBF00C"), "HI SHARP IPCAM" },
+                { new Guid("D139B331-0B75-4D10-9355-34A71D4297F3"), "HI SHARP NVR" },
+            };
+            foreach (var type in expected)
+                Assert.Equal(type.Value, registry.DevTypes[type.Key].DevTypeBrandName + " " + registry.DevTypes[type.Key].DevTypeModelName);
         }
 
         // An MJPEG main stream of a UIP-250HD channel is MjpegFrameProvider4 (on JpegAudioStreamBase): it asks for

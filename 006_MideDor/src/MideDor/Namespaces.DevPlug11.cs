@@ -1,3 +1,5 @@
-// The namespace that the Unic UIP-250HD MPEG-4 driver (006 Mpeg4FrameProvider3.cs, MultipartAvStreamBase.cs, brought in
-// by part devPlug11) imports ("using") while no built file declares it: declared here so that the directive resolves.
+// The namespaces that files brought in by part devPlug11 import ("using") while no built file declares them (the Unic
+// UIP-250HD MPEG-4 driver, 006 Mpeg4FrameProvider3.cs/MultipartAvStreamBase.cs; 006 HiSharpPlugin.cs): declared here so
+// that the directives resolve.
 namespace Basic.Logger { }
+namespace Gardalor.Devices { }
