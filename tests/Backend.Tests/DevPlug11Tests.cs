@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using Gardalor;
@@ -40,12 +41,39 @@ namespace Backend.Tests
             byte[] jpeg = new byte[4000];
             jpeg[0] = 0xFF; jpeg[1] = 0xD8; jpeg[3998] = 0xFF; jpeg[3999] = 0xD9;
             var requests = new List<string>();
-            var camera = Cam11Tests.Camera(requests, jpeg);
+            var frames = StreamMainChannel(VideoStreamFormats.MJPEG, typeof(MjpegFrameProvider4), requests, 1, jpeg);
+            Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+            lock (requests) Assert.StartsWith("GET /ipcam/mjpeg.cgi?audiostream=1 ", requests[0]);
+        }
+
+        // An MPEG-4 main stream is Mpeg4FrameProvider3 (on MultipartAvStreamBase): /ipcam/mpeg4.cgi?audiostream=1, and
+        // as the camera sends no sequence header, the base's fixed one goes ahead of the first frame.
+        [Fact]
+        public void Uip250HdMpeg4ChannelPutsTheFixedSequenceHeaderAheadOfTheFirstFrame()
+        {
+            byte[] iVop = { 0, 0, 1, 0xB6, 0x10, 1, 2, 3 };
+            byte[] pVop = { 0, 0, 1, 0xB6, 0x50, 4, 5 };
+            var requests = new List<string>();
+            var frames = StreamMainChannel(VideoStreamFormats.MPEG4, typeof(Mpeg4FrameProvider3), requests, 2, iVop, pVop);
+            lock (requests) Assert.StartsWith("GET /ipcam/mpeg4.cgi?audiostream=1 ", requests[0]);
+            Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0].Frame);
+            var data = frames[0].Frame.UndecodedRefData;
+            byte[] first = new byte[data.Length];
+            Buffer.BlockCopy(data.Buffer, data.Offset, first, 0, first.Length);
+            Assert.Equal(new byte[] { 0, 0, 1, 0xB0, 1 }, first.Take(5).ToArray());
+            Assert.Equal(iVop, first.Skip(first.Length - iVop.Length).ToArray());
+        }
+
+        // A UIP-250HD channel of the given main format made by the server's registry, its main stream started as the
+        // server starts it against Cam11Tests' stand-in camera sending the parts; the frames it handed to SubStreamA.
+        private static List<NewRawFrameEventArgs> StreamMainChannel(VideoStreamFormats format, Type driverType, List<string> requests, int count, params byte[][] parts)
+        {
+            var camera = Cam11Tests.Camera(requests, parts);
             var chDef = new SecChannel
             {
                 Id = Guid.NewGuid(), Name = "cam", DevTypeId = Uip250HdType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
                 Login = "admin", Password = "secret",
-                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = format }
             };
             IpDevicesCommon.SystemStarted = true;
             var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
@@ -55,14 +83,13 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.IsType<MjpegFrameProvider4>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.IsType(driverType, driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= count; }, 10000), string.Join("|", requests));
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
-                    Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+                    return frames.ToList();
                 }
-                lock (requests) Assert.StartsWith("GET /ipcam/mjpeg.cgi?audiostream=1 ", requests[0]);
             }
             finally
             {
