@@ -16,17 +16,18 @@ class SequenceCheckedStream : DLinkFrameProviderBase
     {
     }
 
-    protected override void ReceiveFrames(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
         // The log limit is reset on each reconnect, so up to 10 gaps are logged per session.
         sequenceErrorsCount = 0;
-        base.ReceiveFrames(b);
+        base.PlaybackLoop(b);
 
-        var r = ServiceLocator.Get<HeaderChannel>(transportReader);
+        var r = new SingleParser();
+        ((IParser)r).InitializeParameters(frameSource);
         // Adds this handler to the existing chain instead of replacing it, so earlier handlers
         // still get every chunk.
-        r.SetHandler(r.GetHandler() + new ChunkHandler(HandleSequencedChunk));
-        r.ReadLoop<VideoFrameHeader2>(b);
+        r.PacketHandler = r.PacketHandler + new PacketHandler(HandleSequencedChunk);
+        r.ProcessPackets<VideoFrameHeader2>(b);
     }
 
     protected void HandleSequencedChunk(CustomHeaderBase b, ByteDataChunk c)
@@ -54,8 +55,8 @@ class SequenceCheckedStream : DLinkFrameProviderBase
         PushChunk(c);
     }
 
-    protected override TransportPattern CreateReader()
+    protected override TransportPattern CreateRtpParser()
     {
-        return new ActiPacketReader(client.GetStream(), null);
+        return new CustomStreamParser(_videoRequestHttpHeader.ResponseStream, null);
     }
 }

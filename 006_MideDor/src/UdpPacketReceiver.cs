@@ -10,8 +10,8 @@ using System.Threading;
 public class UdpPacketReceiver
 {
   UdpClient udpClient;
-  RtpChannel channel;
-  public UdpPacketReceiver(UdpClient udpClient, RtpChannel channel)
+  RtpChannelReceiver channel;
+  public UdpPacketReceiver(UdpClient udpClient, RtpChannelReceiver channel)
   {
     this.udpClient = udpClient;
     this.channel = channel;
@@ -39,7 +39,7 @@ public class UdpPacketReceiver
         // Datagrams under 4 bytes are skipped without touching the sequence state.
         if (size - offset >= 4)
         {
-          RtpPacket packet = new RtpPacket(datagram, offset, length);
+          CameraStreaming.RtpPacket packet = new CameraStreaming.RtpPacket(datagram, offset, length);
           sequence = packet.SequenceNumber;
           // The UInt16 cast handles wraparound: last 65535 and current 0 gives 1. Any packet that
           // starts a frame is accepted whatever its number.
@@ -47,25 +47,25 @@ public class UdpPacketReceiver
           {
             // Packets of another payload type are not delivered, but they still advance
             // lastSequence below.
-            if (channel.PayloadType == packet.PayloadType)
+            if (channel.payloadType == packet.PayloadType)
             {
               Byte[] payload = null;
-              // & binds tighter than ||. With PrefixOnFrameStartOnly set, only the first packet of
+              // & binds tighter than ||. With prependPrefix set, only the first packet of
               // a frame gets the prefix; otherwise every packet does.
-              if (channel.Prefix != null && (channel.PrefixOnFrameStartOnly & frameStart || !channel.PrefixOnFrameStartOnly))
+              if (channel.prefixData != null && (channel.prependPrefix & frameStart || !channel.prependPrefix))
               {
-                payload = new Byte[packet.PayloadLength + channel.Prefix.Length];
-                Buffer.BlockCopy(channel.Prefix, 0, payload, 0, channel.Prefix.Length);
-                Buffer.BlockCopy(packet.Data, packet.PayloadOffset, payload, channel.Prefix.Length, packet.PayloadLength);
+                payload = new Byte[packet.PayloadLength + channel.prefixData.Length];
+                Buffer.BlockCopy(channel.prefixData, 0, payload, 0, channel.prefixData.Length);
+                Buffer.BlockCopy(packet.PacketBytes, packet.PayloadOffset, payload, channel.prefixData.Length, packet.PayloadLength);
               }
               else
               {
                 payload = new Byte[packet.PayloadLength];
-                Buffer.BlockCopy(packet.Data, packet.PayloadOffset, payload, 0, packet.PayloadLength);
+                Buffer.BlockCopy(packet.PacketBytes, packet.PayloadOffset, payload, 0, packet.PayloadLength);
               }
-              if (payload != null && payload.Length != 0 && channel.FrameReceived != null)
+              if (payload != null && payload.Length != 0 && channel.frameCallback != null)
               {
-                channel.FrameReceived(payload, packet.Marker);
+                channel.frameCallback(payload, packet.Marker);
               }
             }
             frameStart = false;
@@ -75,7 +75,7 @@ public class UdpPacketReceiver
           {
             // On a gap, lastSequence is not advanced. Every later packet of this frame is then
             // reported as null until a marker sets frameStart again.
-            channel.FrameReceived(null, packet.Marker);
+            channel.frameCallback(null, packet.Marker);
           }
           if (packet.Marker)
           {
