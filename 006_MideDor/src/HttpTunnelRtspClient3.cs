@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Tunnels RTSP over HTTP with two TCP connections tied by one x-sessioncookie: responseSocket
@@ -74,9 +75,9 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
             // HttpVersion ends in "HTTP/1.", and the literal 1 after it makes this request line
             // read HTTP/1.1. userName fills the Host header and password fills the request target.
             // The Authorization header is left out only when both host and path are empty.
-            string data = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, text, ClientInfo.UserAgent, userName, port, Base64Util.Encode(host + ":" + path));
+            string data = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, text, ClientInfo.UserAgent, userName, port, BitConverterHelper.ToBase64Ascii(host + ":" + path));
             tunnelSocket = SocketFactory.CreateClient(useTcp, useUdp);
-            string data2 = string.Format("POST {0} {1}\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, text, 32767 + " ", ClientInfo.UserAgent, userName, Base64Util.Encode(host + ":" + path));
+            string data2 = string.Format("POST {0} {1}\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", password, HttpVersion, text, 32767 + " ", ClientInfo.UserAgent, userName, BitConverterHelper.ToBase64Ascii(host + ":" + path));
             // Only responseSocket is connected here; tunnelSocket stays unconnected until the GET
             // has been answered.
             responseSocket.Connect(userName, port);
@@ -94,7 +95,7 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
             // The status code is read as the field after the HttpVersion prefix. An empty result
             // or any value other than 200 rejects the tunnel, and a non-numeric field makes
             // Convert throw, which the catch below turns into false.
-            string text3 = HeaderParser.GetFieldValue(text2, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
+            string text3 = TextParser.GetFieldValue(text2, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
             if (text3 == string.Empty || Convert.ToInt32(text3) != 200)
             {
                 return false;
@@ -167,17 +168,17 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
 
     protected override string GetDescribeUrl()
     {
-        string s = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, Base64Util.Encode(host + ":" + path));
+        string s = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
         // The whole RTSP message is base64-encoded because the POST channel takes only encoded
         // commands; cSeq advances on every build.
-        return Base64Util.Encode(s);
+        return BitConverterHelper.ToBase64Ascii(s);
     }
 
     protected override bool IsDescribeResponseValid(string response)
     {
         // Every validator accepts only a status of exactly 200. Any other status, or a missing
         // status, fails.
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (text == string.Empty || Convert.ToInt32(text) != 200)
         {
             return false;
@@ -187,13 +188,13 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
 
     protected override string GetSetupVideoUrl()
     {
-        string s = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", connection.ContentBase, connection.VideoTrack, cSeq++, ClientInfo.UserAgent, Base64Util.Encode(host + ":" + path));
-        return Base64Util.Encode(s);
+        string s = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {4}\r\n") + "\r\n", connection.RequestUrl, connection.SessionId, cSeq++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(s);
     }
 
     protected override bool IsSetupVideoResponseValid(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (text == string.Empty || Convert.ToInt32(text) != 200)
         {
             return false;
@@ -215,13 +216,13 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
         {
             text = password.Substring(0, num);
         }
-        string s = string.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nUser-Agent: {4}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\nSession: {5}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", userName, text, connection.AudioTrack, cSeq++, ClientInfo.UserAgent, connection.SessionId, Base64Util.Encode(host + ":" + path));
-        return Base64Util.Encode(s);
+        string s = string.Format("SETUP rtsp://{0}{1}/{2} RTSP/1.0\r\nCSeq: {3}\r\nUser-Agent: {4}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\nSession: {5}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", userName, text, connection.UserName, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(s);
     }
 
     protected override bool IsSetupAudioResponseValid(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (text == string.Empty || Convert.ToInt32(text) != 200)
         {
             return false;
@@ -231,13 +232,13 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
 
     protected override string GetPlayUrl()
     {
-        string s = string.Format("PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {5}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.SessionId, Base64Util.Encode(host + ":" + path));
-        return Base64Util.Encode(s);
+        string s = string.Format("PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\n" + (string.IsNullOrEmpty(host) && string.IsNullOrEmpty(path) ? "" : "Authorization: Basic {5}\r\n") + "\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(s);
     }
 
     protected override bool IsPlayResponseValid(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (text == string.Empty || Convert.ToInt32(text) != 200)
         {
             return false;
@@ -249,13 +250,13 @@ public abstract class HttpTunnelRtspClient3 : RtspSessionBase4
     {
         // Unlike the other commands, TEARDOWN always carries the Authorization header, even when
         // host and path are empty.
-        string s = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.SessionId, Base64Util.Encode(host + ":" + path));
-        return Base64Util.Encode(s);
+        string s = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n", userName, password, cSeq++, ClientInfo.UserAgent, connection.Server, BitConverterHelper.ToBase64Ascii(host + ":" + path));
+        return BitConverterHelper.ToBase64Ascii(s);
     }
 
     protected override bool IsTeardownResponseValid(string response)
     {
-        string text = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string text = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (text == string.Empty || Convert.ToInt32(text) != 200)
         {
             return false;
