@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using Gardalor.IpDevices.Storage.Archive;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-internal class DvrArchiveSubStream : ArchiveStreamBase
+internal class DvrArchiveSubStream : ArchiveFrameSourceBase
 {
     private readonly MediaFileFinder _mediaFileFinder;
 
@@ -15,18 +15,19 @@ internal class DvrArchiveSubStream : ArchiveStreamBase
           : base(conParams, archiveSubParams)
     {
         _mediaFileFinder = new MediaFileFinder(conParams);
+        StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
 
     /// <summary>
     /// Times go out in device local time. Channel 0 is sent as 1, because playback channels here
     /// start from one.
     /// </summary>
-    protected override string GetPlaybackPath()
+    protected override string GetMediaPath()
     {
         string uriAsStringStartTimeLocal =
-              FormatUriDateTime(_startTime.ToLocalTime());
+              FormatUriDateTime(ActualStartTime.ToLocalTime());
         string uriAsStringEndTimeLocal =
-              FormatUriDateTime(_endTime.ToLocalTime());
+              FormatUriDateTime(ActualEndTime.ToLocalTime());
         int channelNum = ConParams.ChannelNum == 0 ? 1 : ConParams.ChannelNum;
         string path =
               $"/cam/playback?channel={channelNum}&starttime={uriAsStringStartTimeLocal}&endtime={uriAsStringEndTimeLocal}";
@@ -40,12 +41,12 @@ internal class DvrArchiveSubStream : ArchiveStreamBase
                  $"_{datetime.Hour}_{datetime.Minute}_{datetime.Second}";
     }
 
-    protected override RtspRequest CreateRequest(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings settings)
     {
-        return new RtspPlayRequest2(settings, DeviceConnector, _startTime, _endTime);
+        return new RtspPlayRequest2(settings, tcpClientFactory, ActualStartTime, ActualEndTime);
     }
 
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
@@ -55,13 +56,18 @@ internal class DvrArchiveSubStream : ArchiveStreamBase
         return _mediaFileFinder.FindArchiveFragments(startTime, endTime);
     }
 
-    protected override TimeSpan GetTimeOffset()
+    protected TimeSpan GetTimeOffset()
     {
         // Playback times need no correction relative to fragment times.
         return TimeSpan.Zero;
     }
 
-    protected override string GetProtocolVersion()
+    protected override TimeSpan GetFrameDuration()
+    {
+        return TimeSpan.Zero;
+    }
+
+    protected override string GetScale()
     {
         return "1.000";
     }

@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 /// Plays recorded video over RTSP from a fixed recording path and port, with fragment lookup
 /// delegated to the shared provider.
 /// </summary>
-class KedacomArchiveStream : ArchiveStreamBase2
+class KedacomArchiveStream : ArchiveFrameSourceBase
 {
     private readonly ArchiveFragmentsProvider2 _fragmentsProvider;
     
@@ -16,26 +16,27 @@ class KedacomArchiveStream : ArchiveStreamBase2
         : base(conParams, archiveSubParams)
     {
         _fragmentsProvider = new ArchiveFragmentsProvider2(conParams, null);
+        StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
     
-    protected override string GetRtspPath()
+    protected override string GetMediaPath()
     {
         // The path is fixed: recording Recording_0, video only, regardless of sub-stream
         // parameters.
         return "/realtime?id=0;mode=videoonly;rid=Recording_0;agent=onvif";
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override RtspRequest CreateStream(ArchiveStreamSettings currentSurceType)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings currentSurceType)
     {
         // The "1.000" argument is passed as a fixed value with no per-request override.
-        RtspRequestBase descriptor = new RtspRequestBase(
-            currentSurceType, DeviceConnector,
-            StreamUrl, StreamPort, "1.000", null, null);
+        RtspPlayRequest descriptor = new RtspPlayRequest(
+            currentSurceType, tcpClientFactory,
+            ActualStartTime, ActualEndTime, "1.000", null, null);
 
         return descriptor;
     }
@@ -45,13 +46,13 @@ class KedacomArchiveStream : ArchiveStreamBase2
         return _fragmentsProvider.GetArchiveFragments(start, end);
     }
 
-    protected override TimeSpan GetFragmentLength()
+    protected override TimeSpan GetFrameDuration()
     {
         // Fragments are treated as two seconds long.
         return TimeSpan.FromSeconds(2);
     }
 
-    protected override string GetProtocolVersion()
+    protected override string GetScale()
     {
         return "1";
     }

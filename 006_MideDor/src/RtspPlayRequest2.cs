@@ -8,7 +8,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 /// Builds the RTSP PLAY request by hand so that the session, sequence number and authorization
 /// header match the session state.
 /// </summary>
-internal class RtspPlayRequest2 : RtspRequestBase
+internal class RtspPlayRequest2 : RtspPlayRequest
 {
     public RtspPlayRequest2(ArchiveStreamSettings settings, ITcpClientFactory tcpClientFactory,
            DateTime startTime, DateTime endTime)
@@ -17,40 +17,40 @@ internal class RtspPlayRequest2 : RtspRequestBase
     {
     }
 
-    protected override string BuildRequestText()
+    protected override string BuildPlayRequest()
     {
         string request =
-             $"PLAY rtsp://{host}{RtspSession4.Path} RTSP/1.0\r\n" +
-             $"CSeq:{RtspSession4.CSeq++}\r\n" +
-             $"User-Agent:{RtspSession4.UserAgent}\r\n" +
-             $"Session:{RtspSession4.SessionId}\r\n";
+             $"PLAY rtsp://{HostAddress} RTSP/1.0\r\n" +
+             $"CSeq:{StreamInfo.ChannelCount++}\r\n" +
+             $"User-Agent:{StreamInfo.ServerName}\r\n" +
+             $"Session:{StreamInfo.SessionId}\r\n";
 
-        if (_authenticationType != AuthenticationType.None)
+        if (AuthType != AuthenticationType.None)
         {
             string auth = "";
-            if (_authenticationType == AuthenticationType.Basic)
+            if (AuthType == AuthenticationType.Basic)
             {
                 auth = "Basic " +
-                       BasicAuthEncoder.EncodeBasic(_userName, _password);
+                       BasicAuthEncoder.EncodeBasic(Login, Password);
             }
-            else if (_authenticationType == AuthenticationType.Digest)
+            else if (AuthType == AuthenticationType.Digest)
             {
                 auth = "Digest " +
-                       BasicAuthEncoder.EncodeDigest(_userName, _password,
-                             RtspSession4.State.Realm, RtspSession4.State.Nonce,
-                             "PLAY", RtspSession4.State.Uri, "");
+                       BasicAuthEncoder.EncodeDigest(Login, Password,
+                             StreamInfo.Challenge.Realm, StreamInfo.Challenge.Nonce,
+                             "PLAY", StreamInfo.Challenge.UserName, "");
             }
-            else if (_authenticationType ==
-                    AuthenticationType.Digest_session)
+            else if (AuthType ==
+                    AuthenticationType.DigestAuthQop)
             {
                 // The nonce count is pre-incremented on every build, so each digest-session
                 // request carries a fresh count as the scheme requires.
                 auth = "Digest " +
-                       BasicAuthEncoder.EncodeDigestSession(_userName, _password,
-                             RtspSession4.State.Realm, RtspSession4.State.Nonce,
-                             ++RtspSession4.State.NonceCount,
-                             RtspSession4.State.ClientNonce, RtspSession4.State.Qop,
-                             "PLAY", RtspSession4.State.Uri,
+                       BasicAuthEncoder.BuildDigestAuthorizationWithQop(Login, Password,
+                             StreamInfo.Challenge.Realm, StreamInfo.Challenge.Nonce,
+                             ++StreamInfo.Challenge.NonceCount,
+                             StreamInfo.Challenge.ClientNonce, StreamInfo.Challenge.Qop,
+                             "PLAY", StreamInfo.Challenge.UserName,
                              "");
             }
 
