@@ -17,7 +17,7 @@ internal class DynacolorArchiveProvider : ArchiveFragmentProviderBase
 			new MediaFileFinder(conParams);
 	}
 
-	public override List<ArchiveFragment> FindArchiveFragments(DateTime from, DateTime to)
+	public override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
 	{
 		return mediaFileFinder.FindArchiveFragments(from, to);
 	}

@@ -8,18 +8,18 @@ using Gardalor.RealTimeFrameProviding;
 /// </summary>
 internal class MelnonexArchiveSearch : ArchiveFragmentProviderBase
 {
-    private readonly MelnonexMediaFileFinder _mediaFileFinder;
+    private readonly MediaFileFinder _mediaFileFinder;
 
     public MelnonexArchiveSearch(ConnectionParameters conParams)
         : base(conParams)
     {
-        _mediaFileFinder = new MelnonexMediaFileFinder(conParams);
+        _mediaFileFinder = new MediaFileFinder(conParams);
     }
 
     /// <summary>
     /// Returns the finder's fragment list for the interval as is, without filtering or sorting.
     /// </summary>
-    public override List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> SearchArchive(DateTime startTime, DateTime endTime)
+    public override List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
     {
         var fragments = _mediaFileFinder.FindArchiveFragments(startTime, endTime);
         return (fragments);

@@ -13,7 +13,7 @@ class SubStreamArchiveProvider : ArchiveFragmentProviderBase
         _subParameters = subParameters;
     }
 
-    public override List<ArchiveFragment> BuildArchiveFragments(DateTime from, DateTime to)
+    public override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
     {
         // Only the first substream's AdditionalParams shape the archive. An empty array throws
         // IndexOutOfRangeException.

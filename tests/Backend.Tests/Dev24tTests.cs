@@ -117,5 +117,38 @@ namespace Backend.Tests
                 Assert.DoesNotContain("Range:", play);
             }
         }
+
+        // The Melnonex plug-in's archive providers (DynacolorArchiveProvider and MelnonexArchiveSearch, on 003's
+        // ArchiveFragmentProvider) list the recorder's files through its mediaFileFind search, in UTC, as the play time
+        // helper asks them through IArchiveProvider.
+        [Fact]
+        public void MelnonexArchiveProvidersListTheRecordersFiles()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-1);
+            string start = day.AddHours(10).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+            string end = day.AddHours(11).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+            int pages = 0;
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(query => query.Contains("action=factory.create") && Interlocked.Exchange(ref pages, 0) >= 0 ? "result=5\r\n"
+                : query.Contains("action=findNextFile") && Interlocked.Increment(ref pages) == 1
+                    ? "found=1\r\nitems[0].EndTime=" + end + "\r\nitems[0].StartTime=" + start + "\r\n"
+                    : query.Contains("action=findNextFile") ? "found=0\r\n" : "OK\r\n", requests);
+            try
+            {
+                var conParams = Channel(((IPEndPoint)camera.LocalEndpoint).Port, 554);
+                foreach (IArchiveProvider provider in new IArchiveProvider[] { new DynacolorArchiveProvider(conParams), new MelnonexArchiveSearch(conParams) })
+                {
+                    var fragment = Assert.Single(provider.GetArchiveFragments(day, day.AddDays(1)));
+                    Assert.Equal(day.AddHours(10), fragment.StartTime);
+                    Assert.Equal(day.AddHours(11), fragment.EndTime);
+                }
+                lock (requests)
+                    Assert.Contains(requests, r => r.StartsWith("GET /cgi-bin/mediaFileFind.cgi?action=findFile&object=5&condition.Channel=0&condition.StartTime="));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

@@ -7,3 +7,7 @@ global using ArchiveStreamSettings = RtspStreamSettings;
 // own names for the event and the feed are renamed in it. The one made on sub-stream parameters with an image request
 // (Gardalor.Admin.AplaProject.Camera.Plugin.cs) is another thing, not joined.
 global using ArchiveFrameDecoder = VideoStreamDecoder;
+// ArchiveFragmentProviderBase, the base of the out 006 fragment searches (made on the connection parameters, one
+// override giving the fragments of a UTC range, under each file's own name), is 003's ArchiveFragmentProvider, as
+// ArchiveProviderBase is (DeviceFrameworkNames.cs); the overrides are renamed GetArchiveFragments in place.
+global using ArchiveFragmentProviderBase = ArchiveFragmentProvider;
