@@ -48,7 +48,7 @@ class KedacomArchiveStream : ArchiveFrameSourceBase
 
     protected override TimeSpan GetFrameDuration()
     {
-        // Fragments are treated as two seconds long.
+        // Two seconds: the frame-time tolerance at a fragment's end before playback moves to the next.
         return TimeSpan.FromSeconds(2);
     }
 
