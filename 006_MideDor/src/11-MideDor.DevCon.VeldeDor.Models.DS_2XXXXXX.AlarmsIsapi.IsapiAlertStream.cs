@@ -5,22 +5,22 @@ using Basic.Device.Analysts.Events;
 /// <summary>
 /// Reads the ISAPI alert stream and forwards intrusion, area entrance and area exit events.
 /// </summary>
-internal class IsapiIntrusionSubstream : EventStreamBase
+internal class IsapiIntrusionSubstream : HttpStreamProviderBase
 {
     public IsapiIntrusionSubstream(ConnectionParameters conParams, SubStreamParameters subParams) 
         : base(conParams, subParams)
     {
-        StreamPreambleWriter
-            .SetBoundary     
+        buffer
+            .Payload =
             (System.Text.Encoding.UTF8.GetBytes("boundary"));
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         return "/ISAPI/Event/notification/alertStream";
     }
 
-    protected override void OnDataReceived(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
+    protected override void ProcessChunk(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
     {
         // Parts whose content type does not contain "xml" are skipped without being decoded.
         bool isIntrusionData = contentType.Contains("xml");

@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using MideDor.DevCon.Panasonic.Models.IO;
 
-public class PanasonicIProDigitalInputProvider : EventStreamBase
+public class PanasonicIProDigitalInputProvider : HttpStreamProviderBase
 {
     private const int PollingInterval = 3; // in seconds
 
@@ -15,7 +15,7 @@ public class PanasonicIProDigitalInputProvider : EventStreamBase
     {
     }
 
-    protected override string GetPollingUri()
+    protected override string GetMediaPath()
     {
         return "/cgi-bin/get_io?mode=monitor";
     }
@@ -24,18 +24,18 @@ public class PanasonicIProDigitalInputProvider : EventStreamBase
     /// Terminal count is read before the base loop starts so the helper exists before any data
     /// arrives.
     /// </summary>
-    protected override bool ReceivingFramesCore(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // Get the number of sensors
         var terminalCountReader = new TerminalCountReader(this.ConParams);
         var inCount = terminalCountReader.GetTerminalCount();
 
-        this._panasonicIProIOHelper = new PanasonicIPro_IOHelper(this.ProcessAlarmSignal, inCount);
+        this._panasonicIProIOHelper = new PanasonicIPro_IOHelper(this.OnInputSignalLevelChanged, inCount);
 
-        return base.ReceivingFramesCore(ct);
+        return base.OpenStream(ct);
     }
 
-    protected override void StopProviding()
+    protected override void ClearSources()
     {
         // The null check lets stop run safely when receiving never started or stop is called
         // twice.
@@ -44,10 +44,10 @@ public class PanasonicIProDigitalInputProvider : EventStreamBase
             this._panasonicIProIOHelper.FreeResources();
             this._panasonicIProIOHelper = null;
         }
-        base.StopProviding();
+        base.ClearSources();
     }
 
-    protected override void DoPrecessData(ByteDataChunk receivedChunk, string contentType, Dictionary<string, string> headerItems)
+    protected override void ProcessChunk(ByteDataChunk receivedChunk, string contentType, Dictionary<string, string> headerItems)
     {
         string receivedData = System.Text.Encoding.UTF8.GetString(receivedChunk.Buffer, receivedChunk.BeginOffset, receivedChunk.Length);
 
