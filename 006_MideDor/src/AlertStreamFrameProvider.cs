@@ -5,18 +5,17 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using MideDor.MimeNo.PSIA.Detection;
 
 /// <summary>
 /// Задача событий
 /// </summary>
-class AlertStreamFrameProvider : EventStreamBase
+class AlertStreamFrameProvider : HttpStreamProviderBase
 {
     /// <summary>
     /// Stays null unless camera motion detection is enabled, and again after ReleaseResources.
     /// Every use must allow for null.
     /// </summary>
-    private PSIA_DetectionHelper detectionHelper; // помощник детекции
+    private CameraStreaming.MotionDetectionHelper4 detectionHelper; // помощник детекции
 
     protected PsiaChannelProvider channelProvider;
 
@@ -24,7 +23,7 @@ class AlertStreamFrameProvider : EventStreamBase
         : base(conParams, subParams)
     {
         // Задаем разделитель частей. Библиотека ищет части по содержимому =/
-        StreamPreambleWriter.SetBoundary(Encoding.UTF8.GetBytes("boundary"));
+        buffer.Payload = Encoding.UTF8.GetBytes("boundary");
 
         channelProvider = new PsiaChannelProvider(conParams, null);
     }
@@ -33,15 +32,15 @@ class AlertStreamFrameProvider : EventStreamBase
     /// The alert stream path is built from the API root that the channel provider reports, so it
     /// follows that provider's value.
     /// </summary>
-    protected override string GetRequestPath() =>
-        $"/{channelProvider.ApiRoot}/Custom/Event/notification/alertStream";
+    protected override string GetMediaPath() =>
+        $"{channelProvider.GetHttpBaseAddress}/Custom/Event/notification/alertStream";
 
-    protected override Boolean InitializeDetection(CancellationToken cancellationToken)
+    protected override Boolean OpenStream(CancellationToken cancellationToken)
     {
         // With camera motion detection off, no helper is created. Received parts are then decoded
         // and dropped.
         if (!ConParams.IsCamMDEnabled)
-            return base.InitializeDetection(cancellationToken);
+            return base.OpenStream(cancellationToken);
 
         String channel = channelProvider.GetMotionDetectionChannel();
 
@@ -50,20 +49,19 @@ class AlertStreamFrameProvider : EventStreamBase
         detectionHelper = CreateDetectionHelper(channel);
         detectionHelper.Initialize();
 
-        return base.InitializeDetection(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
     /// <summary>
     /// This is virtual so a subclass can supply its own helper. The region and reset callbacks are
     /// passed to it here.
     /// </summary>
-    protected virtual PSIA_DetectionHelper CreateDetectionHelper(String channel) => new PSIA_DetectionHelper(
+    protected virtual CameraStreaming.MotionDetectionHelper4 CreateDetectionHelper(String channel) => new CameraStreaming.MotionDetectionHelper4(
         ConParams,
-        OnRegionsDetected,
-        OnDetectionCleared,
-        channel, channelProvider.ApiRoot);
+        OnMotionDetected,
+        OnNoMotionDetected);
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
         if (detectionHelper != null)
         {
@@ -73,10 +71,10 @@ class AlertStreamFrameProvider : EventStreamBase
             detectionHelper = null;
         }
 
-        base.ReleaseResources();
+        base.ClearSources();
     }
 
-    protected override void OnDataReceived(ByteDataChunk chunk, String contentType, Dictionary<String, String> headers)
+    protected override void ProcessChunk(ByteDataChunk chunk, String contentType, Dictionary<String, String> headers)
     {
         // Each chunk is decoded as UTF-8 on its own, with no state carried from earlier chunks.
         String text = Encoding.UTF8.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);

@@ -26,17 +26,17 @@ public class PsiaChannelProvider
     private const string CapabilitiesAttributePath = "/capabilities";
 
     protected readonly ConnectionParameters ConParams;
-    protected readonly BaseCgiPsiaCommandExecutor CgiExecutor;
+    protected readonly CgiWebClient CgiExecutor;
 
     protected static readonly RateLimitedLogger Notifier = new RateLimitedLogger(60000, false);
 
     private readonly string _deviceIpAddress;
 
-    public PsiaChannelProvider(ConnectionParameters conParams, BaseCgiPsiaCommandExecutor cgiCommandExecutor = null)
+    public PsiaChannelProvider(ConnectionParameters conParams, CgiWebClient cgiCommandExecutor = null)
     {
         ConParams = conParams;
         _deviceIpAddress = conParams.Address;
-        CgiExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.CreateCommandExecutor();
+        CgiExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.Create();
     }
 
     public virtual string GetHttpBaseAddress { get { return "/PSIA"; } }
@@ -94,7 +94,7 @@ public class PsiaChannelProvider
 
     internal static bool TryFindByStreamType(List<ChannelReference> channels, int channelNumber, StreamTypes streamType, out ChannelReference channel)
     {
-        var streamIndex = StreamTypeMapper.GetChannelType(streamType, 0);
+        var streamIndex = StreamTypeExtensions.ApplyStreamOffset(streamType, 0);
         var hasZeroChannel = channels.Any(_ => _.ChannelId == "0");
         // Worked example: channel 2 with a stream index of 2 gives 2*2+2-1 = 5. That is channel id
         // "5", or "4" once the device numbers its channels from "0".
@@ -136,7 +136,7 @@ public class PsiaChannelProvider
             return channelIdElement.Value;
         }
 
-        ErrorLogger.LogError("Ошибка при опеределениии канала PTZ", "735C2443-CEBC-4B4A-A619-FA2F5FFAC830");
+        Logger.LogError("Ошибка при опеределениии канала PTZ", "735C2443-CEBC-4B4A-A619-FA2F5FFAC830");
 
         return channelIndex;
     }
@@ -224,7 +224,7 @@ public class PsiaChannelProvider
         var inputChannelNumber = ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams);
         // The quality comes from the mapper with 1 as its second argument. The arithmetic lookup
         // below passes 0 instead, so its two results can differ.
-        var inputChannelQuality = StreamTypeMapper.GetChannelType(inputStreamType, 1);
+        var inputChannelQuality = StreamTypeExtensions.ApplyStreamOffset(inputStreamType, 1);
 
         // try get required stream by video input channel id
         var ret = TryFindByVideoInputIndex(allChannels, inputChannelNumber, inputChannelQuality, out channel);
@@ -508,7 +508,7 @@ public class PsiaChannelProvider
         {
             // The whole edited channel document is sent back, so the device receives every other
             // setting unchanged.
-            putAnswer = HttpRequestHelper.ExecutePutRequest(CgiExecutor, request, new XmlRequestBody(channelXml.ToString()));
+            putAnswer = HttpRequestHelper.ExecutePutRequest(CgiExecutor, request, new WebRequestData(channelXml.Root));
         }
 
         if (putAnswer != null)

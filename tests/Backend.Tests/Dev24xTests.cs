@@ -74,12 +74,12 @@ namespace Backend.Tests
         }
 
         // As the camera server starts a channel's stream of `typeName`: the events it raises until `enough` says so.
-        private static List<RawEvent> Run(string typeName, TcpListener camera, Func<List<RawEvent>, bool> enough)
+        private static List<RawEvent> Run(string typeName, TcpListener camera, Func<List<RawEvent>, bool> enough, bool cameraMotion = false)
         {
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24x-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
-                "admin", "admin", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                "admin", "admin", cameraMotion, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
             var stream = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType(typeName, true), conParams,
                 new SubStreamParameters(StreamTypes.Main));
             var events = new List<RawEvent>();
@@ -132,6 +132,23 @@ namespace Backend.Tests
             var points = ((CameraBuiltInIntrusionDetectionEvent)events[0]).GetNormalizedCoordinates();
             Assert.Equal(new[] { "0.25 0.5", "0.75 1" }, points.Select(p => p.X + " " + p.Y).ToArray());
             lock (requests) Assert.Equal("GET /ISAPI/Event/notification/alertStream HTTP/1.1", requests[0]);
+        }
+        // AlertStreamFrameProvider (the PSIA cameras' motion stream, registered by PsiaCameraPlugin and 8 other plug-ins),
+        // with the camera's motion detection on: the channel's motion detector id from PsiaChannelProvider, then the alert
+        // stream, whose VMD alert is motion over the frame and the next other alert its end.
+        [Fact]
+        public void AlertStreamFrameProviderReportsTheCameraMotionOfTheAlertStream()
+        {
+            var requests = new List<string>();
+            var camera = Camera(requests, "/PSIA/Custom/MotionDetection/1", "<MotionDetection xmlns=\"urn:psialliance-org\"><id>1</id></MotionDetection>",
+                "/PSIA/Custom/Event/notification/alertStream",
+                new[] { "application/xml", "<EventNotificationAlert xmlns=\"urn:psialliance-org\"><eventType>VMD</eventType><eventState>active</eventState></EventNotificationAlert>" },
+                new[] { "application/xml", "<EventNotificationAlert xmlns=\"urn:psialliance-org\"><eventType>videoloss</eventType><eventState>inactive</eventState></EventNotificationAlert>" });
+            var motion = Run("AlertStreamFrameProvider", camera, e => e.OfType<Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent>().Any(), true)
+                .Where(e => e is Gardalor.IpDevices.Events.MotionDetectedDeviceEvent || e is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent).ToList();
+            Assert.IsType<Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent>(motion[1]);
+            Assert.Equal(new System.Windows.Rect(0, 0, 1, 1), ((Gardalor.IpDevices.Events.MotionDetectedDeviceEvent)motion[0]).Rects.Single());
+            lock (requests) Assert.Equal(new[] { "GET /PSIA/Custom/MotionDetection/1 HTTP/1.1", "GET /PSIA/Custom/Event/notification/alertStream HTTP/1.1" }, requests.Take(2).ToArray());
         }
     }
 }
