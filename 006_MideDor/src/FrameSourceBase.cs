@@ -2,11 +2,11 @@ using System;
 using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.Vidigi.Basic.Video;
+using MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video;
 using Basic.Data;
 
 /// <summary>
-/// Base for H.264 HTTP sources: subclasses must fill host, httpPort and streamUrl before calling
+/// Base for H.264 HTTP sources: subclasses must fill ipAddress, port and auxiliaryLabel before calling
 /// OpenStream here.
 /// </summary>
 public abstract class FrameSourceBase : CameraStreamBase
@@ -20,8 +20,8 @@ public abstract class FrameSourceBase : CameraStreamBase
   base(conParams, subParams)
   {
 		//NET-3: Флаг функции корректировки кадра по данным длины NAL-юнита
-		bool useNalunitValidation = GetExtraParameterValue("usenalunitvalidation", false);
-		_blockLengthChecker = new NalUnitValidator(useNalunitValidation);
+		bool useNalunitValidation = GetAdditionalParam("usenalunitvalidation", false);
+		_blockLengthChecker = new H264VideoCodec(useNalunitValidation);
   }
 
 protected override bool OpenStream(CancellationToken ct)
@@ -29,9 +29,9 @@ protected override bool OpenStream(CancellationToken ct)
 		// Only the stream type differs between branches; the byte array passed to the receiver is
 		// the same in both.
 		if (conParams.IsSoundOn)
-			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {1, 3, 2});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {1, 3, 2});
 		else
-			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {1, 3, 2});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {1, 3, 2});
 
 		return StreamReceiver.Connect();
 	}
@@ -46,7 +46,7 @@ protected override bool OpenStream(CancellationToken ct)
 		{
 			if (StreamReceiver != null)
 			{
-				StreamReceiver.Disconnect();
+				StreamReceiver.Cancel();
 				StreamReceiver = null;
 			}
 		}
@@ -66,29 +66,29 @@ protected override bool OpenStream(CancellationToken ct)
 	  _videoArea = new VideoStreamDecoder(memoryManager);
 
 
-	  _videoArea.BroadcastMethod += BroadcastFrame;
+	  _videoArea.FrameReceived += PushFrame;
 		
 		StreamReceiver.StartReceiving(PacketReceived, SizeReceived, HeaderReceived, TickReceived, cts);
 	}
 
-	void PacketReceived(ByteDataChunk chunk)
+	void PacketReceived(byte[] chunk)
 	{
 		// Every chunk is inserted with the NAL-length checker, which corrects frames only if the
 		// flag was enabled.
-		_videoArea.InsertRawDataAsync(chunk, true, _blockLengthChecker);
+		_videoArea.Submit(chunk, true, _blockLengthChecker);
 	}
 
-	void SizeReceived(ByteDataChunk chunk)
+	void SizeReceived(byte[] chunk)
 	{
 
 	}
 
-	void HeaderReceived(ByteDataChunk chunk)
+	void HeaderReceived(byte[] chunk)
 	{
 
 	}
 
-  void TickReceived(ByteDataChunk chunk)
+  void TickReceived(byte[] chunk)
 	{
      var isCamMDEnabled=conParams.IsCamMDEnabled;
 	}

@@ -19,31 +19,31 @@ public class H264CameraSource : FrameSourceBase
 	{
 		// If the address has no port part, port 80 is used; a non-numeric port makes int.Parse
 		// throw.
-		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		httpPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+		port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-		// Stream types other than Main and AntPursue leave downloadUri unchanged, so a previous
+		// Stream types other than Main and AntPursue leave auxiliaryText unchanged, so a previous
 		// value may be reused.
-		if (subParams.StreamType == StreamTypes.Main)
-            downloadUri = GetMainStreamPath();
-		else if (subParams.StreamType == StreamTypes.AntPursue)
-            downloadUri = GetSubStreamPath();
+		if (subParams.StreamType == Gardalor.StreamTypes.Main)
+            auxiliaryText = GetMainStreamPath();
+		else if (subParams.StreamType == Gardalor.StreamTypes.AntPursue)
+            auxiliaryText = GetSubStreamPath();
 
 		// A null path means the codec check failed, and OpenStream reports failure instead of
 		// connecting to the wrong format.
-		if (String.IsNullOrEmpty(downloadUri))
+		if (String.IsNullOrEmpty(auxiliaryText))
 			return false;
 
-		streamUrl = String.Format("http://{0}:{1}{2}", host, httpPort, downloadUri);
+		auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 		return base.OpenStream(cts);
 	}
 
-    protected override string GetMainStreamPath()
+    protected string GetMainStreamPath()
     {
         return GetUrl("0");
     }
 
-    protected override string GetSubStreamPath()
+    protected string GetSubStreamPath()
     {
         return GetUrl("1");
     }
@@ -67,7 +67,7 @@ public class H264CameraSource : FrameSourceBase
         var delimetrSymbol = "=".ToCharArray();
         // Reads the value after "Mode=" up to the next "<"; e.g. "Mode=H264<" yields "H264",
         // compared case-insensitively.
-        var something = KeyValueParser.GetFieldValue(rsltString, "Mode", delimetrSymbol, startBlockSymbol);
+        var something = TextParser.GetFieldValue(rsltString, "Mode", delimetrSymbol, startBlockSymbol);
         if (something.ToLower() != "h264")
             return null;
 

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part dev24w, session 19): the VDG HTTP stream (VdgStreamReceiver = the built VdgClient) under
+    // FrameSourceBase, through H264CameraSource against a stand-in camera on 127.0.0.1 (Dev5moTests' web camera): the
+    // codec asked of /GetMultimedia.cgi, then the VDG packets of /GetStream.cgi.
+    [Collection("LogFacade.LogManager")]
+    public class Dev24wTests
+    {
+        private static readonly byte[] AnnexB =
+        {
+            0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x80, 0, 0, 0, 1, 0x68, 0xC0, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x21, 0x10,
+        };
+
+        // One VDG packet: the 20-byte header (the sync bytes "3297", the channel id at 5, the payload length in bits 1..24
+        // from byte 12) and the payload.
+        private static byte[] VdgPacket(byte channel, byte[] payload)
+        {
+            var packet = new byte[20 + payload.Length];
+            new byte[] { 51, 50, 57, 55 }.CopyTo(packet, 0);
+            packet[5] = channel;
+            packet[12] = (byte)((payload.Length & 0x7F) << 1);
+            packet[13] = (byte)(payload.Length >> 7);
+            packet[14] = (byte)(payload.Length >> 15);
+            payload.CopyTo(packet, 20);
+            return packet;
+        }
+
+        private static CameraStreamBase Start(TcpListener camera, List<Gardalor.Frames.RawFrame> frames)
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24w-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var driver = new H264CameraSource(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+            driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+            driver.StartSessionInternal();
+            return driver;
+        }
+
+        // A camera reporting H.264 on channel 0 is read from /GetStream.cgi?Video=0: the sound (5) and other (0) packets
+        // are passed over, the video packet (channel 1) comes out as a key frame of its NAL units.
+        [Fact]
+        public void H264CameraSourceStreamsTheVideoPacketsOfTheH264Channel()
+        {
+            var requests = new List<string>();
+            var stream = VdgPacket(5, new byte[] { 1, 2, 3 }).Concat(VdgPacket(0, new byte[] { 9 })).Concat(VdgPacket(1, AnnexB)).ToArray();
+            var camera = Dev5moTests.HttpCamera(path => path.StartsWith("/GetMultimedia.cgi") ? Encoding.ASCII.GetBytes("Mode=H264<br>") : stream, requests);
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            try
+            {
+                var driver = Start(camera, frames);
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                Gardalor.Frames.RawFrame first;
+                lock (frames) first = frames[0];
+                var data = Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(first).UndecodedRefData;
+                Assert.Equal(AnnexB, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /GetMultimedia.cgi?CH=0 ", requests[0]);
+                    Assert.StartsWith("GET /GetStream.cgi?Video=0 ", requests[1]);
+                    Assert.Contains("\r\nAuthorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")) + "\r\n", requests[1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // A camera reporting another codec on the channel is not opened: the stream is never asked for.
+        [Fact]
+        public void H264CameraSourceDoesNotOpenAChannelOfAnotherCodec()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "Mode=MJPEG<br>", requests);
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            try
+            {
+                var driver = Start(camera, frames);
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count > 0; }, 10000));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests)
+                    Assert.All(requests, r => Assert.StartsWith("GET /GetMultimedia.cgi?CH=0 ", r));
+                lock (frames) Assert.Empty(frames);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
