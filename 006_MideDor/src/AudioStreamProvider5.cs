@@ -3,7 +3,7 @@ using System.Threading;
 using Basic.Data;
 using Basic.Exceptions;
 using Gardalor.Frames.Sound;
-using MideDor.DevCon.Vidigi.Basic.Video;
+using MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video;
 
 /// <summary>
 /// Receives the camera's audio-only stream over HTTP and decodes each payload with the codec named
@@ -19,18 +19,18 @@ public class AudioStreamProvider5 : CameraStreamBase
     {
         // The whole address is the fallback when no host part can be split out, so a bare host
         // still works.
-        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Addr, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.IpAddress, conParams.Address);
         // Falls back to port 80 when the address names none; int.Parse throws if the port part is
         // not numeric.
-        Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
-        path = "/GetStream.cgi?Audio=0";
-        url = $"http://{ipAddress}:{Port}{path}";
+        auxiliaryText = "/GetStream.cgi?Audio=0";
+        auxiliaryLabel = $"http://{ipAddress}:{port}{auxiliaryText}";
     }
 
     protected override bool OpenStream(CancellationToken b)
     {            
-        streamClient = new VdgStreamReceiver(Credentials, ipAddress, Port, url, conParams.IsNarrow,
+        streamClient = new VdgStreamReceiver(Credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow,
             VdgStreamType.AudioOnly, new byte[] { 4 });
         return streamClient.Connect();
     }
@@ -41,7 +41,7 @@ public class AudioStreamProvider5 : CameraStreamBase
         {
             if (streamClient != null)
             {
-                streamClient.Disconnect();
+                streamClient.Cancel();
                 streamClient = null;
             }
         }
@@ -56,8 +56,8 @@ public class AudioStreamProvider5 : CameraStreamBase
 
     protected override void PlaybackLoop(CancellationToken b)
     {
-        decoder = new AudioFrameDispatcher(_realTimeLogger);
-        decoder._RawSoundFrame += base.PassAssyncSoundFrame;
+        decoder = new AudioFrameDispatcher(memoryManager);
+        decoder.FrameReceived += PushFrame;
         // CheckAudioFormat handles header chunks and ReceiveAudioData handles payloads; the header
         // must arrive first, since audioPacket is null until then.
         streamClient.StartReceiving(null, ReceiveAudioData, CheckAudioFormat, null, b);
@@ -67,10 +67,10 @@ public class AudioStreamProvider5 : CameraStreamBase
     /// Reads the latest header to pick the sample rate and codec, so every payload is decoded with
     /// the format that came just before it.
     /// </summary>
-    private void ReceiveAudioData(ByteDataChunk o)
+    private void ReceiveAudioData(byte[] o)
     {
         int frequency;
-        switch ((ucAudioRate)this.audioPacket.Temperature)
+        switch ((ucAudioRate)this.audioPacket.AudioRate)
         {
             case ucAudioRate._8K:
                 frequency = 8000;
@@ -97,26 +97,26 @@ public class AudioStreamProvider5 : CameraStreamBase
         }
         // PCM and IMA ADPCM take their remaining format values from header fields; G.711 u-law and
         // G.726 use fixed settings.
-        if (this.audioPacket.Contrast == 1)
-            decoder.PushPayload(o, new PcmSoundFormat(frequency, (int)audioPacket.Exposure, (int)audioPacket.Sharpness, GBitOrder.MSBFirst));
-        else if (this.audioPacket.Contrast == 4)
+        if (this.audioPacket.CodecType == 1)
+            decoder.PushPayload(o, new PcmAudioFormat(frequency, (int)audioPacket.Channels, (int)audioPacket.BitsPerSample, GBitOrder.MSBFirst));
+        else if (this.audioPacket.CodecType == 4)
             throw new UnsupportedException("Кодек MSADPCM не реализован");
-        else if (this.audioPacket.Contrast == 5)
-            decoder.PushPayload(o, new ImaAdpcmCodec(frequency, GBitOrder.MSBFirst, (int)audioPacket.Exposure, (int)audioPacket.Sharpness));
-        else if (audioPacket.Contrast == 2)
+        else if (this.audioPacket.CodecType == 5)
+            decoder.PushPayload(o, new ImaAdpcmFormat(frequency, GBitOrder.MSBFirst, (int)audioPacket.Channels, (int)audioPacket.BitsPerSample));
+        else if (audioPacket.CodecType == 2)
             decoder.PushPayload(o, new G711UCodec());
-        else if (audioPacket.Contrast == 7)
+        else if (audioPacket.CodecType == 7)
             decoder.PushPayload(o, new G726Codec(24000, GBitOrder.LSBFirst, 8000));
-        else if (audioPacket.Contrast == 8)
+        else if (audioPacket.CodecType == 8)
             decoder.PushPayload(o, new G726Codec(32000, GBitOrder.LSBFirst, 8000));
         else
-            throw new UnsupportedException("Неизвестный тип аудиокодека: " + audioPacket.Contrast);
+            throw new UnsupportedException("Неизвестный тип аудиокодека: " + audioPacket.CodecType);
     }
 
-    private void CheckAudioFormat(ByteDataChunk o)
+    private void CheckAudioFormat(byte[] o)
     {
         // Each header replaces the one before, so a format change applies from the next payload
         // on.
-        this.audioPacket = new ExtendedFrameHeader(o.Buffer, o.BeginOffset, o.Length);
+        this.audioPacket = new ExtendedFrameHeader(o, 0, o.Length);
     }    
 }

@@ -19,30 +19,30 @@ public class MjpegCameraSource : StreamSourceBase
 	{
 		// Host falls back to the whole address string when it contains no separate host part; the
 		// port defaults to 80.
-		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		httpPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+		port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
 
-		if (subParams.StreamType == StreamTypes.Main)
-			downloadUri = GetMainStreamPath();
-		else if (subParams.StreamType == StreamTypes.AntPursue)
-			downloadUri = GetSubStreamPath();
+		if (subParams.StreamType == Gardalor.StreamTypes.Main)
+			auxiliaryText = GetMainStreamPath();
+		else if (subParams.StreamType == Gardalor.StreamTypes.AntPursue)
+			auxiliaryText = GetSubStreamPath();
 
 		// Empty or null path means the channel is not MJPEG or the stream type is unsupported, so
 		// no connection is attempted.
-		if (String.IsNullOrEmpty(downloadUri))
+		if (String.IsNullOrEmpty(auxiliaryText))
 			return false;
 
-		streamUrl = String.Format("http://{0}:{1}{2}", host, httpPort, downloadUri);
+		auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 		return base.OpenStream(cts);
 	}
 
-	protected override string GetMainStreamPath()
+	protected string GetMainStreamPath()
 	{
 		return GetVideoStreamUrl("0");
 	}
 
-	protected override string GetSubStreamPath()
+	protected string GetSubStreamPath()
 	{
 		return GetVideoStreamUrl("1");
 	}
@@ -59,7 +59,7 @@ public class MjpegCameraSource : StreamSourceBase
 		var delimetrSymbol = "=".ToCharArray();
 		// The "Mode" field is delimited by "=" and ends at "<"; a response reading "Mode=MJPEG<"
 		// passes the check.
-		var something = KeyValueParser.GetFieldValue(rsltString, "Mode", delimetrSymbol, startBlockSymbol);
+		var something = TextParser.GetFieldValue(rsltString, "Mode", delimetrSymbol, startBlockSymbol);
 		if (something.ToLower() != "mjpeg")
 			return null;
 

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.Vidigi.Basic.Video;
+using MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video;
 using Basic.Data;
 
 /// <summary>
@@ -13,7 +13,7 @@ public abstract class StreamSourceBase : CameraStreamBase
 {
 	private VideoStreamDecoder _videoArea;
 	protected VdgStreamReceiver StreamReceiver;
-	private readonly VideoCodec2 _blockLengthChecker = new ChunkBuffer();
+	private readonly VideoCodec2 _blockLengthChecker = new PlainVideoCodec();
 
 	public StreamSourceBase(ConnectionParameters conParams, SubStreamParameters subParams) :
 		base(conParams, subParams)
@@ -23,9 +23,9 @@ public abstract class StreamSourceBase : CameraStreamBase
 	protected override bool OpenStream(CancellationToken ct)
 	{
 		if (conParams.IsSoundOn)
-			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {4});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] {4});
 		else
-			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, httpPort, streamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {4});
+			StreamReceiver = new VdgStreamReceiver(Credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] {4});
 
 		return StreamReceiver.Connect();
 	}
@@ -39,7 +39,7 @@ public abstract class StreamSourceBase : CameraStreamBase
 		{
 			if (StreamReceiver != null)
 			{
-				StreamReceiver.Disconnect();
+				StreamReceiver.Cancel();
 				StreamReceiver = null;
 			}
 		}
@@ -57,25 +57,25 @@ public abstract class StreamSourceBase : CameraStreamBase
 	{
 		_videoArea = new VideoStreamDecoder(memoryManager);
 
-		_videoArea.BroadcastMethod += BroadcastFrame;
+		_videoArea.FrameReceived += PushFrame;
 
 		StreamReceiver.StartReceiving(PacketReceived, AudioReceived, InfoReceived, TickReceived, cts);
 	}
 
-	void PacketReceived(ByteDataChunk chunk)
+	void PacketReceived(byte[] chunk)
 	{
-		_videoArea.InsertRawDataAsync(chunk, true, _blockLengthChecker);
+		_videoArea.Submit(chunk, true, _blockLengthChecker);
 	}
 
-	void AudioReceived(ByteDataChunk chunk)
-	{
-	}
-
-	void InfoReceived(ByteDataChunk chunk)
+	void AudioReceived(byte[] chunk)
 	{
 	}
 
-	void TickReceived(ByteDataChunk chunk)
+	void InfoReceived(byte[] chunk)
+	{
+	}
+
+	void TickReceived(byte[] chunk)
 	{
 		var isCamMDEnabled = conParams.IsCamMDEnabled;
 	}

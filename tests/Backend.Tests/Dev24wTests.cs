@@ -40,11 +40,16 @@ namespace Backend.Tests
 
         private static CameraStreamBase Start(TcpListener camera, List<Gardalor.Frames.RawFrame> frames)
         {
+            return Start(camera, frames, (conParams, subParams) => new H264CameraSource(conParams, subParams));
+        }
+
+        private static CameraStreamBase Start(TcpListener camera, List<Gardalor.Frames.RawFrame> frames, Func<ConnectionParameters, SubStreamParameters, CameraStreamBase> make)
+        {
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24w-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
-            var driver = new H264CameraSource(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
+            var driver = make(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
             driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
             driver.StartSessionInternal();
             return driver;
@@ -80,6 +85,74 @@ namespace Backend.Tests
                     Assert.StartsWith("GET /GetStream.cgi?Video=0 ", requests[1]);
                     Assert.Contains("\r\nAuthorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret")) + "\r\n", requests[1]);
                 }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // MjpegCameraSource: a camera reporting MJPEG on channel 0 is read from /GetStream.cgi?Video=0, each video packet
+        // (channel 4) a picture.
+        [Fact]
+        public void MjpegCameraSourceStreamsEachVideoPacketAsAPicture()
+        {
+            var requests = new List<string>();
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xDB, 1, 2, 3, 0xFF, 0xD9 };
+            var stream = VdgPacket(1, new byte[] { 7 }).Concat(VdgPacket(4, jpeg)).ToArray();
+            var camera = Dev5moTests.HttpCamera(path => path.StartsWith("/GetMultimedia.cgi") ? Encoding.ASCII.GetBytes("Mode=MJPEG<br>") : stream, requests);
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            try
+            {
+                var driver = Start(camera, frames, (conParams, subParams) => new MjpegCameraSource(conParams, subParams));
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                Gardalor.Frames.RawFrame first;
+                lock (frames) first = frames[0];
+                var data = Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(first).UndecodedRefData;
+                Assert.Equal(jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                lock (requests) Assert.StartsWith("GET /GetStream.cgi?Video=0 ", requests[1]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // AudioStreamProvider5: /GetStream.cgi?Audio=0; the sound header (channel 0: codec 2, rate 0) names the codec of the
+        // sound packets (channel 5) that follow: G.711 mu-law at 8 kHz.
+        [Fact]
+        public void AudioStreamProviderDecodesSoundPacketsWithTheCodecOfTheHeader()
+        {
+            var requests = new List<string>();
+            var header = new byte[21];
+            header[18] = 2; // G.711 mu-law
+            var sound = Enumerable.Range(0, 160).Select(i => (byte)i).ToArray(); // one G.711 frame: 20 ms at 8 kHz
+            var stream = VdgPacket(0, header).Concat(VdgPacket(5, sound)).ToArray();
+            var camera = Dev5moTests.HttpCamera(path => stream, requests);
+            var frames = new List<Gardalor.Frames.RawFrame>();
+            try
+            {
+                var driver = Start(camera, frames, (conParams, subParams) => new AudioStreamProvider5(conParams, subParams));
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                Gardalor.Frames.RawFrame first;
+                lock (frames) first = frames[0];
+                var data = Assert.IsAssignableFrom<Gardalor.Frames.Sound.RawG711UFrame>(first).UndecodedRefData;
+                Assert.Equal(sound, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                lock (requests) Assert.StartsWith("GET /GetStream.cgi?Audio=0 ", requests[0]);
             }
             finally
             {

@@ -4,8 +4,9 @@
 // with Basic credentials, the same 20-byte packet header and the same channel ids (video ids, 5 sound, 0 and 6 the
 // others); its stop is Cancel, its handlers take each packet's payload as bytes and its VdgStreamType is the Caldabex one
 // (the same four members as the Vidigi one), renamed in each file as it comes in. The sound header those streams read
-// (ExtendedFrameHeader, made of a packet's buffer, offset and length: Contrast the codec, Temperature the rate,
-// Exposure the channels, Sharpness the bits per sample, as they hand them to their PCM/IMA frames) is 006's built
-// AudioPacketHeader2 (CodecType, AudioRate, Channels, BitsPerSample).
+// (ExtendedFrameHeader, made of a packet's buffer, offset and length: Contrast the codec, Temperature the rate code,
+// Exposure and Sharpness handed to the PCM/IMA formats where the built VdgStreamProvider hands Channels and
+// BitsPerSample) is 006's built AudioPacketHeader2 (CodecType, AudioRate, Channels, BitsPerSample), its members renamed
+// in each file as it comes in.
 global using VdgStreamReceiver = VdgClient;
 global using ExtendedFrameHeader = AudioPacketHeader2;
