@@ -98,17 +98,17 @@ public class AudioStreamProvider5 : CameraStreamBase
         // PCM and IMA ADPCM take their remaining format values from header fields; G.711 u-law and
         // G.726 use fixed settings.
         if (this.audioPacket.CodecType == 1)
-            decoder.PushPayload(o, new PcmAudioFormat(frequency, (int)audioPacket.Channels, (int)audioPacket.BitsPerSample, GBitOrder.MSBFirst));
+            decoder.PushPayload(o, new PcmAudioFormat(frequency, (int)audioPacket.Channels, (int)audioPacket.BitsPerSample, GBitOrder.BigEndian));
         else if (this.audioPacket.CodecType == 4)
             throw new UnsupportedException("Кодек MSADPCM не реализован");
         else if (this.audioPacket.CodecType == 5)
-            decoder.PushPayload(o, new ImaAdpcmFormat(frequency, GBitOrder.MSBFirst, (int)audioPacket.Channels, (int)audioPacket.BitsPerSample));
+            decoder.PushPayload(o, new ImaAdpcmFormat(frequency, GBitOrder.BigEndian, (int)audioPacket.Channels, (int)audioPacket.BitsPerSample));
         else if (audioPacket.CodecType == 2)
             decoder.PushPayload(o, new G711UCodec());
         else if (audioPacket.CodecType == 7)
-            decoder.PushPayload(o, new G726Codec(24000, GBitOrder.LSBFirst, 8000));
+            decoder.PushPayload(o, new G726Codec(24000, GBitOrder.LittleEndian, 8000));
         else if (audioPacket.CodecType == 8)
-            decoder.PushPayload(o, new G726Codec(32000, GBitOrder.LSBFirst, 8000));
+            decoder.PushPayload(o, new G726Codec(32000, GBitOrder.LittleEndian, 8000));
         else
             throw new UnsupportedException("Неизвестный тип аудиокодека: " + audioPacket.CodecType);
     }

@@ -22,11 +22,11 @@ public class H264CameraSource : FrameSourceBase
 		ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
 		port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-		// Stream types other than Main and AntPursue leave auxiliaryText unchanged, so a previous
+		// Stream types other than Main and Extra leave auxiliaryText unchanged, so a previous
 		// value may be reused.
 		if (subParams.StreamType == Gardalor.StreamTypes.Main)
             auxiliaryText = GetMainStreamPath();
-		else if (subParams.StreamType == Gardalor.StreamTypes.AntPursue)
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
             auxiliaryText = GetSubStreamPath();
 
 		// A null path means the codec check failed, and OpenStream reports failure instead of

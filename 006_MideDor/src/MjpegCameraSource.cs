@@ -25,7 +25,7 @@ public class MjpegCameraSource : StreamSourceBase
 
 		if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			auxiliaryText = GetMainStreamPath();
-		else if (subParams.StreamType == Gardalor.StreamTypes.AntPursue)
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			auxiliaryText = GetSubStreamPath();
 
 		// Empty or null path means the channel is not MJPEG or the stream type is unsupported, so

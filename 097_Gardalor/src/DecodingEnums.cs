@@ -403,12 +403,10 @@ namespace Gardalor.Frames.Sound
 		Normal = BigEndian,
 		Direct = BigEndian,
 		NetworkBitOrder = BigEndian,
-		MSBFirst = BigEndian,
 		LSB16 = LittleEndian,
 		Lsb = LittleEndian,
 		Littlebit = LittleEndian,
 		RightToLeft = LittleEndian,
-		LSBFirst = LittleEndian,
 	}
 }
 

@@ -44,8 +44,6 @@ namespace Gardalor
         ST_ALTERNATIVE = Extra,
         ST_SECOND_ALTERNATIVE = Extra2,
         ST_THIRD_ALTERNATIVE = Extra3,
-        // The SpezVision/Apix streams ask channel "1" (their second stream) for it (part dev24w).
-        AntPursue = Extra,
         // The metadata and event streams 065's VideoStreamCatalog asks a device type about (values of their own).
         Metadata = 12,
         Event = 13,
