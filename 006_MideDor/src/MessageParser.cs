@@ -11,7 +11,7 @@ class MessageParser
     /// <summary>
     /// Прочитать информацию из сообщения Register
     /// </summary>
-    public void ParseRegister( TrueIpPacket requestMessage, out EndPointInfo remoteInfo )
+    public void ParseRegister( TrueIpPacket requestMessage, out CallerInfo remoteInfo )
     {
         // The out value is preset so it is assigned even when parsing throws.
         remoteInfo = null;
@@ -26,7 +26,7 @@ class MessageParser
 
             // ip-address is passed as the host string, and the packet's source address and port
             // are kept as the endpoint address.
-            remoteInfo = new EndPointInfo( requestMessage.RemoteAddress, requestMessage.RemotePort, remoteHost, deviceId, requestMessage.HeaderFlagA );
+            remoteInfo = new CallerInfo( requestMessage.RemoteAddress, requestMessage.RemotePort, remoteHost, deviceId, requestMessage.HeaderFlagA );
         }
         catch( Exception ex )
         {

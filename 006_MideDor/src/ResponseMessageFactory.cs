@@ -13,7 +13,7 @@ using System.Xml.Linq;
 /// </summary>
 class ResponseMessageFactory
 {
-    private EndPointInfo _from;
+    private CallerInfo _from;
     private PeerConnection _ids;
     // Шаблоны для xml ответов
     private Dictionary<string, string> _xmlResponseTemplates;
@@ -25,7 +25,7 @@ class ResponseMessageFactory
     {
         // Templates are keyed by resource file name. A missing key makes the builders throw
         // KeyNotFoundException, which surfaces as ParsingException.
-        _xmlResponseTemplates = ResourceLoader.LoadResources("MideDor.DevCon.TrueIP.TI6000WD.XmlResponseTemplates", typeof(ResponseMessageFactory));
+        _xmlResponseTemplates = ResourceLoader.ReadEmbeddedResources("MideDor.DevCon.TrueIP.TI6000WD.XmlResponseTemplates", typeof(ResponseMessageFactory));
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ class ResponseMessageFactory
     /// </summary>
     /// <param name="ids">информация о том с каким участником идет обмен</param>
     /// <param name="from">информация об участнике обмена</param>
-    public void SetEndpoints( PeerConnection ids, EndPointInfo from)
+    public void SetEndpoints( PeerConnection ids, CallerInfo from)
     {
         _from = from;
         _ids = ids;

@@ -299,7 +299,7 @@ internal class TrueIpIntercomClient
             _mediaChannel
                 .StartTransmission();
             var answer = _responseFactory
-                .CreateCallAnswer();
+                .CreateCallByeResponse();
             _udpTransport.Send(answer);
         }
         catch (Exception)

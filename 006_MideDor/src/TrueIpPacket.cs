@@ -137,7 +137,7 @@ internal class TrueIpPacket
             sequenceNumber = value;
             // Also rewrites the body's first "cseq" element, so the XML sequence matches the
             // header. Content must be assigned before this setter for the sync to reach the body.
-            codec._1YBCfRfn1AmkQory34lB7PEPDjRA(sequenceNumber, buffer, SequenceNumberOffset);
+            EndianBitConverter.WriteBigEndian(buffer, SequenceNumberOffset, 4, sequenceNumber);
             if (Content != null && Content.Descendants("cseq").Any())
             {
                 Content.Descendants("cseq").First().Value = sequenceNumber.ToString(CultureInfo.InvariantCulture);
@@ -167,7 +167,7 @@ internal class TrueIpPacket
         set
         {
             actionId = value;
-            codec._1YBCfRfn1AmkQory34lB7PEPDjRA((ushort)actionId, buffer, ActionIdOffset);
+            EndianBitConverter.WriteBigEndian(buffer, ActionIdOffset, 2, (ushort)actionId);
         }
     }
 
@@ -219,7 +219,7 @@ internal class TrueIpPacket
         set
         {
             senderId = value;
-            codec._1YBCfRfn1AmkQory34lB7PEPDjRA(senderId, buffer, SenderIdOffset);
+            EndianBitConverter.WriteBigEndian(buffer, SenderIdOffset, 4, senderId);
         }
     }
 
@@ -232,7 +232,7 @@ internal class TrueIpPacket
         set
         {
             receiverId = value;
-            codec._1YBCfRfn1AmkQory34lB7PEPDjRA(receiverId, buffer, ReceiverIdOffset);
+            EndianBitConverter.WriteBigEndian(buffer, ReceiverIdOffset, 4, receiverId);
         }
     }
 
@@ -245,11 +245,11 @@ internal class TrueIpPacket
         private set
         {
             contentLength = value;
-            codec._1YBCfRfn1AmkQory34lB7PEPDjRA(contentLength, buffer, 4);
+            EndianBitConverter.WriteBigEndian(buffer, 4, 4, (uint)contentLength);
         }
     }
 
-    protected readonly BufferCodec codec = new BufferCodec();
+    protected readonly BigEndianReader codec = new BigEndianReader();
 
     /// <summary>
     /// Only the first four header bytes come from DefaultHeader. The remaining 28 start at zero
@@ -274,7 +274,7 @@ internal class TrueIpPacket
             throw new ArgumentException("Packet is shorter than the message header.", "data");
         }
         // All checks run before Reset(), so a rejected packet leaves the previous state untouched.
-        int length = codec._ORu4CPWGU8IbJPXq4ZJda5TPWCbA(data, 4);
+        int length = codec.ReadInt32(data, 4);
         // The declared body length must fit in the bytes after the header. For example, 100 bytes
         // of data allow a length of at most 68.
         if (length > data.Length - HeaderSize)
@@ -285,8 +285,8 @@ internal class TrueIpPacket
         RemoteAddress = address;
         RemotePort = port;
         ContentLength = length;
-        ReceiverId = codec._zIt5FfN5cUUDeD6WWwqnZnTBR1v(data, 12);
-        SenderId = codec._zIt5FfN5cUUDeD6WWwqnZnTBR1v(data, 16);
+        ReceiverId = codec.ReadUInt32(data, 12);
+        SenderId = codec.ReadUInt32(data, 16);
         HeaderFlagA = data[8];
         HeaderFlagB = data[9];
         Method = (TI_6000WD_MethodType)data[10];
@@ -306,7 +306,7 @@ internal class TrueIpPacket
             Content = null;
         }
         // Set after Content so the body's cseq element is overwritten with the header value.
-        SequenceNumber = codec._zIt5FfN5cUUDeD6WWwqnZnTBR1v(data, 20);
+        SequenceNumber = codec.ReadUInt32(data, 20);
         IsReady = true;
     }
 

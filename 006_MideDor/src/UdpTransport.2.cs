@@ -35,8 +35,8 @@ internal class UdpTransport
             tcpPort;
 
         _udpClient =
-            SocketFactory2
-                .CreateUdpClient(
+            UdpClientFactory
+                .Create(
                     null,
                     _listenPort,
                     false,
@@ -109,7 +109,7 @@ internal class UdpTransport
                 message.RemoteAddress,
                 message.RemotePort);
 
-        UdpSender
+        UdpClientExtensions
             .Send(
                 _udpClient,
                 messageBody,
