@@ -74,10 +74,55 @@ namespace Backend.Tests
             }
         }
 
+        // A call: after Register and System, the station's Call.Invite starts the call (CallStarted) and is answered
+        // with the audio ends (the client's audio socket, the station's audio port); Answer sends the acknowledge and,
+        // the station's ACK taken, closing the client ends the call with a Bye.
+        [Fact]
+        public void StationsInviteStartsTheCallAndClosingAfterTheAckSendsBye()
+        {
+            using (var station = new Station())
+            {
+                station.Send(Register, RegisterRequest, 1,
+                    "<message><device-id>0001</device-id><ip-address>127.0.0.1</ip-address></message>");
+                station.ProcessOne();
+                station.Receive();
+                station.Send(1, 11, 2, "<message><to><device-id>VTS0001</device-id><host>127.0.0.1</host></to>" +
+                    "<display-name>120000</display-name></message>");
+                station.ProcessOne();
+                Assert.Equal(12, station.Receive()[11]); // the System response
+
+                var started = 0;
+                ClientType.GetEvent("CallStarted").AddEventHandler(station.Client, (EventHandler)((s, e) => started++));
+                station.Send(8, 1, 3, "<message><audio-send><bitrate>64</bitrate></audio-send><audio-receive>" +
+                    "<bitrate>64</bitrate><port>7078</port></audio-receive></message>", sender: 42);
+                station.ProcessOne();
+                Assert.Equal(1, started);
+                var invite = station.Receive();
+                Assert.Equal(2, invite[11]);
+                Assert.Equal(180, (invite[28] << 8) | invite[29]); // InviteResponse
+                var body = XDocument.Parse(Encoding.ASCII.GetString(invite, 32, invite.Length - 32));
+                Assert.Equal("7078", body.Descendants("audio-receive").Elements("port").Single().Value);
+                Assert.NotEqual("0", body.Descendants("audio-send").Elements("port").Single().Value);
+
+                ClientType.GetMethod("Answer").Invoke(station.Client, null);
+                var ack = station.Receive();
+                Assert.Equal(8, ack[10]);
+                Assert.Equal(200, (ack[28] << 8) | ack[29]); // Other
+                Assert.Equal(42, ack[19]); // the apartment (the invite's sender id)
+                Assert.EndsWith("42", XDocument.Parse(Encoding.ASCII.GetString(ack, 32, ack.Length - 32))
+                    .Descendants("call-id").Single().Value);
+
+                station.Send(8, 3, 4, "<message/>"); // the station's ACK: the call is up
+                station.ProcessOne();
+                ((IDisposable)station.Client).Dispose();
+                Assert.Equal(10, station.Receive()[11]); // Bye
+            }
+        }
+
         private sealed class Station : IDisposable
         {
             private readonly UdpClient _socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            private readonly object _client;
+            public readonly object Client;
             private readonly int _clientPort;
             public readonly System.Collections.Generic.List<XDocument> Alarms = new System.Collections.Generic.List<XDocument>();
 
@@ -85,12 +130,12 @@ namespace Backend.Tests
             {
                 _socket.Client.ReceiveTimeout = 5000;
                 // The client listens on the port its settings give (0 here: the system's choice, read back).
-                _client = Activator.CreateInstance(ClientType, 0, "127.0.0.1", null, (Action<RawFrame>)(f => { }), false);
+                Client = Activator.CreateInstance(ClientType, 0, "127.0.0.1", null, (Action<RawFrame>)(f => { }), false);
                 var alarmEvent = ClientType.GetEvent("AlarmReceived");
-                alarmEvent.AddEventHandler(_client, Delegate.CreateDelegate(alarmEvent.EventHandlerType, this,
+                alarmEvent.AddEventHandler(Client, Delegate.CreateDelegate(alarmEvent.EventHandlerType, this,
                     typeof(Station).GetMethod("OnAlarm", BindingFlags.NonPublic | BindingFlags.Instance)));
-                ClientType.GetMethod("Start").Invoke(_client, null);
-                var transport = ClientType.GetField("_udpTransport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_client);
+                ClientType.GetMethod("Start").Invoke(Client, null);
+                var transport = ClientType.GetField("_udpTransport", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Client);
                 var udp = (UdpClient)transport.GetType().GetField("_udpClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(transport);
                 _clientPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
             }
@@ -102,13 +147,13 @@ namespace Backend.Tests
                 Alarms.Add((XDocument)e.GetType().GetProperty("Content").GetValue(e));
             }
 
-            public void Send(byte method, byte action, byte sequence, string xml)
+            public void Send(byte method, byte action, byte sequence, string xml, byte sender = 0)
             {
                 var body = xml == null ? new byte[0] : Encoding.UTF8.GetBytes(xml);
                 var packet = new byte[32 + body.Length];
                 packet[0] = 238; packet[3] = 40;
                 packet[6] = (byte)(body.Length >> 8); packet[7] = (byte)body.Length;
-                packet[10] = method; packet[11] = action; packet[23] = sequence;
+                packet[10] = method; packet[11] = action; packet[19] = sender; packet[23] = sequence;
                 Buffer.BlockCopy(body, 0, packet, 32, body.Length);
                 _socket.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, _clientPort));
             }
@@ -117,7 +162,7 @@ namespace Backend.Tests
             public void ProcessOne()
             {
                 var deadline = DateTime.UtcNow.AddSeconds(10);
-                while (!(bool)ClientType.GetMethod("ProcessPendingMessage").Invoke(_client, null))
+                while (!(bool)ClientType.GetMethod("ProcessPendingMessage").Invoke(Client, null))
                 {
                     Assert.True(DateTime.UtcNow < deadline, "the client got no datagram");
                     Thread.Sleep(5);
@@ -132,7 +177,7 @@ namespace Backend.Tests
 
             public void Dispose()
             {
-                ((IDisposable)_client).Dispose();
+                ((IDisposable)Client).Dispose();
                 _socket.Close();
             }
         }
