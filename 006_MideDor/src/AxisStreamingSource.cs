@@ -183,10 +183,10 @@ internal class AxisStreamingSource
         else
         {
             // Any other codec name is treated as AAC-LC, mono, 16-bit.
-            const Gardalor.Frames.Sound.AACProfile aacProfile = Gardalor.Frames.Sound.AACProfile.AAC_LC;
+            const Gardalor.Frames.Sound.AACProfile aacProfile = Gardalor.Frames.Sound.AACProfile.LC;
             const short numberBits = 16;
             const short channelNumber = 1;
-            return new AacSoundFormat(aacProfile, sampleRate, numberBits, channelNumber, codecBitRate);
+            return new AacCodec(aacProfile, sampleRate, numberBits, channelNumber, codecBitRate);
         }
     }
 

@@ -23,17 +23,17 @@ namespace MideDor
         {
         }
 
-        protected override void PumpFrames(System.Threading.CancellationToken b)
+        protected override void PlaybackLoop(System.Threading.CancellationToken b)
         {
-            _soundFrameSource = new SoundFrameSource(ReferencedBytesFactory);
+            _soundFrameSource = new SoundFrameSource(memoryManager);
             // Frames assembled by the source are raised through the base class event, so
             // subscribers of the provider receive them unchanged.
-            _soundFrameSource.RawSoundFrameReady += base.OnRawSoundFrameReady;
+            _soundFrameSource.FrameReceived += base.PushSoundFrame;
 
-            var chunkReader = new ChunkReader(ResponseStream);
+            var chunkReader = new LegacyHttpParser(streamClient.ResponseStream);
 
             // Основной блок получения и обработки потоковых данных
-            while (!IsStopRequested && !b.IsCancellationRequested)
+            while (!isRunning && !b.IsCancellationRequested)
             {
                 // Примечание 2: ожидание получения очередного фрейма заблокирует пока не будет получен блок данных, так что если сервер
                 // перестанет присылать блоки данных, то программа также приостановится.
@@ -41,7 +41,7 @@ namespace MideDor
 
                 // Chunks whose content type lacks "g726" are read and dropped, keeping the stream
                 // position in step without decoding them.
-                if (chunkReader.GetContentType().Contains("g726")) //если кодек g726
+                if (chunkReader.ContentType.Contains("g726")) //если кодек g726
                     RawFrameServer(chunk);
             }
         }
@@ -53,7 +53,7 @@ namespace MideDor
         private void RawFrameServer(Basic.Data.ByteDataChunk b)
         {
             // Добавление данных в ридер: обрабатываются полные фреймы и ждётся получения полного кадра если прислано меньше данных
-            _soundFrameSource.AddBlock(b, new G726Codec(32000, GBitOrder.LittleEndian, 8000));
+            _soundFrameSource.PushPayload(b, new G726Codec(32000, GBitOrder.LittleEndian, 8000));
         }
     }
 }
