@@ -26,4 +26,13 @@ public class IpCamHttpStream : IpCamHttpStreamBase
             auxiliaryText += "?audiostream=1";
         auxiliaryLabel = string.Format("http://{0}:{1}{2}",  ipAddress, port,  auxiliaryText);
     }
+
+    // The settings step of its other version IpCameraStream.cs (MacroscopPlugin18 calls it): nothing is sent to the camera.
+    public static void SetCameraSettings(ConnectionParameters conParams,
+      SubStreamParameters subParams)
+    {
+        var credential = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
+        var cameraHost = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        var cameraPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+    }
 }

@@ -6,15 +6,15 @@ using Basic.Data;
 /// <summary>
 /// Like AudioVideoStreamBase3 but for JPEG images, with no NAL validation.
 /// </summary>
-public abstract class JpegAudioStreamBase : MediaFrameStream
+public abstract class JpegAudioStreamBase : LegacyHttpCameraStream
 {
     VideoFrameSource _imageBufferProvider;
     SoundFrameSource _audioBufferProvider;
     /// <summary>
     /// The same FrameBuffer6 instance is passed for every image frame of this stream.
     /// </summary>
-    private readonly CameraSettings _frameBuffer = new FrameBuffer6();
-    private readonly AudioCodec _waveMetadata = new PcmSoundFormat(8000, 16, 2, GBitOrder.LSB);
+    private readonly VideoCodec2 _frameBuffer = new PlainVideoCodec();
+    private readonly AudioCodec _waveMetadata = new PcmAudioFormat(8000, 16, 2, GBitOrder.LittleEndian);
 
     public JpegAudioStreamBase(ConnectionParameters conParams,
       SubStreamParameters subParams)
@@ -22,27 +22,27 @@ public abstract class JpegAudioStreamBase : MediaFrameStream
     {
     }
 
-    protected override void RunStreamLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         _imageBufferProvider =
-          new VideoFrameSource(ReferencedBytesFactory);
-        _imageBufferProvider.NewFrame +=
-          NewFrame;
+          new VideoFrameSource(memoryManager);
+        _imageBufferProvider.FrameReceived +=
+          PushFrame;
         _audioBufferProvider =
-          new SoundFrameSource(ReferencedBytesFactory);
-        _audioBufferProvider.NewFrame +=
-          NewFrame;
+          new SoundFrameSource(memoryManager);
+        _audioBufferProvider.FrameReceived +=
+          PushSecondaryFrame;
         var chunkReader =
-          new ChunkReader(InnerStream);
-        while (!Finished && !cancellationToken.IsCancellationRequested)
+          new LegacyHttpParser(stream);
+        while (!isRunning && !cancellationToken.IsCancellationRequested)
         {
-            var mediaPackage = chunkReader.GetNextPackage(cancellationToken);
+            var mediaPackage = chunkReader.ReadChunk(cancellationToken);
             // Image parts are checked before audio; any other content type is ignored.
-            if (chunkReader.ContentType().Contains("jpeg") || chunkReader.ContentType().Contains("image"))
+            if (chunkReader.ContentType.Contains("jpeg") || chunkReader.ContentType.Contains("image"))
             {
                 HandleImageFrame(mediaPackage);
             }
-            else if (chunkReader.ContentType().Contains("audio"))
+            else if (chunkReader.ContentType.Contains("audio"))
             {
                 HandleAudioFrame(mediaPackage, chunkReader);
             }
@@ -51,16 +51,16 @@ public abstract class JpegAudioStreamBase : MediaFrameStream
 
     private void HandleImageFrame(ByteDataChunk mediaPackage)
     {
-        _imageBufferProvider.checkSessionCanceled(mediaPackage, true, _frameBuffer);
+        _imageBufferProvider.Submit(mediaPackage, true, _frameBuffer);
     }
 
-    private void HandleAudioFrame(ByteDataChunk mediaPackage, ChunkReader chunkReader)
+    private void HandleAudioFrame(ByteDataChunk mediaPackage, LegacyHttpParser chunkReader)
     {
         // Only WAV audio is decoded, using the fixed 8 kHz stereo 16-bit format; there is no
         // empty-package check here, unlike AudioVideoStreamBase3.
-        if (chunkReader.ContentType().Contains("wav"))
+        if (chunkReader.ContentType.Contains("wav"))
         {
-            _audioBufferProvider.CheckSessionCanceled(mediaPackage, _waveMetadata);
+            _audioBufferProvider.PushPayload(mediaPackage, _waveMetadata);
         }
     }
 }

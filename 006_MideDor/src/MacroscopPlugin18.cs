@@ -83,13 +83,13 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 					// A format other than MJPEG, MPEG-4 or H.264 leaves the main stream entry
 					// unset.
 					if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
-						vCamera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(
+						vCamera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(
 							MjpegFrameProvider4);
 					else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
-						vCamera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(
+						vCamera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(
 							Mpeg4FrameProvider3);
 					else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
-						vCamera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(IpCameraStream);
+						vCamera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IpCamHttpStream);
 
 					if (subParams.Length == 2)
 					{
@@ -101,7 +101,7 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 								Mpeg4FrameProvider3);
 						else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 							vCamera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(
-								IpCameraStream);
+								IpCamHttpStream);
 					}
 
 					return vCamera;
@@ -117,7 +117,7 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 				else if (subParams.StreamFormat == VideoStreamFormats.MPEG4)
 					Mpeg4FrameProvider3.SetCameraSettings(conParams, subParams);
 				else if (subParams.StreamFormat == VideoStreamFormats.H264)
-					IpCameraStream.SetCameraSettings(conParams, subParams);
+					IpCamHttpStream.SetCameraSettings(conParams, subParams);
 				
 
 				return true;
@@ -131,8 +131,8 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 			MediaStream_RegInfo			vRegInfo					= new MediaStream_RegInfo();
 			vRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 			vRegInfo.StreamFormat		= VideoStreamFormats.MJPEG;
-			vRegInfo.ConnectionType		= NetworkConnectionTypes.Simple;
-			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream;
+			vRegInfo.ConnectionType		= NetworkConnectionTypes.Http;
+			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		    // Two-element arrays whose entries stay at the DeviceParameters default.
 		    vRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             vRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -142,8 +142,8 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 			MediaStream_RegInfo vRegInfo = new MediaStream_RegInfo();
 			vRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 			vRegInfo.StreamFormat = VideoStreamFormats.MPEG4;
-			vRegInfo.ConnectionType = NetworkConnectionTypes.Simple;
-			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream;
+			vRegInfo.ConnectionType = NetworkConnectionTypes.Http;
+			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 			vRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             vRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(vRegInfo);
@@ -152,8 +152,8 @@ public class MacroscopPlugin18 : Gardalor.IPlugin
 			MediaStream_RegInfo vRegInfo = new MediaStream_RegInfo();
 			vRegInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 			vRegInfo.StreamFormat = VideoStreamFormats.H264;
-			vRegInfo.ConnectionType = NetworkConnectionTypes.Simple;
-			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream;
+			vRegInfo.ConnectionType = NetworkConnectionTypes.Http;
+			vRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 			vRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             vRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             host.RegisterMediaStreamInfo(vRegInfo);

@@ -24,28 +24,28 @@ public class MjpegFrameProvider4 : JpegAudioStreamBase
     /// Host and port are worked out again on each call so that address changes take effect; the URL
     /// is set before the base method runs.
     /// </summary>
-    protected override bool ConfigureStreamUrl(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
         // The port defaults to 80; a port part that is not numeric throws.
         port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
 		//--- основной поток
-		if (subParams.StreamType == StreamTypes.Default)					
+		if (subParams.StreamType == Gardalor.StreamTypes.Default)					
 		{                                                                        
-		    Path2 = GetStreamPathMain();
+		    auxiliaryText = GetStreamPathMain();
 		}	
 		//--- доп поток																						
-		else if (subParams.StreamType == StreamTypes.Preview)				
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)				
 		{																		
-		    Path2 = GetStreamPathSub();	
+		    auxiliaryText = GetStreamPathSub();	
 		}                                                                   
 
-	    ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
-		return base.ConfigureStreamUrl(cancellationToken);
+	    auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+		return base.OpenStream(cancellationToken);
     }
 
-	protected override string GetStreamPathMain()
+	protected virtual string GetStreamPathMain()
 	{
 		return "/ipcam/mjpeg.cgi?audiostream=1";
 	}
@@ -53,7 +53,7 @@ public class MjpegFrameProvider4 : JpegAudioStreamBase
 	/// <summary>
 	/// The sub stream uses the same URL as the main stream.
 	/// </summary>
-	protected override string GetStreamPathSub()
+	protected virtual string GetStreamPathSub()
 	{
 		return "/ipcam/mjpeg.cgi?audiostream=1";
 	}

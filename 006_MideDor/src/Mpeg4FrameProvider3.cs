@@ -9,7 +9,6 @@ using Basic.Data;
 using Basic.Network;
 using Basic.Utils.Network;
 using Gardalor.Frames.Video;
-using Basic.Logger;
 using Gardalor.Frames.Sound;
 
 //---: ///  тестовая камера UIP-250HD
@@ -25,34 +24,34 @@ public class Mpeg4FrameProvider3 : MultipartAvStreamBase
     /// Sets ContentBase before calling the base reset, which clears HeaderSent and then runs the
     /// base provider reset.
     /// </summary>
-    protected override bool ResetStreamState(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
         // The port defaults to 80; a port part that is not numeric throws.
         port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
 		//--- основной поток
-		if (subParams.StreamType == StreamTypes.Default)					
+		if (subParams.StreamType == Gardalor.StreamTypes.Default)					
 		{                                                                          
-		    Path2 = GetStreamPathMain();
+		    auxiliaryText = GetStreamPathMain();
 		}	
 																						//--- доп поток
-		else if (subParams.StreamType == StreamTypes.Preview)				
+		else if (subParams.StreamType == Gardalor.StreamTypes.Extra)				
 		{
-		    Path2 = GetStreamPathSub();
+		    auxiliaryText = GetStreamPathSub();
 		}                                                                            
 
-	    ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+	    auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-		return base.ResetStreamState(cancellationToken);
+		return base.OpenStream(cancellationToken);
     }
 
-	protected override string GetStreamPathMain()
+	protected virtual string GetStreamPathMain()
 	{
 		return "/ipcam/mpeg4.cgi?audiostream=1";
 	}
 
-	protected override string GetStreamPathSub()
+	protected virtual string GetStreamPathSub()
 	{
 		// Unlike the main stream, the sub stream uses the separate mpeg4cif.cgi source.
 		return "/ipcam/mpeg4cif.cgi?audiostream=1";

@@ -4,7 +4,6 @@ using Gardalor.Config;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-using Basic.Logger;
 using Basic.Network.Http;
 using Gardalor;
 using Gardalor.Frames.Sound;
@@ -13,18 +12,18 @@ using Basic.Network;
 /// <summary>
 /// Reads a mixed HTTP stream and routes each part by content type to a video or a sound source.
 /// </summary>
-public abstract class MultipartAvStreamBase : HttpStreamProviderBase
+public abstract class MultipartAvStreamBase : LegacyHttpCameraStream
 {
 	//--- Fields
 	private			VideoFrameSource	videoFrameSource;
 	private         SoundFrameSource    soundFrameSource;
 	protected		bool							HeaderSent;
 
-	readonly					CameraSettings				frameSettings							= new ChunkSink();
+	readonly					VideoCodec2				frameSettings							= new RawVideoCodec();
 	/// <summary>
 	/// Audio is read as 8000 Hz, 16-bit, 2-channel PCM with reversed bit order.
 	/// </summary>
-	readonly					AudioCodec				soundCodec							= new PcmSoundFormat(8000, 16, 2, GBitOrder.ReversedBitOrder);
+	readonly					AudioCodec				soundCodec							= new PcmAudioFormat(8000, 16, 2, GBitOrder.LittleEndian);
 
 	/// <summary>
 	/// Fixed MPEG-4 sequence header pushed ahead of the first frame, so video can be decoded even
@@ -43,45 +42,45 @@ public abstract class MultipartAvStreamBase : HttpStreamProviderBase
 	{
 	}
 
-	protected override bool ResetStreamState(CancellationToken cancellationToken)
+	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
 	    // Cleared on each reset so that a reconnected stream gets the sequence header again before
 	    // its first frame.
 	    HeaderSent = false;
 
-		return base.ResetStreamState(cancellationToken);
+		return base.OpenStream(cancellationToken);
 	}
 
 	/// <summary>
 	/// Запуск AV HTTP-потока
 	/// </summary>
 	/// <param name="cancellationToken">Токен отмены потока</param>
-	protected override void RunStreamLoop(CancellationToken cancellationToken)
+	protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // New sources are created on every loop start, and handlers are attached only to these new
         // instances.
-        videoFrameSource = new VideoFrameSource(ReferencedBytesFactory);
-		videoFrameSource.FrameReceived += OnVideoFrame;
+        videoFrameSource = new VideoFrameSource(memoryManager);
+		videoFrameSource.FrameReceived += PushFrame;
 
-        soundFrameSource = new SoundFrameSource(ReferencedBytesFactory);
-        soundFrameSource.FrameReceived += OnSoundFrame;
+        soundFrameSource = new SoundFrameSource(memoryManager);
+        soundFrameSource.FrameReceived += PushSecondaryFrame;
 
-        var vStreamReader = new ChunkReader(ResponseStream);
-        while (!IsStopping && !cancellationToken.IsCancellationRequested)
+        var vStreamReader = new LegacyHttpParser(stream);
+        while (!isRunning && !cancellationToken.IsCancellationRequested)
         {
             ByteDataChunk vFrameData = vStreamReader.ReadChunk(cancellationToken);
             // Image parts go to the video source too and also get the MPEG-4 header first; parts
             // of any other type are dropped.
-            if (vStreamReader.GetContentType().Contains("mpeg4") || vStreamReader.GetContentType().Contains("image"))
+            if (vStreamReader.ContentType.Contains("mpeg4") || vStreamReader.ContentType.Contains("image"))
             {
                 if (this.HeaderSent == false)
                 {
-                    this.videoFrameSource.PushData(this.SequenceHeader, false, this.frameSettings);
+                    this.videoFrameSource.Submit(this.SequenceHeader, false, this.frameSettings);
                     HeaderSent = true;
                 }
-                this.videoFrameSource.PushData(vFrameData, true, frameSettings);
+                this.videoFrameSource.Submit(vFrameData, true, frameSettings);
             }
-            else if (vStreamReader.GetContentType().Contains("audio"))
+            else if (vStreamReader.ContentType.Contains("audio"))
             {
                 WriteAudioChunk(vFrameData, vStreamReader);
             }
@@ -92,19 +91,19 @@ public abstract class MultipartAvStreamBase : HttpStreamProviderBase
     {
         if (this.HeaderSent == false)
         {
-            this.videoFrameSource.PushData(this.SequenceHeader, false, this.frameSettings);
+            this.videoFrameSource.Submit(this.SequenceHeader, false, this.frameSettings);
             HeaderSent = true;
         }
 
-        this.videoFrameSource.PushData(chunk, true, this.frameSettings);
+        this.videoFrameSource.Submit(chunk, true, this.frameSettings);
     }
 
-    protected virtual void WriteAudioChunk(ByteDataChunk chunk, ChunkReader reader)
+    protected virtual void WriteAudioChunk(ByteDataChunk chunk, LegacyHttpParser reader)
     {
         // Only wav audio is passed on; other audio content types are ignored.
-        if (reader.GetContentType().Contains("wav"))
+        if (reader.ContentType.Contains("wav"))
         {
-            soundFrameSource.PushData(chunk, soundCodec);
+            soundFrameSource.PushPayload(chunk, soundCodec);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace MideDor
             _soundFrameSource = new SoundFrameSource(memoryManager);
             // Frames assembled by the source are raised through the base class event, so
             // subscribers of the provider receive them unchanged.
-            _soundFrameSource.FrameReceived += base.PushSoundFrame;
+            _soundFrameSource.FrameReceived += base.PushSecondaryFrame;
 
             var chunkReader = new LegacyHttpParser(streamClient.ResponseStream);
 
