@@ -2,10 +2,7 @@ using System.Threading;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-using VideoFrameSource = VideoStreamDecoder;
-using SoundFrameSource = AudioFrameDispatcher;
 using FrameBuffer6 = PlainVideoCodec;
-using AudioCodec = CodecBase;
 using PcmSoundFormat = PcmAudioFormat;
 using ChunkReader = LegacyHttpParser;
 

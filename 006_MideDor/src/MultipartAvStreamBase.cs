@@ -9,10 +9,7 @@ using Basic.Network.Http;
 using Gardalor;
 using Gardalor.Frames.Sound;
 using Basic.Network;
-using VideoFrameSource = VideoStreamDecoder;
-using SoundFrameSource = AudioFrameDispatcher;
 using ChunkSink = RawVideoCodec;
-using AudioCodec = CodecBase;
 using PcmSoundFormat = PcmAudioFormat;
 using ChunkReader = LegacyHttpParser;
 
