@@ -75,7 +75,7 @@ public partial class ArchiveManager2
 			var dataPath = file.Substring(0, file.Length - 4);
 			if (file.EndsWith(".copy.hdr") || !ArchiveStore.TryReadHeader(dataPath, out fileId, out length, out header) || !IsFileKept(fileId, header))
 				continue;
-			var last = header.GetLastFramePosition(request.StreamId, frameType);
+			var last = header.GetLastFramePosition(request.UniqueMediaKey, frameType);
 			if (!last.HasValue)
 				continue;
 			// Each frame links back to the channel's frame before it; the walk stays in this file.
@@ -128,7 +128,7 @@ public partial class ArchiveManager2
 
 		public ChannelStreamReader(MediaRequest request, List<StoredFrame> frames)
 		{
-			_channelId = request.StreamId;
+			_channelId = request.UniqueMediaKey;
 			_frames = frames;
 			Description = request;
 		}

@@ -60,25 +60,6 @@ public interface RawArchiveAccess
 }
 
 /// <summary>
-/// One stream of the archive: the archive type, the kind of media and the channel.
-/// </summary>
-public class MediaRequest
-{
-	public MediaRequest(ArchiveTypes archiveType, Gardalor.NewArchive.MediaTypes mediaType, Guid streamId)
-	{
-		ArchiveType = archiveType;
-		MediaType = mediaType;
-		StreamId = streamId;
-	}
-
-	public ArchiveTypes ArchiveType { get; private set; }
-
-	public Gardalor.NewArchive.MediaTypes MediaType { get; private set; }
-
-	public Guid StreamId { get; private set; }
-}
-
-/// <summary>
 /// A stream of one channel's chunks, opened at a time.
 /// </summary>
 public interface MediaStream : IDisposable

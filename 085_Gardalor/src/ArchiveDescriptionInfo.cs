@@ -6,8 +6,9 @@ using System;
 /// </summary>
 public class ArchiveDescriptionInfo
 {
-    public ArchiveDescriptionInfo(ArchiveMediaKey archiveKey, int index, DateTime begin, DateTime end)
+    public ArchiveDescriptionInfo(ArchiveMediaKey archiveKey, int index, DateTime begin, DateTime end, long size = 0)
     {
+        Size = size;
         ArchiveKey = archiveKey;
         Index = index;
         Begin = begin;
@@ -21,6 +22,9 @@ public class ArchiveDescriptionInfo
     public DateTime Begin { get; private set; }
 
     public DateTime End { get; private set; }
+
+    /// <summary>The bytes of the stream's files.</summary>
+    public long Size { get; private set; }
 
     /// <summary>
     /// How many days back the stream's earliest file reaches from now (the storage container's archive depth).

@@ -46,6 +46,12 @@ public class ArchiveFileOptions
 	}
 	private string directory = string.Empty;
 
+	/// <summary>The bytes the logic drive keeps reserved beyond its start offset and size limit: none is set.</summary>
+	public long GetReservedSize()
+	{
+		return 0;
+	}
+
 	public long GetArchiveCapacity()
 	{
 		// Without a directory the whole SizeLimit counts as capacity; with one, the size of that

@@ -48,6 +48,12 @@ public class ArchiveInfo
         return Latest(_entries);
     }
 
+    /// <summary>The bytes of the files of these sources' streams.</summary>
+    public long GetTotalSize(List<Guid> sourceIds)
+    {
+        return _entries.Where(e => sourceIds.Contains(e.ArchiveKey.UniqueMediaKey)).Sum(e => e.Size);
+    }
+
     public List<ArchiveDescriptionInfo> GetAllEntries()
     {
         return _entries;

@@ -843,7 +843,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 		try
 		{
 			MediaChunk chunk = evt.Chunk;
-			_archiveSet.ApplyChange( chunk );
+			_archiveSet.ReadMediaContainer( chunk );
 			_statusReporter.ReportStatus( "ArchiveSaved", "frame saved to disk", false );
 		}
 		catch( Exception exc )
@@ -1833,12 +1833,14 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 
 	public IArchiveSynchronizer CreateArchiveSynchronizer( Guid chanelId, ArchiveFramesWriter archiveFramesWriterStream )
 	{
-		return new UptimeArchive( chanelId, archiveFramesWriterStream );
+		// The external sync chain (UptimeArchive over ArchiveChannelBase, out: README, part arch25s) is not built; nothing calls this.
+		throw new NotSupportedException( "UptimeArchive" ); // return new UptimeArchive( chanelId, archiveFramesWriterStream );
 	}
 
 	public IArchiveSynchronizer CreateExternalReplicationArchiveSynchronizer( Guid chanelId, ArchiveFramesWriter archiveFramesWriterStream, ArchiveTypes archiveType, ReplicationSheduler replicationSheduler )
 	{
-		return new ReplicationArchive( chanelId, archiveFramesWriterStream, archiveType, replicationSheduler );
+		// As above: ReplicationArchive is out with the external sync chain; nothing calls this.
+		throw new NotSupportedException( "ReplicationArchive" ); // return new ReplicationArchive( chanelId, archiveFramesWriterStream, archiveType, replicationSheduler );
 	}
 
 	public bool IsArchiveReadonly
@@ -2262,7 +2264,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 	{
 		if( _archiveSet != null )
 		{
-			_archiveSet.Flush();
+			_archiveSet.Refresh();
 		}
 	}
 
@@ -2760,7 +2762,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 
 		if( cntr != null )
 		{
-			result.SetStorageStatus( cntr.GetStatus() );
+			result.SetStorageStatus( cntr.GetState() );
 		}
 		return result;
 	}

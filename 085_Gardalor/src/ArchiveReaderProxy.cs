@@ -60,8 +60,8 @@ internal class ArchiveReaderProxy : ArchiveReaderBase
     {
         // Each drive is truncated to whole megabytes before summing, e.g. 1.5 MB and 2.7 MB drives
         // give 1 + 2 = 3, not 4. The divisor is int, so the division follows the type of
-        // SizeBytes.
-        return _archiveManager.DriveCollection.GetDrives().Sum(drive => drive.SizeBytes / (1024 * 1024));
+        // UsedSize.
+        return _archiveManager.DriveCollection.GetLogicDriveEntries().Sum(drive => drive.UsedSize / (1024 * 1024));
     }
 
     #endregion

@@ -633,7 +633,7 @@ internal class FilesCache : IArchiveFileIndex
             DateTime begin = files.GetFirstEntry().Record.GetVersion().Created.Time;
             DateTime end = files.GetLastEntry().Record.GetVersion().Volume.Time;
 
-            info = new ArchiveDescriptionInfo(files.GetMediaKey().ArchiveKey, files.GetMediaKey().Index, begin, end);
+            info = new ArchiveDescriptionInfo(files.GetMediaKey().ArchiveKey, files.GetMediaKey().Index, begin, end, files.AllEntries.Sum(e => e.Record.GetVersion().Length));
             return true;
         }
     }

@@ -9,7 +9,20 @@ namespace Gardalor.Archiving
 	[Serializable]
 	public class ArchiveChannelInfo
 	{
+		public ArchiveChannelInfo()
+		{
+		}
+
+		public ArchiveChannelInfo(Guid id)
+		{
+			Id = id;
+		}
+
 		public Guid Id { get; set; }
+
+		public DateTime? FirstSoundFrameTime { get; set; }
+
+		public DateTime? LastSoundFrameTime { get; set; }
 
 		public DateTime? FirstFrameTime { get; set; }
 

@@ -210,7 +210,7 @@ namespace Backend.Tests
                 var start = DateTime.UtcNow;
                 channels.StartRtChannel(channel.Id);
 
-                var request = new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
+                var request = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
                 List<RecordFragment> fragments = null;
                 var deadline = DateTime.UtcNow.AddSeconds(60);
                 do

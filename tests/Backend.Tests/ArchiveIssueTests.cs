@@ -228,9 +228,9 @@ namespace Backend.Tests
 
             Assert.Null(archive.DriveCollection.FindFileById(oldFile));
             Assert.NotNull(archive.DriveCollection.FindFileById(newFile));
-            using (var reader = archive.CreateStreamReader(new MediaRequest(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            using (var reader = archive.CreateStreamReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
             using (var stream = reader.CreateStream(oldTime, SearchTypes.AfterOrEqual))
-            using (var frames = archive.CreateSyncStreamReader(stream, null))
+            using (var frames = archive.CreateSyncStreamReader(stream, reader.Description))
             {
                 MediaStreamStatuses status;
                 var read = frames.Read(new ReadParams { FramesCount = 1, ReadForvard = true }, out status);
@@ -348,7 +348,7 @@ namespace Backend.Tests
             archive.AddArchivePath(_dir);
 
             List<ArchiveDateTimeInterval> intervals;
-            using (var reader = archive.GetMediaReader(new MediaRequest(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            using (var reader = archive.GetMediaReader(new ArchiveMediaKey(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, channel)))
                 intervals = reader.FindArchiveDateTimeIntervals(day.AddSeconds(1), day.AddDays(3));
 
             Assert.Equal(2, intervals.Count);
@@ -357,7 +357,7 @@ namespace Backend.Tests
             Assert.Equal(day.AddDays(1), intervals[1].StartArchiveDateTime);
             Assert.Equal(day.AddDays(1).AddSeconds(2), intervals[1].EndArchiveDateTime);
             Assert.All(intervals, i => Assert.Equal(channel, i.ChannelId));
-            using (var none = archive.GetMediaReader(new MediaRequest(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid())))
+            using (var none = archive.GetMediaReader(new ArchiveMediaKey(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid())))
                 Assert.Empty(none.FindArchiveDateTimeIntervals(day, day.AddDays(3)));
         }
     }

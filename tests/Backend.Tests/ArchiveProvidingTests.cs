@@ -232,7 +232,7 @@ namespace Backend.Tests
             var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
             archive.AddArchivePath(_dir);
 
-            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)))
             {
                 var fragments = reader.FindFragments(day.AddDays(-2).AddSeconds(1), day.AddHours(1).AddSeconds(1));
                 Assert.Equal(new[] { day.AddDays(-2).AddSeconds(1), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, fragments.Select(f => f.FromTimeUtc));

@@ -176,7 +176,7 @@ namespace Backend.Tests
                 channels.StartRtChannel(channel.Id);
 
                 // The recorded stretch is found by time once the archive has saved its file.
-                var request = new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
+                var request = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
                 List<RecordFragment> fragments = null;
                 var deadline = DateTime.UtcNow.AddSeconds(60);
                 do

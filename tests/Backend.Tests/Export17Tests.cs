@@ -128,7 +128,7 @@ namespace Backend.Tests
                     frame.TimeStamp = start.AddMilliseconds(40 * i);
                     Assert.True(writer.TryWriteAsync(frame));
                 }
-                var request = new MediaRequest(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channelId);
+                var request = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channelId);
                 List<RecordFragment> fragments = null;
                 for (var deadline = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < deadline; Thread.Sleep(200))
                 {
