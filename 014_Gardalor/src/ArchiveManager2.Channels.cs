@@ -1,3 +1,6 @@
+// The server parts' name of the archive (ServerHost's watchdog, statistics logger and polling workers) is the archive
+// manager itself (part arch25u).
+global using ArchiveChannelManager = ArchiveManager2;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,11 +87,15 @@ public interface ArchiveReader : ArchiveAccess, ArchiveLimits
 }
 
 /// <summary>
-/// The archive's worker as the server starts, stops and waits for it, with the counts over all archives of the
-/// process (ActiveChannelCount: channels whose archive is on).
+/// The server's archive: the archive channels it keeps (main, reserved and replication channels with their thinning
+/// plans), whether each channel's archive is on, and the worker that, once the check is started, keeps the archive
+/// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The channels' frames are
+/// written into its files (ArchiveManager2.Writing.cs), the events into its database (ArchiveManager2.Storage.cs).
 /// </summary>
-public abstract class ArchiveChannelManager
+public partial class ArchiveManager2 : ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
 {
+	// The archive's worker as the server starts, stops and waits for it (named ArchiveChannelManager by the server's
+	// parts), with the counts over all archives of the process (ActiveChannelCount: channels whose archive is on).
 	/// <summary>The archive channel id a server holds before its archive is loaded.</summary>
 	public static readonly Guid DefaultChannelId = Guid.Empty;
 
@@ -138,8 +145,6 @@ public abstract class ArchiveChannelManager
 		}
 	}
 
-	protected abstract void WorkerLoop();
-
 	/// <summary>Asks the worker to stop; it ends after its current pass.</summary>
 	public void RequestStop()
 	{
@@ -155,20 +160,6 @@ public abstract class ArchiveChannelManager
 		return workerThread == null || workerThread.Join(waitStopMs);
 	}
 
-	public abstract long GetTotalBytes();
-
-	/// <summary>The archive's lost-frame counts now (frames thinned out and frames dropped).</summary>
-	public abstract ArchiveStatsSnapshot GetStatsSnapshot();
-}
-
-/// <summary>
-/// The server's archive: the archive channels it keeps (main, reserved and replication channels with their thinning
-/// plans), whether each channel's archive is on, and the worker that, once the check is started, keeps the archive
-/// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The channels' frames are
-/// written into its files (ArchiveManager2.Writing.cs), the events into its database (ArchiveManager2.Storage.cs).
-/// </summary>
-public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
-{
 	private const int WorkerPassMs = 1000;
 	private const int ConfigSaveIntervalMs = 30100;
 
@@ -317,7 +308,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 		get { return new StoredBytesScanTask(this); }
 	}
 
-	public override long GetTotalBytes()
+	public long GetTotalBytes()
 	{
 		return Interlocked.Read(ref _totalBytes);
 	}
@@ -327,7 +318,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 		return Interlocked.Read(ref _bytesPerSecond);
 	}
 
-	public override ArchiveStatsSnapshot GetStatsSnapshot()
+	public ArchiveStatsSnapshot GetStatsSnapshot()
 	{
 		return new ArchiveStatsSnapshot(Volatile.Read(ref _shrinkedCount), Volatile.Read(ref _droppedCount));
 	}
@@ -347,7 +338,7 @@ public partial class ArchiveManager2 : ArchiveChannelManager, ArchiveReader, Arc
 		}
 	}
 
-	protected override void WorkerLoop()
+	protected void WorkerLoop()
 	{
 		var lastTick = Environment.TickCount;
 		var lastConfigSaveTick = lastTick;

@@ -165,7 +165,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 		{
 			int stalledChecks = 0;
 			int lastCounter = 0;
-			global::ArchiveChannelManager channelManager = state as global::ArchiveChannelManager;
+			global::ArchiveManager2 channelManager = state as global::ArchiveManager2;
 			if (channelManager == null)
 			{
 				LogDebugText(Module.v<global::System.String>(2255966058U));

@@ -23,7 +23,7 @@ namespace Backend.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                ArchiveChannelManager archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+                ArchiveManager2 archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
                 Assert.Equal(0, archive.WorkerPassCount);
                 ((ArchiveManager2)archive).Start();
                 for (var i = 0; i < 50 && archive.WorkerPassCount < 2; i++)
