@@ -10,6 +10,7 @@ using Basic.Utils.Network;
 using MideDor.DevCon.Onvif.Core;
 using MideDor.DevCon.Onvif.Exceptions;
 using MideDor.OnvifEvents;
+using Gardalor.ClientServer.Onvif.ServiceReferences.Event;
 using Gardalor.RealTimeFrameProviding;
 
 internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
@@ -35,21 +36,21 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
 
     private PullPointSubscriptionClient _eventsClient;
     private SubscriptionManagerClient _subscriptionManagerClient;
-    private ThreadHelper _onvifEventsThreadRunner;
+    private WorkerThread _onvifEventsThreadRunner;
 
     public OnvifClient2(StreamProviderBase3 runParams)
         : base(runParams.ConnectionParameters, runParams.SubStreamsParameters, runParams.IsAlternativeStream,
             runParams.IsUsingOnlyExternalPort)
     {
         _resetMotionStateOnTimeout = runParams.ResetMotionStateOnTimeout;
-        _pullMessagesTimeout = runParams.EventsPullTimeout;
+        _pullMessagesTimeout = runParams.EventNotificationTimeout;
     }
 
     public void RunListenOnvifFacts()
     {
-        var externalPort = ConnectionHelper.GetNetworkPortFromAddress(ConParams, 80);
+        var externalPort = ConnectionParametersExtensions.GetNetworkPortFromAddress(ConParams, 80);
         var threadName = $"OnvifEventsThread_{ConParams.Address}:{externalPort}";
-        _onvifEventsThreadRunner = ThreadHelper.Start(ListenLoop, threadName);
+        _onvifEventsThreadRunner = WorkerThread.Start(ListenLoop, threadName);
     }
 
     public void Dispose()
@@ -66,7 +67,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
     {
         try
         {
-            var cancellationToken = runInfo.CancellationToken;
+            var cancellationToken = runInfo.Token;
             // Reconnect loop: each pass makes a fresh subscription, and any failure leads to
             // another try after a pause until cancellation.
             while (!cancellationToken.IsCancellationRequested)
@@ -82,17 +83,17 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
                     // Only exceptions that reach this point set Failure. Errors caught inside
                     // ListenOnvifFacts are logged there and do not change the status.
                     ConnectionStatus = ConnectionStatus.Failure;
-                    ErrorLogger.LogError(e, "Ошибка при получении событий", "{D90C760E-A792-4BE6-8036-4B051CAD4D0B}");
+                    ErrorLogger.LogError(e, "Ошибка при получении событий");
                 }
 
                 // A random pause of 500 to 1000 ms between attempts stops a camera that is down
                 // from being hammered.
-                Thread.Sleep(RandomSource.Next(500, 1000));
+                Thread.Sleep(RandomSource.NextRandom(500, 1000));
             }
         }
         catch (Exception e)
         {
-            ErrorLogger.LogError(e, "Ошибка в потоке получения событий", "{293BD1BA-7905-46EA-BAE3-C0246CEA0356}");
+            ErrorLogger.LogError(e, "Ошибка в потоке получения событий");
         }
     }
 
@@ -100,7 +101,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
     {
         LoadCapabilities();
         CreatePullPointSubscriptionResponse subscriptionResult = null;
-        if (!ContextRunner.TryExecute(context =>
+        if (!RequestExecutor.ExecuteWithRetry(context =>
             {
                 using (var eventClient = context.CreateEventClient())
                 {
@@ -119,7 +120,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         // The camera may report an address it sees internally. The configured address and ONVIF
         // port are put in its place so the pull requests can reach it.
         var newSubRefUri = ReplaceUriIpAddressAndPort(subscriptionReferenceUri, ConParams, UsingOnlyExternalPort);
-        Logger.Log($"Got ONVIF events address {subscriptionReferenceUri}. Changed to {newSubRefUri}");
+        Logger.WriteInfo($"Got ONVIF events address {subscriptionReferenceUri}. Changed to {newSubRefUri}");
 
         // Creating PullPointSubscriptionClient
         _eventsClient = ClientFactory.CreatePullPointClient(newSubRefUri);
@@ -138,7 +139,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         // from both clients so the camera can match each request to this subscription.
         var refParam = refParams.Any[0];
         var val = refParam.InnerText;
-        var msgHeader = new OnvifMessageHeader(refParam.LocalName, refParam.NamespaceURI, val);
+        var msgHeader = MessageHeader.CreateHeader(refParam.LocalName, refParam.NamespaceURI, val);
         AddHeaderToClientEndpoint(_eventsClient.Endpoint, msgHeader);
         AddHeaderToClientEndpoint(_subscriptionManagerClient.Endpoint, msgHeader);
     }
@@ -153,15 +154,15 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
         var pos = subscriptionReferenceUri.IndexOf(httpProtocol, StringComparison.InvariantCultureIgnoreCase);
         var pos1 = pos == -1 ? 0 : pos + httpProtocol.Length;
         var str = subscriptionReferenceUri.Substring(pos1);
-        var host = NetworkAddressHelper.GetAddressPart(str, AddressPart.Port, null);
-        var extAddr = NetworkAddressHelper.GetAddressPart(str, AddressPart.Host, null);
+        var host = AddressParser.GetAddressPart(str, AddressPart.Port, null);
+        var extAddr = AddressParser.GetAddressPart(str, AddressPart.Host, null);
         // Here host holds the port part. For example, the text after the scheme
         // "cam:8080/onvif/sub" gives "cam:8080". Without a port only "cam" is matched, so the
         // configured port gets appended.
         var extAddrWithPort = host == null ? extAddr : $"{extAddr}:{host}";
 
         var incomeOnvifPort = OnvifCameraBase.GetOnvifPort(conParams, isUsingOnlyExternalPort);
-        var ipAddress = ConnectionHelper.GetIpAddress(conParams);
+        var ipAddress = ConnectionParametersExtensions.GetIpAddress(conParams);
         var newHost = $"{ipAddress}:{incomeOnvifPort}";
         // String.Replace changes every occurrence in the URI, not just the authority.
         subscriptionReferenceUri = subscriptionReferenceUri.Replace(extAddrWithPort, newHost);
@@ -173,7 +174,7 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
     {
         // Only the first EndpointBehavior gets the header. If there is none, the header is
         // silently not added.
-        var proxCtx = ServiceEndpointExtensions.GetBehaviors(endpoint).OfType<EndpointBehavior>().FirstOrDefault();
+        var proxCtx = ServiceEndpointExtensions.GetBehaviours(endpoint).OfType<SecurityHeaderBehavior>().FirstOrDefault();
         proxCtx?.Inspector.Headers.Add(msgHeader);
     }
 
@@ -200,13 +201,13 @@ internal partial class OnvifClient2 : OnvifCameraBase, IDisposable
             {
                 PullMessagesResponse pullMessagesResponse = _eventsClient.PullMessages(pullMessage);
                 // Messages with no Message or Topic are dropped before either helper sees them.
-                var data = pullMessagesResponse.NotificationMessages.Where(
+                var data = pullMessagesResponse.NotificationMessage.Where(
                     m => m.Message != null && m.Topic != null).ToList();
                 
                 detHelper.ProcessDetectionData(data);
                 ioHelper.ProcessAlarmInData(data);
 
-                pacer.Wait();
+                pacer.WaitIfNeeded();
             }
             
         }

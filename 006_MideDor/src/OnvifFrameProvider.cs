@@ -26,17 +26,17 @@ internal class OnvifFrameProvider : CameraService
 	{
 		// Any request including audio or metadata goes to the base implementation, even if video
 		// is also requested.
-		if ((streamTypes & (ChannelStreamTypes.Audio |
-			ChannelStreamTypes.Metadata)) != 0)
+		if ((streamTypes & (ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
+			ChannelStreamTypes.MdStream | ChannelStreamTypes.Event)) != 0)
 		{
 			return base.CreateStream(providerType, streamTypes);
 		}
 
 		// The provider type must have a constructor taking connection parameters, sub-stream
 		// parameters and a bool.
-		bool isVideo = (streamTypes & (ChannelStreamTypes.AnyVideo | ChannelStreamTypes.JpegVideo)) != 0;
+		bool isVideo = (streamTypes & (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive)) != 0;
 		var provider = (CameraStreamBase) Activator.CreateInstance(providerType, ConParams, SubParams, isVideo);
-		provider.ApplySettings(base.GetProviderSettings(providerType));
+		provider.StreamTypes = base.GetStreamTypesFor(providerType);
 
 		return provider;
 	}

@@ -15,7 +15,7 @@ using Gardalor.RealTimeFrameProviding;
 /// RTSP stream from an ONVIF device that also wires camera motion and input events when they are
 /// requested.
 /// </summary>
-internal class OnvifStreamConnection : RtspFrameProvider
+internal partial class OnvifStreamConnection : RtspFrameProvider
 {
     public const int HttpPort = 80;
 
@@ -25,6 +25,13 @@ internal class OnvifStreamConnection : RtspFrameProvider
 
     private OnvifClient2 _eventsClient;
 
+    public OnvifStreamConnection(ConnectionParameters conParams, SubStreamParameters[] subParams, bool isVideo)
+        : base(conParams, subParams)
+    {
+        Device = new OnvifStreamProvider(conParams, subParams, false, false);
+        _sharedEventsKey = conParams.Address;
+    }
+
     protected virtual bool IsMotionDetectionEnabled
     {
         get { return false; }
@@ -32,14 +39,14 @@ internal class OnvifStreamConnection : RtspFrameProvider
 
     protected override NetworkStreamType GetStreamType()
     {
-        var streamType = conParams.IsSoundOn ? NetworkStreamType.VideoAudio : NetworkStreamType.Video;
+        var streamType = conParams.IsSoundOn ? NetworkStreamType.VideoAndAudio : NetworkStreamType.VideoOnly;
         // Without pull-point event support, motion has to come through the RTSP metadata track, so
         // a metadata stream type is requested instead.
         if (conParams.IsCamMDEnabled && !Device.SupportsPullPointEvents)
         {
-            streamType = streamType == NetworkStreamType.VideoAudio
-                ? NetworkStreamType.VideoAudioMetadata
-                : NetworkStreamType.VideoMetadata;
+            streamType = streamType == NetworkStreamType.VideoAndAudio
+                ? NetworkStreamType.VideoAndAudioAndMetadata
+                : NetworkStreamType.VideoAndMetadata;
         }
 
         return streamType;
@@ -57,10 +64,10 @@ internal class OnvifStreamConnection : RtspFrameProvider
         {
             // Narrowed to the single type being tried so the base connection uses only it.
             ConnectionTypes = new List<ConnectionType> { connectionType };
-            Device.Initialize(connectionType);
+            Device.Connect(connectionType);
 
             var needsEvents = (conParams.IsIOProcessingOn || conParams.IsCamMDEnabled)
-                              && subParams.StreamType == StreamTypes.MAIN;
+                              && subParams.StreamType == Gardalor.StreamTypes.Main;
             if (needsEvents)
             {
                 var forcePullPoint = GetAdditionalParam("ForcePullPointEvents", false);
@@ -70,8 +77,8 @@ internal class OnvifStreamConnection : RtspFrameProvider
                     // Get must be matched by the Return in ReleaseSharedEvents.
                     _eventsClient = SharedObject<OnvifClient2>.Get(_sharedEventsKey, CreateEventsClient);
                     _eventsClient.MotionDetected += HandleMotionDetected;
-                    _eventsClient.MotionStopped += HandleMotionStopped;
-                    _eventsClient.SensorEvent += HandleSensorEvent;
+                    _eventsClient.DetectionRaised += HandleMotionStopped;
+                    _eventsClient.AlarmInputChanged += HandleSensorEvent;
                 }
             }
 
@@ -81,18 +88,18 @@ internal class OnvifStreamConnection : RtspFrameProvider
             }
         }
 
-        Logger.LogError("Onvif. Could not connect with any connection type.");
+        Logger.Warning("Onvif. Could not connect with any connection type.");
         return false;
     }
 
     protected override void ClearSources()
     {
-        Device.Close();
+        Device.Disconnect();
         if (_eventsClient != null)
         {
             _eventsClient.MotionDetected -= HandleMotionDetected;
-            _eventsClient.MotionStopped -= HandleMotionStopped;
-            _eventsClient.SensorEvent -= HandleSensorEvent;
+            _eventsClient.DetectionRaised -= HandleMotionStopped;
+            _eventsClient.AlarmInputChanged -= HandleSensorEvent;
             SharedObject<OnvifClient2>.Return(_sharedEventsKey);
         }
 
@@ -111,17 +118,17 @@ internal class OnvifStreamConnection : RtspFrameProvider
 
     private void HandleSensorEvent(object sender, PairEventArgs e)
     {
-        ProcessSensorEvent(e.First, e.Second);
+        OnInputSignalLevelChanged(e.First, e.Second);
     }
 
     private void HandleMotionStopped(object sender, EventArgs e)
     {
-        ProcessMotionStopped();
+        OnNoMotionDetected();
     }
 
     private void HandleMotionDetected(object sender, EventArg<Rect[]> e)
     {
-        ProcessMotion(e.Value);
+        OnMotionDetected(e.Value);
     }
 
     private OnvifClient2 CreateEventsClient()
@@ -129,7 +136,7 @@ internal class OnvifStreamConnection : RtspFrameProvider
         // "PT14S" is an ISO 8601 duration of 14 seconds.
         var options = new StreamProviderBase3(conParams, AllSubParams, "PT14S", true, false, false);
         var client = new OnvifClient2(options);
-        client.Subscribe();
+        client.RunListenOnvifFacts();
         return client;
     }
 }

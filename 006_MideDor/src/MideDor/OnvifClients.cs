@@ -146,6 +146,11 @@ namespace MideDor.OnvifEvents
         public EventPortTypeClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }
+
+        public CreatePullPointSubscriptionResponse CreatePullPointSubscription(CreatePullPointSubscriptionRequest request)
+        {
+            return Channel.CreatePullPointSubscription(request);
+        }
     }
 
     internal class PullPointSubscriptionClient : ClientBase<IPullPointSubscription>
@@ -153,12 +158,22 @@ namespace MideDor.OnvifEvents
         public PullPointSubscriptionClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }
+
+        public PullMessagesResponse PullMessages(PullMessagesRequest request)
+        {
+            return Channel.PullMessagesAsync(request).Result;
+        }
     }
 
     internal class SubscriptionManagerClient : ClientBase<ISubscriptionManager>
     {
         public SubscriptionManagerClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        public UnsubscribeResponse1 Unsubscribe(UnsubscribeRequest request)
+        {
+            return Channel.Unsubscribe(request);
         }
     }
 }

@@ -77,6 +77,9 @@ namespace MideDor.DevCon.Onvif.Core
             _inspector = inspector;
         }
 
+        /// <summary>The inspector whose headers go on each request (006 OnvifClient2 adds its subscription's reference parameter).</summary>
+        public SecurityHeaderInspector Inspector => _inspector as SecurityHeaderInspector;
+
         public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
         {
             clientRuntime.MessageInspectors.Add(_inspector);

@@ -26,6 +26,14 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Event
     public class EndpointReferenceType
     {
         [XmlElement(Order = 0)] public AttributedURIType Address { get; set; }
+        /// <summary>The reference's parameters (wsa:ReferenceParameters), which a client echoes as headers (006 OnvifClient2).</summary>
+        [XmlElement(Order = 1)] public ReferenceParametersType ReferenceParameters { get; set; }
+    }
+
+    [XmlType(Namespace = EventNs.Wsa)]
+    public class ReferenceParametersType
+    {
+        [XmlAnyElement] public XmlElement[] Any { get; set; }
     }
 
     [XmlType(Namespace = EventNs.Wsa)]
@@ -53,6 +61,15 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Event
     internal class CreatePullPointSubscriptionRequest
     {
         [MessageBodyMember(Namespace = EventNs.Wsdl, Order = 0)] public string InitialTerminationTime;
+
+        public CreatePullPointSubscriptionRequest() { }
+
+        /// <summary>As 006's OnvifClient2 makes it: the filter, the policy and the extension (the contract holds no member
+        /// for them; its caller gives none) and the subscription's initial termination time.</summary>
+        public CreatePullPointSubscriptionRequest(object Filter, string InitialTerminationTime, object SubscriptionPolicy, XmlElement[] Any)
+        {
+            this.InitialTerminationTime = InitialTerminationTime;
+        }
     }
 
     [MessageContract(WrapperName = "CreatePullPointSubscriptionResponse", WrapperNamespace = EventNs.Wsdl, IsWrapped = true)]
@@ -68,6 +85,15 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Event
     {
         [MessageBodyMember(Namespace = EventNs.Wsdl, Order = 0), XmlElement(DataType = "duration")] public string Timeout;
         [MessageBodyMember(Namespace = EventNs.Wsdl, Order = 1)] public int MessageLimit;
+
+        public PullMessagesRequest() { }
+
+        /// <summary>As 006's OnvifClient2 makes it (its extension elements: none, the contract holds no member for them).</summary>
+        public PullMessagesRequest(string Timeout, int MessageLimit, XmlElement[] Any)
+        {
+            this.Timeout = Timeout;
+            this.MessageLimit = MessageLimit;
+        }
     }
 
     [MessageContract(WrapperName = "PullMessagesResponse", WrapperNamespace = EventNs.Wsdl, IsWrapped = true)]
@@ -149,6 +175,13 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Event
     internal class UnsubscribeRequest
     {
         [MessageBodyMember(Namespace = EventNs.Wsnt, Order = 0)] public Unsubscribe Unsubscribe;
+
+        public UnsubscribeRequest() { }
+
+        public UnsubscribeRequest(Unsubscribe Unsubscribe)
+        {
+            this.Unsubscribe = Unsubscribe;
+        }
     }
 
     [XmlType(Namespace = EventNs.Wsnt)] public class UnsubscribeResponse { }
