@@ -3,6 +3,9 @@ using System.ServiceModel;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Onvif.Exceptions;
 using MideDor.OnvifDeviceManagment;
+using RelayOutput = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayOutput;
+using RelayLogicalState = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayLogicalState;
+using RelayMode = Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayMode;
 
 /// <summary>
 /// Camera that exposes its input count, relay count and relay switching.

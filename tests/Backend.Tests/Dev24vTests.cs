@@ -140,5 +140,43 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+        // The plug-in's digital outputs (DigitalOutputsAdapter2 on RelayOutputCamera, made as its GetCameraService makes
+        // it): the start reads the camera's relays, switches a pulse-mode (monostable) one to latching; output 0 set to 1
+        // makes that relay active.
+        [Fact]
+        public void OnvifOutputsSwitchTheCamerasRelayToLatchingAndSetIt()
+        {
+            var requests = new List<string>();
+            var answers = new Dictionary<string, string>(Answers)
+            {
+                ["GetCapabilities"] = "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities><tt:Device>"
+                    + "<tt:XAddr>{0}/onvif/device_service</tt:XAddr><tt:IO><tt:InputConnectors>2</tt:InputConnectors><tt:RelayOutputs>1</tt:RelayOutputs></tt:IO>"
+                    + "</tt:Device><tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr></tt:Media></Capabilities></GetCapabilitiesResponse>",
+                ["GetRelayOutputs"] = "<GetRelayOutputsResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><RelayOutputs token=\"relay1\"><tt:Properties>"
+                    + "<tt:Mode>Monostable</tt:Mode><tt:DelayTime>PT1S</tt:DelayTime><tt:IdleState>open</tt:IdleState></tt:Properties></RelayOutputs></GetRelayOutputsResponse>",
+            };
+            var camera = OnvifCamera(requests, answers, 0);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var outputs = (Gardalor.IpDevices.IO.IDigitalOutputsController)Activator.CreateInstance(
+                    typeof(CameraService).Assembly.GetType("DigitalOutputsAdapter2", true), conParams, null);
+                outputs.Reinitialization();
+                outputs.SetOutput(0, 1);
+
+                lock (requests)
+                {
+                    var settings = requests.Single(r => r.StartsWith("SetRelayOutputSettings "));
+                    Assert.Matches("<RelayOutputToken>relay1</RelayOutputToken>.*>Bistable<", settings);
+                    Assert.Matches("<RelayOutputToken>relay1</RelayOutputToken>.*>active<", requests.Last());
+                    Assert.StartsWith("SetRelayOutputState ", requests.Last());
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

@@ -41,6 +41,21 @@ namespace MideDor.OnvifDeviceManagment
             return Channel.GetCapabilities(new GetCapabilitiesRequest()).Capabilities;
         }
 
+        public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayOutput[] GetRelayOutputs()
+        {
+            return Channel.GetRelayOutputs(new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.GetRelayOutputsRequest()).RelayOutputs;
+        }
+
+        public void SetRelayOutputState(string relayOutputToken, Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayLogicalState logicalState)
+        {
+            Channel.SetRelayOutputState(relayOutputToken, logicalState);
+        }
+
+        public void SetRelayOutputSettings(string relayOutputToken, Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayOutputSettings properties)
+        {
+            Channel.SetRelayOutputSettings(relayOutputToken, properties);
+        }
+
         public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Service[] GetServices(bool includeCapability)
         {
             return Channel.GetServices(new GetServicesRequest()).Service;

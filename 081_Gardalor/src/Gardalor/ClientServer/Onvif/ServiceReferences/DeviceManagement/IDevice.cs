@@ -454,7 +454,10 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement
     [MessageContract(WrapperName = "LoadCertificates", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class LoadCertificatesRequest { }
     [MessageContract(WrapperName = "LoadCertificatesResponse", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class LoadCertificatesResponse { }
     [MessageContract(WrapperName = "GetRelayOutputs", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetRelayOutputsRequest { }
-    [MessageContract(WrapperName = "GetRelayOutputsResponse", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetRelayOutputsResponse { }
+    [MessageContract(WrapperName = "GetRelayOutputsResponse", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetRelayOutputsResponse
+    {
+        [MessageBodyMember(Namespace = DeviceNs.Wsdl, Order = 0), XmlElement("RelayOutputs")] public RelayOutput[] RelayOutputs;
+    }
     [MessageContract(WrapperName = "GetCACertificates", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetCACertificatesRequest { }
     [MessageContract(WrapperName = "GetCACertificatesResponse", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetCACertificatesResponse { }
     [MessageContract(WrapperName = "LoadCertificateWithPrivateKey", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class LoadCertificateWithPrivateKeyRequest { }
@@ -511,6 +514,17 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement
     {
         [XmlElement(DataType = "anyURI", Order = 0)] public string XAddr { get; set; }
         [XmlElement(Order = 1)] public SystemCapabilities1 System { get; set; }
+        /// <summary>The device's inputs and relay outputs (006's RelayOutputCamera reads their counts).</summary>
+        [XmlElement(Order = 2)] public IOCapabilities IO { get; set; }
+    }
+
+    [XmlType(Namespace = DeviceNs.Schema)]
+    public class IOCapabilities
+    {
+        [XmlElement(Order = 0)] public int InputConnectors { get; set; }
+        [XmlIgnore] public bool InputConnectorsSpecified { get; set; }
+        [XmlElement(Order = 1)] public int RelayOutputs { get; set; }
+        [XmlIgnore] public bool RelayOutputsSpecified { get; set; }
     }
 
     [XmlType(TypeName = "SystemCapabilities", Namespace = DeviceNs.Schema)]
@@ -595,7 +609,20 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement
     [XmlType(Namespace = DeviceNs.Schema)] public class NetworkZeroConfiguration { }
     [XmlType(Namespace = DeviceNs.Schema)] public class IPAddressFilter { }
     [XmlType(Namespace = DeviceNs.Schema)] public class BinaryData { }
-    [XmlType(Namespace = DeviceNs.Schema)] public class RelayOutputSettings { }
+    [XmlType(Namespace = DeviceNs.Schema)] public class RelayOutputSettings
+    {
+        [XmlElement(Order = 0)] public RelayMode Mode { get; set; }
+        [XmlElement(DataType = "duration", Order = 1)] public string DelayTime { get; set; }
+        [XmlElement(Order = 2)] public RelayIdleState IdleState { get; set; }
+    }
+
+    /// <summary>A relay output of the device: its token and settings (006's RelayOutputCamera switches them).</summary>
+    [XmlType(Namespace = DeviceNs.Schema)]
+    public class RelayOutput
+    {
+        [XmlElement(Order = 0)] public RelayOutputSettings Properties { get; set; }
+        [XmlAttribute] public string token { get; set; }
+    }
     [XmlType(Namespace = DeviceNs.Schema)] public class Dot1XConfiguration { }
     [XmlType(Namespace = DeviceNs.Schema)] public class Dot11Status { }
     [XmlType(Namespace = DeviceNs.Wsdl)] public class StorageConfigurationData { }
