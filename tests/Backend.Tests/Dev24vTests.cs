@@ -81,49 +81,64 @@ namespace Backend.Tests
                 + "</MediaUri></GetStreamUriResponse>" },
         };
 
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
         // As OnvifPlugin.cs's GetCameraService makes the service (its live streams on OnvifStreamConnection), the server's
-        // main stream (SubStreamA) starts the connection: it asks the camera's clock, capabilities and profiles, the H.264
-        // profile's RTSP URI over TCP, and reads that path on the URI's port (the address of the camera's own) to the key frame.
-        [Fact]
-        public void OnvifChannelAsksTheProfilesStreamUriAndHandsOnTheKeyFrame()
+        // main stream (SubStreamA) starts the connection against the stand-ins; check runs once the first frame came.
+        private static void RunMainStream(Dictionary<string, string> answers, bool cameraMotion, Action<List<string>, List<string>, List<NewRawFrameEventArgs>, List<RawEvent>> check)
         {
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
             var rtspRequests = new List<string>();
-            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80,
-                0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 }, rtspRequests);
-            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, StapA, rtspRequests);
             var requests = new List<string>();
-            var camera = OnvifCamera(requests, Answers, rtspPort);
+            var camera = OnvifCamera(requests, answers, ((IPEndPoint)rtsp.LocalEndpoint).Port);
             try
             {
                 new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24v-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
-                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                    "admin", "secret", cameraMotion, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
                 var subParams = new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true,
                     IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true, IsUsingCamProfileSetting = true } };
                 var library = typeof(CameraService).Assembly;
                 var service = (CameraService)Activator.CreateInstance(library.GetType("OnvifFrameProvider", true), conParams, subParams);
                 service.StreamProviderTypes[ChannelStreamTypes.Primary] = library.GetType("OnvifStreamConnection", true);
                 var frames = new List<NewRawFrameEventArgs>();
+                var events = new List<RawEvent>();
                 ICameraServiceProvider provider = service;
                 provider.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                service.NewRawEvent += (sender, args) => { lock (events) events.Add(args.Event); };
                 provider.StartStream(ChannelStreamTypes.SubStreamA);
                 var driver = service.GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000),
-                        string.Join("|", requests.Concat(rtspRequests)));
-                    lock (frames)
-                    {
-                        Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
-                        Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
-                    }
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.Concat(rtspRequests)));
+                    check(requests, rtspRequests, frames, events);
                 }
                 finally
                 {
                     LiveStreamStop.Await(service.Release, driver);
+                }
+            }
+            finally
+            {
+                rtsp.Stop();
+                camera.Stop();
+            }
+        }
+
+        // The connection asks the camera's clock, capabilities and profiles, the H.264 profile's RTSP URI over TCP, and
+        // reads that path on the URI's port (at the camera's own address) to the key frame, under the server's main stream.
+        [Fact]
+        public void OnvifChannelAsksTheProfilesStreamUriAndHandsOnTheKeyFrame()
+        {
+            RunMainStream(Answers, false, (requests, rtspRequests, frames, events) =>
+            {
+                lock (frames)
+                {
+                    Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+                    Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                 }
                 lock (requests)
                 {
@@ -132,14 +147,43 @@ namespace Backend.Tests
                     Assert.Matches(">RTP-Unicast<.*>RTSP<", uri);
                 }
                 lock (rtspRequests)
-                    Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/live/main ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
-            }
-            finally
-            {
-                rtsp.Stop();
-                camera.Stop();
-            }
+                    Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/live/main ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            });
         }
+
+        // With the camera's motion detection on and pull-point events offered, the main stream subscribes (OnvifClient2) at
+        // the camera's events service, pulls at the subscription's address, and the camera's motion reaches the service.
+        [Fact]
+        public void OnvifChannelPullsTheCamerasMotionEvents()
+        {
+            var answers = new Dictionary<string, string>(Answers)
+            {
+                ["GetCapabilities"] = "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities><tt:Events><tt:XAddr>{0}/onvif/events</tt:XAddr>"
+                    + "<tt:WSSubscriptionPolicySupport>false</tt:WSSubscriptionPolicySupport><tt:WSPullPointSupport>true</tt:WSPullPointSupport>"
+                    + "<tt:WSPausableSubscriptionManagerInterfaceSupport>false</tt:WSPausableSubscriptionManagerInterfaceSupport></tt:Events>"
+                    + "<tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr></tt:Media></Capabilities></GetCapabilitiesResponse>",
+                ["CreatePullPointSubscription"] = "<CreatePullPointSubscriptionResponse xmlns=\"http://www.onvif.org/ver10/events/wsdl\"><SubscriptionReference>"
+                    + "<Address xmlns=\"http://www.w3.org/2005/08/addressing\">http://192.168.0.13/onvif/pullpoint7</Address></SubscriptionReference>"
+                    + "<CurrentTime xmlns=\"http://docs.oasis-open.org/wsn/b-2\">2024-05-06T01:02:03Z</CurrentTime>"
+                    + "<TerminationTime xmlns=\"http://docs.oasis-open.org/wsn/b-2\">2024-05-06T01:12:03Z</TerminationTime></CreatePullPointSubscriptionResponse>",
+                ["PullMessages"] = "<PullMessagesResponse xmlns=\"http://www.onvif.org/ver10/events/wsdl\"><CurrentTime>2024-05-06T01:02:04Z</CurrentTime>"
+                    + "<TerminationTime>2024-05-06T01:12:04Z</TerminationTime><n:NotificationMessage xmlns:n=\"http://docs.oasis-open.org/wsn/b-2\">"
+                    + "<n:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">tns1:VideoSource/MotionAlarm</n:Topic><n:Message>"
+                    + "<tt:Message UtcTime=\"2024-05-06T01:02:04Z\"><tt:Source><tt:SimpleItem Name=\"Source\" Value=\"vs1\"/></tt:Source><tt:Data>"
+                    + "<tt:SimpleItem Name=\"State\" Value=\"true\"/></tt:Data></tt:Message></n:Message></n:NotificationMessage></PullMessagesResponse>",
+            };
+            RunMainStream(answers, true, (requests, rtspRequests, frames, events) =>
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>().Any(); }, 15000),
+                    string.Join("|", requests.Select(r => r.Split(' ')[0])));
+                lock (requests)
+                {
+                    Assert.Contains(requests, r => r.StartsWith("CreatePullPointSubscription ") && r.Contains(">PT600S<"));
+                    Assert.Contains(requests, r => r.StartsWith("PullMessages ") && r.Contains(">PT14S<"));
+                }
+            });
+        }
+
         // The plug-in's digital outputs (DigitalOutputsAdapter2 on RelayOutputCamera, made as its GetCameraService makes
         // it): the start reads the camera's relays, switches a pulse-mode (monostable) one to latching; output 0 set to 1
         // makes that relay active.

@@ -168,7 +168,17 @@ namespace MideDor.OnvifEvents
         }
     }
 
-    internal class PullPointSubscriptionClient : ClientBase<IPullPointSubscription>
+    // 081's IPullPointSubscription gives PullMessages as a Task (as its server side takes it); Mono's WCF client hands
+    // back no Task for such an operation, so the client takes the same operation (same actions) synchronously.
+    [ServiceContract(Namespace = "http://www.onvif.org/ver10/events/wsdl", Name = "PullPointSubscription")]
+    internal interface IPullPointSubscriptionClient
+    {
+        [OperationContract(Action = "http://www.onvif.org/ver10/events/wsdl/PullPointSubscription/PullMessagesRequest",
+            ReplyAction = "http://www.onvif.org/ver10/events/wsdl/PullPointSubscription/PullMessagesResponse"), XmlSerializerFormat]
+        PullMessagesResponse PullMessages(PullMessagesRequest request);
+    }
+
+    internal class PullPointSubscriptionClient : ClientBase<IPullPointSubscriptionClient>
     {
         public PullPointSubscriptionClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
@@ -176,7 +186,7 @@ namespace MideDor.OnvifEvents
 
         public PullMessagesResponse PullMessages(PullMessagesRequest request)
         {
-            return Channel.PullMessagesAsync(request).Result;
+            return Channel.PullMessages(request);
         }
     }
 

@@ -101,7 +101,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Event
     {
         [MessageBodyMember(Namespace = EventNs.Wsdl, Order = 0)] public System.DateTime CurrentTime;
         [MessageBodyMember(Namespace = EventNs.Wsdl, Order = 1)] public System.DateTime TerminationTime;
-        [MessageBodyMember(Namespace = EventNs.Wsnt, Order = 2), XmlElement("NotificationMessage")] public NotificationMessageHolderType[] NotificationMessage;
+        [MessageBodyMember(Namespace = EventNs.Wsnt, Order = 2), XmlElement("NotificationMessage", Namespace = EventNs.Wsnt)] public NotificationMessageHolderType[] NotificationMessage;
     }
 
     [XmlType(Namespace = EventNs.Wsnt)]
