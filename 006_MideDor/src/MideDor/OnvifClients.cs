@@ -41,6 +41,21 @@ namespace MideDor.OnvifDeviceManagment
             return Channel.GetCapabilities(new GetCapabilitiesRequest()).Capabilities;
         }
 
+        public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayOutput[] GetRelayOutputs()
+        {
+            return Channel.GetRelayOutputs(new Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.GetRelayOutputsRequest()).RelayOutputs;
+        }
+
+        public void SetRelayOutputState(string relayOutputToken, Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayLogicalState logicalState)
+        {
+            Channel.SetRelayOutputState(relayOutputToken, logicalState);
+        }
+
+        public void SetRelayOutputSettings(string relayOutputToken, Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayOutputSettings properties)
+        {
+            Channel.SetRelayOutputSettings(relayOutputToken, properties);
+        }
+
         public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Service[] GetServices(bool includeCapability)
         {
             return Channel.GetServices(new GetServicesRequest()).Service;
@@ -146,12 +161,32 @@ namespace MideDor.OnvifEvents
         public EventPortTypeClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }
+
+        public CreatePullPointSubscriptionResponse CreatePullPointSubscription(CreatePullPointSubscriptionRequest request)
+        {
+            return Channel.CreatePullPointSubscription(request);
+        }
     }
 
-    internal class PullPointSubscriptionClient : ClientBase<IPullPointSubscription>
+    // 081's IPullPointSubscription gives PullMessages as a Task (as its server side takes it); Mono's WCF client hands
+    // back no Task for such an operation, so the client takes the same operation (same actions) synchronously.
+    [ServiceContract(Namespace = "http://www.onvif.org/ver10/events/wsdl", Name = "PullPointSubscription")]
+    internal interface IPullPointSubscriptionClient
+    {
+        [OperationContract(Action = "http://www.onvif.org/ver10/events/wsdl/PullPointSubscription/PullMessagesRequest",
+            ReplyAction = "http://www.onvif.org/ver10/events/wsdl/PullPointSubscription/PullMessagesResponse"), XmlSerializerFormat]
+        PullMessagesResponse PullMessages(PullMessagesRequest request);
+    }
+
+    internal class PullPointSubscriptionClient : ClientBase<IPullPointSubscriptionClient>
     {
         public PullPointSubscriptionClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        public PullMessagesResponse PullMessages(PullMessagesRequest request)
+        {
+            return Channel.PullMessages(request);
         }
     }
 
@@ -159,6 +194,11 @@ namespace MideDor.OnvifEvents
     {
         public SubscriptionManagerClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        public UnsubscribeResponse1 Unsubscribe(UnsubscribeRequest request)
+        {
+            return Channel.Unsubscribe(request);
         }
     }
 }
