@@ -68,9 +68,8 @@ public class ScsiPlugin : Gardalor.IPlugin
                                 | DevType_Capabilities.FEATURE_DEFINABLE_IN_STATIC_DISCOVERY;
         // Archive is read from the recorder itself through DvrArchiveProvider.
         devRegInfo.StorageType = DeviceStorageType.OnDevice;
-        // Speeds are taken from another stream class's list, so changing that list changes what
-        // this NVR offers.
-        devRegInfo.ArchivePlaybackSpeeds = Ipc2NcxxxxxSubStream.PlaybackSpeeds;
+        // DvrArchiveSubStream plays at scale 1.000 only.
+        devRegInfo.ArchivePlaybackSpeeds = new[] { 1d };
 
         devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
@@ -78,7 +77,7 @@ public class ScsiPlugin : Gardalor.IPlugin
         };
 
         // Archive requests go to DvrArchiveSubStream; live main and substream requests go to
-        // LiveStreamHandler.
+        // RealMonitorSubStream.
         devRegInfo.GetCameraService = (conParam, subParams) =>
         {
             var serv = new CameraService(conParam, subParams)
@@ -86,15 +85,15 @@ public class ScsiPlugin : Gardalor.IPlugin
                 ArchiveProvider = new DvrArchiveProvider(conParam)
             };
 
-            serv.StreamClasses[ChannelStreamTypes.ARCHIVE_STREAM] = typeof(DvrArchiveSubStream);
-            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_JPEGSTREAM] = typeof(LiveStreamHandler);
-            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_RTSPSTREAM] = typeof(LiveStreamHandler);
+            serv.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(DvrArchiveSubStream);
+            serv.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(RealMonitorSubStream);
+            serv.StreamClasses[ChannelStreamTypes.Primary] = typeof(RealMonitorSubStream);
 
             // Substream types get a handler only when both sub-stream parameter sets are present.
             if (subParams.Length == 2)
             {
-                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_JPEGSTREAM] = typeof(LiveStreamHandler);
-                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_RTSPSTREAM] = typeof(LiveStreamHandler);
+                serv.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(RealMonitorSubStream);
+                serv.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RealMonitorSubStream);
             }
             return serv;
         };
@@ -108,11 +107,11 @@ public class ScsiPlugin : Gardalor.IPlugin
         regInfo.DeviceTypeGuid = new Guid(SCSI_NVR);
         regInfo.StreamFormat = VideoStreamFormats.E_STREAM_FORMAT_H264;
         regInfo.ConnectionType = NetworkConnectionTypes.CONN_HTTP_API;
-        regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAINSTREAM_JPEGSTREAM
-                                                    | ChannelStreamTypes.SUBSTREAM_JPEGSTREAM
-                                                    | ChannelStreamTypes.MAINSTREAM_RTSPSTREAM
-                                                    | ChannelStreamTypes.SUBSTREAM_RTSPSTREAM
-                                                    | ChannelStreamTypes.ARCHIVE_STREAM;
+        regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg
+                                                    | ChannelStreamTypes.MjpegSecondary
+                                                    | ChannelStreamTypes.Primary
+                                                    | ChannelStreamTypes.ExtraStream
+                                                    | ChannelStreamTypes.PrimaryArchive;
         host.RegisterMediaStreamInfo(regInfo);
 
         // MJPEG entry with the same stream types and connection type as the H.264 entry.
@@ -120,11 +119,11 @@ public class ScsiPlugin : Gardalor.IPlugin
         regInfo.DeviceTypeGuid = new Guid(SCSI_NVR);
         regInfo.StreamFormat = VideoStreamFormats.E_STREAM_FORMAT_MJPEG;
         regInfo.ConnectionType = NetworkConnectionTypes.CONN_HTTP_API;
-        regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAINSTREAM_JPEGSTREAM
-                                                    | ChannelStreamTypes.SUBSTREAM_JPEGSTREAM
-                                                    | ChannelStreamTypes.MAINSTREAM_RTSPSTREAM
-                                                    | ChannelStreamTypes.SUBSTREAM_RTSPSTREAM
-                                                    | ChannelStreamTypes.ARCHIVE_STREAM;
+        regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg
+                                                    | ChannelStreamTypes.MjpegSecondary
+                                                    | ChannelStreamTypes.Primary
+                                                    | ChannelStreamTypes.ExtraStream
+                                                    | ChannelStreamTypes.PrimaryArchive;
         host.RegisterMediaStreamInfo(regInfo);
     }
     #endregion
