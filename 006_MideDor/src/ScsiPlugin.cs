@@ -60,12 +60,12 @@ public class ScsiPlugin : Gardalor.IPlugin
         devRegInfo.DevTypeBrandName = BrandName;
 
         // Archive playback speed support relies on ArchivePlaybackSpeeds being set below.
-        devRegInfo.Capabilities = DevType_Capabilities.CAMERAS
-                                | DevType_Capabilities.MULTICHANNEL
-                                | DevType_Capabilities.SUPPORT_ARCHIVE
-                                | DevType_Capabilities.SUPPORT_ARCHIVE_PLAYBACK
-                                | DevType_Capabilities.SUPPORT_ARCHIVE_PLAYBACK_SPEED
-                                | DevType_Capabilities.FEATURE_DEFINABLE_IN_STATIC_DISCOVERY;
+        devRegInfo.Capabilities = DevType_Capabilities.IsCamera
+                                | DevType_Capabilities.DevType_DoHaveMultipleChannels
+                                | DevType_Capabilities.Archive
+                                | DevType_Capabilities.Archive
+                                | DevType_Capabilities.Archive
+                                | DevType_Capabilities.Discovery;
         // Archive is read from the recorder itself through DvrArchiveProvider.
         devRegInfo.StorageType = DeviceStorageType.OnDevice;
         // DvrArchiveSubStream plays at scale 1.000 only.
@@ -105,8 +105,8 @@ public class ScsiPlugin : Gardalor.IPlugin
 
         regInfo = new MediaStream_RegInfo();
         regInfo.DeviceTypeGuid = new Guid(SCSI_NVR);
-        regInfo.StreamFormat = VideoStreamFormats.E_STREAM_FORMAT_H264;
-        regInfo.ConnectionType = NetworkConnectionTypes.CONN_HTTP_API;
+        regInfo.StreamFormat = VideoStreamFormats.H264;
+        regInfo.ConnectionType = NetworkConnectionTypes.Http;
         regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg
                                                     | ChannelStreamTypes.MjpegSecondary
                                                     | ChannelStreamTypes.Primary
@@ -117,8 +117,8 @@ public class ScsiPlugin : Gardalor.IPlugin
         // MJPEG entry with the same stream types and connection type as the H.264 entry.
         regInfo = new MediaStream_RegInfo();
         regInfo.DeviceTypeGuid = new Guid(SCSI_NVR);
-        regInfo.StreamFormat = VideoStreamFormats.E_STREAM_FORMAT_MJPEG;
-        regInfo.ConnectionType = NetworkConnectionTypes.CONN_HTTP_API;
+        regInfo.StreamFormat = VideoStreamFormats.MJPEG;
+        regInfo.ConnectionType = NetworkConnectionTypes.Http;
         regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg
                                                     | ChannelStreamTypes.MjpegSecondary
                                                     | ChannelStreamTypes.Primary

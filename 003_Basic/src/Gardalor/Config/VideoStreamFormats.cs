@@ -43,8 +43,5 @@ namespace Gardalor.Config
         VPU,
         /// <summary>JPEG pictures and MPEG-4 from one device (006 _6e9ol9htrkza.cs, Sanetron); nothing fixes its number.</summary>
         JPEGMpeg4 = 50,
-        // The SCSI NVR's (006 ScsiPlugin) names of the codecs.
-        E_STREAM_FORMAT_H264 = H264,
-        E_STREAM_FORMAT_MJPEG = MJPEG,
     }
 }

@@ -254,14 +254,6 @@ namespace Gardalor.IpDevices.Registration
         IPVideoOnly = Video,
         /// <summary>IQinVision's (006 IQinVisionPlugin) name of the plain JPEG pictures stream.</summary>
         MJPEG = HasNormalJpgStream,
-        /// <summary>The SCSI NVR's (006 ScsiPlugin) names: a camera, of several channels, with an archive played back (at
-        /// speeds), found by discovery.</summary>
-        CAMERAS = IsCamera,
-        MULTICHANNEL = DevType_DoHaveMultipleChannels,
-        SUPPORT_ARCHIVE = Archive,
-        SUPPORT_ARCHIVE_PLAYBACK = Archive,
-        SUPPORT_ARCHIVE_PLAYBACK_SPEED = Archive,
-        FEATURE_DEFINABLE_IN_STATIC_DISCOVERY = Discovery,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -314,8 +306,6 @@ namespace Gardalor.IpDevices.Registration
         RtspMulticast = 1 << 8,
         /// <summary>RTSP tunnelled over HTTP (006 SeeCom's Plugin.2.cs; nothing reads it or fixes a bit: bit 9).</summary>
         StandardRtspOverHttp = 1 << 9,
-        /// <summary>The SCSI NVR's (006 ScsiPlugin) name of the HTTP connection.</summary>
-        CONN_HTTP_API = Http,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
