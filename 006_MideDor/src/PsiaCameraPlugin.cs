@@ -54,7 +54,7 @@ public class PsiaCameraPlugin : IPlugin
         // The lookup cannot miss, because the static constructor added this same GUID.
         c.DevTypeModelName = _deviceModels[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Mic | DevType_Capabilities.Sensors | DevType_Capabilities.RelayOut | DevType_Capabilities.DetectiveAudio | DevType_Capabilities.DetectiveVideo;
+        c.Capabilities = DevType_Capabilities.Audio | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.MotionDetection | DevType_Capabilities.MotionDetection;
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>{ NetworkPortCatalog.DefaultPortDescriptor };
         // Runs for each connection. Each call builds a fresh service with its own alarm source and
         // pan-tilt control.
@@ -67,8 +67,8 @@ public class PsiaCameraPlugin : IPlugin
             };
             // Ch3 and Ch2 get fixed providers first, so a sub-stream whose mapped type is Ch3 or
             // Ch2 overwrites them in the loop below.
-            psiaDeviceService.StreamProviderTypes[ChannelStreamTypes.Ch3] = typeof(Psia_AlarmSubStream);
-            psiaDeviceService.StreamProviderTypes[ChannelStreamTypes.Ch2] = typeof(AlertStreamFrameProvider);
+            psiaDeviceService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
+            psiaDeviceService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
             SubStreamParameters[] array = subParams;
             // Each sub-stream maps to both a main and an alternate channel type, and both get the
             // same provider. A later entry with the same type overwrites an earlier one. An empty
@@ -76,8 +76,8 @@ public class PsiaCameraPlugin : IPlugin
             for (int i = 0; i < array.Length;i++)
             {
                 SubStreamParameters subStreamParameters = array[i];
-                ChannelStreamTypes channelStreamTypes = StreamTypeMapper.ToMainStreamType(subStreamParameters.StreamType);
-                ChannelStreamTypes channelStreamTypes2 = StreamTypeMapper.ToAlternateStreamType(subStreamParameters.StreamType);
+                ChannelStreamTypes channelStreamTypes = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+                ChannelStreamTypes channelStreamTypes2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
                 psiaDeviceService.StreamProviderTypes[channelStreamTypes] = typeof(PsiaStreamProvider);
                 psiaDeviceService.StreamProviderTypes[channelStreamTypes2] = typeof(PsiaStreamProvider);
             }
@@ -87,7 +87,7 @@ public class PsiaCameraPlugin : IPlugin
         // This registers the media streams after the device type, under the same GUID.
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(PsiaDeviceTypeGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MJPEG }, NetworkConnectionTypes.Axis | NetworkConnectionTypes.DiscoveryWS, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = (ChannelStreamTypes.Ch0 | ChannelStreamTypes.Ch2 | ChannelStreamTypes.Ch3 | ChannelStreamTypes.Ch4 | ChannelStreamTypes.Ch5 | ChannelStreamTypes.TwoWayAudio | ChannelStreamTypes.Ch6 | ChannelStreamTypes.Ch9 | ChannelStreamTypes.Metadata),
+            SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Event),
             SupportedExtraParameters = new DeviceParameters[4],
             SupportedDeviceParameters = new DeviceParameters[4]
         });

@@ -107,7 +107,7 @@ internal class PsiaPtzControl : PtzControllerBase
         get { return "/PTZ"; }
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
         PtzCapabilities2.ContiniousFocusSupports = PtzCapabilities2.ManualFocusSupports = true;
         PtzCapabilities2.ZoomSupports = PtzCapabilities2.ContiniousZoomSupports = true;
@@ -208,7 +208,7 @@ internal class PsiaPtzControl : PtzControllerBase
         SendRequest(address, string.Empty);
     }
 
-    protected override void StopContinuousMove()
+    protected override void ResetPanTilt()
     {
         // While zooming, a separate stop is sent first so the camera drops the running zoom before
         // pan and tilt halt.
@@ -220,7 +220,7 @@ internal class PsiaPtzControl : PtzControllerBase
         _pushPtzCommand();
     }
 
-    protected override void StopZoom()
+    protected override void ResetZoom()
     {
         // Pan or tilt in progress is stopped first, mirroring StopContinuousMove.
         if (panPtz != 0 || tiltPtz != 0)
@@ -231,13 +231,13 @@ internal class PsiaPtzControl : PtzControllerBase
         _pushPtzCommand();
     }
 
-    protected override void StopFocus()
+    protected override void ResetFocus()
     {
         focusPtz = 0;
         _pushFocusCommand();
     }
 
-    protected override void ContinuousMove(int pan, int tilt)
+    protected override void MoveContinuous(int pan, int tilt)
     {
         // Must run before the new speeds are stored, since it compares against the previous
         // diagonal state.
@@ -247,26 +247,26 @@ internal class PsiaPtzControl : PtzControllerBase
         _pushPtzCommand();
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         zoomPtz = speed;
         _pushPtzCommand();
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         // Zooming out is expressed as a negative speed.
         zoomPtz = -speed;
         _pushPtzCommand();
     }
 
-    protected override void FocusIn(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         focusPtz = speed;
         _pushFocusCommand();
     }
 
-    protected override void FocusOut(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         focusPtz = -speed;
         _pushFocusCommand();

@@ -1,11 +1,12 @@
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
+using Basic.Device.Ip.Cameras.Common.Rtp;
 
 /// <summary>
 /// RTSP stream whose channel number and label come from the PSIA channel lookup instead of
 /// connection settings.
 /// </summary>
-public class PsiaStreamProvider : RtspStreamBase2
+public class PsiaStreamProvider : RtspFrameProvider
 {
     protected PsiaChannelProvider StreamClient;
     protected ChannelReference ChannelInfo;
@@ -14,32 +15,32 @@ public class PsiaStreamProvider : RtspStreamBase2
     {
     }
 
-    protected override bool TryResolveChannel(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         StreamClient = CreateStreamClient();
-        // Fills ChannelInfo, which GetChannelNumber and GetChannelLabel read afterwards.
-        var suppStreamImfo = StreamClient.TryGetStreamingChannel(SubParams.StreamType, out ChannelInfo);
+        // Fills ChannelInfo, which GetTcpPort and GetMediaPath read afterwards.
+        var suppStreamImfo = StreamClient.TryGetStreamingChannel(subParams.StreamType, out ChannelInfo);
 
 
         if (suppStreamImfo)
         {
-            // The base resolution runs only after the HTTPS check succeeds, as && short-circuits.
-            return StreamClient.CheckIsServerHttps(ChannelInfo) && base.TryResolveChannel(ct);
+            // The base resolution runs only after the RTP/TCP check succeeds, as && short-circuits.
+            return StreamClient.IsChannelUsingTcpTransportType(ChannelInfo) && base.OpenStream(ct);
         }
         var strType = subParams.StreamType.ToString();
-        ErrorReporter.LogError("Error of searching channel. {CB2885F5-337A-4D5B-9478-2BDDFC506870}",
+        authenticationLog.ThrottledError("Error of searching channel. {CB2885F5-337A-4D5B-9478-2BDDFC506870}",
             string.Format("Couldn't find the required streaming channel for channel number {0} and for stream type \"{1}\"", conParams.ChannelNum, strType),
             false);
         // No matching channel is logged and reported as failure, not thrown.
         return false;
     }
 
-    protected override int GetChannelNumber()
+    protected override int GetTcpPort()
     {
         return ChannelInfo.ChannelNumber;
     }
 
-    protected override string GetChannelLabel()
+    protected override string GetMediaPath()
     {
         return ChannelInfo.ChannelLabel;
     }
