@@ -1833,14 +1833,12 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 
 	public IArchiveSynchronizer CreateArchiveSynchronizer( Guid chanelId, ArchiveFramesWriter archiveFramesWriterStream )
 	{
-		// The external sync chain (UptimeArchive over ArchiveChannelBase, out: README, part arch25s) is not built; nothing calls this.
-		throw new NotSupportedException( "UptimeArchive" ); // return new UptimeArchive( chanelId, archiveFramesWriterStream );
+		return new UptimeArchive( chanelId, archiveFramesWriterStream );
 	}
 
 	public IArchiveSynchronizer CreateExternalReplicationArchiveSynchronizer( Guid chanelId, ArchiveFramesWriter archiveFramesWriterStream, ArchiveTypes archiveType, ReplicationSheduler replicationSheduler )
 	{
-		// As above: ReplicationArchive is out with the external sync chain; nothing calls this.
-		throw new NotSupportedException( "ReplicationArchive" ); // return new ReplicationArchive( chanelId, archiveFramesWriterStream, archiveType, replicationSheduler );
+		return new ReplicationArchive( chanelId, archiveFramesWriterStream, archiveType, replicationSheduler );
 	}
 
 	public bool IsArchiveReadonly
