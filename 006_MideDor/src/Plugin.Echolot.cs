@@ -43,7 +43,7 @@ public class EcholotPlugin : IPlugin
                 24576,
                 "EcholotAudioPortName",
                 "EcholotAudioPortComment",
-                NetworkPortType.Recommended,
+                NetworkPortType.Tcp,
                 ProtocolType.Tcp
             );
 
@@ -89,9 +89,9 @@ public class EcholotPlugin : IPlugin
         regInfo.DevTypeBrandName = EcholotPlugin.BrandName;
 
         regInfo.Capabilities =
-              DevType_Capabilities.SupportsMultiChannelServer
-            | DevType_Capabilities.SecondStreamInDeviceSettings
-            | DevType_Capabilities.SupportsMediaStreamTransmit;
+              DevType_Capabilities.DevType_DoHaveMultipleChannels
+            | DevType_Capabilities.SupportsSubStream
+            | DevType_Capabilities.HasMediaStreams;
 
         regInfo.ExternalNetworkPortDescriptors =
             new List<ExternalNetworkPortDescriptor>()
@@ -108,9 +108,9 @@ public class EcholotPlugin : IPlugin
                 // IndexOutOfRangeException.
                 if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    cmpClass.StreamTypeMap[ChannelStreamTypes.FirstStream] =
+                    cmpClass.StreamTypeMap[ChannelStreamTypes.SubStreamA] =
                         typeof(EcholotSubStream);
-                    cmpClass.StreamTypeMap[ChannelStreamTypes.ThirdStream] =
+                    cmpClass.StreamTypeMap[ChannelStreamTypes.SubStreamC] =
                         typeof(EcholotSubStream);
                 }
                 return cmpClass;
@@ -124,11 +124,11 @@ public class EcholotPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(EcholotPlugin.EcholotSeriesGuid),
             StreamFormat = VideoStreamFormats.JPEG,
-            ConnectionType = NetworkConnectionTypes.ServerToServer,
+            ConnectionType = NetworkConnectionTypes.Tcp,
         };
         // This matches the two stream types mapped for JPEG: the first and the third.
         jpegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.FirstStream | ChannelStreamTypes.ThirdStream;
+            ChannelStreamTypes.SubStreamA | ChannelStreamTypes.SubStreamC;
         host.RegisterMediaStreamInfo(jpegInfo);
     }
 }
