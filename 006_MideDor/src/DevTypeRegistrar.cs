@@ -28,7 +28,7 @@ public static class DevTypeRegistrar
             DevTypeModelName = devModelName,
             DevTypeBrandName = devBrandName,
             //We can not detect ptz state for all devices/channels, so we think, that all cams may be ptz cams.
-            Capabilities = DevType_Capabilities.PtzCam | DevType_Capabilities.HasVideo | DevType_Capabilities.HasAudio | DevType_Capabilities.PTZCamWithoutConfig,
+            Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.Video | DevType_Capabilities.Audio | DevType_Capabilities.PTZCamWithoutConfig,
             SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(8000,1400),
             GetCameraService = (conParam, subParams) =>
             {

@@ -76,7 +76,7 @@ class SowaDevicePlugin : Gardalor.IPlugin
             SowaDevicePlugin.VendorName);
         // The Capabilities are assigned after the RegisterDeviceType call has already run.
         f.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.MoveMedia | 
-            Gardalor.IpDevices.Registration.DevType_Capabilities.MovePtz | 
+            Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
     }
 }
