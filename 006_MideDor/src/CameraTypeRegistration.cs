@@ -23,7 +23,7 @@ using System.Collections.Generic;
 					ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
 					{
 						NetworkPortCatalog.DefaultPortDescriptor,
-						DetectionNetworkPorts.CaldabexDetectionPort
+						CaldabexAlertPlugin.CaldabexPortDescriptor
 					},
 					SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711AOutputSoundCodec(320),
 					GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
