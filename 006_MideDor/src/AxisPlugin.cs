@@ -72,7 +72,7 @@ public class AxisPlugin : IPlugin
         // The model name is read from the static table, so a GUID missing there throws here.
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginName;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.AudioSupport;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.Audio;
         devTypeRegInfo.GetCameraService += (conParam, subParams) =>
         {
             var camService = 
@@ -141,7 +141,7 @@ public class AxisPlugin : IPlugin
         devTypeRegInfo.DevTypeBrandName = PluginName;
         // This model declares PTZ and two streams, and no discovery kit is given, so it is only
         // added by hand.
-        devTypeRegInfo.Capabilities = DevType_Capabilities.PTZSupport | DevType_Capabilities.TwoStreamsSupport | DevType_Capabilities.AssignedPorts;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.MultiStream | DevType_Capabilities.ExternalNetworkPorts;
         devTypeRegInfo.GetCameraService += (conParam, subParams) =>
         {
             var camService = new CameraService(conParam, subParams)

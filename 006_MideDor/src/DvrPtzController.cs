@@ -16,18 +16,18 @@ internal class DvrPtzController : PtzControllerBase
     private const int _defaultPtzSpeedMax = 8;
 
     private readonly int _channelNumber;
-    private PresetCollection _intellectPresets;
+    private PresetList _intellectPresets;
     private int _ptzControlSpeedMin;
     private int _ptzControlSpeedMax;
 
     public DvrPtzController(ConnectionParameters conParams)
         : base(conParams)
     {
-        _channelNumber = AnalystSettings.GetChannelNumberOneIfItIsZero(conParams);
+        _channelNumber = ConnectionHelper.GetChannelNumberOneIfItIsZero(conParams);
     }
 
 
-    public override void LoadCapabilities()
+    public override void Reinitialization()
     {
         RequestPtzGetPresets();
 
@@ -39,27 +39,27 @@ internal class DvrPtzController : PtzControllerBase
 
         // These flags are set to true whatever the caps response says. Only the speed limits are
         // taken from the device.
-        CameraCapabilities.ZoomSupports = 
-            CameraCapabilities.ManualFocusSupports = 
-            CameraCapabilities.ContiniousFocusSupports =
-            CameraCapabilities.ContiniousZoomSupports = true;
+        Capabilities.ZoomSupports = 
+            Capabilities.ManualFocusSupports = 
+            Capabilities.ContiniousFocusSupports =
+            Capabilities.ContiniousZoomSupports = true;
 
-        CameraCapabilities.SupportedContiniousMoveDirections = PanTiltDirection.Right | PanTiltDirection.Left |
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Right | PanTiltDirection.Left |
                                                                PanTiltDirection.Up | PanTiltDirection.Down |
-                                                               PanTiltDirection.LeftUp | PanTiltDirection.LeftDown |
-                                                               PanTiltDirection.RightUp | PanTiltDirection.RightDown;
+                                                               PanTiltDirection.UpLeft | PanTiltDirection.DownLeft |
+                                                               PanTiltDirection.UpRight | PanTiltDirection.DownRight;
     }
 
 
     public override string[] GetPresetsNames()
     {
-        return _intellectPresets.GetPresetNames();
+        return _intellectPresets.GetNames();
     }
 
 
     public override void SetPresetPosition(int presetIndex)
     {
-        int presetId = _intellectPresets.IndexToId(presetIndex);
+        int presetId = _intellectPresets.GetIdByIndex(presetIndex);
 
         string requestContent = $"<presetInfo><id>{presetId}</id></presetInfo>";
         WebRequestData body = new WebRequestData(requestContent);
@@ -73,9 +73,9 @@ internal class DvrPtzController : PtzControllerBase
     /// Maps the pan and tilt inputs to an action. Any action with no command name stops the camera
     /// rather than leaving it moving.
     /// </summary>
-    protected override void _PerionicAction(int p_x, int pan_image_proc)
+    protected override void MoveContinuous(int p_x, int pan_image_proc)
     {
-        PtzAction lAction = PtzActionMapper.Run(p_x, pan_image_proc);
+        PtzAction lAction = PtzCommandMapper.CalcPtzActionMath(p_x, pan_image_proc);
 
         string commandName;
         if (commandNamesByPtzAction.TryGetValue(lAction, out commandName))
@@ -89,22 +89,22 @@ internal class DvrPtzController : PtzControllerBase
         }
     }
 
-    protected override void StartZoomOut(int p_x)
+    protected override void ZoomOutContinuous(int p_x)
     {
         SendPtzControlCommand("ZoomOut", p_x);
     }
 
-    protected override void StartZoomIn(int p_x)
+    protected override void ZoomInContinuous(int p_x)
     {
         SendPtzControlCommand("ZoomIn", p_x);
     }
 
-    protected override void StartFocusNear(int p_y)
+    protected override void FocusNearContinuous(int p_y)
     {
         SendPtzControlCommand("Near", p_y);
     }
 
-    protected override void StartFocusFar(int p_y)
+    protected override void FocusFarContinuous(int p_y)
     {
         SendPtzControlCommand("Far", p_y);
     }
@@ -119,12 +119,12 @@ internal class DvrPtzController : PtzControllerBase
     /// The presetId group matches only digits, so Convert.ToInt32 can fail only on overflow, and
     /// that exception leaves RequestPtzGetPresets.
     /// </summary>
-    private static PresetInfo BuildIntellectPreset(Match match)
+    private static PtzPreset BuildIntellectPreset(Match match)
     {
         var strPresetId = match.Groups["presetId"].Value;
         var id = Convert.ToInt32(strPresetId);
         var name = match.Groups["presetName"].Value;
-        var preset = new PresetInfo(id, name);
+        var preset = new PtzPreset(id, name);
         return preset;
     }
 
@@ -146,7 +146,7 @@ internal class DvrPtzController : PtzControllerBase
         }
         catch
         {
-            Logger.WriteError($"Cannot find field/value for {fieldName}");
+            Logger.LogError($"Cannot find field/value for {fieldName}");
         }
 
         return -1;
@@ -161,7 +161,7 @@ internal class DvrPtzController : PtzControllerBase
             _ptzControlSpeedMin = _defaultPtzSpeedMin;
             _ptzControlSpeedMax = _defaultPtzSpeedMax;
 
-            Logger.WriteError("Get an empty response on DVR PTZ capabilities");
+            Logger.LogError("Get an empty response on DVR PTZ capabilities");
             return;
         }
 
@@ -183,7 +183,7 @@ internal class DvrPtzController : PtzControllerBase
         string response =  MakeIntellectRequest(commandPath);
         if (String.IsNullOrWhiteSpace(response))
         {
-            _intellectPresets = new PresetCollection(new PresetInfo[0]);
+            _intellectPresets = new PresetList(new PtzPreset[0]);
             return;
         }
 
@@ -191,7 +191,7 @@ internal class DvrPtzController : PtzControllerBase
         // the matched items only.
         var matches = _presetsRegex.Matches(response).Cast<Match>();
         var presets = matches.Select(BuildIntellectPreset).ToArray();
-        _intellectPresets = new PresetCollection(presets);
+        _intellectPresets = new PresetList(presets);
     }
 
     /// <summary>
@@ -205,7 +205,7 @@ internal class DvrPtzController : PtzControllerBase
         // magnitude is sent.
         speed = Math.Abs(speed);
 
-        int actualSpeed = IsIntersectGivenRange(speed, _ptzControlSpeedMin, _ptzControlSpeedMax, false);
+        int actualSpeed = ScaleSpeed(speed, _ptzControlSpeedMin, _ptzControlSpeedMax, false);
 
         string requestContent = $"<actionInfo><speed>{actualSpeed}</speed></actionInfo>";
         WebRequestData body = new WebRequestData(requestContent);
@@ -219,7 +219,7 @@ internal class DvrPtzController : PtzControllerBase
     {
         var uri = new RequestSettings(ConParams, commandPath);
         var request = WebRequestFactory.CreateGetRequest(uri);
-        var result = CameraHttpClient4.ExecuteRequest(request, body, null, null);
+        var result = CgiExecutor.ExecuteText(request, body, null, null);
         return result;
     }
 
@@ -231,12 +231,12 @@ internal class DvrPtzController : PtzControllerBase
     {
         switch (action)
         {
-            case PtzAction.Left:
-            case PtzAction.Right:
+            case PtzAction.MoveLeft:
+            case PtzAction.MoveRight:
                 return Math.Abs(x);
 
-            case PtzAction.Up:
-            case PtzAction.Down:
+            case PtzAction.MoveUp:
+            case PtzAction.MoveDown:
                 return Math.Abs(panImageProc);
                 
             default:
@@ -264,13 +264,13 @@ internal class DvrPtzController : PtzControllerBase
     private static readonly Dictionary<PtzAction, string> commandNamesByPtzAction =
         new Dictionary<PtzAction, string>()
         {
-            { PtzAction.Up, "Up"},
-            { PtzAction.Down, "Down"},
-            { PtzAction.Left, "Left"},
-            { PtzAction.Right, "Right"},
-            { PtzAction.LeftUp, "LeftUp"},
-            { PtzAction.RightUp, "RightUp"},
-            { PtzAction.LeftDown, "LeftDown"},
-            { PtzAction.RightDown, "RightDown"}
+            { PtzAction.MoveUp, "Up"},
+            { PtzAction.MoveDown, "Down"},
+            { PtzAction.MoveLeft, "Left"},
+            { PtzAction.MoveRight, "Right"},
+            { PtzAction.MoveLeftUp, "LeftUp"},
+            { PtzAction.MoveRightUp, "RightUp"},
+            { PtzAction.MoveLeftDown, "LeftDown"},
+            { PtzAction.MoveRightDown, "RightDown"}
         };
 }

@@ -9,7 +9,7 @@ using Basic.Utils.Network;
 	/// RTSP H.264 substream for a camera that is reached on the fixed RTSP port and path set in the
 	/// constructor; snapshots and a separate authentication path are not used.
 	/// </summary>
-	public class RtspH264SubStream : RtspAudioStreamBase
+	public class RtspH264SubStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 	{
         #region Инициализация
 
@@ -17,24 +17,24 @@ using Basic.Utils.Network;
         {
             // The whole address is the fallback, so an address with no host part gives the raw
             // address string as the host.
-            host = NetworkAddressHelper.GetAddressPart( conParams.Address, AddressPart.Host, conParams.Address );
+            ipAddress = NetworkAddressHelper.GetAddressPart( conParams.Address, AddressPart.Host, conParams.Address );
             // The RTSP port is always 554, whatever port is given in the address.
-            rtspPort = 554;
+            port = 554;
 
-            Path2 = @"/rtsph264"; 
+            auxiliaryText = @"/rtsph264"; 
         }
 
         #endregion
 
         #region Реализация абстрактных методов
         
-        protected override string GetSnapshotPath()
+        protected string GetSnapshotPath()
 		{
 			// Null means this stream offers no snapshot URL.
 			return null;
 		}
 
-		protected override string GetAuthenticationPath()
+		protected string GetAuthenticationPath()
 		{
 			return null;
 		}
