@@ -1,5 +1,5 @@
 internal class IsapiChannelProvider : IsapiBaseProvider {
-    public IsapiChannelProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, ICgiCommandExecutor cgiCommandExecutor = null) : base(conParams, cgiCommandExecutor) {
+    public IsapiChannelProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, CgiWebClient cgiCommandExecutor = null) : base(conParams, cgiCommandExecutor) {
     }
     /// <summary>
     /// Lists proxied input channels, falling back to the base listing when the response is empty or
