@@ -55,26 +55,26 @@ internal class PsiaPtzControl : PtzControllerBase
     {
         // With a channel of 3 and RootPath "/PSIA" this gives "/PSIA/PTZ/channels/3"; {0} is
         // filled later.
-        get { return _channelProvider.RootPath + PtzPath + @"/channels/{0}"; }
+        get { return _channelProvider.GetHttpBaseAddress + PtzPath + @"/channels/{0}"; }
     }
 
     protected virtual string ContinuousMoveUrlFormat
     {
-        get { return _channelProvider.RootPath + PtzPath + @"/channels/{0}/continuous"; }
+        get { return _channelProvider.GetHttpBaseAddress + PtzPath + @"/channels/{0}/continuous"; }
     }
 
     protected virtual string PresetsUrlFormat
     {
-        get { return _channelProvider.RootPath + PtzPath + @"/channels/{0}/presets"; }
+        get { return _channelProvider.GetHttpBaseAddress + PtzPath + @"/channels/{0}/presets"; }
     }
 
     protected virtual string HomePositionUrlFormat
     {
-        get { return _channelProvider.RootPath + PtzPath + @"/channels/{0}/homeposition/goto"; }
+        get { return _channelProvider.GetHttpBaseAddress + PtzPath + @"/channels/{0}/homeposition/goto"; }
     }
     protected virtual string PresetGotoUrlFormat
     {
-        get { return _channelProvider.RootPath + PtzPath + @"/channels/{0}/presets/{1}/goto"; }
+        get { return _channelProvider.GetHttpBaseAddress + PtzPath + @"/channels/{0}/presets/{1}/goto"; }
     }
 
     #endregion
@@ -83,7 +83,7 @@ internal class PsiaPtzControl : PtzControllerBase
 
     protected virtual string FocusUrlFormat
     {
-        get { return _channelProvider.RootPath + @"/System/Video/inputs/channels/{0}/focus"; }
+        get { return _channelProvider.GetHttpBaseAddress + @"/System/Video/inputs/channels/{0}/focus"; }
     }
 
     protected virtual string FocusBodyFormat
@@ -109,9 +109,9 @@ internal class PsiaPtzControl : PtzControllerBase
 
     public override void Reinitialization()
     {
-        PtzCapabilities2.ContiniousFocusSupports = PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.ContiniousFocusSupports = Capabilities.ManualFocusSupports = true;
+        Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = true;
+        Capabilities.HomePositionSupports = true;
 
         // Channel 0 is sent as 1, so a zero channel number still addresses the first PTZ channel.
         string channelUrl = string.Format(ChannelUrlFormat, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams));
@@ -185,14 +185,14 @@ internal class PsiaPtzControl : PtzControllerBase
     {
         // Presets and the name map must come from the same call; GetPresetId indexes Presets and
         // then looks the name up in the map.
-        Presets = _getPresetsList();
-        return Presets;
+        PresetNames = _getPresetsList();
+        return PresetNames;
     }
 
     protected virtual int GetPresetId(int presetIndex)
     {
         // Throws if the index is out of range or the presets were never loaded.
-        return _mideDorPresets[Presets[presetIndex]];
+        return _mideDorPresets[PresetNames[presetIndex]];
     }
     
     public override void SetPresetPosition(int presetIndex)
@@ -275,17 +275,17 @@ internal class PsiaPtzControl : PtzControllerBase
     protected void SendRequest(string commandPath, string bodyString = "")
     {
         CgiRequest2 webClient = new CgiRequest2(ConParams, commandPath);
-        webClient.SetDigestAuthentication(true);
-        WebPostDataStr webPostData = new WebPostDataStr(bodyString);
-        var webRequest = WebRequestFactory.CreatePostWebRequest(webClient);
-        HttpCommandSender.SendRequest(webRequest, webPostData, null, null);
+        webClient.SetAuthenticationType(WebRequestAuthenticationType.Digest);
+        WebRequestData webPostData = new WebRequestData(bodyString);
+        var webRequest = WebRequestFactory.CreatePostRequest(webClient);
+        CgiExecutor.ExecuteText(webRequest, webPostData, null, null);
     }
 
     protected string ExecuteGet(string commandPath)
     {
         var manager = new CgiRequest2(ConParams, commandPath);
         var request = WebRequestFactory.CreateWebRequest(manager);
-        var result = HttpCommandSender.SendRequest(request, null, null, null);
+        var result = CgiExecutor.ExecuteText(request, null, null, null);
         return result;
     }
 
@@ -300,22 +300,22 @@ internal class PsiaPtzControl : PtzControllerBase
         {
             // Diagonal moves get a first scaling pass with a different range; the next block then
             // scales both axes again.
-            pan = base.Val(pan, 100, 30, 100, 1, true);
-            tilt = base.Val(tilt, 100, 30, 100, 1, true);
+            pan = base.ConvertCamSpeed(pan, 100, 30, 100, 1, true);
+            tilt = base.ConvertCamSpeed(tilt, 100, 30, 100, 1, true);
         }
 
         // Zero axes are left at 0 so a stopped axis is never scaled into motion.
         if (pan != 0 || tilt != 0)
         {
-            pan = base.Val(pan, 60, 12, 100, 1, true);
-            tilt = base.Val(tilt, 60, 12, 100, 1, true);
+            pan = base.ConvertCamSpeed(pan, 60, 12, 100, 1, true);
+            tilt = base.ConvertCamSpeed(tilt, 60, 12, 100, 1, true);
         }
 
         // Zero zoom keeps the default format, which derived classes may override to omit zoom.
         string bodyFormat = DefaultPtzBodyFormat;
         if (zoom != 0)
         {
-            zoom = base.Val(zoom, 60, 12, 100, 1, true);
+            zoom = base.ConvertCamSpeed(zoom, 60, 12, 100, 1, true);
             bodyFormat = PtzBodyFormat;
         }
         string bodyString = string.Format(bodyFormat, pan, tilt, zoom);
@@ -326,7 +326,7 @@ internal class PsiaPtzControl : PtzControllerBase
     {
         if (focus != 0)
         {
-            focus = base.Val(focus, 60, 12, 100, 1, true);
+            focus = base.ConvertCamSpeed(focus, 60, 12, 100, 1, true);
         }
         string reqStr = string.Format(FocusBodyFormat, focus);
         return reqStr;

@@ -306,6 +306,10 @@ namespace Gardalor.IpDevices.Registration
         RtspMulticast = 1 << 8,
         /// <summary>RTSP tunnelled over HTTP (006 SeeCom's Plugin.2.cs; nothing reads it or fixes a bit: bit 9).</summary>
         StandardRtspOverHttp = 1 << 9,
+        /// <summary>Over the camera's HTTP API (006 PsiaCameraPlugin's media streams; nothing reads it or fixes a bit: bit 10).</summary>
+        Axis = 1 << 10,
+        /// <summary>Found through WS-Discovery (006 PsiaCameraPlugin's media streams; nothing reads it or fixes a bit: bit 11).</summary>
+        DiscoveryWS = 1 << 11,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
