@@ -15,7 +15,7 @@ public class SoundSubStreamProvider :
     {
         // Audio samples from the camera are read as little-endian.
         StreamOptions4.BitOrder = GBitOrder.LittleEndian;
-        StreamOptions4.SetEnabled(true);
+        StreamOptions4.UseKeepAlive = true;
     }
 
     protected override PsiaChannelProvider CreateStreamClient()
