@@ -1,4 +1,5 @@
 using Gardalor.IpDevices.Storage.Archive;
+using LegacyArchiveFragmentReader = ArchiveFragmentReader3;
 using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
@@ -16,7 +17,7 @@ internal class ArchiveFragmentReader5 : ArchiveProviderBase
     }
     public override List<ArchiveFragment> GetArchiveFragments(DateTime begin, DateTime end)
     {
-        return _RecordsReader.ReadArchiveFragments(begin, end);
+        return _RecordsReader.GetArchiveFragments(begin, end);
     }
 }
 
@@ -30,7 +31,7 @@ public class RecordsUrlBuilder : LegacyArchiveFragmentReader
     /// the device gets its local wall-clock time as seconds. For example, 12:00 UTC in a UTC+3 zone
     /// is sent as the timestamp for 15:00.
     /// </summary>
-    internal override string BuildRecordsUrl(DateTime begin, DateTime end, TimeZoneInfo timeZone)
+    internal override string BuildRecordSearchUrl(DateTime begin, DateTime end, TimeZoneInfo timeZone)
     {
         DateTime localBegin = TimeZoneInfo.ConvertTimeFromUtc(begin, timeZone);
         DateTime localEnd = TimeZoneInfo.ConvertTimeFromUtc(end, timeZone);
@@ -56,6 +57,6 @@ public class ArchiveSubStream3 : ArchiveStreamBase4
     }
     protected override List<ArchiveFragment> GetArchiveFragments(DateTime begin, DateTime end)
     {
-        return _RecordsReader.ReadArchiveFragments(begin, end);
+        return _RecordsReader.GetArchiveFragments(begin, end);
     }
 }

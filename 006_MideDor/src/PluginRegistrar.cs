@@ -25,7 +25,7 @@ public static class PluginRegistrar
             GetDiscoveryKit = () => discoveryKit,
             Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.EventStreamSupported | DevType_Capabilities.Archive
                 | DevType_Capabilities.AgeCommand | DevType_Capabilities.ExternalNetworkPorts,
-            StorageType = DeviceStorageType.Embedded,
+            StorageType = DeviceStorageType.OnDevice,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor },
             GetCameraService = (conParams, subParams) =>
             {

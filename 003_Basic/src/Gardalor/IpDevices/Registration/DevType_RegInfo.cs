@@ -324,6 +324,8 @@ namespace Gardalor.IpDevices.Registration
         MacroscopMpeg4_CompressionRate = 1L << 10,
         // The Hanwha WiseNet type's (006 HanwhaWiseNetPlugin.cs) extra parameter, twice a stream; nothing reads it.
         Mode = 5,
+        // The Hillo type's (006 PluginRegistrar.cs) extra parameter, twice a stream; nothing reads it: the next free value.
+        Resolution = 6,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
