@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 /// Multicast finder that sends a fixed search packet and builds one device entry per reply, with
 /// the web port taken from the reply body.
 /// </summary>
-internal class DHDiscovery3 : DeviceFinderBase
+internal class DHDiscovery3 : MulticastDiscoveryFinder
 {
 	public const string DiscoveryResponseKey = "BelravioDiscoveryResponseKey";
 
@@ -122,7 +122,7 @@ internal class DHDiscovery3 : DeviceFinderBase
 
 	private readonly Regex HttpPortRegex = new Regex("HttpPort\\\"\\s*:\\s*(?<httpPort>\\d+)", RegexOptions.IgnoreCase);
 
-	protected override byte[] RequestPayload
+	protected override byte[] SearchPayload
 	{
 		get
 		{
@@ -130,7 +130,7 @@ internal class DHDiscovery3 : DeviceFinderBase
 		}
 	}
 
-	protected override string ErrorMessage
+	protected override string ServiceName
 	{
 		get
 		{
@@ -138,15 +138,14 @@ internal class DHDiscovery3 : DeviceFinderBase
 		}
 	}
 
-	public override string Name
+	public override string GetName()
 	{
-		get
 		{
 			return "BelravioDeviceFinder";
 		}
 	}
 
-	protected override int DiscoveryPort
+	protected override int MulticastPort
 	{
 		get
 		{
@@ -154,7 +153,7 @@ internal class DHDiscovery3 : DeviceFinderBase
 		}
 	}
 
-	protected override string MulticastAddress
+	protected override string MulticastGroupAddress
 	{
 		get
 		{
@@ -162,11 +161,11 @@ internal class DHDiscovery3 : DeviceFinderBase
 		}
 	}
 
-	protected override void PrepareUdpClient()
+	protected override void OnSearchStarting()
 	{
 		// Binds the same local port the devices answer on; only one finder per host can hold it at
 		// a time.
-		this.discoverySocket = new UdpClient(LOCAL_PORT)
+		this.udpClient = new UdpClient(LOCAL_PORT)
 		{
 			Client = 
 			{
