@@ -9,12 +9,12 @@ using Gardalor.RealTimeFrameProviding;
 public abstract class ChannelStreamSourceBase : CameraStreamBase
 {
 	protected int channelIndex;
-	protected H264FrameParser frameDispatcher = new H264FrameParser();
+	protected H264FrameAssembler3 frameDispatcher = new H264FrameAssembler3();
 
 	public ChannelStreamSourceBase(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
-		frameDispatcher.FrameReceived = new H264FrameParser.FrameReceivedHandler(OnH264Frame);
+		frameDispatcher.FrameReceived = new H264FrameAssembler3.FrameReceivedHandler(OnH264Frame);
 
 		channelIndex = conParams.ChannelNum;
 		if (conParams.IsMultiChannelServer)
@@ -32,7 +32,7 @@ public abstract class ChannelStreamSourceBase : CameraStreamBase
 	public ChannelStreamSourceBase(ConnectionParameters conParams, ArchiveSubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
-		frameDispatcher.FrameReceived = new H264FrameParser.FrameReceivedHandler(OnH264Frame);
+		frameDispatcher.FrameReceived = new H264FrameAssembler3.FrameReceivedHandler(OnH264Frame);
 
 		channelIndex = conParams.ChannelNum;
 		if (conParams.IsMultiChannelServer)
@@ -62,6 +62,6 @@ public abstract class ChannelStreamSourceBase : CameraStreamBase
 	protected virtual void OnH264Frame(RawH264Frame frame)
 	{
 		SetTimeStampUtc(frame);
-		OnVideoFrame(frame);
+		PushFrame(frame);
 	}
 }

@@ -47,14 +47,14 @@ internal class PlateEventProvider : CameraStreamBase
             return;
         }
 
-        while (!token.IsCancellationRequested && !StopRequested)
+        while (!token.IsCancellationRequested && !isRunning)
         {
             try
             {
                 _detector.ProcessPlates(token);
                 // Pacing only follows a successful poll; after an exception the loop retries at
                 // once.
-                _pacer.Wait();
+                _pacer.WaitIfNeeded();
             }
             catch (Exception ex)
             {
@@ -91,7 +91,7 @@ internal class PlateEventProvider : CameraStreamBase
         {
             return true;
         }
-        Logger.LogInfo("Camera does not support ISAPI/Traffic. Use ISAPI/ITC");
+        Logger.WriteInfo("Camera does not support ISAPI/Traffic. Use ISAPI/ITC");
         return false;
     }
 }

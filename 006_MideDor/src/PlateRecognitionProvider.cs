@@ -5,6 +5,11 @@ using Basic.Device.Analysts.Events;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Pattern;
 using Gardalor.RealTimeFrameProviding;
+using AlarmSession = HttpStreamClient;
+using ChunkReader3 = PatternParser2;
+using IChunkReaderFactory = FrameAssembler;
+using ChunkReaderFactory = ParserFactoryImpl;
+using MultipartBorderParser = PatternParser3;
 
 internal class PlateRecognitionProvider : PlateDetectorBase
 {
@@ -20,15 +25,15 @@ internal class PlateRecognitionProvider : PlateDetectorBase
 	public override bool Initialize()
 	{
 		base.Initialize();
-		iDataStream?.Dispose();
+		iDataStream?.Close();
 		iDataStream = PicUploadClientFactory.InitializeHttpClient(ConParams, Credential);
 
 		// The request must be sent before the response stream is read and framed.
-		iDataStream.SendMessage();
+		iDataStream.Open();
 		// Messages are framed from a JPEG start marker to the closing alert tag, with both borders
 		// kept so image and XML stay in the chunk.
-		MultipartBorderParser queue = new MultipartBorderParser(iDataStream.GetStream(), messageDetectingSequence, messageEndSequence, IncomingBorder.Both);
-		eventStream = eventStreamPacker.InitializeQueuePacker<ChunkReader3>(queue);
+		MultipartBorderParser queue = new MultipartBorderParser(iDataStream.ResponseStream, messageDetectingSequence, messageEndSequence, IncomingBorder.Both);
+		eventStream = eventStreamPacker.CreateParser<ChunkReader3>(queue);
 		return true;
 	}
 
@@ -38,7 +43,7 @@ internal class PlateRecognitionProvider : PlateDetectorBase
 		ByteDataChunk xmlData;
 		try
 		{
-			xmlData = eventStream.GetNextItem(stopToken);
+			xmlData = eventStream.ReadChunk(stopToken);
 		}
 		catch (System.IO.EndOfStreamException)
 		{
@@ -72,7 +77,7 @@ internal class PlateRecognitionProvider : PlateDetectorBase
 	/// </summary>
 	public override void Stop()
 	{
-		iDataStream?.Dispose();
+		iDataStream?.Close();
 	}
 
 	private AlarmSession iDataStream;

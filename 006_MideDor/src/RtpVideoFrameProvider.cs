@@ -9,11 +9,11 @@ using Gardalor.RealTimeFrameProviding;
 
 public abstract class RtpVideoFrameProvider : FrameProviderBase3
 {
-	protected Mpeg4StreamParser Mpeg4Parser = new Mpeg4StreamParser();
+	protected Mpeg4FrameParser5 Mpeg4Parser = new Mpeg4FrameParser5();
 
 	public RtpVideoFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
 	{
-		Mpeg4Parser.FrameReceived = new Mpeg4StreamParser.FrameReceivedHandler(OnVideoFrame);
+		Mpeg4Parser.FrameReceived = new Mpeg4FrameParser5.FrameHandler(OnVideoFrame);
 	}
 
 	protected override bool OpenStream(CancellationToken token)

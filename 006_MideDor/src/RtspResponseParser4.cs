@@ -3,6 +3,7 @@ using System.IO;
 using MideDor.DevCon.CNB.Basic.RTP.Core;
 using System.Text.RegularExpressions;
 using Basic;
+using Deprecated = Basic.Deprecated;
 
 public class RtspResponseParser4 : RtspParserBase5
 {

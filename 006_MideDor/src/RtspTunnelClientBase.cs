@@ -121,7 +121,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 ClientInfo.UserAgent,                                                   // 3: User-Agent
                 Username,                                                               // 4: Хост камеры
                 Port,                                                                   // 5: Порт камеры
-                Base64Encoder.Encode(                                                   // 6: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 6: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
 
             /////////////////////////////////////////////
@@ -139,7 +139,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 "32767 ",// CommandLength                                               // 3: Длина всего POST-запроса.
                 ClientInfo.UserAgent,                                                   // 4: User-Agent
                 Username,                                                               // 5: Хост камеры
-                Base64Encoder.Encode(                                                   // 6: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 6: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
 
             /////////////////////////////////////////////
@@ -178,7 +178,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
             // The status code is the token after the "HTTP/1." prefix, for example "200" in
             // "HTTP/1.1 200 OK". If the token is not numeric, Convert.ToInt32 throws, and the
             // outer catch returns false.
-            string stat = HeaderParser.GetFieldValue(response, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
+            string stat = TextParser.GetFieldValue(response, HttpVersion, new char[] { ' ' }, new char[] { ' ' });
             if (stat == string.Empty || Convert.ToInt32(stat) != 200) return false;
 
             ///////////////////////////////////////////////// Start of the POST connection.
@@ -286,10 +286,10 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 Password,                                                               // 1: URL
                 CSeq++,                                                                 // 2: CSeq
                 ClientInfo.UserAgent,                                                   // 3: User-Agent
-                Base64Encoder.Encode(                                                   // 4: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 4: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
 
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     /// <summary>
@@ -301,7 +301,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
     {
         // The token after "RTSP/1.0" is the status code. Anything other than 200 fails. A
         // non-numeric status makes Convert.ToInt32 throw, and that exception is not caught here.
-        string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (status == string.Empty || Convert.ToInt32(status) != 200) return false;
 
         return true;
@@ -322,10 +322,10 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 StreamState.VideoTrackId,                                               // 1: Track 
                 CSeq++,                                                                 // 2: CSeq
                 ClientInfo.UserAgent,                                                   // 3: User-Agent
-                Base64Encoder.Encode(                                                   // 4: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 4: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
 
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     /// <summary>
@@ -337,7 +337,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
     {
         // Only the status is checked here. Subclasses parse the transport and session data after
         // this check passes.
-        string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (status == string.Empty || Convert.ToInt32(status) != 200) return false;
 
         return true;
@@ -366,10 +366,10 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 CSeq++,                                                                 // 3: CSeq
                 ClientInfo.UserAgent,                                                   // 4: User-Agent
                 StreamState.SessionId,                                                  // 5: Session ID. (SessionIDValue)
-                Base64Encoder.Encode(                                                   // 6: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 6: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
 
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     /// <summary>
@@ -381,7 +381,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
     {
         // Only the status is checked here. Subclasses read the audio interleaved channels after
         // this check passes.
-        string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (status == string.Empty || Convert.ToInt32(status) != 200) return false;
 
         return true;
@@ -401,10 +401,10 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 CSeq++,                                                                 // 2: CSeq
                 ClientInfo.UserAgent,                                                   // 3: User-Agent
                 StreamState.SessionId,                                                  // 4: Session ID
-                Base64Encoder.Encode(                                                   // 5: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 5: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
         
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     /// <summary>
@@ -415,7 +415,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
     protected override bool ParsePlayResponse(string response)
     {
         // This is the same 200-only rule as for the other replies.
-        string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (status == string.Empty || Convert.ToInt32(status) != 200) return false;
 
         return true;
@@ -435,10 +435,10 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
                 CSeq++,                                                                 // 2: CSeq
                 ClientInfo.UserAgent,                                                   // 3: User-Agent
                 StreamState.SessionId,                                                  // 4: Session ID
-                Base64Encoder.Encode(                                                   // 5: Закодированные логин и пароль или пусто
+                BitConverterHelper.ToBase64Ascii(                                                   // 5: Закодированные логин и пароль или пусто
                 string.Format("{0}:{1}", Host, Path)));
 
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     /// <summary>
@@ -449,7 +449,7 @@ public abstract class RtspTunnelClientBase : RtspClientBase13
     protected override bool ParseTeardownResponse(string response)
     {
         // This is the same 200-only rule. A non-200 reply makes the call return false.
-        string status = HeaderParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
+        string status = TextParser.GetFieldValue(response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
         if (status == string.Empty || Convert.ToInt32(status) != 200) return false;
 
         return true;

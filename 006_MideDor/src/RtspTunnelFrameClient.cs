@@ -6,6 +6,8 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.Video;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
+using RtpStreamParameters = PendingFrameRecord;
+using InterleavedPacketReader2 = InterleavedPacketReader3;
 
 /// <summary>
 /// Класс для обслуживания одной камеры (ande).
@@ -131,7 +133,7 @@ public class RtspTunnelFrameClient : RtspTunnelClientBase
             // The reader uses the GET socket, because the tunnel delivers media on it. ReadPackets
             // blocks until the token is cancelled or the stream ends.
             InterleavedPacketReader2 reader = new InterleavedPacketReader2(GetConnection.GetStream(), streams);
-            reader.ReadPackets(cancellationToken);
+            reader.ReadInterleavedFrames(cancellationToken);
         }
         else throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");
     }

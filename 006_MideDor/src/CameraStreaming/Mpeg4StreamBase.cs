@@ -9,31 +9,31 @@ namespace CameraStreaming
 {
     public abstract class Mpeg4StreamBase : FrameDispatcher
     {
-        protected Mpeg4FrameParser frameParser = new Mpeg4FrameParser();
+        protected Mpeg4FrameParser5 frameParser = new Mpeg4FrameParser5();
 
         public Mpeg4StreamBase(ConnectionParameters connectionSettings, SubStreamParameters newSettings)
             : base(connectionSettings, newSettings)
         {
-            frameParser.FrameParsed = OnMpeg4FrameReceived;
+            frameParser.FrameReceived = OnMpeg4FrameReceived;
         }
 
         protected override bool OpenStream(CancellationToken cancellationToken)
         {
             frameParser.Reset();
 
-            VideoStreamId = Guid.NewGuid();
-            VideoFrameIndex = 0;
-            AudioStreamId = Guid.NewGuid();
-            AudioFrameIndex = 0;
+            StreamId = Guid.NewGuid();
+            FrameTimestamp = 0;
+            MetadataStreamId = Guid.NewGuid();
+            MetadataTimestamp = 0;
 
             return true;
         }
 
         protected void OnMpeg4FrameReceived(RawMPEG4Frame f)
         {
-            FrameDispatcher.InitializeFrame(f);
+            FrameDispatcher.PublishRawFrame(f);
 
-            base.OnFrameReceived(f);
+            base.PushFrame(f);
         }
     }
 }
