@@ -10,6 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Device.Storage.Archive;
 using Basic.Parsing.TransportLevel.Pattern;
+using NalUnitValidator = H264VideoCodec;
 
 // ReSharper disable once CheckNamespace
 namespace Gardalor.IpDevices
@@ -89,7 +90,7 @@ namespace Gardalor.IpDevices
 
             try
             {
-                PlaybackStream playback = PlaybackStream.StartPlayback(ConParams, ServiceLocator, startTimeDeviceLocal, endTimeDeviceLocal);
+                PlaybackStream playback = PlaybackStream.StartPlayback(ConParams, frameAssembler, startTimeDeviceLocal, endTimeDeviceLocal);
 
                 while (!base.isRunning && !token.IsCancellationRequested)
                 {

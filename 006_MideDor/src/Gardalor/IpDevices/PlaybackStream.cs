@@ -15,6 +15,9 @@ using Basic.Device.Storage;
 using Basic.Device.Storage.Archive;
 using Basic.Parsing.TransportLevel.Pattern;
 using Basic.Utils.Cgi;
+using ChunkReader3 = PatternParser2;
+using IChunkReaderFactory = FrameAssembler;
+using MultipartBorderParser = PatternParser3;
 
 // ReSharper disable once CheckNamespace
 namespace Gardalor.IpDevices
@@ -34,8 +37,8 @@ namespace Gardalor.IpDevices
             // The start code is used as both the opening and closing border, so each chunk runs
             // from one start code to the next.
             MultipartBorderParser streamSource = new MultipartBorderParser(stream, NalHeader,
-                NalHeader, IncomingBorder.At);
-            _chunkReader = readerFactory.CreateReader<ChunkReader3>(streamSource);
+                NalHeader, IncomingBorder.First);
+            _chunkReader = readerFactory.CreateParser<ChunkReader3>(streamSource);
         }
 
         public static PlaybackStream StartPlayback(ConnectionParameters conParams, IChunkReaderFactory parserFactory, DateTime startDateTimeDeviceLocal, DateTime endDateTimeDeviceLocal)
@@ -63,7 +66,7 @@ namespace Gardalor.IpDevices
         {
             CgiRequest2 requestInfo =
                 new CgiRequest2(conParams, "/action/stream?subject=playback");
-            requestInfo.WithAuthentication(WebRequestAuthenticationType.Basic);
+            requestInfo.SetAuthenticationType(WebRequestAuthenticationType.Basic);
             string playbackMessage = string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><request><playback><chn>0</chn><date>{0:yyyyMMdd}</date><begin>{1}</begin><end>{2}</end></playback></request>", archiveFragmentDateDeviceLocal, startTimeInSecondsOfDay, endTimeInSecondsOfDay);
             byte[] data = Encoding.UTF8.GetBytes(playbackMessage);
 
