@@ -51,7 +51,7 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 	{
 		if (_videoClient != null)
 		{
-			_videoClient.FrameArrived -= OnVideoFrame;
+			_videoClient.FrameReceived -= PushFrame;
 		}
 
 		if (_encodedJpeg != null)
@@ -64,10 +64,10 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 	protected override void PlaybackLoop(CancellationToken ct)
 	{
 		_videoClient = new VideoStreamDecoder(memoryManager);
-		_videoClient.FrameArrived += OnVideoFrame;
+		_videoClient.FrameReceived += PushFrame;
 		try
 		{
-			while (!IsDisconnectRequested)
+			while (!isRunning)
 			{
 				// Reset before each connect so the stall check does not time out immediately on
 				// reconnect.
@@ -104,7 +104,7 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 			return true;
 		}
 		
-		return IsDisconnectRequested;
+		return isRunning;
 	}
 
 	private unsafe void OnRawTemperatures(IntPtr temps, uint width, uint height)
@@ -127,7 +127,7 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 			_lastMessage = DateTime.UtcNow;
 
 			var ev = new TemperatureMeasurementDeviceEvent(values);
-			PublishEvent(ev);
+			RaiseEvent(ev);
 		}
 		catch (Exception ex)
 		{
@@ -163,7 +163,7 @@ internal class MobotixThermalFrameProvider : CameraStreamBase
 
 				bitmap.Save(_writeStream, _myJpegCodecInfo, _myEncoderParams);
 
-				_videoClient.ProcessFrame(
+				_videoClient.Submit(
 					_encodedJpeg.Buffer,
 					_encodedJpeg.Offset,
 					(int)_writeStream.Position,
