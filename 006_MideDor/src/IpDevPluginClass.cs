@@ -91,7 +91,7 @@ public class AmatekPlugin : IPlugin
             DiscoveryKit discoveryKit = new DiscoveryKit();
             // Only the brand is verified here; SkipModelCheck lets any model of the brand match,
             // so the null model pattern is never consulted.
-            discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(BrandPattern, null, RegexVerificationFlags.SkipModelCheck));
+            discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(BrandPattern, null, RegexVerificationFlags.BrandVerificationOnly));
             // Discovery tries these credentials when it probes found devices.
             discoveryKit.AuthInformation = new NetworkCredential("admin", "admin");
             return discoveryKit;
@@ -123,10 +123,10 @@ public class AmatekPlugin : IPlugin
         ptzDevTypeRegInfo.DevTypeBrandName = BrandName;
         // ChannelQuantity_2 permits a second substream; the camera service below only reads
         // subParams[1] when exactly two are given.
-        ptzDevTypeRegInfo.Capabilities = DevType_Capabilities.Audiovideo |
+        ptzDevTypeRegInfo.Capabilities = DevType_Capabilities.Audio | DevType_Capabilities.Video |
                                          DevType_Capabilities.ControlableViaDevCon |
                                          DevType_Capabilities.ChannelQuantity_2 |
-                                         DevType_Capabilities.MD_DetectsMotion |
+                                         DevType_Capabilities.MotionDetection |
                                          DevType_Capabilities.PTZ;
         //описание внешних сетевых портов
         ptzDevTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { OnvifPortDescriptor, NetworkPortCatalog.DefaultPortDescriptor };
@@ -134,10 +134,10 @@ public class AmatekPlugin : IPlugin
         // substream.
         ptzDevTypeRegInfo.GetCameraService = (conParams, subParams) =>
         {
-            CameraService cameraService = new CameraService(conParams, subParams) { PtzConfigProvider = new PtzConfigSource(conParams) };
+            CameraService cameraService = new CameraService(conParams, subParams) { PtzController = new PtzConfigSource(conParams) };
             // Motion detection always comes from the ONVIF alarm stream, whatever the video
             // format.
-            cameraService.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(OnvifAlarmStream);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(OnvifAlarmStream);
             // MJPEG gives no audio track, so the audio provider is set only on the non-MJPEG
             // branch.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
@@ -147,7 +147,7 @@ public class AmatekPlugin : IPlugin
             else
             {
                 cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(VideoSubStreamSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(VideoSubStreamSource);
             }
             if (subParams.Length == 2)
             {
@@ -158,7 +158,7 @@ public class AmatekPlugin : IPlugin
                 else
                 {
                     cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(VideoSubStreamSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(VideoSubStreamSource);
                 }
             }
             return cameraService;
@@ -175,8 +175,8 @@ public class AmatekPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp
         };
         h264StreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.MainAudio | ChannelStreamTypes.AlternativeAudio |
-                                                             ChannelStreamTypes.MotionDetection;
+                                                             ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
+                                                             ChannelStreamTypes.MdStream;
         pluginHost.RegisterMediaStreamInfo(h264StreamRegInfo);
 
         MediaStream_RegInfo mjpegStreamRegInfo = new MediaStream_RegInfo
@@ -186,7 +186,7 @@ public class AmatekPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp
         };
         mjpegStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
-                                                              ChannelStreamTypes.MotionDetection;
+                                                              ChannelStreamTypes.MdStream;
         pluginHost.RegisterMediaStreamInfo(mjpegStreamRegInfo);
     }
 }
@@ -224,8 +224,8 @@ internal class OnvifAlarmStream : CameraStreamBase
         // Get either reuses the client stored under the key or creates one with
         // _CreateEventConsumer.
         _OnvifAlarmConsumer = SharedObject<OnvifClient2>.Get(_SharedKey, _CreateEventConsumer);
-        _OnvifAlarmConsumer.MotionRectsReceived += _HandleMotionRects;
-        _OnvifAlarmConsumer.Reboot += _HandleReboot;
+        _OnvifAlarmConsumer.MotionDetected += _HandleMotionRects;
+        _OnvifAlarmConsumer.DetectionRaised += _HandleReboot;
         return true; // Инициализация прошла успешно
     }
     protected override void ClearSources()
@@ -258,18 +258,18 @@ internal class OnvifAlarmStream : CameraStreamBase
         var eventConsumer = new OnvifClient2(trackingOptions);
         // Tracking starts once, when the shared client is created, not for each stream that reuses
         // it.
-        eventConsumer.ActivateTracking();
+        eventConsumer.RunListenOnvifFacts();
         return eventConsumer;
     }
 
     private void _HandleMotionRects(object sender, EventArg<Rect[]> e)
     {
-        _ProcessMotionRects(e.Value);
+        OnMotionDetected(e.Value);
     }
 
     private void _HandleReboot(object sender, EventArgs e)
     {
-        _SignalReboot();
+        OnNoMotionDetected();
     }
     #endregion
 }

@@ -27,7 +27,7 @@ namespace Backend.Tests
 
         // A stand-in ONVIF camera (SOAP 1.2 over HTTP, one request a connection): notes "operation body" of each request
         // and answers the operation from the table ({0} = its own address, {1} = the RTSP port).
-        private static TcpListener OnvifCamera(List<string> requests, Dictionary<string, string> answers, int rtspPort)
+        internal static TcpListener OnvifCamera(List<string> requests, Dictionary<string, string> answers, int rtspPort)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -63,7 +63,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        private static readonly Dictionary<string, string> Answers = new Dictionary<string, string>
+        internal static readonly Dictionary<string, string> Answers = new Dictionary<string, string>
         {
             { "GetSystemDateAndTime", "<GetSystemDateAndTimeResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><SystemDateAndTime>"
                 + "<tt:DateTimeType>NTP</tt:DateTimeType><tt:DaylightSavings>false</tt:DaylightSavings><tt:UTCDateTime><tt:Time><tt:Hour>1</tt:Hour>"
@@ -151,27 +151,30 @@ namespace Backend.Tests
             });
         }
 
+        // A camera offering pull-point events whose pull brings its motion (the video source's MotionAlarm, State true).
+        internal static readonly Dictionary<string, string> MotionAnswers = new Dictionary<string, string>(Answers)
+        {
+            ["GetCapabilities"] = "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities><tt:Events><tt:XAddr>{0}/onvif/events</tt:XAddr>"
+                + "<tt:WSSubscriptionPolicySupport>false</tt:WSSubscriptionPolicySupport><tt:WSPullPointSupport>true</tt:WSPullPointSupport>"
+                + "<tt:WSPausableSubscriptionManagerInterfaceSupport>false</tt:WSPausableSubscriptionManagerInterfaceSupport></tt:Events>"
+                + "<tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr></tt:Media></Capabilities></GetCapabilitiesResponse>",
+            ["CreatePullPointSubscription"] = "<CreatePullPointSubscriptionResponse xmlns=\"http://www.onvif.org/ver10/events/wsdl\"><SubscriptionReference>"
+                + "<Address xmlns=\"http://www.w3.org/2005/08/addressing\">http://192.168.0.13/onvif/pullpoint7</Address></SubscriptionReference>"
+                + "<CurrentTime xmlns=\"http://docs.oasis-open.org/wsn/b-2\">2024-05-06T01:02:03Z</CurrentTime>"
+                + "<TerminationTime xmlns=\"http://docs.oasis-open.org/wsn/b-2\">2024-05-06T01:12:03Z</TerminationTime></CreatePullPointSubscriptionResponse>",
+            ["PullMessages"] = "<PullMessagesResponse xmlns=\"http://www.onvif.org/ver10/events/wsdl\"><CurrentTime>2024-05-06T01:02:04Z</CurrentTime>"
+                + "<TerminationTime>2024-05-06T01:12:04Z</TerminationTime><n:NotificationMessage xmlns:n=\"http://docs.oasis-open.org/wsn/b-2\">"
+                + "<n:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">tns1:VideoSource/MotionAlarm</n:Topic><n:Message>"
+                + "<tt:Message UtcTime=\"2024-05-06T01:02:04Z\"><tt:Source><tt:SimpleItem Name=\"Source\" Value=\"vs1\"/></tt:Source><tt:Data>"
+                + "<tt:SimpleItem Name=\"State\" Value=\"true\"/></tt:Data></tt:Message></n:Message></n:NotificationMessage></PullMessagesResponse>",
+        };
+
         // With the camera's motion detection on and pull-point events offered, the main stream subscribes (OnvifClient2) at
         // the camera's events service, pulls at the subscription's address, and the camera's motion reaches the service.
         [Fact]
         public void OnvifChannelPullsTheCamerasMotionEvents()
         {
-            var answers = new Dictionary<string, string>(Answers)
-            {
-                ["GetCapabilities"] = "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities><tt:Events><tt:XAddr>{0}/onvif/events</tt:XAddr>"
-                    + "<tt:WSSubscriptionPolicySupport>false</tt:WSSubscriptionPolicySupport><tt:WSPullPointSupport>true</tt:WSPullPointSupport>"
-                    + "<tt:WSPausableSubscriptionManagerInterfaceSupport>false</tt:WSPausableSubscriptionManagerInterfaceSupport></tt:Events>"
-                    + "<tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr></tt:Media></Capabilities></GetCapabilitiesResponse>",
-                ["CreatePullPointSubscription"] = "<CreatePullPointSubscriptionResponse xmlns=\"http://www.onvif.org/ver10/events/wsdl\"><SubscriptionReference>"
-                    + "<Address xmlns=\"http://www.w3.org/2005/08/addressing\">http://192.168.0.13/onvif/pullpoint7</Address></SubscriptionReference>"
-                    + "<CurrentTime xmlns=\"http://docs.oasis-open.org/wsn/b-2\">2024-05-06T01:02:03Z</CurrentTime>"
-                    + "<TerminationTime xmlns=\"http://docs.oasis-open.org/wsn/b-2\">2024-05-06T01:12:03Z</TerminationTime></CreatePullPointSubscriptionResponse>",
-                ["PullMessages"] = "<PullMessagesResponse xmlns=\"http://www.onvif.org/ver10/events/wsdl\"><CurrentTime>2024-05-06T01:02:04Z</CurrentTime>"
-                    + "<TerminationTime>2024-05-06T01:12:04Z</TerminationTime><n:NotificationMessage xmlns:n=\"http://docs.oasis-open.org/wsn/b-2\">"
-                    + "<n:Topic Dialect=\"http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet\">tns1:VideoSource/MotionAlarm</n:Topic><n:Message>"
-                    + "<tt:Message UtcTime=\"2024-05-06T01:02:04Z\"><tt:Source><tt:SimpleItem Name=\"Source\" Value=\"vs1\"/></tt:Source><tt:Data>"
-                    + "<tt:SimpleItem Name=\"State\" Value=\"true\"/></tt:Data></tt:Message></n:Message></n:NotificationMessage></PullMessagesResponse>",
-            };
+            var answers = MotionAnswers;
             RunMainStream(answers, true, (requests, rtspRequests, frames, events) =>
             {
                 Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>().Any(); }, 15000),

@@ -42,5 +42,8 @@ namespace Gardalor.IpDevices.NetworkPorts
         Detection = 2,
         /// <summary>MbkLightPlugin's name of its detection connection's port.</summary>
         Media = Detection,
+        /// <summary>A port only the device's sub streams use (006 AmatekPlugin's ONVIF port, which its alarm stream asks); nothing
+        /// reads it or fixes its number.</summary>
+        OnlyForSubStreams = 3,
     }
 }
