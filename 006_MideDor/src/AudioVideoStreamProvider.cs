@@ -1,7 +1,7 @@
 using Gardalor.Config;
 using Gardalor.Frames.Sound;
 using Basic.Deprecated;
-using MideDor.DevCon.Linksys.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,8 +14,8 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
     protected G711Decoder g711Decoder = new G711Decoder(RawG711UFrame.Granularity());
     public AudioVideoStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams) {
     }
-    protected override bool InitializeSession(CancellationToken token) {
-        base.InitializeSession(token);
+    protected override bool OpenStream(CancellationToken token) {
+        base.OpenStream(token);
         frameSplitter.Reset();
         port = 554;
         if (conParams.IsSoundOn) {
@@ -26,7 +26,7 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
         }
         return rtspSession.StartSession();
     }
-    protected override void DisposeSession() {
+    protected override void ClearSources() {
         try {
             if (rtspSession != null) {
                 rtspSession.StopSession();
@@ -48,7 +48,7 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
             List<byte[]> frames = NalUnitAccumulator.SplitOnMarkerChecked(chunk, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
             foreach (byte[] frame in frames) {
                 if (frame != null && frame.Length != 0) {
-                    RtspMpeg4Reader.PushData(frame, 0, frame.Length, StreamId, ref FrameTimestamp);
+                    RtspMpeg4Reader.PushData(frame, 0, frame.Length, StreamId, ref startTicks);
                 }
             }
         }
@@ -60,7 +60,7 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
         int nameLength = BitConverter.ToInt32(rtspSession.State.AudioDecoderConfig, 0);
         string codecName = Encoding.UTF8.GetString(rtspSession.State.AudioDecoderConfig, 4, nameLength).Trim();
         RawSoundFrame soundFrame = null;
-        if (string.Compare(codecName, EncodingFormats.AAC.ToString(), true) == 0) {
+        if (string.Compare(codecName, EncodingFormats.Mpeg4ES.ToString(), true) == 0) {
             string parameters = Encoding.ASCII.GetString(rtspSession.State.AudioDecoderConfig, 4 + nameLength, rtspSession.State.AudioDecoderConfig.Length - 4 - nameLength);
             int config = int.Parse(FieldParser.GetFieldValue(parameters, "config", new char[] { '=' }, new char[] { ';' }), NumberStyles.AllowHexSpecifier);
             int sizeLength = int.Parse(FieldParser.GetFieldValue(parameters, "SizeLength", new char[] { '=' }, new char[] { ';' }));
@@ -70,24 +70,24 @@ public abstract class AudioVideoStreamProvider : Mpeg4StreamProvider {
             int.TryParse(FieldParser.GetFieldValue(parameters, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
             soundFrame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
         }
-        else if (string.Compare(codecName, EncodingFormats.PCMU.ToString(), true) == 0) {
+        else if (string.Compare(codecName, EncodingFormats.Pcma.ToString(), true) == 0) {
             byte[] decoded = g711Decoder.Decode(data);
             if (decoded == null) {
                 return;
             }
             soundFrame = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
         }
-        else if (string.Compare(codecName, EncodingFormats.G726.ToString(), true) == 0) {
+        else if (string.Compare(codecName, EncodingFormats.Adpcm4Dvi.ToString(), true) == 0) {
             string bitrateText = Encoding.ASCII.GetString(rtspSession.State.AudioDecoderConfig, 4 + nameLength, rtspSession.State.AudioDecoderConfig.Length - 4 - nameLength);
             soundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(bitrateText) * 1000, GBitOrder.LittleEndian);
         }
-        else if (string.Compare(codecName, EncodingFormats.AMR.ToString(), true) == 0) {
+        else if (string.Compare(codecName, EncodingFormats.AmrNb.ToString(), true) == 0) {
             soundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
         FrameProviderBase3.PublishRawFrame(soundFrame);
         base.PushSoundFrame(soundFrame);
     }
-    protected override void StartStreaming(CancellationToken token) {
+    protected override void PlaybackLoop(CancellationToken token) {
         rtspSession.StartStreaming(new Action<byte[], bool>(OnVideoDataReceived), new Action<byte[], bool>(OnSoundDataReceived), token);
     }
 }

@@ -62,7 +62,7 @@ public class LinksysPlugin : IPlugin
         devTypeRegInfo.DeviceTypeGuid = new Guid(WvcDeviceTypeGuid);
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginName;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.AudioSupport | DevType_Capabilities.TwoStreamsSupport;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.Audio | DevType_Capabilities.DualMediaStream;
         devTypeRegInfo.GetCameraService += (conParam, subParams) =>
         {
             var camService =
@@ -77,7 +77,7 @@ public class LinksysPlugin : IPlugin
             else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
                 camService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MediaSavStream);
-                camService.SubStreamTypes[ChannelStreamTypes.RTSP] = typeof(MediaSavStream);
+                camService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MediaSavStream);
             }
 
             // The second sub-stream is only read when exactly two are given, and gets its own
@@ -86,12 +86,12 @@ public class LinksysPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
-                    camService.SubStreamTypes[ChannelStreamTypes.Secondary] = typeof(MjpegCgiStream);
+                    camService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegCgiStream);
                 }
                 else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
                 {
-                    camService.SubStreamTypes[ChannelStreamTypes.Secondary] = typeof(MediaSavStream);
-                    camService.SubStreamTypes[ChannelStreamTypes.Secondary_RTSP] = typeof(MediaSavStream);
+                    camService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MediaSavStream);
+                    camService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MediaSavStream);
                 }
             }
 
@@ -121,7 +121,7 @@ public class LinksysPlugin : IPlugin
         mediaStreamRegInfoMjpeg.DeviceTypeGuid = new Guid(WvcDeviceTypeGuid);
         mediaStreamRegInfoMjpeg.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         mediaStreamRegInfoMjpeg.ConnectionType = NetworkConnectionTypes.HTTP;
-        mediaStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary;
+        mediaStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         mediaStreamRegInfoMjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamRegInfoMjpeg.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -133,7 +133,7 @@ public class LinksysPlugin : IPlugin
         mediaStreamRegInfoH264.DeviceTypeGuid = new Guid(WvcDeviceTypeGuid);
         mediaStreamRegInfoH264.StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4;
         mediaStreamRegInfoH264.ConnectionType = NetworkConnectionTypes.RTSP;
-        mediaStreamRegInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.RTSP | ChannelStreamTypes.Secondary_RTSP;
+        mediaStreamRegInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         mediaStreamRegInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamRegInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

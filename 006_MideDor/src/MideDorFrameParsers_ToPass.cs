@@ -13,7 +13,7 @@ public abstract class MjpegStreamBase3 : HttpStreamProvider2
     public MjpegStreamBase3(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     { }
 
-    protected override void ReadFrames(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
 
         var fp = new MultipartFrameReader3(ResponseStream);
@@ -49,7 +49,7 @@ public abstract class MjpegStreamBase3 : HttpStreamProvider2
             // should be kept in line with what the publisher expects.
             FrameProviderBase3.PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(frameBytes);
-            _AddFrame(frame);
+            PushFrame(frame);
         }
     }
 }
@@ -59,16 +59,16 @@ public class MjpegCgiStream : MjpegStreamBase3
     public MjpegCgiStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     { }
 
-    protected override bool OpenConnection(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // The whole address is used as the host when it has no separate host part, and port 80
         // when no port is given; a non-numeric port makes int.Parse throw.
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // The MJPEG path asks the camera for speed 30.
         Path2 = "/img/mjpeg.cgi?Speed=30";
-        ContentBase = $"http://{host}:{_port}{Path2}";
-        return base.OpenConnection(ct);
+        ContentBase = $"http://{host}:{port}{Path2}";
+        return base.OpenStream(ct);
 
     }
 
@@ -79,14 +79,14 @@ public class MjpegCgiStream : MjpegStreamBase3
         int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
     }
 
-    protected override string GetCustomHeaders()
+    protected string GetCustomHeaders()
     {
         return null;
     }
 
 
 
-    protected override string GetCustomBody()
+    protected string GetCustomBody()
     {
         return null;
     }
@@ -101,10 +101,10 @@ public class MediaSavStream : AudioVideoStreamProvider
     public MediaSavStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     { }
 
-    protected override bool InitializeSession(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         const string VIDEO_URL = "/img/video.sav";
         const string AUDIO_URL = "/img/media.sav";
@@ -114,7 +114,7 @@ public class MediaSavStream : AudioVideoStreamProvider
         string url = conParams.IsSoundOn ? AUDIO_URL : VIDEO_URL;
 
         Path2 = url;
-        return base.InitializeSession(ct);
+        return base.OpenStream(ct);
 
     }
 
@@ -125,14 +125,14 @@ public class MediaSavStream : AudioVideoStreamProvider
         int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
     }
 
-    protected override string GetCustomHeaders()
+    protected string GetCustomHeaders()
     {
         return null;
     }
 
 
 
-    protected override string GetCustomBody()
+    protected string GetCustomBody()
     {
         return null;
     }
