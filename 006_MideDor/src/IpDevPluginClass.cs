@@ -89,7 +89,7 @@ public class AmatekPlugin : IPlugin
         acDevTypeRegInfo.GetDiscoveryKit = () =>
         {
             DiscoveryKit discoveryKit = new DiscoveryKit();
-            // Only the brand is verified here; SkipModelCheck lets any model of the brand match,
+            // Only the brand is verified here; BrandVerificationOnly lets any model of the brand match,
             // so the null model pattern is never consulted.
             discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(BrandPattern, null, RegexVerificationFlags.BrandVerificationOnly));
             // Discovery tries these credentials when it probes found devices.

@@ -68,8 +68,8 @@ public class LinksysPlugin : IPlugin
             var camService =
                 new CameraService(conParam, subParams);
             
-            // The first sub-stream's format decides the primary reader; MPEG4 also sets the RTSP
-            // stream type to the same reader.
+            // The first sub-stream's format decides the primary reader; MPEG4 also sets the main
+            // sound stream type (PrimarySecondary) to the same reader.
             if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
             {   
                 camService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegCgiStream);
