@@ -41,14 +41,14 @@ public class OnvifLiveStream : CameraStreamBase
         // Get creates the client only when no other stream holds this key; each Get is paired with
         // the Return in ClearSources.
         _subStreamUpdater = SharedObject<OnvifClient2>.Get(_lockId, GetOnvifDeviceSubStreamUpdater);
-        if (GetStreamType().HasFlag(Gardalor.IpDevices.ChannelStreamTypes.Motion))
+        if (StreamTypes.HasFlag(Gardalor.IpDevices.ChannelStreamTypes.IO))
         {
-            _subStreamUpdater.OnMotionChanged += OnMotionStateChanged;
+            _subStreamUpdater.AlarmInputChanged += OnMotionStateChanged;
         }
-        if (GetStreamType().HasFlag(Gardalor.IpDevices.ChannelStreamTypes.VideoAnalytic))
+        if (StreamTypes.HasFlag(Gardalor.IpDevices.ChannelStreamTypes.MdStream))
         {
-            _subStreamUpdater.OnVideoAnalyticalDataChanged += OnVideoAnalyticalDataChanged;
-            _subStreamUpdater.OnMetaDataSeriesStarted += OnMetaDataSeriesStarted;
+            _subStreamUpdater.MotionDetected += OnVideoAnalyticalDataChanged;
+            _subStreamUpdater.DetectionRaised += OnMetaDataSeriesStarted;
         }
         // Blocks until the shared client reports Connected, or returns false once it reports
         // Failure.
@@ -64,7 +64,7 @@ public class OnvifLiveStream : CameraStreamBase
     
     protected virtual void OnResolutionChanged(int motionDetectionNumber, int isEnabled)
     {
-        SetMotionState(motionDetectionNumber, isEnabled);
+        OnInputSignalLevelChanged(motionDetectionNumber, isEnabled);
     }
 
     protected override void ClearSources()
@@ -81,7 +81,7 @@ public class OnvifLiveStream : CameraStreamBase
     {
         // Polls every 500 ms; a failed shared connection also ends the wait, letting the base
         // class restart the stream.
-        while (!StopRequest && !cancelToken.IsCancellationRequested && !HasConnectionFailed())
+        while (!isRunning && !cancelToken.IsCancellationRequested && !HasConnectionFailed())
         {
             Thread.Sleep(500);
         }
@@ -110,7 +110,7 @@ public class OnvifLiveStream : CameraStreamBase
     {
         StreamProviderBase3 subParams = CreateClientOptions();
         var onvifDeviceSubStreamUpdater = new OnvifClient2(subParams);
-        onvifDeviceSubStreamUpdater.Initialize();
+        onvifDeviceSubStreamUpdater.RunListenOnvifFacts();
         return onvifDeviceSubStreamUpdater;
     }
 
@@ -121,12 +121,12 @@ public class OnvifLiveStream : CameraStreamBase
 
     private void OnVideoAnalyticalDataChanged(object sender, EventArg<Rect[]> data)
     {
-        base.OnVideoAnalyticalDataChanged(data.Value);
+        OnMotionDetected(data.Value);
     }
 
     private void OnMetaDataSeriesStarted(object sender, EventArgs e)
     {
-        OnMetaDataSeriesStarted();
+        OnNoMotionDetected();
     }
 
     #endregion

@@ -7,6 +7,7 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
+using PanoramicStreamProvider = PanoramicAreaStreamProvider;
 
 internal class PanoramicCameraPlugin : IPlugin
 {
@@ -35,22 +36,22 @@ internal class PanoramicCameraPlugin : IPlugin
             DeviceTypeGuid = guid,
             DevTypeModelName = ModelNames[guid],
             DevTypeBrandName = "NIC-Tekhnologii",
-            Capabilities = DevType_Capabilities.SupportsBuiltInDetectors | DevType_Capabilities.SupportsCameraStateMonitoring | DevType_Capabilities.UsesExternalNetworkPorts,
+            Capabilities = DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.ExternalNetworkPorts,
             ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
             GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
                 CameraService result;
                 CameraService cameraService = new CameraService(conParam, subParams);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.JpegStream] = typeof(PanoramicStreamProvider);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.AudioIn] = typeof(PanoramicStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanoramicStreamProvider);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanoramicStreamProvider);
                 // Only the 2Mp model maps the sensor stream, and its media registration includes
                 // Sensors as well.
-                cameraService.StreamProviderTypes[ChannelStreamTypes.Sensors] = typeof(OnvifLiveStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
                 result = cameraService;
                 // Substream providers are added only for exactly two stream parameter sets.
                 if (subParams.Length == 2)
                 {
-                    result.StreamProviderTypes[ChannelStreamTypes.JpegSubStream] = typeof(PanoramicStreamProvider);
-                    result.StreamProviderTypes[ChannelStreamTypes.AudioInSubStream] = typeof(PanoramicStreamProvider);
+                    result.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PanoramicStreamProvider);
+                    result.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PanoramicStreamProvider);
                 }
                 return result;
             }
@@ -58,7 +59,7 @@ internal class PanoramicCameraPlugin : IPlugin
         b.RegisterDevType(info);
         // Registers one entry per listed format, MJPEG, H.264 and MPEG-4, all over HTTP GET and
         // all with the same capability set.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.HttpGet, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.JpegStream | ChannelStreamTypes.JpegSubStream | ChannelStreamTypes.AudioIn | ChannelStreamTypes.AudioInSubStream | ChannelStreamTypes.Sensors });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.Http, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO });
     }
 
     private static void RegisterPanoramic8Mp(IPluginHost b)
@@ -72,19 +73,19 @@ internal class PanoramicCameraPlugin : IPlugin
             GetDiscoveryKit = delegate {
                 return new DiscoveryKit { AuthInformation = new NetworkCredential("admin", "admin") };
             },
-            Capabilities = DevType_Capabilities.SupportsBuiltInDetectors | DevType_Capabilities.SupportsCameraStateMonitoring | DevType_Capabilities.UsesExternalNetworkPorts,
+            Capabilities = DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.ExternalNetworkPorts,
             ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
             GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
                 CameraService result;
                 CameraService cameraService = new CameraService(conParam, subParams);
                 // A single source type serves both video and audio, main and sub.
-                cameraService.StreamProviderTypes[ChannelStreamTypes.JpegStream] = typeof(AvStreamSource);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.AudioIn] = typeof(AvStreamSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AvStreamSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AvStreamSource);
                 result = cameraService;
                 if (subParams.Length == 2)
                 {
-                    result.StreamProviderTypes[ChannelStreamTypes.JpegSubStream] = typeof(AvStreamSource);
-                    result.StreamProviderTypes[ChannelStreamTypes.AudioInSubStream] = typeof(AvStreamSource);
+                    result.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AvStreamSource);
+                    result.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AvStreamSource);
                 }
                 return result;
             }
@@ -92,7 +93,7 @@ internal class PanoramicCameraPlugin : IPlugin
         b.RegisterDevType(info);
         // Same formats as the 2Mp model but without Sensors, matching the absence of a sensor
         // provider above.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.HttpGet, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.JpegStream | ChannelStreamTypes.JpegSubStream | ChannelStreamTypes.AudioIn | ChannelStreamTypes.AudioInSubStream });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, guid, new VideoStreamFormats[] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.Http, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream });
     }
 
     /// <summary>
