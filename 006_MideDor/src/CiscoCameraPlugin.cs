@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Config;
 using Gardalor.IpDevices;
+using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
+using CiscoRtspStreamProvider = SavStreamProvider;
 
 /// <summary>
 /// Класс, описывающий плагин.
@@ -50,7 +52,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             // имя производителя
             DevTypeBrandName = BrandName,
             // возможности камеры
-            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.NetworkDevice | Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | Gardalor.IpDevices.Registration.DevType_Capabilities.Sound | Gardalor.IpDevices.Registration.DevType_Capabilities.Video,
+            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts | Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | Gardalor.IpDevices.Registration.DevType_Capabilities.Sound | Gardalor.IpDevices.Registration.DevType_Capabilities.Video,
             // требуемые сетевые порты
             ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
                   { NetworkPortCatalog.DefaultPortDescriptor },
@@ -88,7 +90,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
         var f = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs2935TypeGuid),
-            StreamFormat = VideoStreamFormats.JpegHttp,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.ClrReceiver,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
         };
@@ -124,7 +126,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
                   { NetworkPortCatalog.DefaultPortDescriptor },
             // возможности камеры
-            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.NetworkDevice | Gardalor.IpDevices.Registration.DevType_Capabilities.Sound | Gardalor.IpDevices.Registration.DevType_Capabilities.Video,
+            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts | Gardalor.IpDevices.Registration.DevType_Capabilities.Sound | Gardalor.IpDevices.Registration.DevType_Capabilities.Video,
             // Регистрируем делегат, который будет отвечать за запуск сервиса для камеры.
             GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
@@ -146,7 +148,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
         var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Civs3421VTypeGuid),
-            StreamFormat = VideoStreamFormats.JpegHttp,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.ExtraStream }
         };
@@ -184,7 +186,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
                   { NetworkPortCatalog.DefaultPortDescriptor },
             // возможности камеры
-            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.NetworkDevice | Gardalor.IpDevices.Registration.DevType_Capabilities.Sound | Gardalor.IpDevices.Registration.DevType_Capabilities.Video,
+            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts | Gardalor.IpDevices.Registration.DevType_Capabilities.Sound | Gardalor.IpDevices.Registration.DevType_Capabilities.Video,
             // Регистрируем делегат, который будет отвечать за запуск сервиса для камеры.
             GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
@@ -211,7 +213,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
         var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(CivsIpcXxxxxTypeGuid),
-            StreamFormat = VideoStreamFormats.JpegHttp,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream }
         };

@@ -292,6 +292,10 @@ namespace Gardalor.IpDevices.Registration
         NetworkFile = 1 << 25,
         /// <summary>Over the device's codec stream (006 MacroscopPlugin29).</summary>
         Codec = 1 << 26,
+        /// <summary>The connections Cisco's CIVS types register their streams over (006 CiscoCameraPlugin: the 2935's
+        /// over the receiver, the others' and IDIS's formats accessible as they are; nothing reads them: bits 27, 31).</summary>
+        ClrReceiver = 1 << 27,
+        Accessible = 1 << 31,
         /// <summary>Over the device's IP network (006 RtspRtpPlugin; issue 31 takes bits from the top down).</summary>
         IP = 1 << 30,
         /// <summary>Over the device's external port (006 IpCamPlugin).</summary>
