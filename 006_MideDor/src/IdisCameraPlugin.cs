@@ -62,7 +62,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             GetDiscoveryKit = CreateDiscoveryKit,
             SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(OutputSoundPacketSize),
 
-            Capabilities = DevType_Capabilities.NetworkDevice | DevType_Capabilities.Panoramic | DevType_Capabilities.Ptz | DevType_Capabilities.SoundOutput | DevType_Capabilities.Sound | DevType_Capabilities.Video,
+            Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MultiStream | DevType_Capabilities.Ptz | DevType_Capabilities.OutputSound | DevType_Capabilities.Sound | DevType_Capabilities.Video,
             PanoramicModes = new Gardalor.RealTimeFrameProviding.PanoramicMode[] {
                       new PanoramicMode("Plugins.Cameras.Overview"),
                       new PanoramicModeAreaNumber(1) },
@@ -75,11 +75,11 @@ public class IdisCameraPlugin : Gardalor.IPlugin
                 // One IdisStreamProvider type serves live, archive and sound streams; motion and
                 // other events use EventStreamProvider.
                 var m = new CameraService(conParam, subParams);
-                m.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(EventStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(EventStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IdisStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(IdisStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.Archive] = typeof(IdisStreamProvider);
-                m.StreamProviderTypes[ChannelStreamTypes.ArchiveSound] = typeof(IdisStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(IdisStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(IdisStreamProvider);
 
                 // Alternative video and sound exist only when exactly two sub-stream sets are
                 // passed.
@@ -102,9 +102,9 @@ public class IdisCameraPlugin : Gardalor.IPlugin
         var e = new Gardalor.IpDevices.Registration.MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(IdisTypeGuid),
-            StreamFormat = VideoStreamFormats.JpegHttp,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ArchiveSound | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Archive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Events }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event }
         };
         // Both formats declare the same stream types, events and archive included.
         host.RegisterMediaStreamInfo(e);
@@ -115,7 +115,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ArchiveSound | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Archive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Events }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event }
         };
         host.RegisterMediaStreamInfo(f);
     }

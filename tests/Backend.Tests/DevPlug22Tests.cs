@@ -11,13 +11,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug22, session 20): the Cisco plug-in (CiscoCameraPlugin) loaded by the server's plug-in
-    // host, and a CIVS-IPC-2935 channel's alternative stream (its CiscoRtspStreamProvider, joined to the vendor's
-    // SavStreamProvider) made through the registry as the server makes it, against DevicePluginChannelTests' RTSP camera
-    // on 127.0.0.1 (its 554 mapped to the stand-in's port).
+    // Issues 29-31, 24 (part devPlug22, session 20): the Cisco and IDIS plug-ins (CiscoCameraPlugin, IdisCameraPlugin)
+    // loaded by the server's plug-in host; a CIVS-IPC-2935 channel's alternative stream (its CiscoRtspStreamProvider,
+    // joined to the vendor's SavStreamProvider) and an IDIS DC channel's main stream (IdisStreamProvider on the built ONVIF
+    // connection) made through the registry as the server makes them, against DevicePluginChannelTests' RTSP camera (its
+    // 554 mapped to the stand-in's port) and Dev24vTests' ONVIF camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug22Tests
     {
+        private static readonly Guid IdisDc = new Guid("AE1D742A-35D8-4C34-90BF-BEADAD1B6184");
+
         private static readonly Guid Civs2935 = new Guid("B576AEE7-689E-4699-8D6F-2ECB1380106E");
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
@@ -34,6 +37,32 @@ namespace Backend.Tests
                     .Select(id => types[new Guid(id)]).Select(t => t.DevTypeBrandName + " " + t.DevTypeModelName));
         }
 
+        // A channel of the type started as the server starts the stream: the driver made for it, after its first frame
+        // (an H.264 key frame under the server's stream) came.
+        private static CameraStreamBase StreamKeyFrame(SecChannel chDef, ChannelStreamTypes serverStream, ChannelStreamTypes deviceStream, Func<string> seen)
+        {
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(serverStream);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(deviceStream);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), seen());
+                lock (frames)
+                {
+                    Assert.Equal(serverStream, frames[0].StreamType);
+                    Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                }
+                return driver;
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+            }
+        }
+
         // With two sub-stream sets the 2935's alternative stream is its RTSP provider too: the "2" H.264 path, no sound.
         [Fact]
         public void Civs2935ChannelStreamsItsAlternativeH264Path()
@@ -42,36 +71,48 @@ namespace Backend.Tests
             var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, requests);
             try
             {
-                IpDevicesCommon.SystemStarted = true;
-                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                StreamKeyFrame(new SecChannel
                 {
                     Id = Guid.NewGuid(), Name = "cisco", DevTypeId = Civs2935, Ip = "127.0.0.1", Login = "admin", Password = "secret",
                     ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }, UseAlternativeStream = true,
                     AlternativeStreamSettings = new SubStreamParameters(StreamTypes.Extra) { StreamFormat = VideoStreamFormats.H264 }
-                });
-                var frames = new List<NewRawFrameEventArgs>();
-                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
-                cameraService.StartStream(ChannelStreamTypes.SubStreamB);
-                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.ExtraStream);
-                try
-                {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
-                    lock (frames)
-                    {
-                        Assert.Equal(ChannelStreamTypes.SubStreamB, frames[0].StreamType);
-                        Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
-                    }
-                }
-                finally
-                {
-                    LiveStreamStop.Await(cameraService.Release, driver);
-                }
+                }, ChannelStreamTypes.SubStreamB, ChannelStreamTypes.ExtraStream, () => { lock (requests) return string.Join("|", requests); });
                 lock (requests) Assert.Contains("/img/h264video2.sav ", requests.First(r => r.StartsWith("DESCRIBE")));
             }
             finally
             {
                 rtsp.Stop();
+            }
+        }
+
+        // The IDIS DC type's main stream: the H.264 profile's URI asked of the camera's ONVIF media service, its path read
+        // over RTSP to the key frame.
+        [Fact]
+        public void IdisChannelStreamsTheUriItsOnvifMediaServiceGives()
+        {
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[IdisDc];
+            Assert.Equal("IDIS DC-XXXXX", type.DevTypeBrandName + " " + type.DevTypeModelName);
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var requests = new List<string>();
+            var camera = Dev24vTests.OnvifCamera(requests, Dev24vTests.Answers, ((IPEndPoint)rtsp.LocalEndpoint).Port);
+            try
+            {
+                var driver = StreamKeyFrame(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "idis", DevTypeId = IdisDc, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true,
+                        IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true, IsUsingCamProfileSetting = true }
+                }, ChannelStreamTypes.SubStreamA, ChannelStreamTypes.Primary, () => { lock (requests) lock (rtspRequests) return string.Join("|", requests.Concat(rtspRequests)); });
+                Assert.IsType<IdisStreamProvider>(driver);
+                lock (requests) Assert.Contains("<ProfileToken>p1</ProfileToken>", requests.Single(r => r.StartsWith("GetStreamUri ")));
+                lock (rtspRequests) Assert.Contains("/live/main ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                camera.Stop();
             }
         }
     }

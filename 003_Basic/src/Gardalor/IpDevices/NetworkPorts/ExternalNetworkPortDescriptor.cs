@@ -42,5 +42,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         Detection = 2,
         /// <summary>MbkLightPlugin's name of its detection connection's port.</summary>
         Media = Detection,
+        /// <summary>A device's control (PTZ command) port (006 IdisCameraPlugin's 8016).</summary>
+        Control = 3,
     }
 }

@@ -27,6 +27,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // The Dynacolor plug-in's (006 Dynacolor_DevType_Plugin.cs) flag for its ONVIF verificator; nothing reads it or fixes a bit.
     AnyAttributeMatched = 8,
     // SeeCom's (006 Plugin.2.cs) flag for its regex verificator; nothing reads it or fixes a bit.
-    MatchModeLogicalAndWithoutNegation = 16
+    MatchModeLogicalAndWithoutNegation = 16,
+    // IDIS's (006 IdisCameraPlugin) flag for its ONVIF verificator: the model name only is checked; nothing reads it.
+    ModelOnly = 32
   }
 }
