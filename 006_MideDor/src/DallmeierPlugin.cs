@@ -9,6 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Text.RegularExpressions;
 using System.Net.Sockets;
+using DallmeierFrameReader = IdisStreamProvider;
 
 /// <summary>
 /// Registers two Dallmeier models with the host; each model gets a device type, a discovery kit,
@@ -40,7 +41,7 @@ public class DallmeierPlugin : IPlugin
     /// <summary>
     /// Extra TCP port for PTZ control, default 30000, listed only for the DDZ model.
     /// </summary>
-    private static readonly ExternalNetworkPortDescriptor PtzPort = new ExternalNetworkPortDescriptor(30000, 30000, "PtzPortName", "PtzPortComment", NetworkPortType.ExecOutOnly, ProtocolType.Tcp);
+    private static readonly ExternalNetworkPortDescriptor PtzPort = new ExternalNetworkPortDescriptor(30000, 30000, "PtzPortName", "PtzPortComment", NetworkPortType.Control, ProtocolType.Tcp);
 
     /// <summary>
     /// Runs once before any instance use, so every model name is in DeviceTypeRegistry before
@@ -87,10 +88,10 @@ public class DallmeierPlugin : IPlugin
         {
             var mideDor = new CameraService(conParam, subParams);
 
-            mideDor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
+            mideDor.StreamClasses[ChannelStreamTypes.Primary] = typeof(DallmeierFrameReader);
             // The second-rate channel gets a reader only when exactly two sub-parameter sets are
             // passed; with one, only the main MJPEG channel is mapped.
-            if (subParams.Length == 2) mideDor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
+            if (subParams.Length == 2) mideDor.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DallmeierFrameReader);
 
             return mideDor;
         };
@@ -103,7 +104,7 @@ public class DallmeierPlugin : IPlugin
         info_mp4.DeviceTypeGuid = new Guid(DdfDeviceTypeId);
         info_mp4.StreamFormat = VideoStreamFormats.MPEG4;
         info_mp4.ConnectionType = NetworkConnectionTypes.MASK;
-        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2;
+        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         // Arrays of two entries, one per possible channel (MJPEG and MJPEG_Rate2).
         info_mp4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info_mp4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -114,7 +115,7 @@ public class DallmeierPlugin : IPlugin
         info_mjpeg.StreamFormat = VideoStreamFormats.MJPEG;
         info_mjpeg.ConnectionType = NetworkConnectionTypes.MASK;
 
-        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2;
+        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         info_mjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info_mjpeg.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(info_mjpeg);
@@ -130,7 +131,7 @@ public class DallmeierPlugin : IPlugin
 
         dev_info.DevTypeModelName = ModelNames[dev_info.DeviceTypeGuid];
         dev_info.DevTypeBrandName = DallmeierPlugin.MODEL_BRAND_NAME;
-        dev_info.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.DevType_DoHaveConfigurableParameters | DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters | DevType_Capabilities.DevType_DoExtendedParameters;
+        dev_info.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.DevType_DoHaveConfigurableParameters | DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters | DevType_Capabilities.ExtendedParameters;
         dev_info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor, PtzPort };
         dev_info.GetCameraService = (conParam, subParams) =>
         {
@@ -139,8 +140,8 @@ public class DallmeierPlugin : IPlugin
             // PtzPort being in this model's port descriptor list, which is why only this model
             // builds a CameraConnection2.
             midedor.PtzController = new CameraConnection2(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ExternalNetworkPortStorage[30000].PortValue, conParam.IsIpv6Enabled);
-            midedor.StreamClasses[ChannelStreamTypes.MJPEG] = typeof(DallmeierFrameReader);
-            if (subParams.Length == 2) midedor.StreamClasses[ChannelStreamTypes.MJPEG_Rate2] = typeof(DallmeierFrameReader);
+            midedor.StreamClasses[ChannelStreamTypes.Primary] = typeof(DallmeierFrameReader);
+            if (subParams.Length == 2) midedor.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DallmeierFrameReader);
             return midedor;
         };
         host.RegisterDevType(dev_info);
@@ -149,7 +150,7 @@ public class DallmeierPlugin : IPlugin
         info_mp4.DeviceTypeGuid = new Guid(DDF_3000_TYPE_GUID);
         info_mp4.StreamFormat = VideoStreamFormats.MPEG4;
         info_mp4.ConnectionType = NetworkConnectionTypes.MASK;
-        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2;
+        info_mp4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         info_mp4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info_mp4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(info_mp4);
@@ -159,7 +160,7 @@ public class DallmeierPlugin : IPlugin
         info_mjpeg.StreamFormat = VideoStreamFormats.MJPEG;
         info_mjpeg.ConnectionType = NetworkConnectionTypes.MASK;
 
-        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJPEG | ChannelStreamTypes.MJPEG_Rate2;
+        info_mjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         info_mjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info_mjpeg.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(info_mjpeg);

@@ -11,16 +11,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug22, session 20): the Cisco and IDIS plug-ins (CiscoCameraPlugin, IdisCameraPlugin)
-    // loaded by the server's plug-in host; a CIVS-IPC-2935 channel's alternative stream (its CiscoRtspStreamProvider,
-    // joined to the vendor's SavStreamProvider) and an IDIS DC channel's main stream (IdisStreamProvider on the built ONVIF
-    // connection) made through the registry as the server makes them, against DevicePluginChannelTests' RTSP camera (its
+    // Issues 29-31, 24 (part devPlug22, session 20): the Cisco, IDIS and Dallmeier plug-ins (CiscoCameraPlugin,
+    // IdisCameraPlugin, DallmeierPlugin) loaded by the server's plug-in host; a CIVS-IPC-2935 channel's alternative stream
+    // (its CiscoRtspStreamProvider, joined to the vendor's SavStreamProvider) and an IDIS DC and a Dallmeier DDF channel's
+    // main stream (IdisStreamProvider on the built ONVIF connection) made through the registry as the server makes them, against DevicePluginChannelTests' RTSP camera (its
     // 554 mapped to the stand-in's port) and Dev24vTests' ONVIF camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug22Tests
     {
-        private static readonly Guid IdisDc = new Guid("AE1D742A-35D8-4C34-90BF-BEADAD1B6184");
-
         private static readonly Guid Civs2935 = new Guid("B576AEE7-689E-4699-8D6F-2ECB1380106E");
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
@@ -86,13 +84,15 @@ namespace Backend.Tests
             }
         }
 
-        // The IDIS DC type's main stream: the H.264 profile's URI asked of the camera's ONVIF media service, its path read
-        // over RTSP to the key frame.
-        [Fact]
-        public void IdisChannelStreamsTheUriItsOnvifMediaServiceGives()
+        // The IDIS DC type's main stream, and the Dallmeier DDF-4220-HDV's (its DallmeierFrameReader joined to it): the H.264
+        // profile's URI asked of the camera's ONVIF media service, its path read over RTSP to the key frame.
+        [Theory]
+        [InlineData("AE1D742A-35D8-4C34-90BF-BEADAD1B6184", "IDIS DC-XXXXX")]
+        [InlineData("286BCB7F-6A7F-4D60-A91E-54E766BB14F5", "Dallmeier DDF-4220-HDV")]
+        public void OnvifFoundTypesChannelStreamsTheUriItsMediaServiceGives(string typeId, string name)
         {
-            var type = PluginFactory.GetDeviceRegistry().DevTypes[IdisDc];
-            Assert.Equal("IDIS DC-XXXXX", type.DevTypeBrandName + " " + type.DevTypeModelName);
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[new Guid(typeId)];
+            Assert.Equal(name, type.DevTypeBrandName + " " + type.DevTypeModelName);
             var rtspRequests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
             var requests = new List<string>();
@@ -101,7 +101,7 @@ namespace Backend.Tests
             {
                 var driver = StreamKeyFrame(new SecChannel
                 {
-                    Id = Guid.NewGuid(), Name = "idis", DevTypeId = IdisDc, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    Id = Guid.NewGuid(), Name = "onvif", DevTypeId = type.DeviceTypeGuid, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true,
                         IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true, IsUsingCamProfileSetting = true }
                 }, ChannelStreamTypes.SubStreamA, ChannelStreamTypes.Primary, () => { lock (requests) lock (rtspRequests) return string.Join("|", requests.Concat(rtspRequests)); });

@@ -296,6 +296,8 @@ namespace Gardalor.IpDevices.Registration
         /// over the receiver, the others' and IDIS's formats accessible as they are; nothing reads them: bits 27, 31).</summary>
         ClrReceiver = 1 << 27,
         Accessible = 1 << 31,
+        /// <summary>The connection Dallmeier's types (006 DallmeierPlugin) register their formats over; nothing reads it: bit 12.</summary>
+        MASK = 1 << 12,
         /// <summary>Over the device's IP network (006 RtspRtpPlugin; issue 31 takes bits from the top down).</summary>
         IP = 1 << 30,
         /// <summary>Over the device's external port (006 IpCamPlugin).</summary>
