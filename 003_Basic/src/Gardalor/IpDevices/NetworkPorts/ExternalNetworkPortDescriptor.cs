@@ -45,5 +45,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         /// <summary>A port only the device's sub streams use (006 AmatekPlugin's ONVIF port, which its alarm stream asks); nothing
         /// reads it or fixes its number.</summary>
         OnlyForSubStreams = 3,
+        /// <summary>A device's control (PTZ command) port (006 IdisCameraPlugin's 8016).</summary>
+        Control = 4,
     }
 }

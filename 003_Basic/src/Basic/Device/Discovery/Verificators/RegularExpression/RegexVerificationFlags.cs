@@ -29,6 +29,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // SeeCom's (006 Plugin.2.cs) flag for its regex verificator; nothing reads it or fixes a bit.
     MatchModeLogicalAndWithoutNegation = 16,
     // The Hillo plug-in's (006 HilloPlugin.cs) flag for its ONVIF verificator, whose regex is case-insensitive itself; nothing reads it or fixes a bit.
-    IgnoreCase = 32
+    IgnoreCase = 32,
+    // IDIS's (006 IdisCameraPlugin) flag for its ONVIF verificator: the model name only is checked; nothing reads it.
+    ModelOnly = 64
   }
 }
