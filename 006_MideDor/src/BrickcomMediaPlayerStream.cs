@@ -21,7 +21,7 @@ public class BrickcomMediaPlayerStream : RtspFrameProvider
 
     protected override bool OpenStream(CancellationToken token)
     {
-        SetConnectionTimeout(80);
+        SetServerAndPort(80);
 
         _channelResolver = new StreamChannelResolver(conParams);
 
@@ -30,7 +30,7 @@ public class BrickcomMediaPlayerStream : RtspFrameProvider
         if (!_channelResolver.TryGetChannelResolution(subParams.StreamType, out auxiliaryText, out _width, out _height))
             return false;
 
-        _tSiC211FDetectionHelper = new Tantos_DetectionHelper(conParams, ProcessMotionRects, ProcessMotionStatus);
+        _tSiC211FDetectionHelper = new Tantos_DetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
         // The helper is built on every start, but it is initialized only when camera motion
         // detection is enabled.
         if (conParams.IsCamMDEnabled)
@@ -44,7 +44,7 @@ public class BrickcomMediaPlayerStream : RtspFrameProvider
         return 554;
     }
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
         // This check matches the one on Initialize, so only a helper that was initialized is
         // freed.
@@ -54,10 +54,10 @@ public class BrickcomMediaPlayerStream : RtspFrameProvider
             _tSiC211FDetectionHelper = null;
         }
 
-        base.ReleaseResources();
+        base.ClearSources();
     }
 
-    protected override void OnDataReceived(Basic.Data.ByteDataChunk notSplitedDetectionData, bool areSerializedDetectionDataFromMainStream, double lag)
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk notSplitedDetectionData, bool areSerializedDetectionDataFromMainStream, double lag)
     {
         if (notSplitedDetectionData == null)
             return;
@@ -70,16 +70,16 @@ public class BrickcomMediaPlayerStream : RtspFrameProvider
         }
     }
 
-    protected override void ApplyTrackIds(CancellationToken token)
+    protected override void ConfigureChannelHandlers(System.Collections.Generic.IEnumerable<RtpChannelDescription> token, SdpTrackParser sdp)
     {
         // For MJPEG, the frame analyzer is given the resolution found in StartSession before the
         // tracks are applied.
         if (subParams.StreamFormat == VideoStreamFormats.MJpeg)
         {
-            ChunkBuffer buffer = RtspChannel.GetCurrentSession().GetFrameAnalyzer() as ChunkBuffer;
+            JpegVideoCodec buffer = sdp.SetupState as JpegVideoCodec;
             buffer.Width = _width;
             buffer.Height = _height;
         }
-        base.ApplyTrackIds(token);
+        base.ConfigureChannelHandlers(token, sdp);
     }
 }

@@ -47,17 +47,17 @@ public class BrickcomPlugin : IPlugin
         bcseeDevType.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             var cameraService = new CameraService(conParam, subParams);
-            cameraService.StreamSourceTypes[ChannelStreamTypes.MajorVideo] = typeof(BrickcomMediaPlayerStream);
-            cameraService.StreamSourceTypes[ChannelStreamTypes.AlaneVideo] = typeof(BrickcomMediaPlayerStream);
-            cameraService.StreamSourceTypes[ChannelStreamTypes.Diag] = typeof(BrickcomMediaPlayerStream);
-            cameraService.StreamSourceTypes[ChannelStreamTypes.AlarmChannel] = typeof(MideDor.DevCon.Tantos.Models.TSiC211F.IO.Tantos_TSiC211F_AlarmSubStream);
+            cameraService.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(BrickcomMediaPlayerStream);
+            cameraService.StreamSourceTypes[ChannelStreamTypes.PrimarySecondary] = typeof(BrickcomMediaPlayerStream);
+            cameraService.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(BrickcomMediaPlayerStream);
+            cameraService.StreamSourceTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Tantos.Models.TSiC211F.IO.Tantos_TSiC211F_AlarmSubStream);
             cameraService.DigitalOutputsController = new TantosDigitalOutputController(conParam);
             // The PTZ controller is handed over through ArchiveSourceProvider.
             cameraService.PtzController = new CgiPtzController7(conParam);
             if (subParams.Length == 2)
             {
-                cameraService.StreamSourceTypes[ChannelStreamTypes.MinorVideo] = typeof(BrickcomMediaPlayerStream);
-                cameraService.StreamSourceTypes[ChannelStreamTypes.AlaneSubstream] = typeof(BrickcomMediaPlayerStream);
+                cameraService.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(BrickcomMediaPlayerStream);
+                cameraService.StreamSourceTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(BrickcomMediaPlayerStream);
             }
             return cameraService;
         };
@@ -68,34 +68,34 @@ public class BrickcomPlugin : IPlugin
         // format accepts every mapped stream kind.
         var h264MediaFormat = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BrickcomDeviceTypeId), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.NetworkFile };
         h264MediaFormat.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MajorVideo |
-            ChannelStreamTypes.MinorVideo |
-            ChannelStreamTypes.AlaneVideo |
-            ChannelStreamTypes.AlaneSubstream |
-            ChannelStreamTypes.Diag |
-            ChannelStreamTypes.AlarmChannel;
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.ExtraStream |
+            ChannelStreamTypes.PrimarySecondary |
+            ChannelStreamTypes.ExtraArchiveStream |
+            ChannelStreamTypes.MdStream |
+            ChannelStreamTypes.IO;
 
         host.RegisterMediaStreamInfo(h264MediaFormat);
 
         var mjpegMediaFormat = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BrickcomDeviceTypeId), StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg, ConnectionType = NetworkConnectionTypes.NetworkFile };
         mjpegMediaFormat.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MajorVideo |
-            ChannelStreamTypes.MinorVideo |
-            ChannelStreamTypes.AlaneVideo |
-            ChannelStreamTypes.AlaneSubstream |
-            ChannelStreamTypes.Diag |
-            ChannelStreamTypes.AlarmChannel;
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.ExtraStream |
+            ChannelStreamTypes.PrimarySecondary |
+            ChannelStreamTypes.ExtraArchiveStream |
+            ChannelStreamTypes.MdStream |
+            ChannelStreamTypes.IO;
 
         host.RegisterMediaStreamInfo(mjpegMediaFormat);
 
         var mpeg4MediaFormat = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BrickcomDeviceTypeId), StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4, ConnectionType = NetworkConnectionTypes.NetworkFile };
         mpeg4MediaFormat.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MajorVideo |
-            ChannelStreamTypes.MinorVideo |
-            ChannelStreamTypes.AlaneVideo |
-            ChannelStreamTypes.AlaneSubstream |
-            ChannelStreamTypes.Diag |
-            ChannelStreamTypes.AlarmChannel;
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.ExtraStream |
+            ChannelStreamTypes.PrimarySecondary |
+            ChannelStreamTypes.ExtraArchiveStream |
+            ChannelStreamTypes.MdStream |
+            ChannelStreamTypes.IO;
 
         host.RegisterMediaStreamInfo(mpeg4MediaFormat);
 
