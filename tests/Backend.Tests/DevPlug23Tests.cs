@@ -72,5 +72,46 @@ namespace Backend.Tests
             lock (rtspRequests)
                 Assert.Contains("/stream/bidirect/channel1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
         }
+
+        // The plug-in's alarm stream (Tantos_TSiC211F_AlarmSubStream, written): with input processing on it reads the
+        // camera's gpio.cgi answer and reports di1's state as the server's input 1.
+        [Fact]
+        public void AlarmStreamReportsTheCamerasFirstInput()
+        {
+            var requests = new List<string>();
+            var web = DevRtspTests.WebCamera(new Dictionary<string, string> { { "/cgi-bin/gpio.cgi?action=get", "di1.status=1\r\ndo1.status=0\r\n" } }, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var driver = new MideDor.DevCon.Tantos.Models.TSiC211F.IO.Tantos_TSiC211F_AlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                driver.EventReceived += (sender, args) =>
+                {
+                    var ev = args.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (ev != null) lock (events) events.Add(ev);
+                };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (events)
+                    {
+                        Assert.Equal(1, events[0].InputNumber);
+                        Assert.Equal(1, events[0].Level);
+                    }
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests) Assert.Equal("GET /cgi-bin/gpio.cgi?action=get", requests[0]);
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
     }
 }
