@@ -51,10 +51,10 @@ public class ActiStreamProvider : CameraStreamBase
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
         //Рассчитаем время на соединение
-        CalculateTimeouts(80);
+        SetServerAndPort(80);
         _audioCodec = _configReader.GetAudioCodec();
         // Defaults to false when the "usenalunitvalidation" parameter is not set.
-        bool useNalUnitValidation = GetBoolParameter("usenalunitvalidation", false);
+        bool useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
         _videoCodec = VideoCodec2.CreateVideoCodec(subParams.StreamFormat, useNalUnitValidation, false);
         _channelNumber = 0;
         if (conParams.IsMultiChannelServer)
@@ -63,7 +63,7 @@ public class ActiStreamProvider : CameraStreamBase
             // login packet carries it in a single byte.
             _channelNumber = (byte)conParams.ChannelNum;
         }
-        else if (subParams.StreamType == Gardalor.StreamTypes.Substream)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
             // On a single-channel camera, channel 1 selects the substream and 0 the main stream.
             _channelNumber = 1;
@@ -100,14 +100,15 @@ public class ActiStreamProvider : CameraStreamBase
         _videoFrameSource = new VideoStreamDecoder(memoryManager);
         // Handlers are attached before ReadBlocks starts, so no frame arrives before a subscriber
         // exists.
-        _videoFrameSource.FrameReceived += base.OnVideoFrame;
+        _videoFrameSource.FrameReceived += base.PushFrame;
 
         _soundFrameSource = new AudioFrameDispatcher(memoryManager);
-        _soundFrameSource.FrameReceived += base.OnSoundFrame;
+        _soundFrameSource.FrameReceived += base.PushSecondaryFrame;
 
-        HeaderChannel blockReader = ServiceLocator.Resolve<HeaderChannel>(packetReader);
+        SingleParser blockReader = new SingleParser();
+        ((IParser)blockReader).InitializeParameters(frameSource);
         blockReader
-            .onReadBlock += (headerBase, receivedBytes) =>
+            .PacketHandler += (headerBase, receivedBytes) =>
                             {
                                 // The cast holds because ReadBlocks is called with ActiMediaHeader
                                 // as its type argument.
@@ -125,7 +126,7 @@ public class ActiStreamProvider : CameraStreamBase
                                 ProcessSoundChunk(receivedBytes);
                             };
         blockReader
-            .ReadBlocks<ActiMediaHeader>(cancellationToken);
+            .ProcessPackets<ActiMediaHeader>(cancellationToken);
     }
 
     #endregion

@@ -326,6 +326,8 @@ public struct SessionFlags
 {
 	public bool isSetup;
 	public bool HasReceived;
+	// Whether the described session carries an audio track, as 006's RtspResponseParser13 sets it from the SDP.
+	public bool HasAudio;
 	
 	public void Reset ()
 	{

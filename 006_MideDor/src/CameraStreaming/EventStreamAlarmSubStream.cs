@@ -6,6 +6,7 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm;
 using StreamHelpers;
+using EventStreamMotionDetectionHelper = CameraStreaming.MotionDetectionHelper7;
 
 namespace CameraStreaming
 {
@@ -20,8 +21,8 @@ namespace CameraStreaming
         public EventStreamAlarmSubStream(ConnectionParameters Settings, SubStreamParameters StreamOptions) : base(Settings, StreamOptions)
         {
             // Without camera motion detection enabled no helper is created.
-            if (GetDeviceSettings().IsCamMDEnabled)
-                MdHelper = new EventStreamMotionDetectionHelper(GetDeviceSettings(), NotifyMotionRegions, NotifyStateChanged);
+            if (conParams.IsCamMDEnabled)
+                MdHelper = new EventStreamMotionDetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
         }
 
         #region AlarmSubStreamBase<...> implementation
@@ -30,9 +31,9 @@ namespace CameraStreaming
         {
             var XStreamPath = "/stream/event_stream.php?ch=1&strm=1&motion=1";
 
-            var Req = new RequestSettings(GetDeviceSettings(), XStreamPath);
-            var WebReq = (HttpWebRequest)WebRequest.Create(Req.GetUri());
-            WebReq.Credentials = Req.GetCredentials();
+            var Req = new RequestSettings(conParams, XStreamPath);
+            var WebReq = (HttpWebRequest)WebRequest.Create(Req.Address);
+            WebReq.Credentials = Req.Credentials;
 
             // GetResponse throws on HTTP errors, so a failed connection surfaces as an exception
             // rather than false.
@@ -42,7 +43,7 @@ namespace CameraStreaming
             return base.OpenStream(CloseConnectionSignal);
         }
 
-        protected override AlarmType GetAlarmDataType(String AlarmDataItem) => AlarmType.Motion;
+        protected override AlarmType GetAlarmDataType(String AlarmDataItem) => AlarmType.MotionDetection;
 
         protected override void ClearSources()
         {
@@ -54,7 +55,7 @@ namespace CameraStreaming
         {
             // Blocks until exactly 210 bytes are read; the record size must match the buffer
             // length.
-            StreamReadHelper.ReadExactly(eventStream, buffer, 0, 210);
+            StreamExtensions.ReadFully(eventStream, buffer, 0, 210);
 
             return Encoding.UTF8.GetString(buffer);
         }

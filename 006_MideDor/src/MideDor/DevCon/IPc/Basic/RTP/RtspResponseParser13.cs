@@ -149,7 +149,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     // параметры движка декодирования AAC (РАБОТАЕТ!)
                     if (rtpmap.Contains("mpeg"))
                     {
-                        strTemp = EncodingFormats.MPEG4_ConfigH3.ToString();
+                        strTemp = EncodingFormats.MPEG4GenericAudio.ToString();
                         string mode = TextParser.GetFieldValue(lowerText, "mode", new char[] { ';' }, new char[] { '%' });
                         // Header layout is an int length of the format name, then its UTF-8 bytes,
                         // then codec-specific text (mode for MPEG, bitrate for G.726, nothing for
@@ -161,7 +161,7 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     }
                     else if (rtpmap.Contains("726"))
                     {
-                        strTemp = EncodingFormats.G726_H4.ToString();
+                        strTemp = EncodingFormats.G726.ToString();
                         string bitrate = TextParser.GetFieldValue(lowerText, "726", new char[] { '-' }, new char[] { '/' });
                         bwTemp.Write(strTemp.Length);
                         bwTemp.Write(Encoding.UTF8.GetBytes(strTemp));
@@ -169,14 +169,14 @@ namespace MideDor.DevCon.IPc.Basic.RTP
                     }
                     else if (rtpmap.Contains("amr"))
                     {
-                        strTemp = EncodingFormats.AMR_NB_H6.ToString();
+                        strTemp = EncodingFormats.AMR.ToString();
                         bwTemp.Write(strTemp.Length);
                         bwTemp.Write(Encoding.UTF8.GetBytes(strTemp));
                     }
                     else
                     {
                         // Any rtpmap not recognised as MPEG, G.726 or AMR is treated as LPCM.
-                        strTemp = EncodingFormats.LPCM_H2.ToString();
+                        strTemp = EncodingFormats.PCM.ToString();
                         bwTemp.Write(strTemp.Length);
                         bwTemp.Write(Encoding.UTF8.GetBytes(strTemp));
                     }
