@@ -8,11 +8,12 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Storage;
 using Basic.Device.Storage.Archive;
 using Basic.Utils;
+using OnvifDeviceInfoClient = ArchiveWatcher;
 
 /// <summary>
 /// Lists recorded fragments on the camera, creating the device client on first use.
 /// </summary>
-public class ArchiveFragmentSource : ArchiveProviderBase
+public class OnvifArchiveFragmentSource : ArchiveProviderBase
 {
     #region Member Variables
     private readonly Lazy<OnvifDeviceInfoClient> _lazyDeviceInfoClient;
@@ -20,7 +21,7 @@ public class ArchiveFragmentSource : ArchiveProviderBase
     #endregion Member Variables
 
     #region Construction
-    public ArchiveFragmentSource(ConnectionParameters conParams, SubStreamParameters[] subStreamParameters)
+    public OnvifArchiveFragmentSource(ConnectionParameters conParams, SubStreamParameters[] subStreamParameters)
         : base(conParams)
     {
         _lazyDeviceInfoClient =
@@ -31,7 +32,7 @@ public class ArchiveFragmentSource : ArchiveProviderBase
 
     #region Member Functions
 
-    public override List<ArchiveFragment> GetFragments(DateTime from, DateTime to)
+    public override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
     {
         OnvifDeviceInfoClient deviceInfoClient = _lazyDeviceInfoClient.Value;
         var first = deviceInfoClient.GetArchiveFragments(from, to);

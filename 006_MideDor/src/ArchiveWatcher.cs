@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Replay = MideDor.OnvifReplay;
+using Tt = Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
 
 /// <summary>
 /// Finds an IP camera's stored recordings over ONVIF and returns them as archive fragments, each
@@ -34,11 +35,11 @@ internal sealed class ArchiveWatcher : OnvifCameraBase
 
     private static readonly SearchScope ScopeForCutsAll = new SearchScope();
 
-    private static readonly EventFilter _allEvents = new EventFilter();
+    private static readonly MideDor.OnvifRecordingSearch.EventFilter _allEvents = new MideDor.OnvifRecordingSearch.EventFilter();
 
-    private static readonly Replay.StreamSetup ReplayStreamSetup = new Replay.StreamSetup {
-        Stream = Replay.StreamType.RTPUnicast,
-        Transport = new Replay.Transport {Protocol = Replay.TransportProtocol.RTSP}
+    private static readonly Tt.StreamSetup ReplayStreamSetup = new Tt.StreamSetup {
+        Stream = Tt.StreamType.RTPUnicast,
+        Transport = new Tt.Transport {Protocol = Tt.TransportProtocol.RTSP}
     };
 
     private SearchPortClient _searchClient;
@@ -59,7 +60,7 @@ internal sealed class ArchiveWatcher : OnvifCameraBase
     public void InitializeClients()
     {
         LoadCapabilities();
-        _searchClient = ClientFactory.CreateSearchClient();
+        _searchClient = ClientFactory.CreateRecordingSearchClient();
         _replayClient = ClientFactory.CreateReplayClient();
     }
 

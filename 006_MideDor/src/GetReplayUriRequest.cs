@@ -6,6 +6,7 @@ using System.ServiceModel;
 using System.Xml.Serialization;
 using MideDor.OnvifReplay;
 using MideDor.OnvifRecordingSearch;
+using StreamSetup = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.StreamSetup;
 
 [MessageContract(WrapperName = "GetReplayUri", WrapperNamespace = "http://www.onvif.org/ver10/replay/wsdl", IsWrapped = true)]
 [EditorBrowsable(EditorBrowsableState.Advanced)]
@@ -200,7 +201,7 @@ public class FindEventsRequest
     public SearchScope Scope;
 
     [MessageBodyMember(Namespace = "http://www.onvif.org/ver10/search/wsdl", Order = 3, Name = "SearchFilter")]
-    public EventFilter SearchFilter;
+    public MideDor.OnvifRecordingSearch.EventFilter SearchFilter;
 
     [MessageBodyMember(Namespace = "http://www.onvif.org/ver10/search/wsdl", Order = 4, Name = "IncludeStartState")]
     public bool IncludeStartState;
@@ -215,7 +216,7 @@ public class FindEventsRequest
     public FindEventsRequest()
     { }
 
-    public FindEventsRequest(DateTime startPoint, DateTime endPoint, SearchScope scope, EventFilter searchFilter, bool includeStartState, int maxMatches, string keepAliveTime)
+    public FindEventsRequest(DateTime startPoint, DateTime endPoint, SearchScope scope, MideDor.OnvifRecordingSearch.EventFilter searchFilter, bool includeStartState, int maxMatches, string keepAliveTime)
     {
         StartPoint = startPoint;
         EndPoint = endPoint;

@@ -27,7 +27,7 @@ namespace Backend.Tests
 
         // A stand-in ONVIF camera (SOAP 1.2 over HTTP, one request a connection): notes "operation body" of each request
         // and answers the operation from the table ({0} = its own address, {1} = the RTSP port).
-        private static TcpListener OnvifCamera(List<string> requests, Dictionary<string, string> answers, int rtspPort)
+        internal static TcpListener OnvifCamera(List<string> requests, Dictionary<string, string> answers, int rtspPort)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -63,7 +63,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        private static readonly Dictionary<string, string> Answers = new Dictionary<string, string>
+        internal static readonly Dictionary<string, string> Answers = new Dictionary<string, string>
         {
             { "GetSystemDateAndTime", "<GetSystemDateAndTimeResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><SystemDateAndTime>"
                 + "<tt:DateTimeType>NTP</tt:DateTimeType><tt:DaylightSavings>false</tt:DaylightSavings><tt:UTCDateTime><tt:Time><tt:Hour>1</tt:Hour>"

@@ -253,12 +253,44 @@ namespace MideDor.OnvifRecordingSearch
     [ServiceContract(Namespace = "http://www.onvif.org/ver10/search/wsdl", Name = "SearchPort")]
     internal interface SearchPort
     {
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/FindRecordings", ReplyAction = "*"), XmlSerializerFormat]
+        FindRecordingsResponse FindRecordings(FindRecordingsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/GetRecordingSearchResults", ReplyAction = "*"), XmlSerializerFormat]
+        GetRecordingSearchResultsResponse GetRecordingSearchResults(GetRecordingSearchResultsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/FindEvents", ReplyAction = "*"), XmlSerializerFormat]
+        FindEventsResponse FindEvents(FindEventsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/GetEventSearchResults", ReplyAction = "*"), XmlSerializerFormat]
+        global::GetEventSearchResultsResponse GetEventSearchResults(global::GetEventSearchResultsRequest request);
     }
 
+    // The recording and event searches ArchiveWatcher runs: a search started for its token, its results asked page by page.
     internal class SearchPortClient : ClientBase<SearchPort>
     {
         public SearchPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        public string FindRecordings(SearchScope scope, int maxMatches, string keepAliveTime)
+        {
+            return Channel.FindRecordings(new FindRecordingsRequest(scope, maxMatches, keepAliveTime)).SearchToken;
+        }
+
+        public FindRecordingResultList GetRecordingSearchResults(string searchToken, int minResults, int maxResults, string waitTime)
+        {
+            return Channel.GetRecordingSearchResults(new GetRecordingSearchResultsRequest(searchToken, minResults, maxResults, waitTime)).ResultList;
+        }
+
+        public string FindEvents(System.DateTime startPoint, System.DateTime endPoint, SearchScope scope, EventFilter searchFilter, bool includeStartState, int maxMatches, string keepAliveTime)
+        {
+            return Channel.FindEvents(new FindEventsRequest(startPoint, endPoint, scope, searchFilter, includeStartState, maxMatches, keepAliveTime)).SearchToken;
+        }
+
+        public FindEventResultList GetEventSearchResults(string searchToken, int minResults, int maxResults, string waitTime)
+        {
+            return Channel.GetEventSearchResults(new global::GetEventSearchResultsRequest(searchToken, minResults, maxResults, waitTime)).ResultList;
         }
     }
 }
@@ -268,12 +300,20 @@ namespace MideDor.OnvifReplay
     [ServiceContract(Namespace = "http://www.onvif.org/ver10/replay/wsdl", Name = "ReplayPort")]
     internal interface ReplayPort
     {
+        [OperationContract(Action = "http://www.onvif.org/ver10/replay/wsdl/GetReplayUri", ReplyAction = "*"), XmlSerializerFormat]
+        global::GetReplayUriResponse GetReplayUri(global::GetReplayUriRequest request);
     }
 
     internal class ReplayPortClient : ClientBase<ReplayPort>
     {
         public ReplayPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        /// <summary>The RTSP address the recording of the token plays from.</summary>
+        public string GetReplayUri(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.StreamSetup streamSetup, string recordingToken)
+        {
+            return Channel.GetReplayUri(new global::GetReplayUriRequest(streamSetup, recordingToken)).Uri;
         }
     }
 }

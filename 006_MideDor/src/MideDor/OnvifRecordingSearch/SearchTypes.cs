@@ -53,4 +53,43 @@ namespace MideDor.OnvifRecordingSearch {
         [System.Xml.Serialization.XmlElementAttribute("RecordingInformation")]
         public RecordingInformation[] RecordingInformation;
     }
+    
+    /// <summary>One event an event search found: the recording it belongs to, its time and its notification.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class FindEventResult {
+        
+        public string RecordingToken;
+        
+        public System.DateTime Time;
+        
+        public Gardalor.ClientServer.Onvif.ServiceReferences.Event.NotificationMessageHolderType Event;
+    }
+    
+    /// <summary>The results of an event search so far, and whether the search is still running.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class FindEventResultList {
+        
+        public SearchState SearchState;
+        
+        [System.Xml.Serialization.XmlElementAttribute("Result")]
+        public FindEventResult[] Result;
+    }
+    
+    /// <summary>The PTZ position and metadata searches' filter and result types, which their messages name (nothing calls them).</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class PTZPositionFilter {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class FindPTZPositionResultList {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class MetadataFilter {
+    }
 }
