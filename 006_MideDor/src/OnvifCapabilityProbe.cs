@@ -9,7 +9,12 @@ using MideDor.OnvifDeviceManagment;
 using MideDor.OnvifMedia;
 using MideDor.OnvifPtz;
 
-using Profile = MideDor.OnvifMedia.Profile;
+using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
+using Profile = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.Profile;
+using VideoEncoding = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.VideoEncoding;
+using OnvifDeviceContext = OnvifClientFactory;
+using OnvifServise = OnvifRequestExecutor;
+using SecurityPasswordType = ParsecPlugin.Onvif.Clients.SecurityPasswordType;
 
 /// <summary>
 /// Определение возможностей устройства ONVIF
@@ -27,9 +32,8 @@ public static class OnvifCapabilityProbe
         var port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         var path = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Path, string.Empty);
         var deviceHash = string.Format("{0}:{1}:{2}", hostname, port, path);
-        var deviceServicesConfig = new OnvifEndpoints(hostname, port, ConnectionHelper.IsSecureConnectionEnabled(conParams)) { DeviceServicePath = path };
-        var servicesCredentialsConfig = new OnvifAuthenticator(ConnectionHelper.GetCredential(conParams),
-                                                               ConnectionHelper.IsSecureConnectionEnabled(conParams),
+        var deviceServicesConfig = new MideDor.DevCon.OnvifEndpoints(hostname, port) { DevicePath = path };
+        var servicesCredentialsConfig = new OnvifSecurity(ConnectionHelper.GetCredential(conParams),
                                                                SecurityPasswordType.Digest);
 
         var factory = new OnvifDeviceContext(deviceServicesConfig, servicesCredentialsConfig);
@@ -38,11 +42,11 @@ public static class OnvifCapabilityProbe
         var hasPtz = false;
         // The local UTC time is noted before the camera time is read, which lets later requests
         // relate the two clocks; if the camera time cannot be read, local time is used for both.
-        factory.Configurator.ServerTimeOnSyncTime = DateTime.UtcNow;
-        if (!onvifSerivce.ExecuteWithRetry(f => { f.Configurator.CreatedUtc = f.GetDeviceTime(); }))
+        factory.Security.LocalTimeBase = DateTime.UtcNow;
+        if (!onvifSerivce.ExecuteWithRetry(f => { f.Security.ServerTimeBase = f.GetDeviceDateTime(); }))
         {
             Logger.LogError("Cannot get camera time using ONVIF");
-            factory.Configurator.CreatedUtc = DateTime.UtcNow;
+            factory.Security.ServerTimeBase = DateTime.UtcNow;
         }
         // Capabilities must be read before any media request, because they set the media service
         // path; if this fails, no capabilities are returned.
@@ -52,13 +56,13 @@ public static class OnvifCapabilityProbe
             {
                 var capabilities = client.GetCapabilities(new[] { CapabilityCategory.All });
                 var address = capabilities.Media.XAddr.Substring("http://".Length);
-                factory.Endpoint.MediaServicePath = NetworkAddressHelper.GetAddressPart(address, AddressPart.Path, address);
+                factory.Endpoints.MediaPath = NetworkAddressHelper.GetAddressPart(address, AddressPart.Path, address);
                 if (capabilities.PTZ != null && !string.IsNullOrEmpty(capabilities.PTZ.XAddr))
                 {
                     hasPtz = true;
                     address = capabilities.PTZ.XAddr.Substring("http://".Length);
                     // The PTZ service path is stored in the ImagingServicePath field.
-                    factory.Endpoint.ImagingServicePath = NetworkAddressHelper.GetAddressPart(address, AddressPart.Path, address);
+                    factory.Endpoints.ImagingPath = NetworkAddressHelper.GetAddressPart(address, AddressPart.Path, address);
                 }
             }
         }))

@@ -12,12 +12,77 @@ using Xunit;
 namespace Backend.Tests
 {
     // Part dev24z (issues 24, 29-31, session 20): the ONVIF plug-in's recording information provider (006's
-    // ArchiveFragmentSource.cs, renamed OnvifArchiveFragmentSource) on its device client ArchiveWatcher, against
-    // Dev24vTests' stand-in ONVIF camera (127.0.0.1, port 0) with a search and a replay service.
+    // ArchiveFragmentSource.cs, renamed OnvifArchiveFragmentSource) on its device client ArchiveWatcher, and its capability
+    // probe (OnvifCapabilityProbe), against Dev24vTests' stand-in ONVIF camera (127.0.0.1, port 0).
     [Collection("LogFacade.LogManager")]
     public class Dev24zTests
     {
         private const string Search = "http://www.onvif.org/ver10/search/wsdl";
+
+        private const string Media = "http://www.onvif.org/ver10/media/wsdl";
+
+        private static string Encoder(string token, string encoding, int width, int height) =>
+            "<Configurations token=\"" + token + "\"><tt:Name>" + token + "</tt:Name><tt:UseCount>1</tt:UseCount><tt:Encoding>" + encoding + "</tt:Encoding>"
+            + "<tt:Resolution><tt:Width>" + width + "</tt:Width><tt:Height>" + height + "</tt:Height></tt:Resolution><tt:Quality>5</tt:Quality></Configurations>";
+
+        private static string Resolution(int width, int height) =>
+            "<tt:ResolutionsAvailable><tt:Width>" + width + "</tt:Width><tt:Height>" + height + "</tt:Height></tt:ResolutionsAvailable>";
+
+        private static string Range(string name, int min, int max) => "<tt:" + name + "><tt:Min>" + min + "</tt:Min><tt:Max>" + max + "</tt:Max></tt:" + name + ">";
+
+        // The probe the plug-in registers for a channel's added capabilities: the H.264 encoder of profile p1 has its
+        // options read with p1, the JPEG encoder no profile holds is first added to the last profile; each encoder takes
+        // only the options of the codec its token names (both answers carry JPEG and H.264 options); two configurations of
+        // one video source make one channel; an audio source and a PTZ configuration give sound and PTZ.
+        [Fact]
+        public void OnvifCapabilityProbeReadsEachEncodersOptionsOfTheCodecItsTokenNames()
+        {
+            var answers = new Dictionary<string, string>(Dev24vTests.Answers)
+            {
+                ["GetCapabilities"] = "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities><tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr>"
+                    + "</tt:Media><tt:PTZ><tt:XAddr>{0}/onvif/ptz</tt:XAddr></tt:PTZ></Capabilities></GetCapabilitiesResponse>",
+                ["GetProfiles"] = "<GetProfilesResponse xmlns=\"" + Media + "\"><Profiles token=\"p1\"><tt:Name>main</tt:Name>"
+                    + Encoder("H264_1", "H264", 1920, 1080).Replace("Configurations", "tt:VideoEncoderConfiguration") + "</Profiles></GetProfilesResponse>",
+                ["GetVideoEncoderConfigurations"] = "<GetVideoEncoderConfigurationsResponse xmlns=\"" + Media + "\">" + Encoder("H264_1", "H264", 1920, 1080)
+                    + Encoder("JPEG_1", "JPEG", 640, 480) + "</GetVideoEncoderConfigurationsResponse>",
+                ["AddVideoEncoderConfiguration"] = "<AddVideoEncoderConfigurationResponse xmlns=\"" + Media + "\"/>",
+                ["GetVideoEncoderConfigurationOptions"] = "<GetVideoEncoderConfigurationOptionsResponse xmlns=\"" + Media + "\"><Options><tt:QualityRange><tt:Min>1</tt:Min>"
+                    + "<tt:Max>10</tt:Max></tt:QualityRange><tt:JPEG>" + Resolution(640, 480) + Range("FrameRateRange", 1, 15) + "</tt:JPEG><tt:H264>" + Resolution(1920, 1080)
+                    + Resolution(1280, 720) + Range("GovLengthRange", 1, 100) + Range("FrameRateRange", 1, 30) + "</tt:H264></Options></GetVideoEncoderConfigurationOptionsResponse>",
+                ["GetVideoSourceConfigurations"] = "<GetVideoSourceConfigurationsResponse xmlns=\"" + Media + "\"><Configurations token=\"vsc1\"><tt:Name>a</tt:Name>"
+                    + "<tt:UseCount>1</tt:UseCount><tt:SourceToken>vs1</tt:SourceToken></Configurations><Configurations token=\"vsc2\"><tt:Name>b</tt:Name><tt:UseCount>1</tt:UseCount>"
+                    + "<tt:SourceToken>vs1</tt:SourceToken></Configurations></GetVideoSourceConfigurationsResponse>",
+                ["GetAudioSourceConfigurations"] = "<GetAudioSourceConfigurationsResponse xmlns=\"" + Media + "\"><Configurations token=\"asc1\"><tt:Name>a</tt:Name>"
+                    + "<tt:UseCount>1</tt:UseCount><tt:SourceToken>as1</tt:SourceToken></Configurations></GetAudioSourceConfigurationsResponse>",
+                ["GetConfigurations"] = "<GetConfigurationsResponse xmlns=\"http://www.onvif.org/ver20/ptz/wsdl\"><PTZConfiguration token=\"ptz1\"><tt:Name>ptz</tt:Name>"
+                    + "</PTZConfiguration></GetConfigurationsResponse>",
+            };
+            var requests = new List<string>();
+            var camera = Dev24vTests.OnvifCamera(requests, answers, 0);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var probe = typeof(Gardalor.IpDevices.Registration.CameraService).Assembly.GetType("OnvifCapabilityProbe", true).GetMethod("Get");
+
+                var caps = (OnvifDeviceCapabilities)probe.Invoke(null, new object[] { conParams });
+
+                Func<OnvifVideoConfiguration, string> text = c => string.Join(";", c.VideoEncoderResolutionsMap.Select(e => e.Key + "=" + string.Join(",",
+                    e.Value.Select(r => r.Wdith + "x" + r.Height)))) + " fps " + c.FrameRateRange?.Min + "-" + c.FrameRateRange?.Max + " gov " + c.GovLengthRange?.Min + "-" + c.GovLengthRange?.Max;
+                Assert.Equal("H264_1=1920x1080,1280x720 fps 1-30 gov 1-100", text(caps.H264Configuration));
+                Assert.Equal("JPEG_1=640x480 fps 1-15 gov -", text(caps.MjpegConfiguration));
+                Assert.Null(caps.Mpeg4Configuration);
+                Assert.Equal(1, caps.ChannelsCount);
+                Assert.True(caps.AlternativeStreamInMultiChannelMode && caps.SupportsAudio && caps.SupportPtz);
+                var add = Assert.Single(requests, r => r.StartsWith("AddVideoEncoderConfiguration "));
+                Assert.Contains(">p1<", add);
+                Assert.Contains(">JPEG_1<", add);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
 
         private static string Event(string time, string recording) =>
             "<tt:Result><tt:RecordingToken>rec1</tt:RecordingToken><tt:TrackToken>v1</tt:TrackToken><tt:Time>" + time + "</tt:Time>"

@@ -208,6 +208,8 @@ namespace MideDor.OnvifPtz
     [ServiceContract(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Name = "PTZ")]
     internal interface PTZ
     {
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GetConfigurations", ReplyAction = "*"), XmlSerializerFormat]
+        GetConfigurationsResponse GetConfigurations(GetConfigurationsRequest request);
     }
 
     internal class PTZClient : ClientBase<PTZ>
@@ -215,6 +217,30 @@ namespace MideDor.OnvifPtz
         public PTZClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }
+
+        /// <summary>The camera's PTZ configurations (OnvifCapabilityProbe counts them).</summary>
+        public PTZConfiguration[] GetConfigurations()
+        {
+            return Channel.GetConfigurations(new GetConfigurationsRequest()).PTZConfiguration;
+        }
+    }
+
+    [MessageContract(WrapperName = "GetConfigurations", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
+    internal class GetConfigurationsRequest
+    {
+    }
+
+    [MessageContract(WrapperName = "GetConfigurationsResponse", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
+    internal class GetConfigurationsResponse
+    {
+        [MessageBodyMember(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Order = 0), System.Xml.Serialization.XmlElement("PTZConfiguration")]
+        public PTZConfiguration[] PTZConfiguration;
+    }
+
+    /// <summary>A PTZ configuration of the schema (tt); its callers only count them.</summary>
+    [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class PTZConfiguration
+    {
     }
 }
 

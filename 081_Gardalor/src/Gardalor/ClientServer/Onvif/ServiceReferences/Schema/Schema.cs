@@ -248,11 +248,14 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Schema
         [XmlElement(Order = 3)] public VideoCodecOptions H264 { get; set; }
     }
 
-    /// <summary>What the JPEG, MPEG-4 and H.264 options share and their callers read: the resolutions offered.</summary>
+    /// <summary>What the JPEG, MPEG-4 and H.264 options share and their callers read: the resolutions offered, the GOV-length
+    /// range (MPEG-4 and H.264; the schema's order: before the frame rates) and the frame-rate range.</summary>
     [XmlType(Namespace = Ns.Schema)]
     public class VideoCodecOptions
     {
         [XmlElement("ResolutionsAvailable", Order = 0)] public VideoResolution[] ResolutionsAvailable { get; set; }
+        [XmlElement(Order = 1)] public IntRange GovLengthRange { get; set; }
+        [XmlElement(Order = 2)] public IntRange FrameRateRange { get; set; }
     }
 
     [XmlType(Namespace = Ns.Schema)]
