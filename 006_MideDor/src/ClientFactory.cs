@@ -19,6 +19,7 @@ using OnvifEvents = MideDor.OnvifEvents;
 using OnvifRecordingControl = MideDor.OnvifRecordingControl;
 using OnvifRecordingSearch = MideDor.OnvifRecordingSearch;
 using OnvifReplay = MideDor.OnvifReplay;
+using OnvifMedia2 = MideDor.OnvifMedia2;
 
 
 
@@ -248,6 +249,16 @@ class OnvifClientFactory
         _credential.SetBehaviors(medCli.Endpoint.Behaviors);
 
         return medCli;
+    }
+
+    /// <summary>The Media2 (profile T) client, at the path the device's services list.</summary>
+    public OnvifMedia2.Media2Client CreateMedia2Client()
+    {
+        var med2Cli = new OnvifMedia2.Media2Client(_credential.CreateBinding(), _endpointAddresses.Media2Endpoint);
+        _credential.ApplyCredentials(med2Cli.ClientCredentials);
+        _credential.SetBehaviors(med2Cli.Endpoint.Behaviors);
+
+        return med2Cli;
     }
 
     public OnvifPtz.PTZClient CreatePtzClient()

@@ -70,8 +70,8 @@ public class DeviceCapabilitiesProvider : CapabilitiesProviderBase
 		{
 			return Enumerable.Empty<string>();
 		}
-		var client = OnvifClientFactory.CreateOnvifClient(_connectionParameters, _subParams, isPullPointSubscription, true);
-		client.Connect();
+		var client = OnvifClientSelector.CreateOnvifClient(_connectionParameters, _subParams, isPullPointSubscription, true);
+		client.LoadCapabilities();
 		var profiles = client.GetProfiles();
 		var names = profiles.Select(p => p.Name);
 		return names;

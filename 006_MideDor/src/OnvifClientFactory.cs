@@ -1,7 +1,7 @@
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 
-internal static class OnvifClientFactory
+internal static class OnvifClientSelector
 {
     public static OnvifClient CreateOnvifClient(ConnectionParameters conParams,
         SubStreamParameters[] subParams, bool isAlternativeStream, bool isUsingOnlyExternalPort)

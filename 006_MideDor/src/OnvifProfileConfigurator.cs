@@ -9,6 +9,8 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Utils.Network;
 using MideDor.DevCon.Onvif.Exceptions;
 using MideDor.OnvifMedia2;
+using Gardalor.ClientServer.Onvif.ServiceReferences.Media2;
+using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
 
 internal class OnvifProfileConfigurator : OnvifClient
 {
@@ -19,10 +21,10 @@ internal class OnvifProfileConfigurator : OnvifClient
     private static readonly Dictionary<ConnectionType, string> _kfNg3z2mb0vfaND8OqoJARfGrut =
         new Dictionary<ConnectionType, string>
         {
-            {ConnectionType.CONNECTION_TYPE_TCP, "RtspUnicast"},
-            {ConnectionType.CONNECTION_TYPE_UDP, "RTSP"}, // RTSP should be selected instead of UDP
-            {ConnectionType.CONNECTION_TYPE_HTTP, "RtspOverHttp"},
-            {ConnectionType.CONNECTION_TYPE_HTTPS, "RtspOverHttp"} // No such protocol exists in Onvif standard, but we just don't want to break anything
+            {ConnectionType.Tcp, "RtspUnicast"},
+            {ConnectionType.Udp, "RTSP"}, // RTSP should be selected instead of UDP
+            {ConnectionType.Http, "RtspOverHttp"},
+            {ConnectionType.Https, "RtspOverHttp"} // No such protocol exists in Onvif standard, but we just don't want to break anything
         };
 
     // Camera encoder names may not have '.' so we need to map them to the known ones
@@ -42,19 +44,19 @@ internal class OnvifProfileConfigurator : OnvifClient
         : base(conParams, subParams, isAlternativeStream, isUsingOnlyExternalPort)
     { }
 
-    public override void InitializeStream()
+    public override void LoadCapabilities()
     {
         // Check that the connection is established
-        base.InitializeStream();
+        base.LoadCapabilities();
         
         // Call Onvif Profile S methods to check if the media service has different port
         ResolveMedia2Path();
     }
 
-    public override void OpenStream(ConnectionType connectionType)
+    public override void Connect(ConnectionType connectionType)
     {
         // First, ensure that we're connected
-        InitializeStream();
+        LoadCapabilities();
         // The profile must be set up first, because the stream URI is requested for that profile's
         // token.
         MediaProfile mediaProfile = PrepareProfile(); // Install profile
@@ -65,11 +67,11 @@ internal class OnvifProfileConfigurator : OnvifClient
     /// <summary>
     /// Only this stream type's cached tokens are cleared, and the other substream keeps its own.
     /// </summary>
-    public override void ResetStreamTokens()
+    public override void ResetStreamCache()
     {
         // Clear the cached tokens from any substreams for this stream type
-        GetProfileTokens()[CurrentStreamParameters.StreamType] = null;
-        GetEncoderTokens()[CurrentStreamParameters.StreamType] = null;
+        GetProfileTokenCache()[CurrentStreamParameters.StreamType] = null;
+        GetAltProfileTokenCache()[CurrentStreamParameters.StreamType] = null;
     }
 
     /// <summary>
@@ -79,6 +81,17 @@ internal class OnvifProfileConfigurator : OnvifClient
     public override List<INamedItem> GetProfiles()
     {
         return GetProfiles(null);
+    }
+
+    /// <summary>Nothing is held between requests (each opens its own Media2 client), as in OnvifStreamProvider.</summary>
+    public override void Disconnect()
+    {
+    }
+
+    /// <summary>The Media2 service reports no detection rules, as the media (profile S) one.</summary>
+    public override List<INamedItem> GetDetectionRules()
+    {
+        return new List<INamedItem>();
     }
 
     #region ResolutionHelpers
@@ -91,7 +104,7 @@ internal class OnvifProfileConfigurator : OnvifClient
 
     private static int CalcResolutionRatingForAlternativeStream(VideoEncoder2Configuration videoEncoder)
     {
-        return CalcResolutionRatingForAlternativeStream(videoEncoder.Resolution.Width, videoEncoder.Resolution.Height);
+        return DistanceSquaredFromCenter(videoEncoder.Resolution.Width, videoEncoder.Resolution.Height);
     }
 
     private static int GetResolutionDelta(VideoResolution2 currentResolution, VideoResolution2 targetResolution)
@@ -119,7 +132,7 @@ internal class OnvifProfileConfigurator : OnvifClient
         var profilesFromDevice = new List<INamedItem>();
         // If the call fails, the error is logged and an empty list is returned instead of
         // throwing.
-        if (!DeviceConnection.TryExecute(_ =>
+        if (!RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -144,19 +157,19 @@ internal class OnvifProfileConfigurator : OnvifClient
         // Finally, if everything is broken, just throw exception.
 
         // Before doing anything we need to reset the cached tokens because we're no longer sure that they're valid.
-        GetProfileTokens()[CurrentStreamParameters.StreamType] = null;
-        GetEncoderTokens()[CurrentStreamParameters.StreamType] = null;
+        GetProfileTokenCache()[CurrentStreamParameters.StreamType] = null;
+        GetAltProfileTokenCache()[CurrentStreamParameters.StreamType] = null;
 
         // Getting the profile for current stream from camera or a newly created one that suites current needs
         var mediaProfile = GetSuitableProfile();
 
         // A profile exists, cache its tokens
-        GetProfileTokens()[CurrentStreamParameters.StreamType] = mediaProfile.token;
-        GetEncoderTokens()[CurrentStreamParameters.StreamType] = mediaProfile.Configurations.VideoEncoder.token;
+        GetProfileTokenCache()[CurrentStreamParameters.StreamType] = mediaProfile.token;
+        GetAltProfileTokenCache()[CurrentStreamParameters.StreamType] = mediaProfile.Configurations.VideoEncoder.token;
 
         // Getting options for configured encoder because we need to know its properties
         VideoEncoder2ConfigurationOptions encoderOptions = null;
-        DeviceConnection.TryExecute(_ =>
+        RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -230,7 +243,7 @@ internal class OnvifProfileConfigurator : OnvifClient
         // The list starts empty so that a failed query gives a list of length zero, not null.
         string[] availableChannelTokens = new string[0];
 
-        DeviceConnection.TryExecute(_ =>
+        RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -249,7 +262,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     private MediaProfile GetMostSuitableProfile(IEnumerable<MediaProfile> profiles)
     {
         // The other substream's profile is excluded, so the two streams do not share one profile.
-        var otherSubStreamToken = GetProfileTokens()[OtherSubStreamParameters.StreamType];
+        var otherSubStreamToken = GetProfileTokenCache()[OtherSubStreamParameters.StreamType];
 
         var ownProfiles = profiles
                        .Where(ContainsCurrentVideoEncoding)
@@ -258,7 +271,7 @@ internal class OnvifProfileConfigurator : OnvifClient
 
         // The main stream takes the highest rating. The alternative stream takes the lowest rating
         // from its own formula.
-        return CurrentStreamParameters.StreamType == StreamTypes.STREAM_TYPE_HIRES_MPEG4
+        return CurrentStreamParameters.StreamType == StreamTypes.MainStream
             ? ownProfiles.OrderByDescending(p => CalcResolutionRatingForMainStream(p.Configurations?.VideoEncoder)).FirstOrDefault()
             : ownProfiles.OrderBy(p => CalcResolutionRatingForAlternativeStream(p.Configurations?.VideoEncoder)).FirstOrDefault();
     }
@@ -277,7 +290,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     private MediaProfile ConfigureOrMakeNewMcProfile(IEnumerable<MediaProfile> profiles, string videoSourceToken)
     {
         // Look for our own profile among the profiles of the channel
-        var profileName = ProfileNamePrefix;
+        var profileName = MediaProfileName;
         if (ConParams.IsMultiChannelServer)
             profileName += ConParams.ChannelNum;
 
@@ -344,11 +357,11 @@ internal class OnvifProfileConfigurator : OnvifClient
                      .Where(encoder => encoder.Encoding == VideoEncoding);
 
         // Sort by current stream type
-        var orderedConfigurations = currentStreamType == StreamTypes.STREAM_TYPE_HIRES_MPEG4
+        var orderedConfigurations = currentStreamType == StreamTypes.MainStream
             ? configs.OrderByDescending(CalcResolutionRatingForMainStream).ToList()
             : configs.OrderBy(CalcResolutionRatingForAlternativeStream).ToList();
 
-        var otherSubStreamToken = GetEncoderTokens()[OtherSubStreamParameters.StreamType];
+        var otherSubStreamToken = GetAltProfileTokenCache()[OtherSubStreamParameters.StreamType];
 
         // Try our best to get different encoders for both substreams. Such encoders may not be available, so pick the first one we get in this case
         var res = orderedConfigurations.FirstOrDefault(encoder => encoder.token != otherSubStreamToken) ??
@@ -361,7 +374,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     private IEnumerable<VideoEncoder2Configuration> GetAllVideoEncoderConfigurations()
     {
         VideoEncoder2Configuration[] configs = null;
-        var success = DeviceConnection.TryExecute(_ =>
+        var success = RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -389,7 +402,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     {
         var token = string.Empty;
 
-        var addingProfilesSucceeded = DeviceConnection.TryExecute(_ =>
+        var addingProfilesSucceeded = RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -468,7 +481,7 @@ internal class OnvifProfileConfigurator : OnvifClient
                                     + CurrentStreamParameters.CompressionRange.MinValue;
 
             var cameraQualityRage = encoderOptions.QualityRange;
-            var cameraQuality = RangeMapper.Map(actualLevel,
+            var cameraQuality = RangeMapper2.ToTarget(actualLevel,
                 CurrentStreamParameters.CompressionRange.MinValue,
                 CurrentStreamParameters.CompressionRange.MaxValue,
                 cameraQualityRage.Min, cameraQualityRage.Max);
@@ -487,13 +500,13 @@ internal class OnvifProfileConfigurator : OnvifClient
 
         // Edge case: if we're modifying the encoder and it is the one used by the other substream,
         // we have to assign a new encoder to our profile before changing it.
-        var encoders = GetEncoderTokens();
+        var encoders = GetAltProfileTokenCache();
         var otherSubStreamToken = encoders[OtherSubStreamParameters.StreamType];
 
         // The other substream may be using this same encoder. In that case the profile is moved to
         // another encoder before the new settings are written, so the other stream's settings are
         // left as they are.
-        if (encoder.token == otherSubStreamToken && IsOtherStreamActive)
+        if (encoder.token == otherSubStreamToken && HasOtherSubParams)
         {
             var substream = GetClosestFreeEncoder();
             var canGetSubstreamEncoder = substream != null && !string.IsNullOrEmpty(substream.token);
@@ -518,7 +531,7 @@ internal class OnvifProfileConfigurator : OnvifClient
             }
         }
 
-        var setEncoderResult = DeviceConnection.TryExecute(_ =>
+        var setEncoderResult = RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -533,7 +546,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     private VideoResolution2 GetDesiredResolution(VideoEncoder2ConfigurationOptions encoderOptions)
     {
         // Fallback
-        var desiredResolution = CurrentStreamParameters.StreamType == StreamTypes.STREAM_TYPE_HIRES_MPEG4
+        var desiredResolution = CurrentStreamParameters.StreamType == StreamTypes.MainStream
             ? new VideoResolution2
             {
                 Width = 1920,
@@ -651,7 +664,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     private AudioSourceConfiguration[] GetAllAudioSourceConfigurations()
     {
         AudioSourceConfiguration[] configs = null;
-        DeviceConnection.TryExecute(_ =>
+        RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -665,7 +678,7 @@ internal class OnvifProfileConfigurator : OnvifClient
     private AudioEncoder2Configuration[] GetAllAudioEncoderConfigurations()
     {
         AudioEncoder2Configuration[] configs = null;
-        DeviceConnection.TryExecute(_ =>
+        RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -678,7 +691,7 @@ internal class OnvifProfileConfigurator : OnvifClient
 
     private bool TryInstallConfigToProfile(MediaProfile profile, ConfigurationEntity config, string type)
     {
-        var installConfigResult = DeviceConnection.TryExecute(_ =>
+        var installConfigResult = RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -710,14 +723,14 @@ internal class OnvifProfileConfigurator : OnvifClient
         // A connection type missing from the map uses the UDP entry ("RTSP"). A secure connection
         // then overrides either choice with the HTTPS entry.
         if (!_kfNg3z2mb0vfaND8OqoJARfGrut.TryGetValue(connectionType, out var protocol))
-            protocol = _kfNg3z2mb0vfaND8OqoJARfGrut[ConnectionType.CONNECTION_TYPE_UDP];
+            protocol = _kfNg3z2mb0vfaND8OqoJARfGrut[ConnectionType.Udp];
 
         if (ConnectionHelper.IsSecureConnectionEnabled(ConParams))
-            protocol = _kfNg3z2mb0vfaND8OqoJARfGrut[ConnectionType.CONNECTION_TYPE_HTTPS];
+            protocol = _kfNg3z2mb0vfaND8OqoJARfGrut[ConnectionType.Https];
 
         var streamUri = string.Empty;
 
-        var success = DeviceConnection.TryExecute(_ =>
+        var success = RequestExecutor.ExecuteWithRetry(_ =>
         {
             using (var serviceProxy = _.CreateMedia2Client())
             {
@@ -732,12 +745,12 @@ internal class OnvifProfileConfigurator : OnvifClient
                 $"Failed to get media path for the given profile: {mediaProfile.token}"
                  );
         var mediaPath = streamUri.Substring("rtsp://".Length);
-        rtspMediaPath = NetworkAddressHelper.GetAddressPart(mediaPath, AddressPart.HOST_PART, mediaPath);
-        var port = NetworkAddressHelper.GetAddressPart(mediaPath, AddressPart.PORT_PART, "");
+        StreamPath = NetworkAddressHelper.GetAddressPart(mediaPath, AddressPart.MediaPath, mediaPath);
+        var port = NetworkAddressHelper.GetAddressPart(mediaPath, AddressPart.Port, "");
         // When the URI carries no port that parses as a number, the port falls back to the
         // configured ONVIF port, not to a fixed RTSP default.
-        onvifPort = int.TryParse(port, out var tempPort) ? tempPort : OnvifCameraBase.GetOnvifPort(ConParams, UsingOnlyExternalPort);
+        Port = int.TryParse(port, out var tempPort) ? tempPort : OnvifCameraBase.GetOnvifPort(ConParams, UsingOnlyExternalPort);
 
-        Logger.Log($"mediaPath={mediaPath} onvifStreamInfo.rtspMediaPath={rtspMediaPath}");
+        Logger.Log($"mediaPath={mediaPath} onvifStreamInfo.rtspMediaPath={StreamPath}");
     }
 }

@@ -12,8 +12,8 @@ using Xunit;
 namespace Backend.Tests
 {
     // Part dev24z (issues 24, 29-31, session 20): the ONVIF plug-in's recording information provider (006's
-    // ArchiveFragmentSource.cs, renamed OnvifArchiveFragmentSource) on its device client ArchiveWatcher, and its capability
-    // probe (OnvifCapabilityProbe), against Dev24vTests' stand-in ONVIF camera (127.0.0.1, port 0).
+    // ArchiveFragmentSource.cs, renamed OnvifArchiveFragmentSource) on its device client ArchiveWatcher, its capability
+    // probe (OnvifCapabilityProbe) and its stream names provider on the profile T client, against Dev24vTests' stand-in ONVIF camera (127.0.0.1, port 0).
     [Collection("LogFacade.LogManager")]
     public class Dev24zTests
     {
@@ -77,6 +77,42 @@ namespace Backend.Tests
                 var add = Assert.Single(requests, r => r.StartsWith("AddVideoEncoderConfiguration "));
                 Assert.Contains(">p1<", add);
                 Assert.Contains(">JPEG_1<", add);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The plug-in's stream names provider (DeviceCapabilitiesProvider.2.cs), asked with no stream type, asks the H.265
+        // main stream's profiles over the profile T client (OnvifProfileConfigurator, chosen by the static selector of
+        // OnvifClientFactory.cs): the camera's clock, capabilities and services (the Media2 address), then the Media2
+        // profiles, whose names are the streams'.
+        [Fact]
+        public void OnvifH265StreamNamesAreTheCamerasMedia2ProfileNames()
+        {
+            var answers = new Dictionary<string, string>(Dev24vTests.Answers)
+            {
+                ["GetServices"] = "<GetServicesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Service><Namespace>http://www.onvif.org/ver20/media/wsdl"
+                    + "</Namespace><XAddr>{0}/onvif/media2</XAddr></Service></GetServicesResponse>",
+                ["GetProfiles"] = "<GetProfilesResponse xmlns=\"http://www.onvif.org/ver20/media/wsdl\"><Profiles token=\"m1\"><Name>main265</Name></Profiles>"
+                    + "<Profiles token=\"m2\"><Name>sub265</Name></Profiles></GetProfilesResponse>",
+            };
+            var requests = new List<string>();
+            var camera = Dev24vTests.OnvifCamera(requests, answers, 0);
+            try
+            {
+                int port = ((IPEndPoint)camera.LocalEndpoint).Port;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "admin", "secret", false, false,
+                    false, false, new Dictionary<int, ExternalNetworkPortInfo> { [80] = new ExternalNetworkPortInfo(port, true) }, null, null, null, false, false, false);
+                var subParams = new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H265 } };
+                var provider = (NetworkDeviceBase)Activator.CreateInstance(typeof(NetworkDeviceBase).Assembly.GetType("DeviceCapabilitiesProvider", true), conParams, subParams);
+
+                var capabilities = provider.EndGetCapabilities(provider.BeginGetCapabilities(null, null));
+
+                Assert.Equal(new[] { "main265", "sub265" }, capabilities.StreamNames);
+                Assert.Equal(new[] { "GetSystemDateAndTime", "GetCapabilities", "GetServices", "GetProfiles" }, requests.Select(r => r.Split(' ')[0]));
+                Assert.Contains("<GetProfiles xmlns=\"http://www.onvif.org/ver20/media/wsdl\"", requests[3]);
             }
             finally
             {

@@ -343,3 +343,72 @@ namespace MideDor.OnvifReplay
         }
     }
 }
+
+namespace MideDor.OnvifMedia2
+{
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Media2;
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
+
+    // The Media2 (profile T) calls OnvifProfileConfigurator makes, over 081's Media2 contract.
+    internal class Media2Client : ClientBase<IMedia2>
+    {
+        public Media2Client(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+
+        public MediaProfile[] GetProfiles(string token, string[] type)
+        {
+            return Channel.GetProfiles(new GetProfilesRequest1 { Token = token, Type = type }).Profiles;
+        }
+
+        public string CreateProfile(string name, ConfigurationRef[] configuration)
+        {
+            return Channel.CreateProfile(new CreateProfileRequest { Name = name, Configuration = configuration }).Token;
+        }
+
+        public void AddConfiguration(string profileToken, string name, ConfigurationRef[] configuration)
+        {
+            Channel.AddConfiguration(new AddConfigurationRequest { ProfileToken = profileToken, Name = name, Configuration = configuration });
+        }
+
+        public VideoSourceConfiguration[] GetVideoSourceConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoSourceConfigurations(new GetVideoSourceConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public VideoEncoder2Configuration[] GetVideoEncoderConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoEncoderConfigurations(new GetVideoEncoderConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public AudioSourceConfiguration[] GetAudioSourceConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetAudioSourceConfigurations(new GetAudioSourceConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public AudioEncoder2Configuration[] GetAudioEncoderConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetAudioEncoderConfigurations(new GetAudioEncoderConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public VideoSourceConfigurationOptions GetVideoSourceConfigurationOptions(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoSourceConfigurationOptions(configurationToken, profileToken);
+        }
+
+        public VideoEncoder2ConfigurationOptions[] GetVideoEncoderConfigurationOptions(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoEncoderConfigurationOptions(new GetVideoEncoderConfigurationOptionsRequest { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Options;
+        }
+
+        public void SetVideoEncoderConfiguration(VideoEncoder2Configuration configuration)
+        {
+            Channel.SetVideoEncoderConfiguration(configuration);
+        }
+
+        public string GetStreamUri(string protocol, string profileToken)
+        {
+            return Channel.GetStreamUri(new GetStreamUriRequest { Protocol = protocol, ProfileToken = profileToken }).Uri;
+        }
+    }
+}

@@ -43,5 +43,8 @@ namespace Gardalor.Config
         VPU,
         /// <summary>JPEG pictures and MPEG-4 from one device (006 _6e9ol9htrkza.cs, Sanetron); nothing fixes its number.</summary>
         JPEGMpeg4 = 50,
+        /// <summary>H.264 from an ATSP source (006 DeviceCapabilitiesProvider.2.cs tells it from plain H.264: its streams
+        /// are asked on the pull-point connection too); nothing fixes its number.</summary>
+        H264_30fromAtsp,
     }
 }

@@ -29,9 +29,10 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media2
     }
 
     [XmlType(Namespace = Media2Ns.Wsdl)]
-    public class MediaProfile
+    public class MediaProfile : INamedItem
     {
         [XmlElement(Order = 0)] public string Name { get; set; }
+        string INamedItem.Title => Name;
         [XmlElement(Order = 1)] public ConfigurationSet Configurations { get; set; }
         [XmlAttribute] public string token { get; set; }
         [XmlAttribute] public bool @fixed { get; set; }
@@ -51,6 +52,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media2
     internal class GetProfilesRequest1
     {
         [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 0)] public string Token;
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 1), XmlElement("Type")] public string[] Type;
     }
 
     [MessageContract(WrapperName = "GetProfilesResponse", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)]
@@ -131,9 +133,28 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Media2
     }
 
     // Messages and types of operations the service refuses.
-    [MessageContract(WrapperName = "CreateProfile", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class CreateProfileRequest { }
-    [MessageContract(WrapperName = "CreateProfileResponse", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class CreateProfileResponse { }
-    [MessageContract(WrapperName = "AddConfiguration", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class AddConfigurationRequest { }
+    // CreateProfile/AddConfiguration: the members 006's OnvifProfileConfigurator (through Media2Client) sends and reads.
+    [MessageContract(WrapperName = "CreateProfile", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class CreateProfileRequest
+    {
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 0)] public string Name;
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 1), XmlElement("Configuration")] public ConfigurationRef[] Configuration;
+    }
+    [MessageContract(WrapperName = "CreateProfileResponse", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class CreateProfileResponse
+    {
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 0)] public string Token;
+    }
+    [MessageContract(WrapperName = "AddConfiguration", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class AddConfigurationRequest
+    {
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 0)] public string ProfileToken;
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 1)] public string Name;
+        [MessageBodyMember(Namespace = Media2Ns.Wsdl, Order = 2), XmlElement("Configuration")] public ConfigurationRef[] Configuration;
+    }
+    /// <summary>A configuration a profile takes: its type (VideoSource, VideoEncoder, ...) and token.</summary>
+    [XmlType(Namespace = Media2Ns.Wsdl)] public class ConfigurationRef
+    {
+        [XmlElement(Order = 0)] public string Type { get; set; }
+        [XmlElement(Order = 1)] public string Token { get; set; }
+    }
     [MessageContract(WrapperName = "AddConfigurationResponse", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class AddConfigurationResponse { }
     [MessageContract(WrapperName = "RemoveConfiguration", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class RemoveConfigurationRequest { }
     [MessageContract(WrapperName = "RemoveConfigurationResponse", WrapperNamespace = Media2Ns.Wsdl, IsWrapped = true)] internal class RemoveConfigurationResponse { }
