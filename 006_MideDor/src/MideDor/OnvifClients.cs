@@ -208,6 +208,8 @@ namespace MideDor.OnvifPtz
     [ServiceContract(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Name = "PTZ")]
     internal interface PTZ
     {
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GetConfigurations", ReplyAction = "*"), XmlSerializerFormat]
+        GetConfigurationsResponse GetConfigurations(GetConfigurationsRequest request);
     }
 
     internal class PTZClient : ClientBase<PTZ>
@@ -215,6 +217,30 @@ namespace MideDor.OnvifPtz
         public PTZClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }
+
+        /// <summary>The camera's PTZ configurations (OnvifCapabilityProbe counts them).</summary>
+        public PTZConfiguration[] GetConfigurations()
+        {
+            return Channel.GetConfigurations(new GetConfigurationsRequest()).PTZConfiguration;
+        }
+    }
+
+    [MessageContract(WrapperName = "GetConfigurations", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
+    internal class GetConfigurationsRequest
+    {
+    }
+
+    [MessageContract(WrapperName = "GetConfigurationsResponse", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
+    internal class GetConfigurationsResponse
+    {
+        [MessageBodyMember(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Order = 0), System.Xml.Serialization.XmlElement("PTZConfiguration")]
+        public PTZConfiguration[] PTZConfiguration;
+    }
+
+    /// <summary>A PTZ configuration of the schema (tt); its callers only count them.</summary>
+    [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class PTZConfiguration
+    {
     }
 }
 
@@ -253,12 +279,44 @@ namespace MideDor.OnvifRecordingSearch
     [ServiceContract(Namespace = "http://www.onvif.org/ver10/search/wsdl", Name = "SearchPort")]
     internal interface SearchPort
     {
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/FindRecordings", ReplyAction = "*"), XmlSerializerFormat]
+        FindRecordingsResponse FindRecordings(FindRecordingsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/GetRecordingSearchResults", ReplyAction = "*"), XmlSerializerFormat]
+        GetRecordingSearchResultsResponse GetRecordingSearchResults(GetRecordingSearchResultsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/FindEvents", ReplyAction = "*"), XmlSerializerFormat]
+        FindEventsResponse FindEvents(FindEventsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/GetEventSearchResults", ReplyAction = "*"), XmlSerializerFormat]
+        global::GetEventSearchResultsResponse GetEventSearchResults(global::GetEventSearchResultsRequest request);
     }
 
+    // The recording and event searches ArchiveWatcher runs: a search started for its token, its results asked page by page.
     internal class SearchPortClient : ClientBase<SearchPort>
     {
         public SearchPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        public string FindRecordings(SearchScope scope, int maxMatches, string keepAliveTime)
+        {
+            return Channel.FindRecordings(new FindRecordingsRequest(scope, maxMatches, keepAliveTime)).SearchToken;
+        }
+
+        public FindRecordingResultList GetRecordingSearchResults(string searchToken, int minResults, int maxResults, string waitTime)
+        {
+            return Channel.GetRecordingSearchResults(new GetRecordingSearchResultsRequest(searchToken, minResults, maxResults, waitTime)).ResultList;
+        }
+
+        public string FindEvents(System.DateTime startPoint, System.DateTime endPoint, SearchScope scope, EventFilter searchFilter, bool includeStartState, int maxMatches, string keepAliveTime)
+        {
+            return Channel.FindEvents(new FindEventsRequest(startPoint, endPoint, scope, searchFilter, includeStartState, maxMatches, keepAliveTime)).SearchToken;
+        }
+
+        public FindEventResultList GetEventSearchResults(string searchToken, int minResults, int maxResults, string waitTime)
+        {
+            return Channel.GetEventSearchResults(new global::GetEventSearchResultsRequest(searchToken, minResults, maxResults, waitTime)).ResultList;
         }
     }
 }
@@ -268,12 +326,89 @@ namespace MideDor.OnvifReplay
     [ServiceContract(Namespace = "http://www.onvif.org/ver10/replay/wsdl", Name = "ReplayPort")]
     internal interface ReplayPort
     {
+        [OperationContract(Action = "http://www.onvif.org/ver10/replay/wsdl/GetReplayUri", ReplyAction = "*"), XmlSerializerFormat]
+        global::GetReplayUriResponse GetReplayUri(global::GetReplayUriRequest request);
     }
 
     internal class ReplayPortClient : ClientBase<ReplayPort>
     {
         public ReplayPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
+        }
+
+        /// <summary>The RTSP address the recording of the token plays from.</summary>
+        public string GetReplayUri(Gardalor.ClientServer.Onvif.ServiceReferences.Schema.StreamSetup streamSetup, string recordingToken)
+        {
+            return Channel.GetReplayUri(new global::GetReplayUriRequest(streamSetup, recordingToken)).Uri;
+        }
+    }
+}
+
+namespace MideDor.OnvifMedia2
+{
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Media2;
+    using Gardalor.ClientServer.Onvif.ServiceReferences.Schema;
+
+    // The Media2 (profile T) calls OnvifProfileConfigurator makes, over 081's Media2 contract.
+    internal class Media2Client : ClientBase<IMedia2>
+    {
+        public Media2Client(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+
+        public MediaProfile[] GetProfiles(string token, string[] type)
+        {
+            return Channel.GetProfiles(new GetProfilesRequest1 { Token = token, Type = type }).Profiles;
+        }
+
+        public string CreateProfile(string name, ConfigurationRef[] configuration)
+        {
+            return Channel.CreateProfile(new CreateProfileRequest { Name = name, Configuration = configuration }).Token;
+        }
+
+        public void AddConfiguration(string profileToken, string name, ConfigurationRef[] configuration)
+        {
+            Channel.AddConfiguration(new AddConfigurationRequest { ProfileToken = profileToken, Name = name, Configuration = configuration });
+        }
+
+        public VideoSourceConfiguration[] GetVideoSourceConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoSourceConfigurations(new GetVideoSourceConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public VideoEncoder2Configuration[] GetVideoEncoderConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoEncoderConfigurations(new GetVideoEncoderConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public AudioSourceConfiguration[] GetAudioSourceConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetAudioSourceConfigurations(new GetAudioSourceConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public AudioEncoder2Configuration[] GetAudioEncoderConfigurations(string configurationToken, string profileToken)
+        {
+            return Channel.GetAudioEncoderConfigurations(new GetAudioEncoderConfigurationsRequest1 { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Configurations;
+        }
+
+        public VideoSourceConfigurationOptions GetVideoSourceConfigurationOptions(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoSourceConfigurationOptions(configurationToken, profileToken);
+        }
+
+        public VideoEncoder2ConfigurationOptions[] GetVideoEncoderConfigurationOptions(string configurationToken, string profileToken)
+        {
+            return Channel.GetVideoEncoderConfigurationOptions(new GetVideoEncoderConfigurationOptionsRequest { ConfigurationToken = configurationToken, ProfileToken = profileToken }).Options;
+        }
+
+        public void SetVideoEncoderConfiguration(VideoEncoder2Configuration configuration)
+        {
+            Channel.SetVideoEncoderConfiguration(configuration);
+        }
+
+        public string GetStreamUri(string protocol, string profileToken)
+        {
+            return Channel.GetStreamUri(new GetStreamUriRequest { Protocol = protocol, ProfileToken = profileToken }).Uri;
         }
     }
 }
