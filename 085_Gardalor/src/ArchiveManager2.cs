@@ -494,7 +494,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 		ThinningLayer thumb = thumbnailWriter.Layer;
 
 		int deltaX = thumb.Layer;
-		ArchiveTypes at = archiveType == ArchiveChannelType.Video ? ArchiveTypes.Video : ArchiveTypes.Sound;
+		ArchiveTypes at = archiveType == ArchiveChannelType.Main ? ArchiveTypes.Video : ArchiveTypes.Sound;
 
 		Guid archiveServerId = CurrentConfig.ArchiveId;
 
@@ -2172,7 +2172,7 @@ public partial class ArchiveManager2 : IWriteEventAsync, IArchiveConfigurable, A
 				{
 					// список с типами архивов
 					List<ArchiveTypes> archs = new List<ArchiveTypes>();
-					archs.Add( ( type == ArchiveChannelType.Video ) ? ArchiveTypes.Video : ArchiveTypes.Sound );
+					archs.Add( ( type == ArchiveChannelType.Main ) ? ArchiveTypes.Video : ArchiveTypes.Sound );
 					archs.Add( ArchiveTypes.Preview );
 
 					// Получаем доступ к БД архива

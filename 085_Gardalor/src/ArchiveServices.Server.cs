@@ -26,9 +26,20 @@ public partial class ArchiveServices
         get { return ServerContext.GetInstance().ServerRealTimeSystemEventsChannel; }
     }
 
+    /// <summary>Null while no server runs (the archive worker then finds no drive enabled for archive or database).</summary>
     public static ServerSettings ServerSettings
     {
-        get { return ServerContext.ServerSettings; }
+        get
+        {
+            try
+            {
+                return ServerContext.ServerSettings;
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
     }
 
     public static bool IsReplicationServer()

@@ -21,7 +21,7 @@ namespace Backend.Tests
         }
 
         // Nothing is made back from the archive here (no server runs, so the archive writes nothing).
-        sealed class NoDecoding : FrameDecodingService
+        internal class NoDecoding : FrameDecodingService
         {
             public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData) { throw new NotSupportedException(); }
             public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber) { throw new NotSupportedException(); }

@@ -82,7 +82,7 @@ namespace Backend.Tests
                 archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
                 Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveManager2.ServerSourceId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));

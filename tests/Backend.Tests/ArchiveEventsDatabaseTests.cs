@@ -47,13 +47,13 @@ namespace Backend.Tests
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
-            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
             archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
 
             Assert.True(archive.StartArchiveWriter());
             try
@@ -66,7 +66,7 @@ namespace Backend.Tests
                     XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
                     XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
                 };
-                archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.System), time);
+                archive.QueryService.SaveEvent(time, ArchiveDbConverter.TryConvertToArchiveDbData(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.System)), ArchiveTypes.Video);
                 var options = new FindSpecialEventsOptions(SelectedItemsStrict<Guid>.CreateStrictSelective(new List<Guid> { channel }),
                     typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
                 // The save thread takes one record off its queue a pass: flush until the record is found (or 4 s passed).
@@ -128,13 +128,13 @@ namespace Backend.Tests
                 var state = ServerRuns.WaitForStart(run);
 
                 // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
-                var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+                var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
                 var drives = new List<ArchiveDriveSettings>
                 {
                     new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
                 };
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
                 try
                 {

@@ -184,7 +184,7 @@ namespace Backend.Tests
                 var binding = run.Services.Resolve<IChannelBindingSource>();
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), binding, configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };

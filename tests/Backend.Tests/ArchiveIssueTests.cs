@@ -31,7 +31,7 @@ namespace Backend.Tests
         }
 
         // The decoding service's part in reading: the raw frame of the stored encoding around the stored data.
-        sealed class StoredFrames : FrameDecodingService
+        internal sealed class StoredFrames : FrameDecodingService
         {
             readonly BytesMemoryManager _bytes;
             public StoredFrames(BytesMemoryManager bytes) { _bytes = bytes; }
@@ -209,7 +209,7 @@ namespace Backend.Tests
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
             Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
             var plan = ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, new ArchiveQueue(true));
             Assert.True(archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel, "Cam", ArchiveChannelType.Main, plan));
@@ -271,7 +271,7 @@ namespace Backend.Tests
             var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
             archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var correct = new List<ArchiveDriveSettings> { fresh };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, correct, correct, foundIds, foundNames, config, ArchiveManager2.ServerSourceId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), correct, correct, foundIds, foundNames, config, ArchiveManager2.ServerSourceId);
             Assert.True(archive.DriveCollection.ContainsLogicDrive(fresh.DriveId));
         }
 
@@ -319,7 +319,7 @@ namespace Backend.Tests
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
             var queue = new ArchiveQueue(true);
             archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel, "Cam", ArchiveChannelType.Main,
                 ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, queue));

@@ -148,10 +148,10 @@ namespace Backend.Tests
                 var configController = run.Services.Resolve<ICommonConfigController>();
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
-                archive.Init();
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
 
-                // The channel: a camera of a device type a plug-in registered, its archive on, in the server's config.
+                // The channel: a camera of a device type a plug-in registered, its archive on, in the server's config,
+                // registered with the archive with its thinning plan as the server's start registers its channels.
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
                 devType.GetCameraService = (conParams, subParams) =>
                 {
@@ -167,6 +167,8 @@ namespace Backend.Tests
                 };
                 var common = configController.GetCommonConfig();
                 common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
+                Assert.True(archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel.Id, channel.Name, ArchiveChannelType.Main, ThinningPlan.GetThinningsPlanForChannel(channel, new ArchiveQueue(true))));
+                archive.Init();
 
                 // As the server starts its channels once its archive runs.
                 run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));
@@ -176,7 +178,7 @@ namespace Backend.Tests
                 channels.StartRtChannel(channel.Id);
 
                 // The recorded stretch is found by time once the archive has saved its file.
-                var request = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
+                var request = new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
                 List<RecordFragment> fragments = null;
                 var deadline = DateTime.UtcNow.AddSeconds(60);
                 do
@@ -219,7 +221,7 @@ namespace Backend.Tests
                     recorded = reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
                 var reloaded = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 reloaded.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, new ArchiveHoleSizeProvider(reloaded.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 using (var reader = reloaded.GetMediaReader(request))
                     Assert.Equal(recorded.Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)), reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)));
                 Assert.Equal(recorded.Last().ToTimeUtc, reloaded.DriveCollection.GetLastFrameTime(channel.Id, FrameTypes.Video));

@@ -106,7 +106,7 @@ namespace Backend.Tests
                 var configController = run.Services.Resolve<ICommonConfigController>();
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+                ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
 
                 var channelId = Guid.NewGuid();

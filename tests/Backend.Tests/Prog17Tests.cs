@@ -86,11 +86,21 @@ namespace Backend.Tests
             return store;
         }
 
+        // The player's decoding (nothing is decoded here): the archive engine takes it as its frame decoding service.
+        sealed class PlayerDecoding : Archive7Tests.NoDecoding, IFrameDecodingService
+        {
+            public void Dispose() { }
+            public void EnqueueFrame(FrameRef frame) { throw new NotSupportedException(); }
+            public int GetQueueSize() { return 0; }
+            public DecodedAsyncDistributor Subscribe(IFrameSubscriber subscriber) { throw new NotSupportedException(); }
+            public FrameDecoder GetStatistics(IFrameSubscriber subscriber) { throw new NotSupportedException(); }
+        }
+
         [Fact]
         public void TheOpenedArchiveFindsAChannelsFirstTimeAndTheFileHoldingAMoment()
         {
             var folder = Path.Combine(Path.GetTempPath(), "prog17-" + Guid.NewGuid().ToString("N"));
-            var archive = new ArchiveManager2(new ArchiveConfig("", Guid.NewGuid()), false, folder, null, new CommonConfigHolder(new CommonConfig("")));
+            var archive = new ArchiveManager2(new ArchiveConfig("", Guid.NewGuid()), false, folder, new PlayerDecoding(), new CommonConfigHolder(new CommonConfig("")));
             var channel = Guid.NewGuid();
             var t0 = new DateTime(2026, 1, 1, 10, 0, 0, DateTimeKind.Utc);
             var early = MakeFile(folder, channel, t0, t0.AddMinutes(10));

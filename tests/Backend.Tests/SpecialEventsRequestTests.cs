@@ -108,13 +108,13 @@ namespace Backend.Tests
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
-            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), null, new ConfigReader());
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
             archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var drives = new List<ArchiveDriveSettings>
             {
                 new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
             };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, null, drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
             Assert.True(archive.StartArchiveWriter());
             var element = new TrackElementEvent
             {
@@ -122,7 +122,7 @@ namespace Backend.Tests
                 XLib = 16250, YLib = 32500, WLib = 6500, HLib = 6500,
                 XNextLib = 48750, YNextLib = 32500, WNextLib = 6500, HNextLib = 6500,
             };
-            archive.WriteEvent(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None), time);
+            archive.QueryService.SaveEvent(time, ArchiveDbConverter.TryConvertToArchiveDbData(CoreEvent.CreateChannelEvent(channel, element, null, EventCategories.None)), ArchiveTypes.Video);
             // The database's save thread takes its queue a pass at a time: wait until the event is found (or 4 s passed).
             List<IArchiveEvent> events;
             var deadline = DateTime.UtcNow.AddSeconds(60);

@@ -80,7 +80,7 @@ namespace Backend.Tests
                     Assert.True(store.AddMotionObjectAsync(channel, person).Wait(30000));
                     Assert.True(store.AddMotionObjectAsync(channel, car).Wait(30000));
 
-                    var archive = new ArchiveSource(new ArchiveManager2(new ArchiveConfig(archivePath), true, new ArchiveDrivesService(), null, new ConfigReader()));
+                    var archive = new ArchiveSource(new ArchiveManager2(new ArchiveConfig(archivePath), true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader()));
                     Func<int, List<Guid>> search = count =>
                     {
                         var searchParams = new InteractiveSearchParams

@@ -83,10 +83,12 @@ namespace Gardalor.NewArchive
             return UndecodedUserData.Length;
         }
 
-        /// <summary>Отпускает копию данных кадра, взятую для записи (сами данные кадра принадлежат кадру).</summary>
+        /// <summary>
+        /// Nothing to release: the copy of the frame's data taken at Create belongs to the write the archive queued the
+        /// chunk for (the channel's writer disposes the chunk once handed over, before the drive writer takes it).
+        /// </summary>
         public void Dispose()
         {
-            _data.UndecodedRefData = null;
         }
     }
 }
