@@ -59,7 +59,7 @@ namespace Backend.Tests
             config.FirebirdConfig.Pooling = false;
             var drives = new List<ArchiveDriveSettings>
             {
-                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000, EnableArchiveOnDrive = true, EnableDatabaseOnDrive = true },
             };
 
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
@@ -70,6 +70,8 @@ namespace Backend.Tests
             try
             {
                 var state = ServerRuns.WaitForStart(run);
+                // The server's settings name the drive, with the archive and its database on it.
+                ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
                 devType.GetCameraService = (conParams, subParams) => new Camera();
@@ -81,8 +83,8 @@ namespace Backend.Tests
 
                 archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveManager2.ServerSourceId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
+                Assert.True(ServerHost.AddArchiveChannel(archive, ArchiveManager2.ServerSourceId, channel.Id, channel.Name, ArchiveChannelType.Main, ServerHost.CreateEmptyThinningPlan()));
                 archive.Init();
 
                 run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));
@@ -121,6 +123,8 @@ namespace Backend.Tests
                     run.Services.Resolve<ICommonConfigController>().GetCommonConfig().ChannelsConfig.RemoveSecChannel(channel.Id);
                 if (archive != null)
                     archive.Shutdown();
+                foreach (var drive in drives)
+                    ServerContext.ServerSettings.archiveDrivesList.Remove(drive);
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }

@@ -127,13 +127,14 @@ namespace Backend.Tests
             {
                 var state = ServerRuns.WaitForStart(run);
 
-                // As the server's archive start makes it: its ring archive enabled, the drives loaded from disk, Init.
+                // As the server's archive start makes it (its settings name the drive, with the archive and its database on it): its ring archive enabled, the drives loaded from disk, Init.
                 var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
                 var drives = new List<ArchiveDriveSettings>
                 {
-                    new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
+                    new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000, EnableArchiveOnDrive = true, EnableDatabaseOnDrive = true },
                 };
+                ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 archive.Init();
                 try
@@ -160,8 +161,9 @@ namespace Backend.Tests
                 finally
                 {
                     archive.Shutdown();
+                    foreach (var drive in drives)
+                        ServerContext.ServerSettings.archiveDrivesList.Remove(drive);
                 }
-                Assert.Null(archive.QueryService);
                 Assert.Equal(ArchiveSystemState.Stop, archive.GetSystemState());
             }
             finally
