@@ -45,27 +45,27 @@ internal class AccessControlEventListener
 		{
 			case 75:
 			case 77:
-				return AccessControlEventType.AccessGranted;
+				return AccessControlEventType.FaceAuthenticationPassed;
 			case 76:
 			case 78:
 			case 79:
 			case 80:
-				return AccessControlEventType.AccessDeclined;
+				return AccessControlEventType.FaceAuthenticationFailed;
 			case 1:
-				return AccessControlEventType.DoorOpen;
+				return AccessControlEventType.CardAuthenticationPassed;
 			case 6:
 			case 7:
 			case 8:
 			case 9:
-				return AccessControlEventType.DoorClose;
+				return AccessControlEventType.CardAuthenticationFailed;
 			case 153:
-				return AccessControlEventType.AuthenticationSucceed;
+				return AccessControlEventType.CombinedAuthenticationPassed;
 			case 154:
-				return AccessControlEventType.AuthenticationFailed;
+				return AccessControlEventType.CombinedAuthenticationFailed;
 		}
 
 		// Unmapped sub types return Unknown, and RaiseAccessControlEvent drops those events.
-		return AccessControlEventType.Unknown;
+		return AccessControlEventType.None;
 	}
 
 	private static AccessControlCombinedAuthenticationMode MapAuthenticationMode( string combinedAuthenticationMode )
@@ -73,17 +73,17 @@ internal class AccessControlEventListener
 		// Only the exact value "faceAndCard" maps to Face. Any other value, including null, maps
 		// to Card.
 		if( combinedAuthenticationMode == "faceAndCard" )
-			return AccessControlCombinedAuthenticationMode.Face;
+			return AccessControlCombinedAuthenticationMode.CardAndFace;
 
-		return AccessControlCombinedAuthenticationMode.Card;
+		return AccessControlCombinedAuthenticationMode.None;
 	}
 
 	private static AccessControlCombinedAuthenticationFailureReason MapFailureReason( int statusValue )
 	{
 		if( statusValue == 154 )
-			return AccessControlCombinedAuthenticationFailureReason.UnknownPerson;
+			return AccessControlCombinedAuthenticationFailureReason.FaceTimedOut;
 
-		return AccessControlCombinedAuthenticationFailureReason.Unknown;
+		return AccessControlCombinedAuthenticationFailureReason.None;
 	}
 
 	private static string GetCardNumber( AccessControlEventDetail alarm )
@@ -107,7 +107,7 @@ internal class AccessControlEventListener
 	{
 		AccessControlEventType eventType = MapEventType( alarm.SubEventType );
 
-		if( eventType == AccessControlEventType.Unknown )
+		if( eventType == AccessControlEventType.None )
 			return;
 
 		string cardNumber = GetCardNumber( alarm );
@@ -118,11 +118,11 @@ internal class AccessControlEventListener
 
 		AccessControlCombinedAuthenticationMode authenticationMode = MapAuthenticationMode( alarm.CurrentVerifyMode );
 
-		AccessControlCombinedAuthenticationFailureReason combinedAuthenticationFailureReason = AccessControlCombinedAuthenticationFailureReason.Unknown;
+		AccessControlCombinedAuthenticationFailureReason combinedAuthenticationFailureReason = AccessControlCombinedAuthenticationFailureReason.None;
 
 		// A failure reason is set only for failed authentication. Sub type 154 is the only one
 		// mapped to that result, so the reason is always UnknownPerson.
-		if( eventType == AccessControlEventType.AuthenticationFailed )
+		if( eventType == AccessControlEventType.CombinedAuthenticationFailed )
 			combinedAuthenticationFailureReason = MapFailureReason( alarm.SubEventType );
 
 		CameraBuiltInAccessControlEvent accessControlEvent = new CameraBuiltInAccessControlEvent( eventType,

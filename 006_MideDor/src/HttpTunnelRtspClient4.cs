@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using MideDor.DevCon.Melradex.Basic.RTP.Core;
+using ParseUtility = ResponseParser;
 
 /// <summary>
 /// Описывает объект, обеспечивающий установление RTSP-соединения в тунелируемом режиме.
@@ -126,8 +127,8 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
                 dateTime,
                 ClientInfo.UserAgent,
                 Password,
-                portRTSP,
-                Base64Utility.Encode(Host + ":" + Uri)
+                m_LocalVideoPort,
+                BitConverterHelper.ToBase64Ascii(Host + ":" + Uri)
                 );
 
             // Создание второго сокета камеры.
@@ -152,10 +153,10 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
                 32767,
                 ClientInfo.UserAgent,
                 Password,
-                Base64Utility.Encode(Host + ":" + Uri));
+                BitConverterHelper.ToBase64Ascii(Host + ":" + Uri));
 
             // Установка первого TCP-сокета для приема ответов.
-            tcpClient1.Connect(Password, portRTSP);
+            tcpClient1.Connect(Password, m_LocalVideoPort);
 
             // Отправление GET-команды камере.
             Logger.Log("Начинается отправление GET-запроса." + Environment.NewLine + "Запрос: " + HideCredentials(strCommand1));
@@ -193,7 +194,7 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
             }
 
             // Установка второго TCP-сокета для отправления команд.
-            PostConnection.Connect(Password, portRTSP);
+            PostConnection.Connect(Password, m_LocalVideoPort);
 
             // Отправление POST-запроса камере.
             Logger.Log("Начинается отправление POST-запроса." + Environment.NewLine + "Запрос: " + HideCredentials(strCommand2));
@@ -310,10 +311,10 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
             "Accept: application/sdp" + "\r\n" +
             (!string.IsNullOrEmpty(Host) || !string.IsNullOrEmpty(Uri) ? "Authorization: Basic {4}" + "\r\n" : "") +
             "\r\n",
-            Password, UserName, RetryCount++, ClientInfo.UserAgent, Base64Utility.Encode(Host + ":" + Uri));
+            Password, UserName, RetryCount++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(Host + ":" + Uri));
         // Commands sent through the tunnel are Base64-encoded as a whole, headers and blank line
         // included, before being written to the POST channel.
-        return Base64Utility.Encode(strCmd);
+        return BitConverterHelper.ToBase64Ascii(strCmd);
     }
 
     /// <summary>
@@ -347,8 +348,8 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
             "Transport: RTP/AVP/TCP;unicast" + "\r\n" +
             (!string.IsNullOrEmpty(Host) || !string.IsNullOrEmpty(Uri) ? "Authorization: Basic {4}" + "\r\n" : "") +
             "\r\n",
-            SessionData.VideoBaseUrl, SessionData.VideoTrack, RetryCount++, ClientInfo.UserAgent, Base64Utility.Encode(Host + ":" + Uri));
-        return Base64Utility.Encode(strCmd);
+            SessionData.ContentBase, SessionData.TrackIdVideo, RetryCount++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(Host + ":" + Uri));
+        return BitConverterHelper.ToBase64Ascii(strCmd);
     }
 
     /// <summary>
@@ -395,12 +396,12 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
             "\r\n",
             Password,
             parsedSessURL,
-            SessionData.AudioTrack,
+            SessionData.TrackIdAudio,
             RetryCount++,
             ClientInfo.UserAgent,
             SessionData.SessionId,
-            Base64Utility.Encode(Host + ":" + Uri));
-        return Base64Utility.Encode(strCmd);
+            BitConverterHelper.ToBase64Ascii(Host + ":" + Uri));
+        return BitConverterHelper.ToBase64Ascii(strCmd);
     }
 
     /// <summary>
@@ -431,8 +432,8 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
             "Session: {4}" + "\r\n" +
             (!string.IsNullOrEmpty(Host) || !string.IsNullOrEmpty(Uri) ? "Authorization: Basic {5}" + "\r\n" : "") +
             "\r\n",
-            Password, UserName, RetryCount++, ClientInfo.UserAgent, SessionData.SessionId, Base64Utility.Encode(Host + ":" + Uri));
-        return Base64Utility.Encode(strCmd);
+            Password, UserName, RetryCount++, ClientInfo.UserAgent, SessionData.SessionId, BitConverterHelper.ToBase64Ascii(Host + ":" + Uri));
+        return BitConverterHelper.ToBase64Ascii(strCmd);
     }
 
     /// <summary>
@@ -469,8 +470,8 @@ public abstract class HttpTunnelRtspClient4 : RtspClientBase9
             RetryCount++,
             ClientInfo.UserAgent,
             SessionData.SessionId,
-            Base64Utility.Encode(Host + ":" + Uri));
-        return Base64Utility.Encode(strCmd);
+            BitConverterHelper.ToBase64Ascii(Host + ":" + Uri));
+        return BitConverterHelper.ToBase64Ascii(strCmd);
     }
 
     /// <summary>

@@ -31,6 +31,9 @@ internal class AccessControlEventDetail
     [JsonProperty("userType")]
     public string UserType { get; set; }
 
+    [JsonProperty("cardReaderNo")]
+    public string CardReaderNo { get; set; }
+
     [JsonProperty("cardNo")]
     public string CardNo { get; set; }
 

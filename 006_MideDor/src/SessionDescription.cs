@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using RTSPMessageHelper = ResponseParser;
 /// <summary>
 /// Parses SDP and SETUP replies for one H.264 video track and an optional audio track.
 /// </summary>
@@ -200,7 +201,7 @@ public class SessionDescription : RtspParserBase3
         this.SpropPps = Enumerable.ToArray<byte>(ByteArrayJoiner.Concat2(frameStartBytes, Convert.FromBase64String(s2)));
 
         // Audio is parsed only when requested; otherwise the session is video only.
-        if (this.RequestedStreamType == MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.AudioOnly || this.RequestedStreamType == MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+        if (this.RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || this.RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
 
         {
 
@@ -371,7 +372,7 @@ public class SessionDescription : RtspParserBase3
                 memoryStream.Close();
 
                 // Overrides the requested type so StartReceiving creates both handlers.
-                this.StreamType = MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+                this.StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
 
             }
 
@@ -381,7 +382,7 @@ public class SessionDescription : RtspParserBase3
 
                 // Without an audio payload type the session falls back to video only and only logs
                 // the problem.
-                this.StreamType = MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly;
+                this.StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 
                 Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
 
@@ -393,7 +394,7 @@ public class SessionDescription : RtspParserBase3
 
         {
 
-            this.StreamType = MideDor.DevCon.CALLEVEL.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            this.StreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 
         }
 
