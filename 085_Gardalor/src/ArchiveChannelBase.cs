@@ -43,7 +43,7 @@ internal abstract class ArchiveChannelBase : IDisposable, IArchiveSynchronizer
         _archiveType = archiveType;
     }
 
-    public void StartSynchronization(FrameReceiver frameReceiver, FrameSourceInfo sourceInfo, ChannelContext context, Guid serverId)
+    public void StartSynchronization(FrameReceiver frameReceiver, FrameSourceInfo sourceInfo, IChannelReplicator context, Guid serverId)
     {
         var syncSrc = GetVideoSynchronizationSource();
 

@@ -19,7 +19,7 @@ class ArchiveReplicationWorker
 	Guid _channelSourceId;
 
 	IDateQueue _syncSettingsProvider = null;
-	ChannelContext _channelSource = null;
+	IChannelReplicator _channelSource = null;
 	FrameReceiver _frameReceiver = null;
 	FrameSourceInfo _archiveRecorder = null;
 
@@ -29,7 +29,7 @@ class ArchiveReplicationWorker
 	DateTime? _synchronizationStartTimestamp;
 
 	IArchiveTimeRange _currentInerval;
-	IFrameArchiveSaver _archiveSyncState;
+	ArchiveFrameBuffer _archiveSyncState;
 	bool _reachedEndOfSource = false;
 
 	RawFrameWrapper _processingFrame;
@@ -64,7 +64,7 @@ class ArchiveReplicationWorker
 	}
 	#endregion
 
-	public ArchiveReplicationWorker(Guid videoSourceId, IDateQueue syncSettingsProvider, FrameReceiver frameReceiver, FrameSourceInfo archiveRecorder, ChannelContext channelSource)
+	public ArchiveReplicationWorker(Guid videoSourceId, IDateQueue syncSettingsProvider, FrameReceiver frameReceiver, FrameSourceInfo archiveRecorder, IChannelReplicator channelSource)
 	{
 		_channelSourceId = videoSourceId;
 
@@ -75,7 +75,7 @@ class ArchiveReplicationWorker
 		_archiveRecorder = archiveRecorder;
 
 		string processName = _kProcessName;
-		if (LoggerFactory.CheckLinux())
+		if (Environment.OSVersion.IsUnix())
 			processName = processName + "_" + videoSourceId.ToString("D");
 		_log = new ArchiveStatusReporter(processName, _kLogChannelTimeOutSeconds, false);
 		_logAmbientArchiveSize = new ArchiveStatusReporter(processName, _kLogChannelTimeOutSeconds, false);
@@ -87,8 +87,8 @@ class ArchiveReplicationWorker
 		// Both handlers only set volatile flags, because they are raised outside the processing
 		// loop. A navigation status change counts as a source error, and positioning done counts
 		// as the end of the source.
-		_channelSource.AttachNavigationStatusChangedEvent(new Action(_PCMLostOrShutDown));
-		_channelSource.AttachPositioningDoneEvent(new Action(_PositioningDone));
+		_channelSource.AddConnectionLostHandler(new Action(_PCMLostOrShutDown));
+		_channelSource.AddReplicationCompletedHandler(new Action(_PositioningDone));
 
 		_channelSource.NewFrame += ExternalArchiveFramesReceiverNewFrame;
 	}
@@ -102,7 +102,7 @@ class ArchiveReplicationWorker
 
 		if (!_syncSettingsProvider.TryDequeue(out _currentInerval))
 		{
-			_log.Info(string.Format("Канал {0} Список с интервалами для синхронизации пуст.", _channelSourceId.ToString("D")), "", false);
+			_log.ReportStatus(string.Format("Канал {0} Список с интервалами для синхронизации пуст.", _channelSourceId.ToString("D")), "", false);
 			return false;
 		}
 
@@ -111,17 +111,17 @@ class ArchiveReplicationWorker
 		if (!_synchronizationStartTimestamp.HasValue)
 			_synchronizationStartTimestamp = _frameReceiver.FindTimestampOfLastFrame();
 
-		_log.Info(string.Format("Канал {0} Старуем загрузку.", _channelSourceId.ToString("D")), $"Интервал [{_currentInerval.Begin.ToLocalTime().ToString(_kLogDateTimeFormat)}   --   " + $"{_currentInerval.EndTime.ToLocalTime().ToString(_kLogDateTimeFormat)}]. " + $"Время последнего синхронизированного кадра [{_LastSynchronizedFrameTimestampStr}]", true);
+		_log.ReportStatus(string.Format("Канал {0} Старуем загрузку.", _channelSourceId.ToString("D")), $"Интервал [{_currentInerval.StartTime.ToLocalTime().ToString(_kLogDateTimeFormat)}   --   " + $"{_currentInerval.EndTime.ToLocalTime().ToString(_kLogDateTimeFormat)}]. " + $"Время последнего синхронизированного кадра [{_LastSynchronizedFrameTimestampStr}]", true);
 
 		_archiveSyncState = new ArchiveFrameBuffer(_currentInerval, _synchronizationStartTimestamp);
 
 		// An interval that is already complete from the last synced frame goes straight back on
 		// the queue. Returning false tells the caller not to continue.
-		if (_archiveSyncState.CurrentState == DownloadedState.Completed)
+		if (_archiveSyncState.State == DownloadedState.Completed)
 		{
-			_log.Info(string.Format("Канал {0} Интревал не может быть синхронизирован.", _channelSourceId.ToString("D")), 
+			_log.ReportStatus(string.Format("Канал {0} Интревал не может быть синхронизирован.", _channelSourceId.ToString("D")), 
 				$"Удаляем интервал из списка сихронизируемых. " +
-				$"Интервал [{_currentInerval.Begin.ToLocalTime().ToString(_kLogDateTimeFormat)}   ---  " +
+				$"Интервал [{_currentInerval.StartTime.ToLocalTime().ToString(_kLogDateTimeFormat)}   ---  " +
 				$"{_currentInerval.EndTime.ToLocalTime().ToString(_kLogDateTimeFormat)}]. " +
 				$"Время последнего синхронизированного кадра {_LastSynchronizedFrameTimestampStr}", true);
 
@@ -130,13 +130,13 @@ class ArchiveReplicationWorker
 			return false;
 		}
 
-		var beginSync = _archiveSyncState.SourcePosition;
+		var beginSync = _archiveSyncState.DownloadStartTime;
 
 		// Позиционируем источник видеоданных на момент начала сихронизации
-		_log.Info(string.Format("Канал {0} Позиционируем устройство с которого производится сихронизация.", 
+		_log.ReportStatus(string.Format("Канал {0} Позиционируем устройство с которого производится сихронизация.", 
 			_channelSourceId.ToString("D")), $"Запрашиваем архив начиная с момента вермени [{beginSync.ToLocalTime().ToString(_kLogDateTimeFormat)}]", true);
 
-		_channelSource.NavigateToUtm(beginSync);
+		_channelSource.StartReplication(beginSync);
 		_logAmbientArchiveSize.Start();
 
 		return true;
@@ -147,12 +147,12 @@ class ArchiveReplicationWorker
 		var cState = _archiveSyncState;
 
 		if (_currentInerval != null)
-			_log.Info(string.Format("Канал {0} Останавливаем загрузку. ", _channelSourceId.ToString("D")), 
-				$"Интервал [{_currentInerval.Begin.ToLocalTime().ToString(_kLogDateTimeFormat)}  --  " +
+			_log.ReportStatus(string.Format("Канал {0} Останавливаем загрузку. ", _channelSourceId.ToString("D")), 
+				$"Интервал [{_currentInerval.StartTime.ToLocalTime().ToString(_kLogDateTimeFormat)}  --  " +
 				$"{_currentInerval.EndTime.ToLocalTime().ToString(_kLogDateTimeFormat)}]. " +
-				$"Длительность [{(_currentInerval.EndTime - _currentInerval.Begin).TotalSeconds.ToString("F")} секунд]. " + 
+				$"Длительность [{(_currentInerval.EndTime - _currentInerval.StartTime).TotalSeconds.ToString("F")} секунд]. " + 
 				$"Время последнего синхронизированного кадра [{_LastSynchronizedFrameTimestampStr}]. " + 
-				$"Состояние в котором завершилась синхронизация ({(cState != null ? cState.CurrentState.ToString() : "unknown")})", true);
+				$"Состояние в котором завершилась синхронизация ({(cState != null ? cState.State.ToString() : "unknown")})", true);
 		_ClearState();
 	}
 
@@ -166,7 +166,7 @@ class ArchiveReplicationWorker
 
 		if (!result)
 		{
-			_log.Info(string.Format("Канал {0} Прерываем процесс синхронизации.", 
+			_log.ReportStatus(string.Format("Канал {0} Прерываем процесс синхронизации.", 
 				_channelSourceId.ToString("D")), $"{(conditionWaitFramesTimeout ? "Время истекло" : "")}", true);
 		}
 
@@ -184,7 +184,7 @@ class ArchiveReplicationWorker
 
 		if (!_archiveRecorder.CanWriteFrames()) // критическое состояние загрузки архива, необходим сброс
 		{
-			_log.Info(string.Format("Канал {0} Архив синхронизации перегружен.", _channelSourceId.ToString("D")), "", true);
+			_log.ReportStatus(string.Format("Канал {0} Архив синхронизации перегружен.", _channelSourceId.ToString("D")), "", true);
 			overflowState = true;
 			_archiveOverflow = true;
 			return;
@@ -198,8 +198,8 @@ class ArchiveReplicationWorker
 		{
 			if (_processingFrame.IsVideoFrame() && !_processingFrame.IsDependentFrame()) // это I кадр
 			{
-				bool isWarnLevel = (_archiveSyncState.CurrentState == DownloadedState.WaitFirstSuitableIFrame);
-				_log.Info(string.Format("Канал {0} Получили I кадр.", _channelSourceId.ToString("D")),
+				bool isWarnLevel = (_archiveSyncState.State == DownloadedState.WaitFirstSuitableIFrame);
+				_log.ReportStatus(string.Format("Канал {0} Получили I кадр.", _channelSourceId.ToString("D")),
 							$"Время кадра [{_processingFrame.TimeStamp.ToLocalTime().ToString(_kLogDateTimeFormat)}]", isWarnLevel);
 			}
 			// Frames must be passed here in the order they are to be saved.
@@ -214,7 +214,7 @@ class ArchiveReplicationWorker
 		if (_archiveSyncState.QueryFrameForArchiveSave(out framesToWrite, lastFrame))
 		{
 			if (framesToWrite.Any())
-				_log.Info(string.Format("Канал {0} Записываем порцию кадров в архив синхронизации.", _channelSourceId.ToString("D")),
+				_log.ReportStatus(string.Format("Канал {0} Записываем порцию кадров в архив синхронизации.", _channelSourceId.ToString("D")),
 					$"Количество кадров в порции {framesToWrite.Length}. " + 
 					$"Временной интервал порции [{framesToWrite.First().TimeStamp.ToLocalTime().ToString(_kLogDateTimeFormat)}  --   " +
 					$"{framesToWrite.Last().TimeStamp.ToLocalTime().ToString(_kLogDateTimeFormat)}]", false);
@@ -229,11 +229,11 @@ class ArchiveReplicationWorker
 		// including calls that got no frame.
 		_videoSourceLastFrameTimeUtc = DateTime.UtcNow;
 
-		if (_archiveSyncState.CurrentState == DownloadedState.Completed)
+		if (_archiveSyncState.State == DownloadedState.Completed)
 		{
-			_log.Info(string.Format("Канал {0} Интервал синхронизирован. Удаляем интервал из списка сихронизируемых.", 
+			_log.ReportStatus(string.Format("Канал {0} Интервал синхронизирован. Удаляем интервал из списка сихронизируемых.", 
 				_channelSourceId.ToString("D")), 
-				$"Интервал [{_currentInerval.Begin.ToLocalTime().ToString(_kLogDateTimeFormat)}   --  " +
+				$"Интервал [{_currentInerval.StartTime.ToLocalTime().ToString(_kLogDateTimeFormat)}   --  " +
 				$"{_currentInerval.EndTime.ToLocalTime().ToString(_kLogDateTimeFormat)}]. " +
 				$"Время последнего синхронизированного кадра {_LastSynchronizedFrameTimestampStr}", true);
 
@@ -243,11 +243,11 @@ class ArchiveReplicationWorker
 			_archiveLoopDetected = true;
 		}
 
-		if (_archiveSyncState.CurrentState == DownloadedState.LoopErrorDetected) // обнаружили, зацикливание источника
+		if (_archiveSyncState.State == DownloadedState.LoopErrorDetected) // обнаружили, зацикливание источника
 		{
 			var correctedInterval = _DivideSynchronizationInterval();
-			_log.Info(string.Format("Канал {0} Обноружено зацикливание. Корректируем список интервалов.", _channelSourceId.ToString("D")),
-				$"Интервал [{correctedInterval.Begin.ToLocalTime().ToString(_kLogDateTimeFormat)}   --  " +
+			_log.ReportStatus(string.Format("Канал {0} Обноружено зацикливание. Корректируем список интервалов.", _channelSourceId.ToString("D")),
+				$"Интервал [{correctedInterval.StartTime.ToLocalTime().ToString(_kLogDateTimeFormat)}   --  " +
 				$"{correctedInterval.EndTime.ToLocalTime().ToString(_kLogDateTimeFormat)}]. " +
 				$"Время последнего синхронизированного кадра {_LastSynchronizedFrameTimestampStr}", false);
 
@@ -261,7 +261,7 @@ class ArchiveReplicationWorker
 		if (_processingFrame == null)
 		if (_videoSourceEnded || _videoSourceError)
 		{
-			_log.Info(string.Format("Канал {0} Нет кадров для синхронизации.", 
+			_log.ReportStatus(string.Format("Канал {0} Нет кадров для синхронизации.", 
 				_channelSourceId.ToString("D")), 
 				$"Причина." +
 				$"{(_videoSourceError ? "Ошибка приема кадров из источника." : "")}" +
@@ -278,8 +278,8 @@ class ArchiveReplicationWorker
 		// Duration() ignores order, so a reversed interval is measured the same way. For example,
 		// a 20-minute interval is cut to its first 5 minutes (300000 ms) and re-queued. An
 		// interval of 5 minutes or less is re-queued whole.
-		if ((_currentInerval.EndTime - _currentInerval.Begin).Duration() > TimeSpan.FromMilliseconds(_kMinStanDuration))
-			return new SyncInterval(_currentInerval.Begin, _currentInerval.Begin + TimeSpan.FromMilliseconds(_kMinStanDuration));
+		if ((_currentInerval.EndTime - _currentInerval.StartTime).Duration() > TimeSpan.FromMilliseconds(_kMinStanDuration))
+			return new SyncInterval(_currentInerval.StartTime, _currentInerval.StartTime + TimeSpan.FromMilliseconds(_kMinStanDuration));
 		return _currentInerval; // в случае минимального интревала, нельзя "отрезать" кусок 
 	}
 
@@ -319,7 +319,7 @@ class ArchiveReplicationWorker
 
 	void _ClearState()
 	{
-		_channelSource.Reset();
+		_channelSource.Stop();
 
 		_sourceDataQueue.Clear();
 

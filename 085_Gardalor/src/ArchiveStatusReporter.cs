@@ -19,6 +19,13 @@ public class ArchiveStatusReporter
 		_intervalMs = intervalMs;
 	}
 
+	/// <summary>Starts the reporting afresh: each key's next text is written at once.</summary>
+	public void Start()
+	{
+		lock (_lastReports)
+			_lastReports.Clear();
+	}
+
 	public void ReportStatus(string key, string text, bool force)
 	{
 		int now = Environment.TickCount;

@@ -33,7 +33,7 @@ internal class ExternalArchiveSyncWorker : IDisposable
     }
 
     public ExternalArchiveSyncWorker(Guid channelId, IDateQueue monitoring, FrameReceiver archiveInfo, FrameSourceInfo archiveWriter,
-        ChannelContext externalArchiveFramesReceiver, ITimeConverter externalSyncMonitorProvider, double delayBetweenSyncsMs = 0d)
+        IChannelReplicator externalArchiveFramesReceiver, ITimeConverter externalSyncMonitorProvider, double delayBetweenSyncsMs = 0d)
     {
         // channelId is not checked here; every other dependency must be non-null or construction
         // fails before the thread starts.
@@ -47,8 +47,8 @@ internal class ExternalArchiveSyncWorker : IDisposable
         _delayBetweenSyncsMs = delayBetweenSyncsMs;
         _isDisposed = false;
         _replicationWorker = new ArchiveReplicationWorker(channelId, monitoring, archiveInfo, archiveWriter, externalArchiveFramesReceiver);
-        _timeOffset = externalArchiveFramesReceiver.GetTimeOffset();
-        _syncDurationMs = externalArchiveFramesReceiver.GetSyncDurationMs();
+        _timeOffset = externalArchiveFramesReceiver.FrameIntervalSeconds();
+        _syncDurationMs = externalArchiveFramesReceiver.ReplicationTimeoutMs();
         // The worker thread starts from inside the constructor, so every field it reads must
         // already be assigned above this call.
         ThreadWrapper.Run(new ThreadWorkFunc(WorkFunc), "External Arch Sync");
@@ -83,7 +83,7 @@ internal class ExternalArchiveSyncWorker : IDisposable
                         }
                         // A zero or negative delay turns the gap between rounds off; otherwise a
                         // new round waits that many ms after the last finished sync.
-                        if (_delayBetweenSyncsMs > 0d && IntervalUtil.IsWithinInterval(lastSyncTick, _delayBetweenSyncsMs))
+                        if (_delayBetweenSyncsMs > 0d && !TimeoutChecks.IsTimedOut(lastSyncTick, _delayBetweenSyncsMs))
                         {
                             Thread.Sleep(SyncPauseMs);
                             continue;
@@ -99,7 +99,7 @@ internal class ExternalArchiveSyncWorker : IDisposable
                             {
                                 while (threadArgs.IsNotCanceled && !_isDisposed && _replicationWorker.CanContinueSync())
                                 {
-                                    if (!IsEnabled || scope.IsExpired)
+                                    if (!IsEnabled || scope.Expired)
                                         break;
 
                                     bool needPause;
@@ -113,7 +113,7 @@ internal class ExternalArchiveSyncWorker : IDisposable
                             }
                             // The between-rounds delay counts only from rounds that finished the
                             // sync, so an interrupted round can be retried at once.
-                            if (_replicationWorker.IsSyncFinished)
+                            if (_replicationWorker.Interrupted)
                                 lastSyncTick = Environment.TickCount;
 
                             // Download is stopped after every round, including one whose

@@ -6,4 +6,6 @@ using System;
 internal interface IScopedTimeRange : IDisposable
 {
     void SetEndTime(DateTime? endTime);
+
+    bool Expired { get; }
 }

@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Gardalor.Util;
 
 /// <summary>
 /// Keeps the spans of received live video, saves them to disk at most every two minutes, and hands
@@ -9,7 +10,7 @@ using System.IO;
 /// </summary>
 class SynchronousFrameSender : IDisposable, IDateQueue
 {
-	private readonly FrameRateController _frameRateController;
+	private readonly SyncIntervalFinder _frameRateController;
 	private readonly SyncIntervalTracker _plotStartEndInMemorySaver;
 	private readonly Guid _sourceGuid;
 	private int _minSaveIntervalMs = 0;
@@ -23,14 +24,14 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 	public SynchronousFrameSender(Guid sourceGuid)
 	{
 		_sourceGuid = sourceGuid;
-		_frameRateController = new FrameRateController();
+		_frameRateController = new SyncIntervalFinder();
 		_plotStartEndInMemorySaver = new SyncIntervalTracker(_minExternalIntervalsRecheckMs);
 	}
 
 	public void NotifyAboutRealtimeVideoFrame(RawFrameWrapper frame)
 	{
 		// Every frame extends the tracked spans. The save is throttled by the timeout check below.
-		_plotStartEndInMemorySaver.SetLastDate(frame.TimeStamp);
+		_plotStartEndInMemorySaver.RecordActivity(frame.TimeStamp);
 
 		if (TimeoutChecks.RestartIfElapsed(ref _minSaveIntervalMs, _minSaveIntervalMsMax))
 			TrySaveIntervals();
@@ -38,26 +39,29 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 
 	public bool TryDequeue(out IArchiveTimeRange result)
 	{
-		List<IArchiveTimeRange> plotStartEndInMemories = _plotStartEndInMemorySaver.GetDates();
+		List<ISyncInterval> plotStartEndInMemories = _plotStartEndInMemorySaver.GetIntervals();
 		// Ranges are cut against UTC now, with at least 45 s of wait passed in, so very recent
 		// video is not handed out too early.
 		var endTime = DateTime.UtcNow;
 
-		return _frameRateController.FindInterval(plotStartEndInMemories, endTime, _absoluteMinWaitIntervalMs, out result);
+		ISyncInterval interval;
+		bool found = _frameRateController.TryFindInterval(plotStartEndInMemories, endTime, _absoluteMinWaitIntervalMs, out interval);
+		result = (IArchiveTimeRange)interval;
+		return found;
 	}
 
 	public void Enqueue(IArchiveTimeRange archiveInterval)
 	{
 		// Gives a range back to the tracker, so it can be handed out again.
-		_plotStartEndInMemorySaver.AddInterval(archiveInterval);
+		_plotStartEndInMemorySaver.MergeInterval((ISyncInterval)archiveInterval);
 	}
 
 	public void TrySaveIntervals()
 	{
 		try
 		{
-			var saveData = _plotStartEndInMemorySaver.ReadState();
-			ArchiveFileHelper.TrySaveByteFile(GetTempIntervaldFileName(), saveData);
+			var saveData = _plotStartEndInMemorySaver.SaveToBytes();
+			ArchiveFileHelper.WriteBytes(GetTempIntervaldFileName(), saveData);
 		}
 		catch (OutOfMemoryException)
 		{
@@ -65,7 +69,7 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 		}
 		catch (Exception e)
 		{
-			LoggerFactory.WriteLineIfDebug(e, "Error in Try Save Intervals");
+			LoggerFactory.WriteOnlyDebugInfo(e, "Error in Try Save Intervals");
 		}
 	}
 
@@ -73,10 +77,10 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 	{
 		try
 		{
-			var loadData = ArchiveFileHelper.TryReadByteFile(GetTempIntervaldFileName());
+			var loadData = ArchiveFileHelper.ReadBytes(GetTempIntervaldFileName());
 			// A missing or unreadable file leaves the tracker empty.
 			if (loadData != null)
-				_plotStartEndInMemorySaver.WriteState(loadData);
+				_plotStartEndInMemorySaver.LoadFromBytes(loadData);
 		}
 		catch (OutOfMemoryException)
 		{
@@ -84,7 +88,7 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 		}
 		catch (Exception e)
 		{
-			LoggerFactory.WriteLineIfDebug(e, "Error in Try Load Intervals");
+			LoggerFactory.WriteOnlyDebugInfo(e, "Error in Try Load Intervals");
 		}
 	}
 
@@ -93,7 +97,7 @@ class SynchronousFrameSender : IDisposable, IDateQueue
 		// One file per channel, named from the channel Guid without dashes.
 		var fileName = _sourceGuid.ToString("N") + ".Uptime";
 
-		return Path.Combine(StartupSettingsProvider.GetCommonAppDataDir(), "ExternalSync", fileName);
+		return Path.Combine(AppDataLocator.GetAppDataPath(), "ExternalSync", fileName);
 	}
 
 	#region IDisposable interface
