@@ -156,7 +156,7 @@ public class ArchiveFrameReader : IDisposable, ArchiveFrameReader2
         {
             Gardalor.NewArchive.MediaTypes mediaType =
                 requestedFrameType == FrameTypes.FRAME_JPEG ?
-                Gardalor.NewArchive.MediaTypes.JPEG : requestedFrameType == FrameTypes.Sound ? Gardalor.NewArchive.MediaTypes.Audio : Gardalor.NewArchive.MediaTypes.CODECPACK;
+                Gardalor.NewArchive.MediaTypes.JPEG : requestedFrameType == FrameTypes.Sound ? Gardalor.NewArchive.MediaTypes.Audio : Gardalor.NewArchive.MediaTypes.Video;
 
 
             var request = new MediaRequest(archiveType, mediaType, streamid);

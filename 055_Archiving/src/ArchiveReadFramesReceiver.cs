@@ -210,10 +210,10 @@ public class ArchiveReadFramesReceiver : ArchiveFramesReceiverBase
 	/// </summary>
 	static ArchiveTypes GetArchiveType(ArchiveChannelType channelType)
 	{
-		ArchiveTypes ltype = ArchiveTypes.MAX_QUALITY;
+		ArchiveTypes ltype = ArchiveTypes.Video;
 		if (channelType == ArchiveChannelType.MAX_QUALITY_VIDEO)
 		{
-			ltype = ArchiveTypes.MAX_QUALITY;
+			ltype = ArchiveTypes.Video;
 		}
 		else if (channelType == ArchiveChannelType.OPERATIONAL_VIDEO)
 		{
