@@ -46,12 +46,16 @@ namespace Backend.Tests
             {
                 try
                 {
+                    // A connection whose first request is no RTSP one (another test's HTTP client, late, on a port the
+                    // system gave out again) is not the driver's: it is closed and the next one taken.
+                    for (bool served = false; !served; )
                     using (var client = listener.AcceptTcpClient())
                     using (var stream = client.GetStream())
                     {
                         string request;
-                        while ((request = ReadRequest(stream)) != null)
+                        while ((request = ReadRequest(stream)) != null && (served || request.Split('\n')[0].Contains(" RTSP/")))
                         {
+                            served = true;
                             lock (requests) requests.Add(request);
                             string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
                             string answer = head + "Session: 7\r\n\r\n";
