@@ -5,8 +5,7 @@ using Gardalor;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.NetworkPorts.ReadingPorts;
-using Gardalor.IpDevices.ChannelStreamDataInterpretation;
+using Gardalor.IpDevices;
 using Gardalor.Diagnostics;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Text.RegularExpressions;
@@ -73,7 +72,7 @@ public class HiQPlugin : IPlugin {
 			devTypeRegInfo.DeviceTypeGuid = new Guid(ModelGuid);
 			devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
 			devTypeRegInfo.DevTypeBrandName = BrandName;
-			devTypeRegInfo.Capabilities = DevType_Capabilities.HasSpecialPorts | DevType_Capabilities.HasCGIScriptSupport |
+			devTypeRegInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.HttpAddressable |
 											DevType_Capabilities.HasNormalJpgStream;
 			// Only the default port descriptor is offered, even though the capabilities declare
 			// special ports.
@@ -83,10 +82,10 @@ public class HiQPlugin : IPlugin {
 
 				// Both channels use TCAM2mjpegFixedDriver when their format is JpgRaw; the second
 				// is set only when exactly two sub-stream parameters arrive.
-				if (subParams[0].StreamFormat == VideoStreamFormats.JpgRaw)
+				if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
 					service.StreamClasses[ChannelStreamTypes.Primary] = typeof(TCAM2mjpegFixedDriver);
 
-				if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JpgRaw)
+				if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JPEG)
 					service.StreamClasses[ChannelStreamTypes.Secondary] = typeof(TCAM2mjpegFixedDriver);
 
 				return service;
@@ -100,7 +99,7 @@ public class HiQPlugin : IPlugin {
 
 			var streamInfo1 = new MediaStream_RegInfo();
 			streamInfo1.DeviceTypeGuid = new Guid(ModelGuid);
-			streamInfo1.StreamFormat = VideoStreamFormats.JpgRaw;
+			streamInfo1.StreamFormat = VideoStreamFormats.JPEG;
 			streamInfo1.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
 			streamInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary;
 			// The arrays hold two slots each, left at their default values.

@@ -108,9 +108,9 @@ public class EcholotPlugin : IPlugin
                 // IndexOutOfRangeException.
                 if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    cmpClass.StreamTypeMap[ChannelStreamTypes.SubStreamA] =
+                    cmpClass.StreamTypeMap[ChannelStreamTypes.Primary] =
                         typeof(EcholotSubStream);
-                    cmpClass.StreamTypeMap[ChannelStreamTypes.SubStreamC] =
+                    cmpClass.StreamTypeMap[ChannelStreamTypes.Extra2Stream] =
                         typeof(EcholotSubStream);
                 }
                 return cmpClass;
@@ -128,7 +128,7 @@ public class EcholotPlugin : IPlugin
         };
         // This matches the two stream types mapped for JPEG: the first and the third.
         jpegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.SubStreamA | ChannelStreamTypes.SubStreamC;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream;
         host.RegisterMediaStreamInfo(jpegInfo);
     }
 }
