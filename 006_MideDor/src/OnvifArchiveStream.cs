@@ -8,8 +8,9 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Device.Storage.Archive;
 using Basic.Protocols.RtspRtp.Rtsp;
+using OnvifDeviceInfoClient = ArchiveWatcher;
 
-public class OnvifArchiveStream : ArchiveStreamBase2
+public class OnvifArchiveStream : ArchiveFrameSourceBase
 {
     #region Member Variables
 
@@ -26,30 +27,32 @@ public class OnvifArchiveStream : ArchiveStreamBase2
     {
         _deviceInfoClient = new OnvifDeviceInfoClient(conParams, subStreamParameters);
         // Archive replay is received over RTSP interleaved on TCP.
-        StreamOptions4.SetInterleavedMode(RtspProtocolConnectionOrder.TcpInterleaved);
+        StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+        // The recording's format is the channel's main stream's (the base's session needs one; nothing else names it).
+        StreamOptions4.VideoFormat = subStreamParameters[0].StreamFormat;
     }
 
     #endregion Construction
 
     #region Overrides
 
-    protected override bool Start(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // Clients must be initialized before base.Start asks for fragments.
         _deviceInfoClient.InitializeClients();
-        return base.Start(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
     protected override string GetMediaPath()
     {
         // Uses the fragment list filled by GetArchiveFragments; CurrentFragmentIndex must fall
         // within it.
-        return _fragments[CurrentFragmentIndex].MediaPath;
+        return _fragments[FragmentIndex].MediaPath;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
-        return _fragments[CurrentFragmentIndex].RtspPort;
+        return _fragments[FragmentIndex].RtspPort;
     }
 
     protected override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
@@ -59,44 +62,44 @@ public class OnvifArchiveStream : ArchiveStreamBase2
         return new List<ArchiveFragment>(_fragments);
     }
 
-    protected override TimeSpan GetPollInterval()
+    protected override TimeSpan GetFrameDuration()
     {
         return TimeSpan.FromSeconds(1.0);
     }
 
-    protected override RtspRequest CreateReplaySession(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings settings)
     {
-        OnvifReplaySession remote = new OnvifReplaySession(settings, DeviceConnector, NextModeStart, To);
+        OnvifReplaySession remote = new OnvifReplaySession(settings, tcpClientFactory, ActualStartTime, ActualEndTime);
         return remote;
     }
 
-    protected override string GetSessionVersion()
+    protected override string GetScale()
     {
         return "1";
     }
 
-    protected override void ProcessVideoFrame(RawVideoFrame frame)
+    protected override void OnFrameReceived(Gardalor.Frames.Video.RawVideoFrame frame)
     {
-        DateTime currentOnvifDeviceUtcTime = GetCurrentUtcTime();
+        DateTime currentOnvifDeviceUtcTime = ActualStartTime.AddMilliseconds(CurrentOffsetMs);
         // The timestamp is the base time from ParseBaseTime plus only the millisecond component
         // (0..999) of the current UTC time.
-        CurrentTimeStamp = _onvifDeviceUtcTime.AddMilliseconds(currentOnvifDeviceUtcTime.Millisecond);
+        CurrentFrameTime = _onvifDeviceUtcTime.AddMilliseconds(currentOnvifDeviceUtcTime.Millisecond);
         // Stops the receiver once the frame time plus _addTimeSpan reaches the requested end.
-        if ((CurrentTimeStamp + _addTimeSpan) >= To)
+        if ((CurrentFrameTime + FrameDuration) >= ActualEndTime)
         {
-            Receiver.StopRequest = true;
+            eventSource.IsActive = true;
         }
-        frame.TimeStamp = CurrentTimeStamp;
-        UpdateAvailableSubType(frame);
+        frame.TimeStamp = CurrentFrameTime;
+        PushFrame(frame);
     }
 
-    protected override void ParseBaseTime(ByteDataChunk data)
+    protected override void OnRawChunkReceived(ByteDataChunk data)
     {
         // The value is read after a 4-byte header as a big-endian unsigned 32-bit number.
         const int headerLength = 4;
         int offset = data.BeginOffset + headerLength;
-        uint milliseconds = BigEndianReader.GetInstance().ReadUInt32(data.Buffer, offset);
-        _onvifDeviceUtcTime = BasicDate.FromTicksAndDateTimeKind(milliseconds, DateTimeKind.Utc);
+        uint milliseconds = BigEndianReader.Instance().ReadUInt32(data.Buffer, offset);
+        _onvifDeviceUtcTime = NtpTime.FromNtpSeconds(milliseconds, DateTimeKind.Utc);
     }
 
     #endregion

@@ -72,12 +72,12 @@ public class OnvifPlugin : IPlugin
         devRegInfo.DevTypeModelName = CompatibleModels[devRegInfo.DeviceTypeGuid];
         devRegInfo.DevTypeBrandName = OnvifCameraBrandName;
 
-        devRegInfo.Capabilities = DevType_Capabilities.MultipleStreams |
-                                   DevType_Capabilities.AudioOut |
-                                   DevType_Capabilities.TwoWayAudio |
+        devRegInfo.Capabilities = DevType_Capabilities.MultiStream |
+                                   DevType_Capabilities.OutputSound |
+                                   DevType_Capabilities.Audio |
                                    DevType_Capabilities.PTZ |
-                                   DevType_Capabilities.AbsolutePTZ |
-                                   DevType_Capabilities.ArchiveOnStream;
+                                   DevType_Capabilities.Ptz |
+                                   DevType_Capabilities.Archive;
 
         devRegInfo.ExternalNetworkPortDescriptors
             = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { OnvifPortDescriptor, NetworkPortCatalog.DefaultPortDescriptor };
@@ -92,19 +92,19 @@ public class OnvifPlugin : IPlugin
         devRegInfo.GetCameraService = (conParams, subParams) =>
         {
             var onvifService = new OnvifFrameProvider(conParams, subParams);
-            onvifService.ConfigurationParametersProvider = new DeviceCapabilitiesProvider(conParams, subParams);
-            onvifService.PTZAPIProvider = new OnvifPtzController(conParams, false);
-            onvifService.DigitalIOProvider = new DigitalOutputsAdapter2(conParams, null);
-            onvifService.RecordingInformationProvider = new ArchiveFragmentSource(conParams, subParams);
+            onvifService.CapabilitiesSource = new DeviceCapabilitiesProvider(conParams, subParams);
+            onvifService.PtzController = new OnvifPtzController(conParams, false);
+            onvifService.DigitalOutputsController = new DigitalOutputsAdapter2(conParams, null);
+            onvifService.AnalystControllerSource = new OnvifArchiveFragmentSource(conParams, subParams);
 
-            onvifService.StreamingProviderTypes[ChannelStreamTypes.PrimaryVideo] = typeof(OnvifStreamConnection);
-            onvifService.StreamingProviderTypes[ChannelStreamTypes.SecondaryVideo] = typeof(OnvifStreamConnection);
+            onvifService.StreamClasses[ChannelStreamTypes.Primary] = typeof(OnvifStreamConnection);
+            onvifService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(OnvifStreamConnection);
 
-            onvifService.StreamingProviderTypes[ChannelStreamTypes.PrimaryAudio] = typeof(OnvifStreamConnection);
-            onvifService.StreamingProviderTypes[ChannelStreamTypes.SecondaryAudio] = typeof(OnvifStreamConnection);
+            onvifService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(OnvifStreamConnection);
+            onvifService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(OnvifStreamConnection);
 
             // Snapshots use OnvifArchiveStream rather than the live stream connection.
-            onvifService.StreamingProviderTypes[ChannelStreamTypes.JpegSnapshot] = typeof(OnvifArchiveStream);
+            onvifService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(OnvifArchiveStream);
 
 
             // Metadata streams are mapped only when exactly two sub-parameter entries are passed;
@@ -112,8 +112,8 @@ public class OnvifPlugin : IPlugin
             // declared as supported below.
             if (subParams.Length == 2)
             {
-                onvifService.StreamingProviderTypes[ChannelStreamTypes.MetadataPrimaryVideo] = typeof(OnvifStreamConnection);
-                onvifService.StreamingProviderTypes[ChannelStreamTypes.MetadataSecondaryVideo] = typeof(OnvifStreamConnection);
+                onvifService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(OnvifStreamConnection);
+                onvifService.StreamClasses[ChannelStreamTypes.Event] = typeof(OnvifStreamConnection);
             }
 
             return onvifService;
@@ -138,10 +138,10 @@ public class OnvifPlugin : IPlugin
            Gardalor.IpDevices.Registration.NetworkConnectionTypes.Rtsp  | NetworkConnectionTypes.Onvif,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.PrimaryVideo | ChannelStreamTypes.SecondaryVideo
-                                        | ChannelStreamTypes.MetadataPrimaryVideo | ChannelStreamTypes.MetadataSecondaryVideo
-                                        | ChannelStreamTypes.PrimaryAudio | ChannelStreamTypes.SecondaryAudio
-                                        | ChannelStreamTypes.JpegSnapshot,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
+                                        | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event
+                                        | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
+                                        | ChannelStreamTypes.PrimaryArchive,
 
                 SupportedExtraParameters = extra_params
             }

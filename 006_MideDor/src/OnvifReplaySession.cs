@@ -4,10 +4,10 @@ using Gardalor;
 /// <summary>
 /// RTSP session that replays camera recordings between from and to.
 /// </summary>
-internal class OnvifReplaySession : RtspRequestBase
+internal class OnvifReplaySession : RtspPlayRequest
 {
     public OnvifReplaySession(
-        ArchiveStreamSettings settings,
+        RtspStreamSettings settings,
         ITcpClientFactory tcpClientFactory,
         DateTime from,
         DateTime to)
@@ -15,7 +15,7 @@ internal class OnvifReplaySession : RtspRequestBase
     {
     }
 
-    protected override string GetRequireHeader()
+    protected override string SetupExtraHeaders()
     {
         // Replay requests to the camera must carry this Require header.
         return

@@ -46,5 +46,8 @@ namespace Gardalor.Config
         /// <summary>H.264 from an ATSP source (006 DeviceCapabilitiesProvider.2.cs tells it from plain H.264: its streams
         /// are asked on the pull-point connection too); nothing fixes its number.</summary>
         H264_30fromAtsp,
+        /// <summary>MPEG-4 as the ISO standard's stream, told apart from MPEG4 (006 OnvifPlugin.cs registers both); nothing
+        /// fixes its number.</summary>
+        MPEG4_ISO,
     }
 }

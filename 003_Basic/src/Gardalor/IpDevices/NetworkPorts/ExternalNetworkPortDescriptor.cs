@@ -47,5 +47,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         OnlyForSubStreams = 3,
         /// <summary>A device's control (PTZ command) port (006 IdisCameraPlugin's 8016).</summary>
         Control = 4,
+        /// <summary>006 OnvifPlugin's ONVIF port (80); nothing reads it or fixes its number.</summary>
+        Default = 5,
     }
 }

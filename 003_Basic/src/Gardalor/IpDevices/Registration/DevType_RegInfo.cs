@@ -53,6 +53,10 @@ namespace Gardalor.IpDevices.Registration
         public CameraBuiltInAnalystDescription[] CameraBuiltInAnalystDescriptions;
 
         public PanoramicMode[] PanoramicModes;
+
+        /// <summary>What a camera of the type offers beyond its registration, asked of the device (006 OnvifPlugin: the
+        /// ONVIF probe's encoders, channels, sound and PTZ).</summary>
+        public Func<ConnectionParameters, OnvifDeviceCapabilities> GetAdditionalCapabilities;
     }
 
     /// <summary>
@@ -316,6 +320,8 @@ namespace Gardalor.IpDevices.Registration
         Axis = 1 << 10,
         /// <summary>Found through WS-Discovery (006 PsiaCameraPlugin's media streams; nothing reads it or fixes a bit: bit 11).</summary>
         DiscoveryWS = 1 << 11,
+        /// <summary>Over the camera's ONVIF services (006 OnvifPlugin's formats; nothing reads it or fixes a bit: bit 13).</summary>
+        Onvif = 1 << 13,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
@@ -336,6 +342,8 @@ namespace Gardalor.IpDevices.Registration
         Mode = 5,
         // The Hillo type's (006 PluginRegistrar.cs) extra parameter, twice a stream; nothing reads it: the next free value.
         Resolution = 6,
+        // The ONVIF type's (006 OnvifPlugin.cs) extra parameter, twice a stream; nothing reads it: the next free value.
+        DataLost = 7,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
