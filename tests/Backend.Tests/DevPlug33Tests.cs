@@ -95,19 +95,19 @@ namespace Backend.Tests
             {
                 try
                 {
+                    // A connection whose first request is no RTSP one (a late client of another test) is closed and the next taken.
+                    for (bool served = false; !served; )
                     using (var client = listener.AcceptTcpClient())
                     using (var stream = client.GetStream())
                         while (true)
                         {
                             var head = new StringBuilder();
-                            while (!head.ToString().EndsWith("\r\n\r\n"))
-                            {
-                                int b = stream.ReadByte();
-                                if (b < 0)
-                                    return;
+                            for (int b; !head.ToString().EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0; )
                                 head.Append((char)b);
-                            }
                             string request = head.ToString();
+                            if (!request.EndsWith("\r\n\r\n") || !(served || request.Split('\n')[0].Contains(" RTSP/")))
+                                break;
+                            served = true;
                             lock (requests) requests.Add(request);
                             string cseq = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
                             string answer = request.StartsWith("DESCRIBE") ? cseq + "Content-Type: application/sdp\r\nContent-Length: " + Sdp.Length + "\r\n\r\n" + Sdp
