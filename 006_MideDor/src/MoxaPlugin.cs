@@ -5,6 +5,7 @@ using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
+using UdpSubStream = CameraStreaming.UdpStreamSource;
 
 /// <summary>
 /// Registers the V-Port device type with PTZ control, Modbus, and MJPEG, MPEG-4 and MPEG-2 streams
@@ -51,18 +52,18 @@ public class MoxaPlugin : IPlugin
             DeviceTypeGuid = vportDevTypeGuid,
             DevTypeBrandName = moxaBrandName,
             DevTypeModelName = devTypeModelMap[vportDevTypeGuid],
-            Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.WebMJpeg | DevType_Capabilities.Zoom | DevType_Capabilities.ControlledByProgram | DevType_Capabilities.MultiStreaming | DevType_Capabilities.MultiMediaSrceWeb_LiveOnlyS | DevType_Capabilities.Modbus,
+            Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.MJPEG | DevType_Capabilities.Zoom | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.MultiStream | DevType_Capabilities.Video | DevType_Capabilities.IODevice,
             GetCameraService = (conParams, subStreamParams) =>
                                    {
                                        // Each camera service gets its own PTZ controller, built
                                        // from the same connection parameters.
                                        var service = new CameraService(conParams, subStreamParams)
                                                          {
-                                                             PtzControlProxy = new MoxaPtzController(conParams)
+                                                             PtzController = new MoxaPtzController(conParams)
                                                          };
 
                                        // The main stream is always read through UdpSubStream.
-                                       service.StreamClasses[ChannelStreamTypes.SourceMainStream] =
+                                       service.StreamClasses[ChannelStreamTypes.Primary] =
                                            typeof(UdpSubStream);
 
                                        // Only when exactly two substream parameter sets are given
@@ -70,7 +71,7 @@ public class MoxaPlugin : IPlugin
                                        // the main stream is mapped.
                                        if (subStreamParams.Length == 2)
                                        {
-                                           service.StreamClasses[ChannelStreamTypes.LiveEntranceStream] =
+                                           service.StreamClasses[ChannelStreamTypes.ExtraStream] =
                                                typeof(UdpSubStream);
                                        }
 
@@ -91,7 +92,7 @@ public class MoxaPlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mjpeg,
         };
 
-        liveOnlyMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SourceMainStream | ChannelStreamTypes.LiveEntranceStream;
+        liveOnlyMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(liveOnlyMjpeg);
 
@@ -102,8 +103,8 @@ public class MoxaPlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mpeg4,
         };
 
-        liveOnlyMpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SourceMainStream |
-                                                              ChannelStreamTypes.LiveEntranceStream;
+        liveOnlyMpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                              ChannelStreamTypes.ExtraStream;
 
         var liveOnlyMpeg2Info = new MediaStream_RegInfo
         {
@@ -112,7 +113,7 @@ public class MoxaPlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mpeg2,
         };
 
-        liveOnlyMpeg2Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SourceMainStream | ChannelStreamTypes.LiveEntranceStream;
+        liveOnlyMpeg2Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         // The MPEG-4 and MPEG-2 entries are registered after both are built.
         host.RegisterMediaStreamInfo(liveOnlyMpeg4Info);

@@ -22,14 +22,14 @@ public class MoxaPtzController : PtzControllerBase
     /// </summary>
     private static readonly Dictionary<PtzAction, string> _ptzActions = new Dictionary<PtzAction, string>
     {
-        { PtzAction.Up, "up" },
-        { PtzAction.Down, "down" },
-        { PtzAction.Left, "left" },
-        { PtzAction.Right, "right" },
-        { PtzAction.UpLeft, "upleft" },
-        { PtzAction.UpRight, "upright" },
-        { PtzAction.DownLeft, "downleft" },
-        { PtzAction.DownRight, "downright" },
+        { PtzAction.MoveUp, "up" },
+        { PtzAction.MoveDown, "down" },
+        { PtzAction.MoveLeft, "left" },
+        { PtzAction.MoveRight, "right" },
+        { PtzAction.MoveLeftUp, "upleft" },
+        { PtzAction.MoveRightUp, "upright" },
+        { PtzAction.MoveLeftDown, "downleft" },
+        { PtzAction.MoveRightDown, "downright" },
         { PtzAction.ZoomIn, "zin" },
         { PtzAction.ZoomOut, "zout" },
         { PtzAction.FocusFar, "focusfar" },
@@ -39,6 +39,7 @@ public class MoxaPtzController : PtzControllerBase
     public MoxaPtzController(ConnectionParameters connectionParameters)
         : base(connectionParameters)
     {
+        InitPresetNames();
     }
 
     #region Overrides of PtzControllerBase
@@ -47,15 +48,15 @@ public class MoxaPtzController : PtzControllerBase
     /// Enables zoom and manual focus, and both as continuous moves, before the base configuration
     /// runs.
     /// </summary>
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        FeatureSupports.ZoomSupports = true;
-        FeatureSupports.ManualFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
 
-        FeatureSupports.ContiniousZoomSupports = true;
-        FeatureSupports.ContiniousFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
 
-        base.ConfigureCapabilities();
+        base.Reinitialization();
     }
 
     /// <summary>
@@ -64,15 +65,15 @@ public class MoxaPtzController : PtzControllerBase
     /// </summary>
     public override string[] GetPresetsNames()
     {
-        var response = HttpRequestHelper.ExecuteGetRequest(WebCredential, ConParams, "/ptzpanel_main.asp");
+        var response = HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, "/ptzpanel_main.asp");
         if (string.IsNullOrEmpty(response))
         {
-            return DefaultPresets;
+            return PresetNames;
         }
         var presets = PresetParser2.ParsePresetNames(response);
         if (presets.Length == 0)
         {
-            return DefaultPresets;
+            return PresetNames;
         }
         return presets;
     }
@@ -91,39 +92,39 @@ public class MoxaPtzController : PtzControllerBase
         ExecutePtzCommand("stop");
     }
 
-    protected override void OnContiniousPtzMove(int horSpeed, int vertSpeed)
+    protected override void MoveContinuous(int horSpeed, int vertSpeed)
     {
         // Direction is resolved from both speeds together. Each speed is then scaled to 1..16 on
         // its own.
-        var ptzAction = PtzDirectionResolver2.CompositePtzAction(horSpeed, vertSpeed);
-        int devHorSpeed = ConvertClientSpeed(horSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
-        int devVertSpeed = ConvertClientSpeed(vertSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
+        var ptzAction = PtzCommandHelper.GetPtzAction(horSpeed, vertSpeed);
+        int devHorSpeed = ScaleSpeed(horSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
+        int devVertSpeed = ScaleSpeed(vertSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
 
 
         DoPtzMove(ptzAction, devHorSpeed, devVertSpeed);
     }
 
-    protected override void OnContiniousZoomIn(int zoomSpeed)
+    protected override void ZoomInContinuous(int zoomSpeed)
     {
-        var devSpeed = ConvertClientSpeed(zoomSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
+        var devSpeed = ScaleSpeed(zoomSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
         ExecuteZoomMove(PtzAction.ZoomIn, devSpeed);
     }
 
-    protected override void ZoomOut(int zoomSpeed)
+    protected override void ZoomOutContinuous(int zoomSpeed)
     {
-        var devSpeed = ConvertClientSpeed(zoomSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
+        var devSpeed = ScaleSpeed(zoomSpeed, MinDeviceSpeed, MaxDeviceSpeed, false);
         ExecuteZoomMove(PtzAction.ZoomOut, devSpeed);
     }
 
     /// <summary>
     /// Focus commands carry no speed parameter, so focusSpeed does not reach the device.
     /// </summary>
-    protected override void OnFocusFarContiniousMove(int focusSpeed)
+    protected override void FocusFarContinuous(int focusSpeed)
     {
         ExecuteFocusMove(PtzAction.FocusFar);
     }
 
-    protected override void FocusNear(int focusSpeed)
+    protected override void FocusNearContinuous(int focusSpeed)
     {
         ExecuteFocusMove(PtzAction.FocusNear);
     }
@@ -173,7 +174,7 @@ public class MoxaPtzController : PtzControllerBase
                 strPath += string.Format(queryPattern, key, queryString[key]);
             }
         }
-        HttpRequestHelper.ExecuteGetRequest(WebCredential, ConParams, strPath);
+        HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, strPath);
     }
 
     #endregion
