@@ -12,7 +12,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 
-public class LtvCameraPlugin : IPlugin
+public partial class LtvCameraPlugin : IPlugin
 {
     /// <summary>
     /// Fills ModelNames and registers every model name with DeviceTypeRegistry once, before any
@@ -23,10 +23,6 @@ public class LtvCameraPlugin : IPlugin
     /// </summary>
     static LtvCameraPlugin()
     {
-        // Data port 9008 is used for both the internal and the external number over TCP. In this
-        // file only the S series lists it among its external ports.
-        DataPortDescriptor = new ExternalNetworkPortDescriptor(9008, 9008, "LTV_ICDMx_Exxx_DataPortName", "LTV_ICDMx_Exxx_DataPortComment", NetworkPortType.External, System.Net.Sockets.ProtocolType.Tcp);
-
         ModelNames = new Dictionary<Guid, string>();
         ModelNames.Add(new Guid(NvrProSeriesTypeId), "LTV-NVR-Pro_Series");
         ModelNames.Add(new Guid(NvrBSeriesTypeId), "LTV-NVR-B_Series");
@@ -67,13 +63,6 @@ public class LtvCameraPlugin : IPlugin
         }
     }
 
-
-    /// <summary>
-    /// Public so that stream classes for the S series can refer to the same descriptor that is
-    /// declared to the host.
-    /// </summary>
-    public static readonly ExternalNetworkPortDescriptor
-        DataPortDescriptor;
 
     private const string BrandName = "LTV";
     private const string DvrHvV1TypeId = "D134FB70-48C7-45E7-9C00-0C3F09D263E1";

@@ -77,8 +77,8 @@ public class MacroscopPlugin19 : IPlugin
         camDevType.DevTypeModelName = ModelNamesByGuid[camDevType.DeviceTypeGuid];
         camDevType.DevTypeBrandName = BrandName;
         camDevType.Capabilities = DevType_Capabilities.PTZ 
-            | DevType_Capabilities.SupportsGettingFrameRefreshTimeout 
-            | DevType_Capabilities.SupportsHttpDeviceParamsConfigApi;
+            | DevType_Capabilities.GetCameraParamsMethodImplemented 
+            | DevType_Capabilities.DeviceParamsSupport;
         camDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> 
         {
             NetworkPortCatalog.DefaultPortDescriptor,
@@ -93,13 +93,13 @@ public class MacroscopPlugin19 : IPlugin
             CameraService camService = new CameraService(conParam, subParams);
 
             // Для SubStreamType.Archive и SubStreamType.HiddenArchive
-            camService.StreamClasses[ChannelStreamTypes.Archive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
+            camService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
             // Hidden and reverse archive use the same provider as the regular archive.
-            camService.StreamClasses[ChannelStreamTypes.HiddenArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
-            camService.StreamClasses[ChannelStreamTypes.ReverseArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
+            camService.StreamClasses[ChannelStreamTypes.SecondaryArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
+            camService.StreamClasses[ChannelStreamTypes.SecondaryArchive] = typeof(MideDor.DevCon.CALLEVEL.Cameras.ICDMx_Exxx.LTV_ICDMx_Exxx_ServiceSubStream);
             
             // Оригинальный подпоток
-            camService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspStreamSource4);
+            camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamSource4);
 
             // Вторичный поток
             camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamSource4);
@@ -110,8 +110,8 @@ public class MacroscopPlugin19 : IPlugin
                 // The transcoded streams are mapped only when both substreams are present. With a
                 // single substream they stay unmapped, even though the media registration below
                 // still lists them.
-                camService.StreamClasses[ChannelStreamTypes.TranscodedMainStream] = typeof(RtspStreamSource4);
-                camService.StreamClasses[ChannelStreamTypes.TranscodedSubStream] = typeof(RtspStreamSource4);
+                camService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspStreamSource4);
+                camService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStreamSource4);
             }
 
             return camService;
@@ -127,9 +127,9 @@ public class MacroscopPlugin19 : IPlugin
             ConnectionType = NetworkConnectionTypes.HttpWithRtsp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream 
-                    | ChannelStreamTypes.TranscodedMainStream | ChannelStreamTypes.TranscodedSubStream 
-                    | ChannelStreamTypes.Archive | ChannelStreamTypes.ReverseArchive | ChannelStreamTypes.HiddenArchive,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream 
+                    | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream 
+                    | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.SecondaryArchive,
             }
         };
 
