@@ -322,6 +322,8 @@ namespace Gardalor.IpDevices.Registration
         DiscoveryWS = 1 << 11,
         /// <summary>Over the camera's ONVIF services (006 OnvifPlugin's formats; nothing reads it or fixes a bit: bit 13).</summary>
         Onvif = 1 << 13,
+        /// <summary>HTTP with RTSP (006 MacroscopPlugin19's Satvision format; nothing reads it or fixes a bit: bit 14).</summary>
+        HttpWithRtsp = 1 << 14,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
