@@ -10,6 +10,12 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using DeviceFinder = UpnpFinder;
+using WebServerVersionVerificator = RegexVerificator;
+using NetworkPortDescriptors = NetworkPortCatalog;
+using BuiltInAnalystDescription = ThermalAlarmAnalystDescription;
+using AnalystRtspStream = ThermalAlarmAnalyst;
 
 /// <summary>
 /// Registers two device types, D-Series and AX, with the host. The model names come from the static
@@ -134,8 +140,8 @@ public class FlirPlugin : IPlugin
                 discoveryKit.AuthInformation = new NetworkCredential("admin", "admin");
                 return discoveryKit;
             },
-            Capabilities = DevType_Capabilities.PrimaryMediaChSupported |
-                            DevType_Capabilities.CameraBuiltInAnalysisSupported,
+            Capabilities = DevType_Capabilities.SupportsMainStream |
+                            DevType_Capabilities.MotionDetection,
             CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription[]
             {
                 analyst
@@ -177,10 +183,10 @@ public class FlirPlugin : IPlugin
 
                 return discoveryKit;
             },
-            Capabilities = DevType_Capabilities.PrimaryMediaChSupported |
-                            DevType_Capabilities.SecondaryMediaChSupported |
-                            DevType_Capabilities.CameraPtzSupported |
-                            DevType_Capabilities.CameraBuiltInAnalysisSupported,
+            Capabilities = DevType_Capabilities.SupportsMainStream |
+                            DevType_Capabilities.SupportsSubStream |
+                            DevType_Capabilities.Ptz |
+                            DevType_Capabilities.MotionDetection,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
             {
                 NetworkPortDescriptors.DefaultPortDescriptor
@@ -199,7 +205,7 @@ public class FlirPlugin : IPlugin
                 // are given. With any other count, only the primary stream exists.
                 if (subParams.Length == 2)
                 {
-                    cmg.DefaultVideoProviders[ChannelStreamTypes.Secondary] = typeof(RtspStream);
+                    cmg.DefaultVideoProviders[ChannelStreamTypes.ExtraStream] = typeof(RtspStream);
                 }
 
                 return cmg;

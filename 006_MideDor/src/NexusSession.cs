@@ -3,6 +3,7 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 /// Two-stage login: a PHP session from /api/login, then a numeric CGI session bound to it. It is
@@ -48,7 +49,7 @@ internal class NexusSession
         var strResp = HttpRequestHelper.ExecutePostRequest(_requestSender, _conPrams, url, jpost);
         var r = JsonConvert.DeserializeObject<LoginResponse>(strResp);
         SessionId = r.SessionId;
-        return r.Error == false;
+        return r.HasError == false;
     }
 
     private bool StartKeepAliveHandshakingAndReceiveSessionID()
@@ -61,7 +62,7 @@ internal class NexusSession
 
     private int GetSessionId()
     {
-        var url = String.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeConverter._nIKTyGyMEFH47j1Bj0AQ9yeV6VD(DateTime.UtcNow));
+        var url = String.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         var res = ExecuteJyCamRequest(url);
 
         var match = _regexCgiSession.Match(res);
@@ -81,30 +82,30 @@ internal class NexusSession
         const string url = "/api/login/session/save";
 
         var cgiRequest = new CgiRequest2(_conPrams, url);
-        cgiRequest._2oY3ZXq7k6egvEWLRDkcZWM7szO(String.Format(JreqCookiePhpSessIdFmt, SessionId));
+        cgiRequest.SetCookie(String.Format(JreqCookiePhpSessIdFmt, SessionId));
 
         var req = WebRequestFactory.CreatePostRequest(cgiRequest);
 
         // Form key ses[cgisession], URL-encoded, links the CGI session number to the PHP session.
-        var formContent = new _gb7BeTeAhoo5l56kMNeRHqN3v0M(String.Format("ses%5Bcgisession%5D={0}", CgiSessionId));
-        var strResp = _requestSender._T8wNtysPVrpaHjYNN8cvKh6bMs(req, formContent, null, null);
+        var formContent = new WebRequestData(String.Format("ses%5Bcgisession%5D={0}", CgiSessionId));
+        var strResp = _requestSender.DownloadString(req, formContent, null, null);
 
         var r = JsonConvert.DeserializeObject<LoginResponse>(strResp);
-        return r.Error == false;
+        return r.HasError == false;
     }
 
     public void KeepAlive()
     {
-        var url = String.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", CgiSessionId, TimeConverter._nIKTyGyMEFH47j1Bj0AQ9yeV6VD(DateTime.UtcNow));
+        var url = String.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", CgiSessionId, TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         ExecuteJyCamRequest(url);
     }
 
     private string ExecuteJyCamRequest(string url)
     {
         var cgiRequest = new CgiRequest2(_conPrams, url);
-        cgiRequest._2oY3ZXq7k6egvEWLRDkcZWM7szO(String.Format(JreqCookiePhpSessIdFmt, SessionId));
+        cgiRequest.SetCookie(String.Format(JreqCookiePhpSessIdFmt, SessionId));
         var req = WebRequestFactory.CreateWebRequest(cgiRequest);
-        var strResp = _requestSender._T8wNtysPVrpaHjYNN8cvKh6bMs(req, null, null, null);
+        var strResp = _requestSender.DownloadString(req, null, null, null);
 
         return strResp;
     }

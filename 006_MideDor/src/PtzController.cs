@@ -9,6 +9,7 @@ using Basic.Device.Ptz.Enums;
 using Basic.Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PtzAction = Basic.Device.Ptz.Enums.PtzAction;
 
 /// <summary>
 /// Sends Nexus.cgi commands inside the session held by ChamberSession. Every command carries the
@@ -31,13 +32,13 @@ internal class PtzController : PtzControllerBase
 
     #region FIELDS
 
-    private readonly ChamberSession _remoteServer;
+    private readonly NexusSession _remoteServer;
 
     /// <summary>
     /// Stop reads this to choose the matching stop command. It is never reset, so a second Stop
     /// resends the same command.
     /// </summary>
-    private PtzAction _currentContinouosAction;
+    private PtzAction _currentContinouosAction = PtzAction.No;
 
     #endregion
 
@@ -46,18 +47,18 @@ internal class PtzController : PtzControllerBase
     public PtzController(ConnectionParameters conParams)
         : base(conParams)
     {
-        _remoteServer = new ChamberSession(conParams);
+        _remoteServer = new NexusSession(conParams);
     }
 
     #endregion
 
     #region METHODS
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
         // The login must succeed before the ownership request, because ExecuteCommand needs the
         // session ids. If any step fails, the capabilities below stay unset.
-        var loggedIn = _remoteServer.TryConnect();
+        var loggedIn = _remoteServer.Login();
         if (!loggedIn)
         {
             throw new ConnectionException("Failed to log in to the chamber");
@@ -66,8 +67,8 @@ internal class PtzController : PtzControllerBase
         RequestOwnership();
 
         Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left
-                                            | PanTiltDirection.Right | PanTiltDirection.RightDown | PanTiltDirection.LeftUp
-                                            | PanTiltDirection.LeftDown | PanTiltDirection.RightUp;
+                                            | PanTiltDirection.Right | PanTiltDirection.DownRight | PanTiltDirection.UpLeft
+                                            | PanTiltDirection.DownLeft | PanTiltDirection.UpRight;
 
         Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = true;
         Capabilities.HomePositionSupports = true;
@@ -83,8 +84,8 @@ internal class PtzController : PtzControllerBase
     private string GetUtcTimestamp()
     {
         return string.Format("&session={0}&nocache ={1}",
-                             _remoteServer.SessionId,
-                             TimeConverter.ConvertToJavaScriptMilliseconds(DateTime.UtcNow));
+                             _remoteServer.CgiSessionId,
+                             TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
     }
 
     private void RequestOwnership()
@@ -101,11 +102,11 @@ internal class PtzController : PtzControllerBase
 
         RequestSettings webRequest = new RequestSettings(base.ConParams, cmdUri);
 
-        webRequest.AddFixedHeaderPair(string.Format("PHPSESSID={0}", _remoteServer.Id));
+        webRequest.SetCookie(string.Format("PHPSESSID={0}", _remoteServer.SessionId));
 
         WebRequest request = WebRequestFactory.CreateGetRequest(webRequest);
 
-        var response = CameraHttpClient4.GetResponseString(request, null, null, null);
+        var response = CgiExecutor.ExecuteText(request, null, null, null);
 
         HandleResponse(response);
     }
@@ -134,20 +135,20 @@ internal class PtzController : PtzControllerBase
 
     public override void CleanUp()
     {
-        _remoteServer.Dispose();
+        _remoteServer.Logout();
     }
 
 
     #region PAN/TILT commands.
 
-    protected override void ContiniousRightLeftMove(int panSpeed, int tiltSpeed)
+    protected override void MoveContinuous(int panSpeed, int tiltSpeed)
     {
         // The action is recorded before the command is sent. If the send throws, Stop still knows
         // what to halt.
-        this._currentContinouosAction = PtzAction.ContiniousAbsPanTilt;
+        this._currentContinouosAction = PtzAction.Move;
 
-        var panTiltSpeed = CalculateValueFromPercents(panSpeed, 0, MaxPanTiltZoomSpeed, true);
-        var tiltSpeedAbs = CalculateValueFromPercents(tiltSpeed, 0, MaxPanTiltZoomSpeed, true);
+        var panTiltSpeed = ScaleSpeed(panSpeed, 0, MaxPanTiltZoomSpeed, true);
+        var tiltSpeedAbs = ScaleSpeed(tiltSpeed, 0, MaxPanTiltZoomSpeed, true);
 
         string cmdUri = string.Format(AbsolutePanTiltCmd, panTiltSpeed, tiltSpeedAbs);
 
@@ -162,20 +163,20 @@ internal class PtzController : PtzControllerBase
     {
         switch (_currentContinouosAction)
         {
-            case PtzAction.ContiniousAbsPanTilt:
+            case PtzAction.Move:
                 // Zero speed on both axes halts pan/tilt.
                 var cmdUri = string.Format(AbsolutePanTiltCmd, 0, 0);
                 ExecuteCommand(cmdUri);
                 break;
 
-            case PtzAction.ContiniousZoomIn:
-            case PtzAction.ContiniousZoomOut:
+            case PtzAction.ZoomIn:
+            case PtzAction.ZoomOut:
 
                 ExecuteCommand("/Nexus.cgi?action=DLTVZoomStop");
                 break;
 
-            case PtzAction.ContiniousFocusFar:
-            case PtzAction.ContiniousFocusNear:
+            case PtzAction.FocusFar:
+            case PtzAction.FocusNear:
 
                 ExecuteCommand("/Nexus.cgi?action=DLTVFocusStop");
                 break;
@@ -187,10 +188,10 @@ internal class PtzController : PtzControllerBase
         }
     }
 
-    protected override void ZoomIn(int zoomSpeed)
+    protected override void ZoomInContinuous(int zoomSpeed)
     {
 
-        this._currentContinouosAction = PtzAction.ContiniousZoomIn;
+        this._currentContinouosAction = PtzAction.ZoomIn;
 
         // The rate is set before the increment starts, so each zoom start costs two requests. The
         // percent value is passed through without scaling.
@@ -200,9 +201,9 @@ internal class PtzController : PtzControllerBase
         ExecuteCommand(cmdUri);
     }
 
-    protected override void ZoomOut(int zoomSpeed)
+    protected override void ZoomOutContinuous(int zoomSpeed)
     {
-        this._currentContinouosAction = PtzAction.ContiniousZoomOut;
+        this._currentContinouosAction = PtzAction.ZoomOut;
 
         SetZoomSpeed(zoomSpeed);
 
@@ -229,18 +230,18 @@ internal class PtzController : PtzControllerBase
         ExecuteCommand(cmdUri);
     }
 
-    protected override void FocusIn(int focusSpeed)
+    protected override void FocusFarContinuous(int focusSpeed)
     {
-        this._currentContinouosAction = PtzAction.ContiniousFocusFar;
+        this._currentContinouosAction = PtzAction.FocusFar;
 
         var cmdUri = string.Format("/Nexus.cgi?action=DLTVFocusCountsIncrement");
 
         ExecuteCommand(cmdUri);
     }
 
-    protected override void FocusOut(int focusSpeed)
+    protected override void FocusNearContinuous(int focusSpeed)
     {
-        this._currentContinouosAction = PtzAction.ContiniousFocusNear;
+        this._currentContinouosAction = PtzAction.FocusNear;
 
         var cmdUri = string.Format("/Nexus.cgi?action=DLTVFocusCountsDecrement");
 
@@ -260,9 +261,9 @@ internal class PtzController : PtzControllerBase
 
     public override string[] GetPresetsNames()
     {
-        CheckPresetsEntriesNumber(20);
+        InitPresetNames(20);
 
-        return presetNames;
+        return PresetNames;
     }
 
     #endregion

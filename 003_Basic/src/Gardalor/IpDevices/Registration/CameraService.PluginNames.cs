@@ -45,5 +45,17 @@ namespace Gardalor.IpDevices.Registration
             get { return PtzController; }
             set { PtzController = value; }
         }
+
+        /// <summary>FLIR's (006 FlirPlugin.cs) names of the service's stream classes, its analysts' result providers
+        /// and its PTZ controller.</summary>
+        public System.Collections.Generic.Dictionary<ChannelStreamTypes, System.Type> DefaultVideoProviders => StreamClasses;
+
+        public System.Collections.Generic.Dictionary<System.Guid, System.Type> DefaultBuiltInAnalystResultProviders => AnalystTypes;
+
+        public IPtzController PtzService
+        {
+            get { return PtzController; }
+            set { PtzController = value; }
+        }
     }
 }

@@ -31,6 +31,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // The Hillo plug-in's (006 HilloPlugin.cs) flag for its ONVIF verificator, whose regex is case-insensitive itself; nothing reads it or fixes a bit.
     IgnoreCase = 32,
     // IDIS's (006 IdisCameraPlugin) flag for its ONVIF verificator: the model name only is checked; nothing reads it.
-    ModelOnly = 64
+    ModelOnly = 64,
+    // FLIR's (006 FlirPlugin.cs) flag for its regex verificator: the found device's model is filled in; nothing reads it.
+    FillDevModelProperty = 128
   }
 }

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices (issues 24, 29-31), part devPlug34 (session 21): the FLIR plug-in (006 FlirPlugin.cs) loaded by the server's
+    // plug-in host; a D-Series channel made through the registry as the server makes it, its streams read by the
+    // plug-in's RtspStream from DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its 554 mapped to the stand-in's port).
+    [Collection("LogFacade.LogManager")]
+    public class DevPlug34Tests
+    {
+        private static readonly Guid DSeries = new Guid("5E494B8A-CB2B-4156-BCC9-E2B4B282AC27");
+        private static readonly Guid Ax = new Guid("95E427F1-7326-4759-AA71-9031DB15F360");
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        // Both types, and the AX's one analyst: the thermal alarm, its results read by the camera's thermal alarm poller.
+        [Fact]
+        public void ServersPluginHostRegistersTheFlirTypesAndTheAxThermalAnalyst()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal(new[] { "FLIR D-Series", "FLIR AX" }, new[] { DSeries, Ax }.Select(id => registry.DevTypes[id].DevTypeBrandName + " " + registry.DevTypes[id].DevTypeModelName));
+            var analyst = Assert.Single(registry.DevTypes[Ax].CameraBuiltInAnalystDescriptions);
+            Assert.Equal(AnalystGuids.ThermalAlarmAnalystId, analyst.Id);
+            var service = (CameraStreamProvider)registry.ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "ax", DevTypeId = Ax, Ip = "127.0.0.1", Login = "admin", Password = "admin",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            Assert.Equal(typeof(global::ThermalAlarmAnalyst), service.AnalystTypes[analyst.Id]);
+            Assert.Equal(typeof(AltRtspStream), service.StreamClasses[ChannelStreamTypes.Primary]);
+        }
+
+        // The main stream asks the camera for /ch2; with two sub-stream sets the alternative stream is there too, on /ch3.
+        [Theory]
+        [InlineData(false, "/ch2 ")]
+        [InlineData(true, "/ch3 ")]
+        public void DSeriesChannelStreamsItsRtspPath(bool alternative, string path)
+        {
+            var requests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "flir", DevTypeId = DSeries, Ip = "127.0.0.1", Login = "admin", Password = "admin",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }, UseAlternativeStream = alternative,
+                AlternativeStreamSettings = new SubStreamParameters(StreamTypes.Extra) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            var serverStream = alternative ? ChannelStreamTypes.SubStreamB : ChannelStreamTypes.SubStreamA;
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(serverStream);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(alternative ? ChannelStreamTypes.ExtraStream : ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<RtspStream>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                lock (frames)
+                {
+                    Assert.Equal(serverStream, frames[0].StreamType);
+                    Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                }
+                lock (requests) Assert.Contains(path, requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                rtsp.Stop();
+            }
+        }
+    }
+}
