@@ -81,5 +81,45 @@ namespace Backend.Tests
                 rtsp.Stop();
             }
         }
+        // The D-Series' PTZ (PtzController on its NexusSession): the login (PHP session, then the CGI session bound to it),
+        // the remote control asked, then each Nexus.cgi command with the CGI session in its query and the PHP session as
+        // cookie; a command the camera answers with a non-zero return code fails.
+        [Fact]
+        public void DSeriesPtzLogsInAndSendsNexusCommandsInItsSession()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => path.StartsWith("/api/login") ? "{\"error\":false,\"id\":\"php1\"}"
+                : path.Contains("SERVERWhoAmI") ? "{\"id\": 42}"
+                : "{\"R\":{\"Return Code\":" + (path.Contains("PTSendHome") ? "5,\"Return String\":\"busy\"" : "0") + "}}", requests);
+            var service = (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "flir", DevTypeId = DSeries, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "admin",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            var ptz = service.PtzController;
+            try
+            {
+                ptz.Reinitialization();
+                ptz.ContiniousMove(50, 0);
+                ptz.Stop();
+                Assert.Throws<Basic.Exceptions.CgiCommandExecutorException>(() => ptz.MoveToHome());
+                ptz.CleanUp();
+                List<string> seen;
+                lock (requests) seen = requests.Where(r => !r.Contains("SERVERLastNMEAGet")).ToList();
+                var expected = new[] { "POST /api/login ", "GET /Nexus.cgi?action=SERVERWhoAmI&", "POST /api/login/session/save ",
+                    "GET /Nexus.cgi?action=SERVERRemoteControlRequestAsync&Forced=0&session=42&", "GET /Nexus.cgi?action=PTSpeedModeSet&Azimuth_Speed=35&Elevation_Speed=0&session=42&",
+                    "GET /Nexus.cgi?action=PTSpeedModeSet&Azimuth_Speed=0&Elevation_Speed=0&session=42&", "GET /Nexus.cgi?action=PTSendHome&session=42&", "GET /logout " };
+                Assert.Equal(expected.Length, seen.Count);
+                for (int i = 0; i < expected.Length; i++)
+                    Assert.StartsWith(expected[i], seen[i]);
+                Assert.Contains("username=admin&password=admin&hosttype=falcon", seen[0]);
+                Assert.Contains("ses%5Bcgisession%5D=42", seen[2]);
+                Assert.All(seen.Skip(2), r => Assert.Contains("Cookie: PHPSESSID=php1", r));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
