@@ -98,7 +98,7 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 	        DevTypeModelName = ModelNames[deviceTypeId]
 	    };
 	    c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.CanExportCameraInfo | DevType_Capabilities.CanSupportFullDuplex | DevType_Capabilities.UsesMediaControl | DevType_Capabilities.PtzController;
+        c.Capabilities = DevType_Capabilities.GetCameraParamsMethodImplemented | DevType_Capabilities.Audio | DevType_Capabilities.OutputSound | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Ptz;
 	    c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
 	    // This factory runs per connection; subParams holds one entry per requested sub stream.
@@ -107,15 +107,15 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 	        CameraService m;
 	        CameraService p = new CameraService(conParam, subParams);
 	        p.ProtocolProcessor = new PvcProtocolProcessor(conParam);
-	        p.SubStreamTypes[ChannelStreamTypes.Internal] = typeof(MjpegSubStream);
-	        p.SubStreamTypes[ChannelStreamTypes.MainJpeg] = typeof(MjpegSubStream);
+	        p.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegSubStream);
+	        p.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegSubStream);
 	        m = p;
 	        // Standard and MinorJpeg streams are added only when more than one sub stream is
 	        // configured; with a single entry only Internal and MainJpeg exist.
 	        if (subParams.Length > 1)
 	        {
-	            m.SubStreamTypes[ChannelStreamTypes.Standard] = typeof(MjpegSubStream);
-	            m.SubStreamTypes[ChannelStreamTypes.MinorJpeg] = typeof(MjpegSubStream);
+	            m.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegSubStream);
+	            m.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegSubStream);
 	        }
 	        return m;
 	    };
@@ -129,7 +129,7 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 			VideoStreamFormats.Http
 		}, NetworkConnectionTypes.Private, new MediaStream_Capabilities
 		{
-			SupportedStreamTypes = ChannelStreamTypes.Internal | ChannelStreamTypes.MainJpeg | ChannelStreamTypes.Standard | ChannelStreamTypes.MinorJpeg
+			SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream
 		});
 	}
 	
@@ -167,25 +167,25 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 		};
 		m_devtype_reg_info.DevTypeModelName = ModelNames[m_devtype_reg_info.DeviceTypeGuid];
 		m_devtype_reg_info.DevTypeBrandName = BrandName;
-	    m_devtype_reg_info.Capabilities = DevType_Capabilities.CanExportCameraInfo
-	                           | DevType_Capabilities.CanSupportFullDuplex
-	                           | DevType_Capabilities.UsesMediaControl | DevType_Capabilities.PtzController
-	                           | DevType_Capabilities.PluggableDevice;
+	    m_devtype_reg_info.Capabilities = DevType_Capabilities.GetCameraParamsMethodImplemented
+	                           | DevType_Capabilities.Audio | DevType_Capabilities.OutputSound
+	                           | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Ptz
+	                           | DevType_Capabilities.Discovery;
         m_devtype_reg_info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>{NetworkPortCatalog.DefaultPortDescriptor};
         m_devtype_reg_info.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService m_camera_service = new CameraService(conParam, subParams);
 			// The Event stream reuses an existing detection sub stream type from another model
 			// namespace.
-			m_camera_service.SubStreamTypes[ChannelStreamTypes.Event] = typeof(MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
-			m_camera_service.SubStreamTypes[ChannelStreamTypes.Internal] = typeof(PolyvisionVideoAudioSubStream);
-			m_camera_service.SubStreamTypes[ChannelStreamTypes.MainJpeg] = typeof(PolyvisionVideoAudioSubStream);
+			m_camera_service.SubStreamTypes[ChannelStreamTypes.Event] = typeof(MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
+			m_camera_service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(PolyvisionVideoAudioSubStream);
+			m_camera_service.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PolyvisionVideoAudioSubStream);
             // Unlike PVC, the second pair of streams needs exactly two sub streams; three or more
             // leave them unset.
             if (subParams.Length == 2)
 			{
-				m_camera_service.SubStreamTypes[ChannelStreamTypes.Standard] = typeof(PolyvisionVideoAudioSubStream);
-				m_camera_service.SubStreamTypes[ChannelStreamTypes.MinorJpeg] = typeof(PolyvisionVideoAudioSubStream);
+				m_camera_service.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(PolyvisionVideoAudioSubStream);
+				m_camera_service.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PolyvisionVideoAudioSubStream);
 			}
 			return m_camera_service;
 		};
@@ -198,7 +198,7 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Private
 		}; 
 		// Event is listed here because the camera factory maps an Event sub stream.
-		regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Internal | ChannelStreamTypes.Standard | ChannelStreamTypes.MainJpeg | ChannelStreamTypes.MinorJpeg | ChannelStreamTypes.Event;
+		regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;
 		MediaStream_RegInfo m_mediastream_reg_info = regInfo;
 		b.RegisterMediaStreamInfo(m_mediastream_reg_info);
 	}

@@ -38,7 +38,7 @@ public class SurveonDevicePlugin : IPlugin
         c.DevTypeBrandName = BrandName; 
         // Discovery matches devices by the brand regex and tries admin/admin as credentials.
         c.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex(BrandName), null, new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); 
-        c.Capabilities = DevType_Capabilities.MetadataProvidingSupported | DevType_Capabilities.RelayOutputsSupported | DevType_Capabilities.RebootSupported; 
+        c.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions; 
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor }; 
         // Chooses a provider type per sub-stream format. Index 0 is the main stream and index 1,
         // only when exactly two are passed, the extra stream. Any other format leaves that stream
@@ -48,13 +48,13 @@ public class SurveonDevicePlugin : IPlugin
             CameraService obj = new CameraService(conParam, subParams); 
             if (subParams[0].StreamFormat == VideoStreamFormats.H264) 
             { 
-                obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(RtspStreamProvider2); 
-                obj.StreamProviderTypes[ChannelStreamTypes.MainHttp] = typeof(RtspStreamProvider2); 
+                obj.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FallbackRtspStreamProvider); 
+                obj.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(FallbackRtspStreamProvider); 
             } 
             else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) 
             { 
-                obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(FallbackRtspStreamProvider); 
-                obj.StreamProviderTypes[ChannelStreamTypes.MainHttp] = typeof(FallbackRtspStreamProvider); 
+                obj.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FallbackRtspStreamProvider); 
+                obj.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(FallbackRtspStreamProvider); 
             } 
             // A third or later sub-stream is ignored; an array of one configures the main stream
             // only.
@@ -62,13 +62,13 @@ public class SurveonDevicePlugin : IPlugin
             { 
                 if (subParams[1].StreamFormat == VideoStreamFormats.H264) 
                 { 
-                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(RtspStreamProvider2); 
-                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraHttp] = typeof(RtspStreamProvider2); 
+                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FallbackRtspStreamProvider); 
+                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(FallbackRtspStreamProvider); 
                 } 
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) 
                 { 
-                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(FallbackRtspStreamProvider); 
-                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraHttp] = typeof(FallbackRtspStreamProvider); 
+                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FallbackRtspStreamProvider); 
+                    obj.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(FallbackRtspStreamProvider); 
                 } 
             } 
             return obj; 
@@ -82,7 +82,7 @@ public class SurveonDevicePlugin : IPlugin
         mediaStream_RegInfo.DeviceTypeGuid = new Guid(Cam1301TypeId); 
         mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MJPEG; 
         mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.Http; 
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainTcp | ChannelStreamTypes.MainHttp | ChannelStreamTypes.ExtraTcp | ChannelStreamTypes.ExtraHttp; 
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream; 
         // Arrays of two null entries, matching the two sub-streams.
         mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2]; 
         mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2]; 
@@ -91,7 +91,7 @@ public class SurveonDevicePlugin : IPlugin
         mediaStream_RegInfo2.DeviceTypeGuid = new Guid(Cam1301TypeId); 
         mediaStream_RegInfo2.StreamFormat = VideoStreamFormats.H264; 
         mediaStream_RegInfo2.ConnectionType = NetworkConnectionTypes.Http; 
-        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainTcp | ChannelStreamTypes.MainHttp | ChannelStreamTypes.ExtraTcp | ChannelStreamTypes.ExtraHttp; 
+        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream; 
         mediaStream_RegInfo2.Capabilities.SupportedExtraParameters = new DeviceParameters[2]; 
         mediaStream_RegInfo2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2]; 
         b.RegisterMediaStreamInfo(mediaStream_RegInfo2); 
@@ -148,11 +148,11 @@ public class SurveonDevicePlugin : IPlugin
         c.DevTypeModelName = ModelNamesByGuid[c.DeviceTypeGuid]; 
         c.DevTypeBrandName = BrandName; 
         c.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex(BrandName), null, new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); 
-        c.Capabilities = DevType_Capabilities.RelayOutputsSupported | DevType_Capabilities.RebootSupported; 
+        c.Capabilities = DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions; 
         // Main stream at index 0, extra at index 1. H.264 and JPEG also bind MotionDetection; if
         // both sub-streams do, the extra stream's provider wins because it is assigned last. MJPEG
         // gets no motion detection.
-        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) { CameraService obj = new CameraService(conParam, subParams); if (subParams[0].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(MjpegStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.MainTcp] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } if (subParams.Length == 2) { if (subParams[1].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(MjpegStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraTcp] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } } return obj; };
+        c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) { CameraService obj = new CameraService(conParam, subParams); if (subParams[0].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) { obj.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FallbackRtspStreamProvider); } else if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } if (subParams.Length == 2) { if (subParams[1].StreamFormat == VideoStreamFormats.H264) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(ValidatedMotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ValidatedMotionStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FallbackRtspStreamProvider); } else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg) { obj.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MotionStreamProvider); obj.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStreamProvider); } } return obj; };
         c.SetDeviceParameters = null;
         b.RegisterDevType(c);
 
@@ -161,17 +161,17 @@ public class SurveonDevicePlugin : IPlugin
         mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         // All three CAM-1320 formats use TcpPreview and never the HTTP stream types, unlike
         // CAM-1301.
-        mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.TcpPreview;
+        mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.Tcp;
         // MJPEG registers no MotionDetection, matching the factory, which binds none for it.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainTcp|ChannelStreamTypes.ExtraTcp;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream;
         mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(mediaStream_RegInfo);
         MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo();
         mediaStream_RegInfo2.DeviceTypeGuid = new Guid(Cam1320TypeId);
         mediaStream_RegInfo2.StreamFormat = VideoStreamFormats.Jpeg;
-        mediaStream_RegInfo2.ConnectionType = NetworkConnectionTypes.TcpPreview;
-        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainTcp|ChannelStreamTypes.ExtraTcp|ChannelStreamTypes.MotionDetection;
+        mediaStream_RegInfo2.ConnectionType = NetworkConnectionTypes.Tcp;
+        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream|ChannelStreamTypes.MotionDetection;
         mediaStream_RegInfo2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_RegInfo2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(mediaStream_RegInfo2);
@@ -179,8 +179,8 @@ public class SurveonDevicePlugin : IPlugin
         MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo();
         mediaStream_RegInfo3.DeviceTypeGuid = new Guid(Cam1320TypeId);
         mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.H264;
-        mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.TcpPreview;
-        mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainTcp|ChannelStreamTypes.ExtraTcp|ChannelStreamTypes.MotionDetection;
+        mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.Tcp;
+        mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream|ChannelStreamTypes.MotionDetection;
         mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(mediaStream_RegInfo3);
