@@ -1,3 +1,4 @@
+using IPsiaCgiCommandExecutor = CgiWebClient;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -93,7 +94,7 @@ public class PsiaDeviceClient
     public PsiaDeviceClient(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, IPsiaCgiCommandExecutor cgiCommandExecutor = null)
     {
         this.conParams = conParams;
-        this.cgiCommandExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.GetExecutor();
+        this.cgiCommandExecutor = cgiCommandExecutor ?? CgiCommandExecutorFactory.Create();
         this.isVersionWithLocalTime = new Lazy<bool>(this.IsVersionWithLocalTimeInternal, System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
         this.timeZone = new Lazy<TimeZoneInfo>(this.GetTimeZoneInfo);
     }
@@ -128,7 +129,7 @@ public class PsiaDeviceClient
     /// <summary>
     ///     Gets the first version where a time zone is not a local time value.
     /// </summary>
-    protected virtual Version MinimumFirmwareVersion => new Version("5.4");
+    protected virtual System.Version MinimumFirmwareVersion => new System.Version("5.4");
 
     /// <summary>
     ///     Gets the device information resource/element path.
@@ -140,11 +141,11 @@ public class PsiaDeviceClient
     /// </summary>
     private string TimeZonePath => this.PathPrefix + "/System/time/timeZone";
 
-    private Version GetVersion(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
+    private System.Version GetVersion(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
     {
         string devInfo = HttpRequestExecutor.ExecuteGetRequest(this.cgiCommandExecutor, conParams, this.DeviceInfoPath);
         string versionValue = VersionRegex.Match(devInfo).Value;
-        var version = new Version(versionValue);
+        var version = new System.Version(versionValue);
         return version;
     }
 
@@ -156,7 +157,7 @@ public class PsiaDeviceClient
     {
         try
         {
-            Version version = this.GetVersion(conParams);
+            System.Version version = this.GetVersion(conParams);
 
             if (version < this.MinimumFirmwareVersion)
             {
@@ -277,7 +278,7 @@ public class PsiaDeviceClient
     {
         try
         {
-            Version version = this.GetVersionInternal();
+            System.Version version = this.GetVersionInternal();
 
             // When the version cannot be read, the result is false and times are treated as
             // universal time.
@@ -298,13 +299,13 @@ public class PsiaDeviceClient
         return false;
     }
 
-    private Version GetVersionInternal()
+    private System.Version GetVersionInternal()
     {
         string devInfo = HttpRequestExecutor.ExecuteGetRequest(this.cgiCommandExecutor, this.conParams, this.DeviceInfoPath);
         // If the regex does not match, Version receives an empty string and throws. The catch in
         // the caller handles this.
         string versionValue = VersionRegex.Match(devInfo).Value;
-        var version = new Version(versionValue);
+        var version = new System.Version(versionValue);
         return version;
     }
 
@@ -422,7 +423,7 @@ public class PsiaDeviceClient
                 .Add(additionalChildElement.Elements().Select(param => param));
         }
 
-        return PsiaXmlUtility.ConvertDocumentToString(searchDescriptionDocument);
+        return XmlExtensions.ToXmlString(searchDescriptionDocument);
     }
 
     /// <summary>
@@ -520,7 +521,7 @@ public class PsiaDeviceClient
         // The streaming URI is null when the device gives none or when DecodePlaybackUri is off,
         // so the fragment falls back to a time-based path.
         string curStreamingUri = playbackUriExists && this.DecodePlaybackUri
-                                     ? NetworkAddressHelper.ExtractStreamingUri(playbackUriElement.Value, string.Empty)
+                                     ? NetworkAddressHelper.GetAddressPart(NetworkAddressHelper.StripScheme(playbackUriElement.Value), Basic.Utils.Network.AddressPart.MediaPath, string.Empty)
                                      : null;
 
         archiveFragment = new PsiaArchiveFragment(

@@ -17,7 +17,7 @@ namespace Backend.Tests
     {
         // The camera's web server on loopback: each request's head is kept and answered with the text the responder
         // gives for its first line, one request a connection.
-        private sealed class HttpCamera : IDisposable
+        internal sealed class HttpCamera : IDisposable
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly Thread _thread;
