@@ -1,3 +1,4 @@
+using EventNotification = EventNotificationAlert2;
 using System;
 using System.Globalization;
 
@@ -96,7 +97,7 @@ internal static class AlertParser
 		DateTime timestamp = ParsedTimestamp(xmlString, timeZone);
 		EventNotification xml = DeSerializedXml(xmlString);
 
-		var xmlPlate = xml.Anpr;
+		var xmlPlate = xml.AnprData;
 		bool isPlateMissing = xmlPlate.AlarmDataType != 0;
 		if (isPlateMissing)
 		{
@@ -109,11 +110,11 @@ internal static class AlertParser
 			DirectionConverter.Translate(xmlPlate.DetectDirection),
 			"NON",
 			new byte[0],
-			xmlPlate.Line,
-			xmlPlate.VehicleInfo.Speed,
-			xmlPlate.ViolationInfo.Code,
+			xmlPlate.LineNumber,
+			xmlPlate.VehicleDetails.Speed,
+			xmlPlate.IllegalDetails.IllegalCode,
 			xmlPlate.VehicleType,
-			xmlPlate.VehicleInfo.Color,
+			xmlPlate.VehicleDetails.Color,
 			xmlPlate.ConfidenceLevel);
 
 		return plate;
@@ -186,9 +187,9 @@ internal static class AlertParser
 	/// </summary>
 	private static byte[] XmlAlertBody(Basic.Data.ByteDataChunk data)
 	{
-		int boundaryIndex = ByteSearch.IndexOf2(data, System.Text.Encoding.UTF8.GetBytes("<EventNotificationAlert"));
+		int boundaryIndex = ByteSearch.IndexOf2(data.Buffer, System.Text.Encoding.UTF8.GetBytes("<EventNotificationAlert"), data.BeginOffset, data.Length);
 
-		int size = data.Length - boundaryIndex;
+		int size = data.BeginOffset + data.Length - boundaryIndex;
 		byte[] body = new byte[size];
 		Buffer.BlockCopy(data.Buffer, boundaryIndex, body, 0, size);
 
