@@ -9,6 +9,10 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
+// This type is a Caldabex 6xxx (its registration's names, the 34567 detection port): its drivers are the built
+// Caldabex Alert type's (CaldabexAlertPlugin).
+using H264VideoReceiverStreamingProtocol = DefaultSubStream;
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 
 /// <summary>
 /// Плагин для объявления поддерживаемого типа устройств (ip камер)
@@ -104,11 +108,11 @@ public class ElexPlugin : IPlugin
 
         // Unlike Logipix, this set has no IPSN_24x7 flag but does have IPSN_Presets.
         h264_caldabex.Capabilities =                         
-                                  DevType_Capabilities.IPSN_PTZ |
-                                  DevType_Capabilities.IPSN_Presets |
-                                  DevType_Capabilities.IPSN_PlayBack |
-                                  DevType_Capabilities.IPSN_DeviceIO |
-                                  DevType_Capabilities.IPSN_ExternalExtenders;
+                                  DevType_Capabilities.Ptz |
+                                  DevType_Capabilities.PresetsSupport |
+                                  DevType_Capabilities.Archive |
+                                  DevType_Capabilities.DigitalInputs |
+                                  DevType_Capabilities.ExternalNetworkPorts;
 
 
 
@@ -125,21 +129,21 @@ public class ElexPlugin : IPlugin
 
                                               // The same detection substream type serves all three
                                               // detection and IO channel types.
-                                              cs.StreamClasses[ChannelStreamTypes.A_ExternalDeviceIO_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-                                              cs.StreamClasses[ChannelStreamTypes.B_NonStandardDetection_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-                                              cs.StreamClasses[ChannelStreamTypes.H_MotionDetection_Protocol] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+                                              cs.StreamClasses[ChannelStreamTypes.IO] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+                                              cs.StreamClasses[ChannelStreamTypes.Event] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+                                              cs.StreamClasses[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 
 
 
-                                              cs.StreamClasses[ChannelStreamTypes.MainH264] = typeof(H264VideoReceiverStreamingProtocol);
-                                              cs.StreamClasses[ChannelStreamTypes.MainMjpeg] = typeof(H264VideoReceiverStreamingProtocol);
+                                              cs.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264VideoReceiverStreamingProtocol);
+                                              cs.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(H264VideoReceiverStreamingProtocol);
                                               // The secondary streams are mapped only for exactly
                                               // two substream parameter sets; any other count
                                               // leaves just the main streams.
                                               if (subParams.Length == 2)
                                               {
-                                                  cs.StreamClasses[ChannelStreamTypes.SecH264] = typeof (H264VideoReceiverStreamingProtocol);
-                                                  cs.StreamClasses[ChannelStreamTypes.SecMjpeg] = typeof (H264VideoReceiverStreamingProtocol);
+                                                  cs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof (H264VideoReceiverStreamingProtocol);
+                                                  cs.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof (H264VideoReceiverStreamingProtocol);
 
                                               }
 
@@ -155,11 +159,11 @@ public class ElexPlugin : IPlugin
         MediaStream_RegInfo h264_caldabex_0 = new MediaStream_RegInfo();
         h264_caldabex_0.DeviceTypeGuid = new Guid(DeviceTypeId);
 
-        h264_caldabex_0.StreamFormat = VideoStreamFormats.H264RtpUdpMpegTs;
+        h264_caldabex_0.StreamFormat = VideoStreamFormats.H264;
         h264_caldabex_0.ConnectionType = NetworkConnectionTypes.ControlListenPassive;
         // The mask leaves out SecMjpeg, even though the service lambda maps a handler for it when
         // two substreams are present.
-        h264_caldabex_0.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SecH264 | ChannelStreamTypes.MainH264 | ChannelStreamTypes.MainMjpeg | ChannelStreamTypes.B_NonStandardDetection_Protocol | ChannelStreamTypes.H_MotionDetection_Protocol | ChannelStreamTypes.A_ExternalDeviceIO_Protocol;
+        h264_caldabex_0.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(h264_caldabex_0);
         #endregion
 

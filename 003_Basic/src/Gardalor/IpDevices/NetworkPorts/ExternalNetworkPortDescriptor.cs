@@ -47,5 +47,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         OnlyForSubStreams = 3,
         /// <summary>A device's control (PTZ command) port (006 IdisCameraPlugin's 8016).</summary>
         Control = 4,
+        /// <summary>A listening TCP port (006 ElexPlugin's detection port 34567); nothing reads it or fixes its number.</summary>
+        ListenTcp = 5,
     }
 }
