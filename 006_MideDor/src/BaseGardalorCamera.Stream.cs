@@ -1,11 +1,14 @@
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
+// CameraConfigReader2 is the built CameraConfig; this file's base (GetRtspPort/GetMediaPath, frames through
+// ProcessAudioChunk) is the built RtspFrameProvider (GetTcpPort/GetMediaPath, frames through OnVideoData).
+using CameraConfigReader2 = CameraConfig;
 
 /// <summary>
 /// Подпоток RTSP камер Gardalor
 /// </summary>
-public class RtspSubStream2 : RtspStreamBase2
+public class RtspSubStream2 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
 	#region Закрытые поля.
 	/// Помощник работы с командами камеры
@@ -23,7 +26,7 @@ public class RtspSubStream2 : RtspStreamBase2
 	{
 		// The stream options are enabled before the helper is created, as the base constructor has
 		// already run.
-		StreamOptions4.SetEnabled(true);
+		StreamOptions4.UseVideo = true;
 		// Задаем помощника
 		_helper = new CameraConfigReader2(conParams);
 	}
@@ -31,7 +34,7 @@ public class RtspSubStream2 : RtspStreamBase2
 
 	#region Переопределяемые.
 	// Получает rtsp-порт камеры
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		// A port is always returned; on failure the helper falls back to 554.
 		return _helper.GetRtspPort();
@@ -48,27 +51,27 @@ public class RtspSubStream2 : RtspStreamBase2
 	#endregion
 	#region Обработчики событий.
 	// Обработчик получения фрейма
-	protected override void ProcessAudioChunk(ByteDataChunk data, bool keyFrame, double timestamp)
+	protected override void OnVideoData(ByteDataChunk data, bool keyFrame, double timestamp)
 	{
 		// Данных нет
 		if (data == null)
 		{
 			// Если формат потока не картинки, сообщаем об отсутствии данных
 			if (base.SubParams.StreamFormat != VideoStreamFormats.Jpeg)
-				FrameDispatcher2.SendEmptyFrame();
+				base.OnVideoData(null, keyFrame, timestamp);
 			// For JPEG streams a missing chunk is skipped silently; other formats report an empty
 			// frame.
 			return;
 		}
 		// Передаем фрейм дальше
-		FrameDispatcher2.SendFrame(
+		base.OnVideoData(
 			data,
 			keyFrame,
-			AudioClock.GetInstance().GetTimestamp());
+			timestamp);
 	}
 
 	// Обработчик пропуска фрейма
-	protected override void OnFrameDropped(ByteDataChunk data, bool keyFrame, double timestamp)
+	protected void OnFrameDropped(ByteDataChunk data, bool keyFrame, double timestamp)
 	{
 	}
 	#endregion

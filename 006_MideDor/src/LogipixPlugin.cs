@@ -12,6 +12,11 @@ using Gardalor.IpDevices.Registration;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection;
 using MideDor.DevCon.Beward.Models.BD_Series.IO;
+// CameraConfigReader2 is the built CameraConfig (the same param.cgi queries, control port 5656); the Beward BD input
+// stream is the built DigitalInputMonitor2 (it polls /cgi-bin/io/input.cgi, CgiPaths.InputPath of BewardDigitalIo).
+using CameraConfigReader2 = CameraConfig;
+using Beward_BD_IO_SubStream = DigitalInputMonitor2;
+using BewardMacroscopMotionDetectionSubStream = MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection.Beward_BD_MotionDetection_SubStream;
 
 /// <summary>
 /// Плагин для объявления поддерживаемого типа устройств (ip камер)
@@ -115,7 +120,7 @@ public class LogipixPlugin : IPlugin
         h264_Logipix.GetOutputSoundCodec = (conParam) =>
         {
             var c = new CameraConfigReader2(conParam);
-            return c.GetPreferredAudioCodec();
+            return c.GetAudioCodec();
         };
 
 
@@ -124,11 +129,11 @@ public class LogipixPlugin : IPlugin
         // The flags are combined with bitwise OR, so removing one only drops that single
         // capability.
         h264_Logipix.Capabilities =
-                     DevType_Capabilities.IPSN_24x7 |
-                     DevType_Capabilities.IPSN_PTZ |
-                     DevType_Capabilities.IPSN_PlayBack |
-                     DevType_Capabilities.IPSN_DeviceIO |
-                     DevType_Capabilities.IPSN_ExternalExtenders;
+                     DevType_Capabilities.Archive |
+                     DevType_Capabilities.Ptz |
+                     DevType_Capabilities.Archive |
+                     DevType_Capabilities.DigitalInputs |
+                     DevType_Capabilities.ExternalNetworkPorts;
 
 
         // The detection port is listed next to the default port, so both are declared for this
@@ -143,21 +148,21 @@ public class LogipixPlugin : IPlugin
             };
             // The detection and IO channel types each get their own substream type, unlike the
             // video channels that share one.
-            cs.StreamClasses[ChannelStreamTypes.A_ExternalDeviceIO_Protocol] = typeof(Beward_BD_IO_SubStream);
-            cs.StreamClasses[ChannelStreamTypes.B_NonStandardDetection_Protocol] = typeof(BewardMacroscopMotionDetectionSubStream);
-            cs.StreamClasses[ChannelStreamTypes.H_MotionDetection_Protocol] = typeof(Beward_BD_MotionDetection_SubStream);
+            cs.StreamClasses[ChannelStreamTypes.IO] = typeof(Beward_BD_IO_SubStream);
+            cs.StreamClasses[ChannelStreamTypes.Event] = typeof(BewardMacroscopMotionDetectionSubStream);
+            cs.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Beward_BD_MotionDetection_SubStream);
 
 
 
 
-            cs.StreamClasses[ChannelStreamTypes.MainH264] = typeof(RtspSubStream2);
-            cs.StreamClasses[ChannelStreamTypes.MainMjpeg] = typeof(RtspSubStream2);
+            cs.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspSubStream2);
+            cs.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspSubStream2);
             // The secondary streams are mapped only when exactly two substream parameter sets are
             // given; with one set, or any other count, only the main streams get a handler.
             if (subParams.Length == 2)
             {
-                cs.StreamClasses[ChannelStreamTypes.SecH264] = typeof(RtspSubStream2);
-                cs.StreamClasses[ChannelStreamTypes.SecMjpeg] = typeof(RtspSubStream2);
+                cs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspSubStream2);
+                cs.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspSubStream2);
             }
             return cs;
         };
@@ -172,7 +177,7 @@ public class LogipixPlugin : IPlugin
         MJPEG_Logipix.ConnectionType = NetworkConnectionTypes.ControlListenPassive;
         // This stream type mask is the same as the one used for the H264 entry below, so the two
         // formats cover the same channels.
-        MJPEG_Logipix.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SecH264 | ChannelStreamTypes.SecMjpeg | ChannelStreamTypes.MainH264 | ChannelStreamTypes.MainMjpeg | ChannelStreamTypes.B_NonStandardDetection_Protocol | ChannelStreamTypes.H_MotionDetection_Protocol | ChannelStreamTypes.A_ExternalDeviceIO_Protocol;
+        MJPEG_Logipix.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(MJPEG_Logipix);
 
 
@@ -180,9 +185,9 @@ public class LogipixPlugin : IPlugin
         MediaStream_RegInfo h264_0_Logipix = new MediaStream_RegInfo();
         h264_0_Logipix.DeviceTypeGuid = new Guid(DeviceTypeId);
 
-        h264_0_Logipix.StreamFormat = VideoStreamFormats.H264RtpUdpMpegTs;
+        h264_0_Logipix.StreamFormat = VideoStreamFormats.H264;
         h264_0_Logipix.ConnectionType = NetworkConnectionTypes.ControlListenPassive;
-        h264_0_Logipix.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SecH264 | ChannelStreamTypes.SecMjpeg | ChannelStreamTypes.MainH264 | ChannelStreamTypes.MainMjpeg | ChannelStreamTypes.B_NonStandardDetection_Protocol | ChannelStreamTypes.H_MotionDetection_Protocol | ChannelStreamTypes.A_ExternalDeviceIO_Protocol;
+        h264_0_Logipix.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(h264_0_Logipix);
         #endregion
 

@@ -67,5 +67,53 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The Logipix type (LogipixPlugin): its main stream (RtspSubStream2, on the built RtspFrameProvider) takes its path
+        // from the camera's first RTSP Accessname (the built CameraConfig's param.cgi query), then plays it on the RTSP port.
+        [Fact]
+        public void LogipixChannelPlaysThePathTheCameraNames()
+        {
+            var logipix = new Guid("2510E78E-47A8-47CF-9C16-6A801C29292D");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("Logipix LPIX2-series", registry.DevTypes[logipix].DevTypeBrandName + " " + registry.DevTypes[logipix].DevTypeModelName);
+
+            var rtspRequests = new List<string>();
+            var webRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var web = Dev5moTests.HttpCamera(path => path.StartsWith("/cgi-bin/admin/param.cgi")
+                ? "root.Network.RTSP.Stream1.Accessname=live.sdp\r\nroot.Network.RTSP.Stream2.Accessname=live2.sdp\r\n" : "", webRequests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "logipix", DevTypeId = logipix, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<RtspSubStream2>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (webRequests) Assert.StartsWith("GET /cgi-bin/admin/param.cgi?action=list&group=Network.RTSP ", webRequests[0]);
+                lock (rtspRequests) Assert.Contains("/live.sdp ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
+        }
     }
 }

@@ -255,3 +255,4 @@ namespace Novus { }
 namespace RussianLanguage { }
 namespace South.DCOctopus { }
 namespace StreamHelpers { }
+namespace MideDor.DevCon.Beward.Models.BD_Series.IO { }
