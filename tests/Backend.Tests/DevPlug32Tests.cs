@@ -115,5 +115,48 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The Logipix type's inputs stream (Beward_BD_IO_SubStream = the built DigitalInputMonitor2) takes the first answer
+        // of the camera's input.cgi as the inputs' state and raises an input whose value changes in a later answer.
+        [Fact]
+        public void LogipixInputsStreamRaisesTheInputTheCameraChanges()
+        {
+            var requests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => { lock (requests) return requests.Count < 2 ? "input1=0\r\n" : "input1=1\r\n"; }, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "logipix-io", DevTypeId = new Guid("2510E78E-47A8-47CF-9C16-6A801C29292D"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (input != null)
+                        lock (events) events.Add(input);
+                };
+                cameraService.StartStream(ChannelStreamTypes.IO);
+                var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+                try
+                {
+                    Assert.IsType<DigitalInputMonitor2>(stream);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (events) Assert.Equal("1=1", events[0].InputNumber + "=" + events[0].Level);
+                    lock (requests) Assert.StartsWith("GET /cgi-bin/io/input.cgi?check=1 ", requests[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, stream);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
     }
 }
