@@ -2,6 +2,8 @@ using System.Net;
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
+// The Omny web interface's login (PHPSESSID) is the built SessionAuthenticator.
+using OmnyUriOptionsClient = SessionAuthenticator;
 
 /// <summary>
 /// Mjpeg поток с авторизацией по идентификатору сессии.
@@ -24,7 +26,7 @@ internal class MjpegVideoStream : CameraStreamBase
         : base(conParams, subParams)
     {
         var uri = new RequestSettings(conParams, "/jpeg");
-        uri.SetIncludeLogin(true);
+        uri.SetUseCredentials(true);
         mainHandlerUri = uri;
     }
 
@@ -43,7 +45,7 @@ internal class MjpegVideoStream : CameraStreamBase
         this.mpegSource = new VideoStreamDecoder(memoryManager);
         // Frames parsed from each response reach the base provider through this handler; it is
         // attached once per start.
-        this.mpegSource.FrameReceiving += base.OnFrameReceived;
+        this.mpegSource.FrameReceived += PushFrame;
         return true;
     }
 
@@ -58,7 +60,7 @@ internal class MjpegVideoStream : CameraStreamBase
             // The PHPSESSID value is the session ID obtained in OpenStream.
             request.Headers.Add(HttpRequestHeader.Cookie, string.Format(@"mjpeg_opts=0; vidfmt=mjpeg; PHPSESSID={0}", cookie));
             this.OnReceiving(request);
-            download.DelayProcess();
+            download.WaitIfNeeded();
         }
     }
 
@@ -70,10 +72,10 @@ internal class MjpegVideoStream : CameraStreamBase
     {
         try
         {
-            var response = this.stream.Receive(httpRequest);
+            var response = this.stream.Download(httpRequest);
             if (response != null)
             {
-                this.mpegSource.ProcessPacket(response, true, this.interpreter);
+                this.mpegSource.Submit(response, true, this.interpreter);
             }
         }
         catch (Basic.Exceptions.HttpFileDownloaderException e)
@@ -81,7 +83,7 @@ internal class MjpegVideoStream : CameraStreamBase
             var webEx = e.InnerException as WebException;
             // A 503 reply skips only this frame, and the loop retries after the pacer delay; any
             // other download failure is rethrown and ends reading.
-            if (webEx != null && HttpStatusHelper.GetHttpStatusCode(webEx) == HttpStatusCode.ServiceUnavailable)
+            if (webEx != null && WebExceptionExtensions.GetHttpStatusCode(webEx) == HttpStatusCode.ServiceUnavailable)
             {
                 return;
             }

@@ -7,6 +7,10 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
+// The IPSXME type's drivers are the Spectra's on the same Omny web interface (its PHPSESSID login): the PTZ driver
+// PtzDriverIp and the /jpeg stream MjpegVideoStream.
+using PtzDriverIpSxme = PtzDriverIp;
+using IpSxmeStream = MjpegVideoStream;
 
 /// <summary>
 /// Плагин IP камеры IPSXME036-2X.
@@ -53,8 +57,8 @@ public class PelcoSpectraPlugin : IPlugin
             DeviceTypeGuid = new Guid(SpectraTypeId),
             DevTypeModelName = ModelNames[new Guid(SpectraTypeId)],
             DevTypeBrandName = Vendor,
-            Capabilities = DevType_Capabilities.HasPtzSmth |
-                           DevType_Capabilities.HasPredefinedPtz,
+            Capabilities = DevType_Capabilities.Ptz |
+                           DevType_Capabilities.PresetsSupport,
             GetCameraService = (conParam, subParams) =>
             {
                 var camService =
@@ -65,7 +69,7 @@ public class PelcoSpectraPlugin : IPlugin
 
                 // Only the second stream is served, as paced MJPEG over HTTP, matching the single
                 // MJPEG stream registered below.
-                camService.StreamClasses[ChannelStreamTypes.Second] = typeof(MjpegVideoStream);
+                camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegVideoStream);
 
                 return camService;
             }
@@ -79,7 +83,7 @@ public class PelcoSpectraPlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mre.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Second;
+        mre.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(mre);
     }
@@ -103,10 +107,10 @@ public class PelcoSpectraPlugin : IPlugin
             return kit;
         };
 
-        devRegistration.Capabilities = DevType_Capabilities.HasPtzSmth |
-                           DevType_Capabilities.HasPredefinedPtz |
-                           DevType_Capabilities.ClockSynchonization |
-                           DevType_Capabilities.HasSound;
+        devRegistration.Capabilities = DevType_Capabilities.Ptz |
+                           DevType_Capabilities.PresetsSupport |
+                           DevType_Capabilities.DeviceParamsSupport |
+                           DevType_Capabilities.Audio;
         devRegistration.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
         devRegistration.GetCameraService = (conParam, subParams) =>
@@ -117,12 +121,12 @@ public class PelcoSpectraPlugin : IPlugin
                     PtzService = new PtzDriverIpSxme(conParam)
                 };
 
-            camService.StreamClasses[ChannelStreamTypes.Second] = typeof(IpSxmeStream);
+            camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(IpSxmeStream);
             // The third stream is added only when two sub-stream parameter sets are supplied;
             // otherwise the device exposes only the second stream.
             if (subParams.Length == 2)
             {
-                camService.StreamClasses[ChannelStreamTypes.ThirdStream] = typeof(IpSxmeStream);
+                camService.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(IpSxmeStream);
             }
 
             return camService;
@@ -137,7 +141,7 @@ public class PelcoSpectraPlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Omny
         };
-        mre.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Second | ChannelStreamTypes.ThirdStream;
+        mre.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(mre);
 
@@ -148,7 +152,7 @@ public class PelcoSpectraPlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Omny
         };
-        mre2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Second | ChannelStreamTypes.ThirdStream;
+        mre2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(mre2);
 
@@ -159,7 +163,7 @@ public class PelcoSpectraPlugin : IPlugin
             StreamFormat = VideoStreamFormats.MPEG4,
             ConnectionType = NetworkConnectionTypes.Omny
         };
-        mre4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Second | ChannelStreamTypes.ThirdStream;
+        mre4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(mre4);
     }

@@ -3,6 +3,9 @@ using System.Net;
 using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Ptz.Enums;
+// The Omny web interface's login (PHPSESSID) is the built SessionAuthenticator; this file's PTZ base hooks are the
+// built PtzControllerBase's (ConfigureCapabilities = Reinitialization, MoveProcess = MoveContinuous, ...).
+using OmnyUriOptionsClient = SessionAuthenticator;
 
 internal class PtzDriverIp : PtzControllerBase
 {
@@ -12,17 +15,17 @@ internal class PtzDriverIp : PtzControllerBase
     /// </summary>
     private static readonly Dictionary<PtzAction, string> PtzActions = new Dictionary<PtzAction, string>
         {
-            { PtzAction.MoveIn,          "ptzmove&xaxis=-12000&yaxis=0" },
-            { PtzAction.MoveOut,         "ptzmove&xaxis=12000&yaxis=0" },
+            { PtzAction.MoveLeft,          "ptzmove&xaxis=-12000&yaxis=0" },
+            { PtzAction.MoveRight,         "ptzmove&xaxis=12000&yaxis=0" },
             { PtzAction.MoveUp,          "ptzmove&xaxis=0&yaxis=3600" },
             { PtzAction.MoveDown,        "ptzmove&xaxis=0&yaxis=-3600" },
-            { PtzAction.PresetLoad,      "gopreset&preset=" },
+            { PtzAction.CallPreset,      "gopreset&preset=" },
             { PtzAction.ZoomIn,          "lenszoom&zoom=2" },
             { PtzAction.ZoomOut,         "lenszoom&zoom=1" },
             { PtzAction.FocusNear,       "lensfocus&focus=1" },
             { PtzAction.FocusFar,        "lensfocus&focus=2" },
-            { PtzAction.StopAll,         "ptzstop" },
-            { PtzAction.StopZoomFocus,   "lensstop" },
+            { PtzAction.StopAllCommands,         "ptzstop" },
+            { PtzAction.StopZoom,   "lensstop" },
         };
 
     private string cookie;
@@ -30,36 +33,36 @@ internal class PtzDriverIp : PtzControllerBase
     /// Starts as StopZoomFocus so that the first zoom or focus command in either direction is
     /// always sent.
     /// </summary>
-    private PtzAction _lastAction = PtzAction.StopZoomFocus;
+    private PtzAction _lastAction = PtzAction.StopZoom;
 
     public PtzDriverIp(ConnectionParameters conParams) : base(conParams)
     {
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
         var optionsClient = new OmnyUriOptionsClient(this.ConParams);
         // The login result is ignored; if it fails, the cookie stays null and later commands go
         // out with an empty PHPSESSID.
         optionsClient.TryLogin(out this.cookie);
 
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.Down | PanTiltDirection.Up | PanTiltDirection.TurnLeft |
-                                                      PanTiltDirection.TurnRight;
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
-        this.SetPresetCount(20);
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Down | PanTiltDirection.Up | PanTiltDirection.Left |
+                                                      PanTiltDirection.Right;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        this.InitPresetNames(20);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetNumber)
     {
-        string action = PtzActions[PtzAction.PresetLoad];
+        string action = PtzActions[PtzAction.CallPreset];
         // Callers number presets from zero, while the camera's gopreset numbering starts at one,
         // so preset 0 is sent as preset=1.
         int presetNum = presetNumber + 1;
@@ -68,16 +71,16 @@ internal class PtzDriverIp : PtzControllerBase
         this.CommandSend(url);
     }
 
-    protected override void MoveProcess(int hScale, int vScale)
+    protected override void MoveContinuous(int hScale, int vScale)
     {
         // Throws KeyNotFoundException if the resolver returns an action that has no entry in
         // PtzActions.
-        PtzAction action = PtzDirectionResolver2.PatAction(hScale, vScale);
+        PtzAction action = PtzCommandHelper.GetPtzAction(hScale, vScale);
         string url = PtzActions[action];
         this.CommandSend(url);
     }
 
-    protected override void ZoomInProcess(int scale)
+    protected override void ZoomInContinuous(int scale)
     {
         // Repeated calls for an ongoing zoom or focus are dropped, so only one start command goes
         // out per motion. A stop resets _lastAction, so the next start is sent again.
@@ -91,7 +94,7 @@ internal class PtzDriverIp : PtzControllerBase
         this.CommandSend(url);
     }
 
-    protected override void ZoomOut(int scale)
+    protected override void ZoomOutContinuous(int scale)
     {
         if (this._lastAction == PtzAction.ZoomOut)
         {
@@ -103,7 +106,7 @@ internal class PtzDriverIp : PtzControllerBase
         this.CommandSend(url);
     }
 
-    protected override void FocusNearProcess(int scale)
+    protected override void FocusNearContinuous(int scale)
     {
         if (this._lastAction == PtzAction.FocusNear)
         {
@@ -115,7 +118,7 @@ internal class PtzDriverIp : PtzControllerBase
         this.CommandSend(url);
     }
 
-    protected override void FocusFar(int scale)
+    protected override void FocusFarContinuous(int scale)
     {
         if (this._lastAction == PtzAction.FocusFar)
         {
@@ -127,28 +130,28 @@ internal class PtzDriverIp : PtzControllerBase
         this.CommandSend(url);
     }
 
-    protected override void StopMove()
+    protected override void ResetPanTilt()
     {
         // This does not reset _lastAction, so a zoom or focus command that was already sent stays
         // suppressed until StopZoomAndFocus runs.
-        string url = PtzActions[PtzAction.StopAll];
+        string url = PtzActions[PtzAction.StopAllCommands];
         this.CommandSend(url);
     }
 
-    protected override void ZoomAndFocusStopProcess()
+    protected override void ResetZoom()
     {
         this.StopZoomAndFocus();
     }
 
-    protected override void StopFocus()
+    protected override void ResetFocus()
     {
         this.StopZoomAndFocus();
     }
 
     private void StopZoomAndFocus()
     {
-        this._lastAction = PtzAction.StopZoomFocus;
-        string url = PtzActions[PtzAction.StopZoomFocus];
+        this._lastAction = PtzAction.StopZoom;
+        string url = PtzActions[PtzAction.StopZoom];
         this.CommandSend(url);
     }
 
@@ -157,10 +160,10 @@ internal class PtzDriverIp : PtzControllerBase
         // Every command is posted as form data to one PTZ script, with the session cookie from
         // ConfigureCapabilities.
         var requestContent = string.Format(@"action={0}", argsUri);
-        var requestData = new PostRequestData(requestContent);
+        var requestData = new WebRequestData(requestContent);
         var requestUri = new CgiRequest2(this.ConParams, "/content/ptz/inc.ptz.php");
-        requestUri.SetCookies(string.Format(@"PHPSESSID={0}", this.cookie));
+        requestUri.SetCookie(string.Format(@"PHPSESSID={0}", this.cookie));
         WebRequest request = WebRequestFactory.CreatePostRequest(requestUri);
-        HttpCommandSender.SendRequest(request, requestData, null, null);
+        CgiExecutor.ExecuteText(request, requestData, null, null);
     }
 }

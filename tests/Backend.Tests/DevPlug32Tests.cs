@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -157,6 +159,134 @@ namespace Backend.Tests
             {
                 web.Stop();
             }
+        }
+
+        // The Pelco Spectra IV IP's one stream (MjpegVideoStream, on the built SessionAuthenticator's login): it takes the
+        // PHPSESSID of the web interface's first answer, posts the login under it, then asks /jpeg with that session and
+        // hands on the picture.
+        [Fact]
+        public void SpectraChannelStreamsTheJpegOfItsWebSession()
+        {
+            var spectra = new Guid("A84548CA-5F3F-4E85-BDF0-B20F7E251A56");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("Pelco Spectra IV IP", registry.DevTypes[spectra].DevTypeBrandName + " " + registry.DevTypes[spectra].DevTypeModelName);
+            byte[] jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var web = OmnyCamera(jpeg, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "spectra", DevTypeId = spectra, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret", UseAlternativeStream = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG },
+                    AlternativeStreamSettings = new SubStreamParameters(StreamTypes.Extra) { StreamFormat = VideoStreamFormats.MJPEG }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamB);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.ExtraStream);
+                try
+                {
+                    Assert.IsType<MjpegVideoStream>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Gardalor.Frames.RawFrame frame;
+                    lock (frames) frame = frames[0].Frame;
+                    Assert.Equal(jpeg, frame.UndecodedRefData.Buffer.Skip(frame.UndecodedRefData.Offset).Take(frame.UndecodedRefData.Length).ToArray());
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (requests)
+                {
+                    Assert.Equal(new[] { "POST /||", "POST /content/login.php|PHPSESSID=5f2c9a|username=admin&password=secret" }, requests.Take(2));
+                    Assert.StartsWith("GET /jpeg|mjpeg_opts=0; vidfmt=mjpeg; PHPSESSID=5f2c9a", requests[2]);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
+        // The Spectra's PTZ (PtzDriverIp) logs in to the web interface once, then posts each command to its PTZ script under
+        // that session: a pan left as the camera's fixed left move, a stop as ptzstop, a zoom start once until
+        // the stop (lensstop).
+        [Fact]
+        public void SpectraPtzPostsItsCommandsUnderTheWebSession()
+        {
+            var requests = new List<string>();
+            var web = OmnyCamera(new byte[0], requests);
+            try
+            {
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "spectra-ptz", DevTypeId = new Guid("A84548CA-5F3F-4E85-BDF0-B20F7E251A56"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret", IsPTZ = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                });
+                var ptz = ((CameraStreamProvider)cameraService).GetPtzController();
+                Assert.IsType<PtzDriverIp>(ptz);
+                ptz.Reinitialization();
+                ptz.ContiniousMove(-50, 0);
+                ptz.ContiniousMove(0, 0);
+                ptz.ContiniousZoomIn(30);
+                ptz.ContiniousZoomIn(60);
+                ptz.Stop();
+                lock (requests)
+                    Assert.Equal(new[]
+                    {
+                        "POST /||", "POST /content/login.php|PHPSESSID=5f2c9a|username=admin&password=secret",
+                        "POST /content/ptz/inc.ptz.php|PHPSESSID=5f2c9a|action=ptzmove&xaxis=-12000&yaxis=0",
+                        "POST /content/ptz/inc.ptz.php|PHPSESSID=5f2c9a|action=ptzstop",
+                        "POST /content/ptz/inc.ptz.php|PHPSESSID=5f2c9a|action=lenszoom&zoom=2",
+                        "POST /content/ptz/inc.ptz.php|PHPSESSID=5f2c9a|action=lensstop",
+                    }, requests);
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+
+        // The Omny web interface on loopback: "/" sets the PHP session, "/jpeg" gives the picture, other paths an empty
+        // page; each request is kept as "METHOD path|Cookie header|body".
+        private static TcpListener OmnyCamera(byte[] jpeg, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            stream.ReadTimeout = 5000;
+                            var head = new StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)stream.ReadByte());
+                            var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
+                            var length = lines.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(l => int.Parse(l.Substring(15).Trim())).FirstOrDefault();
+                            var content = new StringBuilder();
+                            for (int read = 0; read < length; read++)
+                                content.Append((char)stream.ReadByte());
+                            var path = lines[0].Split(' ')[1];
+                            lock (requests)
+                                requests.Add(lines[0].Split(' ')[0] + " " + path + "|" + lines.Where(l => l.StartsWith("Cookie:")).Select(l => l.Substring(7).Trim()).FirstOrDefault() + "|" + content);
+                            var body = path == "/jpeg" ? jpeg : new byte[0];
+                            var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n" + (path == "/" ? "Set-Cookie: PHPSESSID=5f2c9a; path=/\r\n" : "") +
+                                "Content-Type: " + (path == "/jpeg" ? "image/jpeg" : "text/html") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(bytes, 0, bytes.Length);
+                            stream.Write(body, 0, body.Length);
+                        }
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+            return listener;
         }
     }
 }

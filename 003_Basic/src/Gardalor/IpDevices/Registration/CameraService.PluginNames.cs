@@ -45,5 +45,12 @@ namespace Gardalor.IpDevices.Registration
             get { return PtzController; }
             set { PtzController = value; }
         }
+
+        /// <summary>The plug-ins' name of the service's PTZ controller (006 PelcoSpectraPlugin).</summary>
+        public IPtzController PtzService
+        {
+            get { return PtzController; }
+            set { PtzController = value; }
+        }
     }
 }

@@ -318,6 +318,8 @@ namespace Gardalor.IpDevices.Registration
         DiscoveryWS = 1 << 11,
         /// <summary>The device connects to the server, which listens for it (006 ElexPlugin); nothing reads it: bit 13.</summary>
         ControlListenPassive = 1 << 13,
+        /// <summary>Over the device's Omny web interface, its PHPSESSID login (006 PelcoSpectraPlugin); nothing reads it: bit 14.</summary>
+        Omny = 1 << 14,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
