@@ -49,5 +49,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         Control = 4,
         /// <summary>006 OnvifPlugin's ONVIF port (80); nothing reads it or fixes its number.</summary>
         Default = 5,
+        /// <summary>A listening TCP port (006 ElexPlugin's detection port 34567); nothing reads it or fixes its number.</summary>
+        ListenTcp = 6,
     }
 }

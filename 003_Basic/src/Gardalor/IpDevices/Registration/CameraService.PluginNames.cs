@@ -47,7 +47,7 @@ namespace Gardalor.IpDevices.Registration
         }
 
         /// <summary>FLIR's (006 FlirPlugin.cs) names of the service's stream classes, its analysts' result providers
-        /// and its PTZ controller.</summary>
+        /// and its PTZ controller (also 006 PelcoSpectraPlugin's).</summary>
         public System.Collections.Generic.Dictionary<ChannelStreamTypes, System.Type> DefaultVideoProviders => StreamClasses;
 
         public System.Collections.Generic.Dictionary<System.Guid, System.Type> DefaultBuiltInAnalystResultProviders => AnalystTypes;

@@ -324,6 +324,10 @@ namespace Gardalor.IpDevices.Registration
         Onvif = 1 << 13,
         /// <summary>HTTP with RTSP (006 MacroscopPlugin19's Satvision format; nothing reads it or fixes a bit: bit 14).</summary>
         HttpWithRtsp = 1 << 14,
+        /// <summary>The device connects to the server, which listens for it (006 ElexPlugin); nothing reads it: bit 15.</summary>
+        ControlListenPassive = 1 << 15,
+        /// <summary>Over the device's Omny web interface, its PHPSESSID login (006 PelcoSpectraPlugin); nothing reads it: bit 18.</summary>
+        Omny = 1 << 18,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
