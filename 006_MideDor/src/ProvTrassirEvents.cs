@@ -31,21 +31,21 @@ public class EventViewerStream : FrameProviderBase3
 		: base(conParams, subParams)
 	{
 		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		_port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 		Path2 = "/cgi-bin/event/event_viewer.cgi?trigger=1";
-		ContentBase = String.Format("http://{0}:{1}{2}", host, _port, Path2);
+		ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
 		_curNetworkEvent = new Dictionary<string, EventState>();
 		_lastNetworkEvent = new Dictionary<string, EventState>();
 	}
 
 	#region FrameProviderBase3 override
 
-	protected override bool CanStart(CancellationToken ct)
+	protected override bool OpenStream(CancellationToken ct)
 	{
 		return true;
 	}
 
-	protected override void ClearEvents()
+	protected override void ClearSources()
 	{
 		_curNetworkEvent.Clear();
 		_lastNetworkEvent.Clear();
@@ -55,7 +55,7 @@ public class EventViewerStream : FrameProviderBase3
 	/// The first read is the baseline. Each later read, taken every 2 seconds, is compared against
 	/// it until cancellation.
 	/// </summary>
-	protected override void PollEvents(CancellationToken ct)
+	protected override void PlaybackLoop(CancellationToken ct)
 	{
 		FillNetworkEvent(_curNetworkEvent);
 		while(!ct.IsCancellationRequested)
@@ -68,7 +68,7 @@ public class EventViewerStream : FrameProviderBase3
 
 	private void FillNetworkEvent(Dictionary<string, EventState> neDiction)
 	{
-		var fileEvent = CameraHttpClient3.ReadHtmlPageFromUrl(Credentials2, ContentBase);
+		var fileEvent = CameraHttpClient3.GetLines(Credentials2, ContentBase);
 		LastEvent(fileEvent, neDiction);
 	}
 
@@ -126,7 +126,7 @@ public class EventViewerStream : FrameProviderBase3
 				_curNetworkEvent[ci].Status = InvertState(_curNetworkEvent[ci].Status);
 				// Status was already inverted on the line above, so the value fired is the
 				// previous Status. Keys must parse as integers.
-				FireRequestEvent(Int32.Parse(ci), InvertState(_curNetworkEvent[ci].Status)); 
+				OnInputSignalLevelChanged(Int32.Parse(ci), InvertState(_curNetworkEvent[ci].Status)); 
 			}
 		}
 	}
