@@ -1558,4 +1558,13 @@ public static class HttpDeviceHelper
         }
         return response.GetResponseStream();
     }
+
+    /// <summary>
+    /// Starts the request loop of a continuous PTZ move (006 PtzController9): the request's current commands now and
+    /// then every 1.5 s (the interval 006's CgiPtzController3 gives its move loop) until the returned worker is disposed.
+    /// </summary>
+    public static IDisposable GetRequestByHTTPWebRequestAsync(PresetRequest request)
+    {
+        return request.StartLoop(1500);
+    }
 }

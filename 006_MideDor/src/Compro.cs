@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net.Sockets;
 using Gardalor.Frames.Video;
-using Gardalor.Support;
 using Gardalor.Frames;
 using Gardalor;
 using Gardalor.Config;
@@ -13,34 +12,18 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.Logging;
 using Gardalor.Frames.Sound;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
-using Basic.Sockets.TCP.Components;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Threading;
-using Gardalor.General.Logging;
 using System.ServiceModel.Discovery;
-using ServiceModelEx;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using Newtonsoft.Json;
-using Gardalor.Net;
-using Gardalor.Net.Utils;
-using Gardalor.PlayElements;
-using Gardalor.Gui.RecordsKeeping;
-using Gardalor.Numerics;
-using Gardalor.IpDevices.Utils;
-using Gardalor.Hardware;
-using Gardalor.Frames.Video.Compression;
-using Compro.Max;
-using AsyncHelpers;
 using System.Collections.Concurrent;
 using System.Xml.Serialization;
-using Basic.DataFormat.Encoding;
 using Basic.Deprecated;
-using Gardalor.Frames.Video.Primitives;
 using Gardalor.Frames.Video.MJPEG;
 using System.Web;
 using Basic.Utils.Network;
-using Basic.Capturing.RtspStreamClients;
-using Basic.Utils.Diagnostics;
 
 public class DvrPlugin : IPlugin {
 	#region Static
@@ -167,7 +150,7 @@ public abstract class RtpStreamBase : H264StreamBase {
 
 	#region Public
 
-	protected override bool Connect(CancellationToken cancellationToken) {
+	protected override bool OpenStream(CancellationToken cancellationToken) {
 		RtspStreamType type = RtspStreamType.None;
 
 		if (conParams.IsSoundOn) { type = RtspStreamType.VideoAndAudio; }
@@ -175,7 +158,7 @@ public abstract class RtpStreamBase : H264StreamBase {
 
 		// The base call resets the parser, stream ids and timestamps before the RTSP session is
 		// created. Doing it afterwards could reset state while packets are already arriving.
-		base.Connect(cancellationToken);
+		base.OpenStream(cancellationToken);
 
 		try {
 			// The host, port and Path2 fields must already be set here. Derived classes fill them
@@ -194,7 +177,7 @@ public abstract class RtpStreamBase : H264StreamBase {
 	/// This stops the session and clears the client, so repeated calls are harmless. Any exception
 	/// is rethrown to the caller.
 	/// </summary>
-	protected override void Disconnect() {
+	protected override void ClearSources() {
 		try {
 			if (RtspClient != null) {
 				RtspClient.StopSession();
@@ -207,7 +190,7 @@ public abstract class RtpStreamBase : H264StreamBase {
 		}
 	}
 
-	protected override void StartReceiving(CancellationToken cancellationToken) {
+	protected override void PlaybackLoop(CancellationToken cancellationToken) {
 		RtspClient.StartStreaming(OnVideoData, OnSoundData, OnMetadata, cancellationToken);
 	}
 
@@ -220,7 +203,7 @@ public abstract class RtpStreamBase : H264StreamBase {
 
 		// The packet is split at MJPEG frame start markers so that each piece goes to the parser
 		// on its own.
-		List<byte[]> frameStartList = FrameAssembler.SplitAtStartCodes(packet, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mjpeg));
+		List<byte[]> frameStartList = RtpFrameAssembler.SplitAfterDelimiter(packet, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mjpeg));
 
 		if (frameStartList.Count > 0)
 		{
@@ -228,10 +211,10 @@ public abstract class RtpStreamBase : H264StreamBase {
 			// carries the packet's isKeyFrame flag.
 			for (int n = 0; n < frameStartList.Count - 1; n++)
 			{
-				VideoDepacketizer.ProcessNalUnit(frameStartList[n], 0, frameStartList[n].Length, false, StreamId, ref FrameTimestamp);
+				VideoDepacketizer.ProcessNalUnit(frameStartList[n], 0, frameStartList[n].Length, false, StreamId, ref startTicks);
 			}
 
-			VideoDepacketizer.ProcessNalUnit(frameStartList[frameStartList.Count - 1], 0, frameStartList[frameStartList.Count - 1].Length, isKeyFrame, StreamId, ref FrameTimestamp);
+			VideoDepacketizer.ProcessNalUnit(frameStartList[frameStartList.Count - 1], 0, frameStartList[frameStartList.Count - 1].Length, isKeyFrame, StreamId, ref startTicks);
 		}
 	}
 
@@ -241,30 +224,30 @@ public abstract class RtpStreamBase : H264StreamBase {
 		// SoundFormatData is read as a 4-byte length N, then N bytes of format name, then the rest
 		// as parameter text. For example, N = 4 puts the name in bytes 4..7 and the parameters
 		// from byte 8 to the end.
-		Int32 sec_len = System.BitConverter.ToInt32(RtspClient.Connection.SoundFormatData, 0);
-		string format = System.Text.Encoding.UTF8.GetString(RtspClient.Connection.SoundFormatData, 4, sec_len).Trim();
+		Int32 sec_len = System.BitConverter.ToInt32(RtspClient.Connection.AudioConfigBytes, 0);
+		string format = System.Text.Encoding.UTF8.GetString(RtspClient.Connection.AudioConfigBytes, 4, sec_len).Trim();
 		RawSoundFrame sound = null;
 
-		if (string.Compare(format, EncodingFormats.MPEG4_ES.ToString(), true) == 0)
+		if (string.Compare(format, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
 		{
 			// The bytes after the format name hold the fmtp-style "key=value;" list that the AAC
 			// frame needs. Config is parsed as hex, and the three length fields are parsed as
 			// decimal.
-			string str_parms = System.Text.Encoding.ASCII.GetString(RtspClient.Connection.SoundFormatData, 4 + sec_len, RtspClient.Connection.SoundFormatData.Length - 4 - sec_len);
+			string str_parms = System.Text.Encoding.ASCII.GetString(RtspClient.Connection.AudioConfigBytes, 4 + sec_len, RtspClient.Connection.AudioConfigBytes.Length - 4 - sec_len);
 
 			// int.Parse throws when config, SizeLength, IndexLength or IndexDeltaLength is absent
 			// or not numeric. Only bitrate is optional and stays 0 when it cannot be parsed.
-			int config = int.Parse(ParamParser.GetFieldValue(str_parms, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
-			int SizeLength = int.Parse(ParamParser.GetFieldValue(str_parms, "SizeLength", new char[] { '=' }, new char[] { ';' }));
-			int IndexLength = int.Parse(ParamParser.GetFieldValue(str_parms, "IndexLength", new char[] { '=' }, new char[] { ';' }));
-			int IndexDeltaLength = int.Parse(ParamParser.GetFieldValue(str_parms, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
+			int config = int.Parse(StringHelper.GetFieldValue(str_parms, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
+			int SizeLength = int.Parse(StringHelper.GetFieldValue(str_parms, "SizeLength", new char[] { '=' }, new char[] { ';' }));
+			int IndexLength = int.Parse(StringHelper.GetFieldValue(str_parms, "IndexLength", new char[] { '=' }, new char[] { ';' }));
+			int IndexDeltaLength = int.Parse(StringHelper.GetFieldValue(str_parms, "IndexDeltaLength", new char[] { '=' }, new char[] { ';' }));
 			int bitrate = 0;
-			int.TryParse(ParamParser.GetFieldValue(str_parms, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
+			int.TryParse(StringHelper.GetFieldValue(str_parms, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
 
 			sound = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(encodedData), config, IndexDeltaLength, IndexLength, SizeLength, bitrate);
 		}
 
-		else if (string.Compare(format, EncodingFormats.PCMU.ToString(), true) == 0)
+		else if (string.Compare(format, EncodingFormats.G711U.ToString(), true) == 0)
 		{
 			// A null result from the decoder drops the packet without publishing any frame.
 			byte[] data = G711Decoder.Decode(encodedData);
@@ -276,11 +259,11 @@ public abstract class RtpStreamBase : H264StreamBase {
 		{
 			// For G.726 the parameter text is taken as a single number in kbit/s. Multiplying by
 			// 1000 gives bits per second, so "32" becomes 32000.
-			string sec = System.Text.Encoding.ASCII.GetString(RtspClient.Connection.SoundFormatData, 4 + sec_len, RtspClient.Connection.SoundFormatData.Length - 4 - sec_len);
+			string sec = System.Text.Encoding.ASCII.GetString(RtspClient.Connection.AudioConfigBytes, 4 + sec_len, RtspClient.Connection.AudioConfigBytes.Length - 4 - sec_len);
 			sound = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(encodedData), int.Parse(sec) * 1000, GBitOrder.LittleEndian);
 		}
 
-		else if (string.Compare(format, EncodingFormats.GSM_AMR.ToString(), true) == 0)
+		else if (string.Compare(format, EncodingFormats.AMR.ToString(), true) == 0)
 		{
 			sound = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(encodedData));
 		}
@@ -288,7 +271,7 @@ public abstract class RtpStreamBase : H264StreamBase {
 		// When the format matches none of the four branches, sound is still null at this point and
 		// is passed on as null.
 		FrameProviderBase3.PublishRawFrame(sound);
-		base.RaiseSoundFrame(sound);
+		PushSecondaryFrame(sound);
 	}
 
 	protected virtual void OnMetadata(byte[] data) { }
@@ -319,7 +302,7 @@ public abstract class H264StreamBase : FrameProviderBase3 {
 
 	#region Public
 
-	protected override bool Connect(CancellationToken cancellationToken) {
+	protected override bool OpenStream(CancellationToken cancellationToken) {
 		// A fresh StreamId and zero timestamps on every connect start each connection as a new
 		// stream. The parser reset drops any partial frame left over from the previous session.
 		VideoDepacketizer.Reset();
@@ -336,7 +319,7 @@ public abstract class H264StreamBase : FrameProviderBase3 {
 
 	protected void OnH264Frame(RawH264Frame frame) {
 		FrameProviderBase3.PublishRawFrame(frame);
-		base.RaiseVideoFrame(frame);
+		PushFrame(frame);
 	}
 
 	#endregion
@@ -359,27 +342,27 @@ public class RtspPortProbeCameraA : RtpStreamBase {
 
 	#region Public
 
-	protected override bool Connect(CancellationToken cancellationToken) {
+	protected override bool OpenStream(CancellationToken cancellationToken) {
 		// When the address has no separable host part, the whole address is used as the host.
 		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
 		// Any stream type other than Primary or Secondary leaves Path2 and port unchanged.
-		if (subParams.StreamType == StreamTypes.Primary) { Path2 = GetStream1Path(); }
-		else if (subParams.StreamType == StreamTypes.Secondary) { Path2 = GetStream2Path(); }
-		return base.Connect(cancellationToken);
+		if (subParams.StreamType == Gardalor.StreamTypes.Primary) { Path2 = GetStream1Path(); }
+		else if (subParams.StreamType == Gardalor.StreamTypes.Secondary) { Path2 = GetStream2Path(); }
+		return base.OpenStream(cancellationToken);
 	}
 
 	#endregion
 
 	#region Protected
 
-	protected override string GetStream1Path() {
+	protected string GetStream1Path() {
 		// Calling this sets the port as a side effect, so the caller must invoke it before
 		// base.Connect opens the session.
 		port = int.Parse(QueryRtspPort());
 		return "/medias1";
 	}
 
-	protected override string GetStream2Path() {
+	protected string GetStream2Path() {
 		port = int.Parse(QueryRtspPort());
 		return "/medias2";
 	}
@@ -395,14 +378,14 @@ public class RtspPortProbeCameraA : RtpStreamBase {
 	/// </summary>
 	private string QueryRtspPort() {
 		string url = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/admin/html/network/index.cgi");
-		string[] answ = CameraHttpClient3.GetResponseLines(Credentials2, url);
+		string[] answ = CameraHttpClient3.GetLines(Credentials2, url);
 		Logger.Log("Определение rtsp-порта." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", answ));
 
 		for (int n = 0; n < answ.Length; n++) {
 			if (answ[n].Contains("RTSP")) {
 				for (int q = n; q < answ.Length; q++) {
 					if (answ[q].Contains("Port")) {
-						return ParamParser.GetFieldValue(answ[q], "Port:", new char[] { ' ' }, new char[] { ' ' });
+						return StringHelper.GetFieldValue(answ[q], "Port:", new char[] { ' ' }, new char[] { ' ' });
 					}
 				}
 			}
@@ -434,23 +417,23 @@ public class RtspPortProbeCameraB : RtspStreamProviderBase {
 
 	#region Public
 
-	protected override bool InitializeState(CancellationToken cancellationToken) {
+	protected override bool OpenStream(CancellationToken cancellationToken) {
 		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		if (subParams.StreamType == StreamTypes.Primary) { Path2 = GetStream1Path(); }
-		else if (subParams.StreamType == StreamTypes.Secondary) { Path2 = GetStream2Path(); }
-		return base.InitializeState(cancellationToken);
+		if (subParams.StreamType == Gardalor.StreamTypes.Primary) { Path2 = GetStream1Path(); }
+		else if (subParams.StreamType == Gardalor.StreamTypes.Secondary) { Path2 = GetStream2Path(); }
+		return base.OpenStream(cancellationToken);
 	}
 
 	#endregion
 
 	#region Protected
 
-	protected override string GetStream1Path() {
+	protected string GetStream1Path() {
 		port = int.Parse(QueryRtspPort());
 		return "/medias1";
 	}
 
-	protected override string GetStream2Path() {
+	protected string GetStream2Path() {
 		port = int.Parse(QueryRtspPort());
 		return "/medias2";
 	}
@@ -466,7 +449,7 @@ public class RtspPortProbeCameraB : RtspStreamProviderBase {
 	private string QueryRtspPort()
 	{
 		string url = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/admin/html/network/index.cgi");
-		string[] answ = CameraHttpClient3.GetResponseLines(Credentials2, url);
+		string[] answ = CameraHttpClient3.GetLines(Credentials2, url);
 		Logger.Log("Определение rtsp-порта." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", answ));
 
 		for (int n = 0; n < answ.Length; n++)
@@ -477,7 +460,7 @@ public class RtspPortProbeCameraB : RtspStreamProviderBase {
 				{
 					if (answ[q].Contains("Port"))
 					{
-						return ParamParser.GetFieldValue(answ[q], "Port:", new char[] { ' ' }, new char[] { ' ' });
+						return StringHelper.GetFieldValue(answ[q], "Port:", new char[] { ' ' }, new char[] { ' ' });
 					}
 				}
 			}
@@ -496,7 +479,7 @@ public class RtspPortProbeCameraB : RtspStreamProviderBase {
 
 	#endregion
 }
-public class RtspPortProbeCameraC : ComproStreamFrameProvider {
+public class RtspPortProbeCameraC : RtpStreamBase {
 
 	#region Constructors
 
@@ -508,23 +491,23 @@ public class RtspPortProbeCameraC : ComproStreamFrameProvider {
 
 	#region Public
 
-	protected override bool ResetState(CancellationToken cancellationToken) {
+	protected override bool OpenStream(CancellationToken cancellationToken) {
 		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		if (subParams.StreamType == StreamTypes.Primary) { Path2 = GetStream1Path(); }
-		else if (subParams.StreamType == StreamTypes.Secondary) { Path2 = GetStream2Path(); }
-		return base.ResetState(cancellationToken);
+		if (subParams.StreamType == Gardalor.StreamTypes.Primary) { Path2 = GetStream1Path(); }
+		else if (subParams.StreamType == Gardalor.StreamTypes.Secondary) { Path2 = GetStream2Path(); }
+		return base.OpenStream(cancellationToken);
 	}
 
 	#endregion
 
 	#region Protected
 
-	protected override string GetStream1Path() {
+	protected string GetStream1Path() {
 		port = int.Parse(QueryRtspPort());
 		return "/medias1";
 	}
 
-	protected override string GetStream2Path() {
+	protected string GetStream2Path() {
 		port = int.Parse(QueryRtspPort());
 		return "/medias2";
 	}
@@ -540,7 +523,7 @@ public class RtspPortProbeCameraC : ComproStreamFrameProvider {
 	private string QueryRtspPort()
 	{
 		string url = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/admin/html/network/index.cgi");
-		string[] answ = CameraHttpClient3.GetResponseLines(Credentials2, url);
+		string[] answ = CameraHttpClient3.GetLines(Credentials2, url);
 		Logger.Log("Определение rtsp-порта." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + string.Join("\n", answ));
 
 		for (int n = 0; n < answ.Length; n++)
@@ -551,7 +534,7 @@ public class RtspPortProbeCameraC : ComproStreamFrameProvider {
 				{
 					if (answ[q].Contains("Port"))
 					{
-						return ParamParser.GetFieldValue(answ[q], "Port:", new char[] { ' ' }, new char[] { ' ' });
+						return StringHelper.GetFieldValue(answ[q], "Port:", new char[] { ' ' }, new char[] { ' ' });
 					}
 				}
 			}

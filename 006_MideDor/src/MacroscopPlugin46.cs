@@ -43,35 +43,35 @@ public class MacroscopPlugin46 : IPlugin
 		regFull.DeviceTypeGuid = new Guid(DeviceTypeGuidString);
 		regFull.DevTypeModelName = ModelNames[regFull.DeviceTypeGuid];
 		regFull.DevTypeBrandName = BrandRegEx;
-		regFull.Capabilities = DevType_Capabilities.HasMJPG_MediaProvider | DevType_Capabilities.HasRTSP_MediaProvider | DevType_Capabilities.HasExtraParameters |
-		                       DevType_Capabilities.HasDeviceParameters;
+		regFull.Capabilities = DevType_Capabilities.MJPEG | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.ExtendedParameters |
+		                       DevType_Capabilities.DeviceParamsSupport;
 		regFull.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
 		                           	{
 		                           		var nack = new CameraService(conParam, subParams);
 
-		                           		nack._iDevice = new PtzController9(conParam.Address,
+		                           		nack.PtzController = new PtzController9(conParam.Address,
 		                           		                             conParam.Login,
 		                           		                             conParam.Password);
 		                           		
-		                           		nack._tOptionalDevice = new DigitalOutputController3(conParam);
+		                           		nack.DigitalOutputsController = new DigitalOutputController3(conParam);
 
 		                           		// The IO and PTZ stream slots are filled with the event
 		                           		// stream types whatever the codec is.
-		                           		nack.StreamClasses[ChannelStreamTypes.IOArtefacts] =
+		                           		nack.StreamClasses[ChannelStreamTypes.MdStream] =
 		                           			typeof(EventImageStream);
-		                           		nack.StreamClasses[ChannelStreamTypes.PTZTransportStream] =
+		                           		nack.StreamClasses[ChannelStreamTypes.IO] =
 		                           			typeof(EventViewerStream);
 
 		                           		// Доступ к видеоресурсу основного потока.
 		                           		if(subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 		                           		{
-		                           			nack.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspPortProbeCameraC);
-		                           			nack.StreamClasses[ChannelStreamTypes.ArchiveStream] = typeof(RtspPortProbeCameraC);
+		                           			nack.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspPortProbeCameraC);
+		                           			nack.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(RtspPortProbeCameraC);
 		                           		}
 		                           		else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                           		{
-		                           			nack.StreamClasses[ChannelStreamTypes.MainStream] = typeof(H267);
-		                           			nack.StreamClasses[ChannelStreamTypes.ArchiveStream] = typeof(H267);
+		                           			nack.StreamClasses[ChannelStreamTypes.Primary] = typeof(H267);
+		                           			nack.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(H267);
 		                           		}
 		                           		// Доступ к видеоресурсу дополнительного потока (если есть).
 		                           		if(subParams.Length == 2)
@@ -80,21 +80,21 @@ public class MacroscopPlugin46 : IPlugin
 		                           			{
 		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(RtspPortProbeCameraB);
-		                           				nack.StreamClasses[ChannelStreamTypes.MobileStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.Extra2Stream] =
 		                           					typeof(RtspPortProbeCameraB);
 		                           			}
 		                           			else if(subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 		                           			{
 		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(RtspPortProbeCameraC);
-		                           				nack.StreamClasses[ChannelStreamTypes.MobileStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.Extra2Stream] =
 		                           					typeof(RtspPortProbeCameraC);
 		                           			}
 		                           			else if(subParams[1].StreamFormat == VideoStreamFormats.H264)
 		                           			{
 		                           				nack.StreamClasses[ChannelStreamTypes.ExtraStream] =
 		                           					typeof(H267);
-		                           				nack.StreamClasses[ChannelStreamTypes.MobileStream] =
+		                           				nack.StreamClasses[ChannelStreamTypes.Extra2Stream] =
 		                           					typeof(H267);
 		                           			}
 		                           		}
@@ -123,7 +123,7 @@ public class MacroscopPlugin46 : IPlugin
 		reg.DeviceTypeGuid = new Guid(DeviceTypeGuidString);
 		reg.StreamFormat = VideoStreamFormats.MJPEG;
 		reg.ConnectionType = NetworkConnectionTypes.Rtsp;
-		reg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.IOArtefacts | ChannelStreamTypes.PTZTransportStream;
+		reg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		reg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		reg.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(reg);
@@ -132,7 +132,7 @@ public class MacroscopPlugin46 : IPlugin
 		reg2.DeviceTypeGuid = new Guid(DeviceTypeGuidString);
 		reg2.StreamFormat = VideoStreamFormats.Mpeg4;
 		reg2.ConnectionType = NetworkConnectionTypes.Rtsp;
-		reg2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ArchiveStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.IOArtefacts | ChannelStreamTypes.PTZTransportStream;
+		reg2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		reg2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		reg2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(reg2);
@@ -141,7 +141,7 @@ public class MacroscopPlugin46 : IPlugin
 		reg3.DeviceTypeGuid = new Guid(DeviceTypeGuidString);
 		reg3.StreamFormat = VideoStreamFormats.H264;
 		reg3.ConnectionType = NetworkConnectionTypes.Rtsp;
-		reg3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ArchiveStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.IOArtefacts | ChannelStreamTypes.PTZTransportStream;
+		reg3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		reg3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		reg3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(reg3);

@@ -11,7 +11,7 @@ public class PtzController9 : PtzControllerBase
 	/// Worker running the continuous-move request loop; non-null means a continuous move is in
 	/// progress, and Stop and CleanUp dispose it and set it back to null.
 	/// </summary>
-	private ThreadHelper _lw;
+	private IDisposable _lw;
 	/// <summary>
 	/// Request object shared with that worker; ContinuousMove swaps its command under
 	/// CriticalSection instead of starting a second worker.
@@ -42,13 +42,13 @@ public class PtzController9 : PtzControllerBase
 	/// Устройственно специфичная инициализация, в конце которой обязательно нужно выставить
 	/// по камере свойство PtzCapabilities2
 	/// </summary>
-	public override void LoadPresets()
+	public override void Reinitialization()
 	{
 		var mlist = new System.Collections.Generic.List<String>();
-		var fileVideo = CameraHttpClient3.ReadHtmlPageFromUrl(MakeLink(),
+		var fileVideo = CameraHttpClient3.GetLines(Credentials,
 		                                                  String.Format(
 		                                                  	"{0}cgi-bin/view/index.cgi",
-		                                                  	GetCameraPortString()));
+		                                                  	BaseUrl));
 		for(int i = 0; i < fileVideo.Length; i++)
 		{
 			if( fileVideo[i].Contains("=SubmitGoPresetPoint") )
@@ -66,12 +66,12 @@ public class PtzController9 : PtzControllerBase
 				break;
 			}
 		}
-		Presets = new string[mlist.Count];
-		mlist.CopyTo(Presets);
-		PtzCapabilities2.ZoomSupports = true;
-		PtzCapabilities2.HomePositionSupports = true;
-		PtzCapabilities2.ContiniousZoomSupports = true;
-		PtzCapabilities2.SupportedStepMoveDirections = (PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right |
+		PresetNames = new string[mlist.Count];
+		mlist.CopyTo(PresetNames);
+		Capabilities.ZoomSupports = true;
+		Capabilities.HomePositionSupports = true;
+		Capabilities.ContiniousZoomSupports = true;
+		Capabilities.SupportedStepMoveDirections = (PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right |
 		                                            PanTiltDirection.UpLeft | PanTiltDirection.UpRight | PanTiltDirection.DownLeft | PanTiltDirection.DownRight);
 	}
 
@@ -80,7 +80,7 @@ public class PtzController9 : PtzControllerBase
 	/// </summary>
 	public override string[] GetPresetsNames()
 	{
-		return Presets;
+		return PresetNames;
 	}
 
 	/// <summary>
@@ -91,9 +91,9 @@ public class PtzController9 : PtzControllerBase
 	{
 		var activeRecordUrl = String.Format(
 			                  	"{0}cgi-bin/view/cammove.cgi?gotoPresetPoint={1}",
-			                  	GetCameraPortString(),
-			                  	Presets[position]);
-		CameraHttpClient3.SendRequest(MakeLink(), activeRecordUrl);
+			                  	BaseUrl,
+			                  	PresetNames[position]);
+		CameraHttpClient3.SendRequest(Credentials, activeRecordUrl);
 	}
 
 	/// <summary>
@@ -103,8 +103,8 @@ public class PtzController9 : PtzControllerBase
 	{
 		var activeRecordUrl = String.Format(
 			                  	"{0}cgi-bin/view/cammove.cgi?move=home",
-			                  	GetCameraPortString());
-		CameraHttpClient3.SendRequest(MakeLink(), activeRecordUrl);
+			                  	BaseUrl);
+		CameraHttpClient3.SendRequest(Credentials, activeRecordUrl);
 	}
 
 	/// <summary>
@@ -129,7 +129,7 @@ public class PtzController9 : PtzControllerBase
 		// Only element 0 is sent, which is the speed request; the direction request in element 1
 		// is left out here.
 		var strarr = GetMoveCommand(speedPan, speedTilt);
-		CameraHttpClient3.SendRequest(MakeLink(), strarr[0]);				
+		CameraHttpClient3.SendRequest(Credentials, strarr[0]);				
 	}
 
 	/// <summary>
@@ -137,14 +137,14 @@ public class PtzController9 : PtzControllerBase
 	/// </summary>
 	/// <param name="speedPan">Положительные значения - направо</param>
 	/// <param name="speedTilt">Положительные значения - вверх</param>
-	protected override void ContinuousMove(int speedPan, int speedTilt)
+	protected override void MoveContinuous(int speedPan, int speedTilt)
 	{			
 		// The first call starts the worker with both URLs. Later calls only replace the URL pair
 		// under the lock, so a change of direction reuses the same worker.
 		var strarr = GetMoveCommand(speedPan, speedTilt);
 		if( _lw == null )
 		{
-			_clw = new PresetRequest(MakeLink(), strarr);
+			_clw = new PresetRequest(Credentials, strarr);
 			_lw = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(_clw);
 		}
 		else
@@ -161,8 +161,8 @@ public class PtzController9 : PtzControllerBase
 	/// </summary>
 	public override void StepZoomIn(int zoomStepCount)
 	{
-		var strarr = GetZoomCommand(ZoomAction.In);
-		CameraHttpClient3.SendRequest(MakeLink(), strarr[0]);				
+		var strarr = GetZoomCommand(ZoomAction.Tele);
+		CameraHttpClient3.SendRequest(Credentials, strarr[0]);				
 	}
 
 	/// <summary>
@@ -170,17 +170,17 @@ public class PtzController9 : PtzControllerBase
 	/// </summary>
 	public override void StepZoomOut(int zoomStepCount)
 	{
-		var strarr = GetZoomCommand(ZoomAction.Out);
-		CameraHttpClient3.SendRequest(MakeLink(), strarr[0]);				
+		var strarr = GetZoomCommand(ZoomAction.Wide);
+		CameraHttpClient3.SendRequest(Credentials, strarr[0]);				
 	}
 
 	/// <summary>
 	/// Начать приближение
 	/// </summary>
-	protected override void ContinuousZoomIn(int zoomStepCount)
+	protected override void ZoomInContinuous(int zoomStepCount)
 	{
-		var strarr = GetZoomCommand(ZoomAction.In);
-		CameraHttpClient3.SendRequest(MakeLink(), strarr[0]);
+		var strarr = GetZoomCommand(ZoomAction.Tele);
+		CameraHttpClient3.SendRequest(Credentials, strarr[0]);
 		// The 500 ms wait holds the caller after the zoom request is sent.
 		ThreadHelper.Wait(500);
 	}
@@ -188,10 +188,10 @@ public class PtzController9 : PtzControllerBase
 	/// <summary>
 	/// Начать удаление
 	/// </summary>
-	protected override void ContinuousZoomOut(int zoomStepCount)
+	protected override void ZoomOutContinuous(int zoomStepCount)
 	{
-		var strarr = GetZoomCommand(ZoomAction.Out);
-		CameraHttpClient3.SendRequest(MakeLink(), strarr[0]);
+		var strarr = GetZoomCommand(ZoomAction.Wide);
+		CameraHttpClient3.SendRequest(Credentials, strarr[0]);
 		ThreadHelper.Wait(500);
 	}
 
@@ -208,15 +208,15 @@ public class PtzController9 : PtzControllerBase
 		var strarr = new String[1];
 		switch(zoomAction)
 		{
-			case (int) ZoomAction.In:
+			case (int) ZoomAction.Tele:
 				strarr[0] = String.Format(
 			                  	"{0}cgi-bin/view/cammove.cgi?move=rZoomIn",
-			                  	GetCameraPortString());
+			                  	BaseUrl);
 				break;
-			case (int) ZoomAction.Out:
+			case (int) ZoomAction.Wide:
 				strarr[0] = String.Format(
 			                  	"{0}cgi-bin/view/cammove.cgi?move=rZoomOut",
-			                  	GetCameraPortString());
+			                  	BaseUrl);
 				break;
 		}
 		return strarr;
@@ -244,65 +244,65 @@ public class PtzController9 : PtzControllerBase
 		if(speedPan > 0 && speedTilt > 0)
 		{
 			strarr[0] = String.Format(								
-								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}", GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}", BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(
-								"{0}cgi-bin/view/cammove.cgi?move=rightup", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=rightup", BaseUrl);
 		}
 		else if(speedPan > 0 && speedTilt < 0)
 		{
 			strarr[0] = String.Format(
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(
-								"{0}cgi-bin/view/cammove.cgi?move=rightdown", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=rightdown", BaseUrl);
 		}
 		else if(speedPan < 0 && speedTilt > 0)
 		{
 			strarr[0] = String.Format(								
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(								
-								"{0}cgi-bin/view/cammove.cgi?move=leftup", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=leftup", BaseUrl);
 		}
 		else if(speedPan < 0 && speedTilt < 0)
 		{
 			strarr[0] = String.Format(								
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(								
-								"{0}cgi-bin/view/cammove.cgi?move=leftdown", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=leftdown", BaseUrl);
 		}
 		else if(speedPan > 0 && speedTilt == 0)
 		{
 			strarr[0] = String.Format(
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(
-								"{0}cgi-bin/view/cammove.cgi?move=right", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=right", BaseUrl);
 		}
 		else if(speedPan < 0 && speedTilt == 0)
 		{
 			strarr[0] = String.Format(
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(								
-								"{0}cgi-bin/view/cammove.cgi?move=left", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=left", BaseUrl);
 		}
 		else if(speedPan == 0 && speedTilt > 0)
 		{
 			strarr[0] = String.Format(
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(
-								"{0}cgi-bin/view/cammove.cgi?move=up", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=up", BaseUrl);
 		}
 		else if(speedPan == 0 && speedTilt < 0)
 		{
 			strarr[0] = String.Format(								
 								"{0}cgi-bin/view/ptzspeed.cgi?speed={1}",
-								GetCameraPortString(), Math.Max(tmpSpeedPan, tmpSpeedTilt));
+								BaseUrl, Math.Max(tmpSpeedPan, tmpSpeedTilt));
 			strarr[1] = String.Format(								
-								"{0}cgi-bin/view/cammove.cgi?move=down", GetCameraPortString());
+								"{0}cgi-bin/view/cammove.cgi?move=down", BaseUrl);
 		}
 		return strarr;
 	}

@@ -6,6 +6,7 @@ using Basic.Deprecated;
 using Basic.Utils.Network;
 using System.Threading;
 using MideDor.DevCon.Compro.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 /// <summary>
 /// Представляет собой поточную камеру по протоколу RTP.
@@ -26,7 +27,7 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
     {
     }
 
-    protected override bool InitializeState(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         RtspStreamType RtspType = RtspStreamType.None;
 
@@ -40,7 +41,7 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
             RtspType = RtspStreamType.VideoOnly;
         }
 
-        base.InitializeState(token);
+        base.OpenStream(token);
 
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "554")); //554 - стандартный порт-заглушка (для случаев, когда в настройках он не задан)           
         ContentBase = string.Format("rtsp://{0}:{1}{2}", host, port, Path2);
@@ -51,7 +52,7 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
         return Client.StartSession();
     }
 
-    protected override void DisconnectClient()
+    protected override void ClearSources()
     {
         //Закрываем сетевой поток
         try
@@ -69,7 +70,7 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         Client.StartStreaming(OnVideoData, OnAudioData, OnMetadata, token);
     }
@@ -81,7 +82,7 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
             return;
         }
 
-        MjpegSink.Append(data, 0, data.Length);
+        MjpegSink.ProcessData(data, 0, data.Length);
     }
 
     protected virtual void OnAudioData(byte[] data, bool marker)
@@ -93,40 +94,40 @@ public abstract class RtspStreamProviderBase : MjpegFrameProvider5
         var format = System.Text.Encoding.UTF8.GetString(Client.Connection.AudioConfigBytes, 4, lenFormat).Trim();
 
         RawSoundFrame frame = null;
-        if (string.Compare(format, EncodingFormats.MPEG4_GENERIC.ToString(), true) == 0)
+        if (string.Compare(format, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
         {
             var spectToDecode = System.Text.Encoding.UTF8.GetString(Client.Connection.AudioConfigBytes, 4 + lenFormat, Client.Connection.AudioConfigBytes.Length - 4 - lenFormat);
-            var config = int.Parse(StringExtensions.GetFieldValue(spectToDecode, "config", new[] { '=' }, new[] { ';' }),
+            var config = int.Parse(StringHelper.GetFieldValue(spectToDecode, "config", new[] { '=' }, new[] { ';' }),
                 System.Globalization.NumberStyles.AllowHexSpecifier);
-            var sizeLength = int.Parse(StringExtensions.GetFieldValue(spectToDecode, "SizeLength", new[] { '=' }, new[] { ';' }));
-            var indexLength = int.Parse(StringExtensions.GetFieldValue(spectToDecode, "IndexLength", new[] { '=' }, new[] { ';' }));
-            var indexDeltaLength = int.Parse(StringExtensions.GetFieldValue(spectToDecode, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
+            var sizeLength = int.Parse(StringHelper.GetFieldValue(spectToDecode, "SizeLength", new[] { '=' }, new[] { ';' }));
+            var indexLength = int.Parse(StringHelper.GetFieldValue(spectToDecode, "IndexLength", new[] { '=' }, new[] { ';' }));
+            var indexDeltaLength = int.Parse(StringHelper.GetFieldValue(spectToDecode, "IndexDeltaLength", new[] { '=' }, new[] { ';' }));
             int bitrate = 0;
-            int.TryParse(StringExtensions.GetFieldValue(spectToDecode, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
-            frame = new RawRTPAACFrame(MemoryManager.CreateReferencedBytesFrom(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
+            int.TryParse(StringHelper.GetFieldValue(spectToDecode, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
+            frame = new RawRTPAACFrame(memoryManager.CreateReferencedBytesFrom(data), config, indexDeltaLength, indexLength, sizeLength, bitrate);
         }
-        else if (string.Compare(format, EncodingFormats.PCMU.ToString(), true) == 0)
+        else if (string.Compare(format, EncodingFormats.G711U.ToString(), true) == 0)
         {
             byte[] dec = AudioTranscoder.Decode(data); // декодирование со сжатия g711
 
             if (dec == null)
                 return;
 
-            frame = new RawG711UFrame(MemoryManager.CreateReferencedBytesFrom(dec));
+            frame = new RawG711UFrame(memoryManager.CreateReferencedBytesFrom(dec));
         }
         else if (string.Compare(format, EncodingFormats.G726.ToString(), true) == 0)
         {
             var spectToDecode = System.Text.Encoding.UTF8.GetString(Client.Connection.AudioConfigBytes, 4 + lenFormat, Client.Connection.AudioConfigBytes.Length - 4 - lenFormat);
-            frame = new RawG726Frame(MemoryManager.CreateReferencedBytesFrom(data), (int.Parse(spectToDecode)) * 1000, default(GBitOrder));
+            frame = new RawG726Frame(memoryManager.CreateReferencedBytesFrom(data), (int.Parse(spectToDecode)) * 1000, default(GBitOrder));
         }
         else if (string.Compare(format, EncodingFormats.AMR.ToString(), true) == 0)
         {
-            frame = new RawGSMAMRFrame(MemoryManager.CreateReferencedBytesFrom(data));
+            frame = new RawGSMAMRFrame(memoryManager.CreateReferencedBytesFrom(data));
         }
 
         PublishRawFrame(frame);
 
-        RaiseAudioFrame(frame);
+        PushSecondaryFrame(frame);
     }
 
     protected virtual void OnMetadata(byte[] data)

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using Gardalor;
+using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Events;
 using Gardalor.RealTimeFrameProviding;
@@ -11,12 +13,61 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug35 (session 21): of MacroscopPlugin46's (Compro) closure, its input stream
-    // EventViewerStream (006 ProvTrassirEvents.cs, on LegacyFrameProvider's hooks) against Dev5moTests' web camera on
-    // 127.0.0.1; the plug-in itself stays out (README).
+    // Devices (issues 24, 29-31), part devPlug35 (session 21): the Compro plug-in (006 MacroscopPlugin46) and Compro.cs's
+    // DVR plug-in loaded by the server's plug-in host, a Compro channel's H.264 main stream (H267 on RtspFrameProvider)
+    // made through the registry as the server makes it against DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its
+    // 554 mapped to the stand-in's port), and the Compro input stream EventViewerStream (006 ProvTrassirEvents.cs, on
+    // LegacyFrameProvider's hooks) against Dev5moTests' web camera.
     [Collection("LogFacade.LogManager")]
     public class DevPlug35Tests
     {
+        private static readonly Guid Compro = new Guid(MacroscopPlugin46.DeviceTypeGuidString);
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        [Fact]
+        public void ServersPluginHostRegistersTheComproAndTheDvr()
+        {
+            var types = PluginFactory.GetDeviceRegistry().DevTypes;
+            Assert.Equal("Compro IP-xx(W), 5xx(W,P)", types[Compro].DevTypeBrandName + " " + types[Compro].DevTypeModelName);
+            var dvr = types[new Guid(DvrPlugin.DeviceTypeGuidText)];
+            Assert.Equal("DVR 1.0", dvr.DevTypeBrandName + " " + dvr.DevTypeModelName);
+        }
+
+        // The Compro's H.264 main stream asks the camera's /medias1 and hands on its key frame.
+        [Fact]
+        public void ComproH264ChannelStreamsTheKeyFrameOfMedias1()
+        {
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "compro", DevTypeId = Compro, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.Primary);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                Assert.IsType<H267>(driver);
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (rtspRequests) Assert.Contains("/medias1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                rtsp.Stop();
+            }
+        }
         private const string ImageCell = "<td bgcolor=\"#EEEFEF\" class=\"style2\"><span class=\"content_title\">Image</span></td></tr>";
 
         // The event viewer's row: the state text in the second "class" piece, the entry's number in the seventh.

@@ -45,5 +45,9 @@ namespace Gardalor.IpDevices.Registration
             get { return PtzController; }
             set { PtzController = value; }
         }
+
+        /// <summary>The device's own client a plug-in hands the service (006 Compro.cs's DvrPlugin gives it a DvrDeviceClient
+        /// on the channel's address and login); nothing in the service reads it.</summary>
+        public object DeviceClient { get; set; }
     }
 }
