@@ -68,6 +68,42 @@ namespace Backend.Tests
                 rtsp.Stop();
             }
         }
+        // IpPowerAlarmSubStream (written, the IP Power 9212's inputs): with input processing on it reads the switch's model
+        // from /setname.htm and its inputs from /ioreadr.htm with the password cookie, and reports the input that is on.
+        [Fact]
+        public void IpPowerAlarmStreamReportsTheSwitchsInputThatIsOn()
+        {
+            var requests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => path == "/setname.htm" ? "<title>IP9212</title>" : path == "/ioreadr.htm"
+                ? "<td><input value=\"Off\"></td><td><input value=\"On\"></td>" : "", requests);
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var driver = new MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            var events = new List<InputSignalLevelChangedDeviceEvent>();
+            driver.EventReceived += (sender, args) =>
+            {
+                var ev = args.Event as InputSignalLevelChangedDeviceEvent;
+                if (ev != null) lock (events) events.Add(ev);
+            };
+            try
+            {
+                driver.StartSessionInternal();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests));
+                lock (events)
+                {
+                    Assert.Equal(new[] { 1, 2 }, events.Select(e => e.InputNumber).OrderBy(n => n).ToArray());
+                    Assert.Equal(1, events.Single(e => e.InputNumber == 2).Level);
+                }
+                lock (requests) Assert.Contains("Cookie: admin=secret; Taifatech=yes", requests.First(r => r.StartsWith("GET /ioreadr.htm ")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                web.Stop();
+            }
+        }
+
         private const string ImageCell = "<td bgcolor=\"#EEEFEF\" class=\"style2\"><span class=\"content_title\">Image</span></td></tr>";
 
         // The event viewer's row: the state text in the second "class" piece, the entry's number in the seventh.
