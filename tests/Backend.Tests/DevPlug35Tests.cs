@@ -68,6 +68,28 @@ namespace Backend.Tests
                 rtsp.Stop();
             }
         }
+        // PtzController9 (the Compro's PTZ): a continuous move right sends the camera's speed (50 of 100 as 5 of 10) and
+        // direction, and again while the move lasts (the written PresetRequest loop); Stop ends it.
+        [Fact]
+        public void ComproPtzRepeatsTheMoveUntilStopped()
+        {
+            var requests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => "OK", requests);
+            var ptz = new PtzController9("127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, "admin", "secret");
+            try
+            {
+                ptz.ContiniousMove(50, 0);
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count(r => r.StartsWith("GET /cgi-bin/view/cammove.cgi?move=right ")) >= 2; }, 10000),
+                    string.Join("|", requests));
+                lock (requests) Assert.StartsWith("GET /cgi-bin/view/ptzspeed.cgi?speed=5 ", requests[0]);
+            }
+            finally
+            {
+                ptz.Stop();
+                web.Stop();
+            }
+        }
+
         // IpPowerAlarmSubStream (written, the IP Power 9212's inputs): with input processing on it reads the switch's model
         // from /setname.htm and its inputs from /ioreadr.htm with the password cookie, and reports the input that is on.
         [Fact]
