@@ -26,7 +26,7 @@ public class GallaDorPlugin : IPlugin
         devTypeInfo.DeviceTypeGuid = new Guid(SimpleIpDeviceGuid);
         devTypeInfo.DevTypeBrandName = BrandName;
         devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
-        devTypeInfo.Capabilities = DevType_Capabilities.Sound | DevType_Capabilities.ONVIF;
+        devTypeInfo.Capabilities = DevType_Capabilities.Sound | DevType_Capabilities.HasOnvifService;
         devTypeInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
@@ -34,12 +34,12 @@ public class GallaDorPlugin : IPlugin
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SecondaryRtspStreamSource);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimaryAndSecondaryMJPEG] = typeof(SecondaryRtspStreamSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(SecondaryRtspStreamSource);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
                 cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PrimaryRtspStreamSource);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.PrimaryAndSecondaryMJPEG] = typeof(PrimaryRtspStreamSource);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(PrimaryRtspStreamSource);
             }
 
             if (subParams.Length > 1)
@@ -47,12 +47,12 @@ public class GallaDorPlugin : IPlugin
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     cameraService.StreamProviderTypes[ChannelStreamTypes.Secondary] = typeof(SecondaryRtspStreamSource);
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.SecondaryMJPEG] = typeof(SecondaryRtspStreamSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.MjpegSecondary] = typeof(SecondaryRtspStreamSource);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
                     cameraService.StreamProviderTypes[ChannelStreamTypes.Secondary] = typeof(PrimaryRtspStreamSource);
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.SecondaryMJPEG] = typeof(PrimaryRtspStreamSource);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.MjpegSecondary] = typeof(PrimaryRtspStreamSource);
                 }
             }
 
@@ -76,7 +76,7 @@ public class GallaDorPlugin : IPlugin
         mjpegStreamInfo.DeviceTypeGuid = new Guid(SimpleIpDeviceGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.CustomTCP;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.PrimaryAndSecondaryMJPEG | ChannelStreamTypes.SecondaryMJPEG;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -85,7 +85,7 @@ public class GallaDorPlugin : IPlugin
         mpeg4StreamInfo.DeviceTypeGuid = new Guid(SimpleIpDeviceGuid);
         mpeg4StreamInfo.StreamFormat = VideoStreamFormats.MPEG4;
         mpeg4StreamInfo.ConnectionType = NetworkConnectionTypes.CustomTCP;
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.PrimaryAndSecondaryMJPEG | ChannelStreamTypes.SecondaryMJPEG;
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary;
         mpeg4StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mpeg4StreamInfo);

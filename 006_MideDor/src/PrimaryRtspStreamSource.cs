@@ -8,44 +8,47 @@ using System.Threading;
 /// Builds the RTSP address for this camera from the login, password and stream choice, then asks
 /// the camera's web page for the RTSP port.
 /// </summary>
-public class PrimaryRtspStreamSource : LoggingCameraConnection
+public class PrimaryRtspStreamSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     private const int DefaultRtspPort = 554;
+    // The first commit's RTCP switch for its own RTSP client; the built base's receiver decides RTCP itself (none
+    // over the interleaved TCP it plays), so nothing reads it.
+    protected bool UseRtcp = true;
     public PrimaryRtspStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         UseRtcp = false;
     }
 
-    protected override bool InitializeSession(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // Without an explicit port in the address, HTTP port 80 is used for the settings page.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = BuildMainStreamPath();
+            auxiliaryText = BuildMainStreamPath();
         }
-        else if (subParams.StreamType == StreamTypes.Sub)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
-            Path2 = BuildSubStreamPath();
+            auxiliaryText = BuildSubStreamPath();
         }
 
         // This must run after host and the HTTP port are set, because GetRtspPort uses them for
         // its HTTP request.
         port = GetRtspPort();
 
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, port, Path2);
-        return base.InitializeSession(ct);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        return base.OpenStream(ct);
     }
 
-    protected override string BuildMainStreamPath()
+    protected string BuildMainStreamPath()
     {
         // The login and password are put into the path as given, with no escaping.
         return string.Format("/0/{0}:{1}/main", conParams.Login, conParams.Password);
     }
 
-    protected override string BuildSubStreamPath()
+    protected string BuildSubStreamPath()
     {
         return string.Format("/0/{0}:{1}/sub", conParams.Login, conParams.Password);
     }
@@ -70,8 +73,8 @@ public class PrimaryRtspStreamSource : LoggingCameraConnection
             {
                 // The "/content" page is tried first, and "/en_content" only if this request
                 // throws.
-                str = CameraHttpClient3.RequestLines(Credentials2, string.Format("http://{0}:{1}{2}",
-                    host, port, "/content/advc.asp"));
+                str = CameraHttpClient3.GetLines(credentials, string.Format("http://{0}:{1}{2}",
+                    ipAddress, port, "/content/advc.asp"));
                 isMainCgiWork = true;
             }
             catch (Exception)
@@ -80,8 +83,8 @@ public class PrimaryRtspStreamSource : LoggingCameraConnection
 
             if (!isMainCgiWork)
             {
-                str = CameraHttpClient3.RequestLines(Credentials2, string.Format("http://{0}:{1}{2}",
-                    host, port, "/en_content/advc.asp"));
+                str = CameraHttpClient3.GetLines(credentials, string.Format("http://{0}:{1}{2}",
+                    ipAddress, port, "/en_content/advc.asp"));
             }
 
             string portString = "";

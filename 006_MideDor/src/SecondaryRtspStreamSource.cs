@@ -7,41 +7,44 @@ using System.Threading;
 /// <summary>
 /// Same address and port logic as PrimaryRtspStreamSource, on the CameraConnection3 base.
 /// </summary>
-public class SecondaryRtspStreamSource : CameraConnection3
+public class SecondaryRtspStreamSource : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
     private const int DefaultRtspPort = 554;
+    // The first commit's RTCP switch for its own RTSP client; the built base's receiver decides RTCP itself (none
+    // over the interleaved TCP it plays), so nothing reads it.
+    protected bool UseRtcp = true;
     public SecondaryRtspStreamSource(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         UseRtcp = false;
     }
 
-    protected override bool StartSession(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = BuildMainStreamPath();
+            auxiliaryText = BuildMainStreamPath();
         }
-        else if (subParams.StreamType == StreamTypes.Sub)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
-            Path2 = BuildSubStreamPath();
+            auxiliaryText = BuildSubStreamPath();
         }
 
         // This must run after host and the HTTP port are set, because the HTTP request uses them.
         port = GetRtspPort();
 
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, port, Path2);
-        return base.StartSession(ct);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        return base.OpenStream(ct);
     }
 
-    protected override string BuildMainStreamPath()
+    protected string BuildMainStreamPath()
     {
         return string.Format("/0/{0}:{1}/main", conParams.Login, conParams.Password);
     }
 
-    protected override string BuildSubStreamPath()
+    protected string BuildSubStreamPath()
     {
         return string.Format("/0/{0}:{1}/sub", conParams.Login, conParams.Password);
     }
@@ -66,8 +69,8 @@ public class SecondaryRtspStreamSource : CameraConnection3
             {
                 // The "/content" page is tried first, and "/en_content" only if this request
                 // throws.
-                str = CameraHttpClient3.RequestLines(Credentials2, string.Format("http://{0}:{1}{2}",
-                    host, port, "/content/advc.asp"));
+                str = CameraHttpClient3.GetLines(credentials, string.Format("http://{0}:{1}{2}",
+                    ipAddress, port, "/content/advc.asp"));
                 isMainCgiWork = true;
             }
             catch (Exception)
@@ -76,8 +79,8 @@ public class SecondaryRtspStreamSource : CameraConnection3
 
             if (!isMainCgiWork)
             {
-                str = CameraHttpClient3.RequestLines(Credentials2, string.Format("http://{0}:{1}{2}",
-                    host, port, "/en_content/advc.asp"));
+                str = CameraHttpClient3.GetLines(credentials, string.Format("http://{0}:{1}{2}",
+                    ipAddress, port, "/en_content/advc.asp"));
             }
 
             string portString = "";

@@ -316,6 +316,8 @@ namespace Gardalor.IpDevices.Registration
         Axis = 1 << 10,
         /// <summary>Found through WS-Discovery (006 PsiaCameraPlugin's media streams; nothing reads it or fixes a bit: bit 11).</summary>
         DiscoveryWS = 1 << 11,
+        /// <summary>Over the device's own TCP connection (006 GallaDorPlugin's SimpleIP streams; nothing reads it or fixes a bit: bit 23).</summary>
+        CustomTCP = 1 << 23,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
