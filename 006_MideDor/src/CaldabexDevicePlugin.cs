@@ -80,10 +80,10 @@ public class CaldabexDevicePlugin : IPlugin
             DevTypeModelName = ModelNames[new Guid(CaldabexDeviceTypeGuid)],
             DevTypeBrandName = strDevTypeBrandName_Navigard,
             Capabilities =
-                DevType_Capabilities.EditDevName |
-                DevType_Capabilities.EditDevSettings |
+                DevType_Capabilities.DeviceParamsSupport |
+                DevType_Capabilities.DeviceParamsSupport |
                 DevType_Capabilities.Audio |
-                DevType_Capabilities.Analog,
+                DevType_Capabilities.Video,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
                 DetectionPort,
@@ -93,14 +93,14 @@ public class CaldabexDevicePlugin : IPlugin
                     CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
    
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(FrameStreamProvider);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(FrameStreamProvider);
 
                     // Sub1 and sound are mapped only when two sub-stream parameter sets are
                     // supplied; with one, those streams have no handler.
                     if (subParams.Length == 2)
                     {
-                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(FrameStreamProvider);
-                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sound] = typeof(FrameStreamProvider);
                     }
 
                     return realTimeFrameProvider;
@@ -116,7 +116,7 @@ public class CaldabexDevicePlugin : IPlugin
         };
         // Sub1 is advertised even though a device with one sub-stream parameter set has no handler
         // for it.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }
@@ -130,10 +130,10 @@ public class CaldabexDevicePlugin : IPlugin
             DevTypeModelName = ModelNames[new Guid(strDevTypeGuid_Nav5118110ESlimRTSP)],
             DevTypeBrandName = strDevTypeBrandName_Navigard,
             Capabilities =
-                DevType_Capabilities.EditDevName |
-                DevType_Capabilities.EditDevSettings |
+                DevType_Capabilities.DeviceParamsSupport |
+                DevType_Capabilities.DeviceParamsSupport |
                 DevType_Capabilities.Audio |
-                DevType_Capabilities.Analog,
+                DevType_Capabilities.Video,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
                 NetworkPortCatalog.DefaultPortDescriptor,
@@ -143,12 +143,12 @@ public class CaldabexDevicePlugin : IPlugin
                 CameraService realTimeFrameProvider = new CameraService(conParam, subParams);
 
                 realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(LG_RtspProcessingHandler);
-                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(LG_RtspProcessingHandler);
+                realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(LG_RtspProcessingHandler);
 
                 if (subParams.Length == 2)
                 {
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(LG_RtspProcessingHandler);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sound] = typeof(LG_RtspProcessingHandler);
                 }
 
                 return realTimeFrameProvider;
@@ -162,7 +162,7 @@ public class CaldabexDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mjpeg,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }

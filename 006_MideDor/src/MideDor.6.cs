@@ -4,26 +4,15 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Gardalor;
-using Gardalor.Composition;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Deletable;
 using Gardalor.IpDevices.Exceptions;
-using Gardalor.IpDevices.ExtensionProviders;
-using Gardalor.IpDevices.Helpers;
-using Gardalor.Journals.Entries;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Data;
-using Basic.EntryActions;
 using Basic.Exceptions;
 using Basic.Extensions;
-using Basic.FileProxying;
-using Basic.ListControls;
-using Basic.ListViews;
 using Basic.Network;
-using Basic.NumericConverters;
 using Basic.Utils.Structure;
-using Basic.XmlRepresentation;
 
 internal class DvripClient
 {
@@ -54,9 +43,9 @@ internal class DvripClient
 		}
 	}
 
-	private readonly StructureSerializer<RawFrameHeader> HeaderSerializer = new StructureSerializer<RawFrameHeader>();
+	private readonly StructureSerializer<CameraRawFrameHeader> HeaderSerializer = new StructureSerializer<CameraRawFrameHeader>();
 
-	protected readonly StructureDeserializer<RawFrameHeader> HeaderDeserializer = new StructureDeserializer<RawFrameHeader>();
+	protected readonly StructureDeserializer<CameraRawFrameHeader> HeaderDeserializer = new StructureDeserializer<CameraRawFrameHeader>();
 
 	private readonly Regex RetCodeRegex = new Regex("Ret.*?(?<retCode>\\d+)");
 
@@ -91,10 +80,10 @@ internal class DvripClient
 
 	protected ByteDataChunk BuildPacket(int command, string payload)
 	{
-		RawFrameHeader header;
+		CameraRawFrameHeader header;
 		header.ValueA = 0xff;
 		header.ValueB = SessionId;
-		header.ValueC = 0u;
+		header.ValueC = 0;
 		header.ShortA = 0;
 		header.ShortB = (ushort)command;
 		byte[] payloadBytes = Encoding.ASCII.GetBytes(payload);
@@ -114,13 +103,13 @@ internal class DvripClient
 
 	public void SendCommand(int command, string payload)
 	{
-		StreamHelper.WriteChunk(Connection, BuildPacket(command, payload));
+		StreamHelper.WriteBytes(Connection, BuildPacket(command, payload));
 	}
 
 	public string ReadResponse()
 	{
-		StreamHelper.ReadExactly(Connection, PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
-		RawFrameHeader header = HeaderDeserializer.Deserialize(PacketBuffer);
+		StreamHelper.ReadFully(Connection, PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
+		CameraRawFrameHeader header = HeaderDeserializer.Deserialize(PacketBuffer);
 		// Replies must start with 0x1ff, while requests are sent with 0xff; any other value means
 		// the stream is out of step.
 		if (header.ValueA != 0x1ff)
@@ -138,7 +127,7 @@ internal class DvripClient
 		{
 			PacketBuffer = new byte[header.ValueD];
 		}
-		StreamHelper.ReadExactly(Connection, PacketBuffer, 0, header.ValueD);
+		StreamHelper.ReadFully(Connection, PacketBuffer, 0, header.ValueD);
 		string response = Encoding.ASCII.GetString(PacketBuffer, 0, header.ValueD);
 		ValidateResponse(response);
 		return response;
@@ -155,7 +144,7 @@ internal class DvripSession
 
 	protected TcpClient MediaClient;
 
-	protected HeaderReader CommandChannel;
+	protected DvripClient CommandChannel;
 
 	protected int SessionId;
 
@@ -189,7 +178,7 @@ internal class DvripSession
 	{
 		MainClient = CreateConnection();
 		NetworkStream mainStream = MainClient.GetStream();
-		CommandChannel = new HeaderReader(mainStream, 0);
+		CommandChannel = new DvripClient(mainStream, 0);
 		Login();
 		// The first keep-alive is sent right after login, before the media connection is opened.
 		SendKeepAlive();

@@ -6,6 +6,8 @@ using Basic.Data;
 using Basic.Exceptions;
 using Basic.Parsing.TransportLevel;
 using Basic.Parsing.TransportLevel.Custom;
+using Basic.Utils.Structure;
+using NalUnitValidator = H264VideoCodec;
 using System;
 using System.Net.Sockets;
 using System.Threading;
@@ -31,12 +33,12 @@ internal class FrameStreamProvider
 
     protected VideoStreamDecoder VideoSource;
     protected AudioFrameDispatcher SoundSource;
-    protected RawVideoFrameProvider Connection;
+    protected DvripSession Connection;
     protected FrameType? CurrentFrameType;
 
     private readonly VideoCodec2 FrameValidator;
     private Int32? BackFrameCounter;
-    protected readonly ChecksumCalculator PendingBytes = new ChecksumCalculator(10);
+    protected readonly ByteStreamBuffer PendingBytes = new ByteStreamBuffer(10);
     private readonly CodecBase SoundCodec = new G711ACodec();
     private readonly PayloadLengthReader LengthReader = new PayloadLengthReader();
 
@@ -47,7 +49,7 @@ internal class FrameStreamProvider
     public FrameStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
       : base(conParams, subParams)
     {
-        Boolean validation = UseNalUnitValidation("usenalunitvalidation", false);
+        Boolean validation = GetAdditionalParam("usenalunitvalidation", false);
         FrameValidator = new NalUnitValidator(validation);
     }
     public FrameStreamProvider(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams)
@@ -70,7 +72,7 @@ internal class FrameStreamProvider
 
     protected virtual void CreateStream()
     {
-        this.Connection = new RawVideoFrameProvider(ConParams, SubParams);
+        this.Connection = new DvripSession(ConParams, SubParams);
     }
 
     protected override void ClearSources()
@@ -95,19 +97,20 @@ internal class FrameStreamProvider
         if (this.conParams.IsSoundOn == true)
         {
             SoundSource = new AudioFrameDispatcher(memoryManager);
-            SoundSource.RawSoundFrameExtracted += new Action<RawSoundFrame>(sp_RawSoundFrameExtracted);
+            SoundSource.FrameReceived += new Action<RawSoundFrame>(PushSecondaryFrame);
         }
 
-        var tr = ServiceLocator.Resolve<HeaderChannel>(FrameReader);
-        tr.HeaderHandler += new ChunkHandler(OnHeaderReceived);
+        var tr = new SingleParser();
+        ((IParser)tr).InitializeParameters(frameSource);
+        tr.PacketHandler += new PacketHandler(OnHeaderReceived);
 
-        tr.Receive<CustomHeader>(token);
+        tr.ProcessPackets<CustomHeader>(token);
     }
 
     protected virtual void CreateVideoSource()
     {
         VideoSource = new VideoStreamDecoder(memoryManager);
-        VideoSource.GotFrame += new Action<RawVideoFrame>(tr_GotFrame);
+        VideoSource.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(PushFrame);
     }
 
     protected bool CheckSequence(Int32 cnt)
@@ -118,7 +121,7 @@ internal class FrameStreamProvider
             if (nnn != 1)
             {
                 BackFrameCounter = cnt;
-                ReConnect();
+                SendPacketLostBuildInEvent();
                 return false;
             }
         }
@@ -306,7 +309,7 @@ internal class FrameStreamProvider
         {
             Int32 nnn = len - newOffset;
 
-            this.PendingBytes.AddToFrame(data.Buffer, newOffset, nnn);
+            this.PendingBytes.Append(data.Buffer, newOffset, nnn);
 
             data.Length = 0;
         }
@@ -314,7 +317,7 @@ internal class FrameStreamProvider
         {
             Int32 nnn = offset - newOffset;
 
-            this.PendingBytes.AddToFrame(data.Buffer, newOffset, nnn);
+            this.PendingBytes.Append(data.Buffer, newOffset, nnn);
 
             data.Length = len - offset;
             data.BeginOffset = offset;
@@ -342,16 +345,16 @@ internal class FrameStreamProvider
 
     protected void SendFrame()
     {
-        var tmpBuf = this.PendingBytes.GetTmpBuf();
+        var tmpBuf = this.PendingBytes.GetChunk();
         if (this.CurrentFrameType == FrameType.IFrame || this.CurrentFrameType == FrameType.PFrame)
         {
-            this.VideoSource.AddFrame(tmpBuf, true, FrameValidator);
+            this.VideoSource.Submit(tmpBuf, true, FrameValidator);
         }
         else if (this.conParams.IsSoundOn)
         {
             if (this.CurrentFrameType == FrameType.G711Frame)
             {
-                this.SoundSource.AddPacket(tmpBuf, this.SoundCodec);
+                this.SoundSource.PushPayload(tmpBuf, this.SoundCodec);
             }
         }
     }
@@ -360,7 +363,7 @@ internal class FrameStreamProvider
     {
         CurrentFrameType = null;
         this.PendingBytes.Clear();
-        this.VideoSource.Clear();
+        this.VideoSource.Flush();
     }
 
     private void DiscardFrame(ByteDataChunk data)
@@ -399,7 +402,7 @@ internal class CustomHeader
 {
     #region Fields
 
-    private readonly StructureDeserializer<RawFrameHeader> parser = new StructureDeserializer<RawFrameHeader>();
+    private readonly StructureDeserializer<CameraRawFrameHeader> parser = new StructureDeserializer<CameraRawFrameHeader>();
 
     private Boolean _IsColored;
     private Int32 _FrameCounter;
