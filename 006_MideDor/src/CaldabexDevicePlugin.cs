@@ -100,7 +100,7 @@ public class CaldabexDevicePlugin : IPlugin
                     if (subParams.Length == 2)
                     {
                         realTimeFrameProvider.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(FrameStreamProvider);
-                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sound] = typeof(FrameStreamProvider);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(FrameStreamProvider);
                     }
 
                     return realTimeFrameProvider;
@@ -148,7 +148,7 @@ public class CaldabexDevicePlugin : IPlugin
                 if (subParams.Length == 2)
                 {
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(LG_RtspProcessingHandler);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sound] = typeof(LG_RtspProcessingHandler);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(LG_RtspProcessingHandler);
                 }
 
                 return realTimeFrameProvider;

@@ -68,7 +68,7 @@ public class HoneywellMacroscopPlugin : IPlugin
     {
         // The camera log is assigned first so that anything logged during registration has
         // somewhere to go.
-        ErrorLogger.CamerasLog = host.GetCamerasLogManager();
+        LogFacade.LogManager = host.GetCamerasLogManager();
 
         RegisterHoneywell2(host);
         RegisterHoneywell3(host);
@@ -84,21 +84,21 @@ public class HoneywellMacroscopPlugin : IPlugin
         };
         devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
         devType.DevTypeBrandName = BrandName;
-        devType.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.PTZ_Speed | DevType_Capabilities.PTZ_Presets;
+        devType.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.Ptz | DevType_Capabilities.PresetsSupport;
 
-        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { PortDescriptors.Http_ENP };
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         devType.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.PtzController = new HoneywellPtzWorker(conParam);
-            service.StreamTypes[ChannelStreamTypes.MainStream] = typeof(RtspPathStream);
-            service.StreamTypes[ChannelStreamTypes.MobileStream] = typeof(RtspPathStream);
+            service.PtzController = new GetRequestPtzController(conParam);
+            service.StreamTypes[ChannelStreamTypes.Primary] = typeof(RtspPathStream);
+            service.StreamTypes[ChannelStreamTypes.Extra2Stream] = typeof(RtspPathStream);
             // Sub streams are mapped only when exactly two stream parameter sets are supplied;
             // otherwise the camera service carries just the main and mobile streams.
             if (subParams.Length == 2)
             {
                 service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspPathStream);
-                service.StreamTypes[ChannelStreamTypes.SubMobileStream] = typeof(RtspPathStream);
+                service.StreamTypes[ChannelStreamTypes.Extra3Stream] = typeof(RtspPathStream);
             }
             return service;
         };
@@ -111,20 +111,20 @@ public class HoneywellMacroscopPlugin : IPlugin
                              {
                                  DeviceTypeGuid = new Guid(VbDeviceTypeGuid),
                                  StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-                                 ConnectionType = NetworkConnectionTypes.HTTP_MJPEG
+                                 ConnectionType = NetworkConnectionTypes.HTTP
                              };
 
-        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.SubMobileStream;
+        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
         host.RegisterMediaStreamInfo(mediaRegInfo);
         
         mediaRegInfo = new MediaStream_RegInfo
                        {
                            DeviceTypeGuid = new Guid(VbDeviceTypeGuid),
-                           StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4V,
-                           ConnectionType = NetworkConnectionTypes.HTTP_MJPEG
+                           StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+                           ConnectionType = NetworkConnectionTypes.HTTP
                        };
 
-        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubMobileStream;
+        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream;
         host.RegisterMediaStreamInfo(mediaRegInfo);
     }
 
@@ -143,21 +143,21 @@ public class HoneywellMacroscopPlugin : IPlugin
         
         devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
         devType.DevTypeBrandName = BrandName;
-        devType.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.PTZ_Speed | DevType_Capabilities.PTZ_Presets;
+        devType.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.Ptz | DevType_Capabilities.PresetsSupport;
         
-        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { PortDescriptors.Http_ENP };
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         devType.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
             service.PtzController = new GoformPtzDevice(conParam);
-            service.StreamTypes[ChannelStreamTypes.MainStream] = typeof(GoformMediaStream);
-            service.StreamTypes[ChannelStreamTypes.MobileStream] = typeof(GoformMediaStream);
+            service.StreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegStream6);
+            service.StreamTypes[ChannelStreamTypes.Extra2Stream] = typeof(MjpegStream6);
             // As with the other model, sub streams are added only when exactly two parameter sets
             // arrive.
             if (subParams.Length == 2)
             {
-                service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(GoformMediaStream);
-                service.StreamTypes[ChannelStreamTypes.SubMobileStream] = typeof(GoformMediaStream);
+                service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegStream6);
+                service.StreamTypes[ChannelStreamTypes.Extra3Stream] = typeof(MjpegStream6);
             }
             return service;
         };
@@ -167,10 +167,10 @@ public class HoneywellMacroscopPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(GoformDeviceTypeGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.HTTP_MJPEG
+            ConnectionType = NetworkConnectionTypes.HTTP
         };
 
-        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MobileStream | ChannelStreamTypes.SubMobileStream;
+        mediaRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
         host.RegisterMediaStreamInfo(mediaRegInfo);
     }
 }

@@ -18,7 +18,7 @@ namespace Backend.Tests
     // registry as the server makes it: the RTSP port read from Dev5moTests' stand-in web camera's settings page, the
     // video from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1; the NAVIGARD plug-in
     // (CaldabexDevicePlugin) and its 30A0801's stream (FrameStreamProvider over DvripSession) from a stand-in device of
-    // that protocol on 127.0.0.1.
+    // that protocol on 127.0.0.1; the Honeywell plug-in (HoneywellMacroscopPlugin).
     [Collection("LogFacade.LogManager")]
     public class DevPlug31Tests
     {
@@ -238,6 +238,38 @@ namespace Backend.Tests
             lock (webRequests) Assert.StartsWith("POST /soap ", webRequests[0]);
             lock (rtspRequests)
                 Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/Master-0?profile=Master-0 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // The Honeywell plug-in (HoneywellMacroscopPlugin): the CAIPSD334T-OW's PTZ is the built vb.htm controller (its
+        // HoneywellPtzWorker repeats it); the HISD-2201-WE's MJPEG stream (GoformMediaStream, = the built MjpegStream6)
+        // plays the page its channel's address names.
+        [Fact]
+        public void HoneywellGoformChannelStreamsThePicturesOfItsAddressesPage()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var goform = new Guid("8CD0D73B-9F5D-41FB-9011-21D78247F1FE");
+            Assert.Equal("Honeywell HISD-2201-WE", registry.DevTypes[goform].DevTypeBrandName + " " + registry.DevTypes[goform].DevTypeModelName);
+            Assert.IsType<GetRequestPtzController>(((CameraStreamProvider)registry.ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "vb", DevTypeId = new Guid("EA6BA82F-FBC1-4E8F-8CCA-05B92F79E83B"), Ip = "127.0.0.1",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            })).PtzController);
+            var requests = new List<string>();
+            var camera = MideDorPartGOTests.MjpegCamera(new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 }, requests);
+            try
+            {
+                Stream(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "goform", DevTypeId = goform, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port + "/mjpeg.cgi",
+                    Login = "admin", Password = "admin", ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo>(),
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                }, typeof(MjpegStream6), requests, typeof(Gardalor.Frames.Video.RawMJPEGFrame));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+            lock (requests) Assert.StartsWith("GET /mjpeg.cgi ", requests[0]);
         }
     }
 }
