@@ -328,6 +328,8 @@ namespace Gardalor.IpDevices.Registration
         ControlListenPassive = 1 << 15,
         /// <summary>Over the device's Omny web interface, its PHPSESSID login (006 PelcoSpectraPlugin); nothing reads it: bit 18.</summary>
         Omny = 1 << 18,
+        /// <summary>Over the device's own TCP connection (006 GallaDorPlugin's SimpleIP streams; nothing reads it or fixes a bit: bit 23).</summary>
+        CustomTCP = 1 << 23,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
