@@ -21,7 +21,7 @@ public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
     public VH_RealTimeFrameProviding_dH265(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4._AudioStreamBitOrder = GBitOrder.Normal;
+        StreamOptions4.BitOrder = GBitOrder.Normal;
     }
 
     /// <summary>
@@ -54,7 +54,7 @@ public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
     /// </summary>
     protected override int GetTcpPort()
     {
-        return RtspPortProbe.QueryRtspPort(base.GetAuth(), string.Format("http://{0}/soap", conParams.Address));
+        return RtspPortProbe.QueryRtspPort(base.Credentials, string.Format("http://{0}/soap", conParams.Address));
     }
 
 
@@ -68,14 +68,14 @@ public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
         // Connect to the DetectionData-sensitive port
         if (conParams.IsCamMDEnabled)
         {
-            _detectionDataProcessor = new LG_LSeries_DetectionHelper(conParams, this._AdjustMotionDetectionArea, this._SendStatusOnAlert);
+            _detectionDataProcessor = new LG_LSeries_DetectionHelper(conParams, this.OnMotionDetected, this.OnNoMotionDetected);
             _detectionDataProcessor.Initialize();
         }
 
         // Connect to the AlarmIn-sensitive port
         if (conParams.IsIOProcessingOn)
         {
-            _alarmInputHandler = new LG_LSeries_InputsHelper(this.OnAlarmInputStateChanged);
+            _alarmInputHandler = new LG_LSeries_InputsHelper(this.OnInputSignalLevelChanged);
         }
 
         return base.OpenStream(token);
@@ -85,9 +85,9 @@ public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
     /// Base helpers stop first; each local helper is freed and cleared so a later start creates a
     /// new one.
     /// </summary>
-    protected override void StopHelpers()
+    protected override void ClearSources()
     {
-        base.StopHelpers();
+        base.ClearSources();
         if (conParams.IsCamMDEnabled && _detectionDataProcessor != null)
         {
             _detectionDataProcessor.FreeResources();
@@ -104,7 +104,7 @@ public class VH_RealTimeFrameProviding_dH265 : RtspFrameProvider
     /// Byte 9 carries detection data and byte 33 alarm input data, so chunks must be at least 34
     /// bytes long when both features are on.
     /// </summary>
-    protected override void ProcessData(Basic.Data.ByteDataChunk value, bool marker, double timestamp)
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk value, bool marker, double timestamp)
     {
         if (value == null)
             return;
