@@ -10,6 +10,17 @@ using Basic.Device.CameraService;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
+using EncoderSettings = VideoCodec2;
+using NalUnitValidator = H264VideoCodec;
+using SeiFilteringParser = SeiFilter;
+using ChunkBuffer = RawVideoCodec;
+using ChunkForwarder = PlainVideoCodec;
+using MediaReader = LegacyHttpParser;
+using ChunkReader2 = PatternParser2;
+using AudioSampleSettings = G711UCodec;
+using AdpcmDecoder = G726Codec;
+using IChunkSource = ParserParameters;
+using BorderPattern = PatternParser3;
 
 public abstract class SoundAndVideoStreamBase: CommonCameraStream
 {
@@ -21,7 +32,7 @@ public abstract class SoundAndVideoStreamBase: CommonCameraStream
         base(conParams, subParams)
     {
         // Read once at construction; if the property is absent, false is used.
-        var skipInvalidNalUnits = GetProperty("usenalunitvalidation", false);
+        var skipInvalidNalUnits = GetAdditionalParam("usenalunitvalidation", false);
         MpegParser = new NalUnitValidator(skipInvalidNalUnits);
     }
 
@@ -29,63 +40,63 @@ public abstract class SoundAndVideoStreamBase: CommonCameraStream
 
     protected override void LoopBody(CancellationToken cancellationToken)
     {
-        _parser = new SeiFilteringParser(ByteRefFactory);
-        _parser.OnSomeFrameParsed += Handle;
+        _parser = new SeiFilteringParser(memoryManager);
+        _parser.FrameReceived += PushFrame;
 
-        _audioParser = new SoundDepacketizer(ByteRefFactory);
-        _audioParser.FrameReceived += Handle;
+        _audioParser = new SoundDepacketizer(memoryManager);
+        _audioParser.FrameReceived += PushSecondaryFrame;
 
         //loop startLogic body
         if (conParams.IsSoundOn)
         {
-            var resp = new MediaReader(resp_stream);
-            while (!ProcessingIsBroken && !cancellationToken.IsCancellationRequested)
+            var resp = new MediaReader(stream);
+            while (!isRunning && !cancellationToken.IsCancellationRequested)
             {
-                var bdc = resp.ReadMPEGFrame(cancellationToken);
+                var bdc = resp.ReadChunk(cancellationToken);
                 // Parts whose content type is neither video nor audio are read and then dropped.
-                if (resp.GetContentType().Contains("video") || resp.GetContentType().Contains("h264"))
+                if (resp.ContentType.Contains("video") || resp.ContentType.Contains("h264"))
                 {
                     PushVfToParser( bdc);
                 }
-                else if (resp.GetContentType().Contains("audio"))
+                else if (resp.ContentType.Contains("audio"))
                 {
-                    if (resp.GetContentType().Contains("PCMU"))
+                    if (resp.ContentType.Contains("PCMU"))
                     {
                         _audioParser.PushPayload(bdc, new AudioSampleSettings());
                     }
-                    else if (resp.GetContentType().Contains("adpcm"))
+                    else if (resp.ContentType.Contains("adpcm"))
                     {
                         // The text between "audio/" and the next 'k' is read as kbit/s, so "32"
                         // gives a rate of 32000. The sample rate is always 8000.
-                        string dataRate = ResponseParser.BetweenStrings(resp.GetContentType(), "audio", new char[] { '/' }, new char[] { 'k' });
-                        _audioParser.PushPayload(bdc, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
+                        string dataRate = ResponseParser.GetFieldValue(resp.ContentType, "audio", new char[] { '/' }, new char[] { 'k' });
+                        _audioParser.PushPayload(bdc, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.Msb, 8000));
                     }
                     else
                     {
                         // An unknown audio codec throws and ends the loop, so one bad part stops
                         // the whole stream.
-                        throw new SubStreamException("Unknown audio codec " + resp.GetContentType());
+                        throw new SubStreamException("Unknown audio codec " + resp.ContentType);
                     }
                 }
             }
         }
         else
         {
-            var response = ChunkReaderFactory.Create<ChunkReader2>(camResponse);
+            var response = frameAssembler.CreateParser<ChunkReader2>(frameSource);
             while (!cancellationToken.IsCancellationRequested)
             {
-                var bytesReceived = response.ReadMPEGFrame(cancellationToken);
+                var bytesReceived = response.ReadChunk(cancellationToken);
                 PushVfToParser(bytesReceived);
             }
         }
     }
 
-    protected override IChunkSource GetBytesParserFactory()
+    protected override IChunkSource CreateRtpParser()
     {
         // Chunk borders on this stream are set by the three-byte start code, used as both the
         // start and the end pattern.
         var iFrameFlag = new byte[] { 0, 0, 1 };
-        return new BorderPattern(this.resp_stream, iFrameFlag, iFrameFlag, IncomingBorder.Header);
+        return new BorderPattern(this.stream, iFrameFlag, iFrameFlag, IncomingBorder.First);
     }
 
     #endregion
@@ -94,11 +105,11 @@ public abstract class SoundAndVideoStreamBase: CommonCameraStream
     {
         // The buffer is one byte longer than the chunk. The extra leading zero turns a chunk that
         // begins 00 00 01 into 00 00 00 01.
-        using (IReferencedBytes bytes = ByteRefFactory.CreateReferencedBytes(dataChunk.Length + 1))
+        using (IReferencedBytes bytes = memoryManager.CreateReferencedBytes(dataChunk.Length + 1))
         {
             bytes.Buffer[bytes.Offset] = 0;
             System.Buffer.BlockCopy(dataChunk.Buffer, dataChunk.BeginOffset, bytes.Buffer, bytes.Offset + 1, dataChunk.Length);
-            _parser.CopyVideo(bytes.Buffer, bytes.Offset, bytes.Length, false, MpegParser);
+            _parser.Submit(bytes.Buffer, bytes.Offset, bytes.Length, true, MpegParser);
         }
     }
 }
@@ -118,23 +129,23 @@ public abstract class JpegStreamBase : CommonCameraStream
 
     protected override void LoopBody(CancellationToken cancellationToken)
     {
-        _parser = new ArchiveFrameDecoder(ByteRefFactory);
-        _parser.OnSomeFrameParsed += Handle;
+        _parser = new ArchiveFrameDecoder(memoryManager);
+        _parser.FrameReceived += PushFrame;
 
-        _audioParser = new SoundDepacketizer(ByteRefFactory);
-        _audioParser.FrameReceived += Handle;
+        _audioParser = new SoundDepacketizer(memoryManager);
+        _audioParser.FrameReceived += PushSecondaryFrame;
 
-        var resp = new MediaReader(resp_stream);
-        while (!ProcessingIsBroken && !cancellationToken.IsCancellationRequested)
+        var resp = new MediaReader(stream);
+        while (!isRunning && !cancellationToken.IsCancellationRequested)
         {
-            var bdc = resp.ReadMPEGFrame(cancellationToken);
+            var bdc = resp.ReadChunk(cancellationToken);
             // Video parts are matched by "jpeg" or "image" first. Audio parts are checked only
             // when neither matches.
-            if (resp.GetContentType().Contains("jpeg") || resp.GetContentType().Contains("image"))
+            if (resp.ContentType.Contains("jpeg") || resp.ContentType.Contains("image"))
             {
                 PushVfToParser(bdc);
             }
-            else if (resp.GetContentType().Contains("audio"))
+            else if (resp.ContentType.Contains("audio"))
             {
                 PushAfToParser(bdc, resp);
             }
@@ -145,26 +156,26 @@ public abstract class JpegStreamBase : CommonCameraStream
 
     private void PushVfToParser(ByteDataChunk dataChunk)
     {
-        _parser.CopyVideo(dataChunk, true, JpegParser);
+        _parser.Submit(dataChunk, true, JpegParser);
     }
 
     private void PushAfToParser(ByteDataChunk dataChunk, MediaReader resp)
     {
-        if (resp.GetContentType().Contains("PCMU"))
+        if (resp.ContentType.Contains("PCMU"))
         {
             _audioParser.PushPayload(dataChunk, new AudioSampleSettings());
             return;
         }
-        if (resp.GetContentType().Contains("adpcm"))
+        if (resp.ContentType.Contains("adpcm"))
         {
             // For a content type with "audio/32k", the rate is 32 × 1000 = 32000. int.Parse throws
             // if no number is found.
-            string dataRate = ResponseParser.BetweenStrings(resp.GetContentType(), "audio", new char[] { '/' }, new char[] { 'k' });
-            _audioParser.PushPayload(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
+            string dataRate = ResponseParser.GetFieldValue(resp.ContentType, "audio", new char[] { '/' }, new char[] { 'k' });
+            _audioParser.PushPayload(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.Msb, 8000));
             return;
         }
 
-        throw new SubStreamException("Unknown audio codec " + resp.GetContentType());
+        throw new SubStreamException("Unknown audio codec " + resp.ContentType);
     }
 }
 
@@ -189,25 +200,25 @@ public abstract class Mpeg4StreamBase : CommonCameraStream
 
     protected override void LoopBody(CancellationToken cancellationToken)
     {
-        _parser = new ArchiveFrameDecoder(ByteRefFactory);
-        _parser.OnSomeFrameParsed += Handle;
+        _parser = new ArchiveFrameDecoder(memoryManager);
+        _parser.FrameReceived += PushFrame;
 
         if (conParams.IsSoundOn)
         {
             // The audio parser exists only when sound is on, because PushAfToParser is reached
             // only on that path.
-            _audioParser = new SoundDepacketizer(ByteRefFactory);
-            _audioParser.FrameReceived += Handle;
+            _audioParser = new SoundDepacketizer(memoryManager);
+            _audioParser.FrameReceived += PushSecondaryFrame;
 
-            var resp = new MediaReader(resp_stream);
-            while (!ProcessingIsBroken && !cancellationToken.IsCancellationRequested)
+            var resp = new MediaReader(stream);
+            while (!isRunning && !cancellationToken.IsCancellationRequested)
             {
-                var bdc = resp.ReadMPEGFrame(cancellationToken);
-                if (resp.GetContentType().Contains("video") || resp.GetContentType().Contains("mpeg4"))
+                var bdc = resp.ReadChunk(cancellationToken);
+                if (resp.ContentType.Contains("video") || resp.ContentType.Contains("mpeg4"))
                 {
                     PushVfToParser(bdc);
                 }
-                else if (resp.GetContentType().Contains("audio"))
+                else if (resp.ContentType.Contains("audio"))
                 {
                     PushAfToParser(bdc, resp);
                 }
@@ -217,39 +228,39 @@ public abstract class Mpeg4StreamBase : CommonCameraStream
         {
             // With sound off there is no content type to check, so every chunk goes to the video
             // parser.
-            var response = ChunkReaderFactory.Create<ChunkReader2>(camResponse);
+            var response = frameAssembler.CreateParser<ChunkReader2>(frameSource);
             while (!cancellationToken.IsCancellationRequested)
             {
-                var bytesReceived = response.ReadMPEGFrame(cancellationToken);
+                var bytesReceived = response.ReadChunk(cancellationToken);
                 PushVfToParser(bytesReceived);
             }
         }
     }
 
-    protected override IChunkSource GetBytesParserFactory()
+    protected override IChunkSource CreateRtpParser()
     {
-        return new BorderPattern(resp_stream, H264IFrameTitle, H264PFrameTitle, IncomingBorder.Header);
+        return new BorderPattern(stream, H264IFrameTitle, H264PFrameTitle, IncomingBorder.First);
     }
 
     #endregion
     private void PushVfToParser(ByteDataChunk dataChunk)
     {
-        _parser.CopyVideo(dataChunk, true, MpegParser);
+        _parser.Submit(dataChunk, true, MpegParser);
     }
     private void PushAfToParser(ByteDataChunk dataChunk, MediaReader resp)
     {
-        if (resp.GetContentType().Contains("PCMU"))
+        if (resp.ContentType.Contains("PCMU"))
         {
             _audioParser.PushPayload(dataChunk, new AudioSampleSettings());
             return;
         }
-        if (resp.GetContentType().Contains("adpcm"))
+        if (resp.ContentType.Contains("adpcm"))
         {
-            string dataRate = ResponseParser.BetweenStrings(resp.GetContentType(), "audio", new char[] { '/' }, new char[] { 'k' });
-            _audioParser.PushPayload(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.MSB, 8000));
+            string dataRate = ResponseParser.GetFieldValue(resp.ContentType, "audio", new char[] { '/' }, new char[] { 'k' });
+            _audioParser.PushPayload(dataChunk, new AdpcmDecoder((int.Parse(dataRate) * 1000), GBitOrder.Msb, 8000));
             return;
         }
 
-        throw new SubStreamException("Unknown audio codec " + resp.GetContentType());
+        throw new SubStreamException("Unknown audio codec " + resp.ContentType);
     }
 }

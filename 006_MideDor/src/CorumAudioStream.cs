@@ -6,6 +6,8 @@ using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Net;
 using MideDor.DevCon.Vidigi.Basic.Video;
+using VideoStreamReader = VdgClient;
+using AudioHeader = AudioPacketHeader2;
 
 /// <summary>
 /// Audio-only provider. It reads the camera's audio stream and decodes each chunk with a decoder
@@ -22,59 +24,59 @@ public class CorumAudioStream : FrameProviderBase9
     {
         // The address is parsed in the constructor, so a non-numeric port throws while the
         // provider is created, not when streaming starts.
-        Host =
-            NetworkAddressHelper.GetSinglePartOrDefault(conParams.Address, Basic.Utils.Network.AddressPart.IP,
+        ipAddress =
+            NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.IpAddress,
                                                         conParams.Address);
-        Port =
-            Int32.Parse(NetworkAddressHelper.GetSinglePartOrDefault(conParams.Address,
+        port =
+            Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address,
                                                                     Basic.Utils.Network.AddressPart.Port,
                                                                     "80"));
 
-        Path =
+        auxiliaryText =
             "/GetStream.cgi?Audio=0";
 
-        ContentBase = String.Format("http://{0}:{1}{2}", Host,
-                                    Port,
-                                    Path);
+        auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress,
+                                    port,
+                                    auxiliaryText);
     }
 
-    protected override bool ConfigureAudioStream()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         // The branches differ only in stream type. With sound off, the reader is opened as
         // video-only.
         if (conParams.IsSoundOn)
         {
             mediaStream = new VideoStreamReader(
-                CameraCredentials,
-                Host,
-                Port,
-                ContentBase,
+                Credentials,
+                ipAddress,
+                port,
+                auxiliaryLabel,
                 conParams.IsNarrow,
-                MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio,
+                MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoAndAudio,
                 new byte[] { 0x04 });
         }
         else
         {
             mediaStream = new VideoStreamReader(
-                CameraCredentials,
-                Host,
-                Port,
-                ContentBase,
+                Credentials,
+                ipAddress,
+                port,
+                auxiliaryLabel,
                 conParams.IsNarrow,
-                MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly,
+                MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoOnly,
                 new byte[] { 0x04 });
         }
 
-        return this.mediaStream.Start();
+        return this.mediaStream.Connect();
     }
 
-    protected override void ReleaseStreams()
+    protected override void ClearSources()
     {
         try
         {
             if (mediaStream != null)
             {
-                mediaStream.Stop();
+                mediaStream.Cancel();
                 mediaStream = null;
             }
         }
@@ -87,27 +89,27 @@ public class CorumAudioStream : FrameProviderBase9
         }
     }
 
-    protected override void SubscribeToSources()
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
-        soundAssembler = new SoundFrameAssembler(ReferencedBytes);
-        soundAssembler.SoundFrameReady += OnSoundFrame;
+        soundAssembler = new SoundFrameAssembler(memoryManager);
+        soundAssembler.FrameReceived += PushFrame;
 
 
         // The video and motion handlers are null. This provider consumes only audio chunks and
         // audio headers.
-        mediaStream.SetHandlers(
+        mediaStream.StartReceiving(
             null,
             OnAudioChunk,
             OnAudioHeaderChunk,
-            null
-            );
+            null,
+            token);
     }
 
     /// <summary>
     /// Precondition: a header must have arrived first, because audioInfo is read here without a
     /// null check.
     /// </summary>
-    private void OnAudioChunk(Basic.Data.ByteDataChunk b)
+    private void OnAudioChunk(byte[] b)
     {
         Int32 iSampleRate;
         // Maps the header's rate code to Hz. _22_5K maps to 22050, not 22500. Any other code
@@ -140,7 +142,7 @@ public class CorumAudioStream : FrameProviderBase9
         // block align, so a header change takes effect on the next chunk.
         if (audioInfo.CodecType == 0x01)//G.711 PCM
         {//G.711 PCM
-            soundAssembler.ProcessChunk(b, new PcmAudioDecoder(iSampleRate, (int)audioInfo.BitsPerSample, (int)audioInfo.BlockAlign, Gardalor.Frames.Sound.GBitOrder.normal));
+            soundAssembler.PushPayload(b, new PcmAudioFormat(iSampleRate, (int)audioInfo.Channels, (int)audioInfo.BitsPerSample, Gardalor.Frames.Sound.GBitOrder.Normal));
         }
         else if (audioInfo.CodecType == 0x04)//MS_ADPCM
         {// MS_ADPCM
@@ -149,14 +151,14 @@ public class CorumAudioStream : FrameProviderBase9
         }
         else if (audioInfo.CodecType == 0x05)
         {
-            soundAssembler.ProcessChunk(b,
-                                        new BigEndianAudioPayload(iSampleRate,
-                                                                  Gardalor.Frames.Sound.GBitOrder.normal, (int)audioInfo
-                                                                           .BitsPerSample, (int)audioInfo.BlockAlign));
+            soundAssembler.PushPayload(b,
+                                        new ImaAdpcmFormat(iSampleRate,
+                                                                  Gardalor.Frames.Sound.GBitOrder.Normal, (int)audioInfo
+                                                                           .Channels, (int)audioInfo.BitsPerSample));
         }
         else if (audioInfo.CodecType == 0x02)
         {
-            soundAssembler.ProcessChunk(b, new BasicSoundFormat());
+            soundAssembler.PushPayload(b, new BasicSoundFormat());
         }
         else
         {
@@ -165,7 +167,7 @@ public class CorumAudioStream : FrameProviderBase9
         }
     }
 
-    private void OnAudioHeaderChunk(Basic.Data.ByteDataChunk b)
+    private void OnAudioHeaderChunk(byte[] b)
     {
         // Null or empty header chunks are ignored, so the previous header stays in effect.
         if (b == null ||
@@ -175,6 +177,6 @@ public class CorumAudioStream : FrameProviderBase9
         }
 
         // Each header replaces the last one, so later chunks use its rate and codec.
-        audioInfo = new AudioHeader(b.Buffer, b.BeginOffset, b.Length);
+        audioInfo = new AudioHeader(b, 0, b.Length);
     }
 }

@@ -97,40 +97,40 @@ public class CorumPlugin : Gardalor.IPlugin
         brandInfo.DevTypeModelName = DeviceModels[brandInfo.DeviceTypeGuid];
         brandInfo.DevTypeBrandName = BrandName;
 
-        brandInfo.Capabilities = DevType_Capabilities.AudioOut | DevType_Capabilities.Channels;
+        brandInfo.Capabilities = DevType_Capabilities.OutputSound | DevType_Capabilities.DevType_DoHaveMultipleChannels;
         // subParams[0] chooses the main-stream provider, and a second entry, if present, chooses
         // the substream provider. An empty array throws at subParams[0]. A format other than the
         // two tested leaves that slot unmapped.
         brandInfo.GetCameraService = (conParam, subParams) =>
         {
             var devType = new CameraService(conParam, subParams);
-            devType.StreamTypeMap[ChannelStreamTypes.ManualSnapshot] = typeof(CorumAudioStream);
-            devType.StreamTypeMap[ChannelStreamTypes.MotionSnapshot] = typeof(CorumAudioStream);
+            devType.StreamTypeMap[ChannelStreamTypes.PrimarySecondary] = typeof(CorumAudioStream);
+            devType.StreamTypeMap[ChannelStreamTypes.ExtraArchiveStream] = typeof(CorumAudioStream);
 
-            if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4_Small)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
                 devType.StreamTypeMap[ChannelStreamTypes.MainStream] = typeof(Mpeg4CameraStream);
-                devType.StreamTypeMap[ChannelStreamTypes.MPixelStream] = typeof(Mpeg4CameraStream);
+                devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
             {
                 devType.StreamTypeMap[ChannelStreamTypes.MainStream] = typeof(H264CameraStream);
-                devType.StreamTypeMap[ChannelStreamTypes.MPixelStream] = typeof(H264CameraStream);
+                devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(H264CameraStream);
             }
 
             // MPixelStream is assigned in both blocks, so when a second entry exists, its format
             // overrides the first one's.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4_Small)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
                     devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4CameraStream);
-                    devType.StreamTypeMap[ChannelStreamTypes.MPixelStream] = typeof(Mpeg4CameraStream);
+                    devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
                 {
                     devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(H264CameraStream);
-                    devType.StreamTypeMap[ChannelStreamTypes.MPixelStream] = typeof(H264CameraStream);
+                    devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(H264CameraStream);
                 }
             }
 
@@ -140,7 +140,7 @@ public class CorumPlugin : Gardalor.IPlugin
         // A format other than the two tested applies no settings. True is returned in every case.
         brandInfo.SetDeviceParameters = delegate(ConnectionParameters conParams, SubStreamParameters subParams)
         {
-            if (subParams.StreamFormat == VideoStreamFormats.Mpeg4_Small)
+            if (subParams.StreamFormat == VideoStreamFormats.MPEG4)
             {
                 Mpeg4CameraStream.SetCameraSettings(conParams, subParams);
             }
@@ -156,13 +156,13 @@ public class CorumPlugin : Gardalor.IPlugin
 
         var mpeg4StreamInfo = new MediaStream_RegInfo();
         mpeg4StreamInfo.DeviceTypeGuid = new Guid(CorumPlugin.DeviceTypeGuidText);
-        mpeg4StreamInfo.StreamFormat = VideoStreamFormats.Mpeg4_Small;
+        mpeg4StreamInfo.StreamFormat = VideoStreamFormats.MPEG4;
         mpeg4StreamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPixelStream
-                                                          | ChannelStreamTypes.ManualSnapshot
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                          | ChannelStreamTypes.PrimarySecondary
                                                           | ChannelStreamTypes.MainStream
                                                           | ChannelStreamTypes.ExtraStream
-                                                          | ChannelStreamTypes.MotionSnapshot;
+                                                          | ChannelStreamTypes.ExtraArchiveStream;
         // Both arrays hold two entries, matching the two sub-stream parameter sets the camera
         // service reads. Each set allows bitrate and quality.
         mpeg4StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -174,11 +174,11 @@ public class CorumPlugin : Gardalor.IPlugin
         jpegStreamInfo.DeviceTypeGuid = new Guid(CorumPlugin.DeviceTypeGuidText);
         jpegStreamInfo.StreamFormat = VideoStreamFormats.Jpeg;
         jpegStreamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
-        jpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MPixelStream
-                                                         | ChannelStreamTypes.ManualSnapshot
+        jpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+                                                         | ChannelStreamTypes.PrimarySecondary
                                                          | ChannelStreamTypes.MainStream
                                                          | ChannelStreamTypes.ExtraStream
-                                                         | ChannelStreamTypes.MotionSnapshot;
+                                                         | ChannelStreamTypes.ExtraArchiveStream;
         jpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         jpegStreamInfo.Capabilities.SupportedDeviceParameters = 
             new DeviceParameters[]{DeviceParameters.Bitrate | DeviceParameters.QualityParameter, DeviceParameters.Bitrate | DeviceParameters.QualityParameter};

@@ -19,7 +19,7 @@ public class H264CameraStream : SoundAndVideoStreamBase
         if (!subParams.IsUsingCamFrameRateSetting)
             getParams.Add("speed", subParams.LiveFrameRate.ToString());
 
-        string qs = QueryStringBuilder.CreateQueryString(getParams);
+        string qs = QueryStringHelper.BuildQueryString(getParams);
         if (string.IsNullOrEmpty(qs)) qs = "";
         return qs;
     }
@@ -27,9 +27,9 @@ public class H264CameraStream : SoundAndVideoStreamBase
     public H264CameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _address = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
         // "80" is used when the address has no port. A non-numeric port makes int.Parse throw.
-        controlPort = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
         // Audio is requested by the path itself. The frame-rate query is appended after it.
         if (conParams.IsSoundOn)
             _pathTail = "/h264?audioin=on";
@@ -55,23 +55,23 @@ public class H264CameraStream : SoundAndVideoStreamBase
     {
         NetworkCredential credentialAdmin = new NetworkCredential(conParams.Login, conParams.Password);
 
-        string host = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
-        int port = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        string host = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
+        int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
 
 
         //Resolution
         if (!subParams.IsUsingCamResolutionSetting)
         {
-            string res = ResolutionFormatter.ToStr(subParams.VideoResolution);
+            string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             // Splits the text at "x", so "1280x720" gives width "1280" and height "720". A string
             // without "x" makes Substring throw.
             string resWidth = res.Substring(0, res.IndexOf("x"));
             string resHeight = res.Substring(res.IndexOf("x") + 1, res.Length - res.IndexOf("x") - 1);
 
             // ImageSize1 and ImageSize2 are both set to the same size.
-            string ans = CameraHttpClient3.Post(credentialAdmin, string.Format("http://{0}/command/camera.cgi?ImageSize1={1},{2}", conParams.Address, resWidth, resHeight));
+            string ans = CameraHttpClient3.PostFormText(credentialAdmin, string.Format("http://{0}/command/camera.cgi?ImageSize1={1},{2}", conParams.Address, resWidth, resHeight), string.Empty, System.Text.Encoding.ASCII);
             // This answer replaces the first one, so only the ImageSize2 answer is logged.
-            ans = CameraHttpClient3.Post(credentialAdmin, string.Format("http://{0}/command/camera.cgi?ImageSize2={1},{2}", conParams.Address, resWidth, resHeight));
+            ans = CameraHttpClient3.PostFormText(credentialAdmin, string.Format("http://{0}/command/camera.cgi?ImageSize2={1},{2}", conParams.Address, resWidth, resHeight), string.Empty, System.Text.Encoding.ASCII);
             Logger.Info("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/command/camera.cgi?ImageSize2={1},{2}", conParams.Address, resWidth, resHeight) + Environment.NewLine + "Answer: " + ans);
         }
     }

@@ -21,7 +21,7 @@ public class Mpeg4CameraStream : Mpeg4StreamBase
         if (!subParams.IsUsingCamFrameRateSetting)
             getParams.Add("speed", subParams.LiveFrameRate.ToString());
 
-        string qs = QueryStringBuilder.CreateQueryString(getParams);
+        string qs = QueryStringHelper.BuildQueryString(getParams);
         if (string.IsNullOrEmpty(qs)) qs = "";
         return qs;
     }
@@ -29,9 +29,9 @@ public class Mpeg4CameraStream : Mpeg4StreamBase
     public Mpeg4CameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _address = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
         // "80" is used when the address has no port. A non-numeric port makes int.Parse throw.
-        controlPort = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
         _pathTail = "/mpeg4";
         _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetQueryString());
     }
@@ -53,20 +53,20 @@ public class Mpeg4CameraStream : Mpeg4StreamBase
     {
         NetworkCredential credentialAdmin = new NetworkCredential(conParams.Login, conParams.Password);
 
-        string host = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
-        int port = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        string host = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
+        int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
 
 
         //Resolution
         if (!subParams.IsUsingCamResolutionSetting)
         {
-            string res = ResolutionFormatter.ToStr(subParams.VideoResolution);
+            string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             // Only the width is kept, so "704x576" becomes "704". A string without "x" makes
             // Substring throw.
             res = res.Substring(0, res.IndexOf("x"));
 
             // The full configured address is used as is, including any port.
-            string ans = CameraHttpClient3.Post(credentialAdmin, string.Format("http://{0}/command/camera.cgi?imagesize={1},1", conParams.Address, res));
+            string ans = CameraHttpClient3.PostFormText(credentialAdmin, string.Format("http://{0}/command/camera.cgi?imagesize={1},1", conParams.Address, res), string.Empty, System.Text.Encoding.ASCII);
             Logger.Info("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/command/camera.cgi?imagesize={1},1", conParams.Address, res) + Environment.NewLine + "Answer: " + ans);
         }
     }

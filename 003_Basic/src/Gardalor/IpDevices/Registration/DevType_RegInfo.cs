@@ -346,6 +346,10 @@ namespace Gardalor.IpDevices.Registration
         Resolution = 6,
         // The ONVIF type's (006 OnvifPlugin.cs) extra parameter, twice a stream; nothing reads it: the next free value.
         DataLost = 7,
+        // The Corum type's (006 CorumPlugin.cs) settable bitrate and quality of each stream, OR'ed together (each its
+        // own bit, the next free ones after the MPEG-4 settings'); nothing reads them.
+        Bitrate = 1L << 11,
+        QualityParameter = 1L << 12,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
