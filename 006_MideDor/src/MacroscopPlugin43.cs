@@ -84,9 +84,9 @@ public class MacroscopPlugin43 : IPlugin
         DevType_RegInfo devRegInfoM765 = new DevType_RegInfo() { DeviceTypeGuid = new Guid(NvrDeviceTypeId) };
         devRegInfoM765.DevTypeModelName = ModelNames[devRegInfoM765.DeviceTypeGuid];
         devRegInfoM765.DevTypeBrandName = OinOne;
-        devRegInfoM765.Capabilities = DevType_Capabilities.RecordedMaxChannelsCount_16 |
-            DevType_Capabilities.HasMultisensorPointers |
-            DevType_Capabilities.DeviceSupportedStreamTypes;
+        devRegInfoM765.Capabilities = DevType_Capabilities.Archive |
+            DevType_Capabilities.DevType_DoHaveMultipleChannels |
+            DevType_Capabilities.MultiStream;
 
         devRegInfoM765.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -95,13 +95,13 @@ public class MacroscopPlugin43 : IPlugin
         devRegInfoM765.GetCameraService = (conParams, subParams) =>
                         {
                             CameraService cam = new CameraService(conParams, subParams);
-                            cam.StreamClasses[ChannelStreamTypes.MainStreamChannel] = typeof(NvrLiveSubStream);
-                            cam.StreamClasses[ChannelStreamTypes.OriginalStreamChannel] = typeof(NvrLiveSubStream);
+                            cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(NvrLiveSubStream);
+                            cam.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(NvrLiveSubStream);
 
                             if (subParams.Length == 2)
                             {
-                                cam.StreamClasses[ChannelStreamTypes.SubStreamChannel] = typeof(NvrLiveSubStream);
-                                cam.StreamClasses[ChannelStreamTypes.QualitySubStreamChannel] = typeof(NvrLiveSubStream);
+                                cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(NvrLiveSubStream);
+                                cam.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(NvrLiveSubStream);
                             }
 
                             return cam;
@@ -115,13 +115,13 @@ public class MacroscopPlugin43 : IPlugin
         {
             DeviceTypeGuid = new Guid(NvrDeviceTypeId),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.SingleUnicast
+            ConnectionType = NetworkConnectionTypes.Unicast
 
         };
 
         // Covers the sub stream channels even when the service has mapped only the main and
         // original channels.
-        msreg3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStreamChannel | ChannelStreamTypes.SubStreamChannel | ChannelStreamTypes.OriginalStreamChannel | ChannelStreamTypes.QualitySubStreamChannel;
+        msreg3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         host.RegisterMediaStreamInfo(msreg3);
     }
@@ -134,11 +134,11 @@ public class MacroscopPlugin43 : IPlugin
         // The argument 320 is passed to the G.711 A-law codec used for sound sent to the camera.
         devRegInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(320);
 
-        devRegInfo.Capabilities = DevType_Capabilities.RecordedMaxChannelsCount_16 |
-            DevType_Capabilities.HasAnalogPort |
-            DevType_Capabilities.HasMultisensorPointers |
-            DevType_Capabilities.HasPtzPorts |
-            DevType_Capabilities.DeviceSupportedStreamTypes;
+        devRegInfo.Capabilities = DevType_Capabilities.Archive |
+            DevType_Capabilities.Video |
+            DevType_Capabilities.DevType_DoHaveMultipleChannels |
+            DevType_Capabilities.Ptz |
+            DevType_Capabilities.MultiStream;
 
         // These are the port descriptors offered for this device type: ONVIF, the default port,
         // and a data port.
@@ -154,15 +154,15 @@ public class MacroscopPlugin43 : IPlugin
             OnvifFrameProvider cam = new OnvifFrameProvider(conParams, subParams);
             cam.PtzController = new OnvifPtzController(conParams, false);
             cam.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
-            cam.StreamClasses[ChannelStreamTypes.JpegChannel] = typeof(OnvifStreamConnection);
-            cam.StreamClasses[ChannelStreamTypes.JpegLQChannel] = typeof(OnvifStreamConnection);
-            cam.StreamClasses[ChannelStreamTypes.MainStreamChannel] = typeof(OnvifStreamConnection);
-            cam.StreamClasses[ChannelStreamTypes.OriginalStreamChannel] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(OnvifStreamConnection);
+            cam.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(OnvifStreamConnection);
 
             if (subParams.Length == 2)
             {
-                cam.StreamClasses[ChannelStreamTypes.SubStreamChannel] = typeof(OnvifStreamConnection);
-                cam.StreamClasses[ChannelStreamTypes.QualitySubStreamChannel] = typeof(OnvifStreamConnection);
+                cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(OnvifStreamConnection);
+                cam.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(OnvifStreamConnection);
             }
 
             return cam;
@@ -176,10 +176,10 @@ public class MacroscopPlugin43 : IPlugin
         {
             DeviceTypeGuid = new Guid(CamDeviceTypeId),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.SingleUnicast
+            ConnectionType = NetworkConnectionTypes.Unicast
         };
 
-        msreg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.JpegChannel | ChannelStreamTypes.JpegLQChannel | ChannelStreamTypes.MainStreamChannel | ChannelStreamTypes.SubStreamChannel | ChannelStreamTypes.OriginalStreamChannel | ChannelStreamTypes.QualitySubStreamChannel;
+        msreg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         // Two entries, each allowing brightness, contrast and saturation.
         msreg.Capabilities.SupportedExtraParameters = new[]
         {
@@ -193,10 +193,10 @@ public class MacroscopPlugin43 : IPlugin
         {
             DeviceTypeGuid = new Guid(CamDeviceTypeId),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.SingleUnicast
+            ConnectionType = NetworkConnectionTypes.Unicast
         };
 
-        msreg2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.JpegChannel | ChannelStreamTypes.JpegLQChannel | ChannelStreamTypes.MainStreamChannel | ChannelStreamTypes.SubStreamChannel | ChannelStreamTypes.OriginalStreamChannel | ChannelStreamTypes.QualitySubStreamChannel;
+        msreg2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         msreg2.Capabilities.SupportedExtraParameters = new[]
         {
@@ -210,10 +210,10 @@ public class MacroscopPlugin43 : IPlugin
         {
             DeviceTypeGuid = new Guid(CamDeviceTypeId),
             StreamFormat = VideoStreamFormats.H265,
-            ConnectionType = NetworkConnectionTypes.SingleUnicast
+            ConnectionType = NetworkConnectionTypes.Unicast
         };
 
-        msreg3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.JpegChannel | ChannelStreamTypes.JpegLQChannel | ChannelStreamTypes.MainStreamChannel | ChannelStreamTypes.SubStreamChannel | ChannelStreamTypes.OriginalStreamChannel | ChannelStreamTypes.QualitySubStreamChannel;
+        msreg3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         msreg3.Capabilities.SupportedExtraParameters = new[]
         {
            DeviceParameters.Brightness | DeviceParameters.Contrast | DeviceParameters.Saturation,

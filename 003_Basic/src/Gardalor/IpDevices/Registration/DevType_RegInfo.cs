@@ -352,6 +352,11 @@ namespace Gardalor.IpDevices.Registration
         Resolution = 6,
         // The ONVIF type's (006 OnvifPlugin.cs) extra parameter, twice a stream; nothing reads it: the next free value.
         DataLost = 7,
+        /// <summary>The picture's brightness, contrast and saturation a stream takes (006 MacroscopPlugin43, OinOne's camera,
+        /// OR'ed together: each its own bit, the next free ones; nothing reads them).</summary>
+        Brightness = 1L << 11,
+        Contrast = 1L << 12,
+        Saturation = 1L << 13,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
