@@ -356,6 +356,11 @@ namespace Gardalor.IpDevices.Registration
         // own bit, the next free ones after the MPEG-4 settings'); nothing reads them.
         Bitrate = 1L << 11,
         QualityParameter = 1L << 12,
+        /// <summary>The picture's brightness, contrast and saturation a stream takes (006 MacroscopPlugin43, OinOne's camera,
+        /// OR'ed together: each its own bit, the next free ones; nothing reads them).</summary>
+        Brightness = 1L << 13,
+        Contrast = 1L << 14,
+        Saturation = 1L << 15,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
