@@ -84,14 +84,14 @@ public class PelcoPlugin : IPlugin
         };
 
         devTypeInfo.Capabilities =
-            DevType_Capabilities.CapPresetPositionSupports |
-            DevType_Capabilities.CapPTZegarSupports |
-            DevType_Capabilities.CapPTZSupports |
-            DevType_Capabilities.StreamDecodingSupports;
+            DevType_Capabilities.PresetsSupport |
+            DevType_Capabilities.HasPtzDevice |
+            DevType_Capabilities.Ptz |
+            DevType_Capabilities.MainStreamDecodingSupported;
 
         devTypeInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
         {
-            PortDescriptors.Default80,
+            NetworkPortCatalog.DefaultPortDescriptor,
         };
 
         devTypeInfo.GetCameraService = (conParam, subParams) =>
@@ -101,7 +101,7 @@ public class PelcoPlugin : IPlugin
 
             // A new PTZ driver per camera service, so each camera keeps its own cookie and stop
             // state.
-            camServ.PTZControlService = new PelcoPtzCamera(conParam);
+            camServ.PtzController = new PelcoPtzCamera(conParam);
 
             camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(PelcoMediaStream);
             // A second sub-parameter set enables the secondary channel; any other count leaves

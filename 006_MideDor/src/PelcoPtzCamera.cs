@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.PTZ;
 using System.Net;
 using System.IO;
-using Basic.Device.Ptz;
+using Basic.Device.Ptz.Enums;
 using System.Xml.Linq;
 using System.Xml;
 
@@ -38,13 +38,13 @@ internal class PelcoPtzCamera : PtzDeviceBase
     /// Maps a caller speed in 1..100 onto the pan step values below; tilt uses its own narrower
     /// table.
     /// </summary>
-    private readonly SpeedMapper _xController = new SpeedMapper(
+    private readonly DiscreteValueMapper _xController = new DiscreteValueMapper(
         1,
         100,
         XSpeedSteps,
         true);
 
-    private readonly SpeedMapper _yController = new SpeedMapper(
+    private readonly DiscreteValueMapper _yController = new DiscreteValueMapper(
         1,
         100,
         YSpeedSteps,
@@ -55,12 +55,12 @@ internal class PelcoPtzCamera : PtzDeviceBase
     {
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        PTZFunctionOptions.ContiniousFocusSupports = PTZFunctionOptions.ManualFocusSupports = true;
-        PTZFunctionOptions.ZoomSupports = PTZFunctionOptions.ContiniousZoomSupports = true;
-        PTZFunctionOptions.HomePositionSupports = true;
-        PTZFunctionOptions.SupportedContiniousMoveDirections = PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right;
+        Capabilities.ContiniousFocusSupports = Capabilities.ManualFocusSupports = true;
+        Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = true;
+        Capabilities.HomePositionSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Up | PanTiltDirection.Down | PanTiltDirection.Left | PanTiltDirection.Right;
         // Runs at capability setup, so a camera that sets no cookie fails here rather than on its
         // first PTZ command.
         Login();
@@ -68,13 +68,13 @@ internal class PelcoPtzCamera : PtzDeviceBase
 
     private void Login()
     {
-        PsiaRequest requestIo = new PsiaRequest(ConParams, "/auth/validate");
+        RequestSettings requestIo = new RequestSettings(ConParams, "/auth/validate");
         // Credentials go form-encoded and unescaped, so a login or password containing '&' or '='
         // changes the fields the camera receives.
-        HttpReqBodyMessage bodyMessage = new HttpReqBodyMessage(string.Format("username={0}&password={1}", ConParams.Login, ConParams.Password));
-        WebRequest request = WebRequestFactory.CreateRequestPOST(requestIo);
+        WebRequestData bodyMessage = new WebRequestData(string.Format("username={0}&password={1}", ConParams.Login, ConParams.Password));
+        WebRequest request = WebRequestFactory.CreatePostRequest(requestIo);
         Dictionary<string, string> iprespAny = new Dictionary<string, string>();
-        HttpTransport.Post(request, bodyMessage, iprespAny);
+        CgiExecutor.ExecuteText(request, bodyMessage, iprespAny);
         // Without the cookie every later command would go out unauthenticated, so a missing header
         // is treated as a failed login.
         if (!iprespAny.ContainsKey("Set-Cookie"))
@@ -98,14 +98,14 @@ internal class PelcoPtzCamera : PtzDeviceBase
 
     public override void ContiniousZoomIn(int speed)
     {
-        string soppBody = GenerateSoppString(PtzAction.TeleContinius);
+        string soppBody = GenerateSoppString(PtzAction.ZoomIn);
 
         SendZoomCommand(LensPath, soppBody);
     }
 
     public override void ContiniousZoomOut(int speed)
     {
-        string soppBody = GenerateSoppString(PtzAction.WideContinius);
+        string soppBody = GenerateSoppString(PtzAction.ZoomOut);
 
         SendZoomCommand(LensPath, soppBody);
     }
@@ -139,23 +139,23 @@ internal class PelcoPtzCamera : PtzDeviceBase
     /// </summary>
     public override void ContiniousMove(int speedX, int speedY)
     {
-        var currentDirection = DirectionResolver.Move(speedX, speedY);
+        var currentDirection = PtzCommandHelper.GetMoveDirection(speedX, speedY);
 
         if (currentDirection == PtzMoveDirection.Right)
         {
-            SendMoveCommand(PtzAction.Right, speedX);
+            SendMoveCommand(PtzAction.MoveRight, speedX);
         }
         else if (currentDirection == PtzMoveDirection.Left)
         {
-            SendMoveCommand(PtzAction.Left, speedX);
+            SendMoveCommand(PtzAction.MoveLeft, speedX);
         }
         else if (currentDirection == PtzMoveDirection.Up)
         {
-            SendMoveCommand(PtzAction.Up, speedY);
+            SendMoveCommand(PtzAction.MoveUp, speedY);
         }
         else if (currentDirection == PtzMoveDirection.Down)
         {
-            SendMoveCommand(PtzAction.Down, speedY);
+            SendMoveCommand(PtzAction.MoveDown, speedY);
         }
     }
     private void SendMoveCommand(PtzAction action, int speed)
@@ -169,7 +169,7 @@ internal class PelcoPtzCamera : PtzDeviceBase
         SendZoomCommand(ScriptPath, body);
     }
 
-    public override void GoToHomePosition()
+    public override void MoveToHome()
     {
         // Index 29 runs script PRESET30, which serves as the home position.
         SetPresetPosition(29);
@@ -181,13 +181,13 @@ internal class PelcoPtzCamera : PtzDeviceBase
     private void SendZoomCommand(string responPath, string soppBody)
     {
 
-        PsiaRequest RequestIo = new PsiaRequest(ConParams, responPath);
-        RequestIo.AddCookies(_cookiesStorage);
+        RequestSettings RequestIo = new RequestSettings(ConParams, responPath);
+        RequestIo.SetCookie(_cookiesStorage);
 
-        HttpReqBodyMessage binaryPostRequ = new HttpReqBodyMessage(soppBody);
-        binaryPostRequ.SetContentType(_contentType);
+        WebRequestData binaryPostRequ = new WebRequestData(soppBody);
+        binaryPostRequ.ContentType = _contentType;
 
-        HttpHelper2.Post(HttpTransport, RequestIo, binaryPostRequ);
+        CgiExecutor.ExecuteText(WebRequestFactory.CreatePostRequest(RequestIo), binaryPostRequ);
     }
 
     /// <summary>
@@ -199,11 +199,11 @@ internal class PelcoPtzCamera : PtzDeviceBase
         string firstStep = "";
         string innerElement = "";
         int direction = 0;
-        if (action == PtzAction.TeleContinius || action == PtzAction.WideContinius)
+        if (action == PtzAction.ZoomIn || action == PtzAction.ZoomOut)
         {
             firstStep = "Zoom";
             innerElement = "inOut";
-            direction = action == PtzAction.WideContinius ? 1 : 2;
+            direction = action == PtzAction.ZoomOut ? 1 : 2;
         }
         else if (action == PtzAction.FocusFar || action == PtzAction.FocusNear)
         {
@@ -228,19 +228,19 @@ internal class PelcoPtzCamera : PtzDeviceBase
         string innerElement = "";
 
         int direction;
-        if (action == PtzAction.Left || action == PtzAction.Right)
+        if (action == PtzAction.MoveLeft || action == PtzAction.MoveRight)
         {
-            direction = _xController.GetValueForMicrocontroller(speed);
+            direction = _xController.MapInputToValue(speed);
         }
         else
         {
-            direction = _yController.GetValueForMicrocontroller(speed);
+            direction = _yController.MapInputToValue(speed);
         }
-        if (action == PtzAction.Left || action == PtzAction.Right)
+        if (action == PtzAction.MoveLeft || action == PtzAction.MoveRight)
         {
             innerElement = "x";
         }
-        else if (action == PtzAction.Down || action == PtzAction.Up)
+        else if (action == PtzAction.MoveDown || action == PtzAction.MoveUp)
         {
             innerElement = "y";
         }

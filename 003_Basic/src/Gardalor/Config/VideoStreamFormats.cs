@@ -46,5 +46,8 @@ namespace Gardalor.Config
         /// <summary>H.264 from an ATSP source (006 DeviceCapabilitiesProvider.2.cs tells it from plain H.264: its streams
         /// are asked on the pull-point connection too); nothing fixes its number.</summary>
         H264_30fromAtsp,
+        /// <summary>An MPEG-2 transport stream (006 PelcoPlugin's and ThreeDEyesPlugin.2's media streams); nothing fixes its
+        /// number.</summary>
+        Mpeg2TransportStream,
     }
 }

@@ -316,6 +316,8 @@ namespace Gardalor.IpDevices.Registration
         Axis = 1 << 10,
         /// <summary>Found through WS-Discovery (006 PsiaCameraPlugin's media streams; nothing reads it or fixes a bit: bit 11).</summary>
         DiscoveryWS = 1 << 11,
+        /// <summary>The device's own connection (006 PelcoPlugin's media streams; nothing reads it or fixes a bit: bit 13).</summary>
+        Native = 1 << 13,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
