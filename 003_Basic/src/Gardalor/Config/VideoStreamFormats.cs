@@ -49,5 +49,8 @@ namespace Gardalor.Config
         /// <summary>MPEG-4 as the ISO standard's stream, told apart from MPEG4 (006 OnvifPlugin.cs registers both); nothing
         /// fixes its number.</summary>
         MPEG4_ISO,
+        /// <summary>An MPEG-2 transport stream (006 PelcoPlugin's and ThreeDEyesPlugin.2's media streams); nothing fixes its
+        /// number.</summary>
+        Mpeg2TransportStream,
     }
 }

@@ -330,6 +330,8 @@ namespace Gardalor.IpDevices.Registration
         Omny = 1 << 18,
         /// <summary>Over the device's own TCP connection (006 GallaDorPlugin's SimpleIP streams; nothing reads it or fixes a bit: bit 23).</summary>
         CustomTCP = 1 << 23,
+        /// <summary>The device's own connection (006 PelcoPlugin's media streams; nothing reads it or fixes a bit: bit 19).</summary>
+        Native = 1 << 19,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
