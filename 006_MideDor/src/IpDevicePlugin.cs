@@ -50,19 +50,19 @@ public class IpDevicePlugin : IPlugin
         c.DeviceTypeGuid = e;
         c.DevTypeModelName = ModelNames[e];
         c.DevTypeBrandName = "Iptronic";
-        c.Capabilities = DevType_Capabilities.GetCameraService | DevType_Capabilities.GetFrameUpdating | DevType_Capabilities.GetDateTime;
+        c.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Video | DevType_Capabilities.GetCameraParamsMethodImplemented;
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         c.GetCameraService = (conParam, subParams) =>
         {
             CameraService x = new CameraService(conParam, subParams);
             x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspLiveStream);
-            x.SubStreamTypes[ChannelStreamTypes.SmallFrames] = typeof(RtspLiveStream);
+            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspLiveStream);
             // The Additional and MicroframesForDetection streams are mapped only when two
             // sub-stream parameter sets are passed. With one set, only Main and SmallFrames exist.
             if (subParams.Length == 2)
             {
-                x.SubStreamTypes[ChannelStreamTypes.Additional] = typeof(RtspLiveStream);
-                x.SubStreamTypes[ChannelStreamTypes.MicroframesForDetection] = typeof(RtspLiveStream);
+                x.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspLiveStream);
+                x.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspLiveStream);
             }
             return x;
         };
@@ -71,11 +71,11 @@ public class IpDevicePlugin : IPlugin
         // Entry 4 below is a second, otherwise identical registration.
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)3 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
+            SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
         });
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, e, new VideoStreamFormats[] { (VideoStreamFormats)4 }, (NetworkConnectionTypes)5, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
+            SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
         });
     }
 
@@ -91,19 +91,19 @@ public class IpDevicePlugin : IPlugin
         };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = "Iptronic";
-        c.Capabilities = DevType_Capabilities.GetCameraService | DevType_Capabilities.GetFrameUpdating | DevType_Capabilities.GetDateTime;
+        c.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Video | DevType_Capabilities.GetCameraParamsMethodImplemented;
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         c.GetCameraService = (conParam, subParams) =>
         {
             CameraService x = new CameraService(conParam, subParams);
             x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
-            x.SubStreamTypes[ChannelStreamTypes.SmallFrames] = typeof(AkSubStream);
+            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
             // The second stream pair is mapped only when two sub-stream parameter sets are
             // supplied.
             if (subParams.Length == 2)
             {
-                x.SubStreamTypes[ChannelStreamTypes.Additional] = typeof(AkSubStream);
-                x.SubStreamTypes[ChannelStreamTypes.MicroframesForDetection] = typeof(AkSubStream);
+                x.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
+                x.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
             }
             return x;
         };
@@ -113,7 +113,7 @@ public class IpDevicePlugin : IPlugin
             new VideoStreamFormats[] { (VideoStreamFormats)1, (VideoStreamFormats)3, (VideoStreamFormats)4 },
             (NetworkConnectionTypes)5, new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | ChannelStreamTypes.MicroframesForDetection
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
             });
     }
 
@@ -150,22 +150,22 @@ public class IpDevicePlugin : IPlugin
         };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = "Iptronic";
-        c.Capabilities = DevType_Capabilities.GetCameraService | DevType_Capabilities.GetFrameUpdating | DevType_Capabilities.GetDateTime | (DevType_Capabilities)0x2008;
+        c.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Video | DevType_Capabilities.GetCameraParamsMethodImplemented | (DevType_Capabilities)0x2008;
         // Unlike the other models, this one exposes the detection port from CaldabexPlugin instead of
         // the default port.
-        c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { CaldabexPlugin.CaldabexDetectionPort };
+        c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { CaldabexAlertPlugin.CaldabexPortDescriptor };
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
             CameraService x = new CameraService(conParam, subParams);
             // Stream type 32 carries detection events. It must match the (ChannelStreamTypes)32
             // flag in the media stream registration below.
-            x.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
+            x.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
             x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
-            x.SubStreamTypes[ChannelStreamTypes.SmallFrames] = typeof(FrameStreamProvider);
+            x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
             if (subParams.Length == 2)
             {
-                x.SubStreamTypes[ChannelStreamTypes.Additional] = typeof(FrameStreamProvider);
-                x.SubStreamTypes[ChannelStreamTypes.MicroframesForDetection] = typeof(FrameStreamProvider);
+                x.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(FrameStreamProvider);
+                x.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(FrameStreamProvider);
             }
             return x;
         };
@@ -173,7 +173,7 @@ public class IpDevicePlugin : IPlugin
 
         // Registered directly over RTSP, with one format and the detection stream type in place of
         // MicroframesForDetection.
-        MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(){DeviceTypeGuid = new Guid(IpcModelGuid), StreamFormat = (VideoStreamFormats)3, ConnectionType = NetworkConnectionTypes.Rtsp, Capabilities = { SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.Additional | ChannelStreamTypes.SmallFrames | (ChannelStreamTypes)32) }};
+        MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(){DeviceTypeGuid = new Guid(IpcModelGuid), StreamFormat = (VideoStreamFormats)3, ConnectionType = NetworkConnectionTypes.Rtsp, Capabilities = { SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | (ChannelStreamTypes)32) }};
         b.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }
 }

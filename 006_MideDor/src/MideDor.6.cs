@@ -54,9 +54,9 @@ internal class DvripClient
 		}
 	}
 
-	private readonly StructureSerializer<RawFrameHeader> HeaderSerializer = new StructureSerializer<RawFrameHeader>();
+	private readonly StructureSerializer<CameraRawFrameHeader> HeaderSerializer = new StructureSerializer<CameraRawFrameHeader>();
 
-	protected readonly StructureDeserializer<RawFrameHeader> HeaderDeserializer = new StructureDeserializer<RawFrameHeader>();
+	protected readonly StructureDeserializer<CameraRawFrameHeader> HeaderDeserializer = new StructureDeserializer<CameraRawFrameHeader>();
 
 	private readonly Regex RetCodeRegex = new Regex("Ret.*?(?<retCode>\\d+)");
 
@@ -91,10 +91,10 @@ internal class DvripClient
 
 	protected ByteDataChunk BuildPacket(int command, string payload)
 	{
-		RawFrameHeader header;
+		CameraRawFrameHeader header;
 		header.ValueA = 0xff;
 		header.ValueB = SessionId;
-		header.ValueC = 0u;
+		header.ValueC = 0;
 		header.ShortA = 0;
 		header.ShortB = (ushort)command;
 		byte[] payloadBytes = Encoding.ASCII.GetBytes(payload);
@@ -114,13 +114,13 @@ internal class DvripClient
 
 	public void SendCommand(int command, string payload)
 	{
-		StreamHelper.WriteChunk(Connection, BuildPacket(command, payload));
+		StreamHelper.WriteBytes(Connection, BuildPacket(command, payload));
 	}
 
 	public string ReadResponse()
 	{
-		StreamHelper.ReadExactly(Connection, PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
-		RawFrameHeader header = HeaderDeserializer.Deserialize(PacketBuffer);
+		StreamHelper.ReadFully(Connection, PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
+		CameraRawFrameHeader header = HeaderDeserializer.Deserialize(PacketBuffer);
 		// Replies must start with 0x1ff, while requests are sent with 0xff; any other value means
 		// the stream is out of step.
 		if (header.ValueA != 0x1ff)
@@ -138,7 +138,7 @@ internal class DvripClient
 		{
 			PacketBuffer = new byte[header.ValueD];
 		}
-		StreamHelper.ReadExactly(Connection, PacketBuffer, 0, header.ValueD);
+		StreamHelper.ReadFully(Connection, PacketBuffer, 0, header.ValueD);
 		string response = Encoding.ASCII.GetString(PacketBuffer, 0, header.ValueD);
 		ValidateResponse(response);
 		return response;

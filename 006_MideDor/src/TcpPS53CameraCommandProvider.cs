@@ -57,10 +57,10 @@ internal class HeaderReader : DvripClient
     }
     public String ReadAsciiResponse(Int32 a)
     {
-        RawFrameHeader head;
+        CameraRawFrameHeader head;
         do
         {
-            StreamHelper.ReadExactly(this.Connection, this.PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
+            StreamHelper.ReadFully(this.Connection, this.PacketBuffer, 0, HeaderDeserializer.UnmanagedSize);
             head = HeaderDeserializer.Deserialize(this.PacketBuffer);
         } while (head.ShortB != a);
 
@@ -77,9 +77,15 @@ internal class HeaderReader : DvripClient
             this.PacketBuffer = new Byte[head.ValueD];
         }
 
-        StreamHelper.ReadExactly(this.Connection, this.PacketBuffer, 0, head.ValueD);
+        StreamHelper.ReadFully(this.Connection, this.PacketBuffer, 0, head.ValueD);
         string str = Encoding.ASCII.GetString(this.PacketBuffer, 0, head.ValueD);
         AddMessageToLog(str);
         return str;
+    }
+
+    // Named by ReadAsciiResponse, declared nowhere: the device's answer goes to the debug log.
+    private static void AddMessageToLog(String message)
+    {
+        LogFacade.LogDebugMessage(message);
     }
 }

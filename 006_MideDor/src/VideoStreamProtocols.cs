@@ -6,6 +6,7 @@ using Basic.Data;
 using Basic.Exceptions;
 using Basic.Parsing.TransportLevel;
 using Basic.Parsing.TransportLevel.Custom;
+using Basic.Utils.Structure;
 using System;
 using System.Net.Sockets;
 using System.Threading;
@@ -31,7 +32,7 @@ internal class FrameStreamProvider
 
     protected VideoStreamDecoder VideoSource;
     protected AudioFrameDispatcher SoundSource;
-    protected RawVideoFrameProvider Connection;
+    protected DvripSession Connection;
     protected FrameType? CurrentFrameType;
 
     private readonly VideoCodec2 FrameValidator;
@@ -47,13 +48,13 @@ internal class FrameStreamProvider
     public FrameStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
       : base(conParams, subParams)
     {
-        Boolean validation = UseNalUnitValidation("usenalunitvalidation", false);
-        FrameValidator = new NalUnitValidator(validation);
+        Boolean validation = GetAdditionalParam("usenalunitvalidation", false);
+        FrameValidator = new H264VideoCodec(validation);
     }
     public FrameStreamProvider(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams)
       : base(conParams, archiveSubParams)
     {
-        FrameValidator = new NalUnitValidator(false);
+        FrameValidator = new H264VideoCodec(false);
     }
 
     #endregion
@@ -70,7 +71,7 @@ internal class FrameStreamProvider
 
     protected virtual void CreateStream()
     {
-        this.Connection = new RawVideoFrameProvider(ConParams, SubParams);
+        this.Connection = new DvripSession(ConParams, SubParams);
     }
 
     protected override void ClearSources()
@@ -95,19 +96,20 @@ internal class FrameStreamProvider
         if (this.conParams.IsSoundOn == true)
         {
             SoundSource = new AudioFrameDispatcher(memoryManager);
-            SoundSource.RawSoundFrameExtracted += new Action<RawSoundFrame>(sp_RawSoundFrameExtracted);
+            SoundSource.FrameReceived += new Action<RawSoundFrame>(sp_RawSoundFrameExtracted);
         }
 
-        var tr = ServiceLocator.Resolve<HeaderChannel>(FrameReader);
-        tr.HeaderHandler += new ChunkHandler(OnHeaderReceived);
+        var tr = new SingleParser();
+        ((IParser)tr).InitializeParameters(frameSource);
+        tr.PacketHandler += new PacketHandler(OnHeaderReceived);
 
-        tr.Receive<CustomHeader>(token);
+        tr.ProcessPackets<CustomHeader>(token);
     }
 
     protected virtual void CreateVideoSource()
     {
         VideoSource = new VideoStreamDecoder(memoryManager);
-        VideoSource.GotFrame += new Action<RawVideoFrame>(tr_GotFrame);
+        VideoSource.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(tr_GotFrame);
     }
 
     protected bool CheckSequence(Int32 cnt)
@@ -345,13 +347,13 @@ internal class FrameStreamProvider
         var tmpBuf = this.PendingBytes.GetTmpBuf();
         if (this.CurrentFrameType == FrameType.IFrame || this.CurrentFrameType == FrameType.PFrame)
         {
-            this.VideoSource.AddFrame(tmpBuf, true, FrameValidator);
+            this.VideoSource.Submit(tmpBuf, true, FrameValidator);
         }
         else if (this.conParams.IsSoundOn)
         {
             if (this.CurrentFrameType == FrameType.G711Frame)
             {
-                this.SoundSource.AddPacket(tmpBuf, this.SoundCodec);
+                this.SoundSource.PushPayload(tmpBuf, this.SoundCodec);
             }
         }
     }
@@ -360,13 +362,30 @@ internal class FrameStreamProvider
     {
         CurrentFrameType = null;
         this.PendingBytes.Clear();
-        this.VideoSource.Clear();
+        this.VideoSource.Flush();
     }
 
     private void DiscardFrame(ByteDataChunk data)
     {
         BadFrame();
         SkipToSync(data, data.BeginOffset + SyncPattern.Length);
+    }
+
+    // Named by the class, declared nowhere: the handlers of the decoders' frames and the reconnect on a lost packet
+    // (the connection closes, so the next read or keep-alive fails and the base reconnects).
+    private void tr_GotFrame(Gardalor.Frames.Video.RawVideoFrame frame)
+    {
+        PushFrame(frame);
+    }
+
+    private void sp_RawSoundFrameExtracted(RawSoundFrame frame)
+    {
+        PushSoundFrame(frame);
+    }
+
+    private void ReConnect()
+    {
+        this.Connection.Close();
     }
 
     private static void SkipToSync(ByteDataChunk data, Int32 newOffset)
@@ -399,7 +418,7 @@ internal class CustomHeader
 {
     #region Fields
 
-    private readonly StructureDeserializer<RawFrameHeader> parser = new StructureDeserializer<RawFrameHeader>();
+    private readonly StructureDeserializer<CameraRawFrameHeader> parser = new StructureDeserializer<CameraRawFrameHeader>();
 
     private Boolean _IsColored;
     private Int32 _FrameCounter;

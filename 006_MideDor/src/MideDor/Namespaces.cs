@@ -255,3 +255,16 @@ namespace Novus { }
 namespace RussianLanguage { }
 namespace South.DCOctopus { }
 namespace StreamHelpers { }
+namespace Gardalor.Composition { }
+namespace Gardalor.IpDevices.Deletable { }
+namespace Gardalor.IpDevices.ExtensionProviders { }
+namespace Gardalor.IpDevices.Helpers { }
+namespace Gardalor.Journals.Entries { }
+namespace Basic.EntryActions { }
+namespace Basic.FileProxying { }
+namespace Basic.ListControls { }
+namespace Basic.ListViews { }
+namespace Basic.NumericConverters { }
+namespace Basic.XmlRepresentation { }
+namespace Basic.Serialization.Binary { }
+namespace Basic.Delegation { }
