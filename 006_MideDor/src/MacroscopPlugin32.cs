@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Gardalor.RealTimeFrameProviding;
+using Gardalor.IpDevices.Registration;
+using OdisStreamProvider = RtspStreamProviderPrimary;
+using OdisWdrStreamProvider = RtspStreamProviderPrimary;
 
 /// <summary>
 /// Plugin that registers three ODIS camera models with the host. Model names are set up once per
@@ -69,7 +72,7 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
     static MacroscopPlugin32()
     {
         // Port 5000 appears in both numeric arguments, over TCP, typed as a high-speed dome port.
-        PtzPortDescriptor = new Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor(5000, 5000, "PtzPortName", "PtzPortComment", Gardalor.IpDevices.NetworkPorts.NetworkPortType.HighSpeedDome, System.Net.Sockets.ProtocolType.Tcp);
+        PtzPortDescriptor = new Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor(5000, 5000, "PtzPortName", "PtzPortComment", Gardalor.IpDevices.NetworkPorts.NetworkPortType.Control, System.Net.Sockets.ProtocolType.Tcp);
 
         ModelNames = new Dictionary<Guid, string>();
 
@@ -116,10 +119,10 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
         // model.
         regInfo.Capabilities =
           Gardalor.IpDevices.Registration.DevType_Capabilities.HttpAddressable |
-          Gardalor.IpDevices.Registration.DevType_Capabilities.CanHaveLocalChannelNumbersChanged |
-          Gardalor.IpDevices.Registration.DevType_Capabilities.CanBwStreams |
-          Gardalor.IpDevices.Registration.DevType_Capabilities.IOControllable |
-          Gardalor.IpDevices.Registration.DevType_Capabilities.Ptzable;
+          Gardalor.IpDevices.Registration.DevType_Capabilities.LocalChannelNumbersQueryable |
+          Gardalor.IpDevices.Registration.DevType_Capabilities.MultiStream |
+          Gardalor.IpDevices.Registration.DevType_Capabilities.DigitalInputs | Gardalor.IpDevices.Registration.DevType_Capabilities.DigitalOutputs |
+          Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz;
 
         // Called per camera connection. If subParams is null, the Length check throws.
         regInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
@@ -129,13 +132,13 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
             // in SupportedStreamTypes to match, so keep the two in step.
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OdisWdrStreamProvider);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryH264] = typeof(OdisWdrStreamProvider);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream] = typeof(OdisWdrStreamProvider);
             // Secondary and SecondaryH264 get a provider only when exactly two substream parameter
             // sets arrive. With one, or with three or more, only the primary streams are mapped.
             if (subParams.Length == 2)
             {
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Secondary] = typeof(OdisWdrStreamProvider);
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryH264] = typeof(OdisWdrStreamProvider);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream] = typeof(OdisWdrStreamProvider);
             }
             return service;
         };
@@ -146,11 +149,11 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
         Gardalor.IpDevices.Registration.MediaStream_RegInfo msRegInfoMpeg = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(WdrModelGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG,
-            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Multicast,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.RTSP,
             Capabilities =
             {
-                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AllSubstreamsMask | Gardalor.IpDevices.ChannelStreamTypes.IO,
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream | Gardalor.IpDevices.ChannelStreamTypes.Secondary | Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream) | Gardalor.IpDevices.ChannelStreamTypes.IO,
                 SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2],
                 SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2]
             },
@@ -160,10 +163,10 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
         {
             DeviceTypeGuid = new Guid(WdrModelGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Multicast,
+            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.RTSP,
             Capabilities =
             {
-                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AllSubstreamsMask | Gardalor.IpDevices.ChannelStreamTypes.IO,
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream | Gardalor.IpDevices.ChannelStreamTypes.Secondary | Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream) | Gardalor.IpDevices.ChannelStreamTypes.IO,
                 SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2],
                 SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2]
             },
@@ -187,23 +190,23 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
 
         regInfo.Capabilities =
           Gardalor.IpDevices.Registration.DevType_Capabilities.HttpAddressable |
-              Gardalor.IpDevices.Registration.DevType_Capabilities.Motable |
+              Gardalor.IpDevices.Registration.DevType_Capabilities.MotionDetection |
               Gardalor.IpDevices.Registration.DevType_Capabilities.LocalChannelNumbersQueryable |
-              Gardalor.IpDevices.Registration.DevType_Capabilities.BIPBackTalkSpeaker;
+              Gardalor.IpDevices.Registration.DevType_Capabilities.OutputSound;
 
         // Combined with the flags above, this gives the same value as listing Ptzable among them.
         regInfo.Capabilities |=
-            Gardalor.IpDevices.Registration.DevType_Capabilities.Ptzable;
+            Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz;
 
         regInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
         {
             var service = new CameraService(conParam, subParams);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OdisStreamProvider);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryH264] = typeof(OdisStreamProvider);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream] = typeof(OdisStreamProvider);
             if (subParams.Length == 2)
             {
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Secondary] = typeof(OdisStreamProvider);
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryH264] = typeof(OdisStreamProvider);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream] = typeof(OdisStreamProvider);
             }
             return service;
         };
@@ -213,11 +216,11 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
         Gardalor.IpDevices.Registration.MediaStream_RegInfo msRegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(PtzModelGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG,
-            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Multicast,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.RTSP,
             Capabilities =
             {
-                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AllSubstreamsMask,
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream | Gardalor.IpDevices.ChannelStreamTypes.Secondary | Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream),
                 SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2],
                 SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2]
             },
@@ -237,9 +240,9 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
 
         regInfo.Capabilities =
             Gardalor.IpDevices.Registration.DevType_Capabilities.HttpAddressable |
-            Gardalor.IpDevices.Registration.DevType_Capabilities.Motable |
+            Gardalor.IpDevices.Registration.DevType_Capabilities.MotionDetection |
             Gardalor.IpDevices.Registration.DevType_Capabilities.LocalChannelNumbersQueryable |
-            Gardalor.IpDevices.Registration.DevType_Capabilities.BIPBackTalkSpeaker;
+            Gardalor.IpDevices.Registration.DevType_Capabilities.OutputSound;
 
         regInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>()
           { NetworkPortCatalog.DefaultPortDescriptor};
@@ -248,11 +251,11 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
         {
             var service = new CameraService(conParam, subParams);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OdisStreamProvider);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryH264] = typeof(OdisStreamProvider);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream] = typeof(OdisStreamProvider);
             if (subParams.Length == 2)
             {
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Secondary] = typeof(OdisStreamProvider);
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryH264] = typeof(OdisStreamProvider);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream] = typeof(OdisStreamProvider);
             }
             return service;
         };
@@ -264,9 +267,9 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
         Gardalor.IpDevices.Registration.MediaStream_RegInfo msRegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(BulletModelGuid),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG,
-            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Multicast,
-            Capabilities = { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.AllSubstreamsMask },
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.RTSP,
+            Capabilities = { SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream | Gardalor.IpDevices.ChannelStreamTypes.Secondary | Gardalor.IpDevices.ChannelStreamTypes.SecondaryStream) },
         };
         host.RegisterMediaStreamInfo(msRegInfo);
     }
