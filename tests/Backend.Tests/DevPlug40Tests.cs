@@ -74,7 +74,7 @@ namespace Backend.Tests
         }
 
         // The WDR type's IO stream: with input processing on it counts the camera's inputs, asks their states and reports
-        // each (numbered from 0 in the answer's order) as the server's input signal.
+        // each (numbered from 0 in the answer's order, from 1 as the server's inputs) as the server's input signal.
         [Fact]
         public void AlarmStreamReportsTheCamerasInputStates()
         {
@@ -102,7 +102,7 @@ namespace Backend.Tests
                     Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 1; }, 10000), string.Join("|", requests));
                     lock (events)
                     {
-                        Assert.Equal(new[] { "0:0", "1:1" }, events.Take(2).Select(e => e.InputNumber + ":" + e.Level));
+                        Assert.Equal(new[] { "1:0", "2:1" }, events.Take(2).Select(e => e.InputNumber + ":" + e.Level));
                     }
                 }
                 finally
