@@ -7,9 +7,9 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
-// The IPSXME type's drivers are the Spectra's on the same Omny web interface (its PHPSESSID login): the PTZ driver
-// PtzDriverIp and the /jpeg stream MjpegVideoStream.
-using PtzDriverIpSxme = PtzDriverIp;
+// The IPSXME type's PTZ driver is that model's PelcoPtzCamera; its stream the Spectra's on the same Omny web interface
+// (its PHPSESSID login): the /jpeg stream MjpegVideoStream.
+using PtzDriverIpSxme = PelcoPtzCamera;
 using IpSxmeStream = MjpegVideoStream;
 
 /// <summary>

@@ -16,55 +16,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug27, session 21): the Pelco IPSXME036-2X plug-in (PelcoPlugin) loaded by the server's
-    // plug-in host: its type with the three formats, a channel streaming through PelcoMediaStream (written on RTSP) from
-    // DevicePluginChannelTests' RTSP camera on 127.0.0.1, and its PTZ driver PelcoPtzCamera against a stand-in camera.
+    // Issues 29-31, 24 (part devPlug27, session 21): the Pelco IPSXME036-2X type (registered by PelcoSpectraPlugin, the
+    // fuller version of the out PelcoPlugin.cs) and its PTZ driver PelcoPtzCamera against a stand-in camera.
     [Collection("LogFacade.LogManager")]
     public class DevPlug27Tests
     {
         private static readonly Guid Pelco = new Guid("EE64574C-CB30-4BCC-993B-7014AE3EB09D");
-
-        [Fact]
-        public void PelcoChannelStreamsTheCamerasMpeg4ThroughPelcoMediaStream()
-        {
-            var registry = PluginFactory.GetDeviceRegistry();
-            Assert.Equal("Pelco IPSXME036-2X", registry.DevTypes[Pelco].DevTypeBrandName + " " + registry.DevTypes[Pelco].DevTypeModelName);
-            Assert.Equal(new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4, VideoStreamFormats.Mpeg2TransportStream },
-                registry.RtfrReferences[Pelco].Keys.OrderBy(f => f).ToArray());
-
-            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
-                "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001200086C4;\r\na=control:trackID=1\r\n";
-            var requests = new List<string>();
-            var camera = DevicePluginChannelTests.RtspCamera(sdp, new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 }, requests);
-            var chDef = new SecChannel
-            {
-                Id = Guid.NewGuid(), Name = "pelco", DevTypeId = Pelco, Ip = "127.0.0.1", Login = "admin", Password = "admin",
-                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 },
-                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
-            };
-            IpDevicesCommon.SystemStarted = true;
-            var cameraService = registry.ConstructCameraService(chDef);
-            var frames = new List<NewRawFrameEventArgs>();
-            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
-            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
-            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
-            try
-            {
-                Assert.IsType<PelcoMediaStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
-                lock (frames)
-                {
-                    Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
-                    Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0].Frame);
-                }
-                lock (requests) Assert.Contains("/stream1 ", requests.First(r => r.StartsWith("DESCRIBE")));
-            }
-            finally
-            {
-                LiveStreamStop.Await(cameraService.Release, driver);
-                camera.Stop();
-            }
-        }
 
         // A stand-in camera's HTTP API: notes "path|Cookie|body" of each request (one a connection); /auth/validate sets
         // the session cookie.
