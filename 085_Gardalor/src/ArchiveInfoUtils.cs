@@ -7,7 +7,7 @@ internal class ArchiveInfoUtils
     /// </summary>
     public static bool IsNoSearchType(SearchTypes archiveSearchType)
     {
-        return archiveSearchType == SearchTypes.PrevRecord || archiveSearchType == SearchTypes.NextRecord;
+        return archiveSearchType == SearchTypes.Nearest || archiveSearchType == SearchTypes.NextRecord;
     }
     public static bool IsOutOfRange(FileAccessEvent fileEvent, DateTime localPosition, SearchTypes archiveSearchType)
     {

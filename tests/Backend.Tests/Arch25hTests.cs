@@ -251,6 +251,16 @@ namespace Backend.Tests
                         Assert.Equal(new[] { Start.AddSeconds(2), Start.AddSeconds(3) }, read.Select(f => f.Chunk.TimeStamp));
                     }
 
+                    // Sought nearest (a client's seek: 055's reader, 065's and 081's readers ask Nearest): the frame
+                    // nearest to the time on either side, also at the stretch's first frame, which has none before it.
+                    foreach (var sought in new[] { Tuple.Create(3.8, 4), Tuple.Create(0.0, 0) })
+                        using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start.AddSeconds(sought.Item1), SearchTypes.Nearest), source.Description))
+                        {
+                            MediaStreamStatuses status;
+                            var read = frames.Read(new ReadParams { FramesCount = 1, ReadForvard = true }, out status);
+                            Assert.Equal(Start.AddSeconds(sought.Item2), Assert.Single(read).Chunk.TimeStamp);
+                        }
+
                     // Sought after the stretch: no file holds the time, no reader is opened and nothing is read.
                     var opened = source.ReadersOpened;
                     using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start.AddSeconds(30), SearchTypes.AfterOrEqual), source.Description))
