@@ -6,6 +6,7 @@ using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
+using LG_RtspProcessingHandler = VH_RealTimeFrameProviding_dH265;
 
 
 

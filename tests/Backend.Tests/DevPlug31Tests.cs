@@ -209,7 +209,7 @@ namespace Backend.Tests
             }
         }
 
-        // The 30A0801's RTSP type (LG_RtspProcessingHandler, written) with the camera's profiles in use plays
+        // The 30A0801's RTSP type (LG_RtspProcessingHandler = the L-series handler VH_RealTimeFrameProviding_dH265) with the camera's profiles in use plays
         // /Master-0?profile=Master-0 on the RTSP port the camera's SOAP service gives (GetRTSPPort).
         [Fact]
         public void NavigardRtspChannelPlaysTheMasterProfileOnThePortTheSoapServiceGives()
@@ -228,7 +228,7 @@ namespace Backend.Tests
                     Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
                     ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo>(),
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.Mjpeg, IsUsingCamProfileSetting = true }
-                }, typeof(LG_RtspProcessingHandler), rtspRequests, typeof(Gardalor.Frames.Video.RawMJPEGFrame));
+                }, typeof(VH_RealTimeFrameProviding_dH265), rtspRequests, typeof(Gardalor.Frames.Video.RawMJPEGFrame));
             }
             finally
             {
