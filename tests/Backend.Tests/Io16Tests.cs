@@ -30,9 +30,11 @@ namespace Backend.Tests
             return Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType(typeName, true), args);
         }
 
+        // The request lines, read as HTTP/1.1: Mono keeps a host:port's ServicePoint, which sends HTTP/1.0 after an earlier
+        // test's stand-in on a port the system gave out again answered 1.0 (seen once in CI).
         private static string[] Lines(List<string> requests)
         {
-            lock (requests) return requests.Select(r => Uri.UnescapeDataString(r.Split('\r')[0])).ToArray();
+            lock (requests) return requests.Select(r => Uri.UnescapeDataString(r.Split('\r')[0]).Replace(" HTTP/1.0", " HTTP/1.1")).ToArray();
         }
 
         // AlarmOutputsController: the output count is the number of Type=Alarmout entries of io.cgi; output 0 is switched
