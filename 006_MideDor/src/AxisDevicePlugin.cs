@@ -16,6 +16,14 @@ using MideDor.DevCon.Axis.Discovery;
 using MideDor.DevCon.Axis.Models.Axis_2xxCam.IO;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.IO;
+// The Axis drivers this plug-in names, as built (README, part devPlug47): the fragment list (list.cgi), the regex
+// verificator, the H.264 stream over RTSP, the camera's sound (receive.cgi), the lens (opticssetup.cgi).
+using ArchiveFragmentLister = AxisArchiveProvider;
+using AxisRegexDeviceVerificator = RegexVerificator;
+using AxisSoundStream = CameraStreaming.AxisRtspSubStream;
+using AxisAudioReceiveStream = AxisAudioReceiver;
+using AxisPtzCamera = Axis_2xx_Ptz_GardalorAdapter;
+using AxisPSeriesCamera = Axis_2xx_Ptz_GardalorAdapter;
 
 public class AxisDevicePlugin : IPlugin
 {
@@ -65,7 +73,7 @@ public class AxisDevicePlugin : IPlugin
         // The capability mask is taken as a raw value and cast to the flags enum. It differs for
         // each device family.
         c.Capabilities = (DevType_Capabilities)4284574L;
-        c.StorageType = DeviceStorageType.DeviceDependentStorage;
+        c.StorageType = DeviceStorageType.OnDevice;
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         c.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
         c.GetCameraService = (conParam, subParams) =>
@@ -74,14 +82,14 @@ public class AxisDevicePlugin : IPlugin
             {
                 AlarmSource = new AxisDigitalOutputsController(conParam),
                 ArchiveSourceProvider = new AxisPSeriesCamera(conParam),
-                FragmentLister = new ArchiveFragmentLister(conParam),
+                ArchiveFragmentProvider = new ArchiveFragmentLister(conParam),
             };
 
             // These fixed slots are set before the loop, so a mapper result that lands on the same
             // key would replace them.
-            t.SubStreamTypes[ChannelStreamTypes.DiscreteInputsStream] = typeof(Axis_MPQ_IOSubStream);
-            t.SubStreamTypes[ChannelStreamTypes.AudioPlaybackStream] = typeof(AxisAudioTransmitter);
-            t.SubStreamTypes[ChannelStreamTypes.DetectorResultsStream] = typeof(Axis_Detection_SubStream);
+            t.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Axis_MPQ_IOSubStream);
+            t.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
+            t.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Axis_Detection_SubStream);
 
             // Each sub-stream fills both a video slot and its paired audio slot. If two entries
             // map to the same channel, the later one overwrites the earlier.
@@ -96,7 +104,7 @@ public class AxisDevicePlugin : IPlugin
                     substrType    = typeof(AxisSoundStream);
                     auxsubstrType = typeof(AxisAudioReceiveStream);
                 }
-                else if (sp.StreamFormat == VideoStreamFormats.JPEG_non_interlaced || sp.StreamFormat == VideoStreamFormats.JPEG_field_interlaced)
+                else if (sp.StreamFormat == VideoStreamFormats.JPEG || sp.StreamFormat == VideoStreamFormats.JPEG_field_interlaced)
                 {
                     substrType    = typeof(AxisMotionStream);
                     auxsubstrType = typeof(AxisMotionStream);
@@ -110,8 +118,8 @@ public class AxisDevicePlugin : IPlugin
 
             // Focus and iris are assigned after the loop, so they win over anything the loop put
             // in those slots.
-            t.SubStreamTypes[ChannelStreamTypes.FocusProvidingStream] = typeof(ArchiveStreamProvider);
-            t.SubStreamTypes[ChannelStreamTypes.IrisProvidingStream] = typeof(ArchiveStreamProvider);
+            t.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStreamProvider);
+            t.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveStreamProvider);
 
             return t;
         };
@@ -122,7 +130,7 @@ public class AxisDevicePlugin : IPlugin
         s.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
         s.StreamFormat                 = VideoStreamFormats.H264;
         s.ConnectionType               = NetworkConnectionTypes.UDP;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimaryVideoStreams;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // Four extra parameters pair with the four device parameter slots. The 2xx registrations
         // use two of each.
         s.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
@@ -134,9 +142,9 @@ public class AxisDevicePlugin : IPlugin
 
         s = new MediaStream_RegInfo();
         s.DeviceTypeGuid               = new Guid(AxisPSeriesDeviceGuid);
-        s.StreamFormat                 = VideoStreamFormats.JPEG_non_interlaced;
+        s.StreamFormat                 = VideoStreamFormats.JPEG;
         s.ConnectionType               = NetworkConnectionTypes.HTTP;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimaryVideoStreams;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         s.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
         s.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
         var jnp = s;
@@ -148,7 +156,7 @@ public class AxisDevicePlugin : IPlugin
         s.ConnectionType               = NetworkConnectionTypes.HTTP;
         // The field-interlaced JPEG format is offered only for auxiliary streams, while the other
         // two P-series formats cover primary streams.
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AuxiliaryVideoStreams;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
         s.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 };
         s.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
         var jfi = s;
@@ -176,27 +184,27 @@ public class AxisDevicePlugin : IPlugin
         {
             var t = new CameraService(conParam, subParams)
             {
-                StreamInfo = new AxisFirmwareVersionProvider(conParam),
+                CapabilitiesProvider = new AxisFirmwareVersionProvider(conParam),
                 AlarmSource = new AxisAlarmOutputsController(conParam),
                 ArchiveSourceProvider = new AxisPtzCamera(conParam)
             };
 
-            t.SubStreamTypes[ChannelStreamTypes.DetectorResultsStream] = typeof (Axis_Detection_SubStream);
-            t.SubStreamTypes[ChannelStreamTypes.DiscreteInputsStream] = typeof (Axis_2xx_AlarmSubStream);
-            t.SubStreamTypes[ChannelStreamTypes.AudioPlaybackStream] = typeof(AxisAudioTransmitter);
+            t.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (Axis_Detection_SubStream);
+            t.SubStreamTypes[ChannelStreamTypes.IO] = typeof (Axis_2xx_AlarmSubStream);
+            t.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
 
             // Only the first sub-stream decides VideoStream1. An empty subParams throws here, and
             // a format other than H264 or JPEG_non_interlaced leaves VideoStream1 and
             // RemoteAudioStream1 unmapped.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                t.SubStreamTypes[ChannelStreamTypes.VideoStream1] = typeof (AxisSoundStream);
-                t.SubStreamTypes[ChannelStreamTypes.RemoteAudioStream1] = typeof (AxisAudioReceiver);
+                t.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (AxisSoundStream);
+                t.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (AxisAudioReceiver);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.JPEG_non_interlaced)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
-                t.SubStreamTypes[ChannelStreamTypes.VideoStream1] = typeof (AxisMotionStream);
-                t.SubStreamTypes[ChannelStreamTypes.RemoteAudioStream1] = typeof (AxisMotionStream);
+                t.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (AxisMotionStream);
+                t.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (AxisMotionStream);
             }
             
             // A second stream is mapped only when there are exactly two entries. Any entries
@@ -205,13 +213,13 @@ public class AxisDevicePlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    t.SubStreamTypes[ChannelStreamTypes.VideoStream2] = typeof (AxisSoundStream);
-                    t.SubStreamTypes[ChannelStreamTypes.RemoteAudioStream2] = typeof (AxisAudioReceiver);
+                    t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (AxisSoundStream);
+                    t.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (AxisAudioReceiver);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.JPEG_non_interlaced)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    t.SubStreamTypes[ChannelStreamTypes.VideoStream2] = typeof (AxisMotionStream);
-                    t.SubStreamTypes[ChannelStreamTypes.RemoteAudioStream2] = typeof (AxisMotionStream);
+                    t.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (AxisMotionStream);
+                    t.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (AxisMotionStream);
                 }
             }
 
@@ -226,18 +234,18 @@ public class AxisDevicePlugin : IPlugin
         s1.ConnectionType = NetworkConnectionTypes.UDP;
         // Both 2xx registrations list the same stream set, so choosing H264 over UDP or JPEG over
         // HTTP changes only transport and format.
-        s1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.DiscreteInputsStream |
-          ChannelStreamTypes.DetectorResultsStream | ChannelStreamTypes.AudioPlaybackStream | ChannelStreamTypes.RemoteAudioStream1 | ChannelStreamTypes.RemoteAudioStream2;
+        s1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
+          ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         s1.Capabilities.SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7 };
         s1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(s1);
 
         var s2 = new MediaStream_RegInfo();
         s2.DeviceTypeGuid = new Guid(Axis2xxDeviceGuid);
-        s2.StreamFormat = VideoStreamFormats.JPEG_non_interlaced;
+        s2.StreamFormat = VideoStreamFormats.JPEG;
         s2.ConnectionType = NetworkConnectionTypes.HTTP;
-        s2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.DiscreteInputsStream |
-          ChannelStreamTypes.DetectorResultsStream | ChannelStreamTypes.AudioPlaybackStream | ChannelStreamTypes.RemoteAudioStream1 | ChannelStreamTypes.RemoteAudioStream2;
+        s2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO |
+          ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         s2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         s2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(s2);
@@ -261,7 +269,7 @@ public class AxisDevicePlugin : IPlugin
         q.Capabilities = (DevType_Capabilities)7434398L;
         // Archive storage depends on the device for the Mxxxx and P series, and it is not set for
         // the 2xx.
-        q.StorageType = DeviceStorageType.DeviceDependentStorage;
+        q.StorageType = DeviceStorageType.OnDevice;
         q.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         q.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
 
@@ -281,12 +289,12 @@ public class AxisDevicePlugin : IPlugin
             {
                 AlarmSource = new AxisDigitalOutputsController(conParam),
                 ArchiveSourceProvider = new AxisPtzCamera(conParam),
-                FragmentLister = new ArchiveFragmentLister(conParam)
+                ArchiveFragmentProvider = new ArchiveFragmentLister(conParam)
             };
 
-            t.SubStreamTypes[ChannelStreamTypes.DiscreteInputsStream] = typeof(Axis_MPQ_IOSubStream);
-            t.SubStreamTypes[ChannelStreamTypes.AudioPlaybackStream] = typeof(AxisAudioTransmitter);
-            t.SubStreamTypes[ChannelStreamTypes.DetectorResultsStream] = typeof(Axis_Detection_SubStream);
+            t.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Axis_MPQ_IOSubStream);
+            t.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AxisAudioTransmitter);
+            t.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Axis_Detection_SubStream);
             foreach (SubStreamParameters sp in subParams)
             {
                 var ch = StreamTypeExtensions.ToPrimaryChannelType(sp.StreamType);
@@ -301,8 +309,8 @@ public class AxisDevicePlugin : IPlugin
                 t.SubStreamTypes[ch2] = auxsubstrType;
             }
 
-            t.SubStreamTypes[ChannelStreamTypes.FocusProvidingStream] = typeof(ArchiveStreamProvider);
-            t.SubStreamTypes[ChannelStreamTypes.IrisProvidingStream] = typeof(ArchiveStreamProvider);
+            t.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStreamProvider);
+            t.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveStreamProvider);
 
             return t;
         };
@@ -311,11 +319,11 @@ public class AxisDevicePlugin : IPlugin
 
         // A single call registers all four formats for Mxxxx. Every one of them shares HTTP and
         // the same capability set, unlike the P series, which registers each format separately.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, Guid.Parse(AxisMxxxxDeviceGuid), new[] { VideoStreamFormats.H264, VideoStreamFormats.JPEG_non_interlaced, VideoStreamFormats.JPEG_field_interlaced, VideoStreamFormats.MJPEG },
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, Guid.Parse(AxisMxxxxDeviceGuid), new[] { VideoStreamFormats.H264, VideoStreamFormats.JPEG, VideoStreamFormats.JPEG_field_interlaced, VideoStreamFormats.MJPEG },
           NetworkConnectionTypes.HTTP,
           new MediaStream_Capabilities
           {
-              SupportedStreamTypes = ChannelStreamTypes.FullStreamTypeSet,
+              SupportedStreamTypes = ChannelStreamTypes.All,
               SupportedExtraParameters = new[] { (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7, (DeviceParameters)7 },
               SupportedDeviceParameters = new DeviceParameters[4]
           });

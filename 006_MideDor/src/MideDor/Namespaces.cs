@@ -269,3 +269,4 @@ namespace Basic.NumericConverters { }
 namespace Basic.XmlRepresentation { }
 namespace Basic.Serialization.Binary { }
 namespace Basic.Delegation { }
+namespace Basic.Media.Video { }

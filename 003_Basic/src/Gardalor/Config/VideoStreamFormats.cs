@@ -52,5 +52,8 @@ namespace Gardalor.Config
         /// <summary>An MPEG-2 transport stream (006 PelcoPlugin's and ThreeDEyesPlugin.2's media streams); nothing fixes its
         /// number.</summary>
         Mpeg2TransportStream,
+        /// <summary>Field-interlaced JPEG pictures, told apart from plain JPEG (006 AxisDevicePlugin registers both, this one
+        /// for the P series' extra stream only); nothing fixes its number.</summary>
+        JPEG_field_interlaced,
     }
 }

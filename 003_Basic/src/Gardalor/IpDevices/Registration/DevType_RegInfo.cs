@@ -57,6 +57,20 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>What a camera of the type offers beyond its registration, asked of the device (006 OnvifPlugin: the
         /// ONVIF probe's encoders, channels, sound and PTZ).</summary>
         public Func<ConnectionParameters, OnvifDeviceCapabilities> GetAdditionalCapabilities;
+
+        /// <summary>Gives a device of the type a new address (006 AxisDevicePlugin: AxisIpChanger.ChangeIpAddress), and
+        /// what the change needs; nothing in the server calls it yet.</summary>
+        public Action<ConnectionParameters, global::Gardalor.IpDevices.IP.IpChangeRequiredInfo> ChangeIpAddress;
+
+        public ChangeIpAddressRequirements ChangeIpAddressRequirements;
+    }
+
+    /// <summary>What a device type's address change needs (006 AxisDevicePlugin: the camera's login); None for the types
+    /// that set nothing.</summary>
+    public enum ChangeIpAddressRequirements
+    {
+        None = 0,
+        CredentialsRequired,
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace MideDor.DevCon.Axis.Detection
         /// </summary>
         protected override bool? _ProcessDetectionData(DetectionArea3 area, string rawDetectionData)
         {
-            var patern = $"group\\s*=\\s*{area.GetId()};\\s*" +
+            var patern = $"group\\s*=\\s*{area.Index};\\s*" +
                 "level\\s*=\\s*(?<currentDetectionLevel>\\d+);\\s*" +
                 "threshold\\s*=\\s*(?<detectionLevel>\\d+)";
             var match = Regex.Match(rawDetectionData, patern);
