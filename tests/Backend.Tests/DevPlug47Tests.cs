@@ -77,5 +77,40 @@ namespace Backend.Tests
             lock (rtspRequests)
                 Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/mpeg4 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
         }
+
+        // An M/P/Q channel's main stream in JPEG is the written AxisMotionStream: the camera's MJPEG page over HTTP, its
+        // pictures handed on.
+        [Fact]
+        public void AxisMpqChannelStreamsJpegFromTheMjpegPage()
+        {
+            var webRequests = new List<string>();
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 4, 1, 2, 0xFF, 0xD9 };
+            var camera = Dev5moTests.HttpCamera(query => jpeg, webRequests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "axis", DevTypeId = new Guid("B499B4C5-4109-475d-8F08-341A5A5E70BD"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "root", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.JPEG }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests));
+                Assert.IsType<AxisMotionStream>(driver);
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+            lock (webRequests)
+                Assert.StartsWith("GET /axis-cgi/mjpg/video.cgi HTTP/1.1", webRequests[0]);
+        }
     }
 }
