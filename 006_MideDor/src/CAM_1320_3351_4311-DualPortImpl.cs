@@ -25,7 +25,7 @@ public abstract class MotionStreamProviderBase : CameraStreamBase
 	{
 		chunkSettings = new RawVideoCodec();
 		motionHelper = new SurveonMotionDetectionHelper(conParams, this.OnMotionDetected,
-																				OnMotionEnded);
+																				OnNoMotionDetected);
 	}
 
 	protected override bool OpenStream(CancellationToken b)
@@ -48,7 +48,7 @@ public abstract class MotionStreamProviderBase : CameraStreamBase
 	protected override void PlaybackLoop(CancellationToken b)
 	{
 		videoSource = new SurveonMotionStreamFactory(memoryManager, motionHelper);
-		videoSource.FrameReceived += OnFrameReceived;
+		videoSource.FrameReceived += PushFrame;
 
 		// MPEG4 visual object sequence and visual object headers.
 		var sequenceHeader = new byte[] { 0x00, 0x00, 0x01, 0xB0, 0x01 };
@@ -78,22 +78,22 @@ public class MotionStreamProvider : MotionStreamProviderBase
 		cameraClient = new SurveonCameraClient(this.ConParams);
 	}
 
-	protected override bool ConnectCore(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		SetDefaultPort(80);
+		SetServerAndPort(80);
 		if (conParams.IsCamMDEnabled)
 			motionHelper.Initialize();
 
 		cameraPort = cameraClient.GetCameraPort(SurveonPortType.TCP);
 
-		return base.ConnectCore(b);
+		return base.OpenStream(b);
 	}
 
-	protected override void DisconnectCore()
+	protected override void ClearSources()
 	{
 		if (conParams.IsCamMDEnabled && motionHelper != null)
 			motionHelper.FreeResources();
 
-		base.DisconnectCore();
+		base.ClearSources();
 	}
 }

@@ -20,9 +20,9 @@ public abstract class ValidatedStreamProviderBase : CameraStreamBase
 	protected ValidatedStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) :
 		base(conParams, subParams)
 	{
-		motionHelper = new SurveonMotionDetectionHelper(conParams, this.OnMotionDetected, OnMotionEnded);
-		bool useNalUnitValidation = base.GetBoolSetting("usenalunitvalidation", false);
-		nalValidator = new NalUnitValidator(useNalUnitValidation);
+		motionHelper = new SurveonMotionDetectionHelper(conParams, this.OnMotionDetected, OnNoMotionDetected);
+		bool useNalUnitValidation = base.GetAdditionalParam("usenalunitvalidation", false);
+		nalValidator = new H264VideoCodec(useNalUnitValidation);
 	}
 
 	protected override bool OpenStream(CancellationToken b)
@@ -44,7 +44,7 @@ public abstract class ValidatedStreamProviderBase : CameraStreamBase
 	protected override void PlaybackLoop(CancellationToken b)
 	{
 		videoAssembler = new SurveonMotionStreamFactory(memoryManager, motionHelper);
-		videoAssembler.FrameReceived += OnFrameReceived;
+		videoAssembler.FrameReceived += PushFrame;
 
 		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
 	}
@@ -69,22 +69,22 @@ public class ValidatedMotionStreamProvider : ValidatedStreamProviderBase
 		cameraClient = new SurveonCameraClient(this.ConParams);
 	}
 
-	protected override bool ConnectCore(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		SetDefaultPort(80);
+		SetServerAndPort(80);
 		if (conParams.IsCamMDEnabled)
 			motionHelper.Initialize();
 
 		cameraPort = cameraClient.GetCameraPort(SurveonPortType.TCP);
 
-		return base.ConnectCore(b);
+		return base.OpenStream(b);
 	}
 
-	protected override void DisconnectCore()
+	protected override void ClearSources()
 	{
 		if (conParams.IsCamMDEnabled && motionHelper != null)
 			motionHelper.FreeResources();
 
-		base.DisconnectCore();
+		base.ClearSources();
 	}
 }

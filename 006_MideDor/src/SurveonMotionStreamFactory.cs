@@ -17,18 +17,18 @@ internal class SurveonMotionStreamFactory : VideoFrameSource
     /// <summary>
     /// The VideoEvents argument is not used; a TCP reader is always built.
     /// </summary>
-    override protected ByteBufferReaderBaseSecondary CreateReader(bool VideoEvents)
+    override protected H264FrameBuilder CreateH264Decoder(bool VideoEvents)
     {
-        TCPClient tcpclient = new TCPClient(ReferencedBytesFactory)
+        TCPClient tcpclient = new TCPClient(MemoryManager)
         {
             OnFrame = _motionDetectionHelper.ProcessDetectionData,
         };
         return tcpclient;
     }
 
-    override protected ByteBufferReaderBase CreateWriter()
+    override protected Mpeg4FrameParser CreateChunkDecoder()
     {
-        var rtspclient = new ByteChunkReader(ReferencedBytesFactory)
+        var rtspclient = new SurveonUserDataReader(MemoryManager)
         {
             OnFrame = _motionDetectionHelper.ProcessDetectionData
         };

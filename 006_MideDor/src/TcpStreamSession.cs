@@ -36,11 +36,11 @@ public class TcpStreamSession
 		AudioEnabled = mt;
 		UseIpv6 = isIpv6;
 
-		if (stype == StreamTypes.Profile0)
+		if (stype == StreamTypes.Primary)
 		{
 			ChannelNumber = 0;
 		}
-		else if (stype == StreamTypes.Profile1)
+		else if (stype == StreamTypes.Extra)
 		{
 			ChannelNumber = 1;
 		}
@@ -102,20 +102,21 @@ public class TcpStreamSession
 		headerPrefix[2] = ChannelNumber;
 
 		currentFrame = null;
-		StreamPump pump =
-			new StreamPump(Stream,
+		FrameStreamReader2 pump =
+			new FrameStreamReader2(Stream,
 							BuildChunk,
 							FrameCallback,
 							MediaFrame.HeaderSize,
 							headerPrefix);
 
-		pump.Run(token);
+		pump.ReadFrames(token);
 	}
 
-	private void FrameCallback(ByteDataChunk chunk, byte mediaType)
+	private void FrameCallback(byte[] buffer, int end, int length, byte mediaType)
 	{
 		try
 		{
+			ByteDataChunk chunk = new ByteDataChunk { Buffer = buffer, BeginOffset = end - length, Length = length };
 			foreach (MediaChannel2 channel in channels)
 				if ((int)channel.MediaType == mediaType)
 					channel.FrameCallback(chunk, currentFrame);
@@ -129,11 +130,11 @@ public class TcpStreamSession
 	/// <summary>
 	/// Построить и вернуть блок данных в цельном виде.
 	/// </summary>
-	private ParsedChunk BuildChunk(ByteDataChunk data)
+	private BorderMatch BuildChunk(byte[] buffer, int offset, int count)
 	{
-		currentFrame = new MediaFrame(data.Buffer, data.BeginOffset);
-		return new ParsedChunk(currentFrame.Payload,
-												MediaFrame.HeaderSize, 0,
+		currentFrame = new MediaFrame(buffer, offset);
+		return new BorderMatch(currentFrame.Payload,
+												MediaFrame.HeaderSize,
 												currentFrame.PayloadLength,
 												currentFrame.TotalLength,
 												currentFrame.MediaTypeCode);

@@ -44,7 +44,7 @@ namespace Backend.Tests
 
         // A camera's web server on loopback: pages answered by their path and query (empty for others), the Surveon login
         // form giving the session cookie; one request a connection, each request kept with its body.
-        private static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests)
+        internal static TcpListener HttpCamera(Dictionary<string, string> pages, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

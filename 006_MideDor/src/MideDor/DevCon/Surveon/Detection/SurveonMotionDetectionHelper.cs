@@ -1,0 +1,62 @@
+using System;
+using System.Windows;
+using Basic.Data;
+using Basic.Device.Alarm.Detection;
+using Gardalor.RealTimeFrameProviding;
+
+namespace MideDor.DevCon.Surveon.Detection
+{
+    /// <summary>
+    /// The CAM-1320's built-in motion detection: the stream readers of SurveonMotionStreamFactory hand it each detection
+    /// unit of the video (H.264 SEI, MPEG-4 user data). No file gives the layout of that data, so a unit gives no verdict
+    /// and the areas keep their state.
+    /// </summary>
+    public class SurveonMotionDetectionHelper : DetectionBaseHelper<ByteDataChunk, IAlarmArea>
+    {
+        public SurveonMotionDetectionHelper(ConnectionParameters conParams, Action<Rect[]> processMDresults,
+            Action processNoDetection)
+            : base(conParams, processMDresults, processNoDetection, false)
+        { }
+
+        protected override bool? _ProcessDetectionData(IAlarmArea area, ByteDataChunk rawDetectionData)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The H.264 frame builder of the motion stream: each SEI unit goes to OnFrame.
+    /// </summary>
+    public class TCPClient : H264FrameBuilder
+    {
+        public Action<ByteDataChunk> OnFrame;
+
+        public TCPClient(Gardalor.IBytesMemoryManager memoryManager)
+            : base(memoryManager)
+        { }
+
+        protected override void OnSeiReceived(byte[] buffer, int offset, int count)
+        {
+            if (OnFrame != null)
+                OnFrame(new ByteDataChunk { Buffer = buffer, BeginOffset = offset, Length = count });
+        }
+    }
+
+    /// <summary>
+    /// The MPEG-4 frame parser of the motion stream: each user data unit goes to OnFrame.
+    /// </summary>
+    public class SurveonUserDataReader : Mpeg4FrameParser
+    {
+        public Action<ByteDataChunk> OnFrame;
+
+        public SurveonUserDataReader(Gardalor.IBytesMemoryManager memoryManager)
+            : base(memoryManager)
+        { }
+
+        protected override void OnUserData(byte[] buffer, int offset, int size)
+        {
+            if (OnFrame != null)
+                OnFrame(new ByteDataChunk { Buffer = buffer, BeginOffset = offset, Length = size });
+        }
+    }
+}
