@@ -130,7 +130,7 @@ public class EasynDevicePlugin : IPlugin
             {
                 CameraService serv = new CameraService(conParam, subParams);
                 serv.PtzController = new FSeriesConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
-                serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.JPEG] = typeof(FSeriesAuxStreamer);
+                serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Mjpeg] = typeof(FSeriesAuxStreamer);
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                     serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(FSeriesStreamer);
 
@@ -153,7 +153,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_0.DeviceTypeGuid = new Guid(FSeriesGuid);
         mediaStream_0.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         mediaStream_0.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_0.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.JPEG | Gardalor.IpDevices.ChannelStreamTypes.Primary;
+        mediaStream_0.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Mjpeg | Gardalor.IpDevices.ChannelStreamTypes.Primary;
         mediaStream_0.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_0.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_0);
@@ -176,12 +176,12 @@ public class EasynDevicePlugin : IPlugin
         registor_1.DevTypeModelName = ModelNamesByGuid[registor_1.DeviceTypeGuid];
         registor_1.DevTypeBrandName = BrandName;
 
-        registor_1.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.Discovery | DevType_Capabilities.Settings;
+        registor_1.Capabilities = DevType_Capabilities.PTZ | DevType_Capabilities.Discovery | DevType_Capabilities.DeviceParamsSupport;
         registor_1.GetCameraService =
             delegate (Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
             {
                 CameraService serv = new CameraService(conParam, subParams);
-                serv.PtzController = new PtzCameraController3(conParam.Address, conParam.Login, conParam.Password);
+                serv.PtzController = new Hi3510PtzController(conParam.Address, conParam.Login, conParam.Password);
                 if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
                     // ForMain MJPEG
@@ -191,7 +191,7 @@ public class EasynDevicePlugin : IPlugin
                     serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(HttpLivestreamProvider);
 
                     // ForJPEG MJPEG
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.JPEG] = typeof(HttpLivestreamProvider);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Mjpeg] = typeof(HttpLivestreamProvider);
                 }
                 else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
@@ -200,7 +200,7 @@ public class EasynDevicePlugin : IPlugin
                 }
                 if (subParams.Length == 2 && subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {// ForSecond MJPEG
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Second] = typeof(HttpLivestreamProvider);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(HttpLivestreamProvider);
                 }
 
                 return serv;
@@ -226,9 +226,9 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_1.ConnectionType = NetworkConnectionTypes.TCP;
         mediaStream_1.Capabilities.SupportedStreamTypes =
             Gardalor.IpDevices.ChannelStreamTypes.Primary |
-            Gardalor.IpDevices.ChannelStreamTypes.Second |
             Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
-            Gardalor.IpDevices.ChannelStreamTypes.JPEG;
+            Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
+            Gardalor.IpDevices.ChannelStreamTypes.Mjpeg;
         mediaStream_1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_1.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {
             DeviceParameters.AF_OnePush, DeviceParameters.AF_OnePush };
@@ -254,14 +254,14 @@ public class EasynDevicePlugin : IPlugin
         hRegister.DevTypeModelName = ModelNamesByGuid[hRegister.DeviceTypeGuid];
         hRegister.DevTypeBrandName = BrandName;
 
-        hRegister.Capabilities = DevType_Capabilities.Settings | DevType_Capabilities.Discovery;
+        hRegister.Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Discovery;
         hRegister.GetCameraService =
             delegate (Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
             {
                 CameraService serv = new CameraService(conParam, subParams);
                 serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(HSeriesStreamer);
                 if (subParams.Length == 2)
-                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.Second] = typeof(HSeriesStreamer);
+                    serv.StreamProviders[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(HSeriesStreamer);
                 return serv;
             };
         host.RegisterDevType(hRegister);
@@ -273,7 +273,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_1.DeviceTypeGuid = new Guid(HSeriesGuid);
         mediaStream_1.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
         mediaStream_1.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Second;
+        mediaStream_1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         mediaStream_1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_1);
@@ -283,7 +283,7 @@ public class EasynDevicePlugin : IPlugin
         mediaStream_2.DeviceTypeGuid = new Guid(HSeriesGuid);
         mediaStream_2.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         mediaStream_2.ConnectionType = NetworkConnectionTypes.TCP;
-        mediaStream_2.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Second;
+        mediaStream_2.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         mediaStream_2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_2);

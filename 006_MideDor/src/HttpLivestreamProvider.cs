@@ -18,26 +18,26 @@ public class HttpLivestreamProvider : RtspStreamBase3
     {
     }
 
-    protected override bool StartStream(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         this.host = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.IP, this.conParams.Address);
         // When the address has no port, 80 is used.
         this.port = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, "80"));
-        // Any stream type other than High or Low leaves Path2 unchanged.
-        if (this.subParams.StreamType == Gardalor.StreamTypes.High)
+        // Any stream type other than Main or Extra leaves Path2 unchanged.
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
             Path2 = GetMainStreamPath();
-        else if (this.subParams.StreamType == Gardalor.StreamTypes.Low)
+        else if (this.subParams.StreamType == Gardalor.StreamTypes.Extra)
             Path2 = GetSubStreamPath();
         this.ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
-        return base.StartStream(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetMainStreamPath()
+    protected string GetMainStreamPath()
     {
         return string.Concat("/livestream/11?action=play&media=video_audio_data");
     }
 
-    protected override string GetSubStreamPath()
+    protected string GetSubStreamPath()
     {
         return string.Concat("/livestream/12?action=play&media=video_audio_data");
     }
@@ -50,7 +50,7 @@ public class HttpLivestreamProvider : RtspStreamBase3
         String requestResult = null;
         String requestString = null;
         String streamNum = null;
-        if (subParams.StreamType == Gardalor.StreamTypes.High)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             streamNum = "1";
         else
             streamNum = "2";

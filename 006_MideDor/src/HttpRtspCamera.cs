@@ -23,30 +23,30 @@ public class HttpRtspCamera : RtspClientBase11
    /// Host and port must be set before base.StartSession, which connects to them and uses
    /// ContentBase in the request line.
    /// </summary>
-   protected override bool StartSession( CancellationToken token)
+   protected override bool OpenStream( CancellationToken token)
    {               
-      host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HOST, conParams.Address);
+      host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
       // Port 80 is used when the address gives none; a non-numeric port makes int.Parse throw.
       port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PORT, "80"));
       // Определяемся с нужным нам каналом
-      if (subParams.StreamType == StreamTypes.MainStreamType)
+      if (subParams.StreamType == Gardalor.StreamTypes.Main)
          Path2 = GetMainStreamPath();
-      else if (subParams.StreamType == StreamTypes.SubStreamType)
+      else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
          Path2 = GetSubStreamPath();
       // Формируем адрес источника данных
       ContentBase = string.Format("http://{0}:{1}{2}",
                  host, port, Path2);
 
-      return base.StartSession( token);
+      return base.OpenStream( token);
    }
 
-   protected override string GetMainStreamPath()
+   protected string GetMainStreamPath()
    {
       // Main and sub stream share one path, so the stream type does not change what is requested.
       return "/livestream/13?action=play&media=video_data";
    }
 
-   protected override string GetSubStreamPath()
+   protected string GetSubStreamPath()
    {
       return "/livestream/13?action=play&media=video_data";
    }
@@ -61,7 +61,7 @@ public class HttpRtspCamera : RtspClientBase11
    {
       NetworkCredential MyNetworkCredential = new NetworkCredential( conParams.Login, conParams.Password );
       string addr = NetworkAddressHelper.GetAddressPart(
-           conParams.Address, AddressPart.HOST, conParams.Address );
+           conParams.Address, AddressPart.Host, conParams.Address );
       int camPort = int.Parse( NetworkAddressHelper.GetAddressPart(
          conParams.Address, AddressPart.PORT, "80" ) );
    }

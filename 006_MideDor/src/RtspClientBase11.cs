@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Gardalor.RealTimeFrameProviding;
 using System.IO;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Collections.Generic;
 using Basic.Utils.Network;
 
@@ -34,9 +35,9 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
    /// Returns false on any send, receive or status failure; the connection opened here is left for
    /// CloseSession to release.
    /// </summary>
-   protected override bool StartSession( CancellationToken token )
+   protected override bool OpenStream( CancellationToken token )
    {
-      base.StartSession( token );
+      base.OpenStream( token );
       // Формируем строку запроса для инициации соединения на RTSP-сервере
       string strPostHandle = string.Format(
          "GET {0} {1}1\r\nUser-Agent: {2}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" +
@@ -44,7 +45,7 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
          "" : "Authorization: {3} {4}\r\n") + "Content-Length: 57\r\n\r\nCseq: 1\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n",
          ContentBase, ProtocolVersion, ClientInfo.UserAgent, conParams.Login, conParams.Password );
       // Инициализируем соединение с камерой
-      tcpClient = SocketFactory.CreateClient( base.GetLocalEndPoint(), conParams.IsIpv6Enabled );
+      tcpClient = SocketFactory.CreateClient( base.IsNarrow, conParams.IsIpv6Enabled );
       tcpClient.Connect( host, port );
       DataStream = tcpClient.GetStream();
       string strReceive = string.Empty;
@@ -106,7 +107,7 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
       return true;
    }
 
-   protected override void CloseSession()
+   protected override void ClearSources()
    {
       if (tcpClient != null)
       {
@@ -122,7 +123,7 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
    /// Registers one request per track that SecondaryStreamType allows, then blocks in the reader
    /// until the token is cancelled.
    /// </summary>
-   protected override void StartReceiving( CancellationToken token )
+   protected override void PlaybackLoop( CancellationToken token )
    {
       List<SendRequest> streams = new List<SendRequest>();
       // Видео...
@@ -158,7 +159,7 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
       if (streams.Count > 0)
       {
          InterleavedReader rtspClient = new InterleavedReader( DataStream, streams, session );
-         rtspClient.Run( token );
+         rtspClient.ReadTimer( token );
       }
       else
          throw new ApplicationException( "Не удалось запустить прием данных по RTSP" );
@@ -170,7 +171,7 @@ public abstract class RtspClientBase11 : MjpegStreamProvider9
       if (rtpPacket == null || rtpPacket.Length == 0)
          return;
 
-      Dispatcher.AddData( rtpPacket, 0, rtpPacket.Length );
+      Dispatcher.ProcessData( rtpPacket, 0, rtpPacket.Length );
    }
 
    private void OnAudioPacket( byte[] rtpPacket, bool format )

@@ -3,6 +3,7 @@ using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using MideDor.DevCon.EasyN.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -13,7 +14,7 @@ using System.Threading;
 /// Base for cameras that stream RTP interleaved inside the reply to a single HTTP GET, with the
 /// camera's session description carried in the same reply.
 /// </summary>
-public abstract class RtspStreamBase3 : H264StreamBase5
+public abstract class RtspStreamBase3 : H264FrameProviderBase2
 {
     protected TcpClient _tcpClient;
     protected NetworkStream Stream;
@@ -111,9 +112,9 @@ public abstract class RtspStreamBase3 : H264StreamBase5
     {
     }
 
-    protected override bool StartStream(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.StartStream(token);
+        base.OpenStream(token);
         // The HTTP version is written as the prefix plus "1", giving HTTP/1.1; the same prefix
         // later finds the status code in the reply. The Content-Length of 57 must match the byte
         // length of the two body lines.
@@ -129,7 +130,7 @@ public abstract class RtspStreamBase3 : H264StreamBase5
             "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n",
             ContentBase, this.HttpVersionPrefix, ClientInfo.UserAgent, conParams.Login, conParams.Password);
 
-        _tcpClient = SocketFactory.CreateClient(base.GetCancellationToken(), conParams.IsIpv6Enabled);
+        _tcpClient = SocketFactory.CreateClient(base.IsNarrow, conParams.IsIpv6Enabled);
         _tcpClient.Connect(host, port);
         Stream = _tcpClient.GetStream();
         string response = string.Empty;
@@ -186,7 +187,7 @@ public abstract class RtspStreamBase3 : H264StreamBase5
         {
             // When camera motion detection is on, the stream type is widened to include metadata,
             // keeping audio if it was already selected.
-            this.MetadataChannel = new RegionUpdateParser(this.CamMDSetMetadata, OnNeedNewMotionDetectionCameraSettings);
+            this.MetadataChannel = new RegionUpdateParser(this.OnMotionDetected, OnNoMotionDetected);
             if (Session.PrimaryStreamType == RtspStreamType.VideoAndAudio)
             {
                 Session.PrimaryStreamType = RtspStreamType.VideoaAndAudioAndMetadata;
@@ -206,7 +207,7 @@ public abstract class RtspStreamBase3 : H264StreamBase5
         return true;
     }
 
-    protected override void CloseSocket()
+    protected override void ClearSources()
     {
         if (_tcpClient != null)
         {
@@ -218,7 +219,7 @@ public abstract class RtspStreamBase3 : H264StreamBase5
         }
     }
 
-    protected override void StartReceiving(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // Builds one reader entry per stream kind in the negotiated type and reads them all over
         // the single TCP stream.
@@ -245,7 +246,7 @@ public abstract class RtspStreamBase3 : H264StreamBase5
         if (recievingObjects.Count > 0)
         {
             InterleavedReader rtspClient = new InterleavedReader(Stream, recievingObjects, this.Session);
-            rtspClient.StartAndInitialize(token);
+            rtspClient.ReadTimer(token);
         }
         else
             throw new ApplicationException("Не удалось запустить прием данных по RTSP");
@@ -256,8 +257,8 @@ public abstract class RtspStreamBase3 : H264StreamBase5
         if (data == null || data.Length == 0)
             return;
         if (isKeyFrame)
-            FrameCallbacks.CheckAndSettingParameterByCondition(StreamId, ref FrameTimestamp);
-        FrameCallbacks.AddVideoFrame(data, 0, data.Length, false, StreamId, ref FrameTimestamp);
+            frameAssembler.FlushFrame(StreamId, ref startTicks);
+        frameAssembler.ProcessNalUnit(data, 0, data.Length, false, StreamId, ref startTicks);
     }
 
     private void OnReadFromStreamAudioCallback(byte[] data, bool isKeyFrame)
@@ -275,14 +276,14 @@ public abstract class RtspStreamBase3 : H264StreamBase5
             Array.Copy(data, 4, tmpAudioData, 0, tmpAudioData.Length);
             RawG711AFrame g711Frame = new RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(tmpAudioData));
             FrameProviderBase3.PublishRawFrame(g711Frame);
-            base.InvokeOnAudioFrame(g711Frame);
+            base.PushFrame(g711Frame);
         }
         else if (this.Session.Description.Contains("G726"))
         {
             // G.726 is passed through whole, at a fixed 8000 Hz with right-to-left bit order.
             RawG726Frame g726Frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), 8000, GBitOrder.RightToLeft);
             FrameProviderBase3.PublishRawFrame(g726Frame);
-            base.InvokeOnAudioFrame(g726Frame);
+            base.PushFrame(g726Frame);
         }
         else
             throw new Exception("Неизвестный тип аудиокодека: " + this.Session.Description);
@@ -292,6 +293,6 @@ public abstract class RtspStreamBase3 : H264StreamBase5
     {
         if (data == null || data.Length == 0)
             return;
-        MetadataChannel.CheckMetaData(data);
+        MetadataChannel.Receive(data);
     }
 }

@@ -363,6 +363,10 @@ namespace Gardalor.IpDevices.Registration
         Brightness = 1L << 13,
         Contrast = 1L << 14,
         Saturation = 1L << 15,
+        // The Easyn types' (006 EasynDevicePlugin.cs) autofocus modes a stream takes, full range and one push (each its own
+        // bit, the next free ones); nothing reads them.
+        AF_FullRange = 1L << 16,
+        AF_OnePush = 1L << 17,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
