@@ -5,19 +5,6 @@ using Gardalor.Config;
 // The archive types' members that take other parts' types (ThinningPlan, NotificationTarget,
 // DaemonConnectionInfo); built once those parts are in.
 
-public partial class ArchiveManager2
-{
-	/// <summary>
-	/// Adds the channel with its thinning plan; false when the archive already keeps it. The drive collection learns
-	/// the channel too (as ArchiveManager2.RegisterArchiveChannel tells it), so the channel's events are saved.
-	/// </summary>
-	public bool RegisterArchiveChannel(Guid archiveId, Guid chanelId, string chanelName, ArchiveChannelType archiveType, ThinningPlan thinningPlan)
-	{
-		DriveCollection.AddChannel(chanelId, chanelName, archiveType);
-		return AddChannel(chanelId, archiveId, chanelName, archiveType, (object)thinningPlan);
-	}
-}
-
 /// <summary>
 /// The archive's event sink: where the archive's issues go. Named ArchiveContext by its first-commit callers
 /// (ServerHost.2.cs, BrirarelService.cs), renamed there: 085's ArchiveContext (a new file's channel) is another class.

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading;
 using Gardalor.Archiving;
 using Gardalor.Config;
+using Gardalor.NewArchive;
 
 /// <summary>
 /// The archive as the server's parts see it: how fast it stores (bytes a second).
@@ -87,98 +88,17 @@ public interface ArchiveReader : ArchiveAccess, ArchiveLimits
 }
 
 /// <summary>
-/// The server's archive: the archive channels it keeps (main, reserved and replication channels with their thinning
-/// plans), whether each channel's archive is on, and the worker that, once the check is started, keeps the archive
-/// figures (bytes stored on the archive drives, storing speed) and saves the archive config. The channels' frames are
-/// written into its files (ArchiveManager2.Writing.cs), the events into its database (ArchiveManager2.Storage.cs).
+/// The server's archive as its first-commit callers name it beside the engine (085 ArchiveManager2.cs): the reader
+/// interfaces the server hands out over the engine's own members, the state the server's start and stop check, and the
+/// figures its statistics read.
 /// </summary>
-public partial class ArchiveManager2 : ArchiveReader, ArchiveReaderBase, ArchiveWriter, ArchiveSynchronizer, IArchiveContext
+public partial class ArchiveManager2 : ArchiveReader, IArchiveContext, IErrorFragmentsSource
 {
-	// The archive's worker as the server starts, stops and waits for it (named ArchiveChannelManager by the server's
-	// parts), with the counts over all archives of the process (ActiveChannelCount: channels whose archive is on).
 	/// <summary>The archive channel id a server holds before its archive is loaded.</summary>
 	public static readonly Guid DefaultChannelId = Guid.Empty;
 
-	private static int _activeChannelCount;
-
-	private readonly object _workerLock = new object();
-	private Thread _workerThread;
-	private volatile bool _stopRequested;
-	private int _workerPassCount;
-
-	public static int ActiveChannelCount
-	{
-		get { return _activeChannelCount; }
-	}
-
-	protected static void ChangeActiveChannelCount(int delta)
-	{
-		Interlocked.Add(ref _activeChannelCount, delta);
-	}
-
-	protected bool StopRequested
-	{
-		get { return _stopRequested; }
-	}
-
-	/// <summary>The worker's passes so far: a count that stands still while the worker hangs (the server's archive watchdog).</summary>
-	public int WorkerPassCount
-	{
-		get { return Volatile.Read(ref _workerPassCount); }
-	}
-
-	protected void CountWorkerPass()
-	{
-		Interlocked.Increment(ref _workerPassCount);
-	}
-
-	/// <summary>Starts the worker thread once; a later call while it runs does nothing.</summary>
-	protected void StartWorker(string name)
-	{
-		lock (_workerLock)
-		{
-			if (_workerThread != null && _workerThread.IsAlive)
-				return;
-			_stopRequested = false;
-			_workerThread = new Thread(WorkerLoop) { Name = name, IsBackground = true };
-			_workerThread.Start();
-		}
-	}
-
-	/// <summary>Asks the worker to stop; it ends after its current pass.</summary>
-	public void RequestStop()
-	{
-		_stopRequested = true;
-	}
-
-	/// <summary>Waits up to waitStopMs for the worker to end; true when it has ended (or never ran).</summary>
-	public bool WaitWorkerStop(int waitStopMs)
-	{
-		Thread workerThread;
-		lock (_workerLock)
-			workerThread = _workerThread;
-		return workerThread == null || workerThread.Join(waitStopMs);
-	}
-
-	private const int WorkerPassMs = 1000;
-	private const int ConfigSaveIntervalMs = 30100;
-
 	private static int _droppedTotal;
 
-	private readonly object _lockObject = new object();
-	private readonly Dictionary<Guid, ArchiveChannel> _channels = new Dictionary<Guid, ArchiveChannel>();
-	private readonly ArchiveConfig _config;
-	private readonly bool _isUseDatabase;
-	private readonly ArchiveDrivesService _drivesService;
-	private readonly FrameDecodingService _frameDecodingService;
-	private readonly ICommonConfigReader _commonConfigReader;
-	private readonly List<string> _archivePaths = new List<string>();
-	private ArchiveServerInfo _cachedServerInfo;
-	private long _totalBytes;
-	private long _bytesPerSecond;
-	private int _shrinkedCount;
-	private int _droppedCount;
-	private volatile bool _configSaveFailed;
 	private ArchiveSystemState _systemState = ArchiveSystemState.Uninitialized;
 
 	/// <summary>Frames dropped by every archive of the process.</summary>
@@ -187,122 +107,74 @@ public partial class ArchiveManager2 : ArchiveReader, ArchiveReaderBase, Archive
 		get { return _droppedTotal; }
 	}
 
-	public ArchiveManager2(ArchiveConfig archiveConfig, bool isUseDatabase, ArchiveDrivesService archiveDrivesService, FrameDecodingService frameDecodingService, ICommonConfigReader commonConfigReader)
+	/// <summary>The common configuration the archive was made with (the channels' archive depth is read from it).</summary>
+	public ICommonConfigReader CommonConfigReader
 	{
-		if (commonConfigReader == null)
-			throw new ArgumentNullException("commonConfigReader");
-		_config = archiveConfig;
-		_isUseDatabase = isUseDatabase;
-		_drivesService = archiveDrivesService;
-		_frameDecodingService = frameDecodingService;
-		_commonConfigReader = commonConfigReader;
+		get { return _commonConfigReader; }
 	}
 
-	/// <summary>The archive's config (its archive id among it), as the archive was made with.</summary>
-	public ArchiveConfig CurrentConfig
+	/// <summary>The archive's events database (null until the archive writer is started).</summary>
+	public ArchiveQueryService QueryService
 	{
-		get { return _config; }
+		get { return _queryService; }
 	}
 
-	/// <summary>Adds the channel; false when the archive already keeps it.</summary>
-	protected bool AddChannel(Guid channelId, Guid serverId, string name, ArchiveChannelType channelType, object thinningPlan)
+	/// <summary>The archive's frame-link reader as the engine made it.</summary>
+	ArchiveReaderProxy ReaderProxy
 	{
-		lock (_lockObject)
-		{
-			if (_channels.ContainsKey(channelId))
-				return false;
-			_channels.Add(channelId, new ArchiveChannel(serverId, name, channelType, thinningPlan));
-			return true;
-		}
+		get { return (ArchiveReaderProxy)_archiveReader; }
 	}
 
-	/// <summary>
-	/// Turns the archive of a channel the archive keeps on or off; turning on an id that is no channel's (the server's
-	/// archive id) adds that ring's archive, which its logic drives are loaded into.
-	/// </summary>
+	/// <summary>Events go into the main archive's database only (nothing sets a preview database apart).</summary>
+	bool IsUseMainAndPreviewDbArchive
+	{
+		get { return false; }
+	}
+
+	/// <summary>Turning on an id that is no ring's archive yet (the server's archive id) adds that ring's archive, which its logic drives are loaded into.</summary>
 	public void SetArchiveEnabled(Guid channelId, bool enabled)
 	{
-		bool isChannel;
-		lock (_lockObject)
-			isChannel = _channels.ContainsKey(channelId);
-		if (!isChannel && enabled)
+		if (enabled && !ChannelArchives.ContainsKey(channelId))
 			AddChannelArchive(channelId, true);
-		lock (_lockObject)
-		{
-			ArchiveChannel channel;
-			if (!_channels.TryGetValue(channelId, out channel) || channel.IsEnabled == enabled)
-				return;
-			channel.IsEnabled = enabled;
-			ChangeActiveChannelCount(enabled ? 1 : -1);
-		}
 	}
 
-	/// <summary>True when some channel of the archive has its archive on.</summary>
+	/// <summary>True when the archive keeps some channel.</summary>
 	public bool HasStorageChannels()
 	{
-		lock (_lockObject)
-			return _channels.Values.Any(c => c.IsEnabled);
+		return DriveCollection.GetChannelIds().Count > 0;
 	}
 
-	/// <summary>A folder on an archive drive (as the archive's logic drives are loaded) whose stored bytes the worker counts.</summary>
-	public void AddArchivePath(string path)
-	{
-		lock (_lockObject)
-			if (!_archivePaths.Contains(path))
-				_archivePaths.Add(path);
-	}
-
-	/// <summary>Starts the archive's worker (after the channels are added).</summary>
-	public void Start()
-	{
-		StartWorker("ArchiveManager2");
-	}
-
-	/// <summary>Asks the worker to stop and takes the archive's channels out of the active count.</summary>
+	/// <summary>Asks the archive's worker to stop.</summary>
 	public void Release()
 	{
 		RequestStop();
-		lock (_lockObject)
-		{
-			var enabled = _channels.Values.Count(c => c.IsEnabled);
-			foreach (var channel in _channels.Values)
-				channel.IsEnabled = false;
-			ChangeActiveChannelCount(-enabled);
-		}
 	}
 
 	/// <summary>Uninitialized until Init; Run once started, Stop after Shutdown.</summary>
 	public ArchiveSystemState GetSystemState()
 	{
-		lock (_lockObject)
-			return _systemState;
+		return _systemState;
 	}
 
-	/// <summary>Starts the archive: its worker runs (as Start starts it), its events and frames writers too, and the state is Run.</summary>
+	/// <summary>Starts the archive: its events database when the archive uses it (once), then its worker (again after a stop); the state is Run.</summary>
 	public void Init()
 	{
+		_stopRequested = false;
+		if (_isUseDatabase && _queryService == null)
+			StartArchiveWriter();
 		Start();
-		StartEventsWriter();
-		StartFramesWriter();
-		lock (_lockObject)
-			_systemState = ArchiveSystemState.Run;
+		_systemState = ArchiveSystemState.Run;
 	}
 
-	/// <summary>Stops the archive's worker and its frames and events writers and waits for them to end; the state is Stop.</summary>
+	/// <summary>Stops the archive's worker and waits for it to end; the state is Stop.</summary>
 	public void Shutdown()
 	{
 		RequestStop();
-		StopFramesWriter();
-		StopEventsWriter(30000);
 		WaitWorkerStop(Timeout.Infinite);
-		lock (_lockObject)
-			_systemState = ArchiveSystemState.Stop;
+		_systemState = ArchiveSystemState.Stop;
 	}
 
-	/// <summary>
-	/// The start-up task of an archive that has files on its drives already: the stored bytes are counted from them
-	/// at once instead of on the worker's first pass.
-	/// </summary>
+	/// <summary>The start-up task of an archive that has files on its drives already: the drives' fragment sizes are counted at once.</summary>
 	public IStartupTask StoredBytesScan
 	{
 		get { return new StoredBytesScanTask(this); }
@@ -310,79 +182,122 @@ public partial class ArchiveManager2 : ArchiveReader, ArchiveReaderBase, Archive
 
 	public long GetTotalBytes()
 	{
-		return Interlocked.Read(ref _totalBytes);
-	}
-
-	public long GetWriteSpeed()
-	{
-		return Interlocked.Read(ref _bytesPerSecond);
+		return GetArchiveSizeInMb() * 1048576L;
 	}
 
 	public ArchiveStatsSnapshot GetStatsSnapshot()
 	{
-		return new ArchiveStatsSnapshot(Volatile.Read(ref _shrinkedCount), Volatile.Read(ref _droppedCount));
+		return new ArchiveStatsSnapshot(0, (int)GetDroppedFrameCount());
 	}
 
-	/// <summary>
-	/// This archive's info for the servers asking for it: the cached one unless forceReload is set (the cache is
-	/// filled on the first call).
-	/// </summary>
-	public bool TryGetArchiveServerInfo(bool forceReload, ArchiveChannelType channelType, out ArchiveServerInfo serverInfo)
+	public ArchiveReaderBase GetReadFramesMethods()
 	{
-		lock (_lockObject)
-		{
-			if (forceReload || _cachedServerInfo == null)
-				_cachedServerInfo = new ArchiveServerInfo();
-			serverInfo = _cachedServerInfo;
-			return true;
-		}
+		return ArchiveInfoProvider;
 	}
 
-	protected void WorkerLoop()
+	public ArchiveReaderBase GetReader()
 	{
-		var lastTick = Environment.TickCount;
-		var lastConfigSaveTick = lastTick;
-		var lastBytes = CountStoredBytes();
-		Interlocked.Exchange(ref _totalBytes, lastBytes);
-		while (!StopRequested)
-		{
-			Thread.Sleep(WorkerPassMs);
-			CountWorkerPass();
-			try
-			{
-				var tick = Environment.TickCount;
-				var bytes = CountStoredBytes();
-				var elapsedMs = tick - lastTick;
-				if (elapsedMs > 0)
-					Interlocked.Exchange(ref _bytesPerSecond, Math.Max(0, bytes - lastBytes) * 1000 / elapsedMs);
-				CountWrittenFrames(elapsedMs);
-				Interlocked.Exchange(ref _totalBytes, bytes);
-				lastTick = tick;
-				lastBytes = bytes;
-
-				if (_config != null && TimeoutChecks.RestartIfElapsed(ref lastConfigSaveTick, ConfigSaveIntervalMs))
-					_configSaveFailed = !_config.Serialize();
-
-				DeleteFilesByChannelsDeepness();
-				SaveWriteFileHeader();
-				SaveQueuedEvents();
-			}
-			catch (Exception ex)
-			{
-				LoggerFactory.LogException(ex, "Ошибка в потоке архива");
-			}
-		}
+		return ArchiveInfoProvider;
 	}
 
-	private long CountStoredBytes()
+	public bool IsOutsideIFramesCache(Guid channelId, DateTime time)
 	{
-		string[] paths;
-		lock (_lockObject)
-			paths = _archivePaths.ToArray();
-		long total = 0;
-		foreach (var path in paths.Where(Directory.Exists))
-			total += new DirectoryInfo(path).EnumerateFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
-		return total;
+		return true;
+	}
+
+	public IMediaReader<MediaRequest> CreateStreamReader(MediaRequest request)
+	{
+		return CreateMediaReader(request);
+	}
+
+	public IMediaReader<MediaRequest> GetMediaReader(MediaRequest request)
+	{
+		return CreateMediaReader(request);
+	}
+
+	public DependencyStream CreateSyncStreamReader(MediaStream stream, MediaRequest request)
+	{
+		return CreateFrameReader((IArchiveReaderSource)stream, request);
+	}
+
+	/// <summary>The archive itself: it keeps no record of fragments it failed to store.</summary>
+	public IErrorFragmentsSource GetErrorFragmentsSource()
+	{
+		return this;
+	}
+
+	/// <summary>None: the archive's writing keeps no record of the stretches it failed to store.</summary>
+	public int GetChannelErrorFragments(Guid channelId, DateTime fromTimeUtc, DateTime toTimeUtc, int maxFragments, out VideoFragment[] errorFragments)
+	{
+		errorFragments = new VideoFragment[0];
+		return 0;
+	}
+
+	public bool IsDepthLimited()
+	{
+		return false;
+	}
+
+	public DateTime GetLimitTimeUtc()
+	{
+		return DateTime.MinValue;
+	}
+
+	/// <summary>The time of the archive's newest record (DateTime.MinValue when it holds none).</summary>
+	public DateTime GetSpaceMaxEndTimestampUtc()
+	{
+		return GetLastRecordTime() ?? DateTime.MinValue;
+	}
+
+	public DateTime? GetLastRecordTime()
+	{
+		return GetLastArchiveTime();
+	}
+
+	public long GetTotalArchiveSizeMb()
+	{
+		return GetArchiveSizeInMb();
+	}
+
+	public long GetArchiveWriteBytesPerSecond()
+	{
+		return GetWriteSpeed();
+	}
+
+	public bool HasAllDrivesCorrupted()
+	{
+		return AllDrivesCorruptedError == true;
+	}
+
+	/// <summary>The kinds of the drives the archive writes to (fixed, network, removable).</summary>
+	public List<DriveType> GetArchiveWritingDriveTypes()
+	{
+		return DriveCollection.GetLogicDriveEntries()
+			.Select(drive => drive.Config.ArchiveBaseDirectory)
+			.Where(Directory.Exists)
+			.Select(path => new DriveInfo(Path.GetPathRoot(Path.GetFullPath(path))).DriveType)
+			.Distinct()
+			.ToList();
+	}
+
+	public double GetArchiveWriteVideoFramesPerSecond()
+	{
+		return GetFramesWrittenCount();
+	}
+
+	public double GetArchiveWriteSoundFramesPerSecond()
+	{
+		return GetDroppedFrameCount();
+	}
+
+	public bool HasErrorInFramesSaving()
+	{
+		return FramesSaveError == true;
+	}
+
+	public bool HasErrorInDbSaving()
+	{
+		return DbSaveError == true;
 	}
 
 	private sealed class StoredBytesScanTask : IStartupTask
@@ -396,24 +311,7 @@ public partial class ArchiveManager2 : ArchiveReader, ArchiveReaderBase, Archive
 
 		public void Run()
 		{
-			Interlocked.Exchange(ref _archive._totalBytes, _archive.CountStoredBytes());
-		}
-	}
-
-	private sealed class ArchiveChannel
-	{
-		public readonly Guid ServerId;
-		public readonly string Name;
-		public readonly ArchiveChannelType ChannelType;
-		public readonly object ThinningPlan;
-		public bool IsEnabled;
-
-		public ArchiveChannel(Guid serverId, string name, ArchiveChannelType channelType, object thinningPlan)
-		{
-			ServerId = serverId;
-			Name = name;
-			ChannelType = channelType;
-			ThinningPlan = thinningPlan;
+			_archive.UpdateDrivesFragmentSize();
 		}
 	}
 }

@@ -361,7 +361,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                 if (diff > 30000.0)
                 {
                     currentTime = Environment.TickCount;
-                    if (writer.WorkerPassCount == previousFrameCount)
+                    if (writer.LastWorkTickCount == previousFrameCount)
                     {
                         dontWriteSameCountMax++;
                         if (dontWriteSameCountMax > 4)
@@ -375,7 +375,7 @@ public partial class ServerHost : IIntArrayPair, IChannelHost, IServerLifecycle,
                     {
                         dontWriteSameCountMax = 0;
                     }
-                    previousFrameCount = writer.WorkerPassCount;
+                    previousFrameCount = writer.LastWorkTickCount;
                 }
                 else
                 {

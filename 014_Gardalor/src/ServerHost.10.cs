@@ -231,7 +231,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
                 // Frames written since the last tick: queue shrink plus new arrivals. Example:
                 // previous queue 40, now 25, 100 new frames received gives 40 - 25 + 100 = 115.
                 int writtenFrameCount = State.PreviousQueueLength - queueLength + (receivedFrameCount - State.PreviousReceivedFrameCount);
-                int activeChannelCount = ArchiveChannelManager.ActiveChannelCount;
+                int activeChannelCount = ArchiveManager != null ? ArchiveManager.DriveCollection.GetChannelIds().Count : 0;
                 // Converts bytes to megabytes (1048576 = 1024 * 1024).
                 double archiveSizeMb = ArchiveManager != null ? ArchiveManager.GetTotalBytes() / 1048576.0 : 0d;
                 int shrinkedFrameDelta = shrinkedFrameCount - State.PreviousShrinkedFrameCount;

@@ -178,7 +178,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 					if (CheckThreshold(lastCheckTime, 30000.0))
 					{
 						lastCheckTime = GetTickCount();
-						if (channelManager.WorkerPassCount == lastCounter)
+						if (channelManager.LastWorkTickCount == lastCounter)
 						{
 							stalledChecks++;
 							// A reboot is requested only after five samples in a row show no
@@ -197,7 +197,7 @@ public partial class ServerHost : IChannelControl, IApplicationHost, IArchiveOwn
 						{
 							stalledChecks = 0;
 						}
-						lastCounter = channelManager.WorkerPassCount;
+						lastCounter = channelManager.LastWorkTickCount;
 					}
 					else
 					{

@@ -185,7 +185,6 @@ namespace Backend.Tests
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), binding, configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
-                archive.Init();
 
                 var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
                 devType.GetCameraService = (conParams, subParams) =>
@@ -203,6 +202,8 @@ namespace Backend.Tests
                 };
                 var common = configController.GetCommonConfig();
                 common.ChannelsConfig.AddChannel(common.ChannelsConfig.RootSecObject, channel);
+                Assert.True(archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel.Id, channel.Name, ArchiveChannelType.Main, ThinningPlan.GetThinningsPlanForChannel(channel, new ArchiveQueue(true))));
+                archive.Init();
 
                 run.Services.Resolve<IAnalyserHost>().InitializeAnalysersFabric(archive, archive, new ClusterReplicationService(null, null, null, null, null, null));
                 channels = (RealTimeChannelManager)run.Services.Resolve<IRtChannelsController>();
@@ -210,7 +211,7 @@ namespace Backend.Tests
                 var start = DateTime.UtcNow;
                 channels.StartRtChannel(channel.Id);
 
-                var request = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
+                var request = new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel.Id);
                 List<RecordFragment> fragments = null;
                 var deadline = DateTime.UtcNow.AddSeconds(60);
                 do

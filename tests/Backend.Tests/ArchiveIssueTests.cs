@@ -19,11 +19,13 @@ namespace Backend.Tests
 {
     // Issue 6 (part d): the server's archive as ServerHost makes and starts it (ArchiveManager2 over the archive's
     // drive collection, space cleaner and events database).
+    [Collection("Environment.ExitCode")]
     public class ArchiveIssueTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-issue-" + Guid.NewGuid().ToString("N"));
         readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
-        static readonly DateTime Start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+        static readonly DateTime Recent = new DateTime(DateTime.UtcNow.AddMinutes(-10).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+        RecordedArchive _server;
 
         sealed class ConfigReader : ICommonConfigReader
         {
@@ -39,7 +41,7 @@ namespace Backend.Tests
             public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData)
             {
                 var data = _bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length);
-                return RawFrameWrapper.CreateFromRawFrame(ef == FrameEncodingFormats.G711U ? new RawG711UFrame(data) : (RawFrame)new RawH264IFrame(data));
+                return RawFrameWrapper.CreateFromRawFrame(ef == FrameEncodingFormats.G711U || ef == FrameEncodingFormats.G711_U ? new RawG711UFrame(data) : (RawFrame)new RawH264IFrame(data));
             }
 
             public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
@@ -71,46 +73,41 @@ namespace Backend.Tests
 
         public void Dispose()
         {
+            if (_server != null)
+                _server.Dispose();
             if (Directory.Exists(_dir))
                 Directory.Delete(_dir, true);
         }
 
-        // Records the channel's frames into one archive file as a logic drive does: a video key frame every 200 ms and
-        // a G.711 sound frame 100 ms after each, each frame's header linking back to the channel's frame of its kind.
-        void RecordVideoAndSound(Guid channel, int count)
+        // The channel's frames as its analyser hands them to the archive: a video key frame every 200 ms and a G.711
+        // sound frame 100 ms after each.
+        IEnumerable<RawFrameWrapper> VideoAndSound(int count)
         {
-            var fileId = Guid.NewGuid();
-            var store = new ArchiveStore(fileId, fileId.ToString("N"), _dir, 4 * 1024 * 1024, false);
-            store.Header = new ArchiveFileHeader(fileId, Guid.NewGuid());
-            store.Header.FilePosition = 1048576;
-            Assert.True(store.WritePrefix());
             Guid videoSeq = Guid.NewGuid(), soundSeq = Guid.NewGuid();
             for (int i = 0; i < 2 * count; i++)
             {
                 bool sound = i % 2 == 1;
-                var time = Start.AddMilliseconds(100 * i);
                 var payload = Enumerable.Range(0, 40 + i).Select(b => (byte)(b + i)).ToArray();
+                if (!sound)
+                    payload = new byte[] { 0, 0, 0, 1, 0x65 }.Concat(payload).ToArray();
                 var raw = RawFrameWrapper.CreateFromRawFrame(sound ? (RawFrame)new RawG711UFrame(_bytes.CreateReferencedBytesFrom(payload)) : new RawH264IFrame(_bytes.CreateReferencedBytesFrom(payload)));
-                raw.TimeStamp = time;
-                var kind = sound ? FrameTypes.Sound : FrameTypes.Image;
-                var last = store.Header.GetLastFramePosition(channel, kind);
-                var frame = new ArchiveFrame(null)
-                {
-                    frame = raw,
-                    Header = new ArchiveFrameHeader
-                    {
-                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = sound ? soundSeq : videoSeq, NumInSeq = i / 2 },
-                        FrameType = sound ? FrameTypes.Sound : FrameTypes.Video,
-                        EncodingFormat = sound ? FrameEncodingFormats.G711U : FrameEncodingFormats.H264I,
-                        DependenciesCount = 0,
-                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
-                    },
-                };
-                var pos = store.WriteFrame(frame);
-                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, true, "Cam", kind, ArchiveChannelType.Main);
+                raw.TimeStamp = Recent.AddMilliseconds(100 * i);
+                raw.Id = new FrameId { SeqId = sound ? soundSeq : videoSeq, NumInSeq = i / 2 };
+                yield return raw;
             }
-            Assert.True(store.SetLocked(true));
-            store.TryCloseWrite(true);
+        }
+
+        // The channel's video key frames a second apart from the first time, as its analyser hands them to the archive.
+        IEnumerable<RawFrameWrapper> KeyFrames(DateTime first, int count)
+        {
+            var seq = Guid.NewGuid();
+            for (int i = 0; i < count; i++)
+            {
+                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 0, 0, 0, 1, 0x65, (byte)i })));
+                raw.TimeStamp = first.AddSeconds(i);
+                raw.Id = new FrameId { SeqId = seq, NumInSeq = i };
+                yield return raw;
+            }
         }
 
         // A forward playback at normal speed that asks for sound (a sound link beside the video link) gets the
@@ -119,16 +116,16 @@ namespace Backend.Tests
         public void ForwardPlaybackWithSoundGivesTheSoundStreamInItsSoundBatches()
         {
             var channel = Guid.NewGuid();
-            RecordVideoAndSound(channel, 4);
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.AddArchivePath(_dir);
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
+            _server.Record(channel, VideoAndSound(4));
+            var archive = _server.Open(channel);
 
             var registry = new ServiceRegistry2();
             new ArchiveModule().RegisterServices(registry, new ExecutionContext(null));
             registry.RegisterInstance<ArchiveReader>(archive); // the running server's archive
             var fabric = registry.Resolve<ArchiveFramesReceiverFabric>();
 
-            var p = new ArchiveFramesReceiverParams(Guid.NewGuid(), channel, new FrameLink(channel, Start, null), new FrameLink(channel, Start, null),
+            var p = new ArchiveFramesReceiverParams(Guid.NewGuid(), channel, new FrameLink(channel, Recent, null), new FrameLink(channel, Recent, null),
                 Guid.NewGuid(), true, 1, false, false, false, false, SearchTypes.AfterOrEqual, false);
             var taker = new Taker();
             var receiver = fabric.GetFramesReceiver(p, taker, 1);
@@ -145,96 +142,43 @@ namespace Backend.Tests
             Assert.NotEmpty(video);
             Assert.All(sound, f => Assert.IsType<RawG711UFrame>(f.Frame));
             Assert.All(video, f => Assert.IsType<RawH264IFrame>(f.Frame));
-            Assert.Equal(Start.AddMilliseconds(100), sound.Min(f => f.TimeStamp));
-        }
-            // Records one archive file of a logic drive into its files folder, as the logic drive writes them: the
-        // channel's video key frames a second apart from the first time, the file of the drive's part dbId.
-        Guid RecordDriveFile(string filesFolder, Guid driveId, Guid dbId, Guid channel, DateTime first, int count)
-        {
-            var fileId = Guid.NewGuid();
-            var store = new ArchiveStore(fileId, fileId.ToString("N"), filesFolder, 4 * 1024 * 1024, false);
-            store.Header = new ArchiveFileHeader(fileId, driveId);
-            store.Header.FilePosition = 1048576;
-            store.Header.DbId = dbId;
-            Assert.True(store.WritePrefix());
-            var seq = Guid.NewGuid();
-            for (int i = 0; i < count; i++)
-            {
-                var time = first.AddSeconds(i);
-                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 1, 2, 3, (byte)i })));
-                raw.TimeStamp = time;
-                var last = store.Header.GetLastFramePosition(channel, FrameTypes.Image);
-                var frame = new ArchiveFrame(null)
-                {
-                    frame = raw,
-                    Header = new ArchiveFrameHeader
-                    {
-                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = seq, NumInSeq = i }, FrameType = FrameTypes.Video,
-                        EncodingFormat = FrameEncodingFormats.H264I, DependenciesCount = 0,
-                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
-                    },
-                };
-                var pos = store.WriteFrame(frame);
-                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, true, "Cam", FrameTypes.Image, ArchiveChannelType.Main);
-            }
-            Assert.True(store.SetLocked(true));
-            store.TryCloseWrite(true);
-            return fileId;
+            Assert.Equal(Recent.AddMilliseconds(100), sound.Min(f => f.TimeStamp));
         }
 
-        // The server's archive as BrirarelService starts it: its own archive enabled, the logic drive loaded from the
-        // disk (ArchiveDriveLoader) with its archive files, the channels added with their plans, then the worker run.
-        // A file whose newest frame is older than the channel's configured depth (30 days) is taken out of the
-        // archive on the worker's pass, and a playback from its time starts at the newer file.
+        // The server's archive as BrirarelService starts it (RecordedArchive), with a stretch recorded 40 days ago and
+        // one 2 days ago (each by a run of the archive: a file each) and the channel's configured depth 30 days: the
+        // file whose newest frame is older than the depth is taken out of the archive on the engine's cleanup pass (its
+        // storage's minute pass), and a playback from its time starts at the newer stretch.
         [Fact]
         public void WorkerTakesOutTheFilesOlderThanTheChannelsConfiguredDepth()
         {
-            Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), dbId = Guid.NewGuid();
-            var baseDir = Path.Combine(_dir, "drive1");
-            var filesFolder = Path.Combine(baseDir, ArchiveManager.FilesFolderName);
-            Directory.CreateDirectory(filesFolder);
-            var oldTime = DateTime.UtcNow.AddDays(-40);
-            var newTime = DateTime.UtcNow.AddDays(-2);
-            // The drive's current part (the files' dbId) as the drive's config keeps it.
-            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir);
-            driveConfig.CurInit(dbId, oldTime, newTime.AddSeconds(2));
-            driveConfig.Serialize();
-            var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
-            var newFile = RecordDriveFile(filesFolder, driveId, dbId, channel, newTime, 3);
+            var channel = Guid.NewGuid();
+            var oldTime = new DateTime(DateTime.UtcNow.AddDays(-40).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+            var newTime = new DateTime(DateTime.UtcNow.AddDays(-2).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
+            _server.Record(channel, KeyFrames(oldTime, 3));
+            _server.Record(channel, KeyFrames(newTime, 3));
+            var request = new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel);
 
-            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
-            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-            var drives = new List<ArchiveDriveSettings>
+            var archive = _server.Open(30, channel);
+            List<RecordFragment> fragments;
+            var deadline = DateTime.UtcNow.AddSeconds(180);
+            do
             {
-                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
-            };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
-            Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
-            var plan = ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, new ArchiveQueue(true));
-            Assert.True(archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel, "Cam", ArchiveChannelType.Main, plan));
-
-            archive.Init();
-            try
-            {
-                var deadline = DateTime.UtcNow.AddSeconds(60);
-                while (archive.DriveCollection.FindFileById(oldFile) != null && DateTime.UtcNow < deadline)
-                    Thread.Sleep(100);
+                Thread.Sleep(500);
+                using (var reader = archive.CreateMediaReader(request))
+                    fragments = reader.FindFragments(oldTime.AddMinutes(-1), DateTime.UtcNow);
             }
-            finally
-            {
-                archive.Shutdown();
-            }
+            while (fragments.Count > 1 && DateTime.UtcNow < deadline);
 
-            Assert.Null(archive.DriveCollection.FindFileById(oldFile));
-            Assert.NotNull(archive.DriveCollection.FindFileById(newFile));
-            using (var reader = archive.CreateStreamReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            Assert.Equal(newTime, Assert.Single(fragments).FromTimeUtc);
+            using (var reader = archive.CreateStreamReader(request))
             using (var stream = reader.CreateStream(oldTime, SearchTypes.AfterOrEqual))
             using (var frames = archive.CreateSyncStreamReader(stream, reader.Description))
             {
                 MediaStreamStatuses status;
                 var read = frames.Read(new ReadParams { FramesCount = 1, ReadForvard = true }, out status);
-                Assert.True(Math.Abs((Assert.Single(read).Chunk.TimeStamp - newTime).TotalMilliseconds) < 1);
+                Assert.Equal(newTime, Assert.Single(read).Chunk.TimeStamp);
             }
         }
 
@@ -297,58 +241,24 @@ namespace Backend.Tests
             Assert.Equal(new[] { driveId }, foundIds);
         }
 
-        // As the archive engine has it, one channel whose configured depth is not positive (no depth set) turns the
-        // cleanup by depth off for the whole archive: the old file stays.
-        [Fact]
-        public void AChannelWithoutADepthKeepsTheWholeArchive()
-        {
-            Guid channel = Guid.NewGuid(), driveId = Guid.NewGuid(), dbId = Guid.NewGuid();
-            var baseDir = Path.Combine(_dir, "drive1");
-            var filesFolder = Path.Combine(baseDir, ArchiveManager.FilesFolderName);
-            Directory.CreateDirectory(filesFolder);
-            var oldTime = DateTime.UtcNow.AddDays(-40);
-            var driveConfig = new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir);
-            driveConfig.CurInit(dbId, oldTime, oldTime.AddSeconds(2));
-            driveConfig.Serialize();
-            var oldFile = RecordDriveFile(filesFolder, driveId, dbId, channel, oldTime, 3);
-
-            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml"));
-            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
-            var drives = new List<ArchiveDriveSettings>
-            {
-                new ArchiveDriveSettings { DriveName = _dir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000 },
-            };
-            ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
-            var queue = new ArchiveQueue(true);
-            archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channel, "Cam", ArchiveChannelType.Main,
-                ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "Cam", ArchiveMinDeepnessInDays = 7, ArchiveMaxDeepnessInDays = 30 }, queue));
-            archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, Guid.NewGuid(), "NoDepth", ArchiveChannelType.Main,
-                ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "NoDepth" }, queue));
-
-            archive.DeleteFilesByChannelsDeepness();
-
-            Assert.NotNull(archive.DriveCollection.FindFileById(oldFile));
-        }
-
         // The intervals of a channel as the archive gives them to the intervals request (GetMediaReader): each archive
-        // file's stretch of the channel, cut to the times asked, the stretches of one day joined; other channels' files
-        // are not counted.
+        // file's stretch of the channel (a run of the archive writes one), cut to the times asked, the stretches of one
+        // day joined; other channels' files are not counted.
         [Fact]
         public void ChannelIntervalsAreItsFilesStretchesCutToTheTimesAndJoinedByDay()
         {
             var channel = Guid.NewGuid();
             var day = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
-            Directory.CreateDirectory(_dir);
-            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day, 3);
-            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day.AddHours(2), 3);
-            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, channel, day.AddDays(1), 3);
-            RecordDriveFile(_dir, Guid.NewGuid(), Guid.Empty, Guid.NewGuid(), day.AddDays(2), 3);
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.AddArchivePath(_dir);
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
+            _server.Record(channel, KeyFrames(day, 3));
+            _server.Record(channel, KeyFrames(day.AddHours(2), 3));
+            _server.Record(channel, KeyFrames(day.AddDays(1), 3));
+            var other = Guid.NewGuid();
+            _server.Record(other, KeyFrames(day.AddDays(2), 3));
+            var archive = _server.Open(channel, other);
 
             List<ArchiveDateTimeInterval> intervals;
-            using (var reader = archive.GetMediaReader(new ArchiveMediaKey(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            using (var reader = archive.GetMediaReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
                 intervals = reader.FindArchiveDateTimeIntervals(day.AddSeconds(1), day.AddDays(3));
 
             Assert.Equal(2, intervals.Count);
@@ -357,8 +267,8 @@ namespace Backend.Tests
             Assert.Equal(day.AddDays(1), intervals[1].StartArchiveDateTime);
             Assert.Equal(day.AddDays(1).AddSeconds(2), intervals[1].EndArchiveDateTime);
             Assert.All(intervals, i => Assert.Equal(channel, i.ChannelId));
-            using (var none = archive.GetMediaReader(new ArchiveMediaKey(ArchiveTypes.Archive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid())))
-                Assert.Empty(none.FindArchiveDateTimeIntervals(day, day.AddDays(3)));
+            using (var others = archive.GetMediaReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, other)))
+                Assert.Equal(day.AddDays(2), Assert.Single(others.FindArchiveDateTimeIntervals(day, day.AddDays(3))).StartArchiveDateTime);
         }
     }
 

@@ -147,15 +147,12 @@ namespace Backend.Tests
     }
 
     // The archive's side of the fragments requests: a channel's recorded fragments read from its archive files.
+    [Collection("Environment.ExitCode")]
     public class ArchiveProvidingTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-providing-" + Guid.NewGuid().ToString("N"));
         readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
-
-        sealed class ConfigReader : ICommonConfigReader
-        {
-            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
-        }
+        RecordedArchive _server;
 
         sealed class StoredFrames : FrameDecodingService
         {
@@ -180,40 +177,24 @@ namespace Backend.Tests
 
         public void Dispose()
         {
+            if (_server != null)
+                _server.Dispose();
             if (Directory.Exists(_dir))
                 Directory.Delete(_dir, true);
         }
 
-        // One archive file of the channel: its video key frames a second apart from the first time.
+        // The channel's video key frames a second apart from the first time, recorded by one run of the server's archive
+        // (one archive file).
         void RecordFile(Guid channel, DateTime first, int count)
         {
-            var fileId = Guid.NewGuid();
-            var store = new ArchiveStore(fileId, fileId.ToString("N"), _dir, 4 * 1024 * 1024, false);
-            store.Header = new ArchiveFileHeader(fileId, Guid.NewGuid());
-            store.Header.FilePosition = 1048576;
-            Assert.True(store.WritePrefix());
             var seq = Guid.NewGuid();
-            for (int i = 0; i < count; i++)
+            _server.Record(channel, Enumerable.Range(0, count).Select(i =>
             {
-                var time = first.AddSeconds(i);
-                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 1, 2, 3, (byte)i })));
-                raw.TimeStamp = time;
-                var last = store.Header.GetLastFramePosition(channel, FrameTypes.Image);
-                var frame = new ArchiveFrame(null)
-                {
-                    frame = raw,
-                    Header = new ArchiveFrameHeader
-                    {
-                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = seq, NumInSeq = i }, FrameType = FrameTypes.Video,
-                        EncodingFormat = FrameEncodingFormats.H264I, DependenciesCount = 0,
-                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
-                    },
-                };
-                var pos = store.WriteFrame(frame);
-                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, true, "Cam", FrameTypes.Image, ArchiveChannelType.Main);
-            }
-            Assert.True(store.SetLocked(true));
-            store.TryCloseWrite(true);
+                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 0, 0, 0, 1, 0x65, (byte)i })));
+                raw.TimeStamp = first.AddSeconds(i);
+                raw.Id = new FrameId { SeqId = seq, NumInSeq = i };
+                return raw;
+            }));
         }
 
         // The fragments between two times are the files' stretches cut to the times; the rough fragments around a time
@@ -223,16 +204,15 @@ namespace Backend.Tests
         {
             var channel = Guid.NewGuid();
             var day = new DateTime(2026, 12, 10, 10, 0, 0, DateTimeKind.Utc);
-            Directory.CreateDirectory(_dir);
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
             RecordFile(channel, day.AddDays(-5), 3);
             RecordFile(channel, day.AddDays(-2), 3);
             RecordFile(channel, day.AddDays(-1).AddHours(-1), 3);
             RecordFile(channel, day.AddHours(1), 3);
             RecordFile(channel, day.AddDays(3), 3);
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new StoredFrames(_bytes), new ConfigReader());
-            archive.AddArchivePath(_dir);
+            var archive = _server.Open(channel);
 
-            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
             {
                 var fragments = reader.FindFragments(day.AddDays(-2).AddSeconds(1), day.AddHours(1).AddSeconds(1));
                 Assert.Equal(new[] { day.AddDays(-2).AddSeconds(1), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, fragments.Select(f => f.FromTimeUtc));

@@ -14,16 +14,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [Collection("Environment.ExitCode")]
     public class ArchiveServiceTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-service-" + Guid.NewGuid().ToString("N"));
         readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
-        static readonly DateTime Start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
-
-        sealed class ConfigReader : ICommonConfigReader
-        {
-            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
-        }
+        RecordedArchive _server;
+        static readonly DateTime Start = new DateTime(DateTime.UtcNow.AddMinutes(-10).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
 
         // The decoding service's part in reading: the raw frame of the stored encoding around the stored data.
         sealed class H264Frames : FrameDecodingService
@@ -34,7 +31,7 @@ namespace Backend.Tests
             public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData)
             {
                 var data = _bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length);
-                return RawFrameWrapper.CreateFromRawFrame(ef == FrameEncodingFormats.H264I ? (RawFrame)new RawH264IFrame(data) : new RawH264PFrame(data));
+                return RawFrameWrapper.CreateFromRawFrame(ef == FrameEncodingFormats.H264I || ef == FrameEncodingFormats.H264_I_FRAME ? (RawFrame)new RawH264IFrame(data) : new RawH264PFrame(data));
             }
 
             public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
@@ -67,56 +64,43 @@ namespace Backend.Tests
 
         public void Dispose()
         {
+            if (_server != null)
+                _server.Dispose();
             if (Directory.Exists(_dir))
                 Directory.Delete(_dir, true);
         }
 
-        // Records the channel's frames into an archive file as a logic drive does (a key frame every third frame, each
-        // frame's header linking back to the channel's frame before it), as ArchiveFileTests records them.
-        void Record(Guid channel, int count)
+        // The channel's frames as its analyser hands them to the archive: a key frame every third frame, 200 ms apart,
+        // each frame after the key frame depending on the frames back to it.
+        IEnumerable<RawFrameWrapper> Frames(int count)
         {
-            var fileId = Guid.NewGuid();
-            var store = new ArchiveStore(fileId, fileId.ToString("N"), _dir, 4 * 1024 * 1024, false);
-            store.Header = new ArchiveFileHeader(fileId, Guid.NewGuid());
-            store.Header.FilePosition = 1048576;
-            Assert.True(store.WritePrefix());
             var seq = Guid.NewGuid();
             for (int i = 0; i < count; i++)
             {
                 bool key = i % 3 == 0;
-                var time = Start.AddMilliseconds(200 * i);
-                var payload = Enumerable.Range(0, 50 + i).Select(b => (byte)(b + i)).ToArray();
+                var payload = new byte[] { 0, 0, 0, 1, (byte)(key ? 0x65 : 0x41) }.Concat(Enumerable.Range(0, 50 + i).Select(b => (byte)(b + i))).ToArray();
                 var raw = RawFrameWrapper.CreateFromRawFrame(key ? (RawFrame)new RawH264IFrame(_bytes.CreateReferencedBytesFrom(payload)) : new RawH264PFrame(_bytes.CreateReferencedBytesFrom(payload)));
-                raw.TimeStamp = time;
-                var last = store.Header.GetLastFramePosition(channel, FrameTypes.Image);
-                var frame = new ArchiveFrame(null)
+                raw.TimeStamp = Start.AddMilliseconds(200 * i);
+                raw.Id = new FrameId { SeqId = seq, NumInSeq = i };
+                if (!key)
                 {
-                    frame = raw,
-                    Header = new ArchiveFrameHeader
-                    {
-                        SourceId = channel, Time = time, FrameId = new FrameId { SeqId = seq, NumInSeq = i }, FrameType = FrameTypes.Video,
-                        EncodingFormat = key ? FrameEncodingFormats.H264I : FrameEncodingFormats.H264P,
-                        DependenciesCount = key ? 0 : i % 3,
-                        Prev = last.HasValue ? new ArchivePos(fileId, last.Value) : null,
-                    },
-                };
-                var pos = store.WriteFrame(frame);
-                store.Header.UpdateHeaderInfo(channel, frame.Header.FrameId, pos.FilePos, time, key, "Cam", FrameTypes.Image, ArchiveChannelType.Main);
+                    raw.PrevFrameId = new FrameId { SeqId = seq, NumInSeq = i - 1 };
+                    raw.DependenciesCount = i % 3;
+                }
+                yield return raw;
             }
-            Assert.True(store.SetLocked(true));
-            store.TryCloseWrite(true);
         }
 
         // The server's archive service, as the archive module registers it (one instance under both names), reads the
-        // frame nearest to a time back from the archive's files: looking backward it comes with the frames from its
-        // key frame, in one batch, then the receiver completes.
+        // frame nearest to a time back from the recorded stream: looking backward (key frames only, as 055's reader
+        // asks the engine) it is the key frame the nearest frame depends on, in one batch, then the receiver completes.
         [Fact]
-        public void RegisteredFabricReadsTheNearestFrameWithItsKeyFrameFromTheArchiveFiles()
+        public void RegisteredFabricReadsTheKeyFrameOfTheNearestFrameFromTheRecordedStream()
         {
             var channel = Guid.NewGuid();
-            Record(channel, 10);
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(_dir, "archive.xml")), true, new ArchiveDrivesService(), new H264Frames(_bytes), new ConfigReader());
-            archive.AddArchivePath(_dir);
+            _server = new RecordedArchive(_dir, new H264Frames(_bytes));
+            _server.Record(channel, Frames(10));
+            var archive = _server.Open(channel);
 
             var registry = new ServiceRegistry2();
             new ArchiveModule().RegisterServices(registry, new ExecutionContext(null));
@@ -124,7 +108,7 @@ namespace Backend.Tests
             var fabric = registry.Resolve<ArchiveFramesReceiverFabric>();
             Assert.Same(fabric, registry.Resolve<ArchiveScheduler>());
 
-            // 10:00:00.950 is nearest to frame 5 (10:00:01), a P frame after key frame 3.
+            // Start + 950 ms is nearest to frame 5 (+1 s), a P frame after key frame 3.
             var link = new FrameLink(channel, Start.AddMilliseconds(950), null);
             var p = new ArchiveFramesReceiverParams(Guid.NewGuid(), channel, link, null, Guid.NewGuid(), false, 1, false, false, false, true, SearchTypes.Nearest, false);
             var taker = new Taker();
@@ -135,11 +119,11 @@ namespace Backend.Tests
 
             var batch = Assert.Single(taker.Batches, m => m.frame != null);
             Assert.Equal(FrameTypes.Video, batch.frameType);
-            Assert.Equal(new[] { 3, 4, 5 }, batch.frame.FrameWithDepends.Select(f => (int)f.Id.NumInSeq));
-            Assert.IsType<RawH264IFrame>(batch.frame.FrameWithDepends[0].Frame);
-            Assert.Equal(Start.AddMilliseconds(1000), batch.frame.FrameWrapper.TimeStamp);
+            Assert.Equal(new[] { 3 }, batch.frame.FrameWithDepends.Select(f => (int)f.Id.NumInSeq));
+            Assert.IsType<RawH264IFrame>(batch.frame.FrameWrapper.Frame);
+            Assert.Equal(Start.AddMilliseconds(600), batch.frame.FrameWrapper.TimeStamp);
             var data = batch.frame.FrameWrapper.UndecodedRefData;
-            Assert.Equal(Enumerable.Range(0, 55).Select(b => (byte)(b + 5)), data.Buffer.Skip(data.Offset).Take(data.Length));
+            Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65 }.Concat(Enumerable.Range(0, 53).Select(b => (byte)(b + 3))), data.Buffer.Skip(data.Offset).Take(data.Length));
             Assert.Equal(p.SessionId, batch.sessionId);
         }
     }

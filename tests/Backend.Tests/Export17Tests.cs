@@ -107,10 +107,14 @@ namespace Backend.Tests
                 archive = new ArchiveManager2(config, false, new ArchiveDrivesService(), run.Services.Resolve<IChannelBindingSource>(), configController);
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
-                archive.Init();
-
                 var channelId = Guid.NewGuid();
-                var writer = archive.CreateFramesWriterStream(ArchiveTypes.MainArchive, channelId);
+                Assert.True(archive.RegisterArchiveChannel(ArchiveManager2.ServerSourceId, channelId, "cam", ArchiveChannelType.Main, ThinningPlan.GetThinningsPlanForChannel(new SecChannel { Name = "cam" }, new ArchiveQueue(true))));
+                archive.Init();
+                // The archive takes frames once its worker has found the drive enabled for archive.
+                for (var i = 0; i < 100 && archive.LastWorkTickCount == 0; i++)
+                    Thread.Sleep(100);
+
+                var writer = archive.CreateFramesWriterStream(ArchiveTypes.Video, channelId);
                 var seq = Guid.NewGuid();
                 var start = DateTime.UtcNow.AddSeconds(-10);
                 start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerMillisecond));
@@ -128,7 +132,7 @@ namespace Backend.Tests
                     frame.TimeStamp = start.AddMilliseconds(40 * i);
                     Assert.True(writer.TryWriteAsync(frame));
                 }
-                var request = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channelId);
+                var request = new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channelId);
                 List<RecordFragment> fragments = null;
                 for (var deadline = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < deadline; Thread.Sleep(200))
                 {

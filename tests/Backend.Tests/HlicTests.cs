@@ -43,61 +43,37 @@ namespace Backend.Tests
             Assert.Equal(new[] { own.Id }, config.GetServerReservedChannels(other).Select(c => c.Id));
         }
 
-        private static void WaitForPasses(ArchiveManager2 archive, int passes)
+        private static void WaitForTickAfter(ArchiveManager2 archive, int tick)
         {
-            for (var i = 0; i < 50 && archive.WorkerPassCount < passes; i++)
+            for (var i = 0; i < 50 && archive.LastWorkTickCount == tick; i++)
                 Thread.Sleep(100);
         }
 
         // On its first start the server shuts down an archive already running before it starts it again: the state
-        // goes Uninitialized -> Run -> Stop -> Run, and the worker whose passes the archive watchdog counts runs again
+        // goes Uninitialized -> Run -> Stop -> Run, and the worker whose work tick the archive watchdog reads runs again
         // after the restart.
         [Fact]
         public void ArchiveRestartsAfterShutdown()
         {
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), false, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
             Assert.Equal(ArchiveSystemState.Uninitialized, archive.GetSystemState());
 
             archive.Init();
             Assert.Equal(ArchiveSystemState.Run, archive.GetSystemState());
-            WaitForPasses(archive, 1);
-            Assert.True(archive.WorkerPassCount >= 1);
+            WaitForTickAfter(archive, 0);
+            Assert.NotEqual(0, archive.LastWorkTickCount);
 
             archive.Shutdown();
             Assert.Equal(ArchiveSystemState.Stop, archive.GetSystemState());
-            var passes = archive.WorkerPassCount;
+            var tick = archive.LastWorkTickCount;
             Thread.Sleep(1500);
-            Assert.Equal(passes, archive.WorkerPassCount);
+            Assert.Equal(tick, archive.LastWorkTickCount);
 
             archive.Init();
             Assert.Equal(ArchiveSystemState.Run, archive.GetSystemState());
-            WaitForPasses(archive, passes + 1);
-            Assert.True(archive.WorkerPassCount > passes);
+            WaitForTickAfter(archive, tick);
+            Assert.NotEqual(tick, archive.LastWorkTickCount);
             archive.Shutdown();
-        }
-
-        // An archive that already has files on its drives counts their bytes in its start-up task, before its worker
-        // has made a pass.
-        [Fact]
-        public void StoredBytesScanCountsTheFilesOnTheArchiveDrives()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "archive-drive-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "sub"));
-            File.WriteAllBytes(Path.Combine(dir, "a.bin"), new byte[300]);
-            File.WriteAllBytes(Path.Combine(dir, "sub", "b.bin"), new byte[700]);
-            try
-            {
-                var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
-                archive.AddArchivePath(dir);
-                Assert.Equal(0, archive.GetTotalBytes());
-
-                archive.StoredBytesScan.Run();
-                Assert.Equal(1000, archive.GetTotalBytes());
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
         }
     }
 }

@@ -14,27 +14,30 @@ namespace Backend.Tests
             public CommonConfig GetCommonConfig() { return new CommonConfig(); }
         }
 
-        // The server's archive watchdog asks for a reboot when the archive's pass counter stops moving: it moves
-        // while the archive's worker runs and stands still once the worker has ended.
+        // The server's archive watchdogs ask for a reboot when the archive worker's last work tick stops moving: it
+        // moves while the archive's worker runs and stands still once the worker has ended.
         [Fact]
-        public void ArchivePassCounterMovesOnlyWhileTheWorkerRuns()
+        public void ArchiveWorkTickMovesOnlyWhileTheWorkerRuns()
         {
             var dir = Path.Combine(Path.GetTempPath(), "archive-watchdog-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
             {
-                ArchiveManager2 archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), null, new ConfigReader());
-                Assert.Equal(0, archive.WorkerPassCount);
-                ((ArchiveManager2)archive).Start();
-                for (var i = 0; i < 50 && archive.WorkerPassCount < 2; i++)
+                ArchiveManager2 archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
+                Assert.Equal(0, archive.LastWorkTickCount);
+                archive.Start();
+                for (var i = 0; i < 50 && archive.LastWorkTickCount == 0; i++)
                     Thread.Sleep(100);
-                Assert.True(archive.WorkerPassCount >= 2);
+                var first = archive.LastWorkTickCount;
+                for (var i = 0; i < 50 && archive.LastWorkTickCount == first; i++)
+                    Thread.Sleep(100);
+                Assert.NotEqual(first, archive.LastWorkTickCount);
 
-                ((ArchiveManager2)archive).Release();
+                archive.Release();
                 Assert.True(archive.WaitWorkerStop(5000));
-                var stalled = archive.WorkerPassCount;
+                var stalled = archive.LastWorkTickCount;
                 Thread.Sleep(1500);
-                Assert.Equal(stalled, archive.WorkerPassCount);
+                Assert.Equal(stalled, archive.LastWorkTickCount);
             }
             finally
             {

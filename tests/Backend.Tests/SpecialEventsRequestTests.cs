@@ -139,7 +139,8 @@ namespace Backend.Tests
         }
 
         // The client's search options, as the processor hands them to the server's archive (ArchiveReader), find the
-        // saved event; the archive tells the time of its newest record (the answer's LastWritingTime).
+        // saved event; with no frames stored the archive has no newest record time (the answer's LastWritingTime: null,
+        // which the callers take as none).
         [Fact]
         public void ServersArchiveFindsTheSavedEventForTheClientsSearch()
         {
@@ -155,7 +156,7 @@ namespace Backend.Tests
                 IArchiveEvent found = Assert.Single(events);
                 Assert.Equal(channel, found.ChannelId);
                 Assert.Equal(track, Assert.IsType<TrackElementEvent>(found.RawEvent).ID);
-                Assert.NotNull(reader.GetLastRecordTime());
+                Assert.Null(reader.GetLastRecordTime());
             }
             finally
             {

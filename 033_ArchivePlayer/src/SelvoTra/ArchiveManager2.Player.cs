@@ -40,15 +40,13 @@ public partial class ArchiveManager2
 	/// <summary>The channels of the new archive (this archive's own), each with its archive type.</summary>
 	public ArchiveFileInfoHolder GetArchiveFileInfoHolder()
 	{
-		lock (_lockObject)
-			return new ArchiveFileInfoHolder(_channels.Select(pair => new ArchiveFileInfo(pair.Key, ToArchiveType(pair.Value.ChannelType))).ToList(), GetLastRecordTime());
+		return new ArchiveFileInfoHolder(DriveCollection.GetChannelIds().Select(id => new ArchiveFileInfo(id, ToArchiveType(DriveCollection.GetFirstChannelType(id)))).ToList(), GetLastRecordTime());
 	}
 
 	/// <summary>The names of the new archive's channels by id.</summary>
 	public Dictionary<Guid, string> GetChannelNamesNewArchvie()
 	{
-		lock (_lockObject)
-			return _channels.Where(pair => !string.IsNullOrEmpty(pair.Value.Name)).ToDictionary(pair => pair.Key, pair => pair.Value.Name);
+		return DriveCollection.GetChannelIds().Where(id => !string.IsNullOrEmpty(DriveCollection.GetChannelName(id))).ToDictionary(id => id, id => DriveCollection.GetChannelName(id));
 	}
 
 	/// <summary>Closes the read handles of the taken-in files no reader holds (all of them when closeAll).</summary>
@@ -64,12 +62,11 @@ public partial class ArchiveManager2
 			file.TryCloseRead(closeAll);
 	}
 
-	/// <summary>The logic drive of a taken-in archive file: kept once, its folder counted as an archive path.</summary>
+	/// <summary>The logic drive of a taken-in archive file: kept once.</summary>
 	public void SubscribeArchiveLogicDrive(ArchiveLogicDriveConfig logicDriveConfig, long pathToFilesOnAllDrivesForJournalWrite, long totalFilesSpacesForJournalWrite,
 		bool useReserveArchiveDrives, bool writeToJournal, bool needPerformHolesChecking)
 	{
-		if (_archiveInfoHolder.AddArchiveDrive(logicDriveConfig.ArchiveLogicDriveId) && !string.IsNullOrEmpty(logicDriveConfig.ArchiveBaseDirectory))
-			AddArchivePath(logicDriveConfig.ArchiveBaseDirectory);
+		_archiveInfoHolder.AddArchiveDrive(logicDriveConfig.ArchiveLogicDriveId);
 	}
 
 	/// <summary>Takes an archive file into the ring (the player reads it, nothing is written to it).</summary>
