@@ -24,6 +24,14 @@ namespace Backend.Tests
         {
             ThreadPool.SetMinThreads(128, 128);
             System.Net.ServicePointManager.DefaultConnectionLimit = 512;
+            // Device streams are stopped with Thread.Abort, and 081's RTSP logs (Logger, RtspLogger) are made on first use
+            // by a Lazy that keeps the exception it met: a stream aborted while it made them left every later RTSP log call
+            // of the process throwing that abort (nine device classes failed so in one full run, in an order xunit drew).
+            // The logs are made before any test.
+            Logger.WriteDebug("Tests start");
+            Logger.Warning("Tests start");
+            RtspLogger.LogDebug("Tests start");
+            RtspLogger.LogException(null, "Tests start");
         }
     }
 }
