@@ -13,6 +13,10 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Brinevan.IO;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
 using MideDor.DevCon.PSIA.IO;
+// The IPe-x and Divitec types are Caldabex 6xxx (their registrations list the 34567 detection port): their drivers are
+// the built Caldabex Alert type's (CaldabexAlertPlugin), as in ElexPlugin.
+using DvrStreamProvider = DefaultSubStream;
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 
 /// <summary>
 /// Plugin for the iTech PRO brand. It registers two device types, "IP-x" and "IPe-x", each with its
@@ -88,12 +92,12 @@ public class ITechPlugin : IPlugin {
 
     // These flags advertise one alarm input, one alarm output, external PTZ, full speed control
     // and limit sensors to the host.
-    deviceType.Capabilities = DevType_Capabilities.IoMaxInputs1 |
-                              DevType_Capabilities.IoMaxOutputs1 |
-                              DevType_Capabilities.LockNotSupported |
-                              DevType_Capabilities.PtzExternalKit |
-                              DevType_Capabilities.PtzFullPTZSpeedControl |
-                              DevType_Capabilities.PtzLimitSensors;
+    deviceType.Capabilities = DevType_Capabilities.DigitalInputs |
+                              DevType_Capabilities.DigitalOutputs |
+                              DevType_Capabilities.None |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz;
 
     // The host calls this factory for each connection. subParams holds the per-stream settings for
     // the channel.
@@ -102,17 +106,17 @@ public class ITechPlugin : IPlugin {
         AlarmSource = new DigitalOutputController5(conParam)
       };
 
-      cam.StreamProviderTypes[ChannelStreamTypes.AlarmStream] = typeof(Brinevan_AlarmSubStream);
-      cam.StreamProviderTypes[ChannelStreamTypes.VideoHi] = typeof(AudioStreamProvider5);
-      cam.StreamProviderTypes[ChannelStreamTypes.VideoLoHi] = typeof(AudioStreamProvider5);
+      cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Brinevan_AlarmSubStream);
+      cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
+      cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
 
-      cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(VideoFormatStreamProvider);
+      cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
       cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
 
       // VideoLo only gets a provider when exactly two sub-stream parameter sets are supplied. With
       // one, or with three or more, the low stream stays unmapped.
       if (subParams.Length == 2) {
-        cam.StreamProviderTypes[ChannelStreamTypes.VideoLo] = typeof(VideoFormatStreamProvider);
+        cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
       }
 
       return cam;
@@ -125,11 +129,11 @@ public class ITechPlugin : IPlugin {
     var jpegMediaStreamInfo = new MediaStream_RegInfo {
       DeviceTypeGuid = new Guid(IpDeviceTypeId),
       StreamFormat = VideoStreamFormats.Jpeg,
-      ConnectionType = NetworkConnectionTypes.StandardConnectionNone
+      ConnectionType = NetworkConnectionTypes.None
     };
 
-    jpegMediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
-                                                            ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
+    jpegMediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream |
+                                                            ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
     // These are two-element arrays holding default entries. Their length is what the host sees as
     // the number of parameter slots.
@@ -141,11 +145,11 @@ public class ITechPlugin : IPlugin {
     var mpeg4MediaStreamInfo = new MediaStream_RegInfo {
       DeviceTypeGuid = new Guid(IpDeviceTypeId),
       StreamFormat = VideoStreamFormats.Mpeg4,
-      ConnectionType = NetworkConnectionTypes.StandardConnectionNone
+      ConnectionType = NetworkConnectionTypes.None
     };
 
-    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
-                                                             ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
+    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream |
+                                                             ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
     mpeg4MediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     mpeg4MediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -155,11 +159,11 @@ public class ITechPlugin : IPlugin {
     var h264MediaStreamInfo = new MediaStream_RegInfo {
       DeviceTypeGuid = new Guid(IpDeviceTypeId),
       StreamFormat = VideoStreamFormats.H264,
-      ConnectionType = NetworkConnectionTypes.StandardConnectionNone
+      ConnectionType = NetworkConnectionTypes.None
     };
 
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
-                                                            ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream |
+                                                            ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
     h264MediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     h264MediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -182,14 +186,14 @@ public class ITechPlugin : IPlugin {
     deviceType.DevTypeBrandName = BrandName;
 
     // IPe-x sets both the single and the eight-port I/O flags, so the host sees the union of both.
-    deviceType.Capabilities = DevType_Capabilities.IoMaxInputs1 |
-                              DevType_Capabilities.IoMaxOutputs1 |
-                              DevType_Capabilities.IoMaxInputs8 |
-                              DevType_Capabilities.IoMaxOutputs8 |
-                              DevType_Capabilities.LockNotSupported |
-                              DevType_Capabilities.PtzExternalKit |
-                              DevType_Capabilities.PtzFullPTZSpeedControl |
-                              DevType_Capabilities.PtzLimitSensors;
+    deviceType.Capabilities = DevType_Capabilities.DigitalInputs |
+                              DevType_Capabilities.DigitalOutputs |
+                              DevType_Capabilities.DigitalInputs |
+                              DevType_Capabilities.DigitalOutputs |
+                              DevType_Capabilities.None |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz;
 
     // This exposes the default device port plus the shared TCP 34567 port that the detection
     // sub-stream uses.
@@ -202,17 +206,17 @@ public class ITechPlugin : IPlugin {
       var cam = new CameraService(conParam, subParams);
 
       // One provider type serves both IpAudioSend and AlarmStream.
-      cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-      cam.StreamProviderTypes[ChannelStreamTypes.AlarmStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+      cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+      cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 
       cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DvrStreamProvider);
-      cam.StreamProviderTypes[ChannelStreamTypes.VideoHi] = typeof(DvrStreamProvider);
+      cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(DvrStreamProvider);
 
       // With exactly two sub-stream parameter sets, both low streams are mapped. Otherwise only
       // the main and high streams exist.
       if (subParams.Length == 2) {
-        cam.StreamProviderTypes[ChannelStreamTypes.VideoLo] = typeof(DvrStreamProvider);
-        cam.StreamProviderTypes[ChannelStreamTypes.VideoLoHi] = typeof(DvrStreamProvider);
+        cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DvrStreamProvider);
+        cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(DvrStreamProvider);
       }
 
       return cam;
@@ -228,8 +232,8 @@ public class ITechPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo |
-                                                            ChannelStreamTypes.VideoLoHi | ChannelStreamTypes.IpAudioSend | ChannelStreamTypes.AlarmStream;
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream |
+                                                            ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
     host.RegisterMediaStreamInfo(h264MediaStreamInfo);
 
@@ -281,11 +285,11 @@ public class DivitecPlugin : IPlugin {
     deviceType.DevTypeModelName = ModelNames[deviceType.DeviceTypeGuid];
     deviceType.DevTypeBrandName = BrandName;
 
-    deviceType.Capabilities = DevType_Capabilities.IoMaxInputs1 |
-                              DevType_Capabilities.IoMaxOutputs1 |
-                              DevType_Capabilities.LockNotSupported |
-                              DevType_Capabilities.PtzExternalKit |
-                              DevType_Capabilities.PtzFullPTZSpeedControl;
+    deviceType.Capabilities = DevType_Capabilities.DigitalInputs |
+                              DevType_Capabilities.DigitalOutputs |
+                              DevType_Capabilities.None |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz;
 
     deviceType.ExternalNetworkPortDescriptors = new () {
       NetworkPortCatalog.DefaultPortDescriptor,
@@ -296,11 +300,11 @@ public class DivitecPlugin : IPlugin {
     deviceType.GetCameraService = (conParam, subParams) => {
       var cam = new CameraService(conParam, subParams);
 
-      cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+      cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
       cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DvrStreamProvider);
 
       if (subParams.Length == 2) {
-        cam.StreamProviderTypes[ChannelStreamTypes.VideoLo] = typeof(DvrStreamProvider);
+        cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DvrStreamProvider);
       }
 
       return cam;
@@ -316,7 +320,7 @@ public class DivitecPlugin : IPlugin {
 
     // Only VideoMain and VideoLo are advertised here, which matches the streams the factory can
     // map.
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoLo;
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
     host.RegisterMediaStreamInfo(h264MediaStreamInfo);
 
@@ -361,7 +365,7 @@ public class UmbrellaPlugin : IPlugin {
       GetDiscoveryKit = () => {
         // Discovery tries the built-in default credential against ONVIF devices that have not been
         // given credentials.
-        return new OnvifDiscoveryKit(defaultCredential: new System.Net.NetworkCredential("admin", "12345"));
+        return new OnvifDiscoveryKit(authInformation: new System.Net.NetworkCredential("admin", "12345"));
       },
       DeviceTypeGuid = new Guid(UmbrellaDeviceTypeId)
     };
@@ -369,12 +373,12 @@ public class UmbrellaPlugin : IPlugin {
     deviceType.DevTypeModelName = ModelNames[deviceType.DeviceTypeGuid];
     deviceType.DevTypeBrandName = BrandName;
 
-    deviceType.Capabilities = DevType_Capabilities.IoMaxInputs1 |
-                              DevType_Capabilities.IoMaxOutputs1 |
-                              DevType_Capabilities.LockNotSupported |
-                              DevType_Capabilities.PtzExternalKit |
-                              DevType_Capabilities.PtzFullPTZSpeedControl |
-                              DevType_Capabilities.PtzLimitSensors;
+    deviceType.Capabilities = DevType_Capabilities.DigitalInputs |
+                              DevType_Capabilities.DigitalOutputs |
+                              DevType_Capabilities.None |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz |
+                              DevType_Capabilities.Ptz;
 
     // The codec is declared dynamic. The actual codec is read from the device on each call below,
     // and each call opens a new two-way audio channel object.
@@ -392,16 +396,16 @@ public class UmbrellaPlugin : IPlugin {
         AlarmSource = new PsiaIoPortControl(conParam)
       };
 
-      cam.StreamProviderTypes[ChannelStreamTypes.AlarmStream] = typeof(Psia_AlarmSubStream);
-      cam.StreamProviderTypes[ChannelStreamTypes.IpAudio] = typeof(VeldedorAudioSubStream);
-      cam.StreamProviderTypes[ChannelStreamTypes.IpAudioSend] = typeof(AlertStreamFrameProvider);
+      cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
+      cam.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
+      cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
 
       // Every sub-stream parameter set maps both its video stream type and its JPEG stream type to
       // the same provider. If two entries map to the same type, the later one wins. With an empty
       // subParams, only the alarm and audio streams are mapped.
       foreach (var streamSubParams in subParams) {
         var videoStreamType = StreamTypeExtensions.ToPrimaryChannelType(streamSubParams.StreamType);
-        var jpegStreamType = StreamTypeMapper.ToJpegStreamType(streamSubParams.StreamType);
+        var jpegStreamType = StreamTypeExtensions.ToSecondaryChannelType(streamSubParams.StreamType);
 
         cam.StreamProviderTypes[videoStreamType] = typeof(SoundSubStreamProvider);
         cam.StreamProviderTypes[jpegStreamType] = typeof(SoundSubStreamProvider);
@@ -421,11 +425,11 @@ public class UmbrellaPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    jpegMediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoLo | ChannelStreamTypes.VideoLoHi
-                                                                                       | ChannelStreamTypes.IpAudio | ChannelStreamTypes.IpAudioSend
-                                                                                       | ChannelStreamTypes.AlarmStream
-                                                                                       | ChannelStreamTypes.VideoThird | ChannelStreamTypes.VideoThirdHi
-                                                                                       | ChannelStreamTypes.VideoFourth | ChannelStreamTypes.VideoFourthHi;
+    jpegMediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream
+                                                                                       | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                                                       | ChannelStreamTypes.IO
+                                                                                       | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream
+                                                                                       | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream;
 
     // These are four-element arrays of default entries, giving four parameter slots per format, in
     // line with the four stream levels (main, low, third, fourth) advertised above.
@@ -440,12 +444,12 @@ public class UmbrellaPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo
-                                                                                          | ChannelStreamTypes.VideoLoHi
-                                                                                          | ChannelStreamTypes.IpAudio | ChannelStreamTypes.IpAudioSend
-                                                                                          | ChannelStreamTypes.AlarmStream
-                                                                                          | ChannelStreamTypes.VideoThird | ChannelStreamTypes.VideoThirdHi
-                                                                                          | ChannelStreamTypes.VideoFourth | ChannelStreamTypes.VideoFourthHi;
+    mpeg4MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream
+                                                                                          | ChannelStreamTypes.ExtraArchiveStream
+                                                                                          | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                                                          | ChannelStreamTypes.IO
+                                                                                          | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream
+                                                                                          | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream;
 
     mpeg4MediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[4];
     mpeg4MediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];
@@ -458,12 +462,12 @@ public class UmbrellaPlugin : IPlugin {
       ConnectionType = NetworkConnectionTypes.Udp
     };
 
-    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHi | ChannelStreamTypes.VideoLo
-                                                                                         | ChannelStreamTypes.VideoLoHi
-                                                                                         | ChannelStreamTypes.IpAudio | ChannelStreamTypes.IpAudioSend
-                                                                                         | ChannelStreamTypes.AlarmStream
-                                                                                         | ChannelStreamTypes.VideoThird | ChannelStreamTypes.VideoThirdHi
-                                                                                         | ChannelStreamTypes.VideoFourth | ChannelStreamTypes.VideoFourthHi;
+    h264MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream
+                                                                                         | ChannelStreamTypes.ExtraArchiveStream
+                                                                                         | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                                                         | ChannelStreamTypes.IO
+                                                                                         | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream
+                                                                                         | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream;
 
     h264MediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[4];
     h264MediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[4];

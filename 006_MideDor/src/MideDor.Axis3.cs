@@ -2,7 +2,10 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-using MideDor.DevCon.Vidigi.Basic.Video;
+using MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video;
+// The camera's motion zones (credentials, address, port, the motion and no-motion callbacks; enabled once, then told
+// each motion packet's header) are 006's MotionDetector2.
+using AxisLegacyMotionDetector = MotionDetector2;
 using System;
 using System.Threading;
 
@@ -35,8 +38,8 @@ public class VideoFormatStreamProvider : CameraStreamBase
         // and none for any other, leaving both fields null.
         if (subParams.StreamFormat == VideoStreamFormats.H264)
         {
-            var useNalUnitValidation = ReadIni<bool>("usenalunitvalidation", false);
-            _itemProcessor = new NalUnitValidator(useNalUnitValidation);
+            var useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
+            _itemProcessor = new H264VideoCodec(useNalUnitValidation);
 
             // Set NAL headers for SPS, PPS, and AU
             _nalUnitHeaders = new byte[] { 1, 3, 2 };
@@ -63,13 +66,13 @@ public class VideoFormatStreamProvider : CameraStreamBase
 	{
         // Sets the default HTTP port 80 before the stream path and URI are built from
         // _camHostPort.
-        SetDefaults(80);
+        SetServerAndPort(80);
 
-        if (subParams.StreamType == StreamTypes.SubStream1)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             auxiliaryText = "/GetStream.cgi?Video=0";
         }
-        else if (subParams.StreamType == StreamTypes.SubStream2)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
             auxiliaryText = "/GetStream.cgi?Video=1";
         }
@@ -81,20 +84,20 @@ public class VideoFormatStreamProvider : CameraStreamBase
             return false;
         }
 
-        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, _camHostPort, auxiliaryText);
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         // The motion detector is created only when camera motion detection is enabled;
         // ProcessMotionData checks the same flag before touching it.
         if (conParams.IsCamMDEnabled)
         {
-			_motionDetector = new AxisLegacyMotionDetector(credentials, ipAddress, _camHostPort, UpdateMotionAreas, MotionAreaNotFound);
-			_isListenerValid = _motionDetector.EnableCamMovingEvent();
+			_motionDetector = new AxisLegacyMotionDetector(credentials, ipAddress, port, OnMotionDetected, OnNoMotionDetected);
+			_isListenerValid = _motionDetector.EnableMotionDetection();
 		}
 
 		// Create a new persistent streamer object
         _parser = new VdgStreamReceiver(credentials,
                                         ipAddress,
-                                        _camHostPort, ContentBase,
+                                        port, auxiliaryLabel,
                                         conParams.IsNarrow,
                                         VdgStreamType.VideoOnly,
                                         _nalUnitHeaders);
@@ -109,7 +112,7 @@ public class VideoFormatStreamProvider : CameraStreamBase
         {
             if (_parser != null)
             {
-                _parser.Disconnect();
+                _parser.Cancel();
                 _parser = null;
             }
         }
@@ -125,27 +128,27 @@ public class VideoFormatStreamProvider : CameraStreamBase
     {
         // The frame source is created here rather than at connect time, so each streaming run gets
         // a fresh source bound to the current processor.
-        _ctrlLeadingQueue = new VideoStreamDecoder(_itemProcessor, 30);  
-        _ctrlLeadingQueue.RawVideoFrameContentProduced += ReceiveFrame;
+        _ctrlLeadingQueue = new VideoStreamDecoder(memoryManager);  
+        _ctrlLeadingQueue.FrameReceived += PushFrame;
         
         // The receiver calls these four handlers as data arrives, until the token is cancelled.
         _parser.StartReceiving(ProcessSPS, ProcessPPS, ProcessAUChunk, ProcessMotionData, cancelToken);
     }
 
-    private void ProcessSPS(ByteDataChunk sps)
+    private void ProcessSPS(byte[] sps)
     {
-        _ctrlLeadingQueue.AddItem(sps, true, _itemProcessor);
+        _ctrlLeadingQueue.Submit(sps, true, _itemProcessor);
     }
 
-    private void ProcessPPS(ByteDataChunk pps)
+    private void ProcessPPS(byte[] pps)
     {
 	}
 
-    private void ProcessAUChunk(ByteDataChunk au)
+    private void ProcessAUChunk(byte[] au)
     {
     }
 
-    private void ProcessMotionData(ByteDataChunk md)
+    private void ProcessMotionData(byte[] md)
     {
         // Motion data is ignored unless detection is enabled and the camera accepted the event
         // subscription at connect time.
@@ -154,6 +157,6 @@ public class VideoFormatStreamProvider : CameraStreamBase
             return;
         }
 
-		_motionDetector.ReportMotion(new ShortHeader(md.Buffer, md.BeginOffset, md.Length));
+		_motionDetector.ApplyMotionMask(new ShortHeader(md, 0, md.Length));
 	}
 }

@@ -53,9 +53,9 @@ public class MotionDetector2
         lock (this._regions)
         {
             Int32[] sens = new Int32[] {
-                (b._zeowJKeYz48dlqUadsM8aIXfHPR & 0x01),
-                (b._zeowJKeYz48dlqUadsM8aIXfHPR & 0x02) >> 1,
-                (b._zeowJKeYz48dlqUadsM8aIXfHPR & 0x04) >> 2
+                (b.Flags & 0x01),
+                (b.Flags & 0x02) >> 1,
+                (b.Flags & 0x04) >> 2
             };
 
             for (Int32 i = 0; i < sens.Length; i++)
