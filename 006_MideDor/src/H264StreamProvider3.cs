@@ -11,9 +11,9 @@ using Gardalor.RealTimeFrameProviding;
 /// Stream provider for H.264 over RTSP. It works like the MPEG-4 provider, with a different path
 /// and different default resolutions.
 /// </summary>
-internal class H264StreamProvider3 : RtspFrameProvider
+internal class H264StreamProvider9 : RtspFrameProvider
 {
-    public H264StreamProvider3(
+    public H264StreamProvider9(
         ConnectionParameters conParams,
         SubStreamParameters subParams
         )

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Basic.Data;
-using Basic.NetworkStreaming;
 
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.QBOR.Models.Detection;
+// The camera's multipart motion-data stream (a path, the parts' boundary, each part handed on) is 003's
+// HttpStreamProviderBase, as part dev24x joined the other event streams.
+using EventStreamBase = HttpStreamProviderBase;
 
 /// <summary>
 /// Reads the camera's multipart motion-data stream and passes each part to the detection helper as
@@ -26,10 +28,10 @@ internal class MotionDetectionProvider : EventStreamBase
         : base(conParams, subParams)
     {
         // The boundary must match the one in the camera's multipart reply, or parts are not split.
-        StreamPreambleWriter.SetBoundary(System.Text.Encoding.ASCII.GetBytes("--ipcammdb"));
+        buffer.Payload = System.Text.Encoding.ASCII.GetBytes("--ipcammdb");
     }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         return "/motion/modata.cgi?group=0";
     }
@@ -39,19 +41,19 @@ internal class MotionDetectionProvider : EventStreamBase
         // A new helper is made on every open, so a reconnect starts with fresh detection state.
         this.detectionHelper = new QBOR_WN200HD_DetectionHelper(
             this.conParams,
-            ProcessDetectionData,
-            StopCurrentConnection
+            OnMotionDetected,
+            OnNoMotionDetected
         );
         this.detectionHelper.Initialize();
 
         return base.OpenStream(b);
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         // The base stream is closed first, so no more data reaches the helper while it frees its
         // resources.
-        base.CloseStream();
+        base.ClearSources();
         if (this.detectionHelper == null)
         {
             return;
@@ -60,7 +62,7 @@ internal class MotionDetectionProvider : EventStreamBase
         this.detectionHelper = null;
     }
 
-    protected override void OnDataReceived(ByteDataChunk b, string c, Dictionary<string, string> e)
+    protected override void ProcessChunk(ByteDataChunk b, string c, Dictionary<string, string> e)
     {
         // Each chunk is decoded on its own, so a text record split across two chunks reaches the
         // helper in two pieces.

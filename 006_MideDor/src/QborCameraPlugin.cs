@@ -96,8 +96,8 @@ public class QborCameraPlugin : Gardalor.IPlugin
 		// The factory builds a new kit, with new Regex instances, each time the host asks for one.
 		// The two patterns match the vendor and model strings the device reports over ONVIF,
 		// ignoring case. The credential is the one the kit uses when it probes a device it finds.
-		l_DevReg.GetDiscoveryKit = delegate() { return new OnvifDiscoveryKit( new Regex("Airlive", RegexOptions.IgnoreCase), new Regex("AirCam WN-200HD", RegexOptions.IgnoreCase), new NetworkCredential("admin", "airlive"),  RegexVerificationFlags.Empty); };
-		l_DevReg.Capabilities = DevType_Capabilities.RelayOutput | DevType_Capabilities.NetworkPortsLinks | DevType_Capabilities.OutputAudio ;
+		l_DevReg.GetDiscoveryKit = delegate() { return new OnvifDiscoveryKit( new Regex("Airlive", RegexOptions.IgnoreCase), new Regex("AirCam WN-200HD", RegexOptions.IgnoreCase), new NetworkCredential("admin", "airlive"),  RegexVerificationFlags.None); };
+		l_DevReg.Capabilities = DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.OutputAudio ;
 
 		l_DevReg.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() {
 			NetworkPortCatalog.DefaultPortDescriptor 
@@ -115,20 +115,20 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			var l_Camera = new CameraService( conParam, subParams);
 
 			l_Camera.StreamProviderTypes[ChannelStreamTypes.Audio] = typeof(AudioUplinkStream);
-			l_Camera.StreamProviderTypes[ChannelStreamTypes.OutputAudio] = typeof(MotionDetectionProvider);
+			l_Camera.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MotionDetectionProvider);
 
 			// Only the first sub-stream picks the Main and Record readers, so both always use the
 			// same class. A format not listed here leaves them unset, and an empty array throws
 			// before any mapping is done.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider3);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(H264StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider9);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264StreamProvider9);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 			{
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider10);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(MjpegStreamProvider10);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegStreamProvider10);
 			}
 
 			// A second sub-stream is used only when exactly two are passed. Its format picks one
@@ -138,13 +138,13 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			{
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(MjpegStreamProvider10);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(MjpegStreamProvider10);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamProvider10);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegStreamProvider10);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(H264StreamProvider3);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(H264StreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264StreamProvider9);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264StreamProvider9);
 				}
 			}
 
@@ -168,7 +168,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 		};
 		// This flag set should match the keys filled in by GetCameraService. A type listed here
 		// but never mapped there has no reader.
-		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record ;
+		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary ;
 
         l_MSInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoH264.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -183,7 +183,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record ;
+		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary ;
 
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -208,10 +208,10 @@ public class QborCameraPlugin : Gardalor.IPlugin
         l_DevReg.AvailableResolutions = GetE2Resolutions();
 
 
-		l_DevReg.GetDiscoveryKit = delegate() { return new OnvifDiscoveryKit( new Regex("Airlive", RegexOptions.IgnoreCase), new Regex("AirCam OD-2025HD", RegexOptions.IgnoreCase), new NetworkCredential("admin", "airlive"),  RegexVerificationFlags.Empty); };
+		l_DevReg.GetDiscoveryKit = delegate() { return new OnvifDiscoveryKit( new Regex("Airlive", RegexOptions.IgnoreCase), new Regex("AirCam OD-2025HD", RegexOptions.IgnoreCase), new NetworkCredential("admin", "airlive"),  RegexVerificationFlags.None); };
 		// TriggerInput here goes with the TriggerInput stream type mapped in GetCameraService and
 		// listed in each stream info below.
-		l_DevReg.Capabilities = DevType_Capabilities.RelayOutput | DevType_Capabilities.NetworkPortsLinks | DevType_Capabilities.OutputAudio | DevType_Capabilities.TriggerInput ;
+		l_DevReg.Capabilities = DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.OutputAudio | DevType_Capabilities.DigitalInputs ;
 
 		l_DevReg.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() {
 			NetworkPortCatalog.DefaultPortDescriptor 
@@ -227,42 +227,42 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			l_Camera.DigitalOutputs = new RelayOutputController( conParam);
 
 			l_Camera.StreamProviderTypes[ChannelStreamTypes.Audio] = typeof(AudioUploadProvider2);
-			l_Camera.StreamProviderTypes[ChannelStreamTypes.OutputAudio] = typeof(MotionDetectionProvider);
+			l_Camera.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MotionDetectionProvider);
 			// The alarm input is read as its own stream, so it is mapped like the video readers.
-			l_Camera.StreamProviderTypes[ChannelStreamTypes.TriggerInput] = typeof(MideDor.DevCon.QBOR.Models.IO.QBOR_OD2025HD_AlarmSubStream);
+			l_Camera.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(CameraStreaming.DigitalInputStatusSubStream);
 
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider3);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(H264StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider9);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264StreamProvider9);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 			{
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider10);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(MjpegStreamProvider10);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegStreamProvider10);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 			{
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamProvider5);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(Mpeg4StreamProvider5);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(Mpeg4StreamProvider5);
 			}
 
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(MjpegStreamProvider10);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(MjpegStreamProvider10);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamProvider10);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegStreamProvider10);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(H264StreamProvider3);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(H264StreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264StreamProvider9);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264StreamProvider9);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(Mpeg4StreamProvider5);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(Mpeg4StreamProvider5);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4StreamProvider5);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(Mpeg4StreamProvider5);
 				}
 			}
 
@@ -280,7 +280,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.IO ;
 
         l_MSInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoH264.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -296,7 +296,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.IO ;
 
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoMJPEG.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -311,7 +311,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.IO ;
 
         l_MSInfoJMPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         l_MSInfoJMPEG.Capabilities.SupportedExtraParameters[0] = DeviceParameters.FlipH;
@@ -334,8 +334,8 @@ public class QborCameraPlugin : Gardalor.IPlugin
         l_DevReg.DevTypeBrandName = BrandName;
 
 
-		l_DevReg.GetDiscoveryKit = delegate() { return new OnvifDiscoveryKit( new Regex("Airlive", RegexOptions.IgnoreCase), new Regex("POE-5010HD", RegexOptions.IgnoreCase), new NetworkCredential("admin", "airlive"),  RegexVerificationFlags.Empty); };
-		l_DevReg.Capabilities = DevType_Capabilities.RelayOutput | DevType_Capabilities.NetworkPortsLinks | DevType_Capabilities.OutputAudio | DevType_Capabilities.TriggerInput ;
+		l_DevReg.GetDiscoveryKit = delegate() { return new OnvifDiscoveryKit( new Regex("Airlive", RegexOptions.IgnoreCase), new Regex("POE-5010HD", RegexOptions.IgnoreCase), new NetworkCredential("admin", "airlive"),  RegexVerificationFlags.None); };
+		l_DevReg.Capabilities = DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.OutputAudio | DevType_Capabilities.DigitalInputs ;
 
 		l_DevReg.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() {
 			NetworkPortCatalog.DefaultPortDescriptor
@@ -349,43 +349,43 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			l_Camera.DigitalOutputs = new GpoOutputController( conParam);
 
 			l_Camera.StreamProviderTypes[ChannelStreamTypes.Audio] = typeof(UdpAudioUplink);
-			l_Camera.StreamProviderTypes[ChannelStreamTypes.OutputAudio] = typeof(MideDor.DevCon.QBOR.Models.E5.Detection.QBOR_E5_DetectionSubStream);
-			l_Camera.StreamProviderTypes[ChannelStreamTypes.TriggerInput] = typeof(MideDor.DevCon.QBOR.Models.E5.IO.QBOR_E5_AlarmSubStream);
+			l_Camera.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.QBOR.Models.E5.Detection.QBOR_E5_DetectionSubStream);
+			l_Camera.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.SeeCom.Models.SNP.Alarm.SeeComSnpAfAlarmSubStream);
 
 			// The E5 classes must stay paired with this model. The other models use different
 			// reader versions for the same formats.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(E5H264StreamProvider);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(E5H264StreamProvider);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264StreamProvider3);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 			{
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamProvider3);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(Mpeg4StreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(Mpeg4StreamProvider3);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 			{
 				l_Camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStreamProvider3);
-				l_Camera.StreamProviderTypes[ChannelStreamTypes.Record] = typeof(MjpegStreamProvider3);
+				l_Camera.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegStreamProvider3);
 			}
 
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(Mpeg4StreamProvider3);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(Mpeg4StreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4StreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(Mpeg4StreamProvider3);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(E5H264StreamProvider);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(E5H264StreamProvider);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264StreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264StreamProvider3);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 				{
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.Extra] = typeof(MjpegStreamProvider3);
-					l_Camera.StreamProviderTypes[ChannelStreamTypes.DetectionStream] = typeof(MjpegStreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamProvider3);
+					l_Camera.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegStreamProvider3);
 				}
 			}
 
@@ -401,7 +401,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.IO ;
 
         host.RegisterMediaStreamInfo( l_MSInfoH264 );
 
@@ -413,7 +413,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.IO ;
 
         host.RegisterMediaStreamInfo( l_MSInfoMJPEG );
 
@@ -424,7 +424,7 @@ public class QborCameraPlugin : Gardalor.IPlugin
 			ConnectionType = NetworkConnectionTypes.Rtsp,
 
 		};
-		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.Audio | ChannelStreamTypes.OutputAudio | ChannelStreamTypes.Record | ChannelStreamTypes.TriggerInput ;
+		l_MSInfoJMPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Audio | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.IO ;
 
         host.RegisterMediaStreamInfo( l_MSInfoJMPEG );
 	}

@@ -12,14 +12,20 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug48, session 22): the iTech PRO, Divitec and Umbrella plug-ins (ITechPlugin.cs) loaded
-    // by the server's plug-in host; the iTech IP-x type's channel made through the registry as the server makes it, its
-    // main stream (VideoFormatStreamProvider, the VDG HTTP stream) and its inputs (Brinevan_AlarmSubStream) against
-    // Dev5moTests' web camera on 127.0.0.1.
+    // Issues 24, 29-31 (part devPlug48, session 22): the iTech PRO, Divitec and Umbrella plug-ins (ITechPlugin.cs) and the
+    // QBOR plug-in (QborCameraPlugin.cs) loaded by the server's plug-in host; channels made through the registry as the
+    // server makes them: the iTech IP-x type's main stream (VideoFormatStreamProvider, the VDG HTTP stream) and inputs
+    // (Brinevan_AlarmSubStream) against Dev5moTests' web camera on 127.0.0.1, the QBOR WF2 type's H.264 stream
+    // (H264StreamProvider9) against it and DevicePluginChannelTests' RTSP camera.
     [Collection("LogFacade.LogManager")]
     public class DevPlug48Tests
     {
         private static readonly Guid IpX = new Guid("4D630AFB-25D5-4C25-A19B-FD3ECA4C7A28");
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
 
         private static readonly byte[] AnnexB =
         {
@@ -128,6 +134,53 @@ namespace Backend.Tests
             finally
             {
                 camera.Stop();
+            }
+        }
+
+        // The host registers the QBOR types; a WF2 channel's H.264 main stream asks the camera's web port for its RTSP
+        // port (/config.cgi), then plays /h264/media.amp there and hands on the key frame.
+        [Fact]
+        public void QborChannelPlaysTheMediaAmpStreamOnTheRtspPortTheCameraNames()
+        {
+            var wf2 = new Guid("6F945EAB-3DA2-49B1-ACBC-A4C2F9045EEE");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("QBOR WF2", registry.DevTypes[wf2].DevTypeBrandName + " " + registry.DevTypes[wf2].DevTypeModelName);
+            Assert.Equal("QBOR E5", registry.DevTypes[new Guid("EA11CA95-FB07-4117-9DAA-2CC6F59CD06C")].DevTypeBrandName + " " + registry.DevTypes[new Guid("EA11CA95-FB07-4117-9DAA-2CC6F59CD06C")].DevTypeModelName);
+
+            var rtspRequests = new List<string>();
+            var webRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var web = Dev5moTests.HttpCamera(path => "Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", webRequests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "qbor", DevTypeId = wf2, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<H264StreamProvider9>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (webRequests) Assert.StartsWith("GET /config.cgi?action=list&group=Network.RTSP.Port ", webRequests[0]);
+                lock (rtspRequests) Assert.Contains("/h264/media.amp?resolution=1600x1200 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
             }
         }
     }

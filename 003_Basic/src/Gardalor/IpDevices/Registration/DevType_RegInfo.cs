@@ -57,6 +57,9 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>What a camera of the type offers beyond its registration, asked of the device (006 OnvifPlugin: the
         /// ONVIF probe's encoders, channels, sound and PTZ).</summary>
         public Func<ConnectionParameters, OnvifDeviceCapabilities> GetAdditionalCapabilities;
+
+        /// <summary>The frame sizes a camera of the type offers, largest first (006 QborCameraPlugin); nothing reads them.</summary>
+        public List<Gardalor.IpDevices.Util.Resolution> AvailableResolutions;
     }
 
     /// <summary>
@@ -363,6 +366,9 @@ namespace Gardalor.IpDevices.Registration
         Brightness = 1L << 13,
         Contrast = 1L << 14,
         Saturation = 1L << 15,
+        // The QBOR types' (006 QborCameraPlugin.cs) extra parameter, twice a stream (the picture flipped horizontally);
+        // nothing reads it: the next free value.
+        FlipH = 8,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
