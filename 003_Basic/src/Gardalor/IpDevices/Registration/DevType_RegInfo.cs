@@ -63,6 +63,9 @@ namespace Gardalor.IpDevices.Registration
         public Action<ConnectionParameters, global::Gardalor.IpDevices.IP.IpChangeRequiredInfo> ChangeIpAddress;
 
         public ChangeIpAddressRequirements ChangeIpAddressRequirements;
+
+        /// <summary>The frame sizes a camera of the type offers, largest first (006 QborCameraPlugin); nothing reads them.</summary>
+        public List<Gardalor.IpDevices.Util.Resolution> AvailableResolutions;
     }
 
     /// <summary>What a device type's address change needs (006 AxisDevicePlugin: the camera's login); None for the types
@@ -381,6 +384,9 @@ namespace Gardalor.IpDevices.Registration
         // bit, the next free ones); nothing reads them.
         AF_FullRange = 1L << 16,
         AF_OnePush = 1L << 17,
+        // The QBOR types' (006 QborCameraPlugin.cs) extra parameter, twice a stream (the picture flipped horizontally);
+        // nothing reads it: the next free value.
+        FlipH = 8,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
