@@ -16,44 +16,44 @@ internal class IsapiAnalystSubstream : AlertStreamFrameProvider
     public IsapiAnalystSubstream(ConnectionParameters conParams, SubStreamParameters subParams) 
         : base(conParams, subParams)
     {
-        _baseProvider = new IsapiBaseProvider(conParams, null);
+        channelProvider = new IsapiBaseProvider(conParams, null);
         
         // Read once at construction, so a change to the setting only applies to a new substream.
         _isVehicleDetectionEnabled // this flag for check Analyst Event
-            = ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystFeature.VehicleDetection); 
+            = ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.ThermalAlarmAnalystId); 
         _isLineCrossingDetectionEnabled
-            = ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystFeature.LineCrossingDetection);
+            = ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.AnalystId1);
     }
 
-    protected override bool InitializeDetection(System.Threading.CancellationToken cancellationToken)
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
     {
         // Subscribed at initialization and unsubscribed in ReleaseResources; keep the two paired
         // so repeated starts do not raise an event more than once.
         _thermalMessageReceiver.ThermalAlarmRaised += SendCameraBuiltInAnalystEvent;
-        return base.InitializeDetection(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
         _thermalMessageReceiver.ThermalAlarmRaised -= SendCameraBuiltInAnalystEvent;
-        base.ReleaseResources();
+        base.ClearSources();
     }
     
-    protected override PSIA_DetectionHelper CreateDetectionHelper(string path)
+    protected override CameraStreaming.MotionDetectionHelper4 CreateDetectionHelper(string path)
     {
-        return new IsapiDetectionHelper(ConParams, OnMotionDetected, OnMotionEnded, path, _baseProvider.ProtocolPrefix);
+        return new CameraStreaming.MotionDetectionHelper4(ConParams, OnMotionDetected, OnNoMotionDetected);
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
-        return string.Format("{0}/Event/notification/alertStream", _baseProvider.ProtocolPrefix);
+        return string.Format("{0}/Event/notification/alertStream", channelProvider.GetHttpBaseAddress);
     }
 
-    protected override void OnDataReceived(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)     
+    protected override void ProcessChunk(Basic.Data.ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)     
     {
         // Motion handling runs first and does not stop the analytics checks that follow.
         if(ConParams.IsCamMDEnabled)
-            base.OnDataReceived(chunk, contentType, headers);
+            base.ProcessChunk(chunk, contentType, headers);
         
         string SourceMessage = System.Text.Encoding.UTF8.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
         if (_isVehicleDetectionEnabled)
@@ -75,12 +75,12 @@ internal class IsapiAnalystSubstream : AlertStreamFrameProvider
             var alarmInfo = EventXmlDeserializer.Deserialize(message);
             // Uses the first two coordinates as the line's start and end; a missing element or
             // fewer than two points throws, and the catch logs it.
-            var regionList = alarmInfo.DetectionRegions.DetectionRegionEntry.RegionCoordinatesList.RegionCoordinates;
+            var regionList = alarmInfo.DetectionRegions.RegionEntry.RegionCoordinatesList.RegionCoordinates;
             int startX = int.Parse(regionList[0].PositionX);
             int startY = int.Parse(regionList[0].PositionY);
             int endX = int.Parse(regionList[1].PositionX);
             int endY = int.Parse(regionList[1].PositionY);
-            var alarmId = int.Parse(alarmInfo.DetectionRegions.DetectionRegionEntry.RegionId);
+            var alarmId = int.Parse(alarmInfo.DetectionRegions.RegionEntry.RegionId);
             // Any state other than "active" is reported as inactive.
             var crossState = alarmInfo.EventState == "active";
 

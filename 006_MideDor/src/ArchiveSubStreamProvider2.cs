@@ -1,3 +1,4 @@
+using ArchiveStreamInfoProviderBase = PsiaArchiveStream;
 internal class ArchiveSubStreamProvider2 : ArchiveStreamInfoProviderBase {
     public ArchiveSubStreamProvider2(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.ArchiveSubStreamParameters archiveSubParams) : base(conParams, archiveSubParams) {
     }

@@ -35,10 +35,10 @@ class CameraRegistrar
         // each one carries is the same key in CameraBuiltInAnalystDescriptions and in
         // service.AnalystTypes. Creating a new description inside the lambda would break that
         // match.
-        var primaryAnalyst = new ObjectAnalystDescription();
-        var secondaryAnalyst = new SecondaryAnalystDescription();
-        var thirdAnalyst = new AnalystDescriptor();
-        var fourthAnalyst = new FourthAnalystDescription();
+        var primaryAnalyst = new ThermalAlarmAnalystDescription();
+        var secondaryAnalyst = new LineCrossingDetectionAnalystDescription();
+        var thirdAnalyst = new PlateRecognitionAnalystDescription();
+        var fourthAnalyst = new AreaMonitoringAnalystDescription();
         var devRegInfo = new DevType_RegInfo()
         {
             DeviceTypeGuid = devTypeGuid,
@@ -47,12 +47,12 @@ class CameraRegistrar
             DevTypeModelName = modelName,
             DevTypeBrandName = brandName,
             ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps,
-            Capabilities = DevType_Capabilities.RequireAuthentification | DevType_Capabilities.CanSetFrameRate |
-                           DevType_Capabilities.RemoteconfigurationWebPage |
-                           DevType_Capabilities.CameraAnalystNumericMode | DevType_Capabilities.CameraAnalystTriggerAlarmMode
+            Capabilities = DevType_Capabilities.WebCredentialsSupported | DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters |
+                           DevType_Capabilities.WebInterfaceSupported |
+                           DevType_Capabilities.EventStreamSupported | DevType_Capabilities.EventStreamSupported
 
-                           | DevType_Capabilities.CameraAnalyst | DevType_Capabilities.ExternalNetworkPortDescriptor |
-                           DevType_Capabilities.CameraAlarmHandlingRulesConfiguration,
+                           | DevType_Capabilities.EventStreamSupported | DevType_Capabilities.ExternalNetworkPorts |
+                           DevType_Capabilities.EventStreamSupported,
             CameraBuiltInAnalystDescriptions =
                 new CameraBuiltInAnalystDescription[] { primaryAnalyst, secondaryAnalyst, thirdAnalyst, fourthAnalyst },
             StorageType = DeviceStorageType.DVR,
@@ -68,42 +68,42 @@ class CameraRegistrar
                 // port services built from its own connectionParams.
                 var service = new CameraService(connectionParams, subStreams)
                 {
-                    PtzService = new VeldeDorPtzService(connectionParams),
-                    IoNetworkControlService = new IsapiProtocolInfo(connectionParams),
-                    NetworkPortsControlService = new ArchiveFragmentProvider3(connectionParams, null, null)
+                    PtzController = new PtzUrlTemplates(connectionParams),
+                    DigitalOutputsController = new IsapiProtocolInfo(connectionParams),
+                    ArchiveProvider = new ArchiveFragmentProvider3(connectionParams, null, null)
                 };
                 // Each optional stream type set here should also appear in SupportedStreamTypes of
                 // at least one media stream entry below, or no format will offer it.
-                service.StreamClasses[ChannelStreamTypes.BackChannelFromServer] = typeof(IsapiAlarmSubstream);
-                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveMjpeg] = typeof(VeldedorAudioSubStream);
-                service.StreamClasses[ChannelStreamTypes.AlarmStream] = typeof(IsapiAnalystSubstream);
+                service.StreamClasses[ChannelStreamTypes.IO] = typeof(IsapiAlarmSubstream);
+                service.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
+                service.StreamClasses[ChannelStreamTypes.MdStream] = typeof(IsapiAnalystSubstream);
                 // H264 and H265 video both map to SoundSubStreamProvider, the same type used for
                 // the audio and back-channel slots added below.
-                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH264] = typeof(SoundSubStreamProvider);
-                service.StreamClasses[ChannelStreamTypes.LiveAndArchiveVideoH265] = typeof(SoundSubStreamProvider);
-                service.StreamClasses[ChannelStreamTypes.HikMetadata] = typeof(VeldeDorMetadataChannel);
+                service.StreamClasses[ChannelStreamTypes.Video] = typeof(SoundSubStreamProvider);
+                service.StreamClasses[ChannelStreamTypes.Hd] = typeof(SoundSubStreamProvider);
+                service.StreamClasses[ChannelStreamTypes.Event] = typeof(VeldeDorMetadataChannel);
                 // Audio and back-channel slots are added only for the substreams this connection
                 // actually has. With an empty subStreams array none of the three blocks runs, and
                 // only the fixed types above are set.
-                if (subStreams.Any(x => x.StreamType == StreamTypes.RealTime))
+                if (subStreams.Any(x => x.StreamType == StreamTypes.Main))
                 {
-                    service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudio] = typeof(SoundSubStreamProvider);
-                    service.StreamClasses[ChannelStreamTypes.BackChannelToServer] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.Primary] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(SoundSubStreamProvider);
                 }
 
                 // Record substream maps to the "Second" audio and back-channel slots.
-                if (subStreams.Any(x => x.StreamType == StreamTypes.Record))
+                if (subStreams.Any(x => x.StreamType == StreamTypes.Extra))
                 {
-                    service.StreamClasses[ChannelStreamTypes.BackChannelToServerSecond] = typeof(SoundSubStreamProvider);
-                    service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudioSecond] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SoundSubStreamProvider);
                 }
 
                 // Stream3 maps to the "Third" slots, which keeps the substream order matched to
                 // the slot suffix.
-                if (subStreams.Any(x => x.StreamType == StreamTypes.Stream3))
+                if (subStreams.Any(x => x.StreamType == StreamTypes.Extra2))
                 {
-                    service.StreamClasses[ChannelStreamTypes.BackChannelToServerThird] = typeof(SoundSubStreamProvider);
-                    service.StreamClasses[ChannelStreamTypes.LiveAndArchiveAudioThird] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.Extra2ArchiveStream] = typeof(SoundSubStreamProvider);
+                    service.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(SoundSubStreamProvider);
                 }
 
                 // The primary and secondary analysts share one provider type; they differ only by
@@ -124,15 +124,15 @@ class CameraRegistrar
         {
             DeviceTypeGuid = devTypeGuid,
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.HTTP_RTSP
+            ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp
         };
         // The MJPEG entry leaves out both video codec flags (H264 and H265). The three later
         // entries carry the same full set of flags.
-        streamInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveAndArchiveAudio | ChannelStreamTypes.BackChannelToServer
-                                                            | ChannelStreamTypes.LiveAndArchiveMjpeg | ChannelStreamTypes.AlarmStream
-                                                            | ChannelStreamTypes.BackChannelFromServer | ChannelStreamTypes.BackChannelToServerSecond
-                                                            | ChannelStreamTypes.BackChannelToServerThird | ChannelStreamTypes.LiveAndArchiveAudioSecond
-                                                            | ChannelStreamTypes.LiveAndArchiveAudioThird;
+        streamInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary
+                                                            | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                            | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
+                                                            | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
+                                                            | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(streamInfoMjpeg);
 
@@ -140,14 +140,14 @@ class CameraRegistrar
         {
             DeviceTypeGuid = devTypeGuid,
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.HTTP_RTSP
+            ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp
         };
-        streamInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveAndArchiveVideoH264 | ChannelStreamTypes.LiveAndArchiveAudio
-                                                            | ChannelStreamTypes.LiveAndArchiveVideoH265 | ChannelStreamTypes.BackChannelToServer
-                                                            | ChannelStreamTypes.LiveAndArchiveMjpeg | ChannelStreamTypes.AlarmStream
-                                                            | ChannelStreamTypes.BackChannelFromServer | ChannelStreamTypes.BackChannelToServerSecond
-                                                            | ChannelStreamTypes.BackChannelToServerThird | ChannelStreamTypes.LiveAndArchiveAudioSecond
-                                                            | ChannelStreamTypes.LiveAndArchiveAudioThird;
+        streamInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.Hd | ChannelStreamTypes.PrimarySecondary
+                                                            | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                            | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
+                                                            | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
+                                                            | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(streamInfoMpeg4);
 
@@ -155,14 +155,14 @@ class CameraRegistrar
         {
             DeviceTypeGuid = devTypeGuid,
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.HTTP_RTSP
+            ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp
         };
-        streamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveAndArchiveVideoH264 | ChannelStreamTypes.LiveAndArchiveAudio
-                                                           | ChannelStreamTypes.LiveAndArchiveVideoH265 | ChannelStreamTypes.BackChannelToServer
-                                                           | ChannelStreamTypes.LiveAndArchiveMjpeg | ChannelStreamTypes.AlarmStream
-                                                           | ChannelStreamTypes.BackChannelFromServer | ChannelStreamTypes.BackChannelToServerSecond
-                                                           | ChannelStreamTypes.BackChannelToServerThird | ChannelStreamTypes.LiveAndArchiveAudioSecond
-                                                           | ChannelStreamTypes.LiveAndArchiveAudioThird;
+        streamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Primary
+                                                           | ChannelStreamTypes.Hd | ChannelStreamTypes.PrimarySecondary
+                                                           | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                           | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
+                                                           | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
+                                                           | ChannelStreamTypes.Extra2Stream;
 
         host.RegisterMediaStreamInfo(streamInfoH264);
 
@@ -170,14 +170,14 @@ class CameraRegistrar
         {
             DeviceTypeGuid = devTypeGuid,
             StreamFormat = VideoStreamFormats.H265,
-            ConnectionType = NetworkConnectionTypes.HTTP_RTSP
+            ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp
         };
-        streamInfoH265.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveAndArchiveVideoH264 | ChannelStreamTypes.LiveAndArchiveAudio
-                                                           | ChannelStreamTypes.LiveAndArchiveVideoH265 | ChannelStreamTypes.BackChannelToServer
-                                                           | ChannelStreamTypes.LiveAndArchiveMjpeg | ChannelStreamTypes.AlarmStream
-                                                           | ChannelStreamTypes.BackChannelFromServer | ChannelStreamTypes.BackChannelToServerSecond
-                                                           | ChannelStreamTypes.BackChannelToServerThird | ChannelStreamTypes.LiveAndArchiveAudioSecond
-                                                           | ChannelStreamTypes.LiveAndArchiveAudioThird;
+        streamInfoH265.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Primary
+                                                           | ChannelStreamTypes.Hd | ChannelStreamTypes.PrimarySecondary
+                                                           | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream
+                                                           | ChannelStreamTypes.IO | ChannelStreamTypes.ExtraArchiveStream
+                                                           | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.ExtraStream
+                                                           | ChannelStreamTypes.Extra2Stream;
         // Unlike the three entries above, H265 goes through MediaStreamRegistrar and not straight
         // to host.RegisterMediaStreamInfo.
         MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfoH265);

@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using System;
 using System.Runtime.CompilerServices;
 
+namespace MideDor.DevCon.VeldeDor.Models.DS_2XXXXXX.Alarms.Thermal.Json
+{
 /// <summary>
 /// Root object of one camera event message; every other class here is reached from it.
 /// </summary>
@@ -197,4 +199,5 @@ internal class EventMessage
 			this.faceCaptures = value;
 		}
 	}
+}
 }

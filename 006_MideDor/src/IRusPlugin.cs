@@ -93,7 +93,7 @@ internal class IRusPlugin : Gardalor.IPlugin {
             finder, verificator, null);
 
         // register toward the plugin host
-        DeviceTypeRegistration.RegisterRecorder(
+        DeviceTypeRegistration.Register(
             host, productCode, VendorName,
             ModelNames[productCode], discoveryKit, null);
     }

@@ -25,15 +25,15 @@ internal class VideoMotionArchiveSearch : PsiaDeviceClient
 {
     public VideoMotionArchiveSearch(ConnectionParameters conParams) : base(conParams, null) { }
 
-    protected override Version MinimumFirmwareVersion
+    protected override System.Version MinimumFirmwareVersion
     {
         get
         {
-            return new Version("5.1");
+            return new System.Version("5.1");
         }
     }
 
-    protected override String ApiRootPath { get { return "/ISAPI"; } }
+    protected override String PathPrefix { get { return "/ISAPI"; } }
 
     /// <summary>
     /// The misspelling is the element name this device expects. Correcting it would break result
@@ -70,13 +70,13 @@ internal class IsapiArchiveStream : PsiaArchiveStream
     /// is used only if it is within 0.001 of a default speed; otherwise it falls back to normal
     /// speed.
     /// </summary>
-    protected override string GetSpeedText()
+    protected override string GetScale()
     {
-        for (int i = 0; i < PsiaArchiveStream.DefaultSpeeds.Length; ++i)
+        for (int i = 0; i < PsiaArchiveStream.SpeedSteps.Length; ++i)
         {
-            if (Math.Abs(ArchiveSubParams.Speed - PsiaArchiveStream.DefaultSpeeds[i]) < 0.001)
+            if (Math.Abs(ArchiveSubParams.Speed - PsiaArchiveStream.SpeedSteps[i]) < 0.001)
             {
-                return PsiaArchiveStream.DefaultSpeeds[i].ToString(
+                return PsiaArchiveStream.SpeedSteps[i].ToString(
                     "F3", CultureInfo.GetCultureInfo("en-US")
                     );
             }
@@ -112,7 +112,7 @@ internal class ArchiveFragmentProvider3 : ArchiveProviderBase
     /// <summary>
     /// Looks up the archive track, then runs the video motion search over [start, end].
     /// </summary>
-    public override List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> SearchArchiveFragments(DateTime start, DateTime end)
+    public override List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment> GetArchiveFragments(DateTime start, DateTime end)
     {
         ServiceEndpoint2 endpoint = _isapiProvider.GetArchiveTrack();
 

@@ -1,5 +1,8 @@
 #region
 
+using ArchiveStreamBase = ArchiveFrameSourceBase;
+using RtspRequestBase = RtspPlayRequest;
+using CgiQueryParameters = IPlayRange;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -62,6 +65,8 @@ public class PsiaArchiveStream : ArchiveStreamBase
     public PsiaArchiveStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.ArchiveSubStreamParameters archiveSubParams)
         : base(conParams, archiveSubParams)
     {
+        // The built RTSP archive base asks a chosen format (its archive base chose it; nothing here names one): H.264.
+        this.StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
 
     #endregion
@@ -77,7 +82,7 @@ public class PsiaArchiveStream : ArchiveStreamBase
     /// <returns>
     /// <c>true</c> if a stream initialization is successful;<c>false</c> otherwise.
     /// </returns>
-    protected override bool Initialize(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // The archive track and device client are created before the base initialization runs,
         // because base code may call GetTrackId and GetArchiveFragments, which read both fields.
@@ -85,7 +90,7 @@ public class PsiaArchiveStream : ArchiveStreamBase
         this.srvMgr = channelProvider.GetArchiveTrack();
         this.deviceClient = this.CreateDeviceClient();
 
-        return base.Initialize(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
     /// <summary>
@@ -116,7 +121,7 @@ public class PsiaArchiveStream : ArchiveStreamBase
     /// <returns>
     /// The track ID.
     /// </returns>
-    protected override int GetTrackId()
+    protected override int GetTcpPort()
     {
         // The port of the archive track endpoint is reported as the track ID.
         return this.srvMgr.Port;
@@ -128,15 +133,15 @@ public class PsiaArchiveStream : ArchiveStreamBase
     /// <returns>
     /// The RTSP URI.
     /// </returns>
-    protected override string GetRtspUri()
+    protected override string GetMediaPath()
     {
         // The index comes from the base class and must be within the list stored by the most
         // recent GetArchiveFragments call.
-        var curArchiveFragment = this.archiveFragments[this.archiveFragmentIndex];
+        var curArchiveFragment = this.archiveFragments[this.FragmentIndex];
         // Play times are held in universal time and converted to the device clock, since the media
         // path is built from device times.
-        DateTime levelStartDateTime = this.deviceClient.ToDeviceTime(this.playDT1);
-        DateTime levelEndDateTime = this.deviceClient.ToDeviceTime(this.playDT2);
+        DateTime levelStartDateTime = this.deviceClient.ToDeviceTime(this.ActualStartTime);
+        DateTime levelEndDateTime = this.deviceClient.ToDeviceTime(this.ActualEndTime);
 
         return curArchiveFragment.GetMediaPath(levelStartDateTime, levelEndDateTime);
     }
@@ -150,13 +155,13 @@ public class PsiaArchiveStream : ArchiveStreamBase
     /// <returns>
     /// The <see cref="RtspRequest"/>.
     /// </returns>
-    protected override RtspRequest CreateStream(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings settings)
     {
         // The range is converted to device time in the same way as in GetRtspUri, so the path and
         // the request agree on the same interval.
-        DateTime levelStartDateTime = this.deviceClient.ToDeviceTime(this.playDT1);
-        DateTime levelEndDateTime = this.deviceClient.ToDeviceTime(this.playDT2);
-        return new RtspRequestBase(settings, this.DeviceConnector, levelStartDateTime, levelEndDateTime, this.PlayFormat, (string)null, (CgiQueryParameters)null);
+        DateTime levelStartDateTime = this.deviceClient.ToDeviceTime(this.ActualStartTime);
+        DateTime levelEndDateTime = this.deviceClient.ToDeviceTime(this.ActualEndTime);
+        return new RtspRequestBase(settings, this.tcpClientFactory, levelStartDateTime, levelEndDateTime, this.ScaleText, (string)null, (CgiQueryParameters)null);
     }
 
     /// <summary>
@@ -165,7 +170,7 @@ public class PsiaArchiveStream : ArchiveStreamBase
     /// <returns>
     /// The playback speed.
     /// </returns>
-    protected override string GetSpeedText()
+    protected override string GetScale()
     {
         return this.GetSpeed(this.ArchiveSubParams.Speed);
     }
@@ -196,7 +201,7 @@ public class PsiaArchiveStream : ArchiveStreamBase
     /// <returns>
     /// The <see cref="TimeSpan"/>.
     /// </returns>
-    protected override TimeSpan GetPollInterval()
+    protected override TimeSpan GetFrameDuration()
     {
         // The base class uses this value as the interval for refreshing the fragment list.
         return new TimeSpan(0, 0, PollIntervalSeconds);

@@ -86,8 +86,8 @@ class SdpDevicePlugin: Gardalor.IPlugin
             DevTypeModelName = SdpModelNames[c],
               // "SDP-823, SDP-825 version 1"
             DevTypeBrandName = VendorName,
-            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.MoveMedia | 
-                Gardalor.IpDevices.Registration.DevType_Capabilities.MovePtz | 
+            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
+                Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | 
                 Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts,//0x10005
             ExternalNetworkPortDescriptors = new System.Collections.Generic.List<
                 Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() {
@@ -101,21 +101,21 @@ class SdpDevicePlugin: Gardalor.IPlugin
             Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams
             )
         {
-            var x = new CameraService(conParam, subParams)
+            var x = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
             {
             };
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Mjpeg] =
+            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
                 typeof(Mpeg4StreamProvider6);
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_Archive] =
+            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
                 typeof(Mpeg4StreamProvider6);
 
             // The low-resolution stream types are mapped only when the host passes exactly two
             // sub-streams; with one sub-stream the camera offers the main pair only.
             if (subParams.Length == 2)
             {
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution] =
+                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] =
                     typeof(Mpeg4StreamProvider6);
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution_Archive] =
+                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] =
                     typeof(Mpeg4StreamProvider6);
             }
 
@@ -132,14 +132,14 @@ class SdpDevicePlugin: Gardalor.IPlugin
                 Gardalor.Config.VideoStreamFormats.MJPEG, 
                 Gardalor.Config.VideoStreamFormats.H264
             },
-            Gardalor.IpDevices.Registration.NetworkConnectionTypes.AllowUdp_Heartbeat | 
-                Gardalor.IpDevices.Registration.NetworkConnectionTypes.RequestHeartbeatFromDevice,//0x05 = 5
+            Gardalor.IpDevices.Registration.NetworkConnectionTypes.Http | 
+                Gardalor.IpDevices.Registration.NetworkConnectionTypes.Rtsp,//0x05 = 5
             new Gardalor.IpDevices.Registration.MediaStream_Capabilities()
             {
-                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Mjpeg | 
-                    Gardalor.IpDevices.ChannelStreamTypes.H264_Archive | 
-                    Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution | 
-                    Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution_Archive,//0x0F = 15
+                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | 
+                    Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | 
+                    Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | 
+                    Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream,//0x0F = 15
             }
         );
     }
@@ -154,8 +154,8 @@ class SdpDevicePlugin: Gardalor.IPlugin
             DevTypeModelName = SdpModelNames[c],
               // "SDP-849"
             DevTypeBrandName = VendorName,
-            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.MoveMedia | 
-                Gardalor.IpDevices.Registration.DevType_Capabilities.MovePtz | 
+            Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
+                Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | 
                 Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts,//0x10005
             ExternalNetworkPortDescriptors = new System.Collections.Generic.List<
                 Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() {
@@ -169,21 +169,21 @@ class SdpDevicePlugin: Gardalor.IPlugin
             Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams
             )
         {
-            var x = new CameraService(conParam, subParams)
+            var x = new Gardalor.IpDevices.Registration.CameraService(conParam, subParams)
             {
             };
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Mjpeg] =
+            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] =
                 typeof(PsiaStreamProvider);
-            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_Archive] =
+            x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] =
                 typeof(PsiaStreamProvider);
 
             // As for version 1, the low-resolution types are added only for exactly two
             // sub-streams.
             if (subParams.Length == 2)
             {
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution] =
+                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] =
                     typeof(PsiaStreamProvider);
-                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution_Archive] =
+                x.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] =
                     typeof(PsiaStreamProvider);
             }
 
@@ -198,14 +198,14 @@ class SdpDevicePlugin: Gardalor.IPlugin
                 Gardalor.Config.VideoStreamFormats.MJPEG, 
                 Gardalor.Config.VideoStreamFormats.H264
             },
-            Gardalor.IpDevices.Registration.NetworkConnectionTypes.AllowUdp_Heartbeat | 
-                Gardalor.IpDevices.Registration.NetworkConnectionTypes.RequestHeartbeatFromDevice,//0x05 = 5
+            Gardalor.IpDevices.Registration.NetworkConnectionTypes.Http | 
+                Gardalor.IpDevices.Registration.NetworkConnectionTypes.Rtsp,//0x05 = 5
             new Gardalor.IpDevices.Registration.MediaStream_Capabilities()
             {
-                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Mjpeg | 
-                    Gardalor.IpDevices.ChannelStreamTypes.H264_Archive | 
-                    Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution | 
-                    Gardalor.IpDevices.ChannelStreamTypes.H264_LowResolution_Archive,//0x0F = 15
+                SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | 
+                    Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | 
+                    Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | 
+                    Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream,//0x0F = 15
             }
         );
     }

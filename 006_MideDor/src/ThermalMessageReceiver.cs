@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Basic.Device.Analysts.Events;
 using Newtonsoft.Json;
+using MideDor.DevCon.VeldeDor.Models.DS_2XXXXXX.Alarms.Thermal.Json;
 
 /// <summary>
 /// Parses camera alarm payloads and raises ThermalAlarmRaised once per face or rule alarm whose
@@ -42,7 +43,7 @@ internal class ThermalMessageReceiver
     /// Maps camera coordinates onto the 0..1 range; with RoundingDigitsNumber as source maximum,
     /// 500 becomes 0.5.
     /// </summary>
-    private readonly RangeMapper _transformer = new RangeMapper(RoundingDigitsNumber, 0d, 1d, 0d);
+    private readonly RangeMapper2 _transformer = new RangeMapper2(RoundingDigitsNumber, 0d, 1d, 0d);
 
     private void ParseJson(string data)
     {
@@ -60,10 +61,10 @@ internal class ThermalMessageReceiver
                     if (f.CurrTemperature < f.AlarmTemperature)
                         continue;
                     
-                    var x = _transformer.Transform(f.FaceRect.X);
-                    var y = _transformer.Transform(f.FaceRect.Y);
-                    var width =  _transformer.Transform(f.FaceRect.Width);
-                    var height =  _transformer.Transform(f.FaceRect.Height);
+                    var x = _transformer.ToTarget(f.FaceRect.X);
+                    var y = _transformer.ToTarget(f.FaceRect.Y);
+                    var width =  _transformer.ToTarget(f.FaceRect.Width);
+                    var height =  _transformer.ToTarget(f.FaceRect.Height);
                         
                     var globRect = new Rect(x, y, width, height);
                     var ev = new CameraBuiltInThermalAlarmEvent(f.CurrTemperature, globRect);
@@ -111,12 +112,12 @@ internal class ThermalMessageReceiver
 
         // Corner 0 is taken as the top-left and corner 2 as the opposite corner; a list with fewer
         // than three corners throws and is logged by ProcessMessage.
-        var minX = _transformer.Transform(coordinatesList.Coordinates[0].PositionX);
-        var minY = _transformer.Transform(coordinatesList.Coordinates[0].PositionY);
+        var minX = _transformer.ToTarget(coordinatesList.Coordinates[0].PositionX);
+        var minY = _transformer.ToTarget(coordinatesList.Coordinates[0].PositionY);
         // Width and height are corner differences mapped through the same range, e.g. 200 to 700
         // gives 500, then 0.5.
-        var width = _transformer.Transform(coordinatesList.Coordinates[2].PositionX - coordinatesList.Coordinates[0].PositionX);
-        var height = _transformer.Transform(coordinatesList.Coordinates[2].PositionY - coordinatesList.Coordinates[0].PositionY);
+        var width = _transformer.ToTarget(coordinatesList.Coordinates[2].PositionX - coordinatesList.Coordinates[0].PositionX);
+        var height = _transformer.ToTarget(coordinatesList.Coordinates[2].PositionY - coordinatesList.Coordinates[0].PositionY);
 
         var globRect = new Rect(minX, minY, width, height);
 

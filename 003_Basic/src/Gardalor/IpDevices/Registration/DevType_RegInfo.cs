@@ -371,5 +371,8 @@ namespace Gardalor.IpDevices.Registration
         None = 0,
         /// <summary>The device records on its own disk (006 ScsiPlugin); nothing fixes the number.</summary>
         OnDevice = 1,
+        /// <summary>The device is a recorder keeping the archive (006 CameraRegistrar.2.cs, the ISAPI registrar; its sister
+        /// DeviceTypeRegistration.2.cs gives the same registration as (DeviceStorageType)2).</summary>
+        DVR = 2,
     }
 }
