@@ -65,7 +65,7 @@ public class PsiaArchiveStream : ArchiveStreamBase
     public PsiaArchiveStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.ArchiveSubStreamParameters archiveSubParams)
         : base(conParams, archiveSubParams)
     {
-        // The built RTSP archive base asks a chosen format (its archive base chose it; nothing here names one): H.264.
+        // The archive's video format, which its RTSP archive base chose and nothing here names: H.264 (as built archive streams set it).
         this.StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
 
