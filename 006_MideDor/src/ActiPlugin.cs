@@ -34,8 +34,8 @@ public class ActiPlugin : IPlugin
 
         info.DevTypeModelName = DeviceTypeModelNames[info.DeviceTypeGuid];
         info.DevTypeBrandName = BrandName;
-        info.Capabilities = DevType_Capabilities.CanBeAddedFromCamerasConfig | DevType_Capabilities.HasManuallySettedIpAddress | DevType_Capabilities.CanProduceTwoSimultaneousStreams | DevType_Capabilities.RequiresExternalConnectionParameters;
-        info.StorageType = DeviceStorageType.Own;
+        info.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.HttpAddressable | DevType_Capabilities.DualMediaStream | DevType_Capabilities.ExternalNetworkPorts;
+        info.StorageType = DeviceStorageType.OnDevice;
         info.ArchivePlaybackSpeeds = RtspArchiveStream.ScaleFactors;
         info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { _rtspPortDescriptor };
         info.SupportedOutputSoundCodec = new PCMOutputSoundCodec(8000, 16, 1, 1024);
@@ -48,18 +48,18 @@ public class ActiPlugin : IPlugin
                 DigitalOutputs = new DigitalOutputController4(conParam)
             };
             
-            service.StreamTypes[ChannelStreamTypes.TextEvents] = typeof (AudioPushStream);
-            service.StreamTypes[ChannelStreamTypes.DetectionEvents] = typeof (ACTi_HTTP_DetectionSubStream);
-            service.StreamTypes[ChannelStreamTypes.AlarmEvents] = typeof (ACTi_AlarmSubStream);
-            service.StreamTypes[ChannelStreamTypes.AudioPrimaryStreamIn] = typeof (RtspArchiveStream);
-            service.StreamTypes[ChannelStreamTypes.AudioPrimaryStreamOut] = typeof (RtspArchiveStream);
-            service.StreamTypes[ChannelStreamTypes.VideoPrimaryStream] = typeof (DefaultSubStream2);
-            service.StreamTypes[ChannelStreamTypes.VideoPart1Stream] = typeof (DefaultSubStream2);
+            service.StreamTypes[ChannelStreamTypes.AudioDirect] = typeof (AudioPushStream);
+            service.StreamTypes[ChannelStreamTypes.MdStream] = typeof (ACTi_HTTP_DetectionSubStream);
+            service.StreamTypes[ChannelStreamTypes.IO] = typeof (ACTi_AlarmSubStream);
+            service.StreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof (RtspArchiveStream);
+            service.StreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof (RtspArchiveStream);
+            service.StreamTypes[ChannelStreamTypes.Primary] = typeof (DefaultSubStream2);
+            service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (DefaultSubStream2);
 
             if (subParams.Length == 2)
             {
-                service.StreamTypes[ChannelStreamTypes.VideoPrimary2Stream] = typeof (DefaultSubStream2);
-                service.StreamTypes[ChannelStreamTypes.VideoPart2Stream] = typeof (DefaultSubStream2);
+                service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof (DefaultSubStream2);
+                service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (DefaultSubStream2);
             }
             return service;
         };
@@ -72,7 +72,7 @@ public class ActiPlugin : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(mjpegInfo);
         
         var h264Info = new MediaStream_RegInfo
@@ -81,7 +81,7 @@ public class ActiPlugin : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
-        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents | ChannelStreamTypes.AudioPrimaryStreamIn | ChannelStreamTypes.AudioPrimaryStreamOut;
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.SecondaryArchive;
         host.RegisterMediaStreamInfo(h264Info);
 
         var h265Info = new MediaStream_RegInfo
@@ -90,7 +90,7 @@ public class ActiPlugin : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
-        h265Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        h265Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         MediaStreamRegistrar.RegisterIfKnownFormat(host, h265Info);
     }
 
@@ -104,7 +104,7 @@ public class ActiPlugin : IPlugin
         info.DevTypeModelName = DeviceTypeModelNames[info.DeviceTypeGuid];
         info.DevTypeBrandName = BrandName;
         
-        info.Capabilities = DevType_Capabilities.CanBeAddedFromCamerasConfig | DevType_Capabilities.HasManuallySettedIpAddress | DevType_Capabilities.HasUserLogin | DevType_Capabilities.HasUserPassword;
+        info.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.HttpAddressable | DevType_Capabilities.WebCredentialsSupported | DevType_Capabilities.WebCredentialsSupported;
         
         info.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                                            {
@@ -121,16 +121,16 @@ public class ActiPlugin : IPlugin
                 DigitalOutputs = new DigitalOutputController4(conParam)
             };
             
-            service.StreamTypes[ChannelStreamTypes.TextEvents] = typeof (ActiAudioStreamProvider);
-            service.StreamTypes[ChannelStreamTypes.DetectionEvents] = typeof (ACTi_DetectionSubStream);
-            service.StreamTypes[ChannelStreamTypes.AlarmEvents] = typeof (ACTi_AlarmSubStream);
-            service.StreamTypes[ChannelStreamTypes.VideoPrimaryStream] = typeof (ActiStreamProvider);
-            service.StreamTypes[ChannelStreamTypes.VideoPart1Stream] = typeof (ActiStreamProvider);
+            service.StreamTypes[ChannelStreamTypes.AudioDirect] = typeof (ActiAudioStreamProvider);
+            service.StreamTypes[ChannelStreamTypes.MdStream] = typeof (ACTi_DetectionSubStream);
+            service.StreamTypes[ChannelStreamTypes.IO] = typeof (ACTi_AlarmSubStream);
+            service.StreamTypes[ChannelStreamTypes.Primary] = typeof (ActiStreamProvider);
+            service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (ActiStreamProvider);
             
             if (subParams.Length == 2)
             {
-                service.StreamTypes[ChannelStreamTypes.VideoPrimary2Stream] = typeof (ActiStreamProvider);
-                service.StreamTypes[ChannelStreamTypes.VideoPart2Stream] = typeof (ActiStreamProvider);
+                service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof (ActiStreamProvider);
+                service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (ActiStreamProvider);
             }
             
             return service;
@@ -144,7 +144,7 @@ public class ActiPlugin : IPlugin
                     StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
                     ConnectionType = NetworkConnectionTypes.Rtsp,
                 };
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegInfo);
 
@@ -154,7 +154,7 @@ public class ActiPlugin : IPlugin
                     StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
                     ConnectionType = NetworkConnectionTypes.Rtsp,
                 };
-        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.TextEvents | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         mpeg4Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mpeg4Info);
 
@@ -164,16 +164,16 @@ public class ActiPlugin : IPlugin
                     StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
                     ConnectionType = NetworkConnectionTypes.Rtsp,
                 };
-        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoPrimaryStream | ChannelStreamTypes.VideoPart1Stream | ChannelStreamTypes.VideoPrimary2Stream | ChannelStreamTypes.VideoPart2Stream | ChannelStreamTypes.DetectionEvents | ChannelStreamTypes.AlarmEvents;
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         h264Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264Info);
     }
 
     static ActiPlugin()
     {
-        _rtspPortDescriptor = new ExternalNetworkPortDescriptor(554, CameraConfigReader.RtspPort, "RtspPortName", "RtspPortComment", NetworkPortType.Tcp_In, ProtocolType.Tcp);
-        _controlPortDescriptor = new ExternalNetworkPortDescriptor(6001, 6001, "ActiCamControlPortName", "ActiCamControlPortComment", NetworkPortType.Tcp_In, ProtocolType.Tcp);
-        _streamPortDescriptor = new ExternalNetworkPortDescriptor(6002, 6002, "ActiCamStreamPortName", "ActiCamStreamPortComment", NetworkPortType.Tcp_In, ProtocolType.Tcp);
+        _rtspPortDescriptor = new ExternalNetworkPortDescriptor(554, CameraConfigReader.RtspPort, "RtspPortName", "RtspPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
+        _controlPortDescriptor = new ExternalNetworkPortDescriptor(6001, 6001, "ActiCamControlPortName", "ActiCamControlPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
+        _streamPortDescriptor = new ExternalNetworkPortDescriptor(6002, 6002, "ActiCamStreamPortName", "ActiCamStreamPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 
         DeviceTypeModelNames = new Dictionary<Guid, string>();
         DeviceTypeModelNames.Add(new Guid(LegacyDeviceTypeGuid), "Axxx, Cxxx, Kxxx, Txxx");
@@ -203,7 +203,7 @@ public class ActiPlugin : IPlugin
     {
         var kit = new DiscoveryKit();
 
-        kit.AddTools(new AcTiDeviceFinder(), new DefaultDeviceVerificator());
+        kit.AddTools(new AcTiDeviceFinder(), new MatchingVerificator());
         kit.AddTools(new UpnpFinder(), new RegexVerificator(_nameRegex, null, RegexVerificationFlags.NetBiosName));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 

@@ -8,7 +8,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 /// <summary>
 /// Plays archive from currentStartTime over RTSP on channel 1, one fixed playback path.
 /// </summary>
-class RtspArchiveStream : ArchiveStreamBase2
+class RtspArchiveStream : ArchiveFrameSourceBase
 {
 	readonly ArchiveFragmentLoader2 _client;
 	readonly CameraConfigReader _versionDetector;
@@ -20,11 +20,11 @@ class RtspArchiveStream : ArchiveStreamBase2
 		_client = new ArchiveFragmentLoader2(conParams);
 		_versionDetector = new CameraConfigReader(conParams);
 		
-		StreamOptions4.SetConnectionOrder(default(RtspProtocolConnectionOrder));
+		StreamOptions4.ConnectionOrder = default(RtspProtocolConnectionOrder);
 	}
 	
 	
-	protected override void OnStreamStarting()
+	protected override void ReloadState()
 	{
 		StreamOptions4.VideoFormat = _versionDetector.GetCurrentVideoFormat();
 		// Playback needs a known format, so start fails rather than guessing one.
@@ -32,36 +32,37 @@ class RtspArchiveStream : ArchiveStreamBase2
 		
 		// Captured before the base start so a restart can resume from where the previous run
 		// ended.
-		DateTime endTime = currentEndTime;
+		DateTime endTime = CurrentFrameTime;
 		
-		base.OnStreamStarting();
+		base.ReloadState();
 		
 		// On every start after the first, playback restarts at the old end time and the end time
 		// is reset to that start.
 		if (_initialised)
 		{
-			currentStartTime = endTime;
-			base.GeneralInit();
-			currentEndTime = currentStartTime;
+			ActualStartTime = endTime;
+			FragmentIndex = 0;
+			CountPastFragments();
+			CurrentFrameTime = ActualStartTime;
 		}
 		
 		_initialised = true;
 	}
 	
-	protected override string GetQueryString()
+	protected override string GetMediaPath()
 	{
 		// The audio flag is appended only when sound is on.
 		string additionalInformation = conParams.IsSoundOn ? "&audio" : "";
 		
 		string query = "/playback/video1" + additionalInformation
-			+ "&timestamp=" + TimeConverter.ConvertToMacroscopUtcTime(currentStartTime);
+			+ "&timestamp=" + TimeConverter.ConvertToMacroscopUtcTime(ActualStartTime);
 		
 		return query;
 	}
 	
-	protected override RtspRequest CreateSource(ArchiveStreamSettings settings)
+	protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings settings)
 	{
-		return new ArchivePlaybackRequest(settings, DeviceConnector, currentStartTime, _uri, _sessionType, null, null);
+		return new RtspPlayRequest(settings, tcpClientFactory, ActualStartTime, ActualEndTime, ScaleText, null, null);
 	}
 	
 	protected override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
@@ -69,18 +70,24 @@ class RtspArchiveStream : ArchiveStreamBase2
 		return _client.QueryArchiveFragments(from, to);
 	}
 	
-	protected override int GetRtspPort()
+	protected override int GetTcpPort()
 	{
 		return _versionDetector.GetRtspPort();
 	}
 	
 	/// <returns>1 sec.</returns>
-	protected override TimeSpan GetPollInterval()
+	protected override TimeSpan GetFrameDuration()
 	{
 		return new TimeSpan(0, 0, 1);
 	}
 	
-	protected override string GetChannelId()
+	protected string GetChannelId()
+	{
+		return "1";
+	}
+	
+	/// <summary>The only speed offered (ScaleFactors).</summary>
+	protected override string GetScale()
 	{
 		return "1";
 	}

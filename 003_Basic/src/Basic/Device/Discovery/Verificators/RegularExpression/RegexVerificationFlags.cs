@@ -33,6 +33,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // IDIS's (006 IdisCameraPlugin) flag for its ONVIF verificator: the model name only is checked; nothing reads it.
     ModelOnly = 64,
     // FLIR's (006 FlirPlugin.cs) flag for its regex verificator: the found device's model is filled in; nothing reads it.
-    FillDevModelProperty = 128
+    FillDevModelProperty = 128,
+    // ACTi's (006 ActiPlugin) flag for its UPnP regex verificator: the regex is matched against the NetBIOS name; nothing reads it.
+    NetBiosName = 256
   }
 }
