@@ -28,7 +28,7 @@ public static class DevTypeRegistrar
             DevTypeModelName = devModelName,
             DevTypeBrandName = devBrandName,
             //We can not detect ptz state for all devices/channels, so we think, that all cams may be ptz cams.
-            Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.Video | DevType_Capabilities.Audio | DevType_Capabilities.PTZCamWithoutConfig,
+            Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.Video | DevType_Capabilities.Audio | DevType_Capabilities.Ptz,
             SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(8000,1400),
             GetCameraService = (conParam, subParams) =>
             {
@@ -50,15 +50,15 @@ public static class DevTypeRegistrar
                 {
                     streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof (H264FrameSource);
                     streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264FrameSource);
-                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
-                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(H264FrameSource);
                 }
                 else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegFrameSource2);
                     streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegFrameSource2);
-                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
-                    streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(MjpegFrameSource2);
                 }
 
                 // With exactly two substreams the second one's format also overwrites both
@@ -68,17 +68,17 @@ public static class DevTypeRegistrar
                 {
                     if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                     {
-                        streamFactory.StreamClasses[ChannelStreamTypes.Aux] = typeof(H264FrameSource);
-                        streamFactory.StreamClasses[ChannelStreamTypes.SubAux] = typeof(H264FrameSource);
-                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(H264FrameSource);
-                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(H264FrameSource);      
+                        streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264FrameSource);
+                        streamFactory.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264FrameSource);
+                        streamFactory.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(H264FrameSource);
+                        streamFactory.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(H264FrameSource);      
                     }
                     else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                     {
-                        streamFactory.StreamClasses[ChannelStreamTypes.Aux] = typeof(MjpegFrameSource2);
-                        streamFactory.StreamClasses[ChannelStreamTypes.SubAux] = typeof(MjpegFrameSource2);
-                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream0] = typeof(MjpegFrameSource2);
-                        streamFactory.StreamClasses[ChannelStreamTypes.OuterCamStream1] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(MjpegFrameSource2);
+                        streamFactory.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(MjpegFrameSource2);
                     }
                 }
                 return streamFactory;
@@ -96,8 +96,8 @@ public static class DevTypeRegistrar
             ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
         };
 
-        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Aux | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
-                                                                | ChannelStreamTypes.OuterCamStream0 | ChannelStreamTypes.OuterCamStream1;
+        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound
+                                                                | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
         // Both parameter arrays have two elements that are never filled, so every element is null.
         mStreamRegInfoMjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mStreamRegInfoMjpeg.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -110,8 +110,8 @@ public static class DevTypeRegistrar
             ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
         };
 
-        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Aux | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubAux | ChannelStreamTypes.Sound
-                                                          | ChannelStreamTypes.OuterCamStream0 | ChannelStreamTypes.OuterCamStream1;
+        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound
+                                                          | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
         mStreamRegInfo264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mStreamRegInfo264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mStreamRegInfo264);

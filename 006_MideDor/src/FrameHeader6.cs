@@ -1,3 +1,4 @@
+using BufferCodec = BigEndianReader;
 using MideDor.DevCon.MicroDigital.Video;
 
 /// <summary>

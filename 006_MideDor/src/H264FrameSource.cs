@@ -23,7 +23,7 @@ public class H264FrameSource : MicroDigitalSourceBase
 
     private void DataProccesingH264(byte[] data, int offset, int length)
     {
-        FrameDispatcher2.QueueTask(data, offset, length, true, JpegAssembler);
+        videoSource.Submit(data, offset, length, true, videoCodec);
     }
 
 }

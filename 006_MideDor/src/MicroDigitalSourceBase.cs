@@ -13,7 +13,7 @@ using MideDor.DevCon.MicroDigital.Video;
 /// <summary>
 /// Базовый класс чтения потока с разбором заголовков кадров
 /// </summary>
-public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
+public abstract class MicroDigitalSourceBase : HttpMediaStreamProviderBase
 {
     /// <summary>
     /// Тип видеокадров потока
@@ -42,7 +42,7 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
     /// </summary>
     private readonly AudioCodec _audioCodec = new G711UCodec();
 
-    private readonly HttpRequestSender _httpRequestProcessor = new HttpRequestSender(false);
+    private readonly CgiWebClient _httpRequestProcessor = new CgiWebClient(false);
 
     #region Конструктор - MicroDigitalSourceBase(...)
 
@@ -67,7 +67,7 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
     /// <param name="data"></param>
     /// <param name="channel"></param>
     /// <param name="dataInfo"></param>
-    protected override void OnDataReceived(ByteDataChunk data, String channel, Dictionary<string, string> dataInfo)
+    protected override void ProcessChunk(ByteDataChunk data, String channel, Dictionary<string, string> dataInfo)
     {
         // Заголовок кадра занимает не менее 50 байт
         if (data.Buffer == null || data.BeginOffset < 0 || data.Length < 50 ||
@@ -106,7 +106,7 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
         {
             if (conParams.IsSoundOn)
             {
-                AudioChunkHandler.SaveData(data.Buffer,
+                soundSource.PushPayload(data.Buffer,
                                       data.BeginOffset + _jesAssembler.HeaderSize,
                                       data.Length - _jesAssembler.HeaderSize, _audioCodec);
             }
@@ -125,33 +125,33 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
     /// </summary>
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    protected override bool OnStart(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetAdditionalDataBufferSize(80);
+        SetServerAndPort(80);
 
         if (conParams.IsCamMDEnabled)
         {
-            _DetectionHelper = new MicroDigital_DetectionHelper(ConParams, ProcessMotionDetectionRectangles, TempLostRouting);
+            _DetectionHelper = new MicroDigital_DetectionHelper(ConParams, OnMotionDetected, OnNoMotionDetected);
             _DetectionHelper.Initialize();
         }
 
         if (conParams.IsIOProcessingOn)
         {
-            _ioHelper = new MicroDigital_IOHelper(OnAlarmInUpdate, 1);
+            _ioHelper = new MicroDigital_IOHelper(OnInputSignalLevelChanged, 1);
         }
 
-        return base.OnStart(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
     #endregion
 
     #region OnStop()
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         _DetectionHelper?.FreeResources();
 
-        base.OnStop();
+        base.ClearSources();
     }
 
     #endregion
@@ -160,13 +160,13 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
     /// <summary>
     /// Определение базового пути
     /// </summary>
-    protected override string BuildUri_Path()
+    protected override string GetMediaPath()
     {
         string responseString;
         bool isRecorder = false;
         bool isVideoServer = false;
 
-        int appKey = RandomSource.Next(100000, 100000000);
+        int appKey = RandomSource.NextRandom(100000, 100000000);
 
         // Система позиционирует каналы от 1 до 16 включительно (для
         // соблюдения общей нумерации каналов в системе). Нам приходится
@@ -178,11 +178,11 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
 
         switch (subParams.StreamType)
         {
-            case StreamTypes.High:
+            case Gardalor.StreamTypes.Main:
                 PortId = 0;
                 break;
 
-            case StreamTypes.Low:
+            case Gardalor.StreamTypes.Extra:
                 PortId = 1;
                 break;
 
@@ -200,7 +200,7 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
         {
             CgiRequest2 httpConnData = new CgiRequest2(ConParams, "/admin/sysinfo.asp");
             WebRequest webRequest = WebRequestFactory.CreateWebRequest(httpConnData);
-            responseString = _httpRequestProcessor.SendHttpMessage(webRequest, null, null, null);
+            responseString = _httpRequestProcessor.DownloadString(webRequest, null, null, null);
         }
         catch (Exception ex)
         {
@@ -209,7 +209,7 @@ public abstract class MicroDigitalSourceBase : StreamReaderRtpTcp
             // На некоторых моделей страница sysinfo не открывается
             CgiRequest2 httpConnData = new CgiRequest2(ConParams, "/index_multi.asp");
             WebRequest webRequest = WebRequestFactory.CreateWebRequest(httpConnData);
-            responseString = _httpRequestProcessor.SendHttpMessage(webRequest, null, null, null);
+            responseString = _httpRequestProcessor.DownloadString(webRequest, null, null, null);
         }
 
         // определяем модель устройства на основе полученных данных

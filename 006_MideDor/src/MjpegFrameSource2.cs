@@ -27,7 +27,7 @@ public class MjpegFrameSource2 : MicroDigitalSourceBase
                 var start1 = start - MjpegFrameAssembler.StartMarker.Length;
                 Buffer.BlockCopy(MjpegFrameAssembler.StartMarker, 0, data, start1, MjpegFrameAssembler.StartMarker.Length);
 
-                FrameDispatcher2.QueueTask(data, start1, len, true, JpegAssembler);
+                videoSource.Submit(data, start1, len, true, videoCodec);
             }
         }
     }

@@ -332,6 +332,8 @@ namespace Gardalor.IpDevices.Registration
         CustomTCP = 1 << 23,
         /// <summary>The device's own connection (006 PelcoPlugin's media streams; nothing reads it or fixes a bit: bit 19).</summary>
         Native = 1 << 19,
+        /// <summary>RTSP with its media over RTP/UDP (006 DevTypeRegistrar.cs, the Sigma type's formats; nothing reads it or fixes a bit: bit 20).</summary>
+        RtspRtpUdp = 1 << 20,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
