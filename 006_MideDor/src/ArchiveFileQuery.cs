@@ -38,9 +38,9 @@ internal class ArchiveFileQuery
     /// <summary>
     /// Получить список архивных файлов (по таймстемпу)
     /// </summary>
-    public List<ArchiveRecord> QueryArchiveFiles(DateTime start, DateTime end)
+    public List<ArchiveFileRecord> QueryArchiveFiles(DateTime start, DateTime end)
     {
-        var result = new List<ArchiveRecord>();
+        var result = new List<ArchiveFileRecord>();
         try
         {
             var endTime = end.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
@@ -94,9 +94,9 @@ internal class ArchiveFileQuery
         }
     }
 
-    internal static List<ArchiveRecord> ParseFileList(string packetBody)
+    internal static List<ArchiveFileRecord> ParseFileList(string packetBody)
     {
-        var result = new List<ArchiveRecord>();
+        var result = new List<ArchiveFileRecord>();
 
         var matches = Pattern.Matches(packetBody);
         foreach (Match match in matches)
@@ -114,7 +114,7 @@ internal class ArchiveFileQuery
             }
 
             // Record index is -1 because these files are identified by name, not by index.
-            var archFile = new ArchiveRecord(startTime.ToUniversalTime(), endTime.ToUniversalTime(), fileName, -1);
+            var archFile = new ArchiveFileRecord(startTime.ToUniversalTime(), endTime.ToUniversalTime(), fileName, -1);
             result.Add(archFile);
         }
         return result;

@@ -28,4 +28,10 @@ internal class ArchiveFileRecord
     {
         return endTime;
     }
+
+    /// <summary>The record's name, which the device plays it back by (ArchivePlaybackStream5).</summary>
+    public string GetFileName()
+    {
+        return path;
+    }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-internal class ArchivePlaybackStream5 : RtspFrameProvider
+internal class ArchivePlaybackStream5 : DvripSession
 {
     public const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
 
@@ -24,8 +24,8 @@ internal class ArchivePlaybackStream5 : RtspFrameProvider
     "}} }}, " +
     "\"SessionID\" : \"{5}\" }}";
 
-    public ArchivePlaybackStream5(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams, List<ArchiveRecord> archiveFiles)
-        : base(conParams, new SubStreamParameters(StreamTypes.Custom))
+    public ArchivePlaybackStream5(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams, List<ArchiveFileRecord> archiveFiles)
+        : base(conParams, new SubStreamParameters(StreamTypes.Undefined))
     {
         _archiveSubParams = archiveSubParams;
         _ArchiveFiles = archiveFiles;
@@ -43,7 +43,7 @@ internal class ArchivePlaybackStream5 : RtspFrameProvider
 
         MediaClient = CreateConnection();
         var networkStream = MediaClient.GetStream();
-        _rtspCommunicator = new HeaderReader(networkStream, _CurSeq);
+        _rtspCommunicator = new HeaderReader(networkStream, SessionId);
         // Only the first file gets the requested start time, so only that file may be seeked into;
         // later files play from their beginning.
         InitFile(_archiveSubParams.StartTime.ToLocalTime());
@@ -68,27 +68,27 @@ internal class ArchivePlaybackStream5 : RtspFrameProvider
         // The media channel claims the file before the command channel starts it, so the stream
         // exists when playback begins.
         SendAction(_rtspCommunicator, "Claim", 1424, startString, endString);
-        SendAction(CommandChannel, "Start", 1420, startString, endString);
+        SendAction((HeaderReader)CommandChannel, "Start", 1420, startString, endString);
         // Seeking is done only for a time strictly inside the file: pause, locate, then continue.
         // The default value never matches.
         if (actualBaseTime > start && actualBaseTime < end)
         {
-            SendAction(CommandChannel, "Pause", 1420, startString, endString);
-            SendAction(CommandChannel, "Locate", 1420, actualBaseTime.ToString(TimeFormat), endString);
-            SendAction(CommandChannel, "Continue", 1420, startString, endString);
+            SendAction((HeaderReader)CommandChannel, "Pause", 1420, startString, endString);
+            SendAction((HeaderReader)CommandChannel, "Locate", 1420, actualBaseTime.ToString(TimeFormat), endString);
+            SendAction((HeaderReader)CommandChannel, "Continue", 1420, startString, endString);
         }
         if (_archiveSubParams.Speed != 1)
         {
             // Any speed above 1 sends Fast, below 1 sends Slow, always with value 1.
             var act = _archiveSubParams.Speed > 1 ? "Fast" : "Slow";
             var val = 1;
-            SendAction(CommandChannel, act, 1420, startString, endString, val);
+            SendAction((HeaderReader)CommandChannel, act, 1420, startString, endString, val);
         }
     }
 
     private void SendAction(HeaderReader communicator, string actName, int command, string start, string end, int val = 0)
     {
-        var sessionId = "0x" + _CurSeq.ToString("X");
+        var sessionId = "0x" + SessionId.ToString("X");
         var path = string.Format(PlayBackFormat, actName, start, end, _ArchiveFiles[_curPointer].GetFileName(), val, sessionId);
         communicator.SendCommand(command, path);
         // Each command is answered with the next command code, e.g. 1420 gets 1421; the reply must
@@ -97,7 +97,7 @@ internal class ArchivePlaybackStream5 : RtspFrameProvider
     }
 
     private readonly ArchiveSubStreamParameters _archiveSubParams;
-    private readonly List<ArchiveRecord> _ArchiveFiles;
+    private readonly List<ArchiveFileRecord> _ArchiveFiles;
     private int _curPointer;
     private HeaderReader _rtspCommunicator;
 }

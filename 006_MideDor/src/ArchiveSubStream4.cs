@@ -20,16 +20,16 @@ internal class ArchiveSubStream4 : FrameStreamProvider
     {
         _archiveSubParams = archiveSubParams;
         _AuthHelper = new ArchiveFileQuery(conParams);
-        _pyVelocityBuffer = new FramePacer(archiveSubParams.Speed, DeliverFrame);
+        _pyVelocityBuffer = new FramePacer(archiveSubParams.Speed, PushFrame);
     }
 
-    protected override bool TryStart(CancellationToken cToken)
+    protected override bool OpenStream(CancellationToken cToken)
     {
         // The query runs up to the current time, not to an end time, so playback can continue
         // through every later file; an empty list stops startup before any connection is made.
         _cachedArchiveFiles = _AuthHelper.QueryArchiveFiles(_archiveSubParams.StartTime, DateTime.UtcNow);
         if (_cachedArchiveFiles.Count == 0) { throw new EndOfArchiveException("За нужное время нет фрагментов"); }
-        return base.TryStart(cToken);
+        return base.OpenStream(cToken);
     }
 
     protected override void CreateStream()
@@ -39,8 +39,8 @@ internal class ArchiveSubStream4 : FrameStreamProvider
 
     protected override void CreateVideoSource()
     {
-        VideoSource = new VideoFrameSource(ReferencedBytesFactory);
-        VideoSource.VideoFrameReceived += VideoFrameReceived;
+        VideoSource = new VideoStreamDecoder(memoryManager);
+        VideoSource.FrameReceived += VideoFrameReceived;
     }
 
     protected override void OnHeaderReceived(CustomHeaderBase binaryCustomHeader, ByteDataChunk chunk)
@@ -52,16 +52,16 @@ internal class ArchiveSubStream4 : FrameStreamProvider
         if (isNewFileFragment) { ((ArchivePlaybackStream5)Connection).AdvanceToNextFile(); }
     }
 
-    protected override VideoHeader ReadVideoHeader(byte[] bufs)
+    protected override Mpeg4IFrame ReadVideoHeader(byte[] bufs)
     {
-        VideoHeader result = base.ReadVideoHeader(bufs);
+        Mpeg4IFrame result = base.ReadVideoHeader(bufs);
         // The header's Flags value is used as the frame rate for P-frame timestamps.
         _frameRate = result.Flags;
         _baseTime = result.Timestamp.ToUniversalTime();
         return result;
     }
 
-    private void VideoFrameReceived(RawVideoFrame rawVideoFrame)
+    private void VideoFrameReceived(Gardalor.Frames.Video.RawVideoFrame rawVideoFrame)
     {
         // An I-frame resets the clock to the header timestamp; each P-frame advances it by one
         // frame interval, e.g. 25 fps adds 40 ms per frame.
@@ -88,7 +88,7 @@ internal class ArchiveSubStream4 : FrameStreamProvider
     private readonly ArchiveFileQuery _AuthHelper;
     private readonly ArchiveSubStreamParameters _archiveSubParams;
     private readonly FramePacer _pyVelocityBuffer;
-    private List<ArchiveRecord> _cachedArchiveFiles;
+    private List<ArchiveFileRecord> _cachedArchiveFiles;
     private DateTime _baseTime;
     private int _frameRate;
     public static readonly double[] SpeedSteps = new[] { 0.5, 1, 2 };

@@ -1,3 +1,5 @@
+using SingleSourceCameraSubStream = FrameStreamProvider;
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 using Gardalor.Config;
 using Gardalor.Config.Core;
 using Gardalor.IpDevices;

@@ -437,6 +437,15 @@ internal class CustomHeader
         private set { _FrameCounter = value; }
     }
 
+    /// <summary>
+    /// The archive playback's mark that the record file's data ended (ArchiveSubStream4 then claims the next file):
+    /// nothing gives its bit, so a packet without payload is taken as it.
+    /// </summary>
+    public Boolean IsNewFileFrame
+    {
+        get { return this.PayloadLength == 0; }
+    }
+
     protected override void _Initialize(Byte[] data, Int32 offset)
     {
         var res = this.parser.Deserialize(data, offset, parser.UnmanagedSize);

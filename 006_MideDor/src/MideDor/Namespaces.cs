@@ -269,3 +269,5 @@ namespace Basic.NumericConverters { }
 namespace Basic.XmlRepresentation { }
 namespace Basic.Serialization.Binary { }
 namespace Basic.Delegation { }
+namespace Gardalor.Config.Core { }
+namespace Gardalor.Network.Multicast { }
