@@ -270,3 +270,5 @@ namespace Basic.XmlRepresentation { }
 namespace Basic.Serialization.Binary { }
 namespace Basic.Delegation { }
 namespace Basic.Media.Video { }
+namespace Gardalor.Config.Core { }
+namespace Gardalor.Network.Multicast { }
