@@ -43,17 +43,17 @@ public class MacroscopPlugin23 : IPlugin
 		// constructor. A new model needs its table entry first.
 		c.DevTypeModelName = ModelNamesByGuid[c.DeviceTypeGuid];
 		c.DevTypeBrandName = BrandName;
-		c.Capabilities = DevType_Capabilities.PtzMoving | DevType_Capabilities.PtzMove;
+		c.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.HasAxis;
 		c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor};
 		c.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService f = new CameraService(conParam, subParams);
             // F1100 maps the first sub-stream to RtspFrameProvider3 regardless of format and
             // ignores any second sub-stream.
-            f.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-			f.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+            f.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+			f.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 
-            f.StreamProviderTypes[ChannelStreamTypes.AnalyticsDetection] = typeof(MideDor.DevCon.Zavio.Models.F1100.Detection.Zavio_F1100_DetectionSubStream);
+            f.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Zavio.Models.F1100.Detection.Zavio_F1100_DetectionSubStream);
 			return f;
 		};
 		b.RegisterDevType(c);
@@ -63,7 +63,7 @@ public class MacroscopPlugin23 : IPlugin
 		e.ConnectionType = NetworkConnectionTypes.HTTP;
 		// These stream roles match those GetCameraService assigns for this model. No secondary or
 		// playback role is offered.
-		e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection;
+		e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream;
 		// Both arrays have length 2 and hold default enum values until something assigns them.
 		e.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		e.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -88,25 +88,25 @@ public class MacroscopPlugin23 : IPlugin
 		};
 		c.DevTypeModelName = ModelNamesByGuid[c.DeviceTypeGuid];
 		c.DevTypeBrandName = BrandName;
-		c.Capabilities = DevType_Capabilities.PtzMoving | DevType_Capabilities.PtzMove | DevType_Capabilities.PtzFocus;
+		c.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.HasAxis | DevType_Capabilities.ManualFocus;
 		c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor};
 		c.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService s = new CameraService(conParam, subParams);
-            s.StreamProviderTypes[ChannelStreamTypes.AnalyticsDetection] = typeof(MideDor.DevCon.Zavio.Models.Detection.Zavio_DetectionSubStream);
+            s.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Zavio.Models.Detection.Zavio_DetectionSubStream);
 
             // subParams[0] is read without a length check, so the host must pass at least one
             // sub-stream. H264 goes to Mp4FrameProvider, and every other format, including MPEG
             // and MP4, goes to RtspFrameProvider3.
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				s.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(Mp4FrameProvider);
-				s.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(Mp4FrameProvider);
+				s.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mp4FrameProvider);
+				s.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(Mp4FrameProvider);
 			}
 			else 
 			{
-				s.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				s.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				s.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				s.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 
 			// The secondary and playback roles get providers only when exactly two sub-streams are
@@ -115,13 +115,13 @@ public class MacroscopPlugin23 : IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					s.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(Mp4FrameProvider);
-					s.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(Mp4FrameProvider);
+					s.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Mp4FrameProvider);
+					s.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(Mp4FrameProvider);
 				}
 				else 
 				{
-					s.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					s.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					s.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					s.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 			}
 			return s;
@@ -133,7 +133,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.JPEG,
 			ConnectionType = NetworkConnectionTypes.HTTP
 		};
-		e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection;
+		e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream;
 		b.RegisterMediaStreamInfo(e);
 		MediaStream_RegInfo f = new MediaStream_RegInfo
 		{
@@ -141,15 +141,15 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.HTTP
 		};
-		f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection;
+		f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream;
 		b.RegisterMediaStreamInfo(f);
 		MediaStream_RegInfo m = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = c.DeviceTypeGuid, 
-			StreamFormat = VideoStreamFormats.MPEG,
+			StreamFormat = VideoStreamFormats.MPEG4,
 			ConnectionType = NetworkConnectionTypes.HTTP
 		};
-		m.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection;
+		m.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream;
 		// This MPEG entry goes through MediaStreamRegistrar, while the other formats call the host
 		// directly.
 		MediaStreamRegistrar.RegisterIfKnownFormat(b, m);
@@ -159,7 +159,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.MP4,
 			ConnectionType = NetworkConnectionTypes.HTTP,
 		};
-		p.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection;
+		p.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream;
 		b.RegisterMediaStreamInfo(p);
 	}
 
@@ -175,7 +175,7 @@ public class MacroscopPlugin23 : IPlugin
 		};
 		c.DevTypeModelName = ModelNamesByGuid[c.DeviceTypeGuid];
 		c.DevTypeBrandName = BrandName;
-		c.Capabilities = DevType_Capabilities.Alarmer | DevType_Capabilities.PtzMoving | DevType_Capabilities.PtzMove | DevType_Capabilities.PtzFocus;
+		c.Capabilities = DevType_Capabilities.DigitalInputs | DevType_Capabilities.Ptz | DevType_Capabilities.HasAxis | DevType_Capabilities.ManualFocus;
 		c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor};
 		// Outgoing audio for two-way sound is G.711 u-law at 8000 Hz. The second argument is
 		// passed as given.
@@ -186,31 +186,31 @@ public class MacroscopPlugin23 : IPlugin
             // Relay outputs are driven through conParam, the same connection parameters the
             // streams use.
             p.DigitalOutputs = new AxisDigitalOutput(conParam);
-            p.StreamProviderTypes[ChannelStreamTypes.AnalyticsDetection] = typeof(MideDor.DevCon.Zavio.Models.Detection.Zavio_DetectionSubStream);
+            p.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Zavio.Models.Detection.Zavio_DetectionSubStream);
 			// This is the provider this model binds to the PTZ role, and the stream types
 			// registered below include PTZ to match it.
-			p.StreamProviderTypes[ChannelStreamTypes.PTZ] = typeof(AudioTransmitStream2);
+			p.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream2);
 			// The alarm-input sub-stream is bound to the System role, so every format entry below
 			// lists System among its stream types.
-			p.StreamProviderTypes[ChannelStreamTypes.System] = typeof(MideDor.DevCon.Zavio.Models.F3110.IO.Zavio_F3110_AlarmSubStream);
+			p.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Zavio.Models.F3110.IO.Zavio_F3110_AlarmSubStream);
 
 			// Every listed format maps to the same provider. A first sub-stream in any other
 			// format leaves the preview and archive roles unassigned. subParams must hold at least
 			// one element.
 			if(subParams[0].StreamFormat == VideoStreamFormats.JPEG)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 			else if(subParams[0].StreamFormat == VideoStreamFormats.MP4)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 			else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 
 			// Only a second sub-stream in JPEG, MP4 or H264 fills the secondary and playback
@@ -220,18 +220,18 @@ public class MacroscopPlugin23 : IPlugin
 			{
 				if(subParams[1].StreamFormat == VideoStreamFormats.JPEG)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 				else if(subParams[1].StreamFormat == VideoStreamFormats.MP4)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 				else if(subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 			}
 			return p;
@@ -245,7 +245,7 @@ public class MacroscopPlugin23 : IPlugin
 		};
 		// Each format entry repeats the same stream-type set. A role added to GetCameraService
 		// should be added to all three entries.
-		@do.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		@do.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo e = @do;
 		b.RegisterMediaStreamInfo(e);
 		MediaStream_RegInfo ev = new MediaStream_RegInfo
@@ -254,7 +254,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.MP4, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		ev.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		ev.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo f = ev;
 		b.RegisterMediaStreamInfo(f);
 		MediaStream_RegInfo gd = new MediaStream_RegInfo
@@ -263,7 +263,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.H264, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		gd.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		gd.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo m = gd;
 		b.RegisterMediaStreamInfo(m);
 	}
@@ -280,7 +280,7 @@ public class MacroscopPlugin23 : IPlugin
 		};
 		c.DevTypeModelName = ModelNamesByGuid[c.DeviceTypeGuid];
 		c.DevTypeBrandName = BrandName;
-		c.Capabilities = DevType_Capabilities.Alarmer | DevType_Capabilities.PtzMoving | DevType_Capabilities.PtzMove | DevType_Capabilities.PtzFocus;
+		c.Capabilities = DevType_Capabilities.DigitalInputs | DevType_Capabilities.Ptz | DevType_Capabilities.HasAxis | DevType_Capabilities.ManualFocus;
 		c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor};
 		// G.711 u-law at 8000 Hz for outgoing audio, as in F3110.
 		c.SupportedOutputSoundCodec = new G711UOutputSoundCodec(8000, 1000);
@@ -288,26 +288,26 @@ public class MacroscopPlugin23 : IPlugin
 		{
 			CameraService p = new CameraService(conParam, subParams);
             p.DigitalOutputs = new AxisDigitalOutput(conParam);
-            p.StreamProviderTypes[ChannelStreamTypes.AnalyticsDetection] = typeof(MideDor.DevCon.Zavio.Models.Detection.Zavio_DetectionSubStream);
-			p.StreamProviderTypes[ChannelStreamTypes.PTZ] = typeof(AudioTransmitStream2);
-			p.StreamProviderTypes[ChannelStreamTypes.System] = typeof(MideDor.DevCon.Zavio.Models.F7210.IO.Zavio_F7210_AlarmSubStream);
+            p.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Zavio.Models.Detection.Zavio_DetectionSubStream);
+			p.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream2);
+			p.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Zavio.Models.F7210.IO.Zavio_F7210_AlarmSubStream);
 
 			// Same mapping as F3110: all three formats use RtspFrameProvider3, and other formats
 			// leave preview and archive unassigned.
 			if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 			else if(subParams[0].StreamFormat == VideoStreamFormats.MP4)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 			else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 
 			// Secondary and playback are set only for exactly two sub-streams in a listed format.
@@ -315,18 +315,18 @@ public class MacroscopPlugin23 : IPlugin
 			{
 				if(subParams[1].StreamFormat == VideoStreamFormats.JPEG)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 				else if(subParams[1].StreamFormat == VideoStreamFormats.MP4)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 				else if(subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 			}
 			return p;
@@ -338,7 +338,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.JPEG, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		@do.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		@do.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo e = @do;
 		b.RegisterMediaStreamInfo(e);
 		MediaStream_RegInfo ev = new MediaStream_RegInfo()
@@ -347,7 +347,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.MP4, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		ev.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		ev.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo f = ev;
 		b.RegisterMediaStreamInfo(f);
 		MediaStream_RegInfo gd = new MediaStream_RegInfo
@@ -356,7 +356,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.H264, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		gd.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		gd.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo m = gd;
 		b.RegisterMediaStreamInfo(m);
 	}
@@ -378,7 +378,7 @@ public class MacroscopPlugin23 : IPlugin
 		c.SupportedOutputSoundCodec = new G711UOutputSoundCodec(8000, 1000);
 		// ExternalOutput is declared here alongside DigitalOutputs below. The other models set
 		// DigitalOutputs without this flag.
-		c.Capabilities = DevType_Capabilities.Alarmer | DevType_Capabilities.PtzMove | DevType_Capabilities.PtzFocus | DevType_Capabilities.PtzMoving | DevType_Capabilities.ExternalOutput;
+		c.Capabilities = DevType_Capabilities.DigitalInputs | DevType_Capabilities.HasAxis | DevType_Capabilities.ManualFocus | DevType_Capabilities.Ptz | DevType_Capabilities.DigitalOutputs;
 		c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor};
 		c.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
@@ -386,25 +386,25 @@ public class MacroscopPlugin23 : IPlugin
             p.DigitalOutputs = new AxisDigitalOutput(conParam);
 			// This is the only model here that sets a PTZ controller on the service.
 			p.PtzController = new AxisPtzController(conParam);
-			p.StreamProviderTypes[ChannelStreamTypes.AnalyticsDetection] = typeof(MideDor.DevCon.Zavio.Models.P5110.Detection.Zavio_P5110_DetectionSubStream);
-			p.StreamProviderTypes[ChannelStreamTypes.PTZ] = typeof(AudioTransmitStream2);
+			p.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Zavio.Models.P5110.Detection.Zavio_P5110_DetectionSubStream);
+			p.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream2);
 			// This model reuses the F3110 alarm sub-stream type.
-			p.StreamProviderTypes[ChannelStreamTypes.System] = typeof(MideDor.DevCon.Zavio.Models.F3110.IO.Zavio_F3110_AlarmSubStream);
+			p.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Zavio.Models.F3110.IO.Zavio_F3110_AlarmSubStream);
 
 			if(subParams[0].StreamFormat == VideoStreamFormats.JPEG)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 			else if(subParams[0].StreamFormat == VideoStreamFormats.MP4)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 			else if(subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				p.StreamProviderTypes[ChannelStreamTypes.PreviewMedia] = typeof(RtspFrameProvider3);
-				p.StreamProviderTypes[ChannelStreamTypes.ArchiveMedia] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider3);
+				p.StreamProviderTypes[ChannelStreamTypes.MainArchiveStream] = typeof(RtspFrameProvider3);
 			}
 
 			// Secondary and playback are set only for exactly two sub-streams, as in the other
@@ -413,18 +413,18 @@ public class MacroscopPlugin23 : IPlugin
 			{
 				if(subParams[1].StreamFormat == VideoStreamFormats.JPEG)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 				else if(subParams[1].StreamFormat == VideoStreamFormats.MP4)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 				else if(subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					p.StreamProviderTypes[ChannelStreamTypes.SecondaryMedia] = typeof(RtspFrameProvider3);
-					p.StreamProviderTypes[ChannelStreamTypes.PlaybackMedia] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider3);
+					p.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider3);
 				}
 			}
 			return p;
@@ -436,7 +436,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.JPEG, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		@do.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		@do.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo e = @do;
 		b.RegisterMediaStreamInfo(e);
 		MediaStream_RegInfo ev = new MediaStream_RegInfo
@@ -445,7 +445,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.MP4, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		ev.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		ev.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo f = ev;
 		b.RegisterMediaStreamInfo(f);
 		MediaStream_RegInfo gd = new MediaStream_RegInfo
@@ -454,7 +454,7 @@ public class MacroscopPlugin23 : IPlugin
 			StreamFormat = VideoStreamFormats.H264, 
 			ConnectionType = NetworkConnectionTypes.TCP
 		};
-		gd.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PreviewMedia | ChannelStreamTypes.SecondaryMedia | ChannelStreamTypes.PlaybackMedia | ChannelStreamTypes.ArchiveMedia | ChannelStreamTypes.AnalyticsDetection | ChannelStreamTypes.PTZ | ChannelStreamTypes.System;
+		gd.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
 		MediaStream_RegInfo m = gd;
 		b.RegisterMediaStreamInfo(m);
 	}
