@@ -12,29 +12,30 @@ using Basic.Device.CameraService;
 using Basic.Device;
 using Basic.Utils.Network;
 using Gardalor.IpDevices;
+using MideDor.DevCon.Trendnet.Basic.VideoStream;
 
 public class PanTiltDevice : PtzControllerBase
 {
     public PanTiltDevice(string address, string login, string password)
         : base(address, login, password)
     {
-        base.SetDefaultPositionCoordCount(8);
+        base.InitPresetNames(8);
     }
 
     /// <summary>
     /// Переключение камеры в режим управления
     /// </summary>
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
-        HttpDeviceHelper.PostFormText(CreateNewRequest(), string.Format("{0}admin/pantilt.cgi", GetHttpAddress()), "p_speed=2&t_speed=2&p_step=5&t_step=5&p_scan_speed=0&staytime=1", Encoding.ASCII);
-        PtzCapabilities2.HomePositionSupports = true;
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.All;
+        HttpDeviceHelper.PostFormText(Credentials, string.Format("{0}admin/pantilt.cgi", BaseUrl), "p_speed=2&t_speed=2&p_step=5&t_step=5&p_scan_speed=0&staytime=1", Encoding.ASCII);
+        Capabilities.HomePositionSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     /// <summary>
@@ -43,7 +44,7 @@ public class PanTiltDevice : PtzControllerBase
     /// <param name="presetNum">Номер заданного положения</param>
     public override void SetPresetPosition(int presetNum)
     {
-        HttpDeviceHelper.PostFormText(CreateNewRequest(), string.Format("{0}admin/ptctl.cgi?move=p{1}", GetHttpAddress(), presetNum), "", Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(Credentials, string.Format("{0}admin/ptctl.cgi?move=p{1}", BaseUrl, presetNum), "", Encoding.ASCII);
     }
 
     /// <summary>
@@ -51,7 +52,7 @@ public class PanTiltDevice : PtzControllerBase
     /// </summary>
     public override void MoveToHome()
     {
-        HttpDeviceHelper.PostFormText(CreateNewRequest(), string.Format("{0}admin/ptctl.cgi?move=h", GetHttpAddress()), "", Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(Credentials, string.Format("{0}admin/ptctl.cgi?move=h", BaseUrl), "", Encoding.ASCII);
     }
 
     /// <summary>
@@ -63,7 +64,7 @@ public class PanTiltDevice : PtzControllerBase
     {
         NameValuePair[] mvr = GetCommand(horizontalStep, verticalStep);
         for (int i = 0; i < mvr.Length; i++)
-            HttpDeviceHelper.PostFormText(CreateNewRequest(), mvr[i].Name, mvr[i].Value, Encoding.ASCII);
+            HttpDeviceHelper.PostFormText(Credentials, mvr[i].Name, mvr[i].Value, Encoding.ASCII);
     }
 
     private NameValuePair[] GetCommand(int horiz, int vert)
@@ -81,23 +82,23 @@ public class PanTiltDevice : PtzControllerBase
             dr = new NameValuePair[countNonZiroElement];
             if (horiz > 0 && vert > 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=right", GetHttpAddress()), "");
-                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=up", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=right", BaseUrl), "");
+                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=up", BaseUrl), "");
             }
             else if (horiz > 0 && vert < 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=right", GetHttpAddress()), "");
-                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=down", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=right", BaseUrl), "");
+                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=down", BaseUrl), "");
             }
             else if (horiz < 0 && vert > 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=left", GetHttpAddress()), "");
-                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=up", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=left", BaseUrl), "");
+                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=up", BaseUrl), "");
             }
             else if (horiz < 0 && vert < 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=left", GetHttpAddress()), "");
-                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=down", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=left", BaseUrl), "");
+                dr[1] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=down", BaseUrl), "");
             }
         }
 
@@ -106,19 +107,19 @@ public class PanTiltDevice : PtzControllerBase
             dr = new NameValuePair[countNonZiroElement];
             if (horiz > 0 && vert == 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=right", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=right", BaseUrl), "");
             }
             else if (horiz < 0 && vert == 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=left", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=left", BaseUrl), "");
             }
             else if (horiz == 0 && vert > 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=up", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=up", BaseUrl), "");
             }
             else if (horiz == 0 && vert < 0)
             {
-                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=down", GetHttpAddress()), "");
+                dr[0] = new NameValuePair(string.Format("{0}admin/ptctl.cgi?move=down", BaseUrl), "");
             }
         }
         return dr;
@@ -131,9 +132,9 @@ public class AudioSubStream : HttpStreamProviderBase2
         : base(conParams, subParams)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        _portPV = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         Path2 = @"/audio/ACAS.cgi";
-        ContentBase = string.Format(@"http://{0}:{1}{2}", host, _portPV, Path2);
+        ContentBase = string.Format(@"http://{0}:{1}{2}", host, port, Path2);
     }
 
     bool Recv(byte[] r, int count)
@@ -153,7 +154,7 @@ public class AudioSubStream : HttpStreamProviderBase2
     }
 
 
-    protected override void ReadAudioFrames(CancellationToken exitRequestingToken)
+    protected override void PlaybackLoop(CancellationToken exitRequestingToken)
     {
         // Генерация идентификатора сессии.
         MetadataStreamId = Guid.NewGuid();
@@ -164,7 +165,7 @@ public class AudioSubStream : HttpStreamProviderBase2
         int sizeHeader = 4;
         byte[] buf = new byte[sizeHeader];
         byte[] buf1 = null;
-        while ((!_isClosed) && (!exitRequestingToken.IsCancellationRequested))
+        while ((!isRunning) && (!exitRequestingToken.IsCancellationRequested))
         {
             if (!Recv(buf, sizeof(uint))) break;
             if (BitConverter.ToUInt32(buf, 0) != 0xF6010000) break;
@@ -192,9 +193,9 @@ public class AudioSubStream : HttpStreamProviderBase2
 
             if (!Recv(buf1, buf1.Length)) break;
 
-            RawSoundFrame rsf = new RawPCMFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buf1), sampleRate, channelsCount, headerSize, GBitOrder.NoMatter);
+            RawSoundFrame rsf = new RawPCMFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buf1), sampleRate, channelsCount, headerSize, GBitOrder.NotDefined);
             FrameProviderBase3.PublishRawFrame(rsf);
-            base.DecomposeFrame(rsf);
+            base.PushFrame(rsf);
         }
     }
 }
@@ -356,13 +357,13 @@ public class RelayOutputDevice : DigitalOutputsControllerBase
     /// </summary>
     public override void Reinitialization()
     {
-        HttpDeviceHelper.PostFormText(_con, string.Format(@"http://{0}{1}", _addressIP, "/config/io.cgi"), "out1=off", Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(Credential, string.Format(@"http://{0}{1}", Address, "/config/io.cgi"), "out1=off", Encoding.ASCII);
         Capabilities.ImpulseModeSupports = false;
     }
 
     public override void SetOutput(int outID, int state)
     {
-        HttpDeviceHelper.PostFormText(_con, string.Format(@"http://{0}{1}", _addressIP, "/config/io.cgi"), String.Format("out{0}={1}", outID, CommandStrStatebyIntState(state)), Encoding.ASCII);
+        HttpDeviceHelper.PostFormText(Credential, string.Format(@"http://{0}{1}", Address, "/config/io.cgi"), String.Format("out{0}={1}", outID, CommandStrStatebyIntState(state)), Encoding.ASCII);
     }
 
     string CommandStrStatebyIntState(int st)
@@ -384,38 +385,38 @@ public class InputStateMonitor : FrameProviderBase3
         : base(conParams, subParams)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        _portPV = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         Path2 = @"/config/io.cgi";
-        ContentBase = String.Format(@"http://{0}:{1}{2}", host, _portPV, Path2);
+        ContentBase = String.Format(@"http://{0}:{1}{2}", host, port, Path2);
 
         InputStates = new System.Collections.Generic.Dictionary<string, string>();
         LatestStates = new System.Collections.Generic.Dictionary<string, string>();
     }
 
-    protected override bool LoadEnabled(System.Threading.CancellationToken exitRequestingToken)
+    protected override bool OpenStream(System.Threading.CancellationToken exitRequestingToken)
     {
         return Enabled = bool.Parse(GetEnabledText());
     }
 
-    protected override void ResetState()
+    protected override void ClearSources()
     {
         Enabled = false;
         InputStates.Clear();
         LatestStates.Clear();
     }
 
-    protected override void PollInputs(CancellationToken exitRequestingToken)
+    protected override void PlaybackLoop(CancellationToken exitRequestingToken)
     {
         while (Enabled && !exitRequestingToken.IsCancellationRequested)
         {
-            LatestStates = CameraHttpClient3.ReadParameters(Credentials2, ContentBase, LatestStates);
+            LatestStates = CameraHttpClient3.GetKeyValuesInto(Credentials2, ContentBase, LatestStates);
 
             foreach (string key in LatestStates.Keys)
             {
                 if (key == "in" && InputStates[key] != LatestStates[key])
                 {
                     InputStates[key] = LatestStates[key];
-                    base.NotificationsOn_InputChangeStatus(KeyCodeToPortNumber(key.Substring(key.Length - 1, 1)), CodeStateToIntState(InputStates[key]));
+                    base.OnInputSignalLevelChanged(KeyCodeToPortNumber(key.Substring(key.Length - 1, 1)), CodeStateToIntState(InputStates[key]));
                 }
             }
             LatestStates.Clear();
@@ -425,18 +426,18 @@ public class InputStateMonitor : FrameProviderBase3
 
     private bool ForWorkStatusCheck()
     {
-        InputStates = CameraHttpClient3.ReadParameters(Credentials2, ContentBase);
+        InputStates = CameraHttpClient3.GetKeyValues(Credentials2, ContentBase);
         if (InputStates.Count <= 0)
             return false;
         return true;
     }
 
-    protected override string GetEnabledText()
+    protected string GetEnabledText()
     {
         return ForWorkStatusCheck().ToString();
     }
 
-    protected override string GetStateText()
+    protected string GetStateText()
     {
         return ForWorkStatusCheck().ToString();
     }

@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Trendnet.Basic;
 using System.IO;
 using System.Threading;
+using AlarmSession = HttpStreamClient;
 
 
 public abstract class HttpStreamProviderBase2 : FrameProviderBase3
@@ -13,21 +14,21 @@ public abstract class HttpStreamProviderBase2 : FrameProviderBase3
     public HttpStreamProviderBase2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         ReadTimeout = 15000;
-        if (base.IsExtendedTimeoutRequired())
+        if (base.IsNarrow)
         {
             ReadTimeout *= 3;
         }
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        Session = new AlarmSession(host, port, Path2, Credentials2, ConnectionHelper.IsSecureConnectionEnabled(conParams), null, base.GetSessionOptions());
+        Session = new AlarmSession(host, port, Path2, Credentials2, ConnectionHelper.IsSecureConnectionEnabled(conParams), null, base.UsesIpv6);
         Session.Open();
-        ProviderStream = Session.GetStream();
+        ProviderStream = Session.ResponseStream;
         return true;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         if (Session != null)
         {

@@ -23,32 +23,32 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
         /// Host, port and path are rebuilt on every connect, so changes to the connection
         /// parameters take effect on reconnect.
         /// </summary>
-        protected override Boolean Connect(System.Threading.CancellationToken token)
+        protected override Boolean OpenStream(System.Threading.CancellationToken token)
         {
             host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
             port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port,
                 "80"));
 
             // For any stream type other than Live or Archive, Path2 is left unchanged from before.
-            if (subParams.StreamType == StreamTypes.Live)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main)
             {
                 Path2 = GetPrimaryPath();
             }
-            else if (subParams.StreamType == StreamTypes.Archive)
+            else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
             {
                 Path2 = GetSecondaryPath();
             }
 
             ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
-            return base.Connect(token);
+            return base.OpenStream(token);
         }
 
-        protected override String GetPrimaryPath()
+        protected String GetPrimaryPath()
         {
             return "/video/ACVS.cgi?profileid=1";
         }
 
-        protected override String GetSecondaryPath()
+        protected String GetSecondaryPath()
         {
             return "/video/ACVS.cgi?profileid=2";
         }
@@ -67,7 +67,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             String url = null;
             String postData = null;
             String suffix = null;
-            if (subParams.StreamType == StreamTypes.Live)
+            if (subParams.StreamType == Gardalor.StreamTypes.Main)
             {
                 suffix = "1";
             }

@@ -24,10 +24,10 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
         public H264CameraStream2(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
         {
-            Decoder.FrameReady = new H264FrameAssembler.FrameHandler(OnH264Frame);
+            Decoder.FrameReceived = new H264FrameAssembler.FrameReceivedHandler(OnH264Frame);
         }
 
-        protected override Boolean Connect(System.Threading.CancellationToken token)
+        protected override Boolean OpenStream(System.Threading.CancellationToken token)
         {
             // Assembler state is cleared on every connect so a partial frame from a dropped
             // connection is not joined to new data.
@@ -39,13 +39,13 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
                 "80"));
 
             // Profile 1 is used for live video and profile 2 for every other stream type.
-            Path2 = String.Format("/video/ACVS-H264.cgi?profileid={0}", subParams.StreamType == StreamTypes.Live ? 1 : 2);
+            Path2 = String.Format("/video/ACVS-H264.cgi?profileid={0}", subParams.StreamType == Gardalor.StreamTypes.Main ? 1 : 2);
             ContentBase = String.Format("http://{0}:{1}{2}", host, port, Path2);
 
-            return base.Connect(token);
+            return base.OpenStream(token);
         }
 
-        protected override void ReadLoop(System.Threading.CancellationToken token)
+        protected override void PlaybackLoop(System.Threading.CancellationToken token)
         {
             FrameReader = new DLinkPacketStreamReader(base.ProviderStream, OnPacketReceived);
             FrameReader.ProcessStream(token);
@@ -65,11 +65,11 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             List<Byte[]> frameBytes = FrameAssembler4.SplitOnDelimiter(data, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264));
             foreach (Byte[] chunk in frameBytes)
             {
-                Decoder.ProcessNalUnit(chunk, 0, chunk.Length, false, StreamId, ref FrameTimestamp);
+                Decoder.ProcessNalUnit(chunk, 0, chunk.Length, false, StreamId, ref startTicks);
             }
             // Each packet is assumed to end a frame, so whatever has been assembled is emitted now
             // instead of waiting for the next start code.
-            Decoder.FlushFrame(StreamId, ref FrameTimestamp);
+            Decoder.FlushFrame(StreamId, ref startTicks);
         }
 
         protected void OnH264Frame(RawH264Frame frame)
@@ -78,15 +78,15 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             // first.
             PublishRawFrame(frame);
 
-            base.ProcessFrame(frame);
+            base.PushFrame(frame);
         }
 
-        protected override String GetPrimaryPath()
+        protected String GetPrimaryPath()
         {
             return null;
         }
 
-        protected override String GetSecondaryPath()
+        protected String GetSecondaryPath()
         {
             return null;
         }

@@ -30,13 +30,13 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             FrameParser.FrameReceived = new Mpeg4FrameParser5.FrameHandler(OnMpeg4Frame);
         }
 
-        protected override Boolean Connect(System.Threading.CancellationToken token)
+        protected override Boolean OpenStream(System.Threading.CancellationToken token)
         {
             FrameParser.Reset();
-            return base.Connect(token);
+            return base.OpenStream(token);
         }
 
-        protected override void ReadLoop(System.Threading.CancellationToken token)
+        protected override void PlaybackLoop(System.Threading.CancellationToken token)
         {
             FrameReader = new DLinkPacketStreamReader(base.ProviderStream, OnPacketReceived);
             FrameReader.ProcessStream(token);
@@ -59,7 +59,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
                 {
                     // Unlike the H.264 path, nothing is flushed per packet; the parser decides
                     // when a frame is complete.
-                    FrameParser.HandleFrameData(chunk, 0, chunk.Length, StreamId, ref FrameTimestamp);
+                    FrameParser.HandleFrameData(chunk, 0, chunk.Length, StreamId, ref startTicks);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace MideDor.DevCon.Trendnet.Basic.PhysicalDevices
             // The raw frame is published before normal processing.
             PublishRawFrame(frame);
 
-            base.ProcessFrame(frame);
+            base.PushFrame(frame);
         }
     }
 }
