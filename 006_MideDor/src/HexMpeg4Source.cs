@@ -11,9 +11,7 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding; 
 using Basic.Device.CameraService; 
 using Basic.Utils.Network; 
-using Basic.Device.DataMover; 
 using System.Web; 
-using Basic.Device.WebCameraService; 
 
 public class HexMpeg4Source: Mpeg4StreamBase3 
 { 
@@ -28,7 +26,7 @@ public class HexMpeg4Source: Mpeg4StreamBase3
 		ContentBase = "http://" + host + ":" + port + Path2; 
 	} 
 
-	protected override void ReadFrames(CancellationToken cancelToken) 
+	protected override void PlaybackLoop(CancellationToken cancelToken) 
 	{ 
 		frameParser = new Mpeg4FrameParser5(); 
 		frameParser.FrameReceived += OnMpeg4Frame; 
@@ -132,17 +130,17 @@ public class HexMpeg4Source: Mpeg4StreamBase3
 		{ 
 			if (arr != null && arr.Length != 0) 
 			{ 
-				frameParser.HandleFrameData(arr, 0, arr.Length, StreamId, ref FrameTimestamp); 
+				frameParser.HandleFrameData(arr, 0, arr.Length, StreamId, ref startTicks); 
 			} 
 		} 
 	} 
 
-	protected override string GetExtraQueryString() 
+	protected string GetExtraQueryString() 
 	{ 
 		return null; 
 	} 
 
-	protected override string GetExtraHeaders() 
+	protected string GetExtraHeaders() 
 	{ 
 		return null; 
 	} 

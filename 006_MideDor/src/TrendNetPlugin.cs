@@ -7,6 +7,11 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using MideDor.DevCon.Trendnet.Basic.PhysicalDevices;
+using HttpAudioFrameProvider = AudioReceiver;
+using AudioCameraStream = AudioSubStream;
+using MjpegCameraStream4 = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.MjpegCameraStream;
+using Mpeg4CameraStream4 = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 
 public class TrendNetPlugin : IPlugin
 {
@@ -101,13 +106,13 @@ public class TrendNetPlugin : IPlugin
         var primDevType = new DevType_RegInfo() { DeviceTypeGuid = new Guid(TV_IP501P) };
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart |
-                                    DevType_Capabilities.CanGetDeviceTime;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions |
+                                    DevType_Capabilities.ControlableViaDevCon;
         // Runs once per camera. Every path reads subParams.Length, so subParams must not be null.
         primDevType.GetCameraService = (conParam, subParams) =>
         {
             var cam = new CameraService(conParam, subParams);
-            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(HttpAudioFrameProvider);
+            cam.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(HttpAudioFrameProvider);
             cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(HttpMjpegFrameProvider);
 
             // Sub-stream providers are added only when exactly two stream parameter sets are
@@ -115,7 +120,7 @@ public class TrendNetPlugin : IPlugin
             if (subParams.Length == 2)
             {
                 cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(HttpMjpegFrameProvider);
-                cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(HttpAudioFrameProvider);
+                cam.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(HttpAudioFrameProvider);
             }
             return cam;
         };
@@ -127,13 +132,13 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(TV_IP501P),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream
                                   }
         };
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -162,9 +167,9 @@ public class TrendNetPlugin : IPlugin
         primDevType.DeviceTypeGuid = new Guid(TvIpXxxTypeId);
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart |
-                                    DevType_Capabilities.CanGetDeviceTime |
-                                    DevType_Capabilities.CanPtz;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions |
+                                    DevType_Capabilities.ControlableViaDevCon |
+                                    DevType_Capabilities.Ptz;
         // Reads subParams[0] without a length check, so at least one stream parameter set is
         // required. If the first format is neither MJPEG nor MPEG4, no MainStream provider is
         // registered.
@@ -173,8 +178,8 @@ public class TrendNetPlugin : IPlugin
             var cam = new CameraService(conParam, subParams);
             // The PTZ controller is built from the address and credentials in the connection
             // parameters at creation time.
-            cam._ptzController = new PanTiltDevice(conParam.Address, conParam.Login, conParam.Password);
-            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioCameraStream);
+            cam.PtzController = new PanTiltDevice(conParam.Address, conParam.Login, conParam.Password);
+            cam.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(AudioCameraStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream4);
@@ -221,14 +226,14 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(TvIpXxxTypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                 {
                     SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                            ChannelStreamTypes.ExtraStream |
-                                           ChannelStreamTypes.JpegShot,
-                    SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                    SupportedDeviceParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode }
+                                           ChannelStreamTypes.SoundMainStream,
+                    SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                    SupportedDeviceParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode }
                 }
         };
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -237,14 +242,14 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(TvIpXxxTypeId),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                 {
                     SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                            ChannelStreamTypes.ExtraStream |
-                                           ChannelStreamTypes.JpegShot,
-                    SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                    SupportedDeviceParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode }
+                                           ChannelStreamTypes.SoundMainStream,
+                    SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                    SupportedDeviceParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode }
                 }
         };
         host.RegisterMediaStreamInfo(mpegStreamInfo);
@@ -268,20 +273,20 @@ public class TrendNetPlugin : IPlugin
         primDevType.DeviceTypeGuid = new Guid(Tvip512pTypeId);
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart |
-                                    DevType_Capabilities.CanGetDeviceTime |
-                                    DevType_Capabilities.CanSetDeviceTime |
-                                    DevType_Capabilities.CanSetParameters;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions |
+                                    DevType_Capabilities.ControlableViaDevCon |
+                                    DevType_Capabilities.ControlableViaDevCon |
+                                    DevType_Capabilities.DeviceParamsSupport;
         // Requires at least one stream parameter set, because subParams[0] is read without a
         // check. The shot stream types are filled regardless of the video format.
         primDevType.GetCameraService = (conParam, subParams) =>
         {
             var cam = new CameraService(conParam, subParams);
-            cam._relayOutput = new RelayOutputDevice(conParam);
-            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
-            cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
-            cam.StreamClasses[ChannelStreamTypes.MJPGShotSubStream] = typeof(InputStateMonitor);
-            cam.StreamClasses[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
+            cam.DigitalOutputsController = new RelayOutputDevice(conParam);
+            cam.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.IO] = typeof(InputStateMonitor);
+            cam.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
@@ -327,17 +332,17 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip512pTypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot |
-                                                             ChannelStreamTypes.MJPGShotSubStream,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                                      SupportedDeviceParameters = new[] { DeviceParameters.VideoEncoderTargetBitrate, DeviceParameters.VideoEncoderTargetBitrate }
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream |
+                                                             ChannelStreamTypes.IO,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                                      SupportedDeviceParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.Bitrate }
                                   }
         };
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -346,17 +351,17 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip512pTypeId),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot |
-                                                             ChannelStreamTypes.MJPGShotSubStream,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                                      SupportedDeviceParameters = new[] { DeviceParameters.VideoEncoderTargetBitrate, DeviceParameters.VideoEncoderTargetBitrate }
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream |
+                                                             ChannelStreamTypes.IO,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                                      SupportedDeviceParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.Bitrate }
                                   }
         };
         host.RegisterMediaStreamInfo(mpegStreamInfo);
@@ -379,7 +384,7 @@ public class TrendNetPlugin : IPlugin
         primDevType.DeviceTypeGuid = new Guid(Tvip600TypeId);
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions;
         // Only MJPEG yields a MainStream provider. Any other first format returns a service with
         // no main stream entry.
         primDevType.GetCameraService = (conParam, subParams) =>
@@ -405,12 +410,12 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip600TypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                 {
                     SupportedStreamTypes = ChannelStreamTypes.MainStream,
-                    SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                    SupportedDeviceParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode }
+                    SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                    SupportedDeviceParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode }
                 }
         };
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -426,7 +431,7 @@ public class TrendNetPlugin : IPlugin
 
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions;
         // The provider for the main stream is chosen only from the first parameter set. A second
         // set, if given, is not read.
         primDevType.GetCameraService = (conParam, subParams) =>
@@ -462,12 +467,12 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip301wTypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.MainStream,
-                SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                SupportedDeviceParameters = new[] { DeviceParameters.VideoEncoderProfile, DeviceParameters.VideoSourceMode }
+                SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                SupportedDeviceParameters = new[] { DeviceParameters.VideoEncoderProfile, DeviceParameters.Mode }
             }
         };
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -476,12 +481,12 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip301wTypeId),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.MainStream,
-                SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
-                SupportedDeviceParameters = new[] { DeviceParameters.VideoEncoderProfile, DeviceParameters.VideoSourceMode }
+                SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
+                SupportedDeviceParameters = new[] { DeviceParameters.VideoEncoderProfile, DeviceParameters.Mode }
             }
         };
         host.RegisterMediaStreamInfo(mpegStreamInfo);
@@ -505,18 +510,18 @@ public class TrendNetPlugin : IPlugin
         primDevType.DeviceTypeGuid = new Guid(Tvip572pTypeId);
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart |
-                                    DevType_Capabilities.CanGetDeviceTime |
-                                    DevType_Capabilities.CanSetParameters;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions |
+                                    DevType_Capabilities.ControlableViaDevCon |
+                                    DevType_Capabilities.DeviceParamsSupport;
         // Requires at least one parameter set. The main stream can be MJPEG, MPEG4 or H264. Any
         // other format leaves MainStream unset.
         primDevType.GetCameraService = (conParam, subParams) =>
         {
             var cam = new CameraService(conParam, subParams);
-            cam._relayOutput = new RelayOutputDevice(conParam);
-            cam.StreamClasses[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
-            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
-            cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
+            cam.DigitalOutputsController = new RelayOutputDevice(conParam);
+            cam.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventStream);
+            cam.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(AudioSubStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
@@ -555,15 +560,15 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip572pTypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
                                       SupportedDeviceParameters = null
                                   }
         };
@@ -573,15 +578,15 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip572pTypeId),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
                                       SupportedDeviceParameters = null
                                   }
         };
@@ -593,15 +598,15 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip572pTypeId),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
                                       SupportedDeviceParameters = null
                                   }
         };
@@ -626,20 +631,20 @@ public class TrendNetPlugin : IPlugin
         primDevType.DeviceTypeGuid = new Guid(Tvip672wiTypeId);
         primDevType.DevTypeModelName = ModelNames[primDevType.DeviceTypeGuid];
         primDevType.DevTypeBrandName = Prefix;
-        primDevType.Capabilities = DevType_Capabilities.CanRestart |
-                                    DevType_Capabilities.CanGetDeviceTime |
-                                    DevType_Capabilities.CanPtz |
-                                    DevType_Capabilities.CanSetParameters;
+        primDevType.Capabilities = DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions |
+                                    DevType_Capabilities.ControlableViaDevCon |
+                                    DevType_Capabilities.Ptz |
+                                    DevType_Capabilities.DeviceParamsSupport;
         // Relay output and PTZ controller are created for every camera regardless of the video
         // format.
         primDevType.GetCameraService = (conParam, subParams) =>
         {
             var cam = new CameraService(conParam, subParams);
-            cam._relayOutput = new RelayOutputDevice(conParam);
-            cam._ptzController = new HttpPtzController5(conParam);
-            cam.StreamClasses[ChannelStreamTypes.MJPGShot] = typeof(MotionEventStream);
-            cam.StreamClasses[ChannelStreamTypes.JpegShot] = typeof(AudioSubStream);
-            cam.StreamClasses[ChannelStreamTypes.JpegShotSubStream] = typeof(AudioSubStream);
+            cam.DigitalOutputsController = new RelayOutputDevice(conParam);
+            cam.PtzController = new HttpPtzController5(conParam);
+            cam.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventStream);
+            cam.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(AudioSubStream);
+            cam.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(AudioSubStream);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cam.StreamClasses[ChannelStreamTypes.MainStream] = typeof(MjpegCameraStream);
@@ -677,15 +682,15 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip672wiTypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
                                       SupportedDeviceParameters = null
                                   }
         };
@@ -697,15 +702,15 @@ public class TrendNetPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Tvip672wiTypeId),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.IPV4,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
                                   {
                                       SupportedStreamTypes = ChannelStreamTypes.MainStream |
                                                              ChannelStreamTypes.ExtraStream |
-                                                             ChannelStreamTypes.JpegShot |
-                                                             ChannelStreamTypes.JpegShotSubStream |
-                                                             ChannelStreamTypes.MJPGShot,
-                                      SupportedExtraParameters = new[] { DeviceParameters.VideoSourceMode, DeviceParameters.VideoSourceMode },
+                                                             ChannelStreamTypes.SoundMainStream |
+                                                             ChannelStreamTypes.SoundAltStream |
+                                                             ChannelStreamTypes.MdStream,
+                                      SupportedExtraParameters = new[] { DeviceParameters.Mode, DeviceParameters.Mode },
                                       SupportedDeviceParameters = null
                                   }
         };

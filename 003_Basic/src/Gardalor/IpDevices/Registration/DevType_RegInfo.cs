@@ -363,6 +363,9 @@ namespace Gardalor.IpDevices.Registration
         Brightness = 1L << 13,
         Contrast = 1L << 14,
         Saturation = 1L << 15,
+        // The encoder profile a TrendNet TV-IP301W stream takes (006 TrendNetPlugin.cs, beside Mode); nothing
+        // reads it: the next free bit.
+        VideoEncoderProfile = 1L << 16,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
