@@ -76,5 +76,25 @@ namespace Backend.Tests
                 Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
             }
         }
+
+        // The generic TV-IPxxx type's pan/tilt device: a diagonal step is two posts to the camera's pan/tilt control page,
+        // one a direction (right for a positive horizontal step, down for a negative vertical one).
+        [Fact]
+        public void PanTiltDeviceSendsADiagonalStepAsTwoMoves()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "OK", requests);
+            try
+            {
+                new PanTiltDevice("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, "admin", "secret").StepMove(3, -2);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+            lock (requests)
+                Assert.Equal(new[] { "POST /admin/ptctl.cgi?move=right", "POST /admin/ptctl.cgi?move=down" },
+                    requests.Select(r => r.Substring(0, r.IndexOf(" HTTP/"))).Distinct().ToArray());
+        }
     }
 }
