@@ -389,6 +389,9 @@ namespace Gardalor.IpDevices.Registration
         // The QBOR types' (006 QborCameraPlugin.cs) extra parameter, twice a stream (the picture flipped horizontally);
         // nothing reads it: the next free value.
         FlipH = 8,
+        // The encoder profile a TrendNet TV-IP301W stream takes (006 TrendNetPlugin.cs, beside Mode); nothing
+        // reads it: the next free bit.
+        VideoEncoderProfile = 1L << 18,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
