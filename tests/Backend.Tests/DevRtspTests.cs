@@ -66,7 +66,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        // RtspFrameProvider3, mapped to the channel's video as the Zavio plug-in (MacroscopPlugin23.cs, out) maps it: before
+        // RtspFrameProvider3, mapped to the channel's video as the Zavio plug-in (MacroscopPlugin23.cs) maps it: before
         // connecting it reads the camera's RTSP parameters; a page with the port and no media path gives the codec's path.
         [Fact]
         public void RtspFrameProvider3StreamsTheCodecsPathOnThePortTheCamerasRtspParametersGive()
