@@ -76,13 +76,13 @@ public class GeoVisionPlugin : IPlugin
         regInfo.DeviceTypeGuid = new Guid(IoBoxTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.InputOutputMode;
+        regInfo.Capabilities = DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs;
         // The IoEvents and ADF channels use the same handler type.
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
-            plugin.Connection = new ConnectionContext(conParam);
-            plugin.StreamSourceTypes[ChannelStreamTypes.IoEvents] = typeof(GVIOBox_Substream);
-            plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(GVIOBox_Substream);
+            plugin.DigitalOutputsController = new HttpOutputController(conParam);
+            plugin.StreamSourceTypes[ChannelStreamTypes.IO] = typeof(GVIOBox_Substream);
+            plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(GVIOBox_Substream);
             return plugin;
         };
         host.RegisterDevType(regInfo);
@@ -91,7 +91,7 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo streamInfo = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(IoBoxTypeGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Tcp
         };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ADF | ChannelStreamTypes.IoEvents;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.IO;
 
         // This is a second reference to the same object, not a copy. Changes through either name
         // affect the registered entry.
@@ -166,42 +166,42 @@ public class GeoVisionPlugin : IPlugin
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
             // No model pattern is given, so any device whose brand matches qualifies for this
             // type. The same is true of most types below.
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(BulletCameraTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         // subParams must hold at least one entry; an empty array throws IndexOutOfRangeException.
         // If the first format is not one of the three tested, no ADF or Secondary handler is set.
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H265StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(H265StreamSource);
                 plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H265StreamSource);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             // The second substream is read only when exactly two are given. Any further entries
             // are ignored. Box, cube and the domes test for more than one instead.
             if (subParams.Length == 2) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H265StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H265StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(H265StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(H265StreamSource);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -212,8 +212,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(BulletCameraTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         // Each array has two elements, both holding the element type's default value.
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -222,8 +222,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mpeg4StreamInfo = new MediaStream_RegInfo();
         mpeg4StreamInfo.DeviceTypeGuid = new Guid(BulletCameraTypeGuid);
         mpeg4StreamInfo.StreamFormat = VideoStreamFormats.MPEG4;
-        mpeg4StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mpeg4StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mpeg4StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mpeg4StreamInfo);
@@ -232,8 +232,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(BulletCameraTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -255,25 +255,25 @@ public class GeoVisionPlugin : IPlugin
             // This pattern is case-sensitive and matches "GV-BX" or "GV-CV" anywhere in the model
             // string, for example "GV-BX1500".
             Regex modelRegex = new Regex(@"GV-(CV|BX)");
-            return new DiscoveryKit2(brandRegex, modelRegex, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, modelRegex, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(BoxCameraTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         // Only MJPEG and H264 are tested. Any other first-substream format leaves ADF and
         // Secondary unset. subParams must not be empty.
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
 
@@ -281,11 +281,11 @@ public class GeoVisionPlugin : IPlugin
             // or H264.
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -296,8 +296,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(BoxCameraTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -306,8 +306,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(BoxCameraTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -322,32 +322,32 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(CubeCameraTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -358,8 +358,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(CubeCameraTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -367,8 +367,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(CubeCameraTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -384,33 +384,33 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(FixedDomeTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
 
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -421,8 +421,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(FixedDomeTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -430,8 +430,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(FixedDomeTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -445,26 +445,26 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(FisheyeCameraTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
         // Fisheye leaves out TimeLapseIndexMode, which the other camera types include.
-        regInfo.Capabilities = DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         // Only the first substream is read. No Main1 or Main3 handler is ever assigned, which
         // matches the stream types registered below.
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             return plugin;
@@ -474,9 +474,9 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(FisheyeCameraTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
         // Secondary and ADF only, in line with the handlers assigned in GetCameraService.
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -484,8 +484,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(FisheyeCameraTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -500,32 +500,32 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(MiniDomeTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -536,8 +536,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(MiniDomeTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -545,8 +545,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(MiniDomeTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -560,32 +560,32 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(MultiFocalDomeTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -596,8 +596,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(MultiFocalDomeTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -605,8 +605,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(MultiFocalDomeTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -620,32 +620,32 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(PanTiltCameraTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -656,8 +656,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(PanTiltCameraTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -665,8 +665,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(PanTiltCameraTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -679,44 +679,44 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(SpeedDomeTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
         // PtzMode is advertised only here, and this type is the only one whose service gets a PTZ
         // controller.
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode | DevType_Capabilities.PtzMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video | DevType_Capabilities.Ptz;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             // The controller is built from the connection's address and credentials each time a
             // service is created.
-            plugin.PtzController = new PtzController4(conParam.Address, conParam.Login, conParam.Password);
+            plugin.PtzController = new MideDor.CgiPtzController4(conParam.Address, conParam.Login, conParam.Password);
             // The metadata channel is assigned whatever the video format, which matches
             // MetadataLive being listed in both stream entries below.
-            plugin.StreamSourceTypes[ChannelStreamTypes.MetadataLive] = typeof(AuxiliaryStreamSource);
+            plugin.StreamSourceTypes[ChannelStreamTypes.Event] = typeof(MideDor.TcpMotionProvider);
             // Speed dome uses JpegStreamSource and H264StreamSource2, not the handler types used
             // by the other camera types.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(JpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(JpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource2);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource2);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
             // As with the bullet type, the second substream is read only when exactly two are
             // given.
             if (subParams.Length == 2) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(JpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(JpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource2);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource2);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -727,9 +727,9 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(SpeedDomeTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
         // MetadataLive is listed here as well as the four video stream types.
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF | ChannelStreamTypes.MetadataLive;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary | ChannelStreamTypes.Event;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -737,8 +737,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(SpeedDomeTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF | ChannelStreamTypes.MetadataLive;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary | ChannelStreamTypes.Event;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
@@ -752,24 +752,24 @@ public class GeoVisionPlugin : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo();
         regInfo.GetDiscoveryKit = delegate {
             Regex brandRegex = new Regex("Geo\\s*-?\\s*Vision", RegexOptions.IgnoreCase);
-            return new DiscoveryKit2(brandRegex, null, null, RegexVerificationFlags.None);
+            return new OnvifDiscoveryKit(brandRegex, null, null, RegexVerificationFlags.None);
         };
         regInfo.DeviceTypeGuid = new Guid(VideoDecoderTypeGuid);
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.TimeLapseIndexMode | DevType_Capabilities.ArchiveConnectable | DevType_Capabilities.VideoSearchMode;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DigitalInputs | DevType_Capabilities.Video;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() {
-                PortDescriptors.FtpServerPort
+                FtpHelper.FtpPortDescriptor
             };
         // Only MJPEG and H264 are tested. subParams must hold at least one entry.
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService plugin = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(H264StreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(H264StreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.JpegFrameProvider);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                plugin.StreamSourceTypes[ChannelStreamTypes.ADF] = typeof(MjpegStreamSource);
-                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MjpegStreamSource);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MideDor.H264FrameProvider5);
+                plugin.StreamSourceTypes[ChannelStreamTypes.Secondary] = typeof(MideDor.H264FrameProvider5);
             }
 
 
@@ -777,11 +777,11 @@ public class GeoVisionPlugin : IPlugin
             // recognized format.
             if (subParams.Length > 1) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(H264StreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(H264StreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.JpegFrameProvider);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main1] = typeof(MjpegStreamSource);
-                    plugin.StreamSourceTypes[ChannelStreamTypes.Main3] = typeof(MjpegStreamSource);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MideDor.H264FrameProvider5);
+                    plugin.StreamSourceTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.H264FrameProvider5);
                 }
             }
 
@@ -792,8 +792,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo();
         mjpegStreamInfo.DeviceTypeGuid = new Guid(VideoDecoderTypeGuid);
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
-        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -801,8 +801,8 @@ public class GeoVisionPlugin : IPlugin
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = new Guid(VideoDecoderTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.UdpUnicast | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Main1 | ChannelStreamTypes.Main3 | ChannelStreamTypes.Secondary | ChannelStreamTypes.ADF;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);

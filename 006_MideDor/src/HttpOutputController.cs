@@ -25,7 +25,7 @@ internal class HttpOutputController : IoDeviceBase
     /// <param name="conParams"></param>
     public HttpOutputController(ConnectionParameters conParams) : base(conParams)
     {
-        DeviceCapabilities.OutputsStatesRequestSupported = true;
+        Capabilities.OutputsStatesRequestSupported = true;
     } 
 
     /// <summary>
@@ -57,15 +57,15 @@ internal class HttpOutputController : IoDeviceBase
     {
         var url = "https://" + ConParams.Address + ConfigStatusCgi;
 
-        var request = new PsiaRequest(url, ConParams.IsIpv6Enabled);
+        var request = new RequestSettings(url, ConParams.IsIpv6Enabled);
         request.SetCredentials(new NetworkCredential(ConParams.Login, ConParams.Password));
-        request.SetIpVerbose(ConParams.IsNarrow);
+        request.SetNarrow(ConParams.IsNarrow);
 
         var getRequest = request;
 
         var requestData = new RequestBody(allParamsString);
 
-        HttpRequester.PostDataAuth(_httpSession, getRequest, requestData);
+        HttpRequestExecutor.ExecutePost(CommandExecutor, getRequest, requestData);
     }
 
     /// <summary>
@@ -87,7 +87,7 @@ internal class HttpOutputController : IoDeviceBase
         {
             // Returns true once 5000 ms have passed since startTime. The state is still checked
             // once more after that before giving up.
-            var waitToFail = TimeoutHelper.WaitToTimeoutMS(ref startTime, _allOutputsSetTimeMS, false);
+            var waitToFail = TimeoutHelper.TryExpire(ref startTime, _allOutputsSetTimeMS, false);
             bool res = IsOutputeStateChanged(output, state);
 
             // The loop polls the device with no delay between requests until the state matches or
@@ -96,7 +96,7 @@ internal class HttpOutputController : IoDeviceBase
 
             if (!waitToFail) continue;
 
-            ErrorLogger.Info("Не дождались обновления тревожного выхода");
+            ErrorLogger.LogMessage("Не дождались обновления тревожного выхода");
             break;
         }
     }
@@ -179,7 +179,7 @@ internal class HttpOutputController : IoDeviceBase
     /// <returns>Список состояний всех выходов от 0-го до последнего включительно</returns>
     public override List<DigitalPort> GetOutputsStates()
     {
-        var html = GVIOBox_Substream.HttpsGetRequest(_httpSession, ConParams);
+        var html = GVIOBox_Substream.HttpsGetRequest(CommandExecutor, ConParams);
         if (string.IsNullOrEmpty(html))
         {
             return null;
