@@ -12,6 +12,10 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using DeviceFinder = OnvifDeviceFinder;
+using NameDeviceVerificator = OnvifDeviceVerificator;
+using MulticastDnsDeviceFinder = BonjourFinder;
+using HttpDeviceFinder = UpnpFinder;
 
 public class MicroDigitalPlugin : IPlugin
 {
@@ -40,24 +44,24 @@ public class MicroDigitalPlugin : IPlugin
         devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
         devType.DevTypeBrandName = BrandName;
             
-        devType.Capabilities = DevType_Capabilities.ListeningInputEvents
-                                                     | DevType_Capabilities.AllowMultipleSubStreams
-                                                     | DevType_Capabilities.GetDevicesStreams;
+        devType.Capabilities = DevType_Capabilities.DigitalInputs
+                                                     | DevType_Capabilities.MultiStream
+                                                     | DevType_Capabilities.HasMediaStreams;
 
         // The factory runs once per connection. Video0 and Video2 always get a reader.
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
                 var cameraService = new CameraService(conParam, subParams);
-                cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(DefaultStreamReader);
-                cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(DefaultStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(DefaultStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DefaultStreamReader);
 
                 // Video1 and Video3 get readers only when exactly two substreams are passed. With
                 // one substream, or three or more, those channels stay unmapped.
                 if (subParams.Length == 2)
                 {
-                    cameraService.StreamClasses[ChannelStreamTypes.Video1] =
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] =
                         typeof(DefaultStreamReader);
-                    cameraService.StreamClasses[ChannelStreamTypes.Video3] =
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] =
                         typeof(DefaultStreamReader);
                 }
                 return cameraService;
@@ -69,12 +73,12 @@ public class MicroDigitalPlugin : IPlugin
                                    {
                                        DeviceTypeGuid = devType.DeviceTypeGuid,
                                        StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg,
-                                       ConnectionType = NetworkConnectionTypes.Lan100
+                                       ConnectionType = NetworkConnectionTypes.Tcp
                                    };
 
         // All four channels are advertised, even though a single-substream connection maps only
         // two of them.
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video0 | ChannelStreamTypes.Video1| ChannelStreamTypes.Video2 | ChannelStreamTypes.Video3;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         pluginHost.RegisterMediaStreamInfo(mediaStreamInfo);
     }
@@ -105,7 +109,7 @@ public class MicroDigitalPlugin : IPlugin
     /// <summary>
     /// One instance is shared by every kit GetLSeriesDiscoveryKit builds.
     /// </summary>
-    private readonly Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator lSeriesVerificator = new RegexVerificator( LSeriesOrBrandRegex, LSeriesRegex, RegexVerificationFlags.CompareThree);
+    private readonly Basic.Device.Discovery.Comparers.RegexLength.IRegexLengthVerificator lSeriesVerificator = new RegexVerificator( LSeriesOrBrandRegex, LSeriesRegex, RegexVerificationFlags.StrongCheckingOnly);
     private static readonly Regex BrandRegex = new Regex( "microdigital" , RegexOptions.IgnoreCase );
     public Guid Id
     {
@@ -195,11 +199,11 @@ public class MicroDigitalPlugin : IPlugin
         var multicastFinder = new MulticastDnsDeviceFinder();
         // The same verificator instance is paired with both the multicast finder and the HTTP
         // finder.
-        var regexVerificator = new RegexVerificator(BrandRegex, MSeriesRegex, RegexVerificationFlags.OnlyModel);
+        var regexVerificator = new RegexVerificator(BrandRegex, MSeriesRegex, RegexVerificationFlags.ModelOnly);
         var deviceFinder = new DeviceFinder();
         // Name-based counterpart of the regex check, used with the generic DeviceFinder. Both
         // accept only a model match, not a brand match alone.
-        var nameVerificator = new NameDeviceVerificator(BrandRegex, MSeriesRegex, RegexVerificationFlags.OnlyModel);
+        var nameVerificator = new NameDeviceVerificator(BrandRegex, MSeriesRegex, RegexVerificationFlags.ModelOnly);
         var httpFinder = new HttpDeviceFinder();
         discoveryKit.AddTools( multicastFinder, regexVerificator );
         discoveryKit.AddTools( deviceFinder, nameVerificator );
@@ -216,7 +220,7 @@ public class MicroDigitalPlugin : IPlugin
     {
         var deviceTypeGuid = new Guid( IxxxxDeviceGuid );
 
-        var devType = DeviceRegistrationHelper.RegisterDevTypeWithStreams(host, deviceTypeGuid, ModelNames[deviceTypeGuid], BrandName);
+        var devType = DevTypeRegistrar.BuildDevTypeRegInfo(host, deviceTypeGuid, ModelNames[deviceTypeGuid], BrandName);
         // A new kit is built on each call, so kits never share state.
         devType.GetDiscoveryKit = () =>
             {
@@ -227,7 +231,7 @@ public class MicroDigitalPlugin : IPlugin
                         AuthInformation = new NetworkCredential("root", "root")
                     };
 
-                discoveryKit.AddTools(new DeviceFinder(), new NameDeviceVerificator(BrandRegex, IxxxxRegex, RegexVerificationFlags.OnlyModel));
+                discoveryKit.AddTools(new DeviceFinder(), new NameDeviceVerificator(BrandRegex, IxxxxRegex, RegexVerificationFlags.ModelOnly));
                 return discoveryKit;
             };
     }
@@ -241,24 +245,24 @@ public class MicroDigitalPlugin : IPlugin
         DevType_RegInfo devType = new DevType_RegInfo { DeviceTypeGuid = new Guid(LSeriesDeviceGuid) };
 
         devType.GetDiscoveryKit = GetLSeriesDiscoveryKit;
-        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { HttpPortDescriptors.Http };
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
         devType.DevTypeBrandName = BrandName;
         
-        devType.Capabilities = DevType_Capabilities.ListeningInputEvents | DevType_Capabilities.GetDevicesStreams | DevType_Capabilities.PtzControl | DevType_Capabilities.PtzZoomControl;
+        devType.Capabilities = DevType_Capabilities.DigitalInputs | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Ptz | DevType_Capabilities.HasZoom;
 
         // As in the AH family, Video1 and Video3 are mapped only when exactly two substreams are
         // passed.
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.StreamClasses[ChannelStreamTypes.Video0] = typeof(LegacyStreamReader);
-            service.StreamClasses[ChannelStreamTypes.Video2] = typeof(LegacyStreamReader);
+            service.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspMultiFormatSource);
+            service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspMultiFormatSource);
 
             if (subParams.Length == 2)
             {
-                service.StreamClasses[ChannelStreamTypes.Video1] = typeof(LegacyStreamReader);
-                service.StreamClasses[ChannelStreamTypes.Video3] = typeof(LegacyStreamReader);
+                service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspMultiFormatSource);
+                service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspMultiFormatSource);
             }
 
             return service;
@@ -270,11 +274,11 @@ public class MicroDigitalPlugin : IPlugin
                               {
                                   DeviceTypeGuid = devType.DeviceTypeGuid,
                                   StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-                                  ConnectionType = NetworkConnectionTypes.Lan100
+                                  ConnectionType = NetworkConnectionTypes.Tcp
                               };
 
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video0 | ChannelStreamTypes.Video1|
-                                                            ChannelStreamTypes.Video2 | ChannelStreamTypes.Video3;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream|
+                                                            ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -285,11 +289,11 @@ public class MicroDigitalPlugin : IPlugin
         {
             DeviceTypeGuid = devType.DeviceTypeGuid,
             StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg,
-            ConnectionType = NetworkConnectionTypes.Lan100
+            ConnectionType = NetworkConnectionTypes.Tcp
         };
 
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video0 | ChannelStreamTypes.Video1 |
-                                                            ChannelStreamTypes.Video2 | ChannelStreamTypes.Video3;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                            ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -311,19 +315,19 @@ public class MicroDigitalPlugin : IPlugin
 
         devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
         devType.DevTypeBrandName = BrandName;
-        devType.Capabilities = DevType_Capabilities.GetDevicesStreams | DevType_Capabilities.AllowMultipleSubStreams | DevType_Capabilities.ListeningInputEvents;
-        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { HttpPortDescriptors.Http };
+        devType.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.MultiStream | DevType_Capabilities.DigitalInputs;
+        devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
                 var cameraService = new CameraService(conParam, subParams);
-                cameraService.StreamClasses[ChannelStreamTypes.Video0] = typeof(SingleStreamReader);
-                cameraService.StreamClasses[ChannelStreamTypes.Video2] = typeof(SingleStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStandardSource);
+                cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspStandardSource);
 
                 if (subParams.Length == 2)
                 {
-                    cameraService.StreamClasses[ChannelStreamTypes.Video1] = typeof(SingleStreamReader);
-                    cameraService.StreamClasses[ChannelStreamTypes.Video3] = typeof(SingleStreamReader);
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStandardSource);
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStandardSource);
                 }
                 return cameraService;
             };
@@ -334,10 +338,10 @@ public class MicroDigitalPlugin : IPlugin
                               {
                                   DeviceTypeGuid = devType.DeviceTypeGuid,
                                   StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-                                  ConnectionType = NetworkConnectionTypes.Lan100
+                                  ConnectionType = NetworkConnectionTypes.Tcp
                               };
 
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video0 | ChannelStreamTypes.Video1 | ChannelStreamTypes.Video2 | ChannelStreamTypes.Video3;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -347,10 +351,10 @@ public class MicroDigitalPlugin : IPlugin
             {
                 DeviceTypeGuid = devType.DeviceTypeGuid,
                 StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg,
-                ConnectionType = NetworkConnectionTypes.Lan100
+                ConnectionType = NetworkConnectionTypes.Tcp
             };
 
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video0 | ChannelStreamTypes.Video1 | ChannelStreamTypes.Video2 | ChannelStreamTypes.Video3;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
