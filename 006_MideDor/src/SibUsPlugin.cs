@@ -7,6 +7,8 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Beward.Models.B_Series.Detection;
+// SiCamSubStream: the built Beward RTSP stream (its RTSP port asked of /cgi-bin/rtsp_cgi, path /avC_S by stream type).
+using SiCamSubStream = RtspStreamProviderPrimary;
 
 /// <summary>
 /// Registers two Si-Cam models: one through the common registration helper, and one with its own
@@ -59,21 +61,21 @@ class SibUsPlugin : IPlugin
             DeviceTypeGuid = cameraGuid,
             DevTypeModelName = ModelNames[cameraGuid],
             DevTypeBrandName = BRAND_TITLE,
-            Capabilities = DevType_Capabilities.RTSP | DevType_Capabilities.RTP_Mpeg4 | DevType_Capabilities.DisabledVideo_Settings,
-            ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { BewardDevicePlugin.BewardBSeriesDataPort },
+            Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiformatStreamSupport | DevType_Capabilities.None,
+            ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { new ExternalNetworkPortDescriptor(BewardDeviceClient.DefaultPort, BewardDeviceClient.DefaultPort, "BewardBSeriesDataPortName", "BewardBSeriesDataPortComment", NetworkPortType.Tcp, System.Net.Sockets.ProtocolType.Tcp) },
             GetCameraService =
                 (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
                 {
                     CameraService service = new CameraService(conParam, subParams);
                     service.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(Beward_BSeries_MotionDetectionSubStream);
-                    service.SubStreamTypes[ChannelStreamTypes.MainJPEG] = typeof(SiCamSubStream);
-                    service.SubStreamTypes[ChannelStreamTypes.MainMpeg4] = typeof(SiCamSubStream);
+                    service.SubStreamTypes[ChannelStreamTypes.Mjpeg] = typeof(SiCamSubStream);
+                    service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(SiCamSubStream);
                     // Secondary handlers are added only when exactly two sub-stream parameters are
                     // given.
                     if (subParams.Length == 2)
                     {
-                        service.SubStreamTypes[ChannelStreamTypes.SecondaryJPEG] = typeof(SiCamSubStream);
-                        service.SubStreamTypes[ChannelStreamTypes.SecondaryMpeg4] = typeof(SiCamSubStream);
+                        service.SubStreamTypes[ChannelStreamTypes.MjpegSecondary] = typeof(SiCamSubStream);
+                        service.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(SiCamSubStream);
                     }
                     return service;
                 },
@@ -84,10 +86,10 @@ class SibUsPlugin : IPlugin
         // Sound and IO are not offered.
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host, cameraGuid,
             new VideoStreamFormats[] { VideoStreamFormats.MJpeg, VideoStreamFormats.H264, VideoStreamFormats.H265 },
-            NetworkConnectionTypes.RSTP_TCP,
+            NetworkConnectionTypes.RTSP_over_TCP,
             new MediaStream_Capabilities()
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.SecondaryJPEG | ChannelStreamTypes.MainMpeg4 | ChannelStreamTypes.SecondaryMpeg4 | ChannelStreamTypes.MotionDetection
+                SupportedStreamTypes = ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MotionDetection
             });
     }
 }

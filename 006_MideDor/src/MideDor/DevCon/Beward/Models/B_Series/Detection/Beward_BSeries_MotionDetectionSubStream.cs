@@ -7,6 +7,8 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.Beward.Models.B_Series.IO;
+// AlarmData: the data the built B-series alarm stream (its base) reads, the inputs' states.
+using AlarmData = System.Collections.Generic.List<Gardalor.IpDevices.IO.DigitalPort>;
 
 
 namespace MideDor.DevCon.Beward.Models.B_Series.Detection
@@ -25,7 +27,7 @@ namespace MideDor.DevCon.Beward.Models.B_Series.Detection
 
         protected override AlarmType GetAlarmDataType(AlarmData alarmData)
         {
-            return AlarmType.MotionDetected;
+            return AlarmType.MotionDetection;
         }
 
         #endregion
