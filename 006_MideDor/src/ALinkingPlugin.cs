@@ -33,6 +33,9 @@ using Basic.Device.Discovery.Verificators;
 using Basic.Device.Discovery.Verificators.Http;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Microsoft.Win32;
+using ApexisPtzController = MideDor.ApexisPtzController;
+using Mpeg4FrameProvider7 = MideDor.Mpeg4FrameProvider7;
+using RtspStreamProvider = MideDor.MjpgReceiver;
 
 public class ALinkingPlugin : IPlugin
 {
@@ -72,14 +75,14 @@ public class ALinkingPlugin : IPlugin
     devType_RegInfo.GetDiscoveryKit = () =>
     {
       Regex regex = new Regex("A\\s*-?\\s*Linking", RegexOptions.IgnoreCase);
-      return new OnvifDiscoveryKit(regex, (IEnumerable<IVerificator>) null, (IVerificator) null, RegexVerificationFlags.None);
+      return new OnvifDiscoveryKit(regex, null, null, RegexVerificationFlags.None);
     };
     devType_RegInfo.DeviceTypeGuid = new Guid("00146E5C-A0B8-42cb-8DCB-5796D01B04D7");
     // The static constructor fills ALinkingModelNames before any instance exists, so this lookup
     // by the same GUID always finds an entry.
     devType_RegInfo.DevTypeModelName = ALinkingModelNames[devType_RegInfo.DeviceTypeGuid];
     devType_RegInfo.DevTypeBrandName = "ALinking";
-    devType_RegInfo.Capabilities = DevType_Capabilities.StateMonitoring | DevType_Capabilities.StreamingManagement | DevType_Capabilities.ExtraLocking;
+    devType_RegInfo.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.MultiformatStreamSupport | DevType_Capabilities.None;
     devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
     {
       NetworkPortCatalog.DefaultPortDescriptor
@@ -91,9 +94,9 @@ public class ALinkingPlugin : IPlugin
       CameraService cameraService = new CameraService(conParam, subParams);
       cameraService.PtzController = new ApexisPtzController(conParam.Address, conParam.Login, conParam.Password);
       // subParams must hold at least one entry, or this indexing throws.
-      if (subParams[0].StreamFormat == VideoStreamFormats.RTSP)
+      if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
         cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof (RtspStreamProvider);
-      else if (subParams[0].StreamFormat == VideoStreamFormats.RTSP2)
+      else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
         cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof (Mpeg4FrameProvider7);
       return cameraService;
     };
@@ -102,7 +105,7 @@ public class ALinkingPlugin : IPlugin
     // each maps to the provider chosen above.
     MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
     mediaStream_RegInfo.DeviceTypeGuid = new Guid("00146E5C-A0B8-42cb-8DCB-5796D01B04D7");
-    mediaStream_RegInfo.StreamFormat = VideoStreamFormats.RTSP;
+    mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MJPEG;
     mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.PrimaryStream;
     mediaStream_RegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary;
     mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -110,7 +113,7 @@ public class ALinkingPlugin : IPlugin
     host.RegisterMediaStreamInfo(mediaStream_RegInfo);
     MediaStream_RegInfo mediaStream_RegInfo1 = new MediaStream_RegInfo();
     mediaStream_RegInfo1.DeviceTypeGuid = new Guid("00146E5C-A0B8-42cb-8DCB-5796D01B04D7");
-    mediaStream_RegInfo1.StreamFormat = VideoStreamFormats.RTSP2;
+    mediaStream_RegInfo1.StreamFormat = VideoStreamFormats.MPEG4;
     mediaStream_RegInfo1.ConnectionType = NetworkConnectionTypes.PrimaryStream;
     mediaStream_RegInfo1.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary;
     mediaStream_RegInfo1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];

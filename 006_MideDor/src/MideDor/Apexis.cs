@@ -56,7 +56,7 @@ namespace MideDor
             reg.DevTypeBrandName = PRODUCER_NAME;
 
             
-            reg.Capabilities = DevType_Capabilities.FlagIpDevice | DevType_Capabilities.FlagHasVideoChannel;
+            reg.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Video;
 
             //Вставляет функционал делегата вместе с его параметрами
             reg.GetCameraService = (conParam, subParams) =>
@@ -70,8 +70,8 @@ namespace MideDor
                 // channels are then read with the same factory type.
                 if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    srv.StreamClasses[ChannelStreamTypes.Visible] = typeof(Mpeg4StreamFactory);
-                    srv.StreamClasses[ChannelStreamTypes.Infrared] = typeof(Mpeg4StreamFactory);
+                    srv.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4FrameProvider7);
+                    srv.StreamClasses[ChannelStreamTypes.Secondary] = typeof(Mpeg4FrameProvider7);
                 }
 
                 /* Возврат готового сервиса. */
@@ -85,7 +85,7 @@ namespace MideDor
                 // case.
                 if(subParams.StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    Mpeg4StreamFactory.SetCameraSettings(conParams, subParams);
+                    Mpeg4FrameProvider7.SetCameraSettings(conParams, subParams);
                 }
                 return true;
             };
@@ -104,7 +104,7 @@ namespace MideDor
             streamSettings.ConnectionType = NetworkConnectionTypes.Tcp;
 
             //Набор потоков, которые определить камера
-            streamSettings.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Visible | ChannelStreamTypes.Infrared;
+            streamSettings.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary;
 
             // These are two-element arrays whose entries are left at their default values.
             streamSettings.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -271,7 +271,7 @@ namespace MideDor
     {
         public MjpgReceiver(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
             : base(conParams, subParams) { }
-        protected override bool _PerformConnect(CancellationToken cToken)
+        protected override bool OpenStream(CancellationToken cToken)
         {
             ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
             // Port 80 is used when the address has none. int.Parse throws if the port part is not
@@ -280,7 +280,7 @@ namespace MideDor
             // This is the MJPEG path on the camera, which is appended to ipAddress:port.
             auxiliaryText = "/cam1/mjpeg";
 
-            return base._PerformConnect(cToken);
+            return base.OpenStream(cToken);
         }
     }
 
@@ -289,21 +289,21 @@ namespace MideDor
         public Mpeg4FrameProvider7(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
             : base(conParams, subParams) { }
 
-        protected override bool _PerformConnect(CancellationToken cToken)
+        protected override bool OpenStream(CancellationToken cToken)
         {
             ipAddress = AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
             port = int.Parse(AddressParser.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
             auxiliaryText = "/cam1/mpeg4";
 
-            return base._PerformConnect(cToken);
+            return base.OpenStream(cToken);
         }
 
-        protected override string GetSnapshotPath()
+        protected string GetSnapshotPath()
         {
             return null;
         }
 
-        protected override string GetAudioPath()
+        protected string GetAudioPath()
         {
             return null;
         }
@@ -344,7 +344,7 @@ namespace MideDor
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(cmdLine);
 
                 req.Method = "GET";
-                req.ProtocolVersion = new Version(1, 1);
+                req.ProtocolVersion = new System.Version(1, 1);
                 req.Accept = @"*/*";
                 req.UserAgent = ClientInfo.UserAgent;
              
@@ -375,58 +375,58 @@ namespace MideDor
         {
         }
 
-        public override void LoadPresets()
+        public override void Reinitialization()
         {
             // Presets and capabilities are both filled here, so the capability flags are only set
             // after the presets have been loaded.
-            var preset = CameraHttpClient3.SendRequestLines(GetConnectionInfo(), GetHttpCmdPrefix() + 
+            var preset = CameraHttpClient3.GetLines(Credentials, BaseUrl + 
                 $"param.cgi?action=list&group=PTZ.PresetPos.*&JsVar");
 
             // The last line of the list response is dropped and does not become a preset. An empty
             // response would give a length of -1 and throw.
-            Presets = new string[preset.Length-1];
+            PresetNames = new string[preset.Length-1];
 
             for (int i = 0; i < preset.Length-1; i++)
             {
                 // This takes the text between "Pos=" and the first ':' with quotes stripped, and
                 // uses it as the preset name.
-                Presets[i] = TextParser.GetFieldValue(preset[i], @"Pos=", new[] {'"'},
+                PresetNames[i] = TextParser.GetFieldValue(preset[i], @"Pos=", new[] {'"'},
                                     new[] { ':' });
             }
             
             //Не отдается независимое движение по горинзонтальной и вертикальной осям
             //Интерфейкс поддерживает многонаправленные вектора в обе оси одновременно сразу, а камера умеет в одну движение
-            PtzCapabilities2.MoveToSupports = 
-            PtzCapabilities2.AreaZoomSupports = false;
+            Capabilities.MoveToSupports = 
+            Capabilities.AreaZoomSupports = false;
 
             // Absolute and max/min zoom are reported as supported. This relies on
             // GetMaxZoomFactor, GetCurrentZoomFactor and SetZoomFactor.
-            PtzCapabilities2.ZoomSupports =
-                PtzCapabilities2.AbsoluteZoomSupports = PtzCapabilities2.MaxMinZoomSupports = true;
+            Capabilities.ZoomSupports =
+                Capabilities.AbsoluteZoomSupports = Capabilities.MaxMinZoomSupports = true;
 
-            PtzCapabilities2.HomePositionSupports = true;
-            PtzCapabilities2.ContiniousZoomSupports = true;
-            PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.Left |
-                                                               PanTiltDirection.LeftDown | PanTiltDirection.LeftUp | PanTiltDirection.Right |
-                                                               PanTiltDirection.RightDown | PanTiltDirection.RightUp | PanTiltDirection.Up |
+            Capabilities.HomePositionSupports = true;
+            Capabilities.ContiniousZoomSupports = true;
+            Capabilities.SupportedStepMoveDirections = PanTiltDirection.Left |
+                                                               PanTiltDirection.DownLeft | PanTiltDirection.UpLeft | PanTiltDirection.Right |
+                                                               PanTiltDirection.DownRight | PanTiltDirection.UpRight | PanTiltDirection.Up |
                                                                PanTiltDirection.Down;
         }
 
         public override string[] GetPresetsNames()
         {
-            return Presets;
+            return PresetNames;
         }
 
         public override void SetPresetPosition(int presetPosition)
         {
             // presetPosition indexes into Presets, so LoadPresets must run first and the index
             // must be in range.
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + $"ptz.cgi?gotoserverpresetname={Presets[presetPosition]}");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + $"ptz.cgi?gotoserverpresetname={PresetNames[presetPosition]}");
         }
 
         public override void MoveToHome()
         {
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + @"ptz.cgi?move=home&speed=0&camera=1", "", Encoding.ASCII);
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + @"ptz.cgi?move=home&speed=0&camera=1", "", Encoding.ASCII);
         }
 
         /// <summary>
@@ -444,12 +444,12 @@ namespace MideDor
         private void StopContiniousStepMove()
         {
             IsMovedLastTime = true;
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + @"ptz.cgi?con_move=stop&camera=1", "", Encoding.ASCII);
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + @"ptz.cgi?con_move=stop&camera=1", "", Encoding.ASCII);
         }
 
         private void StopZoom()
         {
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + @"ptz.cgi?czoom=0&camera=1", "", Encoding.ASCII);
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + @"ptz.cgi?czoom=0&camera=1", "", Encoding.ASCII);
         }
 
         /// <summary>
@@ -463,15 +463,15 @@ namespace MideDor
 
             if (cmd.Length == 1)
             {
-                CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0], "", Encoding.ASCII);
+                CameraHttpClient3.SendRequest(Credentials, cmd[0], "", Encoding.ASCII);
                 ThreadHelper.Wait(500);
                 StopContiniousStepMove();
                 return;
             }
             
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0], "", Encoding.ASCII);
+            CameraHttpClient3.SendRequest(Credentials, cmd[0], "", Encoding.ASCII);
             ThreadHelper.Wait(500);
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[1], "", Encoding.ASCII);
+            CameraHttpClient3.SendRequest(Credentials, cmd[1], "", Encoding.ASCII);
             ThreadHelper.Wait(5000);
             StopContiniousStepMove();
         }
@@ -480,14 +480,14 @@ namespace MideDor
         /// This marks the controller as moving so that Stop sends con_move=stop instead of the zoom
         /// stop.
         /// </summary>
-        protected override void DoContiniousStepMove(int stepMoveX, int stepMoveY)
+        protected override void MoveContinuous(int stepMoveX, int stepMoveY)
         {
             ContiniousStepMove = true;
             var cmd = GetPTZMoveCmd(stepMoveX, stepMoveY);
 
             if (cmd.Length == 1)
             {
-                CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0], "", Encoding.ASCII);
+                CameraHttpClient3.SendRequest(Credentials, cmd[0], "", Encoding.ASCII);
                 return;
             }
 
@@ -496,12 +496,12 @@ namespace MideDor
             // true, so the next move starts with pan.
             if (IsMovedLastTime)
             {
-                CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0], "", Encoding.ASCII);
+                CameraHttpClient3.SendRequest(Credentials, cmd[0], "", Encoding.ASCII);
                 IsMovedLastTime = false;
                 return;
             }
 
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[1], "", Encoding.ASCII);
+            CameraHttpClient3.SendRequest(Credentials, cmd[1], "", Encoding.ASCII);
             IsMovedLastTime = true;
         }
 
@@ -510,16 +510,16 @@ namespace MideDor
         /// </summary>
         public override void StepZoomIn(int arg0)
         {
-            var cmd = GetZoomCommand(arg0, ZoomAction.In);
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0]);
+            var cmd = GetZoomCommand(arg0, ZoomAction.Tele);
+            CameraHttpClient3.SendRequest(Credentials, cmd[0]);
             ThreadHelper.Wait(100);
             StopZoom();
         }
 
         public override void StepZoomOut(int arg0)
         {
-            var cmd = GetZoomCommand(arg0, ZoomAction.Out);
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0]);
+            var cmd = GetZoomCommand(arg0, ZoomAction.Wide);
+            CameraHttpClient3.SendRequest(Credentials, cmd[0]);
             ThreadHelper.Wait(100);
             StopZoom();
         }
@@ -527,21 +527,21 @@ namespace MideDor
         /// <summary>
         /// This clears the move flag so that a later Stop ends the zoom rather than a pan or tilt.
         /// </summary>
-        protected override void DoContiniousZoomIn(int val)
+        protected override void ZoomInContinuous(int val)
         {
             ContiniousStepMove = false;
-            var cmd = GetZoomCommand(val, ZoomAction.In);
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0]);
+            var cmd = GetZoomCommand(val, ZoomAction.Tele);
+            CameraHttpClient3.SendRequest(Credentials, cmd[0]);
         }
 
         /// <summary>
         /// This clears the move flag for the same reason as in DoContiniousZoomIn.
         /// </summary>
-        protected override void StartZoomOut(int val)
+        protected override void ZoomOutContinuous(int val)
         {
             ContiniousStepMove = false;
-            var cmd = GetZoomCommand(val, ZoomAction.Out);
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), cmd[0]);
+            var cmd = GetZoomCommand(val, ZoomAction.Wide);
+            CameraHttpClient3.SendRequest(Credentials, cmd[0]);
         }
 
         public override double GetMaxZoomFactor()
@@ -552,7 +552,7 @@ namespace MideDor
         }
         public override double GetCurrentZoomFactor()
         {
-            var xmlResponse = CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + $"ptz.cgi?query=getinfo");
+            var xmlResponse = CameraHttpClient3.SendRequest(Credentials, BaseUrl + $"ptz.cgi?query=getinfo");
             // This reads the zoom value between the quotes after "zoom=". Double.Parse uses the
             // current culture and throws if the field is missing or not numeric.
             var NoQuotesString = TextParser.GetFieldValue(xmlResponse, "zoom=", new[]{'"'}, new[]{'"'});
@@ -565,18 +565,18 @@ namespace MideDor
             // value is not truncated. normalized=0 gives about 7.78 and normalized=1 gives exactly
             // 10. The value goes into the URL with the current culture's decimal separator.
             double val = (220*normalized + 770)/99;
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + $"ptz.cgi?zoom={val}");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + $"ptz.cgi?zoom={val}");
         }
 
         public override void ZoomTele()
         {
             // This uses 230, the same value that GetMaxZoomFactor reports as the maximum.
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + $"ptz.cgi?zoom=230");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + $"ptz.cgi?zoom=230");
         }
 
         public override void ZoomWide()
         {
-            CameraHttpClient3.SendRequest(GetConnectionInfo(), GetHttpCmdPrefix() + $"ptz.cgi?zoom=10");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + $"ptz.cgi?zoom=10");
         }
 
         private string[] GetZoomCommand(int val, ZoomAction action)
@@ -591,13 +591,13 @@ namespace MideDor
 
             switch (direction)
             {
-                case ZoomAction.In:
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?czoom={computedV}&camera=1";
+                case ZoomAction.Tele:
+                    arg[0] = BaseUrl + $"ptz.cgi?czoom={computedV}&camera=1";
                     break;
-                case ZoomAction.Out:
+                case ZoomAction.Wide:
                     // Zooming out is the same speed with a leading minus sign in the URL. The
                     // speed value itself is never negated.
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?czoom=-{computedV}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?czoom=-{computedV}&camera=1";
                     break;
             }
 
@@ -625,23 +625,23 @@ namespace MideDor
                 arg = new string[length];
                 if (x > 0 && y > 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=right&speed={xAbs}&camera=1";
-                    arg[1] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=up&speed={yAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=right&speed={xAbs}&camera=1";
+                    arg[1] = BaseUrl + $"ptz.cgi?con_move=up&speed={yAbs}&camera=1";
                 }
                 else if (x > 0 && y < 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=right&speed={xAbs}&camera=1";
-                    arg[1] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=down&speed={yAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=right&speed={xAbs}&camera=1";
+                    arg[1] = BaseUrl + $"ptz.cgi?con_move=down&speed={yAbs}&camera=1";
                 }
                 else if (x < 0 && y > 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=left&speed={xAbs}&camera=1";
-                    arg[1] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=up&speed={yAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=left&speed={xAbs}&camera=1";
+                    arg[1] = BaseUrl + $"ptz.cgi?con_move=up&speed={yAbs}&camera=1";
                 }
                 else if (x < 0 && y < 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=left&speed={xAbs}&camera=1";
-                    arg[1] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=down&speed={yAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=left&speed={xAbs}&camera=1";
+                    arg[1] = BaseUrl + $"ptz.cgi?con_move=down&speed={yAbs}&camera=1";
                 }
             }
 
@@ -650,19 +650,19 @@ namespace MideDor
                 arg = new string[length];
                 if (x > 0 && y == 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=right&speed={xAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=right&speed={xAbs}&camera=1";
                 }
                 else if (x < 0 && y == 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=left&speed={xAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=left&speed={xAbs}&camera=1";
                 }
                 else if (x == 0 && y > 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=up&speed={yAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=up&speed={yAbs}&camera=1";
                 }
                 else if (x == 0 && y < 0)
                 {
-                    arg[0] = GetHttpCmdPrefix() + $"ptz.cgi?con_move=down&speed={yAbs}&camera=1";
+                    arg[0] = BaseUrl + $"ptz.cgi?con_move=down&speed={yAbs}&camera=1";
                 }
             }
 

@@ -351,6 +351,8 @@ namespace Gardalor.IpDevices.Registration
         Native = 1 << 19,
         /// <summary>RTSP with its media over RTP/UDP (006 DevTypeRegistrar.cs, the Sigma type's formats; nothing reads it or fixes a bit: bit 20).</summary>
         RtspRtpUdp = 1 << 20,
+        /// <summary>The connection of the device's primary stream (006 ALinkingPlugin.cs's two formats; nothing reads it or fixes a bit: bit 21).</summary>
+        PrimaryStream = 1 << 21,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
