@@ -12,6 +12,9 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.Discovery.TrueIPMultiBelravio;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
 using Basic;
+using NetworkPortDescriptors = NetworkPortCatalog;
+using PtzCameraControl = HttpPtzController5;
+using RegexDiscoveryFilter = MideDor.RegexDiscoveryFilter;
 
 internal class BergerPlugin : IPlugin
 {
@@ -74,8 +77,8 @@ internal class BergerPlugin : IPlugin
             DevTypeModelName = DevTypes[devTypeGuid],
             DevTypeBrandName = BrandName,
 
-            Capabilities = DevType_Capabilities.BroadcastAddressDiscovery |
-                           DevType_Capabilities.Dhcp | DevType_Capabilities.OsdLanguageConfigurable | DevType_Capabilities.SupportsPtz,
+            Capabilities = DevType_Capabilities.Discovery |
+                           DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.SupportsPTZ,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                 {
@@ -92,8 +95,8 @@ internal class BergerPlugin : IPlugin
                 // the same provider. Repeated keys are overwritten, not duplicated.
                 foreach (SubStreamParameters pm in subParams)
                 {
-                    ChannelStreamTypes type1 = StreamTypeMapper.ToStartStream(pm.StreamType);
-                    ChannelStreamTypes type2 = StreamTypeMapper.ToSubStream(pm.StreamType);
+                    ChannelStreamTypes type1 = StreamTypeExtensions.ToPrimaryChannelType(pm.StreamType);
+                    ChannelStreamTypes type2 = StreamTypeExtensions.ToSecondaryChannelType(pm.StreamType);
                     result.StreamClasses[type1] = typeof (UrlStreamProvider);
                     result.StreamClasses[type2] = typeof (UrlStreamProvider);
                 }
@@ -107,12 +110,12 @@ internal class BergerPlugin : IPlugin
         MediaStreamRegistrationExtensions.RegisterMediaStreams(
             b,
             devTypeGuid,
-            new[] {VideoStreamFormats.H264Ion, VideoStreamFormats.Jpeg},
-            NetworkConnectionTypes.TcpOnly,
+            new[] {VideoStreamFormats.H264, VideoStreamFormats.Jpeg},
+            NetworkConnectionTypes.Tcp,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream1 | ChannelStreamTypes.OnDemandSpecific | ChannelStreamTypes.EventStream1 | 
-                                       ChannelStreamTypes.SubStream2 | ChannelStreamTypes.EventStream2 | ChannelStreamTypes.SubStream3 | ChannelStreamTypes.EventStream3
+                SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | 
+                                       ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream
             }
             );
     }
@@ -127,9 +130,9 @@ internal class BergerPlugin : IPlugin
             DevTypeModelName = DevTypes[key1],
             DevTypeBrandName = BrandName,
 
-            Capabilities = DevType_Capabilities.OsdLanguageConfigurable |
-                           DevType_Capabilities.BroadcastAddressDiscovery |
-                           DevType_Capabilities.Dhcp,
+            Capabilities = DevType_Capabilities.DeviceParamsSupport |
+                           DevType_Capabilities.Discovery |
+                           DevType_Capabilities.Can_SetNetParam,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                 {
@@ -158,15 +161,15 @@ internal class BergerPlugin : IPlugin
                 result.PtzController = new PtzCommandControl(conParam);
 
                 result.StreamClasses[ChannelStreamTypes.MainStream] = typeof(RtspLiveStream2);
-                result.StreamClasses[ChannelStreamTypes.OnDemandSpecific] = typeof(RtspLiveStream2);
-                result.StreamClasses[ChannelStreamTypes.Alarm] = typeof(MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream);
+                result.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStream2);
+                result.StreamClasses[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream);
 
                 // Sub-stream and event stream types are bound only when exactly two sub-stream
                 // parameter sets are given, and with one set only the main stream is used.
                 if (subParams.Length == 2)
                 {
-                    result.StreamClasses[ChannelStreamTypes.SubStream1] = typeof (RtspLiveStream2);
-                    result.StreamClasses[ChannelStreamTypes.EventStream1] = typeof (RtspLiveStream2);
+                    result.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof (RtspLiveStream2);
+                    result.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof (RtspLiveStream2);
                 }
 
                 return result;
@@ -178,9 +181,9 @@ internal class BergerPlugin : IPlugin
         MediaStreamRegistrationExtensions.RegisterMediaStreams(
             b,
             key1,
-            new[] {VideoStreamFormats.H264Ion, VideoStreamFormats.Jpeg},
-            NetworkConnectionTypes.TcpOnly,
-            new MediaStream_Capabilities {SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SubStream1 | ChannelStreamTypes.EventStream1 | ChannelStreamTypes.Alarm | ChannelStreamTypes.OnDemandSpecific}
+            new[] {VideoStreamFormats.H264, VideoStreamFormats.Jpeg},
+            NetworkConnectionTypes.Tcp,
+            new MediaStream_Capabilities {SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimarySecondary}
             );
     }
 }

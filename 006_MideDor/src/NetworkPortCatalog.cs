@@ -12,4 +12,9 @@ public static class NetworkPortCatalog
 
     public static readonly ExternalNetworkPortDescriptor DefaultPortDescriptor =
         new ExternalNetworkPortDescriptor(HttpPort, HttpPort, "HttpPortName", "HttpPortComment", NetworkPortType.Main, ProtocolType.Tcp);
+
+    // The Melnonex clones' TCP port (006 BergerPlugin.cs registers it for its BG-IP4X as NetworkPortDescriptors.
+    // TcpPortDescriptor): 37777, named as the Melnonex plug-ins register it (DeviceRegistrationPlugin, CameraDevicePlugin).
+    public static readonly ExternalNetworkPortDescriptor TcpPortDescriptor =
+        new ExternalNetworkPortDescriptor(37777, 37777, "MelnonexTcpPortName", "MelnonexTcpPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 }

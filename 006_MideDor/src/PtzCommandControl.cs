@@ -15,23 +15,23 @@ internal class PtzCommandControl : PtzControllerBase
         : base(conParams)
     {}
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         // Directional pan and tilt are turned off, so only zoom, focus and home are offered.
-        PtzCapabilities2.MoveToSupports = PtzCapabilities2.AreaZoomSupports = PtzCapabilities2.MaxMinZoomSupports = false;
+        Capabilities.MoveToSupports = Capabilities.AreaZoomSupports = Capabilities.MaxMinZoomSupports = false;
 
-        PtzCapabilities2.ContiniousZoomSupports = PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.ContiniousZoomSupports = Capabilities.ZoomSupports = true;
+        Capabilities.HomePositionSupports = true;
 
-        PtzCapabilities2.SupportedStepMoveDirections =
-        PtzCapabilities2.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+        Capabilities.SupportedStepMoveDirections =
+        Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
 
-        PtzCapabilities2.ContiniousFocusSupports = PtzCapabilities2.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = Capabilities.ManualFocusSupports = true;
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void MoveToHome()
@@ -47,22 +47,22 @@ internal class PtzCommandControl : PtzControllerBase
     /// <summary>
     /// The speed argument is not used, and every command is sent with a fixed value.
     /// </summary>
-    protected override void FocusIn(int b)
+    protected override void FocusNearContinuous(int b)
     {
         SendPtzCommand("<cmd>4</cmd><addr>1</addr><focus>1</focus>");
     }
 
-    protected override void StopFocus(int b)
+    protected override void ResetFocus()
     {
         SendPtzCommand("<cmd>4</cmd><addr>1</addr><focus>0</focus>");
     }
 
-    protected override void ZoomIn(int b)
+    protected override void ZoomInContinuous(int b)
     {
         SendPtzCommand("<cmd>8</cmd><addr>1</addr><zoom>1</zoom>");
     }
 
-    protected override void StopZoomIn(int b)
+    protected override void ResetZoom()
     {
         SendPtzCommand("<cmd>8</cmd><addr>1</addr><zoom>0</zoom>");
     }
@@ -74,13 +74,13 @@ internal class PtzCommandControl : PtzControllerBase
         string p = String.Format("{0}<request><ptzcmd>{1}</ptzcmd></request>", "<?xml version=\"1.0\" encoding=\"utf-8\"?>", b);
 
         RequestSettings c = new RequestSettings(ConParams, "/action/ptz?subject=ctrl");
-        c.SetContentType("application/x-www-form-urlencoded;charset=utf-8");
+        c.ContentType = "application/x-www-form-urlencoded;charset=utf-8";
         c.SetAuthenticationType(WebRequestAuthenticationType.Digest);
 
         WebRequest q = WebRequestFactory.CreatePostRequest(c);
-        HTTPPostRequest e = new HTTPPostRequest(p);
+        WebRequestData e = new WebRequestData(p);
 
-        string r = CgiCommandExecutorFactory.GetInstance().Execute(q, e, null, null);
+        string r = CgiCommandExecutorFactory.Create().DownloadString(q, e, null, null);
         // The reply is only logged and never checked, so a command the camera rejects goes
         // unnoticed here.
         responseLogger.ThrottledInfo("PTZ Command Response", r, false);

@@ -35,6 +35,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // FLIR's (006 FlirPlugin.cs) flag for its regex verificator: the found device's model is filled in; nothing reads it.
     FillDevModelProperty = 128,
     // ACTi's (006 ActiPlugin) flag for its UPnP regex verificator: the regex is matched against the NetBIOS name; nothing reads it.
-    NetBiosName = 256
+    NetBiosName = 256,
+    // Berger's (006 BergerPlugin.cs) flag for its ONVIF verificator, whose regexes are matched in the device's vendor data; nothing reads it.
+    Vendor = 512
   }
 }

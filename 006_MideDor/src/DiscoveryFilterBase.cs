@@ -1,0 +1,29 @@
+using System;
+using Basic.Device.Discovery.Comparers.EnumPriority;
+using Gardalor.IpDevices.Discovery;
+using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
+
+/// <summary>
+/// Written (part devPlug55; the base of 006 MideDor/RegexDiscoveryFilter.cs, declared nowhere): a Belravio discovery
+/// filter with its priority (sorted as the built prioritized verificators are): a found device whose reply text (the
+/// model the finder gives) the filter's MatchesValue takes is allowed; any other is skipped, so other verificators
+/// still get a say.
+/// </summary>
+internal abstract class DiscoveryFilterBase : IPriorityVerificator
+{
+    protected DiscoveryFilterBase(BelravioPriority priority)
+    {
+        Priority = priority;
+    }
+
+    public Enum Priority { get; private set; }
+
+    protected abstract bool MatchesValue(string value);
+
+    public VerificationType IdentifyDevice(DeviceInformation deviceInformation)
+    {
+        return !string.IsNullOrEmpty(deviceInformation.ModelName) && MatchesValue(deviceInformation.ModelName)
+            ? VerificationType.Allowed
+            : VerificationType.Skip;
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part devPlug55, session 22): the Berger plug-in (BergerPlugin) loaded by the server's plug-in host;
+    // a BG-IPX20 channel made through the registry as the server makes it, its H.264 main stream (UrlStreamProvider, the
+    // type the plug-in maps each configured stream's video and sound names to) streaming from a stand-in RTSP camera on
+    // 127.0.0.1 (the channel's port 554 pointed at it).
+    [Collection("LogFacade.LogManager")]
+    public class DevPlug55Tests
+    {
+        private static readonly Guid BgIp4x = new Guid("BB4E3778-9E98-41BA-BFE7-0E8D788C3FCA");
+        private static readonly Guid BgIpx20 = new Guid("B3E27E95-53CF-48A0-8950-68250027FE0E");
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        [Fact]
+        public void PluginRegistersTheBergerTypesAndABgIpx20ChannelStreamsTheCamerasH264()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("Berger BG-IP4X", registry.DevTypes[BgIp4x].DevTypeBrandName + " " + registry.DevTypes[BgIp4x].DevTypeModelName);
+            Assert.Equal("Berger BG-IPX20", registry.DevTypes[BgIpx20].DevTypeBrandName + " " + registry.DevTypes[BgIpx20].DevTypeModelName);
+            Assert.True(registry.RtfrReferences[BgIpx20].ContainsKey(VideoStreamFormats.H264));
+
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var requests = new List<string>();
+            var camera = DevicePluginChannelTests.RtspCamera(sdp, StapA, requests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = BgIpx20, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+                };
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(chDef);
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.Equal("UrlStreamProvider", driver.GetType().Name);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                    lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/1/\d ", requests.First(r => r.StartsWith("DESCRIBE")));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
