@@ -9,7 +9,7 @@ using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.IpDevices.Discovery.TrueIPMultiBelravio;
+using TrueIPMultiBelravioDeviceFinder = DHDiscovery3;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
 using Basic;
 using NetworkPortDescriptors = NetworkPortCatalog;

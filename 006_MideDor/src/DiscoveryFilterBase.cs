@@ -5,9 +5,9 @@ using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxx
 
 /// <summary>
 /// Written (part devPlug55; the base of 006 MideDor/RegexDiscoveryFilter.cs, declared nowhere): a Belravio discovery
-/// filter with its priority (sorted as the built prioritized verificators are): a found device whose reply text (the
-/// model the finder gives) the filter's MatchesValue takes is allowed; any other is skipped, so other verificators
-/// still get a say.
+/// filter with its priority (an IPriorityVerificator, as the built prioritized verificators): a found device whose reply
+/// text (kept by the Belravio finder DHDiscovery3 under its DiscoveryResponseKey) the filter's MatchesValue takes is
+/// allowed; any other is skipped, so other verificators still get a say.
 /// </summary>
 internal abstract class DiscoveryFilterBase : IPriorityVerificator
 {
@@ -22,8 +22,9 @@ internal abstract class DiscoveryFilterBase : IPriorityVerificator
 
     public VerificationType IdentifyDevice(DeviceInformation deviceInformation)
     {
-        return !string.IsNullOrEmpty(deviceInformation.ModelName) && MatchesValue(deviceInformation.ModelName)
-            ? VerificationType.Allowed
-            : VerificationType.Skip;
+        string response;
+        if (!deviceInformation.AdditionalParameters.TryGetValue(DHDiscovery3.DiscoveryResponseKey, out response) || string.IsNullOrEmpty(response))
+            return VerificationType.Skip;
+        return MatchesValue(response) ? VerificationType.Allowed : VerificationType.Skip;
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
+using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -65,6 +66,25 @@ namespace Backend.Tests
             {
                 camera.Stop();
             }
+        }
+
+        // BG-IP4X's kit: the Belravio multicast finder (DHDiscovery3) with the plug-in's filter, which allows a device whose
+        // DHDiscover reply (kept under the finder's key) names the BG-IP4X as its DeviceType and leaves any other to the
+        // kit's other verificators.
+        [Fact]
+        public void BgIp4xKitAllowsADeviceWhoseDiscoveryReplyNamesItsDeviceType()
+        {
+            var kit = PluginFactory.GetDeviceRegistry().DevTypes[BgIp4x].GetDiscoveryKit();
+            var belravio = kit.Tools.First(t => t.Key is DHDiscovery3).Value;
+            Func<string, DeviceInformation> found = reply => new DeviceInformation
+            {
+                IpAddress = "127.0.0.1", AdditionalParameters = { { DHDiscovery3.DiscoveryResponseKey, reply } }
+            };
+
+            Assert.Equal("admin", kit.AuthInformation.UserName);
+            Assert.Equal(VerificationType.Allowed, belravio.IdentifyDevice(found("{ \"params\" : { \"deviceInfo\" : { \"DeviceType\" : \"BG-IP4X\", \"HttpPort\" : 80 } } }")));
+            Assert.Equal(VerificationType.Skip, belravio.IdentifyDevice(found("{ \"params\" : { \"deviceInfo\" : { \"DeviceType\" : \"IPC-HDW\" } } }")));
+            Assert.Equal(VerificationType.Skip, belravio.IdentifyDevice(new DeviceInformation { IpAddress = "127.0.0.1" }));
         }
     }
 }
