@@ -8,6 +8,7 @@ using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.AxyCam.Models.Alarm;
 using Xunit;
 
 namespace Backend.Tests
@@ -85,6 +86,52 @@ namespace Backend.Tests
             Assert.Equal(VerificationType.Allowed, belravio.IdentifyDevice(found("{ \"params\" : { \"deviceInfo\" : { \"DeviceType\" : \"BG-IP4X\", \"HttpPort\" : 80 } } }")));
             Assert.Equal(VerificationType.Skip, belravio.IdentifyDevice(found("{ \"params\" : { \"deviceInfo\" : { \"DeviceType\" : \"IPC-HDW\" } } }")));
             Assert.Equal(VerificationType.Skip, belravio.IdentifyDevice(new DeviceInformation { IpAddress = "127.0.0.1" }));
+        }
+
+        // AxyCamAdSeriesAlarmSubStream (BG-IP4X's alarm stream): with input processing on it reads the inputs' count once,
+        // then their states as a mask from the camera's alarm CGI, and reports the input whose bit is set (the second) as on.
+        [Fact]
+        public void AxyCamAlarmStreamReportsTheInputOfTheSetBit()
+        {
+            PluginFactory.GetDeviceRegistry(); // as the server starts: the plug-ins hand the drivers the host's camera log
+            var requests = new List<string>();
+            var web = DevRtspTests.WebCamera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/alarm.cgi?action=getInSlots", "result=2\r\n" }, { "/cgi-bin/alarm.cgi?action=getInStates", "result=2\r\n" }
+            }, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var driver = new AxyCamAdSeriesAlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                driver.EventReceived += (sender, args) =>
+                {
+                    var ev = args.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (ev != null && ev.Level == 1) lock (events) events.Add(ev);
+                };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (events) Assert.Equal(2, events[0].InputNumber);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (requests)
+                {
+                    Assert.Equal("GET /cgi-bin/alarm.cgi?action=getInSlots", requests[0]);
+                    Assert.Equal("GET /cgi-bin/alarm.cgi?action=getInStates", requests[1]);
+                    Assert.Equal(1, requests.Count(r => r.EndsWith("getInSlots")));
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
         }
     }
 }
