@@ -19,6 +19,10 @@ using Basic.Device.Discovery.Verificators;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.IpDevices.ServiceModel;
 using Basic.Device.Ptz.Enums;
+// Kedacom's camera service, live stream and relay outputs are the built ones its NVR plug-in (MacroscopPlugin44) uses.
+using KedacomCameraService = Gardalor.IpDevices.Registration.CameraService;
+using VideoStream = MacroscopMediaStream;
+using OnvifEventFrameProvider = DigitalOutputsAdapter2;
 
 /// <summary>
 /// Registers one camera type with its discovery tools, PTZ controller and stream formats.
@@ -90,11 +94,11 @@ public class KedacomPlugin : IPlugin
                 // flags. Both use the same brand and model patterns.
                 discoveryKit.AddTools(
                       new OnvifDeviceFinder(),
-                      new OnvifDeviceVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.Model)
+                      new OnvifDeviceVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.ModelOnly)
                 );
 
                 discoveryKit.AddTools(
-                    new BroadcastDeviceFinder(),
+                    new UpnpFinder(),
                     new RegexVerificator(BrandRegex, ModelRegex, RegexVerificationFlags.None)
                 );
 
@@ -102,18 +106,18 @@ public class KedacomPlugin : IPlugin
             }
         };
 
-        devTypeRegInfo.Capabilities =  DevType_Capabilities.CAN_BE_OFFLINE |
-	        DevType_Capabilities.NEEDS_AUTHENTICATION  |
-	        DevType_Capabilities.UTC_CAPS              |
-	        DevType_Capabilities.NTP_CAPS              |
-	        DevType_Capabilities.CAN_HAVE_MEDIA_STREAM |
-	        DevType_Capabilities.CAN_HAVE_VIDEO_STREAM |
-	        DevType_Capabilities.HAS_PRESETS           |
-	        DevType_Capabilities.CAN_DO_PTZ;
+        devTypeRegInfo.Capabilities =  DevType_Capabilities.None |
+	        DevType_Capabilities.WebCredentialsSupported |
+	        DevType_Capabilities.None              |
+	        DevType_Capabilities.None              |
+	        DevType_Capabilities.HasMediaStreams |
+	        DevType_Capabilities.Video |
+	        DevType_Capabilities.PresetsSupport           |
+	        DevType_Capabilities.Ptz;
 
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
-            CommonNetworkPorts.Http
+            NetworkPortCatalog.DefaultPortDescriptor
         };
 
         // Runs once per camera service, so each camera gets its own PTZ controller.
@@ -121,20 +125,20 @@ public class KedacomPlugin : IPlugin
         {
 	        var cameraService = new KedacomCameraService(conParams, subStreamParams);
 
-	        cameraService.PtzSupports = new PtzController2(conParams);
-	        cameraService.IOInfoSupports = new OnvifEventFrameProvider(conParams);
-	        cameraService.VideoStreamSupportsByStream[ChannelStreamTypes.PRIM_STREAM] = typeof(VideoStream);
-	        cameraService.VideoStreamSupportsByStream[ChannelStreamTypes.OPTIONAL] = typeof(VideoStream);
-	        cameraService.VideoStreamSupportsByStream[ChannelStreamTypes.SEGMENTATION] = typeof(VideoStream);
+	        cameraService.PtzController = new PtzController2(conParams);
+	        cameraService.AlarmSource = new OnvifEventFrameProvider(conParams);
+	        cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoStream);
+	        cameraService.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(VideoStream);
+	        cameraService.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(VideoStream);
 	        // Event streams come from ONVIF; every other stream type uses VideoStream.
-	        cameraService.VideoStreamSupportsByStream[ChannelStreamTypes.EVENTS] = typeof(OnvifFrameProvider);
+	        cameraService.StreamClasses[ChannelStreamTypes.Event] = typeof(OnvifLiveStream);
 
 	        // Second stream and live output get a provider only when exactly two sub-stream
 	        // parameter sets are given.
 	        if (subStreamParams.Length == 2)
 	        {
-		        cameraService.VideoStreamSupportsByStream[ChannelStreamTypes.SECOND_STREAM] = typeof(VideoStream);
-		        cameraService.VideoStreamSupportsByStream[ChannelStreamTypes.LIVE_OUTPUT] = typeof(VideoStream);
+		        cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoStream);
+		        cameraService.StreamClasses[ChannelStreamTypes.VideoLive] = typeof(VideoStream);
 	        }
 
 	        return cameraService;
@@ -147,26 +151,26 @@ public class KedacomPlugin : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
-            StreamFormat = VideoStreamFormats.RTSP,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.TCP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.PRIM_STREAM | ChannelStreamTypes.SECOND_STREAM |
-                                       ChannelStreamTypes.OPTIONAL | ChannelStreamTypes.SEGMENTATION |
-                                       ChannelStreamTypes.LIVE_OUTPUT | ChannelStreamTypes.EVENTS
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                       ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream |
+                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.Event
             }
         });
 
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
-            StreamFormat = VideoStreamFormats.HTTP_JPEG,
+            StreamFormat = VideoStreamFormats.JPEG,
 	        ConnectionType = NetworkConnectionTypes.TCP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.PRIM_STREAM | ChannelStreamTypes.SECOND_STREAM |
-                                       ChannelStreamTypes.OPTIONAL | ChannelStreamTypes.SEGMENTATION |
-                                       ChannelStreamTypes.LIVE_OUTPUT | ChannelStreamTypes.EVENTS
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                       ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream |
+                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.Event
             }
         });
 
@@ -177,9 +181,9 @@ public class KedacomPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.TCP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.PRIM_STREAM | ChannelStreamTypes.SECOND_STREAM |
-                                       ChannelStreamTypes.OPTIONAL | ChannelStreamTypes.SEGMENTATION |
-                                       ChannelStreamTypes.LIVE_OUTPUT | ChannelStreamTypes.EVENTS
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                       ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream |
+                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.Event
             }
         });
     }

@@ -11,6 +11,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Xml.Linq;
+// The Kedacom kdsapi queries (authentication id, PTZ capability) and the move direction are the built PtzClient's and PtzCommandHelper's.
+using PtzCapabilityProbe = PtzClient;
+using MoveDirectionResolver = PtzCommandHelper;
 
 /// <summary>
 /// Drives pan, tilt, zoom, focus and presets by posting XML commands to /kdsapi/video/ptz. Presets
@@ -18,18 +21,18 @@ using System.Xml.Linq;
 /// </summary>
 class PtzController2 : PtzControllerBase
 {
-	List<PresetInfo> _presets;
+	List<PtzPreset> _presets;
 	string[] _presetNames;
 	PtzCommandBuilder _commandBuilder;
 
 	public PtzController2(ConnectionParameters conParams) : base(conParams) { }
 
-	public override void Initialize()
+	public override void Reinitialization()
 	{
 		// The server URI must be fetched before the command builder is made, because it goes into
 		// the authentication hash of every command.
 		var conInfo = new PtzCapabilityProbe(ConParams);
-		var serverUri = conInfo.GetServerUri();
+		var serverUri = conInfo.GetAuthenticationId();
 
 		_commandBuilder = new PtzCommandBuilder(ConParams.Login, ConParams.Password, serverUri);
 		_presets = LoadPresets();
@@ -38,18 +41,18 @@ class PtzController2 : PtzControllerBase
 		// SetPresetPosition receives.
 		_presetNames = _presets.Select(p => p.Name).ToArray();
 
-		PtzCapabilities.ZoomSupports = PtzCapabilities.ContiniousZoomSupports = true;
-		PtzCapabilities.ManualFocusSupports = PtzCapabilities.ContiniousFocusSupports = true;
-		PtzCapabilities.AutoFocusSupports = true;
+		Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = true;
+		Capabilities.ManualFocusSupports = Capabilities.ContiniousFocusSupports = true;
+		Capabilities.AutoFocusSupports = true;
 
 		// One probe result turns on both point moves and area zoom. Without it, all continuous pan
 		// and tilt directions are cleared.
-		var moveToSupports = conInfo.IsMoveToSupported();
-		PtzCapabilities.MoveToSupports = moveToSupports;
-		PtzCapabilities.AreaZoomSupports = moveToSupports;
+		var moveToSupports = conInfo.HasPtz();
+		Capabilities.MoveToSupports = moveToSupports;
+		Capabilities.AreaZoomSupports = moveToSupports;
 
 		if (!moveToSupports)
-			PtzCapabilities.SupportedContiniousMoveDirections = PanTiltDirection.NONE;
+			Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
 	}
 
 	public override string[] GetPresetsNames()
@@ -68,7 +71,7 @@ class PtzController2 : PtzControllerBase
 		SendCommand(request);
 	}
 
-	protected override void PanTilt(int b, int c)
+	protected override void MoveContinuous(int b, int c)
 	{
 		// Math.Abs drops the sign of b and c, so the direction has to be carried by the resolved
 		// action.
@@ -80,16 +83,16 @@ class PtzController2 : PtzControllerBase
 		SendCommand(request);
 	}
 
-	protected override void ZoomIn(int b)
+	protected override void ZoomInContinuous(int b)
 	{
-		var request = this._commandBuilder.BuildZoomCommand(ZoomAction.In, b);
+		var request = this._commandBuilder.BuildZoomCommand(ZoomAction.Tele, b);
 
 		SendCommand(request);
 	}
 
-	protected override void ZoomOut(int b)
+	protected override void ZoomOutContinuous(int b)
 	{
-		var request = this._commandBuilder.BuildZoomCommand(ZoomAction.Out, b);
+		var request = this._commandBuilder.BuildZoomCommand(ZoomAction.Wide, b);
 
 		SendCommand(request);
 	}
@@ -102,37 +105,37 @@ class PtzController2 : PtzControllerBase
 		SendCommand(request);
 	}
 
-	protected override void FocusNear(int b)
+	protected override void FocusNearContinuous(int b)
 	{
-		var request = this._commandBuilder.BuildFocusCommand(FocusAction.FocusNear, b);
+		var request = this._commandBuilder.BuildFocusCommand(FocusAction.Near, b);
 
 		SendCommand(request);
 	}
 
-	protected override void FocusFar(int b)
+	protected override void FocusFarContinuous(int b)
 	{
-		var request = this._commandBuilder.BuildFocusCommand(FocusAction.FocusFar, b);
+		var request = this._commandBuilder.BuildFocusCommand(FocusAction.Far, b);
 
 		SendCommand(request);
 	}
 
-	protected override void StopMove()
+	protected override void ResetPanTilt()
 	{
-		var request = this._commandBuilder.BuildPanTiltCommand(Basic.Device.Ptz.Enums.PtzAction.MOVING_STOP, 0, 0);
+		var request = this._commandBuilder.BuildPanTiltCommand(Basic.Device.Ptz.Enums.PtzAction.StopMove, 0, 0);
 
 		SendCommand(request);
 	}
 
-	protected override void StopZoom()
+	protected override void ResetZoom()
 	{
-		var request = this._commandBuilder.BuildZoomCommand(ZoomAction.MOVING_STOP, 0);
+		var request = this._commandBuilder.BuildZoomCommand(ZoomAction.Stop, 0);
 
 		SendCommand(request);
 	}
 
-	protected override void StopFocus()
+	protected override void ResetFocus()
 	{
-		var request = this._commandBuilder.BuildFocusCommand(FocusAction.MOVING_STOP, 0);
+		var request = this._commandBuilder.BuildFocusCommand(FocusAction.Stop, 0);
 
 		SendCommand(request);
 	}
@@ -157,8 +160,8 @@ class PtzController2 : PtzControllerBase
 
 		// Width and height are scaled from the picture size onto 0..255. An area as wide as the
 		// picture gives 255.
-		var cameraWidth = RangeMapper.Map(coord.Width, 0, pictureSize.Width, 0, hardCodedCameraSize);
-		var cameraHeight = RangeMapper.Map(coord.Height, 0, pictureSize.Height, 0, hardCodedCameraSize);
+		var cameraWidth = RangeMapper2.ToTarget(coord.Width, 0, pictureSize.Width, 0, hardCodedCameraSize);
+		var cameraHeight = RangeMapper2.ToTarget(coord.Height, 0, pictureSize.Height, 0, hardCodedCameraSize);
 
 		var w = (int)Math.Round(cameraWidth);
 		var h = (int)Math.Round(cameraHeight);
@@ -173,9 +176,9 @@ class PtzController2 : PtzControllerBase
 	/// presetsn or name are skipped, and duplicates are kept. Malformed XML or a non-numeric
 	/// presetsn throws.
 	/// </summary>
-	internal static List<PresetInfo> ParsePresets(string str)
+	internal static List<PtzPreset> ParsePresets(string str)
 	{
-		var result = new List<PresetInfo>();
+		var result = new List<PtzPreset>();
 
 		var xdoc = XDocument.Parse(str);
 
@@ -190,7 +193,7 @@ class PtzController2 : PtzControllerBase
 			{
 				var id = int.Parse(presetIDStr);
 
-				var preset = new PresetInfo(id, presetName);
+				var preset = new PtzPreset(id, presetName);
 
 				result.Add(preset);
 			}
@@ -210,12 +213,12 @@ class PtzController2 : PtzControllerBase
 		var zeroPointInCenter = new Point(pictureSize.Width/2, pictureSize.Height/2);
 
 		var cameraX = posInPreview.X < zeroPointInCenter.X ?
-			RangeMapper.Map(posInPreview.X, 0, zeroPointInCenter.X, 128, 256) :
-			RangeMapper.Map(posInPreview.X, zeroPointInCenter.X, pictureSize.Width, 0, 127);
+			RangeMapper2.ToTarget(posInPreview.X, 0, zeroPointInCenter.X, 128, 256) :
+			RangeMapper2.ToTarget(posInPreview.X, zeroPointInCenter.X, pictureSize.Width, 0, 127);
 
 		var cameraY = posInPreview.Y < zeroPointInCenter.Y ?
-			RangeMapper.Map(posInPreview.Y, 0, zeroPointInCenter.Y, 126, 0) :
-			RangeMapper.Map(posInPreview.Y, zeroPointInCenter.Y, pictureSize.Height, 255, 127);
+			RangeMapper2.ToTarget(posInPreview.Y, 0, zeroPointInCenter.Y, 126, 0) :
+			RangeMapper2.ToTarget(posInPreview.Y, zeroPointInCenter.Y, pictureSize.Height, 255, 127);
 
 		var x = (int)Math.Round(cameraX);
 		var y = (int)Math.Round(cameraY);
@@ -223,7 +226,7 @@ class PtzController2 : PtzControllerBase
 		return new Point(x, y);
 	}
 
-	List<PresetInfo> LoadPresets()
+	List<PtzPreset> LoadPresets()
 	{
 		var presets = CgiRequestExecutor.ExecuteGetRequest(HttpHelper.HTTP, this.ConParams, "/kdsapi/video/ptz/preset");
 
@@ -231,7 +234,7 @@ class PtzController2 : PtzControllerBase
 		if (string.IsNullOrEmpty(presets))
 		{
 			Logger.Warn("Can't get presets from camera");
-			return new List<PresetInfo>();
+			return new List<PtzPreset>();
 		}
 
 		var cameraPresets = ParsePresets(presets);
@@ -247,7 +250,7 @@ class PtzController2 : PtzControllerBase
 	{
 		var content = CgiRequestExecutor.ExecutePostRequest(HttpHelper.HTTP, this.ConParams, "/kdsapi/video/ptz", xmlString);
 
-		if (content == null || !NumberParser.ContainsString(content, "process ok"))
+		if (content == null || !NumberParser.Contains(content, "process ok"))
 		{
 			Logger.Warn(string.Format("Wrong PTZ command response. Could be wrong authentication credentials. Response: {0}", content));
 		}
