@@ -12,6 +12,9 @@ using Gardalor.Logging;
 using Basic.Net;
 using Basic.Exceptions;
 using Basic.Data;
+using FrameProviderBase7 = LegacyFrameProvider;
+using FrameBuffer6 = PlainVideoCodec;
+using FrameRateReader = ProlineService;
 
 /// <summary>
 /// Produces video by downloading one JPEG per HTTP request at the rate the camera reports.
@@ -36,7 +39,7 @@ internal class HttpJpegFrameProvider:FrameProviderBase7
         frameRateReader = new FrameRateReader(conParams,new CgiWebClient(false));
     }
 
-    protected override bool InitializeCapture(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         // The rate is read once per capture start, and RunCapture divides by it.
         frameRate=frameRateReader.ReadFrameRate();
@@ -44,18 +47,18 @@ internal class HttpJpegFrameProvider:FrameProviderBase7
         return true;
     }
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
     }
 
-    protected override void RunCapture(System.Threading.CancellationToken b)
+    protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
         VideoFrameSource headerStream = new VideoFrameSource(ReferencedBytesFactory);
         
-        headerStream.FrameReady += new Action<Gardalor.Frames.Video.RawVideoFrame>(base.OnFrameReceived);
+        headerStream.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(base.PushFrame);
 
         CgiRequest2 dataReq = new CgiRequest2(base.ConParams, "/goform/video2");
-        dataReq.SetPreAuthenticate(true);
+        dataReq.SetAuthenticationType(WebRequestAuthenticationType.Basic);
 
         // Example: at 10 fps this gives 1000 / 10 = 100 ms between requests. A rate of 0 throws
         // DivideByZeroException. A rate above 1000 gives 0 ms, which means no pause between
@@ -63,7 +66,7 @@ internal class HttpJpegFrameProvider:FrameProviderBase7
         int waitMs = MillisecondsPerSecond / frameRate;
 
         FramePacer2 sleeper = new FramePacer2(waitMs);
-        while (!IsStopped && !b.IsCancellationRequested)
+        while (!isRunning && !b.IsCancellationRequested)
         {
             WebRequest req = WebRequestFactory.CreateWebRequest(dataReq);
 
@@ -81,7 +84,7 @@ internal class HttpJpegFrameProvider:FrameProviderBase7
                 bool serviceUnavailable = false;
                 if(wex!=null)
                 {
-                    HttpStatusCode? httpRes = HttpStatusHelper.GetStatusCode(wex);
+                    HttpStatusCode? httpRes = WebExceptionExtensions.GetHttpStatusCode(wex);
                     serviceUnavailable = httpRes == HttpStatusCode.ServiceUnavailable;
                 }
 
@@ -92,11 +95,11 @@ internal class HttpJpegFrameProvider:FrameProviderBase7
             // pacing wait still happens.
             if(chunk!=null)
             {
-                headerStream.ProcessChunk(chunk, true, frameBuffer);
+                headerStream.Submit(chunk, true, frameBuffer);
             }
             // The wait runs every iteration, so the request rate stays at about one per waitMs
             // even when frames fail.
-            sleeper.Wait();
+            sleeper.WaitIfNeeded();
         }
     }
 }

@@ -1,5 +1,6 @@
 using Gardalor;
 using Timings;
+using MjpegSubStreamBase = MjpegSubStreamBase6;
 
 /// <summary>
 /// Поток MJPEG по HTTP.
@@ -12,10 +13,10 @@ public class MjpegHttpSubStream : MjpegSubStreamBase
   {
   }
 
-  protected override bool PrepareConnection(System.Threading.CancellationToken token)
+  protected override bool OpenStream(System.Threading.CancellationToken token)
   {
     // Port 80 is the default, used when the address gives no port.
-    base.SetDefaultPort(80);
+    base.SetServerAndPort(80);
 
     this.Path2 = "/mjpg/video.mjpg";
 
@@ -23,7 +24,7 @@ public class MjpegHttpSubStream : MjpegSubStreamBase
     // line.
     this.ContentBase = $"http://{this.host}:{this.port}{this.Path2}";
 
-    return base.PrepareConnection(token);
+    return base.OpenStream(token);
   }
 
   #endregion Конструктор

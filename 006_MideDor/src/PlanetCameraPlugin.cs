@@ -17,6 +17,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 
 using System.Net;
 using System.Text.RegularExpressions;
+using ChannelStreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
 
 /// <summary>
 /// Registers four camera models under one brand, each with its own device type GUID, discovery,
@@ -161,8 +162,8 @@ public class PlanetCameraPlugin : IPlugin
             var cam = new CameraService(ConParam, SubParams);
             cam.PtzController = new PtzController2(ConParam);
             // Main and alternative video both use the same RTSP provider type.
-            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspSubStream);
-            cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(LiveMpeg4SdpSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(LiveMpeg4SdpSubStream);
             return cam;
         };
 
@@ -196,8 +197,8 @@ public class PlanetCameraPlugin : IPlugin
                 // если не 4хканальная версия, делаем заглушки
                 if(SubParams.Length==2)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(VersionedRtspSubStream);
-                    cam.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(VersionedRtspSubStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.SoundMainStream] = typeof(VersionedRtspSubStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.SoundAltStream] = typeof(VersionedRtspSubStream);
                 }
                 return cam;
             },
@@ -208,7 +209,7 @@ public class PlanetCameraPlugin : IPlugin
         regInfo.Capabilities = DevType_Capabilities.None |
                                DevType_Capabilities.Video |
                                DevType_Capabilities.Audio |
-                               DevType_Capabilities.ExternalNetworkModuleIntegration;
+                               DevType_Capabilities.ExternalNetworkPorts;
         
         b.RegisterDevType(regInfo);
 
@@ -217,7 +218,7 @@ public class PlanetCameraPlugin : IPlugin
         // на самом деле все 4 потока будут меняться одинаково
 
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm835DeviceTypeGuid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainAudio | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlternativeAudio;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundAltStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -225,7 +226,7 @@ public class PlanetCameraPlugin : IPlugin
         // Both formats declare all four stream types, so a format change applies the same way to
         // every stream.
         streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Hm835DeviceTypeGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainAudio | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlternativeAudio;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundAltStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);

@@ -17,7 +17,7 @@ class PtzController2 : PtzControllerBase
   /// This holds the repeating request thread for continuous moves and is null when no move is
   /// running.
   /// </summary>
-  private ThreadHelper moveThread = null;
+  private WorkerThread moveThread = null;
   private Int32 imageWidth;
   private Int32 imageHeight;
 
@@ -42,27 +42,27 @@ class PtzController2 : PtzControllerBase
   /// Reads the image size that MoveTo needs for scaling; the reply is expected to have width on the
   /// first line and height on the second, as "name = value".
   /// </summary>
-  public override void ReadPtzLimits()
+  public override void Reinitialization()
   {
-    String[] reply = CameraHttpClient3.SendRequestAndReadLines(this.GetConnectionParameters(), $"{this.GetBaseUrl()}imagesize.cgi");
+    String[] reply = CameraHttpClient3.GetLines(this.Credentials, $"{this.BaseUrl}imagesize.cgi");
 
     if (reply.Length > 0)
     {
       // A reply with only one line makes reply[1] throw IndexOutOfRangeException.
       this.imageWidth = Int32.Parse(StringParser.GetFieldValue(reply[0], "=", new Char[] { ' ' }, new Char[0]));
       this.imageHeight = Int32.Parse(StringParser.GetFieldValue(reply[1], "=", new Char[] { ' ' }, new Char[0]));
-      this.PtzCapabilities2.MoveToSupports = true;
+      this.Capabilities.MoveToSupports = true;
     }
     else
     {
-      this.PtzCapabilities2.MoveToSupports = false;
+      this.Capabilities.MoveToSupports = false;
     }
 
     // MoveToSupports is set to true here whatever the reply contained.
-    this.PtzCapabilities2.MoveToSupports = true;
-    this.PtzCapabilities2.HomePositionSupports = true;
+    this.Capabilities.MoveToSupports = true;
+    this.Capabilities.HomePositionSupports = true;
 
-    this.PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.Up
+    this.Capabilities.SupportedStepMoveDirections = PanTiltDirection.Up
                                                       | PanTiltDirection.Right
                                                       | PanTiltDirection.Down
                                                       | PanTiltDirection.Left
@@ -100,7 +100,7 @@ class PtzController2 : PtzControllerBase
   /// </summary>
   public override void MoveToHome()
   {
-    CameraHttpClient3.SendRequest(this.GetConnectionParameters(), $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=home");
+    CameraHttpClient3.SendRequest(this.Credentials, $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=home");
   }
 
   /// <summary>
@@ -126,7 +126,7 @@ class PtzController2 : PtzControllerBase
 
     foreach (String item in commands)
     {
-      CameraHttpClient3.SendRequest(this.GetConnectionParameters(), item);
+      CameraHttpClient3.SendRequest(this.Credentials, item);
       // A 100 ms pause follows each command before the next one is sent.
       ThreadHelper.Wait(100);
     }
@@ -139,11 +139,11 @@ class PtzController2 : PtzControllerBase
   /// </summary>
   /// <param name="panSpeed">Скорость панорамирования до 1200.</param>
   /// <param name="tiltSpeed">Скорость наклона до 1200.</param>
-  protected override void StartContinuousMove(Int32 panSpeed, Int32 tiltSpeed)
+  protected override void MoveContinuous(Int32 panSpeed, Int32 tiltSpeed)
   {
     String[] commands = this.GetMoveCommands(panSpeed, tiltSpeed);
     // The same commands are resent every 1500 ms until Stop or CleanUp stops the thread.
-    moveThread = CameraHttpClient3.StartRepeatingRequests(this.GetConnectionParameters(), commands, 1500, uriForSecondLogon: null);
+    moveThread = CameraHttpClient3.StartRepeatingRequests(this.Credentials, commands, 1500, content: null);
   }
 
   /// <summary>
@@ -159,7 +159,7 @@ class PtzController2 : PtzControllerBase
     Int32 x = point.X * this.imageWidth / frameSize.Width;
     Int32 y = point.Y * this.imageHeight / frameSize.Height;
 
-    CameraHttpClient3.SendRequest(this.GetConnectionParameters(), $"{this.GetBaseUrl()}ptz.cgi?center={x},{y}&imagewidth={this.imageWidth}&imageheight={this.imageHeight}");
+    CameraHttpClient3.SendRequest(this.Credentials, $"{this.BaseUrl}ptz.cgi?center={x},{y}&imagewidth={this.imageWidth}&imageheight={this.imageHeight}");
   }
 
   #endregion Методы
@@ -185,35 +185,35 @@ class PtzController2 : PtzControllerBase
     // When both speeds are zero, no branch matches and the array holds a single null element.
     if (panSpeed > 0 && tiltSpeed > 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=upright&speed={panSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=upright&speed={panSpeedCmd}";
     }
     else if (panSpeed > 0 && tiltSpeed < 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=downright&speed={panSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=downright&speed={panSpeedCmd}";
     }
     else if (panSpeed < 0 && tiltSpeed > 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=upleft&speed={panSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=upleft&speed={panSpeedCmd}";
     }
     else if (panSpeed < 0 && tiltSpeed < 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=downleft&speed={panSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=downleft&speed={panSpeedCmd}";
     }
     else if (panSpeed > 0 && tiltSpeed == 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=right&speed={panSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=right&speed={panSpeedCmd}";
     }
     else if (panSpeed < 0 && tiltSpeed == 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=left&speed={panSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=left&speed={panSpeedCmd}";
     }
     else if (panSpeed == 0 && tiltSpeed > 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=up&speed={tiltSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=up&speed={tiltSpeedCmd}";
     }
     else if (panSpeed == 0 && tiltSpeed < 0)
     {
-      commands[0] = $"{this.GetBaseUrl()}camera-cgi/com/ptz.cgi?move=down&speed={tiltSpeedCmd}";
+      commands[0] = $"{this.BaseUrl}camera-cgi/com/ptz.cgi?move=down&speed={tiltSpeedCmd}";
     }
 
     return commands;
