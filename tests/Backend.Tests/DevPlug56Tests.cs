@@ -137,6 +137,31 @@ namespace Backend.Tests
             });
         }
 
+        // A picture answered with 503 (the camera busy) is a skipped frame: the stream goes on and gives the next one.
+        [Fact]
+        public void Ica110ChannelSkipsAPictureTheCameraAnswersBusy()
+        {
+            var requests = new List<string>();
+            int pictures = 0;
+            var camera = Camera(requests, (request, stream) =>
+            {
+                if (request.StartsWith("GET /config/tcfg_video.asp "))
+                    Reply(stream, "text/html", Encoding.ASCII.GetBytes("<input name=f_VIDEO_FRAMERATE value=3 checked>25</input>"));
+                else if (Interlocked.Increment(ref pictures) == 1)
+                {
+                    var busy = Encoding.ASCII.GetBytes("HTTP/1.0 503 Service Unavailable\r\nContent-Length: 0\r\n\r\n");
+                    stream.Write(busy, 0, busy.Length);
+                }
+                else
+                    Reply(stream, "image/jpeg", Jpeg);
+            });
+            StreamFirstFrame(camera, Ica110Type, VideoStreamFormats.MJPEG, (driver, frame) =>
+            {
+                Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frame.Frame);
+                lock (requests) Assert.True(requests.Count(r => r.StartsWith("GET /goform/video2 ")) >= 2);
+            });
+        }
+
         // HTTP/MJPEG: the ICA-HM230 channel with the MJPEG format reads the camera's picture stream at /mjpg/video.mjpg
         // and cuts each picture out of it.
         [Fact]
