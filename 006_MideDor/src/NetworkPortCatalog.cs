@@ -12,4 +12,7 @@ public static class NetworkPortCatalog
 
     public static readonly ExternalNetworkPortDescriptor DefaultPortDescriptor =
         new ExternalNetworkPortDescriptor(HttpPort, HttpPort, "HttpPortName", "HttpPortComment", NetworkPortType.Main, ProtocolType.Tcp);
+
+    // TFortis TELEPORT (TFortisPlugin): the device's RTSP port, which its streams (LiveFrameSubStream) play on.
+    public static readonly ExternalNetworkPortDescriptor TcpPort = RtspPortDefaults.RtspPortDescriptor;
 }

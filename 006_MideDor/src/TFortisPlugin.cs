@@ -15,6 +15,7 @@ using MideDor.Manufacturers.Common;
 
 using Teleport1 = MideDor.DevCon.TFortis.Models.Teleport.Teleport1;
 using Teleport2 = MideDor.DevCon.TFortis.Models.Teleport.Teleport2;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
 
 
 
@@ -94,7 +95,7 @@ class DeviceRegistrar
             DeviceTypeGuid = devTypeNetGuid,
             DevTypeModelName = modelName,
             DevTypeBrandName = plugginName,
-            Capabilities = (DevType_Capabilities.CreatePTZCamera | DevType_Capabilities.CreateIoDevice),
+            Capabilities = (DevType_Capabilities.Ptz | DevType_Capabilities.IODevice),
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.TcpPort },
 
@@ -105,7 +106,7 @@ class DeviceRegistrar
                 // the model.
                 CameraServiceProvider sc = new CameraServiceProvider(conParam, subParams);
                 sc.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LiveFrameSubStream);
-                sc.SubStreamTypes[ChannelStreamTypes.ExtraParametersInterface] = typeof(TAlarmSubStream);
+                sc.SubStreamTypes[ChannelStreamTypes.IO] = typeof(TAlarmSubStream);
                 
                 return sc;
             }
@@ -120,7 +121,7 @@ class DeviceRegistrar
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Udp,
             new MediaStream_Capabilities()
             { 
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraParametersInterface
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.IO
             });
     }
 }
