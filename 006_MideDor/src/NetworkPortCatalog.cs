@@ -17,4 +17,6 @@ public static class NetworkPortCatalog
     // TcpPortDescriptor): 37777, named as the Melnonex plug-ins register it (DeviceRegistrationPlugin, CameraDevicePlugin).
     public static readonly ExternalNetworkPortDescriptor TcpPortDescriptor =
         new ExternalNetworkPortDescriptor(37777, 37777, "MelnonexTcpPortName", "MelnonexTcpPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
+    // TFortis TELEPORT (TFortisPlugin): the device's RTSP port, which its streams (LiveFrameSubStream) play on.
+    public static readonly ExternalNetworkPortDescriptor TcpPort = RtspPortDefaults.RtspPortDescriptor;
 }
