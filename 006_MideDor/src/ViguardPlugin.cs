@@ -9,6 +9,8 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.UserManagement.Permissions;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
+// Its detection is a Caldabex 6xxx's (the 34567 detection port), as in ElexPlugin.
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 
 /// <summary>
 /// Сигнатура устройства
@@ -71,18 +73,18 @@ public class ViguardPlugin : IPlugin
             DeviceTypeGuid = new Guid(ViguardDevTypeId),
             DevTypeModelName = ViguardModelNames[new Guid(ViguardDevTypeId)],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.IsVirtCam |
+            Capabilities = DevType_Capabilities.IsCamera |
                            DevType_Capabilities.Ptz |
-                           DevType_Capabilities.Ptz_IsNotPtzContinious |
-                           DevType_Capabilities.SupportsLostArchiveSizeInfo |
-                           DevType_Capabilities.SupportsIsLostArchiveInfoUpdated |
-                           DevType_Capabilities.CanRawPtzCommand,
-            StorageType = DeviceStorageType.Local,
+                           DevType_Capabilities.Ptz |
+                           DevType_Capabilities.Archive |
+                           DevType_Capabilities.Archive |
+                           DevType_Capabilities.HasPtzDevice,
+            StorageType = DeviceStorageType.OnDevice,
             ArchivePlaybackSpeeds = ArchiveSubStream4.SpeedSteps,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
                 NetworkPortCatalog.DefaultPortDescriptor,
-                CaldabexPlugin.CaldabexDetectionPort
+                CaldabexAlertPlugin.CaldabexPortDescriptor
             },
             GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
             {
@@ -90,25 +92,25 @@ public class ViguardPlugin : IPlugin
                     new CameraService(conParam, subParams) {
                         ArchiveProvider = new ArchiveFragmentProvider11(conParam) };
                 // Detection data runs on a plugin channel of its own.
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_5_Plugin_6] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] =
                     typeof(iTech_IPe_PTZ_DetectionSubStream);
 
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_1_MainStream] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.Primary] =
                     typeof(ViguardVideoStream);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_3_MotionJpeg_MainStream] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.Mjpeg] =
                     typeof(ViguardVideoStream);
                 // Two archive channels use the same handler type.
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_8_Plugin_1] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] =
                     typeof(ArchiveSubStream4);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_9_Plugin_2] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] =
                     typeof(ArchiveSubStream4);
                 // Substream channels are mapped only when exactly two sets of substream parameters
                 // are given. With one set, only main-stream channels exist.
                 if (subParams.Length == 2)
                 {
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Channel_2_SubStream] =
+                    cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] =
                         typeof(ViguardVideoStream);
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Channel_4_MotionJpeg_SubStream] =
+                    cameraService.SubStreamTypes[ChannelStreamTypes.MjpegSecondary] =
                         typeof(ViguardVideoStream);
                 }
 
@@ -125,13 +127,13 @@ public class ViguardPlugin : IPlugin
             Capabilities =
             {
                 SupportedStreamTypes
-                    = ChannelStreamTypes.Channel_1_MainStream |
-                      ChannelStreamTypes.Channel_2_SubStream |
-                      ChannelStreamTypes.Channel_3_MotionJpeg_MainStream |
-                      ChannelStreamTypes.Channel_4_MotionJpeg_SubStream |
-                      ChannelStreamTypes.Channel_5_Plugin_6 |
-                      ChannelStreamTypes.Channel_8_Plugin_1 |
-                      ChannelStreamTypes.Channel_9_Plugin_2
+                    = ChannelStreamTypes.Primary |
+                      ChannelStreamTypes.ExtraStream |
+                      ChannelStreamTypes.Mjpeg |
+                      ChannelStreamTypes.MjpegSecondary |
+                      ChannelStreamTypes.MdStream |
+                      ChannelStreamTypes.PrimaryArchive |
+                      ChannelStreamTypes.SecondaryArchive
             }
         };
 

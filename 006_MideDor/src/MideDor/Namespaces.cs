@@ -272,3 +272,4 @@ namespace Basic.Delegation { }
 namespace Basic.Media.Video { }
 namespace Gardalor.Config.Core { }
 namespace Gardalor.Network.Multicast { }
+namespace Gardalor.UserManagement.Permissions { }

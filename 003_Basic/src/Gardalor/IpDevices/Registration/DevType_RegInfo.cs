@@ -351,6 +351,10 @@ namespace Gardalor.IpDevices.Registration
         Native = 1 << 19,
         /// <summary>RTSP with its media over RTP/UDP (006 DevTypeRegistrar.cs, the Sigma type's formats; nothing reads it or fixes a bit: bit 20).</summary>
         RtspRtpUdp = 1 << 20,
+        /// <summary>Over the local and over the wide-area network (006 ViguardPlugin's H.264 stream, registered over both;
+        /// nothing reads them or fixes a bit: bits 21, 22).</summary>
+        Lan = 1 << 21,
+        Wan = 1 << 22,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
