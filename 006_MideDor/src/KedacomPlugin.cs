@@ -125,7 +125,7 @@ public class KedacomPlugin : IPlugin
         {
 	        var cameraService = new KedacomCameraService(conParams, subStreamParams);
 
-	        cameraService.PtzController = new PtzController2(conParams);
+	        cameraService.PtzController = new KedacomPtzController(conParams);
 	        cameraService.AlarmSource = new OnvifEventFrameProvider(conParams);
 	        cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoStream);
 	        cameraService.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(VideoStream);

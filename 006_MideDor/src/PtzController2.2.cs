@@ -19,13 +19,13 @@ using MoveDirectionResolver = PtzCommandHelper;
 /// Drives pan, tilt, zoom, focus and presets by posting XML commands to /kdsapi/video/ptz. Presets
 /// are read once in Initialize, so presets changed on the camera afterwards are not seen.
 /// </summary>
-class PtzController2 : PtzControllerBase
+class KedacomPtzController : PtzControllerBase
 {
 	List<PtzPreset> _presets;
 	string[] _presetNames;
 	PtzCommandBuilder _commandBuilder;
 
-	public PtzController2(ConnectionParameters conParams) : base(conParams) { }
+	public KedacomPtzController(ConnectionParameters conParams) : base(conParams) { }
 
 	public override void Reinitialization()
 	{

@@ -83,7 +83,7 @@ namespace Backend.Tests
             Assert.Equal(typeof(MacroscopMediaStream), one.StreamProviderTypes[ChannelStreamTypes.Primary]);
             Assert.Equal(typeof(OnvifLiveStream), one.StreamProviderTypes[ChannelStreamTypes.Event]);
             Assert.Null(one.StreamProviderTypes[ChannelStreamTypes.ExtraStream]);
-            Assert.IsType<PtzController2>(one.PtzController);
+            Assert.IsType<KedacomPtzController>(one.PtzController);
             var two = (CameraService)type.GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main), new SubStreamParameters(StreamTypes.Extra) });
             Assert.Equal(typeof(MacroscopMediaStream), two.StreamProviderTypes[ChannelStreamTypes.ExtraStream]);
         }
@@ -147,7 +147,7 @@ namespace Backend.Tests
             {
                 var conParams = new SecChannel { Id = Guid.NewGuid(), DevTypeId = KedacomIpc, Ip = "127.0.0.1:" + Port(http),
                     Login = "admin", Password = "secret" }.ExtractConnectionParameters();
-                var ptz = new PtzController2(conParams);
+                var ptz = new KedacomPtzController(conParams);
                 ptz.Reinitialization();
                 Assert.Equal(new[] { "Gate" }, ptz.GetPresetsNames());
                 Assert.True(ptz.GetCapabilities().MoveToSupports);
