@@ -624,6 +624,17 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     }
 
     /// <summary>
+    /// Coefficient of the device's zoom speed formula (TruenCameraPtzControl of 006 Truen.cs gives 20); the formula itself
+    /// can't be told from its callers, so nothing reads it yet.
+    /// </summary>
+    protected int ZoomSpeedFormulaCoef { get; private set; }
+
+    protected void SetZoomSpeedFormulaCoef(int coef)
+    {
+      ZoomSpeedFormulaCoef = coef;
+    }
+
+    /// <summary>
     /// Checks a speed against the device's range before it is sent (HttpPtzController2 gives 0..4 and false). Out of the
     /// range it throws when throwIfOutOfRange is set; otherwise it is logged as a warning and the speed goes as given.
     /// </summary>

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Basic;
-using Basic.Device.HTTP;
-using Basic.Device.Ptz;
 using Basic.Device.Ptz.Enums;
-using Basic.FramesReading;
 using Basic.Utils.Network;
 using Gardalor;
 using Gardalor.Config;
@@ -13,7 +10,6 @@ using Gardalor.Frames.Audio;
 using Gardalor.Frames.Video;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.Parameters;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Toshiba.Basic.Parser;
@@ -25,7 +21,7 @@ using MideDor.DevCon.Toshiba.Basic.Parser;
 /// </summary>
 public class TruenCameraPtzControl : PtzControllerBase
 {
-    private ThreadHelper m_sender;
+    private IDisposable m_sender;
     private PresetRequest m_cSender;
 
 
@@ -42,13 +38,13 @@ public class TruenCameraPtzControl : PtzControllerBase
     /// Only the flags set here are advertised; pan and tilt are offered as step moves in every
     /// direction.
     /// </summary>
-    public override void ConfigureSupport()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.AutoFocusSupports = PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.HomePositionSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.AllDirections;
+        Capabilities.ZoomSupports = Capabilities.AutoFocusSupports = Capabilities.ManualFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.HomePositionSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.All;
 
     }
 
@@ -60,14 +56,14 @@ public class TruenCameraPtzControl : PtzControllerBase
     {
         if (m_sender != null)
         {
-            m_sender.StopSenderThread();
+            m_sender.Dispose();
             m_sender = null;
         }
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     /// <summary>
@@ -76,12 +72,12 @@ public class TruenCameraPtzControl : PtzControllerBase
     /// </summary>
     public override void SetPresetPosition(int PresetNumber)
     {
-        CameraHttpClient3.SendRequest(GetUri(), string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_PRESETGOTO={1}", GetRootUrl(), Presets[PresetNumber]));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_PRESETGOTO={1}", BaseUrl, PresetNames[PresetNumber]));
     }
 
     public override void MoveToHome()
     {
-        CameraHttpClient3.SendRequest(GetUri(), string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=home", GetRootUrl()));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=home", BaseUrl));
     }
 
     /// <summary>
@@ -92,10 +88,10 @@ public class TruenCameraPtzControl : PtzControllerBase
     {
         if (m_sender != null)
         {
-            m_sender.StopSenderThread();
+            m_sender.Dispose();
             m_sender = null;
         }
-        CameraHttpClient3.SendRequest(GetUri(), string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=stop", GetRootUrl()));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=stop", BaseUrl));
     }
 
     /// <summary>
@@ -104,7 +100,7 @@ public class TruenCameraPtzControl : PtzControllerBase
     public override void StepMove(int PanK, int TiltK)
     {
         string[] cgi = GetStepMoveCgi(PanK, TiltK);
-        CameraHttpClient3.SendRequest(GetUri(), cgi[0]);
+        CameraHttpClient3.SendRequest(Credentials, cgi[0]);
     }
 
     /// <summary>
@@ -112,20 +108,20 @@ public class TruenCameraPtzControl : PtzControllerBase
     /// SenderLock so the sender thread never reads a half-written value. This works because Stop
     /// and CleanUp reset m_sender to null.
     /// </summary>
-    protected override void StartContinuousMove(int PanK, int TiltK)
+    protected override void MoveContinuous(int PanK, int TiltK)
     {
         string[] cgi = GetStepMoveCgi(PanK, TiltK);
 
         if (m_sender == null)
         {
-            m_cSender = new PresetRequest(GetUri(), cgi);
-            m_sender = CameraHttpClient3.CreateSender(m_cSender);
+            m_cSender = new PresetRequest(Credentials, cgi);
+            m_sender = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(m_cSender);
         }
         else
         {
-            lock (m_cSender.SenderLock)
+            lock (m_cSender.CriticalSection)
             {
-                m_cSender.aSenderActions = cgi;
+                m_cSender.currentCommandStaking = cgi;
             }
         }
     }
@@ -133,64 +129,64 @@ public class TruenCameraPtzControl : PtzControllerBase
     /// <summary>
     /// Same create-or-replace pattern as StartContinuousMove, on the same shared sender.
     /// </summary>
-    protected override void StartZoomIn(int ZoomK)
+    protected override void ZoomInContinuous(int ZoomK)
     {
-        string[] cgi = GetZoomCgi(ZoomK, ZoomAction.ZoomIn);
+        string[] cgi = GetZoomCgi(ZoomK, ZoomAction.Tele);
 
         if (m_sender == null)
         {
-            m_cSender = new PresetRequest(GetUri(), cgi);
-            m_sender = CameraHttpClient3.CreateSender(m_cSender);
+            m_cSender = new PresetRequest(Credentials, cgi);
+            m_sender = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(m_cSender);
         }
         else
         {
-            lock (m_cSender.SenderLock)
+            lock (m_cSender.CriticalSection)
             {
-                m_cSender.aSenderActions = cgi;
+                m_cSender.currentCommandStaking = cgi;
             }
         }
     }
 
-    protected override void StartZoomOut(int ZoomK)
+    protected override void ZoomOutContinuous(int ZoomK)
     {
-        string[] cgi = GetZoomCgi(ZoomK, ZoomAction.ZoomOut);
+        string[] cgi = GetZoomCgi(ZoomK, ZoomAction.Wide);
 
         if (m_sender == null)
         {
-            m_cSender = new PresetRequest(GetUri(), cgi);
-            m_sender = CameraHttpClient3.CreateSender(m_cSender);
+            m_cSender = new PresetRequest(Credentials, cgi);
+            m_sender = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(m_cSender);
         }
         else
         {
-            lock (m_cSender.SenderLock)
+            lock (m_cSender.CriticalSection)
             {
-                m_cSender.aSenderActions = cgi;
+                m_cSender.currentCommandStaking = cgi;
             }
         }
     }
 
     public override void SetAutoFocus()
     {
-        CameraHttpClient3.SendRequest(GetUri(), string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_FOCUSAUTO=1", GetRootUrl()));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_FOCUSAUTO=1", BaseUrl));
     }
 
     /// <summary>
     /// Focus far maps to PtzFocusOut, which GetFocusCgi turns into focusfar.
     /// </summary>
-    protected override void StartFocusFar(int FocusK)
+    protected override void FocusFarContinuous(int FocusK)
     {
-        string[] cgi = GetFocusCgi(FocusK, PtzAction.PtzFocusOut);
+        string[] cgi = GetFocusCgi(FocusK, PtzAction.FocusFar);
 
         if (m_sender == null)
         {
-            m_cSender = new PresetRequest(GetUri(), cgi);
-            m_sender = CameraHttpClient3.CreateSender(m_cSender);
+            m_cSender = new PresetRequest(Credentials, cgi);
+            m_sender = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(m_cSender);
         }
         else
         {
-            lock (m_cSender.SenderLock)
+            lock (m_cSender.CriticalSection)
             {
-                m_cSender.aSenderActions = cgi;
+                m_cSender.currentCommandStaking = cgi;
             }
         }
     }
@@ -198,20 +194,20 @@ public class TruenCameraPtzControl : PtzControllerBase
     /// <summary>
     /// Focus near maps to PtzFocusIn, which GetFocusCgi turns into focusnear.
     /// </summary>
-    protected override void StartFocusNear(int FocusK)
+    protected override void FocusNearContinuous(int FocusK)
     {
-        string[] cgi = GetFocusCgi(FocusK, PtzAction.PtzFocusIn);
+        string[] cgi = GetFocusCgi(FocusK, PtzAction.FocusNear);
 
         if (m_sender == null)
         {
-            m_cSender = new PresetRequest(GetUri(), cgi);
-            m_sender = CameraHttpClient3.CreateSender(m_cSender);
+            m_cSender = new PresetRequest(Credentials, cgi);
+            m_sender = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(m_cSender);
         }
         else
         {
-            lock (m_cSender.SenderLock)
+            lock (m_cSender.CriticalSection)
             {
-                m_cSender.aSenderActions = cgi;
+                m_cSender.currentCommandStaking = cgi;
             }
         }
     }
@@ -241,35 +237,35 @@ public class TruenCameraPtzControl : PtzControllerBase
 
         if (PanK > 0 && TiltK > 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=rightup,{1},{2}&PTZ_TIMEOUT=100", GetRootUrl(), absPan, absTilt);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=rightup,{1},{2}&PTZ_TIMEOUT=100", BaseUrl, absPan, absTilt);
         }
         else if (PanK > 0 && TiltK < 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=rightdown,{1},{2}&PTZ_TIMEOUT=100", GetRootUrl(), absPan, absTilt);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=rightdown,{1},{2}&PTZ_TIMEOUT=100", BaseUrl, absPan, absTilt);
         }
         else if (PanK < 0 && TiltK > 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=leftup,{1},{2}&PTZ_TIMEOUT=100", GetRootUrl(), absPan, absTilt);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=leftup,{1},{2}&PTZ_TIMEOUT=100", BaseUrl, absPan, absTilt);
         }
         else if (PanK < 0 && TiltK < 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=leftdown,{1},{2}&PTZ_TIMEOUT=100", GetRootUrl(), absPan, absTilt);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=leftdown,{1},{2}&PTZ_TIMEOUT=100", BaseUrl, absPan, absTilt);
         }
         else if (PanK > 0 && TiltK == 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=right,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absPan);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=right,{1}&PTZ_TIMEOUT=100", BaseUrl, absPan);
         }
         else if (PanK < 0 && TiltK == 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=left,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absPan);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=left,{1}&PTZ_TIMEOUT=100", BaseUrl, absPan);
         }
         else if (PanK == 0 && TiltK > 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=up,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absTilt);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=up,{1}&PTZ_TIMEOUT=100", BaseUrl, absTilt);
         }
         else if (PanK == 0 && TiltK < 0)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=down,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absTilt);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=down,{1}&PTZ_TIMEOUT=100", BaseUrl, absTilt);
         }
 
         return a_sRes;
@@ -282,13 +278,13 @@ public class TruenCameraPtzControl : PtzControllerBase
         int absVal = (10 + Math.Abs(ZoomK)) / 11;
 
         string[] a_sRes = new string[1];
-        if (a_enAction == ZoomAction.ZoomIn)
+        if (a_enAction == ZoomAction.Tele)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=zoomin,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absVal);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=zoomin,{1}&PTZ_TIMEOUT=100", BaseUrl, absVal);
         }
         else
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=zoomout,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absVal);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=zoomout,{1}&PTZ_TIMEOUT=100", BaseUrl, absVal);
         }
 
         return a_sRes;
@@ -300,13 +296,13 @@ public class TruenCameraPtzControl : PtzControllerBase
         int absVal = (10 + Math.Abs(FocusK)) / 11;
 
         string[] a_sRes = new string[1];
-        if (a_enAction == PtzAction.PtzFocusIn)
+        if (a_enAction == PtzAction.FocusNear)
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=focusnear,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absVal);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=focusnear,{1}&PTZ_TIMEOUT=100", BaseUrl, absVal);
         }
         else
         {
-            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=focusfar,{1}&PTZ_TIMEOUT=100", GetRootUrl(), absVal);
+            a_sRes[0] = string.Format("{0}httpapi/SendPTZ?action=sendptz&PTZ_CHANNEL=1&PTZ_MOVE=focusfar,{1}&PTZ_TIMEOUT=100", BaseUrl, absVal);
         }
 
         return a_sRes;
@@ -382,8 +378,8 @@ public class CameraPlugin2 : IPlugin
         IpCamDevInfo.DevTypeModelName = ModelNames[IpCamDevInfo.DeviceTypeGuid];
         IpCamDevInfo.DevTypeBrandName = PlugInDisplayName;
         // Set specified capabilities
-        IpCamDevInfo.Capabilities = DevType_Capabilities.HasBuildInWebUI |
-                DevType_Capabilities.HasPtzSupport | DevType_Capabilities.HasConfigSupport;
+        IpCamDevInfo.Capabilities = DevType_Capabilities.WebInterfaceSupported |
+                DevType_Capabilities.Ptz | DevType_Capabilities.DeviceParamsSupport;
         IpCamDevInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
             NetworkPortCatalog.DefaultPortDescriptor
@@ -393,22 +389,22 @@ public class CameraPlugin2 : IPlugin
         IpCamDevInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService aTruen = new CameraService(conParam, subParams);
-            aTruen.m_PtzControl = new TruenCameraPtzControl(conParam.Address, conParam.Login, conParam.Password);
+            aTruen.PtzController = new TruenCameraPtzControl(conParam.Address, conParam.Login, conParam.Password);
             aTruen.StreamClasses[ChannelStreamTypes.MotionDetector] = typeof(MotionEventStream2);
 
             // Stream providers are attached only when the first substream uses this format, and
             // both media streams then get the same provider type.
-            if (subParams[0].StreamFormat == VideoStreamFormats.IntelLib)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                aTruen.StreamClasses[ChannelStreamTypes.MediaStream0] = typeof(UnicStreamProvider);
-                aTruen.StreamClasses[ChannelStreamTypes.MediaStream1] = typeof(UnicStreamProvider);
+                aTruen.StreamClasses[ChannelStreamTypes.Primary] = typeof(UnicStreamProvider);
+                aTruen.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(UnicStreamProvider);
             }
             return aTruen;
         };
 
         IpCamDevInfo.SetDeviceParameters = delegate(ConnectionParameters conParams, SubStreamParameters subParams)
             {
-                if (subParams.StreamFormat == VideoStreamFormats.IntelLib)
+                if (subParams.StreamFormat == VideoStreamFormats.H264)
                 {
                     UnicStreamProvider.SetCameraSettings(conParams, subParams);
                 }
@@ -422,17 +418,17 @@ public class CameraPlugin2 : IPlugin
         MediaStream_RegInfo MjpegStreamSupportType = new MediaStream_RegInfo();
 
         MjpegStreamSupportType.DeviceTypeGuid = new Guid(MacroscopDevTypeGUID);
-        MjpegStreamSupportType.StreamFormat = VideoStreamFormats.IntelLib;
+        MjpegStreamSupportType.StreamFormat = VideoStreamFormats.H264;
         MjpegStreamSupportType.ConnectionType = NetworkConnectionTypes.TCP;
-        MjpegStreamSupportType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MediaStream0 | ChannelStreamTypes.MediaStream1 |
+        MjpegStreamSupportType.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                 ChannelStreamTypes.MotionDetector;
         // Two entries, matched by index with SupportedDeviceParameters: the first stream can
         // change resolution, frame rate and compression, the second only compression.
         MjpegStreamSupportType.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         MjpegStreamSupportType.Capabilities.SupportedDeviceParameters = new DeviceParameters[]
             {
-                (DeviceParameters.ResolutionChange | DeviceParameters.FrameRateChange | DeviceParameters.CompressionChange),
-                DeviceParameters.CompressionChange };
+                (DeviceParameters.MacroscopMpeg4_Resolution | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_CompressionRate),
+                DeviceParameters.MacroscopMpeg4_CompressionRate };
         host.RegisterMediaStreamInfo(MjpegStreamSupportType);
     }
 
