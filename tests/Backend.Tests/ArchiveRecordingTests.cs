@@ -196,25 +196,29 @@ namespace Backend.Tests
 
                 // The frame at the stretch's start reads back the same as the camera sent it, through the server's
                 // archive frames service.
-                var registry = new ServiceRegistry2();
-                new ArchiveModule().RegisterServices(registry, new ExecutionContext(null));
-                registry.RegisterInstance<ArchiveReader>(archive);
-                var link = new FrameLink(channel.Id, fragment.FromTimeUtc, null);
-                var p = new ArchiveFramesReceiverParams(Guid.NewGuid(), channel.Id, link, null, Guid.NewGuid(), false, 1, false, false, false, true, SearchTypes.Nearest, false);
-                var taker = new Taker();
-                var receiver = registry.Resolve<ArchiveFramesReceiverFabric>().GetFramesReceiver(p, taker, 1);
-                receiver.Run();
-                Assert.True(taker.Completed.WaitOne(10000));
-                receiver.Stop();
-                var batch = Assert.Single(taker.Batches, m => m.frame != null);
-                var frame = Assert.IsType<RawMJPEGFrame>(batch.frame.FrameWrapper.Frame);
-                var data = frame.UndecodedRefData;
-                var bytes = data.Buffer.Skip(data.Offset).Take(data.Length).ToArray();
-                Assert.Equal(Jpeg(bytes[2]), bytes);
-                Assert.Equal(fragment.FromTimeUtc, batch.frame.FrameWrapper.TimeStamp);
+                Action<ArchiveManager2> readsTheStretchsFirstFrame = reading =>
+                {
+                    var registry = new ServiceRegistry2();
+                    new ArchiveModule().RegisterServices(registry, new ExecutionContext(null));
+                    registry.RegisterInstance<ArchiveReader>(reading);
+                    var link = new FrameLink(channel.Id, fragment.FromTimeUtc, null);
+                    var p = new ArchiveFramesReceiverParams(Guid.NewGuid(), channel.Id, link, null, Guid.NewGuid(), false, 1, false, false, false, true, SearchTypes.Nearest, false);
+                    var taker = new Taker();
+                    var receiver = registry.Resolve<ArchiveFramesReceiverFabric>().GetFramesReceiver(p, taker, 1);
+                    receiver.Run();
+                    Assert.True(taker.Completed.WaitOne(10000));
+                    receiver.Stop();
+                    var batch = Assert.Single(taker.Batches, m => m.frame != null);
+                    var frame = Assert.IsType<RawMJPEGFrame>(batch.frame.FrameWrapper.Frame);
+                    var data = frame.UndecodedRefData;
+                    var bytes = data.Buffer.Skip(data.Offset).Take(data.Length).ToArray();
+                    Assert.Equal(Jpeg(bytes[2]), bytes);
+                    Assert.Equal(fragment.FromTimeUtc, batch.frame.FrameWrapper.TimeStamp);
+                };
+                readsTheStretchsFirstFrame(archive);
 
                 // Stopped, the archive keeps the whole stretch; the server's next start loads the drive again and
-                // finds the same stretch.
+                // finds the same stretch and reads its first frame back.
                 archive.Shutdown();
                 List<RecordFragment> recorded;
                 using (var reader = archive.GetMediaReader(request))
@@ -224,6 +228,7 @@ namespace Backend.Tests
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(reloaded, new ArchiveHoleSizeProvider(reloaded.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
                 using (var reader = reloaded.GetMediaReader(request))
                     Assert.Equal(recorded.Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)), reader.FindFragments(start.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1)).Select(f => Tuple.Create(f.FromTimeUtc, f.ToTimeUtc)));
+                readsTheStretchsFirstFrame(reloaded);
             }
             finally
             {
