@@ -24,10 +24,10 @@ public class G711AudioStream : AudioStreamBase
     /// Order matters. The channel must be open before the POST is sent, and WriteFrame relies on
     /// _audioStream, which StartAudioSending sets.
     /// </summary>
-    protected override bool OnStart(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // Uses port 80 for both the CGI requests and the raw TCP connection.
-        PrepareConnection(80);
+        SetServerAndPort(80);
 
         if (!OpenAudioChannel())
         {
@@ -42,7 +42,7 @@ public class G711AudioStream : AudioStreamBase
         return true;
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         if (_audioStream != null)
             _audioStream.Close();
@@ -55,7 +55,7 @@ public class G711AudioStream : AudioStreamBase
         CloseAudioChannel();
     }
 
-    protected override void WriteFrame(RawSoundFrame b)
+    protected override void ProcessSoundFrame(RawSoundFrame b)
     {
         // Writes raw encoded bytes with no framing. The camera reads them as part of the
         // open-ended POST body.
@@ -64,7 +64,7 @@ public class G711AudioStream : AudioStreamBase
 
     private bool OpenAudioChannel()
     {
-        IWebRequest webRequest = DeviceConnector.CreateWebRequest("/cgi-bin/media.cgi?submenu=Audio&action=Open&Channel=0&EncodingType=G711A");
+        IWebRequest webRequest = tcpClientFactory.CreateWebRequest(conParams, "/cgi-bin/media.cgi?submenu=Audio&action=Open&Channel=0&EncodingType=G711A");
         webRequest.Method = "GET";
         IWebResponse response = webRequest.GetResponse();
         webRequest.Close();
@@ -74,7 +74,7 @@ public class G711AudioStream : AudioStreamBase
 
     private bool CloseAudioChannel()
     {
-        IWebRequest webRequest = DeviceConnector.CreateWebRequest("/cgi-bin/media.cgi?submenu=Audio&action=Close&Channel=0");
+        IWebRequest webRequest = tcpClientFactory.CreateWebRequest(conParams, "/cgi-bin/media.cgi?submenu=Audio&action=Close&Channel=0");
         webRequest.Method = "GET";
         IWebResponse response = webRequest.GetResponse();
         webRequest.Close();
@@ -84,16 +84,16 @@ public class G711AudioStream : AudioStreamBase
 
     private bool StartAudioSending()
     {
-        string authorizationHeader = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(Credentials2);
+        string authorizationHeader = "Basic " + AuthenticationHelper.ComputeBasicAuthToken(credentials);
         // The oversized Content-length keeps the POST open, so frames can be appended for the life
         // of the stream. Authorization is built here because this request bypasses the web request
         // helper.
         string httpPostRequest = string.Format("POST /cgi-bin/media.cgi?submenu=Audio&action=Send&Channel=0 HTTP/1.1\r\nAuthorization: {0}\r\nContent-Type: Audio/G711A\r\nContent-length: 9999999\r\nConnection: Keep-Alive\r\n\r\n", authorizationHeader);
         byte[] bytes = Encoding.UTF8.GetBytes(httpPostRequest);
 
-        _tcpClient = DeviceConnector.CreateTcpClient();
+        _tcpClient = tcpClientFactory.CreateTcpClient(conParams);
         // For push-connected channels the device Id is used in place of a host name.
-        string nameOrIpAddress = base.ConParams.PushDeviceChannel ? base.ConParams.Id.ToString() : host;
+        string nameOrIpAddress = base.ConParams.PushDeviceChannel ? base.ConParams.Id.ToString() : ipAddress;
         _tcpClient.Connect(nameOrIpAddress, port);
 
         _audioStream = _tcpClient.GetStream();

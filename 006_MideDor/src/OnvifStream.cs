@@ -12,18 +12,18 @@ public class OnvifStream : RtspFrameProvider
     public OnvifStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _portResolver = new RtspPortResolver(conParams, DeviceConnector);
+        _portResolver = new RtspPortResolver(conParams, tcpClientFactory);
     }
 
     protected override int GetTcpPort()
     {
-        return _portResolver.GetTcpPort();
+        return _portResolver.ResolvePort();
     }
 
     protected override string GetMediaPath()
     {
         // Any stream type other than HighQuality gets the second profile path.
-        if (subParams.StreamType == StreamTypes.HighQuality)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             return "/Onvif/live/1/1";
         else
             return "/Onvif/live/1/2";

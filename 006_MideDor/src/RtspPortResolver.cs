@@ -2,6 +2,7 @@ using Gardalor;
 using System.Net;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 /// Reads the RTSP port from the camera's /Management/port.asp page and falls back to 554.
@@ -32,11 +33,11 @@ internal class RtspPortResolver
         {
             CgiRequest2 request = new CgiRequest2(_conParams, "/Management/port.asp");
             WebRequest streamListRequest = WebRequestFactory.CreateWebRequest(request);
-            response = _requestSender.SendRequest(streamListRequest);
+            response = _requestSender.DownloadString(streamListRequest);
         }
         else
         {
-            IWebRequest webRequest = _clientFactory.CreateWebRequest("/Management/port.asp");
+            IWebRequest webRequest = _clientFactory.CreateWebRequest(_conParams, "/Management/port.asp");
             webRequest.Method = "GET";
             IWebResponse getCamPortStaResponse = webRequest.GetResponse();
             response = getCamPortStaResponse.GetBody();

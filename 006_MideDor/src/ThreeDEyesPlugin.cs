@@ -12,11 +12,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Gardalor.Extensions;
-using Gardalor.Repositories;
-using Gardalor.DeviceManager;
 using Gardalor.Config;
-using Gardalor.Classifiers;
-using Gardalor.IpDevices.SubStreams;
 
 /// <summary>
 /// Plugin for the 3DEyes family under the PCC ELEKTRONIK brand, with ONVIF discovery, two RTSP
@@ -81,7 +77,7 @@ public class ThreeDEyesPlugin : IPlugin
         regInfo.DevTypeBrandName = "PCC ELEKTRONIK";
         regInfo.GetDiscoveryKit = CreateDiscoveryKit;
         regInfo.Capabilities = DevType_Capabilities.OnvifDevEvents | DevType_Capabilities.SupportBrightness |
-        DevType_Capabilities.SupportContrast | DevType_Capabilities.SupportOutputSound;
+        DevType_Capabilities.SupportContrast | DevType_Capabilities.OutputSound;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         // Called for each camera. Live streams are always mapped, while archive streams are mapped
         // only when exactly two sub-stream parameter sets are supplied. With one or three they
@@ -90,21 +86,21 @@ public class ThreeDEyesPlugin : IPlugin
         {
             var cameraService = new CameraService(conParam, subParams);
 
-            cameraService.StreamTypeMap[ChannelStreamTypes.LiveHigh] = typeof(OnvifStream);
-            cameraService.StreamTypeMap[ChannelStreamTypes.LiveMass] = typeof(OnvifStream);
+            cameraService.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(OnvifStream);
+            cameraService.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(OnvifStream);
             // Alarm events come from a stream type defined outside this plugin. PtzTrackingEvents
             // must also stay in the supported types registered below.
-            cameraService.StreamTypeMap[ChannelStreamTypes.PtzTrackingEvents] = typeof(MideDor.DevCon.GTvs.IO.DigitalInputs.GTvs_GTI_AlarmSubStream);
+            cameraService.StreamTypeMap[ChannelStreamTypes.Event] = typeof(EventStreamProvider);
 
             cameraService.AudioSource = new AudioFrameSource(conParam);
 
             if (subParams.Length == 2)
             {
-                cameraService.StreamTypeMap[ChannelStreamTypes.ArchiveHigh] = typeof(OnvifStream);
-                cameraService.StreamTypeMap[ChannelStreamTypes.ArchiveMass] = typeof(OnvifStream);
+                cameraService.StreamTypeMap[ChannelStreamTypes.MainArchiveStream] = typeof(OnvifStream);
+                cameraService.StreamTypeMap[ChannelStreamTypes.ExtraArchiveStream] = typeof(OnvifStream);
             }
 
-            cameraService.StreamTypeMap[ChannelStreamTypes.LiveSoundMass] = typeof(G711AudioStream);
+            cameraService.StreamTypeMap[ChannelStreamTypes.AudioDirect] = typeof(G711AudioStream);
 
             return cameraService;
         };
@@ -119,21 +115,21 @@ public class ThreeDEyesPlugin : IPlugin
         var mediaStreamManager = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-            StreamFormat = VideoStreamFormats.Mpeg4Pack,
-            ConnectionType = NetworkConnectionTypes.RTSP_ON_TCP
+            StreamFormat = VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP
         };
-        mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveHigh | ChannelStreamTypes.ArchiveHigh | ChannelStreamTypes.LiveMass |
-        ChannelStreamTypes.ArchiveMass | ChannelStreamTypes.LiveSoundMass | ChannelStreamTypes.PtzTrackingEvents;
+        mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream |
+        ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.Event;
         b.RegisterMediaStreamInfo(mediaStreamManager);
 
         var mediaStreamManager1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(DeviceTypeGuidText),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.RTSP_ON_TCP
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP
         };
-        mediaStreamManager1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveHigh | ChannelStreamTypes.ArchiveHigh | ChannelStreamTypes.LiveMass |
-        ChannelStreamTypes.ArchiveMass | ChannelStreamTypes.LiveSoundMass | ChannelStreamTypes.PtzTrackingEvents;
+        mediaStreamManager1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream |
+        ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.Event;
         b.RegisterMediaStreamInfo(mediaStreamManager1);
     }
 
