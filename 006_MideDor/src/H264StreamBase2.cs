@@ -11,10 +11,10 @@ public abstract class H264StreamBase2: FrameProviderBase3
     {
         // Every frame the assembler finishes goes through OnH264Frame, so publishing and adding
         // happen in one place.
-        Depacketizer.FrameReady = new H264FrameAssembler5.FrameReadyHandler(OnH264Frame);
+        Depacketizer.FrameReceived = new H264FrameAssembler5.FrameHandler(OnH264Frame);
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // Clears any partial frame left from the last connection so it is not joined to new data.
         Depacketizer.Reset();
@@ -28,6 +28,6 @@ public abstract class H264StreamBase2: FrameProviderBase3
     protected void OnH264Frame(RawH264Frame frame)
     {
         PublishRawFrame(frame);
-        base.AddVideoFrame(frame);
+        PushFrame(frame);
     }
 }

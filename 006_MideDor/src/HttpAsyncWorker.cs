@@ -20,7 +20,7 @@ public abstract class HttpAsyncWorker: FrameProviderBase3
     /// The reference is cleared even when Disconnect throws, so a later Connect builds a fresh
     /// client; the exception is still rethrown.
     /// </summary>
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -41,7 +41,7 @@ public abstract class HttpAsyncWorker: FrameProviderBase3
     /// Blocks inside the client's read loop; the token is not passed on, so stopping depends on
     /// Disconnect.
     /// </summary>
-    protected override void ReadFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         videoStream.ReadFrames(AddVideoFrame, AddSoundFrame);
     }
@@ -62,7 +62,7 @@ public abstract class HttpAsyncWorker: FrameProviderBase3
             RawMJPEGFrame frMJPEG = new RawMJPEGFrame();
             PublishRawFrame(frMJPEG);
             frMJPEG.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
-            base.AddVideoFrame(frMJPEG);
+            PushFrame(frMJPEG);
         }
     }
 	void AddSoundFrame(byte[] data, ExtraInfoBase packetInfo, Guid guid, ref long frameId)
@@ -78,7 +78,7 @@ public abstract class HttpAsyncWorker: FrameProviderBase3
 		
 		if(audInfo.CodecId == 1)
 		{
-			audioFrame = new Gardalor.Frames.Sound.RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), audInfo.SampleRate, Gardalor.Frames.Sound.GBitOrder.LSB );
+			audioFrame = new Gardalor.Frames.Sound.RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), audInfo.SampleRate, Gardalor.Frames.Sound.GBitOrder.Lsb );
 		}
 		else if(audInfo.CodecId == 3)
 		{
@@ -101,6 +101,6 @@ public abstract class HttpAsyncWorker: FrameProviderBase3
 		}
 		PublishRawFrame(audioFrame);
 		
-		base.AddSoundFrame(audioFrame);
+		PushSoundFrame(audioFrame);
 	}
 }

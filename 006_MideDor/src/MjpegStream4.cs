@@ -8,6 +8,7 @@ using Basic;
 using Basic.Diagnostics;
 using Basic.Utils.Network;
 using MideDor.DevCon.Romb.Models._0712.Video;
+using MideDor.DevCon.Beward.Models.B_Series.Video;
 
 public class MjpegStream4: HttpAsyncWorker
 {
@@ -19,7 +20,7 @@ public class MjpegStream4: HttpAsyncWorker
     /// The data port is read from the device's login page, not from the address, and a fresh stream
     /// id and zero timestamps are set on every reconnect.
     /// </summary>
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
 
@@ -39,7 +40,7 @@ public class MjpegStream4: HttpAsyncWorker
             // Throws FormatException if the page yields a value that is not a whole number.
             port = int.Parse(httpPort);
 
-        videoStream = new CameraStreamClient2(Credentials2, host, port, channelNumber, BSeriesType.B10xx, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
+        videoStream = new CameraStreamClient2(Credentials2, host, port, channelNumber, BSeriesType.B10_29_Series, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
 
         return videoStream.Authenticate();
     }
@@ -49,7 +50,7 @@ public class MjpegStream4: HttpAsyncWorker
     /// </summary>
     string GetHttpPort()
     {
-        string[] pageLines = CameraHttpClient3.GetServerResponse(
+        string[] pageLines = CameraHttpClient3.GetLines(
             Credentials2,
             string.Format("http://{0}/login.asp", conParams.Address));
 
@@ -61,18 +62,18 @@ public class MjpegStream4: HttpAsyncWorker
         {
             if (line.Contains("document.outcfg_frm.port.options[0]=new Option('"))
             {
-                return StringUtils.GetFieldValue(line, "document.outcfg_frm.port.options[0]=new Option('", new char[] { ',' }, new char[] { ')' });
+                return TextParser.GetFieldValue(line, "document.outcfg_frm.port.options[0]=new Option('", new char[] { ',' }, new char[] { ')' });
             }
         }
         return null;
     }
 
-    protected override string GetCustomUrl()
+    protected string GetCustomUrl()
     {
         return null;
     }
 
-    protected override string GetCustomPath()
+    protected string GetCustomPath()
     {
         return null;
     }

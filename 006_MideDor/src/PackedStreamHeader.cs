@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using RecordBody = ExtraInfoBase;
 
 public delegate void BufferCallback(byte[] buff, Guid gd, ref long numb);
 

@@ -78,22 +78,22 @@ public class RombPlugin: IPlugin
 				
 		    if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 		    {
-		        cam.StreamClasses[ChannelStreamTypes.First] = typeof(MjpegStream4);
+		        cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStream4);
 		    }
 		    else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 		    {
-		        cam.StreamClasses[ChannelStreamTypes.First] = typeof(CameraFrameProvider);
+		        cam.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraFrameProvider);
 		    }
 		    // Only exactly two substreams fill the second slot.
 		    if (subParams.Length == 2)
 		    {
 		        if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
 		        {
-		            cam.StreamClasses[ChannelStreamTypes.Second] = typeof(MjpegStream4);
+		            cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegStream4);
 		        }
 		        else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 		        {
-		            cam.StreamClasses[ChannelStreamTypes.Second] = typeof(CameraFrameProvider);
+		            cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraFrameProvider);
 		        }
 		    }
 			return cam;
@@ -119,7 +119,7 @@ public class RombPlugin: IPlugin
 		checkQ.DeviceTypeGuid = new Guid(DeviceGuidString);
 		checkQ.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         checkQ.ConnectionType = NetworkConnectionTypes.Tcp;
-		checkQ.Capabilities.SupportedStreamTypes = ChannelStreamTypes.First | ChannelStreamTypes.Second;
+		checkQ.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		// Arrays of two default entries, not filled with specific parameters.
 		checkQ.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		checkQ.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -130,7 +130,7 @@ public class RombPlugin: IPlugin
 		checkW.DeviceTypeGuid = new Guid(DeviceGuidString);
 		checkW.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		checkW.ConnectionType = NetworkConnectionTypes.Tcp;
-		checkW.Capabilities.SupportedStreamTypes = ChannelStreamTypes.First | ChannelStreamTypes.Second;
+		checkW.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		checkW.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         checkW.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 

@@ -3,3 +3,10 @@
 namespace MideDor.DevCon.Romb.Models._0712.Video { }
 // WatchMasterIpPlugin.cs (part devPlug9)
 namespace Gardalor.CctvProviderFramework.DeviceFactories { }
+// RombPlugin.cs's drivers (MjpegStream4.cs, HttpAsyncWorker.cs, StreamProviderBase.cs, CameraFrameProvider.cs; part devPlug63)
+namespace Gardalor.Debugging { }
+namespace Gardalor.RealTimeFrameProviding.CommonClasses { }
+namespace Gardalor.Config.Stream { }
+namespace Basic.Utils.Source { }
+namespace Basic.Utils.Array { }
+namespace MideDor.Jsn { }
