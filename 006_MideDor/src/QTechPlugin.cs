@@ -7,6 +7,7 @@ using MideDor.DevCon.QTech.Models.Qvc_A2Sbr22Ipc.Alarms;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
 
     /// <summary>
     /// Registers the single QTech model; its model GUID is also the device type GUID used for
@@ -85,11 +86,11 @@ using Gardalor.Config;
         };
 
 
-        devRegInfo.Capabilities =   DevType_Capabilities.DiscoverableByUdp
-                                  | DevType_Capabilities.DiscoverableByOnvif
-                                  | DevType_Capabilities.CanGetCamera;
+        devRegInfo.Capabilities =   DevType_Capabilities.Discovery
+                                  | DevType_Capabilities.HasOnvifService
+                                  | DevType_Capabilities.IsCamera;
 
-        devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort };
+        devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
           
         // The host calls this for each camera connection, and each call builds a fresh provider.
         devRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
@@ -97,17 +98,17 @@ using Gardalor.Config;
           CameraServiceProvider camService =
             new CameraServiceProvider(conParam, subParams);
 
-          camService.SubStreamTypeToClassMap[ChannelStreamTypes.ChannelTypeAlarms] = typeof(QtechQvc_A2Sbr22Ipc_AlarmSubStream);
+          camService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(QtechQvc_A2Sbr22Ipc_AlarmSubStream);
 
           // The indexer overwrites rather than throws, so substreams mapping to the same derived
           // type are harmless. With an empty array only the alarm mapping exists.
           foreach (SubStreamParameters subStreamParams in subParams)
           {
-            ChannelStreamTypes extraStreamType = StreamTypeMapper.GetCorrespondingExtraStream(subStreamParams.StreamType);
-            ChannelStreamTypes analyticsStreamType = StreamTypeMapper.GetCorrespondingAnalyticsStream(subStreamParams.StreamType);
+            ChannelStreamTypes extraStreamType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParams.StreamType);
+            ChannelStreamTypes analyticsStreamType = StreamTypeExtensions.ToSecondaryChannelType(subStreamParams.StreamType);
 
-            camService.SubStreamTypeToClassMap[extraStreamType] = typeof(QtechQvc_A2Sbr22Ipc_UnknownSubStream);
-            camService.SubStreamTypeToClassMap[analyticsStreamType] = typeof(QtechQvc_A2Sbr22Ipc_UnknownSubStream);
+            camService.StreamClasses[extraStreamType] = typeof(QtechQvc_A2Sbr22Ipc_UnknownSubStream);
+            camService.StreamClasses[analyticsStreamType] = typeof(QtechQvc_A2Sbr22Ipc_UnknownSubStream);
           }
 
           return camService;
@@ -123,9 +124,9 @@ using Gardalor.Config;
           NetworkConnectionTypes.Tcp, 
           new MediaStream_Capabilities
           {
-            SupportedStreamTypes =  ChannelStreamTypes.ChannelTypePrimary | ChannelStreamTypes.ChannelTypePrimaryConstBitrate | ChannelStreamTypes.ChannelTypePrimaryVarBitRate |                   
-                                    ChannelStreamTypes.ChannelTypeSubsidiary | ChannelStreamTypes.ChannelTypeSubsidiaryConstBitrate | ChannelStreamTypes.ChannelTypeSubsidiaryVarBitRate |
-                                    ChannelStreamTypes.ChannelTypeAlarms
+            SupportedStreamTypes =  ChannelStreamTypes.Primary |
+                                    ChannelStreamTypes.ExtraStream |
+                                    ChannelStreamTypes.MdStream
           });
       }
 
