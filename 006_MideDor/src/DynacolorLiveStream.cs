@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 /// <summary>
 /// Live stream whose address selects the channel and subtype in the camera's realmonitor path.
 /// </summary>
-internal class DynacolorLiveStream : CameraStreamBase
+internal class DynacolorLiveStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
 	public DynacolorLiveStream(
 		ConnectionParameters conParams, SubStreamParameters subParams)
@@ -12,7 +12,7 @@ internal class DynacolorLiveStream : CameraStreamBase
 	{
 	}
 
-	protected override String BuildUrl()
+	protected override String GetMediaPath()
 	{
 		const String realmonitor_channel_subtype_ =
 			"/cam/realmonitor?channel={0}&subtype={1}";
@@ -27,7 +27,7 @@ internal class DynacolorLiveStream : CameraStreamBase
 			return String.Format(realmonitor_channel_subtype_, chan, 1);
 	}
 
-	protected override int RtspPort()
+	protected override int GetTcpPort()
 	{
 		return 554;
 	}

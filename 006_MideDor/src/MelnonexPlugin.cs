@@ -14,6 +14,14 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
+using MelnonexDeviceFinder = DHDiscovery3;
+using MelnonexPriorityVerificator = EnumPriorityVerificator;
+using MelnonexRegexVerificator = PrioritizedRegexVerificator;
+using DynacolorPlaybackStream = DvrArchiveSubStream;
+using MelnonexArchiveStream = MelnonexArchiveSubStream;
+using MelnonexMediaSubStream = DynacolorLiveStream;
+using MelnonexAuxSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
+using MelnonexIoSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
 
 /// <summary>
 /// Plugin entry point that registers the HCVI-Series and the (IPC, SD)-Series device types with the
@@ -49,9 +57,9 @@ public class MelnonexPlugin : IPlugin
         // Capability and storage values are fixed flag sets for this series and are not derived
         // from the device.
         devTypeInfo.Capabilities = (DevType_Capabilities)606358L;
-        devTypeInfo.StorageType = DeviceStorageType.Recorded;
-        devTypeInfo.ArchivePlaybackSpeeds = MelnonexPlaybackSettings.PlaybackSpeeds;
-        devTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { PortDescriptors.DefaultPort };
+        devTypeInfo.StorageType = DeviceStorageType.DVR;
+        devTypeInfo.ArchivePlaybackSpeeds = MelnonexArchiveSubStream.SpeedSteps;
+        devTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
         devTypeInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, 640);
         devTypeInfo.GetCameraService =
             delegate (ConnectionParameters connectionParameters, SubStreamParameters[] subStreamParameters)
@@ -62,17 +70,17 @@ public class MelnonexPlugin : IPlugin
                     DigitalOutputs = new DynacolorDigitalOutputs(connectionParameters)
                 };
                 service.StreamTypes[ChannelStreamTypes.Sound] = typeof(DynacolorPlaybackStream);
-                service.StreamTypes[ChannelStreamTypes.Match] = typeof(MideDor.DevCon.Melnonex.DVR.IO.DigitalInputs.DigitalInputsSubStream);
-                service.StreamTypes[ChannelStreamTypes.AlarmAndEvents] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
-                service.StreamTypes[ChannelStreamTypes.Ptz] = typeof(MelnonexAuxSubStream);
-                service.StreamTypes[ChannelStreamTypes.VideoMainArchive] = typeof(DynacolorLiveStream);
-                service.StreamTypes[ChannelStreamTypes.VideoMainLive] = typeof(DynacolorLiveStream);
+                service.StreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Melnonex.DVR.IO.DigitalInputs.DigitalInputsSubStream);
+                service.StreamTypes[ChannelStreamTypes.Event] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
+                service.StreamTypes[ChannelStreamTypes.InputSignals] = typeof(MelnonexAuxSubStream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(DynacolorLiveStream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(DynacolorLiveStream);
                 // Sub-stream 1 archive and live types are mapped only when exactly two sub-stream
                 // parameter sets are given; otherwise only the main stream is served.
                 if (subStreamParameters.Length == 2)
                 {
-                    service.StreamTypes[ChannelStreamTypes.VideoSub1Archive] = typeof(DynacolorLiveStream);
-                    service.StreamTypes[ChannelStreamTypes.VideoSub1Live] = typeof(DynacolorLiveStream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(DynacolorLiveStream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(DynacolorLiveStream);
                 }
                 return (service);
             }
@@ -82,11 +90,11 @@ public class MelnonexPlugin : IPlugin
         {
             DeviceTypeGuid = deviceTypeGuid,
             StreamFormat = VideoStreamFormats.RawRtp,
-            ConnectionType = NetworkConnectionTypes.TcpOnly
+            ConnectionType = NetworkConnectionTypes.Tcp
         };
         // Advertises sub-stream 1 even though the camera service maps it only when two sub-streams
         // are configured.
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMainArchive | ChannelStreamTypes.VideoSub1Archive | ChannelStreamTypes.VideoMainLive | ChannelStreamTypes.VideoSub1Live | ChannelStreamTypes.Ptz | ChannelStreamTypes.AlarmAndEvents | ChannelStreamTypes.Match | ChannelStreamTypes.Sound;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.Sound;
         var rawRtpStreamInfo = streamInfo;
         host.RegisterMediaStreamInfo(rawRtpStreamInfo);
     }
@@ -97,7 +105,7 @@ public class MelnonexPlugin : IPlugin
         // Two discovery paths are combined: the brand's own finder with a priority check, and
         // ONVIF discovery accepted only when the product name matches both "Melnonex" and "HCVR",
         // case-insensitively.
-        discoveryKit.AddTools(new MelnonexDeviceFinder(), new MelnonexPriorityVerificator(BelravioPriority.Melnonex_Dvr_4));
+        discoveryKit.AddTools(new MelnonexDeviceFinder(), new MelnonexPriorityVerificator(BelravioPriority.MelnonexDvr));
         discoveryKit.AddTools(
             new OnvifDeviceFinder(),
             new MelnonexRegexVerificator(
@@ -125,7 +133,7 @@ public class MelnonexPlugin : IPlugin
                     // than by product name.
                     return (new SingleFinderDiscoveryKit(
                         new MelnonexDeviceFinder(),
-                        new MelnonexDeviceVerificator(DeviceClassRegex, BelravioPriority.Melnonex_3),
+                        new MelnonexDeviceVerificator(DeviceClassRegex, BelravioPriority.MelnonexCam),
                         new NetworkCredential("admin", "admin")
                     ));
                 }
@@ -136,8 +144,8 @@ public class MelnonexPlugin : IPlugin
         devTypeInfo.Capabilities = (DevType_Capabilities)90133L;
         // Storage type is given as a raw enum value rather than a named member.
         devTypeInfo.StorageType = (DeviceStorageType)1;
-        devTypeInfo.ArchivePlaybackSpeeds = MelnonexPlaybackSettings.PlaybackSpeeds;
-        devTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { PortDescriptors.DefaultPort };
+        devTypeInfo.ArchivePlaybackSpeeds = MelnonexArchiveSubStream.SpeedSteps;
+        devTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
         devTypeInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, 640);
         devTypeInfo.GetCameraService =
             delegate (ConnectionParameters connectionParameters, SubStreamParameters[] subStreamParameters)
@@ -148,15 +156,15 @@ public class MelnonexPlugin : IPlugin
                     DigitalOutputs = new DynacolorDigitalOutputs(connectionParameters)
                 };
                 service.StreamTypes[ChannelStreamTypes.Sound] = typeof(MelnonexArchiveStream);
-                service.StreamTypes[ChannelStreamTypes.Match] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
-                service.StreamTypes[ChannelStreamTypes.AlarmAndEvents] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
-                service.StreamTypes[ChannelStreamTypes.Ptz] = typeof(MelnonexIoSubStream);
-                service.StreamTypes[ChannelStreamTypes.VideoMainArchive] = typeof(MelnonexMediaSubStream);
-                service.StreamTypes[ChannelStreamTypes.VideoMainLive] = typeof(MelnonexMediaSubStream);
+                service.StreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
+                service.StreamTypes[ChannelStreamTypes.Event] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
+                service.StreamTypes[ChannelStreamTypes.InputSignals] = typeof(MelnonexIoSubStream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MelnonexMediaSubStream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(MelnonexMediaSubStream);
                 if (subStreamParameters.Length == 2)
                 {
-                    service.StreamTypes[ChannelStreamTypes.VideoSub1Archive] = typeof(MelnonexMediaSubStream);
-                    service.StreamTypes[ChannelStreamTypes.VideoSub1Live] = typeof(MelnonexMediaSubStream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MelnonexMediaSubStream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MelnonexMediaSubStream);
                 }
                 return (service);
             }
@@ -167,14 +175,14 @@ public class MelnonexPlugin : IPlugin
         Gardalor.IpDevices.Registration.MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo();
         h264StreamInfo.DeviceTypeGuid = deviceTypeGuid;
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
-        h264StreamInfo.ConnectionType = NetworkConnectionTypes.TcpOnly;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMainArchive | ChannelStreamTypes.VideoSub1Archive | ChannelStreamTypes.VideoMainLive | ChannelStreamTypes.VideoSub1Live | ChannelStreamTypes.Ptz | ChannelStreamTypes.AlarmAndEvents | ChannelStreamTypes.Match | ChannelStreamTypes.Sound;
+        h264StreamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.Sound;
         host.RegisterMediaStreamInfo(h264StreamInfo);
         Gardalor.IpDevices.Registration.MediaStream_RegInfo rawRtpStreamInfo = new MediaStream_RegInfo();
         rawRtpStreamInfo.DeviceTypeGuid = deviceTypeGuid;
         rawRtpStreamInfo.StreamFormat = VideoStreamFormats.RawRtp;
-        rawRtpStreamInfo.ConnectionType = NetworkConnectionTypes.TcpOnly;
-        rawRtpStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoMainArchive | ChannelStreamTypes.VideoSub1Archive | ChannelStreamTypes.VideoMainLive | ChannelStreamTypes.VideoSub1Live | ChannelStreamTypes.Ptz | ChannelStreamTypes.AlarmAndEvents | ChannelStreamTypes.Match | ChannelStreamTypes.Sound;
+        rawRtpStreamInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+        rawRtpStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.Sound;
         host.RegisterMediaStreamInfo(rawRtpStreamInfo);
     }
 

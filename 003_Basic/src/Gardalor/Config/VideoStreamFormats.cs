@@ -55,5 +55,8 @@ namespace Gardalor.Config
         /// <summary>Field-interlaced JPEG pictures, told apart from plain JPEG (006 AxisDevicePlugin registers both, this one
         /// for the P series' extra stream only); nothing fixes its number.</summary>
         JPEG_field_interlaced,
+        /// <summary>The camera's RTP stream as it comes, whatever its codec (006 MelnonexPlugin registers it beside H.264 for its
+        /// two series); nothing fixes its number.</summary>
+        RawRtp,
     }
 }

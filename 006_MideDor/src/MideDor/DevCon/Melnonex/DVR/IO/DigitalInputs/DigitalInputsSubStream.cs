@@ -1,0 +1,17 @@
+using Gardalor.RealTimeFrameProviding;
+
+namespace MideDor.DevCon.Melnonex.DVR.IO.DigitalInputs
+{
+    /// <summary>
+    /// Written (part devPlug67; 006 MelnonexPlugin.cs maps it to the HCVI recorder's inputs, declared nowhere): the
+    /// Melnonex inputs stream built for the Melnonex clones (the alarm CGI of DynacolorAlarmClient, the client of the
+    /// plug-in's own outputs DynacolorDigitalOutputs).
+    /// </summary>
+    internal class DigitalInputsSubStream : MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream
+    {
+        public DigitalInputsSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+    }
+}
