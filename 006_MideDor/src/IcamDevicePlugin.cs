@@ -16,6 +16,7 @@ using Gardalor.IpDevices.NetworkPorts;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.OutputSoundCodecs;
+using iCam_S2_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 
 public class IcamDevicePlugin : IPlugin
 {
@@ -67,11 +68,11 @@ public class IcamDevicePlugin : IPlugin
 
         regInfo.DevTypeModelName = DeviceModels[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = (DevType_Capabilities)(DevType_Capabilities.PtzPanTilt
-            | DevType_Capabilities.HaveFisheye
-            | DevType_Capabilities.HaveSoundOutput
-            | DevType_Capabilities.HaveDigitalInputs
-            | DevType_Capabilities.HaveDigitalOutputs);
+        regInfo.Capabilities = (DevType_Capabilities)(DevType_Capabilities.Ptz
+            | DevType_Capabilities.None
+            | DevType_Capabilities.OutputSound
+            | DevType_Capabilities.DigitalInputs
+            | DevType_Capabilities.DigitalOutputs);
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { DataPortDescriptor };
         regInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(320);
 
@@ -83,15 +84,15 @@ public class IcamDevicePlugin : IPlugin
             var service = new CameraService(conParam, subParams);
 
             service.StreamClasses[ChannelStreamTypes.MotionDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamClasses[ChannelStreamTypes.TamperDetection] = typeof(iCam_S2_DetectionSubStream);
-            service.StreamClasses[ChannelStreamTypes.AudioDetection] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.Event] = typeof(iCam_S2_DetectionSubStream);
+            service.StreamClasses[ChannelStreamTypes.MdStream] = typeof(iCam_S2_DetectionSubStream);
             service.StreamClasses[ChannelStreamTypes.Primary] = typeof(StreamFrameProvider);
-            service.StreamClasses[ChannelStreamTypes.Substream1] = typeof(StreamFrameProvider);
+            service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(StreamFrameProvider);
 
             if (subParams.Length == 2)
             {
-                service.StreamClasses[ChannelStreamTypes.Substream2] = typeof(StreamFrameProvider);
-                service.StreamClasses[ChannelStreamTypes.Substream3] = typeof(StreamFrameProvider);
+                service.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(StreamFrameProvider);
+                service.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(StreamFrameProvider);
             }
 
             return service;
@@ -103,8 +104,8 @@ public class IcamDevicePlugin : IPlugin
         // Shares the device type's GUID, so this MJPEG-over-HTTP stream description attaches to
         // the type registered above.
         MediaStream_RegInfo streamInfo = new MediaStream_RegInfo { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.HTTP };
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Substream1 | ChannelStreamTypes.Substream2
-                                | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AudioDetection | ChannelStreamTypes.TamperDetection;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream
+                                | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event;
         
         host.RegisterMediaStreamInfo(streamInfo);
 
@@ -116,7 +117,7 @@ public class IcamDevicePlugin : IPlugin
     /// Static readonly, so every registration lists the same passive TCP descriptor, carrying 34567
     /// and DataReceivePort (555).
     /// </summary>
-    public static readonly ExternalNetworkPortDescriptor DataPortDescriptor = new ExternalNetworkPortDescriptor(34567, DataReceivePort, "WapaDataPortName", "WapaDataPortComment", NetworkPortType.PassiveTcp, System.Net.Sockets.ProtocolType.Tcp);
+    public static readonly ExternalNetworkPortDescriptor DataPortDescriptor = new ExternalNetworkPortDescriptor(34567, DataReceivePort, "WapaDataPortName", "WapaDataPortComment", NetworkPortType.ListenTcp, System.Net.Sockets.ProtocolType.Tcp);
 
 
     /// <summary>
