@@ -39,6 +39,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // Berger's (006 BergerPlugin.cs) flag for its ONVIF verificator, whose regexes are matched in the device's vendor data; nothing reads it.
     Vendor = 512,
     // Melnonex's (006 MelnonexPlugin.cs) flag for its HCVI-Series ONVIF verificator: the second regex is matched in the product name; nothing reads it.
-    CheckProductName = 1024
+    CheckProductName = 1024,
+    // iCAM's (006 IcamDevicePlugin.cs) flag for its ONVIF verificator: the first found device that matches is taken; nothing reads it.
+    FindFirst = 2048
   }
 }
