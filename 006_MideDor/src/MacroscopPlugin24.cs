@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
-using Detection = MideDor.DevCon.Brinevan.Detection;
 using IO = MideDor.DevCon.Brinevan.IO;
 public class MacroscopPlugin24 : IPlugin
 {
@@ -29,21 +28,21 @@ public class MacroscopPlugin24 : IPlugin
         DevType_RegInfo c = new DevType_RegInfo { DeviceTypeGuid = new Guid(AbrGuid) };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.SupportsFrameMetadata | DevType_Capabilities.SupportsCameraStateMonitoring | DevType_Capabilities.SupportsSoundInput | DevType_Capabilities.SupportsSubStreams | DevType_Capabilities.SupportsSnapshots | DevType_Capabilities.UsesExternalNetworkPorts;
+        c.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Audio | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.HasNormalJpgStream | DevType_Capabilities.ExternalNetworkPorts;
         c.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(MjpegStreamProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegCameraSource);
             // The same provider type serves both video and audio input for this model.
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioIn] = typeof(MjpegStreamProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(MjpegCameraSource);
             // Substream providers are added only when exactly two stream parameter sets are
             // passed; with one set, or any other count, only the main stream and its audio get
             // providers.
             if (subParams.Length == 2)
             {
-				cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream] = typeof(MjpegStreamProvider);
-                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream] = typeof(MjpegStreamProvider);
+				cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraSource);
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegCameraSource);
 			}
             return cameraService;
         };
@@ -54,9 +53,9 @@ public class MacroscopPlugin24 : IPlugin
         {
             DeviceTypeGuid = c.DeviceTypeGuid,
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.HttpGet,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities = {
-                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream)
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream)
             }
         };
         MediaStream_RegInfo streamInfo = value;
@@ -75,17 +74,17 @@ public class MacroscopPlugin24 : IPlugin
         {
             return new OnvifDiscoveryKit(new Regex("НОЕМ", RegexOptions.IgnoreCase), new Regex("Device_61", RegexOptions.IgnoreCase), new System.Net.NetworkCredential("admin", "admin"), Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.None);
         };
-        c.Capabilities = DevType_Capabilities.SupportsBuiltInDetectors | DevType_Capabilities.SupportsCameraStateMonitoring;
+        c.Capabilities = DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection;
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
             // The sensor stream is always present; only the JPEG substream depends on the number
             // of stream parameter sets.
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sensors] = typeof(Detection.Brinevan_DetectionSubStream);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(VideoFormatStreamProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
             if (subParams.Length == 2)
             {
-                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream] = typeof(VideoFormatStreamProvider);
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
             }
             return cameraService;
         };
@@ -98,7 +97,7 @@ public class MacroscopPlugin24 : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.MxPEG,
             ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities = {
-                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
         MediaStream_RegInfo streamInfo = value;
@@ -109,7 +108,7 @@ public class MacroscopPlugin24 : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities = {
-                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
         MediaStream_RegInfo streamInfo2 = value2;
@@ -120,7 +119,7 @@ public class MacroscopPlugin24 : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities = {
-                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
         MediaStream_RegInfo streamInfo3 = value3;
@@ -135,24 +134,24 @@ public class MacroscopPlugin24 : IPlugin
         c.DevTypeBrandName = BrandName;
         // The sound output codec is built with 0x1F40 (8000) and 1280 as its arguments.
         c.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(0x1F40, 1280);
-        c.Capabilities = (DevType_Capabilities.SupportsBuiltInDetectors | DevType_Capabilities.SupportsCameraStateMonitoring | DevType_Capabilities.SupportsSoundOutput);
+        c.Capabilities = (DevType_Capabilities.MotionDetection | DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.OutputSound);
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService cameraService = new CameraService(conParam, subParams);
             // A new alarm source is created for each camera service from that camera's connection
             // parameters.
             cameraService.AlarmSource = new DigitalOutputController5(conParam);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Sensors] = typeof(Detection.Brinevan_DetectionSubStream);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AlarmStates] = typeof(IO.Brinevan_AlarmSubStream);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioOut] = typeof(VdgFrameProvider);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioIn] = typeof(AudioStreamProvider5);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(IO.Brinevan_AlarmSubStream);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(VdgFrameProvider);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
 			// Main and sub audio input share one provider type and are mapped even when no video
 			// substream is configured.
-			cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream] = typeof(AudioStreamProvider5);
-            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegStream] = typeof(VideoFormatStreamProvider);
+			cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
+            cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
             if (subParams.Length == 2)
             {
-                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream] = typeof(VideoFormatStreamProvider);
+                cameraService.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
             }
             return cameraService;
         };
@@ -162,9 +161,9 @@ public class MacroscopPlugin24 : IPlugin
         {
             DeviceTypeGuid = new Guid(Abc2xxGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.HttpGet,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities = {
-                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.AlarmStates | Gardalor.IpDevices.ChannelStreamTypes.AudioOut | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.AudioDirect | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
         MediaStream_RegInfo streamInfo = value;
@@ -173,9 +172,9 @@ public class MacroscopPlugin24 : IPlugin
         {
             DeviceTypeGuid = new Guid(Abc2xxGuid),
             StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
-            ConnectionType = NetworkConnectionTypes.HttpGet,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities = {
-                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Sensors | Gardalor.IpDevices.ChannelStreamTypes.AlarmStates | Gardalor.IpDevices.ChannelStreamTypes.AudioOut | Gardalor.IpDevices.ChannelStreamTypes.AudioIn | Gardalor.IpDevices.ChannelStreamTypes.AudioInSubStream | Gardalor.IpDevices.ChannelStreamTypes.JpegStream | Gardalor.IpDevices.ChannelStreamTypes.JpegSubStream)
+                SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.AudioDirect | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
             }
         };
         MediaStream_RegInfo streamInfo2 = value2;
