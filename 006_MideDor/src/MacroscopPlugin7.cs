@@ -16,6 +16,13 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.IO;
 using MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection;
 using MideDor.DevCon.Beward.Models.BD_Series.IO;
+// Joined (per-file aliases): the S5 type's outputs, stream and talk-back are those the other version of this plug-in
+// (VerintDevicePlugin.cs) gives the same slots; the V3320 type's as LogipixPlugin (the same Beward BD drivers).
+using VivotekCamDevice = Gardalor.IpDevices.IO.VivotekDigitalIoController;
+using MideDor_Main = Gardalor.IpDevices.Cameras.VivotekRtpFramePlayer;
+using BewardSipStream = SipStream;
+using CameraConfigReader2 = CameraConfig;
+using Beward_BD_IO_SubStream = DigitalInputMonitor2;
 
 /// <summary>
 /// Верин
@@ -55,7 +62,7 @@ public class MacroscopPlugin7 : IPlugin
     /// Only the V3320 model lists this port; the S5 series exposes just the default port.
     /// </summary>
     public static ExternalNetworkPortDescriptor DetectionPortDescriptor =
-        new ExternalNetworkPortDescriptor(5656, 5656, "DetectionPortName", "DetectionPortComment", NetworkPortType.cameraEventPort, ProtocolType.Tcp);
+        new ExternalNetworkPortDescriptor(5656, 5656, "DetectionPortName", "DetectionPortComment", NetworkPortType.Detection, ProtocolType.Tcp);
 
     #endregion
 
@@ -132,7 +139,7 @@ public class MacroscopPlugin7 : IPlugin
                 // digits, e.g. "S5120".
                 kit.AddTools(
                     new UpnpFinder(),
-                    new SimpleDeviceVerificator(
+                    new RegexVerificator(
                         new System.Text.RegularExpressions.Regex(CAMERA_NAME, System.Text.RegularExpressions.RegexOptions.IgnoreCase),
                         new System.Text.RegularExpressions.Regex(@"S5\d{3}", System.Text.RegularExpressions.RegexOptions.IgnoreCase),
                         RegexVerificationFlags.ModelName));
@@ -149,7 +156,7 @@ public class MacroscopPlugin7 : IPlugin
         // this model's key.
         dtr.DevTypeModelName = ModelNamesByGuid[dtr.DeviceTypeGuid];
         dtr.DevTypeBrandName = CAMERA_NAME;
-        dtr.Capabilities = DevType_Capabilities.OutputG711 | DevType_Capabilities.InputSubStreamShape | DevType_Capabilities.CanPlayMovieClips;
+        dtr.Capabilities = DevType_Capabilities.OutputSound | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.Archive;
 
         // Fixed G.711 u-law output at 8000 Hz with 640 as the second value; the V3320 model
         // instead asks the camera for its codec.
@@ -169,19 +176,19 @@ public class MacroscopPlugin7 : IPlugin
 
             // The I/O, sound output and detection stream types are kept apart from the video and
             // audio stream class.
-            camera.StreamClasses[ChannelStreamTypes.io] = typeof(VivotekCamIOSubStream);
+            camera.StreamClasses[ChannelStreamTypes.IO] = typeof(VivotekCamIOSubStream);
 
-            camera.StreamClasses[ChannelStreamTypes.AudioOutput] = typeof(SipStream);
-            camera.StreamClasses[ChannelStreamTypes.Detection] = typeof(MideDor_Main);
-            camera.StreamClasses[ChannelStreamTypes.Video_Main] = typeof(MideDor_Main);
-            camera.StreamClasses[ChannelStreamTypes.Audio_Main] = typeof(MideDor_Main);
+            camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(SipStream);
+            camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MideDor_Main);
+            camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(MideDor_Main);
+            camera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(MideDor_Main);
 
             // Second video and audio are mapped only when exactly two substream parameter sets are
             // given; with one, only the main streams exist.
             if (subParams.Length == 2)
             {
-                camera.StreamClasses[ChannelStreamTypes.Video_Second] = typeof(MideDor_Main);
-                camera.StreamClasses[ChannelStreamTypes.Audio_Second] = typeof(MideDor_Main);
+                camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MideDor_Main);
+                camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(MideDor_Main);
             }
 
             return camera;
@@ -195,9 +202,9 @@ public class MacroscopPlugin7 : IPlugin
         {
             DeviceTypeGuid = new Guid(S5SeriesGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.RTSP_Multicast,
+            ConnectionType = NetworkConnectionTypes.RtspMulticast,
             Capabilities = {
-                SupportedStreamTypes = ChannelStreamTypes.Video_Main | ChannelStreamTypes.Video_Second | ChannelStreamTypes.Audio_Main | ChannelStreamTypes.Audio_Second | ChannelStreamTypes.AudioOutput | ChannelStreamTypes.Detection | ChannelStreamTypes.io,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2] },
         });
 
@@ -205,9 +212,9 @@ public class MacroscopPlugin7 : IPlugin
         {
             DeviceTypeGuid = new Guid(S5SeriesGuid),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.RTSP_Multicast,
+            ConnectionType = NetworkConnectionTypes.RtspMulticast,
             Capabilities = {
-                SupportedStreamTypes = ChannelStreamTypes.Video_Main | ChannelStreamTypes.Video_Second | ChannelStreamTypes.Audio_Main | ChannelStreamTypes.Audio_Second | ChannelStreamTypes.AudioOutput | ChannelStreamTypes.Detection | ChannelStreamTypes.io,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2] },
         });
 
@@ -215,8 +222,8 @@ public class MacroscopPlugin7 : IPlugin
         {
             DeviceTypeGuid = new Guid(S5SeriesGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.RTSP_Multicast,
-            Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Video_Main | ChannelStreamTypes.Video_Second | ChannelStreamTypes.Audio_Main | ChannelStreamTypes.Audio_Second | ChannelStreamTypes.AudioOutput | ChannelStreamTypes.Detection | ChannelStreamTypes.io,
+            ConnectionType = NetworkConnectionTypes.RtspMulticast,
+            Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                             SupportedExtraParameters = new DeviceParameters[2] },
         });
     }
@@ -237,7 +244,7 @@ public class MacroscopPlugin7 : IPlugin
                 // names such as "V3320FD-DN" pass.
                 kit.AddTools(
                     new UpnpFinder(),
-                    new SimpleDeviceVerificator(
+                    new RegexVerificator(
                         new System.Text.RegularExpressions.Regex(CAMERA_NAME, System.Text.RegularExpressions.RegexOptions.IgnoreCase),
                         new System.Text.RegularExpressions.Regex("V3320", System.Text.RegularExpressions.RegexOptions.IgnoreCase),
                         RegexVerificationFlags.ModelName));
@@ -252,12 +259,12 @@ public class MacroscopPlugin7 : IPlugin
         dtr.DevTypeModelName = ModelNamesByGuid[dtr.DeviceTypeGuid];
         dtr.DevTypeBrandName = CAMERA_NAME;
 
-        dtr.Capabilities = DevType_Capabilities.OutputG711 | DevType_Capabilities.InputSubStreamShape | DevType_Capabilities.CanPlayMovieClips;
+        dtr.Capabilities = DevType_Capabilities.OutputSound | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.Archive;
 
         // The output codec is read from the camera per connection, which is why the supported
         // codec below is the dynamic one.
         dtr.GetOutputSoundCodec = (conParam) =>
-            new CameraConfigReader2(conParam).GetOutputSoundCodec();
+            new CameraConfigReader2(conParam).GetAudioCodec();
 
         dtr.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
 
@@ -278,18 +285,18 @@ public class MacroscopPlugin7 : IPlugin
                 AlarmSource = new BewardDigitalIo(conParam)
             };
 
-            camera.StreamClasses[ChannelStreamTypes.io] = typeof(Beward_BD_IO_SubStream);
+            camera.StreamClasses[ChannelStreamTypes.IO] = typeof(Beward_BD_IO_SubStream);
 
-            camera.StreamClasses[ChannelStreamTypes.AudioOutput] = typeof(BewardSipStream);
-            camera.StreamClasses[ChannelStreamTypes.Detection] = typeof(Beward_BD_MotionDetection_SubStream);
+            camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(BewardSipStream);
+            camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Beward_BD_MotionDetection_SubStream);
 
-            camera.StreamClasses[ChannelStreamTypes.Video_Main] = typeof(RtspSubStream2);
-            camera.StreamClasses[ChannelStreamTypes.Audio_Main] = typeof(RtspSubStream2);
+            camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspSubStream2);
+            camera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(RtspSubStream2);
 
             if (subParams.Length == 2)
             {
-                camera.StreamClasses[ChannelStreamTypes.Video_Second] = typeof(RtspSubStream2);
-                camera.StreamClasses[ChannelStreamTypes.Audio_Second] = typeof(RtspSubStream2);
+                camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspSubStream2);
+                camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(RtspSubStream2);
             }
 
             return camera;
@@ -301,9 +308,9 @@ public class MacroscopPlugin7 : IPlugin
         {
             DeviceTypeGuid = new Guid(V3320SeriesGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.RTSP_Multicast,
+            ConnectionType = NetworkConnectionTypes.RtspMulticast,
             Capabilities = {
-                SupportedStreamTypes = ChannelStreamTypes.Video_Main | ChannelStreamTypes.Video_Second | ChannelStreamTypes.Audio_Main | ChannelStreamTypes.Audio_Second | ChannelStreamTypes.AudioOutput | ChannelStreamTypes.Detection | ChannelStreamTypes.io,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2] },
         });
 
@@ -311,9 +318,9 @@ public class MacroscopPlugin7 : IPlugin
         {
             DeviceTypeGuid = new Guid(V3320SeriesGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.RTSP_Multicast,
+            ConnectionType = NetworkConnectionTypes.RtspMulticast,
             Capabilities = {
-                SupportedStreamTypes = ChannelStreamTypes.Video_Main | ChannelStreamTypes.Video_Second | ChannelStreamTypes.Audio_Main | ChannelStreamTypes.Audio_Second | ChannelStreamTypes.AudioOutput | ChannelStreamTypes.Detection | ChannelStreamTypes.io,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2] },
         });
     }

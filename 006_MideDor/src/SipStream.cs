@@ -8,6 +8,8 @@ using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 using Basic.Queues;
+// The RTP header's sequence number and timestamp are written big-endian: 003's big-endian converter.
+using BufferCodec = NalLengthReader;
 
 /// <summary>
 /// Plays audio to the camera: a SIP call over UDP sets up the session, then PCMU frames are sent as
@@ -129,11 +131,11 @@ public class SipStream : CameraStreamBase
     protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
     {
         // Backlog set before the call setup below.
-        base.SetBacklogSize(80);
+        base.SetServerAndPort(80);
 
         InitParams();
 
-        udpListener = SocketFactory2.GetInputUdpClient(null, null, false, true, base.GetSocketSettings(), false);
+        udpListener = UdpClientFactory.Create(null, null, false, true, base.UsesIpv6, false);
         // Connecting the socket filters incoming datagrams to the camera's SIP port, so each
         // Receive below reads only camera replies.
         udpListener.Connect(ipAddress, sipPort);
@@ -142,12 +144,12 @@ public class SipStream : CameraStreamBase
         // Via and Contact headers.
         localPort = (udpListener.Client.LocalEndPoint as IPEndPoint).Port;
         byte[] code = Encoding.UTF8.GetBytes(string.Format(invite, serialNumber, ipAddress, sipPort, localPort));
-        UdpSender.SendBytes(udpListener, code, code.Length);
+        UdpClientExtensions.Send(udpListener, code, code.Length);
         // Receive blocks until the camera answers OPTIONS; the reply is discarded.
         udpListener.Receive(ref deviceEP);
 
         code = Encoding.UTF8.GetBytes(string.Format(invite2, serialNumber, ipAddress, sipPort, localAddress, localPort));
-        UdpSender.SendBytes(udpListener, code, code.Length);
+        UdpClientExtensions.Send(udpListener, code, code.Length);
         // First reply to INVITE is discarded; the next one is parsed for the To tag.
         udpListener.Receive(ref deviceEP);
 
@@ -159,13 +161,13 @@ public class SipStream : CameraStreamBase
         call = match.Groups["tag"].Value;
 
         code = Encoding.UTF8.GetBytes(string.Format(ack, serialNumber, ipAddress, sipPort, call, localAddress, localPort));
-        UdpSender.SendBytes(udpListener, code, code.Length);
+        UdpClientExtensions.Send(udpListener, code, code.Length);
 
         // Starts the 34-second keep-alive timer checked in PlaybackLoop.
         keepAliveTickCount = Environment.TickCount;
 
         // A separate socket carries RTP so audio never mixes with SIP traffic on the listener.
-        udpSender = SocketFactory2.GetInputUdpClient(null, null, false, false, base.GetSocketSettings(), false);
+        udpSender = UdpClientFactory.Create(null, null, false, false, base.UsesIpv6, false);
         udpSender.Connect(ipAddress, udpPort);
 
         // Drops frames queued before the call was set up.
@@ -197,7 +199,7 @@ public class SipStream : CameraStreamBase
             // reply before closing.
             byte[] code = Encoding.UTF8.GetBytes(string.Format(bye, serialNumber, ipAddress, sipPort, call, localAddress, localPort, seq));
 
-            UdpSender.SendBytes(udpListener, code, code.Length);
+            UdpClientExtensions.Send(udpListener, code, code.Length);
             udpListener.Receive(ref deviceEP);
             udpListener.Close();
             udpListener = null;
@@ -228,7 +230,7 @@ public class SipStream : CameraStreamBase
                 string number = RandomString();
 
                 byte[] code = Encoding.UTF8.GetBytes(string.Format(info, serialNumber, ipAddress, sipPort, call, localAddress, localPort, number, seq));
-                UdpSender.SendBytes(udpListener, code, code.Length);
+                UdpClientExtensions.Send(udpListener, code, code.Length);
                 udpListener.Receive(ref deviceEP);
 
                 code = udpListener.Receive(ref deviceEP);
@@ -245,7 +247,7 @@ public class SipStream : CameraStreamBase
                 string callID = match3.Groups["call"].Value;
 
                 code = Encoding.UTF8.GetBytes(string.Format(infoResponse, serialNumber, ipAddress, sipPort, call, branch, callID, localAddress, localPort, sequence));
-                UdpSender.SendBytes(udpListener, code, code.Length);
+                UdpClientExtensions.Send(udpListener, code, code.Length);
 
                 seq++;
             }
@@ -265,9 +267,9 @@ public class SipStream : CameraStreamBase
                 var audioPacket = ByteArrayJoiner.Concat2(rtpHeaderTemplate, rawSoundFrame.UndecodedRefData.Buffer);
                 // Pacing happens before the send so packets leave no faster than one per frame
                 // interval.
-                framePerfCounter.WaitTime();
+                framePerfCounter.WaitIfNeeded();
 
-                UdpSender.SendBytes(udpSender, audioPacket, audioPacket.Length);
+                UdpClientExtensions.Send(udpSender, audioPacket, audioPacket.Length);
 
                 // The short counter wraps past 32767, matching the 16-bit RTP sequence field.
                 soundCounter++;

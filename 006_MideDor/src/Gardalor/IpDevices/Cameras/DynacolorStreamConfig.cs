@@ -1,0 +1,16 @@
+namespace Gardalor.IpDevices.Cameras
+{
+    /// <summary>
+    /// The player the camera streams are made for, chosen by name before a stream starts (VivotekRtpFramePlayer selects
+    /// "RTPExPlayer"); nothing reads it back yet.
+    /// </summary>
+    public static class DynacolorStreamConfig
+    {
+        public static string PlayerName { get; private set; }
+
+        public static void SelectPlayer(string playerName)
+        {
+            PlayerName = playerName;
+        }
+    }
+}
