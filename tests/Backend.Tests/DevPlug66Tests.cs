@@ -72,5 +72,49 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The S5xxx type's inputs stream (VivotekCamIOSubStream, written) polls the camera's getdi.cgi and raises the
+        // "diN=V" inputs of its first answer, then only an input whose value changes in a later answer.
+        [Fact]
+        public void VerintInputsStreamRaisesTheInputTheCameraChanges()
+        {
+            var requests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => { lock (requests) return requests.Count < 2 ? "di0=0\r\ndi1=0\r\n" : "di0=0\r\ndi1=1\r\n"; }, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "verint-io", DevTypeId = S5, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (input != null)
+                        lock (events) events.Add(input);
+                };
+                cameraService.StartStream(ChannelStreamTypes.IO);
+                var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+                try
+                {
+                    Assert.IsType<MideDor.DevCon.Vivotek.Models.VivotekCam.IO.VivotekCamIOSubStream>(stream);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests));
+                    // The first answer reports both inputs (di0 as input 1); the later one only di1, which changed.
+                    lock (events) Assert.Equal("1=0,2=0,2=1", string.Join(",", events.Select(e => e.InputNumber + "=" + e.Level)));
+                    lock (requests) Assert.StartsWith("GET /cgi-bin/dido/getdi.cgi ", requests[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, stream);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
     }
 }
