@@ -16,8 +16,9 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.IO;
 using MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection;
 using MideDor.DevCon.Beward.Models.BD_Series.IO;
-// Joined (per-file aliases): the S5 type's outputs, stream and talk-back are those the other version of this plug-in
-// (VerintDevicePlugin.cs) gives the same slots; the V3320 type's as LogipixPlugin (the same Beward BD drivers).
+// Joined (per-file aliases): the S5 type's outputs and stream are those the other version of this plug-in
+// (VerintDevicePlugin.cs) gives the same slots; the V3320 type's talk-back is the S5 type's SIP one (no Beward talk-back
+// stands anywhere), its other drivers as LogipixPlugin's (the same Beward BD drivers).
 using VivotekCamDevice = Gardalor.IpDevices.IO.VivotekDigitalIoController;
 using MideDor_Main = Gardalor.IpDevices.Cameras.VivotekRtpFramePlayer;
 using BewardSipStream = SipStream;

@@ -6,11 +6,11 @@ namespace Gardalor.IpDevices.Cameras
     /// </summary>
     public static class DynacolorStreamConfig
     {
-        public static string PlayerName { get; private set; }
+        private static string _playerName;
 
         public static void SelectPlayer(string playerName)
         {
-            PlayerName = playerName;
+            _playerName = playerName;
         }
     }
 }
