@@ -41,6 +41,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // Melnonex's (006 MelnonexPlugin.cs) flag for its HCVI-Series ONVIF verificator: the second regex is matched in the product name; nothing reads it.
     CheckProductName = 1024,
     // iCAM's (006 IcamDevicePlugin.cs) flag for its ONVIF verificator: the first found device that matches is taken; nothing reads it.
-    FindFirst = 2048
+    FindFirst = 2048,
+    // The Verint plug-in's (006 MacroscopPlugin7.cs) flag for its UPnP regex verificator: the regexes are matched against the model name; nothing reads it.
+    ModelName = 4096
   }
 }
