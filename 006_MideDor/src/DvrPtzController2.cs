@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Gardalor.RealTimeFrameProviding;
+using PtzAction = Basic.Device.Ptz.Enums.PtzAction;
 
 /// <summary>
 /// PTZ control through ptz.cgi. Each start command stores its code so the matching stop command can
@@ -17,21 +18,21 @@ public class DvrPtzController2 : PtzControllerBase
 
     readonly static Dictionary<PtzAction, string> PtzActionCodes = new Dictionary<PtzAction, string>()
     {
-        { PtzAction.Left, "Left"},
-        { PtzAction.Right, "Right"},
-        { PtzAction.Up, "Up"},
-        { PtzAction.Down, "Down"},
-        { PtzAction.LeftUp, "LeftUp"},
-        { PtzAction.LeftDown, "LeftDown"},
-        { PtzAction.RightUp, "RightUp"},
-        { PtzAction.RightDown, "RightDown"},
-        { PtzAction.Zoom_teleup, "ZoomTele" },
-        { PtzAction.Zoom_wideup, "ZoomWide" },
-        { PtzAction.Focus_nearup, "FocusFar" },
-        { PtzAction.Focus_farup, "FocusNear" },
-        { PtzAction.AbsolutePos, "Position" },
-        { PtzAction.RelativePos, "Position" },
-        { PtzAction.GotoPreset, "GotoPreset" },
+        { PtzAction.MoveLeft, "Left"},
+        { PtzAction.MoveRight, "Right"},
+        { PtzAction.MoveUp, "Up"},
+        { PtzAction.MoveDown, "Down"},
+        { PtzAction.MoveLeftUp, "LeftUp"},
+        { PtzAction.MoveLeftDown, "LeftDown"},
+        { PtzAction.MoveRightUp, "RightUp"},
+        { PtzAction.MoveRightDown, "RightDown"},
+        { PtzAction.ZoomIn, "ZoomTele" },
+        { PtzAction.ZoomOut, "ZoomWide" },
+        { PtzAction.FocusFar, "FocusFar" },
+        { PtzAction.FocusNear, "FocusNear" },
+        { PtzAction.MoveTo, "Position" },
+        { PtzAction.AreaZoom, "Position" },
+        { PtzAction.CallPreset, "GotoPreset" },
     };
 
     /// <summary>
@@ -55,31 +56,31 @@ public class DvrPtzController2 : PtzControllerBase
     {
     }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.Left |
-            PanTiltDirection.LeftDown | PanTiltDirection.LeftUp | PanTiltDirection.Right |
-            PanTiltDirection.RightDown |  PanTiltDirection.RightUp | PanTiltDirection.Up | 
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Left |
+            PanTiltDirection.DownLeft | PanTiltDirection.UpLeft | PanTiltDirection.Right |
+            PanTiltDirection.DownRight |  PanTiltDirection.UpRight | PanTiltDirection.Up | 
             PanTiltDirection.Down;
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.MoveToSupports = true;
-        PtzCapabilities2.AreaZoomSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.MoveToSupports = true;
+        Capabilities.AreaZoomSupports = true;
         // Twenty presets are exposed.
-        InitializePresets(20);
+        InitPresetNames(20);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
     #region методы позиционирования поворотного механизма и управления пресетами
 
     public override void SetPresetPosition(int presetId)
     {
-        var action = PtzActionCodes[PtzAction.GotoPreset];
+        var action = PtzActionCodes[PtzAction.CallPreset];
         // Preset ids are zero-based on this side and one-based on the device.
         SendPtzCommand(action, true, presetId + 1);
     }
@@ -88,11 +89,11 @@ public class DvrPtzController2 : PtzControllerBase
 
     #region методы непрерывного движения поворотного механизма и камеры
 
-    protected override void StartContinuousMove(int horizontalSpeed, int verticalSpeed)
+    protected override void MoveContinuous(int horizontalSpeed, int verticalSpeed)
     {
-        int normalHorizontalSpeed = NormalizeSpeed(
+        int normalHorizontalSpeed = ScaleSpeed(
                                     horizontalSpeed, 1, 8, true);
-        int normalVerticalSpeed = NormalizeSpeed(
+        int normalVerticalSpeed = ScaleSpeed(
                                     verticalSpeed, 1, 8, true);
         // The action is stored before sending, so a later stop targets the same direction.
         _lastMoveAction = GetMoveAction(normalHorizontalSpeed, normalVerticalSpeed);
@@ -103,37 +104,37 @@ public class DvrPtzController2 : PtzControllerBase
         SendPtzCommand(_lastMoveAction, true, absHorizontalSpeed, absVerticalSpeed);  // Запуск движения
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
-        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
-        var action = PtzActionCodes[PtzAction.Zoom_teleup];
+        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.ZoomIn];
 
         SendPtzCommand(action, true, nSpeed);
         _lastZoomAction = action;
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
-        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
-        var action = PtzActionCodes[PtzAction.Zoom_wideup];
+        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.ZoomOut];
 
         SendPtzCommand(action, true, nSpeed);
         _lastZoomAction = action;
     }
 
-    protected override void FocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
-        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
-        var action = PtzActionCodes[PtzAction.Focus_nearup];
+        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.FocusFar];
 
         SendPtzCommand(action, true, nSpeed);
         _lastFocusAction = action;
     }
 
-    protected override void FocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
-        int nSpeed = NormalizeSpeed(speed, 1, 8, false);
-        var action = PtzActionCodes[PtzAction.Focus_farup];
+        int nSpeed = ScaleSpeed(speed, 1, 8, false);
+        var action = PtzActionCodes[PtzAction.FocusNear];
 
         SendPtzCommand(action, true, nSpeed);
         _lastFocusAction = action;
@@ -142,7 +143,7 @@ public class DvrPtzController2 : PtzControllerBase
     public override void MoveTo(Point point,
                                 Size targetProjection)
     {
-        var action = PtzActionCodes[PtzAction.AbsolutePos];
+        var action = PtzActionCodes[PtzAction.MoveTo];
         var norm = NormalizeCoordinates(point.X, point.Y,
                                                              targetProjection);
         SendPtzCommand(action, true, norm.X, norm.Y);
@@ -151,7 +152,7 @@ public class DvrPtzController2 : PtzControllerBase
     public override void ShowRect(Rectangle rect,
            Size targetProjection)
     {
-        var action = PtzActionCodes[PtzAction.RelativePos];
+        var action = PtzActionCodes[PtzAction.AreaZoom];
 
         int midX = rect.X + rect.Width / 2;
         int midY = rect.Y + rect.Height / 2;
@@ -162,19 +163,19 @@ public class DvrPtzController2 : PtzControllerBase
         SendPtzCommand(action, true, normCoord.X, normCoord.Y, zoom);
     }
 
-    protected override void StopContinuousMove()
+    protected override void ResetPanTilt()
     {
         // Stop reuses the last start code. If nothing was started, the code is null and the
         // request goes out with an empty code.
         SendPtzCommand(_lastMoveAction, false);
     }
 
-    protected override void StopZoom()
+    protected override void ResetZoom()
     {
         SendPtzCommand(_lastZoomAction, false);
     }
 
-    protected override void StopFocus()
+    protected override void ResetFocus()
     {
         SendPtzCommand(_lastFocusAction, false);
     }
@@ -219,36 +220,36 @@ public class DvrPtzController2 : PtzControllerBase
         PtzAction ptzAction;
         if (speedH > 0 && speedV > 0)
         {
-            ptzAction = PtzAction.RightUp;
+            ptzAction = PtzAction.MoveRightUp;
         }
         else if (speedH > 0 && speedV < 0)
         {
-            ptzAction = PtzAction.RightDown;
+            ptzAction = PtzAction.MoveRightDown;
         }
         else if (speedH < 0 && speedV > 0)
         {
-            ptzAction = PtzAction.LeftUp;
+            ptzAction = PtzAction.MoveLeftUp;
         }
         else if (speedH < 0 && speedV < 0)
         {
-            ptzAction = PtzAction.LeftDown;
+            ptzAction = PtzAction.MoveLeftDown;
         }
         else if (speedH > 0 && speedV == 0)
         {
-            ptzAction = PtzAction.Right;
+            ptzAction = PtzAction.MoveRight;
         }
         else if (speedH < 0 && speedV == 0)
         {
-            ptzAction = PtzAction.Left;
+            ptzAction = PtzAction.MoveLeft;
         }
         else if (speedH == 0 && speedV > 0)
         {
-            ptzAction = PtzAction.Up;
+            ptzAction = PtzAction.MoveUp;
         }
         else
         {
             // Zero on both axes also falls through to Down.
-            ptzAction = PtzAction.Down;
+            ptzAction = PtzAction.MoveDown;
         }
         string action = PtzActionCodes[ptzAction];
         return action;

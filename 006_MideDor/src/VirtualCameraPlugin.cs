@@ -5,6 +5,8 @@ using Gardalor.Config;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.UserManagement.Permissions;
+using ChannelStreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
+using LiveStreamHandler = RealMonitorSubStream;
 
 
 /// <summary>
@@ -81,7 +83,7 @@ public class VirtualCameraPlugin : IPlugin
             DeviceTypeGuid = devTypeGuid,
             DevTypeModelName = ModelNames[devTypeGuid],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.IsVirtCam | DevType_Capabilities.Ptz,
+            Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Ptz,
             ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
             {
                 NetworkPortCatalog.DefaultPortDescriptor
@@ -95,7 +97,7 @@ public class VirtualCameraPlugin : IPlugin
                     };
                 // Only the main stream is mapped, which matches the single stream type advertised
                 // for this device type below.
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_1_MainStream] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.Primary] =
                     typeof(LiveStreamHandler);
                 return cameraService;
             }
@@ -106,11 +108,11 @@ public class VirtualCameraPlugin : IPlugin
         {
             DeviceTypeGuid = devTypeGuid,
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.Lan | NetworkConnectionTypes.Wan,
+            ConnectionType = NetworkConnectionTypes.Both,
             Capabilities =
             {
                 SupportedStreamTypes
-                    = ChannelStreamTypes.Channel_1_MainStream
+                    = ChannelStreamTypes.Primary
             }
         };
 
@@ -124,13 +126,13 @@ public class VirtualCameraPlugin : IPlugin
             DeviceTypeGuid = new Guid(VirtCamDevTypeId),
             DevTypeModelName = ModelNames[new Guid(VirtCamDevTypeId)],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.IsVirtCam,
+            Capabilities = DevType_Capabilities.IsCamera,
             GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
             {
                 var cameraService = new CameraService(conParam, subParams);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_1_MainStream] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.Primary] =
                     typeof(MediaFrameStream);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Channel_3_MotionJpeg_MainStream] =
+                cameraService.SubStreamTypes[ChannelStreamTypes.Mjpeg] =
                     typeof(MediaFrameStream);
                 return cameraService;
             }
@@ -144,10 +146,10 @@ public class VirtualCameraPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(VirtCamDevTypeId),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.Lan,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
-            {SupportedStreamTypes = ChannelStreamTypes.Channel_1_MainStream |
-                                    ChannelStreamTypes.Channel_3_MotionJpeg_MainStream}
+            {SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                    ChannelStreamTypes.Mjpeg}
         };
 
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -156,10 +158,10 @@ public class VirtualCameraPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(VirtCamDevTypeId),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.Lan,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
-            {SupportedStreamTypes = ChannelStreamTypes.Channel_1_MainStream |
-                                    ChannelStreamTypes.Channel_3_MotionJpeg_MainStream}
+            {SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                    ChannelStreamTypes.Mjpeg}
         };
 
         host.RegisterMediaStreamInfo(mpeg4StreamInfo);
@@ -168,10 +170,10 @@ public class VirtualCameraPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(VirtCamDevTypeId),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.Lan,
+            ConnectionType = NetworkConnectionTypes.IP,
             Capabilities =
-            {SupportedStreamTypes = ChannelStreamTypes.Channel_1_MainStream |
-                                    ChannelStreamTypes.Channel_3_MotionJpeg_MainStream}
+            {SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                    ChannelStreamTypes.Mjpeg}
         };
 
         host.RegisterMediaStreamInfo(h264StreamInfo);
