@@ -21,6 +21,12 @@ using System.Text.RegularExpressions;
 using System.Net.Sockets;
 using Basic.Device.Discovery;
 using System.ServiceModel.Discovery;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using DiscoveryKit2 = OnvifDiscoveryKit;
+using H264FrameProvider = IpDevices.JassunJSI.H264FrameProvider;
+using Mpeg4FrameProvider = IpDevices.JassunJSI.Mpeg4FrameProvider;
+using JpegFrameProvider = JpegStream;
+using CameraApiClient = PtzController6;
 
 /// <summary>
 /// Plug-in entry point. It registers one camera type with the host, plus three HTTP stream formats
@@ -98,7 +104,7 @@ public class JvcPlugin: IPlugin {
 		regInfo.DevTypeBrandName= BrandName;
   		
 		//Определяем возможности устройства
-        regInfo.Capabilities=  0|DevType_Capabilities.AutoDetectionSupport|DevType_Capabilities.DeviceIdentSupport|DevType_Capabilities.EmbededSoundChannel;
+        regInfo.Capabilities=  0|DevType_Capabilities.Discovery|DevType_Capabilities.Discovery|DevType_Capabilities.Audio;
   		
   		//Если у этой модели есть другие новые серии
       	regInfo.DeviceAlternativeGuids= new Guid[]{new Guid("3FB2E7B9-66D0-48C9-A70C-ACD4A58FBA13") } ;
@@ -108,26 +114,26 @@ public class JvcPlugin: IPlugin {
 			// The first sub-stream always picks the major stream provider. A format other than
 			// JPEG, MPEG-4 or H.264 leaves that slot unset.
 			var created= new CameraServiceProvider(conParam, subParams);
-			created.ApiClient= new CameraApiClient(conParam.Address, conParam.Login, conParam.Password);
+			created.PtzController= new CameraApiClient(conParam.Address, conParam.Login, conParam.Password);
 
             // каждый сабстрим находим в списке зарегистрированных 
             if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg) {
-                created.StreamProviderTypes[ChannelStreamTypes.MajorStream] = typeof(JpegFrameProvider);
+                created.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(JpegFrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4) {
-                created.StreamProviderTypes[ChannelStreamTypes.MajorStream] = typeof(Mpeg4FrameProvider);
+                created.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4FrameProvider);
             } else if (subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                created.StreamProviderTypes[ChannelStreamTypes.MajorStream] = typeof(H264FrameProvider);
+                created.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264FrameProvider);
             }
             
             // Only exactly two sub-streams configure the extra stream. With one, the extra stream
             // gets no provider type.
             if (subParams.Length == 2) {
                 if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg) {
-                    created.StreamProviderTypes[ChannelStreamTypes.XtraStream] = typeof(JpegFrameProvider);
+                    created.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(JpegFrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    created.StreamProviderTypes[ChannelStreamTypes.XtraStream] = typeof(H264FrameProvider);
+                    created.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264FrameProvider);
                 } else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4) {
-                    created.StreamProviderTypes[ChannelStreamTypes.XtraStream] = typeof(Mpeg4FrameProvider);
+                    created.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4FrameProvider);
                 }
             }            
 			return created;
@@ -146,11 +152,11 @@ public class JvcPlugin: IPlugin {
   		streamInfo.DeviceTypeGuid= new Guid(DeviceTypeId);
 		
 	  	streamInfo.StreamFormat= VideoStreamFormats.Jpeg;
-	  	streamInfo.ConnectionType= NetworkConnectionTypes.HttpDirect;  		
+	  	streamInfo.ConnectionType= NetworkConnectionTypes.Http;  		
   		// Major and extra streams are both allowed, matching the XtraStream slot filled in
   		// GetCameraService.
-  		streamInfo.Capabilities.SupportedStreamTypes= ChannelStreamTypes.MajorStream | ChannelStreamTypes.XtraStream;
-        streamInfo.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.FrameRate_SetupGuid, DeviceParameters.FrameRate_SetupGuid };
+  		streamInfo.Capabilities.SupportedStreamTypes= ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
+        streamInfo.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.MacroscopMpeg4_FrameRate, DeviceParameters.MacroscopMpeg4_FrameRate };
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
         host.RegisterMediaStreamInfo(streamInfo);
@@ -160,8 +166,8 @@ public class JvcPlugin: IPlugin {
   		streamInfo.DeviceTypeGuid= new Guid(DeviceTypeId);
 		
 	  	streamInfo.StreamFormat= VideoStreamFormats.Mpeg4;
-	  	streamInfo.ConnectionType= NetworkConnectionTypes.HttpDirect;  		
-  		streamInfo.Capabilities.SupportedStreamTypes= ChannelStreamTypes.MajorStream | ChannelStreamTypes.XtraStream;
+	  	streamInfo.ConnectionType= NetworkConnectionTypes.Http;  		
+  		streamInfo.Capabilities.SupportedStreamTypes= ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         streamInfo.Capabilities.SupportedExtraParameters= new DeviceParameters[2];
   		streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
   		host.RegisterMediaStreamInfo(streamInfo);
@@ -171,8 +177,8 @@ public class JvcPlugin: IPlugin {
   		streamInfo.DeviceTypeGuid= new Guid(DeviceTypeId);
 		
 	  	streamInfo.StreamFormat= VideoStreamFormats.H264;
-	  	streamInfo.ConnectionType= NetworkConnectionTypes.HttpDirect;  		
-  		streamInfo.Capabilities.SupportedStreamTypes= ChannelStreamTypes.MajorStream | ChannelStreamTypes.XtraStream;
+	  	streamInfo.ConnectionType= NetworkConnectionTypes.Http;  		
+  		streamInfo.Capabilities.SupportedStreamTypes= ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
   		host.RegisterMediaStreamInfo(streamInfo);

@@ -9,6 +9,7 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Parsing.TransportLevel.Pattern;
+using ByteBufferReaderBaseSecondary = H264FrameBuilder;
 
 /// <summary>
 /// MJPEG provider. It first asks for the numbered stream for the channel and falls back to the
@@ -42,7 +43,7 @@ internal class JpegStream : CameraStreamBase
     {
         // The main stream requests jpeg(1) and every other stream type requests jpeg(2); for
         // example a second stream at 15 fps sends "encode=jpeg(2)&framerate=15".
-        if (subParams.StreamType == StreamTypes.SubjectAnalysis)
+        if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
         {
             if (subParams.IsUsingCamFrameRateSetting)
             {
@@ -74,7 +75,7 @@ internal class JpegStream : CameraStreamBase
     /// </summary>
     protected override bool OpenStream(CancellationToken ct)
     {
-        EstablishTcpConnection(80);
+        SetServerAndPort(80);
 
         if (Request(GetRequestMessage2()))
         {
@@ -92,8 +93,8 @@ internal class JpegStream : CameraStreamBase
     /// </summary>
     private bool Request(string req)
     {
-        this.TcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        this.TcpClient.Connect(ipAddress, securePort);
+        this.TcpClient = SocketFactory.CreateTcpClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
+        this.TcpClient.Connect(ipAddress, port);
 
         this.networkStream = this.TcpClient.GetStream();
 
@@ -101,21 +102,21 @@ internal class JpegStream : CameraStreamBase
 
         networkStream.Write(data, 0, data.Length);
 
-        var response = SocketCloser.GetHttpReplyFromStream(this.networkStream);
+        var response = TcpExtensions.ReadLine(this.networkStream);
 
         // An empty reply is logged as an invalid request, and a non-empty one is logged in full
         // along with the request.
         if (!Regex.IsMatch(response, "200\\s*OK"))
         {
-            Logger.Log("Запрос: " + req);
+            Logger.Warning("Запрос: " + req);
 
             if (string.IsNullOrEmpty(response))
             {
-                Logger.Log("Неверный запрос для получения видеопотока");
+                Logger.Warning("Неверный запрос для получения видеопотока");
             }
             else
             {
-                Logger.Log("Ответ на запрос: " + response);
+                Logger.Warning("Ответ на запрос: " + response);
             }
 
             return false;
@@ -142,19 +143,19 @@ internal class JpegStream : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken ct)
     {
         this.parser = new VideoStreamDecoder(memoryManager);
-        this.parser.FrameParsed += FrameParsed;
-        var reader = ServiceLocator.NewDeferredRefluentReader<ChunkReader3>(BaseReadCycle);
+        this.parser.FrameReceived += PushFrame;
+        var reader = frameAssembler.CreateParser<PatternParser2>(frameSource);
         while (!ct.IsCancellationRequested)
         {
             var dataChunk = reader.ReadChunk(ct);
-            this.parser.ParseData(dataChunk, true, jpegParser);
+            this.parser.Submit(dataChunk, true, jpegParser);
         }
     }
 
     protected override ParserParameters CreateRtpParser()
     {
-        return new PatternParser3(networkStream, MjpegFrameAssembler.StartMarker,
-            MjpegFrameAssembler.EndMarker, IncomingBorder.TillClose);
+        return new PatternParser3(networkStream, FrameKinds.JpegStartMarker,
+            FrameKinds.EndMarker, IncomingBorder.Both);
     }
 }
 
@@ -172,7 +173,7 @@ internal class StopByteDetector : ByteBufferReaderBaseSecondary
         _imageFinishedDelegate = imageFinishedDelegate;
     }
 
-    protected override bool MatchBytes(byte[] data, int startIdx, int endIdxExcl)
+    protected override bool ShouldProcessNal(byte[] data, int startIdx, int endIdxExcl)
     {
         if (data[startIdx] == 'f')
         {
