@@ -10,6 +10,15 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Bosch.Alarm.Detection;
 using MideDor.DevCon.Bosch.Alarm.DigitalInputs;
 using CameraBuiltInAnalystDescription = Gardalor.IpDevices.Registration.CameraBuiltInAnalystDescription;
+using DiscoveryKit2 = OnvifDiscoveryKit;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using BoschVideoStream = BoschRtspSubStream;
+using Cgipost_Ptz_ControlService = PtzController10;
+using CameraAnalystOne = AreaMonitoringAnalystDescription;
+using CameraAnalystTwo = LeftAndRemovedObjectsAnalystDescription;
+using CameraAnalystThree = LeftAndRemovedObjectsAnalystDescription;
+using CameraAnalystFour = CameraBuiltInObjectDetectionAnalystDescription;
+using CameraAnalystFive = FogDetectionAnalystDescription;
 
 public class BoschPlugin : IPlugin
 {
@@ -83,8 +92,8 @@ public class BoschPlugin : IPlugin
         quantumDevType.DevTypeModelName = modelNames[quantumDevType.DeviceTypeGuid];
         quantumDevType.DevTypeBrandName = BrandName;
         quantumDevType.DeviceAlternativeGuids = new Guid[] { Guid.Parse(AlternativeDeviceTypeGuid) };
-        quantumDevType.Capabilities = DevType_Capabilities.TimedFramesExternalProvider | DevType_Capabilities.Ptz | DevType_Capabilities.CommonConfiguration | DevType_Capabilities.Alarm;
-        quantumDevType.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortDescriptors.BoschPort };
+        quantumDevType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DigitalOutputs;
+        quantumDevType.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
         var behavDetect = new CameraAnalystOne();
         var abandonedObjectDetect = new CameraAnalystTwo();
@@ -96,21 +105,21 @@ public class BoschPlugin : IPlugin
         quantumDevType.GetCameraService = (connectionParameters, subStreamParameterses) => {
                                               var service = new CameraServiceProvider(connectionParameters, subStreamParameterses)
                                               {
-                                                  AlarmService = new BoschAlarmOutputs(connectionParameters),
+                                                  AlarmSource = new BoschAlarmOutputs(connectionParameters),
                                                   PtzService = new Cgipost_Ptz_ControlService(connectionParameters)
                                               };
-                                              service.SupportedSubStreamsTypes[ChannelStreamTypes.MetaDataDetection] = typeof (Bosch_DetectionSubStream);
-                                              service.SupportedSubStreamsTypes[ChannelStreamTypes.MetaDataDigitalInputs] = typeof (Bosch_DigitalInputSubStream);
-                                              service.SupportedSubStreamsTypes[ChannelStreamTypes.Primary] = typeof (BoschVideoStream);
-                                              service.SupportedSubStreamsTypes[ChannelStreamTypes.VideoHq] = typeof (BoschVideoStream);
+                                              service.StreamClasses[ChannelStreamTypes.MdStream] = typeof (Bosch_DetectionSubStream);
+                                              service.StreamClasses[ChannelStreamTypes.IO] = typeof (Bosch_DigitalInputSubStream);
+                                              service.StreamClasses[ChannelStreamTypes.Primary] = typeof (BoschVideoStream);
+                                              service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof (BoschVideoStream);
                                               // The two extra video sub-streams are offered only
                                               // when exactly two sub-stream parameter sets are
                                               // passed. Any other count leaves just the main and
                                               // HQ video plus the two metadata streams.
                                               if (subStreamParameterses.Length == 2)
                                                {
-                                                 service.SupportedSubStreamsTypes[ChannelStreamTypes.VideoMs1] = typeof (BoschVideoStream);
-                                                 service.SupportedSubStreamsTypes[ChannelStreamTypes.VideoMs2] = typeof (BoschVideoStream);
+                                                 service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof (BoschVideoStream);
+                                                 service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof (BoschVideoStream);
                                                }
 
                                               return service;
@@ -119,6 +128,6 @@ public class BoschPlugin : IPlugin
         host.RegisterDevType(quantumDevType);
         // This registration always lists Ms1 and Ms2. Whether a given connection accepts them is
         // decided by the sub-stream check in GetCameraService.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuid), new []{ VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MP4 }, NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Multicast, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.VideoHq | ChannelStreamTypes.VideoMs1 | ChannelStreamTypes.VideoMs2 | ChannelStreamTypes.MetaDataDetection | ChannelStreamTypes.MetaDataDigitalInputs });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid(DeviceTypeGuid), new []{ VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MP4 }, NetworkConnectionTypes.Tcp | NetworkConnectionTypes.RtspMulticast, new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO });
     }
 }

@@ -19,24 +19,24 @@ class PtzController10 : PtzControllerBase
 	{
 	}
 
-	public override void ConfigureCapabilities()
+	public override void Reinitialization()
 	{
-		base.InitTimeout(30);
+		base.InitPresetNames(30);
 
 		_OpcodePan = new PtzMoveCommand();
 		_OpcodeFocus = new FocusCommand();
 		_PosPreset = new PresetStorePacket();
 		_GotoPreset = new PresetRecallPacket();
 
-		PtzCapabilities2.ZoomSupports = true;
-		PtzCapabilities2.ContiniousZoomSupports = true;
-		PtzCapabilities2.ManualFocusSupports = true;
-		PtzCapabilities2.ContiniousFocusSupports = true;
+		Capabilities.ZoomSupports = true;
+		Capabilities.ContiniousZoomSupports = true;
+		Capabilities.ManualFocusSupports = true;
+		Capabilities.ContiniousFocusSupports = true;
 	}
 
 	public override string[] GetPresetsNames()
 	{
-		return Presets;
+		return PresetNames;
 	}
 
 	public override void SetPresetPosition(int preset)
@@ -55,13 +55,13 @@ class PtzController10 : PtzControllerBase
 		}
 	}
 
-	protected override void StopMovement()
+	protected override void ResetPanTilt()
 	{
 		_OpcodePan.ResetPanTilt();
 		_ = SendCommandGetPayload(_OpcodePan);
 	}
 
-	protected override void StopZoom()
+	protected override void ResetZoom()
 	{
 		// Pan/tilt and zoom share one packet, so clearing zoom resends the current pan and tilt
 		// bytes, and any running pan or tilt keeps going.
@@ -69,42 +69,42 @@ class PtzController10 : PtzControllerBase
 		_ = SendCommandGetPayload(_OpcodePan);
 	}
 
-	protected override void StopFocus()
+	protected override void ResetFocus()
 	{
 		_OpcodeFocus.ResetFocus();
 		_ = SendCommandGetPayload(_OpcodeFocus);
 	}
 
-	protected override void MovePanTilt(int panSpeed, int tiltSpeed)
+	protected override void MoveContinuous(int panSpeed, int tiltSpeed)
 	{
 		_OpcodePan.SetPanTilt(panSpeed, tiltSpeed);
 		_ = SendCommandGetPayload(_OpcodePan);
 	}
 
-	protected override void ZoomIn(int speed)
+	protected override void ZoomInContinuous(int speed)
 	{
-		_OpcodePan.SetZoom(PtzAction.StarZoomIn, speed);
+		_OpcodePan.SetZoom(PtzAction.ZoomIn, speed);
 		_ = SendCommandGetPayload(_OpcodePan);
 	}
 
-	protected override void ZoomOut(int speed)
+	protected override void ZoomOutContinuous(int speed)
 	{
-		_OpcodePan.SetZoom(PtzAction.StarZoomOut, speed);
+		_OpcodePan.SetZoom(PtzAction.ZoomOut, speed);
 		_ = SendCommandGetPayload(_OpcodePan);
 	}
 
-	protected override void FocusNear(int speed)
+	protected override void FocusNearContinuous(int speed)
 	{
 		// The near and far bits are OR-ed into the focus state and never cleared here, so a later
 		// Far after a Near sends both bits until StopFocus resets them. The speed argument is not
 		// used.
-		_OpcodeFocus.ApplyFocusAction(PtzAction.StarFocusNear);
+		_OpcodeFocus.ApplyFocusAction(PtzAction.FocusNear);
 		_ = SendCommandGetPayload(_OpcodeFocus);
 	}
 
-	protected override void FocusFar(int speed)
+	protected override void FocusFarContinuous(int speed)
 	{
-		_OpcodeFocus.ApplyFocusAction(PtzAction.StarFocusFar);
+		_OpcodeFocus.ApplyFocusAction(PtzAction.FocusFar);
 		_ = SendCommandGetPayload(_OpcodeFocus);
 	}
 
@@ -112,7 +112,7 @@ class PtzController10 : PtzControllerBase
 	{
 		// Every packet goes out as a write of octets through CONF_BICOM_COMMAND, and its ToString
 		// text is the payload.
-		var command = RcpCommandHelper.BuildRequest<RcpPacket>(Bosch_RCP_Commands.CONF_BICOM_COMMAND,
+		var command = RcpCommandHelper.CreateRcpString<RcpPacket>(Bosch_RCP_Commands.CONF_BICOM_COMMAND,
 			Bosch_RCP_PayloadType.P_OCTET, Bosch_RCP_Direction.WRITE, 1, packet);
 		return command;
 	}
@@ -120,7 +120,7 @@ class PtzController10 : PtzControllerBase
 	private string SendCommandGetPayload(RcpPacket packet)
 	{
 		var command = BuildCommand(packet);
-		var response = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, command);
+		var response = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, command);
 		return response;
 	}
 }
@@ -221,11 +221,11 @@ internal class FocusCommand : RcpPacket
 	{
 		switch (action)
 		{
-			case PtzAction.StarFocusNear:
-				_focusState = (byte)BitHelper.SetBit(_focusState, 1);
+			case PtzAction.FocusNear:
+				_focusState = (byte)BitOperations.SetBit(_focusState, 1);
 				return;
-			case PtzAction.StarFocusFar:
-				_focusState = (byte)BitHelper.SetBit(_focusState, 0);
+			case PtzAction.FocusFar:
+				_focusState = (byte)BitOperations.SetBit(_focusState, 0);
 				return;
 			default:
 				throw new NotSupportedException(string.Format("Bosch: неизвестная команда Focus: {0}", action));
@@ -263,7 +263,7 @@ internal class PtzMoveCommand : RcpPacket
 
 	public void SetPanTilt(int panSpeed, int tiltSpeed)
 	{
-		var direction = PtzDirectionResolver2.GetDirection(panSpeed, tiltSpeed);
+		var direction = PtzCommandHelper.GetMoveDirection(panSpeed, tiltSpeed);
 		// Bit 7 of each speed byte sets the direction: 1 means right, up or zoom in.
 		var panDirection = direction.HasFlag(PtzMoveDirection.Right) ? 1 : 0;
 		var tiltDirection = direction.HasFlag(PtzMoveDirection.Up) ? 1 : 0;
@@ -280,10 +280,10 @@ internal class PtzMoveCommand : RcpPacket
 		int direction;
 		switch (action)
 		{
-			case PtzAction.StarZoomIn:
+			case PtzAction.ZoomIn:
 				direction = 1;
 				break;
-			case PtzAction.StarZoomOut:
+			case PtzAction.ZoomOut:
 				direction = 0;
 				break;
 			default:
@@ -309,14 +309,14 @@ internal class PtzMoveCommand : RcpPacket
 
 	private static byte ScaleSpeed(int speed, byte min, byte max)
 	{
-		var value = RangeMapper.Map(speed, 0d, 100d, min, max);
+		var value = RangeMapper2.ToTarget(speed, 0d, 100d, min, max);
 		return (byte)Math.Round(value);
 	}
 
 	private static byte BuildSpeedByte(int direction, byte speed)
 	{
 		byte result = 0;
-		result = (byte)BitHelper.WriteBit(result, 7, direction);
+		result = (byte)BitOperations.SetBits(result, 7, direction);
 		// The speed must stay below 0x80, or it would overwrite the direction bit.
 		result |= speed;
 		return result;

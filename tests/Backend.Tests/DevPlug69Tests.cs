@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part devPlug69, session 23): the Bosch plug-in (006 BoschPlugin.cs) loaded by the server's plug-in
+    // host; a channel of its type made through the registry as the server makes it, against stand-ins on 127.0.0.1
+    // (Dev5moTests' web camera, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port): its video
+    // (BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP).
+    [Collection("LogFacade.LogManager")]
+    public class DevPlug69Tests
+    {
+        private static readonly Guid Bosch = new Guid(BoschPlugin.DeviceTypeGuid);
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        private static ICameraServiceProvider Channel(TcpListener camera, int rtspPort)
+        {
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "bosch", DevTypeId = Bosch, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret", IsPTZ = true,
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            return PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+        }
+
+        [Fact]
+        public void ServersPluginHostRegistersTheBoschType()
+        {
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[Bosch];
+            Assert.Equal("Bosch CPP(3,4,5,6), CPP-ENC", type.DevTypeBrandName + " " + type.DevTypeModelName);
+        }
+
+        // The main stream: H.264 asked as h26x=4, instance 1, on the camera's RTSP port; its key frame handed on.
+        [Fact]
+        public void ChannelStreamsTheMainH264Instance()
+        {
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var camera = Dev5moTests.HttpCamera(path => "", new List<string>());
+            var cameraService = Channel(camera, ((IPEndPoint)rtsp.LocalEndpoint).Port);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<BoschRtspSubStream>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                rtsp.Stop();
+                camera.Stop();
+            }
+            lock (rtspRequests)
+                Assert.Contains("/?h26x=4&inst=1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // A continuous move right at half speed: one RCP write of the BiCom command whose payload is the pan/tilt packet,
+        // pan byte 0x88 (direction bit, speed 50 of 100 scaled to 8 of 15), tilt and zoom at rest.
+        [Fact]
+        public void PtzWritesThePanTiltPacketThroughRcp()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "<rcp><result><dec>0</dec></result></rcp>", requests);
+            try
+            {
+                var ptz = ((CameraStreamProvider)Channel(camera, 554)).GetPtzController();
+                Assert.IsType<PtzController10>(ptz);
+                ptz.Reinitialization();
+                ptz.ContiniousMove(50, 0);
+                lock (requests)
+                    Assert.StartsWith("GET /rcp.xml?command=0x09a5&type=P_OCTET&direction=WRITE&num=1&payload=0x800006011085880000 ", Assert.Single(requests));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
