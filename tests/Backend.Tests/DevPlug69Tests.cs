@@ -26,12 +26,12 @@ namespace Backend.Tests
         private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
 
-        private static ICameraServiceProvider Channel(TcpListener camera, int rtspPort)
+        private static ICameraServiceProvider Channel(TcpListener camera, int rtspPort, bool io = false)
         {
             var chDef = new SecChannel
             {
                 Id = Guid.NewGuid(), Name = "bosch", DevTypeId = Bosch, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
-                Login = "admin", Password = "secret", IsPTZ = true,
+                Login = "admin", Password = "secret", IsPTZ = true, IsIOProcessingOn = io,
                 ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } },
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
             };
@@ -72,6 +72,43 @@ namespace Backend.Tests
             }
             lock (rtspRequests)
                 Assert.Contains("/?h26x=4&inst=1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // The inputs stream counts the camera's inputs over RCP at its start, then reads each input's flag by its num (the
+        // camera's num n is the stream's input n-1, which the channel's event reports as input n again).
+        [Fact]
+        public void InputsStreamCountsTheInputsThenRaisesTheirStates()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => path.Contains("command=0x01db")
+                ? "<rcp><num>1</num><result><dec>2</dec></result></rcp>"
+                : "<rcp><num>" + path[path.Length - 1] + "</num><result><dec>" + (path.EndsWith("num=1") ? 1 : 0) + "</dec></result></rcp>", requests);
+            var cameraService = Channel(camera, 554, true);
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            cameraService.StartStream(ChannelStreamTypes.IO);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+            try
+            {
+                Assert.IsType<MideDor.DevCon.Bosch.Alarm.DigitalInputs.Bosch_DigitalInputSubStream>(stream);
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests));
+                lock (events)
+                    Assert.Equal(new[] { "1=1", "2=0" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x));
+                lock (requests)
+                    Assert.Equal(new[] { "GET /rcp.xml?command=0x01db&type=T_DWORD&direction=READ&num=1 ",
+                        "GET /rcp.xml?command=0x01c0&type=F_FLAG&direction=READ&num=1 ", "GET /rcp.xml?command=0x01c0&type=F_FLAG&direction=READ&num=2 " },
+                        requests.Take(3).Select(r => r.Substring(0, r.IndexOf("HTTP/", StringComparison.Ordinal))));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, stream);
+                camera.Stop();
+            }
         }
 
         // A continuous move right at half speed: one RCP write of the BiCom command whose payload is the pan/tilt packet,
