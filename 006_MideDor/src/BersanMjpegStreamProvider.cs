@@ -14,7 +14,7 @@ public class BersanMjpegStreamProvider : RtspFrameProvider {
   public BersanMjpegStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams) {
     _deviceClient = new BersanDeviceClient(conParams);
-    StreamOptions4.SetEnabled(true);
+    StreamOptions4.UseKeepAlive = true;
   }
 
   protected override int GetTcpPort() {
@@ -23,7 +23,7 @@ public class BersanMjpegStreamProvider : RtspFrameProvider {
 
   protected override string GetMediaPath() {
     // Stream type maps to the subtype in the URL, with 0 as the fallback index.
-    var streamIndex = StreamTypeMapper.GetStreamIndex(SubParams.StreamType, 0);
+    var streamIndex = StreamTypeExtensions.ApplyStreamOffset(SubParams.StreamType, 0);
     // The resolution is only queried for the main MJPEG stream; otherwise _resolution keeps its
     // earlier value.
     if (streamIndex == 0
@@ -34,10 +34,10 @@ public class BersanMjpegStreamProvider : RtspFrameProvider {
     return path;
   }
 
-  protected override void OnPrepareStream(System.Threading.CancellationToken cancellationToken) {
+  protected override void ConfigureChannelHandlers(System.Collections.Generic.IEnumerable<RtpChannelDescription> channels, SdpTrackParser sdp) {
     // The size is set on the buffer before the base prepares the stream, and only when a
     // resolution was read.
-    var buffer = RtspChannel.GetCurrentSession().GetBuffer() as ChunkBuffer;
+    var buffer = sdp.SetupState as JpegVideoCodec;
 
     if (buffer != null
         && _resolution != null) {
@@ -45,6 +45,6 @@ public class BersanMjpegStreamProvider : RtspFrameProvider {
       buffer.Width = _resolution.Width;
     }
 
-    base.OnPrepareStream(cancellationToken);
+    base.ConfigureChannelHandlers(channels, sdp);
   }
 }

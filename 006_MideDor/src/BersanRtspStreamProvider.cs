@@ -35,24 +35,24 @@ internal class BersanRtspStreamProvider : RtspFrameProvider {
   }
 
   protected override bool OpenStream(CancellationToken cancellationToken) {
-    SetDefaultHttpPort(80);
+    SetServerAndPort(80);
     // Main-stream path is set only for H264; other main-stream formats keep whatever auxiliaryText already
     // holds.
-    if (subParams.StreamType == StreamTypes.MainVideoStream && subParams.StreamFormat == VideoStreamFormats.H264)
+    if (subParams.StreamType == Gardalor.StreamTypes.Main && subParams.StreamFormat == VideoStreamFormats.H264)
       auxiliaryText = "/video1";
-    else if (subParams.StreamType == StreamTypes.SubVideoStream)
+    else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
       auxiliaryText = "/video1s";
     // Audio is requested by appending "+audio1" to the chosen video path.
     if (conParams.IsSoundOn)
       auxiliaryText += "+audio1";
 
     if (conParams.IsCamMDEnabled) {
-      _detectionHelper = new BSI_S530_DetectionHelper(conParams, new Action<Rect[]>(base.ProcessDetectionRegions), new Action(base.ResetDetection), true);
+      _detectionHelper = new BSI_S530_DetectionHelper(conParams, new Action<Rect[]>(base.OnMotionDetected), new Action(base.OnNoMotionDetected), true);
       _detectionHelper.Initialize();
     }
 
     if (conParams.IsIOProcessingOn)
-      _ioHelper = new BSI_S530_IOHelper(new Action<int, int>(base.ProcessAlarmInputSignal), 1);
+      _ioHelper = new BSI_S530_IOHelper(new Action<int, int>(base.OnInputSignalLevelChanged), 1);
 
     return base.OpenStream(cancellationToken);
   }
@@ -62,7 +62,7 @@ internal class BersanRtspStreamProvider : RtspFrameProvider {
     return port;
   }
 
-  protected override void OnDataReceived(ByteDataChunk chunk, bool isKeyFrame, double timestamp) {
+  protected override void OnMetadataData(ByteDataChunk chunk, bool isKeyFrame, double timestamp) {
     if (chunk == null)
       return;
     // Data chunks are parsed only when motion or IO events are wanted.
@@ -78,11 +78,11 @@ internal class BersanRtspStreamProvider : RtspFrameProvider {
       _ioHelper.ProcessAlarmInData(str);
   }
 
-  protected override void ReleaseResources() {
+  protected override void ClearSources() {
     if (_detectionHelper != null)
       _detectionHelper.FreeResources();
     if (_ioHelper != null)
       _ioHelper.FreeResources();
-    base.ReleaseResources();
+    base.ClearSources();
   }
 }

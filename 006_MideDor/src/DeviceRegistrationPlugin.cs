@@ -32,7 +32,7 @@ public class DeviceRegistrationPlugin : IPlugin
     static DeviceRegistrationPlugin()
     {
         // The same port number, 37777, is given as both the first and second argument.
-        MelnonexTcpPort = new ExternalNetworkPortDescriptor(37777, 37777, "MelnonexTcpPortName", "MelnonexTcpPortComment", NetworkPortType.Data, ProtocolType.Tcp);
+        MelnonexTcpPort = new ExternalNetworkPortDescriptor(37777, 37777, "MelnonexTcpPortName", "MelnonexTcpPortComment", NetworkPortType.Media, ProtocolType.Tcp);
 
         ModelNamesByGuid = new Dictionary<Guid, string>();
         // Dictionary.Add throws on a duplicate key, so every device type GUID must be distinct. An
@@ -77,8 +77,8 @@ public class DeviceRegistrationPlugin : IPlugin
         regInfo.DevTypeBrandName = BrandName;
         regInfo.Capabilities = DevType_Capabilities.Video
                                | DevType_Capabilities.Audio
-                               | DevType_Capabilities.Events
-                               | DevType_Capabilities.Detection;
+                               | DevType_Capabilities.EventStreamSupported
+                               | DevType_Capabilities.MotionDetection;
         // D110 exposes this extra TCP data port alongside the default port. S530 lists only the
         // default port.
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -91,7 +91,7 @@ public class DeviceRegistrationPlugin : IPlugin
         regInfo.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(Bersan_BDID110_DetectionSubStream);
+            service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(Bersan_BDID110_DetectionSubStream);
 
             // Each sub-stream maps to one video and one audio channel type, both served by the
             // MJPEG provider. A later sub-stream that maps to the same type overwrites the earlier
@@ -120,13 +120,13 @@ public class DeviceRegistrationPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                                        | ChannelStreamTypes.ExtraStream
-                                       | ChannelStreamTypes.MainAudio
-                                       | ChannelStreamTypes.AlternativeAudio
-                                       | ChannelStreamTypes.Events
-                                       | ChannelStreamTypes.ArchiveMainVideo
-                                       | ChannelStreamTypes.ArchiveAlternativeVideo
-                                       | ChannelStreamTypes.ArchiveMainAudio
-                                       | ChannelStreamTypes.ArchiveAlternativeAudio,
+                                       | ChannelStreamTypes.PrimarySecondary
+                                       | ChannelStreamTypes.ExtraArchiveStream
+                                       | ChannelStreamTypes.MdStream
+                                       | ChannelStreamTypes.PrimaryArchive
+                                       | ChannelStreamTypes.SecondaryArchive
+                                       | ChannelStreamTypes.PrimaryArchive
+                                       | ChannelStreamTypes.SecondaryArchive,
                 SupportedExtraParameters = new DeviceParameters[4],
                 SupportedDeviceParameters = new DeviceParameters[4]
             });
@@ -147,7 +147,7 @@ public class DeviceRegistrationPlugin : IPlugin
         regInfo.DevTypeBrandName = BrandName;
         regInfo.Capabilities = DevType_Capabilities.Video
                                | DevType_Capabilities.Audio
-                               | DevType_Capabilities.Events;
+                               | DevType_Capabilities.EventStreamSupported;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor
@@ -159,10 +159,10 @@ public class DeviceRegistrationPlugin : IPlugin
             {
                 AlarmSource = new CameraOutputSender(conParam)
             };
-            service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(MetadataSubStream);
+            service.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(MetadataSubStream);
             service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(BersanRtspStreamProvider);
-            service.StreamProviderTypes[ChannelStreamTypes.MainAudio] = typeof(BersanRtspStreamProvider);
-            service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BersanRtspStreamProvider);
+            service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(BersanRtspStreamProvider);
+            service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(BersanRtspStreamProvider);
 
             // Alternative video and audio providers are added only when exactly two sub-stream
             // parameter sets are passed. One set, or any other count, gives main streams, events
@@ -170,8 +170,8 @@ public class DeviceRegistrationPlugin : IPlugin
             if (subParams.Length == 2)
             {
                 service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(BersanRtspStreamProvider);
-                service.StreamProviderTypes[ChannelStreamTypes.AlternativeAudio] = typeof(BersanRtspStreamProvider);
-                service.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BersanRtspStreamProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(BersanRtspStreamProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(BersanRtspStreamProvider);
             }
 
             return service;
@@ -185,9 +185,9 @@ public class DeviceRegistrationPlugin : IPlugin
         mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
         mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream
-                                                      | ChannelStreamTypes.AlternativeAudio
-                                                      | ChannelStreamTypes.Events
-                                                      | ChannelStreamTypes.Metadata;
+                                                      | ChannelStreamTypes.ExtraArchiveStream
+                                                      | ChannelStreamTypes.MdStream
+                                                      | ChannelStreamTypes.Event;
         // These arrays have a fixed length of 2 and no elements are assigned, so every entry is
         // null.
         mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -200,10 +200,10 @@ public class DeviceRegistrationPlugin : IPlugin
         h264Info.ConnectionType = NetworkConnectionTypes.Tcp | NetworkConnectionTypes.Http;
         h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
                                                      | ChannelStreamTypes.ExtraStream
-                                                     | ChannelStreamTypes.MainAudio
-                                                     | ChannelStreamTypes.AlternativeAudio
-                                                     | ChannelStreamTypes.Events
-                                                     | ChannelStreamTypes.Metadata;
+                                                     | ChannelStreamTypes.PrimarySecondary
+                                                     | ChannelStreamTypes.ExtraArchiveStream
+                                                     | ChannelStreamTypes.MdStream
+                                                     | ChannelStreamTypes.Event;
         h264Info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264Info);

@@ -15,7 +15,8 @@ namespace Backend.Tests
     // Issues 24, 29-31 (part devPlug69, session 23): the Bosch plug-in (006 BoschPlugin.cs) loaded by the server's plug-in
     // host; a channel of its type made through the registry as the server makes it, against stand-ins on 127.0.0.1
     // (Dev5moTests' web camera, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port): its video
-    // (BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP).
+    // (BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP); the Bersan plug-in (006 DeviceRegistrationPlugin.cs)
+    // likewise, its BSI-S530 channel's video (BersanRtspStreamProvider).
     [Collection("LogFacade.LogManager")]
     public class DevPlug69Tests
     {
@@ -25,6 +26,8 @@ namespace Backend.Tests
 
         private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        private static readonly Guid BersanS530 = new Guid(DeviceRegistrationPlugin.S530DeviceTypeGuid);
 
         private static ICameraServiceProvider Channel(TcpListener camera, int rtspPort, bool io = false)
         {
@@ -131,6 +134,51 @@ namespace Backend.Tests
             {
                 camera.Stop();
             }
+        }
+
+        [Fact]
+        public void ServersPluginHostRegistersTheBersanTypes()
+        {
+            var types = PluginFactory.GetDeviceRegistry().DevTypes;
+            Assert.Equal("Bersan BSI-D110", types[new Guid(DeviceRegistrationPlugin.D110DeviceTypeGuid)].DevTypeBrandName + " " + types[new Guid(DeviceRegistrationPlugin.D110DeviceTypeGuid)].DevTypeModelName);
+            Assert.Equal("Bersan BSI-S530", types[BersanS530].DevTypeBrandName + " " + types[BersanS530].DevTypeModelName);
+        }
+
+        // The BSI-S530's main stream: its RTSP port read off the camera's network page (NET_RTSPPORT=), then its H.264
+        // path /video1 played there; its key frame handed on.
+        [Fact]
+        public void BersanS530ChannelStreamsVideo1OnThePortOfItsNetworkPage()
+        {
+            var rtspRequests = new List<string>();
+            var webRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var camera = Dev5moTests.HttpCamera(path => path.StartsWith("/httpapi/ReadParam?action=readpage&page=network") ? "NET_IPADDR=127.0.0.1\r\nNET_RTSPPORT=" + rtspPort + "\r\n" : "", webRequests);
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "bersan", DevTypeId = BersanS530, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<BersanRtspStreamProvider>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                rtsp.Stop();
+                camera.Stop();
+            }
+            lock (rtspRequests)
+                Assert.Contains(":" + rtspPort + "/video1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
         }
     }
 }
