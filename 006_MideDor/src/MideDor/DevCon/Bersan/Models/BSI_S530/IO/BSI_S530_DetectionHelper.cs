@@ -10,8 +10,8 @@ namespace MideDor.DevCon.Bersan.Models.BSI_S530.IO {
   /// VideoSource/MotionAlarm; its State value "true" (any case) is motion, as BSI_S530_IOHelper reads an input's state.
   /// </summary>
   internal class BSI_S530_DetectionHelper : DetectionBaseHelper<string, IAlarmArea> {
-    public BSI_S530_DetectionHelper(ConnectionParameters conParams, Action<Rect[]> processDetectionResults, Action processNoDetection, bool isAreaCheckOff)
-      : base(conParams, processDetectionResults, processNoDetection, isAreaCheckOff) {
+    public BSI_S530_DetectionHelper(ConnectionParameters conParams, Action<Rect[]> processDetectionResults, Action processNoDetection, bool isUsingAreasUpdating)
+      : base(conParams, processDetectionResults, processNoDetection, isUsingAreasUpdating) {
     }
 
     protected override bool? _ProcessDetectionData(IAlarmArea area, string rawDetectionData) {
