@@ -19,7 +19,7 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.Config;
-using Basic.Exceptions.Parsing;
+using DefaultDeviceVerificator = MatchingVerificator;
 
 public class EtroVisionPlugin : IPlugin
 {
@@ -48,9 +48,9 @@ public class EtroVisionPlugin : IPlugin
         regInfo.DevTypeBrandName = EtroVisionPlugin.BrandName;
 
         regInfo.Capabilities =
-              DevType_Capabilities.SupportsConnectButton
-            | DevType_Capabilities.SupportsAuthorization
-            | DevType_Capabilities.SupportsMediaStreamTransmit;
+              DevType_Capabilities.CheckMediaConnection
+            | DevType_Capabilities.Can_SetUserNameAndPass
+            | DevType_Capabilities.HasMediaStreams;
 
         // Port 1852 is listed because RtspSubStream3 connects on it for JPEG streams, and users
         // can remap it here.
@@ -63,7 +63,7 @@ public class EtroVisionPlugin : IPlugin
                     1852,
                     "RtspPortName",
                     "RtspPortComment",
-                    NetworkPortType.Recommended,
+                    NetworkPortType.Rtsp,
                     ProtocolType.Tcp
                 ),
                 NetworkPortCatalog.DefaultPortDescriptor
@@ -73,13 +73,13 @@ public class EtroVisionPlugin : IPlugin
             (conParam, subParams) =>
             {
                 var cmClass = new CameraService(conParam, subParams);
-                cmClass.StreamTypeMap[ChannelStreamTypes.FirstStream] =
+                cmClass.StreamTypeMap[ChannelStreamTypes.Primary] =
                 typeof(RtspSubStream3);
                 // The second stream is only mapped when two stream parameter sets are passed, so a
                 // single-set setup gets only the first stream.
                 if (subParams.Length == 2)
                 {
-                    cmClass.StreamTypeMap[ChannelStreamTypes.SecondStream] =
+                    cmClass.StreamTypeMap[ChannelStreamTypes.ExtraStream] =
                     typeof(RtspSubStream3);
                 }
                 return cmClass;
@@ -93,12 +93,12 @@ public class EtroVisionPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Ev6SeriesGuid),
             StreamFormat = VideoStreamFormats.JPEG,
-            ConnectionType = NetworkConnectionTypes.MulticastToCentral,
+            ConnectionType = NetworkConnectionTypes.Tcp,
         };
         // JPEG, H.264 and H.265 all declare the same first and second streams, matching the two
         // mapped stream types.
         jpegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.FirstStream | ChannelStreamTypes.SecondStream;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(jpegInfo);
 
         // H.264
@@ -106,10 +106,10 @@ public class EtroVisionPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Ev6SeriesGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.MulticastToCentral,
+            ConnectionType = NetworkConnectionTypes.Tcp,
         };
         h264Info.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.FirstStream | ChannelStreamTypes.SecondStream;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(h264Info);
 
         // H.265
@@ -117,10 +117,10 @@ public class EtroVisionPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Ev6SeriesGuid),
             StreamFormat = VideoStreamFormats.H265,
-            ConnectionType = NetworkConnectionTypes.MulticastToCentral,
+            ConnectionType = NetworkConnectionTypes.Tcp,
         };
         h265Info.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.FirstStream | ChannelStreamTypes.SecondStream;
+            ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(h265Info);
     }
 
@@ -212,12 +212,12 @@ public class EtroVisionPlugin : IPlugin
         regInfo.DevTypeBrandName = EtroVisionPlugin.BrandName;
 
         regInfo.Capabilities =
-              DevType_Capabilities.SupportsConnectButton
-            | DevType_Capabilities.SupportsAuthorization
-            | DevType_Capabilities.SupportsMediaStreamTransmit
-            | DevType_Capabilities.SupportsAuxProtocol
-            | DevType_Capabilities.SupportsDedicatedIOBoard
-            | DevType_Capabilities.SupportsOutputSound;
+              DevType_Capabilities.CheckMediaConnection
+            | DevType_Capabilities.Can_SetUserNameAndPass
+            | DevType_Capabilities.HasMediaStreams
+            | DevType_Capabilities.Ptz
+            | DevType_Capabilities.DigitalOutputs
+            | DevType_Capabilities.OutputSound;
 
         regInfo.ExternalNetworkPortDescriptors =
             new List<ExternalNetworkPortDescriptor>()
@@ -244,29 +244,29 @@ public class EtroVisionPlugin : IPlugin
                         new MotionEventSource(conParam),
                     ArchiveSourceProvider =
                         new AlarmEventSource(conParam),
-                    StreamInfo =
+                    CapabilitiesProvider =
                         new ProfileListProvider(conParam),
                 };
-                cmpClass.StreamTypeMap[ChannelStreamTypes.AudioStream] =
+                cmpClass.StreamTypeMap[ChannelStreamTypes.Event] =
                     typeof(ArchiveSubStream2);
-                cmpClass.StreamTypeMap[ChannelStreamTypes.AlarmStream] =
+                cmpClass.StreamTypeMap[ChannelStreamTypes.IO] =
                     typeof(MideDor.DevCon.EtroVision.Models.EV1180Series.IO.EtroVision_AlarmSubStream);
                 // The output audio stream maps to the same type as the alarm stream.
-                cmpClass.StreamTypeMap[ChannelStreamTypes.OutputAudioStream] =
+                cmpClass.StreamTypeMap[ChannelStreamTypes.AudioDirect] =
                     typeof(MideDor.DevCon.EtroVision.Models.EV1180Series.IO.EtroVision_AlarmSubStream);
-                cmpClass.StreamTypeMap[ChannelStreamTypes.FirstStream] =
+                cmpClass.StreamTypeMap[ChannelStreamTypes.Primary] =
                     typeof(LiveSubStream);
                 // The third stream reuses the live stream type of the first, and the fourth does
                 // the same for the second.
-                cmpClass.StreamTypeMap[ChannelStreamTypes.ThirdStream] =
+                cmpClass.StreamTypeMap[ChannelStreamTypes.PrimarySecondary] =
                     typeof(LiveSubStream);
                 // The second and fourth streams are added only when two stream parameter sets are
                 // passed.
                 if (subParams.Length == 2)
                 {
-                    cmpClass.StreamTypeMap[ChannelStreamTypes.SecondStream] =
+                    cmpClass.StreamTypeMap[ChannelStreamTypes.ExtraStream] =
                         typeof(LiveSubStream);
-                    cmpClass.StreamTypeMap[ChannelStreamTypes.FourthStream] =
+                    cmpClass.StreamTypeMap[ChannelStreamTypes.ExtraArchiveStream] =
                         typeof(LiveSubStream);
                 }
                 return cmpClass;
@@ -280,24 +280,24 @@ public class EtroVisionPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(EvxxxxSeriesGuid),
             StreamFormat = VideoStreamFormats.JPEG,
-            ConnectionType = NetworkConnectionTypes.CentralToMulticast
+            ConnectionType = NetworkConnectionTypes.Rtsp
         };
         // Every format declares all seven stream types, so the available streams do not depend on
         // the chosen codec.
         jpegInfo.Capabilities.SupportedStreamTypes
-            = ChannelStreamTypes.FirstStream 
-            | ChannelStreamTypes.SecondStream 
-            | ChannelStreamTypes.ThirdStream 
-            | ChannelStreamTypes.FourthStream 
-            | ChannelStreamTypes.AlarmStream 
-            | ChannelStreamTypes.AudioStream 
-            | ChannelStreamTypes.OutputAudioStream;
+            = ChannelStreamTypes.Primary 
+            | ChannelStreamTypes.ExtraStream 
+            | ChannelStreamTypes.PrimarySecondary 
+            | ChannelStreamTypes.ExtraArchiveStream 
+            | ChannelStreamTypes.IO 
+            | ChannelStreamTypes.Event 
+            | ChannelStreamTypes.AudioDirect;
         // The same parameter appears twice in this array, so only one extra parameter is actually
         // exposed.
         jpegInfo.Capabilities.SupportedExtraParameters = new[]
             {
-                DeviceParameters.Acc_Gain,
-                DeviceParameters.Acc_Gain
+                DeviceParameters.Sound,
+                DeviceParameters.Sound
             };
         host.RegisterMediaStreamInfo(jpegInfo);
 
@@ -306,20 +306,20 @@ public class EtroVisionPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(EvxxxxSeriesGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.CentralToMulticast
+            ConnectionType = NetworkConnectionTypes.Rtsp
         };
         h264Info.Capabilities.SupportedStreamTypes
-            = ChannelStreamTypes.FirstStream
-            | ChannelStreamTypes.SecondStream
-            | ChannelStreamTypes.ThirdStream
-            | ChannelStreamTypes.FourthStream
-            | ChannelStreamTypes.AlarmStream
-            | ChannelStreamTypes.AudioStream
-            | ChannelStreamTypes.OutputAudioStream;
+            = ChannelStreamTypes.Primary
+            | ChannelStreamTypes.ExtraStream
+            | ChannelStreamTypes.PrimarySecondary
+            | ChannelStreamTypes.ExtraArchiveStream
+            | ChannelStreamTypes.IO
+            | ChannelStreamTypes.Event
+            | ChannelStreamTypes.AudioDirect;
         h264Info.Capabilities.SupportedExtraParameters = new[]
             {
-                DeviceParameters.Acc_Gain,
-                DeviceParameters.Acc_Gain
+                DeviceParameters.Sound,
+                DeviceParameters.Sound
             };
         host.RegisterMediaStreamInfo(h264Info);
 
@@ -328,20 +328,20 @@ public class EtroVisionPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(EvxxxxSeriesGuid),
             StreamFormat = VideoStreamFormats.H265,
-            ConnectionType = NetworkConnectionTypes.CentralToMulticast
+            ConnectionType = NetworkConnectionTypes.Rtsp
         };
         h265Info.Capabilities.SupportedStreamTypes
-            = ChannelStreamTypes.FirstStream
-            | ChannelStreamTypes.SecondStream
-            | ChannelStreamTypes.ThirdStream
-            | ChannelStreamTypes.FourthStream
-            | ChannelStreamTypes.AlarmStream
-            | ChannelStreamTypes.AudioStream
-            | ChannelStreamTypes.OutputAudioStream;
+            = ChannelStreamTypes.Primary
+            | ChannelStreamTypes.ExtraStream
+            | ChannelStreamTypes.PrimarySecondary
+            | ChannelStreamTypes.ExtraArchiveStream
+            | ChannelStreamTypes.IO
+            | ChannelStreamTypes.Event
+            | ChannelStreamTypes.AudioDirect;
         h265Info.Capabilities.SupportedExtraParameters = new[]
             {
-                DeviceParameters.Acc_Gain,
-                DeviceParameters.Acc_Gain
+                DeviceParameters.Sound,
+                DeviceParameters.Sound
             };
         host.RegisterMediaStreamInfo(h265Info);
     }

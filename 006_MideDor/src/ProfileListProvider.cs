@@ -8,7 +8,6 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 using Gardalor.Config;
 using Gardalor;
-using Gardalor.RealTimeFrameProviding.Video.NaluAu;
 
 /// <summary>
 /// Reads the camera's video profile list from /config/video.cgi and reports each profile as
@@ -35,23 +34,22 @@ public class ProfileListProvider : CapabilitiesProviderBase
     {
     }
 
-    public override IAsyncResult BeginFetchCapabilities(AsyncCallback callback, object state)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
     {
         CgiRequest2 request =
             new CgiRequest2(ConnectionParameters, "/config/video.cgi");
         WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
-        IAsyncResult result = AsyncRequestHelper.BeginGetResponse(
-            webRequest,
-            (RequestBody)null, callback, state);
+        IAsyncResult result = webRequest.AsyncGetReadableStream(
+            (WebRequestData)null, callback, state);
         return result;
     }
 
     /// <summary>
     /// A response with no match gives capabilities with an empty profile list, not an error.
     /// </summary>
-    public override DeviceCapabilities EndFetchCapabilities(IAsyncResult asyncResult)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
     {
-        string response = AsyncRequestHelper.EndGetResponseString(asyncResult);
+        string response = asyncResult.ReadResponseAsUtf8String();
         System.Text.RegularExpressions.MatchCollection matches = profileIdRegex.Matches(response);
         if (matches.Count > 0)
         {

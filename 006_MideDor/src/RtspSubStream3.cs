@@ -4,6 +4,9 @@ using Basic;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 using Basic.Exceptions;
+using Gardalor.Config;
+using Basic.Protocols.RtspRtp.Rtsp;
+using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// RTSP stream whose port depends on the stream type and whose media path is always the root.
@@ -13,37 +16,37 @@ class RtspSubStream3 : RtspStreamBase2
     public RtspSubStream3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { }
 
-    protected override bool ValidateAndConnect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Host and credentials are copied into the options before the checks, so a missing host
         // fails before any channel is created.
-        StreamOptions4.SetHost(this.GetHost());
-        StreamOptions4.SetCredentials(this.GetCredentials());
-        if (string.IsNullOrEmpty(StreamOptions4.GetHost()))
+        StreamOptions4.Host = this.IpAddress;
+        StreamOptions4.Login = conParams.Login; StreamOptions4.Password = conParams.Password;
+        if (string.IsNullOrEmpty(StreamOptions4.Host))
             throw new Basic.Exceptions.ConnectionException("Отсутствует IP-адрес для подключения");
-        StreamOptions4.SetMediaPath(this.GetMediaPath());
+        StreamOptions4.MediaPath = this.GetMediaPath();
         // Only null is rejected here; an empty path is allowed through.
-        if (StreamOptions4.GetMediaPath() == null)
+        if (StreamOptions4.MediaPath == null)
             throw new Basic.Exceptions.ConnectionException("Отсутствует RTSP медиапуть для подключения");
-        StreamOptions4.SetPort(this.GetRtspPort());
+        StreamOptions4.Port = this.GetTcpPort();
 
-        this.RtspChannel = CreateRtspChannel
-            (this.StreamOptions4);
+        this.transport = CreateTransport
+            (this.StreamOptions4, ConnectionType.Tcp);
         // The frame reader is only created after a successful connect, so on failure it keeps its
         // old value.
-        bool connected = this.RtspChannel.Connect();
+        bool connected = this.transport.Open();
         if (connected)
-            this.FrameReader =
-                this.CreateFrameReader(
-                    this.RtspChannel.GetCurrentSession());
+            this.rtpChannels =
+                this.BuildRtpChannels(
+                    this.transport.CurrentStreamInfo);
         return connected;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // JPEG streams use 1852 and every other type uses 554. The chosen number is also the key
         // into the external port storage, so it must match a registered descriptor.
-        int port = subParams.StreamType == StreamTypes.Jpeg ? 1852 : 554;
+        int port = subParams.StreamFormat == VideoStreamFormats.JPEG ? 1852 : 554;
         // If the user has set an external mapping for this port, its value replaces the default.
         if (!conParams.ExternalNetworkPortStorage[port].IsExternallyDefined)
         {

@@ -37,6 +37,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // ACTi's (006 ActiPlugin) flag for its UPnP regex verificator: the regex is matched against the NetBIOS name; nothing reads it.
     NetBiosName = 256,
     // Berger's (006 BergerPlugin.cs) flag for its ONVIF verificator, whose regexes are matched in the device's vendor data; nothing reads it.
-    Vendor = 512
+    Vendor = 512,
+    // EtroVision's (006 EtroVisionPlugin.cs) flag for its UPnP regex verificator: a reply whose model does not match is rejected; nothing reads it.
+    ModelRequired = 1024
   }
 }
