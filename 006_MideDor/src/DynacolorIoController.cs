@@ -23,12 +23,12 @@ internal class DynacolorIoController : DigitalOutputsControllerBase
         : base(conParams)
     {
         // Declares that output states can be read back, which GetOutputsStates then serves.
-        base.AlarmDeviceData.OutputsStatesRequestSupported = true;
+        base.Capabilities.OutputsStatesRequestSupported = true;
     }
 
     public override List<DigitalPort> GetOutputsStates()
     {
-        String strResponse = HttpRequestExecutor.ExecuteGetRequest(cgiConnection, ConParams, PropUriStatus);
+        String strResponse = HttpRequestExecutor.ExecuteGetRequest(CommandExecutor, ConParams, PropUriStatus);
         // A null or empty reply is treated as a failed read and throws rather than returning an
         // empty list.
         if (String.IsNullOrEmpty(strResponse))
@@ -50,10 +50,10 @@ internal class DynacolorIoController : DigitalOutputsControllerBase
 
         RequestSettings extReq = new RequestSettings(ConParams, relativeUri);
         // Asks for the connection to be closed after this single request.
-        extReq.SetCloseConnection(true);
+        extReq.KeepAlive = false;
 
         WebRequest webRequest = WebRequestFactory.CreateGetRequest(extReq);
-        string ans = cgiConnection.SendRequest(webRequest, null, null, null); 
+        string ans = CommandExecutor.DownloadString(webRequest, null, null, null); 
         // The request counts as successful only when the reply contains "OK". Anything else,
         // including an empty reply, throws.
         if (String.IsNullOrEmpty(ans) || !ans.Contains("OK"))

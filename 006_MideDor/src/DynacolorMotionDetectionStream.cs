@@ -8,14 +8,14 @@ using System.ServiceModel.Discovery;
 /// </summary>
 internal class DynacolorMotionDetectionStream : RtspFrameProvider
 {
-    private MideDor.DevCon.Dynacolor.Detection.DynacolorDetectionHelper _detectionHelper;
+    private CameraStreaming.MotionDetectionHelper7 _detectionHelper;
 
     public DynacolorMotionDetectionStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {
         // Tries TCP first and falls back to another transport, and makes this the default order
         // for these streams.
-        StreamOptions4.SetDefaultProtocolConnectionOrder(Basic.Protocols.RtspRtp.Rtsp.RtspProtocolConnectionOrder.PriorityTcpWithFallback);
+        StreamOptions4.ConnectionOrder = Basic.Protocols.RtspRtp.Rtsp.RtspProtocolConnectionOrder.FirstTCPThenHTTP;
     }
 
     protected override int GetTcpPort()
@@ -31,12 +31,12 @@ internal class DynacolorMotionDetectionStream : RtspFrameProvider
     protected override String GetMediaPath()
     {
         String formatSuffix = string.Empty;
-        if (SubParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTP)
+        if (SubParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
         {
-            if (SubParams.StreamType == Gardalor.StreamTypes.MAIN)
+            if (SubParams.StreamType == Gardalor.StreamTypes.Main)
                 formatSuffix = "/h264";
 
-            if (SubParams.StreamType == Gardalor.StreamTypes.AdditionalMain)
+            if (SubParams.StreamType == Gardalor.StreamTypes.Extra)
                 formatSuffix = "/h264_2";
         }
         else if (SubParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
@@ -46,20 +46,20 @@ internal class DynacolorMotionDetectionStream : RtspFrameProvider
         return formatSuffix;
     }
 
-    protected override Boolean StartMotionDetection(System.Threading.CancellationToken placeHolder)
+    protected override Boolean OpenStream(System.Threading.CancellationToken placeHolder)
     {
         // The helper is created only when camera motion detection is enabled. ProcessDataChunk
         // checks the same flag before using it.
         if (conParams.IsCamMDEnabled)
         {
-            _detectionHelper = new MideDor.DevCon.Dynacolor.Detection.DynacolorDetectionHelper(conParams, MDZoneSizesChanged, MDMetaDataReceived);
+            _detectionHelper = new CameraStreaming.MotionDetectionHelper7(conParams, OnMotionDetected, OnNoMotionDetected);
             _detectionHelper.Initialize();
         }
         // The base start runs whether or not camera motion detection is enabled.
-        return base.StartMotionDetection(placeHolder);
+        return base.OpenStream(placeHolder);
     }
 
-    protected override void ProcessDataChunk(Basic.Data.ByteDataChunk dataChunk, Boolean protocolPacketEnded, Double protocolPacketVideoTime)
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk dataChunk, Boolean protocolPacketEnded, Double protocolPacketVideoTime)
     {
         // Null chunks are skipped without an error.
         if (dataChunk == null) return;

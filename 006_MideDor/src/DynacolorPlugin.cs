@@ -66,11 +66,11 @@ public class DynacolorPlugin : IPlugin
       DevTypeModelName = ModelNamesByGuid[new Guid(DeviceTypeGuidText)],
       DevTypeBrandName = PluginName,
       Capabilities =
-      (DevType_Capabilities.EventsStream | 
-       DevType_Capabilities.AlarmsInputRequest | 
-       DevType_Capabilities.AlarmOutputControl | 
-       DevType_Capabilities.VisibleLightSwitching |
-       DevType_Capabilities.OutputsCountDetermination),
+      (DevType_Capabilities.EventStreamSupported | 
+       DevType_Capabilities.DigitalInputs | 
+       DevType_Capabilities.DigitalOutputs | 
+       DevType_Capabilities.Ptz |
+       DevType_Capabilities.RelaysPollingSupport),
       ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>()
       {
         NetworkPortCatalog.DefaultPortDescriptor
@@ -81,20 +81,20 @@ public class DynacolorPlugin : IPlugin
         // given connection parameters.
         var srv = new CameraService(conParam, subParams)
         {
-          IOService = new DynacolorPtzControl(conParam),
-          OutputsMonitoringService = new DynacolorIoController(conParam)
+          PtzController = new DynacolorPtzControl(conParam),
+          DigitalOutputsController = new DynacolorIoController(conParam)
         };
 
         srv.StreamClasses[ChannelStreamTypes.Event] = typeof(Dynacolor_IO_SubStream);
-        srv.StreamClasses[ChannelStreamTypes.LowQuality] = typeof(DynacolorMotionDetectionStream);
-        srv.StreamClasses[ChannelStreamTypes.HighQuality] = typeof(DynacolorMotionDetectionStream);
-        srv.StreamClasses[ChannelStreamTypes.Analytics] = typeof(DynacolorMotionDetectionStream);
+        srv.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DynacolorMotionDetectionStream);
+        srv.StreamClasses[ChannelStreamTypes.Primary] = typeof(DynacolorMotionDetectionStream);
+        srv.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DynacolorMotionDetectionStream);
         // Audio and external video channels are only mapped when exactly two sub-parameters are
         // supplied; with any other count those stream types stay unassigned.
         if (subParams.Length == 2)
         {
           srv.StreamClasses[ChannelStreamTypes.Audio] = typeof(DynacolorMotionDetectionStream);
-          srv.StreamClasses[ChannelStreamTypes.ExternalVideo] = typeof(DynacolorMotionDetectionStream);
+          srv.StreamClasses[ChannelStreamTypes.VideoAux] = typeof(DynacolorMotionDetectionStream);
         }
 
         return srv;
@@ -107,16 +107,16 @@ public class DynacolorPlugin : IPlugin
     host.RegisterMediaStreamInfo(new MediaStream_RegInfo
     {
       DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-      StreamFormat = Gardalor.Config.VideoStreamFormats.Rtp,
-      ConnectionType = NetworkConnectionTypes.Ip,
+      StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+      ConnectionType = NetworkConnectionTypes.IP,
       Capabilities =
       {
         SupportedStreamTypes = ChannelStreamTypes.Event |
-                               ChannelStreamTypes.LowQuality |
-                               ChannelStreamTypes.HighQuality |
-                               ChannelStreamTypes.Analytics |
+                               ChannelStreamTypes.ExtraStream |
+                               ChannelStreamTypes.Primary |
+                               ChannelStreamTypes.MdStream |
                                ChannelStreamTypes.Audio |
-                               ChannelStreamTypes.ExternalVideo,
+                               ChannelStreamTypes.VideoAux,
         SupportedExtraParameters = new DeviceParameters[2],
         SupportedDeviceParameters = new DeviceParameters[2]
       }
@@ -127,16 +127,16 @@ public class DynacolorPlugin : IPlugin
     host.RegisterMediaStreamInfo(new MediaStream_RegInfo
     {
       DeviceTypeGuid = new Guid(DeviceTypeGuidText),
-      StreamFormat = Gardalor.Config.VideoStreamFormats.Http,
-      ConnectionType = NetworkConnectionTypes.HttpShared,
+      StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+      ConnectionType = NetworkConnectionTypes.Http,
       Capabilities =
       {
         SupportedStreamTypes = ChannelStreamTypes.Event |
-                               ChannelStreamTypes.LowQuality |
-                               ChannelStreamTypes.HighQuality |
-                               ChannelStreamTypes.Analytics |
+                               ChannelStreamTypes.ExtraStream |
+                               ChannelStreamTypes.Primary |
+                               ChannelStreamTypes.MdStream |
                                ChannelStreamTypes.Audio |
-                               ChannelStreamTypes.ExternalVideo,
+                               ChannelStreamTypes.VideoAux,
         SupportedExtraParameters = new DeviceParameters[2],
         SupportedDeviceParameters = new DeviceParameters[2]
       }
