@@ -59,10 +59,10 @@ public class AxyCamPlugin : IPlugin
                 DevTypeModelName = ModelNamesByGuid[deviceTypeGuid],
                 DevTypeBrandName = BrandName,
                 Capabilities =
-                    DevType_Capabilities.DCap_RecordIpAdress |
-                    DevType_Capabilities.DCap_RecordPorts |
-                    DevType_Capabilities.DCap_RecordDiscoveryKitParams |
-                    DevType_Capabilities.DCap_RecordLoginAndPassword,
+                    DevType_Capabilities.Can_SetNetParam |
+                    DevType_Capabilities.ExternalNetworkPorts |
+                    DevType_Capabilities.Discovery |
+                    DevType_Capabilities.Can_SetUserNameAndPass,
 
                 ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                 {
@@ -76,14 +76,14 @@ public class AxyCamPlugin : IPlugin
                         var cameraService = new CameraService(conParam, subParams);
 
                         // Stream functions
-                        cameraService.SubStreamTypes[ChannelStreamTypes.EventNotifications] = typeof(AxyCamAtnSeriesDetectionSubStream);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.Event] = typeof(AxyCamAtnSeriesDetectionSubStream);
                         // The same stream type handles both main and secondary video.
                         cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspAudioStream);
                         // Secondary video is set up only when exactly two sets of stream
                         // parameters are given.
                         if (subParams.Length == 2)
                         {
-                            cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryVideo] = typeof(RtspAudioStream);
+                            cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspAudioStream);
                         }
 
                         return cameraService;
@@ -98,13 +98,13 @@ public class AxyCamPlugin : IPlugin
             var tmp = new MediaStream_RegInfo
             {
                 DeviceTypeGuid = new Guid(AtnSeriesGuid),
-                StreamFormat = Gardalor.Config.VideoStreamFormats.VS_H264_RFC,
-                ConnectionType = NetworkConnectionTypes.NCT_LAN,
+                StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+                ConnectionType = NetworkConnectionTypes.IP,
                 Capabilities =
                 {
                     SupportedStreamTypes =
                         ChannelStreamTypes.Primary |
-                        ChannelStreamTypes.SecondaryVideo,
+                        ChannelStreamTypes.ExtraStream,
                 },
             };
 
@@ -130,12 +130,12 @@ public class AxyCamPlugin : IPlugin
     static AxyCamPlugin()
     {
         FixedDescriptor = new ExternalNetworkPortDescriptor(
-            minPortValue: CommonPortNames.AbsoluteFixedMinPortValue,
-            maxPortValue: CommonPortNames.AbsoluteFixedMinPortValue,
-            optionalPortName: "OmnyControlPortName",
-            optionalPortComment: "OmnyControlPortComment",
+            portKey: BvtProtocolClient.ControlPortKey,
+            defaultPortValue: BvtProtocolClient.ControlPortKey,
+            nameKey: "OmnyControlPortName",
+            commentKey: "OmnyControlPortComment",
             portType: NetworkPortType.Tcp,
-            transportProtocolType: System.Net.Sockets.ProtocolType.Tcp);
+            protocolType: System.Net.Sockets.ProtocolType.Tcp);
 
         // Both registration methods and RegisterModel read names from this map; adding a series
         // requires an entry here first.
@@ -157,12 +157,12 @@ static class ADSeriesCommon
     /// BvtProtocolClient uses to look the port up.
     /// </summary>
     public static readonly ExternalNetworkPortDescriptor TcpPortDescriptor = new ExternalNetworkPortDescriptor(
-            minPortValue: BvtProtocolClient.ControlPortKey,
-            maxPortValue: BvtProtocolClient.ControlPortKey,
-            optionalPortName: "MelnonexTcpPortName",
-            optionalPortComment: "MelnonexTcpPortComment",
+            portKey: BvtProtocolClient.ControlPortKey,
+            defaultPortValue: BvtProtocolClient.ControlPortKey,
+            nameKey: "MelnonexTcpPortName",
+            commentKey: "MelnonexTcpPortComment",
             portType: NetworkPortType.Tcp,
-            transportProtocolType: System.Net.Sockets.ProtocolType.Tcp);
+            protocolType: System.Net.Sockets.ProtocolType.Tcp);
 
     /// <summary>
     /// When probingData is empty, its regex matches every string, so the brand regex is the only
@@ -180,10 +180,10 @@ static class ADSeriesCommon
                 DevTypeModelName = deviceModel,
                 DevTypeBrandName = brandName,
                 Capabilities =
-                    DevType_Capabilities.DCap_RecordIpAdress |
-                    DevType_Capabilities.DCap_RecordPorts |
-                    DevType_Capabilities.DCap_RecordDiscoveryKitParams |
-                    DevType_Capabilities.DCap_RecordLoginAndPassword,
+                    DevType_Capabilities.Can_SetNetParam |
+                    DevType_Capabilities.ExternalNetworkPorts |
+                    DevType_Capabilities.Discovery |
+                    DevType_Capabilities.Can_SetUserNameAndPass,
 
                 ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                 {
@@ -213,15 +213,15 @@ static class ADSeriesCommon
                         // One RTSP stream type serves both video and sound, so each sound stream
                         // shares its URL with the matching video stream.
                         cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStream2);
-                        cameraService.SubStreamTypes[ChannelStreamTypes.EventNotifications] = typeof(AxyCamAdSeriesAlarmSubStream);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.Event] = typeof(AxyCamAdSeriesAlarmSubStream);
                         // The external control slot carries the talk-back sound stream.
-                        cameraService.SubStreamTypes[ChannelStreamTypes.ExternalControlCommands] = typeof(BvtLiveStream);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(BvtLiveStream);
                         // Secondary video and sound are added only when exactly two sets of stream
                         // parameters are given; with one set, only the main streams exist.
                         if (subParams.Length == 2)
                         {
-                            cameraService.SubStreamTypes[ChannelStreamTypes.SecondaryVideo] = typeof(RtspLiveStream2);
-                            cameraService.SubStreamTypes[ChannelStreamTypes.SecondarySound] = typeof(RtspLiveStream2);
+                            cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspLiveStream2);
+                            cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspLiveStream2);
                         }
 
                         return cameraService;
@@ -238,13 +238,13 @@ static class ADSeriesCommon
             var mediaStream = new MediaStream_RegInfo
             {
                 DeviceTypeGuid = new Guid(deviceTypeGuid.ToString()),
-                StreamFormat = Gardalor.Config.VideoStreamFormats.VS_MJPEG,
-                ConnectionType = NetworkConnectionTypes.NCT_LAN,
+                StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+                ConnectionType = NetworkConnectionTypes.IP,
                 Capabilities =
                 {
                     SupportedStreamTypes =
                         ChannelStreamTypes.Primary |
-                        ChannelStreamTypes.SecondaryVideo,
+                        ChannelStreamTypes.ExtraStream,
                 },
             };
 
@@ -255,17 +255,17 @@ static class ADSeriesCommon
             var mediaStream = new MediaStream_RegInfo
             {
                 DeviceTypeGuid = new Guid(deviceTypeGuid.ToString()),
-                StreamFormat = Gardalor.Config.VideoStreamFormats.VS_H264_RFC,
-                ConnectionType = NetworkConnectionTypes.NCT_LAN,
+                StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+                ConnectionType = NetworkConnectionTypes.IP,
                 Capabilities =
                 {
                     SupportedStreamTypes =
                         ChannelStreamTypes.Primary |
-                        ChannelStreamTypes.SecondaryVideo |
+                        ChannelStreamTypes.ExtraStream |
                         ChannelStreamTypes.PrimarySecondary |
-                        ChannelStreamTypes.SecondarySound |
-                        ChannelStreamTypes.ExternalControlCommands |
-                        ChannelStreamTypes.EventNotifications,
+                        ChannelStreamTypes.ExtraArchiveStream |
+                        ChannelStreamTypes.AudioDirect |
+                        ChannelStreamTypes.Event,
                 },
             };
 
@@ -276,17 +276,17 @@ static class ADSeriesCommon
             var mediaStream = new MediaStream_RegInfo
             {
                 DeviceTypeGuid = new Guid(deviceTypeGuid.ToString()),
-                StreamFormat = Gardalor.Config.VideoStreamFormats.VS_H265_RFC,
-                ConnectionType = NetworkConnectionTypes.NCT_LAN,
+                StreamFormat = Gardalor.Config.VideoStreamFormats.H265,
+                ConnectionType = NetworkConnectionTypes.IP,
                 Capabilities =
                 {
                     SupportedStreamTypes =
                         ChannelStreamTypes.Primary |
-                        ChannelStreamTypes.SecondaryVideo |
+                        ChannelStreamTypes.ExtraStream |
                         ChannelStreamTypes.PrimarySecondary |
-                        ChannelStreamTypes.SecondarySound |
-                        ChannelStreamTypes.ExternalControlCommands |
-                        ChannelStreamTypes.EventNotifications,
+                        ChannelStreamTypes.ExtraArchiveStream |
+                        ChannelStreamTypes.AudioDirect |
+                        ChannelStreamTypes.Event,
                 },
             };
 

@@ -31,7 +31,7 @@ public class RtspAudioStream : RtspFrameProvider
         return 554;
     }
 
-    protected override bool BeginStreaming(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         if (conParams.IsSoundOn)
         {
@@ -40,10 +40,10 @@ public class RtspAudioStream : RtspFrameProvider
             audioParams = new AudioDecoderFactory(conParams).Get();
         }
 
-        return base.BeginStreaming(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override void ProcessAudio(ByteDataChunk dataPacket1, bool dataPacket2, double dataPacket3)
+    protected override void OnAudioData(ByteDataChunk dataPacket1, bool dataPacket2, double dataPacket3)
     {
         // The decoder is set up once, on the first audio packet, because the codec setup needs the
         // stream's header data.
@@ -54,13 +54,13 @@ public class RtspAudioStream : RtspFrameProvider
             switch (audioParams.Codec)
             {
                 case AudioDecoderFactory.OmnyAudioCodec.G711U:
-                    AudioClock.GetInstance().FrameBufferField = new G711UCodec(audioParams.HeaderData);
+                    rtpParser.RtpParser.AudioCodec = new G711UCodec(audioParams.HeaderData);
                     break;
                 case AudioDecoderFactory.OmnyAudioCodec.G711A:
-                    AudioClock.GetInstance().FrameBufferField = new G711ACodec(audioParams.HeaderData);
+                    rtpParser.RtpParser.AudioCodec = new G711ACodec(audioParams.HeaderData);
                     break;
                 case AudioDecoderFactory.OmnyAudioCodec.IMA:
-                    AudioClock.GetInstance().FrameBufferField = new ImaAdpcmCodec(
+                    rtpParser.RtpParser.AudioCodec = new ImaAdpcmFormat(
                         audioParams.HeaderData, GBitOrder.BigEndian, 16, 1);
                     break;
             }
@@ -68,6 +68,6 @@ public class RtspAudioStream : RtspFrameProvider
             _isAudioDeclarated = true;
         }
 
-        base.ProcessAudio(dataPacket1, dataPacket2, dataPacket3);
+        base.OnAudioData(dataPacket1, dataPacket2, dataPacket3);
     }
 }

@@ -1,0 +1,32 @@
+using Gardalor.RealTimeFrameProviding;
+
+/// <summary>
+/// Written (part devPlug68; RtspAudioStream.cs asks it the camera's sound before the stream opens, declared nowhere): the
+/// camera's audio codec and its rate (HeaderData, the rate the built G.711 codecs take). No file gives how the camera
+/// tells them, so the plainest its use implies: G.711 u-law at 8000 Hz, the sound the AxyCam types register
+/// (G711UOutputSoundCodec).
+/// </summary>
+public class AudioDecoderFactory
+{
+    public enum OmnyAudioCodec
+    {
+        G711U,
+        G711A,
+        IMA,
+    }
+
+    public class AudioInfo
+    {
+        public OmnyAudioCodec Codec;
+        public int HeaderData;
+    }
+
+    public AudioDecoderFactory(ConnectionParameters conParams)
+    {
+    }
+
+    public AudioInfo Get()
+    {
+        return new AudioInfo { Codec = OmnyAudioCodec.G711U, HeaderData = 8000 };
+    }
+}
