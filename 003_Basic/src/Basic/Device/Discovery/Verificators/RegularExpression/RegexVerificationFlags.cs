@@ -43,6 +43,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // iCAM's (006 IcamDevicePlugin.cs) flag for its ONVIF verificator: the first found device that matches is taken; nothing reads it.
     FindFirst = 2048,
     // The Verint plug-in's (006 MacroscopPlugin7.cs) flag for its UPnP regex verificator: the regexes are matched against the model name; nothing reads it.
-    ModelName = 4096
+    ModelName = 4096,
+    // EtroVision's (006 EtroVisionPlugin.cs) flag for its UPnP regex verificator: a reply whose model does not match is rejected; nothing reads it.
+    ModelRequired = 8192
   }
 }
