@@ -10,6 +10,10 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
+// A Caldabex 6xxx (it lists the 34567 detection port, its archive is the DVRIP one): its drivers are the built Caldabex
+// Alert type's, as in ITechPlugin (the iTech IPe-x).
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using iTech_IPe_PTZ_MediaSourceSubStream = DefaultSubStream;
 
 /// <summary>
 /// Registers a single pan-tilt device type with its stream classes, ports and audio codec when the
@@ -51,14 +55,14 @@ public class MacroscopPlugin41 : IPlugin
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = deviceBrand;
         devTypeRegInfo.Capabilities = DevType_Capabilities.PTZ |
-                                      DevType_Capabilities.FotoVideo |
-                                      DevType_Capabilities.NetworkSpeakersIn;
-        devTypeRegInfo.StorageType = DeviceStorageType.Local;
+                                      DevType_Capabilities.Video |
+                                      DevType_Capabilities.OutputSound;
+        devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
         devTypeRegInfo.ArchivePlaybackSpeeds = ArchiveSubStream4.SpeedSteps;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
                                                             {
                                                                 NetworkPortCatalog.DefaultPortDescriptor,
-                                                                CaldabexPlugin.CaldabexDetectionPort
+                                                                CaldabexAlertPlugin.CaldabexPortDescriptor
                                                             };
         devTypeRegInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(320);
         // Runs once for each camera the host creates; every camera gets its own stream-type map.
@@ -66,17 +70,17 @@ public class MacroscopPlugin41 : IPlugin
         {
             var dev = new CameraService(conParam, subParams)
             {
-                dCon = new ArchiveFragmentProvider11(conParam)
+                ArchiveProvider = new ArchiveFragmentProvider11(conParam)
             };
-            dev.StreamClasses[ChannelStreamTypes.DetectionVideoH264] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            dev.StreamClasses[ChannelStreamTypes.DetectionVideoMJpeg] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            dev.StreamClasses[ChannelStreamTypes.DetectionVideoH265] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            dev.StreamClasses[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            dev.StreamClasses[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            dev.StreamClasses[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
 
-            dev.StreamClasses[ChannelStreamTypes.VideoMJpeg] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
-            dev.StreamClasses[ChannelStreamTypes.VideoH264] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+            dev.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+            dev.StreamClasses[ChannelStreamTypes.Primary] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
 
-            dev.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
-            dev.StreamClasses[ChannelStreamTypes.ArchiveAudio] = typeof(ArchiveSubStream4);
+            dev.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream4);
+            dev.StreamClasses[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveSubStream4);
 
             // Sub and Sub1 are mapped only when exactly two sub-stream parameter sets are
             // supplied. With any other count, requests for those stream types find no class in
@@ -84,7 +88,7 @@ public class MacroscopPlugin41 : IPlugin
             if (subParams.Length == 2)
             {
                 dev.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
-                dev.StreamClasses[ChannelStreamTypes.Sub1] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
+                dev.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(iTech_IPe_PTZ_MediaSourceSubStream);
             }
             return dev;
         };
@@ -92,21 +96,21 @@ public class MacroscopPlugin41 : IPlugin
 
         var mediaRegInfo = new MediaStream_RegInfo
                            {
-                               ConnectionType = NetworkConnectionTypes.Unicast_RTPoverUDP | NetworkConnectionTypes.Multicast_RTP,
+                               ConnectionType = NetworkConnectionTypes.RtspRtpUdp | NetworkConnectionTypes.RtspMulticast,
                                DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                StreamFormat = VideoStreamFormats.H264 | VideoStreamFormats.MJpeg
                            };
         // These flags should match the stream types mapped in GetCameraService; a type listed here
         // with no mapped class has nothing to open it.
         mediaRegInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.VideoH264 |
-            ChannelStreamTypes.VideoMJpeg |
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.Mjpeg |
             ChannelStreamTypes.ExtraStream |
-            ChannelStreamTypes.DetectionVideoH264 |
-            ChannelStreamTypes.DetectionVideoMJpeg |
-            ChannelStreamTypes.DetectionVideoH265 |
-            ChannelStreamTypes.Archive |
-            ChannelStreamTypes.ArchiveAudio;
+            ChannelStreamTypes.MdStream |
+            ChannelStreamTypes.MdStream |
+            ChannelStreamTypes.MdStream |
+            ChannelStreamTypes.PrimaryArchive |
+            ChannelStreamTypes.SecondaryArchive;
         host.RegisterMediaStreamInfo(mediaRegInfo);
     }
 

@@ -273,3 +273,5 @@ namespace Basic.Media.Video { }
 namespace Gardalor.Config.Core { }
 namespace Gardalor.Network.Multicast { }
 namespace Gardalor.UserManagement.Permissions { }
+namespace Gardalor.IpDevices.ArchivePlayback { }
+namespace Gardalor.IpDevices.Configuration { }
