@@ -9,6 +9,7 @@ using Gardalor.Frames.Sound;
 using Gardalor.Codecs.Audio.G711a;
 using Gardalor.Codecs.Audio.G726;
 using MideDor.DevCon.IPc.Video;
+using MideDor.DevCon.Beward.Models.B_Series.Video;
 
 /// <summary>
 /// Receives H.264 and sound through a CameraSession opened on a data port read from the camera's
@@ -16,7 +17,7 @@ using MideDor.DevCon.IPc.Video;
 /// </summary>
 public class IpcH264StreamProvider : H264FrameProviderBase2
 {
-    CameraSession session;
+    CameraStreamClient2 session;
     byte channelMask;
 
     public IpcH264StreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -28,7 +29,7 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
     /// Returns false when no data port can be found on the page; a non-numeric port text makes
     /// int.Parse throw instead.
     /// </summary>
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         host = NetworkAddressHelper.GetAddressPart(
             conParams.Address,
@@ -46,7 +47,7 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         }
 
         // The base connect runs before the port lookup, unlike the MJPEG provider, which skips it.
-        base.Connect(cancellationToken);
+        base.OpenStream(cancellationToken);
 
         string strPort = GetMainStreamPath();
         if (string.IsNullOrEmpty(strPort))
@@ -58,12 +59,12 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         // the configuration.
         port = int.Parse(strPort);
 
-        session = new CameraSession(Credentials2, host, port, channelMask,
-            BSeriesType.B9xx, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
-        return session.Connect();
+        session = new CameraStreamClient2(Credentials2, host, port, channelMask,
+            BSeriesType.B9Series, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
+        return session.Authenticate();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         // The session is cleared even when Disconnect throws, so a later Disconnect never calls
         // into the failed session; the exception is still rethrown.
@@ -82,18 +83,18 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         }
     }
 
-    protected override void StartReceiving(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        session.StartReceiving(new BufferCallback(OnVideoData), new MediaReceivedHandler(OnAudioData));
+        session.ReadFrames(new DataReceivedCallback(OnVideoData), new MediaFrameCallback(OnAudioData));
     }
 
     /// <summary>
     /// Returns a port number, not a path. The fmlogin form is tried first across all lines, then
     /// the outcfg_frm form; the first match wins, and null means neither was found.
     /// </summary>
-    protected override string GetMainStreamPath()
+    protected string GetMainStreamPath()
     {
-        string[] body = CameraHttpClient3.GetPageLines(Credentials2, "http://" + conParams.Address);
+        string[] body = CameraHttpClient3.GetLines(Credentials2, "http://" + conParams.Address);
 
         Logger.Log(
             "Определение порта данных." + Environment.NewLine +
@@ -104,7 +105,7 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         {
             if (line.Contains("document.fmlogin.port.options[0]"))
             {
-                return ScriptParser.GetFieldValue(line,
+                return TextParser.GetFieldValue(line,
                     "document.fmlogin.port.options[0]", new[] { '\'' }, new[] { '\'' });
             }
         }
@@ -113,14 +114,14 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         {
             if (line.Contains("document.outcfg_frm.port.options[0]"))
             {
-                return ScriptParser.GetFieldValue(line,
+                return TextParser.GetFieldValue(line,
                     "document.outcfg_frm.port.options[0]", new[] { '\'' }, new[] { '\'' });
             }
         }
         return null;
     }
 
-    protected override string GetSubStreamPath()
+    protected string GetSubStreamPath()
     {
         return null;
     }
@@ -143,9 +144,9 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
         {
             for (int i = 0; i < frameLengths.Count - 1; i++)
             {
-                frameAssembler.AppendData(frameLengths[i], 0, frameLengths[i].Length, false, sourceId, ref timestamp);
+                frameAssembler.ProcessNalUnit(frameLengths[i], 0, frameLengths[i].Length, false, sourceId, ref timestamp);
             }
-            frameAssembler.AppendData(frameLengths[frameLengths.Count - 1], 0, frameLengths[frameLengths.Count - 1].Length, true, sourceId, ref timestamp);
+            frameAssembler.ProcessNalUnit(frameLengths[frameLengths.Count - 1], 0, frameLengths[frameLengths.Count - 1].Length, true, sourceId, ref timestamp);
         }
     }
 
@@ -154,43 +155,43 @@ public class IpcH264StreamProvider : H264FrameProviderBase2
     /// other value throws on the receiving callback. An empty but non-null buffer is still passed
     /// on here.
     /// </summary>
-    void OnAudioData(byte[] data, FrameBody body, Guid sourceId, ref long timestamp)
+    void OnAudioData(byte[] data, ExtraInfoBase body, Guid sourceId, ref long timestamp)
     {
         if (data == null || !conParams.IsSoundOn)
         {
             return;
         }
 
-        BasicFrameBody payload = (BasicFrameBody)body;
+        PacketHeader6 payload = (PacketHeader6)body;
         Gardalor.Frames.Sound.RawSoundFrame frame = null;
 
-        if (payload.CodecType == 0x01)
+        if (payload.CodecId == 0x01)
         {
             // G.726 is built with the stream's bit rate and most-significant-bit-first order; no
             // sample rate is given here, unlike the MJPEG provider.
             frame = new Gardalor.Frames.Sound.RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data),
-                payload.BitRate, Gardalor.Frames.Sound.GBitOrder.MSB);
+                payload.SampleRate, Gardalor.Frames.Sound.GBitOrder.Msb);
         }
-        else if (payload.CodecType == 0x03)
+        else if (payload.CodecId == 0x03)
         {
             frame = new Gardalor.Frames.Sound.RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
-        else if (payload.CodecType == 0x07)
+        else if (payload.CodecId == 0x07)
         {
             frame = new Gardalor.Frames.Sound.RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
-        else if (payload.CodecType == 0x06)
+        else if (payload.CodecId == 0x06)
         {
             // The PCM frame carries none of the received bytes.
             frame = new Gardalor.Frames.Sound.RawPCMFrame();
         }
         else
         {
-            throw new Exception("Данный тип кодека не поддерживается: " + payload.CodecType.ToString());
+            throw new Exception("Данный тип кодека не поддерживается: " + payload.CodecId.ToString());
         }
 
         FrameProviderBase3.PublishRawFrame(frame);
-        RaiseSoundFrame(frame);
+        PushSoundFrame(frame);
     }
 
     /// <summary>

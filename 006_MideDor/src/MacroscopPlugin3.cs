@@ -65,7 +65,7 @@ public class MacroscopPlugin3 : IPlugin
         regInfo.DeviceTypeGuid = new Guid(Model09Guid);
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.PTZ_Tilt | DevType_Capabilities.Overlay_Image | DevType_Capabilities.Overlay_Text;
+        regInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport;
         // Picks the provider type by each stream's format; a format other than MJPEG or H.264
         // leaves that stream without a provider. subParams[0] must exist, and the sub stream is
         // handled only when exactly two entries are given.
@@ -119,7 +119,7 @@ public class MacroscopPlugin3 : IPlugin
         msRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         // One entry per video format, each declaring main and sub streams; the parameter arrays
         // hold two null elements.
-        msRegInfo.ConnectionType = NetworkConnectionTypes.IpMulticast;
+        msRegInfo.ConnectionType = NetworkConnectionTypes.RtspMulticast;
         msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         msRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -128,7 +128,7 @@ public class MacroscopPlugin3 : IPlugin
         msRegInfo = new MediaStream_RegInfo();
         msRegInfo.DeviceTypeGuid = new Guid(Model09Guid);
         msRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
-        msRegInfo.ConnectionType = NetworkConnectionTypes.IpMulticast;
+        msRegInfo.ConnectionType = NetworkConnectionTypes.RtspMulticast;
         msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         msRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -141,7 +141,7 @@ public class MacroscopPlugin3 : IPlugin
         regInfo.DeviceTypeGuid = new Guid(Model3300Guid);
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.PTZ_Tilt | DevType_Capabilities.Overlay_Image | DevType_Capabilities.Overlay_Text;
+        regInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport;
         // Only H.264 streams get a provider; any other format leaves the slot empty.
         regInfo.GetCameraService =
             (conParam, subParams) =>
@@ -178,7 +178,7 @@ public class MacroscopPlugin3 : IPlugin
         MediaStream_RegInfo msRegInfo = new MediaStream_RegInfo();
         msRegInfo.DeviceTypeGuid = new Guid(Model3300Guid);
         msRegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
-        msRegInfo.ConnectionType = NetworkConnectionTypes.IpMulticast;
+        msRegInfo.ConnectionType = NetworkConnectionTypes.RtspMulticast;
         msRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         msRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

@@ -9,6 +9,7 @@ using Gardalor.Frames.Sound;
 using Gardalor.Codecs.Audio.G711a;
 using Gardalor.Codecs.Audio.G726;
 using MideDor.DevCon.IPc.Video;
+using MideDor.DevCon.Beward.Models.B_Series.Video;
 
 /// <summary>
 /// Receives MJPEG and sound through a CameraSession of series B10xx, on the data port read from the
@@ -16,7 +17,7 @@ using MideDor.DevCon.IPc.Video;
 /// </summary>
 public class MjpegStreamProvider2 : FrameProviderBase3
 {
-    CameraSession session;
+    CameraStreamClient2 session;
     byte channelMask;
 
     public MjpegStreamProvider2(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -28,7 +29,7 @@ public class MjpegStreamProvider2 : FrameProviderBase3
     /// Unlike the H.264 provider, base.Connect is not called before the session is created. Returns
     /// false when no port is found on the page.
     /// </summary>
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         host = NetworkAddressHelper.GetAddressPart(
             conParams.Address,
@@ -52,12 +53,12 @@ public class MjpegStreamProvider2 : FrameProviderBase3
 
         port = int.Parse(strPort);
 
-        session = new CameraSession(Credentials2, host, port, channelMask,
-            BSeriesType.B10xx, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
-        return session.Connect();
+        session = new CameraStreamClient2(Credentials2, host, port, channelMask,
+            BSeriesType.B10_29_Series, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
+        return session.Authenticate();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -76,9 +77,9 @@ public class MjpegStreamProvider2 : FrameProviderBase3
         }
     }
 
-    protected override void StartReceiving(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        session.StartReceiving(new BufferCallback(OnVideoData), new MediaReceivedHandler(OnAudioData));
+        session.ReadFrames(new DataReceivedCallback(OnVideoData), new MediaFrameCallback(OnAudioData));
     }
 
     /// <summary>
@@ -87,7 +88,7 @@ public class MjpegStreamProvider2 : FrameProviderBase3
     /// </summary>
     string RequestDataPort()
     {
-        string[] body = CameraHttpClient3.GetPageLines(
+        string[] body = CameraHttpClient3.GetLines(
             Credentials2, "http://" + conParams.Address);
 
         Logger.Log(
@@ -99,7 +100,7 @@ public class MjpegStreamProvider2 : FrameProviderBase3
         {
             if (line.Contains("document.fmlogin.port.options[0]"))
             {
-                return ScriptParser.GetFieldValue(line,
+                return TextParser.GetFieldValue(line,
                     "document.fmlogin.port.options[0]", new[] { '\'' }, new[] { '\'' });
             }
         }
@@ -108,19 +109,19 @@ public class MjpegStreamProvider2 : FrameProviderBase3
         {
             if (line.Contains("document.outcfg_frm.port.options[0]"))
             {
-                return ScriptParser.GetFieldValue(line,
+                return TextParser.GetFieldValue(line,
                     "document.outcfg_frm.port.options[0]", new[] { '\'' }, new[] { '\'' });
             }
         }
         return null;
     }
 
-    protected override string GetMainStreamPath()
+    protected string GetMainStreamPath()
     {
         return RequestDataPort();
     }
 
-    protected override string GetSubStreamPath()
+    protected string GetSubStreamPath()
     {
         return RequestDataPort();
     }
@@ -142,51 +143,51 @@ public class MjpegStreamProvider2 : FrameProviderBase3
             // The frame is published before its data is attached, and raised afterwards.
             FrameProviderBase3.PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
-            RaiseVideoFrame(frame);
+            PushFrame(frame);
         }
     }
 
     /// <summary>
     /// Unlike the H.264 provider, empty buffers are dropped here too. An unknown codec type throws.
     /// </summary>
-    void OnAudioData(byte[] data, FrameBody body, Guid sourceId, ref long timestamp)
+    void OnAudioData(byte[] data, ExtraInfoBase body, Guid sourceId, ref long timestamp)
     {
         if (data == null || data.Length == 0 || !conParams.IsSoundOn)
         {
             return;
         }
 
-        BasicFrameBody payload = (BasicFrameBody)body;
+        PacketHeader6 payload = (PacketHeader6)body;
         Gardalor.Frames.Sound.RawSoundFrame frame = null;
 
-        if (payload.CodecType == 0x01)
+        if (payload.CodecId == 0x01)
         {
             // G.726 also gets the stream's sample rate here.
             frame = new Gardalor.Frames.Sound.RawG726Frame(
                 ReferencedBytesFactory.CreateReferencedBytesFrom(data),
-                payload.BitRate,
-                Gardalor.Frames.Sound.GBitOrder.MSB,
-                payload.SampleRate);
+                payload.SampleRate,
+                Gardalor.Frames.Sound.GBitOrder.Msb,
+                8000);
         }
-        else if (payload.CodecType == 0x03)
+        else if (payload.CodecId == 0x03)
         {
             frame = new Gardalor.Frames.Sound.RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
-        else if (payload.CodecType == 0x07)
+        else if (payload.CodecId == 0x07)
         {
             frame = new Gardalor.Frames.Sound.RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
-        else if (payload.CodecType == 0x06)
+        else if (payload.CodecId == 0x06)
         {
             frame = new Gardalor.Frames.Sound.RawPCMFrame();
         }
         else
         {
-            throw new Exception("Данный тип кодека не поддерживается: " + payload.CodecType.ToString());
+            throw new Exception("Данный тип кодека не поддерживается: " + payload.CodecId.ToString());
         }
 
         FrameProviderBase3.PublishRawFrame(frame);
-        RaiseSoundFrame(frame);
+        PushSoundFrame(frame);
     }
 
     /// <summary>

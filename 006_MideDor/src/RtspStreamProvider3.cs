@@ -1,3 +1,4 @@
+using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using System.Net;
@@ -8,22 +9,22 @@ using System.Threading;
 /// in the constructor.
 /// </summary>
 public class RtspStreamProvider3
-    : RtspFrameProviderBase
+    : RtspFrameProvider
 {
     public RtspStreamProvider3(
         ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        isKeepAliveEnabled = false;
+        client.UseKeepAlive = false;
     }
 
     /// <summary>
     /// The port parsed from the address, default 80, is overwritten with 554 when the stream path
     /// is chosen. For a stream type other than Main or Sub, Path2 and the port stay as parsed.
     /// </summary>
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(
+        ipAddress = NetworkAddressHelper.GetAddressPart(
             conParams.Address,
             Basic.Utils.Network.AddressPart.Address,
             conParams.Address);
@@ -34,24 +35,24 @@ public class RtspStreamProvider3
 
         if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = GetMainStreamPath();
+            auxiliaryText = GetMainStreamPath();
         }
-        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
-            Path2 = GetSubStreamPath();
+            auxiliaryText = GetSubStreamPath();
         }
 
-        return base.Connect(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override string GetMainStreamPath()
+    protected string GetMainStreamPath()
     {
         SetRtspPort();
         // Both paths request channel 1; subtype 0 is the main stream and subtype 1 the sub stream.
         return "/cam/realmonitor?channel=1&subtype=0";
     }
 
-    protected override string GetSubStreamPath()
+    protected string GetSubStreamPath()
     {
         SetRtspPort();
         return "/cam/realmonitor?channel=1&subtype=1";

@@ -42,7 +42,7 @@ namespace Backend.Tests
         // Two logins of 112 bytes, each answered by 296 bytes (the first with the key of the second after byte 32); then
         // one packet: packet header (0x4567, chunk 0 in bytes 8-11), frame header (subtype 14, data length = 32-byte
         // descriptor + picture), 4 bytes, the frame header again, the descriptor, the picture.
-        private static TcpListener DataPort(byte[] jpeg, List<int> logins)
+        internal static TcpListener DataPort(byte[] jpeg, List<int> logins)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -68,5 +68,52 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The IPc plug-in (MacroscopPlugin3): an MJPEG IPc-09 channel (MjpegStreamProvider2 on the built B-series session
+        // CameraStreamClient2) reads the data port off the camera's page, logs in there in two steps and hands on the JPEG
+        // of the first packet, from DevPlug63Tests' stand-in data port on 127.0.0.1.
+        [Fact]
+        public void IpcChannelLogsInOnThePortOfItsPageAndStreamsItsPicture()
+        {
+            var ipc09 = new Guid("87DBA880-2068-4F78-83D1-60999C5F295F");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("IPc IPc-09", registry.DevTypes[ipc09].DevTypeBrandName + " " + registry.DevTypes[ipc09].DevTypeModelName);
+
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 };
+            var logins = new List<int>();
+            var requests = new List<string>();
+            var data = DevPlug63Tests.DataPort(jpeg, logins);
+            int dataPort = ((IPEndPoint)data.LocalEndpoint).Port;
+            var camera = Dev5moTests.HttpCamera(path => path == "/"
+                ? "<script>\r\ndocument.fmlogin.port.options[0]=new Option('" + dataPort + "','" + dataPort + "');\r\n</script>\r\n" : "", requests);
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = registry.ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "ipc", DevTypeId = ipc09, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            });
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<MjpegStreamProvider2>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                lock (frames)
+                {
+                    var picture = Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame).UndecodedRefData;
+                    Assert.Equal(jpeg, picture.Buffer.Skip(picture.Offset).Take(picture.Length).ToArray());
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                data.Stop();
+                camera.Stop();
+            }
+            lock (logins) Assert.Equal(new[] { 0, 1 }, logins);
+        }
     }
 }

@@ -275,3 +275,6 @@ namespace Gardalor.Network.Multicast { }
 namespace Gardalor.UserManagement.Permissions { }
 namespace Gardalor.IpDevices.ArchivePlayback { }
 namespace Gardalor.IpDevices.Configuration { }
+namespace Gardalor.Codecs.Audio.G711u { }
+namespace Gardalor.Codecs.Audio.G711a { }
+namespace Gardalor.Codecs.Audio.G726 { }
