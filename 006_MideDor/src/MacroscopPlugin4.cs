@@ -10,8 +10,10 @@ using System.Text.RegularExpressions;
 
 
 using Basic.Device.Discovery.Verificators.RegularExpression;
+// The K&D camera's sound (its microphone) comes on the B-series session its MPEG-4 driver reads.
+using AuxiliaryStream = PortProbingStreamProvider;
 
-public class MacroscopPlugin4 : IPlugin
+public class KdPlugin : IPlugin
 {
 
     public const string DeviceTypeGuidText = "808B6819-3961-4D14-B105-4461670F1E8B";
@@ -19,7 +21,7 @@ public class MacroscopPlugin4 : IPlugin
 
     public static Dictionary<Guid, string> ModelNames = new Dictionary<Guid, string>();
 
-    static MacroscopPlugin4()
+    static KdPlugin()
     {
         ModelNames.Add(new Guid(DeviceTypeGuidText), "KD-HA11XC72");
         foreach (var item in ModelNames.Keys)
@@ -59,33 +61,33 @@ public class MacroscopPlugin4 : IPlugin
         DT_RI.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         DT_RI.DevTypeModelName = ModelNames[DT_RI.DeviceTypeGuid];
         DT_RI.DevTypeBrandName = NAME;
-        DT_RI.Capabilities = DevType_Capabilities.Bool_Caps_SupportsOutFrameRateParam | DevType_Capabilities.Bool_Caps_SupportsOutResolutionParam;
+        DT_RI.Capabilities = DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters | DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters;
         DT_RI.GetCameraService = (conParam, subParams) =>
         {
             CameraService res = new CameraService(conParam, subParams);
-            res.StreamClasses[ChannelStreamTypes.ExternalMic] = typeof(AuxiliaryStream);
-            if (subParams[0].StreamFormat == VideoStreamFormats.H264_1CH)
+            res.StreamClasses[ChannelStreamTypes.Sound] = typeof(AuxiliaryStream);
+            if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedLQ] = typeof(PortProbingStreamProvider);
-                res.StreamClasses[ChannelStreamTypes.CommonVideo] = typeof(PortProbingStreamProvider);
+                res.StreamClasses[ChannelStreamTypes.Primary] = typeof(PortProbingStreamProvider);
+                res.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(PortProbingStreamProvider);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPG_TCP_2CH)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedLQ] = typeof(MjpegPortProbingProvider);
-                res.StreamClasses[ChannelStreamTypes.CommonVideo] = typeof(MjpegPortProbingProvider);
+                res.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegPortProbingProvider);
+                res.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegPortProbingProvider);
             }
 
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.H264_1CH)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedHQ] = typeof(PortProbingStreamProvider);
-                    res.StreamClasses[ChannelStreamTypes.HQVideo] = typeof(PortProbingStreamProvider);
+                    res.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(PortProbingStreamProvider);
+                    res.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(PortProbingStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPG_TCP_2CH)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    res.StreamClasses[ChannelStreamTypes.VideoH264UnitatedHQ] = typeof(MjpegPortProbingProvider);
-                    res.StreamClasses[ChannelStreamTypes.HQVideo] = typeof(MjpegPortProbingProvider);
+                    res.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegPortProbingProvider);
+                    res.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegPortProbingProvider);
                 }
             }
 
@@ -93,11 +95,11 @@ public class MacroscopPlugin4 : IPlugin
         };
         DT_RI.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == VideoStreamFormats.H264_1CH)
+            if (subParams.StreamFormat == VideoStreamFormats.MPEG4)
             {
                 PortProbingStreamProvider.SetCameraSettings(conParams, subParams);
             }
-            else if (subParams.StreamFormat == VideoStreamFormats.MJPG_TCP_2CH)
+            else if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
             {
                 MjpegPortProbingProvider.SetCameraSettings(conParams, subParams);
             }
@@ -107,11 +109,11 @@ public class MacroscopPlugin4 : IPlugin
 
         MediaStream_RegInfo msDT_RI1 = new MediaStream_RegInfo();
         msDT_RI1.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        msDT_RI1.StreamFormat = VideoStreamFormats.H264_1CH;
-        msDT_RI1.ConnectionType = NetworkConnectionTypes.NnTCP;
+        msDT_RI1.StreamFormat = VideoStreamFormats.MPEG4;
+        msDT_RI1.ConnectionType = NetworkConnectionTypes.Tcp;
 
-        msDT_RI1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExternalMic
-            | ChannelStreamTypes.HQVideo | ChannelStreamTypes.VideoH264UnitatedLQ | ChannelStreamTypes.CommonVideo | ChannelStreamTypes.VideoH264UnitatedHQ;
+        msDT_RI1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sound
+            | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream;
 
         msDT_RI1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msDT_RI1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -120,11 +122,11 @@ public class MacroscopPlugin4 : IPlugin
 
         MediaStream_RegInfo msDT_RI2 = new MediaStream_RegInfo();
         msDT_RI2.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        msDT_RI2.StreamFormat = VideoStreamFormats.MJPG_TCP_2CH;
-        msDT_RI2.ConnectionType = NetworkConnectionTypes.NnTCP;
+        msDT_RI2.StreamFormat = VideoStreamFormats.MJPEG;
+        msDT_RI2.ConnectionType = NetworkConnectionTypes.Tcp;
 
-        msDT_RI2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExternalMic
-            | ChannelStreamTypes.HQVideo | ChannelStreamTypes.VideoH264UnitatedLQ | ChannelStreamTypes.CommonVideo | ChannelStreamTypes.VideoH264UnitatedHQ;
+        msDT_RI2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Sound
+            | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream;
 
         msDT_RI2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         msDT_RI2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

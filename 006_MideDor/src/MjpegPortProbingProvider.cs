@@ -10,6 +10,9 @@ using Macroscop.KadrPerHardConfig.Impl;
 using MideDor.DevCon.KD.Network;
 using MideDor.DevCon.KD.Video;
 using MideDor.Frames.Sound;
+using MideDor.DevCon.Beward.Models.B_Series.Video;
+// The K&D stream client is the B-series client of FrameStreamClient.2.cs (its B2_9xx_New login and framing).
+using BSeriesStreamClient = FrameStreamClient;
 
 /// <summary>
 /// Same connection flow as the MPEG-4 provider, but video arrives as whole MJPEG images that are
@@ -25,9 +28,9 @@ public class MjpegPortProbingProvider : FrameProviderBase3
     {
     }
 
-    protected override bool TryOpen(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.ADDRESS_PART_HOST, conParams.Address);
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         if (conParams.IsMultiChannelServer)
         {
             channelMask = (byte)conParams.ChannelNum;
@@ -44,13 +47,13 @@ public class MjpegPortProbingProvider : FrameProviderBase3
             return false;
         }
 
-        dataPort = int.Parse(portText);
-        streamClient = new BSeriesStreamClient(Credentials2, host, dataPort, channelMask,
+        port = int.Parse(portText);
+        streamClient = new BSeriesStreamClient(Credentials2, host, port, channelMask,
             BSeriesType.B2_9xx_New, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
-        return streamClient.TryOpen();
+        return streamClient.Authenticate();
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         // Clearing streamClient in both paths keeps CloseStream from closing the same client twice
         // when called again.
@@ -58,7 +61,7 @@ public class MjpegPortProbingProvider : FrameProviderBase3
         {
             if (streamClient != null)
             {
-                streamClient.CloseStream();
+                streamClient.Disconnect();
                 streamClient = null;
             }
 
@@ -69,9 +72,9 @@ public class MjpegPortProbingProvider : FrameProviderBase3
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        streamClient.StartStreaming(new DataReceivedHandler(OnDataReceived), new ExtendedMediaFrameCallback(OnMediaFrame));
+        streamClient.ReceiveFrames(new BufferCallback(OnDataReceived), new MediaFrameCallback(OnMediaFrame));
     }
 
     /// <summary>
@@ -80,7 +83,7 @@ public class MjpegPortProbingProvider : FrameProviderBase3
     /// </summary>
     private String DetectDataPort()
     {
-        var lines = CameraHttpClient3.RequestLines(Credentials2, "http://" + conParams.Address + "/login.asp");
+        var lines = CameraHttpClient3.GetLines(Credentials2, "http://" + conParams.Address + "/login.asp");
         Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + "http://" + conParams.Address + "/login.asp" + Environment.NewLine + "Ответ: " +
             String.Join("\n", lines));
         foreach (var line in lines)
@@ -103,12 +106,12 @@ public class MjpegPortProbingProvider : FrameProviderBase3
         return null;
     }
 
-    protected override String ResolveDataPort()
+    protected String ResolveDataPort()
     {
         return DetectDataPort();
     }
 
-    protected override String ResolveSecondaryPort()
+    protected String ResolveSecondaryPort()
     {
         return DetectDataPort();
     }
@@ -129,11 +132,11 @@ public class MjpegPortProbingProvider : FrameProviderBase3
             // publish time sees no image bytes.
             PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
-            PushVideoFrame(frame);
+            PushFrame(frame);
         }
     }
 
-    private void OnMediaFrame(Byte[] data, RecordBody recordBody,
+    private void OnMediaFrame(Byte[] data, ExtraInfoBase recordBody,
         Guid streamId, ref Int64 timestamp)
     {
         if (data == null || !conParams.IsSoundOn)
@@ -142,11 +145,11 @@ public class MjpegPortProbingProvider : FrameProviderBase3
         }
 
         // Throws if the record body is not a StandardRecordBody.
-        StandardRecordBody soundRecord = (StandardRecordBody) recordBody;
+        PacketHeader6 soundRecord = (PacketHeader6) recordBody;
 
         RawSoundFrame soundFrame = null;
         // Type 3 builds an A-law frame and 7 a mu-law frame; other types produce no frame.
-        if (soundRecord.Left == 3)
+        if (soundRecord.CodecId == 3)
         {
             Byte[] decoded = SoundConverter.Decode(data);
             if (decoded == null)
@@ -154,9 +157,8 @@ public class MjpegPortProbingProvider : FrameProviderBase3
                 return;
             }
 
-            soundFrame = new RawG711AFrameEx(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded),
-                soundRecord.StartTime);
-        } else if (soundRecord.Left == 7)
+            soundFrame = new RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
+        } else if (soundRecord.CodecId == 7)
         {
             Byte[] decoded = SoundConverter.Decode(data);
             if (decoded == null)
@@ -165,7 +167,7 @@ public class MjpegPortProbingProvider : FrameProviderBase3
             }
 
             soundFrame =
-                new RawG711UFrameEx(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded), soundRecord.StartTime);
+                new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
         }
 
         if (soundFrame != null)
@@ -178,8 +180,8 @@ public class MjpegPortProbingProvider : FrameProviderBase3
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         var credential = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
-        var hostName = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.ADDRESS_PART_HOST, conParams.Address);
-        var httpPort = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.ADDRESS_PART_PORT, "80"));
+        var hostName = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        var httpPort = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
     }
 
 }

@@ -10,12 +10,15 @@ using Macroscop.KadrPerHardConfig.Impl;
 using MideDor.DevCon.KD.Network;
 using MideDor.DevCon.KD.Video;
 using MideDor.Frames.Sound;
+using MideDor.DevCon.Beward.Models.B_Series.Video;
+// The K&D stream client is the B-series client of FrameStreamClient.2.cs (its B2_9xx_New login and framing).
+using BSeriesStreamClient = FrameStreamClient;
 
 /// <summary>
 /// Opens a device stream on a data port read from the device's login page, then feeds split MPEG-4
 /// data to the frame assembler and decoded G.711 audio to the sound output.
 /// </summary>
-public class PortProbingStreamProvider : BSeriesFrameProvider
+public class PortProbingStreamProvider : Mpeg4StreamProvider
 {
     private BSeriesStreamClient streamClient;
     private byte channelMask;
@@ -25,9 +28,9 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
     {
     }
 
-    protected override bool TryOpen(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.ADDRESS_PART_HOST, conParams.Address);
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
         // On a multi-channel server the channel number is truncated to a byte for the mask; single
         // devices always use mask 0.
         if (conParams.IsMultiChannelServer)
@@ -38,7 +41,7 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
             channelMask = 0;
         }
 
-        base.TryOpen(token);
+        base.OpenStream(token);
         // The port comes from the login page because ResolveDataPort here always returns null; an
         // empty or missing value fails the open.
         String portText = DetectDataPort();
@@ -49,13 +52,13 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
 
         // int.Parse throws on text that is not a number, so a malformed page value surfaces as an
         // exception rather than a false return.
-        dataPort = int.Parse(portText);
-        streamClient = new BSeriesStreamClient(Credentials2, host, dataPort, channelMask,
+        port = int.Parse(portText);
+        streamClient = new BSeriesStreamClient(Credentials2, host, port, channelMask,
             BSeriesType.B2_9xx_New, subParams.StreamType, conParams.Id, conParams.IsIpv6Enabled);
-        return streamClient.TryOpen();
+        return streamClient.Authenticate();
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         // The reference is cleared even when closing throws, so a later open never reuses a
         // half-closed client before the exception is rethrown.
@@ -63,7 +66,7 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
         {
             if (streamClient != null)
             {
-                streamClient.CloseStream();
+                streamClient.Disconnect();
                 streamClient = null;
             }
 
@@ -74,16 +77,16 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        streamClient.StartStreaming(new DataReceivedHandler(OnDataReceived), new ExtendedMediaFrameCallback(OnMediaFrame));
+        streamClient.ReceiveFrames(new BufferCallback(OnDataReceived), new MediaFrameCallback(OnMediaFrame));
     }
 
     private String DetectDataPort()
     {
         try
         {
-            var lines = CameraHttpClient3.RequestLines(Credentials2, "http://" + conParams.Address + "/login.asp");
+            var lines = CameraHttpClient3.GetLines(Credentials2, "http://" + conParams.Address + "/login.asp");
             Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + "http://" + conParams.Address + "/login.asp" + Environment.NewLine + "Ответ: " +
                 String.Join("\n", lines));
             // The login form entry is searched first across all lines; the output config form is
@@ -112,12 +115,12 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
         }
     }
 
-    protected override String ResolveDataPort()
+    protected String ResolveDataPort()
     {
         return null;
     }
 
-    protected override String ResolveSecondaryPort()
+    protected String ResolveSecondaryPort()
     {
         return null;
     }
@@ -130,7 +133,7 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
         }
 
         List<Byte[]> frames =
-            FrameBuffer7.SplitFrames(data,
+            RtpPacketBuffer2.SplitBeforeDelimiter(data,
                 FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mpeg4));
         // No parts means nothing is passed on for this block.
         if (frames.Count > 0)
@@ -139,16 +142,16 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
             // completes a frame on the last part of each received block.
             for (int i = 0; i < frames.Count - 1; i++)
             {
-                assembler.AddData(frames[i], 0, frames[i].Length, false,
+                RtspMpeg4Reader.PushData(frames[i], 0, frames[i].Length,
                     streamId, ref timestamp);
             }
 
-            assembler.AddData(frames[frames.Count - 1], 0,
-                frames[frames.Count - 1].Length, true, streamId, ref timestamp);
+            RtspMpeg4Reader.PushData(frames[frames.Count - 1], 0,
+                frames[frames.Count - 1].Length, streamId, ref timestamp);
         }
     }
 
-    private void OnMediaFrame(Byte[] data, RecordBody recordBody,
+    private void OnMediaFrame(Byte[] data, ExtraInfoBase recordBody,
         Guid streamId, ref Int64 timestamp)
     {
         if (data == null || !conParams.IsSoundOn)
@@ -157,12 +160,12 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
         }
 
         // The cast throws if the stream client passes a different record body type.
-        StandardRecordBody soundRecord = (StandardRecordBody) recordBody;
+        PacketHeader6 soundRecord = (PacketHeader6) recordBody;
 
         RawSoundFrame soundFrame = null;
         // Record type 3 is treated as A-law and 7 as mu-law; any other value leaves soundFrame
         // null and the data is dropped.
-        if (soundRecord.Left == 3)
+        if (soundRecord.CodecId == 3)
         {
             Byte[] decoded = SoundConverter.Decode(data);
             // A failed decode skips the frame instead of publishing an empty one.
@@ -171,9 +174,8 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
                 return;
             }
 
-            soundFrame = new RawG711AFrameEx(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded),
-                soundRecord.StartTime);
-        } else if (soundRecord.Left == 7)
+            soundFrame = new RawG711AFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
+        } else if (soundRecord.CodecId == 7)
         {
             Byte[] decoded = SoundConverter.Decode(data);
             if (decoded == null)
@@ -182,7 +184,7 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
             }
 
             soundFrame =
-                new RawG711UFrameEx(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded), soundRecord.StartTime);
+                new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decoded));
         }
 
         if (soundFrame != null)
@@ -195,8 +197,8 @@ public class PortProbingStreamProvider : BSeriesFrameProvider
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         var credential = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
-        var hostName = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.ADDRESS_PART_HOST, conParams.Address);
-        var httpPort = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.ADDRESS_PART_PORT, "80"));
+        var hostName = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address);
+        var httpPort = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
     }
 
 }

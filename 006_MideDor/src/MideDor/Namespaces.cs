@@ -278,3 +278,7 @@ namespace Gardalor.IpDevices.Configuration { }
 namespace Gardalor.Codecs.Audio.G711u { }
 namespace Gardalor.Codecs.Audio.G711a { }
 namespace Gardalor.Codecs.Audio.G726 { }
+namespace MideDor.DevCon.KD.Video { }
+namespace MideDor.DevCon.KD.Network { }
+namespace Macroscop.KadrPerHardConfig.Impl { }
+namespace MideDor.Frames.Sound { }

@@ -7,7 +7,11 @@ namespace MideDor.DevCon.Beward.Models.B_Series.Video
         /// <summary>
         /// Any model other than B9 uses this protocol value.
         /// </summary>
-        B10_29_Series = 1
+        B10_29_Series = 1,
+        /// <summary>The K&D cameras' (006 FrameStreamClient.2.cs) later protocols: the B9's login bytes, and with
+        /// B2_9xx_New the B10/29 framing (its frame descriptor).</summary>
+        B9xx_New = 2,
+        B2_9xx_New = 3
     }
 
     internal enum BewardAudioCodecType
