@@ -117,6 +117,46 @@ namespace Backend.Tests
             lock (logins) Assert.Equal(new[] { 0, 1 }, logins);
         }
 
+        // The IPc-3300 (MacroscopPlugin3): its H.264 main stream (RtspStreamProvider3, on the built RtspFrameProvider) plays
+        // the camera's /cam/realmonitor channel 1, subtype 0, on the RTSP port 554 (mapped to the stand-in's port).
+        [Fact]
+        public void Ipc3300ChannelPlaysTheRealmonitorStreamOnTheRtspPort()
+        {
+            var ipc3300 = new Guid("DEB60C3C-92F6-42AB-AFDC-218BAC85E357");
+            var registry = PluginFactory.GetDeviceRegistry();
+            var requests = new List<string>();
+            var camera = DevicePluginChannelTests.RtspCamera(Sdp, StapA, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "ipc3300", DevTypeId = ipc3300, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<RtspStreamProvider3>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                    lock (requests) Assert.Contains("/cam/realmonitor?channel=1&subtype=0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         // The K&D camera's data port as FrameStreamClient (FrameStreamClient.2.cs) speaks it: two logins of 112 bytes, each
         // answered by 296 bytes (the first with the key of the second after byte 32); then one packet: packet header
         // (0x4567, fragment 0 in bytes 8-11), frame header (subtype 14, data length = 32-byte descriptor + picture), the
