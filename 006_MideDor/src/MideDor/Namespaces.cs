@@ -273,3 +273,12 @@ namespace Basic.Media.Video { }
 namespace Gardalor.Config.Core { }
 namespace Gardalor.Network.Multicast { }
 namespace Gardalor.UserManagement.Permissions { }
+namespace Gardalor.IpDevices.ArchivePlayback { }
+namespace Gardalor.IpDevices.Configuration { }
+namespace Gardalor.Codecs.Audio.G711u { }
+namespace Gardalor.Codecs.Audio.G711a { }
+namespace Gardalor.Codecs.Audio.G726 { }
+namespace MideDor.DevCon.KD.Video { }
+namespace MideDor.DevCon.KD.Network { }
+namespace Macroscop.KadrPerHardConfig.Impl { }
+namespace MideDor.Frames.Sound { }
