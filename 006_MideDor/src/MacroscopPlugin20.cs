@@ -16,7 +16,12 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.Brinevan.IO;
-using MideDor.DevCon.MBKLight.Detection;
+using MBK_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using CoProDigitalOutputController = IpCardDigitalOutputs;
+using CgiPtzController4 = MideDor.CgiPtzController4;
+using TcpMotionProvider = MideDor.TcpMotionProvider;
+using JpegFrameProvider = MideDor.JpegFrameProvider;
+using H264FrameProvider5 = MideDor.H264FrameProvider5;
 
 using Basic;
 using MideDor.DevCon.BSP.PTZ20_02.Detection;
@@ -94,7 +99,7 @@ public class MacroscopPlugin20 : IPlugin {
 	/// would then be unusable.
 	/// </summary>
 	static MacroscopPlugin20() {
-		caldabexDetectionPortDescriptor = new ExternalNetworkPortDescriptor(ExternalPortProvider.DetectionPort, ExternalPortProvider.DetectionPort, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.CommonLogical, ProtocolType.Tcp);
+		caldabexDetectionPortDescriptor = new ExternalNetworkPortDescriptor(ExternalPortProvider.DetectionPort, ExternalPortProvider.DetectionPort, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.Detection, ProtocolType.Tcp);
 		
 		deviceTypeModelNames = new Dictionary<Guid, string>();
 		deviceTypeModelNames.Add(new System.Guid(CoDeviceTypeId), "CO");
@@ -126,8 +131,8 @@ public class MacroscopPlugin20 : IPlugin {
 		devType.DevTypeModelName = deviceTypeModelNames[devType.DeviceTypeGuid];
 
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventsQueue
-							   | DevType_Capabilities.AudioOut;
+		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventStreamSupported
+							   | DevType_Capabilities.OutputSound;
 		// Output sound for CO uses G.711 μ-law at 8000 Hz. The second argument, 1280, is passed
 		// through to the codec as given.
 		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec(8000, 1280);
@@ -137,11 +142,11 @@ public class MacroscopPlugin20 : IPlugin {
 		// provider instances itself.
 		devType.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
 			var cameraService = new CameraService(conParam, subParams);
-			cameraService.OutputController = new DigitalOutputController5(conParam);
+			cameraService.DigitalOutputsController = new DigitalOutputController5(conParam);
 
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Alarm] = typeof(Brinevan_AlarmSubStream);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.OutputSound] = typeof(VdgFrameProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(VideoFormatStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Brinevan_AlarmSubStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(VdgFrameProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
 
@@ -164,13 +169,13 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMJPEG = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MJpeg,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		// All three CO formats advertise the same set of stream types, including OutputSound,
 		// Detection and Alarm.
 		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-																 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
+																 | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		// These arrays have two elements, each left at the default value of DeviceParameters.
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -180,11 +185,11 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMP4 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MP4,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 															   | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-															   | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
+															   | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamInfoMP4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMP4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -193,11 +198,11 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoH264 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoDeviceTypeId),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-																| ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
+																| ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -227,18 +232,18 @@ public class MacroscopPlugin20 : IPlugin {
 		// Output sound for CO-PRO uses an IMA codec. The arguments 504 and GBitOrder.Normal are
 		// passed through to the codec as given.
 		devType.SupportedOutputSoundCodec = new IMAOutputSoundCodec(504, GBitOrder.Normal);
-		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventsQueue
-							   | DevType_Capabilities.AudioOut;
+		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventStreamSupported
+							   | DevType_Capabilities.OutputSound;
 
 		devType.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
 			var cameraService = new CameraService(conParam, subParams);
-			cameraService.OutputController = new CoProDigitalOutputController(conParam);
+			cameraService.DigitalOutputsController = new CoProDigitalOutputController(conParam);
 
 			// Apart from output sound, every CO-PRO stream type is served by
 			// SyleBexStreamProvider.
-			cameraService.StreamProviderTypes[ChannelStreamTypes.OutputSound] = typeof(SoundStreamSender);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Alarm] = typeof(SyleBexStreamProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(SyleBexStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(SoundStreamSender);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(SyleBexStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(SyleBexStreamProvider);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SyleBexStreamProvider);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SyleBexStreamProvider);
 
@@ -256,11 +261,11 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMJPEG = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoProDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MJpeg,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-																 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
+																 | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -269,11 +274,11 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMP4 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoProDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MP4,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 															   | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-															   | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
+															   | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamInfoMP4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMP4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -282,11 +287,11 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoH264 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoProDeviceTypeId),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-																| ChannelStreamTypes.OutputSound | ChannelStreamTypes.Detection | ChannelStreamTypes.Alarm;
+																| ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -310,8 +315,8 @@ public class MacroscopPlugin20 : IPlugin {
 		devType.DevTypeModelName = deviceTypeModelNames[devType.DeviceTypeGuid];
 
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventsQueue
-							   | DevType_Capabilities.PresetsManager | DevType_Capabilities.Ptz;
+		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventStreamSupported
+							   | DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz;
 		// This model declares only the default port descriptor. CO-L also adds the detection port.
 		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -321,7 +326,7 @@ public class MacroscopPlugin20 : IPlugin {
 			// whole connection parameters.
 			cameraService.PtzController = new CgiPtzController4(conParam.Address, conParam.Login, conParam.Password);
 
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(TcpMotionProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(TcpMotionProvider);
 
 			// Only subParams[0] is read without a length check, so this delegate expects at least
 			// one substream parameter set. A format other than MJpeg or H264 leaves the main video
@@ -356,13 +361,13 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMJPEG = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoProI20zs20xDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MJpeg,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		// This model does not advertise OutputSound or Alarm, matching the providers set in its
 		// factory.
 		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 																 | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-																 | ChannelStreamTypes.Detection;
+																 | ChannelStreamTypes.MdStream;
 		mediaStreamInfoMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -371,11 +376,11 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoH264 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoProI20zs20xDeviceTypeId),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		};
 		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 																| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-																| ChannelStreamTypes.Detection;
+																| ChannelStreamTypes.MdStream;
 		mediaStreamInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -395,8 +400,8 @@ public class MacroscopPlugin20 : IPlugin {
 		devType.DevTypeModelName = deviceTypeModelNames[devType.DeviceTypeGuid];
 
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventsQueue
-							   | DevType_Capabilities.PresetsManager;
+		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventStreamSupported
+							   | DevType_Capabilities.PresetsSupport;
 		// CO-L declares the detection port descriptor built in the static constructor, next to the
 		// default port.
 		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> {
@@ -409,7 +414,7 @@ public class MacroscopPlugin20 : IPlugin {
 
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(StanderLiveStream);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(StanderLiveStream);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(MBK_DetectionSubStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MBK_DetectionSubStream);
 
 			if (subParams.Length == 2)
 			{
@@ -425,14 +430,14 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfo = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoLDeviceTypeId),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		}
 		;
 		// The CO-L registration leaves SupportedExtraParameters and SupportedDeviceParameters
 		// unset, unlike the models that assign two-element arrays.
 		mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 															| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-															| ChannelStreamTypes.Detection;
+															| ChannelStreamTypes.MdStream;
 
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
 	}
@@ -451,8 +456,8 @@ public class MacroscopPlugin20 : IPlugin {
 		devType.DevTypeModelName = deviceTypeModelNames[devType.DeviceTypeGuid];
 
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventsQueue |
-							   DevType_Capabilities.PresetsManager | DevType_Capabilities.Ptz;
+		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventStreamSupported |
+							   DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz;
 		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
 
@@ -463,7 +468,7 @@ public class MacroscopPlugin20 : IPlugin {
 
 			// Detection on CO-L PTZ has its own provider, separate from the video and sound
 			// substream source.
-			cameraService.StreamProviderTypes[ChannelStreamTypes.Detection] = typeof(PTZ20_02_DetectionSubStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(PTZ20_02_DetectionSubStream);
 
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(VideoSubStreamSource);
@@ -483,12 +488,12 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfo = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoLPtzDeviceTypeId),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		}
 		;
 		mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
 															| ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
-															| ChannelStreamTypes.Detection;
+															| ChannelStreamTypes.MdStream;
 
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
 		#region MJPEG
@@ -496,14 +501,14 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMJPEG = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoLPtzDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MJpeg,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		}
 		;
 		// The MJPEG registration for CO-L PTZ lists only AlternativeVideo and Detection, so MJPEG
 		// is offered for the second stream only. The main stream and both sound types stay limited
 		// to the H264 registration above.
 		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream
-																 | ChannelStreamTypes.Detection;
+																 | ChannelStreamTypes.MdStream;
 
 		host.RegisterMediaStreamInfo(mediaStreamInfoMJPEG);
 		#endregion
@@ -522,8 +527,8 @@ public class MacroscopPlugin20 : IPlugin {
 
 
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventsQueue
-							   | DevType_Capabilities.PresetsManager | DevType_Capabilities.Ptz;
+		devType.Capabilities = DevType_Capabilities.AudioIn | DevType_Capabilities.EventStreamSupported
+							   | DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz;
 
 		// The method group is assigned, so a fresh kit is built on each call, while the
 		// verificator inside it stays shared.
@@ -553,7 +558,7 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMJPEG = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoPtzxxDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MJpeg,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		}
 		;
 		mediaStreamInfoMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
@@ -568,7 +573,7 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoH264 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoPtzxxDeviceTypeId),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		}
 		;
 		mediaStreamInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream
@@ -585,7 +590,7 @@ public class MacroscopPlugin20 : IPlugin {
 		var mediaStreamInfoMP4 = new MediaStream_RegInfo {
 			DeviceTypeGuid = new System.Guid(CoPtzxxDeviceTypeId),
 			StreamFormat = VideoStreamFormats.MP4,
-			ConnectionType = NetworkConnectionTypes.Lan,
+			ConnectionType = NetworkConnectionTypes.Tcp,
 		}
 		;
 		mediaStreamInfoMP4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream

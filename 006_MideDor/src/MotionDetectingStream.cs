@@ -1,6 +1,7 @@
 using Basic.Device.Ip.Cameras.Common.Rtp;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using SyleBex_CoProi20DA1RP_DetectionHelper = Basic.Device.Alarm.Detection.OnvifDetectionHelper;
 
 public class MotionDetectingStream : RtspFrameProvider
 {
@@ -13,11 +14,11 @@ public class MotionDetectingStream : RtspFrameProvider
     {
         _connectionParameters = conParams;
         // Enables StreamOptions4 at construction, before the stream starts.
-        StreamOptions4.SetEnabled(true);
+        StreamOptions4.UseKeepAlive = true;
 	    _streamingHelper = new CameraHttpClient(_connectionParameters);
     }
 
-	protected override string GetRtspLink()
+	protected override string GetMediaPath()
     {
 	    string rtspLink = _streamingHelper.GetStreamPath(SubParams.StreamType);
 	    return rtspLink;
@@ -25,10 +26,10 @@ public class MotionDetectingStream : RtspFrameProvider
 
 	protected override int GetTcpPort()
 	{
-		return _streamingHelper.GetTcpPort();
+		return _streamingHelper.GetRtspPort();
 	}
 
-    protected override void ProcessFrameData(ByteDataChunk detectionData, bool isTimestampPresent, double timestamp)
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk detectionData, bool isTimestampPresent, double timestamp)
     {
 	    // Frames are dropped while camera motion detection is disabled. In that case no detection
 	    // helper is created.
@@ -40,14 +41,14 @@ public class MotionDetectingStream : RtspFrameProvider
 	    if (_onyx_CoProi20DA1RP_DetectionHelper == null) 
 	    {
 		    _onyx_CoProi20DA1RP_DetectionHelper = new SyleBex_CoProi20DA1RP_DetectionHelper(_connectionParameters, 
-			    HandleDevZones, OnChanged);
+			    OnMotionDetected, OnNoMotionDetected);
 		    _onyx_CoProi20DA1RP_DetectionHelper.Initialize();
 	    }
 		
 	    _onyx_CoProi20DA1RP_DetectionHelper.ProcessDetectionData(detectionData);
     }
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
 	    // Releases the helper before the base class runs its own cleanup.
 	    if (conParams.IsCamMDEnabled && _onyx_CoProi20DA1RP_DetectionHelper != null)
@@ -57,6 +58,6 @@ public class MotionDetectingStream : RtspFrameProvider
 		    _onyx_CoProi20DA1RP_DetectionHelper = null;
 	    }
 		
-	    base.ReleaseResources();
+	    base.ClearSources();
     }
 }

@@ -5,6 +5,7 @@ using MideDor.DevCon.SyleBex.Models.Sylebex_CoProi20DA1RP.PTZ;
 using System.Net;
 using Basic.Utils.Cgi;
 using System.Drawing;
+using HttpRequestSender = CgiWebClient;
 
 internal class PtzController11 : PtzControllerBase
 {
@@ -32,19 +33,19 @@ internal class PtzController11 : PtzControllerBase
 	/// <summary>
 	/// Функция получения возможностей камеры
 	/// </summary>
-	public override void ConfigureCapabilities()
+	public override void Reinitialization()
 	{
-		PtzCapabilities2.MoveToSupports = true;
-		PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.LegalPtzDirections;
+		Capabilities.MoveToSupports = true;
+		Capabilities.SupportedStepMoveDirections = PanTiltDirection.All;
 
-		PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.UpCenter & PanTiltDirection.DownCenter
-		                                                 & PanTiltDirection.RightCenter & PanTiltDirection.LeftCenter
+		Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Up & PanTiltDirection.Down
+		                                                 & PanTiltDirection.Right & PanTiltDirection.Left
 		                                                 & PanTiltDirection.UpLeft & PanTiltDirection.UpRight
 		                                                 & PanTiltDirection.DownLeft & PanTiltDirection.DownRight;
 
-		PtzCapabilities2.HomePositionSupports = true;
-		PtzCapabilities2.ContiniousZoomSupports = true;
-		PtzCapabilities2.ZoomSupports = true;
+		Capabilities.HomePositionSupports = true;
+		Capabilities.ContiniousZoomSupports = true;
+		Capabilities.ZoomSupports = true;
 	}
 
 	public override string[] GetPresetsNames()
@@ -66,7 +67,7 @@ internal class PtzController11 : PtzControllerBase
 		CgiRequest2 m_Request = new CgiRequest2 (_conParam, cmd);
 		m_Request.AuthenticationType = WebRequestAuthenticationType.BaseDigest;
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(m_Request);
-		_httpRequestSender.GetStringRequestResult(webRequest, null, null, null);
+		_httpRequestSender.DownloadString(webRequest, null, null, null);
 	}
 
 	public override void StepMove(int x, int y)
@@ -100,7 +101,7 @@ internal class PtzController11 : PtzControllerBase
 		CgiRequest2 m_Request = new CgiRequest2 (_conParam, cmd);
 		m_Request.AuthenticationType = WebRequestAuthenticationType.BaseDigest;
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(m_Request);
-		_httpRequestSender.GetStringRequestResult(webRequest, null, null, null);
+		_httpRequestSender.DownloadString(webRequest, null, null, null);
 	}
 
 	public override void MoveTo(Point point, Size targetResolution)
@@ -168,12 +169,12 @@ internal class PtzController11 : PtzControllerBase
 
 	}
 
-	protected override void MoveContiniousZoomIn(int x)
+	protected override void ZoomInContinuous(int x)
 	{
 		SendCmdZoom("In");
 	}
 
-	protected override void ZoomOut(int x)
+	protected override void ZoomOutContinuous(int x)
 	{
 		SendCmdZoom("Out");
 	}

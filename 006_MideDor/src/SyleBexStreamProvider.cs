@@ -7,6 +7,8 @@ using Basic.Exceptions;
 using Basic.Helpers;
 using System.Threading;
 using System.Windows;
+using MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.Detection;
+using MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.IO;
 
 /// <summary>
 /// Stream provider for the alarm card: wires motion detection and input handling into the video
@@ -21,9 +23,9 @@ public class SyleBexStreamProvider : RtspFrameProvider
 
     public SyleBexStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        StreamOptions4.SetEnabled(true);
-        MotionDetector = new SyleBex_DetectionHelper(base.ConParams, OnMotionDetected, OnNoMotion);
-        IoHelper = new SyleBex_IOHelper(OnInputChanged, 1);
+        StreamOptions4.UseKeepAlive = true;
+        MotionDetector = new SyleBex_DetectionHelper(base.ConParams, OnMotionDetected, OnNoMotionDetected);
+        IoHelper = new SyleBex_IOHelper(OnInputSignalLevelChanged, 1);
         cameraClient = new SurveonCameraClient(conParams);
     }
 
@@ -54,38 +56,38 @@ public class SyleBexStreamProvider : RtspFrameProvider
         return cameraClient.GetCameraPort(MideDor.DevCon.Surveon.Models.SurveonPortType.RTSP);
     }
 
-    protected override VideoFrameSource CreateFrameBuffer()
+    protected override VideoFrameSource CreateVideoProcessor()
     {
-        return new SyleBexHelperSet(ReferencedBytesFactory, MotionDetector, IoHelper);
+        return new SyleBexHelperSet(memoryManager, MotionDetector, IoHelper);
     }
 
     /// <summary>
     /// For MJPEG the frame size is set on the handler before base processing starts; a different
     /// handler type or a missing resolution ends the connection with an exception.
     /// </summary>
-    protected override void Process(CancellationToken cancellationToken)
+    protected override void ConfigureChannelHandlers(System.Collections.Generic.IEnumerable<RtpChannelDescription> channels, SdpTrackParser sdp)
     {
         if (base.SubParams.StreamFormat == VideoStreamFormats.MJPEG)
         {
-            ChunkBuffer obj = RtspChannel.GetCurrentSession().GetVideoHandler() as ChunkBuffer;
+            JpegVideoCodec obj = sdp.SetupState as JpegVideoCodec;
             if (obj == null)
             {
                 throw new ConnectionException("Кодек не соответствует ожидаемому(MJPEG)");
             }
             if (StreamInfo != null)
             {
-                obj.FrameWidth = StreamInfo.GetWidth();
-                obj.FrameHeight = StreamInfo.GetHeight();
+                obj.Width = StreamInfo.Width;
+                obj.Height = StreamInfo.Height;
             }
             else
             {
                 throw new ConnectionException("Ошибка при получении разрешения видеопотока кодека MJPEG");
             }
         }
-        base.Process(cancellationToken);
+        base.ConfigureChannelHandlers(channels, sdp);
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         // Helpers are released only for features that are switched on, matching the conditional
         // setup in Connect.
@@ -97,6 +99,6 @@ public class SyleBexStreamProvider : RtspFrameProvider
         {
             IoHelper.FreeResources();
         }
-        base.Disconnect();
+        base.ClearSources();
     }
 }

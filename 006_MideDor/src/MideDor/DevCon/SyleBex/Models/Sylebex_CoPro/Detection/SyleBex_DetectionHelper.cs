@@ -16,8 +16,8 @@ namespace MideDor.DevCon.SyleBex.Models.Sylebex_CoPro.Detection
         /// <summary>
         /// Motion rectangles are limited to a 352 by 264 coordinate area.
         /// </summary>
-        public override int MaxRight => 352;
+        public int MaxRight => 352;
 
-        public override int MaxBottom => 264;
+        public int MaxBottom => 264;
     }
 }
