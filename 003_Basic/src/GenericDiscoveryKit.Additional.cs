@@ -33,14 +33,15 @@ public class RegexDiscoveryKit : DiscoveryKit
     public RegexDiscoveryKit(
     System.Text.RegularExpressions.Regex brandRegex = null,
     System.Text.RegularExpressions.Regex modelRegex = null,
-    NetworkCredential authInfo = null
+    NetworkCredential authInfo = null,
+    RegexVerificationFlags flags = RegexVerificationFlags.None
     )
     {
         // Searches over UPnP and checks brand and model with regular expressions; a null regex
         // never matches.
         AddTools(
             new UpnpFinder(), // обнаружение в UPnP
-            new RegexVerificator(brandRegex, modelRegex, RegexVerificationFlags.None));  // для регулярок задействуем специальную верификацию
+            new RegexVerificator(brandRegex, modelRegex, flags));  // для регулярок задействуем специальную верификацию
         AuthInformation = authInfo;
     }
 }

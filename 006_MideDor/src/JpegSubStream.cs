@@ -1,22 +1,25 @@
+using System.Threading;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
+using MultipartParser = HeaderedBodyReader;
+using FrameSequencer = LegacyFrameProvider;
 
-public abstract class JpegSubStream : HttpMediaSubStream
+public abstract class JpegSubStream : CommonCameraStream
 {
 	public JpegSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
 	}
 
-	protected override void ReadLoop()
+	protected override void LoopBody(CancellationToken cancellationToken)
 	{
 		MultipartParser parser = new MultipartParser(stream);
 
 		while (true)
 		{
-			byte[] _refByteArrayFromHTTP = parser.ReadNextPart();
+			byte[] _refByteArrayFromHTTP = parser.TakeFrame();
 
 			// An empty part is treated as a broken stream and ends the loop with an exception.
 			// Only the loop's caller can recover from it.
@@ -40,8 +43,8 @@ public abstract class JpegSubStream : HttpMediaSubStream
 		{
 			RawMJPEGFrame frame = new RawMJPEGFrame();
 			FrameSequencer.StampFrame(frame);
-			frame.UndecodedRefData = m_BytesManager.CreateReferencedBytesFrom(b);
-			base.OnRawVideoFrame(frame);
+			frame.UndecodedRefData = memoryManager.CreateReferencedBytesFrom(b);
+			PushFrame(frame);
 		}
 	}
 }

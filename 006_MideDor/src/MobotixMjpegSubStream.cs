@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Specialized;
 using System.Net;
+using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
+using AddressResolver = AddressParser;
 
 public class MobotixMjpegSubStream : JpegSubStream
 {
@@ -38,30 +40,30 @@ public class MobotixMjpegSubStream : JpegSubStream
 	{
 	}
 
-	protected override bool PrepareConnection()
+	protected override bool OpenStream(CancellationToken token)
 	{
-		m_connectionAddress = AddressResolver.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		m_connectionPort = int.Parse(AddressResolver.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		_address = AddressResolver.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+		controlPort = int.Parse(AddressResolver.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-		m_strUrlPath = "/control/faststream.jpg?stream=full&needlength";
+		_pathTail = "/control/faststream.jpg?stream=full&needlength";
 
-		m_strLiveStreamUrl = string.Format("http://{0}:{1}{2}{3}", m_connectionAddress, m_connectionPort, m_strUrlPath, GetControlBuildString());
+		_queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetControlBuildString());
 
 		// A preview stream appends a flag after the query built above.
-		if (subParams.StreamType == StreamTypes.Preview)
+		if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 		{
-			m_strLiveStreamUrl = m_strLiveStreamUrl + "&preview";
+			_queryUrl = _queryUrl + "&preview";
 		}
 
-		return base.PrepareConnection();
+		return base.OpenStream(token);
 	}
 
-	protected override string GetAuthPath()
+	protected override string GetAuthenticationToken()
 	{
 		return null;
 	}
 
-	protected override string GetVSDKParameters()
+	protected override string GetRequestPayload()
 	{
 		return null;
 	}
@@ -75,16 +77,16 @@ public class MobotixMjpegSubStream : JpegSubStream
 
 		if (!subParams.IsUsingCamResolutionSetting)
 		{
-			string resolution = ResolutionFormatter.ToCameraSize(subParams.VideoResolution);
+			string resolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
 
 			// The full configured address, including any port, is used here instead of the parsed
 			// host and port.
 			string request = string.Format(@"http://{0}/control/control?set&section=general&size={1}", conParams.Address, resolution);
-			ErrorLogger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Запрос: " + request);
+			ErrorLogger.LogMessage("Смена настроек на камере: разрешение." + Environment.NewLine + "Запрос: " + request);
 
-			string response = HttpCameraClient.SendCommand(cred, request);
+			string response = HttpDeviceHelper.SendRequest(cred, request);
 
-			ErrorLogger.Log("Смена настроек на камере: разрешение." + Environment.NewLine + "Ответ: " + response);
+			ErrorLogger.LogMessage("Смена настроек на камере: разрешение." + Environment.NewLine + "Ответ: " + response);
 		}
 
 		if (!subParams.IsUsingCamCompressionSetting)
@@ -107,11 +109,11 @@ public class MobotixMjpegSubStream : JpegSubStream
 			}
 
 			string request = string.Format(@"http://{0}/control/control?set&section=general&reduced_mode={1}", conParams.Address, reduceMode);
-			ErrorLogger.Log("Смена настроек на камере: компрессия." + Environment.NewLine + "Запрос: " + request);
+			ErrorLogger.LogMessage("Смена настроек на камере: компрессия." + Environment.NewLine + "Запрос: " + request);
 
-			string response = HttpCameraClient.SendCommand(cred, request);
+			string response = HttpDeviceHelper.SendRequest(cred, request);
 
-			ErrorLogger.Log("Смена настроек на камере: компрессия." + Environment.NewLine + "Ответ: " + response);
+			ErrorLogger.LogMessage("Смена настроек на камере: компрессия." + Environment.NewLine + "Ответ: " + response);
 		}
 
 		if (!subParams.IsUsingCamFrameRateSetting)
@@ -119,11 +121,11 @@ public class MobotixMjpegSubStream : JpegSubStream
 			// The frame rate is sent in hundredths by appending "00" to the integer value: 12 fps
 			// is sent as 1200.
 			string request = string.Format(@"http://{0}/control/control?set&section=general&framerate100={1}00", conParams.Address, subParams.LiveFrameRate);
-			ErrorLogger.Log("Смена настроек на камере: фпс." + Environment.NewLine + "Запрос: " + request);
+			ErrorLogger.LogMessage("Смена настроек на камере: фпс." + Environment.NewLine + "Запрос: " + request);
 
-			string response = HttpCameraClient.SendCommand(cred, request);
+			string response = HttpDeviceHelper.SendRequest(cred, request);
 
-			ErrorLogger.Log("Смена настроек на камере: фпс." + Environment.NewLine + "Ответ: " + response);
+			ErrorLogger.LogMessage("Смена настроек на камере: фпс." + Environment.NewLine + "Ответ: " + response);
 		}
 	}
 }

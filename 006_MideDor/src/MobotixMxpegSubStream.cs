@@ -1,5 +1,6 @@
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
+using AddressResolver = AddressParser;
 
 /// <summary>
 /// Uses a fixed MxPEG stream URL with fps=0 and no per-stream parameters; only audio is extracted
@@ -10,20 +11,20 @@ public class MobotixMxpegSubStream : G711AudioSubStream
 	public MobotixMxpegSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
-		m_connectionAddress = AddressResolver.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-		m_connectionPort = int.Parse(AddressResolver.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		_address = AddressResolver.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+		controlPort = int.Parse(AddressResolver.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-		m_strUrlPath = "/control/faststream.jpg?stream=MxPEG&needlength&fps=0";
-		m_strLiveStreamUrl = string.Format("http://{0}:{1}{2}", m_connectionAddress, m_connectionPort, m_strUrlPath);
+		_pathTail = "/control/faststream.jpg?stream=MxPEG&needlength&fps=0";
+		_queryUrl = string.Format("http://{0}:{1}{2}", _address, controlPort, _pathTail);
 
 	}
 
-	protected override string GetAuthPath()
+	protected override string GetAuthenticationToken()
 	{
 		return null;
 	}
 
-	protected override string GetVSDKParameters()
+	protected override string GetRequestPayload()
 	{
 		return null;
 	}

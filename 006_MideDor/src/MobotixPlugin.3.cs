@@ -7,6 +7,7 @@ using Gardalor.IpDevices.Registration;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
+using DeviceFactory = Gardalor.IpDevices.Registration.CameraService;
 
 public class MobotixPlugin : IPlugin
 {
@@ -48,7 +49,7 @@ public class MobotixPlugin : IPlugin
 
 	public void Initialize(IPluginHost host)
 	{
-		ErrorLogger.CamerasLog = host.GetCamerasLogManager();
+		LogFacade.LogManager = host.GetCamerasLogManager();
 		RegisterVendor(host);
 	}
 
@@ -83,16 +84,16 @@ public class MobotixPlugin : IPlugin
 			// checked only when exactly two are given.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
-				r_prvdr.StreamTypeMap[ChannelStreamTypes.RealtimeLQ] = typeof(MobotixMjpegSubStream);
-				r_prvdr.StreamTypeMap[ChannelStreamTypes.Announcing] = typeof(MobotixMxpegSubStream);
+				r_prvdr.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(MobotixMjpegSubStream);
+				r_prvdr.StreamTypeMap[ChannelStreamTypes.PrimarySecondary] = typeof(MobotixMxpegSubStream);
 			}
 
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
 				{
-					r_prvdr.StreamTypeMap[ChannelStreamTypes.RealtimeHQ] = typeof(MobotixMjpegSubStream);
-					r_prvdr.StreamTypeMap[ChannelStreamTypes.Playback] = typeof(MobotixMxpegSubStream);
+					r_prvdr.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(MobotixMjpegSubStream);
+					r_prvdr.StreamTypeMap[ChannelStreamTypes.ExtraArchiveStream] = typeof(MobotixMxpegSubStream);
 				}
 			}
 
@@ -122,9 +123,9 @@ public class MobotixPlugin : IPlugin
 			ConnectionType = NetworkConnectionTypes.TCP 
 		};
 
-		mediaInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeLQ|ChannelStreamTypes.Playback|ChannelStreamTypes.RealtimeHQ|ChannelStreamTypes.Announcing;
-		mediaInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.CompressionQuality, DeviceParameters.CompressionQuality };
-		mediaInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Framerate |DeviceParameters.Resolution|DeviceParameters.Compression, DeviceParameters.Framerate | DeviceParameters.Resolution | DeviceParameters.Compression };
+		mediaInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraArchiveStream|ChannelStreamTypes.ExtraStream|ChannelStreamTypes.PrimarySecondary;
+		mediaInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.MacroscopMpeg4_CompressionRate, DeviceParameters.MacroscopMpeg4_CompressionRate };
+		mediaInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.MacroscopMpeg4_FrameRate |DeviceParameters.MacroscopMpeg4_Resolution|DeviceParameters.MacroscopMpeg4_CompressionRate, DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution | DeviceParameters.MacroscopMpeg4_CompressionRate };
 
 		host.RegisterMediaStreamInfo(mediaInfo);
 	}

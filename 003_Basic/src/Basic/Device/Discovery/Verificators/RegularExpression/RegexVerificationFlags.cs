@@ -39,6 +39,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // Berger's (006 BergerPlugin.cs) flag for its ONVIF verificator, whose regexes are matched in the device's vendor data; nothing reads it.
     Vendor = 512,
     // Melnonex's (006 MelnonexPlugin.cs) flag for its HCVI-Series ONVIF verificator: the second regex is matched in the product name; nothing reads it.
-    CheckProductName = 1024
+    CheckProductName = 1024,
+    // Mobotix's (006 MobotixPlugin.3.cs) flag for its UPnP regex discovery kit; nothing reads it: the next free bit.
+    QueryAll_Request = 2048
   }
 }

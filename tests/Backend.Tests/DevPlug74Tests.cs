@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part devPlug74, session 23): the Mobotix plug-in (006 MobotixPlugin.3.cs) loaded by the server's
+    // plug-in host, and a channel of its type streaming the camera's JPEG pictures from a stand-in camera on 127.0.0.1
+    // through MobotixMjpegSubStream (on JpegSubStream, on the built CommonCameraStream).
+    [Collection("LogFacade.LogManager")] // the plug-in and its drivers log through the host's camera log manager
+    public class DevPlug74Tests
+    {
+        private static readonly Guid MobotixType = new Guid(MobotixPlugin.DeviceTypeGuidText);
+
+        // A stand-in camera: answers the first request with a multipart reply of the given JPEG pictures, each part with
+        // its Content-Length (the driver asks "needlength"), and keeps the connection open.
+        private static TcpListener Camera(List<string> requests, params byte[][] parts)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var c = listener.AcceptTcpClient())
+                    using (var s = c.GetStream())
+                    {
+                        var head = new List<byte>();
+                        while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n"))
+                        {
+                            int b = s.ReadByte();
+                            if (b < 0) break;
+                            head.Add((byte)b);
+                        }
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(head.ToArray()));
+                        var reply = new MemoryStream();
+                        byte[] h = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace;boundary=frame\r\n\r\n");
+                        reply.Write(h, 0, h.Length);
+                        foreach (byte[] p in parts)
+                        {
+                            h = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + p.Length + "\r\n\r\n");
+                            reply.Write(h, 0, h.Length);
+                            reply.Write(p, 0, p.Length);
+                            reply.Write(new byte[] { 13, 10 }, 0, 2);
+                        }
+                        s.Write(reply.ToArray(), 0, (int)reply.Length);
+                        Thread.Sleep(5000);
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // The type registered by the host; its MPEG-4 format maps the server's main stream to MobotixMjpegSubStream,
+        // which asks the camera's full-size fast stream with part lengths and hands each JPEG part (FF D8 ...) to the
+        // server's main stream as an MJPEG frame.
+        [Fact]
+        public void MobotixChannelStreamsTheCamerasJpegPicturesFromFastStream()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("Mobotix", registry.DevTypes[MobotixType].DevTypeBrandName);
+            Assert.True(registry.RtfrReferences[MobotixType].ContainsKey(VideoStreamFormats.MPEG4));
+
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var camera = Camera(requests, jpeg, jpeg);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = MobotixType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = registry.ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<MobotixMjpegSubStream>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                lock (frames)
+                {
+                    Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+                    Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+                }
+                lock (requests) Assert.StartsWith("GET /control/faststream.jpg?stream=full&needlength", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+    }
+}
