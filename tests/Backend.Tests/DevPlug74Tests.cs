@@ -103,5 +103,70 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The camera's web server on loopback: answers each GET with "OK", one request a connection; keeps each request line.
+        private static TcpListener WebServer(List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var c = listener.AcceptTcpClient())
+                        using (var s = c.GetStream())
+                        {
+                            var head = new List<byte>();
+                            while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n"))
+                            {
+                                int b = s.ReadByte();
+                                if (b < 0) break;
+                                head.Add((byte)b);
+                            }
+                            string request = Encoding.ASCII.GetString(head.ToArray());
+                            lock (requests) requests.Add(request.Split('\r')[0]);
+                            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: 2\r\nConnection: close\r\n\r\nOK");
+                            s.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // The type's settings of an MPEG-4 stream (MobotixMjpegSubStream.SetCameraSettings): with only the compression not
+        // taken from the camera, one command sets reduced_mode by the level's band: up to 3 gives -1, 4 to 6 gives 0, 7 up
+        // to the range's top gives 1, a level past the range 0.
+        [Theory]
+        [InlineData(2, "-1")]
+        [InlineData(5, "0")]
+        [InlineData(8, "1")]
+        [InlineData(12, "0")]
+        public void MobotixSettingsSetTheReducedModeOfTheCompressionsBand(int level, string mode)
+        {
+            var requests = new List<string>();
+            var server = WebServer(requests);
+            try
+            {
+                string address = "127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), address, 1, MobotixType, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var subParams = new SubStreamParameters(StreamTypes.Main)
+                {
+                    StreamFormat = VideoStreamFormats.MPEG4, IsUsingCamResolutionSetting = true, IsUsingCamFrameRateSetting = true,
+                    CompressionLevel = level, CompressionRange = new CompressionRange(1, 10)
+                };
+                Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[MobotixType].SetDeviceParameters(conParams, subParams));
+                lock (requests)
+                    Assert.Equal(new[] { "GET /control/control?set&section=general&reduced_mode=" + mode + " HTTP/1.1" }, requests);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }
