@@ -45,6 +45,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // The Verint plug-in's (006 MacroscopPlugin7.cs) flag for its UPnP regex verificator: the regexes are matched against the model name; nothing reads it.
     ModelName = 4096,
     // EtroVision's (006 EtroVisionPlugin.cs) flag for its UPnP regex verificator: a reply whose model does not match is rejected; nothing reads it.
-    ModelRequired = 8192
+    ModelRequired = 8192,
+    // Mobotix's (006 MobotixPlugin.3.cs) flag for its UPnP regex discovery kit; nothing reads it: the next free bit.
+    QueryAll_Request = 16384
   }
 }
