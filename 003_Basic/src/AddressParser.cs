@@ -6,7 +6,7 @@ using Basic.Device.CameraService;
 /// Класс с методами, помагающими в работе
 /// </summary>
 /// <remarks>Требует переназначения и определенного сбора</remarks>
-public static class AddressParser
+public static partial class AddressParser
 {
     /// <summary>
     /// Поиск IP-алреса устройства по строке.

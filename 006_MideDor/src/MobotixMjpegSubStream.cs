@@ -5,7 +5,6 @@ using System.Threading;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using AddressResolver = AddressParser;
 
 public class MobotixMjpegSubStream : JpegSubStream
 {

@@ -1,6 +1,5 @@
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using AddressResolver = AddressParser;
 
 /// <summary>
 /// Uses a fixed MxPEG stream URL with fps=0 and no per-stream parameters; only audio is extracted

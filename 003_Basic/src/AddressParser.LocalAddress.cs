@@ -1,14 +1,13 @@
+// 006's callers name this class AddressResolver too (SipStream, the Mobotix streams): one class under two names.
+global using AddressResolver = AddressParser;
 using System.Net;
 using System.Net.Sockets;
 
-/// <summary>
-/// The local address a camera is reached from (SipStream puts it in its SIP Via/Contact headers and the SDP).
-/// </summary>
-public static class AddressResolver
+public static partial class AddressParser
 {
     /// <summary>
-    /// The local IPv4 address the system routes to the given host from: a UDP socket connected to it (nothing is sent)
-    /// names its local end.
+    /// The local IPv4 address the system routes to the given host from (SipStream puts it in its SIP Via/Contact headers
+    /// and the SDP): a UDP socket connected to it (nothing is sent) names its local end.
     /// </summary>
     public static string GetLocalIPv4Address(string remoteAddress)
     {
