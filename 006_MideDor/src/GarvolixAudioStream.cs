@@ -6,9 +6,9 @@ using Basic.Utils.Cgi;
 
 // ReSharper disable once CheckNamespace
 
-internal class GarvolixAudioStream : AudioStreamBase
+internal class GarvolixAudioStream : SoundQueueStreamBase
 {
-    private RequestSettings _postAudioRequest;
+    private RawHttpRequest _postAudioRequest;
     private NetworkStream _postAduiorequestStream;
 
     public GarvolixAudioStream(ConnectionParameters conParams, SubStreamParameters subParams)
@@ -16,34 +16,34 @@ internal class GarvolixAudioStream : AudioStreamBase
     {
     }
 
-    protected override bool StartConnection(System.Threading.CancellationToken stopToken)
+    protected override bool OpenStream(System.Threading.CancellationToken stopToken)
     {
-        base.SetPort(80);
+        base.SetServerAndPort(80);
 
         CreatePostAudioRequest();
 
         return true;
     }
 
-    protected override void EndRequest()
+    protected override void ClearSources()
     {
-        _postAudioRequest.Close();
+        _postAudioRequest.Disconnect();
     }
 
-    protected override void SendFrame(RawSoundFrame rawFrame)
+    protected override void ProcessSoundFrame(RawSoundFrame rawFrame)
     {
         _postAduiorequestStream.Write(rawFrame.UndecodedRefData.Buffer, rawFrame.UndecodedRefData.Offset, rawFrame.UndecodedRefData.Length);
     }
 
     private void CreatePostAudioRequest()
     {
-        var request = new RequestSettings(base.ConParams, "/cgi-bin/audio.cgi?action=postAudio&httptype=singlepart&channel=1");
+        var request = new RawHttpRequest(base.ConParams, "/cgi-bin/audio.cgi?action=postAudio&httptype=singlepart&channel=1");
 
-        request.SetMethod("POST");
-        request.SetContentType("Audio/G.711A");
-        request.SetContentLength(9999999);
-        request.SetAuthenticationType(WebRequestAuthenticationType.DigestAuthentication);
+        request.Method = "POST";
+        request.ContentType = "Audio/G.711A";
+        request.ContentLength = 9999999;
+        request.AuthenticationType = WebRequestAuthenticationType.Digest;
         _postAudioRequest = request;
-        _postAduiorequestStream = _postAudioRequest.GetRequestStream();
+        _postAduiorequestStream = _postAudioRequest.SendRequest();
     }
 }

@@ -13,11 +13,15 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Text.RegularExpressions;
 using MideDor.DevCon.Tantos.Models.TSiC211F.IO;
-using MideDor.DevCon.Tantos.Models.TSiPle1F.Detection;
 using MideDor.DevCon.Tantos.Models.TSiBeDeVnDn.Alarm;
 using MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC43WDN.IO.DigitalInputs;
 using MideDor.DevCon.QBOR.Models.E5.Detection;
 using MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO;
+using Tantos_TSiPle1F_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using TantosPleMediaStream = DefaultSubStream;
+using CameraAlarmOutputController = CameraStreaming.CameraAlarmOutputController;
+using VolumeSubStream = GarvolixAudioStream;
+using SecondarySubStream2 = GarvolixLiveSubStream;
 
 public class TantosPlugin : IPlugin
 {
@@ -53,7 +57,7 @@ public class TantosPlugin : IPlugin
 	private static readonly ExternalNetworkPortDescriptor PtzPortDescriptor = 
 		new ExternalNetworkPortDescriptor(CameraCredentials.PtzPort,
 										  CameraCredentials.PtzPort, "PtzPortName",
-										  "PtzPortComment", NetworkPortType.TcpTransport,
+										  "PtzPortComment", NetworkPortType.Tcp,
 										  ProtocolType.Tcp);
 	#endregion
 	#endregion
@@ -62,7 +66,7 @@ public class TantosPlugin : IPlugin
 	/// The same fixed TCP port, 30001, is used on both sides. It is added only for the multi-model,
 	/// which sends G.711 A-law sound.
 	/// </summary>
-	private static readonly ExternalNetworkPortDescriptor SoundTransmitPortDescriptor = new ExternalNetworkPortDescriptor(30001,	30001, "SoundTransmitPortName", "SoundTransmitPortComment", NetworkPortType.TcpTransport, ProtocolType.Tcp);
+	private static readonly ExternalNetworkPortDescriptor SoundTransmitPortDescriptor = new ExternalNetworkPortDescriptor(30001,	30001, "SoundTransmitPortName", "SoundTransmitPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 	#endregion
 
 	static TantosPlugin()
@@ -177,7 +181,7 @@ public class TantosPlugin : IPlugin
 		                    	};
 		// These capability flags must agree with the handlers set in GetCameraService:
 		// RelayController goes with the DigitalOutputs assigned below.
-		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.SetDevTime | DevType_Capabilities.RelayController | DevType_Capabilities.MotionDetection;
+		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.MotionDetection;
 		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor
@@ -190,20 +194,20 @@ public class TantosPlugin : IPlugin
 									// host, so each type must fit the host's handler contract for
 									// that channel. A mismatch shows up only when a stream is
 									// opened, not at registration.
-									camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiC211F_AlarmSubStream);
-		                     		camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(InstreamAudioStream);
+									camera.StreamClasses[ChannelStreamTypes.IO] = typeof(Tantos_TSiC211F_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(InstreamAudioStream);
 		     								
 		     								camera.DigitalOutputs = new TantosDigitalOutputController(conParam);
 
 											camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
-											camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomMediaPlayerStream);
-		     								camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(BrickcomMediaPlayerStream);
+											camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(BrickcomMediaPlayerStream);
+		     								camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(BrickcomMediaPlayerStream);
 											// The sub-stream handlers depend on the array length
 											// only, not on the format, so every format registered
 											// below uses the same handler type for both streams.
 											if (subParams.Length == 2)
 											{
-												camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomMediaPlayerStream);
+												camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(BrickcomMediaPlayerStream);
 												camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BrickcomMediaPlayerStream);
 		     									
 											}
@@ -217,23 +221,23 @@ public class TantosPlugin : IPlugin
 		                               	{
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.Mpeg4,
-		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
-		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+		                               		ConnectionType = NetworkConnectionTypes.Http,
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO}
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(CxModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
-		                               		ConnectionType = NetworkConnectionTypes.HttpTransport,
-		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.Alarm | ChannelStreamTypes.AlarmInput },
+		                               		ConnectionType = NetworkConnectionTypes.Http,
+		                               		Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO },
 
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 										{
 											DeviceTypeGuid = new Guid(CxModelGuid),
 											StreamFormat = VideoStreamFormats.MJpeg,
-											ConnectionType = NetworkConnectionTypes.HttpTransport,
-											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume | ChannelStreamTypes.AlarmInput}
+											ConnectionType = NetworkConnectionTypes.Http,
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO}
 										});
 	}
 	
@@ -254,7 +258,7 @@ public class TantosPlugin : IPlugin
 		                    		var ddf = new SingleFinderDiscoveryKit(new TantosDeviceFinder(), new NetworkCredential("admin", "admin"));
 		                    		return ddf;
 		                    	};
-		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime | DevType_Capabilities.RelayController;
+		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalOutputs;
 		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor,
@@ -266,14 +270,14 @@ public class TantosPlugin : IPlugin
 									var camera = new CameraService(conParam, subParams);
 		                     		camera.DigitalOutputs = new CameraAlarmOutputController(conParam);
 
-		     								camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
-		     								camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(VolumeSubStream);
+		     								camera.StreamClasses[ChannelStreamTypes.IO] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
+		     								camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VolumeSubStream);
 		     								
 											
-											camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
+											camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000_Dwv120_AlarmSubStream);
 
 											camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
-		     								camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+		     								camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(SecondarySubStream2);
 		     								
 		     								// The sub channels get handlers only for exactly two
 		     								// entries in subParams. Any other count leaves
@@ -281,7 +285,7 @@ public class TantosPlugin : IPlugin
 		     								// registration below lists them.
 		     								if (subParams.Length == 2)
 		     								{
-		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		     									camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(SecondarySubStream2);
 		     									camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
 		     								}
 		                     		return camera;
@@ -291,10 +295,10 @@ public class TantosPlugin : IPlugin
 		                               	{
 		                               		DeviceTypeGuid = new Guid(MultiModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
-		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
+		                               		ConnectionType = NetworkConnectionTypes.Tcp,
 		                               		Capabilities =
 		                               			{
-		                               				SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Volume,
+		                               				SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO | ChannelStreamTypes.AudioDirect,
 		                               				SupportedExtraParameters = new DeviceParameters[2],
 		                               				SupportedDeviceParameters = new DeviceParameters[2]
 		                               			}
@@ -316,8 +320,8 @@ public class TantosPlugin : IPlugin
 		                    		                                        new Regex("TSi-PTZ311F", RegexOptions.IgnoreCase), 
 																			new NetworkCredential("admin", "admin"), RegexVerificationFlags.None);
 		                    	};
-		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.RelayController | DevType_Capabilities.PowerController | 
-			DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime;
+		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DcPower | 
+			DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon;
 		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
 												{
 													NetworkPortCatalog.DefaultPortDescriptor
@@ -334,11 +338,11 @@ public class TantosPlugin : IPlugin
 		                                                                      conParam.ChannelNum);
 		                     		
 		     
-									camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(QBOR_E5_DetectionSubStream);
+									camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(QBOR_E5_DetectionSubStream);
 		     								// The Volume channel gets its own handler type
 		     								// regardless of stream format, so it is independent of
 		     								// the format checks that follow.
-		     								camera.StreamClasses[ChannelStreamTypes.Volume] = typeof(BoundedResolutionProvider);
+		     								camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(BoundedResolutionProvider);
 		     								
 		                     		// subParams[0] is read without a length check, so this factory
 		                     		// relies on the host always passing at least one sub-stream;
@@ -346,12 +350,12 @@ public class TantosPlugin : IPlugin
 		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                     		{
 		     									camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamProvider);
-		     									camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(BrickcomFirstStreamProvider);
 		                     		}
 		                     		else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 		                     		{
 		                     			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BrickcomFirstStreamVariant);
-		                     			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(BrickcomFirstStreamVariant);
+		                     			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(BrickcomFirstStreamVariant);
 		                     		}
 		                     		// The second sub-stream gets handlers only when it is MJpeg.
 		                     		// An H264 or Mpeg4 second stream leaves AudioSub and VideoSub
@@ -359,7 +363,7 @@ public class TantosPlugin : IPlugin
 		                     		// being the only one that lists the sub types.
 		                     		if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJpeg)
 		                     		{
-		     									camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(BrickcomSecondStreamProvider);
+		     									camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(BrickcomSecondStreamProvider);
 		     									camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BrickcomSecondStreamProvider);
 		                     		}
 		                     		return camera;
@@ -373,23 +377,23 @@ public class TantosPlugin : IPlugin
 		                               	{
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.H264,
-		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
-		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.Volume},
+		                               		ConnectionType = NetworkConnectionTypes.Tcp,
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect},
 
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.Mpeg4,
-		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,
-		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.Volume}
+		                               		ConnectionType = NetworkConnectionTypes.Tcp,
+		                               		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect}
 		                               	});
 		b.RegisterMediaStreamInfo(new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                               	{
 		                               		DeviceTypeGuid = new Guid(PtzModelGuid),
 		                               		StreamFormat = VideoStreamFormats.MJpeg,
-		                               		ConnectionType = NetworkConnectionTypes.TcpTransport,												
-											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.AudioSub | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Volume}
+		                               		ConnectionType = NetworkConnectionTypes.Tcp,												
+											Capabilities = {SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioDirect}
 		                               	});
 	}
 	
@@ -398,24 +402,24 @@ public class TantosPlugin : IPlugin
 	    var c = new Gardalor.IpDevices.Registration.DevType_RegInfo { DeviceTypeGuid = new Guid(PleModelGuid) };
 		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
 		c.DevTypeBrandName = BrandName;
-		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.RelayController | DevType_Capabilities.PowerController | DevType_Capabilities.MotionDetection | DevType_Capabilities.SetDevTime;
+		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DcPower | DevType_Capabilities.MotionDetection | DevType_Capabilities.ControlableViaDevCon;
 		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor,
-												CaldabexPlugin.CaldabexDetectionPort
+												CaldabexAlertPlugin.CaldabexPortDescriptor
 		                                   	};
 		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 		                     		var camera = new CameraService(conParam, subParams);
-									camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Tantos_TSiPle1F_DetectionSubStream);
-		                     		camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+									camera.StreamClasses[ChannelStreamTypes.IO] = typeof(Tantos_TSiPle1F_DetectionSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Tantos_TSiPle1F_DetectionSubStream);
 		                     		camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosPleMediaStream);
 		                     		// Only AudioSub is added for a second stream; this model
 		                     		// registers no video stream types, matching the handler table
 		                     		// set here.
 		                     		if (subParams.Length == 2)
 		                     		{
-		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosPleMediaStream);
+		                     			camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(TantosPleMediaStream);
 		                     		}
 		                     		return camera;
 		                     	};
@@ -425,22 +429,22 @@ public class TantosPlugin : IPlugin
 									{
 										DeviceTypeGuid = new Guid(PleModelGuid),
 										StreamFormat = VideoStreamFormats.H264,
-										ConnectionType = NetworkConnectionTypes.TcpTransport,
+										ConnectionType = NetworkConnectionTypes.Tcp,
 										Capabilities =
 											{
-												SupportedStreamTypes = ChannelStreamTypes.AlarmInput | ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub,
+												SupportedStreamTypes = ChannelStreamTypes.IO | ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream,
 												SupportedExtraParameters = new DeviceParameters[2],
 												SupportedDeviceParameters = new DeviceParameters[2]
 											}
 		                               	});
 		// H265 is registered through MediaStreamRegistrar rather than directly on the host, and
 		// lists only audio types.
-		MediaStreamRegistrar.RegisterIfKnownFormat(b, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
+		MediaStreamRegistrationExtensions.RegisterIfKnownFormat(b, new Gardalor.IpDevices.Registration.MediaStream_RegInfo
 		                                                     	{
 		                                                     		DeviceTypeGuid = new Guid(PleModelGuid),
 		                                                     		StreamFormat = VideoStreamFormats.H265,
-		                                                     		ConnectionType = NetworkConnectionTypes.TcpTransport,
-		                                                     		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub}
+		                                                     		ConnectionType = NetworkConnectionTypes.Tcp,
+		                                                     		Capabilities = {SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream}
 		                                                     	});
 
 	}
@@ -451,8 +455,8 @@ public class TantosPlugin : IPlugin
 		c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
 		c.DevTypeBrandName = BrandName;
 		 
-	    c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.MotionDetection | DevType_Capabilities.RelayController | DevType_Capabilities.SetDevTime |
-	                     DevType_Capabilities.PowerController;
+	    c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.MotionDetection | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ControlableViaDevCon |
+	                     DevType_Capabilities.DcPower;
 		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor,
@@ -466,8 +470,8 @@ public class TantosPlugin : IPlugin
 									// above, so both use CameraCredentials.PtzPort.
 									camera.PtzController = new CameraCredentials(conParam);
 									camera.DigitalOutputs = new AlarmOutputController(conParam);
-		                     		camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(J2000_Dwv120_AlarmSubStream);
-		                     		camera.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000_Dwv120_AlarmSubStream);
+		                     		camera.StreamClasses[ChannelStreamTypes.IO] = typeof(J2000_Dwv120_AlarmSubStream);
 
 		                     		// Only an H264 prime stream gets Audio and VideoPrime
 		                     		// handlers; H264 is also the only format registered for this
@@ -476,7 +480,7 @@ public class TantosPlugin : IPlugin
 		                     		if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 		                     		{
 		                     			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(SecondarySubStream2);
-		                     			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(SecondarySubStream2);
 		                     		}
 
 		                     		// Sub handlers are added only when exactly two sub-stream
@@ -484,7 +488,7 @@ public class TantosPlugin : IPlugin
 		                     		// sub channels are left without handlers.
 		                     		if (subParams.Length == 2)
 		                     		{
-		                     			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(SecondarySubStream2);
+		                     			camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(SecondarySubStream2);
 		                     			camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
 		                     		}
 		                     		return camera;
@@ -495,10 +499,10 @@ public class TantosPlugin : IPlugin
 		                                                     	{
 		                                                     		DeviceTypeGuid = new Guid(SdwModelGuid),
 		                                                     		StreamFormat = VideoStreamFormats.H264,
-		                                                     		ConnectionType = NetworkConnectionTypes.TcpTransport,
+		                                                     		ConnectionType = NetworkConnectionTypes.Tcp,
 																	Capabilities =
 																		{
-																			SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AlarmInput,
+																			SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO,
 																			SupportedExtraParameters = new DeviceParameters[2],
 																			SupportedDeviceParameters = new DeviceParameters[2]
 																		}
@@ -524,7 +528,7 @@ public class TantosPlugin : IPlugin
 
 		// The capabilities leave out RelayController and PowerController, and no DigitalOutputs or
 		// PTZ controller is set below, so they stay consistent.
-		c.Capabilities = DevType_Capabilities.PortsRegistration | DevType_Capabilities.SetDevTime | DevType_Capabilities.MotionDetection;
+		c.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.MotionDetection;
 		c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		                                   	{
 		                                   		NetworkPortCatalog.DefaultPortDescriptor
@@ -537,10 +541,10 @@ public class TantosPlugin : IPlugin
 			// All four media channels are assigned with no check on subParams, so the sub channels
 			// have handlers even when only one stream is configured.
 			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(TantosRealTimeStream);
-			camera.StreamClasses[ChannelStreamTypes.VideoPrime] = typeof(TantosRealTimeStream);
-			camera.StreamClasses[ChannelStreamTypes.AudioSub] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(TantosRealTimeStream);
+			camera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(TantosRealTimeStream);
 			camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(TantosRealTimeStream);
-			camera.StreamClasses[ChannelStreamTypes.Alarm] = typeof(TantosBeDeVnDnAlarmSubStream);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(TantosBeDeVnDnAlarmSubStream);
 			return camera;
 		};
 		
@@ -551,10 +555,10 @@ public class TantosPlugin : IPlugin
 		// the same stream types.
 		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, c.DeviceTypeGuid,
 			new[] { VideoStreamFormats.H264, VideoStreamFormats.H265 },
-			NetworkConnectionTypes.UdpTransport,
+			NetworkConnectionTypes.Udp,
 			new MediaStream_Capabilities
 				{
-					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.AudioSub | ChannelStreamTypes.VideoPrime | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm
+					SupportedStreamTypes = ChannelStreamTypes.Audio | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream
 				});
 	}		
 	#endregion

@@ -1,0 +1,23 @@
+using Basic.Protocols.RtspRtp.Rtsp;
+using Gardalor.RealTimeFrameProviding;
+
+namespace MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO
+{
+    /// <summary>
+    /// The detection stream of the J2000-made types: the protocol of the camera's control TCP port is given nowhere, so
+    /// the camera's motion comes over RTSP (the transport the types register) as the metadata track of the types' live
+    /// stream, which the built RtspFrameProvider hands to its ONVIF detection helper.
+    /// </summary>
+    internal class J2000_Dwv120_AlarmSubStream : GarvolixLiveSubStream
+    {
+        public J2000_Dwv120_AlarmSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+
+        protected override NetworkStreamType GetStreamType()
+        {
+            return NetworkStreamType.MetadataOnly;
+        }
+    }
+}
