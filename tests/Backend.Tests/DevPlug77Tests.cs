@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -14,7 +16,8 @@ namespace Backend.Tests
     // Issues 24, 29-31 (part devPlug77, session 23): the Tantos plug-in (TantosPlugin) loaded by the server's plug-in host;
     // its TSi-(Be,De,Vn,Dn) type's stream (TantosRealTimeStream, on the built RtspFrameProvider) made through the registry
     // as the server makes it, against DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1; the multi type's inputs
-    // stream (GARVOLIX_IPC43WDN_AlarmSubStream, written) against Dev5moTests' stand-in web camera.
+    // stream (GARVOLIX_IPC43WDN_AlarmSubStream, written) against Dev5moTests' stand-in web camera; the TSi-(Be,De,Vn,Dn)
+    // motion stream (TantosBeDeVnDnAlarmSubStream, written) against a stand-in of the camera's /tdkcgi.
     [Collection("LogFacade.LogManager")]
     public class DevPlug77Tests
     {
@@ -108,6 +111,91 @@ namespace Backend.Tests
             finally
             {
                 web.Stop();
+            }
+        }
+        // The TSi-(Be,De,Vn,Dn) motion stream subscribes over /tdkcgi and polls: a message list holding a message is
+        // motion, the empty list that follows ends it; on stop it logs out.
+        [Fact]
+        public void TantosMotionStreamReportsTheMessagesOfItsSubscription()
+        {
+            var bodies = new List<string>();
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var c = camera.AcceptTcpClient())
+                        using (var st = c.GetStream())
+                        {
+                            var head = new StringBuilder();
+                            while (!head.ToString().Contains("\r\n\r\n"))
+                            {
+                                int b = st.ReadByte();
+                                if (b < 0) break;
+                                head.Append((char)b);
+                            }
+                            var length = System.Text.RegularExpressions.Regex.Match(head.ToString(), "Content-Length: (\\d+)");
+                            var body = new StringBuilder();
+                            for (int n = length.Success ? int.Parse(length.Groups[1].Value) : 0; n > 0; n--) body.Append((char)st.ReadByte());
+                            string text = body.ToString();
+                            int polls;
+                            lock (bodies) { bodies.Add(text); polls = bodies.Count(x => x.Contains("get.event.message")); }
+                            string page = "<envelope><body><error>0</error></body></envelope>";
+                            if (text.Contains("get.event.subscribe"))
+                                page = "<envelope><body><content><id>7</id></content></body></envelope>";
+                            else if (text.Contains("get.event.message"))
+                                page = "<envelope><body><error>0</error><content><messagelist>" + (polls == 1 ? "<message>md</message>" : "") + "</messagelist></content></body></envelope>";
+                            byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
+                            st.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the camera
+            }) { IsBackground = true }.Start();
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "tantos-md", DevTypeId = BeDeVnDn, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret", IsCamMDEnabled = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var events = new List<object>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    if (e.Event is Gardalor.IpDevices.Events.MotionDetectedDeviceEvent || e.Event is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent)
+                        lock (events) events.Add(e.Event);
+                };
+                cameraService.StartStream(ChannelStreamTypes.MdStream);
+                var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.MdStream);
+                try
+                {
+                    Assert.IsType<MideDor.DevCon.Tantos.Models.TSiBeDeVnDn.Alarm.TantosBeDeVnDnAlarmSubStream>(stream);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", bodies));
+                    lock (events)
+                    {
+                        Assert.IsType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>(events[0]);
+                        Assert.IsType<Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent>(events[1]);
+                    }
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, stream);
+                }
+                Assert.True(SpinWait.SpinUntil(() => { lock (bodies) return bodies.Any(x => x.Contains("get.system.logout")); }, 10000));
+                lock (bodies)
+                {
+                    Assert.Contains("get.event.subscribe", bodies[0]);
+                    Assert.Contains("<command>get.event.message</command><content><id>7</id>", bodies[1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
             }
         }
     }
