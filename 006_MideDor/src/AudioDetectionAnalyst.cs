@@ -33,7 +33,7 @@ internal class AudioDetectionAnalyst
         }
 
         var eventArgs =
-                new CameraBuiltInAudioDetectionEvent(AudioDetectionType.RedAlert);
+                new CameraBuiltInAudioDetectionEvent(AudioDetectionType.LoudSound);
 
         NotifyEventReceiver(eventArgs);
     }

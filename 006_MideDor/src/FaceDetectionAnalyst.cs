@@ -15,8 +15,8 @@ internal class FaceDetectionAnalyst
         // A reply with only zero coordinates counts as no face, even when it carries the OK
         // marker.
         bool isAlarmStateOn =
-                NumberParser.ContainsLower(eventData, "OK facepoint=")
-                && !NumberParser.ContainsLower(eventData, "0:0:0:0:0:0");
+                NumberParser.ContainsText(eventData, "OK facepoint=")
+                && !NumberParser.ContainsText(eventData, "0:0:0:0:0:0");
 
         if (isAlarmStateOn == _isCurrentEventStatusOn)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Analysts.LineCrossing;
+using CameraLineCrossingDetectionEvent = Basic.Device.Analysts.LineCrossing.CameraLineCrossingDetectionEvent;
 
 /// <summary>
 /// Loads enabled lines and the frame resolution in Reset, then reports every change of each line's
@@ -188,7 +189,7 @@ internal class LineCrossingAnalyst :
 
     public override void Reset()
     {
-        string cameraCfgData = CameraHttpClient2.ExecuteGetRequest(
+        string cameraCfgData = HttpRequestExecutor.ExecuteGetRequest(
                 _cgiCommandExecutor,
                 _connectionParameters,
                 "/cgi-bin/operator/operator.cgi?action=get.vca.alllinecrossing&format=inf");

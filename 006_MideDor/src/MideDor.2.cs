@@ -41,7 +41,7 @@ abstract class AnalystBase
 
 abstract class AnalystEventSource
 {
-    public abstract void OnCgiResponseReceived(string cgiResponse);
+    public abstract void HandleEvent(string cgiResponse);
     public event Action<RawEvent> AnalystEventReceived;
 
     public virtual void Reset() { }
@@ -65,7 +65,7 @@ abstract class AnalystEventSource
 class CameraBuiltInAnalystSubStream : FrameProviderBase2
 {
     private readonly IEnumerable<AnalystEventSource> analysts;
-    private readonly CgiCommandExecutor _cgiCommandExecutor = CameraInfoProvider.GetCgiCommandExecutor();
+    private readonly CgiCommandExecutor _cgiCommandExecutor = CgiCommandExecutorFactory.Create();
     private readonly DelayTimer _waitInterval = new DelayTimer(200);
 
     public CameraBuiltInAnalystSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
@@ -77,7 +77,7 @@ class CameraBuiltInAnalystSubStream : FrameProviderBase2
     /// Subscribes and then resets each source. OnStop removes the same handler, so each start must
     /// be paired with a stop.
     /// </summary>
-    protected override bool StartMixedMetaAnalysis(CancellationToken cancelationToken)
+    protected override bool OpenStream(CancellationToken cancelationToken)
     {
         foreach (var analyst in analysts)
         {
@@ -88,7 +88,7 @@ class CameraBuiltInAnalystSubStream : FrameProviderBase2
         return true;
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         foreach (var analyst in analysts)
             analyst.AnalystEventReceived -= SendCameraBuiltInAnalystEvent;
@@ -98,12 +98,12 @@ class CameraBuiltInAnalystSubStream : FrameProviderBase2
     /// A failed status request ends polling for every analyst at once, because the loop breaks
     /// instead of retrying.
     /// </summary>
-    protected override void SendMixedMetaLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        while (!cancellationToken.IsCancellationRequested && !SubtreamShutdownRequested)
+        while (!cancellationToken.IsCancellationRequested && !isRunning)
         {
-            _waitInterval.WaitRemainingTime();
-            var cgiResponse = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams,
+            _waitInterval.WaitIfNeeded();
+            var cgiResponse = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, ConParams,
                 "/cgi-bin/operator/operator.cgi?action=get.all.alarmstatus&format=inf");
             if (cgiResponse == null)
             {
@@ -111,7 +111,7 @@ class CameraBuiltInAnalystSubStream : FrameProviderBase2
                 break;
             }
             foreach (var analyst in analysts)
-                analyst.OnCgiResponseReceived(cgiResponse);
+                analyst.HandleEvent(cgiResponse);
         }
     }
 
@@ -122,27 +122,27 @@ class CameraBuiltInAnalystSubStream : FrameProviderBase2
     private IEnumerable<AnalystEventSource> GetMixedMetaAnalysts()
     {
         var analysts = new List<AnalystEventSource>();
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.LineCrossing))
+        if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.AnalystId1))
         {
             analysts.Add(new LineCrossingAnalyst(ConParams, _cgiCommandExecutor));
         }
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.Region))
+        if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.AnalystId3))
         {
             analysts.Add(new RegionAlarmSource(ConParams, _cgiCommandExecutor));
         }
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.Tampering))
+        if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.TamperingAnalystId))
         {
             analysts.Add(new TamperingAnalyst());
         }
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.ObjectLeft))
+        if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.AnalystId10))
         {
             analysts.Add(new ObjectLeftAlarmSource(ConParams, _cgiCommandExecutor));
         }
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.PeopleCounting))
+        if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.AnalystId8))
         {
-            analysts.Add(new PeopleCountingAnalyst());
+            analysts.Add(new MilesightPeopleCountingAnalyst());
         }
-        if (AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.AudioDetection))
+        if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(ConParams, AnalystGuids.AnalystId4))
         {
             analysts.Add(new AudioDetectionAnalyst());
         }
@@ -168,7 +168,7 @@ abstract class PolygonAreaAnalyst : AnalystEventSource
     protected List<PointF> LoadPolygon(string area, string areaName)
     {
         var getCommand = "/cgi-bin/operator/operator.cgi?action=" + area;
-        var cgiResponse = CameraHttpClient2.ExecuteGetRequest(cgiExecutor, ConnectionParameters, getCommand);
+        var cgiResponse = HttpRequestExecutor.ExecuteGetRequest(cgiExecutor, ConnectionParameters, getCommand);
         if (cgiResponse == null)
         {
             Logger.Log($"Error when receiving the {areaName} area configuration from the device. Use default area");
@@ -212,7 +212,7 @@ abstract class PolygonAreaAnalyst : AnalystEventSource
     private static float ScaledToPoint(int scaledValue)
     {
         // Maps the 0–1024 device range onto 0–1; for example, 256 becomes 0.25.
-        var valueS = CoordinateMath.ScaleLinear(scaledValue, 0d, 1024d, 0d, 1d);
+        var valueS = RangeMapper2.ToTarget(scaledValue, 0d, 1024d, 0d, 1d);
         return (float)valueS;
     }
 }
@@ -234,7 +234,7 @@ class TamperingAnalyst : AnalystEventSource
     /// Edge-triggered: an event fires only when the flag turns on; staying on, or turning off,
     /// raises nothing.
     /// </summary>
-    public override void OnCgiResponseReceived(string cgiResponse)
+    public override void HandleEvent(string cgiResponse)
     {
         var isLastNotificationOn = ParseStatusFlag(cgiResponse, "tamper_alarm_status");
         if (isLastNotificationOn == this.isLastNotificationOn)
@@ -244,7 +244,7 @@ class TamperingAnalyst : AnalystEventSource
         if (!isLastNotificationOn)
             return;
         
-        var ev = new CameraBuiltInTamperingEvent(TamperingType.Covering);
+        var ev = new CameraBuiltInTamperingEvent(TamperingType.Tampering);
         NotifyEventReceiver(ev);
     }
 }
@@ -265,7 +265,7 @@ class AreaPeopleCounter : AnalystEventSource
         _areaToLastRevocationTick = _areas.ToDictionary(area => area.Capacity, area => 0);
     }
 
-    public override void OnCgiResponseReceived(string cgiResponse)
+    public override void HandleEvent(string cgiResponse)
     {
         // A missing key logs and yields 0, so no area reads as alarmed and no people alarm is
         // raised.
@@ -275,7 +275,7 @@ class AreaPeopleCounter : AnalystEventSource
         foreach (var area in _areas)
         {
             int areaId = area.Capacity;
-            bool isAlarmed = RtspResponseParser.IsConditionOn(frameAlarmStatus, area.CapacityLimit);
+            bool isAlarmed = ByteArrayExtentions.IsBitSet(frameAlarmStatus, area.CapacityLimit);
             // An area absent from the num entries reports a count of 0.
             areaToPeople.TryGetValue(areaId, out var peopleCount);
             // Counts are resent on a timer even without a state change. A state change sends
@@ -404,7 +404,7 @@ class AreaPeopleCounter : AnalystEventSource
         {
             var areasString = match.Groups["alarmareasbitmask"].Value;
             var areas = int.Parse(areasString);
-            bool isAreaInLongAlarm = RtspResponseParser.IsConditionOn(areas, area.CapacityLimit);
+            bool isAreaInLongAlarm = ByteArrayExtentions.IsBitSet(areas, area.CapacityLimit);
             if (isAreaInLongAlarm)
                 return true;
         }
@@ -415,22 +415,22 @@ class AreaPeopleCounter : AnalystEventSource
     {
         var areaId = area.Capacity;
         // Several alarm types can be sent for one area in the same poll.
-        var isPeopleAlarm = RtspResponseParser.IsConditionOn(peopleAlarmStatus, area.CapacityLimit);
+        var isPeopleAlarm = ByteArrayExtentions.IsBitSet(peopleAlarmStatus, area.CapacityLimit);
         if (isPeopleAlarm)
         {
             bool isTooHigh= area.IsAboveLowerBound(peopleCount);
             if (isTooHigh)
-                NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.TooManyPeople);
+                NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.PeopleCountExceeded);
             bool isTooLow = area.IsBelowUpperBound(peopleCount);
             if (isTooLow)
-                NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.TooFewPeople);
+                NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.PeopleCountInsufficient);
             bool isLongStay = IsLongAlarmAreaStillActive(cgiResponse, area);
             if (isLongStay)
-                NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.LongStay);
+                NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.PeopleStayTimeExceeded);
         }
         else
         {
-            NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.LongStay);
+            NotifyRegionalPeopleCountAlarm(areaId, AreaPeopleCountingAlarmType.PeopleStayTimeExceeded);
         }
     }
 
@@ -443,7 +443,7 @@ class AreaPeopleCounter : AnalystEventSource
     private bool IsTimeToNotifyAreaPeopleCount(int areaId)
     {
         var tick = _areaToLastRevocationTick[areaId];
-        bool result = RtcpTimer.IsMillisecondsElapsed(tick, 1000d);
+        bool result = TimeoutHelper.IsTimeout(tick, 1000d);
         return result;
     }
 
@@ -451,7 +451,7 @@ class AreaPeopleCounter : AnalystEventSource
     {
         // Any count update, timed or state-driven, restarts this area's one-second interval.
         _areaToLastRevocationTick[areaId] = Environment.TickCount;
-        var ev = new CameraBuiltInAreaPeopleCounterUpdatedEvent(areaId, peopleCount, inAlarm, data.AreaInfo);
+        var ev = new CameraBuiltInAreaPeopleCounterUpdatedEvent(areaId, peopleCount, inAlarm, data.RegionPoints);
         NotifyEventReceiver(ev);
     }
 }
@@ -459,7 +459,7 @@ class AreaPeopleCounter : AnalystEventSource
 class AreaPeopleCountingSubStream : FrameProviderBase2
 {
     private readonly AreaPeopleCounter _facesAnalyst;
-    private readonly CgiCommandExecutor _cgiCommandExecutor = CameraInfoProvider.GetCgiCommandExecutor();
+    private readonly CgiCommandExecutor _cgiCommandExecutor = CgiCommandExecutorFactory.Create();
     private readonly DelayTimer _waitInterval = new DelayTimer(200);
 
     public AreaPeopleCountingSubStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
@@ -467,15 +467,15 @@ class AreaPeopleCountingSubStream : FrameProviderBase2
         _facesAnalyst = new AreaPeopleCounter();
     }
 
-    protected override bool StartMixedMetaAnalysis(CancellationToken cancelationToken)
+    protected override bool OpenStream(CancellationToken cancelationToken)
     {
         string getAllRulesDataCommand = "/cgi-bin/operator/operator.cgi?action=get.regional.people&format=inf";
 
         // Without the region settings, the substream refuses to start, and no areas are loaded.
-        var cgiResponse = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, getAllRulesDataCommand);
+        var cgiResponse = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, ConParams, getAllRulesDataCommand);
         if (cgiResponse == null)
         {
-            ErrorReporter.Report("Milesight regional people counting substream", "Substream is not started because analyst settings is not received", false);
+            authenticationLog.ThrottledError("Milesight regional people counting substream", "Substream is not started because analyst settings is not received", false);
             return false;
         }
 
@@ -486,26 +486,26 @@ class AreaPeopleCountingSubStream : FrameProviderBase2
         return true;
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         _facesAnalyst.AnalystEventReceived -= SendCameraBuiltInAnalystEvent;
     }
 
-    protected override void SendMixedMetaLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         string getRegionalPeopleDetectData = "/cgi-bin/operator/operator.cgi?action=get.regional.people.detectdata&format=inf";
-        while (!cancellationToken.IsCancellationRequested && !SubtreamShutdownRequested)
+        while (!cancellationToken.IsCancellationRequested && !isRunning)
         {
-            _waitInterval.WaitRemainingTime();
-            var cgiResponse = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, getRegionalPeopleDetectData);
+            _waitInterval.WaitIfNeeded();
+            var cgiResponse = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, ConParams, getRegionalPeopleDetectData);
             // Unlike the alarm-status substream, a failed request is reported and retried on the
             // next interval.
             if (cgiResponse == null)
             {
-                ErrorReporter.Report("Milesight regional people counting substream", "Analyst detection data is not received.", false);
+                authenticationLog.ThrottledError("Milesight regional people counting substream", "Analyst detection data is not received.", false);
                 continue;
             }
-            _facesAnalyst.OnCgiResponseReceived(cgiResponse);
+            _facesAnalyst.HandleEvent(cgiResponse);
         }
     }
 }

@@ -12,7 +12,7 @@ internal class BuiltInAnalystStream :
     private const int AlarmStatusRequestTimeoutMs = 200;
 
     private readonly CgiCommandExecutor _cgiCommandExecutor =
-            CameraInfoProvider.GetCgiCommandExecutor();
+            CgiCommandExecutorFactory.Create();
 
     private readonly PersonDetectionAnalyst _personDetectionAnalyst =
             new PersonDetectionAnalyst();
@@ -31,7 +31,7 @@ internal class BuiltInAnalystStream :
     {
     }
 
-    protected override bool Init(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         _personDetectionAnalyst.AnalystEventReceived += SendCameraBuiltInAnalystEvent;
         _personDetectionAnalyst.Reset();
@@ -50,7 +50,7 @@ internal class BuiltInAnalystStream :
     /// Pairs with the subscriptions in Init; without it a repeated Init would deliver each event
     /// twice.
     /// </summary>
-    protected override void StopAnalysts()
+    protected override void ClearSources()
     {
         _personDetectionAnalyst.AnalystEventReceived -=
                 SendCameraBuiltInAnalystEvent;
@@ -59,14 +59,14 @@ internal class BuiltInAnalystStream :
             SendCameraBuiltInAnalystEvent;
     }
 
-    protected override void RequestData(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        while (!cancellationToken.IsCancellationRequested && !EndOfData)
+        while (!cancellationToken.IsCancellationRequested && !isRunning)
         {
             // Every poll, including the face request below, passes through this one wait.
-            _cameraLimiter.WaitRequestAllowed();
+            _cameraLimiter.WaitIfNeeded();
 
-            string analystsStatus = CameraHttpClient2.ExecuteGetRequest(
+            string analystsStatus = HttpRequestExecutor.ExecuteGetRequest(
                     _cgiCommandExecutor,
                     ConParams,
                     "/cgi-bin/operator/operator.cgi?action=get.all.alarmstatus&format=inf");
@@ -91,7 +91,7 @@ internal class BuiltInAnalystStream :
     private bool GetIsFaceDetectionAlarmOn()
     {
         const string request = "/cgi-bin/operator/operator.cgi?action=get.face.configuration";
-        var result = CameraHttpClient2.ExecuteGetRequest(
+        var result = HttpRequestExecutor.ExecuteGetRequest(
                 _cgiCommandExecutor,
                 ConParams,
                 request);
@@ -105,7 +105,7 @@ internal class BuiltInAnalystStream :
         // The reply must contain this exact text, spaces and quotes included, or face polling
         // stays off.
         const string faceEnableFlag = "face_enable = '1'";
-        return NumberParser.ContainsLower(
+        return NumberParser.ContainsText(
                 result,
                 faceEnableFlag);
     }
@@ -113,7 +113,7 @@ internal class BuiltInAnalystStream :
     private string GetFaceLocation()
     {
         const string request = "/vb.htm?getfacelocation";
-        var result = CameraHttpClient2.ExecuteGetRequest(
+        var result = HttpRequestExecutor.ExecuteGetRequest(
                 _cgiCommandExecutor,
                 ConParams,
                 request);
@@ -121,7 +121,7 @@ internal class BuiltInAnalystStream :
         // The error is reported but null is still returned to the caller.
         if (result == null)
         {
-            ErrorReporter.Error(
+            authenticationLog.ThrottledError(
                     "Milesight face detection error",
                     "Error when requesting face detection status.",
                     false);

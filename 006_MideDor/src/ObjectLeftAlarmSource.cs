@@ -27,7 +27,7 @@ class ObjectLeftAlarmSource : PolygonAreaAnalyst
         _cameraBuiltInAreaMonitoringAlarms = alarms;
     }
 
-    public override void ProblemAlarmFromPolling(string str)
+    public override void HandleEvent(string str)
     {
         foreach (var alarm in _cameraBuiltInAreaMonitoringAlarms)
         {
@@ -35,7 +35,7 @@ class ObjectLeftAlarmSource : PolygonAreaAnalyst
 
             if (!alarm.HasState(alarmStatus))
             {
-                alarm.SetAlarmStatus(alarmStatus);
+                alarm.SetState(alarmStatus);
 
                 if (alarmStatus)
                 {
@@ -66,14 +66,14 @@ class ObjectLeftAlarmSource : PolygonAreaAnalyst
         {
             var alarm = (ObjectLeftAlarm)state;
 
-            var response = CameraHttpClient2.ExecuteGetRequest(cgiExecutor, ConnectionParameters, "/vb.htm?vcaleftpoint");
+            var response = HttpRequestExecutor.ExecuteGetRequest(cgiExecutor, ConnectionParameters, "/vb.htm?vcaleftpoint");
 
             var raw = alarm.GetAlarmEvent(response);
             NotifyEventReceiver(raw);
         }
         catch (System.Exception exc)
         {
-            Logger.Exception(exc, "Can not send object left event.");
+            Logger.LogException(exc, "Can not send object left event.");
         }
     }
 }

@@ -1,12 +1,13 @@
 using System.Text.RegularExpressions;
 using Basic.Device.Analysts.PeopleCounting;
 using MideDor.DevCon.Milesight.Models.MilesightCam.Analysts.PeopleCounting;
+using AlarmLogger = RateLimitedLogger;
 
 /// <summary>
 /// Parses the camera's status text on every poll. Counters are forwarded when the timer check
 /// passes, and each raised alarm type is reported once when counter_alarm_status turns on.
 /// </summary>
-internal class PeopleCountingAnalyst :
+internal class MilesightPeopleCountingAnalyst :
     AnalystEventSource
 {
     private static readonly AlarmLogger _alarmLogger = new AlarmLogger(300000, false);
@@ -24,7 +25,7 @@ internal class PeopleCountingAnalyst :
         // counter branch already read it.
         MilesightCamPeopleCountingAlarmTypes? alarmTypes = default;
 
-        if (RtcpTimer.CheckAndResetIfElapsed(ref _lastCountersUpdateTime, 1000d, true))
+        if (TimeoutHelper.TryExpire(ref _lastCountersUpdateTime, 1000d, true))
         {
             alarmTypes = GetAlarmTypes(eventData);
             var counterChangedEvent =
@@ -120,7 +121,7 @@ internal class PeopleCountingAnalyst :
 
         if (!match.Success)
         {
-            _alarmLogger.Warn(
+            _alarmLogger.ThrottledError(
                 "Milesight Cam people counting",
                 "Correct alarm bit mask is not received",
                 false);
@@ -140,22 +141,22 @@ internal class PeopleCountingAnalyst :
     {
         if (alarmType.HasFlag(MilesightCamPeopleCountingAlarmTypes.EnteredPeopleAlarm))
         {
-            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.Entered));
+            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.EnteredPeopleExceeded));
         }
 
         if (alarmType.HasFlag(MilesightCamPeopleCountingAlarmTypes.ExitedPeopleAlarm))
         {
-            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.Exited));
+            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.ExitedPeopleExceeded));
         }
 
         if (alarmType.HasFlag(MilesightCamPeopleCountingAlarmTypes.CapacityAlarm))
         {
-            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.CapacityAlarm));
+            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.PeopleCapacityExceeded));
         }
 
         if (alarmType.HasFlag(MilesightCamPeopleCountingAlarmTypes.TotalPeopleCountAlarm))
         {
-            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.TotalPeopleCountAlarm));
+            NotifyEventReceiver(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.TotalPeopleExceeded));
         }
     }
 }

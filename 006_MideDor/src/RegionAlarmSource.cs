@@ -33,7 +33,7 @@ class RegionAlarmSource : PolygonAreaAnalyst
         _cameraBuiltInAreaMonitoringAlarms = cameraBuiltInAreaMonitoringAlarms;
     }
 
-    public override void ProblemAlarmFromPolling(string str)
+    public override void HandleEvent(string str)
     {
         foreach (var alarm in _cameraBuiltInAreaMonitoringAlarms)
         {
@@ -43,7 +43,7 @@ class RegionAlarmSource : PolygonAreaAnalyst
             // stored state; an event is sent only on a change to on.
             if (!alarm.HasState(alarmStatus))
             {
-                alarm.SetAlarmStatus(alarmStatus);
+                alarm.SetState(alarmStatus);
 
                 if (alarmStatus)
                 {
