@@ -16,6 +16,11 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.VeldeDor.Discovery;
 using MideDor.DevCon.NoviCAM.Models.Detection;
 using MideDor.DevCon.PSIA.IO;
+// Joined (part devPlug80): the Veldedor-family drivers these names mean, as the built ISAPI/PSIA registrars bind them.
+using VeldeDor_MjpegSubStream = PsiaMjpegStream;
+using NoviCAM_TrackletExtendingCameraService = PsiaPtzControl;
+using NoviCam_ArchiveSubStream = ArchiveSubStreamProvider2;
+using IsapiDeviceVerificator = MatchingVerificator;
 
 /// <summary>
 /// Plugin entry point that registers four NOVIcam model families with the host; each family gets
@@ -67,7 +72,7 @@ public class NoviCamPlugin : IPlugin
     /// it.
     /// </summary>
     public static ExternalNetworkPortDescriptor CaldabexDetectionPort = new ExternalNetworkPortDescriptor(
-        34567, 34567, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.Http, ProtocolType.Tcp);
+        34567, 34567, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.Tcp, ProtocolType.Tcp);
     #endregion
 
     /// <summary>
@@ -88,8 +93,8 @@ public class NoviCamPlugin : IPlugin
             DeviceTypeGuid = devType,
             DevTypeModelName = ModelNames[devType],
             DevTypeBrandName = Brand,
-            Capabilities = DevType_Capabilities.TimeSync | DevType_Capabilities.Eventing | DevType_Capabilities.MotionDetection
-            | DevType_Capabilities.OutputSoundCodec | DevType_Capabilities.ExternalDevicesPorts,
+            Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.EventStreamSupported | DevType_Capabilities.MotionDetection
+            | DevType_Capabilities.OutputSound | DevType_Capabilities.ExternalNetworkPorts,
             SupportedOutputSoundCodec = new G711AOutputSoundCodec(320),
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor, CaldabexDetectionPort },
 
@@ -98,18 +103,18 @@ public class NoviCamPlugin : IPlugin
                 CameraService cameraService = new CameraService(conParam, subParams);
                 // Detection, Sensor and Motion all resolve to the same substream type, so one
                 // provider serves all three event kinds.
-                cameraService.StreamClasses[ChannelStreamTypes.Detection] = typeof(NoviCAM_DetectionSubStream);
-                cameraService.StreamClasses[ChannelStreamTypes.Sensor] = typeof(NoviCAM_DetectionSubStream);
-                cameraService.StreamClasses[ChannelStreamTypes.Motion] = typeof(NoviCAM_DetectionSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(NoviCAM_DetectionSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(NoviCAM_DetectionSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(NoviCAM_DetectionSubStream);
 
-                cameraService.StreamClasses[ChannelStreamTypes.V1] = typeof(VeldeDor_MjpegSubStream);
-                cameraService.StreamClasses[ChannelStreamTypes.V3] = typeof(VeldeDor_MjpegSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VeldeDor_MjpegSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(VeldeDor_MjpegSubStream);
                 // Second-channel video (V2, V4) is bound only when exactly two substream parameter
                 // sets are supplied; with one, or with three or more, only V1 and V3 are bound.
                 if (subParams.Length == 2)
                 {
-                    cameraService.StreamClasses[ChannelStreamTypes.V2] = typeof(VeldeDor_MjpegSubStream);
-                    cameraService.StreamClasses[ChannelStreamTypes.V4] = typeof(VeldeDor_MjpegSubStream);
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VeldeDor_MjpegSubStream);
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(VeldeDor_MjpegSubStream);
                 }
                 return cameraService;
             }
@@ -124,8 +129,8 @@ public class NoviCamPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.V1 | ChannelStreamTypes.V3 | ChannelStreamTypes.V2
-                     |ChannelStreamTypes.Sensor | ChannelStreamTypes.Motion | ChannelStreamTypes.Detection
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream
+                     |ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO
             }
         };
         host.RegisterMediaStreamInfo(streamInfo);
@@ -140,10 +145,10 @@ public class NoviCamPlugin : IPlugin
             DevTypeBrandName = Brand,
             GetDiscoveryKit = ProSeries_Discovery,
             ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps,
-            Capabilities = DevType_Capabilities.TimeSync | DevType_Capabilities.Eventing | DevType_Capabilities.EmbeddedArchive
-            | DevType_Capabilities.OutputSoundCodec | DevType_Capabilities.AsyncOutputSound | DevType_Capabilities.ExternalDevicesPorts
-            | DevType_Capabilities.ObjectDetection | DevType_Capabilities.QualityTargets,
-            StorageType = DeviceStorageType.Embedded,
+            Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.EventStreamSupported | DevType_Capabilities.Archive
+            | DevType_Capabilities.OutputSound | DevType_Capabilities.OutputSound | DevType_Capabilities.ExternalNetworkPorts
+            | DevType_Capabilities.MotionDetection | DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters,
+            StorageType = DeviceStorageType.OnDevice,
             SupportedOutputSoundCodec = new DynamicOutputSoundCodec(),
             GetOutputSoundCodec = (conParam) =>
             {
@@ -159,19 +164,19 @@ public class NoviCamPlugin : IPlugin
                     ArchiveSourceProvider = new NoviCAM_TrackletExtendingCameraService(conParam),
                     AlarmSource = new PsiaIoPortControl(conParam)
                 };
-                cameraService.StreamClasses[ChannelStreamTypes.Detection] = typeof(Psia_AlarmSubStream);
-                cameraService.StreamClasses[ChannelStreamTypes.Sensor] = typeof(VeldedorAudioSubStream);
-                cameraService.StreamClasses[ChannelStreamTypes.Motion] = typeof(AlertStreamFrameProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
                 // Both null arguments are passed on as given to ArchiveFragmentProvider3.
                 cameraService.ArchiveFragmentProvider = new ArchiveFragmentProvider3(conParam, null, null);
-                cameraService.StreamClasses[ChannelStreamTypes.ArchiveV1] = typeof(NoviCam_ArchiveSubStream);
+                cameraService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(NoviCam_ArchiveSubStream);
                 // Each received substream maps to a main-format and an extra-format stream type;
                 // both get the sound-capable provider. Later entries overwrite earlier ones with
                 // the same key.
                 foreach (SubStreamParameters subStreamParameters in subParams)
                 {
-                    var mainStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToMainFormatStreamType(subStreamParameters.StreamType);
-                    var extraStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToExtraFormatStreamType(subStreamParameters.StreamType);
+                    var mainStreamType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+                    var extraStreamType = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 
                     cameraService.StreamClasses[mainStreamType] = typeof(SoundSubStreamProvider);
                     cameraService.StreamClasses[extraStreamType] = typeof(SoundSubStreamProvider);
@@ -188,8 +193,8 @@ public class NoviCamPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.V2 | ChannelStreamTypes.V4 | ChannelStreamTypes.Sensor | ChannelStreamTypes.Motion | ChannelStreamTypes.Detection
-                            | ChannelStreamTypes.Alarm | ChannelStreamTypes.TextData | ChannelStreamTypes.Sound | ChannelStreamTypes.Tracklets
+                SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO
+                            | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Sound | ChannelStreamTypes.Event
             }
         };
         MediaStream_RegInfo streamInfo_2 = new MediaStream_RegInfo()
@@ -199,9 +204,9 @@ public class NoviCamPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.V1 | ChannelStreamTypes.V2 | ChannelStreamTypes.V3 | ChannelStreamTypes.V4
-                            | ChannelStreamTypes.Sensor | ChannelStreamTypes.Motion | ChannelStreamTypes.Detection
-                            | ChannelStreamTypes.Alarm | ChannelStreamTypes.TextData | ChannelStreamTypes.Sound | ChannelStreamTypes.Tracklets
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
+                            | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO
+                            | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Sound | ChannelStreamTypes.Event
             }
         };
         MediaStream_RegInfo streamInfo_3 = new MediaStream_RegInfo()
@@ -211,9 +216,9 @@ public class NoviCamPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.V1 | ChannelStreamTypes.V2 | ChannelStreamTypes.V3 | ChannelStreamTypes.V4
-                            | ChannelStreamTypes.Sensor | ChannelStreamTypes.Motion | ChannelStreamTypes.Detection
-                            | ChannelStreamTypes.Alarm | ChannelStreamTypes.TextData | ChannelStreamTypes.Sound | ChannelStreamTypes.Tracklets
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
+                            | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO
+                            | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Sound | ChannelStreamTypes.Event
             }
         };
         host.RegisterMediaStreamInfo(streamInfo_1);
@@ -228,8 +233,8 @@ public class NoviCamPlugin : IPlugin
         deviceTypeInfo.DeviceTypeGuid = new Guid(LTV_Clone);
         deviceTypeInfo.DevTypeBrandName = Brand;
         deviceTypeInfo.DevTypeModelName = ModelNames[deviceTypeInfo.DeviceTypeGuid];
-        deviceTypeInfo.Capabilities = DevType_Capabilities.TimeSync | DevType_Capabilities.Eventing
-            | DevType_Capabilities.ExternalDevicesPorts | DevType_Capabilities.QualityTargets;
+        deviceTypeInfo.Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.EventStreamSupported
+            | DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.DevType_DoHaveConfigurableStreamApplyingParameters;
         deviceTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
         deviceTypeInfo.GetDiscoveryKit = () =>
         {
@@ -244,11 +249,11 @@ public class NoviCamPlugin : IPlugin
             CameraService cameraService = new CameraService(conParam, subParams);
             // Only Motion is bound to the analytics substream; video and sound come from the
             // per-substream loop below.
-            cameraService.StreamClasses[ChannelStreamTypes.Motion] = typeof(IsapiAnalystSubstream);
+            cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(IsapiAnalystSubstream);
             foreach (SubStreamParameters subStreamParameters in subParams)
             {
-                var mainStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToMainFormatStreamType(subStreamParameters.StreamType);
-                var extraStreamType = StreamTypeMapper.ConvertFromRecievedStreamTypeToExtraFormatStreamType(subStreamParameters.StreamType);
+                var mainStreamType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+                var extraStreamType = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 
                 cameraService.StreamClasses[mainStreamType] = typeof(SoundSubStreamProvider);
                 cameraService.StreamClasses[extraStreamType] = typeof(SoundSubStreamProvider);
@@ -263,8 +268,8 @@ public class NoviCamPlugin : IPlugin
             NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()
             {
-                SupportedStreamTypes = ChannelStreamTypes.V1 | ChannelStreamTypes.V2 | ChannelStreamTypes.V3 | ChannelStreamTypes.V4
-                    | ChannelStreamTypes.Motion | ChannelStreamTypes.Alarm | ChannelStreamTypes.TextData | ChannelStreamTypes.Sound | ChannelStreamTypes.Tracklets
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream
+                    | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Sound | ChannelStreamTypes.Event
             });
     }
     static void RegisterDeviceType_HiSilicon(IPluginHost host)
