@@ -11,11 +11,21 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-using MideDor.DevCon.Brinevan.Detection;
 using MideDor.DevCon.Brinevan.IO;
-using MideDor.DevCon.Evidence.Models.Evidence_ApixBoxE2.Detection;
-using MideDor.DevCon.Evidence.Models.Evidence_ApixBoxE2.IO;
-using MideDor.DevCon.Evidence.Models.Evidence_ApixBulletE4.Detection;
+using MotionEventProvider = TcpFrameProvider3;
+using AudioStreamProvider = AudioStreamProvider5;
+using MjpegFrameProvider8 = MjpegCameraSource;
+using H264FrameProvider2 = H264CameraSource;
+using Brinevan_DetectionSubStream = VideoFormatStreamProvider;
+using SoundOutputStreamProvider = VdgFrameProvider;
+using UniviewDeviceRegistrar = PluginRegistrar;
+using BoxE2StreamProvider = CameraStreamProvider3;
+using BoxE2DigitalOutputs = CameraDigitalOutputs;
+using Evidence_ApixBoxE2_AlarmSubStream = DigitalInputMonitor2;
+using Evidence_ApixBoxE2_DetectionSubStream = TcpFrameProvider3;
+using Evidence_ApixBulletE4_DetectionSubStream = TcpFrameProvider3;
+using RtspConnectionProvider = CameraStreamProvider3;
+using RtspMediaStreamProvider = CameraStreamProvider3;
 
 /// <summary>
 /// Plug-in that registers the Apix camera family with the host. Every model is keyed by a fixed
@@ -153,8 +163,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
@@ -166,9 +176,9 @@ public class ApixDevicePlugin : IPlugin
 			var camera = new CameraService(conParam, subParams) { AlarmSource = new CameraDigitalOutputs(conParam) };
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventProvider);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
 
 			// The extra video and audio inputs are bound only when the host passes exactly two
 			// substreams. With one substream they stay unset, so the extra channels are left
@@ -176,7 +186,7 @@ public class ApixDevicePlugin : IPlugin
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -202,7 +212,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// MJPEG here carries no audio or metadata, unlike the MPEG4 and H264 registrations that
 		// follow.
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
 		// Every registration in this file allocates two parameter slots. They are left at their
 		// default element values.
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -216,7 +226,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -228,7 +238,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -257,8 +267,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
@@ -272,14 +282,14 @@ public class ApixDevicePlugin : IPlugin
 			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(TcpFrameProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -301,7 +311,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// For this model MJPEG is offered only on the main stream, and MPEG4 (next) only on the
 		// extra stream. H264 is the only format offered for both.
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -313,7 +323,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -325,7 +335,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -354,8 +364,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
@@ -369,14 +379,14 @@ public class ApixDevicePlugin : IPlugin
 			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(TcpFrameProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -396,7 +406,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -408,7 +418,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -438,8 +448,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs;
 
 		di.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
 		{
@@ -449,18 +459,18 @@ public class ApixDevicePlugin : IPlugin
 
 			// Audio is bound for both substreams before the video format is known, whatever the
 			// substream count.
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider);
-			camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider);
 
 			// This reads subParams[0] without a length check, so the host must pass at least one
 			// substream. A format other than MJPEG or H264 leaves the Video input unset.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				camera.StreamClasses[ChannelStreamTypes.Video] = typeof(MjpegFrameProvider8);
+				camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegFrameProvider8);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				camera.StreamClasses[ChannelStreamTypes.Video] = typeof(H264FrameProvider2);
+				camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264FrameProvider2);
 			}
 
 			if (subParams.Length == 2)
@@ -503,7 +513,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -515,7 +525,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -546,8 +556,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs | DevType_Capabilities.DTC_SupportsDevicePilot | DevType_Capabilities.DTC_HasExternalNetworkPorts;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs | DevType_Capabilities.Ptz | DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
@@ -565,14 +575,14 @@ public class ApixDevicePlugin : IPlugin
 			};
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventProvider);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -592,7 +602,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -604,7 +614,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -616,7 +626,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.MetaData | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -645,8 +655,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
@@ -660,14 +670,14 @@ public class ApixDevicePlugin : IPlugin
 			camera.DigitalOutputsController = new CameraDigitalOutputs(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(DigitalInputMonitor2);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(TcpFrameProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(TcpFrameProvider3);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(CameraStreamProvider3);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 			}
 
 			return camera;
@@ -687,7 +697,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Event;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -699,7 +709,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.MPEG4;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -711,7 +721,7 @@ public class ApixDevicePlugin : IPlugin
 		r3.StreamFormat = VideoStreamFormats.H264;
 		r3.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra | ChannelStreamTypes.Event;
+		r3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;
 		r3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -739,8 +749,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs | DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
@@ -760,15 +770,15 @@ public class ApixDevicePlugin : IPlugin
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(Evidence_ApixBoxE2_AlarmSubStream);
 			// Sound output is bound to the Messages channel and sent by a UDP provider.
-			camera.StreamClasses[ChannelStreamTypes.Messages] = typeof(UdpSoundStreamProvider);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(Evidence_ApixBoxE2_DetectionSubStream);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(BoxE2StreamProvider);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(BoxE2StreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(UdpSoundStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Evidence_ApixBoxE2_DetectionSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(BoxE2StreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(BoxE2StreamProvider);
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BoxE2StreamProvider);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(BoxE2StreamProvider);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(BoxE2StreamProvider);
 			}
 
 			return camera;
@@ -826,8 +836,8 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
-		 DevType_Capabilities.DTC_SupportsDigitalOutputs;
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
+		 DevType_Capabilities.DigitalOutputs;
 
 		// DynamicOutputSoundCodec marks the codec as decided at connect time. The GetOutputCodec
 		// delegate below supplies the actual one.
@@ -841,16 +851,16 @@ public class ApixDevicePlugin : IPlugin
 			camera.DigitalOutputsController = new DigitalOutputController5(conParam);
 
 			camera.StreamClasses[ChannelStreamTypes.Event] = typeof(Brinevan_AlarmSubStream);
-			camera.StreamClasses[ChannelStreamTypes.Messages] = typeof(SoundOutputStreamProvider);
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(Brinevan_DetectionSubStream);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(VideoFormatStreamProvider);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider5);
+			camera.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(SoundOutputStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Brinevan_DetectionSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
 
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(AudioStreamProvider5);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
 			}
 
 			return camera;
@@ -897,7 +907,7 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
 		 DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -913,14 +923,14 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspConnectionProvider);
-			camera.StreamClasses[ChannelStreamTypes.Audio] = typeof(RtspConnectionProvider);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspConnectionProvider);
+			camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspConnectionProvider);
 
 
 			if (subParams.Length == 2)
 			{
 				camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspConnectionProvider);
-				camera.StreamClasses[ChannelStreamTypes.AudioExtra] = typeof(RtspConnectionProvider);
+				camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspConnectionProvider);
 			}
 
 			return camera;
@@ -934,7 +944,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -946,7 +956,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Audio | ChannelStreamTypes.AudioExtra;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -967,7 +977,7 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeModelName = devTypeNames[di.DeviceTypeGuid];
 		di.DevTypeBrandName = devBrand;
 
-		di.Capabilities = DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
+		di.Capabilities = DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
 		 DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -979,8 +989,8 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(Evidence_ApixBulletE4_DetectionSubStream);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspMediaStreamProvider);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Evidence_ApixBulletE4_DetectionSubStream);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspMediaStreamProvider);
 
 			if (subParams.Length == 2)
 			{
@@ -998,7 +1008,7 @@ public class ApixDevicePlugin : IPlugin
 		r1.StreamFormat = VideoStreamFormats.MJPEG;
 		r1.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MetaData;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1010,7 +1020,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
 
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MetaData;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1032,7 +1042,7 @@ public class ApixDevicePlugin : IPlugin
 		di.DevTypeBrandName = devBrand;
 
 		di.Capabilities =
-		DevType_Capabilities.DTC_HasPublicHttpSqTokenAccess | DevType_Capabilities.DTC_HasIpDeviceSettings |
+		DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport |
 		DevType_Capabilities.DTC_HasExternalNetworkPorts;
 
 		di.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -1044,8 +1054,8 @@ public class ApixDevicePlugin : IPlugin
 		{
 			var camera = new CameraService(conParam, subParams);
 
-			camera.StreamClasses[ChannelStreamTypes.MetaData] = typeof(MotionEventProvider);
-			camera.StreamClasses[ChannelStreamTypes.Video] = typeof(CameraStreamProvider3);
+			camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventProvider);
+			camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
 
 			if (subParams.Length == 2)
 			{
@@ -1065,7 +1075,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// MJPEG on this model omits MetaData, while H264 (next) includes it, although
 		// MotionEventProvider is bound in both cases.
-		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream;
+		r1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		r1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1076,7 +1086,7 @@ public class ApixDevicePlugin : IPlugin
 		r2.DeviceTypeGuid = new Guid(devTypeId_M4_Dome);
 		r2.StreamFormat = VideoStreamFormats.H264;
 		r2.ConnectionType = NetworkConnectionTypes.HTTP | NetworkConnectionTypes.TCP;
-		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MetaData;
+		r2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		r2.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		r2.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 
@@ -1106,7 +1116,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// The brand and display name come from the same static table as the other models, so the
 		// names stay consistent with the DeviceTypeRegistry entry.
-		UniviewDeviceRegistrar.RegisterUniviewCamera(host, deviceTypeGuid, devBrand, devTypeNames[deviceTypeGuid], kit);
+		UniviewDeviceRegistrar.RegisterDevice(host, deviceTypeGuid, devBrand, devTypeNames[deviceTypeGuid], kit);
 	}
 	#endregion
 	#endregion
