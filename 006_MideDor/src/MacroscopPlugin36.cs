@@ -9,10 +9,17 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Video.Http;
-using MideDor.DevCon.DLink.Models.DLink_DVS_310_1.Alarm;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.Config;
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Alarm;
+using MideDor;
+using MjpegCameraProvider = CgiJpegStreamProvider;
+using DLink_NIPCA_AlarmSubStream = InputStateMonitor;
+using DLink_Dvs_310_1_AlarmSubStream = InputStateMonitor;
+using Dvs310DigitalOutputs = FennoDorIOController;
+using DLinkAudioStream9xx = AudioSubStream;
+using DLinkMjpegStream68xx = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.MjpegCameraStream;
+using VideoPortLocator = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 
 public class MacroscopPlugin36 : IPlugin
 {
@@ -80,11 +87,11 @@ public class MacroscopPlugin36 : IPlugin
 	{
 		DevType_RegInfo regInfo = new DevType_RegInfo();
 
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DVS\s*-\s*((104)|(301))", RegexOptions.IgnoreCase), null, RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DVS\s*-\s*((104)|(301))", RegexOptions.IgnoreCase), null, RegexVerificationFlags.None); };
 		regInfo.DeviceTypeGuid = new Guid(Dvs104ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dvs104ModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
-		regInfo.Capabilities = DevType_Capabilities.SetDeviceParameters;
+		regInfo.Capabilities = DevType_Capabilities.DeviceParamsSupport;
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
@@ -110,7 +117,7 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs104ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs104ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		// Two-element arrays holding default enum values. The same shape is repeated in most
 		// stream registrations below.
@@ -124,7 +131,7 @@ public class MacroscopPlugin36 : IPlugin
 		regInfo.DeviceTypeGuid = new Guid(Dcs900ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs900ModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
-		regInfo.Capabilities = DevType_Capabilities.GetCameraService;
+		regInfo.Capabilities = DevType_Capabilities.HasMediaStreams;
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
@@ -138,7 +145,7 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs900ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs900ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -148,11 +155,11 @@ public class MacroscopPlugin36 : IPlugin
 	{
 		DevType_RegInfo regInfo = new DevType_RegInfo();
 
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*950", RegexOptions.IgnoreCase), null, RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*950", RegexOptions.IgnoreCase), null, RegexVerificationFlags.None); };
 		regInfo.DeviceTypeGuid = new Guid(Dcs950ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs950ModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
-		regInfo.Capabilities = DevType_Capabilities.GetCameraService;
+		regInfo.Capabilities = DevType_Capabilities.HasMediaStreams;
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
@@ -162,7 +169,7 @@ public class MacroscopPlugin36 : IPlugin
 			if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(MacroscopStreamClient);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(MacroscopStreamClient);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(MacroscopStreamClient);
 			}
 
 			return deviceMediaPlugin;
@@ -172,8 +179,8 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs950ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs950ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -183,19 +190,19 @@ public class MacroscopPlugin36 : IPlugin
 		DevType_RegInfo regInfo = new DevType_RegInfo();
 		regInfo.DeviceTypeGuid = new Guid(Dcs6616ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs6616ModelId)];
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*6616", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*6616", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); };
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
-		regInfo.Capabilities = DevType_Capabilities.DevicePresetInAPI | DevType_Capabilities.Controls | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService;
+		regInfo.Capabilities = DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams;
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
 
 			// Audio, alarm, output and focus handlers are set whatever the video format. Only the
 			// video providers depend on the format chosen for each sub-stream.
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(AudioStreamProvider6);
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLink_NIPCA_AlarmSubStream);
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DLink_NIPCA_AlarmSubStream);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider6);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider6);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DLink_NIPCA_AlarmSubStream);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.IO] = typeof(DLink_NIPCA_AlarmSubStream);
 			deviceMediaPlugin.DigitalOutputs = new DLinkOutputDevice(conParam);
 			deviceMediaPlugin.PtzController = new DLinkFocusControllerBase(conParam.Address, conParam.Login, conParam.Password);
 
@@ -222,20 +229,20 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6616ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -246,8 +253,8 @@ public class MacroscopPlugin36 : IPlugin
 		regInfo.DeviceTypeGuid = new Guid(Dcs6915ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs6915ModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*6915", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); };
-		regInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.Controls | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService;
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*6915", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); };
+		regInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.Ptz | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams;
 		// ExternalNetworkPorts in Capabilities comes with this descriptor list. Both are set
 		// together wherever that flag is used in this file.
 		regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
@@ -275,13 +282,13 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6915ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6915ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6915ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6915ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -294,7 +301,7 @@ public class MacroscopPlugin36 : IPlugin
 		DevType_RegInfo regInfo = new DevType_RegInfo()
 		{
 			DeviceTypeGuid = new Guid(DcsSeries7xxxModelId),
-			GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, _regexModel, new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); },
+			GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, _regexModel, new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); },
 			DevTypeModelName = ModelNames[new Guid(DcsSeries7xxxModelId)],
 			DevTypeBrandName = DEVICE_BRAND,
 			PanoramicModes = new PanoramicMode[]
@@ -307,7 +314,7 @@ public class MacroscopPlugin36 : IPlugin
 			},
 			DeviceAlternativeGuids = new Guid[] { Guid.Parse(DcsSeries7xxxAlternateId2), Guid.Parse(DcsSeries7xxxAlternateId7), Guid.Parse(DcsSeries7xxxAlternateId3), Guid.Parse(DcsSeries7xxxAlternateId4), Guid.Parse(DcsSeries7xxxAlternateId1), Guid.Parse(DcsSeries7xxxAlternateId5), Guid.Parse(DcsSeries7xxxAlternateId6), Guid.Parse(DcsSeries7xxxAlternateId8) },
 
-			Capabilities = DevType_Capabilities.DevicePresetInAPI | DevType_Capabilities.Controls | DevType_Capabilities.Archive | DevType_Capabilities.DeviceInfo | DevType_Capabilities.OutputSound | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService,
+			Capabilities = DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Archive | DevType_Capabilities.GetCameraParamsMethodImplemented | DevType_Capabilities.OutputSound | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams,
 			SupportedOutputSoundCodec = new DynamicOutputSoundCodec(),
 			GetOutputSoundCodec = (conParams) => { return new CameraConfigClient(conParams).GetOutputSoundCodec(); },
 			GetCameraService = (conParam, subParams) =>
@@ -316,27 +323,27 @@ public class MacroscopPlugin36 : IPlugin
 				{
 					DigitalOutputs = new DLinkOutputDevice(conParam),
 					PtzController = new DLinkPtzDevice(conParam.Address, conParam.Login, conParam.Password),
-					DeviceInfoProvider = new DeviceInfoProvider(conParam),
+					CapabilitiesProvider = new DeviceInfoProvider(conParam),
 					ArchiveProvider = new SdCardArchiveProvider(conParam)
 				};
 
 				// Audio, alarm, speaker and archive providers are set whatever the format. Only
 				// Primary and Extra1 depend on the stream format.
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = subParams[0].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(AudioStreamProvider6);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLink_NIPCA_AlarmSubStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DLink_NIPCA_AlarmSubStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.OutputSound] = typeof(SpeakerStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider6);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DLink_NIPCA_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.IO] = typeof(DLink_NIPCA_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(SpeakerStream);
 				// Software1 carries the SD card archive reader. Of this device's stream
 				// registrations, only the H264 one lists Software1.
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Software1] = typeof(ArchiveSubStreamReader);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(ArchiveSubStreamReader);
 
 				if (subParams.Length == 2)
 				{
 					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = subParams[1].StreamFormat == VideoStreamFormats.MJPEG ? typeof(DLinkFrameProvider) : typeof(SequenceCheckedStream);
 					// The second audio slot, Extra3, is filled only when a second video sub-stream
 					// exists.
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(AudioStreamProvider6);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider6);
 				}
 
 				return deviceMediaPlugin;
@@ -349,16 +356,16 @@ public class MacroscopPlugin36 : IPlugin
 
 		host.RegisterDevType(regInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.OutputSound | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2 | ChannelStreamTypes.Software1;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = regInfo.DeviceTypeGuid, StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 	}
 	private static void RegisterDCS_9xx_MediaStreams(IPluginHost host)
@@ -367,23 +374,23 @@ public class MacroscopPlugin36 : IPlugin
 
 		// Matches DCS-5020 and three-digit 90x, 91x and 93x models. Other 9xx numbers, such as
 		// 942, are matched by _regexModel instead.
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*(5020|90\d|91\d|93\d)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*(5020|90\d|91\d|93\d)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); };
 		regInfo.DeviceTypeGuid = new Guid(Dcs9xxModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs9xxModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
 		regInfo.DeviceAlternativeGuids = new Guid[] { Guid.Parse(Dcs9xxAlternateId) };
-		regInfo.Capabilities = DevType_Capabilities.Controls | DevType_Capabilities.DeviceInfo | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService;
+		regInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.GetCameraParamsMethodImplemented | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams;
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
 
-			deviceMediaPlugin.DeviceInfoProvider = new FirmwareVersionReader2(conParam);
+			deviceMediaPlugin.CapabilitiesProvider = new FirmwareVersionReader2(conParam);
 			// This controller takes conParam.Id as well as the address and credentials, unlike the
 			// focus and PTZ controllers of other models here.
 			deviceMediaPlugin.PtzController = new DLinkPtzController2(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(DLinkAudioStream9xx);
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(DLinkAudioStream9xx);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DLinkAudioStream9xx);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(DLinkAudioStream9xx);
 
 			// Only H264 and MJPEG map to a provider. Any other format leaves Primary, or Extra1
 			// below, without one.
@@ -415,14 +422,14 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs9xxModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs9xxModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs9xxModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs9xxModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -436,7 +443,7 @@ public class MacroscopPlugin36 : IPlugin
 			DeviceTypeGuid = new Guid(Dvs210ModelId),
 			DevTypeModelName = ModelNames[new Guid(Dvs210ModelId)],
 			DevTypeBrandName = DEVICE_BRAND,
-			Capabilities = DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService,
+			Capabilities = DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams,
 			GetCameraService = (conParam, subParams) =>
 			{
 				CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
@@ -455,13 +462,13 @@ public class MacroscopPlugin36 : IPlugin
 
 		host.RegisterDevType(regInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs210ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs210ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs210ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs210ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Http };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -474,7 +481,7 @@ public class MacroscopPlugin36 : IPlugin
 			DeviceTypeGuid = new Guid(Dvs310ModelId),
 			DevTypeModelName = ModelNames[new Guid(Dvs310ModelId)],
 			DevTypeBrandName = DEVICE_BRAND,
-			Capabilities = DevType_Capabilities.DevicePresetInAPI | DevType_Capabilities.Controls | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService,
+			Capabilities = DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams,
 			GetCameraService = (conParam, subParams) =>
 			{
 				CameraService deviceMediaPlugin = new CameraService(conParam, subParams)
@@ -485,8 +492,8 @@ public class MacroscopPlugin36 : IPlugin
 
 				// Both alarm slots share one provider type, and they are set whatever the video
 				// format.
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DLink_Dvs_310_1_AlarmSubStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLink_Dvs_310_1_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.IO] = typeof(DLink_Dvs_310_1_AlarmSubStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DLink_Dvs_310_1_AlarmSubStream);
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(MediaPathStreamProvider);
 
 				if (subParams.Length == 2)
@@ -504,16 +511,16 @@ public class MacroscopPlugin36 : IPlugin
 
 		// All three formats for this video server are registered over RTSP_HTTP, but
 		// MediaPathStreamProvider is chosen without checking the format.
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dvs310ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 	}
 	private static void RegisterDCS_3420_66XX_MediaStreams(IPluginHost host)
@@ -522,12 +529,12 @@ public class MacroscopPlugin36 : IPlugin
 
 		// Matches DCS-3420 and any DCS-66xx. This overlaps "DCS-6616", which has its own
 		// registration, and the broad _regexModel also matches these names.
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*((3420)|(66\d\d))", RegexOptions.IgnoreCase), null, RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*((3420)|(66\d\d))", RegexOptions.IgnoreCase), null, RegexVerificationFlags.None); };
 		regInfo.DeviceTypeGuid = new Guid(Dcs3420ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs3420ModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
 
-		regInfo.Capabilities = DevType_Capabilities.DevicePresetInAPI | DevType_Capabilities.Controls | DevType_Capabilities.GetCameraService;
+		regInfo.Capabilities = DevType_Capabilities.PresetsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.HasMediaStreams;
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
@@ -535,21 +542,21 @@ public class MacroscopPlugin36 : IPlugin
 			deviceMediaPlugin.PtzController = new LegacyPtzDriver(conParam.Address, conParam.Login, conParam.Password);
 			// Alarm2 uses the digital input monitor whatever the format. Alarm1 is served by the
 			// video stream type below.
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DigitalInputMonitor);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.IO] = typeof(DigitalInputMonitor);
 
 			// The MJPEG and MPEG4 branches assign the same types. Any other format leaves Primary,
 			// Extra2 and Alarm1 without a provider.
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DLinkVideoStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(DLinkVideoStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DLinkVideoStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DLinkVideoStream);
 			}
 
 			return deviceMediaPlugin;
@@ -558,12 +565,12 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3420ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3420ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3420ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Alarm1 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3420ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 	}
 	private static void RegisterDCS_51XX_61XX_gen2_MediaStreams(IPluginHost host)
@@ -572,19 +579,19 @@ public class MacroscopPlugin36 : IPlugin
 
 		// These six model numbers match the display name of Dcs3110ModelId in the static
 		// constructor. Keep the two in step when adding models.
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*(3110|3415|5610|5220|6110|6111)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*(3110|3415|5610|5220|6110|6111)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); };
 		regInfo.DeviceTypeGuid = new Guid(Dcs3110ModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs3110ModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
 		regInfo.DeviceAlternativeGuids = new Guid[] { Guid.Parse(Dcs3110AlternateIdA), Guid.Parse(Dcs3110AlternateIdB) };
-		regInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.Controls | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService;
+		regInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.Ptz | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams;
 		regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParam, subParams);
 			deviceMediaPlugin.PtzController = new DLinkPtzController(conParam.Address, conParam.Login, conParam.Password);
 			deviceMediaPlugin.DigitalOutputs = new DigitalOutputDevice(conParam);
-			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm2] = typeof(DigitalInputPoller);
+			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.IO] = typeof(DigitalInputPoller);
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
@@ -595,7 +602,7 @@ public class MacroscopPlugin36 : IPlugin
 				// For MPEG4, Extra2 is set alongside Primary, and Extra3 alongside Extra1 below.
 				// This matches the MPEG4 registration, which alone lists Extra2 and Extra3.
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(Port80Stream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(Port80Stream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(Port80Stream);
 			}
 
 			if (subParams.Length == 2)
@@ -607,7 +614,7 @@ public class MacroscopPlugin36 : IPlugin
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
 				{
 					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Port80Stream);
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(Port80Stream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(Port80Stream);
 				}
 			}
 
@@ -618,42 +625,42 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3110ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3110ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3110ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3 | ChannelStreamTypes.Alarm2;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs3110ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		// Only the MPEG4 entry declares a device parameter, MJpegQuality, in its first slot. The
 		// second slot stays at the enum default.
-		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2] { DeviceParameters.MJpegQuality, default(DeviceParameters) };
+		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2] { DeviceParameters.QualityParameter, default(DeviceParameters) };
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 	}
 	private static void RegisterDCS_68XX_MediaStreams(IPluginHost host)
 	{
 		DevType_RegInfo regInfo = new DevType_RegInfo();
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*68\d\d", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); };
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*68\d\d", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); };
 		regInfo.DeviceTypeGuid = new Guid(Dcs68xxModelId);
 		regInfo.DevTypeModelName = ModelNames[new Guid(Dcs68xxModelId)];
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
-		regInfo.Capabilities = DevType_Capabilities.GetCameraService | DevType_Capabilities.Controls;
+		regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Ptz;
 		regInfo.GetCameraService = (conParams, subParams) =>
 		{
 			CameraService deviceMediaPlugin = new CameraService(conParams, subParams);
-			deviceMediaPlugin.PtzController = new PtzCommandController(String.Format(@"http://{0}/", conParams.Address), conParams.Login, conParams.Password, conParams.Id);
+			deviceMediaPlugin.PtzController = new PanTiltDevice(conParams.Address, conParams.Login, conParams.Password);
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(DLinkMjpegStream68xx);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(DLinkMjpegStream68xx);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DLinkMjpegStream68xx);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
 			{
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoPortLocator);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Alarm1] = typeof(VideoPortLocator);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VideoPortLocator);
 			}
 
 			return deviceMediaPlugin;
@@ -664,14 +671,14 @@ public class MacroscopPlugin36 : IPlugin
 		MediaStream_RegInfo mediaStreamRegInfo;
 
 		// This is the only model registered over PureTCP, for both of its formats.
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs68xxModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureTCP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Alarm1;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs68xxModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Tcp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs68xxModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.PureTCP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Alarm1;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs68xxModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.Tcp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -688,8 +695,8 @@ public class MacroscopPlugin36 : IPlugin
 		regInfo.DevTypeBrandName = DEVICE_BRAND;
 		// Matches 6112, 6113 and 7110. The display name also lists 6915, but "DCS-6915" is matched
 		// by its own registration, not by this pattern.
-		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*(6112|6113|7110)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags._None); };
-		regInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.Controls | DevType_Capabilities.Audio | DevType_Capabilities.GetCameraService;
+		regInfo.GetDiscoveryKit = () => { return new OnvifDiscoveryKit(_regexBrand, new Regex(@"DCS\s*-\s*(6112|6113|7110)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None); };
+		regInfo.Capabilities = DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.Ptz | DevType_Capabilities.Audio | DevType_Capabilities.HasMediaStreams;
 		regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
 		regInfo.GetCameraService = (conParam, subParams) =>
 		{
@@ -702,7 +709,7 @@ public class MacroscopPlugin36 : IPlugin
 			else
 			{
 				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Primary] = typeof(CodecFallbackStream);
-				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra2] = typeof(CodecFallbackStream);
+				deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CodecFallbackStream);
 			}
 
 			if (subParams.Length == 2)
@@ -714,7 +721,7 @@ public class MacroscopPlugin36 : IPlugin
 				else
 				{
 					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CodecFallbackStream);
-					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.Extra3] = typeof(CodecFallbackStream);
+					deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(CodecFallbackStream);
 				}
 			}
 
@@ -725,20 +732,20 @@ public class MacroscopPlugin36 : IPlugin
 
 		MediaStream_RegInfo mediaStreamRegInfo;
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.PureHTTP };
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Http };
 		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.MPEG4, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
-		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2 | ChannelStreamTypes.Extra3;
+		mediaStreamRegInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Dcs6112ModelId), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+		mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 		mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(mediaStreamRegInfo);

@@ -11,9 +11,9 @@ internal class VideoCgiStream : MjpegStream6
         this.frameParser.Configure(true);
     }
 
-    protected override string GetVideoPath()
+    protected override string GetMediaPath()
     {
         // The path is fixed, and it is also stored in Path2 each time this is called.
-        return this.Path2 = "/VIDEO.CGI";
+        return this.auxiliaryText = "/VIDEO.CGI";
     }
 }
