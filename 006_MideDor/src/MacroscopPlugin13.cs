@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Ext;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.Frames.Video;
@@ -9,7 +8,8 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Util;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.RealTimeFrameProviding.Normalizing.Decoding;
+using MjpegStreamHandler = MjpegStream6;
+using Mpeg4StreamHandler = MjpegStream6;
 
 /// <summary>
 /// Сборка-плагин с типами устройств камер 
@@ -68,9 +68,9 @@ public class MacroscopPlugin13 : IPlugin
         // there or this indexer throws KeyNotFoundException and registration stops.
         regInfo.DevTypeModelName = ModelNamesById[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BRAND_NAME;
-        regInfo.Capabilities = DevType_Capabilities.IsVideoRelated
-                               | DevType_Capabilities.UsesIpConnection
-                               | DevType_Capabilities.HasMultiMediaStreams;
+        regInfo.Capabilities = DevType_Capabilities.Video
+                               | DevType_Capabilities.HttpAddressable
+                               | DevType_Capabilities.MultiStream;
         // The device exposes its data on the NVR data port descriptor shared with the NVR type
         // registration, so both use the same external port.
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NvrTypeRegistration.LtvNvrDataPortDescriptor };
@@ -84,7 +84,7 @@ public class MacroscopPlugin13 : IPlugin
                 // handler.
                 if (subParams.Length == 2)
                 {
-                    cam.StreamClasses[ChannelStreamTypes.Extra] = typeof(MjpegStreamHandler);
+                    cam.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamHandler);
                 }
                 return cam;
             };
@@ -98,7 +98,7 @@ public class MacroscopPlugin13 : IPlugin
                                       };
         // Both Main and Extra are declared for MJPEG over HTTP, matching the two-substream case in
         // the factory above.
-        inf.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra;
+        inf.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         MediaStream_RegInfo regInfo1 = inf;
 
         host.RegisterMediaStreamInfo(regInfo1);        
@@ -111,8 +111,8 @@ public class MacroscopPlugin13 : IPlugin
         regInfo.DevTypeBrandName = BRAND_NAME;
         // Unlike the other model, this type does not declare HasMultiMediaStreams and registers
         // only the Main stream.
-        regInfo.Capabilities = DevType_Capabilities.IsVideoRelated
-                               | DevType_Capabilities.UsesIpConnection;
+        regInfo.Capabilities = DevType_Capabilities.Video
+                               | DevType_Capabilities.HttpAddressable;
         // Resolutions offered to the user for this model, from 320x240 up to 1920x1080.
         regInfo.AvailableResolutions = GetResolutions();
         regInfo.GetCameraService = (conParam, subParams) =>

@@ -10,16 +10,8 @@ using System.Net.Sockets;
 /// Registers a multichannel recorder model with PTZ, archive playback and recording, but without
 /// live sound or back-channel audio capabilities.
 /// </summary>
-internal class NvrTypeRegistration
+internal partial class NvrTypeRegistration
 {
-    /// <summary>
-    /// TCP port descriptor for recorder data; it is declared here but not placed in this
-    /// registration's port list.
-    /// </summary>
-    public static readonly ExternalNetworkPortDescriptor LtvNvrDataPortDescriptor =
-        new ExternalNetworkPortDescriptor(DefaultPortNames.NvrDataPort, DefaultPortNames.NvrDataPort, "LtvNvrDataPortName", "LtvNvrDataPortComment",
-            NetworkPortType.ConnectionBound, ProtocolType.Tcp);
-
     public static void RegisterNvrDevice(Gardalor.IPluginHost host, Guid devTypeGuid, string brand, string model, Gardalor.IpDevices.Discovery.DiscoveryKit discoveryKit = null, Guid[] alternativeGuids = null)
     {
         var devTypeRegInfo = new DevType_RegInfo();

@@ -394,6 +394,8 @@ namespace Gardalor.IpDevices.Registration
         // The encoder profile a TrendNet TV-IP301W stream takes (006 TrendNetPlugin.cs, beside Mode); nothing
         // reads it: the next free bit.
         VideoEncoderProfile = 1L << 18,
+        // The frame rate a TVT TD-9322's MJPEG stream takes (006 MacroscopPlugin13.cs); nothing reads it: the next free value.
+        Get_MJPEG_FPS = 9,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
