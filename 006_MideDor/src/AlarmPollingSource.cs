@@ -29,17 +29,17 @@ public class AlarmPollingSource : OnvifLiveStream
         _isActive = c == 1;
         // Shifts the index down by one; ResetState passes 1, which reports index 0.
         b--;
-        base.ReportStateChange(b, c);
+        base.OnResolutionChanged(b, c);
     }
 
 
-    protected override void WaitUntilStopped(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
-        while (!IsStopRequested && !b.IsCancellationRequested && !HasConnectionFailed())
+        while (!isRunning && !b.IsCancellationRequested && !HasConnectionFailed())
         {
             // Resets after 5000 ms without a change; with 500 ms polling this lands 5 to 5.5 s
             // after it.
-            if (_isActive && Gardalor.Util.TimeHelper.IsElapsed(_lastChangeTick, (double)ResetTimeoutMs))
+            if (_isActive && TimeoutHelper.IsTimeout(_lastChangeTick, (double)ResetTimeoutMs))
                 ResetState();
             Thread.Sleep(500);
         }

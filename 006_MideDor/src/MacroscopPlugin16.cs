@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using NoviCamVideoStream = AkSubStream;
 
 /// <summary>
 /// The main MideDor plugin.
@@ -95,16 +96,16 @@ public class MacroscopPlugin16 : IPlugin
 				AlarmSource = new AlarmIoController2(connParams),
 				PtzController = new OnvifPtzController(connParams, true)
 			};
-			obj.StreamSourceTypes[(ChannelStreamTypes)1] = typeof(HdVgaStreamSource);
-			obj.StreamSourceTypes[(ChannelStreamTypes)4] = typeof(HdVgaStreamSource);
-			obj.StreamSourceTypes[(ChannelStreamTypes)32] = typeof(AlarmPollingSource);
-			obj.StreamSourceTypes[(ChannelStreamTypes)64] = typeof(AlarmPollingSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(HdVgaStreamSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.PrimarySecondary] = typeof(HdVgaStreamSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(AlarmPollingSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.IO] = typeof(AlarmPollingSource);
 			// The second-substream slots are filled only when exactly two substream parameter sets
 			// are supplied; with one, or more than two, only the first-substream slots exist.
 			if (subStreamParameters.Length == 2)
 			{
-				obj.StreamSourceTypes[(ChannelStreamTypes)2] = typeof(HdVgaStreamSource);
-				obj.StreamSourceTypes[(ChannelStreamTypes)8] = typeof(HdVgaStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(HdVgaStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(HdVgaStreamSource);
 			}
 			return obj;
 		};
@@ -116,7 +117,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)111
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister);
@@ -127,7 +128,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)111
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister2);
@@ -154,13 +155,13 @@ public class MacroscopPlugin16 : IPlugin
 			{
 				PtzController = new PtzConfigSource(conParam)
 			};
-			obj.StreamSourceTypes[(ChannelStreamTypes)32] = typeof(PTZ20_02_DetectionSubStream);
-			obj.StreamSourceTypes[(ChannelStreamTypes)1] = typeof(VideoSubStreamSource);
-			obj.StreamSourceTypes[(ChannelStreamTypes)4] = typeof(VideoSubStreamSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(PTZ20_02_DetectionSubStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.PrimarySecondary] = typeof(VideoSubStreamSource);
 			if (subParams.Length == 2)
 			{
-				obj.StreamSourceTypes[(ChannelStreamTypes)2] = typeof(VideoSubStreamSource);
-				obj.StreamSourceTypes[(ChannelStreamTypes)8] = typeof(VideoSubStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(VideoSubStreamSource);
 			}
 			return obj;
 		};
@@ -172,7 +173,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)35
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister);
@@ -183,7 +184,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)34
+				SupportedStreamTypes = (ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister2);
@@ -209,13 +210,13 @@ public class MacroscopPlugin16 : IPlugin
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService obj = new CameraService(conParam, subParams);
-			obj.StreamSourceTypes[(ChannelStreamTypes)32] = typeof(MPX5_4_2_DetectionSubStream);
-			obj.StreamSourceTypes[(ChannelStreamTypes)1] = typeof(AvStreamSource);
-			obj.StreamSourceTypes[(ChannelStreamTypes)4] = typeof(AvStreamSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(MPX5_4_2_DetectionSubStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(AvStreamSource);
+			obj.StreamSourceTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AvStreamSource);
 			if (subParams.Length == 2)
 			{
-				obj.StreamSourceTypes[(ChannelStreamTypes)2] = typeof(AvStreamSource);
-				obj.StreamSourceTypes[(ChannelStreamTypes)8] = typeof(AvStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(AvStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AvStreamSource);
 			}
 			return obj;
 		};
@@ -227,7 +228,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)15
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister);
@@ -238,7 +239,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)47
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister2);
@@ -249,7 +250,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)47
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream)
 			}
 		};
 		// This third format goes through MediaStreamRegistrar rather than RegisterMediaStreamInfo
@@ -277,13 +278,13 @@ public class MacroscopPlugin16 : IPlugin
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService obj = new CameraService(conParam, subParams);
-			obj.StreamSourceTypes[(ChannelStreamTypes)32] = typeof(NoviCAM_DetectionSubStream);
-			obj.StreamSourceTypes[(ChannelStreamTypes)1] = typeof(NoviCamVideoStream);
-			obj.StreamSourceTypes[(ChannelStreamTypes)4] = typeof(NoviCamVideoStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(NoviCAM_DetectionSubStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(NoviCamVideoStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.PrimarySecondary] = typeof(NoviCamVideoStream);
 			if (subParams.Length == 2)
 			{
-				obj.StreamSourceTypes[(ChannelStreamTypes)2] = typeof(NoviCamVideoStream);
-				obj.StreamSourceTypes[(ChannelStreamTypes)8] = typeof(NoviCamVideoStream);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(NoviCamVideoStream);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(NoviCamVideoStream);
 			}
 			return obj;
 		};
@@ -295,7 +296,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)47
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister);
@@ -323,11 +324,11 @@ public class MacroscopPlugin16 : IPlugin
 		{
 			CameraService obj = new CameraService(conParam, subParams);
 			// This family only fills slots 1, 2 and 32, in line with mask 35 below.
-			obj.StreamSourceTypes[(ChannelStreamTypes)32] = typeof(BSP_DetectionSubStream);
-			obj.StreamSourceTypes[(ChannelStreamTypes)1] = typeof(PsiaMpeg4Stream2);
+			obj.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(BSP_DetectionSubStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
 			if (subParams.Length == 2)
 			{
-				obj.StreamSourceTypes[(ChannelStreamTypes)2] = typeof(PsiaMpeg4Stream2);
+				obj.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(PsiaMpeg4Stream2);
 			}
 			return obj;
 		};
@@ -339,7 +340,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)35
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister);
@@ -375,9 +376,9 @@ public class MacroscopPlugin16 : IPlugin
 			};
 			// Alarm, detection and audio slots are filled before the loop; if StreamTypeMapper
 			// returned 16, 32 or 64 for a substream, the loop would replace these entries.
-			obj.StreamSourceTypes[(ChannelStreamTypes)64] = typeof(Psia_AlarmSubStream);
-			obj.StreamSourceTypes[(ChannelStreamTypes)32] = typeof(AlertStreamFrameProvider);
-			obj.StreamSourceTypes[(ChannelStreamTypes)16] = typeof(VeldedorAudioSubStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
+			obj.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
+			obj.StreamSourceTypes[ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
 			SubStreamParameters[] array = subParams;
 			// Every substream the host passes gets its main and extra channel types pointed at
 			// PortOverrideCameraService, so the video slots depend on StreamTypeMapper rather than
@@ -385,8 +386,8 @@ public class MacroscopPlugin16 : IPlugin
 			// overwrite the same entry.
 			foreach (SubStreamParameters subStreamParameters in array)
 			{
-				ChannelStreamTypes channelStreamTypes = StreamTypeMapper.GetMainChannelType(subStreamParameters.StreamType);
-				ChannelStreamTypes channelStreamTypes2 = StreamTypeMapper.GetExtraChannelType(subStreamParameters.StreamType);
+				ChannelStreamTypes channelStreamTypes = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+				ChannelStreamTypes channelStreamTypes2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
 				obj.StreamSourceTypes[channelStreamTypes] = typeof(PortOverrideCameraService);
 				obj.StreamSourceTypes[channelStreamTypes2] = typeof(PortOverrideCameraService);
 			}
@@ -400,7 +401,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = 
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)7807
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream)
 			}
 		};
 		b.RegisterMediaStreamInfo(objectToRegister);
@@ -428,10 +429,10 @@ public class MacroscopPlugin16 : IPlugin
 			GetCameraService = delegate(ConnectionParameters conParams, SubStreamParameters[] subStreamParameterses)
 			{
 				CameraService obj = new CameraService(conParams, subStreamParameterses);
-				obj.StreamSourceTypes[(ChannelStreamTypes)1] = typeof(AvStreamSource);
+				obj.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(AvStreamSource);
 				if (subStreamParameterses.Length == 2)
 				{
-					obj.StreamSourceTypes[(ChannelStreamTypes)2] = typeof(AvStreamSource);
+					obj.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(AvStreamSource);
 				}
 				return obj;
 			}
@@ -454,7 +455,7 @@ public class MacroscopPlugin16 : IPlugin
 			ConnectionType = (NetworkConnectionTypes)5,
 			Capabilities = new MediaStream_Capabilities
 			{
-				SupportedStreamTypes = (ChannelStreamTypes)3
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream)
 			}
 		};
 	}
