@@ -4,6 +4,8 @@ using System.Threading;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
+// The RTP header it sends is the built RtpHeader (BuildPacket writes it interleaved, part devPlug82).
+using RtpPacket10 = RtpHeader;
 
 /// <summary>
 /// Sends operator audio to the camera as RTP packets interleaved on the RTSP connection; frames
@@ -27,13 +29,13 @@ internal class AudioBackChannelStream : RtspFrameProvider
     {
         // Picks a random starting timestamp for each session. Next(0, int.MaxValue) is never
         // negative, so the cast to uint keeps the value unchanged.
-        initialTimestamp = (uint)RandomSource.Next(0, int.MaxValue);
+        initialTimestamp = (uint)ThreadSafeRandom.GetRandom(0, int.MaxValue);
         return base.OpenStream(cancellationToken);
     }
 
-    protected override void RunSendLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        while (!IsStopping && !cancellationToken.IsCancellationRequested)
+        while (!isRunning && !cancellationToken.IsCancellationRequested)
         {
             // Blocks for up to 10 seconds. A null result ends the loop, so the stream stops
             // sending after 10 seconds with no operator audio.
@@ -47,15 +49,15 @@ internal class AudioBackChannelStream : RtspFrameProvider
         }
     }
 
-    protected override RtspRequest CreateSession(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings settings)
     {
-        var request = new AudioBackChannelRequest(settings, DeviceConnector);
+        var request = new AudioBackChannelRequest(settings, tcpClientFactory);
         return request;
     }
 
     protected override Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType GetStreamType()
     {
-        return Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType.Http;
+        return Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType.AudioOutput;
     }
 
     protected override string GetMediaPath()
@@ -67,11 +69,11 @@ internal class AudioBackChannelStream : RtspFrameProvider
 
     protected override int GetTcpPort()
     {
-        int defaultValue = NetworkPortCatalog.DefaultPortDescriptor.DefaultValue;
+        int defaultValue = NetworkPortCatalog.DefaultPortDescriptor.DefaultPortValue;
         return defaultValue;
     }
 
-    protected override void EnqueueSoundFrame(Gardalor.Frames.Sound.RawSoundFrame frame)
+    protected override void PushSoundFrame(Gardalor.Frames.Sound.RawSoundFrame frame)
     {
         soundQueue.Enqueue(frame);
     }
@@ -81,7 +83,7 @@ internal class AudioBackChannelStream : RtspFrameProvider
         // The timestamp is set from initialTimestamp each time and not added to the previous
         // value, so every packet in a session has the same timestamp.
         timestamp = initialTimestamp + TimestampStep;
-        var audioType = RtspChannel.GetCurrentSession().AudioPayloadType;
+        var audioType = transport.CurrentStreamInfo.AudioPayloadType;
         var rtpPacket = new RtpPacket10
         {
             PayloadType = (byte)audioType,
@@ -92,12 +94,12 @@ internal class AudioBackChannelStream : RtspFrameProvider
         int channel;
         // If the session channel id is missing or not a number, channel 0 is used. The byte cast
         // keeps only the low 8 bits, so 300 becomes 44.
-        if (!int.TryParse(RtspChannel.GetCurrentSession().ChannelId, out channel))
+        if (!int.TryParse(transport.CurrentStreamInfo.ControlRtpChannel, out channel))
         {
             channel = 0;
         }
 
-        var packet = rtpPacket.ToInterleavedBytes(ReferencedBytesFactory, (byte)channel, frame.UndecodedRefData);
-        RtspChannel.GetStream().Write(packet.Buffer, packet.Offset, packet.Length);
+        var packet = rtpPacket.BuildPacket(memoryManager, (byte)channel, frame.UndecodedRefData);
+        transport.AudioStream.Write(packet.Buffer, packet.Offset, packet.Length);
     }
 }

@@ -89,4 +89,56 @@ public class DoorPhoneController
     {
         DoorClosed?.Invoke(this, EventArgs.Empty);
     }
+    // The members DoorPhoneStream and NetworkDigitalOutputsController call (part devPlug82): the panel's call input
+    // (the stream's input level 1) starts a call at the next Poll, which ends after the same 30 minutes as an open
+    // door; OpenDoor raises the door-open handlers; the controller claims no output of its own.
+    private Action _callStarted;
+    private Action _callEnded;
+    private Action _doorOpenRequested;
+    private bool _callRequested;
+    private bool _inCall;
+    private int _callTickCount;
+
+    public DoorPhoneController()
+    {
+        DoorOpened += (sender, e) => _doorOpenRequested?.Invoke();
+    }
+
+    public void AddCallStartedHandler(Action handler) { _callStarted += handler; }
+
+    public void RemoveCallStartedHandler(Action handler) { _callStarted -= handler; }
+
+    public void AddCallEndedHandler(Action handler) { _callEnded += handler; }
+
+    public void RemoveCallEndedHandler(Action handler) { _callEnded -= handler; }
+
+    public void AddDoorOpenHandler(Action handler) { _doorOpenRequested += handler; }
+
+    public void RemoveDoorOpenHandler(Action handler) { _doorOpenRequested -= handler; }
+
+    public void Reset()
+    {
+        _callRequested = true;
+    }
+
+    public void Poll()
+    {
+        if (_callRequested)
+        {
+            _callRequested = false;
+            _inCall = true;
+            _callTickCount = Environment.TickCount;
+            _callStarted?.Invoke();
+        }
+        else if (_inCall && TickTimeout.IsTimedOut(_callTickCount, DoorOpenTimeoutMs))
+        {
+            _inCall = false;
+            _callEnded?.Invoke();
+        }
+    }
+
+    public bool HandlesOutput(int outputIndex)
+    {
+        return false;
+    }
 }

@@ -1,6 +1,8 @@
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
+// The stream gives the service its outputs as the built streams do (part devPlug82).
+using IDigitalOutputsProvider = IDigitalOutputsControllerFactory;
 
 public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider
 {
@@ -17,7 +19,7 @@ public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider
         return digitalOutputsController;
     }
 
-    protected override bool Start(System.Threading.CancellationToken cancellationToken)
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
     {
         // The controllers are created here rather than in the constructor, so
         // CreateDigitalOutputsController returns null until Start has run, and Release would throw
@@ -29,10 +31,10 @@ public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider
         doorPhoneController.AddCallEndedHandler(OnCallEnded);
         doorPhoneController.AddDoorOpenHandler(OnDoorOpenRequested);
 
-        return base.Start(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override void Release()
+    protected override void ClearSources()
     {
         doorPhoneController.RemoveCallStartedHandler(OnCallStarted);
         doorPhoneController.RemoveCallEndedHandler(OnCallEnded);
@@ -42,7 +44,7 @@ public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider
         // active does not leave the input stuck on.
         OnCallEnded();
 
-        base.Release();
+        base.ClearSources();
     }
 
     protected override void OnResolutionChanged(int width, int height)
@@ -58,7 +60,7 @@ public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider
         base.OnResolutionChanged(width, height);
     }
 
-    protected override void WaitUntilStopped(System.Threading.CancellationToken cancellationToken)
+    protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
     {
         // Polls the door phone about every 500 ms until the stream is cancelled or the connection
         // fails. Call and door events are raised only from inside Poll.
@@ -71,12 +73,12 @@ public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider
 
     private void OnCallStarted()
     {
-        RaiseInputActivated();
+        OnInputSignalLevelChanged(0, 1);
     }
 
     private void OnCallEnded()
     {
-        RaiseInputDeactivated();
+        OnInputSignalLevelChanged(0, 0);
     }
 
     private void OnDoorOpenRequested()

@@ -7,12 +7,21 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Discovery;
-using MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Alarm;
+using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
 using Gardalor.Config;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Discovery;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Net;
+// A Beward clone: its drivers are the built Beward/Garvolix ones (README, part devPlug82).
+using DefaultVideoStream = RtspStreamProviderPrimary;
+using RawTcpVideoStream = CameraFrameProvider;
+using ArchiveStream2 = AudioTransmitStream2;
+using BroadcastDeviceFinder4 = BewardDeviceFinder;
+using KenoRegexVerificator = RegexVerificator;
+using SmartSeriesVideoStream = GarvolixLiveSubStream;
+using SecondarySubStream = GarvolixAudioStream;
+using GarvolixSeriesConnectionHandler = CameraStreaming.CameraAlarmOutputController;
 
 /// <summary>
 /// Registers four KENO camera families with the host. Each family is bound to its own device-type
@@ -102,7 +111,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = KENO_Brand;
         // The capabilities list no SoundOutput, yet an A-law codec is still attached below.
-        devTypeRegInfo.Capabilities = DevType_Capabilities.PtzFocus | DevType_Capabilities.PtzScale | DevType_Capabilities.PtzPreset | DevType_Capabilities.AlarmInput;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.ManualFocus | DevType_Capabilities.Zoom | DevType_Capabilities.PresetsSupport | DevType_Capabilities.DigitalInputs;
         devTypeRegInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(SoundPortNumber, 320);
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -115,20 +124,20 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         devTypeRegInfo.GetCameraService = (conParam, subParams) =>
             {
                 var service = new CameraService(conParam, subParams);
-                service.PresetProvider = new PresetNamesProvider(conParam);
-                service.StreamClasses[ChannelStreamTypes.Channel16Primary] = typeof(ArchiveStream2);
+                service.PtzController = new PresetNamesProvider(conParam);
+                service.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(ArchiveStream2);
                 // Two stream types share one alarm sub-stream class.
-                service.StreamClasses[ChannelStreamTypes.Channel32CentralPort] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-                service.StreamClasses[ChannelStreamTypes.Channel64Primary] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(DefaultVideoStream);
-                service.StreamClasses[ChannelStreamTypes.Channel1Archive] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.IO] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+                service.StreamClasses[ChannelStreamTypes.MdStream] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Audio] = typeof(DefaultVideoStream);
 
                 // The secondary stream types are mapped only when two sub-parameters are given.
                 // With any other count, only the primary entries exist.
                 if (subParams.Length == 2)
                 {
-                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(DefaultVideoStream);
-                    service.StreamClasses[ChannelStreamTypes.Channel3Preview] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(DefaultVideoStream);
                 }
 
                 return service;
@@ -138,10 +147,10 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
 
         // Three formats are registered for this family. M and P go straight to the host, while
         // JPEG goes through MediaStreamRegistrar.
-        var MFormatMediaStreamRegInfo = KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats.M);
+        var MFormatMediaStreamRegInfo = KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats.MJPEG);
         host.RegisterMediaStreamInfo(MFormatMediaStreamRegInfo);
 
-        var PFormatMediaStreamRegInfo = KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats.P);
+        var PFormatMediaStreamRegInfo = KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats.H264);
         host.RegisterMediaStreamInfo(PFormatMediaStreamRegInfo);
 
         var JFormatMediaStreamRegInfo = KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats.JPEG);
@@ -154,7 +163,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
     /// </summary>
     private static MediaStream_RegInfo KN_BE_CE_DExxxxxx_CreateMediaStreamRegInfo(VideoStreamFormats videoStreamFormats)
     {
-        var mediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnBeCeDeGuid), StreamFormat = videoStreamFormats, ConnectionType = NetworkConnectionTypes.CrossPlatform };
+        var mediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnBeCeDeGuid), StreamFormat = videoStreamFormats, ConnectionType = NetworkConnectionTypes.RTSP };
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
         return mediaStreamRegInfo;
     }
@@ -167,7 +176,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         var devTypeRegInfo = new DevType_RegInfo { DeviceTypeGuid = new Guid(KnCe201Guid) };
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = KENO_Brand;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.PtzMovement | DevType_Capabilities.PtzScale | DevType_Capabilities.PtzPreset;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.Zoom | DevType_Capabilities.PresetsSupport;
         // Uses the instance port field declared at the end of the class, which is why this method
         // is not static.
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -179,20 +188,20 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
             {
                 var service = new CameraService(conParam, subParams);
                 // Raw TCP streams here match the RawTcp connection type registered below.
-                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(RawTcpVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(RawTcpVideoStream);
                 if (subParams.Length == 2)
                 {
-                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(RawTcpVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RawTcpVideoStream);
                 }
                 return service;
             };
 
         host.RegisterDevType(devTypeRegInfo);
 
-        var MFormatMediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnCe201Guid), StreamFormat = VideoStreamFormats.M, ConnectionType = NetworkConnectionTypes.RawTcp };
+        var MFormatMediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnCe201Guid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Tcp };
         // Supports only the two stream types mapped in the service. The M format is the only one
         // registered for this family.
-        MFormatMediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Channel1Primary | ChannelStreamTypes.Channel3Modulation4;
+        MFormatMediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         host.RegisterMediaStreamInfo(MFormatMediaStreamRegInfo);
     }
 
@@ -205,7 +214,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         devTypeRegInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new KenoDeviceFinder(), new NetworkCredential("admin", "123456"));
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = KENO_Brand;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.PtzMovement | DevType_Capabilities.PtzScale | DevType_Capabilities.PtzPreset | DevType_Capabilities.SoundOutput;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.Zoom | DevType_Capabilities.PresetsSupport | DevType_Capabilities.SoundOutputSupported;
         // Mu-law codec on the shared sound port, unlike the A-law codecs of the other families.
         devTypeRegInfo.SupportedOutputSoundCodec = new G711UOutputSoundCodec(SoundPortNumber, 316);
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -215,18 +224,18 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         devTypeRegInfo.GetCameraService = (conParam, subParams) =>
             {
                 var service = new CameraService(conParam, subParams);
-                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(DefaultVideoStream);
-                service.StreamClasses[ChannelStreamTypes.Channel1Archive] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(DefaultVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Audio] = typeof(DefaultVideoStream);
                 // Type mapping for this family: central-port is ONVIF live, 16 is the audio back
                 // channel, and 64 is the door-phone stream.
-                service.StreamClasses[ChannelStreamTypes.Channel32CentralPort] = typeof(OnvifLiveStream);
-                service.StreamClasses[ChannelStreamTypes.Channel16Primary] = typeof(AudioBackChannelStream);
-                service.StreamClasses[ChannelStreamTypes.Channel64Primary] = typeof(DoorPhoneStream);
+                service.StreamClasses[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
+                service.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(AudioBackChannelStream);
+                service.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DoorPhoneStream);
 
                 if (subParams.Length == 2)
                 {
-                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(DefaultVideoStream);
-                    service.StreamClasses[ChannelStreamTypes.Channel3Preview] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DefaultVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(DefaultVideoStream);
                 }
 
                 return service;
@@ -236,11 +245,11 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         
         // M and JPEG formats are registered here, both directly with the host and with all stream
         // types allowed.
-        var MFormatMediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnPvnGuid), StreamFormat = VideoStreamFormats.M, ConnectionType = NetworkConnectionTypes.CrossPlatform };
+        var MFormatMediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnPvnGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP };
         MFormatMediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
         host.RegisterMediaStreamInfo(MFormatMediaStreamRegInfo);
 
-        var JFormatMediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnPvnGuid), StreamFormat = VideoStreamFormats.JPEG, ConnectionType = NetworkConnectionTypes.CrossPlatform };
+        var JFormatMediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(KnPvnGuid), StreamFormat = VideoStreamFormats.JPEG, ConnectionType = NetworkConnectionTypes.RTSP };
         JFormatMediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
         host.RegisterMediaStreamInfo(JFormatMediaStreamRegInfo);
     }
@@ -251,7 +260,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
     /// </summary>
     private static MediaStream_RegInfo CreateMediaStreamRegInfo(VideoStreamFormats videoStreamFormats)
     {
-        var mediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(SmartSeriesGuid), StreamFormat = videoStreamFormats, ConnectionType = NetworkConnectionTypes.CrossPlatform };
+        var mediaStreamRegInfo = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(SmartSeriesGuid), StreamFormat = videoStreamFormats, ConnectionType = NetworkConnectionTypes.RTSP };
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
         return mediaStreamRegInfo;
     }
@@ -281,7 +290,7 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
         };
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = KENO_Brand;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.PtzMovement | DevType_Capabilities.PtzScale | DevType_Capabilities.PtzPreset | DevType_Capabilities.AudioInput;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.Zoom | DevType_Capabilities.PresetsSupport | DevType_Capabilities.AudioIn;
         devTypeRegInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(SoundPortNumber, 327);
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -293,20 +302,20 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
                 var service = new CameraService(conParam, subParams);
 
                 // Replaces the default connection handler before any sub-stream is created.
-                service.ConnectionHandler = new GarvolixSeriesConnectionHandler(conParam);
+                service.DigitalOutputs = new GarvolixSeriesConnectionHandler(conParam);
 
-                service.StreamClasses[ChannelStreamTypes.Channel1Primary] = typeof(SmartSeriesVideoStream);
-                service.StreamClasses[ChannelStreamTypes.Channel1Archive] = typeof(SmartSeriesVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Primary] = typeof(SmartSeriesVideoStream);
+                service.StreamClasses[ChannelStreamTypes.Audio] = typeof(SmartSeriesVideoStream);
                 // Channel16Primary is served by a secondary sub-stream here, not by an archive
                 // stream as in the BE/CE/DE family.
-                service.StreamClasses[ChannelStreamTypes.Channel16Primary] = typeof(SecondarySubStream);
-                service.StreamClasses[ChannelStreamTypes.Channel32CentralPort] = typeof(OnvifLiveStream);
-                service.StreamClasses[ChannelStreamTypes.Channel64Primary] = typeof(OnvifLiveStream);
+                service.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(SecondarySubStream);
+                service.StreamClasses[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
+                service.StreamClasses[ChannelStreamTypes.MdStream] = typeof(OnvifLiveStream);
 
                 if (subParams.Length == 2)
                 {
-                    service.StreamClasses[ChannelStreamTypes.Channel3Modulation4] = typeof(SmartSeriesVideoStream);
-                    service.StreamClasses[ChannelStreamTypes.Channel3Preview] = typeof(SmartSeriesVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SmartSeriesVideoStream);
+                    service.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(SmartSeriesVideoStream);
                 }
 
                 return service;
@@ -314,10 +323,10 @@ public class MacroscopPlugin39 : Gardalor.IPlugin
 
         host.RegisterDevType(devTypeRegInfo);
 
-        var MFormatMediaStreamRegInfo = CreateMediaStreamRegInfo(VideoStreamFormats.M);
+        var MFormatMediaStreamRegInfo = CreateMediaStreamRegInfo(VideoStreamFormats.MJPEG);
         host.RegisterMediaStreamInfo(MFormatMediaStreamRegInfo);
 
-        var PFormatMediaStreamRegInfo = CreateMediaStreamRegInfo(VideoStreamFormats.P);
+        var PFormatMediaStreamRegInfo = CreateMediaStreamRegInfo(VideoStreamFormats.H264);
         host.RegisterMediaStreamInfo(PFormatMediaStreamRegInfo);
 
         var JFormatMediaStreamRegInfo = CreateMediaStreamRegInfo(VideoStreamFormats.JPEG);
