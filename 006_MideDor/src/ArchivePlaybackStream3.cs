@@ -13,9 +13,9 @@ using Gardalor.RealTimeFrameProviding;
 /// Plays recorded video by positioning the camera's playback with CGI commands, then timestamps
 /// decoded frames across the recording fragments.
 /// </summary>
-class ArchivePlaybackStream3 : AudioStreamBase
+class ArchivePlaybackStream3 : HttpStreamFrameProvider
 {
-    static readonly CgiCommandExecutor2 _cgiCommandExecutor = new CgiCommandExecutor2();
+    static readonly CgiWebClient _cgiCommandExecutor = new CgiWebClient();
 
     readonly ArchivePlayTimeHelper<ArchiveFragment> _archivePlayTimeHelper;
     readonly AppLogger _appLogger;
@@ -28,7 +28,7 @@ class ArchivePlaybackStream3 : AudioStreamBase
     /// </summary>
     readonly static double[] _rateList = { 0.25, 0.5, 1, 4 };
 
-    ArchiveFrameDecoder _parser = null;
+    VideoFrameSource _parser = null;
 
     int _stateValueForControl;
     List<ArchiveFragment> _archiveFragments = null;
@@ -36,14 +36,19 @@ class ArchivePlaybackStream3 : AudioStreamBase
     DateTime _currentFragmentTime;
     uint _currentPacketTime = 0;
     uint _prevPacketTime = 0;
-    ThreadHelper _keepAliveThread = null;
+    WorkerThread _keepAliveThread = null;
+
+    public ArchivePlaybackStream3(ConnectionParameters conParams, SubStreamParameters subParams)
+        : base(conParams, subParams)
+    {
+    }
 
     public static double[] PlaybackSpeeds
     {
         get { return _rateList; }
     }
 
-    protected override bool InitializeSubStream(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // The camera position value is requested before base initialization because GetRequestPath
         // embeds it.
@@ -55,46 +60,48 @@ class ArchivePlaybackStream3 : AudioStreamBase
 
         _stateValueForControl = GetPlaybackStateValue(startTime);
 
+        SetServerAndPort(80);
+        ContentBase = $"http://{ipAddress}:{port}{GetRequestPath()}";
         // The control command is sent only after the base stream initialized, so a failed start
         // sends nothing.
-        if (!base.InitializeSubStream(cancellationToken))
+        if (!base.OpenStream(cancellationToken))
             return false;
 
         SendControlCommand();
         return true;
     }
 
-    protected override void Stop()
+    protected override void ClearSources()
     {
         // The keepalive is stopped first so it does not keep polling the position after the stop
         // command.
         _keepAliveThread?.Stop();
         StopStream();
-        base.Stop();
+        base.ClearSources();
     }
 
-    protected override string GetRequestPath()
+    string GetRequestPath()
     {
         return string.Format("/playback?pbt={0}", _stateValueForControl);
     }
 
-    protected override void ReceiveVideo(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // The header handler stores each frame's timestamp before the decoder raises FrameDecoded,
         // so OnVideoPacketArrived reads the current value.
-        _parser = new ArchiveFrameDecoder(ByteRefFactory);
+        _parser = new VideoFrameSource(memoryManager);
 
-        _parser.FrameDecoded += OnVideoPacketArrived;
+        _parser.FrameReceived += OnVideoPacketArrived;
 
-        ChannelHeaderBinding headerBinding = ChunkReaderFactory.Create<ChannelHeaderBinding>(ChunkSource);
-        headerBinding.HeaderReceived += HandleMilesightVideoPacket;
+        SingleParser headerBinding = new SingleParser(); ((IParser)headerBinding).InitializeParameters(frameSource);
+        headerBinding.PacketHandler += HandleMilesightVideoPacket;
 
         var message = $"Milesight keepalive thread, Id = {Thread.CurrentThread.ManagedThreadId}, {Thread.CurrentThread.Name}";
-        _keepAliveThread = ThreadHelper.Create(SendKeepAlivePacket, message);
+        _keepAliveThread = WorkerThread.Start(SendKeepAlivePacket, message);
 
         try
         {
-            headerBinding.StartParsing<MilesightFrameHeader>(token);
+            headerBinding.ProcessPackets<MilesightDataHeader>(token);
         }
         catch (CustomParserException exception) when (exception.InnerException is EndOfArchiveException)
         {
@@ -105,9 +112,9 @@ class ArchivePlaybackStream3 : AudioStreamBase
         }
     }
 
-    protected override IChunkSource CreateSubStream()
+    protected override ParserParameters CreateRtpParser()
     {
-        return new CustomStreamParser(StreamProvider.GetStream(), null);
+        return new CustomStreamParser(ResponseStream, null);
     }
 
     /// <summary>
@@ -115,13 +122,13 @@ class ArchivePlaybackStream3 : AudioStreamBase
     /// </summary>
     static int RateToSpeedConverter(Double rate)
     {
-        if (DoubleExtensions.IsNearlyEqual(rate, 0.25))
+        if (DoubleExtensions.IsApproximatelyEqual(rate, 0.25))
             return -2;
         
-        if (DoubleExtensions.IsNearlyEqual(rate, 0.5))
+        if (DoubleExtensions.IsApproximatelyEqual(rate, 0.5))
             return -1;
         
-        if (DoubleExtensions.IsNearlyEqual(rate, 4))
+        if (DoubleExtensions.IsApproximatelyEqual(rate, 4))
             return 2;
         
         return 0;
@@ -129,10 +136,10 @@ class ArchivePlaybackStream3 : AudioStreamBase
 
     void HandleMilesightVideoPacket(CustomHeaderBase header, ByteDataChunk data)
     {
-        var milesightHeader = (MilesightFrameHeader) header;
-        EncoderSettings codec = milesightHeader.Codec;
+        var milesightHeader = (MilesightDataHeader) header;
+        VideoCodec2 codec = milesightHeader.Codec;
         _currentPacketTime = milesightHeader.Timestamp;
-        _parser.ParseData(data, true, codec);
+        _parser.Submit(data, true, codec);
     }
 
     int GetPlaybackStateValue(DateTime time)
@@ -140,9 +147,9 @@ class ArchivePlaybackStream3 : AudioStreamBase
         String date = time.ToLocalTime().ToString("yyyyMMddHHmmss");
         string path = "/vb.htm?language=ie&PBCurTimePosHttp=" + date;
 
-        string response = CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
+        string response = HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
 
-        int stateValue = ResponseParser.ParsePlaybackPosition(response);
+        int stateValue = PlaybackPositionParser.ParsePlaybackInt(response);
 
         return stateValue;
     }
@@ -152,14 +159,14 @@ class ArchivePlaybackStream3 : AudioStreamBase
         int speed = RateToSpeedConverter(_optStreamPositionMultiplyCoef);
         string path = $"/vb.htm?language=ie&PBSpeed={speed}&PBStateHttp=2:{_stateValueForControl}";
 
-        CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, conParams, path);
+        HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, conParams, path);
     }
 
     void StopStream()
     {
         string path = $"/vb.htm?language=ie&PBStateHttp=-1:{_stateValueForControl}";
 
-        CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
+        HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
     }
 
     void OnVideoPacketArrived(RawFrame data)
@@ -182,7 +189,7 @@ class ArchivePlaybackStream3 : AudioStreamBase
 
         data.TimeStamp = _currentFragmentTime;
 
-        HandleRtpPacket(data);
+        PushFrame(data);
 
         // At the end of the last fragment the exception stops parsing; otherwise the clock moves
         // on to the next fragment.
@@ -202,7 +209,7 @@ class ArchivePlaybackStream3 : AudioStreamBase
         }
     }
 
-    void SendKeepAlivePacket(CancelToken cancelToken)
+    void SendKeepAlivePacket(WorkerContext cancelToken)
     {
         CancellationToken token = cancelToken.Token;
         string path = $"/vb.htm?language=ie&PBCurTimePosHttp={_stateValueForControl}";
@@ -215,9 +222,9 @@ class ArchivePlaybackStream3 : AudioStreamBase
         {
             try
             {
-                timeInterval.WaitIntervalMs();
+                timeInterval.WaitIfNeeded();
 
-                CameraHttpClient2.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
+                HttpRequestExecutor.ExecuteGetRequest(_cgiCommandExecutor, ConParams, path);
             }
             catch (Exception exception)
             {

@@ -1,3 +1,11 @@
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using MotionAnalystDescription = TamperingAnalystDescription;
+using CameraAnalystTwo = AudioDetectionAnalystDescription;
+using RegionAnalystDescription = AreaMonitoringAnalystDescription;
+using IntrusionAnalystDescription = AreaMonitoringAnalystDescription;
+using BuiltInAnalystDescription = CameraBuiltInObjectDetectionAnalystDescription;
+using ObjectAnalystDescription = LeftAndRemovedObjectsAnalystDescription;
+
 /// <summary>
 /// Registers two device types under one brand: a camera with archive playback and a camera with
 /// built-in analytics and sound output.
@@ -54,19 +62,19 @@ class MilesightPlugin : Gardalor.IPlugin
         regInfo.DevTypeModelName = Models[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
 
-        regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.PtzCameraControl |
-            Gardalor.IpDevices.Registration.DevType_Capabilities.ZoomControl |
-            Gardalor.IpDevices.Registration.DevType_Capabilities.BuiltInMotionDetector |
-            Gardalor.IpDevices.Registration.DevType_Capabilities.AudioInput;
+        regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz |
+            Gardalor.IpDevices.Registration.DevType_Capabilities.HasZoom |
+            Gardalor.IpDevices.Registration.DevType_Capabilities.MotionDetection |
+            Gardalor.IpDevices.Registration.DevType_Capabilities.Audio;
 
-        regInfo.StorageType = DeviceStorageType.StoreInFileAndCache;
+        regInfo.StorageType = Gardalor.IpDevices.Registration.DeviceStorageType.OnDevice;
 
         // Primary is served by ArchivePlaybackStream3, so its speed list is used here as well.
         regInfo.ArchivePlaybackSpeeds = ArchivePlaybackStream3.PlaybackSpeeds;
 
         regInfo.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>()
         {
-            NetworkPortDescriptors.HttpPortDescriptor
+            NetworkPortCatalog.DefaultPortDescriptor
         };
         // The host calls this factory for each connection, and every call builds a new provider
         // with its own CGI executor.
@@ -74,17 +82,17 @@ class MilesightPlugin : Gardalor.IPlugin
         {
             var provider = new CameraServiceProvider(connectionParameters, subStreamParameters);
 
-            provider.CgiCommandExecutor = new MilesightCameraCgiCommandExecutor(connectionParameters);
-            provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg1] = typeof(StreamTypePathProvider);
-            provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(ArchivePlaybackStream3);
-            provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.Substream] = typeof(StreamTypePathProvider);
+            provider.CgiCommandExecutor = CgiCommandExecutorFactory.Create();
+            provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Mjpeg] = typeof(StreamTypePathProvider);
+            provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(ArchivePlaybackStream3);
+            provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(StreamTypePathProvider);
 
             // Substream2 and Substream3 are mapped only when exactly two sub-stream parameters are
             // passed.
             if (subStreamParameters.Length == 2)
             {
-                provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.Substream2] = typeof(StreamTypePathProvider);
-                provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.Substream3] = typeof(StreamTypePathProvider);
+                provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream] = typeof(StreamTypePathProvider);
+                provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream] = typeof(StreamTypePathProvider);
             }
               
             return provider;
@@ -94,12 +102,12 @@ class MilesightPlugin : Gardalor.IPlugin
 
         // Advertises H.264, H.265 and JPEG over every connection type, for primary, MJPEG and all
         // three substreams.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H264,
-                Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H265, Gardalor.Config.VideoStreamFormats.VFmt_Jpeg_JFIF, }, Gardalor.IpDevices.Registration.NetworkConnectionTypes.All,
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.H264,
+                Gardalor.Config.VideoStreamFormats.H265, Gardalor.Config.VideoStreamFormats.JPEG, }, Gardalor.IpDevices.Registration.NetworkConnectionTypes.All,
                 new Gardalor.IpDevices.Registration.MediaStream_Capabilities()
-                { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Substream
-                | Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg1 | Gardalor.IpDevices.ChannelStreamTypes.Substream2
-                | Gardalor.IpDevices.ChannelStreamTypes.Substream3 });
+                { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream
+                | Gardalor.IpDevices.ChannelStreamTypes.Mjpeg | Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream
+                | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream });
     }
 
     /// <summary>
@@ -115,14 +123,14 @@ class MilesightPlugin : Gardalor.IPlugin
         regInfo.DeviceTypeGuid = devId;
         regInfo.DevTypeBrandName = BrandName;
         regInfo.DevTypeModelName = Models[regInfo.DeviceTypeGuid];
-        regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.PtzCameraControl | Gardalor.IpDevices.Registration.DevType_Capabilities.ZoomControl
-            | Gardalor.IpDevices.Registration.DevType_Capabilities.AudioInput | Gardalor.IpDevices.Registration.DevType_Capabilities.AudioOutput
-            | Gardalor.IpDevices.Registration.DevType_Capabilities.CameraBuiltInAnalysts;
+        regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | Gardalor.IpDevices.Registration.DevType_Capabilities.HasZoom
+            | Gardalor.IpDevices.Registration.DevType_Capabilities.Audio | Gardalor.IpDevices.Registration.DevType_Capabilities.OutputSound
+            | Gardalor.IpDevices.Registration.DevType_Capabilities.EventStreamSupported;
 
         
         regInfo.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>()
         {               
-            NetworkPortDescriptors.HttpPortDescriptor
+            NetworkPortCatalog.DefaultPortDescriptor
         };
 
         // Sound sent to the camera is encoded as G.711 µ-law.
@@ -152,33 +160,33 @@ class MilesightPlugin : Gardalor.IPlugin
         {
             var provider = new CameraServiceProvider(connectionParameters, subStreamParameters);
 
-            provider.IoDevice = new MilesightIoDevice(connectionParameters);
+            provider.DigitalOutputsController = new MilesightIoDevice(connectionParameters);
             provider.AlarmConnection = new OnvifEventConnection(connectionParameters);
             // MotionJpeg2 and MotionJpeg3 carry alarm data through the alarm substream type, not
             // video.
-            provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg4] = typeof(MilesightMotionJpegStream);
-            provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg2] = typeof(MideDor.DevCon.Milesight.Models.MilesightCam.Alarms.MilesightCamAlarmSubStream);
-            provider.StreamTypesMap[Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg3] = typeof(MideDor.DevCon.Milesight.Models.MilesightCam.Alarms.MilesightCamAlarmSubStream);
+            provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtendedMjpegSecondary] = typeof(MilesightMotionJpegStream);
+            provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.MjpegSecondary] = typeof(MideDor.DevCon.Milesight.Models.MilesightCam.Alarms.MilesightCamAlarmSubStream);
+            provider.StreamClasses[Gardalor.IpDevices.ChannelStreamTypes.ExtendedMjpeg] = typeof(MideDor.DevCon.Milesight.Models.MilesightCam.Alarms.MilesightCamAlarmSubStream);
 
             // Runs after the fixed entries, so if the mapper returns MotionJpeg2 to MotionJpeg4
             // for a sub-stream, the path provider overwrites those entries.
             foreach (var subParam in subStreamParameters)
             {
                 var jpeg = StreamTypeMapper.GetAssociatedMotionJpegStreamType(subParam.StreamType);
-                var rtp = StreamTypeMapper.GetAssignedRtspRtpStreamType(subParam.StreamType);
-               provider.StreamTypesMap[jpeg] = typeof(StreamTypePathProvider);
-                provider.StreamTypesMap[rtp] = typeof(StreamTypePathProvider);
+                var rtp = StreamTypeExtensions.ToPrimaryChannelType(subParam.StreamType);
+               provider.StreamClasses[jpeg] = typeof(StreamTypePathProvider);
+                provider.StreamClasses[rtp] = typeof(StreamTypePathProvider);
             }
-            provider.AnalystsMap[motion.Id] = typeof(CameraBuiltInAnalystSubStream);
-            provider.AnalystsMap[lineCrossing.Id] = typeof(CameraBuiltInAnalystSubStream);
-            provider.AnalystsMap[objectAnalyst.Id] = typeof(CameraBuiltInAnalystSubStream);
-            provider.AnalystsMap[cameraAnalystTwo.Id] = typeof(CameraBuiltInAnalystSubStream);
-            provider.AnalystsMap[regionAnalyst.Id] = typeof(CameraBuiltInAnalystSubStream);
-            provider.AnalystsMap[intrusion.Id] = typeof(CameraBuiltInAnalystSubStream);
+            provider.AnalystTypes[motion.Id] = typeof(CameraBuiltInAnalystSubStream);
+            provider.AnalystTypes[lineCrossing.Id] = typeof(CameraBuiltInAnalystSubStream);
+            provider.AnalystTypes[objectAnalyst.Id] = typeof(CameraBuiltInAnalystSubStream);
+            provider.AnalystTypes[cameraAnalystTwo.Id] = typeof(CameraBuiltInAnalystSubStream);
+            provider.AnalystTypes[regionAnalyst.Id] = typeof(CameraBuiltInAnalystSubStream);
+            provider.AnalystTypes[intrusion.Id] = typeof(CameraBuiltInAnalystSubStream);
             // The general built-in analyst and people counting have their own stream types. The
             // rest share one.
-            provider.AnalystsMap[builtInAnalyst.Id] = typeof(BuiltInAnalystStream);
-            provider.AnalystsMap[peopleCounting.Id] = typeof(AreaPeopleCountingSubStream);
+            provider.AnalystTypes[builtInAnalyst.Id] = typeof(BuiltInAnalystStream);
+            provider.AnalystTypes[peopleCounting.Id] = typeof(AreaPeopleCountingSubStream);
 
             return provider;
         };
@@ -187,12 +195,12 @@ class MilesightPlugin : Gardalor.IPlugin
 
         // Besides the substreams, this model advertises MotionJpeg1 to MotionJpeg4 and RtspRtp1 to
         // RtspRtp4.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H264,
-                            Gardalor.Config.VideoStreamFormats.VFmt_Mpeg4Video_H265, Gardalor.Config.VideoStreamFormats.VFmt_Jpeg_JFIF, }, Gardalor.IpDevices.Registration.NetworkConnectionTypes.All,
-                            new Gardalor.IpDevices.Registration.MediaStream_Capabilities() { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg1 |
-                            Gardalor.IpDevices.ChannelStreamTypes.Substream | Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg2
-                            | Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg3 | Gardalor.IpDevices.ChannelStreamTypes.Substream2| Gardalor.IpDevices.ChannelStreamTypes.Substream3
-                            | Gardalor.IpDevices.ChannelStreamTypes.MotionJpeg4 | Gardalor.IpDevices.ChannelStreamTypes.RtspRtp1 | Gardalor.IpDevices.ChannelStreamTypes.RtspRtp2
-                            | Gardalor.IpDevices.ChannelStreamTypes.RtspRtp3 | Gardalor.IpDevices.ChannelStreamTypes.RtspRtp4 });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(host, devId, new Gardalor.Config.VideoStreamFormats[]{ Gardalor.Config.VideoStreamFormats.H264,
+                            Gardalor.Config.VideoStreamFormats.H265, Gardalor.Config.VideoStreamFormats.JPEG, }, Gardalor.IpDevices.Registration.NetworkConnectionTypes.All,
+                            new Gardalor.IpDevices.Registration.MediaStream_Capabilities() { SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Mjpeg |
+                            Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MjpegSecondary
+                            | Gardalor.IpDevices.ChannelStreamTypes.ExtendedMjpeg | Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream| Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream
+                            | Gardalor.IpDevices.ChannelStreamTypes.ExtendedMjpegSecondary | Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream
+                            | Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream });
     }
 }

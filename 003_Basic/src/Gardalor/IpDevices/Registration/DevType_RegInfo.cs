@@ -353,6 +353,8 @@ namespace Gardalor.IpDevices.Registration
         RtspRtpUdp = 1 << 20,
         /// <summary>The connection of the device's primary stream (006 ALinkingPlugin.cs's two formats; nothing reads it or fixes a bit: bit 21).</summary>
         PrimaryStream = 1 << 21,
+        // Every connection (006 MilesightPlugin.cs registers its streams over all); nothing reads it.
+        All = ~0,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
