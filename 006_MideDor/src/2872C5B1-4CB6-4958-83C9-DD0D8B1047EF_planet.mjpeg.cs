@@ -23,6 +23,6 @@ internal class AlternativeStreamProvider : OnvifStreamConnection
 
     public AlternativeStreamProvider(ConnectionParameters conParams,SubStreamParameters[] subParams,bool isAlternative):base(conParams,subParams,isAlternative)
     {
-        StreamOptions4.SetEnabled(true);
+        StreamOptions4.UseKeepAlive = true;
     }
 }

@@ -1,3 +1,4 @@
+using DefaultSubStreamProvider = ArchiveSubStreamProvider2;
 using System;
 using System.Collections.Generic;
 using Gardalor;
@@ -37,7 +38,7 @@ public class MacroscopPlugin35 : IPlugin
         }
     }
 
-    public Guid PluginId
+    public Guid Id
     {
         get { return new Guid("06AD2EAC-6FAF-402A-8420-A1F6B2F7BC32"); }
     }
@@ -75,11 +76,11 @@ public class MacroscopPlugin35 : IPlugin
         // static constructor.
         dti.DevTypeModelName = DeviceModelNames[dti.DeviceTypeGuid];
         dti.DevTypeBrandName = this.Name;
-        dti.Capabilities = DevType_Capabilities.Zooming | DevType_Capabilities.PtzOn | DevType_Capabilities.AutoSourceDetermination;
+        dti.Capabilities = DevType_Capabilities.HasZoom | DevType_Capabilities.Ptz | DevType_Capabilities.Discovery;
         // Exposes an ONVIF port descriptor (80 default, 8000 alternate) alongside the catalog
         // default.
         dti.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { 
-            new ExternalNetworkPortDescriptor(80, 8000, "OnvifPort", "OnvifPortComment", NetworkPortType.TCP, System.Net.Sockets.ProtocolType.Tcp), 
+            new ExternalNetworkPortDescriptor(80, 8000, "OnvifPort", "OnvifPortComment", NetworkPortType.Tcp, System.Net.Sockets.ProtocolType.Tcp), 
             NetworkPortCatalog.DefaultPortDescriptor};
 
         // Called per connection; the grabber map decides which provider class serves each channel
@@ -87,17 +88,17 @@ public class MacroscopPlugin35 : IPlugin
         dti.GetCameraService = (conParams, subParams) =>
         {
             var cameraService = new OnvifFrameProvider(conParams, subParams);
-            cameraService.StreamClasses[ChannelStreamTypes.Ptz] = typeof(AlternativeStreamProvider);
-            cameraService.StreamClasses[ChannelStreamTypes.SingleSensor] = typeof(AlternativeStreamProvider);
-            cameraService.StreamClasses[ChannelStreamTypes.ArchivePlayback] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AlternativeStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AlternativeStreamProvider);
 
-            // Main and AntPursuit get the alternative provider only when exactly two substreams
+            // Primary and ExtraStream get the alternative provider only when exactly two substreams
             // are configured; with any other count the service's own defaults for them stay in
             // place.
             if (subParams.Length == 2)
             {
                 cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(AlternativeStreamProvider);
-                cameraService.StreamClasses[ChannelStreamTypes.AntPursuit] = typeof(AlternativeStreamProvider);
+                cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AlternativeStreamProvider);
             }
 
             return cameraService;
@@ -114,7 +115,7 @@ public class MacroscopPlugin35 : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
-        msi.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Ptz | ChannelStreamTypes.SingleSensor | ChannelStreamTypes.AntPursuit | ChannelStreamTypes.ArchivePlayback;
+        msi.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         // Array of two null entries; it declares room for two extra parameters without defining
         // any.
         msi.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -132,17 +133,17 @@ public class MacroscopPlugin35 : IPlugin
         dti.DevTypeBrandName = this.Name;
         // Archive playback speeds come from the PSIA archive stream defaults, matching the archive
         // provider set below.
-        dti.ArchivePlaybackSpeeds = PsiaArchiveStream.DefaultSpeeds;
+        dti.ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps;
         dti.Capabilities = 
-            DevType_Capabilities.Zooming |
-            DevType_Capabilities.PtzOn | 
-            DevType_Capabilities.AutoSourceDetermination | 
-            DevType_Capabilities.HardwareOsdOutput |
-            DevType_Capabilities.HardwareAdminOsdOutput | 
-            DevType_Capabilities.PtzOsdOutput |
-            DevType_Capabilities.HasContinuousPtzMovements;
+            DevType_Capabilities.HasZoom |
+            DevType_Capabilities.Ptz | 
+            DevType_Capabilities.Discovery | 
+            DevType_Capabilities.DeviceParamsSupport |
+            DevType_Capabilities.DeviceParamsSupport | 
+            DevType_Capabilities.Ptz |
+            DevType_Capabilities.Ptz;
 
-        dti.StorageType = DeviceStorageType.Server;
+        dti.StorageType = DeviceStorageType.DVR;
         dti.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
         // The output codec is read from the camera over a fresh two-way audio channel on each
         // call, so the declared codec above is dynamic rather than fixed.
@@ -158,22 +159,22 @@ public class MacroscopPlugin35 : IPlugin
             // The I/O port control is also the alarm source, so alarm events and I/O use the same
             // PSIA channel.
             var cameraService = new CameraService(conParams, subParams) { AlarmSource = new PsiaIoPortControl(conParams) };
-            cameraService.StreamClasses[ChannelStreamTypes.AlarmStream] = typeof(Psia_AlarmSubStream);
-            cameraService.StreamClasses[ChannelStreamTypes.InputStreams] = typeof(VeldedorAudioSubStream);
-            cameraService.StreamClasses[ChannelStreamTypes.Ptz] = typeof(AlertStreamFrameProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
+            cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
 
             cameraService.ArchiveProvider = new ArchiveFragmentProvider3(conParams, null, null);
 
-            // DefaultStream is set before the per-substream loop, so a substream mapping to the
+            // PrimaryArchive is set before the per-substream loop, so a substream mapping to the
             // same type overwrites it.
-            cameraService.StreamClasses[ChannelStreamTypes.DefaultStream] = typeof(DefaultSubStreamProvider);
+            cameraService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(DefaultSubStreamProvider);
 
             // Every configured substream registers both its plain video type and its audio-capable
             // type with the sound provider; duplicates simply overwrite the same dictionary entry.
             foreach (var stype in subParams)
             {
-                ChannelStreamTypes preview = StreamTypeMapper.VideoStreamType(stype.StreamType);
-                ChannelStreamTypes subStream = StreamTypeMapper.AudioSupportingVideoStreamType(stype.StreamType);
+                ChannelStreamTypes preview = StreamTypeExtensions.ToPrimaryChannelType(stype.StreamType);
+                ChannelStreamTypes subStream = StreamTypeExtensions.ToSecondaryChannelType(stype.StreamType);
                 cameraService.StreamClasses[preview] = typeof(SoundSubStreamProvider);
                 cameraService.StreamClasses[subStream] = typeof(SoundSubStreamProvider);
             }
@@ -193,16 +194,16 @@ public class MacroscopPlugin35 : IPlugin
         };
         msi.Capabilities.SupportedStreamTypes = 
                 ChannelStreamTypes.Primary 
-                | ChannelStreamTypes.Ptz 
-                | ChannelStreamTypes.SingleSensor 
-                | ChannelStreamTypes.ArchivePlayback
-                | ChannelStreamTypes.AntPursuit
-                | ChannelStreamTypes.InputStreams
-                | ChannelStreamTypes.AlarmStream
-                | ChannelStreamTypes.Archive 
-                | ChannelStreamTypes.ListeningMode
-                | ChannelStreamTypes.BackchannelOnly
-                | ChannelStreamTypes.ArchiveSound;
+                | ChannelStreamTypes.MdStream 
+                | ChannelStreamTypes.PrimarySecondary 
+                | ChannelStreamTypes.ExtraArchiveStream
+                | ChannelStreamTypes.ExtraStream
+                | ChannelStreamTypes.AudioDirect
+                | ChannelStreamTypes.IO
+                | ChannelStreamTypes.PrimaryArchive 
+                | ChannelStreamTypes.Extra2Stream
+                | ChannelStreamTypes.Extra2ArchiveStream
+                | ChannelStreamTypes.SecondaryArchive;
         host.RegisterMediaStreamInfo(msi);
 
         //Регистрируем медиапотоки MJPEG:
@@ -212,18 +213,18 @@ public class MacroscopPlugin35 : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
         };
-        // MJPEG omits SingleSensor and ArchivePlayback, so those stream types are offered only in
+        // MJPEG omits PrimarySecondary and ExtraArchiveStream, so those stream types are offered only in
         // H.264.
         msiMjpeg.Capabilities.SupportedStreamTypes = 
             ChannelStreamTypes.Primary 
-            | ChannelStreamTypes.Ptz 
-            | ChannelStreamTypes.AntPursuit
-            | ChannelStreamTypes.InputStreams
-            | ChannelStreamTypes.AlarmStream
-            | ChannelStreamTypes.Archive
-            | ChannelStreamTypes.ListeningMode
-            | ChannelStreamTypes.BackchannelOnly
-            | ChannelStreamTypes.ArchiveSound;
+            | ChannelStreamTypes.MdStream 
+            | ChannelStreamTypes.ExtraStream
+            | ChannelStreamTypes.AudioDirect
+            | ChannelStreamTypes.IO
+            | ChannelStreamTypes.PrimaryArchive
+            | ChannelStreamTypes.Extra2Stream
+            | ChannelStreamTypes.Extra2ArchiveStream
+            | ChannelStreamTypes.SecondaryArchive;
         host.RegisterMediaStreamInfo(msiMjpeg);
     }
 }
