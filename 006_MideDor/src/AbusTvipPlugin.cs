@@ -111,10 +111,10 @@ public class AbusTvipPlugin : IPlugin
 			discoveryKit.AuthInformation = new NetworkCredential("installer", "installer");
 			// A device found over ONVIF is kept only if its header matches the brand name and
 			// "TVIP", case-insensitive.
-			discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), new Regex("TVIP", RegexOptions.IgnoreCase), RegexVerificationFlags.MatchHeaderOnly));
+			discoveryKit.AddTools(new OnvifDeviceFinder(), new RegexVerificator(new Regex(BrandName, RegexOptions.IgnoreCase), new Regex("TVIP", RegexOptions.IgnoreCase), RegexVerificationFlags.ForbidUsingAdditionalParameters));
 			return discoveryKit;
 		};
-		devType_RegInfo.Capabilities = (DevType_Capabilities.NetworkMediaStreamingSupported | DevType_Capabilities.GetCamerasCapabilitiesSupported | DevType_Capabilities.CameraMotionDetectionSupported);
+		devType_RegInfo.Capabilities = (DevType_Capabilities.HasMediaStreams | DevType_Capabilities.GetCameraParamsMethodImplemented | DevType_Capabilities.MotionDetection);
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor
@@ -125,16 +125,16 @@ public class AbusTvipPlugin : IPlugin
 		{
 			CameraService cameraService = new CameraService(connParams, subStreamParams)
 			{
-				StreamInfo = new StreamInfoService(connParams)
+				CapabilitiesSource = new StreamInfoService(connParams)
 			};
-			cameraService.StreamSourceTypes[ChannelStreamTypes.MainVideoStream] = typeof(MacroscopStreamSource);
-			cameraService.StreamSourceTypes[ChannelStreamTypes.MotionDetectionStream] = typeof(AbusTVIPCamSerialsMotionDetectionSubStream);
+			cameraService.StreamSourceTypes[ChannelStreamTypes.Primary] = typeof(MacroscopStreamSource);
+			cameraService.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(AbusTVIPCamSerialsMotionDetectionSubStream);
 			// The sub video stream is mapped only when exactly two parameter sets are given; with
 			// one, only the main and motion streams have a source type.
 			if (subStreamParams.Length == 2)
 			{
-				cameraService.StreamSourceTypes[ChannelStreamTypes.SubVideoStream] = typeof(MacroscopStreamSource);
-				cameraService.StreamSourceTypes[ChannelStreamTypes.MotionDetectionStream] = typeof(AbusTVIPCamSerialsMotionDetectionSubStream);
+				cameraService.StreamSourceTypes[ChannelStreamTypes.ExtraStream] = typeof(MacroscopStreamSource);
+				cameraService.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(AbusTVIPCamSerialsMotionDetectionSubStream);
 			}
 			return cameraService;
 		};
@@ -144,8 +144,8 @@ public class AbusTvipPlugin : IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
 		mediaStream_RegInfo.DeviceTypeGuid = devType_RegInfo.DeviceTypeGuid;
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MJPEG;
-		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.TcpLetmeIn;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainVideoStream | ChannelStreamTypes.SubVideoStream | ChannelStreamTypes.MotionDetectionStream);
+		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream);
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[]
 		{
 			DeviceParameters.OverlaySupported,
@@ -158,8 +158,8 @@ public class AbusTvipPlugin : IPlugin
 		mediaStream_RegInfo = new MediaStream_RegInfo();
 		mediaStream_RegInfo.DeviceTypeGuid = devType_RegInfo.DeviceTypeGuid;
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.MPEG4;
-		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.TcpLetmeIn;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainVideoStream | ChannelStreamTypes.SubVideoStream | ChannelStreamTypes.MotionDetectionStream);
+		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream);
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[]
 		{
 			DeviceParameters.OverlaySupported,

@@ -22,23 +22,23 @@ public class StreamInfoService : CapabilitiesProviderBase
 	public StreamInfoService(ConnectionParameters connectionParameters) : base(connectionParameters)
 	{
 		this._cgiSession = new CameraCgiSession(connectionParameters);
-		this._streamInfoDelegate = new StreamInfoService.StreamInfoDelegate(this._cgiSession.TryGetStreamInfo);
+		this._streamInfoDelegate = new StreamInfoService.StreamInfoDelegate(this._cgiSession.GetProfilesXml);
 	}
 
-	public override IAsyncResult BeginGetStreamInfo(AsyncCallback callback, object state)
+	public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
 	{
 		// The out value lands in _streamInfo only when EndInvoke runs, so one call at a time per
 		// instance is assumed.
 		return this._streamInfoDelegate.BeginInvoke(out this._streamInfo, callback, state);
 	}
 
-	public override DeviceCapabilities EndGetStreamInfo(IAsyncResult asyncResult)
+	public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
 	{
 		List<string> list;
 		bool flag = this._streamInfoDelegate.EndInvoke(out this._streamInfo, asyncResult);
 		// If the request fails or the reply can't be parsed, a fixed list of three streams is
 		// returned rather than an error.
-		if (flag && ChannelResolutionParser.TryParse(this._streamInfo, out list))
+		if (flag && ChannelResolutionParser.TryParseStreamNames(this._streamInfo, out list))
 		{
 			return new DeviceCapabilities(list);
 		}

@@ -394,6 +394,9 @@ namespace Gardalor.IpDevices.Registration
         // The encoder profile a TrendNet TV-IP301W stream takes (006 TrendNetPlugin.cs, beside Mode); nothing
         // reads it: the next free bit.
         VideoEncoderProfile = 1L << 18,
+        // The ABUS TVIP type's (006 AbusTvipPlugin.cs) extra parameter, twice a stream (the camera's text overlay);
+        // nothing reads it: the next free value.
+        OverlaySupported = 9,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
