@@ -398,6 +398,9 @@ namespace Gardalor.IpDevices.Registration
         VideoEncoderProfile = 1L << 18,
         // The frame rate a TVT TD-9322's MJPEG stream takes (006 MacroscopPlugin13.cs); nothing reads it: the next free value.
         Get_MJPEG_FPS = 9,
+        // The ABUS TVIP type's (006 AbusTvipPlugin.cs) extra parameter, twice a stream (the camera's text overlay);
+        // nothing reads it: the next free value.
+        OverlaySupported = 10,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
