@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
-using Basic.Perceptions.RealTime;
 using Basic.Utils;
 using System.Net.Sockets;
 using System.Net;
@@ -10,6 +9,8 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 using Basic.Data;
+using PanasonicCameraMjpegCgiConnector = HttpMediaStreamProviderBase;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 /// Connector for the MJPEG CGI stream that also decodes G.711 u-law audio carried in the same
@@ -23,7 +24,7 @@ internal class AudioStreamProvider3 : PanasonicCameraMjpegCgiConnector
    {
    }
 
-   protected override bool Initialize(CancellationToken cancellationToken)
+   protected override bool OpenStream(CancellationToken cancellationToken)
    {
       // Port 80 is forced whatever port the connection parameters hold.
       ChangePortNumber(80);
@@ -33,7 +34,7 @@ internal class AudioStreamProvider3 : PanasonicCameraMjpegCgiConnector
          HttpRequestSender audioClient = new CgiWebClient(false);
          CgiRequest2 audioUri = new CgiRequest2(this.ConParams, "/audio_get.htm");
          WebRequest audioRequest = WebRequestFactory.CreateWebRequest(audioUri);
-         string result = audioClient.SendRequest(audioRequest, null, null, null);
+         string result = audioClient.DownloadString(audioRequest, null, null, null);
          int sampleRate = 0;
          if (!string.IsNullOrEmpty(result))
          {
@@ -48,7 +49,7 @@ internal class AudioStreamProvider3 : PanasonicCameraMjpegCgiConnector
          this._audioStream.SampleRate = sampleRate == 0 ? 8000 : 16000;
       }
 
-      return base.Initialize(cancellationToken);
+      return base.OpenStream(cancellationToken);
    }
 
    //Срабатывает когда буфер содержит как минимум один полностью сформированный фрагмент (MJPEG или аудио)
@@ -58,19 +59,19 @@ internal class AudioStreamProvider3 : PanasonicCameraMjpegCgiConnector
       // with sound off, are dropped.
       if (responseStr.IndexOf("image", StringComparison.InvariantCultureIgnoreCase) != -1)
       {
-         FrameDispatcher2.ProcessFrameImageChunk(dataChunk, true, videoResolution);
+         videoSource.Submit(dataChunk, true, videoCodec);
       }
       //Контент(звук)
       else if (conParams.IsSoundOn && responseStr.IndexOf("audio", StringComparison.InvariantCultureIgnoreCase) != -1)
       {
-         AudioChunkHandler.ProcessAudioChunk(dataChunk, _audioStream);
+         soundSource.PushPayload(dataChunk, _audioStream);
       }
    }
 
-   protected override string GetSubStreamPath()
+   protected override string GetMediaPath()
    {
       // Any stream type other than First uses the second stream path.
-      if (subParams.StreamType == StreamTypes.First)
+      if (subParams.StreamType == Gardalor.StreamTypes.Main)
       {
          return "/live/stream1.cgi";
       }

@@ -15,6 +15,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Net;
 using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPM3097Cam;
 using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPM3097Cam.IO;
+using StreamChunk2 = PendingPacket;
 
 
 public class SatekoCameraPlugin : IPlugin
@@ -76,11 +77,11 @@ public class SatekoCameraPlugin : IPlugin
         // replaced.
         regInfo.GetCameraService = (conParam, subParams) => {
             var service = new CameraService(conParam, subParams);
-            service.StreamProviderTypes[ChannelStreamTypes.AlarmIn] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
+            service.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
             foreach (SubStreamParameters item in subParams)
             {
-                ChannelStreamTypes PTZ = StreamTypeMapper.ToPrimaryStreamType(item.StreamType);
-                ChannelStreamTypes AlarmIn = StreamTypeMapper.ToSecondaryStreamType(item.StreamType);
+                ChannelStreamTypes PTZ = StreamTypeExtensions.ToPrimaryChannelType(item.StreamType);
+                ChannelStreamTypes AlarmIn = StreamTypeExtensions.ToSecondaryChannelType(item.StreamType);
                 service.StreamProviderTypes[PTZ] = typeof(BersanMjpegStreamProvider);
                 service.StreamProviderTypes[AlarmIn] = typeof(BersanMjpegStreamProvider);
             }
@@ -95,10 +96,10 @@ public class SatekoCameraPlugin : IPlugin
             NetworkConnectionTypes.Rtsp | Gardalor.IpDevices.Registration.NetworkConnectionTypes.Http,
             new MediaStream_Capabilities()
             {
-                SupportedStreamTypes = ChannelStreamTypes.Live1
-                                        | ChannelStreamTypes.Live2
-                                        | ChannelStreamTypes.RecordsArchive
-                                        | ChannelStreamTypes.AlarmIn
+                SupportedStreamTypes = ChannelStreamTypes.Primary
+                                        | ChannelStreamTypes.ExtraStream
+                                        | ChannelStreamTypes.PrimarySecondary
+                                        | ChannelStreamTypes.IO
                                         | (ChannelStreamTypes)0x1E08
             }
         );
@@ -169,12 +170,12 @@ public class VidatecCameraPlugin : IPlugin
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.StreamProviderTypes[ChannelStreamTypes.AlarmIn] = typeof(Melradex_AlarmSubStream);
-            service.StreamProviderTypes[ChannelStreamTypes.Live1] = typeof(AudioStreamProvider3);
-            service.StreamProviderTypes[ChannelStreamTypes.RecordsArchive] = typeof(AudioStreamProvider3);
+            service.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Melradex_AlarmSubStream);
+            service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AudioStreamProvider3);
+            service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider3);
             // Live2 gets a provider only when exactly two substreams are configured.
             if (subParams.Length == 2)
-                service.StreamProviderTypes[ChannelStreamTypes.Live2] = typeof(AudioStreamProvider3);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AudioStreamProvider3);
 
             return service;
         };
@@ -187,21 +188,21 @@ public class VidatecCameraPlugin : IPlugin
         medRegMpeg.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         medRegMpeg.StreamFormat = VideoStreamFormats.MPEG4;
         medRegMpeg.ConnectionType = NetworkConnectionTypes.Rtsp;
-        medRegMpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Live2 | ChannelStreamTypes.AlarmIn;
+        medRegMpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(medRegMpeg);
 
         MediaStream_RegInfo medRegH = new MediaStream_RegInfo();
         medRegH.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         medRegH.StreamFormat = VideoStreamFormats.H264;
         medRegH.ConnectionType = NetworkConnectionTypes.Rtsp;
-        medRegH.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RecordsArchive | ChannelStreamTypes.Live1 | ChannelStreamTypes.Live2 | ChannelStreamTypes.AlarmIn;
+        medRegH.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(medRegH);
         
         MediaStream_RegInfo medRegM = new MediaStream_RegInfo();
         medRegM.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         medRegM.StreamFormat = VideoStreamFormats.MJPEG;
         medRegM.ConnectionType = NetworkConnectionTypes.Rtsp;
-        medRegM.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RecordsArchive | ChannelStreamTypes.Live1 | ChannelStreamTypes.Live2 | ChannelStreamTypes.AlarmIn;
+        medRegM.Capabilities.SupportedStreamTypes = ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(medRegM);
     }
 }
@@ -211,9 +212,9 @@ public class RtspStreamReader
     private Stream _connectionStream;
     private Stream _rtcpStream;
     private List<StreamChunk2> _chunks;
-    private RtspResponseParserBase _session;
+    private MideDor.DevCon.Sanyo.TCP.RtspResponseParserBase _session;
 
-    public RtspStreamReader(Stream connectionStream, Stream rtcpStream, List<StreamChunk2> chunks, RtspResponseParserBase session)
+    public RtspStreamReader(Stream connectionStream, Stream rtcpStream, List<StreamChunk2> chunks, MideDor.DevCon.Sanyo.TCP.RtspResponseParserBase session)
     {
         _connectionStream = connectionStream;
         _rtcpStream = rtcpStream;
@@ -254,8 +255,8 @@ public class RtspStreamReader
         // appended after them, so the fixed offsets written before each keep-alive refer to this
         // combined array.
         byte[] rtcpPacket = new byte[] { 36, 1, 0, 52 };
-        byte[] indexPacket = IndexTablePacket.BuildIndexPacket(ssrc, reportSsrc, 0, 0, 0, 0, 0, 0);
-        byte[] descriptorPacket = DescriptorPacket.BuildDescriptorPacket(ssrc, 1, 10, Dns.GetHostName());
+        byte[] indexPacket = SampleIndexPacket.BuildSampleIndexPacket(ssrc, reportSsrc, 0, 0, 0, 0, 0, 0);
+        byte[] descriptorPacket = MetadataPacket.BuildMetadataPacket(ssrc, 1, 10, Dns.GetHostName());
         rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, indexPacket).ToArray();
         rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, descriptorPacket).ToArray();
         int? keepAliveTimer = null;
@@ -335,7 +336,7 @@ public class RtspStreamReader
                                 // A chunk is matched by both channel and payload type, where
                                 // Timestamp holds the payload type. Packets with no such chunk are
                                 // dropped without touching any state.
-                                if (chunk.Channel == channel && chunk.Timestamp == packet.PayloadType)
+                                if (chunk.Channel == channel && chunk.PayloadLength == packet.PayloadType)
                                 {
                                     chunkFound = true;
                                     break;
@@ -346,10 +347,10 @@ public class RtspStreamReader
                                 sequence = packet.SequenceNumber;
                                 foreach (StreamChunk2 chunk in _chunks)
                                 {
-                                    if (chunk.Channel == channel && chunk.Timestamp == packet.PayloadType)
+                                    if (chunk.Channel == channel && chunk.PayloadLength == packet.PayloadType)
                                     {
-                                        lastSequence = chunk.Sequence;
-                                        enabled = chunk.IsEnabled;
+                                        lastSequence = chunk.SequenceId;
+                                        enabled = chunk.IsValid;
                                         break;
                                     }
                                 }
@@ -363,7 +364,7 @@ public class RtspStreamReader
                                 {
                                     foreach (StreamChunk2 chunk in _chunks)
                                     {
-                                        if (chunk.Channel == channel && chunk.Timestamp == packet.PayloadType)
+                                        if (chunk.Channel == channel && chunk.PayloadLength == packet.PayloadType)
                                         {
                                             byte[] frame = null;
                                             if (chunk.Payload != null)
@@ -392,9 +393,9 @@ public class RtspStreamReader
                                             // Empty frames are never passed to OnFrame.
                                             if (frame != null && frame.Length != 0)
                                             {
-                                                if (chunk.OnFrame != null)
+                                                if (chunk.VideoHandler != null)
                                                 {
-                                                    chunk.OnFrame(frame, packet.Marker);
+                                                    chunk.VideoHandler(frame, packet.Marker);
                                                 }
                                             }
                                             // OnComplete is called only for packets that carry an
@@ -404,7 +405,7 @@ public class RtspStreamReader
                                             {
                                                 break;
                                             }
-                                            chunk.OnComplete(packet.ExtensionData);
+                                            chunk.AdtsHandler(packet.ExtensionData);
                                             break;
                                         }
                                     }
@@ -413,14 +414,14 @@ public class RtspStreamReader
                                 {
                                     foreach (StreamChunk2 chunk in _chunks)
                                     {
-                                        if (chunk.Channel == channel && chunk.Timestamp == packet.PayloadType)
+                                        if (chunk.Channel == channel && chunk.PayloadLength == packet.PayloadType)
                                         {
-                                            chunk.OnFrame(null, packet.Marker);
+                                            chunk.VideoHandler(null, packet.Marker);
                                             if (!packet.HasExtension)
                                             {
                                                 break;
                                             }
-                                            chunk.OnComplete(packet.ExtensionData);
+                                            chunk.AdtsHandler(packet.ExtensionData);
                                             break;
                                         }
                                     }
@@ -431,15 +432,15 @@ public class RtspStreamReader
                                 // frame.
                                 foreach (StreamChunk2 chunk in _chunks)
                                 {
-                                    if (chunk.Channel == channel && chunk.Timestamp == packet.PayloadType)
+                                    if (chunk.Channel == channel && chunk.PayloadLength == packet.PayloadType)
                                     {
-                                        chunk.Sequence = sequence;
-                                        chunk.IsEnabled = false;
+                                        chunk.SequenceId = sequence;
+                                        chunk.IsValid = false;
                                         if (!packet.Marker)
                                         {
                                             break;
                                         }
-                                        chunk.IsEnabled = true;
+                                        chunk.IsValid = true;
                                         break;
                                     }
                                 }
