@@ -16,6 +16,9 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.FrameReceiving.Jpeg;
 using Gardalor.RealTimeFrameProviding.EventReceiving.Macroscop;
 
+// Joined (part devPlug85): the ISAPI alert stream (its event stream read part by part) is the built AlertStreamFrameProvider.
+using IsapiBuiltInAnalystStream = AlertStreamFrameProvider;
+
 
 internal class BuiltInAnalystSubStream:IsapiBuiltInAnalystStream
 {
@@ -25,26 +28,26 @@ internal class BuiltInAnalystSubStream:IsapiBuiltInAnalystStream
     public BuiltInAnalystSubStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams,Gardalor.RealTimeFrameProviding.SubStreamParameters subParams):base(conParams,subParams) 
     {
         // Read once per stream, so a settings change takes effect only on a new stream.
-        _isAnalystEnabled = AnalystSettings.IsCameraBuiltInAnalystEnabled(ConParams, AnalystType.AccessControl);
+        _isAnalystEnabled = ConParams.IsCameraBuiltInAnalystEnabled(AnalystGuids.AnalystId13);
     }
 
-    protected override bool StartListening(System.Threading.CancellationToken cancellationToken) 
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken) 
     {
         // Each start adds one subscription. A start without a matching stop would send every event
         // twice.
         _eventListener.AccessControlEvent += new Action<Basic.Device.Analysts.CameraBuiltInAnalystEvent>(SendCameraBuiltInAnalystEvent);
-        return base.StartListening(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
-    protected override void StopListening() 
+    protected override void ClearSources() 
     {
         // A fresh delegate still removes the one added at start, because delegates compare equal
         // by target and method.
         _eventListener.AccessControlEvent -= new Action<Basic.Device.Analysts.CameraBuiltInAnalystEvent>(SendCameraBuiltInAnalystEvent);
-        base.StopListening();
+        base.ClearSources();
     }
 
-    protected override void OnAlarmDataReceived(ByteDataChunk payload,string contentType,Dictionary<string,string> headers)
+    protected override void ProcessChunk(ByteDataChunk payload,string contentType,Dictionary<string,string> headers)
     {
         if(_isAnalystEnabled == false) 
         {

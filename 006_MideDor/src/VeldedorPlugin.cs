@@ -17,6 +17,36 @@ using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.VeldeDor.Discovery;
 using MideDor.DevCon.PSIA.IO;
 
+// Joined (part devPlug85): the ISAPI/PSIA drivers these names mean, as the built registrars and this file's older twin
+// VeldedorPlugin.2.cs bind the same models.
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using DeviceFinder = UpnpFinder;
+using MulticastFinder = BonjourFinder;
+using HttpProbeFinder = OnvifDeviceFinder;
+using VeldedorDeviceVerificator = PrioritizedRegexVerificator;
+using DiscoveryKit2 = OnvifDiscoveryKit;
+using RegexDiscoveryRegistrar = DeviceTypeRegistration;
+using OutputSoundCodecBuilder = IsapiTwoWayAudioChannel;
+using AlternateOutputSoundCodecFactory = TwoWayAudioChannel;
+using LiveStreamHandler = SoundSubStreamProvider;
+using DefaultStreamHandler = StandardSubStreamProvider;
+using RecordingStreamHandler = PsiaStreamProvider;
+using SnapshotStreamHandler = PsiaStreamProvider;
+using PlaybackStreamHandler = PsiaStreamProvider;
+using LiveControlHandler = PsiaPtzControl;
+using ControlChannelHandler = PtzUrlTemplates;
+using CameraEventsHandler = PtzUrlTemplates;
+using Psia_PtzEventsConModule = PsiaIoPortControl;
+using CameraAudioHandler = ArchiveFragmentProvider3;
+using AlarmSubstream = VeldedorAudioSubStream;
+using AnalystAlarmStreamBase = AlertStreamFrameProvider;
+using FrameProviderBase4 = ArchiveSubStreamProvider2;
+using ArchiveProviderBase2 = ArchiveSubStreamProvider2;
+using TcmFrameProvider = PlateEventProvider;
+using CameraAnalystDescription = PlateRecognitionAnalystDescription;
+using BuiltInAnalystDescriptor = AccessControlAnalystDescription;
+using StreamTypeMapper = StreamTypeExtensions;
+
 public class VeldedorPlugin : IPlugin
 {
 	private const string ModelGuid_Universal = "D2FF6DE8-2F64-412C-AEDB-A058F1A47BB5";
@@ -142,7 +172,7 @@ public class VeldedorPlugin : IPlugin
 				Guid.Parse ( "F10234BA-02F1-408B-B1AF-A7D81EB2BA05" ),
 				Guid.Parse ( "A9FBCE63-9B3E-4E32-8A26-150CCB08494B" )
 			};
-		DeviceTypeRegistrar.RegisterDeviceType ( host, modelGuid, _deviceBrand, ModelMap [ modelGuid ], discoveryKit, alternativeGuids );
+		CameraRegistrar.RegisterCameraDevice ( host, modelGuid, _deviceBrand, ModelMap [ modelGuid ], discoveryKit, alternativeGuids );
 	}
 	private void RegisterVeldeDorCamera_DS_2CD636F ( IPluginHost host )
 	{
@@ -153,39 +183,39 @@ public class VeldedorPlugin : IPlugin
 								   GetDiscoveryKit = UniversalDiscoveryKitProvider,
 								   DevTypeModelName = ModelMap [ modelGuid ],
 								   DevTypeBrandName = _deviceBrand,
-								   ArchivePlaybackSpeeds = ArchivePlaybackSpeedSet.OneTimesNormalSpeed,
+								   ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps,
 								   Capabilities = (DevType_Capabilities) 618513,
 								   StorageType = (DeviceStorageType) 1,
 								   PanoramicModes = new PanoramicMode [] { new PanoramicModeAreaNumber ( 1 ) },
 								   SupportedOutputSoundCodec = new DynamicOutputSoundCodec (),
-								   GetOutputSoundCodec = conParam => new OutputSoundCodecBuilder ( conParam ).CreateCodec (),
-								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort },
+								   GetOutputSoundCodec = conParam => new OutputSoundCodecBuilder ( conParam ).GetOutputSoundCodec (),
+								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
 								   GetCameraService = ( conParam, subParams ) =>
 								                      {
 														  var cameraServiceProvider = new CameraServiceProvider ( conParam, subParams )
 										                                              {
-												                                           PTZConModule = new CameraEventsHandler ( conParam ),
-												                                           PTZEventsConModule = new Psia_PtzEventsConModule ( conParam )
+												                                           PtzController = new CameraEventsHandler ( conParam ),
+												                                           AlarmSource = new Psia_PtzEventsConModule ( conParam )
 										                                              };
-														  // Later assignments to the same SubStreamMap key
+														  // Later assignments to the same StreamProviderTypes key
 														  // replace earlier ones, so each stream type here
 														  // ends up with exactly one handler.
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Alarm ] = typeof ( Psia_AlarmSubStream );
-														  cameraServiceProvider.SubStreamMap [ (ChannelStreamTypes) 16 ] = typeof ( AlarmSubstream );
-														  cameraServiceProvider.SubStreamMap [ (ChannelStreamTypes) 32 ] = typeof ( AnalystAlarmStreamBase );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary1 ] = typeof ( LiveStreamHandler );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary1 ] = typeof ( LiveStreamHandler );
-														  cameraServiceProvider.AudioConModule = new CameraAudioHandler ( conParam, null, null );
-														  cameraServiceProvider.SubStreamMap [ (ChannelStreamTypes) 128 ] = typeof ( FrameProviderBase4 );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.IO ] = typeof ( Psia_AlarmSubStream );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.AudioDirect ] = typeof ( AlarmSubstream );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.MdStream ] = typeof ( AnalystAlarmStreamBase );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.Primary ] = typeof ( LiveStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.PrimarySecondary ] = typeof ( LiveStreamHandler );
+														  cameraServiceProvider.ArchiveProvider = new CameraAudioHandler ( conParam, null, null );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.PrimaryArchive ] = typeof ( FrameProviderBase4 );
 														  return cameraServiceProvider;
 								                      }
 		                       } );
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 3,
-										   ConnectionType = (NetworkConnectionTypes) 5,
-										   Capabilities = { SupportedStreamTypes = (ChannelStreamTypes) 117 }
+										   StreamFormat = VideoStreamFormats.H264,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO }
 		                               } );
 	}
 
@@ -217,12 +247,12 @@ public class VeldedorPlugin : IPlugin
 								   Capabilities = (DevType_Capabilities) 65541,
 								   CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription [] { analystDescription },
 								   SupportedOutputSoundCodec = new DynamicOutputSoundCodec (),
-								   GetOutputSoundCodec = conParam => new OutputSoundCodecBuilder ( conParam ).CreateCodec (),
-								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort },
+								   GetOutputSoundCodec = conParam => new OutputSoundCodecBuilder ( conParam ).GetOutputSoundCodec (),
+								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
 								   GetCameraService = ( conParam, subParams ) =>
 								                      {
 														  var cameraServiceProvider = new CameraServiceProvider ( conParam, subParams );
-														  cameraServiceProvider.SubStreamMap [ (ChannelStreamTypes) 16 ] = typeof ( AlarmSubstream );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.AudioDirect ] = typeof ( AlarmSubstream );
 														  // Each sub-stream parameter maps both its primary
 														  // and its secondary stream type to
 														  // DefaultStreamHandler. Repeated stream types
@@ -235,16 +265,16 @@ public class VeldedorPlugin : IPlugin
 															  // primary and secondary types it stands for. Both
 															  // are registered so either kind of request finds a
 															  // handler.
-															  ChannelStreamTypes primaryStreamType = StreamTypeMapper.ToPrimaryStreamType ( subParam.StreamType );
-															  ChannelStreamTypes secondaryStreamType = StreamTypeMapper.ToSecondaryStreamType ( subParam.StreamType );
-															  cameraServiceProvider.SubStreamMap [ primaryStreamType ] = typeof ( DefaultStreamHandler );
-															  cameraServiceProvider.SubStreamMap [ secondaryStreamType ] = typeof ( DefaultStreamHandler );
+															  ChannelStreamTypes primaryStreamType = StreamTypeMapper.ToPrimaryChannelType ( subParam.StreamType );
+															  ChannelStreamTypes secondaryStreamType = StreamTypeMapper.ToSecondaryChannelType ( subParam.StreamType );
+															  cameraServiceProvider.StreamProviderTypes [ primaryStreamType ] = typeof ( DefaultStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ secondaryStreamType ] = typeof ( DefaultStreamHandler );
 														  }
 														  // The key must be the Id of the same description
 														  // object listed in CameraBuiltInAnalystDescriptions.
 														  // The lambda captures that instance, so the two
 														  // always agree.
-														  cameraServiceProvider.BuiltInAnalystMap [ analystDescription.Id ] = typeof ( BuiltInAnalystSubStream );
+														  cameraServiceProvider.AnalystTypes [ analystDescription.Id ] = typeof ( BuiltInAnalystSubStream );
 														  return cameraServiceProvider;
 								                      }
 		                       } );
@@ -253,14 +283,14 @@ public class VeldedorPlugin : IPlugin
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 1,
-										   ConnectionType = (NetworkConnectionTypes) 5,
-										   Capabilities = { SupportedStreamTypes = (ChannelStreamTypes) 7706 }
+										   StreamFormat = VideoStreamFormats.MJPEG,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream }
 		                               } );
 		MediaStreamRegistrar.RegisterMediaStreams ( host, modelGuid,
-		                                            new [] { (VideoStreamFormats) 3, (VideoStreamFormats) 4, (VideoStreamFormats) 2 },
-		                                            (NetworkConnectionTypes) 5,
-		                                            new MediaStream_Capabilities { SupportedStreamTypes = (ChannelStreamTypes) 7711 } );
+		                                            new [] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MPEG4 },
+		                                            NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+		                                            new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream } );
 	}
 	public void RegisterIdsTcmDevice ( IPluginHost host )
 	{
@@ -288,32 +318,32 @@ public class VeldedorPlugin : IPlugin
 								   Capabilities = (DevType_Capabilities) 65541,
 								   CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription [] { analystDescription },
 								   StorageType = (DeviceStorageType) 1,
-								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort },
+								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
 								   GetCameraService = ( conParam, subParams ) =>
 								                      {
 														  var cameraServiceProvider = new CameraServiceProvider ( conParam, subParams );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary1 ] = typeof ( DefaultStreamHandler );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary1 ] = typeof ( DefaultStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.Primary ] = typeof ( DefaultStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.PrimarySecondary ] = typeof ( DefaultStreamHandler );
 														  // The second primary and secondary pair is mapped
 														  // only when there are exactly two sub-stream
 														  // parameters. With one, or with three or more, only
 														  // the first pair gets a handler.
 														  if ( subParams.Length == 2 )
 														  {
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary2 ] = typeof ( DefaultStreamHandler );
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary2 ] = typeof ( DefaultStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraStream ] = typeof ( DefaultStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraArchiveStream ] = typeof ( DefaultStreamHandler );
 														  }
 														  // Keyed by the Id of the description registered
 														  // above and captured by this lambda, so the analyst
 														  // entry and its handler share one id.
-														  cameraServiceProvider.BuiltInAnalystMap [ analystDescription.Id ] = typeof ( TcmFrameProvider );
+														  cameraServiceProvider.AnalystTypes [ analystDescription.Id ] = typeof ( TcmFrameProvider );
 														  return cameraServiceProvider;
 								                      }
 		                       } );
 		MediaStreamRegistrar.RegisterMediaStreams ( host, modelGuid,
-		                                            new [] { (VideoStreamFormats) 1, (VideoStreamFormats) 3, (VideoStreamFormats) 4 },
-		                                            (NetworkConnectionTypes) 5,
-		                                            new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary1 | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Secondary1 | ChannelStreamTypes.Secondary2 } );
+		                                            new [] { VideoStreamFormats.MJPEG, VideoStreamFormats.H264, VideoStreamFormats.H265 },
+		                                            NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+		                                            new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream } );
 	}
 	private static void RegisterVeldeDorCamera_DS_Series ( IPluginHost host )
 	{
@@ -337,36 +367,36 @@ public class VeldedorPlugin : IPlugin
 								   Capabilities = (DevType_Capabilities) 606294,
 								   StorageType = (DeviceStorageType) 2,
 								   SupportedOutputSoundCodec = new DynamicOutputSoundCodec (),
-								   GetOutputSoundCodec = conParam => new AlternateOutputSoundCodecFactory ( conParam ).CreateCodec (),
-								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort },
+								   GetOutputSoundCodec = conParam => new AlternateOutputSoundCodecFactory ( conParam ).GetOutputSoundCodec (),
+								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
 								   GetCameraService = ( conParam, subParams ) =>
 								                      {
 														  // The DVR gets its audio module in the initializer,
 														  // ahead of the stream map.
 														  var cameraServiceProvider = new CameraServiceProvider ( conParam, subParams )
 										                                              {
-												                                           AudioConModule = new RealTimeStreamHandler ( conParam )
+												                                           ArchiveProvider = new ArchiveFragmentProvider3 ( conParam, null, null )
 										                                              };
-														  cameraServiceProvider.SubStreamMap [ (ChannelStreamTypes) 128 ] = typeof ( ArchiveProviderBase2 );
-														  cameraServiceProvider.SubStreamMap [ (ChannelStreamTypes) 32 ] = typeof ( AnalystAlarmStreamBase );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Alarm ] = typeof ( Psia_AlarmSubStream );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary1 ] = typeof ( PlaybackStreamHandler );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary1 ] = typeof ( PlaybackStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.PrimaryArchive ] = typeof ( ArchiveProviderBase2 );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.MdStream ] = typeof ( AnalystAlarmStreamBase );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.IO ] = typeof ( Psia_AlarmSubStream );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.Primary ] = typeof ( PlaybackStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.PrimarySecondary ] = typeof ( PlaybackStreamHandler );
 														  // As in the other models, the second pair of streams
 														  // gets a handler only when exactly two sub-stream
 														  // parameters are passed.
 														  if ( subParams.Length == 2 )
 														  {
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary2 ] = typeof ( PlaybackStreamHandler );
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary2 ] = typeof ( PlaybackStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraStream ] = typeof ( PlaybackStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraArchiveStream ] = typeof ( PlaybackStreamHandler );
 														  }
 														  return cameraServiceProvider;
 								                      }
 		                       } );
 		MediaStreamRegistrar.RegisterMediaStreams ( host, modelGuid,
-		                                            new [] { (VideoStreamFormats) 3, (VideoStreamFormats) 4 },
-		                                            (NetworkConnectionTypes) 5,
-		                                            new MediaStream_Capabilities { SupportedStreamTypes = (ChannelStreamTypes) 239 } );
+		                                            new [] { VideoStreamFormats.H264, VideoStreamFormats.H265 },
+		                                            NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+		                                            new MediaStream_Capabilities { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive } );
 	}
 	private void RegisterVeldeDorCamera_6701HWI ( IPluginHost host )
 	{
@@ -377,18 +407,18 @@ public class VeldedorPlugin : IPlugin
 								   DevTypeModelName = ModelMap [ modelGuid ],
 								   DevTypeBrandName = _deviceBrand,
 								   Capabilities = (DevType_Capabilities) 8197,
-								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort },
+								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
 								   GetCameraService = ( conParam, subParams ) =>
 								                      {
 														  var cameraServiceProvider = new CameraServiceProvider ( conParam, subParams );
-														  cameraServiceProvider.PTZConModule = new LiveControlHandler ( conParam );
+														  cameraServiceProvider.PtzController = new LiveControlHandler ( conParam );
 														  // Only primary streams get a handler for this model.
 														  // This matches the media registrations below, which
 														  // list only Primary1 and Primary2.
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary1 ] = typeof ( SnapshotStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.Primary ] = typeof ( SnapshotStreamHandler );
 														  if ( subParams.Length == 2 )
 														  {
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary2 ] = typeof ( SnapshotStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraStream ] = typeof ( SnapshotStreamHandler );
 														  }
 														  return cameraServiceProvider;
 								                      }
@@ -398,23 +428,23 @@ public class VeldedorPlugin : IPlugin
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 3,
-										   ConnectionType = (NetworkConnectionTypes) 5,
-										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary1 | ChannelStreamTypes.Primary2 }
+										   StreamFormat = VideoStreamFormats.H264,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
 		                               } );
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 2,
-										   ConnectionType = (NetworkConnectionTypes) 5,
-										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary1 | ChannelStreamTypes.Primary2 }
+										   StreamFormat = VideoStreamFormats.MPEG4,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
 		                               } );
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 1,
-										   ConnectionType = (NetworkConnectionTypes) 5,
-										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary1 | ChannelStreamTypes.Primary2 }
+										   StreamFormat = VideoStreamFormats.MJPEG,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
+										   Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream }
 		                               } );
 	}
 	private void RegisterVeldeDorCamera_DS_2DF5284 ( IPluginHost host )
@@ -428,19 +458,19 @@ public class VeldedorPlugin : IPlugin
 								   DevTypeModelName = ModelMap [ modelGuid ],
 								   DevTypeBrandName = _deviceBrand,
 								   Capabilities = (DevType_Capabilities) 73733,
-								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortDescriptors.HttpPort },
+								   ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor },
 								   GetCameraService = ( conParam, subParams ) =>
 								                      {
 														  var cameraServiceProvider = new CameraServiceProvider ( conParam, subParams )
 										                                              {
-												                                           PTZConModule = new ControlChannelHandler ( conParam )
+												                                           PtzController = new ControlChannelHandler ( conParam )
 										                                              };
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary1 ] = typeof ( RecordingStreamHandler );
-														  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary1 ] = typeof ( RecordingStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.Primary ] = typeof ( RecordingStreamHandler );
+														  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.PrimarySecondary ] = typeof ( RecordingStreamHandler );
 														  if ( subParams.Length == 2 )
 														  {
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Primary2 ] = typeof ( RecordingStreamHandler );
-															  cameraServiceProvider.SubStreamMap [ ChannelStreamTypes.Secondary2 ] = typeof ( RecordingStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraStream ] = typeof ( RecordingStreamHandler );
+															  cameraServiceProvider.StreamProviderTypes [ ChannelStreamTypes.ExtraArchiveStream ] = typeof ( RecordingStreamHandler );
 														  }
 														  return cameraServiceProvider;
 								                      }
@@ -450,11 +480,11 @@ public class VeldedorPlugin : IPlugin
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 1,
-										   ConnectionType = (NetworkConnectionTypes) 5,
+										   StreamFormat = VideoStreamFormats.MJPEG,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
 										   Capabilities =
 										   {
-											   SupportedStreamTypes = ChannelStreamTypes.Primary2 | ChannelStreamTypes.Secondary2,
+											   SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream,
 											   SupportedExtraParameters = new DeviceParameters [ 2 ],
 											   SupportedDeviceParameters = new DeviceParameters [ 2 ]
 										   }
@@ -462,11 +492,11 @@ public class VeldedorPlugin : IPlugin
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 2,
-										   ConnectionType = (NetworkConnectionTypes) 5,
+										   StreamFormat = VideoStreamFormats.MPEG4,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
 										   Capabilities =
 										   {
-											   SupportedStreamTypes = ChannelStreamTypes.Primary1 | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Secondary1 | ChannelStreamTypes.Secondary2,
+											   SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
 											   SupportedExtraParameters = new DeviceParameters [ 2 ],
 											   SupportedDeviceParameters = new DeviceParameters [ 2 ]
 										   }
@@ -474,11 +504,11 @@ public class VeldedorPlugin : IPlugin
 		host.RegisterMediaStreamInfo ( new MediaStream_RegInfo
 		                               {
 										   DeviceTypeGuid = modelGuid,
-										   StreamFormat = (VideoStreamFormats) 3,
-										   ConnectionType = (NetworkConnectionTypes) 5,
+										   StreamFormat = VideoStreamFormats.H264,
+										   ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp,
 										   Capabilities =
 										   {
-											   SupportedStreamTypes = ChannelStreamTypes.Primary1 | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Secondary1 | ChannelStreamTypes.Secondary2,
+											   SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
 											   SupportedExtraParameters = new DeviceParameters [ 2 ],
 											   SupportedDeviceParameters = new DeviceParameters [ 2 ]
 										   }

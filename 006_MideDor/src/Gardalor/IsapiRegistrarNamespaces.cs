@@ -10,3 +10,10 @@ namespace Gardalor.RealTimeFrameProviding.H265 { }
 namespace Basic.Device.Discovery.Finders.UpnpSSDP { }
 namespace MideDor.DevCon.PSIA.Detection { }
 namespace Gardalor.IpDevices.Storage.Search { }
+// The DS-K1T terminal's analyst stream (BuiltInAnalystSubStream.cs, part devPlug85) imports these too.
+namespace Basic.Code { }
+namespace Basic.ComponentModel { }
+namespace Basic.StateManaging { }
+namespace Basic.Utility { }
+namespace Gardalor.RealTimeFrameProviding.FrameReceiving.Jpeg { }
+namespace Gardalor.RealTimeFrameProviding.EventReceiving.Macroscop { }
