@@ -16,8 +16,8 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.FrameReceiving.Jpeg;
 using Gardalor.RealTimeFrameProviding.EventReceiving.Macroscop;
 
-// Joined (part devPlug85): the ISAPI alert stream (its event stream read part by part) is the built AlertStreamFrameProvider.
-using IsapiBuiltInAnalystStream = AlertStreamFrameProvider;
+// Joined (part devPlug85): the ISAPI analyst stream (the alert stream read part by part) is the built IsapiAnalystSubstream.
+using IsapiBuiltInAnalystStream = IsapiAnalystSubstream;
 
 
 internal class BuiltInAnalystSubStream:IsapiBuiltInAnalystStream

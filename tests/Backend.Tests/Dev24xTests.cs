@@ -22,7 +22,7 @@ namespace Backend.Tests
     {
         // The camera: a request line starting with `text` gets `page`; one starting with `stream` gets a multipart
         // stream of `parts` (each given with its content type), the last one repeated until the client hangs up.
-        private static TcpListener Camera(List<string> requests, string text, string page, string stream, params string[][] parts)
+        internal static TcpListener Camera(List<string> requests, string text, string page, string stream, params string[][] parts)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

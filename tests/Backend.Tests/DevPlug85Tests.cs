@@ -66,5 +66,48 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The DS-K1T terminal's analyst stream (BuiltInAnalystSubStream) with its access-control analyst on: of the ISAPI
+        // alert stream's parts only JSON ones are read, and only an access-controller event of major type 5 becomes the
+        // camera's access-control event (sub type 75: the face passed).
+        [Fact]
+        public void TerminalAnalystStreamSendsTheAccessControllerEventOfTheAlertStream()
+        {
+            var requests = new List<string>();
+            var camera = Dev24xTests.Camera(requests, "-", "", "/ISAPI/Event/notification/alertStream",
+                new[] { "application/xml", "<EventNotificationAlert><eventType>AccessControllerEvent</eventType></EventNotificationAlert>" },
+                new[] { "application/json", "{\"eventType\":\"AccessControllerEvent\",\"AccessControllerEvent\":{\"majorEventType\":2,\"subEventType\":75}}" },
+                new[] { "application/json", "{\"eventType\":\"AccessControllerEvent\",\"AccessControllerEvent\":{\"majorEventType\":5,\"subEventType\":75,\"employeeNoString\":\"1001\",\"name\":\"Ivan\"}}" });
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "devplug85-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false)
+            {
+                EnabledCameraBuiltInAnalystsSettings = new[] { new Gardalor.CameraAnalytics.Settings.CameraBuiltInAnalystSettings { Id = new AccessControlAnalystDescription().Id } }
+            };
+            var stream = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("BuiltInAnalystSubStream", true), conParams,
+                new SubStreamParameters(StreamTypes.Main));
+            var events = new List<Basic.Device.Analysts.AccessControl.CameraBuiltInAccessControlEvent>();
+            stream.EventReceived += (sender, e) =>
+            {
+                var ev = e.Event as Basic.Device.Analysts.AccessControl.CameraBuiltInAccessControlEvent;
+                if (ev != null)
+                    lock (events) events.Add(ev);
+            };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000));
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                camera.Stop();
+            }
+            lock (events)
+                Assert.Equal((int)Basic.Device.Analysts.AccessControl.AccessControlEventType.FaceAuthenticationPassed + " 1001 Ivan",
+                    events[0].EventType + " " + events[0].PersonId + " " + events[0].PersonFullName);
+            lock (requests) Assert.Equal("GET /ISAPI/Event/notification/alertStream HTTP/1.1", requests[0]);
+        }
     }
 }
