@@ -45,7 +45,6 @@ using ArchiveProviderBase2 = ArchiveSubStreamProvider2;
 using TcmFrameProvider = PlateEventProvider;
 using CameraAnalystDescription = PlateRecognitionAnalystDescription;
 using BuiltInAnalystDescriptor = AccessControlAnalystDescription;
-using StreamTypeMapper = StreamTypeExtensions;
 
 public class VeldedorPlugin : IPlugin
 {
@@ -265,8 +264,8 @@ public class VeldedorPlugin : IPlugin
 															  // primary and secondary types it stands for. Both
 															  // are registered so either kind of request finds a
 															  // handler.
-															  ChannelStreamTypes primaryStreamType = StreamTypeMapper.ToPrimaryChannelType ( subParam.StreamType );
-															  ChannelStreamTypes secondaryStreamType = StreamTypeMapper.ToSecondaryChannelType ( subParam.StreamType );
+															  ChannelStreamTypes primaryStreamType = StreamTypeExtensions.ToPrimaryChannelType ( subParam.StreamType );
+															  ChannelStreamTypes secondaryStreamType = StreamTypeExtensions.ToSecondaryChannelType ( subParam.StreamType );
 															  cameraServiceProvider.StreamProviderTypes [ primaryStreamType ] = typeof ( DefaultStreamHandler );
 															  cameraServiceProvider.StreamProviderTypes [ secondaryStreamType ] = typeof ( DefaultStreamHandler );
 														  }
