@@ -5,27 +5,24 @@ using System.ServiceModel;
 using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.AdditionalMaterials;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.IpDevices.IO;
 using Gardalor.Config;
-using Gardalor.IpDevices.SystemRequirements;
-using Gardalor.IpDevices.PTZ.PTZPresets;
 
-using Basic.Classes;
 using Basic.Device;
-using Basic.Device.Decorators.Connection;
-using Basic.Device.Decorators.Connection.PTZ;
-using Basic.Device.Decorators.MotionDetection.Temporals;
 using Basic.Device.PTZ;
-using Basic.Device.Decorators.Connection.Archive;
 using Basic.Device.Alarm.DigitalInputs;
 
 using JsonRpc;
 using MideDor.DevCon.Web2IpCam.Detection;
 using MideDor.DevCon.Web2IpCam.IO;
+using MobotixBuiltInAnalystDescription = TemperatureReceivingAnalystDescription;
+using ObjectAnalystDescription = ThermalAlarmAnalystDescription;
+using SecondaryAnalystDescription = LineCrossingDetectionAnalystDescription;
+using AnalystDescriptor = PeopleCountingAnalystDescription;
+using ArchiveFragmentProvider2 = VirtualCameraArchiveProvider;
 
 
 /// <summary>
@@ -93,7 +90,7 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
     /// </summary>
     public void Initialize(IPluginHost host)
     {
-        ICamerasLogManager cameraLogManager = host.GetCamerasLogManager();
+        IMcLogMgr cameraLogManager = host.GetCamerasLogManager();
 
         // Must be set before device registration so that loggers used by created services already
         // have a log manager.
@@ -125,7 +122,7 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
         // features the host offers.
         regInfo.Capabilities = (DevType_Capabilities)4268118L;
         regInfo.CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription[] { motionAnalyst, objectAnalyst, trackingAnalyst, countingAnalyst };
-        regInfo.StorageType = DeviceStorageType.Archive;
+        regInfo.StorageType = DeviceStorageType.OnDevice;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { DataPortDescriptor };
         // Called per camera to build its service; each call creates fresh controller and archive
         // provider instances bound to that camera's parameters.
@@ -133,30 +130,30 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
         {
             CameraService cameraServiceProvider = new CameraService(conParam, subParams);
 
-            cameraServiceProvider._ptzFrameProviderServiceFactory = new CameraPtzController(conParam);
-            cameraServiceProvider._archiveFrameProviderServiceFactory = new ArchiveFragmentProvider2(conParam, subParams);
+            cameraServiceProvider.PtzController = new CameraPtzController(conParam);
+            cameraServiceProvider.ArchiveFragmentProvider = new ArchiveFragmentProvider2(conParam, subParams);
 
             //Определение типов потоков и передачи их классу
-            cameraServiceProvider.StreamClasses[ChannelStreamTypes.DigitalInputs] = typeof(Web2IpCam_DigitalInputsSubStream);
+            cameraServiceProvider.StreamClasses[ChannelStreamTypes.IO] = typeof(Web2IpCam_DigitalInputsSubStream);
             // Later assignments with the same stream type key overwrite earlier ones, so order
             // matters if mapped types overlap.
             cameraServiceProvider.StreamClasses[ChannelStreamTypes.MotionDetection] = typeof(Web2IpCam_DetectionSubStream);
-            cameraServiceProvider.StreamClasses[ChannelStreamTypes.Alarms] = typeof(Web2IpCam_AlarmSubStream);
+            cameraServiceProvider.StreamClasses[ChannelStreamTypes.Event] = typeof(Web2IpCam_AlarmSubStream);
 
             // Each configured substream maps both its live and its archive channel type to the
             // same stream class.
             foreach(SubStreamParameters sm in subParams)
             {
-                ChannelStreamTypes types = StreamTypeMapper.GetChannelStreamTypeBySubStreamType(sm.StreamType);
-                ChannelStreamTypes types2 = StreamTypeMapper.GetArchiveChannelStreamTypeBySubStreamType(sm.StreamType);
+                ChannelStreamTypes types = StreamTypeExtensions.ToPrimaryChannelType(sm.StreamType);
+                ChannelStreamTypes types2 = StreamTypeExtensions.ToSecondaryChannelType(sm.StreamType);
                 cameraServiceProvider.StreamClasses[types] = typeof(VirtualCameraStream);
                 cameraServiceProvider.StreamClasses[types2] = typeof(VirtualCameraStream);
             }
             //Подсистемы обмена данными с устройством
-            cameraServiceProvider._deviceCommunicationModulesByType[motionAnalyst.Id] = typeof(MotionAnalystStream);
-            cameraServiceProvider._deviceCommunicationModulesByType[objectAnalyst.Id] = typeof(ObjectAnalystStream);
-            cameraServiceProvider._deviceCommunicationModulesByType[trackingAnalyst.Id] = typeof(TrackingAnalystStream);
-            cameraServiceProvider._deviceCommunicationModulesByType[countingAnalyst.Id] = typeof(CountingAnalystStream);
+            cameraServiceProvider.AnalystTypes[motionAnalyst.Id] = typeof(MotionAnalystStream);
+            cameraServiceProvider.AnalystTypes[objectAnalyst.Id] = typeof(ObjectAnalystStream);
+            cameraServiceProvider.AnalystTypes[trackingAnalyst.Id] = typeof(TrackingAnalystStream);
+            cameraServiceProvider.AnalystTypes[countingAnalyst.Id] = typeof(CountingAnalystStream);
 
             return cameraServiceProvider;
         };

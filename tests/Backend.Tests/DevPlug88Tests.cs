@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part devPlug88, session 23): the Macroscop Virtual Ip Camera plug-in (006 MacroscopPlugin15.cs)
+    // loaded by the server's plug-in host with its four built-in analysts; a channel of its type made through the registry
+    // reads the MJPEG stream of a stand-in camera on 127.0.0.1 through VirtualCameraStream.
+    [Collection("LogFacade.LogManager")]
+    public class DevPlug88Tests
+    {
+        private static readonly Guid VirtualIpCam = new Guid("85C2C08D-7D65-7302-7882-78D18720701A");
+
+        [Fact]
+        public void ServersPluginHostRegistersTheVirtualIpCameraWithItsAnalysts()
+        {
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[VirtualIpCam];
+            Assert.Equal("Virtual Camera Macroscop Virtual Ip Camera", type.DevTypeBrandName + " " + type.DevTypeModelName);
+            Assert.Equal(new[] { "TemperatureReceivingAnalystDescription", "ThermalAlarmAnalystDescription", "LineCrossingDetectionAnalystDescription", "PeopleCountingAnalystDescription" },
+                type.CameraBuiltInAnalystDescriptions.Select(a => a.GetType().Name).ToArray());
+        }
+
+        // The main stream of an MJPEG channel asks the channel's port for the /mjpeg stream and hands on the pictures (the
+        // part after the format comes from the stream's own table, which keys streams as README notes for VirtualCameraStream).
+        [Fact]
+        public void ChannelStreamsTheMjpegMainStreamOfTheVirtualCamera()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var camera = MideDorPartGOTests.MjpegCamera(jpeg, requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "virtual", DevTypeId = VirtualIpCam, ChannelNum = 1, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            CameraStreamBase driver = null;
+            try
+            {
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.IsType<VirtualCameraStream>(driver);
+                Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+                lock (requests) Assert.StartsWith("GET /mjpeg/", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+    }
+}
