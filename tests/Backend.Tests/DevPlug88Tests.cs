@@ -63,5 +63,63 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The digital inputs sub-stream (written: no file gives the camera's JSON-RPC methods) POSTs its request to the
+        // camera's data port and reports each input of the answer's list as a signal level, numbered from 1.
+        [Fact]
+        public void DigitalInputsSubStreamReportsTheInputsOfTheJsonRpcAnswer()
+        {
+            var requests = new List<string>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    for (;;)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var s = client.GetStream())
+                        {
+                            var head = new System.Text.StringBuilder();
+                            while (!head.ToString().EndsWith("\r\n\r\n"))
+                                head.Append((char)s.ReadByte());
+                            int length = int.Parse(System.Text.RegularExpressions.Regex.Match(head.ToString(), @"Content-Length: (\d+)").Groups[1].Value);
+                            var body = new byte[length];
+                            for (int read = 0; read < length; )
+                                read += s.Read(body, read, length - read);
+                            lock (requests) requests.Add(head + System.Text.Encoding.UTF8.GetString(body));
+                            var json = "{\"jsonrpc\":\"2.0\",\"result\":[0,1],\"id\":1}";
+                            var reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + json.Length + "\r\nConnection: close\r\n\r\n" + json);
+                            s.Write(reply, 0, reply.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, 1, Guid.Empty,
+                true, false, false, false, "admin", "secret", false, false, false, false, null, null, null, null, false, false, false);
+            var stream = new MideDor.DevCon.Web2IpCam.IO.Web2IpCam_DigitalInputsSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            stream.EventReceived += (sender, e) =>
+            {
+                if (e.Event is Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent input)
+                    lock (events) events.Add(input);
+            };
+            stream.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000));
+            }
+            finally
+            {
+                LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                listener.Stop();
+            }
+            lock (events) Assert.Equal(new[] { "1=0", "2=1" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).ToArray());
+            lock (requests)
+            {
+                Assert.StartsWith("POST / HTTP/1.1\r\n", requests[0]);
+                Assert.Contains("\"method\": \"getDigitalInputs\"", requests[0]);
+            }
+        }
     }
 }
