@@ -75,16 +75,16 @@ public class HiWatchPlugin : Gardalor.IPlugin
     private static void RegisterRecorders(Gardalor.IPluginHost host)
     {
         Guid id = new Guid(RecorderModelId);
-        DeviceTypeRegistration.RegisterDevice(host, id, VendorName, ModelNames[id], null, null);
+        DeviceTypeRegistration.Register(host, id, VendorName, ModelNames[id], null, null);
     }
 }
 
-public class FrameCallbackHolder
+public class FrameCallbackHolder2
 {
     public Action<byte[], byte> Callback;
     public byte Channel;
 
-    public FrameCallbackHolder(Action<byte[], byte> callback, byte channel)
+    public FrameCallbackHolder2(Action<byte[], byte> callback, byte channel)
     {
         Callback = callback;
         Channel = channel;
