@@ -10,8 +10,11 @@ using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
-using MideDor.DevCon.Arecont.Detection;
-using MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Alarm;
+using Arecont_DetectionSubStream = CameraStreaming.ArecontAlarmSubStream;
+using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using DefaultVideoStream = RtspStreamProviderPrimary;
+using ArecontVideoStream = HttpMjpegSubStream;
+using RtspVideoStream = QtechQvc_A2Sbr22Ipc_UnknownSubStream;
 
 public class AlfaVisionPlugin : IPlugin
 {
@@ -38,26 +41,26 @@ public class AlfaVisionPlugin : IPlugin
         // Throws KeyNotFoundException if the guid was not added in the static constructor.
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Streaming | DevType_Capabilities.Credentials | DevType_Capabilities.SubStreams;
+        c.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.WebCredentialsSupported | DevType_Capabilities.Substreams;
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         c.GetCameraService = (conParam, subParams) =>
         {
             var camera = new CameraService(conParam, subParams);
-            camera.SubStreamTypes[ChannelStreamTypes.Jpeg] = typeof(OptimusRtspStreamProvider);
-            camera.SubStreamTypes[ChannelStreamTypes.JpegSystems] = typeof(OptimusRtspStreamProvider);
+            camera.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(OptimusRtspStreamProvider);
+            camera.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(OptimusRtspStreamProvider);
             // The second sub-stream handlers are mapped only when two sub-stream parameter sets
             // are passed; with one, only the primary types exist.
             if (subParams.Length == 2)
             {
-                camera.SubStreamTypes[ChannelStreamTypes.JpegAndH264StreamExtra] = typeof(OptimusRtspStreamProvider);
-                camera.SubStreamTypes[ChannelStreamTypes.JpegSystemsParallel] = typeof(OptimusRtspStreamProvider);
+                camera.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(OptimusRtspStreamProvider);
+                camera.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(OptimusRtspStreamProvider);
             }
             return camera;
         };
         b.RegisterDevType(c);
 
         // PRO serves H.264 and H.265 over RTSP; every stream type maps to the same RTSP provider.
-        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(ProGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265 }, NetworkConnectionTypes.RtspRequest, new MediaStream_Capabilities() { SupportedStreamTypes = ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra | ChannelStreamTypes.JpegSystems | ChannelStreamTypes.JpegSystemsParallel });
+        MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(ProGuid), new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265 }, NetworkConnectionTypes.RTSP, new MediaStream_Capabilities() { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream });
     }
 
     private static void RegisterStdEco(IPluginHost b)
@@ -78,7 +81,7 @@ public class AlfaVisionPlugin : IPlugin
         };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Streaming | DevType_Capabilities.SubStreams | DevType_Capabilities.AssignedNames;
+        c.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Substreams | DevType_Capabilities.None;
         // Besides the default port, this model needs the auth port 5050 and detection port 5052
         // open, so both are listed for external forwarding.
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor, WapaAuthPortDescriptor, DetectionPortDescriptor };
@@ -87,24 +90,24 @@ public class AlfaVisionPlugin : IPlugin
             var camera = new CameraService(conParam, subParams);
             // Alarm events come from the KENO alarm sub-stream handler, mapped whatever format the
             // video uses.
-            camera.SubStreamTypes[ChannelStreamTypes.Alarm] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-            camera.SubStreamTypes[ChannelStreamTypes.Jpeg] = typeof(DefaultVideoStream);
+            camera.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+            camera.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DefaultVideoStream);
             if (subParams.Length == 2)
             {
-                camera.SubStreamTypes[ChannelStreamTypes.JpegAndH264StreamExtra] = typeof(DefaultVideoStream);
+                camera.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(DefaultVideoStream);
             }
             return camera;
         };
         b.RegisterDevType(c);
 
-        MediaStream_RegInfo jpeg = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2015Guid), StreamFormat = VideoStreamFormats.Jpeg, ConnectionType = NetworkConnectionTypes.JpegAlfaVisionHttp };
-        jpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra;
+        MediaStream_RegInfo jpeg = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2015Guid), StreamFormat = VideoStreamFormats.Jpeg, ConnectionType = NetworkConnectionTypes.Http };
+        jpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         b.RegisterMediaStreamInfo(jpeg);
 
         // Despite the name, this is the H.264 RTSP registration; the same stream types are allowed
         // for both formats.
-        MediaStream_RegInfo alarm = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2015Guid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RtspRequest };
-        alarm.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra;
+        MediaStream_RegInfo alarm = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2015Guid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP };
+        alarm.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         b.RegisterMediaStreamInfo(alarm);
     }
 
@@ -114,52 +117,52 @@ public class AlfaVisionPlugin : IPlugin
         c.DeviceTypeGuid = new Guid(Model2014Guid);
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Streaming | DevType_Capabilities.SubStreams | DevType_Capabilities.Credentials;
+        c.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Substreams | DevType_Capabilities.WebCredentialsSupported;
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         // The handler type for each stream depends on the format chosen per sub-stream: JPEG uses
         // the Arecont HTTP reader, H.264 uses RTSP.
         c.GetCameraService = (conParam, subParams) =>
         {
             var camera = new CameraService(conParam, subParams);
-            camera.SubStreamTypes[ChannelStreamTypes.Alarm] = typeof(Arecont_DetectionSubStream);
+            camera.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Arecont_DetectionSubStream);
             // Assumes at least one sub-stream parameter set; an empty array throws
             // IndexOutOfRangeException. A format other than JPEG or H.264 leaves the stream
             // unmapped.
             if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
             {
-                camera.SubStreamTypes[ChannelStreamTypes.Jpeg] = typeof(ArecontVideoStream);
+                camera.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(ArecontVideoStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                camera.SubStreamTypes[ChannelStreamTypes.Jpeg] = typeof(RtspVideoStream);
-                camera.SubStreamTypes[ChannelStreamTypes.JpegSystems] = typeof(RtspVideoStream);
+                camera.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspVideoStream);
+                camera.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspVideoStream);
             }
             if (subParams.Length == 2)
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
                 {
-                    camera.SubStreamTypes[ChannelStreamTypes.JpegAndH264StreamExtra] = typeof(ArecontVideoStream);
+                    camera.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(ArecontVideoStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    camera.SubStreamTypes[ChannelStreamTypes.JpegAndH264StreamExtra] = typeof(RtspVideoStream);
-                    camera.SubStreamTypes[ChannelStreamTypes.JpegSystemsParallel] = typeof(RtspVideoStream);
+                    camera.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspVideoStream);
+                    camera.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspVideoStream);
                 }
             }
             return camera;
         };
         b.RegisterDevType(c);
 
-        MediaStream_RegInfo jpeg = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2014Guid), StreamFormat = VideoStreamFormats.Jpeg, ConnectionType = NetworkConnectionTypes.JpegAlfaVisionHttp };
-        jpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra;
+        MediaStream_RegInfo jpeg = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2014Guid), StreamFormat = VideoStreamFormats.Jpeg, ConnectionType = NetworkConnectionTypes.Http };
+        jpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         // One entry per sub-stream, both allowing iris and exposure control.
         jpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Iris | DeviceParameters.Exposure, DeviceParameters.Iris | DeviceParameters.Exposure };
         b.RegisterMediaStreamInfo(jpeg);
 
-        MediaStream_RegInfo alarm = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2014Guid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RtspRequest };
+        MediaStream_RegInfo alarm = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(Model2014Guid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP };
         // Only the H.264 registration adds the systems stream types, matching the RTSP-only
         // mapping in the service factory above.
-        alarm.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Alarm | ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegAndH264StreamExtra | ChannelStreamTypes.JpegSystems | ChannelStreamTypes.JpegSystemsParallel;
+        alarm.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         alarm.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.Iris | DeviceParameters.Exposure, DeviceParameters.Iris | DeviceParameters.Exposure };
         b.RegisterMediaStreamInfo(alarm);
     }

@@ -401,6 +401,10 @@ namespace Gardalor.IpDevices.Registration
         // The ABUS TVIP type's (006 AbusTvipPlugin.cs) extra parameter, twice a stream (the camera's text overlay);
         // nothing reads it: the next free value.
         OverlaySupported = 10,
+        // The AlfaVision AV-IPWxxx(2014) type's (006 AlfaVisionPlugin.cs) iris and exposure control a stream takes, OR'ed
+        // together (each its own bit, the next free ones); nothing reads them.
+        Iris = 1L << 19,
+        Exposure = 1L << 20,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
