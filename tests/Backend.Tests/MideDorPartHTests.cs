@@ -239,20 +239,27 @@ namespace Backend.Tests
                 try
                 {
                     while (true)
-                        using (var client = listener.AcceptTcpClient())
-                        using (var stream = client.GetStream())
+                    {
+                        var client = listener.AcceptTcpClient();
+                        try
                         {
-                            var head = ReadRequest(stream);
-                            var length = Regex.Match(head, @"Content-Length:\s*(\d+)", RegexOptions.IgnoreCase);
-                            var body = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
-                            for (int read = 0; read < body.Length;)
-                                read += stream.Read(body, read, body.Length - read);
-                            string text = Encoding.UTF8.GetString(body);
-                            lock (requests) requests.Add(head + text);
-                            string reply = answer(head.Split('\r')[0], text);
-                            var bytes = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\nConnection: close\r\n\r\n" + reply);
-                            stream.Write(bytes, 0, bytes.Length);
+                            using (client)
+                            using (var stream = client.GetStream())
+                            {
+                                var head = ReadRequest(stream);
+                                var length = Regex.Match(head, @"Content-Length:\s*(\d+)", RegexOptions.IgnoreCase);
+                                var body = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
+                                for (int read = 0; read < body.Length;)
+                                    read += stream.Read(body, read, body.Length - read);
+                                string text = Encoding.UTF8.GetString(body);
+                                lock (requests) requests.Add(head + text);
+                                string reply = answer(head.Split('\r')[0], text);
+                                var bytes = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(reply) + "\r\nConnection: close\r\n\r\n" + reply);
+                                stream.Write(bytes, 0, bytes.Length);
+                            }
                         }
+                        catch (Exception) { } // the client dropped its connection (a stream stopped mid-request): serve the next one
+                    }
                 }
                 catch (Exception) { } // the test stopped the listener
             }) { IsBackground = true }.Start();
