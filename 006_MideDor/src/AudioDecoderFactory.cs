@@ -1,3 +1,4 @@
+using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
@@ -28,5 +29,23 @@ public class AudioDecoderFactory
     public AudioInfo Get()
     {
         return new AudioInfo { Codec = OmnyAudioCodec.G711U, HeaderData = 8000 };
+    }
+
+    /// <summary>
+    /// Written (part devPlug90; Plugin.3.cs asks it the sound the IP-P0xx.x camera takes): the output codec of the
+    /// codec and rate Get tells.
+    /// </summary>
+    public OutputSoundCodec DetectOutputSoundCodec()
+    {
+        AudioInfo info = Get();
+        switch (info.Codec)
+        {
+            case OmnyAudioCodec.G711A:
+                return new G711AOutputSoundCodec(info.HeaderData, 0);
+            case OmnyAudioCodec.IMA:
+                return new IMAOutputSoundCodec(info.HeaderData, Gardalor.Frames.Sound.GBitOrder.BigEndian, 0);
+            default:
+                return new G711UOutputSoundCodec(info.HeaderData, 0);
+        }
     }
 }

@@ -13,7 +13,11 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.Cameras;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-using MideDor.DevCon.OptimusIP.Detection;
+// Joined (part devPlug90): the drivers these names mean, as the built sister plug-ins bind them.
+using OptimusIP_DetectionSubStream = MideDor.DevCon.NoviCAM.Models.Detection.NoviCAM_DetectionSubStream;
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using Cam854ChannelStream = DefaultSubStream;
+using DefaultDeviceVerificator = MatchingVerificator;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
 using MideDor.DevCon.NoviCAM.Models.Detection;
 using MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection;
@@ -25,8 +29,8 @@ public class Plugin : Gardalor.IPlugin
     /// public non-readonly field, so reassigning it before Initialize runs changes the port list of
     /// both models. Port 34567 is used as both the default and the external value.
     /// </summary>
-    public static ExternalNetworkPortDescriptor Caldabex6xxxDetectionPort = new ExternalNetworkPortDescriptor(34567, 34567, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.ChannelSpecificPort, ProtocolType.Tcp);
-    private static readonly ExternalNetworkPortDescriptor OmnyControlPortDescriptor = new ExternalNetworkPortDescriptor(CommonPortNames.OmnyServicePort, CommonPortNames.OmnyServicePort, "OmnyControlPortName", "OmnyControlPortComment", NetworkPortType.ChannelSpecificPort, ProtocolType.Tcp);
+    public static ExternalNetworkPortDescriptor Caldabex6xxxDetectionPort = new ExternalNetworkPortDescriptor(34567, 34567, "Caldabex6xxxDetectionPortName", "Caldabex6xxxDetection", NetworkPortType.Tcp, ProtocolType.Tcp);
+    private static readonly ExternalNetworkPortDescriptor OmnyControlPortDescriptor = new ExternalNetworkPortDescriptor(CommonPortNames.OmnyServicePort, CommonPortNames.OmnyServicePort, "OmnyControlPortName", "OmnyControlPortComment", NetworkPortType.Tcp, ProtocolType.Tcp);
 
     public const string OptimusIpTypeId = "DB2AC973-58C9-49CA-BDA0-6D217EBA07CE";
     public const string IpE0xxTypeId = "B52A0D93-FFA1-486B-AA17-6C62848903CE";
@@ -117,11 +121,11 @@ public class Plugin : Gardalor.IPlugin
             // Starting from 0 keeps each flag on its own line, so a single capability can be added
             // or removed without touching the others.
             devTypeRegInfo.Capabilities = 0
-                | DevType_Capabilities.SupportsVariableStreams
-                | DevType_Capabilities.SupportsSubStreams
+                | DevType_Capabilities.MultiStream
+                | DevType_Capabilities.SupportsSubStream
                 | DevType_Capabilities.SupportsMainStream
                 | DevType_Capabilities.SupportsAudio
-                | DevType_Capabilities.SupportsMotionDetection
+                | DevType_Capabilities.MotionDetection
                 ;
 
             devTypeRegInfo.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
@@ -145,15 +149,15 @@ public class Plugin : Gardalor.IPlugin
                 // Detection_0, Extra2 and Extra3 all use the same detection class. Main and
                 // MainData share one RTSP class, so video and its data channel come from the same
                 // implementation.
-                camServ.StreamClasses[ChannelStreamTypes.Detection_0]
+                camServ.StreamClasses[ChannelStreamTypes.IO]
                     = typeof(OptimusIP_DetectionSubStream);
-                camServ.StreamClasses[ChannelStreamTypes.Extra2]
+                camServ.StreamClasses[ChannelStreamTypes.MdStream]
                     = typeof(OptimusIP_DetectionSubStream);
                 camServ.StreamClasses[ChannelStreamTypes.Primary]
                     = typeof(RtspAudioStream);
-                camServ.StreamClasses[ChannelStreamTypes.MainData]
+                camServ.StreamClasses[ChannelStreamTypes.PrimarySecondary]
                     = typeof(RtspAudioStream);
-                camServ.StreamClasses[ChannelStreamTypes.Extra3]
+                camServ.StreamClasses[ChannelStreamTypes.Event]
                     = typeof(OptimusIP_DetectionSubStream);
 
                 // Extra1 is mapped only when two substream parameter sets arrive. With one set,
@@ -163,7 +167,7 @@ public class Plugin : Gardalor.IPlugin
                 {
                     camServ.StreamClasses[ChannelStreamTypes.ExtraStream]
                         = typeof(RtspAudioStream);
-                    camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
+                    camServ.StreamClasses[ChannelStreamTypes.ExtraArchiveStream]
                         = typeof(RtspAudioStream);
                 }
                 return camServ;
@@ -178,18 +182,18 @@ public class Plugin : Gardalor.IPlugin
                 new MediaStream_RegInfo()
                 {
                     DeviceTypeGuid = new Guid(OptimusIpTypeId),
-                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG_M1,
-                    ConnectionType = NetworkConnectionTypes.Clients,
+                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+                    ConnectionType = NetworkConnectionTypes.Tcp,
                 };
 
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
-                                                                   ChannelStreamTypes.MainData |
+                                                                   ChannelStreamTypes.PrimarySecondary |
                                                                    ChannelStreamTypes.ExtraStream |
-                                                                   ChannelStreamTypes.Extra1Data |
-                                                                   ChannelStreamTypes.Extra2 |
-                                                                   ChannelStreamTypes.Extra3 |
-                                                                   ChannelStreamTypes.Detection_0;
+                                                                   ChannelStreamTypes.ExtraArchiveStream |
+                                                                   ChannelStreamTypes.MdStream |
+                                                                   ChannelStreamTypes.Event |
+                                                                   ChannelStreamTypes.IO;
 
             host.RegisterMediaStreamInfo(mediaStreamRegInfo);
         }
@@ -199,17 +203,17 @@ public class Plugin : Gardalor.IPlugin
                 {
                     DeviceTypeGuid = new Guid(OptimusIpTypeId),
                     StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
-                    ConnectionType = NetworkConnectionTypes.Clients,
+                    ConnectionType = NetworkConnectionTypes.Tcp,
                 };
 
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
-                                                                   ChannelStreamTypes.MainData |
+                                                                   ChannelStreamTypes.PrimarySecondary |
                                                                    ChannelStreamTypes.ExtraStream |
-                                                                   ChannelStreamTypes.Extra1Data |
-                                                                   ChannelStreamTypes.Extra2 |
-                                                                   ChannelStreamTypes.Extra3 |
-                                                                   ChannelStreamTypes.Detection_0;
+                                                                   ChannelStreamTypes.ExtraArchiveStream |
+                                                                   ChannelStreamTypes.MdStream |
+                                                                   ChannelStreamTypes.Event |
+                                                                   ChannelStreamTypes.IO;
 
             host.RegisterMediaStreamInfo(mediaStreamRegInfo);
         }
@@ -229,10 +233,10 @@ public class Plugin : Gardalor.IPlugin
             // Audio is not flagged here, and no output sound codec is set, unlike the IP-P0xx.x
             // model.
             devTypeRegInfo.Capabilities = 0
-                | DevType_Capabilities.SupportsVariableStreams
-                | DevType_Capabilities.SupportsSubStreams
+                | DevType_Capabilities.MultiStream
+                | DevType_Capabilities.SupportsSubStream
                 | DevType_Capabilities.SupportsMainStream
-                | DevType_Capabilities.SupportsMotionDetection
+                | DevType_Capabilities.MotionDetection
                 ;
 
             devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -248,18 +252,18 @@ public class Plugin : Gardalor.IPlugin
                 var camServ = new CameraService(conParam, subParams);
                 // Only Extra2 gets a detection class. Detection_0 and Extra3 are left unmapped,
                 // which matches their absence from SupportedStreamTypes below.
-                camServ.StreamClasses[ChannelStreamTypes.Extra2]
+                camServ.StreamClasses[ChannelStreamTypes.MdStream]
                     = typeof(iTech_IPe_PTZ_DetectionSubStream);
                 camServ.StreamClasses[ChannelStreamTypes.Primary]
                     = typeof(Cam854ChannelStream);
-                camServ.StreamClasses[ChannelStreamTypes.MainData]
+                camServ.StreamClasses[ChannelStreamTypes.PrimarySecondary]
                     = typeof(Cam854ChannelStream);
 
                 if (subParams.Length == 2)
                 {
                     camServ.StreamClasses[ChannelStreamTypes.ExtraStream]
                         = typeof(Cam854ChannelStream);
-                    camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
+                    camServ.StreamClasses[ChannelStreamTypes.ExtraArchiveStream]
                         = typeof(Cam854ChannelStream);
                 }
 
@@ -273,17 +277,17 @@ public class Plugin : Gardalor.IPlugin
                 new MediaStream_RegInfo()
                 {
                     DeviceTypeGuid = new Guid(IpE0xxTypeId),
-                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG_M1,
-                    ConnectionType = NetworkConnectionTypes.Clients,
+                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+                    ConnectionType = NetworkConnectionTypes.Tcp,
                 };
 
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedStreamTypes =
                 ChannelStreamTypes.Primary |
-                ChannelStreamTypes.MainData |
-                ChannelStreamTypes.Extra2 |
+                ChannelStreamTypes.PrimarySecondary |
+                ChannelStreamTypes.MdStream |
                 ChannelStreamTypes.ExtraStream |
-                ChannelStreamTypes.Extra1Data;
+                ChannelStreamTypes.ExtraArchiveStream;
 
             host.RegisterMediaStreamInfo(mediaStreamRegInfo);
         }
@@ -301,15 +305,15 @@ public class Plugin : Gardalor.IPlugin
             devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
             devTypeRegInfo.DevTypeBrandName = BrandName;
             devTypeRegInfo.Capabilities = 0
-                | DevType_Capabilities.SupportsVariableStreams
-                | DevType_Capabilities.SupportsSubStreams
+                | DevType_Capabilities.MultiStream
+                | DevType_Capabilities.SupportsSubStream
                 | DevType_Capabilities.SupportsMainStream
-                | DevType_Capabilities.SupportsRemoteArchive
+                | DevType_Capabilities.Archive
                 ;
 
             // Archive data is read from the camera's card through ArchiveFragmentProvider11, which
             // is attached in GetCameraService.
-            devTypeRegInfo.StorageType = DeviceStorageType.Card;
+            devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
 
             // The advertised playback speeds come from the class that Archive and ArchiveData map
             // to below. If that mapping changes, this line must change with it.
@@ -335,19 +339,19 @@ public class Plugin : Gardalor.IPlugin
                 // Detection_0 and Extra3 use the NoviCAM detection class, while Extra2 uses the
                 // Caldabex one. That split is why Caldabex6xxxDetectionPort is listed among this model's
                 // ports.
-                camServ.StreamClasses[ChannelStreamTypes.Detection_0] = typeof(NoviCAM_DetectionSubStream);
-                camServ.StreamClasses[ChannelStreamTypes.Extra3] = typeof(NoviCAM_DetectionSubStream);
-                camServ.StreamClasses[ChannelStreamTypes.Extra2] = typeof(Caldabex_6xxx_DetectionSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.IO] = typeof(NoviCAM_DetectionSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.Event] = typeof(NoviCAM_DetectionSubStream);
+                camServ.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Caldabex_6xxx_DetectionSubStream);
 
                 camServ.StreamClasses[ChannelStreamTypes.Primary] = typeof(Cam854ChannelStream);
-                camServ.StreamClasses[ChannelStreamTypes.MainData] = typeof(Cam854ChannelStream);
-                camServ.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveSubStream4);
-                camServ.StreamClasses[ChannelStreamTypes.ArchiveData] = typeof(ArchiveSubStream4);
+                camServ.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(Cam854ChannelStream);
+                camServ.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream4);
+                camServ.StreamClasses[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveSubStream4);
 
                 if (subParams.Length == 2)
                 {
                     camServ.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Cam854ChannelStream);
-                    camServ.StreamClasses[ChannelStreamTypes.Extra1Data] = typeof(Cam854ChannelStream);
+                    camServ.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(Cam854ChannelStream);
                 }
 
                 return camServ;
@@ -360,20 +364,20 @@ public class Plugin : Gardalor.IPlugin
                 new MediaStream_RegInfo()
                 {
                     DeviceTypeGuid = new Guid(IpH061TypeId),
-                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG_M1,
-                    ConnectionType = NetworkConnectionTypes.Clients,
+                    StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+                    ConnectionType = NetworkConnectionTypes.Tcp,
                 };
 
             // SupportedExtraParameters is not set here, unlike the other MJPEG registrations.
             mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
-                                                                   ChannelStreamTypes.MainData |
+                                                                   ChannelStreamTypes.PrimarySecondary |
                                                                    ChannelStreamTypes.ExtraStream |
-                                                                   ChannelStreamTypes.Extra1Data |
-                                                                   ChannelStreamTypes.Extra2 |
-                                                                   ChannelStreamTypes.Extra3 |
-                                                                   ChannelStreamTypes.Detection_0 |
-                                                                   ChannelStreamTypes.Archive |
-                                                                   ChannelStreamTypes.ArchiveData;
+                                                                   ChannelStreamTypes.ExtraArchiveStream |
+                                                                   ChannelStreamTypes.MdStream |
+                                                                   ChannelStreamTypes.Event |
+                                                                   ChannelStreamTypes.IO |
+                                                                   ChannelStreamTypes.PrimaryArchive |
+                                                                   ChannelStreamTypes.SecondaryArchive;
 
             host.RegisterMediaStreamInfo(mediaStreamRegInfo);
         }
@@ -393,8 +397,8 @@ public class Plugin : Gardalor.IPlugin
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
         devTypeRegInfo.DevTypeBrandName = BrandName;
         devTypeRegInfo.Capabilities = 0
-            | DevType_Capabilities.SupportsVariableStreams
-            | DevType_Capabilities.SupportsSubStreams
+            | DevType_Capabilities.MultiStream
+            | DevType_Capabilities.SupportsSubStream
             | DevType_Capabilities.SupportsMainStream
             | DevType_Capabilities.SupportsAudio
             ;
@@ -409,14 +413,14 @@ public class Plugin : Gardalor.IPlugin
             var camServ = new CameraService(conParam, subParams);
             camServ.StreamClasses[ChannelStreamTypes.Primary]
                 = typeof(OptimusRtspStreamProvider);
-            camServ.StreamClasses[ChannelStreamTypes.MainData]
+            camServ.StreamClasses[ChannelStreamTypes.PrimarySecondary]
                 = typeof(OptimusRtspStreamProvider);
 
             if (subParams.Length == 2)
             {
                 camServ.StreamClasses[ChannelStreamTypes.ExtraStream]
                     = typeof(OptimusRtspStreamProvider);
-                camServ.StreamClasses[ChannelStreamTypes.Extra1Data]
+                camServ.StreamClasses[ChannelStreamTypes.ExtraArchiveStream]
                     = typeof(OptimusRtspStreamProvider);
             }
             return camServ;
@@ -425,7 +429,7 @@ public class Plugin : Gardalor.IPlugin
 
         // MJPEG_M1 goes straight to the host, while H264 goes through MediaStreamRegistrar. Both
         // come from the same helper, so they advertise identical stream types.
-        var mediaStreamRegInfo = CreateMediaStreamRegInfo(Gardalor.Config.VideoStreamFormats.MJPEG_M1);
+        var mediaStreamRegInfo = CreateMediaStreamRegInfo(Gardalor.Config.VideoStreamFormats.MJPEG);
         host.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
         var extraMediaStreamRegInfo = CreateMediaStreamRegInfo(Gardalor.Config.VideoStreamFormats.H264);
@@ -443,13 +447,13 @@ public class Plugin : Gardalor.IPlugin
             {
                 DeviceTypeGuid = new Guid(IpP0xxDTypeId),
                 StreamFormat = videoStreamFormats,
-                ConnectionType = NetworkConnectionTypes.Clients,
+                ConnectionType = NetworkConnectionTypes.Tcp,
             };
 
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
-                                                               ChannelStreamTypes.MainData |
+                                                               ChannelStreamTypes.PrimarySecondary |
                                                                ChannelStreamTypes.ExtraStream |
-                                                               ChannelStreamTypes.Extra1Data;
+                                                               ChannelStreamTypes.ExtraArchiveStream;
 
         return mediaStreamRegInfo;
     }
@@ -475,31 +479,5 @@ public class Plugin : Gardalor.IPlugin
             discoveryKit.AddTools(new BonjourFinder(), Verificator);
             return discoveryKit;
         }
-    }
-}
-
-class UdpSubStream : RtspStreamBase2
-{
-    public UdpSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
-        : base(conParams, subParams)
-    {
-    }
-
-    /// <summary>
-    /// Primary maps to stream1 and any other stream type maps to stream2. For example, channel 3
-    /// with a secondary stream gives "/udpstream_ch3_stream2".
-    /// </summary>
-    protected override string GetStreamSuffix()
-    {
-        int num = SubParams.StreamType == StreamTypes.Primary ? 1 : 2;
-        return string.Format("/udpstream_ch{0}_stream{1}", ConParams.ChannelNum, num);
-    }
-
-    /// <summary>
-    /// The port is fixed at 554 whatever the connection parameters say.
-    /// </summary>
-    protected override int GetPortNumber()
-    {
-        return 554;
     }
 }
