@@ -124,10 +124,10 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 		// JPEG stream types set in the factory above.
 		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, deviceTypeId, new VideoStreamFormats[3]
 		{
-			VideoStreamFormats.MpegTS,
-			VideoStreamFormats.Rtp,
+			VideoStreamFormats.Mpeg2TransportStream,
+			VideoStreamFormats.RawRtp,
 			VideoStreamFormats.Http
-		}, NetworkConnectionTypes.Private, new MediaStream_Capabilities
+		}, NetworkConnectionTypes.Native, new MediaStream_Capabilities
 		{
 			SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream
 		});
@@ -151,7 +151,7 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 	private void RegisterDvr(Gardalor.IPluginHost b)
 	{
 		Guid deviceTypeId = new Guid(DvrDeviceTypeId);
-		DeviceRegistration.RegisterDeviceType(b, deviceTypeId, BrandName, ModelNames[deviceTypeId]);
+		CameraTypeRegistration.RegisterDeviceType(b, deviceTypeId, ModelNames[deviceTypeId], BrandName);
 	}
 	
 	/// <summary>
@@ -194,8 +194,8 @@ public class PolyvisionPlugin : Gardalor.IPlugin
 		var regInfo = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid(CameraDeviceTypeId),
-			StreamFormat = VideoStreamFormats.MpegTS,
-			ConnectionType = NetworkConnectionTypes.Private
+			StreamFormat = VideoStreamFormats.Mpeg2TransportStream,
+			ConnectionType = NetworkConnectionTypes.Native
 		}; 
 		// Event is listed here because the camera factory maps an Event sub stream.
 		regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event;

@@ -58,5 +58,8 @@ namespace Gardalor.Config
         /// <summary>The camera's RTP stream as it comes, whatever its codec (006 MelnonexPlugin registers it beside H.264 for its
         /// two series); nothing fixes its number.</summary>
         RawRtp,
+        /// <summary>The camera's stream over HTTP (006 PolyvisionPlugin registers it for the PVC type beside its transport
+        /// stream and RTP); nothing fixes its number.</summary>
+        Http,
     }
 }
