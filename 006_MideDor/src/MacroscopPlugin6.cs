@@ -9,6 +9,13 @@ using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxx
 using MideDor.DevCon.PSIA.IO;
 using System;
 using System.Collections.Generic;
+using MelnonexArchiveFragmentProvider = MelnonexArchiveSearch;
+using EventStreamProvider2 = DynacolorDigitalOutputs;
+using MelnonexArchivePlaybackStream = MelnonexArchiveSubStream;
+using Ipc2NcxxxxxSubStream = MelnonexArchiveSubStream;
+using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
+using PsiaArchiveSource = PsiaPtzControl;
+using PsiaArchivePlaybackStream = ArchiveSubStreamProvider2;
 
 /// <summary>
 /// Registers two recorder models under one brand. The static constructor fills the model-name table
@@ -48,7 +55,7 @@ public class MacroscopPlugin6 : IPlugin
         // Raw flag value cast to the enum. It differs from the K200 value, so the two models do
         // not share capability bits.
         devType_RegInfo.Capabilities = (DevType_Capabilities)4284437uL;
-        devType_RegInfo.StorageType = DeviceStorageType.NetworkVideoRecorder;
+        devType_RegInfo.StorageType = DeviceStorageType.DVR;
         devType_RegInfo.ArchivePlaybackSpeeds = Ipc2NcxxxxxSubStream.SpeedSteps;
         devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -61,20 +68,20 @@ public class MacroscopPlugin6 : IPlugin
         {
             CameraService cameraService_17 = new CameraService(conParam, subParams)
             {
-                FragmentProvider = new MelnonexArchiveFragmentProvider(conParam),
+                ArchiveFragmentProvider = new MelnonexArchiveFragmentProvider(conParam),
                 AlarmSource = new EventStreamProvider2(conParam)
             };
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.ArchivePlayback] = typeof(MelnonexArchivePlaybackStream);
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Alarms] = typeof(BELRAVIO_DD3_AlarmSubStream);
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(BELRAVIO_DD3_AlarmSubStream);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(MelnonexArchivePlaybackStream);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(BELRAVIO_DD3_AlarmSubStream);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(BELRAVIO_DD3_AlarmSubStream);
             cameraService_17.StreamProviderTypes[ChannelStreamTypes.Sound] = typeof(GenericSubStream);
             // Every sub-stream's main and alternative types get the same provider. If two
             // sub-streams map to the same type, the later one simply overwrites the entry.
             SubStreamParameters[] array = subParams;
             foreach (SubStreamParameters subStreamParameters in array)
             {
-                ChannelStreamTypes cSClass = StreamTypeMapper.GetMainStreamType(subStreamParameters.StreamType);
-                ChannelStreamTypes cSClass2 = StreamTypeMapper.GetAlternativeStreamType(subStreamParameters.StreamType);
+                ChannelStreamTypes cSClass = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+                ChannelStreamTypes cSClass2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
                 // Runs after the fixed entries above, so a mapped type that equals
                 // ArchivePlayback, Alarms, Events or Sound replaces that provider.
                 cameraService_17.StreamProviderTypes[cSClass] = typeof(BersanMjpegStreamProvider);
@@ -88,10 +95,10 @@ public class MacroscopPlugin6 : IPlugin
         MediaStreamRegistrationExtensions.RegisterMediaStreams(b, devType_RegInfo.DeviceTypeGuid, new VideoStreamFormats[2]
         {
             VideoStreamFormats.MJPEG,
-            VideoStreamFormats.H264L
+            VideoStreamFormats.H264
         }, NetworkConnectionTypes.Http, new MediaStream_Capabilities
         {
-            SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SecondStream | ChannelStreamTypes.ThirdStream | ChannelStreamTypes.FourthStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Events | ChannelStreamTypes.Alarms | ChannelStreamTypes.ArchivePlayback | ChannelStreamTypes.MainStreamArchive | ChannelStreamTypes.SecondStreamArchive | ChannelStreamTypes.ThirdStreamArchive | ChannelStreamTypes.FourthStreamArchive
+            SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream
         });
     }
 
@@ -160,7 +167,7 @@ public class MacroscopPlugin6 : IPlugin
         // K200 uses PSIA speed steps, while 2300 uses Ipc2NcxxxxxSubStream steps.
         devType_RegInfo.ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps;
         devType_RegInfo.Capabilities = (DevType_Capabilities)4808725uL;
-        devType_RegInfo.StorageType = DeviceStorageType.NetworkVideoRecorder;
+        devType_RegInfo.StorageType = DeviceStorageType.DVR;
         // The codec is decided per connection: GetOutputSoundCodec below asks the device over a
         // two-way audio channel.
         devType_RegInfo.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
@@ -179,17 +186,17 @@ public class MacroscopPlugin6 : IPlugin
                 ArchiveSourceProvider = new PsiaArchiveSource(conParam),
                 AlarmSource = new PsiaIoPortControl(conParam)
             };
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Alarms] = typeof(Psia_AlarmSubStream);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
             cameraService_17.StreamProviderTypes[ChannelStreamTypes.Sound] = typeof(VeldedorAudioSubStream);
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Events] = typeof(AlertStreamFrameProvider);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(AlertStreamFrameProvider);
             // Both trailing arguments are passed as null.
-            cameraService_17.FragmentProvider = new ArchiveFragmentProvider3(conParam, null, null);
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.ArchivePlayback] = typeof(PsiaArchivePlaybackStream);
+            cameraService_17.ArchiveFragmentProvider = new ArchiveFragmentProvider3(conParam, null, null);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(PsiaArchivePlaybackStream);
             SubStreamParameters[] array = subParams;
             foreach (SubStreamParameters subStreamParameters in array)
             {
-                ChannelStreamTypes cSClass = StreamTypeMapper.GetMainStreamType(subStreamParameters.StreamType);
-                ChannelStreamTypes cSClass2 = StreamTypeMapper.GetAlternativeStreamType(subStreamParameters.StreamType);
+                ChannelStreamTypes cSClass = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+                ChannelStreamTypes cSClass2 = StreamTypeExtensions.ToSecondaryChannelType(subStreamParameters.StreamType);
                 // Runs after the fixed entries, so a mapped type matching Alarms, Sound, Events or
                 // ArchivePlayback overwrites that provider.
                 cameraService_17.StreamProviderTypes[cSClass] = typeof(SoundSubStreamProvider);
@@ -206,7 +213,7 @@ public class MacroscopPlugin6 : IPlugin
         };
         // MJPEG leaves out MainStream, ThirdStream and ArchivePlayback, so those stream types are
         // not offered in this format.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SecondStream | ChannelStreamTypes.FourthStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Events | ChannelStreamTypes.Alarms | ChannelStreamTypes.MainStreamArchive | ChannelStreamTypes.SecondStreamArchive | ChannelStreamTypes.ThirdStreamArchive | ChannelStreamTypes.FourthStreamArchive;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info = mediaStream_RegInfo;
         b.RegisterMediaStreamInfo(mediaStream_Info);
         MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo
@@ -215,16 +222,16 @@ public class MacroscopPlugin6 : IPlugin
             StreamFormat = VideoStreamFormats.MPEG4,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SecondStream | ChannelStreamTypes.ThirdStream | ChannelStreamTypes.FourthStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Events | ChannelStreamTypes.Alarms | ChannelStreamTypes.MainStreamArchive | ChannelStreamTypes.SecondStreamArchive | ChannelStreamTypes.ThirdStreamArchive | ChannelStreamTypes.FourthStreamArchive;
+        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info2 = mediaStream_RegInfo2;
         b.RegisterMediaStreamInfo(mediaStream_Info2);
         MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = devType_RegInfo.DeviceTypeGuid,
-            StreamFormat = VideoStreamFormats.H264L,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SecondStream | ChannelStreamTypes.ThirdStream | ChannelStreamTypes.FourthStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Events | ChannelStreamTypes.Alarms | ChannelStreamTypes.MainStreamArchive | ChannelStreamTypes.SecondStreamArchive | ChannelStreamTypes.ThirdStreamArchive | ChannelStreamTypes.FourthStreamArchive;
+        mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info3 = mediaStream_RegInfo3;
         b.RegisterMediaStreamInfo(mediaStream_Info3);
         MediaStream_RegInfo mediaStream_RegInfo4 = new MediaStream_RegInfo
@@ -233,7 +240,7 @@ public class MacroscopPlugin6 : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mediaStream_RegInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SecondStream | ChannelStreamTypes.ThirdStream | ChannelStreamTypes.FourthStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Events | ChannelStreamTypes.Alarms | ChannelStreamTypes.MainStreamArchive | ChannelStreamTypes.SecondStreamArchive | ChannelStreamTypes.ThirdStreamArchive | ChannelStreamTypes.FourthStreamArchive;
+        mediaStream_RegInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info4 = mediaStream_RegInfo4;
         // The last format goes through MediaStreamRegistrar, unlike the three direct host calls
         // above.
