@@ -10,6 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
+using Gardalor.Frames.Video;
 
 
 
@@ -17,13 +19,15 @@ using System.Text.RegularExpressions;
 /// Reads a multipart HTTP stream of JPEG parts and hands each image part to the frame processor of
 /// its channel.
 /// </summary>
-public class ArecontJpegStream : HttpCameraStreamBase
+public class ArecontJpegStream : FrameProviderBase9
 {
-	protected FrameStreamSession Connection;
+	protected HttpStreamClient Connection;
+
+	private FrameAssembler3 _frameProcessor;
 
 	private readonly ArecontUrlBuilder _urlBuilder;
 
-	private readonly PtzSupport _ptzSupport = new DefaultPtzSupport();
+	private readonly IFrameContext _ptzSupport = new PlainVideoCodec();
 
 	private readonly Regex _digitsRegex = new Regex("\\d+", RegexOptions.Compiled);
 
@@ -33,37 +37,45 @@ public class ArecontJpegStream : HttpCameraStreamBase
 		_urlBuilder = new ArecontUrlBuilder(conParams);
 	}
 
-	protected override bool StartConnection()
+	protected override bool OpenStream(CancellationToken token)
 	{
 		// Port 80 is used when the connection parameters give no port.
-		SetDefaultPort(80);
+		SetServerAndPort(80);
 		string text = _urlBuilder.CreateMediaPath(base.conParams, base.subParams);
 		ArecontJpegStream obj = this;
-		string ipAddress = Host;
-		int port = Port;
+		string ipAddress = base.ipAddress;
+		int port = base.port;
 		string serverMediaStreamPath = text;
-		NetworkCredential authInformation = GetCredentials();
-		StreamCallback obj2 = new StreamCallback();
-		obj2.SetProcessRequests(isProcessRequests: true);
-		obj.Connection = new FrameStreamSession(ipAddress, port, serverMediaStreamPath, authInformation, obj2, GetSessionOptions());
-		Connection.Start();
+		NetworkCredential authInformation = credentials;
+		HttpRequestSettings obj2 = new HttpRequestSettings();
+		obj2.PreemptiveAuth = true;
+		obj.Connection = new HttpStreamClient(ipAddress, port, serverMediaStreamPath, authInformation, ConnectionParametersExtensions.IsSecureConnectionEnabled(conParams), obj2, UsesIpv6);
+		Connection.Open();
 		return true;
 	}
 
-	protected override void ReadFrames()
+	protected override void PlaybackLoop(CancellationToken token)
 	{
-		MultipartReader enumerator = ParserFactory.Create<MultipartReader>(InputStream);
+		_frameProcessor = new FrameAssembler3(memoryManager);
+		_frameProcessor.FrameReceived += PushFrame;
+		HttpMultipartParser enumerator = new HttpMultipartParser();
+		((IParser)enumerator).InitializeParameters(frameSource);
 		// Runs until the stream is asked to stop; ReadChunk blocks between parts.
-		while (!IsStopping)
+		while (!token.IsCancellationRequested)
 		{
-			ByteDataChunk chunk = ((ByteChunkReader)enumerator).ReadChunk();
-			ProcessChunk(chunk, enumerator.GetContentType(), enumerator.GetHeaders());
+			ByteDataChunk chunk = enumerator.ReadChunk(token);
+			ProcessChunk(chunk, enumerator.ContentType, enumerator.Headers);
 		}
 	}
 
-	protected override FrameParserBase CreateDataProvider()
+	protected override ChunkParser CreateRtpParser()
 	{
-		return new MultipartFrameParser(Connection.GetStream(), Connection.GetStreamInfo(), new MultipartHeaderParser());
+		return new ParserConfigurationStore(Connection.ResponseStream, Connection.ResponseHeaders, null);
+	}
+
+	protected override void ClearSources()
+	{
+		Connection.Close();
 	}
 
 	protected void ProcessChunk(ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
@@ -88,10 +100,16 @@ public class ArecontJpegStream : HttpCameraStreamBase
 		// Parts whose content type holds neither "jpeg" nor "image" are dropped quietly.
 		if (contentType.IndexOf("jpeg", StringComparison.OrdinalIgnoreCase) != -1 || contentType.IndexOf("image", StringComparison.OrdinalIgnoreCase) != -1)
 		{
-			FrameProcessorBase obj = GetFrameProcessor(num);
+			FrameAssembler3 obj = GetFrameProcessor(num);
 			// The buffer is copied because the reader may reuse the chunk memory for the next
 			// part.
-			obj.ProcessFrame(chunk, isCopyBuffer: true, _ptzSupport);
+			obj.Submit(chunk, true, _ptzSupport);
 		}
+	}
+
+	// The built base hands on one picture stream: every sensor's part goes to it.
+	private FrameAssembler3 GetFrameProcessor(int channelIndex)
+	{
+		return _frameProcessor;
 	}
 }

@@ -8,7 +8,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 
 
 
-public class ArecontRtspStream : CameraStreamBase
+public class ArecontRtspStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
 	private readonly ArecontUrlBuilder _urlBuilder;
 
@@ -19,7 +19,7 @@ public class ArecontRtspStream : CameraStreamBase
 		// This forces RTSP over TCP only, which fits the RtspRtp_TcpServer connection type
 		// registered for H.264. It is a static setting on another class, so it may affect every
 		// stream that reads it.
-		DynacolorStreamConfig.SetConnectionOrder(RtspProtocolConnectionOrder.OnlyTcp);
+		client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
 	}
 
 	protected override string GetMediaPath()
@@ -27,7 +27,7 @@ public class ArecontRtspStream : CameraStreamBase
 		return _urlBuilder.CreateMediaPath(base.conParams, base.subParams);
 	}
 
-	protected override int GetPort()
+	protected override int GetTcpPort()
 	{
 		return _urlBuilder.GetPort();
 	}

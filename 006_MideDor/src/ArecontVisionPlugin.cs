@@ -14,6 +14,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using MideDor.DevCon.Arecont.Detection;
 using System;
 using System.Collections.Generic;
+using Arecont_DetectionSubStream = CameraStreaming.ArecontAlarmSubStream;
 
 
 
@@ -56,7 +57,7 @@ public class ArecontVisionPlugin : IPlugin
 		devType_RegInfo.Capabilities = (DevType_Capabilities)69773L;
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
-			PortDescriptors.HttpPort
+			NetworkPortCatalog.DefaultPortDescriptor
 		};
 		devType_RegInfo.PanoramicModes = new PanoramicMode[]
 		{
@@ -68,16 +69,16 @@ public class ArecontVisionPlugin : IPlugin
 		{
 			CameraService obj = new CameraService(conParam, subParams);
 			// The services channel always carries detection events, whatever the video format is.
-			obj.StreamClasses[ChannelStreamTypes.ServicesChannel] = typeof(Arecont_DetectionSubStream);
+			obj.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Arecont_DetectionSubStream);
 			if (subParams[0].StreamFormat == VideoStreamFormats.Mjpeg)
 			{
-				obj.StreamClasses[ChannelStreamTypes.PrimaryChannel] = typeof(ArecontJpegStream);
+				obj.StreamClasses[ChannelStreamTypes.Primary] = typeof(ArecontJpegStream);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				obj.StreamClasses[ChannelStreamTypes.PrimaryChannel] = typeof(ArecontRtspStream);
+				obj.StreamClasses[ChannelStreamTypes.Primary] = typeof(ArecontRtspStream);
 				// The H.264 path serves both video and audio from the same RTSP stream class.
-				obj.StreamClasses[ChannelStreamTypes.PrimaryAudioSupportingChannel] = typeof(ArecontRtspStream);
+				obj.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(ArecontRtspStream);
 			}
 			// The secondary channel is set only when exactly two sub-streams are given; with three
 			// or more it stays unset.
@@ -85,12 +86,12 @@ public class ArecontVisionPlugin : IPlugin
 			{
 				if (subParams[1].StreamFormat == VideoStreamFormats.Mjpeg)
 				{
-					obj.StreamClasses[ChannelStreamTypes.SecondardChannel] = typeof(ArecontJpegStream);
+					obj.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ArecontJpegStream);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					obj.StreamClasses[ChannelStreamTypes.SecondardChannel] = typeof(ArecontRtspStream);
-					obj.StreamClasses[ChannelStreamTypes.SecondardAudioSupportingChannel] = typeof(ArecontRtspStream);
+					obj.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ArecontRtspStream);
+					obj.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(ArecontRtspStream);
 				}
 			}
 			return obj;
@@ -100,10 +101,10 @@ public class ArecontVisionPlugin : IPlugin
 		{
 			DeviceTypeGuid = new Guid("F840AC4C-F23B-4fc6-8857-BF0C7332FB31"),
 			StreamFormat = VideoStreamFormats.Mjpeg,
-			ConnectionType = NetworkConnectionTypes.RtspRtp,
+			ConnectionType = NetworkConnectionTypes.Rtsp,
 			Capabilities = 
 			{
-				SupportedStreamTypes = ChannelStreamTypes.PrimaryChannel | ChannelStreamTypes.SecondardChannel | ChannelStreamTypes.ServicesChannel,
+				SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 				SupportedExtraParameters = new DeviceParameters[]
 				{
 					DeviceParameters.CodecParameters,
@@ -115,10 +116,10 @@ public class ArecontVisionPlugin : IPlugin
 		{
 			DeviceTypeGuid = new Guid("F840AC4C-F23B-4fc6-8857-BF0C7332FB31"),
 			StreamFormat = VideoStreamFormats.H264,
-			ConnectionType = NetworkConnectionTypes.RtspRtp_TcpServer,
+			ConnectionType = NetworkConnectionTypes.RTSP_over_TCP,
 			Capabilities = 
 			{
-				SupportedStreamTypes = ChannelStreamTypes.PrimaryChannel | ChannelStreamTypes.SecondardChannel | ChannelStreamTypes.PrimaryAudioSupportingChannel | ChannelStreamTypes.SecondardAudioSupportingChannel | ChannelStreamTypes.ServicesChannel,
+				SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream,
 				SupportedExtraParameters = new DeviceParameters[]
 				{
 					DeviceParameters.CodecParameters,

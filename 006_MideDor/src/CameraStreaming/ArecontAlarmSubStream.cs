@@ -17,7 +17,7 @@ namespace CameraStreaming
         public ArecontAlarmSubStream(ConnectionParameters Settings, SubStreamParameters StreamOptions)
             : base(Settings, StreamOptions)
         {
-            this.MdHelper = new ArecontMotionDetectionHelper(Settings, NotifyMotionRegions, NotifyStateChanged);
+            this.MdHelper = new ArecontMotionDetectionHelper(Settings, OnMotionDetected, OnNoMotionDetected);
 
             // With a panoramic mode the area number goes into the path, e.g. area 1 gives
             // "/get1?mdresult"; otherwise "/get?mdresult".
@@ -26,7 +26,7 @@ namespace CameraStreaming
 
         #region AlarmSubStreamBase<...> implementation
 
-        protected override AlarmType GetAlarmDataType(String AlarmDataItem) => AlarmType.Motion;
+        protected override AlarmType GetAlarmDataType(String AlarmDataItem) => AlarmType.MotionDetection;
 
         /// <summary>
         /// Each call is one HTTP request; the returned body is handed to the motion-detection
@@ -34,9 +34,9 @@ namespace CameraStreaming
         /// </summary>
         protected override String RecieveData(CancellationToken CloseConnectionSignal)
         {
-            var Req = WebRequestFactory.CreateGetRequest(new RequestSettings(GetDeviceSettings(), requestPath));
+            var Req = WebRequestFactory.CreateGetRequest(new RequestSettings(conParams, requestPath));
 
-            return CgiCommandExecutor.ExecuteRequest(Req, null, null, null);
+            return CgiCommandExecutorFactory.Create().ExecuteText(Req, null, null, null);
         }
 
         #endregion AlarmSubStreamBase<...> implementation

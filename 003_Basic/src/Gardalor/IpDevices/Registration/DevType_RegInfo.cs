@@ -401,6 +401,9 @@ namespace Gardalor.IpDevices.Registration
         // The ABUS TVIP type's (006 AbusTvipPlugin.cs) extra parameter, twice a stream (the camera's text overlay);
         // nothing reads it: the next free value.
         OverlaySupported = 10,
+        // The Arecont Vision type's (006 ArecontVisionPlugin.cs) extra parameter, twice a format (the stream's codec
+        // settings); nothing reads it: the next free value.
+        CodecParameters = 11,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
