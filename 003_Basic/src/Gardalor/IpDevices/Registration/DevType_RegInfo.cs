@@ -405,6 +405,9 @@ namespace Gardalor.IpDevices.Registration
         // together (each its own bit, the next free ones); nothing reads them.
         Iris = 1L << 19,
         Exposure = 1L << 20,
+        // The Arecont Vision type's (006 ArecontVisionPlugin.cs) extra parameter, twice a format (the stream's codec
+        // settings); nothing reads it: the next free value.
+        CodecParameters = 11,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
