@@ -157,7 +157,7 @@ public class DeviceRegistrationPlugin : IPlugin
             // Only S530 sets an AlarmSource; D110 leaves it at the CameraService default.
             var service = new CameraService(conParam, subParams)
             {
-                AlarmSource = new CameraOutputSender(conParam)
+                AlarmSource = new DynacolorDigitalOutputs(conParam)
             };
             service.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(MetadataSubStream);
             service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(BersanRtspStreamProvider);

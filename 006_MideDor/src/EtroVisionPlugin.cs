@@ -20,6 +20,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.Config;
 using DefaultDeviceVerificator = MatchingVerificator;
+using MotionEventSource = DLinkOutputDevice;
 
 public class EtroVisionPlugin : IPlugin
 {

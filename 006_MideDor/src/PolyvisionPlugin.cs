@@ -7,6 +7,7 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using PvcProtocolProcessor = OnvifPtzController;
 
 /// <summary>
 /// Плагин добавления оборудования Polyvision.

@@ -18,7 +18,7 @@ namespace Backend.Tests
     {
         // A stand-in ONVIF camera: notes "path operation body" of each SOAP request (one a connection) and answers the
         // operation from a table ({0} = its own address), an empty response otherwise.
-        private static TcpListener Camera(List<string> requests, Dictionary<string, string> answers)
+        internal static TcpListener Camera(List<string> requests, Dictionary<string, string> answers)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -63,7 +63,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        private static readonly Dictionary<string, string> Answers = new Dictionary<string, string>
+        internal static readonly Dictionary<string, string> Answers = new Dictionary<string, string>
         {
             { "GetCapabilities", "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities>"
                 + "<tt:Imaging><tt:XAddr>{0}/onvif/imaging</tt:XAddr></tt:Imaging><tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr></tt:Media>"

@@ -1,8 +1,15 @@
+using Gardalor.IpDevices.PTZ;
+
 namespace Gardalor.IpDevices.Registration
 {
     public partial class CameraService
     {
-        /// <summary>The Polyvision PVC plug-in's protocol processor for the camera (set, read by nothing).</summary>
-        public PvcProtocolProcessor ProtocolProcessor { get; set; }
+        /// <summary>The Polyvision PVC plug-in's name of the service's PTZ controller (the type registers Ptz and hands over
+        /// nothing else; part shells24).</summary>
+        public IPtzController ProtocolProcessor
+        {
+            get { return PtzController; }
+            set { PtzController = value; }
+        }
     }
 }

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.IpDevices.Events;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part shells24, session 24): the written classes that did no work, mended, each through the channel
+    // its plug-in makes from the server's registry, against stand-ins on 127.0.0.1: the Bersan S530's and the EtroVision
+    // EVxxxx's outputs, the EVxxxx's PTZ, the Polyvision PVC's PTZ and the SyleBex CO-PRO's inputs.
+    [Collection("LogFacade.LogManager")]
+    public class Shells24Tests
+    {
+        private static SecChannel ChDef(string devType, TcpListener camera)
+        {
+            return new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(devType), Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret", IsPTZ = true, IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+        }
+
+        private static CameraStreamProvider Channel(SecChannel chDef)
+        {
+            IpDevicesCommon.SystemStarted = true;
+            return (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+        }
+
+        private static CameraStreamProvider Channel(string devType, TcpListener camera)
+        {
+            return Channel(ChDef(devType, camera));
+        }
+
+        private static string Line(List<string> requests, int index)
+        {
+            lock (requests) return requests[index].Substring(0, requests[index].IndexOf(" HTTP/", StringComparison.Ordinal));
+        }
+
+        // The S530's outputs (the Melnonex alarm CGI of the built DynacolorDigitalOutputs): output 1 on is AlarmOut[1]'s mode 1.
+        [Fact]
+        public void BersanS530OutputIsSetThroughTheAlarmOutConfig()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "OK", requests);
+            try
+            {
+                var outputs = Channel(DeviceRegistrationPlugin.S530DeviceTypeGuid, camera).GetDigitalOutputsController();
+                Assert.Equal("DynacolorDigitalOutputs", outputs.GetType().Name);
+                outputs.SetOutput(1, 1);
+                Assert.Matches(@"^GET /cgi-bin/configManager\.cgi\?action=setConfig&AlarmOut(\[|%5B)1(\]|%5D)\.Mode=1$", Line(requests, 0));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The EVxxxx's outputs (the /config/io.cgi of the built DLinkOutputDevice): output 0 on is out1=on; the states read
+        // back from the page's outN lines.
+        [Fact]
+        public void EtroVisionOutputsSetAndReadIoCgi()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "out1=on\r\nout2=off\r\n", requests);
+            try
+            {
+                var outputs = Channel(EtroVisionPlugin.EvxxxxSeriesGuid, camera).GetDigitalOutputsController();
+                outputs.SetOutput(0, 1);
+                Assert.Equal("GET /config/io.cgi?out1=on", Line(requests, 0));
+                Assert.Equal(new[] { "1=1", "2=0" }, outputs.GetOutputsStates().Select(p => p.Index + "=" + p.Value).OrderBy(x => x));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The EVxxxx's PTZ (AlarmEventSource): its start reads the preset list; a preset goes by name, a continuous move is a
+        // direction at speed 5, the stop direction=stop, home ptz_home.cgi.
+        [Fact]
+        public void EtroVisionPtzSendsTheConfigPtzCommands()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => path.Contains("preset_list") ? "presets=Gate,Yard\r\n" : "OK", requests);
+            try
+            {
+                var ptz = Channel(EtroVisionPlugin.EvxxxxSeriesGuid, camera).GetPtzController();
+                Assert.Equal("AlarmEventSource", ptz.GetType().Name);
+                ptz.Reinitialization();
+                Assert.Equal(new[] { "Gate", "Yard" }, ptz.GetPresetsNames());
+                ptz.SetPresetPosition(1);
+                ptz.ContiniousMove(30, -20);
+                ptz.Stop();
+                ptz.MoveToHome();
+                Assert.Equal(new[] { "GET /config/ptz_preset_list.cgi", "GET /config/ptz_preset_list.cgi", "GET /config/ptz_preset.cgi?act=go&name=Yard",
+                    "GET /config/ptz_direction.cgi?direction=downright&speed=5", "GET /config/ptz_direction.cgi?direction=stop",
+                    "GET /config/ptz_home.cgi?act=go" }, Enumerable.Range(0, 6).Select(i => Line(requests, i)));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The PVC's PTZ (its ProtocolProcessor, the built ONVIF OnvifPtzController): home goes to the camera's first profile.
+        [Fact]
+        public void PolyvisionPvcPtzGoesHomeOverOnvif()
+        {
+            var requests = new List<string>();
+            var camera = DevPlug3Tests.Camera(requests, DevPlug3Tests.Answers);
+            try
+            {
+                var ptz = Channel("5644A011-FB4B-4052-B4AD-B1B8C810878F", camera).GetPtzController();
+                Assert.Equal("OnvifPtzController", ptz.GetType().Name);
+                ptz.Reinitialization();
+                ptz.MoveToHome();
+                lock (requests)
+                {
+                    Assert.StartsWith("/onvif/ptz GotoHomePosition ", requests.Last());
+                    Assert.Contains("<ProfileToken>prof1</ProfileToken>", requests.Last());
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The CO-PRO's inputs stream (SyleBexStreamProvider) and its SyleBex_IOHelper: bit 0 of the input data is input 1's
+        // level, raised as the channel's input event on a change only.
+        [Fact]
+        public void SyleBexInputDataRaisesTheInputsLevel()
+        {
+            var camera = Dev5moTests.HttpCamera(path => "", new List<string>());
+            try
+            {
+                var chDef = ChDef("82EC9949-1820-4574-BF20-80595DDF3052", camera);
+                var service = (Gardalor.IpDevices.Registration.CameraService)Channel(chDef);
+                var stream = (CameraStreamBase)Activator.CreateInstance(service.StreamProviderTypes[ChannelStreamTypes.IO],
+                    chDef.ExtractConnectionParameters(), chDef.ExtractSubStreamParameters()[0]);
+                var events = new List<string>();
+                stream.EventReceived += (sender, e) => { var input = e.Event as InputSignalLevelChangedDeviceEvent; if (input != null) events.Add(input.InputNumber + "=" + input.Level); };
+                var helper = (Basic.Deprecated.DigitalInputsHelperBaseOld<Basic.Data.ByteDataChunk>)typeof(SyleBexStreamProvider)
+                    .GetField("IoHelper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(stream);
+                foreach (byte data in new byte[] { 0xFD, 0x03, 0x01, 0x02 })
+                    helper.ProcessAlarmInData(new Basic.Data.ByteDataChunk(new[] { data }));
+                Assert.Equal(new[] { "1=1", "1=0" }, events);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}
