@@ -72,32 +72,3 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
     return new Gardalor.IpDevices.DeviceCapabilities(_profiles);
   }
 }
-
-class LiveMediaStream : RtspFrameProvider
-{
-  public LiveMediaStream(ConnectionParameters conParams, SubStreamParameters subParams) :
-    base(conParams, subParams) { }
-
-  /// <summary>
-  /// Only the main and sub stream types have a path; any other type returns null.
-  /// </summary>
-  protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
-  {
-    string path = null;
-    if (subParams.StreamType == Gardalor.StreamTypes.Main)
-    {
-      path = "/live_st1";
-    }
-    else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
-    {
-      path = "/live_st2";
-    }
-
-    return path;
-  }
-
-  /// <summary>
-  /// The RTSP port is fixed here and is not read from the camera.
-  /// </summary>
-  protected override int GetTcpPort() { return 554; }
-}

@@ -7,6 +7,10 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+// The discoverable type's MJPEG video and sound, the names the built AxisDevicePlugin gives the same drivers (its HTTP
+// MJPEG page and sound receiver); its H.264 over RTSP is the vendor's RTSP stream LiveMediaStream (the FB type's).
+using AxisSoundStream = AxisMotionStream;
+using AxisAudioReceiveStream = AxisAudioReceiver;
 
 public class MacroscopPlugin9 : IPlugin
 {
@@ -33,9 +37,9 @@ public class MacroscopPlugin9 : IPlugin
     };
     regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
     regInfo.Capabilities =
-      DevType_Capabilities.MediaStreamSetup |
-      DevType_Capabilities.ReceivesFrames |
-      DevType_Capabilities.SoundReceive;
+      DevType_Capabilities.HasMediaStreams |
+      DevType_Capabilities.Video |
+      DevType_Capabilities.Audio;
     regInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
     {
       NetworkPortCatalog.DefaultPortDescriptor
@@ -45,12 +49,12 @@ public class MacroscopPlugin9 : IPlugin
     regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
     {
       var service = new CameraService(conParam, subParams);
-      service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.VideoStream1] = typeof(LiveMediaStream);
-      service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.AudioStream] = typeof(LiveMediaStream);
+      service.StreamClasses[ChannelStreamTypes.Primary] = typeof(LiveMediaStream);
+      service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(LiveMediaStream);
       if (subParams.Length == 2)
       {
-        service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.VideoStream2] = typeof(LiveMediaStream);
-        service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MetaData] = typeof(LiveMediaStream);
+        service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(LiveMediaStream);
+        service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(LiveMediaStream);
       }
 
       return service;
@@ -63,8 +67,8 @@ public class MacroscopPlugin9 : IPlugin
     MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
     mjpegInfo.DeviceTypeGuid = new Guid(FbDeviceTypeId);
     mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
-    mjpegInfo.ConnectionType = NetworkConnectionTypes.RTSP_RTP;
-    mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.AudioStream | ChannelStreamTypes.MetaData;
+    mjpegInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
+    mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
     mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[1];
     host.RegisterMediaStreamInfo(mjpegInfo);
@@ -72,11 +76,11 @@ public class MacroscopPlugin9 : IPlugin
     MediaStream_RegInfo h264InterleavedInfo = new MediaStream_RegInfo
     {
       DeviceTypeGuid = new Guid(FbDeviceTypeId),
-      StreamFormat = VideoStreamFormats.H264_RTPInterleaved,
-      ConnectionType = NetworkConnectionTypes.RTSP_RTP,
+      StreamFormat = VideoStreamFormats.H264,
+      ConnectionType = NetworkConnectionTypes.Rtsp,
       Capabilities =
       {
-        SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.AudioStream | ChannelStreamTypes.MetaData,
+        SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
         SupportedExtraParameters = new DeviceParameters[2],
         SupportedDeviceParameters = new DeviceParameters[1],
       }
@@ -86,11 +90,11 @@ public class MacroscopPlugin9 : IPlugin
     MediaStream_RegInfo h264UdpInfo = new MediaStream_RegInfo
     {
       DeviceTypeGuid = new Guid(FbDeviceTypeId),
-      StreamFormat = VideoStreamFormats.H264_UDP,
-      ConnectionType = NetworkConnectionTypes.RTSP_RTP,
+      StreamFormat = VideoStreamFormats.H264,
+      ConnectionType = NetworkConnectionTypes.Rtsp,
       Capabilities =
       {
-        SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.AudioStream | ChannelStreamTypes.MetaData,
+        SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
         SupportedExtraParameters = new DeviceParameters[2],
         SupportedDeviceParameters = new DeviceParameters[1],
       }
@@ -111,8 +115,8 @@ public class MacroscopPlugin9 : IPlugin
       DeviceTypeGuid = new Guid(DiscoveryDeviceTypeId),
       DevTypeBrandName = BrandName,
       DevTypeModelName = ModelNames[new Guid(DiscoveryDeviceTypeId)],
-      Capabilities = DevType_Capabilities.MediaStreamSetup | DevType_Capabilities.ReceivesFrames | DevType_Capabilities.Discoverable
-                     | DevType_Capabilities.SoundReceive,
+      Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.Video | DevType_Capabilities.Discovery
+                     | DevType_Capabilities.Audio,
       ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>
       {
         NetworkPortCatalog.DefaultPortDescriptor
@@ -127,14 +131,14 @@ public class MacroscopPlugin9 : IPlugin
         {
           // With MJPEG, video and audio use different stream classes. With H.264, one class serves
           // both.
-          service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.VideoStream1] = typeof(AxisSoundStream);
-          service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.AudioStream] = typeof(AxisAudioReceiveStream);
+          service.StreamClasses[ChannelStreamTypes.Primary] = typeof(AxisSoundStream);
+          service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AxisAudioReceiveStream);
         }
-        else if (subParams[0].StreamFormat == VideoStreamFormats.H264_RTPInterleaved ||
-                 subParams[0].StreamFormat == VideoStreamFormats.H264_UDP)
+        else if (subParams[0].StreamFormat == VideoStreamFormats.H264 ||
+                 subParams[0].StreamFormat == VideoStreamFormats.H264)
         {
-          service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.VideoStream1] = typeof(AxisMotionStream);
-          service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.AudioStream] = typeof(AxisMotionStream);
+          service.StreamClasses[ChannelStreamTypes.Primary] = typeof(LiveMediaStream);
+          service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(LiveMediaStream);
         }
 
         // The second substream's channels are filled only when two substreams are given. A
@@ -143,14 +147,14 @@ public class MacroscopPlugin9 : IPlugin
         {
           if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
           {
-            service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.VideoStream2] = typeof(AxisSoundStream);
-            service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MetaData] = typeof(AxisAudioReceiveStream);
+            service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AxisSoundStream);
+            service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AxisAudioReceiveStream);
           }
-          else if (subParams[1].StreamFormat == VideoStreamFormats.H264_RTPInterleaved ||
-                   subParams[1].StreamFormat == VideoStreamFormats.H264_UDP)
+          else if (subParams[1].StreamFormat == VideoStreamFormats.H264 ||
+                   subParams[1].StreamFormat == VideoStreamFormats.H264)
           {
-            service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.VideoStream2] = typeof(AxisMotionStream);
-            service._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MetaData] = typeof(AxisMotionStream);
+            service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(LiveMediaStream);
+            service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(LiveMediaStream);
           }
         }
 
@@ -169,9 +173,9 @@ public class MacroscopPlugin9 : IPlugin
       ConnectionType = NetworkConnectionTypes.HTTP,
       Capabilities =
       {
-        SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.AudioStream | ChannelStreamTypes.MetaData,
+        SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
         SupportedExtraParameters = new DeviceParameters[2]
-        {DeviceParameters.SoundControl, DeviceParameters.SoundControl},
+        {DeviceParameters.Sound, DeviceParameters.Sound},
         SupportedDeviceParameters = new DeviceParameters[1],
       }
     };
@@ -180,13 +184,13 @@ public class MacroscopPlugin9 : IPlugin
     MediaStream_RegInfo h264InterleavedInfo = new MediaStream_RegInfo
     {
       DeviceTypeGuid = new Guid(DiscoveryDeviceTypeId),
-      StreamFormat = VideoStreamFormats.H264_RTPInterleaved,
-      ConnectionType = NetworkConnectionTypes.RTSP_HTTP,
+      StreamFormat = VideoStreamFormats.H264,
+      ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp,
       Capabilities =
       {
-        SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.AudioStream | ChannelStreamTypes.MetaData,
+        SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
         SupportedExtraParameters =
-        new DeviceParameters[2] {DeviceParameters.SoundControl, DeviceParameters.SoundControl},
+        new DeviceParameters[2] {DeviceParameters.Sound, DeviceParameters.Sound},
         SupportedDeviceParameters =
         new DeviceParameters[1]
       }
@@ -196,13 +200,13 @@ public class MacroscopPlugin9 : IPlugin
     MediaStream_RegInfo h264UdpInfo = new MediaStream_RegInfo
     {
       DeviceTypeGuid = new Guid(DiscoveryDeviceTypeId),
-      StreamFormat = VideoStreamFormats.H264_UDP,
-      ConnectionType = NetworkConnectionTypes.RTSP_HTTP,
+      StreamFormat = VideoStreamFormats.H264,
+      ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp,
       Capabilities =
       {
-        SupportedStreamTypes = ChannelStreamTypes.VideoStream1 | ChannelStreamTypes.VideoStream2 | ChannelStreamTypes.AudioStream | ChannelStreamTypes.MetaData,
+        SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream,
         SupportedExtraParameters =
-        new DeviceParameters[2] {DeviceParameters.SoundControl, DeviceParameters.SoundControl},
+        new DeviceParameters[2] {DeviceParameters.Sound, DeviceParameters.Sound},
         SupportedDeviceParameters =
         new DeviceParameters[1]
       }
