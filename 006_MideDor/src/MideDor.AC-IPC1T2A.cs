@@ -5,21 +5,21 @@ using Gardalor;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.NetworkPorts;
-using Gardalor.IpDevices.NetworkPorts.ReadingPorts;
-using Gardalor.IpDevices.ChannelStreamDataInterpretation;
+using Gardalor.IpDevices;
 using Gardalor.Diagnostics;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Threading;
 using Gardalor.Config;
 
-public class TimeoutFrameProvider : FrameProviderBase2 {
+public class TimeoutFrameProvider : JpegStreamProviderBase {
 	public TimeoutFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
-	protected override bool TryConnect(CancellationToken ctkn) {
+	protected override bool OpenStream(CancellationToken ctkn) {
 		// The JPEG script port is fixed to 80 before the base connects, so any other port in the
 		// connection parameters is not used for this request.
-		base.SetRawJpgScriptPort(80);
-		return base.TryConnect(ctkn);
+		base.SetServerAndPort(80);
+		ContentBase = string.Format("http://{0}:{1}{2}", host, port, "/mjpeg");
+		return base.OpenStream(ctkn);
 	}
 }
 
@@ -73,18 +73,18 @@ public class ItCamPlugin : IPlugin {
 				DeviceTypeGuid = new Guid(ModelGuid),
 				DevTypeModelName = ModelNames[new Guid(ModelGuid)],
 				DevTypeBrandName = BrandName,
-				Capabilities = DevType_Capabilities.HasNormalJpgStream | DevType_Capabilities.HasCGIScriptSupport,
+				Capabilities = DevType_Capabilities.HasNormalJpgStream | DevType_Capabilities.HttpAddressable,
 				GetCameraService = new GetCameraServiceDelegate((conParam, subParams) => {
 					var service = new CameraService(conParam, subParams);
 
 					// Only channels whose stream format is JpgRaw get this provider; other formats
 					// keep whatever driver CameraService chose.
-					if (subParams[0].StreamFormat == VideoStreamFormats.JpgRaw)
+					if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
 						service.StreamClasses[ChannelStreamTypes.Primary] = typeof(TimeoutFrameProvider);
 
 					// The length check guards the index: with a single sub-stream there is no
 					// secondary channel to configure.
-					if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JpgRaw)
+					if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.JPEG)
 						service.StreamClasses[ChannelStreamTypes.Secondary] = typeof(TimeoutFrameProvider);
 
 					return service;
@@ -98,7 +98,7 @@ public class ItCamPlugin : IPlugin {
 
 			var streamInfo1 = new MediaStream_RegInfo() {
 				DeviceTypeGuid = new Guid(ModelGuid),
-				StreamFormat = VideoStreamFormats.JpgRaw,
+				StreamFormat = VideoStreamFormats.JPEG,
 				ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp
 			};
 
