@@ -16,11 +16,20 @@ using Gardalor;
 using MideDor.DevCon.GNS.Discovery;
 using MideDor.DevCon.GNS.Models.GNS_A_Series.Detection;
 
-using MideDor.DevCon.GNS.Models.GNS_C1201L.IO.DigitalInputs;
-using MideDor.DevCon.GNS.Models.GNS_B_Series.Alarm;
-using MideDor.DevCon.GNS.Models.GNS_C3203LE.Detection;
-using MideDor.DevCon.GNS.Models.GNS_C_Series.GNS_C3203LE.IO.DigitalInputs;
+using GNS_C1201L_AlarmSubStream = MideDor.DevCon.Brinevan.IO.Brinevan_AlarmSubStream;
+using GNS_B_Series_AlarmSubStream = MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO.J2000_Dwv120_AlarmSubStream;
+using GNS_C3203LE_DetectionSubStream = VideoFormatStreamProvider;
+using GNS_C3203LE_AlarmSubStream = MideDor.DevCon.Brinevan.IO.Brinevan_AlarmSubStream;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using KeyedRegexVerificator = AdditionalParameterVerificator;
+using ASeriesVideoSubStream = VideoFormatStreamProvider;
+using C3203LeVideoSubStream = VideoFormatStreamProvider;
+using BSeriesVideoSubStream = GarvolixLiveSubStream;
+using ASeriesAuxStream = VdgFrameProvider;
+using C1201LPtzSubStream = VdgFrameProvider;
+using C1201LEventSource = DigitalOutputController5;
+using C3203LeEventSource = DigitalOutputController5;
+using BSeriesEventSource = AlarmOutputController;
 
 
 public class GnsPlugin : IPlugin
@@ -45,9 +54,9 @@ public class GnsPlugin : IPlugin
 		devRegInfo.DevTypeBrandName = BrandName;
 		// The A series kit carries only credentials. No finder or verificator is added here.
 		devRegInfo.GetDiscoveryKit = () => new DiscoveryKit { AuthInformation = new NetworkCredential("admin", "admin") };
-		devRegInfo.Capabilities = DevType_Capabilities.VideoArchive
-									| DevType_Capabilities.DeviceInfoScanSupport
-									| DevType_Capabilities.HardDiskUsageScanSupport;
+		devRegInfo.Capabilities = DevType_Capabilities.Archive
+									| DevType_Capabilities.GetCameraParamsMethodImplemented
+									| DevType_Capabilities.Archive;
 
 		devRegInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(834);
 
@@ -58,18 +67,18 @@ public class GnsPlugin : IPlugin
 		{
 			var cameraService = new CameraService(con, subs);
 
-			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(GNS_A_Series_DetectionSubStream);
-			cameraService.StreamClasses[ChannelStreamTypes.PTZ] = typeof(ASeriesAuxStream);
-			cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(ASeriesVideoSubStream);
-			cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(ASeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(GNS_A_Series_DetectionSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(ASeriesAuxStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(ASeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(ASeriesVideoSubStream);
 
 			// A second sub-stream entry enables the additional-stream handlers. With one entry
 			// only the main stream is mapped. With more than two, no additional-stream handler is
 			// mapped at all.
 			if (subs.Length == 2)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(ASeriesVideoSubStream);
-				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(ASeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(ASeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(ASeriesVideoSubStream);
 			}
 
 			return cameraService;
@@ -77,13 +86,13 @@ public class GnsPlugin : IPlugin
 
 		host.RegisterDevType(devRegInfo);
 
-		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(ASeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Unknown };
+		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(ASeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.None };
 		// The A series advertises every stream type for both formats, PTZ included, while the
 		// other series narrow the set.
 		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN1);
 
-		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(ASeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Unknown };
+		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(ASeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.None };
 		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.All;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN2);
 
@@ -98,10 +107,10 @@ public class GnsPlugin : IPlugin
 		// B-series discovery uses its own finder with the default credentials and no model-text
 		// verification.
 		devRegInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new GnsBSeriesDeviceFinder(), new NetworkCredential("admin", "admin"));
-		devRegInfo.Capabilities = DevType_Capabilities.VideoArchive
-								| DevType_Capabilities.VideoDetectors
-								| DevType_Capabilities.DeviceInfoScanSupport
-								| DevType_Capabilities.HardDiskUsageScanSupport;
+		devRegInfo.Capabilities = DevType_Capabilities.Archive
+								| DevType_Capabilities.MotionDetection
+								| DevType_Capabilities.GetCameraParamsMethodImplemented
+								| DevType_Capabilities.Archive;
 
 		// The B series exposes the default port plus the J2000 control port instead of a detection
 		// port.
@@ -110,19 +119,19 @@ public class GnsPlugin : IPlugin
 		{
 			var cameraService = new CameraService(con, subs);
 
-			cameraService.eventSource = new BSeriesEventSource(con);
+			cameraService.DigitalOutputs = new BSeriesEventSource(con);
 
-			cameraService.StreamClasses[ChannelStreamTypes.Alarm] = typeof(GNS_B_Series_AlarmSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(GNS_B_Series_AlarmSubStream);
 			// Alarm and detection data are both served by the same handler type on this series.
-			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(GNS_B_Series_AlarmSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(GNS_B_Series_AlarmSubStream);
 
-			cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(BSeriesVideoSubStream);
-			cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(BSeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(BSeriesVideoSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(BSeriesVideoSubStream);
 
 			if (subs.Length == 2)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(BSeriesVideoSubStream);
-				cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(BSeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(BSeriesVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(BSeriesVideoSubStream);
 			}
 
 			return cameraService;
@@ -130,14 +139,14 @@ public class GnsPlugin : IPlugin
 
 		host.RegisterDevType(devRegInfo);
 
-		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BSeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Unknown };
+		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BSeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.None };
 		// No PTZ stream type here, which matches the B series having no PTZ capability flag and no
 		// PTZ handler.
-		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info;
+		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN1);
 
-		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BSeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Unknown };
-		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info;
+		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(BSeriesModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.None };
+		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN2);
 
 	}
@@ -152,9 +161,9 @@ public class GnsPlugin : IPlugin
 
 		devRegInfo.DevTypeModelName = ModelNames[devRegInfo.DeviceTypeGuid];
 		devRegInfo.DevTypeBrandName = BrandName;
-		devRegInfo.Capabilities = DevType_Capabilities.DeviceInfoScanSupport
-								| DevType_Capabilities.StandardPTZ_Support
-								| DevType_Capabilities.HardDiskUsageScanSupport;
+		devRegInfo.Capabilities = DevType_Capabilities.GetCameraParamsMethodImplemented
+								| DevType_Capabilities.Ptz
+								| DevType_Capabilities.Archive;
 
 		devRegInfo.SupportedOutputSoundCodec = new G711UOutputSoundCodec(1280);
 
@@ -162,27 +171,27 @@ public class GnsPlugin : IPlugin
 		{
 			var cameraService = new CameraService(cp, subs);
 
-			cameraService.monitor = new C1201LEventSource(cp);
-			cameraService.StreamClasses[ChannelStreamTypes.Alarm] = typeof(GNS_C1201L_AlarmSubStream); //General alarm stream
-			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(VideoFormatStreamProvider);
-			cameraService.StreamClasses[ChannelStreamTypes.PTZ] = typeof(C1201LPtzSubStream);
+			cameraService.DigitalOutputs = new C1201LEventSource(cp);
+			cameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(GNS_C1201L_AlarmSubStream); //General alarm stream
+			cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
+			cameraService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(C1201LPtzSubStream);
 
 			// subs[0] must exist, so an empty array throws here. If the format is none of the
 			// three checked, no main-stream handler is mapped.
 			if (subs[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(VideoFormatStreamProvider);
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(AudioStreamProvider5);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
+				cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
 			}
 
 			// The additional stream is read from subs[1] only when exactly two entries are given.
@@ -191,18 +200,18 @@ public class GnsPlugin : IPlugin
 			{
 				if (subs[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(VideoFormatStreamProvider);
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(AudioStreamProvider5);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
 				}
 			}
 			return cameraService;
@@ -210,18 +219,18 @@ public class GnsPlugin : IPlugin
 
 		host.RegisterDevType(devRegInfo);
 
-		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Unknown };
+		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.None };
 		// PTZ is listed for all three formats to match StandardPTZ_Support and the PTZ handler
 		// mapped in the camera service.
-		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info | ChannelStreamTypes.PTZ;
+		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event | ChannelStreamTypes.AudioDirect;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN1);
 
-		var mediaStreamInfoN3 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Unknown };
-		mediaStreamInfoN3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info | ChannelStreamTypes.PTZ;
+		var mediaStreamInfoN3 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.None };
+		mediaStreamInfoN3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event | ChannelStreamTypes.AudioDirect;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN3);
 
-		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264_AnyResolution, ConnectionType = NetworkConnectionTypes.Unknown };
-		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info | ChannelStreamTypes.PTZ;
+		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C1201LModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264_AnyResolution, ConnectionType = NetworkConnectionTypes.None };
+		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event | ChannelStreamTypes.AudioDirect;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN2);
 	}
 
@@ -268,53 +277,53 @@ public class GnsPlugin : IPlugin
 
 		devRegInfo.DevTypeModelName = ModelNames[devRegInfo.DeviceTypeGuid];
 		devRegInfo.DevTypeBrandName = BrandName;
-		devRegInfo.Capabilities = DevType_Capabilities.DeviceInfoScanSupport
-								| DevType_Capabilities.StandardPTZ_Support
-								| DevType_Capabilities.HardDiskUsageScanSupport;
+		devRegInfo.Capabilities = DevType_Capabilities.GetCameraParamsMethodImplemented
+								| DevType_Capabilities.Ptz
+								| DevType_Capabilities.Archive;
 
 		devRegInfo.GetCameraService = (cp, subs) =>
 		{
 			var cameraService = new CameraService(cp, subs);
 
-			cameraService.monitor = new C3203LeEventSource(cp);
+			cameraService.DigitalOutputs = new C3203LeEventSource(cp);
 
-			cameraService.StreamClasses[ChannelStreamTypes.Alarm] = typeof(GNS_C3203LE_AlarmSubStream);
-			cameraService.StreamClasses[ChannelStreamTypes.Detection_Data] = typeof(GNS_C3203LE_DetectionSubStream); 
+			cameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(GNS_C3203LE_AlarmSubStream);
+			cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(GNS_C3203LE_DetectionSubStream); 
 
 			// The same mapping follows for each of the three formats. A format outside them leaves
 			// the main stream without a handler.
 			if (subs[0].StreamFormat == VideoStreamFormats.H264)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(C3203LeVideoSubStream);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(C3203LeVideoSubStream);
 			}
 			else if (subs[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream] = typeof(C3203LeVideoSubStream);
-				cameraService.StreamClasses[ChannelStreamTypes.MainStream_WithPTS] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(C3203LeVideoSubStream);
+				cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(C3203LeVideoSubStream);
 			}
 
 			if (subs.Length == 2)
 			{
 				if (subs[1].StreamFormat == VideoStreamFormats.H264)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(C3203LeVideoSubStream);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.H264_AnyResolution)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(C3203LeVideoSubStream);
 				}
 				else if (subs[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream] = typeof(C3203LeVideoSubStream);
-					cameraService.StreamClasses[ChannelStreamTypes.AdditionalStream_WithPTS] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(C3203LeVideoSubStream);
+					cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(C3203LeVideoSubStream);
 				}
 			}
 				
@@ -323,16 +332,16 @@ public class GnsPlugin : IPlugin
 
 		host.RegisterDevType(devRegInfo);
 
-		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C3203LEModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.Unknown };
-		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info;
+		var mediaStreamInfoN1 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C3203LEModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.None };
+		mediaStreamInfoN1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN1);
 
-		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C3203LEModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.Unknown };
-		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info;
+		var mediaStreamInfoN2 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C3203LEModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.None };
+		mediaStreamInfoN2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN2);
 
-		var mediaStreamInfoN3 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C3203LEModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264_AnyResolution, ConnectionType = NetworkConnectionTypes.Unknown };
-		mediaStreamInfoN3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ImageStreams | ChannelStreamTypes.Info;
+		var mediaStreamInfoN3 = new MediaStream_RegInfo { DeviceTypeGuid = new Guid(C3203LEModelGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264_AnyResolution, ConnectionType = NetworkConnectionTypes.None };
+		mediaStreamInfoN3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Event;
 		host.RegisterMediaStreamInfo(mediaStreamInfoN3);
 	}
 

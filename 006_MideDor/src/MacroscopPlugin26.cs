@@ -5,9 +5,11 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 using MideDor.DevCon.AK.Detection;
-using MideDor.DevCon.J2000.Models.J2000_HDIP24Dvi20.Detection;
-using MideDor.DevCon.J2000.Models.J2000_HDIP24Pvi40PA.Detection;
+using J2000DviDetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using J2000PviDetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 using MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO;
+using BcPwAlarmSubStream = MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO.J2000_Dwv120_AlarmSubStream;
+using SecondarySubStream2 = GarvolixLiveSubStream;
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -29,8 +31,8 @@ public class MacroscopPlugin26 : IPlugin
     // External network ports for master connections, typically, detection and control
     public static readonly ExternalNetworkPortDescriptor CaldabexNetworkPortDetection =
         new ExternalNetworkPortDescriptor(
-            NetworkPortConstants.DetectionPortNumber,
-            NetworkPortConstants.DetectionPortNumber,
+            ExternalPortProvider.DetectionPort,
+            ExternalPortProvider.DetectionPort,
             "Caldabex6xxxDetectionPortName",
             "Caldabex6xxxDetection",
             NetworkPortType.Output,
@@ -117,9 +119,9 @@ public class MacroscopPlugin26 : IPlugin
             DeviceTypeGuid = new Guid(Hdip24Dvi20ModelGuid),
             DevTypeModelName = ModelNames[new Guid(Hdip24Dvi20ModelGuid)],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.MonitorSupported |
-            DevType_Capabilities.SupportX64Cameras |
-            DevType_Capabilities.SupportsExtraParameters,
+            Capabilities = DevType_Capabilities.EventStreamSupported |
+            DevType_Capabilities.IsCamera |
+            DevType_Capabilities.ExtendedParameters,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
@@ -131,18 +133,18 @@ public class MacroscopPlugin26 : IPlugin
             {
                 CameraService deviceEntry = new CameraService(conParam, subParams);
 
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000DviDetectionSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000DviDetectionSubStream);
 
-                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(AkSubStream);
-                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.Primary] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AkSubStream);
 
                 // With exactly two stream parameter sets, the second set also gets the Medium and
                 // MediumDynamic ONVIF types. With one set, or more than two, only High, Low and
                 // detection are mapped.
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(AkSubStream);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AkSubStream);
                 }
 
                 return deviceEntry;
@@ -157,9 +159,9 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(Hdip24Dvi20ModelGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow 
-                                                    | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic }
+            ConnectionType = NetworkConnectionTypes.Onvif,
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary 
+                                                    | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream }
         };
 
         host.RegisterMediaStreamInfo(devStreamOnvifHigh);
@@ -167,10 +169,10 @@ public class MacroscopPlugin26 : IPlugin
         MediaStream_RegInfo devStreamOnvifMediumDynamic = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Hdip24Dvi20ModelGuid),
-            StreamFormat = VideoStreamFormats.MPEG4h264,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow 
-                                                    | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic }
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Onvif,
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary 
+                                                    | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream }
         };
 
         // The H.264 stream info goes through MediaStreamRegistrar rather than
@@ -190,9 +192,9 @@ public class MacroscopPlugin26 : IPlugin
             DeviceTypeGuid = new Guid(Hdip24Pvi40PAModelGuid),
             DevTypeModelName = ModelNames[new Guid(Hdip24Pvi40PAModelGuid)],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.MonitorSupported |
-            DevType_Capabilities.SupportX64Cameras |
-            DevType_Capabilities.SupportsExtraParameters,
+            Capabilities = DevType_Capabilities.EventStreamSupported |
+            DevType_Capabilities.IsCamera |
+            DevType_Capabilities.ExtendedParameters,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
@@ -204,14 +206,14 @@ public class MacroscopPlugin26 : IPlugin
             {
                 CameraService deviceEntry = new CameraService(conParam, subParams);
 
-                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(StanderLiveStream);
-                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(StanderLiveStream);
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000PviDetectionSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.Primary] = typeof(StanderLiveStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(StanderLiveStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000PviDetectionSubStream);
 
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(StanderLiveStream);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(StanderLiveStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(StanderLiveStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(StanderLiveStream);
                 }
 
                 return deviceEntry;
@@ -224,9 +226,9 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(Hdip24Pvi40PAModelGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow 
-                                                    | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic }
+            ConnectionType = NetworkConnectionTypes.Onvif,
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary 
+                                                    | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream }
         };
 
         host.RegisterMediaStreamInfo(devStreamOnvifHigh);
@@ -234,10 +236,10 @@ public class MacroscopPlugin26 : IPlugin
         MediaStream_RegInfo devStreamOnvifMediumDynamic = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Hdip24Pvi40PAModelGuid),
-            StreamFormat = VideoStreamFormats.MPEG4h264,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow 
-                                                    | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic }
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Onvif,
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary 
+                                                    | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream }
         };
 
         MediaStreamRegistrar.RegisterIfKnownFormat(host, devStreamOnvifMediumDynamic);
@@ -255,11 +257,11 @@ public class MacroscopPlugin26 : IPlugin
             DevTypeModelName = ModelNames[new Guid(Sdw121ModelGuid)],
             DevTypeBrandName = BrandName,
             Capabilities =
-                    DevType_Capabilities.MonitorSupported |
-                    DevType_Capabilities.SupportX64Cameras |
-                   (DevType_Capabilities.UnicastAudioSenders) |
-                           DevType_Capabilities.SupportsDeviceParameters |
-                           DevType_Capabilities.SupportsExtraParameters,
+                    DevType_Capabilities.EventStreamSupported |
+                    DevType_Capabilities.IsCamera |
+                   (DevType_Capabilities.OutputSound) |
+                           DevType_Capabilities.DeviceParamsSupport |
+                           DevType_Capabilities.ExtendedParameters,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
@@ -272,21 +274,21 @@ public class MacroscopPlugin26 : IPlugin
 
                 // Credentials are built from the same address, login and password as the
                 // connection parameters.
-                deviceEntry.Credentials = new CameraCredentials(conParam.Address, conParam.Login, conParam.Password);
-                deviceEntry.AlarmOutputs = new AlarmOutputController(conParam);
+                deviceEntry.PtzController = new CameraCredentials(conParam);
+                deviceEntry.DigitalOutputs = new AlarmOutputController(conParam);
                
                 // Both the low and high-frequency detection slots use the same alarm substream
                 // type.
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000_Dwv120_AlarmSubStream);
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(J2000_Dwv120_AlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000_Dwv120_AlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MotionDetector] = typeof(J2000_Dwv120_AlarmSubStream);
 
                 // The High and Low ONVIF substreams are mapped only when the first stream is
                 // MJPEG. subParams must hold at least one element, or this index throws before any
                 // mapping is done.
                 if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(SecondarySubStream2);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.Primary] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(SecondarySubStream2);
                 }
 
                 // The Medium and MediumDynamic types are mapped whenever two parameter sets are
@@ -294,8 +296,8 @@ public class MacroscopPlugin26 : IPlugin
                 // mapping above.
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(SecondarySubStream2);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(SecondarySubStream2);
                 }
 
                 return deviceEntry;
@@ -308,13 +310,13 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(Sdw121ModelGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
+            ConnectionType = NetworkConnectionTypes.Onvif,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.DetectionStreamHighFrequency | 
-                ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow | ChannelStreamTypes.OnvifMainStreamMedium
-                | ChannelStreamTypes.OnvifMainStreamMediumDynamic,
+                SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.MotionDetector | 
+                ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream
+                | ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }
@@ -336,10 +338,10 @@ public class MacroscopPlugin26 : IPlugin
             DevTypeModelName = ModelNames[new Guid(Dwv120ModelGuid)],
             DevTypeBrandName = BrandName,
             Capabilities =
-                    DevType_Capabilities.MonitorSupported |
-                    DevType_Capabilities.SupportX64Cameras |
-                           DevType_Capabilities.SupportsDeviceParameters |
-                           DevType_Capabilities.SupportsExtraParameters,
+                    DevType_Capabilities.EventStreamSupported |
+                    DevType_Capabilities.IsCamera |
+                           DevType_Capabilities.DeviceParamsSupport |
+                           DevType_Capabilities.ExtendedParameters,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
@@ -350,20 +352,20 @@ public class MacroscopPlugin26 : IPlugin
             GetCameraService = (conParam, subParams) =>
                 {
                     CameraService deviceEntry = new CameraService(conParam, subParams);                        
-                    deviceEntry.AlarmOutputs = new AlarmOutputController(conParam);
+                    deviceEntry.DigitalOutputs = new AlarmOutputController(conParam);
 
-                    deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(J2000_Dwv120_AlarmSubStream);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(J2000_Dwv120_AlarmSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000_Dwv120_AlarmSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.MotionDetector] = typeof(J2000_Dwv120_AlarmSubStream);
 
                     // For this model the High and Low substreams are mapped unconditionally,
                     // whatever format the first stream has.
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(SecondarySubStream2);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.Primary] = typeof(SecondarySubStream2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(SecondarySubStream2);
 
                     if (subParams.Length == 2)
                     {
-                        deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(SecondarySubStream2);
-                        deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(SecondarySubStream2);
+                        deviceEntry.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SecondarySubStream2);
+                        deviceEntry.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(SecondarySubStream2);
                     }
                     return deviceEntry;
                 }
@@ -375,12 +377,12 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(Dwv120ModelGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
+            ConnectionType = NetworkConnectionTypes.Onvif,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.DetectionStreamHighFrequency | ChannelStreamTypes.OnvifMainStreamHigh 
-                | ChannelStreamTypes.OnvifMainStreamLow | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic,
+                SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Primary 
+                | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }
@@ -391,12 +393,12 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(Dwv120ModelGuid),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
+            ConnectionType = NetworkConnectionTypes.Onvif,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.DetectionStreamHighFrequency | ChannelStreamTypes.OnvifMainStreamHigh 
-                | ChannelStreamTypes.OnvifMainStreamLow | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic,
+                SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Primary 
+                | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }
@@ -417,9 +419,9 @@ public class MacroscopPlugin26 : IPlugin
             DeviceTypeGuid = new Guid(J2000_HDIP24Xi2xP_DEVICE_TYPE_GUID),
             DevTypeModelName = ModelNames[new Guid(J2000_HDIP24Xi2xP_DEVICE_TYPE_GUID)],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.MonitorSupported |
-                    DevType_Capabilities.SupportX64Cameras |
-                   DevType_Capabilities.SupportsExtraParameters,
+            Capabilities = DevType_Capabilities.EventStreamSupported |
+                    DevType_Capabilities.IsCamera |
+                   DevType_Capabilities.ExtendedParameters,
 
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
@@ -430,15 +432,15 @@ public class MacroscopPlugin26 : IPlugin
             {
                 CameraService deviceEntry = new CameraService(conParam, subParams);
 
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(AK_DetectionSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AK_DetectionSubStream);
 
-                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(AkSubStream);
-                deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.Primary] = typeof(AkSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AkSubStream);
 
                 if (subParams.Length == 2)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(AkSubStream);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AkSubStream);
                 }
 
                 return deviceEntry;
@@ -451,13 +453,13 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(J2000_HDIP24Xi2xP_DEVICE_TYPE_GUID),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
+            ConnectionType = NetworkConnectionTypes.Onvif,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | 
-                ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow | ChannelStreamTypes.OnvifMainStreamMedium 
-                | ChannelStreamTypes.OnvifMainStreamMediumDynamic
+                SupportedStreamTypes = ChannelStreamTypes.MdStream | 
+                ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream 
+                | ChannelStreamTypes.ExtraArchiveStream
             }
         };
         host.RegisterMediaStreamInfo(devStreamOnvifHigh);
@@ -465,14 +467,14 @@ public class MacroscopPlugin26 : IPlugin
         MediaStream_RegInfo devStreamOnvifMediumDynamic = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(J2000_HDIP24Xi2xP_DEVICE_TYPE_GUID),
-            StreamFormat = VideoStreamFormats.MPEG4h264,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Onvif,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | 
-                ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow | ChannelStreamTypes.OnvifMainStreamMedium 
-                | ChannelStreamTypes.OnvifMainStreamMediumDynamic
+                SupportedStreamTypes = ChannelStreamTypes.MdStream | 
+                ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream 
+                | ChannelStreamTypes.ExtraArchiveStream
             }
         };
         MediaStreamRegistrar.RegisterIfKnownFormat(host, devStreamOnvifMediumDynamic);
@@ -489,28 +491,28 @@ public class MacroscopPlugin26 : IPlugin
             DeviceTypeGuid = new Guid(BcPwModelGuid),
             DevTypeModelName = ModelNames[new Guid(BcPwModelGuid)],
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.MonitorSupported |
-            DevType_Capabilities.SupportX64Cameras |
-            DevType_Capabilities.SupportsDeviceParameters,
+            Capabilities = DevType_Capabilities.EventStreamSupported |
+            DevType_Capabilities.IsCamera |
+            DevType_Capabilities.DeviceParamsSupport,
 
             GetCameraService = (conParam, subParams) =>
             {
                 // An alarm output controller is attached to every camera service of this type,
                 // built from the same connection parameters.
                 CameraService deviceEntry = new CameraService(conParam, subParams);                   
-                deviceEntry.AlarmOutputs = new AlarmOutputController(conParam);
+                deviceEntry.DigitalOutputs = new AlarmOutputController(conParam);
 
                 // Both detection slots use BcPwAlarmSubStream.
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamLow] = typeof(BcPwAlarmSubStream);
-                deviceEntry.StreamClasses[ChannelStreamTypes.DetectionStreamHighFrequency] = typeof(BcPwAlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MdStream] = typeof(BcPwAlarmSubStream);
+                deviceEntry.StreamClasses[ChannelStreamTypes.MotionDetector] = typeof(BcPwAlarmSubStream);
 
                 // Only an MJPEG first stream gets the High and Low ONVIF types. A first stream in
                 // any other format leaves them unmapped, even though the registered media stream
                 // info below lists them as supported.
                 if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamHigh] = typeof(RtspPortResolver2);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamLow] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspPortResolver2);
                 }
 
                 // The second stream's substreams are mapped only when two stream parameter sets
@@ -518,8 +520,8 @@ public class MacroscopPlugin26 : IPlugin
                 // stay unmapped.
                 if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMedium] = typeof(RtspPortResolver2);
-                    deviceEntry.StreamClasses[ChannelStreamTypes.OnvifMainStreamMediumDynamic] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspPortResolver2);
+                    deviceEntry.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspPortResolver2);
                 }
 
                 return deviceEntry;
@@ -535,13 +537,13 @@ public class MacroscopPlugin26 : IPlugin
         {
             DeviceTypeGuid = new Guid(BcPwModelGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.ONVIF,
+            ConnectionType = NetworkConnectionTypes.Onvif,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.DetectionStreamLow | ChannelStreamTypes.DetectionStreamHighFrequency |
-                ChannelStreamTypes.OnvifMainStreamHigh | ChannelStreamTypes.OnvifMainStreamLow
-                                       | ChannelStreamTypes.OnvifMainStreamMedium | ChannelStreamTypes.OnvifMainStreamMediumDynamic,
+                SupportedStreamTypes = ChannelStreamTypes.MdStream | ChannelStreamTypes.MotionDetector |
+                ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary
+                                       | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }

@@ -5,24 +5,25 @@ using System;
 
     using Basic.Utils.Network;
     using Basic.Types;
+    using Basic.Device.Ip.Cameras.Common.Rtp;
 
 
 
-    public class RtspPortResolver2 : RtspFrameProviderBase2
+    public class RtspPortResolver2 : RtspFrameProvider
     {
         private const int DefaultRtspPort = 554;
 
         public RtspPortResolver2(ConnectionParameters conParams,
             SubStreamParameters subParams) : base(conParams, subParams)
         {
-            UseKeepAlive = false;
+            client.UseKeepAlive = false;
 
-            UseAuthentication = false;
+            client.Login = null;
         }
 
-        protected override bool Connect(CancellationToken b)
+        protected override bool OpenStream(CancellationToken b)
         {
-            host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
             if (!int.TryParse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"), out port))
             {
                 Logger.Log("Не удалось распарсить значение порта");
@@ -34,7 +35,7 @@ using System;
             {
                 cs = GetMainStreamPath();
             }
-            else if (subParams.StreamType == Gardalor.StreamTypes.SubStream)
+            else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
             {
                 cs = GetSubStreamPath();
             }
@@ -50,18 +51,18 @@ using System;
                 Logger.Log(string.Format("Не удалось распарсить RTSP-порт в ответе на комманду. Установлен порт по умолчанию {0}", DefaultRtspPort));
             }
 
-            return base.Connect(b);
+            return base.OpenStream(b);
         }
 
-        protected override string GetMainStreamPath()
+        protected string GetMainStreamPath()
         {
-            Path2 = string.Format("/snl/live/{0}/{1}", 1, 1);
+            auxiliaryText = string.Format("/snl/live/{0}/{1}", 1, 1);
             return QueryRtspPort();
         }
 
-        protected override string GetSubStreamPath()
+        protected string GetSubStreamPath()
         {
-            Path2 = string.Format("/snl/live/{0}/{1}", 1, 2);
+            auxiliaryText = string.Format("/snl/live/{0}/{1}", 1, 2);
             return QueryRtspPort();
         }
 
@@ -74,7 +75,7 @@ using System;
 
             try
             {
-                info = CameraHttpClient3.GetResponseLines(Credentials2, url);
+                info = CameraHttpClient3.GetLines(credentials, url);
                 b = true;
             }
             catch (Exception e)
@@ -89,7 +90,7 @@ using System;
                     // Если мы не смогли получить данные с использованием
                     // /asppage/english/, то пробуем запросить их использованием /english/
                     url = string.Format("http://{0}{1}", conParams.Address, "/english/deviceportparam.asp?ret=1");
-                    info = CameraHttpClient3.GetResponseLines(Credentials2, url);
+                    info = CameraHttpClient3.GetLines(credentials, url);
                 }
             }
             catch (Exception e)

@@ -61,5 +61,8 @@ namespace Gardalor.Config
         /// <summary>The camera's stream over HTTP (006 PolyvisionPlugin registers it for the PVC type beside its transport
         /// stream and RTP); nothing fixes its number.</summary>
         Http,
+        /// <summary>H.264 at any resolution the camera gives (006 GnsPlugin registers it for its C series beside H.264 and MJPEG);
+        /// nothing fixes its number.</summary>
+        H264_AnyResolution,
     }
 }
