@@ -15,7 +15,7 @@ namespace Backend.Tests
     // loaded by the server's plug-in host; channels made through the registry as the server makes them: the J2000
     // (B,C,PW) type's stream (RtspPortResolver2, on the built RtspFrameProvider) against Dev5moTests' web camera and
     // DevicePluginChannelTests' RTSP camera on 127.0.0.1, the GNS C1201L type's main stream (the VDG HTTP stream
-    // VideoFormatStreamProvider) against the web camera.
+    // VideoFormatStreamProvider) against the web camera; the C series' finder and keyed verificators on a reply.
     [Collection("LogFacade.LogManager")]
     public class DevPlug102Tests
     {
@@ -124,6 +124,25 @@ namespace Backend.Tests
             {
                 camera.Stop();
             }
+        }
+
+        // The C1201L and C3203LE kits share the C-series finder, which keeps a reply's text under the key their keyed
+        // verificators read: a C3203LE reply is claimed by the C3203LE's verificator and passed over by the C1201L's.
+        [Fact]
+        public void GnsCSeriesReplyIsClaimedOnlyByTheKitOfTheModelItNames()
+        {
+            var types = PluginFactory.GetDeviceRegistry().DevTypes;
+            var c1201L = types[C1201L].GetDiscoveryKit().Tools[0];
+            var c3203Le = types[new Guid("8B9181F8-F395-468A-B363-3DB9483D0C2B")].GetDiscoveryKit().Tools[0];
+            var finder = Assert.IsType<MideDor.DevCon.GNS.Discovery.GnsDeviceFinder>(c1201L.Key);
+            var parse = finder.GetType().GetMethod("ParseResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var reply = new object[] { new IPEndPoint(IPAddress.Loopback, 30003), System.Text.Encoding.ASCII.GetBytes("name=GNS-C3203LE;ver=2.1") };
+            var device = (Gardalor.IpDevices.Discovery.DeviceInformation)parse.Invoke(finder, reply);
+
+            Assert.Equal("GNS", device.BrandName);
+            Assert.Equal(Gardalor.IpDevices.Discovery.VerificationType.Skip, c1201L.Value.IdentifyDevice(device));
+            Assert.Equal(Gardalor.IpDevices.Discovery.VerificationType.Allowed, c3203Le.Value.IdentifyDevice(device));
+            Assert.Null(parse.Invoke(finder, new object[] { reply[0], System.Text.Encoding.ASCII.GetBytes("GNS-B12") }));
         }
     }
 }
