@@ -6,6 +6,8 @@ using System.Net;
 using System.Text.RegularExpressions;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone;
 using Gardalor;
+using BelravioFinder = DHDiscovery3;
+using RegexDiscoveryFilter = MideDor.RegexDiscoveryFilter;
 
 public class BelravioPlugin : IPlugin
 {
@@ -56,7 +58,7 @@ public class BelravioPlugin : IPlugin
         Guid devGuid = new Guid(TrueIpModelGuid);
         // The model name is looked up by the same GUID, so the model must already be in
         // ModelsNames from the static constructor, or the lookup throws.
-        DevType_RegInfo devRegInfo = DevInfo.Result(host, devGuid, BrandName, BelravioPlugin.ModelsNames[devGuid]);
+        DevType_RegInfo devRegInfo = CameraRegistration.CreateDevTypeRegistration(host, devGuid, BelravioPlugin.ModelsNames[devGuid], BrandName);
 
         // The kit is built lazily on each call; each discovery gets its own finder and filter.
         devRegInfo.GetDiscoveryKit = () =>
