@@ -12,6 +12,9 @@ using MideDor.DevCon.Beward.Models.B_Series.IO;
 using MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO;
+using BelravioDeviceFinder = DHDiscovery3;
+using PriorityVerificator = EnumPriorityVerificator;
+using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
 
 public class CameraDevicePlugin : IPlugin
 {
