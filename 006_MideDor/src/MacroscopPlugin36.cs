@@ -16,7 +16,22 @@ using MideDor;
 using MjpegCameraProvider = CgiJpegStreamProvider;
 using DLink_NIPCA_AlarmSubStream = InputStateMonitor;
 using DLink_Dvs_310_1_AlarmSubStream = InputStateMonitor;
-using Dvs310DigitalOutputs = FennoDorIOController;
+using Dvs310DigitalOutputs = GpoOutputController;
+using AudioStreamProvider6 = AudioSubStream;
+using FirmwareVersionReader2 = DeviceInfoProvider;
+using DLinkPtzController2 = PanTiltDevice;
+using H264StreamProvider8 = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.H264CameraStream2;
+using MjpegStreamProvider11 = HttpMjpegStream;
+using MediaPathStreamProvider = RtspStreamFrameProvider;
+using VbPtzController = HttpPtzController2;
+using DLinkVideoStream = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
+using MacroscopStreamClient = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
+using SdCardArchiveProvider = ArchiveFragmentProvider11;
+using ArchiveSubStreamReader = RtspFrameProvider3;
+using DLinkPtzDevice = PanTiltDevice;
+using DLinkFocusControllerBase = PanTiltDevice;
+using DLinkContinuousFocusController = PanTiltDevice;
+using DLinkPtzController = PanTiltDevice;
 using DLinkAudioStream9xx = AudioSubStream;
 using DLinkMjpegStream68xx = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.MjpegCameraStream;
 using VideoPortLocator = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
@@ -387,7 +402,7 @@ public class MacroscopPlugin36 : IPlugin
 			deviceMediaPlugin.CapabilitiesProvider = new FirmwareVersionReader2(conParam);
 			// This controller takes conParam.Id as well as the address and credentials, unlike the
 			// focus and PTZ controllers of other models here.
-			deviceMediaPlugin.PtzController = new DLinkPtzController2(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+			deviceMediaPlugin.PtzController = new DLinkPtzController2(conParam.Address, conParam.Login, conParam.Password);
 
 			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DLinkAudioStream9xx);
 			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(DLinkAudioStream9xx);

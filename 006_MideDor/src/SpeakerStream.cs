@@ -37,9 +37,9 @@ internal class SpeakerStream : AudioStreamBase
 	/// The order matters: the HEAD probe runs first, then the raw socket opens and sends the POST
 	/// header, then the 4 bytes announced by "Content-length: 4" go out.
 	/// </summary>
-	protected override bool PrepareStream(System.Threading.CancellationToken cancellationToken)
+	protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 	{
-		base.GetConnectionString(80);
+		base.SetServerAndPort(80);
 		SendAuthorizationProbe();
 		InitializeSendingPort();
 		InitializePrimitiveSound();
@@ -53,7 +53,7 @@ internal class SpeakerStream : AudioStreamBase
 	private void InitializeSendingPort()
 	{
 		_cli = SocketFactory.CreateClient(conParams.IsNarrow, false);
-		_cli.Connect(host, ServerPort);
+		_cli.Connect(ipAddress, port);
 		_stream = _cli.GetStream();
 
 		string requestString = GetSessionRequestString();
@@ -64,12 +64,12 @@ internal class SpeakerStream : AudioStreamBase
 
 	private void InitializePrimitiveSound()
 	{
-		var prdata = RandomSource.GetPrimitiveSoundData(4);
+		var prdata = RandomSource.NextRandomBytes(4);
 
 		_stream.Write(prdata, 0, prdata.Length);
 	}
 
-	protected override void CloseConnection()
+	protected override void ClearSources()
 	{
 		_cli.Close();
 	}
@@ -80,7 +80,7 @@ internal class SpeakerStream : AudioStreamBase
 	/// </summary>
 	private string GetSessionRequestString()
 	{
-		string authString = "Basic " + BasicAuthEncoder.EncodeBasic(Credentials2);
+		string authString = "Basic " + BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
 		// The declared length of 4 covers only the initial bytes written by
 		// InitializePrimitiveSound; the sound packets that follow go on the same kept-alive
 		// connection.
@@ -101,19 +101,19 @@ internal class SpeakerStream : AudioStreamBase
 		webRequest.ContentType = "audio/ACAS";
 		webRequest.ContentLength = 0;
 
-		var rq = new HttpRequestSender(false);
-		rq.GetResponse(webRequest, null, null, null);
+		var rq = new CgiWebClient(false);
+		rq.DownloadString(webRequest, null, null, null);
 	}
 
 	/// <summary>
 	/// Вызывается когда приходит звуковая информация
 	/// </summary>
-	protected override void ProcessRawFrame(RawSoundFrame rawFrame)
+	protected override void ProcessSoundFrame(RawSoundFrame rawFrame)
 	{
 		// The counter restarts at 0 in PrepareStream, so the first packet of each connection
 		// carries 1.
 		_wStruct.Timestamp++;
-		_wStruct.Flags = TimeConverter.ConvertToGpsTime(DateTime.UtcNow);
+		_wStruct.Flags = TimeConverter.ConvertToMacroscopUtcTime(DateTime.UtcNow);
 
 		int headerSize = _serializator.Serialize(_sendBuffer, _wStruct);
 		Buffer.BlockCopy(rawFrame.UndecodedRefData.Buffer, rawFrame.UndecodedRefData.Offset, _sendBuffer, headerSize, rawFrame.UndecodedRefData.Length);

@@ -8,7 +8,7 @@ internal class VideoCgiStream : MjpegStream6
     public VideoCgiStream(ConnectionParameters conParams, SubStreamParameters subParams) :
         base(conParams, subParams)
     {
-        this.frameParser.Configure(true);
+        this.buffer.ParserMode = HttpParserMode.Boundary;
     }
 
     protected override string GetMediaPath()
