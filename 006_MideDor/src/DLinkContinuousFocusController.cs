@@ -1,8 +1,6 @@
 using Basic.Logging;
 using Basic.Data;
 using Basic.Utils;
-using Basic.Strings.Utils;
-using Basic.Http;
 using Basic.Device.Ptz.Enums;
 
 using Gardalor.RealTimeFrameProviding;
@@ -60,6 +58,6 @@ public class DLinkContinuousFocusController : DLinkFocusControllerBase
 
     protected override string BuildFocusCommandUrl(string command)
     {
-        return string.Format("http://{0}/cgi-bin/server_ptz.cgi?{1}", GetAddress(), command);
+        return string.Format("http://{0}/cgi-bin/server_ptz.cgi?{1}", Host, command);
     }
 }

@@ -4,8 +4,6 @@ using System.Text.RegularExpressions;
 using Basic.Logging;
 using Basic.Data;
 using Basic.Utils;
-using Basic.Strings.Utils;
-using Basic.Http;
 using Basic.Device.Ptz.Enums;
 
 using Gardalor.RealTimeFrameProviding;
@@ -62,11 +60,11 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
     public DLinkFocusControllerBase(string address, string login, string password)
         : base(address, login, password) { }
 
-    public override void DetectCapabilities()
+    public override void Reinitialization()
     {
         // One probe sets all three focus capabilities to the same value.
-        PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.AutoFocusSupports = PtzCapabilities2.ContiniousFocusSupports = CheckZoomingAndPanTilting();
-        base.DetectCapabilities();
+        Capabilities.ManualFocusSupports = Capabilities.AutoFocusSupports = Capabilities.ContiniousFocusSupports = CheckZoomingAndPanTilting();
+        base.Reinitialization();
     } 
 
     /// <summary>
@@ -75,7 +73,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
     /// </summary>
     private DLink_6616_FocusMode _mode;
 
-    protected override void FocusFar(int timeoutInMilleseconds)
+    protected override void FocusFarContinuous(int timeoutInMilleseconds)
     {
        
         // A second near or far call while one move is active is ignored; the stop command clears
@@ -87,20 +85,20 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
             // is not already Manual.
             SetFocusMode(DLink_6616_FocusMode.Manual);
 
-            string cmd = GetFocusCommand(FocusAction.FocusFar);
-            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), cmd, false, true, null, "\r\n", true, 15000);    
+            string cmd = GetFocusCommand(FocusAction.Far);
+            HttpDeviceHelper.GetTextWithOptions(Credentials, cmd, false, true, null, "\r\n", true, 15000);    
         } 		 
     }
 
-    protected override void FocusNear(int timeoutInMilleseconds)
+    protected override void FocusNearContinuous(int timeoutInMilleseconds)
     {
         if (ContinuousMoveActive == false)
         {
             ContinuousMoveActive = true;
             SetFocusMode(DLink_6616_FocusMode.Manual);
 
-            string cmd = GetFocusCommand(FocusAction.FocusNear);
-            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), cmd, false, true, null, "\r\n", true, 15000);
+            string cmd = GetFocusCommand(FocusAction.Near);
+            HttpDeviceHelper.GetTextWithOptions(Credentials, cmd, false, true, null, "\r\n", true, 15000);
         } 		 
     }
 
@@ -116,7 +114,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
     {
         if (action == DLink_NIPCA_ContinousPtzAction.FocusContinious)
         {
-            return GetFocusCommand(FocusAction.FocusStop);
+            return GetFocusCommand(FocusAction.Stop);
         }
 
         return base.GetContinuousCommand(action);
@@ -124,7 +122,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
 
     protected virtual string BuildFocusCommandUrl(string command)
     {
-        return string.Format("http://{0}/vb.htm?ipncvisca={1}", GetAddress(), command);
+        return string.Format("http://{0}/vb.htm?ipncvisca={1}", Host, command);
     }
 
     protected string GetFocusCommand(FocusAction action)
@@ -133,15 +131,15 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
 
         switch (action)
         {
-            case FocusAction.FocusNear:
+            case FocusAction.Near:
                 command = FocusNearCode;
                 break;
 
-            case FocusAction.FocusFar:
+            case FocusAction.Far:
                 command = FocusFarCode;
                 break;
 
-            case FocusAction.FocusStop:
+            case FocusAction.Stop:
                 command = FocusStopCode;
                 break;
         }
@@ -175,7 +173,7 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
 
             string url = BuildFocusCommandUrl(command);
 
-            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url, false, true, null, "\r\n", true, 15000);
+            HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", true, 15000);
             // The cache is updated only after the request returns; if the request throws, the next
             // call tries again.
             _mode = mode;
@@ -187,8 +185,8 @@ public class DLinkFocusControllerBase : DLinkPtzDevice
         try
         {
             //Определяем подержит ли камера управление фокусом
-            string request = string.Format("http://{0}/config/focus_type.cgi?act=get", GetAddress());
-            string responseStr = HttpDeviceHelper.GetTextWithOptions(GetCredentials(), request, false, true, null, "\r\n", false, 15000);
+            string request = string.Format("http://{0}/config/focus_type.cgi?act=get", Host);
+            string responseStr = HttpDeviceHelper.GetTextWithOptions(Credentials, request, false, true, null, "\r\n", false, 15000);
 
             if (!String.IsNullOrEmpty(responseStr))
             {

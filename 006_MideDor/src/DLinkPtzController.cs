@@ -57,19 +57,19 @@ public class DLinkPtzController : PtzControllerBase
     {
     }
 
-    public override void DetectCapabilities()
+    public override void Reinitialization()
     {
         // The path is reset on every detection, and only the DCS-5220 branch clears it.
         viewerPath = "/viewer";
 
         // определяем имя модели
-        string url = string.Format("http://{0}{1}", GetAddress(),
+        string url = string.Format("http://{0}{1}", Host,
             "/cgi-bin/viewer/getparam.cgi?system_info_extendedmodelname");
 
         // An empty reply from a model query just leaves that model flag false; detection goes on
         // instead of failing.
         string response =
-            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url,
+            HttpDeviceHelper.GetTextWithOptions(Credentials, url,
                 false, true, null, "\r\n", false, 15000);
 
         bool isDcs3415 = false;
@@ -79,11 +79,11 @@ public class DLinkPtzController : PtzControllerBase
         }
 
         // The 5220 check reads a different parameter, system.modelname, through the admin path.
-        url = string.Format("http://{0}{1}", GetAddress(),
+        url = string.Format("http://{0}{1}", Host,
             "/cgi-bin/admin/getparam.cgi?system.modelname");
 
         response =
-            HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url,
+            HttpDeviceHelper.GetTextWithOptions(Credentials, url,
                 false, true, null, "\r\n", false, 15000);
 
         bool isDcs5220 = false;
@@ -95,10 +95,10 @@ public class DLinkPtzController : PtzControllerBase
         // DCS-3415
         if (isDcs3415)
         {
-            PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
-            PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.None;
-            PtzCapabilities2.ZoomSupports = true;
-            PtzCapabilities2.ContiniousZoomSupports = true;
+            Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+            Capabilities.SupportedStepMoveDirections = PanTiltDirection.None;
+            Capabilities.ZoomSupports = true;
+            Capabilities.ContiniousZoomSupports = true;
 
             // The zoom speed is stored here and sent later as speedzoom: 0 for this model, 2 for
             // the others.
@@ -117,14 +117,14 @@ public class DLinkPtzController : PtzControllerBase
                 this.viewerPath = string.Empty;
             }
 
-            PtzCapabilities2.HomePositionSupports = true;
+            Capabilities.HomePositionSupports = true;
 
-            PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
+            Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
 
             // возможности камеры можно определить с помощью запроса:
             //      /cgi-bin/sysinfo.cgi
             string sysInfo =
-                CameraConfigHelper.FetchPtzCapabilities(GetCredentials(), GetAddress());
+                CameraConfigHelper.FetchPtzCapabilities(Credentials, Host);
 
             // в ответе на запрос приходит PTZEnabled=NN
             string capabilityMask = PtzEnabledRegex.Match(sysInfo).Groups["cpbMask"].Value;
@@ -145,18 +145,18 @@ public class DLinkPtzController : PtzControllerBase
             // Each flag adds step-move directions only; continuous moves stay None.
             if (capabilities.HasFlag(DLink_VCA_PtzCapanilities.SupportsPan))
             {
-                PtzCapabilities2.SupportedStepMoveDirections |= PanTiltDirection.Left | PanTiltDirection.Right;
+                Capabilities.SupportedStepMoveDirections |= PanTiltDirection.Left | PanTiltDirection.Right;
             }
 
             if (capabilities.HasFlag(DLink_VCA_PtzCapanilities.SupportsTilt))
             {
-                PtzCapabilities2.SupportedStepMoveDirections |= PanTiltDirection.Up | PanTiltDirection.Down;
+                Capabilities.SupportedStepMoveDirections |= PanTiltDirection.Up | PanTiltDirection.Down;
             }
 
             if (capabilities.HasFlag(DLink_VCA_PtzCapanilities.SupportsZoom))
             {
-                PtzCapabilities2.ZoomSupports = true;
-                PtzCapabilities2.ContiniousZoomSupports = true;
+                Capabilities.ZoomSupports = true;
+                Capabilities.ContiniousZoomSupports = true;
             }
         }
     }
@@ -166,7 +166,7 @@ public class DLinkPtzController : PtzControllerBase
         // Для получения всех настроек устройства следует послать запорос:
         // http://<Camera’s IP address>:<HTTP port>/cgi-bin/sysinfo.cgi
         string sysInfo =
-            CameraConfigHelper.FetchPtzCapabilities(GetCredentials(), GetAddress());
+            CameraConfigHelper.FetchPtzCapabilities(Credentials, Host);
 
         MatchCollection matches =
             PresetRegex.Matches(sysInfo);
@@ -181,34 +181,34 @@ public class DLinkPtzController : PtzControllerBase
                 presetNames.Add(match.Groups["presetName"].Value);
         }
 
-        this.Presets = presetNames.ToArray();
+        this.PresetNames = presetNames.ToArray();
 
-        return this.Presets;
+        return this.PresetNames;
     }
 
     public override void SetPresetPosition(int presetIndex)
     {
         // The index refers to the array filled by the last GetPresetsNames call.
-        if (presetIndex < 0 || presetIndex >= this.Presets.Length)
+        if (presetIndex < 0 || presetIndex >= this.PresetNames.Length)
             throw new ConnectionException(
                 string.Format("Указан неверный номер пресета: {0}",
                 presetIndex));
 
         // The recall request sends the preset name, not its number.
-        string url = string.Format("http://{0}/cgi-bin{1}/recall.cgi?recall={2}", GetAddress(),
-            viewerPath, Presets[presetIndex]);
+        string url = string.Format("http://{0}/cgi-bin{1}/recall.cgi?recall={2}", Host,
+            viewerPath, PresetNames[presetIndex]);
 
-        HttpDeviceHelper.GetTextWithOptions(GetCredentials(), url,
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url,
             false, true, null, "\r\n", false, 15000);
     }
 
     #region PTZ
     public override void MoveToHome()
     {
-        string url = string.Format("http://{0}/cgi-bin{1}/camctrl.cgi?move=home", GetAddress(),
+        string url = string.Format("http://{0}/cgi-bin{1}/camctrl.cgi?move=home", Host,
             viewerPath);
 
-        HttpDeviceHelper.GetTextWithOptions(GetCredentials(), 
+        HttpDeviceHelper.GetTextWithOptions(Credentials, 
             url, false, true, null, "\r\n", false, 15000);
     }
 
@@ -216,16 +216,16 @@ public class DLinkPtzController : PtzControllerBase
     {
         string url = this.BuildMoveUrl(panSpeed, tiltSpeed);
 
-        HttpDeviceHelper.GetTextWithOptions(GetCredentials(),
+        HttpDeviceHelper.GetTextWithOptions(Credentials,
             url, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void OnStepZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         this.StepZoomIn(speed);
     }
 
-    protected override void OnStepZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         this.StepZoomOut(speed);
     }
@@ -233,18 +233,18 @@ public class DLinkPtzController : PtzControllerBase
     public override void StepZoomOut(int speed)
     {
         // /cgi-bin/viewer/camctrl.cgi?channel=0&zoom=wide&speedzoom=2
-        string url = this.BuildZoomUrl(ZoomAction.Out);
+        string url = this.BuildZoomUrl(ZoomAction.Wide);
 
-        HttpDeviceHelper.GetTextWithOptions(GetCredentials(),
+        HttpDeviceHelper.GetTextWithOptions(Credentials,
             url, false, true, null, "\r\n", false, 15000);
     }
 
     public override void StepZoomIn(int speed)
     {
         // /cgi-bin/viewer/camctrl.cgi?channel=0&zoom=tele&speedzoom=2
-        string url = this.BuildZoomUrl(ZoomAction.In);
+        string url = this.BuildZoomUrl(ZoomAction.Tele);
 
-        HttpDeviceHelper.GetTextWithOptions(GetCredentials(),
+        HttpDeviceHelper.GetTextWithOptions(Credentials,
             url, false, true, null, "\r\n", false, 15000);
     }
 
@@ -253,11 +253,11 @@ public class DLinkPtzController : PtzControllerBase
         string zoomDirection = null;
         switch (zoomAction)
         {
-            case ZoomAction.In:
+            case ZoomAction.Tele:
                 zoomDirection = "tele";
                 break;
 
-            case ZoomAction.Out:
+            case ZoomAction.Wide:
                 zoomDirection = "wide";
                 break;
         }
@@ -266,7 +266,7 @@ public class DLinkPtzController : PtzControllerBase
         string query = string.Format("/cgi-bin/viewer/camctrl.cgi?channel=0&zoom={0}&speedzoom={1}", zoomDirection,
             this.zoomSpeed);
 
-        return string.Format("http://{0}{1}", GetAddress(),
+        return string.Format("http://{0}{1}", Host,
             query);
     }
 
@@ -298,7 +298,7 @@ public class DLinkPtzController : PtzControllerBase
                 string.Format("Попытка движения с нулевой скоростью"));
         }
 
-        string url = string.Format("http://{0}/cgi-bin{1}/camctrl.cgi?move={2}", GetAddress(),
+        string url = string.Format("http://{0}/cgi-bin{1}/camctrl.cgi?move={2}", Host,
             viewerPath, direction);
 
         return url;

@@ -47,8 +47,8 @@ public class DLinkPtzDevice : PtzControllerBase
     /// </summary>
     private string _lastCommand;
     private readonly object _presetsLockObj = new object();
-    private readonly RangeMapper _hValidator = new RangeMapper();
-    private readonly RangeMapper _vValidator = new RangeMapper();
+    private readonly RangeMapper2 _hValidator = new RangeMapper2();
+    private readonly RangeMapper2 _vValidator = new RangeMapper2();
 
 
     /// <summary>
@@ -58,36 +58,36 @@ public class DLinkPtzDevice : PtzControllerBase
         : base(uri, login, password)
     {
         // ReSharper disable once DoNotCallOverridableMethodsInConstructor
-        SetCredentials(new System.Net.NetworkCredential(login, password));
+        Credentials = new System.Net.NetworkCredential(login, password);
         // ReSharper disable once DoNotCallOverridableMethodsInConstructor
-        PtzCapabilities2.SupportedStepMoveDirections = 0;
+        Capabilities.SupportedStepMoveDirections = 0;
         // ReSharper disable once DoNotCallOverridableMethodsInConstructor
-        PtzCapabilities2.SupportedContiniousMoveDirections = 0;
+        Capabilities.SupportedContiniousMoveDirections = 0;
     }
 
-    public override void DetectCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.HomePositionSupports = true;
-        PtzCapabilities2.ZoomSupports = CheckZoomSupports();
-        PtzCapabilities2.MoveToSupports = CheckViewAngle();
+        Capabilities.HomePositionSupports = true;
+        Capabilities.ZoomSupports = CheckZoomSupports();
+        Capabilities.MoveToSupports = CheckViewAngle();
         // The model check must run before the branch below, because the branch decides which move
         // kind is advertised.
         _isNewModel = CheckModel();
         if (_isNewModel)
-            PtzCapabilities2.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.Right | Gardalor.IpDevices.PTZ.PanTiltDirection.Left | Gardalor.IpDevices.PTZ.PanTiltDirection.Up | Gardalor.IpDevices.PTZ.PanTiltDirection.Down |
-                                                   Gardalor.IpDevices.PTZ.PanTiltDirection.RightUp | Gardalor.IpDevices.PTZ.PanTiltDirection.RightDown | Gardalor.IpDevices.PTZ.PanTiltDirection.LeftUp | Gardalor.IpDevices.PTZ.PanTiltDirection.LeftDown;
+            Capabilities.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.Right | Gardalor.IpDevices.PTZ.PanTiltDirection.Left | Gardalor.IpDevices.PTZ.PanTiltDirection.Up | Gardalor.IpDevices.PTZ.PanTiltDirection.Down |
+                                                   Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight | Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight | Gardalor.IpDevices.PTZ.PanTiltDirection.UpLeft | Gardalor.IpDevices.PTZ.PanTiltDirection.DownLeft;
         else
         {
-            PtzCapabilities2.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.Right | 
+            Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.Right | 
                                                          Gardalor.IpDevices.PTZ.PanTiltDirection.Left | 
                                                          Gardalor.IpDevices.PTZ.PanTiltDirection.Up | 
                                                          Gardalor.IpDevices.PTZ.PanTiltDirection.Down | 
-                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.RightUp | 
-                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.RightDown | 
-                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.LeftUp | 
-                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.LeftDown;
+                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight | 
+                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight | 
+                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.UpLeft | 
+                                                         Gardalor.IpDevices.PTZ.PanTiltDirection.DownLeft;
             // Только для этих моделей - зум непрерывным PTZ!
-            PtzCapabilities2.ContiniousZoomSupports = true;
+            Capabilities.ContiniousZoomSupports = true;
             // Makes the first continuous move compare against "stop", so it is sent as a fresh
             // start.
             _lastCommand = _Stop;
@@ -99,8 +99,8 @@ public class DLinkPtzDevice : PtzControllerBase
     /// <returns></returns>
     public override string[] GetPresetsNames()
     {
-        string url = string.Format("http://{0}/config/ptz_preset_list.cgi", GetAuthority());
-        string html = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, true, true, Encoding.UTF8, "\n", false, 15000);
+        string url = string.Format("http://{0}/config/ptz_preset_list.cgi", Host);
+        string html = HttpDeviceHelper.GetTextWithOptions(Credentials, url, true, true, Encoding.UTF8, "\n", false, 15000);
         if (string.IsNullOrEmpty(html))
         {
             Logger.LogError("{EC115E7C-725F-4A11-BEE9-10F7ED64E147}");
@@ -120,7 +120,7 @@ public class DLinkPtzDevice : PtzControllerBase
         }
         // Keeps at most 20 names and stores them in Presets. If nothing matches, the result is an
         // empty array. An empty response returns null above and leaves Presets unchanged.
-        return Presets = result.TakeWhile((presetName, index) => index < _presetsCount).ToArray();
+        return PresetNames = result.TakeWhile((presetName, index) => index < _presetsCount).ToArray();
     }
     /// <summary>
     /// Выставить пресет
@@ -133,15 +133,15 @@ public class DLinkPtzDevice : PtzControllerBase
         {
             // presetIndex indexes the array last stored by GetPresetsNames. An index outside it
             // throws.
-            presetName = Presets[presetIndex];
+            presetName = PresetNames[presetIndex];
         }
 
         string url;
         if (_isNewModel)
-            url = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", GetAuthority(), presetName);
-        else url = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", GetAuthority(), presetName);
+            url = string.Format("http://{0}/cgi/ptdc.cgi?command=goto_preset_position&presetName={1}", Host, presetName);
+        else url = string.Format("http://{0}/config/ptz_preset.cgi?act=go&name={1}", Host, presetName);
 
-        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
     }
     public override void MoveToHome()
     {
@@ -149,15 +149,15 @@ public class DLinkPtzDevice : PtzControllerBase
         if (_isNewModel)
         {
             // http://172.23.4.88/cgi/ptdc.cgi?command=go_home
-            url = string.Format("http://{0}/cgi/ptdc.cgi?command=go_home", GetAuthority());
+            url = string.Format("http://{0}/cgi/ptdc.cgi?command=go_home", Host);
         }
         else
         {
             // http://172.23.4.88/config/ptz_home.cgi?act=go
-            url = string.Format("http://{0}/config/ptz_home.cgi?act=go", GetAuthority());
+            url = string.Format("http://{0}/config/ptz_home.cgi?act=go", Host);
         }
 
-        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
     }
     public override void Stop()
     {
@@ -165,7 +165,7 @@ public class DLinkPtzDevice : PtzControllerBase
         if (!_isNewModel)
         {
             var commandUrl = GetContinuousCommand(LastContinuousAction);
-            HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), commandUrl, false, true, null, "\r\n", true
+            HttpDeviceHelper.GetTextWithOptions(Credentials, commandUrl, false, true, null, "\r\n", true
              /*для того чтобы остановить камеру можно не ожидать получения ответа*/, 15000);
             ContinuousMoveActive = false;
         }
@@ -179,10 +179,10 @@ public class DLinkPtzDevice : PtzControllerBase
     {
         // Only the signs of the arguments matter. StepMove(3, -40) sends posX=15&posY=-15.
         var commandUri = BuildPTZStepsPresetUri(cameraHStep, cameraVStep);
-        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), commandUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, commandUri, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void MoveCameraContiniousEx(int panX, int panY)
+    protected override void MoveContinuous(int panX, int panY)
     {
         // Throws ParsingException when both components are zero.
         var action = GetCurrentVectorAction(panX, panY);
@@ -200,30 +200,30 @@ public class DLinkPtzDevice : PtzControllerBase
 
             // Makes a later Stop send direction=stop rather than zoomstop.
             LastContinuousAction = DLink_NIPCA_ContinousPtzAction.MoveContinious;
-            HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), commandUri, false, true, null, "\r\n", false, 15000);
+            HttpDeviceHelper.GetTextWithOptions(Credentials, commandUri, false, true, null, "\r\n", false, 15000);
         }
 
     }
 
-    protected override void ZoomOut(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         string action;
         // The argument order picks the overload. The int-first overload is a relative zoom through
         // ptdc.cgi; the enum-first overload is zoomwide or zoomtele through ptz_direction.cgi.
         if (_isNewModel)
-            action = BuildNewIphoneZoomUrl(speed, ZoomAction.Out);
-        else action = BuildNewIphoneZoomUrl(ZoomAction.Out, speed);
-        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), action, false, true, null, "\r\n", false, 15000);
+            action = BuildNewIphoneZoomUrl(speed, ZoomAction.Wide);
+        else action = BuildNewIphoneZoomUrl(ZoomAction.Wide, speed);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, action, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void ZoomIn(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         string action;
         // Same overload choice as ZoomOut, with the opposite direction.
         if (_isNewModel)
-            action = BuildNewIphoneZoomUrl(speed, ZoomAction.In);
-        else action = BuildNewIphoneZoomUrl(ZoomAction.In, speed);
-        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), action, false, true, null, "\r\n", false, 15000);
+            action = BuildNewIphoneZoomUrl(speed, ZoomAction.Tele);
+        else action = BuildNewIphoneZoomUrl(ZoomAction.Tele, speed);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, action, false, true, null, "\r\n", false, 15000);
     }
 
     public override void MoveTo(Point p, Size s)
@@ -231,13 +231,13 @@ public class DLinkPtzDevice : PtzControllerBase
         //Координаты необходимо перевести так чтобы начала отсчета для координат перестали быть LeftTop
         //а стали центром рабочей области камеры
         //Далее эту координату необходимо перевести к синусу максимальному углу поворота
-        _hValidator.SetRange(s.Width / 2, -s.Width / 2); //high/2, -high/2
-        _vValidator.SetRange(s.Height / 2, -s.Height / 2);
-        var posX = _hValidator.ToSinOutOfRange(p.X - s.Width / 2);
-        var posY = _vValidator.ToSinOutOfRange(s.Height - p.Y - s.Height / 2);
+        _hValidator.SetSourceRange(s.Width / 2, -s.Width / 2); //high/2, -high/2
+        _vValidator.SetSourceRange(s.Height / 2, -s.Height / 2);
+        var posX = _hValidator.ToTarget(p.X - s.Width / 2);
+        var posY = _vValidator.ToTarget(s.Height - p.Y - s.Height / 2);
         string url = string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1:F6}&posY={2:F6}",
-            GetAuthority(), posX, posY);
-        HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+            Host, posX, posY);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
     }
 
     #region Url commands
@@ -266,12 +266,12 @@ public class DLinkPtzDevice : PtzControllerBase
         // The value is the speed divided by ten. Speed 5 gives "0.50"; a zoom out gives "-0.50".
         // The invariant culture keeps the decimal point.
         var speedByStepDouble = zoomSpeed / 10.0d;//Чтобы всегда сохранялась десятичная часть
-        if (zoomAction == ZoomAction.Out)
+        if (zoomAction == ZoomAction.Wide)
             speedByStepDouble *= -1;
 
         var zoomSpeedParam = speedByStepDouble.ToString("F", System.Globalization.CultureInfo.InvariantCulture);
 
-        return string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_zoom&zoom_mag={1}", GetAuthority(), zoomSpeedParam);
+        return string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_zoom&zoom_mag={1}", Host, zoomSpeedParam);
     }
 
     private string BuildNewIphoneZoomUrl(ZoomAction action, int? speed = null)
@@ -279,17 +279,17 @@ public class DLinkPtzDevice : PtzControllerBase
         string speedParam = string.Empty;
         if (speed != null)
         {
-            var speedByStep = UpDownSpeedNormalize(speed.Value, _NormalPtzMoveSpeed, _NormalZoomAction, 100, 1, false);
+            var speedByStep = ConvertCamSpeed(speed.Value, _NormalPtzMoveSpeed, _NormalZoomAction, 100, 1, false);
             speedParam = string.Format("&speed={0}", speedByStep);
         }
 
         string actionName = null;
         switch (action)
         {
-            case ZoomAction.Out:
+            case ZoomAction.Wide:
                 actionName = "zoomwide";
                 break;
-            case ZoomAction.In:
+            case ZoomAction.Tele:
                 actionName = "zoomtele";
                 break;
             case ZoomAction.Stop:
@@ -300,7 +300,7 @@ public class DLinkPtzDevice : PtzControllerBase
         var cmdUrl =
             string.Format(
                 "http://{0}:{1}/config/ptz_direction.cgi?direction={2}{3}",
-                GetHost(), GetPort(), actionName, speedParam);
+                Address, ChannelIndex, actionName, speedParam);
 
         // Every URL built here marks zoom as the last action, so a following Stop sends zoomstop.
         LastContinuousAction = DLink_NIPCA_ContinousPtzAction.ZoomContinious;
@@ -313,7 +313,7 @@ public class DLinkPtzDevice : PtzControllerBase
         int speedX = _PtzStep * Math.Sign(panX);
         int speedY = _PtzStep * Math.Sign(panY);
 
-        string command = string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1}&posY={2}", GetAuthority(), speedX, speedY);
+        string command = string.Format("http://{0}/cgi/ptdc.cgi?command=set_relative_pos&posX={1}&posY={2}", Host, speedX, speedY);
 
         return command;
     }
@@ -322,13 +322,13 @@ public class DLinkPtzDevice : PtzControllerBase
     {
         // Continuous moves always use the fixed speed 5.
         return string.Format("http://{0}:{1}/config/ptz_direction.cgi?direction={2}&speed={3}",
-            GetHost(), GetPort(), action, _CPtzSpeed);
+            Address, ChannelIndex, action, _CPtzSpeed);
     }
 
     private string BuildStopDirectionUrl()
     {
         return string.Format("http://{0}:{1}/config/ptz_direction.cgi?direction=stop",
-            GetHost(), GetPort());
+            Address, ChannelIndex);
     }
 
     private string GetCurrentVectorAction(int panX, int panY)
@@ -360,8 +360,8 @@ public class DLinkPtzDevice : PtzControllerBase
 
     private bool CheckZoomSupports()
     {
-        string cmdUrl = string.Format("http://{0}{1}", GetAuthority(), "/config/ptz_info.cgi");
-        var result = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), cmdUrl, false, true, null, "\r\n", false, 15000);
+        string cmdUrl = string.Format("http://{0}{1}", Host, "/config/ptz_info.cgi");
+        var result = HttpDeviceHelper.GetTextWithOptions(Credentials, cmdUrl, false, true, null, "\r\n", false, 15000);
         if (string.IsNullOrEmpty(result))
         {
             Logger.LogError("Не удалось запросить PTZ-возможности камеры", "AACA8C83-CF20-485D-9818-8CF4BF68B0F4");
@@ -374,8 +374,8 @@ public class DLinkPtzDevice : PtzControllerBase
 
     private bool CheckModel()
     {
-        string url = string.Format("http://{0}/cgi/ptdc.cgi?command=get_pos", GetAuthority());
-        var result = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+        string url = string.Format("http://{0}/cgi/ptdc.cgi?command=get_pos", Host);
+        var result = HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
         // Any non-empty answer to get_pos marks the newer model. An empty or failed answer falls
         // back to the older command set.
         return !string.IsNullOrEmpty(result);
@@ -440,8 +440,8 @@ public class DLinkPtzDevice : PtzControllerBase
             // <ViewAngle type="none"/> 
             // </BasicProperty> 
             // </CameraConfig>
-            var url = string.Format("http://{0}/cgi/ptdc.cgi?command=get_view_angle", GetAuthority());
-            var result = HttpDeviceHelper.GetTextWithOptions(GetConnectionParameters(), url, false, true, null, "\r\n", false, 15000);
+            var url = string.Format("http://{0}/cgi/ptdc.cgi?command=get_view_angle", Host);
+            var result = HttpDeviceHelper.GetTextWithOptions(Credentials, url, false, true, null, "\r\n", false, 15000);
             if (string.IsNullOrEmpty(result))
             {
                 Logger.LogError("Не удалось выполнить запрос конфигурации центрировани");
@@ -461,8 +461,8 @@ public class DLinkPtzDevice : PtzControllerBase
             var maxVAngle = Basic.ConvertHelper.StringToInt(vRange, 0);
 
             // setting range
-            _hValidator.SetOutputRange(maxHAngle / 2, -1 * maxHAngle / 2);
-            _vValidator.SetOutputRange(maxVAngle / 2, -1 * maxVAngle / 2);
+            _hValidator.SetRange(maxHAngle / 2, -1 * maxHAngle / 2);
+            _vValidator.SetRange(maxVAngle / 2, -1 * maxVAngle / 2);
 
             // MoveTo is only advertised after both output ranges have been set here.
             return true;

@@ -67,6 +67,89 @@ namespace Backend.Tests
             return listener;
         }
 
+        // A camera's CGI server on loopback: notes "path" of each request, one a connection, and answers with the text
+        // the responder gives for it.
+        private static TcpListener CgiCamera(List<string> requests, Func<string, string> answer)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    for (;;)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            string path = ReadRequest(stream).Split(' ')[1];
+                            lock (requests) requests.Add(path);
+                            string text = answer(path);
+                            var reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + text.Length + "\r\nConnection: close\r\n\r\n" + text);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        // The NIPCA PTZ driver (DLinkPtzDevice.cs): a camera answering /cgi/ptdc.cgi?command=get_pos is the newer model,
+        // moved by steps and sent home through ptdc.cgi; its zoom is taken from ptz_info.cgi's zmin/zmax.
+        [Fact]
+        public void NipcaPtzOfTheNewerModelStepsAndGoesHomeThroughPtdc()
+        {
+            var requests = new List<string>();
+            var camera = CgiCamera(requests, path => path.Contains("ptz_info") ? "zmin=0\nzmax=10" : path.Contains("get_pos") ? "posX=0" : "");
+            try
+            {
+                var ptz = new DLinkPtzDevice("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, "admin", "secret");
+                ptz.Reinitialization();
+                var caps = ptz.GetCapabilities();
+                Assert.True(caps.ZoomSupports);
+                Assert.Equal(Gardalor.IpDevices.PTZ.PanTiltDirection.None, caps.SupportedContiniousMoveDirections);
+                Assert.True((caps.SupportedStepMoveDirections & Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight) != 0);
+                ptz.StepMove(3, -40);
+                ptz.MoveToHome();
+                lock (requests)
+                {
+                    Assert.Equal("/cgi/ptdc.cgi?command=set_relative_pos&posX=15&posY=-15", requests[requests.Count - 2]);
+                    Assert.Equal("/cgi/ptdc.cgi?command=go_home", requests[requests.Count - 1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The older model (no answer to get_pos) moves continuously through ptz_direction.cgi, and its Stop halts the
+        // last continuous action: direction=stop after a move.
+        [Fact]
+        public void NipcaPtzOfTheOlderModelMovesContinuouslyAndStops()
+        {
+            var requests = new List<string>();
+            var camera = CgiCamera(requests, path => "");
+            try
+            {
+                var ptz = new DLinkPtzDevice("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, "admin", "secret");
+                ptz.Reinitialization();
+                Assert.False(ptz.GetCapabilities().ZoomSupports);
+                ptz.ContiniousMove(-5, 5);
+                ptz.Stop();
+                lock (requests)
+                {
+                    Assert.Equal("/config/ptz_direction.cgi?direction=upleft&speed=5", requests[requests.Count - 2]);
+                    Assert.Equal("/config/ptz_direction.cgi?direction=stop", requests[requests.Count - 1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         [Fact]
         public void ServersPluginHostRegistersTheDLinkTypes()
         {
