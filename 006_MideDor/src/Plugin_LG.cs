@@ -10,6 +10,12 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+// Joined to built classes doing the same work (part lg24): the DNS-SD verificator = 003's RegexVerificator (the
+// two regexes and flags), the relay outputs = the ONVIF relay outputs of DigitalOutputsAdapter2, the sub stream's
+// sound receiver = the L-series RTSP stream.
+using DsDeviceVerificator = RegexVerificator;
+using RelayOutputsDevice = DigitalOutputsAdapter2;
+using AudioStreamReceiver = VH_RealTimeFrameProviding_dH265;
 
 
 /// <summary>
@@ -66,12 +72,12 @@ public class Plugin_LG : IPlugin
             DevTypeBrandName = strDevTypeBrandName_LG,
             GetDiscoveryKit = GetDiscoveryKit,
             Capabilities =
-                DevType_Capabilities.EditDevName |
-                DevType_Capabilities.EditDevSettings |
+                DevType_Capabilities.DeviceParamsSupport |
+                DevType_Capabilities.DeviceParamsSupport |
                 DevType_Capabilities.Audio |
-                DevType_Capabilities.Outputsound |
-                DevType_Capabilities.Analog,
-            StorageType = DeviceStorageType.ProCore,
+                DevType_Capabilities.OutputSound |
+                DevType_Capabilities.Video,
+            StorageType = DeviceStorageType.OnDevice,
             SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, _audioPacketSizeInMicroseconds),
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
@@ -84,26 +90,26 @@ public class Plugin_LG : IPlugin
                     CameraService realTimeFrameProvider = new CameraService(conParam, subParams)
                     {
                         AlarmSource = new RelayOutputsDevice(conParam),
-                        ArchiveSourceProvider = new PtzControlDevice(conParam),
-                        StreamInfo = new VideoProfileProvider(conParam),
-                        ArchiveQuery = new ArchiveQueryAdapter(conParam),
+                        ArchiveSourceProvider = new TruenCameraPtzControl(conParam.Address, conParam.Login, conParam.Password),
+                        CapabilitiesProvider = new VideoProfileProvider(conParam),
+                        ArchiveProvider = new ArchiveQueryAdapter(conParam),
                     };
 
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStreamOutput] = typeof(VH_RealTimeFrameProviding_dH265);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SubSoundAndSmartProps] = typeof(AudioStreamReceiver);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Meta] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.IO] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamReceiver);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VH_RealTimeFrameProviding_dH265);
                     realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Primary] = typeof(VH_RealTimeFrameProviding_dH265);
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub2] = typeof(VH_RealTimeFrameProviding_dH265);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(VH_RealTimeFrameProviding_dH265);
 
                     // Sound data goes to its own helper type instead of the main stream handler.
-                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundData] = typeof(LG_AudioStreamSmartDataRequestHelper);
+                    realTimeFrameProvider.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(LG_AudioStreamSmartDataRequestHelper);
 
                     // As in the other plugins, Sub1 and sound are mapped only when two sub-stream
                     // parameter sets are given.
                     if (subParams.Length == 2)
                     {
-                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.Sub1] = typeof(VH_RealTimeFrameProviding_dH265);
-                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.SoundStream] = typeof(VH_RealTimeFrameProviding_dH265);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VH_RealTimeFrameProviding_dH265);
+                        realTimeFrameProvider.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(VH_RealTimeFrameProviding_dH265);
                     }
                     return realTimeFrameProvider;
                 },
@@ -118,9 +124,9 @@ public class Plugin_LG : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2 |
-                ChannelStreamTypes.SoundStream | ChannelStreamTypes.SubSoundAndSmartProps | ChannelStreamTypes.Meta | ChannelStreamTypes.SoundStreamOutput;
-        mediaStream_RegInfo_H264.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.H264Bitrate, DeviceParameters.H264Bitrate };
+        mediaStream_RegInfo_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream |
+                ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
+        mediaStream_RegInfo_H264.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.Bitrate };
         mediaStream_RegInfo_H264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_RegInfo_H264);
 
@@ -130,9 +136,9 @@ public class Plugin_LG : IPlugin
             StreamFormat = VideoStreamFormats.Mjpeg,
             ConnectionType = NetworkConnectionTypes.RTSP,
         };
-        mediaStream_RegInfo_JPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Sub1 | ChannelStreamTypes.Sub2 |
-                ChannelStreamTypes.SoundStream | ChannelStreamTypes.SubSoundAndSmartProps | ChannelStreamTypes.Meta | ChannelStreamTypes.SoundStreamOutput;
-        mediaStream_RegInfo_JPEG.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.H264Bitrate, DeviceParameters.H264Bitrate };
+        mediaStream_RegInfo_JPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream |
+                ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
+        mediaStream_RegInfo_JPEG.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.Bitrate };
         mediaStream_RegInfo_JPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_RegInfo_JPEG);
     }

@@ -8,6 +8,14 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 using Basic.Utils.Cgi;
+// Joined to 003's built SD-card archive bases (part lg24): the archive stream = ArchivePlaybackSource, its records
+// provider = FileDownloadPipeline, a downloaded record's reader =
+// the file's HTTP response, the HTTP sender = CgiWebClient; a record (start, end, path, size)
+// = RemoteFileInfo, renamed in place.
+using ArchiveSubStreamBase = ArchivePlaybackSource;
+using ArchiveRecordsProviderBase = FileDownloadPipeline;
+using ArchiveRecordReaderBase = System.Net.WebResponse;
+using HttpRequestSender = CgiWebClient;
 
 public class VideoProfileProvider : CapabilitiesProviderBase
 {
@@ -32,7 +40,7 @@ public class VideoProfileProvider : CapabilitiesProviderBase
     /// Starts retrieving device capabilities.
     /// </summary>
     /// <returns>AsyncResult object to be used in EndGetProfileAliases.</returns>
-    public override IAsyncResult BeginGetProfileAliases(AsyncCallback callback, object state)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
     {
         CgiRequest2 cgiRequest = new CgiRequest2(ConnectionParameters, "/httpapi?GetVideoProfileAlias");
         // The camera HTTP interface is reached with Basic authentication, as for every other
@@ -40,15 +48,15 @@ public class VideoProfileProvider : CapabilitiesProviderBase
         cgiRequest.SetAuthenticationType(WebRequestAuthenticationType.Basic);
         WebRequest request = WebRequestFactory.CreateWebRequest(cgiRequest);
         // The response text is read in EndGetProfileAliases.
-        return AsyncRequestHelper.BeginRequest(request, null, callback, state);
+        return request.AsyncGetReadableStream(null, callback, state);
     }
     /// <summary>
     /// Ends retrieving device capabilities.
     /// </summary>
     /// <returns>Device capabilities.</returns>
-    public override DeviceCapabilities EndGetProfileAliases(IAsyncResult ar)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult ar)
     {
-        string result = AsyncRequestHelper.EndRequest(ar);
+        string result = ar.ReadResponseAsUtf8String();
         MatchCollection profiles = _profileRegex.Matches(result);
         Match enabledProfile = _enabledRegex.Match(result);
         // A repeated group keeps every capture, so "EnabledAlias:1/0/1" yields three captures in
@@ -118,7 +126,7 @@ internal class Cgi2Archive : ArchiveSubStreamBase
 
     #region Base class overrides
 
-    protected override bool IsSubStreamSupported()
+    protected override bool IsPositionFixed()
     {
         // Only the main stream is read from the card archive.
         return false;
@@ -127,28 +135,28 @@ internal class Cgi2Archive : ArchiveSubStreamBase
     /// <summary>
     /// Creates an object that handles file names and downloading files.
     /// </summary>
-    public override ArchiveRecordsProviderBase CreateRecordingSource()
+    public override ArchiveRecordsProviderBase CreateDownloader()
     {
-        return new SdRecordingSource(ConParams);
+        return new SdRecordingSource(conParams);
     }
 
-    protected override ArchiveProviderBase CreateArchiveQuery()
+    protected override ArchiveProviderBase CreateFragmentProvider()
     {
-        return new ArchiveQueryAdapter(ConParams);
+        return new ArchiveQueryAdapter(conParams);
     }
 
-    protected override CameraSettings CreateStreamSettings()
+    protected override VideoCodec2 CreateFrameFilter()
     {
-        // The flag passed here is false; its meaning lies in NalUnitValidator.
-        return new NalUnitValidator(false);
+        // The flag passed here is false: the H.264 codec's NAL unit validation.
+        return new H264VideoCodec(false);
     }
 
     /// <summary>
     /// Creates a parsed frame.
     /// </summary>
-    protected override FrameBase CreateParsedFrame(IReferencedBytes frame)
+    protected override ArchiveReadSession CreateReadSession(IReferencedBytes frame)
     {
-        return FrameDecoderFactory.CreateFrame(frame);
+        return AviFile.Open(frame);
     }
 
     #endregion
@@ -172,10 +180,10 @@ internal class SdRecordingArchive
         return fragment;
     }
 
-    public List<ArchiveRecord> GetRecordingFiles(DateTime start, DateTime end)
+    public List<RemoteFileInfo> GetRecordingFiles(DateTime start, DateTime end)
     {
         string response = ResponseDateRange(start, end);
-        List<ArchiveRecord> fragment = ParseRecordingFiles(response);
+        List<RemoteFileInfo> fragment = ParseRecordingFiles(response);
         return fragment;
     }
 
@@ -216,17 +224,17 @@ internal class SdRecordingArchive
         return list;
     }
 
-    internal static List<ArchiveRecord> ParseRecordingFiles(string response)
+    internal static List<RemoteFileInfo> ParseRecordingFiles(string response)
     {
         MatchCollection fileMatches = StarTimeUriRegex.Matches(response);
-        var list = new List<ArchiveRecord>();
+        var list = new List<RemoteFileInfo>();
         foreach (Match m in fileMatches)
         {
             DateTime startFileAt = ParseDateTimeFromFileNameUtc(m);
             DateTime endFileAt = startFileAt.AddMinutes(FragmentDurationMinutes);
             string filePath = m.Groups["FilePath"].Value;
             // The size is not known from the listing and is passed as -1.
-            var fileInfo = new ArchiveRecord(startFileAt, endFileAt, filePath, -1);
+            var fileInfo = new RemoteFileInfo(startFileAt, endFileAt, filePath, -1);
             list.Add(fileInfo);
         }
 
@@ -259,7 +267,7 @@ internal class CameraHttpClient2
         cgiRequest.SetAuthenticationType(WebRequestAuthenticationType.Basic);
         WebRequest request = WebRequestFactory.CreateWebRequest(cgiRequest);
         // The call is synchronous and returns the response body as text.
-        string response = RequestSender.SendRequest(request, null, null, null);
+        string response = RequestSender.DownloadString(request, null, null, null);
         return response;
     }
 
@@ -284,17 +292,17 @@ internal class SdRecordingDownloader
         _getter = new CameraHttpClient2(conParams);
     }
 
-    public ArchiveRecordReaderBase DownloadRecording(ArchiveRecord fileInfo)
+    public ArchiveRecordReaderBase DownloadRecording(RemoteFileInfo fileInfo)
     {
         string urlForDownload = UrlToDownloadFilesFromHddCgi(fileInfo);
         string response = _getter.SendRequest(urlForDownload);
         // The second request fetches the copy saved under the local file name that the first
         // request passed as local_filename, so both names must come from the same start time.
-        string urlToDownload = UniqueKey(fileInfo.GetStartTime());
+        string urlToDownload = UniqueKey(fileInfo.StartTime);
 
         CgiRequest2 req = new CgiRequest2(_conParams, urlToDownload);
         req.SetAuthenticationType(WebRequestAuthenticationType.Basic);
-        return new ArchiveFragmentSource2(req);
+        return WebRequestFactory.CreateWebRequest(req).GetResponse();
     }
 
     private static string UniqueKey(DateTime path)
@@ -304,12 +312,12 @@ internal class SdRecordingDownloader
         return url;
     }
 
-    internal static string UrlToDownloadFilesFromHddCgi(ArchiveRecord fragment)
+    internal static string UrlToDownloadFilesFromHddCgi(RemoteFileInfo fragment)
     {
-        string localFileName = FormatLocalFileName(fragment.GetStartTime());
+        string localFileName = FormatLocalFileName(fragment.StartTime);
         // Plus and slash in the camera path are percent-encoded so the path survives as one query
         // value; "20240101/120000+1.AVI" becomes "20240101%2f120000%2b1.AVI".
-        string pathEscaped = fragment.GetFilePath().Replace("+", "%2b").Replace("/", "%2f");
+        string pathEscaped = fragment.FileName.Replace("+", "%2b").Replace("/", "%2f");
         string url = "/httpapi?GetSDRecordingFile&filename=" + pathEscaped + "&local_filename=" + localFileName;
         return url;
     }
@@ -342,22 +350,22 @@ internal class SdRecordingSource : ArchiveRecordsProviderBase
 
     #region Base class overrides
 
-    protected override int GetPollingIntervalSeconds()
+    protected override int GetChunkCount()
     {
-        // The card listing is polled once every 60 seconds.
+        // The base's size hook: a downloaded file takes up to 60 MB.
         return 60;
     }
 
-    protected override ArchiveRecordReaderBase DownloadRecording(ArchiveRecord fileInfo)
+    protected override ArchiveRecordReaderBase OpenDownload(RemoteFileInfo fileInfo)
     {
         return _downloaderRequestGetter.DownloadRecording(fileInfo);
     }
 
-    protected override List<ArchiveRecord> GetRecordingFiles(DateTime fromDateToLocal)
+    protected override List<RemoteFileInfo> GetFilesSince(DateTime fromDateToLocal)
     {
         // The query always ends at the current time, so each poll lists everything from the given
         // start up to now.
-        List<ArchiveRecord> fragment = _urlBuilder.GetRecordingFiles(fromDateToLocal, DateTime.Now);
+        List<RemoteFileInfo> fragment = _urlBuilder.GetRecordingFiles(fromDateToLocal, DateTime.Now);
         return fragment;
     }
 

@@ -47,6 +47,9 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // EtroVision's (006 EtroVisionPlugin.cs) flag for its UPnP regex verificator: a reply whose model does not match is rejected; nothing reads it.
     ModelRequired = 8192,
     // Mobotix's (006 MobotixPlugin.3.cs) flag for its UPnP regex discovery kit; nothing reads it: the next free bit.
-    QueryAll_Request = 16384
+    QueryAll_Request = 16384,
+    // The LG L-series plug-in's (006 Plugin_LG.cs) flag for its DNS-SD and ONVIF verificators (both regexes, brand and
+    // series, checked); nothing reads it: the next free bit.
+    All = 32768
   }
 }
