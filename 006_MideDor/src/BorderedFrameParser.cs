@@ -8,7 +8,8 @@ using Gardalor.Frames;
 using Gardalor.Frames.Audio;
 using Gardalor.Frames.Video;
 
-using MideDor.DevCon.IRZ.Video;
+// IncomingBorder (the IRZ namespace's, declared nowhere) = 003's pattern parser's (the same four members; part lg24).
+using IncomingBorder = Basic.Parsing.TransportLevel.Pattern.IncomingBorder;
 
 /// <summary>
 /// Класс работы с буффером потоковой передачи данных по UDP протоколу. Производит запись с учетом

@@ -131,7 +131,7 @@ public class MacroscopPlugin12 : IPlugin
         devInfo.DevTypeModelName = ModelNames[devInfo.DeviceTypeGuid];
         devInfo.DevTypeBrandName = BrandName;
         devInfo.AvailableResolutions = GetAvailableResolutions();
-        devInfo.Capabilities = DevType_Capabilities.KeepsAlive | DevType_Capabilities.MJPEG;
+        devInfo.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.MJPEG;
 
         devInfo.GetCameraService = new GetCameraServiceDelegate((conParam, subParams) =>
         {
@@ -141,7 +141,7 @@ public class MacroscopPlugin12 : IPlugin
             // The additional channel is created only when exactly two sub stream parameter sets
             // are given; otherwise only the main channel is created.
             if (subParams.Length == 2)
-                camServ.StreamClasses[ChannelStreamTypes.Additional] = typeof(UdpVideoStream);
+                camServ.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(UdpVideoStream);
 
             return camServ;
         });
@@ -162,16 +162,16 @@ public class MacroscopPlugin12 : IPlugin
         {
             DeviceTypeGuid = new Guid(DevId_VKVR),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.Http_and_Https,
+            ConnectionType = NetworkConnectionTypes.Http,
 
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Additional,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[]
                 {
-                    DeviceParameters.CanISetFramesPerSecond | DeviceParameters.CanISetQuality | DeviceParameters.CanISetClippingArea,
-                    DeviceParameters.CanISetFramesPerSecond | DeviceParameters.CanISetQuality | DeviceParameters.CanISetClippingArea
+                    DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_CompressionRate | DeviceParameters.MacroscopMpeg4_Resolution,
+                    DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_CompressionRate | DeviceParameters.MacroscopMpeg4_Resolution
                 }
             }
         };

@@ -23,7 +23,7 @@ public class UdpVideoStream : CameraStreamBase
         IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(localAddress), _clientPort);
         client = new UdpClient(localEndPoint);
         int timeout = 15000;
-        if (_6wyuReJAieHMulMLJXGlDRHQrkb())
+        if (IsNarrow)
         {
             timeout *= 3;
         }
@@ -73,12 +73,12 @@ public class UdpVideoStream : CameraStreamBase
         };
         // The play command is sent three times because UDP gives no delivery guarantee and there
         // is no acknowledgement.
-        UdpSender._5P7A4AqanWImJ4KGesfnpK9jqLh(client, playCommand, playCommand.Length, host, _serverPort);
-        UdpSender._5P7A4AqanWImJ4KGesfnpK9jqLh(client, playCommand, playCommand.Length, host, _serverPort);
-        UdpSender._5P7A4AqanWImJ4KGesfnpK9jqLh(client, playCommand, playCommand.Length, host, _serverPort);
+        client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
+        client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
+        client.Send(playCommand, playCommand.Length, ipAddress, _serverPort);
         _frameSource = new VideoStreamDecoder(memoryManager);
-        _frameSource._XMFYaJcsro6e22AZ6uy5USXXiRA += _drJpNOPQyE5ztEsb6vXd5z9w8MQ;
-        BorderedFrameParser parser = new BorderedFrameParser(client, border, border, MideDor.DevCon.IRZ.Video.IncomingBorder.First);
+        _frameSource.FrameReceived += PushFrame;
+        BorderedFrameParser parser = new BorderedFrameParser(client, border, border, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.First);
         while (!cancellationToken.IsCancellationRequested)
         {
             packet = parser.ReadFrame();
@@ -150,13 +150,13 @@ public class UdpVideoStream : CameraStreamBase
         {
             return;
         }
-        _frameSource._BRlI5dtpZS0Ezdab7msWVDdxtQb(jpeg, true, _frameBuffer);
+        _frameSource.Submit(jpeg, true, _frameBuffer);
     }
 
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
-        _kuSsGUixflv8faQWPtOXR8iEayb = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         lock (PortRandom)
         {
             // Ports are drawn under a lock because Random is not thread safe and is shared by all
@@ -166,13 +166,13 @@ public class UdpVideoStream : CameraStreamBase
         }
         // The camera is told both ports, so the stop request must reuse the same values; ch=1 is
         // the main stream and ch=2 the secondary.
-        auxiliaryText = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=play&" + ((subParams.StreamType == Gardalor.StreamTypes.First) ? "ch=1" : "ch=2"));
-        ContentBase = String.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, auxiliaryText);
+        auxiliaryText = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=play&" + ((subParams.StreamType == Gardalor.StreamTypes.Main) ? "ch=1" : "ch=2"));
+        auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ContentBase);
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
         request.Method = "GET";
         request.UserAgent = ClientInfo.UserAgent;
-        if (ClientInfo._ybokAqCkSu7c7OLTG8uxRPB1EM1())
+        if (ClientInfo.IsSupported)
         {
             request.Proxy = null;
         }
@@ -181,7 +181,7 @@ public class UdpVideoStream : CameraStreamBase
             String authorization = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
             request.Headers.Add(HttpRequestHeader.Authorization, String.Format("Basic {0}", authorization));
         }
-        Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase));
+        Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel));
 
         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
         return true;
@@ -192,13 +192,13 @@ public class UdpVideoStream : CameraStreamBase
         // A port of -1 means streaming was never started, so there is nothing to stop.
         if (_serverPort != -1)
         {
-            auxiliaryText = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=stop&" + ((subParams.StreamType == Gardalor.StreamTypes.First) ? "ch=1" : "ch=2"));
-            ContentBase = String.Format("http://{0}:{1}{2}", host, _kuSsGUixflv8faQWPtOXR8iEayb, auxiliaryText);
+            auxiliaryText = (("/udpvideo.cgi?sport=" + _serverPort + "&cport=" + _clientPort) + "&cmd=stop&" + ((subParams.StreamType == Gardalor.StreamTypes.Main) ? "ch=1" : "ch=2"));
+            auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ContentBase);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(auxiliaryLabel);
             request.Method = "GET";
             request.UserAgent = ClientInfo.UserAgent;
-            if (ClientInfo._ybokAqCkSu7c7OLTG8uxRPB1EM1())
+            if (ClientInfo.IsSupported)
             {
                 request.Proxy = null;
             }
@@ -207,18 +207,18 @@ public class UdpVideoStream : CameraStreamBase
                 String authorization = BasicAuthEncoder.EncodeBasic(credentials.UserName, credentials.Password);
                 request.Headers.Add(HttpRequestHeader.Authorization, String.Format("Basic {0}", authorization));
             }
-            Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + ContentBase));
+            Logger.Log(("Установка HTTP-соединения с хостом. GET-запрос: " + auxiliaryLabel));
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
         }
     }
 
-    protected override String GetChannel1Parameters()
+    protected String GetChannel1Parameters()
     {
         return "ch=1";
     }
 
-    protected override String GetChannel2Parameters()
+    protected String GetChannel2Parameters()
     {
         return "ch=2";
     }
@@ -257,7 +257,7 @@ public class UdpVideoStream : CameraStreamBase
         String host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         Int32 port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         String response = null, request = null, channel = null;
-        if (subParams.StreamType == Gardalor.StreamTypes.First)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             channel = "1";
         }
