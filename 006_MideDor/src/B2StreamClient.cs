@@ -109,7 +109,7 @@ public class B2StreamClient
         // запуск всех потоков
         if (Subscriptions.Count > 0)
         {
-            _aEv1eWde0LOywArCmeaAv8wdfiB _Stream = new _aEv1eWde0LOywArCmeaAv8wdfiB(Connection.GetStream(), Subscriptions);
+            MideDorRtspAuxParsingManager _Stream = new MideDorRtspAuxParsingManager(Connection.GetStream(), Subscriptions);
             _Stream.ReadFrames(token);
         }
         else

@@ -1,12 +1,10 @@
 using System;
 using System.Threading;
-using Basic.Perceptions.RealTime;
 using Basic.Utils;
 using System.Net;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
-using Basic.Utils.Strings;
 
 /// <summary>
 /// Stream provider that asks the camera over HTTP for its video data port and then streams from

@@ -3,10 +3,7 @@ using Gardalor.Config;
 using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
-using Gardalor.Helpers;
-using Gardalor.IppApi.Tunings;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Utils.Integral;
 using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPMCam.Video;
 
 /// <summary>
@@ -26,7 +23,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
     /// Fresh stream ids and zeroed timestamps on every connect, so frames from a new session never
     /// continue the old timeline.
     /// </summary>
-    protected override bool Connect(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         this.StreamId = System.Guid.NewGuid();
         this.FrameTimestamp = 0;
@@ -41,7 +38,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
                 host,
                 port,
                 conParams.IsNarrow,
-                B2StreamType.Fine,
+                B2StreamType.VideoAndAudio,
                 "4",
                 conParams.IsIpv6Enabled);
         }
@@ -52,7 +49,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
                 host,
                 port,
                 conParams.IsNarrow,
-                B2StreamType.Rough,
+                B2StreamType.VideoOnly,
                 "4",
                 conParams.IsIpv6Enabled);
         }
@@ -64,7 +61,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
     /// The client reference is cleared even when closing throws, so a later connect always builds a
     /// new client; the exception still propagates.
     /// </summary>
-    protected override void ReleaseClient()
+    protected override void ClearSources()
     {
         try
         {
@@ -81,7 +78,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
         }
     }
 
-    protected override void StartReceiving(System.Threading.CancellationToken token)
+    protected override void PlaybackLoop(System.Threading.CancellationToken token)
     {
         this.cameraClient.StartReceiving(OnVideoData,
             OnAudioData, token);
@@ -100,7 +97,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
             var frame = new RawMJPEGFrame();
             PublishRawFrame(frame);
             frame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(data);
-            PublishVideoFrame(frame);
+            PushFrame(frame);
         }
     }
 
@@ -117,7 +114,7 @@ public abstract class MjpegStreamBase8 : FrameProviderBase3
             // Published as 8000 Hz, 16-bit, mono PCM; one second of audio is 16000 bytes.
             var pcm = new RawPCMFrame(bytes, 8000, 16, 1, default(GBitOrder));
             PublishRawFrame(pcm);
-            PublishAudioFrame(pcm);
+            PushFrame(pcm);
         }
     }
 }

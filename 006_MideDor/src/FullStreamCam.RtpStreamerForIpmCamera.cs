@@ -3,12 +3,10 @@ using Gardalor.RealTimeFrameProviding;
 using System.Threading;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
-using Gardalor.IppApi.Tunings;
 using System.Collections.Generic;
-using Gardalor.Transcoding;
 using Gardalor.Frames.Sound;
-using Basic.Visualization;
 using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPMCam.Video;
+using ByteArrayHelper = MideDor.DevCon.CNB.Basic.RTP.ChunkAssembler;
 
 /// <summary>
 /// MPEG-4 counterpart of the MJPEG base, using stream argument "1"; sound on selects the Fine
@@ -38,7 +36,7 @@ public abstract class Mpeg4StreamBase5 : Mpeg4FrameProvider4
                 host,
                 port,
                 conParams.IsNarrow,
-                B2StreamType.Fine,
+                B2StreamType.VideoAndAudio,
                 "1",
                 conParams.IsIpv6Enabled);
         }
@@ -49,7 +47,7 @@ public abstract class Mpeg4StreamBase5 : Mpeg4FrameProvider4
                 host,
                 port,
                 conParams.IsNarrow,
-                B2StreamType.Rough,
+                B2StreamType.VideoOnly,
                 "1",
                 conParams.IsIpv6Enabled);
         }
@@ -94,11 +92,11 @@ public abstract class Mpeg4StreamBase5 : Mpeg4FrameProvider4
         // One callback may hold several MPEG-4 units, so the data is split on the start code and
         // each non-empty piece is parsed on its own. FrameTimestamp is advanced by reference
         // across pieces.
-        List<byte[]> buffers = ByteArrayHelper.SplitOnMarker(data,
+        List<byte[]> buffers = ByteArrayHelper.SplitByDelimiter(data,
             FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.Mpeg4));
         foreach (var buffer in buffers)
             if (!(buffer == null || buffer.Length == 0))
-                mpeg4Parser.ParseBuffer(buffer, 0, buffer.Length,
+                mpeg4Parser.ProcessBuffer(buffer, 0, buffer.Length,
                     this.StreamId, ref this.FrameTimestamp);
     }
 
@@ -115,7 +113,7 @@ public abstract class Mpeg4StreamBase5 : Mpeg4FrameProvider4
 
             var pcm = new RawPCMFrame(bytes, 8000, 16, 1, default(GBitOrder));
             PublishRawFrame(pcm);
-            PublishAudioFrame(pcm);
+            PushFrame(pcm);
         }
     }
 }

@@ -5,10 +5,7 @@ using Gardalor.RealTimeFrameProviding;
 using System.Threading;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
-using Gardalor.IppApi.Tunings;
-using Basic.Visualization;
 using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPMCam.Video;
-using Gardalor.Transcoding;
 
 
 /// <summary>
@@ -28,18 +25,18 @@ public class MelradexCameraStream: MjpegStreamBase8
     /// URL from it; the stream then uses the port the camera reports. int.Parse throws if the reply
     /// holds no number, which fails the connect.
     /// </summary>
-    protected override bool Connect(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         this.port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         this.port = int.Parse(QueryVideoPort());
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
     /// <summary>
     /// Takes the text after "=" in the reply and strips single quotes, so a reply like
     /// PORT_VIDEO='1234' gives "1234".
     /// </summary>
-    protected override string QueryVideoPort()
+    protected string QueryVideoPort()
     {
         string response = CameraHttpClient3.SendRequest(Credentials2, $"http://{host}:{port}/cgi-bin/cmd/system?PORT_VIDEO");
 
@@ -47,7 +44,7 @@ public class MelradexCameraStream: MjpegStreamBase8
         return ResponseParser.GetFieldValue(response, "=", new char[] { '\'' }, new char[] { '\'' });
     }
 
-    protected override string GetExtraParameters()
+    protected string GetExtraParameters()
     {
         return null;
     }

@@ -11,6 +11,10 @@ using System.Text.RegularExpressions;
 using System.Net;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.Config;
+using CameraSettingsStream = CameraSubStream;
+using NeyroArchiveSource = NvcPtzController;
+using ConnectionInfoProvider = DynacolorDigitalOutputs;
+using DefaultDeviceVerificator = MatchingVerificator;
 
 /// <summary>
 /// Registers the Melradex camera models: four device types keyed by the GUIDs below, each with its
@@ -76,19 +80,19 @@ public class MelradexPlugin : IPlugin
         deviceType.DeviceTypeGuid = new Guid(Ipm3095aGuid);
         deviceType.DevTypeModelName = ModelNames[deviceType.DeviceTypeGuid];
         deviceType.DevTypeBrandName = DEVICE_BRAND_TITLE;
-        deviceType.Capabilities = DevType_Capabilities.RTSP | DevType_Capabilities.RTP_Mpeg4;
+        deviceType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiformatStreamSupport;
 
         deviceType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
             CameraService service = new CameraService(conParam, subParams);
-            service.SubStreamTypes[ChannelStreamTypes.MainJPEG] = typeof(VideoSubStream);
-            service.SubStreamTypes[ChannelStreamTypes.MainMpeg4] = typeof(VideoSubStream);
+            service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStream);
+            service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(VideoSubStream);
             // A second sub-stream parameter means the camera has a secondary stream, so secondary
             // handlers are added only then; any other length leaves just the main stream.
             if (subParams.Length == 2) //дополнительный поток если есть.
             {
-                service.SubStreamTypes[ChannelStreamTypes.SecondaryJPEG] = typeof(VideoSubStream);
-                service.SubStreamTypes[ChannelStreamTypes.SecondaryMpeg4] = typeof(VideoSubStream);
+                service.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStream);
+                service.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoSubStream);
             }
             return service;
         };
@@ -101,7 +105,7 @@ public class MelradexPlugin : IPlugin
         streamInfoMpeg4.ConnectionType = NetworkConnectionTypes.TCP;
         // The MPEG-4 entry also lists the JPEG stream kinds, so both main and secondary streams
         // can be picked in either encoding.
-        streamInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.MainMpeg4 | ChannelStreamTypes.SecondaryJPEG | ChannelStreamTypes.SecondaryMpeg4;
+        streamInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(streamInfoMpeg4);
 
@@ -111,7 +115,7 @@ public class MelradexPlugin : IPlugin
         streamInfoMjpeg.ConnectionType = NetworkConnectionTypes.TCP;
         // Listing only the JPEG kinds keeps the MPEG-4 stream kinds from being offered when the
         // format is MJPEG.
-        streamInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.SecondaryJPEG;
+        streamInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         host.RegisterMediaStreamInfo(streamInfoMjpeg);
     }
@@ -131,7 +135,7 @@ public class MelradexPlugin : IPlugin
         deviceType.DeviceTypeGuid = new Guid(StcIpcTypeGuid);
         deviceType.DevTypeModelName = ModelNames[deviceType.DeviceTypeGuid];
         deviceType.DevTypeBrandName = DEVICE_BRAND_TITLE;
-        deviceType.Capabilities = DevType_Capabilities.RTSP;
+        deviceType.Capabilities = DevType_Capabilities.Video;
 
         deviceType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
         {
@@ -141,11 +145,11 @@ public class MelradexPlugin : IPlugin
             // array throws IndexOutOfRangeException.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJpeg)
             {
-                service.SubStreamTypes[ChannelStreamTypes.MainJPEG] = typeof(MelradexCameraStream);
+                service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MelradexCameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
             {
-                service.SubStreamTypes[ChannelStreamTypes.MainJPEG] = typeof(CameraStreamProvider7);
+                service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider7);
             }
             return service;
         };
@@ -169,10 +173,10 @@ public class MelradexPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(StcIpcTypeGuid),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.RSTP,
+            ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainJPEG,
+                SupportedStreamTypes = ChannelStreamTypes.Primary,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.CameraSettings, default(DeviceParameters) },
             }
@@ -184,10 +188,10 @@ public class MelradexPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(StcIpcTypeGuid),
             StreamFormat = VideoStreamFormats.Mpeg4,
-            ConnectionType = NetworkConnectionTypes.RSTP,
+            ConnectionType = NetworkConnectionTypes.RTSP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainJPEG,
+                SupportedStreamTypes = ChannelStreamTypes.Primary,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.CameraSettings, default(DeviceParameters) },
             }
@@ -212,7 +216,7 @@ public class MelradexPlugin : IPlugin
         deviceType.DevTypeBrandName = DEVICE_BRAND_TITLE;
 
         // OutputSound requires the output codec and its provider set on the next two lines.
-        deviceType.Capabilities = DevType_Capabilities.RTP_JPEG | DevType_Capabilities.RTP_Mpeg4 | DevType_Capabilities.RTP_VS3_Metadata | DevType_Capabilities.OutputSound;
+        deviceType.Capabilities = DevType_Capabilities.MJPEG | DevType_Capabilities.MultiformatStreamSupport | DevType_Capabilities.CapabilitySupportsMetadataStream | DevType_Capabilities.OutputSound;
 
         deviceType.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
         deviceType.GetOutputSoundCodec = SoundCodecProvider.GetOutputSoundCodec;
@@ -230,12 +234,12 @@ public class MelradexPlugin : IPlugin
             service.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionDetectionStream2);
             // Sound is served by the same type that supplies the output sound codec.
             service.SubStreamTypes[ChannelStreamTypes.Sound] = typeof(SoundCodecProvider);
-            service.SubStreamTypes[ChannelStreamTypes.MainJPEG] = typeof(CameraSettingsStream);
-            service.SubStreamTypes[ChannelStreamTypes.MainMpeg4] = typeof(CameraSettingsStream);
+            service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraSettingsStream);
+            service.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraSettingsStream);
             if (subParams.Length == 2) //дополнительный поток если есть.
             {
-                service.SubStreamTypes[ChannelStreamTypes.SecondaryJPEG] = typeof(CameraSettingsStream);
-                service.SubStreamTypes[ChannelStreamTypes.SecondaryMpeg4] = typeof(CameraSettingsStream);
+                service.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraSettingsStream);
+                service.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraSettingsStream);
             }
 
             return service;
@@ -251,10 +255,10 @@ public class MelradexPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(NeyroSeriesGuid),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.RSTP_TCP,
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.SecondaryJPEG | ChannelStreamTypes.MainMpeg4 | ChannelStreamTypes.SecondaryMpeg4 | ChannelStreamTypes.Sound | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Sound | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.CameraSettings, DeviceParameters.CameraSettings },
             },
@@ -265,10 +269,10 @@ public class MelradexPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(NeyroSeriesGuid),
             StreamFormat = VideoStreamFormats.Mpeg4,
-            ConnectionType = NetworkConnectionTypes.RSTP_TCP,
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.SecondaryJPEG | ChannelStreamTypes.MainMpeg4 | ChannelStreamTypes.SecondaryMpeg4 | ChannelStreamTypes.Sound | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Sound | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.TechnologicalPorts, DeviceParameters.TechnologicalPorts },
             },
@@ -279,10 +283,10 @@ public class MelradexPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(NeyroSeriesGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.RSTP_TCP,
+            ConnectionType = NetworkConnectionTypes.RTSP_over_TCP,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.SecondaryJPEG | ChannelStreamTypes.MainMpeg4 | ChannelStreamTypes.SecondaryMpeg4 | ChannelStreamTypes.Sound | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Sound | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.TechnologicalPorts, DeviceParameters.TechnologicalPorts },
             },

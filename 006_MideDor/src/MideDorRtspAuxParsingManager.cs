@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Collections.Generic;
-using Gardalor.IpDevices.Mpegs;
 
 /// <summary>
 /// Splits RTP packets read from the stream and hands each payload to every subscription whose
@@ -42,13 +41,13 @@ public class MideDorRtspAuxParsingManager : FrameBuffer2
          {
             //defining an RTP packet
             PacketHeader2 rtpHeader = new PacketHeader2(Buffer, ReadOffset, PacketHeader2.HeaderSize);
-            if (rtpHeader.PayloadLength < 0)
+            if (rtpHeader.BlockOffset < 0)
             {
                throw new Exception("Некорректная длина RTP пакета");
             }
 
             //если текущие данные не содержат полный пакет, сделать их полными, путем дочитывания недостающих данных из потока
-            while (AvailableBytes < PacketHeader2.HeaderSize + rtpHeader.PayloadLength)
+            while (AvailableBytes < PacketHeader2.HeaderSize + rtpHeader.BlockOffset)
             {
                //надо ли смещать (refresh) вектор данных?
                if (BufferCapacity - WriteOffset < ReadChunkSize)
@@ -72,7 +71,7 @@ public class MideDorRtspAuxParsingManager : FrameBuffer2
 
             // ReadOffset now points past the packet, so its payload begins at ReadOffset -
             // PayloadLength.
-            ReadOffset += PacketHeader2.HeaderSize + rtpHeader.PayloadLength;
+            ReadOffset += PacketHeader2.HeaderSize + rtpHeader.BlockOffset;
             AvailableBytes = (WriteOffset - ReadOffset);
 
 
@@ -84,17 +83,17 @@ public class MideDorRtspAuxParsingManager : FrameBuffer2
                {
                   // Slot shifts the copy start; e.g. ReadOffset 100, payload 40 and slot 2 give
                   // 62.
-                  int copyOffset = ReadOffset - rtpHeader.PayloadLength + subscription.Slot;
+                  int copyOffset = ReadOffset - rtpHeader.BlockOffset + subscription.Slot;
                   // Offsets that would run outside the buffered data are skipped instead of
                   // copied.
-                  if (copyOffset < 0 || copyOffset > WriteOffset - rtpHeader.PayloadLength)
+                  if (copyOffset < 0 || copyOffset > WriteOffset - rtpHeader.BlockOffset)
                   {
                      continue;
                   }
                   // Each subscriber gets its own copy, because Buffer is compacted and overwritten
                   // later.
-                  byte[] rtpPacket = new byte[rtpHeader.PayloadLength];
-                  System.Buffer.BlockCopy(Buffer, copyOffset, rtpPacket, 0, rtpHeader.PayloadLength);
+                  byte[] rtpPacket = new byte[rtpHeader.BlockOffset];
+                  System.Buffer.BlockCopy(Buffer, copyOffset, rtpPacket, 0, rtpHeader.BlockOffset);
                   
                   subscription.Callback.Invoke(rtpPacket);
                }

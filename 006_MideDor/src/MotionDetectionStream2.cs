@@ -41,12 +41,12 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
         return (y) / MotionZone2.MaxY;
     }
 
-    protected override bool OpenConnection(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // host and cport first address the HTTP interface; InitializeEventPort later swaps cport
         // for the event listen port before the TCP connect.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.AboutAddress, conParams.Address);
-        cport = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.AboutPort, "80"));
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         // Zone tables are rebuilt on every open, so zones from an earlier session never carry
         // over.
@@ -62,12 +62,12 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
         FrameTimestamp = 0;
 
         _tcp = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-        _tcp.Connect(host, cport);
+        _tcp.Connect(host, port);
 
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (ResponseStream != null)
         {
@@ -82,7 +82,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
         }
     }
 
-    protected override void ProcessMessages(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
         // Event records on the TCP channel are split by this seven-byte marker, used as both start
         // and end delimiter.
@@ -172,7 +172,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
                 if (isEvent)
                 {
                     isEvent = false;
-                    OnMotionEnded();
+                    OnNoMotionDetected();
                 }
             }
 
@@ -185,7 +185,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
     /// Returns "OK" once cport holds the event port, or null on any failure so OpenConnection gives
     /// up.
     /// </summary>
-    protected override string InitializeEventPort()
+    protected string InitializeEventPort()
     {
         try
         {
@@ -194,7 +194,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
             if (string.IsNullOrEmpty(port))
                 return null;
 
-            cport = Int32.Parse(port);
+            this.port = Int32.Parse(port);
 
             return "OK";
         }
@@ -205,7 +205,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
         }
     }
 
-    protected override string GetStreamUri()
+    protected string GetStreamUri()
     {
         return null;
     }
@@ -254,17 +254,17 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
     {
         try
         {
-            string res = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, cport, "/nvc-cgi/admin/param.fcgi?action=list&group=Event.Notify.tcp.enable"));
+            string res = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=list&group=Event.Notify.tcp.enable"));
 
             // Any "no" in the reply turns on TCP event notification, since alarms arrive only
             // through it.
             if (res.Contains("no"))
             {
-                CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, cport, "/nvc-cgi/admin/param.fcgi?action=update&group=Event.Notify.tcp&enable=yes"));
+                CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=update&group=Event.Notify.tcp&enable=yes"));
             }
 
 
-            Dictionary<string, string> det = CameraHttpClient3.GetDictionary(Credentials2, string.Format("http://{0}:{1}{2}", host, cport, "/nvc-cgi/admin/param.fcgi?action=list&group=MD"));
+            Dictionary<string, string> det = CameraHttpClient3.GetKeyValues(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=list&group=MD"));
 
             // Both keys must be present; otherwise the detector settings are treated as
             // unreadable.
@@ -273,7 +273,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
                 // A disabled motion detector is switched on before the zones are read.
                 if (det["MD.enable"] == "no")
                 {
-                    CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, cport, "/nvc-cgi/admin/param.fcgi?action=update&group=MD&enable=yes"));
+                    CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=update&group=MD&enable=yes"));
                 }
             }
             else
@@ -283,7 +283,7 @@ public class MotionDetectionStream2 : HttpStreamFrameProvider
 
             GetSenseArea(det);
 
-            string resPort = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, cport, "/nvc-cgi/admin/param.fcgi?action=list&group=Event.Notify.tcp.listenport"));
+            string resPort = CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=list&group=Event.Notify.tcp.listenport"));
 
             // The port is everything after the first '='.
             return resPort.Substring(resPort.IndexOf("=") + 1, resPort.Length - resPort.IndexOf("=") - 1);

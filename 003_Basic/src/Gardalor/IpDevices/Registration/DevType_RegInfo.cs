@@ -408,6 +408,11 @@ namespace Gardalor.IpDevices.Registration
         // The Arecont Vision type's (006 ArecontVisionPlugin.cs) extra parameter, twice a format (the stream's codec
         // settings); nothing reads it: the next free value.
         CodecParameters = 11,
+        // The Melradex types' (006 MelradexPlugin.cs) settable camera settings (resolution, compression, frame rate, sent
+        // through SetDeviceParameters) and the Neyro series' technological ports, twice a format; nothing reads them: the
+        // next free values.
+        CameraSettings = 12,
+        TechnologicalPorts = 13,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>

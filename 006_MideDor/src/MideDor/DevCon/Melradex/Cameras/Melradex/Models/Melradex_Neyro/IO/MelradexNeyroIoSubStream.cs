@@ -1,0 +1,16 @@
+using Gardalor.RealTimeFrameProviding;
+
+namespace MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_Neyro.IO
+{
+    /// <summary>
+    /// Written (part melradex24; 006 MelradexPlugin.cs maps the Neyro series' inputs to it, declared nowhere, its wire given
+    /// nowhere): the inputs polled as the vendor's built inputs stream Melradex_AlarmSubStream polls them.
+    /// </summary>
+    internal class MelradexNeyroIoSubStream : MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPM3097Cam.IO.Melradex_AlarmSubStream
+    {
+        public MelradexNeyroIoSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams)
+        {
+        }
+    }
+}
