@@ -110,5 +110,72 @@ namespace Backend.Tests
                 http.Stop();
             }
         }
+
+        // The Neyro series' motion stream (MotionDetectionStream2, the type's motion detection): it turns the camera's TCP
+        // event notification on (it was off), reads the detector's zones and the notification port over param.fcgi, and
+        // raises a zonebit record of the port as motion in that zone (positions on the camera's 0..9999 grid).
+        [Fact]
+        public void NeyroMotionStreamRaisesTheZonesOfTheCamerasEventRecord()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var events = new TcpListener(IPAddress.Loopback, 0);
+            events.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = events.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var record = Encoding.ASCII.GetBytes("DOOFTENzonebit=1&DOOFTEN");
+                        stream.Write(record, 0, record.Length);
+                        stream.Read(new byte[1], 0, 1);
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+            var requests = new List<string>();
+            var http = Dev5moTests.HttpCamera(path =>
+                path.EndsWith("group=Event.Notify.tcp.enable") ? "Event.Notify.tcp.enable=no" :
+                path.EndsWith("group=MD") ? "MD.enable=yes\r\nMD.Ch0.nbrofzone=1\r\nMD.Ch0.Z0.enable=yes\r\nMD.Ch0.Z0.position=1000:2000,0:0,5000:8000" :
+                path.EndsWith("group=Event.Notify.tcp.listenport") ? "Event.Notify.tcp.listenport=" + ((IPEndPoint)events.LocalEndpoint).Port : "OK", requests);
+            IpDevicesCommon.SystemStarted = true;
+            var channel = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(MelradexPlugin.NeyroSeriesGuid), Ip = "127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port,
+                Login = "admin", Password = "secret", MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            var cameraService = (CameraStreamProvider)registry.ConstructCameraService(channel);
+            Assert.Equal(typeof(MotionDetectionStream2), cameraService.StreamClasses[ChannelStreamTypes.MotionDetection]);
+            var motion = new MotionDetectionStream2(channel.ExtractConnectionParameters(), channel.MainStreamSettings);
+            var detected = new List<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>();
+            motion.EventReceived += (sender, e) =>
+            {
+                var ev = e.Event as Gardalor.IpDevices.Events.MotionDetectedDeviceEvent;
+                if (ev != null)
+                    lock (detected) detected.Add(ev);
+            };
+            motion.StartSessionInternal();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (detected) return detected.Count > 0; }, 15000), string.Join("|", requests));
+                lock (requests)
+                    Assert.Contains(requests, r => r.StartsWith("GET /nvc-cgi/admin/param.fcgi?action=update&group=Event.Notify.tcp&enable=yes "));
+                lock (detected)
+                {
+                    var zone = Assert.Single(detected[0].Rects);
+                    Assert.Equal(1000 / 9999.0, zone.X, 6);
+                    Assert.Equal(2000 / 9999.0, zone.Y, 6);
+                    Assert.Equal(4000 / 9999.0, zone.Width, 6);
+                    Assert.Equal(6000 / 9999.0, zone.Height, 6);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(motion.StopSessionInternal, motion);
+                events.Stop();
+                http.Stop();
+            }
+        }
     }
 }
