@@ -18,7 +18,6 @@ using MjpegFrameProvider8 = MjpegCameraSource;
 using H264FrameProvider2 = H264CameraSource;
 using Brinevan_DetectionSubStream = VideoFormatStreamProvider;
 using SoundOutputStreamProvider = VdgFrameProvider;
-using UniviewDeviceRegistrar = PluginRegistrar;
 using BoxE2StreamProvider = CameraStreamProvider3;
 using BoxE2DigitalOutputs = CameraDigitalOutputs;
 using Evidence_ApixBoxE2_AlarmSubStream = DigitalInputMonitor2;
@@ -1116,7 +1115,7 @@ public class ApixDevicePlugin : IPlugin
 
 		// The brand and display name come from the same static table as the other models, so the
 		// names stay consistent with the DeviceTypeRegistry entry.
-		UniviewDeviceRegistrar.RegisterDevice(host, deviceTypeGuid, devBrand, devTypeNames[deviceTypeGuid], kit);
+		UniviewDeviceRegistrar.RegisterUniviewCamera(host, deviceTypeGuid, devBrand, devTypeNames[deviceTypeGuid], kit);
 	}
 	#endregion
 	#endregion

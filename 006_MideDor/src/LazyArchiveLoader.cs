@@ -1,4 +1,5 @@
 using Gardalor.IpDevices.Storage.Archive;
+using LegacyArchiveFragmentReader = RecordsUrlBuilder;
 using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;

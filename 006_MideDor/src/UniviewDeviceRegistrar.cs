@@ -4,16 +4,19 @@ using Uniview = MideDor.DevCon.Uniview;
 
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.IpCameraDiscovery.Onvif;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
-using Gardalor.IpDevices.DiscoveryTools.HttpApi;
-using Gardalor.IpDevices.DiscoveryTools.HttpApi.Verificators;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Util;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using MideDor;
+using OutputSoundCodecResolver = RtspUrlResolver;
+using NvrChannelModule = ArchiveSearchProvider;
+using NvrPtzController = MideDor.HttpPtzController2;
+using NvrPlaybackFrameSource = OnvifLiveStream;
+using CgiArchiveStream = LazyArchiveStream;
 
 
 public static class UniviewDeviceRegistrar
@@ -36,10 +39,10 @@ public static class UniviewDeviceRegistrar
         regInfo.GetDiscoveryKit = () => discoveryKit;
       }
 
-      regInfo.Capabilities = DevType_Capabilities.Caps_Iris | DevType_Capabilities.Caps_Time | DevType_Capabilities.Caps_Zoom
-        | DevType_Capabilities.Caps_DigitalOutputs | DevType_Capabilities.Caps_Focus | DevType_Capabilities.Caps_PTZ
-        | DevType_Capabilities.Caps_Direction | DevType_Capabilities.Caps_ExternalPorts | DevType_Capabilities.Caps_OutputSound;
-      regInfo.StorageType = DeviceStorageType.SingleTypeStorage;
+      regInfo.Capabilities = DevType_Capabilities.Ptz | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.HasZoom
+        | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.ManualFocus | DevType_Capabilities.Ptz
+        | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts | DevType_Capabilities.OutputSound;
+      regInfo.StorageType = DeviceStorageType.OnDevice;
       regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { OnvifPlugin.OnvifPortDescriptor, NetworkPortCatalog.DefaultPortDescriptor };
 
       /// Pass audio-codec-conversion function here.
@@ -54,14 +57,14 @@ public static class UniviewDeviceRegistrar
         cam.ArchiveProvider = new ArchiveProvider2(conParams);
         // No second argument is given to the outputs adapter here, the same as for the recorder.
         cam.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
-        cam.PtzController = new HttpPtzController2(conParams);
+        cam.PtzController = new MideDor.HttpPtzController2(conParams);
 
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType6] = typeof(OnvifLiveStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.SoundStream] = typeof(RtspSoundStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType5] = typeof(Uniview.Models.UniviewCam.Detection.Uniview_Cam_DetectionSubStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(OnvifLiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspSoundStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.MotionDetector] = typeof(OnvifLiveStream);
         // Both archive stream types use the same lazy class.
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType7] = typeof(LazyArchiveStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType8] = typeof(LazyArchiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(LazyArchiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(LazyArchiveStream);
 
         // Runs after the fixed assignments above, so if a mapped primary or secondary type equals
         // StreamType5, 6, 7 or 8 (or the sound stream), SubStreamSource replaces the class set
@@ -88,9 +91,9 @@ public static class UniviewDeviceRegistrar
       host.RegisterDevType(regInfo);
 
       MediaStream_Capabilities mediaCaps = new MediaStream_Capabilities();
-      mediaCaps.SupportedStreamTypes = ChannelStreamTypes.StreamType1 | ChannelStreamTypes.StreamType2 | ChannelStreamTypes.StreamType3
-        | ChannelStreamTypes.StreamType4 | ChannelStreamTypes.SoundStream | ChannelStreamTypes.StreamType5 | ChannelStreamTypes.StreamType6
-        | ChannelStreamTypes.DetectionStream | ChannelStreamTypes.ObjectsByMask | ChannelStreamTypes.DebugStream;
+      mediaCaps.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary
+        | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event
+        | ChannelStreamTypes.MdStream | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.MainVideoOverlay;
       // Four entries, one per StreamType1 to StreamType4, each pairing that stream with the
       // channel number as its extra parameter.
       mediaCaps.SupportedExtraParameters = new DeviceParameters[]
@@ -104,15 +107,15 @@ public static class UniviewDeviceRegistrar
       // resolution type and bitrate.
       mediaCaps.SupportedDeviceParameters = new DeviceParameters[]
         {
-            DeviceParameters.ResolutionType | DeviceParameters.Bitrate,
-            DeviceParameters.ResolutionType | DeviceParameters.Bitrate,
-            DeviceParameters.ResolutionType | DeviceParameters.Bitrate,
-            DeviceParameters.ResolutionType | DeviceParameters.Bitrate,
+            DeviceParameters.Resolution | DeviceParameters.Bitrate,
+            DeviceParameters.Resolution | DeviceParameters.Bitrate,
+            DeviceParameters.Resolution | DeviceParameters.Bitrate,
+            DeviceParameters.Resolution | DeviceParameters.Bitrate,
         };
 
       // One call covers H.264, H.265 and JPEG over TCP with the same capability set, unlike the
       // recorder, which registers each format separately.
-      MediaStreamRegistrationExtensions.RegisterMediaStreams(host, regInfo.DeviceTypeGuid, new[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Jpeg }, NetworkConnectionTypes.TCPTransport, mediaCaps);
+      MediaStreamRegistrationExtensions.RegisterMediaStreams(host, regInfo.DeviceTypeGuid, new[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.Jpeg }, NetworkConnectionTypes.Tcp, mediaCaps);
     }
 
 
@@ -218,7 +221,7 @@ public class UniviewPlugin
       // any letter case; the culture-invariant option keeps the match stable across system
       // locales.
       var verificator = new OnvifDeviceVerificator(BrandRegex, null,
-        RegexVerificationFlags.DeviceBrandNameVerification);
+        RegexVerificationFlags.BrandVerificationOnly);
 
       // These credentials are what the discovery kit uses when querying devices it finds.
       var kit = new DiscoveryKit { AuthInformation = new System.Net.NetworkCredential("admin", "admin") };
@@ -236,12 +239,12 @@ internal static class NvrDeviceRegistrar
       regInfo.DeviceTypeGuid = deviceTypeGuid;
       regInfo.DevTypeBrandName = brandName;
       regInfo.DevTypeModelName = modelName;
-      regInfo.Capabilities = DevType_Capabilities.Caps_NVR | DevType_Capabilities.Caps_Time | DevType_Capabilities.Caps_DigitalOutputs
-        | DevType_Capabilities.Caps_Archive | DevType_Capabilities.Caps_ArchiveCalendar | DevType_Capabilities.Caps_ArchiveInfo
-        | DevType_Capabilities.Caps_PTZ | DevType_Capabilities.Caps_Direction | DevType_Capabilities.Caps_ExternalPorts;
+      regInfo.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DigitalOutputs
+        | DevType_Capabilities.Archive | DevType_Capabilities.Archive | DevType_Capabilities.Archive
+        | DevType_Capabilities.Ptz | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
       // The recorder keeps its archive separately, unlike the single storage type used for
       // cameras.
-      regInfo.StorageType = DeviceStorageType.SeparatedStorage;
+      regInfo.StorageType = DeviceStorageType.DVR;
       // Playback speed multipliers offered in the archive player, from quarter speed to sixteen
       // times.
       regInfo.ArchivePlaybackSpeeds = new[] { 0.25, 0.5, 1, 2, 4, 8, 16, };
@@ -253,19 +256,19 @@ internal static class NvrDeviceRegistrar
         cam.ArchiveProvider = new NvrChannelModule(conParams);
         cam.PtzController = new NvrPtzController(conParams);
         cam.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType1] = typeof(NvrMainStreamFrameSource);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType3] = typeof(NvrMainStreamFrameSource);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType7] = typeof(CgiArchiveStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType8] = typeof(CgiArchiveStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType6] = typeof(NvrPlaybackFrameSource);
-        cam.StreamProviderTypes[ChannelStreamTypes.StreamType5] = typeof(NvrPlaybackFrameSource);
+        cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(NvrMainStreamFrameSource);
+        cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(NvrMainStreamFrameSource);
+        cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(CgiArchiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(CgiArchiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(NvrPlaybackFrameSource);
+        cam.StreamProviderTypes[ChannelStreamTypes.MotionDetector] = typeof(NvrPlaybackFrameSource);
         // Main and secondary live sources go on StreamType1/3 always; StreamType2/4 get one only
         // when the channel has exactly two sub-streams, so a single-stream channel gets no
         // provider for them.
         if (subParams.Length == 2)
         {
-          cam.StreamProviderTypes[ChannelStreamTypes.StreamType2] = typeof(NvrMainStreamFrameSource);
-          cam.StreamProviderTypes[ChannelStreamTypes.StreamType4] = typeof(NvrMainStreamFrameSource);
+          cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(NvrMainStreamFrameSource);
+          cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(NvrMainStreamFrameSource);
         }
 
         return cam;
@@ -280,18 +283,18 @@ internal static class NvrDeviceRegistrar
         {
           DeviceTypeGuid = deviceTypeGuid,
           StreamFormat = VideoStreamFormats.H264,
-          ConnectionType = NetworkConnectionTypes.TCPTransport,
+          ConnectionType = NetworkConnectionTypes.Tcp,
         };
 
         streamInfo.Capabilities.SupportedStreamTypes =
-          ChannelStreamTypes.StreamType1 |
-          ChannelStreamTypes.StreamType2 |
-          ChannelStreamTypes.StreamType3 |
-          ChannelStreamTypes.StreamType4 |
-          ChannelStreamTypes.StreamType5 |
-          ChannelStreamTypes.StreamType6 |
-          ChannelStreamTypes.StreamType7 |
-          ChannelStreamTypes.StreamType8;
+          ChannelStreamTypes.Primary |
+          ChannelStreamTypes.ExtraStream |
+          ChannelStreamTypes.PrimarySecondary |
+          ChannelStreamTypes.ExtraArchiveStream |
+          ChannelStreamTypes.MotionDetector |
+          ChannelStreamTypes.Event |
+          ChannelStreamTypes.PrimaryArchive |
+          ChannelStreamTypes.SecondaryArchive;
 
         host.RegisterMediaStreamInfo(streamInfo);
       }
@@ -302,16 +305,16 @@ internal static class NvrDeviceRegistrar
         {
           DeviceTypeGuid = deviceTypeGuid,
           StreamFormat = VideoStreamFormats.H265,
-          ConnectionType = NetworkConnectionTypes.TCPTransport,
+          ConnectionType = NetworkConnectionTypes.Tcp,
         };
 
         streamInfo.Capabilities.SupportedStreamTypes =
-          ChannelStreamTypes.StreamType1 |
-          ChannelStreamTypes.StreamType2 |
-          ChannelStreamTypes.StreamType3 |
-          ChannelStreamTypes.StreamType4 |
-          ChannelStreamTypes.StreamType5 |
-          ChannelStreamTypes.StreamType6;
+          ChannelStreamTypes.Primary |
+          ChannelStreamTypes.ExtraStream |
+          ChannelStreamTypes.PrimarySecondary |
+          ChannelStreamTypes.ExtraArchiveStream |
+          ChannelStreamTypes.MotionDetector |
+          ChannelStreamTypes.Event;
 
         MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo);
       }

@@ -6,6 +6,8 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Ptz;
 using Basic.Device.Ptz.Enums;
+using PtzMoveDirection = Basic.Device.Ptz.Enums.PtzMoveDirection;
+using StringRequestContent = WebRequestData;
 
 namespace MideDor
 {
@@ -73,15 +75,15 @@ namespace MideDor
 		}
 
 		/// <inheritdoc />
-		public override void FillCapabilities()
+		public override void Reinitialization()
 		{
-			PtzCapabilities2.WipersControlSupports = true;
-			PtzCapabilities2.ZoomSupports = true;
-			PtzCapabilities2.ManualFocusSupports = true;
-			PtzCapabilities2.ContiniousZoomSupports = true;
-			PtzCapabilities2.ContiniousFocusSupports = true;
-			PtzCapabilities2.MoveToSupports = true;
-			PtzCapabilities2.AreaZoomSupports = true;
+			Capabilities.WipersControlSupports = true;
+			Capabilities.ZoomSupports = true;
+			Capabilities.ManualFocusSupports = true;
+			Capabilities.ContiniousZoomSupports = true;
+			Capabilities.ContiniousFocusSupports = true;
+			Capabilities.MoveToSupports = true;
+			Capabilities.AreaZoomSupports = true;
 		}
 
 		/// <inheritdoc />
@@ -133,7 +135,7 @@ namespace MideDor
 																				 "\"LengthY\":{3},\"Width\":{4},\"Height\":{5}}}", r.X, r.Y, r.Size.Width, r.Size.Height, screenSize.Width, screenSize.Height);
 			var stringContent = new StringRequestContent(jsonStringData);
 			var reqParameters = new CgiRequest2(ConParams, "/LAPI/V1.0/Channel/0/PTZ/AreaZoomIn");
-			HttpRequestHelper.PostContent(_requestSender, reqParameters, stringContent);
+			HttpRequestHelper.ExecutePostRequestBody(_requestSender, reqParameters, stringContent);
 		}
 
 		/// <inheritdoc />
@@ -141,7 +143,7 @@ namespace MideDor
 		/// Останавливает процесс PT/Zoom.
 		/// </summary>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void StopMove()
+		protected override void ResetPanTilt()
 		{
 			// Если движение уже прекращено, то ничего не делаем
 			if (_moveCommand == NoCommand)
@@ -164,7 +166,7 @@ namespace MideDor
 		/// Останавливает процесс управлением Zoom.
 		/// </summary>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void StopZoom()
+		protected override void ResetZoom()
 		{
 			// Если движение уже прекращено, то ничего не делаем
 			if (_zoomCommand == NoCommand)
@@ -182,7 +184,7 @@ namespace MideDor
 		/// Останавливает процесс управления Focus.
 		/// </summary>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void StopFocus()
+		protected override void ResetFocus()
 		{
 			// Если движение уже прекращено, то ничего не делаем
 			if (_focusCommand == NoCommand)
@@ -202,12 +204,12 @@ namespace MideDor
 		/// <param name="panDirection">Панорамное направление.</param>
 		/// <param name="tiltDirection">Наклонное направление.</param>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void StartMove(int panDirection, int tiltDirection)
+		protected override void MoveContinuous(int panDirection, int tiltDirection)
 		{
 			var panSpeed = 0;
 			var tiltSpeed = 0;
 
-			var bPtzDir = PtzDirectionResolver2.GetDirection(panDirection, tiltDirection);
+			var bPtzDir = PtzCommandHelper.GetMoveDirection(panDirection, tiltDirection);
 			var ptzCmd = GetPtzCommand(bPtzDir);
 			// This is recorded before the request is sent, so a failed start still leaves a
 			// command that a later stop will send.
@@ -217,11 +219,11 @@ namespace MideDor
 			{
 				// The speeds 1 and 8 repeat MinSpeed and MaxSpeed. An axis not involved in the
 				// direction keeps speed 0.
-				tiltSpeed = GetSpeed(tiltDirection, 1, 8);
+				tiltSpeed = ScaleSpeed(tiltDirection, 8, 1);
 			}
 			if (bPtzDir.HasFlag(PtzMoveDirection.Left) || bPtzDir.HasFlag(PtzMoveDirection.Right))
 			{
-				panSpeed = GetSpeed(panDirection, 1, 8);
+				panSpeed = ScaleSpeed(panDirection, 8, 1);
 			}
 			// Para1 carries the pan speed and Para2 the tilt speed.
 			SendPtzCommand(ptzCmd, panSpeed, tiltSpeed);
@@ -233,7 +235,7 @@ namespace MideDor
 		/// </summary>
 		/// <param name="zoomDirection">Направление движения значения Zoom. 1 - значение Zoom уменьшается</param>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void ZoomOut(int zoomDirection)
+		protected override void ZoomOutContinuous(int zoomDirection)
 		{
 			// 770 stops as 769 through StopZoom. The direction value goes out as Para1, the speed
 			// parameter.
@@ -247,7 +249,7 @@ namespace MideDor
 		/// </summary>
 		/// <param name="zoomDirection">Направление движения значения Zoom. 1 - значение Zoom увеличивается</param>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void ZoomIn(int zoomDirection)
+		protected override void ZoomInContinuous(int zoomDirection)
 		{
 			// 772 stops as 771 through StopZoom.
 			_zoomCommand = 772;
@@ -260,7 +262,7 @@ namespace MideDor
 		/// </summary>
 		/// <param name="focusDirection">Направление движения фокуса.</param>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void FocusNear(int focusDirection)
+		protected override void FocusNearContinuous(int focusDirection)
 		{
 			// 514 stops as 513 through StopFocus.
 			_focusCommand = 514;
@@ -273,7 +275,7 @@ namespace MideDor
 		/// </summary>
 		/// <param name="focusDirection">Направление движения фокуса.</param>
 		/// <exception cref="T:Basic.Device.Ptz.PtzControllerException">Ошибка при выполнении PTZ запроса.</exception>
-		protected override void FocusFar(int focusDirection)
+		protected override void FocusFarContinuous(int focusDirection)
 		{
 			// 516 stops as 515 through StopFocus.
 			_focusCommand = 516;
@@ -314,9 +316,9 @@ namespace MideDor
 		{
 			var jsonParam = String.Format(PtzCommandTemplate, ptzCommand, para1, para2, para3);
 			var reqParameters = new CgiRequest2(ConParams, PtzControlUrl);
-			var messageBase = WebRequestFactory.Create(reqParameters);
+			var messageBase = WebRequestFactory.CreatePostRequest(reqParameters);
 			var stringContent = new StringRequestContent(jsonParam);
-			var responseText = HttpCommandSender.SendRequest(messageBase, stringContent);
+			var responseText = CgiExecutor.ExecuteText(messageBase, stringContent);
 			var resultCode = GetStatus(responseText);
 			// Any status other than exactly "Succeed" counts as failure, including the empty
 			// string GetStatus returns when the response has no StatusString field.
@@ -383,6 +385,6 @@ namespace MideDor
 		/// <summary>
 		/// Объект класса <see cref="HttpRequestSender"/>.
 		/// </summary>
-		private static readonly HttpRequestSender _requestSender = new HttpRequestSender();
+		private static readonly CgiWebClient _requestSender = new CgiWebClient();
 	}
 }

@@ -1,5 +1,7 @@
 using Gardalor;
 using Basic.Protocols.RtspRtp.Rtsp;
+using RtspMediaStreamInfoBase = SdpTrackParser;
+using RtspMediaStreamInfo = VideoStreamInfo;
 
 namespace MideDor
 {
@@ -35,27 +37,27 @@ namespace MideDor
 		/// Формирует сообщение RTSP для получения описания.
 		/// </summary>
 		/// <returns>Сообщение запроса от клиента https://tools.ietf.org/html/rfc2326#page-35 Page №.35 </returns>
-		protected override string CreateDescribeRequest()
+		protected override string BuildDescribeRequest()
 		{
-			var request = base.CreateDescribeRequest();
+			var request = base.BuildDescribeRequest();
 			request = AddHeader(request, BackchannelRequireHeader);
 
 			return request;
 		}
 
 		/// <inheritdoc />
-		protected override string CreateSetupRequest()
+		protected override string BuildSetupAudioOutputRequest()
 		{
 			// The interleaved pair is taken from the shared counter and advances it by two, so
 			// each SETUP claims fresh channel numbers, e.g. 0-1 and then 2-3.
-			var message = $"SETUP {RtspSession4.RequestUrl} RTSP/1.0\r\n" +
-											$"CSeq: {RtspSession4.SequenceNumber++}\r\n" +
-											$"User-Agent: {RtspSession4.UserAgent}\r\n" +
-											$"Transport: RTP/AVP/TCP;unicast;interleaved={RtspSession4.InterleavedChannel++}-{RtspSession4.InterleavedChannel++}\r\n";
+			var message = $"SETUP {StreamInfo.LastSdpResponse} RTSP/1.0\r\n" +
+											$"CSeq: {StreamInfo.ChannelCount++}\r\n" +
+											$"User-Agent: {StreamInfo.ServerName}\r\n" +
+											$"Transport: RTP/AVP/TCP;unicast;interleaved={StreamInfo.JitterBufferSize++}-{StreamInfo.JitterBufferSize++}\r\n";
 
 			if (AuthType != AuthenticationType.None)
 			{
-				var authMessageAddition = base.CreateAuthorizationHeader("SETUP");
+				var authMessageAddition = base.BuildAuthorizationHeader("SETUP");
 
 				message += authMessageAddition;
 			}
@@ -65,9 +67,9 @@ namespace MideDor
 		}
 
 		/// <inheritdoc />
-		protected override string CreatePlayRequest()
+		protected override string BuildPlayRequest()
 		{
-			var message = base.CreatePlayRequest();
+			var message = base.BuildPlayRequest();
 			message = AddHeader(message, BackchannelRequireHeader);
 
 			return message;
@@ -77,9 +79,9 @@ namespace MideDor
 		/// <summary>
 		/// Формирует сообщение RTSP с требованием обратного канала.
 		/// </summary>
-		protected override string CreateTeardownRequest()
+		protected override string BuildTeardownRequest()
 		{
-			var response = base.CreateTeardownRequest();
+			var response = base.BuildTeardownRequest();
 			response = AddHeader(response, BackchannelRequireHeader);
 			return response;
 		}

@@ -5,6 +5,8 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Queues;
 using System.Threading;
+using RtspMediaParameters = RtspUrlResolver;
+using RtpPacket10 = RtpHeader;
 
 namespace MideDor
 {
@@ -68,9 +70,9 @@ namespace MideDor
 		/// Creates the RTSP client.
 		/// </summary>
 		/// <param name="videoIdentifier">The video identifier.</param>
-		protected override RtspRequest CreateRtspClient(ArchiveStreamSettings videoIdentifier)
+		protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings videoIdentifier)
 		{
-			return new RtspBackchannelSession(videoIdentifier, TcpClientFactory);
+			return new RtspBackchannelSession(videoIdentifier, tcpClientFactory);
 		}
 
 		/// <summary>
@@ -78,7 +80,7 @@ namespace MideDor
 		/// </summary>
 		protected override NetworkStreamType GetStreamType()
 		{
-			return NetworkStreamType.RtpOverTcp;
+			return NetworkStreamType.AudioOutput;
 		}
 
 		/// <summary>
@@ -87,7 +89,7 @@ namespace MideDor
 		/// <returns>The URL.</returns>
 		protected override string GetMediaPath()
 		{
-			var url = this._mediaParameters.GetRtspMediaPath();
+			var url = this._mediaParameters.GetMediaPath();
 			return url;
 		}
 
@@ -104,7 +106,7 @@ namespace MideDor
 		/// Добавляет фрейм в очередь отправки
 		/// </summary>
 		/// <param name="soundFrame">The sound frame.</param>
-		protected override void AddSoundFrame(RawSoundFrame soundFrame)
+		protected override void PushSoundFrame(RawSoundFrame soundFrame)
 		{
 			this._outputSoundQueue.Enqueue(soundFrame);
 		}
@@ -121,8 +123,8 @@ namespace MideDor
 
 			// The starting timestamp and SSRC are random for each initialised stream, as RTP
 			// expects for a new source.
-			this._timestamp = (uint)RandomSource.Next(0, int.MaxValue);
-			this._ssrc = (uint)RandomSource.Next(0, int.MaxValue);
+			this._timestamp = (uint)ThreadSafeRandom.GetRandom(0, int.MaxValue);
+			this._ssrc = (uint)ThreadSafeRandom.GetRandom(0, int.MaxValue);
 			return true;
 		}
 
@@ -130,9 +132,9 @@ namespace MideDor
 		/// Streams the queued sound data.
 		/// </summary>
 		/// <param name="cancellationToken">The cancellation token.</param>
-		protected override void SendSoundLoop(CancellationToken cancellationToken)
+		protected override void PlaybackLoop(CancellationToken cancellationToken)
 		{
-			while (!this.IsStopped && !cancellationToken.IsCancellationRequested)
+			while (!this.isRunning && !cancellationToken.IsCancellationRequested)
 			{
 				// After 10 s with no frame, or when Dequeue returns null, the loop ends and
 				// sending stops.
@@ -151,7 +153,7 @@ namespace MideDor
 		private void SendSound(RawSoundFrame p)
 		{
 			uint timeStamp = this.GenerateTimestamp();
-			var payloadType = (byte)RtspChannel.GetCurrentSession().PayloadType;
+			var payloadType = (byte)transport.CurrentStreamInfo.AudioPayloadType;
 			var rtpHeader = new RtpPacket10
 			{
 				PayloadType = payloadType,                     //Тип полезных данных
@@ -164,12 +166,12 @@ namespace MideDor
 			int backchannelNumber;
 
 			// An unparsable channel id falls back to interleaved channel 0.
-			if (!int.TryParse(RtspChannel.GetCurrentSession().ChannelId, out backchannelNumber))
+			if (!int.TryParse(transport.CurrentStreamInfo.ControlRtpChannel, out backchannelNumber))
 				backchannelNumber = 0;
 
-			var byteStreamEx = rtpHeader.BuildInterleavedPacket(BytesFactory, (byte)backchannelNumber, p.UndecodedRefData);
+			var byteStreamEx = rtpHeader.BuildPacket(memoryManager, (byte)backchannelNumber, p.UndecodedRefData);
 
-			RtspChannel.GetStream().Write(byteStreamEx.Buffer, byteStreamEx.Offset, byteStreamEx.Length);
+			transport.AudioStream.Write(byteStreamEx.Buffer, byteStreamEx.Offset, byteStreamEx.Length);
 		}
 
 		/// <summary>

@@ -408,6 +408,9 @@ namespace Gardalor.IpDevices.Registration
         // The Arecont Vision type's (006 ArecontVisionPlugin.cs) extra parameter, twice a format (the stream's codec
         // settings); nothing reads it: the next free value.
         CodecParameters = 11,
+        // The Uniview camera type's (006 UniviewDeviceRegistrar.cs) extra parameter of each of its four streams (the
+        // channel's number); nothing reads it: the next free value.
+        ChannelNumber = 12,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
