@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
+using Gardalor.Frames.Sound;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
@@ -105,6 +108,94 @@ namespace Backend.Tests
             }
             finally
             {
+                camera.Stop();
+            }
+        }
+        // The camera's loudspeaker stream is the RTSP back channel: DESCRIBE, SETUP and PLAY carry the ONVIF back-channel
+        // header, the SETUP takes interleaved channels 0-1, and a sound frame goes out as one RTP packet on channel 0 with
+        // the payload type of the camera's sendonly track.
+        [Fact]
+        public void CameraSendsSoundOverTheRtspBackChannel()
+        {
+            var rtspRequests = new List<string>();
+            var packet = new byte[0];
+            var sent = new ManualResetEventSlim();
+            var rtsp = new TcpListener(IPAddress.Loopback, 0);
+            rtsp.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = rtsp.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        stream.ReadTimeout = 10000;
+                        while (true)
+                        {
+                            int first = stream.ReadByte();
+                            if (first == '$')
+                            {
+                                var head = new byte[3];
+                                for (int read = 0; read < 3;) read += stream.Read(head, read, 3 - read);
+                                var body = new byte[head[1] << 8 | head[2]];
+                                for (int read = 0; read < body.Length;) read += stream.Read(body, read, body.Length - read);
+                                packet = new[] { (byte)'$', head[0] }.Concat(body).ToArray();
+                                sent.Set();
+                                continue;
+                            }
+                            var text = new StringBuilder().Append((char)first);
+                            while (!text.ToString().EndsWith("\r\n\r\n")) text.Append((char)stream.ReadByte());
+                            var request = text.ToString();
+                            lock (rtspRequests) rtspRequests.Add(request);
+                            var reply = "RTSP/1.0 200 OK\r\nCSeq: " + System.Text.RegularExpressions.Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
+                            if (request.StartsWith("OPTIONS"))
+                                reply += "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN\r\n\r\n";
+                            else if (request.StartsWith("DESCRIBE"))
+                            {
+                                var sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=audio 0 RTP/AVP 0\r\na=control:trackID=3\r\n" +
+                                    "a=rtpmap:0 PCMU/8000\r\na=sendonly\r\n";
+                                reply += "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            }
+                            else if (request.StartsWith("SETUP"))
+                                reply += "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\nSession: 12345678\r\n\r\n";
+                            else
+                                reply += "Session: 12345678\r\n\r\n";
+                            var bytes = Encoding.ASCII.GetBytes(reply);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                    }
+                }
+                catch (Exception) { } // the stream hung up
+            }) { IsBackground = true }.Start();
+            var webRequests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "", webRequests);
+            var cameraService = (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "uniview", DevTypeId = Camera, ChannelNum = 1, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            IpDevicesCommon.SystemStarted = true;
+            try
+            {
+                cameraService.SendSound(new RawG711UFrame(new ByteArrayReference(Encoding.ASCII.GetBytes("abc"))));
+                Assert.True(sent.Wait(10000), string.Join("|", rtspRequests));
+                Assert.IsType<MideDor.RtspSoundStream>(cameraService.GetStream(ChannelStreamTypes.AudioDirect));
+                lock (rtspRequests)
+                {
+                    Assert.All(rtspRequests.Where(r => !r.StartsWith("OPTIONS") && !r.StartsWith("SETUP")), r => Assert.Contains("\r\nRequire: www.onvif.org/ver20/backchannel", r));
+                    Assert.Contains("/media/video1", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+                    Assert.Contains("Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n", rtspRequests.First(r => r.StartsWith("SETUP")));
+                }
+                Assert.Equal(new byte[] { (byte)'$', 0 }, packet.Take(2));
+                Assert.Equal(0, packet[3] & 0x7F);
+                Assert.Equal("abc", Encoding.ASCII.GetString(packet, packet.Length - 3, 3));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, cameraService.GetStream(ChannelStreamTypes.AudioDirect));
+                rtsp.Stop();
                 camera.Stop();
             }
         }

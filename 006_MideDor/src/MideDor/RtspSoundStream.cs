@@ -153,7 +153,7 @@ namespace MideDor
 		private void SendSound(RawSoundFrame p)
 		{
 			uint timeStamp = this.GenerateTimestamp();
-			var payloadType = (byte)transport.CurrentStreamInfo.AudioPayloadType;
+			var payloadType = (byte)transport.CurrentStreamInfo.OutputAudioPayloadType;
 			var rtpHeader = new RtpPacket10
 			{
 				PayloadType = payloadType,                     //Тип полезных данных
