@@ -413,6 +413,9 @@ namespace Gardalor.IpDevices.Registration
         // next free values.
         CameraSettings = 12,
         TechnologicalPorts = 13,
+        // The Uniview camera type's (006 UniviewDeviceRegistrar.cs) extra parameter of each of its four streams (the
+        // channel's number); nothing reads it: the next free value.
+        ChannelNumber = 14,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
