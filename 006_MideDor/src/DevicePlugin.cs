@@ -18,6 +18,26 @@ using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxx
 using ExternalNetworkPortDescriptor = Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor;
 
 using System.Net;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using IpcPtzController = DvrPtzController2;
+using MelnonexDetectionSubStream = MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream;
+using CameraMotionDetectionSubStream = MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream;
+using Belravio_XxxxD_MotionDetectorService_Channel = MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream;
+using HttpFramesObserver = DynacolorDigitalOutputs;
+using CameraArchiveObserver = MelnonexArchiveSearch;
+using LegacyDvrChannelArchiveObserver = DynacolorArchiveProvider;
+using CameraArchiveSubStream = MelnonexArchiveSubStream;
+using BelravioDd3_CameraArchiveSubStream = DvrArchiveSubStream;
+using Belravio_XxxD_VideoOut_ServiceChannel = DynacolorLiveStream;
+using Belravio_DD3_VideoOut_ServiceChannel = DynacolorLiveStream;
+using BuiltInAnalystDescription = TemperatureReceivingAnalystDescription;
+using HttpDevice_DeviceFinder = DHDiscovery3;
+using HttpDevice_DeviceVerificator = EnumPriorityVerificator;
+using HttpProbeFinder = OnvifDeviceFinder;
+using Cam_Verifier = PermissiveOnvifVerificator;
+using VendorDeviceVerificator = MideDor.DevCon.Melnonex.Discovery.MelnonexDeviceVerificator;
+using ProbeDeviceFinder = OnvifDeviceFinder;
+using SearchDeviceFinder = UpnpFinder;
 
 /// <summary>
 /// Registers the brand's recorders, legacy and newer IPC/SD cameras, DHOP cameras and VTO panels
@@ -86,31 +106,31 @@ internal class DevicePlugin : IPlugin
         // the host sees in CameraBuiltInAnalystDescriptions.
         var analyst = new BuiltInAnalystDescription();
         regInfo.CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription[] { analyst };
-        regInfo.ArchivePlaybackSpeeds = CameraArchiveSubStream.PlaybackSpeeds;
-        regInfo.StorageType = DeviceStorageType.VideoRecorder;
+        regInfo.ArchivePlaybackSpeeds = CameraArchiveSubStream.SpeedSteps;
+        regInfo.StorageType = DeviceStorageType.OnDevice;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
-            NetworkPortDescriptors.TCPPort554,
-            HttpNetworkPortDescriptors.HTTPPort80,
+            RtspPortDefaults.RtspPortDescriptor,
+            NetworkPortCatalog.DefaultPortDescriptor,
         };
         regInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, 640);
         regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             var service = new CameraServiceProvider(conParam, subParams);
             service.PtzController = new IpcPtzController(conParam);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.AlarmsOutput] = typeof(MelnonexDetectionSubStream);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.DigitalInputs] = typeof(DigitalInputsSubStream);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.Event] = typeof(MelnonexDetectionSubStream);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.IO] = typeof(DigitalInputsSubStream);
             service.FramesObserver = new HttpFramesObserver(conParam);
             service.ArchiveObserver = new CameraArchiveObserver(conParam);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.Archive] = typeof(CameraArchiveSubStream);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.PrimaryArchive] = typeof(CameraArchiveSubStream);
             service.SubStreamTypesToServiceChannels[ChannelStreamTypes.MotionDetection] = typeof(CameraMotionDetectionSubStream);
             // Each sub-stream maps both its primary and secondary stream type to the same video
             // channel. The indexer overwrites, so repeated types are harmless. An empty array maps
             // no video channels.
             foreach (var subParam in subParams)
             {
-                var mainChannelStreamType = StreamTypeMapper.LegacyFormatToChannelStreamType(subParam.StreamType);
-                var secondChannelStreamType = StreamTypeMapper.LegacyFormatToSecondaryStreamType(subParam.StreamType);
+                var mainChannelStreamType = StreamTypeExtensions.ToPrimaryChannelType(subParam.StreamType);
+                var secondChannelStreamType = StreamTypeExtensions.ToSecondaryChannelType(subParam.StreamType);
                 service.SubStreamTypesToServiceChannels[mainChannelStreamType] = typeof(Belravio_XxxD_VideoOut_ServiceChannel);
                 service.SubStreamTypesToServiceChannels[secondChannelStreamType] = typeof(Belravio_XxxD_VideoOut_ServiceChannel);
             }
@@ -127,7 +147,7 @@ internal class DevicePlugin : IPlugin
         var typedStreams = (ChannelStreamTypes)0x1EFF;
 
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host, id, formats,
-            NetworkConnectionTypes.IP4Tcp | NetworkConnectionTypes.IP4Https,
+            NetworkConnectionTypes.Tcp | NetworkConnectionTypes.SecureHTTP,
             new MediaStream_Capabilities
             {
                 SupportedStreamTypes = typedStreams,
@@ -147,12 +167,12 @@ internal class DevicePlugin : IPlugin
         regInfo.Capabilities = (DevType_Capabilities)0x416015;
         var analyst = new BuiltInAnalystDescription();
         regInfo.CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription[] { analyst };
-        regInfo.ArchivePlaybackSpeeds = CameraArchiveSubStream.PlaybackSpeeds;
-        regInfo.StorageType = DeviceStorageType.VideoRecorder;
+        regInfo.ArchivePlaybackSpeeds = CameraArchiveSubStream.SpeedSteps;
+        regInfo.StorageType = DeviceStorageType.OnDevice;
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
-            NetworkPortDescriptors.TCPPort554,
-            HttpNetworkPortDescriptors.HTTPPort80,
+            RtspPortDefaults.RtspPortDescriptor,
+            NetworkPortCatalog.DefaultPortDescriptor,
         };
         regInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, 640);
         regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
@@ -160,16 +180,16 @@ internal class DevicePlugin : IPlugin
             var provider = new CameraServiceProvider(conParam, subParams);
             // DHOP models get the zoom/focus-only controller instead of IpcPtzController.
             provider.PtzController = new FocusZoomCameraService(conParam);
-            provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.AlarmsOutput] = typeof(MelnonexDetectionSubStream);
-            provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.DigitalInputs] = typeof(DigitalInputsSubStream);
+            provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.Event] = typeof(MelnonexDetectionSubStream);
+            provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.IO] = typeof(DigitalInputsSubStream);
             provider.FramesObserver = new HttpFramesObserver(conParam);
             provider.ArchiveObserver = new CameraArchiveObserver(conParam);
-            provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.Archive] = typeof(CameraArchiveSubStream);
+            provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.PrimaryArchive] = typeof(CameraArchiveSubStream);
             provider.SubStreamTypesToServiceChannels[ChannelStreamTypes.MotionDetection] = typeof(CameraMotionDetectionSubStream);
             foreach (var streamParams in subParams)
             {
-                var primaryType = StreamTypeMapper.LegacyFormatToChannelStreamType(streamParams.StreamType);
-                var secondaryType = StreamTypeMapper.LegacyFormatToSecondaryStreamType(streamParams.StreamType);
+                var primaryType = StreamTypeExtensions.ToPrimaryChannelType(streamParams.StreamType);
+                var secondaryType = StreamTypeExtensions.ToSecondaryChannelType(streamParams.StreamType);
                 provider.SubStreamTypesToServiceChannels[primaryType] = typeof(Belravio_XxxD_VideoOut_ServiceChannel);
                 provider.SubStreamTypesToServiceChannels[secondaryType] = typeof(Belravio_XxxD_VideoOut_ServiceChannel);
             }
@@ -186,7 +206,7 @@ internal class DevicePlugin : IPlugin
         var typedStreams = (ChannelStreamTypes)0x1EFF;
 
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host, id, formats,
-            NetworkConnectionTypes.IP4Tcp | NetworkConnectionTypes.IP4Https,
+            NetworkConnectionTypes.Tcp | NetworkConnectionTypes.SecureHTTP,
             new MediaStream_Capabilities
             {
                 SupportedStreamTypes = typedStreams,
@@ -223,7 +243,7 @@ internal class DevicePlugin : IPlugin
 
         // Only RTSP 554 is exposed for recorders. Unlike the cameras, no HTTP 80 is listed.
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> {
-            NetworkPortDescriptors.TCPPort554
+            RtspPortDefaults.RtspPortDescriptor
         };
         regInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(8000, 640);
         regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
@@ -234,18 +254,18 @@ internal class DevicePlugin : IPlugin
                     FramesObserver = new HttpFramesObserver(conParam),
                     PtzController = new DvrPtzController(conParam),
                 };
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.Archive] = typeof(BelravioDd3_CameraArchiveSubStream);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.DigitalInputs] = typeof(DigitalInputsSubStream);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.AlarmsOutput] = typeof(BELRAVIO_DD3_AlarmSubStream);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.PrimaryArchive] = typeof(BelravioDd3_CameraArchiveSubStream);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.IO] = typeof(DigitalInputsSubStream);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.Event] = typeof(BELRAVIO_DD3_AlarmSubStream);
             service.SubStreamTypesToServiceChannels[ChannelStreamTypes.MotionDetection] = typeof(Belravio_XxxxD_MotionDetectorService_Channel);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.ImageMain] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
-            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.ImageSub1] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.Primary] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
+            service.SubStreamTypesToServiceChannels[ChannelStreamTypes.PrimarySecondary] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
             // Sub2 and Sub3 get channels only when exactly two sub-stream parameter sets arrive.
             // Any other count leaves them unmapped, though they are still registered below.
             if (subParams.Length == 2)
             {
-                service.SubStreamTypesToServiceChannels[ChannelStreamTypes.ImageSub2] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
-                service.SubStreamTypesToServiceChannels[ChannelStreamTypes.ImageSub3] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
+                service.SubStreamTypesToServiceChannels[ChannelStreamTypes.ExtraStream] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
+                service.SubStreamTypesToServiceChannels[ChannelStreamTypes.ExtraArchiveStream] = typeof(Belravio_DD3_VideoOut_ServiceChannel);
             }
 
             return service;
@@ -257,12 +277,12 @@ internal class DevicePlugin : IPlugin
                 VideoStreamFormats.MJPEG,
                 VideoStreamFormats.H264,
             },
-            NetworkConnectionTypes.IP4Tcp | NetworkConnectionTypes.IP4Https,
+            NetworkConnectionTypes.Tcp | NetworkConnectionTypes.SecureHTTP,
             new MediaStream_Capabilities
             {
-                SupportedStreamTypes = ChannelStreamTypes.Archive | ChannelStreamTypes.AlarmsOutput | ChannelStreamTypes.ImageMain
-                                     | ChannelStreamTypes.ImageSub1 | ChannelStreamTypes.ImageSub2 | ChannelStreamTypes.ImageSub3
-                                     | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.DigitalInputs,
+                SupportedStreamTypes = ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.Event | ChannelStreamTypes.Primary
+                                     | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream
+                                     | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO,
             });
     }
 
@@ -271,7 +291,7 @@ internal class DevicePlugin : IPlugin
         var id = new Guid(VIDEO_RECORDER_AND_LEGACY_CAMERAS_DEV_TYPE_GUID_STR);
         // The shared legacy registrar builds the entry. The discovery kit is then attached to the
         // returned regInfo.
-        DevType_RegInfo regInfo = LegacyCameraRegistrar.RegisterLegacyCameras(host, id, _devTypeToModelName[id], BRAND_NAME_MELNONEX, false, false);
+        DevType_RegInfo regInfo = CameraRegistration.CreateDevTypeRegistration(host, id, _devTypeToModelName[id], BRAND_NAME_MELNONEX, false);
         regInfo.GetDiscoveryKit = delegate()
         {
             var discoveryKit = new DiscoveryKit
@@ -282,7 +302,7 @@ internal class DevicePlugin : IPlugin
             // ranked with the camera priority.
             discoveryKit.AddTools(new HttpDevice_DeviceFinder(), new VendorDeviceVerificator(DeviceClassRegex, BelravioPriority.MelnonexCam));
             // One model-prefix verifier instance serves both the probe and the search finder.
-            var modelVerificator = new ModelPrefixVerificator(ModelPrefixPattern);
+            var modelVerificator = new OnvifDeviceVerificator(null, ModelPrefixPattern);
             discoveryKit.AddTools(new ProbeDeviceFinder(), modelVerificator);
             discoveryKit.AddTools(new SearchDeviceFinder(), modelVerificator);
             return discoveryKit;
@@ -331,7 +351,7 @@ internal class DevicePlugin : IPlugin
         Guid id = new Guid(VTO_DEV_TYPE_GUID_STR);
         // VTO panels go through the vendor-endpoint registrar rather than a DevType_RegInfo built
         // here.
-        TrueIpRegistrar.RegisterVendorEndpoint(host, id, BRAND_NAME_MELNONEX, _devTypeToModelName[id]);
+        CameraRegistration.CreateDevTypeRegistration(host, id, _devTypeToModelName[id], BRAND_NAME_MELNONEX);
     }
 
     #endregion Plugin

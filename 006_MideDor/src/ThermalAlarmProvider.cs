@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using Basic.Data;
 using System;
 using System.Text;
+using AlarmSubstreamBase = HttpStreamProviderBase;
+using ThermalAlarmMonitor = CameraStreaming.ThermalAlarmMonitor;
 
 /// <summary>
 /// Listens to all event-manager codes and forwards thermal measurements as built-in analyst events.
@@ -17,39 +19,39 @@ class ThermalAlarmProvider : AlarmSubstreamBase
     public ThermalAlarmProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { }
 
-    protected override bool OnStart(System.Threading.CancellationToken cancellationToken)
+    protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
     {
         // The handler is subscribed before the base start so that events from the first chunk are
         // not lost.
-        _thermalAlarmMonitor.OnTemperatureMeasurement += this.SendCameraBuiltInAnalystEvent;
-        var started = base.OnStart(cancellationToken);
+        _thermalAlarmMonitor.AddThermalAlarmHandler(this.SendCameraBuiltInAnalystEvent);
+        var started = base.OpenStream(cancellationToken);
         if (started)
         {
             // An infinite read timeout keeps a long-idle event stream from being dropped.
-            _connection.GetResponseStream().ReadTimeout = -1;
+            streamClient.ResponseStream.ReadTimeout = -1;
         }
         return started;
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         // Unsubscribing here prevents duplicate handlers and duplicate events after a restart.
-        _thermalAlarmMonitor.OnTemperatureMeasurement -= this.SendCameraBuiltInAnalystEvent;
-        base.OnStop();
+        _thermalAlarmMonitor.RemoveThermalAlarmHandler(this.SendCameraBuiltInAnalystEvent);
+        base.ClearSources();
     }
 
-    protected override string GetEventPath()
+    protected override string GetMediaPath()
     {
         return "/cgi-bin/eventManager.cgi?action=attach&codes=[All]";
     }
 
-    protected override void OnDataReceived(ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
+    protected override void ProcessChunk(ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
     {
         // One bad chunk is logged and skipped without stopping the stream.
         try
         {
             var logicalString = Encoding.UTF8.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
-            _thermalAlarmMonitor.ProcessEventData(logicalString);
+            _thermalAlarmMonitor.ProcessThermalJson(logicalString);
         }
         catch (Exception ex)
         {

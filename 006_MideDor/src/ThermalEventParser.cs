@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
+using ThermalEvent = System.Object;
+using AnatomyTempDetectEvent = MideDor.DevCon.Melnonex.Cam.Analysts.ThermalAlarm.JsonClasses.AnatomyTempDetectDataContainer;
+using HotSpotWarningEvent = MideDor.DevCon.Melnonex.Cam.Analysts.ThermalAlarm.JsonClasses.HotSpotWarningDataContainer;
 
 static class ThermalEventParser
 {

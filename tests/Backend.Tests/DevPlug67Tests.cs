@@ -21,7 +21,7 @@ namespace Backend.Tests
     {
         private static readonly Guid QvcA2sbr22Ipc = new Guid("5357C530-7BE6-4B54-B342-D7866EE57B1F");
 
-        private static readonly Guid MelnonexIpcSd = new Guid(MelnonexPlugin.IpcSdSeriesGuid);
+        private static readonly Guid MelnonexIpcSd = new Guid("651BB7C7-24C4-400D-97D0-59B20E381F8C");
 
         private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
@@ -74,18 +74,19 @@ namespace Backend.Tests
                 StreamMain(QvcA2sbr22Ipc, "127.0.0.1/live/main", typeof(QtechQvc_A2Sbr22Ipc_UnknownSubStream)));
         }
 
-        // MelnonexPlugin: both series registered; the (IPC, SD)-Series' main stream asks the camera's realmonitor path of
+        // The Melnonex plug-in (DevicePlugin.cs since part melnonex24, the newer version of MelnonexPlugin.cs): both series
+        // registered; the (IPC, SD)-Series' main stream (the Melnonex-clone registration's) asks the camera's realmonitor path of
         // channel 1 (the channel's 0 sent as 1), subtype 0.
         [Fact]
         public void MelnonexIpcChannelStreamsTheRealmonitorPathOfItsMainStream()
         {
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("Melnonex (IPC, SD)-Series", registry.DevTypes[MelnonexIpcSd].DevTypeBrandName + " " + registry.DevTypes[MelnonexIpcSd].DevTypeModelName);
-            Assert.Equal("HCVI-Series", registry.DevTypes[new Guid(MelnonexPlugin.HcviSeriesGuid)].DevTypeModelName);
-            Assert.True(registry.RtfrReferences[MelnonexIpcSd].ContainsKey(VideoStreamFormats.RawRtp));
+            Assert.Equal("Video Recorder", registry.DevTypes[new Guid("D762CA7A-4F94-4FFB-9116-936C2E820133")].DevTypeModelName);
+            Assert.True(registry.RtfrReferences[MelnonexIpcSd].ContainsKey(VideoStreamFormats.H264));
 
             Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/cam/realmonitor\?channel=1&subtype=0 ",
-                StreamMain(MelnonexIpcSd, "127.0.0.1", typeof(DynacolorLiveStream)));
+                StreamMain(MelnonexIpcSd, "127.0.0.1", typeof(RealMonitorStreamProvider)));
         }
     }
 }

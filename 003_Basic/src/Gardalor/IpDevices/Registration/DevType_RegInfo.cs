@@ -419,5 +419,8 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>The device is a recorder keeping the archive (006 CameraRegistrar.2.cs, the ISAPI registrar; its sister
         /// DeviceTypeRegistration.2.cs gives the same registration as (DeviceStorageType)2).</summary>
         DVR = 2,
+        /// <summary>The recorder keeps the archive and its cameras record on their own (006 DevicePlugin.cs's Melnonex Video
+        /// Recorder): both of the above.</summary>
+        Both = 3,
     }
 }
