@@ -1,16 +1,16 @@
 using System.Net;
 using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
 
-public class ArGV2ByteStreamReceiver : MotionStreamBase
+public class ArGV2ByteStreamReceiver : CgiStreamClient
 {
     public ArGV2ByteStreamReceiver
         (NetworkCredential cred, string httpAddress, int httpPort,
         bool isLongPolling, int timeout, EanStreamType streamType, byte camNumber) : base(cred, httpAddress, httpPort, 1, isLongPolling, timeout, streamType, 0, 0)
     {
-        if (_request != null)
+        if (options != null)
         {
             // camNumber is stored only when the base constructor has created a request.
-            _request.Sensitivity = camNumber;
+            options.motionChannel = camNumber;
         }
     }
 
@@ -18,23 +18,23 @@ public class ArGV2ByteStreamReceiver : MotionStreamBase
     /// The steps run in order and stop at the first failure, so the stream is connected only after
     /// registration and a readable camera id.
     /// </summary>
-    public override bool ValidateConnection()
+    public override bool Open()
     {
-        if (!_CgiRegister())
+        if (!CheckConnection())
             return false;
-        if (!ReadCameraId(LongPoling))
+        if (!SelectChannel(channel))
             return false;
-        if (!_ConnectToStream())
+        if (!OpenStream())
             return false;
         return true;
     }
 
-    protected override bool ReadCameraId(int longPolling)
+    protected override bool SelectChannel(int longPolling)
     {
-        string retXml = _GetWithTimeout("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV></LIVEV><LIVEA></LIVEA><LIVEEVENT>ON</LIVEEVENT></CMD>");
-        cameraId = ConfigParser.ExtractValue(retXml, "CID", new char[] { '>' }, new char[] { '<' });
+        string retXml = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV></LIVEV><LIVEA></LIVEA><LIVEEVENT>ON</LIVEEVENT></CMD>");
+        sessionId = ConfigParser.ExtractValue(retXml, "CID", new char[] { '>' }, new char[] { '<' });
         // The connection fails when the response has no CID value.
-        if (cameraId == null)
+        if (string.IsNullOrEmpty(sessionId))
             return false;
         return true;
     }

@@ -6,6 +6,8 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using MideDor.DevCon.EverFocus.Models;
+using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
+using ImaAdpcmCodec = ImaAdpcmFormat;
 
 /// <summary>
 /// Base for audio/video CGI stream providers. Subclasses must set host, sourcePort and StreamIndex
@@ -33,7 +35,7 @@ public abstract class AudioVideoStreamBase2 : CameraStreamBase
         // Read timeout of 15 s, tripled to 45 s when HQ is requested.
         int timeoutMs = 15000;
         
-        if (IsHQRequested())
+        if (IsNarrow)
         {
             timeoutMs *= 3;
         }
@@ -45,7 +47,7 @@ public abstract class AudioVideoStreamBase2 : CameraStreamBase
             StreamClient = new CgiStreamClient(
                 credentials,
                 ipAddress,
-                sourcePort,
+                port,
                 StreamIndex,
                 conParams.IsNarrow,
                 timeoutMs,
@@ -57,7 +59,7 @@ public abstract class AudioVideoStreamBase2 : CameraStreamBase
             StreamClient = new CgiStreamClient(
                 credentials,
                 ipAddress,
-                sourcePort,
+                port,
                 StreamIndex,
                 conParams.IsNarrow,
                 timeoutMs,
@@ -97,10 +99,10 @@ public abstract class AudioVideoStreamBase2 : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken token)
     {
         frameSender = new VideoStreamDecoder(memoryManager);
-        frameSender.OnRawVideoFrameReceived += DriverOnRawVideoFrameReceived;
+        frameSender.FrameReceived += PushFrame;
 
         audioFrameSender = new AudioFrameDispatcher(memoryManager);
-        audioFrameSender.OnRawSoundFrameReceived += DriverOnRawSoundFrameReceived;
+        audioFrameSender.FrameReceived += PushSoundFrame;
 
         StreamClient.StartReceiving(RawVideoHandler, OctaVoceJpegAudioHandler, null, token);
     }
@@ -112,6 +114,6 @@ public abstract class AudioVideoStreamBase2 : CameraStreamBase
     
     private void OctaVoceJpegAudioHandler(ByteDataChunk obj)
     {
-        audioFrameSender.PushJpeg(obj, soundJoiner);
+        audioFrameSender.PushPayload(obj, soundJoiner);
     }
 }

@@ -13,19 +13,19 @@ public class CameraSettingsFrameProvider : HeaderedStreamBase2
 
     protected override bool OpenStream(System.Threading.CancellationToken token)
     {
-        this.host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
-        this.Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+        this.ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        this.port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         // Fixed to the second stream regardless of the requested stream type.
         this.StreamIndex = 2;
         return base.OpenStream(token);
     }
 
-    protected override string GetStreamPath()
+    protected string GetStreamPath()
     {
         return null;
     }
 
-    protected override string GetStreamQuery()
+    protected string GetStreamQuery()
     {
         return null;
     }

@@ -3,6 +3,7 @@ using Gardalor.Frames.Video;
 using System.Collections.Concurrent;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
+using ImaAdpcmCodec = ImaAdpcmFormat;
 
 /// <summary>
 /// Base for the main-stream providers. It opens an EpnStreamSession and passes the received video
@@ -16,7 +17,7 @@ public abstract class CgiStreamBase : CameraStreamBase
     protected int streamId;
 
     protected VideoCodec2 PacketBuffer = new PlainVideoCodec();
-    private readonly CodecBase _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
+    private readonly CodecBase _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.BigEndian);
 
     public CgiStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -27,7 +28,7 @@ public abstract class CgiStreamBase : CameraStreamBase
     {
         // The inactivity limit is 15000, tripled to 45000 when IsSourceSource2 holds.
         int inactivityTreshold = 15000;
-        if (IsSourceSource2())
+        if (IsNarrow)
         {
             inactivityTreshold = inactivityTreshold * 3;
         }
@@ -79,14 +80,14 @@ public abstract class CgiStreamBase : CameraStreamBase
     protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
         VideoSink = new VideoStreamDecoder(memoryManager);
-        VideoSink.Extracted += frame => RaiseVideoFrameCaptured(frame);
+        VideoSink.FrameReceived += frame => PushFrame(frame);
 
         _audioExtractor = new AudioFrameDispatcher(memoryManager);
-        _audioExtractor.Extracted += frame => this.RaiseSoundFrameCaptured(frame);
+        _audioExtractor.FrameReceived += frame => this.PushSoundFrame(frame);
 
         session.StartReceiving(
             b1 => VideoSink.Submit(b1, true, PacketBuffer),
-            b1 => _audioExtractor.Handle(b1, _epnAudioBuffer),
+            b1 => _audioExtractor.PushPayload(b1, _epnAudioBuffer),
             null, b);
     }
 }

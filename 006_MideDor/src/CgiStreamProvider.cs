@@ -6,8 +6,8 @@ using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Web;
 using Basic.Utils.Network;
-using Basic.Utils.Serialization;
 using Basic.Data;
+using MarkupFieldReader = TextParser;
 
 /// <summary>
 /// Stream provider that also pushes resolution, compression and frame rate to the camera over its
@@ -19,25 +19,25 @@ public class CgiStreamProvider : HeaderedStreamBase
     {
     }
 
-    protected override bool OnInitialize(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         // The whole address is the fallback host when it has no separate host part.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // Port defaults to 80 when the address has none; int.Parse throws if the port part is not
         // numeric.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // The stream is requested in video mode 2, matching the video=2 in every CGI request
         // below.
-        videoMode = 2;
-        return base.OnInitialize(b);
+        streamId = 2;
+        return base.OpenStream(b);
     }
 
-    protected override string GetLiveUrl()
+    protected string GetLiveUrl()
     {
         return null;
     }
 
-    protected override string GetPlaybackUrl()
+    protected string GetPlaybackUrl()
     {
         return null;
     }
@@ -58,7 +58,7 @@ public class CgiStreamProvider : HeaderedStreamBase
         // down to the wanted stream.
         string html = CameraHttpClient3.SendRequest(credentials, string.Format("http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
         // The main stream is camera stream 1; every other stream type goes to stream 2.
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             streamId = "1";
         else
             streamId = "2";

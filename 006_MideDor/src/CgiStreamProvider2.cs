@@ -8,6 +8,7 @@ using Basic.Data;
 using Basic.Utils.Network;
 using MideDor.DevCon.EverFocus.Models;
 using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
+using XmlWorks = TextParser;
 
 /// <summary>
 /// Stream provider that picks the camera stream by analytical versus other stream type and can push
@@ -20,16 +21,16 @@ public class CgiStreamProvider2 : StreamProviderBase6
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // Host falls back to the whole address when no IP part can be split out; the port falls
         // back to 80, and int.Parse throws if the port part is not numeric.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
-        sourcePort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         // Analytical streams use channel 1, every other stream type uses channel 2;
         // GetCurrentSettings picks stream ids the same way, so the two must change together.
-        if (subParams.StreamType == StreamTypes.Analytical)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             channel = 1;
         }
@@ -40,15 +41,15 @@ public class CgiStreamProvider2 : StreamProviderBase6
         
         // Host, port and channel must be set before the base connect, which opens the connection
         // with them.
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetAccessPath()
+    protected string GetAccessPath()
     {
         return null;
     }
 
-    protected override string GetAccessKey()
+    protected string GetAccessKey()
     {
         return null;
     }
@@ -72,7 +73,7 @@ public class CgiStreamProvider2 : StreamProviderBase6
             string.Format("http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
 
         // Same stream id rule as Connect: "1" for analytical, "2" otherwise.
-        if (subParams.StreamType == StreamTypes.Analytical)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             streamId = "1";
         }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using Basic.Data;
+using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
 
 public class CgiStreamClient
 {
@@ -34,7 +35,7 @@ public class CgiStreamClient
 
     protected StreamOptions5 options;
 
-    protected List<DataChunkHandler> subscriptions;
+    protected List<ChunkHandler> subscriptions;
 
     #endregion Variables
 
@@ -130,8 +131,8 @@ public class CgiStreamClient
         string resultString = SendCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV><STREAM>0" + cameraNumber.ToString() + ":0" + cameraNumber.ToString() + "</STREAM></LIVEV><LIVEA><CHANNEL>1</CHANNEL></LIVEA><LIVEEVENT>OFF</LIVEEVENT></CMD>");
         // sessionId is taken from the CID element of the reply and is required by OpenStream; a
         // null reply or missing CID fails the open.
-        sessionId = XmlHelper.GetFieldValue(resultString, "CID", new char[] { '>' }, new char[] { '<' });
-        if (sessionId == null)
+        sessionId = TextParser.GetFieldValue(resultString, "CID", new char[] { '>' }, new char[] { '<' });
+        if (string.IsNullOrEmpty(sessionId))
         {
             return false;
         }
@@ -174,23 +175,23 @@ public class CgiStreamClient
         Action<ByteDataChunk> motionAction,
         System.Threading.CancellationToken cancellationToken)
     {
-        subscriptions = new List<DataChunkHandler>();
+        subscriptions = new List<ChunkHandler>();
 
         // VideoAndAudio adds two handlers, video first, so one packet can reach at most one
         // handler per distinct channel byte.
         if (options.streamType == EanStreamType.VideoAndAudio || options.streamType == EanStreamType.VideoOnly)
         {
-            var parser = new DataChunkHandler(videoAction, options.videoChannel);
+            var parser = new ChunkHandler(videoAction, options.videoChannel);
             subscriptions.Add(parser);
         }
         if (options.streamType == EanStreamType.VideoAndAudio || options.streamType == EanStreamType.AudioOnly)
         {
-            var parser = new DataChunkHandler(audioAction, options.audioChannel);
+            var parser = new ChunkHandler(audioAction, options.audioChannel);
             subscriptions.Add(parser);
         }
         if (options.streamType == EanStreamType.MotionDetection)
         {
-            var parser = new DataChunkHandler(motionAction, options.motionChannel);
+            var parser = new ChunkHandler(motionAction, options.motionChannel);
             subscriptions.Add(parser);
         }
         // With no handler (e.g. an unrecognised stream type) nothing would consume the stream, so
@@ -223,11 +224,11 @@ public class CgiStreamClient
         {
             // A packet goes only to handlers whose channel equals its frame type; unmatched
             // packets are dropped.
-            if (p.MatchedStreamOffset == streamOffset)
+            if (p.Marker == streamOffset)
             {
                 // The chunk start is moved back by its own length plus the 4-byte trailer so the
                 // callback gets the payload bytes and not what follows them.
-                p.ChunkCallback(new ByteDataChunk(b.Buffer, b.BeginOffset - b.Length - 4, b.Length));
+                p.Handler(new ByteDataChunk(b.Buffer, b.BeginOffset - b.Length - 4, b.Length));
             }
         }
     }

@@ -4,6 +4,8 @@ using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video;
+using NalUnitValidator = H264VideoCodec;
+using ImaAdpcmCodec = ImaAdpcmFormat;
 
 public abstract class EpnStreamProvider : CameraStreamBase
 {
@@ -18,7 +20,7 @@ public abstract class EpnStreamProvider : CameraStreamBase
     #region Кон-ры и деструкторы
     public EpnStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        bool useNalUnitValidation = BoolParam("usenalunitvalidation", false);
+        bool useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
         _nalValidator = new NalUnitValidator(useNalUnitValidation);
     }
 
@@ -28,7 +30,7 @@ public abstract class EpnStreamProvider : CameraStreamBase
     protected override bool OpenStream(CancellationToken ct)
     {
         int connectionTimeout = 15 * 1000; //15 сек
-        if (reserveHostLive())
+        if (IsNarrow)
         {
             connectionTimeout *= 3;
         }
@@ -38,7 +40,7 @@ public abstract class EpnStreamProvider : CameraStreamBase
             session = new EpnStreamSession(
                 credentials,
                 ipAddress,
-                _httpPort,
+                port,
                 _deviceNumber,
                 conParams.IsNarrow,
                 connectionTimeout,
@@ -51,7 +53,7 @@ public abstract class EpnStreamProvider : CameraStreamBase
             session = new EpnStreamSession(
                 credentials,
                 ipAddress,
-                _httpPort,
+                port,
                 _deviceNumber,
                 conParams.IsNarrow,
                 connectionTimeout,
@@ -81,19 +83,19 @@ public abstract class EpnStreamProvider : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken ct)
     {
         _videoSource = new VideoStreamDecoder(memoryManager);
-        _videoSource.OnRawVideoFrame += OnRawVideoFrame;
+        _videoSource.FrameReceived += PushFrame;
         _soundSource = new AudioFrameDispatcher(memoryManager);
-        _soundSource.OnRawSoundFrame += OnRawSoundFrame;
+        _soundSource.FrameReceived += PushSoundFrame;
         session.StartReceiving(OnFrameReceived, OnSoundReceived, null, ct);
     }
     private void OnFrameReceived(ByteDataChunk frame)
     {
-        _videoSource.OnFrameReceived(frame, true, _nalValidator);
+        _videoSource.Submit(frame, true, _nalValidator);
     }
 
     private void OnSoundReceived(ByteDataChunk frame)
     {
-        _soundSource.Write(frame, _audioCodec);
+        _soundSource.PushPayload(frame, _audioCodec);
     }
 
     #endregion

@@ -22,7 +22,7 @@ public class EpnStreamSession
     protected StreamOptions2 options;
     protected NetworkCredential credentials;
 
-    protected List<StreamChannel> sinks;
+    protected List<ChunkHandler> sinks;
     protected ChunkReader4 reader;
 
     public EpnStreamSession(NetworkCredential pwIPCamCredential,
@@ -77,7 +77,7 @@ public class EpnStreamSession
             request.Timeout = timeout;
             request.ReadWriteTimeout = timeout;
 
-            if (ClientInfo.IsOnlyLocalSetupAllowed())
+            if (ClientInfo.CamerasWithoutProxy())
             {
                 request.Proxy = null;
             }
@@ -112,8 +112,8 @@ public class EpnStreamSession
     {
         var xmlString = SendGetCommand("/cgi-bin/cgiStream?video=2&xml=<CMD>00010601</CMD><LIVEV><STREAM>0" + deviceNumber + ":0" + deviceNumber + "</STREAM></LIVEV><LIVEA><CHANNEL>1</CHANNEL></LIVEA><LIVEEVENT>OFF</LIVEEVENT></CMD>");
 
-        _sessionId = XmlHelper.GetFieldValue(xmlString, "CID", new char[] { '>' }, new char[] { '<' });
-        if (_sessionId == null)
+        _sessionId = TextParser.GetFieldValue(xmlString, "CID", new char[] { '>' }, new char[] { '<' });
+        if (string.IsNullOrEmpty(_sessionId))
         {
             return false;
         }
@@ -153,26 +153,26 @@ public class EpnStreamSession
 
     public virtual void StartReceiving(Action<ByteDataChunk> onVideo, Action<ByteDataChunk> onSound, Action<ByteDataChunk> onBadFrame, CancellationToken ct)
     {
-        sinks = new List<StreamChannel>();
+        sinks = new List<ChunkHandler>();
 
         if (options.StreamType == EpnStreamType.VideoAndAudio ||
             options.StreamType == EpnStreamType.VideoOnly)
         {
-            StreamChannel msgVideoStreamParams = new StreamChannel(onVideo, options.VideoChannel);
+            ChunkHandler msgVideoStreamParams = new ChunkHandler(onVideo, options.VideoChannel);
             sinks.Add(msgVideoStreamParams);
         }
 
         if (options.StreamType == EpnStreamType.VideoAndAudio ||
             options.StreamType == EpnStreamType.AudioOnly)
         {
-            StreamChannel msgAudioStreamParams = new StreamChannel(onSound, options.AudioChannel);
+            ChunkHandler msgAudioStreamParams = new ChunkHandler(onSound, options.AudioChannel);
             sinks.Add(msgAudioStreamParams);
         }
 
         if (sinks.Count > 0)
         {
             reader = new ChunkReader4(responseStream, PacketLenFromBuffer, PutDataToQueue, PacketHeader11.HeaderSize, PacketHeader11.ExpectedSignature);
-            reader.Start(ct);
+            reader.StartReceiving(ct);
         }
         else
         {
@@ -190,9 +190,9 @@ public class EpnStreamSession
     {
         foreach (var a in sinks)
         {
-            if (a.VideoStreamId == chanelId)
+            if (a.Marker == chanelId)
             {
-                a.OnVideoPacketComplete(new ByteDataChunk(buffer.Buffer, buffer.BeginOffset - buffer.Length - 4, buffer.Length));
+                a.Handler(new ByteDataChunk(buffer.Buffer, buffer.BeginOffset - buffer.Length - 4, buffer.Length));
             }
         }
     }
@@ -211,7 +211,7 @@ public class EpnStreamSession
             request.Timeout = timeout;
             request.ReadWriteTimeout = timeout;
 
-            if (ClientInfo.IsOnlyLocalSetupAllowed())
+            if (ClientInfo.CamerasWithoutProxy())
             {
                 request.Proxy = null;
             }

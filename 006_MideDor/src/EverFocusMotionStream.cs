@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Pattern;
 using MideDor.DevCon.EverFocus.Models.EverFocus_EAN2350.Detection;
+using AlarmProviderBase = HttpStreamProviderBase;
 
 /// <summary>
 /// Reads the camera's multipart motion event stream and passes each part's text to the detection
@@ -18,41 +20,37 @@ internal class EverFocusMotionStream : AlarmProviderBase
     {
     }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         return "/cgi-bin/admin/eventdata.cgi?action=monitor&group=Motion";
     }
 
-    protected override bool StartDetection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // The helper must exist before the base starts, because the read loop uses it at once.
-        _detectionHelper = new EverFocus_EAN2350_DetectionHelper(conParams, new Action<System.Windows.Rect[]>(base.OnMotionDetected), new Action(base.OnMotionEnded));
+        _detectionHelper = new EverFocus_EAN2350_DetectionHelper(conParams, new Action<System.Windows.Rect[]>(base.OnMotionDetected), new Action(base.OnNoMotionDetected));
         _detectionHelper.Initialize();
-        return base.StartDetection(token);
+        return base.OpenStream(token);
     }
 
-    protected override void ReadDetectionLoop(CancellationToken token)
+    protected override void ProcessChunk(ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
     {
-        ChunkReader3 reader = ServiceLocator.Resolve<ChunkReader3>(_transportParser);
-        while (!token.IsCancellationRequested)
-        {
-            ByteDataChunk chunk = reader.ReadChunk(token);
-            // Each chunk is decoded as ASCII, so only ASCII event text survives intact.
-            string data = Encoding.ASCII.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
-            _detectionHelper.ProcessDetectionData(data);
-        }
+        // Each chunk is decoded as ASCII, so only ASCII event text survives intact.
+        string data = Encoding.ASCII.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
+        _detectionHelper.ProcessDetectionData(data);
     }
 
-    protected override TransportPattern CreateParsingPattern()
+    protected override TransportPattern CreateRtpParser()
     {
-        // Parts start at "Content-Type:" and are split on "-eventboundary".
-        return new MultipartBorderParser(_streamSource.CreateReader(), Encoding.ASCII.GetBytes("Content-Type:"), Encoding.ASCII.GetBytes("-eventboundary"), default(IncomingBorder));
+        // Parts are split on "-eventboundary".
+        buffer.Payload = Encoding.ASCII.GetBytes("-eventboundary");
+        return base.CreateRtpParser();
     }
 
-    protected override void ReleaseDetection()
+    protected override void ClearSources()
     {
         // The base is released first so the loop stops before the helper is freed and nulled.
-        base.ReleaseDetection();
+        base.ClearSources();
         if (_detectionHelper != null)
         {
             _detectionHelper.FreeResources();

@@ -12,6 +12,10 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
+using PlugIn;
+using EverFocus_EZN3340_AlarmSubStream = MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream;
+using EverFocus_EMN2320_DetectionSubStream = AlertStreamFrameProvider;
+using DiscoveringStreamProvider = PlugIn.HttpPortDiscoveryProvider;
 
 public class EverFocusPlugin: IPlugin {
 
@@ -55,7 +59,7 @@ public class EverFocusPlugin: IPlugin {
 		// set on the line above before this lookup runs.
 		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri | DevType_Capabilities.CanEnumVideoStreamUris | DevType_Capabilities.CanControlLight | DevType_Capabilities.CanMove;
+		devType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiStream | DevType_Capabilities.None | DevType_Capabilities.Ptz;
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
 			service.PtzController = new CgiPtzController5(conParam.Address, conParam.Login, conParam.Password);
@@ -66,7 +70,7 @@ public class EverFocusPlugin: IPlugin {
 				// Main and Bitrate get the same provider type, so the bitrate measurement reads
 				// the same kind of stream that is shown.
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(ModeSwitchingCgiStream);
-				service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(ModeSwitchingCgiStream);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(ModeSwitchingCgiStream);
 			}
 			// A Sub provider is chosen only when exactly two sub streams are given. With one or
 			// with three or more, Sub keeps its default provider.
@@ -97,7 +101,7 @@ public class EverFocusPlugin: IPlugin {
 		// Mpeg4 and H264 are registered only for Sub here, so their first DeviceParameters entry
 		// is None. Jpeg is registered for Main as well and has both entries filled.
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
+		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution};
 		b.RegisterMediaStreamInfo(mpeg4Stream);
 		MediaStream_RegInfo h264Stream = new MediaStream_RegInfo();
 		h264Stream.DeviceTypeGuid = new Guid(Epn2700Guid);
@@ -105,7 +109,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
 		h264Stream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
+		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution};
 		b.RegisterMediaStreamInfo(h264Stream);
 		MediaStream_RegInfo jpegStream = new MediaStream_RegInfo();
 		jpegStream.DeviceTypeGuid = new Guid(Epn2700Guid);
@@ -113,9 +117,9 @@ public class EverFocusPlugin: IPlugin {
 		jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
 		// Jpeg is the only format registered for Main and Bitrate. This matches GetCameraService,
 		// which sets those providers only when element 0 is Jpeg.
-		jpegStream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Bitrate;
+		jpegStream.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
+		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution, DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution};
 		b.RegisterMediaStreamInfo(jpegStream);
 	}
 
@@ -124,7 +128,7 @@ public class EverFocusPlugin: IPlugin {
 		devType.DeviceTypeGuid = new Guid(Ean750Guid);
 		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri;
+		devType.Capabilities = DevType_Capabilities.Video;
 		// This model has no discovery kit, so it can only be added by hand.
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
@@ -165,15 +169,15 @@ public class EverFocusPlugin: IPlugin {
 		devType.DeviceTypeGuid = new Guid(Ean850AGuid);
 		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri | DevType_Capabilities.CanEnumVideoStreamUris | DevType_Capabilities.CanControlLight;
+		devType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiStream | DevType_Capabilities.None;
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
 			// The motion-zone provider is set on Aux3 for every configuration. Because of this,
 			// every format registration below includes Aux3.
-			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(MotionZoneProvider);
+			service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MotionZoneProvider);
 			if(subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CgiStreamProvider2);
-				service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(CgiStreamProvider2);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(CgiStreamProvider2);
 			}
 			if(subParams.Length == 2) {
 				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SecondStreamProvider);
@@ -193,25 +197,25 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.DeviceTypeGuid = new Guid(Ean850AGuid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
+		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution};
 		b.RegisterMediaStreamInfo(mpeg4Stream);
 		MediaStream_RegInfo h264Stream = new MediaStream_RegInfo();
 		h264Stream.DeviceTypeGuid = new Guid(Ean850AGuid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
+		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.None, DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution};
 		b.RegisterMediaStreamInfo(h264Stream);
 		MediaStream_RegInfo jpegStream = new MediaStream_RegInfo();
 		jpegStream.DeviceTypeGuid = new Guid(Ean850AGuid);
 		jpegStream.StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg;
 		jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
-		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux3;
+		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize,  DeviceParameters.Quality | DeviceParameters.FrameRate | DeviceParameters.FrameSize};
+		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] {DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution,  DeviceParameters.QualityParameter | DeviceParameters.MacroscopMpeg4_FrameRate | DeviceParameters.MacroscopMpeg4_Resolution};
 		b.RegisterMediaStreamInfo(jpegStream);
 	}
 
@@ -223,23 +227,23 @@ public class EverFocusPlugin: IPlugin {
 		devType.DevTypeBrandName = BrandName;
 		// CanMove matches the PTZ controller below, which is the only one that also receives
 		// conParam.Id.
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri | DevType_Capabilities.CanEnumVideoStreamUris | DevType_Capabilities.CanMove;
+		devType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiStream | DevType_Capabilities.Ptz;
 		// No SetDeviceParameters is assigned for this model, so it keeps whatever DevType_RegInfo
 		// sets by default.
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
 			service.PtzController = new Epn3600PtzController(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(MotionZoneProvider);
+			service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MotionZoneProvider);
 			if(subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
 				service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CgiStreamProvider2);
-				service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(CgiStreamProvider2);
+				service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(CgiStreamProvider2);
 			}
 			if(subParams.Length == 2) {
 				if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SecondStreamProvider);
 				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraSettingsFrameProvider);
 				else if(subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Jpeg) {
 					service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CgiStreamProvider2);
-					service.StreamProviderTypes[ChannelStreamTypes.Aux2] = typeof(CgiStreamProvider2);
+					service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(CgiStreamProvider2);
 				}
 			}
 			return service;
@@ -249,7 +253,7 @@ public class EverFocusPlugin: IPlugin {
 		mpeg4Stream.DeviceTypeGuid = new Guid(Epn3600Guid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
 		mpeg4Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -257,7 +261,7 @@ public class EverFocusPlugin: IPlugin {
 		h264Stream.DeviceTypeGuid = new Guid(Epn3600Guid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
 		h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux3;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -265,7 +269,7 @@ public class EverFocusPlugin: IPlugin {
 		jpegStream.DeviceTypeGuid = new Guid(Epn3600Guid);
 		jpegStream.StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg;
 		jpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
-		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Aux3;
+		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(jpegStream);
@@ -281,7 +285,7 @@ public class EverFocusPlugin: IPlugin {
 		// The model pattern "network camera" is case-sensitive, unlike the brand pattern. The kit
 		// is given a fixed credential for discovery.
 		devType.GetDiscoveryKit	 = delegate() {return new OnvifDiscoveryKit(new Regex("Everfocus", RegexOptions.IgnoreCase), new Regex("network camera"), new NetworkCredential("Admin", "1234"), RegexVerificationFlags.None);};
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri | DevType_Capabilities.CanEnumVideoStreamUris | DevType_Capabilities.CanSendSoundToSpeakers | DevType_Capabilities.CanControlOutputs;
+		devType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiStream | DevType_Capabilities.OutputSound | DevType_Capabilities.DigitalOutputs;
 		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>{NetworkPortCatalog.DefaultPortDescriptor};
 		devType.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
 		// This model gets its codec through a delegate as well as through a dynamic codec object,
@@ -292,17 +296,17 @@ public class EverFocusPlugin: IPlugin {
 			service.DigitalOutputsController = new AlarmOutputController2(conParam);
 			// Int carries outgoing audio for CanSendSoundToSpeakers. Aux3 carries motion and Aux4
 			// carries alarms. All three are set whatever the video format.
-			service.StreamProviderTypes[ChannelStreamTypes.Int] = typeof(AudioTransmitStream);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(EverFocusMotionStream);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux4] = typeof(EverFocus_EAN2350_AlarmSubStream);
+			service.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream);
+			service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(EverFocusMotionStream);
+			service.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(EverFocus_EAN2350_AlarmSubStream);
 			// One provider type serves every video slot, so the format check is not needed here.
 			service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider3);
-			service.StreamProviderTypes[ChannelStreamTypes.Bitrate] = typeof(CameraStreamProvider3);
+			service.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider3);
 			// Sub and Aux2 are set when there is more than one sub stream. Unlike the models
 			// above, this also covers three or more.
 			if(subParams.Length > 1) {
 				service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider3);
-				service.StreamProviderTypes[ChannelStreamTypes.Aux2] = typeof(CameraStreamProvider3);
+				service.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider3);
 			}
 			return service;
 		};
@@ -314,24 +318,24 @@ public class EverFocusPlugin: IPlugin {
 		jpegStream.StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg;
 		// DYNAMIC lets the connection type be chosen at run time. This goes with the external port
 		// descriptor set on the device type.
-		jpegStream.ConnectionType = NetworkConnectionTypes.DYNAMIC;
-		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
+		jpegStream.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		jpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimarySecondary;
 		jpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		jpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(jpegStream);
 		MediaStream_RegInfo mpeg4Stream = new MediaStream_RegInfo();
 		mpeg4Stream.DeviceTypeGuid = new Guid(Ean23xxGuid);
 		mpeg4Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4;
-		mpeg4Stream.ConnectionType = NetworkConnectionTypes.DYNAMIC;
-		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
+		mpeg4Stream.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimarySecondary;
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(mpeg4Stream);
 		MediaStream_RegInfo h264Stream = new MediaStream_RegInfo();
 		h264Stream.DeviceTypeGuid = new Guid(Ean23xxGuid);
 		h264Stream.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
-		h264Stream.ConnectionType = NetworkConnectionTypes.DYNAMIC;
-		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Bitrate;
+		h264Stream.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO| ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimarySecondary;
 		h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		b.RegisterMediaStreamInfo(h264Stream);
@@ -346,22 +350,22 @@ public class EverFocusPlugin: IPlugin {
 		// The brand constant is reused as the pattern, so it matches "EverFocus" in any case but
 		// not "Ever Focus". The model pattern matches "EZN3340" only.
 		devType.GetDiscoveryKit	 = delegate() {return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), new Regex("EZN3340", RegexOptions.IgnoreCase), new NetworkCredential("user1", "11111111"), RegexVerificationFlags.None);};
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri | DevType_Capabilities.CanEnumVideoStreamUris | DevType_Capabilities.CanSendSoundToSpeakers | DevType_Capabilities.CanControlOutputs | DevType_Capabilities.CanListenSpeakers;
+		devType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiStream | DevType_Capabilities.OutputSound | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.Audio;
 		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>{NetworkPortCatalog.DefaultPortDescriptor};
 		// This model supports only G.711 u-law output, so no codec delegate is needed.
 		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService(conParam, subParams);
 			service.DigitalOutputsController = new AlarmOutputController(conParam);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux4] = typeof(EverFocus_EZN3340_AlarmSubStream);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(EverFocus_EMN2320_DetectionSubStream);
-			service.StreamProviderTypes[ChannelStreamTypes.Int] = typeof(AudioUploadProvider);
+			service.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(EverFocus_EZN3340_AlarmSubStream);
+			service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(EverFocus_EMN2320_DetectionSubStream);
+			service.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioUploadProvider);
 			// Every sub stream gets a video slot and a bitrate slot from StreamTypeMapper. If two
 			// entries map to the same slot, the later one overwrites the earlier one with the same
 			// type. An empty array leaves only the audio, alarm and detection slots set.
 			foreach(var parameters in subParams) {
 				var streamType = StreamTypeExtensions.ToPrimaryChannelType(parameters.StreamType);
-				var bitrateStreamType = StreamTypeMapper.GetBitrateStreamType(parameters.StreamType);
+				var bitrateStreamType = StreamTypeExtensions.ToSecondaryChannelType(parameters.StreamType);
 				service.StreamProviderTypes[streamType] = typeof(PsiaStreamProvider);
 				service.StreamProviderTypes[bitrateStreamType] = typeof(PsiaStreamProvider);
 			}
@@ -371,8 +375,8 @@ public class EverFocusPlugin: IPlugin {
 		// The registrar registers Jpeg and Mpeg4 only, so H264 is not offered for this model. The
 		// stream types run through Aux8, so up to four mapped video slots fit. This matches the
 		// four-entry parameter arrays.
-		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Ezn3xxxGuid), new VideoStreamFormats[] { VideoStreamFormats.Jpeg, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
-		ChannelStreamTypes.Aux5 | ChannelStreamTypes.Aux6 | ChannelStreamTypes.Aux7 | ChannelStreamTypes.Aux8, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Ezn3xxxGuid), new VideoStreamFormats[] { VideoStreamFormats.Jpeg, VideoStreamFormats.Mpeg4 }, NetworkConnectionTypes.ExternalPort, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO |
+		ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
 	}
 
 	private void RegisterEpn4xxx(IPluginHost b) {
@@ -383,8 +387,8 @@ public class EverFocusPlugin: IPlugin {
 		// This discovery pattern matches "EPN4220" only, although the model name covers the whole
 		// 4xxx range and the 2218 models.
 		devType.GetDiscoveryKit = delegate() {return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), new Regex("EPN4220", RegexOptions.IgnoreCase), new NetworkCredential("user1", "11111111"), RegexVerificationFlags.None);};
-		devType.Capabilities = DevType_Capabilities.CanGetVideoStreamUri | DevType_Capabilities.CanEnumVideoStreamUris 
-		| DevType_Capabilities.CanMove | DevType_Capabilities.CanSendSoundToSpeakers | DevType_Capabilities.CanControlOutputs | DevType_Capabilities.CanListenSpeakers;
+		devType.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MultiStream 
+		| DevType_Capabilities.Ptz | DevType_Capabilities.OutputSound | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.Audio;
 		devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>{NetworkPortCatalog.DefaultPortDescriptor};
 		devType.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
@@ -392,12 +396,12 @@ public class EverFocusPlugin: IPlugin {
 			service.DigitalOutputsController = new AlarmOutputController(conParam);
 			// The PTZ controller receives conParam.Id, which matches CanMove in the capabilities.
 			service.PtzController = new PsiaSerialPtzController(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux4] = typeof(EverFocus_EZN3340_AlarmSubStream);
-			service.StreamProviderTypes[ChannelStreamTypes.Aux3] = typeof(EverFocus_EMN2320_DetectionSubStream);
-			service.StreamProviderTypes[ChannelStreamTypes.Int] = typeof(AudioUploadProvider);
+			service.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(EverFocus_EZN3340_AlarmSubStream);
+			service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(EverFocus_EMN2320_DetectionSubStream);
+			service.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioUploadProvider);
 			foreach(Gardalor.RealTimeFrameProviding.SubStreamParameters parameters in subParams) {
 				var streamType = StreamTypeExtensions.ToPrimaryChannelType(parameters.StreamType);
-				var bitrateStreamType = StreamTypeMapper.GetBitrateStreamType(parameters.StreamType);
+				var bitrateStreamType = StreamTypeExtensions.ToSecondaryChannelType(parameters.StreamType);
 				service.StreamProviderTypes[streamType] = typeof(PsiaStreamProvider);
 				service.StreamProviderTypes[bitrateStreamType] = typeof(PsiaStreamProvider);
 			}
@@ -406,8 +410,8 @@ public class EverFocusPlugin: IPlugin {
 		b.RegisterDevType(devType);
 		// This has the same stream set as the 3xxx model. Jpeg and Mpeg4 only, with slots through
 		// Aux8 for the mapped sub streams.
-		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Epn4xxxGuid), new VideoStreamFormats[] {VideoStreamFormats.Jpeg,  VideoStreamFormats.Mpeg4}, NetworkConnectionTypes.DYNAMIC, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Bitrate | ChannelStreamTypes.Aux2 | ChannelStreamTypes.Int | ChannelStreamTypes.Aux3 | ChannelStreamTypes.Aux4 |
-		ChannelStreamTypes.Aux5 | ChannelStreamTypes.Aux6 | ChannelStreamTypes.Aux7 | ChannelStreamTypes.Aux8, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
+		MediaStreamRegistrationExtensions.RegisterMediaStreams(b, new Guid(Epn4xxxGuid), new VideoStreamFormats[] {VideoStreamFormats.Jpeg,  VideoStreamFormats.Mpeg4}, NetworkConnectionTypes.ExternalPort, new MediaStream_Capabilities() {SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO |
+		ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream, SupportedExtraParameters = new DeviceParameters[4], SupportedDeviceParameters = new DeviceParameters[4]});
 	}
 
 	/// <summary>

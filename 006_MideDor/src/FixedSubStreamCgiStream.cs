@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Net;
 using Gardalor;
+using XmlFuncs = TextParser;
 
 /// <summary>
 /// Variant that always streams camera stream 2, whatever the stream type.
@@ -13,24 +14,24 @@ public class FixedSubStreamCgiStream : CgiStreamBase
     {
     }
 
-    protected override bool StartSession(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
         // Fixed to stream 2 here. GetCurrentSettings and SetCameraSettings still choose 1 or 2
         // from the stream type.
         streamId = 2;
 
-        return base.StartSession(b);
+        return base.OpenStream(b);
     }
 
-    protected override string Service_GetUrl()
+    protected string Service_GetUrl()
     {
         return null;
     }
 
-    protected override string ServiceUrl_GetResp()
+    protected string ServiceUrl_GetResp()
     {
         return null;
     }
@@ -46,7 +47,7 @@ public class FixedSubStreamCgiStream : CgiStreamBase
         var addr = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         var port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         var text = CameraHttpClient3.SendRequest(cred, string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             streamId = "1";
         }

@@ -3,6 +3,7 @@ using Gardalor.Frames.Video;
 using System.Collections.Concurrent;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
+using ImaAdpcmCodec = ImaAdpcmFormat;
 
 /// <summary>
 /// Base that sends a fixed byte block to the video extractor once per session, before the first
@@ -16,7 +17,7 @@ public abstract class HeaderedStreamBase : CameraStreamBase
     protected int streamId;
 
     private readonly VideoCodec2 _sourceRawVideoFrames = new RawVideoCodec();
-    private readonly CodecBase _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.MSBFirst);
+    private readonly CodecBase _epnAudioBuffer = new ImaAdpcmCodec(8000, GBitOrder.BigEndian);
 
     #region SUB-STREAM_VIDEO_CHANNEL_FIRST-FRAME_FIX
 
@@ -43,7 +44,7 @@ public abstract class HeaderedStreamBase : CameraStreamBase
     {
         isFirstFrameSent = false;
         int inactivityTreshold = 15000;
-        if (IsSourceSource2())
+        if (IsNarrow)
         {
             inactivityTreshold = inactivityTreshold * 3;
         }
@@ -89,10 +90,10 @@ public abstract class HeaderedStreamBase : CameraStreamBase
     protected override void PlaybackLoop(System.Threading.CancellationToken b)
     {
         _videoExtractor = new VideoStreamDecoder(memoryManager);
-        _videoExtractor.Extracted += frame => RaiseVideoFrameCaptured(frame);
+        _videoExtractor.FrameReceived += frame => PushFrame(frame);
 
         _audioExtractor = new AudioFrameDispatcher(memoryManager);
-        _audioExtractor.Extracted += frame => this.RaiseSoundFrameCaptured(frame);
+        _audioExtractor.FrameReceived += frame => this.PushSoundFrame(frame);
 
         session.StartReceiving(
             b1 =>
@@ -114,7 +115,7 @@ public abstract class HeaderedStreamBase : CameraStreamBase
             },
             b1 =>
             {
-                _audioExtractor.Handle(b1, _epnAudioBuffer);
+                _audioExtractor.PushPayload(b1, _epnAudioBuffer);
             },
             null, b);
     }

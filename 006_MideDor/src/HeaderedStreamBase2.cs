@@ -6,6 +6,8 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Utils.Network;
 using MideDor.DevCon.EverFocus.Models;
+using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
+using ImaAdpcmCodec = ImaAdpcmFormat;
 
 /// <summary>
 /// Like AudioVideoStreamBase2, but uses RawVideoCodec and puts a fixed MPEG-4 header packet ahead of
@@ -38,7 +40,7 @@ public abstract class HeaderedStreamBase2 : CameraStreamBase
         // 15 s timeout, 45 s when HQ is requested.
         int timeoutMs = 15000;
         
-        if (IsHQRequested())
+        if (IsNarrow)
         {
             timeoutMs *= 3;
         }
@@ -48,7 +50,7 @@ public abstract class HeaderedStreamBase2 : CameraStreamBase
             StreamClient = new CgiStreamClient(
                 credentials,
                 ipAddress,
-                sourcePort,
+                port,
                 StreamIndex,
                 conParams.IsNarrow,
                 timeoutMs,
@@ -60,7 +62,7 @@ public abstract class HeaderedStreamBase2 : CameraStreamBase
             StreamClient = new CgiStreamClient(
                 credentials,
                 ipAddress,
-                sourcePort,
+                port,
                 StreamIndex,
                 conParams.IsNarrow,
                 timeoutMs,
@@ -95,10 +97,10 @@ public abstract class HeaderedStreamBase2 : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken token)
     {
         frameSender = new VideoStreamDecoder(memoryManager);
-        frameSender.OnRawVideoFrameReceived += DriverOnRawVideoFrameReceived;
+        frameSender.FrameReceived += PushFrame;
 
         audioFrameSender = new AudioFrameDispatcher(memoryManager);
-        audioFrameSender.OnRawSoundFrameReceived += DriverOnRawSoundFrameReceived;
+        audioFrameSender.FrameReceived += PushSoundFrame;
 
         StreamClient.StartReceiving(RawVideoHandler, OctaVoceJpegAudioHandler, null, token);
     }
@@ -118,6 +120,6 @@ public abstract class HeaderedStreamBase2 : CameraStreamBase
 
     private void OctaVoceJpegAudioHandler(ByteDataChunk obj)
     {
-        audioFrameSender.PushJpeg(obj, soundJoiner);
+        audioFrameSender.PushPayload(obj, soundJoiner);
     }
 }

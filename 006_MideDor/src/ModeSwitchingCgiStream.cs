@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Net;
 using Gardalor;
+using XmlFuncs = TextParser;
 
 /// <summary>
 /// Stream provider that picks camera stream 1 for the main stream and 2 for any other stream type,
@@ -18,29 +19,29 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
     /// Host and port must be set before the base call, which builds the session from them; the port
     /// falls back to 80 when the address has none.
     /// </summary>
-    protected override bool StartSession(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            streamId = 1;
+            _deviceNumber = 1;
         }
         else
         {
-            streamId = 2;
+            _deviceNumber = 2;
         }
 
-        return base.StartSession(b);
+        return base.OpenStream(b);
     }
 
-    protected override string Service_GetUrl()
+    protected string Service_GetUrl()
     {
         return null;
     }
 
-    protected override string ServiceUrl_GetResp()
+    protected string ServiceUrl_GetResp()
     {
         return null;
     }
@@ -56,7 +57,7 @@ public class ModeSwitchingCgiStream : EpnStreamProvider
         var addr = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         var port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         var text = CameraHttpClient3.SendRequest(cred, string.Format(@"http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             streamId = "1";
         }

@@ -23,20 +23,22 @@ public class MotionZoneProvider : FrameProviderBase9
     private Thread _getMotionAreasThread;
     private List<MotionZone> _motionAreas;
     private int _checkingInterval;
+    private string notifyStreamPath;
+    private string notifyStreamUrl;
     public MotionZoneProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) 
     {
         _checkingInterval = 15000;
     }
 
-    protected override bool OnInitialize()
+    protected override bool OpenStream(CancellationToken token)
     {
         _motionAreas = new List<MotionZone>();
-        Host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
-        Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         notifyStreamPath = "/config/notify_stream.cgi";
 
-        notifyStreamUrl = string.Format("http://{0}:{1}{2}", Host, Port, notifyStreamPath);
+        notifyStreamUrl = string.Format("http://{0}:{1}{2}", ipAddress, port, notifyStreamPath);
         // Zones are loaded synchronously before the receiver exists, so the first chunk can
         // already be mapped. Load errors are only logged and do not fail initialization.
         EstablishMotionAreas_Or_Default(); // получаем зоны из камеры
@@ -46,20 +48,21 @@ public class MotionZoneProvider : FrameProviderBase9
         // once.
         _getMotionAreasThread = new Thread(GetMotionAreasSafe);
         _getMotionAreasThread.IsBackground = true;
-        _receiver = new ArGV2ByteStreamReceiver(CameraCredentials, Host, Port, CreateTimeout(), _checkingInterval, EanStreamType.MotionDetection, 0x8A);
+        _receiver = new ArGV2ByteStreamReceiver(credentials, ipAddress, port, IsNarrow, _checkingInterval, EanStreamType.MotionDetection, 0x8A);
 
-        return _receiver.ValidateConnection();
+        return _receiver.Open();
     }
 
-    protected override void OnStart()
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        _receiver.OnRunDataTransfer_StartDataReceiver(null,null, Dispatch_v10Metadata);
         // The flag must be true before the thread starts, or the refresh loop exits at once.
         _isStarted = true;
         _getMotionAreasThread.Start();
+        // The receiver reads until the stream ends or the token is cancelled, so it comes after the refresh thread.
+        _receiver.StartReceiving(null, null, Dispatch_v10Metadata, token);
     }
 
-    protected override void OnStop()
+    protected override void ClearSources()
     {
         // Clearing the flag first lets the refresh loop end after its current sleep if the abort
         // does not stop it.
@@ -67,11 +70,12 @@ public class MotionZoneProvider : FrameProviderBase9
 
         if(_receiver != null)
         {
-            _receiver.OnStop_StopDataReceiver();
+            _receiver.Close();
             _receiver = null;
         }
 
-        ThreadHelper.NonPriorityAbortIfNeed(_getMotionAreasThread);
+        if (_getMotionAreasThread != null)
+            _getMotionAreasThread.StopThread();
     }
 
     /// <summary>
@@ -92,24 +96,24 @@ public class MotionZoneProvider : FrameProviderBase9
                 foreach (var number in motionStrides)
                 {
                     var locked_number = number;
-                    var motionArea = _motionAreas.Find(m => m.Id == locked_number);
+                    var motionArea = _motionAreas.Find(m => m.Index == locked_number);
 
                     // Fired zones missing from the list (disabled, or whose vertices failed to
                     // parse) are dropped. If none match, an empty array is still dispatched, not
                     // the no-motion call.
                     if (motionArea != null)
-                        currentMotionAreas.Add(new Rect(motionArea.X, motionArea.Y, motionArea.Width, motionArea.Height));    
+                        currentMotionAreas.Add(new Rect(motionArea.Left, motionArea.Top, motionArea.Width, motionArea.Height));    
                 }
             }
 
             rects = currentMotionAreas.ToArray();
-            base.Dispatch_MotionDetect(rects);
+            base.OnMotionDetected(rects);
             currentMotionAreas.Clear();
             rects = null;
             return;
         }
         
-        base.Dispatch_MotionDetect();
+        base.OnNoMotionDetected();
     }
 
     /// <summary>
@@ -147,7 +151,7 @@ public class MotionZoneProvider : FrameProviderBase9
         while (_isStarted)
         {
             GetMotionAreas();
-            ThreadHelper.Sleep(60000); // раз в минуту возвращаем контроль
+            ThreadHelper.Wait(60000); // раз в минуту возвращаем контроль
         }
     }
 
@@ -157,9 +161,9 @@ public class MotionZoneProvider : FrameProviderBase9
         // added so far.
         try
         {
-        string url = string.Format("http://{0}:{1}{2}", Host, Port, "/cgi-bin/cgiStream?video=2&xml=<CMD>00060202</CMD>");
+        string url = string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/cgiStream?video=2&xml=<CMD>00060202</CMD>");
 
-        string deviceResponse = HttpHelper3.RequestDeviceXmlParameters(CameraCredentials, url);
+        string deviceResponse = CameraHttpClient3.SendRequest(credentials, url);
 
         XmlDocument doc = new XmlDocument();
         // No external resources are fetched while parsing.
@@ -225,10 +229,10 @@ public class MotionZoneProvider : FrameProviderBase9
             regexp = new Regex(@"0x(\w){2,4},0x(\w){2,4}", RegexOptions.IgnoreCase);
             MatchCollection matches = regexp.Matches(MotionAreaApexString);
 
-            double minLeft = MotionZone.MaxX;
-            double maxRight = MotionZone.ZeroX;
-            double minTop = MotionZone.MaxY;
-            double maxBottom = MotionZone.ZeroY;
+            double minLeft = 65535D;
+            double maxRight = 0D;
+            double minTop = 65535D;
+            double maxBottom = 0D;
 
             int left, top;
 
@@ -263,8 +267,8 @@ public class MotionZoneProvider : FrameProviderBase9
             }
 
             return new MotionZone(motionAreaNumber,
-                Normalize(minLeft), Normalize(maxRight),
-                Normalize(minTop), Normalize(maxBottom));
+                Normalize(minLeft), Normalize(minTop),
+                Normalize(maxRight), Normalize(maxBottom), 1, 1);
         }
         catch (Exception ex)
         {
@@ -292,9 +296,9 @@ public class MotionZoneProvider : FrameProviderBase9
         try
         {
             string url = string.Format("http://{0}:{1}{2}",
-               Host, Port,
+               ipAddress, port,
                "/cgi-bin/cgiStream?video=2&xml=<CMD>00060201<CHANNEL>1<MOTIONAREA>MD1<ENABLE>TRUE</ENABLE><NAME>MD1</NAME><SENSITIVITY>5</SENSITIVITY><POLYGON>1<APEX>0x00,0x00:0x00,0xffff:0xffff,0xffff:0xffff,0x00</APEX></POLYGON> </MOTIONAREA></CHANNEL></CMD>");
-            HttpHelper3.RequestDeviceXmlParameters(CameraCredentials, url);
+            CameraHttpClient3.SendRequest(credentials, url);
 
             MotionZone tmpMotionArea = GetMotionAreaFromString("1", "0x00,0x00:0x00,0xffff:0xffff,0xffff:0xffff,0x00");
             if(tmpMotionArea != null)
@@ -317,12 +321,12 @@ public class MotionZoneProvider : FrameProviderBase9
 
     #region Not using
 
-        protected override string GetRequestPath()
+        protected string GetRequestPath()
         {
             return null;
         }
 
-        protected override string GetRequestQuery()
+        protected string GetRequestQuery()
         {
             return null; // так как не используется
         }

@@ -1,7 +1,8 @@
 using System;
 
-using MideDor.DevCon.Vidigi.Basic.Video;
-using Basic.ProcessingQueue;
+using System.Threading;
+using MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video;
+using VideoStreamReader = VdgClient;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
@@ -27,27 +28,27 @@ public abstract class Mpeg4StreamProviderBase : FrameProviderBase9
     /// <summary>
     /// Audio is requested only when sound is on; the byte set passed is the same either way.
     /// </summary>
-    protected override bool OpenStream()
+    protected override bool OpenStream(CancellationToken token)
     {
         if (conParams.IsSoundOn)
-            Reader = new VideoStreamReader(CameraCredentials, Host, Port, ContentBase, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
+            Reader = new VideoStreamReader(credentials, ipAddress, port, string.Format("http://{0}:{1}{2}", ipAddress, port, GetStreamUrl()), conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
         else
-            Reader = new VideoStreamReader(CameraCredentials, Host, Port, ContentBase, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
+            Reader = new VideoStreamReader(credentials, ipAddress, port, string.Format("http://{0}:{1}{2}", ipAddress, port, GetStreamUrl()), conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
 
-        return Reader.Open();
+        return Reader.Connect();
     }
 
     /// <summary>
     /// Reader is cleared even when Close throws, so the next open builds a new reader, and the
     /// exception still propagates.
     /// </summary>
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
             if (Reader != null)
             {
-                Reader.Close();
+                Reader.Cancel();
                 Reader = null;
             }
         }
@@ -62,36 +63,37 @@ public abstract class Mpeg4StreamProviderBase : FrameProviderBase9
     /// Requires OpenStream to have created Reader. The two headers are pushed before the handlers
     /// are set, so they reach the assembler ahead of any camera data.
     /// </summary>
-    protected override void AttachHandlers()
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        frameAssembler = new FrameAssembler3(ReferencedBytes);
-        frameAssembler.FrameReceived += OnVideoFrame;
+        frameAssembler = new FrameAssembler3(memoryManager);
+        frameAssembler.FrameReceived += PushFrame;
 
         byte[] SubHeader = new byte[] { 0, 0, 1, 0xb0, 1 };
         byte[] PacketHeader = new byte[] { 0, 0, 1, 0xb5, 0x9 };
         frameAssembler.Submit(SubHeader, 0, SubHeader.Length, true, frameContext);
         frameAssembler.Submit(PacketHeader, 0, PacketHeader.Length, true, frameContext);
 
-        Reader.SetHandlers( OnVideoData, OnAudioData, OnAudioHeader, OnMotionData);
+        Reader.StartReceiving(OnVideoData, OnAudioData, OnAudioHeader, OnMotionData, token);
     }
 
-    private void OnVideoData(Basic.Data.ByteDataChunk b)
+    private void OnVideoData(byte[] b)
     {
         // Each chunk goes straight to the assembler, which raises FrameReady into OnVideoFrame.
         frameAssembler.Submit(b, true, frameContext);
     }
 
-    private void OnAudioData(Basic.Data.ByteDataChunk b)
+    private void OnAudioData(byte[] b)
     {
     }
 
-    private void OnAudioHeader(Basic.Data.ByteDataChunk b)
+    private void OnAudioHeader(byte[] b)
     {
     }
 
-    private void OnMotionData(Basic.Data.ByteDataChunk b)
+    private void OnMotionData(byte[] b)
     {
         bool isMotionDetectionEnabled = conParams.IsCamMDEnabled;
     }
+    protected abstract string GetStreamUrl();
     #endregion
 }

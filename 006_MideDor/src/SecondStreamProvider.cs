@@ -9,6 +9,7 @@ using Basic.Data;
 using Basic.Utils.Network;
 using MideDor.DevCon.EverFocus.Models;
 using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
+using XmlWorks = TextParser;
 
 
 /// <summary>
@@ -26,8 +27,8 @@ public class SecondStreamProvider : AudioVideoStreamBase2
     {
         // Host falls back to the whole address and the port to 80; int.Parse throws on a
         // non-numeric port.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
-        sourcePort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         // Must be set before base.OpenStream, which passes StreamIndex to the stream client.
         StreamIndex = 2;
@@ -35,12 +36,12 @@ public class SecondStreamProvider : AudioVideoStreamBase2
         return base.OpenStream(token);
     }
 
-    protected override string GetAccessPath()
+    protected string GetAccessPath()
     {
         return null;
     }
 
-    protected override string GetAccessKey()
+    protected string GetAccessKey()
     {
         return null;
     }
@@ -64,7 +65,7 @@ public class SecondStreamProvider : AudioVideoStreamBase2
             string.Format("http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
 
         // Stream id "1" for analytical, "2" otherwise, whatever StreamIndex is.
-        if (subParams.StreamType == StreamTypes.Analytical)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             streamId = "1";
         }

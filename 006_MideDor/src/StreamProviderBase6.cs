@@ -3,6 +3,9 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Video;
 using Gardalor.Frames.Sound;
 using Basic.Data;
+using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
+using NalUnitValidator = H264VideoCodec;
+using ImaAdpcmCodec = ImaAdpcmFormat;
 
 public abstract class StreamProviderBase6 : CameraStreamBase
 {
@@ -23,7 +26,7 @@ public abstract class StreamProviderBase6 : CameraStreamBase
     protected StreamProviderBase6(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        bool isNalUnitsCorrect = base.GetSetting("usenalunitvalidation", false);
+        bool isNalUnitsCorrect = base.GetAdditionalParam("usenalunitvalidation", false);
         _codeHelper = new NalUnitValidator(isNalUnitsCorrect);
     }
 
@@ -36,7 +39,7 @@ public abstract class StreamProviderBase6 : CameraStreamBase
         // Both commands and the live stream use this timeout for connect and each read; slow
         // networks get 45000 ms.
         int realTimeout = 15000;
-        if (IsSlowNetwork())
+        if (IsNarrow)
         {
             realTimeout = realTimeout * 3;
         }
@@ -78,9 +81,9 @@ public abstract class StreamProviderBase6 : CameraStreamBase
         // Feeders are created before StartReceiving so callbacks arriving on the receive path
         // always find them set.
         videoFeeder = new VideoStreamDecoder(memoryManager);
-        videoFeeder.OnFrameReady += base.OnFrameReady;
+        videoFeeder.FrameReceived += base.PushFrame;
         audioFeeder = new AudioFrameDispatcher(memoryManager);
-        audioFeeder.OnFrameReady += base.OnSoundFrameReady;
+        audioFeeder.FrameReceived += base.PushSoundFrame;
         streamClient.StartReceiving(
                         onVideoData,
                         onAudioData,
@@ -90,11 +93,11 @@ public abstract class StreamProviderBase6 : CameraStreamBase
 
     void onVideoData(ByteDataChunk b)
     {
-        videoFeeder.ReceivedBytes(b, true, _codeHelper);
+        videoFeeder.Submit(b, true, _codeHelper);
     }
     void onAudioData(ByteDataChunk b)
     {
-        audioFeeder.ReceivedBytes(b, audioCodec);
+        audioFeeder.PushPayload(b, audioCodec);
     }
 
     #endregion Methods

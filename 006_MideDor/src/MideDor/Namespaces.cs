@@ -282,3 +282,5 @@ namespace MideDor.DevCon.KD.Video { }
 namespace MideDor.DevCon.KD.Network { }
 namespace Macroscop.KadrPerHardConfig.Impl { }
 namespace MideDor.Frames.Sound { }
+namespace MideDor.DevCon.EverFocus.Models.EverFocus_EMN2320.Detection { }
+namespace MideDor.DevCon.EverFocus.Models.EverFocus_EZN3340.IO { }

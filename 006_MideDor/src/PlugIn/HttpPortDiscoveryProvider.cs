@@ -24,9 +24,9 @@ namespace PlugIn {
         public HttpPortDiscoveryProvider(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams){}
 
-        protected override bool  Open(CancellationToken b) {
+        protected override bool  OpenStream(CancellationToken b) {
 
-            host =  NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+            ipAddress =  NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
             port =  Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
             // Overwrites the port parsed from the address, so the HTTP port is used only to build
             // the default; a failed discovery yields 0.
@@ -38,7 +38,7 @@ namespace PlugIn {
                 return false;
             }
 
-            return base.Open(b);
+            return base.OpenStream(b);
         }
 
 
@@ -46,7 +46,7 @@ namespace PlugIn {
             try
             {
                 // Requests the root page; the empty format argument leaves the path as "/".
-                String[] response = CameraHttpClient3.GetLines(Credentials2, String.Format("http://{0}/{1}", conParams.Address, ""));
+                String[] response = CameraHttpClient3.GetLines(credentials, String.Format("http://{0}/{1}", conParams.Address, ""));
                 Logger.Log("Определеление порта данных: " + Environment.NewLine + "Запрос: " + String.Format("http://{0}/{1}", conParams.Address, "") + Environment.NewLine + "Ответ: " + String.Join(" ", response));
 
                 int port = 0;
@@ -58,7 +58,7 @@ namespace PlugIn {
                     {
                         // Takes the text after "=", trimming leading spaces and stopping at ";",
                         // so "nPort = 5000;" gives 5000.
-                        String portCandidate = TextHelper.GetFieldValue(line, "=", new char[] { ' ' }, new char[] { ';' });
+                        String portCandidate = TextParser.GetFieldValue(line, "=", new char[] { ' ' }, new char[] { ';' });
                         // On a failed parse TryParse sets port to 0, which Open treats as failure.
                         Int32.TryParse(portCandidate, out port);
                         return port;
@@ -77,7 +77,7 @@ namespace PlugIn {
             return null;
         }
 
-        protected override String GetAudioUrl() {
+        protected String GetAudioUrl() {
             return null;
         }
 
