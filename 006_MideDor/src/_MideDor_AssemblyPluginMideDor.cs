@@ -38,6 +38,12 @@ using MideDor.DevCon.Sartura.Models.SS_13409_x.IO;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO;
 using StreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
+// The KENO BE/CE/DE family's drivers as MacroscopPlugin39 joins them (Beward clones, README, part devPlug82); the
+// generic sub-stream is the AxyCam alarm reader, as the plug-in's sister registration (CameraDevicePlugin.cs) names it.
+using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using DefaultVideoStream = RtspStreamProviderPrimary;
+using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
+using ConnectionParamsHolder = RtspStreamSettings;
 using Gardalor.Config;
 using Basic.Collections;
 using Basic.Utility;
@@ -53,22 +59,22 @@ public class VideoDevicePlugin : IPlugin
     #endregion
 
     #region Описания внешних сетевых портов
-    private static readonly ExternalNetworkPortDescriptor BlDlWapaAuthPort = new ExternalNetworkPortDescriptor(5050, 5050, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.TCP,
+    private static readonly ExternalNetworkPortDescriptor BlDlWapaAuthPort = new ExternalNetworkPortDescriptor(5050, 5050, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.Tcp,
                                                                                                                                  ProtocolType.Tcp);
-    private static readonly ExternalNetworkPortDescriptor BlDlDetectionPort = new ExternalNetworkPortDescriptor(5052, 5052, "DetectionPortName", "DetectionPortComment", NetworkPortType.TCP,
+    private static readonly ExternalNetworkPortDescriptor BlDlDetectionPort = new ExternalNetworkPortDescriptor(5052, 5052, "DetectionPortName", "DetectionPortComment", NetworkPortType.Tcp,
                                                                                                                                 ProtocolType.Tcp);
     /// <summary>
     /// Port 90 is declared only for the HSPD family.
     /// </summary>
-    private static readonly ExternalNetworkPortDescriptor HspdPtzPort = new ExternalNetworkPortDescriptor(90, 90, "PtzPortName", "PtzPortComment", NetworkPortType.TCP,
+    private static readonly ExternalNetworkPortDescriptor HspdPtzPort = new ExternalNetworkPortDescriptor(90, 90, "PtzPortName", "PtzPortComment", NetworkPortType.Tcp,
                                                                                                                                 ProtocolType.Tcp);
     /// <summary>
     /// Same port numbers as the BL/DL descriptors but separate objects, so each family holds its
     /// own list entries.
     /// </summary>
-    private static readonly ExternalNetworkPortDescriptor HspdWapaAuthPort = new ExternalNetworkPortDescriptor(5050, 5050, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.TCP,
+    private static readonly ExternalNetworkPortDescriptor HspdWapaAuthPort = new ExternalNetworkPortDescriptor(5050, 5050, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.Tcp,
                                                                                                                                 ProtocolType.Tcp);
-    private static readonly ExternalNetworkPortDescriptor HspdDetectionPort = new ExternalNetworkPortDescriptor(5052, 5052, "DetectionPortName", "DetectionPortComment", NetworkPortType.TCP,
+    private static readonly ExternalNetworkPortDescriptor HspdDetectionPort = new ExternalNetworkPortDescriptor(5052, 5052, "DetectionPortName", "DetectionPortComment", NetworkPortType.Tcp,
                                                                                                                                 ProtocolType.Tcp);
     #endregion
 
@@ -104,8 +110,8 @@ public class VideoDevicePlugin : IPlugin
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
 
-        regInfo.Capabilities = DevType_Capabilities.ShutterTimeByLevelValue | DevType_Capabilities.WdrMode | DevType_Capabilities.IrCutOptional |
-                               DevType_Capabilities.Osd1 | DevType_Capabilities.SupportSubAndMainStream;
+        regInfo.Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport |
+                               DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DualMediaStream;
 
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -116,15 +122,15 @@ public class VideoDevicePlugin : IPlugin
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.SubStreamTypes[StreamTypes.IpAlarm] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-            service.SubStreamTypes[StreamTypes.IpAlarm2] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
-            service.SubStreamTypes[StreamTypes.Main] = typeof(DefaultVideoStream);
+            service.SubStreamTypes[StreamTypes.IO] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.MdStream] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.Primary] = typeof(DefaultVideoStream);
 
             // The extra stream is mapped only when two sub-stream parameter sets are passed; with
             // one, Sub1 has no reader.
             if (subParams.Length == 2)
             {
-                service.SubStreamTypes[StreamTypes.Sub1] = typeof(DefaultVideoStream);
+                service.SubStreamTypes[StreamTypes.ExtraStream] = typeof(DefaultVideoStream);
             }
 
             return service;
@@ -142,7 +148,7 @@ public class VideoDevicePlugin : IPlugin
 
         // The declared stream types must match the SubStreamTypes keys set in GetCameraService, or
         // a declared stream would have no reader.
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm | StreamTypes.IpAlarm2;
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Primary | StreamTypes.ExtraStream | StreamTypes.IO | StreamTypes.MdStream;
         host.RegisterMediaStreamInfo(mpeg4StreamInfo);
 
         var h264StreamInfo = new MediaStream_RegInfo
@@ -152,7 +158,7 @@ public class VideoDevicePlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Rtsp
         };
 
-        h264StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm | StreamTypes.IpAlarm2;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Primary | StreamTypes.ExtraStream | StreamTypes.IO | StreamTypes.MdStream;
         host.RegisterMediaStreamInfo(h264StreamInfo);
     }
 
@@ -173,8 +179,8 @@ public class VideoDevicePlugin : IPlugin
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
 
-        regInfo.Capabilities = DevType_Capabilities.ShutterTimeByLevelValue | DevType_Capabilities.WdrMode | DevType_Capabilities.Sound |
-        DevType_Capabilities.SupportSubAndMainStream;
+        regInfo.Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Sound |
+        DevType_Capabilities.DualMediaStream;
 
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -189,18 +195,18 @@ public class VideoDevicePlugin : IPlugin
             var service = new CameraService(conParam, subParams);
             // Only this family gets a ConnectionParamsHolder, for the VideoSubStreamSource readers
             // mapped below.
-            service.ParamsHolder = new ConnectionParamsHolder(conParam);
+            service.DeviceClient = new ConnectionParamsHolder(conParam);
 
-            service.SubStreamTypes[StreamTypes.Main] = typeof(VideoSubStreamSource);
-            service.SubStreamTypes[StreamTypes.Sub2] = typeof(VideoSubStreamSource);
-            service.SubStreamTypes[StreamTypes.IpAlarm] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.Primary] = typeof(VideoSubStreamSource);
+            service.SubStreamTypes[StreamTypes.Extra2Stream] = typeof(VideoSubStreamSource);
+            service.SubStreamTypes[StreamTypes.IO] = typeof(KENO_KN_BE_CE_DExxxxxx_AlarmSubStream);
 
             // With two parameter sets, the odd streams Sub1 and Sub3 join Main and Sub2; with one,
             // only Main and Sub2 are read.
             if (subParams.Length == 2)
             {
-                service.SubStreamTypes[StreamTypes.Sub1] = typeof(VideoSubStreamSource);
-                service.SubStreamTypes[StreamTypes.Sub3] = typeof(VideoSubStreamSource);
+                service.SubStreamTypes[StreamTypes.ExtraStream] = typeof(VideoSubStreamSource);
+                service.SubStreamTypes[StreamTypes.Extra3Stream] = typeof(VideoSubStreamSource);
             }
 
             return service;
@@ -217,7 +223,7 @@ public class VideoDevicePlugin : IPlugin
 
         // HSPD declares Main, Sub1 and IpAlarm only, though its service also maps Sub2 and Sub3
         // readers.
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm;
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Primary | StreamTypes.ExtraStream | StreamTypes.IO;
         host.RegisterMediaStreamInfo(mpeg4StreamInfo);
 
         var h264StreamInfo = new MediaStream_RegInfo
@@ -227,7 +233,7 @@ public class VideoDevicePlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Rtsp
         };
 
-        h264StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 | StreamTypes.IpAlarm;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = StreamTypes.Primary | StreamTypes.ExtraStream | StreamTypes.IO;
         host.RegisterMediaStreamInfo(h264StreamInfo);
     }
 
@@ -248,8 +254,8 @@ public class VideoDevicePlugin : IPlugin
         regInfo.DevTypeModelName = ModelNamesByGuid[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
 
-        regInfo.Capabilities = DevType_Capabilities.ShutterTimeByLevelValue | DevType_Capabilities.WdrMode | DevType_Capabilities.Sound
-                         | DevType_Capabilities.Osd1 | DevType_Capabilities.SupportSubAndMainStream;
+        regInfo.Capabilities = DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Sound
+                         | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.DualMediaStream;
 
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -260,19 +266,19 @@ public class VideoDevicePlugin : IPlugin
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             var service = new CameraService(conParam, subParams);
-            service.SubStreamTypes[StreamTypes.IpAlarm] = typeof(BELRAVIO_DD3_AlarmSubStream);
-            service.SubStreamTypes[StreamTypes.IpAlarm2] = typeof(BELRAVIO_DD3_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.IO] = typeof(BELRAVIO_DD3_AlarmSubStream);
+            service.SubStreamTypes[StreamTypes.MdStream] = typeof(BELRAVIO_DD3_AlarmSubStream);
 
             // Multicast uses the generic reader regardless of the parameter sets passed in.
-            service.SubStreamTypes[StreamTypes.Multicast] = typeof(GenericSubStream);
+            service.SubStreamTypes[StreamTypes.Event] = typeof(GenericSubStream);
 
             // Each configured stream registers both its main and its alternative channel type, so
             // the same reader serves either kind. A later parameter set overwrites an earlier one
             // if they map to the same type.
             foreach(var subParam in subParams)
             {
-                var mainType = StreamTypeMapper.GetMainChannelType(subParam.StreamType);
-                var alternativeType = StreamTypeMapper.GetAlternativeChannelType(subParam.StreamType);
+                var mainType = StreamTypeExtensions.ToPrimaryChannelType(subParam.StreamType);
+                var alternativeType = StreamTypeExtensions.ToSecondaryChannelType(subParam.StreamType);
 
                 service.SubStreamTypes[mainType] = typeof(BersanMjpegStreamProvider);
 
@@ -289,12 +295,12 @@ public class VideoDevicePlugin : IPlugin
                                                             NetworkConnectionTypes.Rtsp,
                                                             new MediaStream_Capabilities
                                                             {
-                                                                SupportedStreamTypes = StreamTypes.Main | StreamTypes.Sub1 |
-                                                                                       StreamTypes.Sub2 | StreamTypes.Sub3 |
-                                                                                       StreamTypes.Multicast | StreamTypes.Sub4 |
-                                                                                       StreamTypes.Sub5 | StreamTypes.Sub6 |
-                                                                                       StreamTypes.Sub7 | StreamTypes.IpAlarm |
-                                                                                       StreamTypes.IpAlarm2
+                                                                SupportedStreamTypes = StreamTypes.Primary | StreamTypes.ExtraStream |
+                                                                                       StreamTypes.Extra2Stream | StreamTypes.Extra3Stream |
+                                                                                       StreamTypes.Event | StreamTypes.PrimarySecondary |
+                                                                                       StreamTypes.ExtraArchiveStream | StreamTypes.Extra2ArchiveStream |
+                                                                                       StreamTypes.Extra3ArchiveStream | StreamTypes.IO |
+                                                                                       StreamTypes.MdStream
                                                             });
     }
 	

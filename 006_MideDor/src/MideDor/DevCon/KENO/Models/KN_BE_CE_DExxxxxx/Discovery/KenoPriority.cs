@@ -8,6 +8,10 @@ namespace MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Discovery
         /// <summary>
         /// The keno value.
         /// </summary>
-        Keno
+        Keno,
+        /// <summary>
+        /// The Falcon Eye brand's (006 _MideDor_AssemblyPluginMideDor.cs's BL/DL series) value; nothing else fixes it.
+        /// </summary>
+        FalconEye
     }
 }
