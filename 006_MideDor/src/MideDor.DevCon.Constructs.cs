@@ -14,6 +14,9 @@ using System.IO;
 using System.Net;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
+using HttpRequestSender = CgiWebClient;
+using AlarmStream = EventStreamProvider;
+using PtzMoveDirection = Basic.Device.Ptz.Enums.PtzMoveDirection;
 
 public class GtiDevicePlugin : IPlugin {
 	public const string DevTypeGuidText = "C6ED1FB5-FE83-488D-B9FB-63E8B7EBC755";
@@ -32,7 +35,7 @@ public class GtiDevicePlugin : IPlugin {
 	}
 
 	// Идентификатор плагина. Выбран произвольно
-	public Guid Id { get { return new Guid("80611EA-4950-461F-92E1-862FB12EE51C"); } }
+	public Guid Id { get { return new Guid("080611EA-4950-461F-92E1-862FB12EE51C"); } }
 	// Название плагина
 	public string Name { get { return BrandName; } }
 	// Имя производителя
@@ -66,9 +69,9 @@ public class GtiDevicePlugin : IPlugin {
 		original.DevTypeModelName = ModelNamesByGuid[original.DeviceTypeGuid];
 		original.DevTypeBrandName = BrandName;
 
-		original.Capabilities = DevType_Capabilities.IsIniCamera |
-			DevType_Capabilities.HasDiscreteIO |
-			DevType_Capabilities.HasInputSoundLine;
+		original.Capabilities = DevType_Capabilities.IsCamera |
+			DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs |
+			DevType_Capabilities.Audio;
 
 		// Output sound is declared as G.711 μ-law with the parameter 240.
 		original.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec(240);
@@ -81,21 +84,21 @@ public class GtiDevicePlugin : IPlugin {
 			svc.AudioSource = new AudioFrameSource(conParam);
 
 			// Привязка потоков по умолчанию
-			svc.StreamClasses[ChannelStreamTypes.NetDataMesageInput] = typeof(MideDor.DevCon.GTvs.IO.DigitalInputs.GTvs_GTI_AlarmSubStream);
+			svc.StreamClasses[ChannelStreamTypes.Event] = typeof(EventStreamProvider);
 			// The VodAudio slot is bound to the alarm stream type, while live audio comes from
 			// AudioSource above.
-			svc.StreamClasses[ChannelStreamTypes.VodAudio] = typeof(AlarmStream);
+			svc.StreamClasses[ChannelStreamTypes.Sound] = typeof(AlarmStream);
 
 			// Основной поток
-			svc.StreamClasses[ChannelStreamTypes.RealtimeMedia] = typeof(StreamUriRtspStream);
-			svc.StreamClasses[ChannelStreamTypes.VodMedia] = typeof(StreamUriRtspStream);
+			svc.StreamClasses[ChannelStreamTypes.Primary] = typeof(StreamUriRtspStream);
+			svc.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(StreamUriRtspStream);
 
 			// Exactly two substream parameters turn on the secondary stream. One, three or more
 			// leave only the main stream bound.
 			if (subParams.Length == 2) {
 				// Дополнительный поток
-				svc.StreamClasses[ChannelStreamTypes.RealtimeSecondaryMedia] = typeof(StreamUriRtspStream);
-				svc.StreamClasses[ChannelStreamTypes.VodSecondaryMedia] = typeof(StreamUriRtspStream);
+				svc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(StreamUriRtspStream);
+				svc.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(StreamUriRtspStream);
 			}
 
 			return svc;
@@ -113,9 +116,9 @@ public class GtiDevicePlugin : IPlugin {
 			};
 		// Both format registrations list the same stream types. Only the format differs, even
 		// though the variable names do not match the formats they register.
-		fmtDesc_MJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeMedia | 
-			ChannelStreamTypes.VodMedia | ChannelStreamTypes.RealtimeSecondaryMedia | 
-			ChannelStreamTypes.VodSecondaryMedia | ChannelStreamTypes.VodAudio | ChannelStreamTypes.NetDataMesageInput;
+		fmtDesc_MJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | 
+			ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream | 
+			ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event;
 
 		ipAddress.RegisterMediaStreamInfo(fmtDesc_MJPEG);
 
@@ -126,9 +129,9 @@ public class GtiDevicePlugin : IPlugin {
 				StreamFormat = VideoStreamFormats.MJpeg,
 				ConnectionType = NetworkConnectionTypes.Tcp
 			};
-		fmtDesc_mpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeMedia | 
-			ChannelStreamTypes.VodMedia | ChannelStreamTypes.RealtimeSecondaryMedia | 
-			ChannelStreamTypes.VodSecondaryMedia | ChannelStreamTypes.VodAudio | ChannelStreamTypes.NetDataMesageInput;
+		fmtDesc_mpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | 
+			ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream | 
+			ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event;
 
 		ipAddress.RegisterMediaStreamInfo(fmtDesc_mpeg4);
 	}
@@ -176,7 +179,7 @@ class Cam0RtspStream : RtspFrameProvider {
 	protected override string GetMediaPath() {
 		// The path follows the same rule: /cam0_0 for the default stream type and /cam0_1 for any
 		// other.
-		return string.Format("/cam0_{0}", subParams.StreamType == default(StreamTypes) ? 0 : 1);
+		return string.Format("/cam0_{0}", subParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1);
 	}
 
 }
@@ -213,7 +216,7 @@ class StreamUriRtspStream : RtspFrameProvider {
 
 		// The default stream type asks the device for Stream=0 and any other type for Stream=1, so
 		// only two device streams can be reached.
-		string query = string.Format(streamUriQuery, subParams.StreamType == default(StreamTypes) ? 0 : 1);
+		string query = string.Format(streamUriQuery, subParams.StreamType == Gardalor.StreamTypes.Main ? 0 : 1);
 		string reply = HttpRequestHelper.ExecuteGetRequest(requestSender, conParams, query);
 
 		// The capture keeps everything after the ipAddress part of the URI up to the first whitespace,
@@ -242,6 +245,8 @@ class FwPtzController : PtzControllerBase {
 	/// </summary>
 	private bool autoFocusEnabled = true;
 
+	private readonly CgiWebClient HttpCommandSender = new CgiWebClient();
+
 	/// <summary>
 	/// Минимальная скорость
 	/// </summary>
@@ -261,17 +266,17 @@ class FwPtzController : PtzControllerBase {
 
 
 	// Обновляет данные о камере - поддерживаемых операциях
-	public override void InitializeCapabilities()
+	public override void Reinitialization()
 	{
 
 		// This chained assignment sets all six flags to true. Pan and tilt flags are not set here,
 		// and preset flags are not set either, although the class overrides preset methods.
-		PtzCapabilities2.ContiniousFocusSupports =
-		PtzCapabilities2.ManualFocusSupports =
-		PtzCapabilities2.ZoomSupports =
-		PtzCapabilities2.ContiniousZoomSupports =
-		PtzCapabilities2.AutoFocusSupports =
-		PtzCapabilities2.HomePositionSupports = true;
+		Capabilities.ContiniousFocusSupports =
+		Capabilities.ManualFocusSupports =
+		Capabilities.ZoomSupports =
+		Capabilities.ContiniousZoomSupports =
+		Capabilities.AutoFocusSupports =
+		Capabilities.HomePositionSupports = true;
 	}
 
 	/// <summary>
@@ -292,10 +297,10 @@ class FwPtzController : PtzControllerBase {
 	/// <summary>
 	/// Начинает движение камеры в направлении, заданном скоростями по осям. 
 	/// </summary>
-	protected override void ContinuousMove(int panSpeed, int tiltSpeed)
+	protected override void MoveContinuous(int panSpeed, int tiltSpeed)
 	{
 		// Определяем направление движения
-		Basic.Device.Ptz.Enums.PtzMoveDirection dir = PtzDirectionResolver2.GetDirection(panSpeed, tiltSpeed);
+		Basic.Device.Ptz.Enums.PtzMoveDirection dir = PtzCommandHelper.GetMoveDirection(panSpeed, tiltSpeed);
 
 		// Переводим в шкалу устройства
 		int speedX = ScaleSpeed(panSpeed, 1, MaxSpeed, false);
@@ -306,19 +311,19 @@ class FwPtzController : PtzControllerBase {
 
 		// For a pure west or east move the speed comes from the tilt value, and for a pure south
 		// or north move it comes from the pan value.
-		if (dir == PtzMoveDirection.West) {
+		if (dir == PtzMoveDirection.Left) {
 			code = 263;
 			speed = ScaleSpeed(tiltSpeed, 1, MaxSpeed, false);
 		}
-		else if (dir == PtzMoveDirection.East) {
+		else if (dir == PtzMoveDirection.Right) {
 			code = 257;
 			speed = ScaleSpeed(tiltSpeed, 1, MaxSpeed, false);
 		}
-		else if (dir == PtzMoveDirection.South) {
+		else if (dir == PtzMoveDirection.Down) {
 			code = 259;
 			speed = ScaleSpeed(panSpeed, 1, MaxSpeed, false);
 		}
-		else if (dir == PtzMoveDirection.North) {
+		else if (dir == PtzMoveDirection.Up) {
 			code = 261;
 			speed = ScaleSpeed(panSpeed, 1, MaxSpeed, false);
 		} else {
@@ -327,16 +332,16 @@ class FwPtzController : PtzControllerBase {
 
 			// The direction is a flag combination, so a diagonal has to equal the OR of both flags
 			// exactly. Any other value, such as an empty direction, throws.
-			if (dir == (PtzMoveDirection.South | PtzMoveDirection.West)) {
+			if (dir == (PtzMoveDirection.Down | PtzMoveDirection.Left)) {
 				code = 262;
 			}
-			else if (dir == (PtzMoveDirection.South | PtzMoveDirection.East)) {
+			else if (dir == (PtzMoveDirection.Down | PtzMoveDirection.Right)) {
 				code = 256;
 			} 
-			else if (dir == (PtzMoveDirection.North | PtzMoveDirection.West)) {
+			else if (dir == (PtzMoveDirection.Up | PtzMoveDirection.Left)) {
 				code = 264;
 			} 
-			else if (dir == (PtzMoveDirection.North | PtzMoveDirection.East)) {
+			else if (dir == (PtzMoveDirection.Up | PtzMoveDirection.Right)) {
 				code = 258;
 			}
 			else
@@ -405,24 +410,24 @@ class FwPtzController : PtzControllerBase {
 		}
 
 		// The array is sized by the number of names, not by the number of enabled presets.
-		Presets = new string[nameMatches.Count];
+		PresetNames = new string[nameMatches.Count];
 		int counterTwo = 0;
 		for (int counterOne = 0; counterOne < nameMatches.Count; counterOne++) {
 			// Preset names and enable bits share one index: name i is kept only if bit i%32 of
 			// page word i/32 is set. With 40 names, name 35 reads bit 3 of word 1. Kept names are
 			// packed to the front, so when some are skipped the array ends in null slots.
-			bool take_this = BitHelper.GetBit(pageBits[counterOne / 32], counterOne % 32) != 0;
+			bool take_this = ByteArrayExtentions.GetBit(pageBits[counterOne / 32], counterOne % 32) != 0;
 			if (take_this) {
-				Presets[counterTwo++] = nameMatches[counterOne].Groups["presetName"].Value;
+				PresetNames[counterTwo++] = nameMatches[counterOne].Groups["presetName"].Value;
 			}
 		}
-		return Presets;
+		return PresetNames;
 	}
 
 	/// <summary>
 	/// Приближает изображение камеры
 	/// </summary>
-	protected override void ZoomIn(int zoomSpeed)
+	protected override void ZoomInContinuous(int zoomSpeed)
 	{
 		// Zoom and focus speeds are mapped to the device range 1..16, the same scale used for pan
 		// and tilt.
@@ -438,7 +443,7 @@ class FwPtzController : PtzControllerBase {
 	/// <summary>
 	/// Отдаляет изображение камеры
 	/// </summary>
-	protected override void ZoomOut(int zoomSpeed)
+	protected override void ZoomOutContinuous(int zoomSpeed)
 	{
 		int speed = ScaleSpeed(zoomSpeed, 1, MaxSpeed, false);
 
@@ -453,7 +458,7 @@ class FwPtzController : PtzControllerBase {
 	/// Начинает вести фокус камеры в сторону близкой фокусировки
 	/// </summary>
 	/// <param name="focusSpeed">Скорость фокусировки</param>
-	protected override void FocusNear(int focusSpeed)
+	protected override void FocusNearContinuous(int focusSpeed)
 	{
 		// Autofocus is turned off before the focus command is sent, so the manual move is not
 		// overridden.
@@ -487,7 +492,7 @@ class FwPtzController : PtzControllerBase {
 	/// Начинает вести фокус камеры в сторону дальней фокусировки
 	/// </summary>
 	/// <param name="focusSpeed">Скорость фокусировки</param>
-	protected override void FocusFar(int focusSpeed)
+	protected override void FocusFarContinuous(int focusSpeed)
 	{
 		DisableAutoFocus();
 
@@ -558,10 +563,10 @@ public class EronixDevicePlugin : IPlugin {
 		original.DevTypeBrandName = BrandName;
 
 		original.Capabilities = 
-			DevType_Capabilities.IsIniCamera |
-			DevType_Capabilities.HasDiscreteIO |
-			DevType_Capabilities.SupportsNetworkConfigurationUpdating |
-			DevType_Capabilities.SupportsCustomPtzService;
+			DevType_Capabilities.IsCamera |
+			DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs |
+			DevType_Capabilities.Can_SetNetParam |
+			DevType_Capabilities.Ptz;
 
 		// Структура портов
 		original.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> {
@@ -574,7 +579,7 @@ public class EronixDevicePlugin : IPlugin {
 			CameraService svc = new CameraService(conParam, subParams);
 
 			// Привязка потоков, выбранных пользователем
-			svc.StreamClasses[ChannelStreamTypes.RealtimeMedia] = typeof(Cam0RtspStream);
+			svc.StreamClasses[ChannelStreamTypes.Primary] = typeof(Cam0RtspStream);
 
 			// A new PTZ controller is created for each camera service, so autofocus state is kept
 			// per service.
@@ -584,7 +589,7 @@ public class EronixDevicePlugin : IPlugin {
 			// /cam0_1.
 			if (subParams.Length == 2) {
 				// Дополнительный поток
-				svc.StreamClasses[ChannelStreamTypes.RealtimeSecondaryMedia] = typeof(Cam0RtspStream);
+				svc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Cam0RtspStream);
 			}
 
 			return svc;
@@ -602,8 +607,8 @@ public class EronixDevicePlugin : IPlugin {
 			};
 		// This device registers only live main and secondary streams, with no archive, audio or
 		// alarm types.
-		fmtDesc_MJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeMedia |
-			ChannelStreamTypes.RealtimeSecondaryMedia;
+		fmtDesc_MJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+			ChannelStreamTypes.ExtraStream;
 
 		ipAddress.RegisterMediaStreamInfo(fmtDesc_MJPEG);
 
@@ -614,8 +619,8 @@ public class EronixDevicePlugin : IPlugin {
 				StreamFormat = VideoStreamFormats.MJpeg,
 				ConnectionType = NetworkConnectionTypes.Tcp
 			};
-		fmtDesc_mpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.RealtimeMedia |
-			ChannelStreamTypes.RealtimeSecondaryMedia;
+		fmtDesc_mpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+			ChannelStreamTypes.ExtraStream;
 
 		ipAddress.RegisterMediaStreamInfo(fmtDesc_mpeg4);
 

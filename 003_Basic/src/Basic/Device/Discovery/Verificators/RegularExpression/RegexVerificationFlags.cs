@@ -47,6 +47,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // EtroVision's (006 EtroVisionPlugin.cs) flag for its UPnP regex verificator: a reply whose model does not match is rejected; nothing reads it.
     ModelRequired = 8192,
     // Mobotix's (006 MobotixPlugin.3.cs) flag for its UPnP regex discovery kit; nothing reads it: the next free bit.
-    QueryAll_Request = 16384
+    QueryAll_Request = 16384,
+    // GTvs's (006 MideDor.DevCon.Constructs.cs) flag for its ONVIF verificator: the model regex is matched against the device's addresses (Xaddrs); nothing reads it.
+    Xaddrs = 32768
   }
 }
