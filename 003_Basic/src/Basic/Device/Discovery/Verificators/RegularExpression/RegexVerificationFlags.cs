@@ -50,6 +50,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     QueryAll_Request = 16384,
     // The LG L-series plug-in's (006 Plugin_LG.cs) flag for its DNS-SD and ONVIF verificators (both regexes, brand and
     // series, checked); nothing reads it: the next free bit.
-    All = 32768
+    All = 32768,
+    // GTvs's (006 MideDor.DevCon.Constructs.cs) flag for its ONVIF verificator: the model regex is matched against the device's addresses (Xaddrs); nothing reads it.
+    Xaddrs = 65536
   }
 }
