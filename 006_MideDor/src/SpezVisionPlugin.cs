@@ -13,11 +13,19 @@ using Gardalor.Config;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.OutputSoundCodecs;
-using Gardalor.IpDevices.InputSoundCodecs;
-using Gardalor.IpDevices.AudioProcessings;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
-using MideDor.DevCon.SpezVision.Models.SVI642M.IO;
-using MideDor.DevCon.SpezVision.Models.Detection;
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using AudioStreamProvider4 = AudioStreamProvider5;
+using VideoStreamProvider = Mpeg4CameraSource;
+using SvpVideoStream = DefaultSubStream;
+using SpezVision_SVP_DetectionSubStream = DefaultSubStream;
+using SecondaryStream2 = DefaultSubStream;
+using SviX5xxVideoStream = DefaultSubStream;
+using PrimaryVideoStream = BrickcomMediaPlayerStream;
+using SpezVision_SVI_912_DetectionSubStream = BrickcomMediaPlayerStream;
+using SVI642MAlarmSubStream = BrickcomMediaPlayerStream;
+using BroadcastDeviceFinder5 = UpnpFinder;
+using DefaultDeviceVerificator = MatchingVerificator;
 
 /// <summary>
 /// Registers the SpezVision camera groups with the host: names, capabilities, discovery, stream
@@ -44,7 +52,7 @@ public class SpezVisionPlugin : IPlugin
     /// </summary>
     public static Dictionary<Guid, string> ModelNamesByTypeId;
 
-    public Guid PluginId
+    public Guid Id
     {
         get { return new Guid("E49ABA88-22C1-4A2F-A57E-B69A6F68C024"); }
     }
@@ -116,7 +124,7 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio;
 
         devType.GetCameraService = new GetCameraServiceDelegate((connectionParameters, subStreamParameters) =>
         {
@@ -124,26 +132,26 @@ public class SpezVisionPlugin : IPlugin
 
             // Audio handlers are set before the format switch, so they are present for every
             // format.
-            cameraService.SubStreamTypes[ChannelStreamTypes.Audio] = typeof(AudioStreamProvider4);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Audio2] = typeof(AudioStreamProvider4);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider4);
+            cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider4);
 
             // Only formats MJPEG, MPEG4 and H264 are mapped; any other format leaves Video and
             // Object_Detection without a handler while Audio and Audio2 are still set.
             switch (subStreamParameters[0].StreamFormat)
             {
                 case VideoStreamFormats.MJPEG:
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(MjpegCameraSource);
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(MjpegCameraSource);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegCameraSource);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(MjpegCameraSource);
                     break;
 
                 case VideoStreamFormats.MPEG4:
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(VideoStreamProvider);
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(VideoStreamProvider);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(VideoStreamProvider);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(VideoStreamProvider);
                     break;
 
                 case VideoStreamFormats.H264:
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(H264CameraSource);
-                    cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(H264CameraSource);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(H264CameraSource);
+                    cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(H264CameraSource);
                     break;
             }
 
@@ -155,21 +163,21 @@ public class SpezVisionPlugin : IPlugin
                 switch (subStreamParameters[1].StreamFormat)
                 {
                     case VideoStreamFormats.MJPEG:
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(MjpegCameraSource);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraSource);
                         // When a second stream is present, this assignment replaces the
                         // Object_Detection handler chosen for the first stream, so detection
                         // follows the second stream's format rather than the primary one.
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(MjpegCameraSource);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(MjpegCameraSource);
                         break;
 
                     case VideoStreamFormats.MPEG4:
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(VideoStreamProvider);
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(VideoStreamProvider);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(VideoStreamProvider);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(VideoStreamProvider);
                         break;
 
                     case VideoStreamFormats.H264:
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(H264CameraSource);
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(H264CameraSource);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(H264CameraSource);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(H264CameraSource);
                         break;
                 }
             }
@@ -205,9 +213,9 @@ public class SpezVisionPlugin : IPlugin
         mjpegStream.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStream.ConnectionType = NetworkConnectionTypes.HTTP;
 
-        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                        ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2 |
-                                                        ChannelStreamTypes.Object_Detection;
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                        ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
+                                                        ChannelStreamTypes.MdStream;
 
         // Two empty slots, one per stream, kept alongside the two device-parameter entries below
         // so both arrays have one element for each stream.
@@ -216,8 +224,8 @@ public class SpezVisionPlugin : IPlugin
         // One Img_Base entry per stream: index 0 for the primary stream, index 1 for the second.
         mjpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2]
         {
-            DeviceParameters.Img_Base,
-            DeviceParameters.Img_Base
+            DeviceParameters.CameraSettings,
+            DeviceParameters.CameraSettings
         };
 
         b.RegisterMediaStreamInfo(mjpegStream);
@@ -227,16 +235,16 @@ public class SpezVisionPlugin : IPlugin
         mpeg4Stream.StreamFormat = VideoStreamFormats.MPEG4;
         mpeg4Stream.ConnectionType = NetworkConnectionTypes.HTTP;
 
-        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                        ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2 |
-                                                        ChannelStreamTypes.Object_Detection;
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                        ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
+                                                        ChannelStreamTypes.MdStream;
 
         mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 
         mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2]
         {
-            DeviceParameters.Img_Base,
-            DeviceParameters.Img_Base
+            DeviceParameters.CameraSettings,
+            DeviceParameters.CameraSettings
         };
 
         b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -246,16 +254,16 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.StreamFormat = VideoStreamFormats.H264;
         h264Stream.ConnectionType = NetworkConnectionTypes.HTTP;
 
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                       ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2 |
-                                                       ChannelStreamTypes.Object_Detection;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                       ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
+                                                       ChannelStreamTypes.MdStream;
 
         h264Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 
         h264Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[2]
         {
-            DeviceParameters.Img_Base,
-            DeviceParameters.Img_Base
+            DeviceParameters.CameraSettings,
+            DeviceParameters.CameraSettings
         };
 
         b.RegisterMediaStreamInfo(h264Stream);
@@ -271,8 +279,8 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO |
-                               DevType_Capabilities.Output_1_Ports_Manage;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio |
+                               DevType_Capabilities.DigitalOutputs;
 
         // Only the default port is exposed for this type.
         devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
@@ -285,16 +293,16 @@ public class SpezVisionPlugin : IPlugin
         devType.GetCameraService = new GetCameraServiceDelegate((connectionParameters, subStreamParameters) =>
         {
             var cameraService = new CameraService(connectionParameters, subStreamParameters);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(BrickcomMediaPlayerStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Audio] = typeof(BrickcomMediaPlayerStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(BrickcomMediaPlayerStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BrickcomMediaPlayerStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(BrickcomMediaPlayerStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(BrickcomMediaPlayerStream);
 
             // Audio2 is mapped only together with Video2, because the same handler class carries
             // both video and audio on each stream.
             if (subStreamParameters.Length == 2)
             {
-                cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(BrickcomMediaPlayerStream);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Audio2] = typeof(BrickcomMediaPlayerStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BrickcomMediaPlayerStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(BrickcomMediaPlayerStream);
             }
 
             return cameraService;
@@ -306,8 +314,8 @@ public class SpezVisionPlugin : IPlugin
         mpeg4Stream.DeviceTypeGuid = new Guid(Svi11xTypeId);
         mpeg4Stream.StreamFormat = VideoStreamFormats.MPEG4;
         mpeg4Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                        ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2;
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                        ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         b.RegisterMediaStreamInfo(mpeg4Stream);
 
@@ -315,8 +323,8 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.DeviceTypeGuid = new Guid(Svi11xTypeId);
         h264Stream.StreamFormat = VideoStreamFormats.H264;
         h264Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                       ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                       ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         b.RegisterMediaStreamInfo(h264Stream);
 
@@ -324,8 +332,8 @@ public class SpezVisionPlugin : IPlugin
         mjpegStream.DeviceTypeGuid = new Guid(Svi11xTypeId);
         mjpegStream.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStream.ConnectionType = NetworkConnectionTypes.RTSP;
-        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                        ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2;
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                        ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
 
         b.RegisterMediaStreamInfo(mjpegStream);
     }
@@ -340,8 +348,8 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO |
-                               DevType_Capabilities.Output_1_Ports_Manage;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio |
+                               DevType_Capabilities.DigitalOutputs;
 
         devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
@@ -352,14 +360,14 @@ public class SpezVisionPlugin : IPlugin
         {
             var cameraService = new CameraService(connectionParameters, subStreamParameters);
 
-            cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(BrickcomMediaPlayerStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BrickcomMediaPlayerStream);
             // No Audio handler is mapped here, and the stream entries below list no audio types,
             // although the capability flags include Audio_IO.
-            cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(BrickcomMediaPlayerStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(BrickcomMediaPlayerStream);
 
             if (subStreamParameters.Length == 2)
             {
-                cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(BrickcomMediaPlayerStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BrickcomMediaPlayerStream);
             }
 
             return cameraService;
@@ -372,7 +380,7 @@ public class SpezVisionPlugin : IPlugin
         mpeg4Stream.DeviceTypeGuid = new Guid(Svi61xTypeId);
         mpeg4Stream.StreamFormat = VideoStreamFormats.MPEG4;
         mpeg4Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2;
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         b.RegisterMediaStreamInfo(mpeg4Stream);
 
@@ -382,7 +390,7 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.StreamFormat = VideoStreamFormats.H264;
         h264Stream.ConnectionType = NetworkConnectionTypes.RTSP;
         // Object_Detection is offered only with H264; MPEG4 and MJPEG list video streams alone.
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.Object_Detection;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 
         b.RegisterMediaStreamInfo(h264Stream);
 
@@ -390,7 +398,7 @@ public class SpezVisionPlugin : IPlugin
         mjpegStream.DeviceTypeGuid = new Guid(Svi61xTypeId);
         mjpegStream.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStream.ConnectionType = NetworkConnectionTypes.RTSP;
-        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2;
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 
         b.RegisterMediaStreamInfo(mjpegStream);
     }
@@ -405,8 +413,8 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO |
-                               DevType_Capabilities.Object_Detection | DevType_Capabilities.Output_1_Ports_Manage;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio |
+                               DevType_Capabilities.MotionDetection | DevType_Capabilities.DigitalOutputs;
 
         devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
@@ -418,12 +426,12 @@ public class SpezVisionPlugin : IPlugin
             var cameraService = new CameraService(connectionParameters, subStreamParameters);
             // Detection uses its own handler class, separate from the video handler, so detection
             // works whichever video stream is used.
-            cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(SpezVision_SVI_912_DetectionSubStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(PrimaryVideoStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(SpezVision_SVI_912_DetectionSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(PrimaryVideoStream);
 
             if (subStreamParameters.Length == 2)
             {
-                cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(PrimaryVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(PrimaryVideoStream);
             }
 
             return cameraService;
@@ -435,7 +443,7 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.DeviceTypeGuid = new Guid(Svi912TypeId);
         h264Stream.StreamFormat = VideoStreamFormats.H264;
         h264Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.Object_Detection;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
 
         b.RegisterMediaStreamInfo(h264Stream);
     }
@@ -452,8 +460,8 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO |
-                               DevType_Capabilities.Output_1_Ports_Manage;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio |
+                               DevType_Capabilities.DigitalOutputs;
 
         devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
@@ -467,17 +475,17 @@ public class SpezVisionPlugin : IPlugin
         {
             var cameraService = new CameraService(connectionParameters, subStreamParameters);
 
-            cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(SpezVision_SVP_DetectionSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(SpezVision_SVP_DetectionSubStream);
             // Network events come from a separate handler from the one that carries video and
             // audio.
-            cameraService.SubStreamTypes[ChannelStreamTypes.NetworkEvent] = typeof(SecondaryStream2);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(SvpVideoStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Audio] = typeof(SvpVideoStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Event] = typeof(SecondaryStream2);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(SvpVideoStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SvpVideoStream);
 
             if (subStreamParameters.Length == 2)
             {
-                cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(SvpVideoStream);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Audio2] = typeof(SvpVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(SvpVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SvpVideoStream);
             }
 
             return cameraService;
@@ -489,9 +497,9 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.DeviceTypeGuid = new Guid(SvpTypeId);
         h264Stream.StreamFormat = VideoStreamFormats.H264;
         h264Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                       ChannelStreamTypes.Audio | ChannelStreamTypes.Audio2 |
-                                                       ChannelStreamTypes.NetworkEvent | ChannelStreamTypes.Object_Detection;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                       ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
+                                                       ChannelStreamTypes.Event | ChannelStreamTypes.MdStream;
 
         b.RegisterMediaStreamInfo(h264Stream);
 
@@ -501,8 +509,8 @@ public class SpezVisionPlugin : IPlugin
         mjpegStream.ConnectionType = NetworkConnectionTypes.RTSP;
         // The MJPEG entry omits Video and Audio, so it is offered only for the second stream and
         // its audio, plus events and detection.
-        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video2 | ChannelStreamTypes.Audio2 |
-                                                        ChannelStreamTypes.NetworkEvent | ChannelStreamTypes.Object_Detection;
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream |
+                                                        ChannelStreamTypes.Event | ChannelStreamTypes.MdStream;
 
         b.RegisterMediaStreamInfo(mjpegStream);
     }
@@ -519,21 +527,21 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO |
-                               DevType_Capabilities.Object_Detection | DevType_Capabilities.Sensors_Input_1_Ports_Manage;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio |
+                               DevType_Capabilities.MotionDetection | DevType_Capabilities.DigitalInputs;
 
         devType.GetCameraService = new GetCameraServiceDelegate((connectionParameters, subStreamParameters) =>
         {
             var cameraService = new CameraService(connectionParameters, subStreamParameters);
 
-            cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(PrimaryVideoStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(PrimaryVideoStream);
             // Alarm and Object_Detection share one handler class.
-            cameraService.SubStreamTypes[ChannelStreamTypes.Alarm] = typeof(SVI642MAlarmSubStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(SVI642MAlarmSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(SVI642MAlarmSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(SVI642MAlarmSubStream);
 
             if (subStreamParameters.Length == 2)
             {
-                cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(PrimaryVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(PrimaryVideoStream);
             }
 
             return cameraService;
@@ -545,8 +553,8 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.DeviceTypeGuid = new Guid(SviX4xxTypeId);
         h264Stream.StreamFormat = VideoStreamFormats.H264;
         h264Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                       ChannelStreamTypes.Object_Detection | ChannelStreamTypes.Alarm;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                       ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
         b.RegisterMediaStreamInfo(h264Stream);
     }
@@ -563,16 +571,16 @@ public class SpezVisionPlugin : IPlugin
 
         devType.DevTypeBrandName = BrandName;
 
-        devType.Capabilities = DevType_Capabilities.Hardware_By_Soft_Cam_Trigger | DevType_Capabilities.Audio_IO |
-                               DevType_Capabilities.PTZ | DevType_Capabilities.Object_Detection |
-                               DevType_Capabilities.Sensors_Input_1_Ports_Manage | DevType_Capabilities.Output_1_Ports_Manage;
+        devType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.Audio |
+                               DevType_Capabilities.PTZ | DevType_Capabilities.MotionDetection |
+                               DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs;
 
         // Besides the default port, the port declared by CaldabexPlugin is exposed; its detection
         // handler is taken from the iTech model namespace.
         devType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
             NetworkPortCatalog.DefaultPortDescriptor,
-            CaldabexPlugin.CaldabexDetectionPort,
+            CaldabexAlertPlugin.CaldabexPortDescriptor,
         };
 
         // This codec is built with the one-argument constructor and a value of 320, unlike the SVP
@@ -584,16 +592,16 @@ public class SpezVisionPlugin : IPlugin
             var cameraService = new CameraService(connectionParameters, subStreamParameters);
 
             // One handler class serves detection, alarms and network events for this type.
-            cameraService.SubStreamTypes[ChannelStreamTypes.Object_Detection] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Alarm] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.NetworkEvent] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Video] = typeof(SviX5xxVideoStream);
-            cameraService.SubStreamTypes[ChannelStreamTypes.Audio] = typeof(SviX5xxVideoStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Event] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(SviX5xxVideoStream);
+            cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SviX5xxVideoStream);
 
             if (subStreamParameters.Length == 2)
             {
-                cameraService.SubStreamTypes[ChannelStreamTypes.Video2] = typeof(SviX5xxVideoStream);
-                cameraService.SubStreamTypes[ChannelStreamTypes.Audio2] = typeof(SviX5xxVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(SviX5xxVideoStream);
+                cameraService.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SviX5xxVideoStream);
             }
 
             return cameraService;
@@ -609,9 +617,9 @@ public class SpezVisionPlugin : IPlugin
         h264Stream.ConnectionType = NetworkConnectionTypes.RTSP;
         // Audio2 is not listed here, though the camera service maps an Audio2 handler when a
         // second stream exists.
-        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                       ChannelStreamTypes.Audio | ChannelStreamTypes.NetworkEvent |
-                                                       ChannelStreamTypes.Object_Detection | ChannelStreamTypes.Alarm;
+        h264Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                       ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event |
+                                                       ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
         b.RegisterMediaStreamInfo(h264Stream);
 
@@ -619,9 +627,9 @@ public class SpezVisionPlugin : IPlugin
         h265Stream.DeviceTypeGuid = devType.DeviceTypeGuid;
         h265Stream.StreamFormat = VideoStreamFormats.H265;
         h265Stream.ConnectionType = NetworkConnectionTypes.RTSP;
-        h265Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 |
-                                                       ChannelStreamTypes.Audio | ChannelStreamTypes.NetworkEvent |
-                                                       ChannelStreamTypes.Object_Detection | ChannelStreamTypes.Alarm;
+        h265Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                                       ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event |
+                                                       ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
         // H265 goes through MediaStreamRegistrar rather than b.RegisterMediaStreamInfo, unlike
         // every other stream in this plugin.
@@ -673,7 +681,7 @@ public class SpezVisionPlugin : IPlugin
         // ONVIF search.
         discoveryKit.AddTools(new BroadcastDeviceFinder5(), new DefaultDeviceVerificator());
         // SkipModelCheck is passed with a null model pattern, so only SvpModelRegex is applied.
-        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(SvpModelRegex, null, RegexVerificationFlags.SkipModelCheck));
+        discoveryKit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(SvpModelRegex, null, RegexVerificationFlags.BrandVerificationOnly));
         discoveryKit.AuthInformation = new NetworkCredential("admin", "");
 
         return discoveryKit;

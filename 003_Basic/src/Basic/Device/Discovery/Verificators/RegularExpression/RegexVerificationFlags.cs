@@ -50,6 +50,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     QueryAll_Request = 16384,
     // The LG L-series plug-in's (006 Plugin_LG.cs) flag for its DNS-SD and ONVIF verificators (both regexes, brand and
     // series, checked); nothing reads it: the next free bit.
-    All = 32768
+    All = 32768,
+    // SpezVision's (006 SpezVisionPlugin.cs) flag for its SVI-x4xx regex verificator (the regex is not anchored); nothing reads it: the next free bit.
+    NotAnchor = 65536
   }
 }
