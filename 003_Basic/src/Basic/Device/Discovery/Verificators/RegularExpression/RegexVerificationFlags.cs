@@ -52,6 +52,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // series, checked); nothing reads it: the next free bit.
     All = 32768,
     // GTvs's (006 MideDor.DevCon.Constructs.cs) flag for its ONVIF verificator: the model regex is matched against the device's addresses (Xaddrs); nothing reads it.
-    Xaddrs = 65536
+    Xaddrs = 65536,
+    // SpezVision's (006 SpezVisionPlugin.cs) flag for its SVI-x4xx regex verificator (the regex is not anchored); nothing reads it: the next free bit.
+    NotAnchor = 131072
   }
 }
