@@ -15,6 +15,26 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 
 using MideDor.DevCon.Samsung.Cameras.WiseNet.IO;
 using MideDor.DevCon.Samsung.Cameras.WiseNet.Detection;
+using AudioStreamProvider2 = WiseNetStreamSource;
+using SecondaryStream = WiseNetStreamSource;
+using ProfileCapabilityReader = WiseNetCapabilitiesProvider;
+using CgiPtzController2 = WiseNetPtzController;
+using PtzDeviceController = WiseNetPtzController;
+using CredentialCameraConnection = WiseNetPtzController;
+using SensorEventSource = AlarmOutputsController;
+using MotionEventSource2 = CameraStreaming.CameraArchive;
+using Samsung_WiseNet_DetectionSubStream = MideDor.DevCon.Hanwha.Models.WiseNet.Detection.Hanwha_WiseNet_DetectionSubStream;
+using MotionEventStream3 = MideDor.DevCon.Hanwha.Models.WiseNet.Detection.Hanwha_WiseNet_DetectionSubStream;
+using NetworkDeviceFinder = UpnpFinder;
+using DefaultDeviceVerificator = MatchingVerificator;
+using H264CameraHandler = CgiCameraFrameProvider;
+using MjpegCameraHandler = CgiCameraFrameProvider;
+using CameraFrameSource = CgiCameraFrameProvider;
+using UniversalCameraHandler = CgiCameraFrameProvider;
+using SingleFormatCameraHandler = CgiCameraFrameProvider;
+using MjpegStreamProvider4 = CgiCameraFrameProvider;
+using H264StreamProvider6 = CgiCameraFrameProvider;
+using MjpegFrameProvider7 = RtspFrameProvider2;
 
 
 public class CameraPlugin : IPlugin
@@ -30,7 +50,7 @@ public class CameraPlugin : IPlugin
                                                                                                                           4520,
                                                                                                                           "SoundTransmitPortName",
                                                                                                                           "SoundTransmitPortComment",
-                                                                                                                          NetworkPortType.Persistent,
+                                                                                                                          NetworkPortType.Tcp,
                                                                                                                           System.Net.Sockets.ProtocolType.Tcp);
 
     public const string Snb500xTypeGuid = "F8150189-CD21-4288-BD2E-4FAAC9427503";
@@ -124,12 +144,12 @@ public class CameraPlugin : IPlugin
         newDevType.DeviceTypeGuid = new Guid(Snp3120Guid);
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         newDevType.DevTypeBrandName = DevType_Caption;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera | DevType_Capabilities.AddressSetting | DevType_Capabilities.SettingsProvided;
+        newDevType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport;
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
-            fs.PtzController = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
-            fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
+            fs.PtzController = new CredentialCameraConnection(conParam);
+            fs.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventStream3);
 
             // subParams[0] is read without a length check, so the host must always pass at least
             // one sub-parameter. An empty array throws IndexOutOfRangeException. A format outside
@@ -137,17 +157,17 @@ public class CameraPlugin : IPlugin
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
                 fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264CameraHandler);
-                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(H264CameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(H264CameraHandler);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
                 fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegCameraHandler);
-                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(MjpegCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(MjpegCameraHandler);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraFrameSource);
-                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(CameraFrameSource);
+                fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(CameraFrameSource);
             }
 
             // Stream1 is configured only when exactly two sub-parameters arrive. With one, or with
@@ -156,18 +176,18 @@ public class CameraPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(H264CameraHandler);
-                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(H264CameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264CameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(H264CameraHandler);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(MjpegCameraHandler);
-                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(MjpegCameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraHandler);
+                    fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(MjpegCameraHandler);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(CameraFrameSource);
-                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(CameraFrameSource);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraFrameSource);
+                    fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(CameraFrameSource);
                 }
             }
 
@@ -194,10 +214,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snp3120Guid),
              StreamFormat = VideoStreamFormats.JPEG,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -211,10 +231,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snp3120Guid),
              StreamFormat = VideoStreamFormats.MPEG4,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -228,10 +248,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snp3120Guid),
              StreamFormat = VideoStreamFormats.H264,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -252,22 +272,22 @@ public class CameraPlugin : IPlugin
         newDevType.DeviceTypeGuid = new Guid(Snv5080Guid);
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         newDevType.DevTypeBrandName = DevType_Caption;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera | DevType_Capabilities.SettingsProvided | DevType_Capabilities.ExternalNetworkPorts;
-        newDevType.StorageType = DeviceStorageType.SdCard;
+        newDevType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.ExternalNetworkPorts;
+        newDevType.StorageType = DeviceStorageType.OnDevice;
         newDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
-            fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(MotionEventStream3);
+            fs.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionEventStream3);
             fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(UniversalCameraHandler);
-            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(UniversalCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(UniversalCameraHandler);
 
             // Only the length is checked here, so a single sub-parameter still gives a working
             // main channel.
             if (subParams.Length == 2)
             {
-                fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(UniversalCameraHandler);
-                fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(UniversalCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(UniversalCameraHandler);
+                fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(UniversalCameraHandler);
             }
 
             return fs;
@@ -294,10 +314,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snv5080Guid),
              StreamFormat = VideoStreamFormats.JPEG,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -311,10 +331,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snv5080Guid),
              StreamFormat = VideoStreamFormats.MPEG4,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -328,10 +348,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snv5080Guid),
              StreamFormat = VideoStreamFormats.H264,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.Detection,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -352,14 +372,14 @@ public class CameraPlugin : IPlugin
         newDevType.DeviceTypeGuid = new Guid(Snb3000Guid);
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         newDevType.DevTypeBrandName = DevType_Caption;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera | DevType_Capabilities.AddressSetting | DevType_Capabilities.SettingsProvided | DevType_Capabilities.ExternalNetworkPorts;
+        newDevType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.ExternalNetworkPorts;
         newDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         // No preview streams are mapped for this type. This matches its media stream entries,
         // which list only MainChannel and Stream1.
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
-            fs.PtzController = new CredentialCameraConnection(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+            fs.PtzController = new CredentialCameraConnection(conParam);
 
             // The same unchecked subParams[0] access as in the SNP-3120 type applies here. An
             // unmatched format leaves MainChannel unset.
@@ -369,7 +389,7 @@ public class CameraPlugin : IPlugin
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4StreamProvider);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider2);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
@@ -380,15 +400,15 @@ public class CameraPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(MjpegStreamProvider4);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamProvider4);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(Mpeg4StreamProvider);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider2);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(H264StreamProvider6);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264StreamProvider6);
                 }
             }
 
@@ -402,10 +422,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snb3000Guid),
              StreamFormat = VideoStreamFormats.JPEG,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -419,10 +439,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snb3000Guid),
              StreamFormat = VideoStreamFormats.MPEG4,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -436,10 +456,10 @@ public class CameraPlugin : IPlugin
          {
              DeviceTypeGuid = new Guid(Snb3000Guid),
              StreamFormat = VideoStreamFormats.H264,
-             ConnectionType = NetworkConnectionTypes.TCPIP,
+             ConnectionType = NetworkConnectionTypes.TCP_IP,
              Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
 
                 SupportedExtraParameters = new DeviceParameters[2],
 
@@ -472,7 +492,7 @@ public class CameraPlugin : IPlugin
 
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         newDevType.DevTypeBrandName = DevType_Caption;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera | DevType_Capabilities.AddressSetting | DevType_Capabilities.SettingsProvided | DevType_Capabilities.ArchiveStorage | DevType_Capabilities.ExternalNetworkPorts;
+        newDevType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.HttpAddressable | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Archive | DevType_Capabilities.ExternalNetworkPorts;
         newDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         newDevType.GetCameraService = (conParam, subParams) =>
         {
@@ -480,18 +500,18 @@ public class CameraPlugin : IPlugin
             // mapped.
             CameraService fs = new CameraService(conParam, subParams)
             {
-                StreamInfo = new ProfileCapabilityReader(conParam)
+                CapabilitiesSource = new ProfileCapabilityReader(conParam)
             };
 
             fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(AudioStreamProvider2);
-            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(AudioStreamProvider2);
 
             // With two sub-parameters, both streams use the same provider, whatever format each
             // one has.
             if (subParams.Length == 2)
             {
-                fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(AudioStreamProvider2);
-                fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(AudioStreamProvider2);
             }
 
             return fs;
@@ -514,17 +534,17 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly,
 
                     SupportedExtraParameters = new [] 
                     { 
-                        DeviceParameters.Width, 
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution, 
+                        DeviceParameters.Resolution
                     },
 
                     SupportedDeviceParameters = new [] 
                     {
-                        DeviceParameters.Quality,
+                        DeviceParameters.QualityParameter,
                         DeviceParameters.None
                     }
                 }
@@ -539,17 +559,17 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly,
 
                     SupportedExtraParameters = new [] 
                     { 
-                        DeviceParameters.Width, 
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution, 
+                        DeviceParameters.Resolution
                     },
 
                     SupportedDeviceParameters = new[]
                     {
-                        DeviceParameters.Quality,
+                        DeviceParameters.QualityParameter,
                         DeviceParameters.None
                     }
                 }
@@ -564,17 +584,17 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 | ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly,
 
                     SupportedExtraParameters = new [] 
                     { 
-                        DeviceParameters.Width, 
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution, 
+                        DeviceParameters.Resolution
                     },
 
                     SupportedDeviceParameters = new[]
                     {
-                        DeviceParameters.Quality,
+                        DeviceParameters.QualityParameter,
                         DeviceParameters.None
                     }
                 }
@@ -593,7 +613,7 @@ public class CameraPlugin : IPlugin
         newDevType.DeviceTypeGuid = new Guid(SncC7478Guid);
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         newDevType.DevTypeBrandName = DevType_Caption;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera | DevType_Capabilities.AddressSetting | DevType_Capabilities.ExternalNetworkPorts;
+        newDevType.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.HttpAddressable | DevType_Capabilities.ExternalNetworkPorts;
         newDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         newDevType.GetCameraService = (conParam, subParams) =>
         {
@@ -607,7 +627,7 @@ public class CameraPlugin : IPlugin
             fs.StreamClasses[ChannelStreamTypes.Primary] =
                 typeof(MjpegFrameProvider7);
 
-            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] =
+            fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] =
                 typeof(RtspFrameProvider2);
 
             return fs;
@@ -623,7 +643,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.RTSP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainChannelPreview
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainStreamIframeOnly
                 }
             });
     }
@@ -653,9 +673,9 @@ public class CameraPlugin : IPlugin
 
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         newDevType.DevTypeBrandName = DevType_Caption;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera |
-                                  DevType_Capabilities.AddressSetting |
-                                  DevType_Capabilities.SettingsProvided |
+        newDevType.Capabilities = DevType_Capabilities.IsCamera |
+                                  DevType_Capabilities.HttpAddressable |
+                                  DevType_Capabilities.DeviceParamsSupport |
                                   DevType_Capabilities.ExternalNetworkPorts;
 
         newDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
@@ -674,12 +694,12 @@ public class CameraPlugin : IPlugin
             if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
             {
                 fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(HeaderStrippingCameraProvider);
-                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(HeaderStrippingCameraProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(HeaderStrippingCameraProvider);
             }
             else
             {
                 fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(CgiCameraFrameProvider);
-                fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(CgiCameraFrameProvider);
+                fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(CgiCameraFrameProvider);
             }
 
             // Stream1 follows the same JPEG / non-JPEG split, and only when exactly two
@@ -688,13 +708,13 @@ public class CameraPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.JPEG)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(HeaderStrippingCameraProvider);
-                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(HeaderStrippingCameraProvider);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(HeaderStrippingCameraProvider);
+                    fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(HeaderStrippingCameraProvider);
                 }
                 else
                 {
-                    fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(CgiCameraFrameProvider);
-                    fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(CgiCameraFrameProvider);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CgiCameraFrameProvider);
+                    fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(CgiCameraFrameProvider);
                 }
             }
 
@@ -731,7 +751,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 
@@ -748,7 +768,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 
@@ -765,7 +785,7 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 
@@ -809,19 +829,19 @@ public class CameraPlugin : IPlugin
         // The archive playback speeds come from ArchiveStream3, the same type that serves the
         // Archive stream below. This keeps the offered speeds tied to that stream.
         newDevType.ArchivePlaybackSpeeds = ArchiveStream3.PlaybackSpeeds;
-        newDevType.Capabilities = DevType_Capabilities.GetCamera |
-                                  DevType_Capabilities.SettingsProvided |
-                                  DevType_Capabilities.PanTiltZOOM |
-                                  DevType_Capabilities.ArchiveStorage |
-                                  DevType_Capabilities.AddressSetting |
-                                  DevType_Capabilities.DetectionSubStream |
+        newDevType.Capabilities = DevType_Capabilities.IsCamera |
+                                  DevType_Capabilities.DeviceParamsSupport |
+                                  DevType_Capabilities.Ptz |
+                                  DevType_Capabilities.Archive |
+                                  DevType_Capabilities.HttpAddressable |
+                                  DevType_Capabilities.MotionDetection |
                                   DevType_Capabilities.ExternalNetworkPorts |
-                                  DevType_Capabilities.Auxilliary |
+                                  DevType_Capabilities.DigitalOutputs |
                                   DevType_Capabilities.OutputSound;
         // The argument 800 is passed to the G711U codec as written. This codec is what the
         // OutputSound capability advertises.
         newDevType.SupportedOutputSoundCodec = new G711UOutputSoundCodec(800);
-        newDevType.StorageType = DeviceStorageType.SdCard;
+        newDevType.StorageType = DeviceStorageType.OnDevice;
         // The default port plus the persistent TCP sound-transmit port. Both are exposed because
         // ExternalNetworkPorts is set.
         newDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor, SoundTransmitPortDescriptor };
@@ -832,25 +852,25 @@ public class CameraPlugin : IPlugin
             // parameters.
             CameraService fs = new CameraService(conParam, subParams)
             {
-                MotionSource = new MotionEventSource2(conParam),
+                ArchiveProvider = new MotionEventSource2(conParam),
                 ArchiveSourceProvider = new CgiPtzController2(conParam),
                 AlarmSource = new SensorEventSource(conParam),
-                StreamInfo = new ProfileCapabilityReader(conParam)
+                CapabilitiesSource = new ProfileCapabilityReader(conParam)
             };
 
             // Archive, alarm, detection and sound are mapped whatever the sub-parameters are. Only
             // Stream1 depends on there being two sub-parameters.
-            fs.StreamClasses[ChannelStreamTypes.Archive] = typeof(ArchiveStream3);
-            fs.StreamClasses[ChannelStreamTypes.Alarm] = typeof(Samsung_WiseNet_AlarmSubStream);
-            fs.StreamClasses[ChannelStreamTypes.Detection] = typeof(Samsung_WiseNet_DetectionSubStream);
+            fs.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(ArchiveStream3);
+            fs.StreamClasses[ChannelStreamTypes.IO] = typeof(Samsung_WiseNet_AlarmSubStream);
+            fs.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Samsung_WiseNet_DetectionSubStream);
             fs.StreamClasses[ChannelStreamTypes.Sound] = typeof(SecondaryStream);
             fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(AudioStreamProvider2);
-            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(AudioStreamProvider2);
+            fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(AudioStreamProvider2);
 
             if (subParams.Length == 2)
             {
-                fs.StreamClasses[ChannelStreamTypes.Stream1] = typeof(AudioStreamProvider2);
-                fs.StreamClasses[ChannelStreamTypes.Stream1_Preview] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AudioStreamProvider2);
+                fs.StreamClasses[ChannelStreamTypes.SubStreamIframeOnly] = typeof(AudioStreamProvider2);
             }
 
             return fs;
@@ -866,15 +886,15 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
-                                           ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
-                                           ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
-                                           ChannelStreamTypes.Alarm | ChannelStreamTypes.Archive,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                           ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
+                                           ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
+                                           ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream,
 
                     SupportedExtraParameters = new[]
                     {
-                        DeviceParameters.Width,
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution,
+                        DeviceParameters.Resolution
                     }
                 }
             });
@@ -889,15 +909,15 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
-                                           ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
-                                           ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
-                                           ChannelStreamTypes.Alarm,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                           ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
+                                           ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
+                                           ChannelStreamTypes.IO,
 
                     SupportedExtraParameters = new[]
                     {
-                        DeviceParameters.Width,
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution,
+                        DeviceParameters.Resolution
                     }
                 }
             });
@@ -910,15 +930,15 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
-                                           ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
-                                           ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
-                                           ChannelStreamTypes.Alarm | ChannelStreamTypes.Archive,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                           ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
+                                           ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
+                                           ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream,
 
                     SupportedExtraParameters = new[]
                     {
-                        DeviceParameters.Width,
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution,
+                        DeviceParameters.Resolution
                     }
                 }
             });
@@ -933,15 +953,15 @@ public class CameraPlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.HTTP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Stream1 |
-                                           ChannelStreamTypes.MainChannelPreview | ChannelStreamTypes.Stream1_Preview |
-                                           ChannelStreamTypes.Sound | ChannelStreamTypes.Detection |
-                                           ChannelStreamTypes.Alarm | ChannelStreamTypes.Archive,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
+                                           ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
+                                           ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
+                                           ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream,
 
                     SupportedExtraParameters = new[]
                     {
-                        DeviceParameters.Width,
-                        DeviceParameters.Width
+                        DeviceParameters.Resolution,
+                        DeviceParameters.Resolution
                     }
                 }
             });
@@ -972,14 +992,14 @@ public class CameraPlugin : IPlugin
         newDevType.DevTypeModelName = ModelNames[newDevType.DeviceTypeGuid];
         // No ExternalNetworkPorts or AddressSetting flags are set, so no port descriptors are
         // attached.
-        newDevType.Capabilities = DevType_Capabilities.GetCamera;
+        newDevType.Capabilities = DevType_Capabilities.IsCamera;
 
         newDevType.GetCameraService = (conParam, subParams) =>
         {
             CameraService fs = new CameraService(conParam, subParams);
 
             fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(SingleFormatCameraHandler);
-            fs.StreamClasses[ChannelStreamTypes.MainChannelPreview] = typeof(SingleFormatCameraHandler);
+            fs.StreamClasses[ChannelStreamTypes.MainStreamIframeOnly] = typeof(SingleFormatCameraHandler);
             return fs;
         };
 
@@ -1000,10 +1020,10 @@ public class CameraPlugin : IPlugin
             {
                 DeviceTypeGuid = new Guid(Snc550Guid),
                 StreamFormat = VideoStreamFormats.JPEG,
-                ConnectionType = NetworkConnectionTypes.TCPIP,
+                ConnectionType = NetworkConnectionTypes.TCP_IP,
                 Capabilities =
                 {
-                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainChannelPreview,
+                    SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainStreamIframeOnly,
 
                     SupportedExtraParameters = new DeviceParameters[2],
 

@@ -16,8 +16,16 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 {
 	public CgiCameraFrameProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
 	{
-		this.StreamOptions4.SetEnabled(true);
+		this.StreamOptions4.UseKeepAlive = true;
 	}
+
+	private string cameraHost;
+	private int cameraPort;
+	private string mediaPath;
+
+	protected override int GetTcpPort() => this.cameraPort;
+
+	protected override string GetMediaPath() => this.mediaPath;
 
 	protected override bool OpenStream(CancellationToken cancellationToken)
 	{
@@ -46,7 +54,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", this.cameraHost, this.cameraPort, "/home/monitoring.cgi"));
 		CredentialCache credentialCache = new CredentialCache();
 		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.credentials);
-		string[] response = CameraHttpClient3.Get(credentialCache, uri.AbsoluteUri);
+		string[] response = CameraHttpClient3.GetLines(this.credentials, uri.AbsoluteUri);
 		Logger.Log(string.Concat(new string[]
 		{
 			"Определение медиапути.",
@@ -86,7 +94,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 		Uri uri = new Uri(string.Format("http://{0}:{1}{2}", this.cameraHost, this.cameraPort, "/cgi-bin/basic.cgi?msubmenu=ip&action=view"));
 		CredentialCache credentialCache = new CredentialCache();
 		credentialCache.Add(new Uri(uri.GetLeftPart(UriPartial.Authority)), "Digest", this.credentials);
-		string[] response = CameraHttpClient3.Get(credentialCache, uri.AbsoluteUri);
+		string[] response = CameraHttpClient3.GetLines(this.credentials, uri.AbsoluteUri);
 		Logger.Log(string.Concat(new string[]
 		{
 			"Определение RTSP-порта.",
@@ -110,12 +118,12 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 		return -1;
 	}
 
-	protected override string GetSnapshotPath()
+	protected string GetSnapshotPath()
 	{
 		return null;
 	}
 
-	protected override string GetAudioPath()
+	protected string GetAudioPath()
 	{
 		return null;
 	}
@@ -156,7 +164,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 
 			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_resolution={1}", conParams.Address, text2, streamType);
 
-			var response = CameraHttpClient3.Get(credentialCache, url);
+			var response = CameraHttpClient3.GetLines(creds, url);
 
 			Logger.Log(string.Concat(new string[]
 			{
@@ -175,7 +183,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 		{
 			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_frate={1}", conParams.Address, subParams.LiveFrameRate, streamType);
 
-			var response = CameraHttpClient3.Get(credentialCache, url);
+			var response = CameraHttpClient3.GetLines(creds, url);
 
 			Logger.Log(string.Concat(new string[]
 			{
@@ -196,7 +204,7 @@ public class CgiCameraFrameProvider : RtspFrameProvider
 
 			url = string.Format("http://{0}/cgi-bin/basic.cgi?msubmenu=video&action=apply&{2}_compression={1}", conParams.Address, num5, streamType);
 
-			var response = CameraHttpClient3.Get(credentialCache, url);
+			var response = CameraHttpClient3.GetLines(creds, url);
 
 			Logger.Log(string.Concat(new string[]
 			{

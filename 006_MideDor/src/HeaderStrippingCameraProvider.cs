@@ -8,15 +8,15 @@ public class HeaderStrippingCameraProvider : CgiCameraFrameProvider
 	{
 	}
 
-	protected override void ProcessChunk(ByteDataChunk chunk, bool isKeyFrame, double timestamp)
+	protected override void OnVideoData(ByteDataChunk chunk, bool isKeyFrame, double timestamp)
 	{
 		if (chunk == null)
 		{
-			base.ProcessChunk(null, isKeyFrame, timestamp);
+			base.OnVideoData(null, isKeyFrame, timestamp);
 			return;
 		}
 		chunk.BeginOffset += 4;
 		chunk.Length -= 4;
-		base.ProcessChunk(chunk, isKeyFrame, timestamp);
+		base.OnVideoData(chunk, isKeyFrame, timestamp);
 	}
 }

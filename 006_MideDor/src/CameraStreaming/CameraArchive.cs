@@ -9,7 +9,7 @@ namespace CameraStreaming
 	/// <summary>
 	/// Represents the object what can provide all archive information from the devices
 	/// </summary>
-	internal class CameraArchive
+	internal class CameraArchive : IArchiveProvider
 	{
 		private readonly Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters;
 		private readonly CgiClient cgiClient;
