@@ -7,6 +7,11 @@ using Gardalor;
 using System.Net.Sockets;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.Config;
+using HevcVideoDecoder = HevcVideoCodec;
+using MxPegDecoder = MxPegVideoCodec;
+using NalUnitValidator = H264VideoCodec;
+using Config = Gardalor.Config;
+using Gardalor.IpDevices.Registration;
 
 /// <summary>
 /// Plugin for the Macroscop brand: registers a people counter type and, when the host can supply
@@ -39,7 +44,7 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
         8086, //internal port
         "RtspPortName", //displayed name in gui
         "RtspPortComment", //displayed comment in gui
-        Gardalor.IpDevices.NetworkPorts.NetworkPortType.TCP, //possible values TCP or UDP
+        Gardalor.IpDevices.NetworkPorts.NetworkPortType.Tcp, //possible values TCP or UDP
         System.Net.Sockets.ProtocolType.Tcp);//TCP Protocol
 
 
@@ -48,7 +53,7 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
         MelnonexTcpPort, //internal port
         "MelnonexTcpPortName", //displayed name in gui
         "WapaAuthPortComment", //displayed comment in gui
-        Gardalor.IpDevices.NetworkPorts.NetworkPortType.TCP, //possible values TCP or UDP
+        Gardalor.IpDevices.NetworkPorts.NetworkPortType.Tcp, //possible values TCP or UDP
         System.Net.Sockets.ProtocolType.Tcp);//TCP Protocol
 
 
@@ -107,14 +112,14 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
         {
             var regInfo = new Gardalor.IpDevices.Registration.DevType_RegInfo() { DeviceTypeGuid = new System.Guid(PeopleCounterTypeId), DevTypeBrandName = "Macroscop" };
             regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
-            regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.RTSPCameraPreview | Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
+            regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
             // Both descriptors are shared static instances, so every registration sees the same
             // port numbers: RTSP exposed as 554 and mapped to 8086, the TCP port 12345 on both
             // sides.
             regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { _rtspPortDescriptor, _melnonexTcpPortDescriptor };
             regInfo.GetCameraService = (conParams, subParams) =>
             {
-                var service = new CameraService(conParams, subParams) { StreamProviderTypes = { [Gardalor.IpDevices.ChannelStreamTypes.H264I] = typeof(MjpegFrameProvider) } };
+                var service = new CameraService(conParams, subParams) { StreamProviderTypes = { [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegFrameReceiver) } };
 
                 return service;
             };
@@ -127,10 +132,10 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
             {
                 DeviceTypeGuid = new System.Guid(PeopleCounterTypeId),
                 StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
-                ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.HTTP_UND_RTSP
+                ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.HttpWithRtsp
 
             };
-            streamInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.H264I;
+            streamInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary;
             host.RegisterMediaStreamInfo(streamInfo);
         }
     }
@@ -153,7 +158,7 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
 
-        regInfo.Capabilities = Registration.DevType_Capabilities.RTSPCameraPreview | Registration.DevType_Capabilities.SupportsPTZ;
+        regInfo.Capabilities = Registration.DevType_Capabilities.Video | Registration.DevType_Capabilities.SupportsPTZ;
 
         regInfo.GetCameraService = (conParams, subParams) =>
         {
@@ -163,10 +168,10 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
             {
                 StreamProviderTypes =
                 {
-                    [Gardalor.IpDevices.ChannelStreamTypes.H264I] = typeof(CloudProxyFrameProvider),
-                    [Gardalor.IpDevices.ChannelStreamTypes.H265I] = typeof(CloudProxyFrameProvider),
-                    [Gardalor.IpDevices.ChannelStreamTypes.AUDIO] = typeof(CloudProxyFrameProvider),
-                    [Gardalor.IpDevices.ChannelStreamTypes.SND] = typeof(CloudProxyFrameProvider)
+                    [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(CloudProxyFrameProvider),
+                    [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(CloudProxyFrameProvider),
+                    [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(CloudProxyFrameProvider),
+                    [Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(CloudProxyFrameProvider)
                 }
             };
 
@@ -182,8 +187,8 @@ internal class MacroscopPlugin25 : Gardalor.IPlugin
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
                                                           deviceTypeId,
                                                           streamFormats,
-                                            connectionRequiredForCamPreview: Registration.NetworkConnectionTypes.RTSP,
-                                            capa: new Registration.MediaStream_Capabilities { SupportedStreamTypes = Types.H264I | Types.H265I | Types.AUDIO | Types.SND });
+                                            connectionType: Registration.NetworkConnectionTypes.RTSP,
+                                            streamCapabilities: new Registration.MediaStream_Capabilities { SupportedStreamTypes = Types.Primary | Types.ExtraStream | Types.PrimarySecondary | Types.ExtraArchiveStream });
 
 
     }
@@ -237,7 +242,7 @@ internal class CloudProxyFrameProvider : CameraStreamBase
 
     readonly PlainVideoCodec _mjpegBuffer = new PlainVideoCodec();
 
-    readonly NalUnitValidator _nalValidator = new NalUnitValidator(allowIncompleteData: false);
+    readonly NalUnitValidator _nalValidator = new NalUnitValidator(useNalUnitValidation: false);
 
     readonly MxPegDecoder _mxPegDecoder = new MxPegDecoder();
 
@@ -300,22 +305,22 @@ internal class CloudProxyFrameProvider : CameraStreamBase
 
     void OnSndFrame(Gardalor.Frames.Sound.RawSoundFrame frame)
     {
-        PublishSoundFrame(Gardalor.IpDevices.ChannelStreamTypes.SND, frame);
+        PushFrame(Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream, frame);
     }
 
     void OnH265Frame(Gardalor.Frames.Video.RawVideoFrame frame)
     {
-        PublishVideoFrame(Gardalor.IpDevices.ChannelStreamTypes.H265I, frame);
+        PushFrame(Gardalor.IpDevices.ChannelStreamTypes.ExtraStream, frame);
     }
 
     void OnAudioFrame(Gardalor.Frames.Sound.RawSoundFrame frame)
     {
-        PublishSoundFrame(Gardalor.IpDevices.ChannelStreamTypes.AUDIO, frame);
+        PushFrame(Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary, frame);
     }
 
     void OnH264Frame(Gardalor.Frames.Video.RawVideoFrame frame)
     {
-        PublishVideoFrame(Gardalor.IpDevices.ChannelStreamTypes.H264I, frame);
+        PushFrame(Gardalor.IpDevices.ChannelStreamTypes.Primary, frame);
     }
 
     /// <summary>
@@ -325,7 +330,7 @@ internal class CloudProxyFrameProvider : CameraStreamBase
     {
         var streamType = binaryFrame.BinaryFrameHeader.ChannelStreamType;
 
-        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.H264I)
+        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.Primary)
         {
             var h264Settings = GetVideoSettings(binaryFrame.BinaryFrameHeader.EncodingFormat);
 
@@ -333,7 +338,7 @@ internal class CloudProxyFrameProvider : CameraStreamBase
             return;
         }
 
-        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.AUDIO)
+        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary)
         {
             var audioCodec = CreateAudioCodec(binaryFrame.BinaryFrameHeader.EncodingFormat, binaryFrame.BinaryFrameHeader.AudioCodecParameters);
 
@@ -341,7 +346,7 @@ internal class CloudProxyFrameProvider : CameraStreamBase
             return;
         }
 
-        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.H265I)
+        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.ExtraStream)
         {
             var h265Settings = GetVideoSettings(binaryFrame.BinaryFrameHeader.EncodingFormat);
 
@@ -349,7 +354,7 @@ internal class CloudProxyFrameProvider : CameraStreamBase
             return;
         }
 
-        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.SND)
+        if (streamType == Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream)
         {
             var soundCodec = CreateAudioCodec(binaryFrame.BinaryFrameHeader.EncodingFormat, binaryFrame.BinaryFrameHeader.AudioCodecParameters);
 

@@ -1,5 +1,6 @@
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.WebSockets;
+using Gardalor.CloudProviding;
 
 /// <summary>
 /// The server's client connections: the server's channels as the processors read them (and which server holds a channel); the authorizator of its users over the configuration and the validator of their requests' rights (RequestAccessValidator); the raw (HTTP) request manager and the raw request processors it serves (the Client API's REST resources by their resolvers);

@@ -24,7 +24,8 @@ internal class WebSocketRawFramesDistributor : ConnectionManager, IService
 /// </summary>
 internal class ExternalBinaryFramesProvider : IExternalBinaryFramesProvider, IService
 {
-    private readonly ConcurrentDictionary<Guid, BinaryFrame> _lastFrames = new ConcurrentDictionary<Guid, BinaryFrame>();
+    // One store for the process: the web socket's instance puts frames in, the plug-ins' instance takes them out.
+    private static readonly ConcurrentDictionary<Guid, BinaryFrame> _lastFrames = new ConcurrentDictionary<Guid, BinaryFrame>();
 
     public void AddFrame(BinaryFrame frame)
     {
@@ -34,5 +35,11 @@ internal class ExternalBinaryFramesProvider : IExternalBinaryFramesProvider, ISe
     public void RemoveCamera(Guid cameraId)
     {
         _lastFrames.TryRemove(cameraId, out _);
+    }
+
+    public BinaryFrame GetFrameOrDefault(Guid cameraId)
+    {
+        BinaryFrame frame;
+        return _lastFrames.TryRemove(cameraId, out frame) ? frame : null;
     }
 }

@@ -52,12 +52,3 @@ public interface IWebSocketSession
     IReadOnlyDictionary<string, string> Headers { get; }
 }
 
-/// <summary>
-/// Takes the frames of cameras outside this server that a client sends in binary web-socket messages.
-/// </summary>
-public interface IExternalBinaryFramesProvider
-{
-    void AddFrame(BinaryFrame frame);
-
-    void RemoveCamera(Guid cameraId);
-}

@@ -89,6 +89,9 @@ namespace Gardalor
 
         /// <summary>A client's input controller service (joysticks, keyboards).</summary>
         void RegisterInputControllerService(Type serviceType);
+
+        /// <summary>The frames of cameras outside this server that clients send over the web socket, by camera id.</summary>
+        global::Gardalor.CloudProviding.IExternalBinaryFramesProvider GetExternalBinaryFramesProvider();
     }
 
     /// <summary>The host's factory of the objects plug-ins create through it, kept for later use.</summary>

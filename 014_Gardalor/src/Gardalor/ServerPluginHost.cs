@@ -273,6 +273,12 @@ namespace Gardalor
             return new BytesMemoryManager(maxSize, blockSize);
         }
 
+        /// <summary>The store the web socket's clients put their cameras' frames in (one store for the process).</summary>
+        public global::Gardalor.CloudProviding.IExternalBinaryFramesProvider GetExternalBinaryFramesProvider()
+        {
+            return new ExternalBinaryFramesProvider();
+        }
+
         public global::Localization.ILocalizationManager GetLocalizationManager()
         {
             return global::Localization.LocalizationManager.Instance;

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
+using Gardalor.CloudProviding;
 using Gardalor.Config;
 
 namespace Gardalor.ClientServer.WebSockets
