@@ -1,9 +1,6 @@
 using Gardalor;
 using Basic.Data;
 using Basic.Device.CameraService;
-using Basic.Parsing.Http;
-using Basic.Parsing.Http.Headers;
-using Basic.Parsing.Http.Helpers;
 using Basic.Utils.Network;
 using System;
 using System.Collections.Specialized;
@@ -12,29 +9,29 @@ using System.Net;
 /// <summary>
 /// H.264 camera stream: the Image type uses "/h264" and the Video type uses "/image2".
 /// </summary>
-public class H264CameraStream3 : H264StreamBase7
+public class H264CameraStream3 : SoundAndVideoStreamBase
 {
     public H264CameraStream3(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        if (subParams.StreamType == StreamTypes.Image)
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = GetPrimaryStreamPath();
+            _pathTail = GetPrimaryStreamPath();
         }
-        else if (subParams.StreamType == StreamTypes.Video)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
-            Path2 = GetSecondaryStreamPath();
+            _pathTail = GetSecondaryStreamPath();
         }
         // When sound is on, "?audioin=on" becomes part of the path, and any later query text is
         // appended after it.
         if (conParams.IsSoundOn)
         {
-            Path2 += "?audioin=on";
+            _pathTail += "?audioin=on";
         }
-        // If the stream type is neither Image nor Video, Path2 keeps whatever value it had before
+        // If the stream type is neither Image nor Video, _pathTail keeps whatever value it had before
         // this constructor ran.
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, port, Path2, BuildQueryParameters());
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, BuildQueryParameters());
     }
     private string BuildQueryParameters()
     {
@@ -53,11 +50,21 @@ public class H264CameraStream3 : H264StreamBase7
         return qParams;
     }
 
-    protected override string GetPrimaryStreamPath()
+    protected override string GetAuthenticationToken()
+    {
+        return null;
+    }
+
+    protected override string GetRequestPayload()
+    {
+        return null;
+    }
+
+    protected string GetPrimaryStreamPath()
     {
         return "/h264";
     }
-    protected override string GetSecondaryStreamPath()
+    protected string GetSecondaryStreamPath()
     {
         return "/image2";
     }

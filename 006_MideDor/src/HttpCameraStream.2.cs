@@ -11,7 +11,7 @@ using Basic.Utils.Network;
 /// Builds an HTTP stream address from the camera address, choosing the CGI path by stream type and
 /// appending optional query parameters.
 /// </summary>
-public class HttpCameraStream : Mpeg4StreamBase2
+public class HttpCameraStream : Mpeg4StreamBase
 {
     /// <summary>
     /// Returns the query string for the stream URL, or "" when no parameters were added, so the
@@ -32,7 +32,7 @@ public class HttpCameraStream : Mpeg4StreamBase2
             parameters.Add("speed", subParams.LiveFrameRate.ToString());
         }
 
-        var extraUrl = ClientInfo.ToUrl(parameters);
+        var extraUrl = ClientInfo.ToQueryString(parameters);
         if (string.IsNullOrEmpty(extraUrl)) { extraUrl = ""; }
 
         return extraUrl;
@@ -40,32 +40,42 @@ public class HttpCameraStream : Mpeg4StreamBase2
 
     public HttpCameraStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Address, conParams.Address);
         // Throws if the port part is present but not numeric; "80" is used only when no port is
         // given.
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        // For stream types other than Main or Additional, Path2 keeps whatever value it already
+        // For stream types other than Main or Additional, _pathTail keeps whatever value it already
         // had.
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = RawMotionJpegCgiPath();
+            _pathTail = RawMotionJpegCgiPath();
         }
-        else if (subParams.StreamType == StreamTypes.Additional)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
-            Path2 = SingleFrameCgiPath();
+            _pathTail = SingleFrameCgiPath();
         }
 
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, port, Path2, AddExtraUrlParameters());
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, AddExtraUrlParameters());
     }
 
 
-    protected override string RawMotionJpegCgiPath()
+    protected override string GetAuthenticationToken()
+    {
+        return null;
+    }
+
+    protected override string GetRequestPayload()
+    {
+        return null;
+    }
+
+    protected string RawMotionJpegCgiPath()
     {
         return "/mpeg4";
     }
 
-    protected override string SingleFrameCgiPath()
+    protected string SingleFrameCgiPath()
     {
         return "/image2";
     }

@@ -11,6 +11,11 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.RealTimeFrameProviding;
+// Joined (part mp30): the 1st generation's MJPEG stream is the 2nd's (the same "/mjpeg" and imagesize command), the
+// 6th generation's "/image1|2" JPEG and H.264 streams the built JpegImageProvider and FilteredVideoProvider.
+using Generation1MjpegStream = MjpegCameraStream5;
+using JpegImageStream = JpegImageProvider;
+using ImageStreamClient = FilteredVideoProvider;
 
 public class MacroscopPlugin30 : IPlugin {
 
@@ -61,7 +66,7 @@ public class MacroscopPlugin30 : IPlugin {
         c.DevTypeBrandName = BrandName;
         // Only SNC declares external ports, together with the ExternalPorts capability below.
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        c.Capabilities = DevType_Capabilities.Discovery | DevType_Capabilities.DualStream | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalPorts;
+        c.Capabilities = DevType_Capabilities.Discovery | DevType_Capabilities.DualMediaStream | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             // PTZ control uses the login and password from the connection parameters, not the
             // discovery defaults.
@@ -72,17 +77,17 @@ public class MacroscopPlugin30 : IPlugin {
 
             // A single SncCameraStream type serves both video and audio of the first stream, for
             // both H264 and MJpeg, so the format is not checked here.
-            _.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(SncCameraStream);
-            _.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(SncCameraStream);
+            _.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SncCameraStream);
+            _.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SncCameraStream);
             // SubStream1 carries motion alarms on SNC and 6th-generation devices, and object
             // detection on the 2nd through 5th generations.
-            _.StreamProviderTypes[ChannelStreamTypes.SubStream1] = typeof(MotionAlarmStream);
+            _.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MotionAlarmStream);
 
             // The second stream pair is mapped only when exactly two sub-stream parameter sets
             // arrive. With one set, Stream2Video and Stream4Audio stay unmapped.
             if(2 == subParams.Length) {
-                _.StreamProviderTypes[ChannelStreamTypes.Stream2Video] = typeof(SncCameraStream);
-                _.StreamProviderTypes[ChannelStreamTypes.Stream4Audio] = typeof(SncCameraStream);
+                _.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SncCameraStream);
+                _.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SncCameraStream);
             }
 
             return _;
@@ -91,19 +96,19 @@ public class MacroscopPlugin30 : IPlugin {
         MediaStream_RegInfo i = new MediaStream_RegInfo() {
             DeviceTypeGuid = c.DeviceTypeGuid,
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.MediaMainThreadReceiving | NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.AudioAndVideo | NetworkConnectionTypes.Http,
         };
         // The stream types announced here should match the providers GetCameraService can map.
         // Stream2Video and Stream4Audio exist only when two sub-streams are configured.
-        i.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.Stream4Audio | ChannelStreamTypes.SubStream1;
+        i.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         b.RegisterMediaStreamInfo(i);
 
         MediaStream_RegInfo s = new MediaStream_RegInfo() {
             DeviceTypeGuid = c.DeviceTypeGuid,
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.MediaMainThreadReceiving | NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.AudioAndVideo | NetworkConnectionTypes.Http,
         };
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.Stream4Audio | ChannelStreamTypes.SubStream1;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         b.RegisterMediaStreamInfo(s);
     }
     #endregion
@@ -119,7 +124,7 @@ public class MacroscopPlugin30 : IPlugin {
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid] as string;
         c.DevTypeBrandName = BrandName;
         // Discovery matches on the brand only, and no credentials are supplied.
-        c.Capabilities = DevType_Capabilities.Discovery | DevType_Capabilities.DualStream | DevType_Capabilities.Ptz;
+        c.Capabilities = DevType_Capabilities.Discovery | DevType_Capabilities.DualMediaStream | DevType_Capabilities.Ptz;
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             // GetCameraService reads subParams[0] without a check, so the host must always pass at
             // least one sub-stream parameter set.
@@ -134,8 +139,8 @@ public class MacroscopPlugin30 : IPlugin {
                     ? typeof(JpegImageStream)
                     : typeof(ImageStreamClient);
 
-            _.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = t;
-            _.StreamProviderTypes[ChannelStreamTypes.SubStream1] = typeof(MotionAlarmStream);
+            _.StreamProviderTypes[ChannelStreamTypes.Primary] = t;
+            _.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(MotionAlarmStream);
 
             // Unlike SNC, this checks for more than one entry, so any entries past the second are
             // ignored.
@@ -143,7 +148,7 @@ public class MacroscopPlugin30 : IPlugin {
                 Type p = subParams[1].StreamFormat == VideoStreamFormats.MJpeg
                              ? typeof(JpegImageStream)
                              : typeof(ImageStreamClient);
-                _.StreamProviderTypes[ChannelStreamTypes.Stream2Video] = p;
+                _.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = p;
             }
 
             return _;
@@ -152,18 +157,18 @@ public class MacroscopPlugin30 : IPlugin {
         MediaStream_RegInfo i = new MediaStream_RegInfo() {
             DeviceTypeGuid = c.DeviceTypeGuid,
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
         // Audio is not announced for this generation, and GetCameraService maps no audio
         // providers.
-        i.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.SubStream1;
+        i.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         b.RegisterMediaStreamInfo(i);
         MediaStream_RegInfo s = new MediaStream_RegInfo() {
             DeviceTypeGuid = c.DeviceTypeGuid,
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.SubStream1;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         b.RegisterMediaStreamInfo(s);
     }
     #endregion
@@ -239,7 +244,7 @@ public class MacroscopPlugin30 : IPlugin {
             // Only MJpeg gets a Stream1Video provider. Any other format chosen for this generation
             // leaves the video stream without a handler.
             if(subParams[0].StreamFormat == VideoStreamFormats.MJpeg) {
-                _1.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(Generation1MjpegStream);
+                _1.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Generation1MjpegStream);
             }
 
             return _1;
@@ -256,14 +261,14 @@ public class MacroscopPlugin30 : IPlugin {
         MediaStream_RegInfo e = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation1DeviceGuid),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
         // Only Stream1Video is announced, since this type has neither DualStream nor audio.
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // The lists end with DeviceParameters.None, and every registration in this plugin follows
         // that layout.
         e.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(e);
     }
     #endregion
@@ -286,16 +291,16 @@ public class MacroscopPlugin30 : IPlugin {
 
             // SubStream1 is mapped before the format branch, so it is available even when the
             // first stream's format matches no branch.
-            _1.StreamProviderTypes[ChannelStreamTypes.SubStream1] = typeof(ObjectDetectionProvider);
+            _1.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(ObjectDetectionProvider);
 
             // In each branch, video and audio of a stream use the same provider type, so one
             // connection serves both.
             if(subParams[0].StreamFormat == VideoStreamFormats.MJpeg) {
-                _1.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(MjpegCameraStream5);
-                _1.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(MjpegCameraStream5);
+                _1.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegCameraStream5);
+                _1.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegCameraStream5);
             } else if(subParams[0].StreamFormat == VideoStreamFormats.MPEG4) {
-                _1.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(Mpeg4CameraStream3);
-                _1.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(Mpeg4CameraStream3);
+                _1.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream3);
+                _1.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(Mpeg4CameraStream3);
             }
 
             return _1;
@@ -315,21 +320,21 @@ public class MacroscopPlugin30 : IPlugin {
         MediaStream_RegInfo e = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation2DeviceGuid),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
         // Without DualStream, only the first stream, its audio and SubStream1 are announced.
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.SubStream1;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream;
         e.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(e);
         MediaStream_RegInfo f = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation2DeviceGuid),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.SubStream1;
+        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream;
         f.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        f.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        f.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(f);
     }
     #endregion
@@ -344,39 +349,39 @@ public class MacroscopPlugin30 : IPlugin {
         };
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid] as string;
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Discovery | DevType_Capabilities.DualStream | DevType_Capabilities.Ptz;
+        c.Capabilities = DevType_Capabilities.Discovery | DevType_Capabilities.DualMediaStream | DevType_Capabilities.Ptz;
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             CameraService i = new CameraService(conParam, subParams) {
                 PtzController = new SonyPtzControl(conParam.Address, conParam.Login, conParam.Password),
             };
 
-            i.StreamProviderTypes[ChannelStreamTypes.SubStream1] = typeof(ObjectDetectionProvider);
+            i.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(ObjectDetectionProvider);
 
             // An unrecognized format leaves Stream1Video and Stream3Audio unmapped, while
             // SubStream1 stays set.
             if(subParams[0].StreamFormat == VideoStreamFormats.MJpeg) {
-                i.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(MjpegCameraStream3);
-                i.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(MjpegCameraStream3);
+                i.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegCameraStream3);
+                i.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegCameraStream3);
             } else if(subParams[0].StreamFormat == VideoStreamFormats.MPEG4) {
-                i.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(HttpCameraStream);
-                i.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(HttpCameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(HttpCameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(HttpCameraStream);
             } else if(subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                i.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(H264CameraStream3);
-                i.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(H264CameraStream3);
+                i.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264CameraStream3);
+                i.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264CameraStream3);
             }
 
             // The second stream is used only when exactly two parameter sets are given. This
             // matches the DualStream capability of this type.
             if(2 == subParams.Length) {
                 if(subParams[1].StreamFormat == VideoStreamFormats.MJpeg) {
-                    i.StreamProviderTypes[ChannelStreamTypes.Stream2Video] = typeof(MjpegCameraStream3);
-                    i.StreamProviderTypes[ChannelStreamTypes.Stream4Audio] = typeof(MjpegCameraStream3);
+                    i.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream3);
+                    i.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegCameraStream3);
                 } else if(subParams[1].StreamFormat == VideoStreamFormats.MPEG4) {
-                    i.StreamProviderTypes[ChannelStreamTypes.Stream2Video] = typeof(HttpCameraStream);
-                    i.StreamProviderTypes[ChannelStreamTypes.Stream4Audio] = typeof(HttpCameraStream);
+                    i.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(HttpCameraStream);
+                    i.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(HttpCameraStream);
                 } else if(subParams[1].StreamFormat == VideoStreamFormats.H264) {
-                    i.StreamProviderTypes[ChannelStreamTypes.Stream2Video] = typeof(H264CameraStream3);
-                    i.StreamProviderTypes[ChannelStreamTypes.Stream4Audio] = typeof(H264CameraStream3);
+                    i.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264CameraStream3);
+                    i.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264CameraStream3);
                 }
             }
 
@@ -397,30 +402,30 @@ public class MacroscopPlugin30 : IPlugin {
         MediaStream_RegInfo e = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation34DeviceGuid),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
         // With DualStream, the second video and audio streams are announced for every format.
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.Stream4Audio | ChannelStreamTypes.SubStream1;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         e.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(e);
         MediaStream_RegInfo f = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation34DeviceGuid),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.Stream4Audio | ChannelStreamTypes.SubStream1;
+        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         f.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        f.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        f.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(f);
         MediaStream_RegInfo g = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation34DeviceGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        g.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream2Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.Stream4Audio | ChannelStreamTypes.SubStream1;
+        g.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         g.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        g.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        g.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(g);
     }
     #endregion
@@ -441,17 +446,17 @@ public class MacroscopPlugin30 : IPlugin {
                 PtzController = new SonyPtzControl(conParam.Address, conParam.Login, conParam.Password),
             };
 
-            i.StreamProviderTypes[ChannelStreamTypes.SubStream1] = typeof(ObjectDetectionProvider);
+            i.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(ObjectDetectionProvider);
 
             if(subParams[0].StreamFormat == VideoStreamFormats.MJpeg) {
-                i.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(MjpegJpegCameraStream);
-                i.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(MjpegJpegCameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegJpegCameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegJpegCameraStream);
             } else if(subParams[0].StreamFormat == VideoStreamFormats.MPEG4) {
-                i.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(HttpCameraStream);
-                i.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(HttpCameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(HttpCameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(HttpCameraStream);
             } else if(subParams[0].StreamFormat == VideoStreamFormats.H264) {
-                i.StreamProviderTypes[ChannelStreamTypes.Stream1Video] = typeof(H264CameraStream);
-                i.StreamProviderTypes[ChannelStreamTypes.Stream3Audio] = typeof(H264CameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264CameraStream);
+                i.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264CameraStream);
             }
 
             return i;
@@ -471,30 +476,30 @@ public class MacroscopPlugin30 : IPlugin {
         MediaStream_RegInfo e = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation5DeviceGuid),
             StreamFormat = VideoStreamFormats.MJpeg,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
         // Only the first stream is announced, matching the missing DualStream capability.
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.SubStream1;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream;
         e.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        e.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(e);
         MediaStream_RegInfo f = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation5DeviceGuid),
             StreamFormat = VideoStreamFormats.MPEG4,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.SubStream1;
+        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream;
         f.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        f.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        f.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(f);
         MediaStream_RegInfo g = new MediaStream_RegInfo() {
             DeviceTypeGuid = new Guid(Generation5DeviceGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.HandlingConnection,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        g.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Stream1Video | ChannelStreamTypes.Stream3Audio | ChannelStreamTypes.SubStream1;
+        g.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream;
         g.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.Bitrate, DeviceParameters.None, };
-        g.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.Quality, DeviceParameters.None, };
+        g.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.QualityParameter, DeviceParameters.None, };
         b.RegisterMediaStreamInfo(g);
     }
     #endregion

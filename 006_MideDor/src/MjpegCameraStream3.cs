@@ -1,9 +1,6 @@
 using Gardalor;
 using Basic.Data;
 using Basic.Device.CameraService;
-using Basic.Parsing.Http;
-using Basic.Parsing.Http.Headers;
-using Basic.Parsing.Http.Helpers;
 using Basic.Utils.Network;
 using System;
 using System.Collections.Specialized;
@@ -16,17 +13,17 @@ public class MjpegCameraStream3 : JpegStreamBase
 {
     public MjpegCameraStream3(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        if (subParams.StreamType == StreamTypes.Image)
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = GetPrimaryStreamPath();
+            _pathTail = GetPrimaryStreamPath();
         }
-        else if (subParams.StreamType == StreamTypes.Video)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
-            Path2 = GetSecondaryStreamPath();
+            _pathTail = GetSecondaryStreamPath();
         }
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, port, Path2, BuildQueryParameters());
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, BuildQueryParameters());
     }
     /// <summary>
     /// The audioin and speed arguments are added only when needed; if neither applies, the address
@@ -50,11 +47,21 @@ public class MjpegCameraStream3 : JpegStreamBase
         }
         return qParams;
     }
-    protected override string GetPrimaryStreamPath()
+    protected override string GetAuthenticationToken()
+    {
+        return null;
+    }
+
+    protected override string GetRequestPayload()
+    {
+        return null;
+    }
+
+    protected string GetPrimaryStreamPath()
     {
         return "/mjpeg";
     }
-    protected override string GetSecondaryStreamPath()
+    protected string GetSecondaryStreamPath()
     {
         return "/image2";
     }

@@ -2,12 +2,8 @@ using System;
 using System.Net;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-using Basic.LogFileUtils;
 using System.Collections.Specialized;
 using Basic.Utils.Network;
-using Basic.Utils.Network.Security;
-using Basic.Parsing.DataFormat;
-using Basic.Utils.Math;
 
 public class MjpegCameraStream5 : JpegStreamBase
 {
@@ -27,7 +23,7 @@ public class MjpegCameraStream5 : JpegStreamBase
             options.Add("speed", subParams.LiveFrameRate.ToString());
         }
 
-        string r = ClientInfo.ToURLParameterString(options);
+        string r = ClientInfo.ToQueryString(options);
         if (string.IsNullOrEmpty(r))
         {
             // Turns a null result into "" so string.Format writes nothing rather than relying on
@@ -39,16 +35,16 @@ public class MjpegCameraStream5 : JpegStreamBase
     public MjpegCameraStream5(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/mjpeg";
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, _port, Path2, GetQueryString());
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        _pathTail = "/mjpeg";
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetQueryString());
     }
-    protected override string GetRequestSuffix()
+    protected override string GetAuthenticationToken()
     {
         return null;
     }
-    protected override string GetRequestPrefix()
+    protected override string GetRequestPayload()
     {
         return null;
     }

@@ -18,7 +18,7 @@ public class MjpegJpegCameraStream : JpegStreamBase
     {
         NameValueCollection getParams = new NameValueCollection();
         if (conParams.IsSoundOn) getParams.Add("audioin", "on");
-        string qs = QueryStringBuilder.CreateQueryString(getParams);
+        string qs = QueryStringHelper.BuildQueryString(getParams);
         if (string.IsNullOrEmpty(qs)) qs = "";
         return qs;
     }
@@ -26,9 +26,9 @@ public class MjpegJpegCameraStream : JpegStreamBase
     public MjpegJpegCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _address = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
         // "80" is used when the address has no port. A non-numeric port makes int.Parse throw.
-        controlPort = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
         _pathTail = "/mjpeg";
         _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetQueryString());
     }
@@ -51,20 +51,20 @@ public class MjpegJpegCameraStream : JpegStreamBase
     {
         NetworkCredential credentialAdmin = new NetworkCredential(conParams.Login, conParams.Password);
 
-        string host = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
-        int port = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        string host = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
+        int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
 
 
         //Resolution
         if (!subParams.IsUsingCamResolutionSetting)
         {
-            string res = ResolutionFormatter.ToStr(subParams.VideoResolution);
+            string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             // Splits "1280x960" into "1280" and "960". A string without "x" makes Substring throw.
             string resWidth = res.Substring(0, res.IndexOf("x"));
             string resHeight = res.Substring(res.IndexOf("x") + 1, res.Length - res.IndexOf("x") - 1);
 
             // JpImageSize carries only the width.
-            string ans = CameraHttpClient3.Post(credentialAdmin, string.Format("http://{0}/command/camera.cgi?JpImageSize={1}", conParams.Address, resWidth));
+            string ans = CameraHttpClient3.SendRequest(credentialAdmin, string.Format("http://{0}/command/camera.cgi?JpImageSize={1}", conParams.Address, resWidth));
             Logger.Info("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/command/camera.cgi?JpImageSize={1}", conParams.Address, resWidth, resHeight) + Environment.NewLine + "Answer: " + ans);
         }
 
@@ -72,7 +72,7 @@ public class MjpegJpegCameraStream : JpegStreamBase
         if (!subParams.IsUsingCamFrameRateSetting)
         {
             // The configured frame rate is sent as is, and the log below records only the request.
-            string ans = CameraHttpClient3.Post(credentialAdmin, string.Format("http://{0}/command/camera.cgi?JpFrameRate={1}", conParams.Address, subParams.LiveFrameRate));
+            string ans = CameraHttpClient3.SendRequest(credentialAdmin, string.Format("http://{0}/command/camera.cgi?JpFrameRate={1}", conParams.Address, subParams.LiveFrameRate));
             Logger.Info("Shift FPS." + Environment.NewLine + "Request: " + string.Format("http://{0}/command/camera.cgi?JpFrameRate={1}", conParams.Address, subParams.LiveFrameRate));
         }
     }

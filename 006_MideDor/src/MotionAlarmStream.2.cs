@@ -8,6 +8,10 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 
 using MideDor.DevCon.Sony.Models.SNC.Detection;
+// The camera's multipart alarm-data stream is 003's HttpStreamProviderBase (as MotionDetectionProvider.cs), its request
+// sender the built CgiWebClient.
+using EventStreamBase = HttpStreamProviderBase;
+using HttpRequestSender = CgiWebClient;
 
 /// <summary>
 /// Reads motion alarm events and passes their text to the detection helper.
@@ -21,33 +25,33 @@ class MotionAlarmStream : EventStreamBase
 		: base(conParams, subParams)
 	{
 		_alarmListByteCounter = new HttpRequestSender(false);
-		_motionDetectionHelper = new SncMotionDetectionHelper(conParams, ProcessMotionDetectionZones, ConfigureMotionDetectionZones);
+		_motionDetectionHelper = new SncMotionDetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
 	}
 
 	/// <summary>
 	/// The helper is initialized and alarm data switched on before the base starts reading, so no
 	/// early event is missed.
 	/// </summary>
-	protected override bool StartStream(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		_motionDetectionHelper.Initialize();
 
 		RequestEventTransmission();
 
-		return base.StartStream(token);
+		return base.OpenStream(token);
 	}
 
-	protected override void OnEndWork()
+	protected override void ClearSources()
 	{
 		_motionDetectionHelper.FreeResources();
 
-		base.OnEndWork();
+		base.ClearSources();
 	}
 
 	/// <summary>
 	/// Polls alarm data with interval=1.
 	/// </summary>
-	protected override string FormatRequestUrl()
+	protected override string GetMediaPath()
 	{
 		return "/command/alarmdata.cgi?interval=1";
 	}
@@ -56,7 +60,7 @@ class MotionAlarmStream : EventStreamBase
 	/// Each chunk is decoded as UTF-8 on its own, so a multi-byte character split across chunks is
 	/// not joined.
 	/// </summary>
-	protected override void ProcessRtspOptional(ByteDataChunk chunk, string APIName, Dictionary<string, string> paramValues)
+	protected override void ProcessChunk(ByteDataChunk chunk, string APIName, Dictionary<string, string> paramValues)
 	{
 		string data = System.Text.Encoding.UTF8.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
 		_motionDetectionHelper.ProcessDetectionData(data);
@@ -67,6 +71,6 @@ class MotionAlarmStream : EventStreamBase
 	/// </summary>
 	private void RequestEventTransmission()
 	{
-		HttpRequestHelper.ExecuteGetRequest(_alarmListByteCounter, ConParams, "/command/system.cgi?AlarmData=on");
+		HttpRequestHelper.ExecuteGetRequest(_alarmListByteCounter, conParams, "/command/system.cgi?AlarmData=on");
 	}
 }

@@ -2,14 +2,10 @@ using System;
 using System.Net;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-using Basic.LogFileUtils;
 using System.Collections.Specialized;
 using Basic.Utils.Network;
-using Basic.Utils.Network.Security;
-using Basic.Parsing.DataFormat;
-using Basic.Utils.Math;
 
-public class Mpeg4CameraStream3 : Mpeg4StreamBase2
+public class Mpeg4CameraStream3 : Mpeg4StreamBase
 {
     /// <summary>
     /// Query holds only the speed parameter, or nothing when the camera sets its own frame rate.
@@ -22,7 +18,7 @@ public class Mpeg4CameraStream3 : Mpeg4StreamBase2
             options.Add("speed", subParams.LiveFrameRate.ToString());
         }
 
-        string r = ClientInfo.ToURLParameterString(options);
+        string r = ClientInfo.ToQueryString(options);
         if (string.IsNullOrEmpty(r))
         {
             // Null from the formatter becomes "" before it is appended to the URL.
@@ -33,17 +29,17 @@ public class Mpeg4CameraStream3 : Mpeg4StreamBase2
     public Mpeg4CameraStream3(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        Path2 = "/mpeg4";
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        _pathTail = "/mpeg4";
         // Path is fixed at "/mpeg4" for every stream type.
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, _port, Path2, GetQueryString());
+        _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetQueryString());
     }
-    protected override string GetRequestSuffix()
+    protected override string GetAuthenticationToken()
     {
         return null;
     }
-    protected override string GetRequestPrefix()
+    protected override string GetRequestPayload()
     {
         return null;
     }

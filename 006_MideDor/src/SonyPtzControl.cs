@@ -30,6 +30,9 @@ internal class SonyPtzControl : PtzControllerBase {
 	/// </summary>
 	private int[] _presetsIdList;
 
+	// The presets' names, index-aligned with _presetsIdList (the old base's Presets; PtzControllerBase keeps none).
+	private string[] Presets;
+
 	/// <summary>
 	/// Словарь, содержащий соответствия между углами зумирования и значениями счетчика камеры
 	/// </summary>
@@ -317,7 +320,7 @@ internal class SonyPtzControl : PtzControllerBase {
 	};
 
 
-	override public void LoadCapabilities() {
+	override public void Reinitialization() {
 		string response;
 		Dictionary<string, string> parameters; 
 		
@@ -338,7 +341,7 @@ internal class SonyPtzControl : PtzControllerBase {
 		// reports no preset list.
 		Presets = new string[0];
 
-		parameters = CameraHttpClient3.SendGetJsParamsCommaSeparated(this.GetIpAdress(), this.GetHttpAdr() + "command/inquiry.cgi?inqjs=camera");
+		parameters = CameraHttpClient3.GetKeyValues(this.Credentials, this.BaseUrl + "command/inquiry.cgi?inqjs=camera");
 		if(parameters.ContainsKey("var VideoStd")) {
 			response = parameters["var VideoStd"];
 			// Inquiry values come back quoted, and Substring(1, Length - 2) strips the surrounding
@@ -350,11 +353,11 @@ internal class SonyPtzControl : PtzControllerBase {
 			zoomMode = response.Substring(1, response.Length - 2);
 		}
 
-		parameters = CameraHttpClient3.SendGetJsParamsCommaSeparated(this.GetIpAdress(), this.GetHttpAdr() + "command/inquiry.cgi?inqjs=sysinfo");
+		parameters = CameraHttpClient3.GetKeyValues(this.Credentials, this.BaseUrl + "command/inquiry.cgi?inqjs=sysinfo");
 		// Some cameras answer only the "system" page, so an empty "sysinfo" result triggers a
 		// second query.
 		if(parameters.Count == 0) {
-			parameters = CameraHttpClient3.SendGetJsParamsCommaSeparated(this.GetIpAdress(), this.GetHttpAdr() + "command/inquiry.cgi?inqjs=system");
+			parameters = CameraHttpClient3.GetKeyValues(this.Credentials, this.BaseUrl + "command/inquiry.cgi?inqjs=system");
 		}
 		foreach(KeyValuePair<string, string> pair in parameters) {
 			string key = pair.Key;
@@ -498,30 +501,30 @@ internal class SonyPtzControl : PtzControllerBase {
 			}
 		}
 
-		PtzCapabilities2.ZoomSupports = zoomSupports;
-		PtzCapabilities2.ContiniousZoomSupports = zoomSupports;
+		Capabilities.ZoomSupports = zoomSupports;
+		Capabilities.ContiniousZoomSupports = zoomSupports;
 
 		// First-generation cameras get area zoom only from firmware 2.x on. They also receive
 		// VISCA setup commands right after detection.
 		if( _sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
-			PtzCapabilities2.AreaZoomSupports = softwareVersion >= 200;
+			Capabilities.AreaZoomSupports = softwareVersion >= 200;
 
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=8101062403FF");
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=8101043600FF");
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=8101043802FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=8101062403FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=8101043600FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=8101043802FF");
 		}
 		else {
-			PtzCapabilities2.AreaZoomSupports = true;
+			Capabilities.AreaZoomSupports = true;
 		}
-		PtzCapabilities2.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.All;
-		PtzCapabilities2.MoveToSupports = PtzCapabilities2.AreaZoomSupports;
+		Capabilities.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.All;
+		Capabilities.MoveToSupports = Capabilities.AreaZoomSupports;
 		// Absolute zoom and max/min zoom depend on having a calibration table. A model that
 		// matches no branch, or matches "EP550", leaves _dictVisca null.
-		PtzCapabilities2.AbsoluteZoomSupports = _dictVisca != null;
-		PtzCapabilities2.MaxMinZoomSupports = PtzCapabilities2.AbsoluteZoomSupports;
-		PtzCapabilities2.HomePositionSupports = true;
+		Capabilities.AbsoluteZoomSupports = _dictVisca != null;
+		Capabilities.MaxMinZoomSupports = Capabilities.AbsoluteZoomSupports;
+		Capabilities.HomePositionSupports = true;
 
-		parameters = CameraHttpClient3.SendGetJsParamsCommaSeparated(this.GetIpAdress(), this.GetHttpAdr() + "command/inquiry.cgi?inqjs=presetposition");
+		parameters = CameraHttpClient3.GetKeyValues(this.Credentials, this.BaseUrl + "command/inquiry.cgi?inqjs=presetposition");
 		if(parameters.ContainsKey("var PresetName")) {
 			response = parameters["var PresetName"];
 			string[] presetsNames = response.Substring(1, response.Length - 2).Split(',');
@@ -557,46 +560,46 @@ internal class SonyPtzControl : PtzControllerBase {
 	override public void SetPresetPosition(int presetId) {
 		if(_sonyCameraGeneration != MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
 			CameraHttpClient3.SendRequest(
-				this.GetIpAdress(),
-				this.GetHttpAdr() + "command/presetposition.cgi?presetcall=" + _presetsIdList[presetId] + "," + moveSpeed.ToString()
+				this.Credentials,
+				this.BaseUrl + "command/presetposition.cgi?presetcall=" + _presetsIdList[presetId] + "," + moveSpeed.ToString()
 			);
 		} else {
 			CameraHttpClient3.SendRequest(
-				this.GetIpAdress(),
-				this.GetHttpAdr() + "command/ptzf.cgi?visca=810106211814020" + _presetsIdList[presetId].ToString("X2") + "FF"
+				this.Credentials,
+				this.BaseUrl + "command/ptzf.cgi?visca=810106211814020" + _presetsIdList[presetId].ToString("X2") + "FF"
 			);
 		}
 	}
 
 	override public void MoveToHome() {
 		if(!String.IsNullOrEmpty(homePositionVal)) {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?AbsolutePTZF=" + homePositionVal);
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?AbsolutePTZF=" + homePositionVal);
 		} else {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/presetposition.cgi?HomePos=recall");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/presetposition.cgi?HomePos=recall");
 		}
 	}
 
 	override public void Stop() {
 		if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=8101040700FF");
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=8101060118200303FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=8101040700FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=8101060118200303FF");
 		} else if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIFTH_GENERATION) {
 			// Fifth-generation cameras stop motors and zoom with separate commands, so the last
 			// started action decides which stop to send.
-			if(lastPtzAction == Basic.Device.Ptz.Enums.PtzAction.Continuous) {
-				CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?Move=stop,motor");
+			if(lastPtzAction == Basic.Device.Ptz.Enums.PtzAction.Move) {
+				CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?Move=stop,motor");
 			}
-			if(lastPtzAction == Basic.Device.Ptz.Enums.PtzAction.ContinuousZoomIn || lastPtzAction == Basic.Device.Ptz.Enums.PtzAction.ContinuousZoomOut) {
-				CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?Move=stop,zoom");
+			if(lastPtzAction == Basic.Device.Ptz.Enums.PtzAction.ZoomIn || lastPtzAction == Basic.Device.Ptz.Enums.PtzAction.ZoomOut) {
+				CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?Move=stop,zoom");
 			}
 		}
 		else if(_sonyCameraGeneration >= MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.SECOND_GENERATION) {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?cancel=on");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?cancel=on");
 		}
 	}
 
 	override public void StepMove(int speedH, int speedV) {
-		if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION && !PtzCapabilities2.AreaZoomSupports) {
+		if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION && !Capabilities.AreaZoomSupports) {
 			string direction = "";
 			int visca_speed = 0;
 			if(speedH != 0 && speedV != 0) {
@@ -657,7 +660,7 @@ internal class SonyPtzControl : PtzControllerBase {
 				}
 				visca_speed = 4 * (Math.Abs(speedV) - 1) / 99 + 1;
 			}
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?relative=" + direction + visca_speed.ToString("00"));
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?relative=" + direction + visca_speed.ToString("00"));
 		}
 		else {
 			int calc_x, calc_y;
@@ -665,14 +668,14 @@ internal class SonyPtzControl : PtzControllerBase {
 			// because image y grows downward while a positive speed means up.
 			calc_x = (75 * (Math.Abs(speedH) - 1) / 99);
 			calc_y = (75 * (Math.Abs(speedV) - 1) / 99);
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?areazoom=" + (Math.Sign(speedH) * calc_x).ToString() + "," + (-Math.Sign(speedV) * calc_y).ToString() + ",0,0");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?areazoom=" + (Math.Sign(speedH) * calc_x).ToString() + "," + (-Math.Sign(speedV) * calc_y).ToString() + ",0,0");
 		}
 	}
 
-	override protected void ContinuousMove(int speedH, int speedV) {
-		lastPtzAction = Basic.Device.Ptz.Enums.PtzAction.Continuous;
+	override protected void MoveContinuous(int speedH, int speedV) {
+		lastPtzAction = Basic.Device.Ptz.Enums.PtzAction.Move;
 		if(continiousPanTilt) {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?ContinuousPanTiltZoom=" + speedH.ToString() + "," + speedV.ToString() + ",0");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?ContinuousPanTiltZoom=" + speedH.ToString() + "," + speedV.ToString() + ",0");
 		} else if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
 
 			// Scales 1..100 to 0..24 for pan and 0..20 for tilt. A zero speed stays zero instead
@@ -728,7 +731,7 @@ internal class SonyPtzControl : PtzControllerBase {
 			else
 				return;
 			
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=" + visca);
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=" + visca);
 
 		} else if(_sonyCameraGeneration >= MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.SECOND_GENERATION) {
 			string direction;
@@ -777,7 +780,7 @@ internal class SonyPtzControl : PtzControllerBase {
 			else
 				return;
 
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?move=" + direction + "," + speed.ToString());//speed - 1..24
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?move=" + direction + "," + speed.ToString());//speed - 1..24
 		}
 	}
 
@@ -791,10 +794,10 @@ internal class SonyPtzControl : PtzControllerBase {
 				speed *= 16;
 			}
 
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?relativezoom=" + speed.ToString("X4") + ",7");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?relativezoom=" + speed.ToString("X4") + ",7");
 		} else {
 			// Maps 1..100 onto 2..10, zero-padded to two digits.
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?relative=11" + (8 * (speed - 1) / 99 + 2).ToString("00"));
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?relative=11" + (8 * (speed - 1) / 99 + 2).ToString("00"));
 		}
 	}
 
@@ -808,47 +811,47 @@ internal class SonyPtzControl : PtzControllerBase {
 
 			// A zoom-out step is sent as 65535 minus the step, in four hex digits. For example,
 			// 480 becomes 65055, which is "FE1F".
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?relativezoom=" + (65535 - speed).ToString("X4") + ",7");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?relativezoom=" + (65535 - speed).ToString("X4") + ",7");
 		} else {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?relative=10" + (8 * (speed - 1) / 99 + 2).ToString("00"));
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?relative=10" + (8 * (speed - 1) / 99 + 2).ToString("00"));
 		}
 	}
 
 
-	override protected void ZoomTeleMove(int speed) {
-		lastPtzAction = Basic.Device.Ptz.Enums.PtzAction.ContinuousZoomIn;
+	override protected void ZoomInContinuous(int speed) {
+		lastPtzAction = Basic.Device.Ptz.Enums.PtzAction.ZoomIn;
 
 		if(continiousPanTilt) {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?ContinuousPanTiltZoom=0,0," + speed.ToString());
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?ContinuousPanTiltZoom=0,0," + speed.ToString());
 		} else if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
 			// Scales 1..100 to a single digit 0..7, which is appended directly into the VISCA
 			// string.
 			int spd = 7 * (speed - 1) / 99;
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=810104072" + spd.ToString() + "FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=810104072" + spd.ToString() + "FF");
 		} else if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.SECOND_GENERATION) {
 			int spd = 6 * (speed - 1) / 99 + 1;
-			CameraHttpClient3.SendRequest(this.GetIpAdress(),this.GetHttpAdr() + "command/ptzf.cgi?move=tele," + spd.ToString());
+			CameraHttpClient3.SendRequest(this.Credentials,this.BaseUrl + "command/ptzf.cgi?move=tele," + spd.ToString());
 		} else if(_sonyCameraGeneration >= MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIFTH_GENERATION) {
 			int spd = 7 * (speed - 1) / 99 + 1;
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?move=tele," + spd.ToString());
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?move=tele," + spd.ToString());
 		}
 	}
 
-	override protected void ZoomWideMove(int speed) {
-		lastPtzAction = Basic.Device.Ptz.Enums.PtzAction.ContinuousZoomOut;
+	override protected void ZoomOutContinuous(int speed) {
+		lastPtzAction = Basic.Device.Ptz.Enums.PtzAction.ZoomOut;
 
 		if(continiousPanTilt) {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?ContinuousPanTiltZoom=0,0," + (-speed).ToString());
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?ContinuousPanTiltZoom=0,0," + (-speed).ToString());
 		} else if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
 			int spd = 7 * (speed - 1) / 99;
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=810104073" + spd.ToString() + "FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=810104073" + spd.ToString() + "FF");
 		} else if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.SECOND_GENERATION) {
 			int spd = 6 * (speed - 1) / 99 + 1;
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?move=wide," + spd.ToString());
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?move=wide," + spd.ToString());
 		}
 		else if(_sonyCameraGeneration >= MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIFTH_GENERATION) {
 			int spd = 7 * (speed - 1) / 99 + 1;
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?move=wide," + spd.ToString());
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?move=wide," + spd.ToString());
 		}
 	}
 
@@ -870,7 +873,7 @@ internal class SonyPtzControl : PtzControllerBase {
 			return -1.0;
 		int dict_value = 0;
 		if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
-			string response = CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=81090447FF");
+			string response = CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=81090447FF");
 			if(response.Length == 0)
 				return 1.0;
 			// Takes one hex digit from each of four reply positions to rebuild the four-digit zoom
@@ -879,7 +882,7 @@ internal class SonyPtzControl : PtzControllerBase {
 			dict_value = int.Parse(hex, NumberStyles.AllowHexSpecifier);
 		}
 		else {
-			Dictionary<string, string> parameters = CameraHttpClient3.SendGetJsParamsCommaSeparated(this.GetIpAdress(), this.GetHttpAdr() + "command/inquiry.cgi?inqjs=ptzf");
+			Dictionary<string, string> parameters = CameraHttpClient3.GetKeyValues(this.Credentials, this.BaseUrl + "command/inquiry.cgi?inqjs=ptzf");
 			if(!parameters.ContainsKey("var AbsolutePTZF"))
 				return -1.0;
 			// Fills the model-dependent state from the camera's inquiry pages: the zoom
@@ -923,10 +926,10 @@ internal class SonyPtzControl : PtzControllerBase {
 		if(_sonyCameraGeneration == MideDor.DevCon.Sony.Ptz.SonyCameraGeneration.FIRST_GENERATION) {
 			String hex = value.ToString("X4");
 			// Spreads the four hex digits into separate VISCA bytes, each prefixed with 0.
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?visca=810104470" + hex[0].ToString() + "0" + hex[1].ToString() + "0" + hex[2].ToString() + "0" + hex[3].ToString() + "FF");
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?visca=810104470" + hex[0].ToString() + "0" + hex[1].ToString() + "0" + hex[2].ToString() + "0" + hex[3].ToString() + "FF");
 		}
 		else {
-			CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?absolutezoom=" + value.ToString("X4"));
+			CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?absolutezoom=" + value.ToString("X4"));
 		}
 	}
 
@@ -937,17 +940,17 @@ internal class SonyPtzControl : PtzControllerBase {
 		// Full tele is the last counter in the table, which is the highest when the table ascends.
 		foreach(KeyValuePair<double, int> pair in _dictVisca)
 			value = pair.Value;
-		CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?absolutezoom=" + value.ToString("X4"));
+		CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?absolutezoom=" + value.ToString("X4"));
 	}
 	override public void ZoomWide() {
-		CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?absolutezoom=0000");
+		CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?absolutezoom=0000");
 	}
 
 	override public void MoveTo(Point pt, Size size) {
 		// Converts the centre point into the offset of the area's corner. For example, with size
 		// 640x480, (400, 300) becomes (80, 60).
 		pt.Offset(new Point(-size.Width / 2, -size.Height / 2));
-		CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?areazoom=" + pt.X.ToString() + "," + pt.Y.ToString() + ",0,0");
+		CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?areazoom=" + pt.X.ToString() + "," + pt.Y.ToString() + ",0,0");
 	}
 
 	override public void ShowRect(Rectangle rect, Size size) {
@@ -956,7 +959,7 @@ internal class SonyPtzControl : PtzControllerBase {
 		int x = rect.Left + (rect.Width - size.Width) / 2;
 		int y = rect.Top + (rect.Height - size.Height) / 2;
 
-		CameraHttpClient3.SendRequest(this.GetIpAdress(), this.GetHttpAdr() + "command/ptzf.cgi?areazoom=" + x.ToString() + "," + y.ToString() + "," + rect.Width.ToString() + "," + rect.Height.ToString());
+		CameraHttpClient3.SendRequest(this.Credentials, this.BaseUrl + "command/ptzf.cgi?areazoom=" + x.ToString() + "," + y.ToString() + "," + rect.Width.ToString() + "," + rect.Height.ToString());
 	}
 
 }
