@@ -8,6 +8,20 @@ using System.Text.RegularExpressions;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.IO;
+// The drivers this plug-in names stand in out files (on bases nowhere); each is pointed at the built Vivotek driver
+// of its kind: the camctrl PTZ, the digital I/O, the MJPEG (HTTP access name) and RTSP (RTSP access name) streams.
+using HttpPtzController = MideDor.VivotekPtzController;
+using VivotekCamDevice = Gardalor.IpDevices.IO.VivotekDigitalIoController;
+using MjpegHttpStreamProvider = MjpegStream;
+using HttpFrameProvider2 = MjpegStream;
+using VivotekMjpegSubStream = MjpegStream;
+using Mpeg4RtspStreamProvider = VivotekRtspSubStream;
+using VivotekFrameProvider = VivotekRtspSubStream;
+using VivotekMpeg4SubStream = VivotekRtspSubStream;
+using SysInfoCameraSubStream = VivotekRtspSubStream;
+using VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream;
+using TcpFrameProvider = VivotekRtspSubStream;
+using VivotekArchiveStream = PsiaArchiveStream;
 
 /// <summary>
 /// Main-Plugin-Class
@@ -68,28 +82,28 @@ public class VivotekPlugin : Gardalor.IPlugin {
         devTypeInfo.DevTypeBrandName = VivotekBrandName;
         // These capabilities include IO, which is backed by the VivotekCamDevice assigned as m_io
         // in the camera service.
-        devTypeInfo.Capabilities = DevType_Capabilities.SupportsPollMjpgCopy | DevType_Capabilities.SupportsPollHQ | DevType_Capabilities.SupportsUpdateTime | DevType_Capabilities.SupportsIO | DevType_Capabilities.SupportsMoveLoc;
+        devTypeInfo.Capabilities = DevType_Capabilities.MJPEG | DevType_Capabilities.SupportsMainStream | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.IODevice | DevType_Capabilities.Ptz;
         devTypeInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         devTypeInfo.GetCameraService = (conParam, subParams) =>
         {
             var vivotekCamera = new CameraService(conParam, subParams)
             {
-                m_io = new VivotekCamDevice(conParam),
+                AlarmSource = new VivotekCamDevice(conParam),
             };
 
             // The JPEG auxiliary stream is served by the IO sub-stream, while every other JPEG
             // stream type goes through the H.264 chunk provider.
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg_Auxillary] = typeof(VivotekCamIOSubStream);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.IO] = typeof(VivotekCamIOSubStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
 
             // Secondary JPEG streams are mapped only when two sub-stream parameter sets are given.
             // A single set leaves them unmapped.
             if (subParams.Length == 2)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
             }
 
             return vivotekCamera;
@@ -102,12 +116,12 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidVsMa),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG_LQ,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq |
-                ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream |
+                ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
             }
         };
@@ -117,12 +131,12 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo2 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidVsMa),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq |
-                ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream |
+                ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
             }
         };
@@ -132,12 +146,12 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo3 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidVsMa),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq |
-                ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream |
+                ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
             }
         };
@@ -147,12 +161,12 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo4 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidVsMa),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq |
-                ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream |
+                ChannelStreamTypes.MdStream | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
             }
         };
@@ -181,7 +195,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
         devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
         devTypeInfo.DevTypeBrandName = VivotekBrandName;
         // This family has no PTZ operator, unlike the other discovered families.
-        devTypeInfo.Capabilities = DevType_Capabilities.SupportsPollingOneShot | DevType_Capabilities.SupportsPollHQ;
+        devTypeInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.SupportsMainStream;
 
         devTypeInfo.GetCameraService = (conParam, subParams) =>
         {
@@ -190,20 +204,20 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // subParams[0] is read unconditionally, so the host must always pass at least one
             // sub-stream. If the format matches none of the three branches, no primary provider is
             // mapped.
-            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(MjpegHttpStreamProvider);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(MjpegHttpStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegHttpStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MjpegHttpStreamProvider);
             }
-            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(Mpeg4RtspStreamProvider);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(Mpeg4RtspStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4RtspStreamProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(Mpeg4RtspStreamProvider);
             }
-            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264)
+            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekFrameProvider);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekFrameProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VivotekFrameProvider);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(VivotekFrameProvider);
             }
 
             // Secondary providers are mapped only when exactly two sub-stream parameter sets are
@@ -211,24 +225,24 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // registrations below advertise them.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
+                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
                 {
-                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(MjpegHttpStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegHttpStreamProvider);
                     // When the secondary stream is JPEG, this overwrites the
                     // Primary_JpegLq_Auxillary entry set from subParams[0] above, so the later
                     // assignment wins. Reordering these blocks changes which provider serves the
                     // auxiliary stream.
-                    vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(MjpegHttpStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MjpegHttpStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+                else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
                 {
-                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(Mpeg4RtspStreamProvider);
-                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(Mpeg4RtspStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4RtspStreamProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(Mpeg4RtspStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264)
+                else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
                 {
-                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekFrameProvider);
-                    vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekFrameProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VivotekFrameProvider);
+                    vivotekCamera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(VivotekFrameProvider);
                 }
             }
             return vivotekCamera;
@@ -238,15 +252,15 @@ public class VivotekPlugin : Gardalor.IPlugin {
         // settings were sent to the camera.
         devTypeInfo.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
+            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
             {
                 MjpegHttpStreamProvider.SetCameraSettings(conParams, subParams);
             }
-            else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
                 Mpeg4RtspStreamProvider.SetCameraSettings(conParams, subParams);
             }
-            else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264)
+            else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
             {
                 VivotekFrameProvider.SetCameraSettings(conParams, subParams);
             }
@@ -261,11 +275,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidIp8332),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG,
-            ConnectionType = NetworkConnectionTypes.NETWORK,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq_Auxillary,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter, DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter }
             }
@@ -276,11 +290,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo2 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidIp8332),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter, DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter }
             }
@@ -291,11 +305,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo3 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidIp8332),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter, DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter }
             }
@@ -321,21 +335,21 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
         devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
         devTypeInfo.DevTypeBrandName = VivotekBrandName;
-        devTypeInfo.Capabilities = DevType_Capabilities.SupportsPollingOneShot | DevType_Capabilities.SupportsPollingMjpg;
+        devTypeInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MJPEG;
 
         devTypeInfo.GetCameraService = (conParam, subParams) =>
         {
             var vivotekCamera = new CameraService(conParam, subParams)
             {
-                m_ptzOperator = new HttpPtzController(conParam),
+                PtzController = new HttpPtzController(conParam),
             };
 
             // Only MPEG4_ASL gets providers, which matches the single MPEG4_ASL registration
             // below. Any other format leaves the service with no stream mapped.
-            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(SysInfoCameraSubStream);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(SysInfoCameraSubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(SysInfoCameraSubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(SysInfoCameraSubStream);
             }
 
             return vivotekCamera;
@@ -345,7 +359,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
         // camera.
         devTypeInfo.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
                 SysInfoCameraSubStream.SetCameraSettings(conParams, subParams);
             }
@@ -357,11 +371,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidPt71xx),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Primary_JpegLq,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SoundMainStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2],
             }
@@ -387,27 +401,27 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
         devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
         devTypeInfo.DevTypeBrandName = VivotekBrandName;
-        devTypeInfo.Capabilities = DevType_Capabilities.SupportsPollingOneShot | DevType_Capabilities.SupportsPollingMjpg;
+        devTypeInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MJPEG;
 
         devTypeInfo.GetCameraService = (conParam, subParams) =>
         {
             var vss_impl = new CameraService(conParam, subParams)
             {
-                m_ptzOperator = new HttpPtzController(conParam),
+                PtzController = new HttpPtzController(conParam),
             };
 
             // The JPEG registration below uses the NETWORK connection type, yet the providers are
             // still chosen here by the first sub-stream's format. A format other than these two
             // leaves the primary stream unmapped.
-            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
             {
-                vss_impl.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(HttpFrameProvider2);
-                vss_impl.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(HttpFrameProvider2);
+                vss_impl.StreamClasses[ChannelStreamTypes.Primary] = typeof(HttpFrameProvider2);
+                vss_impl.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(HttpFrameProvider2);
             }
-            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
-                vss_impl.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(TcpFrameProvider);
-                vss_impl.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(TcpFrameProvider);
+                vss_impl.StreamClasses[ChannelStreamTypes.Primary] = typeof(TcpFrameProvider);
+                vss_impl.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(TcpFrameProvider);
             }
 
             return vss_impl;
@@ -418,11 +432,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Guid6xxx),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG,
-            ConnectionType = NetworkConnectionTypes.NETWORK,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Primary_JpegLq,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SoundMainStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter | DeviceParameters.cmd_JPEG_FlipDisplayParameter, default(DeviceParameters) }
             }
@@ -433,11 +447,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo2 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Guid6xxx),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL,
-            ConnectionType = NetworkConnectionTypes.NETWORK,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Primary_JpegLq,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SoundMainStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter | DeviceParameters.cmd_JPEG_FlipDisplayParameter, default(DeviceParameters) }
             }
@@ -463,15 +477,15 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
         devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
         devTypeInfo.DevTypeBrandName = VivotekBrandName;
-        devTypeInfo.Capabilities = DevType_Capabilities.SupportsPollingOneShot |
-                                    DevType_Capabilities.SupportsPollHQ |
-                                    DevType_Capabilities.SupportsTimePings |
-                                    DevType_Capabilities.SupportsPollingMjpg |
-                                    DevType_Capabilities.SupportsIO |
-                                    DevType_Capabilities.SupportsMoveLoc |
-                                    DevType_Capabilities.SupportsArchive_Playback;
+        devTypeInfo.Capabilities = DevType_Capabilities.Video |
+                                    DevType_Capabilities.SupportsMainStream |
+                                    DevType_Capabilities.DeviceParamsSupport |
+                                    DevType_Capabilities.MJPEG |
+                                    DevType_Capabilities.IODevice |
+                                    DevType_Capabilities.Ptz |
+                                    DevType_Capabilities.Archive;
         // Recordings are on the camera's own storage, which archive playback depends on.
-        devTypeInfo.StorageType = DeviceStorageType.LOCAL;
+        devTypeInfo.StorageType = DeviceStorageType.OnDevice;
         // The speeds offered for playback come from VivotekArchiveStream, the same class mapped to
         // Primary_Archive_Playback below, so the two stay in step.
         devTypeInfo.ArchivePlaybackSpeeds = VivotekArchiveStream.SpeedSteps;
@@ -484,23 +498,23 @@ public class VivotekPlugin : Gardalor.IPlugin {
             // one camera service.
             var vivotekCamera = new CameraService(conParam, subParams)
             {
-                m_ptzOperator = new HttpPtzController(conParam),
-                m_io = new VivotekCamDevice(conParam),
-                m_archiveProvider = new VivotekArchiveProvider(conParam, null),
+                PtzController = new HttpPtzController(conParam),
+                AlarmSource = new VivotekCamDevice(conParam),
+                ArchiveProvider = new VivotekArchiveProvider(conParam, null),
             };
 
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg_Auxillary] = typeof(VivotekCamIOSubStream);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq_Auxillary] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Archive_Playback] = typeof(VivotekArchiveStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.IO] = typeof(VivotekCamIOSubStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(VivotekArchiveStream);
 
             // As for the other families, secondary streams are mapped only when two sub-stream
             // parameter sets are given.
             if (subParams.Length == 2)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_Jpeg] = typeof(VivotekCamH264StreamHQChunkJpeg);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Secondary_JpegLq] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
             }
 
             return vivotekCamera;
@@ -511,42 +525,42 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeInfo.DeviceTypeGuid,
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
         // Capabilities is filled in after the initializer here, with the same stream types for all
         // four formats, archive playback included.
-        regInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq | ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary | ChannelStreamTypes.Primary_Archive_Playback;
+        regInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
 
         host.RegisterMediaStreamInfo(regInfo1);
 
         var regInfo2 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeInfo.DeviceTypeGuid,
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        regInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq | ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary | ChannelStreamTypes.Primary_Archive_Playback;
+        regInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
 
         host.RegisterMediaStreamInfo(regInfo2);
 
         var regInfo3 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeInfo.DeviceTypeGuid,
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_H264,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        regInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq | ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary | ChannelStreamTypes.Primary_Archive_Playback;
+        regInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
 
         host.RegisterMediaStreamInfo(regInfo3);
 
         var regInfo4 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = devTypeInfo.DeviceTypeGuid,
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG_LQ,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG,
+            ConnectionType = NetworkConnectionTypes.Http,
         };
-        regInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Secondary_Jpeg | ChannelStreamTypes.Primary_JpegLq | ChannelStreamTypes.Secondary_JpegLq | ChannelStreamTypes.Primary_JpegLq_Auxillary | ChannelStreamTypes.Primary_Jpeg_Auxillary | ChannelStreamTypes.Primary_Archive_Playback;
+        regInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
 
         // The fourth format is registered through MediaStreamRegistrar with the same host rather
         // than by calling host.RegisterMediaStreamInfo directly.
@@ -570,25 +584,25 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
         devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
         devTypeInfo.DevTypeBrandName = VivotekBrandName;
-        devTypeInfo.Capabilities = DevType_Capabilities.SupportsPollingOneShot | DevType_Capabilities.SupportsPollingMjpg;
+        devTypeInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.MJPEG;
 
         devTypeInfo.GetCameraService = (conParam, subParams) =>
         {
             var vivotekCamera = new CameraService(conParam, subParams)
             {
-                m_ptzOperator = new HttpPtzController(conParam),
+                PtzController = new HttpPtzController(conParam),
             };
 
             // For JPEG only Primary_Jpeg is mapped, matching the JPEG registration, which
             // advertises only Primary_Jpeg.
-            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekMjpegSubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VivotekMjpegSubStream);
             }
-            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_Jpeg] = typeof(VivotekMpeg4SubStream);
-                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary_JpegLq] = typeof(VivotekMpeg4SubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VivotekMpeg4SubStream);
+                vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(VivotekMpeg4SubStream);
             }
 
             return vivotekCamera;
@@ -596,11 +610,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
 
         devTypeInfo.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_JPEG)
+            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG)
             {
                 VivotekMjpegSubStream.SetCameraSettings(conParams, subParams);
             }
-            else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL)
+            else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MPEG4)
             {
                 VivotekMpeg4SubStream.SetCameraSettings(conParams, subParams);
             }
@@ -612,11 +626,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo1 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidIz7151),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_JPEG,
-            ConnectionType = NetworkConnectionTypes.NETWORK,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG,
+            ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg,
+                SupportedStreamTypes = ChannelStreamTypes.Primary,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter | DeviceParameters.cmd_JPEG_FlipDisplayParameter, default(DeviceParameters) }
             }
@@ -627,11 +641,11 @@ public class VivotekPlugin : Gardalor.IPlugin {
         var regInfo2 = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(GuidIz7151),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.FORMAT_MPEG4_ASL,
-            ConnectionType = NetworkConnectionTypes.HTTP_GetCameraService,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
+            ConnectionType = NetworkConnectionTypes.Http,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.Primary_Jpeg | ChannelStreamTypes.Primary_JpegLq,
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SoundMainStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.cmd_jpg_ResIndex_ConstantRate | DeviceParameters.cmd_JPEG_MirrorDisplayParameter | DeviceParameters.cmd_JPEG_FlipDisplayParameter, default(DeviceParameters) }
             }

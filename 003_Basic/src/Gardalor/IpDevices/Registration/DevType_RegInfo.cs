@@ -416,6 +416,11 @@ namespace Gardalor.IpDevices.Registration
         // The Uniview camera type's (006 UniviewDeviceRegistrar.cs) extra parameter of each of its four streams (the
         // channel's number); nothing reads it: the next free value.
         ChannelNumber = 14,
+        // The Vivotek types' (006 VivotekPlugin.cs) settable JPEG resolution/rate, mirror and flip of a stream, OR'ed
+        // together (each its own bit, the next free ones); nothing reads them.
+        cmd_jpg_ResIndex_ConstantRate = 1L << 21,
+        cmd_JPEG_MirrorDisplayParameter = 1L << 22,
+        cmd_JPEG_FlipDisplayParameter = 1L << 23,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
