@@ -73,5 +73,35 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The IP-8332 type's SetDeviceParameters hands an H.264 stream's settings to its RTSP driver, which writes the
+        // chosen resolution and frame rate of the camera's stream (s1 for the extra stream) through setparam.cgi.
+        [Fact]
+        public void Ip8332WritesTheExtraH264StreamsResolutionAndFrameRate()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var webRequests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => "", webRequests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty,
+                    false, false, false, false, "root", "secret", false, false, false, false,
+                    new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var subParams = new SubStreamParameters(StreamTypes.Extra)
+                {
+                    StreamFormat = VideoStreamFormats.H264, VideoResolution = new System.Drawing.Size(1280, 720), LiveFrameRate = 15,
+                    IsUsingCamCompressionSetting = true
+                };
+                Assert.True(registry.DevTypes[new Guid("684CE13E-3FB4-4F77-8093-60DE47B6D235")].SetDeviceParameters(conParams, subParams));
+                lock (webRequests)
+                    Assert.Equal(new[] { "GET /cgi-bin/operator/setparam.cgi?videoin_c0_s1_resolution=1280x720 HTTP/1.1",
+                        "GET /cgi-bin/operator/setparam.cgi?videoin_c0_s1_h264_maxframe=15 HTTP/1.1" },
+                        webRequests.Select(r => r.Split('\r')[0]));
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
     }
 }
