@@ -7,6 +7,7 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
 using Basic.Protocols.RtspRtp.Rtsp;
+using ArchiveStreamBase = ArchiveFrameSourceBase;
 
 internal class ArchiveStream : ArchiveStreamBase
 {
@@ -27,10 +28,11 @@ internal class ArchiveStream : ArchiveStreamBase
     {
         this.StreamOptions4.VideoFormat = VideoStreamFormats.H264;
         // Archive RTSP is opened over TCP only.
-        this.StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.TCP);
-        this.StreamOptions4.SetIsSmallResponsesConvertationEnabled(false);
-        this.StreamOptions4.SetIsMinClientEmulationEnabled(true);
-        this.StreamOptions4.GBitOrder = GBitOrder.GardalorBitOrder;
+        this.StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+        // No setting of these two stands in any file, nor what they switch (README):
+        // this.StreamOptions4.SetIsSmallResponsesConvertationEnabled(false);
+        // this.StreamOptions4.SetIsMinClientEmulationEnabled(true);
+        this.StreamOptions4.BitOrder = default(GBitOrder);
     }
 
     #endregion
@@ -42,18 +44,18 @@ internal class ArchiveStream : ArchiveStreamBase
         return new ArchiveFragmentSearch(this.ConParams).SearchFragments(startDate, endDate);
     }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         return "/Storage";
     }
 
-    protected override TimeSpan GetFragmentDuration()
+    protected override TimeSpan GetFrameDuration()
     {
         // Fragment duration is fixed at one second.
         return TimeSpan.FromSeconds(1);
     }
 
-    protected override string GetProtocolVersion()
+    protected override string GetScale()
     {
         return "1.000";
     }

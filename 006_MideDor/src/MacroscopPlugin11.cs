@@ -17,6 +17,15 @@ using MideDor.DevCon.Panasonic.Models.Panasonic_iPro.Video;
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
+using RtspFrameProvider = PanasonicIProRtspStream;
+using PanasonicIPro_Mjpeg_Video = PanasonicIProRtspStream;
+using PanasonicIPro_Audio = PanasonicIProRtspStream;
+using PanasonicIPro_DetectionSubStream = PanasonicIProEventStream;
+using PanasonicWjAlarmSource = PanasonicSimpleAlarmOutputProvider;
+using PanasonicBusinessEventSource = MideDor.PanasonicPtzController;
+using NetworkDeviceFinder2 = UpnpFinder;
+using ArchiveFragmentProvider12 = ArchiveFragmentProvider4;
+using PanasonicSdFrameProvider = ArchiveStream;
 
 /// <summary>
 /// Плагин.
@@ -161,14 +170,14 @@ public class MacroscopPlugin11 : IPlugin
             DevTypeBrandName = BrandName,
             SupportedOutputSoundCodec = new G726OutputSoundCodec(32000, Gardalor.Frames.Sound.GBitOrder.Lsb),
             Capabilities =
-                DevType_Capabilities.RealFrameRateIsSteady |
+                DevType_Capabilities.None |
                 DevType_Capabilities.Audio |
-                DevType_Capabilities.EmbeddedStorage |
-                DevType_Capabilities.DisableVideo |
-                DevType_Capabilities.DisableAudio |
-                DevType_Capabilities.DiagnosticInfoDauDriver |
+                DevType_Capabilities.Archive |
+                DevType_Capabilities.Video |
+                DevType_Capabilities.Audio |
+                DevType_Capabilities.None |
                 DevType_Capabilities.OutputAudio,
-            StorageType = DeviceStorageType.Hdd,
+            StorageType = DeviceStorageType.OnDevice,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor }
         };
 
@@ -184,48 +193,48 @@ public class MacroscopPlugin11 : IPlugin
             };
             // These three providers are mapped whatever the video format, so detection, digital
             // inputs and output sound do not depend on the chosen stream.
-            cam.StreamProviderTypes[ChannelStreamTypes.SupplementaryInfoId] = typeof(PanasonicIProDigitalInputProvider);
-            cam.StreamProviderTypes[ChannelStreamTypes.DetectionMetadata] = typeof(PanasonicIPro_DetectionSubStream);
-            cam.StreamProviderTypes[ChannelStreamTypes.OutputAudio] = typeof(PanasonicIPro_OutputSound_SubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(PanasonicIProDigitalInputProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(PanasonicIPro_DetectionSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(PanasonicIPro_OutputSound_SubStream);
 
             // subParams must hold at least one element, or indexing throws
             // IndexOutOfRangeException when the camera service is built. A format other than the
             // three checked here leaves the main stream providers unset.
-            if (subParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanasonicIPro_Mjpeg_Video);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanasonicIPro_Audio);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.H264IP
-                || subParams[0].StreamFormat == VideoStreamFormats.H265IP)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264
+                || subParams[0].StreamFormat == VideoStreamFormats.H265)
             {
                 // For H.264 and H.265 one RTSP provider type serves both the video key and the
                 // audio key, so audio arrives in the same session as video.
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PanasonicIProRtspStream);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PanasonicIProRtspStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanasonicIProRtspStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanasonicIProRtspStream);
             }
 
             // A sub-stream is mapped only when exactly two stream parameters are supplied. With
             // one element it is skipped, and any parameters beyond the second are never read.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.MjpegIP)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PanasonicIPro_Mjpeg_Video);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PanasonicIPro_Audio);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.H264IP
-                    || subParams[1].StreamFormat == VideoStreamFormats.H265IP)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264
+                    || subParams[1].StreamFormat == VideoStreamFormats.H265)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(PanasonicIProRtspStream);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(PanasonicIProRtspStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PanasonicIProRtspStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PanasonicIProRtspStream);
                 }
             }
 
             // The archive provider and the playback stream type are set after the live mapping and
             // apply in every format case.
             cam.ArchiveProvider = new ArchiveFragmentProvider4(conParam);
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchivePlayback] = typeof(ArchiveStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStream);
 
             return cam;
         };
@@ -240,18 +249,18 @@ public class MacroscopPlugin11 : IPlugin
         MediaStreamRegistrationExtensions.RegisterMediaStreams(
             host,
             deviceTypeGuid,
-            new VideoStreamFormats[] { VideoStreamFormats.H264IP, VideoStreamFormats.H265IP, VideoStreamFormats.MjpegIP },
+            new VideoStreamFormats[] { VideoStreamFormats.H264, VideoStreamFormats.H265, VideoStreamFormats.MJPEG },
             NetworkConnectionTypes.Rtsp,
             new MediaStream_Capabilities()
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.OutputAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.AudioDirect |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO
             });
     }
 
@@ -269,12 +278,12 @@ public class MacroscopPlugin11 : IPlugin
             DevTypeBrandName = BrandName,
             DevTypeModelName = "S-series",
             Capabilities =
-                DevType_Capabilities.RealFrameRateIsSteady |
+                DevType_Capabilities.None |
                 DevType_Capabilities.Audio |
-                DevType_Capabilities.EmbeddedStorage |
-                DevType_Capabilities.DisableAudio |
-                DevType_Capabilities.DiagnosticInfoDauDriver,
-            StorageType = DeviceStorageType.Hdd,
+                DevType_Capabilities.Archive |
+                DevType_Capabilities.Audio |
+                DevType_Capabilities.None,
+            StorageType = DeviceStorageType.OnDevice,
             ArchivePlaybackSpeeds = ArchiveStream.PlaybackRates,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor }
         };
@@ -285,38 +294,38 @@ public class MacroscopPlugin11 : IPlugin
             CameraService cam = new CameraService(conParams, subStreamParams);
             cam.AlarmSource = new PanasonicSimpleAlarmOutputProvider(conParams);
             cam.ArchiveProvider = new ArchiveFragmentProvider4(conParams);
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchivePlayback] = typeof(ArchiveStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStream);
             // One event stream type serves both the detection metadata key and the supplementary
             // information key.
-            cam.StreamProviderTypes[ChannelStreamTypes.DetectionMetadata] = typeof(PanasonicIProEventStream);
-            cam.StreamProviderTypes[ChannelStreamTypes.SupplementaryInfoId] = typeof(PanasonicIProEventStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(PanasonicIProEventStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(PanasonicIProEventStream);
 
-            if (subStreamParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subStreamParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanasonicIPro_Mjpeg_Video);
                 // Even when the video is MJPEG, audio for this stream is taken through the RTSP
                 // provider.
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspFrameProvider);
             }
-            else if (subStreamParams[0].StreamFormat == VideoStreamFormats.H264IP
-                || subStreamParams[0].StreamFormat == VideoStreamFormats.H265IP)
+            else if (subStreamParams[0].StreamFormat == VideoStreamFormats.H264
+                || subStreamParams[0].StreamFormat == VideoStreamFormats.H265)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(RtspFrameProvider);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspFrameProvider);
             }
 
             if (subStreamParams.Length == 2)
             {
-                if (subStreamParams[1].StreamFormat == VideoStreamFormats.MjpegIP)
+                if (subStreamParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PanasonicIPro_Mjpeg_Video);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider);
                 }
-                else if (subStreamParams[1].StreamFormat == VideoStreamFormats.H264IP
-                    || subStreamParams[1].StreamFormat == VideoStreamFormats.H265IP)
+                else if (subStreamParams[1].StreamFormat == VideoStreamFormats.H264
+                    || subStreamParams[1].StreamFormat == VideoStreamFormats.H265)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(RtspFrameProvider);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider);
                 }
             }
 
@@ -332,51 +341,51 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = deviceTypeGuid,
-            StreamFormat = VideoStreamFormats.MjpegIP,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO
             }
         });
 
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = deviceTypeGuid,
-            StreamFormat = VideoStreamFormats.H264IP,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Udp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO
             }
         });
 
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = deviceTypeGuid,
-            StreamFormat = VideoStreamFormats.H265IP,
+            StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.Udp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO
             }
         });
     }
@@ -408,16 +417,16 @@ public class MacroscopPlugin11 : IPlugin
         devRegInfo.DevTypeModelName = ModelNames[devRegInfo.DeviceTypeGuid];
         devRegInfo.DevTypeBrandName = BrandName;
         devRegInfo.Capabilities =
-            DevType_Capabilities.RealFrameRateIsSteady |
-            DevType_Capabilities.EmbeddedStorage |
-            DevType_Capabilities.DiagnosticInfoDauDriver |
-            DevType_Capabilities.ArchiveDownload |
-            DevType_Capabilities.SdCardArchive |
+            DevType_Capabilities.None |
+            DevType_Capabilities.Archive |
+            DevType_Capabilities.None |
+            DevType_Capabilities.Archive |
+            DevType_Capabilities.Archive |
             DevType_Capabilities.OutputAudio;
-        devRegInfo.StorageType = DeviceStorageType.Hdd;
+        devRegInfo.StorageType = DeviceStorageType.OnDevice;
         // Besides the default port, the RTSP port is exposed, since the H.264 stream is read
         // through the RTSP provider.
-        devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor, NetworkHelper.RtspPortDescriptor };
+        devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor, RtspPortDefaults.RtspPortDescriptor };
 
         devRegInfo.GetCameraService =
         (conParam, subParams) =>
@@ -426,22 +435,22 @@ public class MacroscopPlugin11 : IPlugin
 
             // Only the main stream is mapped for this device. An MJPEG main stream gets its audio
             // from the MJPEG audio provider, and H.264 uses RTSP for both video and audio.
-            if (subParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanasonicIPro_Mjpeg_Video);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanasonicIPro_Audio);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.H264IP)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(RtspFrameProvider);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspFrameProvider);
             }
 
             // This device uses ArchiveFragmentProvider12 with an SD frame provider for playback,
             // matching the SdCardArchive and ArchiveDownload capabilities. The other series use
             // ArchiveFragmentProvider4 with ArchiveStream instead.
             cam.ArchiveProvider = new ArchiveFragmentProvider12(conParam);
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchivePlayback] = typeof(PanasonicSdFrameProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(PanasonicSdFrameProvider);
 
             return cam;
         };
@@ -452,19 +461,19 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(Tw310Guid),
-            StreamFormat = VideoStreamFormats.MjpegIP,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio,
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[]
                 {
-                    DeviceParameters.SeparateStreamMjegResolution,
-                    DeviceParameters.SeparateStreamMjegResolution
+                    DeviceParameters.Resolution,
+                    DeviceParameters.Resolution
                 }
             }
         });
@@ -472,15 +481,15 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(Tw310Guid),
-            StreamFormat = VideoStreamFormats.H264IP,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Udp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream
             }
         });
     }
@@ -509,8 +518,8 @@ public class MacroscopPlugin11 : IPlugin
         devRegInfo.DevTypeBrandName = BrandName;
         devRegInfo.Capabilities =
             DevType_Capabilities.Audio |
-            DevType_Capabilities.DisableVideo |
-            DevType_Capabilities.RealFrameRateIsSteady;
+            DevType_Capabilities.Video |
+            DevType_Capabilities.None;
 
         devRegInfo.GetCameraService =
         (conParam, subParams) =>
@@ -526,28 +535,28 @@ public class MacroscopPlugin11 : IPlugin
             // The MJPEG format maps to PrimaryVideoStream2 and the MPEG format to AltVideoStream.
             // In each case one type serves both the video key and the audio key. H.264 is not
             // handled for this series.
-            if (subParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PrimaryVideoStream2);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PrimaryVideoStream2);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PrimaryVideoStream2);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PrimaryVideoStream2);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MpegIP)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(AltVideoStream);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(AltVideoStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AltVideoStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AltVideoStream);
             }
 
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.MjpegIP)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(PrimaryVideoStream2);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(PrimaryVideoStream2);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PrimaryVideoStream2);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PrimaryVideoStream2);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.MpegIP)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(AltVideoStream);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(AltVideoStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AltVideoStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AltVideoStream);
                 }
             }
             return cam;
@@ -559,15 +568,15 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(BusinessSeriesGuid),
-            StreamFormat = VideoStreamFormats.MjpegIP,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio,
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }
@@ -576,15 +585,15 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(BusinessSeriesGuid),
-            StreamFormat = VideoStreamFormats.MpegIP,
+            StreamFormat = VideoStreamFormats.MPEG4,
             ConnectionType = NetworkConnectionTypes.Udp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio,
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }
@@ -628,16 +637,16 @@ public class MacroscopPlugin11 : IPlugin
             new PanasonicIProPanoramicMode("Plugins.Cameras.SingleWall", "ptz_1", "wall")
         };
         devRegInfo.Capabilities =
-            DevType_Capabilities.RealFrameRateIsSteady |
+            DevType_Capabilities.None |
             DevType_Capabilities.Audio |
-            DevType_Capabilities.EmbeddedStorage |
-            DevType_Capabilities.Panoramic |
+            DevType_Capabilities.Archive |
+            DevType_Capabilities.MultiStream |
             DevType_Capabilities.OutputAudio |
-            DevType_Capabilities.DiagnosticInfoDauDriver |
-            DevType_Capabilities.DisableAudio |
-            DevType_Capabilities.DisableVideo;
+            DevType_Capabilities.None |
+            DevType_Capabilities.Audio |
+            DevType_Capabilities.Video;
 
-        devRegInfo.StorageType = DeviceStorageType.Hdd;
+        devRegInfo.StorageType = DeviceStorageType.OnDevice;
         devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
         devRegInfo.GetCameraService =
         (conParam, subParams) =>
@@ -647,41 +656,41 @@ public class MacroscopPlugin11 : IPlugin
                 AlarmSource = new PanasonicSimpleAlarmOutputProvider(conParam),
                 ArchiveSourceProvider = new EventChannel(conParam)
             };
-            cam.StreamProviderTypes[ChannelStreamTypes.SupplementaryInfoId] = typeof(PanasonicIProDigitalInputProvider);
-            cam.StreamProviderTypes[ChannelStreamTypes.DetectionMetadata] = typeof(PanasonicIPro_DetectionSubStream);
-            cam.StreamProviderTypes[ChannelStreamTypes.OutputAudio] = typeof(PanasonicIPro_OutputSound_SubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(PanasonicIProDigitalInputProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(PanasonicIPro_DetectionSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(PanasonicIPro_OutputSound_SubStream);
 
             // This series handles only MJPEG and H.264. The media stream registrations below list
             // the same two formats.
-            if (subParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanasonicIPro_Mjpeg_Video);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanasonicIPro_Audio);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.H264IP)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(RtspFrameProvider);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspFrameProvider);
             }
 
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.MjpegIP)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PanasonicIPro_Mjpeg_Video);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PanasonicIPro_Audio);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.H264IP)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(RtspFrameProvider);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(RtspFrameProvider);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspFrameProvider);
                 }
             }
 
             // Archive playback is mapped whatever the live format, in line with the
             // EmbeddedStorage capability and Hdd storage.
             cam.ArchiveProvider = new ArchiveFragmentProvider4(conParam);
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchivePlayback] = typeof(ArchiveStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStream);
 
             return cam;
         };
@@ -694,22 +703,22 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(IProSeriesGuid),
-            StreamFormat = VideoStreamFormats.MjpegIP,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.OutputAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId,
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.AudioDirect |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[]
                 {
-                    DeviceParameters.SeparateStreamMjegResolution,
-                    DeviceParameters.SeparateStreamMjegResolution
+                    DeviceParameters.Resolution,
+                    DeviceParameters.Resolution
                 }
             }
         });
@@ -717,18 +726,18 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(IProSeriesGuid),
-            StreamFormat = VideoStreamFormats.H264IP,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Udp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.OutputAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.AudioDirect |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO
             }
         });
     }
@@ -761,10 +770,10 @@ public class MacroscopPlugin11 : IPlugin
         devRegInfo.Capabilities =
             DevType_Capabilities.Ptz |
             DevType_Capabilities.Audio |
-            DevType_Capabilities.MultiChannel |
-            DevType_Capabilities.DiagnosticInfoDauDriver |
-            DevType_Capabilities.DisableAudio |
-            DevType_Capabilities.DisableVideo;
+            DevType_Capabilities.DevType_DoHaveMultipleChannels |
+            DevType_Capabilities.None |
+            DevType_Capabilities.Audio |
+            DevType_Capabilities.Video;
 
         devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -778,33 +787,33 @@ public class MacroscopPlugin11 : IPlugin
                 AlarmSource = new PanasonicWjAlarmSource(conParam),
                 ArchiveSourceProvider = new EventChannel(conParam)
             };
-            cam.StreamProviderTypes[ChannelStreamTypes.SupplementaryInfoId] = typeof(PanasonicIProDigitalInputProvider);
-            cam.StreamProviderTypes[ChannelStreamTypes.DetectionMetadata] = typeof(PanasonicIPro_DetectionSubStream);
+            cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(PanasonicIProDigitalInputProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(PanasonicIPro_DetectionSubStream);
 
-            if (subParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PanasonicIPro_Mjpeg_Video);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanasonicIPro_Audio);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.H264IP)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(RtspFrameProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider);
                 // With H.264 video the audio still comes from PanasonicIPro_Audio rather than from
                 // the RTSP session, unlike the iPro series.
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(PanasonicIPro_Audio);
             }
 
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.MjpegIP)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(PanasonicIPro_Mjpeg_Video);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PanasonicIPro_Mjpeg_Video);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PanasonicIPro_Audio);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.H264IP)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IP] = typeof(RtspFrameProvider);
-                    cam.StreamProviderTypes[ChannelStreamTypes.SubStreamMpeg4IPAudio] = typeof(PanasonicIPro_Audio);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(PanasonicIPro_Audio);
                 }
             }
 
@@ -817,21 +826,21 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(WjSeriesGuid),
-            StreamFormat = VideoStreamFormats.MjpegIP,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId,
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[]
                 {
-                    DeviceParameters.SeparateStreamMjegResolution,
-                    DeviceParameters.SeparateStreamMjegResolution
+                    DeviceParameters.Resolution,
+                    DeviceParameters.Resolution
                 }, SupportedDeviceParameters = new DeviceParameters[2]
             }
         });
@@ -839,17 +848,17 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(WjSeriesGuid),
-            StreamFormat = VideoStreamFormats.H264IP,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Udp,
             Capabilities =
             {
                 SupportedStreamTypes =
-                    ChannelStreamTypes.MainStreamMpeg4IP |
-                    ChannelStreamTypes.MainStreamMpeg4IPAudio |
-                    ChannelStreamTypes.SubStreamMpeg4IP |
-                    ChannelStreamTypes.SubStreamMpeg4IPAudio |
-                    ChannelStreamTypes.DetectionMetadata |
-                    ChannelStreamTypes.SupplementaryInfoId,
+                    ChannelStreamTypes.Primary |
+                    ChannelStreamTypes.PrimarySecondary |
+                    ChannelStreamTypes.ExtraStream |
+                    ChannelStreamTypes.ExtraArchiveStream |
+                    ChannelStreamTypes.MdStream |
+                    ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }
@@ -878,8 +887,8 @@ public class MacroscopPlugin11 : IPlugin
         devRegInfo.DevTypeModelName = ModelNames[devRegInfo.DeviceTypeGuid];
         devRegInfo.DevTypeBrandName = BrandName;
         devRegInfo.Capabilities =
-            DevType_Capabilities.DisableVideo |
-            DevType_Capabilities.RealFrameRateIsSteady;
+            DevType_Capabilities.Video |
+            DevType_Capabilities.None;
 
         devRegInfo.GetCameraService =
         (conParam, subParams) =>
@@ -889,12 +898,12 @@ public class MacroscopPlugin11 : IPlugin
             // same address, login and password.
             cam.ArchiveSourceProvider = new PanasonicBusinessEventSource(conParam.Address, conParam.Login, conParam.Password);
 
-            if (subParams[0].StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 // Only an MJPEG main stream gets a provider, and CameraSettingsAdapter is that
                 // provider. Any other format leaves the main stream unset, and no sub-stream is
                 // mapped.
-                cam.StreamProviderTypes[ChannelStreamTypes.MainStreamMpeg4IP] = typeof(CameraSettingsAdapter);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CameraSettingsAdapter);
             }
 
             return cam;
@@ -904,7 +913,7 @@ public class MacroscopPlugin11 : IPlugin
         // when no setting was applied.
         devRegInfo.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == VideoStreamFormats.MjpegIP)
+            if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
             {
                 CameraSettingsAdapter.SetCameraSettings(conParams, subParams);
             }
@@ -920,11 +929,11 @@ public class MacroscopPlugin11 : IPlugin
         host.RegisterMediaStreamInfo(new MediaStream_RegInfo()
         {
             DeviceTypeGuid = new Guid(NsNwSeriesGuid),
-            StreamFormat = VideoStreamFormats.MjpegIP,
+            StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities =
             {
-                SupportedStreamTypes = ChannelStreamTypes.MainStreamMpeg4IP,
+                SupportedStreamTypes = ChannelStreamTypes.Primary,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2]
             }

@@ -12,7 +12,7 @@ using MideDor.DevCon.Panasonic.Models.Panasonic_S_series.Detection;
 ///     Стрим заточенный под работу с устройствами ввода-вывода и датчиками детекции движения
 ///     камер Panasonic серии S и G2 на текущий момент.
 /// </summary>
-internal class PanasonicIProEventStream : EventStreamBase
+internal class PanasonicIProEventStream : HttpStreamProviderBase
 {
     private Panasonic_S_Series_DetectionHelper _detectionHelper;
 
@@ -29,28 +29,28 @@ internal class PanasonicIProEventStream : EventStreamBase
 
     #region Methods
 
-    protected override bool OnStarting(System.Threading.CancellationToken cancelToken)
+    protected override bool OpenStream(System.Threading.CancellationToken cancelToken)
     {
         var terminalCountReader = new TerminalCountReader(this.ConParams);
         int terminalCount = terminalCountReader.GetTerminalCount();
         // The terminal count is read from the camera before the IO helper is created, which makes
         // one extra HTTP request at stream start.
-        this._ioHelper = new PanasonicIPro_IOHelper(this.TryAddReceivedIO, terminalCount);
+        this._ioHelper = new PanasonicIPro_IOHelper(this.OnInputSignalLevelChanged, terminalCount);
 
         this._detectionHelper = new Panasonic_S_Series_DetectionHelper(
-            conParams, this.TryAddReceivedMotionDetectorData, this.TryAddReceivedMdUnavailableSignal);
+            conParams, this.OnMotionDetected, this.OnNoMotionDetected);
         // Detection must be initialized before data arrives in OnDataReceived.
         this._detectionHelper.Initialize();
 
-        return base.OnStarting(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         return "/cgi-bin/get_io2?mode=monitor&format=1";
     }
 
-    protected override void OnDataReceived(ByteDataChunk byteDataChunk, string mimeType, Dictionary<string, string> headers)
+    protected override void ProcessChunk(ByteDataChunk byteDataChunk, string mimeType, Dictionary<string, string> headers)
     {
         string responseString = Encoding.UTF8.GetString(
             byteDataChunk.Buffer, byteDataChunk.BeginOffset, byteDataChunk.Length);
@@ -73,11 +73,11 @@ internal class PanasonicIProEventStream : EventStreamBase
     /// <summary>
     /// The helpers are created in OnStarting, so closing assumes starting ran first.
     /// </summary>
-    protected override void OnClosing()
+    protected override void ClearSources()
     {
         this._ioHelper.FreeResources();
         this._detectionHelper.FreeResources();
-        base.OnClosing();
+        base.ClearSources();
     }
 
     #endregion

@@ -284,3 +284,6 @@ namespace Macroscop.KadrPerHardConfig.Impl { }
 namespace MideDor.Frames.Sound { }
 namespace MideDor.DevCon.EverFocus.Models.EverFocus_EMN2320.Detection { }
 namespace MideDor.DevCon.EverFocus.Models.EverFocus_EZN3340.IO { }
+namespace MideDor.DevCon.Panasonic.Models.Audio { }
+namespace MideDor.DevCon.Panasonic.Models.Video { }
+namespace MideDor.DevCon.Panasonic.Models.Panasonic_iPro.Detection { }

@@ -17,21 +17,21 @@ namespace MideDor
             : base(address, login, password)
         { }
 
-        public override void InitializeCapabilities()
+        public override void Reinitialization()
         {
-            PtzCapabilities2.AbsoluteZoomSupports = false;
-            PtzCapabilities2.AreaZoomSupports = false;
-            PtzCapabilities2.MaxMinZoomSupports = false;
-            PtzCapabilities2.MoveToSupports = true;
-            PtzCapabilities2.HomePositionSupports = true;
-            PtzCapabilities2.SupportedStepMoveDirections = (PanTiltDirection)255;
+            Capabilities.AbsoluteZoomSupports = false;
+            Capabilities.AreaZoomSupports = false;
+            Capabilities.MaxMinZoomSupports = false;
+            Capabilities.MoveToSupports = true;
+            Capabilities.HomePositionSupports = true;
+            Capabilities.SupportedStepMoveDirections = (PanTiltDirection)255;
 
             List<string> presets = new List<string>();
             // Probes preset slots 1 to 8 in order and stops at the first gap, so presets after an
             // unnamed slot are never listed.
             for (int i = 1; i < 9; i++)
             {
-                string str = CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "Get?Func=PresetName&Kind=" + i);
+                string str = CameraHttpClient3.SendRequest(Credentials, BaseUrl + "Get?Func=PresetName&Kind=" + i);
                 int pos = str.IndexOf(':');
                 // A reply with no colon, or with nothing after it, ends the scan.
                 if (pos == -1 || (str.Length - pos - 1) == 0) break;
@@ -40,24 +40,24 @@ namespace MideDor
                 if (tstr.IndexOf("-17") != -1) break;
                 presets.Add(tstr);
             }
-            Presets = presets.ToArray();
+            PresetNames = presets.ToArray();
 
             // Zoom support is detected by actually sending a zoom-out command; the camera may
             // physically move while capabilities are initialised.
-            string result = CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "Set?Func=Zoom&Kind=0&ZoomMode=6");
+            string result = CameraHttpClient3.SendRequest(Credentials, BaseUrl + "Set?Func=Zoom&Kind=0&ZoomMode=6");
             if (result.IndexOf("0") != -1)
             {
                 // After a successful probe, a zoom-in command is sent to undo the zoom-out.
-                CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "Set?Func=Zoom&Kind=0&ZoomMode=4");
-                PtzCapabilities2.ZoomSupports = true;
-                PtzCapabilities2.ContiniousZoomSupports = true;
+                CameraHttpClient3.SendRequest(Credentials, BaseUrl + "Set?Func=Zoom&Kind=0&ZoomMode=4");
+                Capabilities.ZoomSupports = true;
+                Capabilities.ContiniousZoomSupports = true;
             }
             else
             {
                 // Without a "0" in the reply, zoom is still reported as supported when the reply
                 // contains "-16".
-                PtzCapabilities2.ZoomSupports = result.IndexOf("-16") != -1;
-                PtzCapabilities2.ContiniousZoomSupports = PtzCapabilities2.ZoomSupports;
+                Capabilities.ZoomSupports = result.IndexOf("-16") != -1;
+                Capabilities.ContiniousZoomSupports = Capabilities.ZoomSupports;
             }
         }
 
@@ -88,7 +88,7 @@ namespace MideDor
 
         public override string[] GetPresetsNames()
         {
-            return Presets;
+            return PresetNames;
         }
 
         public override void SetPresetPosition(int index)
@@ -96,13 +96,13 @@ namespace MideDor
             Stop();
             // Preset indexes from callers are zero-based while the camera numbers them from 1, so
             // index 0 moves to preset 1.
-            CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "nphControlCamera?Direction=Preset&PresetOperation=Move&Data=" + (index + 1));
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "nphControlCamera?Direction=Preset&PresetOperation=Move&Data=" + (index + 1));
         }
 
         public override void MoveToHome()
         {
             Stop();
-            CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "nphControlCamera?Direction=HomePosition&Sync=0");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "nphControlCamera?Direction=HomePosition&Sync=0");
         }
 
         /// <summary>
@@ -132,26 +132,26 @@ namespace MideDor
             string url;
             if (centralMovespeed != 0)//выбор направления для поворота в горизонтальной плоскости
             {
-                url = GetUrlPrefix() + "Set?Func=Pan&Kind=0&Micro=" + hspeed + "&DegMode=";
+                url = BaseUrl + "Set?Func=Pan&Kind=0&Micro=" + hspeed + "&DegMode=";
                 if (centralMovespeed > 0)
                     url += "6";
                 else
                     url += "4";
-                CameraHttpClient3.SendRequest(GetAddress(), url);
+                CameraHttpClient3.SendRequest(Credentials, url);
             }
 
             if (peripheralMoveSpeed != 0)//выбор направления для поворота в вертикальной плоскости
             {
-                url = GetUrlPrefix() + "Set?Func=Tilt&Kind=0&Micro=" + vspeed + "&DegMode=";
+                url = BaseUrl + "Set?Func=Tilt&Kind=0&Micro=" + vspeed + "&DegMode=";
                 if (peripheralMoveSpeed > 0)
                     url += "8";
                 else
                     url += "2";
-                CameraHttpClient3.SendRequest(GetAddress(), url);
+                CameraHttpClient3.SendRequest(Credentials, url);
             }
         }
 
-        protected override void StartContinuousMove(int centralMovespeed, int peripheralMoveSpeed)
+        protected override void MoveContinuous(int centralMovespeed, int peripheralMoveSpeed)
         {
             Stop();
 
@@ -169,12 +169,12 @@ namespace MideDor
             string[] urls = new string[counter];
             if (counter == 2)
             {
-                urls[0] = GetUrlPrefix() + "Set?Func=Pan&Kind=0&Micro=" + hspeed + "&DegMode=";
+                urls[0] = BaseUrl + "Set?Func=Pan&Kind=0&Micro=" + hspeed + "&DegMode=";
                 if (centralMovespeed > 0)
                     urls[0] += "6";
                 else
                     urls[0] += "4";
-                urls[1] = GetUrlPrefix() + "Set?Func=Tilt&Kind=0&Micro=" + vspeed + "&DegMode=";
+                urls[1] = BaseUrl + "Set?Func=Tilt&Kind=0&Micro=" + vspeed + "&DegMode=";
                 if (peripheralMoveSpeed > 0)
                     urls[1] += "8";
                 else
@@ -184,7 +184,7 @@ namespace MideDor
             {
                 if (centralMovespeed != 0)
                 {
-                    urls[0] = GetUrlPrefix() + "Set?Func=Pan&Kind=0&Micro=" + hspeed + "&DegMode=";
+                    urls[0] = BaseUrl + "Set?Func=Pan&Kind=0&Micro=" + hspeed + "&DegMode=";
                     if (centralMovespeed > 0)
                         urls[0] += "6";
                     else
@@ -192,7 +192,7 @@ namespace MideDor
                 }
                 else
                 {
-                    urls[0] = GetUrlPrefix() + "Set?Func=Tilt&Kind=0&Micro=" + vspeed + "&DegMode=";
+                    urls[0] = BaseUrl + "Set?Func=Tilt&Kind=0&Micro=" + vspeed + "&DegMode=";
                     if (peripheralMoveSpeed > 0)
                         urls[0] += "8";
                     else
@@ -202,36 +202,36 @@ namespace MideDor
 
             // Repeats the move URLs every 100 ms until Stop; the listed reply codes are passed to
             // the loop together with the URLs.
-            _repeatingRequests = CameraHttpClient3.StartRepeatedRequests(GetAddress(), urls, 100, new[] { "-14", "-16", "-12", "-18" });
+            _repeatingRequests = CameraHttpClient3.StartRepeatingRequests(Credentials, urls, 100, new[] { "-14", "-16", "-12", "-18" });
         }
 
         public override void StepZoomIn(int speed)
         {
             Stop();
             // ZoomMode 4 zooms in and 6 zooms out; the speed argument is ignored.
-            CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "Set?Func=Zoom&Kind=0&ZoomMode=4");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "Set?Func=Zoom&Kind=0&ZoomMode=4");
         }
 
         public override void StepZoomOut(int speed)
         {
             Stop();
-            CameraHttpClient3.SendRequest(GetAddress(), GetUrlPrefix() + "Set?Func=Zoom&Kind=0&ZoomMode=6");
+            CameraHttpClient3.SendRequest(Credentials, BaseUrl + "Set?Func=Zoom&Kind=0&ZoomMode=6");
         }
 
-        protected override void StartZoomInContinuous(int speed)
+        protected override void ZoomInContinuous(int speed)
         {
             Stop();
-            string[] urls = new string[] { GetUrlPrefix() + "Set?Func=Zoom&Kind=0&ZoomMode=4" };
+            string[] urls = new string[] { BaseUrl + "Set?Func=Zoom&Kind=0&ZoomMode=4" };
             // Only "-14" is passed for zoom in and only "-16" for zoom out, unlike the four codes
             // used for pan and tilt.
-            _repeatingRequests = CameraHttpClient3.StartRepeatedRequests(GetAddress(), urls, 100, new[] { "-14" });
+            _repeatingRequests = CameraHttpClient3.StartRepeatingRequests(Credentials, urls, 100, new[] { "-14" });
         }
 
-        protected override void StartZoomOutContinuous(int speed)
+        protected override void ZoomOutContinuous(int speed)
         {
             Stop();
-            string[] urls = new string[] { GetUrlPrefix() + "Set?Func=Zoom&Kind=0&ZoomMode=6" };
-            _repeatingRequests = CameraHttpClient3.StartRepeatedRequests(GetAddress(), urls, 100, new[] { "-16" });
+            string[] urls = new string[] { BaseUrl + "Set?Func=Zoom&Kind=0&ZoomMode=6" };
+            _repeatingRequests = CameraHttpClient3.StartRepeatingRequests(Credentials, urls, 100, new[] { "-16" });
         }
 
         /// <summary>
@@ -240,9 +240,9 @@ namespace MideDor
         /// </summary>
         public override void MoveTo(Point pos, Size size)
         {
-            string s = GetUrlPrefix() + "nphControlCamera?Direction=Direct&Width=" + size.Width + "&Height=" + size.Height
+            string s = BaseUrl + "nphControlCamera?Direction=Direct&Width=" + size.Width + "&Height=" + size.Height
                             + "&NewPosition.x=" + pos.X.ToString() + "&NewPosition.y=" + pos.Y.ToString();
-            CameraHttpClient3.SendRequest(GetAddress(), s);
+            CameraHttpClient3.SendRequest(Credentials, s);
         }
     }
 }
