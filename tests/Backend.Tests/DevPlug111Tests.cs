@@ -72,5 +72,27 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // The Business type's PTZ controller (PanasonicPtzController, handed over as the service's PTZ) moves to a preset
+        // through the camera-control CGI, numbering the presets from 1.
+        [Fact]
+        public void BusinessChannelsPtzMovesToThePresetThroughTheCameraControlCgi()
+        {
+            var requests = new List<string>();
+            var camera = Md16Tests.Camera(requests);
+            try
+            {
+                var conParams = new SecChannel { Id = Guid.NewGuid(), DevTypeId = Business, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret" }.ExtractConnectionParameters();
+                var service = (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[Business].GetCameraService(conParams,
+                    new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG } });
+                service.PtzController.SetPresetPosition(2);
+                lock (requests) Assert.Equal(new[] { "GET /nphControlCamera?Direction=Preset&PresetOperation=Move&Data=3" }, requests.ToArray());
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Backend.Tests
     public class Md16Tests
     {
         // A stand-in camera: answers each request with "OK", one request a connection, and notes "METHOD path".
-        private static TcpListener Camera(List<string> requests)
+        internal static TcpListener Camera(List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
