@@ -5,56 +5,56 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 using Gardalor.Config;
 using Gardalor.IpDevices.Discovery;
-using Gardalor.IpDevices.MediaStreams;
 using Gardalor.IpDevices.Registration;
-using Gardalor.MediaStreamsProviding;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.OutputSoundCodecs;
-using Gardalor.DataStorage.MediaStreams;
-using Gardalor.DataStorage.MediaStreams.VideoStreams;
 using System.Text.RegularExpressions;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Net.Sockets;
 using MideDor.DevCon.Beward;
 using MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection;
 using MideDor.DevCon.Beward.Models.BD_Series.Discovery;
-using MideDor.DevCon.Beward.Models.BD_Series.IO.HttpApi;
 using MideDor.DevCon.Beward.Models.B_Series;
-using MideDor.DevCon.Beward.Models.B_Series.Commands;
 using MideDor.DevCon.Beward.Models.B_Series.Detection;
-using MideDor.DevCon.Beward.Models.B_Series.IO.HLCgi;
-using MideDor.DevCon.Beward.Models.B_Series.IO.HttpApi;
-using MideDor.DevCon.Beward.Models.B_Series.WhiteBlackLight.HLCgi;
-using MideDor.DevCon.Beward.Models.BS_1114.Detection;
-using MideDor.DevCon.Beward.Models.BS_1114.Discovery;
-using MideDor.DevCon.Beward.Models.DKS_xxxx;
-using MideDor.DevCon.Beward.Models.DKS_xxxx.Encode;
-using MideDor.DevCon.Melnonex.Models.Generic.Shared;
-using MideDor.DevCon.Beward.Models.General;
-using MideDor.DevCon.Beward.Models.N_Series;
-using MideDor.DevCon.Beward.Models.N_Series.Discovery;
-using MideDor.DevCon.Beward.Models.N_Series.General;
-using MideDor.DevCon.Beward.Models.N_Series.IO;
-using MideDor.DevCon.Beward.Models.N_Series.IO.JsonApi;
-using MideDor.DevCon.Beward.Models.N_Series.VideoStreams.Fisheye;
-using MideDor.DevCon.Beward.Models.N_Series.VideoStreams;
-using MideDor.DevCon.Beward.Models.SeeCom.Alarm.HLCgi.VideoAnalyticSensor;
-using MideDor.Generic.Alarm.VideoAnalytics;
-using MideDor.DevCon.DSSUT.IO;
 using MideDor.Misc;
 using MideDor.DevCon.Beward.Models.BD_Series;
 using MideDor.DevCon.Beward.Models.BDR16V;
-using MideDor.DevCon.Beward.Models.BDR16V.VideoStreams;
 using MideDor.DevCon.Beward.Models.BDR16V.Alarm;
-using MideDor.DevCon.Beward.Models.SeeCom;
-using MideDor.DevCon.Beward.Models.SeeCom.Alarm;
-using MideDor.DevCon.Beward.Models.SeeCom.Alarm.SNP;
-using MideDor.DevCon.Beward.Models.TFR_xxxx;
-using MideDor.DevCon.Beward.Models.TFR_xxxx.IO;
-using MideDor.DevCon.Beward.Models.SvSeries.IO;
-using MideDor.Macroscop.Cameras;
 using System.Net;
 using MideDor.DevCon.Beward.Models.BD_Series.IO;
+using BdrVideoSubStream = RtspStreamProviderPrimary;
+using BewardBSeriesVideoSubStream = RtspStreamProviderPrimary;
+using GenericSubStream = RtspStreamProviderPrimary;
+using BewardBdr6vProvider = RtspStreamProviderPrimary;
+using SeeComVideoSubStream = SeeComSnpAfSeekingSubStream;
+using BewardBSeriesAudioOutSubStream = AudioTransmitStream2;
+using BewardBdAudioOutSubStream = AudioTransmitStream2;
+using Beward_BK_Cgi_AudioOut_SubStream = AudioTransmitStream2;
+using SeeComAudioOutSubStream = AudioTransmitStream2;
+using BDR16V_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using Beward_BK_AlarmSubstream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using Beward_BSeries_DigitalInputsSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using Beward_N37210_IO_SubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using BewardSvSeriesAlarmSubstream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using Beward_BD_IO_SubStream = DigitalInputMonitor2;
+using Beward_BS_1114_DetectionSubStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
+using BewardNMotionSubStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
+using BewardNSeriesMotionSubStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
+using MotionStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
+using SeeComSnpAfAlarmSubStream = MideDor.DevCon.SeeCom.Models.SNP.Alarm.SeeComSnpAfAlarmSubStream;
+using BewardBdPlaybackSubStream = BewardBSeriesPlaybackSubStream;
+using BewardBkPlaybackSubStream = BewardBSeriesPlaybackSubStream;
+using Ipc2NcxxxxxSubStream = BewardBSeriesPlaybackSubStream;
+using ArchivePlaybackStream4 = BewardBSeriesPlaybackSubStream;
+using BewardBSeriesArchiveProvider = BewardArchiveProvider;
+using BewardBkArchiveProvider = BewardArchiveProvider;
+using BewardBSeriesDeviceFinder = BewardDeviceFinder;
+using BroadcastDeviceFinder4 = BewardDeviceFinder;
+using BrandModelRegexVerificator = RegexVerificator;
+using KeyedRegexVerificator = AdditionalParameterVerificator;
+using SeeComPtzController = SeeComSnpAfPtzController;
+using CameraConfigReader2 = CameraConfig;
+using AudioCodecReader = CameraConfig;
 
 /// <summary>
 /// Registers every device family of this brand with the host. Each Register method first registers
@@ -92,16 +92,16 @@ class BewardDevicePlugin : IPlugin
         // so this lookup always finds the GUID as long as both places use the same value.
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.HttpStreaming | DevType_Capabilities.SoundIn |
-            DevType_Capabilities.AlarmDetection;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.MediaStreamsInHttpFormat | DevType_Capabilities.SoundIn |
+            DevType_Capabilities.DigitalInputs;
         devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService bModel = new CameraService(conParam, subParams);
             // One provider type serves alarm, motion and both main video slots for this family.
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(BewardBdr6vProvider);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardBdr6vProvider);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(BewardBdr6vProvider);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(BewardBdr6vProvider);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(BDR16V_AlarmSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardNMotionSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BewardBdr6vProvider);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BewardBdr6vProvider);
             return bModel;
         };
 
@@ -113,8 +113,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainVideoMJPEG | ChannelStreamTypes.MainVideoMPEG4 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Primary |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         // Both arrays hold two elements, all left at their default value.
         mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -133,7 +133,7 @@ class BewardDevicePlugin : IPlugin
 
         devTypeRegInfo.DevTypeModelName = ModelName;
         devTypeRegInfo.DevTypeBrandName = BrandName;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.RtspStreaming | DevType_Capabilities.Hiding | DevType_Capabilities.AdditionalStreams;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.None | DevType_Capabilities.MultiStream;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor
@@ -143,8 +143,8 @@ class BewardDevicePlugin : IPlugin
         {
             CameraService cameraServicePart = new CameraService(conParam, subParams);
 
-            cameraServicePart.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(GenericSubStream);
-            cameraServicePart.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(GenericSubStream);
+            cameraServicePart.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(GenericSubStream);
+            cameraServicePart.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(GenericSubStream);
 
             // With a single stream configured, the additional stream slots are left unmapped, so
             // only the main stream can be requested for this device.
@@ -153,8 +153,8 @@ class BewardDevicePlugin : IPlugin
                 return cameraServicePart;
             }
 
-            cameraServicePart.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(GenericSubStream);
-            cameraServicePart.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(GenericSubStream);
+            cameraServicePart.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(GenericSubStream);
+            cameraServicePart.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(GenericSubStream);
             return cameraServicePart;
         };
 
@@ -195,9 +195,9 @@ class BewardDevicePlugin : IPlugin
 
         devTypeRegInfo.DevTypeModelName = ModelNames[devType];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.HttpStreaming | DevType_Capabilities.Hiding |
+        devTypeRegInfo.Capabilities = DevType_Capabilities.MediaStreamsInHttpFormat | DevType_Capabilities.None |
             DevType_Capabilities.Archive | DevType_Capabilities.SoundIn |
-            DevType_Capabilities.Ptz | DevType_Capabilities.AdditionalStreams;
+            DevType_Capabilities.Ptz | DevType_Capabilities.MultiStream;
 
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -205,7 +205,7 @@ class BewardDevicePlugin : IPlugin
             MelnonexTcpPort
         };
 
-        devTypeRegInfo.StorageType = DeviceStorageType.Tiny;
+        devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
         devTypeRegInfo.ArchivePlaybackSpeeds = Ipc2NcxxxxxSubStream.PlaybackSpeeds;
         // This is a G.711 A-law output with arguments 8000 and 320. At 8000 samples per second and
         // one byte per sample, 320 bytes would be 40 ms.
@@ -214,27 +214,27 @@ class BewardDevicePlugin : IPlugin
         {
             CameraService bModel = new CameraService(conParam, subParams);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] =
-                typeof(MideDor.DevCon.Beward.Models.BK.Detection.Beward_BK_AlarmSubstream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] =
+                typeof(Beward_BK_AlarmSubstream);
+            bModel.SubStreamTypes[ChannelStreamTypes.AudioDirect] =
                 typeof(Beward_BK_Cgi_AudioOut_SubStream);
 
             //Main Stream
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] =
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] =
                 typeof(RealMonitorSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] =
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] =
                 typeof(RealMonitorSubStream);
             bModel.AnalystControllerSource =
                 new BewardBkArchiveProvider(conParam);
-            bModel.SubStreamTypes[ChannelStreamTypes.Playback] =
+            bModel.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] =
                 typeof(BewardBkPlaybackSubStream);
             // Additional stream handlers are mapped only when exactly two stream parameter sets
             // are given; any other count leaves just the main stream.
             if (subParams.Length == 2)
             {
                 //Additional Stream
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] =
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] =
                     typeof(RealMonitorSubStream);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] =
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] =
                     typeof(RealMonitorSubStream);
             }
 
@@ -250,7 +250,7 @@ class BewardDevicePlugin : IPlugin
         };
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes =
             ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Primary |
-            ChannelStreamTypes.Playback | ChannelStreamTypes.AudioOut_G711;
+            ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.AudioDirect;
         MediaStream_RegInfo localMediaStreamRegInfo1 = mediaStreamRegInfo;
         plugHost.RegisterMediaStreamInfo(localMediaStreamRegInfo1);
         mediaStreamRegInfo = new MediaStream_RegInfo()
@@ -260,7 +260,7 @@ class BewardDevicePlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.TCP
         };
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Primary |
-            ChannelStreamTypes.Playback | ChannelStreamTypes.AudioOut_G711;
+            ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.AudioDirect;
         MediaStream_RegInfo localMediaStreamRegInfo2 = mediaStreamRegInfo;
         plugHost.RegisterMediaStreamInfo(localMediaStreamRegInfo2);
     }
@@ -287,8 +287,8 @@ class BewardDevicePlugin : IPlugin
 
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.RtspStreaming | DevType_Capabilities.Hiding |
-            DevType_Capabilities.FirmwareInfo | DevType_Capabilities.AdditionalStreams;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.None |
+            DevType_Capabilities.AgeCommand | DevType_Capabilities.MultiStream;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor
@@ -299,12 +299,12 @@ class BewardDevicePlugin : IPlugin
             // The firmware reader backs the FirmwareInfo capability declared above.
             bModel.CapabilitiesSource = new FirmwareVersionReader(conParam);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MotionStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspStreamProvider4);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspStreamProvider4);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
             if (subParams.Length == 2)
             {
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(RtspStreamProvider4);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(RtspStreamProvider4);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
             }
 
             return bModel;
@@ -350,15 +350,15 @@ class BewardDevicePlugin : IPlugin
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
         devTypeRegInfo.ArchivePlaybackSpeeds = BewardBSeriesPlaybackSubStream.PlaybackSpeeds;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.HttpStreaming | DevType_Capabilities.Hiding |
+        devTypeRegInfo.Capabilities = DevType_Capabilities.MediaStreamsInHttpFormat | DevType_Capabilities.None |
             DevType_Capabilities.Archive | DevType_Capabilities.SoundIn | DevType_Capabilities.Ptz |
-            DevType_Capabilities.AlarmDetection | DevType_Capabilities.DigitalOutputs |
-            DevType_Capabilities.AdditionalStreams | DevType_Capabilities.ExternalReceivers |
-            DevType_Capabilities.ArchiveExport;
-        devTypeRegInfo.StorageType = DeviceStorageType.Standard;
+            DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs |
+            DevType_Capabilities.MultiStream | DevType_Capabilities.ExternalNetworkPorts |
+            DevType_Capabilities.Archive;
+        devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
         // The output codec is read from each device at connection time. The
         // DynamicOutputSoundCodec below marks the codec as not fixed.
-        devTypeRegInfo.GetOutputSoundCodec = conParams => new AudioCodecReader(conParams).GetOutputSoundCodec();
+        devTypeRegInfo.GetOutputSoundCodec = conParams => new AudioCodecReader(conParams).GetAudioCodec();
         devTypeRegInfo.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -367,20 +367,20 @@ class BewardDevicePlugin : IPlugin
         devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService bModel = new CameraService(conParam, subParams);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(BewardBSeriesAudioOutSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.B_Series.IO.HttpApi.Beward_BSeries_DigitalInputsSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.Playback] = typeof(BewardBSeriesPlaybackSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(Beward_BSeries_MotionDetectionSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(BewardBSeriesAudioOutSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Beward_BSeries_DigitalInputsSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(BewardBSeriesPlaybackSubStream);
             bModel.AnalystControllerSource = new BewardBSeriesArchiveProvider(conParam);
 
             //Main Stream
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(BewardBSeriesVideoSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(BewardBSeriesVideoSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BewardBSeriesVideoSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BewardBSeriesVideoSubStream);
             if (subParams.Length == 2)
             {
                 //Additional Stream
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(BewardBSeriesVideoSubStream);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(BewardBSeriesVideoSubStream);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BewardBSeriesVideoSubStream);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BewardBSeriesVideoSubStream);
             }
 
             return bModel;
@@ -394,8 +394,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection | ChannelStreamTypes.Playback;
+        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
         plugHost.RegisterMediaStreamInfo(mjpegRegInfo);
 
         var h264RegInfo = new MediaStream_RegInfo()
@@ -404,8 +404,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection | ChannelStreamTypes.Playback;
+        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
         plugHost.RegisterMediaStreamInfo(h264RegInfo);
 
         var h265RegInfo = new MediaStream_RegInfo()
@@ -414,8 +414,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.TCP
         };
-        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         // H265 omits Playback, so the archive only plays back MJPEG and H264 streams. It also goes
         // through MediaStreamRegistrar instead of registering directly on the host.
         MediaStreamRegistrar.RegisterIfKnownFormat(plugHost, h265RegInfo);
@@ -440,11 +440,11 @@ class BewardDevicePlugin : IPlugin
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
         devTypeRegInfo.ArchivePlaybackSpeeds = BewardBdPlaybackSubStream.PlaybackSpeeds;
         devTypeRegInfo.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
-        devTypeRegInfo.GetOutputSoundCodec = conParam => new CameraConfigReader2(conParam).GetOutputSoundCodec();
-        devTypeRegInfo.Capabilities = DevType_Capabilities.RtspStreaming | DevType_Capabilities.Hiding |
+        devTypeRegInfo.GetOutputSoundCodec = conParam => new CameraConfigReader2(conParam).GetAudioCodec();
+        devTypeRegInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.None |
             DevType_Capabilities.Archive | DevType_Capabilities.Ptz |
-            DevType_Capabilities.AlarmDetection | DevType_Capabilities.AdditionalStreams;
-        devTypeRegInfo.StorageType = DeviceStorageType.Standard;
+            DevType_Capabilities.DigitalInputs | DevType_Capabilities.MultiStream;
+        devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor,
@@ -457,20 +457,20 @@ class BewardDevicePlugin : IPlugin
                 DigitalOutputs = new BewardDigitalIo(conParam),
                 PtzController = new PtzController4(conParam)
             };
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.BD_Series.IO.Beward_BD_IO_SubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(BewardBdAudioOutSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.Beward.Models.BD_Series.Beward_BD4070.Detection.Beward_BD_MotionDetection_SubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.Playback] = typeof(BewardBdPlaybackSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Beward_BD_IO_SubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(BewardBdAudioOutSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(Beward_BD_MotionDetection_SubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(BewardBdPlaybackSubStream);
             bModel.AnalystControllerSource = new BewardArchiveProvider(conParam);
 
             //Main Stream
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspSubStream2);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspSubStream2);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspSubStream2);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspSubStream2);
             if (subParams.Length == 2)
             {
                 //Additional Stream
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(RtspSubStream2);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(RtspSubStream2);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspSubStream2);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspSubStream2);
             }
 
             return bModel;
@@ -484,8 +484,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         plugHost.RegisterMediaStreamInfo(mjpegRegInfo);
 
         var h264RegInfo = new MediaStream_RegInfo()
@@ -494,8 +494,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         plugHost.RegisterMediaStreamInfo(h264RegInfo);
 
         var h265RegInfo = new MediaStream_RegInfo()
@@ -504,8 +504,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         MediaStreamRegistrar.RegisterIfKnownFormat(plugHost, h265RegInfo);
     }
     private void RegisterNSeries1xxx(IPluginHost plugHost)
@@ -522,7 +522,7 @@ class BewardDevicePlugin : IPlugin
 
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.RtspStreaming | DevType_Capabilities.Hiding | DevType_Capabilities.AdditionalStreams;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.None | DevType_Capabilities.MultiStream;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor
@@ -531,12 +531,12 @@ class BewardDevicePlugin : IPlugin
         {
             CameraService bModel = new CameraService(conParam, subParams);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardNMotionSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspStreamProvider4);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspStreamProvider4);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
             if (subParams.Length == 2)
             {
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(RtspStreamProvider4);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(RtspStreamProvider4);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
             }
 
             return bModel;
@@ -573,8 +573,8 @@ class BewardDevicePlugin : IPlugin
 
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.RtspStreaming | DevType_Capabilities.Hiding |
-            DevType_Capabilities.AlarmDetection | DevType_Capabilities.AdditionalStreams;
+        devTypeRegInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.None |
+            DevType_Capabilities.DigitalInputs | DevType_Capabilities.MultiStream;
         // G.711 µ-law output with arguments 8000 and 1000.
         devTypeRegInfo.SupportedOutputSoundCodec = new G711UOutputSoundCodec(8000, 1000);
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -585,15 +585,15 @@ class BewardDevicePlugin : IPlugin
         {
             CameraService bModel = new CameraService(conParam, subParams);
             bModel.DigitalOutputsController = new OutputSignalMapper(conParam);
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.N_Series.Beward_N13xxx.IO.Beward_N37210_IO_SubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Beward_N37210_IO_SubStream);
             bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardNSeriesMotionSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(AudioTransmitStream2);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspStreamProvider4);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspStreamProvider4);
+            bModel.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AudioTransmitStream2);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
             if (subParams.Length == 2)
             {
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(RtspStreamProvider4);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(RtspStreamProvider4);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
             }
 
             return bModel;
@@ -609,8 +609,8 @@ class BewardDevicePlugin : IPlugin
                 StreamFormat = streamFormat,
                 ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
             };
-            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-                ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+            mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+                ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
             plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
         }
     }
@@ -624,14 +624,14 @@ class BewardDevicePlugin : IPlugin
 
         devTypeRegInfo.DevTypeModelName = ModelNames[devTypeGuid];
         devTypeRegInfo.DevTypeBrandName = PluginStringId;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.HttpStreaming | DevType_Capabilities.Hiding |
+        devTypeRegInfo.Capabilities = DevType_Capabilities.MediaStreamsInHttpFormat | DevType_Capabilities.None |
             DevType_Capabilities.SoundIn | DevType_Capabilities.Ptz |
-            DevType_Capabilities.AlarmDetection | DevType_Capabilities.AdditionalStreams;
+            DevType_Capabilities.DigitalInputs | DevType_Capabilities.MultiStream;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor
         };
-        devTypeRegInfo.GetOutputSoundCodec = conParams => new AudioCodecReader(conParams).GetOutputSoundCodec();
+        devTypeRegInfo.GetOutputSoundCodec = conParams => new AudioCodecReader(conParams).GetAudioCodec();
         devTypeRegInfo.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
         devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
@@ -640,19 +640,19 @@ class BewardDevicePlugin : IPlugin
                 PtzController = new BewardPtzController(conParam),
                 DigitalOutputs = new BewardAlarmOutputController(conParam)
             };
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.BS_1114.Detection.Beward_BS_1114_DetectionSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.Beward.Models.BS_1114.Detection.Beward_BS_1114_DetectionSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Beward_BS_1114_DetectionSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(Beward_BS_1114_DetectionSubStream);
 
             //Main Stream
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspStreamProviderSecondary);
-                bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspStreamProviderSecondary);
+                bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProviderSecondary);
+                bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProviderSecondary);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(RtspStreamProviderPrimary);
-                bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(RtspStreamProviderPrimary);
+                bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProviderPrimary);
+                bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProviderPrimary);
             }
 
             // The same format rule applies to the second stream on its own, so main and additional
@@ -662,13 +662,13 @@ class BewardDevicePlugin : IPlugin
                 //Additional Stream
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(RtspStreamProviderSecondary);
-                    bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(RtspStreamProviderSecondary);
+                    bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProviderSecondary);
+                    bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProviderSecondary);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(RtspStreamProviderPrimary);
-                    bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(RtspStreamProviderPrimary);
+                    bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProviderPrimary);
+                    bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProviderPrimary);
                 }
             }
 
@@ -686,7 +686,7 @@ class BewardDevicePlugin : IPlugin
                 ConnectionType = NetworkConnectionTypes.TCP
             };
             mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
-                ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+                ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
             mediaStreamRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
             mediaStreamRegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
             plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -706,32 +706,32 @@ class BewardDevicePlugin : IPlugin
         // The playback speeds must come from the same class that is mapped to the Playback slot
         // below.
         devTypeRegInfo.ArchivePlaybackSpeeds = ArchivePlaybackStream4.PlaybackSpeeds;
-        devTypeRegInfo.Capabilities = DevType_Capabilities.HttpStreaming | DevType_Capabilities.Hiding |
+        devTypeRegInfo.Capabilities = DevType_Capabilities.MediaStreamsInHttpFormat | DevType_Capabilities.None |
             DevType_Capabilities.Archive | DevType_Capabilities.SoundIn |
-            DevType_Capabilities.AlarmDetection | DevType_Capabilities.AdditionalStreams |
-            DevType_Capabilities.ExternalReceivers;
+            DevType_Capabilities.DigitalInputs | DevType_Capabilities.MultiStream |
+            DevType_Capabilities.ExternalNetworkPorts;
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
             NetworkPortCatalog.DefaultPortDescriptor
         };
         // Tiny storage is used here, as with BK, while B and BD use Standard.
-        devTypeRegInfo.StorageType = DeviceStorageType.Tiny;
+        devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
         devTypeRegInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService bModel = new CameraService(conParam, subParams);
 
             //Main Stream
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(BdrVideoSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(BdrVideoSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.BDR16V.Alarm.BDR16V_AlarmSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.Beward.Models.BDR16V.Alarm.BDR16V_AlarmSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.Playback] = typeof(ArchivePlaybackStream4);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BdrVideoSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BdrVideoSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(BDR16V_AlarmSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BDR16V_AlarmSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchivePlaybackStream4);
             bModel.AnalystControllerSource = new ArchiveFragmentProvider13(conParam);
             if (subParams.Length == 2)
             {
                 //Additional Stream
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(BdrVideoSubStream);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(BdrVideoSubStream);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BdrVideoSubStream);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BdrVideoSubStream);
             }
 
             return bModel;
@@ -747,7 +747,7 @@ class BewardDevicePlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.TCP
         };
         mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         plugHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
     }
     private static void RegisterSvSeries(IPluginHost plugHost)
@@ -758,9 +758,9 @@ class BewardDevicePlugin : IPlugin
             DeviceTypeGuid = devTypeGuid,
             DevTypeModelName = ModelNames[devTypeGuid],
             DevTypeBrandName = PluginStringId,
-            Capabilities = DevType_Capabilities.RtspStreaming | DevType_Capabilities.Hiding |
-                DevType_Capabilities.AnalogExplorer | DevType_Capabilities.Ptz |
-                DevType_Capabilities.AlarmDetection | DevType_Capabilities.AdditionalStreams,
+            Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.None |
+                DevType_Capabilities.None | DevType_Capabilities.Ptz |
+                DevType_Capabilities.DigitalInputs | DevType_Capabilities.MultiStream,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
                 NetworkPortCatalog.DefaultPortDescriptor
@@ -775,18 +775,18 @@ class BewardDevicePlugin : IPlugin
                 PtzController = new SeeComPtzController(conParam),
                 DigitalOutputs = new SeeComSnpAfOutputsController(conParam)
             };
-            bModel.SubStreamTypes[ChannelStreamTypes.AlarmDetection] = typeof(MideDor.DevCon.Beward.Models.SvSeries.IO.BewardSvSeriesAlarmSubstream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(MideDor.DevCon.SeeCom.Models.SNP.Alarm.SeeComSnpAfAlarmSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.AudioOut_G711] = typeof(SeeComAudioOutSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(BewardSvSeriesAlarmSubstream);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(SeeComSnpAfAlarmSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(SeeComAudioOutSubStream);
 
             //Main Stream
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMJPEG] = typeof(SeeComVideoSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MainVideoMPEG4] = typeof(SeeComVideoSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(SeeComVideoSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(SeeComVideoSubStream);
             if (subParams.Length == 2)
             {
                 //Additional Stream
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMJPEG] = typeof(SeeComVideoSubStream);
-                bModel.SubStreamTypes[ChannelStreamTypes.AdditionalMainVideoMPEG4] = typeof(SeeComVideoSubStream);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(SeeComVideoSubStream);
+                bModel.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(SeeComVideoSubStream);
             }
 
             return bModel;
@@ -800,8 +800,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        h264RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         plugHost.RegisterMediaStreamInfo(h264RegInfo);
 
         var mjpegRegInfo = new MediaStream_RegInfo()
@@ -810,8 +810,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        mjpegRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         plugHost.RegisterMediaStreamInfo(mjpegRegInfo);
 
         var h265RegInfo = new MediaStream_RegInfo()
@@ -820,8 +820,8 @@ class BewardDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.UDP | NetworkConnectionTypes.RTSP
         };
-        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioOut_G711 |
-            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.AlarmDetection;
+        h265RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.AudioDirect |
+            ChannelStreamTypes.MotionDetection | ChannelStreamTypes.IO;
         MediaStreamRegistrar.RegisterIfKnownFormat(plugHost, h265RegInfo);
     }
     static BewardDevicePlugin()

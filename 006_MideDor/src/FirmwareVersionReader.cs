@@ -49,7 +49,7 @@ public class FirmwareVersionReader : CapabilitiesProviderBase
 
         WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
 
-        System.IAsyncResult asyncResult = AsyncRequestHelper.BeginRequest(webRequest, null, cb, stateObj);
+        System.IAsyncResult asyncResult = webRequest.AsyncGetReadableStream(null, cb, stateObj);
         return asyncResult;
     }
 
@@ -58,9 +58,9 @@ public class FirmwareVersionReader : CapabilitiesProviderBase
     /// </summary>
     public override DeviceCapabilities EndGetCapabilities(System.IAsyncResult asyncResult)
     {
-        string firmResp = AsyncRequestHelper.EndReadString(asyncResult);
+        string firmResp = asyncResult.ReadResponseAsUtf8String();
         // The response is decoded before matching, so the regexes run on plain text.
-        firmResp = ResponseDecoder.Decode(firmResp);
+        firmResp = ResponseDecoder.HtmlDecode(firmResp);
         // If a key is missing, Groups[...].Value is an empty string, and the formatted result
         // still has the " Build: " separator.
         var version = this._versionRegex.Match(firmResp).Groups["version"].Value;
