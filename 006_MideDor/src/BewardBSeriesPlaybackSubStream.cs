@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Gardalor.Config;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// The Beward cameras' archive playback (BewardDevicePlugin's B, BD and BK series): the record files the camera lists
 /// (BewardArchiveProvider, storagemanagement.cgi) are its fragments, played over the camera's RTSP port
-/// (BewardRtspHelper) on its main stream path with the start time asked; only normal speed.
+/// (BewardRtspHelper) on its main stream path with the start time asked, as H.264; only normal speed.
 /// </summary>
 internal class BewardBSeriesPlaybackSubStream : ArchiveFrameSourceBase
 {
@@ -15,6 +16,8 @@ internal class BewardBSeriesPlaybackSubStream : ArchiveFrameSourceBase
     public BewardBSeriesPlaybackSubStream(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams)
         : base(conParams, archiveSubParams)
     {
+        // The recorded video is taken as H.264, as the sister ArchivePlaybackStream4 takes its recorder's.
+        StreamOptions4.VideoFormat = VideoStreamFormats.H264;
     }
 
     protected override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)

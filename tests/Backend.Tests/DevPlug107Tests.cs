@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -70,6 +71,48 @@ namespace Backend.Tests
             }
             lock (rtspRequests)
                 Assert.Contains("/av0_0 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // The B-Series playback (BewardBSeriesPlaybackSubStream, on 003's ArchiveFrameSourceBase): the camera's record
+        // files listed through storagemanagement.cgi, the RTSP port asked of /cgi-bin/rtsp_cgi, the main stream path with
+        // the asked time played there; its key frame handed on.
+        [Fact]
+        public void BSeriesPlaybackPlaysTheMainPathFromTheAskedTime()
+        {
+            var asked = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Local).ToUniversalTime();
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var webRequests = new List<string>();
+            var web = Dev5moTests.HttpCamera(query => query.StartsWith("/cgi-bin/rtsp_cgi") ? "rtsp_port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n"
+                : query.StartsWith("/cgi-bin/admin/storagemanagement.cgi?action=list") ? "A0_20260101_100000.avi 2026-01-02 10:00:00 2097152\r\n" : "", webRequests);
+            try
+            {
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-plug107-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                IpDevicesCommon.SystemStarted = true;
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                    "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var driver = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("BewardBSeriesPlaybackSubStream", true),
+                    conParams, new ArchiveSubStreamParameters(asked, DvrSearchMode.Exact, true, 1.0));
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                driver.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", webRequests.Concat(rtspRequests)));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                }
+                lock (rtspRequests)
+                    Assert.Contains("/av0_0?starttime=" + asked.ToString("yyyyMMdd'T'HHmmss") + " ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
         }
     }
 }
