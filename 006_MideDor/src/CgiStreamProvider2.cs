@@ -28,7 +28,7 @@ public class CgiStreamProvider2 : StreamProviderBase6
         ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        // Analytical streams use channel 1, every other stream type uses channel 2;
+        // The main (analytical) stream uses channel 1, every other stream type uses channel 2;
         // GetCurrentSettings picks stream ids the same way, so the two must change together.
         if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
@@ -72,7 +72,7 @@ public class CgiStreamProvider2 : StreamProviderBase6
             credentials,
             string.Format("http://{0}/cgi-bin/cgiStream?video=2&xml=<CMD>00030102</CMD>", conParams.Address));
 
-        // Same stream id rule as Connect: "1" for analytical, "2" otherwise.
+        // Same stream id rule as Connect: "1" for the main (analytical) stream, "2" otherwise.
         if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             streamId = "1";

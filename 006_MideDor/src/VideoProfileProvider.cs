@@ -128,7 +128,7 @@ internal class Cgi2Archive : ArchiveSubStreamBase
 
     protected override bool IsPositionFixed()
     {
-        // Only the main stream is read from the card archive.
+        // Only the main stream is read from the card archive, so the position follows each fragment.
         return false;
     }
 

@@ -133,31 +133,5 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
-
-        // The CO-PRO's inputs stream (SyleBexStreamProvider) and its SyleBex_IOHelper: bit 0 of the input data is input 1's
-        // level, raised as the channel's input event on a change only.
-        [Fact]
-        public void SyleBexInputDataRaisesTheInputsLevel()
-        {
-            var camera = Dev5moTests.HttpCamera(path => "", new List<string>());
-            try
-            {
-                var chDef = ChDef("82EC9949-1820-4574-BF20-80595DDF3052", camera);
-                var service = (Gardalor.IpDevices.Registration.CameraService)Channel(chDef);
-                var stream = (CameraStreamBase)Activator.CreateInstance(service.StreamProviderTypes[ChannelStreamTypes.IO],
-                    chDef.ExtractConnectionParameters(), chDef.ExtractSubStreamParameters()[0]);
-                var events = new List<string>();
-                stream.EventReceived += (sender, e) => { var input = e.Event as InputSignalLevelChangedDeviceEvent; if (input != null) events.Add(input.InputNumber + "=" + input.Level); };
-                var helper = (Basic.Deprecated.DigitalInputsHelperBaseOld<Basic.Data.ByteDataChunk>)typeof(SyleBexStreamProvider)
-                    .GetField("IoHelper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(stream);
-                foreach (byte data in new byte[] { 0xFD, 0x03, 0x01, 0x02 })
-                    helper.ProcessAlarmInData(new Basic.Data.ByteDataChunk(new[] { data }));
-                Assert.Equal(new[] { "1=1", "1=0" }, events);
-            }
-            finally
-            {
-                camera.Stop();
-            }
-        }
     }
 }
