@@ -244,7 +244,7 @@ public class EtroVisionPlugin : IPlugin
                     AlarmSource =
                         new MotionEventSource(conParam),
                     ArchiveSourceProvider =
-                        new AlarmEventSource(conParam),
+                        new DLinkPtzDevice(conParam.Address, conParam.Login, conParam.Password),
                     CapabilitiesProvider =
                         new ProfileListProvider(conParam),
                 };
