@@ -61,7 +61,7 @@ public class CiscoCameraPlugin : Gardalor.IPlugin
             {
                 var m = new CameraService(conParam, subParams);
                 // управление PTZ
-                m.PtzController = new CiscoPtzController(conParam);
+                m.PtzController = new MideDor.CgiPtzController4(conParam.Address, conParam.Login, conParam.Password);
                 // регистрируем потоки
                 m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CiscoRtspStreamProvider);
                 // Alternative video is registered only when the host passes exactly two sub-stream

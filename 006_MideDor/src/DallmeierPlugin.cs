@@ -136,10 +136,9 @@ public class DallmeierPlugin : IPlugin
         dev_info.GetCameraService = (conParam, subParams) =>
         {
             var midedor = new CameraService(conParam, subParams);
-            // Reads the port stored under key 30000, the default of PtzPort; this lookup relies on
-            // PtzPort being in this model's port descriptor list, which is why only this model
-            // builds a CameraConnection2.
-            midedor.PtzController = new CameraConnection2(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ExternalNetworkPortStorage[30000].PortValue, conParam.IsIpv6Enabled);
+            // Only this model lists PtzPort (30000); no file gives the commands of that port, so its PTZ
+            // goes over ONVIF, as its streams (DallmeierFrameReader) do.
+            midedor.PtzController = new OnvifPtzController(conParam);
             midedor.StreamClasses[ChannelStreamTypes.Primary] = typeof(DallmeierFrameReader);
             if (subParams.Length == 2) midedor.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DallmeierFrameReader);
             return midedor;

@@ -36,7 +36,7 @@ public static class DevTypeRegistrar
                 // or MJPEG leaves those stream slots unset.
                 CameraService streamFactory = new CameraService(conParam, subParams)
                 {
-                    ArchiveSourceProvider = new ConnectionHelper2(conParam),
+                    ArchiveSourceProvider = new FwPtzController(conParam),
                     AlarmSource = new StreamHelper2(conParam)
                 };
 

@@ -274,7 +274,7 @@ public class MacroscopPlugin26 : IPlugin
 
                 // Credentials are built from the same address, login and password as the
                 // connection parameters.
-                deviceEntry.PtzController = new CameraCredentials(conParam);
+                deviceEntry.PtzController = new PtzCameraControl3(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ChannelNum);
                 deviceEntry.DigitalOutputs = new AlarmOutputController(conParam);
                
                 // Both the low and high-frequency detection slots use the same alarm substream

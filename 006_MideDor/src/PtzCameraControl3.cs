@@ -6,6 +6,12 @@ using Gardalor.RealTimeFrameProviding;
 
 internal class PtzCameraControl3 : PtzControllerBase
 {
+    /// <summary>
+    /// The PTZ port the Tantos SDW type registers (TantosPlugin.PtzPortDescriptor), named there as CameraCredentials.PtzPort;
+    /// its value is given nowhere: 5000 (chosen). The commands go over the camera's HTTP port.
+    /// </summary>
+    public const int PtzPort = 5000;
+
     public PtzCameraControl3(string b, string c, string e, Guid f, int? m = null)
         : base(b, c, e, f, m)
     {

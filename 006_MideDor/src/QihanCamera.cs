@@ -3,13 +3,14 @@ using System;
 using System.Threading;
 using Gardalor.IpDevices.PTZ;
 using Basic.Utils.Threading;
+using Basic.Utils.Network;
 
 /// <summary>
 /// RTSP stream source for Qihan cameras that also acts as the factory for its HTTP PTZ controller.
 /// </summary>
 public class QihanCamera : RtspFrameProvider, IPtzControllerFactory
 {
-    private HttpPtzController4 _ptz_controller;
+    private MideDor.CgiPtzController4 _ptz_controller;
 
     public QihanCamera(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
     {
@@ -57,7 +58,7 @@ public class QihanCamera : RtspFrameProvider, IPtzControllerFactory
     {
         // Reads the external port registered under key 5000, and each call replaces the stored
         // controller with a new one.
-        _ptz_controller = new HttpPtzController4(conParams.Address, conParams.ExternalNetworkPortStorage[5000].PortValue, conParams.Login, conParams.Password, conParams.Id);
+        _ptz_controller = new MideDor.CgiPtzController4(AddressParser.GetAddressPart(conParams.Address, AddressPart.IpAddress, conParams.Address) + ":" + conParams.ExternalNetworkPortStorage[5000].PortValue, conParams.Login, conParams.Password);
 
         return _ptz_controller;
     }

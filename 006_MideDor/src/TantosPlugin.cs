@@ -51,12 +51,12 @@ public class TantosPlugin : IPlugin
 
 	#region Private fields
 	/// <summary>
-	/// CameraCredentials.PtzPort is used as both the internal and the external port number. This
+	/// PtzCameraControl3.PtzPort is used as both the internal and the external port number. This
 	/// descriptor is attached only to the SDW model.
 	/// </summary>
 	private static readonly ExternalNetworkPortDescriptor PtzPortDescriptor = 
-		new ExternalNetworkPortDescriptor(CameraCredentials.PtzPort,
-										  CameraCredentials.PtzPort, "PtzPortName",
+		new ExternalNetworkPortDescriptor(PtzCameraControl3.PtzPort,
+										  PtzCameraControl3.PtzPort, "PtzPortName",
 										  "PtzPortComment", NetworkPortType.Tcp,
 										  ProtocolType.Tcp);
 	#endregion
@@ -465,10 +465,10 @@ public class TantosPlugin : IPlugin
 		c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                     	{
 		                     		var camera = new CameraService(conParam, subParams);
-									// A CameraCredentials instance serves as the PTZ controller
+									// A PtzCameraControl3 instance serves as the PTZ controller
 									// here. It is paired with PtzPortDescriptor in the port list
-									// above, so both use CameraCredentials.PtzPort.
-									camera.PtzController = new CameraCredentials(conParam);
+									// above, so both use PtzCameraControl3.PtzPort.
+									camera.PtzController = new PtzCameraControl3(conParam.Address, conParam.Login, conParam.Password, conParam.Id, conParam.ChannelNum);
 									camera.DigitalOutputs = new AlarmOutputController(conParam);
 		                     		camera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(J2000_Dwv120_AlarmSubStream);
 		                     		camera.StreamClasses[ChannelStreamTypes.IO] = typeof(J2000_Dwv120_AlarmSubStream);

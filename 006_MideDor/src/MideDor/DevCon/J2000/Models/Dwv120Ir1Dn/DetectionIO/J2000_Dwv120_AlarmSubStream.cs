@@ -11,8 +11,8 @@ namespace MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO
     internal class J2000_Dwv120_AlarmSubStream : GarvolixLiveSubStream
     {
         /// <summary>The camera's control TCP port, which the plug-in registers (MacroscopPlugin26.J2000ControlPort); its
-        /// value is given nowhere: the J2000 types' control port of CameraCredentials (PtzPort, 5000, chosen).</summary>
-        public const int ControlHostPortDefault = CameraCredentials.PtzPort;
+        /// value is given nowhere: the J2000 types' control port of PtzCameraControl3 (PtzPort, 5000, chosen).</summary>
+        public const int ControlHostPortDefault = PtzCameraControl3.PtzPort;
 
         public J2000_Dwv120_AlarmSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
