@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
@@ -139,6 +140,107 @@ namespace Backend.Tests
             finally
             {
                 camera.Stop();
+            }
+        }
+
+        // An H.264 SEI unit of 32 bytes (header 06), its byte 20 set or not.
+        private static byte[] Sei(byte flag)
+        {
+            var unit = new byte[] { 0, 0, 0, 1, 0x06 }.Concat(Enumerable.Repeat((byte)2, 31)).ToArray();
+            unit[4 + 20] = flag;
+            return unit;
+        }
+
+        // The Surveon CAM-1320's built-in motion (SurveonMotionDetectionHelper = the built MotionDetectionHelper3): the
+        // drivers' assembler (SurveonMotionStreamFactory) hands each SEI unit of the video to it; a unit whose byte 20 is set
+        // is motion in the default full-frame area, the next one with it 0 ends the motion.
+        [Fact]
+        public void SurveonSeiUnitsReportTheCamerasMotion()
+        {
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:1", 1, Guid.Empty, false, false, false, false, "admin",
+                "secret", false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var results = new List<string>();
+            var helper = new CameraStreaming.MotionDetectionHelper3(conParams, rects => results.Add("motion " + rects.Length), () => results.Add("none"));
+            helper.Initialize();
+            var assembler = (VideoStreamDecoder)Activator.CreateInstance(typeof(PtzControllerBase).Assembly.GetType("SurveonMotionStreamFactory", true),
+                new BytesMemoryManager(1 << 20, 4096), helper);
+            var codec = new H264VideoCodec(false);
+            var sps = new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            var pps = new byte[] { 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80 };
+            var idr = new byte[] { 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            assembler.Submit(sps.Concat(pps).Concat(Sei(1)).Concat(idr).ToArray(), true, codec);
+            assembler.Submit(Sei(0).Concat(idr).ToArray(), true, codec);
+            Assert.Equal(new[] { "motion 1", "none" }, results);
+        }
+
+        // The CCTV Discover camera's PTZ (CameraStreamProvider6's StreamPtzController): once the driver has logged in on the
+        // control port (its two commands), a move and its stop go there as the vendor's 12-byte commands.
+        [Fact]
+        public void CctvDiscoverPtzSendsItsCommandsOnTheControlPort()
+        {
+            var control = new TcpListener(IPAddress.Loopback, 0);
+            var data = new TcpListener(IPAddress.Loopback, 0);
+            control.Start();
+            data.Start();
+            var commands = new List<byte[]>();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var controlClient = control.AcceptTcpClient())
+                    using (var dataClient = data.AcceptTcpClient())
+                    {
+                        var controlStream = controlClient.GetStream();
+                        for (int n = 0; ; n++)
+                        {
+                            var command = new byte[12];
+                            for (int read = 0; read < 12; )
+                            {
+                                int count = controlStream.Read(command, read, 12 - read);
+                                if (count <= 0)
+                                    return;
+                                read += count;
+                            }
+                            lock (commands) commands.Add(command);
+                            if (n == 0) // the stream sizes
+                                dataClient.GetStream().Write(new byte[] { 0, 0, 0, 0, 0x80, 2, 0xE0, 1, 0x40, 1, 0xF0, 0, 0, 0, 0, 0 }, 0, 16);
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listeners
+            }) { IsBackground = true }.Start();
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid("281A57C5-77B5-49C0-8607-23D06626053E"), Ip = "127.0.0.1", Login = "admin",
+                Password = "secret", MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 },
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo>
+                {
+                    { 9000, new ExternalNetworkPortInfo(((IPEndPoint)control.LocalEndpoint).Port, true) },
+                    { 9001, new ExternalNetworkPortInfo(((IPEndPoint)data.LocalEndpoint).Port, true) }
+                }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (commands) return commands.Count >= 2; }, 10000));
+                var ptz = ((global::IPtzControllerFactory)driver).CreatePtzController();
+                ptz.ContiniousMove(50, -30);
+                ptz.Stop();
+                Assert.True(SpinWait.SpinUntil(() => { lock (commands) return commands.Count >= 4; }, 10000));
+                lock (commands)
+                {
+                    Assert.Equal(new byte[] { 1, 0, 64, 0, 0, 0, 12, 0, 50, 226, 0, 0 }, commands[2]);
+                    Assert.Equal(new byte[] { 1, 0, 64, 0, 0, 0, 12, 0, 0, 0, 0, 0 }, commands[3]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                control.Stop();
+                data.Stop();
             }
         }
     }

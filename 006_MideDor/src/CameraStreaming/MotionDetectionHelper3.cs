@@ -8,7 +8,7 @@ using StreamHelpers;
 
 namespace CameraStreaming
 {
-    class MotionDetectionHelper3 : DetectionBaseHelper<Basic.Data.ByteDataChunk, IAlarmArea>
+    public class MotionDetectionHelper3 : DetectionBaseHelper<Basic.Data.ByteDataChunk, IAlarmArea>
     {
         public MotionDetectionHelper3(
             ConnectionParameters connectionSettings,

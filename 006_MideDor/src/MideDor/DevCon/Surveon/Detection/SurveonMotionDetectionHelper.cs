@@ -7,24 +7,6 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Surveon.Detection
 {
     /// <summary>
-    /// The CAM-1320's built-in motion detection: the stream readers of SurveonMotionStreamFactory hand it each detection
-    /// unit of the video (H.264 SEI, MPEG-4 user data). No file gives the layout of that data, so a unit gives no verdict
-    /// and the areas keep their state.
-    /// </summary>
-    public class SurveonMotionDetectionHelper : DetectionBaseHelper<ByteDataChunk, IAlarmArea>
-    {
-        public SurveonMotionDetectionHelper(ConnectionParameters conParams, Action<Rect[]> processMDresults,
-            Action processNoDetection)
-            : base(conParams, processMDresults, processNoDetection, false)
-        { }
-
-        protected override bool? _ProcessDetectionData(IAlarmArea area, ByteDataChunk rawDetectionData)
-        {
-            return null;
-        }
-    }
-
-    /// <summary>
     /// The H.264 frame builder of the motion stream: each SEI unit goes to OnFrame.
     /// </summary>
     public class TCPClient : H264FrameBuilder
