@@ -1,6 +1,5 @@
 using Gardalor;
-using Gardalor.IpDevices.BaseServices.Media;
-using Gardalor.MediaAlgorithms;
+using Basic.Protocols.RtspRtp.Rtsp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
@@ -12,18 +11,18 @@ public class KenoTcpStreamProvider : BaseAvStreamProvider
         base(conParams, subParams)
     {
         // The forced TCP mode matches the ptype=tcp query in both stream paths.
-        StreamOptions2.SetTcpOnly(true);
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             return @"/ch01.264?ptype=tcp";
 
         return @"/ch01_sub.264?ptype=tcp";
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
