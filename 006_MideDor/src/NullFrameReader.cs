@@ -2,7 +2,7 @@ using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
 using System.IO;
 using MacroscopSDK;
-using Gardalor.SystemControl;
+using MideDor.DevCon.CNB.Basic.RTP.Core;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 
