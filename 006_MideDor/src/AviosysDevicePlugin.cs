@@ -7,6 +7,11 @@ using System;
 using System.Collections.Generic;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Text.RegularExpressions;
+// Part aviosys25: the 9070's drivers, named nowhere under these names, joined to the built classes doing their work
+// (its MJPEG = the Aviosys /ipcam/mjpeg.cgi stream, as MjpegCamera.2.cs repeats it; its UDP JPEG = the built
+// /udpvideo.cgi stream of the same packets, as UdpJpegStream.cs repeats it).
+using MjpegCamera = MideDor.DevCon.Aviosys.Basic.Parser.HttpMjpegSubStream;
+using UdpJpegStream = UdpVideoStream;
 
 /// <summary>
 /// Registers the five device models of one brand with the plugin host. Each model has a device type
@@ -30,23 +35,23 @@ public class AviosysDevicePlugin : IPlugin {
         c.DeviceTypeGuid = new Guid(Model9212Guid);
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Has_CameraCapabilities | DevType_Capabilities.Has_AlarmCapabilities;
+        c.Capabilities = DevType_Capabilities.IsCamera | DevType_Capabilities.DigitalInputs;
         // The same alarm reader type serves both the alarm and the video sub-stream for this
         // model. AlarmSource drives its digital outputs.
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) => {
             CameraService f = new CameraService(conParam, subParams);
             f.DigitalOutputsController = new IpPowerDigitalOutputs(conParam);
-            f.SubStreamTypes[ChannelStreamTypes.IOCamStrm_Alarm] = typeof(MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream);
-            f.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream);
+            f.SubStreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream);
+            f.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MideDor.DevCon.Aviosys.Models.AvioSys_9212.IpPowerDeluxe.DigitalInputs.IpPowerAlarmSubStream);
             return f;
         };
         b.RegisterDevType(c);
 
         MediaStream_RegInfo e = new MediaStream_RegInfo();
         e.DeviceTypeGuid = new Guid(Model9212Guid);
-        e.StreamFormat = VideoStreamFormats.HTTP_MJPEG;
+        e.StreamFormat = VideoStreamFormats.MJPEG;
         e.ConnectionType = NetworkConnectionTypes.HTTP;
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IpCamStrm_Video | ChannelStreamTypes.IOCamStrm_Alarm;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.IO;
         b.RegisterMediaStreamInfo(e);
     }
 
@@ -58,22 +63,22 @@ public class AviosysDevicePlugin : IPlugin {
         c.DeviceTypeGuid = new Guid(Model9100Guid);
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Has_BasicCapabilities;
+        c.Capabilities = DevType_Capabilities.Video;
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) => {
             CameraService f = new CameraService(conParam, subParams);
             // Only subParams[0] is checked, so the array must have at least one element. Any other
             // format leaves the video sub-stream type unset.
-            if (subParams[0].StreamFormat == VideoStreamFormats.HTTP_MJPEG)
-                f.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(FrameStreamReader3);
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+                f.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamReader3);
             return f;
         };
         b.RegisterDevType(c);
 
         MediaStream_RegInfo e = new MediaStream_RegInfo();
         e.DeviceTypeGuid = new Guid(Model9100Guid);
-        e.StreamFormat = VideoStreamFormats.HTTP_MJPEG;
+        e.StreamFormat = VideoStreamFormats.MJPEG;
         e.ConnectionType = NetworkConnectionTypes.HTTP;
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IpCamStrm_Video;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         b.RegisterMediaStreamInfo(e);
     }
 
@@ -83,20 +88,20 @@ public class AviosysDevicePlugin : IPlugin {
         c.DeviceTypeGuid = new Guid(Model9060Guid);
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Has_CameraCapabilities;
+        c.Capabilities = DevType_Capabilities.IsCamera;
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) => {
             CameraService f = new CameraService(conParam, subParams);
-            if (subParams[0].StreamFormat == VideoStreamFormats.HTTP_MJPEG)
-                f.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(MjpegCameraStream2);
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+                f.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegCameraStream2);
             return f;
         };
         b.RegisterDevType(c);
 
         MediaStream_RegInfo e = new MediaStream_RegInfo();
         e.DeviceTypeGuid = new Guid(Model9060Guid);
-        e.StreamFormat = VideoStreamFormats.HTTP_MJPEG;
+        e.StreamFormat = VideoStreamFormats.MJPEG;
         e.ConnectionType = NetworkConnectionTypes.HTTP;
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IpCamStrm_Video;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // Both parameter arrays are allocated with two null elements and are not filled here.
         e.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         e.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -109,24 +114,24 @@ public class AviosysDevicePlugin : IPlugin {
         c.DeviceTypeGuid = new Guid(Model9070Guid);
         c.DevTypeModelName = ModelNames[c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.Has_CameraCapabilities;
+        c.Capabilities = DevType_Capabilities.IsCamera;
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) => {
             CameraService m = new CameraService(conParam, subParams);
             // HTTP_MJPEG and UDP_JPEG each get their own reader. These match the two media stream
             // entries registered below.
-            if (subParams[0].StreamFormat == VideoStreamFormats.HTTP_MJPEG)
-                m.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(MjpegCamera);
-            else if (subParams[0].StreamFormat == VideoStreamFormats.UDP_JPEG)
-                m.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(UdpJpegStream);
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+                m.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(MjpegCamera);
+            else if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
+                m.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(UdpJpegStream);
             return m;
         };
         b.RegisterDevType(c);
 
         MediaStream_RegInfo e = new MediaStream_RegInfo();
         e.DeviceTypeGuid = new Guid(Model9070Guid);
-        e.StreamFormat = VideoStreamFormats.HTTP_MJPEG;
+        e.StreamFormat = VideoStreamFormats.MJPEG;
         e.ConnectionType = NetworkConnectionTypes.HTTP;
-        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IpCamStrm_Video;
+        e.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         e.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         e.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(e);
@@ -135,9 +140,9 @@ public class AviosysDevicePlugin : IPlugin {
         f.DeviceTypeGuid = new Guid(Model9070Guid);
         // This UDP_JPEG stream is still registered with the HTTP connection type, the same as the
         // MJPEG entry.
-        f.StreamFormat = VideoStreamFormats.UDP_JPEG;
+        f.StreamFormat = VideoStreamFormats.JPEG;
         f.ConnectionType = NetworkConnectionTypes.HTTP;
-        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IpCamStrm_Video;
+        f.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         f.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         f.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(f);
@@ -152,21 +157,21 @@ public class AviosysDevicePlugin : IPlugin {
         c.DevTypeBrandName = BrandName;
         // The only model registered as a relay controller, but it still provides a UDP_JPEG video
         // reader.
-        c.Capabilities = DevType_Capabilities.Has_RelayControllerCapabilities;
+        c.Capabilities = DevType_Capabilities.DigitalOutputs;
         c.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) => {
             CameraService f = new CameraService(conParam, subParams);
-            if (subParams[0].StreamFormat == VideoStreamFormats.UDP_JPEG)
-                f.SubStreamTypes[ChannelStreamTypes.IpCamStrm_Video] = typeof(VideoDataReader);
+            if (subParams[0].StreamFormat == VideoStreamFormats.JPEG)
+                f.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(VideoDataReader);
             return f;
         };
         b.RegisterDevType(c);
 
         MediaStream_RegInfo x = new MediaStream_RegInfo {
             DeviceTypeGuid = new Guid(Model9360Guid),
-            StreamFormat = VideoStreamFormats.UDP_JPEG,
+            StreamFormat = VideoStreamFormats.JPEG,
             ConnectionType = NetworkConnectionTypes.HTTP
         };
-        x.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IpCamStrm_Video;
+        x.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         MediaStream_RegInfo e = x;
         b.RegisterMediaStreamInfo(e);
     }

@@ -11,43 +11,63 @@ using Basic.Data;
 using Basic.Device.Ptz;
 using Basic.Parsing.TransportLevel.Custom;
 using MideDor.DevCon.Aviosys.Models.Aviosys_9360;
+// Part aviosys25: the names of the two Aviosys drivers' framework joined to the built classes doing that work (README).
+using AlarmSession = HttpStreamClient;
+using ArecontTransport = ParserConfigurationStore;
+using ArecontRequestHeaders = HttpParserSettings;
+using ChunkReader2 = HttpMultipartParser;
+using HeaderChannel = SingleParser;
+using FrameBuffer6 = PlainVideoCodec;
+using ChecksumCalculator = ByteStreamBuffer;
+using ActiPacketReader = CustomStreamParser;
 
 /// <summary>
 /// Reads the camera stream from /GetData.cgi and hands each chunk to the frame source picked by the
 /// codec byte inside it.
 /// </summary>
-internal class FrameStreamReader3 : BdrProviderBase {
+internal class FrameStreamReader3 : CameraStreamBase {
     protected int lastByte;
     private const int CodecTypeOffset = 14;
     private AlarmSession _vPublisher;
-    private readonly CameraSettings _videoCodec = new FrameBuffer6();
+    private readonly VideoCodec2 _videoCodec = new FrameBuffer6();
     public FrameStreamReader3(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
     }
-    protected override bool StartStream(CancellationToken b) {
+    protected override bool OpenStream(CancellationToken b) {
         // Port 80 is applied only when the connection settings give no port, so it must run before
         // host and port are used below.
-        base.SetDefaultPort(80);
-        _vPublisher = new AlarmSession(this.host, this.port, "/GetData.cgi", new System.Net.NetworkCredential(conParams.Login, conParams.Password), ConnectionHelper.IsSecureConnectionEnabled(conParams), null, base.GetTimeout());
-        _vPublisher.Connect();
+        base.SetServerAndPort(80);
+        _vPublisher = new AlarmSession(this.ipAddress, this.port, "/GetData.cgi", new System.Net.NetworkCredential(conParams.Login, conParams.Password), ConnectionHelper.IsSecureConnectionEnabled(conParams), null, base.UsesIpv6);
+        _vPublisher.Open();
         return true;
     }
-    protected override void StopStream() {
-        _vPublisher.Disconnect();
-        base.StopStream();
+    protected override void ClearSources() {
+        _vPublisher.Close();
     }
-    protected override TransportPattern CreateRequest() {
-        return new ArecontTransport(_vPublisher.GetUri(), _vPublisher.GetCredential(), new ArecontRequestHeaders());
+    protected override TransportPattern CreateRtpParser() {
+        return new ArecontTransport(_vPublisher.ResponseStream, _vPublisher.ResponseHeaders, new ArecontRequestHeaders());
     }
-    protected override void ReadFrames(CancellationToken b) {
-        var gatherer = ServiceLocator.Resolve<ChunkReader2>(dataStream);
-        while (!b.IsCancellationRequested && !isStopping) {
-            var chunk = gatherer.GetNextChunk(b);
+    protected override void PlaybackLoop(CancellationToken b) {
+        var gatherer = frameAssembler.CreateParser<ChunkReader2>(frameSource);
+        while (!b.IsCancellationRequested && !isRunning) {
+            var chunk = gatherer.ReadChunk(b);
             // The byte 14 bytes past the chunk start selects the parser; a chunk shorter than 15
             // bytes would read past its data.
             lastByte = chunk.Buffer[chunk.BeginOffset + CodecTypeOffset];
-            var publishParser = base.GetFrameSource(lastByte);
-            publishParser.ProcessChunk(chunk.Buffer, chunk.BeginOffset, chunk.Length, true, _videoCodec);
+            var publishParser = GetFrameSource(lastByte);
+            publishParser.Submit(chunk.Buffer, chunk.BeginOffset, chunk.Length, true, _videoCodec);
         }
+    }
+    // Written (part aviosys25; its base, nowhere, kept one frame source per value of the chunk's codec byte): the
+    // source of that value, made on first use, its frames handed on as the stream's.
+    private readonly System.Collections.Generic.Dictionary<int, VideoFrameSource> _frameSources = new System.Collections.Generic.Dictionary<int, VideoFrameSource>();
+    private VideoFrameSource GetFrameSource(int codecType) {
+        VideoFrameSource source;
+        if (!_frameSources.TryGetValue(codecType, out source)) {
+            source = new VideoFrameSource(memoryManager);
+            source.FrameReceived += PushFrame;
+            _frameSources[codecType] = source;
+        }
+        return source;
     }
 }
 /// <summary>
@@ -92,9 +112,9 @@ internal class Aviosys9360Header : CustomHeaderBase {
 /// Builds whole video frames from /vdata.v by collecting packet payloads until the next frame
 /// starts.
 /// </summary>
-internal class VideoDataReader : AlarmProviderBase {
+internal class VideoDataReader : ConnectionProviderBase {
     protected VideoFrameSource frameSource;
-    private CameraSettings _videoCodec;
+    private VideoCodec2 _videoCodec;
     private readonly ChecksumCalculator _arraysPool = new ChecksumCalculator(10);
     public VideoDataReader(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
     }
@@ -102,32 +122,32 @@ internal class VideoDataReader : AlarmProviderBase {
     /// The frame source and codec are created here and not in the constructor, because the stream
     /// format and settings are read when streaming starts.
     /// </summary>
-    protected override void ReadFrames(CancellationToken b) {
-        var gatherer = ServiceLocator.Resolve<HeaderChannel>(dataStream);
-        frameSource = new VideoFrameSource(referencedBytesFactory);
-        frameSource.FrameReady += (Action<RawVideoFrame>)base.OnFrameReady;
-        bool checkNalUnitValidation = base.GetBoolSetting("usenalunitvalidation", false);
-        _videoCodec = CameraSettings.CreateVideoCodec(subParams.StreamFormat, checkNalUnitValidation, false);
-        gatherer.AddReceivedQueue<Aviosys9360Header>();
-        while (!isStopping && !b.IsCancellationRequested) {
-            var response = gatherer.GetNextChunk();
+    protected override void PlaybackLoop(CancellationToken b) {
+        var gatherer = frameAssembler.CreateParser<HeaderChannel>(base.frameSource);
+        frameSource = new VideoFrameSource(memoryManager);
+        frameSource.FrameReceived += base.PushFrame;
+        bool checkNalUnitValidation = base.GetAdditionalParam("usenalunitvalidation", false);
+        _videoCodec = VideoCodec2.CreateVideoCodec(subParams.StreamFormat, checkNalUnitValidation, false);
+        gatherer.InitializeHeader<Aviosys9360Header>();
+        while (!isRunning && !b.IsCancellationRequested) {
+            var response = gatherer.ReadPacket();
             // A first packet means the previous frame is complete, so the collected payloads are
             // flushed as one frame before the new payload is stored. Swapping the two steps would
             // move each first packet into the frame before it.
-            if (response.GetHeader().IsFirstPacketInFrame) {
-                var tempArray = _arraysPool.GetArray();
-                frameSource.ProcessChunk(tempArray, true, _videoCodec);
+            if (response.Header.IsFirstPacketInFrame) {
+                var tempArray = _arraysPool.GetChunk();
+                frameSource.Submit(tempArray, true, _videoCodec);
             }
 
-            _arraysPool.AddArray(response.GetData());
+            _arraysPool.Append(response.Data);
         }
     }
 
-    protected override string GetRequestPath() {
+    protected override string GetMediaPath() {
         return "/vdata.v";
     }
 
-    protected override TransportPattern CreateRequest() {
-        return new ActiPacketReader(connectionInfo.GetUri(), null);
+    protected override TransportPattern CreateRtpParser() {
+        return new ActiPacketReader(streamClient.ResponseStream, null);
     }
 }
