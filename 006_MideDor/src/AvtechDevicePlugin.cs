@@ -8,12 +8,14 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
-using Gardalor.IpDevices.Huffman;
-using Gardalor.IpDevices.VideoDecoders;
 using Gardalor.IpDevices.OutputSoundCodecs;
-using Gardalor.IpDevices.TalkingServers;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
+// Part aviosys25: names standing nowhere joined to the built classes doing their work (README): the vendor's finder = the
+// UPnP search that keeps the devices of a model pattern, the verificators = the built regex and allow-all ones.
+using AvtechDeviceFinder = RegexDeviceFinder;
+using DefaultDeviceVerificator = MatchingVerificator;
+using AvtechRegexVerificator = RegexVerificator;
 
 
 
@@ -48,7 +50,7 @@ public class AvtechDevicePlugin : IPlugin
                 // call.
                 DiscoveryKit kit = new DiscoveryKit();
 
-                kit.AddTools(new AvtechDeviceFinder(), 
+                kit.AddTools(new AvtechDeviceFinder(new Regex("AV(N|M)")), 
                              new DefaultDeviceVerificator());
 
                 // Broadcast replies are accepted when any attribute contains "avtech", in any
@@ -56,14 +58,14 @@ public class AvtechDevicePlugin : IPlugin
                 kit.AddTools(new UpnpFinder(), 
                              new AvtechRegexVerificator(new Regex("avtech", RegexOptions.IgnoreCase), 
                                                         null, 
-                                                        RegexVerificationFlags.AtLeastOneAttributeMatch));
+                                                        RegexVerificationFlags.AnyAttributeMatched));
                 
                 // ONVIF devices must clear-match "networkcamera" regardless of case; the model
                 // pattern "AV(N|M)" is case-sensitive.
                 kit.AddTools(new OnvifDeviceFinder(), 
                              new OnvifDeviceVerificator(new Regex("networkcamera", RegexOptions.IgnoreCase), 
                                                          new Regex("AV(N|M)"), 
-                                                         RegexVerificationFlags.ClearMatch));
+                                                         RegexVerificationFlags.StrongCheckingOnly));
 
 
                 // Default credentials offered to devices found by discovery.
@@ -80,12 +82,12 @@ public class AvtechDevicePlugin : IPlugin
         regInfo.SupportedOutputSoundCodec = new G711UOutputSoundCodec(SoundCodecFrequency, SoundCodecBufferLength);
         // ForceSameResolutions makes the host use one resolution across the streams of this
         // device.
-        regInfo.Capabilities = DevType_Capabilities.ForceSameResolutions
-                               | DevType_Capabilities.RebootDevice
-                               | DevType_Capabilities.MotionDectectionMulti
-                               | DevType_Capabilities.MotionDectectionMaskOverlay
-                               | DevType_Capabilities.IOControlDO
-                               | DevType_Capabilities.IOControlDI;
+        regInfo.Capabilities = DevType_Capabilities.None
+                               | DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions
+                               | DevType_Capabilities.MotionDetection
+                               | DevType_Capabilities.MotionDetection
+                               | DevType_Capabilities.DigitalOutputs
+                               | DevType_Capabilities.DigitalInputs;
 
         regInfo.GetCameraService = delegate(ConnectionParameters conParams, SubStreamParameters[] subParams)
         {
@@ -97,28 +99,28 @@ public class AvtechDevicePlugin : IPlugin
             cameraService.CapabilitiesSource = new CameraCapabilitiesProvider(conParams);
             cameraService.DigitalOutputsController = new AvtechDigitalOutputs(conParams);
 
-            cameraService.StreamProviderTypes[ChannelStreamTypes.Audio] = typeof(AvtechAudioOutput);
-            cameraService.StreamProviderTypes[ChannelStreamTypes.Video] = typeof(AvtechRtspStream);
-            cameraService.StreamProviderTypes[ChannelStreamTypes.FrameQualityStats] = typeof(AvtechRtspStream);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(AvtechAudioOutput);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AvtechRtspStream);
+            cameraService.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AvtechRtspStream);
 
             // Huffman statistics are only offered for MPEG-4 and H.264; an MJPEG main stream gets
             // them only when a second MPEG-4 or H.264 substream exists.
             if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4 || subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanStatistic] = typeof(AvtechRtspStream);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanForTimer] = typeof(AvtechRtspStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(AvtechRtspStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(AvtechRtspStream);
             }
 
             // The additional video stream is wired only when exactly two substream parameter sets
             // are given.
             if (subParams.Length == 2)
             {
-                cameraService.StreamProviderTypes[ChannelStreamTypes.AdditionalVideo] = typeof(AvtechRtspStream);
-                cameraService.StreamProviderTypes[ChannelStreamTypes.AdditionalVideoTechParams] = typeof(AvtechRtspStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AvtechRtspStream);
+                cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AvtechRtspStream);
                 if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4 || subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanStatistic] = typeof(AvtechRtspStream);
-                    cameraService.StreamProviderTypes[ChannelStreamTypes.HuffmanForTimer] = typeof(AvtechRtspStream);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(AvtechRtspStream);
+                    cameraService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(AvtechRtspStream);
                 }
             }
 
@@ -137,11 +139,11 @@ public class AvtechDevicePlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
         // MJPEG lists no Huffman stream types, unlike the MPEG-4 and H.264 registrations.
-        regInfoMediaStreamMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.AdditionalVideo
-                                                                    | ChannelStreamTypes.Video
-                                                                    | ChannelStreamTypes.AdditionalVideoTechParams
-                                                                    | ChannelStreamTypes.Audio
-                                                                    | ChannelStreamTypes.FrameQualityStats;
+        regInfoMediaStreamMJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream
+                                                                    | ChannelStreamTypes.Primary
+                                                                    | ChannelStreamTypes.ExtraArchiveStream
+                                                                    | ChannelStreamTypes.AudioDirect
+                                                                    | ChannelStreamTypes.PrimarySecondary;
         regInfoMediaStreamMJPEG.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.AVTECH_MotionDetectDI, DeviceParameters.AVTECH_MotionDetectDI };
         regInfoMediaStreamMJPEG.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfoMediaStreamMJPEG);
@@ -152,13 +154,13 @@ public class AvtechDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
-        regInfoMediaStreamMPEG4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.HuffmanStatistic
-                                                                    | ChannelStreamTypes.HuffmanForTimer
-                                                                    | ChannelStreamTypes.AdditionalVideo
-                                                                    | ChannelStreamTypes.Video
-                                                                    | ChannelStreamTypes.AdditionalVideoTechParams
-                                                                    | ChannelStreamTypes.Audio
-                                                                    | ChannelStreamTypes.FrameQualityStats;
+        regInfoMediaStreamMPEG4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream
+                                                                    | ChannelStreamTypes.IO
+                                                                    | ChannelStreamTypes.ExtraStream
+                                                                    | ChannelStreamTypes.Primary
+                                                                    | ChannelStreamTypes.ExtraArchiveStream
+                                                                    | ChannelStreamTypes.AudioDirect
+                                                                    | ChannelStreamTypes.PrimarySecondary;
         regInfoMediaStreamMPEG4.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.AVTECH_MotionDetectDI, DeviceParameters.AVTECH_MotionDetectDI };
         regInfoMediaStreamMPEG4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfoMediaStreamMPEG4);
@@ -169,13 +171,13 @@ public class AvtechDevicePlugin : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Rtsp,
         };
-        regInfoMediaStreamH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.HuffmanStatistic
-                                                                    | ChannelStreamTypes.HuffmanForTimer
-                                                                    | ChannelStreamTypes.AdditionalVideo
-                                                                    | ChannelStreamTypes.Video
-                                                                    | ChannelStreamTypes.AdditionalVideoTechParams
-                                                                    | ChannelStreamTypes.Audio
-                                                                    | ChannelStreamTypes.FrameQualityStats;
+        regInfoMediaStreamH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MdStream
+                                                                    | ChannelStreamTypes.IO
+                                                                    | ChannelStreamTypes.ExtraStream
+                                                                    | ChannelStreamTypes.Primary
+                                                                    | ChannelStreamTypes.ExtraArchiveStream
+                                                                    | ChannelStreamTypes.AudioDirect
+                                                                    | ChannelStreamTypes.PrimarySecondary;
         regInfoMediaStreamH264.Capabilities.SupportedExtraParameters = new DeviceParameters[] { DeviceParameters.AVTECH_MotionDetectDI, DeviceParameters.AVTECH_MotionDetectDI };
         regInfoMediaStreamH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(regInfoMediaStreamH264);

@@ -45,26 +45,26 @@ internal class AvtechRtspStream : RtspFrameProvider
     {
         // The server name is set before any session so the RTSP layer can recognise this camera's
         // server string.
-        StreamOptions4.SetServerName("AVTECH Application (LIVE555 Streaming Media v2007.01.17)");
+        StreamOptions4.SetUserAgent("AVTECH Application (LIVE555 Streaming Media v2007.01.17)");
         // These cameras need SETUP to be sent before PLAY.
-        StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.SendSetupBeforePlay);
+        StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        SetHttpPort(80);
+        SetServerAndPort(80);
 
         // Helpers are created only when their feature is enabled; ProcessIncomingData and
         // ReleaseResources check the same flags before touching them.
         if (base.ConParams.IsCamMDEnabled)
         {
-            detectionHelper = new AVTech_DetectionHelper(base.ConParams, OnMotionDetected, OnMotionStopped);
+            detectionHelper = new AVTech_DetectionHelper(base.ConParams, OnMotionDetected, OnNoMotionDetected);
             detectionHelper.Initialize();
         }
 
         if (base.ConParams.IsIOProcessingOn)
         {
-            digitalInputsHelper = new AVTech_DigitalInputsHelper(OnDigitalInputChanged);
+            digitalInputsHelper = new AVTech_DigitalInputsHelper(OnInputSignalLevelChanged);
         }
 
         // Helpers are set up before the base session starts, so data arriving at once finds them
@@ -87,7 +87,7 @@ internal class AvtechRtspStream : RtspFrameProvider
         // including an empty one, falls through to the older URL form.
         CgiRequest2 request = new CgiRequest2(base.ConParams, "/cgi-bin/nobody/Capability.cgi?action=get");
         var httpRequest = WebRequestFactory.CreateWebRequest(request);
-        string response = httpRequestSender.SendRequest(httpRequest);
+        string response = httpRequestSender.DownloadString(httpRequest);
         Match matchProfileCount = profilesCountRegex.Match(response);
         if (matchProfileCount.Success == true)//new models
         {
@@ -100,7 +100,7 @@ internal class AvtechRtspStream : RtspFrameProvider
             {
                 if (base.SubParams.StreamType == Gardalor.StreamTypes.Main)
                     profile = "profile1";
-                if (base.SubParams.StreamType == StreamTypes.Sub1)
+                if (base.SubParams.StreamType == Gardalor.StreamTypes.Extra)
                     profile = "profile2";
             }
 
@@ -133,7 +133,7 @@ internal class AvtechRtspStream : RtspFrameProvider
         {
             if (base.SubParams.StreamType == Gardalor.StreamTypes.Main)
                 profile = "/SXGA";
-            if (base.SubParams.StreamType == StreamTypes.Sub1)
+            if (base.SubParams.StreamType == Gardalor.StreamTypes.Extra)
                 profile = "/VGA";
         }
 
@@ -143,7 +143,7 @@ internal class AvtechRtspStream : RtspFrameProvider
         return String.Format(url, format, audioMarker, profile);
     }
 
-    protected override void ProcessIncomingData(ByteDataChunk dataChunk)
+    protected override void OnRawChunkReceived(ByteDataChunk dataChunk)
     {
         // Every chunk is decoded as UTF-8 text and searched for event markers.
         string query = Encoding.UTF8.GetString(dataChunk.Buffer, dataChunk.BeginOffset, dataChunk.Length);
@@ -164,8 +164,9 @@ internal class AvtechRtspStream : RtspFrameProvider
     /// <summary>
     /// The null checks cover a release that happens before PrepareSession has created the helpers.
     /// </summary>
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
+        base.ClearSources();
         if (conParams.IsCamMDEnabled && detectionHelper != null)
             detectionHelper.FreeResources();
         if (conParams.IsIOProcessingOn && digitalInputsHelper != null)

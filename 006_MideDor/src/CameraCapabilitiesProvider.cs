@@ -4,6 +4,10 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
+// Part aviosys25: the request body and the asynchronous request, named nowhere under these names, joined to the built
+// WebRequestData and AsyncHttpStreamReader (through WebRequestAsyncExtensions: the same arguments, the reply as text).
+using _gb7BeTeAhoo5l56kMNeRHqN3v0M = WebRequestData;
+using AsyncRequestHelper = WebRequestAsyncExtensions;
 
 public class CameraCapabilitiesProvider : CapabilitiesProviderBase
 {
@@ -32,13 +36,13 @@ public class CameraCapabilitiesProvider : CapabilitiesProviderBase
     WebRequest request = WebRequestFactory.CreatePostRequest(url);
     request.ContentType = "application/x-www-form-urlencoded";
 
-    var result = AsyncRequestHelper._OhlJDrHK3DHDgGo0TTWbCSHVfk9(request, data, callback, state);
+    var result = AsyncRequestHelper.AsyncGetReadableStream(request, data, callback, state);
     return result;
   }
 
   public override Gardalor.IpDevices.DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
   {
-    var response = AsyncRequestHelper._1nk1HBtvS6RVRFvgYWuANxAaYal(asyncResult);
+    var response = AsyncRequestHelper.ReadResponseAsUtf8String(asyncResult);
     if (string.IsNullOrEmpty(response) == false)
     {
       Match countMatch = _profilesCountRegex.Match(response);

@@ -16,7 +16,8 @@ namespace Backend.Tests
     // Devices (issues 24, 29-31), part aviosys25 (session 25): the Aviosys plug-in (006 AviosysDevicePlugin) loaded by the
     // server's plug-in host, and its two drivers of EnotevoRawCamDevCon.cs made through the registry as the server makes
     // them against a stand-in camera on 127.0.0.1: the 9360's VideoDataReader (/vdata.v, the 16-byte packet headers) and
-    // the 9100's FrameStreamReader3 (/GetData.cgi, multipart parts).
+    // the 9100's FrameStreamReader3 (/GetData.cgi, multipart parts); the AVTech plug-in (006 AvtechDevicePlugin) and its
+    // AvtechRtspStream against Dev5moTests' web camera and DevicePluginChannelTests' RTSP camera (its 554 mapped).
     [Collection("LogFacade.LogManager")]
     public class DevPlug114Tests
     {
@@ -135,6 +136,53 @@ namespace Backend.Tests
             Assert.IsType<FrameStreamReader3>(driver);
             Assert.Equal(Jpeg, jpeg);
             lock (requests) Assert.StartsWith("GET /GetData.cgi ", requests[0]);
+        }
+
+        private static readonly Guid Avtech = new Guid(AvtechDevicePlugin.DeviceTypeGuidString);
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+
+        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        // The AVTech type: a camera whose capability page gives a profile count is of the newer kind, whose main stream is
+        // played from /live/video/profile1; its H.264 key frame is handed on.
+        [Fact]
+        public void AvtechChannelAsksTheCapabilityPageAndPlaysProfile1()
+        {
+            var type = PluginFactory.GetDeviceRegistry().DevTypes[Avtech];
+            Assert.Equal("AVTech AVxxxx", type.DevTypeBrandName + " " + type.DevTypeModelName);
+            var webRequests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => path == "/cgi-bin/nobody/Capability.cgi?action=get" ? "Video.Profile.Count=2\r\n" : "", webRequests);
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "avtech", DevTypeId = Avtech, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamProfileSetting = true }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.Primary);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                Assert.IsType<AvtechRtspStream>(driver);
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (webRequests) Assert.StartsWith("GET /cgi-bin/nobody/Capability.cgi?action=get ", webRequests[0]);
+                lock (rtspRequests) Assert.Contains("/live/video/profile1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                web.Stop();
+                rtsp.Stop();
+            }
         }
     }
 }

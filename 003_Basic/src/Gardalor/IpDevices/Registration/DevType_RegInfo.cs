@@ -421,6 +421,9 @@ namespace Gardalor.IpDevices.Registration
         cmd_jpg_ResIndex_ConstantRate = 1L << 21,
         cmd_JPEG_MirrorDisplayParameter = 1L << 22,
         cmd_JPEG_FlipDisplayParameter = 1L << 23,
+        // The AVTech type's (006 AvtechDevicePlugin.cs) extra parameter of each stream (motion detection through the
+        // inputs), twice a format; nothing reads it: the next free value.
+        AVTECH_MotionDetectDI = 15,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
