@@ -11,7 +11,8 @@ public class Channel3RtspStream : RtspFrameProvider
 
 	protected override NetworkStreamType GetStreamType()
 	{
-		return NetworkStreamType.Tcp;
+		this.client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+		return base.GetStreamType();
 	}
 
 	protected override string GetMediaPath()
@@ -21,6 +22,6 @@ public class Channel3RtspStream : RtspFrameProvider
 
 	protected override int GetTcpPort()
 	{
-		return ConnectionParametersExtensions._FIcEleyjvCvuGrTiF01jbV4bYCD(this.conParams.Address, 554);
+		return this.conParams.GetNetworkPortFromAddress(554);
 	}
 }

@@ -5,11 +5,14 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.AccessConfig;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.Torvizo.Models.V_Series;
+using CaldabexVideoStream = DefaultSubStream;
+using HttpDeviceFinder = UpnpFinder;
+using NSeriesVideoStream = RtspStreamProviderPrimary;
 
 public class MacroscopPlugin2 : IPlugin
 {
@@ -70,11 +73,11 @@ public class MacroscopPlugin2 : IPlugin
 		   System.Net.Sockets.ProtocolType.Tcp
 	   );
       ModelNames = new System.Collections.Generic.Dictionary<System.Guid, string>();
-	    // The port comes from TorvizoDeviceFinder.DefaultVideoPort, so the port discovery uses and
+	    // The port comes from TorvizoDeviceFinder.DevicePort, so the port discovery uses and
 	    // the one registered for the V-series stay the same.
 	    TorvizoVSeriesPort = new ExternalNetworkPortDescriptor(
-	       TorvizoDeviceFinder.DefaultVideoPort,
-	       TorvizoDeviceFinder.DefaultVideoPort,
+	       TorvizoDeviceFinder.DevicePort,
+	       TorvizoDeviceFinder.DevicePort,
 	       "TorvizoVSeriesVideoPortName",
 	       "TorvizoVSeriesVideo",
 	       NetworkPortType.Media,
@@ -137,9 +140,9 @@ public class MacroscopPlugin2 : IPlugin
 	   // admin/admin is tried on discovered devices.
 	   regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new TorvizoDeviceFinder(), new NetworkCredential("admin", "admin"));
 	   regInfo.Capabilities =
-		   DevType_Capabilities.AudioRenderingSupported |
-		   DevType_Capabilities.SubStreamsMaySupported |
-		   DevType_Capabilities.Camera_PTZ_Presets;
+		   DevType_Capabilities.OutputSound |
+		   DevType_Capabilities.SupportsSubStream |
+		   DevType_Capabilities.PresetsSupport;
 
 	   regInfo.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<ExternalNetworkPortDescriptor>
 		                                            {
@@ -152,7 +155,7 @@ public class MacroscopPlugin2 : IPlugin
 
 		                                 // The Detection handler is mapped for every V-series
 		                                 // connection, whatever the stream format.
-		                                 res.SubStreamTypes[ChannelStreamTypes.Detection] = typeof (Port80TorvizoStream);
+		                                 res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (Port80TorvizoStream);
 
 		                                 // Only the first sub-stream's format is checked, so the
 		                                 // host must pass at least one SubStreamParameters entry.
@@ -161,8 +164,8 @@ public class MacroscopPlugin2 : IPlugin
 		                                 // timestamp handler is mapped for this device.
 		                                 if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
 		                                 {
-			                                 res.SubStreamTypes[ChannelStreamTypes.PrimaryMjpeg] = typeof (Port80TorvizoStream);
-			                                 res.SubStreamTypes[ChannelStreamTypes.PrimaryTimestamp] = typeof (Port80TorvizoStream);
+			                                 res.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (Port80TorvizoStream);
+			                                 res.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (Port80TorvizoStream);
 		                                 }
 
 		                                 // The secondary handlers are mapped only when exactly two
@@ -171,8 +174,8 @@ public class MacroscopPlugin2 : IPlugin
 		                                 // unmapped.
 		                                 if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
 		                                 {
-			                                 res.SubStreamTypes[ChannelStreamTypes.SecondaryMjpeg] = typeof (Port80TorvizoStream);
-			                                 res.SubStreamTypes[ChannelStreamTypes.SecondaryTimestamp] = typeof (Port80TorvizoStream);
+			                                 res.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (Port80TorvizoStream);
+			                                 res.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (Port80TorvizoStream);
 		                                 }
 
 		                                 return res;
@@ -186,14 +189,14 @@ public class MacroscopPlugin2 : IPlugin
 	                                {
 		                                DeviceTypeGuid = new Guid(VSeriesGuid),
 		                                StreamFormat   = VideoStreamFormats.Jpeg,
-		                                ConnectionType = NetworkConnectionTypes.UdpUnicast,
+		                                ConnectionType = NetworkConnectionTypes.Udp,
 		                                Capabilities =
 		                                {
-			                                SupportedStreamTypes = ChannelStreamTypes.PrimaryMjpeg |
-			                                                       ChannelStreamTypes.SecondaryMjpeg |
-			                                                       ChannelStreamTypes.PrimaryTimestamp |
-			                                                       ChannelStreamTypes.SecondaryTimestamp |
-			                                                       ChannelStreamTypes.Detection,
+			                                SupportedStreamTypes = ChannelStreamTypes.Primary |
+			                                                       ChannelStreamTypes.ExtraStream |
+			                                                       ChannelStreamTypes.PrimarySecondary |
+			                                                       ChannelStreamTypes.ExtraArchiveStream |
+			                                                       ChannelStreamTypes.MdStream,
 			                                SupportedExtraParameters = new DeviceParameters[2],
 			                                SupportedDeviceParameters = new DeviceParameters[2]
 		                                }
@@ -208,7 +211,7 @@ public class MacroscopPlugin2 : IPlugin
 	   devTypeRegInfo.DevTypeModelName = ModelNames[devTypeRegInfo.DeviceTypeGuid];
 	   
 	   devTypeRegInfo.DevTypeBrandName = BrandName;
-	   devTypeRegInfo.Capabilities = DevType_Capabilities.AudioRenderingSupported | DevType_Capabilities.SubStreamsMaySupported | DevType_Capabilities.Camera_PTZ_Presets;
+	   devTypeRegInfo.Capabilities = DevType_Capabilities.OutputSound | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.PresetsSupport;
 	   devTypeRegInfo.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<ExternalNetworkPortDescriptor>
 	                                                   {
 		                                                   NetworkPortCatalog.DefaultPortDescriptor
@@ -221,17 +224,17 @@ public class MacroscopPlugin2 : IPlugin
 												 // The R-series uses separate handler types for video
 												 // and for timestamps, unlike the V-series, which
 												 // serves both with one type.
-												 res.SubStreamTypes[ChannelStreamTypes.Detection] = typeof(MideDor.DevCon.Torvizo.Models.R_Series.Detection.TorvizoRV2_DetectionSubStream);
+												 res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Torvizo.Models.T_Series.Detection.Torvizo_TSeries_DetectionSubStream);
 		                                         if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
 		                                         {
-			                                         res.SubStreamTypes[ChannelStreamTypes.PrimaryMjpeg] = typeof (PathSelectingRtspStream);
-			                                         res.SubStreamTypes[ChannelStreamTypes.PrimaryTimestamp] = typeof (Channel3RtspStream);
+			                                         res.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (PathSelectingRtspStream);
+			                                         res.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (Channel3RtspStream);
 		                                         }
 
 		                                         if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
 		                                         {
-			                                         res.SubStreamTypes[ChannelStreamTypes.SecondaryMjpeg] = typeof (PathSelectingRtspStream);
-			                                         res.SubStreamTypes[ChannelStreamTypes.SecondaryTimestamp] = typeof (Channel3RtspStream);
+			                                         res.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (PathSelectingRtspStream);
+			                                         res.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (Channel3RtspStream);
 		                                         }
 
 		                                         return res;
@@ -241,15 +244,15 @@ public class MacroscopPlugin2 : IPlugin
 	                                {
 		                                DeviceTypeGuid = new Guid(RSeriesGuid),
 		                                StreamFormat = VideoStreamFormats.Jpeg,
-		                                ConnectionType = NetworkConnectionTypes.UdpUnicast,
+		                                ConnectionType = NetworkConnectionTypes.Udp,
 
 		                                Capabilities =
 		                                {
-			                                SupportedStreamTypes = ChannelStreamTypes.PrimaryMjpeg |
-			                                                       ChannelStreamTypes.SecondaryMjpeg |
-			                                                       ChannelStreamTypes.PrimaryTimestamp |
-			                                                       ChannelStreamTypes.SecondaryTimestamp |
-			                                                       ChannelStreamTypes.Detection,
+			                                SupportedStreamTypes = ChannelStreamTypes.Primary |
+			                                                       ChannelStreamTypes.ExtraStream |
+			                                                       ChannelStreamTypes.PrimarySecondary |
+			                                                       ChannelStreamTypes.ExtraArchiveStream |
+			                                                       ChannelStreamTypes.MdStream,
 
 			                                SupportedExtraParameters = new DeviceParameters[2],
 			                                SupportedDeviceParameters = new DeviceParameters[2]
@@ -269,9 +272,9 @@ public class MacroscopPlugin2 : IPlugin
 	   regInfo.DevTypeBrandName = BrandName;
 
 	   regInfo.Capabilities =       
-		   DevType_Capabilities.AudioRenderingSupported | 
-		   DevType_Capabilities.SubStreamsMaySupported |
-		   DevType_Capabilities.Camera_PTZ_Presets;
+		   DevType_Capabilities.OutputSound | 
+		   DevType_Capabilities.SupportsSubStream |
+		   DevType_Capabilities.PresetsSupport;
 
 	   // The N-series reuses a port descriptor that BewardDevicePlugin exposes, rather than
 	   // defining one here.
@@ -287,20 +290,20 @@ public class MacroscopPlugin2 : IPlugin
 		   
 		                              // The N-series detection is served by a handler type from
 		                              // the Beward namespace.
-		                              res.SubStreamTypes[ChannelStreamTypes.Detection] = typeof (MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream);
+		                              res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream);
 
 		                              // N-series maps the primary handlers without checking
 		                              // subParams[0]'s format. That matches the two media stream
 		                              // registrations below, H264 and Jpeg, which both list
 		                              // PrimaryMjpeg. An empty subParams array still works here,
 		                              // because the length is checked before subParams[1] is read.
-		                              res.SubStreamTypes[ChannelStreamTypes.PrimaryMjpeg] = typeof(NSeriesVideoStream);
-		                              res.SubStreamTypes[ChannelStreamTypes.PrimaryTimestamp] = typeof(NSeriesVideoStream);
+		                              res.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(NSeriesVideoStream);
+		                              res.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(NSeriesVideoStream);
 
 		                              if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
 		                              {
-			                              res.SubStreamTypes[ChannelStreamTypes.SecondaryMjpeg] = typeof(NSeriesVideoStream);
-			                              res.SubStreamTypes[ChannelStreamTypes.SecondaryTimestamp] = typeof(NSeriesVideoStream);
+			                              res.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(NSeriesVideoStream);
+			                              res.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(NSeriesVideoStream);
 		                              }
 
 		                              return res;
@@ -314,12 +317,12 @@ public class MacroscopPlugin2 : IPlugin
 	                                {
 		                                DeviceTypeGuid = new Guid(NSeriesGuid),
 		                                StreamFormat = VideoStreamFormats.H264,
-		                                ConnectionType = NetworkConnectionTypes.UdpUnicast,
+		                                ConnectionType = NetworkConnectionTypes.Udp,
 		                                Capabilities =
 		                                {
-			                                SupportedStreamTypes = ChannelStreamTypes.PrimaryMjpeg |
-			                                                       ChannelStreamTypes.PrimaryTimestamp |
-			                                                       ChannelStreamTypes.Detection
+			                                SupportedStreamTypes = ChannelStreamTypes.Primary |
+			                                                       ChannelStreamTypes.PrimarySecondary |
+			                                                       ChannelStreamTypes.MdStream
 		                                }
 	                                });
 
@@ -327,14 +330,14 @@ public class MacroscopPlugin2 : IPlugin
 	                                {
 		                                DeviceTypeGuid = new Guid(NSeriesGuid),
 		                                StreamFormat = VideoStreamFormats.Jpeg,
-		                                ConnectionType = NetworkConnectionTypes.UdpUnicast,
+		                                ConnectionType = NetworkConnectionTypes.Udp,
 		                                Capabilities =
 		                                {
-			                                SupportedStreamTypes = ChannelStreamTypes.PrimaryMjpeg |
-			                                                       ChannelStreamTypes.SecondaryMjpeg |
-			                                                       ChannelStreamTypes.PrimaryTimestamp |
-			                                                       ChannelStreamTypes.SecondaryTimestamp |
-			                                                       ChannelStreamTypes.Detection
+			                                SupportedStreamTypes = ChannelStreamTypes.Primary |
+			                                                       ChannelStreamTypes.ExtraStream |
+			                                                       ChannelStreamTypes.PrimarySecondary |
+			                                                       ChannelStreamTypes.ExtraArchiveStream |
+			                                                       ChannelStreamTypes.MdStream
 		                                }
 	                                });
    }
@@ -350,7 +353,7 @@ public class MacroscopPlugin2 : IPlugin
 	   regInfo.DevTypeBrandName = BrandName;
 	   // The T-series, like the R-series, has no discovery kit, so these devices are only added by
 	   // hand.
-	   regInfo.Capabilities = DevType_Capabilities.AudioRenderingSupported | DevType_Capabilities.SubStreamsMaySupported | DevType_Capabilities.Camera_PTZ_Presets;
+	   regInfo.Capabilities = DevType_Capabilities.OutputSound | DevType_Capabilities.SupportsSubStream | DevType_Capabilities.PresetsSupport;
 	   regInfo.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<ExternalNetworkPortDescriptor>
 	   {
 		   NetworkPortCatalog.DefaultPortDescriptor
@@ -359,17 +362,17 @@ public class MacroscopPlugin2 : IPlugin
 	   regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 	                              {
 		                              var res = new CameraService(conParam, subParams);
-		                              res.SubStreamTypes[ChannelStreamTypes.Detection] = typeof (MideDor.DevCon.Torvizo.Models.T_Series.Detection.Torvizo_TSeries_DetectionSubStream);
+		                              res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (MideDor.DevCon.Torvizo.Models.T_Series.Detection.Torvizo_TSeries_DetectionSubStream);
 		                              if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
 		                              {
-			                              res.SubStreamTypes[ChannelStreamTypes.PrimaryMjpeg] = typeof (PsiaMpeg4Stream2);
-			                              res.SubStreamTypes[ChannelStreamTypes.PrimaryTimestamp] = typeof (PsiaMpeg4Stream2);
+			                              res.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (PsiaMpeg4Stream2);
+			                              res.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (PsiaMpeg4Stream2);
 		                              }
 
 		                              if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
 		                              {
-			                              res.SubStreamTypes[ChannelStreamTypes.SecondaryMjpeg] = typeof (PsiaMpeg4Stream2);
-			                              res.SubStreamTypes[ChannelStreamTypes.SecondaryTimestamp] = typeof (PsiaMpeg4Stream2);
+			                              res.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (PsiaMpeg4Stream2);
+			                              res.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (PsiaMpeg4Stream2);
 		                              }
 
 
@@ -382,14 +385,14 @@ public class MacroscopPlugin2 : IPlugin
 	                                {
 		                                DeviceTypeGuid = new Guid(TSeriesGuid),
 		                                StreamFormat = VideoStreamFormats.Jpeg,
-		                                ConnectionType = NetworkConnectionTypes.UdpUnicast,
+		                                ConnectionType = NetworkConnectionTypes.Udp,
 		                                Capabilities =
 		                                {
-			                                SupportedStreamTypes = ChannelStreamTypes.PrimaryMjpeg |
-			                                                       ChannelStreamTypes.SecondaryMjpeg |
-			                                                       ChannelStreamTypes.PrimaryTimestamp |
-			                                                       ChannelStreamTypes.SecondaryTimestamp |
-			                                                       ChannelStreamTypes.Detection,
+			                                SupportedStreamTypes = ChannelStreamTypes.Primary |
+			                                                       ChannelStreamTypes.ExtraStream |
+			                                                       ChannelStreamTypes.PrimarySecondary |
+			                                                       ChannelStreamTypes.ExtraArchiveStream |
+			                                                       ChannelStreamTypes.MdStream,
 			                                SupportedExtraParameters = new DeviceParameters[2],
 			                                SupportedDeviceParameters = new DeviceParameters[2]
 		                                }
@@ -405,12 +408,12 @@ public class MacroscopPlugin2 : IPlugin
 		                        DevTypeModelName = ModelNames[new Guid(XSeriesGuid)],
 		                        DevTypeBrandName = BrandName,
 		                        GetDiscoveryKit = GetCaldabexPTZDiscoveryKit,
-		                        Capabilities = DevType_Capabilities.AudioRenderingSupported |
-		                                       DevType_Capabilities.SubStreamsMaySupported |
-		                                       DevType_Capabilities.Camera_PTZ_Presets |
-		                                       DevType_Capabilities.Camera_PTZ |
-		                                       DevType_Capabilities.Camera_PTZ_SoftIndexation |
-		                                       DevType_Capabilities.Camera_AllowsPTZTour,
+		                        Capabilities = DevType_Capabilities.OutputSound |
+		                                       DevType_Capabilities.SupportsSubStream |
+		                                       DevType_Capabilities.PresetsSupport |
+		                                       DevType_Capabilities.Ptz |
+		                                       DevType_Capabilities.PresetsSupport |
+		                                       DevType_Capabilities.Ptz,
 		                        ExternalNetworkPortDescriptors = new System.Collections.Generic.List<ExternalNetworkPortDescriptor>
 		                                                         {
 			                                                         NetworkPortCatalog.DefaultPortDescriptor,
@@ -419,20 +422,20 @@ public class MacroscopPlugin2 : IPlugin
 		                        GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		                                           {
 			                                           var res = new CameraService(conParam, subParams);
-			                                           res.SubStreamTypes[ChannelStreamTypes.Detection] = typeof (MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
+			                                           res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
 			                                           // The same handler type serves both Detection and
 			                                           // Alarm.
-			                                           res.SubStreamTypes[ChannelStreamTypes.Alarm] = typeof (MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection.iTech_IPe_PTZ_DetectionSubStream);
-			                                           res.SubStreamTypes[ChannelStreamTypes.PrimaryMjpeg] = typeof (CaldabexVideoStream);
-			                                           res.SubStreamTypes[ChannelStreamTypes.PrimaryTimestamp] = typeof (CaldabexVideoStream);
+			                                           res.SubStreamTypes[ChannelStreamTypes.IO] = typeof (MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
+			                                           res.SubStreamTypes[ChannelStreamTypes.Primary] = typeof (CaldabexVideoStream);
+			                                           res.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof (CaldabexVideoStream);
 
 			                                           // Unlike the other series, the secondary handlers
 			                                           // are mapped here without checking the second
 			                                           // stream's format. Any two-entry array gets them.
 			                                           if (subParams.Length == 2)
 			                                           {
-				                                           res.SubStreamTypes[ChannelStreamTypes.SecondaryMjpeg] = typeof (CaldabexVideoStream);
-				                                           res.SubStreamTypes[ChannelStreamTypes.SecondaryTimestamp] = typeof (CaldabexVideoStream);
+				                                           res.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof (CaldabexVideoStream);
+				                                           res.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof (CaldabexVideoStream);
 			                                           }
 
 			                                           return res;
@@ -448,11 +451,11 @@ public class MacroscopPlugin2 : IPlugin
 
 		                                Capabilities =
 		                                {
-			                                SupportedStreamTypes = ChannelStreamTypes.PrimaryMjpeg |
-			                                                       ChannelStreamTypes.SecondaryMjpeg |
-			                                                       ChannelStreamTypes.PrimaryTimestamp |
-			                                                       ChannelStreamTypes.Detection |
-			                                                       ChannelStreamTypes.Alarm
+			                                SupportedStreamTypes = ChannelStreamTypes.Primary |
+			                                                       ChannelStreamTypes.ExtraStream |
+			                                                       ChannelStreamTypes.PrimarySecondary |
+			                                                       ChannelStreamTypes.MdStream |
+			                                                       ChannelStreamTypes.IO
 		                                }
 	                                });
 

@@ -7,9 +7,9 @@ public class Port80TorvizoStream : TorvizoStreamBase
 	{
 	}
 
-	protected override bool TryOpen(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
-		return base.TryOpen(b);
+		base.SetServerAndPort(80);
+		return base.OpenStream(b);
 	}
 }

@@ -16,6 +16,9 @@ using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using ChunkReader3 = PatternParser2;
+using NalUnitValidator = H264VideoCodec;
+using PcmSoundFormat = PcmAudioFormat;
 
 public abstract class TorvizoStreamBase : CameraStreamBase
 {
@@ -53,16 +56,16 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		{
 			this.hasAltStream = true;
 		}
-		bool b = base._nuiClJbGkeymSE2uSX5lX0Yltnh("usenalunitvalidation", false);
+		bool b = base.GetAdditionalParam("usenalunitvalidation", false);
 		this.nalUnitValidator = new NalUnitValidator(b);
 	}
 
 	protected override bool OpenStream(CancellationToken b)
 	{
-		this.port = (this.conParams.ExternalNetworkPortStorage[TorvizoDeviceFinder.DefaultVideoPort].IsExternallyDefined ? this.conParams.ExternalNetworkPortStorage[TorvizoDeviceFinder.DefaultVideoPort].PortValue : TorvizoDeviceFinder.DefaultVideoPort);
+		this.port = (this.conParams.ExternalNetworkPortStorage[TorvizoDeviceFinder.DevicePort].IsExternallyDefined ? this.conParams.ExternalNetworkPortStorage[TorvizoDeviceFinder.DevicePort].PortValue : TorvizoDeviceFinder.DevicePort);
 		if (this.conParams.IsCamMDEnabled)
 		{
-			this.detectionHelper = new Torvizo_VSeries_DetectionHelper(this.conParams, new Action<System.Windows.Rect[]>(base._anV9rVcWonlyTXamChieRPQtjVg), new Action(base._QUp1Hi7XEqQxOULbKOmAUk8OzZj));
+			this.detectionHelper = new Torvizo_VSeries_DetectionHelper(this.conParams, new Action<System.Windows.Rect[]>(base.OnMotionDetected), new Action(base.OnNoMotionDetected));
 			this.detectionHelper.Initialize();
 		}
 		return this.Connect() && this.Authenticate();
@@ -70,7 +73,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 
 	private bool Connect()
 	{
-		this.tcpClient = SocketFactory.CreateClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
+		this.tcpClient = SocketFactory.CreateTcpClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
 		this.tcpClient.Connect(this.ipAddress, this.port);
 		this.networkStream = this.tcpClient.GetStream();
 		return true;
@@ -441,13 +444,13 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		switch (Encoding.UTF8.GetString(array3, 0, 3))
 		{
 		case "201":
-			this.Logger.Log("Аутентификация пройдена успешно.");
+			Logger.WriteInfo("Аутентификация пройдена успешно.");
 			return true;
 		case "202":
-			this.Logger.Log("Аутентификация не пройдена. Логин или пароль неверны.");
+			Logger.WriteInfo("Аутентификация не пройдена. Логин или пароль неверны.");
 			throw new UnauthorizedException();
 		default:
-			this.Logger.LogError("Аутентификация не пройдена. Ответ камеры: " + Encoding.UTF8.GetString(array3, 0, num));
+			Logger.Warning("Аутентификация не пройдена. Ответ камеры: " + Encoding.UTF8.GetString(array3, 0, num));
 			throw new UnauthorizedException();
 		}
 	}
@@ -464,18 +467,18 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 	protected override void PlaybackLoop(CancellationToken b)
 	{
 		this.mainVideoSource = new VideoStreamDecoder(this.memoryManager);
-		this.mainVideoSource._XMFYaJcsro6e22AZ6uy5USXXiRA += new Action<RawVideoFrame>(this.OnMainVideoFrame);
+		this.mainVideoSource.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(this.OnMainVideoFrame);
 		if (this.hasAltStream)
 		{
 			this.altVideoSource = new VideoStreamDecoder(this.memoryManager);
-			this.altVideoSource._XMFYaJcsro6e22AZ6uy5USXXiRA += new Action<RawVideoFrame>(this.OnAltVideoFrame);
+			this.altVideoSource.FrameReceived += new Action<Gardalor.Frames.Video.RawVideoFrame>(this.OnAltVideoFrame);
 		}
 		this.soundSource = new AudioFrameDispatcher(this.memoryManager);
-		this.soundSource._D1WCAGcpn7Ft5eN5ap8xlrpxk4J += new Action<RawSoundFrame>(this.OnSoundFrame);
-		ChunkReader3 chunkReader = ServiceLocator._BuluwqSWHIPFPF0cCxFjsVcROpQ<ChunkReader3>(this._dOhAuJcc7qpgMCYjUfE4jq5VXH4);
+		this.soundSource.FrameReceived += new Action<RawSoundFrame>(this.OnSoundFrame);
+		ChunkReader3 chunkReader = this.frameAssembler.CreateParser<ChunkReader3>(this.frameSource);
 		while (!b.IsCancellationRequested)
 		{
-			ByteDataChunk b2 = chunkReader._BucX2SqW3nzGDLElGtlfTNgEyuq(b);
+			ByteDataChunk b2 = chunkReader.ReadChunk(b);
 			this.ProcessChunk(b2);
 		}
 	}
@@ -497,7 +500,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 			13,
 			10
 		};
-		return new PatternParser3(this.networkStream, array, array, IncomingBorder.None);
+		return new PatternParser3(this.networkStream, array, array, IncomingBorder.NoBorders);
 	}
 
 	private void ProcessChunk(ByteDataChunk b)
@@ -529,7 +532,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		{
 			return;
 		}
-		int num = ByteSearch.IndexOf2(b, this.nalStartCode);
+		int num = ByteSearch.IndexOf2(b.Buffer, this.nalStartCode, b.BeginOffset, b.Length);
 		if (num == -1)
 		{
 			return;
@@ -539,23 +542,23 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		b.Length -= num2;
 		if (c == ChannelStreamTypes.Primary)
 		{
-			this.mainVideoSource._BRlI5dtpZS0Ezdab7msWVDdxtQb(b, true, this.nalUnitValidator);
+			this.mainVideoSource.Submit(b, true, this.nalUnitValidator);
 			return;
 		}
 		if (c == ChannelStreamTypes.ExtraStream)
 		{
-			this.altVideoSource._BRlI5dtpZS0Ezdab7msWVDdxtQb(b, true, this.nalUnitValidator);
+			this.altVideoSource.Submit(b, true, this.nalUnitValidator);
 		}
 	}
 
-	protected virtual void OnMainVideoFrame(RawVideoFrame b)
+	protected virtual void OnMainVideoFrame(Gardalor.Frames.Video.RawVideoFrame b)
 	{
-		base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(ChannelStreamTypes.Primary, b);
+		base.PushFrame(ChannelStreamTypes.Primary, b);
 	}
 
-	protected virtual void OnAltVideoFrame(RawVideoFrame b)
+	protected virtual void OnAltVideoFrame(Gardalor.Frames.Video.RawVideoFrame b)
 	{
-		base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(ChannelStreamTypes.ExtraStream, b);
+		base.PushFrame(ChannelStreamTypes.ExtraStream, b);
 	}
 
 	private void ProcessAudioChunk(ByteDataChunk b)
@@ -564,7 +567,7 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 		{
 			return;
 		}
-		this.soundSource._cQEb5AQb0rQZ49GNo7ve6GaWeEAA(b, this.soundFormat);
+		this.soundSource.PushPayload(b, this.soundFormat);
 	}
 
 	protected void ProcessDetectionChunk(ByteDataChunk b)
@@ -581,10 +584,10 @@ public abstract class TorvizoStreamBase : CameraStreamBase
 
 	private void OnSoundFrame(RawSoundFrame b)
 	{
-		base._hJeKqP3JEJbW52vbeC6O7T2ch50(ChannelStreamTypes.PrimarySecondary, b);
+		base.PushSecondaryFrame(ChannelStreamTypes.PrimarySecondary, b);
 		if (this.hasAltStream)
 		{
-			base._hJeKqP3JEJbW52vbeC6O7T2ch50(ChannelStreamTypes.ExtraArchiveStream, b);
+			base.PushSecondaryFrame(ChannelStreamTypes.ExtraArchiveStream, b);
 		}
 	}
 }

@@ -54,6 +54,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // GTvs's (006 MideDor.DevCon.Constructs.cs) flag for its ONVIF verificator: the model regex is matched against the device's addresses (Xaddrs); nothing reads it.
     Xaddrs = 65536,
     // SpezVision's (006 SpezVisionPlugin.cs) flag for its SVI-x4xx regex verificator (the regex is not anchored); nothing reads it: the next free bit.
-    NotAnchor = 131072
+    NotAnchor = 131072,
+    // The Torvizo plug-in's (006 MacroscopPlugin2.cs) flag for its X-series ONVIF verificator (the service's status checked too); nothing reads it: the next free bit.
+    VerifyServiceStatus = 262144
   }
 }
