@@ -27,28 +27,28 @@ namespace CameraStreaming
         public Bdr16vAlarmStream(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, SubStreamParameters subStreamParameters) : base(connectionParameters, subStreamParameters)
         {
             this.closedInputs = new List<int>();
-            this.DeviceSettings = connectionParameters;
+            this.conParams = connectionParameters;
             // The list is shared with the input helper, so filling it here on connect changes how
             // that helper numbers inputs.
-            this.IOHelper = new DigitalInputsHelper(base.OnDigitalInputChanged, this.closedInputs);
-            this.MdHelper = new MotionDetectionHelper5(connectionParameters, base.OnMotionDetected, base.OnMotionEnded);
+            this.IOHelper = new Bdr16vDigitalInputsHelper(base.OnInputSignalLevelChanged, this.closedInputs);
+            this.MdHelper = new MotionDetectionHelper5(connectionParameters, base.OnMotionDetected, base.OnNoMotionDetected);
         }
 
         protected override bool OpenStream(CancellationToken ct)
         {
             // Логинимся на сервере, сохраняем куки сессии.
-            var loginRoot = new RequestSettings(this.GetStreamParameters(), "/auth/login");
+            var loginRoot = new RequestSettings(this.conParams, "/auth/login");
             // Without a Set-Cookie header there is no session for the later requests, so the
             // connection is refused.
-            if (!CgiCommandExecutor.ExecuteForHeaders(loginRoot.CreatePostRequest(), null).TryGetValue("Set-Cookie", out this.sessionCookie))
+            if (!CgiCommandExecutor.GetHeaders(WebRequestFactory.CreatePostRequest(loginRoot), null).TryGetValue("Set-Cookie", out this.sessionCookie))
             {
                 return false;
             }
 
-            var configRequest = new RequestSettings(this.GetStreamParameters(), "/sysconfig.xml");
+            var configRequest = new RequestSettings(this.conParams, "/sysconfig.xml");
             configRequest.SetCookie(this.sessionCookie);
             // Опрашиваем регистратор, чтобы узнать номера замкнутых тревожных входов.
-            var config = XDocument.Parse(CgiCommandExecutor.Execute(configRequest.CreateGetRequest()));
+            var config = XDocument.Parse(CgiCommandExecutor.DownloadString(WebRequestFactory.CreateGetRequest(configRequest)));
             if (config.Root == null)
             {
                 return false;
@@ -82,9 +82,9 @@ namespace CameraStreaming
                     this.closedInputs.Add(index);
                 }
 
-                for (var j = 0; j < DigitalInputsHelper.InputCount; j++)
+                for (var j = 0; j < Bdr16vDigitalInputsHelper.InputCount; j++)
                 {
-                    if (index.IsBitSet(j))
+                    if (ByteArrayExtentions.IsBitSet(index, j))
                     {
                         this.closedInputs.Add(j);
                     }
@@ -96,18 +96,18 @@ namespace CameraStreaming
         {
             if (data != null)
             {
-                return AlarmType.NotAlarm;
+                return AlarmType.Empty;
             }
 
-            return AlarmType.Alarm;
+            return AlarmType.Undefined;
         }
 
         protected override void ClearSources()
         {
             var logoutCommand = "/logout";
-            var logoutRoot = new RequestSettings(this.GetStreamParameters(), logoutCommand);
+            var logoutRoot = new RequestSettings(this.conParams, logoutCommand);
             logoutRoot.SetCookie(this.sessionCookie);
-            CgiCommandExecutor.Execute(logoutRoot.CreatePostRequest());
+            CgiCommandExecutor.DownloadString(WebRequestFactory.CreatePostRequest(logoutRoot));
             // Cleared so the next connect rebuilds the list from fresh config instead of appending
             // duplicates.
             this.closedInputs.Clear();
@@ -117,9 +117,9 @@ namespace CameraStreaming
         protected override BDR16V_AlarmStatus RecieveData(CancellationToken ct)
         {
             var command = "/information/sys_state_get";
-            var stateRequest = new RequestSettings(this.GetStreamParameters(), command);
+            var stateRequest = new RequestSettings(this.conParams, command);
             stateRequest.SetCookie(this.sessionCookie);
-            var json = CgiCommandExecutor.Execute(stateRequest.CreateGetRequest());
+            var json = CgiCommandExecutor.DownloadString(WebRequestFactory.CreateGetRequest(stateRequest));
             return JsonConvert.DeserializeObject<BDR16V_AlarmStatus>(json);
         }
     }
@@ -150,13 +150,13 @@ namespace CameraStreaming
         }
     }
 
-    internal class DigitalInputsHelper : DigitalInputsHelperBase<BDR16V_AlarmStatus>
+    internal class Bdr16vDigitalInputsHelper : DigitalInputsHelperBase<BDR16V_AlarmStatus>
     {
         public static int InputCount = 16;
         // Список номеров замкнутых тревожных входов.
         private readonly List<int> closedInputs;
 
-        public DigitalInputsHelper(Action<int, int> onDigitalInputChanged, List<int> closedInputs) : base(onDigitalInputChanged)
+        public Bdr16vDigitalInputsHelper(Action<int, int> onDigitalInputChanged, List<int> closedInputs) : base(onDigitalInputChanged)
         {
             this.closedInputs = closedInputs;
         }
@@ -170,7 +170,7 @@ namespace CameraStreaming
             for (var i = 0; i < InputCount; i++)
             {
                 // All 16 bits are read even though the model comment defines only bits 0 and 1.
-                var state = hex.GetBit(i);
+                var state = ByteArrayExtentions.GetBit(hex, i);
                 // Если вход разомкнут - значение -1.
                 var number = this.closedInputs.IndexOf(i);
                 base.AddCurrentDigitalInput(new Gardalor.IpDevices.IO.DigitalPort(number, state));
