@@ -7,6 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Parsing.TransportLevel.Pattern;
 using Basic.Data;
 using Basic.Utils.Network;
+using MarkerBoundedStream = JpegStreamBase;
 
 public class ImageCameraStream : MarkerBoundedStream
 {
@@ -20,7 +21,7 @@ public class ImageCameraStream : MarkerBoundedStream
         if (!subParams.IsUsingCamFrameRateSetting)
             getParams.Add("speed", subParams.LiveFrameRate.ToString());
 
-        string qs = QueryStringBuilder.CreateQueryString(getParams);
+        string qs = QueryStringHelper.BuildQueryString(getParams);
         if (string.IsNullOrEmpty(qs)) qs = "";
         return qs;
     }
@@ -28,9 +29,9 @@ public class ImageCameraStream : MarkerBoundedStream
     public ImageCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        _address = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
+        _address = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
         // "80" is used when the address has no port. A non-numeric port makes int.Parse throw.
-        controlPort = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        controlPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
         _pathTail = "/image";
         _queryUrl = string.Format("http://{0}:{1}{2}{3}", _address, controlPort, _pathTail, GetQueryString());
     }
@@ -53,20 +54,20 @@ public class ImageCameraStream : MarkerBoundedStream
     {
         NetworkCredential credentialAdmin = new NetworkCredential(conParams.Login, conParams.Password);
 
-        string host = NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)0, conParams.Address);
-        int port = int.Parse(NetworkAddressHelper.ParseHostAndPort(conParams.Address, (AddressPart)1, "80"));
+        string host = NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)0, conParams.Address);
+        int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, (AddressPart)1, "80"));
 
 
         //Resolution
         if (!subParams.IsUsingCamResolutionSetting)
         {
-            string res = ResolutionFormatter.ToStr(subParams.VideoResolution);
+            string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             // Only the width is kept, so "640x480" becomes "640". A string without "x" makes
             // Substring throw.
             res = res.Substring(0, res.IndexOf("x"));
 
             // The full configured address is used as is, including any port.
-            string ans = CameraHttpClient3.Post(credentialAdmin, string.Format("http://{0}/command/camera.cgi?imagesize={1},1", conParams.Address, res));
+            string ans = CameraHttpClient3.PostFormText(credentialAdmin, string.Format("http://{0}/command/camera.cgi?imagesize={1},1", conParams.Address, res), "", System.Text.Encoding.ASCII);
             Logger.Info("Change permission." + Environment.NewLine + "Request: " + string.Format("http://{0}/command/camera.cgi?imagesize={1},1", conParams.Address, res) + Environment.NewLine + "Answer: " + ans);
         }
     }
