@@ -11,6 +11,47 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using UnicastRtspStream = LtvStreamProvider;
+using LtvNvr6RtspStream = LtvStreamProvider;
+using SSeriesRtspStream = LtvStreamProvider;
+using RtspStreamProvider = LtvStreamProvider;
+using LtvLSeriesStream = LtvStreamProvider;
+using DvrRtspStream = LtvStreamProvider;
+using ChannelStreamProvider = LtvStreamProvider;
+using AvtechRtspStream = LtvStreamProvider;
+using RtspLiveStreamProvider = RtspLiveStream2;
+using CameraStreamProvider2 = RtspLiveStream2;
+using BasicCameraStreamProvider = RtspLiveStream2;
+using DvrVideoStreamProvider = RtspLiveStream2;
+using HardDiskStatusProvider = AlarmFrameProvider;
+using Ltv_Nvr_Pro_Series_DetectionSubstream = AlarmFrameProvider;
+using Ltv_Nvr_Pro_Series_IOSubstream = AlarmFrameProvider;
+using Ltv_TSeries_DetectionSubStream = OnvifAlarmStream;
+using LtvLSeriesAlarmSubStream = OnvifAlarmStream;
+using ForwardArchiveStream = IsapiArchiveStream;
+using ArchiveMainStream = IsapiArchiveStream;
+using ArchiveChannelStreamProvider = IsapiArchiveStream;
+using PlaybackSubStream = IsapiArchiveStream;
+using ArchivePlaybackProvider2 = IsapiArchiveStream;
+using ArchiveFragmentReader4 = IsapiArchiveStream;
+using ArchiveSubStream = IsapiArchiveStream;
+using ArchiveFragmentsProvider3 = ArchiveFragmentProvider3;
+using ArchiveFragmentsProvider = ArchiveFragmentProvider3;
+using ArchiveFragmentProxy = ArchiveFragmentProvider3;
+using DynamicArchiveFragmentProvider = ArchiveFragmentProvider3;
+using PlaybackArchiveSource = ArchiveFragmentProvider3;
+using ArchiveFragmentProvider9 = ArchiveFragmentProvider3;
+using StreamProviderFactory = PsiaPtzControl;
+using PsiaPtzController = PsiaPtzControl;
+using NvrPtzController = PsiaPtzControl;
+using VeldedorPtzController = PsiaPtzControl;
+using LtvPtzController = BasicPtzController;
+using PtzController8 = BasicPtzController;
+using RecordModeController = PsiaIoPortControl;
+using IoPortController = AlarmPortDigitalOutputs;
+using HttpDeviceFinder = LtvDeviceFinder;
+using NvrPriorityVerificator = EnumPriorityVerificator;
+using VerificationStrategyBase = EnumPriorityVerificator;
 
 public partial class LtvCameraPlugin : IPlugin
 {
@@ -269,17 +310,17 @@ public partial class LtvCameraPlugin : IPlugin
             cnv.PtzController = new StreamProviderFactory(conParams);
             cnv.DigitalOutputsController = new IsapiProtocolInfo(conParams);
             cnv.AnalystControllerSource = new ArchiveFragmentProvider3(conParams, null, null);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(UnicastRtspStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(UnicastRtspStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveSubStreamProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.VeldeDor.Models.DS_2XXXXXX.Alarms.IsapiAlarmSubstream);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(UnicastRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(UnicastRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.VeldeDor.Models.DS_2XXXXXX.Alarms.IsapiAlarmSubstream);
 
             // Secondary live and preview keys (2 and 8) are added only when exactly two streams
             // are configured. With one stream, only keys 1 and 4 get a live handler.
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(UnicastRtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(UnicastRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(UnicastRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(UnicastRtspStream);
             }
             return cnv;
         };
@@ -292,21 +333,21 @@ public partial class LtvCameraPlugin : IPlugin
         info.StreamFormat = (VideoStreamFormats)3;
         // 79 is 1|2|4|8|64. Archive key 128 is not in the mask, even though the camera service
         // maps a handler for it.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)79;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = typeGuid;
         info.ConnectionType = (NetworkConnectionTypes)5;
         info.StreamFormat = (VideoStreamFormats)1;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)79;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = typeGuid;
         info.ConnectionType = (NetworkConnectionTypes)5;
         info.StreamFormat = (VideoStreamFormats)4;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)79;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         // The third format goes through MediaStreamRegistrar, not host.RegisterMediaStreamInfo
         // directly like the two formats above.
         MediaStreamRegistrar.RegisterIfKnownFormat(host, info);
@@ -322,7 +363,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetDiscoveryKit = () =>
         {
             return new OnvifDiscoveryKit(new Regex("(LTV|ONVIF)", RegexOptions.IgnoreCase), new Regex("LTV.*(RTM|GTVR)", RegexOptions.IgnoreCase),
-                new NetworkCredential("admin", "12345"), RegexVerificationFlags.TypeMatch);
+                new NetworkCredential("admin", "12345"), RegexVerificationFlags.BrandVerificationOnly);
         };
         reg.DeviceTypeGuid = new Guid(RtmGtvrTypeId);
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
@@ -336,20 +377,20 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.AnalystControllerSource = new ArchiveFragmentProvider(conParam);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider3(conParam);
             cnv.DigitalOutputsController = new RecordModeController(conParam);
             cnv.PtzController = new PsiaPtzController(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ForwardArchiveStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(UnicastRtspStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(UnicastRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ForwardArchiveStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(UnicastRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(UnicastRtspStream);
 
             // "> 1" here, unlike the "== 2" checks elsewhere, so three or more streams also get
             // the secondary keys. Only indexes 0 and 1 matter, because the keys are fixed.
             if (subParams.Length > 1)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(UnicastRtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(UnicastRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(UnicastRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(UnicastRtspStream);
             }
             return cnv;
         };
@@ -360,7 +401,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(RtmGtvrTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)79;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -383,14 +424,14 @@ public partial class LtvCameraPlugin : IPlugin
         {
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.AnalystControllerSource = new ArchiveFragmentProxy(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(NvrLiveSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(NvrLiveSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveMainStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(NvrLiveSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(NvrLiveSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveMainStream);
 
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(NvrLiveSubStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(NvrLiveSubStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(NvrLiveSubStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(NvrLiveSubStream);
             }
             return cnv;
         };
@@ -402,14 +443,14 @@ public partial class LtvCameraPlugin : IPlugin
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)2;
         // 143 is 1|2|4|8|128: live, secondary and preview keys plus archive, with no alarm key.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)143;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimaryArchive;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = reg.DeviceTypeGuid;
         info.StreamFormat = (VideoStreamFormats)4;
         info.ConnectionType = (NetworkConnectionTypes)2;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)143;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimaryArchive;
         MediaStreamRegistrar.RegisterIfKnownFormat(host, info);
     }
 
@@ -435,17 +476,17 @@ public partial class LtvCameraPlugin : IPlugin
             cnv.PtzController = new NvrPtzController(conParam);
             cnv.DigitalOutputsController = new PsiaIoPortControl(conParam);
             cnv.AnalystControllerSource = new DynamicArchiveFragmentProvider(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(ChannelStreamProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(ChannelStreamProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(AlertStreamFrameProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveChannelStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(ChannelStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(ChannelStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveChannelStreamProvider);
 
             // Only an exact count of two adds the secondary keys.
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(ChannelStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(ChannelStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(ChannelStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(ChannelStreamProvider);
             }
             return cnv;
         };
@@ -458,7 +499,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.ConnectionType = (NetworkConnectionTypes)5;
         // 111 is 1|2|4|8|32|64|... more exactly 1+2+4+8+32+64 = 111, which covers the live,
         // preview, alert and alarm keys but not archive key 128.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)111;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -479,14 +520,14 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.CALLEVEL.Cameras.L_Series.Alarm.LtvLSeriesAlarmSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(LtvLSeriesStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(LtvLSeriesStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(LtvLSeriesAlarmSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LtvLSeriesStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(LtvLSeriesStream);
 
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(LtvLSeriesStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(LtvLSeriesStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(LtvLSeriesStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(LtvLSeriesStream);
             }
             return cnv;
         };
@@ -499,21 +540,21 @@ public partial class LtvCameraPlugin : IPlugin
         info.ConnectionType = (NetworkConnectionTypes)5;
         // 47 is 1+2+4+8+32, which is live, preview and the alarm key 32 used for the L series
         // alarm substream.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)47;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(LSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)2;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)47;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(LSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)47;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -544,19 +585,19 @@ public partial class LtvCameraPlugin : IPlugin
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.PtzController = new VeldedorPtzController(conParam);
             cnv.DigitalOutputsController = new PsiaIoPortControl(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(VeldedorAudioSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(AlertStreamFrameProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
             cnv.AnalystControllerSource = new ArchiveFragmentProvider3(conParam, null, null);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(IsapiArchiveStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(IsapiArchiveStream);
 
             // Runs after the fixed entries. Assigning through the indexer replaces any handler
             // already stored under the same key, so the mapped live and preview keys end up with
             // SoundSubStreamProvider. An empty subParams leaves only the fixed entries.
             foreach (SubStreamParameters subParam in subParams)
             {
-                ChannelStreamTypes streamType = StreamTypeMapper.ToChannelStreamType(subParam.StreamType);
-                ChannelStreamTypes previewType = StreamTypeMapper.ToPreviewStreamType(subParam.StreamType);
+                ChannelStreamTypes streamType = StreamTypeExtensions.ToPrimaryChannelType(subParam.StreamType);
+                ChannelStreamTypes previewType = StreamTypeExtensions.ToSecondaryChannelType(subParam.StreamType);
                 cnv.SubStreamTypes[streamType] = typeof(SoundSubStreamProvider);
                 cnv.SubStreamTypes[previewType] = typeof(SoundSubStreamProvider);
             }
@@ -571,21 +612,21 @@ public partial class LtvCameraPlugin : IPlugin
         info.ConnectionType = (NetworkConnectionTypes)5;
         // 7802 = 2+8+16+32+64+128+512+1024+2048+4096. It differs from the 7807 below by the 1 and
         // 4 bits, so the first format offers no main or main preview stream.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)7802;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(MSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)2;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)7807;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(MSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)7807;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -608,14 +649,14 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(AlertStreamFrameProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(SSeriesRtspStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(SSeriesRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(SSeriesRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(SSeriesRtspStream);
 
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(SSeriesRtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(SSeriesRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(SSeriesRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(SSeriesRtspStream);
             }
             return cnv;
         };
@@ -628,14 +669,14 @@ public partial class LtvCameraPlugin : IPlugin
         info.ConnectionType = (NetworkConnectionTypes)5;
         // 35 = 1+2+32. The second format below registers 34, which is 2+32 without main stream key
         // 1.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)35;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(SSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)1;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)34;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -650,10 +691,10 @@ public partial class LtvCameraPlugin : IPlugin
         string modelName = ModelNames[typeGuid];
 
         DiscoveryKit kit = new DiscoveryKit();
-        kit.AddTools(new BroadcastDeviceFinder(), new NvrPriorityVerificator(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvNvrESeries));
+        kit.AddTools(new LtvDeviceFinder(), new NvrPriorityVerificator(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvNvrESeries));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
-        NvrTypeRegistration.RegisterNvrDevice(host, typeGuid, BrandName, modelName, kit, null);
+        DeviceTypeRegistration.Register(host, typeGuid, BrandName, modelName, kit, null);
     }
 
     private void RegisterTSeries(IPluginHost host)
@@ -664,7 +705,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = BrandName;
         // Uses the archive substream's own speed list, not the PSIA steps used by the recorders.
-        reg.ArchivePlaybackSpeeds = ArchiveSubStream.PlaybackSpeeds;
+        reg.ArchivePlaybackSpeeds = ArchiveSubStream.SpeedSteps;
         reg.Capabilities = (DevType_Capabilities)90133L;
         reg.StorageType = (DeviceStorageType)1;
         reg.SupportedOutputSoundCodec = new DynamicOutputSoundCodec();
@@ -672,30 +713,30 @@ public partial class LtvCameraPlugin : IPlugin
         {
             // Builds a client with no second argument only to ask the device for its output codec
             // each time.
-            return new LtvCameraClient(conParam, null).CreateOutputCodec();
+            return new IsapiTwoWayAudioChannel(conParam).GetOutputSoundCodec();
         };
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
         // Adds the service port from NetworkHelper next to the default port.
-        reg.ExternalNetworkPortDescriptors.Add(NetworkHelper.ServicePortDescriptor);
+        reg.ExternalNetworkPortDescriptors.Add(DataPortDescriptor);
 
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.PtzController = new LtvPtzController(conParam);
             // One detection substream type serves both the detection key 32 and the alarm key 64.
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.CALLEVEL.Cameras.T_Series.Detection.Ltv_TSeries_DetectionSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.CALLEVEL.Cameras.T_Series.Detection.Ltv_TSeries_DetectionSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(UdpSoundStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Ltv_TSeries_DetectionSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Ltv_TSeries_DetectionSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(UdpSoundStreamProvider);
             cnv.AnalystControllerSource = new ArchiveFragmentsProvider3(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveSubStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(RtspStreamProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(RtspStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspStreamProvider);
 
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(RtspStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(RtspStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStreamProvider);
             }
             return cnv;
         };
@@ -707,14 +748,14 @@ public partial class LtvCameraPlugin : IPlugin
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
         // 127 is 1 through 64 combined: every key except archive 128.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(TSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)1;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -729,7 +770,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetDiscoveryKit = () =>
         {
             return new OnvifDiscoveryKit(new Regex("ITX", RegexOptions.IgnoreCase), new Regex("F4", RegexOptions.IgnoreCase),
-                new NetworkCredential("ADMIN", "1234"), RegexVerificationFlags.TotalMatch);
+                new NetworkCredential("ADMIN", "1234"), RegexVerificationFlags.All);
         };
         reg.Capabilities = (DevType_Capabilities)8197L;
 
@@ -743,13 +784,13 @@ public partial class LtvCameraPlugin : IPlugin
             // handler.
             if (subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(CameraStreamProvider2);
-                cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(CameraStreamProvider2);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider2);
+                cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(CameraStreamProvider2);
             }
             else if (subParams[0].StreamFormat == (VideoStreamFormats)1)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(BasicCameraStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(BasicCameraStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BasicCameraStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(BasicCameraStreamProvider);
             }
 
             // The second stream gets only key 2, with no preview key 8, unlike most families.
@@ -757,11 +798,11 @@ public partial class LtvCameraPlugin : IPlugin
             {
                 if (subParams[1].StreamFormat == (VideoStreamFormats)1)
                 {
-                    cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(BasicCameraStreamProvider);
+                    cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BasicCameraStreamProvider);
                 }
                 else if (subParams[1].StreamFormat == (VideoStreamFormats)3)
                 {
-                    cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(CameraStreamProvider2);
+                    cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider2);
                 }
             }
             return cnv;
@@ -774,14 +815,14 @@ public partial class LtvCameraPlugin : IPlugin
         info.StreamFormat = (VideoStreamFormats)3;
         // Connection type 4, like the NVR-B and B series, while most families register 5.
         info.ConnectionType = (NetworkConnectionTypes)4;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)35;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(Icdm2TypeId);
         info.StreamFormat = (VideoStreamFormats)1;
         info.ConnectionType = (NetworkConnectionTypes)4;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)35;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
     }
 
@@ -795,13 +836,13 @@ public partial class LtvCameraPlugin : IPlugin
         string modelName = ModelNames[typeGuid];
 
         DiscoveryKit kit = new DiscoveryKit();
-        kit.AddTools(new BroadcastDeviceFinder(), new VerificationStrategyBase(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvCamESeries));
-        kit.AddTools(new UpnpFinder(), new RegexVerificator(new Regex("tvtupnp"), new Regex("tvtupnp"), RegexVerificationFlags.TypeMatch));
+        kit.AddTools(new LtvDeviceFinder(), new VerificationStrategyBase(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvCamESeries));
+        kit.AddTools(new UpnpFinder(), new RegexVerificator(new Regex("tvtupnp"), new Regex("tvtupnp"), RegexVerificationFlags.BrandVerificationOnly));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         // An older type GUID that stays mapped to the E series.
         Guid[] alternativeGuids = new Guid[] { Guid.Parse("A259E899-56F0-42AE-BBDC-00B94A8B8CCB") };
-        DeviceTypeRegistration2.RegisterDevice(host, typeGuid, BrandName, modelName, kit, alternativeGuids);
+        DeviceTypeRegistration.Register(host, typeGuid, BrandName, modelName, kit, alternativeGuids);
     }
 
     private void RegisterNvrBSeries(IPluginHost host)
@@ -818,26 +859,26 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(LtvNvr6RtspStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(LtvNvr6RtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(LtvNvr6RtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(LtvNvr6RtspStream);
             cnv.AnalystControllerSource = new ArchiveFragmentsProvider(conParam);
 
             // Live keys are mapped only for format 3. Any other format on stream 0 leaves keys 1
             // and 4 unmapped, while alarm, detection and archive keys are still set.
             if (subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(LtvNvr6RtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(LtvNvr6RtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LtvNvr6RtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(LtvNvr6RtspStream);
             }
 
             // The length is checked before subParams[1] is read, so a single stream is safe here.
             if (subParams.Length > 1 && subParams[1].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(LtvNvr6RtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(LtvNvr6RtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(LtvNvr6RtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(LtvNvr6RtspStream);
             }
 
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchivePlaybackProvider2);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchivePlaybackProvider2);
             return cnv;
         };
 
@@ -847,7 +888,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(NvrBSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)4;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)111;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         // Two-element arrays, one slot per stream, left at the enum's default value.
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -872,27 +913,27 @@ public partial class LtvCameraPlugin : IPlugin
             cnv.DigitalOutputsController = new LiveAlarmController(conParam);
             // This controller takes address, login, password, channel number and id separately,
             // not the connection parameter object.
-            cnv.PtzController = new MideDor.DevCon.CALLEVEL.NVR.NVR_0840.PTZ.Ltv_Nvr_Pro_Series_PtzController(conParam.Address, conParam.Login, conParam.Password, conParam.ChannelNum, conParam.Id);
+            cnv.PtzController = new BasicPtzController(conParam);
             cnv.AnalystControllerSource = new PlaybackArchiveSource(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.CALLEVEL.NVR.NVR_0840.Detection.Ltv_Nvr_Pro_Series_DetectionSubstream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.CALLEVEL.NVR.NVR_0840.IO.Ltv_Nvr_Pro_Series_IOSubstream);
+            cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Ltv_Nvr_Pro_Series_DetectionSubstream);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Ltv_Nvr_Pro_Series_IOSubstream);
 
             if (subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(RtspLiveStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(RtspLiveStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspLiveStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStreamProvider);
                 // Sound key 16 shares the main RTSP provider, so audio is tied to the first stream
                 // being format 3.
-                cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(RtspLiveStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspLiveStreamProvider);
             }
 
             if (subParams.Length > 1 && subParams[1].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(RtspLiveStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(RtspLiveStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspLiveStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspLiveStreamProvider);
             }
 
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(PlaybackSubStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(PlaybackSubStream);
             return cnv;
         };
 
@@ -912,7 +953,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(NvrProSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(info);
@@ -926,7 +967,7 @@ public partial class LtvCameraPlugin : IPlugin
             // Matches devices that report a VELDEDOR type with the "LTV-DVR-1671-HV" model, so
             // this clone is claimed by the LTV plugin.
             return new OnvifDiscoveryKit(new Regex("VELDEDOR", RegexOptions.IgnoreCase), new Regex("LTV-DVR-1671-HV", RegexOptions.IgnoreCase),
-                new NetworkCredential("admin", "12345"), RegexVerificationFlags.TypeMatch);
+                new NetworkCredential("admin", "12345"), RegexVerificationFlags.BrandVerificationOnly);
         };
         reg.DeviceTypeGuid = new Guid(DvrHvV2TypeId);
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
@@ -940,24 +981,24 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService cnv = new CameraService(conParam, subParams);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
-            cnv.AnalystControllerSource = new ArchiveFragmentProvider(conParam);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream);
+            cnv.AnalystControllerSource = new ArchiveFragmentProvider3(conParam);
             cnv.DigitalOutputsController = new RecordModeController(conParam);
             cnv.PtzController = new PsiaPtzController(conParam);
 
             if (subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(DvrRtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(DvrRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DvrRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(DvrRtspStream);
             }
 
             if (subParams.Length > 1 && subParams[1].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(DvrRtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(DvrRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(DvrRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(DvrRtspStream);
             }
 
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ForwardArchiveStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ForwardArchiveStream);
             return cnv;
         };
 
@@ -967,7 +1008,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(DvrHvV2TypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)79;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(info);
@@ -983,7 +1024,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.GetDiscoveryKit = () =>
         {
             return new OnvifDiscoveryKit(new Regex("ITX*", RegexOptions.IgnoreCase), new Regex("(V3-9)|(ICDM(1|2))|(NCD-2000)", RegexOptions.IgnoreCase),
-                new NetworkCredential("ADMIN", "1234"), RegexVerificationFlags.TypeMatch);
+                new NetworkCredential("ADMIN", "1234"), RegexVerificationFlags.BrandVerificationOnly);
         };
         reg.DeviceTypeGuid = new Guid(ProSeriesTypeId);
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
@@ -996,36 +1037,36 @@ public partial class LtvCameraPlugin : IPlugin
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.PtzController = new PtzController8(conParam);
             cnv.DigitalOutputsController = new IoPortController(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(AlarmFrameProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(AlarmFrameProvider);
 
             // The main format picks the provider class for main, preview, key 32 and sound key 16
             // together. A format other than 1 or 3 leaves them all unmapped.
             if (subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(CameraStreamProvider2);
-                cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(CameraStreamProvider2);
-                cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(CameraStreamProvider2);
-                cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(CameraStreamProvider2);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider2);
+                cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider2);
+                cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(CameraStreamProvider2);
+                cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(CameraStreamProvider2);
             }
             else if (subParams[0].StreamFormat == (VideoStreamFormats)1)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(BasicCameraStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(BasicCameraStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(BasicCameraStreamProvider);
-                cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(BasicCameraStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BasicCameraStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(BasicCameraStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(BasicCameraStreamProvider);
+                cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(BasicCameraStreamProvider);
             }
 
             if (subParams.Length == 2)
             {
                 if (subParams[1].StreamFormat == (VideoStreamFormats)1)
                 {
-                    cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(BasicCameraStreamProvider);
-                    cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(BasicCameraStreamProvider);
+                    cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BasicCameraStreamProvider);
+                    cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(BasicCameraStreamProvider);
                 }
                 else if (subParams[1].StreamFormat == (VideoStreamFormats)3)
                 {
-                    cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(CameraStreamProvider2);
-                    cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(CameraStreamProvider2);
+                    cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider2);
+                    cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider2);
                 }
             }
             return cnv;
@@ -1057,7 +1098,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(ProSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)1;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         // Device parameter 7 is set on both stream slots.
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { (DeviceParameters)7L, (DeviceParameters)7L };
@@ -1067,7 +1108,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(ProSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)5;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { (DeviceParameters)7L, (DeviceParameters)7L };
         host.RegisterMediaStreamInfo(info);
@@ -1090,9 +1131,9 @@ public partial class LtvCameraPlugin : IPlugin
         {
             CameraService cnv = new CameraService(conParam, subParams);
             cnv.AnalystControllerSource = new ArchiveFragmentProvider9(conParam);
-            cnv.SubStreamTypes[(ChannelStreamTypes)64] = typeof(HardDiskStatusProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(DvrVideoStreamProvider);
-            cnv.SubStreamTypes[(ChannelStreamTypes)128] = typeof(ArchiveFragmentReader4);
+            cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(HardDiskStatusProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DvrVideoStreamProvider);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveFragmentReader4);
             return cnv;
         };
 
@@ -1112,7 +1153,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.ConnectionType = (NetworkConnectionTypes)2;
         // 65 = 1+64: main live plus the disk status key. There is no archive bit, although key 128
         // has a reader in the camera service.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)65;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(info);
@@ -1136,27 +1177,27 @@ public partial class LtvCameraPlugin : IPlugin
         {
             CameraService cnv = new CameraService(conParams, subParams);
             cnv.PtzController = new AvtechPtzController(conParams);
-            cnv.CapabilitiesSource = new CameraCapabilitiesProvider(conParams);
+            cnv.CapabilitiesSource = new DeviceCapabilitiesProvider(conParams, subParams);
             cnv.DigitalOutputsController = new AvtechDigitalOutputs(conParams);
-            cnv.SubStreamTypes[(ChannelStreamTypes)16] = typeof(AvtechAudioOutput);
-            cnv.SubStreamTypes[(ChannelStreamTypes)1] = typeof(AvtechRtspStream);
-            cnv.SubStreamTypes[(ChannelStreamTypes)4] = typeof(AvtechRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(AvtechAudioOutput);
+            cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(AvtechRtspStream);
+            cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(AvtechRtspStream);
 
             // Key 32 is mapped if either stream uses format 2 or 3, and both assignments store the
             // same type.
             if (subParams[0].StreamFormat == (VideoStreamFormats)2 || subParams[0].StreamFormat == (VideoStreamFormats)3)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(AvtechRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AvtechRtspStream);
             }
 
             if (subParams.Length == 2)
             {
-                cnv.SubStreamTypes[(ChannelStreamTypes)2] = typeof(AvtechRtspStream);
-                cnv.SubStreamTypes[(ChannelStreamTypes)8] = typeof(AvtechRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(AvtechRtspStream);
+                cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AvtechRtspStream);
 
                 if (subParams[1].StreamFormat == (VideoStreamFormats)2 || subParams[1].StreamFormat == (VideoStreamFormats)3)
                 {
-                    cnv.SubStreamTypes[(ChannelStreamTypes)32] = typeof(AvtechRtspStream);
+                    cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AvtechRtspStream);
                 }
             }
             return cnv;
@@ -1170,7 +1211,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.ConnectionType = (NetworkConnectionTypes)4;
         // 15 = 1+2+4+8: format 1 gives live and preview streams only. Formats 3 and 2 below add
         // key 32 (47), which matches the format check in the camera service.
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)15;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream;
         // Extra parameter 8 applies to both stream slots in every B series format.
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[] { (DeviceParameters)8L, (DeviceParameters)8L };
         host.RegisterMediaStreamInfo(info);
@@ -1179,7 +1220,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(BSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)3;
         info.ConnectionType = (NetworkConnectionTypes)4;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)47;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[] { (DeviceParameters)8L, (DeviceParameters)8L };
         host.RegisterMediaStreamInfo(info);
 
@@ -1187,7 +1228,7 @@ public partial class LtvCameraPlugin : IPlugin
         info.DeviceTypeGuid = new Guid(BSeriesTypeId);
         info.StreamFormat = (VideoStreamFormats)2;
         info.ConnectionType = (NetworkConnectionTypes)4;
-        info.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)47;
+        info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[] { (DeviceParameters)8L, (DeviceParameters)8L };
         host.RegisterMediaStreamInfo(info);
     }
@@ -1203,7 +1244,7 @@ public partial class LtvCameraPlugin : IPlugin
         DiscoveryKit kit = new DiscoveryKit();
         // Only the device type is checked (model pattern null, TypeMatch), so any ONVIF device
         // whose type contains "LTV" qualifies.
-        kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(ltvTypeRegex, null, RegexVerificationFlags.TypeMatch));
+        kit.AddTools(new OnvifDeviceFinder(), new OnvifDeviceVerificator(ltvTypeRegex, null, RegexVerificationFlags.BrandVerificationOnly));
         kit.AuthInformation = new NetworkCredential("admin", "9999");
 
         return kit;
@@ -1218,9 +1259,9 @@ public partial class LtvCameraPlugin : IPlugin
         // HTTP and broadcast finders share the same verification: type "LTV" and model "LTV CNM"
         // must both match.
         kit.AddTools(new HttpDeviceFinder(),
-            new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.All));
         kit.AddTools(new UpnpFinder(),
-            new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(ltvTypeRegexInvariant, ltvCnmModelRegex, RegexVerificationFlags.All));
         kit.AuthInformation = new NetworkCredential("admin", "12345");
 
         return kit;
@@ -1236,11 +1277,11 @@ public partial class LtvCameraPlugin : IPlugin
         // the model must match the IWCDM pattern. The LTVClone priority comes from the Veldedor
         // discovery set, so these clones are weighed against plain Veldedor devices.
         kit.AddTools(new UpnpFinder(),
-            new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.TypeMatch));
+            new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.BrandVerificationOnly));
         kit.AddTools(new BonjourFinder(),
-            new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.TypeMatch));
+            new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.BrandVerificationOnly));
         kit.AddTools(new OnvifDeviceFinder(),
-            new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.TypeMatch));
+            new PriorityDeviceVerificator(MideDor.DevCon.VeldeDor.Discovery.VeldedorPriority.LTVClone, null, iwcdmModelRegex, RegexVerificationFlags.BrandVerificationOnly));
         kit.AuthInformation = new NetworkCredential("admin", "12345");
 
         return kit;
@@ -1255,9 +1296,9 @@ public partial class LtvCameraPlugin : IPlugin
         // UPnP and ONVIF results need both a type word from upnpTypeRegex and a model matching
         // ltvModelRegex.
         kit.AddTools(new UpnpFinder(),
-            new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.All));
         kit.AddTools(new OnvifDeviceFinder(),
-            new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.TotalMatch));
+            new RegexVerificator(upnpTypeRegex, ltvModelRegex, RegexVerificationFlags.All));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
         return kit;

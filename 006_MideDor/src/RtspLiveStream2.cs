@@ -31,4 +31,28 @@ internal class RtspLiveStream2 : RtspFrameProvider
 	{
 		return 554;
 	}
+
+	/// <summary>
+	/// Named by LtvCameraPlugin's ITX types (their drivers CameraStreamProvider2/BasicCameraStreamProvider of the out
+	/// MideDor.8.cs, joined here): the stream's resolution and frame rate set on the camera as that sister driver does,
+	/// the codec settings read from /cgi-bin/action.fcgi (action=get_setup&amp;menu=video.codec), the stream's
+	/// resolutionN/fpsN (0 for the main stream, 1 otherwise) replaced and the settings posted back with set_setup.
+	/// </summary>
+	public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
+	{
+		if (subParams.IsUsingCamResolutionSetting && subParams.IsUsingCamFrameRateSetting)
+			return;
+		var credential = new System.Net.NetworkCredential(conParams.Login, conParams.Password);
+		string url = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/action.fcgi");
+		string number = subParams.StreamType == Gardalor.StreamTypes.Primary ? "0" : "1";
+		string[] settings = HttpDeviceHelper.SendRequest(credential, url, "action=get_setup&menu=video.codec", System.Text.Encoding.ASCII).Split('&');
+		for (int i = 0; i < settings.Length; i++)
+		{
+			if (!subParams.IsUsingCamResolutionSetting && settings[i].StartsWith("resolution" + number + "="))
+				settings[i] = "resolution" + number + "=" + ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
+			if (!subParams.IsUsingCamFrameRateSetting && settings[i].StartsWith("fps" + number + "="))
+				settings[i] = "fps" + number + "=" + subParams.LiveFrameRate;
+		}
+		HttpDeviceHelper.SendRequest(credential, url, "action=set_setup&menu=video.codec&" + string.Join("&", settings), System.Text.Encoding.ASCII);
+	}
 }
