@@ -75,5 +75,32 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The NVR-M series' archive list (DynamicArchiveFragmentProvider, moved from LTV_CameraService.cs): the channel's
+        // track is found among the ISAPI record tracks through the SelfExt dynamic streaming channels and video inputs,
+        // then searched through the PSIA device client (firmware 5.5: times in UTC).
+        [Fact]
+        public void NvrMSeriesArchiveListSearchesTheTrackOfTheDynamicStreamingChannel()
+        {
+            using (var camera = new DevAF3Tests.HttpCamera(line =>
+                line.StartsWith("GET /ISAPI/Custom/SelfExt/ContentMgmt/DynStreaming/channels ") ? "<List><dynStreamingChannel><id>101</id></dynStreamingChannel></List>"
+                : line.StartsWith("GET /ISAPI/ContentMgmt/record/tracks ") ? "<TrackList><Track><id>101</id><SrcChannel>1</SrcChannel></Track></TrackList>"
+                : line.StartsWith("GET /ISAPI/Custom/SelfExt/ContentMgmt/DynVideo/inputs ") ? "<List><DynVideoInputChannel><id>1</id></DynVideoInputChannel></List>"
+                : line.StartsWith("GET /PSIA/System/deviceInfo ") ? "<DeviceInfo><firmwareVersion>V5.5.0</firmwareVersion></DeviceInfo>"
+                : "<CMSearchResult xmlns=\"urn:psialliance-org\"><responseStatusStrg>OK</responseStatusStrg><matchList><searchMatchItem>" +
+                  "<timeSpan><startTime>2026-12-01T10:00:00Z</startTime><endTime>2026-12-01T10:30:00Z</endTime></timeSpan>" +
+                  "<mediaSegmentDescriptor><playbackURI>rtsp://127.0.0.1/Streaming/tracks/101?starttime=20261201T100000Z&amp;" +
+                  "endtime=20261201T103000Z</playbackURI></mediaSegmentDescriptor></searchMatchItem></matchList></CMSearchResult>"))
+            {
+                var fragments = new DynamicArchiveFragmentProvider(camera.Connection()).GetArchiveFragments(
+                    new DateTime(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 2, 0, 0, 0, DateTimeKind.Utc));
+
+                var fragment = Assert.Single(fragments);
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc), fragment.StartTime);
+                Assert.Equal(new DateTime(2026, 12, 1, 10, 30, 0, DateTimeKind.Utc), fragment.EndTime);
+                lock (camera.Requests)
+                    Assert.Contains("<trackID>101</trackID>", Assert.Single(camera.Requests, r => r.StartsWith("POST /PSIA/ContentMgmt/search HTTP/1.1")));
+            }
+        }
     }
 }
