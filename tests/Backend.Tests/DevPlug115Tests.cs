@@ -76,6 +76,33 @@ namespace Backend.Tests
             }
         }
 
+        // The Pro series' device-parameter hook hands a format-3 stream to its ITX driver (RtspLiveStream2), which reads
+        // the codec settings from /cgi-bin/action.fcgi and posts them back with the main stream's resolution replaced,
+        // the frame rate (the camera's own, as the channel asks) left.
+        [Fact]
+        public void ProSeriesSetsTheMainStreamsResolutionInTheCamerasCodecSettings()
+        {
+            int answered = 0;
+            using (var camera = new DevAF3Tests.HttpCamera(line => Interlocked.Increment(ref answered) == 1
+                ? "resolution0=1920x1080&fps0=25&resolution1=640x360&fps1=15" : "OK"))
+            {
+                var subParams = new SubStreamParameters(StreamTypes.Main)
+                {
+                    StreamFormat = (VideoStreamFormats)3, VideoResolution = new System.Drawing.Size(1280, 720), IsUsingCamFrameRateSetting = true,
+                };
+                Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[new Guid("2E8EE912-12F6-4CF3-8145-1DCC47D78D38")]
+                    .SetDeviceParameters(camera.Connection(), subParams));
+
+                lock (camera.Requests)
+                {
+                    Assert.Equal(2, camera.Requests.Count);
+                    Assert.StartsWith("POST /cgi-bin/action.fcgi HTTP/1.1", camera.Requests[0]);
+                    Assert.EndsWith("\r\n\r\naction=get_setup&menu=video.codec", camera.Requests[0]);
+                    Assert.EndsWith("\r\n\r\naction=set_setup&menu=video.codec&resolution0=1280x720&fps0=25&resolution1=640x360&fps1=15", camera.Requests[1]);
+                }
+            }
+        }
+
         // The NVR-M series' archive list (DynamicArchiveFragmentProvider, moved from LTV_CameraService.cs): the channel's
         // track is found among the ISAPI record tracks through the SelfExt dynamic streaming channels and video inputs,
         // then searched through the PSIA device client (firmware 5.5: times in UTC).
