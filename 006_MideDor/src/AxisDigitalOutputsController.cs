@@ -6,7 +6,7 @@ using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Alarm.DigitalOutputs;
 
-public class AxisDigitalOutputsController
+public class AxisIoPortOutputsController
 : DigitalOutputsControllerBase
 {
     private readonly CallStateMonitor _callStateMonitor;
@@ -24,7 +24,7 @@ public class AxisDigitalOutputsController
     private readonly Dictionary<int, int> _outputPortIndexes = new Dictionary<int, int>();
     private readonly Regex _outputPortsRegex = new Regex(@"(?<portNum>\d+).Direction=output");
 
-    public AxisDigitalOutputsController(ConnectionParameters conParams)
+    public AxisIoPortOutputsController(ConnectionParameters conParams)
         : base(conParams)
     {
         Capabilities.OutputsStatesRequestSupported = true;

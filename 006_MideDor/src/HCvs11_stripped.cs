@@ -8,11 +8,11 @@ internal partial class PtzCameraControl2 : PtzControllerBase
 {
     public PtzCameraControl2(string ipAddr, string login, string passw) : base(ipAddr, login, passw) { } 
 
-    public override void LoadPresets()
+    public override void Reinitialization()
     {
         // 1. список пресетов: путь к странице, которая используется в веб-интерфейсе
         string urlForPresets = string.Format("{0}GetPTZ.cgi",
-           GetBaseUrl());
+           BaseUrl);
 
         // здесь приходит ответ (все нужные записи находятся внутри кавычек < ">):
         // 
@@ -22,7 +22,7 @@ internal partial class PtzCameraControl2 : PtzControllerBase
         // PName2 = "pr2"
         // PName3 = "pr3"
 
-        string respTxt = HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), urlForPresets);
+        string respTxt = HttpDeviceHelper.GetTextWithOptions(Credentials, urlForPresets);
         // The first pass only counts "PName" occurrences so the array can be sized. The second
         // pass must walk the text the same way, or it will index past the end.
         int n = 0;
@@ -39,7 +39,7 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             n++;
         }
 
-        presetNames = new string[n];
+        PresetNames = new string[n];
         n = 0;
 
         while (true)
@@ -50,42 +50,42 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             if (index2 == -1)
                 break;
 
-            presetNames[n] = respTxt.GetFieldValue("PName", new char[] { '=' }, new char[] { '<' });
+            PresetNames[n] = respTxt.GetFieldValue("PName", new char[] { '=' }, new char[] { '<' });
             n++;
 
             respTxt = respTxt.Substring(index2 + "PName".Length);
         }
 
         // These capabilities are set only here, so they hold only after LoadPresets has run.
-        PtzCapabilities2.MoveToSupports = true;
-        PtzCapabilities2.HomePositionSupports = true;
-        PtzCapabilities2.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
-        PtzCapabilities2.SupportedStepMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)0xFF; // все направления
+        Capabilities.MoveToSupports = true;
+        Capabilities.HomePositionSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+        Capabilities.SupportedStepMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)0xFF; // все направления
     }
 
     public override string[] GetPresetsNames()
     {
-        return presetNames;
+        return PresetNames;
     }
 
     /// <summary>
-    /// pointIndex must fall within presetNames, which means LoadPresets has to run first. The
+    /// pointIndex must fall within PresetNames, which means LoadPresets has to run first. The
     /// preset name is appended directly after the index in the Dir value.
     /// </summary>
     public override void SetPresetPosition(int pointIndex)
     {
         string url = string.Format("{0}SetPTZ.cgi?Dir=Point{1}{2}",
-            GetBaseUrl(), pointIndex,
-            presetNames[pointIndex]);
+            BaseUrl, pointIndex,
+            PresetNames[pointIndex]);
 
-        HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), url);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url);
     }
 
     public override void MoveToHome()
     {
         string url = string.Format("{0}SetPTZ.cgi?Dir=Home",
-            GetBaseUrl());
-        HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), url);
+            BaseUrl);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, url);
     }
 
     public override void StepMove(int panAngle, int tiltAngle)
@@ -95,7 +95,7 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             return;
         for (int i = 0; i < urls.Length; i++)
         {
-            HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), urls[i]);
+            HttpDeviceHelper.GetTextWithOptions(Credentials, urls[i]);
             // The camera gets 100 ms between the pan and tilt commands.
             ThreadHelper.SleepSafely(100); // пауза между командами
         }
@@ -122,26 +122,26 @@ internal partial class PtzCameraControl2 : PtzControllerBase
         // A click exactly at the centre matches no branch, so cmd stays empty and nothing is sent.
         string cmd = string.Empty;
         if (destX > 0 && destY > 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Right860={2}&Dir=GoUpRight", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Right860={2}&Dir=GoUpRight", BaseUrl, tiltAngle, panAngle);
         else if (destX > 0 && destY < 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Right860={2}&Dir=GoDownRight", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Right860={2}&Dir=GoDownRight", BaseUrl, tiltAngle, panAngle);
         else if (destX < 0 && destY > 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Left860={2}&Dir=GoUpLeft", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Left860={2}&Dir=GoUpLeft", BaseUrl, tiltAngle, panAngle);
         else if (destX < 0 && destY < 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", BaseUrl, tiltAngle, panAngle);
 
         //если по только одной из осей движемся, то в смещении по другой оси явный 0 подставляем
         if (destX > 0 && destY == 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Right860={2}&Dir=GoUpRight", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Right860={2}&Dir=GoUpRight", BaseUrl, tiltAngle, panAngle);
         else if (destX < 0 && destY == 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", BaseUrl, tiltAngle, panAngle);
         else if (destX == 0 && destY > 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Right860={2}&Dir=GoUpRight", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Up860={1}&Right860={2}&Dir=GoUpRight", BaseUrl, tiltAngle, panAngle);
         else if (destX == 0 && destY < 0)
-            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", GetBaseUrl(), tiltAngle, panAngle);
+            cmd = string.Format("{0}SetPTZ.cgi?Down860={1}&Left860={2}&Dir=GoDownLeft", BaseUrl, tiltAngle, panAngle);
 
         if (!string.IsNullOrEmpty(cmd))
-            HttpDeviceHelper.GetTextWithOptions(GetNetworkCredential(), cmd);
+            HttpDeviceHelper.GetTextWithOptions(Credentials, cmd);
     }
 
     /// <summary>
@@ -179,23 +179,23 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             // Pan is always sent before tilt, and StepMove keeps that order.
             if (panAngle > 0 && tiltAngle > 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Right", GetBaseUrl(), panSpeed);
-                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Up", GetBaseUrl(), tiltSpeed);
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Right", BaseUrl, panSpeed);
+                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Up", BaseUrl, tiltSpeed);
             }
             else if (panAngle > 0 && tiltAngle < 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Right", GetBaseUrl(), panSpeed);
-                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Down", GetBaseUrl(), tiltSpeed);
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Right", BaseUrl, panSpeed);
+                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Down", BaseUrl, tiltSpeed);
             }
             else if (panAngle < 0 && tiltAngle > 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Left", GetBaseUrl(), panSpeed);
-                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Up", GetBaseUrl(), tiltSpeed);            
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Left", BaseUrl, panSpeed);
+                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Up", BaseUrl, tiltSpeed);            
             }
             else if (panAngle < 0 && tiltAngle < 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Left", GetBaseUrl(), panSpeed);
-                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Down", GetBaseUrl(), tiltSpeed);
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Left", BaseUrl, panSpeed);
+                urls[1] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Down", BaseUrl, tiltSpeed);
             }
         }
 
@@ -204,21 +204,21 @@ internal partial class PtzCameraControl2 : PtzControllerBase
             urls = new string[nonZeroValuesCounter];
             if (panAngle > 0 && tiltAngle == 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Right", GetBaseUrl(), panSpeed);
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Right", BaseUrl, panSpeed);
             }
             else if (panAngle < 0 && tiltAngle == 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Left", GetBaseUrl(), panSpeed);           
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Left", BaseUrl, panSpeed);           
             }
             else if (panAngle == 0 && tiltAngle > 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Up", GetBaseUrl(), tiltSpeed);
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Up", BaseUrl, tiltSpeed);
                 
             }
 
             else if (panAngle == 0 && tiltAngle < 0)
             {
-                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Down", GetBaseUrl(), tiltSpeed);             
+                urls[0] = string.Format("{0}SetPTZ.cgi?PTZSpeed={1}&Dir=Down", BaseUrl, tiltSpeed);             
             }
         }
         return urls;
@@ -244,9 +244,9 @@ public class GpioOutputController : DigitalOutputsControllerBase
     /// </summary>
     public override void Reinitialization()
     { 
-        HttpDeviceHelper.GetTextWithOptions(NetworkCredential, 
+        HttpDeviceHelper.GetTextWithOptions(Credential, 
             string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}", 
-            RmtHost, 1,0));
+            Address, 1,0));
         Capabilities.ImpulseModeSupports = false;
     }
 
@@ -255,9 +255,9 @@ public class GpioOutputController : DigitalOutputsControllerBase
         // Only relay 0 is handled. Any other number is ignored without a request.
         if (number == 0)
         {
-            HttpDeviceHelper.GetTextWithOptions(NetworkCredential,
+            HttpDeviceHelper.GetTextWithOptions(Credential,
                 string.Format("http://{0}/SetGPIO.cgi?Out{1}STA={2}",
-                RmtHost, MapRelayNumberToOutputNumber(number), state));
+                Address, MapRelayNumberToOutputNumber(number), state));
         }
     }
 }
@@ -276,7 +276,7 @@ public class GpioInputMonitor : CameraStreamBase
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
         auxiliaryText = "/GetGPIO.cgi";
-        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         CurrentStates = new Dictionary<string, string>();
         PendingStates = new Dictionary<string, string>();
@@ -302,7 +302,7 @@ public class GpioInputMonitor : CameraStreamBase
     {
         while (IsMonitoring && !token.IsCancellationRequested)
         {
-            string respTxt = HttpDeviceHelper.GetTextWithOptions(credentials, ContentBase);
+            string respTxt = HttpDeviceHelper.GetTextWithOptions(credentials, auxiliaryLabel);
             // "<br>" separators become '%' so the page splits into one entry per line. The input
             // number is the single character after "Input", and the state is the last character of
             // the line.
@@ -326,7 +326,7 @@ public class GpioInputMonitor : CameraStreamBase
                 if (PendingStates[key] != CurrentStates[key])
                 {
                     CurrentStates[key] = PendingStates[key];
-                    RiseSensorStateChanged(MapInputNumberToSensorNumber(key),
+                    OnInputSignalLevelChanged(MapInputNumberToSensorNumber(key),
                         MapInputValueToSensorValue(CurrentStates[key]));
                 }
             }
@@ -339,7 +339,7 @@ public class GpioInputMonitor : CameraStreamBase
 
     private bool GetSensorStatus()
     {
-        string respTxt = HttpDeviceHelper.GetTextWithOptions(credentials, ContentBase);
+        string respTxt = HttpDeviceHelper.GetTextWithOptions(credentials, auxiliaryLabel);
         respTxt = respTxt.Replace("<br>", "%");
         string[] sensorPoss = respTxt.Split(new char[] { '%' }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -360,12 +360,12 @@ public class GpioInputMonitor : CameraStreamBase
         return true;
     }
 
-    protected override string GetInitialState()
+    protected virtual string GetInitialState()
     {
         return GetSensorStatus().ToString();
     }
 
-    protected override string GetCurrentState()
+    protected virtual string GetCurrentState()
     {
         return GetSensorStatus().ToString();
     }
@@ -395,7 +395,7 @@ public class GpioInputMonitor : CameraStreamBase
 /// Coordinates are fractions of the 320x240 reference frame, so a full-frame cell is 0..1 on both
 /// axes. Width and Height are derived once in the constructor.
 /// </summary>
-public class MotionRegion
+public class MotionCellRegion
 {
     public readonly double Left;
     public readonly double Top;
@@ -404,7 +404,7 @@ public class MotionRegion
     public readonly double Width;
     public readonly double Height;
 
-    public MotionRegion(double inputX, double inputY, double inputRight, double inputBottom)
+    public MotionCellRegion(double inputX, double inputY, double inputRight, double inputBottom)
     {
         Left = inputX;
         Top = inputY;
@@ -423,7 +423,7 @@ public class MotionDetectionController
 {
     private bool motionState; // для понимания текущее ли состоние движения и, если да, то вызывается событие
     private int? _lastCheckForMotionTimePosition;
-    private Dictionary<int, MotionRegion> _motionCells;
+    private Dictionary<int, MotionCellRegion> _motionCells;
     private System.Net.NetworkCredential Credentials2;
     private string host;
     private int port;
@@ -432,12 +432,12 @@ public class MotionDetectionController
 
     private double Map0XCoordsToPercentInterval(double value)
     {
-        return value / MotionRegion.ReferenceWidth;
+        return value / MotionCellRegion.ReferenceWidth;
     }
 
     private double Map0YCoordsToPercentInterval(double value)
     {
-        return value / MotionRegion.ReferenceHeight;
+        return value / MotionCellRegion.ReferenceHeight;
     }
 
     public MotionDetectionController(System.Net.NetworkCredential credential, string address, int port,
@@ -448,7 +448,7 @@ public class MotionDetectionController
         this.port = port;
         _lastCheckForMotionTimePosition = new int?(0);
         motionState = false;
-        _motionCells = new Dictionary<int, MotionRegion>();
+        _motionCells = new Dictionary<int, MotionCellRegion>();
             
         _actionForStartDetecting = actionForStartDetecting;
         _actionForStopDetecting = actionIsStopDetecting;
@@ -521,8 +521,8 @@ public class MotionDetectionController
 
                 lock (_motionCells)
                 {
-                    _motionCells.Add(1, new MotionRegion(0, 0, Map0XCoordsToPercentInterval(MotionRegion.ReferenceWidth),
-                        Map0YCoordsToPercentInterval(MotionRegion.ReferenceHeight)));
+                    _motionCells.Add(1, new MotionCellRegion(0, 0, Map0XCoordsToPercentInterval(MotionCellRegion.ReferenceWidth),
+                        Map0YCoordsToPercentInterval(MotionCellRegion.ReferenceHeight)));
                 }
             }
              // Success means only that no exception escaped. Errors are logged together with the
@@ -573,7 +573,7 @@ public class MotionDetectionController
                         // ulr and lrr are divided by the reference width and ulc and lrc by the
                         // reference height, so ulr/ulc are the top-left corner and lrr/lrc the
                         // bottom-right.
-                        _motionCells.Add(i, new MotionRegion(Map0XCoordsToPercentInterval(
+                        _motionCells.Add(i, new MotionCellRegion(Map0XCoordsToPercentInterval(
                             double.Parse(result1Lines["md" + i + "_ulr"])),
                             Map0YCoordsToPercentInterval(double.Parse(result1Lines["md" + i + "_ulc"])),
                             Map0XCoordsToPercentInterval(double.Parse(result1Lines["md" + i + "_lrr"])),
@@ -590,12 +590,12 @@ public class MotionDetectionController
     }
 }
 
-public class ChunkSubscription
+public class ChunkSubscription2
 {
     public Action<Basic.Data.ByteDataChunk> Callback;
     public byte Channel;
 
-    public ChunkSubscription(Action<Basic.Data.ByteDataChunk> actionStart, byte detectedValue)
+    public ChunkSubscription2(Action<Basic.Data.ByteDataChunk> actionStart, byte detectedValue)
     {
         Callback = actionStart;
         Channel = detectedValue;

@@ -51,16 +51,16 @@ public class MotionDetectionMonitor : CameraEventMonitor
 	List<MotionZone3> _cachedMotionRects;
 	object _cachedMotionRectsLock;
 	volatile bool _exitRequired;
-	ThreadHelper _thread;
+	WorkerThread _thread;
 
 	public MotionDetectionMonitor(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
 		: base(conParams, subParams)
 	{
 	}
 
-	protected override bool StartConnection(CancellationToken cancelToken)
+	protected override bool OpenStream(CancellationToken cancelToken)
 	{
-		if (!base.StartConnection(cancelToken))
+		if (!base.OpenStream(cancelToken))
 		{
 			return false;
 		}
@@ -89,19 +89,19 @@ public class MotionDetectionMonitor : CameraEventMonitor
 		_exitRequired = false;
 		// The refresh thread starts only after the first fetch, so the cache already holds the
 		// initial zones.
-		_thread = ThreadHelper.CreateAndStart(UpdateMotionAreasThreadProc);
+		_thread = WorkerThread.Start(UpdateMotionAreasThreadProc);
 
 		return true;
 	}
 
-	protected override void StopStreaming()
+	protected override void ClearSources()
 	{
 		try
 		{
 			// The flag ends the refresh loop at its next check; the helper then aborts the thread
 			// if it still hangs in the 60-second wait.
 			_exitRequired = true;
-			_thread?.AbortAndWaitHangingThread();
+			_thread?.Stop();
 		}
 		catch (ThreadAbortException)
 		{
@@ -130,7 +130,7 @@ public class MotionDetectionMonitor : CameraEventMonitor
 			// motion, since no per-zone state is read.
 			if (mdVal == 0)
 			{
-				MotionAreaNotFound();
+				OnNoMotionDetected();
 			}
 			else
 			{
@@ -143,7 +143,7 @@ public class MotionDetectionMonitor : CameraEventMonitor
 						rects.Add(new Rect(rect.X, rect.Y, rect.Width, rect.Height));
 					}
 
-					UpdateMotionAreas(rects.ToArray());
+					OnMotionDetected(rects.ToArray());
 				}
 			}
 		}
@@ -153,11 +153,11 @@ public class MotionDetectionMonitor : CameraEventMonitor
 		}
 	}
 
-	void UpdateMotionAreasThreadProc(WorkerContext thParams)
+	void UpdateMotionAreasThreadProc(ThreadContext thParams)
 	{
 		try
 		{
-			var cancelToken = thParams.CancellationToken;
+			var cancelToken = thParams.Token;
 			while (!cancelToken.IsCancellationRequested && !_exitRequired)
 			{
 				ThreadHelper.Wait(THREAD_INTERVAL_MS);
@@ -174,8 +174,8 @@ public class MotionDetectionMonitor : CameraEventMonitor
 	{
 		try
 		{
-			var url = string.Format("http://{0}:{1}{2}", host, _camHostPort, @"/cgi-bin/Camera_Alarm.cgi?motion_2_tag=set&Rect1_top=0&Rect1_left=0&Rect1_right=480&Rect1_bottom=720");
-			HttpHelper.ReadResponseText(Credentials2, url, false, true, null, "\r\n", false, 15000);
+			var url = string.Format("http://{0}:{1}{2}", ipAddress, port, @"/cgi-bin/Camera_Alarm.cgi?motion_2_tag=set&Rect1_top=0&Rect1_left=0&Rect1_right=480&Rect1_bottom=720");
+			HttpDeviceHelper.GetTextWithOptions(credentials, url);
 			// Called while StartConnection holds the lock, so it adds to the cache directly; the
 			// zone is cached only if the HTTP call did not throw.
 			_cachedMotionRects.Add(new MotionZone3(0, 0, 1, 1));
@@ -196,8 +196,8 @@ public class MotionDetectionMonitor : CameraEventMonitor
 	{
 		try
 		{
-			var url = string.Format("http://{0}:{1}{2}", host, _camHostPort, @"/cgi-bin/Camera_Alarm.cgi?motion_2_tag=get");
-			var data = HttpHelper.LoadDataFromURL(Credentials2, url);
+			var url = string.Format("http://{0}:{1}{2}", ipAddress, port, @"/cgi-bin/Camera_Alarm.cgi?motion_2_tag=get");
+			var data = HttpDeviceHelper.GetKeyValues(credentials, url);
 
 
 			// The cache is cleared before parsing and then refilled one zone at a time, so ParseMD

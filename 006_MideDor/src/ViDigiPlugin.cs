@@ -10,6 +10,7 @@ using Gardalor.Config;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using DeviceFinder = UpnpFinder;
 
 /// <summary>
 /// Registers three model families, each with its discovery, logins, capabilities, stream formats
@@ -78,10 +79,10 @@ public class ViDigiPlugin : IPlugin
         devReg.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new DeviceFinder(), new NetworkCredential("admin", "admin"));
         devReg.DevTypeModelName = ModelNames[devReg.DeviceTypeGuid];
         devReg.DevTypeBrandName = vendorName;
-        devReg.Capabilities = DevType_Capabilities.MultipleMediaServersBehindIPAddress
-             | DevType_Capabilities.SupportsAlarmInputSubstream
-             | DevType_Capabilities.SupportsPtzControl
-             | DevType_Capabilities.SupportsImageDistortionCorrection
+        devReg.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels
+             | DevType_Capabilities.DigitalInputs
+             | DevType_Capabilities.Ptz
+             | DevType_Capabilities.None
              ;
         // The two numbers are passed as given to the G.711 u-law output codec; 8000 is the usual
         // sampling rate for u-law.
@@ -92,23 +93,23 @@ public class ViDigiPlugin : IPlugin
         {
             CameraService camSvc = new CameraService(conParam, subParams)
             {
-                _requestCompose = new GpioOutputController(conParam),
-                _ptzControl = new PtzCameraControl2(conParam.Address, conParam.Login, conParam.Password)
+                DigitalOutputsController = new GpioOutputController(conParam),
+                PtzController = new PtzCameraControl2(conParam.Address, conParam.Login, conParam.Password)
             };
-            camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(GpioInputMonitor);
+            camSvc.StreamClasses[ChannelStreamTypes.IO] = typeof(GpioInputMonitor);
             // PTZ is served as a substream by VdgFrameProvider; commands themselves go through
             // _ptzControl.
-            camSvc.StreamClasses[ChannelStreamTypes.PTZ] = typeof(VdgFrameProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VdgFrameProvider);
             camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
             camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(AudioStreamProvider5);
-            camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
             
             if (subParams.Length == 2)
             {
                 camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
-                camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(AudioStreamProvider5);
+                camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(AudioStreamProvider5);
                 // Sets the same Meta handler as before; it has no effect.
-                camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(VideoFormatStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
             }
             
             return camSvc;
@@ -127,10 +128,10 @@ public class ViDigiPlugin : IPlugin
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundSub
-                    | ChannelStreamTypes.PTZ
-                    | ChannelStreamTypes.Meta
-                    | ChannelStreamTypes.AlarmInput,
+                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.AudioDirect
+                    | ChannelStreamTypes.MdStream
+                    | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2],
             },
@@ -149,10 +150,10 @@ public class ViDigiPlugin : IPlugin
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundSub
-                    | ChannelStreamTypes.PTZ
-                    | ChannelStreamTypes.Meta
-                    | ChannelStreamTypes.AlarmInput,
+                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.AudioDirect
+                    | ChannelStreamTypes.MdStream
+                    | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2],
             },
@@ -169,10 +170,10 @@ public class ViDigiPlugin : IPlugin
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundSub
-                    | ChannelStreamTypes.PTZ
-                    | ChannelStreamTypes.Meta
-                    | ChannelStreamTypes.AlarmInput,
+                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.AudioDirect
+                    | ChannelStreamTypes.MdStream
+                    | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2],
             },
@@ -185,13 +186,13 @@ public class ViDigiPlugin : IPlugin
         Gardalor.IpDevices.Registration.DevType_RegInfo reg = new Gardalor.IpDevices.Registration.DevType_RegInfo();
         // ONVIF discovery: the first pattern has to match "IP_Cam device" in any case; the second
         // has to find "4830", with case kept.
-        reg.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex("IP_Cam device", RegexOptions.IgnoreCase), new Regex("4830"), new NetworkCredential("admin", "admin"), RegexVerificationFlags.Default);
+        reg.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex("IP_Cam device", RegexOptions.IgnoreCase), new Regex("4830"), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None);
         reg.DeviceTypeGuid = new Guid(Ip4830Guid);
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = vendorName;
-        reg.Capabilities = DevType_Capabilities.MultipleMediaServersBehindIPAddress
-             | DevType_Capabilities.SupportsAlarmInputSubstream
-             | DevType_Capabilities.UpToTwoMediaStreams
+        reg.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels
+             | DevType_Capabilities.DigitalInputs
+             | DevType_Capabilities.DualMediaStream
              ;
         // Only the default port descriptor is listed; the stream infos below use
         // IPWithExternalPorts.
@@ -199,8 +200,8 @@ public class ViDigiPlugin : IPlugin
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService camSvc = new CameraService(conParam, subParams);
-            camSvc.StreamClasses[ChannelStreamTypes.Meta] = typeof(MotionDetectionMonitor);
-            camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(AlarmInputMonitor);
+            camSvc.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MotionDetectionMonitor);
+            camSvc.StreamClasses[ChannelStreamTypes.IO] = typeof(AlarmInputMonitor);
             // The main stream and its sound get a handler only when the first stream is H264. With
             // MJPEG, VideoMain and Sound stay unmapped, as the MJPEG stream info below also leaves
             // them out.
@@ -216,12 +217,12 @@ public class ViDigiPlugin : IPlugin
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspMjpegProvider);
-                    camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(RtspMjpegProvider);
+                    camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(RtspMjpegProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
                     camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspH264Provider);
-                    camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(RtspH264Provider);
+                    camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(RtspH264Provider);
                 }
             }
             return camSvc;
@@ -236,13 +237,13 @@ public class ViDigiPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Ip4830Guid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
+            ConnectionType = NetworkConnectionTypes.ExternalPort,
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.SoundSub
-                    | ChannelStreamTypes.Meta
-                    | ChannelStreamTypes.AlarmInput,
+                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.MdStream
+                    | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2],
             },
@@ -253,15 +254,15 @@ public class ViDigiPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Ip4830Guid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
+            ConnectionType = NetworkConnectionTypes.ExternalPort,
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundSub
-                    | ChannelStreamTypes.Meta
-                    | ChannelStreamTypes.AlarmInput,
+                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.MdStream
+                    | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2],
             },
@@ -274,27 +275,27 @@ public class ViDigiPlugin : IPlugin
         Gardalor.IpDevices.Registration.DevType_RegInfo reg = new Gardalor.IpDevices.Registration.DevType_RegInfo();
         // The second pattern matches S-3001, S-2101 and S-2103f, allowing spaces or a hyphen
         // before the f, as in "S-2103 -F", in any case.
-        reg.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex(vendorName, RegexOptions.IgnoreCase), new Regex("S-(3001|2101|2103\\s*-?f)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.Default);
+        reg.GetDiscoveryKit = () => new OnvifDiscoveryKit(new Regex(vendorName, RegexOptions.IgnoreCase), new Regex("S-(3001|2101|2103\\s*-?f)", RegexOptions.IgnoreCase), new NetworkCredential("admin", "admin"), RegexVerificationFlags.None);
         reg.DeviceTypeGuid = new Guid(SSeriesGuid);
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = vendorName;
         // Unlike the IPC family, the u-law codec is built here with its default settings.
         reg.SupportedOutputSoundCodec = new Gardalor.IpDevices.OutputSoundCodecs.G711UOutputSoundCodec();
-        reg.Capabilities = DevType_Capabilities.MultipleMediaServersBehindIPAddress
-             | DevType_Capabilities.SupportsAlarmInputSubstream
-             | DevType_Capabilities.UpToTwoMediaStreams
-             | DevType_Capabilities.SupportsImageDistortionCorrection
+        reg.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels
+             | DevType_Capabilities.DigitalInputs
+             | DevType_Capabilities.DualMediaStream
+             | DevType_Capabilities.None
              ;
         reg.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
         reg.GetCameraService = (conParam, subParams) =>
         {
             CameraService camSvc = new CameraService(conParam, subParams)
             {
-                _requestCompose = new VidigiControlStreamProvider(conParam)
+                DigitalOutputsController = new VidigiControlStreamProvider(conParam)
             };
 
-            camSvc.StreamClasses[ChannelStreamTypes.AlarmInput] = typeof(Vidigi_S_AlarmInputSubStream);
-            camSvc.StreamClasses[ChannelStreamTypes.PTZ] = typeof(VidigiCgiSubStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.IO] = typeof(Vidigi_S_AlarmInputSubStream);
+            camSvc.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VidigiCgiSubStreamProvider);
             // Video and sound for each stream share one RTSP provider type.
             camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(VidigiRtspStreamProvider);
             camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(VidigiRtspStreamProvider);
@@ -302,7 +303,7 @@ public class ViDigiPlugin : IPlugin
             if (subParams.Length == 2)
             {
                 camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VidigiRtspStreamProvider);
-                camSvc.StreamClasses[ChannelStreamTypes.SoundSub] = typeof(VidigiRtspStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(VidigiRtspStreamProvider);
             }
             return camSvc;
         };
@@ -317,15 +318,15 @@ public class ViDigiPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(SSeriesGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
+            ConnectionType = NetworkConnectionTypes.ExternalPort,
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.PTZ
-                    | ChannelStreamTypes.AlarmInput
+                    | ChannelStreamTypes.AudioDirect
+                    | ChannelStreamTypes.IO
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundSub,
+                    | ChannelStreamTypes.SoundAltStream,
             },
         };
         host.RegisterMediaStreamInfo(mediaStreamInfo);
@@ -334,15 +335,15 @@ public class ViDigiPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(SSeriesGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.IPWithExternalPorts,
+            ConnectionType = NetworkConnectionTypes.ExternalPort,
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.PTZ
-                    | ChannelStreamTypes.AlarmInput
+                    | ChannelStreamTypes.AudioDirect
+                    | ChannelStreamTypes.IO
                     | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundSub,
+                    | ChannelStreamTypes.SoundAltStream,
             },
         };
         host.RegisterMediaStreamInfo(mediaStreamInfo);

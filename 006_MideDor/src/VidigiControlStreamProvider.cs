@@ -6,7 +6,7 @@ using MideDor.DevCon.Vidigi.Models.Vidigi_S.IO;
 /// <summary>
 /// Reuses the inherited digital-output controller with this camera's CGI paths and port numbering.
 /// </summary>
-class VidigiControlStreamProvider : AxisDigitalOutputsController
+class VidigiControlStreamProvider : AxisIoPortOutputsController
 {
     public VidigiControlStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams)
         : base(conParams)
