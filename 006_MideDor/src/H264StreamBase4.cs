@@ -36,22 +36,22 @@ public abstract class H264StreamBase4 : CameraStreamBase
 			if(conParams.IsCamMDEnabled)
 			{
 				MotionDetection = new MotionDetector2(credentials,
-					ipAddress, port, OnMotionDetected, OnMotionStopped);
+					ipAddress, port, OnMotionDetected, OnNoMotionDetected);
 
 				// Detection runs before the media connection starts. A failed start is remembered
 				// so that motion chunks are skipped later.
-				isMotionDetectionStarted = MotionDetection.Start();
+				isMotionDetectionStarted = MotionDetection.EnableMotionDetection();
 			}
 
 			if (conParams.IsSoundOn)
 			{
 				MediaStream = new VdgStreamReceiver(credentials,
-					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new byte[] {1,3,2});
+					ipAddress, port, auxiliaryLabel, conParams.IsNarrow, MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoAndAudio, new byte[] {1,3,2});
 			}
 			else
 			{
 				MediaStream = new VdgStreamReceiver(credentials,
-					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
+					ipAddress, port, auxiliaryLabel, conParams.IsNarrow, MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
 			}
 			return MediaStream.Connect();
 		}
@@ -62,7 +62,7 @@ public abstract class H264StreamBase4 : CameraStreamBase
 			{
 				if (MediaStream != null)
 				{
-					MediaStream.Disconnect();
+					MediaStream.Cancel();
 					MediaStream = null;
 				}
 			}
@@ -78,7 +78,7 @@ public abstract class H264StreamBase4 : CameraStreamBase
 		protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
 		{
 			frameSource = new VideoStreamDecoder(memoryManager);
-			frameSource.FrameReceived += OnFrameReceived;
+			frameSource.FrameReceived += PushFrame;
 			byte[] bytrsCountryQMI = new byte[] { 0x00, 0x00, 0x01, 0xb0, 0x01 };
 			byte[] bytrsUserDataQMI = new byte[] { 0x00, 0x00, 0x01, 0xb5, 0x09 };
 			// These two fixed units go into the new frame source before any camera data, in this
@@ -90,25 +90,25 @@ public abstract class H264StreamBase4 : CameraStreamBase
 			MediaStream.StartReceiving(OnVideoData, OnAudioData, OnAuxData, OnMotionData, cancellationToken);
 		}
 
-		private void OnVideoData(ByteDataChunk chunk)
+		private void OnVideoData(byte[] chunk)
 		{
 			frameSource.Submit(chunk, true, sinkSettings);	
 		}
 
-		private void OnAudioData(ByteDataChunk chunk)
+		private void OnAudioData(byte[] chunk)
 		{
 		}
 
-		private void OnAuxData(ByteDataChunk chunk)
+		private void OnAuxData(byte[] chunk)
 		{
 		}
 
-		private void OnMotionData(ByteDataChunk chunk)
+		private void OnMotionData(byte[] chunk)
 		{
 			// Motion data applies a mask only when detection is enabled and started, because
 			// MotionDetection may be null.
 			if (!conParams.IsCamMDEnabled || !isMotionDetectionStarted)
 				return;
-			MotionDetection.ApplyMotionMask(new ShortHeader(chunk.Buffer, chunk.BeginOffset, chunk.Length));
+			MotionDetection.ApplyMotionMask(new ShortHeader(chunk, 0, chunk.Length));
 		}
     }

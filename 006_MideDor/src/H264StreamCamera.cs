@@ -1,33 +1,20 @@
 using System;
 using Basic.Utils.Network;
-using Basic.Utils.Diagnostics;
-using Basic.Utils.FrameProvider;
 using Basic.Data;
-using Basic.Utils.Objects;
-using Basic.Data.Serializers;
-using Basic.Utils.Web;
-using Basic.Control;
-using Basic.Utils.Cryptography;
 using System.Net;
 using System.Threading;
 
-using Basic.Utils.Bindings;
 
 
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Data.PoolAccessors;
 using Gardalor.Frames.Video;
 using System.IO.Compression;
 using System.Net.Sockets;
 
-using Gardalor.Base.Data.Types;
-using Gardalor.Base.Data.Containers;
-using Gardalor.Base.Data;
 using System.Diagnostics.PerformanceData;
 
 using System.Security.Cryptography;
-using Basic.Data.Compression;
 using System.Windows;
 
 /// <summary>
@@ -41,34 +28,34 @@ public class H264StreamCamera : H264StreamBase4
 		{
 			
 		}
-		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 		{
-			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
 			port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-			if (subParams.StreamType == StreamTypes.Main)
+			if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			{
-				Path2 = GetMainStreamPath();
+				auxiliaryText = GetMainStreamPath();
 			}
-			else if (subParams.StreamType == StreamTypes.Additional)
+			else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			{
-				Path2 = GetAdditionalStreamPath();
+				auxiliaryText = GetAdditionalStreamPath();
 			}
 
 			// Only Main and Additional stream types set a path. Any other type returns false here
 			// without connecting.
-			if (string.IsNullOrEmpty(Path2)) return false;
+			if (string.IsNullOrEmpty(auxiliaryText)) return false;
 
-			ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+			auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
 			
-			// The base start reads host, port and ContentBase, so they must be assigned first.
-			return base.StartStreams(cancellationToken);
+			// The base start reads host, port and auxiliaryLabel, so they must be assigned first.
+			return base.OpenStream(cancellationToken);
 		}
-		protected override string GetMainStreamPath()
+		protected virtual string GetMainStreamPath()
 		{
 			return GetStreamPath("0");
 		}
-		protected override string GetAdditionalStreamPath()
+		protected virtual string GetAdditionalStreamPath()
 		{
 			return GetStreamPath("1");
 		}
@@ -90,11 +77,11 @@ public class H264StreamCamera : H264StreamBase4
 
 			// For an unknown stream type the channel stays null and the query carries no channel.
 			string channel = null; 
-			if (subParams.StreamType == StreamTypes.Main)
+			if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			{
 				channel = "CH=0";
 			}
-			else if (subParams.StreamType == StreamTypes.Additional)
+			else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			{
 				channel = "CH=1";
 			}

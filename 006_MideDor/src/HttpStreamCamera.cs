@@ -22,35 +22,35 @@ public class HttpStreamCamera : VideoStreamSessionBase
 		{
 			
 		}
-		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 		{
-			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
 			port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-			if (subParams.StreamType == StreamTypes.Main)
+			if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			{
-				Path2 = GetMainStreamPath();
+				auxiliaryText = GetMainStreamPath();
 			}
-			else if (subParams.StreamType == StreamTypes.Additional)
+			else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			{
-				Path2 = GetAdditionalStreamPath();
+				auxiliaryText = GetAdditionalStreamPath();
 			}
 
-			// A stream type other than Main or Additional leaves Path2 unset, so the start fails
+			// A stream type other than Main or Additional leaves auxiliaryText unset, so the start fails
 			// here instead of connecting to a bare host.
-			if (string.IsNullOrEmpty(Path2)) return false;
+			if (string.IsNullOrEmpty(auxiliaryText)) return false;
 
-			ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+			auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
 			
-			// host, port and ContentBase must be set before this call, because the base session
+			// host, port and auxiliaryLabel must be set before this call, because the base session
 			// reads them when it connects.
-			return base.StartStreams(cancellationToken);
+			return base.OpenStream(cancellationToken);
 		}
-		protected override string GetMainStreamPath()
+		protected virtual string GetMainStreamPath()
 		{
 			return GetStreamPath("0");
 		}
-		protected override string GetAdditionalStreamPath()
+		protected virtual string GetAdditionalStreamPath()
 		{
 			return GetStreamPath("1");
 		}
@@ -71,11 +71,11 @@ public class HttpStreamCamera : VideoStreamSessionBase
 			int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
 			string channel = null; 
-			if (subParams.StreamType == StreamTypes.Main)
+			if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			{
 				channel = "CH=0";
 			}
-			else if (subParams.StreamType == StreamTypes.Additional)
+			else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			{
 				channel = "CH=1";
 			}

@@ -2,22 +2,15 @@ using System;
 using System.Collections.Generic;
 using Basic;
 using Gardalor;
-using Basic.Logs;
-using Basic.Video.Cameras;
+using StreamFrameProvider = AudioStreamProvider5;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.Registration;
 using Gardalor.Config;
 using Gardalor.IpDevices;
-using Gardalor.IpDevices.Backup;
 using System.Text.RegularExpressions;
 using Basic.Device.Discovery;
-using Basic.Security.Cryptography;
-using Basic.Device.Discovery.Verificators.HTTP;
 using Gardalor.Data;
-using Basic.Device.DAIP;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-using Gardalor.RealTimeFrameProviding.DAIP;
-using MideDor.DevCon.StdDevices;
 
 
 /// <summary>
@@ -93,7 +86,7 @@ public class MacroscopPlugin27 : IPlugin
         di.DevTypeBrandName = BrandName;
 
         // dev type capabilities
-        di.Capabilities = DevType_Capabilities.IsSettableByDAIP_SS | DevType_Capabilities.SupportsDevicesOverTransportInterfaces;
+        di.Capabilities = DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.None;
 
         // connection method
         di.GetCameraService += delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) 
@@ -101,46 +94,46 @@ public class MacroscopPlugin27 : IPlugin
             CameraService connection = new CameraService(conParam, subParams);
             // The JPEG and Live channels always use StreamFrameProvider, so audio and snapshots
             // come through that class whatever the main format is.
-            connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.JPEG] = typeof(StreamFrameProvider);
-            connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.Live] = typeof(StreamFrameProvider);
+            connection.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(StreamFrameProvider);
+            connection.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(StreamFrameProvider);
 
             // subParams[0] is read without a length check, so at least one substream is required.
             // The main channels get a handler only when the format is MJPEG, H.264 or H.265; any
             // other format leaves them unset.
-            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG_Video)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainJPEG] = typeof(MjpegStreamCamera);
-                connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainLive] = typeof(MjpegStreamCamera);
+                connection.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegStreamCamera);
+                connection.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MjpegStreamCamera);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.H264_Video)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainJPEG] = typeof(H264StreamCamera);                  
-                connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainLive] = typeof(H264StreamCamera);
+                connection.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264StreamCamera);                  
+                connection.StreamClasses[ChannelStreamTypes.MdStream] = typeof(H264StreamCamera);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.H265_Video)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H265)
             {
-                connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainJPEG] = typeof(HttpStreamCamera);
-                connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainLive] = typeof(HttpStreamCamera);
+                connection.StreamClasses[ChannelStreamTypes.Primary] = typeof(HttpStreamCamera);
+                connection.StreamClasses[ChannelStreamTypes.MdStream] = typeof(HttpStreamCamera);
             }
 
             // With exactly two substreams, the second one's format also overwrites the MainLive
             // entry set above, so MainLive follows the second substream rather than the first.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG_Video)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.ExtraJPEG] = typeof(MjpegStreamCamera);
-                    connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainLive] = typeof(MjpegStreamCamera);
+                    connection.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegStreamCamera);
+                    connection.StreamClasses[ChannelStreamTypes.MdStream] = typeof(MjpegStreamCamera);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.H264_Video)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.ExtraJPEG] = typeof(H264StreamCamera);
-                    connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainLive] = typeof(H264StreamCamera);
+                    connection.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264StreamCamera);
+                    connection.StreamClasses[ChannelStreamTypes.MdStream] = typeof(H264StreamCamera);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.H265_Video)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H265)
                 {
-                    connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.ExtraJPEG] = typeof(HttpStreamCamera);
-                    connection._ETcF4EnP6Xeu0RTrjf20ONeEYiG[ChannelStreamTypes.MainLive] = typeof(HttpStreamCamera);
+                    connection.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(HttpStreamCamera);
+                    connection.StreamClasses[ChannelStreamTypes.MdStream] = typeof(HttpStreamCamera);
                 }
             }
 
@@ -152,15 +145,15 @@ public class MacroscopPlugin27 : IPlugin
         di.SetDeviceParameters += 
             delegate(ConnectionParameters conParams, SubStreamParameters subParams)
             {
-                if (subParams.StreamFormat == VideoStreamFormats.MJPEG_Video)
+                if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     MjpegStreamCamera.SetCameraSettings(conParams, subParams);
                 }
-                else if (subParams.StreamFormat == VideoStreamFormats.H264_Video)
+                else if (subParams.StreamFormat == VideoStreamFormats.H264)
                 {
                     H264StreamCamera.SetCameraSettings(conParams, subParams);
                 }
-                else if (subParams.StreamFormat == VideoStreamFormats.H265_Video)
+                else if (subParams.StreamFormat == VideoStreamFormats.H265)
                 {
                     HttpStreamCamera.SetCameraSettings(conParams, subParams);
                 }
@@ -178,16 +171,16 @@ public class MacroscopPlugin27 : IPlugin
         strInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 
         // stream settings
-        strInfo.StreamFormat = VideoStreamFormats.MJPEG_Video;
-        strInfo.ConnectionType = NetworkConnectionTypes.TransmissionControlProtocol;
+        strInfo.StreamFormat = VideoStreamFormats.MJPEG;
+        strInfo.ConnectionType = NetworkConnectionTypes.Tcp;
 
         // stream capabilities
-        strInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.Live | ChannelStreamTypes.MainLive | ChannelStreamTypes.ExtraJPEG | ChannelStreamTypes.JPEG;
+        strInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         // Two empty entries, one per Main and Extra, keep the extra-parameter matrix empty.
         strInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];//не запихивать в матрицу свойства Main Extra
         // One entry for the main stream and one for the extra stream, both offering image settings
         // and flip.
-        strInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.ImageSettings | DeviceParameters.Flipper, DeviceParameters.ImageSettings | DeviceParameters.Flipper };
+        strInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.CameraSettings | DeviceParameters.cmd_JPEG_FlipDisplayParameter, DeviceParameters.CameraSettings | DeviceParameters.cmd_JPEG_FlipDisplayParameter };
 
         host.RegisterMediaStreamInfo(strInfo);
 
@@ -198,13 +191,13 @@ public class MacroscopPlugin27 : IPlugin
         strInfo_H264.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 
         // stream settings
-        strInfo_H264.StreamFormat = VideoStreamFormats.H264_Video;
-        strInfo_H264.ConnectionType = NetworkConnectionTypes.TransmissionControlProtocol;
+        strInfo_H264.StreamFormat = VideoStreamFormats.H264;
+        strInfo_H264.ConnectionType = NetworkConnectionTypes.Tcp;
 
         // stream capabilities
-        strInfo_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.Live | ChannelStreamTypes.MainLive | ChannelStreamTypes.ExtraJPEG | ChannelStreamTypes.JPEG;
+        strInfo_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         strInfo_H264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];//не запихивать в матрицу свойства Main Extra
-        strInfo_H264.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.ImageSettings | DeviceParameters.Flipper, DeviceParameters.ImageSettings | DeviceParameters.Flipper };
+        strInfo_H264.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.CameraSettings | DeviceParameters.cmd_JPEG_FlipDisplayParameter, DeviceParameters.CameraSettings | DeviceParameters.cmd_JPEG_FlipDisplayParameter };
 
         host.RegisterMediaStreamInfo(strInfo_H264);
 
@@ -216,13 +209,13 @@ public class MacroscopPlugin27 : IPlugin
         strInfo_H265.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
 
         // stream settings
-        strInfo_H265.StreamFormat = VideoStreamFormats.H265_Video;
-        strInfo_H265.ConnectionType = NetworkConnectionTypes.TransmissionControlProtocol;
+        strInfo_H265.StreamFormat = VideoStreamFormats.H265;
+        strInfo_H265.ConnectionType = NetworkConnectionTypes.Tcp;
 
         // stream capabilities
-        strInfo_H265.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainJPEG | ChannelStreamTypes.Live | ChannelStreamTypes.MainLive | ChannelStreamTypes.ExtraJPEG | ChannelStreamTypes.JPEG;
+        strInfo_H265.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary;
         strInfo_H265.Capabilities.SupportedExtraParameters = new DeviceParameters[2];//не запихивать в матрицу свойства Main Extra
-        strInfo_H265.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.ImageSettings | DeviceParameters.Flipper, DeviceParameters.ImageSettings | DeviceParameters.Flipper };
+        strInfo_H265.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.CameraSettings | DeviceParameters.cmd_JPEG_FlipDisplayParameter, DeviceParameters.CameraSettings | DeviceParameters.cmd_JPEG_FlipDisplayParameter };
 
         host.RegisterMediaStreamInfo(strInfo_H265);
 

@@ -1,33 +1,20 @@
 using System;
 using Basic.Utils.Network;
-using Basic.Utils.Diagnostics;
-using Basic.Utils.FrameProvider;
 using Basic.Data;
-using Basic.Utils.Objects;
-using Basic.Data.Serializers;
-using Basic.Utils.Web;
-using Basic.Control;
-using Basic.Utils.Cryptography;
 using System.Net;
 using System.Threading;
 
-using Basic.Utils.Bindings;
 
 
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
-using Basic.Data.PoolAccessors;
 using Gardalor.Frames.Video;
 using System.IO.Compression;
 using System.Net.Sockets;
 
-using Gardalor.Base.Data.Types;
-using Gardalor.Base.Data.Containers;
-using Gardalor.Base.Data;
 using System.Diagnostics.PerformanceData;
 
 using System.Security.Cryptography;
-using Basic.Data.Compression;
 using System.Windows;
 
 /// <summary>
@@ -41,33 +28,33 @@ public class MjpegStreamCamera : MotionAudioStreamBase
 		{
 			
 		}
-		protected override bool StartStreams(System.Threading.CancellationToken cancellationToken)
+		protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 		{
-			host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
+			ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.HostName, conParams.Address);
 			port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-			if (subParams.StreamType == StreamTypes.Main)
+			if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			{
-				Path2 = GetMainStreamPath();
+				auxiliaryText = GetMainStreamPath();
 			}
-			else if (subParams.StreamType == StreamTypes.Additional)
+			else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			{
-				Path2 = GetAdditionalStreamPath();
+				auxiliaryText = GetAdditionalStreamPath();
 			}
 
-			// An unknown stream type leaves Path2 empty, and the start returns false before any
+			// An unknown stream type leaves auxiliaryText empty, and the start returns false before any
 			// connection is made.
-			if (string.IsNullOrEmpty(Path2)) return false;
+			if (string.IsNullOrEmpty(auxiliaryText)) return false;
 
-			ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+			auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
 			
-			return base.StartStreams(cancellationToken);
+			return base.OpenStream(cancellationToken);
 		}
-		protected override string GetMainStreamPath()
+		protected virtual string GetMainStreamPath()
 		{
 			return GetStreamPath("0");
 		}
-		protected override string GetAdditionalStreamPath()
+		protected virtual string GetAdditionalStreamPath()
 		{
 			return GetStreamPath("1");
 		}
@@ -90,11 +77,11 @@ public class MjpegStreamCamera : MotionAudioStreamBase
 			// channel stays null for an unknown stream type, so the query is sent with an empty
 			// channel part.
 			string channel = null; 
-			if (subParams.StreamType == StreamTypes.Main)
+			if (subParams.StreamType == Gardalor.StreamTypes.Main)
 			{
 				channel = "CH=0";
 			}
-			else if (subParams.StreamType == StreamTypes.Additional)
+			else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
 			{
 				channel = "CH=1";
 			}

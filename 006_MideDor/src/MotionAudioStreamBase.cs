@@ -21,7 +21,7 @@ public abstract class MotionAudioStreamBase : CameraStreamBase
 		protected MotionDetector2 MotionDetection;
 		private bool isMotionDetectionStarted;
 
-		private readonly VideoCodec2 chunkSettings = new ChunkBuffer();
+		private readonly VideoCodec2 chunkSettings = new PlainVideoCodec();
 
 		public MotionAudioStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
 			: base(conParams, subParams)
@@ -35,20 +35,20 @@ public abstract class MotionAudioStreamBase : CameraStreamBase
 			if (conParams.IsCamMDEnabled)
 			{
 				MotionDetection = new MotionDetector2(credentials,
-					ipAddress, port, OnMotionDetected, OnMotionStopped);
+					ipAddress, port, OnMotionDetected, OnNoMotionDetected);
 
-				isMotionDetectionStarted = MotionDetection.Start();
+				isMotionDetectionStarted = MotionDetection.EnableMotionDetection();
 			}
 
 			if (conParams.IsSoundOn)
 			{
 				MediaStream = new VdgStreamReceiver(credentials,
-					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoAndAudio, new byte[] { 4});
+					ipAddress, port, auxiliaryLabel, conParams.IsNarrow, MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoAndAudio, new byte[] { 4});
 			}
 			else
 			{
 				MediaStream = new VdgStreamReceiver(credentials,
-					ipAddress, port, ContentBase, conParams.IsNarrow, MideDor.DevCon.Vidigi.Basic.Video.VdgStreamType.VideoOnly, new byte[] { 4});
+					ipAddress, port, auxiliaryLabel, conParams.IsNarrow, MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoOnly, new byte[] { 4});
 			}
 			// The result of Connect is the result of the start, whether or not motion detection
 			// started.
@@ -61,7 +61,7 @@ public abstract class MotionAudioStreamBase : CameraStreamBase
 			{
 				if (MediaStream != null)
 				{
-					MediaStream.Disconnect();
+					MediaStream.Cancel();
 					MediaStream = null;
 				}
 			}
@@ -79,29 +79,29 @@ public abstract class MotionAudioStreamBase : CameraStreamBase
 			// A new frame source is built on every subscribe, and the handler is attached before
 			// receiving starts, so no early frame is lost.
 			frameSource = new VideoStreamDecoder(memoryManager);
-			frameSource.FrameReceived += OnFrameReceived;
+			frameSource.FrameReceived += PushFrame;
 			MediaStream.StartReceiving(OnVideoData, OnAudioData, OnAuxData, OnMotionData, cancellationToken);
 		}
 
-		private void OnVideoData(ByteDataChunk chunk)
+		private void OnVideoData(byte[] chunk)
 		{
 			frameSource.Submit(chunk, true, chunkSettings);	
 		}
 
-		private void OnAudioData(ByteDataChunk chunk)
+		private void OnAudioData(byte[] chunk)
 		{
 		}
 
-		private void OnAuxData(ByteDataChunk chunk)
+		private void OnAuxData(byte[] chunk)
 		{
 		}
 
-		private void OnMotionData(ByteDataChunk chunk)
+		private void OnMotionData(byte[] chunk)
 		{
 			// Motion chunks are ignored unless detection is enabled and it started, since
 			// MotionDetection is null or idle otherwise.
 			if (!conParams.IsCamMDEnabled || !isMotionDetectionStarted)
 				return;
-			MotionDetection.ApplyMotionMask(new ShortHeader(chunk.Buffer, chunk.BeginOffset, chunk.Length));
+			MotionDetection.ApplyMotionMask(new ShortHeader(chunk, 0, chunk.Length));
 		}
     }

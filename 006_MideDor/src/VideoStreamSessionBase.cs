@@ -18,23 +18,23 @@ public abstract class VideoStreamSessionBase : CameraStreamBase {
   /// new session.
   /// </summary>
   public VideoStreamSessionBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
-    bool useNalValidation = GetBoolSetting("usenalunitvalidation", false);
-    NalValidator = new NalUnitValidator(useNalValidation);
+    bool useNalValidation = GetAdditionalParam("usenalunitvalidation", false);
+    NalValidator = new H264VideoCodec(useNalValidation);
   }
   protected override bool OpenStream(CancellationToken token) {
     // Motion detection starts before the video stream. If Start fails, IsMotionDetectionReady
     // stays false and motion data is ignored.
     if (conParams.IsCamMDEnabled) {
-      MotionDetection = new MotionDetector2(Credentials, ServerAddress, 
-        Port, new Action<Rect[]>(OnMotionDetected), new Action(OnMotionStopped));
-      IsMotionDetectionReady = MotionDetection.Start();
+      MotionDetection = new MotionDetector2(Credentials, ipAddress, 
+        port, new Action<Rect[]>(OnMotionDetected), new Action(OnNoMotionDetected));
+      IsMotionDetectionReady = MotionDetection.EnableMotionDetection();
     }
     if (conParams.IsSoundOn) {
-      MediaStream = new VdgStreamReceiver(Credentials, ServerAddress,
-        Port, StreamUrl, conParams.IsNarrow, VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
+      MediaStream = new VdgStreamReceiver(Credentials, ipAddress,
+        port, auxiliaryLabel, conParams.IsNarrow, MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
     } else {
-      MediaStream = new VdgStreamReceiver(Credentials, ServerAddress,
-        Port, StreamUrl, conParams.IsNarrow, VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
+      MediaStream = new VdgStreamReceiver(Credentials, ipAddress,
+        port, auxiliaryLabel, conParams.IsNarrow, MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
     }
     // The sound flag only picks the stream type. The connect result alone decides whether startup
     // succeeded.
@@ -43,7 +43,7 @@ public abstract class VideoStreamSessionBase : CameraStreamBase {
   protected override void ClearSources() {
     try {
       if (MediaStream != null) {
-        MediaStream.Disconnect();
+        MediaStream.Cancel();
         MediaStream = null;
       }
     } catch (Exception) {
@@ -55,21 +55,21 @@ public abstract class VideoStreamSessionBase : CameraStreamBase {
   }
   protected override void PlaybackLoop(CancellationToken token) {
     // The frame source must exist before StartReceiving, because video callbacks call it.
-    FrameSource = new VideoStreamDecoder(MemoryManager);
-    FrameSource.FrameReceived += new Action<RawVideoFrame>(OnVideoFrame);
+    FrameSource = new VideoStreamDecoder(memoryManager);
+    FrameSource.FrameReceived += PushFrame;
     MediaStream.StartReceiving(OnVideoData, OnAudioData, OnExtraData, OnMotionData, token);
   }
-  private void OnVideoData(ByteDataChunk chunk) {
+  private void OnVideoData(byte[] chunk) {
     FrameSource.Submit(chunk, true, NalValidator);
   }
-  private void OnAudioData(ByteDataChunk chunk) {
+  private void OnAudioData(byte[] chunk) {
   }
-  private void OnExtraData(ByteDataChunk chunk) {
+  private void OnExtraData(byte[] chunk) {
   }
-  private void OnMotionData(ByteDataChunk chunk) {
+  private void OnMotionData(byte[] chunk) {
     // Motion chunks are dropped when camera motion detection is off or its start failed.
     if (!conParams.IsCamMDEnabled || !IsMotionDetectionReady)
       return;
-    MotionDetection.ApplyMotionMask(new ShortHeader(chunk.Buffer, chunk.BeginOffset, chunk.Length));
+    MotionDetection.ApplyMotionMask(new ShortHeader(chunk, 0, chunk.Length));
   }
 }

@@ -15,7 +15,7 @@ namespace Backend.Tests
     // Issues 24, 29-31 (part simpleip25, session 25): the ViDigi plug-in (ViDigiPlugin.cs) loaded by the server's plug-in
     // host; an IPC channel made through the registry as the server makes it: its main stream (the VDG HTTP stream), its
     // PTZ controller (HCvs11_stripped.cs's PtzCameraControl2) and its inputs stream (GpioInputMonitor) against
-    // Dev5moTests' web camera on 127.0.0.1.
+    // Dev5moTests' web camera on 127.0.0.1; the Sarmatt plug-in (MacroscopPlugin27.cs) and its H.264 stream the same way.
     [Collection("LogFacade.LogManager")]
     public class DevPlug117Tests
     {
@@ -26,14 +26,16 @@ namespace Backend.Tests
             0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x80, 0, 0, 0, 1, 0x68, 0xC0, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x21, 0x10,
         };
 
-        // One VDG video packet (channel 1) as DevPlug48Tests builds it.
-        private static byte[] VdgVideoPacket()
+        private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46, 0x49, 0x46, 0, 0xFF, 0xD9 };
+
+        // One VDG packet as DevPlug48Tests builds it (the channel id at 5, the payload length from byte 12).
+        private static byte[] VdgPacket(byte channel, byte[] payload)
         {
-            var packet = new byte[20 + AnnexB.Length];
+            var packet = new byte[20 + payload.Length];
             new byte[] { 51, 50, 57, 55 }.CopyTo(packet, 0);
-            packet[5] = 1;
-            packet[12] = (byte)((AnnexB.Length & 0x7F) << 1);
-            AnnexB.CopyTo(packet, 20);
+            packet[5] = channel;
+            packet[12] = (byte)((payload.Length & 0x7F) << 1);
+            payload.CopyTo(packet, 20);
             return packet;
         }
 
@@ -59,7 +61,7 @@ namespace Backend.Tests
             Assert.Equal("S-3001, S-2101, S-2103f", types[new Guid("E3DC9B9F-C225-4176-B3C1-76B2F31EDB44")].DevTypeModelName);
 
             var requests = new List<string>();
-            var camera = Dev5moTests.HttpCamera(path => VdgVideoPacket(), requests);
+            var camera = Dev5moTests.HttpCamera(path => VdgPacket(1, AnnexB), requests);
             try
             {
                 var cameraService = Channel(camera, false);
@@ -140,6 +142,51 @@ namespace Backend.Tests
                 {
                     LiveStreamStop.Await(cameraService.Release, stream);
                 }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
+        // The Sarmatt plug-in (MacroscopPlugin27.cs, the same VDG make) registers its type; an MJPEG channel's main stream
+        // (MjpegStreamCamera) reads the camera's /GetStream.cgi?Video=0 and hands on the picture packet (channel 4).
+        [Fact]
+        public void SarmattMjpegChannelStreamsTheCamerasVdgPictures()
+        {
+            var type = new Guid("84491DA3-F6CA-43F5-AD74-EEEB2D9C5888");
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("Sarmatt SR-(IN25xxx,IC20,ID20Vxxx)", registry.DevTypes[type].DevTypeBrandName + " " + registry.DevTypes[type].DevTypeModelName);
+
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => VdgPacket(4, Jpeg), requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "sarmatt", DevTypeId = type, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<MjpegStreamCamera>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                Gardalor.Frames.RawFrame first;
+                lock (frames) first = frames[0].Frame;
+                var data = Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(first).UndecodedRefData;
+                Assert.Equal(Jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                lock (requests) Assert.StartsWith("GET /GetStream.cgi?Video=0 ", requests[0]);
             }
             finally
             {
