@@ -18,7 +18,6 @@ using RtspStreamProvider = LtvStreamProvider;
 using LtvLSeriesStream = LtvStreamProvider;
 using DvrRtspStream = SoundSubStreamProvider;
 using ChannelStreamProvider = SoundSubStreamProvider;
-using AvtechRtspStream = LtvStreamProvider;
 using RtspLiveStreamProvider = RtspLiveStream2;
 using CameraStreamProvider2 = RtspLiveStream2;
 using BasicCameraStreamProvider = RtspLiveStream2;
