@@ -6,7 +6,7 @@ using Gardalor;
 
 class DetectionRtspProvider : RtspFrameProvider
 {
-    private MideDor.DevCon.CNB.Models.LDC3050IR.Detection.CNB_LDC3050IR_DetectionHelper videoMotionDetector = null;
+    private Basic.Device.Alarm.Detection.OnvifDetectionHelper videoMotionDetector = null;
 
     public DetectionRtspProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -47,8 +47,8 @@ class DetectionRtspProvider : RtspFrameProvider
             // frames.
             if (videoMotionDetector == null)
             {
-                videoMotionDetector = new MideDor.DevCon.CNB.Models.LDC3050IR.Detection.CNB_LDC3050IR_DetectionHelper(conParams,
-                    HandleShapesAcquisition, HandleDetectionEvent, false);
+                videoMotionDetector = new Basic.Device.Alarm.Detection.OnvifDetectionHelper(conParams,
+                    OnMotionDetected, OnNoMotionDetected);
                 // Initialize runs once, right after creation and before any data reaches the
                 // helper.
                 videoMotionDetector.Initialize();

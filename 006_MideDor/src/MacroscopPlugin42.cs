@@ -1,4 +1,5 @@
 using System;
+using Gardalor.IpDevices.Registration;
 public class MacroscopPlugin42 : Gardalor.IPlugin
 {
 	public const string AModelGuid = "819B3EC2-3B4B-4AF7-9984-D6E02099F492";
@@ -21,7 +22,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		devType.DevTypeBrandName = BrandName;
 		// SupportP2PStream is set only for this model; the other three use a cell stream
 		// capability instead.
-		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.SupportP2PStream | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportJpegStream | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMessages);
+		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.DualMediaStream | Gardalor.IpDevices.Registration.DevType_Capabilities.HasNormalJpgStream | Gardalor.IpDevices.Registration.DevType_Capabilities.EventStreamSupported);
 		devType.ExternalNetworkPortDescriptors = new System.Collections.Generic.List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor> {
 			NetworkPortCatalog.DefaultPortDescriptor
 		};
@@ -30,15 +31,15 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService (conParam, subParams);
 			// The audio provider is set for every service, whatever the number of sub streams.
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono] = typeof(DetectionRtspProvider);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(DetectionRtspProvider);
 			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(DetectionRtspProvider);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(DetectionRtspProvider);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(DetectionRtspProvider);
 			// Only a two-element subParams array counts as main plus sub; with one element the Sub
 			// and SubJpeg slots stay unset and only main, main JPEG and audio providers are
 			// registered.
 			if (subParams.Length == 2) {
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(DetectionRtspProvider);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(DetectionRtspProvider);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(DetectionRtspProvider);
 			}
 			return service;
 		};
@@ -46,27 +47,27 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mjpegStream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (Ldc3050Guid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
 		mjpegStream.Capabilities.SupportedStreamTypes = (
 			Gardalor.IpDevices.ChannelStreamTypes.Primary |
 			Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
-			Gardalor.IpDevices.ChannelStreamTypes.MainJpeg |
-			Gardalor.IpDevices.ChannelStreamTypes.SubJpeg |
-			Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono);
+			Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary |
+			Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream |
+			Gardalor.IpDevices.ChannelStreamTypes.MdStream);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mjpegInfo = mjpegStream;
 		host.RegisterMediaStreamInfo (mjpegInfo);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (Ldc3050Guid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
 		h264Stream.Capabilities.SupportedStreamTypes = (
 			Gardalor.IpDevices.ChannelStreamTypes.Primary |
 			Gardalor.IpDevices.ChannelStreamTypes.ExtraStream |
-			Gardalor.IpDevices.ChannelStreamTypes.MainJpeg |
-			Gardalor.IpDevices.ChannelStreamTypes.SubJpeg |
-			Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono);
+			Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary |
+			Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream |
+			Gardalor.IpDevices.ChannelStreamTypes.MdStream);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Info = h264Stream;
 		host.RegisterMediaStreamInfo (h264Info);
 	}
@@ -84,18 +85,18 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		devType.DeviceTypeGuid = new Guid (AModelGuid);
 		devType.DevTypeModelName = ModelNames [devType.DeviceTypeGuid];
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.SupportJpegStream | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMessages | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMideDorCellStream);
+		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.HasNormalJpgStream | Gardalor.IpDevices.Registration.DevType_Capabilities.EventStreamSupported | Gardalor.IpDevices.Registration.DevType_Capabilities.MultiStream);
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService (conParam, subParams);
 			service.DigitalOutputs = new AlarmOutputController4 (conParam);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(EventSubStream);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Event] = typeof(EventSubStream);
 			// subParams[0] is read without a length check, so the host must always pass at least
 			// one element. A main stream that is not H264 leaves Main and MainJpeg unset for this
 			// model, even though an MJPEG format is registered below.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) //h264 main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(AModelH264Stream);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(AModelH264Stream);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(RtspCameraProvider);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(RtspCameraProvider);
 			}
 			if (subParams.Length == 2) {
 				// Sub and SubJpeg are chosen by the second element's format. A sub stream in any
@@ -104,10 +105,10 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg sub
 				{
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(SubStreamRtspProvider);
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(SubStreamRtspProvider);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(SubStreamRtspProvider);
 				} else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) { //h264 sub
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(AModelH264Stream);
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(AModelH264Stream);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(RtspCameraProvider);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspCameraProvider);
 				}
 			}
 			return service;
@@ -118,7 +119,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) {
 				SubStreamRtspProvider.SetCameraSettings (conParams, subParams);
 			} else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264) {
-				AModelH264Stream.SetCameraSettings (conParams, subParams);
+				RtspCameraProvider.SetCameraSettings (conParams, subParams);
 			}
 			return true;
 		};
@@ -126,24 +127,24 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mjpegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
 		mjpegInfo.DeviceTypeGuid = new Guid (AModelGuid);
 		mjpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg;
-		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p;
+		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast;
 		// The MJPEG entry for this model leaves out Main and MainJpeg, which fits the service
 		// factory above, where MJPEG is only given a provider on the sub stream.
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		host.RegisterMediaStreamInfo (mjpegInfo);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (AModelGuid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		// The two slots of SupportedDeviceParameters appear to line up with the two subParams
 		// positions. Here only the first slot carries a parameter and the second keeps the enum
 		// default; the same pairing holds for the other formats below.
-		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_APassThrough, default(Gardalor.IpDevices.Registration.DeviceParameters)};
+		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Sound, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Info = h264Stream;
 		host.RegisterMediaStreamInfo (h264Info);
 	}
@@ -159,28 +160,28 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		devType.DeviceTypeGuid = new Guid (GModelGuid);
 		devType.DevTypeModelName = ModelNames [devType.DeviceTypeGuid];
 		devType.DevTypeBrandName = BrandName;
-		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.SupportJpegStream | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMessages | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMideDorCellStream);
+		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.HasNormalJpgStream | Gardalor.IpDevices.Registration.DevType_Capabilities.EventStreamSupported | Gardalor.IpDevices.Registration.DevType_Capabilities.MultiStream);
 		
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			
 			CameraService service = new CameraService (conParam, subParams);
 			service.DigitalOutputs = new AlarmOutputController4 (conParam);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono] = typeof(MotionDetectionSubStream);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(MotionDetectionSubStream);
 			// One MotionDetectionSubStream type serves both the audio slot and the metadata slot.
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(MotionDetectionSubStream); //jpeg meta
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Event] = typeof(MotionDetectionSubStream); //jpeg meta
 			// The main stream provider follows the first element's format: H264, MJPEG and MPEG-4
 			// each have their own class. Any other format leaves Main and MainJpeg unset.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) //h264 main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(GModelH264Stream);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(GModelH264Stream);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(RtspCameraProvider);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(RtspCameraProvider);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg main
 			{
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegCameraStream6);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(MjpegCameraStream6);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(MjpegCameraStream6);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) {
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream2);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(Mpeg4CameraStream2);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(Mpeg4CameraStream2);
 			}
 			// This model has a sub stream provider for MJPEG only, which matches the MPEG-4 and
 			// H264 entries below: they list no Sub or SubJpeg stream types.
@@ -188,7 +189,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg sub
 				{
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream6);
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(MjpegCameraStream6);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegCameraStream6);
 				}
 
 			}
@@ -200,7 +201,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) {
 				MjpegCameraStream6.SetCameraSettings (conParams, subParams);
 			} else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264) {
-				GModelH264Stream.SetCameraSettings (conParams, subParams);
+				RtspCameraProvider.SetCameraSettings (conParams, subParams);
 			} else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) {
 				Mpeg4CameraStream2.SetCameraSettings (conParams, subParams);
 			}
@@ -210,31 +211,31 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mjpegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
 		mjpegInfo.DeviceTypeGuid = new Guid (GModelGuid);
 		mjpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg;
-		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p;
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MetaData);
+		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast;
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Event);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		// Both slots carry Calm_IndependentGop because MJPEG is registered for both main and sub,
 		// while the MPEG-4 and H264 entries fill only the first slot.
-		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop};
+		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters, Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters};
 		host.RegisterMediaStreamInfo (mjpegInfo);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (GModelGuid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
-		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
+		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
-		mpeg4Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
+		mpeg4Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Info = mpeg4Stream;
 		host.RegisterMediaStreamInfo (mpeg4Info);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (GModelGuid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
-		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
+		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Info = h264Stream;
 		host.RegisterMediaStreamInfo (h264Info);
 	}
@@ -251,34 +252,34 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		devType.DevTypeModelName = ModelNames [devType.DeviceTypeGuid];
 		devType.DevTypeBrandName = BrandName;
 		// The same capabilities as the G model, plus SupportNvrCellStream.
-		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.SupportJpegStream | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMessages | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportNvrCellStream | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportMideDorCellStream);
+		devType.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.HasNormalJpgStream | Gardalor.IpDevices.Registration.DevType_Capabilities.EventStreamSupported | Gardalor.IpDevices.Registration.DevType_Capabilities.DevType_DoHaveMultipleChannels | Gardalor.IpDevices.Registration.DevType_Capabilities.MultiStream);
 		
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			
 			CameraService service = new CameraService (conParam, subParams);
 			// Only the NVS type gets a PTZ controller, and it is built from the address and
 			// credentials rather than from the whole connection parameters object.
-			service.Ptz = new PtzController14 (conParam.Address, conParam.Login, conParam.Password);
+			service.PtzController = new PtzController14 (conParam.Address, conParam.Login, conParam.Password);
 			service.DigitalOutputs = new AlarmOutputController4 (conParam);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono] = typeof(MotionDetectionSubStream);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MetaData] = typeof(MotionDetectionSubStream); //jpeg meta
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(MotionDetectionSubStream);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Event] = typeof(MotionDetectionSubStream); //jpeg meta
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264) //h264 main
 			{
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(GModelH264Stream);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(GModelH264Stream);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(RtspCameraProvider);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(RtspCameraProvider);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg main
 			{
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MjpegCameraStream6);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(MjpegCameraStream6);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(MjpegCameraStream6);
 			} else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) {
 				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream2);
-				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.MainJpeg] = typeof(Mpeg4CameraStream2);
+				service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(Mpeg4CameraStream2);
 			}
 			if (subParams.Length == 2) {
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) //mjpeg sub
 				{
 					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(MjpegCameraStream6);
-					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.SubJpeg] = typeof(MjpegCameraStream6);
+					service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegCameraStream6);
 				}
 
 			}
@@ -290,7 +291,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.Mjpeg) {
 				MjpegCameraStream6.SetNVSSettings (conParams, subParams);
 			} else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264) {
-				GModelH264Stream.SetNVSSettings (conParams, subParams);
+				RtspCameraProvider.SetNVSSettings (conParams, subParams);
 			} else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.Mpeg4) {
 				Mpeg4CameraStream2.SetNVSSettings (conParams, subParams);
 			}
@@ -300,29 +301,29 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mjpegInfo = new Gardalor.IpDevices.Registration.MediaStream_RegInfo();
 		mjpegInfo.DeviceTypeGuid = new Guid (GModelNvsGuid);
 		mjpegInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.Mjpeg;
-		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p;
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.SubJpeg | Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MetaData);
+		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast;
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.Event);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
-		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop};
+		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters, Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters};
 		host.RegisterMediaStreamInfo (mjpegInfo);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (GModelNvsGuid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.Mpeg4,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
-		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
+		mpeg4Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		mpeg4Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
-		mpeg4Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
+		mpeg4Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo mpeg4Info = mpeg4Stream;
 		host.RegisterMediaStreamInfo (mpeg4Info);
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Stream = new Gardalor.IpDevices.Registration.MediaStream_RegInfo {
 			DeviceTypeGuid = new Guid (GModelNvsGuid),
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
-			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.P2p,
+			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.AudioLocalMono | Gardalor.IpDevices.ChannelStreamTypes.MainJpeg | Gardalor.IpDevices.ChannelStreamTypes.MetaData | Gardalor.IpDevices.ChannelStreamTypes.Primary);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.MdStream | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.Primary);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
-		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.Calm_IndependentGop, default(Gardalor.IpDevices.Registration.DeviceParameters)};
+		h264Stream.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[]{Gardalor.IpDevices.Registration.DeviceParameters.CodecParameters, default(Gardalor.IpDevices.Registration.DeviceParameters)};
 		Gardalor.IpDevices.Registration.MediaStream_RegInfo h264Info = h264Stream;
 		host.RegisterMediaStreamInfo (h264Info);
 	}
@@ -399,7 +400,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 	Gardalor.IpDevices.Discovery.DiscoveryKit CreateLdc3050DiscoveryKit ()
 	{
 		Gardalor.IpDevices.Discovery.DiscoveryKit discoveryKit = new Gardalor.IpDevices.Discovery.DiscoveryKit ();
-		discoveryKit.AddTools (new OnvifDeviceFinder (), new RegexVerificator (brandRegex, ldcModelRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.VerbalNamesRegex));
+		discoveryKit.AddTools (new OnvifDeviceFinder (), new RegexVerificator (brandRegex, ldcModelRegex, Basic.Device.Discovery.Verificators.RegularExpression.RegexVerificationFlags.ModelName));
 
 		return discoveryKit;
 	}

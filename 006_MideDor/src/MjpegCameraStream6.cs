@@ -8,8 +8,11 @@ using Basic.Utils.Network;
 /// <summary>
 /// Класс для поддержки протокола MJPEG.
 /// </summary>
-public class MjpegCameraStream6 : RtspFrameProviderSoundBase
+public class MjpegCameraStream6 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
+    // The first commit's switches of its own RTSP client (metadata track, a second audio track, parameter sets in the
+    // SDP); the built base's session takes the tracks from the stream type and the SDP itself, so nothing reads them.
+    protected bool UseMetadata, _UseTwoAudioTracks, HasParameterSets;
     /// <summary>
     /// Инициализирует MjpegCameraStream6.
     /// </summary>
@@ -26,26 +29,26 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
     /// Выполняет задачи перед подключением к камере.
     /// Получает ip-адрес и путь камеры, а также rtsp-порт.
     /// </summary>
-    protected override bool TryConnect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // Without a host part the whole address is used as the host; a missing path gives an empty
         // string.
-        this.host = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.IP, this.conParams.Address);
-        this.Path2 = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.PATH, string.Empty);
+        this.ipAddress = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.IP, this.conParams.Address);
+        this.auxiliaryText = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.PATH, string.Empty);
 
         // Only MAIN and ALT fetch a port; any other stream type keeps whatever RtspPort already
         // holds.
-        if (this.subParams.StreamType == StreamTypes.MAIN)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             this.GetPortData();
         }
-        else if (this.subParams.StreamType == StreamTypes.ALT)
+        else if (this.subParams.StreamType == Gardalor.StreamTypes.Alt)
         {
             this.GetMPortData();
         }
 
-        this.ContentBase = string.Format("rtsp://{0}:{1}", this.host, this.RtspPort);
-        return base.TryConnect(ct); 
+        this.ContentBase = string.Format("rtsp://{0}:{1}", this.ipAddress, this.port);
+        return base.OpenStream(ct); 
     }
 
     // Установка настроек камеры
@@ -54,7 +57,7 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
     /// <summary>
     /// Получает порт видеопотока главного потока.
     /// </summary>
-    protected override string GetPortData()
+    protected string GetPortData()
     {
         // The port is stored in RtspPort as a side effect; the null return carries nothing.
         this.GetRtspPortPrim();
@@ -64,7 +67,7 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
     /// <summary>
     /// Получает порт видеопотока альтернативного потока.
     /// </summary>
-    protected override string GetMPortData()
+    protected string GetMPortData()
     {
         this.GetMRtspPortPrim();
         return null;
@@ -75,13 +78,13 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
     /// </summary>
     private void GetRtspPortPrim()
     {
-        var settings = CameraHttpClient3.GetCameraResponseSettings(
-            this.Credentials2,
+        var settings = CameraHttpClient3.GetKeyValues(
+            this.credentials,
             string.Format("http://{0}{1}", this.conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport")
             );
         // If the value does not parse, TryParse sets RtspPort to 0. A response without this key
         // makes the indexer decide the outcome, and nothing here catches it.
-        int.TryParse(settings["rtp.rtspport"], out this.RtspPort);
+        int.TryParse(settings["rtp.rtspport"], out this.port);
     }
 
     /// <summary>
@@ -91,14 +94,14 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
     {
         // This asks for the whole rtp group, not a single key, because the alternative port is
         // read from "rtp.mrtspport".
-        var settings = CameraHttpClient3.GetCameraResponseSettings(
-            this.Credentials2,
+        var settings = CameraHttpClient3.GetKeyValues(
+            this.credentials,
             string.Format("http://{0}{1}", this.conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp")
             );
 
         // This writes the same RtspPort field as the main stream, so only the last query counts; a
         // failed parse leaves 0.
-        int.TryParse(settings["rtp.mrtspport"], out this.RtspPort);
+        int.TryParse(settings["rtp.mrtspport"], out this.port);
     }
 
     /// <summary>
@@ -121,7 +124,7 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
             var streamTypeParam = "";
             // The empty prefix makes the main stream keys "video.resolution" and "video.quality";
             // "dual" makes them "video.dualresolution" and so on.
-            if (subParams.StreamType == StreamTypes.ALT)
+            if (subParams.StreamType == Gardalor.StreamTypes.Alt)
                 streamTypeParam = "dual";
 
             //Разрешение
@@ -173,7 +176,7 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
         {
             //Тип потока из параметров веб-сервера (main или dual)
             var streamTypeParam = "";
-            if (subParams.StreamType == StreamTypes.ALT)
+            if (subParams.StreamType == Gardalor.StreamTypes.Alt)
                 streamTypeParam = "dual";
 
             //Разрешение
@@ -227,12 +230,12 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
         // The frame rate must be at least 1 and within the cap for its own stream type; any other
         // stream type falls to the error branch. Example: ALT at 20 fps with a cap of 15 is
         // rejected.
-        if (subParams.LiveFrameRate >= 1 && subParams.LiveFrameRate <= maxAltFps && subParams.StreamType == StreamTypes.ALT)
+        if (subParams.LiveFrameRate >= 1 && subParams.LiveFrameRate <= maxAltFps && subParams.StreamType == Gardalor.StreamTypes.Alt)
         {
             request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.dualframerate={1}", conParams.Address, subParams.LiveFrameRate);
             response = CameraHttpClient3.SendRequest(credentials, request);
         }
-        else if (subParams.LiveFrameRate >= 1 && subParams.LiveFrameRate <= maxMainFps && subParams.StreamType == StreamTypes.MAIN)
+        else if (subParams.LiveFrameRate >= 1 && subParams.LiveFrameRate <= maxMainFps && subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.framerate={1}", conParams.Address, subParams.LiveFrameRate);
             response = CameraHttpClient3.SendRequest(credentials, request);
@@ -283,11 +286,11 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
     /// <param name="streamType">тип потока камеры.</param>
     /// <param name="resolution">разрешение в строковом выражении.</param>
     /// <returns>возвращает разрешение в параметрах камеры.</returns>
-    private static string ConvertResolutionParams(StreamTypes streamType, string resolution) 
+    private static string ConvertResolutionParams(Gardalor.StreamTypes streamType, string resolution) 
     {
         // The codes are per stream type. 640x480 is 2 on both, but 352x240 is valid only for main
         // and 320x240 only for ALT.
-        if (streamType == StreamTypes.MAIN)
+        if (streamType == Gardalor.StreamTypes.Main)
         {
             if (resolution == "352x240")
                 resolution = "1";
@@ -303,7 +306,7 @@ public class MjpegCameraStream6 : RtspFrameProviderSoundBase
                 return "";
             }
         }
-        else if (streamType == StreamTypes.ALT) 
+        else if (streamType == Gardalor.StreamTypes.Alt) 
         {
             if (resolution == "320x240")
                 resolution = "1";

@@ -13,7 +13,7 @@ using System.Net.Sockets;
 /// <summary>
 /// Класс для работы с детекцией камер Hanwha v1.03
 /// </summary>
-public class MotionDetectionSubStream : HttpSubStreamBase
+public class MotionDetectionSubStream : LegacyHttpCameraStream
 {
     /// <summary>
     /// Зоны детекции на камере. Ключ - номер зоны 0 .. 3
@@ -43,7 +43,7 @@ public class MotionDetectionSubStream : HttpSubStreamBase
     /// <summary>
     /// Управление работой потоков модуля
     /// </summary>
-    private ThreadHelper keepAliveWorker;
+    private WorkerThread keepAliveWorker;
 
     /// <summary>
     /// Количество зыон детекции
@@ -83,12 +83,12 @@ public class MotionDetectionSubStream : HttpSubStreamBase
 
     }
 
-    protected override bool TryConnect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
-        Path2 = "/cnb-cgi/event.cgi";
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryText = "/cnb-cgi/event.cgi";
+        auxiliaryLabel = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         detectionAreas = new Dictionary<string, DetectionArea2>();
         motionDetected = false;
@@ -97,17 +97,17 @@ public class MotionDetectionSubStream : HttpSubStreamBase
         areaDetectionReported = false;
         keepAliveEnabled = true;
 
-        TimeoutMs = 16000;
+        timeoutMs = 16000;
 
         if (string.IsNullOrEmpty(ValidateConfiguration()))
         {
             return false;
         }
 
-        return base.TryConnect(token);
+        return base.OpenStream(token);
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         lock(detectionAreas)
         {
@@ -120,27 +120,27 @@ public class MotionDetectionSubStream : HttpSubStreamBase
             }
         }
 
-        base.CloseConnection();
+        base.ClearSources();
     }
 
-    protected override void ReceiveLoop(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         byte[] boundary = System.Text.Encoding.UTF8.GetBytes("--myboundary");
-        DelimitedFrameReader reader =
-            new DelimitedFrameReader(
-                ResponseStream,
+        BoundaryFrameReader reader =
+            new BoundaryFrameReader(
+                stream,
                 boundary,
                 boundary,
-                MideDor.DevCon.CNB.Basic.Parser.IncomingBorder.NoBorders
+                MideDor.DevCon.Sanyo.Basic.Parser.IncomingBorder.NoBorders
                 );
 
-        keepAliveWorker = ThreadHelper.Start(new WorkerCallback(KeepAliveLoop));
+        keepAliveWorker = WorkerThread.Start(new ListenHandler(KeepAliveLoop));
 
         while (!token.IsCancellationRequested)
         {
             try
             {
-                byte[] buffer = reader.GetFrameBytes();
+                byte[] buffer = reader.ReadFrame();
                 if (buffer == null || buffer.Length == 0)
                 {
                     throw new SubStreamException("Detection_SubStream. Парсер возвратил пустой массив.");
@@ -162,7 +162,7 @@ public class MotionDetectionSubStream : HttpSubStreamBase
         }
     }
 
-    private void KeepAliveLoop(WorkerContext context)
+    private void KeepAliveLoop(ThreadContext context)
     {
         try
         {
@@ -182,7 +182,7 @@ public class MotionDetectionSubStream : HttpSubStreamBase
 
     }
 
-    protected override string ValidateConfiguration()
+    protected string ValidateConfiguration()
     {
         string res = string.Empty;
 
@@ -220,7 +220,7 @@ public class MotionDetectionSubStream : HttpSubStreamBase
         return res;
     }
 
-    protected override string GetWarning()
+    protected string GetWarning()
     {
         return null;
     }   
@@ -229,7 +229,7 @@ public class MotionDetectionSubStream : HttpSubStreamBase
     {
         try
         {
-            Dictionary<string, string> parameters = CameraHttpClient3.GetParameters(Credentials2,
+            Dictionary<string, string> parameters = CameraHttpClient3.GetKeyValues(credentials,
               string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=motion"));
 
              Int32.TryParse(parameters["motion.count"], out areaCount);
@@ -277,8 +277,8 @@ public class MotionDetectionSubStream : HttpSubStreamBase
     {
         try
         {
-          string[] response = CameraHttpClient3.SendCommand(Credentials2,
-               string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/Param.cgi?action=add&group=motion&area=default/0/0/12000/9000/7"));
+          string[] response = CameraHttpClient3.GetLines(credentials,
+               string.Format("http://{0}:{1}{2}", ipAddress, port, "/cgi-bin/Param.cgi?action=add&group=motion&area=default/0/0/12000/9000/7"));
 
             return "OK";
         }
@@ -336,7 +336,7 @@ public class MotionDetectionSubStream : HttpSubStreamBase
                     }
 
 
-                    RaiseAreaDetection(ras);
+                    OnMotionDetected(ras);
                 }
                 else
                 {
@@ -365,6 +365,18 @@ public class MotionDetectionSubStream : HttpSubStreamBase
 
     }
 
+    /// <summary>
+    /// The zone's motion state as the last event left it (motionDetected): the start of motion on a zone, its end
+    /// after the zone's area was reported (written: the base raised it from callers' use, nowhere else).
+    /// </summary>
+    void RaiseMotionEvent()
+    {
+        if (motionDetected)
+            OnMotionDetected(new Rect[0]);
+        else
+            OnNoMotionDetected();
+    }
+
     void ProcessSensorEvent(string eventStr)
     {
         try
@@ -374,9 +386,9 @@ public class MotionDetectionSubStream : HttpSubStreamBase
             {
                 int sensorId;
                 Int32.TryParse(FieldParser.GetFieldValue(eventStr, "sensor", new char[1] { '=' }, new char[1] { '&' }), out sensorId);
-                SetInputState(sensorId, 1);
+                OnInputSignalLevelChanged(sensorId, 1);
                 ThreadHelper.Wait(3000);
-                SetInputState(sensorId, 0);
+                OnInputSignalLevelChanged(sensorId, 0);
             }
         }
         catch(Exception)

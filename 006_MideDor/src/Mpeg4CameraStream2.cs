@@ -8,8 +8,11 @@ using Basic.Utils.Network;
 /// <summary>
 /// Класс для поддержки протокола MPEG 4.
 /// </summary>
-public class Mpeg4CameraStream2 : GenericHttpMjpegStreamConnection
+public class Mpeg4CameraStream2 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
+    // The first commit's switches of its own RTSP client (metadata track, a second audio track, parameter sets in the
+    // SDP); the built base's session takes the tracks from the stream type and the SDP itself, so nothing reads them.
+    protected bool UseMetadata, _UseTwoAudioTracks, HasParameterSets;
 
     /// <summary>
     /// Инициализирует Mpeg4CameraStream2.
@@ -27,31 +30,31 @@ public class Mpeg4CameraStream2 : GenericHttpMjpegStreamConnection
     /// Выполняет задачи перед подключением к камере.
     /// Получает ip-адрес, порт и путь камеры, а также rtsp-порт.
     /// </summary>
-    protected override bool Connect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // The port from the address, or 554 by default, stands unless the main stream query below
         // overrides it. int.Parse throws on a non-numeric port.
-        this.host      = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.IP, this.conParams.Address);
-        this.RtspPort  = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.PORT, "554"));
-        this.Path2     = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.PATH, string.Empty);
+        this.ipAddress      = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.IP, this.conParams.Address);
+        this.port  = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.PORT, "554"));
+        this.auxiliaryText     = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.PATH, string.Empty);
 
         // The ALT stream skips the HTTP query and connects on the address port.
-        if (this.subParams.StreamType == StreamTypes.MAIN)
+        if (this.subParams.StreamType == Gardalor.StreamTypes.Main)
         {
             this.GetPortData();
         }
 
-        this.ContentBase = string.Format("rtsp://{0}:{1}", this.host, this.RtspPort);
+        this.ContentBase = string.Format("rtsp://{0}:{1}", this.ipAddress, this.port);
         // This calls Connect, not TryConnect, because this class overrides Connect of
         // GenericHttpMjpegStreamConnection.
-        return base.Connect(ct); 
+        return base.OpenStream(ct); 
     }
 
 
     /// <summary>
     /// Получает rtsp-порт.
     /// </summary>
-    protected override string GetPortData() 
+    protected string GetPortData() 
     {
         this.GetRtspPortPrim();
         return null;
@@ -60,7 +63,7 @@ public class Mpeg4CameraStream2 : GenericHttpMjpegStreamConnection
     /// <summary>
     /// Порт альтернативного потока не запрашивается.
     /// </summary>
-    protected override string GetMPortData()
+    protected string GetMPortData()
     {
         return null;
     }
@@ -74,10 +77,10 @@ public class Mpeg4CameraStream2 : GenericHttpMjpegStreamConnection
     /// </summary>
     private void GetRtspPortPrim()
     {
-    	var settings = CameraHttpClient3.GetCameraResponseSettings(this.Credentials2,
+    	var settings = CameraHttpClient3.GetKeyValues(this.credentials,
              string.Format("http://{0}{1}", this.conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
     	// A failed parse sets RtspPort to 0, which overwrites the port taken from the address.
-    	int.TryParse(settings["rtp.rtspport"], out this.RtspPort);
+    	int.TryParse(settings["rtp.rtspport"], out this.port);
     }
 
     /// <summary>

@@ -25,29 +25,29 @@ public class PtzController14 : PtzControllerBase
         base(address, user, pass)
     {
         credentials = new NetworkCredential(user, pass);
-        SetSpeedSteps(20);
+        SetMoveSpeed(20);
     }
 
     #region Public Methods
 
-    public override void InitCapabilities()
+    public override void Reinitialization()
     {
         // The camera id is needed by every later command, so it is read first.
         cameraId = RequestCameraId();
 
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
     }
 
     private string RequestCameraId()
     {
-        String url = String.Format("http://{0}{1}", GetAddress(),
+        String url = String.Format("http://{0}{1}", Host,
                                                     "/cgi-bin/Param.cgi?action=list&group=ptzcfg.cameraid");
 
         Dictionary<string, string> parameters =
-            CameraHttpClient3.RequestParameters(credentials, url);
+            CameraHttpClient3.GetKeyValues(credentials, url);
 
         // An empty reply gives an empty camera id, so later commands go out with an empty id.
         if (parameters.Count == 0)
@@ -72,12 +72,12 @@ public class PtzController14 : PtzControllerBase
         string response = CameraHttpClient3.SendRequest(
                                                                 credentials,
                                                                 String.Format("http://{0}{1}",
-                                                                GetAddress(), url));
+                                                                Host, url));
     }
 
     public override String[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int index)
@@ -87,12 +87,12 @@ public class PtzController14 : PtzControllerBase
         String url = String.Format("/cnb-cgi/ptzCtl?cmd={0}&id={1}&ps={2}&ts={3}&pr={4}", 43,
                                     cameraId,
                                     DefaultPanSpeed,
-                                    DefaultTiltSpeed, Presets[index]);
+                                    DefaultTiltSpeed, PresetNames[index]);
 
         string response = CameraHttpClient3.SendRequest(
                                                                 credentials,
                                                                 String.Format("http://{0}{1}",
-                                                                GetAddress(), url));
+                                                                Host, url));
     }
 
     public override void Stop()
@@ -103,34 +103,34 @@ public class PtzController14 : PtzControllerBase
     #endregion
 
 
-    protected override void Move(int panValue, int tiltValue)
+    protected override void MoveContinuous(int panValue, int tiltValue)
     {
         int command = GetMoveCommand(panValue, tiltValue);
         SendCommand(command);
     }
 
-    protected override void ZoomOut(int zoomOutValue)
+    protected override void ZoomOutContinuous(int zoomOutValue)
     {
-        int command = GetZoomCommand(PtzAction.ZoomOut_Start);
+        int command = GetZoomCommand(PtzAction.ZoomOut);
         SendCommand(command);
     }
 
-    protected override void ZoomIn(int zoomInValue)
+    protected override void ZoomInContinuous(int zoomInValue)
     {
-        int command = GetZoomCommand(PtzAction.ZoomIn_Start);
+        int command = GetZoomCommand(PtzAction.ZoomIn);
         SendCommand(command);
 
     }
 
-    protected override void FocusFar(int focusOkValue)
+    protected override void FocusFarContinuous(int focusOkValue)
     {
-        int command = GetFocusCommand(PtzAction.FocusOut_Start);
+        int command = GetFocusCommand(PtzAction.FocusFar);
         SendCommand(command);
     }
 
-    protected override void FocusNear(int focusCancelValue)
+    protected override void FocusNearContinuous(int focusCancelValue)
     {
-        int command = GetFocusCommand(PtzAction.FocusIn_Start);
+        int command = GetFocusCommand(PtzAction.FocusNear);
         SendCommand(command);
     }
 
@@ -155,13 +155,13 @@ public class PtzController14 : PtzControllerBase
 
         switch (action)
         {
-            case PtzAction.FocusOut_Start:
+            case PtzAction.FocusFar:
                 {
                     command = 59;
                     break;
                 }
 
-            case PtzAction.FocusIn_Start:
+            case PtzAction.FocusNear:
                 {
                     command = 57;
                     break;
@@ -184,13 +184,13 @@ public class PtzController14 : PtzControllerBase
 
         switch (action)
         {
-            case PtzAction.ZoomOut_Start:
+            case PtzAction.ZoomOut:
                 {
                     command = 55;
                     break;
                 }
 
-            case PtzAction.ZoomIn_Start:
+            case PtzAction.ZoomIn:
                 {
                     command = 53;
                     break;

@@ -10,8 +10,11 @@ using System.Threading;
 /// RTSP source whose port the camera reports over HTTP. It also holds static helpers that send
 /// resolution, compression and frame rate as Param.cgi update requests.
 /// </summary>
-public class RtspCameraProvider : RtspCameraBase
+public class RtspCameraProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
+    // The first commit's three switches of its own RTSP client (as MjpegCameraStream6 sets its UseMetadata,
+    // _UseTwoAudioTracks, HasParameterSets to the same true/false/false); the built base decides them itself, nothing reads them.
+    protected bool _VguUVGFDd6PlRCkIJdZAmBbwHGC, _R1GsaFWJfsYehoiTxF8JGr8rRrk, _sr2l7e6HTfl5MxNsWzwAKt0fmad;
     public RtspCameraProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
         _VguUVGFDd6PlRCkIJdZAmBbwHGC = true;
@@ -23,42 +26,42 @@ public class RtspCameraProvider : RtspCameraBase
     /// Host and port (default 554) are parsed before the Main-stream query. The queried port can
     /// then overwrite the parsed one before the URL is built.
     /// </summary>
-    protected override bool _bMA9q4AD4EFFO8mWngcgmtXeBRD(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        _7Z6GkeiL76dS2AJdJd4hvAySxsA = NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.IpOrHost, conParams.Address);
-        controlPort = int.Parse(NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.Port, "554"));
-        _0Vhk0M0JF7rZxC2YySP6wxQZjSG = NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.Service, string.Empty);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpOrHost, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "554"));
+        auxiliaryText = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.MediaPath, string.Empty);
 
 
-        if (subParams.StreamType == StreamTypes.Main)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             GetRtspPath();
 
         // The URL holds only host and port, because GetRtspPath returns null and supplies no path.
-        _0cpvNt86w0SMbkDDC4xVyqCESpH = string.Format("rtsp://{0}:{1}", _7Z6GkeiL76dS2AJdJd4hvAySxsA, controlPort);
+        ContentBase = string.Format("rtsp://{0}:{1}", ipAddress, port);
 
-        return base._bMA9q4AD4EFFO8mWngcgmtXeBRD(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetRtspPath()
+    protected string GetRtspPath()
     {
         QueryRtspPort();
         return null;
     }
 
-    protected override string GetStreamOptions()
+    protected string GetStreamOptions()
     {
         return null;
     }
 
     /// <summary>
     /// The indexer throws KeyNotFoundException if the reply lacks rtp.rtspport. A non-numeric value
-    /// sets controlPort to 0 through TryParse.
+    /// sets port to 0 through TryParse.
     /// </summary>
     private void QueryRtspPort()
     {
-        Dictionary<string, string> parameters = CameraHttpClient3._qGAJcNHh8XeIyjpymBVaaipgTTN(CameraCredentials, string.Format("http://{0}{1}", conParams.Address,"/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
+        Dictionary<string, string> parameters = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", conParams.Address,"/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
         var res = parameters["rtp.rtspport"];
-        int.TryParse(res, out controlPort);
+        int.TryParse(res, out port);
     }
 
     //----------------------------------------------------------------------------
@@ -73,14 +76,14 @@ public class RtspCameraProvider : RtspCameraBase
         // Settings are sent in a fixed order: resolution, then compression, then frame rate. Each
         // is sent only when its IsUsingCam flag is false.
         var credentials = new NetworkCredential(conParams.Login, conParams.Password);
-        string host = NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.IpOrHost, conParams.Address);
-        int port = int.Parse(NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.Port, "80"));
+        string host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpOrHost, conParams.Address);
+        int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         try
         {
             if (!subParams.IsUsingCamResolutionSetting)
             {
-                string res = ResolutionFormatter._PooVdFnsDlUkZR6wxIjtHXwYDie(subParams.VideoResolution);
+                string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
 
                 // Only these two sizes map to the camera codes 1 and 2. Any other size logs and
                 // returns from the whole method, so compression and frame rate are not sent
@@ -91,16 +94,16 @@ public class RtspCameraProvider : RtspCameraBase
                     res = "2";
                 else
                 {
-                    Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Invalid resolution: " + res); return;
+                    Logger.Log("Invalid resolution: " + res); return;
                 }
 
                 // conParams.Address is placed in the URL as given, including any port it contains.
                 string request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.resolution={1}", conParams.Address, res);
-                Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
+                Logger.Log("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
 
-                var answ = CameraHttpClient3._4ISblSEmvAa2mbjLHMMKxIFAz3A(credentials, request);	//DoHttpCommandForCamera
-                Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + answ);
-                ThreadHelper._6Q9SbWQXDFitv3IzN0VGBhz5yEg(1000);
+                var answ = CameraHttpClient3.SendRequest(credentials, request);	//DoHttpCommandForCamera
+                Logger.Log("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + answ);
+                ThreadHelper.Wait(1000);
             }
 
             if (!subParams.IsUsingCamCompressionSetting)
@@ -118,7 +121,7 @@ public class RtspCameraProvider : RtspCameraBase
         {
             // The first failing request stops the remaining settings. The exception is only logged
             // and is not passed to the caller.
-            Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Error changing the settings on the camera for the H264 codec:" + ex.Message);
+            Logger.Log("Error changing the settings on the camera for the H264 codec:" + ex.Message);
         }
     }
 
@@ -128,14 +131,14 @@ public class RtspCameraProvider : RtspCameraBase
     public static void SetNVSSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         var credentials = new NetworkCredential(conParams.Login, conParams.Password);
-        string host = NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.IpOrHost, conParams.Address);
-        int port = int.Parse(NetworkAddressHelper._yPdh62f5WlzFDZjmX54A9CSxQCM(conParams.Address, AddressPart.Port, "80"));
+        string host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IpOrHost, conParams.Address);
+        int port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         try
         {
             if (!subParams.IsUsingCamResolutionSetting)
             {
-                string res = ResolutionFormatter._PooVdFnsDlUkZR6wxIjtHXwYDie(subParams.VideoResolution);
+                string res = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
 
                 // The video server maps 352x240 to code 1 and 704x480 to code 3. Any other size
                 // ends the method before compression and frame rate are sent.
@@ -145,15 +148,15 @@ public class RtspCameraProvider : RtspCameraBase
                     res = "3";
                 else
                 {
-                    Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Invalid resolution: " + res); return;
+                    Logger.Log("Invalid resolution: " + res); return;
                 }
 
                 string request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.resolution={1}", conParams.Address, res);
-                Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
+                Logger.Log("Changing the camera settings: permission." + Environment.NewLine + "Request: " + request);
 
-                var answ = CameraHttpClient3._4ISblSEmvAa2mbjLHMMKxIFAz3A(credentials, request);	//DoHttpCommandForCamera
-                Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + answ);
-                ThreadHelper._6Q9SbWQXDFitv3IzN0VGBhz5yEg(1000);
+                var answ = CameraHttpClient3.SendRequest(credentials, request);	//DoHttpCommandForCamera
+                Logger.Log("Changing the camera settings: permission." + Environment.NewLine + "Answer: " + answ);
+                ThreadHelper.Wait(1000);
             }
 
             if (!subParams.IsUsingCamCompressionSetting)
@@ -171,7 +174,7 @@ public class RtspCameraProvider : RtspCameraBase
         }
         catch (Exception ex)
         {
-            Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Error changing settings on the video server for the H264 codec:" + ex.Message);
+            Logger.Log("Error changing settings on the video server for the H264 codec:" + ex.Message);
         }
     }
 
@@ -184,14 +187,14 @@ public class RtspCameraProvider : RtspCameraBase
         if (subParams.LiveFrameRate >= minFps && subParams.LiveFrameRate <= maxFps)
         {
             string request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.framerate={1}", conParams.Address, subParams.LiveFrameRate);
-            Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the settings on the camera: FPS." + Environment.NewLine + "Request: " + request);
+            Logger.Log("Changing the settings on the camera: FPS." + Environment.NewLine + "Request: " + request);
 
-            var answ = CameraHttpClient3._4ISblSEmvAa2mbjLHMMKxIFAz3A(credentials, request);	//DoHttpCommandForCamera
-            Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the settings on the camera: FPS." + Environment.NewLine + "Answer: " + answ);
-            ThreadHelper._6Q9SbWQXDFitv3IzN0VGBhz5yEg(1000);
+            var answ = CameraHttpClient3.SendRequest(credentials, request);	//DoHttpCommandForCamera
+            Logger.Log("Changing the settings on the camera: FPS." + Environment.NewLine + "Answer: " + answ);
+            ThreadHelper.Wait(1000);
         }
         else
-            Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Invalid value of FPS: " + subParams.LiveFrameRate.ToString());
+            Logger.Log("Invalid value of FPS: " + subParams.LiveFrameRate.ToString());
     }
 
     private static void SetCompression(SubStreamParameters subParams, ConnectionParameters conParams, NetworkCredential credentials)
@@ -206,10 +209,10 @@ public class RtspCameraProvider : RtspCameraBase
 
 
         string request = string.Format("http://{0}/cgi-bin/Param.cgi?action=update&video.bitrate={1}", conParams.Address, val);
-        Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the settings on the camera: compression." + Environment.NewLine + "Request: " + request);
+        Logger.Log("Changing the settings on the camera: compression." + Environment.NewLine + "Request: " + request);
 
-        var answ = CameraHttpClient3._4ISblSEmvAa2mbjLHMMKxIFAz3A(credentials, request);	//DoHttpCommandForCamera
-        Logger._a4vrJfyTni5AS1idvJd3KTEuuOv("Changing the settings on the camera: compression." + Environment.NewLine + "Answer: " + answ);
-        ThreadHelper._6Q9SbWQXDFitv3IzN0VGBhz5yEg(1000);
+        var answ = CameraHttpClient3.SendRequest(credentials, request);	//DoHttpCommandForCamera
+        Logger.Log("Changing the settings on the camera: compression." + Environment.NewLine + "Answer: " + answ);
+        ThreadHelper.Wait(1000);
     }
 }

@@ -1,13 +1,16 @@
 using System.Collections.Generic;
 using Gardalor.RealTimeFrameProviding;
 using System.Net;
-using Basic.Utils.General;
 using System.Threading;
 using Basic.Utils.Network;
 using Gardalor;
 
-public class SubStreamRtspProvider : RtspStreamSource10
+public class SubStreamRtspProvider : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
+    // The first commit's switches of its own RTSP client (keep-alive, the audio/video track requests); the built base's
+    // session decides them itself (the tracks from the stream type), so nothing reads them.
+    protected bool sendKeepAlive, requestAudioTrack, requestVideoTrack;
+
     /// <summary>
     /// Конструктор класса SubStreamRtspProvider.
     /// </summary>
@@ -27,34 +30,34 @@ public class SubStreamRtspProvider : RtspStreamSource10
     /// Программное получение RTSP-ссылки на видеопоток.
     /// </summary>
     /// <returns></returns>
-    protected override bool TryConnect(CancellationToken tkn)
+    protected override bool OpenStream(CancellationToken tkn)
     {
         // Uses the whole address as the host when no IP part can be taken out of it.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
 
         // Starts from the address port or 554; GetSubPath may overwrite it before ContentBase is
         // built.
-        rtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.TCPPort, "554"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.TCPPort, "554"));
 
-        Path2 = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.StreamInfo, string.Empty);
+        auxiliaryText = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.MediaPath, string.Empty);
 
         // For the main stream, Path2 stays as the stream info taken from the address.
-        if (subParams.StreamType == StreamTypes.Sub)
+        if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
             //URI дополнительного потока.
-            Path2 = GetSubPath();
+            auxiliaryText = GetSubPath();
         }
 
         // Must come after GetSubPath, which can change rtspPort.
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, rtspPort, Path2);
-        return base.TryConnect(tkn);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        return base.OpenStream(tkn);
     }
 
     /// <summary>
     /// выдает  url основного потока
     /// </summary>
     /// <returns></returns>
-    protected override string GetMainPath()
+    protected string GetMainPath()
     {
 
         return null;
@@ -63,16 +66,16 @@ public class SubStreamRtspProvider : RtspStreamSource10
     /// выдает  url дополнительного потока
     /// </summary>
     /// <returns></returns>
-    protected override string GetSubPath()
+    protected string GetSubPath()
     {
         GetSettings();
         return "/sub";
     }
     void GetSettings()
     {
-        Dictionary<string, string> pParams = CameraHttpClient3.GetCommandResults(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
+        Dictionary<string, string> pParams = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
         // A value that cannot be parsed leaves rtspPort at 0.
-        int.TryParse(pParams["rtp.rtspport"], out rtspPort);
+        int.TryParse(pParams["rtp.rtspport"], out port);
     }
 
 
