@@ -4,38 +4,46 @@ using MideDor.DevCon.Sanyo.Basic.Parser;
 using System;
 using System.Security.Cryptography;
 using System.Threading;
+using SanyoRtspStream = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 public class H264StreamProvider5 : SanyoRtspStream
 {
     // fields
     private readonly Lazy<string[]> ConfigPageLines;
 
-    // methods
-    protected override bool Connect(CancellationToken cancellationToken)
+    // The camera's network page (cgi-bin/net.cgi, as the HD4600 drivers read it): its rtsp_port field and its
+    // "stream 2" line, read once, on the first connect.
+    public H264StreamProvider5(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        if (base.subParams.StreamType == StreamTypes.Main)
-        {
-            base.Path2 = this.GetPrimaryStreamPath();
-        }
-        else if (base.subParams.StreamType == StreamTypes.Alternative)
-        {
-            base.Path2 = this.GetSecondaryStreamPath();
-        }
-        base._kuSsGUixflv8faQWPtOXR8iEayb = this.GetRtspPort();
-        return base.Connect(cancellationToken);
+        this.ConfigPageLines = new Lazy<string[]>(() => (CameraUrlHelper.MakeGetHtml(credentials, conParams.Address) ?? string.Empty).Split(new[] { "\r\n" }, StringSplitOptions.None));
     }
 
-    protected override string GetPrimaryStreamPath()
+    // methods
+    protected override bool OpenStream(CancellationToken cancellationToken)
+    {
+        if (base.subParams.StreamType == Gardalor.StreamTypes.Main)
+        {
+            base.auxiliaryText = this.GetPrimaryStreamPath();
+        }
+        else if (base.subParams.StreamType == Gardalor.StreamTypes.Alternative)
+        {
+            base.auxiliaryText = this.GetSecondaryStreamPath();
+        }
+        base.port = this.GetRtspPort();
+        return base.OpenStream(cancellationToken);
+    }
+
+    protected string GetPrimaryStreamPath()
     {
         return "/VideoInput/1/h264/1";
     }
 
-    protected override string GetSecondaryStreamPath()
+    protected string GetSecondaryStreamPath()
     {
         bool flag = false;
         for (int i = 0; i < this.ConfigPageLines.Value.Length; i++)
         {
-            if (IntParser._BOGnFtjFH04bGdKzloX8UHVEvIO(this.ConfigPageLines.Value[i], "stream 2"))
+            if (IntParser.Contains(this.ConfigPageLines.Value[i], "stream 2"))
             {
                 flag = true;
                 break;
@@ -58,7 +66,7 @@ public class H264StreamProvider5 : SanyoRtspStream
         {
             if (this.ConfigPageLines.Value[i].Contains("<INPUT type=\"text\" name=\"rtsp_port\" value="))
             {
-                string s = _NJMsA4zjUrgaDc3OvGUPR9Ga6viA.GetFieldValue(this.ConfigPageLines.Value[i], "value=", new char[] { '"' }, new char[] { '"' });
+                string s = TextParser.GetFieldValue(this.ConfigPageLines.Value[i], "value=", new char[] { '"' }, new char[] { '"' });
                 return int.Parse(s);
             }
         }

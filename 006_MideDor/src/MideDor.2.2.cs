@@ -5,30 +5,19 @@ using System.Threading;
 using System.Timers;
 using Gardalor;
 using Gardalor.Config;
-using Gardalor.Config.Cameras;
-using Gardalor.Config.Communication;
 using Gardalor.Diagnostic;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor.StreamParsing;
 using Basic.Device.Discovery.Verificators.Http;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Basic.Exceptions;
-using Basic.Serialization.Plain;
 using Basic.Utils.Network;
 using MideDor;
 using MideDor.DevCon;
-using MideDor.DevCon.Novus.Documents;
-using MideDor.DevCon.Novus.Models.CamMD;
-using MideDor.DevCon.Novus.Models.Codecs;
 using MideDor.DevCon.Novus.Models.Video;
-using MideDor.DevCon.Novus.Parser;
-using MideDor.DevCon.Sanyo.Models.Sanyo_VCC_4380P;
-using MideDor.DevCon.Sanyo.Models.Sanyo_VCC_HD4600P.Ptz;
-using MideDor.DevCon.Sunell.Models.SN_TDIP80_20ADUS;
-using MideDor.DevCon.VideoSys.Parser;
+using VdgStreamType = MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType;
 
 
 
@@ -51,19 +40,18 @@ public class SanyoVccPlugin:IPlugin{
     regInfo.DevTypeBrandName=BrandName;
     regInfo.DevTypeModelName=ModelNames[regInfo.DeviceTypeGuid];
     regInfo.Capabilities=
-      DevType_Capabilities.HttpSrvAsDataPortSource
-    |DevType_Capabilities.HasBuildInFrameProvider
-    |DevType_Capabilities.NetworkPlugin;
+      DevType_Capabilities.HttpPortDetection
+    |DevType_Capabilities.HasMediaStreams
+    |DevType_Capabilities.IsCamera;
     regInfo.ExternalNetworkPortDescriptors=new List<ExternalNetworkPortDescriptor>{NetworkPortCatalog.DefaultPortDescriptor};
     regInfo.GetCameraService=(conParam,subParams)=>{
       var service=new CameraService(
         conParam,subParams
       );
-      service.PtzController=new MideDor.DevCon.Sanyo.Models.Sanyo_VCC_HD4600P.Ptz.Sanyo_HD4600P_PtzController(
+      service.PtzController=new CgiPtzController8(
         conParam.Address,
         conParam.Login,
-        conParam.Password,
-        conParam.Id
+        conParam.Password
       );
       // The code always reads subParams[0]. Only H264 and MJPEG get a main video provider; any
       // other format leaves ProviderTypes without a Video entry.
@@ -75,9 +63,9 @@ public class SanyoVccPlugin:IPlugin{
       // means main stream only.
       if(subParams.Length==2){
         if(subParams[1].StreamFormat==VideoStreamFormats.H264)
-          service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(HttpFrameProvider);
+          service.StreamClasses[ChannelStreamTypes.ExtraStream]=typeof(HttpFrameProvider);
         else if(subParams[1].StreamFormat==VideoStreamFormats.MJPEG)
-         service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(HttpFrameProviderAlt);
+         service.StreamClasses[ChannelStreamTypes.ExtraStream]=typeof(HttpFrameProviderAlt);
       }
       return service;
     };
@@ -89,7 +77,7 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.DeviceTypeGuid=new Guid(Hd4600ModelGuid);
       streamInfo.StreamFormat=VideoStreamFormats.H264;
       streamInfo.ConnectionType=NetworkConnectionTypes.HTTP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.SubStream_1_Video;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream;
       // Both arrays have two slots, one for the main stream and one for SubStream_1.
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
@@ -100,7 +88,7 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.DeviceTypeGuid=new Guid(Hd4600ModelGuid);
       streamInfo.StreamFormat=VideoStreamFormats.MJPEG;
       streamInfo.ConnectionType=NetworkConnectionTypes.HTTP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.SubStream_1_Video;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream;
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
       pluginHost.RegisterMediaStreamInfo(streamInfo);
@@ -140,9 +128,9 @@ public class SanyoVccPlugin:IPlugin{
     regInfo.DevTypeBrandName=BrandName;
     regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
     regInfo.Capabilities =
-        DevType_Capabilities.HttpSrvAsDataPortSource
-      | DevType_Capabilities.HasBuildInFrameProvider
-      | DevType_Capabilities.NetworkPlugin;
+        DevType_Capabilities.HttpPortDetection
+      | DevType_Capabilities.HasMediaStreams
+      | DevType_Capabilities.IsCamera;
     regInfo.ExternalNetworkPortDescriptors=new List<ExternalNetworkPortDescriptor>{NetworkPortCatalog.DefaultPortDescriptor};
     regInfo.GetCameraService=(conParam,subParams)=>{
       var service=new CameraService(
@@ -162,13 +150,13 @@ public class SanyoVccPlugin:IPlugin{
         service.StreamClasses[ChannelStreamTypes.Video]=typeof(H264StreamProvider5);
         // Audio is registered only on the MJPEG path, which matches the SubStream_0_Audio flag
         // that only the MJPEG stream info below declares.
-        service.StreamClasses[ChannelStreamTypes.SubStream_0_Audio]=typeof(H264StreamProvider5);
+        service.StreamClasses[ChannelStreamTypes.PrimarySecondary]=typeof(H264StreamProvider5);
       }
       if(subParams.Length==2){
         if(subParams[1].StreamFormat==VideoStreamFormats.H264)
-          service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(MjpegStreamProvider7);
+          service.StreamClasses[ChannelStreamTypes.ExtraStream]=typeof(MjpegStreamProvider7);
         else if(subParams[1].StreamFormat==VideoStreamFormats.MJPEG)
-          service.StreamClasses[ChannelStreamTypes.SubStream_1_Video]=typeof(H264StreamProvider5);
+          service.StreamClasses[ChannelStreamTypes.ExtraStream]=typeof(H264StreamProvider5);
       }
       return service;
     };
@@ -184,8 +172,8 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.StreamFormat=VideoStreamFormats.H264;
       // The legacy H264 stream is declared as plain TCP/IP, while its MJPEG stream and both HD4600
       // streams are declared as HTTP.
-      streamInfo.ConnectionType=NetworkConnectionTypes.PlainTCPIP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.SubStream_1_Video;
+      streamInfo.ConnectionType=NetworkConnectionTypes.Tcp;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream;
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
       pluginHost.RegisterMediaStreamInfo(streamInfo);
@@ -195,7 +183,7 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.DeviceTypeGuid=new Guid(LegacyModelGuid);
       streamInfo.StreamFormat=VideoStreamFormats.MJPEG;
       streamInfo.ConnectionType=NetworkConnectionTypes.HTTP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.SubStream_1_Video|ChannelStreamTypes.SubStream_0_Audio;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream|ChannelStreamTypes.PrimarySecondary;
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
       pluginHost.RegisterMediaStreamInfo(streamInfo);
@@ -203,35 +191,35 @@ public class SanyoVccPlugin:IPlugin{
   }
 }
 public abstract class StreamSessionBase2:H264RtspProviderBase{
-  protected HttpMjpegReader Reader;
+  protected VdgClient Reader;
   protected AudioPacketHeader2 AudioHeader;
   protected MotionDetectMonitor MotionMonitor;
   bool motionMonitorStarted;
   public StreamSessionBase2(ConnectionParameters conParams,SubStreamParameters subParams):base(conParams,subParams){}
-  protected override bool OpenConnection(CancellationToken token){
-    base.OpenConnection(token);
+  protected override bool OpenStream(CancellationToken token){
+    base.OpenStream(token);
     // The motion monitor starts before the stream reader. If it fails to start, the connection
     // attempt fails and no reader is created.
     if(conParams.IsCamMDEnabled){
-      MotionMonitor=new MotionDetectMonitor(Credentials2,host,port,OnMotionRegions,OnMotionStopped);
-      motionMonitorStarted=MotionMonitor.Start();
+      MotionMonitor=new MotionDetectMonitor(Credentials2,host,port,OnMotionDetected,OnNoMotionDetected);
+      motionMonitorStarted=MotionMonitor.Initialize();
       if(!motionMonitorStarted)
         return false;
     }
     if(conParams.IsSoundOn)
-      Reader=new HttpMjpegReader(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoAndAudio,new byte[]{0x01,0x03,0x02});
+      Reader=new VdgClient(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoAndAudio,new byte[]{0x01,0x03,0x02});
     else
-      Reader=new HttpMjpegReader(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoOnly,new byte[]{0x01,0x03,0x02});
+      Reader=new VdgClient(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoOnly,new byte[]{0x01,0x03,0x02});
     return Reader.Connect();
   }
   /// <summary>
   /// Reader is cleared even when Disconnect throws, so the next OpenConnection builds a fresh
   /// reader instead of reusing a half-closed one. The exception is still rethrown to the caller.
   /// </summary>
-  protected override void Disconnect(){
+  protected override void ClearSources(){
     try{
       if(Reader!=null){
-        Reader.Disconnect();
+        Reader.Cancel();
         Reader=null;
       }
     }catch(Exception){
@@ -239,7 +227,7 @@ public abstract class StreamSessionBase2:H264RtspProviderBase{
       throw;
     }
   }
-  protected override void SubscribeFrames(CancellationToken token){
+  protected override void PlaybackLoop(CancellationToken token){
     Reader.StartReceiving(OnVideoData,OnAudioData,OnAudioHeader,OnMotionData,token);
   }
 void OnVideoData(byte[] data){
@@ -249,16 +237,16 @@ void OnVideoData(byte[] data){
      // with false, and the last is added with true to close the frame. For example, three units in
      // one buffer give two false calls and one true call.
      var startCode=new byte[]{0x00,0x00,0x00,0x01};
-      var units=ByteArraySplitter.Split(data,startCode);
+      var units=RtpPacketBuffer2.SplitBeforeDelimiter(data,startCode);
       // If the split yields nothing, no fragment is added and the frame timestamp is left as it
       // was.
       if(units.Count>0)
       {
         for(int i=0;i<units.Count-1;i++)
         {
-         FrameAssembler.AddFragment(units[i],0,units[i].Length,false,StreamId,ref FrameTimestamp);
+         FrameAssembler.AddNalUnit(units[i],0,units[i].Length,false,StreamId,ref startTicks);
         }
-        FrameAssembler.AddFragment(units[units.Count-1],0,units[units.Count-1].Length,true,StreamId,ref FrameTimestamp);
+        FrameAssembler.AddNalUnit(units[units.Count-1],0,units[units.Count-1].Length,true,StreamId,ref startTicks);
       }
   }
 void OnAudioData(byte[] data){
@@ -276,19 +264,19 @@ void OnMotionData(byte[] data){
     if(conParams.IsCamMDEnabled&&motionMonitorStarted){
        if(data==null||data.Length==0)
         throw new Exception("Парсер возвратил пустой массив"); 
-       MotionMonitor.ReportMotionState(new TrackHeader(data,0,data.Length));
+       MotionMonitor.ReportMotionState(new ShortHeader(data,0,data.Length));
     }
   }
 }
 public class SanyoHttpStreamProvider:StreamSessionBase2{
   public SanyoHttpStreamProvider(ConnectionParameters conParams,SubStreamParameters subParams):base(conParams,subParams){}
-  protected override bool OpenConnection(CancellationToken token){
-    host=NetworkAddressHelper.GetAddressPart(conParams.Address,AddressPart.AddressOnly,conParams.Address);
-    port=Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address,AddressPart.PortOnly,"80"));
-    if(subParams.StreamType==StreamTypes.Primary){
+  protected override bool OpenStream(CancellationToken token){
+    host=NetworkAddressHelper.GetAddressPart(conParams.Address,AddressPart.Host,conParams.Address);
+    port=Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address,AddressPart.Port,"80"));
+    if(subParams.StreamType==Gardalor.StreamTypes.Primary){
       Path2=GetPrimaryStreamPath();
     }
-    else if(subParams.StreamType==StreamTypes.Secondary){
+    else if(subParams.StreamType==Gardalor.StreamTypes.Secondary){
       Path2=GetSecondaryStreamPath();
     } 
     // Path2 stays empty for a stream type that is neither Primary nor Secondary, and the method
@@ -296,12 +284,12 @@ public class SanyoHttpStreamProvider:StreamSessionBase2{
     if(string.IsNullOrEmpty(Path2))
       return false;
     ContentBase=string.Format("http://{0}:{1}{2}",host,port,Path2);
-    return base.OpenConnection(token); 
+    return base.OpenStream(token); 
   }
-  protected override string GetPrimaryStreamPath(){
+  protected string GetPrimaryStreamPath(){
     return BuildStreamPath("0");
   }
-  protected override string GetSecondaryStreamPath(){
+  protected string GetSecondaryStreamPath(){
     return BuildStreamPath("1");
   }
   /// <summary>
@@ -319,13 +307,13 @@ public class SanyoHttpStreamProvider:StreamSessionBase2{
   public static void SetCameraSettings(ConnectionParameters conParams,SubStreamParameters subParams)
   {
     var auth=new NetworkCredential(conParams.Login,conParams.Password);
-    var addr = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.AddressOnly, conParams.Address);
-    var port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.PortOnly,"80"));
+    var addr = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+    var port = Int32.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port,"80"));
     string ch = null;
     // ch stays null for any other stream type, and the query then starts with "?&".
-    if (subParams.StreamType == StreamTypes.Primary)
+    if (subParams.StreamType == Gardalor.StreamTypes.Primary)
       ch = "CH=0";
-    else if (subParams.StreamType == StreamTypes.Secondary)
+    else if (subParams.StreamType == Gardalor.StreamTypes.Secondary)
       ch = "CH=1";
     if (subParams.IsUsingCamResolutionSetting == false)
     {
@@ -354,8 +342,8 @@ public class SanyoHttpStreamProvider:StreamSessionBase2{
     }
   }
 }
-public abstract class CompactStreamSessionBase:JpegProviderBase{
-  protected HttpMjpegReader Reader;
+public abstract class CompactStreamSessionBase:MjpegFrameProviderBase2{
+  protected VdgClient Reader;
   protected AudioPacketHeader2 AudioHeader;
   protected MotionDetectMonitor MotionMonitor;
   bool motionMonitorStarted;
@@ -364,24 +352,24 @@ public abstract class CompactStreamSessionBase:JpegProviderBase{
   /// The same order as the H264 session applies: motion monitor first, then the reader, with
   /// failure of either failing Prepare.
   /// </summary>
-  protected override  bool Prepare(CancellationToken token){
-    base.Prepare(token);
+  protected override  bool OpenStream(CancellationToken token){
+    base.OpenStream(token);
     if(conParams.IsCamMDEnabled){
-      MotionMonitor=new MotionDetectMonitor(Credentials2,host,port,OnMotionRegions,OnMotionStopped);
-      motionMonitorStarted=MotionMonitor.Start();
+      MotionMonitor=new MotionDetectMonitor(Credentials2,host,port,OnMotionDetected,OnNoMotionDetected);
+      motionMonitorStarted=MotionMonitor.Initialize();
       if(!motionMonitorStarted)
         return false;
     }
     if(conParams.IsSoundOn)
-      Reader=new HttpMjpegReader(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoAndAudio,new byte[]{0x04});
+      Reader=new VdgClient(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoAndAudio,new byte[]{0x04});
     else
-      Reader=new HttpMjpegReader(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoOnly,new byte[]{0x04});
+      Reader=new VdgClient(Credentials2,host,port,ContentBase,conParams.IsNarrow,VdgStreamType.VideoOnly,new byte[]{0x04});
     return Reader.Connect();
   }
-  protected override void Disconnect(){
+  protected override void ClearSources(){
     try{
       if(Reader!=null){
-        Reader.Disconnect();
+        Reader.Cancel();
         Reader=null;
       }
     }catch(Exception){
@@ -389,14 +377,14 @@ public abstract class CompactStreamSessionBase:JpegProviderBase{
       throw;
     }
   }
-  protected override void SubscribeFrames(CancellationToken token){
+  protected override void PlaybackLoop(CancellationToken token){
     Reader.StartReceiving(OnVideoData,OnAudioData,OnAudioHeader,OnMotionData,token);
   }
 void OnVideoData(byte[] data){
     if(data==null||data.Length==0)
       throw new Exception("Парсер возвратил пустой массив"); 
      // Each non-empty buffer from the reader is pushed whole as a single JPEG frame.
-     Dispatcher.Push(data,0,data.Length);
+     Dispatcher.ProcessData(data,0,data.Length);
   }
 /// <summary>
 /// Audio payloads are ignored on this path, even when sound is on.
@@ -412,7 +400,7 @@ void OnMotionData(byte[] data){
     if(conParams.IsCamMDEnabled&&motionMonitorStarted){
        if(data==null||data.Length==0)
         throw new Exception("Парсер возвратил пустой массив"); 
-       MotionMonitor.ReportMotionState(new TrackHeader(data,0,data.Length));
+       MotionMonitor.ReportMotionState(new ShortHeader(data,0,data.Length));
     }
   }
 }

@@ -32,7 +32,7 @@ public class MjpegStreamProvider7 : MultipartStreamProvider
         string url;
         if (cookies == null)
         {
-            url = string.Format("http://{0}:{1}", this.host, this._kuSsGUixflv8faQWPtOXR8iEayb);
+            url = string.Format("http://{0}:{1}", this.host, this.port);
         }
         else
         {
@@ -41,9 +41,9 @@ public class MjpegStreamProvider7 : MultipartStreamProvider
         this.Request = (HttpWebRequest)WebRequest.Create(url);
         this.Request.Method = "GET";
         this.Request.UserAgent = ClientInfo.UserAgent;
-        this.Request.Timeout = this.TimeoutMs;
-        this.Request.ReadWriteTimeout = this.TimeoutMs;
-        if (ClientInfo._ybokAqCkSu7c7OLTG8uxRPB1EM1())
+        this.Request.Timeout = this.TimeoutMilliseconds;
+        this.Request.ReadWriteTimeout = this.TimeoutMilliseconds;
+        if (ClientInfo.ShouldBypassProxy())
         {
             this.Request.Proxy = null;
         }
@@ -62,21 +62,21 @@ public class MjpegStreamProvider7 : MultipartStreamProvider
         }
         if (cookies == null)
         {
-            this._djOAhBHbN8UL2NWnBicdp6a1wl4 = (HttpWebResponse)this.Request.GetResponse();
+            this.Response = (HttpWebResponse)this.Request.GetResponse();
             this.Request.Abort();
-            this._djOAhBHbN8UL2NWnBicdp6a1wl4.Close();
+            this.Response.Close();
             return this.OpenStream(this.Request.CookieContainer);
         }
-        this._djOAhBHbN8UL2NWnBicdp6a1wl4 = (HttpWebResponse)this.Request.GetResponse();
+        this.Response = (HttpWebResponse)this.Request.GetResponse();
         return true;
     }
 
-    protected override bool Connect(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         this.host = NetworkAddressHelper.GetAddressPart(base.conParams.Address, AddressPart.Host, base.conParams.Address);
-        this._kuSsGUixflv8faQWPtOXR8iEayb = int.Parse(NetworkAddressHelper.GetAddressPart(base.conParams.Address, AddressPart.Port, "80"));
+        this.port = int.Parse(NetworkAddressHelper.GetAddressPart(base.conParams.Address, AddressPart.Port, "80"));
         this.Path2 = "/liveimg.cgi" + this.GetQueryString();
-        this.ContentBase = string.Format("http://{0}:{1}{2}", this.host, this._kuSsGUixflv8faQWPtOXR8iEayb, this.Path2);
+        this.ContentBase = string.Format("http://{0}:{1}{2}", this.host, this.port, this.Path2);
         this.MetadataStreamId = Guid.NewGuid();
         this.MetadataTimestamp = 0L;
         this.StreamId = Guid.NewGuid();
@@ -84,12 +84,12 @@ public class MjpegStreamProvider7 : MultipartStreamProvider
         return this.OpenStream(null);
     }
 
-    protected override string GetPrimaryStreamPath()
+    protected string GetPrimaryStreamPath()
     {
         return null;
     }
 
-    protected override string GetSecondaryStreamPath()
+    protected string GetSecondaryStreamPath()
     {
         return null;
     }

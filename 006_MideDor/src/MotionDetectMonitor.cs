@@ -52,7 +52,7 @@ public class MotionDetectMonitor
         this.onMotionEnd = onMotionEnd;
     }
 
-    public void ReportMotionState(TrackHeader resolution)
+    public void ReportMotionState(ShortHeader resolution)
     {
         var rects = new List<SysWinRect>();
         // RefreshRegions replaces the dictionary on a pool thread, so reads must hold the same
@@ -62,9 +62,9 @@ public class MotionDetectMonitor
             // Bit 0 of MotionFlags maps to zone 1, bit 1 to zone 2 and bit 2 to zone 3, so each
             // entry here is 0 or 1.
             var results = new int[3] {
-                (resolution.MotionFlags & 0x01),
-                (resolution.MotionFlags & 0x02) >> 1,
-                (resolution.MotionFlags & 0x04) >> 2 };
+                (resolution.Flags & 0x01),
+                (resolution.Flags & 0x02) >> 1,
+                (resolution.Flags & 0x04) >> 2 };
             for (int i = 0; i < results.Length; ++i)
             {
                 // Zone keys are 1-based; a flagged bit whose zone is not enabled is ignored.

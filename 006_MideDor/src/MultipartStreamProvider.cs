@@ -9,6 +9,7 @@ using System;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
+using HttpStreamProvider3 = HttpStreamFrameProvider;
 
 public abstract class MultipartStreamProvider : HttpStreamProvider3
 {
@@ -20,12 +21,12 @@ public abstract class MultipartStreamProvider : HttpStreamProvider3
     {
     }
 
-    protected override void ReadFrames(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         byte[] iFrameMarker;
         FrameReaderBase2 parser;
         string boundary = "noBoundary";
-        string mediaType = this._djOAhBHbN8UL2NWnBicdp6a1wl4.Headers[HttpResponseHeader.ContentType];
+        string mediaType = this.Response.Headers[HttpResponseHeader.ContentType];
         if (mediaType != null)
         {
             foreach (string word in mediaType.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
@@ -36,7 +37,7 @@ public abstract class MultipartStreamProvider : HttpStreamProvider3
                 }
             }
         }
-        this.ResponseStream = this._djOAhBHbN8UL2NWnBicdp6a1wl4.GetResponseStream();
+        this.ResponseStream = this.Response.GetResponseStream();
         iFrameMarker = new byte[] { 0xff, 0xd8 };
         byte[] pFrameMarker = new byte[] { 0xff, 0xd9 };
         if (this.ParserKind == ParserType.Main)
@@ -45,7 +46,7 @@ public abstract class MultipartStreamProvider : HttpStreamProvider3
         }
         else if (this.ParserKind == ParserType.Pattern)
         {
-            parser = new _nonr2qLSoM3dudMAeC6iz2aHPTp(this.ResponseStream, iFrameMarker, pFrameMarker, IncomingBorder.Both);
+            parser = new BoundaryFrameReader(this.ResponseStream, iFrameMarker, pFrameMarker, IncomingBorder.Both);
         }
         else
         {
@@ -71,7 +72,7 @@ public abstract class MultipartStreamProvider : HttpStreamProvider3
                 RawMJPEGFrame frame = new RawMJPEGFrame();
                 FrameProviderBase3.PublishRawFrame(frame);
                 frame.UndecodedRefData = this.ReferencedBytesFactory.CreateReferencedBytesFrom(bytes);
-                base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(frame);
+                base.PushFrame(frame);
             }
         }
     }
