@@ -30,6 +30,8 @@ public class H264StreamProvider5 : SanyoRtspStream
             base.auxiliaryText = this.GetSecondaryStreamPath();
         }
         base.port = this.GetRtspPort();
+        // Its old base (SanyoRtspStream, on an H.264 depacketizer) took H.264 whatever the channel's format.
+        base.StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
         return base.OpenStream(cancellationToken);
     }
 

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Gardalor;
@@ -73,6 +75,82 @@ namespace Backend.Tests
             {
                 camera.Stop();
             }
+        }
+
+        // The older type's MJPEG stream is H264StreamProvider5 (on the built RtspFrameProvider): the RTSP port and, for
+        // the alternative stream, its second stream's path taken from the camera's /cgi-bin/net.cgi page.
+        [Fact]
+        public void LegacyTypesRtspStreamTakesItsPortAndSecondStreamFromTheNetworkPage()
+        {
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, rtspRequests);
+            var requests = new List<string>();
+            var camera = PageCamera("<INPUT type=\"text\" name=\"rtsp_port\" value=\"" + ((IPEndPoint)rtsp.LocalEndpoint).Port +
+                "\">\r\n<OPTION>stream 2</OPTION>\r\n", requests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "sanyo", DevTypeId = Legacy, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret", ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo>(),
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG },
+                    UseAlternativeStream = true,
+                    AlternativeStreamSettings = new SubStreamParameters(StreamTypes.Extra) { StreamFormat = VideoStreamFormats.MJPEG }
+                };
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamB);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.ExtraStream);
+                try
+                {
+                    Assert.IsType<H264StreamProvider5>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (frames) Assert.IsAssignableFrom<RawH264Frame>(frames[0].Frame);
+                lock (requests) Assert.StartsWith("GET /cgi-bin/net.cgi ", requests[0]);
+                lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/VideoInput/1/h264/2 ", rtspRequests.Find(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                camera.Stop();
+                rtsp.Stop();
+            }
+        }
+
+        // A stand-in camera's web server: every request gets the page, whole, and the connection closed.
+        private static TcpListener PageCamera(string page, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream, Encoding.ASCII);
+                            lock (requests) requests.Add(reader.ReadLine());
+                            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                            var body = Encoding.ASCII.GetBytes(page);
+                            var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(head, 0, head.Length);
+                            stream.Write(body, 0, body.Length);
+                        }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
         }
     }
 }
