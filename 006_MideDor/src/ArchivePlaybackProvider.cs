@@ -128,7 +128,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         // The local time is written as 14 digits (yyyyMMddHHmmss) followed by a literal "000",
         // giving a 17-digit Time value. Speed is the signed multiplier computed above, for example
         // Speed=-2.
-        connectReqSubString = String.Format("/playback.cgi?Time={0}000&Speed={1}&",
+        auxiliaryText = String.Format("/playback.cgi?Time={0}000&Speed={1}&",
             absoluteMinTime.ToLocalTime().ToString("yyyyMMddHHmmss"), speedRate);
     }
 
@@ -137,13 +137,13 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
     /// </summary>
     /// <param name="cancelToken"></param>
     /// <returns></returns>
-    protected override bool ConnectToChannel(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // If the address has no host part, the whole address string is used as the host.
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // Port 7000 is used when the address carries no port. int.Parse throws if the port part is
         // not numeric.
-        commandIpPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "7000"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "7000"));
 
         // The first attempt uses the requested time unchanged and does no archive search, so a
         // start time that lies inside the archive costs no search requests.
@@ -167,19 +167,19 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
     /// </summary>
     private bool ConnectToChannelBase(CancellationToken cancelToken)
     {
-        return base.ConnectToChannel(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
     /// <summary>
     /// Цикл получения кадров; по его завершении фрагментов для воспроизведения больше нет.
     /// </summary>
     /// <param name="cancelToken"></param>
-    protected override void RunLoop(CancellationToken cancelToken)
+    protected override void PlaybackLoop(CancellationToken cancelToken)
     {
         // Once the base loop returns normally, the stream is treated as exhausted. The exception
         // tells the consumer that the end of the archive was reached, so the method never returns
         // normally.
-        base.RunLoop(cancelToken);
+        base.PlaybackLoop(cancelToken);
         throw new EndOfArchiveException("Нет фрагментов для воспроизведения");
     }
 
@@ -810,8 +810,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         // The address is used as given, so it can include a port.
         string getString = string.Format("http://{0}{1}", conParams.Address, "/search.cgi");
 
-        String[] getResult = CameraHttpClient3.ReadResponse(nc, getString, ref getRequest, ref getResponse,
-            ref responseStream);
+        String[] getResult = CameraHttpClient3.GetLines(nc, getString);
 
         // The first and last lines of the reply are treated as framing and skipped. At least three
         // lines are needed for one year line to exist.
@@ -851,8 +850,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         // recorded in that year.
         string getString = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString());
 
-        String[] getResult = CameraHttpClient3.ReadResponse(nc, getString, ref getRequest, ref getResponse,
-            ref responseStream);
+        String[] getResult = CameraHttpClient3.GetLines(nc, getString);
 
         // The first three and last two lines are skipped as framing, so at least five lines are
         // needed before any month can be read.
@@ -892,8 +890,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         // No channel is sent to the device. Filtering by channel is done while parsing the reply.
         string getString = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString() + "&month=" + month.ToString());
 
-        String[] getResult = CameraHttpClient3.ReadResponse(nc, getString, ref getRequest, ref getResponse,
-            ref responseStream);
+        String[] getResult = CameraHttpClient3.GetLines(nc, getString);
 
         //<Month>10
         //<Day>1
@@ -1002,8 +999,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         // As with days, the channel is not part of the query and is filtered while parsing.
         string getString = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString() + "&month=" + month.ToString() + "&day=" + day.ToString());
 
-        String[] getResult = CameraHttpClient3.ReadResponse(nc, getString, ref getRequest, ref getResponse,
-            ref responseStream);
+        String[] getResult = CameraHttpClient3.GetLines(nc, getString);
 
         //<Day>1
         //<Hour>5
@@ -1102,8 +1098,7 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
 
         string getString = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString() + "&month=" + month.ToString() + "&day=" + day.ToString() + "&hour=" + hour.ToString());
 
-        String[] getResult = CameraHttpClient3.ReadResponse(nc, getString, ref getRequest, ref getResponse,
-            ref responseStream);
+        String[] getResult = CameraHttpClient3.GetLines(nc, getString);
 
         // Uses the same framing as the hours reply: at least six lines, with the first four and
         // the last skipped.
@@ -1165,11 +1160,11 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
     /// Вызывается для обработки полученного видеокадра.
     /// </summary>
     /// <param name="rawVideoFrame"></param>
-    protected override void OnFrameDecoded(RawVideoFrame rawVideoFrame)
+    protected override void OnFrameDecoded(Gardalor.Frames.Video.RawVideoFrame rawVideoFrame)
     {
         // The frame is handed on before any stop request, so the single frame wanted when
         // StartFromEnd is set still reaches consumers.
-        base.FrameReceived(rawVideoFrame);
+        base.OnFrameDecoded(rawVideoFrame);
 
         if (StartFromEnd)
         {

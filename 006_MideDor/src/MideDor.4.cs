@@ -49,7 +49,7 @@ public class PowertonePlugin : IPlugin {
                 var kit = new Gardalor.IpDevices.Discovery.DiscoveryKit();
                 // PIC devices are found by broadcast and accepted when the brand text matches
                 // BrandRegex and the model text starts with MS or contains PIC, ignoring case.
-                kit.AddTools(new UpnpFinder(), new RegexVerificator(BrandRegex, new Regex("^MS|PIC", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive));
+                kit.AddTools(new UpnpFinder(), new RegexVerificator(BrandRegex, new Regex("^MS|PIC", RegexOptions.IgnoreCase), RegexVerificationFlags.IgnoreCase));
                 // Default login tried during discovery for PIC devices.
                 kit.AuthInformation = new NetworkCredential("admin", "ms1234");
                 return kit;
@@ -58,35 +58,35 @@ public class PowertonePlugin : IPlugin {
         regInfo.DevTypeBrandName = BrandName;
         // Both POWERTONE series allow outside port settings, port ranges and authorization, but
         // declare no channel support.
-        regInfo.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.OutSidePortsSetting | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportPortRange | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportAuthorization);
+        regInfo.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts | Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPortSupport | Gardalor.IpDevices.Registration.DevType_Capabilities.WebCredentialsSupported);
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> {NetworkPortCatalog.DefaultPortDescriptor};
         regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var service = new CameraService(conParam, subParams);
             // Every stream kind on this series is read by the same HTTP component, whatever the
             // chosen format.
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(HttpStreamProvider4);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Third] = typeof(HttpStreamProvider4);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream] = typeof(HttpStreamProvider4);
             // Sub and Fourth readers are set only when two stream parameter sets are passed; with
             // one set, only Main and Third get a reader.
             if (subParams.Length == 2) {
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(HttpStreamProvider4);
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Fourth] = typeof(HttpStreamProvider4);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream] = typeof(HttpStreamProvider4);
             };
-            return (Gardalor.IpDevices.ICameraService)service;
+            return (Gardalor.IpDevices.ICameraServiceProvider)service;
         };
         host.RegisterDevType(regInfo);
         var h264Info = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PicSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
         // This set must match the kinds given readers in GetCameraService, or a selectable stream
         // would have no component to read it.
-        h264Info.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Third) | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
+        h264Info.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream) | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream;
         host.RegisterMediaStreamInfo(h264Info);
         var mjpegInfo = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PicSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
         // MJPEG and JPEG are offered only on Sub and Fourth, while H264 covers all four kinds, so
         // Main and Third can only be H264.
-        mjpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
+        mjpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream;
         host.RegisterMediaStreamInfo(mjpegInfo);
         var jpegInfo = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PicSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.Jpeg, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
-        jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Fourth;
+        jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.ExtraStream | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream;
         host.RegisterMediaStreamInfo(jpegInfo);
     }
     private static void RegisterPwtSeries(Gardalor.IPluginHost host) {
@@ -103,7 +103,7 @@ public class PowertonePlugin : IPlugin {
             }};
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.OutSidePortsSetting | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportPortRange | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportAuthorization);
+        regInfo.Capabilities = (Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts | Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPortSupport | Gardalor.IpDevices.Registration.DevType_Capabilities.WebCredentialsSupported);
         regInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> {NetworkPortCatalog.DefaultPortDescriptor};
         regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var service = new CameraService(conParam, subParams);
@@ -116,7 +116,7 @@ public class PowertonePlugin : IPlugin {
             // is configured.
             if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.H264)
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider5);
-            return (Gardalor.IpDevices.ICameraService)service;
+            return (Gardalor.IpDevices.ICameraServiceProvider)service;
         };
         host.RegisterDevType(regInfo);
         var h264Info = new MediaStream_RegInfo {DeviceTypeGuid = new Guid(PwtSeriesGuid), StreamFormat = Gardalor.Config.VideoStreamFormats.H264, ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP};
@@ -157,22 +157,22 @@ public class PishionPlugin : IPlugin {
         regInfo.DevTypeBrandName = BrandName;
         // Discovery uses ONVIF and accepts a device only when both the brand and model text are
         // exactly IPC, ignoring case.
-        regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator(new Regex("^IPC$", RegexOptions.IgnoreCase), new Regex("^IPC$", RegexOptions.IgnoreCase), RegexVerificationFlags.CaseInsensetive), new System.Net.NetworkCredential(("admin"), ("admin")));
+        regInfo.GetDiscoveryKit = () => new SingleFinderDiscoveryKit(new OnvifDeviceFinder(), new OnvifDeviceVerificator(new Regex("^IPC$", RegexOptions.IgnoreCase), new Regex("^IPC$", RegexOptions.IgnoreCase), RegexVerificationFlags.IgnoreCase), new System.Net.NetworkCredential(("admin"), ("admin")));
         // Unlike the POWERTONE series, this type declares channel support and no outside port
         // setting.
-        regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.SupportChannel | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportPortRange | Gardalor.IpDevices.Registration.DevType_Capabilities.SupportAuthorization;
+        regInfo.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.DevType_DoHaveMultipleChannels | Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPortSupport | Gardalor.IpDevices.Registration.DevType_Capabilities.WebCredentialsSupported;
         // One RTSP port over TCP, defaulting to 10554; both numeric arguments carry the same
         // value.
-        regInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>(){ new Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor((10554), (10554), "RtspPortName", "RtspPortComment", Gardalor.IpDevices.NetworkPorts.NetworkPortType.RTSP, System.Net.Sockets.ProtocolType.Tcp)};
+        regInfo.ExternalNetworkPortDescriptors = new List<Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor>(){ new Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor((10554), (10554), "RtspPortName", "RtspPortComment", Gardalor.IpDevices.NetworkPorts.NetworkPortType.Rtsp, System.Net.Sockets.ProtocolType.Tcp)};
         regInfo.GetCameraService = (conParam, subParams) => {
             var service = new CameraService(conParam, subParams);
             // All stream kinds use the ONVIF RTSP unicast reader; Sub and Fourth are assigned only
             // when two stream parameter sets are passed.
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OnvifRtspUnicastConnection);
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Third] = typeof(OnvifRtspUnicastConnection);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream] = typeof(OnvifRtspUnicastConnection);
             if (subParams.Length == 2) {
                 service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(OnvifRtspUnicastConnection);
-                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Fourth] = typeof(OnvifRtspUnicastConnection);
+                service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream] = typeof(OnvifRtspUnicastConnection);
             }
             return service;
         };
@@ -183,8 +183,8 @@ public class PishionPlugin : IPlugin {
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP
         };
         h264Info.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary
-                                                   | Gardalor.IpDevices.ChannelStreamTypes.Third
-                                                   | Gardalor.IpDevices.ChannelStreamTypes.Fourth
+                                                   | Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream
+                                                   | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream
                                                    | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         h264Info.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
         h264Info.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
@@ -196,8 +196,8 @@ public class PishionPlugin : IPlugin {
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.TCP
         };
         jpegInfo.Capabilities.SupportedStreamTypes = Gardalor.IpDevices.ChannelStreamTypes.Primary
-                                                   | Gardalor.IpDevices.ChannelStreamTypes.Third
-                                                   | Gardalor.IpDevices.ChannelStreamTypes.Fourth
+                                                   | Gardalor.IpDevices.ChannelStreamTypes.Extra2Stream
+                                                   | Gardalor.IpDevices.ChannelStreamTypes.Extra3Stream
                                                    | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream;
         jpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
         jpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
@@ -214,7 +214,7 @@ public class ArchiveProvider : ArchiveProviderBase {
     /// Returns the recording fragments stored on the device between from and to; the query itself
     /// is passed on to ArchivePlaybackProvider with this provider's connection parameters.
     /// </summary>
-    public override List<ArchiveFragment> ListArchiveFragments(System.DateTime from, System.DateTime to) {
+    public override List<ArchiveFragment> GetArchiveFragments(System.DateTime from, System.DateTime to) {
         return ArchivePlaybackProvider.GetArchiveFragments(ConParams, from, to);
     }
 }

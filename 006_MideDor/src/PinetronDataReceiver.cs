@@ -34,7 +34,7 @@ public class PinetronDataReceiver
   private HttpWebRequest _request;
   private HttpWebResponse _response;
   private System.IO.Stream _stream;
-  private ThreadHelper _worker;
+  private WorkerThread _worker;
   private bool _useStreamTimestamps;
   private DateTime? _lastFrameTime;
   private double _speed;
@@ -141,7 +141,7 @@ public class PinetronDataReceiver
   {
     if (this._worker != null)
       return;
-    this._worker = ThreadHelper.Start(new WorkerCallback(this.ReceiveLoop), "PinetronDataReceiver");
+    this._worker = WorkerThread.Start(new ListenHandler(this.ReceiveLoop), "PinetronDataReceiver");
   }
 
   /// <summary>
@@ -156,7 +156,7 @@ public class PinetronDataReceiver
     if (this._response != null)
       this._response.Close();
     this._worker.Stop();
-    this._worker.Join(5000);
+    this._worker.JoinWithTimeout(5000);
     this._worker = null;
   }
 
@@ -164,14 +164,14 @@ public class PinetronDataReceiver
   /// ConnectionLost is raised whenever the reader ends, whether it failed or was cancelled. Handler
   /// exceptions are only logged.
   /// </summary>
-  private void ReceiveLoop(WorkerContext context)
+  private void ReceiveLoop(ThreadContext context)
   {
     try
     {
       try
       {
-        PacketStreamReader reader = new PacketStreamReader(this._stream, new Action<Basic.Data.ByteDataChunk, int, DateTime>(this.OnChunk));
-        reader.Run(context.Token);
+        StreamPacketParser reader = new StreamPacketParser(this._stream, new Action<Basic.Data.ByteDataChunk, int, DateTime>(this.OnChunk));
+        reader.Parse();
       }
       catch (Exception ex)
       {

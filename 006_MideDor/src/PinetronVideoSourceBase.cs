@@ -6,6 +6,7 @@ using Basic.Queues;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using NalUnitValidator = H264VideoCodec;
 
 /// <summary>
 /// Base for live and archive video sources. Live sources on the same host, port and path share one
@@ -52,7 +53,7 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
   {
     this.Initialize(conParams);
     bool useValidation =
-      this.GetBoolParameter("usenalunitvalidation", false);
+      this.GetAdditionalParam("usenalunitvalidation", false);
     this._nalUnitValidator =
       new NalUnitValidator(useValidation);
   }
@@ -83,13 +84,13 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
         this._channel = 0;
     }
     this.TimeoutMilliseconds = 15000;
-    if (!this.UseExtendedTimeout())
+    if (!this.IsNarrow)
       return;
     this.TimeoutMilliseconds *= 3;
   }
 
   protected virtual void OnFrameDecoded(
-    RawVideoFrame Frame)
+    Gardalor.Frames.Video.RawVideoFrame Frame)
   {
     Frame.TimeStamp =
       this._currentTimestamp;
@@ -146,35 +147,35 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
     string str;
     // Each archive source gets a fresh key and so its own receiver, since playback speed and
     // position can't be shared. Live sources share by host+port+path.
-    if (this.IsArchive)
+    if (this.isArchive)
     {
       str = System.Guid.NewGuid().ToString();
     }
     else
     {
       str = this.ipAddress +
-        this.Port.ToString() +
+        this.port.ToString() +
         this.auxiliaryText;
     }
     int num1;
     lock (_channelCounts)
     {
-      if (!_channelCounts.TryGetValue(this.ipAddress + this.Port.ToString(), out var tuple) || tuple == null)
+      if (!_channelCounts.TryGetValue(this.ipAddress + this.port.ToString(), out var tuple) || tuple == null)
       {
         num1 = -1;
-        _channelCounts.Add(this.ipAddress + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
+        _channelCounts.Add(this.ipAddress + this.port.ToString(), new Tuple<object, int>(new object(), num1));
       }
     }
     // The per-host lock stops concurrent sources from querying the same recorder at once.
-    lock (_channelCounts[this.ipAddress + this.Port.ToString()].Item1)
+    lock (_channelCounts[this.ipAddress + this.port.ToString()].Item1)
     {
       num1 = this.GetChannelCount();
       lock (_channelCounts)
       {
         if (num1 > 0 &&
-          !_channelCounts.ContainsKey(this.ipAddress + this.Port.ToString()))
+          !_channelCounts.ContainsKey(this.ipAddress + this.port.ToString()))
         {
-          _channelCounts.Add(this.ipAddress + this.Port.ToString(), new Tuple<object, int>(new object(), num1));
+          _channelCounts.Add(this.ipAddress + this.port.ToString(), new Tuple<object, int>(new object(), num1));
         }
       }
     }
@@ -183,15 +184,15 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
     int num2 = 0;
     // Live requests every channel in one stream, e.g. 4 channels give mask F. Archive requests
     // only its own, e.g. channel 2 gives mask 4.
-    if (!this.IsArchive)
+    if (!this.isArchive)
     {
       for (int index = 0; index < num1; ++index)
         num2 |= 1 << index;
     }
     else
       num2 |= 1 << this._channel;
-    this.ContentBase =
-      $"http://{this.ipAddress}:{this.Port}{this.auxiliaryText}Channel={num2:X}";
+    this.auxiliaryLabel =
+      $"http://{this.ipAddress}:{this.port}{this.auxiliaryText}Channel={num2:X}";
     lock (_receivers)
     {
       if (this._receiver ==
@@ -201,7 +202,7 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
       {
         this._receiver =
           new PinetronDataReceiver(this.memoryManager,
-          this.IsArchive, this._speed);
+          this.isArchive, this._speed);
         _receivers.Add(str,
           this._receiver);
       }
@@ -211,7 +212,7 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
     // Reset before connecting, so a ConnectionLost from an earlier session does not end the new
     // run.
     this._stopRequested = false;
-    if (!this._receiver.Connect(this.ContentBase,
+    if (!this._receiver.Connect(this.auxiliaryLabel,
         this.credentials, this.TimeoutMilliseconds))
       return false;
     this._receiver.Subscribe(this._subscriptionId,
@@ -258,8 +259,8 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
   {
     this._frameSource =
       new VideoStreamDecoder(this.memoryManager);
-    this._frameSource.FrameDecoded += new
-      Action<RawVideoFrame>(this.OnFrameDecoded);
+    this._frameSource.FrameReceived += new
+      Action<Gardalor.Frames.Video.RawVideoFrame>(this.OnFrameDecoded);
     while (!this._stopRequested &&
       !token.IsCancellationRequested)
     {
@@ -273,7 +274,7 @@ public abstract class PinetronVideoSourceBase : CameraStreamBase
         // _currentTimestamp, so decoding must finish before the next dequeue.
         using (payload.Data)
           this._frameSource.
-            ProcessData(payload.Data.Buffer,
+            Submit(payload.Data.Buffer,
               payload.Data.Offset,
               payload.Data.Length,
               true,

@@ -5,10 +5,9 @@ using Basic;
 using Basic.Parsing.TransportLevel;
 using Basic.Data;
 
-using Checks = Basic.Checks.Check;
-using BPDH = Basic.Parsing.DataHunting;
+using ByteSequenceSearch = ByteSearch;
 
-public class StreamPacketParser : IParserInitializer
+public class StreamPacketParser : FrameParserBase
 {
 	Action<ByteDataChunk, int, DateTime> _frameReceived;
 	private const int MinimalPacketSize = 56;
@@ -17,8 +16,8 @@ public class StreamPacketParser : IParserInitializer
 
 	public StreamPacketParser(Stream b, Action<ByteDataChunk, int, DateTime> c)
 	{
-		StreamBytesCache = b;
-		MinimalProcessingBufferSize = MinimalPacketSize;
+		InputStream = b;
+		RequiredLength = MinimalPacketSize;
 		_frameReceived = c;
 	}
 
@@ -30,20 +29,20 @@ public class StreamPacketParser : IParserInitializer
 	public void Parse()
 	{
 		var num = -1;
-		while ((num = StreamBytesCache.Read(ReceiveBuffer, WriteOffset, 102400)) > 0)
+		while ((num = InputStream.Read(Buffer, DataEnd, 102400)) > 0)
 		{
-			WriteOffset += num;
-			UnprocessedCount = WriteOffset - ReadOffset;
+			DataEnd += num;
+			Count = DataEnd - StartOffset;
 
 			if (num <= 0) throw new Exception("Ошибка чтения из сокета 1");
-			while (UnprocessedCount >= MinimalProcessingBufferSize)
+			while (Count >= RequiredLength)
 			{
 				PackedRecordHeader headerVideoPacket;
 				unsafe
 				{
-					fixed (byte* dataPtr = ReceiveBuffer)
+					fixed (byte* dataPtr = Buffer)
 					{
-						headerVideoPacket = *(PackedRecordHeader*)(dataPtr + ReadOffset);
+						headerVideoPacket = *(PackedRecordHeader*)(dataPtr + StartOffset);
 					}
 				}
 				if (headerVideoPacket.SecondFlag == 0x32 && headerVideoPacket.ThirdFlag == 0x36
@@ -51,95 +50,95 @@ public class StreamPacketParser : IParserInitializer
 						|| headerVideoPacket.ThirdLength < 0
 						|| headerVideoPacket.ThirdLength > headerVideoPacket.FirstCount))
 				{
-					ReadOffset += 2;
-					UnprocessedCount = WriteOffset - ReadOffset;
+					StartOffset += 2;
+					Count = DataEnd - StartOffset;
 				}
 				else if (headerVideoPacket.SecondFlag == 0x32 && headerVideoPacket.ThirdFlag == 0x36)
 				{
-					while (UnprocessedCount < headerVideoPacket.FirstCount)
+					while (Count < headerVideoPacket.FirstCount)
 					{
-						if (BufferCapacity - WriteOffset < 102400)
+						if (BufferCapacity - DataEnd < 102400)
 						{
-							Buffer.BlockCopy(ReceiveBuffer, ReadOffset, ReceiveBuffer, 0, UnprocessedCount);
-							ReadOffset = 0;
-							WriteOffset = UnprocessedCount;
+							System.Buffer.BlockCopy(Buffer, StartOffset, Buffer, 0, Count);
+							StartOffset = 0;
+							DataEnd = Count;
 						}
-						WaitReceive(102400);
+						ReadFromStream(102400);
 					}
 					
-					ReadOffset += headerVideoPacket.FirstCount;
+					StartOffset += headerVideoPacket.FirstCount;
 
 					//количество данных в буфере для обработки.
-					UnprocessedCount = WriteOffset - ReadOffset;
+					Count = DataEnd - StartOffset;
 					
-					FrameChunk.BeginOffset = ReadOffset - headerVideoPacket.ThirdLength;
-					FrameChunk.Length = headerVideoPacket.ThirdLength;
+					DataChunk.BeginOffset = StartOffset - headerVideoPacket.ThirdLength;
+					DataChunk.Length = headerVideoPacket.ThirdLength;
 
 					var lg = new DateTime(1970, 1, 1);
 					lg = lg.AddSeconds(headerVideoPacket.FirstOffset);
 					lg = lg.AddMilliseconds(headerVideoPacket.SecondOffset / 1000);
 
-					_frameReceived(FrameChunk, (int)headerVideoPacket.FirstCode, lg.ToUniversalTime());
+					_frameReceived(DataChunk, (int)headerVideoPacket.FirstCode, lg.ToUniversalTime());
 				}
 				else if (headerVideoPacket.SecondFlag == 0x44 && headerVideoPacket.ThirdFlag == 0x56)
 				{
-					if (UnprocessedCount >= 7)
+					if (Count >= 7)
 					{
-						var dataLength = ((int)ReceiveBuffer[ReadOffset + 6] << 8) | ((int)ReceiveBuffer[ReadOffset + 7]);
+						var dataLength = ((int)Buffer[StartOffset + 6] << 8) | ((int)Buffer[StartOffset + 7]);
 
 						if (!IsPacketLengthInRange(dataLength))
 						{
-							ReadOffset += 1;
-							UnprocessedCount = WriteOffset - ReadOffset;
+							StartOffset += 1;
+							Count = DataEnd - StartOffset;
 						}
 						else
 						{
-							while (UnprocessedCount < dataLength)
+							while (Count < dataLength)
 							{
-								if (BufferCapacity - WriteOffset < 102400)
+								if (BufferCapacity - DataEnd < 102400)
 								{
-									Buffer.BlockCopy(ReceiveBuffer, ReadOffset, ReceiveBuffer, 0, UnprocessedCount);
-									ReadOffset = 0;
-									WriteOffset = UnprocessedCount;
+									System.Buffer.BlockCopy(Buffer, StartOffset, Buffer, 0, Count);
+									StartOffset = 0;
+									DataEnd = Count;
 								}
-								WaitReceive(102400);
+								ReadFromStream(102400);
 							}
 
-							ReadOffset += dataLength;
+							StartOffset += dataLength;
 
 							//количество данных в буфере для обработки.
-							UnprocessedCount = WriteOffset - ReadOffset;
+							Count = DataEnd - StartOffset;
 						}
 					}
 				}
 				else
 				{
 					var headerBytes = new byte[2] { 0x32, 0x36 };
-					var idx = ByteSequenceSearch.IndexOfSequence(ReceiveBuffer, headerBytes, ReadOffset, UnprocessedCount);
+					var idx = ByteSequenceSearch.IndexOfSequence(Buffer, headerBytes, StartOffset, Count);
 					if (idx != -1)
 					{
-						ReadOffset = idx - 1;
-						UnprocessedCount = WriteOffset - ReadOffset;
+						StartOffset = idx - 1;
+						Count = DataEnd - StartOffset;
 					}
 					else
 					{
 						bool iFound = false;
 
-						Buffer.BlockCopy(ReceiveBuffer, WriteOffset - headerBytes.Length, ReceiveBuffer, 0, headerBytes.Length);
-						ReadOffset = 0;
-						WriteOffset = UnprocessedCount = headerBytes.Length;
+						System.Buffer.BlockCopy(Buffer, DataEnd - headerBytes.Length, Buffer, 0, headerBytes.Length);
+						StartOffset = 0;
+						DataEnd = Count = headerBytes.Length;
 
-						while (!iFound && (BufferCapacity - WriteOffset) >= 102400)
+						while (!iFound && (BufferCapacity - DataEnd) >= 102400)
 						{
-							num = StreamBytesCache.Read(ReceiveBuffer, WriteOffset, 102400);
-							WriteOffset += num;
-							UnprocessedCount = WriteOffset - ReadOffset;
+							num = InputStream.Read(Buffer, DataEnd, 102400);
+							DataEnd += num;
+							Count = DataEnd - StartOffset;
 
-							idx = ByteSequenceSearch.IndexOfSequence(ReceiveBuffer, headerBytes, ReadOffset, UnprocessedCount);
+							idx = ByteSequenceSearch.IndexOfSequence(Buffer, headerBytes, StartOffset, Count);
 							if (idx != -1)
 							{
-								ReadOffset = idx - 1;
-								UnprocessedCount = WriteOffset - ReadOffset;
+								StartOffset = idx - 1;
+								Count = DataEnd - StartOffset;
 								iFound = true;
 							}
 						}
@@ -149,14 +148,14 @@ public class StreamPacketParser : IParserInitializer
 				}
 
 				
-				if (UnprocessedCount < MinimalProcessingBufferSize)
+				if (Count < RequiredLength)
 				{
-					if (UnprocessedCount != 0) Buffer.BlockCopy(ReceiveBuffer, ReadOffset, ReceiveBuffer, 0, UnprocessedCount);
+					if (Count != 0) System.Buffer.BlockCopy(Buffer, StartOffset, Buffer, 0, Count);
 
-					ReadOffset = 0;
-					WriteOffset = UnprocessedCount;
+					StartOffset = 0;
+					DataEnd = Count;
 
-					ContinueReceive(102400);
+					ReadFromStream(102400);
 				}
 			}
 		}

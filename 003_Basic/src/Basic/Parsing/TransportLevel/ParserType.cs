@@ -15,5 +15,7 @@ namespace Basic.Parsing.TransportLevel
         One_Stream_With_RTD,
         /// <summary>Fixed-length byte chunks, each starting at a prefix (006 MideDor15's PrefixedChunkParser).</summary>
         Byte,
+        /// <summary>A device's packets of its own header (a `PackedRecordHeader`) and payload, resynced on the header's flag bytes (006 StreamPacketParser, the Pinetron HTTP stream).</summary>
+        ByteCustom,
     }
 }
