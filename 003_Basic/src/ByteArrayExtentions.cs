@@ -195,6 +195,14 @@ public static class ByteArrayExtentions
         return p >> shift & 1;
     }
 
+    // Written (part mobotix25; 006 MobotixCamMjpegImageTransport.cs calls it): whether the chunk's last bytes are the
+    // pattern, as StartsWith tells of its first.
+    public static bool EndsWith(ByteDataChunk chunk, byte[] pattern)
+    {
+        if (chunk.Length < pattern.Length) return false;
+        return StartsWith(chunk.Buffer, chunk.BeginOffset + chunk.Length - pattern.Length, pattern.Length, pattern);
+    }
+
     public class ByteSegment
     {
         public byte[] Data;

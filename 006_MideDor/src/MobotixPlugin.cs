@@ -9,6 +9,10 @@ using Gardalor.Config;
 using Gardalor;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Mobotix.Models.MobotixCam.Alarm;
+using MobotixJpegStream = MobotixMjpegSubStream;
+using MxPegStream = MobotixMxpegSubStream;
+using MobotixPtzControl = MobotixPtzController;
+using MobotixBuiltInAnalystDescription = TemperatureReceivingAnalystDescription;
 
 public class MobotixPlugin : IPlugin
 {
@@ -79,8 +83,8 @@ public class MobotixPlugin : IPlugin
         DevInfo.Capabilities = DevType_Capabilities.Audio |
                                DevType_Capabilities.PTZ |
                                DevType_Capabilities.Zoom |
-                               DevType_Capabilities.AlarmInputsCount |
-                               DevType_Capabilities.AlarmOutputsCount;
+                               DevType_Capabilities.DigitalInputs |
+                               DevType_Capabilities.DigitalOutputs;
 
         DevInfo.CameraBuiltInAnalystDescriptions = new CameraBuiltInAnalystDescription[1];
         DevInfo.CameraBuiltInAnalystDescriptions[0] = new MobotixBuiltInAnalystDescription();
@@ -97,8 +101,8 @@ public class MobotixPlugin : IPlugin
             var camera = new CameraService(connParam, connSubStreamsParams);
 
             camera._iPtzAndZoomMover = new MobotixPtzControl(connParam);
-            camera.StreamClasses[ChannelStreamTypes.AlarmInputs] = mobotixAlarmSubStream;
-            camera.StreamClasses[ChannelStreamTypes.AlarmOutputs] = mobotixAlarmSubStream;
+            camera.StreamClasses[ChannelStreamTypes.IO] = mobotixAlarmSubStream;
+            camera.StreamClasses[ChannelStreamTypes.Event] = mobotixAlarmSubStream;
 
             camera._iCameraIOController = new MobotixRelayControl(connParam);
 
@@ -111,18 +115,18 @@ public class MobotixPlugin : IPlugin
                 // MxPEG connection.
                 bool isTemperatureReceivingAnalyticsEnabled = ConnectionHelper.IsCameraBuiltInAnalystEnabled(connParam, CameraAnalystsConstants.TemperatureReceivingAnalystGuid);
 
-                camera.StreamClasses[ChannelStreamTypes.VideoStream] = isTemperatureReceivingAnalyticsEnabled ? typeof(MobotixThermalFrameProvider) : typeof(MobotixJpegStream);
-                camera.StreamClasses[ChannelStreamTypes.AudioStream] = typeof(MxPegStream);
+                camera.StreamClasses[ChannelStreamTypes.Primary] = isTemperatureReceivingAnalyticsEnabled ? typeof(MobotixThermalFrameProvider) : typeof(MobotixJpegStream);
+                camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(MxPegStream);
             }
             else if (connSubStreamsParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                camera.StreamClasses[ChannelStreamTypes.VideoStream] = typeof(H264Stream);
-                camera.StreamClasses[ChannelStreamTypes.AudioStream] = typeof(H264Stream);
+                camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(H264Stream);
+                camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(H264Stream);
             }
             else if (connSubStreamsParams[0].StreamFormat == VideoStreamFormats.MxPEG)
             {
-                camera.StreamClasses[ChannelStreamTypes.VideoStream] = typeof(MobotixCamMjpegImageTransport);
-                camera.StreamClasses[ChannelStreamTypes.AudioStream] = typeof(MobotixCamMjpegImageTransport);
+                camera.StreamClasses[ChannelStreamTypes.Primary] = typeof(MobotixCamMjpegImageTransport);
+                camera.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(MobotixCamMjpegImageTransport);
             }
 
             // A second sub-stream is only looked at when exactly two are given; any further ones
@@ -131,19 +135,19 @@ public class MobotixPlugin : IPlugin
             {
                 if (connSubStreamsParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    camera.StreamClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(MobotixJpegStream);
-                    camera.StreamClasses[ChannelStreamTypes.AlternativeAudioStream] = typeof(MxPegStream);
+                    camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MobotixJpegStream);
+                    camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(MxPegStream);
                 }
                 else if (connSubStreamsParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    camera.StreamClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(H264Stream);
-                    camera.StreamClasses[ChannelStreamTypes.AlternativeAudioStream] = typeof(H264Stream);
+                    camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264Stream);
+                    camera.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264Stream);
                 }
                 else if (connSubStreamsParams[1].StreamFormat == VideoStreamFormats.MxPEG)
                 {
                     // No alternative audio handler is set for MxPEG, matching the MxPEG
                     // registration below, which omits alternative audio.
-                    camera.StreamClasses[ChannelStreamTypes.AlternativeVideoStream] = typeof(MobotixCamMjpegImageTransport);
+                    camera.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MobotixCamMjpegImageTransport);
                 }
             }
 
@@ -178,17 +182,17 @@ public class MobotixPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.HTTP
         };
 
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream |
-                                                            ChannelStreamTypes.AlternativeVideoStream |
-                                                            ChannelStreamTypes.AudioStream |
-                                                            ChannelStreamTypes.AlternativeAudioStream |
-                                                            ChannelStreamTypes.AlarmInputs |
-                                                            ChannelStreamTypes.AlarmOutputs;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                            ChannelStreamTypes.ExtraStream |
+                                                            ChannelStreamTypes.PrimarySecondary |
+                                                            ChannelStreamTypes.ExtraArchiveStream |
+                                                            ChannelStreamTypes.IO |
+                                                            ChannelStreamTypes.Event;
 
-        mediaStreamInfo.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.CompressionLevel,
-                                                                        DeviceParameters.FrameRate};
+        mediaStreamInfo.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.MacroscopMpeg4_CompressionRate,
+                                                                        DeviceParameters.MacroscopMpeg4_FrameRate};
 
-        mediaStreamInfo.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.LiveFrameRate };
+        mediaStreamInfo.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.MacroscopMpeg4_FrameRate };
 
 
         host.RegisterMediaStreamInfo(mediaStreamInfo);
@@ -202,12 +206,12 @@ public class MobotixPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.RTSP
         };
 
-        mediaStreamInfoMobotixSdcard.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream |
-                                                                         ChannelStreamTypes.AlternativeVideoStream |
-                                                                         ChannelStreamTypes.AudioStream |
-                                                                         ChannelStreamTypes.AlternativeAudioStream |
-                                                                         ChannelStreamTypes.AlarmInputs |
-                                                                         ChannelStreamTypes.AlarmOutputs;
+        mediaStreamInfoMobotixSdcard.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                         ChannelStreamTypes.ExtraStream |
+                                                                         ChannelStreamTypes.PrimarySecondary |
+                                                                         ChannelStreamTypes.ExtraArchiveStream |
+                                                                         ChannelStreamTypes.IO |
+                                                                         ChannelStreamTypes.Event;
 
         host.RegisterMediaStreamInfo(mediaStreamInfoMobotixSdcard);
 
@@ -218,16 +222,16 @@ public class MobotixPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.HTTP
         };
 
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoStream |
-                                                            ChannelStreamTypes.AlternativeVideoStream |
-                                                            ChannelStreamTypes.AudioStream |
-                                                            ChannelStreamTypes.AlarmInputs |
-                                                            ChannelStreamTypes.AlarmOutputs;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                            ChannelStreamTypes.ExtraStream |
+                                                            ChannelStreamTypes.PrimarySecondary |
+                                                            ChannelStreamTypes.IO |
+                                                            ChannelStreamTypes.Event;
 
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new[] { DeviceParameters.None,
-                                                                        DeviceParameters.VideoResolution};
+                                                                        DeviceParameters.MacroscopMpeg4_Resolution};
 
-        mediaStreamInfo.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.VideoResolution };
+        mediaStreamInfo.Capabilities.SupportedDeviceParameters = new[] { DeviceParameters.MacroscopMpeg4_Resolution };
 
 
         // Unlike the two formats above, MxPEG goes through RegisterOrReplace, so a registration

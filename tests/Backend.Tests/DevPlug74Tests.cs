@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -13,9 +14,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug74, session 23): the Mobotix plug-in (006 MobotixPlugin.3.cs) loaded by the server's
-    // plug-in host, and a channel of its type streaming the camera's JPEG pictures from a stand-in camera on 127.0.0.1
-    // through MobotixMjpegSubStream (on JpegSubStream, on the built CommonCameraStream).
+    // Issues 24, 29-31 (part devPlug74, session 23; part mobotix25, session 25: through the fuller 006 MobotixPlugin.cs,
+    // whose MJPEG format takes the place of the older MobotixPlugin.3.cs's MPEG-4 one): the Mobotix plug-in loaded by the
+    // server's plug-in host, and a channel of its type streaming the camera's JPEG pictures from a stand-in camera on
+    // 127.0.0.1 through MobotixMjpegSubStream (on JpegSubStream, on the built CommonCameraStream).
     [Collection("LogFacade.LogManager")] // the plug-in and its drivers log through the host's camera log manager
     public class DevPlug74Tests
     {
@@ -61,7 +63,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        // The type registered by the host; its MPEG-4 format maps the server's main stream to MobotixMjpegSubStream,
+        // The type registered by the host with its three formats; its MJPEG format maps the server's main stream to MobotixMjpegSubStream,
         // which asks the camera's full-size fast stream with part lengths and hands each JPEG part (FF D8 ...) to the
         // server's main stream as an MJPEG frame.
         [Fact]
@@ -69,7 +71,9 @@ namespace Backend.Tests
         {
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("Mobotix", registry.DevTypes[MobotixType].DevTypeBrandName);
-            Assert.True(registry.RtfrReferences[MobotixType].ContainsKey(VideoStreamFormats.MPEG4));
+            Assert.True(registry.RtfrReferences[MobotixType].ContainsKey(VideoStreamFormats.MJPEG));
+            Assert.True(registry.RtfrReferences[MobotixType].ContainsKey(VideoStreamFormats.H264));
+            Assert.True(registry.RtfrReferences[MobotixType].ContainsKey(VideoStreamFormats.MxPEG));
 
             var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
             var requests = new List<string>();
@@ -78,7 +82,7 @@ namespace Backend.Tests
             {
                 Id = Guid.NewGuid(), Name = "cam", DevTypeId = MobotixType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
                 Login = "admin", Password = "secret",
-                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 }
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
             };
             IpDevicesCommon.SystemStarted = true;
             var cameraService = registry.ConstructCameraService(chDef);
@@ -101,6 +105,84 @@ namespace Backend.Tests
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
                 camera.Stop();
+            }
+        }
+
+        // The MxPEG format (MobotixCamMjpegImageTransport): the camera's MxPEG fast stream with part lengths; a part whose
+        // picture is followed by its sound (FF D9 FF ED, a 16-byte trailer, then G.711 A-law) gives the picture alone as
+        // the main stream's video.
+        [Fact]
+        public void MobotixMxpegChannelCutsThePictureOffItsSound()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
+            var part = new List<byte>(jpeg) { 0xFF, 0xED };
+            part.AddRange(new byte[14]);
+            part.AddRange(new byte[160]);
+            var requests = new List<string>();
+            var camera = Camera(requests, part.ToArray(), part.ToArray());
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = MobotixType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MxPEG, IsUsingCamResolutionSetting = true }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<MobotixCamMjpegImageTransport>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Exists(f => f.StreamType == ChannelStreamTypes.SubStreamA); }, 10000), string.Join("|", requests));
+                lock (frames)
+                    Assert.Equal(jpeg.Length, frames.Find(f => f.StreamType == ChannelStreamTypes.SubStreamA).Frame.UndecodedRefData.Length);
+                lock (requests) Assert.StartsWith("GET /control/faststream.jpg?stream=MxPEG&needlength&fps=0.00&framestep=1&iframerefresh=4 ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
+        // The alarm stream (MobotixAlarmSubStream, the type's inputs slot) polls the camera's signal inputs through the
+        // remote-control CGI and raises each input by its bit of the answer's hex mask (bit 0 the first input).
+        [Fact]
+        public void MobotixAlarmStreamRaisesTheInputsOfTheCamerasMask()
+        {
+            var requests = new List<string>();
+            var web = MideDorPartHTests.HttpCamera((line, body) => "0x05", requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = MobotixType, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            cameraService.StartStream(ChannelStreamTypes.IO);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+            try
+            {
+                Assert.IsType<MideDor.DevCon.Mobotix.Models.MobotixCam.Alarm.MobotixAlarmSubStream>(stream);
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 8; }, 10000), string.Join("|", requests));
+                lock (events)
+                    Assert.Equal("1=1 2=0 3=1 4=0 5=0 6=0 7=0 8=0", string.Join(" ", events.Take(8).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x)));
+                lock (requests) Assert.StartsWith("GET /control/rcontrol?action=getinput ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, stream);
+                web.Stop();
             }
         }
 
@@ -137,7 +219,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        // The type's settings of an MPEG-4 stream (MobotixMjpegSubStream.SetCameraSettings): with only the compression not
+        // The type's settings of an MJPEG stream (MobotixMjpegSubStream.SetCameraSettings): with only the compression not
         // taken from the camera, one command sets reduced_mode by the level's band: up to 3 gives -1, 4 to 6 gives 0, 7 up
         // to the range's top gives 1, a level past the range 0.
         [Theory]
@@ -156,7 +238,7 @@ namespace Backend.Tests
                     "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
                 var subParams = new SubStreamParameters(StreamTypes.Main)
                 {
-                    StreamFormat = VideoStreamFormats.MPEG4, IsUsingCamResolutionSetting = true, IsUsingCamFrameRateSetting = true,
+                    StreamFormat = VideoStreamFormats.MJPEG, IsUsingCamResolutionSetting = true, IsUsingCamFrameRateSetting = true,
                     CompressionLevel = level, CompressionRange = new CompressionRange(1, 10)
                 };
                 Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[MobotixType].SetDeviceParameters(conParams, subParams));
