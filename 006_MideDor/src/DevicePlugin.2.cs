@@ -9,12 +9,19 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+// The streams and PTZ controllers this file names stand nowhere or on the vendor's own TCP protocol, which no file
+// gives: pointed at the vendor's built RTSP stream and at the built ONVIF PTZ controller.
+using ConfiguredFrameSource = PsiaMpeg4Stream2;
+using DvrCameraStream = PsiaMpeg4Stream2;
+using E800StreamProvider = PsiaMpeg4Stream2;
+using ConnectionMonitor = OnvifPtzController;
+using PtzCameraController2 = OnvifPtzController;
 
 /// <summary>
 /// Registers each camera model with the host: its name, capability flags, optional discovery rules,
 /// and which frame source type serves each stream.
 /// </summary>
-public class DevicePlugin : IPlugin
+public class AebellDevicePlugin : IPlugin
 {
     public const string Hd1318TypeGuid = "062D5884-8D64-428C-9664-938ECDF79502";
     public const string E800HC20TypeGuid = "D37EE4F3-6AD3-4905-A039-738DAF0196F8";
@@ -78,7 +85,7 @@ public class DevicePlugin : IPlugin
         {
             CameraService service = new CameraService(conParam, subParams);
             // The E800H-C20 and E701 map both streams without checking the stream format.
-            service.FrameAdjustsController = new ConnectionMonitor(conParam);
+            service.PtzController = new ConnectionMonitor(conParam);
             service.StreamClasses[ChannelStreamTypes.Primary] = typeof(ConfiguredFrameSource);
             // Extra1 is mapped whenever a second sub-stream exists, whatever its format.
             if (subParams.Length > 1)
@@ -112,7 +119,7 @@ public class DevicePlugin : IPlugin
         build.GetCameraService = new GetCameraServiceDelegate(delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService service = new CameraService(conParam, subParams);
-            service.FrameAdjustsController = new ConnectionMonitor(conParam);
+            service.PtzController = new ConnectionMonitor(conParam);
             service.StreamClasses[ChannelStreamTypes.Primary] = typeof(ConfiguredFrameSource);
             if (subParams.Length > 1)
             {
@@ -150,7 +157,7 @@ public class DevicePlugin : IPlugin
         build.GetCameraService = new GetCameraServiceDelegate(delegate (ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService service = new CameraService(conParam, subParams);
-            service.FrameAdjustsController = new PtzCameraController2(conParam);
+            service.PtzController = new PtzCameraController2(conParam);
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 service.StreamClasses[ChannelStreamTypes.Primary] = typeof(PsiaMpeg4Stream2);
@@ -202,12 +209,12 @@ public class DevicePlugin : IPlugin
                 service.StreamClasses[ChannelStreamTypes.Primary] = typeof(DvrCameraStream);
                 // The Jpeg stream type is served by the same H.264 DVR stream class as Main, and
                 // Jpeg2 is paired with Extra1 in the same way.
-                service.StreamClasses[ChannelStreamTypes.Jpeg] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(DvrCameraStream);
             }
             if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
                 service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DvrCameraStream);
-                service.StreamClasses[ChannelStreamTypes.Jpeg2] = typeof(DvrCameraStream);
+                service.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(DvrCameraStream);
             }
             return service;
         });
@@ -217,7 +224,7 @@ public class DevicePlugin : IPlugin
         mediaStream_RegInfo.StreamFormat = VideoStreamFormats.H264;
         mediaStream_RegInfo.ConnectionType = (NetworkConnectionTypes)2;
         // The DVR advertises the two Jpeg stream types as well, to match the map built above.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Jpeg | ChannelStreamTypes.Jpeg2);
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary);
         mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mediaStream_RegInfo);
@@ -267,7 +274,7 @@ public class DevicePlugin : IPlugin
         host.RegisterMediaStreamInfo(regInfo);
     }
 
-    static DevicePlugin()
+    static AebellDevicePlugin()
     {
         // Dictionary.Add throws if a GUID appears twice, so each model GUID must be unique.
         ModelNames = new Dictionary<Guid, string>();
@@ -323,7 +330,7 @@ public class DevicePlugin : IPlugin
         this.RegisterE800PcbHc2020(host);
     }
 
-    public DevicePlugin()
+    public AebellDevicePlugin()
     {
     }
 }
