@@ -4,6 +4,7 @@ using Basic.Device.Alarm.Detection;
 
 namespace MideDor.DevCon.KENO.Alarm
 {
+    using DetectionArea = global::IAlarmArea;
     class Keno_DetectionHelper : DetectionBaseHelper<byte[], DetectionArea>
     {
         private const int MotionActiveTimeout = 5000;
@@ -31,7 +32,7 @@ namespace MideDor.DevCon.KENO.Alarm
             }
 
             // если данных о движении нет, и есть данные о предыдущем наличии движения, и пришёл сторож означающий отсутствие сигнала
-            if (_isMotion && IntervalTimer.IsTimeExpiredNoStop(ref _motionTimeTick, MotionActiveTimeout, false))
+            if (_isMotion && IntervalTimer.TryExpire(ref _motionTimeTick, MotionActiveTimeout, false))
             {
                 _isMotion = false;
                 return false;
