@@ -1,9 +1,13 @@
 using System;
 using System.Threading;
 using MideDor.DevCon.Huviron.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Deprecated;
 using Gardalor.Frames.Sound;
+using RtspClientBase5 = RtspClientBase2;
+using RtspPlainSource = RtspSessionSecondary;
+using ParameterParser = TextParser;
 
 public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
 {
@@ -19,7 +23,7 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         RtspStreamType streamType = RtspStreamType.None;
         if (conParams.IsSoundOn)
@@ -27,19 +31,19 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         else
             streamType = RtspStreamType.VideoOnly;
 
-        base.Connect(token);
+        base.OpenStream(token);
 
         Connection = new RtspPlainSource(conParams.Login, conParams.Password, streamType, host, port, Path2, conParams.IsNarrow, EnableAutoReconnect, UseTcpTransport, EnableKeepAlive, EnableJitterBuffer, conParams.IsIpv6Enabled);
-        return Connection.Open();
+        return Connection.StartSession();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
             if (Connection != null)
             {
-                Connection.CloseConnection();
+                Connection.StopSession();
                 Connection = null;
             }
         }
@@ -50,16 +54,16 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         }
     }
 
-    protected override void StartReceiving(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        Connection.Receive(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[]>(OnKeepAlive), token);
+        Connection.StartStreaming(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[]>(OnKeepAlive), token);
     }
 
     protected virtual void OnVideoData(byte[] data, bool marker)
     {
         if (data == null || data.Length == 0)
             return;
-        FrameReceiver.ParseChunk(data, 0, data.Length);
+        FrameReceiver.ProcessData(data, 0, data.Length);
     }
 
     protected virtual void OnAudioData(byte[] data, bool marker)
@@ -67,13 +71,13 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         if (data == null || data.Length == 0)
             return;
 
-        int num = BitConverter.ToInt32(Connection.Session.AudioFormatData, 0);
-        string text = System.Text.Encoding.UTF8.GetString(Connection.Session.AudioFormatData, 4, num).Trim();
+        int num = BitConverter.ToInt32(Connection.Connection.AudioConfigBytes, 0);
+        string text = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4, num).Trim();
 
         RawSoundFrame rawSoundFrame = null;
         if (string.Compare(text, EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string hex = System.Text.Encoding.UTF8.GetString(Connection.Session.AudioFormatData, 4 + num, Connection.Session.AudioFormatData.Length - 4 - num);
+            string hex = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
 
             int configMapIndex = int.Parse(ParameterParser.GetFieldValue(hex, "config", new char[]
             {
@@ -126,15 +130,15 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         }
         else if (string.Compare(text, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string text2 = System.Text.Encoding.UTF8.GetString(Connection.Session.AudioFormatData, 4 + num, Connection.Session.AudioFormatData.Length - 4 - num);
-            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(text2) * 1000, GBitOrder.DoesntMatter);
+            string text2 = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
+            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(text2) * 1000, default(GBitOrder));
         }
         else if (string.Compare(text, EncodingFormats.AMR.ToString(), true) == 0)
         {
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
         FrameProviderBase3.PublishRawFrame(rawSoundFrame);
-        base.ProcessSoundFrame(rawSoundFrame);
+        base.PushSoundFrame(rawSoundFrame);
     }
 
     protected virtual void OnKeepAlive(byte[] data)

@@ -2,11 +2,14 @@ using System;
 using System.Threading;
 using System.Collections.Generic;
 using MideDor.DevCon.Huviron.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Video;
 using Gardalor.Config;
 using Basic.Deprecated;
 using Gardalor.Frames.Sound;
+using RtspParamSetSource = RtspSessionAlternate;
+using ParameterParser = TextParser;
 
 public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
 {
@@ -24,7 +27,7 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
     {
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         RtspStreamType streamType = RtspStreamType.None;
         if (conParams.IsSoundOn)
@@ -32,20 +35,20 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
         else
             streamType = RtspStreamType.VideoOnly;
 
-        base.Connect(token);
+        base.OpenStream(token);
 
         Splitter.Reset();
         Connection = new RtspParamSetSource(conParams.Login, conParams.Password, streamType, host, port, Path2, conParams.IsNarrow, EnableAutoReconnect, UseTcpTransport, EnableKeepAlive, EnableJitterBuffer, conParams.IsIpv6Enabled);
-        return Connection.Open();
+        return Connection.StartSession();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
             if (Connection != null)
             {
-                Connection.CloseConnection();
+                Connection.StopSession();
                 Connection = null;
             }
         }
@@ -72,7 +75,7 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
             {
                 if (array2 != null && array2.Length != 0)
                 {
-                    FrameParser.ParseChunk(array2, 0, array2.Length, StreamId, ref FrameTimestamp);
+                    FrameParser.ParseChunk(array2, 0, array2.Length, StreamId, ref startTicks);
                 }
             }
         }
@@ -83,13 +86,13 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
         if (data == null || data.Length == 0)
             return;
 
-        int num = BitConverter.ToInt32(Connection.Session.AudioFormatData, 0);
-        string text = System.Text.Encoding.UTF8.GetString(Connection.Session.AudioFormatData, 4, num).Trim();
+        int num = BitConverter.ToInt32(Connection.Connection.AudioConfigBytes, 0);
+        string text = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4, num).Trim();
 
         RawSoundFrame rawSoundFrame = null;
         if (string.Compare(text, EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string hex = System.Text.Encoding.ASCII.GetString(Connection.Session.AudioFormatData, 4 + num, Connection.Session.AudioFormatData.Length - 4 - num);
+            string hex = System.Text.Encoding.ASCII.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
 
             int configMapIndex = int.Parse(ParameterParser.GetFieldValue(hex, "config", new char[]
             {
@@ -142,23 +145,23 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
         }
         else if (string.Compare(text, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string text2 = System.Text.Encoding.ASCII.GetString(Connection.Session.AudioFormatData, 4 + num, Connection.Session.AudioFormatData.Length - 4 - num);
-            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(text2) * 1000, GBitOrder.DoesntMatter);
+            string text2 = System.Text.Encoding.ASCII.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
+            rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(text2) * 1000, default(GBitOrder));
         }
         else if (string.Compare(text, EncodingFormats.AMR.ToString(), true) == 0)
         {
             rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
         FrameProviderBase3.PublishRawFrame(rawSoundFrame);
-        base.ProcessSoundFrame(rawSoundFrame);
+        base.PushSoundFrame(rawSoundFrame);
     }
 
     protected virtual void OnKeepAlive(byte[] data)
     {
     }
 
-    protected override void StartReceiving(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
-        Connection.Receive(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[]>(OnKeepAlive), token);
+        Connection.StartStreaming(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[]>(OnKeepAlive), token);
     }
 }

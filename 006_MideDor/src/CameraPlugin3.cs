@@ -14,7 +14,12 @@ using Gardalor.RealTimeFrameProviding;
 
 
 using System.ServiceModel;
-using Basic.RecordTime;
+using OutgoingPacket2 = ChannelState;
+using RtspSessionSettings = RtspSessionState5;
+using RtpPacket16 = RtpPacket6;
+using ReceiverReportPacket4 = ReceiverReport;
+using SourceDescriptionPacket = SourceDescriptionPacket4;
+using ImageSettingsController = OnvifPtzController;
 
 public class CameraPlugin3: IPlugin {
 	public const string DeviceTypeGuidText = "1825A177-C400-43CB-A0AE-0AF9E4BBF4AF";
@@ -64,23 +69,23 @@ public class CameraPlugin3: IPlugin {
         regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.ImageSettings;
+        regInfo.Capabilities = DevType_Capabilities.ManualFocus;
 
         regInfo.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
 
             CameraService cameraService = new CameraService(conParam, subParams);
-            cameraService.ImageSettings = new ImageSettingsController(conParam);
-            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
+            cameraService.PtzController = new ImageSettingsController(conParam);
+            if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264Rtsp) {
                 cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegCamera2);
-            } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
+            } else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
                 cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(Mpeg4Camera);
             }
 
             if (subParams.Length == 2) {
-                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
-                    cameraService.StreamClasses[ChannelStreamTypes.Extra] = typeof(MjpegCamera2);
-                } else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
-                    cameraService.StreamClasses[ChannelStreamTypes.Extra] = typeof(Mpeg4Camera);
+                if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264Rtsp) {
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegCamera2);
+                } else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
+                    cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4Camera);
                 }
             }
 
@@ -89,9 +94,9 @@ public class CameraPlugin3: IPlugin {
 
         regInfo.SetDeviceParameters = delegate (ConnectionParameters conParams, SubStreamParameters subParams) {
 
-            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264_RTSP) {
+            if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264Rtsp) {
                 MjpegCamera2.SetCameraSettings(conParams, subParams);
-            } else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG_RTSP) {
+            } else if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.MJPEG) {
                 Mpeg4Camera.SetCameraSettings(conParams, subParams);
             }
 
@@ -103,21 +108,21 @@ public class CameraPlugin3: IPlugin {
         // H264//
         MediaStream_RegInfo h264_regInfo = new MediaStream_RegInfo();
         h264_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        h264_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264_RTSP;
+        h264_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.H264Rtsp;
         h264_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        h264_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra;
+        h264_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         h264_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-        h264_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Quality, DeviceParameters.Quality };
+        h264_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
         b.RegisterMediaStreamInfo(h264_regInfo);
 
         // MJPEG//
         MediaStream_RegInfo mjpeg_regInfo = new MediaStream_RegInfo();
         mjpeg_regInfo.DeviceTypeGuid = new Guid(DeviceTypeGuidText);
-        mjpeg_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG_RTSP;
+        mjpeg_regInfo.StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG;
         mjpeg_regInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra;
+        mjpeg_regInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         mjpeg_regInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
-        mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.Quality, DeviceParameters.Quality };
+        mjpeg_regInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.QualityParameter, DeviceParameters.QualityParameter };
         b.RegisterMediaStreamInfo(mjpeg_regInfo);
     }
 }
@@ -149,7 +154,7 @@ public class RtspSession2 {
 
         byte[] rtcpPacket = new byte[] { 0x24, 0x01, 0x00, 52 };
         byte[] receiverReport = ReceiverReportPacket4.BuildReceiverReport(ssrc, ntpSeconds, 0, 0, 0, 0, 0, 0);
-        byte[] sourceDescription = SourceDescriptionPacket.BuildCnameChunk(ssrc, 1, 10, Dns.GetHostName());
+        byte[] sourceDescription = SourceDescriptionPacket.BuildSourceDescription(ssrc, 1, 10, Dns.GetHostName());
         rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, receiverReport).ToArray();
         rtcpPacket = ByteArrayJoiner.Concat2(rtcpPacket, sourceDescription).ToArray();
 
@@ -193,7 +198,7 @@ public class RtspSession2 {
 
                     bool channelFound = false;
                     foreach (OutgoingPacket2 packet in Packets)
-                        if (packet.PayloadType == channel) {
+                        if (packet.MediaType == channel) {
                             channelFound = true;
                             break;
                         }
@@ -221,11 +226,11 @@ public class RtspSession2 {
                         RtpPacket16 rtpPacket = new RtpPacket16(buffer, offset, length);
                         ssrc = rtpPacket.Ssrc;
 
-                        if (RtspSession4.HasAudio) {
+                        if (RtspSession4.IsSecondFlag) {
 
                             if (lastTimestamp == 0) {
                                 lastTimestamp = rtpPacket.Timestamp;
-                            } else if (lastTimestamp != rtpPacket.Timestamp && this.RtspSession4.VideoRtpPayloadType == rtpPacket.PayloadType) {
+                            } else if (lastTimestamp != rtpPacket.Timestamp && this.RtspSession4.VideoPayloadNumber == rtpPacket.PayloadType) {
                                 rtpPacket.Marker = true;
                                 lastTimestamp = rtpPacket.Timestamp;
                             }
@@ -233,7 +238,7 @@ public class RtspSession2 {
 
                         bool packetFound = false;
                         foreach (OutgoingPacket2 packet in Packets)
-                            if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                            if (packet.MediaType == channel && packet.Timestamp == rtpPacket.PayloadType) {
                                 packetFound = true;
                                 break;
                             }
@@ -243,54 +248,54 @@ public class RtspSession2 {
                             sequenceNumber = rtpPacket.SequenceNumber;
 
                             foreach (OutgoingPacket2 packet in Packets)
-                                if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
-                                    lastSequenceNumber = packet.SequenceNumber;
-                                    isActive = packet.IsActive;
+                                if (packet.MediaType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                    lastSequenceNumber = packet.ChannelId;
+                                    isActive = packet.IsEnabled;
                                     break;
                                 }
 
                             if ((UInt16)(sequenceNumber - lastSequenceNumber) == 1 || isActive) {
 
                                 foreach (OutgoingPacket2 packet in Packets)
-                                    if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                    if (packet.MediaType == channel && packet.Timestamp == rtpPacket.PayloadType) {
 
                                         Byte[] data = null;
-                                        if (packet.Payload != null && (packet.IsReliable && isActive || !packet.IsReliable)) {
+                                        if (packet.Payload != null && (packet.IsKeyFrame && isActive || !packet.IsKeyFrame)) {
                                             data = new byte[rtpPacket.PayloadLength + packet.Payload.Length];
                                             Buffer.BlockCopy(packet.Payload, 0, data, 0, packet.Payload.Length);
-                                            Buffer.BlockCopy(rtpPacket.RawData, rtpPacket.PayloadOffset, data, packet.Payload.Length, rtpPacket.PayloadLength);
+                                            Buffer.BlockCopy(rtpPacket.Data, rtpPacket.PayloadOffset, data, packet.Payload.Length, rtpPacket.PayloadLength);
                                         } else {
                                             data = new byte[rtpPacket.PayloadLength];
-                                            Buffer.BlockCopy(rtpPacket.RawData, rtpPacket.PayloadOffset, data, 0, rtpPacket.PayloadLength);
+                                            Buffer.BlockCopy(rtpPacket.Data, rtpPacket.PayloadOffset, data, 0, rtpPacket.PayloadLength);
                                         }
 
                                         if (data != null && data.Length > 0)
-                                            if (packet.SentCallback != null)
-                                                packet.SentCallback(data, rtpPacket.Marker);
+                                            if (packet.OnFrame != null)
+                                                packet.OnFrame(data, rtpPacket.Marker);
 
                                         if (rtpPacket.HasExtension)
-                                            packet.CompletionCallback(rtpPacket.ExtensionHeader);
+                                            packet.OnRawData(rtpPacket.ExtensionHeaderBytes);
 
                                         break;
                                     }
                             } else
                                 foreach (OutgoingPacket2 packet in Packets)
-                                    if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
-                                        packet.SentCallback((Byte[])null, rtpPacket.Marker);
+                                    if (packet.MediaType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                        packet.OnFrame((Byte[])null, rtpPacket.Marker);
 
                                         if (rtpPacket.HasExtension)
-                                            packet.CompletionCallback(rtpPacket.ExtensionHeader);
+                                            packet.OnRawData(rtpPacket.ExtensionHeaderBytes);
 
                                         break;
                                     }
 
                             foreach (OutgoingPacket2 packet in Packets)
-                                if (packet.PayloadType == channel && packet.Timestamp == rtpPacket.PayloadType) {
+                                if (packet.MediaType == channel && packet.Timestamp == rtpPacket.PayloadType) {
 
-                                    packet.SequenceNumber = sequenceNumber;
-                                    packet.IsActive = false;
+                                    packet.ChannelId = sequenceNumber;
+                                    packet.IsEnabled = false;
                                     if (rtpPacket.Marker)
-                                        packet.IsActive = true;
+                                        packet.IsEnabled = true;
                                     break;
                                 }
                         }
@@ -340,9 +345,9 @@ public class RtspSession2 {
                 }
             }
 
-            if (RtspSession4.IsRunning && IntervalTimer.HasTimedOut(ref keepAliveTimer, RtspSession4.TimeoutSeconds * 1000, false)) { 
+            if (RtspSession4.IsSetupComplete && IntervalTimer.HasTimedOut(ref keepAliveTimer, RtspSession4.SessionTimeout2 * 1000, false)) { 
 
-                if (RtspSession4.UseKeepAlive) {
+                if (RtspSession4.IsEnabled) {
                     
                     //RTCP send packeet//
                     rtcpPacket[8] = (byte)(ssrc >> 24);
@@ -361,7 +366,7 @@ public class RtspSession2 {
                         if (ConnectionStream == null)
                             return;
                         
-                        if (RtspSession4.HasVideo)
+                        if (RtspSession4.IsFirstFlag)
                             ControlStream.Write(encodedPacket, 0, encodedPacket.Length);
                         else
                             ControlStream.Write(rtcpPacket, 0, rtcpPacket.Length);
@@ -372,7 +377,7 @@ public class RtspSession2 {
                 
                 } else {
                     
-                    string findCmd = string.Format("GET_PARAMETER {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nAuthorization: {3}\r\n\r\n", RtspSession4.ContentBase, RtspSession4.DefaultCodecIndex++, RtspSession4.SessionId, RtspSession4.Accept);
+                    string findCmd = string.Format("GET_PARAMETER {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nAuthorization: {3}\r\n\r\n", RtspSession4.ContentBase2, RtspSession4.InitialSequence++, RtspSession4.SessionId3, RtspSession4.SpareNote);
                     byte[] request = System.Text.Encoding.ASCII.GetBytes(findCmd);
                     
                     try {

@@ -1,5 +1,4 @@
 using System;
-using RealTimeFrameProvider = Gardalor.RealTimeFrameProvider;
 using SubStreamParameters = Gardalor.RealTimeFrameProviding.SubStreamParameters;
 using ConnectionParameters = Gardalor.RealTimeFrameProviding.ConnectionParameters;
 using NetworkCredential = System.Net.NetworkCredential;
@@ -11,20 +10,20 @@ public class MjpegCamera2 : AudioRtspSourceBase
     {
     }
 
-    protected override bool Connect(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         host = NetworkAddressHelper.GetAddressPart(this.conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, Basic.Utils.Network.AddressPart.Port, "554"));
         Path2 = "/mjpeg";
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetExtraHeader()
+    protected string GetExtraHeader()
     {
         return null;
     }
 
-    protected override string GetExtraQuery()
+    protected string GetExtraQuery()
     {
         return null;
     }

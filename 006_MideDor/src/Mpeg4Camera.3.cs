@@ -7,7 +7,6 @@ using Gardalor.Frames.Video;
 using IBytesMemoryManager = Gardalor.IBytesMemoryManager;
 using Basic.Utils;
 using Basic;
-using Basic.Utils.Streams;
 using ConnectionParameters = Gardalor.RealTimeFrameProviding.ConnectionParameters;
 using SubStreamParameters = Gardalor.RealTimeFrameProviding.SubStreamParameters;
 using NetworkCredential = System.Net.NetworkCredential;
@@ -19,20 +18,20 @@ public class Mpeg4Camera : AudioVideoRtspSourceBase
     {
     }
 
-    protected override bool Connect(System.Threading.CancellationToken token)
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         host = NetworkAddressHelper.GetAddressPart(this.conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, Basic.Utils.Network.AddressPart.Port, "554"));
         Path2 = "/mpeg4";
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
-    protected override string GetExtraHeader()
+    protected string GetExtraHeader()
     {
         return null;
     }
 
-    protected override string GetExtraQuery()
+    protected string GetExtraQuery()
     {
         return null;
     }
