@@ -75,7 +75,7 @@ public abstract class AudioRtspSourceBase : MjpegRtspSourceBase
         string text = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4, num).Trim();
 
         RawSoundFrame rawSoundFrame = null;
-        if (string.Compare(text, EncodingFormats.AAC.ToString(), true) == 0)
+        if (string.Compare(text, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
         {
             string hex = System.Text.Encoding.UTF8.GetString(Connection.Connection.AudioConfigBytes, 4 + num, Connection.Connection.AudioConfigBytes.Length - 4 - num);
 
