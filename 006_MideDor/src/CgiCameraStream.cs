@@ -1,4 +1,5 @@
 using System;
+using ParamParser = ResponseParser;
 
 using Gardalor.RealTimeFrameProviding;
 
@@ -24,7 +25,7 @@ using System.Net;
 /// RTSP stream whose path and port are read from the camera's admin getparam.cgi page before
 /// connecting.
 /// </summary>
-public class CgiCameraStream : RtspStreamProviderBase
+public class CgiCameraStream : Ganz_MP_xDNCam_H264_SubStream
 {
 	public CgiCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams)
@@ -35,7 +36,7 @@ public class CgiCameraStream : RtspStreamProviderBase
 	{
 		// The RTSP host is the IP part of the configured address, with any HTTP port left out.
 		host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.IP, string.Empty);
-		Path2 = ReadStreamPath();
+		Path2 = GetRtspSuffix();
 		// Without an access name there is nothing to request, so startup stops here.
 		if (string.IsNullOrEmpty(Path2))
 		{
@@ -44,18 +45,18 @@ public class CgiCameraStream : RtspStreamProviderBase
 		return base.OnStarting(b);
 	}
 
-	protected override string ReadStreamPath()
+	protected override string GetRtspSuffix()
 	{
 		string result = null;
 		string requestUriString = $"http://{conParams.Address}{"/cgi-bin/admin/getparam.cgi"}";
 		HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(requestUriString);
 		httpWebRequest.Method = "GET";
-		httpWebRequest.ProtocolVersion = new Version(1, 1);
+		httpWebRequest.ProtocolVersion = new System.Version(1, 1);
 		httpWebRequest.Accept = "*/*";
 		httpWebRequest.UserAgent = ClientInfo.UserAgent;
 		httpWebRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
 		httpWebRequest.Headers.Add(HttpRequestHeader.Authorization, $"Basic {AuthenticationHelper.ComputeBasicAuthToken(conParams.Login, conParams.Password)}");
-		if (ClientInfo.IsProxyDisabled())
+		if (ClientInfo.DoNotUseProxy)
 		{
 			httpWebRequest.Proxy = null;
 		}
@@ -90,7 +91,7 @@ public class CgiCameraStream : RtspStreamProviderBase
 		// stays.
 		if (!string.IsNullOrEmpty(dictionary["network.rtspport"]))
 		{
-			port = Int32.Parse(dictionary["network.rtspport"].Trim());
+			_RtspPort = Int32.Parse(dictionary["network.rtspport"].Trim());
 		}
 		return result;
 	}
@@ -98,7 +99,7 @@ public class CgiCameraStream : RtspStreamProviderBase
 	/// <summary>
 	/// No fallback path exists for this camera.
 	/// </summary>
-	protected override string GetAlternatePath()
+	protected override string GetRtspUserAuthenticationString()
 	{
 		return null;
 	}
@@ -116,7 +117,7 @@ public class CgiCameraStream : RtspStreamProviderBase
 		{
 			string requestUriUri = null;
 			string cGIString = $"http://{conParams.Address}{"/cgi-bin/viewer/getparam.cgi?videoin"}";
-			Dictionary<string, string> dictionary = CameraHttpClient3.GetParameters(credentials, cGIString);
+			Dictionary<string, string> dictionary = CameraHttpClient3.GetKeyValues(credentials, cGIString);
 			Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + cGIString + Environment.NewLine + "Ответ: " + dictionary.Count);
 			// The camera returns values with single quotes, so the comparison includes them.
 			if (dictionary["videoin_c0_s0_codectype"] == "'mpeg4'")

@@ -1,4 +1,5 @@
 using System;
+using ParamParser = ResponseParser;
 
 using Gardalor.IpDevices.PTZ;
 
@@ -23,17 +24,17 @@ using System.Drawing;
 /// </summary>
 internal class CgiPtzController3 : PtzControllerBase
 {
-	private ThreadHelper moveThread;
+	private WorkerThread moveThread;
 
 	public CgiPtzController3(string router, string login, string password)
 		: base(router, login, password)
 	{
 	}
 
-	public override void LoadPresets()
+	public override void Reinitialization()
 	{
-		string requestUriString = $"{GetBaseUrl()}cgi-bin/admin/getparam.cgi?camctrl";
-		string[] array = CameraHttpClient3.GetLines(GetCredentials(), requestUriString);
+		string requestUriString = $"{BaseUrl}cgi-bin/admin/getparam.cgi?camctrl";
+		string[] array = CameraHttpClient3.GetLines(Credentials, requestUriString);
 		// The first pass counts presets so the array can be sized exactly; the second fills it
 		// with the same filter. A name of a single space marks an empty slot.
 		int num = 0;
@@ -45,7 +46,7 @@ internal class CgiPtzController3 : PtzControllerBase
 				num++;
 			}
 		}
-		Presets = new string[num];
+		PresetNames = new string[num];
 		int num2 = 0;
 		string[] array3 = array;
 		foreach (string text2 in array3)
@@ -55,15 +56,15 @@ internal class CgiPtzController3 : PtzControllerBase
 				string text3 = ParamParser.GetFieldValue(text2, "presetname", new char[] { '=' }, new char[] { '\r' });
 				if (text3 != " ")
 				{
-					Presets[num2] = text3.Trim();
+					PresetNames[num2] = text3.Trim();
 					num2++;
 				}
 			}
 		}
-		PtzCapabilities2.MoveToSupports = true;
-		PtzCapabilities2.HomePositionSupports = true;
+		Capabilities.MoveToSupports = true;
+		Capabilities.HomePositionSupports = true;
 		// Every step-move direction is reported as supported.
-		PtzCapabilities2.SupportedStepMoveDirections = (PanTiltDirection)0xFF;
+		Capabilities.SupportedStepMoveDirections = (PanTiltDirection)0xFF;
 	}
 
 	public override void CleanUp()
@@ -77,19 +78,19 @@ internal class CgiPtzController3 : PtzControllerBase
 
 	public override string[] GetPresetsNames()
 	{
-		return Presets;
+		return PresetNames;
 	}
 
 	public override void SetPresetPosition(int nIndex)
 	{
 		// Presets are recalled by name, so the index must point into the array built by
 		// LoadPresets.
-		CameraHttpClient3.SendRequest(GetCredentials(), $"{GetBaseUrl()}cgi-bin/recall.cgi?recall={Presets[nIndex]}");
+		CameraHttpClient3.SendRequest(Credentials, $"{BaseUrl}cgi-bin/recall.cgi?recall={PresetNames[nIndex]}");
 	}
 
 	public override void MoveToHome()
 	{
-		CameraHttpClient3.SendRequest(GetCredentials(), $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=home");
+		CameraHttpClient3.SendRequest(Credentials, $"{BaseUrl}cgi-bin/camctrl.cgi?move=home");
 	}
 
 	public override void Stop()
@@ -106,23 +107,23 @@ internal class CgiPtzController3 : PtzControllerBase
 		string[] array = BuildMoveCommands(nXPercent, nYPercent);
 		for (int i = 0; i < array.Length; i++)
 		{
-			CameraHttpClient3.SendRequest(GetCredentials(), array[i]);
+			CameraHttpClient3.SendRequest(Credentials, array[i]);
 			// A 100 ms pause separates commands so each speed is set before the next move.
 			ThreadHelper.Wait(100);
 		}
 	}
 
-	protected override void StartContinuousMove(int gPercent, int tPercent)
+	protected override void MoveContinuous(int gPercent, int tPercent)
 	{
 		string[] array = BuildMoveCommands(gPercent, tPercent);
 		// The command set is resent in a loop, with 1500 passed as the interval, until Stop or
 		// CleanUp ends it.
-		moveThread = CameraHttpClient3.StartRequestLoop(GetCredentials(), array, 1500, null);
+		moveThread = CameraHttpClient3.StartRepeatingRequests(Credentials, array, 1500, null);
 	}
 
 	public override void MoveTo(Point Pt, Size SubStreamSize)
 	{
-		CameraHttpClient3.SendRequest(GetCredentials(), $"{GetBaseUrl()}cgi-bin/camctrl.cgi?cam=1&x={Pt.X}&y={Pt.Y}");
+		CameraHttpClient3.SendRequest(Credentials, $"{BaseUrl}cgi-bin/camctrl.cgi?cam=1&x={Pt.X}&y={Pt.Y}");
 	}
 
 	/// <summary>
@@ -160,31 +161,31 @@ internal class CgiPtzController3 : PtzControllerBase
 			array = new string[num + num];
 			if (gPercent > 0 && tPercent > 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=right";
-				array[3] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=up";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
+				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
+				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
 			}
 			else if (gPercent > 0 && tPercent < 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=right";
-				array[3] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=down";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
+				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
+				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
 			}
 			else if (gPercent < 0 && tPercent > 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=left";
-				array[3] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=up";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
+				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
+				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
 			}
 			else if (gPercent < 0 && tPercent < 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[2] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=left";
-				array[3] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=down";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
+				array[2] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
+				array[3] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
 			}
 		}
 		if (num == 1)
@@ -192,23 +193,23 @@ internal class CgiPtzController3 : PtzControllerBase
 			array = new string[num + num];
 			if (gPercent > 0 && tPercent == 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=right";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=right";
 			}
 			else if (gPercent < 0 && tPercent == 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedpan={i}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=left";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedpan={i}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=left";
 			}
 			else if (gPercent == 0 && tPercent > 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=up";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=up";
 			}
 			else if (gPercent == 0 && tPercent < 0)
 			{
-				array[0] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?speedtilt={i2}";
-				array[1] = $"{GetBaseUrl()}cgi-bin/camctrl.cgi?move=down";
+				array[0] = $"{BaseUrl}cgi-bin/camctrl.cgi?speedtilt={i2}";
+				array[1] = $"{BaseUrl}cgi-bin/camctrl.cgi?move=down";
 			}
 		}
 		return array;

@@ -2,6 +2,7 @@ using System;
 using Gardalor.CustomForms;
 using Gardalor.RealTimeFrameProviding;
 using Microsoft.Win32;
+using GnzBaseProvider = Ganz_MP_xDNCam_H264_SubStream;
 
 /// <summary>
 /// Driver for cameras behind /cgi-bin/action.fcgi. It connects only when stream 1 reports MJPEG,
@@ -19,29 +20,29 @@ public class GnzStreamProvider : GnzBaseProvider
     /// from them. If the address has no port, 80 is used, and int.Parse throws on a non-numeric
     /// port.
     /// </summary>
-    protected override bool Connect(System.Threading.CancellationToken b)
+    protected override bool OnStarting(System.Threading.CancellationToken b)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
-        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+        _RtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         // httpPort keeps the web port, because ResolveMediaPath overwrites port with the RTSP
         // port.
-        httpPort = port;
-        string mediaPath = ResolveMediaPath();
+        httpPort = _RtspPort;
+        string mediaPath = GetRtspSuffix();
         if (string.IsNullOrEmpty(mediaPath)) { return false; }
         Path2 = mediaPath;
-        return base.Connect(b);
+        return base.OnStarting(b);
     }
 
     /// <summary>
     /// Returns null to refuse the connection. Any exception is logged and also ends in null, so
     /// Connect returns false instead of throwing.
     /// </summary>
-    protected override string ResolveMediaPath()
+    protected override string GetRtspSuffix()
     {
         try
         {
-            string url = string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/action.fcgi?gnz_api=get_setup.video.codec");
-            var codec = CameraHttpClient3.GetValues(Credentials2, url);
+            string url = string.Format("http://{0}:{1}{2}", host, _RtspPort, "/cgi-bin/action.fcgi?gnz_api=get_setup.video.codec");
+            var codec = CameraHttpClient3.GetKeyValues(Credentials2, url);
             Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + codec.Count); //дебаг инфо
 
             // If the reply has no codec1 key, the codec check is skipped and the connection goes
@@ -50,13 +51,13 @@ public class GnzStreamProvider : GnzBaseProvider
                 if (codec["codec1"] != "mjpeg")
                     return null;  //закрытие входного потока, если кодек не соответсвует
 
-            url = string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/action.fcgi?gnz_api=get_setup.network.service");
-            var rtspPort = CameraHttpClient3.GetValues(Credentials2, url);
+            url = string.Format("http://{0}:{1}{2}", host, _RtspPort, "/cgi-bin/action.fcgi?gnz_api=get_setup.network.service");
+            var rtspPort = CameraHttpClient3.GetKeyValues(Credentials2, url);
             Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + rtspPort.Count);
             // Without an rtspport key there is no port to stream from, so the connection is
             // refused.
             if (rtspPort.ContainsKey("rtspport"))
-                port = int.Parse(rtspPort["rtspport"]);
+                _RtspPort = int.Parse(rtspPort["rtspport"]);
             else
                 return null;
             // The path is fixed. By this point port holds the RTSP port, e.g. 554 instead of 80.
@@ -68,7 +69,7 @@ public class GnzStreamProvider : GnzBaseProvider
             return null;
         }
     }
-    protected override string GetFallbackUrl()
+    protected override string GetRtspUserAuthenticationString()
     {
         return null;
     }

@@ -2,6 +2,7 @@ using System;
 using Gardalor.CustomForms;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
+using RtspStreamProvider8 = Ganz_MP_xDNCam_H264_SubStream;
 
 /// <summary>
 /// RTSP driver for cameras behind /nvc-cgi. It picks whichever of streams 0 and 1 reports H.264.
@@ -20,7 +21,7 @@ public class H264CameraProvider : RtspStreamProvider8
     /// Order matters. The port is needed before the media path is parsed, and the codec probe
     /// chooses streamIndex, which the path request uses.
     /// </summary>
-    protected override bool Connect(System.Threading.CancellationToken b)
+    protected override bool OnStarting(System.Threading.CancellationToken b)
     {
 
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
@@ -34,7 +35,7 @@ public class H264CameraProvider : RtspStreamProvider8
             return false;
 
         // The reply is read as key=value. int.Parse throws if the value is not a number.
-        port = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }));
+        _RtspPort = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }, new char[] { }));
 
         //Определение типа кодека
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
@@ -60,9 +61,9 @@ public class H264CameraProvider : RtspStreamProvider8
             return false;
         // The URL value is split at the port number, so only the text after it is kept, with a
         // leading "/" added.
-        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' });
+        Path2 = "/" + ResponseParser.GetFieldValue(text, _RtspPort.ToString(), new[] { '/' }, new char[] { });
 
-        return base.Connect(b);
+        return base.OnStarting(b);
     }
     /// <summary>
     /// Uses the streamIndex chosen by the most recent Connect. Before any Connect it is "0".
@@ -118,12 +119,12 @@ public class H264CameraProvider : RtspStreamProvider8
         }
     }
 
-    protected override string ResolveMediaPath()
+    protected override string GetRtspSuffix()
     {
         return string.Empty;
     }
 
-    protected override string GetFallbackUrl()
+    protected override string GetRtspUserAuthenticationString()
     {
         return null;
     }

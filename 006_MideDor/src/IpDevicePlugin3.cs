@@ -22,6 +22,7 @@ using Gardalor;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.VendorFilters;
+using MpMjpegStream = MideDor_MJPEG_SubStream;
 
 public class IpDevicePlugin3 : IPlugin
 {
@@ -111,7 +112,7 @@ public class IpDevicePlugin3 : IPlugin
         regInfo.DeviceTypeGuid = new Guid(L9210PhaGuid);
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming | DevType_Capabilities.DeviceSettingsSupport;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DeviceParamsSupport;
         // subParams[0] requires at least one substream, and an empty list throws. A format not
         // tested here leaves the General channel without a provider assigned by this lambda.
         regInfo.GetCameraService = (conParam, subParams) =>
@@ -122,11 +123,11 @@ public class IpDevicePlugin3 : IPlugin
             service.PtzController = new CgiPtzController3(conParam.Address, conParam.Login, conParam.Password);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(MjpegStream);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(VivotekRtspProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VivotekRtspProvider);
             }
             return service;
         };
@@ -153,7 +154,7 @@ public class IpDevicePlugin3 : IPlugin
         mjpegStream.DeviceTypeGuid = new Guid(L9210PhaGuid);
         mjpegStream.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStream.ConnectionType = NetworkConnectionTypes.http;
-        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General;
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // A two-element array whose elements keep the enum's default value.
         mjpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         // The first element combines flags with bitwise OR. The second is the General group.
@@ -163,8 +164,8 @@ public class IpDevicePlugin3 : IPlugin
         MediaStream_RegInfo mpeg4Stream = new MediaStream_RegInfo();
         mpeg4Stream.DeviceTypeGuid = new Guid(L9210PhaGuid);
         mpeg4Stream.StreamFormat = VideoStreamFormats.MPEG4;
-        mpeg4Stream.ConnectionType = NetworkConnectionTypes.RtspUrl;
-        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General;
+        mpeg4Stream.ConnectionType = NetworkConnectionTypes.Rtsp;
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams, DeviceParameters.General };
         b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -177,7 +178,7 @@ public class IpDevicePlugin3 : IPlugin
         DevType_RegInfo regInfo = new DevType_RegInfo
         { GetDiscoveryKit = () => { return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), null, null, RegexVerificationFlags.None); }, DeviceTypeGuid = new Guid(Mp3dn2Guid), DevTypeBrandName = BrandName };
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming | DevType_Capabilities.DeviceSettingsSupport;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DeviceParamsSupport;
         // Only MJPEG gets a General provider for this family, so any other format on subParams[0]
         // returns a service with no General provider assigned here.
         regInfo.GetCameraService = (conParam, subParams) =>
@@ -185,7 +186,7 @@ public class IpDevicePlugin3 : IPlugin
             CameraService service = new CameraService(conParam, subParams) { PtzController = new CgiPtzController3(conParam.Address, conParam.Login, conParam.Password) };
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(MpMjpegStream);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MpMjpegStream);
             }
             
             return service;
@@ -194,7 +195,7 @@ public class IpDevicePlugin3 : IPlugin
 
         // MJPEG over HTTP is the only format registered for this family. Both parameter arrays are
         // two elements at the default value.
-        MediaStream_RegInfo streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Mp3dn2Guid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.http, Capabilities = { SupportedStreamTypes = ChannelStreamTypes.General, SupportedExtraParameters = new DeviceParameters[2], SupportedDeviceParameters = new DeviceParameters[2] } };
+        MediaStream_RegInfo streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(Mp3dn2Guid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.http, Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary, SupportedExtraParameters = new DeviceParameters[2], SupportedDeviceParameters = new DeviceParameters[2] } };
         b.RegisterMediaStreamInfo(streamInfo);
     }
 
@@ -204,7 +205,7 @@ public class IpDevicePlugin3 : IPlugin
         { GetDiscoveryKit = () => { return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), null, null, RegexVerificationFlags.None); }, DeviceTypeGuid = new Guid(MpXdnGuid) };
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming | DevType_Capabilities.DeviceSettingsSupport;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DeviceParamsSupport;
         // For this family both MJPEG and H.264 use substream providers, and both formats are
         // registered over HTTP below rather than over RTSP.
         regInfo.GetCameraService = (conParam, subParams) =>
@@ -212,11 +213,11 @@ public class IpDevicePlugin3 : IPlugin
             CameraService service = new CameraService(conParam, subParams) { PtzController = new CgiPtzController3(conParam.Address, conParam.Login, conParam.Password) };
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(MjpegCameraSubStream);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegCameraSubStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(H264CameraSubStream);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264CameraSubStream);
             }
             return service;
         };
@@ -237,12 +238,12 @@ public class IpDevicePlugin3 : IPlugin
         // Only SupportedExtraParameters is filled here, with Video added to the connection and
         // substream flags. SupportedDeviceParameters is left as constructed by
         // MediaStream_RegInfo.
-        MediaStream_RegInfo streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(MpXdnGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.http, Capabilities = { SupportedStreamTypes = ChannelStreamTypes.General, SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General } } };
+        MediaStream_RegInfo streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(MpXdnGuid), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.http, Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary, SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General } } };
         b.RegisterMediaStreamInfo(streamInfo);
 
         // streamInfo is reused for the second registration. A fresh object is created, so the
         // instance already passed to the host is not modified.
-        streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(MpXdnGuid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.http, Capabilities = { SupportedStreamTypes = ChannelStreamTypes.General, SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General } } };
+        streamInfo = new MediaStream_RegInfo() { DeviceTypeGuid = new Guid(MpXdnGuid), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.http, Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary, SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General } } };
         b.RegisterMediaStreamInfo(streamInfo);
     }
 
@@ -257,18 +258,18 @@ public class IpDevicePlugin3 : IPlugin
         regInfo.DeviceTypeGuid = new Guid(T9000AGuid);
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming | DevType_Capabilities.DeviceSettingsSupport;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DeviceParamsSupport;
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             CameraService service = new CameraService(conParam, subParams);
             service.PtzController = new CgiPtzController3(conParam.Address, conParam.Login, conParam.Password);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(MjpegStream);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(VivotekRtspProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(VivotekRtspProvider);
             }
             return service;
         };
@@ -290,7 +291,7 @@ public class IpDevicePlugin3 : IPlugin
         mjpegStream.DeviceTypeGuid = new Guid(T9000AGuid);
         mjpegStream.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStream.ConnectionType = NetworkConnectionTypes.http;
-        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General;
+        mjpegStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mjpegStream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams, DeviceParameters.General };
         b.RegisterMediaStreamInfo(mjpegStream);
@@ -298,8 +299,8 @@ public class IpDevicePlugin3 : IPlugin
         MediaStream_RegInfo mpeg4Stream = new MediaStream_RegInfo();
         mpeg4Stream.DeviceTypeGuid = new Guid(T9000AGuid);
         mpeg4Stream.StreamFormat = VideoStreamFormats.MPEG4;
-        mpeg4Stream.ConnectionType = NetworkConnectionTypes.RtspUrl;
-        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General;
+        mpeg4Stream.ConnectionType = NetworkConnectionTypes.Rtsp;
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4Stream.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams, DeviceParameters.General };
         b.RegisterMediaStreamInfo(mpeg4Stream);
@@ -315,21 +316,21 @@ public class IpDevicePlugin3 : IPlugin
         regInfo.DeviceTypeGuid = new Guid(CxmGuid);
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams;
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             CameraService service = new CameraService(conParam, subParams);
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(GnzStreamProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(GnzStreamProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 // One driver type serves the General, Service and Metadata channels for H.264.
                 // This matches the three flags registered for the H.264 stream below.
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(CxmFormat3Driver);
-                service.StreamProviderTypes[ChannelStreamTypes.Service] = typeof(CxmFormat3Driver);
-                service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(CxmFormat3Driver);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CxmFormat3Driver);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CxmFormat3Driver);
+                service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(CxmFormat3Driver);
             }
             return service;
         };
@@ -351,7 +352,7 @@ public class IpDevicePlugin3 : IPlugin
         streamInfo.DeviceTypeGuid = new Guid(CxmGuid);
         streamInfo.StreamFormat = VideoStreamFormats.MJPEG;
         streamInfo.ConnectionType = NetworkConnectionTypes.http;
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -361,10 +362,10 @@ public class IpDevicePlugin3 : IPlugin
         streamInfo = new MediaStream_RegInfo();
         streamInfo.DeviceTypeGuid = new Guid(CxmGuid);
         streamInfo.StreamFormat = VideoStreamFormats.H264;
-        streamInfo.ConnectionType = NetworkConnectionTypes.RtspUrl;
+        streamInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
         // The ChannelStreamTypes flags are ORed, so every channel assigned a provider in
         // GetCameraService for this format should appear here.
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General | ChannelStreamTypes.Metadata | ChannelStreamTypes.Service;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -376,7 +377,7 @@ public class IpDevicePlugin3 : IPlugin
         { GetDiscoveryKit = () => { return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), null, null, RegexVerificationFlags.None); }, DeviceTypeGuid = new Guid(NhYCsD100veGuid) };
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming | DevType_Capabilities.DeviceSettingsSupport;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DeviceParamsSupport;
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             CameraService service = new CameraService(conParam, subParams);
@@ -386,20 +387,20 @@ public class IpDevicePlugin3 : IPlugin
             // registrations below.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(MjpegCameraProvider2);
-                service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(TcpMotionFrameProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MjpegCameraProvider2);
+                service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(TcpMotionFrameProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(Mpeg4CameraProvider);
-                service.StreamProviderTypes[ChannelStreamTypes.Service] = typeof(Mpeg4CameraProvider);
-                service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(TcpMotionFrameProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Mpeg4CameraProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4CameraProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(TcpMotionFrameProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(H264CameraProvider);
-                service.StreamProviderTypes[ChannelStreamTypes.Service] = typeof(H264CameraProvider);
-                service.StreamProviderTypes[ChannelStreamTypes.Metadata] = typeof(TcpMotionFrameProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(H264CameraProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(H264CameraProvider);
+                service.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(TcpMotionFrameProvider);
             }
             return service;
         };
@@ -427,7 +428,7 @@ public class IpDevicePlugin3 : IPlugin
         streamInfo.ConnectionType = NetworkConnectionTypes.http;
         // MJPEG advertises General and Metadata but not Service, because no Service provider is
         // set for MJPEG above.
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General | ChannelStreamTypes.Metadata;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General };
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -435,8 +436,8 @@ public class IpDevicePlugin3 : IPlugin
         streamInfo = new MediaStream_RegInfo();
         streamInfo.DeviceTypeGuid = new Guid(NhYCsD100veGuid);
         streamInfo.StreamFormat = VideoStreamFormats.MPEG4;
-        streamInfo.ConnectionType = NetworkConnectionTypes.RtspUrl;
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General | ChannelStreamTypes.Metadata | ChannelStreamTypes.Service;
+        streamInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General };
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -444,8 +445,8 @@ public class IpDevicePlugin3 : IPlugin
         streamInfo = new MediaStream_RegInfo();
         streamInfo.DeviceTypeGuid = new Guid(NhYCsD100veGuid);
         streamInfo.StreamFormat = VideoStreamFormats.H264;
-        streamInfo.ConnectionType = NetworkConnectionTypes.RtspUrl;
-        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General | ChannelStreamTypes.Metadata | ChannelStreamTypes.Service;
+        streamInfo.ConnectionType = NetworkConnectionTypes.Rtsp;
+        streamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraStream;
         streamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2] { DeviceParameters.ConnCfg | DeviceParameters.SubStreams | DeviceParameters.Video, DeviceParameters.General };
         streamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         b.RegisterMediaStreamInfo(streamInfo);
@@ -457,7 +458,7 @@ public class IpDevicePlugin3 : IPlugin
         { GetDiscoveryKit = () => { return new OnvifDiscoveryKit(new Regex(BrandName, RegexOptions.IgnoreCase), null, null, RegexVerificationFlags.None); }, DeviceTypeGuid = new Guid(Pt304lYh305Guid) };
         regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
         regInfo.DevTypeBrandName = BrandName;
-        regInfo.Capabilities = DevType_Capabilities.MediaStreaming | DevType_Capabilities.DeviceSettingsSupport;
+        regInfo.Capabilities = DevType_Capabilities.HasMediaStreams | DevType_Capabilities.DeviceParamsSupport;
         regInfo.GetCameraService = (conParam, subParams) =>
         {
             CameraService service = new CameraService(conParam, subParams) { PtzController = new CgiPtzController3(conParam.Address, conParam.Login, conParam.Password) };
@@ -465,7 +466,7 @@ public class IpDevicePlugin3 : IPlugin
             // leaves General unassigned here, and SetDeviceParameters writes nothing for it.
             if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                service.StreamProviderTypes[ChannelStreamTypes.General] = typeof(CgiCameraStream);
+                service.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CgiCameraStream);
             }
             return service;
         };
@@ -482,8 +483,8 @@ public class IpDevicePlugin3 : IPlugin
         MediaStream_RegInfo mpeg4Stream = new MediaStream_RegInfo();
         mpeg4Stream.DeviceTypeGuid = new Guid(Pt304lYh305Guid);
         mpeg4Stream.StreamFormat = VideoStreamFormats.MPEG4;
-        mpeg4Stream.ConnectionType = NetworkConnectionTypes.RtspUrl;
-        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.General;
+        mpeg4Stream.ConnectionType = NetworkConnectionTypes.Rtsp;
+        mpeg4Stream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mpeg4Stream.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         // Unlike the other MPEG-4 registrations, the first element here also includes the Video
         // flag.

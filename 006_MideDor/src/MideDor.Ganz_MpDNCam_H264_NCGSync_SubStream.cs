@@ -6,6 +6,9 @@ using Basic.Device.CameraService;
 using Basic.Utils;
 using Basic.Utils.Network;
 using MideDor.DevCon.Ganz.Basic.Parser;
+using IncomingBorder = MideDor.DevCon.Sanyo.Basic.Parser.IncomingBorder;
+using IncomingFrameParser = BoundaryFrameReader;
+using HeaderTokenParser = ResponseParser;
 
 /// <summary>
 /// Reads raw H.264 over HTTP GET, splitting on 00 00 01 start codes and feeding each NAL unit to
@@ -14,13 +17,14 @@ using MideDor.DevCon.Ganz.Basic.Parser;
 public abstract class H264SubStreamBase2 : HttpGetFrameProvider
 {
     protected H264FrameAssembler3 FrameSink;
+    protected int _RtspPort;
 
     public H264SubStreamBase2(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }
 
-    protected override void StartReading(System.Threading.CancellationToken ct)
+    protected override void PlaybackLoop(System.Threading.CancellationToken ct)
     {
         byte[] h264Start = new byte[] { 0, 0, 1 };
         byte[] h264End = new byte[] { 0, 0, 1 };
@@ -42,7 +46,7 @@ public abstract class H264SubStreamBase2 : HttpGetFrameProvider
                 throw new Basic.Device.CameraService.SubStreamException("Ganz_MP_xDNCam_H264_SubStream. Парсер возвратил пустой массив.");
             // FrameTimestamp is passed by ref, so the assembler can advance the shared timestamp
             // across calls.
-            FrameSink.ParseNalUnit(chunk, 0, chunk.Length, false, StreamId, ref FrameTimestamp);
+            FrameSink.ParseNalUnit(chunk, 0, chunk.Length, false, StreamId, ref startTicks);
         }
     }
 
@@ -52,8 +56,12 @@ public abstract class H264SubStreamBase2 : HttpGetFrameProvider
     protected void OnH264FrameReceived(RawH264Frame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        OnFrameReady(frame);
+        PushFrame(frame);
     }
+
+    protected abstract string GetRtspSuffix();
+
+    protected abstract string GetRtspUserAuthenticationString();
 }
 
 /// <summary>
@@ -133,7 +141,7 @@ public class H264CameraSubStream : H264SubStreamBase2
     /// The URL is built before GetRtspSuffix reads the camera size, so the first connection centres
     /// using width and height of 0 and the window starts at (0,0).
     /// </summary>
-    protected override bool OpenConnection(System.Threading.CancellationToken ct)
+    protected override bool OpenStream(System.Threading.CancellationToken ct)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // The HTTP port goes into _RtspPort and defaults to 80.
@@ -143,7 +151,7 @@ public class H264CameraSubStream : H264SubStreamBase2
         ContentBase = string.Format("http://{0}:{1}{2}{3}", host, _RtspPort, Path2, GetMjpegUrlSettings());
 
         GetRtspSuffix();
-        return base.OpenConnection(ct);
+        return base.OpenStream(ct);
     }
 
 
@@ -252,10 +260,10 @@ public class MjpegCameraSubStream : MjpegSubStreamBase5
     /// The URL is rebuilt on every connect, after the size is read, so the centring uses the
     /// current camera size.
     /// </summary>
-    protected override bool OpenConnection(System.Threading.CancellationToken ct)
+    protected override bool OpenStream(System.Threading.CancellationToken ct)
     {
         ContentBase = GetRtspSuffix();
-        return base.OpenConnection(ct);
+        return base.OpenStream(ct);
     }
 
     /// <summary>

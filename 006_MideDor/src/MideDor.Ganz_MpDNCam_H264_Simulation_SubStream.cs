@@ -6,6 +6,8 @@ using Basic.Device;
 using Basic.Device.CameraService;
 using Basic.Utils;
 using MideDor.DevCon.Ganz.Basic.Parser;
+using IncomingBorder = MideDor.DevCon.Sanyo.Basic.Parser.IncomingBorder;
+using IncomingFrameParser = BoundaryFrameReader;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
 using System.Net;
@@ -51,7 +53,7 @@ public class VivotekRtspProvider : Ganz_MP_xDNCam_H264_SubStream
         string pageurl = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/admin/getparam.cgi");
 
         // Indexing below throws KeyNotFoundException if the camera omits any of the queried keys.
-        Dictionary<string, string> idparams = CameraHttpClient3.BrowseUrlParams(Credentials2, pageurl);
+        Dictionary<string, string> idparams = CameraHttpClient3.GetKeyValues(Credentials2, pageurl);
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + pageurl + Environment.NewLine + "Ответ: " + idparams.Count);
         // Values come back wrapped in single quotes, so the comparison includes them.
         if (idparams["videoin_c0_s0_codectype"] == "'mpeg4'")
@@ -96,7 +98,7 @@ public class VivotekRtspProvider : Ganz_MP_xDNCam_H264_SubStream
         int hostPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         string cameraProfName = "";
         string idreadParams = string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/admin/getparam.cgi");
-        Dictionary<string, string> idreadVals = CameraHttpClient3.BrowseUrlParams(credentials, idreadParams);
+        Dictionary<string, string> idreadVals = CameraHttpClient3.GetKeyValues(credentials, idreadParams);
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + idreadParams + Environment.NewLine + "Ответ: " + idreadVals.Count);
         if (idreadVals["videoin_c0_s0_codectype"] == "'mpeg4'")
         {
@@ -142,7 +144,7 @@ public abstract class MjpegSubStreamBase5 : HttpGetFrameProvider
     {
     }
 
-    protected override void StartReading(System.Threading.CancellationToken ct)
+    protected override void PlaybackLoop(System.Threading.CancellationToken ct)
     {
         byte[] jpegFileStart = new byte[] { 0xFF, 0xD8 };
         byte[] jpegFileEnd = new byte[] { 0xFF, 0xD9 };
@@ -174,10 +176,13 @@ public abstract class MjpegSubStreamBase5 : HttpGetFrameProvider
             FrameProviderBase3.PublishRawFrame(jpegFrame);
             jpegFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(chunk);
 
-            OnFrameReady(jpegFrame);
+            PushFrame(jpegFrame);
         }
     }
 
+    protected abstract string GetRtspSuffix();
+
+    protected abstract string GetRtspUserAuthenticationString();
 }
 public class MideDor_MJPEG_SubStream : MjpegSubStreamBase5
 {

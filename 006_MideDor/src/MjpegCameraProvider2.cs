@@ -19,7 +19,7 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
     /// <summary>
     /// Each call starts a new session with a fresh StreamId and the timestamp reset to zero.
     /// </summary>
-    protected override bool OpenConnection(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         //первоначальная установка переменных
         ContentBase = string.Format("http://{0}/nvc-cgi/viewer/avstream.cgi", conParams.Address);
@@ -30,7 +30,7 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
         System.Net.ServicePointManager.Expect100Continue = false;
         // If neither stream is MJPEG this is null, and the concatenation then yields
         // "streamno=&streamreq=...".
-        string streamno = ResolveMediaPath();
+        string streamno = GetRtspSuffix();
         byte[] bytes;
         // Audio is requested only when sound is turned on for the connection.
         if (conParams.IsSoundOn)
@@ -41,7 +41,7 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
         Request = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(string.Format("http://{0}/nvc-cgi/viewer/avstream.cgi", conParams.Address)); //установка пути назначения
 
         Request.Method = "POST";
-        Request.ProtocolVersion = new Version(1, 1);
+        Request.ProtocolVersion = new System.Version(1, 1);
         Request.Accept = "*/*";
         Request.UserAgent = ClientInfo.UserAgent;
         Request.ContentType = "application/x-www-form-urlencoded";
@@ -50,8 +50,8 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
         Request.KeepAlive = false;
         // The Basic header is set by hand so that credentials go out on the first request, without
         // waiting for a challenge.
-        Request.Headers.Add(System.Net.HttpRequestHeader.Authorization, String.Format("Basic {0}", BasicAuthEncoder.EncodeBasic(Credentials2.UserName, Credentials2.Password)));
-        if (ClientInfo.ShouldBypassProxy())
+        Request.Headers.Add(System.Net.HttpRequestHeader.Authorization, String.Format("Basic {0}", AuthenticationHelper.ComputeBasicAuthToken(Credentials2.UserName, Credentials2.Password)));
+        if (ClientInfo.DoNotUseProxy)
             Request.Proxy = null;
 
         // The body must be fully written and the stream closed before GetResponse, or the request
@@ -73,7 +73,7 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
     /// Returns the avstream name, "first" or "second". As a side effect it sets streamIndex, which
     /// SetCameraSettings then uses. Stream 0 wins when both streams report mjpeg.
     /// </summary>
-    protected override string ResolveMediaPath()
+    protected override string GetRtspSuffix()
     {
         var url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
         var codec1 = CameraHttpClient3.SendRequest(Credentials2, url);
@@ -98,7 +98,7 @@ public class MjpegCameraProvider2 : MjpegSubStreamBase5
         }
     }
 
-    protected override string GetFallbackUrl()
+    protected override string GetRtspUserAuthenticationString()
     {
         return null;
     }

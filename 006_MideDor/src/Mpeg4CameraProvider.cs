@@ -2,6 +2,7 @@ using System;
 using Gardalor.CustomForms;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
+using RtspAudioFrameProvider = Ganz_MP_xDNCam_H264_SubStream;
 
 /// <summary>
 /// RTSP driver with audio for cameras behind /nvc-cgi. It picks whichever of streams 0 and 1
@@ -19,12 +20,12 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
     /// <summary>
     /// The path is set in OnStarting, so nothing is resolved here.
     /// </summary>
-    protected override string ResolveMediaPath()
+    protected override string GetRtspSuffix()
     {
         return null;
     }
 
-    protected override string GetFallbackUrl()
+    protected override string GetRtspUserAuthenticationString()
     {
         return null;
     }
@@ -47,7 +48,7 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
             return false;
 
         // The reply is read as key=value. int.Parse throws if the value is not a number.
-        port = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }));
+        _RtspPort = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }, new char[] { }));
 
         //Определение типа кодека
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
@@ -73,7 +74,7 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
             return false;
         // The URL value is split at the port number, and the part after it becomes the path with a
         // leading "/".
-        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' });
+        Path2 = "/" + ResponseParser.GetFieldValue(text, _RtspPort.ToString(), new[] { '/' }, new char[] { });
 
         return base.OnStarting(b);
     }

@@ -9,6 +9,8 @@ using Basic.Utils.Network;
 using System.Windows;
 using MideDor.DevCon.Ganz.Basic.Parser;
 
+using IncomingBorder = MideDor.DevCon.Vivotek.Basic.Parser.IncomingBorder;
+using FieldValueParser = ResponseParser;
 using SettingsDictionary = System.Collections.Generic.Dictionary<string, string>;
 
 /// <summary>
@@ -31,19 +33,19 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
     /// </summary>
     public double NormalizeX(double b)
     {
-        return b / DetectionZone.GridColumns;
+        return b / DetectionZone.MaxX;
     }
 
     public double NormalizeY(double b)
     {
-        return b / DetectionZone.GridRows;
+        return b / DetectionZone.MaxY;
     }
 
     /// <summary>
     /// Address and port are read first because ConfigureCamera sends its HTTP requests to them,
     /// then replaces port with the camera's event listen port before the TCP connect.
     /// </summary>
-    protected override bool OpenConnection(System.Threading.CancellationToken ct)
+    protected override bool OpenStream(System.Threading.CancellationToken ct)
     {
         host = NetworkAddressHelper.GetAddressPart(
             conParams.Address,
@@ -73,7 +75,7 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
         return true;
     }
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if( tcpClient != null )
         {
@@ -82,16 +84,16 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
         }
     }
 
-    protected override void ReadLoop( CancellationToken cancel )
+    protected override void PlaybackLoop( CancellationToken cancel )
     {
         // The same byte sequence is passed as both the start and the end marker of a frame.
         byte[] startSequence = new byte[] { 68, 79, 79, 70, 84, 69, 78 };
 
         ResponseStream = tcpClient.GetStream();
-        var parser = new BorderedStreamReader( ResponseStream, startSequence, startSequence, MideDor.DevCon.Ganz.Basic.Parser.IncomingBorder.NoBorders );
+        var parser = new BorderedStreamReader( ResponseStream, startSequence, startSequence, IncomingBorder.NoBorders );
         while( !cancel.IsCancellationRequested )
         {
-            var frame = parser.ReadFrame();
+            var frame = parser.ReadNextFrame();
             // An empty frame is treated as a broken stream and ends the read loop with an
             // exception.
             if( frame == null || frame.Length == 0 )
@@ -160,7 +162,7 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
             else if( motionActive )
             {
                 motionActive = false;
-                OnMotionEnded();
+                OnNoMotionDetected();
             }
 
             activeZones.Clear();
@@ -171,7 +173,7 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
     /// Returns "OK" on success and null on any failure, which OpenConnection checks with
     /// IsNullOrEmpty.
     /// </summary>
-    protected override string ConfigureCamera()
+    protected string ConfigureCamera()
     {
         try
         {
@@ -189,7 +191,7 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
         }
     }
 
-    protected override string GetStreamAddress()
+    protected string GetStreamAddress()
     {
         return null;
     }
@@ -218,7 +220,7 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
             // still map to a rectangle.
             if ( zones.Count == 0)
             {
-                zones.Add("0", new DetectionZone(DetectionZone.DefaultLeft, DetectionZone.GridColumns, DetectionZone.DefaultTop, DetectionZone.GridRows));
+                zones.Add("0", new DetectionZone(DetectionZone.MinX, DetectionZone.MaxX, DetectionZone.MinY, DetectionZone.MaxY));
             }
         }
         catch( Exception X)
@@ -239,7 +241,7 @@ public class TcpMotionFrameProvider : HttpGetFrameProvider
                 CameraHttpClient3.SendRequest(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=update&group=Event.Notify.tcp&enable=yes"));
             }
 
-            var cf = CameraHttpClient3.GetSettings(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=list&group=MD"));
+            var cf = CameraHttpClient3.GetKeyValues(Credentials2, string.Format("http://{0}:{1}{2}", host, port, "/nvc-cgi/admin/param.fcgi?action=list&group=MD"));
             // Both keys must be present; otherwise the exception below is logged and an empty port
             // is returned.
             if( cf.ContainsKey( "MD.enable" ) && cf.ContainsKey( "MD.Ch0.nbrofzone" ) )

@@ -424,6 +424,12 @@ namespace Gardalor.IpDevices.Registration
         // The AVTech type's (006 AvtechDevicePlugin.cs) extra parameter of each stream (motion detection through the
         // inputs), twice a format; nothing reads it: the next free value.
         AVTECH_MotionDetectDI = 15,
+        // The Ganz types' (006 IpDevicePlugin3.cs) parameter groups of a stream's settings: the connection, the
+        // sub-streams, the video, and the general group; nothing reads them: the next free bits.
+        ConnCfg = 1L << 24,
+        SubStreams = 1L << 25,
+        Video = 1L << 26,
+        General = 1L << 27,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
