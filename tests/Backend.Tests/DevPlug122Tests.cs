@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -84,5 +86,70 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+        // The MP-xDN MJPEG sub-stream (MjpegCameraSubStream, over HTTP) reads the camera's picture size and asks a window
+        // of the channel's size centred in it: 1280x720 in 1920x1080 starts at (320,180); the JPEG that comes is a frame.
+        [Fact]
+        public void MpXdnMjpegSubStreamAsksTheWindowCentredInTheCamerasPicture()
+        {
+            PluginFactory.GetDeviceRegistry();
+            var requests = new List<string>();
+            var camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            var open = new List<TcpClient>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = camera.AcceptTcpClient();
+                        var stream = client.GetStream();
+                        var head = new StringBuilder();
+                        while (!head.ToString().EndsWith("\r\n\r\n"))
+                            head.Append((char)stream.ReadByte());
+                        string path = head.ToString().Split(' ')[1];
+                        lock (requests) requests.Add(path);
+                        string text = path == "/get?imgwidth" ? "imgwidth=1920\r\n" : path == "/get?imgheight" ? "imgheight=1080\r\n" : null;
+                        var bytes = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: " + (text == null ? "image/jpeg" : "text/plain") + "\r\n\r\n" + text);
+                        stream.Write(bytes, 0, bytes.Length);
+                        if (text != null)
+                        {
+                            client.Close();
+                            continue;
+                        }
+                        stream.Write(Jpeg, 0, Jpeg.Length);
+                        lock (open) open.Add(client);
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+                finally { lock (open) foreach (var c in open) c.Close(); }
+            }) { IsBackground = true }.Start();
+            IpDevicesCommon.SystemStarted = true;
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var driver = new MjpegCameraSubStream(conParams, new SubStreamParameters(StreamTypes.Main)
+            {
+                StreamFormat = VideoStreamFormats.MJPEG, VideoResolution = new System.Drawing.Size(1280, 720),
+                IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true
+            });
+            var frames = new List<NewRawFrameEventArgs>();
+            driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args); };
+            try
+            {
+                driver.StartSessionInternal();
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                lock (frames)
+                    Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+                lock (requests)
+                    Assert.Equal(new[] { "/get?imgwidth", "/get?imgheight", "/mjpeg?res=full&x0=320&y0=180&x1=1600&y1=900" }, requests.Take(3));
+            }
+            finally
+            {
+                LiveStreamStop.Await(driver.StopSessionInternal, driver);
+                camera.Stop();
+            }
+        }
+
+        private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
     }
 }
