@@ -3,13 +3,13 @@ using Basic.Utils.Cgi;
 
 internal class GarvolixArchiveSearch : VideoMotionArchiveSearch
 {
-    private readonly Version _minRstpProtocolVersion = new Version("5.3.5");
+    private readonly System.Version _minRstpProtocolVersion = new System.Version("5.3.5");
 
     public GarvolixArchiveSearch(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
     {
     }
 
-    protected override Version MinimumFirmwareVersion
+    protected override System.Version MinimumFirmwareVersion
     {
         get { return _minRstpProtocolVersion; }
     }
