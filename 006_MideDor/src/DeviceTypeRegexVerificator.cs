@@ -28,7 +28,7 @@ internal class DeviceTypeRegexVerificator : DiscoveryFilterBase
 
 	#region Other Methods
 
-	protected override bool VerifyResponse(string response)
+	protected override bool MatchesValue(string response)
 	{
 		Match match = DeviceTypePattern.Match(response);
 		// Replies without a DeviceType field are rejected rather than passed on.
