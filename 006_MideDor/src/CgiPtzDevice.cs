@@ -27,7 +27,7 @@ public class CgiPtzDevice : PtzDeviceBase
         // Sets the base class command interval to 20 before any command is sent.
         base.SetCommandInterval(20);
     }
-    public override void Reinitialization()
+    public override void DetectCapabilities()
     {
         string response=HttpRequestExecutor.ExecuteGetRequest(Logger, ConParams, "/stw-cgi/ptzcontrol.cgi");
         // A camera that answers "Not Implemented" gets zoom and focus only, with no pan or tilt
@@ -208,7 +208,7 @@ public class CgiPtzDevice : PtzDeviceBase
         HttpHelper.GetData(GetTransport(), c);
     }
 
-    public override void MoveToHome()
+    public override void GoHome()
     {
         string c = this.RootUrl + "cgi-bin/ptzhome.cgi?action=start";
         HttpHelper.GetData(this.GetTransport(), c);
