@@ -1,5 +1,5 @@
 using System;
-using MideDor.DevCon.CALLEVEL.Basic.Parser;
+using Basic.Parsing.TransportLevel.Pattern;
 
 public class DelimitedBlockReader: FrameBuffer
 {

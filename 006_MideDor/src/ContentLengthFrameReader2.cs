@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Text.RegularExpressions;
 using MacroscopSDK;
-using Gardalor.SystemControl;
+using MideDor.DevCon.CNB.Basic.RTP.Core;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 
