@@ -1,5 +1,5 @@
 using System;
-using Basic.Parsing.TransportLevel.Pattern;
+using MideDor.DevCon.CALLEVEL.Basic.Parser;
 
 public class DelimitedBlockReader: FrameBuffer
 {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Text.RegularExpressions;
 using MacroscopSDK;
-using MideDor.DevCon.CNB.Basic.RTP.Core;
+using Gardalor.SystemControl;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 

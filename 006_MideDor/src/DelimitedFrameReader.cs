@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Linq;
 using MacroscopSDK;
-using MideDor.DevCon.CNB.Basic.RTP.Core;
+using Gardalor.SystemControl;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 using MideDor.DevCon.CNB.Basic.Parser;
