@@ -4,6 +4,9 @@ using System.Threading;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.SimpleIP.Models.Simpleip_SPC.Video;
+using MideDor.DevCon.SimpleIP.Models.Simpleip.Video;
+// The SPC session on the camera's serverport (nowhere under this name) is the written SimpleIpSubStream (README, part simpleip2).
+using Session = MideDor.DevCon.SimpleIP.Models.Simpleip.Video.SimpleIpSubStream;
 
 public abstract class CameraStreamBase5
 {
@@ -84,12 +87,12 @@ public class DigestChallenge7
     /// </summary>
     public DigestChallenge7(string b, string c)
     {
-        Realm = ValueUtil.GetFieldValue(b, "realm=", new char[] { '"' }, new char[] { '"' });
-        Nonce = ValueUtil.GetFieldValue(b, "nonce=", new char[] { '"' }, new char[] { '"' });
+        Realm = TextParser.GetFieldValue(b, "realm=", new char[] { '"' }, new char[] { '"' });
+        Nonce = TextParser.GetFieldValue(b, "nonce=", new char[] { '"' }, new char[] { '"' });
         // Qop is parsed only when the header mentions qop; otherwise it stays null. Its value ends
         // at the first comma, not at a closing quote.
         if (b.Contains("qop"))
-            Qop = ValueUtil.GetFieldValue(b, "qop=", new char[] { '"' }, new char[] { ',' });
+            Qop = TextParser.GetFieldValue(b, "qop=", new char[] { '"' }, new char[] { ',' });
         
         DigestUri = c;
         // The nonce count starts at "00000001" and is not advanced anywhere in this class, so
@@ -109,7 +112,7 @@ public class DigestChallenge7
     }
 }
 
-public class NalUnitSplitter
+public class SpcNalUnitSplitter
 {
     /// <summary>
     /// 40 MiB, i.e. 1024 * 1024 * 40 = 41,943,040 bytes.
@@ -307,22 +310,22 @@ public abstract class H264StreamBase6: H264CameraStream4
 
     public H264StreamBase6(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
-    protected override bool Connect(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // The base Connect runs first because the session below uses its state (host, port,
         // credentials).
-        base.Connect(b);
+        base.OpenStream(b);
 
         Session = new Session(
           Credentials2, host,
           port,
-          conParams.IsNarrow, SpcStreamType.VideoOnly,
+          conParams.IsNarrow, Simpleip_SPC600SStreamType.VideoOnly,
           conParams.IsIpv6Enabled);
 
         return Session.Connect();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
       try
       {
@@ -341,11 +344,11 @@ public abstract class H264StreamBase6: H264CameraStream4
       }
     }
 
-    protected override void StartReceiving(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
       // Blocks or runs until the session ends or b is cancelled; every received fragment goes to
       // OnFragment.
-      Session.Receive(OnFragment, null, b);
+      Session.Run(OnFragment, null, null, b);
     }
 
     private void OnFragment(byte[] fragment)
@@ -356,22 +359,22 @@ public abstract class H264StreamBase6: H264CameraStream4
         // Only 4-byte start codes are recognised, so NAL units behind a 3-byte 00 00 01 stay
         // inside the previous unit.
         var startCode = new byte[4] { 0, 0, 0, 1 };
-        List<byte[]> nalUnits = NalUnitSplitter.SplitNalUnits(fragment, startCode);
+        List<byte[]> nalUnits = SpcNalUnitSplitter.SplitNalUnits(fragment, startCode);
 
         // Handle DATA packet
         if (nalUnits.Count > 0)
         {
             for (int i = 0; i < nalUnits.Count - 1; i++)
             {
-              H264Assembler.AddData(nalUnits[i],
+              H264Assembler.ProcessNalUnit(nalUnits[i],
                 0, nalUnits[i].Length,
-                true, StreamId, ref FrameTimestamp);
+                true, StreamId, ref startTicks);
             }
             // The last unit is added separately from the loop, but with the same arguments as the
             // others.
-            H264Assembler.AddData(nalUnits[nalUnits.Count - 1],
+            H264Assembler.ProcessNalUnit(nalUnits[nalUnits.Count - 1],
                 0, nalUnits[nalUnits.Count - 1].Length,
-                true, StreamId, ref FrameTimestamp);
+                true, StreamId, ref startTicks);
         }
     }
 
@@ -392,7 +395,7 @@ public class H264Stream2 : H264StreamBase6
     host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.IP, conParams.Address);
   }
 
-  protected override bool Connect(CancellationToken stopCancellationToken)
+  protected override bool OpenStream(CancellationToken stopCancellationToken)
   {
     // The stream port comes from the camera's web page, not from the configured address; if it
     // can't be read, the connection fails before any session is opened.
@@ -402,10 +405,10 @@ public class H264Stream2 : H264StreamBase6
     // Throws if the page value is not a number, since only null or empty is checked above.
     port = int.Parse(cameraPort);
 
-    return base.Connect(stopCancellationToken);
+    return base.OpenStream(stopCancellationToken);
   }
 
-  protected override String QueryServerPort()
+  protected virtual String QueryServerPort()
   {
     try
     {
@@ -421,7 +424,7 @@ public class H264Stream2 : H264StreamBase6
         {
           // Takes the text after the first '=' up to ';' on the first line containing
           // "serverport".
-          ret = ValueUtil.GetFieldValue(vstrAnsws[i], "=", new[] { ' ' }, new[] { ';' });
+          ret = TextParser.GetFieldValue(vstrAnsws[i], "=", new[] { ' ' }, new[] { ';' });
           break;
         }
       }
@@ -435,7 +438,7 @@ public class H264Stream2 : H264StreamBase6
     }
   }
 
-  protected override String GetAuthorization()
+  protected virtual String GetAuthorization()
   {
     return null;
   }
@@ -458,7 +461,7 @@ public abstract class MjpegStreamBase6 : FrameProviderBase3
   public MjpegStreamBase6(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams) { }
 
-  protected override bool Connect(CancellationToken b)
+  protected override bool OpenStream(CancellationToken b)
   {
     // New stream IDs and zeroed timestamps on each connect, so frames from before a reconnect are
     // not mixed with new ones.
@@ -471,13 +474,13 @@ public abstract class MjpegStreamBase6 : FrameProviderBase3
     Session = new Session(
       Credentials2, host,
       port,
-      conParams.IsNarrow, SpcStreamType.VideoOnly,
+      conParams.IsNarrow, Simpleip_SPC600SStreamType.VideoOnly,
       conParams.IsIpv6Enabled);
 
     return Session.Connect();
   }
 
-  protected override void Disconnect()
+  protected override void ClearSources()
   {
     try
     {
@@ -494,9 +497,9 @@ public abstract class MjpegStreamBase6 : FrameProviderBase3
     }
   }
 
-  protected override void StartReceiving(CancellationToken b)
+  protected override void PlaybackLoop(CancellationToken b)
   {
-    Session.Receive(OnFragment, null, b);
+    Session.Run(OnFragment, null, null, b);
   }
 
   private void OnFragment(byte[] fragment)
@@ -512,7 +515,7 @@ public abstract class MjpegStreamBase6 : FrameProviderBase3
       // The frame data is attached after PublishRawFrame and before NotifyFrame, so subscribers
       // only see a complete frame at notify time.
       aFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(fragment);
-      NotifyFrame(aFrame);
+      PushFrame(aFrame);
     }
   }
 }
@@ -528,7 +531,7 @@ public class MjpegStream3 : MjpegStreamBase6
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.IP, conParams.Address);
     }
 
-    protected override bool Connect(CancellationToken stopCancellationToken)
+    protected override bool OpenStream(CancellationToken stopCancellationToken)
     {
         // Same port discovery as H264Stream2: the session port is read from the camera's page
         // before the base class connects.
@@ -537,10 +540,10 @@ public class MjpegStream3 : MjpegStreamBase6
             return false;
         port = int.Parse(cameraPort);
 
-        return base.Connect(stopCancellationToken);
+        return base.OpenStream(stopCancellationToken);
     }
 
-    protected override String QueryServerPort()
+    protected virtual String QueryServerPort()
     {
         try
         {
@@ -552,7 +555,7 @@ public class MjpegStream3 : MjpegStreamBase6
             {
                 if (vstrAnsws[i].Contains("serverport"))
                 {
-                    ret = ValueUtil.GetFieldValue(vstrAnsws[i], "=", new[] { ' ' }, new[] { ';' });
+                    ret = TextParser.GetFieldValue(vstrAnsws[i], "=", new[] { ' ' }, new[] { ';' });
                     break;
                 }
             }
@@ -565,7 +568,7 @@ public class MjpegStream3 : MjpegStreamBase6
         }
     }
 
-    protected override String GetAuthorization()
+    protected virtual String GetAuthorization()
     {
         return null;
     }

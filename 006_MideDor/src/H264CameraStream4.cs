@@ -7,7 +7,6 @@ using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 
-using MideDor.DevCon.SimpleIP.Basic.Deprecated;
 using Basic.Deprecated;
 using Basic;
 
@@ -25,14 +24,14 @@ public abstract class H264CameraStream4 : FrameProviderBase3
     protected void OnH264Frame(RawH264Frame data)
     {
         FrameProviderBase3.PublishRawFrame(data);
-        base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(data);
+        PushFrame(data);
     }
 
     /// <summary>
     /// Clears partial assembly and starts a new stream id with zeroed timestamps on every
     /// reconnect, so frames from old and new sessions are not mixed.
     /// </summary>
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         H264Assembler.ResetState();
 

@@ -9,7 +9,6 @@ using Gardalor.Frames;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Exceptions;
 using Gardalor.IpDevices.Registration;
-using Gardalor.IpDevices.DiscoveryInfo;
 using Gardalor.IpDevices.NetworkPorts;
 using System;
 using System.Collections.Generic;
@@ -18,6 +17,17 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using System.Text.RegularExpressions;
+// The drivers the plug-in names, joined to the built classes of their work (README, part simpleip2): the V06 type's RTSP
+// streams are the SimpleIP clone's (006 GallaDorPlugin.cs) built ones, the same /0/login:password/main|sub path on the
+// rtspport of /content/advc.asp; the camera object is the camera's address, login and password for the service;
+// the SPCHD type's aux stream is its one stream driver.
+using RtspFrameProvider4 = PrimaryRtspStreamSource;
+using RtspFrameProviderVariant = SecondaryRtspStreamSource;
+using CameraConnection4 = MideDor.CameraConnectionInfo;
+using CameraConnection5 = MideDor.CameraConnectionInfo;
+using SpcAuxStreamHandler = FrameStreamProvider2;
+using CameraStreamSource2 = MideDor.CameraStreamSource2;
+using SimpleIpCameraStream = MideDor.SimpleIpCameraStream;
 
 public class SimpleIpPlugin : Gardalor.IPlugin
 {
@@ -41,23 +51,23 @@ public class SimpleIpPlugin : Gardalor.IPlugin
 	private readonly ExternalNetworkPortDescriptor RtspPortH264_Main = new ExternalNetworkPortDescriptor(
 		8557, 8557, 
 		"SimpleIPH264MainRtspPortName", "SimpleIPH264MainRtspPortComment", 
-		NetworkPortType.Remote, ProtocolType.Tcp);
+		NetworkPortType.Rtsp, ProtocolType.Tcp);
 	private readonly ExternalNetworkPortDescriptor RtspPortH264_Alternative = new ExternalNetworkPortDescriptor(
 		8556, 8556,
 		"SimpleIPH264AlternativeRtspPortName", "SimpleIPH264AlternativeRtspPortComment",
-		NetworkPortType.Remote, ProtocolType.Tcp);
+		NetworkPortType.Rtsp, ProtocolType.Tcp);
 	private readonly ExternalNetworkPortDescriptor RtspPortMpeg4_Main = new ExternalNetworkPortDescriptor(
 		8553, 8553, 
 		"SimpleIPMPEG4MainRtspPortName", "SimpleIPMPEG4MainRtspPortComment",
-		NetworkPortType.Remote, ProtocolType.Tcp);
+		NetworkPortType.Rtsp, ProtocolType.Tcp);
 	private readonly ExternalNetworkPortDescriptor RtspPortMpeg4_Alternative = new ExternalNetworkPortDescriptor(
 		8554, 8554, 
 		"SimpleIPMPEG4AlternativeRtspPortName", "SimpleIPMPEG4AlternativeRtspPortComment",
-		NetworkPortType.Remote, ProtocolType.Tcp);
+		NetworkPortType.Rtsp, ProtocolType.Tcp);
 	private readonly ExternalNetworkPortDescriptor RtspPortMjpeg = new ExternalNetworkPortDescriptor(
 		8555, 8555,
 		"SimpleIPMJPEGRtspPortName", "SimpleIPMJPEGRtspPortComment",
-		NetworkPortType.Remote, ProtocolType.Tcp);
+		NetworkPortType.Rtsp, ProtocolType.Tcp);
 
 
 	static SimpleIpPlugin()
@@ -110,14 +120,14 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
     // The indexer throws KeyNotFoundException if the GUID was not added in the static constructor,
     // so each new model needs an entry there first.
     regInfoDevType.DevTypeModelName = DeviceModelNames[regInfoDevType.DeviceTypeGuid];
-    regInfoDevType.Capabilities = DevType_Capabilities.HasRemoteBuiltInHistory | DevType_Capabilities.SupportsCameraSettings;
+    regInfoDevType.Capabilities = DevType_Capabilities.Archive | DevType_Capabilities.DeviceParamsSupport;
 
     regInfoDevType.GetCameraService =
         (conParam, subParams) =>
         {
             var proxy = new CameraService(conParam, subParams);
             
-            proxy.CameraObqect = new CameraConnection5(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+            proxy.DeviceClient = new CameraConnection5(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
             // The handler type follows only the first sub-parameter's format. Any other format
             // leaves Main and SubSanta unmapped, and subParams must hold at least one entry or
@@ -125,12 +135,12 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamSource2);
-                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(CameraStreamSource2);
+                proxy.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(CameraStreamSource2);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
                 proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(SimpleIpCameraStream);
-                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(SimpleIpCameraStream);
+                proxy.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(SimpleIpCameraStream);
             }
 
             return proxy;
@@ -155,8 +165,8 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
     MediaStream_RegInfo regInfoH264 = new MediaStream_RegInfo();
     regInfoH264.DeviceTypeGuid = new Guid(SpcNewDevTypeGuid);
     regInfoH264.StreamFormat = VideoStreamFormats.H264;
-    regInfoH264.ConnectionType = NetworkConnectionTypes.Undefined;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta;
+    regInfoH264.ConnectionType = NetworkConnectionTypes.None;
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg;
 
     // Both parameter arrays have two slots and start with every element at its default value.
     regInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -167,8 +177,8 @@ private void Register_H_J_SPC6_New(Gardalor.IPluginHost host)
     MediaStream_RegInfo regInfoMpeg4 = new MediaStream_RegInfo();
     regInfoMpeg4.DeviceTypeGuid = new Guid(SpcNewDevTypeGuid);
     regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
-    regInfoMpeg4.ConnectionType = NetworkConnectionTypes.Undefined;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta;
+    regInfoMpeg4.ConnectionType = NetworkConnectionTypes.None;
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg;
 
     regInfoMpeg4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     regInfoMpeg4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -183,24 +193,24 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
     regInfoDevType.DeviceTypeGuid = new Guid(SpcV06DevTypeGuid);
     regInfoDevType.DevTypeBrandName = SIMPLE_IP;
     regInfoDevType.DevTypeModelName =  DeviceModelNames[regInfoDevType.DeviceTypeGuid];
-    regInfoDevType.Capabilities = DevType_Capabilities.HasRemoteBuiltInHistory | DevType_Capabilities.SupportedFrameSizeAreExternalSettingsAware | DevType_Capabilities.SupportsCameraSettings;
+    regInfoDevType.Capabilities = DevType_Capabilities.Archive | DevType_Capabilities.None | DevType_Capabilities.DeviceParamsSupport;
 
     regInfoDevType.GetCameraService =
         (conParam, subParams) =>
         {
             var proxy = new CameraService(conParam, subParams);
 
-            proxy.CameraObqect = new CameraConnection4(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+            proxy.DeviceClient = new CameraConnection4(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspFrameProviderVariant);
-                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProviderVariant);
+                proxy.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(RtspFrameProviderVariant);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
                 proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider4);
-                proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(RtspFrameProvider4);
+                proxy.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(RtspFrameProvider4);
             }
 
             // Only subParams[1] is checked for the secondary stream; any entries past the second
@@ -210,12 +220,12 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
                 if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
                     proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(RtspFrameProviderVariant);
-                    proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(RtspFrameProviderVariant);
+                    proxy.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(RtspFrameProviderVariant);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
                     proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(RtspFrameProvider4);
-                    proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(RtspFrameProvider4);
+                    proxy.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(RtspFrameProvider4);
                 }
             }
 
@@ -239,9 +249,9 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
     regInfoH264.StreamFormat = VideoStreamFormats.H264;
     // Streams for this model are registered as RTSP, while the older models register Undefined.
     regInfoH264.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg |
                                                     ChannelStreamTypes.SecondaryStream |
-                                                    ChannelStreamTypes.SecondaryStreamStub;
+                                                    ChannelStreamTypes.MjpegSecondary;
 
     regInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     regInfoH264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -252,9 +262,9 @@ private void Register_H_J_SPC6_V06(Gardalor.IPluginHost host)
     regInfoMpeg4.DeviceTypeGuid = new Guid(SpcV06DevTypeGuid);
     regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
     regInfoMpeg4.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg |
                                                     ChannelStreamTypes.SecondaryStream |
-                                                    ChannelStreamTypes.SecondaryStreamStub;
+                                                    ChannelStreamTypes.MjpegSecondary;
 
     regInfoMpeg4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
     regInfoMpeg4.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -270,7 +280,7 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoDevType.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoDevType.DevTypeBrandName = SIMPLE_IP;
     regInfoDevType.DevTypeModelName = DeviceModelNames[regInfoDevType.DeviceTypeGuid];
-    regInfoDevType.Capabilities = DevType_Capabilities.HasRemoteBuiltInHistory | DevType_Capabilities.SupportedFrameSizeAreExternalSettingsAware | DevType_Capabilities.HasExternalNetworkPorts;
+    regInfoDevType.Capabilities = DevType_Capabilities.Archive | DevType_Capabilities.None | DevType_Capabilities.ExternalNetworkPorts;
     // These ports are listed only because the capabilities include HasExternalNetworkPorts;
     // removing that flag would make this list irrelevant.
     regInfoDevType.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
@@ -286,14 +296,14 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
             var proxy = new CameraService(conParam, subParams);
 
             proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(PortAwareStreamProvider);
-            proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(PortAwareStreamProvider);
+            proxy.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(PortAwareStreamProvider);
 
             // Exactly two sub-parameters enable the secondary streams; with one, only Main and
             // SubSanta get a handler.
             if (subParams.Length == 2)
             {
                 proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(PortAwareStreamProvider);
-                proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(PortAwareStreamProvider);
+                proxy.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(PortAwareStreamProvider);
             }
 
             return proxy;
@@ -305,9 +315,9 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoH264.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoH264.StreamFormat = VideoStreamFormats.H264;
     regInfoH264.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
+    regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg |
                                                     ChannelStreamTypes.SecondaryStream |
-                                                    ChannelStreamTypes.SecondaryStreamStub;
+                                                    ChannelStreamTypes.MjpegSecondary;
 
     host.RegisterMediaStreamInfo(regInfoH264);
 
@@ -315,9 +325,9 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoMpeg4.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
     regInfoMpeg4.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
+    regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg |
                                                     ChannelStreamTypes.SecondaryStream |
-                                                    ChannelStreamTypes.SecondaryStreamStub;
+                                                    ChannelStreamTypes.MjpegSecondary;
 
     host.RegisterMediaStreamInfo(regInfoMpeg4);
 
@@ -326,9 +336,9 @@ private void Register_H_J_SPC200HD(Gardalor.IPluginHost host)
     regInfoJpeg.DeviceTypeGuid = new Guid(SpcHd200aDevTypeGuid);
     regInfoJpeg.StreamFormat = VideoStreamFormats.Jpeg;
     regInfoJpeg.ConnectionType = NetworkConnectionTypes.RTSP;
-    regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta |
+    regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg |
                                                     ChannelStreamTypes.SecondaryStream |
-                                                    ChannelStreamTypes.SecondaryStreamStub;
+                                                    ChannelStreamTypes.MjpegSecondary;
 
     host.RegisterMediaStreamInfo(regInfoJpeg);
 }
@@ -340,7 +350,7 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 	regInfoDevType.DeviceTypeGuid = new Guid(H_J_SPC6_STR);
 	regInfoDevType.DevTypeBrandName = SIMPLE_IP;
     regInfoDevType.DevTypeModelName = DeviceModelNames[regInfoDevType.DeviceTypeGuid];
-	regInfoDevType.Capabilities = DevType_Capabilities.HasRemoteBuiltInHistory;
+	regInfoDevType.Capabilities = DevType_Capabilities.Archive;
 
 	regInfoDevType.GetCameraService =
 		(conParam, subParams) =>
@@ -378,7 +388,7 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 	MediaStream_RegInfo regInfoH264 = new MediaStream_RegInfo();
 	regInfoH264.DeviceTypeGuid = new Guid(H_J_SPC6_STR);
 	regInfoH264.StreamFormat = VideoStreamFormats.H264;
-	regInfoH264.ConnectionType = NetworkConnectionTypes.Undefined;
+	regInfoH264.ConnectionType = NetworkConnectionTypes.None;
     regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
 	regInfoH264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -389,7 +399,7 @@ private void Register_H_J_SPC6(Gardalor.IPluginHost host)
 	MediaStream_RegInfo regInfoMpeg4 = new MediaStream_RegInfo();
 	regInfoMpeg4.DeviceTypeGuid = new Guid(H_J_SPC6_STR);
 	regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
-	regInfoMpeg4.ConnectionType = NetworkConnectionTypes.Undefined;
+	regInfoMpeg4.ConnectionType = NetworkConnectionTypes.None;
     regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
 
 	regInfoMpeg4.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -407,7 +417,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 	regInfoDevType.DeviceTypeGuid = new Guid(SpcHdDevTypeGuid);
 	regInfoDevType.DevTypeBrandName = SIMPLE_IP;
 	regInfoDevType.DevTypeModelName = DeviceModelNames[regInfoDevType.DeviceTypeGuid];
-	regInfoDevType.Capabilities = DevType_Capabilities.HasRemoteBuiltInHistory | DevType_Capabilities.SupportedFrameSizeAreExternalSettingsAware;
+	regInfoDevType.Capabilities = DevType_Capabilities.Archive | DevType_Capabilities.None;
 	regInfoDevType.GetCameraService =
 		(conParam, subParams) =>
 			{
@@ -415,7 +425,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 				
 				// The DeviceAnalog handler is set for every stream format, but only the MPEG-4
 				// registration lists DeviceAnalog as a supported stream type.
-				proxy.StreamClasses[ChannelStreamTypes.DeviceAnalog] = typeof(SpcAuxStreamHandler);
+				proxy.StreamClasses[ChannelStreamTypes.Video] = typeof(SpcAuxStreamHandler);
 				
 				// No Main or SubSanta handler is assigned when the first stream is H.264; this
 				// matches the H.264 registration below, which offers only the secondary stream
@@ -423,7 +433,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 				if (subParams[0].StreamFormat != VideoStreamFormats.H264)
 				{
 					proxy.StreamClasses[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider2);
-					proxy.StreamClasses[ChannelStreamTypes.SubSanta] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(FrameStreamProvider2);
 				}
 
 				// Secondary handlers are added only for exactly two sub-parameters; any other
@@ -431,7 +441,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 				if (subParams.Length == 2)
 				{
 					proxy.StreamClasses[ChannelStreamTypes.SecondaryStream] = typeof(FrameStreamProvider2);
-					proxy.StreamClasses[ChannelStreamTypes.SecondaryStreamStub] = typeof(FrameStreamProvider2);
+					proxy.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(FrameStreamProvider2);
 				}
 				
 				return proxy;
@@ -444,7 +454,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 	// All three formats for this model are registered over HTTP.
 	regInfoH264.ConnectionType = NetworkConnectionTypes.HTTP;
 	// H.264 is offered only on the secondary streams, so Main and SubSanta use MPEG-4 or JPEG.
-	regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub;
+	regInfoH264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.MjpegSecondary;
 
 	host.RegisterMediaStreamInfo(regInfoH264);
 
@@ -452,7 +462,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 	regInfoMpeg4.DeviceTypeGuid = new Guid(SpcHdDevTypeGuid);
 	regInfoMpeg4.StreamFormat = VideoStreamFormats.MPEG4;
 	regInfoMpeg4.ConnectionType = NetworkConnectionTypes.HTTP;
-	regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub | ChannelStreamTypes.DeviceAnalog;
+	regInfoMpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Video;
 
 	host.RegisterMediaStreamInfo(regInfoMpeg4);
 
@@ -460,7 +470,7 @@ private void Register_H_J_SPC2_HD(Gardalor.IPluginHost host)
 	regInfoJpeg.DeviceTypeGuid = new Guid(SpcHdDevTypeGuid);
 	regInfoJpeg.StreamFormat = VideoStreamFormats.Jpeg;
 	regInfoJpeg.ConnectionType = NetworkConnectionTypes.HTTP;
-	regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.SubSanta | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.SecondaryStreamStub;
+	regInfoJpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Mjpeg | ChannelStreamTypes.SecondaryStream | ChannelStreamTypes.MjpegSecondary;
 
 	host.RegisterMediaStreamInfo(regInfoJpeg);
 }

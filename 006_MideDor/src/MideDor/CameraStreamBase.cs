@@ -8,13 +8,13 @@ using MideDor.MJPEG;
 
 namespace MideDor
 {
-    public abstract class CameraStreamBase : FrameProviderBase3
+    public abstract class SimpleIpCameraStreamBase : FrameProviderBase3
     {
         protected SimpleIpSubStream subStream;
 
         protected FixedBlockBuffer audioDecoder =
             new FixedBlockBuffer(RawG711UFrame.Granularity());
-        public CameraStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
+        public SimpleIpCameraStreamBase(ConnectionParameters conParams, SubStreamParameters subParams)
             : base(conParams, subParams)
         {
         }
@@ -37,7 +37,6 @@ namespace MideDor
                     port, 
                     conParams.IsNarrow,
                     Simpleip_SPC600SStreamType.VideoAndAudio, 
-                    streamSettings,
                     conParams.IsIpv6Enabled);
             }
             else
@@ -48,7 +47,6 @@ namespace MideDor
                     port, 
                     conParams.IsNarrow,
                     Simpleip_SPC600SStreamType.VideoOnly, 
-                    streamSettings,
                     conParams.IsIpv6Enabled);
             }
             
@@ -56,7 +54,7 @@ namespace MideDor
             return subStream.Connect();
         }
 
-        protected override void CloseStream()
+        protected override void ClearSources()
         {
             try
             {
@@ -75,7 +73,7 @@ namespace MideDor
             }
         }
 
-        protected override void RunStreaming(CancellationToken b)
+        protected override void PlaybackLoop(CancellationToken b)
         {
             // Blocks until the cancellation token stops the sub-stream. The two callbacks run for
             // each received chunk.
@@ -107,7 +105,7 @@ namespace MideDor
                 // with what PublishRawFrame expects.
                 rawMJPEGFrame.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(bytes);
 
-                base.OnVideoFrame(rawMJPEGFrame);
+                PushFrame(rawMJPEGFrame);
             }
         }
 
@@ -128,7 +126,7 @@ namespace MideDor
                 if (rawSoundFrame is not null)
                 {
                     PublishRawFrame(rawSoundFrame);
-                    base.OnSoundFrame(rawSoundFrame);
+                    PushSecondaryFrame(rawSoundFrame);
                 }
             }
         }

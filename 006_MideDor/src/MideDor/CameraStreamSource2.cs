@@ -14,7 +14,7 @@ namespace MideDor
     /// Same port discovery as SimpleIpCameraStream, but built on CameraStreamBase, which opens the
     /// sub-stream itself.
     /// </summary>
-    public class CameraStreamSource2 : CameraStreamBase
+    public class CameraStreamSource2 : SimpleIpCameraStreamBase
     {
         public CameraStreamSource2(ConnectionParameters conParams, SubStreamParameters subParams)
            : base(conParams, subParams)
@@ -51,7 +51,7 @@ namespace MideDor
                 {
                     // A failure on the primary path is swallowed on purpose so that the alternate
                     // path is tried next.
-                    array = CameraHttpClient3.GetResponseLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
+                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
                     flag = true;
                 }
                 catch (Exception)
@@ -60,7 +60,7 @@ namespace MideDor
 
                 if (flag == false)
                 {
-                    array = CameraHttpClient3.GetResponseLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
+                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
                 }
 
                 string empty = "";
@@ -83,13 +83,13 @@ namespace MideDor
             }
         }
 
-        protected override string GetAuthToken()
+        protected virtual string GetAuthToken()
         {
 
             return null;
         }
 
-        protected override string GetAlternateUrl()
+        protected virtual string GetAlternateUrl()
         {
             return null;
         }

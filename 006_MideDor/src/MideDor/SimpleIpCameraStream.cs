@@ -11,7 +11,7 @@ namespace MideDor
     /// Camera source that learns its streaming port from the camera's settings page before handing
     /// off to the base class to open the stream.
     /// </summary>
-    public class SimpleIpCameraStream : CameraStreamSourceBase
+    public class SimpleIpCameraStream : SimpleIpCameraStreamBase
     {
         public SimpleIpCameraStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
             : base(conParams, subParams)
@@ -52,7 +52,7 @@ namespace MideDor
                 {
                     // Tries the primary page path first; any failure there falls through to the
                     // alternate path below.
-                    array = CameraHttpClient3.GetResponseLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
+                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/content/advc.asp"}");
                     flag = true;
                 }
                 catch (Exception)
@@ -63,7 +63,7 @@ namespace MideDor
                 {
                     // An exception here is not caught locally, so it reaches the outer handler and
                     // returns null.
-                    array = CameraHttpClient3.GetResponseLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
+                    array = CameraHttpClient3.GetLines(Credentials2, $"http://{host}:{port}{"/en_content/advc.asp"}");
                 }
 
                 string empty = "";
@@ -86,13 +86,13 @@ namespace MideDor
             }
         }
 
-        protected override string GetAuthToken()
+        protected virtual string GetAuthToken()
         {
 
             return null;
         }
 
-        protected override string GetAlternateUrl()
+        protected virtual string GetAlternateUrl()
         {
             return null;
         }
