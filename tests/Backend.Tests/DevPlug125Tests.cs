@@ -72,5 +72,45 @@ namespace Backend.Tests
                 media.Stop();
             }
         }
+
+        // The SPCHD-2xx type's MPEG-4 main stream (FrameStreamProvider2 on 003's HttpMediaStreamProviderBase) asks the
+        // camera's /ipcam/ MPEG-4 script over HTTP (Cam11Tests' multipart camera) and hands on the picture part as an I-VOP.
+        [Fact]
+        public void SpcHdChannelStreamsTheIpcamMpeg4Script()
+        {
+            // The video object layer, then an I-VOP (as Cam11Tests' Aviosys camera sends them).
+            var vop = new byte[] { 0, 0, 1, 0x20, 8, 8, 8, 0, 0, 1, 0xB6, 0x10, 1, 2, 3 };
+            var requests = new List<string>();
+            var camera = Cam11Tests.Camera(requests, vop);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "spchd", DevTypeId = new Guid("F2E5F615-3FDE-4976-B680-6F51D1D915A2"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<FrameStreamProvider2>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0].Frame);
+                lock (requests) Assert.StartsWith("GET /ipcam/mpeg4", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
