@@ -19,6 +19,7 @@ using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.AVTech.IO;
+using AVTech_DetectionHelper = CameraStreaming.DataPresenceDetector;
 
 /// <summary>
 /// RTSP stream provider for AVTech cameras; it builds the live URL from the camera's generation and

@@ -49,7 +49,7 @@ public class CamTechPlugin : IPlugin
         // The dictionary indexer throws KeyNotFoundException unless this GUID was added in the
         // static constructor, so a new device type needs an entry there first.
         e.DevTypeModelName = ModelNamesByGuid[e.DeviceTypeGuid];
-        e.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.OutputSound | DevType_Capabilities.HasZoom | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Archive;
+        e.Capabilities = DevType_Capabilities.EventStreamSupported | DevType_Capabilities.DigitalInputs | DevType_Capabilities.DigitalOutputs | DevType_Capabilities.OutputSound | DevType_Capabilities.HasAxis | DevType_Capabilities.DeviceParamsSupport | DevType_Capabilities.Ptz | DevType_Capabilities.Archive;
         e.StorageType = DeviceStorageType.OnDevice;
         e.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
         {
@@ -102,13 +102,13 @@ public class CamTechPlugin : IPlugin
         MediaStream_RegInfo p;
         var s = new MediaStream_RegInfo();
         s.DeviceTypeGuid = e.DeviceTypeGuid;
-        s.StreamFormat = Gardalor.Config.VideoStreamFormats.H264;
+        s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib;
         s.ConnectionType = NetworkConnectionTypes.Tcp;
         s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event;
         s.Capabilities.SupportedExtraParameters = new[]
         {
-            DeviceParameters.ChannelNumber,
-            DeviceParameters.ChannelNumber
+            DeviceParameters.GopSize,
+            DeviceParameters.GopSize
         };
         s.Capabilities.SupportedDeviceParameters = new[]
         {
@@ -124,8 +124,8 @@ public class CamTechPlugin : IPlugin
         s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event;
         s.Capabilities.SupportedExtraParameters = new[]
         {
-            DeviceParameters.ChannelNumber,
-            DeviceParameters.ChannelNumber
+            DeviceParameters.GopSize,
+            DeviceParameters.GopSize
         };
         s.Capabilities.SupportedDeviceParameters = new[]
         {
@@ -136,13 +136,13 @@ public class CamTechPlugin : IPlugin
         b.RegisterMediaStreamInfo(m);
         s = new MediaStream_RegInfo();
         s.DeviceTypeGuid = e.DeviceTypeGuid;
-        s.StreamFormat = Gardalor.Config.VideoStreamFormats.H265;
+        s.StreamFormat = Gardalor.Config.VideoStreamFormats.VCIH264;
         s.ConnectionType = NetworkConnectionTypes.Tcp;
         s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event;
         s.Capabilities.SupportedExtraParameters = new[]
         {
-            DeviceParameters.ChannelNumber,
-            DeviceParameters.ChannelNumber
+            DeviceParameters.GopSize,
+            DeviceParameters.GopSize
         };
         s.Capabilities.SupportedDeviceParameters = new[]
         {
@@ -204,7 +204,7 @@ public class CamTechPlugin : IPlugin
             f.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(DvrArchiveSettings);
             // The archive provider gets the data port descriptor, which the static constructor has
             // already created by the time this delegate runs.
-            f.ArchiveProvider = new PlaybackChannel(conParam, BewardDataPortDescriptor);
+            f.ArchiveProvider = new ArchiveSearchProvider(conParam);
             return f;
         };
         b.RegisterDevType(c);
@@ -212,7 +212,7 @@ public class CamTechPlugin : IPlugin
         var a = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid("94C8535D-6399-41D2-9180-51197ABB17FA"),
-            StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
+            StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib,
             ConnectionType = NetworkConnectionTypes.Tcp
         };
         a.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event | ChannelStreamTypes.PrimaryArchive;

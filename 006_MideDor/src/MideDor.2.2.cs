@@ -56,9 +56,9 @@ public class SanyoVccPlugin:IPlugin{
       // The code always reads subParams[0]. Only H264 and MJPEG get a main video provider; any
       // other format leaves ProviderTypes without a Video entry.
       if(subParams[0].StreamFormat==VideoStreamFormats.H264)
-        service.StreamClasses[ChannelStreamTypes.Video]=typeof(HttpFrameProvider);
+        service.StreamClasses[ChannelStreamTypes.Primary]=typeof(HttpFrameProvider);
       else if(subParams[0].StreamFormat==VideoStreamFormats.MJPEG)
-        service.StreamClasses[ChannelStreamTypes.Video]=typeof(HttpFrameProviderAlt);
+        service.StreamClasses[ChannelStreamTypes.Primary]=typeof(HttpFrameProviderAlt);
       // A second provider is set only when exactly two sub-stream parameter sets arrive. One set
       // means main stream only.
       if(subParams.Length==2){
@@ -77,7 +77,7 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.DeviceTypeGuid=new Guid(Hd4600ModelGuid);
       streamInfo.StreamFormat=VideoStreamFormats.H264;
       streamInfo.ConnectionType=NetworkConnectionTypes.HTTP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream;
       // Both arrays have two slots, one for the main stream and one for SubStream_1.
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
@@ -88,7 +88,7 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.DeviceTypeGuid=new Guid(Hd4600ModelGuid);
       streamInfo.StreamFormat=VideoStreamFormats.MJPEG;
       streamInfo.ConnectionType=NetworkConnectionTypes.HTTP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream;
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
       pluginHost.RegisterMediaStreamInfo(streamInfo);
@@ -145,9 +145,9 @@ public class SanyoVccPlugin:IPlugin{
       // The same mapping rules apply as for the HD4600 model: only H264 and MJPEG get a provider,
       // and the second stream is mapped only when subParams.Length is 2.
       if(subParams[0].StreamFormat==VideoStreamFormats.H264)
-        service.StreamClasses[ChannelStreamTypes.Video]=typeof(MjpegStreamProvider7);
+        service.StreamClasses[ChannelStreamTypes.Primary]=typeof(MjpegStreamProvider7);
       else if(subParams[0].StreamFormat==VideoStreamFormats.MJPEG){
-        service.StreamClasses[ChannelStreamTypes.Video]=typeof(H264StreamProvider5);
+        service.StreamClasses[ChannelStreamTypes.Primary]=typeof(H264StreamProvider5);
         // Audio is registered only on the MJPEG path, which matches the SubStream_0_Audio flag
         // that only the MJPEG stream info below declares.
         service.StreamClasses[ChannelStreamTypes.PrimarySecondary]=typeof(H264StreamProvider5);
@@ -173,7 +173,7 @@ public class SanyoVccPlugin:IPlugin{
       // The legacy H264 stream is declared as plain TCP/IP, while its MJPEG stream and both HD4600
       // streams are declared as HTTP.
       streamInfo.ConnectionType=NetworkConnectionTypes.Tcp;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream;
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
       pluginHost.RegisterMediaStreamInfo(streamInfo);
@@ -183,7 +183,7 @@ public class SanyoVccPlugin:IPlugin{
       streamInfo.DeviceTypeGuid=new Guid(LegacyModelGuid);
       streamInfo.StreamFormat=VideoStreamFormats.MJPEG;
       streamInfo.ConnectionType=NetworkConnectionTypes.HTTP;
-      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Video|ChannelStreamTypes.ExtraStream|ChannelStreamTypes.PrimarySecondary;
+      streamInfo.Capabilities.SupportedStreamTypes=ChannelStreamTypes.Primary|ChannelStreamTypes.ExtraStream|ChannelStreamTypes.PrimarySecondary;
       streamInfo.Capabilities.SupportedExtraParameters=new DeviceParameters[2];
       streamInfo.Capabilities.SupportedDeviceParameters=new DeviceParameters[2];
       pluginHost.RegisterMediaStreamInfo(streamInfo);

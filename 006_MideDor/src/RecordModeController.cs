@@ -1,4 +1,5 @@
 using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 
 // Переключает режим записи канала по командам выходов
 internal class RecordModeController : PsiaIoPortControl
@@ -7,7 +8,7 @@ internal class RecordModeController : PsiaIoPortControl
     {
     }
 
-    public override void SetOutputState(int outputId, int state)
+    public override void SetOutput(int outputId, int state)
     {
         RecordModeWriter writer = new RecordModeWriter(ConParams);
         // Output ids 1000 to 1004 are used as record mode commands; the state argument is ignored
@@ -31,7 +32,7 @@ internal class RecordModeController : PsiaIoPortControl
                 return;
             default:
                 // Any other id is handled as a real output port.
-                base.SetOutputState(outputId, state);
+                base.SetOutput(outputId, state);
                 return;
         }
     }

@@ -1,5 +1,8 @@
 using Gardalor.RealTimeFrameProviding;
+using MideDor.DevCon.CALLEVEL.DVR.DVR_HV_V2.Archive;
 using System.Xml.Linq;
+using HttpRequestSender = CgiWebClient;
+using _gb7BeTeAhoo5l56kMNeRHqN3v0M = WebRequestData;
 
 // Класс отвечает за изменение режима записи канала
 internal class RecordModeWriter
@@ -41,7 +44,7 @@ internal class RecordModeWriter
         ChangeRecodingModeInDocument(mode, doc);
         var secUrl = new CgiRequest2(_conParams, url);
         var userLevelContext = new _gb7BeTeAhoo5l56kMNeRHqN3v0M(doc.ToString());
-        HttpRequestHelper._zF4ukOvy44SQb2wlTVmtl9Bmxcd(_httpClient, secUrl, userLevelContext);
+        HttpRequestHelper.ExecutePutRequest(_httpClient, secUrl, userLevelContext);
     }
 
     //Метод для изменения режима и записи режимов в документ

@@ -101,13 +101,13 @@ public class ViDigiPlugin : IPlugin
             // _ptzControl.
             camSvc.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VdgFrameProvider);
             camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoFormatStreamProvider);
-            camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(AudioStreamProvider5);
+            camSvc.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AudioStreamProvider5);
             camSvc.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
             
             if (subParams.Length == 2)
             {
                 camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VideoFormatStreamProvider);
-                camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(AudioStreamProvider5);
+                camSvc.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AudioStreamProvider5);
                 // Sets the same Meta handler as before; it has no effect.
                 camSvc.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VideoFormatStreamProvider);
             }
@@ -127,8 +127,8 @@ public class ViDigiPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.PrimarySecondary
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.AudioDirect
                     | ChannelStreamTypes.MdStream
                     | ChannelStreamTypes.IO,
@@ -149,8 +149,8 @@ public class ViDigiPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.PrimarySecondary
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.AudioDirect
                     | ChannelStreamTypes.MdStream
                     | ChannelStreamTypes.IO,
@@ -169,8 +169,8 @@ public class ViDigiPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.PrimarySecondary
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.AudioDirect
                     | ChannelStreamTypes.MdStream
                     | ChannelStreamTypes.IO,
@@ -208,7 +208,7 @@ public class ViDigiPlugin : IPlugin
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspH264Provider);
-                camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(RtspH264Provider);
+                camSvc.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspH264Provider);
             }
             // The second stream's handler follows its own format, so main and sub may use
             // different RTSP providers.
@@ -217,12 +217,12 @@ public class ViDigiPlugin : IPlugin
                 if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspMjpegProvider);
-                    camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(RtspMjpegProvider);
+                    camSvc.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspMjpegProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
                     camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspH264Provider);
-                    camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(RtspH264Provider);
+                    camSvc.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspH264Provider);
                 }
             }
             return camSvc;
@@ -241,7 +241,7 @@ public class ViDigiPlugin : IPlugin
             Capabilities =
             {
                 SupportedStreamTypes = ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.MdStream
                     | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
@@ -259,8 +259,8 @@ public class ViDigiPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary
                     | ChannelStreamTypes.ExtraStream
-                    | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundAltStream
+                    | ChannelStreamTypes.PrimarySecondary
+                    | ChannelStreamTypes.ExtraArchiveStream
                     | ChannelStreamTypes.MdStream
                     | ChannelStreamTypes.IO,
                 SupportedExtraParameters = new DeviceParameters[2],
@@ -298,12 +298,12 @@ public class ViDigiPlugin : IPlugin
             camSvc.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(VidigiCgiSubStreamProvider);
             // Video and sound for each stream share one RTSP provider type.
             camSvc.StreamClasses[ChannelStreamTypes.Primary] = typeof(VidigiRtspStreamProvider);
-            camSvc.StreamClasses[ChannelStreamTypes.Sound] = typeof(VidigiRtspStreamProvider);
+            camSvc.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(VidigiRtspStreamProvider);
 
             if (subParams.Length == 2)
             {
                 camSvc.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(VidigiRtspStreamProvider);
-                camSvc.StreamClasses[ChannelStreamTypes.SoundAltStream] = typeof(VidigiRtspStreamProvider);
+                camSvc.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(VidigiRtspStreamProvider);
             }
             return camSvc;
         };
@@ -325,8 +325,8 @@ public class ViDigiPlugin : IPlugin
                     | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.AudioDirect
                     | ChannelStreamTypes.IO
-                    | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundAltStream,
+                    | ChannelStreamTypes.PrimarySecondary
+                    | ChannelStreamTypes.ExtraArchiveStream,
             },
         };
         host.RegisterMediaStreamInfo(mediaStreamInfo);
@@ -342,8 +342,8 @@ public class ViDigiPlugin : IPlugin
                     | ChannelStreamTypes.ExtraStream
                     | ChannelStreamTypes.AudioDirect
                     | ChannelStreamTypes.IO
-                    | ChannelStreamTypes.Sound
-                    | ChannelStreamTypes.SoundAltStream,
+                    | ChannelStreamTypes.PrimarySecondary
+                    | ChannelStreamTypes.ExtraArchiveStream,
             },
         };
         host.RegisterMediaStreamInfo(mediaStreamInfo);

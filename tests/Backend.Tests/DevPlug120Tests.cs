@@ -16,7 +16,7 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 24, 29-31 (part sanyo25, session 25): the Sanyo VCC plug-in (006 MideDor.2.2.cs) loaded by the server's
-    // plug-in host; the older type's alternative H.264 stream is MjpegStreamProvider7 (its MultipartStreamProvider on
+    // plug-in host; the older type's main and alternative H.264 streams are MjpegStreamProvider7 (its MultipartStreamProvider on
     // the built HttpStreamFrameProvider): a first GET of the camera's root for its cookies, then /liveimg.cgi's server
     // push, read by HeaderedFrameReader2 from Dev24jTests' stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
@@ -27,7 +27,7 @@ namespace Backend.Tests
         private static readonly byte[] Picture = { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x04, 0x4A, 0x46, 0xFF, 0xD9 };
 
         [Fact]
-        public void LegacyTypesAlternativeStreamPlaysTheCamerasServerPushJpegs()
+        public void LegacyTypesMainAndAlternativeStreamsPlayTheCamerasServerPushJpegs()
         {
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("Sanyo VCC-HDxxxx", registry.DevTypes[Legacy].DevTypeBrandName + " " + registry.DevTypes[Legacy].DevTypeModelName);
@@ -43,7 +43,8 @@ namespace Backend.Tests
                 {
                     Id = Guid.NewGuid(), Name = "sanyo", DevTypeId = Legacy, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
                     Login = "admin", Password = "secret", ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo>(),
-                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main)
+                    { StreamFormat = VideoStreamFormats.H264, IsUsingCamFrameRateSetting = false, LiveFrameRate = 5 },
                     UseAlternativeStream = true,
                     AlternativeStreamSettings = new SubStreamParameters(StreamTypes.Extra)
                     { StreamFormat = VideoStreamFormats.H264, IsUsingCamFrameRateSetting = false, LiveFrameRate = 5 }
@@ -54,14 +55,21 @@ namespace Backend.Tests
                 cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
                 cameraService.StartStream(ChannelStreamTypes.SubStreamB);
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.ExtraStream);
+                CameraStreamBase main = null;
                 try
                 {
                     Assert.IsType<MjpegStreamProvider7>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                    lock (requests) Assert.Equal(new[] { "GET / HTTP/1.1", push }, requests.Take(2).ToArray());
+                    // The main stream, which the server starts as SubStreamA, is the drivers' Primary.
+                    cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                    main = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                    Assert.IsType<MjpegStreamProvider7>(main);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Exists(f => f.StreamType == ChannelStreamTypes.SubStreamA); }, 10000));
                 }
                 finally
                 {
-                    LiveStreamStop.Await(cameraService.Release, driver);
+                    LiveStreamStop.Await(cameraService.Release, driver, main);
                 }
                 lock (frames)
                 {
@@ -69,7 +77,6 @@ namespace Backend.Tests
                     var data = ((RawMJPEGFrame)frames[0].Frame).UndecodedRefData;
                     Assert.Equal(Picture, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
                 }
-                lock (requests) Assert.Equal(new[] { "GET / HTTP/1.1", push }, requests.Take(2).ToArray());
             }
             finally
             {

@@ -153,35 +153,6 @@ namespace CameraStreaming
     #endregion
 
     #region Специализированный источник детекции
-    internal class DataPresenceDetector : DetectionBaseHelper<string, IAlarmArea>
-    {
-        bool IsStarted;
-        int? StartTime;
-
-        protected override bool IsNullableDataAllowed => true;
-
-        public DataPresenceDetector(ConnectionParameters conParams, Action<Rect[]> onRectCallback, Action onLib1Start)
-            : base(conParams, onRectCallback, onLib1Start, false)
-        {
-            IsStarted = false;
-        }
-
-        protected override bool? _ProcessDetectionData(IAlarmArea evt, string data)
-        {
-            if (!string.IsNullOrEmpty(data))
-            {
-                IsStarted = true;
-                StartTime = Environment.TickCount;
-                return true;
-            }
-            if (IsStarted && IntervalTimer.IsTimeoutedTicks(ref StartTime, 6000d, false))
-            {
-                IsStarted = false;
-                return false;
-            }
-            return null;
-        }
-    }
     #endregion
 
     #region Mjpeg-источник

@@ -64,5 +64,9 @@ namespace Gardalor.Config
         /// <summary>H.264 at any resolution the camera gives (006 GnsPlugin registers it for its C series beside H.264 and MJPEG);
         /// nothing fixes its number.</summary>
         H264_AnyResolution,
+        /// <summary>Zlib-packed JPEG pictures and a VCI H.264 stream (006 CamTechPlugin.cs registers them); named by the CamTech
+        /// registration, nothing decodes them specially.</summary>
+        MJpeg_zlib,
+        VCIH264,
     }
 }

@@ -424,6 +424,9 @@ namespace Gardalor.IpDevices.Registration
         // The AVTech type's (006 AvtechDevicePlugin.cs) extra parameter of each stream (motion detection through the
         // inputs), twice a format; nothing reads it: the next free value.
         AVTECH_MotionDetectDI = 15,
+        // The CamTech camera type's (006 CamTechPlugin.cs) extra parameter of each stream (the GOP size), twice a format;
+        // nothing reads it: the next free value.
+        GopSize = 16,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
