@@ -430,6 +430,9 @@ namespace Gardalor.IpDevices.Registration
         SubStreams = 1L << 25,
         Video = 1L << 26,
         General = 1L << 27,
+        // The CamTech camera type's (006 CamTechPlugin.cs) extra parameter of each stream (the GOP size), twice a format;
+        // nothing reads it: the next free value.
+        GopSize = 16,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
