@@ -1,4 +1,9 @@
 using Gardalor.RealTimeFrameProviding;
+using MideDor.Client.Basic.Primitives;
+using MideDor.Client.Infrastructure.VideoChannelsCrutch;
+using MideDor.DevCon.BaseModules;
+using MideDor.DevCon.BaseModules.EnumsCore;
+using MideDor.DevCon.Basic.Logging;
 using MideDor.DevCon.Trendnet.Basic.RTP.Core;
 
 
