@@ -43,7 +43,7 @@ public class CameraDevicePlugin : IPlugin
 		devType_RegInfo.DevTypeBrandName = BrandName;
 		// The ERD has no discovery kit and no local-network capability. Its only external port is
 		// the SNMP auth descriptor.
-		devType_RegInfo.Capabilities = (DevType_Capabilities.ContinuousMediaStreaming | DevType_Capabilities.ConfiguringByCellularNetwork | DevType_Capabilities.PhysicdalriTiators);
+		devType_RegInfo.Capabilities = (DevType_Capabilities.HasMediaStreams | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalInputs);
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			SnmpPortDefinitions.AuthPortDescriptor
@@ -53,7 +53,7 @@ public class CameraDevicePlugin : IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			// One alarm handler type serves both the sound output and Main channel types. These
 			// match the two stream types registered below.
-			service.StreamClasses[ChannelStreamTypes.MainSoundOutput] = typeof(BelravioErdAlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Event] = typeof(BelravioErdAlarmSubStream);
 			service.StreamClasses[ChannelStreamTypes.Primary] = typeof(BelravioErdAlarmSubStream);
 			return service;
 		};
@@ -62,9 +62,9 @@ public class CameraDevicePlugin : IPlugin
 		{
 			DeviceTypeGuid = deviceTypeGuid,
 			StreamFormat = VideoStreamFormats.Onvif,
-			ConnectionType = (NetworkConnectionTypes.Local | NetworkConnectionTypes.LocalExternal)
+			ConnectionType = (NetworkConnectionTypes.IP | NetworkConnectionTypes.ExternalPort)
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Primary);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Event | ChannelStreamTypes.Primary);
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo2);
 	}
@@ -91,7 +91,7 @@ public class CameraDevicePlugin : IPlugin
 		DevType_RegInfo regInfo = devType_RegInfo;
 		regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities.DevicesOnLocalNetwork | DevType_Capabilities.ContinuousMediaStreaming | DevType_Capabilities.OutputSoundStreamingToCamera | DevType_Capabilities.ConfiguringByCellularNetwork | DevType_Capabilities.PhysicdalriTiators | DevType_Capabilities.ExtraStreamParametersSupported);
+		devType_RegInfo.Capabilities = (DevType_Capabilities.Discovery | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.OutputSound | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.DigitalInputs | DevType_Capabilities.ExtendedParameters);
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor,
@@ -102,9 +102,9 @@ public class CameraDevicePlugin : IPlugin
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.StreamClasses[ChannelStreamTypes.MainSoundOutput] = typeof(BELRAVIO_DD3_AlarmSubStream);
-			service.StreamClasses[ChannelStreamTypes.MainSoundInput] = typeof(BELRAVIO_DD3_AlarmSubStream);
-			service.StreamClasses[ChannelStreamTypes.Extra5] = typeof(GenericSubStream);
+			service.StreamClasses[ChannelStreamTypes.Event] = typeof(BELRAVIO_DD3_AlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.IO] = typeof(BELRAVIO_DD3_AlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Sound] = typeof(GenericSubStream);
 			// Each sub stream's type is split into a primary and a secondary channel type, and
 			// both get the MJPEG provider. A later sub stream that maps to the same type replaces
 			// the handler, so the last one wins. These assignments come after the fixed ones
@@ -124,20 +124,20 @@ public class CameraDevicePlugin : IPlugin
 		{
 			DeviceTypeGuid = new Guid(CiDv2TypeId),
 			StreamFormat = VideoStreamFormats.Veldedor,
-			ConnectionType = (NetworkConnectionTypes.Local | NetworkConnectionTypes.CellularInternetAccess)
+			ConnectionType = (NetworkConnectionTypes.IP | NetworkConnectionTypes.CellularInternetAccess)
 		};
 		// The Veldedor-format entry covers local and cellular connections. The Onvif entry below
 		// covers only local-external connections, with the same set of stream types.
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4 | ChannelStreamTypes.Extra5 | ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Extra6 | ChannelStreamTypes.Extra8 | ChannelStreamTypes.Extra9 | ChannelStreamTypes.Extra12);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream);
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo2);
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid(CiDv2TypeId),
 			StreamFormat = VideoStreamFormats.Onvif,
-			ConnectionType = NetworkConnectionTypes.LocalExternal
+			ConnectionType = NetworkConnectionTypes.ExternalPort
 		};
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4 | ChannelStreamTypes.Extra5 | ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.MainSoundOutput | ChannelStreamTypes.Extra6 | ChannelStreamTypes.Extra8 | ChannelStreamTypes.Extra9 | ChannelStreamTypes.Extra12);
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream);
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo4);
 	}
@@ -209,19 +209,19 @@ public class CameraDevicePlugin : IPlugin
 		DevType_RegInfo regInfo = devType_RegInfo;
 		regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities.DevicesOnLocalNetwork | DevType_Capabilities.ContinuousMediaStreaming | DevType_Capabilities.ExtraStreamParametersSupported);
+		devType_RegInfo.Capabilities = (DevType_Capabilities.Discovery | DevType_Capabilities.HasMediaStreams | DevType_Capabilities.ExtendedParameters);
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.StreamClasses[ChannelStreamTypes.MainSoundInput] = typeof(Beward_BSeries_AlarmSubStream);
-			service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CiHSeriesSubStream);
-			service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CiHSeriesSubStream);
+			service.StreamClasses[ChannelStreamTypes.IO] = typeof(Beward_BSeries_AlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.Primary] = typeof(StandardSubStreamProvider);
+			service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(StandardSubStreamProvider);
 			// The Extra1 and Extra4 handlers are set only when exactly two sub stream parameter
 			// sets are passed. With one set, only Main, ExtraISM1 and sound input have handlers.
 			if (subParams.Length == 2)
 			{
-				service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CiHSeriesSubStream);
-				service.StreamClasses[ChannelStreamTypes.Extra4] = typeof(CiHSeriesSubStream);
+				service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(StandardSubStreamProvider);
+				service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(StandardSubStreamProvider);
 			}
 			return service;
 		};
@@ -229,8 +229,8 @@ public class CameraDevicePlugin : IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(CiHSeriesTypeId);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.Veldedor;
-		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra4);
+		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.IO | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream);
 		// Both the Veldedor and Onvif entries give two slots for extra parameters and two for
 		// device parameters. Only the array lengths are set here; the elements are left at their
 		// defaults.
@@ -241,8 +241,8 @@ public class CameraDevicePlugin : IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo();
 		mediaStream_RegInfo3.DeviceTypeGuid = new Guid(CiHSeriesTypeId);
 		mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.Onvif;
-		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.MainSoundInput | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra4);
+		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.IO | ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream);
 		mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
@@ -261,25 +261,25 @@ public class CameraDevicePlugin : IPlugin
 		DevType_RegInfo regInfo = devType_RegInfo;
 		regInfo.DevTypeModelName = ModelNames[regInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities.DevicesOnLocalNetwork | DevType_Capabilities.ContinuousMediaStreaming);
+		devType_RegInfo.Capabilities = (DevType_Capabilities.Discovery | DevType_Capabilities.HasMediaStreams);
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
 			
 		    // The API client is created for every service. Its last argument is 0.
-		    service.DeviceClient = new CameraApiClient2(conParam.Address, conParam.Login, conParam.Password, conParam.Id, 0);
+		    service.DeviceClient = new BersanDeviceClient(conParam);
 		    // Only subParams[0] decides the handler type. An empty array throws
 		    // IndexOutOfRangeException. A format other than OnvifPlusVeldedor or Veldedor leaves
 		    // Main and ExtraISM1 without handlers.
 		    if (subParams[0].StreamFormat == VideoStreamFormats.OnvifPlusVeldedor)
 		    {
-		        service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamV2);
-		        service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV2);
+		        service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamV3);
+		        service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamV3);
 		    }
 		    else if (subParams[0].StreamFormat == VideoStreamFormats.Veldedor)
 		    {
 		        service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraStreamV3);
-		        service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraStreamV3);
+		        service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamV3);
 		    }
 			return service;
 		};
@@ -289,7 +289,7 @@ public class CameraDevicePlugin : IPlugin
 		{
 			if (subParams.StreamFormat == VideoStreamFormats.OnvifPlusVeldedor)
 			{
-				CameraStreamV2.SetCameraSettings(conParams, subParams);
+				CameraStreamV3.SetCameraSettings(conParams, subParams);
 			}
 			else if (subParams.StreamFormat == VideoStreamFormats.Veldedor)
 			{
@@ -301,8 +301,8 @@ public class CameraDevicePlugin : IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(CiDSeriesTypeId);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.OnvifPlusVeldedor;
-		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1);
+		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary);
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		// The D series gives two extra-parameter slots but only one device-parameter slot, unlike
 		// the H series, which has two of each.
@@ -312,8 +312,8 @@ public class CameraDevicePlugin : IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo();
 		mediaStream_RegInfo3.DeviceTypeGuid = new Guid(CiDSeriesTypeId);
 		mediaStream_RegInfo3.StreamFormat = VideoStreamFormats.Veldedor;
-		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraISM1);
+		mediaStream_RegInfo3.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary);
 		mediaStream_RegInfo3.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo3.Capabilities.SupportedDeviceParameters = new DeviceParameters[1];
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
@@ -329,24 +329,24 @@ public class CameraDevicePlugin : IPlugin
 		devType_RegInfo.DevTypeBrandName = BrandName;
 		// The DVR is the only type here that declares MultipleChannels. It also has no discovery
 		// kit, so it is added by hand rather than found on the network.
-		devType_RegInfo.Capabilities = (DevType_Capabilities.DevicesOnLocalNetwork | DevType_Capabilities.MultipleChannels | DevType_Capabilities.ExtraStreamParametersSupported | DevType_Capabilities.DevicesOnLocalExternalNetwork);
+		devType_RegInfo.Capabilities = (DevType_Capabilities.Discovery | DevType_Capabilities.DevType_DoHaveMultipleChannels | DevType_Capabilities.ExtendedParameters | DevType_Capabilities.ExternalNetworkPorts);
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.DeviceClient = new NetworkCameraClient(new System.Net.NetworkCredential(conParam.Login, conParam.Password), conParam.Address, conParam.IsNarrow, conParam.Id, conParam.IsIpv6Enabled);
+			service.DeviceClient = new BersanDeviceClient(conParam);
 			// Main and ExtraISM1 get handlers only when the first sub stream uses the Veldedor
 			// format. An empty subParams throws here.
 			if (subParams[0].StreamFormat == VideoStreamFormats.Veldedor)
 			{
-				service.StreamClasses[ChannelStreamTypes.Primary] = typeof(CameraSubStreamHandler);
-				service.StreamClasses[ChannelStreamTypes.ExtraISM1] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.Primary] = typeof(StandardSubStreamProvider);
+				service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(StandardSubStreamProvider);
 			}
 			// The second sub stream drives Extra1 and Extra4. It is checked only when exactly two
 			// sets are passed, so a third or later set is ignored.
 			if (subParams.Length == 2 && subParams[1].StreamFormat == VideoStreamFormats.Veldedor)
 			{
-				service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(CameraSubStreamHandler);
-				service.StreamClasses[ChannelStreamTypes.Extra4] = typeof(CameraSubStreamHandler);
+				service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(StandardSubStreamProvider);
+				service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(StandardSubStreamProvider);
 			}
 			return service;
 		};
@@ -354,8 +354,8 @@ public class CameraDevicePlugin : IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo();
 		mediaStream_RegInfo.DeviceTypeGuid = new Guid(DvrDxxTypeId);
 		mediaStream_RegInfo.StreamFormat = VideoStreamFormats.Veldedor;
-		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.LocalExternal;
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraISM1 | ChannelStreamTypes.Extra4);
+		mediaStream_RegInfo.ConnectionType = NetworkConnectionTypes.ExternalPort;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream);
 		mediaStream_RegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		mediaStream_RegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[1];
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;

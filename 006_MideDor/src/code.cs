@@ -200,23 +200,6 @@ public class ObjectIdentifier : IComparable<ObjectIdentifier>
 }//ObjectId
 
 /// <summary>
-/// Дескрипторы сетевых портов для обмена по протоколу SNMPv1.
-/// </summary>
-public static class SnmpPortDefinitions
-{
-    /// <summary>
-    /// Номер UDP-порта, который используется для обмена запросами и ответами по протоколу SNMPv1.
-    /// </summary>
-    public const int SnmpPort = 161;
-
-    /// <summary>
-    /// Дескриптор порта межсетевого экрана для обмена по протоколу SNMPv1.
-    /// </summary>
-    public static readonly ExternalNetworkPortDescriptor AuthPortDescriptor =
-        new ExternalNetworkPortDescriptor(SnmpPort, SnmpPort, "WapaAuthPortName", "WapaAuthPortComment", NetworkPortType.ListenedFirewallBlocked, ProtocolType.Udp);
-}
-
-/// <summary>
 /// Представляет поле сообщения в формате согласно спецификации BER.
 /// </summary>
 public class TlvField

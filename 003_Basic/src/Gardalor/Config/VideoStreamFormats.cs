@@ -68,5 +68,10 @@ namespace Gardalor.Config
         /// registration, nothing decodes them specially.</summary>
         MJpeg_zlib,
         VCIH264,
+        /// <summary>The BELRAVIO types' formats (006 CameraDevicePlugin.cs): the ONVIF stream, the vendor's "Veldedor" (ISAPI
+        /// channel over RTSP) stream and the two together; nothing fixes their numbers.</summary>
+        Onvif,
+        Veldedor,
+        OnvifPlusVeldedor,
     }
 }

@@ -56,5 +56,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         /// <summary>A port a device's master connection goes out on (006 MacroscopPlugin26's J2000 control and Caldabex
         /// detection ports); nothing reads it or fixes its number.</summary>
         Output = 8,
+        // The ERD's SNMP port (006 CameraDevicePlugin.cs, SnmpPortDefinitions): a UDP port the firewall blocks unless listened; nothing reads it.
+        ListenedFirewallBlocked = 9,
     }
 }

@@ -355,6 +355,8 @@ namespace Gardalor.IpDevices.Registration
         PrimaryStream = 1 << 21,
         // Every connection (006 MilesightPlugin.cs registers its streams over all); nothing reads it.
         All = ~0,
+        /// <summary>Over the device's cellular internet access (006 CameraDevicePlugin.cs, the BELRAVIO CI-Dv2's Veldedor format); nothing reads it: bit 22.</summary>
+        CellularInternetAccess = 1 << 22,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>

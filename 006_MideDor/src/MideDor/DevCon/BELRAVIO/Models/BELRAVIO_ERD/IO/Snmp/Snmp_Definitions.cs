@@ -83,3 +83,21 @@ namespace MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp
 
     
 }
+
+// Moved from the out code.cs (part belravio25): the ERD type's SNMP port, which 006 CameraDevicePlugin.cs registers.
+/// <summary>
+/// Дескрипторы сетевых портов для обмена по протоколу SNMPv1.
+/// </summary>
+public static class SnmpPortDefinitions
+{
+    /// <summary>
+    /// Номер UDP-порта, который используется для обмена запросами и ответами по протоколу SNMPv1.
+    /// </summary>
+    public const int SnmpPort = 161;
+
+    /// <summary>
+    /// Дескриптор порта межсетевого экрана для обмена по протоколу SNMPv1.
+    /// </summary>
+    public static readonly Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor AuthPortDescriptor =
+        new Gardalor.IpDevices.NetworkPorts.ExternalNetworkPortDescriptor(SnmpPort, SnmpPort, "WapaAuthPortName", "WapaAuthPortComment", Gardalor.IpDevices.NetworkPorts.NetworkPortType.ListenedFirewallBlocked, System.Net.Sockets.ProtocolType.Udp);
+}
