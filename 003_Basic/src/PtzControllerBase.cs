@@ -635,6 +635,17 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     }
 
     /// <summary>
+    /// Smallest zoom increment the device takes (PtzController8 of 006 gives 10); what the driver's base did with it
+    /// can't be told from its callers, so nothing reads it yet.
+    /// </summary>
+    protected int ZoomStep { get; private set; }
+
+    protected void SetZoomStep(int step)
+    {
+      ZoomStep = step;
+    }
+
+    /// <summary>
     /// Checks a speed against the device's range before it is sent (HttpPtzController2 gives 0..4 and false). Out of the
     /// range it throws when throwIfOutOfRange is set; otherwise it is logged as a warning and the speed goes as given.
     /// </summary>

@@ -45,17 +45,17 @@ public class PtzController8 : PtzControllerBase
     [Obsolete("Нужно использовать конструктор с ConnectionParameters conParams")]
     public PtzController8 (string ip, string user, string pwd, Guid chnId) : base(ip, user, pwd, chnId) { base.SetZoomStep(10); }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ManualFocusSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
-        PtzCapabilities2.AutoFocusSupports = true;
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.Down | PanTiltDirection.DownEast | PanTiltDirection.DownWest
-                                                    | PanTiltDirection.East | PanTiltDirection.West | PanTiltDirection.Up
-                                                    | PanTiltDirection.UpEast | PanTiltDirection.UpWest;
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
+        Capabilities.AutoFocusSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Down | PanTiltDirection.DownRight | PanTiltDirection.DownLeft
+                                                    | PanTiltDirection.Right | PanTiltDirection.Left | PanTiltDirection.Up
+                                                    | PanTiltDirection.UpRight | PanTiltDirection.UpLeft;
+        Capabilities.HomePositionSupports = true;
 
         // Auto focus is switched off at startup so that the near/far focus commands take effect;
         // this sends an HTTP request during capability setup.
@@ -65,75 +65,75 @@ public class PtzController8 : PtzControllerBase
     private void SetManualFocusMode()
     {
         string str = GetFullUriPath("api=set_setup.ptz.setup&auto_focus=off");
-        HttpHelper.ReadResponseText(base.GetCredentials(), str, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, str, false, true, null, "\r\n", false, 15000);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetId)
     {
         // presetId indexes the Presets array, so it must be within its bounds; the array entry,
         // not the index, is sent as the preset number.
-        string reqUri = GetFullUriPath(string.Format("api=set_setup.ptz.gotopre&goto_preset_mode=number&goto_preset_num={0}", Presets[presetId]));
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        string reqUri = GetFullUriPath(string.Format("api=set_setup.ptz.gotopre&goto_preset_mode=number&goto_preset_num={0}", PresetNames[presetId]));
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
     public override void MoveToHome()
     {
         string reqUri = GetFullUriPath("api=set_setup.ptz.keypush&move=home");
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
     public override void Stop ()
     {
         // Sends whichever stop command the last continuous move, zoom or focus prepared; before
         // any of those, currentCmd is null.
-        HttpHelper.ReadResponseText(base.GetCredentials(), this.currentCmd, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, this.currentCmd, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void DoContinuosMove(int panSpeed, int tiltSpeed)
+    protected override void MoveContinuous(int panSpeed, int tiltSpeed)
     {
         string reqUri = comp_cont_move(panSpeed, tiltSpeed);
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void DoContinuosZoom(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         string reqUri = comp_cont_zoom(speed, ZoomAction.Tele);
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void ZoomWide(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         string reqUri = comp_cont_zoom(speed, ZoomAction.Wide);
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
     public override void MoveTo (System.Drawing.Point center, System.Drawing.Size sizeOfZoomRect)
     {
         string reqUri = comp_limited_move(center, sizeOfZoomRect);
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
     public override void SetAutoFocus()
     {
         string reqUri = GetFullUriPath("api=set_setup.ptz.setup&one_shot_focus=on");
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void DoLimitedFocusFar(int numOfClicks)
+    public override void FocusFar(int numOfClicks)
     {
         string reqUri = comp_cont_focus (numOfClicks, PtzAction.FocusFar);
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
-    protected override void FocusNear(int numOfClicks)
+    public override void FocusNear(int numOfClicks)
     {
         string reqUri = comp_cont_focus (numOfClicks, PtzAction.FocusNear);
-        HttpHelper.ReadResponseText(base.GetCredentials(), reqUri, false, true, null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, reqUri, false, true, null, "\r\n", false, 15000);
     }
 
     private string comp_cont_move (int panSpeed, int tiltSpeed)
@@ -155,7 +155,7 @@ public class PtzController8 : PtzControllerBase
 
     private string comp_cont_focus (int speed, PtzAction act)
     {
-        this.currentCmd = comp_cont_focus_cmd(speed, PtzAction.FocusStop);
+        this.currentCmd = comp_cont_focus_cmd(speed, PtzAction.StopFocus);
         return comp_cont_focus_cmd(speed, act);
     }
 
@@ -164,7 +164,7 @@ public class PtzController8 : PtzControllerBase
         // The current pan, tilt and zoom are read from the camera first because the target
         // position is computed relative to them; any value that is missing parses as 0.
         string requestUri = GetFullUriPath("api=get_setup.ptz.query");
-        string responceText = HttpHelper.ReadResponseText(base.GetCredentials(), requestUri, false, true, null, "\r\n", false, 15000);
+        string responceText = HttpDeviceHelper.GetTextWithOptions(Credentials, requestUri, false, true, null, "\r\n", false, 15000);
 
         string panText = Regex.Match(responceText, @"(?<=q_pan_pos=)\d+").ToString();
         string tiltText = Regex.Match(responceText, @"(?<=q_tilt_pos=)\d+").ToString();
@@ -177,7 +177,7 @@ public class PtzController8 : PtzControllerBase
         // The zoom position is inverted against 1024 before scaling, so a larger camera zoom value
         // gives a smaller distance term and therefore a larger angle for the same pixel offset.
         zoomLevel = (ARUS_MAX_SPEED - zoomLevel);
-        zoomLevel = base.GetBoundedScaledValue(zoomLevel, sizeOfZoomRect.Width, 0, ARUS_MAX_SPEED, 0, false);
+        zoomLevel = base.ConvertCamSpeed(zoomLevel, sizeOfZoomRect.Width, 0, ARUS_MAX_SPEED, 0, false);
         // This adds a third, so a scaled value of 300 becomes 400.
         zoomLevel = zoomLevel + zoomLevel / 3;
 
@@ -185,7 +185,7 @@ public class PtzController8 : PtzControllerBase
 
         // The value already scaled and enlarged for pan is scaled again by the height for tilt; it
         // does not start from the raw zoom level.
-        zoomLevel = base.GetBoundedScaledValue(zoomLevel, sizeOfZoomRect.Height, 0, ARUS_MAX_SPEED, 0, false);
+        zoomLevel = base.ConvertCamSpeed(zoomLevel, sizeOfZoomRect.Height, 0, ARUS_MAX_SPEED, 0, false);
         zoomLevel = zoomLevel + zoomLevel / 3;
 
         tiltPosition = GetMovementDestinationCoord(tiltPosition, center.Y, zoomLevel, MAX_Y_ARG, sizeOfZoomRect.Height);
@@ -248,7 +248,7 @@ public class PtzController8 : PtzControllerBase
     {
         // The input speed is mapped onto 1..7 over a 100-step input range, using the base class's
         // bounded scaling.
-        int num = base.GetBoundedScaledValue(speed, 7, 3, 100, 1, false);
+        int num = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
         string focMove = string.Empty;
         switch (act)
         {
@@ -262,7 +262,7 @@ public class PtzController8 : PtzControllerBase
                     focMove = "near";
                     break;
                 }
-            case PtzAction.FocusStop:
+            case PtzAction.StopFocus:
                 {
                     focMove = "stop";
                     break;
@@ -274,7 +274,7 @@ public class PtzController8 : PtzControllerBase
 
     private string comp_cont_zoom_cmd(int speed, ZoomAction act)
     {
-        int num = base.GetBoundedScaledValue(speed, 7, 3, 100, 1, false);
+        int num = base.ConvertCamSpeed(speed, 7, 3, 100, 1, false);
         string zoomAct = string.Empty;
         switch (act)
         {
@@ -310,7 +310,7 @@ public class PtzController8 : PtzControllerBase
     {
         // The magnitude is scaled to between 1500 and 3500 and then added to or subtracted from
         // the 18000 centre; for example, full positive speed gives about 21500.
-        int unsignedSpeed = base.GetBoundedScaledValue(speed, MAX_LIMITED_MOVEMENT_SPEED, MIN_CONTINIOUS_MOVEMENT_SPEED, 100, 1, false);
+        int unsignedSpeed = base.ConvertCamSpeed(speed, MAX_LIMITED_MOVEMENT_SPEED, MIN_CONTINIOUS_MOVEMENT_SPEED, 100, 1, false);
         if (speed > 0)
         {
             unsignedSpeed = MAX_CONTINIOUS_MOVEMENT_SPEED + unsignedSpeed;
@@ -329,6 +329,6 @@ public class PtzController8 : PtzControllerBase
 
     private string GetFullUriPath(string requestUri)
     {
-        return string.Format("http://{0}{1}{2}", base.GetHostAddress(), SET_CMD_PREFIX, requestUri);
+        return string.Format("http://{0}{1}{2}", Host, SET_CMD_PREFIX, requestUri);
     }
 }

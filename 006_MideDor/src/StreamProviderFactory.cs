@@ -1,4 +1,7 @@
 using Gardalor.RealTimeFrameProviding;
+// Its base is the PSIA PTZ controller with the CreateClient hook, the built PsiaPtzControl (PsiaPtzController.2.cs is
+// its older version, without the hook).
+using PsiaPtzController = PsiaPtzControl;
 
 internal class StreamProviderFactory : PsiaPtzController
 {
