@@ -33,8 +33,8 @@ internal class RtspLiveStream2 : RtspFrameProvider
 	}
 
 	/// <summary>
-	/// Named by LtvCameraPlugin's ITX types (their drivers CameraStreamProvider2/BasicCameraStreamProvider of the out
-	/// MideDor.8.cs, joined here): the stream's resolution and frame rate set on the camera as that sister driver does,
+	/// Named by LtvCameraPlugin's fcgi recorders (their driver DvrVideoStreamProvider, joined here): the stream's
+	/// resolution and frame rate set on the camera as the sister ITX driver CameraStreamProvider2 (MideDor.8.Itx.cs) does,
 	/// the codec settings read from /cgi-bin/action.fcgi (action=get_setup&amp;menu=video.codec), the stream's
 	/// resolutionN/fpsN (0 for the main stream, 1 otherwise) replaced and the settings posted back with set_setup.
 	/// </summary>

@@ -76,7 +76,7 @@ namespace Backend.Tests
             }
         }
 
-        // The Pro series' device-parameter hook hands a format-3 stream to its ITX driver (RtspLiveStream2), which reads
+        // The Pro series' device-parameter hook hands a format-3 stream to its ITX driver (CameraStreamProvider2), which reads
         // the codec settings from /cgi-bin/action.fcgi and posts them back with the main stream's resolution replaced,
         // the frame rate (the camera's own, as the channel asks) left.
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
@@ -56,6 +57,30 @@ namespace Backend.Tests
                     Assert.Equal(2, camera.Requests.Count);
                     Assert.StartsWith("GET /cgi-bin/action.fcgi?api=set_setup.ptz.conmove&continue_pan_move=21500&continue_tilt_move=18000 ", camera.Requests[0]);
                     Assert.StartsWith("GET /cgi-bin/action.fcgi?api=set_setup.ptz.conmove&continue_pan_move=18000&continue_tilt_move=18000 ", camera.Requests[1]);
+                }
+            }
+        }
+        // The Pro series' MJPEG stream, BasicCameraStreamProvider (moved from MideDor.8.cs), as the type's device-parameter
+        // hook hands it a format-1 stream: the codec settings read from action.fcgi and posted back with the JPEG quality
+        // the compression level gives (50 of 0..100 -> 50), the frame rate (the camera's own, as the channel asks) left.
+        [Fact]
+        public void ProSeriesSetsTheMjpegQualityInTheCamerasCodecSettings()
+        {
+            int answered = 0;
+            using (var camera = new DevAF3Tests.HttpCamera(line => Interlocked.Increment(ref answered) == 1 ? "resolution0=1280x720&fps0=25&jpegqual=80" : "OK"))
+            {
+                var subParams = new SubStreamParameters(StreamTypes.Main)
+                {
+                    StreamFormat = (VideoStreamFormats)1, IsUsingCamFrameRateSetting = true, CompressionLevel = 50, CompressionRange = new CompressionRange(0, 100),
+                };
+                Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[new Guid("2E8EE912-12F6-4CF3-8145-1DCC47D78D38")]
+                    .SetDeviceParameters(camera.Connection(), subParams));
+
+                lock (camera.Requests)
+                {
+                    Assert.Equal(2, camera.Requests.Count);
+                    Assert.EndsWith("\r\n\r\naction=get_setup&menu=video.codec", camera.Requests[0]);
+                    Assert.EndsWith("\r\n\r\naction=set_setup&menu=video.codec&resolution0=1280x720&fps0=25&jpegqual=50", camera.Requests[1]);
                 }
             }
         }
