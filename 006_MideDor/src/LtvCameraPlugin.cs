@@ -18,7 +18,6 @@ using RtspStreamProvider = LtvStreamProvider;
 using LtvLSeriesStream = LtvStreamProvider;
 using DvrRtspStream = SoundSubStreamProvider;
 using ChannelStreamProvider = SoundSubStreamProvider;
-using RtspLiveStreamProvider = RtspLiveStream2;
 using DvrVideoStreamProvider = RtspLiveStream2;
 using HardDiskStatusProvider = AlarmFrameProvider;
 using Ltv_Nvr_Pro_Series_DetectionSubstream = AlarmFrameProvider;

@@ -1,3 +1,10 @@
+// Its base, the out CameraStreamBase4 (the NVR Pro's own RTSP client RtspStreamClient3 and ArchiveStreamSettings; part
+// ltv25 measured that family), is joined to the built RTSP base (part ltv26a): Connect = OpenStream, SetDefaultPort =
+// SetServerAndPort, host = ipAddress, Path2 = auxiliaryText, the DESCRIBE URL streamUrl = the media path
+// (auxiliaryText), its settings rtspConfig = StreamOptions4 (SetEncodingFormat = SetEncodingType), Credentials2 = credentials;
+// HttpHelper.RequestParameters = CameraHttpClient3.GetKeyValues (name=value lines).
+using CameraStreamBase4 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
+
 public class RtspLiveStreamProvider : CameraStreamBase4
 {
     private const int DefaultRtspPort = 5554;
@@ -7,38 +14,38 @@ public class RtspLiveStreamProvider : CameraStreamBase4
     public RtspLiveStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        rtspConfig.EnableKeepAlive(false);
+        StreamOptions4.UseKeepAlive = false;
 
-        rtspConfig.SetEncodingFormat(Basic.Deprecated.EncodingFormats.Rtp);
+        StreamOptions4.SetEncodingType(Basic.Deprecated.EncodingFormats.Rtp);
     }
 
     public RtspLiveStreamProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.ArchiveSubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        rtspConfig.EnableKeepAlive(false);
+        StreamOptions4.UseKeepAlive = false;
 
-        rtspConfig.SetEncodingFormat(Basic.Deprecated.EncodingFormats.Rtp);
+        StreamOptions4.SetEncodingType(Basic.Deprecated.EncodingFormats.Rtp);
     }
 
-    protected override bool Connect(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         // The HTTP default port must be set before GetRtspPort, which queries the web interface on
         // this.port.
-        base.SetDefaultPort(80);
+        base.SetServerAndPort(80);
 
         // From here on this.port holds the RTSP port, so the HTTP port is no longer available to
         // later steps.
         port = GetRtspPort();
 
-        Path2 = GetPath();
+        auxiliaryText = GetPath();
 
         // ContentBase and streamUrl both start with the live path; the query string is added only
         // to streamUrl.
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", this.host, this.port, this.Path2);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", this.ipAddress, this.port, this.auxiliaryText);
 
-        streamUrl = BuildQueryString();
+        auxiliaryText = BuildQueryString();
 
-        return base.Connect(b);
+        return base.OpenStream(b);
     }
 
     protected virtual string BuildQueryString()
@@ -88,7 +95,7 @@ public class RtspLiveStreamProvider : CameraStreamBase4
         {
             iStreamIndex = 1;
         }
-        else if (this.subParams.StreamType == Gardalor.StreamTypes.Sub1)
+        else if (this.subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
             iStreamIndex = 2;
         }
@@ -96,12 +103,12 @@ public class RtspLiveStreamProvider : CameraStreamBase4
         return string.Format("Live_stream_index={0}", iStreamIndex);
     }
 
-    protected override string GetPath()
+    protected virtual string GetPath()
     {
         return LivePath;
     }
 
-    protected override string GetAuthHeader()
+    protected virtual string GetAuthHeader()
     {
         return null;
     }
@@ -111,9 +118,9 @@ public class RtspLiveStreamProvider : CameraStreamBase4
         // Stays 5554 only when the device reply has no rtspport key.
         var iResultPort = DefaultRtspPort;
 
-        var strUrl = string.Format("http://{0}:{1}{2}", this.host, this.port, "/cgi-bin/webra_fcgi.fcgi?api=get_setup.network.ipsetup");
+        var strUrl = string.Format("http://{0}:{1}{2}", this.ipAddress, this.port, "/cgi-bin/webra_fcgi.fcgi?api=get_setup.network.ipsetup");
 
-        var lstResultParams = HttpHelper.RequestParameters(Credentials2, strUrl);
+        var lstResultParams = CameraHttpClient3.GetKeyValues(credentials, strUrl);
 
         if (!lstResultParams.ContainsKey("rtspport"))
         {

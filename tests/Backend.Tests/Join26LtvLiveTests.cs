@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -82,6 +85,56 @@ namespace Backend.Tests
                     Assert.EndsWith("\r\n\r\naction=get_setup&menu=video.codec", camera.Requests[0]);
                     Assert.EndsWith("\r\n\r\naction=set_setup&menu=video.codec&resolution0=1280x720&fps0=25&jpegqual=50", camera.Requests[1]);
                 }
+            }
+        }
+        // The NVR Pro's live stream, RtspLiveStreamProvider (on the built RTSP base): the RTSP port read from the web
+        // interface's webra_fcgi.fcgi network.ipsetup, then /live with the channel's masks and stream index played. The
+        // stream is the type the registry maps for the plug-in's format 3, made with H.264 (3 is no codec in the built
+        // enum: README, part ltv26a).
+        [Fact]
+        public void NvrProLiveStreamPlaysTheChannelMaskOnTheRtspPortTheRecorderNames()
+        {
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 }, rtspRequests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var webRequests = new List<string>();
+            var web = DevRtspTests.WebCamera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/webra_fcgi.fcgi?api=get_setup.network.ipsetup", "httpport=80\r\nrtspport=" + rtspPort },
+            }, webRequests);
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty,
+                false, false, false, false, "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(),
+                null, null, null, false, false, false);
+            try
+            {
+                var service = (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[new Guid("63CEC9A4-36F3-4FC2-9619-601A4B91CBEE")]
+                    .GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = (VideoStreamFormats)3 } });
+                IpDevicesCommon.SystemStarted = true;
+                var stream = (CameraStreamBase)Activator.CreateInstance(service.SubStreamTypes[ChannelStreamTypes.Primary], conParams,
+                    new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 });
+                Assert.IsType<RtspLiveStreamProvider>(stream);
+                var frames = new List<Gardalor.Frames.RawFrame>();
+                stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
+                stream.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000),
+                        string.Join("|", webRequests.Concat(rtspRequests)));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                }
+                lock (rtspRequests)
+                    Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/live?Live_video_channel_mask=0x00000001&Live_audio_channel_mask=0x00000001" +
+                        "&Live_iframe_only=0&Live_stream_index=1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
             }
         }
     }

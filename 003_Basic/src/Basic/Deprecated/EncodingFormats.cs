@@ -70,6 +70,8 @@ namespace Basic.Deprecated
     // 006's RtspResponseParser9 writes these names (ToString) into its audio config: G.726 (its rate after it), AMR and A-law
     G726_24 = 43,
     AMRNB = 44,
-    ALaw = 45
+    ALaw = 45,
+    // 006's RtspLiveStreamProvider (the LTV NVR Pro's live stream) sets it as its stream's encoding: plain RTP
+    Rtp = 46
   }
 }
