@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 
 internal class ChannelStreamProvider : RecordingStreamHandler {
 
-    private List<StreamKey> fCamerasData;
+    private List<StreamKey3> fCamerasData;
 
     public ChannelStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
 

@@ -10,7 +10,7 @@ internal class FrameHeader : CustomHeaderBase
 	/// Two-byte marker the transport layer uses to find each packet header.
 	/// </summary>
 	private static readonly byte[] _signature = new byte[] { 0xFF, 0x01 };
-	private readonly StructureDeserializer<PackedHeader> _deserializer = new StructureDeserializer<PackedHeader>();
+	private readonly StructureDeserializer<PackedHeader2> _deserializer = new StructureDeserializer<PackedHeader2>();
 	private bool _isLast;
 	private int _packetCounter;
 	#endregion

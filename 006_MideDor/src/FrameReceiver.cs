@@ -53,7 +53,7 @@ public class FrameReceiver
     /// <summary>
     /// Пара индекса канала и типа потока
     /// </summary>
-    private StreamKey _streamKey;
+    private StreamKey2 _streamKey;
 
     /// <summary>
     /// <see cref="byte"/>  сообщение пришедшее от сервера
@@ -106,7 +106,7 @@ public class FrameReceiver
         // settings still reuse the first cached connection for that server.
         _connectionKey = $"{_address}:{_port}";
         _streamType = streamType;
-        _streamKey = new StreamKey(_streamType, _channelIndex);
+        _streamKey = new StreamKey2(_streamType, _channelIndex);
         _sendStartRetranslate = doSendStartRetranslate;
     }
 
@@ -220,7 +220,7 @@ public class FrameReceiver
             return;
         }
 
-        var streamEntry = new StreamKey(header.StreamType, header.ChannelIndex);
+        var streamEntry = new StreamKey2(header.StreamType, header.ChannelIndex);
         // The connection is shared, so every subscriber sees every fragment and must drop those
         // for other channels or stream types.
         if (!streamEntry.Equals(_streamKey))

@@ -1,7 +1,7 @@
 /// <summary>
 /// All multi-byte fields are little-endian. b must hold at least pos + 7 bytes.
 /// </summary>
-public class PacketHeader2
+public class PacketHeader13
 {
     public readonly int MessageType;
     public readonly byte[] _TypeBts;
@@ -9,7 +9,7 @@ public class PacketHeader2
     public readonly byte Channel;
     public readonly int Sequence;
 
-    public PacketHeader2(byte[] b, int pos, int len)
+    public PacketHeader13(byte[] b, int pos, int len)
     {
         MessageType = b[pos];                                      
         _TypeBts = new[] { b[pos] };

@@ -54,12 +54,12 @@ public class PsiaChannelClient
     /// </summary>
     /// <param name="videoInputId">Номер канала</param>
     /// <param name="streamNumber">Поток</param>
-    internal static bool TryFindByVideoInputAndIndex(List<StreamKey> channels, int videoInputId, int streamNumber, out StreamKey channel)
+    internal static bool TryFindByVideoInputAndIndex(List<StreamKey3> channels, int videoInputId, int streamNumber, out StreamKey3 channel)
     {
         channel = null;
         // streamNumber is 1-based. With three channels on the wanted input, stream 2 takes the
         // second of them, at index 1.
-        List<StreamKey> chWithNeededVideoInput = channels.Where(k => k.TrackIndex == videoInputId).ToList();
+        List<StreamKey3> chWithNeededVideoInput = channels.Where(k => k.TrackIndex == videoInputId).ToList();
         if (chWithNeededVideoInput.Count < streamNumber)
         {
             return false;
@@ -69,7 +69,7 @@ public class PsiaChannelClient
         return true;
     }
 
-    internal static bool TryFindByFormattedId(List<StreamKey> channels, int videoInputId, int streamNumber, out StreamKey channel)
+    internal static bool TryFindByFormattedId(List<StreamKey3> channels, int videoInputId, int streamNumber, out StreamKey3 channel)
     {
         // Builds the id as input, a literal 0, then stream. Input 2 with stream 1 gives "201".
         string requiredId = String.Format("{0}0{1}", videoInputId, streamNumber);
@@ -77,7 +77,7 @@ public class PsiaChannelClient
         return channel != null;
     }
 
-    internal static bool TryFindByStreamType(List<StreamKey> channels, int videoInputId, StreamTypes streamType, out StreamKey channel)
+    internal static bool TryFindByStreamType(List<StreamKey3> channels, int videoInputId, StreamTypes streamType, out StreamKey3 channel)
     {
         int streamIndex = StreamTypeMapper.GetStreamNumber(streamType, 0);
         bool channelZeroExists = channels.Any(x => x.ChannelId == "0");
@@ -189,9 +189,9 @@ public class PsiaChannelClient
         return track;
     }
 
-    public bool TryGetStreamingChannel(StreamTypes streamType, out StreamKey channel)
+    public bool TryGetStreamingChannel(StreamTypes streamType, out StreamKey3 channel)
     {
-        List<StreamKey> channels = GetStreamingChannels();
+        List<StreamKey3> channels = GetStreamingChannels();
         // An empty list is only logged. Each finder below then returns false, so the method
         // returns false.
         if (channels.Count == 0)
@@ -220,9 +220,9 @@ public class PsiaChannelClient
         return variant3;
     }
 
-    public virtual List<StreamKey> GetStreamingChannels()
+    public virtual List<StreamKey3> GetStreamingChannels()
     {
-        List<StreamKey> result = new List<StreamKey>();
+        List<StreamKey3> result = new List<StreamKey3>();
 
         string response;
         using (new HashLock<string>(_address))
@@ -262,14 +262,14 @@ public class PsiaChannelClient
             XElement videoInputElement = element.Descendants(ns + "videoInputChannelID").FirstOrDefault();
             // int.Parse throws on a non-numeric videoInputChannelID, which aborts the whole list.
             int? videoInputID = videoInputElement == null ? (int?) null : int.Parse(videoInputElement.Value);
-            StreamKey channel = new StreamKey(port, id, path, videoInputID) { Label = rtp };
+            StreamKey3 channel = new StreamKey3(port, id, path, videoInputID) { Label = rtp };
             result.Add(channel);
         }
 
         return result;
     }
 
-    public bool EnsureRtpTransport(StreamKey channel)
+    public bool EnsureRtpTransport(StreamKey3 channel)
     {
         if (channel == null)
         {
@@ -331,7 +331,7 @@ public class PsiaChannelClient
         // Streaming channels are read first, so each track can take the port of the channel with
         // the same id.
         List<DeviceInfo> result = new List<DeviceInfo>();
-        List<StreamKey> queriedChannels = GetStreamingChannels();
+        List<StreamKey3> queriedChannels = GetStreamingChannels();
 
         string response;
         using (new HashLock<string>(_address))
@@ -361,7 +361,7 @@ public class PsiaChannelClient
                 if (idElement != null && srcChannelElement != null)
                 {
                     string id = idElement.Value;
-                    StreamKey channel = queriedChannels.Find(ch =>
+                    StreamKey3 channel = queriedChannels.Find(ch =>
                     {
                         if (ch.ChannelId.Equals(id))
                         {
@@ -443,7 +443,7 @@ public class PsiaChannelClient
     }
 
     
-    private bool SetRtpTcpTransport(StreamKey channel)
+    private bool SetRtpTcpTransport(StreamKey3 channel)
     {
         string response;
         using (new HashLock<string>(_address))

@@ -4,7 +4,7 @@ using Gardalor;
 /// <summary>
 /// Описывает состояние потока клиента
 /// </summary>
-public class StreamContext
+public class StreamContext2
 {
     /// <summary>
     /// Получает или задает FPS потока (в единицах/сек)
@@ -33,10 +33,10 @@ public class StreamContext
     public ManualResetEvent ReadySignal;
 
     /// <summary>
-    /// Инициализация нового экземпляра <see cref="StreamContext"/> из <see cref="StreamKey"/>
+    /// Инициализация нового экземпляра <see cref="StreamContext2"/> из <see cref="StreamKey2"/>
     /// </summary>
     /// <param name="otherEntry">Устанавливаемый поток</param>
-    public StreamContext(StreamKey otherEntry)
+    public StreamContext2(StreamKey2 otherEntry)
     {
         // Null means no frame rate is known yet for this stream, as distinct from a measured rate
         // of zero.

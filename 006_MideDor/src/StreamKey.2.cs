@@ -4,7 +4,7 @@ using Gardalor;
 /// <summary>
 /// Описывает пару индекса канала и типа потока
 /// </summary>
-public class StreamKey
+public class StreamKey2
 {
     /// <summary>
     /// Получает или задает индекс элемента для просмотра
@@ -17,11 +17,11 @@ public class StreamKey
     public StreamTypes StreamType { get; private set; }
 
     /// <summary>
-    /// Инициализация нового экземпляра <see cref="StreamKey"/>
+    /// Инициализация нового экземпляра <see cref="StreamKey2"/>
     /// </summary>
     /// <param name="streamType">Устанавливаемый поток</param>
     /// <param name="channelIndex">Устанавливаемый индекс канала</param>
-    public StreamKey(StreamTypes streamType, int channelIndex)
+    public StreamKey2(StreamTypes streamType, int channelIndex)
     {
         StreamType = streamType;
         ChannelIndex = channelIndex;
@@ -51,7 +51,7 @@ public class StreamKey
         {
             return false;
         }
-        var equalTo = obj as StreamKey;
+        var equalTo = obj as StreamKey2;
         if (equalTo == null)
         {
             return false;

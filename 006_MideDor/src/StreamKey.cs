@@ -2,7 +2,7 @@
   /// Identifies a substream by type, channel, substream id, track and label. Label is mutable and
   /// part of Equals, so equality can change after construction.
   /// </summary>
-  public class StreamKey
+  public class StreamKey3
   {
     private readonly int? _trackIndex;
     private readonly int _streamType;
@@ -13,7 +13,7 @@
     /// <summary>
     /// A null trackIndex compares equal only to another null.
     /// </summary>
-    public StreamKey(int streamType, string channelId, string subStreamId, int? trackIndex)
+    public StreamKey3(int streamType, string channelId, string subStreamId, int? trackIndex)
     {
       this._streamType = streamType;
       this._channelId = channelId;
@@ -51,12 +51,12 @@
 
 
     /// <summary>
-    /// Strings compare by value, and nulls equal each other. A null or non-StreamKey argument
+    /// Strings compare by value, and nulls equal each other. A null or non-StreamKey3 argument
     /// returns false.
     /// </summary>
     public override bool Equals(object obj)
     {
-      StreamKey subStreamIdHelper = obj as StreamKey;
+      StreamKey3 subStreamIdHelper = obj as StreamKey3;
       
       if (subStreamIdHelper != null)
       {
