@@ -1,10 +1,10 @@
-public class RtspLiveStream : RtspStreamBase
+public class RtspLiveStream3 : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {
-    public RtspLiveStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+    public RtspLiveStream3(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {}
 
-    protected override string BuildStreamUri()
+    protected override string GetMediaPath()
     {
         int a = conParams.ChannelNum;
         // The primary stream is 1 and any other type is 2; the result has two digits, so channel 2
@@ -14,7 +14,7 @@ public class RtspLiveStream : RtspStreamBase
         return s;
     }
 
-    protected override int DefaultPort()
+    protected override int GetTcpPort()
     {
         // 554 is the standard RTSP port.
         return 554;
