@@ -69,7 +69,7 @@ internal class CameraArchiveFinder
             {
                 break;
             }
-            foreach (MediaFileInfo file in response.Params.Infos)
+            foreach (MediaFileInfo2 file in response.Params.Infos)
             {
                 DateTime start = TimeZoneInfo.ConvertTimeToUtc(file.StartTime.DateTime, _cameraTimeZone);
                 DateTime end = TimeZoneInfo.ConvertTimeToUtc(file.EndTime.DateTime, _cameraTimeZone);
@@ -79,7 +79,7 @@ internal class CameraArchiveFinder
             }
             // Uses the latest end time of the page rather than the last item, so the loop stops
             // even if a page is not in strict order.
-            lastEnd = response.Params.Infos.Max((MediaFileInfo info) => info.EndTime.DateTime);
+            lastEnd = response.Params.Infos.Max((MediaFileInfo2 info) => info.EndTime.DateTime);
         } while (lastEnd < localEnd);
         return fragments;
     }

@@ -14,9 +14,9 @@ public long Found {
     this._found = value;
   }
 }
-private MediaFileInfo[] _infos;
+private MediaFileInfo2[] _infos;
 [Newtonsoft.Json.JsonPropertyAttribute("infos")]
-public MediaFileInfo[] Infos {
+public MediaFileInfo2[] Infos {
   get {
     return this._infos;
   }

@@ -9,14 +9,14 @@ using SettingsDictionary = System.Collections.Generic.Dictionary<string, string>
 /// <summary>
 /// A zone rectangle in normalized units, based on a 12 by 8 cell grid.
 /// </summary>
-public class MotionZone
+public class MotionZone4
 {
     public readonly double X;
     public readonly double Y;
     public readonly double Width;
     public readonly double Height;
 
-    public MotionZone(double x, double y, double width, double height)
+    public MotionZone4(double x, double y, double width, double height)
     {
         X = x; Y = y; Width = width; Height = height;
     }
@@ -33,7 +33,7 @@ public class MotionZone
 /// </summary>
 public class MotionDetectionClient
 {
-    private Dictionary<Int32, MotionZone> zones;
+    private Dictionary<Int32, MotionZone4> zones;
     private System.Net.NetworkCredential credentials;
     private string address;
     private Boolean motionActive;
@@ -46,17 +46,17 @@ public class MotionDetectionClient
 
     private double NormalizeX(double b)
     {
-        return b / MotionZone.GridColumns;
+        return b / MotionZone4.GridColumns;
     }
 
     private double NormalizeY(double b)
     {
-        return b / MotionZone.GridRows;
+        return b / MotionZone4.GridRows;
     }
 
     public MotionDetectionClient( Action<Rect[]> OnDetect, Action onEnd, System.Net.NetworkCredential credentials, string address)
     {
-        zones = new Dictionary<Int32, MotionZone>();
+        zones = new Dictionary<Int32, MotionZone4>();
 
         onMotionDetected = OnDetect;
         onMotionEnded = onEnd;
@@ -76,7 +76,7 @@ public class MotionDetectionClient
             // no zones.
             lock (zones)
                 zones.Clear();
-            SettingsDictionary resp = CameraHttpClient3.GetSettings(credentials, string.Format("http://{0}{1}", address, "/cgi-bin/action.fcgi?gnz_api=get_setup.event.motion"));
+            SettingsDictionary resp = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", address, "/cgi-bin/action.fcgi?gnz_api=get_setup.event.motion"));
             // The reply is assumed to hold three extra entries besides two per area, e.g. 11
             // entries give 4 areas.
             int sum = (resp.Count - 3) / 2;
@@ -104,9 +104,9 @@ public class MotionDetectionClient
     {
         double Y1 = -1, Y2 = -1, X1 = -1, X2 = -1;
         double i = 0;
-        for (; i < MotionZone.GridColumns * MotionZone.GridRows; i += MotionZone.GridColumns)
+        for (; i < MotionZone4.GridColumns * MotionZone4.GridRows; i += MotionZone4.GridColumns)
         {
-            for (double j = 0; j < MotionZone.GridColumns; j++)
+            for (double j = 0; j < MotionZone4.GridColumns; j++)
             {
                 int index = (int)(j + i);
 
@@ -123,18 +123,18 @@ public class MotionDetectionClient
             if (Y1 >= 0 || Y2 >= 0) break;
         }
         i = 0;
-        for (; i < MotionZone.GridColumns; i++)
+        for (; i < MotionZone4.GridColumns; i++)
         {
-            for (double j = i; j < MotionZone.GridRows * MotionZone.GridColumns; j += MotionZone.GridColumns)
+            for (double j = i; j < MotionZone4.GridRows * MotionZone4.GridColumns; j += MotionZone4.GridColumns)
             {
                 int index = (int)j;
 
                 if (areaStr[index] == '1')
                 {
                     if (X1 < 0)
-                        X1 = (j - i) / MotionZone.GridColumns;
+                        X1 = (j - i) / MotionZone4.GridColumns;
                     else
-                        X2 = (j - i) / MotionZone.GridColumns + 1;
+                        X2 = (j - i) / MotionZone4.GridColumns + 1;
                 }
             }
             // Likewise only the first column holding a set cell gives the vertical bounds.
@@ -142,7 +142,7 @@ public class MotionDetectionClient
         }
 
         lock (zones)
-            zones.Add(indexA, new MotionZone(NormalizeX(Y1), NormalizeY(X1), NormalizeX(Y2) - NormalizeX(Y1), NormalizeY(X2) - NormalizeY(X1)));
+            zones.Add(indexA, new MotionZone4(NormalizeX(Y1), NormalizeY(X1), NormalizeX(Y2) - NormalizeX(Y1), NormalizeY(X2) - NormalizeY(X1)));
     }
 
     public void ProcessFrame(byte[] data)

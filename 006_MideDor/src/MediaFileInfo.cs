@@ -2,7 +2,7 @@
 /// JSON keys here are capitalized, unlike the lower-case keys of the other messages, so renaming a
 /// property must keep its attribute.
 /// </summary>
-public class MediaFileInfo
+public class MediaFileInfo2
 {
 private long _channel;
 [Newtonsoft.Json.JsonPropertyAttribute("Channel")]

@@ -3,54 +3,59 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Pattern;
 using Basic.Utils.Network;
+using RealTimeVideoSourceBase = ConnectionProviderBase;
+using IChunkSource = ParserParameters;
+using BorderPattern = PatternParser3;
 
 /// <summary>
 /// While the camera reports an alarm, the whole frame is published as the motion region, and it is
 /// cleared once the alarm ends.
 /// </summary>
-public class MotionAlarmStream : RealTimeVideoSourceBase
+public class MotionAlarmStream2 : RealTimeVideoSourceBase
 {
     private bool _lostMetadataReported;
+    private string _urlPref;
     /// <summary>
     /// The rectangle is in normalized 0..1 coordinates, so it covers the full frame.
     /// </summary>
     private System.Windows.Rect[] _regions = new[] { new System.Windows.Rect(0, 0, 1, 1) };
 
-    public MotionAlarmStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    public MotionAlarmStream2(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool InnerConnect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
-        _serverAddress = NetworkAddressHelper.GetAddress(conParams.Address, AddressPart.Ip, conParams.Address);
-        // The port defaults to 80 when the address has none. A non-numeric port makes int.Parse
-        // throw.
-        controlPort = int.Parse(NetworkAddressHelper.GetAddress(conParams.Address, AddressPart.Port, "80"));
+        // The address and the port (80 when the address has none) are the base's HostAddress/Port.
         _urlPref = "/cgi-bin/control.cgi?msubmenu=motion&action=monitor";
-        _targetUrl = string.Format("http://{0}:{1}{2}", _serverAddress, controlPort, _urlPref);
 
         // Resetting the flag means a new connection sends no empty regions until an alarm has been
         // seen.
         _lostMetadataReported = false;
-        return base.InnerConnect(ct);
+        return base.OpenStream(ct);
     }
 
-    protected override void InnerRead(CancellationToken ct)
+    protected override string GetMediaPath()
     {
-        var reader = ChunkReaderFactory.CreateStream<ChunkReader2>(_stream);
+        return _urlPref;
+    }
+
+    protected override void PlaybackLoop(CancellationToken ct)
+    {
+        var reader = frameAssembler.CreateParser<PatternParser2>(frameSource);
 
         while (!ct.IsCancellationRequested)
         {
-            var r = reader.ReadNextMessage(ct);
+            var r = reader.ReadChunk(ct);
             ProcessMessage(r);
         }
     }
 
-    protected override IChunkSource CreateDisconnectionController()
+    protected override IChunkSource CreateRtpParser()
     {
         byte[] pattern = { 109, 111, 116, 105, 111, 110, 58 };
         byte[] border = { 0x0D, 0x0A };
-        return new BorderPattern(GlobalEventLog, pattern, border, default(IncomingBorder));
+        return new BorderPattern(streamClient.ResponseStream, pattern, border, default(IncomingBorder));
     }
 
     private void ProcessMessage(ByteDataChunk b)
@@ -61,14 +66,14 @@ public class MotionAlarmStream : RealTimeVideoSourceBase
         if(motion == 0x48)
         {
             _lostMetadataReported = true;
-            UploadCurrentRegions(_regions);
+            OnMotionDetected(_regions);
         } 
         else
         {
             if (_lostMetadataReported)
             {
                 _lostMetadataReported = false;
-                UploadEmptyRegions();
+                OnNoMotionDetected();
             }
         }
     }
