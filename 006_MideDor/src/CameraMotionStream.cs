@@ -150,7 +150,7 @@ public class CameraMotionStream : CameraStreamBase4
             return Axis_VideoMotionDetectionVersion.ExternalMotionDetector;
         }
 
-        var vmdVersion = MotionDetectionParser.ParseMotionDetectionVersion(response);
+        var vmdVersion = MotionDetectionParser2.ParseMotionDetectionVersion(response);
         return vmdVersion;
     }
 

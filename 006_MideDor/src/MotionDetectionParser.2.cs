@@ -9,8 +9,9 @@ using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.Detection;
+using DetectionSettingsBase = MotionZone;
 
-internal static class MotionDetectionParser
+internal static class MotionDetectionParser2
 {
     /// <summary>
     /// XML that fails to parse, or has no root, yields ExternalMotionDetector.
@@ -90,7 +91,7 @@ internal static class MotionDetectionParser
 
     private static Axis_VideoMotionDetectionVersion ParseVideoMotionDetectionVersion(this IEnumerable<XElement> series)
     {
-        var versions = new List<Version>();
+        var versions = new List<System.Version>();
 
         foreach (var serieElement in series)
         {
@@ -98,7 +99,7 @@ internal static class MotionDetectionParser
             var versionAttribute = serieElement.Attribute("Version");
             var statusAttribute = serieElement.Attribute("Status");
 
-            var isVMD = nameAttribute != null && NumberParser._QVMM5E7OprpfJHXcSB074N0WlJM(nameAttribute.Value, "vmd");
+            var isVMD = nameAttribute != null && NumberParser.Contains(nameAttribute.Value, "vmd");
             if (!isVMD || versionAttribute == null)
             {
                 continue;
@@ -108,7 +109,7 @@ internal static class MotionDetectionParser
             // Hyphenated versions such as "4-2-1" become "4.2.1" so that Version.TryParse accepts
             // them.
             var fixedVersion = rawVersion.Replace("-", ".");
-            if (!Version.TryParse(fixedVersion, out var version))
+            if (!System.Version.TryParse(fixedVersion, out var version))
             {
                 Logger.Warn($"Invalid Vido Motion Detection version format: {fixedVersion}");
                 continue;
@@ -154,8 +155,8 @@ internal static class MotionDetectionParser
     // Point[0,0] on the device = Point[-1,1] on the UI.
     private static Point ConvertPointRelativeToAbsolute(Point point)
     {
-        var xn = RangeMapper._OP6JZZZeHvhFiST23h4EDpOSmuD(point.X, -1, 1, 0, 1);
-        var yn = RangeMapper._OP6JZZZeHvhFiST23h4EDpOSmuD(point.Y, -1, 1, 1, 0);
+        var xn = RangeMapper2.ToTarget(point.X, -1, 1, 0, 1);
+        var yn = RangeMapper2.ToTarget(point.Y, -1, 1, 1, 0);
         var p = new Point(xn, yn);
 
         return p;
