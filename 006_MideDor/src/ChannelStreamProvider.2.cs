@@ -9,16 +9,13 @@ internal class ChannelStreamProvider: PsiaStreamProvider
 
     }
 
-    protected override bool TryResolveChannel(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
-        if (!base.TryResolveChannel(b))
-        {
-            return false;
-        }
-
+        // The channel list is loaded before the base opens: the built base (RtspFrameProvider) reads GetMediaPath there.
+        StreamClient = CreateStreamClient();
         this.channels = StreamClient.GetStreamingChannels();
 
-        return true;
+        return base.OpenStream(b);
     }
 
     protected override PsiaChannelProvider CreateStreamClient()
@@ -26,7 +23,7 @@ internal class ChannelStreamProvider: PsiaStreamProvider
         return new DynamicStreamingSubStream(this.conParams, null);
     }
 
-    protected override string ResolveStreamPath()
+    protected override string GetMediaPath()
     {
         // The channel id is the channel number, then "0", then 1 for Main or 2 for any other type:
         // channel 5 Main gives "501".
@@ -44,7 +41,7 @@ internal class ChannelStreamProvider: PsiaStreamProvider
         // returned.
         this.port = this.ChannelInfo.ChannelNumber;
 
-        if (StreamClient.IsChannelEnabled(this.ChannelInfo))
+        if (StreamClient.IsChannelUsingTcpTransportType(this.ChannelInfo))
         {
             return this.ChannelInfo.ChannelLabel;
         }

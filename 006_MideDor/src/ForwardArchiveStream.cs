@@ -15,7 +15,7 @@ public class ForwardArchiveStream : PsiaArchiveStream
         return new SearchResultPositionProvider(conParams);
     }
 
-    protected override string GetSpeedText()
+    protected override string GetScale()
     {
         // Reverse playback is requested with speed -1; forward playback keeps the base speed.
         if (ArchiveSubParams.Forward == false)
@@ -23,34 +23,34 @@ public class ForwardArchiveStream : PsiaArchiveStream
             return "-1.000";
         }
 
-        return base.GetSpeedText();
+        return base.GetScale();
     }
 
-    protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+    protected override string GetMediaPath()
     {
         if (ArchiveSubParams.Forward == false)
         {
             // The start date is moved a day back to cover the day the device leaves out; the end
             // is the current playback point.
-            return $"{_TZh7lDoba0zusTAS6oGvg9o8ioB.Path}?starttime={GetCorrectedStartDate(_nyhE8feFo0nvOAsraoIGmEtVSfi).ToLocalTime().ToString("yyyyMMddTHHmmss.ffffZ")}" +
-                $"&endtime={_nyhE8feFo0nvOAsraoIGmEtVSfi.ToLocalTime().ToString("yyyyMMddTHHmmss.ffffZ")}";
+            return $"{srvMgr.Path}?starttime={GetCorrectedStartDate(ActualStartTime).ToLocalTime().ToString("yyyyMMddTHHmmss.ffffZ")}" +
+                $"&endtime={ActualStartTime.ToLocalTime().ToString("yyyyMMddTHHmmss.ffffZ")}";
         }
 
-        return base._Wo9D6XDf3P2ISebiqIAvkINo2SkA();
+        return base.GetMediaPath();
     }
 
-    protected override RtspRequest CreateStream(ArchiveStreamSettings sdpLinks)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings sdpLinks)
     {
         if (ArchiveSubParams.Forward == false)
         {
-            return new ArchivePlaybackRequest(sdpLinks, _Cmh1cfAicGHeXZmFRQVknEB8t6jA, GetCorrectedStartDate(_nyhE8feFo0nvOAsraoIGmEtVSfi), _nyhE8feFo0nvOAsraoIGmEtVSfi.ToLocalTime(),
-                _SqwpRywTvZBCOrr1ehjbj9ONh8G, null, null);
+            return new RtspPlayRequest(sdpLinks, tcpClientFactory, GetCorrectedStartDate(ActualStartTime), ActualStartTime.ToLocalTime(),
+                ScaleText, null, null);
         }
 
-        return base.CreateStream(sdpLinks);
+        return base.CreateTcpTransport(sdpLinks);
     }
 
-    protected override void ProcessVideoFrame(RawVideoFrame rawFrame)
+    protected override void OnFrameReceived(Gardalor.Frames.Video.RawVideoFrame rawFrame)
     {
         if (ArchiveSubParams.Forward == false)
         {
@@ -58,38 +58,38 @@ public class ForwardArchiveStream : PsiaArchiveStream
             if (rawFrame is RawH264IFrame)
             {
                 // The frame time is the playback point plus the offset accumulated so far.
-                _uZa1Jh61jdw1bDaJmQRxr9UD0cG = _nyhE8feFo0nvOAsraoIGmEtVSfi.AddMilliseconds(_AIvzRU5CvIXAL1ls4KiEVW26rvo);
-                ArchiveFragment fRagmentAfter = _3RERqrR1wrCIEzx7p3794mAaOfg(_S28CyWdbxWA4BXzjiHYRosapOf3A);
-                ArchiveFragment fRagmentBefore = _3RERqrR1wrCIEzx7p3794mAaOfg(_S28CyWdbxWA4BXzjiHYRosapOf3A - 1);
+                CurrentFrameTime = ActualStartTime.AddMilliseconds(CurrentOffsetMs);
+                ArchiveFragment fRagmentAfter = GetFragment(FragmentIndex);
+                ArchiveFragment fRagmentBefore = GetFragment(FragmentIndex - 1);
 
                 // Steps to the previous fragment once playback is about to reach the start of the
                 // current one.
                 if (fRagmentAfter.StartTime != fRagmentBefore.StartTime &&
-                    (_uZa1Jh61jdw1bDaJmQRxr9UD0cG.Add(_PB3gD8mLrMPhfRBCapIuK9HE2uD) < fRagmentAfter.StartTime))
+                    (CurrentFrameTime.Add(FrameDuration) < fRagmentAfter.StartTime))
                 {
                     // Where the fragments are not adjacent, the session is called and playback
                     // jumps to the end of the earlier fragment, skipping the gap.
                     if ((fRagmentAfter.StartTime != fRagmentBefore.EndTime))
                     {
-                        ((RtspSession)_yUDAL7fDd8LURYOVfbybnIDZM7JA)._rvg74lcpeNknIyLLP7MPCpef1Qj();
-                        _nyhE8feFo0nvOAsraoIGmEtVSfi = fRagmentBefore.EndTime;
+                        ((InterleavedRtspReceiver)eventSource).RequestResync();
+                        ActualStartTime = fRagmentBefore.EndTime;
                     }
 
-                    _S28CyWdbxWA4BXzjiHYRosapOf3A--;
+                    FragmentIndex--;
                 }
 
-                rawFrame.TimeStamp = _uZa1Jh61jdw1bDaJmQRxr9UD0cG;
+                rawFrame.TimeStamp = CurrentFrameTime;
                 // In reverse mode only I-frames are passed on; all other frames are dropped.
-                base._drJpNOPQyE5ztEsb6vXd5z9w8MQ(rawFrame);
+                PushFrame(rawFrame);
             }
 
             return;
         }
 
-        base.ProcessVideoFrame(rawFrame);
+        base.OnFrameReceived(rawFrame);
     }
 
-    protected override TimeSpan GetPollInterval()
+    protected override TimeSpan GetFrameDuration()
     {
         if (ArchiveSubParams.Forward == false)
         {
@@ -97,7 +97,7 @@ public class ForwardArchiveStream : PsiaArchiveStream
             return new TimeSpan(0, 0, 0, 10);
         }
 
-        return base.GetPollInterval();
+        return base.GetFrameDuration();
     }
 
 
