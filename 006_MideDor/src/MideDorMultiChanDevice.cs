@@ -15,8 +15,14 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Cgi;
+using ArchiveStreamBase2 = ArchiveFrameSourceBase;
+using ArchiveStreamBase = ArchiveFrameSourceBase;
+using RtspRequestBase = RtspPlayRequest;
+using CgiQueryParameters = IPlayRange;
+using VerificationStrategyBase = EnumPriorityVerificator;
+using StringHttpRequestSerializer = WebRequestData;
 
-public static class DeviceRegistrar
+public static class MultiChanDeviceRegistrar
 {
     public static void RegisterCameraType(IPluginHost privateHost, Guid briteVioevTypeGuid, string brandName, string modelName)
     {
@@ -26,11 +32,11 @@ public static class DeviceRegistrar
                 DeviceTypeGuid = briteVioevTypeGuid,
                 DevTypeBrandName = brandName,
                 DevTypeModelName = modelName,
-                Capabilities = ( DevType_Capabilities.NetworkLayerVerifiable |
-                                DevType_Capabilities.ConnectionParametersAtVerification |
-                                DevType_Capabilities.SettingsConfiguration |
-                                DevType_Capabilities.MediaStream ),
-                StorageType = DeviceStorageType.Local,
+                Capabilities = ( DevType_Capabilities.HttpAddressable |
+                                DevType_Capabilities.Can_SetNetParam |
+                                DevType_Capabilities.DeviceParamsSupport |
+                                DevType_Capabilities.HasMediaStreams ),
+                StorageType = DeviceStorageType.OnDevice,
                 ArchivePlaybackSpeeds = new[] { 1.0 },
                 ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
                                                  {
@@ -42,15 +48,15 @@ public static class DeviceRegistrar
                                            new CameraService(commonConnectionParameters,
                                                              subStreamParameters)
                                            {
-                                               ArchiveProvider =
+                                               AnalystControllerSource =
                                                    new ArchiveFragmentProxy(commonConnectionParameters),
-                                               StartingTypeOfPooledService =
+                                               StreamClasses =
                                                    {
-                                                       [ChannelStreamTypes.Video] =
+                                                       [ChannelStreamTypes.Primary] =
                                                            typeof(NvrLiveSubStream),
-                                                       [ChannelStreamTypes.OutControl] =
+                                                       [ChannelStreamTypes.PrimarySecondary] =
                                                            typeof(NvrLiveSubStream),
-                                                       [ChannelStreamTypes.Archive] =
+                                                       [ChannelStreamTypes.PrimaryArchive] =
                                                            typeof(ArchiveMainStream)
                                                    }
                                        };
@@ -60,10 +66,10 @@ public static class DeviceRegistrar
                                        // main, control and archive streams are mapped.
                                        if ( subStreamParameters.Length == 2 )
                                        {
-                                           cameraService.StreamClasses[ChannelStreamTypes.Sub1] =
+                                           cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] =
                                                typeof(NvrLiveSubStream);
 
-                                           cameraService.StreamClasses[ChannelStreamTypes.Sub2] =
+                                           cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] =
                                                typeof(NvrLiveSubStream);
                                        }
 
@@ -81,11 +87,11 @@ public static class DeviceRegistrar
                                                   NetworkConnectionTypes.Rtsp,
                                                   new MediaStream_Capabilities
                                                   {
-                                                      SupportedStreamTypes = ( ChannelStreamTypes.Video |
-                                                          ChannelStreamTypes.Sub1 |
-                                                          ChannelStreamTypes.Sub2 |
-                                                          ChannelStreamTypes.OutControl |
-                                                          ChannelStreamTypes.Archive )
+                                                      SupportedStreamTypes = ( ChannelStreamTypes.Primary |
+                                                          ChannelStreamTypes.ExtraStream |
+                                                          ChannelStreamTypes.ExtraArchiveStream |
+                                                          ChannelStreamTypes.PrimarySecondary |
+                                                          ChannelStreamTypes.PrimaryArchive )
                                                   });
     }
 }
@@ -101,40 +107,42 @@ class ArchiveMainStream : ArchiveStreamBase2
         : base(conParams, archiveSubParams)
     {
         m_mideDorArchiveSource = new StartTimeArchiveQuery(ConParams);
+        // The video format its archive base chose (named nowhere here): H.264, as DayArchiveStream below sets it.
+        StreamOptions4.VideoFormat = VideoStreamFormats.H264;
     }
 
-    protected override bool PrepareSpeed(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Speed is forced to 1.0 because 1.0 is the only playback speed registered for this device
         // type.
         ArchiveSubParams.Speed = 1.0;
-        return base.PrepareSpeed(cancellationToken);
+        return base.OpenStream(cancellationToken);
     }
 
     protected virtual ArchiveQueryBase2 QueryClient => m_mideDorArchiveSource;
 
-    protected override string BuildArchiveCgiAddress()
+    protected override string GetMediaPath()
     {
         TimeZoneInfo timeZoneInfo = QueryClient.GetDeviceTimeZoneInfo();
         // The device takes local wall-clock time in the URL, so the UTC start is shifted by the
         // device offset first. For example, with a device offset of +03:00, a start of 10:00:00
         // UTC becomes time=13:00:00, and an end of 10:05:00 UTC gives timelen=300.
-        DateTime localArchiveStart = TimeZoneInfo.ConvertTimeFromUtc(m_archiveStartTime, timeZoneInfo);
+        DateTime localArchiveStart = TimeZoneInfo.ConvertTimeFromUtc(ActualStartTime, timeZoneInfo);
         // The duration is taken from the UTC pair, so the time-zone shift does not change it.
         // Fractional seconds are truncated.
-        int durationSeconds = ( int )( m_archiveEndTime - m_archiveStartTime ).TotalSeconds;
+        int durationSeconds = ( int )( ActualEndTime - ActualStartTime ).TotalSeconds;
 
         string archiveUri = $"/chID={ConParams.ChannelNum}&date={localArchiveStart.ToString("yyyy-MM-dd")}&time={localArchiveStart.ToString("HH:mm:ss")}&timelen={durationSeconds}&streamType=main";
 
         return archiveUri;
     }
 
-    protected override RtspRequest CreateRequest(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings settings)
     {
         // The range header always asks to play from npt 1.000 onward, whatever the requested
         // window.
         NptRangeProvider rangeProvider = new NptRangeProvider();
-        return new RtspRequestBase(settings, DeviceConnector, m_archiveStartTime, m_archiveEndTime, "1.000", null, rangeProvider);
+        return new RtspRequestBase(settings, tcpClientFactory, ActualStartTime, ActualEndTime, "1.000", null, rangeProvider);
     }
 
     protected override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
@@ -142,30 +150,30 @@ class ArchiveMainStream : ArchiveStreamBase2
         return QueryClient.QueryArchiveFragments(startTime, endTime);
     }
 
-    protected override TimeSpan GetStepDuration()
+    protected override TimeSpan GetFrameDuration()
     {
         return TimeSpan.FromSeconds(1);
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override string GetProtocolVersion()
+    protected override string GetScale()
     {
         return "1.000";
     }
 
-    protected override DateTime GetElapsedTime()
+    protected virtual DateTime GetElapsedTime()
     {
         // The elapsed frame counter is read as milliseconds from the archive start.
-        double frameElapsedMs = m_currentElapsedFrame * 1d;
+        double frameElapsedMs = CurrentOffsetMs * 1d;
 
         Logger.Log($"ElapsedFrameTime={frameElapsedMs}");
 
         // For example, a counter of 2500 gives the start time plus 2.5 s.
-        return m_archiveStartTime.AddMilliseconds(frameElapsedMs);
+        return ActualStartTime.AddMilliseconds(frameElapsedMs);
     }
 }
 
@@ -178,7 +186,7 @@ class ArchiveFragmentProxy : ArchiveProviderBase
         m_archiveSource = new StartTimeArchiveQuery(conParams);
     }
 
-    public override List<ArchiveFragment> QueryArchiveFragments(DateTime startTime, DateTime endTime)
+    public override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
     {
         return m_archiveSource.QueryArchiveFragments(startTime, endTime);
     }
@@ -211,7 +219,7 @@ class StartTimeArchiveQuery : ArchiveQueryBase2
 
 class NptRangeProvider : CgiQueryParameters
 {
-    public string GetRangeHeader()
+    public string FormatRange()
     {
         return "npt=1.000-";
     }
@@ -221,17 +229,17 @@ class DevTypeInfoMideDorMultichannelCameraBuilder : VerificationStrategyBase
 {
     public DevTypeInfoMideDorMultichannelCameraBuilder(Enum notificationKey) : base(notificationKey) { }
 
-    public override VerificationType GetVerificationType(DeviceInformation deviceInformation)
+    public override VerificationType IdentifyDevice(DeviceInformation deviceInformation)
     {
         // Any model name containing "RNE" is accepted. Such devices are marked as not supporting
         // ONVIF, so they are handled by this type instead.
-        if ( IntParser.ContainsStr(deviceInformation.ModelName, "RNE") )
+        if ( IntParser.ContainsIC(deviceInformation.ModelName, "RNE") )
         {
             deviceInformation.SupportsOnvif = false;
-            return VerificationType.Positive;
+            return VerificationType.Allowed;
         }
 
-        return VerificationType.Negative;
+        return VerificationType.Denied;
     }
 }
 
@@ -520,7 +528,7 @@ class ArchiveQueryBase2
         request.SetAuthenticationType(WebRequestAuthenticationType.Basic);
         StringHttpRequestSerializer serializer = new StringHttpRequestSerializer(requestString, Encoding.UTF8);
 
-        string responseString = HttpRequestExecutor.ExecutePostRequest(s_requestSender, request, serializer);
+        string responseString = HttpRequestExecutor.ExecutePostRequestBody(s_requestSender, request, serializer);
 
         return responseString;
     }
@@ -565,7 +573,7 @@ class MideDorArchiveSourceProvider : ArchiveProviderBase
         m_archiveSource = new ArchiveQueryBase2(conParams);
     }
 
-    public override List<ArchiveFragment> QueryArchiveFragments(DateTime startTime, DateTime endTime)
+    public override List<ArchiveFragment> GetArchiveFragments(DateTime startTime, DateTime endTime)
     {
         return m_archiveSource.QueryArchiveFragments(startTime, endTime);
     }
@@ -587,7 +595,7 @@ class DayArchiveStream : ArchiveStreamBase
         ArchiveQuery = new ArchiveQueryBase2(conParams);
     }
 
-    protected override string BuildArchiveCgiAddress()
+    protected override string GetMediaPath()
     {
         int channelNum = ConParams.ChannelNum;
         // This uses the host's local zone, not the device's, to build the URL date and time.
@@ -606,17 +614,17 @@ class DayArchiveStream : ArchiveStreamBase
         return ArchiveQuery.QueryArchiveFragments(startTime, endTime);
     }
 
-    protected override TimeSpan GetStepDuration()
+    protected override TimeSpan GetFrameDuration()
     {
         return TimeSpan.FromSeconds(1);
     }
 
-    protected override int GetPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override string GetProtocolVersion()
+    protected override string GetScale()
     {
         return "1.000";
     }

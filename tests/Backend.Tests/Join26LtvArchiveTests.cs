@@ -124,5 +124,58 @@ namespace Backend.Tests
                 web.Stop();
             }
         }
+
+        // The RNE recorder's archive (MideDorMultiChanDevice.cs): its list through ArchiveFragmentProxy (the device's time
+        // zone, then SearchByTime with the fragment's seconds on its start), its stream ArchiveMainStream asking the
+        // recorder's chID/date/time/timelen path over RTSP from npt 1.000 (the RTSP port given for 554 on the channel).
+        [Fact]
+        public void RneRecorderPlaysTheArchiveItsTimeSearchFinds()
+        {
+            var asked = DateTime.UtcNow.Date.AddDays(-1).AddHours(10).AddSeconds(30);
+            var rtspRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var webRequests = new List<string>();
+            var web = MideDorPartHTests.HttpCamera((line, body) => line.StartsWith("GET /GetDateAndTime ")
+                ? "<config xmlns=\"http://www.ipc.com/ver10\"><time><timeZone type=\"string\">GMT+00:00</timeZone></time></config>"
+                : "<config xmlns=\"http://www.ipc.com/ver10\"><searchResult><item><starttime type=\"string\" seconds=\"3600\">" +
+                  asked.AddSeconds(-30).ToString("yyyy-MM-dd HH:mm:ss") + "</starttime></item></searchResult></config>", webRequests);
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "ltv-rne", DevTypeId = new Guid("A7739FC3-E09C-497D-A1AF-75ECDC53DB6D"), ChannelNum = 1,
+                Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            var fragment = Assert.Single(((CameraStreamProvider)cameraService).AnalystControllerSource.GetArchiveFragments(asked.AddHours(-1), asked));
+            Assert.Equal(asked.AddSeconds(-30), fragment.StartTime);
+            Assert.Equal(asked.AddSeconds(3570), fragment.EndTime);
+            ((CameraStreamProvider)cameraService).GetDeviceArchiveController().SetPlayParameters(asked, DvrSearchMode.Exact, true, 1.0);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.PrimaryArchive);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.PrimaryArchive);
+            try
+            {
+                Assert.Equal("ArchiveMainStream", driver.GetType().Name);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                lock (frames) Assert.Equal(asked, frames[0].Frame.TimeStamp);
+                lock (webRequests)
+                    Assert.Contains("<starttime type=\"string\">" + asked.ToString("yyyy-MM-dd"), webRequests.First(r => r.StartsWith("POST /SearchByTime/1 ")));
+                lock (rtspRequests)
+                {
+                    Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/chID=1&date=" + asked.ToString("yyyy-MM-dd") + "&time=10:00:30&timelen=3570&streamType=main ",
+                        rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+                    Assert.Contains("Range: npt=1.000-", rtspRequests.First(r => r.StartsWith("PLAY")));
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                rtsp.Stop();
+                web.Stop();
+            }
+        }
     }
 }
