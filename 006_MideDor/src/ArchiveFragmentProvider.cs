@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gardalor.RealTimeFrameProviding;
-using _Log = Gardalor.StartupModule.Logging.Log;
 
 using ConnectionExceptions = Basic.Exceptions.ConnectionException;
 
@@ -11,11 +10,11 @@ using ConnectionExceptions = Basic.Exceptions.ConnectionException;
 /// Passes fragment listing to ArchiveFragmentReader2, which pages until the camera stops reporting
 /// more data.
 /// </summary>
-class ArchiveFragmentProvider : ArchiveFragmentProviderBase
+class ArchiveFragmentProvider18 : ArchiveFragmentProviderBase
 {
     private readonly ArchiveFragmentReader2 _fragmentReader;
 
-    public ArchiveFragmentProvider(ConnectionParameters conParams)
+    public ArchiveFragmentProvider18(ConnectionParameters conParams)
         : base(conParams)
     {
         _fragmentReader = new ArchiveFragmentReader2(conParams);

@@ -9,5 +9,5 @@ internal class AreaListResponse
     public int AreaCount { get; set; }
 
     [JsonProperty("PolygonInfoList")]
-    public DetectionSettings[] AreaList { get; set; }
+    public DetectionSettings2[] AreaList { get; set; }
 }

@@ -4,9 +4,9 @@ using Gardalor.IpDevices;
 /// <summary>
 /// Frame provider для устройств Dynacolor
 /// </summary>
-class CameraStreamProvider : OnvifLiveStream
+class CameraStreamProvider11 : OnvifLiveStream
 {
-    public CameraStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
+    public CameraStreamProvider11(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
     }

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Настройки области детекции.
 /// </summary>
-internal class DetectionSettings
+internal class DetectionSettings2
 {
     /// <summary>
     /// Идентификатор области.

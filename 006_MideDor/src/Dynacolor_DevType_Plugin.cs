@@ -182,7 +182,7 @@ internal static class EvcPtRegistration
                 // maps to CameraStreamProvider.
                 camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(VideoSubStreamSource);
                 camService.StreamClasses[ChannelStreamTypes.AdditionalMain] = typeof(VideoSubStreamSource);
-                camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
+                camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider11);
 
                 // Sub and SubSub are mapped only when exactly two sub-stream parameter sets
                 // arrive. With one, three or any other count, those stream types get no service.
@@ -299,7 +299,7 @@ internal static class EvcDnRegistration
                 // SeeComSnpRtspStream instead of VideoSubStreamSource.
                 camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(SeeComSnpRtspStream);
                 camService.StreamClasses[ChannelStreamTypes.AdditionalMain] = typeof(SeeComSnpRtspStream);
-                camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider);
+                camService.StreamClasses[ChannelStreamTypes.Additional1] = typeof(CameraStreamProvider11);
 
                 // Same rule as the PT family: sub streams are mapped only for exactly two
                 // sub-stream parameter sets.
