@@ -67,5 +67,37 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // ArchiveFragmentProvider.cs, in as ArchiveFragmentProvider18 (the archive provider on the 003 base over the built
+        // ArchiveFragmentReader2): the recorder's fragment list through /cgi-bin/system?...V2_QUERYLS with the channel's
+        // login, the next page asked from the count already read while the reply says MOREDATA.
+        [Fact]
+        public void ArchiveProviderPagesTheRecordersFragmentList()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => path.EndsWith(",0")
+                ? "<Item StartUTC=\"1700000000\" StopUTC=\"1700000600\"/>\n<Item StartUTC=\"1700000700\" StopUTC=\"1700001300\"/>\nMOREDATA"
+                : "<Item StartUTC=\"1700001400\" StopUTC=\"1700002000\"/>", requests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false,
+                    false, false, "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+                var day = new DateTime(2023, 11, 14, 0, 0, 0, DateTimeKind.Utc);
+                var fragments = new ArchiveFragmentProvider18(conParams).GetArchiveFragments(day, day.AddDays(1));
+
+                Assert.Equal(new[] { 1700000000L, 1700000700L, 1700001400L }, fragments.Select(f => (long)(f.StartTime - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds));
+                Assert.Equal(new DateTime(2023, 11, 14, 22, 46, 40, DateTimeKind.Utc), fragments[2].EndTime);
+                lock (requests)
+                {
+                    Assert.Equal(2, requests.Count);
+                    Assert.StartsWith("GET /cgi-bin/system?USER=admin&PWD=secret&V2_QUERYLS=1699920000,1700006400,RECORDING,0 ", requests[0]);
+                    Assert.Contains(",RECORDING,2 ", requests[1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
