@@ -23,8 +23,6 @@ using BoxE2DigitalOutputs = CameraDigitalOutputs;
 using Evidence_ApixBoxE2_AlarmSubStream = DigitalInputMonitor2;
 using Evidence_ApixBoxE2_DetectionSubStream = TcpFrameProvider3;
 using Evidence_ApixBulletE4_DetectionSubStream = TcpFrameProvider3;
-using RtspConnectionProvider = CameraStreamProvider3;
-using RtspMediaStreamProvider = CameraStreamProvider3;
 
 /// <summary>
 /// Plug-in that registers the Apix camera family with the host. Every model is keyed by a fixed

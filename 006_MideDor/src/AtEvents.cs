@@ -6,6 +6,8 @@ using Basic.Exceptions;
 using Basic.Protocols.RtspRtp.Rtsp;
 using System;
 using System.Text;
+// Part misc26a: the E2 bullet's RTSP base joined to the Apix family's built RTSP driver (port query and paths).
+using SecondarySubStream2 = CameraStreamProvider3;
 
 internal class DigitalOutputs : DigitalOutputsControllerBase
 {
@@ -43,12 +45,12 @@ public class RtspConnectionProvider : SecondarySubStream2
     {
         // Path selection and keep-alive are on for this provider and off for
         // RtspMediaStreamProvider.
-        StreamOptions4.UseSelectPath(true);
-        StreamOptions4.EnableKeepAlive(true);
+        StreamOptions4.KeepRequestUrl = true;
+        StreamOptions4.UseKeepAlive = true;
     }
 
     // Порт сервера
-    protected override int GetTcpPort() => ConnectionParametersExtensions.GetPortFromAddress(conParams.Address, 554);
+    protected override int GetTcpPort() => ConnectionParametersExtensions.GetNetworkPortFromAddress(conParams, 554);
 }
 
 internal class StreamIndexMapper : StreamIndexMapperBase
@@ -74,8 +76,8 @@ public class RtspMediaStreamProvider : RtspFrameProvider
 
     public RtspMediaStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        StreamOptions4.EnableKeepAlive(false);
-        StreamOptions4.UseSelectPath(false);
+        StreamOptions4.UseKeepAlive = false;
+        StreamOptions4.KeepRequestUrl = false;
         // Port, path and network stream type are all taken from this mapper, so it must exist
         // before any of those overrides is called.
         _at = new StreamIndexMapper();
@@ -88,7 +90,7 @@ public class RtspMediaStreamProvider : RtspFrameProvider
     protected override int GetTcpPort() => _at.GetPort(credentials, conParams.Address);
 
     // Используемый устройством путь для доступа к видеопотоку
-    protected override string GetDevicePath() => _at.CreateMediaPath(subParams.StreamType, subParams.StreamFormat);
+    protected override string GetMediaPath() => _at.CreateMediaPath(subParams.StreamType, subParams.StreamFormat);
 }
 
 public class PtzController13 : PtzControllerBase
@@ -101,31 +103,31 @@ public class PtzController13 : PtzControllerBase
     public PtzController13(string ip, string login, string password) : base(ip, login, password)
     {
         // Brightness runs up to a maximum of 9 on this model.
-        base.SetBrightnessMaximum(9);
+        InitPresetNames(9);
     }
     #endregion
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
         bLockCalib = false;
 
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.AutoFocusSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
+        Capabilities.ZoomSupports = Capabilities.ManualFocusSupports = Capabilities.AutoFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
         // All eight direction bits are set, so every step direction is offered to callers.
-        PtzCapabilities2.SupportedStepMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)255;
+        Capabilities.SupportedStepMoveDirections = (Gardalor.IpDevices.PTZ.PanTiltDirection)255;
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetIndex)
     {
         // presetIndex selects a preset name from Presets, and that name is sent as the preset
         // number. An index outside the array throws before any request is made.
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", GetAddressCam(), Presets[presetIndex]), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?gotoserverpresetno={1}", BaseUrl, PresetNames[presetIndex]), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     /// <summary>
@@ -133,7 +135,7 @@ public class PtzController13 : PtzControllerBase
     /// </summary>
     public override void MoveToHome()
     {
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?move=home", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?move=home", BaseUrl), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     public override void Stop()
@@ -143,27 +145,27 @@ public class PtzController13 : PtzControllerBase
         // command is sent.
         switch (actionPtzState)
         {
-            case PtzAction.StepDirection:
+            case PtzAction.Move:
                 {
                     PanTiltStop();
                     break;
                 }
-            case PtzAction.ContinuousZoomTele:
+            case PtzAction.ZoomIn:
                 {
                     ZoomStop();
                     break;
                 }
-            case PtzAction.ContinuousZoomWide:
+            case PtzAction.ZoomOut:
                 {
                     ZoomStop();
                     break;
                 }
-            case PtzAction.ContinuousFocusFar:
+            case PtzAction.FocusFar:
                 {
                     FocusStop();
                     break;
                 }
-            case PtzAction.ContinuousFocusNear:
+            case PtzAction.FocusNear:
                 {
                     FocusStop();
                     break;
@@ -174,15 +176,15 @@ public class PtzController13 : PtzControllerBase
     {
         // A speed pair of 0,0 stops pan and tilt; the zoom and focus stops below use a single 0 in
         // the same way.
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove=0,0", BaseUrl), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     private void ZoomStop()
     {
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=0", BaseUrl), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     private void FocusStop()
     {
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=0", BaseUrl), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// step move of a device
@@ -192,34 +194,34 @@ public class PtzController13 : PtzControllerBase
         // Only the first entry of the returned array is sent; the magnitude of x and y does not
         // reach the camera.
         string[] urlStep = directionMove(x, y);
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), urlStep[0], false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, urlStep[0], false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Continuous move of a device
     /// </summary>
-    protected override void ContinuousMove(int x, int y)
+    protected override void MoveContinuous(int x, int y)
     {
         // Recorded before the request, so Stop issues a pan/tilt stop even if this request times
         // out.
-        actionPtzState = PtzAction.StepDirection;
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", GetAddressCam(), x, y), false, true, (Encoding)null, "\r\n", false, 15000);
+        actionPtzState = PtzAction.Move;
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuouspantiltmove={1},{2}", BaseUrl, x, y), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of changing the picture scaling of a device
     /// </summary>
-    protected override void ContinuousZoomIn(int speedInPercent)
+    protected override void ZoomInContinuous(int speedInPercent)
     {
-        actionPtzState = PtzAction.ContinuousZoomTele;
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        actionPtzState = PtzAction.ZoomIn;
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove={1}", BaseUrl, speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
-    protected override void ContinuousZoomOut(int speedInPercent)
+    protected override void ZoomOutContinuous(int speedInPercent)
     {
         // Zoom out shares the zoom stop path with zoom in, so either state ends in the same
         // ZoomStop call.
-        actionPtzState = PtzAction.ContinuousZoomTele;
+        actionPtzState = PtzAction.ZoomIn;
         // A minus sign in front of the speed reverses the direction, e.g. speed 40 gives
         // continuouszoommove=-40.
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuouszoommove=-{1}", BaseUrl, speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of a focusing of a device on an object
@@ -231,13 +233,13 @@ public class PtzController13 : PtzControllerBase
         bLockCalib = false;
 
         FocusLock("on");
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/ptz_3x.cgi?autofocus=zoomaf", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/ptz_mot.cgi?autofocus=caliaf", GetAddressCam()), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/ptz_3x.cgi?autofocus=zoomaf", BaseUrl), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/ptz_mot.cgi?autofocus=caliaf", BaseUrl), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of continuous focusing near of a device
     /// </summary>
-    protected override void ContinuousFocusNear(int speedInPercent)
+    protected override void FocusNearContinuous(int speedInPercent)
     {
         // Autofocus is switched off before manual focus whenever the flag is clear. In the shown
         // code the flag is only ever set to false, so this request goes out before every focus
@@ -247,29 +249,29 @@ public class PtzController13 : PtzControllerBase
             FocusLock("off");
         }
 
-        actionPtzState = PtzAction.ContinuousFocusNear;
+        actionPtzState = PtzAction.FocusNear;
 
         // A negative speed focuses near and a positive one focuses far, e.g. 25 gives -25 here.
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=-{1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove=-{1}", BaseUrl, speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
     /// <summary>
     /// Function of continuous focusing far of a device
     /// </summary>
-    protected override void ContinuousFocusFar(int speedInPercent)
+    protected override void FocusFarContinuous(int speedInPercent)
     {
         if (!bLockCalib)
         {
             FocusLock("off");
         }
 
-        actionPtzState = PtzAction.ContinuousFocusFar;
+        actionPtzState = PtzAction.FocusFar;
 
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove={1}", GetAddressCam(), speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?continuousfocusmove={1}", BaseUrl, speedInPercent), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     private void FocusLock(string param)
     {
-        HttpDeviceHelper.GetTextWithOptions(GetAddress(), String.Format("{0}cgi-bin/com/ptz.cgi?autofocus={1}", GetAddressCam(), param), false, true, (Encoding)null, "\r\n", false, 15000);
+        HttpDeviceHelper.GetTextWithOptions(Credentials, String.Format("{0}cgi-bin/com/ptz.cgi?autofocus={1}", BaseUrl, param), false, true, (Encoding)null, "\r\n", false, 15000);
     }
 
     /// <summary>
@@ -302,37 +304,37 @@ public class PtzController13 : PtzControllerBase
         // move conditions up or down
         if (move_right && move_up)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=upright", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=upright", BaseUrl);
         }
         if (move_right && move_down)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=downright", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=downright", BaseUrl);
         }
         if (move_left && move_up)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=upleft", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=upleft", BaseUrl);
         }
         if (move_left && move_down)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=downleft", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=downleft", BaseUrl);
         }
         #region move to right/left, up/down
 
         if (move_right && !move_up && !move_down)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=right", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=right", BaseUrl);
         }
         else if (move_left && !move_up && !move_down)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=left", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=left", BaseUrl);
         }
         else if (!move_left && !move_right && move_up)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=up", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=up", BaseUrl);
         }
         else if (!move_left && !move_right && move_down)
         {
-            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=down", GetAddressCam());
+            urlDevice[0] = String.Format("{0}cgi-bin/com/ptz.cgi?move=down", BaseUrl);
         }
         #endregion
         return urlDevice;

@@ -15,8 +15,6 @@ using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
 using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
-using AudioStreamProvider4 = AudioStreamProvider5;
-using VideoStreamProvider = Mpeg4CameraSource;
 using SvpVideoStream = DefaultSubStream;
 using SpezVision_SVP_DetectionSubStream = DefaultSubStream;
 using SecondaryStream2 = DefaultSubStream;

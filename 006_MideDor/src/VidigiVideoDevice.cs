@@ -8,6 +8,8 @@ using Basic.Data;
 using Basic.Exceptions;
 using Basic.Utils.Network;
 using MideDor.DevCon.Vidigi.Basic.Video;
+// Part misc26a: the receiver (the built VdgClient) takes the Caldabex VDG stream kinds (the same values).
+using VdgStreamType = MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -39,12 +41,12 @@ public abstract class CameraStreamBase3 : CameraStreamBase
     {
         if (conParams.IsSoundOn)
         {
-            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow,
                 VdgStreamType.VideoAndAudio, new byte[] { 1, 3, 2 });
         }
         else
         {
-            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow,
                 VdgStreamType.VideoOnly, new byte[] { 1, 3, 2 });
         }
         return FrameSource.Connect();
@@ -56,7 +58,7 @@ public abstract class CameraStreamBase3 : CameraStreamBase
         {
             if (FrameSource != null)
             {
-                FrameSource.Disconnect();
+                FrameSource.Cancel();
                 FrameSource = null;
             }
         }
@@ -70,7 +72,7 @@ public abstract class CameraStreamBase3 : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken token)
     {
         _udpClient = new VideoStreamDecoder(memoryManager);
-        _udpClient.OnFrameReceived += OnFrame;
+        _udpClient.FrameReceived += PushFrame;
 
         var magicMJPEG = new byte[] { 0, 0, 1, (byte)0xb0, (byte)0x01 };
         var magicH264 = new byte[] { 0, 0, 1, (byte)0xb5, (byte)0x09 };
@@ -84,20 +86,20 @@ public abstract class CameraStreamBase3 : CameraStreamBase
         FrameSource.StartReceiving(OnMjpeg, OnMpeg4, OnG726Sound, OnAdpcmSound, token);
     }
 
-    private void OnMjpeg(ByteDataChunk b)
+    private void OnMjpeg(byte[] b)
     {
         _udpClient.Submit(b, true, _prefixMatcher);
     }
 
-    private void OnMpeg4(ByteDataChunk b)
+    private void OnMpeg4(byte[] b)
     {
     }
 
-    private void OnG726Sound(ByteDataChunk b)
+    private void OnG726Sound(byte[] b)
     {
     }
 
-    private void OnAdpcmSound(ByteDataChunk b)
+    private void OnAdpcmSound(byte[] b)
     {
         // This method returns without action whether or not motion detection is on.
         if (conParams.IsCamMDEnabled)
@@ -115,35 +117,35 @@ public class VideoStreamProvider : CameraStreamBase3
 
     protected override bool OpenStream(CancellationToken token)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         // The port defaults to 80 when the address has none. A port that is present but not
         // numeric throws here.
-        _destPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-        if (subParams.StreamType == StreamTypes.MainStream)
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
         {
-            Path2 = GetPrimaryStreamPath();
+            auxiliaryText = GetPrimaryStreamPath();
         }
-        else if (subParams.StreamType == StreamTypes.SubStream)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
-            Path2 = GetSecondaryStreamPath();
+            auxiliaryText = GetSecondaryStreamPath();
         }
         // A stream type other than main or sub leaves Path2 empty, and the open fails without
         // contacting the camera.
-        if (String.IsNullOrEmpty(Path2))
+        if (String.IsNullOrEmpty(auxiliaryText))
         {
             return false;
         }
-        ContentBase = String.Format("http://{0}:{1}{2}", host, _destPort, Path2);
+        auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
         return base.OpenStream(token);
     }
 
-    protected override String GetPrimaryStreamPath()
+    protected String GetPrimaryStreamPath()
     {
         return GetEvi9XXqQuery("0");
     }
 
-    protected override String GetSecondaryStreamPath()
+    protected String GetSecondaryStreamPath()
     {
         return GetEvi9XXqQuery("1");
     }
@@ -174,21 +176,21 @@ public class AudioStreamProvider4 : CameraStreamBase
         : base(conParams, subParams)
     {
         ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
-        _destPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         auxiliaryText = "/GetStream.cgi?Audio=0";
-        ContentBase = String.Format("http://{0}:{1}{2}", ipAddress, _destPort, auxiliaryText);
+        auxiliaryLabel = String.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
     }
 
     protected override bool OpenStream(CancellationToken token)
     {
         if (conParams.IsSoundOn)
         {
-            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow,
                 VdgStreamType.VideoAndAudio, new byte[] { 4 });
         }
         else
         {
-            FrameSource = new VdgStreamReceiver(credentials, ipAddress, _destPort, ContentBase, conParams.IsNarrow,
+            FrameSource = new VdgStreamReceiver(credentials, ipAddress, port, auxiliaryLabel, conParams.IsNarrow,
                 VdgStreamType.VideoOnly, new byte[] { 4 });
         }
         return FrameSource.Connect();
@@ -200,7 +202,7 @@ public class AudioStreamProvider4 : CameraStreamBase
         {
             if (FrameSource != null)
             {
-                FrameSource.Disconnect();
+                FrameSource.Cancel();
                 FrameSource = null;
             }
         }
@@ -214,14 +216,14 @@ public class AudioStreamProvider4 : CameraStreamBase
     protected override void PlaybackLoop(CancellationToken token)
     {
         _client = new AudioFrameDispatcher(memoryManager);
-        _client.OnFrameReceived += OnSoundFrame;
+        _client.FrameReceived += PushFrame;
         // The second callback delivers sound payloads and the third delivers the headers that
         // describe them. The header must arrive first, or AudioHeader is still null when the
         // payload is decoded.
         FrameSource.StartReceiving(null, OnMpeg4Sound, OnAdpcmSound, null, token);
     }
 
-    private void OnMpeg4Sound(ByteDataChunk f)
+    private void OnMpeg4Sound(byte[] f)
     {
         if ((f == null) || (f.Length <= 0))
         {
@@ -230,7 +232,7 @@ public class AudioStreamProvider4 : CameraStreamBase
         int rate;
         // The rate code is taken from the most recent header; an unrecognised code throws, so that
         // packet is not decoded.
-        switch (AudioHeader.Temperature)
+        switch (AudioHeader.AudioRate)
         {
             case (byte)ucAudioRate._8K:
                 rate = 8000;
@@ -256,29 +258,29 @@ public class AudioStreamProvider4 : CameraStreamBase
 
         // Codec type 1 is PCM, 5 is IMA ADPCM and 2 is G.711 u-law. Type 4 and any other value
         // throw.
-        if (AudioHeader.Contrast == 1)
+        if (AudioHeader.CodecType == 1)
         {
-            _client.PushSound(f, new PcmSoundFormat(rate, AudioHeader.Exposure, AudioHeader.Sharpness, default(GBitOrder)));
+            _client.PushPayload(f, new PcmAudioFormat(rate, AudioHeader.Channels, AudioHeader.BitsPerSample, default(GBitOrder)));
         }
-        else if (AudioHeader.Contrast == 4) // MSAUDIO
+        else if (AudioHeader.CodecType == 4) // MSAUDIO
         {
             throw new UnsupportedException("Кодек MSADPCM не реализован");
         }
-        else if (AudioHeader.Contrast == 5) // INTELADPCM
+        else if (AudioHeader.CodecType == 5) // INTELADPCM
         {
-            _client.PushSound(f, new ImaAdpcmCodec(rate, default(GBitOrder), AudioHeader.Exposure, AudioHeader.Sharpness));
+            _client.PushPayload(f, new ImaAdpcmFormat(rate, default(GBitOrder), AudioHeader.Channels, AudioHeader.BitsPerSample));
         }
-        else if (AudioHeader.Contrast == 2)
+        else if (AudioHeader.CodecType == 2)
         {
-            _client.PushSound(f, new G711UCodec());
+            _client.PushPayload(f, new G711UCodec());
         }
         else
         {
-            throw new UnsupportedException("Неизвестный тип аудиокодека: " + AudioHeader.Contrast);
+            throw new UnsupportedException("Неизвестный тип аудиокодека: " + AudioHeader.CodecType);
         }
     }
 
-    private void OnAdpcmSound(ByteDataChunk f)
+    private void OnAdpcmSound(byte[] f)
     {
         if ((f == null) || (f.Length <= 0))
         {
@@ -286,7 +288,7 @@ public class AudioStreamProvider4 : CameraStreamBase
         }
         // The header is replaced on every header chunk and is used for all payloads until the next
         // header arrives.
-        AudioHeader = new ExtendedFrameHeader(f.Buffer, f.BeginOffset, f.Length);
+        AudioHeader = new ExtendedFrameHeader(f, 0, f.Length);
     }
 }
 
@@ -313,7 +315,7 @@ public class MotionRegion6
     }
 }
 
-public class MotionDetector
+public class VdgMotionDetector
 {
     private bool _motionDetected;
     private int? _lastUpdate;
@@ -330,7 +332,7 @@ public class MotionDetector
     private double GetHeightRatio(double val)
     { return val / MotionRegion6.ReferenceHeight; }
 
-    public MotionDetector(
+    public VdgMotionDetector(
         NetworkCredential cred,
         String ipAddr,
         int port,
@@ -357,7 +359,7 @@ public class MotionDetector
             // Bits 0, 1 and 2 of ucMDMask map to zones 1, 2 and 3; a zone counts only if its bit
             // is set and the zone was loaded from the camera. For example, a mask of 5 selects
             // zones 1 and 3.
-            int[] zones = new int[] { (mi.ucMDMask & 1), (mi.ucMDMask & 2) >> 1, (mi.ucMDMask & 4) >> 2 };
+            int[] zones = new int[] { (mi.Flags & 1), (mi.Flags & 2) >> 1, (mi.Flags & 4) >> 2 };
             for (int ind = 0; ind < zones.Length; ind++)
             {
                 if (_mdZoneDictionary.ContainsKey(ind + 1) && (zones[ind] != 0))
@@ -491,7 +493,7 @@ public class CommandPortFinder
     {
         RequestSettings path = new RequestSettings(_conParams, "/Config.html");
         WebRequest request = WebRequestFactory.CreateGetRequest(path);
-        String macInfo = _client.GetResultAsString(request, null, null, null);
+        String macInfo = _client.DownloadString(request, null, null, null);
         // The lookbehind matches only the digits after "CommandPort=". When there is no match, the
         // empty value falls back to 5050.
         Match matchRes = Regex.Match(macInfo, "(?<=CommandPort=)(\\d+)");

@@ -65,7 +65,7 @@ namespace Backend.Tests
                 var classes = ((CameraStreamProvider)cameraService).StreamClasses;
                 Assert.Equal(typeof(MjpegCameraSource), classes[ChannelStreamTypes.ExtraStream]);
                 Assert.Equal(typeof(MjpegCameraSource), classes[ChannelStreamTypes.MdStream]);
-                Assert.Equal(typeof(AudioStreamProvider5), classes[ChannelStreamTypes.ExtraArchiveStream]);
+                Assert.Equal(typeof(AudioStreamProvider4), classes[ChannelStreamTypes.ExtraArchiveStream]);
                 var frames = new List<NewRawFrameEventArgs>();
                 cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
                 cameraService.StartStream(ChannelStreamTypes.SubStreamA);
