@@ -40,7 +40,6 @@ using Beward_BD_IO_SubStream = DigitalInputMonitor2;
 using Beward_BS_1114_DetectionSubStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
 using BewardNMotionSubStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
 using BewardNSeriesMotionSubStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
-using MotionStream = MideDor.DevCon.Beward.Models.B_Series.Detection.Beward_BSeries_MotionDetectionSubStream;
 using SeeComSnpAfAlarmSubStream = MideDor.DevCon.SeeCom.Models.SNP.Alarm.SeeComSnpAfAlarmSubStream;
 using BewardBdPlaybackSubStream = BewardBSeriesPlaybackSubStream;
 using BewardBkPlaybackSubStream = BewardBSeriesPlaybackSubStream;

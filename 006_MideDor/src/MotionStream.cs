@@ -2,6 +2,8 @@ using System;
 using System.Text;
 using System.Threading;
 using System.Windows;
+using AlarmSession = HttpStreamClient;
+using ChunkReader3 = PatternParser2;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
@@ -48,7 +50,7 @@ public class MotionStream : CameraStreamBase
     /// </summary>
     protected virtual DetectionBaseHelper<string, DetectionArea3> CreateDetectionHelper()
     {
-        return new Beward_N35110_DetectionHelper(this.conParams, this.MoveZonesHandler, this.DetectionChanged);
+        return new Beward_N35110_DetectionHelper(this.conParams, this.OnMotionDetected, this.OnNoMotionDetected);
     }
 
     /// <summary>
@@ -56,7 +58,7 @@ public class MotionStream : CameraStreamBase
     /// </summary>
     protected override bool OpenStream(CancellationToken cancellationToken)
     {
-        this._InitHttpPortNumber(80);
+        this.SetServerAndPort(80);
 
         //Создадим и запустим детектор 
         this._detectionHelper = this.CreateDetectionHelper();
@@ -69,14 +71,13 @@ public class MotionStream : CameraStreamBase
 
         this.httpDataReader = new AlarmSession(
             this.ipAddress,
-            this.httpPort,
+            this.port,
             REQ,
             this.credentials,
             ConnectionHelper.IsSecureConnectionEnabled(this.conParams),
-            null,
-            this.GetStreamTimeout());
+            null);
 
-        this.httpDataReader.Start();
+        this.httpDataReader.Open();
 
         return true;
     }
@@ -95,7 +96,7 @@ public class MotionStream : CameraStreamBase
         {
             // Disposing the session and nulling the field lets ClearSources be called again without
             // effect.
-            this.httpDataReader.Dispose();
+            this.httpDataReader.Close();
             this.httpDataReader = null;
         }
     }
@@ -105,7 +106,7 @@ public class MotionStream : CameraStreamBase
     /// </summary>
     protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
-        var sourceStream = ServiceLocator.GetService<ChunkReader3>(this.socket);
+        var sourceStream = this.frameAssembler.CreateParser<ChunkReader3>(this.frameSource);
         while (!cancellationToken.IsCancellationRequested)
         {
             ByteDataChunk receivedData = sourceStream.ReadChunk(cancellationToken);
@@ -121,10 +122,10 @@ public class MotionStream : CameraStreamBase
     protected override ParserParameters CreateRtpParser()
     {
         // The parser wraps the alarm session's stream, so OpenStream must have run first.
-        return new PatternParser3(this.httpDataReader.GetDataStream(),
-            ClientInfo.JpegBoundary,
-            ClientInfo.JpegBoundary,
-            Basic.Parsing.TransportLevel.Pattern.IncomingBorder.Right);
+        return new PatternParser3(this.httpDataReader.ResponseStream,
+            System.Text.Encoding.ASCII.GetBytes("--myboundary"),
+            System.Text.Encoding.ASCII.GetBytes("--myboundary"),
+            Basic.Parsing.TransportLevel.Pattern.IncomingBorder.Last);
     }
 
     #endregion

@@ -105,5 +105,54 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+        // Beward N13xxx/N35110: MotionStream.cs's MotionStream reads the camera's motion stream
+        // /cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5 (parts split at "--myboundary"); a part with a non-zero
+        // value is motion, the next with all zero its end.
+        [Fact]
+        public void BewardNSeriesMotionDetectionStreamReportsTheCamerasMotionPartsThroughTheFirstCommitsMotionStream()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => System.Text.Encoding.ASCII.GetBytes(
+                "--myboundary\r\nContent-Type: text/plain\r\n\r\nmotion=1\r\n--myboundary\r\nContent-Type: text/plain\r\n\r\nmotion=0\r\n--myboundary\r\n"), requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var channel = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "beward-md", DevTypeId = new Guid("4E38AF2B-ADB7-4B8E-B300-C46FCC839EAA"),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                };
+                // The type's motion detection slot (no server stream kind maps it, so the stream is run as DevPlug99Tests runs one).
+                var cameraService = (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(channel);
+                Assert.Equal(typeof(MotionStream), cameraService.StreamClasses[ChannelStreamTypes.MotionDetection]);
+                var stream = new MotionStream(channel.ExtractConnectionParameters(), channel.MainStreamSettings);
+                var events = new List<object>();
+                stream.EventReceived += (sender, e) =>
+                {
+                    if (e.Event is Gardalor.IpDevices.Events.MotionDetectedDeviceEvent || e.Event is Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent)
+                        lock (events) events.Add(e.Event);
+                };
+                stream.StartSessionInternal();
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests));
+                    lock (events)
+                    {
+                        Assert.IsType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>(events[0]);
+                        Assert.IsType<Gardalor.IpDevices.Events.NoMotionDetectedDeviceEvent>(events[1]);
+                    }
+                }
+                finally
+                {
+                    LiveStreamStop.Await(stream.StopSessionInternal, stream);
+                }
+                lock (requests) Assert.StartsWith("GET /cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5 ", requests[0]);
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
     }
 }
