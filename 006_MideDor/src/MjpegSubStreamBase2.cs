@@ -27,16 +27,16 @@ public abstract class MjpegSubStreamBase2 : HttpStreamProvider6
 
     #region Override methods
 
-    protected override bool Connect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // The tracker is rebuilt on every connect so it picks up the current FrameWidth and
         // FrameHeight; both stay 0 unless a derived class sets them first.
-        FrameSink = new MotionRegionTracker(OnMotionDetected, OnMotionStopped, FrameWidth, FrameHeight);
+        FrameSink = new MotionRegionTracker(OnMotionDetected, OnNoMotionDetected, FrameWidth, FrameHeight);
 
-        return base.Connect(ct);
+        return base.OpenStream(ct);
     }
 
-    protected override void RunLoop(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
         HeaderParsingStream _jpegParser = new HeaderParsingStream(ResponseStream);
         while (ct.IsCancellationRequested == false)
@@ -81,7 +81,7 @@ public abstract class MjpegSubStreamBase2 : HttpStreamProvider6
         // detection is on for the camera.
         if (conParams.IsCamMDEnabled == true)
         {
-            HandleMotionDetectionData(pars.Content.MetadataStream.VideoAnalytics.Frame);
+            HandleMotionDetectionData(pars.Content.Data.Regions.Regions);
         }
     }
 
@@ -95,7 +95,7 @@ public abstract class MjpegSubStreamBase2 : HttpStreamProvider6
             FrameProviderBase3.PublishRawFrame(fr);
             fr.UndecodedRefData = ReferencedBytesFactory.CreateReferencedBytesFrom(dataBytes);
 
-            base.HandleLatestRawFrame(fr);
+            base.PushFrame(fr);
         }
     }
 

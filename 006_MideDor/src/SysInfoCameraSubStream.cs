@@ -3,6 +3,8 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using System.Net;
+// The RTSP session of the out base SimpleStreamProvider is 003's RTSP provider (host/Path2 = ipAddress/auxiliaryText).
+using SimpleStreamProvider = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// Класс, предоставляющий механизмы для получения кадров камер Vivotek,
@@ -16,9 +18,9 @@ public class SysInfoCameraSubStream : SimpleStreamProvider
     #endregion
 
     #region Override methods
-    protected override bool Connect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
         var path = ResolveMediaPath();
@@ -27,17 +29,17 @@ public class SysInfoCameraSubStream : SimpleStreamProvider
             return false;
         }
 
-        Path2 = path;
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryText = path;
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-        return base.Connect(ct);
+        return base.OpenStream(ct);
     }
-    protected override string ResolveMediaPath()
+    protected string ResolveMediaPath()
     {
         string streamName = null;
 
         string _getvideoparamsRequestPath = string.Format(@"http://{0}{1}", conParams.Address, @"/cgi-bin/sysinfo.cgi");
-        var _deviceParamerters = CameraHttpClient3.ExecuteGetRequestMultiParam(Credentials2, _getvideoparamsRequestPath);
+        var _deviceParamerters = CameraHttpClient3.GetKeyValues(credentials, _getvideoparamsRequestPath);
         //Выводим действия в лог
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + _getvideoparamsRequestPath
             + Environment.NewLine + "Ответ: " + _deviceParamerters.Count.ToString());
@@ -62,7 +64,7 @@ public class SysInfoCameraSubStream : SimpleStreamProvider
 
         return streamName;
     }
-    protected override string GetAudioPath()
+    protected string GetAudioPath()
     {
         return null;
     }

@@ -16,7 +16,7 @@ public class VivotekMjpegSubStream : MjpegSubStreamBase2
     #endregion
 
     #region Override methods
-    protected override bool Connect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         // The port part falls back to 80 when the address has none; a non-numeric port makes
@@ -34,17 +34,17 @@ public class VivotekMjpegSubStream : MjpegSubStreamBase2
         Path2 = path;
         ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
 
-        return base.Connect(ct);
+        return base.OpenStream(ct);
     }
 
-    protected override string ResolveMediaPath()
+    protected string ResolveMediaPath()
     {
         string streamName = null;
 
         // One request fetches both the codec types and the HTTP access names for all four streams.
         string _getvideoparamsRequestPath = string.Format(@"http://{0}/{1}", conParams.Address, @"cgi-bin/viewer/getparam.cgi?videoin&network_http");
         // get MJPEG stream name
-        var _deviceParamerters = CameraHttpClient3.ExecuteGetRequestMultiParam(Credentials2, _getvideoparamsRequestPath);
+        var _deviceParamerters = CameraHttpClient3.GetKeyValues(Credentials2, _getvideoparamsRequestPath);
         //Выводим действия в лог
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + _getvideoparamsRequestPath
             + Environment.NewLine + "Ответ: " + _deviceParamerters.Count.ToString());
@@ -78,7 +78,7 @@ public class VivotekMjpegSubStream : MjpegSubStreamBase2
         return streamName;
     }
 
-    protected override string GetAudioPath()
+    protected string GetAudioPath()
     {
         return null;
     }
@@ -104,7 +104,7 @@ public class VivotekMjpegSubStream : MjpegSubStreamBase2
             string _setvideoparamsRequestPath = null;
 
             string _requestPath = string.Format(@"http://{0}{1}", conParams.Address, @"/cgi-bin/viewer/getparam.cgi?videoin");
-            var _deviceParamerters = CameraHttpClient3.ExecuteGetRequestMultiParam(_networkCredential, _requestPath);
+            var _deviceParamerters = CameraHttpClient3.GetKeyValues(_networkCredential, _requestPath);
             if (_deviceParamerters["videoin_c0_s0_codectype"] == "'mjpeg'")
             {
                 _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s0_";

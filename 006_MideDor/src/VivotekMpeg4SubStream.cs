@@ -3,6 +3,8 @@ using System.Net;
 using System.Threading;
 using Basic.Utils.Network;
 using Gardalor.RealTimeFrameProviding;
+// The RTSP session of the out base SimpleStreamProvider is 003's RTSP provider (host/Path2 = ipAddress/auxiliaryText).
+using SimpleStreamProvider = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// Класс, предоставляющий механизмы для получения кадров через CGI запросы,
@@ -16,9 +18,9 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
     #endregion
 
     #region Override methods
-    protected override bool Connect(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         
         var path = ResolveMediaPath();
@@ -27,18 +29,18 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
             return false;
         }
 
-        Path2 = path;
-        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
+        auxiliaryText = path;
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-        return base.Connect(ct);
+        return base.OpenStream(ct);
     }
-    protected override string ResolveMediaPath()  
+    protected string ResolveMediaPath()  
     {
         string streamName = null;        
         // Codec types, RTSP access names and the RTSP port all come from one request.
         string _getvideoparamsRequestPath = string.Format(@"http://{0}{1}", conParams.Address,@"/cgi-bin/viewer/getparam.cgi?videoin&network_rtsp&network_rtsp_port");
         // get MPEG4 stream name
-        var _deviceParamerters = CameraHttpClient3.ExecuteGetRequestMultiParam(Credentials2, _getvideoparamsRequestPath);
+        var _deviceParamerters = CameraHttpClient3.GetKeyValues(credentials, _getvideoparamsRequestPath);
         //Выводим действия в лог
         Logger.Log("Определение параметров." + Environment.NewLine + "Запрос: " + _getvideoparamsRequestPath
             +Environment.NewLine+ "Ответ: "+_deviceParamerters.Count.ToString());
@@ -74,7 +76,7 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
 
         return streamName;
     }
-    protected override string GetAudioPath()
+    protected string GetAudioPath()
     {
         return null;
     }
@@ -95,7 +97,7 @@ public class VivotekMpeg4SubStream : SimpleStreamProvider
 
         string _getvideoparamsRequestPath = string.Format(@"http://{0}{1}", conParams.Address, @"/cgi-bin/operator/getparam.cgi?videoin");
         // get MPEG4 stream name
-        var _deviceParamerters = CameraHttpClient3.ExecuteGetRequestMultiParam(_networkCredential, _getvideoparamsRequestPath);
+        var _deviceParamerters = CameraHttpClient3.GetKeyValues(_networkCredential, _getvideoparamsRequestPath);
         if (_deviceParamerters["videoin_c0_s0_codectype"] == "'mpeg4'")
         {
             _setvideoparamsRequestPath = "/cgi-bin/operator/setparam.cgi?videoin_c0_s0_";

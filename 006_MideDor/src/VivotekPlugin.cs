@@ -8,17 +8,12 @@ using System.Text.RegularExpressions;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.IO;
-// The drivers this plug-in names stand in out files (on bases nowhere); each is pointed at the built Vivotek driver
-// of its kind: the camctrl PTZ, the digital I/O, the MJPEG (HTTP access name) and RTSP (RTSP access name) streams.
+// The drivers below are repeats of built ones or stand in out files (the VCM tunnel, the 6xxx's stream); each is
+// pointed at the built Vivotek driver of its kind: the camctrl PTZ, the digital I/O, the MJPEG and RTSP streams.
 using HttpPtzController = MideDor.VivotekPtzController;
 using VivotekCamDevice = Gardalor.IpDevices.IO.VivotekDigitalIoController;
-using MjpegHttpStreamProvider = MjpegStream;
 using HttpFrameProvider2 = MjpegStream;
-using VivotekMjpegSubStream = MjpegStream;
-using Mpeg4RtspStreamProvider = VivotekRtspSubStream;
 using VivotekFrameProvider = VivotekRtspSubStream;
-using VivotekMpeg4SubStream = VivotekRtspSubStream;
-using SysInfoCameraSubStream = VivotekRtspSubStream;
 using VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream;
 using TcpFrameProvider = VivotekRtspSubStream;
 using VivotekArchiveStream = PsiaArchiveStream;

@@ -11,6 +11,11 @@ using Basic.Data;
 using Basic.Utils;
 using Basic.Utils.Network;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.Detection;
+// The out RTSP bases (RtspFrameProviderBase3, RtspStreamBase2) are 003's RTSP provider, as in RtspSubStream3.cs; the
+// Vivotek detection helper is 003's OnvifDetectionHelper, as in the built VivotekRtpFramePlayer.
+using RtspFrameProviderBase3 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
+using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
+using VivotekCamDetectionHelper = Basic.Device.Alarm.Detection.OnvifDetectionHelper;
 
 /// <summary>
 /// Подключение и получение потока данных с IP-камеры Vivotek
@@ -21,17 +26,17 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
         : base(conParams, subParams)
     { }
 
-    protected override bool Connect(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
         // The whole address is the fallback when no host part can be split out.
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        hostPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        if (subParams.StreamType == StreamTypes.Primary)
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary)
         {
             Path2 = ResolveStream0MediaPath();
         }
-        else if (subParams.StreamType == StreamTypes.Secondary)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
             Path2 = ResolveStream1MediaPath();
         }
@@ -44,12 +49,12 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
             return false;
         }
 
-        ContentBase = string.Format("http://{0}:{1}{2}", host, hostPort, Path2);
+        ContentBase = string.Format("http://{0}:{1}{2}", host, port, Path2);
 
-        return base.Connect(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
-    protected override string ResolveStream0MediaPath()
+    protected string ResolveStream0MediaPath()
     {
         string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_codectype", conParams.Address);
         string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_http_s0_accessname", conParams.Address);
@@ -58,7 +63,7 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
         return determineCamMediaPath(request1, request2, request3);
     }
 
-    protected override string ResolveStream1MediaPath()
+    protected string ResolveStream1MediaPath()
     {
         string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_codectype", conParams.Address);
         string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_http_s1_accessname", conParams.Address);
@@ -131,8 +136,8 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
 
         string vivo_c0_s = null;
 
-        if (subParams.StreamType == StreamTypes.Primary) vivo_c0_s = "videoin_c0_s0_";
-        else if (subParams.StreamType == StreamTypes.Secondary) vivo_c0_s = "videoin_c0_s1_";
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary) vivo_c0_s = "videoin_c0_s0_";
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra) vivo_c0_s = "videoin_c0_s1_";
 
         // The camera is touched only if at least one setting is not taken from the camera; when
         // all three come from the camera, nothing is sent.
@@ -200,35 +205,37 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
 /// </summary>
 public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 {
+    // The stream's size the out base RtspFrameProviderBase3 kept for its motion overlay.
+    protected double ScaleX, ScaleY;
     public Mpeg4RtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     { }
 
-    protected override bool Connect(CancellationToken cancelToken)
+    protected override bool OpenStream(CancellationToken cancelToken)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
-        hostPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-        if (subParams.StreamType == StreamTypes.Primary)
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary)
         {
-            Path2 = ResolveStream0MediaPath();
+            auxiliaryText = ResolveStream0MediaPath();
         }
-        else if (subParams.StreamType == StreamTypes.Secondary)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
         {
-            Path2 = ResolveStream1MediaPath();
+            auxiliaryText = ResolveStream1MediaPath();
         }
 
-        if (string.IsNullOrEmpty(Path2))
+        if (string.IsNullOrEmpty(auxiliaryText))
         {
             return false;
         }
 
-        ContentBase = string.Format("http://{0}:{1}{2}", host, hostPort, Path2);
+        ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
 
-        return base.Connect(cancelToken);
+        return base.OpenStream(cancelToken);
     }
 
-    protected override string ResolveStream0MediaPath()
+    protected string ResolveStream0MediaPath()
     {
         string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_port", conParams.Address);
         string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s0_codectype", conParams.Address);
@@ -238,7 +245,7 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
         return determineCamMediaPath(request1, request2, request3, request4);
     }
 
-    protected override string ResolveStream1MediaPath()
+    protected string ResolveStream1MediaPath()
     {
         string request1 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?network_rtsp_port", conParams.Address);
         string request2 = string.Format("http://{0}/cgi-bin/operator/getparam.cgi?videoin_c0_s1_codectype", conParams.Address);
@@ -250,7 +257,7 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 
     private string determineCamMediaPath(string request1, string request2, string request3, string request4)
     {
-        string answer = CameraHttpClient3.SendRequest(Credentials2, request1);
+        string answer = CameraHttpClient3.SendRequest(credentials, request1);
         Logger.Log("Определение порта." + Environment.NewLine + "Запрос: " + request1 + Environment.NewLine + "Ответ: " + answer);
 
         if (string.IsNullOrEmpty(answer))
@@ -260,9 +267,9 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 
         // The RTSP port the camera reports replaces the HTTP port taken from the address, and that
         // port is used in ContentBase.
-        hostPort = int.Parse(StringHelper.GetFieldValue(answer, "=", new char[] { '\'' }, new char[] { '\'' }));
+        port = int.Parse(StringHelper.GetFieldValue(answer, "=", new char[] { '\'' }, new char[] { '\'' }));
 
-        string answer2 = CameraHttpClient3.SendRequest(Credentials2, request2);
+        string answer2 = CameraHttpClient3.SendRequest(credentials, request2);
         Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + request2 + Environment.NewLine + "Ответ: " + answer2);
 
         // Only an MPEG-4-coded stream can be played by this provider; any other codec makes
@@ -274,7 +281,7 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 
         if (conParams.IsCamMDEnabled)
         {
-            string answer4 = CameraHttpClient3.SendRequest(Credentials2, request4);
+            string answer4 = CameraHttpClient3.SendRequest(credentials, request4);
             Logger.Log("Определение текущего разрешения для текущего потока." + Environment.NewLine + "Запрос: " + request4 + Environment.NewLine + "Ответ: " + answer4);
 
             if (string.IsNullOrEmpty(answer4))
@@ -292,7 +299,7 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
             }
         }
 
-        string answer3 = CameraHttpClient3.SendRequest(Credentials2, request3);
+        string answer3 = CameraHttpClient3.SendRequest(credentials, request3);
         Logger.Log("Определение медиапути." + Environment.NewLine + "Запрос: " + request3 + Environment.NewLine + "Ответ: " + answer3);
 
         if (string.IsNullOrEmpty(answer3))
@@ -317,8 +324,8 @@ public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 
         string vivo_c0_s = null;
 
-        if (subParams.StreamType == StreamTypes.Primary) vivo_c0_s = "videoin_c0_s0_";
-        else if (subParams.StreamType == StreamTypes.Secondary) vivo_c0_s = "videoin_c0_s1_";
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary) vivo_c0_s = "videoin_c0_s0_";
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra) vivo_c0_s = "videoin_c0_s1_";
 
         // As in the MJPEG provider, the camera is changed only when a setting is not taken from
         // the camera.
@@ -394,18 +401,18 @@ public class IpVideoServerWrapperRtpMpeg4 : RtspStreamBase2
         if (conParams.IsCamMDEnabled)
         {
             // Only with camera motion detection enabled is the process check run.
-            StreamOptions4.CheckProcessRunning("RTPExPlayer");
+            Gardalor.IpDevices.Cameras.DynacolorStreamConfig.SelectPlayer("RTPExPlayer");
         }
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         int m_hostPort = ipCamResInfo.GetRtspPort("/cgi-bin/admin/getparam.cgi?network_rtsp_port");
 
         return m_hostPort;
     }
 
-    protected override string determineMediaPath_Primary()
+    protected override string GetMediaPath()
     {
         string resourceName;
 
@@ -429,7 +436,7 @@ public class IpVideoServerWrapperRtpMpeg4 : RtspStreamBase2
         }
     }
 
-    protected override void ProcessMotionData(ByteDataChunk reply)
+    protected override void OnMetadataData(ByteDataChunk reply, bool isKey, double time)
     {
         if (!base.ConParams.IsCamMDEnabled) return;
 
@@ -437,14 +444,14 @@ public class IpVideoServerWrapperRtpMpeg4 : RtspStreamBase2
         // ReleaseResources clears it so a later packet builds a new one.
         if (detHelper == null)
         {
-            detHelper = new VivotekCamDetectionHelper(base.ConParams, subParams.StreamFormat, this.CallbackWithDetections, this.CallbackWithoutDetections);
+            detHelper = new VivotekCamDetectionHelper(base.ConParams, this.OnMotionDetected, this.OnNoMotionDetected);
             detHelper.Initialize();
         }
 
         detHelper.ProcessDetectionData(reply);
     }
 
-    protected override void ReleaseResources()
+    protected override void ClearSources()
     {
         // Helper resources are freed before the base release, and the field is cleared so they are
         // never freed twice.
@@ -454,6 +461,6 @@ public class IpVideoServerWrapperRtpMpeg4 : RtspStreamBase2
             detHelper = null;
         }
 
-        base.ReleaseResources(); 
+        base.ClearSources(); 
     }
 }
