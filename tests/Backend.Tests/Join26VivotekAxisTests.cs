@@ -58,7 +58,32 @@ namespace Backend.Tests
             try
             {
                 var frames = Play(Channel(new Guid("A7F7EE66-0C22-4eb3-89ED-362DC8A4CBC8"), ((IPEndPoint)web.LocalEndpoint).Port,
-                    VideoStreamFormats.MPEG4), driver => Assert.IsType<SysInfoCameraSubStream>(driver), string.Join("|", webRequests.Concat(rtspRequests)));
+                    VideoStreamFormats.MPEG4), driver => Assert.IsType<SysInfoCameraSubStream>(driver), "no frame");
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0].Frame);
+                lock (rtspRequests) Assert.Contains("/live.sdp ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
+        }
+
+        // IP-8332, MPEG-4: rtpDefs' Mpeg4RtspStreamProvider asks the operator's getparam.cgi for the RTSP port, the stream's
+        // codec (MPEG-4 only) and its RTSP access name, and plays that path on that port.
+        [Fact]
+        public void Ip8332PlaysTheMpeg4StreamsRtspAccessNameOnTheRtspPort()
+        {
+            var rtspRequests = new List<string>();
+            var webRequests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Mpeg4Sdp, Vop, rtspRequests);
+            var web = Dev5moTests.HttpCamera(path => path.EndsWith("?network_rtsp_port") ? "network_rtsp_port='" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "'"
+                : path.EndsWith("?videoin_c0_s0_codectype") ? "videoin_c0_s0_codectype='mpeg4'"
+                : path.EndsWith("?network_rtsp_s0_accessname") ? "network_rtsp_s0_accessname='live.sdp'" : "", webRequests);
+            try
+            {
+                var frames = Play(Channel(new Guid("684CE13E-3FB4-4F77-8093-60DE47B6D235"), ((IPEndPoint)web.LocalEndpoint).Port,
+                    VideoStreamFormats.MPEG4), driver => Assert.IsType<Mpeg4RtspStreamProvider>(driver), "no frame");
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawMPEG4IFrame>(frames[0].Frame);
                 lock (rtspRequests) Assert.Contains("/live.sdp ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
             }
