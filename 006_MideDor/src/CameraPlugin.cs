@@ -15,9 +15,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 
 using MideDor.DevCon.Samsung.Cameras.WiseNet.IO;
 using MideDor.DevCon.Samsung.Cameras.WiseNet.Detection;
-using AudioStreamProvider2 = WiseNetStreamSource;
 using SecondaryStream = WiseNetStreamSource;
-using ProfileCapabilityReader = WiseNetCapabilitiesProvider;
 using CgiPtzController2 = WiseNetPtzController;
 using PtzDeviceController = WiseNetPtzController;
 using CredentialCameraConnection = WiseNetPtzController;
@@ -32,9 +30,6 @@ using MjpegCameraHandler = CgiCameraFrameProvider;
 using CameraFrameSource = CgiCameraFrameProvider;
 using UniversalCameraHandler = CgiCameraFrameProvider;
 using SingleFormatCameraHandler = CgiCameraFrameProvider;
-using MjpegStreamProvider4 = CgiCameraFrameProvider;
-using H264StreamProvider6 = CgiCameraFrameProvider;
-using MjpegFrameProvider7 = RtspFrameProvider2;
 
 
 public class CameraPlugin : IPlugin
@@ -389,7 +384,7 @@ public class CameraPlugin : IPlugin
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspFrameProvider2);
+                fs.StreamClasses[ChannelStreamTypes.Primary] = typeof(SamsungMpeg4StreamProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
@@ -404,7 +399,7 @@ public class CameraPlugin : IPlugin
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspFrameProvider2);
+                    fs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SamsungMpeg4StreamProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {

@@ -11,13 +11,13 @@ internal class StreamPathResolver
 {
     private readonly ConnectionParameters _conParams;
     private readonly SubStreamParameters _subParams;
-    private readonly HttpGetClient _httpClient;
+    private readonly CgiClient _httpClient;
 
     public StreamPathResolver(ConnectionParameters conParams, SubStreamParameters subParams)
     {
         _conParams = conParams;
         _subParams = subParams;
-        _httpClient = new HttpGetClient(conParams);
+        _httpClient = new CgiClient(conParams);
     }
 
     public int GetRtspPort()
@@ -64,13 +64,13 @@ internal class StreamPathResolver
     /// Profile numbers are zero-based in the page but one-based in the path. For example,
     /// ProfileNumber 2 gives "/profile3/media.smp".
     /// </summary>
-    internal static string ConstructMediaPath(List<VideoProfile> profiles, SubStreamParameters subParams)
+    internal static string ConstructMediaPath(List<SamsungVideoProfile> profiles, SubStreamParameters subParams)
     {
         int profileNum = GetProfileNum(profiles, subParams);
         return string.Format("/profile{0}/media.smp", profileNum);
     }
 
-    private static int GetProfileNum(List<VideoProfile> profiles, SubStreamParameters subParams)
+    private static int GetProfileNum(List<SamsungVideoProfile> profiles, SubStreamParameters subParams)
     {
         // Largest first, with height ranked before width, so index 0 is the highest resolution and
         // index 1 the next one.
@@ -84,7 +84,7 @@ internal class StreamPathResolver
             // Looks the profile up by the configured name in the camera's own order. First throws
             // InvalidOperationException when no name matches.
             var profsWithMaxHeight =
-            profiles.Where(x => IntParser.NameMatches(x.Name, subParams.Profile))
+            profiles.Where(x => IntParser.Eq(x.Name, subParams.Profile))
                     .Select(x => x.ProfileNumber)
                     .First();
             num = profsWithMaxHeight + 1;
@@ -100,15 +100,15 @@ internal class StreamPathResolver
         return num;
     }
 
-    private List<VideoProfile> GetProfilesParams(VideoStreamFormats currentStreamFormat, bool isPtz)
+    private List<SamsungVideoProfile> GetProfilesParams(VideoStreamFormats currentStreamFormat, bool isPtz)
     {
         var responseMonitoringHtml = _httpClient.SendGetRequest("/home/monitoring.cgi");
         return ParseProfilesParams(currentStreamFormat, responseMonitoringHtml, isPtz);
     }
 
-    internal static List<VideoProfile> ParseProfilesParams(VideoStreamFormats currentStreamFormat, string responseMonitoringHtml, bool isPtz)
+    internal static List<SamsungVideoProfile> ParseProfilesParams(VideoStreamFormats currentStreamFormat, string responseMonitoringHtml, bool isPtz)
     {
-        var resultProfs = new List<VideoProfile>();
+        var resultProfs = new List<SamsungVideoProfile>();
 
         // An empty or missing page yields an empty list, which GetMediaPath reports as a failure.
         if (string.IsNullOrEmpty(responseMonitoringHtml))
@@ -157,7 +157,7 @@ internal class StreamPathResolver
                 continue;
             }
 
-            var profile = new VideoProfile(num: profileNum, codec: profileCodec, height: h, width: w, name: profName);
+            var profile = new SamsungVideoProfile(num: profileNum, codec: profileCodec, height: h, width: w, name: profName);
             resultProfs.Add(profile);
         }
 
@@ -190,7 +190,7 @@ internal class StreamPathResolver
 /// One camera stream profile as parsed from the monitoring page. ProfileNumber is the zero-based
 /// index used in the page.
 /// </summary>
-internal class VideoProfile
+internal class SamsungVideoProfile
 {
     private int _profileNumber;
     private int _codec;
@@ -224,7 +224,7 @@ internal class VideoProfile
         private set { _name = value; }
     }
 
-    public VideoProfile(int num, int codec, int height, int width, string name)
+    public SamsungVideoProfile(int num, int codec, int height, int width, string name)
     {
         ProfileNumber = num;
         Codec = codec;

@@ -18,7 +18,7 @@ public class H264StreamProvider6 : RtspFrameProvider
     {
         // Called before the resolver is built, so the option is in place whatever the resolver
         // reads from the same parameters.
-        StreamOptions4.SetOption(true);
+        StreamOptions4.UseKeepAlive = true;
         _pathResolver = new StreamPathResolver(conParams,subParams);
     }
 
@@ -29,7 +29,7 @@ public class H264StreamProvider6 : RtspFrameProvider
 
     protected override int GetTcpPort()
     {
-        return _pathResolver.GetTcpPort();
+        return _pathResolver.GetRtspPort();
     }
 }
 
@@ -39,7 +39,7 @@ public class MjpegStreamProvider4 : RtspFrameProvider
     public MjpegStreamProvider4 (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        StreamOptions4.SetOption(true);
+        StreamOptions4.UseKeepAlive = true;
         _pathResolver = new StreamPathResolver(conParams, subParams);
     }
 
@@ -50,20 +50,20 @@ public class MjpegStreamProvider4 : RtspFrameProvider
 
     protected override int GetTcpPort()
     {
-        return _pathResolver.GetTcpPort();
+        return _pathResolver.GetRtspPort();
     }
 }
 
 /// <summary>
 /// Same pattern as the H.264 and MJPEG providers; only the media path differs.
 /// </summary>
-public class Mpeg4StreamProvider : RtspFrameProvider
+public class SamsungMpeg4StreamProvider : RtspFrameProvider
 {
     private readonly StreamPathResolver _pathResolver;
-    public Mpeg4StreamProvider (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
+    public SamsungMpeg4StreamProvider (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
         : base (conParams, subParams)
     {
-        StreamOptions4.SetOption(true);
+        StreamOptions4.UseKeepAlive = true;
         _pathResolver = new StreamPathResolver(conParams, subParams);
     }
 
@@ -74,7 +74,7 @@ public class Mpeg4StreamProvider : RtspFrameProvider
 
     protected override int GetTcpPort()
     {
-        return _pathResolver.GetTcpPort();
+        return _pathResolver.GetRtspPort();
     }
 }
 
@@ -82,7 +82,7 @@ public class Mpeg4StreamProvider : RtspFrameProvider
 /// Unlike the video providers, the media path here comes from the resolver rather than a fixed
 /// string.
 /// </summary>
-internal class AudioStreamProvider2 : RtspStreamBase2
+internal class AudioStreamProvider2 : RtspFrameProvider
 {
     private readonly StreamPathResolver _pathResolver;
     public AudioStreamProvider2 (Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams)
@@ -96,7 +96,7 @@ internal class AudioStreamProvider2 : RtspStreamBase2
 
     protected override int GetTcpPort()
     {
-        return _pathResolver.GetTcpPort();
+        return _pathResolver.GetRtspPort();
     }
 
     protected override string GetMediaPath()
@@ -126,14 +126,14 @@ internal class ProfileCapabilityReader : CapabilitiesProviderBase
         _readMonitoringPage = ReadMonitoringPage;
     }
 
-    public override IAsyncResult BeginReadCapabilities(AsyncCallback callback, object state)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
     {
         // Runs the blocking CGI read on a thread-pool thread; the caller's state is not passed
         // through, so AsyncState is null.
         return _readMonitoringPage.BeginInvoke(callback, null);
     }
 
-    public override DeviceCapabilities EndReadCapabilities(IAsyncResult asyncResult)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
     {
         // Rethrows any exception from the page read, including UnauthorizedException from the CGI
         // client.
