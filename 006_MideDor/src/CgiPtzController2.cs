@@ -11,13 +11,13 @@ public class CgiPtzController2 : PtzControllerBase {
 
 	bool _needZoomReal;
 	protected Basic.Device.Ptz.Enums.PtzAction _currentZoomAction;
-	readonly MideDorRequestProvider _requestProvider;
+	readonly CgiClient _requestProvider;
 	bool _manualAutofocus;
 	protected string CgiPath = "cgi-bin/";
 
 	public CgiPtzController2(ConnectionParameters conParams) : base(conParams) {
-		_requestProvider = new MideDorRequestProvider(conParams);
-		base.SetSleepTime(20);
+		_requestProvider = new CgiClient(conParams);
+		base.SetMinCommandInterval(20);
 	}
 
 	string StwPath { get => $"/{CgiPath}stw.cgi"; }
@@ -27,39 +27,39 @@ public class CgiPtzController2 : PtzControllerBase {
 	/// A response containing "Not Implemented" switches to XML zoom and focus and turns off
 	/// pan/tilt. A null response, meaning no answer, falls into the full GET capability set.
 	/// </summary>
-	public override void DetectCapabilities() {
+	public override void Reinitialization() {
 		var resp = _requestProvider.SendGetRequest("/stw-cgi/ptzcontrol.cgi");
 		if(resp != null && resp.Contains("Not Implemented")) {
-			PtzCapabilities2.MaxMinZoomSupports = PtzCapabilities2.ZoomSupports = true;
+			Capabilities.MaxMinZoomSupports = Capabilities.ZoomSupports = true;
 			// From here on, step zoom posts StartMotorizedLensSetup instead of the timed GET
 			// run-stop.
 			_needZoomReal = true;
-			PtzCapabilities2.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
-			PtzCapabilities2.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
-			PtzCapabilities2.ManualFocusSupports = true;
+			Capabilities.SupportedStepMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+			Capabilities.SupportedContiniousMoveDirections = Gardalor.IpDevices.PTZ.PanTiltDirection.None;
+			Capabilities.ManualFocusSupports = true;
 			// Autofocus must then be set through the XML Mode 2 message, not control.cgi.
 			_manualAutofocus = true;
 		} else {
-			PtzCapabilities2.MaxMinZoomSupports = PtzCapabilities2.ZoomSupports = PtzCapabilities2.HomePositionSupports = true;
-			PtzCapabilities2.ContiniousZoomSupports = true;
-			PtzCapabilities2.ManualFocusSupports = true;
-			PtzCapabilities2.ContiniousFocusSupports = true;
-			PtzCapabilities2.SupportedStepMoveDirections =
+			Capabilities.MaxMinZoomSupports = Capabilities.ZoomSupports = Capabilities.HomePositionSupports = true;
+			Capabilities.ContiniousZoomSupports = true;
+			Capabilities.ManualFocusSupports = true;
+			Capabilities.ContiniousFocusSupports = true;
+			Capabilities.SupportedStepMoveDirections =
 				Gardalor.IpDevices.PTZ.PanTiltDirection.Left | Gardalor.IpDevices.PTZ.PanTiltDirection.Right
 				| Gardalor.IpDevices.PTZ.PanTiltDirection.Up | Gardalor.IpDevices.PTZ.PanTiltDirection.Down
 				| Gardalor.IpDevices.PTZ.PanTiltDirection.UpLeft | Gardalor.IpDevices.PTZ.PanTiltDirection.DownLeft
 				| Gardalor.IpDevices.PTZ.PanTiltDirection.UpRight | Gardalor.IpDevices.PTZ.PanTiltDirection.DownRight;
 			_manualAutofocus = false;
 		}
-		PtzCapabilities2.AutoFocusSupports = true;
+		Capabilities.AutoFocusSupports = true;
 	}
 
-	public override string[] GetPresetsNames() => Presets;
+	public override string[] GetPresetsNames() => PresetNames;
 
 	public override void SetPresetPosition(int i) {
-		// Throws when i is outside the Presets array. The preset name, not the index, is sent to
+		// Throws when i is outside the PresetNames array. The preset name, not the index, is sent to
 		// the camera.
-		var path = $"{PtzPath}?movepresetno={Presets[i]}";
+		var path = $"{PtzPath}?movepresetno={PresetNames[i]}";
 		_requestProvider.SendGetRequest(path);
 	}
 
@@ -78,8 +78,8 @@ public class CgiPtzController2 : PtzControllerBase {
 		case Basic.Device.Ptz.Enums.PtzAction.ZoomOut:
 			StopZoom();
 			break;
-		case Basic.Device.Ptz.Enums.PtzAction.FocusIn:
-		case Basic.Device.Ptz.Enums.PtzAction.FocusOut:
+		case Basic.Device.Ptz.Enums.PtzAction.FocusFar:
+		case Basic.Device.Ptz.Enums.PtzAction.FocusNear:
 			StopFocus();
 			break;
 		}
@@ -105,7 +105,7 @@ public class CgiPtzController2 : PtzControllerBase {
 		Stop();
 	}
 
-	protected override void Move(int panPercent, int tiltPercent) {
+	protected override void MoveContinuous(int panPercent, int tiltPercent) {
 		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.Move;
 		var path = GetMovePath(panPercent, tiltPercent);
 		_requestProvider.SendGetRequest(path);
@@ -119,7 +119,7 @@ public class CgiPtzController2 : PtzControllerBase {
 			var message = string.Format(StartMotorizedLensSetupZoomStr, GetSpeed(zoomPercent));
 			_requestProvider.SendPostRequest(StwPath, message);
 		} else {
-			var path = GetZoomPath(zoomPercent, Basic.Device.Ptz.Enums.ZoomAction.ZoomIn);
+			var path = GetZoomPath(zoomPercent, Basic.Device.Ptz.Enums.ZoomAction.Tele);
 			_requestProvider.SendGetRequest(path);
 			ThreadHelper.Wait(1000);//- run-stop
 			Stop();
@@ -143,7 +143,7 @@ public class CgiPtzController2 : PtzControllerBase {
 			var message = string.Format(StartMotorizedLensSetupZoomStr, -GetSpeed(zoomPercent));
 			_requestProvider.SendPostRequest(StwPath, message);
 		} else {
-			var path = GetZoomPath(zoomPercent, Basic.Device.Ptz.Enums.ZoomAction.ZoomOut);
+			var path = GetZoomPath(zoomPercent, Basic.Device.Ptz.Enums.ZoomAction.Wide);
 			_requestProvider.SendGetRequest(path);
 			ThreadHelper.Wait(1000);//- run-stop
 			Stop();
@@ -160,29 +160,29 @@ public class CgiPtzController2 : PtzControllerBase {
 		_requestProvider.SendPostRequest(StwPath, message);
 	}
 
-	protected override void BeginFocusFar(int digitalZoomPercent) {
+	protected override void FocusFarContinuous(int digitalZoomPercent) {
 		// Repeated calls while already focusing far are ignored, so the camera is not sent the
 		// same command again.
-		if(_currentZoomAction == Basic.Device.Ptz.Enums.PtzAction.FocusIn) return;
-		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.FocusIn;
+		if(_currentZoomAction == Basic.Device.Ptz.Enums.PtzAction.FocusFar) return;
+		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.FocusFar;
 		SetFocus("far");
 	}
 
-	protected override void BeginFocusNear(int digitalZoomPercent) {
-		if(_currentZoomAction == Basic.Device.Ptz.Enums.PtzAction.FocusOut) return;
-		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.FocusOut;
+	protected override void FocusNearContinuous(int digitalZoomPercent) {
+		if(_currentZoomAction == Basic.Device.Ptz.Enums.PtzAction.FocusNear) return;
+		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.FocusNear;
 		SetFocus("near");
 	}
 
-	protected override void BeginZoomIn(int digitalZoomPercent) {
+	protected override void ZoomInContinuous(int digitalZoomPercent) {
 		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.ZoomIn;
-		var path = GetZoomPath(digitalZoomPercent, Basic.Device.Ptz.Enums.ZoomAction.ZoomIn);
+		var path = GetZoomPath(digitalZoomPercent, Basic.Device.Ptz.Enums.ZoomAction.Tele);
 		_requestProvider.SendGetRequest(path);
 	}
 
-	protected override void BeginZoomOut(int digitalZoomPercent) {
+	protected override void ZoomOutContinuous(int digitalZoomPercent) {
 		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.ZoomOut;
-		var path = GetZoomPath(digitalZoomPercent, Basic.Device.Ptz.Enums.ZoomAction.ZoomOut);
+		var path = GetZoomPath(digitalZoomPercent, Basic.Device.Ptz.Enums.ZoomAction.Wide);
 		_requestProvider.SendGetRequest(path);
 	}
 
@@ -226,7 +226,7 @@ public class CgiPtzController2 : PtzControllerBase {
 	/// directionStrings, for example when both percents are zero.
 	/// </summary>
 	string GetMovePath(int panPercent, int tiltPercent) {
-		var action = PtzDirectionResolver2.GetPanTiltDirection(panPercent, tiltPercent);
+		var action = PtzCommandHelper.GetPtzAction(panPercent, tiltPercent);
 		CalculatePanTiltSpeeds(panPercent, tiltPercent, out var pan, out var tilt);
 		// The CGI takes one speed for both axes, so the faster axis wins.
 		var speed = Math.Max(pan, tilt);
@@ -252,7 +252,7 @@ public class CgiPtzController2 : PtzControllerBase {
 		// Maps 0..100% onto 0..5. For example, 1% gives 99/99 = 1, 50% gives 344/99 = 3 and 100%
 		// gives 594/99 = 6. Unlike pan/tilt, zero percent still yields speed 0 here.
 		var speed = (94 + 5 * Math.Abs(zoomPercent)) / 99;
-		var mode = action == Basic.Device.Ptz.Enums.ZoomAction.ZoomIn ? "in" : "out";
+		var mode = action == Basic.Device.Ptz.Enums.ZoomAction.Tele ? "in" : "out";
 		var result = $"{CgiPath}ptz.cgi?zoom={mode}&speed={speed}";
 		return result;
 	}
@@ -261,7 +261,7 @@ public class CgiPtzController2 : PtzControllerBase {
 		SetFocus("stop");
 		// Resetting the state lets a following BeginFocusFar or BeginFocusNear pass its repeat
 		// guard.
-		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.FocusStop;
+		_currentZoomAction = Basic.Device.Ptz.Enums.PtzAction.StopFocus;
 	}
 
 	void SetFocus(string action) {

@@ -18,9 +18,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
-public class FennoDorAudioProvider : RtspRealTimeFrameProvider
+public class FennoDorAudioProvider : AudioFrameReceiverBase
 {
-    private G711Codec _g711ACodec;
+    private G711ACodec _g711ACodec;
     private CodecBase _adudioFr;
     private AudioFrameDispatcher _toAudioAssembler;
 
@@ -35,16 +35,16 @@ public class FennoDorAudioProvider : RtspRealTimeFrameProvider
         ContentBase = string.Format("http://{0}:{1}{2}", ipAddress, port, auxiliaryText);
     }
 
-    protected override void RunStreamLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // The assembler and the audio format are created here, on every loop run, and
         // ParseMessageReq depends on both. The format takes its sample rate, channels, bit depth
         // and frame size from the codec after it has been configured.
         _toAudioAssembler = new AudioFrameDispatcher(ReferencedBytesFactory);
-        _toAudioAssembler.OnAudioFrameRecieved += base.AudioFrCallBack;
-        _g711ACodec = new G711Codec();
+        _toAudioAssembler.FrameReceived += base.PushFrame;
+        _g711ACodec = new G711ACodec();
         _g711ACodec.Configure(ConnectionSettings);
-        _adudioFr = new PcmSoundFormat(_g711ACodec.GetSampleRate(), _g711ACodec.GetChannels(),
+        _adudioFr = new PcmAudioFormat(_g711ACodec.GetSampleRate(), _g711ACodec.GetChannels(),
                                        _g711ACodec.GetBitsPerSample(), _g711ACodec.GetFrameSize(),
                                        default(GBitOrder));
 
@@ -61,7 +61,7 @@ public class FennoDorAudioProvider : RtspRealTimeFrameProvider
 
     private void ParseMessageReq(ByteDataChunk bd)
     {
-        _toAudioAssembler.AudioBufferRetrieve(bd, _adudioFr);
+        _toAudioAssembler.PushPayload(bd, _adudioFr);
     }
 
 }
@@ -88,30 +88,30 @@ public class DLinkPtzController2 : PtzControllerBase, IPtzController
     public DLinkPtzController2(string ipAddress, string user, string password, Guid ptzUId)
         : base(ipAddress, user, password, ptzUId)
     {
-        PtzCapabilities2.SupportedStepMoveDirections = PanTiltDirection.Left | PanTiltDirection.LeftDown |
-                                                       PanTiltDirection.LeftUp | PanTiltDirection.Right |
-                                                       PanTiltDirection.RightDown |
-                                                       PanTiltDirection.RightUp | PanTiltDirection.Up |
+        Capabilities.SupportedStepMoveDirections = PanTiltDirection.Left | PanTiltDirection.DownLeft |
+                                                       PanTiltDirection.UpLeft | PanTiltDirection.Right |
+                                                       PanTiltDirection.DownRight |
+                                                       PanTiltDirection.UpRight | PanTiltDirection.Up |
                                                        PanTiltDirection.Down;
         // Continuous move is reported as not supported, so only step moves are offered.
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.None;
-        PtzCapabilities2.HomePositionSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+        Capabilities.HomePositionSupports = true;
         // The controller reports 20 presets, even though SetPresetPosition accepts numbers up to
         // 254.
-        base.SetPresetsCount(20);
+        base.InitPresetNames(20);
     }
 
     private void ExecuteDLinkDCS5020Lcommand(string command)
     {
         string requestUrl = string.Format(
-            "http://{0}:{1}{2}", GetIPAddress(), GetIPPort(), @"/pantiltcontrol.cgi");
+            "http://{0}:{1}{2}", Address, ChannelIndex, @"/pantiltcontrol.cgi");
         HttpDeviceHelper.PostFormText(
-            GetQueryTimeout(), requestUrl, command, Encoding.UTF8, false);
+            Credentials, requestUrl, command, Encoding.UTF8, false);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetPosition)
@@ -159,8 +159,8 @@ public class DLinkPtzController2 : PtzControllerBase, IPtzController
         }
         else
         {
-            panDist = StepPanValue(panAng, StepsPerDegree*Stepper32PerRound, StepsPerDegree, false);
-            tiltDist = StepPanValue(tiltAng, StepsPerDegree*Stepper32PerRound, StepsPerDegree, false);
+            panDist = ScaleSpeed(panAng, StepsPerDegree*Stepper32PerRound, StepsPerDegree, false);
+            tiltDist = ScaleSpeed(tiltAng, StepsPerDegree*Stepper32PerRound, StepsPerDegree, false);
         }
         return string.Format("PanSingleMoveDegree={0}&TiltSingleMoveDegree={1}&PanTiltSingleMove={2}",
                              panDist, tiltDist, (int) command);
@@ -199,13 +199,13 @@ internal class RawVideoProvider : VideoStreamDecoder
     {
     }
 
-    protected override ByteBufferReaderBaseSecondary CreateFrameBuffer(bool isNeedTimecode)
+    protected override H264FrameBuilder CreateH264Decoder(bool isNeedTimecode)
     {
-        return new VideoFrameFilter(ReferencedBytesFactory);
+        return new VideoFrameFilter(MemoryManager);
     }
 }
 
-public class VideoFrameFilter : ByteBufferReaderBaseSecondary
+public class VideoFrameFilter : H264FrameBuilder
 {
     private const int maxMarkerSegmentSize = 6;
 
@@ -213,15 +213,15 @@ public class VideoFrameFilter : ByteBufferReaderBaseSecondary
     {
     }
 
-    protected override bool IsFrameAllowed(int markerSegment)
+    protected override bool IsValidSliceType(int markerSegment)
     {
         // A frame is allowed only if the base allows it, and segment value 6 is always rejected
         // here.
-        return base.IsFrameAllowed(markerSegment) && markerSegment != maxMarkerSegmentSize;
+        return base.IsValidSliceType(markerSegment) && markerSegment != maxMarkerSegmentSize;
     }
 }
 
-public class H264StreamProvider8 : AlarmProviderBase
+public class H264StreamProvider8 : ConnectionProviderBase
 {
     private readonly VideoCodec2 _nalUnitValidator;
     private VideoStreamDecoder _videoFrameSource;
@@ -229,34 +229,34 @@ public class H264StreamProvider8 : AlarmProviderBase
     public H264StreamProvider8(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        var isUnitTypeValidationEnabled = base.GetBoolParameter("usenalunitvalidation", false);
+        var isUnitTypeValidationEnabled = base.GetAdditionalParam("usenalunitvalidation", false);
         // Validation is off unless the "usenalunitvalidation" parameter is set.
-        _nalUnitValidator = new NalUnitValidator(isUnitTypeValidationEnabled);
+        _nalUnitValidator = new H264VideoCodec(isUnitTypeValidationEnabled);
     }
 
-    protected override string GetUriResource()
+    protected override string GetMediaPath()
     {
         return "/dgh264.raw";
     }
 
     protected override void RunStreamLoop(CancellationToken cancellationToken)
     {
-        _videoFrameSource = new RawVideoProvider(ReferencedBytesFactory);
-        _videoFrameSource.DataArrived += base.FilesystemFrCallBack;
-        var chunkReader = ServiceLocator.GetInstance<ChunkReader3>(ConnectionInfo);
+        _videoFrameSource = new RawVideoProvider(memoryManager);
+        _videoFrameSource.FrameReceived += base.PushFrame;
+        var chunkReader = frameAssembler.CreateParser<PatternParser2>(frameSource);
         while (!(cancellationToken.IsCancellationRequested))
         {
-            var socketBytesRcvd = chunkReader.ReadNextChunk(cancellationToken);
-            _videoFrameSource.AppendBytesFrsArchitecture(socketBytesRcvd, true, _nalUnitValidator);
+            var socketBytesRcvd = chunkReader.ReadChunk(cancellationToken);
+            _videoFrameSource.Submit(socketBytesRcvd, true, _nalUnitValidator);
         }
     }
 
-    protected override TransportPattern CreateTransportPattern()
+    protected override TransportPattern CreateRtpParser()
     {
-        return new MultipartBorderParser(HeaderTagSource.GetHeaderTag(),
-                                         ByteBufferReaderBaseSecondary.EndSignIsIncludedInItemTag,
-                                         ByteBufferReaderBaseSecondary.EndSignIsIncludedInItemTag,
-                                         IncomingBorder.StartSign);
+        return new PatternParser3(streamClient.ResponseStream,
+                                         H264FrameBuilder.StartCode,
+                                         H264FrameBuilder.StartCode,
+                                         IncomingBorder.First);
     }
 }
 
@@ -265,10 +265,10 @@ internal class MjpegStreamProvider11 : MjpegStream6
     public MjpegStreamProvider11(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        IsMarkersInterpretationTrust.AssignConstValue(true);
+        buffer.ParserMode = HttpParserMode.Boundary;
     }
 
-    protected override string GetUriResource()
+    protected override string GetMediaPath()
     {
         return @"/mjpeg.cgi";
     }
@@ -285,22 +285,21 @@ public class FirmwareVersionReader2 : CapabilitiesProviderBase
     {
     }
 
-    public override IAsyncResult BeginGetFirmwareVersion(AsyncCallback asyncCallback, object state)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback asyncCallback, object state)
     {
         var cgiRequest = new RequestSettings(ConnectionParameters, "/isystem.cgi");
         var request = WebRequestFactory.CreateGetRequest(cgiRequest);
 
-        var downloadState = AsyncRequestHelper.BeginGetResponse(request,
-                                                                null, asyncCallback, state);
+        var downloadState = request.AsyncGetReadableStream(null, asyncCallback, state);
         return downloadState;
     }
 
-    public override DeviceCapabilities EndGetFirmwareVersion(IAsyncResult asyncResult)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult asyncResult)
     {
-        var content = AsyncRequestHelper.GetDownloadContent(asyncResult);
+        var content = asyncResult.ReadResponseAsUtf8String();
 
         // Escaped characters are removed first so that the regex sees plain text.
-        content = ResponseDecoder.GetStringClearFromEscaped(content);
+        content = ResponseDecoder.HtmlDecode(content);
         // When nothing matches, Value is an empty string, so the capabilities are built with an
         // empty version.
         var versionStr = _versionRegex.Match(content).Groups["version"].Value;
@@ -325,13 +324,13 @@ internal class MediaPathStreamProvider : RtspFrameProvider
         return 554;
     }
 
-    protected override string GetUriResource()
+    protected override string GetMediaPath()
     {
         const string uriResource = "/setup_network.htm";
         var content = HttpRequestExecutor.ExecuteGetRequest(_requestSender, conParams, uriResource);
         // Only the default stream type reads raccessName1. Every other stream type reads
         // raccessName2.
-        var streamNumber = (SubParams.StreamType == default(StreamTypes)) ? 1 : 2;
+        var streamNumber = (subParams.StreamType == default(StreamTypes)) ? 1 : 2;
         var mPathMatch = Regex.Match(content,
                                      $"\"raccessName{streamNumber}\",\"\\d+\",\"\\d+\",\"(?<mediaPath>[^\"]+)\"",
                                      RegexOptions.IgnoreCase);
@@ -354,22 +353,22 @@ internal class VbPtzController : PtzControllerBase
     {
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        PtzCapabilities2.HomePositionSupports = true;
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ZoomSupports = true;
-        PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.Left | PanTiltDirection.LeftDown |
-                                                             PanTiltDirection.LeftUp | PanTiltDirection.Right |
-                                                             PanTiltDirection.RightDown |
-                                                             PanTiltDirection.RightUp | PanTiltDirection.Up |
+        Capabilities.HomePositionSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ZoomSupports = true;
+        Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.Left | PanTiltDirection.DownLeft |
+                                                             PanTiltDirection.UpLeft | PanTiltDirection.Right |
+                                                             PanTiltDirection.DownRight |
+                                                             PanTiltDirection.UpRight | PanTiltDirection.Up |
                                                              PanTiltDirection.Down;
     }
 
     public override string[] GetPresetsNames()
     {
         const string serviceUri = "/setup_preset_position.htm";
-        var content = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, serviceUri);
+        var content = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, serviceUri);
         // Singleline lets ".*" span line breaks, so the names and the indexes can sit on different
         // lines of the page. The names must come before the indexes in the page.
         var mPathMatch = Regex.Match(content,
@@ -409,16 +408,16 @@ internal class VbPtzController : PtzControllerBase
 
         var utiResource = $"/vb.htm?language=ie&ipncptz={vsPtPresetCode}%1";
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, utiResource);
     }
 
     public override void MoveToHome()
     {
         const string utiResource = "/vb.htm?language=ie&ipncptz=ff01000700222a%1";
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, utiResource);
     }
 
-    protected override void MoveInternal(int directionX, int directionY)
+    protected override void MoveContinuous(int directionX, int directionY)
     {
         // When both directions are zero no branch matches, so ptaCode stays null and the request
         // is sent with an empty ipncptz value.
@@ -445,27 +444,27 @@ internal class VbPtzController : PtzControllerBase
 
         var utiResource = $"/vb.htm?language=ie&ipncptz={ptaCode}%1";
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, utiResource);
     }
 
     public override void Stop()
     {
         // Stop uses the rs485output parameter, while the other commands here use ipncptz.
         const string utiResource = "/vb.htm?language=ie&rs485output=ff010000000001";
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, utiResource);
     }
 
-    protected override void ZoomInternal(int speed)
+    protected override void ZoomInContinuous(int speed)
     {
         // The speed is ignored, so every zoom uses the same fixed command.
         const string utiResource = "/vb.htm?language=ie&ipncptz=ff010020000021%1";
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, utiResource);
     }
 
-    protected override void SendZoomOutCommand(int speed)
+    protected override void ZoomOutContinuous(int speed)
     {
         const string utiResource = "/vb.htm?language=ie&ipncptz=ff010040000041%1";
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, utiResource);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, utiResource);
     }
 }
 

@@ -24,20 +24,20 @@ public class MotionEventStream3 : MotionSubStreamDevice {
 	protected override bool PrepareConnection(CancellationToken t) {
 		// The host part falls back to the whole address string, and the port falls back to 80.
 		// int.Parse throws if the port text is not numeric.
-		host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
-		Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
-		Path2 = "/cgi-bin/control.cgi?msubmenu=motion&action=monitor";
+		ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
+		port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
+		auxiliaryText = "/cgi-bin/control.cgi?msubmenu=motion&action=monitor";
 
-		ContentBase = $"http://{host}:{Port}{Path2}";
+		auxiliaryLabel = $"http://{ipAddress}:{port}{auxiliaryText}";
 		// Reset so that a reconnect does not send a stale clear before any new 'H' arrives.
 		_isMove = false;
 		return base.PrepareConnection(t);
 	}
 
 	protected override void ReadMotionEvents(CancellationToken t) {
-		var srt = ServiceLocator.Resolve<ChunkReader3>(ConnectionInfo);
+		var srt = frameAssembler.CreateParser<PatternParser2>(frameSource);
 		while(!t.IsCancellationRequested) {
-			var chank = srt.Read(t);
+			var chank = srt.ReadChunk(t);
 			HandlerChank(chank);
 		}
 	}
@@ -46,7 +46,7 @@ public class MotionEventStream3 : MotionSubStreamDevice {
 		// Each frame begins at "motion:", and CRLF precedes that border.
 		byte[] frameSignature = { (byte) 'm', (byte) 'o', (byte) 't', (byte) 'i', (byte) 'o', (byte) 'n', (byte) ':' };
 		byte[] preliminaryMarker = { 0x0D, 0x0A };
-		return new MultipartBorderParser(EndFrameParser, frameSignature, preliminaryMarker, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.None);
+		return new PatternParser3(EndFrameParser, frameSignature, preliminaryMarker, Basic.Parsing.TransportLevel.Pattern.IncomingBorder.NoBorders);
 	}
 
 	void HandlerChank(ByteDataChunk chank) {

@@ -12,51 +12,51 @@ class PtzDeviceController : CgiPtzController2
 {
 	public PtzDeviceController(ConnectionParameters conParams) : base(conParams) { }
 
-	public override void DetectCapabilities()
+	public override void Reinitialization()
 	{
 		CgiPath = string.Empty;
-		PtzCapabilities2.ZoomSupports = true;
-		PtzCapabilities2.ContiniousZoomSupports = true;
-		PtzCapabilities2.ManualFocusSupports = true;
-		PtzCapabilities2.ContiniousFocusSupports = true;
-		PtzCapabilities2.SupportedContiniousMoveDirections = PanTiltDirection.AllWithDiagonals;
+		Capabilities.ZoomSupports = true;
+		Capabilities.ContiniousZoomSupports = true;
+		Capabilities.ManualFocusSupports = true;
+		Capabilities.ContiniousFocusSupports = true;
+		Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.All;
 	}
 
 	public override void Stop()
 	{
 		// Focus stops need their own "focus=stop" command, so they do not use the base Stop.
-		if (CurrentAction == PtzAction.FocusFar || CurrentAction == PtzAction.FocusNear)
+		if (_currentZoomAction == PtzAction.FocusFar || _currentZoomAction == PtzAction.FocusNear)
 		{
 			StopFocus();
-			CurrentAction = PtzAction.Home;
+			_currentZoomAction = PtzAction.No;
 		}
 		else base.Stop();
 	}
 
-	protected override void BeginZoomIn(int c)
+	protected override void ZoomInContinuous(int c)
 	{
-		CurrentAction = PtzAction.ZoomIn;
+		_currentZoomAction = PtzAction.ZoomIn;
 		ZoomTele();
 	}
 
-	protected override void BeginZoomOut(int c)
+	protected override void ZoomOutContinuous(int c)
 	{
-		CurrentAction = PtzAction.ZoomOut;
+		_currentZoomAction = PtzAction.ZoomOut;
 		ZoomWide();
 	}
 
-	protected override void BeginFocusFar(int c)
+	protected override void FocusFarContinuous(int c)
 	{
 		// A repeated focus request while already focusing in that direction sends nothing.
-		if (CurrentAction == PtzAction.FocusFar) return;
-		CurrentAction = PtzAction.FocusFar;
+		if (_currentZoomAction == PtzAction.FocusFar) return;
+		_currentZoomAction = PtzAction.FocusFar;
 		SendPtzCommand("focus=far");
 	}
 
-	protected override void BeginFocusNear(int c)
+	protected override void FocusNearContinuous(int c)
 	{
-		if (CurrentAction == PtzAction.FocusNear) return;
-		CurrentAction = PtzAction.FocusNear;
+		if (_currentZoomAction == PtzAction.FocusNear) return;
+		_currentZoomAction = PtzAction.FocusNear;
 		SendPtzCommand("focus=near");
 	}
 
@@ -66,5 +66,5 @@ class PtzDeviceController : CgiPtzController2
 	/// </summary>
 	protected override void CalculatePanTiltSpeeds(int b, int c, out int e, out int f) { e = Math.Abs(b); f = Math.Abs(c); }
 	private void StopFocus() => SendPtzCommand("focus=stop");
-	private void SendPtzCommand(string b) => HttpRequestHelper.ExecuteGetRequest(HttpCommandSender, ConParams, string.Format("/ptz.cgi?{0}", b));
+	private void SendPtzCommand(string b) => HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, string.Format("/ptz.cgi?{0}", b));
 }

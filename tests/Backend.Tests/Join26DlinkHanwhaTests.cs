@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.IpDevices;
+using Gardalor.IpDevices.Events;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -16,6 +19,8 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")] // the drivers log through the host's camera log manager
     public class Join26DlinkHanwhaTests
     {
+        private static readonly Guid Snp3120Type = new Guid("E429A978-0DD9-4BC7-813B-D628B6668BAB");
+        private static readonly Guid SncC7478Type = new Guid("0491C50E-D6BC-4D70-8C6F-7EE6DD89F157");
         private static readonly Guid Snb3000Type = new Guid("CCD24978-D875-4A0B-92D2-5371624E1BE2");
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
@@ -70,6 +75,110 @@ namespace Backend.Tests
             finally
             {
                 rtsp.Stop();
+                web.Stop();
+            }
+        }
+
+        // MideDorSubstream.cs' MotionEventStream3 (the SNP-3120 type's motion stream): the camera's motion monitor held
+        // open; an 'H' report is motion in the whole picture, the next other report its end.
+        [Fact]
+        public void Snp3120MotionStreamReportsTheMonitorsMotionAndItsEnd()
+        {
+            var requests = new List<string>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var open = new List<TcpClient>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = listener.AcceptTcpClient();
+                        lock (open) open.Add(client);
+                        var stream = client.GetStream();
+                        var head = new List<byte>();
+                        while (head.Count < 4 || !head.Skip(head.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+                        {
+                            int b = stream.ReadByte();
+                            if (b < 0)
+                                break;
+                            head.Add((byte)b);
+                        }
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(head.ToArray()).Split('\r')[0]);
+                        var bytes = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\n\r\n" +
+                            "motion:H\r\nmotion:L\r\nmotion:L\r\nmotion:");
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+                finally { lock (open) foreach (var c in open) c.Close(); }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = Snp3120Type, Ip = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret", IsCamMDEnabled = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                };
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+                var events = new List<RawEvent>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) => { lock (events) events.Add(e.Event); };
+                cameraService.StartStream(ChannelStreamTypes.MdStream);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.MdStream);
+                try
+                {
+                    Assert.IsType<MotionEventStream3>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<NoMotionDetectedDeviceEvent>().Any(); }, 10000),
+                        string.Join("|", requests));
+                    lock (events)
+                    {
+                        var motion = events.Where(e => e is MotionDetectedDeviceEvent || e is NoMotionDetectedDeviceEvent).ToList();
+                        Assert.Equal(new System.Windows.Rect(0, 0, 1, 1), ((MotionDetectedDeviceEvent)motion[0]).Rects.Single());
+                        Assert.IsType<NoMotionDetectedDeviceEvent>(motion[1]);
+                    }
+                    lock (requests)
+                        Assert.StartsWith("GET /cgi-bin/control.cgi?msubmenu=motion&action=monitor ", requests[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        // PtzDeviceController.cs on CgiPtzController2.cs (the SNC-C7478 type's PTZ): a continuous zoom sends ptz.cgi's
+        // zoom=in and Stop the zoom's stop, on the camera's web port.
+        [Fact]
+        public void SncC7478PtzZoomsInThroughPtzCgiAndStopsTheZoom()
+        {
+            var requests = new List<string>();
+            var web = DevRtspTests.WebCamera(new Dictionary<string, string> { { "/", "index" }, { "/ptz.cgi?zoom=in", "OK" }, { "/ptz.cgi?zoom=stop", "OK" } }, requests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = SncC7478Type, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.JPEG }
+                };
+                var ptz = ((CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef)).PtzController;
+                Assert.Equal("PtzDeviceController", ptz.GetType().Name);
+                ptz.Reinitialization();
+                Assert.True(ptz.GetCapabilities().ContiniousZoomSupports);
+                ptz.ContiniousZoomIn(50);
+                ptz.Stop();
+                lock (requests)
+                    Assert.Equal(new[] { "GET /ptz.cgi?zoom=in", "GET /ptz.cgi?zoom=stop" }, requests.Where(r => r.Contains("ptz.cgi")).ToArray());
+            }
+            finally
+            {
                 web.Stop();
             }
         }
