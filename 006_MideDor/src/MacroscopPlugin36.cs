@@ -18,12 +18,6 @@ using DLink_NIPCA_AlarmSubStream = InputStateMonitor;
 using DLink_Dvs_310_1_AlarmSubStream = InputStateMonitor;
 using Dvs310DigitalOutputs = GpoOutputController;
 using AudioStreamProvider6 = AudioSubStream;
-using FirmwareVersionReader2 = DeviceInfoProvider;
-using DLinkPtzController2 = PanTiltDevice;
-using H264StreamProvider8 = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.H264CameraStream2;
-using MjpegStreamProvider11 = HttpMjpegStream;
-using MediaPathStreamProvider = RtspStreamFrameProvider;
-using VbPtzController = HttpPtzController2;
 using DLinkVideoStream = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 using MacroscopStreamClient = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 using SdCardArchiveProvider = VivotekArchiveProvider;
@@ -398,7 +392,7 @@ public class MacroscopPlugin36 : IPlugin
 			deviceMediaPlugin.CapabilitiesProvider = new FirmwareVersionReader2(conParam);
 			// This controller takes conParam.Id as well as the address and credentials, unlike the
 			// focus and PTZ controllers of other models here.
-			deviceMediaPlugin.PtzController = new DLinkPtzController2(conParam.Address, conParam.Login, conParam.Password);
+			deviceMediaPlugin.PtzController = new DLinkPtzController2(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
 			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DLinkAudioStream9xx);
 			deviceMediaPlugin.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(DLinkAudioStream9xx);

@@ -20,7 +20,7 @@ using System.Threading;
 
 public class FennoDorAudioProvider : AudioFrameReceiverBase
 {
-    private G711ACodec _g711ACodec;
+    private WavHeader _g711ACodec;
     private CodecBase _adudioFr;
     private AudioFrameDispatcher _toAudioAssembler;
 
@@ -42,18 +42,18 @@ public class FennoDorAudioProvider : AudioFrameReceiverBase
         // and frame size from the codec after it has been configured.
         _toAudioAssembler = new AudioFrameDispatcher(ReferencedBytesFactory);
         _toAudioAssembler.FrameReceived += base.PushFrame;
-        _g711ACodec = new G711ACodec();
-        _g711ACodec.Configure(ConnectionSettings);
-        _adudioFr = new PcmAudioFormat(_g711ACodec.GetSampleRate(), _g711ACodec.GetChannels(),
-                                       _g711ACodec.GetBitsPerSample(), _g711ACodec.GetFrameSize(),
+        _g711ACodec = new WavHeader();
+        _g711ACodec.Parse(networkStream);
+        _adudioFr = new PcmAudioFormat((int)_g711ACodec.SampleRate, _g711ACodec.BitsPerSample,
+                                       _g711ACodec.ChannelCount, _g711ACodec.BlockAlign,
                                        default(GBitOrder));
 
-        var response = new AudioChunkReader(ConnectionSettings);
+        var response = new LegacySimpleLoader(networkStream);
         // The token is checked only between chunks, so a ReadNextChunk call that blocks delays
         // cancellation.
         while (!(cancellationToken.IsCancellationRequested))
         {
-            var buff = response.ReadNextChunk();
+            var buff = response.ReadChunk();
             ParseMessageReq(buff);
         }
     }
@@ -239,7 +239,7 @@ public class H264StreamProvider8 : ConnectionProviderBase
         return "/dgh264.raw";
     }
 
-    protected override void RunStreamLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         _videoFrameSource = new RawVideoProvider(memoryManager);
         _videoFrameSource.FrameReceived += base.PushFrame;
@@ -512,7 +512,7 @@ internal class FennoDorIOController : DigitalOutputsControllerBase
     {
         var result = new List<DigitalPort>();
         // Only bit 0 is read, so a single output, port 0, is reported.
-        var portStatus1 = ByteSearch.GetBitState(num, 0);
+        var portStatus1 = ByteArrayExtentions.GetBit(num, 0);
 
         var portPortNum1 = 0;
         var calculatedDigitalPort = new DigitalPort(portPortNum1, portStatus1);

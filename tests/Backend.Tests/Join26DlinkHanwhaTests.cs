@@ -21,6 +21,7 @@ namespace Backend.Tests
     {
         private static readonly Guid Snp3120Type = new Guid("E429A978-0DD9-4BC7-813B-D628B6668BAB");
         private static readonly Guid SncC7478Type = new Guid("0491C50E-D6BC-4D70-8C6F-7EE6DD89F157");
+        private static readonly Guid Dcs9xxType = new Guid("726D8A59-79C1-465B-9B3F-D7136DC978B0");
         private static readonly Guid Snb3000Type = new Guid("CCD24978-D875-4A0B-92D2-5371624E1BE2");
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
@@ -180,6 +181,98 @@ namespace Backend.Tests
             finally
             {
                 web.Stop();
+            }
+        }
+
+        // MideDorRTF.cs' H264StreamProvider8 (MacroscopPlugin36's DCS-9xx/5020L type, H.264): the camera's raw
+        // /dgh264.raw cut at its start codes, the key frame handed on.
+        [Fact]
+        public void DcsH264ChannelStreamsTheRawH264OfDgh264Raw()
+        {
+            var au = new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            var requests = new List<string>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var c = listener.AcceptTcpClient())
+                    using (var st = c.GetStream())
+                    {
+                        var head = new List<byte>();
+                        while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n"))
+                        {
+                            int b = st.ReadByte();
+                            if (b < 0) break;
+                            head.Add((byte)b);
+                        }
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(head.ToArray()).Split('\r')[0]);
+                        var h = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/octet-stream\r\n\r\n");
+                        st.Write(h, 0, h.Length);
+                        st.Write(au, 0, au.Length);
+                        st.Write(au, 0, au.Length);
+                        Thread.Sleep(5000);
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+            }) { IsBackground = true }.Start();
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = Dcs9xxType, Ip = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port,
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<H264StreamProvider8>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                lock (frames)
+                    Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (requests) Assert.StartsWith("GET /dgh264.raw ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                listener.Stop();
+            }
+        }
+
+        // MideDorRTF.cs' DLinkPtzController2 (the same type's PTZ): home and a step right are POSTed to the camera's
+        // /pantiltcontrol.cgi as its single-move command (code 4 home with both 30-step distances, 5 right).
+        [Fact]
+        public void DcsPtzPostsHomeAndStepMovesToPanTiltControlCgi()
+        {
+            var requests = new List<string>();
+            var camera = Dev5moTests.HttpCamera(path => "OK", requests);
+            try
+            {
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = Dcs9xxType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                };
+                var ptz = ((CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef)).PtzController;
+                Assert.IsType<DLinkPtzController2>(ptz);
+                ptz.MoveToHome();
+                ptz.StepMove(50, 0);
+                lock (requests)
+                {
+                    Assert.StartsWith("POST /pantiltcontrol.cgi ", requests[0]);
+                    Assert.EndsWith("\r\n\r\nPanSingleMoveDegree=30&TiltSingleMoveDegree=30&PanTiltSingleMove=4", requests[0]);
+                    Assert.Matches("PanSingleMoveDegree=[1-9][0-9]*&TiltSingleMoveDegree=[0-9]+&PanTiltSingleMove=5$", requests[requests.Count - 1]);
+                }
+            }
+            finally
+            {
+                camera.Stop();
             }
         }
     }
