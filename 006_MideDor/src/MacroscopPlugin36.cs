@@ -19,7 +19,6 @@ using DLink_Dvs_310_1_AlarmSubStream = InputStateMonitor;
 using Dvs310DigitalOutputs = GpoOutputController;
 using AudioStreamProvider6 = AudioSubStream;
 using DLinkVideoStream = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
-using MacroscopStreamClient = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 using SdCardArchiveProvider = VivotekArchiveProvider;
 using ArchiveSubStreamReader = PsiaArchiveStream;
 using DLinkAudioStream9xx = AudioSubStream;

@@ -16,7 +16,7 @@ public class MacroscopStreamClient : CameraStreamBase
     private PayloadAssembler payloadAssembler;
 
     private readonly VideoCodec2 cameraSettings = new RawVideoCodec();
-    private readonly CodecBase audioCodec = new MsAdpcmCodec();
+    private readonly CodecBase audioCodec = new GenericAudioFormat();
 
     // класс отделяет байты-видеокадра от заголовка данных переданных камерой
     private readonly CellPacketHeader packetHeader = new CellPacketHeader();
@@ -163,28 +163,28 @@ public class MacroscopStreamClient : CameraStreamBase
         var mpeg4StartHeader = new byte[] { 0x00, 0x00, 0x01, 0xB5, 0x09 };
 
         videoSource = new VideoStreamDecoder(memoryManager);
-        videoSource.FrameReceived += OnVideoFrame;
+        videoSource.FrameReceived += PushFrame;
         // Configuration and start headers are fed ahead of any camera data so the decoder is
         // primed before the first frame.
         videoSource.Submit(mpeg4ConfigHeader, true, cameraSettings);
         videoSource.Submit(mpeg4StartHeader, true, cameraSettings);
 
         soundSource = new AudioFrameDispatcher(memoryManager);
-        soundSource.FrameReceived += OnSoundFrame;
+        soundSource.FrameReceived += PushSecondaryFrame;
 
         payloadAssembler = new PayloadAssembler(packetHeader, HandlePayloadChunk);
 
-        var r = ServiceLocator.Get<ChunkReader2>(transportReader);
-        while (!b.IsCancellationRequested && !isStopping)
+        var r = new LegacyHttpParser(frameSource.InputStream);
+        while (!b.IsCancellationRequested && !isRunning)
         {
             ByteDataChunk dc = r.ReadChunk(b);
-            DispatchChunk(dc, r.GetContentType());
+            DispatchChunk(dc, r.ContentType);
         }
     }
 
     protected override ParserParameters CreateRtpParser()
     {
-        return new ArecontTransport(stream, null, null);
+        return new ParserConfigurationStore(stream, null, null);
     }
 
     protected void DispatchChunk(ByteDataChunk b, string c)
@@ -216,7 +216,7 @@ public class MacroscopStreamClient : CameraStreamBase
             ErrorLogger.LogError("{96729194-DAE3-41D7-BA83-C300AECDFE8C}");
             return;
         }
-        soundSource.AddData(b.Buffer, b.BeginOffset + CellPacketHeader.AudioHeaderLength, dataLength, audioCodec);
+        soundSource.PushPayload(b.Buffer, b.BeginOffset + CellPacketHeader.AudioHeaderLength, dataLength, audioCodec);
     }
 
     /// <summary>

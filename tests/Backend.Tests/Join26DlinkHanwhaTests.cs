@@ -22,6 +22,7 @@ namespace Backend.Tests
         private static readonly Guid Snp3120Type = new Guid("E429A978-0DD9-4BC7-813B-D628B6668BAB");
         private static readonly Guid SncC7478Type = new Guid("0491C50E-D6BC-4D70-8C6F-7EE6DD89F157");
         private static readonly Guid Dcs9xxType = new Guid("726D8A59-79C1-465B-9B3F-D7136DC978B0");
+        private static readonly Guid Dcs950Type = new Guid("7C2154EC-4905-4C9F-A5D1-96698EE8430F");
         private static readonly Guid Snb3000Type = new Guid("CCD24978-D875-4A0B-92D2-5371624E1BE2");
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
@@ -273,6 +274,76 @@ namespace Backend.Tests
             finally
             {
                 camera.Stop();
+            }
+        }
+
+        // MacroscopStreamClient.cs (MacroscopPlugin36's DCS-950, MPEG-4 over HTTP): it logs in, starts the camera's
+        // session and switches its sound on with one cookie, then POSTs /goform/wv_get_video on its own socket with it.
+        [Fact]
+        public void Dcs950ChannelLogsInStartsTheSessionAndHandsOnItsSound()
+        {
+            var requests = new List<string>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var open = new List<TcpClient>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var c = listener.AcceptTcpClient();
+                        lock (open) open.Add(c);
+                        var st = c.GetStream();
+                        var head = new StringBuilder();
+                        while (!head.ToString().EndsWith("\r\n\r\n"))
+                            head.Append((char)st.ReadByte());
+                        var text = head.ToString();
+                        int at = text.IndexOf("Content-Length:", StringComparison.OrdinalIgnoreCase);
+                        int length = at < 0 ? 0 : int.Parse(text.Substring(at + 15, text.IndexOf('\r', at) - at - 15).Trim());
+                        var body = new byte[length];
+                        for (int read = 0; read < length;)
+                            read += st.Read(body, read, length - read);
+                        lock (requests) requests.Add(text.Split(' ')[0] + " " + text.Split(' ')[1] + " " + Encoding.ASCII.GetString(body));
+                        byte[] reply;
+                        if (text.Contains("/goform/wv_get_video"))
+                            reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n");
+                        else
+                            reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nOK");
+                        st.Write(reply, 0, reply.Length);
+                    }
+                }
+                catch (Exception) { } // the test stopped the listener
+                finally { lock (open) foreach (var c in open) c.Close(); }
+            }) { IsBackground = true }.Start();
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = Dcs950Type, Ip = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port,
+                Login = "admin", Password = "secret", IsSoundOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.IsType<MacroscopStreamClient>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count >= 4; }, 10000), string.Join("|", requests));
+                lock (requests)
+                {
+                    Assert.Equal(new[] { "/goform/formLogin", "/goform/wv_start", "/goform/wv_set_audio", "/goform/wv_get_video" },
+                        requests.Select(r => r.Split(' ')[1]).ToArray());
+                    string cookie = requests[1].Split(' ')[2];
+                    Assert.StartsWith("cookie=", cookie);
+                    Assert.StartsWith("POST /goform/formLogin f_CookieValue=" + cookie.Substring(7) + "&f_LOGIN=", requests[0]);
+                    Assert.Equal("POST /goform/wv_get_video " + cookie, requests[3]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                listener.Stop();
             }
         }
     }
