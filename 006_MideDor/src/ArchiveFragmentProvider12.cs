@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using static Gardalor.Config;
+using Gardalor.Config;
 
 internal class ArchiveFragmentProvider12 : ArchiveFragmentProvider
 {

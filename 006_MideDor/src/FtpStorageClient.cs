@@ -33,7 +33,7 @@ public class FtpStorageClient : IDisposable
   #region Конструктор{и}/Деструктор
   public FtpStorageClient(NetworkCredential creds, string host, int port)
   {
-    _ftpServerUri = NetworkHelper.ComposeUri(host, port);
+    _ftpServerUri = FtpHelper.BuildBaseUrl(host, port);
     _ftpCredential = creds;
 
     //инкрементить пригодится, если на выходе камеры - два фермента
@@ -130,7 +130,7 @@ public class FtpStorageClient : IDisposable
   private string _composeRegex(DirectoryContentType dirContent)
   {
     return $@"(?<timestamp>\d{{1,2}}-\d{{1,2}}-\d{{1,2}}\s+\d{{1,2}}:\d{{1,2}}\w{{1,2}})\s+" +
-      $@"{(dirContent == DirectoryContentType.FoldersOnly ? "<DIR>" : "\\d{1,}")}\s+" +
+      $@"{(dirContent == DirectoryContentType.Directory ? "<DIR>" : "\\d{1,}")}\s+" +
       $@"(?<name>\S{{1,}})";
   }
 

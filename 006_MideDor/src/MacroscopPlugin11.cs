@@ -24,7 +24,6 @@ using PanasonicIPro_DetectionSubStream = PanasonicIProEventStream;
 using PanasonicWjAlarmSource = PanasonicSimpleAlarmOutputProvider;
 using PanasonicBusinessEventSource = MideDor.PanasonicPtzController;
 using NetworkDeviceFinder2 = UpnpFinder;
-using ArchiveFragmentProvider12 = ArchiveFragmentProvider4;
 using PanasonicSdFrameProvider = ArchiveStream;
 
 /// <summary>

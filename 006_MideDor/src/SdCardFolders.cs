@@ -23,7 +23,7 @@ internal class SdCardFolders {
 
   public static string GetVideoFolderName(NetworkCredential credentials, string address, VideoStreamFormats format) {
     var zFormat = string.Format("http://{0}/admin/setup_sdcard.html", address);
-    var res = HttpHelper.ReadResponseText(credentials, zFormat, false, true, null, "\r\n", false, 15000);
+    var res = HttpDeviceHelper.GetTextWithOptions(credentials, zFormat, false, true, null, "\r\n", false, 15000);
 
     // Any unreadable or "local" mode answer falls back to the local recording folder for the
     // requested format.
