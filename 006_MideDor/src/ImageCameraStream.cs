@@ -7,7 +7,6 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Parsing.TransportLevel.Pattern;
 using Basic.Data;
 using Basic.Utils.Network;
-using MarkerBoundedStream = JpegStreamBase;
 
 public class ImageCameraStream : MarkerBoundedStream
 {

@@ -5,8 +5,13 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Parsing.TransportLevel.Pattern;
 using Basic.Data;
 using Basic.Parsing.TransportLevel;
+using EncoderSettings = VideoCodec2;
+using ChunkForwarder = PlainVideoCodec;
+using ChunkReader2 = PatternParser2;
+using IChunkSource = ParserParameters;
+using BorderPattern = PatternParser3;
 
-public abstract class MarkerBoundedStream : CameraStreamBase
+public abstract class MarkerBoundedStream : CommonCameraStream
 {
     private ArchiveFrameDecoder _parser;
     private readonly EncoderSettings _chunkForwarder = new ChunkForwarder();
@@ -16,25 +21,25 @@ public abstract class MarkerBoundedStream : CameraStreamBase
     {
     }
 
-    protected override void ProcessFrame(CancellationToken ct)
+    protected override void LoopBody(CancellationToken ct)
     {
-        _parser = new ArchiveFrameDecoder(ByteRefFactory);
-        _parser.FrameReceived += OnNewVideFrameReceived;
+        _parser = new ArchiveFrameDecoder(memoryManager);
+        _parser.FrameReceived += PushFrame;
 
-        ChunkReader2 reader = ChunkReaderFactory.Create<ChunkReader2>(Connection);
+        ChunkReader2 reader = frameAssembler.CreateParser<ChunkReader2>(frameSource);
         while (!ct.IsCancellationRequested)
         {
-            ByteDataChunk segment = reader.Read(ct);
+            ByteDataChunk segment = reader.ReadChunk(ct);
             ParseSegment(segment);
         }
     }
 
-    protected override IChunkSource CreatePattern()
+    protected override IChunkSource CreateRtpParser()
     {
         // The JPEG SOI (FF D8) and EOI (FF D9) markers bound each frame.
         byte[] jpegStart = new byte[] { 0xFF, 0xD8 };
         byte[] jpegEnd = new byte[] { 0xFF, 0xD9 };
-        return new BorderPattern(PatternMemory, jpegStart, jpegEnd, (IncomingBorder)3);
+        return new BorderPattern(stream, jpegStart, jpegEnd, (IncomingBorder)3);
     }
 
     private void ParseSegment(ByteDataChunk segment)
@@ -43,6 +48,6 @@ public abstract class MarkerBoundedStream : CameraStreamBase
         if (segment == null || segment.Length <= 0)
             return;
 
-        _parser.Parse(segment, true, _chunkForwarder);
+        _parser.Submit(segment, true, _chunkForwarder);
     }
 }
