@@ -89,8 +89,7 @@ namespace Backend.Tests
         }
         // The NVR Pro's live stream, RtspLiveStreamProvider (on the built RTSP base): the RTSP port read from the web
         // interface's webra_fcgi.fcgi network.ipsetup, then /live with the channel's masks and stream index played. The
-        // stream is the type the registry maps for the plug-in's format 3, made with H.264 (3 is no codec in the built
-        // enum: README, part ltv26a).
+        // camera service makes the stream as the server does, for the plug-in's own format 3 (H.264).
         [Fact]
         public void NvrProLiveStreamPlaysTheChannelMaskOnTheRtspPortTheRecorderNames()
         {
@@ -112,8 +111,7 @@ namespace Backend.Tests
                 var service = (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[new Guid("63CEC9A4-36F3-4FC2-9619-601A4B91CBEE")]
                     .GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = (VideoStreamFormats)3 } });
                 IpDevicesCommon.SystemStarted = true;
-                var stream = (CameraStreamBase)Activator.CreateInstance(service.SubStreamTypes[ChannelStreamTypes.Primary], conParams,
-                    new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 });
+                var stream = service.CreateStream(service.SubStreamTypes[ChannelStreamTypes.Primary], ChannelStreamTypes.Primary);
                 Assert.IsType<RtspLiveStreamProvider>(stream);
                 var frames = new List<Gardalor.Frames.RawFrame>();
                 stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };

@@ -2,30 +2,31 @@ namespace Gardalor.Config
 {
     /// <summary>
     /// Coding format of a video stream. Names that differ only in spelling (MJPEG, MJpeg, Mjpeg) stand for
-    /// one format.
+    /// one format. 006's first-commit plug-ins fix 1 to 4 by raw casts (README, part mend26); the other names take
+    /// the free numbers after them.
     /// </summary>
     public enum VideoStreamFormats
     {
         None = 0,
-        Undefined,
+        Undefined = 5,
         // 006 CgiDeviceClient's name of an encoding it does not know.
         Unknown = Undefined,
         Invalid,
         Unsupported,
         Default,
-        H264,
-        H265,
+        H264 = 3,
+        H265 = 4,
         HEVC = H265,
-        MJPEG,
+        MJPEG = 1,
         MJpeg = MJPEG,
         Mjpeg = MJPEG,
-        JPEG,
+        JPEG = 9,
         Jpeg = JPEG,
         Jpeg2000,
-        MPEG4,
+        MPEG4 = 2,
         Mpeg4 = MPEG4,
         Mp4 = MPEG4,
-        Mpeg2,
+        Mpeg2 = 11,
         MpegPS,
         MP4,
         MxPEG,
