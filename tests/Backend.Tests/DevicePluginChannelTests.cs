@@ -158,7 +158,7 @@ namespace Backend.Tests
             var sigrand = new Guid("6358A4FD-9B1B-49D8-9BCE-E45FCE3E4D0F");
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("IPcam-1,2/DM368/MT9M034/(D,E)", registry.DevTypes[sigrand].DevTypeModelName);
-            Assert.Equal(new[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4 },
+            Assert.Equal(new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4, VideoStreamFormats.H264 },
                 registry.RtfrReferences[sigrand].Keys.OrderBy(f => f).ToArray());
 
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
