@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using AlarmSession = HttpStreamClient;
 using ChunkReader3 = PatternParser2;
+using Beward_N35110_DetectionHelper = CameraStreaming.MotionDetectionHelper;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;

@@ -106,14 +106,14 @@ namespace Backend.Tests
             }
         }
         // Beward N13xxx/N35110: MotionStream.cs's MotionStream reads the camera's motion stream
-        // /cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5 (parts split at "--myboundary"); a part with a non-zero
-        // value is motion, the next with all zero its end.
+        // /cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5 (parts split at "--myboundary") through the first
+        // commit's MotionDetectionHelper: a part's "mdN=on" is motion, "mdN=off" its end.
         [Fact]
         public void BewardNSeriesMotionDetectionStreamReportsTheCamerasMotionPartsThroughTheFirstCommitsMotionStream()
         {
             var requests = new List<string>();
             var camera = Dev5moTests.HttpCamera(path => System.Text.Encoding.ASCII.GetBytes(
-                "--myboundary\r\nContent-Type: text/plain\r\n\r\nmotion=1\r\n--myboundary\r\nContent-Type: text/plain\r\n\r\nmotion=0\r\n--myboundary\r\n"), requests);
+                "--myboundary\r\nContent-Type: text/plain\r\n\r\nmd0=on\r\n--myboundary\r\nContent-Type: text/plain\r\n\r\nmd0=off\r\n--myboundary\r\n"), requests);
             try
             {
                 IpDevicesCommon.SystemStarted = true;

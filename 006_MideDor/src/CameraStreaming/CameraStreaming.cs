@@ -85,37 +85,6 @@ namespace CameraStreaming
         private static readonly Regex MotionRegex = new Regex("md\\d+\\s*=\\s*.*\\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
         private static readonly Regex InputRegex = new Regex("input\\d+\\s*=\\s*.*\\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
     }
-    public class MotionDetectionHelper : Basic.Device.Alarm.Detection.DetectionBaseHelper<string, IAlarmArea>
-    {
-        public MotionDetectionHelper(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Action<System.Windows.Rect[]> maskAct, Action clearAct) : base(conParams, maskAct, clearAct, false)
-        {
-        }
-        protected override bool? _ProcessDetectionData(IAlarmArea detectionData, string data)
-        {
-            Match match = MotionStatusRegex.Match(data);
-            if (match.Success)
-            {
-                // The value is lowercased so that "ON" and "On" match too. Any value other than on
-                // or off gives null.
-                string s = match.Groups["motionStatus"].Value.ToLower();
-                if (s.Equals("on"))
-                {
-                    return true;
-                }
-                if (s.Equals("off"))
-                {
-                    return false;
-                }
-            }
-            return null;
-        }
-        /// <summary>
-        /// RightToLeft makes Match return the last mdN line in the chunk, so the most recent state
-        /// wins when several arrive together. Multiline anchors '$' at each line end, and '\r?'
-        /// accepts CRLF.
-        /// </summary>
-        private static readonly Regex MotionStatusRegex = new Regex("md\\d+\\s*=\\s*(?<motionStatus>.*)\\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.RightToLeft);
-    }
     public class Dgh264FrameProvider : StreamHelpers.RawStreamFrameProviderBase
     {
         public Dgh264FrameProvider(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters subParams) : base(conParams, subParams)
