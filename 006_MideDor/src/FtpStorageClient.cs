@@ -45,7 +45,7 @@ public class FtpStorageClient : IDisposable
         _incrementor[_ftpServerUri].ReferenceCount++;
     }
     // Downloads go into a per-host folder under the system temp path, created up front.
-    _localTempRootDirectory = Path.Combine(Path.GetTempPath(), _caFtpRootDir, NetworkAddressHelper.ToDirectoryName(host));
+    _localTempRootDirectory = Path.Combine(Path.GetTempPath(), _caFtpRootDir, FileNameHelper.RemoveInvalidCharacters(host));
     if (!Directory.Exists(_localTempRootDirectory))
       Directory.CreateDirectory(_localTempRootDirectory);     
   }
