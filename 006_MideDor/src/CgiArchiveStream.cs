@@ -7,6 +7,8 @@ using Gardalor.RealTimeFrameProviding;
 
 using Basic;
 using Basic.Protocols.RtspRtp.Rtsp;
+using ArchiveStreamBase = ArchiveFrameSourceBase;
+using CurrentFirmwareArchiveStrategy = OldFirmwareArchiveStrategy;
 
 internal class CgiArchiveStream : ArchiveStreamBase
 {
@@ -20,15 +22,17 @@ internal class CgiArchiveStream : ArchiveStreamBase
     {
         _cgiClient = new ArchiveCgiClient(conParams);
 
-        StreamOptions4.SetConnectionOrder(RtspProtocolConnectionOrder.OptionsDescribeSetup);
+        StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
+        // The base this stream was written on set the format; the recorder registers its archive in H.264 only.
+        StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override void InitializeArchive()
+    protected override void ReloadState()
     {
         if (_cgiClient.IsOldFirmware())
         {
@@ -39,28 +43,28 @@ internal class CgiArchiveStream : ArchiveStreamBase
             _strategy = new CurrentFirmwareArchiveStrategy(ArchiveSubParams, GetArchiveFragments, false);
         }
 
-        CurrentFragmentIndex = 0;
+        FragmentIndex = 0;
 
-        Scale = GetScale();
-        StartTime = _strategy.GetStartTime();
-        EndTime = _strategy.GetEndTime();
+        ScaleText = GetScale();
+        ActualStartTime = _strategy.GetActualStartTime();
+        ActualEndTime = _strategy.GetActualEndTime();
         Fragments = _strategy.GetArchiveFragments();
-        PollInterval = GetPollInterval();
+        FrameDuration = GetFrameDuration();
 
-        base.InitializeStream();
+        CountPastFragments();
 
-        CurrentTime = StartTime;
+        CurrentFrameTime = ActualStartTime;
     }
 
     protected override string GetMediaPath()
     {
-        ArchiveFragment fragment = _fragments[CurrentFragmentIndex];
+        ArchiveFragment fragment = _fragments[FragmentIndex];
 
         DateTime startTime = fragment.StartTime;
         DateTime endTime = fragment.EndTime;
 
-        long fromTime = startTime.ToUnixTime();
-        long toTime = endTime.ToUnixTime();
+        long fromTime = startTime.ToUnixTimestamp();
+        long toTime = endTime.ToUnixTimestamp();
 
         bool playForward = ArchiveSubParams.Forward == true;
         string path = _strategy.GetPlaybackPath(fromTime, toTime, conParams.ChannelNum, playForward);
@@ -70,11 +74,11 @@ internal class CgiArchiveStream : ArchiveStreamBase
 
     protected override List<ArchiveFragment> GetArchiveFragments(DateTime beginTime, DateTime endTime)
     {
-        _fragments = _cgiClient.GetArchiveFragments(beginTime, endTime);
+        _fragments = _cgiClient.FindArchiveFragments(beginTime, endTime);
         return _fragments;
     }
 
-    protected override TimeSpan GetPollInterval()
+    protected override TimeSpan GetFrameDuration()
     {
         return TimeSpan.FromSeconds(1);
     }
@@ -89,8 +93,8 @@ internal class CgiArchiveStream : ArchiveStreamBase
         return ArchiveSubParams.Speed <= 1 ? "-1.000" : "-" + ArchiveSubParams.Speed.ToString(CultureInfo.InvariantCulture);
     }
 
-    protected override RtspRequest CreateRtspRequest(ArchiveStreamSettings conParams)
+    protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings conParams)
     {
-        return new ArchiveRtspConnection(conParams, TcpClientFactory, StartTime, EndTime, Scale);
+        return new RtspPlayRequest(conParams, tcpClientFactory, ActualStartTime, ActualEndTime, ScaleText);
     }
 }

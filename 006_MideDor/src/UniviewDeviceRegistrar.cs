@@ -16,7 +16,6 @@ using OutputSoundCodecResolver = RtspUrlResolver;
 using NvrChannelModule = ArchiveSearchProvider;
 using NvrPtzController = MideDor.HttpPtzController2;
 using NvrPlaybackFrameSource = OnvifLiveStream;
-using CgiArchiveStream = LazyArchiveStream;
 
 
 public static class UniviewDeviceRegistrar
