@@ -78,6 +78,14 @@ public class RequestSettings
         Cookie = cookie;
     }
 
+    /// <summary>Written (part beward27, from GardalorCameraEmulator's relay command): the request goes as POST.</summary>
+    public bool IsPost { get; set; }
+
+    public void SetPost(bool isPost)
+    {
+        IsPost = isPost;
+    }
+
     public RequestSettings(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, string queryPath)
     {
         Address = string.Format("http://{0}{1}{2}", connectionParameters.Address, queryPath.StartsWith("/")?string.Empty:"/", queryPath);
@@ -192,7 +200,7 @@ public static class WebRequestFactory
     public static WebRequest CreateGetRequest(RequestSettings settings)
     {
         var request = CreateWebRequestCommon(settings);
-        request.Method = "GET";
+        request.Method = settings.IsPost ? "POST" : "GET";
 
         return request;
     }

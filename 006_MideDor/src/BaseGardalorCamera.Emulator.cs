@@ -55,9 +55,9 @@ internal class GardalorCameraEmulator : DigitalOutputsControllerBase
 	public override DigitalOutputsCapabilities GetCapabilities()
 	{
 		// Всегда возвращаем возможность просмотра состояния выходов
-		DeviceCapabilities2.OutputsStatesRequestSupported = true;
+		Capabilities.OutputsStatesRequestSupported = true;
 		// Возвращаем возможности контроллера
-		return DeviceCapabilities2;
+		return Capabilities;
 	}
 	/// <summary>
 	/// Получает список состояний выходов контроллера

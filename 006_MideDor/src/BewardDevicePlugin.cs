@@ -25,7 +25,6 @@ using MideDor.DevCon.Beward.Models.BD_Series.IO;
 using BdrVideoSubStream = RtspStreamProviderPrimary;
 using BewardBSeriesVideoSubStream = RtspStreamProviderPrimary;
 using GenericSubStream = RtspStreamProviderPrimary;
-using BewardBdr6vProvider = RtspStreamProviderPrimary;
 using SeeComVideoSubStream = SeeComSnpAfSeekingSubStream;
 using BewardBSeriesAudioOutSubStream = AudioTransmitStream2;
 using BewardBdAudioOutSubStream = AudioTransmitStream2;

@@ -12,7 +12,21 @@ using Basic.Utils.Cgi;
 using MideDor.DevCon.Beward.Models.BDR6V.Detection;
 using MideDor.DevCon.Beward.Models.BDR6V.IO;
 using MideDor.DevCon.Beward.Models.BDR6V.Video;
-using MideDor.DevCon.Beward.Models.N_Series.Detection;
+// Part beward27: the recorder's provider base and packet readers joined to the built ones doing that work (as part
+// aviosys25 joined the same family in EnotevoRawCamDevCon.cs): the stream base is CameraStreamBase, the HTTP media
+// connection HttpStreamClient, the packet reader SingleParser on a CustomStreamParser, the packet HeaderedChunk; the
+// N1000 camera's motion helper the N series' CameraStreaming.MotionDetectionHelper (the same detection?type=motion parts
+// MotionStream reads); the outputs controller the first commit's GardalorCameraEmulator (the same THREAD_ID relay).
+using BdrProviderBase = CameraStreamBase;
+using IDigitalOutputsProvider = IDigitalOutputsControllerFactory;
+using AlarmSession = HttpStreamClient;
+using ChannelFactory = ParserFactoryImpl;
+using HeaderChannel = SingleParser;
+using ActiPacketReader = CustomStreamParser;
+using IDataPacket = HeaderedChunk;
+using BufferCodec = LittleEndianLengthReader;
+using Beward_N1000_DetectionHelper = CameraStreaming.MotionDetectionHelper;
+using Beward_BDR_DigitalOutputsController = GardalorCameraEmulator;
 
 public class Beward_BDR6V_CapturerCore : MotionStream
 {
@@ -21,14 +35,14 @@ public class Beward_BDR6V_CapturerCore : MotionStream
 
 	protected override DetectionBaseHelper<string, DetectionArea3> CreateDetectionHelper()
 	{
-		return new Beward_N1000_DetectionHelper(conParams, _HandleDetections, _HandleDetectionLost);
+		return new Beward_N1000_DetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
 	}
 }
 
 internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 {
 	private Beward_BDR_InputsHelper _inputsHelper;
-	private CameraSettings _videoCodec;
+	private VideoCodec2 _videoCodec;
 	private AlarmSession _dataReceiver;
 	private int _channelsCount;
 	private string _connectionId;
@@ -40,22 +54,25 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 	public BewardBdr6vProvider(ConnectionParameters conParams, SubStreamParameters subParams)
 		: base(conParams, subParams) { }
 
-	protected override bool StartSession(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
+		// Written (part beward27): the base set the recorder's address and port (80 unless the address gives one).
+		SetServerAndPort(80);
 		// Set before any request so login and stream reads use this timeout.
 		_SetReceivingTimeout(80);
-		_inputsHelper = new Beward_BDR_InputsHelper(_DispatchOnAlarmInDetected);
-		bool useNalUnitValidation = _GetParam("usenalunitvalidation", false);
-		_videoCodec = CameraSettings.CreateVideoCodec(SubParams.StreamFormat, useNalUnitValidation, false);
+		_inputsHelper = new Beward_BDR_InputsHelper(OnInputSignalLevelChanged);
+		bool useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
+		_videoCodec = VideoCodec2.CreateVideoCodec(SubParams.StreamFormat, useNalUnitValidation, false);
 
 		// Login must come first: it fills _connectionId and _channelsCount, which the stream URI,
 		// sound request and packet layout all rely on.
 		_RequestAuthentication();
 		string mediaRequestUri = _RequestStream();
 
-		_dataReceiver = new AlarmSession(host, port, mediaRequestUri, _GetResponseBodyReadTimeout(),
-			ConnectionHelper.IsSecureConnectionEnabled(conParams), null, _GetConnectionIdleTomeout());
-		_dataReceiver.Connect();
+		_dataReceiver = new AlarmSession(ipAddress, port, mediaRequestUri, credentials,
+			ConnectionHelper.IsSecureConnectionEnabled(conParams), null, UsesIpv6);
+		_dataReceiver.Open();
+		_ApplyReceivingTimeout();
 
 		// Runs after the media connection opens because it refers to the same THREAD_ID; a failure
 		// is only logged, so video still streams without sound.
@@ -69,7 +86,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		var request = new CgiRequest2(ConParams, string.Format("/audio.set?FOLLOW&THREAD_ID={0}", _connectionId));
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
 
-		string response = _tcpResponseProvider.TryGetResponse(webRequest, null, null, null);
+		string response = _tcpResponseProvider.DownloadString(webRequest, null, null, null);
 		// A reply counts as success only if it contains "Success" in any letter case; an empty
 		// reply counts as failure.
 		if (string.IsNullOrEmpty(response) || response.IndexOf("Success", StringComparison.InvariantCultureIgnoreCase) == -1)
@@ -97,7 +114,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		request.SetAuthenticationType(WebRequestAuthenticationType.Digest);
 
 		WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
-		string responseBody = _tcpResponseProvider.TryGetResponse(webRequest, null, null, null);
+		string responseBody = _tcpResponseProvider.DownloadString(webRequest, null, null, null);
 
 		if (string.IsNullOrEmpty(responseBody))
 		{
@@ -145,7 +162,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		return detectionHelper;
 	}
 
-	protected override void Release()
+	protected override void ClearSources()
 	{
 		_inputsHelper.FreeResources();
 		foreach (KeyValuePair<int, Beward_BDR_DetectionHelper> keyValuePair in detectionHelpers)
@@ -154,7 +171,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		}
 		detectionHelpers.Clear();
 
-		base.Release();
+		// (the base's ClearSources is abstract: the stream base holds nothing of its own to release)
 
 		// The session-release request sits in try so the media connection is still closed in
 		// finally if it throws.
@@ -162,46 +179,46 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		{
 			var request = new CgiRequest2(ConParams, string.Format("/Forcekick.set?ITSELF&THREAD_ID={0}", _connectionId));
 			WebRequest webRequest = WebRequestFactory.CreateWebRequest(request);
-			_tcpResponseProvider.TryGetResponse(webRequest, null, null, null);
+			_tcpResponseProvider.DownloadString(webRequest, null, null, null);
 		}
 		finally
 		{
 			// Null when StartSession failed before the receiver was created.
 			if (_dataReceiver != null)
-				_dataReceiver.Disconnect();
+				_dataReceiver.Close();
 		}
 	}
 
-	protected override void ReadFrames(CancellationToken token)
+	protected override void PlaybackLoop(CancellationToken token)
 	{
 		var channelFactory = new ChannelFactory();
-		HeaderChannel packetsCounter = channelFactory.Create<HeaderChannel>(new ActiPacketReader(_dataReceiver.GetStream(), null));
+		HeaderChannel packetsCounter = channelFactory.CreateParser<HeaderChannel>(new ActiPacketReader(_dataReceiver.ResponseStream, null));
 		// The header layout (signature and length byte order) depends on the channel count found
 		// at login.
 		if (_channelsCount == 6)
 		{
-			packetsCounter.Add<Beward_BDR_CommonPacket6V>();
+			packetsCounter.InitializeHeader<Beward_BDR_CommonPacket6V>();
 		}
 		else
 		{
-			packetsCounter.Add<Beward_BDR_CommonPacket8V>();
+			packetsCounter.InitializeHeader<Beward_BDR_CommonPacket8V>();
 		}
 
-		while (!_IsStopRequested && !token.IsCancellationRequested)
+		while (!isRunning && !token.IsCancellationRequested)
 		{
-			IDataPacket dataPacket = packetsCounter.GetPacket();
-			var beward_bdr_CommonPacket = (BdrPacketHeaderBase)dataPacket.GetEncapsulatedPacket();
+			IDataPacket dataPacket = packetsCounter.ReadPacket();
+			var beward_bdr_CommonPacket = (BdrPacketHeaderBase)dataPacket.Header;
 
 			// Alarm inputs and motion flags are passed on for every packet, audio included, before
 			// the payload is routed.
 			_inputsHelper.ProcessAlarmInData(beward_bdr_CommonPacket.VideoTag);
-			_GetDetectionHelper(dataPacket.GetEncapsulatedPacket().ChannelIndex)
+			_GetDetectionHelper(dataPacket.Header.ChannelIndex)
 				.ProcessDetectionData(beward_bdr_CommonPacket.VideoFlags);
 
 			if (beward_bdr_CommonPacket.PayloadType == Beward_BDR_PayloadType.Video)
 			{
-				_DispatchConnectionAlive(dataPacket.GetEncapsulatedPacket().ChannelIndex)
-					.EnqueueChunk(dataPacket.GetData(), true, _videoCodec);
+				_DispatchConnectionAlive(dataPacket.Header.ChannelIndex)
+					.Submit(dataPacket.Data, true, _videoCodec);
 				// Video is always queued; audio below is queued only when sound is on for the
 				// connection.
 				continue;
@@ -210,8 +227,8 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 			if (ConParams.IsSoundOn
 				&& beward_bdr_CommonPacket.PayloadType == Beward_BDR_PayloadType.Audio)
 			{
-				_DispatchCoreFrame(dataPacket.GetEncapsulatedPacket().ChannelIndex)
-					.TryEnqueueSound(dataPacket.GetData(),
+				_DispatchCoreFrame(dataPacket.Header.ChannelIndex)
+					.PushPayload(dataPacket.Data,
 						_CreateSoundParameters(beward_bdr_CommonPacket.AudioCodec, beward_bdr_CommonPacket.AudioLength));
 			}
 		}
@@ -230,16 +247,16 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 			case Beward_BDR_AudioCodecType.G726_16k:
 				// G726 rates are fixed by the codec type, always sampled at 8000 Hz, whatever the
 				// header holds.
-				return new G726Codec(16000, Gardalor.Frames.Sound.GBitOrder.FromLeft, 8000);
+				return new G726Codec(16000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
 
 			case Beward_BDR_AudioCodecType.G726_24k:
-				return new G726Codec(24000, Gardalor.Frames.Sound.GBitOrder.FromLeft, 8000);
+				return new G726Codec(24000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
 
 			case Beward_BDR_AudioCodecType.G726_32k:
-				return new G726Codec(32000, Gardalor.Frames.Sound.GBitOrder.FromLeft, 8000);
+				return new G726Codec(32000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
 
 			case Beward_BDR_AudioCodecType.G726_40k:
-				return new G726Codec(40000, Gardalor.Frames.Sound.GBitOrder.FromLeft, 8000);
+				return new G726Codec(40000, Gardalor.Frames.Sound.GBitOrder.BigEndian, 8000);
 
 			default:
 				// Unknown codec bytes throw, which ends ReadFrames.
@@ -259,6 +276,67 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 	private string _GetConnectionId()
 	{
 		return _connectionId;
+	}
+
+	// Written (part beward27; the base BdrProviderBase, nowhere, dispatched each channel of the recorder's one stream):
+	// this stream's channel is ConParams.ChannelNum, the packets' ChannelIndex counting from 0; each channel's video and
+	// sound are assembled apart, only this channel's are the stream's frames and events.
+	private int _receivingTimeout;
+	private readonly Dictionary<int, VideoFrameSource> _videoSources = new Dictionary<int, VideoFrameSource>();
+	private readonly Dictionary<int, AudioFrameDispatcher> _soundSources = new Dictionary<int, AudioFrameDispatcher>();
+
+	private void _SetReceivingTimeout(int seconds)
+	{
+		_receivingTimeout = seconds;
+	}
+
+	private void _ApplyReceivingTimeout()
+	{
+		if (_dataReceiver.ResponseStream.CanTimeout)
+			_dataReceiver.ResponseStream.ReadTimeout = _receivingTimeout * 1000;
+	}
+
+	private bool _IsOwnChannel(int channelIndex)
+	{
+		return channelIndex == ConParams.ChannelNum - 1;
+	}
+
+	private VideoFrameSource _DispatchConnectionAlive(int channelIndex)
+	{
+		VideoFrameSource source;
+		if (!_videoSources.TryGetValue(channelIndex, out source))
+		{
+			source = new VideoFrameSource(memoryManager);
+			if (_IsOwnChannel(channelIndex))
+				source.FrameReceived += PushFrame;
+			_videoSources[channelIndex] = source;
+		}
+		return source;
+	}
+
+	private AudioFrameDispatcher _DispatchCoreFrame(int channelIndex)
+	{
+		AudioFrameDispatcher source;
+		if (!_soundSources.TryGetValue(channelIndex, out source))
+		{
+			source = new AudioFrameDispatcher(memoryManager);
+			if (_IsOwnChannel(channelIndex))
+				source.FrameReceived += PushSoundFrame;
+			_soundSources[channelIndex] = source;
+		}
+		return source;
+	}
+
+	private void _HandleDetections(int channelIndex, System.Windows.Rect[] rects)
+	{
+		if (_IsOwnChannel(channelIndex))
+			OnMotionDetected(rects);
+	}
+
+	private void _HandleDetectionLost(int channelIndex)
+	{
+		if (_IsOwnChannel(channelIndex))
+			OnNoMotionDetected();
 	}
 }
 

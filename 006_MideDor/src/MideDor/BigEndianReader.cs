@@ -47,6 +47,13 @@ public class BigEndianReader
         return (uint)(buffer[offset] | (buffer[offset + 1] << 8) | (buffer[offset + 2] << 16) | (buffer[offset + 3] << 24));
     }
 
+    /// <summary>The 32-bit length field from offset, in the reader's byte order (part beward27: the Beward BDR-6V
+    /// packet header's GetUint32).</summary>
+    public virtual int GetUint32(byte[] buffer, int offset)
+    {
+        return ReadInt32(buffer, offset);
+    }
+
     /// <summary>The four bytes that send the length, highest byte first.</summary>
     public byte[] GetLengthBytes(int length)
     {
@@ -66,4 +73,14 @@ public class BigEndianReader
 /// <summary>The reader of a packet's payload length, as the headers hold it.</summary>
 public class PayloadLengthReader : BigEndianReader
 {
+}
+
+/// <summary>The reader of a length field sent lowest byte first (part beward27: the Beward BDR-8V packet header, whose
+/// length byte order is the other one than the BDR-6V's PayloadLengthReader).</summary>
+public class LittleEndianLengthReader : BigEndianReader
+{
+    public override int GetUint32(byte[] buffer, int offset)
+    {
+        return (int)GetLittleEndianUInt32(buffer, offset);
+    }
 }
