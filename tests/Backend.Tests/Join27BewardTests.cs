@@ -67,6 +67,12 @@ namespace Backend.Tests
                 {
                     Assert.Equal("BewardBdr6vProvider", driver.GetType().Name);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    // Its outputs controller (the first commit's GardalorCameraEmulator) switches the relay by POST under
+                    // the session's THREAD_ID.
+                    var outputs = ((IDigitalOutputsControllerFactory)driver).CreateDigitalOutputsController();
+                    outputs.Reinitialization();
+                    outputs.SetOutput(0, 1);
+                    lock (requests) Assert.Contains(requests, r => r.StartsWith("POST /RelayOut.set?RELAYOUT") && r.Contains("=1&THREAD_ID=42 "));
                 }
                 finally
                 {
