@@ -119,7 +119,7 @@ internal class LtvCameraClient
     public string GetMediaPath()
     {
         // Main video uses profile 1; any other stream type uses profile 2.
-        int profileNum = _subParams.StreamType == StreamTypes.Video ? 1 : 2; // 1 - профиль основного потока 2 - профиль дополнительного потока
+        int profileNum = _subParams.StreamType == StreamTypes.Main ? 1 : 2; // 1 - профиль основного потока 2 - профиль дополнительного потока
         string path = string.Format("/stream{0}", profileNum);
         // Cameras answering camget use the fixed /streamN path without asking the camera.
         if (IsFirmwareReady)
@@ -148,7 +148,7 @@ internal class LtvCameraClient
     {
         string path = string.Format("/cgi-bin/{0}{1}", CommandNames.SetCommand, query);
         var request = new RequestSettings(_conParams, path);
-        request._2oY3ZXq7k6egvEWLRDkcZWM7szO("ipcamera=test");
+        request.UpdateHttpParametersString("ipcamera=test");
         var httpWebRequest = WebRequestFactory.CreateGetRequest(request);
         return _requestSender.DownloadString(httpWebRequest);
     }
@@ -162,7 +162,7 @@ internal class LtvCameraClient
     {
         string path = string.Format("/cgi-bin/{0}{1}", CommandNames.GetCommand, query);
         var request = new RequestSettings(_conParams, path);
-        request._2oY3ZXq7k6egvEWLRDkcZWM7szO("ipcamera=test");
+        request.UpdateHttpParametersString("ipcamera=test");
         var httpWebRequest = WebRequestFactory.CreateGetRequest(request);
         return _requestSender.DownloadString(httpWebRequest);
     }

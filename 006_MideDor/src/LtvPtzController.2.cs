@@ -3,6 +3,7 @@ using Gardalor.IpDevices.PTZ;
 using Basic;
 using Basic.Device.Ptz;
 using Basic.Device.Ptz.Enums;
+using PtzAction = Basic.Device.Ptz.Enums.PtzAction;
 
 /// <summary>
 /// LTV контроллер управления камерой
@@ -38,7 +39,7 @@ internal class LtvPtzController : PtzControllerBase
         _cameraClient = new LtvCameraClient(conParams);
     }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         var response = _cameraClient.GetModelName();
         // CNT models support pan/tilt and click-to-center; others support only zoom and focus.
@@ -46,19 +47,19 @@ internal class LtvPtzController : PtzControllerBase
         if (isCNT)
         {
             // 255 enables all continuous pan/tilt directions.
-            PtzCapabilities2.SupportedContiniousMoveDirections = (PanTiltDirection) 255;
-            PtzCapabilities2.ContiniousZoomSupports = PtzCapabilities2.ZoomSupports = PtzCapabilities2
+            Capabilities.SupportedContiniousMoveDirections = (PanTiltDirection) 255;
+            Capabilities.ContiniousZoomSupports = Capabilities.ZoomSupports = Capabilities
                 .MoveToSupports = true;
         }
         else
         {
             // 0 disables stepped and continuous pan/tilt.
-            PtzCapabilities2.SupportedContiniousMoveDirections =
-                PtzCapabilities2.SupportedStepMoveDirections = (PanTiltDirection) 0;
-            PtzCapabilities2.ContiniousZoomSupports = PtzCapabilities2.ZoomSupports =
-                PtzCapabilities2.AutoFocusSupports =
-                    PtzCapabilities2.ContiniousFocusSupports =
-                        PtzCapabilities2.ManualFocusSupports = true;
+            Capabilities.SupportedContiniousMoveDirections =
+                Capabilities.SupportedStepMoveDirections = (PanTiltDirection) 0;
+            Capabilities.ContiniousZoomSupports = Capabilities.ZoomSupports =
+                Capabilities.AutoFocusSupports =
+                    Capabilities.ContiniousFocusSupports =
+                        Capabilities.ManualFocusSupports = true;
         }
     }
 
@@ -72,7 +73,7 @@ internal class LtvPtzController : PtzControllerBase
         {
             throw new PtzControllerException("LTV-T-Series: Ошибка при посылке команды на остановку движения");
         }
-        _currentAction = PtzAction.None;
+        _currentAction = PtzAction.No;
     }
 
     /// <summary>
@@ -84,19 +85,19 @@ internal class LtvPtzController : PtzControllerBase
         string query;
         switch (action)
         {
-            case PtzAction.ContiniousFocusFar:
+            case PtzAction.FocusFar:
                 query = string.Format(FocusQuery, "far", 0);
                 break;
-            case PtzAction.ContiniousFocusNear:
+            case PtzAction.FocusNear:
                 query = string.Format(FocusQuery, "near", 0);
                 break;
-            case PtzAction.ContiniousZoomIn:
+            case PtzAction.ZoomIn:
                 query = string.Format(ZoomQuery, "in", 0);
                 break;
-            case PtzAction.ContiniousZoomOut:
+            case PtzAction.ZoomOut:
                 query = string.Format(ZoomQuery, "out", 0);
                 break;
-            case PtzAction.ContiniousMove:
+            case PtzAction.Move:
                 query = string.Format(MoveContinueQuery, 0, 0);
                 break;
             default:
@@ -110,19 +111,19 @@ internal class LtvPtzController : PtzControllerBase
     public override string[] GetPresetsNames()
     {
         // Fills Presets with 20 entries.
-        base._l69QhD7RvNkDLbkP6JG1VNsQKjm(20);
-        return Presets;
+        base.InitPresetNames(20);
+        return PresetNames;
     }
 
-    protected override void _piLRarbasfLmH7DD3ghragKc46D(int panSpeed, int tiltSpeed)
+    protected override void MoveContinuous(int panSpeed, int tiltSpeed)
     {
         // Set before sending, so a failed request still leaves Stop aimed at continuous move.
-        _currentAction = PtzAction.ContiniousMove;
+        _currentAction = PtzAction.Move;
 
         // Example: a pan speed of 100 maps to 63 and 1 maps to 3.
-        int panSpd = base._UhNDMzODWyuQ6N14R2Hs2spZpAe(panSpeed, MaxSpeed,
+        int panSpd = base.ConvertCamSpeed(panSpeed, MaxSpeed,
             MinSpeed, 100, 1, true);
-        int tiltSpd = base._UhNDMzODWyuQ6N14R2Hs2spZpAe(tiltSpeed, MaxSpeed,
+        int tiltSpd = base.ConvertCamSpeed(tiltSpeed, MaxSpeed,
             MinSpeed, 100, 1, true);
 
         // "%2C" is a URL-encoded comma separating pan and tilt speeds.
@@ -134,11 +135,11 @@ internal class LtvPtzController : PtzControllerBase
         }
     }
 
-    protected override void _w38U1M8dKe9beQxF3X98TAycrKB(int zoomSpeed)
+    protected override void ZoomInContinuous(int zoomSpeed)
     {
         // A repeated start while already zooming in sends nothing; the zoomSpeed argument is not
         // passed to the camera.
-        if (_currentAction == PtzAction.ContiniousZoomIn)
+        if (_currentAction == PtzAction.ZoomIn)
         {
             return;
         }
@@ -150,12 +151,12 @@ internal class LtvPtzController : PtzControllerBase
             throw new PtzControllerException("LTV-T-Series: Ошибка при посылке команды ContiniousZoomIn");
         }
         // Recorded only after a non-empty reply, so a failed start can be retried.
-        _currentAction = PtzAction.ContiniousZoomIn;
+        _currentAction = PtzAction.ZoomIn;
     }
 
-    protected override void ContinuousZoomOut(int zoomSpeed)
+    protected override void ZoomOutContinuous(int zoomSpeed)
     {
-        if (_currentAction == PtzAction.ContiniousZoomOut)
+        if (_currentAction == PtzAction.ZoomOut)
         {
             return;
         }
@@ -166,12 +167,12 @@ internal class LtvPtzController : PtzControllerBase
         {
             throw new PtzControllerException("LTV-T-Series: Ошибка при посылке команды ContiniousZoomOut");
         }
-        _currentAction = PtzAction.ContiniousZoomOut;
+        _currentAction = PtzAction.ZoomOut;
     }
 
-    protected override void _TELKTPA6K0cAh4vG5BmNg2HQOuT(int focusSpeed)
+    protected override void FocusFarContinuous(int focusSpeed)
     {
-        if (_currentAction == PtzAction.ContiniousFocusFar)
+        if (_currentAction == PtzAction.FocusFar)
         {
             return;
         }
@@ -182,12 +183,12 @@ internal class LtvPtzController : PtzControllerBase
         {
             throw new PtzControllerException("LTV-T-Series: Ошибка при посылке команды ContiniousFocusFar");
         }
-        _currentAction = PtzAction.ContiniousFocusFar;
+        _currentAction = PtzAction.FocusFar;
     }
 
-    protected override void ContinuousFocusNear(int focusSpeed)
+    protected override void FocusNearContinuous(int focusSpeed)
     {
-        if (_currentAction == PtzAction.ContiniousFocusNear)
+        if (_currentAction == PtzAction.FocusNear)
         {
             return;
         }
@@ -198,7 +199,7 @@ internal class LtvPtzController : PtzControllerBase
         {
             throw new PtzControllerException("LTV-T-Series: Ошибка при посылке команды ContiniousFocusNear");
         }
-        _currentAction = PtzAction.ContiniousFocusNear;
+        _currentAction = PtzAction.FocusNear;
     }
 
     public override void SetPresetPosition(int presetNum)
@@ -236,7 +237,7 @@ internal class LtvPtzController : PtzControllerBase
     {
         if (modelName.IndexOf("ISDNO18", StringComparison.InvariantCultureIgnoreCase) != -1 ||
             modelName.IndexOf("ISDNI10", StringComparison.InvariantCultureIgnoreCase) != -1
-            || IntParser._BOGnFtjFH04bGdKzloX8UHVEvIO(modelName, "LTV CNT"))
+            || IntParser.ContainsIgnoreCase(modelName, "LTV CNT"))
         {
             return true;
         }

@@ -5,16 +5,17 @@ using Basic;
 /// <summary>
 /// Драйвер к LTV-H-Series
 /// </summary>
-internal class RtspStreamProvider : RtspFrameProvider
+// Named LtvHSeriesRtspStream here: ALinkingPlugin.cs keeps RtspStreamProvider as an alias of its own MJPEG driver.
+internal class LtvHSeriesRtspStream : RtspFrameProvider
 {
     private readonly LtvCameraClient _cameraClient;
 
-    public RtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
+    public LtvHSeriesRtspStream(ConnectionParameters conParams, SubStreamParameters subParams) :
         base(conParams, subParams)
     {
         _cameraClient = new LtvCameraClient(conParams, subParams);
         // Set in the constructor so the base class sees the option before streaming starts.
-        StreamOptions4.SetEnabled(true);
+        StreamOptions4.UseKeepAlive = true;
     }
 
     protected override int GetTcpPort()
@@ -27,7 +28,7 @@ internal class RtspStreamProvider : RtspFrameProvider
     /// <summary>
     /// Can issue camera HTTP requests, so each call may block on the network.
     /// </summary>
-    protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+    protected override string GetMediaPath()
     {
         return _cameraClient.GetMediaPath();
     }

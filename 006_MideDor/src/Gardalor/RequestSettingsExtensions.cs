@@ -44,4 +44,15 @@ public static class RequestSettingsExtensions
     {
         settings.Credentials = credentials;
     }
+
+    // UpdateHttpParametersString, as the LTV T series' camera clients call it with "ipcamera=test" (LtvCameraClient, the
+    // out MideDor.3.cs's CameraClient): the parameters appended to the request's query ("&" after a query already there,
+    // as CameraPageClient's DigestHttpClient appends them).
+    public static void UpdateHttpParametersString(this RequestSettings settings, string parameters)
+    {
+        if (string.IsNullOrEmpty(parameters))
+            return;
+        int q = settings.Address.IndexOf('?');
+        settings.Address += q < 0 ? "?" + parameters : (q == settings.Address.Length - 1 ? parameters : "&" + parameters);
+    }
 }
