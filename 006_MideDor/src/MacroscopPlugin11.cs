@@ -17,7 +17,7 @@ using MideDor.DevCon.Panasonic.Models.Panasonic_iPro.Video;
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
-using RtspFrameProvider = PanasonicIProRtspStream;
+using RtspFrameProvider = IProRtspFrameProvider;
 using PanasonicIPro_Mjpeg_Video = PanasonicIProRtspStream;
 using PanasonicIPro_Audio = PanasonicIProRtspStream;
 using PanasonicIPro_DetectionSubStream = PanasonicIProEventStream;

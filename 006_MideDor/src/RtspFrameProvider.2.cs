@@ -6,44 +6,40 @@ using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Deprecated.SharedPlace;
 using Basic.Protocols.RtspRtp.Rtsp;
+using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// Провайдер потока RTSP для видеокамер.
 /// </summary>
-public class RtspFrameProvider : RtspStreamBase2
+public class IProRtspFrameProvider : RtspStreamBase2
 {
-    private RtspSessionHandler _sessionHandler;
+    private IProRtspSession _sessionHandler;
 
     /// <summary>
     /// Инициализирует новый экземпляр класса
-    /// <see cref="RtspFrameProvider" />
+    /// <see cref="IProRtspFrameProvider" />
     /// 
     /// </summary>
     /// <param name="conParams">Параметры подключения</param>
     /// <param name="subParams">Параметры подпотока</param>
-    public RtspFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
+    public IProRtspFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        ConnectionTypes = new[]
-            {
-                ConnectionType.Interleaved,
-                ConnectionType.Dynamic,
-                ConnectionType.Alternate
-            };
+        client.ConnectionOrder = RtspProtocolConnectionOrder.FirstTCPThenHTTP;
 
-        StreamOptions4.SetFirstSoundOption(true);
-        StreamOptions4.SetSecondSoundOption(true);
-        StreamOptions4.SoundBitOrder = GBitOrder.MsbFirst;
+        StreamOptions4.UseAudio = true;
+        StreamOptions4.IsAudioRequired = true;
+        StreamOptions4.BitOrder = GBitOrder.Msb;
     }
 
     /// <summary>
     /// Primary maps to stream_1, anything else to stream_2. Example: secondary, non-RTSP format,
     /// multichannel channel 3 gives "/MediaInput/h264/stream_2/ch_3".
     /// </summary>
-    protected override string GetStreamPath()
+    protected override string GetMediaPath()
     {
         // Определяем какой поток запрошен
-        int num = base.SubParams.StreamType == StreamTypes.Primary ? 1 : 2;
-        string text = (subParams.StreamFormat == VideoStreamFormats.Rtsp) ?
+        int num = base.SubParams.StreamType == Gardalor.StreamTypes.Primary ? 1 : 2;
+        string text = (subParams.StreamFormat == VideoStreamFormats.MJPEG) ?
             string.Format("/MediaInput/stream_{0}", num):
             string.Format("/MediaInput/h264/stream_{0}", num);
         // channelNum is appended only when TryGetChannelNum succeeds; otherwise the path has no
@@ -58,24 +54,30 @@ public class RtspFrameProvider : RtspStreamBase2
         return text;
     }
 
-    protected override NetworkStreamType GetNetworkStreamType()
+    // The old base's RTSP port: 554, the standard one (as PanasonicIProRtspStream), unless the channel sets its own.
+    protected override int GetTcpPort()
+    {
+        return 554;
+    }
+
+    protected override NetworkStreamType GetStreamType()
     {
         NetworkStreamType networkStreamType;
         // A multichannel server always gets video-only transport, even when sound is switched on.
         if (conParams.IsMultiChannelServer)
-            networkStreamType = NetworkStreamType.Video;
+            networkStreamType = NetworkStreamType.VideoOnly;
         else if (conParams.IsSoundOn)
-            networkStreamType = NetworkStreamType.VideoAudio;
+            networkStreamType = NetworkStreamType.VideoAndAudio;
         else
-            networkStreamType = NetworkStreamType.Video;
+            networkStreamType = NetworkStreamType.VideoOnly;
         return networkStreamType;
     }
 
-    protected override bool TryConnect(CancellationToken removed)
+    protected override bool OpenStream(CancellationToken removed)
     {
         // The session id is published under the connection Id before base.TryConnect, so the audio
         // channels can read it while the stream is set up.
-        _sessionHandler = new RtspSessionHandler(ConParams);
+        _sessionHandler = new IProRtspSession(ConParams);
         SharedPlace<Guid, string>.SafeContainer[conParams.Id] =
             _sessionHandler.GetSessionId();
 
@@ -83,7 +85,7 @@ public class RtspFrameProvider : RtspStreamBase2
         if (ConParams.PanoramicMode != null)
             _sessionHandler.ChangePanoramicMode(ConParams.PanoramicMode);
 
-        return base.TryConnect(removed);
+        return base.OpenStream(removed);
     }
 
     /// <summary>
@@ -120,11 +122,11 @@ public class RtspFrameProvider : RtspStreamBase2
     /// The session is closed before the base cleanup runs. The shared id is cleared last, so
     /// readers get null after the stream ends.
     /// </summary>
-    protected override void CleanUpSession()
+    protected override void ClearSources()
     {
         _sessionHandler.CloseSession();
 
-        base.CleanUpSession();
+        base.ClearSources();
 
         SharedPlace<Guid, string>.SafeContainer[conParams.Id] = (string) null;
     }
