@@ -147,6 +147,13 @@ public static class ConnectionParametersExtensions
         }
     }
 
+    /// <summary>Whether any built-in analyst of the camera is enabled (006's Bosch video stream asks its metadata then).</summary>
+    public static bool IsAnyCameraBuiltAnalystEnabled(this ConnectionParameters connectionParameters)
+    {
+        var enabledCameraBuiltInAnalystsSettings = connectionParameters.EnabledCameraBuiltInAnalystsSettings;
+        return enabledCameraBuiltInAnalystsSettings != null && enabledCameraBuiltInAnalystsSettings.Length > 0;
+    }
+
     /// <summary>Враппер для определения, что требуется подключение по защищенному протоколу.</summary>
     /// <param name="connectionParameters">Свойства подключения.</param>
     /// <returns>Требуется ли защищенное подключение.</returns>

@@ -21,8 +21,6 @@ using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.IO;
 using ArchiveFragmentLister = AxisArchiveProvider;
 using AxisRegexDeviceVerificator = RegexVerificator;
 using AxisSoundStream = CameraStreaming.AxisRtspSubStream;
-using AxisAudioReceiveStream = AxisAudioReceiver;
-using AxisPtzCamera = Axis_2xx_Ptz_GardalorAdapter;
 using AxisPSeriesCamera = Axis_2xx_Ptz_GardalorAdapter;
 
 public class AxisDevicePlugin : IPlugin

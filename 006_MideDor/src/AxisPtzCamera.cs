@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Drawing;	
 using Macroscop;
+using MideDor;
 
 using ConnectionParameters = Gardalor.RealTimeFrameProviding.ConnectionParameters;
 
@@ -17,8 +18,10 @@ class AxisPtzCamera : PtzControllerBase
     private bool                      _presetsSupported;
     private LightController _lightController;
     private OpticsSetup _optics;
+    // The old base's capabilities are the built base's Capabilities.
+    private Gardalor.IpDevices.PTZ.PtzCapabilities PtzCapabilities2 { get { return Capabilities; } }
 
-    static readonly RangeMapper ZoomMapper = new RangeMapper(100.0, 1.0, 9999.0, 1.0);
+    static readonly RangeMapper2 ZoomMapper = new RangeMapper2(100.0, 1.0, 9999.0, 1.0);
     private static readonly Regex ParameterRegex = new Regex(@"(?<parameter>\w+)\s*=\s*(?<value>-?\d+)");
     
     public AxisPtzCamera(
@@ -28,7 +31,7 @@ class AxisPtzCamera : PtzControllerBase
     {
     }
     
-    public override void InitializeCamera()
+    public override void Reinitialization()
     {
         _streamingSource = new AxisStreamingSource (ConParams, null);
         _commands = new AxisCameraCommands(ConParams);
@@ -134,8 +137,8 @@ class AxisPtzCamera : PtzControllerBase
     // 
     public override string[] GetPresetsNames()
      {
-		Presets = LoadPresetNames();
-        return Presets;
+		PresetNames = LoadPresetNames();
+        return PresetNames;
     }
      
      
@@ -147,7 +150,7 @@ class AxisPtzCamera : PtzControllerBase
     {
         _commands.Remove(string.Format("{0}&gotoserverpresetname={1}", 
                                                                 _ptzUrl, 
-                                                                Presets[index]));
+                                                                PresetNames[index]));
     }
 
     public override void MoveToHome()
@@ -159,7 +162,7 @@ class AxisPtzCamera : PtzControllerBase
     {
         // The mapper converts the caller's zoom scale to the camera's zoom units before the
         // absolute position is sent.
-        var realZoom = (int)ZoomMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(zoom);
+        var realZoom = (int)ZoomMapper.ToTarget(zoom);
         _commands.Remove(string.Format("{0}&pan={1}&tilt={2}&zoom={3}",
                                                                 _ptzUrl, pan, tilt, realZoom));
     }
@@ -178,23 +181,23 @@ class AxisPtzCamera : PtzControllerBase
         return new Gardalor.IpDevices.PTZ.AbsoluteCameraPosition(0,0,0);
     }
 
-    public override void SetRelativePosition(int pan, int tilt, double zoom) {
+    public override void SetRelativeCamerasPosition(int pan, int tilt, double zoom) {
         // Relative zoom is converted from -100..100 to the camera's -9999..9999, so 50 becomes
         // about 4999 and -100 becomes -9999.
-        var realZoom = (int)RangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(zoom, -100.0, 100.0, -9999.0, 9999.0);
+        var realZoom = (int)RangeMapper2.ToTarget(zoom, -100.0, 100.0, -9999.0, 9999.0);
         _commands.Remove(string.Format("{0}&rpan={1}&rtilt={2}&rzoom={3}",
                                                                 _ptzUrl, pan, tilt, realZoom));
     }
 
     public override void IrisOpen(int value)
     {
-        var realValue = (int)ZoomMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(value);
+        var realValue = (int)ZoomMapper.ToTarget(value);
         _commands.Remove(string.Format("{0}&riris={1}", _ptzUrl, realValue));
     }
 
     public override void IrisClose(int value)
     {
-        var realValue = (int)ZoomMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(value);
+        var realValue = (int)ZoomMapper.ToTarget(value);
         // The minus sign goes into the URL text after mapping, so the mapped value must stay
         // non-negative or the camera would get a double minus.
         _commands.Remove(string.Format("{0}&riris=-{1}", _ptzUrl, realValue));
@@ -245,12 +248,12 @@ class AxisPtzCamera : PtzControllerBase
         }
     }
 
-    public override void TurnOnBacklight()
+    public override void TurnOnBackLightMode()
     {
      _commands.Remove(string.Format("{0}&backlight=on", _ptzUrl));
     }
 
-    public override void TurnOffBacklight()
+    public override void TurnOffBackLightMode()
     {
      _commands.Remove(string.Format("{0}&backlight=off", _ptzUrl));
     }
@@ -261,8 +264,8 @@ class AxisPtzCamera : PtzControllerBase
         // given 0 sends no command at all.
         var baseSpeed = 15;
         
-        var realRPan = base._UhNDMzODWyuQ6N14R2Hs2spZpAe(horizontal, baseSpeed, 1, 100, 1, true);
-        var realRTilt = base._UhNDMzODWyuQ6N14R2Hs2spZpAe(vertical, baseSpeed, 1, 100, 1, true);
+        var realRPan = base.ConvertCamSpeed(horizontal, baseSpeed, 1, 100, 1, true);
+        var realRTilt = base.ConvertCamSpeed(vertical, baseSpeed, 1, 100, 1, true);
 
         if (horizontal != 0) _commands.ReadValue(string.Format("{0}&rpan={1}", _ptzUrl, realRPan));
 
@@ -347,7 +350,7 @@ class AxisPtzCamera : PtzControllerBase
         if (parameters.ContainsKey("zoom")) {
             // The zoom read back uses the inverse of the mapping used when setting it, so it comes
             // back on the caller's scale.
-            zoom = (int)ZoomMapper._B3Kmgyu6B5bEjGX7WeX0nrd6lAD(parameters["zoom"]);
+            zoom = (int)ZoomMapper.ToSource(parameters["zoom"]);
             parsed = true;
         }
 
@@ -358,37 +361,37 @@ class AxisPtzCamera : PtzControllerBase
         return true;
     }
 
-    protected override void StopContinuousPanTiltMove() {
+    protected override void ResetPanTilt() {
         _commands.Remove(string.Format("{0}&continuouspantiltmove=0,0", _ptzUrl));
     }
 
-    protected override void StopContinuousZoomMove() {
+    protected override void ResetZoom() {
         _commands.Remove(string.Format("{0}&continuouszoommove=0", _ptzUrl));
     }
 
-    protected override void _dGvjbb8Jaklv6hcksil7T6f1K6L() {
+    protected override void ResetFocus() {
         _commands.Remove(string.Format("{0}&continuousfocusmove=0", _ptzUrl));
     }
 
-    protected override void _piLRarbasfLmH7DD3ghragKc46D(int horizontal, int vertical) {
+    protected override void MoveContinuous(int horizontal, int vertical) {
         _commands.ReadValue(string.Format("{0}&continuouspantiltmove={1},{2}", _ptzUrl, horizontal, vertical));
     }
 
-    protected override void _w38U1M8dKe9beQxF3X98TAycrKB(int value) {
+    protected override void ZoomInContinuous(int value) {
         _commands.ReadValue(string.Format("{0}&continuouszoommove={1}", _ptzUrl, value));
     }
 
-    protected override void ContinuousZoomOut(int value) {
+    protected override void ZoomOutContinuous(int value) {
         _commands.ReadValue(string.Format("{0}&continuouszoommove={1}", _ptzUrl, -value));
     }
 
-    protected override void _TELKTPA6K0cAh4vG5BmNg2HQOuT(int value) {
+    protected override void FocusFarContinuous(int value) {
         // Autofocus is turned off first so the camera does not override the manual focus movement.
         _commands.Remove(string.Format("{0}&autofocus=off", _ptzUrl));
         _commands.ReadValue(string.Format("{0}&continuousfocusmove={1}", _ptzUrl, value));
     }
 
-    protected override void ContinuousFocusNear(int value) {
+    protected override void FocusNearContinuous(int value) {
         // Autofocus is turned off first so the camera does not override the manual focus movement.
         _commands.Remove(string.Format("{0}&autofocus=off", _ptzUrl));
         _commands.ReadValue(string.Format("{0}&continuousfocusmove={1}", _ptzUrl, -value));
@@ -436,12 +439,12 @@ class AxisPtzCamera : PtzControllerBase
      }
 
     private void StepZoom(int value) {
-         var realrzoomvalue = (int) RangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh(value,-100.0,100.0,-9999.0,9999.0);
+         var realrzoomvalue = (int) RangeMapper2.ToTarget(value,-100.0,100.0,-9999.0,9999.0);
          _commands.Remove(string.Format("{0}&rzoom={1}",                                                                _ptzUrl, realrzoomvalue));
      }
 
     private void StepFocus(int value) {
-         int realrzoomvalue = (int)RangeMapper._CDAlZFzGrvQhpZtOGoZ0j7T56Lh((double) value,-100.0,100.0,-9999.0,9999.0);
+         int realrzoomvalue = (int)RangeMapper2.ToTarget((double) value,-100.0,100.0,-9999.0,9999.0);
          _commands.Remove(string.Format("{0}&rfocus={1}",                                                                _ptzUrl, realrzoomvalue));
      }
 }

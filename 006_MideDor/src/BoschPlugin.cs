@@ -12,7 +12,6 @@ using MideDor.DevCon.Bosch.Alarm.DigitalInputs;
 using CameraBuiltInAnalystDescription = Gardalor.IpDevices.Registration.CameraBuiltInAnalystDescription;
 using DiscoveryKit2 = OnvifDiscoveryKit;
 using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
-using BoschVideoStream = BoschRtspSubStream;
 using Cgipost_Ptz_ControlService = PtzController10;
 using CameraAnalystOne = AreaMonitoringAnalystDescription;
 using CameraAnalystTwo = LeftAndRemovedObjectsAnalystDescription;

@@ -10,7 +10,6 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 // The discoverable type's MJPEG video and sound, the names the built AxisDevicePlugin gives the same drivers (its HTTP
 // MJPEG page and sound receiver); its H.264 over RTSP is the vendor's RTSP stream LiveMediaStream (the FB type's).
 using AxisSoundStream = AxisMotionStream;
-using AxisAudioReceiveStream = AxisAudioReceiver;
 
 public class MacroscopPlugin9 : IPlugin
 {

@@ -15,7 +15,7 @@ namespace Backend.Tests
     // Issues 24, 29-31 (part devPlug69, session 23): the Bosch plug-in (006 BoschPlugin.cs) loaded by the server's plug-in
     // host; a channel of its type made through the registry as the server makes it, against stand-ins on 127.0.0.1
     // (Dev5moTests' web camera, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port): its video
-    // (BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP); the Bersan plug-in (006 DeviceRegistrationPlugin.cs)
+    // (BoschVideoStream, part axis27; before it BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP); the Bersan plug-in (006 DeviceRegistrationPlugin.cs)
     // likewise, its BSI-S530 channel's video (BersanRtspStreamProvider).
     [Collection("LogFacade.LogManager")]
     public class DevPlug69Tests
@@ -63,7 +63,7 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.IsType<BoschRtspSubStream>(driver);
+                Assert.IsType<BoschVideoStream>(driver);
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
             }
