@@ -3,13 +3,9 @@ using System.Net;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-// Moved whole from the out MideDor.8.cs (part ltv26a): LTV's ITX-camera streams (Pro series, ICDM2). Their bases, the
-// out MotionDetectingStreamBase (on CameraSoundStreamBase's RtspStreamClientWithSound) and MotionDetectingLegacyStream
-// (on RtspFrameProvider6), are RTSP streams with the camera's motion: joined to the built RTSP base, which reads the
-// camera's motion from the stream's metadata (its Connect/StartClient hook = OpenStream, host = ipAddress, Path2 =
-// auxiliaryText, Credentials2 = credentials).
-using MotionDetectingStreamBase = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
-using MotionDetectingLegacyStream = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
+// Moved whole from the out MideDor.8.cs (part ltv26a): LTV's ITX-camera streams (Pro series, ICDM2), on their own
+// motion-detecting bases MotionDetectingStreamBase.cs/MotionDetectingLegacyStream.cs (in, part rtsp27; on the built RTSP
+// base: Connect/StartClient = OpenStream, host = ipAddress, Path2 = auxiliaryText, Credentials2 = credentials).
 
 public class CameraStreamProvider2 : MotionDetectingStreamBase
 {
@@ -17,8 +13,6 @@ public class CameraStreamProvider2 : MotionDetectingStreamBase
         : base(conParams, subParams)
     {
     }
-    // The camera's HTTP port, kept (as its motion-detecting base kept it) before port becomes the RTSP port.
-    protected int ChannelIndex;
     protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
@@ -134,8 +128,6 @@ public class BasicCameraStreamProvider : MotionDetectingLegacyStream
         : base(conParams, subParams)
     {
     }
-    // The camera's HTTP port, kept (as its motion-detecting base kept it) before port becomes the RTSP port.
-    protected int ChannelIndex;
     protected override bool OpenStream(System.Threading.CancellationToken token)
     {
         ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);

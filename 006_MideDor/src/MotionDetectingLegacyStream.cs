@@ -3,6 +3,11 @@ using System.Threading;
 
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
+// Its base, the out RtspFrameProvider6 (RTSP video, sound and a metadata channel on RtspStreamClient4), does the built
+// RTSP base's work (part rtsp27), as MotionDetectingStreamBase.cs's: StartClient/CloseClient = OpenStream/ClearSources,
+// host = ipAddress, Credentials2 = credentials, the misc-data callback = OnMetadataData, OnSoundFrame = PushSoundFrame;
+// the client's duplex sound sender (the built DuplexAudioSender on the RTSP connection's TCP stream) is rtspClient.
+using RtspFrameProvider6 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// The same motion detection wiring as the sound stream base, built on the older frame provider's
@@ -14,6 +19,8 @@ public abstract class MotionDetectingLegacyStream : RtspFrameProvider6
 
     protected MotionAreaManager Detector;
 
+    private DuplexAudioSender rtspClient;
+
     public MotionDetectingLegacyStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
@@ -23,33 +30,47 @@ public abstract class MotionDetectingLegacyStream : RtspFrameProvider6
     /// The detector starts before the client, and it keeps running even if the client fails to
     /// start.
     /// </summary>
-    protected override bool StartClient(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         if (conParams.IsCamMDEnabled)
         {
-            Detector = new MotionAreaManager(base.OnMotionAreas, base.OnMotionEnded, Credentials2, String.Format("{0}:{1}", host, ChannelIndex));
+            Detector = new MotionAreaManager(base.OnMotionDetected, base.OnNoMotionDetected, credentials, String.Format("{0}:{1}", ipAddress, ChannelIndex));
             Detector.StartMonitoring();
         }
 
-        return base.StartClient(b);
+        bool started = base.OpenStream(b);
+        if (started && transport.VideoStream is System.Net.Sockets.NetworkStream)
+        {
+            rtspClient = new DuplexAudioSender((System.Net.Sockets.NetworkStream)transport.VideoStream, new Object());
+            rtspClient.Start();
+        }
+        return started;
     }
 
     /// <summary>
     /// The detector stops before the client closes; the null check allows closing without a prior
     /// start.
     /// </summary>
-    protected override void CloseClient()
+    protected override void ClearSources()
     {
         if (conParams.IsCamMDEnabled && Detector != null)
         {
             Detector.StopMonitoring();
         }
 
-        base.CloseClient();
+        if (rtspClient != null)
+        {
+            rtspClient.Stop();
+            rtspClient = null;
+        }
+
+        base.ClearSources();
     }
 
-    protected override void OnMiscDataReceived(byte[] b)
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk chunk, bool isKey, double time)
     {
+        byte[] b = chunk == null ? null : new byte[chunk.Length];
+        if (b != null) System.Buffer.BlockCopy(chunk.Buffer, chunk.BeginOffset, b, 0, chunk.Length);
         if (b == null || b.Length == 0)
         {
             return;
@@ -64,8 +85,8 @@ public abstract class MotionDetectingLegacyStream : RtspFrameProvider6
     /// <summary>
     /// Sound frames go to the active RTSP client, so a client must be open.
     /// </summary>
-    protected override void OnSoundFrame(RawSoundFrame b)
+    protected override void PushSoundFrame(RawSoundFrame b)
     {
-        rtspClient.PushSoundFrame(b);
+        rtspClient.SendAudioFrame(b);
     }
 }
