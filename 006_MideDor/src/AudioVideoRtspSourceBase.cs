@@ -70,7 +70,9 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
         byte[] array = Splitter.Append(data, marker);
         if (array != null)
         {
-            List<byte[]> collection = FrameAccumulator2.SplitAtMarkerByte(array, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4_ISO));
+            // MPEG-4's start codes are asked under MPEG4, the one MPEG-4 member GetFrameStartBytes answers (MPEG4_ISO gave
+            // none, so no frame came out; part rtsp27).
+            List<byte[]> collection = FrameAccumulator2.SplitAtMarkerByte(array, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
             foreach (byte[] array2 in collection)
             {
                 if (array2 != null && array2.Length != 0)

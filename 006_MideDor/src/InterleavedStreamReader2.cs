@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Collections.Generic;
+// Joined (part rtsp27): its channel record (a hidden name) = the built PendingFrameRecord, which RtspReceiver3 hands it
+// (Size = Timestamp, the payload type or extension profile matched; SequenceNumber = Sequence; IsPending = IsActive;
+// Payload = Data; IsReliable = IsKeyFrame); the packet's extension bytes (a hidden name) = RtpPacket20.ExtensionData.
+using _Dlr9G07Nedg6JvtG03lgj3n6nND = PendingFrameRecord;
 
 /// <summary>
 /// Splits a TCP interleaved media stream into framed packets and passes each payload to the
@@ -82,7 +86,7 @@ public class InterleavedStreamReader2 {
             bool matched = false;
             foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
               if (channel.Channel == currentChannel
-                  && channel.Size == packet.PayloadType) {
+                  && channel.Timestamp == packet.PayloadType) {
                 matched = true;
                 break;
               }
@@ -92,9 +96,9 @@ public class InterleavedStreamReader2 {
               
               foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
                 if (channel.Channel == currentChannel
-                    && channel.Size == packet.PayloadType) {
-                  lastSeqNumber = channel.SequenceNumber;
-                  firstPacket = channel.IsPending;
+                    && channel.Timestamp == packet.PayloadType) {
+                  lastSeqNumber = channel.Sequence;
+                  firstPacket = channel.IsActive;
                   break;
                 }
               }
@@ -104,15 +108,15 @@ public class InterleavedStreamReader2 {
               if ((ushort)(currentSeqNumber - lastSeqNumber) == 1 || firstPacket) { // если пакет тот, который мы ожидаем и данные отправились хотя бы один раз по этому каналу (или включены дополнительные данные)
                 foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
                   if (channel.Channel == currentChannel
-                      && channel.Size == packet.PayloadType) { // проверка был ли зайден в нужный канал
+                      && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
                     byte[] cmd = null;
                     // Reliable channels get the prefix only on the first packet after a marker;
                     // other channels get it on every packet.
-                    if (channel.Payload != null
-                        && ((channel.IsReliable && firstPacket) || !channel.IsReliable)) { // если включены доп данные и это первый пакет по этому каналу
-                      cmd = new byte[packet.PayloadLength + channel.Payload.Length];
-                      Buffer.BlockCopy(channel.Payload, 0, cmd, 0, channel.Payload.Length);
-                      Buffer.BlockCopy(packet.RawData, packet.PayloadOffset, cmd, channel.Payload.Length, packet.PayloadLength);
+                    if (channel.Data != null
+                        && ((channel.IsKeyFrame && firstPacket) || !channel.IsKeyFrame)) { // если включены доп данные и это первый пакет по этому каналу
+                      cmd = new byte[packet.PayloadLength + channel.Data.Length];
+                      Buffer.BlockCopy(channel.Data, 0, cmd, 0, channel.Data.Length);
+                      Buffer.BlockCopy(packet.RawData, packet.PayloadOffset, cmd, channel.Data.Length, packet.PayloadLength);
                     } else {
                       cmd = new byte[packet.PayloadLength];
                       Buffer.BlockCopy(packet.RawData, packet.PayloadOffset, cmd, 0, packet.PayloadLength);
@@ -126,23 +130,23 @@ public class InterleavedStreamReader2 {
                 }
                 
                 foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND allCamChannel in _channels) {
-                  if (allCamChannel.Size == packet.ExtensionProfile) { // проверка был ли зайден в обзорный канал
-                    allCamChannel.Callback(packet._VOdaz85FKyckigkDBlIWa7nnTb9A, packet.HasExtension);
+                  if (allCamChannel.Timestamp == packet.ExtensionProfile) { // проверка был ли зайден в обзорный канал
+                    allCamChannel.Callback(packet.ExtensionData, packet.HasExtension);
                     break;
                   }
                 }
               } else { // если пакет не тот ожидаемый
                 foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
                   if (channel.Channel == currentChannel
-                      && channel.Size == packet.PayloadType) { // проверка был ли зайден в нужный канал
+                      && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
                     channel.Callback(null, packet.Marker);
                     break;
                   }
                 }
                 
                 foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND allCamChannel in _channels) {
-                  if (allCamChannel.Size == packet.ExtensionProfile) { // проверка был ли зайден в обзорный канал
-                    allCamChannel.Callback(packet._VOdaz85FKyckigkDBlIWa7nnTb9A, packet.HasExtension);
+                  if (allCamChannel.Timestamp == packet.ExtensionProfile) { // проверка был ли зайден в обзорный канал
+                    allCamChannel.Callback(packet.ExtensionData, packet.HasExtension);
                     break;
                   }
                 }
@@ -152,11 +156,11 @@ public class InterleavedStreamReader2 {
               // accepted regardless of its sequence number.
               foreach(_Dlr9G07Nedg6JvtG03lgj3n6nND channel in _channels) {
                 if (channel.Channel == currentChannel
-                    && channel.Size == packet.PayloadType) { // проверка был ли зайден в нужный канал
-                  channel.SequenceNumber = currentSeqNumber;
-                  channel.IsPending = false;
+                    && channel.Timestamp == packet.PayloadType) { // проверка был ли зайден в нужный канал
+                  channel.Sequence = currentSeqNumber;
+                  channel.IsActive = false;
                   if (packet.Marker) {
-                    channel.IsPending = true;
+                    channel.IsActive = true;
                   }
                   break;
                 }

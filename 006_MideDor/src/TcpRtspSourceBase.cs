@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
-using MideDor.DevCon.Vivotek.Basic.RTP.Utils;
+// The Vivotek RTP utilities (namespace nowhere) are the built helpers of that work (part rtsp27): NetUtils.GetFieldValue =
+// TextParser.GetFieldValue, StrUtils.EncodeToBase64 = BitConverterHelper.ToBase64Ascii (as the built tunnel client
+// RtspTunnelClientBase on the same RtspClientBase13); _Port = the base's Port.
+using NetUtils = TextParser;
 using System.Net.NetworkInformation;
 using Gardalor.Config;
 
@@ -61,10 +64,10 @@ public abstract class TcpRtspSourceBase: RtspClientBase13
                 RtspConnection = null;
             }
             RtspConnection = SocketFactory.CreateClient(UseTcp, IsMulticast);
-            RtspConnection.Connect(Username, _Port);
+            RtspConnection.Connect(Username, Port);
             // The control URL is rebuilt from the same values passed to Connect, so later requests
             // address the host and port actually reached.
-            StreamState.ControlUrl = String.Format("rtsp://{0}:{1}{2}", Username, _Port, Password);
+            StreamState.ControlUrl = String.Format("rtsp://{0}:{1}{2}", Username, Port, Password);
             return true;
         }
         catch (System.Exception e)
@@ -182,7 +185,7 @@ public abstract class TcpRtspSourceBase: RtspClientBase13
                 CSeq++, //3
                 StreamState.SessionId, //4
                 "RTPExPlayer", //5
-                StrUtils.EncodeToBase64(String.Format("{0}:{1}", Host, Path)) //6
+                BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Host, Path)) //6
             );
 
         return strRequest;
@@ -220,7 +223,7 @@ public abstract class TcpRtspSourceBase: RtspClientBase13
     protected override String BuildTeardownRequest()
     {
         String strRequest = String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: Basic {3}\r\nSession: {4}\r\n\r\n",
-            StreamState.ControlUrl, CSeq++, "RTPExPlayer", StrUtils.EncodeToBase64(String.Format("{0}:{1}", Host, Path)), StreamState.SessionId);
+            StreamState.ControlUrl, CSeq++, "RTPExPlayer", BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Host, Path)), StreamState.SessionId);
         return strRequest;
     }
 

@@ -11,9 +11,9 @@ using Basic.Data;
 using Basic.Utils;
 using Basic.Utils.Network;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.Detection;
-// The out RTSP bases (RtspFrameProviderBase3, RtspStreamBase2) are 003's RTSP provider, as in RtspSubStream3.cs; the
+// The out RTSP base RtspStreamBase2 is 003's RTSP provider, as in RtspSubStream3.cs (RtspFrameProviderBase3.cs in, part
+// rtsp27); the
 // Vivotek detection helper is 003's OnvifDetectionHelper, as in the built VivotekRtpFramePlayer.
-using RtspFrameProviderBase3 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 using VivotekCamDetectionHelper = Basic.Device.Alarm.Detection.OnvifDetectionHelper;
 
@@ -205,8 +205,6 @@ public class MjpegHttpStreamProvider : MjpegSubStreamBase2
 /// </summary>
 public class Mpeg4RtspStreamProvider : RtspFrameProviderBase3
 {
-    // The stream's size the out base RtspFrameProviderBase3 kept for its motion overlay.
-    protected double ScaleX, ScaleY;
     public Mpeg4RtspStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     { }

@@ -126,7 +126,9 @@ namespace Backend.Tests
 
         private static readonly byte[] Vop = { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 };
 
+        // The config a camera's SDP carries: the visual object sequence, visual object, video object and its layer (the
+        // IP-8332's MPEG-4 parser starts frames only after all of them, part rtsp27).
         private const string Mpeg4Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
-            "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001200086C4;\r\na=control:trackID=1\r\n";
+            "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B001000001B509000001000000012000845D4C28;\r\na=control:trackID=1\r\n";
     }
 }
