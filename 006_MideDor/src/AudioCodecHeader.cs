@@ -77,13 +77,13 @@ internal class AudioCodecHeader : StreamPacketHeader
 		// The codec fields follow the 28-byte base header as four big-endian ushorts: codec at
 		// +28, channels at +30, sample rate at +32 and bits per sample at +34.
 		int iter = startingIndex + 28/*base sizes*/;
-		CodecType = (DLink_NIPCA_AudioCodecType)((BigEndianReader)FieldReader).ToUInt16(dataChunk, iter);
+		CodecType = (DLink_NIPCA_AudioCodecType)((BigEndianReader)FieldReader).ReadUInt16(dataChunk, iter);
 		iter += 2;
-		ChannelsNumber = ((BigEndianReader)FieldReader).ToUInt16(dataChunk, iter);
+		ChannelsNumber = ((BigEndianReader)FieldReader).ReadUInt16(dataChunk, iter);
 		iter += 2;
 		// A ushort caps the sample rate at 65535 Hz.
-		SampleRate = ((BigEndianReader)FieldReader).ToUInt16(dataChunk, iter);
+		SampleRate = ((BigEndianReader)FieldReader).ReadUInt16(dataChunk, iter);
 		iter += 2;
-		BitsPerSample = ((BigEndianReader)FieldReader).ToUInt16(dataChunk, iter);
+		BitsPerSample = ((BigEndianReader)FieldReader).ReadUInt16(dataChunk, iter);
 	}
 }

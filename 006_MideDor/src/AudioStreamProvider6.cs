@@ -10,6 +10,11 @@ using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Audio;
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Core;
+// Part vivdlink27: the framework names joined to the built classes doing that work (README).
+using HeaderChannel = SingleParser;
+using ActiPacketReader = CustomStreamParser;
+using PcmSoundFormat = PcmAudioFormat;
+using AacSoundFormat = AacCodec;
 
 internal class AudioStreamProvider6 : DLinkStreamBase
 {
@@ -23,36 +28,36 @@ internal class AudioStreamProvider6 : DLinkStreamBase
 	{
 	}
 
-	protected override bool PrepareConnection(System.Threading.CancellationToken cancellationToken)
+	protected override bool OpenStream(System.Threading.CancellationToken cancellationToken)
 	{
-		string model = requestBuilder.GetModel();
+		string model = requestBuilder.GetModelName();
 		_decoder = null;
 
 		// For these models the codec is read from the device at connect time; for all others it is
 		// taken from the first AudioCodecHeader in the stream.
 		if (model.Contains("6616") || model.Contains("2103") || model.Contains("2230") || model.Contains("2210"))
 		{
-			_decoder = requestBuilder.GetAudioCodec();
+			_decoder = requestBuilder.GetAudioCodecConfig();
 		}
 
-		return base.PrepareConnection(cancellationToken);
+		return base.OpenStream(cancellationToken);
 	}
 
-	protected override void StartStreaming(System.Threading.CancellationToken cancellationToken)
+	protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
 	{
-		SoundAccumulator = new SoundFrameSource(ReferencedBytesFactory);
-		SoundAccumulator.OnSoundFrame += base.PressRawFrame;
+		SoundAccumulator = new SoundFrameSource(memoryManager);
+		SoundAccumulator.FrameReceived += base.PushSecondaryFrame;
 
-		var customSessionHeader =
-			ServiceLocator.GetCustomHeader<HeaderChannel>(RtspSessionHeader);
+		var customSessionHeader = new HeaderChannel();
+		((IParser)customSessionHeader).InitializeParameters(frameSource);
 
-		customSessionHeader.PacketReceived += OnCustomHeaderReceived;
-		customSessionHeader.RegisterHeader<AudioCodecHeader>(cancellationToken);
+		customSessionHeader.PacketHandler += OnCustomHeaderReceived;
+		customSessionHeader.ProcessPackets<AudioCodecHeader>(cancellationToken);
 	}
 
-	protected override TransportPattern CreateSourceParameters()
+	protected override TransportPattern CreateRtpParser()
 	{
-		return new ActiPacketReader(PacketPatterns.CreateDefault(), null);
+		return new ActiPacketReader(_videoRequestHttpHeader.ResponseStream, null);
 	}
 
 	protected void OnCustomHeaderReceived(CustomHeaderBase header, ByteDataChunk dataChunk)
@@ -89,7 +94,7 @@ internal class AudioStreamProvider6 : DLinkStreamBase
 			else if (ch.CodecType == DLink_NIPCA_AudioCodecType.AAC)
 			{
 				// AAC is always decoded as mono, whatever channel count the header gives.
-				_decoder = new AacSoundFormat(AACProfile.AAC_LC, ch.SampleRate, ch.BitsPerSample, AacChannelsNumber, 0);
+				_decoder = new AacSoundFormat(AACProfile.LC, ch.SampleRate, ch.BitsPerSample, AacChannelsNumber, 0);
 			}
 			else if (ch.CodecType == DLink_NIPCA_AudioCodecType.A_LAW || ch.CodecType == DLink_NIPCA_AudioCodecType.A_LAW_2)
 			{
@@ -110,18 +115,18 @@ internal class AudioStreamProvider6 : DLinkStreamBase
 			// (http://en.wikipedia.org/wiki/Advanced_Audio_Coding#Audio_Data_Transport_Stream_.28ADTS.29)
 			// Согласно спецификации у AAC фрейма есть 7 байт заголовок.
 			var newdataChunk = new ByteDataChunk(dataChunk.Buffer, dataChunk.BeginOffset + AdtsHeaderSize, dataChunk.Length - AdtsHeaderSize);
-			SoundAccumulator.PushNextBuffer(newdataChunk, _decoder);
+			SoundAccumulator.PushPayload(newdataChunk.Buffer, newdataChunk.BeginOffset, newdataChunk.Length, _decoder);
 		}
 		else
 		{
 			// If no decoder has been chosen yet, null is passed on.
-			SoundAccumulator.PushNextBuffer(dataChunk, _decoder);
+			SoundAccumulator.PushPayload(dataChunk.Buffer, dataChunk.BeginOffset, dataChunk.Length, _decoder);
 		}
 	}
 
 	protected override string BuildStreamUrl(string streamUrl)
 	{
-		var audioProfiles = requestBuilder.GetProfilesByType(streamUrl, DLink_NIPCA_ProfileType.Audio);
+		var audioProfiles = requestBuilder.ParseProfiles(streamUrl, DLink_NIPCA_ProfileType.Audio);
 
 		if (audioProfiles.Count == 0)
 		{

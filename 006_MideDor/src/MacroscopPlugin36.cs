@@ -17,7 +17,6 @@ using MjpegCameraProvider = CgiJpegStreamProvider;
 using DLink_NIPCA_AlarmSubStream = InputStateMonitor;
 using DLink_Dvs_310_1_AlarmSubStream = InputStateMonitor;
 using Dvs310DigitalOutputs = GpoOutputController;
-using AudioStreamProvider6 = AudioSubStream;
 using DLinkVideoStream = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 using SdCardArchiveProvider = VivotekArchiveProvider;
 using ArchiveSubStreamReader = PsiaArchiveStream;
