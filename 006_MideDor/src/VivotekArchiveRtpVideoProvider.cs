@@ -5,6 +5,10 @@ using Gardalor.Frames.Video;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
+// Part vivdlink27: the out RTSP archive base and its request are the built ones doing that work, as in PsiaArchiveStream.cs (README).
+using ArchiveStreamBase = ArchiveFrameSourceBase;
+using RtspRequestBase = RtspPlayRequest;
+using CgiQueryParameters = IPlayRange;
 
 /// <summary>
 /// Streams a recorded time span over RTSP and stamps frames with the time carried in the stream's
@@ -20,10 +24,12 @@ public class VivotekArchiveStream : ArchiveStreamBase
     public VivotekArchiveStream(ConnectionParameters conParams, ArchiveSubStreamParameters archiveSubParams) : base(conParams, archiveSubParams)
     {
         _archiveProvider = new VivotekArchiveProvider(conParams);
-        StreamOptions4.SetLevel("RTPExPlayer");
+        StreamOptions4.SetUserAgent("RTPExPlayer");
+        // The archive's video format, which its RTSP archive base chose and nothing here names: H.264 (as PsiaArchiveStream sets it).
+        StreamOptions4.VideoFormat = Gardalor.Config.VideoStreamFormats.H264;
     }
 
-    protected override bool ValidateSecureConnection(CancellationToken ct)
+    protected override bool OpenStream(CancellationToken ct)
     {
         // Secure connections are refused outright with a warning, before the base check runs.
         if (ConnectionHelper.IsSecureConnectionEnabled(conParams))
@@ -31,21 +37,21 @@ public class VivotekArchiveStream : ArchiveStreamBase
             _errorLogger.ThrottledInfo("Vivotek archive video", "Secure connection for the Vivotek archive video not supported.", false);
             return false;
         }
-        return base.ValidateSecureConnection(ct);
+        return base.OpenStream(ct);
     }
 
-    protected override RtspRequest CreateRequest(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings settings)
     {
-        return new VivotekRtpCycle(settings, TcpClientFactory, BeginTime, EndTime, Speed, null);
+        return new VivotekRtpCycle(settings, tcpClientFactory, ActualStartTime, ActualEndTime, ScaleText, null);
     }
 
     /// <summary>
     /// The path carries UTC begin and end as yyyyMMdd_HHmmss.fff, e.g. stime=20240101_120000.000.
     /// </summary>
-    protected override string HandleContentBase()
+    protected override string GetMediaPath()
     {
-        string strUtcBeginTime = BeginTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss.fff");
-        string strUtcEndTime = EndTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss.fff");
+        string strUtcBeginTime = ActualStartTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss.fff");
+        string strUtcEndTime = ActualEndTime.ToUniversalTime().ToString("yyyyMMdd_HHmmss.fff");
         string result = $"/mod.sdp?stime={strUtcBeginTime}&etime={strUtcEndTime}";
         return result;
     }
@@ -56,18 +62,18 @@ public class VivotekArchiveStream : ArchiveStreamBase
         return result;
     }
 
-    protected override TimeSpan GetRetryInterval()
+    protected override TimeSpan GetFrameDuration()
     {
         return TimeSpan.FromSeconds(1);
     }
 
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         // Fixed standard RTSP port; connection parameters do not change it.
         return 554;
     }
 
-    protected override string GetSpeedText()
+    protected override string GetScale()
     {
         string speed = ArchiveSubParams.Speed.ToString(CultureInfo.InvariantCulture);
         return speed; 
@@ -77,22 +83,22 @@ public class VivotekArchiveStream : ArchiveStreamBase
     /// Each data chunk updates the time used for the frames that follow, so a frame before any
     /// chunk keeps the previous value.
     /// </summary>
-    protected override void ProcessDataChunk(ByteDataChunk chunk)
+    protected override void OnRawChunkReceived(ByteDataChunk chunk)
     {
-        currentTime = VivotekChunkTimeParser.ParseTimestamp(chunk);
+        CurrentFrameTime = VivotekChunkTimeParser.ParseTimestamp(chunk);
     }
 
-    protected override void ProcessVideoFrame(RawVideoFrame frame)
+    protected override void OnFrameReceived(Gardalor.Frames.Video.RawVideoFrame frame)
     {
         // Once the current frame would reach EndTime, playback is flagged to stop at the end
         // instead of running past the span.
-        if (currentTime.Add(LastVideoFrameDuration) >= EndTime)
+        if (CurrentFrameTime.Add(FrameDuration) >= ActualEndTime)
         {
-            StopProvider.NeedBreakAtEnd = true;
+            eventSource.IsActive = true;
         }
 
-        frame.TimeStamp = currentTime;
-        base.HandleRawFrame(frame);
+        frame.TimeStamp = CurrentFrameTime;
+        PushFrame(frame);
     }
 }
 
@@ -109,19 +115,19 @@ public class VivotekRtpCycle : RtspRequestBase
 
     protected override string BuildPlayRequest()
     {
-        var nptTime = GetNptTime();
+        var nptTime = Range.FormatRange();
 
         // Sequence is post-incremented, so each built request consumes one CSeq.
-        string request = $"PLAY {ContentBase} RTSP/1.0\r\n" +
-                         $"CSeq: {Sequence++}\r\n" +
-                         $"User-Agent: {UserAgent}\r\n" +
+        string request = $"PLAY {StreamInfo.LastSdpResponse} RTSP/1.0\r\n" +
+                         $"CSeq: {StreamInfo.ChannelCount++}\r\n" +
+                         $"User-Agent: {StreamInfo.ServerName}\r\n" +
                          $"Range: {nptTime}\r\n" +
-                         $"Session: {Session}\r\n" +
-                         $"Speed: {Speed}\r\n";
+                         $"Session: {StreamInfo.SessionId}\r\n" +
+                         $"Speed: {ScaleText}\r\n";
 
-        if (AuthenticationType != Basic.Protocols.RtspRtp.Rtsp.AuthenticationType.None)
+        if (AuthType != Basic.Protocols.RtspRtp.Rtsp.AuthenticationType.None)
         {
-            string authHeader = GetAuthenticateHeader("PLAY");
+            string authHeader = BuildAuthorizationHeader("PLAY");
             request += authHeader;
         }
 

@@ -16,7 +16,6 @@ using HttpFrameProvider2 = MjpegStream;
 using VivotekFrameProvider = VivotekRtspSubStream;
 using VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream;
 using TcpFrameProvider = VivotekRtspSubStream;
-using VivotekArchiveStream = PsiaArchiveStream;
 
 /// <summary>
 /// Main-Plugin-Class
