@@ -2,16 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Gardalor.Config;
-using MideDor.DevCon.Core;
 using MideDor.DevCon.Ganz;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
 using System.Threading;
-using MideDor.DevCon.Config;
 using System.Collections.Concurrent;
 using MideDor.DevCon.Ganz.Basic.RTP;
 using System.Net.Sockets;
 using System.Net;
-using MideDor.DevCon.Ganz.Basic.Phone;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+// The tunnel clients' Base64 encoder, RTSP reply field reader and configuration-header state parser are the built
+// BitConverterHelper.ToBase64Ascii, ResponseParser.GetFieldValue and CameraRtspSessionState (as in RtspTcpSession.2.cs).
+using HeaderParser = ResponseParser;
+using MjpegTrackParser = CameraRtspSessionState;
 
 /// <summary>
 /// Поток RTP с авторизацией, туннелированный через HTTP
@@ -96,8 +99,8 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
                 m,
                 ClientInfo.UserAgent,
                 Password,
-                Port,
-                Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+                _rtspTimeoutMs,
+                BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
             });
 
             PostConnection = SocketFactory.CreateClient(UseTcpTransport, KeepAlive);
@@ -111,12 +114,12 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
                 32767.ToString() + " ",
                 ClientInfo.UserAgent,
                 Password,
-                Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+                BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
             });
 
             // The GET must be connected and answered with 200 before the POST is opened. Responses
             // to every later command arrive only on this connection.
-            GetConnection.Connect(Password, Port);
+            GetConnection.Connect(Password, _rtspTimeoutMs);
             Logger.Log("Начинается отправление GET-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(text));
             if (!SendRequest(text, RtspCommandType.Init1))
             {
@@ -146,7 +149,7 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             }
             // The POST opens only after a 200 on the GET. No response is read for the POST, since
             // replies come back over the GET connection.
-            PostConnection.Connect(Password, Port);
+            PostConnection.Connect(Password, _rtspTimeoutMs);
             Logger.Log("Начинается отправление POST-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(text2));
             if (!SendRequest(text2, RtspCommandType.Init2))
             {
@@ -224,11 +227,11 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             Credentials,
             SequenceNumber++,
             ClientInfo.UserAgent,
-            Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
         // The whole request is encoded, because commands are sent Base64-encoded through the
         // tunnel.
-        return Base64Helper.Encode(text);
+        return BitConverterHelper.ToBase64Ascii(text);
     }
 
     protected override bool ValidateDescribeResponse(string response)
@@ -257,9 +260,9 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             StreamState2.VideoTrackId,
             SequenceNumber++,
             ClientInfo.UserAgent,
-            Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return Base64Helper.Encode(text);
+        return BitConverterHelper.ToBase64Ascii(text);
     }
 
     protected override bool ValidateSetupVideoResponse(string response)
@@ -302,9 +305,9 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             SequenceNumber++,
             ClientInfo.UserAgent,
             StreamState2.SessionId,
-            Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return Base64Helper.Encode(text2);
+        return BitConverterHelper.ToBase64Ascii(text2);
     }
 
     protected override bool ValidateSetupAudioResponse(string response)
@@ -332,9 +335,9 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             SequenceNumber++,
             ClientInfo.UserAgent,
             StreamState2.SessionId,
-            Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return Base64Helper.Encode(text);
+        return BitConverterHelper.ToBase64Ascii(text);
     }
 
     protected override bool ValidatePlayResponse(string response)
@@ -364,9 +367,9 @@ public abstract class RtspTunnelClientBase2: RtspSessionBase6
             SequenceNumber++,
             ClientInfo.UserAgent,
             StreamState2.SessionId,
-            Base64Helper.Encode(string.Format("{0}:{1}", ServerAddress, ResourcePath))
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", ServerAddress, ResourcePath))
         });
-        return Base64Helper.Encode(text);
+        return BitConverterHelper.ToBase64Ascii(text);
     }
 
     protected override bool ValidateTeardownResponse(string response)
@@ -395,7 +398,7 @@ public class RtspTunnelClient4: RtspTunnelClientBase2
 
     public RtspTunnelClient4(string login, string password, RtspStreamType streamType, string host, int port, string path, bool useTcp, bool keepAlive): base(login, password, streamType, host, port, path, useTcp, keepAlive)
     {
-        StreamState2 = new SdpTrackParser();
+        StreamState2 = new H264SdpTrackParser();
         StreamState2.RequestedStreamType = streamType;
         StreamState2.ContentBase = string.Format("rtsp://{0}:{1}{2}", host, port, path);
     }
@@ -445,8 +448,8 @@ public class RtspTunnelClient4: RtspTunnelClientBase2
             // SPS and then PPS are handed to the handler before any frame is read, so a decoder is
             // configured before the first picture arrives. The true flag marks them the same way
             // for both.
-            videoHandler((StreamState2 as SdpTrackParser).spsBytes, true);
-            videoHandler((StreamState2 as SdpTrackParser).ppsBytes, true);
+            videoHandler((StreamState2 as H264SdpTrackParser).spsBytes, true);
+            videoHandler((StreamState2 as H264SdpTrackParser).ppsBytes, true);
         }
         if (StreamState2.ActualStreamType == RtspStreamType.VideoAndAudio || StreamState2.ActualStreamType == RtspStreamType.AudioOnly)
         {

@@ -13,6 +13,8 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using ParameterStringParser = ResponseParser;
 
 public abstract class H264StreamProvider2 : FrameProviderBase3 { // Монитор предоставления потоков от IP-камеры Ganz.
     protected H264FrameAssembler3 Frames = new H264FrameAssembler3();
@@ -26,10 +28,10 @@ public abstract class H264StreamProvider2 : FrameProviderBase3 { // Монито
     protected void OnH264Frame(RawH264Frame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.ProcessVideoFrame(frame);
+        base.PushFrame(frame);
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         Frames.Reset();
 
@@ -49,11 +51,11 @@ public abstract class MjpegStreamProvider6 : FrameProviderBase3
     public MjpegStreamProvider6(
         ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        Sink = new MjpegFrameAssembler(MemoryManager);
-        Sink.FrameReceived = new MjpegFrameAssembler.FrameReceivedHandler(OnMjpegFrame);
+        Sink = new MjpegFrameAssembler(memoryManager);
+        Sink.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnMjpegFrame);
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         StreamId = Guid.NewGuid();
         FrameTimestamp = 0;
@@ -66,7 +68,7 @@ public abstract class MjpegStreamProvider6 : FrameProviderBase3
     protected void OnMjpegFrame(RawMJPEGFrame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.ProcessVideoFrame(frame);
+        base.PushFrame(frame);
     }
 }
 
@@ -83,9 +85,9 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
     {
     }
 
-    protected override bool OnStarting(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.OnStarting(token);
+        base.OpenStream(token);
 
         Assembler.Reset();
 
@@ -132,7 +134,7 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
         return connected;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try {
             if (RtspClient != null) {
@@ -145,7 +147,7 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
         }
     }
 
-    protected override void StartReading(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         RtspClient.StartReceiving(
 
@@ -169,7 +171,7 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
 
             foreach (var part in parts) {
                 if (part != null && part.Length != 0) {
-                    VideoAssembler.AppendData(part, 0, part.Length, StreamId, ref FrameTimestamp);
+                    FrameSink.ProcessBuffer(part, 0, part.Length, StreamId, ref startTicks);
                 }
             }
         }
@@ -182,14 +184,14 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
             return;
         }
 
-        int nameLength = BitConverter.ToInt32(RtspClient.StreamState.AudioFormatInfo, 0);
-        string encodingName = System.Text.Encoding.UTF8.GetString(RtspClient.StreamState.AudioFormatInfo, 4, nameLength).Trim();
+        int nameLength = BitConverter.ToInt32(RtspClient.StreamState.AudioConfig, 0);
+        string encodingName = System.Text.Encoding.UTF8.GetString(RtspClient.StreamState.AudioConfig, 4, nameLength).Trim();
 
         RawSoundFrame frame = null;
 
         if (string.Compare(encodingName, EncodingFormats.AAC.ToString(), true) == 0) {
-            var formatParameters = System.Text.Encoding.ASCII.GetString(RtspClient.StreamState.AudioFormatInfo, 4 + nameLength,
-              RtspClient.StreamState.AudioFormatInfo.Length - 4 - nameLength);
+            var formatParameters = System.Text.Encoding.ASCII.GetString(RtspClient.StreamState.AudioConfig, 4 + nameLength,
+              RtspClient.StreamState.AudioConfig.Length - 4 - nameLength);
             int samlen = int.Parse(ParameterStringParser.GetFieldValue(formatParameters, "config", new char[] {
         '='
       }, new char[] {
@@ -222,33 +224,33 @@ public abstract class RtspH264StreamProvider : RtspVideoFrameProvider { // Мо�
       }), out bitrate); // Первая буква в описании параметра - bitrate.
 
             frame = new RawRTPAACFrame(
-                MemoryManager.CreateReferencedBytesFrom(data), samlen, idxDeltaLenLen, idxLenLen, fpsLenLen, bitrate);
-        } else if (string.Compare(encodingName, EncodingFormats.PCMU.ToString(), true) == 0) {
+                memoryManager.CreateReferencedBytesFrom(data), samlen, idxDeltaLenLen, idxLenLen, fpsLenLen, bitrate);
+        } else if (string.Compare(encodingName, EncodingFormats.G711U.ToString(), true) == 0) {
             byte[] decoded = Chunker.Decode(data);
             if (decoded == null) {
                 return;
             }
             frame = new RawG711UFrame(
-           MemoryManager.CreateReferencedBytesFrom(decoded));
-        } else if (string.Compare(encodingName, EncodingFormats.PCMA.ToString(), true) == 0) {
+           memoryManager.CreateReferencedBytesFrom(decoded));
+        } else if (string.Compare(encodingName, EncodingFormats.G711A.ToString(), true) == 0) {
             byte[] decoded = Chunker.Decode(data);
             if (decoded == null) {
                 return;
             }
             frame = new RawG711AFrame(
-           MemoryManager.CreateReferencedBytesFrom(decoded));
+           memoryManager.CreateReferencedBytesFrom(decoded));
         } else if (string.Compare(encodingName, EncodingFormats.G726.ToString(), true) == 0) {
-            var formatParameters = System.Text.Encoding.ASCII.GetString(RtspClient.StreamState.AudioFormatInfo, 4 + nameLength,
-              RtspClient.StreamState.AudioFormatInfo.Length - 4 - nameLength);
+            var formatParameters = System.Text.Encoding.ASCII.GetString(RtspClient.StreamState.AudioConfig, 4 + nameLength,
+              RtspClient.StreamState.AudioConfig.Length - 4 - nameLength);
             frame = new RawG726Frame(
-           MemoryManager.CreateReferencedBytesFrom(data), int.Parse(formatParameters) * 1000, GBitOrder.MSB); // В Gan-е порядок MSB.
+           memoryManager.CreateReferencedBytesFrom(data), int.Parse(formatParameters) * 1000, GBitOrder.Msb); // В Gan-е порядок MSB.
         } else if (string.Compare(encodingName, EncodingFormats.AMR.ToString(), true) == 0) {
             frame = new RawGSMAMRFrame(
-           MemoryManager.CreateReferencedBytesFrom(data));
+           memoryManager.CreateReferencedBytesFrom(data));
         }
 
         FrameProviderBase3.PublishRawFrame(frame);
 
-        base.ProcessSoundFrame(frame);
+        base.PushSoundFrame(frame);
     }
 }

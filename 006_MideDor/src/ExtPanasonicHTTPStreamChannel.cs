@@ -7,6 +7,8 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using RegExAlsSearch = ResponseParser;
 
 /// <summary>
 /// Base for H.264 cameras reached over HTTP; a subclass must set host, _httpPort, _ch and Path2
@@ -15,6 +17,9 @@ using MideDor.DevCon.Ganz.Basic.RTP.Core;
 public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
 {
   protected int _ch;
+  // The port the session is opened on: the driver's web port, then the RTSP port it reads off the camera (written:
+  // named by this base and CxmFormat3Driver, declared nowhere).
+  protected int _httpPort;
   protected RtspProcHTTPChannel _RTSPCon;
   protected MotionDetectionClient _motionDetector;
   protected G711Decoder _g711AudioBuffer = new G711Decoder(RawG711UFrame.Granularity());
@@ -24,12 +29,12 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
   {
   }
 
-  protected override bool Connect(CancellationToken b)
+  protected override bool OpenStream(CancellationToken b)
   {
-    base.Connect(b);
+    base.OpenStream(b);
     // The motion client is keyed by "host:channel", so two channels on one host stay apart only
     // while _ch differs.
-    _motionDetector = new MotionDetectionClient(onMotionDetected, onMotionStopped, Credentials2, string.Format("{0}:{1}", (object)host, (object)_ch));
+    _motionDetector = new MotionDetectionClient(OnMotionDetected, OnNoMotionDetected, Credentials2, string.Format("{0}:{1}", (object)host, (object)_ch));
     // Only the requested stream type changes with the sound setting; every other session argument
     // is the same.
     if (conParams.IsSoundOn)
@@ -39,13 +44,13 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
     return _RTSPCon.StartSession();
   }
 
-  protected override string onDataPortQuery() => (string) null;
+  protected virtual string onDataPortQuery() => (string) null;
 
   /// <summary>
   /// Clearing the field after stopping lets a repeated terminate return at the null check instead
   /// of stopping twice.
   /// </summary>
-  protected override void onTerminating()
+  protected override void ClearSources()
   {
     try
     {
@@ -60,7 +65,7 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
     }
   }
 
-  protected override void startDataProcessing(CancellationToken b)
+  protected override void PlaybackLoop(CancellationToken b)
   {
     this._RTSPCon.StartReceiving(new Action<byte[], bool>(this.onRawDataVideo), new Action<byte[], bool>(this.onRawDataAudio), b);
   }
@@ -76,8 +81,8 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
       // Every piece but the last is added with false; only the last carries the caller's flag, so
       // that flag applies once per buffer.
       for (int i = 0; i < parts.Count - 1; i++)
-        Frames.AddData(parts[i], 0, parts[i].Length, false, StreamId, ref FrameTimestamp);
-      Frames.AddData(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, tochange, StreamId, ref FrameTimestamp);
+        Frames.ParseNalUnit(parts[i], 0, parts[i].Length, false, StreamId, ref startTicks);
+      Frames.ParseNalUnit(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, tochange, StreamId, ref startTicks);
     }
   }
 
@@ -92,7 +97,7 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
     RawSoundFrame frame = (RawSoundFrame) null;
     // Codec names compare case-insensitively. An unmatched name leaves frame null, and that null
     // is still published.
-    if (string.Compare(str, Basic.Deprecated.EncodingFormats.AAC_MP4A.ToString(), true) == 0)
+    if (string.Compare(str, Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString(), true) == 0)
     {
       string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
       // "config" is parsed as hex, so "1290" yields 0x1290 = 4752. A missing SizeLength,
@@ -110,7 +115,7 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
     {
       // G711 is gathered into fixed-size blocks; a null return means no full block yet, so nothing
       // is published.
-      byte[] buff_1 = this._g711AudioBuffer.Append(buffer);
+      byte[] buff_1 = this._g711AudioBuffer.Decode(buffer);
       if (buff_1 == null)
         return;
       frame = (RawSoundFrame) new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buff_1));
@@ -119,11 +124,11 @@ public abstract class ExtPanasonicHTTPStreamChannel : H264StreamProvider2
     {
       // For G726 the parameter text is a bare number in kbit/s; for example "32" becomes 32000.
       string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
-      frame = (RawSoundFrame) new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(s) * 1000, GBitOrder.LeftToRight);
+      frame = (RawSoundFrame) new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(s) * 1000, GBitOrder.Msb);
     }
-    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.AMR_NB.ToString(), true) == 0)
+    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.AmrNb.ToString(), true) == 0)
       frame = (RawSoundFrame) new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
     FrameProviderBase3.PublishRawFrame((RawFrame) frame);
-    this.notifyAboutSoundFrame((RawFrame) frame);
+    this.PushSoundFrame(frame);
   }
 }

@@ -11,10 +11,6 @@ public abstract class Ganz_MP_xDNCam_H264_SubStream : RtspFrameProvider
 {
     // The camera's RTSP port; the driver sets it from the camera's answer, else the standard RTSP port stays.
     protected int _RtspPort = 554;
-    // The camera's web port (GnzStreamProvider keeps it before the RTSP port replaces it) and the channel key
-    // (CxmFormat3Driver's, the web port).
-    protected int httpPort;
-    protected int _ch;
 
     protected Ganz_MP_xDNCam_H264_SubStream(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
@@ -26,7 +22,7 @@ public abstract class Ganz_MP_xDNCam_H264_SubStream : RtspFrameProvider
     protected System.Net.NetworkCredential Credentials2 => credentials;
 
     /// <summary>
-    /// The media path the driver finds on the camera; a driver that sets Path2 itself (CxmFormat3Driver) keeps it.
+    /// The media path the driver finds on the camera; a driver that sets Path2 itself keeps it.
     /// </summary>
     protected virtual string GetRtspSuffix()
     {

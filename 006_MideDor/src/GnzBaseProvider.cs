@@ -4,6 +4,8 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using RegExAlsSearch = ResponseParser;
 
 /// <summary>
 /// Base for MJPEG cameras over HTTP with single-stream RTSP; the audio path matches the H.264 base.
@@ -13,6 +15,9 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
   protected RtspProcHTTPSingleStreamChannel _RTSPCon;
   protected MotionDetectionClient _motionDetector;
   protected int _ch;
+  // The camera's web port, which the driver keeps before it reads the RTSP port into port (written: named by
+  // GnzStreamProvider, declared nowhere).
+  protected int httpPort;
   protected bool _doMotionDetection;
   protected G711Decoder _g711AudioBuffer = new G711Decoder(RawG711UFrame.Granularity());
 
@@ -24,22 +29,22 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
     _doMotionDetection = conParams.IsCamMDEnabled;
   }
 
-  protected override bool Connect(CancellationToken b)
+  protected override bool OpenStream(CancellationToken b)
   {
-    base.Connect(b);
+    base.OpenStream(b);
     // The motion client is keyed by "host:channel", so _ch must be set before Connect.
-    _motionDetector = new MotionDetectionClient(onMotionDetected, onMotionStopped, Credentials2, string.Format("{0}:{1}", (object)host, (object)_ch));
+    _motionDetector = new MotionDetectionClient(OnMotionDetected, OnNoMotionDetected, Credentials2, string.Format("{0}:{1}", (object)host, (object)_ch));
     if (conParams.IsSoundOn)
-      _RTSPCon = new RtspProcHTTPSingleStreamChannel(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, host, _httpPort, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+      _RTSPCon = new RtspProcHTTPSingleStreamChannel(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
     else
-      _RTSPCon = new RtspProcHTTPSingleStreamChannel(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, _httpPort, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+      _RTSPCon = new RtspProcHTTPSingleStreamChannel(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
     return _RTSPCon.StartSession();
   }
   /// <summary>
   /// If StopSession throws, the field is still cleared before rethrowing, so the next terminate
   /// does not retry a broken session.
   /// </summary>
-  protected override void onTerminating()
+  protected override void ClearSources()
   {
     try
     {
@@ -56,7 +61,7 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
     }
   }
 
-  protected override void startDataProcessing(CancellationToken b)
+  protected override void PlaybackLoop(CancellationToken b)
   {
     this._RTSPCon.StartReceiving(new Action<byte[], bool>(this.onRawDataVideo), new Action<byte[], bool>(this.onRawDataAudio), b);
   }
@@ -66,7 +71,7 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
     if (buffer == null || buffer.Length == 0)
       return;
     // Video bytes go to the sink unsplit; the flag is not used on this path.
-    this.Sink.LoadStream(buffer, 0, buffer.Length);
+    this.Sink.ProcessData(buffer, 0, buffer.Length);
   }
 
   private void onRawDataAudio(byte[] buffer, bool tochange)
@@ -79,7 +84,7 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
     string str = System.Text.Encoding.UTF8.GetString(this._RTSPCon.StreamState.AudioConfig, 4, num).Trim();
     RawSoundFrame frame = (RawSoundFrame) null;
     // An unknown codec name leaves frame null, and that null is still published.
-    if (string.Compare(str, Basic.Deprecated.EncodingFormats.AAC_MP4A.ToString(), true) == 0)
+    if (string.Compare(str, Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString(), true) == 0)
     {
       string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
       // "config" is hex ("1290" is 4752); missing length fields throw, while the bitrate below
@@ -95,7 +100,7 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
     else if (string.Compare(str, Basic.Deprecated.EncodingFormats.G711.ToString(), true) == 0)
     {
       // G711 is gathered into fixed-size blocks; a null return means no full block yet.
-      byte[] buff_1 = this._g711AudioBuffer.Append(buffer);
+      byte[] buff_1 = this._g711AudioBuffer.Decode(buffer);
       if (buff_1 == null)
         return;
       frame = (RawSoundFrame) new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buff_1));
@@ -104,11 +109,11 @@ public abstract class GnzBaseProvider : MjpegStreamProvider6
     {
       string s = System.Text.Encoding.ASCII.GetString(this._RTSPCon.StreamState.AudioConfig, 4 + num, this._RTSPCon.StreamState.AudioConfig.Length - 4 - num);
       // The parameter text is in kbit/s, so "32" gives 32000.
-      frame = (RawSoundFrame) new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(s) * 1000, GBitOrder.LeftToRight);
+      frame = (RawSoundFrame) new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer), int.Parse(s) * 1000, GBitOrder.Msb);
     }
-    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.AMR_NB.ToString(), true) == 0)
+    else if (string.Compare(str, Basic.Deprecated.EncodingFormats.AmrNb.ToString(), true) == 0)
       frame = (RawSoundFrame) new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(buffer));
     FrameProviderBase3.PublishRawFrame((RawFrame) frame);
-    this.notifyAboutSoundFrame((RawFrame) frame);
+    this.PushSoundFrame(frame);
   }
 }

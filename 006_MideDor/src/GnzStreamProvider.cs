@@ -2,7 +2,6 @@ using System;
 using Gardalor.CustomForms;
 using Gardalor.RealTimeFrameProviding;
 using Microsoft.Win32;
-using GnzBaseProvider = Ganz_MP_xDNCam_H264_SubStream;
 
 /// <summary>
 /// Driver for cameras behind /cgi-bin/action.fcgi. It connects only when stream 1 reports MJPEG,
@@ -20,28 +19,28 @@ public class GnzStreamProvider : GnzBaseProvider
     /// from them. If the address has no port, 80 is used, and int.Parse throws on a non-numeric
     /// port.
     /// </summary>
-    protected override bool OnStarting(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
-        _RtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
         // httpPort keeps the web port, because ResolveMediaPath overwrites port with the RTSP
         // port.
-        httpPort = _RtspPort;
-        string mediaPath = GetRtspSuffix();
+        httpPort = port;
+        string mediaPath = ResolveMediaPath();
         if (string.IsNullOrEmpty(mediaPath)) { return false; }
         Path2 = mediaPath;
-        return base.OnStarting(b);
+        return base.OpenStream(b);
     }
 
     /// <summary>
     /// Returns null to refuse the connection. Any exception is logged and also ends in null, so
     /// Connect returns false instead of throwing.
     /// </summary>
-    protected override string GetRtspSuffix()
+    protected string ResolveMediaPath()
     {
         try
         {
-            string url = string.Format("http://{0}:{1}{2}", host, _RtspPort, "/cgi-bin/action.fcgi?gnz_api=get_setup.video.codec");
+            string url = string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/action.fcgi?gnz_api=get_setup.video.codec");
             var codec = CameraHttpClient3.GetKeyValues(Credentials2, url);
             Logger.Log("Определение типа кодека." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + codec.Count); //дебаг инфо
 
@@ -51,13 +50,13 @@ public class GnzStreamProvider : GnzBaseProvider
                 if (codec["codec1"] != "mjpeg")
                     return null;  //закрытие входного потока, если кодек не соответсвует
 
-            url = string.Format("http://{0}:{1}{2}", host, _RtspPort, "/cgi-bin/action.fcgi?gnz_api=get_setup.network.service");
+            url = string.Format("http://{0}:{1}{2}", host, port, "/cgi-bin/action.fcgi?gnz_api=get_setup.network.service");
             var rtspPort = CameraHttpClient3.GetKeyValues(Credentials2, url);
             Logger.Log("Определение порта данных." + Environment.NewLine + "Запрос: " + url + Environment.NewLine + "Ответ: " + rtspPort.Count);
             // Without an rtspport key there is no port to stream from, so the connection is
             // refused.
             if (rtspPort.ContainsKey("rtspport"))
-                _RtspPort = int.Parse(rtspPort["rtspport"]);
+                port = int.Parse(rtspPort["rtspport"]);
             else
                 return null;
             // The path is fixed. By this point port holds the RTSP port, e.g. 554 instead of 80.
@@ -69,7 +68,7 @@ public class GnzStreamProvider : GnzBaseProvider
             return null;
         }
     }
-    protected override string GetRtspUserAuthenticationString()
+    protected string GetFallbackUrl()
     {
         return null;
     }

@@ -2,7 +2,6 @@ using System;
 using Gardalor.CustomForms;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using RtspStreamProvider8 = Ganz_MP_xDNCam_H264_SubStream;
 
 /// <summary>
 /// RTSP driver for cameras behind /nvc-cgi. It picks whichever of streams 0 and 1 reports H.264.
@@ -21,7 +20,7 @@ public class H264CameraProvider : RtspStreamProvider8
     /// Order matters. The port is needed before the media path is parsed, and the codec probe
     /// chooses streamIndex, which the path request uses.
     /// </summary>
-    protected override bool OnStarting(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
 
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
@@ -35,7 +34,7 @@ public class H264CameraProvider : RtspStreamProvider8
             return false;
 
         // The reply is read as key=value. int.Parse throws if the value is not a number.
-        _RtspPort = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }, new char[] { }));
+        port = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }, new char[] { }));
 
         //Определение типа кодека
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
@@ -61,9 +60,9 @@ public class H264CameraProvider : RtspStreamProvider8
             return false;
         // The URL value is split at the port number, so only the text after it is kept, with a
         // leading "/" added.
-        Path2 = "/" + ResponseParser.GetFieldValue(text, _RtspPort.ToString(), new[] { '/' }, new char[] { });
+        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' }, new char[] { });
 
-        return base.OnStarting(b);
+        return base.OpenStream(b);
     }
     /// <summary>
     /// Uses the streamIndex chosen by the most recent Connect. Before any Connect it is "0".
@@ -119,12 +118,12 @@ public class H264CameraProvider : RtspStreamProvider8
         }
     }
 
-    protected override string GetRtspSuffix()
+    protected string ResolveMediaPath()
     {
         return string.Empty;
     }
 
-    protected override string GetRtspUserAuthenticationString()
+    protected string GetFallbackUrl()
     {
         return null;
     }

@@ -2,7 +2,6 @@ using System;
 using Gardalor.CustomForms;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
-using RtspAudioFrameProvider = Ganz_MP_xDNCam_H264_SubStream;
 
 /// <summary>
 /// RTSP driver with audio for cameras behind /nvc-cgi. It picks whichever of streams 0 and 1
@@ -18,14 +17,14 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
     }
 
     /// <summary>
-    /// The path is set in OnStarting, so nothing is resolved here.
+    /// The path is set in OpenStream, so nothing is resolved here.
     /// </summary>
-    protected override string GetRtspSuffix()
+    protected string ResolveMediaPath()
     {
         return null;
     }
 
-    protected override string GetRtspUserAuthenticationString()
+    protected string GetFallbackUrl()
     {
         return null;
     }
@@ -34,7 +33,7 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
     /// Order matters. The port is needed for parsing the path, and the codec probe sets streamIndex
     /// before the path request.
     /// </summary>
-    protected override bool OnStarting(System.Threading.CancellationToken b)
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
 
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
@@ -48,7 +47,7 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
             return false;
 
         // The reply is read as key=value. int.Parse throws if the value is not a number.
-        _RtspPort = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }, new char[] { }));
+        port = int.Parse(ResponseParser.GetFieldValue(response, "rtspport", new[] { '=' }, new char[] { }));
 
         //Определение типа кодека
         url = string.Format("http://{0}/nvc-cgi/admin/param.fcgi?action=list&group=VideoCodec.Ch0.St0.standard", conParams.Address);
@@ -74,12 +73,12 @@ public class Mpeg4CameraProvider : RtspAudioFrameProvider
             return false;
         // The URL value is split at the port number, and the part after it becomes the path with a
         // leading "/".
-        Path2 = "/" + ResponseParser.GetFieldValue(text, _RtspPort.ToString(), new[] { '/' }, new char[] { });
+        Path2 = "/" + ResponseParser.GetFieldValue(text, port.ToString(), new[] { '/' }, new char[] { });
 
-        return base.OnStarting(b);
+        return base.OpenStream(b);
     }
     /// <summary>
-    /// Uses the streamIndex chosen by the most recent OnStarting.
+    /// Uses the streamIndex chosen by the most recent OpenStream.
     /// </summary>
     public static void SetCameraSettings(ConnectionParameters conParams, SubStreamParameters subParams)
     {

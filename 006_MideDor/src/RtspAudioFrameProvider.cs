@@ -12,6 +12,7 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Deprecated;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 
 /// <summary>
 /// Подключение поточного видео к IP-камерам, работащим по протоколу RTP/RTSP.
@@ -29,9 +30,9 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
     /// <summary>
     /// Инициализация подключения.
     /// </summary>
-    protected override bool OnStarting(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.OnStarting(token);
+        base.OpenStream(token);
 
         Assembler.Reset();
 
@@ -68,7 +69,7 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
     /// <summary>
     /// Просто закрытие соединения.
     /// </summary>
-    protected override void OnStopping()
+    protected override void ClearSources()
     {
         try
         {
@@ -96,12 +97,12 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
         var challengeStartOffset = this.Assembler.Append(data, isKeyFrame);
         if (challengeStartOffset != null)
         {
-            var frames = ChunkAccumulator.SplitOnPattern(challengeStartOffset, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MCVV));
+            var frames = ChunkAccumulator.SplitOnPattern(challengeStartOffset, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
             foreach (var frame in frames)
             {
                 if (frame != null && frame.Length != 0)
                 {
-                    this.FrameSink.ProcessData(frame, 0, frame.Length, this.StreamId, ref this.FrameTimestamp);
+                    this.FrameSink.ProcessBuffer(frame, 0, frame.Length, this.StreamId, ref this.startTicks);
                 }
             }
         }
@@ -114,13 +115,13 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
             return;
         }
 
-        int iLength = BitConverter.ToInt32(this.Client.StreamState.AudioFormat, 0);
-        string strFormat = Encoding.UTF8.GetString(this.Client.StreamState.AudioFormat, 4, iLength).Trim();
+        int iLength = BitConverter.ToInt32(this.Client.StreamState.AudioConfig, 0);
+        string strFormat = Encoding.UTF8.GetString(this.Client.StreamState.AudioConfig, 4, iLength).Trim();
 
         RawSoundFrame frm = null;
-        if (String.Compare(strFormat, EncodingFormats.MpegAacLctMp4AudioSpecificConfig.ToString(), true) == 0)
+        if (String.Compare(strFormat, EncodingFormats.MPEG4GenericAudio.ToString(), true) == 0)
         {
-            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioFormat, 4 + iLength, this.Client.StreamState.AudioFormat.Length - 4 - iLength);
+            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioConfig, 4 + iLength, this.Client.StreamState.AudioConfig.Length - 4 - iLength);
             var hex = Int32.Parse(StringFieldParser.GetFieldValue(str1, "config", new[] { '=' }, new[] { ';' }), NumberStyles.AllowHexSpecifier);
             var sizeLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "SizeLength", new[] { '=' }, new[] { ';' }));
             var indexLength = Int32.Parse(StringFieldParser.GetFieldValue(str1, "IndexLength", new[] { '=' }, new[] { ';' }));
@@ -129,25 +130,25 @@ public abstract class RtspAudioFrameProvider : RtspVideoFrameProvider
             Int32.TryParse(StringFieldParser.GetFieldValue(str1, "bitrate", new[] { '=' }, new[] { ';' }), out bitrate);
             frm = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), hex, indexDeltaLength, indexLength, sizeLength, bitrate);
         }
-        else if (String.Compare(strFormat, EncodingFormats.G711_u.ToString(), true) == 0)
+        else if (String.Compare(strFormat, EncodingFormats.G711U.ToString(), true) == 0)
         {
             frm = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
-        else if (String.Compare(strFormat, EncodingFormats.G726_32.ToString(), true) == 0)
+        else if (String.Compare(strFormat, EncodingFormats.G726.ToString(), true) == 0)
         {
-            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioFormat, 4 + iLength, this.Client.StreamState.AudioFormat.Length - 4 - iLength);
-            frm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), Int32.Parse(str1) * 1000, GBitOrder.msb);
+            var str1 = Encoding.ASCII.GetString(this.Client.StreamState.AudioConfig, 4 + iLength, this.Client.StreamState.AudioConfig.Length - 4 - iLength);
+            frm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), Int32.Parse(str1) * 1000, GBitOrder.Msb);
         }
-        else if (String.Compare(strFormat, EncodingFormats.AMR_NB.ToString(), true) == 0)
+        else if (String.Compare(strFormat, EncodingFormats.AmrNb.ToString(), true) == 0)
         {
             frm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
 
         FrameProviderBase3.PublishRawFrame(frm);
-        base.OnAudioFrameReady(frm);
+        base.PushSoundFrame(frm);
     }
 
-    protected override void StartReceiving(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         this.Client.StartReceiving(this.OnVideoData, this.OnAudioData, token);
     }

@@ -4,12 +4,14 @@ using System.Threading;
 
 using MideDor.DevCon.Ganz.Basic.RTP.Core;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+// The state parser this client names (ConfigBytes, the stream's configuration header) is the built CameraRtspSessionState.
+using _FOsI8ptGrXnfT2F0lnHKvw7lmod = CameraRtspSessionState;
 
 /// <summary>
 /// This client uses the _FOsI8ptGrXnfT2F0lnHKvw7lmod parser and sends its ConfigBytes to the video
 /// handler as a header.
 /// </summary>
-public class RtspConfiguredVideoClient : RtspTcpSession
+public class RtspConfiguredVideoClient : GanzRtspTcpSession
 {
     public RtspConfiguredVideoClient(
         string userName,

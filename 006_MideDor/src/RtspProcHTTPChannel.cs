@@ -33,8 +33,8 @@ public class RtspProcHTTPChannel : RtspVideoAndAudioClient
       rtpRequestList.Add(streamBoard);
       // SPS and then PPS are sent first with the flag true, so the decoder has its parameter sets
       // before any slice data.
-      V(((object) this.StreamState2 as SdpTrackParser).spsBytes, true);
-      V(((object) this.StreamState2 as SdpTrackParser).ppsBytes, true);
+      V(((object) this.StreamState2 as H264SdpTrackParser).spsBytes, true);
+      V(((object) this.StreamState2 as H264SdpTrackParser).ppsBytes, true);
     }
     // Audio uses the second interleaved channel pair and no start code.
     if (this.StreamState2.ActualStreamType == RtspStreamType.VideoAndAudio || this.StreamState2.ActualStreamType == RtspStreamType.AudioOnly)

@@ -8,7 +8,7 @@ using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// <summary>
 /// This client uses RtspPortTrackParser and passes frames with no start bytes and no codec header.
 /// </summary>
-public class RtspSingleStreamClient : RtspTcpSession
+public class RtspSingleStreamClient : GanzRtspTcpSession
 {
     public RtspSingleStreamClient(
         string userName,

@@ -11,6 +11,8 @@ using Gardalor.Frames;
 
 
 using Gardalor.Frames.Sound;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using ParamParser = ResponseParser;
 
 
 
@@ -33,9 +35,9 @@ public abstract class RtspStreamProvider8 : H264StreamProvider2
 	/// The base connect runs first; the session itself uses host, port and Path2, which must
 	/// already be set. Any failure is logged and reported as false, not thrown.
 	/// </summary>
-	protected override bool Connect(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		base.Connect(b);
+		base.OpenStream(b);
 		try
 		{
 			// With sound off, only video is asked for, so OnAudioPacket should not be reached.
@@ -56,7 +58,7 @@ public abstract class RtspStreamProvider8 : H264StreamProvider2
 		}
 	}
 
-	protected override void CloseStream()
+	protected override void ClearSources()
 	{
 		try
 		{
@@ -85,7 +87,7 @@ public abstract class RtspStreamProvider8 : H264StreamProvider2
 			{
 				if (item != null && item.Length != 0)
 				{
-					Frames.ParseNalUnit(item, 0, item.Length, c, StreamId, ref FrameTimestamp);
+					Frames.ParseNalUnit(item, 0, item.Length, c, StreamId, ref startTicks);
 				}
 			}
 		}
@@ -101,12 +103,12 @@ public abstract class RtspStreamProvider8 : H264StreamProvider2
 		{
 			// FormatData layout: a 4-byte length, then that many bytes of encoding name, then the
 			// rest is the SDP format-parameter text.
-			int size = BitConverter.ToInt32(rtspSession.StreamState.FormatData, 0);
-			string text = System.Text.Encoding.UTF8.GetString(rtspSession.StreamState.FormatData, 4, size).Trim();
+			int size = BitConverter.ToInt32(rtspSession.StreamState.AudioConfig, 0);
+			string text = System.Text.Encoding.UTF8.GetString(rtspSession.StreamState.AudioConfig, 4, size).Trim();
 			RawSoundFrame rawSoundFrame = null;
-			if (string.Compare(text, Basic.Deprecated.EncodingFormats.MPEG4Generic.ToString(), ignoreCase: true) == 0)
+			if (string.Compare(text, Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString(), ignoreCase: true) == 0)
 			{
-				string sdpFmtLine = System.Text.Encoding.ASCII.GetString(rtspSession.StreamState.FormatData, 4 + size, rtspSession.StreamState.FormatData.Length - 4 - size);
+				string sdpFmtLine = System.Text.Encoding.ASCII.GetString(rtspSession.StreamState.AudioConfig, 4 + size, rtspSession.StreamState.AudioConfig.Length - 4 - size);
 				// The config value is hex. The SizeLength, IndexLength and IndexDeltaLength fields
 				// are all required, and Int32.Parse throws if one is absent.
 				int aCBufLength = Int32.Parse(ParamParser.GetFieldValue(sdpFmtLine, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -124,22 +126,22 @@ public abstract class RtspStreamProvider8 : H264StreamProvider2
 			}
 			else if (string.Compare(text, Basic.Deprecated.EncodingFormats.G726.ToString(), ignoreCase: true) == 0)
 			{
-				string sdpFmtLine2 = System.Text.Encoding.ASCII.GetString(rtspSession.StreamState.FormatData, 4 + size, rtspSession.StreamState.FormatData.Length - 4 - size);
+				string sdpFmtLine2 = System.Text.Encoding.ASCII.GetString(rtspSession.StreamState.AudioConfig, 4 + size, rtspSession.StreamState.AudioConfig.Length - 4 - size);
 				// The parameter text is taken as a rate in kbit/s, e.g. "32" gives 32000.
 				rawSoundFrame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(b), Int32.Parse(sdpFmtLine2) * 1000, GBitOrder.BigEndian);
 			}
-			else if (string.Compare(text, Basic.Deprecated.EncodingFormats.GSM_AMR.ToString(), ignoreCase: true) == 0)
+			else if (string.Compare(text, Basic.Deprecated.EncodingFormats.GSMAMR.ToString(), ignoreCase: true) == 0)
 			{
 				rawSoundFrame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(b));
 			}
 			// The frame is published before subscribers are told, so they receive a registered
 			// frame.
 			FrameProviderBase3.PublishRawFrame(rawSoundFrame);
-			OnSoundFrameReceived(rawSoundFrame);
+			PushSoundFrame(rawSoundFrame);
 		}
 	}
 
-	protected override void RunReceiveLoop(CancellationToken b)
+	protected override void PlaybackLoop(CancellationToken b)
 	{
 		rtspSession.StartReceiving(OnVideoPacket, OnAudioPacket, b);
 	}

@@ -8,11 +8,11 @@ using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// Base for the RTSP clients that run over one TcpClient. Each Build* method makes one request and
 /// each Validate* method accepts only a 200 status in the reply.
 /// </summary>
-public abstract class RtspTcpSession : RtspSessionBase6
+public abstract class GanzRtspTcpSession : RtspSessionBase6
 {
     protected TcpClient tcpClient;
 
-    public RtspTcpSession(
+    public GanzRtspTcpSession(
         string userName, 
         string password, 
         RtspStreamType streamType, 
@@ -60,15 +60,15 @@ public abstract class RtspTcpSession : RtspSessionBase6
             }
 
             tcpClient = SocketFactory.CreateClient(UseTcpTransport, KeepAlive);
-            // The connect target is taken from Password and _kuSsGUixflv8faQWPtOXR8iEayb.
+            // The connect target is taken from Password and _rtspTimeoutMs.
             // ContentBase below is built from the same two values, so the request URL always names
             // the host that was actually connected.
-            tcpClient.Connect(Password, _kuSsGUixflv8faQWPtOXR8iEayb);
+            tcpClient.Connect(Password, _rtspTimeoutMs);
             // This overwrites the ContentBase set by the derived constructor. Later DESCRIBE, PLAY
             // and TEARDOWN requests use this value.
             StreamState2.ContentBase = string.Format("rtsp://{0}:{1}{2}",
                 Password,
-                _kuSsGUixflv8faQWPtOXR8iEayb,
+                _rtspTimeoutMs,
                 Credentials);
 
             return true;
@@ -158,7 +158,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
             StreamState2.ContentBase,
             SequenceNumber++,
             ClientInfo.UserAgent,
-            _E7gjDz2m78iQKBepun5V0b3BIT._bXWdGCkkbJeZwhE4IDfoTfWNPbF(string.Format("{0}:{1}",
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                 ServerAddress, ResourcePath)));
 
         return describeCommand;
@@ -169,7 +169,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
         // This reads the token after "RTSP/1.0" in the status line, for example "RTSP/1.0 200 OK"
         // gives "200".
         string result = 
-            _NJMsA4zjUrgaDc3OvGUPR9Ga6viA
+            ResponseParser
             .GetFieldValue(response,
             "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -193,7 +193,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
             StreamState2.ContentBase,
             SequenceNumber++,
             ClientInfo.UserAgent,
-            _E7gjDz2m78iQKBepun5V0b3BIT._bXWdGCkkbJeZwhE4IDfoTfWNPbF(string.Format("{0}:{1}",
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                 ServerAddress, ResourcePath)),
             StreamState2.VideoTrackId);
 
@@ -203,7 +203,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
     protected override bool ValidateSetupVideoResponse(string response)
     {
         string result =
-            _NJMsA4zjUrgaDc3OvGUPR9Ga6viA
+            ResponseParser
             .GetFieldValue(response,
             "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -243,7 +243,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
             SequenceNumber++,
             StreamState2.SessionId,
             ClientInfo.UserAgent,
-            _E7gjDz2m78iQKBepun5V0b3BIT._bXWdGCkkbJeZwhE4IDfoTfWNPbF(string.Format("{0}:{1}",
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                 ServerAddress, ResourcePath)));
 
         return setupCommand;
@@ -252,7 +252,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
     protected override bool ValidateSetupAudioResponse(string response)
     {
         string result =
-            _NJMsA4zjUrgaDc3OvGUPR9Ga6viA
+            ResponseParser
             .GetFieldValue(response,
             "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -272,7 +272,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
             StreamState2.ContentBase,
             SequenceNumber++,
             ClientInfo.UserAgent,
-            _E7gjDz2m78iQKBepun5V0b3BIT._bXWdGCkkbJeZwhE4IDfoTfWNPbF(string.Format("{0}:{1}",
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                 ServerAddress, ResourcePath)),
             StreamState2.SessionId
             );
@@ -283,7 +283,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
     protected override bool ValidatePlayResponse(string response)
     {
         string result =
-            _NJMsA4zjUrgaDc3OvGUPR9Ga6viA
+            ResponseParser
             .GetFieldValue(response,
             "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 
@@ -302,7 +302,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
             StreamState2.ContentBase,
             SequenceNumber++,
             ClientInfo.UserAgent,
-            _E7gjDz2m78iQKBepun5V0b3BIT._bXWdGCkkbJeZwhE4IDfoTfWNPbF(string.Format("{0}:{1}",
+            BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                 ServerAddress, ResourcePath)),
             StreamState2.SessionId);
 
@@ -312,7 +312,7 @@ public abstract class RtspTcpSession : RtspSessionBase6
     protected override bool ValidateTeardownResponse(string response)
     {
         string result =
-            _NJMsA4zjUrgaDc3OvGUPR9Ga6viA
+            ResponseParser
             .GetFieldValue(response,
             "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
 

@@ -11,7 +11,7 @@ using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// This client uses SdpTrackParser and sends SPS and PPS to the video handler before any frames
 /// arrive.
 /// </summary>
-public class RtspVideoAndAudioClient : RtspTcpSession
+public class RtspVideoAndAudioClient : GanzRtspTcpSession
 {
     public RtspVideoAndAudioClient(
         string userName,
@@ -26,7 +26,7 @@ public class RtspVideoAndAudioClient : RtspTcpSession
     {
         // The track parser must be created before any request is built, because every Build method
         // reads StreamState2.
-        StreamState2 = new SdpTrackParser();
+        StreamState2 = new H264SdpTrackParser();
         StreamState2.RequestedStreamType = streamType;
         StreamState2.ContentBase = string.Format("rtsp://{0}:{1}{2}",
             host,
@@ -91,9 +91,9 @@ public class RtspVideoAndAudioClient : RtspTcpSession
             // SPS and then PPS are pushed with the flag set to true, before the reader starts, so
             // the consumer has the decoder parameters before the first frame. They are passed even
             // if the parser left them null.
-            videoHandler((StreamState2 as SdpTrackParser).spsBytes,
+            videoHandler((StreamState2 as H264SdpTrackParser).spsBytes,
                 true);
-            videoHandler((StreamState2 as SdpTrackParser).ppsBytes,
+            videoHandler((StreamState2 as H264SdpTrackParser).ppsBytes,
                 true);
         }
 

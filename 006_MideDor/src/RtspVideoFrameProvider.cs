@@ -8,6 +8,9 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic;
 using Basic.Deprecated;
+// The MPEG-4 frame assembler this base names is the built Mpeg4FrameParser3 (the same Reset, frame callback and
+// ProcessData(bytes, offset, count, stream id, ref timestamp) under its names).
+using VideoFrameSink = Mpeg4FrameParser3;
 
 /// <summary>
 /// Подключение поточного видео к IP-камерам.
@@ -19,13 +22,13 @@ public abstract class RtspVideoFrameProvider : FrameProviderBase3
     public RtspVideoFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        this.FrameSink.OnVideoFrame = new VideoFrameSink.VideoFrameHandler(this.OnVideoFrame);
+        this.FrameSink.FrameReceived = new VideoFrameSink.FrameReceivedHandler(this.OnVideoFrame);
     }
 
     /// <summary>
     /// Инициализация подключения.
     /// </summary>
-    protected override bool OnStarting(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         this.FrameSink.Reset();
         this.StreamId = Guid.NewGuid();
@@ -39,6 +42,6 @@ public abstract class RtspVideoFrameProvider : FrameProviderBase3
     protected void OnVideoFrame(RawMPEG4Frame frame)
     {
         FrameProviderBase3.PublishRawFrame(frame);
-        base.OnVideoFrameReady(frame);
+        base.PushFrame(frame);
     }
 }

@@ -7,12 +7,12 @@ using System.Text;
 /// Parses an SDP reply whose video track carries H.264 parameter sets, and the transport headers of
 /// the setup replies.
 /// </summary>
-public class SdpTrackParser : RtspSessionState2
+public class H264SdpTrackParser : RtspSessionState2
 {
     public byte[] spsBytes;
     public byte[] ppsBytes;
 
-    public SdpTrackParser()
+    public H264SdpTrackParser()
     {
     }
 
@@ -60,8 +60,8 @@ public class SdpTrackParser : RtspSessionState2
         spsBytes = ByteArrayJoiner.Concat2(startCode, Convert.FromBase64String(spsText)).ToArray();
         ppsBytes = ByteArrayJoiner.Concat2(startCode, Convert.FromBase64String(ppsText)).ToArray();
 
-        if (RequestedStreamType == MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.AudioOnly || 
-            RequestedStreamType == MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
+        if (RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.AudioOnly || 
+            RequestedStreamType == MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio)
         {
             // The audio section is searched only after the video one, so an audio track listed
             // before video is not found.
@@ -80,7 +80,7 @@ public class SdpTrackParser : RtspSessionState2
                 // optional codec-specific ASCII tail.
                 if (audioCodec.Contains("mpeg"))
                 {
-                    formatName = Basic.Deprecated.EncodingFormats.MPEG4_GENERIC.ToString();
+                    formatName = Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString();
                     string mode = StringFieldParser.GetFieldValue(text, "mode", new char[] { ';' }, new char[] { '%' });
                     binaryWriter.Write(formatName.Length);
                     binaryWriter.Write(Encoding.ASCII.GetBytes(formatName));
@@ -97,13 +97,13 @@ public class SdpTrackParser : RtspSessionState2
                 }
                 else if (audioCodec.Contains("AMR"))
                 {
-                    formatName = Basic.Deprecated.EncodingFormats.AMR_WB.ToString();
+                    formatName = Basic.Deprecated.EncodingFormats.AudioWAMR.ToString();
                     binaryWriter.Write(formatName.Length);
                     binaryWriter.Write(Encoding.ASCII.GetBytes(formatName));
                 }
                 else
                 {
-                    formatName = Basic.Deprecated.EncodingFormats.PCM_16.ToString();
+                    formatName = Basic.Deprecated.EncodingFormats.PCM.ToString();
                     binaryWriter.Write(formatName.Length);
                     binaryWriter.Write(Encoding.ASCII.GetBytes(formatName));
                 }
@@ -115,16 +115,16 @@ public class SdpTrackParser : RtspSessionState2
                 memoryStream.Close();
                 // The actual type becomes VideoAndAudio even for AudioOnly requests, since video
                 // was already parsed.
-                ActualStreamType = MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
+                ActualStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoAndAudio;
             }
             else
             {
-                ActualStreamType = MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoOnly;
+                ActualStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
                 Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
             }
         }
         else
-            ActualStreamType = MideDor.DevCon.Ganz.Basic.RTP.Core.RtspStreamType.VideoOnly;
+            ActualStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType.VideoOnly;
 
         return true;
     }

@@ -16,7 +16,7 @@ namespace Backend.Tests
     // Issues 24, 29-31 (part ganz25, session 25): the Ganz plug-in (006 IpDevicePlugin3.cs) loaded by the server's plug-in
     // host; a ZN-(NH, Y, CS, D100VE) channel's H.264 stream played through H264CameraProvider, which asks the stand-in web
     // camera (127.0.0.1) its RTSP port, the stream that carries H.264 and that stream's RTSP address on /nvc-cgi, then
-    // plays the stand-in RTSP camera there through 003's RTSP client.
+    // plays the stand-in RTSP camera there through the Ganz RTSP client (RtspStreamProvider8, part http27).
     [Collection("LogFacade.LogManager")]
     public class DevPlug122Tests
     {
@@ -24,8 +24,9 @@ namespace Backend.Tests
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
+        // The Ganz client (RtspVideoAndAudioClient, part http27) takes the parameter sets from the SDP.
         private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
-            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e;sprop-parameter-sets=Z0IAHpWg,aM44gA==\r\na=control:trackID=1\r\n";
 
         private const string Param = "/nvc-cgi/admin/param.fcgi?action=list&group=";
 
