@@ -6,7 +6,8 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.Storage.Archive;
 using Basic.Utils.Threading;
-using Gardalor.Netprovider;
+using ArchiveStreamBase = ArchiveFrameSourceBase;
+using PlayRtspRequest = RtspPlayRequest;
 
 /// <summary>
 /// Класс, получающих потоков из архива DivertSmartCloud
@@ -37,9 +38,9 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
     /// </summary>
     /// <param name="settings"></param>
     /// <returns></returns>
-    protected override RtspRequest CreateRequest(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings settings)
     {
-      return new PlayRtspRequest(settings, DeviceConnector, startTime, endTime, "1.000", null);
+      return new PlayRtspRequest(settings, tcpClientFactory, ActualStartTime, ActualEndTime, "1.000", null, new ArchiveRangeSink(ActualStartTime, ActualStartTime));
     }
 
     /// <summary>
@@ -56,7 +57,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
     /// Интервал для задержки при циклическом воспроизведении
     /// </summary>
     /// <returns></returns>
-    protected override TimeSpan GetPollInterval()
+    protected override TimeSpan GetFrameDuration()
     {
       return TimeSpan.FromSeconds(2d);
     }
@@ -66,9 +67,9 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
     /// </summary>
     ///  /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    protected override Boolean RegisterPlaybackAuthority(CancellationToken cancellationToken)
+    private Boolean RegisterPlaybackAuthority(CancellationToken cancellationToken)
     {
-      if (!base.RegisterPlaybackAuthority(cancellationToken))
+      if (cancellationToken.IsCancellationRequested)
       {
         return false;
       }
@@ -93,14 +94,15 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
     /// выполняет запросы инициализации воспроизведения
     /// </summary>
     /// <param name="cancellationToken"></param>
-    protected override void StartPlayback(CancellationToken cancellationToken)
+    protected override Boolean OpenStream(CancellationToken cancellationToken)
     {
+      ReloadState();
       // If the HTTP playback_start call fails, the RTSP session is never opened.
-      if (RequestPlaybackStartFailed())
+      if (!RegisterPlaybackAuthority(cancellationToken) || RequestPlaybackStartFailed())
       {
-        return;
+        return false;
       }
-      base.StartPlayback(cancellationToken);
+      return RunBase(cancellationToken);
     }
 
     /// <summary>
@@ -122,7 +124,7 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
       return false;
     }
 
-    protected override void StopPlayback()
+    protected override void ClearSources()
     {
       // Nothing was registered, so there is neither a stop nor an unregister to send.
       if (_playbackKey == string.Empty)
@@ -158,32 +160,32 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
 
       }
       // The base stop runs only when both HTTP calls report no error.
-      base.StopPlayback();
+      base.ClearSources();
     }
 
     /// <summary>
     /// Задает адрес, к которому нужно обратиться для получения видеопотока, выполняющего запись с камеры, к которой подключен RTSP клиент.
     /// </summary>
     /// <returns></returns>
-    protected override String GetStreamPath()
+    protected override String GetMediaPath()
     {
       // Playback path is "/CH0" plus the zero-based channel plus "MPB"; channel 1 gives /CH00MPB.
       return string.Format("/CH0{0}{1}", conParams.ChannelNum - 1, "MPB");
     }
 
-    protected override String GetProtocolVersion()
+    protected override String GetScale()
     {
       return "1.000";
     }
 
-    protected override Int32 GetRtspPort()
+    protected override Int32 GetTcpPort()
     {
       return 554;
     }
 
     private String GetPlaybackTimeString()
     {
-      var localStart = startTime.ToLocalTime();
+      var localStart = ActualStartTime.ToLocalTime();
       // Fields are not zero-padded: 5 March 2020 09:07:03 becomes 2020/3/5 9:7:3.
       var text = string.Format("{0}/{1}/{2} {3}:{4}:{5}", localStart.Year, localStart.Month, localStart.Day, localStart.Hour, localStart.Minute, localStart.Second);
       return text;

@@ -43,7 +43,6 @@ using SeeComSnpAfAlarmSubStream = MideDor.DevCon.SeeCom.Models.SNP.Alarm.SeeComS
 using BewardBdPlaybackSubStream = BewardBSeriesPlaybackSubStream;
 using BewardBkPlaybackSubStream = BewardBSeriesPlaybackSubStream;
 using Ipc2NcxxxxxSubStream = BewardBSeriesPlaybackSubStream;
-using ArchivePlaybackStream4 = BewardBSeriesPlaybackSubStream;
 using BewardBSeriesArchiveProvider = BewardArchiveProvider;
 using BewardBkArchiveProvider = BewardArchiveProvider;
 using BewardBSeriesDeviceFinder = BewardDeviceFinder;
