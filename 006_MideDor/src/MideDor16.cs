@@ -9,50 +9,55 @@ using Basic.Device.Analysts.AccessControl;
 using Basic.Device.Analysts.PlateRecognition;
 using Basic.Parsing.TransportLevel;
 using Gardalor.RealTimeFrameProviding;
+using LineCrossingSubstream = PlateEventProvider;
+using NetworkFrameProviderBase = PlateDetectorBase;
+using HttpEventClient = HttpStreamClient;
+using PlateEventFrameProvider = PlateRecognitionProvider;
+using PlateEventData = PlateReading;
 
-internal class PlateRecognitionProvider : NetworkFrameProviderBase
+internal class BinaryPlateRecognitionProvider : NetworkFrameProviderBase
 {
 	private const int EventPacketLength = 154;
 	private HttpEventClient _httpClient;
 	private PrefixedChunkParser _parser;
-	private readonly IReaderFactory _readerFactory = new DefaultParserRunner();
+	private readonly FrameAssembler _readerFactory = new ParserFactoryImpl();
 	private static readonly byte[] EventPacketPrefix = { 0x00, 0x00, 0x00, 0x9C, 0x00, 0x00, 0x00, 0xB0 };
 
-	public PlateRecognitionProvider( ConnectionParameters conParameters, NetworkCredential credential )
+	public BinaryPlateRecognitionProvider( ConnectionParameters conParameters, NetworkCredential credential )
 		: base( conParameters, credential )
 	{
 	}
 
-	public override bool OpenConnection()
+	public override bool Initialize()
 	{
-		base.OpenConnection();
+		base.Initialize();
 
 		// Any previous connection is dropped first, so reopening does not leave an earlier
 		// response stream open.
 		if( _httpClient != null )
-			_httpClient.Disconnect();
+			_httpClient.Close();
 
-		_httpClient = HttpClientFactory.InitializeHttpClient( ConParams, Credential );
+		_httpClient = PicUploadClientFactory.InitializeHttpClient( ConParams, Credential );
 
-		_httpClient.Connect();
+		_httpClient.Open();
 
 		// Each open builds a new parser on the new response stream, so buffered bytes from an
 		// earlier connection are never mixed in.
-		StreamParserParameters parameters = new StreamParserParameters( _httpClient.GetResponseStream(), EventPacketPrefix, EventPacketLength );
+		StreamParserParameters parameters = new StreamParserParameters( _httpClient.ResponseStream, EventPacketPrefix, EventPacketLength );
 
 		_parser = _readerFactory.CreateParser<PrefixedChunkParser>( parameters );
 
 		return true;
 	}
 
-	public override void ProcessNextFrame( CancellationToken cancel )
+	public override void ProcessPlates( CancellationToken cancel )
 	{
 		ByteDataChunk data = _parser.ReadChunk( cancel );
 
 		if( data == null )
 			return;
 
-		PlateInfo frontalCameraData = BinaryPlateEventParser.ParsePlateEvent( data, CameraTimeZone );
+		PlateInfo2 frontalCameraData = BinaryPlateEventParser.ParsePlateEvent( data, LocalTimeZone );
 
 		// Binary packets carry no lane, so lane 1 is always reported.
 		CameraBuiltInPlateRecognitionEvent plateRecognitionEvent = new CameraBuiltInPlateRecognitionEvent( frontalCameraData.PlateNumber,
@@ -65,16 +70,16 @@ internal class PlateRecognitionProvider : NetworkFrameProviderBase
 		OnPlateFound( plateRecognitionEvent );
 	}
 
-	public override void CloseConnection()
+	public override void Stop()
 	{
 		if( _httpClient != null )
-			_httpClient.Disconnect();
+			_httpClient.Close();
 	}
 }
 
 internal static class BinaryPlateEventParser
 {
-	public static PlateInfo ParsePlateEvent( ByteDataChunk data, TimeZoneInfo cameraTimeZone )
+	public static PlateInfo2 ParsePlateEvent( ByteDataChunk data, TimeZoneInfo cameraTimeZone )
 	{
 		int frameSize = 0;
 		// The plate text starts 16 bytes into the chunk and ends at the first zero byte. For the
@@ -87,7 +92,7 @@ internal static class BinaryPlateEventParser
 		// Binary packets yield no image. An empty array is passed rather than null.
 		byte[] image = new byte[0];
 
-		PlateInfo frontalCameraData = new PlateInfo(	plateNumber,
+		PlateInfo2 frontalCameraData = new PlateInfo2(	plateNumber,
 														eventTime,
 														"unknown",
 														"NON",
@@ -103,7 +108,7 @@ internal static class BinaryPlateEventParser
 		{
 			// The camera's local time: a 16-bit year at offset 80, then month, day, hour, minute
 			// and second as single bytes at offsets 82 to 86.
-			short year = IByteReader.GetInstance().ReadInt16( data.Buffer, data.BeginOffset + 80 );
+			short year = (short)BigEndianReader.Instance().ReadUInt16( data.Buffer, data.BeginOffset + 80 );
 			byte month = data[82];
 			byte day = data[83];
 			byte hour = data[84];
@@ -131,32 +136,32 @@ internal class TcmFrameProvider : LineCrossingSubstream
 	{
 	}
 
-	protected override bool InitializeConnection( CancellationToken cancel )
+	protected override bool OpenStream( CancellationToken cancel )
 	{
 		// Detected before base initialization, so provider creation and the plate-support check
 		// see the result on every reconnect.
 		_isTcmCamera = DetectTcmCamera();
 
-		return base.InitializeConnection( cancel );
+		return base.OpenStream( cancel );
 	}
 
-	protected override NetworkFrameProviderBase CreateRecognitionProvider()
+	protected override NetworkFrameProviderBase CreateDetector()
 	{
 		if( this._isTcmCamera )
-			return new XmlPlateRecognitionProvider( this.conParams, this.CameraCredentials );
+			return new XmlPlateRecognitionProvider( this.conParams, this.credentials );
 
-		return new PlateRecognitionProvider( this.conParams, this.CameraCredentials );
+		return new BinaryPlateRecognitionProvider( this.conParams, this.credentials );
 	}
 
-	protected override bool SupportsPlateEvents()
+	protected override bool IsVehicleDetectionSupported()
 	{
 		// The TCM model reports plate events even when the base class would not.
-		return this._isTcmCamera || base.SupportsPlateEvents();
+		return this._isTcmCamera || base.IsVehicleDetectionSupported();
 	}
 
 	private bool DetectTcmCamera()
 	{
-		string response = CameraHttpClient2.ExecuteGetRequest( this.CgiExecutor, this.conParams, "/ISAPI/System/deviceInfo" );
+		string response = HttpRequestExecutor.ExecuteGetRequest( CgiCommandExecutorFactory.Create(), this.conParams, "/ISAPI/System/deviceInfo" );
 
 		// A failed request counts as a non-TCM camera, so the binary provider is used.
 		if( response == null )
@@ -170,9 +175,9 @@ internal class XmlPlateEventParser
 {
 	public static PlateEventData ParseEvent( ByteDataChunk data, TimeZoneInfo cameraTimeZone )
 	{
-		string xmlEventData = PlateEventParser2.ExtractXmlPayload( data );
+		string xmlEventData = System.Text.Encoding.UTF8.GetString( AlertParser.XmlAlertBody( data ) );
 
-		EventNotificationAlert eventObj = DeserializeEvent( xmlEventData );
+		EventNotificationAlert3 eventObj = DeserializeEvent( xmlEventData );
 
 		// A missing ANPR, licensePlate, dateTime or direction element throws here. Nothing in this
 		// method catches it.
@@ -182,7 +187,7 @@ internal class XmlPlateEventParser
 
 		string cameraDirection = eventObj.Anpr.Direction.Trim();
 
-		byte[] image = PlateEventParser2.ExtractImage( data );
+		byte[] image = AlertParser.GetImageBytes( data );
 
 		int lane = eventObj.Anpr.Line;
 
@@ -218,7 +223,7 @@ internal class XmlPlateEventParser
 		}
 	}
 
-	private static EventNotificationAlert DeserializeEvent( string xmlEventData )
+	private static EventNotificationAlert3 DeserializeEvent( string xmlEventData )
 	{
 		// The payload must not already have an XML declaration. A second declaration after this
 		// one makes the document invalid.
@@ -227,8 +232,8 @@ internal class XmlPlateEventParser
 		using( System.IO.StringReader textReader = new System.IO.StringReader( xmlEventData ) )
 		using( System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader( textReader ) { Namespaces = false, DtdProcessing = System.Xml.DtdProcessing.Ignore, XmlResolver = null } )
 		{
-			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer( typeof( EventNotificationAlert ) );
-			return serializer.Deserialize( xmlReader ) as EventNotificationAlert;
+			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer( typeof( EventNotificationAlert3 ) );
+			return serializer.Deserialize( xmlReader ) as EventNotificationAlert3;
 		}
 	}
 }
@@ -242,13 +247,13 @@ internal class XmlPlateRecognitionProvider : PlateEventFrameProvider
 
 	protected override RawEvent ParsePlateRecognitionEventData( ByteDataChunk eventData )
 	{
-		PlateEventData frontalCameraData = XmlPlateEventParser.ParseEvent( eventData, CameraTimeZone );
+		PlateEventData frontalCameraData = XmlPlateEventParser.ParseEvent( eventData, LocalTimeZone );
 
 		CameraBuiltInPlateRecognitionEvent plateRecognitionEvent = new CameraBuiltInPlateRecognitionEvent( frontalCameraData.Plate.PlateNumber,
 																											frontalCameraData.Plate.Direction,
 																											frontalCameraData.Plate.Image,
 																											frontalCameraData.Plate.Country,
-																											frontalCameraData.Lane,
+																											frontalCameraData.LaneNumber,
 																											frontalCameraData.Plate.CaptureTime );
 		return plateRecognitionEvent;
 	}

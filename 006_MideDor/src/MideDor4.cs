@@ -23,7 +23,7 @@ public class AnprData
 }
 
 [XmlRoot(ElementName = "EventNotificationAlert")]
-public class EventNotificationAlert
+public class EventNotificationAlert3
 {
 	/// <summary>
 	/// Mapping xmlns as an attribute works only because the reader runs with Namespaces off.

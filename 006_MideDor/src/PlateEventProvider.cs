@@ -76,7 +76,7 @@ internal class PlateEventProvider : CameraStreamBase
         return new PlateRecognitionProvider(conParams, credentials);
     }
 
-    private bool IsVehicleDetectionSupported()
+    protected virtual bool IsVehicleDetectionSupported()
     {
         string response = HttpRequestExecutor.ExecuteGetRequest(_executor, conParams, "/ISAPI/ITC/capability");
         return ItcCapabilityParser.IsVehicleDetectionSupported(response);

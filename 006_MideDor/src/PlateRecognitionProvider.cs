@@ -50,10 +50,22 @@ internal class PlateRecognitionProvider : PlateDetectorBase
 			return;
 		}
 
+		var iEvent = ParsePlateRecognitionEventData(xmlData);
+		if (iEvent == null)
+		{
+			return;
+		}
+
+		OnPlateFound(iEvent);
+	}
+
+	/// <summary>The chunk's plate event, null for an alert without a plate (the hook the TCM camera's XML provider overrides).</summary>
+	protected virtual RawEvent ParsePlateRecognitionEventData(ByteDataChunk xmlData)
+	{
 		var plate = AlertParser.ParseAlert(xmlData, LocalTimeZone);
 		if (plate == null)
 		{
-			return;
+			return null;
 		}
 
 		byte[] img = new byte[0];
@@ -69,7 +81,7 @@ internal class PlateRecognitionProvider : PlateDetectorBase
 			plate.Plate.Country, plate.LaneNumber, plate.Plate.CaptureTime, plate.Speed, plate.Violation,
 			plate.Confidence, plate.Color, plate.VehicleType);
 
-		OnPlateFound(iEvent);
+		return iEvent;
 	}
 
 	/// <summary>

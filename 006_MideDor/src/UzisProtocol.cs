@@ -185,7 +185,7 @@ internal static class AlertParser
 	/// Takes everything from the opening alert tag to the end of the chunk, so preceding multipart
 	/// headers and bytes are dropped.
 	/// </summary>
-	private static byte[] XmlAlertBody(Basic.Data.ByteDataChunk data)
+	internal static byte[] XmlAlertBody(Basic.Data.ByteDataChunk data)
 	{
 		int boundaryIndex = ByteSearch.IndexOf2(data.Buffer, System.Text.Encoding.UTF8.GetBytes("<EventNotificationAlert"), data.BeginOffset, data.Length);
 

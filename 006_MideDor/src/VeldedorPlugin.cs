@@ -42,7 +42,6 @@ using AlarmSubstream = VeldedorAudioSubStream;
 using AnalystAlarmStreamBase = AlertStreamFrameProvider;
 using FrameProviderBase4 = ArchiveSubStreamProvider2;
 using ArchiveProviderBase2 = ArchiveSubStreamProvider2;
-using TcmFrameProvider = PlateEventProvider;
 using CameraAnalystDescription = PlateRecognitionAnalystDescription;
 using BuiltInAnalystDescriptor = AccessControlAnalystDescription;
 
