@@ -13,8 +13,10 @@ using Gardalor.RealTimeFrameProviding;
 using Arecont_DetectionSubStream = CameraStreaming.ArecontAlarmSubStream;
 using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
 using DefaultVideoStream = RtspStreamProviderPrimary;
-using ArecontVideoStream = HttpMjpegSubStream;
-using RtspVideoStream = QtechQvc_A2Sbr22Ipc_UnknownSubStream;
+// The out Plugin.cs's two Arecont streams are the older versions of these built ones (the same ETag/JPEG parts, the same
+// RTSP path and port hooks), as its ArecontPlugin is the built ArecontVisionPlugin's.
+using ArecontVideoStream = ArecontJpegStream;
+using RtspVideoStream = ArecontRtspStream;
 
 public class AlfaVisionPlugin : IPlugin
 {
