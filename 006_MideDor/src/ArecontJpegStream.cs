@@ -12,6 +12,8 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Gardalor.Frames.Video;
+// The first commit's path builder of this pair (MediaPathBuilder.cs; the out Plugin.cs's older pair builds on it too).
+using ArecontUrlBuilder = MediaPathBuilder;
 
 
 

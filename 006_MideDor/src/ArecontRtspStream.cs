@@ -5,6 +5,8 @@ using Gardalor.IpDevices.Codecs.VideoStreamTypes.H26x;
 using Gardalor.IpDevices.FormatProcessing;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
+// The first commit's path builder of this pair (MediaPathBuilder.cs; the out Plugin.cs's older pair builds on it too).
+using ArecontUrlBuilder = MediaPathBuilder;
 
 
 
@@ -29,6 +31,6 @@ public class ArecontRtspStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFramePro
 
 	protected override int GetTcpPort()
 	{
-		return _urlBuilder.GetPort();
+		return _urlBuilder.GetRtspPort();
 	}
 }

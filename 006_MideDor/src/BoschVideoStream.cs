@@ -14,7 +14,7 @@ using RtspStreamBase = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 /// 2, with H264, the Main stream, sound on and one analyst enabled, gives
 /// "/?line=2&amp;h26x=4&amp;inst=1&amp;enableaudio=1&amp;vcd=2".
 /// </summary>
-static class MediaPathBuilder {
+static class BoschMediaPathBuilder {
   public static string CreateMediaPath(Gardalor.RealTimeFrameProviding.ConnectionParameters connectionParameters, Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters) {
     var cameraMediaPath = connectionParameters.IsSecureConnectionEnabled() ? "/rtsp_tunnel?" : "/?";
     if (connectionParameters.IsMultiChannelServer)
@@ -115,7 +115,7 @@ class BoschVideoStream : RtspStreamBase {
   }
 
   protected override string GetMediaPath() {
-    return MediaPathBuilder.CreateMediaPath(ConParams, SubParams);
+    return BoschMediaPathBuilder.CreateMediaPath(ConParams, SubParams);
   }
 
   protected override int GetTcpPort() {

@@ -2,6 +2,10 @@ using System;
 using System.Text.RegularExpressions;
 using Basic.Exceptions;
 using Basic.Utils.Cgi;
+// The camera's answers are read by the built CgiWebClient (no exception on a failed request, as constructed), the level
+// scaled by RangeMapper.
+using HttpRequestSender = CgiWebClient;
+using ValueClamper = RangeMapper;
 
 public class MediaPathBuilder
 {
@@ -27,10 +31,10 @@ public class MediaPathBuilder
   public int GetRtspPort()
   {
     CgiRequest2 request = new CgiRequest2(_conParams, "/get?rtspport");
-    request._CzmqCM5qwGRUPECbEw0vE2Hv8oJ(WebRequestAuthenticationType.DigestWithHashingHa1);
+    request.SetAuthenticationType(WebRequestAuthenticationType.Digest);
     CgiRequest2 url = request;
     var webRequest = WebRequestFactory.CreateWebRequest(url);
-    string response = _requestSender._T8wNtysPVrpaHjYNN8cvKh6bMs(webRequest);
+    string response = _requestSender.DownloadString(webRequest);
     if (string.IsNullOrEmpty(response))
     {
       Logger.LogError("Не удалось получить RTSP порт",
@@ -56,7 +60,7 @@ public class MediaPathBuilder
         path = "/mjpeg";
         break;
 
-      case Gardalor.Config.VideoStreamFormats.H264_UDP:
+      case Gardalor.Config.VideoStreamFormats.H264:
         path = "/h264.sdp";
         break;
     }
@@ -64,7 +68,7 @@ public class MediaPathBuilder
     // Panoramic mode applies only to H.264 over UDP. The area number is appended to the path, e.g.
     // "/h264.sdp2".
     if (_conParams.PanoramicMode != null
-        && subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264_UDP)
+        && subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
     {
       Gardalor.RealTimeFrameProviding.PanoramicModeAreaNumber areaNumber =
         _conParams.PanoramicMode as Gardalor.RealTimeFrameProviding.PanoramicModeAreaNumber;
@@ -107,24 +111,24 @@ public class MediaPathBuilder
           // The compression level is inverted first, so a higher compression setting gives a lower
           // input to the MJPEG quality mapping. The mapping takes the level range 0–10 onto
           // quality 1–20.
-          int quality = ValueClamper._cNicU0wvsFnTiZ2Xsl8azaXrbGZ(10 - subParams.CompressionLevel, 0, 10, MinQuality, MaxQuality, false);
+          int quality = ValueClamper.MapRange(10 - subParams.CompressionLevel, 0, 10, MinQuality, MaxQuality, false);
           path += string.Format("&quality={0}", quality);
           break;
 
-        case Gardalor.Config.VideoStreamFormats.H264_UDP:
+        case Gardalor.Config.VideoStreamFormats.H264:
           // For H.264, compression maps directly onto the QP range 16–37, where a higher QP means
           // stronger compression.
-          int qp = ValueClamper._cNicU0wvsFnTiZ2Xsl8azaXrbGZ(subParams.CompressionLevel, 0, 10, MinQp, MaxQp, false);
+          int qp = ValueClamper.MapRange(subParams.CompressionLevel, 0, 10, MinQp, MaxQp, false);
           path += string.Format("&qp={0}", qp);
           break;
       }
     }
 
-    if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264_UDP)
+    if (subParams.StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
     {
       // Each H.264 path gets a random session number from 1 to 65535, so two calls return
       // different paths.
-      path += string.Format("&ssn={0}", RandomSource._4tVX4KLq4UtcE9xc4KgCUAkec1n(1, 65535));
+      path += string.Format("&ssn={0}", RandomSource.NextRandom(1, 65535));
     }
 
     if (conParams.IsSoundOn == true)
@@ -139,10 +143,10 @@ public class MediaPathBuilder
   {
     var query = string.Format("/get?{0}", parameterName);
     CgiRequest2 request = new CgiRequest2(_conParams, query);
-    request._CzmqCM5qwGRUPECbEw0vE2Hv8oJ(WebRequestAuthenticationType.DigestWithHashingHa1);
+    request.SetAuthenticationType(WebRequestAuthenticationType.Digest);
     CgiRequest2 url = request;
     var webRequest = WebRequestFactory.CreateWebRequest(url);
-    var response = _requestSender._T8wNtysPVrpaHjYNN8cvKh6bMs(webRequest);
+    var response = _requestSender.DownloadString(webRequest);
     return response;
   }
 

@@ -38,7 +38,7 @@ namespace Backend.Tests
 
         // A camera's /mjpeg.cgi on loopback: notes the request and answers with a multipart stream whose parts each give
         // their length (Content-Length), a JPEG part every 50 ms until the driver hangs up.
-        internal static TcpListener MjpegCgiCamera(byte[] jpeg, List<string> requests)
+        private static TcpListener MjpegCgiCamera(byte[] jpeg, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -36,9 +36,11 @@ namespace Backend.Tests
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
             var requests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(sdp, StapA, requests);
+            // Part arecont27: the camera names its RTSP port and sensor size on its web port (MediaPathBuilder).
+            var web = Join27ArecontTests.ArecontCamera(requests, ((IPEndPoint)rtsp.LocalEndpoint).Port, null);
             var chDef = new SecChannel
             {
-                Id = Guid.NewGuid(), Name = "cam", DevTypeId = Arecont, Ip = "127.0.0.1:" + ((IPEndPoint)rtsp.LocalEndpoint).Port,
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = Arecont, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
                 Login = "admin", Password = "secret",
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
             };
@@ -58,8 +60,9 @@ namespace Backend.Tests
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
                 rtsp.Stop();
+                web.Stop();
             }
-            lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/h264 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/h264\.sdp\?res=full&x0=0&y0=0&x1=1920&y1=1080&", requests.First(r => r.StartsWith("DESCRIBE")));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -14,19 +15,33 @@ namespace Backend.Tests
 {
     // Issues 29-31 (part arecont27, session 27): the AlfaVision plug-in's AV-IPWxxx(2014) type names the Arecont pair
     // ArecontVideoStream/RtspVideoStream (the out Plugin.cs), joined to the first commit's built ArecontJpegStream/
-    // ArecontRtspStream: a channel made through the registry as the server makes it streams from a stand-in camera on
-    // 127.0.0.1 (Dev24Tests' multipart camera, DevicePluginChannelTests' RTSP camera).
+    // ArecontRtspStream, which now build their paths on the first commit's MediaPathBuilder: a channel made through the
+    // registry as the server makes it asks a stand-in camera on 127.0.0.1 (Join27VivotekDlinkTests' web camera) for its
+    // sensor size (and RTSP port), then streams from it.
     [Collection("LogFacade.LogManager")]
     public class Join27ArecontTests
     {
         private static readonly Guid Model2014 = new Guid("C9571AD3-8930-4C47-BD5B-923DF943FF2C");
+
+        // The camera's /get pages (its 1920x1080 sensor, the RTSP port), any other GET answered by the given stream.
+        internal static TcpListener ArecontCamera(List<string> requests, int rtspPort, Action<NetworkStream> stream)
+        {
+            return Join27VivotekDlinkTests.WebCamera(requests, new Dictionary<string, Action<NetworkStream>>
+            {
+                { "/get?rtspport", Join27VivotekDlinkTests.Page("rtspport=" + rtspPort + "\r\n") },
+                { "/get?maxsensorwidth", Join27VivotekDlinkTests.Page("maxsensorwidth=1920\r\n") },
+                { "/get?maxsensorheight", Join27VivotekDlinkTests.Page("maxsensorheight=1080\r\n") },
+                { "", stream }
+            });
+        }
 
         private static NewRawFrameEventArgs FirstFrame(TcpListener camera, VideoStreamFormats format, Type driverType, List<string> requests)
         {
             var chDef = new SecChannel
             {
                 Id = Guid.NewGuid(), Name = "alfa", DevTypeId = Model2014, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
-                Login = "admin", Password = "secret", MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = format }
+                Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = format, LiveFrameRate = 12, CompressionLevel = 10 }
             };
             IpDevicesCommon.SystemStarted = true;
             var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
@@ -47,28 +62,48 @@ namespace Backend.Tests
             }
         }
 
-        // JPEG: the camera's multipart /mjpeg parts, each an image part, come out as the channel's frames.
+        // JPEG: the path carries no base (only MJPEG and H.264 get one), the full sensor window and the frame rate; the
+        // camera's multipart parts, each an image part, come out as the channel's frames.
         [Fact]
-        public void Model2014JpegChannelStreamsTheCamerasJpegPartsThroughArecontVideoStream()
+        public void Model2014JpegChannelAsksTheSensorsFullWindowAndStreamsTheJpegParts()
         {
             var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 4, 1, 2, 0xFF, 0xD9 };
+            var part = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n").Concat(jpeg).Concat(new byte[] { 13, 10 }).ToArray();
             var requests = new List<string>();
-            var data = FirstFrame(Dev24Tests.MjpegCgiCamera(jpeg, requests), VideoStreamFormats.Jpeg, typeof(ArecontJpegStream), requests).Frame.UndecodedRefData;
+            var camera = ArecontCamera(requests, 0, stream =>
+            {
+                Join27VivotekDlinkTests.Text("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\n\r\n")(stream);
+                for (;; Thread.Sleep(50))
+                    stream.Write(part, 0, part.Length);
+            });
+            var data = FirstFrame(camera, VideoStreamFormats.Jpeg, typeof(ArecontJpegStream), requests).Frame.UndecodedRefData;
             Assert.Equal(jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
-            lock (requests) Assert.StartsWith("GET /mjpeg ", requests[0]);
+            lock (requests) Assert.Matches(@"^GET /?\?res=full&x0=0&y0=0&x1=1920&y1=1080&fps=12 ", requests.First(r => r.Contains("res=")));
         }
 
-        // H.264: the RTSP stream on the address's port, its first frame the camera's key frame.
+        // H.264: the RTSP port the camera names, the path /h264.sdp with the window, the frame rate, the QP of the
+        // strongest compression (37) and a session number; the first frame is the camera's key frame.
         [Fact]
-        public void Model2014H264ChannelStreamsTheCamerasKeyFrameThroughRtspVideoStream()
+        public void Model2014H264ChannelStreamsOnTheCamerasRtspPortWithTheSensorsWindow()
         {
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
             var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
             var requests = new List<string>();
-            var frame = FirstFrame(DevicePluginChannelTests.RtspCamera(sdp, stapA, requests), VideoStreamFormats.H264, typeof(ArecontRtspStream), requests);
-            Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
-            lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/h264 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, stapA, requests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            try
+            {
+                var frame = FirstFrame(ArecontCamera(requests, rtspPort, null), VideoStreamFormats.H264, typeof(ArecontRtspStream), requests);
+                Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frame.Frame);
+            }
+            finally
+            {
+                rtsp.Stop();
+            }
+            lock (requests)
+                Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:" + rtspPort + @"/h264\.sdp\?res=full&x0=0&y0=0&x1=1920&y1=1080&fps=12&qp=37&ssn=\d+ ",
+                    requests.First(r => r.StartsWith("DESCRIBE")));
         }
     }
 }
