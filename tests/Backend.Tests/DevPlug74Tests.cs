@@ -242,8 +242,9 @@ namespace Backend.Tests
                     CompressionLevel = level, CompressionRange = new CompressionRange(1, 10)
                 };
                 Assert.True(PluginFactory.GetDeviceRegistry().DevTypes[MobotixType].SetDeviceParameters(conParams, subParams));
+                // The HTTP version is left out: Mono keeps the version a former server on this (reused) port answered with.
                 lock (requests)
-                    Assert.Equal(new[] { "GET /control/control?set&section=general&reduced_mode=" + mode + " HTTP/1.1" }, requests);
+                    Assert.StartsWith("GET /control/control?set&section=general&reduced_mode=" + mode + " HTTP/1.", Assert.Single(requests));
             }
             finally
             {
