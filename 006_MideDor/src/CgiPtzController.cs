@@ -14,23 +14,23 @@ internal class CgiPtzController : PtzControllerBase
 	}
 
 
-	public override void ReloadCapabilities()
+	public override void Reinitialization()
 	{
-		base.ReloadCapabilities();
+		base.Reinitialization();
 
-	    string getCapResult = HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, _commandPrefix + "&info=1");
-        if (!PtzCapabilityParser.TryParse(getCapResult, out PtzCapabilities2))
+	    string getCapResult = HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, _commandPrefix + "&info=1");
+        if (!PtzCapabilityParser.TryParse(getCapResult, out Capabilities))
 		{
-			PtzCapabilities2 = new Gardalor.IpDevices.PTZ.PtzCapabilities();
+			Capabilities = new Gardalor.IpDevices.PTZ.PtzCapabilities();
 			Logger.LogError("Couldn't get ptz capabilities from device. {725E6B93-BD3F-42D6-BF09-5B7D50465B92}");
 		}
 
-		SetMaxRangeForContiniousPosition(20);
+		InitPresetNames(20);
 	}
 
 	public override string[] GetPresetsNames()
 	{
-        return Presets;
+        return PresetNames;
 	}
 
 
@@ -40,7 +40,7 @@ internal class CgiPtzController : PtzControllerBase
 
 		var request = string.Format("{0}&gotopresetno={1}", _commandPrefix, displayNumber);
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
 
@@ -48,7 +48,7 @@ internal class CgiPtzController : PtzControllerBase
 	{
 	    var request = string.Format("{0}&autofocus=on", _commandPrefix);
 
-	    HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+	    HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
 	public override void ContiniousIrisOpen(int velocityParameterRation)
@@ -83,60 +83,60 @@ internal class CgiPtzController : PtzControllerBase
 		SwitchWiper(false);
 	}
 
-	protected override void ContiniousMove(int horVelocityParameterRation, int verVelocityParameterRation)
+	protected override void MoveContinuous(int horVelocityParameterRation, int verVelocityParameterRation)
 	{
         var request = string.Format("{0}&continuouspantilt={1},{2}", _commandPrefix, horVelocityParameterRation, verVelocityParameterRation);
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
 
-	protected override void ContiniousZoomIn(int velocityParameterRation)
+	protected override void ZoomInContinuous(int velocityParameterRation)
 	{
         var request = string.Format("{0}&continuouszoom={1}", _commandPrefix, velocityParameterRation);
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
-	protected override void MoveZoomReverse(int velocityParameterRation)
+	protected override void ZoomOutContinuous(int velocityParameterRation)
 	{
 		velocityParameterRation = -velocityParameterRation;
-		ContiniousZoomIn(velocityParameterRation);
+		ZoomInContinuous(velocityParameterRation);
 	}
 
 
-	protected override void ContiniousFocusNear(int velocityParameterRation)
+	protected override void FocusNearContinuous(int velocityParameterRation)
 	{
         var request = string.Format("{0}&continuousfocus={1}", _commandPrefix, velocityParameterRation);
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
-	protected override void MoveFocusReverse(int velocityParameterRation)
+	protected override void FocusFarContinuous(int velocityParameterRation)
 	{
 		velocityParameterRation = -velocityParameterRation;
-		ContiniousFocusNear(velocityParameterRation);
+		FocusNearContinuous(velocityParameterRation);
 	}
 
-	protected override void StopPanTilt()
+	protected override void ResetPanTilt()
 	{
-        ContiniousMove(0,0);
+        MoveContinuous(0,0);
 	}
 
-	protected override void StopZoom()
+	protected override void ResetZoom()
 	{
-		ContiniousZoomIn(0);
+		ZoomInContinuous(0);
 	}
 
-	protected override void StopContiniousFocus()
+	protected override void ResetFocus()
 	{
-		ContiniousFocusNear(0);
+		FocusNearContinuous(0);
 	}
 
 
 	private void ContiniousIris(int velocityParameterRation)
 	{
         var request = string.Format("{0}&continuousiris={1}", _commandPrefix, velocityParameterRation);
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
 	private void SwitchLight(bool light)
@@ -145,7 +145,7 @@ internal class CgiPtzController : PtzControllerBase
 
         var request = string.Format("{0}&light={1}", _commandPrefix, lightOnOff);
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 
 
@@ -155,6 +155,6 @@ internal class CgiPtzController : PtzControllerBase
 
         var request = string.Format("{0}&wiper={1}", _commandPrefix, wiperOnOff);
 
-        HttpRequestExecutor.ExecuteGetRequest(HttpCommandSender, ConParams, request);
+        HttpRequestExecutor.ExecuteGetRequest(CgiExecutor, ConParams, request);
 	}
 }

@@ -7,19 +7,19 @@ using Basic.Device.Alarm.DigitalOutputs;
 /// <summary>
 /// Control Digital Output state
 /// </summary>
-internal class DigitalOutputsController : DigitalOutputsControllerBase
+internal class LtvEventOutputsController : DigitalOutputsControllerBase
 {
-  private readonly CameraClient _cameraClient;
+  private readonly LtvCameraClient _cameraClient;
 
   private string _setPrefix;
 
   #region ================================================================================================
 
-  public DigitalOutputsController(ConnectionParameters conParams)
+  public LtvEventOutputsController(ConnectionParameters conParams)
     : base(conParams)
   {
     _cameraClient =
-      new CameraClient(conParams, null);
+      new LtvCameraClient(conParams, null);
   }
 
   /// <summary>
@@ -31,7 +31,7 @@ internal class DigitalOutputsController : DigitalOutputsControllerBase
     // Same choice as CameraClient's own key selection; both hinge on the client's cached firmware
     // probe.
     var commandStruct =
-      _cameraClient.HasFirmwareVersion
+      _cameraClient.IsFirmwareReady
       ? AlarmOutputKeys.CameraAlarmOutput
       : AlarmOutputKeys.ModernAlarmOutput;
     // Reinitialization must run before SetOutput; otherwise the prefix is null and only "on"

@@ -11,7 +11,7 @@ using Basic.Device.Ptz.Enums;
 /// Sends PTZ commands as multipart XML posts to dvr/cmd. Every command carries the channel's serial
 /// baud rate, which is read once in InitializeCapabilities.
 /// </summary>
-public class DvrPtzController : PtzControllerBase
+public class DvrPostPtzController : PtzControllerBase
 {
     /// <summary>
     /// The boundary in the body has two more leading dashes than the one in the Content-Type
@@ -36,45 +36,45 @@ public class DvrPtzController : PtzControllerBase
     private int baudRate;
     private readonly CgiWebClient httpRequestManager = new CgiWebClient(false);
 
-    public DvrPtzController(ConnectionParameters conParams) : base(conParams)
+    public DvrPostPtzController(ConnectionParameters conParams) : base(conParams)
     {
         // Basic credentials in the form login:password, with a trailing NUL character appended
         // before Base64 encoding.
         string login = $"{conParams.Login}:{conParams.Password}\0";
-        requestAuthorizationHeader = login.ToBase64();
-        bytesMemoryManager = MemoryManagerFactory.GetMemoryFactory().CreateBytesMemoryManager(0x100_0000, 0x08_0000);
+        requestAuthorizationHeader = BitConverterHelper.ToBase64Ascii(login);
+        bytesMemoryManager = PluginHostHolder.Host.CreateBytesMemoryManager(0x100_0000, 0x08_0000);
     }
 
-    public override void InitializeCapabilities()
+    public override void Reinitialization()
     {
         // Must run before any command is sent, because CreatePtzRequest embeds baudRate. Until
         // then it is 0.
         baudRate = GetBaudRate(); //baud rate
         InitializePresets(); //presets
     
-        PtzCapabilities2.ManualFocusSupports = PtzCapabilities2.ContiniousFocusSupports =
-            PtzCapabilities2.AutoFocusSupports = true;
-        PtzCapabilities2.ManualIrisSupports = true;
-        PtzCapabilities2.ZoomSupports = PtzCapabilities2.ContiniousZoomSupports = true;
+        Capabilities.ManualFocusSupports = Capabilities.ContiniousFocusSupports =
+            Capabilities.AutoFocusSupports = true;
+        Capabilities.ManualIrisSupports = true;
+        Capabilities.ZoomSupports = Capabilities.ContiniousZoomSupports = true;
     }
     
     private void InitializePresets()
     {
         // Fixed list of 20 presets, named by their index "0" to "19".
-        Presets = new string[20];
+        PresetNames = new string[20];
         for (int i = 0; i < 20; i++)
-            Presets[i] = i.ToString(CultureInfo.InvariantCulture);
+            PresetNames[i] = i.ToString(CultureInfo.InvariantCulture);
     }
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int presetNum)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), PtzAction.GoToPreset, 0, (byte)presetNum);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), PtzAction.CallPreset, 0, (byte)presetNum);
         
         MoveCameraByPtz(commandString);
     }
@@ -82,12 +82,12 @@ public class DvrPtzController : PtzControllerBase
     public override void Stop()
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), PtzAction.Stop, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), PtzAction.StopAllCommands, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
 
-    protected override void Move(int x, int y)
+    protected override void MoveContinuous(int x, int y)
     {
         var action = GetPtzAction(x, y);
         // Both speeds are scaled to the range 0-0x3F (0-63).
@@ -95,39 +95,39 @@ public class DvrPtzController : PtzControllerBase
         var ySpeed = (byte)ScaleSpeed(y, 0, 0x3F, false);
         
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), action, xSpeed, ySpeed);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), action, xSpeed, ySpeed);
 
         MoveCameraByPtz(commandString);
     }
     
-    protected override void ZoomIn(int z)
+    protected override void ZoomInContinuous(int z)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), ZoomAction.Peleng, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), ZoomAction.Tele, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
 
-    protected override void ZoomOut(int z)
+    protected override void ZoomOutContinuous(int z)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), ZoomAction.Teleskop, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), ZoomAction.Wide, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
 
-    protected override void FocusFar(int fp)
+    protected override void FocusFarContinuous(int fp)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), FocusAction.Far, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), FocusAction.Far, 0, 0);
         
         MoveCameraByPtz(commandString);
     }
 
-    protected override void FocusNear(int fp)
+    protected override void FocusNearContinuous(int fp)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), FocusAction.Near, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), FocusAction.Near, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
@@ -135,7 +135,7 @@ public class DvrPtzController : PtzControllerBase
     public override void SetAutoFocus()
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), FocusAction.Auto, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), FocusAction.Auto, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
@@ -143,7 +143,7 @@ public class DvrPtzController : PtzControllerBase
     public override void IrisOpen(int fp)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), IrisAction.Open, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), IrisAction.Open, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
@@ -151,7 +151,7 @@ public class DvrPtzController : PtzControllerBase
     public override void IrisClose(int fp)
     {
         var commandString = PtzCommandEncoder.EncodeCommand(
-            bytesMemoryManager, GetChannelNumber(), IrisAction.Close, 0, 0);
+            bytesMemoryManager, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), IrisAction.Close, 0, 0);
 
         MoveCameraByPtz(commandString);
     }
@@ -163,20 +163,20 @@ public class DvrPtzController : PtzControllerBase
     {
         PtzAction action;
         if ((x > 0) && (y == 0))
-            action = PtzAction.Right;
+            action = PtzAction.MoveRight;
         else if ((x < 0) && (y == 0))
-            action = PtzAction.Left;
+            action = PtzAction.MoveLeft;
         else if ((x == 0) && (y > 0))
-            action = PtzAction.Up;
+            action = PtzAction.MoveUp;
         else if ((x == 0) && (y < 0))
-            action = PtzAction.Down;
+            action = PtzAction.MoveDown;
         else if ((x < 0) && (y < 0))
-            action = PtzAction.DownLeft;
+            action = PtzAction.MoveLeftDown;
         else if ((x > 0) && (y < 0))
-            action = PtzAction.DownRight;
+            action = PtzAction.MoveRightDown;
         else if ((x < 0) && (y > 0))
-            action = PtzAction.UpLeft;
-        else action = PtzAction.UpRight;
+            action = PtzAction.MoveLeftUp;
+        else action = PtzAction.MoveRightUp;
         return action;
     }
 
@@ -189,14 +189,14 @@ public class DvrPtzController : PtzControllerBase
         {
             var fileAsString = GetBaudFileAsString();
             
-            if (TryParseBaudRate(fileAsString, GetChannelNumber(), out int baudRate))
+            if (TryParseBaudRate(fileAsString, ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams), out int baudRate))
             {
                 return baudRate;
             }
         }
         catch (Exception e)
         {
-            Logger.WriteExceptionInfo(e, $@"Error while parsing baud rate of channel {GetChannelNumber()}. Will set baud rate to {2400}");
+            Logger.WriteExceptionInfo(e, $@"Error while parsing baud rate of channel {ConnectionHelper.GetChannelNumberOneIfItIsZero(ConParams)}. Will set baud rate to {2400}");
         }
         
         return 2400;
@@ -270,7 +270,7 @@ public class DvrPtzController : PtzControllerBase
 
     private string CreateRequestBody(string jsonRequest)
     {
-        var uri = GetBaseUri();
+        var uri = BaseUrl;
         var webRequest = (HttpWebRequest)WebRequest.Create(uri + "dvr/cmd");
         // The DVR expects the non-standard DVRPOST method.
         webRequest.Method = "DVRPOST";
@@ -280,9 +280,9 @@ public class DvrPtzController : PtzControllerBase
         webRequest.ServicePoint.Expect100Continue = false;
         webRequest.KeepAlive = false;
 
-        var requestBody = new JsonRequestBody(jsonRequest);
-        requestBody.SetContentType("multipart/form-data; boundary=----DVRBoundary");
-        var content = httpRequestManager.TryRequestWithResponse(webRequest, requestBody, null, null);
+        var requestBody = new WebRequestData(jsonRequest);
+        requestBody.ContentType = "multipart/form-data; boundary=----DVRBoundary";
+        var content = httpRequestManager.DownloadString(webRequest, requestBody, null, null);
         return content;
     }
 }

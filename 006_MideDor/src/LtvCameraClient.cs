@@ -168,6 +168,19 @@ internal class LtvCameraClient
     }
 
     /// <summary>
+    /// The alarm output's state (part ptza28, as LtvEventOutputsController calls it): asked under the firmware's
+    /// AlarmOutputKeys event name (camget's alarm_out.1.enable, else event.alarm.output.status); an empty reply throws.
+    /// </summary>
+    public string GetAlarmOutputsState()
+    {
+        var keys = IsFirmwareReady ? AlarmOutputKeys.CameraAlarmOutput : AlarmOutputKeys.ModernAlarmOutput;
+        string response = SendGetCommand(keys.EventName);
+        if (string.IsNullOrEmpty(response))
+            throw new Basic.Device.Alarm.DigitalOutputs.DigitalOutputsControllerException("LTV-T-Series: Ошибка при получении состояний тревожных выходов");
+        return response;
+    }
+
+    /// <summary>
     /// Проверяет, является ли камера LTV-T-Series. Камера LTV-T-Series поддерживает запросы вида get/camget
     /// и set/camset
     /// </summary>
