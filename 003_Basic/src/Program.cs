@@ -419,6 +419,14 @@ public static class TcpClientFactory
     public static TcpClient CreateClient(bool longTimeout = false, bool ipV6 = false) { return CreateTcpClient(longTimeout, ipV6); }
     public static TcpClient CreateTCPClient(bool longTimeout = false, bool ipV6 = false) { return CreateTcpClient(longTimeout, ipV6); }
     public static TcpClient CreateDefaultTcpClient(bool longTimeout = false, bool ipV6 = false) { return CreateTcpClient(longTimeout, ipV6); }
+    // SocketFactory.CreateClient(isNarrow, timeoutMs) (006 PtzCameraController): the client with its send and receive
+    // timeouts set to the given milliseconds instead of the default.
+    public static TcpClient CreateClient(bool longTimeout, int timeoutMs)
+    {
+        TcpClient result = CreateTcpClient(longTimeout);
+        result.ReceiveTimeout = result.SendTimeout = timeoutMs;
+        return result;
+    }
 }
 
 public static class NetworkExtensions

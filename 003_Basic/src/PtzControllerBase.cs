@@ -646,6 +646,22 @@ public abstract class PtzControllerBase : IPtzController, IPtzControllerV32
     }
 
     /// <summary>
+    /// Timeout of the connection a driver opens itself (PtzCameraController of 006 gives 20 s, its socket's send and
+    /// receive timeout); until one is set, the socket factory's default of 15 s.
+    /// </summary>
+    private int connectionTimeoutMs = 15000;
+
+    protected void SetConnectionTimeout(int seconds)
+    {
+      connectionTimeoutMs = seconds * 1000;
+    }
+
+    protected int GetConnectionTimeoutMs()
+    {
+      return connectionTimeoutMs;
+    }
+
+    /// <summary>
     /// Checks a speed against the device's range before it is sent (HttpPtzController2 gives 0..4 and false). Out of the
     /// range it throws when throwIfOutOfRange is set; otherwise it is logged as a warning and the speed goes as given.
     /// </summary>

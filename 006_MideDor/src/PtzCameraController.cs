@@ -11,6 +11,8 @@ public class PtzCameraController : PtzControllerBase
 {
     private readonly string _hostStr;
     private readonly int _portInt;
+    // The built base's capabilities, as this driver names them.
+    private Gardalor.IpDevices.PTZ.PtzCapabilities PtzCapabilities2 => Capabilities;
 
     public PtzCameraController(string hostStr, string login, string passw)
         : base(hostStr, login, passw)
@@ -31,13 +33,13 @@ public class PtzCameraController : PtzControllerBase
     {
         try
         {
-            var tcpClient = SocketFactory.CreateClient(GetIsNarrow(), GetConnectionTimeoutMs());
+            var tcpClient = SocketFactory.CreateClient(IsNarrow, GetConnectionTimeoutMs());
             tcpClient.Connect(_hostStr, _portInt);
             var tcpStream = tcpClient.GetStream();
 
             var request =
                 $"GET /{queryCommand} HTTP/1.0\r\nUser-Agent: {ClientInfo.UserAgent}\r\nHost: {_hostStr}\r\nCache-Control: no-cache" +
-                $"\r\nAuthorization: {"Basic " + BasicAuthEncoder.EncodeBasic(GetCredentials())}\r\n\r\n";
+                $"\r\nAuthorization: {"Basic " + BasicAuthEncoder.ComputeBasicAuthToken(Credentials)}\r\n\r\n";
 
             var buf = Encoding.UTF8.GetBytes(request);
             tcpStream.Write(buf, 0, buf.Length);
@@ -53,7 +55,7 @@ public class PtzCameraController : PtzControllerBase
 
     public override string[] GetPresetsNames()
     {
-        return Presets;
+        return PresetNames;
     }
 
     public override void SetPresetPosition(int index)
@@ -66,7 +68,7 @@ public class PtzCameraController : PtzControllerBase
         SendPtzCommand("control?stop=1");
     }
 
-    protected override void MovePtzInternal(int dx, int dy)
+    protected override void MoveContinuous(int dx, int dy)
     {
         // Scales the input to 4% and adds 3 in the direction of the sign, so any non-zero input
         // gives at least ±3. For example, dx = 50 gives 2 + 3 = 5, dx = -100 gives -4 - 3 = -7,
@@ -93,7 +95,7 @@ public class PtzCameraController : PtzControllerBase
 
     }
 
-    protected override void ZoomOut(int dz)
+    protected override void ZoomOutContinuous(int dz)
     {
 
         // Same scaling as pan and tilt. Zoom out is expressed by prefixing '-', so a negative dz
@@ -102,7 +104,7 @@ public class PtzCameraController : PtzControllerBase
         SendPtzCommand("control?rzoom=-" + dx.ToString(CultureInfo.InvariantCulture));
     }
 
-    protected override void ZoomIn(int dz)
+    protected override void ZoomInContinuous(int dz)
     {
         var dx = dz * 4 / 100 + 3 * Math.Sign(dz); //cоотношения пределов
         SendPtzCommand("control?rzoom=" + dx.ToString(CultureInfo.InvariantCulture));
@@ -113,13 +115,13 @@ public class PtzCameraController : PtzControllerBase
         SendPtzCommand("camera?autofocus=1");
     }
 
-    protected override void FocusFar(int dz)
+    protected override void FocusFarContinuous(int dz)
     {
         // The step size dz is ignored. Focus always moves one fixed step in the given direction.
         SendPtzCommand("camera?focus=1");
     }
 
-    protected override void FocusNear(int dz)
+    protected override void FocusNearContinuous(int dz)
     {
         SendPtzCommand("camera?focus=-1");
     }

@@ -7,13 +7,13 @@ using Basic.Exceptions;
 /// PTZ control for ISAPI devices: adds autofocus switching, wiper control and position3D based area
 /// zoom on top of the base PTZ handling.
 /// </summary>
-internal class PtzControl : PtzControl2
+internal class PtzControl : PsiaPtzControl
 {
 
     #region ISAPI Requests
 
     /// <summary>
-    /// Assumes the device starts in autofocus, which ConfigureCapabilities enforces by sending
+    /// Assumes the device starts in autofocus, which Reinitialization enforces by sending
     /// AUTO; manual focus commands flip it off once.
     /// </summary>
     protected bool autoFocusActive = true;
@@ -38,27 +38,27 @@ internal class PtzControl : PtzControl2
     {
     }
 
-    protected override string PtzPathSegment
+    protected override string PtzPath
     {
         get { return "/PTZCtrl"; }
     }
 
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        base.ConfigureCapabilities();
+        base.Reinitialization();
 
-        PtzCapabilities.AutoFocusSupports = true;
+        Capabilities.AutoFocusSupports = true;
         // Area zoom and move-to both rely on the position3D request, so a single capabilities
         // query decides both.
-        PtzCapabilities.AreaZoomSupports = PtzCapabilities.MoveToSupports = GetPtzCapsAndCheckIfSupportsMoveTo();
-        PtzCapabilities.WipersControlSupports = true;
+        Capabilities.AreaZoomSupports = Capabilities.MoveToSupports = GetPtzCapsAndCheckIfSupportsMoveTo();
+        Capabilities.WipersControlSupports = true;
 
         // Forces the device into autofocus so it matches the initial autoFocusActive value of
         // true.
         SetAutoFocusInternal("AUTO");
     }
 
-    protected override void FocusNear(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         // The device ignores manual focus moves while in autofocus, so the focus style is switched
         // to MANUAL before the first move only.
@@ -74,7 +74,7 @@ internal class PtzControl : PtzControl2
         SendPtzRequest(ptzCmdPatternStr, reqBodyStr);
     }
 
-    protected override void FocusFar(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         if (autoFocusActive)
         {
@@ -143,6 +143,10 @@ internal class PtzControl : PtzControl2
         SendPtzRequest(wiperUrl, postBody);
     }
 
+    // The resolved PTZ channel and the request sender of the built PSIA base (as IsapiPtzControl.cs names them).
+    private string PtzBaseUrl => ChannelPath;
+    private void SendPtzRequest(string url, string body) => SendRequest(url, body);
+
     private void SetAutoFocusInternal(string focusStyle)
     {
         var reqUrl = string.Format(FocusConfigPath, PtzBaseUrl);
@@ -154,15 +158,15 @@ internal class PtzControl : PtzControl2
     private bool GetPtzCapsAndCheckIfSupportsMoveTo()
     {
         var reqUrl = string.Format(PtzCapabilitiesPath, PtzBaseUrl);
-        var resp = CameraCommandSender.ExecuteGetRequest(httpClient, ConParams, reqUrl);
+        var resp = ExecuteGet(reqUrl);
         return ParsePosition3DSupport(resp);
 
 
     }
 
-    protected override PsiaClient CreateClient()
+    protected override PsiaChannelProvider CreateClient()
     {
-        return new IsapiSourceBase(ConParams);
+        return new IsapiBaseProvider(ConParams);
     }
 
     /// <summary>
