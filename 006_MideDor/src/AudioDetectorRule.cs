@@ -19,9 +19,9 @@ internal class AudioDetectorRule : RuleAnalystBase
     /// <summary>
     /// The message content is not read: every notification becomes an audio-level-detected event.
     /// </summary>
-    protected override RawEvent ProcessEventInternal(EventMessage eventInfo)
+    protected override RawEvent ProcessEventInternal(RuleEventMessage eventInfo)
     {
-        var audioDetectionEventType = AudioDetectionType.AudioLevelDetected;
+        var audioDetectionEventType = AudioDetectionType.LoudSound;
 
         var detectionEvent = new CameraBuiltInAudioDetectionEvent(audioDetectionEventType);
         return detectionEvent;

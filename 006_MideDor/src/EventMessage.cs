@@ -2,7 +2,7 @@ using System.Xml;
 using System.Xml.Serialization;
 
 [XmlRoot(ElementName = "Message", Namespace = "http://www.onvif.org/ver10/schema")]
-public class EventMessage
+public class RuleEventMessage
 {
     [XmlAttribute(AttributeName = "UtcTime")]
     public string UtcTime { get; set; }

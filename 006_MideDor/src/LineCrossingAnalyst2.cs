@@ -4,6 +4,7 @@ using System.Linq;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Analysts.LineCrossing;
+using CameraLineCrossingDetectionEvent = Basic.Device.Analysts.LineCrossing.CameraLineCrossingDetectionEvent;
 
 /// <summary>
 /// Turns line-crossing rule events into detection events, taking line coordinates from the camera's
@@ -29,12 +30,12 @@ internal class LineCrossingAnalyst2 : RuleAnalystBase
     /// </summary>
     public override void LoadAreas()
     {
-        string responseText = CameraHttpClient2.ExecuteGetRequest(CgiCommandExecutor, ConnectionParameters, "/LAPI/V1.0/Channels/0/Smart/CrossLineDetection/Areas");
+        string responseText = HttpRequestExecutor.ExecuteGetRequest(CgiCommandExecutor, ConnectionParameters, "/LAPI/V1.0/Channels/0/Smart/CrossLineDetection/Areas");
         var response = Newtonsoft.Json.JsonConvert.DeserializeObject<MideDor.DevCon.Uniview.Models.UniviewCam.Analysts.CommonDto.JsonResponse.UniviewApiJson<LineCrossingConfig>>(responseText);
         _crossingLines = response.Response.Data.LineInfoList.Where(line => line.IsEnabled).ToList();
     }
 
-    protected override RawEvent ProcessEventInternal(EventMessage eventInfo)
+    protected override RawEvent ProcessEventInternal(RuleEventMessage eventInfo)
     {
         int lineIndex;
         var eventDataItem = eventInfo.Data.FirstOrDefault(dataItem => dataItem.Name.ToLower() == "lineindex");

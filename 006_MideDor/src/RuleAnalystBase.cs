@@ -30,7 +30,7 @@ internal abstract class RuleAnalystBase
         ConnectionParameters = connectionParameters;
     }
 
-    public void HandleEvent(EventMessage eventInfo)
+    public void HandleEvent(RuleEventMessage eventInfo)
     {
         // The item name is matched case-insensitively, but the value must equal RuleName exactly.
         // A missing item gives null and the event is ignored.
@@ -44,7 +44,7 @@ internal abstract class RuleAnalystBase
 
     public abstract void LoadAreas();
 
-    protected abstract RawEvent ProcessEventInternal(EventMessage eventInfo);
+    protected abstract RawEvent ProcessEventInternal(RuleEventMessage eventInfo);
 
     private void SendAnalystEvent(RawEvent rawEvent)
     {
