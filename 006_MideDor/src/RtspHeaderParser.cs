@@ -176,7 +176,7 @@ public class RtspHeaderParser : RtspParserBase2
                         string aFormat = string.Empty;
                         if (rtpmap.Contains("mpeg"))
                         {
-                            aFormat = Basic.Deprecated.EncodingFormats.mpeg.ToString();
+                            aFormat = Basic.Deprecated.EncodingFormats.MPEG.ToString();
                             string mode = TextUtils.GetFieldValue(lowerStreamedString, "mode", new char[] { ';' }, new char[] { '%' });
                             binWrtr.Write(aFormat.Length);
                             binWrtr.Write(System.Text.Encoding.UTF8.GetBytes(aFormat));
@@ -184,7 +184,7 @@ public class RtspHeaderParser : RtspParserBase2
                         }
                         else if (rtpmap.Contains("726"))
                         {
-                            aFormat = Basic.Deprecated.EncodingFormats.g726.ToString();
+                            aFormat = Basic.Deprecated.EncodingFormats.G726.ToString();
                             string g726_2 = TextUtils.GetFieldValue(lowerStreamedString, "726", new char[] { '-' }, new char[] { '/' });
                             binWrtr.Write(aFormat.Length);
                             binWrtr.Write(System.Text.Encoding.UTF8.GetBytes(aFormat));
@@ -192,7 +192,7 @@ public class RtspHeaderParser : RtspParserBase2
                         }
                         else if (rtpmap.Contains("amr"))
                         {
-                            aFormat = Basic.Deprecated.EncodingFormats.amr.ToString();
+                            aFormat = Basic.Deprecated.EncodingFormats.AMR.ToString();
                             binWrtr.Write(aFormat.Length);
                             binWrtr.Write(System.Text.Encoding.UTF8.GetBytes(aFormat));
                         }

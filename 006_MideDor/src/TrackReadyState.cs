@@ -5,6 +5,8 @@ public struct TrackReadyState
 {
     public bool VideoReady;
     public bool AudioReady;
+    // set when the session description carries an audio track the decoder can be set up for
+    public bool HasAudio;
 
     public void Reset()
     {
