@@ -102,11 +102,11 @@ public class H264FrameAssembler12
         byte[] specInfoArray = new byte[sps.Length + pps.Length];
         System.Buffer.BlockCopy(sps, 0, specInfoArray, 0, sps.Length);
         System.Buffer.BlockCopy(pps, 0, specInfoArray, sps.Length, pps.Length);
-        if (SpecInitParser.ParseParameterSets(specInfoArray) == 0)
+        if (SpecInitParser._jqLbMzMdLGZxtR1FaoWXW9wayraA(specInfoArray) == 0)
         {
             SpecInitData = specInfoArray;
             _frameBuffer.SpecInitData = SpecInitData;
-            SliceParser.ParseParameterSets(SpecInitData);
+            SliceParser._jqLbMzMdLGZxtR1FaoWXW9wayraA(SpecInitData);
         }
     }
 
@@ -122,32 +122,32 @@ public class H264FrameAssembler12
             Logger.Log("frameBuffer.SpecInitData == null");
             return;
         }
-        Gardalor.Frames.Video.H264_FrameTypes _frameType = SliceHeaderParser.ToFrameType(_frameBuffer.SliceType);
+        Basic.Parsing.ContentLevel.H264.H264_FrameTypes _frameType = SliceHeaderParser.ToFrameType(_frameBuffer.SliceType);
         int size = 0;
-        if (_frameType == Gardalor.Frames.Video.H264_FrameTypes.I)
+        if (_frameType == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I_Frame)
             size += _frameBuffer.SpecInitData.Length;
         foreach (var hbuf in _frameBuffer.Segments)
-            size += hbuf.Count;
+            size += hbuf._3Bm9LWcckCNLB2SRyyIqGo8Twxc;
 
 
         byte[] newFrameBuff = null;
         newFrameBuff = new byte[size];
         int j_ = 0;
-        if (_frameType == Gardalor.Frames.Video.H264_FrameTypes.I)
+        if (_frameType == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I_Frame)
         {
             System.Buffer.BlockCopy(_frameBuffer.SpecInitData, 0, newFrameBuff, j_, _frameBuffer.SpecInitData.Length);
             j_ += _frameBuffer.SpecInitData.Length;
         }
         foreach (var hbuf in _frameBuffer.Segments)
         {
-            System.Buffer.BlockCopy(hbuf.Data, hbuf.Offset, newFrameBuff, j_, hbuf.Count);
-            j_ += hbuf.Count;
+            System.Buffer.BlockCopy(hbuf._YZUBn4S0DM4OZ6wkyQml7DAkbDd, hbuf._e4cH66Dq9j5XKIJ3eUu5vDotU5g, newFrameBuff, j_, hbuf._3Bm9LWcckCNLB2SRyyIqGo8Twxc);
+            j_ += hbuf._3Bm9LWcckCNLB2SRyyIqGo8Twxc;
         }
 
         Gardalor.Frames.Video.RawH264Frame h264 = null;
         switch (_frameType)
         {
-            case Gardalor.Frames.Video.H264_FrameTypes.P:
+            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.P_Frame:
                 {
                     {//p-фрейм
                         if (!WaitingForKeyFrame)
@@ -158,7 +158,7 @@ public class H264FrameAssembler12
                     }
                     break;
                 }
-            case Gardalor.Frames.Video.H264_FrameTypes.I:
+            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.I_Frame:
                 {
                     {//i-фрейм
                         Gardalor.Frames.Video.RawH264IFrame rawH264IFrame = new Gardalor.Frames.Video.RawH264IFrame(MemoryManager.CreateReferencedBytesFrom(newFrameBuff));
@@ -168,7 +168,7 @@ public class H264FrameAssembler12
                     }
                     break;
                 }
-            case Gardalor.Frames.Video.H264_FrameTypes.B:
+            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.B_Frame:
                 {
                     throw new Exception("Неверный тип КАДРА : тип кадра = B");
                 }
@@ -239,7 +239,7 @@ public class H264FrameAssembler12
         }
         #endregion
 
-        if (!SliceParser.HasParameterSets())
+        if (!SliceParser._CcUAIluhYRS0RSlkR1mnyiXARhP())
             return;
 
         switch (nalUnitType)
@@ -247,7 +247,7 @@ public class H264FrameAssembler12
             case 5:
             case 1:
                 {
-                    SliceParser.ParseSliceHeader(h264Frame, pos + 4, ref _frameBuffer.SliceType, ref frameTimestamp);
+                    SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(h264Frame, pos + 4, ref _frameBuffer.SliceType, ref frameTimestamp);
                     _pos0 = 0;
                 }
                 break;
@@ -283,7 +283,7 @@ public class H264FrameAssembler12
                         return;
                     if ((h264Frame[pos + 5] & 0x80) == 0x80)
                     {
-                        SliceParser.ParseSliceHeader(h264Frame, pos + 5, ref _frameBuffer.SliceType, ref frameTimestamp);
+                        SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(h264Frame, pos + 5, ref _frameBuffer.SliceType, ref frameTimestamp);
 
                         _pos0 = 5;
 
@@ -326,7 +326,7 @@ public class H264FrameAssembler12
                     return;
                 if ((h264Frame[pos + 5] & 0x80) == 0x80)
                 {
-                    SliceParser.ParseSliceHeader(h264Frame, pos + 5, ref _frameBuffer.SliceType, ref frameTimestamp);
+                    SliceParser._c2delvl2oIYzaJ7zpij8m50rukJ(h264Frame, pos + 5, ref _frameBuffer.SliceType, ref frameTimestamp);
 
                     h264Frame[pos + 6] = (byte)((h264Frame[pos + 4] & 0xE0) + (h264Frame[pos + 5] & 0x1f));
 

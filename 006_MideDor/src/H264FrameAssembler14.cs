@@ -152,13 +152,13 @@ public class H264FrameAssembler14
             _pps.Length);
 
         // проверка - а обязательно ли перенастраивать декодер?!
-        if (SpecParser.ParseParameterSets(specData) == 0)
+        if (SpecParser._jqLbMzMdLGZxtR1FaoWXW9wayraA(specData) == 0)
         {
             SpecInitData = specData;
             _frameBuffer.SpecInitData = SpecInitData;
 
             // ПЕРЕНАСТРОИТЬ декодер
-            ActiveParser.ParseParameterSets(SpecInitData);
+            ActiveParser._jqLbMzMdLGZxtR1FaoWXW9wayraA(SpecInitData);
         }
     }
 
@@ -185,16 +185,16 @@ public class H264FrameAssembler14
             return;
         }
 
-        Gardalor.Frames.Video.H264_FrameTypes frameType =
+        Basic.Parsing.ContentLevel.H264.H264_FrameTypes frameType =
             SliceHeaderParser.ToFrameType(buffer.NalSliceType);
 
         int totalSize = 0;
-        if (frameType == Gardalor.Frames.Video.H264_FrameTypes.I)
+        if (frameType == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.IFrame)
             totalSize += buffer.SpecInitData.Length;
 
         foreach (ByteSearch.ByteSegment segment in buffer.NalUnits)
         {
-            totalSize += segment.Count;
+            totalSize += segment._3Bm9LWcckCNLB2SRyyIqGo8Twxc;
         }
 
         byte[] _bufferForN = null;
@@ -203,7 +203,7 @@ public class H264FrameAssembler14
 
         int position = 0;
 
-        if (frameType == Gardalor.Frames.Video.H264_FrameTypes.I)
+        if (frameType == Basic.Parsing.ContentLevel.H264.H264_FrameTypes.IFrame)
         {
             Buffer.BlockCopy(buffer.SpecInitData,
                 0,
@@ -217,13 +217,13 @@ public class H264FrameAssembler14
 
         foreach (ByteSearch.ByteSegment segment in buffer.NalUnits)
         {
-            Buffer.BlockCopy(segment.Data,
-                segment.Offset,
+            Buffer.BlockCopy(segment._YZUBn4S0DM4OZ6wkyQml7DAkbDd,
+                segment._e4cH66Dq9j5XKIJ3eUu5vDotU5g,
                 _bufferForN,
                 position,
-                segment.Count);
+                segment._3Bm9LWcckCNLB2SRyyIqGo8Twxc);
 
-            position += segment.Count;
+            position += segment._3Bm9LWcckCNLB2SRyyIqGo8Twxc;
         }
 
         #region
@@ -232,7 +232,7 @@ public class H264FrameAssembler14
 
         switch (frameType)
         {
-            case Gardalor.Frames.Video.H264_FrameTypes.P:
+            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.PFrame:
                 if (!WaitingForIFrame)
                 {
                     RawH264PFrame fr = new RawH264PFrame(
@@ -241,7 +241,7 @@ public class H264FrameAssembler14
                 }
                 break;
 
-            case Gardalor.Frames.Video.H264_FrameTypes.I:
+            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.IFrame:
                 RawH264IFrame frame = new RawH264IFrame(
                     MemoryManager.CreateReferencedBytesFrom(_bufferForN));
                 readyFrame = PrepareIFrame(frame);
@@ -249,7 +249,7 @@ public class H264FrameAssembler14
                 WaitingForIFrame = false;
                 break;
 
-            case Gardalor.Frames.Video.H264_FrameTypes.B:
+            case Basic.Parsing.ContentLevel.H264.H264_FrameTypes.BFrame:
                 throw new Exception("Неверный тип КАДРА : тип кадра = B");
 
             default:
@@ -341,7 +341,7 @@ public class H264FrameAssembler14
 
 
         // ========== ОСОБЕННОСТИ ПРИ КАДРЕ IDLE-FRAME: =================================
-        if (!ActiveParser.HasParameterSets())
+        if (!ActiveParser._CcUAIluhYRS0RSlkR1mnyiXARhP())
             return;
         // SKIP, канал сменили и знаем, SPS, PPS пока не пришли
         // =============================================================================
@@ -352,7 +352,7 @@ public class H264FrameAssembler14
         // ===========  так просто, без затей - LIVE CASE =================================
         if (nalType == 5 || nalType == 1)
         {
-            parseResult = ActiveParser.ParseSliceHeader(
+            parseResult = ActiveParser._c2delvl2oIYzaJ7zpij8m50rukJ(
                 packet, offset + 4,
                 ref _frameBuffer.NalSliceType,
                 ref _sliceExtra);
@@ -383,7 +383,7 @@ public class H264FrameAssembler14
             if ((packet[offset + 5] & 0x80) == 128)
             {
                 parseResult =
-                    ActiveParser.ParseSliceHeader(
+                    ActiveParser._c2delvl2oIYzaJ7zpij8m50rukJ(
                         packet, offset + 5,
                         ref _frameBuffer.NalSliceType,
                         ref _sliceExtra);
@@ -442,7 +442,7 @@ public class H264FrameAssembler14
             if ((packet[offset + 5] & 0x80) == 0x80)
             {
                 parseResult =
-                    ActiveParser.ParseSliceHeader(
+                    ActiveParser._c2delvl2oIYzaJ7zpij8m50rukJ(
                         packet, offset + 5,
                         ref _frameBuffer.NalSliceType,
                         ref _sliceExtra);
