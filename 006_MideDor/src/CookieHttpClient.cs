@@ -15,7 +15,7 @@ using Gardalor.IpDevices;
 /// HTTP helper that posts a URL-encoded form with a cookie and returns the cookie the server sets
 /// in reply.
 /// </summary>
-public class CookieHttpClient : CameraHttpClient3
+public class CookieHttpClient
 {
     private const string SetCookieHeader = "Set-Cookie";
 

@@ -12,21 +12,21 @@ public class DLink_DCS_5020L : PtzControllerBase, IPtzController
 	private const int DefaultSpeed = 1;
 
 	public DLink_DCS_5020L (string user, string password, string address, System.Guid id)
-		:base(user,password,address,id,null,null,null)
+		:base(address,user,password,id,null,null,null)
 	{
 		// 255 is cast straight to the direction flags, so step moves are declared for every bit of
 		// the low byte and continuous moves for none.
-		PtzCapabilities.SupportedStepMoveDirections =(PanTiltDirection)AmountOfDirections;
-		PtzCapabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
-		PtzCapabilities.HomePositionSupports = true;
+		Capabilities.SupportedStepMoveDirections =(PanTiltDirection)AmountOfDirections;
+		Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.None;
+		Capabilities.HomePositionSupports = true;
 
-		SetPtzSpeed(20);
+		SetMoveSpeed(20);
 		}
 
 	private void SendPtzCommand(string command)
 	{
-		string url=string.Format("http://{0}:{1}{2}",GetHost(),GetPort(),"/pantiltcontrol.cgi");
-		HttpHelper4.SendRequest(GetCredentials(),url,command,System.Text.Encoding.UTF8,false);
+		string url=string.Format("http://{0}:{1}{2}",Address,ChannelIndex,"/pantiltcontrol.cgi");
+		HttpDeviceHelper.PostFormText(Credentials,url,command,System.Text.Encoding.UTF8,false);
 	}
 
 	public override string[] GetPresetsNames()
@@ -77,8 +77,8 @@ public class DLink_DCS_5020L : PtzControllerBase, IPtzController
 			}
 		else
 		{
-			panDeg= ClampInRange(deltaPan,EngineMoveDegree,DefaultSpeed,false);
-			tiltDeg= ClampInRange(deltaTilt,EngineMoveDegree,DefaultSpeed,false);
+			panDeg= ScaleSpeed(deltaPan,EngineMoveDegree,DefaultSpeed,false);
+			tiltDeg= ScaleSpeed(deltaTilt,EngineMoveDegree,DefaultSpeed,false);
 			}
 
 		return string.Format("PanSingleMoveDegree={0}&TiltSingleMoveDegree={1}&PanTiltSingleMove={2}",panDeg,tiltDeg,(int)code);
