@@ -42,13 +42,13 @@ abstract class BuiltInAnalystBase
 
     if (match)
     {
-      var result = !wrapperFragment._eXTDreJ8qXu8bU0g02ch8EsosyBA;
-      wrapperFragment._eXTDreJ8qXu8bU0g02ch8EsosyBA = true;
+      var result = !wrapperFragment.IsActive;
+      wrapperFragment.IsActive = true;
 
       return result;
     }
 
-    wrapperFragment._eXTDreJ8qXu8bU0g02ch8EsosyBA = false;
+    wrapperFragment.IsActive = false;
     return false;
   } // UpdateDetectionState
 
@@ -104,25 +104,25 @@ class CommonAlarmProcessor
 
     // A handler exists only for enabled analyst types. With none enabled, every payload gives no
     // events.
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._1Qa4mbZKpAvHDhe4hYeQku5esiB))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.AnalystId1))
       result.Add(new LineCrossingAlarmHandler());
 
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._0M6ChH7YR7gf97aHjaVNudfrJ0j))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.AnalystId3))
       result.Add(new AreaMonitoringProvider());
 
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._Ed4mGOSURQzsgVz4sk7nKcmnSvB))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.AnalystId4))
       result.Add(new AudioDetectionProvider());
 
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._KO4XH8RuYZIKO8NU3wk9RdhgA2h))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.TamperingAnalystId))
       result.Add(new TamperingAnalystProvider());
 
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._emRidgnB84OVNzPJuBpSc57j5kp))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.AnalystId5))
       result.Add(new FogDetectionProvider());
 
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._G8Cc8f97602sqzhNOVd5EmeDSOT))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.QueueManagerAnalystGuid))
       result.Add(new QueueAlarmProcessor());
 
-    if (AnalystSettings.IsCameraBuiltInAnalystEnabled(_conParams, AnalystType._ZuNizbyiZATdIESoxasRQb6i0cA))
+    if (ConnectionHelper.IsCameraBuiltInAnalystEnabled(_conParams, AnalystGuids.ObjectDetectionAnalystGuid))
       result.Add(new ObjectDetectionAlarmProcessor());
 
     return result;
