@@ -21,12 +21,12 @@ internal partial class NvrTypeRegistration
             devTypeRegInfo.DevTypeBrandName = brand;
             devTypeRegInfo.DeviceAlternativeGuids = alternativeGuids;
             // MultichannelStreamCapable, unlike the camera registration, which is single-channel.
-            devTypeRegInfo.Capabilities = DevType_Capabilities.MultichannelStreamCapable
-                           | DevType_Capabilities.SupportsArchivePlayback
-                           | DevType_Capabilities.SupportsRecording
-                           | DevType_Capabilities.RequestsUserCredentials
-                           | DevType_Capabilities.PtzSupport;
-            devTypeRegInfo.StorageType =  DeviceStorageType.MethodSet;
+            devTypeRegInfo.Capabilities = DevType_Capabilities.DevType_DoHaveMultipleChannels
+                           | DevType_Capabilities.Archive
+                           | DevType_Capabilities.Archive
+                           | DevType_Capabilities.Can_SetUserNameAndPass
+                           | DevType_Capabilities.Ptz;
+            devTypeRegInfo.StorageType =  DeviceStorageType.OnDevice;
             devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
             {
                 NetworkPortCatalog.DefaultPortDescriptor,
@@ -36,18 +36,18 @@ internal partial class NvrTypeRegistration
             devTypeRegInfo.GetCameraService = (conParam, subParams) =>
                 {
                     var camSrv = new CameraService(conParam, subParams);
-                    camSrv.SubStreamTypes[ChannelStreamTypes.LiveVideoStream] = typeof(NvrLiveSubStream);
-                    camSrv.SubStreamTypes[ChannelStreamTypes.LiveSoundStream] = typeof(NvrLiveSubStream);
-                    camSrv.ArchiveProvider = new NvrArchiveFragmentProvider(conParam);
+                    camSrv.SubStreamTypes[ChannelStreamTypes.VideoLive] = typeof(NvrLiveSubStream);
+                    camSrv.SubStreamTypes[ChannelStreamTypes.SoundLive] = typeof(NvrLiveSubStream);
+                    camSrv.ArchiveProvider = new MideDorArchiveSourceProvider(conParam);
 
                     // Secondary live streams are mapped only with exactly two sub-stream parameter
                     // sets.
                     if (subParams.Length == 2)
                     {
-                        camSrv.SubStreamTypes[ChannelStreamTypes.SecondaryLiveVideoStream] = typeof(NvrLiveSubStream);
-                        camSrv.SubStreamTypes[ChannelStreamTypes.SecondaryLiveSoundStream] = typeof(NvrLiveSubStream);
+                        camSrv.SubStreamTypes[ChannelStreamTypes.VideoLiveAux] = typeof(NvrLiveSubStream);
+                        camSrv.SubStreamTypes[ChannelStreamTypes.SoundLiveAux] = typeof(NvrLiveSubStream);
                     }
-                    camSrv.SubStreamTypes[ChannelStreamTypes.ArchiveVideoStream] = typeof(DayArchiveStream);
+                    camSrv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(DayArchiveStream);
                     return camSrv;
                 };
 
@@ -58,12 +58,12 @@ internal partial class NvrTypeRegistration
             {
                 DeviceTypeGuid = devTypeGuid,
                 StreamFormat = VideoStreamFormats.H264,
-                ConnectionType = NetworkConnectionTypes.P_D4,
+                ConnectionType = NetworkConnectionTypes.Rtsp,
             };
-        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.LiveVideoStream |
-                                                               ChannelStreamTypes.SecondaryLiveVideoStream |
-                                                               ChannelStreamTypes.LiveSoundStream |
-                                                               ChannelStreamTypes.SecondaryLiveSoundStream;
+        mediaStreamRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.VideoLive |
+                                                               ChannelStreamTypes.VideoLiveAux |
+                                                               ChannelStreamTypes.SoundLive |
+                                                               ChannelStreamTypes.SoundLiveAux;
         host.RegisterMediaStreamInfo(mediaStreamRegInfo);
     }
 }
