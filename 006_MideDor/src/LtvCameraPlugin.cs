@@ -680,7 +680,7 @@ public partial class LtvCameraPlugin : IPlugin
         kit.AddTools(new LtvDeviceFinder(), new NvrPriorityVerificator(MideDor.DevCon.CALLEVEL.Cameras.E_Series_ICDMx_Exxx.Discovery.LtvESeriesPriority.LtvNvrESeries));
         kit.AuthInformation = new NetworkCredential("admin", "123456");
 
-        DeviceTypeRegistration.Register(host, typeGuid, BrandName, modelName, kit, null);
+        NvrTypeRegistration.RegisterNvrDevice(host, typeGuid, BrandName, modelName, kit, null);
     }
 
     private void RegisterTSeries(IPluginHost host)
