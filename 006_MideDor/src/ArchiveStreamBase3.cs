@@ -4,7 +4,7 @@ using Gardalor;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 
-public class ArchiveRequest
+public class ArchiveRequest2
 {
     public readonly string CameraUrl;
 
@@ -17,7 +17,7 @@ public class ArchiveRequest
     /// </summary>
     public Nullable<DateTime> EndTime;
 
-    public ArchiveRequest(string cameraUrl, bool isAudioIncluded, DateTime startTime, Nullable<DateTime> endTime)
+    public ArchiveRequest2(string cameraUrl, bool isAudioIncluded, DateTime startTime, Nullable<DateTime> endTime)
     {
         this.CameraUrl = cameraUrl;
         this.IsAudioIncluded = isAudioIncluded;
@@ -30,7 +30,7 @@ public class ArchiveRequest
 /// Common base for archive playback: video frames go through the pacer, sound frames go straight to
 /// subscribers.
 /// </summary>
-public abstract class ArchiveStreamBase3
+internal abstract class ArchiveStreamBase3
 {
     protected readonly ConnectionParameters ConParams;
 
@@ -49,17 +49,17 @@ public abstract class ArchiveStreamBase3
     protected ArchiveStreamBase3(ConnectionParameters conParams, ArchiveSubStreamParameters subParams, IBytesMemoryManager bytesMemoryManager)
     {
         ConParams = conParams;
-        speedController = new FramePacer(subParams.Speed, new FramePacer.FrameDelivery(OnFrameDelivered));
+        speedController = new FramePacer(subParams.Speed, new Action<Gardalor.Frames.Video.RawVideoFrame>(OnFrameDelivered));
         // Speeds above 2 count as fast forward.
         isFastForward = subParams.Speed > 2;
         videoFrameSource = new VideoStreamDecoder(bytesMemoryManager);
-        videoFrameSource.VideoFrameReceived += ProcessVideoFrame;
+        videoFrameSource.FrameReceived += ProcessVideoFrame;
 
         soundFrameSource = new AudioFrameDispatcher(bytesMemoryManager);
-        soundFrameSource.Received += RtrvAudioFrame_OnReceived;
+        soundFrameSource.FrameReceived += RtrvAudioFrame_OnReceived;
     }
 
-    public abstract void StartPlayback(ArchiveRequest p, CancellationToken c);
+    public abstract void StartPlayback(ArchiveRequest2 p, CancellationToken c);
 
     public abstract void StopPlayback();
 

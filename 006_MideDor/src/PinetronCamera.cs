@@ -9,15 +9,15 @@ public class PinetronCamera : PinetronVideoSourceBase
     SubStreamParameters subParams)
     : base(conParams, subParams)
   {
-    this.host =
+    this.ipAddress =
       NetworkAddressHelper.GetAddressPart(conParams.Address,
       AddressPart.Host, conParams.Address);
     // Port defaults to 7000 when the address has none. A non-numeric port makes int.Parse throw.
-    this.Port =
+    this.port =
       int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address,
       AddressPart.Port,
       "7000"));
-    this.Path2 =
+    this.auxiliaryText =
       "/monitor.cgi?";
   }
 

@@ -65,7 +65,7 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         // The start time is sent as local time with three zeros appended after the seconds, so
         // 2021-03-04 05:06:07 local becomes Time=20210304050607000. The trailing ampersand is kept
         // as part of Path2.
-        Path2 = string.Format("/playback.cgi?Time={0}000&Speed={1}&", startTime.ToLocalTime().ToString("yyyyMMddHHmmss"), speed);
+        auxiliaryText = string.Format("/playback.cgi?Time={0}000&Speed={1}&", startTime.ToLocalTime().ToString("yyyyMMddHHmmss"), speed);
     }
 
     /// <summary>
@@ -605,7 +605,7 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         var cred = new NetworkCredential(conParams.Login, conParams.Password);
 
         var url = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString() + "&month=" + month.ToString());
-        var recvResult = CameraHttpClient3.GetResponseLines(cred, url, ref getRequest, ref getResponse, ref responseStream);
+        var recvResult = CameraHttpClient3.GetLines(cred, url);
         if ((recvResult != null) && (recvResult.Length > 3))
         {
             int day = -1;
@@ -671,7 +671,7 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         var cred = new NetworkCredential(conParams.Login, conParams.Password);
 
         var url = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString() + "&month=" + month.ToString() + "&day=" + day.ToString());
-        var recvResult = CameraHttpClient3.GetResponseLines(cred, url, ref getRequest, ref getResponse, ref responseStream);
+        var recvResult = CameraHttpClient3.GetLines(cred, url);
         if ((recvResult != null) && (recvResult.Length > 5))
         {
             int hour = -1;
@@ -733,7 +733,7 @@ public class PinetronXm30ArchivePlaybackProvider : ArchivePlaybackProvider
         var cred = new NetworkCredential(conParams.Login, conParams.Password);
 
         var url = string.Format("http://{0}{1}", conParams.Address, "/search.cgi?year=" + year.ToString() + "&month=" + month.ToString() + "&day=" + day.ToString() + "&hour=" + hour.ToString());
-        var recvResult = CameraHttpClient3.GetResponseLines(cred, url, ref getRequest, ref getResponse, ref responseStream);
+        var recvResult = CameraHttpClient3.GetLines(cred, url);
         if ((recvResult != null) && (recvResult.Length > 5))
         {
             int minute = -1;
