@@ -182,7 +182,7 @@ using MideDor.DevCon.CNB.Basic.RTP.Core;
 						}
 						else if (typeee.Contains("726"))
 						{
-							codec = EncodingFormats.MPEG4Audio.ToString();
+							codec = EncodingFormats.G726.ToString();
 							var bits =
 				                ConfigParser.ExtractValue(text,
 				                    "726",
@@ -194,7 +194,7 @@ using MideDor.DevCon.CNB.Basic.RTP.Core;
 						}
 						else if (typeee.Contains("amr"))
 						{
-							codec = EncodingFormats.G7221C.ToString();
+							codec = EncodingFormats.GSMAMR.ToString();
 							bw.Write(codec.Length);
 							bw.Write(System.Text.Encoding.UTF8.GetBytes(codec));
 						}
