@@ -14,7 +14,7 @@ internal class KenoMdClient
     private readonly int _port;
     private readonly bool _useProxy;
     private readonly System.Net.NetworkCredential _credentials;
-    private ThreadHelper _worker;
+    private WorkerThread _worker;
     private bool _stopped;
 
     private readonly byte[] _headerTemplate = new byte[] { 0,0,1,199,0,0,0,0,0,0,0,0 };
@@ -39,32 +39,32 @@ internal class KenoMdClient
 
         byte[] buffer = new byte[1024];
 
-        string mac = AddressResolver.GetMacAddress(_host);
+        string mac = NetworkInterfaceHelper.GetBestMatchingName(_host);
         string login = string.Format(LoginMessageFormat, _credentials.UserName, _credentials.Password, mac);
         byte[] message = BuildMessage(login);
         _stream.Write(message, 0, message.Length);
 
-        StreamHelper.ReadExactly(_stream, buffer, HeaderSize);
+        StreamHelper.ReadFully(_stream, buffer, HeaderSize);
         int length = _lengthReader.ReadInt32(buffer, LengthOffset);
         EnsureFits(length, buffer);
-        StreamHelper.ReadExactly(_stream, buffer, length);
+        StreamHelper.ReadFully(_stream, buffer, length);
 
         message = BuildMessage(SubscribeMessage);
         _stream.Write(message, 0, message.Length);
-        StreamHelper.ReadExactly(_stream, buffer, HeaderSize);
+        StreamHelper.ReadFully(_stream, buffer, HeaderSize);
         length = _lengthReader.ReadInt32(buffer, LengthOffset);
         EnsureFits(length, buffer);
-        StreamHelper.ReadExactly(_stream, buffer, length);
+        StreamHelper.ReadFully(_stream, buffer, length);
 
         message = BuildMessage(StartMessage);
         _stream.Write(message, 0, message.Length);
-        StreamHelper.ReadExactly(_stream, buffer, HeaderSize);
+        StreamHelper.ReadFully(_stream, buffer, HeaderSize);
         length = _lengthReader.ReadInt32(buffer, LengthOffset);
         EnsureFits(length, buffer);
-        StreamHelper.ReadExactly(_stream, buffer, length);
+        StreamHelper.ReadFully(_stream, buffer, length);
 
         _stopped = false;
-        _worker = ThreadHelper.StartNew(new WorkerCallback(ReceiveLoop));
+        _worker = WorkerThread.Start(new ListenHandler(ReceiveLoop));
     }
 
     public void Stop()
@@ -85,17 +85,17 @@ internal class KenoMdClient
         {
             FramePacer2 pacer = new FramePacer2(PollIntervalMs);
             byte[] buffer = new byte[ResponseBufferSize];
-            System.Threading.CancellationToken token = context.CancellationToken;
+            System.Threading.CancellationToken token = context.Token;
 
             while (!token.IsCancellationRequested && !_stopped)
             {
                 _stream.Write(_pollRequest, 0, _pollRequest.Length);
-                StreamHelper.ReadExactly(_stream, buffer, HeaderSize);
+                StreamHelper.ReadFully(_stream, buffer, HeaderSize);
                 int length = _lengthReader.ReadInt32(buffer, LengthOffset);
                 EnsureFits(length, buffer);
-                StreamHelper.ReadExactly(_stream, buffer, length);
+                StreamHelper.ReadFully(_stream, buffer, length);
 
-                pacer.Wait();
+                pacer.WaitIfNeeded();
             }
         }
         catch (System.Exception ex)
@@ -114,7 +114,7 @@ internal class KenoMdClient
     {
         byte[] body = System.Text.Encoding.ASCII.GetBytes(text);
         byte[] payload = ByteArrayJoiner.Concat2(body, _messageTrailer);
-        byte[] lengthBytes = _lengthReader.GetBytes(payload.Length);
+        byte[] lengthBytes = _lengthReader.GetLengthBytes(payload.Length);
         byte[] message = ByteArrayJoiner.Concat2(_headerTemplate, payload);
         System.Buffer.BlockCopy(lengthBytes, 0, message, LengthOffset, lengthBytes.Length);
         return message;

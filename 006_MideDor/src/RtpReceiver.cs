@@ -33,7 +33,7 @@ public class RtpReceiver
 			int received = 0;
 			
 			byte[] data;
-			CancellationToken cancellationToken = context.CancellationToken;
+			CancellationToken cancellationToken = context.Token;
 			while (!cancellationToken.IsCancellationRequested && (data = udpClient.Receive(ref remoteIp)) != null)
 			{
 				offset = 0;
@@ -107,9 +107,9 @@ public class RtpReceiver
 	}
 
 	// Отвечает за открытие потока
-	public ThreadHelper StartReceiving()
+	public WorkerThread StartReceiving()
     {
-		ThreadHelper result = ThreadHelper.Start(new WorkerCallback(ReceiveLoop));
+		WorkerThread result = WorkerThread.Start(new ListenHandler(ReceiveLoop));
 		
 		return result;
 	}
