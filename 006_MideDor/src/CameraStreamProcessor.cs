@@ -1,5 +1,6 @@
 using System.Threading;
 using Basic.Data;
+using ChecksumCalculator = ByteStreamBuffer;
 using MideDor.DevCon.GarvoLix.Models.GarvoLix_R04_08_LB.Archive.ArchiveException;
 
 using System;
@@ -63,7 +64,7 @@ public class TimedFrameReader
 
     private int ReadFixedHeader(int bytesToRead, int totalBytes)
     {
-        StreamHelper.ReadExactly(_stream, _fixedHeader, 0, bytesToRead);
+        StreamHelper.ReadFully(_stream, _fixedHeader, 0, bytesToRead);
         int newPayloadStartIndex = totalBytes + bytesToRead;
 
         int diff = _fixedHeaderSize - bytesToRead;
@@ -80,7 +81,7 @@ public class TimedFrameReader
             }
 
             // Дочитываем остаток от заголовка фиксированной длины
-            StreamHelper.ReadExactly(_stream, _fixedHeader, _fixedHeaderSize - diff, diff);
+            StreamHelper.ReadFully(_stream, _fixedHeader, _fixedHeaderSize - diff, diff);
             newPayloadStartIndex = diff;
         }
         
@@ -100,7 +101,7 @@ public class TimedFrameReader
 
     private int ReadSignificantHeaderAndPayload(int payload, int totalBytesRead)
     {
-        StreamHelper.ReadExactly(_stream, _permanentPayload, 0, payload);
+        StreamHelper.ReadFully(_stream, _permanentPayload, 0, payload);
 
         int newTotalBytesRead = totalBytesRead + payload;
 
@@ -123,13 +124,13 @@ public class TimedFrameReader
             newTotalBytesRead = remainingLength;
 
             // Дочитываем поток байтов значимых данных
-            StreamHelper.ReadExactly(_stream, _permanentPayload, _payload - remainingLength, toRead);
+            StreamHelper.ReadFully(_stream, _permanentPayload, _payload - remainingLength, toRead);
 
             remainingLength -= toRead;
         }
 
-        _lastPayloadIntervalBuffer.Add(_permanentPayload, 0, _payload);
-        OnFrameReceived(_lastPayloadIntervalBuffer.Pop(), _time);
+        _lastPayloadIntervalBuffer.Append(_permanentPayload, 0, _payload);
+        OnFrameReceived(_lastPayloadIntervalBuffer.GetChunk(), _time);
 
         return newTotalBytesRead;
     }
@@ -139,7 +140,7 @@ public class TimedFrameReader
     /// </summary>
     private void VideoDataNumSequenceBytesWork(byte[] significantHeader)
     {
-        var numSequence = ((BigEndianReader)BigEndianReader.Instance()).ToUInt32(significantHeader, 8);
+        var numSequence = ((BigEndianReader)BigEndianReader.Instance()).ReadUInt32(significantHeader, 8);
 
         if (_numSequence != null)
         {
@@ -157,11 +158,11 @@ public class TimedFrameReader
         if (_firstPacket)
         {
             // Чтение таймштампа
-            _timestamp = ((BigEndianReader)BigEndianReader.Instance()).ToUInt16(fixedHeader, 20);
+            _timestamp = ((BigEndianReader)BigEndianReader.Instance()).ReadUInt16(fixedHeader, 20);
             _firstPacket = false;
         }
 
-        var currentTimestamp = ((BigEndianReader)BigEndianReader.Instance()).ToUInt16(fixedHeader, 20);
+        var currentTimestamp = ((BigEndianReader)BigEndianReader.Instance()).ReadUInt16(fixedHeader, 20);
 
         // Таймштамп измеряется в миллисекундах
         var timeinterval = TimeSpan.FromMilliseconds((ushort)(currentTimestamp - _timestamp));
@@ -192,11 +193,11 @@ public class TimedFrameReader
     {
         if (fixedHeader[4] == 0xFC)
         {
-            _lastPayloadIntervalBuffer.Add(fixedHeader, _maxSignificantHeaderSize, 8);
+            _lastPayloadIntervalBuffer.Append(fixedHeader, _maxSignificantHeaderSize, 8);
         }
 
         var payload = ((BigEndianReader)BigEndianReader.Instance())
-            .ToInt32(fixedHeader, 12) - _fixedHeaderSize; // Размер пакета
+            .ReadInt32(fixedHeader, 12) - _fixedHeaderSize; // Размер пакета
 
         if (payload < 0 || payload > _permanentPayload.Length)
             throw new InvalidDataException(string.Format("Недопустимый размер пакета: {0}", payload));
@@ -212,10 +213,10 @@ public class TimedFrameReader
         var b = new byte[] { 0xbb, 0x11, 0xee };
         var b2 = new byte[] { 0xb1, 0, 0, 0, 0, 0, 0, 0, 0x08, 0xff };
 
-        StreamHelper.ReadExactly(_stream, _significantHeader, 0, _maxSignificantHeaderSize);
+        StreamHelper.ReadFully(_stream, _significantHeader, 0, _maxSignificantHeaderSize);
         if (ByteSearch.IndexOf2(_significantHeader, b2, 0, b2.Length) != -1)
         {
-            StreamHelper.ReadExactly(_stream, _significantHeader, 0, _maxSignificantHeaderSize);
+            StreamHelper.ReadFully(_stream, _significantHeader, 0, _maxSignificantHeaderSize);
         }
         if (ByteSearch.IndexOf2(_significantHeader, b, 0, b.Length) != -1)
         {

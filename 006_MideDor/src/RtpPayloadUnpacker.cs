@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Basic.Data;
+using ChecksumCalculator = ByteStreamBuffer;
 
 internal class RtpPayloadUnpacker {
     /// <summary>
@@ -70,7 +71,7 @@ internal class RtpPayloadUnpacker {
             // start there.
             b[offset + donSize + 1] = (byte)((b[offset] & 0xE0) + (b[offset + 1] & 0x1F));
             if (!isEnd) {
-                _fragmentAccumulator.DisassemblyChunk(b, offset + donSize + 1, count - donSize - 1);
+                _fragmentAccumulator.Append(b, offset + donSize + 1, count - donSize - 1);
             } else {
                 _singleChunk.Buffer = b;
                 _singleChunk.BeginOffset = offset + donSize + 1;
@@ -84,9 +85,9 @@ internal class RtpPayloadUnpacker {
         }
         // Continuation fragments carry no NAL header. Their data begins after the indicator, the
         // FU header and the DON.
-        _fragmentAccumulator.DisassemblyChunk(b, offset + donSize + 2, count - donSize - 2);
+        _fragmentAccumulator.Append(b, offset + donSize + 2, count - donSize - 2);
         if (isEnd) {
-            _chunks.Add(_fragmentAccumulator.DefragmentData());
+            _chunks.Add(_fragmentAccumulator.GetChunk());
             _skipFragments = true;
         }
         return _chunks;
@@ -94,6 +95,6 @@ internal class RtpPayloadUnpacker {
 
     public void Reset() {
         _skipFragments = true;
-        _fragmentAccumulator.DropState();
+        _fragmentAccumulator.Clear();
     }
 }
