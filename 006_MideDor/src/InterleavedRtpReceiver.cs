@@ -9,8 +9,8 @@ public class InterleavedRtpReceiver
   private Stream connectionStream;
   private Stream rtcpStream;
   private List<StreamSettings> streams;
-  private RTSPSourceBase session;
-  public InterleavedRtpReceiver(Stream connectionStream, Stream rtcpStream, List<StreamSettings> streams, RTSPSourceBase session)
+  private RtspSessionState session;
+  public InterleavedRtpReceiver(Stream connectionStream, Stream rtcpStream, List<StreamSettings> streams, RtspSessionState session)
   {
     this.connectionStream = connectionStream;
     this.rtcpStream = rtcpStream;

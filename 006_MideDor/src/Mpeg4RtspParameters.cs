@@ -236,7 +236,7 @@ public class Mpeg4RtspParameters : RtspParameters
                     {
                         // For MPEG audio, the text after "mode" up to the end of the line is
                         // appended as the parameter.
-                        formatName = Basic.Deprecated.EncodingFormats.AAC.ToString();
+                        formatName = Basic.Deprecated.EncodingFormats.Mp4a.ToString();
                         string mode = StringParser.GetFieldValue(lowerSdp, "mode", new char[] { ';' }, new char[] { '%' });
                         writer.Write(formatName.Length);
                         writer.Write(Encoding.UTF8.GetBytes(formatName));
@@ -254,7 +254,7 @@ public class Mpeg4RtspParameters : RtspParameters
                     }
                     else if (rtpMap.Contains("amr"))
                     {
-                        formatName = Basic.Deprecated.EncodingFormats.AMR.ToString();
+                        formatName = Basic.Deprecated.EncodingFormats.ARM.ToString();
                         writer.Write(formatName.Length);
                         writer.Write(Encoding.UTF8.GetBytes(formatName));
                     }

@@ -69,11 +69,11 @@ public abstract class RtspParameters
     /// Track combination found by ParseDescribe. StreamType is the combination that was requested.
     /// </summary>
     public MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType ResolvedStreamType;
-    public CameraStreaming.StreamFlags Tracks;
+    public TrackFlags Tracks;
     public int TimeoutSeconds;
     public bool IsRtcpEnabled = false;
     public int ChannelCount;
-    public DigestAuthInfo2 DigestInfo = null;
+    public DigestAuthInfo DigestInfo = null;
 
     public string VideoPayloadLabel = null;
     public string ContentBase = null;
@@ -91,7 +91,7 @@ public abstract class RtspParameters
     public abstract bool ParseMetadataSetup(string response, bool flag);
 }
 // Вспомогательный класс для хранения realm и nonce:
-public class DigestAuthInfo2
+public class DigestAuthInfo
 {
     public string Realm;
     public string Nonce;
@@ -103,7 +103,7 @@ public class DigestAuthInfo2
     /// Reads realm and nonce from between quotes. qop is read only when the header mentions it, and
     /// runs from after its opening quote up to the next comma.
     /// </summary>
-    public DigestAuthInfo2(string header, string method)
+    public DigestAuthInfo(string header, string method)
     {
         Realm = StringParser.GetFieldValue(header, "realm=", new char[] { '\"' }, new char[] { '\"' });
         Nonce = StringParser.GetFieldValue(header, "nonce=", new char[] { '\"' }, new char[] { '\"' });

@@ -5,7 +5,7 @@ using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// Shared per-session state for an RTSP connection. Subclasses supply the request, response,
 /// credential and reconnect steps.
 /// </summary>
-public abstract class RTSPSourceBase {
+public abstract class RtspSessionState {
     public string Host;
     public string UserName;
     public int ClientPort;
@@ -26,8 +26,8 @@ public abstract class RTSPSourceBase {
     public string CameraModel;
     public byte[] RawPayload;
     public string Description;
-    public MideDor.DevCon.SimpleIP.Basic.RTP.Core.NetworkStreamType PrimaryStreamType;
-    public MideDor.DevCon.SimpleIP.Basic.RTP.Core.NetworkStreamType SecondaryStreamType;
+    public MideDor.DevCon.GallaDor.Basic.RTP.Core.NetworkStreamType PrimaryStreamType;
+    public MideDor.DevCon.GallaDor.Basic.RTP.Core.NetworkStreamType SecondaryStreamType;
     public ProcessingState Context;
     public int ChannelIndex = 0;
     public bool UseRtcp = false;
@@ -59,7 +59,7 @@ public abstract class RTSPSourceBase {
     public string ProxyAddress = "";
     public string ProxyUser = "\r\n";
     public bool UseSecureChannel = true;
-    public RTSPSourceBase() {
+    public RtspSessionState() {
     }
 }
 public class DigestChallenge11 {
