@@ -1,4 +1,3 @@
-using CameraWebClient = CgiWebClient;
 using System;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;

@@ -65,7 +65,7 @@ public class PsiaClient
 
     public readonly List<Track> Tracks; //каналы архива
 
-    public readonly List<ChannelInfo> streamList; //потоки
+    public readonly List<PsiaStreamChannel> streamList; //потоки
 
     /// <summary>
     /// The device address keys the lock, so requests to one device are serialized across clients.
@@ -78,7 +78,7 @@ public class PsiaClient
     {
         _conParams = conParams;
         _HASHIDENTIFIER = conParams.Address;
-        streamList = new List<ChannelInfo>();
+        streamList = new List<PsiaStreamChannel>();
         Tracks = new List<Track>();
     }
 
@@ -114,23 +114,23 @@ public class PsiaClient
     public string GetChannelIdByPath(string path)
     {
         
-        var connParams = new PsiaRequest(_conParams, path);
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
-        var response = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+        var connParams = new RequestSettings(_conParams, path);
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
+        var response = _webClient.DownloadString(webrq, null, null, null);
         // Device channel number 0 falls back to channel "1". Every failure path below returns this
         // default instead of throwing.
         var defaultPtzId = _conParams.ChannelNum == 0 ? Channel : _conParams.ChannelNum.ToString();
 
         if (string.IsNullOrEmpty(response))
         {
-            ErrorLogger.Write("Ошибка при опеределениии канала PTZ", "900B6141-CE1A-4459-A351-2B5F1DF1438C");
+            ErrorLogger.Warn("Ошибка при опеределениии канала PTZ", "900B6141-CE1A-4459-A351-2B5F1DF1438C");
             return defaultPtzId;
         }
 
         var xDoc = XDocument.Parse(response);
         if (xDoc.Root == null)
         {
-            ErrorLogger.Write("Ошибка при чтении xml", "978278FF-DE02-43DB-8864-AE31E9F7015C");
+            ErrorLogger.Warn("Ошибка при чтении xml", "978278FF-DE02-43DB-8864-AE31E9F7015C");
             return defaultPtzId;
         }
         var xmlns = xDoc.Root.GetDefaultNamespace();
@@ -138,7 +138,7 @@ public class PsiaClient
         var el = (xDoc.Root.Descendants(xmlns + "id")).FirstOrDefault();
         if(el == null)
         {
-            ErrorLogger.Write("Ошибка при опеределениии канала PTZ", "735C2443-CEBC-4B4A-A619-FA2F5FFAC830");
+            ErrorLogger.Warn("Ошибка при опеределениии канала PTZ", "735C2443-CEBC-4B4A-A619-FA2F5FFAC830");
             return defaultPtzId;
         }
         return el.Value;                
@@ -146,12 +146,12 @@ public class PsiaClient
 
     public string GetMotionDetectionChannel(int channel)
     {
-        var connParams = new PsiaRequest(_conParams, $"/PSIA/Custom/MotionDetection/{channel}");
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
-        var response = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+        var connParams = new RequestSettings(_conParams, $"/PSIA/Custom/MotionDetection/{channel}");
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
+        var response = _webClient.DownloadString(webrq, null, null, null);
         if (string.IsNullOrEmpty(response))
         {
-            ErrorLogger.Write("Ошибка при получении номера канала детектора движения", "58B095E8-AB1F-4F7F-96DE-B812AE94466A");
+            ErrorLogger.Warn("Ошибка при получении номера канала детектора движения", "58B095E8-AB1F-4F7F-96DE-B812AE94466A");
             return "1";
         }
 
@@ -213,18 +213,18 @@ public class PsiaClient
         SetTundedChannels();
 
         var connParams =
-            new PsiaRequest(_conParams, DefaultTracksRecordListUrl);
+            new RequestSettings(_conParams, DefaultTracksRecordListUrl);
 
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
 
         string response;
         using (new HashLock<string>(_HASHIDENTIFIER))
         {
-            response = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+            response = _webClient.DownloadString(webrq, null, null, null);
         }
         if (response == null)
         {
-            ErrorLogger.Write("Не удалось получить список архивных каналов", "{AC27F399-DEFB-4B79-B564-EBCDA41D18E7}");
+            ErrorLogger.Warn("Не удалось получить список архивных каналов", "{AC27F399-DEFB-4B79-B564-EBCDA41D18E7}");
             return false;
         }
 
@@ -270,21 +270,21 @@ public class PsiaClient
     public bool GetStreamList()
     {
         var connParams =
-            new PsiaRequest(_conParams, GetChannelsPath()); 
+            new RequestSettings(_conParams, GetChannelsPath()); 
                   
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
 
         string response;
         using (new HashLock<string>(_HASHIDENTIFIER))
         {
-            response = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+            response = _webClient.DownloadString(webrq, null, null, null);
         }
         // The list is cleared before the response is checked, so a failed request leaves it empty
         // rather than stale.
         streamList.Clear();
         if (response == null)
         {
-            ErrorLogger.Write("Не удалось получить информацию по каналам", "{DB0ECCB0-565A-4069-8806-D63A5F603544}");
+            ErrorLogger.Warn("Не удалось получить информацию по каналам", "{DB0ECCB0-565A-4069-8806-D63A5F603544}");
             return false;
         }
 
@@ -298,7 +298,7 @@ public class PsiaClient
         foreach (var e in xs)
         {
             if (e == null) continue;
-            var ch = new ChannelInfo();
+            var ch = new PsiaStreamChannel();
             var el = e.Descendants(xmlns + "id").FirstOrDefault();
             if (el != null)
             {
@@ -316,7 +316,7 @@ public class PsiaClient
                 // A port value that cannot be parsed becomes 0, while a missing element gives 554.
                 ch.Port = (port == null
                     ? 554
-                    : StringMatcher.ToInt32(port.Value, 0));
+                    : Basic.ConvertHelper.StringToInt(port.Value, 0));
 
                 var rtpTransportTypeEl = e.Descendants(xmlns + "rtpTransportType").FirstOrDefault();
 
@@ -335,15 +335,15 @@ public class PsiaClient
 
     private void SetTundedChannels()
     {
-        var connParams = new PsiaRequest(_conParams,
+        var connParams = new RequestSettings(_conParams,
                 GetVideoInputsPath());
 
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
 
         string response;
         using (new HashLock<string>(_HASHIDENTIFIER))
         {
-            response = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+            response = _webClient.DownloadString(webrq, null, null, null);
         }
 
         // This call has no null check on the response, unlike the other requests, so a failed
@@ -376,7 +376,7 @@ public class PsiaClient
     /// Устанавливает транспорт по умолчанию
     /// </summary>
     /// <returns>Возвращает true, если присходит попытка установки правильного транспорта и все ок</returns>
-    public bool SetDefaultConnectionTypeForTrack(ChannelInfo channel)
+    public bool SetDefaultConnectionTypeForTrack(PsiaStreamChannel channel)
     {
         if (channel == null)
             throw new ArgumentNullException("channel");
@@ -387,18 +387,18 @@ public class PsiaClient
             return true;
 
         var connParams =
-            new PsiaRequest(_conParams, channel.Path + Capabilities);
+            new RequestSettings(_conParams, channel.Path + Capabilities);
 
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
 
         string response;
         using (new HashLock<string>(_HASHIDENTIFIER))
         {
-            response = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+            response = _webClient.DownloadString(webrq, null, null, null);
         }
         if (response == null)
         {
-            ErrorLogger.Write("Не удалось получить характеристики канала", "{3508DF3C-4B17-4DE7-851D-2474EB3F2963}");
+            ErrorLogger.Warn("Не удалось получить характеристики канала", "{3508DF3C-4B17-4DE7-851D-2474EB3F2963}");
             return false;
         }
 
@@ -437,15 +437,15 @@ public class PsiaClient
     /// This is a read-modify-write: it gets the full channel XML, sets the transport to TCP, and
     /// PUTs the whole document back to the same path.
     /// </summary>
-    private bool MakeConnectionTypeTCPTransport(ChannelInfo el)
+    private bool MakeConnectionTypeTCPTransport(PsiaStreamChannel el)
     {
-        var connParams = new PsiaRequest(_conParams, el.Path);
-        var webrq = HttpWebRequestManager.CreateWebRequest(connParams);
+        var connParams = new RequestSettings(_conParams, el.Path);
+        var webrq = WebRequestFactory.CreateWebRequest(connParams);
 
         string data;
         using (new HashLock<string>(_HASHIDENTIFIER))
         {
-            data = _webClient.HttpWebResponseCreating(webrq, null, null, null);
+            data = _webClient.DownloadString(webrq, null, null, null);
         }
         if (data == null) return false;
         var xDoc = XDocument.Parse(data);
@@ -467,14 +467,14 @@ public class PsiaClient
             unicast.Add(
             new XElement(xmlns + "rtpTransportType", TCPTransport));
         }
-        connParams = new PsiaRequest(_conParams, el.Path);
+        connParams = new RequestSettings(_conParams, el.Path);
 
         webrq =
-         HttpWebRequestManager.CreatePutWebRequest(connParams);
+         WebRequestFactory.CreatePutRequest(connParams);
 
         using (new HashLock<string>(_HASHIDENTIFIER))
         {
-            data = _webClient.HttpWebResponseCreating(webrq, new RequestBody(xDoc.ToString()), null, null);
+            data = _webClient.Execute(webrq, new RequestBody(xDoc.ToString()), null, null);
         }
         if (data == null) return false;
         xDoc = XDocument.Parse(data);
