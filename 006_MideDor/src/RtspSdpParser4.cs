@@ -244,17 +244,17 @@ public class RtspSdpParser4 : RtspParserBase4
                     audio_stream_info.Close();
 
 
-                    Capabilities.AudioEnabled = true;
+                    Capabilities.HasAudio = true;
                 }
                 else
                 {
-                    Capabilities.AudioEnabled = false;
+                    Capabilities.HasAudio = false;
                     Logger.Warn("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
                 }
             }
             else
             {
-                Capabilities.AudioEnabled = false;
+                Capabilities.HasAudio = false;
                 Logger.Warn("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
             }
         }
@@ -287,11 +287,11 @@ public class RtspSdpParser4 : RtspParserBase4
                 //Проверим
                 this.MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
 
-                Capabilities.MetadataEnabled = true;
+                Capabilities.HasMetadata = true;
             }
             else
             {
-                Capabilities.MetadataEnabled = false;
+                Capabilities.HasMetadata = false;
                 Logger.Warn("В RTP-сообщении отсутствует информация для метадаты. Возможно, устройство не поддерживает метаданные.");
             }
         }
@@ -301,27 +301,27 @@ public class RtspSdpParser4 : RtspParserBase4
         {
             // A video-only request skips the audio and metadata sections. The flags are therefore
             // cleared here instead of keeping whatever Reset or an earlier call left.
-            Capabilities.AudioEnabled = false;
-            Capabilities.MetadataEnabled = false;
+            Capabilities.HasAudio = false;
+            Capabilities.HasMetadata = false;
         }
         //Теперь согласуем, какие данные мы запрашиваем
         //Переформатируем, какие данные мы запрашиваем
-        if (Capabilities.MetadataEnabled && Capabilities.AudioEnabled)
+        if (Capabilities.HasMetadata && Capabilities.HasAudio)
         {
             // StreamType always includes video, whatever was requested. For example, an AudioOnly
             // request whose description has an audio line yields VideoAndAudio, and a full request
             // where only metadata was found yields VideoAndMetadata.
             StreamType = RtspStreamType.VideoaAndAudioAndMetadata;
         }
-        else if (Capabilities.MetadataEnabled && !Capabilities.AudioEnabled)
+        else if (Capabilities.HasMetadata && !Capabilities.HasAudio)
         {
             StreamType = RtspStreamType.VideoAndMetadata;
         }
-        else if (!Capabilities.MetadataEnabled && Capabilities.AudioEnabled)
+        else if (!Capabilities.HasMetadata && Capabilities.HasAudio)
         {
             StreamType = RtspStreamType.VideoAndAudio;
         }
-        else if (!Capabilities.MetadataEnabled && !Capabilities.AudioEnabled)
+        else if (!Capabilities.HasMetadata && !Capabilities.HasAudio)
         {
             StreamType = RtspStreamType.VideoOnly;
         }

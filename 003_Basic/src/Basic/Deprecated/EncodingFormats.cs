@@ -72,6 +72,11 @@ namespace Basic.Deprecated
     AMRNB = 44,
     ALaw = 45,
     // 006's RtspLiveStreamProvider (the LTV NVR Pro's live stream) sets it as its stream's encoding: plain RTP
-    Rtp = 46
+    Rtp = 46,
+    // 006's RtspSdpParser4 (RtspSession.cs's RtspParserBase4) writes these names (ToString) into its audio config:
+    // MPEG-4 audio, AMR-NB, and G.711 for any other track
+    MPEG4Audio = 47,
+    AMRNBaudio = 48,
+    G711u = 49
   }
 }
