@@ -12,9 +12,9 @@ public class RtspInterleavedReader {
     private Stream connectionStream;   
     private Stream rtcpStream;   
     private List<OutgoingPacket> outgoingPackets; 
-    private RtspParserBase4 session; 
+    private MideDor.DevCon.IPc.Basic.RTP.RtspParserBase4 session; 
 
-    public RtspInterleavedReader(Stream stream, Stream outputStream, List<OutgoingPacket> packets, RtspParserBase4 sessionInfo) {
+    public RtspInterleavedReader(Stream stream, Stream outputStream, List<OutgoingPacket> packets, MideDor.DevCon.IPc.Basic.RTP.RtspParserBase4 sessionInfo) {
         connectionStream = stream;
         rtcpStream = outputStream;
         outgoingPackets = packets;
@@ -28,8 +28,8 @@ public class RtspInterleavedReader {
         var rtcpPacket = new byte[] { 0x24, 0x01, 0x00, 0x34 };
         var receiverReport = ReceiverReport2.BuildReceiverReport(ssrc, senderSsrc, 0, 0, 0, 0, 0, 0);
         var sourceDescription = SourceDescription.BuildSourceDescription(ssrc, 1, 10, Dns.GetHostName());
-        rtcpPacket = rtcpPacket.Concat2(receiverReport).ToArray();
-        rtcpPacket = rtcpPacket.Concat2(sourceDescription).ToArray();
+        rtcpPacket = rtcpPacket.Concat(receiverReport).ToArray();
+        rtcpPacket = rtcpPacket.Concat(sourceDescription).ToArray();
         int? lastReportTime = null;
         int packetLength = 0;
         int offset = 0;
