@@ -4,7 +4,7 @@ using System;
 /// Reads an SDP description and SETUP replies from one device family, filling the base-class fields
 /// for video, audio and metadata tracks, session id, timeout, ports and interleaved channels.
 /// </summary>
-public class RtspSessionParser3 : RtspParserBase4
+public class RtspSessionParser3 : MideDor.DevCon.IPc.Basic.RTP.RtspParserBase4
 {
     public RtspSessionParser3() { }
 
@@ -20,7 +20,7 @@ public class RtspSessionParser3 : RtspParserBase4
         string audioCodec;
         string metaCodec;
 
-        string contentBase = MessageParser.GetFieldValue(msg, "Content-Base", ": ".ToCharArray(), "%".ToCharArray()).Trim();
+        string contentBase = ResponseParser.GetFieldValue(msg, "Content-Base", ": ".ToCharArray(), "%".ToCharArray()).Trim();
         if (!string.IsNullOrEmpty(contentBase))
         {
             ContentBase = contentBase;
@@ -31,12 +31,12 @@ public class RtspSessionParser3 : RtspParserBase4
         // Cuts the message down to the text after the video media line; later lookups only see
         // that tail. If no "m=video" line exists, match.Value is empty and the cut depends on how
         // GetFieldValue treats an empty key.
-        msg = MessageParser.GetFieldValue(msg, match.Value, " ".ToCharArray(), "".ToCharArray());
-        StaticPayloadType = MessageParser.GetFieldValue(msg, "0", " ".ToCharArray(), " ".ToCharArray());
+        msg = ResponseParser.GetFieldValue(msg, match.Value, " ".ToCharArray(), "".ToCharArray());
+        StaticPayloadType = ResponseParser.GetFieldValue(msg, "0", " ".ToCharArray(), " ".ToCharArray());
 
         // The payload type is the token after "RTP/AVP", ending at a line marker, '?' or space.
         // For "m=video 0 RTP/AVP 96" this gives "96".
-        codec = MessageParser.GetFieldValue(msg, "RTP/AVP", " ".ToCharArray(), "%? ".ToCharArray());
+        codec = ResponseParser.GetFieldValue(msg, "RTP/AVP", " ".ToCharArray(), "%? ".ToCharArray());
 
         if (!string.IsNullOrEmpty(codec))
         {
@@ -51,14 +51,14 @@ public class RtspSessionParser3 : RtspParserBase4
             return false;
         }
 
-        if (UseTrackNames)
+        if (ExtractTrackNames)
         {
             // Rebuilds the track name from the text after "trac", since "k" is the start
             // delimiter; "track1%" yields "track1".
-            VideoTrackUrl = "track" + MessageParser.GetFieldValue(msg, "trac", "k".ToCharArray(), "%?".ToCharArray());
+            VideoTrackUrl = "track" + ResponseParser.GetFieldValue(msg, "trac", "k".ToCharArray(), "%?".ToCharArray());
         }
 
-        VideoControlUrl = MessageParser.GetFieldValue(msg, "control", ":".ToCharArray(), "%".ToCharArray());
+        VideoControlUrl = ResponseParser.GetFieldValue(msg, "control", ":".ToCharArray(), "%".ToCharArray());
 
         // A control value that is not an absolute rtsp URL is blanked, so the empty string means
         // "use the relative track name instead".
@@ -77,19 +77,19 @@ public class RtspSessionParser3 : RtspParserBase4
             match = reg.Match(msg);
             // The search continues in the already-trimmed tail, so the audio line is only found if
             // it comes after the video line.
-            msg = MessageParser.GetFieldValue(msg, match.Value, " ".ToCharArray(), "".ToCharArray());
-            audioCodec = MessageParser.GetFieldValue(msg, "RTP/AVP", " ".ToCharArray(), "%? ".ToCharArray());
+            msg = ResponseParser.GetFieldValue(msg, match.Value, " ".ToCharArray(), "".ToCharArray());
+            audioCodec = ResponseParser.GetFieldValue(msg, "RTP/AVP", " ".ToCharArray(), "%? ".ToCharArray());
 
             if (!string.IsNullOrEmpty(audioCodec))
             {
                 AudioPayloadType = Int32.Parse(audioCodec);
 
-                if (UseTrackNames)
+                if (ExtractTrackNames)
                 {
-                    AudioTrackUrl = "track" + MessageParser.GetFieldValue(msg, "trac", "k".ToCharArray(), "%?".ToCharArray());
+                    AudioTrackUrl = "track" + ResponseParser.GetFieldValue(msg, "trac", "k".ToCharArray(), "%?".ToCharArray());
                 }
 
-                AudioControlUrl = MessageParser.GetFieldValue(msg, "control", ":".ToCharArray(), "%".ToCharArray());
+                AudioControlUrl = ResponseParser.GetFieldValue(msg, "control", ":".ToCharArray(), "%".ToCharArray());
 
                 AudioControlUrl = AudioControlUrl.Contains("rtsp") ? AudioControlUrl : "";
 
@@ -97,7 +97,7 @@ public class RtspSessionParser3 : RtspParserBase4
 
                 // Looks up the encoding name in lowercase text after "rtpmap", ending at '/', so
                 // codec matching below is case-insensitive.
-                string rtpmap = MessageParser.GetFieldValue(loweMsg, "rtpmap", " ".ToCharArray(), "/".ToCharArray());
+                string rtpmap = ResponseParser.GetFieldValue(loweMsg, "rtpmap", " ".ToCharArray(), "/".ToCharArray());
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 System.IO.BinaryWriter bw = new System.IO.BinaryWriter(ms);
                 string codecStr = String.Empty;
@@ -110,7 +110,7 @@ public class RtspSessionParser3 : RtspParserBase4
                 {
                     codecStr = Basic.Deprecated.EncodingFormats.MPEG4_AUDIO.ToString();
 
-                    string subCodec = MessageParser.GetFieldValue(loweMsg, "mode", ";".ToCharArray(), "%".ToCharArray());
+                    string subCodec = ResponseParser.GetFieldValue(loweMsg, "mode", ";".ToCharArray(), "%".ToCharArray());
 
                     bw.Write(codecStr.Length);
                     bw.Write(System.Text.Encoding.UTF8.GetBytes(codecStr));
@@ -122,7 +122,7 @@ public class RtspSessionParser3 : RtspParserBase4
                     codecStr = Basic.Deprecated.EncodingFormats.ADPCMA.ToString();
 
                     // For "g726-32/8000" the text between '-' and '/' gives "32".
-                    string subCodec = MessageParser.GetFieldValue(loweMsg, "726", "-".ToCharArray(), "/".ToCharArray());
+                    string subCodec = ResponseParser.GetFieldValue(loweMsg, "726", "-".ToCharArray(), "/".ToCharArray());
 
                     bw.Write(codecStr.Length);
                     bw.Write(System.Text.Encoding.UTF8.GetBytes(codecStr));
@@ -172,21 +172,21 @@ public class RtspSessionParser3 : RtspParserBase4
             // Skips past the audio line, then to the next "m=" line, so metadata is expected as
             // the media section after audio. When audio was not parsed above, msg still starts at
             // the video tail.
-            msg = MessageParser.GetFieldValue(msg, match.Value, " ".ToCharArray(), "".ToCharArray());
-            msg = MessageParser.GetFieldValue(msg, "m=", " ".ToCharArray(), "".ToCharArray());
+            msg = ResponseParser.GetFieldValue(msg, match.Value, " ".ToCharArray(), "".ToCharArray());
+            msg = ResponseParser.GetFieldValue(msg, "m=", " ".ToCharArray(), "".ToCharArray());
 
-            metaCodec = MessageParser.GetFieldValue(msg, "RTP/AVP", " ".ToCharArray(), "%? ".ToCharArray());
+            metaCodec = ResponseParser.GetFieldValue(msg, "RTP/AVP", " ".ToCharArray(), "%? ".ToCharArray());
 
             if (!string.IsNullOrEmpty(metaCodec))
             {
                 MetadataPayloadType = Int32.Parse(metaCodec);
 
-                if (UseTrackNames)
+                if (ExtractTrackNames)
                 {
-                    MetadataTrackUrl = "track" + MessageParser.GetFieldValue(msg, "trac", "k".ToCharArray(), "%?".ToCharArray());
+                    MetadataTrackUrl = "track" + ResponseParser.GetFieldValue(msg, "trac", "k".ToCharArray(), "%?".ToCharArray());
                 }
 
-                MetadataControlUrl = MessageParser.GetFieldValue(msg, "control", ":".ToCharArray(), "%".ToCharArray());
+                MetadataControlUrl = ResponseParser.GetFieldValue(msg, "control", ":".ToCharArray(), "%".ToCharArray());
 
                 MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
 
@@ -237,7 +237,7 @@ public class RtspSessionParser3 : RtspParserBase4
     public override bool ParseSetupResponse(string msg,
         bool isRtsp)
     {
-        string timeout = MessageParser.GetFieldValue(msg, "timeout", "=".ToCharArray(), "".ToCharArray());
+        string timeout = ResponseParser.GetFieldValue(msg, "timeout", "=".ToCharArray(), "".ToCharArray());
 
         if (string.IsNullOrEmpty(timeout))
         {
@@ -250,7 +250,7 @@ public class RtspSessionParser3 : RtspParserBase4
         }
 
         // The session id ends at ';' or a line break, so a ";timeout=60" suffix is not part of it.
-        SessionId = MessageParser.GetFieldValue(msg, "Session", ":".ToCharArray(), ";\n\r".ToCharArray());
+        SessionId = ResponseParser.GetFieldValue(msg, "Session", ":".ToCharArray(), ";\n\r".ToCharArray());
 
         if (string.IsNullOrEmpty(SessionId))
         {
@@ -259,11 +259,11 @@ public class RtspSessionParser3 : RtspParserBase4
 
         // TCP-interleaved replies give "interleaved=0-1"; UDP replies give "client_port=5000-5001"
         // instead, whose numbers are stored in the same channel fields.
-        InterleavedStartChannel = MessageParser.GetFieldValue(msg, "interleaved", "=".ToCharArray(), "-".ToCharArray());
+        InterleavedStartChannel = ResponseParser.GetFieldValue(msg, "interleaved", "=".ToCharArray(), "-".ToCharArray());
 
         if (string.IsNullOrEmpty(InterleavedStartChannel))
         {
-            InterleavedStartChannel = MessageParser.GetFieldValue(msg, "client_port", "=".ToCharArray(), "-".ToCharArray());
+            InterleavedStartChannel = ResponseParser.GetFieldValue(msg, "client_port", "=".ToCharArray(), "-".ToCharArray());
 
             if (string.IsNullOrEmpty(InterleavedStartChannel))
             {
@@ -272,11 +272,11 @@ public class RtspSessionParser3 : RtspParserBase4
         }
 
         // The end value is the text after '-'; with "interleaved=0-1;" this gives "1".
-        InterleavedEndChannel = MessageParser.GetFieldValue(msg, "interleaved", "-".ToCharArray(), ";\n\r".ToCharArray());
+        InterleavedEndChannel = ResponseParser.GetFieldValue(msg, "interleaved", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (string.IsNullOrEmpty(InterleavedEndChannel))
         {
-            InterleavedEndChannel = MessageParser.GetFieldValue(msg, "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
+            InterleavedEndChannel = ResponseParser.GetFieldValue(msg, "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
             if (string.IsNullOrEmpty(InterleavedEndChannel))
             {
@@ -287,7 +287,7 @@ public class RtspSessionParser3 : RtspParserBase4
         string temp;
         // Ports are optional here; a missing value leaves the previous field unchanged instead of
         // failing.
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "client_port", "=".ToCharArray(), "-".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -295,7 +295,7 @@ public class RtspSessionParser3 : RtspParserBase4
             PrimaryClientRtpPort = Int32.Parse(temp);
         }
 
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -303,7 +303,7 @@ public class RtspSessionParser3 : RtspParserBase4
             PrimaryClientRtcpPort = Int32.Parse(temp);
         }
 
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "server_port", "=".ToCharArray(), "-".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -311,7 +311,7 @@ public class RtspSessionParser3 : RtspParserBase4
             PrimaryServerRtpPort = Int32.Parse(temp);
         }
 
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "server_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -329,11 +329,11 @@ public class RtspSessionParser3 : RtspParserBase4
     public override bool ParseTransportPorts(
         string msg, bool isRtsp)
     {
-        SecondInterleavedStart = MessageParser.GetFieldValue(msg, "interleaved", "=".ToCharArray(), "-".ToCharArray());
+        SecondInterleavedStart = ResponseParser.GetFieldValue(msg, "interleaved", "=".ToCharArray(), "-".ToCharArray());
 
         if (string.IsNullOrEmpty(SecondInterleavedStart))
         {
-            SecondInterleavedStart = MessageParser.GetFieldValue(msg, "client_port", "=".ToCharArray(), "-".ToCharArray());
+            SecondInterleavedStart = ResponseParser.GetFieldValue(msg, "client_port", "=".ToCharArray(), "-".ToCharArray());
 
             if (string.IsNullOrEmpty(SecondInterleavedStart))
             {
@@ -341,11 +341,11 @@ public class RtspSessionParser3 : RtspParserBase4
             }
         }
 
-        SecondInterleavedEnd = MessageParser.GetFieldValue(msg, "interleaved", "-".ToCharArray(), ";\n\r".ToCharArray());
+        SecondInterleavedEnd = ResponseParser.GetFieldValue(msg, "interleaved", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (string.IsNullOrEmpty(SecondInterleavedEnd))
         {
-            SecondInterleavedEnd = MessageParser.GetFieldValue(msg, "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
+            SecondInterleavedEnd = ResponseParser.GetFieldValue(msg, "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
             if (string.IsNullOrEmpty(SecondInterleavedEnd))
             {
@@ -354,7 +354,7 @@ public class RtspSessionParser3 : RtspParserBase4
         }
 
         string temp;
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "client_port", "=".ToCharArray(), "-".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -362,7 +362,7 @@ public class RtspSessionParser3 : RtspParserBase4
             SecondaryClientRtpPort = Int32.Parse(temp);
         }
 
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -370,7 +370,7 @@ public class RtspSessionParser3 : RtspParserBase4
             SecondaryClientRtcpPort = Int32.Parse(temp);
         }
 
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "server_port", "=".ToCharArray(), "-".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -378,7 +378,7 @@ public class RtspSessionParser3 : RtspParserBase4
             SecondaryServerRtpPort = Int32.Parse(temp);
         }
 
-        temp = MessageParser.GetFieldValue(msg,
+        temp = ResponseParser.GetFieldValue(msg,
              "server_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (!string.IsNullOrEmpty(temp))
@@ -394,11 +394,11 @@ public class RtspSessionParser3 : RtspParserBase4
     /// </summary>
     public override bool ValidateTransport(string msg, bool isRtsp)
     {
-        ThirdInterleavedStart = MessageParser.GetFieldValue(msg, "interleaved", "=".ToCharArray(), "-".ToCharArray());
+        ThirdInterleavedStart = ResponseParser.GetFieldValue(msg, "interleaved", "=".ToCharArray(), "-".ToCharArray());
 
         if (string.IsNullOrEmpty(ThirdInterleavedStart))
         {
-            ThirdInterleavedStart = MessageParser.GetFieldValue(msg, "client_port", "=".ToCharArray(), "-".ToCharArray());
+            ThirdInterleavedStart = ResponseParser.GetFieldValue(msg, "client_port", "=".ToCharArray(), "-".ToCharArray());
 
             if (string.IsNullOrEmpty(ThirdInterleavedStart))
             {
@@ -406,11 +406,11 @@ public class RtspSessionParser3 : RtspParserBase4
             }
         }
 
-        ThirdInterleavedEnd = MessageParser.GetFieldValue(msg, "interleaved", "-".ToCharArray(), ";\n\r".ToCharArray());
+        ThirdInterleavedEnd = ResponseParser.GetFieldValue(msg, "interleaved", "-".ToCharArray(), ";\n\r".ToCharArray());
 
         if (string.IsNullOrEmpty(ThirdInterleavedEnd))
         {
-            ThirdInterleavedEnd = MessageParser.GetFieldValue(msg, "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
+            ThirdInterleavedEnd = ResponseParser.GetFieldValue(msg, "client_port", "-".ToCharArray(), ";\n\r".ToCharArray());
 
             if (string.IsNullOrEmpty(ThirdInterleavedEnd))
             {

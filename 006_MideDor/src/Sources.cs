@@ -328,6 +328,8 @@ public struct SessionFlags
 	public bool HasReceived;
 	// Whether the described session carries an audio track, as 006's RtspResponseParser13 sets it from the SDP.
 	public bool HasAudio;
+	// Whether it carries a metadata track, as 006's RtspSessionParser3 sets it from the SDP.
+	public bool HasMetadata;
 	
 	public void Reset ()
 	{

@@ -77,6 +77,11 @@ namespace Basic.Deprecated
     // MPEG-4 audio, AMR-NB, and G.711 for any other track
     MPEG4Audio = 47,
     AMRNBaudio = 48,
-    G711u = 49
+    G711u = 49,
+    // 006's RtspSessionParser3 writes these names (ToString) into its audio config: MPEG-4 audio, ADPCM, and A-law for
+    // any other track
+    MPEG4_AUDIO = 50,
+    ADPCMA = 51,
+    G711alaw = 52
   }
 }
