@@ -54,7 +54,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MideDor.IpeyeVideoStream>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
                     lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/mpeg4 ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }

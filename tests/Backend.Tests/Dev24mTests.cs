@@ -39,7 +39,7 @@ namespace Backend.Tests
                 int port = ((IPEndPoint)camera.LocalEndpoint).Port;
                 var source = (RtspStreamClient)Activator.CreateInstance(sourceType, "admin", "secret", RtspStreamType.VideoOnly,
                     "127.0.0.1", port, "/stream1", false, false, false, false, false, false, false);
-                Assert.True(source.Connect(), string.Join("|", requests));
+                Assert.True(source.Connect(), string.Join("|", requests.ToArray()));
                 var frames = new List<Tuple<byte[], bool>>();
                 var cts = new CancellationTokenSource();
                 var receiving = new Thread(() =>

@@ -65,7 +65,7 @@ namespace Backend.Tests
             try
             {
                 Assert.Equal("Mpeg4FrameProvider3", driver.GetType().Name);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) lock (sound) return frames.Any(f => f.Frame is RawMPEG4Frame) && sound.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) lock (sound) return frames.Any(f => f.Frame is RawMPEG4Frame) && sound.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
             }
             finally
             {

@@ -69,7 +69,7 @@ namespace Backend.Tests
                 var driver = Start(camera, frames);
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {
@@ -107,7 +107,7 @@ namespace Backend.Tests
                 var driver = Start(camera, frames, (conParams, subParams) => new MjpegCameraSource(conParams, subParams));
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {
@@ -142,7 +142,7 @@ namespace Backend.Tests
                 var driver = Start(camera, frames, (conParams, subParams) => new AudioStreamProvider5(conParams, subParams));
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {

@@ -87,7 +87,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<TimeoutFrameProvider>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 Gardalor.Frames.RawFrame frame;
                 lock (frames) frame = frames[0].Frame;
                 Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frame);

@@ -56,7 +56,7 @@ namespace Backend.Tests
             try
             {
                 Assert.Equal(driverType, driver.GetType().Name); // the driver classes are internal
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                 lock (requests) return requests.First(r => r.StartsWith("DESCRIBE"));
             }

@@ -56,7 +56,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<DynacolorLiveStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
@@ -99,7 +99,7 @@ namespace Backend.Tests
             stream.StartSessionInternal();
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (alarms) return alarms.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (alarms) return alarms.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
             }
             finally
             {

@@ -54,7 +54,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<PrimaryVideoStream2>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 1; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 1; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames)
                     {
                         var data = ((Gardalor.Frames.Video.RawMJPEGFrame)frames[1].Frame).UndecodedRefData;

@@ -70,7 +70,7 @@ namespace Backend.Tests
             try
             {
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Any(f => f.Frame.UndecodedRefData.Length > 0); }, 10000),
-                    string.Join("|", requests));
+                    string.Join("|", requests.ToArray()));
                 NewRawFrameEventArgs frame;
                 lock (frames) frame = frames.First(f => f.Frame.UndecodedRefData.Length > 0);
                 Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frame.Frame);

@@ -72,7 +72,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<VideoFormatStreamProvider>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {
@@ -135,7 +135,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<GpioInputMonitor>(stream);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests.ToArray()));
                     lock (requests) Assert.StartsWith("GET /GetGPIO.cgi ", requests[0]);
                 }
                 finally
@@ -176,7 +176,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MjpegStreamCamera>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {

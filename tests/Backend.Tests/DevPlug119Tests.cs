@@ -141,7 +141,7 @@ namespace Backend.Tests
             try
             {
                 driver.StartSessionInternal();
-                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<NoMotionDetectedDeviceEvent>().Any(); }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<NoMotionDetectedDeviceEvent>().Any(); }, 15000), string.Join("|", requests.ToArray()));
                 lock (events)
                 {
                     var motion = events.Where(e => e is MotionDetectedDeviceEvent || e is NoMotionDetectedDeviceEvent).ToList();

@@ -84,7 +84,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType(driverType, driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= count; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count >= count; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);

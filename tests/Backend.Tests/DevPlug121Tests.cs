@@ -186,7 +186,7 @@ namespace Backend.Tests
             driver.StartSessionInternal();
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 var recorded = new DateTime(1970, 1, 1).AddSeconds(1781690400).AddMilliseconds(250).ToUniversalTime();
                 lock (frames)
                 {

@@ -138,7 +138,7 @@ namespace Backend.Tests
             try
             {
                 driver.StartSessionInternal();
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (frames)
                     Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
                 lock (requests)

@@ -98,7 +98,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<FrameStreamProvider2>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {

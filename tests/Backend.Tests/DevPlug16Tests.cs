@@ -93,7 +93,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MideDor.DevCon.PSIA.IO.Psia_AlarmSubStream>(stream);
-                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests.ToArray()));
                 lock (events)
                     Assert.Equal(new[] { "1=1", "2=0" }, events.Take(2).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x));
                 lock (requests) Assert.StartsWith("GET /PSIA/System/IO/status ", requests[0]);

@@ -133,7 +133,7 @@ namespace Backend.Tests
             {
                 bool came = SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 1; }, 15000);
                 lock (requests)
-                    Assert.True(came, string.Join("|", requests));
+                    Assert.True(came, string.Join("|", requests.ToArray()));
             }
             finally
             {

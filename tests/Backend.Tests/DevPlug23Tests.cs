@@ -95,7 +95,7 @@ namespace Backend.Tests
                 driver.StartSessionInternal();
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (events)
                     {
                         Assert.Equal(1, events[0].InputNumber);

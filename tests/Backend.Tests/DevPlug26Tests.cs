@@ -48,7 +48,7 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 Assert.IsType<HttpCameraStream3>(driver);
                 Gardalor.Frames.RawFrame frame;
                 lock (frames) frame = frames[0].Frame;

@@ -66,7 +66,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType(driverType, driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 Gardalor.Frames.RawFrame frame;
                 lock (frames)
                 {

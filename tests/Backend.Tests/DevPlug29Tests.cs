@@ -57,7 +57,7 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.ExtraStream);
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 Assert.Equal("CameraStreaming.UdpStreamSource", driver.GetType().FullName);
                 lock (frames)
                 {
@@ -134,7 +134,7 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 Assert.IsType<RtspStreamSource4>(driver);
                 lock (frames)
                 {

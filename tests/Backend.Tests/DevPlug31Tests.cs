@@ -49,7 +49,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType(driverType, driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames) Assert.IsType(frameType, frames[0].Frame);
             }
             finally

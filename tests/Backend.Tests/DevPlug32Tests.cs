@@ -55,7 +55,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<DefaultSubStream>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Contains("/tcp_live/ch0_0 ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }
@@ -146,7 +146,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<DigitalInputMonitor2>(stream);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (events) Assert.Equal("1=1", events[0].InputNumber + "=" + events[0].Level);
                     lock (requests) Assert.StartsWith("GET /cgi-bin/io/input.cgi?check=1 ", requests[0]);
                 }
@@ -190,7 +190,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MjpegVideoStream>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     Gardalor.Frames.RawFrame frame;
                     lock (frames) frame = frames[0].Frame;
                     Assert.Equal(jpeg, frame.UndecodedRefData.Buffer.Skip(frame.UndecodedRefData.Offset).Take(frame.UndecodedRefData.Length).ToArray());

@@ -67,7 +67,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<RtspStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.Equal(serverStream, frames[0].StreamType);

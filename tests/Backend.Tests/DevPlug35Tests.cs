@@ -80,7 +80,7 @@ namespace Backend.Tests
             {
                 ptz.ContiniousMove(50, 0);
                 Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Count(r => r.StartsWith("GET /cgi-bin/view/cammove.cgi?move=right ")) >= 2; }, 10000),
-                    string.Join("|", requests));
+                    string.Join("|", requests.ToArray()));
                 lock (requests) Assert.StartsWith("GET /cgi-bin/view/ptzspeed.cgi?speed=5 ", requests[0]);
             }
             finally
@@ -111,7 +111,7 @@ namespace Backend.Tests
             try
             {
                 driver.StartSessionInternal();
-                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests.ToArray()));
                 lock (events)
                 {
                     Assert.Equal(new[] { 1, 2 }, events.Select(e => e.InputNumber).OrderBy(n => n).ToArray());
@@ -158,7 +158,7 @@ namespace Backend.Tests
             try
             {
                 driver.StartSessionInternal();
-                Assert.True(seen.Wait(15000), string.Join("|", requests));
+                Assert.True(seen.Wait(15000), string.Join("|", requests.ToArray()));
                 Assert.Equal(4, input.InputNumber);
                 Assert.Equal(1, input.Level);
                 lock (requests) Assert.StartsWith("GET /cgi-bin/event/event_viewer.cgi?trigger=1 ", requests[0]);

@@ -59,7 +59,7 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 Assert.IsType<RtspLiveStream>(driver);
                 lock (frames)
                 {

@@ -99,7 +99,7 @@ namespace Backend.Tests
                 driver.StartSessionInternal();
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 1; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 1; }, 10000), string.Join("|", requests.ToArray()));
                     lock (events)
                     {
                         Assert.Equal(new[] { "1:0", "2:1" }, events.Take(2).Select(e => e.InputNumber + ":" + e.Level));

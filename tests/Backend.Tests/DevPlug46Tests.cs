@@ -122,7 +122,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MjpegFrameSource2>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 1; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 1; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames)
                     {
                         var data = Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[1].Frame).UndecodedRefData;

@@ -80,7 +80,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<VideoFormatStreamProvider>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {
@@ -123,7 +123,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MideDor.DevCon.Brinevan.IO.Brinevan_AlarmSubStream>(stream);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests.ToArray()));
                     lock (requests) Assert.StartsWith("GET /GetGPIO.cgi ", requests[0]);
                 }
                 finally

@@ -54,7 +54,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.Equal("UrlStreamProvider", driver.GetType().Name);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/1/\d ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }
@@ -114,7 +114,7 @@ namespace Backend.Tests
                 driver.StartSessionInternal();
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (events) Assert.Equal(2, events[0].InputNumber);
                 }
                 finally

@@ -103,7 +103,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MjpegStream4>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);

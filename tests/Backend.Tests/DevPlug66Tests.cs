@@ -101,7 +101,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MideDor.DevCon.Vivotek.Models.VivotekCam.IO.VivotekCamIOSubStream>(stream);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests.ToArray()));
                     // The first answer reports both inputs (di0 as input 1); the later one only di1, which changed.
                     lock (events) Assert.Equal("1=0,2=0,2=1", string.Join(",", events.Select(e => e.InputNumber + "=" + e.Level)));
                     lock (requests) Assert.StartsWith("GET /cgi-bin/dido/getdi.cgi ", requests[0]);

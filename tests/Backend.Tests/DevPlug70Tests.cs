@@ -62,7 +62,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MjpegCameraSource>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 }
                 finally
                 {

@@ -55,7 +55,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<DefaultSubStream>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Contains("/tcp_live/ch0_0 ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }
@@ -101,7 +101,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MjpegStreamProvider2>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     var picture = Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame).UndecodedRefData;
@@ -142,7 +142,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<RtspStreamProvider3>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Contains("/cam/realmonitor?channel=1&subtype=0 ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }
@@ -231,7 +231,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MjpegPortProbingProvider>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     var picture = Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame).UndecodedRefData;

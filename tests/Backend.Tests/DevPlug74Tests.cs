@@ -93,7 +93,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MobotixMjpegSubStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
@@ -135,7 +135,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MobotixCamMjpegImageTransport>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Exists(f => f.StreamType == ChannelStreamTypes.SubStreamA); }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Exists(f => f.StreamType == ChannelStreamTypes.SubStreamA); }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                     Assert.Equal(jpeg.Length, frames.Find(f => f.StreamType == ChannelStreamTypes.SubStreamA).Frame.UndecodedRefData.Length);
                 lock (requests) Assert.StartsWith("GET /control/faststream.jpg?stream=MxPEG&needlength&fps=0.00&framestep=1&iframerefresh=4 ", requests[0]);
@@ -174,7 +174,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MideDor.DevCon.Mobotix.Models.MobotixCam.Alarm.MobotixAlarmSubStream>(stream);
-                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 8; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 8; }, 10000), string.Join("|", requests.ToArray()));
                 lock (events)
                     Assert.Equal("1=1 2=0 3=1 4=0 5=0 6=0 7=0 8=0", string.Join(" ", events.Take(8).Select(e => e.InputNumber + "=" + e.Level).OrderBy(x => x)));
                 lock (requests) Assert.StartsWith("GET /control/rcontrol?action=getinput ", requests[0]);

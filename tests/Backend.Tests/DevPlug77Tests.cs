@@ -99,7 +99,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC43WDN.IO.DigitalInputs.GARVOLIX_IPC43WDN_AlarmSubStream>(stream);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 0); }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 0); }, 10000), string.Join("|", requests.ToArray()));
                     lock (events) Assert.Equal("2=1,2=0", string.Join(",", events.Select(e => e.InputNumber + "=" + e.Level)));
                     lock (requests) Assert.StartsWith("GET /cgi-bin/alarm.cgi?action=getAlarmInfo ", requests[0]);
                 }

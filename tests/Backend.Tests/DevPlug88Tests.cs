@@ -52,7 +52,7 @@ namespace Backend.Tests
             {
                 cameraService.StartStream(ChannelStreamTypes.SubStreamA);
                 driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 Assert.IsType<VirtualCameraStream>(driver);
                 Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
                 lock (requests) Assert.StartsWith("GET /mjpeg/", requests[0]);

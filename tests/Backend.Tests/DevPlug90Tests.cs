@@ -56,7 +56,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.Equal("OptimusRtspStreamProvider", driver.GetType().Name);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/ch01/0 ", requests.First(r => r.StartsWith("DESCRIBE")));
                 }

@@ -149,7 +149,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<UdpVideoStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames) Assert.Equal(jpeg, frames[0].Frame.UndecodedRefData.Buffer.Skip(frames[0].Frame.UndecodedRefData.Offset).Take(frames[0].Frame.UndecodedRefData.Length).ToArray());
                 lock (requests) Assert.Matches("^GET /udpvideo.cgi\\?sport=\\d+&cport=\\d+&cmd=play&ch=1 ", requests[0]);
                 lock (commands) Assert.Equal("UDPVIDEOPLAY", System.Text.Encoding.ASCII.GetString(commands[0], 0, 12));

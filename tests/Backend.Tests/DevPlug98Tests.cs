@@ -60,7 +60,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<RealMonitorStreamProvider>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);

@@ -92,7 +92,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<MelradexCameraStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (requests) Assert.StartsWith("GET /cgi-bin/cmd/system?PORT_VIDEO ", requests[0]);
                 lock (logins) Assert.Equal(new[] { "admin:secret" }, logins);
                 lock (frames)
@@ -158,7 +158,7 @@ namespace Backend.Tests
             motion.StartSessionInternal();
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (detected) return detected.Count > 0; }, 15000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (detected) return detected.Count > 0; }, 15000), string.Join("|", requests.ToArray()));
                 lock (requests)
                     Assert.Contains(requests, r => r.StartsWith("GET /nvc-cgi/admin/param.fcgi?action=update&group=Event.Notify.tcp&enable=yes "));
                 lock (detected)

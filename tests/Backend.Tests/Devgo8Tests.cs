@@ -79,7 +79,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.IsType<MjpegStream5>(driver);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames)
                     {
                         Assert.Equal(ChannelStreamTypes.SubStreamB, frames[0].StreamType);
@@ -203,7 +203,7 @@ namespace Backend.Tests
                 driver.StartSessionInternal();
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0]);
                 }
                 finally

@@ -135,7 +135,7 @@ namespace Backend.Tests
                 {
                     Assert.IsType<MotionAlarmStream2>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<NoMotionDetectedDeviceEvent>().Any(); }, 10000),
-                        string.Join("|", requests));
+                        string.Join("|", requests.ToArray()));
                     lock (events)
                     {
                         var motion = events.Where(e => e is MotionDetectedDeviceEvent || e is NoMotionDetectedDeviceEvent).ToList();
@@ -234,7 +234,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<H264StreamProvider8>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                     Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                 lock (requests) Assert.StartsWith("GET /dgh264.raw ", requests[0]);

@@ -39,7 +39,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType(driverType, driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
             }
             finally
             {
@@ -136,7 +136,7 @@ namespace Backend.Tests
                 stream.StartSessionInternal();
                 try
                 {
-                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count >= 2; }, 10000), string.Join("|", requests.ToArray()));
                     lock (events)
                     {
                         Assert.IsType<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>(events[0]);

@@ -52,7 +52,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType(driverType, driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames) return frames[0];
             }
             finally

@@ -52,7 +52,7 @@ namespace Backend.Tests
                 ptz.ContiniousMove(50, -20);
                 ptz.SetPresetPosition(1);
                 Func<string, bool> asked = tail => { lock (requests) return requests.Any(r => r.StartsWith("GET /axis-cgi/com/ptz.cgi?camera=1&" + tail + " ")); };
-                Assert.True(SpinWait.SpinUntil(() => asked("gotoserverpresetname=Gate"), 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => asked("gotoserverpresetname=Gate"), 10000), string.Join("|", requests.ToArray()));
                 Assert.True(asked("continuouspantiltmove=50,-20"));
             }
             finally
@@ -79,7 +79,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<AxisAudioReceiveStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SoundMainStream, frames[0].StreamType);

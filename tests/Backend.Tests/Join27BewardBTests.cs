@@ -104,7 +104,7 @@ namespace Backend.Tests
             stream.StartSessionInternal();
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (plates) return plates.Count > 0; }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (plates) return plates.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
             }
             finally
             {

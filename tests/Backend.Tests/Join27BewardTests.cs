@@ -66,7 +66,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.Equal("BewardBdr6vProvider", driver.GetType().Name);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     // Its outputs controller (the first commit's GardalorCameraEmulator) switches the relay by POST under
                     // the session's THREAD_ID.
                     var outputs = ((IDigitalOutputsControllerFactory)driver).CreateDigitalOutputsController();

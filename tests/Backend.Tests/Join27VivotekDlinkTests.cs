@@ -176,7 +176,7 @@ namespace Backend.Tests
                 try
                 {
                     Assert.Equal("AudioStreamProvider6", driver.GetType().Name);
-                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests));
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames)
                     {
                         var frame = Assert.IsType<Gardalor.Frames.Sound.RawG711UFrameEx>(frames[0].Frame);

@@ -83,7 +83,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<CameraStreaming.Bdr16vAlarmStream>(stream);
-                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.InputNumber == 2); }, 10000), string.Join("|", requests));
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.InputNumber == 2); }, 10000), string.Join("|", requests.ToArray()));
                 lock (events) Assert.Equal(1, events.First(e => e.InputNumber == 2).Level);
                 lock (requests)
                 {
