@@ -24,7 +24,10 @@ namespace Backend.Tests
         private sealed class OwnStore : IStorageService
         {
             public event Action AttachmentChanged { add { } remove { } }
-            public bool IsStorageAvailable() => true;
+            // Detached when the test ends: the reporter's loop has no stop and posts again every minute, to a port a
+            // later test's stand-in may hold by then.
+            public bool Attached = true;
+            public bool IsStorageAvailable() => Attached;
             public StorageInfo GetStorageInfo() => StorageInfo.Empty;
             public void SaveStorageInfo(AuthInfo authInfo, StorageInfo storageInfo) { }
             public IServerConfigClient LoadStorageSettings() => null;
@@ -81,25 +84,32 @@ namespace Backend.Tests
                 listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 listener.Start();
                 var disabledFeatures = new DisabledFeaturesInfo(false, false);
+                var store = new OwnStore();
                 var reporter = new MonitoringReporter(new MonitoringInfoPublisher(disabledFeatures), disabledFeatures,
-                    new StoreConfig(config), new OwnStore());
+                    new StoreConfig(config), store);
                 reporter.StartReporting();
+                try
+                {
+                    var got = listener.GetContextAsync();
+                    Assert.True(got.Wait(15000));
+                    var context = got.Result;
+                    string body;
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        body = reader.ReadToEnd();
+                    context.Response.Close();
 
-                var got = listener.GetContextAsync();
-                Assert.True(got.Wait(15000));
-                var context = got.Result;
-                string body;
-                using (var reader = new StreamReader(context.Request.InputStream))
-                    body = reader.ReadToEnd();
-                context.Response.Close();
-
-                Assert.Equal("/api/SaveMonitoringServers", context.Request.Url.AbsolutePath);
-                var sent = JObject.Parse(body);
-                Assert.Equal("watcher", (string)sent["Login"]);
-                Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", (string)sent["Password"]);
-                var sentServer = sent["Data"]["Servers"].Single();
-                Assert.Equal(server.Id, (Guid)sentServer["ServerId"]);
-                Assert.Equal(new[] { "gate" }, sentServer["Cameras"].Select(c => (string)c["Name"]).ToArray());
+                    Assert.Equal("/api/SaveMonitoringServers", context.Request.Url.AbsolutePath);
+                    var sent = JObject.Parse(body);
+                    Assert.Equal("watcher", (string)sent["Login"]);
+                    Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", (string)sent["Password"]);
+                    var sentServer = sent["Data"]["Servers"].Single();
+                    Assert.Equal(server.Id, (Guid)sentServer["ServerId"]);
+                    Assert.Equal(new[] { "gate" }, sentServer["Cameras"].Select(c => (string)c["Name"]).ToArray());
+                }
+                finally
+                {
+                    store.Attached = false;
+                }
             }
         }
     }
