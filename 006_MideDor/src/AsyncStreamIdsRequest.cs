@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// Runs the synchronous StreamInfoProvider.GetStreamIds on a pool thread through delegate
 /// BeginInvoke, which .NET Framework supports.
 /// </summary>
-public class AsyncStreamIdsRequest : MetadataProviderBase
+public class AsyncStreamIdsRequest : CapabilitiesProviderBase
 {
     private readonly GetStreamIdsDelegate _getStreamIdsDelegate;
 
@@ -18,7 +18,7 @@ public class AsyncStreamIdsRequest : MetadataProviderBase
         _getStreamIdsDelegate = StreamInfoProvider.GetStreamIds;
     }
 
-    public override IAsyncResult BeginGetStreamIds(AsyncCallback callback, object state)
+    public override IAsyncResult BeginGetCapabilities(AsyncCallback callback, object state)
     {
         return _getStreamIdsDelegate.BeginInvoke(ConnectionParameters, callback, state);
     }
@@ -27,7 +27,7 @@ public class AsyncStreamIdsRequest : MetadataProviderBase
     /// Must receive the IAsyncResult from BeginGetStreamIds. Exceptions from GetStreamIds surface
     /// here from EndInvoke.
     /// </summary>
-    public override DeviceCapabilities EndGetStreamIds(IAsyncResult ar)
+    public override DeviceCapabilities EndGetCapabilities(IAsyncResult ar)
     {
         List<string> channelIds = _getStreamIdsDelegate.EndInvoke(ar);
         return new DeviceCapabilities(channelIds);
