@@ -2,12 +2,12 @@ using System.Collections.Generic;
 using Gardalor.IpDevices.IO;
 using Basic.Device.Alarm.DigitalOutputs;
 
-class DigitalOutputsController : DigitalOutputsControllerBase
+class LtvTSeriesOutputsController : DigitalOutputsControllerBase
 {
 	readonly LtvCameraClient _cameraClient;
 	Dictionary<int, bool> _idleStates;
 
-	public DigitalOutputsController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
+	public LtvTSeriesOutputsController(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
 	{
 		_cameraClient = new LtvCameraClient(conParams, null);
 	}
