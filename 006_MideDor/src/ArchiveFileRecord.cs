@@ -2,36 +2,30 @@ using System;
 
 /// <summary>
 /// One record file of a camera's storage list: its time span, the path it is downloaded from and its size
-/// (ArchiveFileListReader makes them; 085's ArchiveRecord struct holds the name ArchiveRecord).
+/// (ArchiveFileListReader makes them; 085's ArchiveRecord struct holds the name ArchiveRecord). It is 003's
+/// RemoteFileInfo (start, end, file name, expected size), which the SD-card download base FileDownloadPipeline
+/// lists and downloads (BewardArchiveSearch); the Get methods are the names its callers read it by.
 /// </summary>
-internal class ArchiveFileRecord
+internal class ArchiveFileRecord : RemoteFileInfo
 {
-    private readonly DateTime startTime;
-    private readonly DateTime endTime;
-    private readonly string path;
-    private readonly int size;
-
     public ArchiveFileRecord(DateTime startTime, DateTime endTime, string path, int size)
+        : base(startTime, endTime, path, size)
     {
-        this.startTime = startTime;
-        this.endTime = endTime;
-        this.path = path;
-        this.size = size;
     }
 
     public DateTime GetStartTime()
     {
-        return startTime;
+        return StartTime;
     }
 
     public DateTime GetEndTime()
     {
-        return endTime;
+        return EndTime;
     }
 
     /// <summary>The record's name, which the device plays it back by (ArchivePlaybackStream5).</summary>
     public string GetFileName()
     {
-        return path;
+        return FileName;
     }
 }

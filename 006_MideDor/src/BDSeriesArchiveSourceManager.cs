@@ -1,3 +1,10 @@
+// Joined to 003's built SD-card archive bases (as VideoProfileProvider.cs's Cgi2Archive): the archive stream =
+// ArchivePlaybackSource, its records provider = FileDownloadPipeline, the frame parser = H264VideoCodec, a downloaded
+// AVI record file read through AviFile.
+using ArchiveSubStreamBase = ArchivePlaybackSource;
+using ArchiveRecordsProviderBase = FileDownloadPipeline;
+using NalUnitValidator = H264VideoCodec;
+
 internal class BDSeriesArchiveSourceManager : ArchiveSubStreamBase
 {
     /// <summary>
@@ -9,30 +16,30 @@ internal class BDSeriesArchiveSourceManager : ArchiveSubStreamBase
     {
     }
 
-    protected override bool SupportsArchive()
+    protected override bool IsPositionFixed()
     {
         return true;
     }
 
-    public override ArchiveRecordsProviderBase CreateArchiveSearch()
+    public override ArchiveRecordsProviderBase CreateDownloader()
     {
         // Searches and file listings both use the same storagemanagement list request, made
         // through ArchiveFileListReader.
         return new BewardArchiveSearch(conParams);
     }
 
-    protected override ArchiveProviderBase CreateFileListProvider()
+    protected override ArchiveProviderBase CreateFragmentProvider()
     {
         return new BewardArchiveProvider(conParams);
     }
 
-    protected override CameraSettings CreateSourceReader()
+    protected override VideoCodec2 CreateFrameFilter()
     {
         return new NalUnitValidator(false);
     }
 
-    protected override FrameBase CreateFrame(Gardalor.IReferencedBytes videoSource)
+    protected override ArchiveReadSession CreateReadSession(Gardalor.IReferencedBytes videoSource)
     {
-        return FrameDecoderFactory.CreateFrame(videoSource);
+        return AviFile.Open(videoSource);
     }
 }
