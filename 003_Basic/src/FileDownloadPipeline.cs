@@ -115,8 +115,8 @@ public abstract class FileDownloadPipeline
 			{
 				var size = this.GetChunkCount();
 				this._memoryManager =
-					PluginHostHolder.Host.CreateBytesMemoryManager((long)(size * 4),
-						size);
+					PluginHostHolder.Host.CreateBytesMemoryManager((long)(size * 4) * 1024 * 1024,
+						size * 1024 * 1024);
 				this._buffer = new ByteStreamBuffer(size);
 			}
 

@@ -153,7 +153,7 @@ namespace Backend.Tests
         }
 
         // A minimal AVI file as a camera's archive holds it: one H.264 video stream at 25 frames a second, every frame a key frame.
-        private static byte[] Avi(params byte[][] frames)
+        internal static byte[] Avi(params byte[][] frames)
         {
             Func<string, byte[]> cc = Encoding.ASCII.GetBytes;
             Func<int[], byte[]> ints = values => values.SelectMany(BitConverter.GetBytes).ToArray();
