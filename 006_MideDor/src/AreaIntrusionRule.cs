@@ -30,7 +30,7 @@ internal class AreaIntrusionRule : RuleAnalystBase
         // rather than holding old areas.
         _areasPoints = new Dictionary<int, List<PointF>>();
 
-        var response = CameraHttpClient2.ExecuteGetRequest(
+        var response = HttpRequestExecutor.ExecuteGetRequest(
             CgiCommandExecutor,
             ConnectionParameters,
             "/LAPI/V1.0/Channels/0/Smart/IntrusionDetection/Areas");
@@ -53,7 +53,7 @@ internal class AreaIntrusionRule : RuleAnalystBase
         }
     }
 
-    protected override RawEvent ProcessEventInternal(EventMessage eventInfo)
+    protected override RawEvent ProcessEventInternal(RuleEventMessage eventInfo)
     {
 
         // по парам Область - Тип срабатывания

@@ -2,7 +2,7 @@ using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Threading;
 
-internal class DynamicChannelService : IsapiConnectionHelper
+internal class DynamicChannelService : IsapiBaseProvider
 {
 	public DynamicChannelService(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor = null)
 		: base(conParams, cgiCommandExecutor)
@@ -15,22 +15,22 @@ internal class DynamicChannelService : IsapiConnectionHelper
 	/// These paths sit under IsapiRoot. The node names below are used to pick channel entries out
 	/// of the device's responses.
 	/// </summary>
-	protected override string DynStreamingChannelsPath
+	protected override string StreamingChannelsUrl
 	{
-		get { return IsapiRoot + "/Custom/SelfExt/ContentMgmt/DynStreaming/channels"; }
+		get { return GetHttpBaseAddress + "/Custom/SelfExt/ContentMgmt/DynStreaming/channels"; }
 	}
 
-	protected override string DynVideoInputsPath
+	protected override string VideoInputsUrl
 	{
-		get { return IsapiRoot + "/Custom/SelfExt/ContentMgmt/DynVideo/inputs"; }
+		get { return GetHttpBaseAddress + "/Custom/SelfExt/ContentMgmt/DynVideo/inputs"; }
 	}
 
-	protected override string ChannelNodeName
+	protected override string StreamingChannelElement
 	{
 		get { return "dynStreamingChannel"; }
 	}
 
-	protected override string InputChannelNodeName
+	protected override string VideoInputChannelElement
 	{
 		get { return "DynVideoInputChannel"; }
 	}

@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 
 [XmlRoot(ElementName = "Event")]
-public class EventNotification
+public class MetadataEventNotification
 {
     /// <summary>
     /// One Event can carry several notification messages.

@@ -7,5 +7,5 @@ public class MessageWrapper
     /// The namespace must match the document, or XmlSerializer leaves Message unset.
     /// </summary>
     [XmlElement(ElementName = "Message", Namespace = "http://www.onvif.org/ver10/schema")]
-    public EventMessage Message { get; set; }
+    public RuleEventMessage Message { get; set; }
 }

@@ -7,5 +7,5 @@ using System.Xml.Serialization;
 public class MetadataStream2
 {
     [XmlElement(ElementName = "Event")]
-    public EventNotification Event { get; set; }
+    public MetadataEventNotification Event { get; set; }
 }
