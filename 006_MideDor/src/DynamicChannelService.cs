@@ -2,7 +2,7 @@ using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Threading;
 
-internal class DynamicChannelService : IsapiBaseProvider
+internal class DynamicChannelService : IsapiConnectionHelper
 {
 	public DynamicChannelService(ConnectionParameters conParams, CgiCommandExecutor cgiCommandExecutor = null)
 		: base(conParams, cgiCommandExecutor)
@@ -15,22 +15,22 @@ internal class DynamicChannelService : IsapiBaseProvider
 	/// These paths sit under IsapiRoot. The node names below are used to pick channel entries out
 	/// of the device's responses.
 	/// </summary>
-	protected override string StreamingChannelsUrl
+	protected override string DynStreamingChannelsPath
 	{
-		get { return GetHttpBaseAddress + "/Custom/SelfExt/ContentMgmt/DynStreaming/channels"; }
+		get { return IsapiRoot + "/Custom/SelfExt/ContentMgmt/DynStreaming/channels"; }
 	}
 
-	protected override string VideoInputsUrl
+	protected override string DynVideoInputsPath
 	{
-		get { return GetHttpBaseAddress + "/Custom/SelfExt/ContentMgmt/DynVideo/inputs"; }
+		get { return IsapiRoot + "/Custom/SelfExt/ContentMgmt/DynVideo/inputs"; }
 	}
 
-	protected override string StreamingChannelElement
+	protected override string ChannelNodeName
 	{
 		get { return "dynStreamingChannel"; }
 	}
 
-	protected override string VideoInputChannelElement
+	protected override string InputChannelNodeName
 	{
 		get { return "DynVideoInputChannel"; }
 	}
