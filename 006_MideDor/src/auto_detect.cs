@@ -40,10 +40,10 @@ static class MotionDetectParser
         }
     }
 
-    public static List<DetectionArea> ParseMotionAreas(string config)
+    public static List<IAlarmArea> ParseMotionAreas(string config)
     {
         var matches = _regionLineRegex.Matches(config);
-        if (matches.Count == 0) { return new List<DetectionArea>(); }
+        if (matches.Count == 0) { return new List<IAlarmArea>(); }
         var regionLines = matches.Cast<Match>()
             .Select(match => ParseLine(match))
             .GroupBy(line => line.AreaIndex);
@@ -64,7 +64,7 @@ static class MotionDetectParser
         return new MotionDetectLine(maskAreaIndex, lineIndex, lineBlocks);
     }
 
-    private static DetectionArea CreateArea(IGrouping<int, MotionDetectLine> lines)
+    private static IAlarmArea CreateArea(IGrouping<int, MotionDetectLine> lines)
     {
         var orderedLines = lines.OrderBy(line => line.LineIndex).ToList();
         var rawPoints = orderedLines.SelectMany(line => GetEnabledPoints(line)).ToList();
@@ -75,7 +75,7 @@ static class MotionDetectParser
         // and left = 22 - 5 - 1 = 16. Right is exclusive, as is bottom + 1.
         var right = GridColumns - rawPoints.Min();
         var left = GridColumns - rawPoints.Max() - 1;
-        var mask = new DetectionArea(lines.Key, left, top, right, bottom + 1, GridColumns, GridRows, 50, false);
+        var mask = new IAlarmArea(lines.Key, left, top, right, bottom + 1, GridColumns, GridRows, 50, false);
         return mask;
     }
 
