@@ -25,7 +25,7 @@ public abstract class Mpeg4ParserStreamBase : FrameProviderBase3
         Parser.FrameReceived = new Mpeg4FrameParser7.FrameHandler(OnMpeg4Frame);
     }
 
-    protected override bool OpenStream(CancellationToken token)
+    protected override bool OpenConnection(CancellationToken token)
     {
         // The parser is reset before new ids are set, so partial data from the previous connection
         // is never tied to the new stream.
@@ -42,6 +42,6 @@ public abstract class Mpeg4ParserStreamBase : FrameProviderBase3
     protected void OnMpeg4Frame(RawMPEG4Frame frame)
     {
         PublishRawFrame(frame);
-        this.PushFrame(frame);
+        this.DeliverFrame(frame);
     }
 }

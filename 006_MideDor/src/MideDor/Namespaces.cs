@@ -49,9 +49,6 @@ namespace Basic.Enums { }
 namespace Basic.EventServices.Commands.ServicesEventServices { }
 namespace Basic.Extensions { }
 namespace Basic.Frames { }
-namespace Basic.Frames.Container { }
-namespace Basic.Frames.Video { }
-namespace Basic.GizmoClient { }
 namespace Basic.HTTP { }
 namespace Basic.Helpers { }
 namespace Basic.IO { }
@@ -80,7 +77,6 @@ namespace Basic.Protocols.SDP { }
 namespace Basic.Protocols.TransportLayer { }
 namespace Basic.Protocols.Xmpp { }
 namespace Basic.Queues { }
-namespace Basic.RealTimeFrameProviding { }
 namespace Basic.RTP { }
 namespace Basic.RTPStream { }
 namespace Basic.RealTimeFrameProcessing.Rtp.Core { }
