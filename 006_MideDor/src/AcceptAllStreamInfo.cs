@@ -9,6 +9,7 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding.RtspRtp;
 
 using Gardalor.IpDevices.Transport;
+using RtspStreamInfoBase = Mpeg4FormatHandler;
 
 //////////////////////////////////////////////////
 /// <summary>
@@ -17,7 +18,7 @@ using Gardalor.IpDevices.Transport;
 internal class AcceptAllStreamInfo : RtspStreamInfoBase
 {
     #region public func
-    public override bool AcceptsContent(string mediaPath)
+    public override bool TryParseVideoFormat(string mediaPath)
     {
         return true;
     }

@@ -1,6 +1,7 @@
 using Gardalor;
 using Basic;
 using Gardalor.MediaAlgorithms;
+using RtspStreamInfo = SdpTrackParser;
 
 /// <summary>
 /// Stream info that takes every video and audio media section found by the m= patterns as valid.
@@ -11,12 +12,12 @@ internal class DefaultRtspStreamInfo : RtspStreamInfo
         : base(sReVideo, sReAudio)
     { }
 
-    protected override bool IsValidVideoMedia(string m)
+    protected override bool IsVideoTrack(string m)
     {
         return true;
     }
 
-    public override bool IsValidAudioMedia(string body)
+    public override bool TryParseVideoFormat(string body)
     {
         return true;
     }

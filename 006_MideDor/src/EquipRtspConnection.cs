@@ -2,6 +2,9 @@ using System.ServiceModel;
 
 using Gardalor;
 using Gardalor.Config;
+using RtspRequestBase = RtspTcpSession;
+using RtspStreamInfo = SdpTrackParser;
+using ArchiveRequestParameters = RtspStreamSettings;
 
 //////////////////////////////////////////////////
 /// <summary>

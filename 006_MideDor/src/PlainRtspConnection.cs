@@ -13,6 +13,9 @@ using Basic.Protocols.RtspRtp.Rtsp.RequestProcessing;
 using Gardalor.IpDevices.Cameras;
 using Gardalor.IpDevices.Transport;
 using Basic.Protocols.RtspRtp.Rtp.Depacketizers.Mpeg4.Rfc3640;
+using RtspStandardConnection = RtspUdpSession;
+using RtspStreamInfo = SdpTrackParser;
+using ArchiveRequestParameters = RtspStreamSettings;
 
 //////////////////////////////////////////////////
 /// <summary>

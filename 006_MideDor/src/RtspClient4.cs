@@ -1,4 +1,5 @@
 using System;
+using TrncnfItem = PendingFrameRecord;
 using System.Collections.Generic;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
 

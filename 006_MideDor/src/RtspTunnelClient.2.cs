@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Threading;
 using System;
+using RtpStreamParameters = PendingFrameRecord;
+using InterleavedPacketReader2 = InterleavedPacketReader3;
 using System.Net.Sockets;
 using Gardalor;
 using Gardalor.Config;
@@ -128,7 +130,7 @@ public class RtspTunnelClient : RtspTunnelClientBase
             // The reader uses the GET socket, because the tunnel delivers media on it. The call
             // blocks until the token is cancelled.
             InterleavedPacketReader2 reader = new InterleavedPacketReader2(GetConnection.GetStream(), streams);
-            reader.ReadPackets(cancellationToken);
+            reader.ReadInterleavedFrames(cancellationToken);
         }
         else throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");
     }

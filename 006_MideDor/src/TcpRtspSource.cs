@@ -1,4 +1,6 @@
 using System;
+using RTPTransmitter = PendingFrameRecord;
+using InterleavedPacketReader2 = InterleavedPacketReader3;
 using System.Threading;
 using System.Net.Sockets;
 using System.Collections.Generic;
@@ -72,7 +74,7 @@ public class TcpRtspSource : TcpRtspSourceBase
             // Packets come over the same RTSP connection as the control requests, so it must stay
             // open until reading ends.
             InterleavedPacketReader2 aRtspReceiveRunner = new InterleavedPacketReader2(RtspConnection.GetStream(), aTransmitterList);
-            aRtspReceiveRunner.ReadPackets(aCancellationToken);
+            aRtspReceiveRunner.ReadInterleavedFrames(aCancellationToken);
         }
         else
             throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");

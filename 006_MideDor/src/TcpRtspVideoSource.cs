@@ -1,4 +1,6 @@
 using System;
+using RTPTransmitter = PendingFrameRecord;
+using InterleavedPacketReader2 = InterleavedPacketReader3;
 using System.Threading;
 using System.Net.Sockets;
 using System.Collections.Generic;
@@ -73,7 +75,7 @@ public class TcpRtspVideoSource : TcpRtspSourceBase
         {
             InterleavedPacketReader2 aRtspReceiveRunner = new InterleavedPacketReader2(RtspConnection.GetStream(), aTransmitterList);
             // This blocks on the control connection's stream until cancelled.
-            aRtspReceiveRunner.ReadPackets(aCancellationToken);
+            aRtspReceiveRunner.ReadInterleavedFrames(aCancellationToken);
         }
         else
             throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");

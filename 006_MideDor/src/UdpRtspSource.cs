@@ -1,4 +1,6 @@
 using System;
+using RTPTransmitter = PendingFrameRecord;
+using InterleavedPacketReader2 = InterleavedPacketReader3;
 using System.Threading;
 using System.Net.Sockets;
 using System.Collections.Generic;
@@ -81,9 +83,9 @@ public class UdpRtspSource: RtspTunnelClientBase
         // starting the reader.
         if (aTransmitterList.Count > 0)
         {
-            InterleavedPacketReader2 aRtspReceiveRunner = new InterleavedPacketReader2(_ClientSocket.GetStream(), aTransmitterList);
+            InterleavedPacketReader2 aRtspReceiveRunner = new InterleavedPacketReader2(GetConnection.GetStream(), aTransmitterList);
             // This blocks until the token is cancelled or reading stops.
-            aRtspReceiveRunner.ReadPackets(aCancellationToken);
+            aRtspReceiveRunner.ReadInterleavedFrames(aCancellationToken);
         }
         else
             throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");

@@ -71,7 +71,9 @@ namespace Basic.Protocols.Modbus { }
 namespace Basic.Protocols.Rtsp { }
 namespace Basic.Protocols.RtspRtp { }
 namespace Basic.Protocols.RtspRtp.Rtp { }
+namespace Basic.Protocols.RtspRtp.Rtp.Depacketizers.Mpeg4.Rfc3640 { }
 namespace Basic.Protocols.RtspRtp.Rtsp { }
+namespace Basic.Protocols.RtspRtp.Rtsp.RequestProcessing { }
 namespace Basic.Protocols.RtspRtp.SDP { }
 namespace Basic.Protocols.SDP { }
 namespace Basic.Protocols.TransportLayer { }
@@ -160,9 +162,11 @@ namespace Gardalor.IpDevices.PTZ { }
 namespace Gardalor.IpDevices.RS485Management { }
 namespace Gardalor.IpDevices.Registration { }
 namespace Gardalor.IpDevices.Storage.Archive { }
+namespace Gardalor.IpDevices.Transport { }
 namespace Gardalor.IpDevices.Util { }
 namespace Gardalor.Log { }
 namespace Gardalor.Logging { }
+namespace Gardalor.MediaAlgorithms { }
 namespace Gardalor.PlayBack { }
 namespace Gardalor.Previewing { }
 namespace Gardalor.RealTimeFrameProviding { }
@@ -172,7 +176,9 @@ namespace Gardalor.RealTimeFrameProviding.Classes { }
 namespace Gardalor.RealTimeFrameProviding.Commands { }
 namespace Gardalor.RealTimeFrameProviding.Packing { }
 namespace Gardalor.RealTimeFrameProviding.Rtfp { }
+namespace Gardalor.RealTimeFrameProviding.RtspRtp { }
 namespace Gardalor.RealTimeFrameProviding.Settings { }
+namespace Gardalor.RealTimeFrameProviding.Utils { }
 namespace Gardalor.RealTimeVideo { }
 namespace Gardalor.SettingData { }
 namespace Gardalor.Utilite.Logger { }
@@ -230,6 +236,7 @@ namespace MideDor.DevCon.Torvizo.Models.T_Series.Detection { }
 namespace MideDor.DevCon.Torvizo.Models.V_Series.Detection { }
 namespace MideDor.DevCon.Torvizo.Models.V_Series.Video { }
 namespace MideDor.DevCon.VeldeDor.Discovery { }
+namespace MideDor.DevCon.Vivotek.Basic.RTP.Utils { }
 namespace MideDor.DevCon.Vivotek.Basic.Video.H264 { }
 namespace MideDor.DevCon.Vivotek.Basic.Video.MPEG4 { }
 namespace MideDor.DevCon.Vivotek.Cgi { }
