@@ -44,6 +44,18 @@ namespace Backend.Tests
             return Encoding.ASCII.GetString(bytes.ToArray());
         }
 
+        private static string Answer(string request, string sdp)
+        {
+            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: ?(\d+)").Groups[1].Value + "\r\n";
+            if (request.StartsWith("OPTIONS"))
+                return head + "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN\r\n\r\n";
+            if (request.StartsWith("DESCRIBE"))
+                return head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+            if (request.StartsWith("SETUP"))
+                return head + "Session: 4711;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
+            return head + "Session: 4711\r\n\r\n";
+        }
+
         // A camera on loopback: answers each RTSP request, the SETUP with interleaved channels 0-1, and after PLAY
         // sends the packets given and closes the connection.
         private static Thread Camera(TcpListener listener, List<string> requests, string sdp, byte[][] packets)
@@ -60,16 +72,7 @@ namespace Backend.Tests
                         {
                             lock (requests)
                                 requests.Add(request);
-                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: ?(\d+)").Groups[1].Value + "\r\n";
-                            string answer;
-                            if (request.StartsWith("OPTIONS"))
-                                answer = head + "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN\r\n\r\n";
-                            else if (request.StartsWith("DESCRIBE"))
-                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
-                            else if (request.StartsWith("SETUP"))
-                                answer = head + "Session: 4711;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
-                            else
-                                answer = head + "Session: 4711\r\n\r\n";
+                            string answer = Answer(request, sdp);
                             var bytes = Encoding.ASCII.GetBytes(answer).ToList();
                             if (request.StartsWith("PLAY"))
                                 foreach (var packet in packets)
@@ -77,6 +80,67 @@ namespace Backend.Tests
                             stream.Write(bytes.ToArray(), 0, bytes.Count);
                             if (request.StartsWith("PLAY"))
                                 break;
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // the listener was stopped before the client came
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            return thread;
+        }
+
+        // A camera tunnelling RTSP in HTTP on loopback: the GET connection gets the answers and, after PLAY, the packets
+        // given; the POST connection carries the requests in Base64.
+        private static Thread TunnelCamera(TcpListener listener, List<string> requests, string sdp, byte[][] packets)
+        {
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    using (var get = listener.AcceptTcpClient())
+                    using (var getStream = get.GetStream())
+                    {
+                        lock (requests)
+                            requests.Add(ReadRequest(getStream));
+                        var ok = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/x-rtsp-tunnelled\r\n\r\n");
+                        getStream.Write(ok, 0, ok.Length);
+                        using (var post = listener.AcceptTcpClient())
+                        using (var postStream = post.GetStream())
+                        {
+                            lock (requests)
+                                requests.Add(ReadRequest(postStream));
+                            var text = new StringBuilder();
+                            var buffer = new byte[4096];
+                            int count;
+                            while ((count = postStream.Read(buffer, 0, buffer.Length)) > 0)
+                            {
+                                text.Append(Encoding.ASCII.GetString(buffer, 0, count));
+                                string request;
+                                try
+                                {
+                                    request = Encoding.ASCII.GetString(Convert.FromBase64String(text.ToString()));
+                                }
+                                catch (FormatException)
+                                {
+                                    continue;  // the rest of the request is still on its way
+                                }
+                                if (!request.EndsWith("\r\n\r\n"))
+                                    continue;
+                                text.Clear();
+                                lock (requests)
+                                    requests.Add(request);
+                                var bytes = Encoding.ASCII.GetBytes(Answer(request, sdp)).ToList();
+                                if (request.StartsWith("PLAY"))
+                                    foreach (var packet in packets)
+                                        bytes.AddRange(packet);
+                                getStream.Write(bytes.ToArray(), 0, bytes.Count);
+                                if (request.StartsWith("PLAY"))
+                                    break;
+                            }
                         }
                     }
                 }
@@ -232,6 +296,75 @@ namespace Backend.Tests
             finally
             {
                 session.Teardown();
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
+        [Fact]
+        public void TunnelledMpeg4SourceSendsTheDescribedConfigThenThePayloads()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var requests = new List<string>();
+            byte[] config = { 0x00, 0x00, 0x01, 0xB0, 0x01, 0x00, 0x00, 0x01, 0xB5 };
+            string sdp = "v=0\r\ns=Session\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 MP4V-ES/90000\r\n" +
+                         "a=fmtp:96 profile-level-id=1;config=" + BitConverter.ToString(config).Replace("-", "") + "\r\na=control:trackID=1\r\n";
+            byte[] vop = { 0x00, 0x00, 0x01, 0xB6, 0x10, 0x20, 0x30 };
+            var camera = TunnelCamera(listener, requests, sdp, new[] { Rtp(3, true, vop) });
+            var source = new UdpRtspSource("user", "secret", RtspStreamType.VideoOnly, "127.0.0.1", port, "/mpeg4/media.amp", false, false);
+            try
+            {
+                Assert.True(source.Connect());
+                Assert.Equal(new[] { "GET", "POST", "DESCRIBE", "SETUP", "PLAY" }, Methods(requests));
+                Assert.Contains("x-sessioncookie: ", requests[0]);
+                Assert.Contains("Authorization: Basic dXNlcjpzZWNyZXQ=", requests[1]);
+
+                var video = new List<Tuple<byte[], bool>>();
+                Receive(() => source.StartReceiving((data, key) => video.Add(Tuple.Create(data, key)), null, CancellationToken.None));
+
+                Assert.Equal(2, video.Count);
+                // The parser keeps the config in a block of at least 29 bytes, zeros after it.
+                Assert.Equal(config.Concat(new byte[29 - config.Length]).ToArray(), video[0].Item1);
+                Assert.True(video[0].Item2);
+                Assert.Equal(vop, video[1].Item1);
+            }
+            finally
+            {
+                source.Stop();
+                listener.Stop();
+                camera.Join(5000);
+            }
+        }
+
+        [Fact]
+        public void TunnelledGenericSourcePassesThePayloadsOfItsTrack()
+        {
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var requests = new List<string>();
+            string sdp = "v=0\r\ns=Session\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\na=control:trackID=1\r\n";
+            var camera = TunnelCamera(listener, requests, sdp, new[] { Rtp(9, true, Idr) });
+            var client = new RtspTunnelClient("admin", "meinsm", RtspStreamType.VideoOnly, "127.0.0.1", port, "/stream", false, false);
+            try
+            {
+                Assert.True(client.Connect());
+                Assert.Equal(new[] { "GET", "POST", "DESCRIBE", "SETUP", "PLAY" }, Methods(requests));
+
+                var video = new List<Tuple<byte[], bool>>();
+                Receive(() => client.StartReceiving((data, key) => video.Add(Tuple.Create(data, key)), null, CancellationToken.None));
+
+                Assert.Single(video);
+                Assert.Equal(Idr, video[0].Item1);
+                Assert.True(video[0].Item2);
+            }
+            finally
+            {
+                client.Stop();
                 listener.Stop();
                 camera.Join(5000);
             }
