@@ -4,6 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 
 using Basic.Protocols.RtspRtp;
 using Basic.Protocols.RtspRtp.Rtsp;
+using RtspRequestBase = RtspPlayRequest;
 
 internal class ArchiveRtspConnection : RtspRequestBase
 {
@@ -16,9 +17,9 @@ internal class ArchiveRtspConnection : RtspRequestBase
 	{
 		try
 		{
-            if (TcpClient?.GetStream() != null)
+            if (tcpClient?.GetStream() != null)
 			{
-                string response = RtspRequest.ReadResponse(TcpClient.GetStream(), ConnectionSettings, seqNum, command, true);
+                string response = ReadResponse(tcpClient.GetStream(), HeaderTerminator, seqNum, command, true);
 				return response;
 			}
 		}

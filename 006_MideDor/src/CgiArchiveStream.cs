@@ -95,6 +95,6 @@ internal class CgiArchiveStream : ArchiveStreamBase
 
     protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings conParams)
     {
-        return new RtspPlayRequest(conParams, tcpClientFactory, ActualStartTime, ActualEndTime, ScaleText);
+        return new ArchiveRtspConnection(conParams, tcpClientFactory, ActualStartTime, ActualEndTime, ScaleText);
     }
 }
