@@ -127,8 +127,8 @@ public abstract class RTSPScheme
 
     protected string cameraAddress;
     protected string cameraPath;
-    protected RTSPHandler sessionState;
-    public RTSPHandler SessionState
+    protected RtpMessageProcessorBase sessionState;
+    public RtpMessageProcessorBase SessionState
     {
         get { return sessionState; }
     }

@@ -6,7 +6,7 @@ using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
 /// <summary>
 /// Расширение реализации RTSP 1.0 для поддержки туннелирования TCP через HTTP (использование штатного прокси http://tools.ietf.org/html/draft-ietf-mmusic-rtsp-tcp-00).
 /// </summary>
-public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
+public abstract class RtspHttpTunnelClient2 : RTSPScheme
 {
     /// <summary> GET-клиент </summary>
     protected System.Net.Sockets.TcpClient _gettcpClient = null;
@@ -100,8 +100,8 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
             string Getsend = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nCache-Control: no-cache\r\n" +
                                 (string.IsNullOrEmpty(cameraAddress) && string.IsNullOrEmpty(cameraPath) ? "" : "Authorization: Basic {6}\r\n") +
                                 "\r\n",
-                                           password, HttpVersionPrefix, pass, ClientInfo.UserAgent, userName, _cameraPort,
-                                           EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                           password, HttpVersionPrefix, pass, ClientInfo.UserAgent, userName, Port,
+                                           BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                       cameraAddress,
                                                                       cameraPath)));
             //инициализация соединения Post
@@ -113,14 +113,14 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
                                             (string.IsNullOrEmpty(cameraAddress) && string.IsNullOrEmpty(cameraPath) ? "" : "Authorization: Basic {6}\r\n") +
                                             "\r\n",
                                            password, HttpVersionPrefix, pass, "32767 ", ClientInfo.UserAgent, userName,
-                                           EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                           BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                       cameraAddress,
                                                                       cameraPath)));
 
 
             // userName is used as the host to connect to, the same value placed in the Host
             // header.
-            _gettcpClient.Connect(userName, _cameraPort);
+            _gettcpClient.Connect(userName, Port);
             // Credentials are masked before the request is written to the log.
             Logger.Log("Начинается отправление GET-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(Getsend));
             if (!SendRequest(Getsend, RtspCommandType.Init1))
@@ -141,7 +141,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
 
             // The status code is the field between spaces after the HTTP version prefix. An empty
             // result means the prefix was not found.
-            string code = StringLib.GetFieldValue(result, HttpVersionPrefix, new[] { ' ' }, new[] { ' ' });
+            string code = TextParser.GetFieldValue(result, HttpVersionPrefix, new[] { ' ' }, new[] { ' ' });
             //если функция выполнена неверно или результат-код неверный
             if (code == string.Empty || Convert.ToInt32(code) != 200)
             {
@@ -150,7 +150,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
 
             // Only now is the POST socket connected. Nothing is read in reply to POST, since the
             // tunnel returns data only on the GET connection.
-            PostSocket.Connect(userName, _cameraPort);
+            PostSocket.Connect(userName, Port);
             Logger.Log("Начинается отправление POST-запроса." + Environment.NewLine + "Запрос: " + HideAuthorization(Postsend));
             if (!SendRequest(Postsend, RtspCommandType.Init2))
             {
@@ -258,12 +258,12 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
                                           (string.IsNullOrEmpty(cameraAddress) && string.IsNullOrEmpty(cameraPath) ? "" : "Authorization: Basic {4}\r\n") +
                                           "\r\n",
                                           userName, password, RetryCount++, ClientInfo.UserAgent,
-                                          EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                      cameraAddress,
                                                                      cameraPath)));
         // The whole RTSP request is Base64-encoded because it travels inside the body of the
         // tunnelling POST.
-        return EncodingHelper.Base64Encode(requestStr);
+        return BitConverterHelper.ToBase64Ascii(requestStr);
     }
 
     /// <summary>
@@ -275,7 +275,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
     {
         // The status code is taken after "RTSP/1.0". A non-numeric value throws from
         // Convert.ToInt32, since nothing here catches it.
-        string code = StringLib.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+        string code = TextParser.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
         //если функция выполнена неверно или результат-код неверный
         if (code == string.Empty || Convert.ToInt32(code) != 200)
         {
@@ -295,10 +295,10 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
         string requestStr = string.Format("SETUP {0}/{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nBlocksize: 65535\r\nTransport: RTP/AVP/TCP;unicast\r\n" +
                                           (string.IsNullOrEmpty(cameraAddress) && string.IsNullOrEmpty(cameraPath) ? "" : "Authorization: Basic {4}\r\n") +
                                           "\r\n", sessionState.ControlUrl, sessionState.VideoTrackId,
-                                          RetryCount++, ClientInfo.UserAgent, EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                          RetryCount++, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                                         cameraAddress,
                                                                                         cameraPath)));
-        return EncodingHelper.Base64Encode(requestStr);
+        return BitConverterHelper.ToBase64Ascii(requestStr);
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
     /// <returns>Статус операции</returns>
     protected override bool ParseSetupVideoResponse(string stringResult)
     {
-        string code = StringLib.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+        string code = TextParser.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
         //если функция выполнена неверно или результат-код неверный
         if (code == string.Empty || Convert.ToInt32(code) != 200)
         {
@@ -344,10 +344,10 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
                                           "\r\n",
                                           userName, new_path, sessionState.AudioTrackId, RetryCount++,
                                           ClientInfo.UserAgent, sessionState.SessionId,
-                                          EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                      cameraAddress,
                                                                      cameraPath)));
-        return EncodingHelper.Base64Encode(requestStr);
+        return BitConverterHelper.ToBase64Ascii(requestStr);
     }
 
     /// <summary>
@@ -357,7 +357,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
     /// <returns>Статус операции</returns>
     protected override bool ParseSetupAudioResponse(string stringResult)
     {
-        string code = StringLib.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+        string code = TextParser.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
         //если функция выполнена неверно или результат-код неверный
         if (code == string.Empty || Convert.ToInt32(code) != 200)
         {
@@ -378,10 +378,10 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
                                           "\r\n",
                                           userName, password, RetryCount++,
                                           ClientInfo.UserAgent, sessionState.SessionId,
-                                          EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                      cameraAddress,
                                                                      cameraPath)));
-        return EncodingHelper.Base64Encode(requestStr);
+        return BitConverterHelper.ToBase64Ascii(requestStr);
     }
 
     /// <summary>
@@ -391,7 +391,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
     /// <returns>Статус операции</returns>
     protected override bool ParsePlayResponse(string stringResult)
     {
-        string code = StringLib.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+        string code = TextParser.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
         //если функция выполнена неверно или результат-код неверный
         if (code == string.Empty || Convert.ToInt32(code) != 200)
         {
@@ -411,10 +411,10 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
         string requestStr = string.Format("TEARDOWN rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nSession: {4}\r\nAuthorization: Basic {5}\r\n\r\n",
                                           userName, password, RetryCount++,
                                           ClientInfo.UserAgent, sessionState.SessionId,
-                                          EncodingHelper.Base64Encode(string.Format("{0}:{1}",
+                                          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}",
                                                                      cameraAddress,
                                                                      cameraPath)));
-        return EncodingHelper.Base64Encode(requestStr);
+        return BitConverterHelper.ToBase64Ascii(requestStr);
     }
 
     /// <summary>
@@ -424,7 +424,7 @@ public abstract class RtspHttpTunnelClient2 : RtspClientAbstract
     /// <returns>Статус операции</returns>
     protected override bool ParseTeardownResponse(string stringResult)
     {
-        string code = StringLib.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
+        string code = TextParser.GetFieldValue(stringResult, "RTSP/1.0", new[] { ' ' }, new[] { ' ' });
         //если функция выполнена неверно или результат-код неверный
         if (code == string.Empty || Convert.ToInt32(code) != 200)
         {

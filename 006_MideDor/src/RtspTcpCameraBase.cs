@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+using RtspClientBase = RTSPScheme;
 
 /// <summary>
 /// Базовый класс для реализации вызовов протокола RTSP/TCP.
@@ -70,12 +71,12 @@ public abstract class RtspTcpCameraBase : RtspClientBase
 
       tcpClient = SocketFactory.CreateClient(useTcp, keepAlive);
       // userName and port are used as the connection target here.
-      tcpClient.Connect(userName, port);
+      tcpClient.Connect(userName, Port);
 
       // The control URL is rebuilt from the same fields on every connect, replacing the one set in
       // the constructor, with password as its path part.
       sessionState.ControlUrl = 
-        string.Format("rtsp://{0}:{1}{2}", userName, port, password);
+        string.Format("rtsp://{0}:{1}{2}", userName, Port, password);
 
       return true;
     }
@@ -160,7 +161,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
           sessionState.ControlUrl,
           RetryCount++,
           ClientInfo.UserAgent,
-          Base64Encoder.Encode(string.Format("{0}:{1}", cameraAddress, cameraPath))
+          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", cameraAddress, cameraPath))
         );
 
     return commandData;
@@ -172,7 +173,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
   protected override bool ParseDescribeResponse(string response)
   {
     // Reads the status code after "RTSP/1.0 ", e.g. "RTSP/1.0 200 OK" gives "200".
-    string resultValue = RtspHeaderParser.GetFieldValue
+    string resultValue = TextParser.GetFieldValue
       (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
     // Only exactly 200 passes; a non-numeric status makes Convert.ToInt32 throw, and that
     // exception is not caught here.
@@ -199,7 +200,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
           sessionState.ControlUrl,
           RetryCount++,
           ClientInfo.UserAgent,
-          Base64Encoder.Encode(string.Format("{0}:{1}", cameraAddress, cameraPath)),
+          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", cameraAddress, cameraPath)),
           sessionState.VideoTrackId
         );
 
@@ -211,7 +212,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
   /// </summary>
   protected override bool ParseSetupVideoResponse(string response)
   {
-    string resultValue = RtspHeaderParser.GetFieldValue
+    string resultValue = TextParser.GetFieldValue
       (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
     if (resultValue == string.Empty || Convert.ToInt32(resultValue) != 200)
       return false;
@@ -249,7 +250,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
           RetryCount++,
           sessionState.SessionId,
           ClientInfo.UserAgent,
-          Base64Encoder.Encode(string.Format("{0}:{1}", cameraAddress, cameraPath))
+          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", cameraAddress, cameraPath))
         );
 
     return commandData;
@@ -261,7 +262,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
   /// </summary>
   protected override bool ParseSetupAudioResponse(string response)
   {
-    string resultValue = RtspHeaderParser.GetFieldValue
+    string resultValue = TextParser.GetFieldValue
       (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
     if (resultValue == string.Empty || Convert.ToInt32(resultValue) != 200)
       return false;
@@ -285,7 +286,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
           sessionState.ControlUrl,
           RetryCount++,
           ClientInfo.UserAgent,
-          Base64Encoder.Encode(string.Format("{0}:{1}", cameraAddress, cameraPath)),
+          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", cameraAddress, cameraPath)),
           sessionState.SessionId
         );
 
@@ -297,7 +298,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
   /// </summary>
   protected override bool ParsePlayResponse(string response)
   {
-    string resultValue = RtspHeaderParser.GetFieldValue
+    string resultValue = TextParser.GetFieldValue
       (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
     if (resultValue == string.Empty || Convert.ToInt32(resultValue) != 200)
       return false;
@@ -321,7 +322,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
           sessionState.ControlUrl,
           RetryCount++,
           ClientInfo.UserAgent,
-          Base64Encoder.Encode(string.Format("{0}:{1}", cameraAddress, cameraPath)),
+          BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", cameraAddress, cameraPath)),
           sessionState.SessionId
         );
 
@@ -333,7 +334,7 @@ public abstract class RtspTcpCameraBase : RtspClientBase
   /// </summary>
   protected override bool ParseTeardownResponse(string response)
   {
-    string resultValue = RtspHeaderParser.GetFieldValue
+    string resultValue = TextParser.GetFieldValue
       (response, "RTSP/1.0", new char[] { ' ' }, new char[] { ' ' });
     if (resultValue == string.Empty || Convert.ToInt32(resultValue) != 200)
       return false;
