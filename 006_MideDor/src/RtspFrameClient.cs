@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Config;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+using RtpFrameBuffer3 = PendingFrameRecord;
+using UniversalRTPDataReceiverNorrilin = InterleavedPacketReader3;
 
 /// <summary>
 /// Создание объекта RTSP, с данным классом работают камеры с поддержкой H264.
@@ -99,7 +102,7 @@ public class RtspFrameClient : RtspHttpTunnelClient2
                 Convert.ToByte(sessionState.RtpChannelRange),
                 Convert.ToByte(sessionState.RtcpChannelRange),
                 sessionState.VideoPayloadType,
-                FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.UncompressedH264),
+                FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264),
                 false,
                 action_H264);
             clients.Add(clientH264);
@@ -128,7 +131,7 @@ public class RtspFrameClient : RtspHttpTunnelClient2
             // Interleaved RTP arrives on the GET connection, the same one used for RTSP replies.
             var th = new UniversalRTPDataReceiverNorrilin(_gettcpClient.GetStream(), clients);
             // Received frames go to the callbacks through this call on the caller's thread.
-            th.ReadPackets();
+            th.ReadInterleavedFrames(System.Threading.CancellationToken.None);
         }
         else
         {

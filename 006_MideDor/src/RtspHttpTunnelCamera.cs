@@ -1,4 +1,7 @@
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+using RtpFrameBuffer3 = PendingFrameRecord;
+using RtpStreamReader = InterleavedPacketReader3;
 
 /// <summary>
 /// Команды получения потока RTSP.
@@ -87,9 +90,9 @@ public class RtspHttpTunnelCamera : RtspHttpTunnelClient2
     // With no track detected nothing is read and an exception is thrown instead.
     if (threads.Count > 0)
     {
-      var manager = new RtpStreamReader(tunnelClient.GetStream(), threads);
+      var manager = new RtpStreamReader(_gettcpClient.GetStream(), threads);
       // Reading runs on the caller's thread.
-      manager.ReadPackets();
+      manager.ReadInterleavedFrames(System.Threading.CancellationToken.None);
     }
     else
       throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");

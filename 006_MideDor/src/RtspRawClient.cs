@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using Gardalor.Config;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+using RtpFrameBuffer3 = PendingFrameRecord;
+using UniversalRTPDataReceiverNorrilin = InterleavedPacketReader3;
 
 /// <summary>
 /// Создание объекта RTSP, с данным классом работают камеры с поддержкой PCM u-law и H264.
@@ -119,7 +122,7 @@ public class RtspRawClient : RtspHttpTunnelClient2
         {
             // Interleaved RTP is read from the GET connection, where the tunnel returns all data.
             var th = new UniversalRTPDataReceiverNorrilin(_gettcpClient.GetStream(), clients);
-            th.ReadPackets();
+            th.ReadInterleavedFrames(System.Threading.CancellationToken.None);
         }
         else
         {

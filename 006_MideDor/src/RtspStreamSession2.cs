@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+using RtpFrameBuffer3 = PendingFrameRecord;
+using InterleavedPacketReader = InterleavedPacketReader3;
 
 public class RtspStreamSession2 : RtspTcpCameraBase
 {
@@ -69,7 +72,7 @@ public class RtspStreamSession2 : RtspTcpCameraBase
             // ReadPackets is called on this thread after all buffers are registered. Its return
             // behaviour is not visible here.
             InterleavedPacketReader reader = new InterleavedPacketReader(tcpClient.GetStream(), frameBuffers);
-            reader.ReadPackets();
+            reader.ReadInterleavedFrames(System.Threading.CancellationToken.None);
         }
         else
             throw new ApplicationException("Не удалось запустить прием данных по RTSP");

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+using RtpFrameBuffer3 = PendingFrameRecord;
+using RtpStreamReader = InterleavedPacketReader3;
 
 /// <summary>
 /// Класс убирает систему дополнительными интерфейсами и не поддержанной на 
@@ -82,7 +85,7 @@ public class RtspTcpPlainCamera : RtspTcpCameraBase
       // Video and audio frames share the single TCP stream opened by OpenConnection; the call
       // blocks while reading.
       var manager = new RtpStreamReader(tcpClient.GetStream(), threads);
-      manager.ReadPackets();
+      manager.ReadInterleavedFrames(System.Threading.CancellationToken.None);
     }
     else
       throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+using RtpFrameBuffer3 = PendingFrameRecord;
+using RtpStreamReader = InterleavedPacketReader3;
 
 /// <summary>
 /// Класс убирает систему дополнительными интерфейсами и не поддержанной на 
@@ -58,7 +61,7 @@ public class RtspTcpVideoCamera : RtspTcpCameraBase
       var threadVideo = new RtpFrameBuffer3(
         System.Convert.ToByte(sessionState.RtpChannelRange),
         System.Convert.ToByte(sessionState.RtcpChannelRange),
-        sessionState.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.MJPEGOverRTSP_TCP), false, dataVideoAction);
+        sessionState.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264), false, dataVideoAction);
       threads.Add(threadVideo);
 
       // SPS then PPS are sent, each flagged true, before reading begins; unlike the tunnel class
@@ -83,7 +86,7 @@ public class RtspTcpVideoCamera : RtspTcpCameraBase
     {
       var manager = new RtpStreamReader(tcpClient.GetStream(), threads);
       // Reading blocks the calling thread on the TCP stream opened by OpenConnection.
-      manager.ReadPackets();
+      manager.ReadInterleavedFrames(System.Threading.CancellationToken.None);
     }
     else
       throw new System.ApplicationException("Не удалось запустить прием данных по RTSP");

@@ -2,11 +2,14 @@ using System;
 using System.Linq;
 using System.Text;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// RtspTextParser.GetFieldValue is the built TextParser.GetFieldValue (the same four arguments); the base SdpTrackParser here is
+// the ZalraRex session state RtpMessageProcessorBase (its ParseMediaDescription/ParseSessionResponse/ParseTransportHeader hooks).
+using RtspTextParser = TextParser;
 
 /// <summary>
 /// Контейнер для описания среды RTP-данных, получаемых от устройства.
 /// </summary>
-public class SdpTrackParser5 : SdpTrackParser
+public class SdpTrackParser5 : RtpMessageProcessorBase
 {
     /// <summary>
     /// Набор параметров последовательности (SPS) с кодом начала кадра.
@@ -70,7 +73,7 @@ public class SdpTrackParser5 : SdpTrackParser
 
         // Each set is prefixed with the AVC start code so that it can go to the decoder as a
         // standalone NAL unit.
-        byte[] startCode = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.AVCVideo);
+        byte[] startCode = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264);
         this.SpropSpsBytes = startCode.Concat(Convert.FromBase64String(sps)).ToArray();
         this.SpropPpsBytes = startCode.Concat(Convert.FromBase64String(pps)).ToArray();
         
@@ -100,7 +103,7 @@ public class SdpTrackParser5 : SdpTrackParser
                 // is treated as G711.
                 if (ap.Contains("mpeg"))
                 {
-                    name = Basic.Deprecated.EncodingFormats.MPEG4GAV.ToString();
+                    name = Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString();
                     string param = RtspTextParser.GetFieldValue(s, "mode", new char[] { ';' }, new char[] { '%' });
                     writer.Write(name.Length);
                     writer.Write(Encoding.ASCII.GetBytes(name));

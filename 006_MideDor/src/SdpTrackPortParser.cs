@@ -2,11 +2,14 @@ using System;
 using System.Linq;
 using System.Text;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
+// RtspTextParser.GetFieldValue is the built TextParser.GetFieldValue (the same four arguments); the base SdpTrackParser here is
+// the ZalraRex session state RtpMessageProcessorBase (its ParseMediaDescription/ParseSessionResponse/ParseTransportHeader hooks).
+using RtspTextParser = TextParser;
 
 /// <summary>
 /// Контейнер для описания среды RTP-данных, получаемых от устройства.
 /// </summary>
-public class SdpTrackPortParser : SdpTrackParser
+public class SdpTrackPortParser : RtpMessageProcessorBase
 {
     /// <summary>
     /// Создание контейнера.
@@ -62,7 +65,7 @@ public class SdpTrackPortParser : SdpTrackParser
                 // Checked in this order: mpeg, 726, AMR. Anything else falls into G711.
                 if (ap.Contains("mpeg"))
                 {
-                    name = Basic.Deprecated.EncodingFormats.MPEG4GAV.ToString();
+                    name = Basic.Deprecated.EncodingFormats.MPEG4GenericAudio.ToString();
                     string param = RtspTextParser.GetFieldValue(input, "mode", new char[] { ';' }, new char[] { '%' });
                     // AudioConfig starts with the name length as a 4-byte little-endian int,
                     // followed by the ASCII name and, for MPEG4GAV and ADPCM, the unprefixed
