@@ -6,6 +6,7 @@ using Gardalor.IpDevices.PTZ;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Utils;
 using Gardalor.Utils.BetterNetRequestSending;
+using MideDorMCgiCommandExecutor = CgiWebClient;
 
 /// <summary>
 /// Provider whose channel identifier is read from the element named by IdElementName.

@@ -177,6 +177,7 @@ namespace Gardalor.RealTimeVideo { }
 namespace Gardalor.SettingData { }
 namespace Gardalor.Utilite.Logger { }
 namespace Gardalor.Utility { }
+namespace Gardalor.Utils.BetterNetRequestSending { }
 namespace Gardalor.Utils.TimeSpans { }
 namespace Gardalor.Video { }
 namespace Gardalor.ViewModels.LiveSettings { }
