@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 public class CgiPtzController6 : PtzControllerBase {
 
-    private ThreadHelper requestThread;
+    private System.IDisposable requestThread;
     private PresetRequest currentRequest;
     /// <summary>
     /// Local copies of the lens position; continuous moves are computed from them, not re-read from
@@ -19,15 +19,15 @@ public class CgiPtzController6 : PtzControllerBase {
     public CgiPtzController6(string addr, string logIn, string pass) : base(addr, logIn, pass) {
     }
 
-    public override void Initialize() {
-        PtzCapabilities2.AutoFocusSupports =
-        PtzCapabilities2.ZoomSupports =
-        PtzCapabilities2.AbsoluteZoomSupports =
-        PtzCapabilities2.MaxMinZoomSupports =
-        PtzCapabilities2.ManualFocusSupports = true;
+    public override void Reinitialization() {
+        Capabilities.AutoFocusSupports =
+        Capabilities.ZoomSupports =
+        Capabilities.AbsoluteZoomSupports =
+        Capabilities.MaxMinZoomSupports =
+        Capabilities.ManualFocusSupports = true;
 
-        PtzCapabilities2.ContiniousZoomSupports = true;
-        PtzCapabilities2.ContiniousFocusSupports = true;
+        Capabilities.ContiniousZoomSupports = true;
+        Capabilities.ContiniousFocusSupports = true;
 
         // Seeds the local zoom and focus from the camera so the first continuous move starts from
         // the real position.
@@ -36,14 +36,14 @@ public class CgiPtzController6 : PtzControllerBase {
 
     public override void CleanUp() {
         if(requestThread != null) {
-            requestThread.Stop();
+            requestThread.Dispose();
             requestThread = null;
         }
     }
 
     private void ReadZoomAndFocus() {
-        Dictionary<string, string> zoomAndFocusValues = CameraHttpClient3.SendRequestForValues(
-    GetCredentials(), string.Format("{0}cgi-bin/action.fcgi?api=get_setup.video.af", GetBaseUrl()));
+        Dictionary<string, string> zoomAndFocusValues = CameraHttpClient3.GetKeyValues(
+    Credentials, string.Format("{0}cgi-bin/action.fcgi?api=get_setup.video.af", BaseUrl));
         // TryParse sets the value to 0 if the camera answer is not a number.
         int.TryParse(zoomAndFocusValues["zoom"], out zoomValue);
         int.TryParse(zoomAndFocusValues["focus"], out focusValue);
@@ -56,23 +56,23 @@ public class CgiPtzController6 : PtzControllerBase {
     //аварийный стоп- он всегда должен закрываься- даже если джоб сдох
     public override void Stop() {
         if(requestThread != null) {
-            requestThread.Stop();
+            requestThread.Dispose();
             requestThread = null;
         }
     }
 
     public override void StepZoomIn(int value) {
         string[] requests = BuildZoomRequests(zoomValue);
-        CameraHttpClient3.SendRequest(GetCredentials(), requests[0]);
+        CameraHttpClient3.SendRequest(Credentials, requests[0]);
     }
 
     public override void StepZoomOut(int value) {
         string[] requests = BuildZoomRequests(zoomValue);
-        CameraHttpClient3.SendRequest(GetCredentials(), requests[0]);
+        CameraHttpClient3.SendRequest(Credentials, requests[0]);
     }
 
 
-    protected override void ContinuousZoomIn(int value) {
+    protected override void ZoomInContinuous(int value) {
         int newValue = CalculateStep(value, 600, zoomValue);
         zoomValue = newValue;
 
@@ -80,17 +80,17 @@ public class CgiPtzController6 : PtzControllerBase {
         // The first continuous command starts one repeating request; later commands only swap its
         // URL under the lock, so no second thread is started.
         if (requestThread == null) {
-            currentRequest = new PresetRequest(GetCredentials(), request);
-            requestThread = CameraHttpClient3.StartRepeatingRequest(currentRequest);
+            currentRequest = new PresetRequest(Credentials, request);
+            requestThread = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(currentRequest);
             return;
         }
 
-        lock (currentRequest.SyncRoot) {
-            currentRequest.Requests = request;
+        lock (currentRequest.CriticalSection) {
+            currentRequest.currentCommandStaking = request;
         }
     }
 
-    protected override void ContinuousZoomOut(int value) {
+    protected override void ZoomOutContinuous(int value) {
         // Here the step is scaled between 1 and the current zoom and then subtracted, e.g. zoom
         // 300 and value 1 give a step of 1, so zoom 299.
         int newValue = CalculateStep(value, zoomValue, 1);
@@ -98,66 +98,66 @@ public class CgiPtzController6 : PtzControllerBase {
 
         string[] request = BuildZoomRequests(zoomValue);
         if (requestThread == null) {
-            currentRequest = new PresetRequest(GetCredentials(), request);
-            requestThread = CameraHttpClient3.StartRepeatingRequest(currentRequest);
+            currentRequest = new PresetRequest(Credentials, request);
+            requestThread = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(currentRequest);
             return;
         }
 
-        lock (currentRequest.SyncRoot) {
-            currentRequest.Requests = request;
+        lock (currentRequest.CriticalSection) {
+            currentRequest.currentCommandStaking = request;
         }
     }
 
     public override void SetZoomFactor(double value) {
-        CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value={1}",
-            GetBaseUrl(), value));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value={1}",
+            BaseUrl, value));
     }
 
     public override void ZoomTele() {
-        CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value=600",
-            GetBaseUrl()));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value=600",
+            BaseUrl));
     }
 
     public override void ZoomWide() {
-        CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value=1",
-            GetBaseUrl()));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value=1",
+            BaseUrl));
     }
 
     public override void SetAutoFocus() {
-        CameraHttpClient3.SendRequest(GetCredentials(), string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=oneshot",
-            GetBaseUrl()));
+        CameraHttpClient3.SendRequest(Credentials, string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=oneshot",
+            BaseUrl));
     }
 
-    protected override void ContinuousFocusNear(int value) {
+    protected override void FocusNearContinuous(int value) {
         int newValue = CalculateStep(value, focusValue, 1);
         focusValue -= newValue;
 
         string[] request = BuildFocusRequests(focusValue);
         if (requestThread == null) {
-            currentRequest = new PresetRequest(GetCredentials(), request);
-            requestThread = CameraHttpClient3.StartRepeatingRequest(currentRequest);
+            currentRequest = new PresetRequest(Credentials, request);
+            requestThread = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(currentRequest);
             return;
         }
 
-        lock (currentRequest.SyncRoot) {
-            currentRequest.Requests = request;
+        lock (currentRequest.CriticalSection) {
+            currentRequest.currentCommandStaking = request;
         }
     }
 
-    protected override void ContinuousFocusFar(int value) {
+    protected override void FocusFarContinuous(int value) {
         // Far focus sets the target directly, unlike near focus, which subtracts a step.
         int newValue = CalculateStep(value, 600, focusValue);
         focusValue = newValue;
 
         string[] request = BuildFocusRequests(focusValue);
         if (requestThread == null) {
-            currentRequest = new PresetRequest(GetCredentials(), request);
-            requestThread = CameraHttpClient3.StartRepeatingRequest(currentRequest);
+            currentRequest = new PresetRequest(Credentials, request);
+            requestThread = CameraHttpClient3.GetRequestByHTTPWebRequestAsync(currentRequest);
             return;
         }
 
-        lock (currentRequest.SyncRoot) {
-            currentRequest.Requests = request;
+        lock (currentRequest.CriticalSection) {
+            currentRequest.currentCommandStaking = request;
         }
 
     }
@@ -178,7 +178,7 @@ public class CgiPtzController6 : PtzControllerBase {
 
         results = new string[] {
      string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=zoom&af_value={1}",
-            GetBaseUrl(), newZoomValue)
+            BaseUrl, newZoomValue)
                 };
         return results;
     }
@@ -188,7 +188,7 @@ public class CgiPtzController6 : PtzControllerBase {
 
         results = new string[] {
     string.Format("{0}cgi-bin/action.fcgi?api=set_setup.video.af&af_cmd=focus&af_value={1}",
-           GetBaseUrl(), newZoomValue)
+           BaseUrl, newZoomValue)
                };
         return results;
     }
