@@ -194,7 +194,7 @@ namespace Backend.Tests
                 _files = files;
             }
 
-            protected override int GetChunkCount() => 4096;
+            protected override int GetChunkCount() => 1; // megabytes (the first-commit downloaders give 60)
 
             protected override WebResponse OpenDownload(RemoteFileInfo fileInfo) => WebRequest.Create(_baseUrl + fileInfo.FileName).GetResponse();
 
