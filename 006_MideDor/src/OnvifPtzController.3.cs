@@ -13,7 +13,7 @@ public class OnvifPtzController : PtzControllerBase
 {
     private readonly bool isUsingOnlyExternalPort;
     private List<KeyValuePair<string, string>> presetsNames;
-    private PtzSession ptzSupport;
+    private OnvifPtzFrameProvider ptzSupport;
     private bool AutoFocusWasEnabled;
     private readonly ConnectionParameters conParams;
 
@@ -29,14 +29,14 @@ public class OnvifPtzController : PtzControllerBase
     /// </summary>
     public override void Reinitialization()
     {
-        ptzSupport = new PtzSession(conParams, null, false, isUsingOnlyExternalPort);
-        ptzSupport.SubscribeOnPtzEvents();
-        Capabilities.ManualFocusSupports = ptzSupport.ManualFocusSupports;
-        Capabilities.AutoFocusSupports = ptzSupport.AutoFocusSupports;
+        ptzSupport = new OnvifPtzFrameProvider(conParams, null, false, isUsingOnlyExternalPort);
+        ptzSupport.Initialize();
+        Capabilities.ManualFocusSupports = ptzSupport.SupportsFocusSpeed;
+        Capabilities.AutoFocusSupports = ptzSupport.SupportsFocusLimits;
         // Remembers the camera's autofocus state so the first manual focus step can switch it off.
         if (Capabilities.AutoFocusSupports)
         {
-            AutoFocusWasEnabled = ptzSupport.AutoFocusIsEnabled;
+            AutoFocusWasEnabled = ptzSupport.IsAutoFocus;
         }
         // Zoom, home and continuous focus are reported as supported without asking the camera.
         Capabilities.ZoomSupports = true;
@@ -89,44 +89,44 @@ public class OnvifPtzController : PtzControllerBase
         // Indexes past the end are ignored; a negative index is not checked.
         if (index < presetsNames.Count)
         {
-            ptzSupport.GoToPreset(presetsNames[index].Value);
+            ptzSupport.GotoPreset(presetsNames[index].Value);
         }
     }
 
     public override void MoveToHome()
     {
-        ptzSupport.GoToHomePosition();
+        ptzSupport.GotoHome();
     }
 
     public override void ZoomTele()
     {
         // The two flags select zoom in or zoom out.
-        ptzSupport.SetContentZoom(true, false);
+        ptzSupport.StopPtz(true, false);
     }
     public override void ZoomWide()
     {
-        ptzSupport.SetContentZoom(false, true);
+        ptzSupport.StopPtz(false, true);
     }
 
     protected override void ResetZoom()
     {
-        ptzSupport.StopZoom();
+        ptzSupport.StopPtz(false, true);
     }
 
     protected override void MoveContinuous(int x, int y)
     {
-        ptzSupport.MoveTo(x, y);
+        ptzSupport.MovePanTilt(x, y);
     }
 
     protected override void ZoomInContinuous(int speed)
     {
-        ptzSupport.Zoom(speed);
+        ptzSupport.MoveZoom(speed);
     }
 
     protected override void ZoomOutContinuous(int speed)
     {
         // Zoom out is the same call with the speed negated, for example speed 3 becomes -3.
-        ptzSupport.Zoom(-speed);
+        ptzSupport.MoveZoom(-speed);
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ public class OnvifPtzController : PtzControllerBase
             AutoFocusWasEnabled = false;
             ptzSupport.SetAutoFocus(false);
         }
-        ptzSupport.FocusNearOrFar(speed);
+        ptzSupport.MoveFocus(speed);
     }
 
     protected override void FocusFarContinuous(int speed)
@@ -169,6 +169,6 @@ public class OnvifPtzController : PtzControllerBase
             ptzSupport.SetAutoFocus(false);
         }
         // Far focus is the near call with the speed negated.
-        ptzSupport.FocusNearOrFar(-speed);
+        ptzSupport.MoveFocus(-speed);
     }
 }

@@ -7,7 +7,7 @@ using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.Onvif.Exceptions;
 
-using Profile = MideDor.OnvifMedia.Profile;
+using Profile = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.Profile;
 using PTZConfiguration = MideDor.OnvifPtz.PTZConfiguration;
 using PTZPreset = MideDor.OnvifPtz.PTZPreset;
 using PTZSpeed = MideDor.OnvifPtz.PTZSpeed;
@@ -15,7 +15,8 @@ using Vector1D = MideDor.OnvifPtz.Vector1D;
 using Vector2D = MideDor.OnvifPtz.Vector2D;
 using AutoFocusMode = MideDor.OnvifImaging.AutoFocusMode;
 using ContinuousFocus = MideDor.OnvifImaging.ContinuousFocus;
-using FloatRange = MideDor.OnvifImaging.FloatRange;
+using FloatRange = Gardalor.ClientServer.Onvif.ServiceReferences.Schema.FloatRange;
+using OnvifDeviceContext = OnvifClientFactory;
 using FocusMove = MideDor.OnvifImaging.FocusMove;
 using ImagingSettings20 = MideDor.OnvifImaging.ImagingSettings20;
 using MoveOptions20 = MideDor.OnvifImaging.MoveOptions20;
@@ -75,7 +76,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
             ImagingSettings20 settings;
             MoveOptions20 moveOptions;
 
-            if (Addresses.DeviceServiceAddress != null &&
+            if (Addresses.DeviceEndpoint != null &&
                 TryGetImagingSettings(out settings) &&
                 TryGetMoveOptions(out moveOptions) &&
                 settings.Focus != null)
@@ -209,7 +210,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
         // A failed GetProfiles call makes initialization throw. A null result would reach
         // ProcessProfilesAndConfigurations unchanged.
-        if (!DeviceConnection.TryUsing(client => { using (var mediaClient = client.CreateMediaClient()) { profiles = mediaClient.GetProfiles(); } }))
+        if (!RequestExecutor.ExecuteWithRetry(client => { using (var mediaClient = client.CreateMediaClient()) { profiles = mediaClient.GetProfiles(); } }))
         {
             throw new OnvifException("Не удалось получить профили устройства");
         }
@@ -221,7 +222,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
     {
         PTZConfiguration[] result = null;
 
-        if (DeviceConnection.TryUsing(client =>
+        if (RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzclient = client.CreatePtzClient())
             {
@@ -252,7 +253,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
         // Failures are not reported; the result stays null, and the caller substitutes an empty
         // configuration.
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzclient = client.CreatePtzClient())
             {
@@ -265,7 +266,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     protected bool AttachPtzConfiguration()
     {
-        return DeviceConnection.TryUsing(AttachPtzConfigurationOnDevice);
+        return RequestExecutor.ExecuteWithRetry(AttachPtzConfigurationOnDevice);
     }
 
     protected bool TryGetImagingSettings(out ImagingSettings20 settings)
@@ -273,7 +274,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
         settings = null;
         ImagingSettings20 resultSettings = null;
 
-        if (DeviceConnection.TryUsing(client =>
+        if (RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var imagingClient = client.CreateImagingClient())
             {
@@ -300,7 +301,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
         options = null;
         MoveOptions20 resultOptions = null;
 
-        if (DeviceConnection.TryUsing(client =>
+        if (RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var imagingClient = client.CreateImagingClient())
             {
@@ -328,7 +329,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
     {
         PTZPreset[] presets = null;
 
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzClient = client.CreatePtzClient())
             {
@@ -341,7 +342,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     public void GotoPreset(string presetName)
     {
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzClient = client.CreatePtzClient())
             {
@@ -354,12 +355,12 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     public void GotoHome()
     {
-        DeviceConnection.TryUsing(GotoHomeOnDevice);
+        RequestExecutor.ExecuteWithRetry(GotoHomeOnDevice);
     }
 
     public void StopPtz(bool stopPanTilt, bool stopZoom)
     {
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzClient = client.CreatePtzClient())
             {
@@ -370,7 +371,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     public void MovePanTilt(int panSpeed, int tiltSpeed)
     {
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzClient = client.CreatePtzClient())
             {
@@ -381,7 +382,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     public void MoveZoom(int zoomSpeed)
     {
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var ptzClient = client.CreatePtzClient())
             {
@@ -392,7 +393,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     public void MoveFocus(int focusSpeed)
     {
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             using (var imagingClient = client.CreateImagingClient())
             {
@@ -403,12 +404,12 @@ class OnvifPtzFrameProvider : OnvifCameraBase
 
     public void StopFocus()
     {
-        DeviceConnection.TryUsing(StopFocusOnDevice);
+        RequestExecutor.ExecuteWithRetry(StopFocusOnDevice);
     }
 
     public void SetAutoFocus(bool value)
     {
-        DeviceConnection.TryUsing(client =>
+        RequestExecutor.ExecuteWithRetry(client =>
         {
             // The settings are read fresh and written back whole, with only the focus mode
             // changed. The final false argument is ForcePersistence, so the change is not asked to
@@ -478,7 +479,7 @@ class OnvifPtzFrameProvider : OnvifCameraBase
     {
         // The input runs from -100 to 100 and is scaled into the camera's reported focus speed
         // range, or the fallback range from -1 to 1.
-        double x_normalized = RangeMapper.Map(x, -100, 100, _lastOnvifFocusSpeedRange.Min, _lastOnvifFocusSpeedRange.Max);
+        double x_normalized = RangeMapper2.ToTarget(x, -100, 100, _lastOnvifFocusSpeedRange.Min, _lastOnvifFocusSpeedRange.Max);
 
         var result = new FocusMove
         {

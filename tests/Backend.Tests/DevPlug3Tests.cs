@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The Dynacolor/ProxisCctv plug-ins' ONVIF PTZ controller (006 OnvifPtzController.3.cs on the written PtzSession),
+    // The Dynacolor/ProxisCctv plug-ins' ONVIF PTZ controller (006 OnvifPtzController.3.cs on OnvifPtzFrameProvider, part onvif29),
     // part devPlug3 (issues 29-31, 24, session 17), against a stand-in ONVIF camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug3Tests
@@ -44,8 +44,8 @@ namespace Backend.Tests
                             var body = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
                             for (int n = 0; n < body.Length; ) n += s.Read(body, n, body.Length - n);
                             string text = Encoding.UTF8.GetString(body);
-                            string operation = Regex.Match(text, "<Body[^>]*><(\\w+)").Groups[1].Value;
-                            lock (requests) requests.Add(head.ToString().Split(' ')[1] + " " + operation + " " + Regex.Match(text, "<Body[^>]*>(.*)</Body>").Groups[1].Value);
+                            string operation = Regex.Match(text, "<(?:\\w+:)?Body[^>]*><(?:\\w+:)?(\\w+)").Groups[1].Value;
+                            lock (requests) requests.Add(head.ToString().Split(' ')[1] + " " + operation + " " + Regex.Match(text, "<(?:\\w+:)?Body[^>]*>(.*)</(?:\\w+:)?Body>").Groups[1].Value);
                             string answer;
                             answers.TryGetValue(operation, out answer);
                             byte[] reply = Encoding.UTF8.GetBytes(
@@ -90,10 +90,11 @@ namespace Backend.Tests
                 typeof(PtzControllerBase).Assembly.GetType("OnvifPtzController", true), conParams, false);
         }
 
-        // The controller's start reads the camera's service addresses, its first profile and its focus support (manual
-        // and auto, autofocus on); presets are named by name or token (one without a token left out), a preset and home
-        // go to the profile; a continuous zoom is a ContinuousMove of the zoom axis at speed/100, the stop a PTZ Stop of
-        // the zoom only; the first manual focus switches autofocus off, then moves the focus (near +, far -).
+        // The controller's start reads the camera's clock, service addresses, its first profile (no PTZ configuration
+        // there; the camera lists none either) and its focus support (manual and auto, autofocus on); presets are named by
+        // name or token (one without a token left out), a preset and home go to the profile; a continuous zoom is a
+        // ContinuousMove of the zoom axis at speed/100, the stop a PTZ Stop of the zoom only; the first manual focus
+        // switches autofocus off (settings read again and written back), then moves the focus (near +, far -).
         [Fact]
         public void OnvifPtzControllerSendsItsOnvifCallsToTheCamera()
         {
@@ -113,18 +114,19 @@ namespace Backend.Tests
                 ptz.ContiniousFocusFar(30);
                 ptz.ContiniousFocusNear(30);
 
-                Assert.Equal(new[] { "/onvif/device_service GetCapabilities", "/onvif/media GetProfiles", "/onvif/imaging GetImagingSettings",
+                Assert.Equal(new[] { "/onvif/device_service GetSystemDateAndTime", "/onvif/device_service GetCapabilities", "/onvif/media GetProfiles",
+                    "/onvif/ptz GetConfigurations", "/onvif/imaging GetImagingSettings",
                     "/onvif/imaging GetMoveOptions", "/onvif/ptz GetPresets", "/onvif/ptz GotoPreset", "/onvif/ptz GotoHomePosition",
-                    "/onvif/ptz ContinuousMove", "/onvif/ptz Stop", "/onvif/imaging SetImagingSettings", "/onvif/imaging Move",
-                    "/onvif/imaging Move" }, requests.ConvertAll(r => string.Join(" ", r.Split(' '), 0, 2)));
-                Assert.Contains("<PresetToken>p2</PresetToken>", requests[5]);
-                Assert.Contains("<ProfileToken>prof1</ProfileToken>", requests[6]);
-                Assert.Matches("<Zoom [^>]*x=\"0.5\"", requests[7]);
-                Assert.Matches("<PanTilt>false</PanTilt><Zoom>true</Zoom>", requests[8]);
-                Assert.Contains(">MANUAL<", requests[9]);
-                Assert.Contains(">-0.3<", requests[10]);
-                Assert.Contains(">0.3<", requests[11]);
-                Assert.Contains("<VideoSourceToken>vs1</VideoSourceToken>", requests[11]);
+                    "/onvif/ptz ContinuousMove", "/onvif/ptz Stop", "/onvif/imaging GetImagingSettings", "/onvif/imaging SetImagingSettings",
+                    "/onvif/imaging Move", "/onvif/imaging Move" }, requests.ConvertAll(r => string.Join(" ", r.Split(' '), 0, 2)));
+                Assert.Contains("<PresetToken>p2</PresetToken>", requests[7]);
+                Assert.Contains("<ProfileToken>prof1</ProfileToken>", requests[8]);
+                Assert.Matches("<Zoom [^>]*x=\"0.5\"", requests[9]);
+                Assert.Matches("<PanTilt>false</PanTilt><Zoom>true</Zoom>", requests[10]);
+                Assert.Contains(">MANUAL<", requests[12]);
+                Assert.Contains(">-0.3<", requests[13]);
+                Assert.Contains(">0.3<", requests[14]);
+                Assert.Contains("<VideoSourceToken>vs1</VideoSourceToken>", requests[14]);
             }
             finally
             {

@@ -3,7 +3,7 @@ using System.ServiceModel.Channels;
 
 // The ONVIF clients OnvifClientFactory (ClientFactory.cs) creates: WCF clients over the contracts 081's ONVIF server
 // implements (device, media, events), and, for the services no source holds a contract of (PTZ, imaging, recording
-// control, recording search, replay), the service's port type with the operations their callers call (none yet).
+// control, recording search, replay), the service's port type with the operations their callers call.
 namespace MideDor.OnvifDeviceManagment
 {
     using Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement;
@@ -103,6 +103,11 @@ namespace MideDor.OnvifMedia
         public void AddVideoEncoderConfiguration(string profileToken, string configurationToken)
         {
             Channel.AddVideoEncoderConfiguration(profileToken, configurationToken);
+        }
+
+        public void AddPTZConfiguration(string profileToken, string configurationToken)
+        {
+            Channel.AddPTZConfiguration(profileToken, configurationToken);
         }
 
         public void AddAudioSourceConfiguration(string profileToken, string configurationToken)
@@ -205,11 +210,32 @@ namespace MideDor.OnvifEvents
 
 namespace MideDor.OnvifPtz
 {
+    using System.Xml.Serialization;
+
     [ServiceContract(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Name = "PTZ")]
     internal interface PTZ
     {
         [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GetConfigurations", ReplyAction = "*"), XmlSerializerFormat]
         GetConfigurationsResponse GetConfigurations(GetConfigurationsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GetConfiguration", ReplyAction = "*"), XmlSerializerFormat]
+        [return: MessageParameter(Name = "PTZConfiguration")]
+        PTZConfiguration GetConfiguration(string PTZConfigurationToken);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GetPresets", ReplyAction = "*"), XmlSerializerFormat]
+        GetPresetsResponse GetPresets(GetPresetsRequest request);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GotoPreset", ReplyAction = "*"), XmlSerializerFormat]
+        void GotoPreset(string ProfileToken, string PresetToken, PTZSpeed Speed);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/GotoHomePosition", ReplyAction = "*"), XmlSerializerFormat]
+        void GotoHomePosition(string ProfileToken, PTZSpeed Speed);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/ContinuousMove", ReplyAction = "*"), XmlSerializerFormat]
+        void ContinuousMove(string ProfileToken, PTZSpeed Velocity, [XmlElement(DataType = "duration")] string Timeout);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/ptz/wsdl/Stop", ReplyAction = "*"), XmlSerializerFormat]
+        void Stop(string ProfileToken, bool PanTilt, bool Zoom);
     }
 
     internal class PTZClient : ClientBase<PTZ>
@@ -223,6 +249,37 @@ namespace MideDor.OnvifPtz
         {
             return Channel.GetConfigurations(new GetConfigurationsRequest()).PTZConfiguration;
         }
+
+        public PTZConfiguration GetConfiguration(string ptzConfigurationToken)
+        {
+            return Channel.GetConfiguration(ptzConfigurationToken);
+        }
+
+        public PTZPreset[] GetPresets(string profileToken)
+        {
+            return Channel.GetPresets(new GetPresetsRequest { ProfileToken = profileToken }).Preset;
+        }
+
+        public void GotoPreset(string profileToken, string presetToken, PTZSpeed speed)
+        {
+            Channel.GotoPreset(profileToken, presetToken, speed);
+        }
+
+        public void GotoHomePosition(string profileToken, PTZSpeed speed)
+        {
+            Channel.GotoHomePosition(profileToken, speed);
+        }
+
+        /// <summary>A null timeout is left out of the request (the camera's own default then applies).</summary>
+        public void ContinuousMove(string profileToken, PTZSpeed velocity, string timeout)
+        {
+            Channel.ContinuousMove(profileToken, velocity, timeout);
+        }
+
+        public void Stop(string profileToken, bool panTilt, bool zoom)
+        {
+            Channel.Stop(profileToken, panTilt, zoom);
+        }
     }
 
     [MessageContract(WrapperName = "GetConfigurations", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
@@ -233,22 +290,92 @@ namespace MideDor.OnvifPtz
     [MessageContract(WrapperName = "GetConfigurationsResponse", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
     internal class GetConfigurationsResponse
     {
-        [MessageBodyMember(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Order = 0), System.Xml.Serialization.XmlElement("PTZConfiguration")]
+        [MessageBodyMember(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Order = 0), XmlElement("PTZConfiguration")]
         public PTZConfiguration[] PTZConfiguration;
     }
 
-    /// <summary>A PTZ configuration of the schema (tt); its callers only count them.</summary>
-    [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    [MessageContract(WrapperName = "GetPresets", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
+    internal class GetPresetsRequest
+    {
+        [MessageBodyMember(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Order = 0)]
+        public string ProfileToken;
+    }
+
+    [MessageContract(WrapperName = "GetPresetsResponse", WrapperNamespace = "http://www.onvif.org/ver20/ptz/wsdl", IsWrapped = true)]
+    internal class GetPresetsResponse
+    {
+        [MessageBodyMember(Namespace = "http://www.onvif.org/ver20/ptz/wsdl", Order = 0), XmlElement("Preset")]
+        public PTZPreset[] Preset;
+    }
+
+    /// <summary>A PTZ configuration of the schema (tt): its token, the default velocity spaces, speed and timeout
+    /// (OnvifPtzFrameProvider's members; OnvifCapabilityProbe only counts them).</summary>
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
     public class PTZConfiguration
     {
+        public string Name { get; set; }
+        [XmlElement(DataType = "anyURI")] public string DefaultContinuousPanTiltVelocitySpace { get; set; }
+        [XmlElement(DataType = "anyURI")] public string DefaultContinuousZoomVelocitySpace { get; set; }
+        public PTZSpeed DefaultPTZSpeed { get; set; }
+        [XmlElement(DataType = "duration")] public string DefaultPTZTimeout { get; set; }
+        [XmlAttribute] public string token { get; set; }
+    }
+
+    /// <summary>An ONVIF PTZ preset (tt:PTZPreset): its token and name.</summary>
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class PTZPreset
+    {
+        public string Name { get; set; }
+        [XmlAttribute] public string token { get; set; }
+    }
+
+    /// <summary>tt:PTZSpeed: a pan/tilt and a zoom velocity (either may be left out).</summary>
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class PTZSpeed
+    {
+        public Vector2D PanTilt { get; set; }
+        public Vector1D Zoom { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class Vector2D
+    {
+        [XmlAttribute] public float x { get; set; }
+        [XmlAttribute] public float y { get; set; }
+        [XmlAttribute(DataType = "anyURI")] public string space { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class Vector1D
+    {
+        [XmlAttribute] public float x { get; set; }
+        [XmlAttribute(DataType = "anyURI")] public string space { get; set; }
     }
 }
 
 namespace MideDor.OnvifImaging
 {
+    using System.Xml.Serialization;
+
     [ServiceContract(Namespace = "http://www.onvif.org/ver20/imaging/wsdl", Name = "ImagingPort")]
     internal interface ImagingPort
     {
+        [OperationContract(Action = "http://www.onvif.org/ver20/imaging/wsdl/GetImagingSettings", ReplyAction = "*"), XmlSerializerFormat]
+        [return: MessageParameter(Name = "ImagingSettings")]
+        ImagingSettings20 GetImagingSettings(string VideoSourceToken);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/imaging/wsdl/SetImagingSettings", ReplyAction = "*"), XmlSerializerFormat]
+        void SetImagingSettings(string VideoSourceToken, ImagingSettings20 ImagingSettings, bool ForcePersistence);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/imaging/wsdl/GetMoveOptions", ReplyAction = "*"), XmlSerializerFormat]
+        [return: MessageParameter(Name = "MoveOptions")]
+        MoveOptions20 GetMoveOptions(string VideoSourceToken);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/imaging/wsdl/Move", ReplyAction = "*"), XmlSerializerFormat]
+        void Move(string VideoSourceToken, FocusMove Focus);
+
+        [OperationContract(Action = "http://www.onvif.org/ver20/imaging/wsdl/Stop", ReplyAction = "*"), XmlSerializerFormat]
+        void Stop(string VideoSourceToken);
     }
 
     internal class ImagingPortClient : ClientBase<ImagingPort>
@@ -256,6 +383,77 @@ namespace MideDor.OnvifImaging
         public ImagingPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
         }
+
+        public ImagingSettings20 GetImagingSettings(string videoSourceToken)
+        {
+            return Channel.GetImagingSettings(videoSourceToken);
+        }
+
+        public void SetImagingSettings(string videoSourceToken, ImagingSettings20 settings, bool forcePersistence)
+        {
+            Channel.SetImagingSettings(videoSourceToken, settings, forcePersistence);
+        }
+
+        public MoveOptions20 GetMoveOptions(string videoSourceToken)
+        {
+            return Channel.GetMoveOptions(videoSourceToken);
+        }
+
+        public void Move(string videoSourceToken, FocusMove focus)
+        {
+            Channel.Move(videoSourceToken, focus);
+        }
+
+        public void Stop(string videoSourceToken)
+        {
+            Channel.Stop(videoSourceToken);
+        }
+    }
+
+    /// <summary>tt:ImagingSettings20, its focus part only (what OnvifPtzFrameProvider reads and writes back; a
+    /// SetImagingSettings without the other parts leaves them as they are).</summary>
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class ImagingSettings20
+    {
+        public FocusConfiguration20 Focus { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class FocusConfiguration20
+    {
+        public AutoFocusMode AutoFocusMode { get; set; }
+        public float DefaultSpeed { get; set; }
+        [XmlIgnore] public bool DefaultSpeedSpecified { get; set; }
+        public float NearLimit { get; set; }
+        [XmlIgnore] public bool NearLimitSpecified { get; set; }
+        public float FarLimit { get; set; }
+        [XmlIgnore] public bool FarLimitSpecified { get; set; }
+    }
+
+    /// <summary>tt:MoveOptions20, its continuous focus part (the speed range).</summary>
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class MoveOptions20
+    {
+        public ContinuousFocusOptions Continuous { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class ContinuousFocusOptions
+    {
+        public Gardalor.ClientServer.Onvif.ServiceReferences.Schema.FloatRange Speed { get; set; }
+    }
+
+    /// <summary>tt:FocusMove, its continuous move (a speed).</summary>
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class FocusMove
+    {
+        public ContinuousFocus Continuous { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class ContinuousFocus
+    {
+        public float Speed { get; set; }
     }
 }
 

@@ -40,6 +40,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.Schema
         [XmlElement(Order = 2)] public AudioSourceConfiguration AudioSourceConfiguration { get; set; }
         [XmlElement(Order = 3)] public VideoEncoderConfiguration VideoEncoderConfiguration { get; set; }
         [XmlElement(Order = 4)] public AudioEncoderConfiguration AudioEncoderConfiguration { get; set; }
+        [XmlElement(Order = 5)] public MideDor.OnvifPtz.PTZConfiguration PTZConfiguration { get; set; }
         [XmlAttribute] public string token { get; set; }
         [XmlAttribute] public bool @fixed { get; set; }
         [XmlIgnore] public bool fixedSpecified { get; set; }
