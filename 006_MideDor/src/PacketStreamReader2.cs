@@ -51,9 +51,9 @@ public class PacketStreamReader2 : StreamFrameReader
 				if (header.LeadingWord == FrameHeader.MaxCode)
 				{
 					if (header.DerivedLimit < FrameHeader.DerivedOffset || header.DerivedLimit > this.FrameBuffer.Length - this.FrameOffset
-						|| header.PayloadLength < 0 || header.PayloadLength > header.DerivedLimit)
+						|| header.PayloadSize < 0 || header.PayloadSize > header.DerivedLimit)
 					{
-						throw new Exception("Неверная длина GarvoLix пакета: " + header.DerivedLimit + ", данные: " + header.PayloadLength + ".");
+						throw new Exception("Неверная длина GarvoLix пакета: " + header.DerivedLimit + ", данные: " + header.PayloadSize + ".");
 					}
 					while (this.BytesAvailable < header.DerivedLimit)
 					{
@@ -67,13 +67,13 @@ public class PacketStreamReader2 : StreamFrameReader
 					}
 					this.FrameOffset += header.DerivedLimit; // прибавляем значение, пока не собьёмся
 					this.BytesAvailable = this.WritePosition - this.FrameOffset;
-					byte[] frameData = new byte[header.PayloadLength];
-					Buffer.BlockCopy(this.FrameBuffer, this.FrameOffset - header.PayloadLength, frameData, 0, header.PayloadLength);
+					byte[] frameData = new byte[header.PayloadSize];
+					Buffer.BlockCopy(this.FrameBuffer, this.FrameOffset - header.PayloadSize, frameData, 0, header.PayloadSize);
 					foreach (FrameCallbackHolder holder in this.frameCallbacks)
 					{
-						if (holder.Channel == header.ChannelId)
+						if (holder.ChannelId == header.FrameFlags)
 						{
-							holder.Callback(frameData, header.TypeByte);
+							holder.FrameCallback(frameData, header.TypeByte);
 						}
 					}
 				}

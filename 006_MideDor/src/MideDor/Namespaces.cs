@@ -295,3 +295,16 @@ namespace MideDor.DevCon.EverFocus.Models.EverFocus_EZN3340.IO { }
 namespace MideDor.DevCon.Panasonic.Models.Audio { }
 namespace MideDor.DevCon.Panasonic.Models.Video { }
 namespace MideDor.DevCon.Panasonic.Models.Panasonic_iPro.Detection { }
+namespace Helpers { }
+namespace Basic.Devices.ConnectionResources { }
+namespace Basic.Devices.Service { }
+namespace Basic.Devices.Service.AlarmInput { }
+namespace Basic.Devices.Service.Controller { }
+namespace Basic.Devices.Service.CustomMixed { }
+namespace Basic.Devices.Service.Events { }
+namespace Basic.Devices.Service.IO { }
+namespace Basic.Devices.Service.PTZ { }
+namespace Basic.Devices.Service.Relay { }
+namespace Basic.Devices.Service.Velocity { }
+namespace Basic.Devices.Service.Video { }
+namespace Basic.TaggedParameters { }
