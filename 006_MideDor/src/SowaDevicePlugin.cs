@@ -25,7 +25,7 @@ class SowaDevicePlugin : Gardalor.IPlugin
 
     public System.Guid Id
     {
-        get { return new System.Guid("03888F18-5B8C-4E33-8238-7247DFB26D01"); }
+        get { return new System.Guid("49C490D3-46CA-4676-AC50-B29A15BEADE0"); }
     }
 
     /// <summary>
@@ -75,7 +75,7 @@ class SowaDevicePlugin : Gardalor.IPlugin
             e,
             SowaDevicePlugin.VendorName);
         // The Capabilities are assigned after the RegisterDeviceType call has already run.
-        f.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.MoveMedia | 
+        f.Capabilities = Gardalor.IpDevices.Registration.DevType_Capabilities.Video | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.Ptz | 
             Gardalor.IpDevices.Registration.DevType_Capabilities.ExternalNetworkPorts;
     }

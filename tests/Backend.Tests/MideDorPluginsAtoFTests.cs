@@ -153,6 +153,8 @@ namespace Backend.Tests
                 { "730E8BB9-7B1C-4C19-8AE0-853D93CD1BA6", "Expert ES,ENS-241Z12N" },
                 { "90F46A71-9E10-4652-96B6-907B8ACDFCA0", "Shany SNC-series" }, // ShanyPlugin (issue 31), DiscoveryRegistrar
                 { "46C6C1E3-E00F-4C84-8E06-44738C79BD93", "Osiris I-BENxx" }, // OsirisPlugin (part dev2), DiscoveryRegistrar
+                { "317D484A-05E5-42D2-AD03-C5F14F6D714B", "SOWA K-series" }, // SowaDevicePlugin (issue 31): loaded with an id of its own
+                { "848377AF-DD9C-451B-984E-F3BE44C43F40", "SOWA S-series" },
             };
             foreach (var type in expected)
             {
