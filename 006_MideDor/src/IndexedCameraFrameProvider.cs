@@ -14,7 +14,7 @@ using Basic.Utils.Network;
 /// Camera stream that probes the camera's RTSP port before each connect and maps the stream type to
 /// a fixed path.
 /// </summary>
-public class IndexedCameraFrameProvider : RtspCameraStream
+public class IndexedCameraFrameProvider : RtspFrameSourceBase
 {
     #region Constructors and Destructors
 
@@ -22,7 +22,7 @@ public class IndexedCameraFrameProvider : RtspCameraStream
     {
         host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Host, conParams.Address);
         // Keep-alive is turned off for this camera stream.
-        keepAliveEnabled = false;
+        client.UseKeepAlive = false;
     }
 
     #endregion
@@ -30,18 +30,18 @@ public class IndexedCameraFrameProvider : RtspCameraStream
 
     #region Methods
 
-    protected override bool Connect(CancellationToken ct)
+    protected override bool ResetSession(CancellationToken ct)
     {
         //определяем порт подключения
         _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // Path selection also runs the port probe, so _port set above from the address is replaced
         // by 10081 or 10080 before the base connect uses it.
-        if (subParams.StreamType == StreamTypes.Primary) Path2 = GetPrimaryPath();
-        else if (subParams.StreamType == StreamTypes.Secondary) Path2 = GetSecondaryPath();
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary) Path2 = GetPrimaryPath();
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra) Path2 = GetSecondaryPath();
 
         // The base connect runs only after Path2 and _port are set; a stream type that is neither
         // primary nor secondary keeps the previous Path2.
-        return base.Connect(ct);
+        return base.ResetSession(ct);
     }
 
     protected override string GetPrimaryPath()
@@ -99,7 +99,7 @@ public class IndexedCameraFrameProvider : RtspCameraStream
         int[] compressionVariableRange = null;
         int compressionMinRange;
         int compressionMaxRange = 0;
-        if (subParams.StreamType == StreamTypes.Primary)
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary)
         {
             subChannel = "0";
             // Bitrates the main stream may take; compressionMaxRange must stay the last index of

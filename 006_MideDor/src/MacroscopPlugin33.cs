@@ -7,6 +7,9 @@ using Gardalor.IpDevices;
 using Gardalor.Config;
 using System.Text.RegularExpressions;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using CameraConnection5 = MideDor.CameraConnectionInfo;
+using CameraStreamSource2 = MideDor.CameraStreamSource2;
+using SimpleIpCameraStream = MideDor.SimpleIpCameraStream;
 
 public  class MacroscopPlugin33 : IPlugin {
 #region Поля
@@ -44,7 +47,7 @@ public  class MacroscopPlugin33 : IPlugin {
 #region Свойства
 
 	public Guid Id {
-		get { return new Guid("EFF6D857-CAC3-4898-B55F-FFA572B37DFD"); }
+		get { return new Guid("3076A3A6-A2AD-4105-B46B-65ACDE8E3264"); }
 	}
 	public string Name {
 		get { return BrandName; }
@@ -72,7 +75,7 @@ public  class MacroscopPlugin33 : IPlugin {
 		devTypeInfo.DeviceTypeGuid = new Guid(Ipc6049TypeId);
 		devTypeInfo.DevTypeModelName = ModelNames[devTypeInfo.DeviceTypeGuid];
 		devTypeInfo.DevTypeBrandName = BrandName;
-		devTypeInfo.Capabilities = DevType_Capabilities.CanPel;
+		devTypeInfo.Capabilities = DevType_Capabilities.None;
 		// The reader type is chosen from the format of the first sub-stream only. Both the main
 		// and the secondary stream use it. If the format is neither MPEG4 nor MJPEG, no provider
 		// type is set.
@@ -80,11 +83,11 @@ public  class MacroscopPlugin33 : IPlugin {
 			CameraService camera = new CameraService(conParam, subParams);
 			
 			if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4) {
-				camera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(PrimarySecondaryFrameProvider);
-				camera.StreamProviderTypes[ChannelStreamTypes.SecondaryStream] = typeof(PrimarySecondaryFrameProvider);
+				camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(PrimarySecondaryFrameProvider);
+				camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(PrimarySecondaryFrameProvider);
 			} else if(subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-				camera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(IndexedCameraFrameProvider);
-				camera.StreamProviderTypes[ChannelStreamTypes.SecondaryStream] = typeof(IndexedCameraFrameProvider);
+				camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IndexedCameraFrameProvider);
+				camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(IndexedCameraFrameProvider);
 			}
 			return camera;
 		};
@@ -106,8 +109,8 @@ public  class MacroscopPlugin33 : IPlugin {
 		MediaStream_RegInfo info = new MediaStream_RegInfo();
 		info.DeviceTypeGuid =  new Guid(Ipc6049TypeId);
 		info.StreamFormat = VideoStreamFormats.MPEG4;
-		info.ConnectionType = NetworkConnectionTypes.RawTCP;
-		info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SecondaryStream;
+		info.ConnectionType = NetworkConnectionTypes.Tcp;
+		info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		// Each supported format needs its own media stream record. Only the format differs between
@@ -117,8 +120,8 @@ public  class MacroscopPlugin33 : IPlugin {
 		MediaStream_RegInfo info1 = new MediaStream_RegInfo();
 		info1.DeviceTypeGuid = new Guid(Ipc6049TypeId);
 		info1.StreamFormat = VideoStreamFormats.MJPEG;
-		info1.ConnectionType = NetworkConnectionTypes.RawTCP;
-		info1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.SecondaryStream;
+		info1.ConnectionType = NetworkConnectionTypes.Tcp;
+		info1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
 		info1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		info1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(info1);
@@ -132,20 +135,20 @@ public  class MacroscopPlugin33 : IPlugin {
 		devType.DevTypeBrandName = BrandName;
 		devType.DevTypeModelName = ModelNames[devType.DeviceTypeGuid];
 		// Unlike IPC-6049, this type can also register device properties.
-		devType.Capabilities = DevType_Capabilities.CanPel | DevType_Capabilities.CanRegisterDeviceProperties;
+		devType.Capabilities = DevType_Capabilities.None | DevType_Capabilities.DeviceParamsSupport;
 		
 		devType.GetCameraService = delegate (ConnectionParameters conParam, SubStreamParameters[] subParams) {
 			CameraService camera = new CameraService(conParam, subParams);
 			// Only IPC-7061 gets an explicit connection object. IPC-6049 keeps the default one
 			// made by CameraService.
-			camera.Connection = new CameraConnection5(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
+			camera.DeviceClient = new CameraConnection5(conParam.Address, conParam.Login, conParam.Password, conParam.Id);
 
 			if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4) {
-				camera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(CameraStreamSource2);
-				camera.StreamProviderTypes[ChannelStreamTypes.SecondaryStream] = typeof(CameraStreamSource2);
+				camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamSource2);
+				camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamSource2);
 			} else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
-				camera.StreamProviderTypes[ChannelStreamTypes.MainStream] = typeof(SimpleIpCameraStream);
-				camera.StreamProviderTypes[ChannelStreamTypes.SecondaryStream] = typeof(SimpleIpCameraStream);
+				camera.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(SimpleIpCameraStream);
+				camera.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(SimpleIpCameraStream);
 			}
 			return camera;
 		};
@@ -154,9 +157,9 @@ public  class MacroscopPlugin33 : IPlugin {
 		MediaStream_RegInfo info = new MediaStream_RegInfo();
 		info.DeviceTypeGuid = new Guid(Ipc7061TypeId);
 		info.StreamFormat = VideoStreamFormats.MPEG4;
-		info.ConnectionType = NetworkConnectionTypes.RawTCP;
-		info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream
-			| ChannelStreamTypes.SecondaryStream;
+		info.ConnectionType = NetworkConnectionTypes.Tcp;
+		info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+			| ChannelStreamTypes.ExtraStream;
 		info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(info);
@@ -164,9 +167,9 @@ public  class MacroscopPlugin33 : IPlugin {
 		MediaStream_RegInfo info1 = new MediaStream_RegInfo();
 		info1.DeviceTypeGuid = new Guid(Ipc7061TypeId);
 		info1.StreamFormat = VideoStreamFormats.MJPEG;
-		info1.ConnectionType = NetworkConnectionTypes.RawTCP;
-		info1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream
-			| ChannelStreamTypes.SecondaryStream;
+		info1.ConnectionType = NetworkConnectionTypes.Tcp;
+		info1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary
+			| ChannelStreamTypes.ExtraStream;
 		info1.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
 		info1.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
 		host.RegisterMediaStreamInfo(info1);

@@ -36,8 +36,8 @@ public class PrimarySecondaryFrameProvider : RtspFrameSourceBase
         _port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // Path selection also runs the port probe, so the port parsed from the address is replaced
         // before the base session reset.
-        if (subParams.StreamType == StreamTypes.Primary) Path2 = GetPrimaryPath();
-        else if (subParams.StreamType == StreamTypes.Secondary) Path2 = GetSecondaryPath();
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary) Path2 = GetPrimaryPath();
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra) Path2 = GetSecondaryPath();
 
         // The base reset runs only after Path2 and _port are set; a stream type that is neither
         // primary nor secondary keeps the previous Path2.
@@ -99,7 +99,7 @@ public class PrimarySecondaryFrameProvider : RtspFrameSourceBase
         int[] compressionVariableRange = null;
         int compressionMinRange;
         int compressionMaxRange = 0;
-        if (subParams.StreamType == StreamTypes.Primary)
+        if (subParams.StreamType == Gardalor.StreamTypes.Primary)
         {
             subChannel = "primary";
             // Main stream bitrates; compressionMaxRange must stay the last index of this array.
