@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -115,6 +116,52 @@ namespace Backend.Tests
             finally
             {
                 camera.Stop();
+            }
+        }
+
+        // The IPC-7061 (the SimpleIP family's camera under the Obdalix brand): an MJPEG channel's main stream is the
+        // built SimpleIpCameraStream, which asks the camera's /content/advc.asp for its serverport (Dev5moTests' web
+        // cameras) and hands on the picture read there.
+        [Fact]
+        public void Ipc7061ChannelStreamsFromTheServerPortItsPageGives()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0x10, 0x4A, 0x46, 0x49, 0x46, 0, 0xFF, 0xD9 };
+            var part = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n");
+            var streamRequests = new List<string>();
+            var media = Dev5moTests.HttpCamera(path => part.Concat(jpeg).Concat(Encoding.ASCII.GetBytes("\r\n")).ToArray(), streamRequests);
+            var pageRequests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => path == "/content/advc.asp"
+                ? "var rtspport = 554;\r\nvar serverport = " + ((IPEndPoint)media.LocalEndpoint).Port + ";\r\n" : "", pageRequests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "ipc7061", DevTypeId = new Guid(MacroscopPlugin33.Ipc7061TypeId),
+                    Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<MideDor.SimpleIpCameraStream>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000),
+                        string.Join("|", pageRequests.ToArray()) + "|" + string.Join("|", streamRequests.ToArray()));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (pageRequests) Assert.StartsWith("GET /content/advc.asp ", pageRequests[0]);
+            }
+            finally
+            {
+                web.Stop();
+                media.Stop();
             }
         }
     }
