@@ -47,8 +47,8 @@ public abstract class RtspFrameSourceBase : RtspFrameProvider
     }
 
     /// <summary>
-    /// The session's keep-alive switch: 003's RTSP client sends no RTCP reports of its own, so the RTCP keep-alive
-    /// the cameras' streams turn off is its keep-alive setting.
+    /// The RTCP keep-alive the cameras' streams turn off, kept as the client settings' keep-alive switch: 003's RTSP
+    /// client sends no RTCP reports and does not read that switch, so turning it off changes nothing on the wire.
     /// </summary>
     protected bool EnableRtcp
     {
