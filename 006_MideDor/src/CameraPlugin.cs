@@ -28,6 +28,7 @@ using MjpegCameraHandler = CgiCameraFrameProvider;
 using CameraFrameSource = CgiCameraFrameProvider;
 using UniversalCameraHandler = CgiCameraFrameProvider;
 using SingleFormatCameraHandler = CgiCameraFrameProvider;
+using ArchiveStream3 = ArchivePlaybackStream2;
 
 
 public class CameraPlugin : IPlugin
@@ -821,7 +822,7 @@ public class CameraPlugin : IPlugin
         newDevType.DevTypeBrandName = DevType_Caption;
         // The archive playback speeds come from ArchiveStream3, the same type that serves the
         // Archive stream below. This keeps the offered speeds tied to that stream.
-        newDevType.ArchivePlaybackSpeeds = ArchiveStream3.PlaybackSpeeds;
+        newDevType.ArchivePlaybackSpeeds = ArchiveStream3.SupportedSpeeds;
         newDevType.Capabilities = DevType_Capabilities.IsCamera |
                                   DevType_Capabilities.DeviceParamsSupport |
                                   DevType_Capabilities.Ptz |
