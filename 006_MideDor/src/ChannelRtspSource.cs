@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
+using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// Чтение потока RTSP с выбором канала устройства.
@@ -19,17 +20,17 @@ internal class ChannelRtspSource : RtspStreamBase2
     public ChannelRtspSource(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        ConnectionTypes = new List<ConnectionType> { ConnectionType.TCPInterleaved };
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 
     /// <summary>
     /// Для основного потока используется сессия с поддержкой keep-alive
     /// </summary>
-    protected override RtspRequest CreateFrameParser(ArchiveStreamSettings settings)
+    protected override RtspConnectionBase CreateTcpTransport(RtspStreamSettings settings)
     {
-        RtspRequest request = subParams.StreamType == StreamTypes.High
-            ? new RtspKeepAliveSession(settings, DeviceConnector, ReferencedBytesFactory)
-            : base.CreateFrameParser(settings);
+        RtspConnectionBase request = subParams.StreamType == Gardalor.StreamTypes.Main
+            ? new RtspKeepAliveSession(settings, tcpClientFactory, memoryManager)
+            : base.CreateTcpTransport(settings);
         return request;
     }
 
@@ -38,7 +39,9 @@ internal class ChannelRtspSource : RtspStreamBase2
     /// Поэтому указываем данный тип
     /// </summary>
     /// <returns></returns>
-    protected override NetworkStreamType GetNetworkStreamType()
+    // No hook of the built base asks for the transport (its GetStreamType is the media kinds): the constructor's
+    // ConnectionOrder = OnlyTCP sets it, so this is no override (part httpmpeg30).
+    protected NetworkStreamType GetNetworkStreamType()
     {
         return NetworkStreamType.TCPInterleaved;
     }
@@ -46,16 +49,16 @@ internal class ChannelRtspSource : RtspStreamBase2
     /// <summary>
     /// Порт по умолчанию.
     /// </summary>
-    protected override int GetDefaultPort()
+    protected override int GetTcpPort()
     {
         return RtspPort;
     }
 
     // *********************************************************
     // Connection URI - номера каналов на устройстве идут с 0
-    protected override string BuildUri_Path()
+    protected override string GetMediaPath()
     {
-        string format = (subParams.StreamType == StreamTypes.High) ? "/Live/Channel={0}" : "/Stream1/Channel={0}";
+        string format = (subParams.StreamType == Gardalor.StreamTypes.Main) ? "/Live/Channel={0}" : "/Stream1/Channel={0}";
         string path = string.Format(format, conParams.ChannelNum - 1);
         return path;
     }

@@ -52,17 +52,17 @@ public class MicroDigitalPlugin : IPlugin
         devType.GetCameraService = (ConnectionParameters conParam, SubStreamParameters[] subParams) =>
             {
                 var cameraService = new CameraService(conParam, subParams);
-                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(DefaultStreamReader);
-                cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(DefaultStreamReader);
+                cameraService.StreamClasses[ChannelStreamTypes.Primary] = typeof(ChannelRtspSource);
+                cameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(ChannelRtspSource);
 
                 // Video1 and Video3 get readers only when exactly two substreams are passed. With
                 // one substream, or three or more, those channels stay unmapped.
                 if (subParams.Length == 2)
                 {
                     cameraService.StreamClasses[ChannelStreamTypes.ExtraStream] =
-                        typeof(DefaultStreamReader);
+                        typeof(ChannelRtspSource);
                     cameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] =
-                        typeof(DefaultStreamReader);
+                        typeof(ChannelRtspSource);
                 }
                 return cameraService;
             };

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-class RtspKeepAliveSession : RtspSessionBase
+class RtspKeepAliveSession : RtspTcpSession
 { 
   private readonly Gardalor.IBytesMemoryManager _bytesMemoryManager; 
   
@@ -43,22 +43,22 @@ class RtspKeepAliveSession : RtspSessionBase
   {
     (byte) 85, (byte) 77, (byte) 83, (byte) 67, (byte) 20, (byte) 0, (byte) 0, (byte) 0, (byte) 65, (byte) 2, (byte) 22, (byte) 0, (byte) 92, (byte) 3, (byte) 38, (byte) 78, (byte) 224, (byte) 31, (byte) 240, (byte) 231
   };
-  public RtspKeepAliveSession( ArchiveStreamSettings settings,
+  public RtspKeepAliveSession( RtspStreamSettings settings,
 Gardalor.ITcpClientFactory tcpClientFactory,
 Gardalor.IBytesMemoryManager bytesMemoryManager)
     : base(settings, tcpClientFactory)
   {
     _bytesMemoryManager = bytesMemoryManager;
     _connectionKey =
-      string.Format("{0}:{1}@", (object) StreamOptions4.GetLogin(), (object) StreamOptions4.GetPassword()) + 
-      string.Format("{0}:{1}", (object) StreamOptions4.GetHost(), (object) StreamOptions4.GetPort());
+      string.Format("{0}:{1}@", (object) ConnectionParams.Login, (object) ConnectionParams.Password) + 
+      string.Format("{0}:{1}", (object) ConnectionParams.Host, (object) ConnectionParams.Port);
   }
 
-  protected override bool ProbeStream()
+  protected override bool SendPlay()
   {
     if (!Authorize())
       return false;
-    if (!base.ProbeStream())
+    if (!base.SendPlay())
       return false;
     return SendCommands();
   }
@@ -75,7 +75,7 @@ Gardalor.IReferencedBytes data)
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "Ошибка при посылке данных камере по протоколу RTSP");
+      LogFacade.LogDebugException(ex, "Ошибка при посылке данных камере по протоколу RTSP");
       return false;
     }
   }
@@ -162,19 +162,19 @@ Gardalor.IReferencedBytes data)
     string header =
       string.Format(
         "GET_PARAMETER rtsp://{0}:{1}{2} RTSP/1.0\r\n"
-      , (object) host
-      , (object) port
-      , (object) Path2
+      , (object) Host
+      , (object) Port
+      , (object) MediaPath
       )
       + 
       string.Format("CSeq: {0}\r\n"
-      , (object) RtspSession4.CSeq++)
+      , (object) StreamInfo.ChannelCount++)
       + 
       "Content-Type: text/parameters\r\n"
       + 
       string.Format(
         "Session: {0};timeout=60\r\n"
-      , (object) RtspSession4.SessionId)
+      , (object) StreamInfo.SessionId)
       +
       string.Format(
         "Content-Length: {0}\r\n\r\n"
@@ -211,9 +211,9 @@ Gardalor.IReferencedBytes data)
       else
       {
         int length;
-        if (!int.TryParse(RtspSession4.SessionId, out length))
+        if (!int.TryParse(StreamInfo.SessionId, out length))
         {
-          length = RandomSource.Next();
+          length = RandomSource.NextRandom();
         }
         pattern = BuildPattern(length);
         PatternCache.Add(_connectionKey, pattern);
@@ -227,19 +227,19 @@ Gardalor.IReferencedBytes data)
   {
     byte[] data = new byte[44];
     using (Gardalor.IReferencedBytes referencedBytes1 =
-      ((BigEndianReader)BigEndianReader.Instance()).GetBytes(sessionNumber, _bytesMemoryManager))
+      ((BigEndianReader)BigEndianReader.Instance()).ToReferencedBytes(sessionNumber, _bytesMemoryManager))
     {
       using (Gardalor.IReferencedBytes referencedBytes2 =
-        StringBytesConverter.GetBytes(
+        EncodingExtensions.EncodeToReferencedBytes(
           System.Text.Encoding.UTF8
-        , StreamOptions4.GetLogin()
+        , ConnectionParams.Login
         , _bytesMemoryManager)
       )
       {
         using (Gardalor.IReferencedBytes referencedBytes3 =
-          StringBytesConverter.GetBytes(
+          EncodingExtensions.EncodeToReferencedBytes(
             System.Text.Encoding.UTF8
-          , StreamOptions4.GetPassword()
+          , ConnectionParams.Password
           , _bytesMemoryManager)
         )
         {
@@ -266,10 +266,10 @@ Gardalor.IReferencedBytes data)
     bool successfully = TrySendAndReceive(request, out response);
     if (!successfully)
       return false;
-    Logger.Log(
+    LogFacade.LogDebugMessage(
       "Принят ответ на запрос." + System.Environment.NewLine + "Ответ: " + response
     );
-    bool res = base.HandleResponse(response);
+    bool res = IsStatusOk(response);
     return res;
   }
 
@@ -281,27 +281,27 @@ Gardalor.IReferencedBytes data)
     response = string.Empty;
     try
     {
-      if (!WriteToStream(RtspConnection.GetStream(), request))
+      if (!WriteToStream(VideoStream, request))
       {
-        Logger.Log("Неудача при посылке сообщения GET_PARAMETER регистратору по протоколу RTSP.");
+        LogFacade.LogDebugMessage("Неудача при посылке сообщения GET_PARAMETER регистратору по протоколу RTSP.");
         return false;
       }
-      response = RtspRequest.ReadResponse(
-        RtspConnection.GetStream(), 
-        UserName, 
-        Password, 
+      response = ReadResponse(
+        VideoStream, 
+        HeaderTerminator, 
+        ResponseTimeout, 
         Basic.Protocols.RtspRtp.Rtsp.RtspCommandType.GetParameter, 
         false
       );
       if (string.IsNullOrEmpty(response))
       {
-        Logger.Log("Неудача при посылке сообщения GET_PARAMETER регистратору по протоколу RTSP.");
+        LogFacade.LogDebugMessage("Неудача при посылке сообщения GET_PARAMETER регистратору по протоколу RTSP.");
         return false;
       }
     }
     catch (Exception ex)
     {
-      Logger.LogError2(ex, "Ошибка при сетевом взаимодействии с регистратором по протоколу RTSP.");
+      LogFacade.LogDebugException(ex, "Ошибка при сетевом взаимодействии с регистратором по протоколу RTSP.");
       return false;
     }
     return true;

@@ -13,6 +13,8 @@ namespace Basic.Protocols.RtspRtp.Rtsp
         Init2,
         Options,
         SetupMetadata,
+        // 006 RtspKeepAliveSession's GET_PARAMETER requests (the MicroDigital AH recorder's keep-alive commands).
+        GetParameter,
     }
 
     /// <summary>
@@ -46,6 +48,8 @@ namespace Basic.Protocols.RtspRtp.Rtsp
         VideoAndMetadata,
         VideoAndAudioAndMetadata,
         AudioOutput,
+        // 006 ChannelRtspSource's GetNetworkStreamType: the RTSP-over-TCP (interleaved) transport it names.
+        TCPInterleaved,
     }
 
     /// <summary>The transport an RTSP session's media come over.</summary>
