@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using MideDor.DevCon.OMNY.OmnyCam.Detection;
-using MideDor.DevCon.OMNY.OmnyM54E.IO.DigitalInput;
+using Omny_M54E_AlarmSubStream = MideDor.DevCon.OMNY.OmnyCam.Detection.OmnyDetectionSubStream;
 using MideDor.DevCon.AxyCam.Models.Alarm;
 using System.Text.RegularExpressions;
 using System.Net.Sockets;
@@ -58,11 +58,11 @@ public class MacroscopPlugin22 : IPlugin
     /// type, next to the default port.
     /// </summary>
     static readonly ExternalNetworkPortDescriptor g_ControlExtNetworkPortDescriptor = new ExternalNetworkPortDescriptor(
-        CommonPortNames.ControlPortNumber,
-        CommonPortNames.ControlPortNumber,
+        CommonPortNames.OmnyServicePort,
+        CommonPortNames.OmnyServicePort,
         "OmnyControlPortName",
         "OmnyControlPortComment",
-        NetworkPortType.TCP,
+        NetworkPortType.Tcp,
         ProtocolType.Tcp);
 
     #endregion
@@ -128,9 +128,9 @@ public class MacroscopPlugin22 : IPlugin
             devTypeRegInfo.DevTypeBrandName = BrandNameString;
 
             devTypeRegInfo.Capabilities = DevType_Capabilities.MJPEG
-                                          | DevType_Capabilities.SupportsGettingPreview
-                                          | DevType_Capabilities.DigitalInputReacts
-                                          | DevType_Capabilities.Type2CameraCalibrationConfiguratorForCameraResidentMD;
+                                          | DevType_Capabilities.None
+                                          | DevType_Capabilities.DigitalInputs
+                                          | DevType_Capabilities.MotionDetection;
 
             devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
 
@@ -144,15 +144,15 @@ public class MacroscopPlugin22 : IPlugin
                 camService.Ptz = new PtzController(conParams);
                 camService.AuxiliaryFeatures = new AuxiliaryFeatureProvider(conParams);
 
-                camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspStreamClient5);
+                camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamClient5);
 
                 // One alarm sub-stream type serves both relay outputs and alarm inputs.
-                camService.StreamClasses[ChannelStreamTypes.RelayOutputsManagement] = typeof(Omny_M54E_AlarmSubStream);
-                camService.StreamClasses[ChannelStreamTypes.AlarmInputs] = typeof(Omny_M54E_AlarmSubStream);
+                camService.StreamClasses[ChannelStreamTypes.Event] = typeof(Omny_M54E_AlarmSubStream);
+                camService.StreamClasses[ChannelStreamTypes.IO] = typeof(Omny_M54E_AlarmSubStream);
 
                 if (subStreamsParams.Length == 2)
                 {
-                    camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspStreamClient5);
+                    camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamClient5);
                 }
 
                 return camService;
@@ -167,8 +167,8 @@ public class MacroscopPlugin22 : IPlugin
                                                      {
                                                              DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                                              StreamFormat = VideoStreamFormats.H264,
-                                                             ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                                             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
+                                                             ConnectionType = NetworkConnectionTypes.IP,
+                                                             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO | ChannelStreamTypes.Event },
                                                      };
             pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
@@ -176,8 +176,8 @@ public class MacroscopPlugin22 : IPlugin
                                  {
                                          DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                          StreamFormat = VideoStreamFormats.MJPEG,
-                                         ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
+                                         ConnectionType = NetworkConnectionTypes.IP,
+                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO | ChannelStreamTypes.Event },
                                  };
             pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
@@ -185,8 +185,8 @@ public class MacroscopPlugin22 : IPlugin
                                  {
                                          DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                          StreamFormat = VideoStreamFormats.H265,
-                                         ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
+                                         ConnectionType = NetworkConnectionTypes.IP,
+                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.IO | ChannelStreamTypes.Event },
                                  };
             // H.265 goes through MediaStreamRegistrar rather than pluginHost directly. The NVR and
             // PRO methods do the same, while the basic type registers H.265 directly.
@@ -207,10 +207,10 @@ public class MacroscopPlugin22 : IPlugin
             devTypeRegInfo.DevTypeModelName = DeviceModelNames[devTypeRegInfo.DeviceTypeGuid];
             devTypeRegInfo.GetDiscoveryKit = _Discovery_GetDiscoveryKit_ForNvr;
 
-            devTypeRegInfo.Capabilities = DevType_Capabilities.StoragingToLocalDevice
-                                          | DevType_Capabilities.SupportsGettingPreview
-                                          | DevType_Capabilities.AcceptsHttpGetArDelegate
-                                          | DevType_Capabilities.Type2CameraCalibrationConfiguratorForCameraResidentMD;
+            devTypeRegInfo.Capabilities = DevType_Capabilities.Archive
+                                          | DevType_Capabilities.None
+                                          | DevType_Capabilities.None
+                                          | DevType_Capabilities.MotionDetection;
             
 
             devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
@@ -219,13 +219,13 @@ public class MacroscopPlugin22 : IPlugin
             {
                 var camService = new CameraService(connectionParams, subStreamParams);
 
-                camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspStreamClient5);
-                camService.StreamClasses[ChannelStreamTypes.NativeMotion] = typeof(RtspStreamClient5);
+                camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamClient5);
+                camService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspStreamClient5);
 
                 if (subStreamParams.Length == 2)
                 {
-                    camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspStreamClient5);
-                    camService.StreamClasses[ChannelStreamTypes.NativeMotion2] = typeof(RtspStreamClient5);
+                    camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamClient5);
+                    camService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStreamClient5);
                 }
 
                 return camService;
@@ -239,8 +239,8 @@ public class MacroscopPlugin22 : IPlugin
                                                      {
                                                              DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                                              StreamFormat = VideoStreamFormats.H264,
-                                                             ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                                             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 },
+                                                             ConnectionType = NetworkConnectionTypes.IP,
+                                                             Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream },
                                                      };
 
             pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
@@ -249,8 +249,8 @@ public class MacroscopPlugin22 : IPlugin
                                  {
                                          DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                          StreamFormat = VideoStreamFormats.H265,
-                                         ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 },
+                                         ConnectionType = NetworkConnectionTypes.IP,
+                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream },
                                  };
             MediaStreamRegistrar.RegisterIfKnownFormat(pluginHost, mediaStreamRegInfo);
     }
@@ -270,11 +270,11 @@ public class MacroscopPlugin22 : IPlugin
         devTypeRegInfo.GetDiscoveryKit = _Discovery_GetDiscoveryKit;
 
         devTypeRegInfo.Capabilities = DevType_Capabilities.MJPEG
-                                      | DevType_Capabilities.SupportsGettingPreview
-                                      | DevType_Capabilities.Type2CameraCalibrationConfiguratorForCameraResidentMD
-                                      | DevType_Capabilities.Archive_Playback;
+                                      | DevType_Capabilities.None
+                                      | DevType_Capabilities.MotionDetection
+                                      | DevType_Capabilities.Archive;
 
-        devTypeRegInfo.StorageType = DeviceStorageType.ExternalLocalStorage;
+        devTypeRegInfo.StorageType = DeviceStorageType.OnDevice;
         // Only normal speed is offered, so the host cannot request faster or slower archive
         // playback.
         devTypeRegInfo.ArchivePlaybackSpeeds = new Double[] { 1.0 };
@@ -293,19 +293,19 @@ public class MacroscopPlugin22 : IPlugin
                                               // playback stream itself.
                                               camService.PlaybackPortStreamingDelegates = new ArchiveFragmentProvider7(conParam);
 
-                                              camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspLiveStream2);
-                                              camService.StreamClasses[ChannelStreamTypes.NativeMotion] = typeof(RtspLiveStream2);
+                                              camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspLiveStream2);
+                                              camService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStream2);
 
-                                              camService.StreamClasses[ChannelStreamTypes.AlarmInputs] = typeof(AxyCamAdSeriesAlarmSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.IO] = typeof(AxyCamAdSeriesAlarmSubStream);
 
-                                              camService.StreamClasses[ChannelStreamTypes.AudioInput] = typeof(BvtLiveStream);
+                                              camService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(BvtLiveStream);
 
-                                              camService.StreamClasses[ChannelStreamTypes.ArchivePlayback] = typeof(ArchivePlaybackStream3);
+                                              camService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchivePlaybackStream3);
 
                                               if (subParams.Length == 2)
                                               {
-                                                  camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspLiveStream2);
-                                                  camService.StreamClasses[ChannelStreamTypes.NativeMotion2] = typeof(RtspLiveStream2);
+                                                  camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspLiveStream2);
+                                                  camService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspLiveStream2);
                                               }
 
                                               return camService;
@@ -320,8 +320,8 @@ public class MacroscopPlugin22 : IPlugin
                                                  {
                                                          DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                                          StreamFormat = VideoStreamFormats.MJPEG,
-                                                         ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 },
+                                                         ConnectionType = NetworkConnectionTypes.IP,
+                                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream },
                                                  };
         pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
@@ -329,8 +329,8 @@ public class MacroscopPlugin22 : IPlugin
                              {
                                      DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                      StreamFormat = VideoStreamFormats.H264,
-                                     ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 | ChannelStreamTypes.AudioInput | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.ArchivePlayback },
+                                     ConnectionType = NetworkConnectionTypes.IP,
+                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive },
                              };
         // ArchivePlayback is declared only for H.264, so archive playback is available only when
         // the stream format is H.264.
@@ -340,8 +340,8 @@ public class MacroscopPlugin22 : IPlugin
                              {
                                      DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                      StreamFormat = VideoStreamFormats.H265,
-                                     ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 | ChannelStreamTypes.AudioInput | ChannelStreamTypes.AlarmInputs },
+                                     ConnectionType = NetworkConnectionTypes.IP,
+                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO },
                              };
         pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
         #endregion
@@ -363,10 +363,10 @@ public class MacroscopPlugin22 : IPlugin
         devTypeRegInfo.GetDiscoveryKit = _Discovery_GetDiscoveryKit;
 
         devTypeRegInfo.Capabilities = DevType_Capabilities.MJPEG
-                                      | DevType_Capabilities.SupportsGettingPreview
-                                      | DevType_Capabilities.DigitalInputReacts
-                                      | DevType_Capabilities.TwoWayAudio
-                                      | DevType_Capabilities.Type2CameraCalibrationConfiguratorForCameraResidentMD;
+                                      | DevType_Capabilities.None
+                                      | DevType_Capabilities.DigitalInputs
+                                      | DevType_Capabilities.OutputSound
+                                      | DevType_Capabilities.MotionDetection;
 
         // The placeholder codec declares dynamic output audio. The real codec comes from
         // GetOutputSoundCodec for each connection.
@@ -374,7 +374,7 @@ public class MacroscopPlugin22 : IPlugin
 
         devTypeRegInfo.GetOutputSoundCodec = delegate(ConnectionParameters conParam)
                                           {
-                                              return new AudioDecoderFactory(conParam).CreateOutputSoundCodec();
+                                              return new AudioDecoderFactory(conParam).DetectOutputSoundCodec();
                                           };
 
         devTypeRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor, g_ControlExtNetworkPortDescriptor };
@@ -386,18 +386,18 @@ public class MacroscopPlugin22 : IPlugin
                                               // The detection sub-stream handles relays, alarm
                                               // inputs and audio input. Audio does not come from
                                               // the RTSP stream type used for video.
-                                              camService.StreamClasses[ChannelStreamTypes.RelayOutputsManagement] = typeof(OmnyDetectionSubStream);
-                                              camService.StreamClasses[ChannelStreamTypes.AlarmInputs] = typeof(OmnyDetectionSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.Event] = typeof(OmnyDetectionSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.IO] = typeof(OmnyDetectionSubStream);
 
-                                              camService.StreamClasses[ChannelStreamTypes.Video] = typeof(RtspAudioStream);
-                                              camService.StreamClasses[ChannelStreamTypes.NativeMotion] = typeof(RtspAudioStream);
+                                              camService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspAudioStream);
+                                              camService.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(RtspAudioStream);
 
-                                              camService.StreamClasses[ChannelStreamTypes.AudioInput] = typeof(OmnyDetectionSubStream);
+                                              camService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(OmnyDetectionSubStream);
 
                                               if (subParams.Length == 2)
                                               {
-                                                  camService.StreamClasses[ChannelStreamTypes.Video2] = typeof(RtspAudioStream);
-                                                  camService.StreamClasses[ChannelStreamTypes.NativeMotion2] = typeof(RtspAudioStream);
+                                                  camService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspAudioStream);
+                                                  camService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspAudioStream);
                                               }
 
                                               return camService;
@@ -410,8 +410,8 @@ public class MacroscopPlugin22 : IPlugin
                                                  {
                                                          DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                                          StreamFormat = VideoStreamFormats.H264,
-                                                         ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 | ChannelStreamTypes.AudioInput | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
+                                                         ConnectionType = NetworkConnectionTypes.IP,
+                                                         Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO | ChannelStreamTypes.Event },
                                                  };
         pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
 
@@ -419,8 +419,8 @@ public class MacroscopPlugin22 : IPlugin
                              {
                                      DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                      StreamFormat = VideoStreamFormats.MJPEG,
-                                     ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 | ChannelStreamTypes.AudioInput | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
+                                     ConnectionType = NetworkConnectionTypes.IP,
+                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO | ChannelStreamTypes.Event },
                              };
         pluginHost.RegisterMediaStreamInfo(mediaStreamRegInfo);
             
@@ -428,8 +428,8 @@ public class MacroscopPlugin22 : IPlugin
                              {
                                      DeviceTypeGuid = devTypeRegInfo.DeviceTypeGuid,
                                      StreamFormat = VideoStreamFormats.H265,
-                                     ConnectionType = NetworkConnectionTypes.FromApplicationLayerProto,
-                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Video | ChannelStreamTypes.Video2 | ChannelStreamTypes.NativeMotion | ChannelStreamTypes.NativeMotion2 | ChannelStreamTypes.AudioInput | ChannelStreamTypes.AlarmInputs | ChannelStreamTypes.RelayOutputsManagement },
+                                     ConnectionType = NetworkConnectionTypes.IP,
+                                     Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO | ChannelStreamTypes.Event },
                              };
         MediaStreamRegistrar.RegisterIfKnownFormat(pluginHost, mediaStreamRegInfo);
         #endregion
@@ -443,7 +443,7 @@ public class MacroscopPlugin22 : IPlugin
         {
             // Plugin identity for the host. Changing it makes the host treat this as a different
             // plugin.
-            return new Guid("3201141B-C5B9-4880-8D8F-FE13D1FCE1BE");
+            return new Guid("EAF48034-3D4C-4CBD-9B94-7961D2E89765");
         }
     }
 

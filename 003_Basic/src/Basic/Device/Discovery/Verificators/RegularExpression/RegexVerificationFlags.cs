@@ -56,6 +56,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // SpezVision's (006 SpezVisionPlugin.cs) flag for its SVI-x4xx regex verificator (the regex is not anchored); nothing reads it: the next free bit.
     NotAnchor = 131072,
     // The Torvizo plug-in's (006 MacroscopPlugin2.cs) flag for its X-series ONVIF verificator (the service's status checked too); nothing reads it: the next free bit.
-    VerifyServiceStatus = 262144
+    VerifyServiceStatus = 262144,
+    // The OMNY plug-in's (006 MacroscopPlugin22.cs) flag for its two ONVIF verificators (brand and model, or brand and "OMNY_NVR"); nothing reads it: the next free bit.
+    Last = 524288
   }
 }
