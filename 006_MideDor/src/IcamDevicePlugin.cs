@@ -17,6 +17,8 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using iCam_S2_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+// The MJPEG-over-HTTP stream is the first-commit MjpegHttpSubStream (part twins30a).
+using StreamFrameProvider = MjpegHttpSubStream;
 
 public class IcamDevicePlugin : IPlugin
 {

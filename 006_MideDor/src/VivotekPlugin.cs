@@ -16,6 +16,8 @@ using HttpFrameProvider2 = MjpegStream;
 using VivotekFrameProvider = VivotekRtspSubStream;
 using VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream;
 using TcpFrameProvider = VivotekRtspSubStream;
+// The inputs stream (getdi.cgi) is the first-commit DigitalInputPoller (part twins30a).
+using VivotekCamIOSubStream = DigitalInputPoller;
 
 /// <summary>
 /// Main-Plugin-Class

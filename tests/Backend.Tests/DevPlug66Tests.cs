@@ -73,8 +73,8 @@ namespace Backend.Tests
             }
         }
 
-        // The S5xxx type's inputs stream (VivotekCamIOSubStream, written) polls the camera's getdi.cgi and raises the
-        // "diN=V" inputs of its first answer, then only an input whose value changes in a later answer.
+        // The S5xxx type's inputs stream (the first-commit DigitalInputPoller, part twins30a) reads the camera's getdi.cgi
+        // for the inputs' first states, then polls it and raises only an input whose value changes in a later answer.
         [Fact]
         public void VerintInputsStreamRaisesTheInputTheCameraChanges()
         {
@@ -100,10 +100,10 @@ namespace Backend.Tests
                 var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
                 try
                 {
-                    Assert.IsType<MideDor.DevCon.Vivotek.Models.VivotekCam.IO.VivotekCamIOSubStream>(stream);
+                    Assert.IsType<DigitalInputPoller>(stream);
                     Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests.ToArray()));
-                    // The first answer reports both inputs (di0 as input 1); the later one only di1, which changed.
-                    lock (events) Assert.Equal("1=0,2=0,2=1", string.Join(",", events.Select(e => e.InputNumber + "=" + e.Level)));
+                    // The first answer gives the inputs' states (di0 is input 1); a later one raises only di1, which changed.
+                    lock (events) Assert.Equal("2=1", string.Join(",", events.Select(e => e.InputNumber + "=" + e.Level)));
                     lock (requests) Assert.StartsWith("GET /cgi-bin/dido/getdi.cgi ", requests[0]);
                 }
                 finally

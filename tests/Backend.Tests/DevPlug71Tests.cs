@@ -74,8 +74,8 @@ namespace Backend.Tests
             Assert.Equal("iCAM camera", type.DevTypeBrandName + " " + type.DevTypeModelName);
         }
 
-        // HTTP/MJPEG: an iCAM channel reads the camera's picture stream at /mjpeg (port of the address) and cuts each
-        // picture out of it for the main stream.
+        // HTTP/MJPEG: an iCAM channel reads the camera's picture stream (the first-commit MjpegHttpSubStream, part twins30a:
+        // /mjpg/video.mjpg on the port of the address) and cuts each picture out of it for the main stream.
         [Fact]
         public void IcamChannelStreamsTheCamerasMjpeg()
         {
@@ -97,14 +97,14 @@ namespace Backend.Tests
                 cameraService.StartStream(ChannelStreamTypes.SubStreamA);
                 driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
-                Assert.IsType<MideDor.DevCon.iCAM.StreamFrameProvider>(driver);
+                Assert.IsType<MjpegHttpSubStream>(driver);
                 lock (frames)
                 {
                     Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
                     var data = frames[0].Frame.UndecodedRefData;
                     Assert.Equal(Jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
                 }
-                lock (requests) Assert.StartsWith("GET /mjpeg ", requests[0]);
+                lock (requests) Assert.StartsWith("GET /mjpg/video.mjpg ", requests[0]);
             }
             finally
             {

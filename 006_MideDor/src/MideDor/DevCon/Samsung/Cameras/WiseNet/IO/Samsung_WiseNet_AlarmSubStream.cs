@@ -37,7 +37,8 @@ namespace MideDor.DevCon.Samsung.Cameras.WiseNet.IO
         }
     }
 
-    /// <summary>Reads the "AlarmInput.n=True|False" lines of the camera's event status (inputs numbered from 1).</summary>
+    /// <summary>Reads the "AlarmInput.n=True|False" lines of the camera's event status (inputs numbered from 1) with the
+    /// first-commit DigitalPortParser, which reads the outputs' "AlarmOutput.n" lines of the same page (part twins30a).</summary>
     public class Samsung_WiseNet_InputsHelper : DigitalInputsHelperBase<string>
     {
         public Samsung_WiseNet_InputsHelper(Action<int, int> processDigitalInputsSignal) : base(processDigitalInputsSignal)
@@ -46,12 +47,8 @@ namespace MideDor.DevCon.Samsung.Cameras.WiseNet.IO
 
         protected override void _ProcessDigitalInputsData(string digitalInputsData)
         {
-            foreach (Match inputMatch in Regex.Matches(digitalInputsData, @"AlarmInput\.(?<input>\d+)=(?<state>True|False)", RegexOptions.IgnoreCase))
-            {
-                int inputNumber = int.Parse(inputMatch.Groups["input"].Value);
-                int level = string.Equals(inputMatch.Groups["state"].Value, "True", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
-                AddCurrentDigitalInput(new DigitalPort(inputNumber - 1, level));
-            }
+            foreach (DigitalPort input in DigitalPortParser.ParseDigitalInputs(digitalInputsData))
+                AddCurrentDigitalInput(input);
         }
     }
 }
