@@ -90,7 +90,7 @@ class AccessUnitEventMonitor
 
         foreach (var eventData in events.Events)
         {
-            var eventTime = TimeConverter.ToDateTimeFromUnixUtcTime(eventData.UtcTime, DateTimeKind.Utc);
+            var eventTime = UnixTimeConverter.FromUnixSeconds(eventData.UtcTime, DateTimeKind.Utc);
             // The description needs the whole batch because the matching authentication event is a
             // separate entry in the same pull.
             var cardValidState = GetCardDescription(eventData, events.Events);

@@ -37,8 +37,8 @@ class ArchiveFragmentLoader2
 		
 		do
 		{
-			uint utcFrom = TimeConverter.ConvertToMacroscopUtcTime(start);
-			uint utcTo = TimeConverter.ConvertToMacroscopUtcTime(end);
+			uint utcFrom = UnixTimeConverter.ToUnixSecondsUInt32(start);
+			uint utcTo = UnixTimeConverter.ToUnixSecondsUInt32(end);
 			
 			string requestString = String.Format("/cgi-bin/system?" 
 			                                     + "USER={0}&PWD={1}" 
@@ -77,10 +77,10 @@ class ArchiveFragmentLoader2
 	/// </summary>
 	static ArchiveFragment _GetArchiveFragment(Match m) {
 		string utc1 = m.Groups["StartUTC"].Value;
-		DateTime startTime = TimeConverter.ToDateTimeFromUnixUtcTime((long)Int32.Parse(utc1), DateTimeKind.Utc);
+		DateTime startTime = UnixTimeConverter.FromUnixSeconds((long)Int32.Parse(utc1), DateTimeKind.Utc);
 		
 		string utc2 = m.Groups["StopUTC"].Value;
-		DateTime stopTime = TimeConverter.ToDateTimeFromUnixUtcTime((long)Int32.Parse(utc2), DateTimeKind.Utc);
+		DateTime stopTime = UnixTimeConverter.FromUnixSeconds((long)Int32.Parse(utc2), DateTimeKind.Utc);
 		
 		return new ArchiveFragment(startTime, stopTime);
 	}

@@ -30,8 +30,8 @@ class ArchiveFragmentReader2
         // page; requests repeat while the reply contains MOREDATA.
         do
         {
-            uint start = from.ToUnixTimestamp();
-            uint stop = to.ToUnixTimestamp();
+            uint start = UnixTimeConverter.ToUnixSecondsUInt32(from);
+            uint stop = UnixTimeConverter.ToUnixSecondsUInt32(to);
 
             string command = string.Format("/cgi-bin/system?USER={0}&PWD={1}&V2_QUERYLS={2},{3},RECORDING,{4}", _conParams.Login, _conParams.Password, start, stop, max);
             response = HttpRequestExecutor.ExecuteGetRequest(_commandExecutor, _conParams, command);
@@ -64,9 +64,9 @@ class ArchiveFragmentReader2
     {
         string strUtc = m.Groups["StartUTC"].Value;
         // Parsed as int, so a timestamp above 2147483647 throws OverflowException.
-        DateTime tStartUTC = ((long)int.Parse(strUtc)).FromUnixTimestamp(DateTimeKind.Utc);
+        DateTime tStartUTC = UnixTimeConverter.FromUnixSeconds((long)int.Parse(strUtc), DateTimeKind.Utc);
         string strStopUTC = m.Groups["StopUTC"].Value;
-        DateTime tStopUTC = ((long)int.Parse(strStopUTC)).FromUnixTimestamp(DateTimeKind.Utc);
+        DateTime tStopUTC = UnixTimeConverter.FromUnixSeconds((long)int.Parse(strStopUTC), DateTimeKind.Utc);
 
         return new ArchiveFragment(tStartUTC, tStopUTC);
     }

@@ -63,7 +63,7 @@ class ArchivePlaybackStream : RealTimeStreamBase
 
 		// Example: sound on and a start 1000 s after the epoch give
 		// "/playback/video1&audio&timestamp=1000".
-		string rtspCommand = "/playback/video1" + audioData + "&timestamp=" + _startTime.ToUnixTimestamp().ToString();
+		string rtspCommand = "/playback/video1" + audioData + "&timestamp=" + UnixTimeConverter.ToUnixSecondsUInt32(_startTime).ToString();
 		return rtspCommand;
 	}
 

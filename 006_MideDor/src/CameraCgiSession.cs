@@ -79,7 +79,7 @@ public class CameraCgiSession : IDisposable
 	/// </summary>
 	private string MakeSourceKey()
 	{
-		long value = TimeConverter.ToUnixMilliseconds(DateTime.UtcNow);
+		long value = (long)UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow);
 		return $"{_conParams.Login}:{_conParams.Password}{value}";
 	}
 

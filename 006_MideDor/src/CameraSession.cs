@@ -94,7 +94,7 @@ internal class CameraSession
     private int RequestUserId()
     {
         // The same timestamp fills both nocache and _, so this URL is unique on every call.
-        string b = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+        string b = string.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         string value = ExecuteGet(b);
         Match match = idRegex.Match(value);
         if (match.Success)
@@ -123,7 +123,7 @@ internal class CameraSession
 
     public void RequestLastNmea()
     {
-        string b = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+        string b = string.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", UserId, UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         ExecuteGet(b);
     }
 

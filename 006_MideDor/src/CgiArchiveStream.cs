@@ -63,8 +63,8 @@ internal class CgiArchiveStream : ArchiveStreamBase
         DateTime startTime = fragment.StartTime;
         DateTime endTime = fragment.EndTime;
 
-        long fromTime = startTime.ToUnixTimestamp();
-        long toTime = endTime.ToUnixTimestamp();
+        long fromTime = UnixTimeConverter.ToUnixSeconds(startTime);
+        long toTime = UnixTimeConverter.ToUnixSeconds(endTime);
 
         bool playForward = ArchiveSubParams.Forward == true;
         string path = _strategy.GetPlaybackPath(fromTime, toTime, conParams.ChannelNum, playForward);

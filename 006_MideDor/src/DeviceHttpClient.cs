@@ -43,8 +43,8 @@ public class DeviceHttpClient
     private string BuildSearchRequestBody(DateTime startTime, DateTime endTime, string login, string userLoginHandle)
     {
         string packageHeaders = string.Format("1100{0:x2}00010000{1:x2}", _channelNum, _channelNum);
-        long fromTime = startTime.ToUnixTimestamp();
-        long toTime = endTime.ToUnixTimestamp();
+        long fromTime = UnixTimeConverter.ToUnixSeconds(startTime);
+        long toTime = UnixTimeConverter.ToUnixSeconds(endTime);
 
         string body = string.Format("json={{" +
                                     "\"cmd\":78," +

@@ -35,8 +35,8 @@ public class RecordsUrlBuilder : LegacyArchiveFragmentReader
     {
         DateTime localBegin = TimeZoneInfo.ConvertTimeFromUtc(begin, timeZone);
         DateTime localEnd = TimeZoneInfo.ConvertTimeFromUtc(end, timeZone);
-        uint beginSeconds = TimeConverter.ToUnixTimestamp(localBegin);
-        uint endSeconds = TimeConverter.ToUnixTimestamp(localEnd);
+        uint beginSeconds = UnixTimeConverter.ToUnixSecondsUInt32(localBegin);
+        uint endSeconds = UnixTimeConverter.ToUnixSecondsUInt32(localEnd);
         // The query is limited to 100 records starting at offset 0; any records beyond the first
         // 100 are not fetched by this URL.
         string url = string.Format("/LAPI/V1.0/Channel/0/Media/Video/Streams/0/Records?Begin={0}&End={1}&Limit=100&Offset=0", beginSeconds, endSeconds);

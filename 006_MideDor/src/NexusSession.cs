@@ -62,7 +62,7 @@ internal class NexusSession
 
     private int GetSessionId()
     {
-        var url = String.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+        var url = String.Format("Nexus.cgi?action=SERVERWhoAmI&nocache={0}&_={0}", UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         var res = ExecuteJyCamRequest(url);
 
         var match = _regexCgiSession.Match(res);
@@ -96,7 +96,7 @@ internal class NexusSession
 
     public void KeepAlive()
     {
-        var url = String.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", CgiSessionId, TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+        var url = String.Format("/Nexus.cgi?action=SERVERLastNMEAGet&session={0}&nocache={1}&_={1}", CgiSessionId, UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
         ExecuteJyCamRequest(url);
     }
 

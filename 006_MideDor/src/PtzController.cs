@@ -85,7 +85,7 @@ internal class PtzController : PtzControllerBase
     {
         return string.Format("&session={0}&nocache ={1}",
                              _remoteServer.CgiSessionId,
-                             TimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
+                             UnixTimeConverter.ToUnixMilliseconds(DateTime.UtcNow));
     }
 
     private void RequestOwnership()

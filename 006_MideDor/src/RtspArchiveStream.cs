@@ -55,7 +55,7 @@ class RtspArchiveStream : ArchiveFrameSourceBase
 		string additionalInformation = conParams.IsSoundOn ? "&audio" : "";
 		
 		string query = "/playback/video1" + additionalInformation
-			+ "&timestamp=" + TimeConverter.ConvertToMacroscopUtcTime(ActualStartTime);
+			+ "&timestamp=" + UnixTimeConverter.ToUnixSecondsUInt32(ActualStartTime);
 		
 		return query;
 	}

@@ -113,7 +113,7 @@ internal class SpeakerStream : AudioStreamBase
 		// The counter restarts at 0 in PrepareStream, so the first packet of each connection
 		// carries 1.
 		_wStruct.Timestamp++;
-		_wStruct.Flags = TimeConverter.ConvertToMacroscopUtcTime(DateTime.UtcNow);
+		_wStruct.Flags = UnixTimeConverter.ToUnixSecondsUInt32(DateTime.UtcNow);
 
 		int headerSize = _serializator.Serialize(_sendBuffer, _wStruct);
 		Buffer.BlockCopy(rawFrame.UndecodedRefData.Buffer, rawFrame.UndecodedRefData.Offset, _sendBuffer, headerSize, rawFrame.UndecodedRefData.Length);

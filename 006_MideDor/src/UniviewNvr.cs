@@ -168,8 +168,8 @@ class UniviewArchiveClient
         // gives "110001000100000001", and channel 12 gives "11000c000100000c".
         string resourceCode = String.Format("1100{0:x2}00010000{1:x2}", channelNum, channelNum);
         // Both ends of the range are sent as Unix seconds.
-        long beginInSeconds = TimeConverter.ConvertToMacroscopUtcTime(start);
-        long endInSeconds = TimeConverter.ConvertToMacroscopUtcTime(end);
+        long beginInSeconds = UnixTimeConverter.ToUnixSeconds(start);
+        long endInSeconds = UnixTimeConverter.ToUnixSeconds(end);
 
         var json = string.Format("json=" +
                                  "{{" +
@@ -211,8 +211,8 @@ class UniviewArchiveClient
         {
             long first = long.Parse(matchInterval.Groups["begin"].Value);
             long last = long.Parse(matchInterval.Groups["end"].Value);
-            DateTime startTime = TimeConverter.ToDateTimeFromUnixUtcTime(first, DateTimeKind.Utc);
-            DateTime endTime = TimeConverter.ToDateTimeFromUnixUtcTime(last, DateTimeKind.Utc);
+            DateTime startTime = UnixTimeConverter.FromUnixSeconds(first, DateTimeKind.Utc);
+            DateTime endTime = UnixTimeConverter.FromUnixSeconds(last, DateTimeKind.Utc);
             var media = new ArchiveFragment(startTime, endTime);
             archives.Add(media);
         }

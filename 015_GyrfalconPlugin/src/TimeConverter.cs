@@ -1,6 +1,6 @@
 using System;
 
-static partial class TimeConverter
+class TimeConverter
 {
     /// <summary>
     /// Returns an Unspecified-kind DateTime counting seconds from 1970-01-01, e.g. 3600 gives 01:00
