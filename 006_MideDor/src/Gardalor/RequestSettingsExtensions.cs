@@ -4,7 +4,7 @@
 // AddToHeaders and SetTimeout, as CameraCgiSession calls them: AddToHeaders("ISPN=<id>") adds a cookie to the request's
 // Cookie header (after those already there, "; " between), SetTimeout(true) gives the request the long timeout that
 // WebRequestFactory gives a narrow link (45 s instead of 15 s).
-// SetNarrow, SetCookie and SetCredentials, as BersanDeviceClient calls them: its IsNarrow, Cookie and Credentials.
+// SetNarrow and SetCredentials, as BersanDeviceClient calls them: its IsNarrow and Credentials (its SetCookie is RequestSettings' own).
 public static class RequestSettingsExtensions
 {
     public static void SetUseCredentials(this RequestSettings settings, bool useCredentials)
@@ -28,14 +28,9 @@ public static class RequestSettingsExtensions
         settings.IsNarrow = isNarrow;
     }
 
-    // AddHeader/SetCookie, as SurveonCameraClient and IpCardDigitalOutputs call them with "loginUser=<login>; sessionId=<id>":
-    // the cookie the request carries.
+    // AddHeader, as SurveonCameraClient calls it with "loginUser=<login>; sessionId=<id>": the cookie the request carries
+    // (RequestSettings.SetCookie, which IpCardDigitalOutputs calls, does the same).
     public static void AddHeader(this RequestSettings settings, string cookie)
-    {
-        settings.Cookie = cookie;
-    }
-
-    public static void SetCookie(this RequestSettings settings, string cookie)
     {
         settings.Cookie = cookie;
     }
