@@ -20,8 +20,8 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 		var castedParameters = parameters as RtpParserSettings;
 		if (castedParameters != null)
 		{
-			_strategyInitialParameters = castedParameters._strategyInitialParameters;
-			IsSecure = _strategyInitialParameters.UseInterleaved;
+			SdpParser = castedParameters.RtpParser;
+			IsSecure = SdpParser.IsSecure;
 			TransportStream = (UdpClientStream)castedParameters.InputStream;
 			InputStream = (UdpClientStream)castedParameters.RtcpStream;
 			Packets = castedParameters.Channels;
@@ -41,11 +41,11 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 		int udpTracesCount = 0;
 		int tcpTracesCount = 0;
 
-		int maxTimeShift = _strategyInitialParameters.MaxTimeShift == 0 ? 500 : _strategyInitialParameters.MaxTimeShift;
+		int maxTimeShift = SdpParser.VideoBitrate == 0 ? 500 : SdpParser.VideoBitrate;
 		_testTrafficThreshold = (0.05 * maxTimeShift * 1024) / 8;
 		RtcpDelay = 2500;
-		KeepAliveDelay = _strategyInitialParameters.TimeoutSeconds / 2 * 1000;
-		RtcpEnabled = !_strategyInitialParameters.HasMetadata;
+		KeepAliveDelay = SdpParser.TimeoutSeconds / 2 * 1000;
+		RtcpEnabled = !SdpParser.HasMetadata;
 
 		Stream dataStream = InputStream;
 		Stream dataEndPoint = TransportStream;
@@ -80,7 +80,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 				}
 			}
 
-			if (_strategyInitialParameters.UseRtcp)
+			if (SdpParser.IsRtpStarted)
 			{
 				SendRtcpReports(dataStream);
 				SendKeepAlive();
@@ -152,7 +152,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 				}
 
 				int clockRate;
-				if (_strategyInitialParameters.PayloadClockRates.TryGetValue(rtpContentInfo.PayloadType, out clockRate))
+				if (SdpParser.PayloadClockRates.TryGetValue(rtpContentInfo.PayloadType, out clockRate))
 				{
 					statistics.ProcessPacket(rtpContentInfo.SequenceNumber, rtpContentInfo.Timestamp, clockRate, true);
 				}
@@ -162,7 +162,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 					if (queue.Ssrc == channelId)
 					{
 						bool isContainsPT = false;
-						if (queue.LastRtpPackets.ContainsKey(rtpContentInfo.PayloadType))
+						if (queue.LastSequenceNumbers.ContainsKey(rtpContentInfo.PayloadType))
 						{
 							if (IsSequenceUnique(rtpContentInfo, queue))
 							{
@@ -174,18 +174,18 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 								if (tcpTracesCount < 10)
 								{
 									LogFacade.LogErrorMessage(string.Format("Нарушение последовательности в RTP, тип нагрузки {0}, предыдущее значение {1}, текущее значение {2}", rtpContentInfo.PayloadType,
-									queue.LastRtpPackets[rtpContentInfo.PayloadType], rtpContentInfo.SequenceNumber));
+									queue.LastSequenceNumbers[rtpContentInfo.PayloadType], rtpContentInfo.SequenceNumber));
 									OnStateChanged();
 									tcpTracesCount++;
 								}
 							}
 
-							queue.LastRtpPackets[rtpContentInfo.PayloadType] = rtpContentInfo.SequenceNumber;
+							queue.LastSequenceNumbers[rtpContentInfo.PayloadType] = rtpContentInfo.SequenceNumber;
 						}
 						else
 						{
 							isContainsPT = true;
-							queue.LastRtpPackets.Add(rtpContentInfo.PayloadType, rtpContentInfo.SequenceNumber);
+							queue.LastSequenceNumbers.Add(rtpContentInfo.PayloadType, rtpContentInfo.SequenceNumber);
 						}
 
 						if (queue.PayloadType == rtpContentInfo.PayloadType)
@@ -254,16 +254,16 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 
 								if (rtpContentInfo.Marker && clockRate != 0)
 								{
-									if (queue.LastTimeStamp.HasValue)
-										queue.ReceiveTicks += rtpContentInfo.Timestamp - queue.LastTimeStamp.Value;
+									if (queue.LastTimestamp.HasValue)
+										queue.ReceiveTicks += rtpContentInfo.Timestamp - queue.LastTimestamp.Value;
 
-									queue.LastTimeStamp = rtpContentInfo.Timestamp;
+									queue.LastTimestamp = rtpContentInfo.Timestamp;
 								}
 
 								queue.Context(payloadChunk, rtpContentInfo.Marker, (double)(queue.ReceiveTicks * 1000L) / clockRate);
 
 								if (IsInitialized)
-									logger.UpdateLastActivity(DateTime.UtcNow);
+									logger.RegisterEvent(DateTime.UtcNow);
 
 								break;
 							}

@@ -9,7 +9,7 @@ using Basic.Protocols.RtspRtp.Rtp;
 using Basic.Protocols.RtspRtp.Rtsp;
 using System.Collections.Generic;
 using System.Threading;
-public abstract class RtspRtpStreamBase : IParser {
+public abstract partial class RtspRtpStreamBase : IParser {
     protected const int BufferSize = 102400;
     protected const int MinRtcpIntervalMs = 5000;
     protected const double RtcpIntervalFactor = 1.21828;

@@ -16,7 +16,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 /// <summary>
 /// Этот класс представляет информацию о сетевом видеопотоке для Rtsp протокола
 /// </summary>
-public abstract class SdpTrackParser
+public abstract partial class SdpTrackParser
 {
 	#region Fields
 

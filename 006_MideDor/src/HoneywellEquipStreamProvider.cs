@@ -5,7 +5,7 @@ using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
 
-internal class HoneywellEquipStreamProvider : RtspStreamBase2
+internal partial class HoneywellEquipStreamProvider : BaseAvStreamProvider
 {
     /// <summary>
     /// Normalized whole frame: motion is reported for the full picture because the camera gives no
@@ -21,15 +21,15 @@ internal class HoneywellEquipStreamProvider : RtspStreamBase2
         // Only interleaved and TCP are offered, the two transports CreateStreamHandler wraps.
         ConnectionTypes = new List<ConnectionType>
         {
-            ConnectionType.Interleaved,
-            ConnectionType.Tcp
+            ConnectionType.Tcp,
+            ConnectionType.Udp
         };
     }
 
     /// <summary>
     /// Возвращает медиапуть для запроса к серверу
     /// </summary>
-    protected override string GetStreamName()
+    protected override string GetMediaPath()
     {
         // Honeywell в формате mpeg-4 (по умолчанию)
         string param;
@@ -49,71 +49,71 @@ internal class HoneywellEquipStreamProvider : RtspStreamBase2
 
             default:
                 // Formats other than MPEG-4, H.264 and MJPEG fall back to the MPEG-4 path.
-                Logger.Basic("Используется поток по умолчанию по медиапути: \"../mpeg4\"");
+                ErrorLogger.Warning("Используется поток по умолчанию по медиапути: \"../mpeg4\"");
                 param = "/mpeg4";
                 break;
         }
         return param;
     }
    
-    protected override int GetDefaultPort(ConnectionType conType)
+    protected override int GetTcpPort()
     {
         // Standard RTSP port for every connection type.
         return 554;
     }
 
-    protected override RtspRequest CreateInterleavedClient(ArchiveStreamSettings rtspStreamInfo)
+    protected override RtspConnectionBase CreateTcpTransport(ArchiveStreamSettings rtspStreamInfo)
     {
-        Logger.Basic(@"Подключение Honeywell EQUIP Series по interleaved. Функции тревожных входов и детекции движения могут работать некорректно!");
-        HoneywellRtspClient controller  = new HoneywellRtspClient(rtspStreamInfo, DeviceConnector);
+        ErrorLogger.Warning(@"Подключение Honeywell EQUIP Series по interleaved. Функции тревожных входов и детекции движения могут работать некорректно!");
+        EquipRtspConnection controller  = new EquipRtspConnection(rtspStreamInfo, tcpClientFactory);
         return controller;
     }
 
-   protected override RtspRequest CreateStandardClient(ArchiveStreamSettings rtspStreamInfo)
+   protected override RtspConnectionBase CreateUdpTransport(ArchiveStreamSettings rtspStreamInfo)
     {
-        StandardRtspClient controller = new StandardRtspClient(rtspStreamInfo, DeviceConnector);
+        PlainRtspConnection controller = new PlainRtspConnection(rtspStreamInfo, tcpClientFactory);
         return controller;
     }
     
-    protected override IFrameSource CreateStreamHandler()
+    protected override RtspRtpStreamBase CreateEventSource()
     {
         // Each transport gets its own wrapper so the camera messages can be sent and parsed; any
         // other type falls back to the base handler without events.
-        if (GetConnectionType() == ConnectionType.Interleaved)
+        if (GetConnectionType() == ConnectionType.Tcp)
         {
-            var client = ServiceLocator.Create<RtspInterleavedStream>(factory);
+            var client = frameAssembler.CreateParser<RtspInterleavedStream>(frameSource);
             client.ConnectionParameters = conParams;
             client.AlarmInputReceived += OnAlarmInputReceived;
             client.MotionDetected += OnMDStatusChanged;
 
             return client;
         }
-        else if (GetConnectionType() == ConnectionType.Tcp)
+        else if (GetConnectionType() == ConnectionType.Udp)
         {
-            var client = ServiceLocator.Create<RtspUdpStream>(factory);
+            var client = frameAssembler.CreateParser<RtspUdpStream>(frameSource);
             client.ConnectionParameters = conParams;
             client.AlarmInputReceived += OnAlarmInputReceived;
             client.MotionDetected += OnMDStatusChanged;
 
             return client;
         }
-        return base.CreateStreamHandler();
+        return base.CreateEventSource();
     }
 
     public void OnAlarmInputReceived(object sender, AlarmInputEventArgs e)
     {
         // The camera has one polled input, always reported as input 0.
-        SetInput(0, e.InputIndex);
+        OnInputSignalLevelChanged(0, e.InputIndex);
     }
 
     private void OnMDStatusChanged(object sender, MotionDetectionEventArgs e)
     {
         if (e.IsMotionDetected)
         {
-            SetGlobalMotionChannel(defaultMDRoi);
+            OnMotionDetected(defaultMDRoi);
             return;
         }
         // Any value other than motion detected clears the motion channel.
-        ResetGlobalMotionChannel();
+        OnNoMotionDetected();
     }
 }

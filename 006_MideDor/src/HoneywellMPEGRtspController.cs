@@ -2,6 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Protocols.RtspRtp.Rtsp;
 using System.IO;
 using System.Text.RegularExpressions;
+using RtspMediaStreamInfoBase = SdpTrackParser;
 
 public class HoneywellMPEGRtspController
 {
@@ -68,7 +69,7 @@ public class HoneywellMPEGRtspController
                 // holds <MDEN>1</MDEN>, ParseMotionStatus sets the sent flag and the enable
                 // request is skipped.
                 var msg = PrepareKeepAliveMessage(EmptyLocalDeviceConfigurationRequest);
-                StreamHelper.Write(rtspStream, msg);
+                StreamHelper.WriteBytes(rtspStream, msg);
                 // Set on sending, not on receiving a reply, so the next keep-alive moves on to the
                 // enable step.
                 _MotionDetectionDataReceived = true;
@@ -80,7 +81,7 @@ public class HoneywellMPEGRtspController
             {
                 
                 var msg = PrepareKeepAliveMessage(EnableMotionDetectionRequest);
-                StreamHelper.Write(rtspStream, msg);
+                StreamHelper.WriteBytes(rtspStream, msg);
                 _enableMotionDetectionRequestIsSent = true;
             }
         }
@@ -92,15 +93,15 @@ public class HoneywellMPEGRtspController
         {
             // The poll body depends on the transport: interleaved sends a ping reply, TCP asks for
             // GPIO alarm settings.
-            if (_ConnectionType == ConnectionType.Interleaved)
+            if (_ConnectionType == ConnectionType.Tcp)
             {
                 var msg = PrepareKeepAliveMessage(PingRspString);
-                StreamHelper.Write(rtspStream, msg);
+                StreamHelper.WriteBytes(rtspStream, msg);
             }
-            else if (_ConnectionType == ConnectionType.Tcp)
+            else if (_ConnectionType == ConnectionType.Udp)
             {
                 var msg = PrepareKeepAliveMessage(EmptyGPIOAlarmSettingsRequest);
-                StreamHelper.Write(rtspStream, msg);
+                StreamHelper.WriteBytes(rtspStream, msg);
             }
         }
     }
@@ -110,8 +111,8 @@ public class HoneywellMPEGRtspController
         // Content-Length is the string length in chars; it equals the UTF-8 byte count only for
         // ASCII bodies, which all the constant requests are.
         var command = string.Format("SET_PARAMETER rtsp://{0} RTSP/1.0\r\nCSeq: {1}\r\nContent-type: {2}\r\nContent-Length: {3}\r\n\r\n{4}", 
-_RtspStreamInfo.HostServerAddress, 
-_RtspStreamInfo.CommandSequenceNumber++,
+_RtspStreamInfo.SessionName, 
+_RtspStreamInfo.ChannelCount++,
 _RtspStreamInfo.ContentType,
 RequestBody.Length,
 RequestBody);

@@ -16,6 +16,8 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
 using System.Net;
 using System.Text.RegularExpressions;
+using HttpDeviceFinder = DHDiscovery3;
+using DefaultVideoStream = MjpegStream6;
 
 /// <summary>
 /// Registers six camera models of one brand with the host: capabilities, discovery, stream
@@ -92,7 +94,7 @@ public class MacroscopPlugin40: IPlugin
 	/// </summary>
 	private static void RegisterEquip20(IPluginHost host)
 	{
-		DevType_RegInfo devType_RegInfo = DevTypeRegInfoFactory.Create(host, new Guid("3921D925-90BF-4DC0-AE5B-869799943088"), ModelNames[new Guid("3921D925-90BF-4DC0-AE5B-869799943088")], BrandName, save: true, needAudioSuport: true);
+		DevType_RegInfo devType_RegInfo = CameraRegistration.CreateDevTypeRegistration(host, new Guid("3921D925-90BF-4DC0-AE5B-869799943088"), ModelNames[new Guid("3921D925-90BF-4DC0-AE5B-869799943088")], BrandName);
 		// Discovery tries an HTTP finder verified by EquipModelRegex, then ONVIF verified by both
 		// brand and model patterns.
 		devType_RegInfo.GetDiscoveryKit = delegate
@@ -131,8 +133,8 @@ public class MacroscopPlugin40: IPlugin
 			CameraService cameraService = new CameraService(conParam, subParams);
 			foreach (SubStreamParameters subStreamParameters in subParams)
 			{
-				ChannelStreamTypes key = StreamTypeMapper.ToChannelStreamType(subStreamParameters.StreamType);
-				ChannelStreamTypes companionKey = StreamTypeMapper.ToCompanionStreamType(subStreamParameters.StreamType);
+				ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
+				ChannelStreamTypes companionKey = StreamTypeMapper.GetAssociatedMotionJpegStreamType(subStreamParameters.StreamType);
 				// Indexer assignment overwrites, so duplicate stream types in subParams are
 				// harmless.
 				cameraService.StreamProviderTypes[key] = typeof(BersanMjpegStreamProvider);
@@ -144,11 +146,11 @@ public class MacroscopPlugin40: IPlugin
 		// Registers two formats, 1 and 3, with one shared capability set for this model.
 		MediaStreamRegistrationExtensions.RegisterMediaStreams(host, new Guid("CF0FD735-1A7D-4741-85E2-D734F31BBE39"), new VideoStreamFormats[2]
 		{
-			(VideoStreamFormats)1,
-			(VideoStreamFormats)3
-		}, (NetworkConnectionTypes)5, new MediaStream_Capabilities
+			VideoStreamFormats.MPEG4,
+			VideoStreamFormats.MJPEG
+		}, NetworkConnectionTypes.HTTP, new MediaStream_Capabilities
 		{
-			SupportedStreamTypes = (ChannelStreamTypes)7695
+			SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Mjpeg | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.ExtendedMjpeg | ChannelStreamTypes.ExtendedMjpegSecondary
 		});
 	}
 
@@ -168,15 +170,15 @@ public class MacroscopPlugin40: IPlugin
 		devType_RegInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
 		{
 			CameraService cameraService = new CameraService(conParam, subParams);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)1] = typeof(HoneywellEquipStreamProvider);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)4] = typeof(HoneywellEquipStreamProvider);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)64] = typeof(HoneywellEquipStreamProvider);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)32] = typeof(HoneywellEquipStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(HoneywellEquipStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Extra2Stream] = typeof(HoneywellEquipStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MotionDetector] = typeof(HoneywellEquipStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.InputSignals] = typeof(HoneywellEquipStreamProvider);
 			// A request with one sub-stream, or more than two, leaves keys 2 and 8 unmapped.
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[(ChannelStreamTypes)2] = typeof(HoneywellEquipStreamProvider);
-				cameraService.StreamProviderTypes[(ChannelStreamTypes)8] = typeof(HoneywellEquipStreamProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(HoneywellEquipStreamProvider);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.Extra3Stream] = typeof(HoneywellEquipStreamProvider);
 			}
 			return cameraService;
 		};
@@ -186,28 +188,28 @@ public class MacroscopPlugin40: IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid("DFD5FC08-C8E7-48F8-BF14-4FDBAD06129F"),
-			StreamFormat = (VideoStreamFormats)1,
-			ConnectionType = (NetworkConnectionTypes)6
+			StreamFormat = VideoStreamFormats.MPEG4,
+			ConnectionType = NetworkConnectionTypes.Rtsp
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)106;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.MotionDetector;
 		MediaStream_RegInfo mediaStreamInfo = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
 		MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid("DFD5FC08-C8E7-48F8-BF14-4FDBAD06129F"),
-			StreamFormat = (VideoStreamFormats)2,
-			ConnectionType = (NetworkConnectionTypes)6
+			StreamFormat = VideoStreamFormats.H264,
+			ConnectionType = NetworkConnectionTypes.Rtsp
 		};
-		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)101;
+		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.MotionDetector;
 		MediaStream_RegInfo mediaStreamInfo2 = mediaStream_RegInfo2;
 		host.RegisterMediaStreamInfo(mediaStreamInfo2);
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid("DFD5FC08-C8E7-48F8-BF14-4FDBAD06129F"),
-			StreamFormat = (VideoStreamFormats)3,
-			ConnectionType = (NetworkConnectionTypes)6
+			StreamFormat = VideoStreamFormats.MJPEG,
+			ConnectionType = NetworkConnectionTypes.Rtsp
 		};
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)101;
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.MotionDetector;
 		MediaStream_RegInfo mediaStreamInfo3 = mediaStream_RegInfo3;
 		host.RegisterMediaStreamInfo(mediaStreamInfo3);
 	}
@@ -215,7 +217,7 @@ public class MacroscopPlugin40: IPlugin
 	private static void RegisterPerformanceSeries(IPluginHost host)
 	{
 		// Audio support is off for this series, unlike EQUIP 2.0.
-		DevType_RegInfo devType_RegInfo = DevTypeRegInfoFactory.Create(host, new Guid("673E919C-E7A8-4B82-992C-B6B24AF13D6E"), ModelNames[new Guid("673E919C-E7A8-4B82-992C-B6B24AF13D6E")], BrandName, save: true, needAudioSuport: false);
+		DevType_RegInfo devType_RegInfo = CameraRegistration.CreateDevTypeRegistration(host, new Guid("673E919C-E7A8-4B82-992C-B6B24AF13D6E"), ModelNames[new Guid("673E919C-E7A8-4B82-992C-B6B24AF13D6E")], BrandName);
 		devType_RegInfo.GetDiscoveryKit = delegate
 		{
 			DiscoveryKit discoveryKit = new DiscoveryKit();
@@ -257,12 +259,12 @@ public class MacroscopPlugin40: IPlugin
 			CameraService cameraService = new CameraService(conParam, subParams);
 			// This model uses the GET-request PTZ controller; HISD-2201 uses the JSON one.
 			cameraService.PtzController = new GetRequestPtzController(conParam);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)1] = typeof(AkSubStream);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)4] = typeof(AkSubStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AkSubStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Extra2Stream] = typeof(AkSubStream);
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[(ChannelStreamTypes)2] = typeof(AkSubStream);
-				cameraService.StreamProviderTypes[(ChannelStreamTypes)8] = typeof(AkSubStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AkSubStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.Extra3Stream] = typeof(AkSubStream);
 			}
 			return cameraService;
 		};
@@ -270,20 +272,20 @@ public class MacroscopPlugin40: IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid("EA6BA82F-FBC1-4E8F-8CCA-05B92F79E83B"),
-			StreamFormat = (VideoStreamFormats)3,
-			ConnectionType = (NetworkConnectionTypes)5
+			StreamFormat = VideoStreamFormats.MJPEG,
+			ConnectionType = NetworkConnectionTypes.HTTP
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)15;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
 		MediaStream_RegInfo mediaStreamInfo = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
 		// Format 1 declares stream types 10, a subset of the 15 declared for format 3.
 		MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid("EA6BA82F-FBC1-4E8F-8CCA-05B92F79E83B"),
-			StreamFormat = (VideoStreamFormats)1,
-			ConnectionType = (NetworkConnectionTypes)5
+			StreamFormat = VideoStreamFormats.MPEG4,
+			ConnectionType = NetworkConnectionTypes.HTTP
 		};
-		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)10;
+		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream;
 		MediaStream_RegInfo mediaStreamInfo2 = mediaStream_RegInfo2;
 		host.RegisterMediaStreamInfo(mediaStreamInfo2);
 	}
@@ -313,12 +315,12 @@ public class MacroscopPlugin40: IPlugin
 		{
 			CameraService cameraService = new CameraService(conParam, subParams);
 			cameraService.PtzController = new JsonPtzController(conParam);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)1] = typeof(DefaultVideoStream);
-			cameraService.StreamProviderTypes[(ChannelStreamTypes)4] = typeof(DefaultVideoStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(DefaultVideoStream);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.Extra2Stream] = typeof(DefaultVideoStream);
 			if (subParams.Length == 2)
 			{
-				cameraService.StreamProviderTypes[(ChannelStreamTypes)2] = typeof(DefaultVideoStream);
-				cameraService.StreamProviderTypes[(ChannelStreamTypes)8] = typeof(DefaultVideoStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(DefaultVideoStream);
+				cameraService.StreamProviderTypes[ChannelStreamTypes.Extra3Stream] = typeof(DefaultVideoStream);
 			}
 			return cameraService;
 		};
@@ -326,10 +328,10 @@ public class MacroscopPlugin40: IPlugin
 		MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo
 		{
 			DeviceTypeGuid = new Guid("8CD0D73B-9F5D-41FB-9011-21D78247F1FE"),
-			StreamFormat = (VideoStreamFormats)3,
-			ConnectionType = (NetworkConnectionTypes)5
+			StreamFormat = VideoStreamFormats.MJPEG,
+			ConnectionType = NetworkConnectionTypes.HTTP
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)15;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
 		MediaStream_RegInfo mediaStreamInfo = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
 	}

@@ -5,7 +5,7 @@ using System.Text;
 /// <summary>
 /// Класс-обёртка для HoneywellMPEGRtspController. Автоматически отсылает keep-alive сообщения и обрабатывает приходящие данные, если подключение установлено через interleaved.
 /// </summary>
-internal class RtspInterleavedStream : RTSPClientInterleaved
+internal class RtspInterleavedStream : InterleavedRtspReceiver
 {
     private HoneywellMPEGRtspController _HoneywellMPEGRtspController;
     public ConnectionParameters ConnectionParameters {get; set;}
@@ -13,30 +13,30 @@ internal class RtspInterleavedStream : RTSPClientInterleaved
     public event AlarmInputReceivedEventHandler AlarmInputReceived;
     public event MotionDetectedEventHandler MotionDetected;
 
-    public override void Attach(TransportPattern streamInfo)
+    public override void InitializeParameters(TransportPattern streamInfo)
     {
-        var typedStreamInfo = streamInfo as RtpParserParameters;
+        var typedStreamInfo = streamInfo as RtpParserSettings;
         if (typedStreamInfo != null)
         {
             // If streamInfo is not RtpParserParameters the controller stays null and later
             // keep-alives throw NullReferenceException.
-            _HoneywellMPEGRtspController = new HoneywellMPEGRtspController(typedStreamInfo.GetStreamInfo(), ConnectionType.Interleaved);
+            _HoneywellMPEGRtspController = new HoneywellMPEGRtspController(typedStreamInfo.RtpParser, ConnectionType.Tcp);
         }
-        base.Attach(streamInfo);
+        base.InitializeParameters(streamInfo);
     }
-    protected override void OnKeepAlive()
+    protected override void SendKeepAlive()
     {
         // Camera requests are written to the RTSP stream on each keep-alive before the base
         // keep-alive runs.
-        _HoneywellMPEGRtspController.SendRtspKeepAlive(_Stream, ConnectionParameters);
-        base.OnKeepAlive();
+        _HoneywellMPEGRtspController.SendRtspKeepAlive(RtspStream, ConnectionParameters);
+        base.SendKeepAlive();
     }
 
     /// <summary>
     /// Обработка для поступающих данных.
     /// </summary>
     /// <param name="data"></param>
-    protected override void OnDataReceived(byte[] data)
+    protected override void ProcessRtspResponse(byte[] data, int index, int count)
     {
         // With both features off, incoming data is not decoded at all.
         if (!ConnectionParameters.IsIOProcessingOn && !ConnectionParameters.IsCamMDEnabled)
@@ -44,7 +44,7 @@ internal class RtspInterleavedStream : RTSPClientInterleaved
             return;
         }
 
-        string DataFromCam = Encoding.UTF8.GetString(data);
+        string DataFromCam = Encoding.UTF8.GetString(data, index, count);
         // A message carrying an alarm input is not checked for motion even when motion detection
         // is on.
         if (ConnectionParameters.IsIOProcessingOn && _HoneywellMPEGRtspController.TryParseAlarmInput(DataFromCam, out var IOState))

@@ -5,7 +5,7 @@ using System.Text;
 /// <summary>
 /// Класс-обёртка для HoneywellMPEGRtspController. Автоматически отсылает keep-alive сообщения, если подключение установлено по TCP.
 /// </summary>
-internal class RtspUdpStream : RtspSession
+internal class RtspUdpStream : RtpStreamReceiver
 {
     private HoneywellMPEGRtspController _HoneywellMPEGRtspController;
     public ConnectionParameters ConnectionParameters { get; set; }
@@ -13,24 +13,24 @@ internal class RtspUdpStream : RtspSession
     public event AlarmInputReceivedEventHandler AlarmInputReceived;
     public event MotionDetectedEventHandler MotionDetected;
 
-    public override void Attach(TransportPattern streamInfo)
+    public override void InitializeParameters(TransportPattern streamInfo)
     {
-        var typedStreamInfo = streamInfo as RtpParserParameters;
+        var typedStreamInfo = streamInfo as RtpParserSettings;
         if (typedStreamInfo != null)
         {
             // If streamInfo is not RtpParserParameters the controller stays null and OnKeepAlive
             // and OnDataReceived throw NullReferenceException.
-            _HoneywellMPEGRtspController = new HoneywellMPEGRtspController(typedStreamInfo.GetStreamInfo(), ConnectionType.Tcp);
+            _HoneywellMPEGRtspController = new HoneywellMPEGRtspController(typedStreamInfo.RtpParser, ConnectionType.Udp);
         }
 
-        base.Attach(streamInfo);
+        base.InitializeParameters(streamInfo);
     }
 
-    protected override void OnKeepAlive()
+    protected override void SendKeepAlive()
     {
         // The camera requests ride on the keep-alive tick before the base keep-alive.
-        _HoneywellMPEGRtspController.SendRtspKeepAlive(_Stream, ConnectionParameters);
-        base.OnKeepAlive();
+        _HoneywellMPEGRtspController.SendRtspKeepAlive(RtspStream, ConnectionParameters);
+        base.SendKeepAlive();
     }
     /// <summary>
     /// Обработка для поступающих данных.
@@ -38,14 +38,14 @@ internal class RtspUdpStream : RtspSession
     /// <param name="data"></param>
     /// <param name="index"></param>
     /// <param name="count"></param>
-    protected override void OnDataReceived(byte[] data, int index, int count)
+    protected override void OnControlDataReceived(byte[] data)
     {
         // With both features off, incoming data is not decoded at all.
         if (!ConnectionParameters.IsIOProcessingOn && !ConnectionParameters.IsCamMDEnabled)
         {
             return;
         }
-        string DataFromCam = Encoding.UTF8.GetString(data, index, count);
+        string DataFromCam = Encoding.UTF8.GetString(data);
         // Alarm input takes priority: a message with an AlarmInput tag is never checked for
         // motion.
         if (ConnectionParameters.IsIOProcessingOn && _HoneywellMPEGRtspController.TryParseAlarmInput(DataFromCam, out var IOState))

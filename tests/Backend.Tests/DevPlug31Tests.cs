@@ -18,7 +18,7 @@ namespace Backend.Tests
     // registry as the server makes it: the RTSP port read from Dev5moTests' stand-in web camera's settings page, the
     // video from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1; the NAVIGARD plug-in
     // (CaldabexDevicePlugin) and its 30A0801's stream (FrameStreamProvider over DvripSession) from a stand-in device of
-    // that protocol on 127.0.0.1; the Honeywell plug-in (HoneywellMacroscopPlugin).
+    // that protocol on 127.0.0.1; the Honeywell plug-in (MacroscopPlugin40).
     [Collection("LogFacade.LogManager")]
     public class DevPlug31Tests
     {
@@ -240,7 +240,7 @@ namespace Backend.Tests
                 Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/Master-0?profile=Master-0 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
         }
 
-        // The Honeywell plug-in (HoneywellMacroscopPlugin): the CAIPSD334T-OW's PTZ is the built vb.htm controller (its
+        // The Honeywell plug-in (MacroscopPlugin40): the CAIPSD334T-OW's PTZ is the built vb.htm controller (its
         // HoneywellPtzWorker repeats it); the HISD-2201-WE's MJPEG stream (GoformMediaStream, = the built MjpegStream6)
         // plays the page its channel's address names.
         [Fact]
