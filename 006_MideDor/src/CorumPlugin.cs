@@ -109,13 +109,13 @@ public class CorumPlugin : Gardalor.IPlugin
 
             if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                devType.StreamTypeMap[ChannelStreamTypes.MainStream] = typeof(Mpeg4CameraStream);
-                devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream);
+                devType.StreamTypeMap[ChannelStreamTypes.MainStream] = typeof(VideoStreamProvider);
+                devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(VideoStreamProvider);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.Jpeg)
             {
-                devType.StreamTypeMap[ChannelStreamTypes.MainStream] = typeof(H264CameraStream);
-                devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(H264CameraStream);
+                devType.StreamTypeMap[ChannelStreamTypes.MainStream] = typeof(H264CameraSource);
+                devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(H264CameraSource);
             }
 
             // MPixelStream is assigned in both blocks, so when a second entry exists, its format
@@ -124,13 +124,13 @@ public class CorumPlugin : Gardalor.IPlugin
             {
                 if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(Mpeg4CameraStream);
-                    devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(Mpeg4CameraStream);
+                    devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(VideoStreamProvider);
+                    devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(VideoStreamProvider);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.Jpeg)
                 {
-                    devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(H264CameraStream);
-                    devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(H264CameraStream);
+                    devType.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(H264CameraSource);
+                    devType.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(H264CameraSource);
                 }
             }
 
@@ -142,11 +142,11 @@ public class CorumPlugin : Gardalor.IPlugin
         {
             if (subParams.StreamFormat == VideoStreamFormats.MPEG4)
             {
-                Mpeg4CameraStream.SetCameraSettings(conParams, subParams);
+                VideoStreamProvider.SetCameraSettings(conParams, subParams);
             }
             else if (subParams.StreamFormat == VideoStreamFormats.Jpeg)
             {
-                H264CameraStream.SetCameraSettings(conParams, subParams);
+                H264CameraSource.SetCameraSettings(conParams, subParams);
             }
             return true;
         };

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -14,7 +14,7 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 24, 29-31 (part devPlug39, session 21): the Corum plug-in loaded by the server's plug-in host, and a channel
-    // of its type streaming H.264 from a stand-in camera on 127.0.0.1 through H264CameraStream.
+    // of its type streaming H.264 from a stand-in camera on 127.0.0.1 (part samename30c: through the VDG H264CameraSource).
     [Collection("LogFacade.LogManager")] // the plug-in and its drivers log through the host's camera log manager
     public class DevPlug39Tests
     {
@@ -27,81 +27,68 @@ namespace Backend.Tests
             Assert.Equal("Corum CS-xxx", type.DevTypeBrandName + " " + type.DevTypeModelName);
         }
 
-        // A stand-in camera: answers the first request with a multipart reply whose parts are the given H.264 access
-        // units, typed video/h264, and keeps the connection open.
-        private static TcpListener Camera(List<string> requests, params byte[][] parts)
+        // One VDG packet (as Dev24wTests): the 20-byte header (sync "3297", the channel id at 5, the payload length from
+        // byte 12) and the payload.
+        private static byte[] VdgPacket(byte channel, byte[] payload)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    using (var c = listener.AcceptTcpClient())
-                    using (var s = c.GetStream())
-                    {
-                        var head = new List<byte>();
-                        while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n"))
-                        {
-                            int b = s.ReadByte();
-                            if (b < 0) break;
-                            head.Add((byte)b);
-                        }
-                        lock (requests) requests.Add(Encoding.ASCII.GetString(head.ToArray()));
-                        var reply = new MemoryStream();
-                        byte[] h = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace;boundary=frame\r\n\r\n");
-                        reply.Write(h, 0, h.Length);
-                        foreach (byte[] p in parts)
-                        {
-                            h = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: video/h264\r\nContent-Length: " + p.Length + "\r\n\r\n");
-                            reply.Write(h, 0, h.Length);
-                            reply.Write(p, 0, p.Length);
-                            reply.Write(new byte[] { 13, 10 }, 0, 2);
-                        }
-                        s.Write(reply.ToArray(), 0, (int)reply.Length);
-                        Thread.Sleep(5000);
-                    }
-                }
-                catch (Exception) { } // the test stopped the listener
-            }) { IsBackground = true }.Start();
-            return listener;
+            var packet = new byte[20 + payload.Length];
+            new byte[] { 51, 50, 57, 55 }.CopyTo(packet, 0);
+            packet[5] = channel;
+            packet[12] = (byte)((payload.Length & 0x7F) << 1);
+            packet[13] = (byte)(payload.Length >> 7);
+            packet[14] = (byte)(payload.Length >> 15);
+            payload.CopyTo(packet, 20);
+            return packet;
         }
 
-        // The type's video format Jpeg maps the server's main stream to H264CameraStream; with the channel's sound on it
-        // asks /h264?audioin=on on the channel's address and hands each part of the multipart reply typed video/h264,
-        // a whole access unit, to the server's main stream as an H.264 frame.
+        // Corum is a Vidigi (VDG) camera, as its sound driver CorumAudioStream (/GetStream.cgi?Audio=0): the type's video
+        // format Jpeg maps the server's main stream to the VDG H.264 driver (part samename30c: H264CameraSource, which
+        // does the out MideDor/H264CameraStream.cs's work; the Sony /h264 H264CameraStream was the wrong class of that
+        // name). It asks /GetMultimedia.cgi?CH=0 for the codec, then reads the VDG packets of /GetStream.cgi?Video=0 and
+        // hands the server's main stream an H.264 frame.
         [Fact]
-        public void CorumChannelStreamsTheCamerasH264FromH264Path()
+        public void CorumChannelStreamsTheCamerasH264FromItsVdgStream()
         {
-            var au = new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            var au = new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x80, 0, 0, 0, 1, 0x68, 0xC0, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x21, 0x10 };
             var requests = new List<string>();
-            var camera = Camera(requests, au, au);
-            var chDef = new SecChannel
-            {
-                Id = Guid.NewGuid(), Name = "cam", DevTypeId = CorumType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
-                Login = "admin", Password = "secret", IsSoundOn = true,
-                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.Jpeg }
-            };
-            IpDevicesCommon.SystemStarted = true;
-            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
-            var frames = new List<NewRawFrameEventArgs>();
-            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
-            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
-            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            var stream = VdgPacket(5, new byte[] { 1, 2, 3 }).Concat(VdgPacket(1, au)).ToArray();
+            var camera = Dev5moTests.HttpCamera(path => path.StartsWith("/GetMultimedia.cgi") ? Encoding.ASCII.GetBytes("Mode=H264<br>") : stream, requests);
             try
             {
-                Assert.IsType<H264CameraStream>(driver);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
+                var chDef = new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = CorumType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.Jpeg }
+                };
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<H264CameraSource>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
                     Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                 }
-                lock (requests) Assert.StartsWith("GET /h264?audioin=on", requests[0]);
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /GetMultimedia.cgi?CH=0 ", requests[0]);
+                    Assert.StartsWith("GET /GetStream.cgi?Video=0 ", requests[1]);
+                }
             }
             finally
             {
-                LiveStreamStop.Await(cameraService.Release, driver);
                 camera.Stop();
             }
         }
