@@ -85,12 +85,12 @@ public class NessPlugin : IPlugin
       ((conParam, subParams) =>
         {
           CameraService returnService = new CameraService(conParam, subParams);
-          returnService.StreamClasses[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider2);
+          returnService.StreamClasses[ChannelStreamTypes.Primary] = typeof(Ch00Stream);
           // A minor stream worker is attached only when exactly two sub-stream parameters are
           // given; otherwise only the major stream runs.
           if (subParams.Length == 2)
           {
-            returnService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider2);
+            returnService.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(Ch00Stream);
           }
           return returnService;
         });

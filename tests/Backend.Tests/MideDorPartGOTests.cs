@@ -45,12 +45,12 @@ namespace Backend.Tests
         }
 
         // RTSP: the NESS "Cameras" type (MacroscopPlugin.3.cs, its class renamed NessPlugin beside the built Colin plug-in
-        // of that name) asks its camera for /ch2 on the RTSP port for the main stream; the MSB MP736 type
+        // of that name) asks its camera for /ch00/0 (Ch00Stream, as CamerasPlugin.cs) on the RTSP port for the main stream; the MSB MP736 type
         // (MacroscopPlugin37) gives an H.264 main stream to its MacroscopSubStream driver, the Qihan type (QihanPlugin,
         // issue 31) and the Proto-X type (MacroscopPlugin4.2.cs) to their DefaultSubStream driver, the MBK Light type
         // (MbkLightPlugin) to its StanderLiveStream driver, the XVI type (XviDevicePlugin) to PsiaMpeg4Stream2.
         [Theory]
-        [InlineData("5BB19BCD-223B-4AF9-99D6-DF11F8743598", "NESS", typeof(RtspStreamProvider2), "/ch2")]
+        [InlineData("5BB19BCD-223B-4AF9-99D6-DF11F8743598", "NESS", typeof(Ch00Stream), "/ch00/0")]
         [InlineData("7FC5BF1D-C768-4B1D-ACD9-2032AB348795", "MSB", typeof(MacroscopSubStream), "/ch0_0.h264")]
         [InlineData("45D6D21E-89DA-4F17-8AD6-18CE0C3DDBD9", "Qihan", typeof(DefaultSubStream), "/tcp_live/ch0_0")]
         [InlineData("4ACEA5C8-E338-4446-8215-74B1046387E3", "Green", typeof(RtspPathStream), "/0")]
