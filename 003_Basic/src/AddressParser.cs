@@ -166,6 +166,15 @@ public static partial class AddressParser
     }
 
     /// <summary>
+    /// The host of the address written after the first '%' (the alternative stream's, as GetMediaPath and GetPort
+    /// read its path and port), for 006's generic RTSP stream; defaultVal when none is written there.
+    /// </summary>
+    public static string GetAlternateHost(string uriString, string defaultVal)
+    {
+        return GetIpAddress(GetAddressPart(uriString, Basic.Utils.Network.AddressPart.KeyOption, String.Empty), defaultVal);
+    }
+
+    /// <summary>
     /// Возвращает IP-адрес устройства распарсив его из адресной строки
     /// </summary>
     /// <param name="addr">Адреса строка, в которой содержится IP-адрес</param>

@@ -153,6 +153,12 @@ public sealed class RtspStreamSettings
 
     public bool UseRtspTcp { get; set; }
 
+    // 006's generic RTSP stream (AddressRtspFrameProvider): no GET_PARAMETER keep-alive (the RTCP reports keep the
+    // session), no RTCP receiver reports.
+    public bool DisableRtspKeepAlive { get; set; }
+
+    public bool DisableRtcpReports { get; set; }
+
     /// <summary>
     /// This constructor skips SetDefaults, so every property keeps its type default, including an
     /// empty timeout and a null audio encoding name.

@@ -72,7 +72,8 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
         {
             SdpParser.UseTrafficControl = false;
         }
-        RtcpEnabled = !SdpParser.SupportsGetParameter;
+        // Without the GET_PARAMETER keep-alive the RTCP reports keep the session.
+        RtcpEnabled = !SdpParser.SupportsGetParameter || SdpParser.DisableRtspKeepAlive;
         int received = 0;
         int max = Packets.Max(x => Math.Max(x.Ssrc, x.Channel));
         receiveBufferOffset = Packets.Max(x => x.Payload != null ? x.Payload.Length : 0);

@@ -79,7 +79,7 @@ public abstract class RtspRtpStreamBase : IParser {
         if (SdpParser.IsSecure) {
             return;
         }
-        if (!SdpParser.SupportsGetParameter) {
+        if (!SdpParser.SupportsGetParameter || SdpParser.DisableRtspKeepAlive) {
             return;
         }
         if (!TickTimeout.ExpireAndRestart(ref LastKeepAliveTick, KeepAliveDelay, false)) {
@@ -135,7 +135,7 @@ public abstract class RtspRtpStreamBase : IParser {
         if (SdpParser.IsInterleaved) {
             return;
         }
-        if (!RtcpEnabled) {
+        if (!RtcpEnabled || SdpParser.DisableRtcpReports) {
             return;
         }
         if (!TickTimeout.ExpireAndRestart(ref LastRtcpTick, RtcpDelay, false)) {

@@ -136,6 +136,8 @@ public abstract class SdpTrackParser
 
 	public bool UseRtspTcp;
 
+	public bool DisableRtspKeepAlive, DisableRtcpReports;
+
 	public bool ParseTrackIds = true;
 
 	public DigestChallenge Challenge;
@@ -220,6 +222,8 @@ public abstract class SdpTrackParser
 		IsInterleaved = settings.IsInterleaved;
 		IsSecure = settings.IsSecure;
 		BitOrder = settings.BitOrder;
+		DisableRtspKeepAlive = settings.DisableRtspKeepAlive;
+		DisableRtcpReports = settings.DisableRtcpReports;
 	}
 	#endregion
 

@@ -8,16 +8,17 @@ using Gardalor.RealTimeFrameProviding;
 
 using Basic.Utils.Network;
 using Basic.Protocols.RtspRtp.Rtsp;
+using CameraStreamBase4 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// RTSP stream provider that takes its transport order, host, path and ports from the camera
 /// address and its option string.
 /// </summary>
-public class RtspFrameProvider2 : CameraStreamBase4
+public class AddressRtspFrameProvider : CameraStreamBase4
 {
   private readonly string _addressParams;
 
-  public RtspFrameProvider2(ConnectionParameters conParams, SubStreamParameters subParams)
+  public AddressRtspFrameProvider(ConnectionParameters conParams, SubStreamParameters subParams)
     : base(conParams, subParams)
   {
     this.ConnectionTypes = new List<ConnectionType>
@@ -27,22 +28,22 @@ public class RtspFrameProvider2 : CameraStreamBase4
       ConnectionType.UDP
     };
     this._addressParams = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Params, string.Empty);
-    this.Logger2.BitOrder = GBitOrder.MSB;
-    this.Logger2.SetRtspKeepAliveDisabled(true);
+    this.StreamOptions4.BitOrder = GBitOrder.MSB;
+    this.StreamOptions4.DisableRtspKeepAlive = true;
     // This is an else-if chain, so only the first match among --nka, --nrtcp and --enablertspka
     // applies. With "--nka --enablertspka", RTSP keep-alive stays disabled.
     if (this._addressParams.Contains("--nka"))
-      this.Logger2.SetKeepAlive(false);
+      this.StreamOptions4.UseKeepAlive = false;
     else if (this._addressParams.Contains("--nrtcp"))
-      this.Logger2.SetRtcpDisabled(true);
+      this.StreamOptions4.DisableRtcpReports = true;
     else if (this._addressParams.Contains("--enablertspka"))
-      this.Logger2.SetRtspKeepAliveDisabled(false);
-    this.Logger2.SetPushDeviceChannel(conParams.PushDeviceChannel);
-    this.Logger2.SetDeviceId(conParams.Id);
+      this.StreamOptions4.DisableRtspKeepAlive = false;
+    this.StreamOptions4.PushDeviceChannel = conParams.PushDeviceChannel;
+    this.StreamOptions4.ChannelId = conParams.Id;
     // With no options, orpc mode is left unset.
     if (string.IsNullOrEmpty(this._addressParams))
       return;
-    this.Logger2.SetOrpcMode(this._addressParams.Contains("--orpc"));
+    this.StreamOptions4.UseRtspTcp = this._addressParams.Contains("--orpc");
   }
 
   protected override bool SelectConnectionTypes()
@@ -73,24 +74,26 @@ public class RtspFrameProvider2 : CameraStreamBase4
     return base.SelectConnectionTypes();
   }
 
-  protected override string GetStreamHost()
+  protected override string IpAddress { get
   {
     string name = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Name, string.Empty);
     // The alternate host is used only for a compressed sub-stream when options are present.
-    if (this.subParams.StreamType != StreamTypes.Compressed || string.IsNullOrEmpty(this._addressParams))
+    if (this.subParams.StreamType != Gardalor.StreamTypes.Compressed || string.IsNullOrEmpty(this._addressParams))
       return name;
     return NetworkAddressHelper.GetAlternateHost(this.conParams.Address, name);
-  }
+  } }
 
-  protected override string GetStreamPath()
+  protected override string GetMediaPath()
   {
     string str = NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Pass, string.Empty);
-    if (this.subParams.StreamType != StreamTypes.Compressed || string.IsNullOrEmpty(this._addressParams))
+    if (this.subParams.StreamType != Gardalor.StreamTypes.Compressed || string.IsNullOrEmpty(this._addressParams))
       return str;
-    return NetworkAddressHelper.GetAlternatePath(this.conParams.Address, this.Logger2.GetRequestPath());
+    return NetworkAddressHelper.GetMediaPath(this.conParams.Address, this.StreamOptions4.MediaPath);
   }
 
-  protected override int GetPort(ConnectionType type)
+  protected override int GetTcpPort() { return GetPort(ConnectionType.TCP); }
+  protected override int HttpPort { get { return GetPort(ConnectionType.HTTP); } }
+  protected int GetPort(ConnectionType type)
   {
     // Both ports read the same port part of the address, so an explicit port applies to every
     // transport. For example, "cam:8554" gives 8554 everywhere, while no port gives HTTP 80 and
@@ -99,10 +102,10 @@ public class RtspFrameProvider2 : CameraStreamBase4
     string str2 = (554).ToString(CultureInfo.InvariantCulture);
     int num1 = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, str2));
     int num2 = int.Parse(NetworkAddressHelper.GetAddressPart(this.conParams.Address, AddressPart.Port, str1));
-    if (this.subParams.StreamType == StreamTypes.Compressed && !string.IsNullOrEmpty(this._addressParams))
+    if (this.subParams.StreamType == Gardalor.StreamTypes.Compressed && !string.IsNullOrEmpty(this._addressParams))
     {
-      num1 = int.Parse(NetworkAddressHelper.GetAlternatePort(this.conParams.Address, str2));
-      num2 = int.Parse(NetworkAddressHelper.GetAlternatePort(this.conParams.Address, str1));
+      num1 = int.Parse(NetworkAddressHelper.GetPort(this.conParams.Address, str2));
+      num2 = int.Parse(NetworkAddressHelper.GetPort(this.conParams.Address, str1));
     }
     // TCP and UDP both use the RTSP port.
     if (type == ConnectionType.HTTP)

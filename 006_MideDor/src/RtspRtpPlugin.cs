@@ -70,16 +70,16 @@ public class RtspRtpPlugin : IPlugin
     ri.GetCameraService = (GetCameraServiceDelegate) ((conParam, subParams) =>
         {
             CameraService producer = new CameraService(conParam, subParams);
-          producer.StreamClasses[ChannelStreamTypes.Primary] = typeof (RtspFrameProvider2);
-          producer.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof (RtspFrameProvider2);
-          producer.StreamClasses[ChannelStreamTypes.RTSP_T_UDP] = typeof (RtspFrameProvider2);
+          producer.StreamClasses[ChannelStreamTypes.Primary] = typeof (AddressRtspFrameProvider);
+          producer.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof (AddressRtspFrameProvider);
+          producer.StreamClasses[ChannelStreamTypes.RTSP_T_UDP] = typeof (AddressRtspFrameProvider);
           // The second group of stream kinds is mapped only when exactly two sub-stream parameter
           // sets are passed.
           if (subParams.Length == 2)
           {
-            producer.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof (RtspFrameProvider2);
-            producer.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof (RtspFrameProvider2);
-            producer.StreamClasses[ChannelStreamTypes.RTSP_T_UDP] = typeof (RtspFrameProvider2);
+            producer.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof (AddressRtspFrameProvider);
+            producer.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof (AddressRtspFrameProvider);
+            producer.StreamClasses[ChannelStreamTypes.RTSP_T_UDP] = typeof (AddressRtspFrameProvider);
           }
           return producer;
         });

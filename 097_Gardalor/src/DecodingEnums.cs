@@ -407,6 +407,8 @@ namespace Gardalor.Frames.Sound
 		Lsb = LittleEndian,
 		Littlebit = LittleEndian,
 		RightToLeft = LittleEndian,
+		// 006's generic RTSP stream (AddressRtspFrameProvider): most significant bit first.
+		MSB = Msb,
 	}
 }
 

@@ -20,8 +20,8 @@ namespace Backend.Tests
     public class MideDorPartPZTests
     {
         // An H.264 key frame (SPS, PPS, IDR slice) as one RTP packet, the units aggregated (STAP-A).
-        private static readonly byte[] H264KeyFrame = StapA(Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A="));
-        private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
+        internal static readonly byte[] H264KeyFrame = StapA(Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A="));
+        internal const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
             "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
 
         private static byte[] StapA(byte[] annexB)
@@ -55,7 +55,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        private static List<NewRawFrameEventArgs> Stream(SecChannel chDef, ChannelStreamTypes driverStream, Type driverType, List<string> requests)
+        internal static List<NewRawFrameEventArgs> Stream(SecChannel chDef, ChannelStreamTypes driverStream, Type driverType, List<string> requests)
         {
             IpDevicesCommon.SystemStarted = true;
             var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
@@ -106,12 +106,10 @@ namespace Backend.Tests
         }
 
         // RTSP whose port the camera's web page tells: the RaySharp type (RaySharpDevicePlugin) reads the RTSP port from
-        // /ini.htm on the channel's address and asks for /0 for the main stream; the RTSP/RTP type (RtspRtpPlugin) reads
-        // it from the network settings' CGI page, after its first try, RTSP over HTTP on the address's port, fails; the
-        // DiGivi type (MacroscopPlugin10) and the Expert ES type (ExpertPlugin) from its admin network page, asking for /channel1.
+        // /ini.htm on the channel's address and asks for /0 for the main stream (the RTSP/RTP type's row moved to
+        // Generic30Tests: that type streams from the address the user enters); the DiGivi type (MacroscopPlugin10) and the Expert ES type (ExpertPlugin) from its admin network page, asking for /channel1.
         [Theory]
         [InlineData("33F32704-83E0-4991-B5E8-9654F374642B", typeof(PortDiscoveryStream2), "/ini.htm", "<html>rtspport={0}<br></html>", "/0")]
-        [InlineData("3C3CB287-3365-452c-ACF3-9758CECABF4B", typeof(RtspFrameProvider2), "/cgi-bin/basic.cgi?msubmenu=ip&action=view", "ip:127.0.0.1\r\nrtsp_port:{0}\r\n", "/mpeg4/media.smp")]
         [InlineData("5919C131-7955-4E2D-9CEA-AAF77600F86C", typeof(PortDiscoveryStream), "/cgi-bin/admin/network.cgi?msubmenu=ip&action=view", "rtsp_port={0}\r\ncontrol_port=7777\r\n", "/channel1")]
         [InlineData("730E8BB9-7B1C-4C19-8AE0-853D93CD1BA6", typeof(PortDiscoveryStream), "/cgi-bin/admin/network.cgi?msubmenu=ip&action=view", "rtsp_port={0}\r\ncontrol_port=7777\r\n", "/channel1")]
         public void ChannelAsksTheCamerasPageForItsRtspPortAndStreamsItsH264(string type, Type driverType, string page, string body, string path)

@@ -47,5 +47,7 @@ namespace Gardalor
         // The metadata and event streams 065's VideoStreamCatalog asks a device type about (values of their own).
         Metadata = 12,
         Event = 13,
+        // 006's generic RTSP stream (AddressRtspFrameProvider) takes the alternative (more compressed) stream's address so.
+        Compressed = Extra,
     }
 }

@@ -16,5 +16,7 @@ namespace Basic.Utils.Network
         Path = MediaPath, PATH = MediaPath,
         // 006 CameraMedia reads the record stream's path (its GetMediaPath) under this name.
         FullAddress = MediaPath,
+        // 006's generic RTSP stream (AddressRtspFrameProvider): the host, the stream path, the option keys after '%'.
+        Name = IpAddress, Pass = MediaPath, Params = KeyOption,
     }
 }

@@ -59,6 +59,8 @@ namespace Basic.Protocols.RtspRtp.Rtsp
         Udp,
         Http,
         Https,
+        // 006's generic RTSP stream (AddressRtspFrameProvider) names them so.
+        HTTP = Http, TCP = Tcp, UDP = Udp,
     }
 
     /// <summary>Which RTSP transports are tried, and in which order.</summary>

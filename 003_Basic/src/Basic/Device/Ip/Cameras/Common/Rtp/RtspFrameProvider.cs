@@ -65,6 +65,28 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
             return port;
         }
 
+        // The transports to try, in order, as 006's generic RTSP stream (AddressRtspFrameProvider) names them; null
+        // keeps the client settings' ConnectionOrder.
+        protected List<ConnectionType> ConnectionTypes;
+
+        /// <summary>
+        /// Sets the client settings' ConnectionOrder from ConnectionTypes: the first of TCP and HTTP in the list goes
+        /// first, the other follows when listed (the orders carry no UDP, which is skipped). False when neither is listed.
+        /// </summary>
+        protected virtual bool SelectConnectionTypes()
+        {
+            if (ConnectionTypes == null)
+                return true;
+            List<ConnectionType> typesL = ConnectionTypes.FindAll(t => t == ConnectionType.Tcp || t == ConnectionType.Http);
+            if (typesL.Count == 0)
+                return false;
+            if (typesL[0] == ConnectionType.Http)
+                client.ConnectionOrder = typesL.Contains(ConnectionType.Tcp) ? RtspProtocolConnectionOrder.FirstHTTPThenTCP : RtspProtocolConnectionOrder.OnlyHTTP;
+            else
+                client.ConnectionOrder = typesL.Contains(ConnectionType.Http) ? RtspProtocolConnectionOrder.FirstTCPThenHTTP : RtspProtocolConnectionOrder.OnlyTCP;
+            return true;
+        }
+
         protected virtual string GetMediaPath()
         {
             return auxiliaryText;
@@ -126,6 +148,11 @@ namespace Basic.Device.Ip.Cameras.Common.Rtp
         /// </summary>
         protected override bool OpenStream(System.Threading.CancellationToken token)
         {
+            if (!SelectConnectionTypes())
+            {
+                return false;
+            }
+
             client.StreamType = GetStreamType();
             client.Host = IpAddress;
 
