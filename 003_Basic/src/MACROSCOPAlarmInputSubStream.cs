@@ -405,13 +405,3 @@ internal static class StringExtensions2
         return defaultValue;
     }
 }
-
-public static class AuthenticationTypeExtensions
-{
-    public static bool IsDigestAuthentication(this AuthenticationType authenticationType)
-    {
-        return authenticationType == AuthenticationType.DigestNoneQop
-            || authenticationType == AuthenticationType.DigestAuthQop
-            || authenticationType == AuthenticationType.DigestAuthIntQop;
-    }
-}

@@ -18,7 +18,7 @@ namespace Basic.Deprecated
 
 
 		#region protected fields
-		protected ValuePair[] AlarmInputs;
+		protected LegacyDigitalPort[] AlarmInputs;
 		#endregion
 
 
@@ -32,10 +32,10 @@ namespace Basic.Deprecated
 		{
 			ProcessAlarmInputSignal = processAlarmInputSignal;
 
-			AlarmInputs = new ValuePair[alarmInputCount];
+			AlarmInputs = new LegacyDigitalPort[alarmInputCount];
 			for (int index = 0; index < alarmInputCount; index++)
 			{
-				AlarmInputs[index] = new ValuePair(index, 0);
+				AlarmInputs[index] = new LegacyDigitalPort(index, 0);
 			}
 		}
 		#endregion
@@ -51,7 +51,7 @@ namespace Basic.Deprecated
 		{
 			try
 			{
-				foreach (ValuePair alarmInput in AlarmInputs)
+				foreach (LegacyDigitalPort alarmInput in AlarmInputs)
 				{
 					int? state = null;
 					try

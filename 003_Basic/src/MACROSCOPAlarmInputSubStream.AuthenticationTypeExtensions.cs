@@ -1,7 +1,7 @@
+// Moved whole out of the out MACROSCOPAlarmInputSubStream.cs (part twins30d): the class RtspConnectionBase and
+// RtspHttpTunnelClient call; the out file's RtspSubstreamBase still waits (RtspStreamSettings/RtpChannelType version).
 using Basic.Protocols.RtspRtp.Rtsp;
 
-// The class as it stands at the end of MACROSCOPAlarmInputSubStream.cs, a file that cannot be built yet (its
-// RtspSubstreamBase needs CameraStreamBase); RtspConnectionBase and RtspHttpTunnelClient call it.
 public static class AuthenticationTypeExtensions
 {
     public static bool IsDigestAuthentication(this AuthenticationType authenticationType)
