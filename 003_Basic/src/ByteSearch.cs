@@ -36,20 +36,12 @@ public static class ByteSearch
         => ByteArrayExtentions.IsZeroArray(array, offset, count);
 
     /// <summary>
-    /// A stretch of a caller's buffer (not a copy): the parsers queue these until a frame is built.
+    /// The MPEG-4 parser's name for ByteSegment (a stretch of a caller's buffer, not a copy: Buffer, Offset, Size): the
+    /// parsers queue these until a frame is built.
     /// </summary>
-    public struct FrameChunk
+    public class FrameChunk : ByteSegment
     {
-        public readonly byte[] Buffer;
-        public readonly int Offset;
-        public readonly int Size;
-
-        public FrameChunk(byte[] buffer, int offset, int size)
-        {
-            Buffer = buffer;
-            Offset = offset;
-            Size = size;
-        }
+        public FrameChunk(byte[] buffer, int offset, int size) : base(buffer, offset, size) { }
     }
 
     /// <summary>
