@@ -95,8 +95,8 @@ class BewardDevicePlugin : IPlugin
         {
             CameraService bModel = new CameraService(conParam, subParams);
             // One provider type serves alarm, motion and both main video slots for this family.
-            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(BDR16V_AlarmSubStream);
-            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardNMotionSubStream);
+            bModel.SubStreamTypes[ChannelStreamTypes.IO] = typeof(BewardBdr6vProvider);
+            bModel.SubStreamTypes[ChannelStreamTypes.MotionDetection] = typeof(BewardBdr6vProvider);
             bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BewardBdr6vProvider);
             bModel.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BewardBdr6vProvider);
             return bModel;

@@ -76,7 +76,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
 			{
-				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+				customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(AltReadFileStreamProvider);
 			}
 			else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
 			{
@@ -92,7 +92,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
 				{
-					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(_hbbeGo50HSUKWJuP5iTtsag7SMe);
+					customChannelStreamService.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(AltReadFileStreamProvider);
 				}
 				else if (subParams[1].StreamFormat == VideoStreamFormats.Mpeg4)
 				{

@@ -66,6 +66,10 @@ namespace Backend.Tests
                 try
                 {
                     Assert.Equal("BewardBdr6vProvider", driver.GetType().Name);
+                    // The same provider serves the type's inputs and motion slots, as the first commit maps them.
+                    var slots = ((Gardalor.IpDevices.Registration.CameraService)cameraService).SubStreamTypes;
+                    Assert.Equal("BewardBdr6vProvider", slots[ChannelStreamTypes.IO].Name);
+                    Assert.Equal("BewardBdr6vProvider", slots[ChannelStreamTypes.MotionDetection].Name);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     // Its outputs controller (the first commit's GardalorCameraEmulator) switches the relay by POST under
                     // the session's THREAD_ID.
