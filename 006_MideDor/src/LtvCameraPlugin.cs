@@ -284,7 +284,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeModelName = ModelNames[typeGuid];
         reg.Capabilities = (DevType_Capabilities)90358L;
         reg.ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
 
@@ -315,8 +315,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = typeGuid;
-        info.ConnectionType = (NetworkConnectionTypes)5;
-        info.StreamFormat = (VideoStreamFormats)3;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
+        info.StreamFormat = VideoStreamFormats.H264;
         // 79 is 1|2|4|8|64. Archive key 128 is not in the mask, even though the camera service
         // maps a handler for it.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
@@ -324,15 +324,15 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = typeGuid;
-        info.ConnectionType = (NetworkConnectionTypes)5;
-        info.StreamFormat = (VideoStreamFormats)1;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = typeGuid;
-        info.ConnectionType = (NetworkConnectionTypes)5;
-        info.StreamFormat = (VideoStreamFormats)4;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
+        info.StreamFormat = VideoStreamFormats.H265;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         // The third format goes through MediaStreamRegistrar, not host.RegisterMediaStreamInfo
         // directly like the two formats above.
@@ -356,7 +356,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeBrandName = BrandName;
         reg.Capabilities = (DevType_Capabilities)90358L;
         reg.ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
 
@@ -385,8 +385,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(RtmGtvrTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
     }
@@ -401,7 +401,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = BrandName;
         reg.Capabilities = (DevType_Capabilities)65750L;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         reg.ArchivePlaybackSpeeds = new double[] { 1.0 };
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
@@ -426,7 +426,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = reg.DeviceTypeGuid;
-        info.StreamFormat = (VideoStreamFormats)3;
+        info.StreamFormat = VideoStreamFormats.H264;
         info.ConnectionType = (NetworkConnectionTypes)2;
         // 143 is 1|2|4|8|128: live, secondary and preview keys plus archive, with no alarm key.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimaryArchive;
@@ -434,7 +434,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = reg.DeviceTypeGuid;
-        info.StreamFormat = (VideoStreamFormats)4;
+        info.StreamFormat = VideoStreamFormats.H265;
         info.ConnectionType = (NetworkConnectionTypes)2;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimaryArchive;
         MediaStreamRegistrar.RegisterIfKnownFormat(host, info);
@@ -452,7 +452,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeBrandName = BrandName;
         reg.ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps;
         reg.Capabilities = (DevType_Capabilities)606390L;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
 
@@ -481,8 +481,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(NvrMSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         // 111 is 1|2|4|8|32|64|... more exactly 1+2+4+8+32+64 = 111, which covers the live,
         // preview, alert and alarm keys but not archive key 128.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
@@ -501,7 +501,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeBrandName = BrandName;
         // No StorageType or playback speeds are set, and the camera service assigns no archive
         // handler.
-        reg.Capabilities = (DevType_Capabilities)65541L;
+        reg.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
 
         reg.GetCameraService = (conParam, subParams) =>
         {
@@ -522,8 +522,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(LSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         // 47 is 1+2+4+8+32, which is live, preview and the alarm key 32 used for the L series
         // alarm substream.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
@@ -531,15 +531,15 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(LSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)2;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MPEG4;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(LSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
     }
@@ -594,8 +594,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(MSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         // 7802 = 2+8+16+32+64+128+512+1024+2048+4096. It differs from the 7807 below by the 1 and
         // 4 bits, so the first format offers no main or main preview stream.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
@@ -603,15 +603,15 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(MSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)2;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MPEG4;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(MSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         host.RegisterMediaStreamInfo(info);
     }
@@ -651,8 +651,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(SSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         // 35 = 1+2+32. The second format below registers 34, which is 2+32 without main stream key
         // 1.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
@@ -660,8 +660,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(SSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
     }
@@ -731,16 +731,16 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(TSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         // 127 is 1 through 64 combined: every key except archive 128.
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(TSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         host.RegisterMediaStreamInfo(info);
     }
@@ -768,12 +768,12 @@ public partial class LtvCameraPlugin : IPlugin
             // Reads subParams[0] without a length check, so at least one stream must be
             // configured. A first stream in a format other than 1 or 3 leaves no main live
             // handler.
-            if (subParams[0].StreamFormat == (VideoStreamFormats)3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider2);
                 cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(CameraStreamProvider2);
             }
-            else if (subParams[0].StreamFormat == (VideoStreamFormats)1)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BasicCameraStreamProvider);
                 cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(BasicCameraStreamProvider);
@@ -782,11 +782,11 @@ public partial class LtvCameraPlugin : IPlugin
             // The second stream gets only key 2, with no preview key 8, unlike most families.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == (VideoStreamFormats)1)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BasicCameraStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == (VideoStreamFormats)3)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
                     cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider2);
                 }
@@ -798,7 +798,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(Icdm2TypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
+        info.StreamFormat = VideoStreamFormats.H264;
         // Connection type 4, like the NVR-B and B series, while most families register 5.
         info.ConnectionType = (NetworkConnectionTypes)4;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
@@ -806,7 +806,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(Icdm2TypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
         info.ConnectionType = (NetworkConnectionTypes)4;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo(info);
@@ -838,7 +838,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = BrandName;
         reg.Capabilities = (DevType_Capabilities)65782L;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
 
@@ -851,14 +851,14 @@ public partial class LtvCameraPlugin : IPlugin
 
             // Live keys are mapped only for format 3. Any other format on stream 0 leaves keys 1
             // and 4 unmapped, while alarm, detection and archive keys are still set.
-            if (subParams[0].StreamFormat == (VideoStreamFormats)3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(LtvNvr6RtspStream);
                 cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(LtvNvr6RtspStream);
             }
 
             // The length is checked before subParams[1] is read, so a single stream is safe here.
-            if (subParams.Length > 1 && subParams[1].StreamFormat == (VideoStreamFormats)3)
+            if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(LtvNvr6RtspStream);
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(LtvNvr6RtspStream);
@@ -872,7 +872,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(NvrBSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
+        info.StreamFormat = VideoStreamFormats.H264;
         info.ConnectionType = (NetworkConnectionTypes)4;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         // Two-element arrays, one slot per stream, left at the enum's default value.
@@ -888,7 +888,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = BrandName;
         reg.Capabilities = (DevType_Capabilities)24822L;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         // Fixed G.711 µ-law codec with the codec's default settings, while the B series passes
         // explicit frequency and timeout.
         reg.SupportedOutputSoundCodec = new G711UOutputSoundCodec();
@@ -904,7 +904,7 @@ public partial class LtvCameraPlugin : IPlugin
             cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Ltv_Nvr_Pro_Series_DetectionSubstream);
             cnv.SubStreamTypes[ChannelStreamTypes.IO] = typeof(Ltv_Nvr_Pro_Series_IOSubstream);
 
-            if (subParams[0].StreamFormat == (VideoStreamFormats)3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspLiveStreamProvider);
                 cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStreamProvider);
@@ -913,7 +913,7 @@ public partial class LtvCameraPlugin : IPlugin
                 cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspLiveStreamProvider);
             }
 
-            if (subParams.Length > 1 && subParams[1].StreamFormat == (VideoStreamFormats)3)
+            if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspLiveStreamProvider);
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspLiveStreamProvider);
@@ -927,7 +927,7 @@ public partial class LtvCameraPlugin : IPlugin
         // still reports success.
         reg.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == (VideoStreamFormats)3)
+            if (subParams.StreamFormat == VideoStreamFormats.H264)
                 DvrVideoStreamProvider.SetCameraSettings(conParams, subParams);
 
             return true;
@@ -937,8 +937,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(NvrProSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -960,7 +960,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeBrandName = BrandName;
         reg.Capabilities = (DevType_Capabilities)90358L;
         reg.ArchivePlaybackSpeeds = PsiaArchiveStream.SpeedSteps;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
         reg.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>();
         reg.ExternalNetworkPortDescriptors.Add(NetworkPortCatalog.DefaultPortDescriptor);
 
@@ -972,13 +972,13 @@ public partial class LtvCameraPlugin : IPlugin
             cnv.DigitalOutputsController = new RecordModeController(conParam);
             cnv.PtzController = new PsiaPtzController(conParam);
 
-            if (subParams[0].StreamFormat == (VideoStreamFormats)3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DvrRtspStream);
                 cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(DvrRtspStream);
             }
 
-            if (subParams.Length > 1 && subParams[1].StreamFormat == (VideoStreamFormats)3)
+            if (subParams.Length > 1 && subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(DvrRtspStream);
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(DvrRtspStream);
@@ -992,8 +992,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(DvrHvV2TypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -1027,14 +1027,14 @@ public partial class LtvCameraPlugin : IPlugin
 
             // The main format picks the provider class for main, preview, key 32 and sound key 16
             // together. A format other than 1 or 3 leaves them all unmapped.
-            if (subParams[0].StreamFormat == (VideoStreamFormats)3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(CameraStreamProvider2);
                 cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(CameraStreamProvider2);
                 cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(CameraStreamProvider2);
                 cnv.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(CameraStreamProvider2);
             }
-            else if (subParams[0].StreamFormat == (VideoStreamFormats)1)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(BasicCameraStreamProvider);
                 cnv.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(BasicCameraStreamProvider);
@@ -1044,12 +1044,12 @@ public partial class LtvCameraPlugin : IPlugin
 
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == (VideoStreamFormats)1)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(BasicCameraStreamProvider);
                     cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(BasicCameraStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == (VideoStreamFormats)3)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
                     cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(CameraStreamProvider2);
                     cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(CameraStreamProvider2);
@@ -1062,9 +1062,9 @@ public partial class LtvCameraPlugin : IPlugin
         // are skipped, and the delegate still returns true.
         reg.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == (VideoStreamFormats)1)
+            if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
                 BasicCameraStreamProvider.SetCameraSettings(conParams, subParams);
-            else if (subParams.StreamFormat == (VideoStreamFormats)3)
+            else if (subParams.StreamFormat == VideoStreamFormats.H264)
                 CameraStreamProvider2.SetCameraSettings(conParams, subParams);
 
             return true;
@@ -1082,8 +1082,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(ProSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         // Device parameter 7 is set on both stream slots.
@@ -1092,8 +1092,8 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(ProSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
-        info.ConnectionType = (NetworkConnectionTypes)5;
+        info.StreamFormat = VideoStreamFormats.H264;
+        info.ConnectionType = NetworkConnectionTypes.Http | NetworkConnectionTypes.Rtsp;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         info.Capabilities.SupportedDeviceParameters = new DeviceParameters[] { (DeviceParameters)7L, (DeviceParameters)7L };
@@ -1111,7 +1111,7 @@ public partial class LtvCameraPlugin : IPlugin
         reg.DevTypeModelName = ModelNames[reg.DeviceTypeGuid];
         reg.DevTypeBrandName = BrandName;
         reg.Capabilities = (DevType_Capabilities)210L;
-        reg.StorageType = (DeviceStorageType)2;
+        reg.StorageType = DeviceStorageType.DVR;
 
         reg.GetCameraService = (conParam, subParams) =>
         {
@@ -1125,7 +1125,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         reg.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == (VideoStreamFormats)3)
+            if (subParams.StreamFormat == VideoStreamFormats.H264)
                 DvrVideoStreamProvider.SetCameraSettings(conParams, subParams);
 
             return true;
@@ -1135,7 +1135,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(DvrHvV1TypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
+        info.StreamFormat = VideoStreamFormats.H264;
         info.ConnectionType = (NetworkConnectionTypes)2;
         // 65 = 1+64: main live plus the disk status key. There is no archive bit, although key 128
         // has a reader in the camera service.
@@ -1171,7 +1171,7 @@ public partial class LtvCameraPlugin : IPlugin
 
             // Key 32 is mapped if either stream uses format 2 or 3, and both assignments store the
             // same type.
-            if (subParams[0].StreamFormat == (VideoStreamFormats)2 || subParams[0].StreamFormat == (VideoStreamFormats)3)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4 || subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
                 cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AvtechRtspStream);
             }
@@ -1181,7 +1181,7 @@ public partial class LtvCameraPlugin : IPlugin
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraStream] = typeof(AvtechRtspStream);
                 cnv.SubStreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(AvtechRtspStream);
 
-                if (subParams[1].StreamFormat == (VideoStreamFormats)2 || subParams[1].StreamFormat == (VideoStreamFormats)3)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4 || subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
                     cnv.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AvtechRtspStream);
                 }
@@ -1193,7 +1193,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         MediaStream_RegInfo info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(BSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)1;
+        info.StreamFormat = VideoStreamFormats.MJPEG;
         info.ConnectionType = (NetworkConnectionTypes)4;
         // 15 = 1+2+4+8: format 1 gives live and preview streams only. Formats 3 and 2 below add
         // key 32 (47), which matches the format check in the camera service.
@@ -1204,7 +1204,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(BSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)3;
+        info.StreamFormat = VideoStreamFormats.H264;
         info.ConnectionType = (NetworkConnectionTypes)4;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[] { (DeviceParameters)8L, (DeviceParameters)8L };
@@ -1212,7 +1212,7 @@ public partial class LtvCameraPlugin : IPlugin
 
         info = new MediaStream_RegInfo();
         info.DeviceTypeGuid = new Guid(BSeriesTypeId);
-        info.StreamFormat = (VideoStreamFormats)2;
+        info.StreamFormat = VideoStreamFormats.MPEG4;
         info.ConnectionType = (NetworkConnectionTypes)4;
         info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream;
         info.Capabilities.SupportedExtraParameters = new DeviceParameters[] { (DeviceParameters)8L, (DeviceParameters)8L };
