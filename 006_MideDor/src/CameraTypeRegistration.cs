@@ -34,20 +34,20 @@ using System.Collections.Generic;
 
 						t.AnalystControllerSource = new ArchiveFragmentProvider11(conParam);
 								
-						t.StreamClasses[(ChannelStreamTypes)32] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-						t.StreamClasses[(ChannelStreamTypes)64] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-						t.StreamClasses[(ChannelStreamTypes)16] = typeof(iTech_IPe_PTZ_DetectionSubStream);
-						t.StreamClasses[(ChannelStreamTypes)1] = typeof(SingleSourceCameraSubStream);
-						t.StreamClasses[(ChannelStreamTypes)4] = typeof(SingleSourceCameraSubStream);
-						t.StreamClasses[(ChannelStreamTypes)128] = typeof(ArchiveSubStream4);
-						t.StreamClasses[(ChannelStreamTypes)256] = typeof(ArchiveSubStream4);
+						t.StreamClasses[ChannelStreamTypes.MdStream] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.StreamClasses[ChannelStreamTypes.IO] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.StreamClasses[ChannelStreamTypes.Event] = typeof(iTech_IPe_PTZ_DetectionSubStream);
+						t.StreamClasses[ChannelStreamTypes.Primary] = typeof(SingleSourceCameraSubStream);
+						t.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(SingleSourceCameraSubStream);
+						t.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream4);
+						t.StreamClasses[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveSubStream4);
 						
 						
 						CameraService rs = t;
 						if (subParams.Length == 2)  // есть второй поток
 						{
-							rs.StreamClasses[(ChannelStreamTypes)2] = typeof(SingleSourceCameraSubStream);
-							rs.StreamClasses[(ChannelStreamTypes)8] = typeof(SingleSourceCameraSubStream);
+							rs.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(SingleSourceCameraSubStream);
+							rs.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(SingleSourceCameraSubStream);
 						}
 
 						return rs;
@@ -62,7 +62,7 @@ using System.Collections.Generic;
 					StreamFormat = (Gardalor.Config.VideoStreamFormats)3,
 					ConnectionType = (Gardalor.IpDevices.Registration.NetworkConnectionTypes)5
 				};
-				pt_MediaStreamInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)503; // задаем поддерживаемые типы потоков
+				pt_MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.SecondaryArchive; // задаем поддерживаемые типы потоков
 				
 				Gardalor.IpDevices.Registration.MediaStream_RegInfo t_MediaStreamInfo = pt_MediaStreamInfo;
 				
@@ -74,7 +74,7 @@ using System.Collections.Generic;
 					StreamFormat = (Gardalor.Config.VideoStreamFormats)4,
 					ConnectionType = (Gardalor.IpDevices.Registration.NetworkConnectionTypes)5
 				};
-				pr_MediaStreamInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)503;
+				pr_MediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.Event | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.SecondaryArchive;
 
 				Gardalor.IpDevices.Registration.MediaStream_RegInfo r_MediaStreamInfo = pr_MediaStreamInfo;
 				

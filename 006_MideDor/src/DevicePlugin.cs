@@ -144,7 +144,7 @@ internal class DevicePlugin : IPlugin
             VideoStreamFormats.H264,
             VideoStreamFormats.H265,
         };
-        var typedStreams = (ChannelStreamTypes)0x1EFF;
+        var typedStreams = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.MotionDetection;
 
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host, id, formats,
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.SecureHTTP,
@@ -203,7 +203,7 @@ internal class DevicePlugin : IPlugin
             VideoStreamFormats.H264,
             VideoStreamFormats.H265,
         };
-        var typedStreams = (ChannelStreamTypes)0x1EFF;
+        var typedStreams = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.MotionDetection;
 
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host, id, formats,
             NetworkConnectionTypes.Tcp | NetworkConnectionTypes.SecureHTTP,

@@ -159,7 +159,7 @@ public class IpDevicePlugin : IPlugin
             CameraService x = new CameraService(conParam, subParams);
             // Stream type 32 carries detection events. It must match the (ChannelStreamTypes)32
             // flag in the media stream registration below.
-            x.SubStreamTypes[(ChannelStreamTypes)32] = typeof(MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
+            x.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream);
             x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
             x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
             if (subParams.Length == 2)
@@ -173,7 +173,7 @@ public class IpDevicePlugin : IPlugin
 
         // Registered directly over RTSP, with one format and the detection stream type in place of
         // MicroframesForDetection.
-        MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(){DeviceTypeGuid = new Guid(IpcModelGuid), StreamFormat = (VideoStreamFormats)3, ConnectionType = NetworkConnectionTypes.Rtsp, Capabilities = { SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | (ChannelStreamTypes)32) }};
+        MediaStream_RegInfo mediaStream_RegInfo = new MediaStream_RegInfo(){DeviceTypeGuid = new Guid(IpcModelGuid), StreamFormat = (VideoStreamFormats)3, ConnectionType = NetworkConnectionTypes.Rtsp, Capabilities = { SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream) }};
         b.RegisterMediaStreamInfo(mediaStream_RegInfo);
     }
 }

@@ -173,7 +173,7 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
             };
 
         // Supported stream types are a raw combined flag value.
-        ChannelStreamTypes streamTypes = (ChannelStreamTypes)7791;
+        ChannelStreamTypes streamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra3ArchiveStream | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.Event;
 
         MediaStreamRegistrationExtensions.RegisterMediaStreams(host,
             new Guid(MacroscopVirtualIpCamGUID),

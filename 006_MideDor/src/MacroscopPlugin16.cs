@@ -202,7 +202,7 @@ public class MacroscopPlugin16 : IPlugin
 		};
 		devType_RegInfo.DevTypeModelName = ModelNames[devType_RegInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities)65541L;
+		devType_RegInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor
@@ -270,7 +270,7 @@ public class MacroscopPlugin16 : IPlugin
 		};
 		devType_RegInfo.DevTypeModelName = ModelNames[devType_RegInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities)65541L;
+		devType_RegInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor
@@ -314,7 +314,7 @@ public class MacroscopPlugin16 : IPlugin
 		};
 		devType_RegInfo.DevTypeModelName = ModelNames[devType_RegInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities)65541L;
+		devType_RegInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor,
@@ -421,7 +421,7 @@ public class MacroscopPlugin16 : IPlugin
 			{
 				AuthInformation = new NetworkCredential("admin", "admin")
 			},
-			Capabilities = (DevType_Capabilities)65541L,
+			Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts,
 			ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 			{
 				NetworkPortCatalog.DefaultPortDescriptor

@@ -100,7 +100,7 @@ public class SatekoCameraPlugin : IPlugin
                                         | ChannelStreamTypes.ExtraStream
                                         | ChannelStreamTypes.PrimarySecondary
                                         | ChannelStreamTypes.IO
-                                        | (ChannelStreamTypes)0x1E08
+                                        | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream
             }
         );
     }

@@ -60,7 +60,7 @@ public class SiemensCcmsPlugin : Gardalor.IPlugin
 		// place keeps both in step.
 		devType_RegInfo.DevTypeModelName = ModelNames[devType_RegInfo.DeviceTypeGuid];
 		devType_RegInfo.DevTypeBrandName = BrandName;
-		devType_RegInfo.Capabilities = (DevType_Capabilities)65541L;
+		devType_RegInfo.Capabilities = DevType_Capabilities.Video | DevType_Capabilities.Ptz | DevType_Capabilities.ExternalNetworkPorts;
 		devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>
 		{
 			NetworkPortCatalog.DefaultPortDescriptor

@@ -133,7 +133,7 @@ namespace Backend.Tests
         // The device on loopback: answers the login (session 0x0B, keep-alive every 20 s), the keep-alive, the media
         // connection's claim and the command connection's start, then sends the frame on the media connection as
         // numbered packets every 50 ms until the driver hangs up.
-        private static TcpListener DvripDevice(byte[] frame, List<ushort> commands)
+        internal static TcpListener DvripDevice(byte[] frame, List<ushort> commands)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
