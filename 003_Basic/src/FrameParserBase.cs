@@ -9,7 +9,7 @@ using Basic.Parsing.TransportLevel;
 /// Buffers bytes from a stream so derived parsers can find frame delimiters. Unprocessed data
 /// always lies between StartOffset and DataEnd.
 /// </summary>
-public abstract class FrameParserBase : IParser
+public abstract partial class FrameParserBase : IParser
 {
 	protected readonly ByteDataChunk DataChunk;
 	protected Stream InputStream;

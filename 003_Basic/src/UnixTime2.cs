@@ -1,6 +1,6 @@
 using System;
 
-	  public class UnixTime2
+	  public class UnixTimeConverter
   {
 	  /// <summary>
 	  /// Конвертация из long в DateTime

@@ -6,6 +6,8 @@ using System.IO;
 using System.Net;
 using Basic.Data;
 using MideDor.DevCon.EverFocus.Models.EvFocusEan.Video;
+using ChunkReader4 = SingleParserV12;
+using ParsedChunk = SegmentHeader;
 
 public class CgiStreamClient
 {
@@ -199,7 +201,7 @@ public class CgiStreamClient
         if (subscriptions.Count > 0)
         {
             packetReceiver = new ChunkReader4(responseStream, nalpsParser, videoDataAction, FramesParser.headerSize, FramesParser.syncWord);
-            packetReceiver.StartReceiving(cancellationToken);
+            packetReceiver.ProcessPackets(cancellationToken);
         }
         else
         {

@@ -6,6 +6,8 @@ using System.Text;
 using System.Threading;
 using Basic.Data;
 using MideDor.DevCon.EverFocus.Models.EvFocusEpn.Video;
+using ChunkReader4 = SingleParserV12;
+using ParsedChunk = SegmentHeader;
 
 public class EpnStreamSession
 {
@@ -172,7 +174,7 @@ public class EpnStreamSession
         if (sinks.Count > 0)
         {
             reader = new ChunkReader4(responseStream, PacketLenFromBuffer, PutDataToQueue, PacketHeader11.HeaderSize, PacketHeader11.ExpectedSignature);
-            reader.StartReceiving(ct);
+            reader.ProcessPackets(ct);
         }
         else
         {

@@ -13,6 +13,7 @@ using Basic.Device;
 using Basic.Utils.Network;
 using Gardalor.IpDevices;
 using MideDor.DevCon.Trendnet.Basic.VideoStream;
+using NameValuePair = CameraStreaming.StringPair;
 
 public class PanTiltDevice : PtzControllerBase
 {
@@ -64,7 +65,7 @@ public class PanTiltDevice : PtzControllerBase
     {
         NameValuePair[] mvr = GetCommand(horizontalStep, verticalStep);
         for (int i = 0; i < mvr.Length; i++)
-            HttpDeviceHelper.PostFormText(Credentials, mvr[i].Name, mvr[i].Value, Encoding.ASCII);
+            HttpDeviceHelper.PostFormText(Credentials, mvr[i].Key, mvr[i].Value, Encoding.ASCII);
     }
 
     private NameValuePair[] GetCommand(int horiz, int vert)

@@ -27,7 +27,7 @@ internal static class VivotekChunkTimeParser
         int seconds = reader.ReadBits(32);
         int milliseconds = reader.ReadBits(16);
 
-        DateTime utcTime = CameraStreaming.DateTimeConverter.FromTimestamp((long)seconds, DateTimeKind.Utc).AddMilliseconds(milliseconds);
+        DateTime utcTime = UnixTimeConverter.FromUnixSeconds((long)seconds, DateTimeKind.Utc).AddMilliseconds(milliseconds);
         // Without both the time zone flag and the valid flag, the value is returned as UTC.
         if (timeZoneFlag == 0 || timeZoneValid == 0)
         {

@@ -269,7 +269,7 @@ namespace CameraStreaming
                     {
                         // A plain RTSP reply ("RTSP") is interleaved with the media, for example
                         // the answer to a keep-alive request; it is skipped up to the next '$'.
-                        int nextPacket = StreamHelpers.ByteSearch.IndexOf(buffer, new byte[] { 0x24 /*$*/ }, position, received - position);
+                        int nextPacket = ByteArrayExtentions.IndexOf(buffer, new byte[] { 0x24 /*$*/ }, position, received - position);
                         if (nextPacket != -1)
                         {
                             position = nextPacket;
@@ -294,7 +294,7 @@ namespace CameraStreaming
                                 }
                                 received += read;
 
-                                nextPacket = StreamHelpers.ByteSearch.IndexOf(buffer, new byte[] { 0x24 /*$*/ }, position, received - position);
+                                nextPacket = ByteArrayExtentions.IndexOf(buffer, new byte[] { 0x24 /*$*/ }, position, received - position);
                                 if (nextPacket != -1)
                                 {
                                     position = nextPacket;
@@ -314,7 +314,7 @@ namespace CameraStreaming
                     {
                         // Any other leading byte means the framing is lost; resynchronises on the
                         // next '$' inside the buffered data.
-                        int nextPacket = StreamHelpers.ByteSearch.IndexOf(buffer, new byte[] { 0x24 /*$*/ }, position, received - position);
+                        int nextPacket = ByteArrayExtentions.IndexOf(buffer, new byte[] { 0x24 /*$*/ }, position, received - position);
                         if (nextPacket != -1)
                         {
                             position = nextPacket;

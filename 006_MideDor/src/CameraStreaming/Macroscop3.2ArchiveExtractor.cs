@@ -67,8 +67,8 @@ namespace CameraStreaming
                 long rawEnd = long.Parse(match.Groups["end"].Value);
 
                 // Both values are read as timestamps and given UTC kind.
-                DateTime begin = DateTimeConverter.FromTimestamp(rawBegin, DateTimeKind.Utc);
-                DateTime end = DateTimeConverter.FromTimestamp(rawEnd, DateTimeKind.Utc);
+                DateTime begin = UnixTimeConverter.FromUnixSeconds(rawBegin, DateTimeKind.Utc);
+                DateTime end = UnixTimeConverter.FromUnixSeconds(rawEnd, DateTimeKind.Utc);
                 ArchiveFragment fragment = new ArchiveFragment(begin, end);
 
                 result.Add(fragment);

@@ -649,17 +649,5 @@ namespace CameraStreaming
       return foundEmptyString;
     }
   }
-  
-  public class StringPair
-  {
-    public readonly string Key = "";
-    public readonly string Value = "";
-    
-    public StringPair(string key, string value)
-    {
-      Key = key;
-      Value = value;
-    }
-  }
 }
 #pragma warning restore SA1500, SA1507, SA1508, SA1402, SA1400, SA1413, SA1512, SA1300, SA1514, SA1515, SA1516, SA1413, SA1405, SA1406

@@ -77,7 +77,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             }
             {
                 int num1 =
-                    StreamHelpers.ByteSearch.IndexOf(b, c, 0, (int) b.Length);
+                    ByteArrayExtentions.IndexOf(b, c, 0, (int) b.Length);
                 byte[] numArray;
                 int num2;
                 for (; num1 >= 0; num1 = num2)
@@ -97,7 +97,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                         break;
                     }
                     
-                    num2 = StreamHelpers.ByteSearch.IndexOf(b, c, num1 + (int) c.Length,
+                    num2 = ByteArrayExtentions.IndexOf(b, c, num1 + (int) c.Length,
                         (int) b.Length - num1 - (int) c.Length);
                     // A later match always lies past num1 + c.Length, so num2 > 0 means found.
                     // Otherwise the piece runs to the end of b, and the negative num2 ends the
@@ -130,7 +130,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             }
             {
                 int num1 =
-                    StreamHelpers.ByteSearch.IndexOf(b, c, 0, (int) b.Length);
+                    ByteArrayExtentions.IndexOf(b, c, 0, (int) b.Length);
                 while (num1 >= 0)
                 {
                     if (num1 + (int) c.Length > (int) b.Length)
@@ -138,7 +138,7 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
                         break;
                     }
                     
-                    int num2 = StreamHelpers.ByteSearch.IndexOf(b, c, num1 + (int) c.Length,
+                    int num2 = ByteArrayExtentions.IndexOf(b, c, num1 + (int) c.Length,
                         (int) b.Length - num1 - (int) c.Length);
                     if (num2 > 0)
                     {
@@ -175,14 +175,14 @@ namespace MideDor.DevCon.Aviosys.Basic.Parser
             }
             {
                 int num1 =
-                    StreamHelpers.ByteSearch.IndexOf(b, c, 0, (int) b.Length);
+                    ByteArrayExtentions.IndexOf(b, c, 0, (int) b.Length);
                 while (num1 >= 0)
                 {
                     if (num1 + (int) c.Length > (int) b.Length)
                     {
                         break;
                     }
-                    int num2 = StreamHelpers.ByteSearch.IndexOf(b, c, num1 + (int) c.Length,
+                    int num2 = ByteArrayExtentions.IndexOf(b, c, num1 + (int) c.Length,
                         (int) b.Length - num1 - (int) c.Length);
                     if (num2 > 0)
                     {
