@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
+using ArchiveFileRecord = RemoteFileInfo;
 
 internal class ArchiveFileListReader
 {
@@ -62,7 +63,7 @@ internal class ArchiveFileListReader
         ArchiveFileRecord neArchiveFragment = ArchiveFragmentFactory(match);
         // This is an overlap test with exclusive bounds, so a file ending exactly at dateTimeFrom
         // is left out.
-        if (dateTimeFrom < neArchiveFragment.GetEndTime() && neArchiveFragment.GetStartTime() < dateTimeTo)
+        if (dateTimeFrom < neArchiveFragment.EndTime && neArchiveFragment.StartTime < dateTimeTo)
         {
             return neArchiveFragment;
         }

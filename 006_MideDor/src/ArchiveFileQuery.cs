@@ -10,6 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 
 using MideDor.DevCon.NoviCAM.Models.Detection;
+using ArchiveFileRecord = RemoteFileInfo;
 
 internal class ArchiveFileQuery
 {
@@ -72,7 +73,7 @@ internal class ArchiveFileQuery
                 var filesParsed = (ParseFileList(response));
                 // Last() throws on an empty reply, so an empty page ends the query with an
                 // exception rather than a loop.
-                curActualStartTime = filesParsed.Last().GetEndTime().ToLocalTime();
+                curActualStartTime = filesParsed.Last().EndTime.ToLocalTime();
                 result.AddRange(filesParsed);
                 curFilesCount = filesParsed.Count;
             }

@@ -19,7 +19,7 @@ internal class ArchiveFragmentProvider11 : ArchiveFragmentProvider
         // dropped.
         var archiveFiles = _fileQuery.QueryArchiveFiles(start, end);
         var fragments = archiveFiles
-            .Select(file => new ArchiveFragment(file.GetStartTime(), file.GetEndTime()))
+            .Select(file => new ArchiveFragment(file.StartTime, file.EndTime))
             .ToList();
         return fragments;
     }

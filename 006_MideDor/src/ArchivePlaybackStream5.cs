@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using ArchiveFileRecord = RemoteFileInfo;
 
 internal class ArchivePlaybackStream5 : DvripSession
 {
@@ -60,8 +61,8 @@ internal class ArchivePlaybackStream5 : DvripSession
     private void InitFile(DateTime actualBaseTime = default)
     {
         var currentFileName = _ArchiveFiles[_curPointer];
-        var start = currentFileName.GetStartTime().ToLocalTime();
-        var end = currentFileName.GetEndTime().ToLocalTime();
+        var start = currentFileName.StartTime.ToLocalTime();
+        var end = currentFileName.EndTime.ToLocalTime();
         var startString = start.ToString(TimeFormat);
         var endString = end.ToString(TimeFormat);
 
@@ -89,7 +90,7 @@ internal class ArchivePlaybackStream5 : DvripSession
     private void SendAction(HeaderReader communicator, string actName, int command, string start, string end, int val = 0)
     {
         var sessionId = "0x" + SessionId.ToString("X");
-        var path = string.Format(PlayBackFormat, actName, start, end, _ArchiveFiles[_curPointer].GetFileName(), val, sessionId);
+        var path = string.Format(PlayBackFormat, actName, start, end, _ArchiveFiles[_curPointer].FileName, val, sessionId);
         communicator.SendCommand(command, path);
         // Each command is answered with the next command code, e.g. 1420 gets 1421; the reply must
         // be read before the next command.

@@ -9,6 +9,7 @@ using Basic.Data;
 using Basic.Device.MediaStreaming.Codecs;
 using Basic.Exceptions;
 using Basic.Parsing.TransportLevel.Custom;
+using ArchiveFileRecord = RemoteFileInfo;
 
 /// <summary>
 /// Воспроизведение архива

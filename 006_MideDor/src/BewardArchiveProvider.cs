@@ -19,7 +19,7 @@ internal class BewardArchiveProvider : ArchiveFragmentProvider
         var archiveFragments = new List<Gardalor.IpDevices.Storage.Archive.ArchiveFragment>();
         foreach (var recordFile in recordFiles)
         {
-            archiveFragments.Add(new Gardalor.IpDevices.Storage.Archive.ArchiveFragment(recordFile.GetStartTime(), recordFile.GetEndTime()));
+            archiveFragments.Add(new Gardalor.IpDevices.Storage.Archive.ArchiveFragment(recordFile.StartTime, recordFile.EndTime));
         }
 
         return archiveFragments;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ArchiveFileRecord = RemoteFileInfo;
 
 class FragmentTimesComparer : IComparer<ArchiveFileRecord>
 {
@@ -8,6 +9,6 @@ class FragmentTimesComparer : IComparer<ArchiveFileRecord>
     /// </summary>
     public int Compare(ArchiveFileRecord x, ArchiveFileRecord y)
     {
-        return x.GetStartTime().CompareTo(y.GetStartTime());
+        return x.StartTime.CompareTo(y.StartTime);
     }
 }
