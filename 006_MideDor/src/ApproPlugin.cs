@@ -7,6 +7,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using System;
 using System.Collections.Generic;
+using ApproLcStream = ApproMjpegStream;
 
 /// <summary>
 /// Registers the Appro brand with the ipAddress: two models, each with the stream provider types and the

@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using Gardalor;
 using Gardalor.IpDevices.Registration;
+using FSeriesStreamer = HttpLivestreamProvider;
+using FSeriesAuxStreamer = HttpLivestreamProvider;
+using F1SeriesStreamer = HttpLivestreamProvider;
+using HSeriesStreamer = HttpLivestreamProvider;
 
 public class EasynDevicePlugin : IPlugin
 {

@@ -201,7 +201,7 @@ namespace Backend.Tests
             try
             {
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
-                Assert.IsType<FSeriesStreamer>(driver);
+                Assert.IsType<HttpLivestreamProvider>(driver);
                 lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
             }
             finally
