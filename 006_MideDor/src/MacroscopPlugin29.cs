@@ -6,6 +6,7 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.AK.Detection;
+using MacroscopDeviceFinder = UpnpFinder;
 
 /// <summary>
 /// Macroscop
