@@ -64,7 +64,7 @@ namespace Backend.Tests
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.IsType<SeeComSnpRtspStream>(driver);
+                    Assert.IsType<SeeComSnpAfSeekingSubStream>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+ ", requests.First(r => r.StartsWith("DESCRIBE")));

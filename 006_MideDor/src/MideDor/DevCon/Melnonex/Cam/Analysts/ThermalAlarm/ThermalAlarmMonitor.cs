@@ -56,10 +56,10 @@ namespace CameraStreaming
 
                     // Maps device coordinates on a 0..8192 scale into the 0..1 range used for the
                     // rectangle.
-                    double face_rect_X = coordinateMapper.Interpolate((double)face_rect_X_list);
-                    double face_rect_Y = coordinateMapper.Interpolate((double)face_rect_Y_list);
-                    double face_rect_Width = coordinateMapper.Interpolate((double)face_rect_Width_list);
-                    double face_rect_Height = coordinateMapper.Interpolate((double)face_rect_Height_list);
+                    double face_rect_X = coordinateMapper.Map((double)face_rect_X_list);
+                    double face_rect_Y = coordinateMapper.Map((double)face_rect_Y_list);
+                    double face_rect_Width = coordinateMapper.Map((double)face_rect_Width_list);
+                    double face_rect_Height = coordinateMapper.Map((double)face_rect_Height_list);
 
                     Rect face_Rectangle = new Rect(face_rect_X, face_rect_Y, face_rect_Width, face_rect_Height);
                     var thermalEvent_rect = new CameraBuiltInThermalAlarmEvent(anatomy.ManTempInfo.HighTemp, face_Rectangle);
@@ -70,8 +70,8 @@ namespace CameraStreaming
                 if (detect_object is MideDor.DevCon.Melnonex.Cam.Analysts.ThermalAlarm.JsonClasses.HotSpotWarningDataContainer hotSpot)
                 {
                     // Составление шаблонной точки обнаружения
-                    var hotSpot_X = coordinateMapper.Interpolate((double)hotSpot.Point[0]);
-                    var hotSpot_Y = coordinateMapper.Interpolate((double)hotSpot.Point[1]);
+                    var hotSpot_X = coordinateMapper.Map((double)hotSpot.Point[0]);
+                    var hotSpot_Y = coordinateMapper.Map((double)hotSpot.Point[1]);
                     // A hot spot is a single point, so a square of side 0.2 is built around it in
                     // the same 0..1 space.
                     Rect hotSpotRectangle = CreateCenteringRect(hotSpot_X, hotSpot_Y, 0.2);
@@ -135,7 +135,7 @@ namespace CameraStreaming
             thermalAlarm += handler;
         }
 
-        private readonly LinearScale coordinateMapper = new LinearScale(8192.0, 0.0, 1.0, 0.0);
+        private readonly CoordinateMapper coordinateMapper = new CoordinateMapper(8192.0, 0.0, 1.0, 0.0);
         private readonly Gardalor.IMcLogger logger = ErrorLogger.GetLogger("DevConMelnonexEvents");
         private event Action<CameraBuiltInThermalAlarmEvent> thermalAlarm;
         /// <summary>
