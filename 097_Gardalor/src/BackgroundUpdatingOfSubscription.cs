@@ -284,7 +284,7 @@ class BackgroundUpdatingOfSubscription : IDisposable
         // global shared memory is used.
         if(AppMutexChecker.IsAppRunning("DecodingServerAppMutex"))
         {
-            factory = new LocalSharedMemoryProvider();
+            factory = new SharedMemoryClientPlatform();
         }
         else
         {

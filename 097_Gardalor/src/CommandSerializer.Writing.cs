@@ -10,7 +10,7 @@ internal partial class CommandSerializer
 {
     private static byte[] Serialize(DecodingSession command)
     {
-        return ToBytes(new CommandHeader(command.ClientId, command.Id, CommandType.Attach), new DecodingRequestPacket(command.Channel));
+        return ToBytes(new CommandHeader(command.ClientId, command.Id, CommandType.Attach), new StartDecodingPacket(command.Channel));
     }
 
     private static byte[] Serialize(ChannelStreamDescriptor command)

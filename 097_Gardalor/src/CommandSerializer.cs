@@ -11,7 +11,7 @@ using CommandType = QuabeTec.DecodingServer.Common.Serializing.Commands.CommandT
 internal partial class CommandSerializer
 {
     // Кеши десериализаторов
-    private readonly BackwardCompatibilityStructureDeserializer<DecodingRequestPacket> _decodingRequestDeserializer = new BackwardCompatibilityStructureDeserializer<DecodingRequestPacket>();
+    private readonly BackwardCompatibilityStructureDeserializer<StartDecodingPacket> _decodingRequestDeserializer = new BackwardCompatibilityStructureDeserializer<StartDecodingPacket>();
     /// <summary>
     /// Each deserializer keeps its own scratch buffer, so these caches make CommandSerializer not
     /// safe for concurrent calls.
@@ -196,11 +196,11 @@ internal partial class CommandSerializer
         }
     }
 
-    private static DecodingChannel CreateDecodingChannel(DecodingRequestPacket packet)
+    private static DecodingChannel CreateDecodingChannel(StartDecodingPacket packet)
     {
         var additionalDecodingInfo =
             new Gardalor.DecodingProviding.AdditionalDecodingInfo(
-                packet.UseIpp,
+                packet.IsUseFFmpegMpeg4,
                 packet.IsUseIpp61H264,
                 packet.IppDeinterlacingMethod);
         // The frame position comes from the request; the required type is always a frame.
@@ -208,7 +208,7 @@ internal partial class CommandSerializer
             new IFrameSubscriber(
                 packet.DecoderId,
                 Gardalor.VideoRequiredTypes.Frame,
-                packet.Position)
+                packet.MaxConcurrentUsedDecodedFrame)
             {
                 SubscriberParams =
                 {

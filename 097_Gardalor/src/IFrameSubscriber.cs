@@ -26,6 +26,8 @@ public class IFrameSubscriber
 
 	public Guid ConsumerId => SubscriberId;
 
+	public Guid ProviderId => SubscriberId;
+
 	public Guid ChannelId => SubscriberId;
 
 	public DecodingSubscriberParams DecodingSubscriberParams => SubscriberParams;

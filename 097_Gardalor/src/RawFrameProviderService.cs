@@ -43,7 +43,7 @@ internal class RawFrameProviderService : IService, ServerLauncher
 
 	public IFrameProvider CreateLocalProvider()
 	{
-		var sharedMemoryProvider = new LocalSharedMemoryProvider();
+		var sharedMemoryProvider = new SharedMemoryClientPlatform();
 		// Local providers take no finder and no mutex watcher.
 		return new Macroscop.Decoders.DecodingServer(_frameDecodingService, sharedMemoryProvider, null);
 	}

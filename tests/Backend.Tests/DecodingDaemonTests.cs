@@ -109,7 +109,7 @@ namespace Backend.Tests
             try
             {
                 Assert.IsType<FrameServiceFactory>(run.Services.Resolve<FrameDecodingService>());
-                var memory = new LocalSharedMemoryProvider();
+                var memory = new SharedMemoryClientPlatform();
                 CommandExecutor client = null;
                 var waited = Stopwatch.StartNew();
                 while (client == null)

@@ -80,7 +80,7 @@ namespace Backend.Tests
             run.Start();
             try
             {
-                using (Connect(new LocalSharedMemoryProvider()))
+                using (Connect(new SharedMemoryClientPlatform()))
                 {
                 }
                 Assert.True(run.Terminator.WaitForTermination(0));
@@ -103,7 +103,7 @@ namespace Backend.Tests
         {
             DecodingDaemonTests.UseANewCommandChannelName();
             var decoding = new Distributors();
-            var memory = new LocalSharedMemoryProvider();
+            var memory = new SharedMemoryClientPlatform();
             using (var server = new RawFrameProviderService(decoding).CreateLocalProvider())
             using (var client = Connect(memory))
             {
