@@ -3,16 +3,6 @@ using Gardalor;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 
-internal interface IConfigService : IService
-{
-   ISingleServerConfigReader SingleServerConfigReader { get; }
-
-   /// <summary>
-   /// Takes the file storage and time sync scheduler to use when handling a configuration update.
-   /// </summary>
-   void HandleConfigUpdate(IConfigFileStorage configFileStorage, TimeSyncScheduler timeSyncScheduler);
-}
-
 internal interface IMonitoringInfoPusher
 {
    /// <summary>

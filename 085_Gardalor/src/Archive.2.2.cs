@@ -160,12 +160,6 @@ internal interface IArchiveIndexWriter {
     void RemoveIndex(ArchiveIndexInfo index);
 }
 
-internal interface IDriveEventSink {
-    void OnDriveRemoved(Guid driveId);
-    void OnDriveSizeChanged(Guid driveId, long size);
-    void OnDriveTimeChanged(Guid driveId, DateTime time);
-}
-
 public interface IArchiveService {
     bool IsRunning();
     bool TryGetDriveSize(Guid driveId, out long size);

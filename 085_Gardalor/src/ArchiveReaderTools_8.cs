@@ -420,7 +420,7 @@ internal abstract class MediaReaderBase : IDisposable, IMediaReader<MediaDescrip
                         var fragmentEnd = toTimeUtc < range.End ? toTimeUtc : range.End;
 
                         var fragment = new RecordFragment(fragmentStart, fragmentEnd, fragmentType);
-                        FragmentMerger.AddFragment(fragments, fragment, 3);
+                        FragmentMerger.AppendMerged(fragments, fragment, 3);
                         if (fragments.Count == 100000)
                         {
                             break;

@@ -446,7 +446,7 @@ internal class FilesCache : IArchiveFileIndex
                         // Each fragment is merged into the list through AddFragmentToList with the
                         // 120 parameter, so the result can hold fewer entries than the matching
                         // files.
-                        FragmentMerger.AddFragment(ListfragmentsInfo, frag, 120d);
+                        FragmentMerger.AppendMerged(ListfragmentsInfo, frag, 120d);
                     }
                 }
                 catch (ArgumentOutOfRangeException Exc)

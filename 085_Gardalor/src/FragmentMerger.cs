@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Gardalor.NewArchive;
 
-class FragmentMerger
+partial class FragmentMerger
 {
     /// <summary>
     /// Appends source to destination, first folding it into the last fragment when the two lie

@@ -1,11 +1,8 @@
+// Moved whole out of the out MappingMonitorPushingRsp.cs (part twins30g): the interface the built storage services
+// take (AccessValidator, ServerConfigService, PluginConfigService); the out file's IMonitoringInfoPusher repeats IMonitoringInfoPusher.cs.
 using Gardalor;
 using Gardalor.ConfigProviding;
 
-/// <summary>
-/// The single-server side of the configuration (this server's own stored configuration). The same interface stands
-/// in MappingMonitorPushingRsp.cs, which stays out of the build because its IMonitoringInfoPusher repeats
-/// IMonitoringInfoPusher.cs.
-/// </summary>
 internal interface IConfigService : IService
 {
    ISingleServerConfigReader SingleServerConfigReader { get; }

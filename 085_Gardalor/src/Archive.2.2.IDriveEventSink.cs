@@ -1,0 +1,8 @@
+// Moved whole out of the out Archive.2.2.cs (part twins30g): the interface the built DiskWriteMonitor implements.
+using System;
+
+internal interface IDriveEventSink {
+    void OnDriveRemoved(Guid driveId);
+    void OnDriveSizeChanged(Guid driveId, long size);
+    void OnDriveTimeChanged(Guid driveId, DateTime time);
+}
