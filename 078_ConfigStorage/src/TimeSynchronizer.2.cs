@@ -49,7 +49,7 @@ public partial class TimeSynchronizer
         // Skews of 2 seconds or less are left alone.
         if (Math.Abs(difference.TotalSeconds) > 2d)
         {
-            _systemTimeSetter.SetUtcTime(averageTime);
+            _systemTimeSetter.SetSystemTime(averageTime);
             _logger.LogInfo("Обнаружено несоответствие времени серверов. Синхронизируем. " +
                             string.Format("Year: {0}, Month: {1}, Day: {2}, Hours: {3}, Minutes: {4}, Seconds:{5}",
                                 averageTime.Year, averageTime.Month, averageTime.Day,

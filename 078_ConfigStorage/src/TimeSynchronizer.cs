@@ -50,7 +50,7 @@ public partial class TimeSynchronizer
         // Example: an average 3.5 s ahead of local UTC triggers a set; 1.9 s does not.
         if (System.Math.Abs(diff.TotalSeconds) > 2)
         {
-            _serverTimeSetter.InitializeDateOnStorage(avarageDateTime);
+            _serverTimeSetter.SetSystemTime(avarageDateTime);
             _logger.LogInfo("Обнаружено несоответствие времени серверов. Синхронизируем. " +
                             $"Year: {avarageDateTime.Year}, Month: {avarageDateTime.Month}, Day: {avarageDateTime.Day}, Hours: {avarageDateTime.Hour}, Minutes: {avarageDateTime.Minute}, Seconds:{avarageDateTime.Second}");
         }

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using Gardalor.PlatformDependent.SystemClock.Exceptions;
 using Common.Windows;
 
-internal class SystemClockController : SystemClockControllerBase
+public class SystemClockController : SystemClockControllerBase, ISystemTimeSetter
 {
     /// <summary>
     /// The Win32 call reads the value as UTC and needs the system-time privilege. A false result is

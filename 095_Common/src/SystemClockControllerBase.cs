@@ -1,6 +1,6 @@
 /// <summary>
 /// The platform's system clock as the platform services give it (PlatformServicesProvider.SystemClock).
 /// </summary>
-internal abstract class SystemClockControllerBase
+public abstract class SystemClockControllerBase
 {
 }

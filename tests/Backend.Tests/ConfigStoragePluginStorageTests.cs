@@ -166,7 +166,7 @@ namespace Backend.Tests
         [Fact]
         public void TheStorageSyncComparesClocksWithTheStoreItIsStartedOn()
         {
-            var worker = new ServerProvidingWorker(new TimeSynchronizer(new ServerTimeSetter()));
+            var worker = new ServerProvidingWorker(new TimeSynchronizer(new SystemClockController()));
             var first = new StoreClock();
             var second = new StoreClock();
 

@@ -80,7 +80,7 @@ namespace Backend.Tests
         private class ClockSetter : ISystemTimeSetter
         {
             public readonly List<DateTime> Set = new List<DateTime>();
-            public void SetUtcTime(DateTime utcTime) { Set.Add(utcTime); }
+            public void SetSystemTime(DateTime utcTime) { Set.Add(utcTime); }
         }
 
         // A store whose clock runs the given time ahead of this computer's.
