@@ -17,10 +17,9 @@ using MideDor.DevCon.Axis.Models.Axis_2xxCam.IO;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.IO;
 // The Axis drivers this plug-in names, as built (README, part devPlug47): the fragment list (list.cgi), the regex
-// verificator, the H.264 stream over RTSP, the camera's sound (receive.cgi), the lens (opticssetup.cgi).
+// verificator, the camera's sound (receive.cgi), the lens (opticssetup.cgi).
 using ArchiveFragmentLister = AxisArchiveProvider;
 using AxisRegexDeviceVerificator = RegexVerificator;
-using AxisSoundStream = CameraStreaming.AxisRtspSubStream;
 using AxisPSeriesCamera = Axis_2xx_Ptz_GardalorAdapter;
 
 public class AxisDevicePlugin : IPlugin

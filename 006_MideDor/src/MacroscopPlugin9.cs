@@ -7,9 +7,6 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-// The discoverable type's MJPEG video and sound, the names the built AxisDevicePlugin gives the same drivers (its HTTP
-// MJPEG page and sound receiver); its H.264 over RTSP is the vendor's RTSP stream LiveMediaStream (the FB type's).
-using AxisSoundStream = AxisMotionStream;
 
 public class MacroscopPlugin9 : IPlugin
 {
@@ -136,8 +133,8 @@ public class MacroscopPlugin9 : IPlugin
         else if (subParams[0].StreamFormat == VideoStreamFormats.H264 ||
                  subParams[0].StreamFormat == VideoStreamFormats.H264)
         {
-          service.StreamClasses[ChannelStreamTypes.Primary] = typeof(LiveMediaStream);
-          service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(LiveMediaStream);
+          service.StreamClasses[ChannelStreamTypes.Primary] = typeof(AxisRtspMotionStream);
+          service.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(AxisRtspMotionStream);
         }
 
         // The second substream's channels are filled only when two substreams are given. A
@@ -152,8 +149,8 @@ public class MacroscopPlugin9 : IPlugin
           else if (subParams[1].StreamFormat == VideoStreamFormats.H264 ||
                    subParams[1].StreamFormat == VideoStreamFormats.H264)
           {
-            service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(LiveMediaStream);
-            service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(LiveMediaStream);
+            service.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(AxisRtspMotionStream);
+            service.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(AxisRtspMotionStream);
           }
         }
 

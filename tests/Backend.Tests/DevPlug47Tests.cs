@@ -12,18 +12,12 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 24, 29-31 (part devPlug47, session 22): the Axis plug-in (AxisDevicePlugin) loaded by the server's plug-in
-    // host, and a 2xx channel's H.264 stream (AxisRtspSubStream) made through the registry as the server makes it, its RTSP
-    // port asked of Dev5moTests' stand-in web camera and its video from DevicePluginChannelTests' stand-in RTSP camera,
-    // both on 127.0.0.1.
+    // host, and a 2xx channel's H.264 stream (AxisSoundStream since part axis30) made through the registry as the server
+    // makes it, its video from Dev5moTests' stand-in web camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug47Tests
     {
         private static readonly Guid Axis2xx = new Guid("8D129ACD-0770-4867-871E-EF74CF9FE51A");
-
-        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
-
-        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
-            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
 
         [Fact]
         public void ServersPluginHostRegistersTheAxisTypes()
@@ -35,15 +29,13 @@ namespace Backend.Tests
             Assert.Equal("P(13xx,14xx,32xx,33xx), Q16xx, M1145(-L)", types[new Guid("E3F62966-ACC3-4BC0-88DD-D391FCF9516F")].DevTypeModelName);
         }
 
-        // A 2xx channel's main stream in H.264 is AxisRtspSubStream: the RTSP port read off the camera's parameter page,
-        // the stream "/mpeg4" played on it.
+        // A 2xx channel's main stream in H.264 is the first commit's AxisSoundStream (part axis30; was pointed at the
+        // RTSP AxisRtspSubStream): /axis-media/media.amp?videocodec=h264 read over HTTP, the body an H.264 key frame.
         [Fact]
-        public void Axis2xxChannelStreamsH264OnTheRtspPortTheCameraGives()
+        public void Axis2xxChannelStreamsH264FromMediaAmpOverHttp()
         {
-            var rtspRequests = new List<string>();
             var webRequests = new List<string>();
-            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
-            var camera = Dev5moTests.HttpCamera(query => "Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", webRequests);
+            var camera = Dev5moTests.HttpCamera(Axis30Tests.H264Part, webRequests);
             var chDef = new SecChannel
             {
                 Id = Guid.NewGuid(), Name = "axis", DevTypeId = Axis2xx, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
@@ -58,8 +50,8 @@ namespace Backend.Tests
             var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
-                Assert.Equal("AxisRtspSubStream", driver.GetType().Name);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.ToArray()));
+                Assert.IsType<AxisSoundStream>(driver);
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
@@ -69,13 +61,10 @@ namespace Backend.Tests
             finally
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
-                rtsp.Stop();
                 camera.Stop();
             }
             lock (webRequests)
-                Assert.Contains(webRequests, r => r.StartsWith("GET /axis-cgi/admin/param.cgi?action=list&group=Network.RTSP.Port "));
-            lock (rtspRequests)
-                Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/mpeg4 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+                Assert.StartsWith("GET /axis-media/media.amp?videocodec=h264", webRequests[0]);
         }
 
         // An M/P/Q channel's main stream in JPEG is the written AxisMotionStream: the camera's MJPEG page over HTTP, its
