@@ -8,7 +8,7 @@ using Gardalor.ConfigProviding;
 /// <summary>
 /// The server's answers to its push sender (MessageSender): this server's id (its stored configuration), the servers
 /// of the system with their addresses and the system's password (the common configuration), whether the device's user
-/// is a user of the system, and whether the licence the server holds (ILicenseAware) is there and not expired.
+/// is a user of the system, a server's name and port, and whether the licence the server holds (ILicenseAware) is there and not expired.
 /// </summary>
 internal class MobilePushMessageHolder : IMessageHolder
 {
@@ -50,6 +50,21 @@ internal class MobilePushMessageHolder : IMessageHolder
     public string GetServerDescription(Guid serverId)
     {
         return _commonConfigReader.GetCommonConfig().GetServer(serverId).GetServerUrl();
+    }
+
+    public string GetServerName(Guid serverId)
+    {
+        return _commonConfigReader.GetCommonConfig().GetServer(serverId).Name;
+    }
+
+    public int GetServerPort(Guid serverId)
+    {
+        return _commonConfigReader.GetCommonConfig().GetServer(serverId).Port;
+    }
+
+    public string GetHostPort()
+    {
+        return GetServerPort(GetDefaultServerId()).ToString();
     }
 
     public string GetHostName()

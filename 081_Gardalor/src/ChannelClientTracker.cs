@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ChannelSubscription = ChannelStreamKey;
 
 /// <summary>
 /// Tracks, per channel and stream type, which clients are using it and when each last registered.

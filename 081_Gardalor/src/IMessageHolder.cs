@@ -1,25 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 /// <summary>
-/// What the push sender (MessageSender) asks of the server: this server and the others of the system, the
-/// credentials it passes stored notifications on with, whether a device's user may get them and whether the
-/// licence is valid.
+/// What the push sender (MessageSender) asks of the server: the first-commit IHttpApiServerInfoProvider's answers
+/// (this server and the others of the system, whether a device's user may get notifications, whether the licence is
+/// valid), and the credentials it passes stored notifications on with.
 /// </summary>
-public interface IMessageHolder
+public interface IMessageHolder : IHttpApiServerInfoProvider
 {
-    bool ValidateServerName(string userName);
-
-    bool IsLicenseValid();
-
-    Guid GetDefaultServerId();
-
-    IEnumerable<Guid> GetServerIds();
-
-    /// <summary>The address requests to the server go to.</summary>
-    string GetServerDescription(Guid serverId);
-
-    string GetHostName();
-
     string GetPasswordToMobilePushServer();
 }

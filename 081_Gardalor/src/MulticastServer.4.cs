@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using Gardalor;
+using ChannelSubscription = ChannelStreamKey;
 
 /// <summary>
 /// Multicasts the channel streams that the registry reports as subscribed. Each refresh cycle

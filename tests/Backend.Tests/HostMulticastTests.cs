@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The multicast server's subscriptions (ChannelClientTracker keyed by ChannelSubscription), the worker its
+    // The multicast server's subscriptions (ChannelClientTracker keyed by ChannelStreamKey), the worker its
     // senders run on (AgentBase), and the request processors' counts the server's overload check reads.
     public class HostMulticastTests
     {
@@ -16,21 +16,21 @@ namespace Backend.Tests
             var tracker = new ChannelClientTracker();
             var channelId = Guid.NewGuid();
             Guid first = Guid.NewGuid(), second = Guid.NewGuid();
-            tracker.RegisterClient(new ChannelSubscription(channelId, StreamTypes.Main), first);
-            tracker.RegisterClient(new ChannelSubscription(channelId, StreamTypes.Main), second);
-            tracker.RegisterClient(new ChannelSubscription(channelId, StreamTypes.Extra), first);
+            tracker.RegisterClient(new ChannelStreamKey(channelId, StreamTypes.Main), first);
+            tracker.RegisterClient(new ChannelStreamKey(channelId, StreamTypes.Main), second);
+            tracker.RegisterClient(new ChannelStreamKey(channelId, StreamTypes.Extra), first);
 
             Assert.Equal(2, tracker.GetActiveChannels().Count);
 
-            tracker.UnregisterClient(new ChannelSubscription(channelId, StreamTypes.Main), first);
-            Assert.True(tracker.HasClients(new ChannelSubscription(channelId, StreamTypes.Main)));
+            tracker.UnregisterClient(new ChannelStreamKey(channelId, StreamTypes.Main), first);
+            Assert.True(tracker.HasClients(new ChannelStreamKey(channelId, StreamTypes.Main)));
 
             // Clients last seen before the threshold are dropped; their emptied channels go on RemoveEmptyChannels.
             var emptied = tracker.PruneExpiredClients(DateTime.UtcNow.AddMinutes(1));
             Assert.Equal(2, emptied.Count);
             Assert.Empty(tracker.GetActiveChannels());
             tracker.RemoveEmptyChannels();
-            Assert.False(tracker.HasClients(new ChannelSubscription(channelId, StreamTypes.Main)));
+            Assert.False(tracker.HasClients(new ChannelStreamKey(channelId, StreamTypes.Main)));
         }
 
         private sealed class FailingAgent : AgentBase

@@ -17,7 +17,7 @@ namespace Gardalor.ClientServer
             if (!(ServerContext.GetVideoIn() is MulticastServer multicastServer))
                 return;
 
-            var key = new ChannelSubscription(request.ChannelId, request.StreamType);
+            var key = new ChannelStreamKey(request.ChannelId, request.StreamType);
             multicastServer.ReleaseSubscriber(key, request.ClientId);
         }
     }

@@ -61,7 +61,7 @@ namespace Gardalor.ClientServer
             var vs = ServerContext.GetVideoIn() as MulticastServer;
             if (vs == null)
                 return;
-            ChannelSubscription id = new ChannelSubscription(request.ChannelId, request.StreamType);
+            ChannelStreamKey id = new ChannelStreamKey(request.ChannelId, request.StreamType);
             vs.AddSubscriber(id, request.ClientId);
         }
     }
