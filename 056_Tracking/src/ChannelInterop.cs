@@ -74,7 +74,7 @@ public static class ChannelInterop
             Blob blob = new Blob();
             GroupDescriptionEx gr = new GroupDescriptionEx(dsc, time);                
             //получаем blob-ы в группе
-            if (FeatureFlags.UseRawBlobs)
+            if (NativeTracker.AllTracksFileExists)
             {
                 // With raw blobs enabled, the ordinary blobs are still fetched but discarded, and
                 // the raw blobs become both the objects and the raw objects.

@@ -835,7 +835,7 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
                 // The caller's options are cloned because the column indexes are shifted in place
                 // below. Without the clone, the caller's object would be shifted again on every
                 // call.
-                queryOptions = ObjectCloner.Clone<RawQueryOptions>(queryOptions);
+                queryOptions = BinarySerializer.DeepClone<RawQueryOptions>(queryOptions);
             }
         
             int searchingObjectsNum = options.Limit;

@@ -48,7 +48,7 @@ public class AnalystClient :
     /// </summary>
     public object GetChannelSpecificSettingsCopy(object channelSpecificSettings)
     {
-        object st = ObjectCloner.Clone(channelSpecificSettings);
+        object st = BinarySerializer.DeepClone(channelSpecificSettings);
         ActivityMonitoring.Common.ActivityMonitoringSettings s = (ActivityMonitoring.Common.ActivityMonitoringSettings)st;
         foreach (ActivityMonitoring.Common.MonitoringZone mz in s.MonitoringZones)
             mz.Id = System.Guid.NewGuid();

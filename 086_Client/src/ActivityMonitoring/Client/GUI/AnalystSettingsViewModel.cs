@@ -214,7 +214,7 @@ namespace ActivityMonitoring.Client.GUI
 			_settings.MonitoringZones.Add(new MonitoringZone
 			{
 				Id = newZoneBase.Id,
-				InactiveTime = ObjectCloner.Clone<TimeSpan>(timeSpan),
+				InactiveTime = BinarySerializer.DeepClone<TimeSpan>(timeSpan),
 				Name = str
 			});
 			RaisePropertyChanged("ZonesList");
