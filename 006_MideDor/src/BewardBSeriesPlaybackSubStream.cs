@@ -5,7 +5,7 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// The Beward cameras' archive playback (BewardDevicePlugin's B and BK series; the BD's is BDSeriesArchiveSourceManager): the record files the camera lists
+/// The Beward cameras' archive playback (BewardDevicePlugin's B series, whose single speed the BK type also lists; the BK's archive is the recorder's DvrArchiveSubStream; the BD's is BDSeriesArchiveSourceManager): the record files the camera lists
 /// (BewardArchiveProvider, storagemanagement.cgi) are its fragments, played over the camera's RTSP port
 /// (BewardRtspHelper) on its main stream path with the start time asked, as H.264; only normal speed.
 /// </summary>
