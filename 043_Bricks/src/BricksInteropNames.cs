@@ -11,3 +11,6 @@ global using NativePointer = Image;
 global using SampleRange = SampleGrid;
 global using ItemHolder = IndexedItemHolder;
 global using ClustererOptions = FIDClusterer;
+// The engine's point of two floats that Bricks.cs/ContourEntry.cs/008's PeopleCountingHelper name FloatPoint is Interop.cs's
+// Vector2 (Bricks.ToContourPoints stores SafeContour's Vector2 items into a FloatPoint array; same fields, same Pack).
+global using FloatPoint = Vector2;
