@@ -3,7 +3,7 @@ using Gardalor;
 using Gardalor.Analysis;
 using GUISDK;
 
-internal class ArchiveFrameProvider : IShelfFrameProvider, IDisposable
+internal class ArchiveFrameProvider : IShelfPhotoProvider, IDisposable
 {
     private readonly ISettingsHost _settingsHost;
     private readonly ArchiveVideoViewer _archiveVideoViewer;

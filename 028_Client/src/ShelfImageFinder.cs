@@ -5,9 +5,9 @@ using GUISDK;
 
 internal class ShelfImageFinder : IShelfImageFinder
 {
-	private readonly IShelfFrameProvider _frameProvider;
+	private readonly IShelfPhotoProvider _frameProvider;
 
-	public ShelfImageFinder(IShelfFrameProvider frameProvider) {
+	public ShelfImageFinder(IShelfPhotoProvider frameProvider) {
 		_frameProvider = frameProvider;
 	}
 
