@@ -35,7 +35,7 @@ internal class ShelfImageFinder : IShelfImageFinder
 		// Longest side is fitted to 300 pixels, e.g. a 600x200 crop becomes 300x100, assuming the
 		// helper keeps the aspect ratio.
 		var originSize =
-			ImageSizeHelper.FitToMaxSide(
+			ImageScaling.ScaleToFit(
 				new Size(imageDataF17.Width, imageDataF17.Height), 300);
 		// Reports the full frame size, not the crop size, so callers can relate the small picture
 		// to the source frame.
