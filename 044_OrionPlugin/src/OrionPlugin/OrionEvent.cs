@@ -261,7 +261,7 @@ namespace OrionPlugin
                 builder.AppendLine(Strings.Plugins.Integration.Orion.Event.CardNo + ": " + this.cardNo);
             }
 
-            builder.AppendLine(Strings.Plugins.Integration.Orion.Event.EventIsAlarm + ": " + Converter.BoolToYesNo(isAlarm));
+            builder.AppendLine(Strings.Plugins.Integration.Orion.Event.EventIsAlarm + ": " + OrionClientFactory.ToLocalizedText(isAlarm));
 
             // Append rather than AppendLine, so when tabNum is empty the text ends here with no
             // trailing newline.
@@ -285,17 +285,17 @@ namespace OrionPlugin
                 builder.AppendLine(Strings.Plugins.Integration.Orion.Event.PassMode + ": " + passModeString);
                 // From here on the separator is " : " with a space before the colon, unlike the
                 // lines above.
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsBlockedField + " : " + Converter.BoolToYesNo(this.isBlocked));
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsExpired + " : " + Converter.BoolToYesNo(this.isExpired));
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsBrokenAntipassback + " : " + Converter.BoolToYesNo(this.isBrokenAntipassback));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsBlockedField + " : " + OrionClientFactory.ToLocalizedText(this.isBlocked));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsExpired + " : " + OrionClientFactory.ToLocalizedText(this.isExpired));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsBrokenAntipassback + " : " + OrionClientFactory.ToLocalizedText(this.isBrokenAntipassback));
 
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsConfirmationWaiting + " : " + Converter.BoolToYesNo(this.isConfirmationWaiting));
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsDuressCode + " : " + Converter.BoolToYesNo(this.isDuressCode));
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsNoRights + " : " + Converter.BoolToYesNo(this.isNoRights));
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsBrokenTimeWindow + " : " + Converter.BoolToYesNo(this.isBrokenTimeWindow));
-                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsConfirmationCodeError + " : " + Converter.BoolToYesNo(this.isConfirmationCodeError));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsConfirmationWaiting + " : " + OrionClientFactory.ToLocalizedText(this.isConfirmationWaiting));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsDuressCode + " : " + OrionClientFactory.ToLocalizedText(this.isDuressCode));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsNoRights + " : " + OrionClientFactory.ToLocalizedText(this.isNoRights));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsBrokenTimeWindow + " : " + OrionClientFactory.ToLocalizedText(this.isBrokenTimeWindow));
+                builder.AppendLine(Strings.Plugins.Integration.Orion.Event.IsConfirmationCodeError + " : " + OrionClientFactory.ToLocalizedText(this.isConfirmationCodeError));
                 // Append again, so the description never ends with a newline.
-                builder.Append(Strings.Plugins.Integration.Orion.Event.IsAdditionalCodeInputError + " : " + Converter.BoolToYesNo(this.isAdditionalCodeInputError)); 
+                builder.Append(Strings.Plugins.Integration.Orion.Event.IsAdditionalCodeInputError + " : " + OrionClientFactory.ToLocalizedText(this.isAdditionalCodeInputError)); 
 
             } 
 
