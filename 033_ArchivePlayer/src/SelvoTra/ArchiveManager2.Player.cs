@@ -40,7 +40,7 @@ public partial class ArchiveManager2
 	/// <summary>The channels of the new archive (this archive's own), each with its archive type.</summary>
 	public ArchiveFileInfoHolder GetArchiveFileInfoHolder()
 	{
-		return new ArchiveFileInfoHolder(DriveCollection.GetChannelIds().Select(id => new ArchiveFileInfo(id, ToArchiveType(DriveCollection.GetFirstChannelType(id)))).ToList(), GetLastRecordTime());
+		return new ArchiveFileInfoHolder(DriveCollection.GetChannelIds().Select(id => new ArchiveFileInfo(id, ArchivePlayer.MainWindow.ConvertArchiveChannelTypeToArchiveType(DriveCollection.GetFirstChannelType(id)))).ToList(), GetLastRecordTime());
 	}
 
 	/// <summary>The names of the new archive's channels by id.</summary>
@@ -82,23 +82,6 @@ public partial class ArchiveManager2
 		{
 			file.TryCloseWrite(true);
 			file.TryCloseRead(true);
-		}
-	}
-
-	private static ArchiveTypes ToArchiveType(ArchiveChannelType channelType)
-	{
-		switch (channelType)
-		{
-			case ArchiveChannelType.Main:
-				return ArchiveTypes.MainArchive;
-			case ArchiveChannelType.Reserve:
-				return ArchiveTypes.Reserve;
-			case ArchiveChannelType.Sd:
-				return ArchiveTypes.DeviceArchive;
-			case ArchiveChannelType.Dubl:
-				return ArchiveTypes.Duplicate;
-			default:
-				return ArchiveTypes.None;
 		}
 	}
 }
