@@ -54,7 +54,7 @@ public class LabHistogramExtractor : ColorFeatureExtractor
                 byte red = bitmap.Data[ij + 2];
                 // The rasterR_/G_/B_ arrays hold L, a and b, not RGB. bKsi therefore ends up as
                 // the mean of L and rKsi as the mean of b.
-                ColorConverter.RGB2Lab(red, green, blue, out rasterR_[j, i], out rasterG_[j, i], out rasterB_[j, i]);
+                ColorConversion.RgbToLab(red, green, blue, out rasterR_[j, i], out rasterG_[j, i], out rasterB_[j, i]);
                 bKsi += rasterR_[j, i];
                 gKsi += rasterG_[j, i];
                 rKsi += rasterB_[j, i];

@@ -130,7 +130,7 @@ internal class ArchiveFragmentUtils
             var timeTillEnd = DateTime.MaxValue;
             foreach (var dependecier in listOfDependecies)
             {
-                timeTillEnd = ActivityClock.MinNull(timeTillEnd, groupsDictionary[dependecier]).Value;
+                timeTillEnd = Gardalor.Util.DateTimeUtils.Min(timeTillEnd, groupsDictionary[dependecier]).Value;
             }
 
             // Fragments that start at or after the cut time are dropped entirely; the rest end at
@@ -148,7 +148,7 @@ internal class ArchiveFragmentUtils
 
     private static VideoFragment CutVideoFragment(DateTime time, VideoFragment videoFregment)
     {
-        var endTime = ActivityClock.MinNull(time, videoFregment.endLink.timestmp).Value;
+        var endTime = Gardalor.Util.DateTimeUtils.Min(time, videoFregment.endLink.timestmp).Value;
         var endLink = new FrameLink(videoFregment.endLink.srcid, endTime, videoFregment.endLink.physicLink);
         var result = new VideoFragment(videoFregment.id, videoFregment.begLink, endLink,
                                        videoFregment.FragmentType);

@@ -190,7 +190,7 @@ internal class ArchiveSourceProvider : IService, IServerConnectionService
 			return true;
 
 		// Once the timeout has passed the flag stays set and the clock is no longer checked.
-		if(ActivityClock.IsExpired(_started, REQUEST_TIMEOUT))
+		if(TimeoutHelper.IsTimeout(_started, REQUEST_TIMEOUT))
 			_multiServerInited = true;
 		return _multiServerInited;
 	}

@@ -126,7 +126,7 @@ internal class ArchiveSyncManager
 			//Проверяем, вышло ли время за границы интервала, и если вышло, то нужно вызывать опрос принудительно.
 
 			if(CanUpdateResponseInterval(correctLocalTime, out isBounds) &&
-			   ActivityClock.IsIntervalElapsed(DateTime.Now, ref _updateListDateTime, WAITING_INTERVAL_MILLISECONDS))
+			   TimeoutHelper.IsTimeoutExpired(DateTime.Now, ref _updateListDateTime, WAITING_INTERVAL_MILLISECONDS))
 				UpdateRequestParameters(correctLocalTime);
 		}
 

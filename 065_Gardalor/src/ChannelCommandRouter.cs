@@ -60,7 +60,7 @@ public class ChannelCommandRouter : CommandProcessor
                 {
                     // Cloning keeps the caller's command intact while its channel list is
                     // rewritten for this server.
-                    channelCommand = CommandCloner.Clone<ChannelCommand>(command);
+                    channelCommand = BinarySerializer.DeepClone<ChannelCommand>(command);
                     channelCommand.ChannelIds.Clear();
                     channelCommand.ChannelIds.Add(channelId);
                     channelIdsPerServer.Add(secServer.Id, channelCommand);

@@ -125,7 +125,7 @@ public class InfoChannel : ChannelBase
                                 // While events keep arriving, the subscription is resent at most
                                 // once per KeepAliveNoticeTimeout (60000 ms). The tick count is
                                 // reset only after the resend is queued.
-                                if (ActivityClock.IsExpired(_keepAliveTickCount, KeepAliveNoticeTimeout))
+                                if (TimeoutHelper.IsTimeout(_keepAliveTickCount, KeepAliveNoticeTimeout))
                                 {
                                     RefreshSubscription();
                                     _keepAliveTickCount = Environment.TickCount;

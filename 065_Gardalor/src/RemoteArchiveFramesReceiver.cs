@@ -271,7 +271,7 @@ public class RemoteArchiveFramesReceiver : FramesReceiverBase
         }
         // No read for 15 seconds restarts the receiver and drops this connection; the outer loop
         // then reconnects.
-        if (ActivityClock.IsExpired(_lastActivityTick, 15000))
+        if (TimeoutHelper.IsTimeout(_lastActivityTick, 15000))
         {
             _archiveReceiver.Restart();
             throw new ReceiveTimeoutException("no activity detected");

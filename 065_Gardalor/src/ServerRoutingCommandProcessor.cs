@@ -65,7 +65,7 @@ public class ServerRoutingCommandProcessor : CommandProcessor
 				if (!serverIdToCmd.TryGetValue(server.Id, out cmdToServ))
 				{
 					// A clone per server, holding only the channels that server owns.
-					cmdToServ = CommandCloner.Clone<ChannelCommand>(command);
+					cmdToServ = BinarySerializer.DeepClone<ChannelCommand>(command);
 					cmdToServ.ChannelIds.Clear();
 					cmdToServ.ChannelIds.Add(channel);
 					serverIdToCmd.Add(server.Id, cmdToServ);

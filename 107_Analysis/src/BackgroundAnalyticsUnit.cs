@@ -197,8 +197,8 @@ public class IndexSelector : IDescriptorFactory
 
         int[] clusterIndexes;
         // halfRadius 0 selects the solver overload that takes no radius.
-        double res = halfRadius == 0 ? ClusterSolver.RoundTypeClustering(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, 100) :
-                                       ClusterSolver.RoundTypeClustering(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, halfRadius, 100);
+        double res = halfRadius == 0 ? KMedoidsClustering.ClusterFromRandomMedoids(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, Constants.Eps) :
+                                       KMedoidsClustering.ClusterWithGreedySeeds(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, halfRadius, Constants.Eps);
         results.AddRange(clusterIndexes);
         return res;
     }
@@ -247,8 +247,8 @@ public class IndexSelector : IDescriptorFactory
         }
 
         int[] clusterIndexes;
-        double res = halfRadius == 0 ? ClusterSolver.RoundTypeClustering(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, 100) :
-                                       ClusterSolver.RoundTypeClustering(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, halfRadius, 100);
+        double res = halfRadius == 0 ? KMedoidsClustering.ClusterFromRandomMedoids(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, Constants.Eps) :
+                                       KMedoidsClustering.ClusterWithGreedySeeds(allObjectsIndexes.Count, groupsCount, distances, out clusterIndexes, halfRadius, Constants.Eps);
         results.AddRange(clusterIndexes);
         return res;
     }

@@ -77,25 +77,6 @@ static partial class ColorConverter
 		RgbToHsv(r, g, b, out double hue, out double saturation, out double value);
 		return component == 2 ? value * 255.0 : component == 1 ? saturation * 255.0 : hue;
 	}
-
-	/// <summary>Hue in degrees, saturation and value in 0..1 back to channels 0..255 (RgbToHsv's inverse).</summary>
-	public static void HsvToRgb(double hue, double saturation, double value, out byte r, out byte g, out byte b)
-	{
-		double c = value * saturation;
-		double h = (hue % 360.0 + 360.0) % 360.0 / 60.0;
-		double x = c * (1.0 - Math.Abs(h % 2.0 - 1.0));
-		double r1 = 0, g1 = 0, b1 = 0;
-		if (h < 1) { r1 = c; g1 = x; }
-		else if (h < 2) { r1 = x; g1 = c; }
-		else if (h < 3) { g1 = c; b1 = x; }
-		else if (h < 4) { g1 = x; b1 = c; }
-		else if (h < 5) { r1 = x; b1 = c; }
-		else { r1 = c; b1 = x; }
-		double m = value - c;
-		r = (byte)Math.Round((r1 + m) * 255.0);
-		g = (byte)Math.Round((g1 + m) * 255.0);
-		b = (byte)Math.Round((b1 + m) * 255.0);
-	}
 }
 
 static partial class ColorConverter

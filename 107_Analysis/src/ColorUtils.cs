@@ -20,7 +20,7 @@ public static class ColorUtils
 	public static bool IsGray(double hue, double saturation, double value)
 	{
 		byte r, g, b;
-		ColorConverter.HsvToRgb(hue, saturation, value, out r, out g, out b);
+		ColorConversion.HsvToRgb(hue, saturation, value, out r, out g, out b);
 		return ColorConverter.IsAchromatic(r, g, b);
 	}
 

@@ -35,7 +35,7 @@ public class HueHistogram : FeatureScorer
           if (R!=255 || G!=255 || B!=255)
           {
             double l, a, b;
-            ColorConverter.RGB2Lab(R, G, B, out l, out a, out b);
+            ColorConversion.RgbToLab(R, G, B, out l, out a, out b);
             int i = (int)Math.Floor(l/width);
             *(pData+i)+=1;
           } 
@@ -61,7 +61,7 @@ public class HueHistogram : FeatureScorer
           if (R<254.5 || G<254.5 || B<254.5)
           {
             double l, a, b;
-            ColorConverter.RGB2Lab(R, G, B, out l, out a, out b);
+            ColorConversion.RgbToLab(R, G, B, out l, out a, out b);
             int i = (int)Math.Floor(l/width);
             *(pData+i)+=1;
           }

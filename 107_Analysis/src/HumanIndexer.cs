@@ -55,7 +55,7 @@ public class HumanIndexer : MotionIndexerBase
 
         if (result != null)
         {
-            var pens = ColorConverter.corp_color();
+            var pens = ColorConversion.GetPalettePens();
             foreach (var obH in result.motionObjects)
             {
                 if (obH.ObjectDescription is HumanDescription)

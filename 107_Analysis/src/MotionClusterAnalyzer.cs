@@ -310,7 +310,7 @@ public static class MotionClusterAnalyzer
 		{
 			v = 1.0;
 		}
-		ColorConverter.HsvToRgb(h2, s, v, out var r2, out var g2, out var b2);
+		ColorConversion.HsvToRgb(h2, s, v, out var r2, out var g2, out var b2);
 		summary.Red = r2;
 		summary.Green = g2;
 		summary.Blue = b2;
@@ -394,7 +394,7 @@ public static class MotionClusterAnalyzer
 			{
 				h4 = Math.Sqrt(h4);
 			}
-			ColorConverter.HsvToRgb(h2, h3, h4, out var r2, out var g2, out var b2);
+			ColorConversion.HsvToRgb(h2, h3, h4, out var r2, out var g2, out var b2);
 			summary.Red = r2;
 			summary.Green = g2;
 			summary.Blue = b2;

@@ -362,7 +362,7 @@ public unsafe class MotionClusterer
             {
                 if (otherClusters[other].IsActive)
                 {
-                    double distance = ColorConverter.ColorDistance(
+                    double distance = ColorConversion.EuclideanDistance(
                         objectClusters[index].Hue,
                         objectClusters[index].Saturation,
                         objectClusters[index].Brightness,
@@ -489,7 +489,7 @@ public unsafe class MotionClusterer
             {
                 if (otherClusters[other].IsActive)
                 {
-                    double distance = ColorConverter.ColorDistance(
+                    double distance = ColorConversion.EuclideanDistance(
                         objectClusters[index].Hue,
                         objectClusters[index].Saturation,
                         objectClusters[index].Brightness,
@@ -574,7 +574,7 @@ public unsafe class MotionClusterer
             for (int other = i + 1; other < clusters.Count; other++)
             {
                 if (clusters[other].IsActive && other != index && clusters[other].ClusterId == clusters[index].ClusterId
-                    && ColorConverter.ColorDistance(
+                    && ColorConversion.EuclideanDistance(
                         clusters[index].Hue,
                         clusters[index].Saturation,
                         clusters[index].Brightness,
@@ -615,7 +615,7 @@ public unsafe class MotionClusterer
             {
                 if (clusters[other].IsActive && other != index && clusters[other].ClusterId == oppositeChannel)
                 {
-                    double distance = ColorConverter.ColorDistance(
+                    double distance = ColorConversion.EuclideanDistance(
                                         clusters[index].Hue,
                                         clusters[index].Saturation,
                                         clusters[index].Brightness,

@@ -36,7 +36,7 @@ public static class MotionDrawing
             }
         }
             
-        Pen[] pcolors = ColorConverter.corp_color();
+        Pen[] pcolors = ColorConversion.GetPalettePens();
         for (int n = 0; n < mmap.motionObjects.Count; n++)
         {
             MotionObject mo = mmap.motionObjects[n];
@@ -106,7 +106,7 @@ public static class MotionDrawing
         Bitmap bmp = BitmapFactory.from_index_8bpxl(w, h, data, ratio);
         System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(bmp);
         double el = (double)w / mmap.Width;
-        Pen[] pcolors = ColorConverter.corp_color();
+        Pen[] pcolors = ColorConversion.GetPalettePens();
         for (int n = 0; n < mmap.motionObjects.Count; n++)
         {
             MotionObject mo = mmap.motionObjects[n];
@@ -131,7 +131,7 @@ public static class MotionDrawing
     /// </summary>
     public static Bitmap DrawObjectGrid(ImageData im, Gardalor.Analysis.MotionMap mmap, int n, List<ClusterStatistics> prps, int ratio)
     {
-        Pen[] pcolors = ColorConverter.corp_color();
+        Pen[] pcolors = ColorConversion.GetPalettePens();
         Rect r1 = mmap.motionObjects[n].GetRect();
         Bitmap cbmp = BitmapFactory.CutRawBitmap(im, 
             new System.Drawing.Rectangle((int)r1.Left, (int)r1.Top, (int)r1.Width, (int)r1.Height));

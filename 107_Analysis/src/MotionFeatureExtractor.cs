@@ -377,7 +377,7 @@ public static class MotionFeatureExtractor
         }
 
         byte r, g, b;
-        ColorConverter.HsvToRgb(h, s, v, out r, out g, out b);
+        ColorConversion.HsvToRgb(h, s, v, out r, out g, out b);
 
         motionMarker2.MeanRed = r;
         motionMarker2.MeanGreen = g;
@@ -479,7 +479,7 @@ public static class MotionFeatureExtractor
             }
             
             byte __r, __g, __b;
-            ColorConverter.HsvToRgb(h, s, v, out __r, out __g, out __b);
+            ColorConversion.HsvToRgb(h, s, v, out __r, out __g, out __b);
 
             motionMarker.MeanRed = __r;
             motionMarker.MeanGreen = __g;

@@ -350,7 +350,7 @@ public static class MotionFeatureExtractor2
                     {
                         if (other.IsActive && candidate.ClusterId == other.ClusterId && other.ClusterId != 0)
                         {
-                            var colorDistance = ColorConverter.ColorDistance(candidate.Saturation, candidate.Brightness, candidate.Hue, other.Saturation, other.Brightness, other.Hue);
+                            var colorDistance = ColorConversion.EuclideanDistance(candidate.Saturation, candidate.Brightness, candidate.Hue, other.Saturation, other.Brightness, other.Hue);
                             var distance = Math.Sqrt((candidate.NormalizedX - other.NormalizedX) * (candidate.NormalizedX - other.NormalizedX) + (candidate.NormalizedY - other.NormalizedY) * (candidate.NormalizedY - other.NormalizedY));
                             // Gaussian-style score: position distance is scaled by 0.5 and colour
                             // distance by 10, then divided by 2*pi*0.5*10 (about 31.4). An exact
@@ -379,7 +379,7 @@ public static class MotionFeatureExtractor2
                     {
                         // Only ClusterId 0 entries of the latest frame count as background here. A
                         // part whose colour lies within 15 of any of them is penalised.
-                        if (background.ClusterId == 0 && ColorConverter.ColorDistance(candidate.Saturation, candidate.Brightness, candidate.Hue, background.Saturation, background.Brightness, background.Hue) < 15.0)
+                        if (background.ClusterId == 0 && ColorConversion.EuclideanDistance(candidate.Saturation, candidate.Brightness, candidate.Hue, background.Saturation, background.Brightness, background.Hue) < 15.0)
                             matchesBackground = true;
                     }
 

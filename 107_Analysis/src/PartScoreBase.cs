@@ -137,7 +137,7 @@ public abstract class PartScoreBase
             // is still copied, because the transport step reads it.
             if (cluster.IsActive && cluster.Density > 0.000001)
             {
-                ColorConverter.RGB2Lab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.ColorHistogram[i], out features.EdgeHistogram[i], out features.TextureFeatures[i]);
+                ColorConversion.RgbToLab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.ColorHistogram[i], out features.EdgeHistogram[i], out features.TextureFeatures[i]);
                 // The byte casts truncate the means before the HSV conversion, while Lab uses the
                 // unrounded values.
                 ColorConverter.RgbToHsv((byte)cluster.MeanRed, (byte)cluster.MeanGreen, (byte)cluster.MeanBlue, out features.Mean[i], out features.Variance[i], out features.Skewness[i]);
@@ -149,7 +149,7 @@ public abstract class PartScoreBase
             ClusterStatistics cluster = first.Parts[i];
             if (cluster.IsActive && cluster.Density > 0.000001)
             {
-                ColorConverter.RGB2Lab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.Energy[i], out features.Entropy[i], out features.Contrast[i]);
+                ColorConversion.RgbToLab(cluster.MeanRed, cluster.MeanGreen, cluster.MeanBlue, out features.Energy[i], out features.Entropy[i], out features.Contrast[i]);
                 ColorConverter.RgbToHsv((byte)cluster.MeanRed, (byte)cluster.MeanGreen, (byte)cluster.MeanBlue, out features.Correlation[i], out features.Homogeneity[i], out features.Hue[i]);
             }
             features.Saturation[i] = cluster.Density;

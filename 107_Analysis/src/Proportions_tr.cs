@@ -232,7 +232,7 @@ public class TrackArchive
     /// </summary>
     public void SaveGroups(ImageData image, string f_ld, int out_ratio)
     {
-        Pen[] pcolors = ColorConverter.corp_color();
+        Pen[] pcolors = ColorConversion.GetPalettePens();
         string fld_location = Path.Combine(f_ld, out_ratio.ToString("0000"));
         Directory.CreateDirectory(fld_location);
         for (int i = 0; i < Groups.Count; i++)

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using AutoVPRSPlugin;
 using AutoVPRSPlugin.Core.Events;
 using Gardalor;
@@ -12,20 +10,6 @@ namespace PlateRecognition.Common
     /// <summary>What the plate client's windows (091) call on PlateRecognitionCommon.</summary>
     public static partial class PlateRecognitionCommon
     {
-        /// <summary>A copy of a serializable object (filters, cars) that shares nothing with it.</summary>
-        public static object GetObjectDeepCopy(object source)
-        {
-            if (source == null)
-                return null;
-            using (var stream = new MemoryStream())
-            {
-                var formatter = new BinaryFormatter();
-                formatter.Serialize(stream, source);
-                stream.Position = 0;
-                return formatter.Deserialize(stream);
-            }
-        }
-
         /// <summary>
         /// The channel's plate settings: those of the first recognition engine that has any (as the archive export
         /// reads them); null without a tool set or settings.

@@ -10,7 +10,7 @@ namespace PlateRecognition.Client.Common
     /// </summary>
     public class QualityConverter : IValueConverter
     {
-        private EnumConverter _internalConverter = new EnumConverter();
+        private EnumDescriptionConverter _internalConverter = new EnumDescriptionConverter();
 
         /// <summary>
         /// Upper bounds are inclusive: 0–5 Minimum, 6–10 Low, 11–25 Medium, 26–50 High, above 50

@@ -168,7 +168,7 @@ namespace PlateRecognition.Client.FileWindow
                 // Deep copies keep the filter that is applied, the filter in the config and the
                 // filter being edited in FilterControl separate from one another, so editing does
                 // not change the other two until Apply is pressed.
-                filterFromConfig = (DbFilter) PlateRecognitionCommon.GetObjectDeepCopy(PluginConfig.Config.ArchiveConfig.Filter);
+                filterFromConfig = (DbFilter) FaceVACSPlugin.Common.GetObjectDeepCopy(PluginConfig.Config.ArchiveConfig.Filter);
             }
 
             this._currFilter = filterFromConfig ?? new DbFilter();
@@ -192,7 +192,7 @@ namespace PlateRecognition.Client.FileWindow
             }
 
             LvRecords.ItemsSource = _lvEvents;
-            FilterControl.DataContext = PlateRecognitionCommon.GetObjectDeepCopy(this._currFilter);
+            FilterControl.DataContext = FaceVACSPlugin.Common.GetObjectDeepCopy(this._currFilter);
             FilterControl.ApplyHandler += ApplyFilterHandler;
             _exportVm.EndExport += ExportStatusOnEndExport;
             ExportStatus.DataContext = _exportVm;
@@ -344,8 +344,8 @@ namespace PlateRecognition.Client.FileWindow
 
         private void ApplyFilterHandler(Object sender, EventArgs e)
         {
-            this._currFilter = (DbFilter) PlateRecognitionCommon.GetObjectDeepCopy(FilterControl.DataContext);
-            PluginConfig.Config.ArchiveConfig.Filter = (DbFilter) PlateRecognitionCommon.GetObjectDeepCopy(_currFilter);
+            this._currFilter = (DbFilter) FaceVACSPlugin.Common.GetObjectDeepCopy(FilterControl.DataContext);
+            PluginConfig.Config.ArchiveConfig.Filter = (DbFilter) FaceVACSPlugin.Common.GetObjectDeepCopy(_currFilter);
             // A new filter always starts again from the first page.
             _curParams.PageOffset = 0;
             Update();

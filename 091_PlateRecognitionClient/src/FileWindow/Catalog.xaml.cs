@@ -341,14 +341,14 @@ namespace PlateRecognition.Client.FileWindow
             {
                 var car = new DbCar
                 {
-                    AdditionalInfo = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.AdditionalInfo),
-                    CompanyName = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.CompanyName),
-                    OwnerFirstName = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.OwnerFirstName),
-                    Job = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.Job),
-                    OwnerLastName = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.OwnerLastName),
-                    OwnerPatronymic = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.OwnerPatronymic),
-                    Phone = (string) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.Phone),
-                    GroupsIds = (List<Guid>) PlateRecognitionCommon.GetObjectDeepCopy(_lastAddedCar.GroupsIds),
+                    AdditionalInfo = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.AdditionalInfo),
+                    CompanyName = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.CompanyName),
+                    OwnerFirstName = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.OwnerFirstName),
+                    Job = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.Job),
+                    OwnerLastName = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.OwnerLastName),
+                    OwnerPatronymic = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.OwnerPatronymic),
+                    Phone = (string) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.Phone),
+                    GroupsIds = (List<Guid>) FaceVACSPlugin.Common.GetObjectDeepCopy(_lastAddedCar.GroupsIds),
                     UserId = _lvPersons.Count - 1
                 };
                 // With an empty list, Count - 1 is -1, so it is clamped to 0.

@@ -41,7 +41,7 @@ namespace PlateRecognition.Client.FileWindow
         /// </summary>
         public void Initialize(List<DBGroup> groups)
         {
-            _lGroups = (List < DBGroup > )PlateRecognitionCommon.GetObjectDeepCopy(groups);
+            _lGroups = (List < DBGroup > )FaceVACSPlugin.Common.GetObjectDeepCopy(groups);
             foreach(var group in _lGroups)
             {
                 ListBoxItem lvItem = new ListBoxItem();

@@ -215,7 +215,7 @@ internal class ExportViewModel : INotifyPropertyChanged
         {
             // This works on a deep copy, so edits made in the export panel do not change the
             // caller's filter. The setter also passes the copy to the model.
-            CurFilter = (DbFilter)PlateRecognitionCommon.GetObjectDeepCopy(curFilter);
+            CurFilter = (DbFilter)FaceVACSPlugin.Common.GetObjectDeepCopy(curFilter);
             // This starts in the finished state so the Close option is shown before any export
             // runs.
             ExportIsFinished = true;
