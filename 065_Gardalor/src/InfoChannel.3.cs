@@ -129,7 +129,7 @@ public class InfoChannel : LoggableBase
                 // This check runs before keep-alives are filtered out, so any packet, keep-alives
                 // included, can trigger it. The full subscription is re-sent at most once per
                 // 60000 ms, and only when a packet arrives.
-                if (SecurityConfig.IsTimeElapsed(_lastKeepAliveTickCount, 60000d))
+                if (TimeoutHelper.IsTimeout(_lastKeepAliveTickCount, 60000d))
                 {
                   EnableEvents();
                   _lastKeepAliveTickCount = Environment.TickCount;

@@ -227,7 +227,7 @@ public class RemoteArchiveFramesReceiver : ArchiveFramesReceiverBase
             return null;
         }
         // Example: if the last read was 15 000 ms or more ago, the connection counts as stalled.
-        if (SecurityConfig.IsTimeElapsed(_lastActivityTick, 15*1000))
+        if (TimeoutHelper.IsTimeout(_lastActivityTick, 15*1000))
         {
             _archiveReceiver.Restart();
             throw new ReceiveTimeoutException("no activity detected");

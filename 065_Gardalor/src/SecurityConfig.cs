@@ -52,12 +52,6 @@ public class SecurityConfig
         return _uiContextProvider;
     }
 
-    /// <summary>True when more than intervalMs has passed since lastTick (an Environment.TickCount value).</summary>
-    public static bool IsTimeElapsed(int lastTick, double intervalMs)
-    {
-        return unchecked((uint)(Environment.TickCount - lastTick)) > intervalMs;
-    }
-
     /// <summary>The stack size of the client's own worker threads: 100 KB, as the product's other components give theirs.</summary>
     public static int GetThreadStackSize()
     {
