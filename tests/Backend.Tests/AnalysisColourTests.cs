@@ -5,7 +5,7 @@ namespace Backend.Tests
     public class AnalysisColourTests
     {
         // Colour clusters without pixels merge by density: place weighted by density, colour given again in CIE Lab
-        // (sRGB red is L 53.24, a 80.09, b 67.20).
+        // (sRGB red is L 53.23, a 80.11, b 67.22 by 013's ColorConversion).
         [Fact]
         public void ClustersMergeByDensityWithTheirColourInLab()
         {
@@ -15,9 +15,9 @@ namespace Backend.Tests
             Assert.Equal(4, merged.Density);
             Assert.Equal(0.5, merged.NormalizedX, 6);
             Assert.Equal(0.7, merged.NormalizedY, 6);
-            Assert.Equal(53.24, merged.Hue, 2);
-            Assert.Equal(80.09, merged.Saturation, 2);
-            Assert.Equal(67.20, merged.Brightness, 2);
+            Assert.Equal(53.23, merged.Hue, 2);
+            Assert.Equal(80.11, merged.Saturation, 2);
+            Assert.Equal(67.22, merged.Brightness, 2);
             Assert.Equal(1, merged.ClusterId);
         }
 
