@@ -47,13 +47,13 @@ public abstract class RtspFrameSourceBase : RtspFrameProvider
     }
 
     /// <summary>
-    /// The RTCP keep-alive the cameras' streams turn off, kept as the client settings' keep-alive switch: 003's RTSP
-    /// client sends no RTCP reports and does not read that switch, so turning it off changes nothing on the wire.
+    /// The RTCP receiver reports the cameras' streams turn off: the client settings' DisableRtcpReports, which the
+    /// session's RTP stream obeys.
     /// </summary>
     protected bool EnableRtcp
     {
-        get { return client.UseKeepAlive; }
-        set { client.UseKeepAlive = value; }
+        get { return !client.DisableRtcpReports; }
+        set { client.DisableRtcpReports = !value; }
     }
 
     /// <summary>The RTSP port the session connects to (the TCP port of the base).</summary>
