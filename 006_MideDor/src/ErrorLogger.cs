@@ -17,8 +17,26 @@ public static class ErrorLogger
 	/// <summary>Set once the program ends on purpose, so what is logged after it is not taken for a crash.</summary>
 	public static bool IsExiting { get; set; }
 
-	/// <summary>What stops the server when its log tells it to (the server sets it when it runs).</summary>
-	public static Action ShutdownHandler { get; set; }
+	/// <summary>What stops the server when its log tells it to: an out-of-memory error logged while the program does not
+	/// exit on purpose (the server sets it when it runs; the standalone server's is its out-of-memory release). It runs
+	/// once, apart from the logging thread.</summary>
+	public static Action ShutdownHandler
+	{
+		get { return _shutdownHandler; }
+		set { _shutdownHandler = value; _shutdownStarted = 0; }
+	}
+
+	private static Action _shutdownHandler;
+
+	private static int _shutdownStarted;
+
+	private static void StopOnOutOfMemory(Exception exception)
+	{
+		var handler = _shutdownHandler;
+		if (exception is OutOfMemoryException && handler != null && !IsExiting
+			&& System.Threading.Interlocked.Exchange(ref _shutdownStarted, 1) == 0)
+			System.Threading.ThreadPool.QueueUserWorkItem(_ => handler());
+	}
 
 	public static IMcLogger GetLogger(string name)
 	{
@@ -170,6 +188,7 @@ public static class ErrorLogger
 
 		public void LogException(Exception e, string info)
 		{
+			StopOnOutOfMemory(e);
 			Write("ERROR", info + Environment.NewLine + e);
 		}
 
@@ -180,11 +199,13 @@ public static class ErrorLogger
 
 		public void LogDebugException(Exception ex, string info)
 		{
+			StopOnOutOfMemory(ex);
 			Write("DEBUG", info + Environment.NewLine + ex);
 		}
 
 		public void LogInfoException(Exception ex, string info)
 		{
+			StopOnOutOfMemory(ex);
 			Write("INFO", info + Environment.NewLine + ex);
 		}
 
