@@ -70,12 +70,15 @@ namespace Gardalor.GUI
             MenuActions.Add(menuAction);
         }
 
-        /// <summary>The viewer showing the visualizer became the active one.</summary>
+        /// <summary>The viewer showing the visualizer became the active one: the visualizer's viewing options go back to
+        /// their defaults (ApplyDefaults: the same work other versions of 019's, 011/112's, 053/009's and 096/114's
+        /// visualizers do in OnActivated).</summary>
         public virtual void OnActivated()
         {
+            ApplyDefaults();
         }
 
-        /// <summary>Puts the visualizer's viewing options back to their defaults.</summary>
+        /// <summary>Puts the visualizer's viewing options back to their defaults (OnActivated).</summary>
         protected virtual void ApplyDefaults()
         {
         }
