@@ -323,7 +323,30 @@ namespace Gardalor.Config
 		{
 			return new ConnectionParameters(Id, Ip, ChannelNum, DevTypeId, IsMultiChannelServer, false, IsSoundOn, IsTransmitSoundOn,
 				Login, Password, IsCamMDEnabled, IsPTZ, IsIOProcessingOn, IsUseHttpProxyServer, ExternalNetworkPorts, null, null, null,
-				false, false, IsIpv6Enabled);
+				false, false, IsIpv6Enabled) { EnabledCameraBuiltInAnalystsSettings = GetEnabledCameraBuiltInAnalystsSettings() };
+		}
+
+		/// <summary>
+		/// The camera's own analysts switched on in the channel's settings (CameraBuiltInAnalystSettingsJson, read
+		/// without its $type names: only Id and IsAnalystEnabled are needed here); none when the settings are empty
+		/// or unreadable.
+		/// </summary>
+		private Gardalor.CameraAnalytics.Settings.CameraBuiltInAnalystSettings[] GetEnabledCameraBuiltInAnalystsSettings()
+		{
+			if (string.IsNullOrEmpty(CameraBuiltInAnalystSettingsJson))
+				return null;
+			try
+			{
+				var holder = Newtonsoft.Json.JsonConvert.DeserializeObject<Gardalor.CameraAnalytics.Settings.CameraBuiltInAnalystSettingsHolder>(
+					CameraBuiltInAnalystSettingsJson, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.None });
+				return holder == null || holder.CameraBuiltInAnalystsSettings == null
+					? null
+					: holder.CameraBuiltInAnalystsSettings.FindAll(s => s != null && s.IsAnalystEnabled).ToArray();
+			}
+			catch (Newtonsoft.Json.JsonException)
+			{
+				return null;
+			}
 		}
 
 		/// <summary>

@@ -487,12 +487,43 @@ namespace Gardalor.RealTimeFrameProviding
 		{
 			lock (_eventQueues)
 				_isEventsProcessing = true;
+			RunCameraBuiltInAnalysts(true);
 		}
 
 		public void StopEventsProcessing()
 		{
 			lock (_eventQueues)
 				_isEventsProcessing = false;
+			RunCameraBuiltInAnalysts(false);
+		}
+
+		/// <summary>
+		/// Starts (or stops) on the camera service each of the camera's own analysts the channel's settings switch on
+		/// and the device type registers (its AnalystTypes); their events come out with the camera service's other
+		/// stream events (CameraStreamProvider.NewRawEvent).
+		/// </summary>
+		private void RunCameraBuiltInAnalysts(bool start)
+		{
+			var provider = _cameraService as CameraStreamProvider;
+			var enabled = provider == null || ChDef == null ? null : ChDef.ExtractConnectionParameters().EnabledCameraBuiltInAnalystsSettings;
+			if (enabled == null)
+				return;
+			foreach (var settings in enabled)
+			{
+				if (!provider.AnalystTypes.ContainsKey(settings.Id))
+					continue;
+				try
+				{
+					if (start)
+						provider.StartCameraBuiltInAnalyst(settings.Id);
+					else
+						provider.StopCameraBuiltInAnalyst(settings.Id);
+				}
+				catch (Exception ex)
+				{
+					LoggerFactory.LogException(ex, string.Format("Channel {0}: camera analyst {1} could not be {2}", ChannelId, settings.Id, start ? "started" : "stopped"));
+				}
+			}
 		}
 
 		/// <summary>

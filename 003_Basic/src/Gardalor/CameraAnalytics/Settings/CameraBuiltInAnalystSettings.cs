@@ -6,5 +6,8 @@ namespace Gardalor.CameraAnalytics.Settings
     public class CameraBuiltInAnalystSettings
     {
         public Guid Id { get; set; }
+
+        /// <summary>The analyst is switched on for the channel (065's ConfigurationValidator reads it).</summary>
+        public bool IsAnalystEnabled { get; set; }
     }
 }
