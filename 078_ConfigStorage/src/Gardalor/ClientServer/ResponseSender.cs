@@ -22,8 +22,12 @@ namespace Gardalor.ClientServer
 			_xml = xml;
 		}
 
+		/// <summary>The query's "responsetype" (json or xml) chooses the form first, as the server's other raw answers do (ResponseFormatter); else the Accept type.</summary>
 		public static ResponseSender Create(Action<HttpStatusCode, string, string> send, Dictionary<string, string> queryParameters, string acceptType)
 		{
+			string responseType;
+			if (queryParameters != null && queryParameters.TryGetValue("responsetype", out responseType) && !string.IsNullOrEmpty(responseType))
+				return new ResponseSender(send, responseType.Equals("xml", StringComparison.OrdinalIgnoreCase));
 			return new ResponseSender(send, acceptType != null && acceptType.IndexOf("xml", StringComparison.OrdinalIgnoreCase) >= 0);
 		}
 
