@@ -49,14 +49,14 @@ public static class DevTypeRegistrar
                 if (subParams[0].StreamFormat == VideoStreamFormats.H264)
                 {
                     streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof (H264FrameSource);
-                    streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(H264FrameSource);
+                    streamFactory.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(H264FrameSource);
                     streamFactory.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(H264FrameSource);
                     streamFactory.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(H264FrameSource);
                 }
                 else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
                 {
                     streamFactory.StreamClasses[ChannelStreamTypes.Primary] = typeof(MjpegFrameSource2);
-                    streamFactory.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(MjpegFrameSource2);
+                    streamFactory.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(MjpegFrameSource2);
                     streamFactory.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(MjpegFrameSource2);
                     streamFactory.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(MjpegFrameSource2);
                 }
@@ -96,7 +96,7 @@ public static class DevTypeRegistrar
             ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
         };
 
-        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound
+        mStreamRegInfoMjpeg.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound
                                                                 | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
         // Both parameter arrays have two elements that are never filled, so every element is null.
         mStreamRegInfoMjpeg.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -110,7 +110,7 @@ public static class DevTypeRegistrar
             ConnectionType = NetworkConnectionTypes.RtspRtpUdp,
         };
 
-        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound
+        mStreamRegInfo264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound
                                                           | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream;
         mStreamRegInfo264.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mStreamRegInfo264.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];

@@ -199,9 +199,9 @@ public abstract class RtspClientBase9
             return false;
         }
 
-        // None (the reply gave no stream type) is still set up as video, so such a camera still
-        // gets video.
-        if ((this.StreamType == RtspStreamType.VideoAndAudio) || (this.StreamType == RtspStreamType.None))
+        // The first commit's Unknown = the enum's VideoOnly (None has ended the open above), as RTSPHelper's Open does:
+        // a video-only session sets up its video.
+        if ((this.StreamType == RtspStreamType.VideoAndAudio) || (this.StreamType == RtspStreamType.VideoOnly))
         {
             if (!this.SendSetupVideo())
             {
