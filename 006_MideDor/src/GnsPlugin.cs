@@ -56,7 +56,7 @@ public class GnsPlugin : IPlugin
 		devRegInfo.GetDiscoveryKit = () => new DiscoveryKit { AuthInformation = new NetworkCredential("admin", "admin") };
 		devRegInfo.Capabilities = DevType_Capabilities.Archive
 									| DevType_Capabilities.GetCameraParamsMethodImplemented
-									| DevType_Capabilities.Archive;
+									| DevType_Capabilities.None;
 
 		devRegInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec(834);
 
@@ -110,7 +110,7 @@ public class GnsPlugin : IPlugin
 		devRegInfo.Capabilities = DevType_Capabilities.Archive
 								| DevType_Capabilities.MotionDetection
 								| DevType_Capabilities.GetCameraParamsMethodImplemented
-								| DevType_Capabilities.Archive;
+								| DevType_Capabilities.None;
 
 		// The B series exposes the default port plus the J2000 control port instead of a detection
 		// port.
@@ -163,7 +163,7 @@ public class GnsPlugin : IPlugin
 		devRegInfo.DevTypeBrandName = BrandName;
 		devRegInfo.Capabilities = DevType_Capabilities.GetCameraParamsMethodImplemented
 								| DevType_Capabilities.Ptz
-								| DevType_Capabilities.Archive;
+								| DevType_Capabilities.None;
 
 		devRegInfo.SupportedOutputSoundCodec = new G711UOutputSoundCodec(1280);
 
@@ -279,7 +279,7 @@ public class GnsPlugin : IPlugin
 		devRegInfo.DevTypeBrandName = BrandName;
 		devRegInfo.Capabilities = DevType_Capabilities.GetCameraParamsMethodImplemented
 								| DevType_Capabilities.Ptz
-								| DevType_Capabilities.Archive;
+								| DevType_Capabilities.None;
 
 		devRegInfo.GetCameraService = (cp, subs) =>
 		{

@@ -207,7 +207,7 @@ public class MacroscopPlugin22 : IPlugin
             devTypeRegInfo.DevTypeModelName = DeviceModelNames[devTypeRegInfo.DeviceTypeGuid];
             devTypeRegInfo.GetDiscoveryKit = _Discovery_GetDiscoveryKit_ForNvr;
 
-            devTypeRegInfo.Capabilities = DevType_Capabilities.Archive
+            devTypeRegInfo.Capabilities = DevType_Capabilities.None
                                           | DevType_Capabilities.None
                                           | DevType_Capabilities.None
                                           | DevType_Capabilities.MotionDetection;
