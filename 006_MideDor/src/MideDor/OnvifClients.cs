@@ -35,10 +35,11 @@ namespace MideDor.OnvifDeviceManagment
             return Channel.GetSystemDateAndTime();
         }
 
-        /// <summary>The device's capabilities (the contract's request names no category: all are given).</summary>
+        /// <summary>The device's capabilities of the categories asked (ONVIF's Category elements, the callers' enum and the
+        /// contract's list the same categories in one order; none asked: all).</summary>
         public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Capabilities GetCapabilities(CapabilityCategory[] categories)
         {
-            return Channel.GetCapabilities(new GetCapabilitiesRequest()).Capabilities;
+            return Channel.GetCapabilities(new GetCapabilitiesRequest { Category = categories == null ? null : System.Array.ConvertAll(categories, c => (Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.CapabilityCategory)c) }).Capabilities;
         }
 
         public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.RelayOutput[] GetRelayOutputs()
@@ -58,13 +59,13 @@ namespace MideDor.OnvifDeviceManagment
 
         public Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement.Service[] GetServices(bool includeCapability)
         {
-            return Channel.GetServices(new GetServicesRequest()).Service;
+            return Channel.GetServices(new GetServicesRequest { IncludeCapability = includeCapability }).Service;
         }
 
         /// <summary>The device's services (072's DeviceServiceResolver reads their namespaces and addresses).</summary>
         public System.Threading.Tasks.Task<GetServicesResponse> GetServicesAsync(bool includeCapability)
         {
-            return System.Threading.Tasks.Task.Run(() => Channel.GetServices(new GetServicesRequest()));
+            return System.Threading.Tasks.Task.Run(() => Channel.GetServices(new GetServicesRequest { IncludeCapability = includeCapability }));
         }
     }
 }

@@ -378,7 +378,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement
         }
     }
 
-    [MessageContract(WrapperName = "GetServices", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetServicesRequest { }
+    [MessageContract(WrapperName = "GetServices", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetServicesRequest { [MessageBodyMember(Namespace = DeviceNs.Wsdl, Order = 0)] public bool IncludeCapability; }
 
     [MessageContract(WrapperName = "GetServicesResponse", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)]
     internal class GetServicesResponse
@@ -397,7 +397,7 @@ namespace Gardalor.ClientServer.Onvif.ServiceReferences.DeviceManagement
 
     [MessageContract(WrapperName = "GetDeviceInformation", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetDeviceInformationRequest { }
     [MessageContract(WrapperName = "GetScopes", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetScopesRequest { }
-    [MessageContract(WrapperName = "GetCapabilities", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetCapabilitiesRequest { }
+    [MessageContract(WrapperName = "GetCapabilities", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetCapabilitiesRequest { [MessageBodyMember(Namespace = DeviceNs.Wsdl, Order = 0), XmlElement("Category")] public CapabilityCategory[] Category; }
     [MessageContract(WrapperName = "GetNetworkInterfaces", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class GetNetworkInterfacesRequest { }
     [MessageContract(WrapperName = "RestoreSystem", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class RestoreSystemRequest { }
     [MessageContract(WrapperName = "RestoreSystemResponse", WrapperNamespace = DeviceNs.Wsdl, IsWrapped = true)] internal class RestoreSystemResponse { }
