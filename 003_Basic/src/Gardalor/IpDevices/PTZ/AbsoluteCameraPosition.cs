@@ -3,6 +3,8 @@ namespace Gardalor.IpDevices.PTZ
     /// <summary>
     /// Where the camera points: pan and tilt in degrees and the zoom factor.
     /// </summary>
+    [System.Serializable]
+    [GardalorSerializable]
     public class AbsoluteCameraPosition
     {
         public AbsoluteCameraPosition(int panAbsolutePositionInDegrees, int tiltAbsolutePositionInDegrees, int zoomAbsoluteFactor)

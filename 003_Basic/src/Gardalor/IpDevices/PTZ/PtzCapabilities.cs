@@ -3,6 +3,8 @@ namespace Gardalor.IpDevices.PTZ
     /// <summary>
     /// What a camera's PTZ control can do; a new instance supports nothing.
     /// </summary>
+    [System.Serializable]
+    [GardalorSerializable]
     public class PtzCapabilities
     {
         public PanTiltDirection SupportedContiniousMoveDirections { get; set; }
