@@ -47,8 +47,9 @@ internal static class StreamTypeConverter
                 return StreamTypes.Mjpeg;
             case ChannelStreamTypes.ExtraStream: return StreamTypes.Extra;
             // The camera's detector and inputs, which the server's channel starts on their own, and the sound sent to the
-            // camera (started on the first sound sent), come with its main stream.
-            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: case ChannelStreamTypes.AudioDirect: return StreamTypes.Main;
+            // camera (started on the first sound sent), come with its main stream; so does the motion detection a plug-in
+            // fills under MotionDetection, which the camera service runs for the server's MdStream.
+            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: case ChannelStreamTypes.AudioDirect: case ChannelStreamTypes.MotionDetection: return StreamTypes.Main;
             default:
                 return StreamTypes.Undefined;
         }

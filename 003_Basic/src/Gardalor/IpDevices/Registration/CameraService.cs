@@ -60,14 +60,28 @@ namespace Gardalor.IpDevices.Registration
             return deviceStreamType;
         }
 
+        /// <summary>
+        /// The slot whose driver runs the server's stream: the camera's motion detector (MdStream, which the server
+        /// starts when the channel's IsCamMDEnabled is on, as the proxy's processor does MotionDetection) is filled by
+        /// some plug-ins (Beward, SibUs, Surveon) under MotionDetection only; the slot the plug-in filled runs.
+        /// </summary>
+        private ChannelStreamTypes ToRegisteredStreamType(ChannelStreamTypes serverStreamType)
+        {
+            var deviceStreamType = ToDeviceStreamType(serverStreamType);
+            if (deviceStreamType == ChannelStreamTypes.MdStream && StreamClasses[ChannelStreamTypes.MdStream] == null
+                && StreamClasses[ChannelStreamTypes.MotionDetection] != null)
+                return ChannelStreamTypes.MotionDetection;
+            return deviceStreamType;
+        }
+
         void ICameraServiceProvider.StartStream(ChannelStreamTypes channelStreamType)
         {
-            StartStream(ToDeviceStreamType(channelStreamType));
+            StartStream(ToRegisteredStreamType(channelStreamType));
         }
 
         void ICameraServiceProvider.StopStream(ChannelStreamTypes channelStreamType)
         {
-            StopStream(ToDeviceStreamType(channelStreamType));
+            StopStream(ToRegisteredStreamType(channelStreamType));
         }
 
         event NewRawFrameEventHandler ICameraServiceProvider.NewRawFrame
