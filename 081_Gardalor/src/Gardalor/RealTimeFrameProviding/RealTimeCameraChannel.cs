@@ -12,7 +12,7 @@ namespace Gardalor.RealTimeFrameProviding
 	/// <summary>
 	/// The live channel of one camera: takes the frames its camera service (CameraService) receives and hands a copy
 	/// of each to every queue attached to the frame's stream type, and hands the channel's events (those its
-	/// EventReceiver passes on, and system events) to every attached event queue while events processing runs. A stream of the camera service runs while it is started explicitly
+	/// EventReceiver passes on, the camera service's events, and system events) to every attached event queue while events processing runs. A stream of the camera service runs while it is started explicitly
 	/// (StartReceivingFrames) or, with auto start on, while a queue is attached to it; a disabled stream type never
 	/// runs. With frame caging on, each frame goes out with the frames since the last independent frame of its stream
 	/// (its dependencies), so a subscriber can decode from any frame it gets; with caging started at once
@@ -282,11 +282,15 @@ namespace Gardalor.RealTimeFrameProviding
 					{
 						StopStreams(running);
 						_cameraService.NewRawFrame -= CameraServiceOnNewRawFrame;
+						if (_cameraService is CameraStreamProvider oldProvider)
+							oldProvider.NewRawEvent -= CameraServiceOnNewRawEvent;
 					}
 					_cameraService = value;
 					if (_cameraService != null)
 					{
 						_cameraService.NewRawFrame += CameraServiceOnNewRawFrame;
+						if (_cameraService is CameraStreamProvider provider)
+							provider.NewRawEvent += CameraServiceOnNewRawEvent;
 						UpdateStreams();
 					}
 				}
@@ -555,6 +559,19 @@ namespace Gardalor.RealTimeFrameProviding
 		}
 
 		/// <summary>
+		/// An event the camera service's streams raised (the camera's alarms, motion, inputs, tampering, its own
+		/// analysts' results) becomes the channel's event as the channel's motion events do (ChannelAnalyser.
+		/// GenerateMotionEvent: the system initiator, no category) and goes on as its EventReceiver's events do.
+		/// </summary>
+		private void CameraServiceOnNewRawEvent(object sender, NewEventEventArgs e)
+		{
+			if (e.Event == null || _isDisposed || sender != _cameraService)
+				return;
+			EventReceiverOnChannelEventCame(this, new NewChannelEventEventArgs(CoreEvent.CreateChannelEvent(ChannelId, e.Event,
+				InitiatorProvider.GetInitiator(SystemInitiatorTypes.System), EventCategories.None)));
+		}
+
+		/// <summary>
 		/// Stops the streams, lets go of the camera service (Release) and of every attached queue.
 		/// </summary>
 		public void Dispose()
@@ -568,6 +585,8 @@ namespace Gardalor.RealTimeFrameProviding
 				if (_cameraService != null)
 				{
 					_cameraService.NewRawFrame -= CameraServiceOnNewRawFrame;
+					if (_cameraService is CameraStreamProvider provider)
+						provider.NewRawEvent -= CameraServiceOnNewRawEvent;
 					_cameraService.Release();
 				}
 				_frameQueues.Clear();
