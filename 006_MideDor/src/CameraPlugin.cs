@@ -854,7 +854,7 @@ public class CameraPlugin : IPlugin
 
             // Archive, alarm, detection and sound are mapped whatever the sub-parameters are. Only
             // Stream1 depends on there being two sub-parameters.
-            fs.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(ArchiveStream3);
+            fs.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveStream3);
             fs.StreamClasses[ChannelStreamTypes.IO] = typeof(Samsung_WiseNet_AlarmSubStream);
             fs.StreamClasses[ChannelStreamTypes.MdStream] = typeof(Samsung_WiseNet_DetectionSubStream);
             fs.StreamClasses[ChannelStreamTypes.Sound] = typeof(SecondaryStream);
@@ -883,7 +883,7 @@ public class CameraPlugin : IPlugin
                     SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                            ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
-                                           ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream,
+                                           ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive,
 
                     SupportedExtraParameters = new[]
                     {
@@ -927,7 +927,7 @@ public class CameraPlugin : IPlugin
                     SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                            ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
-                                           ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream,
+                                           ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive,
 
                     SupportedExtraParameters = new[]
                     {
@@ -950,7 +950,7 @@ public class CameraPlugin : IPlugin
                     SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                            ChannelStreamTypes.MainStreamIframeOnly | ChannelStreamTypes.SubStreamIframeOnly |
                                            ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream |
-                                           ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream,
+                                           ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive,
 
                     SupportedExtraParameters = new[]
                     {

@@ -300,7 +300,7 @@ public class MacroscopPlugin22 : IPlugin
 
                                               camService.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(BvtLiveStream);
 
-                                              camService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchivePlaybackStream3);
+                                              camService.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(Gardalor.IpDevices.ArchivePlaybackStream3);
 
                                               if (subParams.Length == 2)
                                               {

@@ -503,7 +503,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
             vivotekCamera.StreamClasses[ChannelStreamTypes.MdStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
             vivotekCamera.StreamClasses[ChannelStreamTypes.Primary] = typeof(VivotekCamH264StreamHQChunkJpeg);
             vivotekCamera.StreamClasses[ChannelStreamTypes.SoundMainStream] = typeof(VivotekCamH264StreamHQChunkJpeg);
-            vivotekCamera.StreamClasses[ChannelStreamTypes.MainArchiveStream] = typeof(VivotekArchiveStream);
+            vivotekCamera.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(VivotekArchiveStream);
 
             // As for the other families, secondary streams are mapped only when two sub-stream
             // parameter sets are given.
@@ -526,7 +526,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
         };
         // Capabilities is filled in after the initializer here, with the same stream types for all
         // four formats, archive playback included.
-        regInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
+        regInfo1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
 
         host.RegisterMediaStreamInfo(regInfo1);
 
@@ -536,7 +536,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
             StreamFormat = Gardalor.Config.VideoStreamFormats.MPEG4,
             ConnectionType = NetworkConnectionTypes.Http,
         };
-        regInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
+        regInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
 
         host.RegisterMediaStreamInfo(regInfo2);
 
@@ -546,7 +546,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
             StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Http,
         };
-        regInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
+        regInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
 
         host.RegisterMediaStreamInfo(regInfo3);
 
@@ -556,7 +556,7 @@ public class VivotekPlugin : Gardalor.IPlugin {
             StreamFormat = Gardalor.Config.VideoStreamFormats.JPEG,
             ConnectionType = NetworkConnectionTypes.Http,
         };
-        regInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream;
+        regInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SoundMainStream | ChannelStreamTypes.SoundAltStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
 
         // The fourth format is registered through MediaStreamRegistrar with the same host rather
         // than by calling host.RegisterMediaStreamInfo directly.

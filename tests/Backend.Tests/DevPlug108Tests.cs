@@ -111,7 +111,7 @@ namespace Backend.Tests
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
                 };
                 var cameraService = (CameraStreamProvider)registry.ConstructCameraService(chDef);
-                Type archive = cameraService.StreamClasses[ChannelStreamTypes.MainArchiveStream];
+                Type archive = cameraService.StreamClasses[ChannelStreamTypes.PrimaryArchive];
                 Assert.Equal(typeof(ArchivePlaybackStream2), archive);
                 IpDevicesCommon.SystemStarted = true;
                 var ports = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } };

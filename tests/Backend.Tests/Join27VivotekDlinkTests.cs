@@ -233,7 +233,7 @@ namespace Backend.Tests
                 var conParams = new ConnectionParameters(chDef.Id, chDef.Ip, 1, Guid.Empty, false, false, false, false,
                     "root", "secret", false, false, false, false, ports, null, null, null, false, false, false);
                 IpDevicesCommon.SystemStarted = true;
-                var driver = (CameraStreamBase)Activator.CreateInstance(cameraService.StreamClasses[ChannelStreamTypes.MainArchiveStream], conParams,
+                var driver = (CameraStreamBase)Activator.CreateInstance(cameraService.StreamClasses[ChannelStreamTypes.PrimaryArchive], conParams,
                     new ArchiveSubStreamParameters(asked, DvrSearchMode.Exact, true, 1.0));
                 Assert.Equal("VivotekArchiveStream", driver.GetType().Name);
                 var frames = new List<Gardalor.Frames.RawFrame>();
