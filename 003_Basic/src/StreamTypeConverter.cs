@@ -45,11 +45,12 @@ internal static class StreamTypeConverter
             case ChannelStreamTypes.Mjpeg:
             case ChannelStreamTypes.MjpegSecondary:
                 return StreamTypes.Mjpeg;
-            case ChannelStreamTypes.ExtraStream: return StreamTypes.Extra;
+            case ChannelStreamTypes.ExtraStream: case ChannelStreamTypes.SoundAltStream: return StreamTypes.Extra;
             // The camera's detector and inputs, which the server's channel starts on their own, and the sound sent to the
             // camera (started on the first sound sent), come with its main stream; so does the motion detection a plug-in
-            // fills under MotionDetection, which the camera service runs for the server's MdStream.
-            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: case ChannelStreamTypes.AudioDirect: case ChannelStreamTypes.MotionDetection: return StreamTypes.Main;
+            // fills under MotionDetection, which the camera service runs for the server's MdStream, and the sound a plug-in
+            // fills under the server's name (SoundMainStream; SoundAltStream with the extra stream).
+            case ChannelStreamTypes.MdStream: case ChannelStreamTypes.IO: case ChannelStreamTypes.AudioDirect: case ChannelStreamTypes.MotionDetection: case ChannelStreamTypes.SoundMainStream: return StreamTypes.Main;
             default:
                 return StreamTypes.Undefined;
         }

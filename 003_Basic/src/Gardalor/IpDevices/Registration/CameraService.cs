@@ -60,13 +60,30 @@ namespace Gardalor.IpDevices.Registration
             return deviceStreamType;
         }
 
+        /// <summary>A media stream's streams as the plug-in names them, with the server's name of each sound stream the
+        /// map gives a plug-in's name among them (a format supports SoundMainStream when it supports PrimarySecondary).</summary>
+        internal static ChannelStreamTypes WithServerSoundStreamTypes(ChannelStreamTypes deviceStreamTypes)
+        {
+            foreach (var stream in ChannelStreams)
+            {
+                var soundStreamType = stream.ToSoundChannelStreamType();
+                if (soundStreamType != ChannelStreamTypes.None && (deviceStreamTypes & ToDeviceStreamType(soundStreamType)) != 0)
+                    deviceStreamTypes |= soundStreamType;
+            }
+            return deviceStreamTypes;
+        }
+
         /// <summary>
         /// The slot whose driver runs the server's stream: the camera's motion detector (MdStream, which the server
         /// starts when the channel's IsCamMDEnabled is on, as the proxy's processor does MotionDetection) is filled by
-        /// some plug-ins (Beward, SibUs, Surveon) under MotionDetection only; the slot the plug-in filled runs.
+        /// some plug-ins (Beward, SibUs, Surveon) under MotionDetection only; the slot the plug-in filled runs. A sound
+        /// slot a plug-in filled under the server's own name (TrendNet, VIVOTEK, SeeCOM, Verint) runs under it.
         /// </summary>
         private ChannelStreamTypes ToRegisteredStreamType(ChannelStreamTypes serverStreamType)
         {
+            if ((serverStreamType == ChannelStreamTypes.SoundMainStream || serverStreamType == ChannelStreamTypes.SoundAltStream)
+                && StreamClasses[serverStreamType] != null)
+                return serverStreamType;
             var deviceStreamType = ToDeviceStreamType(serverStreamType);
             if (deviceStreamType == ChannelStreamTypes.MdStream && StreamClasses[ChannelStreamTypes.MdStream] == null
                 && StreamClasses[ChannelStreamTypes.MotionDetection] != null)

@@ -94,7 +94,16 @@ namespace Gardalor.IpDevices.Registration
     /// <summary>The streams of a channel a registered format offers and the parameters the device takes for it.</summary>
     public class MediaStream_Capabilities
     {
-        public ChannelStreamTypes SupportedStreamTypes;
+        private ChannelStreamTypes _supportedStreamTypes;
+
+        /// <summary>The streams as the plug-in names them; the sound streams among them also answer under the server
+        /// channel's names (SoundMainStream, SoundAltStream), which RealTimeChannelManager tests before it wires a
+        /// channel's sound, as CameraService maps the one to the other.</summary>
+        public ChannelStreamTypes SupportedStreamTypes
+        {
+            get { return CameraService.WithServerSoundStreamTypes(_supportedStreamTypes); }
+            set { _supportedStreamTypes = value; }
+        }
 
         public DeviceParameters[] SupportedExtraParameters;
 
