@@ -1,6 +1,7 @@
 namespace Gardalor.IpDevices.Events
 {
     /// <summary>A thermal camera measured the temperatures of its picture, one value (degrees Celsius) a cell of the grid.</summary>
+    [System.Serializable, GardalorSerializable]
     public class TemperatureMeasurementDeviceEvent : IpDeviceEvent
     {
         public TemperatureMeasurementDeviceEvent(float[,] temperatures)
