@@ -97,6 +97,7 @@ namespace Gardalor.Analysis.TrackerNS
     }
 
     /// <summary>One group (a tracked object) of the last frame.</summary>
+    [Serializable, GardalorSerializable]
     [StructLayout(LayoutKind.Sequential)]
     public struct GroupDescription
     {
@@ -115,6 +116,7 @@ namespace Gardalor.Analysis.TrackerNS
     }
 
     /// <summary>One place of a group's object: box in 65000ths of the picture, time as a file time.</summary>
+    [Serializable, GardalorSerializable]
     [StructLayout(LayoutKind.Sequential)]
     public struct Blob
     {
@@ -127,6 +129,7 @@ namespace Gardalor.Analysis.TrackerNS
         public int flags;
     }
 
+    [Serializable, GardalorSerializable]
     public class BlobEx
     {
         public Blob Blob;
@@ -141,6 +144,7 @@ namespace Gardalor.Analysis.TrackerNS
     }
 
     /// <summary>A group with its objects and contour (x, y pairs), as the channel gave it at one time.</summary>
+    [Serializable, GardalorSerializable]
     public class GroupDescriptionEx
     {
         public GroupDescription Group;

@@ -9,12 +9,15 @@ namespace Gardalor.Analysis.TrackerNS
     /// (TrackList, oldest first), the group last seen (LastBlob) and the alerts raised on it (AlertsList, the alert
     /// processors' records).
     /// </summary>
+    [Serializable, GardalorSerializable]
     public class OneTrackBuilder
     {
         public Guid Guid { get; } = Guid.NewGuid();
 
         public List<BlobEx> TrackList { get; } = new List<BlobEx>();
 
+        // The alert processors' own records (they hold the processor): kept on the server, not sent with the track.
+        [field: NonSerialized]
         public ArrayList AlertsList { get; } = new ArrayList();
 
         public GroupDescriptionEx LastBlob { get; private set; }

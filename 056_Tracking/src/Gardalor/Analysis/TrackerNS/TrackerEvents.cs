@@ -6,6 +6,7 @@ namespace Gardalor.Analysis.TrackerNS
 {
     /// <summary>A track goes on: the object is still followed (its track so far).</summary>
     [Serializable]
+    [GardalorSerializable]
     public class TrackResolveEvent : RawEvent
     {
         public Guid TrackGuid;
@@ -14,6 +15,7 @@ namespace Gardalor.Analysis.TrackerNS
 
     /// <summary>A track of the people counter closed: its smoothed places, and whether its object had a person's size.</summary>
     [Serializable]
+    [GardalorSerializable]
     public class TrackResolveExEvent : RawEvent
     {
         public GroupDescriptionEx LastBlob;
@@ -23,6 +25,7 @@ namespace Gardalor.Analysis.TrackerNS
 
     /// <summary>A closed track: its places, and whether the channel took it as an object's track.</summary>
     [Serializable]
+    [GardalorSerializable]
     public class SmoothTrackEvent : RawEvent
     {
         public Guid ID;
@@ -32,6 +35,7 @@ namespace Gardalor.Analysis.TrackerNS
 
     /// <summary>Which motion object of the archive a track went through.</summary>
     [Serializable]
+    [GardalorSerializable]
     public class TrackMoLinkEvent : RawEvent
     {
         public Guid TrackID;
@@ -40,6 +44,7 @@ namespace Gardalor.Analysis.TrackerNS
 
     /// <summary>The channel's alerts (their zones) as they now are.</summary>
     [Serializable]
+    [GardalorSerializable]
     public class TrackAlertZonesUpdateEvent : RawEvent
     {
         public List<AlertSettings> Settings;
@@ -55,6 +60,7 @@ namespace Gardalor.Analysis.TrackerNS
 
     /// <summary>The tracker begins (true) or ends (false) the work on a frame.</summary>
     [Serializable]
+    [GardalorSerializable]
     public class NewFrameProcessedEvent : RawEvent
     {
         public readonly bool IsStarted;
@@ -67,6 +73,7 @@ namespace Gardalor.Analysis.TrackerNS
 
     /// <summary>People counted on a closed track: in and out.</summary>
     [Serializable]
+    [GardalorSerializable]
     public class PeopleCountingEventRealTimeEvent : RawEvent
     {
         public long InCount;
