@@ -27,7 +27,8 @@ internal class OnvifFrameProvider : CameraService
 		// Any request including audio or metadata goes to the base implementation, even if video
 		// is also requested.
 		if ((streamTypes & (ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream |
-			ChannelStreamTypes.MdStream | ChannelStreamTypes.Event)) != 0)
+			ChannelStreamTypes.MdStream | ChannelStreamTypes.Event)) != 0 &&
+			providerType.GetConstructor(new[] { typeof(ConnectionParameters), typeof(SubStreamParameters[]), typeof(bool) }) == null)
 		{
 			return base.CreateStream(providerType, streamTypes);
 		}
