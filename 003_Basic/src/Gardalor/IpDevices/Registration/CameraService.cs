@@ -60,16 +60,22 @@ namespace Gardalor.IpDevices.Registration
             return deviceStreamType;
         }
 
-        /// <summary>A media stream's streams as the plug-in names them, with the server's name of each sound stream the
-        /// map gives a plug-in's name among them (a format supports SoundMainStream when it supports PrimarySecondary).</summary>
-        internal static ChannelStreamTypes WithServerSoundStreamTypes(ChannelStreamTypes deviceStreamTypes)
+        /// <summary>A media stream's streams as the plug-in names them, with the server's name of each video and sound
+        /// stream the map gives a plug-in's name among them (a format supports SubStreamB when it supports ExtraStream,
+        /// SoundMainStream when it supports PrimarySecondary), and MdStream where it names the motion detection
+        /// MotionDetection (the slot ToRegisteredStreamType runs for MdStream).</summary>
+        internal static ChannelStreamTypes WithServerStreamTypes(ChannelStreamTypes deviceStreamTypes)
         {
             foreach (var stream in ChannelStreams)
             {
+                if ((deviceStreamTypes & ToDeviceStreamType(stream.ToVideoChannelStreamType())) != 0)
+                    deviceStreamTypes |= stream.ToVideoChannelStreamType();
                 var soundStreamType = stream.ToSoundChannelStreamType();
                 if (soundStreamType != ChannelStreamTypes.None && (deviceStreamTypes & ToDeviceStreamType(soundStreamType)) != 0)
                     deviceStreamTypes |= soundStreamType;
             }
+            if ((deviceStreamTypes & ChannelStreamTypes.MotionDetection) != 0)
+                deviceStreamTypes |= ChannelStreamTypes.MdStream;
             return deviceStreamTypes;
         }
 

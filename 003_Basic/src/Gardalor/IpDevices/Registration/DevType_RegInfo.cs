@@ -96,12 +96,13 @@ namespace Gardalor.IpDevices.Registration
     {
         private ChannelStreamTypes _supportedStreamTypes;
 
-        /// <summary>The streams as the plug-in names them; the sound streams among them also answer under the server
-        /// channel's names (SoundMainStream, SoundAltStream), which RealTimeChannelManager tests before it wires a
-        /// channel's sound, as CameraService maps the one to the other.</summary>
+        /// <summary>The streams as the plug-in names them; the video, sound and motion streams among them also answer
+        /// under the server channel's names (SubStreamA/B/C, SoundMainStream, SoundAltStream, MdStream), which
+        /// RealTimeChannelManager, 065's VideoStreamCatalog, 078's ArchiveSupportChecker and 081's motion settings test,
+        /// as CameraService maps the one to the other.</summary>
         public ChannelStreamTypes SupportedStreamTypes
         {
-            get { return CameraService.WithServerSoundStreamTypes(_supportedStreamTypes); }
+            get { return CameraService.WithServerStreamTypes(_supportedStreamTypes); }
             set { _supportedStreamTypes = value; }
         }
 
