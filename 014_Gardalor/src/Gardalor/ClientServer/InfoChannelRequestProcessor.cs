@@ -65,7 +65,14 @@ namespace Gardalor.ClientServer
                 if (PendingSubscriptions.TryGetValue(request.InfoChannelId, out pending))
                     PendingSubscriptions.Remove(request.InfoChannelId);
             }
-            ChannelRegistry.Register(request.InfoChannelId, new ChannelHolder(this));
+            // The connected clients' report and the commands sent to clients (ClientsInfoCollector, RemoteCommandDispatcher)
+            // find the client here. No request says the client's monitor: its MonitorId stays empty.
+            var client = ClientData;
+            ChannelRegistry.Register(request.InfoChannelId, new ChannelHolder(new Client(this, new global::ClientData
+            {
+                IpAddress = client?.FromHost,
+                ComputerName = client?.ComputerName
+            })));
             try
             {
                 if (pending != null)
@@ -136,6 +143,34 @@ namespace Gardalor.ClientServer
                     _systemEvents?.SubscribeEvents(infoChannelId, new SystemEventsSubscriber(subscription.SystemEvents,
                         (sender, e) => { if (!_queue.IsDisposed) _queue.Enqueue(e.ChEvent); }));
                 }
+            }
+        }
+
+        /// <summary>The open info channel as the server's channel registry holds a client's.</summary>
+        private sealed class Client : ClientChannel
+        {
+            private readonly InfoChannelRequestProcessor _processor;
+            private readonly global::ClientData _clientData;
+
+            public Client(InfoChannelRequestProcessor processor, global::ClientData clientData)
+            {
+                _processor = processor;
+                _clientData = clientData;
+            }
+
+            public override global::ClientData ClientData => _clientData;
+
+            public override string UserName => _processor._request.AuthInfo?.UserName;
+
+            public override AuthInfo AuthInfo => _processor._request.AuthInfo;
+
+            public override Guid ProcssorId => _processor._request.InfoChannelId;
+
+            /// <summary>Sends an event to the client on its info channel.</summary>
+            public override void SendEvent(CoreEvent coreEvent)
+            {
+                if (!_processor._queue.IsDisposed)
+                    _processor._queue.Enqueue(coreEvent);
             }
         }
 
