@@ -14,15 +14,15 @@ public class VirtualCameraStream : MjpegStream6
     public static int DefaultPort = 9090;
 
     /// <summary>
-    /// Only stream types 0 to 3 have paths; any other type throws KeyNotFoundException in
-    /// GetRequestPath.
+    /// Only the main stream and the three alternative ones have paths; any other type throws
+    /// KeyNotFoundException in GetRequestPath.
     /// </summary>
     private Dictionary<StreamTypes, string> _streamPaths = new Dictionary<StreamTypes, string>()
     {
-        { (StreamTypes)0, "/main" },
-        { (StreamTypes)1, "/alternative" },
-        { (StreamTypes)2, "/secondalternative" },
-        { (StreamTypes)3, "/thirdalternative" }
+        { Gardalor.StreamTypes.Main, "/main" },
+        { Gardalor.StreamTypes.Extra, "/alternative" },
+        { Gardalor.StreamTypes.Extra2, "/secondalternative" },
+        { Gardalor.StreamTypes.Extra3, "/thirdalternative" }
     };
 
     public VirtualCameraStream(ConnectionParameters conParams, SubStreamParameters subParams)

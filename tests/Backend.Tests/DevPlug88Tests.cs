@@ -29,8 +29,8 @@ namespace Backend.Tests
                 type.CameraBuiltInAnalystDescriptions.Select(a => a.GetType().Name).ToArray());
         }
 
-        // The main stream of an MJPEG channel asks the channel's port for the /mjpeg stream and hands on the pictures (the
-        // part after the format comes from the stream's own table, which keys streams as README notes for VirtualCameraStream).
+        // The main stream of an MJPEG channel asks the channel's port for the /mjpeg/main stream and hands on the pictures
+        // (the stream's own table names the main one /main; session 31: its numbered keys named).
         [Fact]
         public void ChannelStreamsTheMjpegMainStreamOfTheVirtualCamera()
         {
@@ -55,7 +55,7 @@ namespace Backend.Tests
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                 Assert.IsType<VirtualCameraStream>(driver);
                 Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
-                lock (requests) Assert.StartsWith("GET /mjpeg/", requests[0]);
+                lock (requests) Assert.StartsWith("GET /mjpeg/main ", requests[0]);
             }
             finally
             {

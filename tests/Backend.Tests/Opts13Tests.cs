@@ -112,11 +112,12 @@ namespace Backend.Tests
         }
 
         // BrickcomSecondStreamProvider: the sub stream asks for /stream2 on the RTSP port, with the Brickcom player's
-        // user agent, and hands on the key frame.
+        // user agent, and hands on the key frame. The sub stream is the channel's alternative stream as the server makes
+        // it (StreamTypes.Extra; session 31: the drivers' StreamTypes.Sub is its name, not a stream of its own).
         [Fact]
         public void BrickcomSecondStreamDescribesStream2WithTheBrickcomUserAgent()
         {
-            var describe = Describe(rtsp => "127.0.0.1", c => new BrickcomSecondStreamProvider(c, new SubStreamParameters(StreamTypes.Sub) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 }));
+            var describe = Describe(rtsp => "127.0.0.1", c => new BrickcomSecondStreamProvider(c, new SubStreamParameters(StreamTypes.Extra) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 }));
             Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/stream2 ", describe);
             Assert.Contains("User-Agent: BRICKCOM_MEDIA_PLAYER (LIVE555 Streaming Media v2007.08.03)\r\n", describe);
         }

@@ -152,7 +152,7 @@ namespace Backend.Tests
             finally { rtsp.Stop(); }
         }
         // VirtualCameraStream (a virtual camera's live stream, on 006's MjpegStream6): the port set for 9090 and a path
-        // built from the format, the stream (its own table keys the main one as 0) and the channel of a multi-channel
+        // built from the format, the stream (the main one: /main) and the channel of a multi-channel
         // server; the JPEG pictures come through as frames.
         [Fact]
         public void VirtualCameraStreamAsksForFormatStreamAndChannel()
@@ -168,7 +168,7 @@ namespace Backend.Tests
                     true, false, false, false, "admin", "admin", false, false, true, false,
                     new Dictionary<int, ExternalNetworkPortInfo> { { 9090, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } },
                     null, null, null, false, false, false);
-                var driver = new VirtualCameraStream(conParams, new SubStreamParameters((StreamTypes)0) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+                var driver = new VirtualCameraStream(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
                 var frames = new List<Gardalor.Frames.RawFrame>();
                 driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
                 driver.StartSessionInternal();

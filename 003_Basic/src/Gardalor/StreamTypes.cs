@@ -18,7 +18,8 @@ namespace Gardalor
         Extra3 = 4,
         Mjpeg = 5,
         Extended = 6,
-        Sub = 7,
+        // The sub (secondary) stream the drivers test for is the channel's alternative stream.
+        Sub = Extra,
         Full = 8,
         Hd = 9,
         High = 10,
