@@ -31,7 +31,7 @@ namespace Backend.Tests
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("Moxa V-Port", registry.DevTypes[VPort].DevTypeBrandName + " " + registry.DevTypes[VPort].DevTypeModelName);
             foreach (var format in new[] { VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4, VideoStreamFormats.Mpeg2 })
-                Assert.Equal(ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
+                Assert.Equal(ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubStreamA | ChannelStreamTypes.SubStreamB,
                     registry.RtfrReferences[VPort][format].Capabilities.SupportedStreamTypes);
         }
 

@@ -89,7 +89,8 @@ namespace Backend.Tests
             Assert.True(registry.DevTypes.ContainsKey(ColinDeviceType));
             Assert.Equal("Colin", registry.DevTypes[ColinDeviceType].DevTypeBrandName);
             Assert.Equal("CL-xxxx", registry.DevTypes[ColinDeviceType].DevTypeModelName);
-            Assert.Equal(ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream,
+            // The plug-in's main and extra slots, answered also as the server's channel streams A and B (part videocaps31).
+            Assert.Equal(ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubStreamA | ChannelStreamTypes.SubStreamB,
                 registry.RtfrReferences[ColinDeviceType][VideoStreamFormats.MPEG4].Capabilities.SupportedStreamTypes);
             Assert.Equal(554, Assert.Single(registry.DevTypes[ColinDeviceType].ExternalNetworkPortDescriptors).PortKey);
 
