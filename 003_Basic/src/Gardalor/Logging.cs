@@ -113,7 +113,15 @@ namespace Gardalor
                 // append while another is open fails.
                 lock (WriteLock)
                 {
-                    File.AppendAllText(_path, line);
+                    try
+                    {
+                        File.AppendAllText(_path, line);
+                    }
+                    catch (IOException)
+                    {
+                        // The file is held by a reader that shares no writing (the server's logs being packed for a
+                        // client, GetLogsRequest): the line is lost, the caller's work goes on.
+                    }
                 }
             }
         }
