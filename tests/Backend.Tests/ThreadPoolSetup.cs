@@ -24,6 +24,12 @@ namespace Backend.Tests
         {
             ThreadPool.SetMinThreads(128, 128);
             System.Net.ServicePointManager.DefaultConnectionLimit = 512;
+            // Mono's web client keeps the HTTP version a host:port last answered with (its ServicePoint) until that point
+            // has been idle for MaxServicePointIdleTime (100 s) and asks with HTTP/1.0 after a 1.0 answer. Many stand-in
+            // cameras answer HTTP/1.0 and the tests' listeners take ports the system hands out anew, so a later test's
+            // camera on a reused port got an HTTP/1.0 request (one test in each of the last full runs). A point is
+            // dropped soon after its last request.
+            System.Net.ServicePointManager.MaxServicePointIdleTime = 200;
             // Device streams are stopped with Thread.Abort, and 081's RTSP logs (Logger, RtspLogger) are made on first use
             // by a Lazy that keeps the exception it met: a stream aborted while it made them left every later RTSP log call
             // of the process throwing that abort (nine device classes failed so in one full run, in an order xunit drew).
