@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using System.Collections;
+using System.Reflection;
 using System.Threading;
 
 namespace System.Runtime.CompilerServices
@@ -19,17 +21,27 @@ namespace Backend.Tests
     // classes that xunit draws anew each run), so the process may open as many as its tests need.
     internal static class ThreadPoolSetup
     {
+        private static Timer versionReset;
+
         [ModuleInitializer]
         internal static void Initialize()
         {
             ThreadPool.SetMinThreads(128, 128);
             System.Net.ServicePointManager.DefaultConnectionLimit = 512;
-            // Mono's web client keeps the HTTP version a host:port last answered with (its ServicePoint) until that point
-            // has been idle for MaxServicePointIdleTime (100 s) and asks with HTTP/1.0 after a 1.0 answer. Many stand-in
-            // cameras answer HTTP/1.0 and the tests' listeners take ports the system hands out anew, so a later test's
-            // camera on a reused port got an HTTP/1.0 request (one test in each of the last full runs). A point is
-            // dropped soon after its last request.
-            System.Net.ServicePointManager.MaxServicePointIdleTime = 200;
+            // Mono's web client keeps the HTTP version a host:port last answered with (its ServicePoint, kept until it has
+            // been idle for 100 s) and asks with HTTP/1.0 after a 1.0 answer. Many stand-in cameras answer HTTP/1.0 and the
+            // tests' listeners take ports the system hands out anew, so a later test's camera on a reused port got an
+            // HTTP/1.0 request (one test in each of the last full runs). A shorter idle time races the runtime's own
+            // clean-up against a driver's next poll; instead a point with no connection open forgets a 1.0 answer.
+            var points = typeof(System.Net.ServicePointManager).GetField("servicePoints", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as IDictionary;
+            var setVersion = typeof(System.Net.ServicePoint).GetMethod("SetVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (points != null && setVersion != null)
+                versionReset = new Timer(_ =>
+                {
+                    foreach (System.Net.ServicePoint point in new ArrayList(points.Values))
+                        if (point.ProtocolVersion == System.Net.HttpVersion.Version10 && point.CurrentConnections == 0)
+                            setVersion.Invoke(point, new object[] { null });
+                }, null, 100, 100);
             // Device streams are stopped with Thread.Abort, and 081's RTSP logs (Logger, RtspLogger) are made on first use
             // by a Lazy that keeps the exception it met: a stream aborted while it made them left every later RTSP log call
             // of the process throwing that abort (nine device classes failed so in one full run, in an order xunit drew).
