@@ -47,7 +47,9 @@ internal partial class NvrTypeRegistration
                         camSrv.SubStreamTypes[ChannelStreamTypes.VideoLiveAux] = typeof(NvrLiveSubStream);
                         camSrv.SubStreamTypes[ChannelStreamTypes.SoundLiveAux] = typeof(NvrLiveSubStream);
                     }
-                    camSrv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(DayArchiveStream);
+                    // DayArchiveStream (protected constructor) is the base of the out TimezoneArchiveStream.cs, built as
+                    // RtspArchiveFrameProvider: the device-zone chID path with the plain ArchiveQueryBase2.
+                    camSrv.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(RtspArchiveFrameProvider);
                     return camSrv;
                 };
 
