@@ -93,6 +93,9 @@ namespace Gardalor
 			registry.Register<PlateEventsExportProcessor>();
 			// The HTTP "ptz": a user's PTZ command on a channel's camera (its presets and capabilities asked, as XML or JSON).
 			registry.Register<PtzRequestProcessor>();
+			// A client's info channel (065's InfoChannel): its channels' and the system events, and its subscriptions.
+			registry.Register<Gardalor.ClientServer.InfoChannelRequestProcessor>();
+			registry.Register<Gardalor.ClientServer.SubscribeEventsRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.Reader.GetSingleUserConfigHashRequestProcessor>();
 			registry.Register<ConfigStorage.RequestProcessors.SelfDiagnostics.ConfigStorage.RequestProcessors.ArchiveInfo.GetIssuesProcessor>();

@@ -224,6 +224,9 @@ namespace Gardalor.ClientServer
                 }
                 if (!request.IsProxy && processor is ChannelHandle)
                     ((ChannelHandle)processor).SetParameters(parameters);
+                // Set before the processor runs: a streamed answer (InfoChannelRequestProcessor) writes to the output
+                // itself, and the headers go with its first bytes.
+                setContentType("application/octet-stream");
                 answer = processor.Process(request);
             }
             catch (Exception ex)
@@ -233,7 +236,6 @@ namespace Gardalor.ClientServer
                 BinarySerializer.Serialize(output, ex);
                 return;
             }
-            setContentType("application/octet-stream");
             // A null answer is sent as none (the client's ServerExecutor.Execute reads no object as null).
             foreach (var item in answer.Where(i => i != null))
             {
