@@ -264,11 +264,11 @@ public class InfoChannel : LoggableBase
           Name = string.Format("iChReadingThread server = {0}", _serverIp),
           IsBackground = true
         };
-        _readingThread.Start();
-        // These flags are set under _sharedLock right after Start. From here the reading thread
-        // owns them.
+        // These flags are set under _sharedLock right before Start (set after it, they overwrote a thread that had
+        // already connected: connecting for ever). From here the reading thread owns them.
         _stopRequested = false;
         _isConnecting = true;
+        _readingThread.Start();
         _usageCount++;
       }
     }

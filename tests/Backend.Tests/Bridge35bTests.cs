@@ -71,7 +71,12 @@ namespace Backend.Tests
                 var channelsEventQueue = new CommonTools.DataQueue.DataQueue<CoreEvent>(8 * 1024, false);
                 channel.AttachEventQueue(Guid.NewGuid(), channelsEventQueue);
 
-                // The server answers the channel's info channel: the camera is connected.
+                // The server answers the channel's info channel: the camera is connected. The receiver reported the
+                // link's state when it subscribed, before the queue was attached (as the sync thread attaches its own):
+                // the connected info channel repeats its connection event to its listeners (CallConnectCallback).
+                var infoChannel = InfoChannel.GetInfoChannelByObjectId(camera.Id);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => infoChannel.IsConnected, 20000));
+                infoChannel.CallConnectCallback();
                 var state = new OrionCameraState(Settings.Instance.GetCameraSettings(camera.Id));
                 OrionEventPacket packet = null;
                 var deadline = DateTime.UtcNow.AddSeconds(20);

@@ -10,7 +10,7 @@ namespace Gardalor.ClientServer
     /// The server's side of a client's info channel (065's InfoChannel): the answer to an InfoChannelRequest stays open,
     /// and the events of the channels and the system events the channel subscribed to (SubscribeEventsRequestProcessor)
     /// are written on it as they come, one BinarySerializer object each (CoreEvent), with a keep-alive event
-    /// (KeepAliveEvent) when nothing came for KeepAliveIntervalMs; the answer ends when the client goes (a write fails).
+    /// (KeepAliveEvent) at once when the answer opens and when nothing came for KeepAliveIntervalMs; the answer ends when the client goes (a write fails).
     /// While open, the channel is registered in the server's ChannelRegistry under the info channel's id.
     /// The licence check publishes here the time of the last successful synchronisation read from the key file
     /// (K2CLdt) and the key's protected block of that record (K2CScb), once the key has taken them.
@@ -80,9 +80,10 @@ namespace Gardalor.ClientServer
                 var stream = OutputStream;
                 var keepAlive = CoreEvent.CreateSystemEvent(new KeepAliveEvent(),
                     InitiatorProvider.GetInitiator(SystemInitiatorTypes.System), EventCategories.None);
+                // The first keep-alive at once: the answer (its headers) opens with it, and the client's first read returns.
+                var coreEvent = keepAlive;
                 while (true)
                 {
-                    var coreEvent = _queue.Dequeue(KeepAliveIntervalMs) ?? keepAlive;
                     try
                     {
                         BinarySerializer.Serialize(stream, coreEvent);
@@ -93,6 +94,7 @@ namespace Gardalor.ClientServer
                         // The client has gone.
                         return;
                     }
+                    coreEvent = _queue.Dequeue(KeepAliveIntervalMs) ?? keepAlive;
                 }
             }
             finally
