@@ -39,8 +39,17 @@ namespace Backend.Tests
                 versionReset = new Timer(_ =>
                 {
                     foreach (System.Net.ServicePoint point in new ArrayList(points.Values))
-                        if (point.ProtocolVersion == System.Net.HttpVersion.Version10 && point.CurrentConnections == 0)
-                            setVersion.Invoke(point, new object[] { null });
+                    {
+                        try
+                        {
+                            if (point.ProtocolVersion == System.Net.HttpVersion.Version10 && point.CurrentConnections == 0)
+                                setVersion.Invoke(point, new object[] { null });
+                        }
+                        catch (System.NullReferenceException)
+                        {
+                            // Mono frees a point (disposed, then its scheduler null) while it is read: it is gone anyway.
+                        }
+                    }
                 }, null, 100, 100);
             // Device streams are stopped with Thread.Abort, and 081's RTSP logs (Logger, RtspLogger) are made on first use
             // by a Lazy that keeps the exception it met: a stream aborted while it made them left every later RTSP log call
