@@ -5,7 +5,7 @@ using Gardalor.IpDevices.Registration;
 
 /// <summary>
 /// Registers a device type with the host by its brand, model and discovery kit alone (ShanyPlugin, MelradexPlugin,
-/// MicroDigitalPlugin): the type gets no camera service or stream formats here. A null kit registers no discovery tools.
+/// the out MicroDigitalPlugin): the type gets no camera service or stream formats here. A null kit registers no discovery tools.
 /// </summary>
 public static class DiscoveryRegistrar
 {

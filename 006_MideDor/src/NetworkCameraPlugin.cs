@@ -10,6 +10,8 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery.Verificators.RegularExpression;
+using Config = Gardalor.Config;
+using NvrArchiveService = MideDorArchiveSourceProvider;
 
 public class NetworkCameraPlugin : IPlugin {
     public static ExternalNetworkPortDescriptor RtspPortDescriptor = new ExternalNetworkPortDescriptor(
@@ -17,7 +19,7 @@ public class NetworkCameraPlugin : IPlugin {
         5445,
         "RtspPortName",
         "RtspPortComment",
-        NetworkPortType.RtspServer,
+        NetworkPortType.Rtsp,
         ProtocolType.Tcp);
 
     /// <summary>
@@ -132,17 +134,17 @@ public class NetworkCameraPlugin : IPlugin {
         c.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
         c.DevTypeModelName = ModelNamesByGuid [c.DeviceTypeGuid];
         c.DevTypeBrandName = BrandName;
-        c.Capabilities = DevType_Capabilities.CanPing | DevType_Capabilities.CanChangeIp | DevType_Capabilities.CanGetCurrentTime | DevType_Capabilities.CanSetNewPassword | DevType_Capabilities.CanSetCurrentTime | DevType_Capabilities.CanMetadata;
+        c.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.Can_SetUserNameAndPass | DevType_Capabilities.ControlableViaDevCon | DevType_Capabilities.CapabilitySupportsMetadataStream;
         // A null subParams throws on the Length check. Sub-stream sources are mapped only when
         // exactly two sub-stream parameter sets are passed; any other count leaves only the main
         // streams.
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
-            camServ.StreamSourceTypes [ChannelStreamTypes.Jpeg] = typeof (RtspMultiFormatSource);
-            camServ.StreamSourceTypes [ChannelStreamTypes.Mpeg4] = typeof (RtspMultiFormatSource);
+            camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (RtspMultiFormatSource);
+            camServ.StreamSourceTypes [ChannelStreamTypes.PrimarySecondary] = typeof (RtspMultiFormatSource);
             if (subParams.Length == 2) {
-                camServ.StreamSourceTypes [ChannelStreamTypes.JpegSub] = typeof (RtspMultiFormatSource);
-                camServ.StreamSourceTypes [ChannelStreamTypes.Mpeg4Sub] = typeof (RtspMultiFormatSource);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraStream] = typeof (RtspMultiFormatSource);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraArchiveStream] = typeof (RtspMultiFormatSource);
             }
             return camServ;
         };
@@ -155,10 +157,10 @@ public class NetworkCameraPlugin : IPlugin {
             StreamFormat = Config.VideoStreamFormats.Jpeg,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities = { SupportedStreamTypes =
-                ChannelStreamTypes.Jpeg |
-                ChannelStreamTypes.Mpeg4 |
-                ChannelStreamTypes.JpegSub |
-                ChannelStreamTypes.Mpeg4Sub,
+                ChannelStreamTypes.Primary |
+                ChannelStreamTypes.PrimarySecondary |
+                ChannelStreamTypes.ExtraStream |
+                ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2] }
         };
@@ -168,10 +170,10 @@ public class NetworkCameraPlugin : IPlugin {
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities = { SupportedStreamTypes =
-                ChannelStreamTypes.Jpeg |
-                ChannelStreamTypes.Mpeg4 |
-                ChannelStreamTypes.JpegSub |
-                ChannelStreamTypes.Mpeg4Sub,
+                ChannelStreamTypes.Primary |
+                ChannelStreamTypes.PrimarySecondary |
+                ChannelStreamTypes.ExtraStream |
+                ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2] }
         });
@@ -187,14 +189,14 @@ public class NetworkCameraPlugin : IPlugin {
         c.DevTypeBrandName = BrandName;
         // This is the only device type here that can navigate the archive without also registering
         // an archive stream source or archive service.
-        c.Capabilities = DevType_Capabilities.CanPing | DevType_Capabilities.CanChangeIp | DevType_Capabilities.CanNavigateVideoArchive;
+        c.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.Archive;
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
-            camServ.StreamSourceTypes [ChannelStreamTypes.Jpeg] = typeof (ChannelRtspSource);
-            camServ.StreamSourceTypes [ChannelStreamTypes.Mpeg4] = typeof (ChannelRtspSource);
+            camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (ChannelRtspSource);
+            camServ.StreamSourceTypes [ChannelStreamTypes.PrimarySecondary] = typeof (ChannelRtspSource);
             if (subParams.Length == 2) {
-                camServ.StreamSourceTypes [ChannelStreamTypes.JpegSub] = typeof (ChannelRtspSource);
-                camServ.StreamSourceTypes [ChannelStreamTypes.Mpeg4Sub] = typeof (ChannelRtspSource);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraStream] = typeof (ChannelRtspSource);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraArchiveStream] = typeof (ChannelRtspSource);
             }
             return camServ;
         };
@@ -206,7 +208,7 @@ public class NetworkCameraPlugin : IPlugin {
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp
         };
-        d.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Jpeg | ChannelStreamTypes.Mpeg4 | ChannelStreamTypes.JpegSub | ChannelStreamTypes.Mpeg4Sub;
+        d.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         b.RegisterMediaStreamInfo (d);
     }
 
@@ -218,19 +220,19 @@ public class NetworkCameraPlugin : IPlugin {
             DevTypeBrandName = BrandName
         };
         e.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
-        e.Capabilities = DevType_Capabilities.CanPing | DevType_Capabilities.CanChangeIp | DevType_Capabilities.CanNavigateVideoArchive | DevType_Capabilities.CanMetadata;
+        e.Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.Archive | DevType_Capabilities.CapabilitySupportsMetadataStream;
         // Recordings are kept on the device, which matches the archive source and
         // NvrArchiveService set in GetCameraService.
-        e.StorageType = DeviceStorageType.Device;
+        e.StorageType = DeviceStorageType.OnDevice;
         e.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
             // Only Jpeg slots get live sources here, matching the Jpeg-only SupportedStreamTypes
             // registered below.
-            camServ.StreamSourceTypes [ChannelStreamTypes.Jpeg] = typeof (NvrLiveSubStream);
+            camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (NvrLiveSubStream);
             if (subParams.Length == 2) {
-                camServ.StreamSourceTypes [ChannelStreamTypes.JpegSub] = typeof (NvrLiveSubStream);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraStream] = typeof (NvrLiveSubStream);
             }
-            camServ.StreamSourceTypes [ChannelStreamTypes.Archive] = typeof (RtspArchiveFrameProvider);
+            camServ.StreamSourceTypes [ChannelStreamTypes.PrimaryArchive] = typeof (RtspArchiveFrameProvider);
             // A new archive service is created for every camera service, bound to that
             // connection's parameters.
             camServ.ArchiveService = new NvrArchiveService (conParam);
@@ -245,7 +247,7 @@ public class NetworkCameraPlugin : IPlugin {
         };
         // The format is Mpeg4, but only Jpeg stream types are declared. Mpeg4 slots are never
         // mapped in GetCameraService.
-        d.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Jpeg | ChannelStreamTypes.JpegSub;
+        d.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream;
         b.RegisterMediaStreamInfo (d);
     }
 
@@ -279,7 +281,7 @@ public class NetworkCameraPlugin : IPlugin {
             DeviceTypeGuid = new Guid (NSeriesGuid),
             GetDiscoveryKit = () => new SingleFinderDiscoveryKit (new RegexDeviceFinder (NSeriesRegex), new NetworkCredential ("root", "root")),
             DevTypeBrandName = BrandName,
-            Capabilities = DevType_Capabilities.CanPing | DevType_Capabilities.CanChangeIp | DevType_Capabilities.CanMetadata,
+            Capabilities = DevType_Capabilities.CheckMediaConnection | DevType_Capabilities.Can_SetNetParam | DevType_Capabilities.CapabilitySupportsMetadataStream,
             ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor }
         };
         c.DevTypeModelName = ModelNamesByGuid [c.DeviceTypeGuid];
@@ -287,11 +289,11 @@ public class NetworkCameraPlugin : IPlugin {
         // mapped only when the length is exactly two.
         c.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams) {
             var camServ = new CameraService (conParam, subParams);
-            camServ.StreamSourceTypes [ChannelStreamTypes.Jpeg] = typeof (RtspStandardSource);
-            camServ.StreamSourceTypes [ChannelStreamTypes.Mpeg4] = typeof (RtspStandardSource);
+            camServ.StreamSourceTypes [ChannelStreamTypes.Primary] = typeof (RtspStandardSource);
+            camServ.StreamSourceTypes [ChannelStreamTypes.PrimarySecondary] = typeof (RtspStandardSource);
             if (subParams.Length == 2) {
-                camServ.StreamSourceTypes [ChannelStreamTypes.JpegSub] = typeof (RtspStandardSource);
-                camServ.StreamSourceTypes [ChannelStreamTypes.Mpeg4Sub] = typeof (RtspStandardSource);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraStream] = typeof (RtspStandardSource);
+                camServ.StreamSourceTypes [ChannelStreamTypes.ExtraArchiveStream] = typeof (RtspStandardSource);
             }
             return camServ;
         };
@@ -302,10 +304,10 @@ public class NetworkCameraPlugin : IPlugin {
             StreamFormat = Config.VideoStreamFormats.Jpeg,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities = { SupportedStreamTypes =
-                ChannelStreamTypes.Jpeg |
-                ChannelStreamTypes.Mpeg4 |
-                ChannelStreamTypes.JpegSub |
-                ChannelStreamTypes.Mpeg4Sub,
+                ChannelStreamTypes.Primary |
+                ChannelStreamTypes.PrimarySecondary |
+                ChannelStreamTypes.ExtraStream |
+                ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2] }
         });
@@ -315,10 +317,10 @@ public class NetworkCameraPlugin : IPlugin {
             StreamFormat = Config.VideoStreamFormats.Mpeg4,
             ConnectionType = NetworkConnectionTypes.Tcp,
             Capabilities = { SupportedStreamTypes =
-                ChannelStreamTypes.Jpeg |
-                ChannelStreamTypes.Mpeg4 |
-                ChannelStreamTypes.JpegSub |
-                ChannelStreamTypes.Mpeg4Sub,
+                ChannelStreamTypes.Primary |
+                ChannelStreamTypes.PrimarySecondary |
+                ChannelStreamTypes.ExtraStream |
+                ChannelStreamTypes.ExtraArchiveStream,
                 SupportedExtraParameters = new DeviceParameters[2],
                 SupportedDeviceParameters = new DeviceParameters[2] }
         });

@@ -2,8 +2,8 @@ using System.Text.RegularExpressions;
 using Gardalor.IpDevices.Discovery;
 
 /// <summary>
-/// Finds the devices whose model name matches a pattern (MicroDigitalPlugin's Ixxxx and N types, each in a kit of its
-/// own with no verificator): the UPnP search, as 003's RegexDiscoveryKit pairs it with its regular expressions.
+/// Finds the devices whose model name matches a pattern (the MicroDigital NetworkCameraPlugin's Ixxxx and N types, each
+/// in a kit of its own with no verificator): the UPnP search, as 003's RegexDiscoveryKit pairs it with its regular expressions.
 /// </summary>
 public class RegexDeviceFinder : DeviceFinderBase
 {

@@ -51,7 +51,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         Default = 5,
         /// <summary>A listening TCP port (006 ElexPlugin's detection port 34567); nothing reads it or fixes its number.</summary>
         ListenTcp = 6,
-        /// <summary>A device's RTSP port (006 MicroDigitalPlugin's 554, by default 5445); nothing reads it or fixes its number.</summary>
+        /// <summary>A device's RTSP port (006 MicroDigital NetworkCameraPlugin's RtspServer, 554, by default 5445); nothing reads it or fixes its number.</summary>
         Rtsp = 7,
         /// <summary>A port a device's master connection goes out on (006 MacroscopPlugin26's J2000 control and Caldabex
         /// detection ports); nothing reads it or fixes its number.</summary>
