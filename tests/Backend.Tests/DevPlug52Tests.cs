@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug52, session 22): the MicroDigital plug-in (MicroDigitalPlugin) loaded by the server's
+    // Issues 24, 29-31 (part devPlug52, session 22): the MicroDigital plug-in (MicroDigitalPlugin; since part microdigital33 its fuller version NetworkCameraPlugin) loaded by the server's
     // plug-in host; an MDC L channel made through the registry as the server makes it, its JPEG stream
     // (RtspMultiFormatSource) playing from a stand-in RTSP camera on 127.0.0.1 (DevicePluginChannelTests' camera).
     [Collection("LogFacade.LogManager")]

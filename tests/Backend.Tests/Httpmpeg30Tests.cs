@@ -17,7 +17,7 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 29-31 (part httpmpeg30, session 30): the MicroDigital AH recorder's reader ChannelRtspSource (first-commit,
-    // now in) as the server's plug-in host registers it (MicroDigitalPlugin); its main stream runs the vendor's
+    // now in) as the server's plug-in host registers it (NetworkCameraPlugin since part microdigital33); its main stream runs the vendor's
     // RtspKeepAliveSession: a GET_PARAMETER with the credential block before PLAY, the three commands and the final one
     // after it; a stand-in recorder on 127.0.0.1 (port 0) answers them and then streams one JPEG picture over RTP.
     [Collection("LogFacade.LogManager")]
