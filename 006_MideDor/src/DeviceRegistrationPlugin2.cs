@@ -12,6 +12,8 @@ using Gardalor.IpDevices.Storage;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.Manufacturers.LG;
 using Gardalor.IpDevices.CamerasManager.Streaming;
+// The NVR types' archive fragment lister (NvrTypeRegistration.cs): the plain ArchiveQueryBase2 search TimezoneArchiveStream reads too.
+using NvrArchiveProvider = MideDorArchiveSourceProvider;
 
 public class DeviceRegistrationPlugin2 : IPlugin
 {
@@ -100,7 +102,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
 
         string modelName = ModelNames[guid];
 
-        DeviceRegistrar.RegisterCameraType(
+        MultiChanDeviceRegistrar.RegisterCameraType(
             host,
             guid,
             BrandName,
@@ -113,7 +115,7 @@ public class DeviceRegistrationPlugin2 : IPlugin
 
         string modelName = ModelNames[guid];
 
-        DeviceTypeRegistration2.RegisterDevice(host,
+        DeviceTypeRegistration.Register(host,
             guid,
             BrandName,
             modelName, null, null);
@@ -133,9 +135,9 @@ public class DeviceRegistrationPlugin2 : IPlugin
             (DevType_Capabilities)
             ((long)DevType_Capabilities.NEED_ZERODIR_ADAPTER +
              (long)DevType_Capabilities.DIRECT_VIDEO_PORT +
-             (long)DevType_Capabilities.HAS_ARCHIVE);
+             (long)DevType_Capabilities.Archive);
 
-        regInfo.StorageType = DeviceStorageType.NET_DVR;
+        regInfo.StorageType = DeviceStorageType.DVR;
 
         // This DVR generation registers only normal-speed playback.
         regInfo.ArchivePlaybackSpeeds = new double[] { 1 };
@@ -157,18 +159,18 @@ public class DeviceRegistrationPlugin2 : IPlugin
 				res.AnalystControllerSource = new NvrArchiveProvider(conParams);
 
 				res.StreamTypeMap = new Dictionary<ChannelStreamTypes, Type>();
-				res.StreamTypeMap[ChannelStreamTypes.CMN_MAIN] = typeof(NvrLiveSubStream);
-                res.StreamTypeMap[ChannelStreamTypes.CMN_VIRT1] = typeof(NvrLiveSubStream);
+				res.StreamTypeMap[ChannelStreamTypes.Primary] = typeof(NvrLiveSubStream);
+                res.StreamTypeMap[ChannelStreamTypes.PrimarySecondary] = typeof(NvrLiveSubStream);
                 // The archive stream converts the UTC start to device time when building the
                 // playback address.
-                res.StreamTypeMap[ChannelStreamTypes.CMN_ARCH] = typeof(TimezoneArchiveStream);
+                res.StreamTypeMap[ChannelStreamTypes.PrimaryArchive] = typeof(TimezoneArchiveStream);
 
                 // Second and virtual-second streams are mapped only when two substream parameter
                 // sets were supplied; with one, only main, first virtual and archive exist.
                 if (subStreamParams.Length == 2)
                 {
-                    res.StreamTypeMap[ChannelStreamTypes.CMN_SECOND] = typeof(NvrLiveSubStream);
-                    res.StreamTypeMap[ChannelStreamTypes.CMN_VIRT2] = typeof(NvrLiveSubStream);
+                    res.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(NvrLiveSubStream);
+                    res.StreamTypeMap[ChannelStreamTypes.ExtraArchiveStream] = typeof(NvrLiveSubStream);
                 }
 				return res;
             };
@@ -180,11 +182,11 @@ public class DeviceRegistrationPlugin2 : IPlugin
 		MediaStreamRegistrationExtensions.RegisterMediaStreams(
 			host,
 			guid,
-			new VideoStreamFormats[] { VideoStreamFormats.VSTREAM_MJPEG },
-			NetworkConnectionTypes.NCT_EXTERNAL_NETWORK,
+			new VideoStreamFormats[] { VideoStreamFormats.MJPEG },
+			NetworkConnectionTypes.ExternalPort,
 			new MediaStream_Capabilities()
 			{
-				SupportedStreamTypes = (ChannelStreamTypes.CMN_MAIN | ChannelStreamTypes.CMN_SECOND | ChannelStreamTypes.CMN_VIRT1 | ChannelStreamTypes.CMN_VIRT2 | ChannelStreamTypes.CMN_ARCH)
+				SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.PrimaryArchive)
 			}
 		);
     }

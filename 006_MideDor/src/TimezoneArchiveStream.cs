@@ -16,18 +16,18 @@ internal class TimezoneArchiveStream : DayArchiveStream
 	{
 	}
 
-	protected override string BuildUrl()
+	protected override string GetMediaPath()
 	{
 		// The device reports its time zone; the archive address must carry local date and time,
 		// not UTC.
-		TimeZoneInfo deviceTimeZone = ArchiveQuery.GetDeviceTimeZone();
+		TimeZoneInfo deviceTimeZone = ArchiveQuery.GetDeviceTimeZoneInfo();
 
 		DateTime fromDevTime = 
-			TimeZoneInfo.ConvertTimeFromUtc(ArchiveFrom, deviceTimeZone);
+			TimeZoneInfo.ConvertTimeFromUtc(ActualStartTime, deviceTimeZone);
 
 		// Duration comes from the UTC bounds, so a DST change inside the range does not alter it;
 		// e.g. 01:00 to 01:30 UTC gives timelen=1800.
-		TimeSpan interval = ArchiveTo - ArchiveFrom;
+		TimeSpan interval = ActualEndTime - ActualStartTime;
 
 		int len = (int)interval.TotalSeconds;
 

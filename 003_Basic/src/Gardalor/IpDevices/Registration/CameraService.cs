@@ -29,7 +29,13 @@ namespace Gardalor.IpDevices.Registration
 
         public Dictionary<ChannelStreamTypes, Type> StreamProviderTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> SubStreamTypes => StreamClasses;
-        public Dictionary<ChannelStreamTypes, Type> StreamTypeMap => StreamClasses;
+        /// <summary>HI SHARP's DVR (006 DeviceRegistrationPlugin2.cs) hands a new map in before it fills it: the map keeps an
+        /// entry for every stream type (CameraStreamProvider's constructor), so what is handed in is taken entry by entry.</summary>
+        public Dictionary<ChannelStreamTypes, Type> StreamTypeMap
+        {
+            get { return StreamClasses; }
+            set { foreach (var entry in value) StreamClasses[entry.Key] = entry.Value; }
+        }
         public Dictionary<ChannelStreamTypes, Type> StreamSourceTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> StreamTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> StreamProviders => StreamClasses;
