@@ -33,7 +33,7 @@ public class TecSecPlugin : IPlugin
 
     public Guid Id
     {
-        get { return new Guid("1BF6D3DF-AF14-49B7-BC3A-311F65CC7561"); }
+        get { return new Guid("C7F09678-1897-4D3B-80FD-34F245593159"); }
     }
 
     public string Name
@@ -79,10 +79,10 @@ public class TecSecPlugin : IPlugin
 
         // PTZ and wiper control come from the PTZ controller set in the camera service; static
         // discovery lets the device be added without probing.
-        devRegInfo.Capabilities = DevType_Capabilities.CAMERAS
-                                | DevType_Capabilities.SUPPORT_PTZ
-                                | DevType_Capabilities.SUPPORT_PTZ_WIPER
-                                | DevType_Capabilities.FEATURE_DEFINABLE_IN_STATIC_DISCOVERY;
+        devRegInfo.Capabilities = DevType_Capabilities.IsCamera
+                                | DevType_Capabilities.Ptz
+                                | DevType_Capabilities.Ptz
+                                | DevType_Capabilities.Discovery;
 
         devRegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
@@ -101,17 +101,17 @@ public class TecSecPlugin : IPlugin
 
             // Maps each stream type to the class the camera service instantiates when that stream
             // is opened.
-            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_SCENARIO_JPEGSTREAM] = typeof(MideDor.DevCon.Dynacolor.IO.Dynacolor_IO_SubStream);
-            serv.StreamClasses[ChannelStreamTypes.MOTION_DETECTION_STREAM] = typeof(DynacolorMotionDetectionStream);
-            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_JPEGSTREAM] = typeof(DynacolorMotionDetectionStream);
-            serv.StreamClasses[ChannelStreamTypes.MAINSTREAM_RTSPSTREAM] = typeof(DynacolorMotionDetectionStream);
+            serv.StreamClasses[ChannelStreamTypes.Event] = typeof(MideDor.DevCon.Dynacolor.IO.Dynacolor_IO_SubStream);
+            serv.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DynacolorMotionDetectionStream);
+            serv.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(DynacolorMotionDetectionStream);
+            serv.StreamClasses[ChannelStreamTypes.Primary] = typeof(DynacolorMotionDetectionStream);
 
             // Substream handlers are added only when two sub-stream parameter sets are given; with
             // one, substream types have no handler.
             if (subParams.Length == 2)
             {
-                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_JPEGSTREAM] = typeof(DynacolorMotionDetectionStream);
-                serv.StreamClasses[ChannelStreamTypes.SUBSTREAM_RTSPSTREAM] = typeof(DynacolorMotionDetectionStream);
+                serv.StreamClasses[ChannelStreamTypes.MjpegSecondary] = typeof(DynacolorMotionDetectionStream);
+                serv.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(DynacolorMotionDetectionStream);
             }
             return serv;
         };
@@ -126,14 +126,14 @@ public class TecSecPlugin : IPlugin
         // H.264 over TCP, advertising every stream type the camera service maps.
         mainRegInfo = new MediaStream_RegInfo();
         mainRegInfo.DeviceTypeGuid = new Guid("72b9fae3-8b59-4057-a261-98e5a325c5f8");
-        mainRegInfo.StreamFormat = VideoStreamFormats.E_STREAM_FORMAT_H264;
-        mainRegInfo.ConnectionType = NetworkConnectionTypes.CONN_TCP;
-        mainRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAINSTREAM_JPEGSTREAM
-                                                        | ChannelStreamTypes.SUBSTREAM_JPEGSTREAM
-                                                        | ChannelStreamTypes.MAINSTREAM_RTSPSTREAM
-                                                        | ChannelStreamTypes.SUBSTREAM_RTSPSTREAM
-                                                        | ChannelStreamTypes.MOTION_DETECTION_STREAM
-                                                        | ChannelStreamTypes.MAINSTREAM_SCENARIO_JPEGSTREAM;
+        mainRegInfo.StreamFormat = VideoStreamFormats.H264;
+        mainRegInfo.ConnectionType = NetworkConnectionTypes.Tcp;
+        mainRegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg
+                                                        | ChannelStreamTypes.MjpegSecondary
+                                                        | ChannelStreamTypes.Primary
+                                                        | ChannelStreamTypes.ExtraStream
+                                                        | ChannelStreamTypes.MdStream
+                                                        | ChannelStreamTypes.Event;
 
         // Two parameter slots each, left as default elements.
         mainRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -146,14 +146,14 @@ public class TecSecPlugin : IPlugin
         // MJPEG over the HTTP API, with the same stream types as the H.264 entry.
         mainRegInfoHTTP = new MediaStream_RegInfo();
         mainRegInfoHTTP.DeviceTypeGuid = new Guid("72b9fae3-8b59-4057-a261-98e5a325c5f8");
-        mainRegInfoHTTP.StreamFormat = VideoStreamFormats.E_STREAM_FORMAT_MJPEG;
-        mainRegInfoHTTP.ConnectionType = NetworkConnectionTypes.CONN_HTTP_API;
-        mainRegInfoHTTP.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MAINSTREAM_JPEGSTREAM
-                                                            | ChannelStreamTypes.SUBSTREAM_JPEGSTREAM
-                                                            | ChannelStreamTypes.MAINSTREAM_RTSPSTREAM
-                                                            | ChannelStreamTypes.SUBSTREAM_RTSPSTREAM
-                                                            | ChannelStreamTypes.MOTION_DETECTION_STREAM
-                                                            | ChannelStreamTypes.MAINSTREAM_SCENARIO_JPEGSTREAM;
+        mainRegInfoHTTP.StreamFormat = VideoStreamFormats.MJPEG;
+        mainRegInfoHTTP.ConnectionType = NetworkConnectionTypes.Http;
+        mainRegInfoHTTP.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Mjpeg
+                                                            | ChannelStreamTypes.MjpegSecondary
+                                                            | ChannelStreamTypes.Primary
+                                                            | ChannelStreamTypes.ExtraStream
+                                                            | ChannelStreamTypes.MdStream
+                                                            | ChannelStreamTypes.Event;
 
         mainRegInfoHTTP.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mainRegInfoHTTP.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
