@@ -133,8 +133,8 @@ public class DeviceRegistrationPlugin2 : IPlugin
         // OR; adding one flag twice would not.
         regInfo.Capabilities =
             (DevType_Capabilities)
-            ((long)DevType_Capabilities.NEED_ZERODIR_ADAPTER +
-             (long)DevType_Capabilities.DIRECT_VIDEO_PORT +
+            ((long)DevType_Capabilities.RESERVED +
+             (long)DevType_Capabilities.ExternalNetworkPorts +
              (long)DevType_Capabilities.Archive);
 
         regInfo.StorageType = DeviceStorageType.DVR;

@@ -151,11 +151,6 @@ namespace Gardalor.IpDevices.Registration
         // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
         /// <summary>A reserved bit the Qihan type sets (006 QihanPlugin).</summary>
         RESERVED = 1L << 52,
-        /// <summary>HI SHARP's DVR fw 1.0.x (006 DeviceRegistrationPlugin2.cs) names two capabilities no file explains and
-        /// adds them to Archive (distinct bits): nothing reads them and every bit is taken, so the one shares the reserved
-        /// bit above and the other is the device's own network ports (its type lists its port, its formats go over it).</summary>
-        NEED_ZERODIR_ADAPTER = RESERVED,
-        DIRECT_VIDEO_PORT = ExternalNetworkPorts,
         /// <summary>The device is controlled with external events (006 QuidoEthPlugin).</summary>
         SupportsExternalEvents = 1L << 53,
         /// <summary>The device reports changes of its capabilities (the channel updates them).</summary>
