@@ -5,6 +5,9 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
+using MideDor;
+// The Ai-ICxx MPEG-4 driver: the built RawDataCameraStream, the same ServerInfo.cgi port query and data channel (README, part acumen33).
+using FrameDecodingCameraStream = MideDor.RawDataCameraStream;
 
 public class CameraDevicePlugin2 : IPlugin
 {
@@ -25,7 +28,7 @@ public class CameraDevicePlugin2 : IPlugin
     /// </summary>
     public System.Guid Id
     {
-        get { return new Guid("080CEFBE-DD15-4B51-8B11-DFDDC9A1D90A"); }
+        get { return new Guid("3EB6A688-10CF-43A3-B1B9-3BBD8D0AE0DE"); }
     }
 
     public string Name
@@ -95,20 +98,20 @@ public class CameraDevicePlugin2 : IPlugin
         {
             CameraService service = new CameraService(conParam, subParams);
 
-            if (subParams[0].StreamFormat == VideoStreamFormats.H264Mp4)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(RawDataCameraStream);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(RawDataCameraStream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(RawDataCameraStream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RawDataCameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.Mpeg4)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(FrameDecodingCameraStream);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(FrameDecodingCameraStream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(FrameDecodingCameraStream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(FrameDecodingCameraStream);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(HttpPortDiscoveryStream);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(HttpPortDiscoveryStream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(HttpPortDiscoveryStream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(HttpPortDiscoveryStream);
             }
 
             return service;
@@ -118,7 +121,7 @@ public class CameraDevicePlugin2 : IPlugin
         // reported as handled.
         regInfo.SetDeviceParameters = delegate(ConnectionParameters conParams, SubStreamParameters subParams)
         {
-            if (subParams.StreamFormat == VideoStreamFormats.H264Mp4)
+            if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
             {
                 RawDataCameraStream.SetCameraSettings(conParams, subParams);
             }
@@ -126,7 +129,7 @@ public class CameraDevicePlugin2 : IPlugin
             {
                 FrameDecodingCameraStream.SetCameraSettings(conParams, subParams);
             }
-            else if (subParams.StreamFormat == VideoStreamFormats.MJPEG)
+            else if (subParams.StreamFormat == VideoStreamFormats.H264)
             {
                 HttpPortDiscoveryStream.SetCameraSettings(conParams, subParams);
             }
@@ -139,13 +142,13 @@ public class CameraDevicePlugin2 : IPlugin
 
         MediaStream_RegInfo h264Info = new MediaStream_RegInfo();
         h264Info.DeviceTypeGuid = new Guid(IcxxDeviceTypeGuid);
-        h264Info.StreamFormat = VideoStreamFormats.H264Mp4;
+        h264Info.StreamFormat = VideoStreamFormats.MJPEG;
         // IpAny applies to every format registered for this model. Ai-IC59 below uses
         // TransportLayerAny instead.
         h264Info.ConnectionType = NetworkConnectionTypes.IpAny;
         // These flags should cover every ChannelStreamTypes key that GetCameraService fills for
         // this format.
-        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.History;
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary;
         // Each array holds two default-valued elements, not an empty list.
         h264Info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
@@ -155,16 +158,16 @@ public class CameraDevicePlugin2 : IPlugin
         mpeg4Info.DeviceTypeGuid = new Guid(IcxxDeviceTypeGuid);
         mpeg4Info.StreamFormat = VideoStreamFormats.Mpeg4;
         mpeg4Info.ConnectionType = NetworkConnectionTypes.IpAny;
-        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.History;
+        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary;
         mpeg4Info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mpeg4Info);
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(IcxxDeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
+        mjpegInfo.StreamFormat = VideoStreamFormats.H264;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.IpAny;
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.History;
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary;
         mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegInfo);
@@ -184,7 +187,7 @@ public class CameraDevicePlugin2 : IPlugin
         regInfo.GetCameraService = delegate(ConnectionParameters conParam, SubStreamParameters[] subParams)
         {
             CameraService service = new CameraService(conParam, subParams);
-            service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(SingleStreamHandler);
+            service.StreamTypes[ChannelStreamTypes.Primary] = typeof(SingleStreamHandler);
             return service;
         };
 
@@ -195,11 +198,11 @@ public class CameraDevicePlugin2 : IPlugin
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(Ic59DeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
+        mjpegInfo.StreamFormat = VideoStreamFormats.H264;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.TransportLayerAny;
         // Only MotionJpegMain is advertised, which matches the single key mapped in
         // GetCameraService.
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain;
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegInfo);
@@ -228,32 +231,32 @@ public class CameraDevicePlugin2 : IPlugin
             CameraService service = new CameraService(conParam, subParams);
             // Audio is mapped before the video branches, so it is present even when the main
             // format matches neither branch.
-            service.StreamTypes[ChannelStreamTypes.AudioOneWay] = typeof(DetectionDataProvider);
+            service.StreamTypes[ChannelStreamTypes.MdStream] = typeof(DetectionDataProvider);
 
-            if (subParams[0].StreamFormat == VideoStreamFormats.H264Mp4)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(JpegStreamProvider);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(JpegStreamProvider);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(JpegStreamProvider);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(JpegStreamProvider);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(H264StreamProvider4);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(H264StreamProvider4);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(H264StreamProvider4);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(H264StreamProvider4);
             }
 
             // The second stream is read only when exactly two are given. A single stream leaves
             // MotionJpegSub and LinkedRealTime unmapped, and entries past the second are ignored.
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.H264Mp4)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(JpegStreamProvider);
-                    service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(JpegStreamProvider);
+                    service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(JpegStreamProvider);
+                    service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(JpegStreamProvider);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(H264StreamProvider4);
-                    service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(H264StreamProvider4);
+                    service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(H264StreamProvider4);
+                    service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264StreamProvider4);
                 }
             }
 
@@ -262,24 +265,24 @@ public class CameraDevicePlugin2 : IPlugin
 
         host.RegisterDevType(regInfo);
 
-        // The variable name does not match the format: this entry registers MotionJPEG, and
-        // mjpegInfo below registers H264Mp4.
+        // The variable name does not match the format: this entry registers H.264, and
+        // mjpegInfo below registers MJPEG.
         MediaStream_RegInfo mpeg4Info = new MediaStream_RegInfo();
         mpeg4Info.DeviceTypeGuid = new Guid(AipADeviceTypeGuid);
-        mpeg4Info.StreamFormat = VideoStreamFormats.MJPEG;
+        mpeg4Info.StreamFormat = VideoStreamFormats.H264;
         mpeg4Info.ConnectionType = NetworkConnectionTypes.IpAny;
         // Both formats advertise the same five stream types, so sub and linked streams are offered
         // even when only one stream is configured.
-        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.AudioOneWay | ChannelStreamTypes.History | ChannelStreamTypes.MotionJpegSub | ChannelStreamTypes.LinkedRealTime;
+        mpeg4Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         mpeg4Info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mpeg4Info);
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(AipADeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.H264Mp4;
+        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.IpAny;
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.AudioOneWay | ChannelStreamTypes.History | ChannelStreamTypes.MotionJpegSub | ChannelStreamTypes.LinkedRealTime;
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegInfo);
@@ -318,36 +321,36 @@ public class CameraDevicePlugin2 : IPlugin
 
             // These three mappings do not depend on the stream format, so they are set even when
             // subParams[0] matches no branch.
-            service.StreamTypes[ChannelStreamTypes.BackArchiveFrame] = typeof(ArchiveFrameProvider);
+            service.StreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveFrameProvider);
 
-            service.StreamTypes[ChannelStreamTypes.BackSoundFrame] = typeof(AlarmMotionProvider);
+            service.StreamTypes[ChannelStreamTypes.IO] = typeof(AlarmMotionProvider);
 
-            service.StreamTypes[ChannelStreamTypes.AudioOneWay] = typeof(DetectionDataProvider);
+            service.StreamTypes[ChannelStreamTypes.MdStream] = typeof(DetectionDataProvider);
 
             // The main and sub branches assign the same handler type to the same format, so the
             // two streams stay consistent with each other.
-            if (subParams[0].StreamFormat == VideoStreamFormats.H264Mp4)
+            if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(RtspJpegStream);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(RtspJpegStream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(RtspJpegStream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspJpegStream);
             }
-            else if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG)
+            else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                service.StreamTypes[ChannelStreamTypes.MotionJpegMain] = typeof(RtspH264Stream);
-                service.StreamTypes[ChannelStreamTypes.History] = typeof(RtspH264Stream);
+                service.StreamTypes[ChannelStreamTypes.Primary] = typeof(RtspH264Stream);
+                service.StreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspH264Stream);
             }
 
             if (subParams.Length == 2)
             {
-                if (subParams[1].StreamFormat == VideoStreamFormats.H264Mp4)
+                if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
                 {
-                    service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(RtspJpegStream);
-                    service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(RtspJpegStream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspJpegStream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspJpegStream);
                 }
-                else if (subParams[1].StreamFormat == VideoStreamFormats.MJPEG)
+                else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    service.StreamTypes[ChannelStreamTypes.MotionJpegSub] = typeof(RtspH264Stream);
-                    service.StreamTypes[ChannelStreamTypes.LinkedRealTime] = typeof(RtspH264Stream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspH264Stream);
+                    service.StreamTypes[ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspH264Stream);
                 }
             }
 
@@ -361,20 +364,20 @@ public class CameraDevicePlugin2 : IPlugin
 
         MediaStream_RegInfo mjpegInfo = new MediaStream_RegInfo();
         mjpegInfo.DeviceTypeGuid = new Guid(AipYDeviceTypeGuid);
-        mjpegInfo.StreamFormat = VideoStreamFormats.MJPEG;
+        mjpegInfo.StreamFormat = VideoStreamFormats.H264;
         mjpegInfo.ConnectionType = NetworkConnectionTypes.IpAny;
         // Both entries list the same seven stream types. A type added to GetCameraService needs
-        // its flag here and in the H264Mp4 entry below.
-        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.BackArchiveFrame | ChannelStreamTypes.BackSoundFrame | ChannelStreamTypes.AudioOneWay | ChannelStreamTypes.History | ChannelStreamTypes.MotionJpegSub | ChannelStreamTypes.LinkedRealTime;
+        // its flag here and in the MJPEG entry below.
+        mjpegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.IO | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         mjpegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegInfo);
 
         MediaStream_RegInfo h264Info = new MediaStream_RegInfo();
         h264Info.DeviceTypeGuid = new Guid(AipYDeviceTypeGuid);
-        h264Info.StreamFormat = VideoStreamFormats.H264Mp4;
+        h264Info.StreamFormat = VideoStreamFormats.MJPEG;
         h264Info.ConnectionType = NetworkConnectionTypes.IpAny;
-        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MotionJpegMain | ChannelStreamTypes.BackArchiveFrame | ChannelStreamTypes.BackSoundFrame | ChannelStreamTypes.AudioOneWay | ChannelStreamTypes.History | ChannelStreamTypes.MotionJpegSub | ChannelStreamTypes.LinkedRealTime;
+        h264Info.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.IO | ChannelStreamTypes.MdStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.ExtraArchiveStream;
         h264Info.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264Info.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264Info);

@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Text;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Pattern;
+using AlarmProviderBase = HttpStreamProviderBase;
 
 /// <summary>
 /// Uses the same endpoint as the alarm provider, but passes each part to the detection helper. The
@@ -18,41 +20,37 @@ internal class DetectionDataProvider : AlarmProviderBase
     {
     }
 
-    protected override string GetRequestPath()
+    protected override string GetMediaPath()
     {
         return "/getalarmmotion";
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        this._yn_mjsparser = new MideDor.DevCon.Acumen.Models.Acumen_Y14D.Detection.Acumen_Y14D_DetectionHelper(conParams, OnDetection, OnDetectionEnd);
+        this._yn_mjsparser = new MideDor.DevCon.Acumen.Models.Acumen_Y14D.Detection.Acumen_Y14D_DetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
         // The helper is initialised before the base connect so it is ready for the first chunk.
         this._yn_mjsparser.Initialize();
-        return base.Connect(token);
+        return base.OpenStream(token);
     }
 
-    protected override void RunLoop(CancellationToken b)
+    protected override void ProcessChunk(ByteDataChunk chunk, string contentType, Dictionary<string, string> headers)
     {
-        var br = ServiceLocator.Resolve<ChunkReader3>(_dataStream);
-        while (!b.IsCancellationRequested)
-        {
-            DataChunk<byte> chunk = br.ReadChunk(b);
-            var strdata = Encoding.ASCII.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
-            this._yn_mjsparser.ProcessDetectionData(strdata);
-        }
+        var strdata = Encoding.ASCII.GetString(chunk.Buffer, chunk.BeginOffset, chunk.Length);
+        this._yn_mjsparser.ProcessDetectionData(strdata);
     }
 
-    protected override TransportPattern CreateFrameParser()
+    protected override TransportPattern CreateRtpParser()
     {
         // Parts are split on "--myboundary", and headers end at the first CRLF CRLF.
-        return new MultipartBorderParser(OtherUtils.GetContentTypeList(), Encoding.ASCII.GetBytes("--myboundary"), new byte[] { 0x0d, 0x0a, 0x0d, 0x0a }, default(IncomingBorder));
+        buffer.Payload = Encoding.ASCII.GetBytes("--myboundary");
+        return base.CreateRtpParser();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         // The base is disconnected before the helper is freed, so RunLoop stops receiving data
         // first.
-        base.Disconnect();
+        base.ClearSources();
 
         if (_yn_mjsparser != null)
         {

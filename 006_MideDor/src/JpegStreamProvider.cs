@@ -44,20 +44,20 @@ public class JpegStreamProvider : RtspFrameProvider
             }
         }
         auxiliaryText = subParams.StreamType == Gardalor.StreamTypes.Primary ? mainStr : subStr;
-        if (!CameraHttpHelper.TryGetSpookPort(credentials, conParams.Address, out _port))
+        if (!CameraHttpHelper.TryGetSpookPort(credentials, conParams.Address, out port))
         {
             // If the camera's port query fails, the default RTSP port 554 is used.
-            _port = 554;
+            port = 554;
         }
         return base.OpenStream(token);
     }
 
-    protected override string GetMainStreamUrl()
+    protected string GetMainStreamUrl()
     {
         return null;
     }
 
-    protected override string GetSubStreamUrl()
+    protected string GetSubStreamUrl()
     {
         return null;
     }

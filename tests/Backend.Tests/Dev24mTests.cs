@@ -75,7 +75,7 @@ namespace Backend.Tests
         }
 
         // The camera's data channel: each request read (the login, then the keep-alive command) is answered.
-        private static TcpListener DataChannel()
+        internal static TcpListener DataChannel()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -285,6 +285,11 @@ namespace Gardalor.IpDevices.Registration
         IPVideoOnly = Video,
         /// <summary>IQinVision's (006 IQinVisionPlugin) name of the plain JPEG pictures stream.</summary>
         MJPEG = HasNormalJpgStream,
+        // The Acumen types' names (006 CameraDevicePlugin2.cs): live video, sound from the camera, sound both ways, the archive.
+        RealTimeDataSupport = Video,
+        OneWayAudioSupport = Audio,
+        TwoWayAudioSupport = Audio | OutputSound,
+        ArchiveFrameByFrameLegacyAccess = Archive,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -367,6 +372,9 @@ namespace Gardalor.IpDevices.Registration
         All = ~0,
         /// <summary>Over the device's cellular internet access (006 CameraDevicePlugin.cs, the BELRAVIO CI-Dv2's Veldedor format); nothing reads it: bit 22.</summary>
         CellularInternetAccess = 1 << 22,
+        // The Acumen types' (006 CameraDevicePlugin2.cs) names of any IP / any transport connection: every connection.
+        IpAny = All,
+        TransportLayerAny = All,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
