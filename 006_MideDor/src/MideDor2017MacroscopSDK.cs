@@ -23,6 +23,8 @@ using Gardalor.IpDevices.InputSignal;
 
 using Gardalor;
 using Gardalor.IpDevices.Events;
+using ArchiveFragmentProvider5 = ArchiveProvider;
+using XmArchivePlaybackProvider = PinetronXm30ArchivePlaybackProvider;
 
 public class PinetronDevicePlugin : IPlugin
 {
@@ -57,7 +59,7 @@ public class PinetronDevicePlugin : IPlugin
 
     public Guid Id
     {
-        get { return new Guid("0F7B2E74-81D8-4619-B520-7E87E7B299CB"); }
+        get { return new Guid("88F24161-B55B-4B97-ADFB-8B17EE208479"); }
     }
 
     public String Name
@@ -104,15 +106,15 @@ public class PinetronDevicePlugin : IPlugin
         ip.DevTypeModelName = ModelNames[ip.DeviceTypeGuid];
         ip.DevTypeBrandName = BrandName;
         ip.Capabilities = (DevType_Capabilities)242L;
-        ip.StorageType = DeviceStorageType.Standalone;
+        ip.StorageType = DeviceStorageType.DVR;
 
         ip.GetCameraService = (conParam, subParams) =>
         {
-            var ret = new CameraService(conParam, subParams) { Archive = new ArchiveProvider(conParam) };
+            var ret = new CameraService(conParam, subParams) { ArchiveProvider = new ArchiveProvider(conParam) };
             // Live main stream and archive playback each map a stream type to the handler class
             // the camera service creates for it.
-            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(PinetronCamera);
-            ret.StreamClasses[(ChannelStreamTypes)128] = typeof(ArchivePlaybackProvider);
+            ret.StreamClasses[ChannelStreamTypes.Primary] = typeof(PinetronCamera);
+            ret.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(ArchivePlaybackProvider);
 
             return ret;
         };
@@ -121,7 +123,7 @@ public class PinetronDevicePlugin : IPlugin
         // are. The result is true either way.
         ip.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == VideoStreamFormats.MPEG4_AVC)
+            if (subParams.StreamFormat == VideoStreamFormats.H264)
                 PinetronCamera.SetCameraSettings(conParams, subParams);
 
             return true;
@@ -132,10 +134,10 @@ public class PinetronDevicePlugin : IPlugin
         var mp = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(XSeriesGuid),
-            StreamFormat = VideoStreamFormats.MPEG4_AVC,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = (NetworkConnectionTypes)1
         };
-        mp.Capabilities.SupportedStreamTypes = ChannelStreamTypes.chMain;
+        mp.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         // Both parameter lists are two-element arrays whose elements are left at their default
         // values.
         mp.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -160,23 +162,23 @@ public class PinetronDevicePlugin : IPlugin
         ip.DevTypeModelName = ModelNames[ip.DeviceTypeGuid];
         ip.DevTypeBrandName = BrandName;
         ip.Capabilities = (DevType_Capabilities)242L;
-        ip.StorageType = DeviceStorageType.Standalone;
+        ip.StorageType = DeviceStorageType.DVR;
 
         
         ip.GetCameraService = (conParam, subParams) =>
         {
             // This family uses its own archive fragment provider and archive playback handler,
             // unlike the X-series.
-            var ret = new CameraService(conParam, subParams) { Archive = new ArchiveFragmentProvider5(conParam) };
-            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(SubStreamSource2);
-            ret.StreamClasses[(ChannelStreamTypes)128] = typeof(XmArchivePlaybackProvider);
+            var ret = new CameraService(conParam, subParams) { ArchiveProvider = new ArchiveFragmentProvider5(conParam) };
+            ret.StreamClasses[ChannelStreamTypes.Primary] = typeof(SubStreamSource2);
+            ret.StreamClasses[ChannelStreamTypes.PrimaryArchive] = typeof(XmArchivePlaybackProvider);
 
             return ret;
         };
 
         ip.SetDeviceParameters = (conParams, subParams) =>
         {
-            if (subParams.StreamFormat == VideoStreamFormats.MPEG4_AVC)
+            if (subParams.StreamFormat == VideoStreamFormats.H264)
                 PinetronCamera.SetCameraSettings(conParams, subParams);
 
             return true;
@@ -187,10 +189,10 @@ public class PinetronDevicePlugin : IPlugin
         var mp = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(Xm3xxxGuid),
-            StreamFormat = VideoStreamFormats.MPEG4_AVC,
+            StreamFormat = VideoStreamFormats.H264,
             ConnectionType = (NetworkConnectionTypes)1
         };
-        mp.Capabilities.SupportedStreamTypes = ChannelStreamTypes.chMain;
+        mp.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary;
         mp.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mp.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mp);
@@ -212,10 +214,10 @@ public class PinetronDevicePlugin : IPlugin
         };
         ip.DevTypeModelName = ModelNames[ip.DeviceTypeGuid];
         ip.DevTypeBrandName = BrandName;
-        ip.Capabilities = DevType_Capabilities.PortsNetwork |
-            DevType_Capabilities.ChannelVideo |
-            DevType_Capabilities.ControlReboot |
-            DevType_Capabilities.AudioCapabilities;
+        ip.Capabilities = DevType_Capabilities.ExternalNetworkPorts |
+            DevType_Capabilities.Video |
+            DevType_Capabilities.ForceEnablingOfRebootPowerOffDeviceFunctions |
+            DevType_Capabilities.Audio;
 
         ip.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>()
         {
@@ -232,16 +234,16 @@ public class PinetronDevicePlugin : IPlugin
             ret.StreamClasses[(ChannelStreamTypes)16] = typeof(TalkbackAudioSender);
             ret.StreamClasses[(ChannelStreamTypes)32] = typeof(OnvifStreamConnection);
             ret.StreamClasses[(ChannelStreamTypes)64] = typeof(OnvifStreamConnection);
-            ret.StreamClasses[ChannelStreamTypes.chMain] = typeof(OnvifStreamConnection);
-            ret.StreamClasses[ChannelStreamTypes.chAdd] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[ChannelStreamTypes.Primary] = typeof(OnvifStreamConnection);
+            ret.StreamClasses[ChannelStreamTypes.PrimarySecondary] = typeof(OnvifStreamConnection);
             
             // Sub-stream handlers are added only when two sub-stream parameter sets are given;
             // with one set, only the main, additional and other mapped stream types are served.
             if (subParams.Length == 2)
             {
-                ret.StreamClasses[ChannelStreamTypes.bcChannelCombination_MoniterSub]     = typeof(OnvifStreamConnection);
+                ret.StreamClasses[ChannelStreamTypes.ExtraArchiveStream]     = typeof(OnvifStreamConnection);
 
-                ret.StreamClasses[ChannelStreamTypes.chSub] = typeof(OnvifStreamConnection);
+                ret.StreamClasses[ChannelStreamTypes.ExtraStream] = typeof(OnvifStreamConnection);
             }
             return ret;
         };
@@ -253,8 +255,8 @@ public class PinetronDevicePlugin : IPlugin
         var ps = new MediaStream_RegInfo
         {
             DeviceTypeGuid = new Guid(PncSeriesGuid),
-            StreamFormat = VideoStreamFormats.MPEG4_AVC,
-            ConnectionType = NetworkConnectionTypes.Ip4_Udp_Rtp
+            StreamFormat = VideoStreamFormats.H264,
+            ConnectionType = NetworkConnectionTypes.RtspRtpUdp
         };
         ps.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
         host.RegisterMediaStreamInfo(ps);
@@ -263,7 +265,7 @@ public class PinetronDevicePlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(PncSeriesGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
-            ConnectionType = NetworkConnectionTypes.Ip4_Udp_Rtp
+            ConnectionType = NetworkConnectionTypes.RtspRtpUdp
         };
         jp.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
         host.RegisterMediaStreamInfo(jp);
@@ -272,7 +274,7 @@ public class PinetronDevicePlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(PncSeriesGuid),
             StreamFormat = VideoStreamFormats.JPEG,
-            ConnectionType = NetworkConnectionTypes.Ip4_Udp_Rtp
+            ConnectionType = NetworkConnectionTypes.RtspRtpUdp
         };
         jpeg.Capabilities.SupportedStreamTypes = (ChannelStreamTypes)127;
         host.RegisterMediaStreamInfo(jpeg);

@@ -109,7 +109,7 @@ namespace Backend.Tests
 
         // One recorder packet: the 56-byte PackedRecordHeader (flags "26" at 1-2, the packet's length at 4, the channel
         // at 16, the seconds since 1970 at 20 and their microseconds at 24, the payload's length at 52), then the payload.
-        private static byte[] Packet(byte channel, int seconds, int micros, byte[] payload)
+        internal static byte[] Packet(byte channel, int seconds, int micros, byte[] payload)
         {
             var packet = new byte[56 + payload.Length];
             packet[1] = 0x32;
@@ -125,7 +125,7 @@ namespace Backend.Tests
 
         // A recorder on loopback: /info.cgi tells its camera count; /playback.cgi sends the stream's 1144-byte head and
         // then the packets again every 50 ms until the reader hangs up.
-        private static TcpListener PlaybackRecorder(byte[] packets, List<string> requests)
+        internal static TcpListener PlaybackRecorder(byte[] packets, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
