@@ -943,6 +943,8 @@ public static class HttpDeviceHelper
     // 006_MideDor/src/Gardalor/CameraHttpClient3.cs): a GET's text, or a form POST's text.
     public static string SendRequest(NetworkCredential credential, string fullUrl) => GetTextWithOptions(credential, fullUrl);
     public static string SendRequest(NetworkCredential credential, string fullUrl, string postData, Encoding encoding) => PostFormText(credential, fullUrl, postData, encoding);
+    // 006's Caldabex streams' name (RtspStreamProvider7's listen port query) for GetKeyValues.
+    public static Dictionary<string, string> GetParameters(NetworkCredential credential, string cgiRequest) => GetKeyValues(credential, cgiRequest);
 
     // The 006 PTZ drivers' CameraHttpClient3.StartRepeatingRequests (CgiPtzDriver's continuous moves and zooms), as its
     // other version WebTextFetcher.StartPolling of the out 003_Basic/src/Basic.2.cs: the urls are asked in turn for at

@@ -53,5 +53,10 @@ public abstract class LegacyFrameProvider : CameraStreamBase
 	protected string ContentBase { get => auxiliaryLabel; set => auxiliaryLabel = value; }
 	protected string host { get => ipAddress; set => ipAddress = value; }
 	protected string Path2 { get => auxiliaryText; set => auxiliaryText = value; }
+	// 006's Caldabex alarm source's (gardalor.cs MotionAlarmSource) names of the host, port, path and the URL it opens.
+	protected string hostAddress { get => ipAddress; set => ipAddress = value; }
+	protected int _port { get => port; set => port = value; }
+	protected string alarmPath { get => auxiliaryText; set => auxiliaryText = value; }
+	protected string alarmUrl { get => auxiliaryLabel; set => auxiliaryLabel = value; }
 	#endregion
 }

@@ -13,10 +13,29 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Beward.Models.B_Series.Detection;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
 using MacroscopSDK;
+// The drivers the registrations name under other names (part caldabex33b): the Caldabex 6xxx detection (as ViguardPlugin),
+// the HTTP and default finders/verificators (as MicroDigitalPlugin, Plugin.3), the Smena HTTP streams (the built
+// HttpStreamCamera/MjpegStreamCamera with their static SetCameraSettings), the Tanto stream (ViguardPlugin's, slot for
+// slot) and the Enigma stream: the vendor's 34567 media protocol, which the built FrameStreamProvider speaks (DvripSession).
+using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
+using HttpDeviceFinder = UpnpFinder;
+using DefaultDeviceVerificator = MatchingVerificator;
+using DeviceRegistration = CameraTypeRegistration;
+using BasicCameraStream = HttpStreamCamera;
+using ExtendedCameraStream = MjpegStreamCamera;
+using Caldabex3xxxStreamProvider = ViguardVideoStream;
+using Caldabex6xxxStreamProvider = FrameStreamProvider;
+// Enigma's PTZ: the vendor's PTZ controller of the same four arguments (Vingtor's). Smena's JPEG stream: its GetStream.cgi
+// family's JPEG stream session. Altair (its motion is the Beward B-series'): the B-series' RTSP video (BewardDevicePlugin).
+using LegacyDeviceSession = PtzCameraController4;
+using CaldabexJpegStreamProvider = MjpegStreamCamera;
+using MainStreamSource = RtspStreamProviderPrimary;
 
 public class CaldabexPlugin : IPlugin
 {
-    public Guid Id => new Guid(@"2BF970AF-0FC9-45A2-A5BC-B6E3BE72D6BD");
+    // Its own id (ruling (b), value chosen): the file reused the id of the built MacroscopPlugin4 (MacroscopPlugin4.2.cs),
+    // which registers other types, and the host keeps only the first plug-in of an id.
+    public Guid Id => new Guid(@"FE308956-61B0-4EFE-AC3E-39A8D0CEF97E");
 
     public string Name => BrandName;
 
@@ -102,8 +121,8 @@ public class CaldabexPlugin : IPlugin
             // ------------------------------------
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(RtspStreamProvider7);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainJpegStream] = typeof(RtspStreamProvider7);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamProvider7);
+                cam.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(RtspStreamProvider7);
             }
             // Extra streams are wired only when exactly two sub-stream parameter sets are given
             // and the second one is H264. With one set, or with a second set in another format,
@@ -111,8 +130,8 @@ public class CaldabexPlugin : IPlugin
             if (subParams.Length == 2 &&
                 subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(RtspStreamProvider7);
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraJpegStream] = typeof(RtspStreamProvider7);
+                cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider7);
+                cam.StreamProviderTypes[ChannelStreamTypes.MjpegSecondary] = typeof(RtspStreamProvider7);
             }
             // ------------------------------------
             return cam;
@@ -126,21 +145,21 @@ public class CaldabexPlugin : IPlugin
         mediaStreamInfo.DeviceTypeGuid = deviceTypeGuid;
         mediaStreamInfo.StreamFormat = VideoStreamFormats.H264;
         mediaStreamInfo.ConnectionType = NetworkConnectionTypes.Veldedor;
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                ChannelStreamTypes.ExtraH264Stream |
-                                                                ChannelStreamTypes.MainJpegStream |
-                                                                ChannelStreamTypes.ExtraJpegStream;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                ChannelStreamTypes.ExtraStream |
+                                                                ChannelStreamTypes.Mjpeg |
+                                                                ChannelStreamTypes.MjpegSecondary;
         // Both parameter arrays have two entries, one per stream: main and extra. The extra
         // parameters stay at the enum default.
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mediaStreamInfo.Capabilities.SupportedDeviceParameters = new[]
         {
-            DeviceParameters.BrightnessSupport |
-            DeviceParameters.ContrastSupport |
-            DeviceParameters.SaturationSupport,
-            DeviceParameters.BrightnessSupport |
-            DeviceParameters.ContrastSupport |
-            DeviceParameters.SaturationSupport,
+            DeviceParameters.Brightness |
+            DeviceParameters.Contrast |
+            DeviceParameters.Saturation,
+            DeviceParameters.Brightness |
+            DeviceParameters.Contrast |
+            DeviceParameters.Saturation,
         };
         // ====================================
         b.RegisterMediaStreamInfo(mediaStreamInfo);
@@ -220,18 +239,18 @@ public class CaldabexPlugin : IPlugin
             cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] =
                 typeof(iTech_IPe_PTZ_DetectionSubStream);
             // ------------------------------------
-            cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(Caldabex3xxxStreamProvider);
-            cam.StreamProviderTypes[ChannelStreamTypes.MainJpegStream] = typeof(Caldabex3xxxStreamProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Caldabex3xxxStreamProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(Caldabex3xxxStreamProvider);
             // ------------------------------------
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchiveH264Stream] = typeof(ArchiveSubStream4);
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchiveJpegStream] = typeof(ArchiveSubStream4);
+            cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream4);
+            cam.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveSubStream4);
 
             // Extra streams are added whenever two parameter sets are given, whatever their
             // format.
             if (subParams.Length == 2)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(Caldabex3xxxStreamProvider);
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraJpegStream] = typeof(Caldabex3xxxStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Caldabex3xxxStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.MjpegSecondary] = typeof(Caldabex3xxxStreamProvider);
             }
             // ------------------------------------
             return cam;
@@ -246,12 +265,12 @@ public class CaldabexPlugin : IPlugin
         mediaStreamInfo.StreamFormat = VideoStreamFormats.H264;
         mediaStreamInfo.ConnectionType = NetworkConnectionTypes.Veldedor;
         mediaStreamInfo.Capabilities.SupportedStreamTypes =
-            ChannelStreamTypes.MainH264Stream |
-            ChannelStreamTypes.ExtraH264Stream |
-            ChannelStreamTypes.MainJpegStream |
+            ChannelStreamTypes.Primary |
+            ChannelStreamTypes.ExtraStream |
+            ChannelStreamTypes.Mjpeg |
             ChannelStreamTypes.MotionDetection |
-            ChannelStreamTypes.ArchiveH264Stream |
-            ChannelStreamTypes.ArchiveJpegStream;
+            ChannelStreamTypes.PrimaryArchive |
+            ChannelStreamTypes.SecondaryArchive;
         // ====================================
         b.RegisterMediaStreamInfo(mediaStreamInfo);
     }
@@ -293,16 +312,16 @@ public class CaldabexPlugin : IPlugin
             cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] =
                 typeof(iTech_IPe_PTZ_DetectionSubStream);
             // ------------------------------------
-            cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(FrameStreamProvider);
-            cam.StreamProviderTypes[ChannelStreamTypes.MainJpegStream] = typeof(FrameStreamProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(FrameStreamProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(FrameStreamProvider);
             // ------------------------------------
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchiveH264Stream] = typeof(ArchiveSubStream4);
-            cam.StreamProviderTypes[ChannelStreamTypes.ArchiveJpegStream] = typeof(ArchiveSubStream4);
+            cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveSubStream4);
+            cam.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(ArchiveSubStream4);
 
             if (subParams.Length == 2)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(FrameStreamProvider);
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraJpegStream] = typeof(FrameStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(FrameStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.MjpegSecondary] = typeof(FrameStreamProvider);
             }
             // ------------------------------------
             return cam;
@@ -316,16 +335,16 @@ public class CaldabexPlugin : IPlugin
         {
             DeviceTypeGuid = new Guid(Vc3xxxAlternativeTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
-            ConnectionType = NetworkConnectionTypes.ONVIF
+            ConnectionType = NetworkConnectionTypes.Onvif
         };
 
         // ====================================
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                         ChannelStreamTypes.ExtraH264Stream |
-                                                                         ChannelStreamTypes.MainJpegStream |
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                         ChannelStreamTypes.ExtraStream |
+                                                                         ChannelStreamTypes.Mjpeg |
                                                                          ChannelStreamTypes.MotionDetection |
-                                                                         ChannelStreamTypes.ArchiveH264Stream |
-                                                                         ChannelStreamTypes.ArchiveJpegStream;
+                                                                         ChannelStreamTypes.PrimaryArchive |
+                                                                         ChannelStreamTypes.SecondaryArchive;
         // ====================================
         b.RegisterMediaStreamInfo(mediaStreamInfo);
     }
@@ -368,15 +387,15 @@ public class CaldabexPlugin : IPlugin
             // ------------------------------------
             if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(Caldabex6xxxStreamProvider);
-                cam.StreamProviderTypes[ChannelStreamTypes.MainJpegStream] = typeof(Caldabex6xxxStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(Caldabex6xxxStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(Caldabex6xxxStreamProvider);
             }
             // Only ExtraH264Stream is wired for the second stream; no ExtraJpegStream provider is
             // set, and the registered stream types below list none.
             if (subParams.Length == 2 &&
                 subParams[1].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(Caldabex6xxxStreamProvider);
+                cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(Caldabex6xxxStreamProvider);
             }
             // ------------------------------------
             return cam;
@@ -390,9 +409,9 @@ public class CaldabexPlugin : IPlugin
         mediaStreamInfo.DeviceTypeGuid = new Guid(Vc730TypeGuid);
         mediaStreamInfo.StreamFormat = VideoStreamFormats.H264;
         mediaStreamInfo.ConnectionType = NetworkConnectionTypes.Veldedor;
-        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                 ChannelStreamTypes.ExtraH264Stream |
-                                                                 ChannelStreamTypes.MainJpegStream;
+        mediaStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                 ChannelStreamTypes.ExtraStream |
+                                                                 ChannelStreamTypes.Mjpeg;
         mediaStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         // Two entries, both left at the enum default, so neither stream offers adjustable image
         // parameters.
@@ -427,16 +446,16 @@ public class CaldabexPlugin : IPlugin
             var cam = new CameraService(conParams, subParams);
 
             // ------------------------------------
-            cam.StreamProviderTypes[ChannelStreamTypes.MainJpegStream] = typeof(CaldabexJpegStreamProvider);
+            cam.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(CaldabexJpegStreamProvider);
             // ------------------------------------
             if (subParams[0].StreamFormat == VideoStreamFormats.MPEG4)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(ExtendedCameraStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(ExtendedCameraStream);
                 cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ExtendedCameraStream);
             }
             else if (subParams[0].StreamFormat == VideoStreamFormats.H264)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(BasicCameraStream);
+                cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(BasicCameraStream);
                 cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(BasicCameraStream);
             }
 
@@ -447,12 +466,12 @@ public class CaldabexPlugin : IPlugin
                 // MPEG4 ends with MotionDetection served by ExtendedCameraStream.
                 if (subParams[1].StreamFormat == VideoStreamFormats.MPEG4)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(ExtendedCameraStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(ExtendedCameraStream);
                     cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(ExtendedCameraStream);
                 }
                 else if (subParams[1].StreamFormat == VideoStreamFormats.H264)
                 {
-                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(BasicCameraStream);
+                    cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(BasicCameraStream);
                     cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] = typeof(BasicCameraStream);
                 }
             }
@@ -487,17 +506,17 @@ public class CaldabexPlugin : IPlugin
         mpeg4StreamInfo.DeviceTypeGuid = new Guid(Vc540TypeGuid);
         mpeg4StreamInfo.StreamFormat = VideoStreamFormats.MPEG4;
         mpeg4StreamInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                 ChannelStreamTypes.ExtraH264Stream |
-                                                                 ChannelStreamTypes.MainJpegStream |
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                 ChannelStreamTypes.ExtraStream |
+                                                                 ChannelStreamTypes.Mjpeg |
                                                                  ChannelStreamTypes.MotionDetection;
         mpeg4StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mpeg4StreamInfo.Capabilities.SupportedDeviceParameters = new[]
         {
-            DeviceParameters.BrightnessSupport |
-            DeviceParameters.ContrastSupport,
-            DeviceParameters.BrightnessSupport |
-            DeviceParameters.ContrastSupport
+            DeviceParameters.Brightness |
+            DeviceParameters.Contrast,
+            DeviceParameters.Brightness |
+            DeviceParameters.Contrast
         };
         // ====================================
         b.RegisterMediaStreamInfo(mpeg4StreamInfo);
@@ -509,17 +528,17 @@ public class CaldabexPlugin : IPlugin
         h264StreamInfo.DeviceTypeGuid = new Guid(Vc540TypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
         h264StreamInfo.ConnectionType = NetworkConnectionTypes.TCP;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                 ChannelStreamTypes.ExtraH264Stream |
-                                                                 ChannelStreamTypes.MainJpegStream |
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                 ChannelStreamTypes.ExtraStream |
+                                                                 ChannelStreamTypes.Mjpeg |
                                                                  ChannelStreamTypes.MotionDetection;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new[]
         {
-            DeviceParameters.BrightnessSupport |
-            DeviceParameters.ContrastSupport,
-            DeviceParameters.BrightnessSupport |
-            DeviceParameters.ContrastSupport
+            DeviceParameters.Brightness |
+            DeviceParameters.Contrast,
+            DeviceParameters.Brightness |
+            DeviceParameters.Contrast
         };
         // ====================================
         b.RegisterMediaStreamInfo(h264StreamInfo);
@@ -554,16 +573,16 @@ public class CaldabexPlugin : IPlugin
         {
             var cam = new CameraService(conParams, subParams);
             // ------------------------------------
-            cam.StreamProviderTypes[ChannelStreamTypes.MainH264Stream] = typeof(MainStreamSource);
-            cam.StreamProviderTypes[ChannelStreamTypes.MainJpegStream] = typeof(MainStreamSource);
+            cam.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(MainStreamSource);
+            cam.StreamProviderTypes[ChannelStreamTypes.Mjpeg] = typeof(MainStreamSource);
             // ------------------------------------
             cam.StreamProviderTypes[ChannelStreamTypes.MotionDetection] =
                 typeof(Beward_BSeries_MotionDetectionSubStream);
 
             if (subParams.Length == 2)
             {
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraH264Stream] = typeof(MainStreamSource);
-                cam.StreamProviderTypes[ChannelStreamTypes.ExtraJpegStream] = typeof(MainStreamSource);
+                cam.StreamProviderTypes[ChannelStreamTypes.ExtraStream] = typeof(MainStreamSource);
+                cam.StreamProviderTypes[ChannelStreamTypes.MjpegSecondary] = typeof(MainStreamSource);
             }
             // ------------------------------------
             return cam;
@@ -578,10 +597,10 @@ public class CaldabexPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Veldedor
         };
         // ====================================
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                           ChannelStreamTypes.ExtraH264Stream |
-                                                                           ChannelStreamTypes.MainJpegStream |
-                                                                           ChannelStreamTypes.ExtraJpegStream |
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                           ChannelStreamTypes.ExtraStream |
+                                                                           ChannelStreamTypes.Mjpeg |
+                                                                           ChannelStreamTypes.MjpegSecondary |
                                                                            ChannelStreamTypes.MotionDetection;
         // ====================================
         b.RegisterMediaStreamInfo(h264StreamInfo);
@@ -593,10 +612,10 @@ public class CaldabexPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Veldedor
         };
         // ====================================
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                           ChannelStreamTypes.ExtraH264Stream |
-                                                                           ChannelStreamTypes.MainJpegStream |
-                                                                           ChannelStreamTypes.ExtraJpegStream |
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                           ChannelStreamTypes.ExtraStream |
+                                                                           ChannelStreamTypes.Mjpeg |
+                                                                           ChannelStreamTypes.MjpegSecondary |
                                                                            ChannelStreamTypes.MotionDetection;
         // ====================================
         MediaStreamRegistrar.RegisterIfKnownFormat(b, mjpegStreamInfo);
@@ -608,10 +627,10 @@ public class CaldabexPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.Veldedor
         };
         // ====================================
-        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainH264Stream |
-                                                                           ChannelStreamTypes.ExtraH264Stream |
-                                                                           ChannelStreamTypes.MainJpegStream |
-                                                                           ChannelStreamTypes.ExtraJpegStream |
+        mpeg4StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary |
+                                                                           ChannelStreamTypes.ExtraStream |
+                                                                           ChannelStreamTypes.Mjpeg |
+                                                                           ChannelStreamTypes.MjpegSecondary |
                                                                            ChannelStreamTypes.MotionDetection;
         // ====================================
         b.RegisterMediaStreamInfo(mpeg4StreamInfo);
@@ -622,7 +641,8 @@ public class CaldabexPlugin : IPlugin
     {
         var deviceTypeGuid = new Guid(VhvrVnvrTypeGuid);
         // ====================================
-        DeviceRegistration.RegisterDeviceType(b, deviceTypeGuid, BrandName, ModelNames[deviceTypeGuid]);
+        // CameraTypeRegistration takes the model before the brand.
+        DeviceRegistration.RegisterDeviceType(b, deviceTypeGuid, ModelNames[deviceTypeGuid], BrandName);
     }
 
 

@@ -511,6 +511,14 @@ public abstract class RtspSessionState4
     public int CSeq;
     public string Authorization;
     public bool AllowVideoOnly;
+    // The names 006's Caldabex interleaved reader (gardalor.cs's InterleavedRtpReceiver, CameraStreaming's reader's other
+    // version) gives these members, as the Caldabex source (RtspStreamSource3) sets them in the order RtspSourceWithInit does.
+    public bool HasMetadata { get { return HasAudioTrack; } set { HasAudioTrack = value; } }
+    public bool IsRtcpEnabled { get { return KeepAliveEnabled; } set { KeepAliveEnabled = value; } }
+    public bool UseRtcp { get { return SupportsTcpInterleaving; } set { SupportsTcpInterleaving = value; } }
+    public bool HasAudio { get { return HasVideoTrack; } set { HasVideoTrack = value; } }
+    public string ContentBase { get { return ContentBaseUrl; } set { ContentBaseUrl = value; } }
+    public int ChannelStep { get { return CSeq; } set { CSeq = value; } }
 }
 
 public class DigestAuthChallenge

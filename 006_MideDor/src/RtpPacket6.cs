@@ -21,6 +21,8 @@ public class RtpPacket6
     public readonly int ExtensionProfile;
     public readonly int ExtensionLength;
     public readonly byte[] ExtensionHeaderBytes;
+    // 006's Caldabex interleaved reader's (gardalor.cs) name of the extension's bytes.
+    public byte[] ssfChanelID { get { return ExtensionHeaderBytes; } }
     public readonly byte CsrcCount;
     public readonly byte PayloadType = 96;
      

@@ -3,6 +3,14 @@ using System.Collections.Generic;
 using System.Threading;
 using Gardalor.Config;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+// The Caldabex RTSP client's stack, joined to the built one that does the same work (part caldabex33b): its source
+// (the same 13 arguments, the same session set-up and SPS/PPS handed on first) is the Acumen family's RtspSourceWithInit,
+// its per-channel receiver and interleaved reader CameraStreaming's, its session parser the one with the SPS/PPS.
+using RtspStreamSource3 = RtspSourceWithInit;
+using StreamChunk = CameraStreaming.StreamChannel;
+using RtpStreamReader = CameraStreaming.InterleavedRtpReader;
+using RtspSessionParser6 = RtspResponseParser10;
+using RtspStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
 
 class RtspFrameSource : RtspStreamSource3
 {
@@ -31,13 +39,13 @@ class RtspFrameSource : RtspStreamSource3
 
         // VideoAndAudio registers both chunks, VideoOnly registers only video, and AudioOnly
         // registers only audio.
-        if (SessionState.ResolvedStreamType == RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == RtspStreamType.VideoOnly)
+        if (SessionData.StreamType == RtspStreamType.VideoAndAudio || SessionData.StreamType == RtspStreamType.VideoOnly)
         {
 
             StreamChunk avTClientVideo = new StreamChunk(
-                                                                        Convert.ToByte(SessionState.AudioInterleavedStart),
-                                                                        Convert.ToByte(SessionState.AudioInterleavedEnd),
-                                                                        SessionState.VideoPayloadType,
+                                                                        Convert.ToByte(SessionData.SetupInterleavedStart),
+                                                                        Convert.ToByte(SessionData.SetupInterleavedEnd),
+                                                                        SessionData.VideoPayloadType,
                                                                         FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264),
                                                                         false,
                                                                         botifyVideo,
@@ -48,17 +56,17 @@ class RtspFrameSource : RtspStreamSource3
             // The header bytes from the parsed session description are passed to the video
             // callback before any RTP data. The true flag marks them as complete units. Audio
             // header bytes take the same video path.
-            botifyVideo((SessionState as RtspSessionParser6).VideoHeaderBytes, true);
-            botifyVideo((SessionState as RtspSessionParser6).AudioHeaderBytes, true);
+            botifyVideo((SessionData as RtspSessionParser6).SpsBytes, true);
+            botifyVideo((SessionData as RtspSessionParser6).PpsBytes, true);
 
         }
 
-        if (SessionState.ResolvedStreamType == RtspStreamType.VideoAndAudio || SessionState.ResolvedStreamType == RtspStreamType.AudioOnly)
+        if (SessionData.StreamType == RtspStreamType.VideoAndAudio || SessionData.StreamType == RtspStreamType.AudioOnly)
         {
             StreamChunk avTClientAudio = new StreamChunk(
-                                                                        Convert.ToByte(SessionState.VideoInterleavedStart),
-                                                                        Convert.ToByte(SessionState.VideoInterleavedEnd),
-                                                                        SessionState.AudioPayloadType,
+                                                                        Convert.ToByte(SessionData.AltSetupInterleavedStart),
+                                                                        Convert.ToByte(SessionData.AltSetupInterleavedEnd),
+                                                                        SessionData.AudioPayloadType,
                                                                         null,
                                                                         false,
                                                                         notifyAudio,
@@ -73,10 +81,10 @@ class RtspFrameSource : RtspStreamSource3
         {
             // The same TCP stream is passed as both input and output, because RTSP interleaved
             // data and control share one connection.
-            RtpStreamReader avClient = new RtpStreamReader(Client.GetStream(), 
-                                                           Client.GetStream(), 
+            RtpStreamReader avClient = new RtpStreamReader(TcpConnection.GetStream(), 
+                                                           TcpConnection.GetStream(), 
                                                            videAudioRtpNetList, 
-                                                           SessionState, _streamId);
+                                                           SessionData);
 
             // Blocks until the token is cancelled or the loop ends.
             avClient.ReceiveLoop(ct);

@@ -5,6 +5,8 @@ using Basic.Deprecated;
 using Basic.Queues;
 using Basic.Utils.Network;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+// Its client RtspFrameSource stands on the built Acumen RTSP source (part caldabex33b), whose stream types these are.
+using RtspStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
 
 /// <summary>
 /// Класс для извлечения видеокадров камеры по протоколу RTSP.
@@ -28,7 +30,7 @@ public class RtspStreamProvider7 : RtspFrameProviderBase4
 
         // Fresh stream ids and zeroed timestamps on every connect, so frames from a new session
         // are not mixed with the previous one.
-        FrameAssembler.TuneAndShow();
+        Assembler.Reset();
         StreamId = System.Guid.NewGuid();
         FrameTimestamp = 0;
         MetadataStreamId = System.Guid.NewGuid();
@@ -36,9 +38,9 @@ public class RtspStreamProvider7 : RtspFrameProviderBase4
 
         // Building the path also queries the camera's listen port, which replaces the port parsed
         // from the address. Master uses /ch1-s1 and Additional uses /ch1-s2.
-        if (subParams.StreamType == StreamTypes.Master)
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
             Path2 = GetVideoUrlPath();
-        else if (subParams.StreamType == StreamTypes.Additional)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Extra)
             Path2 = GetAudioUrlPath();
 
         ContentBase = string.Format(@"rtsp://{0}:{1}{2}", host, _port, Path2);
@@ -60,7 +62,7 @@ public class RtspStreamProvider7 : RtspFrameProviderBase4
                                                 host, _port, Path2,
                                                 conParams.IsNarrow, IsAudioEnabled, _streamId, conParams.IsIpv6Enabled);
 
-        return RtspClient.StartSession();
+        return RtspClient.Connect();
     }
 
     protected override void HandleSoundData(byte[] b, bool c)
@@ -100,7 +102,7 @@ public class RtspStreamProvider7 : RtspFrameProviderBase4
         {
             if (RtspClient != null)
             {
-                RtspClient.Stop();
+                RtspClient.CloseConnections();
                 RtspClient = null;
             }
 

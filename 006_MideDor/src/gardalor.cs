@@ -13,6 +13,14 @@ using System.ServiceModel.Discovery;
 using System.Text;
 using System.Threading;
 using System.Windows;
+// Joins (part caldabex33b): the alarm source's base is the built HTTP stream base (HttpStreamProvider5.cs is its other
+// version, whose ConnectToServer/Reset are its OpenStream/ClearSources); its field parser is TextParser. The interleaved
+// reader below is CameraStreaming.InterleavedRtpReader's other version: its channels, session state, receiver report.
+using HttpStreamProvider5 = HttpStreamProvider;
+using Tools = TextParser;
+using StreamChunk = CameraStreaming.StreamChannel;
+using RtspWorker = RtspSessionState4;
+using RtspManager = IndexPacket2;
 
 public class MotionAlarmSource : HttpStreamProvider5
 {
@@ -40,11 +48,11 @@ public class MotionAlarmSource : HttpStreamProvider5
         alarmUrl = "http://" + hostAddress + ":" + _port + alarmPath;
         resetflag = false;
     }
-    protected override void Reset()
+    protected override void ClearSources()
     {
         detect = "";
         settings = null;
-        base.Reset();
+        base.ClearSources();
     }
     private bool MDAreasChanged()
     {
@@ -80,7 +88,7 @@ public class MotionAlarmSource : HttpStreamProvider5
         return no_chng;
     }
 
-    protected override void ProcessAlarms(CancellationToken ct)
+    protected override void PlaybackLoop(CancellationToken ct)
     {
         bool md = MDAreasChanged();
         while (!ct.IsCancellationRequested)
@@ -88,14 +96,14 @@ public class MotionAlarmSource : HttpStreamProvider5
             md = MDAreasChanged();
             if (md)
             {
-                ChangeContextRects(ContextRects);
+                OnMotionDetected(ContextRects);
             }
             else
             {
                 if (resetflag)
                 {
                     resetflag = false;
-                    ResetContextRects();
+                    OnNoMotionDetected();
                 }
             }
             ThreadHelper.Wait(1000);
@@ -120,8 +128,8 @@ public class InterleavedRtpReceiver
             uint RTP_Timestamp = 0;
             byte[] RTCP_payload = { 0x24, 0x01, 0x00, 0x34 };
             uint ssrc = unchecked((uint)(0xC259CF00 + DateTime.Now.Second));
-            byte[] RTCP_pls_rpt = RtspManager.BuildIndexHeader(RTP_Timestamp, ssrc, 0, 0, 0, 0, 0, 0);
-            byte[] descr = TextPacket.BuildTextPacket(RTP_Timestamp, 1, 10, Dns.GetHostName());
+            byte[] RTCP_pls_rpt = RtspManager.CreateIndexBytes(RTP_Timestamp, ssrc, 0, 0, 0, 0, 0, 0);
+            byte[] descr = TextPacket.CreateTextBytes(RTP_Timestamp, 1, 10, Dns.GetHostName());
             RTCP_payload = ByteArrayJoiner.Concat2(RTCP_payload, RTCP_pls_rpt).ToArray();
             RTCP_payload = ByteArrayJoiner.Concat2(RTCP_payload, descr).ToArray();
             /* Сборка порядкового номера пакета */

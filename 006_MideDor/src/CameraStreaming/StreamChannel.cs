@@ -25,6 +25,16 @@ namespace CameraStreaming
         public Action<byte[], bool> frameCallback;
         public Action<byte[]> endCallback;
 
+        // The names 006's Caldabex interleaved reader (gardalor.cs's InterleavedRtpReceiver) gives these fields.
+        public byte PayloadType { get { return channelId; } set { channelId = value; } }
+        public int Timestamp { get { return payloadType; } set { payloadType = value; } }
+        public ushort SequenceNumber { get { return lastSequence; } set { lastSequence = value; } }
+        public bool IsEnabled { get { return lastMarker; } set { lastMarker = value; } }
+        public byte[] Data { get { return prefixData; } set { prefixData = value; } }
+        public bool IsKeyFrame { get { return prependPrefix; } set { prependPrefix = value; } }
+        public Action<byte[], bool> OnData { get { return frameCallback; } set { frameCallback = value; } }
+        public Action<byte[]> OnMetadata { get { return endCallback; } set { endCallback = value; } }
+
         public StreamChannel(
             byte channelId, byte rtcpChannelId, int payloadType, byte[] prefixData, bool prependPrefix, Action<byte[], bool> frameCallback, Action<byte[]> endCallback)
         {

@@ -18,5 +18,7 @@ namespace Basic.Utils.Network
         FullAddress = MediaPath,
         // 006's generic RTSP stream (AddressRtspFrameProvider): the host, the stream path, the option keys after '%'.
         Name = IpAddress, Pass = MediaPath, Params = KeyOption,
+        // 006's Caldabex streams (RtspStreamProvider7): the host, then the port.
+        First = IpAddress, Second = Port,
     }
 }

@@ -58,5 +58,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         Output = 8,
         // The ERD's SNMP port (006 CameraDevicePlugin.cs, SnmpPortDefinitions): a UDP port the firewall blocks unless listened; nothing reads it.
         ListenedFirewallBlocked = 9,
+        // The CaldaBex detection port's kind (006 CaldabexPlugin.cs); nothing reads it.
+        UdpClient = 10,
     }
 }

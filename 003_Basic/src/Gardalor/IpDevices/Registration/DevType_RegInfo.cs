@@ -285,6 +285,15 @@ namespace Gardalor.IpDevices.Registration
         IPVideoOnly = Video,
         /// <summary>IQinVision's (006 IQinVisionPlugin) name of the plain JPEG pictures stream.</summary>
         MJPEG = HasNormalJpgStream,
+        // 006's CaldaBex plug-in's names (CaldabexPlugin.cs); nothing reads them and every bit is taken, so each shares
+        // the bit of its meaning: the camera's own (integrated) detection, its several streams, its video (YUV 4:2:0),
+        // its archive (stored on it, in files, played from it).
+        DetectionType_IntergatedTech = MotionDetection,
+        VideoSupport_MultiStream = MultiStream,
+        VideoSupport_Yuv420Support = Video,
+        ArchiveStoaged = Archive,
+        StorageSupport_FileStorage = Archive,
+        StorageSupport_ArchivePlayer = Archive,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>
@@ -367,6 +376,8 @@ namespace Gardalor.IpDevices.Registration
         All = ~0,
         /// <summary>Over the device's cellular internet access (006 CameraDevicePlugin.cs, the BELRAVIO CI-Dv2's Veldedor format); nothing reads it: bit 22.</summary>
         CellularInternetAccess = 1 << 22,
+        /// <summary>Over the vendor's own connection (006 CaldabexPlugin.cs: its RTSP and 34567 streams), the device's own.</summary>
+        Veldedor = Native,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
@@ -459,5 +470,7 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>The recorder keeps the archive and its cameras record on their own (006 DevicePlugin.cs's Melnonex Video
         /// Recorder): both of the above.</summary>
         Both = 3,
+        /// <summary>The CaldaBex Tanto types' archive (006 CaldabexPlugin.cs), stored with its frame map; nothing reads it.</summary>
+        TwoStorageType_FrameMap = 4,
     }
 }
