@@ -321,7 +321,7 @@ public class CameraDevicePlugin2 : IPlugin
 
             // These three mappings do not depend on the stream format, so they are set even when
             // subParams[0] matches no branch.
-            service.StreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(ArchiveFrameProvider);
+            service.StreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(MideDor.DevCon.Acumen.ArchiveFrameProvider);
 
             service.StreamTypes[ChannelStreamTypes.IO] = typeof(AlarmMotionProvider);
 
