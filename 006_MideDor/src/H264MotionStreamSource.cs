@@ -3,6 +3,7 @@ using System.Net.Sockets;
 
 using System.Threading;
 using System.Windows;
+using ThreeS_DetectionHelper = Basic.Device.Alarm.Detection.OnvifDetectionHelper;
 
 /// <summary>
 /// Класс для связи с камерой через RTSP
@@ -14,21 +15,21 @@ public class H264MotionStreamSource : RtspFrameProvider {
         : base(conParams, subParams) { }
 
     protected override bool OpenStream(CancellationToken b) {
-        base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
+        base.SetServerAndPort(80);
 
         // The general stream uses /cam1/h264 and the additional stream uses /cam1/h264-1. For any
         // other stream type, auxiliaryText keeps its earlier value.
-        if(subParams.StreamType == Gardalor.StreamTypes.General) {
+        if(subParams.StreamType == Gardalor.StreamTypes.Main) {
             auxiliaryText = "/cam1/h264";
         }
-        else if(subParams.StreamType == Gardalor.StreamTypes.Additional) {
+        else if(subParams.StreamType == Gardalor.StreamTypes.Extra) {
             auxiliaryText = "/cam1/h264-1";
         }
 
         // The detection helper exists only while camera motion detection is enabled. It must be
         // created before the base class opens the stream.
         if(conParams.IsCamMDEnabled) {
-            detectionHelper = new ThreeS_DetectionHelper(conParams, _anV9rVcWonlyTXamChieRPQtjVg, _QUp1Hi7XEqQxOULbKOmAUk8OzZj);
+            detectionHelper = new ThreeS_DetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
             detectionHelper.Initialize();
         }
 
@@ -36,19 +37,19 @@ public class H264MotionStreamSource : RtspFrameProvider {
     }
 
     protected override int GetTcpPort() {
-        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, base.port, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
         return port;
     }
-    protected override void ReleaseResources() {
+    protected override void ClearSources() {
         // The base resources are released first. The helper is then freed and set to null, so
         // motion data that arrives later is ignored.
-        base.ReleaseResources();
+        base.ClearSources();
         if(conParams.IsCamMDEnabled && detectionHelper != null) {
             detectionHelper.FreeResources();
             detectionHelper = null;
         }
     }
-    protected override void HandleMotionData(Basic.Data.ByteDataChunk b, bool c, double e) {
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk b, bool c, double e) {
         if(b == null) return;
 
         // Motion data is dropped when detection is off or the helper has not been created yet.

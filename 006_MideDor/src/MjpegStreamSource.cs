@@ -3,6 +3,7 @@ using System.Net.Sockets;
 
 using System.Threading;
 using System.Windows;
+using ThreeS_DetectionHelper = Basic.Device.Alarm.Detection.OnvifDetectionHelper;
 
 /// <summary>
 /// Класс для связи с камерой через RTSP
@@ -13,7 +14,7 @@ public class MjpegStreamSource : RtspFrameProvider {
         : base(conParams, subParams) { }
 
     protected override bool OpenStream(CancellationToken b) {
-        base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
+        base.SetServerAndPort(80);
 
         // The path is the same for every stream type.
         auxiliaryText = "/cam1/mjpeg";
@@ -21,7 +22,7 @@ public class MjpegStreamSource : RtspFrameProvider {
         // The detection helper is created only when camera motion detection is enabled, and before
         // the base class opens the stream.
         if(conParams.IsCamMDEnabled) {
-            detectionHelper = new ThreeS_DetectionHelper(conParams, _anV9rVcWonlyTXamChieRPQtjVg, _QUp1Hi7XEqQxOULbKOmAUk8OzZj);
+            detectionHelper = new ThreeS_DetectionHelper(conParams, OnMotionDetected, OnNoMotionDetected);
             detectionHelper.Initialize();
         }
 
@@ -29,19 +30,19 @@ public class MjpegStreamSource : RtspFrameProvider {
     }
 
     protected override int GetTcpPort() {
-        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
+        var port = RtspPortReader.GetRtspPort(string.Format("http://{0}:{1}{2}", ipAddress, base.port, "/param.cgi?action=list&group=Network.RTSP.Port"), credentials);
         return port;
     }
-    protected override void ReleaseResources() {
+    protected override void ClearSources() {
         // The helper is set to null after it is freed, so motion data that arrives later is
         // ignored.
-        base.ReleaseResources();
+        base.ClearSources();
         if(conParams.IsCamMDEnabled && detectionHelper != null) {
             detectionHelper.FreeResources();
             detectionHelper = null;
         }
     }
-    protected override void HandleMotionData(Basic.Data.ByteDataChunk b, bool c, double e) {
+    protected override void OnMetadataData(Basic.Data.ByteDataChunk b, bool c, double e) {
         if(b == null) return;
 
         // Motion data is dropped when detection is off or no helper exists.

@@ -20,7 +20,7 @@ public class ThreeSDevicePlugin : IPlugin
   #region PROPERTIES
 
   public Guid Id{
-    get { return new Guid("080CEFBE-DD15-4B51-8B11-DFDDC9A1D90A"); }
+    get { return new Guid("936FD1DC-2850-45FE-9488-2A2A99EE4633"); }
   }
 
   public string Name {
@@ -65,23 +65,23 @@ public class ThreeSDevicePlugin : IPlugin
     devType_RegInfo.ExternalNetworkPortDescriptors = new List<ExternalNetworkPortDescriptor>() { NetworkPortCatalog.DefaultPortDescriptor };
     devType_RegInfo.GetCameraService = (conParam, subParams) => {
       var nwCameraService = new CameraService(conParam, subParams) { AlarmSource = new RelayOutputController2(conParam) };
-          nwCameraService.StreamClasses[ChannelStreamTypes.IOStream] = typeof(ThreeS_IOSubStream);
+          nwCameraService.StreamClasses[ChannelStreamTypes.IO] = typeof(ThreeS_IOSubStream);
           if (subParams[0].StreamFormat==VideoStreamFormats.MJPEG) {
             nwCameraService.StreamClasses[ChannelStreamTypes.Primary  ] = typeof(MjpegStreamSource);
-            nwCameraService.StreamClasses[ChannelStreamTypes.Primary2 ] = typeof(MjpegStreamSource);
-            nwCameraService.StreamClasses[ChannelStreamTypes.Primary3 ] = typeof(MjpegStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary ] = typeof(MjpegStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.MdStream ] = typeof(MjpegStreamSource);
           } else if (subParams[0].StreamFormat==VideoStreamFormats.H264) {
             nwCameraService.StreamClasses[ChannelStreamTypes.Primary  ] = typeof(H264MotionStreamSource);
-            nwCameraService.StreamClasses[ChannelStreamTypes.Primary2 ] = typeof(H264MotionStreamSource);
-            nwCameraService.StreamClasses[ChannelStreamTypes.Primary3 ] = typeof(H264MotionStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.PrimarySecondary ] = typeof(H264MotionStreamSource);
+            nwCameraService.StreamClasses[ChannelStreamTypes.MdStream ] = typeof(H264MotionStreamSource);
           }
           if (subParams.Length==2) {
             if (subParams[1].StreamFormat==VideoStreamFormats.MJPEG) {
-              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary ] = typeof(MjpegStreamSource);
-              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary2] = typeof(MjpegStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.ExtraStream ] = typeof(MjpegStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(MjpegStreamSource);
             } else if (subParams[1].StreamFormat==VideoStreamFormats.H264) {
-              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary ] = typeof(H264MotionStreamSource);
-              nwCameraService.StreamClasses[ChannelStreamTypes.Secondary2] = typeof(H264MotionStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.ExtraStream ] = typeof(H264MotionStreamSource);
+              nwCameraService.StreamClasses[ChannelStreamTypes.ExtraArchiveStream] = typeof(H264MotionStreamSource);
             }
           }
       return nwCameraService;
@@ -89,13 +89,13 @@ public class ThreeSDevicePlugin : IPlugin
     t_Host.RegisterDevType(devType_RegInfo);
 
     MediaStream_RegInfo MJPEGStream = new MediaStream_RegInfo()
-    { DeviceTypeGuid = new Guid(DeviceTypeGuidText), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-    MJPEGStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Primary3 | ChannelStreamTypes.Secondary2 | ChannelStreamTypes.IOStream;
+    { DeviceTypeGuid = new Guid(DeviceTypeGuidText), StreamFormat = VideoStreamFormats.MJPEG, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+    MJPEGStream.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
     MediaStream_RegInfo mjpegM = MJPEGStream;
     t_Host.RegisterMediaStreamInfo(mjpegM);
     MediaStream_RegInfo primary_H264 = new MediaStream_RegInfo()
-    { DeviceTypeGuid = new Guid(DeviceTypeGuidText), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.RTSP_HTTP };
-    primary_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary2 | ChannelStreamTypes.Primary3 | ChannelStreamTypes.Secondary2 | ChannelStreamTypes.IOStream;
+    { DeviceTypeGuid = new Guid(DeviceTypeGuidText), StreamFormat = VideoStreamFormats.H264, ConnectionType = NetworkConnectionTypes.StandardRtspOverHttp };
+    primary_H264.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.MdStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.IO;
     MediaStream_RegInfo h264Modality = primary_H264;
     t_Host.RegisterMediaStreamInfo(h264Modality);
   }

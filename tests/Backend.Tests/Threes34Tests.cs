@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 29-31 (part threes34, session 34): the 3S plug-in (ThreeSDevicePlugin, N10xx) loaded by the server's plug-in
+    // host; an N10xx channel made through the registry as the server makes it, its drivers (H264MotionStreamSource,
+    // MjpegStreamSource on 003's RtspFrameProvider) reading the RTSP port off a stand-in web camera's param.cgi and playing
+    // DevicePluginChannelTests' stand-in RTSP camera there, and its inputs stream (ThreeS_IOSubStream) polling the web camera.
+    [Collection("LogFacade.LogManager")]
+    public class Threes34Tests
+    {
+        private static readonly Guid N10xx = new Guid(ThreeSDevicePlugin.DeviceTypeGuidText);
+
+        private static List<NewRawFrameEventArgs> Play(VideoStreamFormats format, string sdp, byte[] payload, Type driverType, List<string> rtspRequests, List<string> webRequests)
+        {
+            var rtsp = DevicePluginChannelTests.RtspCamera(sdp, payload, rtspRequests);
+            int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
+            var web = Dev5moTests.HttpCamera(path => path == "/param.cgi?action=list&group=Network.RTSP.Port" ? "Network.RTSP.Port=\"" + rtspPort + "\"\r\n" : "", webRequests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "n10xx", DevTypeId = N10xx, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "root", Password = "root",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = format }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType(driverType, driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", webRequests.Concat(rtspRequests)));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (webRequests) Assert.StartsWith("GET /param.cgi?action=list&group=Network.RTSP.Port ", webRequests[0]);
+                lock (frames) return frames.ToList();
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
+        }
+
+        // The host registers the 3S type under the plug-in's own id; an H.264 channel's main stream plays /cam1/h264 on the
+        // RTSP port the camera's param.cgi gives and hands on the key frame.
+        [Fact]
+        public void N10xxH264ChannelPlaysCam1H264OnTheRtspPortOfParamCgi()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            Assert.Equal("3S N10xx", registry.DevTypes[N10xx].DevTypeBrandName + " " + registry.DevTypes[N10xx].DevTypeModelName);
+
+            const string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+            var rtspRequests = new List<string>();
+            var frames = Play(VideoStreamFormats.H264, sdp, stapA, typeof(H264MotionStreamSource), rtspRequests, new List<string>());
+            Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
+            Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+            lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/cam1/h264 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // An MJPEG channel's main stream plays /cam1/mjpeg there and hands on the JPEG picture of the RTP packets.
+        [Fact]
+        public void N10xxMjpegChannelPlaysCam1Mjpeg()
+        {
+            const string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+                "a=rtpmap:96 JPEG/90000\r\na=control:trackID=1\r\n";
+            var picture = new byte[] { 0, 0, 0, 0, 1, 50, 8, 6, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66 };
+            var rtspRequests = new List<string>();
+            var frames = Play(VideoStreamFormats.MJPEG, sdp, picture, typeof(MjpegStreamSource), rtspRequests, new List<string>());
+            Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
+            lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/cam1/mjpeg ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // The inputs stream polls the camera's portctrl.cgi list; the first answer raises every input's state (in1 is
+        // input 1), a later one only the input that changed.
+        [Fact]
+        public void N10xxInputsStreamRaisesTheInputTheCameraChanges()
+        {
+            var requests = new List<string>();
+            var web = Dev5moTests.HttpCamera(path => { lock (requests) return requests.Count < 2 ? "in1=0\r\nin2=0\r\nout1=0\r\n" : "in1=0\r\nin2=1\r\nout1=0\r\n"; }, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "n10xx-io", DevTypeId = N10xx, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "root", Password = "root", IsIOProcessingOn = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (input != null)
+                        lock (events) events.Add(input);
+                };
+                cameraService.StartStream(ChannelStreamTypes.IO);
+                var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+                try
+                {
+                    Assert.IsType<MideDor.DevCon._3S.IO.ThreeS_IOSubStream>(stream);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.Level == 1); }, 10000), string.Join("|", requests.ToArray()));
+                    lock (events) Assert.Equal("1=0,2=0,2=1", string.Join(",", events.Select(e => e.InputNumber + "=" + e.Level)));
+                    lock (requests) Assert.StartsWith("GET /portctrl.cgi?action=list ", requests[0]);
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, stream);
+                }
+            }
+            finally
+            {
+                web.Stop();
+            }
+        }
+    }
+}
