@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
@@ -19,6 +22,11 @@ namespace Backend.Tests
     public class Threes34Tests
     {
         private static readonly Guid N10xx = new Guid(ThreeSDevicePlugin.DeviceTypeGuidText);
+
+        private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+            "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
+
+        private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
         private static List<NewRawFrameEventArgs> Play(VideoStreamFormats format, string sdp, byte[] payload, Type driverType, List<string> rtspRequests, List<string> webRequests)
         {
@@ -65,14 +73,121 @@ namespace Backend.Tests
             var registry = PluginFactory.GetDeviceRegistry();
             Assert.Equal("3S N10xx", registry.DevTypes[N10xx].DevTypeBrandName + " " + registry.DevTypes[N10xx].DevTypeModelName);
 
-            const string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
-                "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
-            var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
             var rtspRequests = new List<string>();
-            var frames = Play(VideoStreamFormats.H264, sdp, stapA, typeof(H264MotionStreamSource), rtspRequests, new List<string>());
+            var frames = Play(VideoStreamFormats.H264, H264Sdp, StapA, typeof(H264MotionStreamSource), rtspRequests, new List<string>());
             Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
             Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
             lock (rtspRequests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/cam1/h264 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
+        }
+
+        // A camera's RTSP server on loopback with a video and an ONVIF metadata track: each SETUP is answered on the
+        // interleaved channels the driver asks for; after PLAY the key frame and the metadata text go every 50 ms.
+        private static TcpListener RtspCameraWithMetadata(string metadata, List<string> requests)
+        {
+            string sdp = H264Sdp + "m=application 0 RTP/AVP 107\r\na=rtpmap:107 vnd.onvif.metadata/90000\r\na=control:trackID=2\r\n";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    for (bool served = false; !served; )
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var channels = new Dictionary<string, int>();
+                        string request;
+                        while ((request = ReadRequest(stream)) != null && (served || request.Split('\n')[0].Contains(" RTSP/")))
+                        {
+                            served = true;
+                            lock (requests) requests.Add(request);
+                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\nSession: 7\r\n";
+                            string answer = head + "\r\n";
+                            if (request.StartsWith("DESCRIBE"))
+                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                            else if (request.StartsWith("SETUP"))
+                            {
+                                var interleaved = Regex.Match(request, @"interleaved=(\d+)");
+                                int channel = interleaved.Success ? int.Parse(interleaved.Groups[1].Value) : 2 * channels.Count;
+                                channels[request.Split('\n')[0].Contains("trackID=2") ? "metadata" : "video"] = channel;
+                                answer = head + "Transport: RTP/AVP/TCP;unicast;interleaved=" + channel + "-" + (channel + 1) + "\r\n\r\n";
+                            }
+                            var bytes = Encoding.ASCII.GetBytes(answer);
+                            stream.Write(bytes, 0, bytes.Length);
+                            for (ushort seq = 1; request.StartsWith("PLAY"); seq++)
+                            {
+                                foreach (var track in channels)
+                                {
+                                    var payload = track.Key == "video" ? StapA : Encoding.ASCII.GetBytes(metadata);
+                                    int length = 12 + payload.Length;
+                                    bytes = new byte[] { 0x24, (byte)track.Value, (byte)(length >> 8), (byte)length, 0x80, (byte)(0x80 | (track.Key == "video" ? 96 : 107)),
+                                        (byte)(seq >> 8), (byte)seq, 0, 0, 0, 0, 0x11, 0x22, 0x33, (byte)(track.Key == "video" ? 0x44 : 0x55) }.Concat(payload).ToArray();
+                                    stream.Write(bytes, 0, bytes.Length);
+                                }
+                                Thread.Sleep(50);
+                            }
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static string ReadRequest(System.IO.Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (bytes.Count < 4 || bytes[bytes.Count - 4] != '\r' || bytes[bytes.Count - 3] != '\n' || bytes[bytes.Count - 2] != '\r' || bytes[bytes.Count - 1] != '\n')
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        // With the camera's motion detection on, the H.264 driver also sets up the metadata track and hands its text to
+        // the detection helper: the camera's IsMotion message raises the channel's motion event.
+        [Fact]
+        public void N10xxH264ChannelRaisesTheMotionOfItsMetadataTrack()
+        {
+            var rtspRequests = new List<string>();
+            var rtsp = RtspCameraWithMetadata("MotionAlarm <tt:SimpleItem Name=\"IsMotion\" Value=\"true\"/>", rtspRequests);
+            var web = Dev5moTests.HttpCamera(path => "Network.RTSP.Port=\"" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\"\r\n", new List<string>());
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "n10xx-md", DevTypeId = N10xx, Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port,
+                    Login = "root", Password = "root", IsCamMDEnabled = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+                });
+                var motions = new List<Gardalor.IpDevices.Events.MotionDetectedDeviceEvent>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    var motion = e.Event as Gardalor.IpDevices.Events.MotionDetectedDeviceEvent;
+                    if (motion != null)
+                        lock (motions) motions.Add(motion);
+                };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { lock (motions) return motions.Count > 0; }, 10000), string.Join("|", rtspRequests.ToArray()));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+                lock (rtspRequests) Assert.Contains(rtspRequests, r => r.StartsWith("SETUP") && r.Split('\n')[0].Contains("trackID=2"));
+            }
+            finally
+            {
+                rtsp.Stop();
+                web.Stop();
+            }
         }
 
         // An MJPEG channel's main stream plays /cam1/mjpeg there and hands on the JPEG picture of the RTP packets.
