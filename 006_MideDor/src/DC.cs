@@ -8,6 +8,11 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Custom;
+using MideDor.DevCon.ConicsInfinityNs;
+// Part infinity34: the NS series stream's framework names joined to the built classes doing that work (README).
+using HeaderChannel = SingleParser;
+using NalUnitValidator = H264VideoCodec;
+using ByteBufferReaderBaseSecondary = H264FrameBuilder;
 
 /// <summary>
 /// Checks the H.264 unit layout of one received chunk before it is passed on as a frame.
@@ -85,7 +90,7 @@ internal static class FrameSequenceValidator {
 
 internal class StreamRequestSession {
     readonly ConnectionParameters _conParams;
-    readonly CommandChannel _commandChannel;
+    readonly InfinityCommandChannel _commandChannel;
 
     public StreamRequestSession(ConnectionParameters conParams, IBytesMemoryManager bytesMemoryManager) {
         _conParams = conParams;
@@ -114,7 +119,7 @@ internal class StreamRequestSession {
 
     void RequestVideoStream(int dataChannelId, StreamTypes streamType) {
         // Normal maps to stream 1; every other stream type maps to stream 2.
-        var streamId = streamType == StreamTypes.Normal ? 1 : 2;
+        var streamId = streamType == StreamTypes.Main ? 1 : 2;
         var command = $@"<VideoStreamRequestCommand CameraId=""{_conParams.ChannelNum}"" " +
                       $@"StreamId=""{streamId}"" " +
                       $@"StreamFormat=""0"" " +
@@ -150,7 +155,7 @@ internal class VideoFrameHeader3 : CustomHeaderBase {
     protected override void _Initialize(byte[] buffer, int offset) {
         // The payload length is a big-endian 32-bit value 47 bytes into the fixed 70-byte header.
         // For example, a payload of 1000 gives a packet length of 1070.
-        PayloadLength = ((BigEndianReader)BigEndianReader.GetInstance()).ReadUInt32(buffer, offset + PayloadLengthOffset);
+        PayloadLength = ((BigEndianReader)BigEndianReader.Instance()).ReadInt32(buffer, offset + PayloadLengthOffset);
         PacketLength = PayloadLength + HeaderSize;
         HeaderLength = HeaderSize;
     }
@@ -163,12 +168,12 @@ internal class ValidatingFrameStream : CameraStreamBase {
     StreamRequestSession _session;
 
     public ValidatingFrameStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) {
-        var useNalUnitValidation = GetParameter("usenalunitvalidation", false);
+        var useNalUnitValidation = GetAdditionalParam("usenalunitvalidation", false);
         _nalUnitValidator = new NalUnitValidator(useNalUnitValidation);
     }
 
     protected override bool OpenStream(CancellationToken cancellationToken) {
-        _session = new(conParams, BytesMemoryManager);
+        _session = new(conParams, memoryManager);
         _session.StartStream(subParams.StreamType);
         return true;
     }
@@ -176,11 +181,11 @@ internal class ValidatingFrameStream : CameraStreamBase {
     protected override void ClearSources() => _session.StopStream();
 
     protected override void PlaybackLoop(CancellationToken cancellationToken) {
-        _frameSource = new VideoStreamDecoder(BytesMemoryManager);
-        _frameSource.FrameReceived += base.OnFrameReceived;
-        var channel = ServiceLocator.Resolve<HeaderChannel>(DeviceContext);
-        channel.ChunkReceived += OnChunkReceived;
-        channel.Run<VideoFrameHeader3>(cancellationToken);
+        _frameSource = new VideoStreamDecoder(memoryManager);
+        _frameSource.FrameReceived += base.PushFrame;
+        var channel = frameAssembler.CreateParser<HeaderChannel>(frameSource);
+        channel.PacketHandler += OnChunkReceived;
+        channel.ProcessPackets<VideoFrameHeader3>(cancellationToken);
     }
 
     /// <summary>
@@ -189,7 +194,7 @@ internal class ValidatingFrameStream : CameraStreamBase {
     void OnChunkReceived(CustomHeaderBase header, ByteDataChunk chunk) {
         var isValid = FrameSequenceValidator.IsValidFrameSequence(chunk);
         if(!isValid) {
-            ErrorLogger.LogError("Skip invalid frame", "84F524CD-2DC3-46D9-8424-F182C697E4F2");
+            LogHelper.LogError("Skip invalid frame", "84F524CD-2DC3-46D9-8424-F182C697E4F2");
             return;
         }
 

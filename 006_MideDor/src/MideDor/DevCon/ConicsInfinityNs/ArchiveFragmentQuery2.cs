@@ -19,7 +19,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
         // *** PRIVATE DATA ********************************************
 
         private readonly ConnectionParameters _conParams;
-        private readonly _0R1zxTC0OLnUvt1ST2QcoBApefB _cgiCommandExecutor;
+        private readonly CgiWebClient _cgiCommandExecutor;
         private readonly DeviceTimeHelper _deviceTimeHelper;
 
         // *** PUBLIC INTERFACE ****************************************
@@ -28,7 +28,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             (
                 ConnectionParameters conParams,
                 DeviceTimeHelper deviceTimeHelper,
-                _0R1zxTC0OLnUvt1ST2QcoBApefB cgiCommandExecutor
+                CgiWebClient cgiCommandExecutor
             )
         {
             this._conParams = conParams;

@@ -10,6 +10,9 @@ using Basic.Data;
 using Basic.Device.Storage.Archive;
 using Basic.Parsing.TransportLevel.Pattern;
 using Basic.Parsing.TransportLevel;
+using ChunkReader3 = PatternParser2;
+using MultipartBorderParser = PatternParser3;
+using NalUnitValidator = H264VideoCodec;
 
 namespace MideDor.DevCon.ConicsInfinityNs
 {
@@ -42,7 +45,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             _deviceTimeHelper = DeviceTimeHelperSharing.GetDeviceTimeSharedHelper (conParams);
             _frameValidator = new NalUnitValidator (false);
             _videoFrameSource = new VideoStreamDecoder (memoryManager);
-            _videoFrameSource._XMFYaJcsro6e22AZ6uy5USXXiRA += OnVideoFrame;
+            _videoFrameSource.FrameReceived += OnVideoFrame;
         }
 
         // *** PROTECTED SERVICES **************************************
@@ -62,7 +65,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             var currentStart = _playTimeHelper.GetActualStartTime ();
             var fragments = _playTimeHelper.GetArchiveFragments ();
             int index = fragments.FindLastIndex (fragment => fragment.StartTime <= currentStart);
-            while (!_JaLsUKuTPODFtI2NrKOBwJsoLFI &&
+            while (!isRunning &&
                    !cancellationToken.IsCancellationRequested &&
                    index >= 0 &&
                    index < fragments.Count)
@@ -86,13 +89,13 @@ namespace MideDor.DevCon.ConicsInfinityNs
             {
                 stream = OpenPlaybackStream (beginTime, endTime);
                 var parser = CreateBorderParser (stream);
-                var reader = ServiceLocator._BuluwqSWHIPFPF0cCxFjsVcROpQ<ChunkReader3> (parser);
+                var reader = frameAssembler.CreateParser<ChunkReader3> (parser);
                 _lastFrameHostTime = DateTime.UtcNow;
                 _lastFrameArchiveTime = beginTime;
-                while (!_JaLsUKuTPODFtI2NrKOBwJsoLFI && !cancellationToken.IsCancellationRequested)
+                while (!isRunning && !cancellationToken.IsCancellationRequested)
                 {
-                    ByteDataChunk chunk = reader._BucX2SqW3nzGDLElGtlfTNgEyuq (cancellationToken);
-                    _videoFrameSource._BRlI5dtpZS0Ezdab7msWVDdxtQb (chunk, true, _frameValidator);
+                    ByteDataChunk chunk = reader.ReadChunk (cancellationToken);
+                    _videoFrameSource.Submit (chunk, true, _frameValidator);
                 }
             }
             catch (EndOfStreamException)
@@ -110,7 +113,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             var elapsed = hostTime - _lastFrameHostTime;
             var archiveTime = _lastFrameArchiveTime + elapsed;
             frame.TimeStamp = archiveTime;
-            base._drJpNOPQyE5ztEsb6vXd5z9w8MQ (frame);
+            base.PushFrame (frame);
             _lastFrameHostTime = hostTime;
             _lastFrameArchiveTime = archiveTime;
         }
@@ -141,7 +144,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             var border = Encoding.UTF8.GetBytes ("--myboundary");
             var parser =
                 new MultipartBorderParser
-                    (stream, ClientInfo._EE3YC3msvCa4GHTw9LoTm41SHZE, border, IncomingBorder.Leading);
+                    (stream, ClientInfo.HeaderTerminator, border, IncomingBorder.First);
             return parser;
         }
     }

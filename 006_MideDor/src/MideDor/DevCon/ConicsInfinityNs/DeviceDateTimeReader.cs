@@ -20,7 +20,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
 
         // *** PRIVATE DATA ********************************************
 
-        private readonly _0R1zxTC0OLnUvt1ST2QcoBApefB _cgiCommandExecutor;
+        private readonly CgiWebClient _cgiCommandExecutor;
         private readonly ConnectionParameters _conParams;
 
         // *** PUBLIC INTERFACE ****************************************
@@ -28,7 +28,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
         public DeviceDateTimeReader
             (
                 ConnectionParameters conParams,
-                _0R1zxTC0OLnUvt1ST2QcoBApefB cgiCommandExecutor
+                CgiWebClient cgiCommandExecutor
             )
         {
             this._conParams = conParams;

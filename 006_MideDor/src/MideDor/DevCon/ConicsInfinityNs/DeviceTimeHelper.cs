@@ -27,7 +27,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             : this()
         {
             _dateTimeReader =
-                new DeviceDateTimeReader (conParams, CgiCommandExecutorFactory._7b707g7nCPZCasj1NUUC1lUPoKf ());
+                new DeviceDateTimeReader (conParams, CgiCommandExecutorFactory.Create ());
         }
 
         public DeviceTimeHelper ()

@@ -9,6 +9,9 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO;
+// Part infinity34: the IP cameras' live stream is the family's RTSP stream, as the J2000 plug-in names it
+// (MacroscopPlugin26.cs).
+using SecondarySubStream2 = GarvolixLiveSubStream;
 
 namespace MideDor.DevCon.ConicsInfinityNs
 {
@@ -38,7 +41,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             TorvizoVideoPort =
                 new ExternalNetworkPortDescriptor
                     (30001, 30001, "TorvizoVSeriesVideoPortName", "TorvizoVSeriesVideo",
-                     NetworkPortType.Video, ProtocolType.Tcp);
+                     NetworkPortType.Media, ProtocolType.Tcp);
 
             ModelNames = new Dictionary<Guid, string> ();
             ModelNames.Add (new Guid (IpCameraTypeGuid), "(SR, SRD, CQD, CVPD, CXD, ISE, TPC)-xxxxxx");
@@ -88,12 +91,12 @@ namespace MideDor.DevCon.ConicsInfinityNs
             regInfo.DevTypeModelName = ModelNames [typeGuid];
             regInfo.DevTypeBrandName = BrandName;
             regInfo.Capabilities =
-                DevType_Capabilities.MultiChannel |
-                DevType_Capabilities.AlternativeStream |
-                DevType_Capabilities.DeviceArchive |
-                DevType_Capabilities.ArchiveTimeline |
-                DevType_Capabilities.ArchivePlayback |
-                DevType_Capabilities.ManualSetup;
+                DevType_Capabilities.DevType_DoHaveMultipleChannels |
+                DevType_Capabilities.SupportsSubStream |
+                DevType_Capabilities.Archive |
+                DevType_Capabilities.Archive |
+                DevType_Capabilities.Archive |
+                DevType_Capabilities.None;
             regInfo.StorageType = DeviceStorageType.OnDevice;
             regInfo.ArchivePlaybackSpeeds = new double[] { 1d };
             regInfo.ExternalNetworkPortDescriptors =
@@ -101,12 +104,12 @@ namespace MideDor.DevCon.ConicsInfinityNs
             regInfo.GetCameraService = (conParam, subParams) =>
             {
                 var service = new CameraService (conParam, subParams);
-                service._bvzd9axh05C93vaAFMiEMlwksti = new ArchiveFragmentProvider10 (conParam);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.Primary] = typeof (ValidatingFrameStream);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.Archive] = typeof (ArchivePlaybackSource);
+                service.AnalystControllerSource = new ArchiveFragmentProvider10 (conParam);
+                service.StreamClasses [ChannelStreamTypes.Primary] = typeof (ValidatingFrameStream);
+                service.StreamClasses [ChannelStreamTypes.PrimaryArchive] = typeof (ArchivePlaybackSource);
                 if (subParams.Length == 2)
                 {
-                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.ExtraStream] = typeof (ValidatingFrameStream);
+                    service.StreamClasses [ChannelStreamTypes.ExtraStream] = typeof (ValidatingFrameStream);
                 }
                 return service;
             };
@@ -121,7 +124,7 @@ namespace MideDor.DevCon.ConicsInfinityNs
             streamInfo.Capabilities.SupportedStreamTypes =
                 ChannelStreamTypes.Primary |
                 ChannelStreamTypes.ExtraStream |
-                ChannelStreamTypes.Archive;
+                ChannelStreamTypes.PrimaryArchive;
             host.RegisterMediaStreamInfo (streamInfo);
         }
 
@@ -131,23 +134,23 @@ namespace MideDor.DevCon.ConicsInfinityNs
             regInfo.DevTypeModelName = ModelNames [regInfo.DeviceTypeGuid];
             regInfo.DevTypeBrandName = BrandName;
             regInfo.Capabilities =
-                DevType_Capabilities.SoundOutput |
-                DevType_Capabilities.AlternativeStream |
-                DevType_Capabilities.ManualSetup;
+                DevType_Capabilities.OutputSound |
+                DevType_Capabilities.SupportsSubStream |
+                DevType_Capabilities.None;
             regInfo.ExternalNetworkPortDescriptors =
                 new List<ExternalNetworkPortDescriptor> { NetworkPortCatalog.DefaultPortDescriptor };
             regInfo.SupportedOutputSoundCodec = new G711AOutputSoundCodec ();
             regInfo.GetCameraService = (conParam, subParams) =>
             {
                 var service = new CameraService (conParam, subParams);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.OutputSound] = typeof (_zsvw2nDV1tCft47587umbg00IBB);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.DetectionIO] = typeof (J2000_Dwv120_AlarmSubStream);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.Primary] = typeof (SecondarySubStream2);
-                service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.PrimarySecondary] = typeof (SecondarySubStream2);
+                service.StreamClasses [ChannelStreamTypes.AudioDirect] = typeof (GarvolixAudioStream);
+                service.StreamClasses [ChannelStreamTypes.MdStream] = typeof (J2000_Dwv120_AlarmSubStream);
+                service.StreamClasses [ChannelStreamTypes.Primary] = typeof (SecondarySubStream2);
+                service.StreamClasses [ChannelStreamTypes.PrimarySecondary] = typeof (SecondarySubStream2);
                 if (subParams.Length == 2)
                 {
-                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.ExtraStream] = typeof (SecondarySubStream2);
-                    service._ETcF4EnP6Xeu0RTrjf20ONeEYiG [ChannelStreamTypes.ExtraArchiveStream] = typeof (SecondarySubStream2);
+                    service.StreamClasses [ChannelStreamTypes.ExtraStream] = typeof (SecondarySubStream2);
+                    service.StreamClasses [ChannelStreamTypes.ExtraArchiveStream] = typeof (SecondarySubStream2);
                 }
                 return service;
             };
@@ -164,8 +167,8 @@ namespace MideDor.DevCon.ConicsInfinityNs
                 ChannelStreamTypes.ExtraStream |
                 ChannelStreamTypes.PrimarySecondary |
                 ChannelStreamTypes.ExtraArchiveStream |
-                ChannelStreamTypes.OutputSound |
-                ChannelStreamTypes.DetectionIO;
+                ChannelStreamTypes.AudioDirect |
+                ChannelStreamTypes.MdStream;
             host.RegisterMediaStreamInfo (streamInfo);
         }
     }
