@@ -89,6 +89,10 @@ public sealed class RtspStreamSettings
 
     public RtspProtocolConnectionOrder ConnectionOrder { get; set; }
 
+    // The reconnect a stream asks for (006 Plugin_.cs's WiseNet archive connector); the built RtspFrameProvider's
+    // CameraStreamBase loop reconnects always, so nothing reads it.
+    public bool IsAutoReconnectEnabled { get; set; }
+
     public bool UseVideo { get; set; }
 
     public bool UseAudio { get; set; }

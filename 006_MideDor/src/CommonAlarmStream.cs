@@ -4,6 +4,7 @@ using System.Text;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
+using AlarmSubstreamBase = HttpStreamProviderBase;
 
 internal class CommonAlarmStream : AlarmSubstreamBase
 {
@@ -15,12 +16,12 @@ internal class CommonAlarmStream : AlarmSubstreamBase
     _alarmProcessor = new CommonAlarmProcessor(conParams);
   } // ctor
 
-  protected override string GetMonitorUrl()
+  protected override string GetMediaPath()
   {
     return "/stw-cgi/eventstatus.cgi?msubmenu=eventstatus&action=monitor"; // По этому запросу приходит уведомление об изменении состояния аналитик
   }
 
-  protected override void OnDataReceived(ByteDataChunk accessor, string contentType,
+  protected override void ProcessChunk(ByteDataChunk accessor, string contentType,
                                          Dictionary<string, string> headers)
   {
     try
@@ -38,7 +39,7 @@ internal class CommonAlarmStream : AlarmSubstreamBase
     {
       // Any failure is logged and the rest of the chunk is dropped. Events already sent and flags
       // already updated are not rolled back.
-      Logger._U8ZSeiRG735yEmtExsQPmLt1MRb(ex, "Failed to process alarm data");
+      Logger.Error(ex, "Failed to process alarm data");
       return;
     }
   }

@@ -9,22 +9,22 @@ class FocusZoomPtzController : PtzControllerBase
   {
   } // ctor
 
-  public override void ApplyCapabilities()
+  public override void Reinitialization()
   {
     // Both flags are set by one chained assignment, so zoom and manual focus are always reported
     // together.
-    _hVS2oN5Dm4AUz4TpUWB2XbMDdak.ZoomSupports = _hVS2oN5Dm4AUz4TpUWB2XbMDdak.ManualFocusSupports = true;
-    _hVS2oN5Dm4AUz4TpUWB2XbMDdak.SupportedContiniousMoveDirections = PanTiltDirection.All;
+    Capabilities.ZoomSupports = Capabilities.ManualFocusSupports = true;
+    Capabilities.SupportedContiniousMoveDirections = PanTiltDirection.All;
 
-    base._Emz4hGbpoiKiiinzgEy1s2Hm59G(0);
+    base.InitPresetNames(0);
   }
 
   public override string[] GetPresetsNames()
   {
-    return presetNames;
+    return PresetNames;
   }
 
-  protected override void _VAnaidSZALzxABZZ39TGg1tDYYr(int horValue, int verValue)
+  protected override void MoveContinuous(int horValue, int verValue)
   {
     const string RequestTemplate = "msubmenu=ptr&Pan={0}&Tilt={1}";
 
@@ -77,14 +77,14 @@ class FocusZoomPtzController : PtzControllerBase
   private void SendRequest(string request)
   {
     // The camera numbers channels from zero, so this value goes into Channel as it is.
-    var channel = AnalystSettings.GetChannelNumberThatStartsFromZero(ConParams);
+    var channel = ConnectionHelper.GetChannelNumberThatStartsFromZero(ConParams);
 
     // The template ends with '&' so that the parameters from the caller can be appended directly.
     const string RequestTemplate = "/stw-cgi/image.cgi?action=control&Channel={0}&";
     var command = string.Format(RequestTemplate, channel);
 
     var fullRequest = command + request;
-    CameraHttpClient2.ExecuteGetRequest(CameraHttpClient4, ConParams, fullRequest);
+    HttpRequestHelper.ExecuteGetRequest(CgiExecutor, ConParams, fullRequest);
   }
 
   /// <summary>
@@ -93,7 +93,7 @@ class FocusZoomPtzController : PtzControllerBase
   /// </summary>
   private int ScaleStep(int value)
   {
-    var percent = base._Rq9KXGbcFIz0GL9B8Rf63oOCxCi(value, 0, 10, true);
+    var percent = base.ScaleSpeed(value, 0, 10, true);
 
     int result = percent * 10;
     return result;

@@ -25,7 +25,7 @@ public class PlateEventParser
         var events = new System.Collections.Generic.List<Basic.Device.Analysts.PlateRecognition.CameraBuiltInPlateRecognitionEvent>();
         // The text check skips deserialization for replies that carry no event element; those give
         // an empty list.
-        if (!NumberParser.Contains(response, "<event>"))
+        if (!response.Contains("<event>"))
         {
             return events;
         }
@@ -36,7 +36,7 @@ public class PlateEventParser
         for (int i = plateEvents.Length - 1; i >= 0; i--)
         {
             var plateEvent = plateEvents[i];
-            var eventTime = TimeConverter.FromUnixTime(plateEvent.Timestamp, DateTimeKind.Utc);
+            var eventTime = UnixTimeConverter.FromUnixSeconds(plateEvent.Timestamp, DateTimeKind.Utc);
             // A timestamp equal to the mark is also dropped.
             if (eventTime <= LastEventTime)
             {
@@ -52,10 +52,10 @@ public class PlateEventParser
             int recognitionFlag = 1;
             int colorId = plateEvent.ColorId;
             // A negative colour id gives an empty colour.
-            string color = colorId < 0 ? string.Empty : LocalizationHelper.GetDescription((LocalizableNameEnums.ColorLocalizableNames)colorId);
+            string color = colorId < 0 ? string.Empty : EnumDescriptionProvider.GetLocalizedDescription((LocalizableNameEnums.ColorLocalizableNames)colorId);
             int vehicleTypeId = plateEvent.VehicleTypeId;
             // Only positive ids are looked up, so a vehicle type of 0 gives an empty string.
-            string vehicleType = vehicleTypeId > 0 ? LocalizationHelper.GetDescription((LocalizableNameEnums.VehicleTypeLocalizableNames)vehicleTypeId) : string.Empty;
+            string vehicleType = vehicleTypeId > 0 ? EnumDescriptionProvider.GetLocalizedDescription((LocalizableNameEnums.VehicleTypeLocalizableNames)vehicleTypeId) : string.Empty;
 
             var plateRecognitionEvent = new Basic.Device.Analysts.PlateRecognition.CameraBuiltInPlateRecognitionEvent(plateNumber, plateTemplate, image, country, recognitionFlag, eventTime, 0, "", 0, color, vehicleType);
             events.Add(plateRecognitionEvent);

@@ -6,13 +6,13 @@ using Basic.Device.Analysts.PlateRecognition;
 internal class PlateRecognitionStream : FrameProviderBase2
 {
     private PlateEventParser _plateEventParser;
-    private readonly CgiCommandExecutor _commandExecutor = CameraInfoProvider.CreateCommandExecutor();
+    private readonly CgiCommandExecutor _commandExecutor = CgiCommandExecutorFactory.Create();
 
     public PlateRecognitionStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool OnStarting(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         // Without the app running, start is refused and no polling happens.
         if (!IsRoadAiAppRunning())
@@ -31,23 +31,23 @@ internal class PlateRecognitionStream : FrameProviderBase2
     /// <summary>
     /// Не используем, т.к. задача pull
     /// </summary>
-    protected override void OnStopping()
+    protected override void ClearSources()
     {
     }
 
-    protected override void ProcessStream(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
         // The first request asks for data from one second before polling began.
-        long lastRequestTimestamp = TimeConverter.ToUnixTime(DateTime.UtcNow.AddSeconds(-1));
-        while (!cancellationToken.IsCancellationRequested && !IsStopRequested)
+        long lastRequestTimestamp = UnixTimeConverter.ToUnixSeconds(DateTime.UtcNow.AddSeconds(-1));
+        while (!cancellationToken.IsCancellationRequested && !isRunning)
         {
             try
             {
                 string request = $"<GetSDK_APP_DATA><AppName>WisenetRoadAI</AppName><Data>TS:{lastRequestTimestamp}</Data></GetSDK_APP_DATA>";
                 // The next window starts when this request is sent. Overlaps are filtered by the
                 // parser's time mark.
-                lastRequestTimestamp = TimeConverter.ToUnixTime(DateTime.UtcNow);
-                string response = CameraHttpClient2.ExecutePostRequest(_commandExecutor, base.ConParams, "/cgi-bin/stw.cgi", request);
+                lastRequestTimestamp = UnixTimeConverter.ToUnixSeconds(DateTime.UtcNow);
+                string response = HttpRequestExecutor.ExecutePostRequest(_commandExecutor, base.ConParams, "/cgi-bin/stw.cgi", request);
                 if (string.IsNullOrEmpty(response))
                 {
                     Logger.Warn("Error when requesting events.");
@@ -72,7 +72,7 @@ internal class PlateRecognitionStream : FrameProviderBase2
 
     private bool IsRoadAiAppRunning()
     {
-        string response = CameraHttpClient2.ExecuteGetRequest(_commandExecutor, base.ConParams, "/stw-cgi/opensdk.cgi?msubmenu=apps&action=view");
+        string response = HttpRequestExecutor.ExecuteGetRequest(_commandExecutor, base.ConParams, "/stw-cgi/opensdk.cgi?msubmenu=apps&action=view");
 
         if (string.IsNullOrEmpty(response))
         {

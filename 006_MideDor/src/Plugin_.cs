@@ -10,6 +10,21 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Newtonsoft.Json;
 using MideDor.DevCon.Hanwha.Models;
 using MideDor.DevCon.Hanwha.Models.WiseNet.Detection;
+using RtspStreamBase = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
+using PresetPtzController = WiseNetPtzController;
+using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
+using DiscoveryKit2 = OnvifDiscoveryKit;
+using DeviceFinder2 = UpnpFinder;
+using DeviceVerificator = MatchingVerificator;
+using SecondaryContext = CameraStreaming.CameraArchive;
+using PlaybackSpeedSource = ArchivePlaybackStream2;
+using MotionAnalystDescription = TamperingAnalystDescription;
+using IntrusionAnalystDescription = AreaMonitoringAnalystDescription;
+using CameraAnalystTwo = AudioDetectionAnalystDescription;
+using CameraAnalystThree = FogDetectionAnalystDescription;
+using CameraAnalystFour = QueueManagerAnalystDescription;
+using ObjectAnalystDescription = CameraBuiltInObjectDetectionAnalystDescription;
+using CameraAnalystDescription = PlateRecognitionAnalystDescription;
 
 /// <summary>
 /// Registers the WiseNet single-sensor and multi-sensor device types with the host, with their
@@ -39,7 +54,7 @@ internal class HanwhaPlugin : IPlugin
         _guidsNames.Add(Guid.Parse(WiseNetMultiSensorGuid), "WiseNet MultiSensor");
 
         foreach (var devTypeGuid in _guidsNames.Keys)
-            DeviceTypeRegistry.RegisterHardcodedAnalystDesctiptions(devTypeGuid, _guidsNames[devTypeGuid]);
+            DeviceTypeRegistry.RegisterModel(devTypeGuid, _guidsNames[devTypeGuid]);
     }
 
     /// <summary>
@@ -107,53 +122,53 @@ internal class HanwhaPlugin : IPlugin
             Capabilities = (DevType_Capabilities)6906133L,
             ExternalNetworkPortDescriptors =
                 new System.Collections.Generic.List<ExternalNetworkPortDescriptor>
-                    {NetworkPortDescriptors.TransportStream},
-            StorageType = DeviceStorageType.EdgeStorage,
-            ArchivePlaybackSpeeds = PlaybackSpeedSource.ArchivePlaybackSpeeds,
+                    {NetworkPortCatalog.DefaultPortDescriptor},
+            StorageType = DeviceStorageType.OnDevice,
+            ArchivePlaybackSpeeds = PlaybackSpeedSource.SupportedSpeeds,
             GetCameraService = (conParams, subParams) =>
             {
                 var devCon = new CameraServiceProvider(conParams, subParams)
                 {
                     CapabilitiesProvider = new AsyncCapabilitiesProvider(conParams),
-                    ContextProvider = new SecondaryContext(conParams),
+                    ArchiveProvider = new SecondaryContext(conParams),
                     PtzController = new PresetPtzController(conParams)
                 };
 
                 // The fixed substream classes are set before the loop below. If the mapper returns
                 // one of these types, the URL provider overwrites it.
-                devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[(ChannelStreamTypes)128]
+                devCon.StreamClasses[ChannelStreamTypes.PrimaryArchive]
                     = typeof(PlaybackSpeedSource);
 
-                devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[(ChannelStreamTypes)32]
+                devCon.StreamClasses[ChannelStreamTypes.MdStream]
                     = typeof(Hanwha_WiseNet_DetectionSubStream);
 
-                devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[(ChannelStreamTypes)64]
+                devCon.StreamClasses[ChannelStreamTypes.IO]
                     = typeof(Hanwha_WiseNet_DetectionSubStream);
 
                 // Each configured substream gets the URL provider under both its main-stream and
                 // substream counterparts. The indexer overwrites, so repeated types are harmless.
                 foreach (var subStreamParam in subParams)
                 {
-                    ChannelStreamTypes mainStreamType = StreamTypeMapper.GetMainstreamFromSubstream(subStreamParam.StreamType);
-                    ChannelStreamTypes origtype = StreamTypeMapper.GetSubstreamFromMainstream(subStreamParam.StreamType);
+                    ChannelStreamTypes mainStreamType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParam.StreamType);
+                    ChannelStreamTypes origtype = StreamTypeExtensions.ToSecondaryChannelType(subStreamParam.StreamType);
 
-                    devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[mainStreamType]
+                    devCon.StreamClasses[mainStreamType]
                         = typeof(HanwhaStreamUrlProvider);
 
-                    devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[origtype]
+                    devCon.StreamClasses[origtype]
                         = typeof(HanwhaStreamUrlProvider);
                 }
 
-                devCon.AnalystTypesToClasses[motionAnalyst.Id] = typeof(CommonAlarmStream);
-                devCon.AnalystTypesToClasses[lineCrossingAnalyst.Id] = typeof(CommonAlarmStream);
-                devCon.AnalystTypesToClasses[intrusionAnalyst.Id] = typeof(CommonAlarmStream);
-                devCon.AnalystTypesToClasses[secondCameraAnalyst.Id] = typeof(CommonAlarmStream);
-                devCon.AnalystTypesToClasses[thirdCameraAnalyst.Id] = typeof(CommonAlarmStream);
-                devCon.AnalystTypesToClasses[fourthCameraAnalyst.Id] = typeof(CommonAlarmStream);
-                devCon.AnalystTypesToClasses[objectAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[motionAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[lineCrossingAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[intrusionAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[secondCameraAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[thirdCameraAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[fourthCameraAnalyst.Id] = typeof(CommonAlarmStream);
+                devCon.AnalystTypes[objectAnalyst.Id] = typeof(CommonAlarmStream);
                 // The plate analyst gets its own stream class; every other analyst shares the
                 // common alarm stream.
-                devCon.AnalystTypesToClasses[cameraAnalyst.Id] = typeof(PlateRecognitionStream);
+                devCon.AnalystTypes[cameraAnalyst.Id] = typeof(PlateRecognitionStream);
 
                 return devCon;
             }
@@ -193,7 +208,7 @@ internal class HanwhaPlugin : IPlugin
             Capabilities = (DevType_Capabilities)6381958L,
             ExternalNetworkPortDescriptors =
                 new System.Collections.Generic.List<ExternalNetworkPortDescriptor>
-                    {NetworkPortDescriptors.TransportStream},
+                    {NetworkPortCatalog.DefaultPortDescriptor},
             GetCameraService = (conParams, subParams) =>
             {
                 var devCon = new CameraServiceProvider(conParams, subParams)
@@ -202,21 +217,21 @@ internal class HanwhaPlugin : IPlugin
                     PtzController = new FocusZoomPtzController(conParams)
                 };
 
-                devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[(ChannelStreamTypes)32]
+                devCon.StreamClasses[ChannelStreamTypes.MdStream]
                     = typeof(Hanwha_WiseNet_DetectionSubStream);
 
-                devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[(ChannelStreamTypes)64]
+                devCon.StreamClasses[ChannelStreamTypes.IO]
                     = typeof(Hanwha_WiseNet_DetectionSubStream);
 
                 foreach (var subStreamParam in subParams)
                 {
-                    ChannelStreamTypes mainStreamType = StreamTypeMapper.GetMainstreamFromSubstream(subStreamParam.StreamType);
-                    ChannelStreamTypes origtype = StreamTypeMapper.GetSubstreamFromMainstream(subStreamParam.StreamType);
+                    ChannelStreamTypes mainStreamType = StreamTypeExtensions.ToPrimaryChannelType(subStreamParam.StreamType);
+                    ChannelStreamTypes origtype = StreamTypeExtensions.ToSecondaryChannelType(subStreamParam.StreamType);
 
-                    devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[mainStreamType]
+                    devCon.StreamClasses[mainStreamType]
                         = typeof(HanwhaStreamUrlProvider);
 
-                    devCon.SubstreamTypesToClassesEstablishedConfrontaionContainer[origtype]
+                    devCon.StreamClasses[origtype]
                         = typeof(HanwhaStreamUrlProvider);
                 }
 
@@ -254,12 +269,12 @@ public class MideDorWiseNetSA_RemoteArchivePlaybackConnector : RtspStreamBase
     public MideDorWiseNetSA_RemoteArchivePlaybackConnector(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)
     {
-        PlayerRegistry.SetConnectionOrder((RtspProtocolConnectionOrder)2);
+        StreamOptions4.ConnectionOrder = (RtspProtocolConnectionOrder)2;
 
-        AttemptedConnectionTypes = new System.Collections.Generic.List<ConnectionType>
+        ConnectionTypes = new System.Collections.Generic.List<ConnectionType>
             {(ConnectionType)1, (ConnectionType)0, (ConnectionType)2};
 
-        PlayerRegistry.SetAutoReconnect(true);
+        StreamOptions4.IsAutoReconnectEnabled = true;
 
         _channelManager = new PsiaChannelManager(conParams, subParams.StreamType);
     }
@@ -268,18 +283,18 @@ public class MideDorWiseNetSA_RemoteArchivePlaybackConnector : RtspStreamBase
     /// Channels are reloaded on every connect attempt, before the base class asks for the URL and
     /// channel, so those reads see fresh data.
     /// </summary>
-    protected override bool TryConnect(System.Threading.CancellationToken externalTaskComplitionToken)
+    protected override bool OpenStream(System.Threading.CancellationToken externalTaskComplitionToken)
     {
         _channelManager.LoadChannels();
-        return base.TryConnect(externalTaskComplitionToken);
+        return base.OpenStream(externalTaskComplitionToken);
     }
 
-    protected override string GetStreamUrl()
+    protected override string GetMediaPath()
     {
-        return _channelManager.StreamUrl;
+        return _channelManager.UrlExtension;
     }
 
-    protected override int GetChannel()
+    protected override int GetTcpPort()
     {
         return this._channelManager.RtspPort;
     }
@@ -288,9 +303,9 @@ public class MideDorWiseNetSA_RemoteArchivePlaybackConnector : RtspStreamBase
     /// The selection is cleared before the base disconnect runs, so the next connect starts from a
     /// new channel load.
     /// </summary>
-    protected override void OnDisconnect()
+    protected override void ClearSources()
     {
         _channelManager?.ResetSelection();
-        base.OnDisconnect();
+        base.ClearSources();
     }
 }

@@ -39,8 +39,8 @@ namespace Backend.Tests
             var pages = new Dictionary<string, string>
             {
                 { "/stw-cgi/network.cgi?msubmenu=rtsp&action=view", "Port=" + rtspPort },
-                { "/stw-cgi/media.cgi?msubmenu=videoprofile&action=view", "Profile.1.Name=MJPEG\r\nProfile.1.EncodingType=MJPEG\r\nProfile.1.Resolution=640x480\r\n" +
-                    "Profile.2.Name=H.264\r\nProfile.2.EncodingType=H264\r\nProfile.2.Resolution=1920x1080\r\n" }
+                { "/stw-cgi/media.cgi?msubmenu=videoprofile&action=view", "Channel.0.Profile.1.Name=MJPEG\r\nProfile.1.EncodingType=MJPEG\r\nProfile.1.Resolution=640x480\r\n" +
+                    "Channel.0.Profile.2.Name=H.264\r\nProfile.2.EncodingType=H264\r\nProfile.2.Resolution=1920x1080\r\n" }
             };
             var webRequests = new List<string>();
             var web = DevRtspTests.WebCamera(pages, webRequests);
@@ -60,7 +60,7 @@ namespace Backend.Tests
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.IsType<WiseNetStreamSource>(driver);
+                    Assert.IsType<HanwhaStreamUrlProvider>(driver); // part hanwha34: the fuller HanwhaPlugin (Plugin_.cs) now has the id
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000),
                         string.Join("|", webRequests.Concat(rtspRequests)));
                     lock (frames)

@@ -4,3 +4,5 @@ namespace Gardalor.IpDevices.SharedDeviceConnections { }
 namespace Gardalor.IpDevices.Util.RtspClient.TimeLimited { }
 namespace Gardalor.IpDevices.VideoRecordersAndNVR.NVRs { }
 namespace Gardalor.IpDevices.VideoRecordersAndNVR.VideoEncoders { }
+// The namespace PlateEventParser.cs (part hanwha34) imports while no built file declares it.
+namespace MideDor.DevCon.Hanwha.Models.WiseNet.Analysts.PlateRecognition { }
