@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
+namespace MideDor {
 /// <summary>
 /// Registers four camera families with the host: cube cameras, PTZ and other cameras found through
 /// ONVIF, I/O boxes and video servers.
@@ -67,11 +68,11 @@ public class GeoVisionPlugin : IPlugin {
         // Create the constructor for this type of dev type
         vsDevType.GetCameraService = ( conParams, subParams ) => {
             OnvifFrameProvider vsDev = new OnvifFrameProvider( conParams, subParams );
-            vsDev.SubStreamProviders[ChannelStreamTypes.ChannelMainStream  ] = typeof( OnvifStreamConnection );
-            vsDev.SubStreamProviders[ChannelStreamTypes.ChannelSub1Stream  ] = typeof( OnvifStreamConnection );
-            vsDev.SubStreamProviders[ChannelStreamTypes.MJpegMainStrm      ] = typeof( OnvifStreamConnection );
-            vsDev.SubStreamProviders[ChannelStreamTypes.MJpegSub1Strm      ] = typeof( OnvifStreamConnection );
-            vsDev.SubStreamProviders[ChannelStreamTypes.ChannelEventsStream] = typeof( OnvifStreamConnection );
+            vsDev.SubStreamProviders[ChannelStreamTypes.Primary  ] = typeof( OnvifStreamConnection );
+            vsDev.SubStreamProviders[ChannelStreamTypes.ExtraStream  ] = typeof( OnvifStreamConnection );
+            vsDev.SubStreamProviders[ChannelStreamTypes.Secondary      ] = typeof( OnvifStreamConnection );
+            vsDev.SubStreamProviders[ChannelStreamTypes.MjpegSecondary      ] = typeof( OnvifStreamConnection );
+            vsDev.SubStreamProviders[ChannelStreamTypes.Event] = typeof( OnvifStreamConnection );
             return vsDev;
         };
 
@@ -83,7 +84,7 @@ public class GeoVisionPlugin : IPlugin {
         MediaStreamRegistrationExtensions.RegisterMediaStreams( host, vsDevTypeGuid, new VideoStreamFormats[] { VideoStreamFormats.H264 },
             NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP,
             new MediaStream_Capabilities() {
-                SupportedStreamTypes = ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegMainStrm | ChannelStreamTypes.MJpegSub1Strm | ChannelStreamTypes.ChannelEventsStream
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Event
             } );
     }
 
@@ -138,14 +139,14 @@ public class GeoVisionPlugin : IPlugin {
                 PtzController = new OnvifPtzController(connParameters, false)
             };
 
-            ptzDevice.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( PsiaRtspFrameProvider );
-            ptzDevice.StreamClasses [ChannelStreamTypes.MJpegMainStrm    ] = typeof( PsiaRtspFrameProvider );
+            ptzDevice.StreamClasses [ChannelStreamTypes.Primary] = typeof( PsiaRtspFrameProvider );
+            ptzDevice.StreamClasses [ChannelStreamTypes.Secondary    ] = typeof( PsiaRtspFrameProvider );
             
             // The sub-stream providers are mapped only when two stream parameter sets are
             // supplied; with one set, only the main streams have providers.
             if( subStreamsParameters.Length == 2 ) {
-                ptzDevice.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( PsiaRtspFrameProvider );
-                ptzDevice.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( PsiaRtspFrameProvider );
+                ptzDevice.StreamClasses [ChannelStreamTypes.ExtraStream] = typeof( PsiaRtspFrameProvider );
+                ptzDevice.StreamClasses [ChannelStreamTypes.MjpegSecondary    ] = typeof( PsiaRtspFrameProvider );
             }
 
             return ptzDevice;
@@ -165,7 +166,7 @@ public class GeoVisionPlugin : IPlugin {
         };
         // The same set of stream types is declared for all three formats below, so any format can
         // feed the main or the sub stream.
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJpegMainStrm  | ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegSub1Strm;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary  | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary;
         host.RegisterMediaStreamInfo( h264StreamInfo );
 
         MediaStream_RegInfo mjpegStreamInfo = new MediaStream_RegInfo() {
@@ -173,7 +174,7 @@ public class GeoVisionPlugin : IPlugin {
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP
         };
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJpegMainStrm  | ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegSub1Strm;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary  | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary;
         host.RegisterMediaStreamInfo( mjpegStreamInfo );
 
         MediaStream_RegInfo smtMPEGstreamInfo = new MediaStream_RegInfo() {
@@ -181,7 +182,7 @@ public class GeoVisionPlugin : IPlugin {
             StreamFormat = VideoStreamFormats.SmartMPEG,
             ConnectionType = NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP
         };
-        smtMPEGstreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MJpegMainStrm  | ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegSub1Strm;
+        smtMPEGstreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Secondary  | ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary;
         // This format goes through MediaStreamRegistrar, while the two formats above are passed to
         // the host directly.
         MediaStreamRegistrar.RegisterIfKnownFormat( host, smtMPEGstreamInfo );
@@ -203,8 +204,8 @@ public class GeoVisionPlugin : IPlugin {
         devType.GetCameraService = ( conParam, subParams ) => {
             CameraService gvDev = new CameraService( conParam, subParams );
             // The I/O stream and the main stream use the same substream type.
-            gvDev.StreamClasses[ChannelStreamTypes.IoStream         ] = typeof( GVIOBox_Substream );
-            gvDev.StreamClasses[ChannelStreamTypes.ChannelMainStream] = typeof( GVIOBox_Substream );
+            gvDev.StreamClasses[ChannelStreamTypes.IO         ] = typeof( GVIOBox_Substream );
+            gvDev.StreamClasses[ChannelStreamTypes.Primary] = typeof( GVIOBox_Substream );
             return gvDev;
         };
 
@@ -219,7 +220,7 @@ public class GeoVisionPlugin : IPlugin {
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = NetworkConnectionTypes.RTSP
         };
-        mStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IoStream | ChannelStreamTypes.ChannelMainStream;
+        mStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.IO | ChannelStreamTypes.Primary;
         host.RegisterMediaStreamInfo( mStreamInfo );                                                             
     }
 
@@ -247,7 +248,7 @@ public class GeoVisionPlugin : IPlugin {
     public Guid Id {
         // The plugin identity is a fixed GUID; a new instance is returned on each call, but it
         // always has the same value.
-        get { return new Guid("0F7B2E74-81D8-4629-B520-7E87B7B299DB"); }
+        get { return new Guid("59E91A3D-66F1-4846-9491-4B9C73957DA3"); }
     }
 
     public string Name {
@@ -302,31 +303,31 @@ public class GeoVisionPlugin : IPlugin {
             };
 
             // Motion events come from a separate TCP provider, whatever format the video uses.
-            ret.StreamClasses [ChannelStreamTypes.ChannelEventsStream] = typeof( TcpMotionProvider );
+            ret.StreamClasses [ChannelStreamTypes.Event] = typeof( TcpMotionProvider );
 
             // subParams has to hold at least one entry. If the first format is neither MJPEG nor
             // H.264, the main stream keys get no provider.
             if ( subParams[0].StreamFormat == VideoStreamFormats.MJPEG ) {
-                ret.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( JpegFrameProvider );
+                ret.StreamClasses [ChannelStreamTypes.Primary] = typeof( JpegFrameProvider );
                 // The MJPEG main key takes the same provider as the main stream, so both names
                 // resolve to a single decoder.
-                ret.StreamClasses [ChannelStreamTypes.MJpegMainStrm    ] = typeof( JpegFrameProvider );
+                ret.StreamClasses [ChannelStreamTypes.Secondary    ] = typeof( JpegFrameProvider );
 
             } else if ( subParams[0].StreamFormat == VideoStreamFormats.H264 ) {
-                ret.StreamClasses [ChannelStreamTypes.ChannelMainStream] = typeof( H264FrameProvider5 );
-                ret.StreamClasses [ChannelStreamTypes.MJpegMainStrm    ] = typeof( H264FrameProvider5 );
+                ret.StreamClasses [ChannelStreamTypes.Primary] = typeof( H264FrameProvider5 );
+                ret.StreamClasses [ChannelStreamTypes.Secondary    ] = typeof( H264FrameProvider5 );
             }
 
             // A second parameter set is optional. The sub stream is mapped from its own format,
             // which can differ from the main stream's format.
             if ( subParams.Length == 2 ) {
                 if ( subParams[1].StreamFormat == VideoStreamFormats.MJPEG ) {
-                    ret.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( JpegFrameProvider );
-                    ret.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( JpegFrameProvider );
+                    ret.StreamClasses [ChannelStreamTypes.ExtraStream] = typeof( JpegFrameProvider );
+                    ret.StreamClasses [ChannelStreamTypes.MjpegSecondary    ] = typeof( JpegFrameProvider );
 
                 } else if ( subParams[1].StreamFormat == VideoStreamFormats.H264 ) {
-                    ret.StreamClasses [ChannelStreamTypes.ChannelSub1Stream] = typeof( H264FrameProvider5 );
-                    ret.StreamClasses [ChannelStreamTypes.MJpegSub1Strm    ] = typeof( H264FrameProvider5 );
+                    ret.StreamClasses [ChannelStreamTypes.ExtraStream] = typeof( H264FrameProvider5 );
+                    ret.StreamClasses [ChannelStreamTypes.MjpegSecondary    ] = typeof( H264FrameProvider5 );
                 }
             }
 
@@ -347,7 +348,7 @@ public class GeoVisionPlugin : IPlugin {
         };
         // Both formats declare the events stream, which matches the TCP motion provider mapped
         // above.
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegMainStrm | ChannelStreamTypes.MJpegSub1Strm | ChannelStreamTypes.ChannelEventsStream;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Event;
         host.RegisterMediaStreamInfo( mjpegStreamInfo );
 
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo() {
@@ -355,7 +356,8 @@ public class GeoVisionPlugin : IPlugin {
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP
         };
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ChannelMainStream | ChannelStreamTypes.ChannelSub1Stream | ChannelStreamTypes.MJpegMainStrm | ChannelStreamTypes.MJpegSub1Strm | ChannelStreamTypes.ChannelEventsStream;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Event;
         host.RegisterMediaStreamInfo( h264StreamInfo );
     }
+}
 }

@@ -293,10 +293,15 @@ namespace Gardalor
             }
         }
 
+        /// <summary>
+        /// A device type id is kept with its first registration, as a plug-in id is with its first plug-in: 006's older
+        /// GeoVision plug-in (GeoVisionPlugin.cs, loaded after GeoVisionPlugin.2.cs) registers two of .2's type ids again.
+        /// </summary>
         public void RegisterDevType(global::Gardalor.IpDevices.Registration.DevType_RegInfo devTypeInfo)
         {
             lock (_syncRoot)
-                Capabilities[devTypeInfo.DeviceTypeGuid] = devTypeInfo;
+                if (!Capabilities.ContainsKey(devTypeInfo.DeviceTypeGuid))
+                    Capabilities[devTypeInfo.DeviceTypeGuid] = devTypeInfo;
         }
 
         public void RegisterMediaStreamInfo(global::Gardalor.IpDevices.Registration.MediaStream_RegInfo mediaStreamInfo)
@@ -305,7 +310,8 @@ namespace Gardalor
             {
                 if (!RtfrReferences.TryGetValue(mediaStreamInfo.DeviceTypeGuid, out var streams))
                     RtfrReferences[mediaStreamInfo.DeviceTypeGuid] = streams = new Dictionary<VideoStreamFormats, global::Gardalor.IpDevices.Registration.MediaStream_RegInfo>();
-                streams[mediaStreamInfo.StreamFormat] = mediaStreamInfo;
+                if (!streams.ContainsKey(mediaStreamInfo.StreamFormat))
+                    streams[mediaStreamInfo.StreamFormat] = mediaStreamInfo;
             }
         }
 

@@ -74,5 +74,8 @@ namespace Gardalor.Config
         Onvif,
         Veldedor,
         OnvifPlusVeldedor,
+        /// <summary>The "Smart MPEG" format 006's older GeoVision plug-in (GeoVisionPlugin.cs) registers for its ONVIF PTZ type beside
+        /// H.264 and MJPEG; nothing decodes it specially or fixes its number.</summary>
+        SmartMPEG,
     }
 }

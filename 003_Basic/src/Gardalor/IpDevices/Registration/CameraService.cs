@@ -39,6 +39,8 @@ namespace Gardalor.IpDevices.Registration
         public Dictionary<ChannelStreamTypes, Type> StreamSourceTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> StreamTypes => StreamClasses;
         public Dictionary<ChannelStreamTypes, Type> StreamProviders => StreamClasses;
+        /// <summary>GeoVision's VS21600 (006 GeoVisionPlugin.cs) fills its OnvifFrameProvider's map under this name.</summary>
+        public Dictionary<ChannelStreamTypes, Type> SubStreamProviders => StreamClasses;
 
         /// <summary>The drivers' name of a stream the server names so.</summary>
         internal static ChannelStreamTypes ToDeviceStreamType(ChannelStreamTypes serverStreamType)

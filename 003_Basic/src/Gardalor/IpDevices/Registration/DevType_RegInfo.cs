@@ -299,6 +299,14 @@ namespace Gardalor.IpDevices.Registration
         ArchiveStoaged = Archive,
         StorageSupport_FileStorage = Archive,
         StorageSupport_ArchivePlayer = Archive,
+        // 006's older GeoVision plug-in's names (GeoVisionPlugin.cs; its .2 names the same bits DigitalInputs/DigitalOutputs/
+        // HasMediaStreams); every bit is taken, so each shares the bit of its meaning: the VS21600's channels and its sound out.
+        Inputs = DigitalInputs,
+        Outputs = DigitalOutputs,
+        MediaStreams = HasMediaStreams,
+        MultipleChannels = DevType_DoHaveMultipleChannels,
+        ActiveAudioOut = OutputSound,
+        PassiveAudioOut = OutputSound,
     }
 
     /// <summary>How the server connects to a device for a registered format.</summary>

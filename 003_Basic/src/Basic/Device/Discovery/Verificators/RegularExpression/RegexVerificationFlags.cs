@@ -58,6 +58,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // The Torvizo plug-in's (006 MacroscopPlugin2.cs) flag for its X-series ONVIF verificator (the service's status checked too); nothing reads it: the next free bit.
     VerifyServiceStatus = 262144,
     // The OMNY plug-in's (006 MacroscopPlugin22.cs) flag for its two ONVIF verificators (brand and model, or brand and "OMNY_NVR"); nothing reads it: the next free bit.
-    Last = 524288
+    Last = 524288,
+    // The older GeoVision plug-in's (006 GeoVisionPlugin.cs) flag for its PTZ ONVIF verificator (the kit's admin/admin login checked too); nothing reads it: the next free bit.
+    ValidateLogin = 1048576
   }
 }
