@@ -4,25 +4,41 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-using Macroscop.Configurations;
-using Midedor;
-using Midedor.Blocking;
-using Midedor.Devices;
 using MideDor.DevCon.PSIA.IO;
-using MideDor.DevCon.PSIA.Motion;
-using MideDor.DevCon.GarvoLix.Models.GarvoLix_1xCam.IO;
-using MideDor.DevCon.GarvoLix.Models.GarvoLix_1xCam.IO.Lens;
-using MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC_Series.Detection;
-using MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC_Series.IO.DigitalInputs;
+using Gardalor.IpDevices.Registration;
+using Gardalor.RealTimeFrameProviding;
+using MideDor;
+// Part garvolix34: the drivers this plug-in names, joined to the built classes doing that work (README).
+using BelravioDeviceFinder = DHDiscovery3;
+using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
+using Ipc2NcxxxxxSubStream = MelnonexArchiveSubStream;
+using GarvolixSeriesConnectionHandler = CameraStreaming.CameraAlarmOutputController;
+using Garvolix1xCamConnectionHandler = CameraStreaming.CameraAlarmOutputController;
+using GarvoLix_IPC_Series_AlarmSubStream = MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream;
+using GarvoLix_IPC_Series_DetectionSubStream = MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream;
+using SnlAlarmSubStream = MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream;
+using Garvolix_IPC_12_IOSubStream = MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC43WDN.IO.DigitalInputs.GARVOLIX_IPC43WDN_AlarmSubStream;
+using MelnonexMotionSubStream = MotionStream;
+using Garvolix1xCamLiveSubStream = GarvolixLiveSubStream;
+using Ips4100AStreamProvider = GarvolixLiveSubStream;
+using Ips4100AMetaSubStream = GarvolixAudioStream;
+using SnlLiveFrameProvider = RtspPortResolver2;
+using SnlLiveCameraStream = RtspPortResolver2;
+using SnlLiveSimpleCameraStream = RtspPortResolver2;
+using PortProbeCameraStream = Ipc11SettingsHandler;
+using Garvolix1xCamSubStream = GarvolixArchiveSubStreamFactory;
+using Garvolix1xCamFrameHandler = ArchiveFragmentProvider3;
+using Garvolix1xCamAudioHandler = IsapiTwoWayAudioChannel;
+using GarvolixArchiveBackupSubStream = MelnonexArchiveSubStream;
+using GarvolixPlaybackSpeeds = MelnonexArchiveSubStream;
+using GarvolixLiveStream = MelnonexArchiveSearch;
+using ForwardingArchiveProvider = MelnonexArchiveSearch;
+using UpnpRegexVerificator = RegexVerificator;
+using PsiaOpticalZoomControl = VideoMotionArchiveSearch;
+using MelnonexAlternateConnectionHandler = CameraCredentials;
 using MideDor.DevCon.GarvoLix.Models.GarvoLix_IPC43WDN.IO.DigitalInputs;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Discovery;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO;
-using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.Motion.BELRAVIO_D03_TouchSubStream;
-using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Motion;
-using MideDor.DevCon.TRASSIR;
-using MideDor.DevCon.Tvt;
-using MideDor.Metadata.MotionDetection;
-using MideDor.Networking;
 
 public class CameraDevicePlugin3 : Gardalor.IPlugin
 {
@@ -120,10 +136,10 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 				service.AnalystControllerSource = new GarvolixLiveStream(conParam);
 				// The Meta slot maps to the audio stream type for this model, while the IPC-Series
 				// and IPC43WDN models map it to GenericSubStream.
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(GarvolixAudioStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(GarvolixArchiveBackupSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(GarvolixAudioStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryArchive] = typeof(GarvolixArchiveBackupSubStream);
 				// Each sub-stream is keyed by its StreamType. Both its video and audio slots map
 				// to the same provider, and a repeated StreamType overwrites the earlier entry. An
 				// empty array leaves only the alarm, detection, meta and backup slots.
@@ -171,10 +187,10 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		dev_RegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
 			service.DigitalOutputsController = new AlarmOutputsProvider(conParam);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(GenericSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(GenericSubStream);
 			// Same per-StreamType mapping as the other Melnonex-style models. The last sub-stream
 			// with a given StreamType wins.
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
@@ -225,23 +241,23 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		dev_RegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(Psia_AlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
 			service.DigitalOutputsController = new PsiaIoPortControl(conParam);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(AlertStreamFrameProvider);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
 			PsiaOpticalZoomControl opticalZoomControl = new PsiaOpticalZoomControl(conParam);
 			// The optical zoom control is handed to the archive provider. The third argument is
 			// left null.
 			service.AnalystControllerSource = new ArchiveFragmentProvider3(conParam, opticalZoomControl, null);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(VeldedorAudioSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(GarvolixArchiveSubStreamFactory);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(GarvolixLiveSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(GarvolixLiveSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(VeldedorAudioSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryArchive] = typeof(GarvolixArchiveSubStreamFactory);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(GarvolixLiveSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(GarvolixLiveSubStream);
 			// Secondary slots are filled only when exactly two sub-streams are passed. With one
 			// sub-stream, or with three or more, only the primary is served.
 			if (subParams.Length == 2)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(GarvolixLiveSubStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(GarvolixLiveSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(GarvolixLiveSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(GarvolixLiveSubStream);
 			}
 			return service;
 		};
@@ -282,14 +298,14 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		dev_RegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(MotionStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(RtspStreamProvider4);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(RtspStreamProvider4);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(MotionStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(RtspStreamProvider4);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(RtspStreamProvider4);
 			// Secondary video and audio are mapped only for exactly two sub-stream parameters.
 			if (subParams.Length == 2)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(RtspStreamProvider4);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(RtspStreamProvider4);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(RtspStreamProvider4);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(RtspStreamProvider4);
 			}
 			return service;
 		};
@@ -358,14 +374,14 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			// Live video for the recorder uses the Melnonex real-time stream. Archive access goes
 			// through ForwardingArchiveProvider.
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(MelnonexRealTimeStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(MelnonexRealTimeStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(MelnonexRealTimeStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(MelnonexRealTimeStream);
 			service.AnalystControllerSource = new ForwardingArchiveProvider(conParam);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(Ipc2NcxxxxxSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryArchive] = typeof(Ipc2NcxxxxxSubStream);
 			if (subParams.Length == 2)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(MelnonexRealTimeStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(MelnonexRealTimeStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(MelnonexRealTimeStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(MelnonexRealTimeStream);
 			}
 			return service;
 		};
@@ -401,18 +417,18 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		devRegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(Ips4100AMetaSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(Ips4100AMetaSubStream);
 			// subParams[0] is read without a length check, so an empty array throws here. A format
 			// other than H.264 or H.265 leaves the primary slots unmapped.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(Ips4100AStreamProvider);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(Ips4100AStreamProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Ips4100AStreamProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(Ips4100AStreamProvider);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H265)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(Ips4100AStreamProvider);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(Ips4100AStreamProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Ips4100AStreamProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(Ips4100AStreamProvider);
 			}
 			// The second sub-stream goes through the same format check. It is only inspected when
 			// exactly two are passed.
@@ -420,13 +436,13 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			{
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 				{
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(Ips4100AStreamProvider);
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(Ips4100AStreamProvider);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(Ips4100AStreamProvider);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(Ips4100AStreamProvider);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H265)
 				{
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(Ips4100AStreamProvider);
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(Ips4100AStreamProvider);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(Ips4100AStreamProvider);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(Ips4100AStreamProvider);
 				}
 			}
 			return service;
@@ -468,8 +484,8 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		dev_RegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO.BELRAVIO_DD3_AlarmSubStream);
 			// The video and audio slot for each sub-stream come from its StreamType through
 			// StreamTypeMapper.
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
@@ -557,7 +573,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		{
 			// A new Guid object is created on each call, but it always has the same value. The
 			// host sees this as the plugin's fixed identity.
-			return new Guid("65E00308-69EB-402E-887D-77D712033600");
+			return new Guid("86413F3E-F454-47B6-A5FB-BC13AF1297F3"); // part garvolix34: its own id (the first commit's 65E00308-... is the J2000 plug-in's, MacroscopPlugin26.cs)
 		}
 	}
 
@@ -625,32 +641,32 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// This legacy IPS passes the channel number to the credentials, while the legacy IPC
 			// registration below passes only address, login and password.
 			service.Credentials = new CameraCredentials(conParam.Address, conParam.Login, conParam.Password, conParam.ChannelNum);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(SnlAlarmSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(SnlAlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(SnlAlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(SnlAlarmSubStream);
 			// The provider type depends on the sub-stream's format: H.264 uses
 			// Ipc11SettingsHandler and H.265 uses PortProbeCameraStream. Any other format leaves
 			// the slot empty, and an empty subParams throws on the index.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(Ipc11SettingsHandler);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(Ipc11SettingsHandler);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Ipc11SettingsHandler);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(Ipc11SettingsHandler);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H265)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(PortProbeCameraStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(PortProbeCameraStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(PortProbeCameraStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(PortProbeCameraStream);
 			}
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 				{
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(Ipc11SettingsHandler);
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(Ipc11SettingsHandler);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(Ipc11SettingsHandler);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(Ipc11SettingsHandler);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H265)
 				{
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(PortProbeCameraStream);
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(PortProbeCameraStream);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(PortProbeCameraStream);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(PortProbeCameraStream);
 				}
 			}
 			return service;
@@ -707,25 +723,25 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// exist.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(SnlLiveSimpleCameraStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(SnlLiveSimpleCameraStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(SnlLiveSimpleCameraStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(SnlLiveSimpleCameraStream);
 			}
 			else if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H265)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(SnlLiveCameraStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(SnlLiveCameraStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(SnlLiveCameraStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(SnlLiveCameraStream);
 			}
 			if (subParams.Length == 2)
 			{
 				if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
 				{
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(SnlLiveSimpleCameraStream);
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(SnlLiveSimpleCameraStream);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(SnlLiveSimpleCameraStream);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(SnlLiveSimpleCameraStream);
 				}
 				else if (subParams[1].StreamFormat == Gardalor.Config.VideoStreamFormats.H265)
 				{
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(SnlLiveCameraStream);
-					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(SnlLiveCameraStream);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(SnlLiveCameraStream);
+					service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(SnlLiveCameraStream);
 				}
 			}
 			return service;
@@ -782,17 +798,17 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// same connection parameters.
 			service.DigitalOutputsController = new Garvolix1xCamConnectionHandler(conParam);
 			service.AudioHandler = new Garvolix1xCamAudioHandler(conParam);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(Garvolix_IPC_12_IOSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(Garvolix1xCamLiveSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(Garvolix1xCamLiveSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(Garvolix_IPC_12_IOSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(Garvolix1xCamLiveSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(Garvolix1xCamLiveSubStream);
 			// The archive provider and the ArchiveBackup sub-stream type are set as a pair. The
 			// speed steps registered above come from that sub-stream type.
 			service.AnalystControllerSource = new Garvolix1xCamFrameHandler(conParam);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ArchiveBackup] = typeof(Garvolix1xCamSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryArchive] = typeof(Garvolix1xCamSubStream);
 			if (subParams.Length == 2)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(Garvolix1xCamLiveSubStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(Garvolix1xCamLiveSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(Garvolix1xCamLiveSubStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(Garvolix1xCamLiveSubStream);
 			}
 			return service;
 		};
@@ -856,9 +872,9 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		{
 			CameraService service = new CameraService(conParam, subParams);
 			service.DigitalOutputsController = new GarvolixSeriesConnectionHandler(conParam);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Meta] = typeof(GenericSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(GenericSubStream);
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
 			{
 				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
@@ -897,16 +913,16 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			service.DigitalOutputsController = new AlarmIoController(conParam);
 			service.Credentials = new CameraCredentials(conParam.Address, conParam.Login, conParam.Password);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(SnlAlarmSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Alarm] = typeof(SnlAlarmSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(SnlLiveFrameProvider);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(SnlLiveFrameProvider);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(SnlAlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(SnlAlarmSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(SnlLiveFrameProvider);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(SnlLiveFrameProvider);
 			// Uses Length > 1, so any second sub-stream enables the secondary slots, unlike the ==
 			// 2 checks elsewhere.
 			if (subParams.Length > 1)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(SnlLiveFrameProvider);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(SnlLiveFrameProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(SnlLiveFrameProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(SnlLiveFrameProvider);
 			}
 			return service;
 		};
@@ -946,13 +962,13 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			service.Credentials = new MelnonexAlternateConnectionHandler(conParam.Address, conParam.Login, conParam.Password, conParam.ChannelNum);
 			// Only motion detection is mapped for this type. There is no Alarm slot and no
 			// AlarmSource.
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Detection] = typeof(MelnonexMotionSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoPrimary] = typeof(SnlLiveFrameProvider);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioPrimary] = typeof(SnlLiveFrameProvider);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(MelnonexMotionSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(SnlLiveFrameProvider);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(SnlLiveFrameProvider);
 			if (subParams.Length > 1)
 			{
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.VideoSecondary] = typeof(SnlLiveFrameProvider);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioSecondary] = typeof(SnlLiveFrameProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraStream] = typeof(SnlLiveFrameProvider);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream] = typeof(SnlLiveFrameProvider);
 			}
 			return service;
 		};

@@ -77,5 +77,8 @@ namespace Gardalor.Config
         /// <summary>The "Smart MPEG" format 006's older GeoVision plug-in (GeoVisionPlugin.cs) registers for its ONVIF PTZ type beside
         /// H.264 and MJPEG; nothing decodes it specially or fixes its number.</summary>
         SmartMPEG,
+        /// <summary>The GarvoLix types' (006 CameraDevicePlugin3.cs) fast H.265 beside H.264 and H.265; nothing decodes it
+        /// specially or fixes its number.</summary>
+        H265_FAST,
     }
 }

@@ -60,5 +60,7 @@ namespace Gardalor.IpDevices.NetworkPorts
         ListenedFirewallBlocked = 9,
         // The CaldaBex detection port's kind (006 CaldabexPlugin.cs); nothing reads it.
         UdpClient = 10,
+        /// <summary>The GarvoLix types' (006 CameraDevicePlugin3.cs) name of a device's control port.</summary>
+        ControlConnection = Control,
     }
 }

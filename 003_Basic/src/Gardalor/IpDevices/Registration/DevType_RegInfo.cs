@@ -394,6 +394,11 @@ namespace Gardalor.IpDevices.Registration
         TransportLayerAny = All,
         /// <summary>Over the vendor's own connection (006 CaldabexPlugin.cs: its RTSP and 34567 streams), the device's own.</summary>
         Veldedor = Native,
+        // The GarvoLix types' (006 CameraDevicePlugin3.cs) names of the device's IP network and of its own connection.
+        Internet = IP,
+        Intranet = IP,
+        Local = IP,
+        Direct = Native,
     }
 
     /// <summary>The parameters of a stream a device takes from the server.</summary>
@@ -472,6 +477,9 @@ namespace Gardalor.IpDevices.Registration
         // The CamTech camera type's (006 CamTechPlugin.cs) extra parameter of each stream (the GOP size), twice a format;
         // nothing reads it: the next free value.
         GopSize = 16,
+        // The GarvoLix IPC12's (006 CameraDevicePlugin3.cs) extra parameter, twice a format (the camera's video source);
+        // nothing reads it: the next free value.
+        VideoSource = 17,
     }
 
     /// <summary>Where a device keeps its own recording.</summary>
@@ -488,5 +496,9 @@ namespace Gardalor.IpDevices.Registration
         Both = 3,
         /// <summary>The CaldaBex Tanto types' archive (006 CaldabexPlugin.cs), stored with its frame map; nothing reads it.</summary>
         TwoStorageType_FrameMap = 4,
+        /// <summary>The GarvoLix 1NC/IPC12/IPC1xS types' (006 CameraDevicePlugin3.cs) cloud recording; nothing reads it.</summary>
+        Cloud = 5,
+        /// <summary>The GarvoLix recorders' (006 CameraDevicePlugin3.cs) own disk.</summary>
+        Local = OnDevice,
     }
 }

@@ -60,6 +60,8 @@ namespace Basic.Device.Discovery.Verificators.RegularExpression
     // The OMNY plug-in's (006 MacroscopPlugin22.cs) flag for its two ONVIF verificators (brand and model, or brand and "OMNY_NVR"); nothing reads it: the next free bit.
     Last = 524288,
     // The older GeoVision plug-in's (006 GeoVisionPlugin.cs) flag for its PTZ ONVIF verificator (the kit's admin/admin login checked too); nothing reads it: the next free bit.
-    ValidateLogin = 1048576
+    ValidateLogin = 1048576,
+    // The GarvoLix IPC1xS's (006 CameraDevicePlugin3.cs) flag for its UPnP regex verificator (the model matched on the host or IP exactly); nothing reads it: the next free bit.
+    ExactHostOrIp = 2097152
   }
 }
