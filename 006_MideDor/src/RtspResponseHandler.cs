@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ByteArrayHelper = ByteArrayExtensions;
 
 /// <summary>
 /// Reads stream setup answers into the fields of RtspParserBase4.
@@ -129,15 +130,15 @@ public class RtspResponseHandler : RtspParserBase4
             }
 
             // Each parameter set is prefixed with the RTP start bytes.
-            byte[] start_bytes = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.Rtp);
+            byte[] start_bytes = FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.H264Rtsp);
             VideoSpsBytes =
                 ByteArrayHelper.Concat(
                     start_bytes,
-                    Base64Decoder.Decode(
+                    BitConverterHelper.DecodeBase64(
                         bufferValue)).ToArray();
             VideoPpsBytes = ByteArrayHelper.Concat(
                 start_bytes,
-                Base64Decoder.Decode(bufferValue1)).ToArray();
+                BitConverterHelper.DecodeBase64(bufferValue1)).ToArray();
             // Capabilities is reset only when video is requested. For audio-only or metadata-only
             // requests, the flags keep whatever they held before this call.
             Capabilities.Reset();

@@ -82,6 +82,8 @@ namespace Basic.Deprecated
     // any other track
     MPEG4_AUDIO = 50,
     ADPCMA = 51,
-    G711alaw = 52
+    G711alaw = 52,
+    // 006's RtspResponseHandler (LTV) writes these names (ToString) into its audio config: MPEG-4 audio, G.726, AMR, A-law, mu-law
+    LtvMpeg4Audio = 53, LtvG726Audio = 54, LtvAmrAudio = 55, LtvG711ALawAudio = 56, LtvG711MuLawAudio = 57
   }
 }
