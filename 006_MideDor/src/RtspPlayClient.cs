@@ -1,5 +1,6 @@
 using Gardalor;
 using Basic.Protocols.RtspRtp.Rtsp;
+using RtspClientBase = RtspTcpSession;
 
 /// <summary>
 /// Sends the RTSP PLAY request with a clock range start and a Scale header, with optional Basic,
@@ -23,7 +24,7 @@ public class RtspPlayClient : RtspClientBase
     protected override string BuildPlayRequest()
     {
         string s = string.Empty;
-        if (authType ==
+        if (AuthType ==
             AuthenticationType.None)
         {
             // Range has an open end, so playback runs from rangeStart until stopped.
@@ -33,47 +34,47 @@ public class RtspPlayClient : RtspClientBase
                                "Session: {3}\r\n" +
                                 string.Format("Range: clock={0}-\r\n", rangeStart) +
                                 string.Format("Scale: {0}\r\n\r\n", scale),
-                            MelnonexSessionInfo.Url,
-                            MelnonexSessionInfo.CSeq++,
-                            ClientInfo.UserAgent,
-                            MelnonexSessionInfo.SessionId);
+                            StreamInfo.LastSdpResponse,
+                            StreamInfo.ChannelCount++,
+                            StreamInfo.ServerName,
+                            StreamInfo.SessionId);
         }
         else
         {
             string authorization = "";
-            if (authType == AuthenticationType.Basic)
+            if (AuthType == AuthenticationType.Basic)
             {
                 authorization = "Basic " +
-                    MelnonexDigestAuthenticator.GetBasicCredentials(userName, password);
+                    AuthenticationHelper.ComputeBasicAuthToken(Login, Password);
             }
-            else if (authType == AuthenticationType.Digest)
+            else if (AuthType == AuthenticationType.Digest)
             {
                 authorization = "Digest " +
-                MelnonexDigestAuthenticator.GetDigestResponse(userName, password,
-                    MelnonexSessionInfo.Auth.Realm,
-                    MelnonexSessionInfo.Auth.Nonce,
+                AuthenticationHelper.BuildDigestAuthorization(Login, Password,
+                    StreamInfo.Challenge.Realm,
+                    StreamInfo.Challenge.Nonce,
                     "PLAY",
-                    MelnonexSessionInfo.Auth.DigestUri,
-                    MelnonexSessionInfo.Auth.Opaque);
+                    StreamInfo.Challenge.UserName,
+                    StreamInfo.Challenge.Opaque);
             }
-            else if (authType == AuthenticationType.NC)
+            else if (AuthType == AuthenticationType.DigestAuthQop)
             {
                 var prefix = "Digest ";
-                var user = userName;
-                var pass = password;
-                var realm = MelnonexSessionInfo.Auth.Realm;
-                var nonce = MelnonexSessionInfo.Auth.Nonce;
-                var authState = MelnonexSessionInfo.Auth;
+                var user = Login;
+                var pass = Password;
+                var realm = StreamInfo.Challenge.Realm;
+                var nonce = StreamInfo.Challenge.Nonce;
+                var authState = StreamInfo.Challenge;
                 // The nonce count is incremented on the shared auth state before hashing, so each
                 // PLAY sends a higher count than the one before.
                 var nonceCount = (++authState.NonceCount);
-                var clientNonce = MelnonexSessionInfo.Auth.ClientNonce;
-                var qop = MelnonexSessionInfo.Auth.Qop;
+                var clientNonce = StreamInfo.Challenge.ClientNonce;
+                var qop = StreamInfo.Challenge.Qop;
                 var method = "PLAY";
-                var digestUri = MelnonexSessionInfo.Auth.DigestUri;
-                var opaque = MelnonexSessionInfo.Auth.Opaque;
+                var digestUri = StreamInfo.Challenge.UserName;
+                var opaque = StreamInfo.Challenge.Opaque;
 
-                authorization = prefix + MelnonexDigestAuthenticator.GetNonceCountDigestResponse(user, pass, realm, nonce, nonceCount, clientNonce, qop, method, digestUri, opaque);
+                authorization = prefix + AuthenticationHelper.BuildDigestAuthorizationWithQop(user, pass, realm, nonce, nonceCount, clientNonce, qop, method, digestUri, opaque);
             }
             // Any other authentication type leaves authorization empty but still sends an
             // Authorization header.
@@ -84,10 +85,10 @@ public class RtspPlayClient : RtspClientBase
             "Session: {4}\r\n" +
                 string.Format("Range: clock={0}-\r\n", rangeStart) +
                 string.Format("Scale: {0}\r\n\r\n", scale),
-            MelnonexSessionInfo.Url,
-            MelnonexSessionInfo.CSeq++,
-            ClientInfo.UserAgent,
-            authorization, MelnonexSessionInfo.SessionId);
+            StreamInfo.LastSdpResponse,
+            StreamInfo.ChannelCount++,
+            StreamInfo.ServerName,
+            authorization, StreamInfo.SessionId);
         }
         return s;
     }
