@@ -1,18 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Gardalor.Config;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Storage.Archive;
 using Basic.Protocols.RtspRtp.Rtsp;
+using NptTimeOffset = ArchiveRangeSink;
+using ArchiveFrameRequest = RtspPlayRequest;
 
 /// <summary>
 /// Plays archive fragments over RTSP. The media path is taken from the fragment at the current
 /// index.
 /// </summary>
-public class ArchiveRtspStream : ArchiveStreamBase2
+public class ArchiveRtspStream : ArchiveFrameSourceBase
 {
-    private readonly MediaFileFinder _mediaFileFinder;
+    private readonly MelnonexArchiveClient _mediaFileFinder;
     private List<ArchiveFragmentWithMediaPathAndPort> _fragmentsWithMediaPath;
 
     public ArchiveRtspStream( ConnectionParameters conParams,
@@ -21,11 +24,11 @@ public class ArchiveRtspStream : ArchiveStreamBase2
         : base( conParams, archiveSubParams )
     {
         _mediaFileFinder = new
-            MediaFileFinder( conParams );
+            MelnonexArchiveClient( conParams );
 
         // Streams are MPEG, with RTP carried inline over the TCP RTSP connection.
-        FeatureFlags.VideoFormat = VideoStreamFormats.Mpeg;
-        FeatureFlags._v5xlmnJvtDOXYOZTWIy7j5FR4Mc( RtspProtocolConnectionOrder.TcpInline );
+        client.VideoFormat = VideoStreamFormats.Mpeg4;
+        client.ConnectionOrder = RtspProtocolConnectionOrder.OnlyTCP;
     }
 
     /// <summary>
@@ -38,27 +41,27 @@ public class ArchiveRtspStream : ArchiveStreamBase2
         // Requires that a search has already filled _fragmentsWithMediaPath. Otherwise this
         // throws.
         return _fragmentsWithMediaPath
-            [ _gtmrtTKlCBCSvV5UtBgYAnkWOhb ].MediaPath;
+            [ FragmentIndex ].MediaPath;
     }
 
     /// <summary>
     /// Получить номер порта по-умолчанию.
     /// </summary>
     /// <returns>Номер порта по-умолчанию.</returns>
-    protected override int GetRtspPort()
+    protected override int GetTcpPort()
     {
         return 554;
     }
 
-    protected override List<ArchiveFragment> _bGpBPoAbhTlicB7P36eSwgT8eje(
+    protected override List<ArchiveFragment> GetArchiveFragments(
         DateTime start, DateTime end )
     {
         // Runs the camera search twice: once for media paths and once for plain ranges. The two
         // lists may not line up if the archive changes between calls.
         _fragmentsWithMediaPath = _mediaFileFinder.
-            FindFragments( start, end );
+            GetArchiveFragments( start, end );
 
-        var fragments = _mediaFileFinder.GetFragments(start, end);
+        var fragments = _mediaFileFinder.GetArchiveFragments(start, end).Cast<ArchiveFragment>().ToList();
         return fragments;
     }
 
@@ -66,7 +69,7 @@ public class ArchiveRtspStream : ArchiveStreamBase2
     /// Получить смещение времени фрагмента видео.
     /// </summary>
     /// <returns>Смещение времени фрагмента видео.</returns>
-    protected override TimeSpan GetTimeOffset()
+    protected TimeSpan GetTimeOffset()
     {
         return TimeSpan.Zero;
     }
@@ -75,30 +78,35 @@ public class ArchiveRtspStream : ArchiveStreamBase2
     /// Получить скорость воспроизведения архива.
     /// </summary>
     /// <returns>Скорость воспроизведения архива.</returns>
-    protected override string GetPlaybackScale()
+    protected override string GetScale()
     {
         return "1.000";
     }
 
-    protected override ArchiveReaderBase
-        _Ei7L3ZousBoA3VzY0riXb8mTR1p(
-        ArchiveRequestParameters parameters )
+    protected override TimeSpan GetFrameDuration()
+    {
+        return TimeSpan.Zero;
+    }
+
+    protected override RtspConnectionBase
+        CreateTcpTransport(
+        RtspStreamSettings parameters )
     {
         // Converts the session start into an NPT offset within the current fragment.
         NptTimeOffset info =
             new NptTimeOffset(
-                              _FObzcY1K0obBgrNRSSwCghub5OW,
-                              _kH4q5vJbHXZB2xo2ZZZ2neXfjtP
+                              ActualStartTime,
+                              Fragments
                                   [
-                                    _gtmrtTKlCBCSvV5UtBgYAnkWOhb ].
+                                    FragmentIndex ].
                                   StartTime );
 
         return
             new ArchiveFrameRequest( parameters,
-                                     _wdtdIetFM9CJlIixdxPoeqhcDf,
-                                     _FObzcY1K0obBgrNRSSwCghub5OW,
-                                     _rMfOSCJT5mzufh2M4Q2XANdmL3k,
-                                     _dgnBtQNFIJDbA1PurTUk5aEIH3l,
+                                     tcpClientFactory,
+                                     ActualStartTime,
+                                     ActualEndTime,
+                                     ScaleText,
                                      null, info );
     }
 }
