@@ -3,6 +3,8 @@
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
+using System.Threading;
+using ChunkContext = MediaFrame;
 
 #endregion
 
@@ -21,7 +23,7 @@ public abstract class SurveonStreamProviderBase :
 
     protected int portNumber;
 
-    protected StreamSession
+    protected TcpStreamSession
         streamSession;
 
     /// <summary>
@@ -50,27 +52,27 @@ public abstract class SurveonStreamProviderBase :
     /// Subclasses must set portNumber before calling this, because it is passed to the session only
     /// here. Start reports whatever _4bLbU4zuyKcSJg2K23v5eJmBNgb returns.
     /// </summary>
-    protected override bool Start()
+    protected override bool OpenStream(CancellationToken token)
     {
         streamSession =
-            new StreamSession(
-                CameraCredentials, Host,
+            new TcpStreamSession(
+                credentials, ipAddress,
                 portNumber,
                 subParams.StreamType,
                 conParams.IsSoundOn,
                 conParams.IsIpv6Enabled);
 
-        return streamSession._4bLbU4zuyKcSJg2K23v5eJmBNgb
+        return streamSession.Open
             ();
     }
 
-    protected override void Stop()
+    protected override void ClearSources()
     {
         // The null check means Stop does nothing if called twice or before Start.
         if (streamSession != null)
         {
             streamSession.
-                _Glmu9ic5fAlUSvex51E5ihJvlAf();
+                Disconnect();
 
             streamSession = null;
         }
@@ -80,22 +82,22 @@ public abstract class SurveonStreamProviderBase :
 
     #region Получение кадров (после открытия потоков).
 
-    protected override void InitializeSources()
+    protected override void PlaybackLoop(CancellationToken token)
     {
         frameAssembler =
             new FrameAssembler3(
-                ReferencedBytes);
+                memoryManager);
 
         // The output handler is attached before the chunk callbacks are registered, so no
         // assembled frame is produced with nobody listening.
         frameAssembler.FrameReceived +=
-            base._85uLHNyqMPn5N9FXccbjGDPx7kH;
+            base.PushFrame;
 
         // This needs the session created by Start. After Stop the session is null and this call
         // throws.
-        streamSession._xleyuemLetrypSACwpyt4Qqm4DA(
+        streamSession.StartStreaming(
             OnChunkReceived,
-            OnChunkDiscarded);
+            OnChunkDiscarded, token);
     }
 
     #endregion
