@@ -17,6 +17,8 @@ using Basic;
 using System.Globalization;
 
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
+using Mpeg4StreamProviderBase2 = Mpeg4RtspSourceBase;
+using ParameterStringParser = TextParser;
 
 /// <summary>
 /// Базовый класс для MJPEG и MPEG4
@@ -47,9 +49,9 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
 	/// Выполняем установку RTP над HTTP сессии, если это не удалось, 
 	/// то выполняем установку RTP над TCP сессии
 	/// </summary>
-    protected override bool Connect( CancellationToken token )
+    protected override bool OpenStream( CancellationToken token )
     {
-        base.Connect( token );
+        base.OpenStream( token );
         //сбрасываем состояние
         Splitter.Reset();
 
@@ -152,7 +154,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
 	/// закрывает RTP сессию, чтобы при закрытии потока можно было корректно вызвать метод приёма фреймов
 	/// и корректно закрыть поток.
 	/// </summary>
-	protected override void Disconnect()
+	protected override void ClearSources()
 	{
 		try
 		{ 
@@ -172,7 +174,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
 	/// <summary>
 	/// принимаем RTP фреймы
 	/// </summary>
-    protected override void StartStreaming( CancellationToken token )
+    protected override void PlaybackLoop( CancellationToken token )
     {
         Session.StartReceiving(
         //подключаем обработчики аудио и видео фреймов
@@ -198,14 +200,14 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
         byte[] assembled = Splitter.AppendChunk( buffer, isMarker );
         if(assembled != null)
         {
-            List<byte[]> parts = FrameAssembler6.SplitByMarker( assembled, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4Unknown) );
+            List<byte[]> parts = FrameAssembler6.SplitByMarker( assembled, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4) );
 
             foreach(byte[] part in parts)
             {
                 if(part != null && part.Length != 0)
                 {
-                    FrameDetector.ProcessBuffer( 
-                        part, 0, part.Length, StreamId, ref FrameTimestamp );
+                    FrameParser.ParseChunk( 
+                        part, 0, part.Length, StreamId, ref startTicks );
                 }
             }                
         }
@@ -226,7 +228,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
 
         //запоминаем формат потока
         
-        byte[] soundFormatData = Session.StreamInfo.SoundFormatData;
+        byte[] soundFormatData = Session.StreamInfo.AudioConfigBytes;
         if( soundFormatData == null || soundFormatData.Length < 4 )
         {
             return;
@@ -241,9 +243,9 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
         RawSoundFrame frame = null;
         //если формат аудио потока:
         //RTP_AAC
-        if( string.Compare( formatName ,EncodingFormats.RTP_AAC.ToString( ) , true ) == 0 )
+        if( string.Compare( formatName ,EncodingFormats.MPEG4_AAC.ToString( ) , true ) == 0 )
         {
-            string formatConfigString = Encoding.ASCII.GetString(Session.StreamInfo.SoundFormatData, 4 + metaLenght, Session.StreamInfo.SoundFormatData.Length - 4 - metaLenght);
+            string formatConfigString = Encoding.ASCII.GetString(Session.StreamInfo.AudioConfigBytes, 4 + metaLenght, Session.StreamInfo.AudioConfigBytes.Length - 4 - metaLenght);
             int config = int.Parse(ParameterStringParser.GetFieldValue(formatConfigString, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
             int sizeLength = int.Parse( ParameterStringParser.GetFieldValue( formatConfigString , "SizeLength" , new char[] { '=' } , new char[] { ';' } ) );
             int indexLength = int.Parse( ParameterStringParser.GetFieldValue( formatConfigString , "IndexLength" , new char[] { '=' } , new char[] { ';' } ) );
@@ -255,7 +257,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
             frame = new RawRTPAACFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( buffer ), config, indexDeltaLength, indexLength, sizeLength, bitrate );
         }
         //PCMU
-        else if( string.Compare( formatName , EncodingFormats.PCMU.ToString( ) , true ) == 0 )
+        else if( string.Compare( formatName , EncodingFormats.G711.ToString( ) , true ) == 0 )
         {
             byte[] data = AudioTranscoder.Decode( buffer );
             if( data == null )
@@ -265,7 +267,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
             frame = new RawG711UFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( data ) );
         }
         //PCMA
-        else if( string.Compare( formatName , EncodingFormats.PCMA.ToString( ), true ) == 0 )
+        else if( string.Compare( formatName , EncodingFormats.G711A.ToString( ), true ) == 0 )
         {
             byte[] data = AudioTranscoder.Decode( buffer );
             if( data == null )
@@ -277,7 +279,7 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
         //G726
         else if( string.Compare( formatName , EncodingFormats.G726.ToString( ), true ) == 0 )
         {
-            string formatConfigString = Encoding.ASCII.GetString( Session.StreamInfo.SoundFormatData , 4 + metaLenght , Session.StreamInfo.SoundFormatData.Length - 4 - metaLenght );
+            string formatConfigString = Encoding.ASCII.GetString( Session.StreamInfo.AudioConfigBytes , 4 + metaLenght , Session.StreamInfo.AudioConfigBytes.Length - 4 - metaLenght );
             frame = new RawG726Frame( ReferencedBytesFactory.CreateReferencedBytesFrom( buffer ) , int.Parse( formatConfigString ) * 1000 , GBitOrder.LittleEndian );
         }
         //AMR
@@ -287,6 +289,6 @@ public abstract class FallbackStreamProvider : Mpeg4StreamProviderBase2
         }
 
         FrameProviderBase3.PublishRawFrame( frame );
-        base.OnSoundFrameReceived( frame );
+        base.PushSoundFrame( frame );
     }
 }

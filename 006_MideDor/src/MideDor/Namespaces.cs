@@ -128,6 +128,7 @@ namespace Gardalor.Data { }
 namespace Gardalor.Defaults { }
 namespace Gardalor.Diagnostics.Debugging { }
 namespace Gardalor.Drawing { }
+namespace Gardalor.ErrorHandling { }
 namespace Gardalor.EventsHold { }
 namespace Gardalor.Exceptions { }
 namespace Gardalor.FrameHeaderParsing { }
@@ -167,6 +168,7 @@ namespace Gardalor.IpDevices.Util { }
 namespace Gardalor.Log { }
 namespace Gardalor.Logging { }
 namespace Gardalor.MediaAlgorithms { }
+namespace Gardalor.MultithreadingHelpers { }
 namespace Gardalor.PlayBack { }
 namespace Gardalor.Previewing { }
 namespace Gardalor.RealTimeFrameProviding { }
@@ -180,6 +182,7 @@ namespace Gardalor.RealTimeFrameProviding.RtspRtp { }
 namespace Gardalor.RealTimeFrameProviding.Settings { }
 namespace Gardalor.RealTimeFrameProviding.Utils { }
 namespace Gardalor.RealTimeVideo { }
+namespace Gardalor.Reporting { }
 namespace Gardalor.SettingData { }
 namespace Gardalor.Utilite.Logger { }
 namespace Gardalor.Utility { }
