@@ -50,7 +50,7 @@ public abstract class SurveonStreamProviderBase :
 
     /// <summary>
     /// Subclasses must set portNumber before calling this, because it is passed to the session only
-    /// here. Start reports whatever _4bLbU4zuyKcSJg2K23v5eJmBNgb returns.
+    /// here. OpenStream reports whatever the session's Open returns.
     /// </summary>
     protected override bool OpenStream(CancellationToken token)
     {
