@@ -38,16 +38,16 @@ internal class AudioStreamSource : CameraStreamBase {
     }
 
     protected override void PushSoundFrame(RawSoundFrame b) {
-        soundBuffer._GfAa8sXLKlemRMUjRpvaoPXbNdk(b);
+        soundBuffer.AddSoundFrame(b);
     }
 
     protected override bool OpenStream(CancellationToken b) {
-        base._B9diI2TsLT9N6WWVZLCQoc1DTjq(80);
+        base.SetServerAndPort(80);
 
         tcpClient = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
 
         // The connection goes to the port set by the base call, which is 80 here.
-        tcpClient.Connect(ipAddress, _kuSsGUixflv8faQWPtOXR8iEayb);
+        tcpClient.Connect(ipAddress, port);
 
         transmitStream = tcpClient.GetStream();
 
@@ -69,9 +69,9 @@ internal class AudioStreamSource : CameraStreamBase {
 
     protected override void PlaybackLoop(CancellationToken b) {
         // The loop ends when either the stop flag is set or cancellation is requested.
-        while(_JaLsUKuTPODFtI2NrKOBwJsoLFI == false && b.IsCancellationRequested == false) {
+        while(isRunning == false && b.IsCancellationRequested == false) {
             byte[] bytes = ByteArrayJoiner.Concat2(audioPacketHeader,
-                                                   soundBuffer._uo0N58ElxWGaakfDsEnBAKWryo6());
+                                                   soundBuffer.NextChunk());
 
             // When the concatenation gives null, the loop spins again without waiting.
             if(bytes != null) {
