@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Basic;
 using MideDor.DevCon.Acumen.Basic.RTP.Core;
+using EHAPI = ResponseParser;
 
 public abstract class DistributionNative : RtspClientBase14
 {
@@ -103,14 +104,14 @@ public abstract class DistributionNative : RtspClientBase14
             // Формируем запрос к камере
             string requestGet = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\n" +
                 "Pragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n",
-                Path, HttpVersionPrefix, idSess, ClientInfo.UserAgent, Host, Port, EncodingTools.GetBase64FromString(String.Format("{0}:{1}", UserName, Password)));
+                Path, HttpVersionPrefix, idSess, ClientInfo.UserAgent, Host, Port, BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", UserName, Password)));
             // Content-Length is a fixed large value (with a trailing space) rather than a real
             // length, because the POST body is an open-ended stream of base64 RTSP requests
             // written over the life of the tunnel.
             string requestPost = string.Format("POST {0} {1}1\r\nContent-Type: "
                 + "application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\n" +
                 "Pragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n",
-                Path, HttpVersionPrefix, idSess, "32767 ", ClientInfo.UserAgent, Host, EncodingTools.GetBase64FromString(String.Format("{0}:{1}", UserName, Password)));
+                Path, HttpVersionPrefix, idSess, "32767 ", ClientInfo.UserAgent, Host, BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", UserName, Password)));
 
 
             // Открытие соединения
@@ -176,14 +177,14 @@ public abstract class DistributionNative : RtspClientBase14
                 // as a send failure.
                 if (_requestClient != null && _requestClient.GetStream() != null)
                 {
-                    return RtspClientBase14.WriteToStream(_requestClient.GetStream(), request, commandType);
+                    return RtspClientBase14.SendData(_requestClient.GetStream(), request, commandType);
                 }
             }
             else
             {
                 if (PostConnection != null && PostConnection.GetStream() != null)
                 {
-                    return RtspClientBase14.WriteToStream(PostConnection.GetStream(), request, commandType);
+                    return RtspClientBase14.SendData(PostConnection.GetStream(), request, commandType);
                 }
             }
             return false;
@@ -208,7 +209,7 @@ public abstract class DistributionNative : RtspClientBase14
             // since in the tunnel the POST side carries requests only.
             if (_requestClient != null && _requestClient.GetStream() != null)
             {
-                return RtspClientBase14.ReadFromStream(_requestClient.GetStream(), HeaderTerminator, timeout, commandType);
+                return RtspClientBase14.ReceiveData(_requestClient.GetStream(), HeaderTerminator, timeout, commandType);
             }
             return null;
         }
@@ -226,10 +227,10 @@ public abstract class DistributionNative : RtspClientBase14
     {
         // Создаем OPTIONS-запрос
         string sSetOp = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}" +
-        "\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId, EncodingTools.GetBase64FromString(String.Format("{0}:{1}", UserName, Password)));
+        "\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId, BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", UserName, Password)));
         // Every RTSP request is returned base64-encoded because the tunnel carries it as the body
         // of the POST connection.
-        return EncodingTools.GetBase64FromString(sSetOp);
+        return BitConverterHelper.ToBase64Ascii(sSetOp);
     }
     /// <summary>
     /// Анализ ответа на OPTIONS-запрос
@@ -254,7 +255,7 @@ public abstract class DistributionNative : RtspClientBase14
     {
         string sSetDesc = "";
         // Без авторизации
-        if (AuthMode == AuthenticationType.Absent)
+        if (AuthMode == AuthenticationType.None)
         {
             // CSeq is incremented as the request is built, so building a request that is never
             // sent still consumes a sequence number.
@@ -275,7 +276,7 @@ public abstract class DistributionNative : RtspClientBase14
             {
                 // The Digest response depends on the method name, so each request passes its own
                 // method ("DESCRIBE", "SETUP", "PLAY", "TEARDOWN") with the same stored challenge.
-                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.DigestChallenge.Realm, SessionData.DigestChallenge.Nonce, "DESCRIBE", SessionData.DigestChallenge.Uri, "");
+                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce, "DESCRIBE", SessionData.CredInfo.Uri, "");
             }
                 // Авторизация с вариантом Digest с qop
             else
@@ -286,7 +287,7 @@ public abstract class DistributionNative : RtspClientBase14
                 "\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n", Host, Path, SessionData.CSeq++, ClientInfo.UserAgent, AuthorizationStr);
 
         }
-        return EncodingTools.GetBase64FromString(sSetDesc);
+        return BitConverterHelper.ToBase64Ascii(sSetDesc);
     }
     /// <summary>
     /// Анализ ответа на DESCRIBE-запрос
@@ -312,7 +313,7 @@ public abstract class DistributionNative : RtspClientBase14
                 AuthMode = AuthenticationType.DigestWithoutQop;
                 // Only the Digest-without-qop case keeps the challenge; later builders read Realm,
                 // Nonce and Uri from it, so DigestWithoutQop must not be set without this object.
-                SessionData.DigestChallenge = new DigestAuthChallenge(answerCamera, @"rtsp://" + Host + Path);
+                SessionData.CredInfo = new DigestAuthChallenge(answerCamera, @"rtsp://" + Host + Path);
             }
             else if (answerCamera.Contains("Digest") && answerCamera.Contains("qop"))   // Вариант 'Digest с qop'
             {
@@ -336,11 +337,11 @@ public abstract class DistributionNative : RtspClientBase14
     {
         string sSetUp = "";
         // Базовый адрес для формирования управляющей ссылки
-        string baseUrl = SessionData.BaseUrl;
+        string baseUrl = SessionData.ContentBaseUrl;
         // Управляющая ссылка: заданная явно или составленная из базового адреса
-        string controlAddress = SessionData.ControlUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? SessionData.ControlSuffix : "/" + SessionData.ControlSuffix) : SessionData.ControlUrl;
+        string controlAddress = SessionData.VideoControlUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? SessionData.VideoTrackId : "/" + SessionData.VideoTrackId) : SessionData.VideoControlUrl;
         // Без авторизации
-        if (AuthMode == AuthenticationType.Absent)
+        if (AuthMode == AuthenticationType.None)
         {
             sSetUp = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\n" +
                 "User-Agent: {2}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", controlAddress, SessionData.CSeq++, ClientInfo.UserAgent);
@@ -357,7 +358,7 @@ public abstract class DistributionNative : RtspClientBase14
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
             {
-                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.DigestChallenge.Realm, SessionData.DigestChallenge.Nonce, "SETUP", SessionData.DigestChallenge.Uri, "");
+                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce, "SETUP", SessionData.CredInfo.Uri, "");
             }
                 // Авторизация с вариантом Digest с qop
             else
@@ -367,7 +368,7 @@ public abstract class DistributionNative : RtspClientBase14
             sSetUp = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\n" +
                 "User-Agent: {2}\r\nAuthorization: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", controlAddress, SessionData.CSeq++, ClientInfo.UserAgent, AuthorizationStr);
         }
-        return EncodingTools.GetBase64FromString(sSetUp);
+        return BitConverterHelper.ToBase64Ascii(sSetUp);
     }
     /// <summary>
     /// Анализ ответа на SETUP-запрос (1)
@@ -392,11 +393,11 @@ public abstract class DistributionNative : RtspClientBase14
     {
         string sSetUp = "";
         // Базовый адрес для формирования управляющей ссылки
-        string baseUrl = SessionData.BaseUrl;
+        string baseUrl = SessionData.ContentBaseUrl;
         // Управляющая ссылка: заданная явно или составленная из базового адреса
-        string controlAddress = SessionData.SessionControlUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? SessionData.SessionControlSuffix : "/" + SessionData.SessionControlSuffix) : SessionData.SessionControlUrl;
+        string controlAddress = SessionData.AudioControlUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? SessionData.AudioTrackId : "/" + SessionData.AudioTrackId) : SessionData.AudioControlUrl;
         // Без авторизации
-        if (AuthMode == AuthenticationType.Absent)
+        if (AuthMode == AuthenticationType.None)
         {
             // This and later requests carry the session id returned by the camera, so they are
             // only valid after the first SETUP has succeeded.
@@ -415,7 +416,7 @@ public abstract class DistributionNative : RtspClientBase14
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
             {
-                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.DigestChallenge.Realm, SessionData.DigestChallenge.Nonce, "SETUP", SessionData.DigestChallenge.Uri, "");
+                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce, "SETUP", SessionData.CredInfo.Uri, "");
             }
                 // Авторизация с вариантом Digest с qop
             else
@@ -425,7 +426,7 @@ public abstract class DistributionNative : RtspClientBase14
             sSetUp = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\n" +
                 "User-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", controlAddress, SessionData.CSeq++, SessionData.SessionId, ClientInfo.UserAgent, AuthorizationStr);
         }
-        return EncodingTools.GetBase64FromString(sSetUp);
+        return BitConverterHelper.ToBase64Ascii(sSetUp);
     }
     /// <summary>
     /// Анализ ответа на SETUP-запрос с идентификатором сессии
@@ -450,11 +451,11 @@ public abstract class DistributionNative : RtspClientBase14
     {
         string sSetUp = "";
         // Базовый адрес для формирования управляющей ссылки
-        string baseUrl = SessionData.BaseUrl;
+        string baseUrl = SessionData.ContentBaseUrl;
         // Управляющая ссылка: заданная явно или составленная из базового адреса
-        string controlAddress = SessionData.SecondControlUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? SessionData.SecondControlSuffix : "/" + SessionData.SecondControlSuffix) : SessionData.SecondControlUrl;
+        string controlAddress = SessionData.MetadataControlUrl == "" ? baseUrl + (baseUrl.Substring(baseUrl.Length - 1) == "/" ? SessionData.MetadataTrackId : "/" + SessionData.MetadataTrackId) : SessionData.MetadataControlUrl;
         // Без авторизации
-        if (AuthMode == AuthenticationType.Absent)
+        if (AuthMode == AuthenticationType.None)
         {
             sSetUp = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\n" +
                 "User-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", controlAddress, SessionData.CSeq++, SessionData.SessionId, ClientInfo.UserAgent);
@@ -471,7 +472,7 @@ public abstract class DistributionNative : RtspClientBase14
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
             {
-                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.DigestChallenge.Realm, SessionData.DigestChallenge.Nonce, "SETUP", SessionData.DigestChallenge.Uri, "");
+                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce, "SETUP", SessionData.CredInfo.Uri, "");
             }
                 // Авторизация с вариантом Digest с qop
             else
@@ -481,7 +482,7 @@ public abstract class DistributionNative : RtspClientBase14
             sSetUp = string.Format("SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\n" +
                 "User-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", controlAddress, SessionData.CSeq++, SessionData.SessionId, ClientInfo.UserAgent, AuthorizationStr);
         }
-        return EncodingTools.GetBase64FromString(sSetUp);
+        return BitConverterHelper.ToBase64Ascii(sSetUp);
     }
     /// <summary>
     /// Анализ ответа на второй SETUP-запрос
@@ -506,10 +507,10 @@ public abstract class DistributionNative : RtspClientBase14
     {
         string sSetPlay = "";
         // Без авторизации
-        if (AuthMode == AuthenticationType.Absent)
+        if (AuthMode == AuthenticationType.None)
         {
             // PLAY asks for playback from the start of the stream with an open end range.
-            sSetPlay = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}" + "\r\nRange: npt=0.000-\r\nSession: {3}\r\n\r\n", SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId);
+            sSetPlay = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}" + "\r\nRange: npt=0.000-\r\nSession: {3}\r\n\r\n", SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId);
         }
         else
         {
@@ -523,7 +524,7 @@ public abstract class DistributionNative : RtspClientBase14
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
             {
-                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.DigestChallenge.Realm, SessionData.DigestChallenge.Nonce, "PLAY", SessionData.DigestChallenge.Uri, "");
+                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce, "PLAY", SessionData.CredInfo.Uri, "");
             }
                 // Авторизация с вариантом Digest с qop
             else
@@ -531,9 +532,9 @@ public abstract class DistributionNative : RtspClientBase14
                 AuthorizationStr = "";
             }
             sSetPlay = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}" +
-                "\r\nRange: npt=0.000-\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, AuthorizationStr, SessionData.SessionId);
+                "\r\nRange: npt=0.000-\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, AuthorizationStr, SessionData.SessionId);
         }
-        return EncodingTools.GetBase64FromString(sSetPlay);
+        return BitConverterHelper.ToBase64Ascii(sSetPlay);
     }
 
     /// <summary>
@@ -559,11 +560,11 @@ public abstract class DistributionNative : RtspClientBase14
     {
         string lastSetPlay = "";
         // Без авторизации
-        if (AuthMode == AuthenticationType.Absent)
+        if (AuthMode == AuthenticationType.None)
         {
             // TEARDOWN addresses the whole presentation by its base address and session id.
             lastSetPlay = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}" +
-                "\r\nSession: {3}\r\n\r\n", SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId);
+                "\r\nSession: {3}\r\n\r\n", SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, SessionData.SessionId);
         }
         else
         {
@@ -577,7 +578,7 @@ public abstract class DistributionNative : RtspClientBase14
                 // Авторизация с вариантом Digest без qop
             else if (AuthMode == AuthenticationType.DigestWithoutQop)
             {
-                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.DigestChallenge.Realm, SessionData.DigestChallenge.Nonce, "TEARDOWN", SessionData.DigestChallenge.Uri, "");
+                AuthorizationStr = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, SessionData.CredInfo.Realm, SessionData.CredInfo.Nonce, "TEARDOWN", SessionData.CredInfo.Uri, "");
             }
                 // Авторизация с вариантом Digest с qop
             else
@@ -585,9 +586,9 @@ public abstract class DistributionNative : RtspClientBase14
                 AuthorizationStr = "";
             }
             lastSetPlay = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}" +
-            "\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionData.BaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, AuthorizationStr, SessionData.SessionId);
+            "\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", SessionData.ContentBaseUrl, SessionData.CSeq++, ClientInfo.UserAgent, AuthorizationStr, SessionData.SessionId);
         }
-        return EncodingTools.GetBase64FromString(lastSetPlay);
+        return BitConverterHelper.ToBase64Ascii(lastSetPlay);
     }
 
     /// <summary>
