@@ -3,6 +3,9 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Text;
 using Basic.Deprecated;
+using MideDor.DevCon.Acumen.Basic.RTP.Core;
+using RtspResponseParser2 = RtspResponseParser;
+using NetworkStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
 
 /// <summary>
 /// Класс для получения ключевых полей из RTP-сообщения в формате SDP
@@ -15,7 +18,7 @@ public class RtspSessionParser4 : RtspResponseParser2
     /// <param name="str">Сообщение для парсинга</param>
     /// <returns>попытка парсинга сообщения умышленно останавливается, 
     /// если не удалось извлечь видео-часть сообщения. Тогда возвращается false</returns>
-    public override bool CheckCredentials(string str, bool flag)
+    public override bool ParseDescribeResponse(string str, bool flag)
     {
         // The SDP text is copied and every CR and LF becomes '%', so '%' serves as the end-of-line
         // stop for the field reads below.
@@ -32,7 +35,7 @@ public class RtspSessionParser4 : RtspResponseParser2
         string baseControl = SDPKey.GetFieldValue(streamInfoString, "Content-Base", new char[] { ':', ' ' }, new char[] { '%' }).Trim();
         if (!string.IsNullOrEmpty(baseControl))
         {
-            ContentBase = baseControl;
+            ContentBaseUrl = baseControl;
         }
 
         // Tolerates optional whitespace around '=', so both "m=video" and "m = video" match.
@@ -42,7 +45,7 @@ public class RtspSessionParser4 : RtspResponseParser2
         // section's fields first.
         streamInfoString = SDPKey.GetFieldValue(streamInfoString, match.Value, new char[] { ' ' }, new char[] { });
 
-        DefaultPayloadType = SDPKey.GetFieldValue(streamInfoString, "0", new char[] { ' ' }, new char[] { ' ' });
+        VideoRtpProfile = SDPKey.GetFieldValue(streamInfoString, "0", new char[] { ' ' }, new char[] { ' ' });
 
         // The first value after "RTP/AVP" is the video payload type, e.g. "m=video 0 RTP/AVP 96"
         // gives 96. A missing value ends parsing with false, and a non-numeric value makes
@@ -68,8 +71,8 @@ public class RtspSessionParser4 : RtspResponseParser2
 
         // Flags are cleared here, so audio and metadata are set only by the blocks below in this
         // call.
-        StreamState2.Reset();
-        StreamState2.HasVideo = true;
+        Capabilities.Reset();
+        Capabilities.HasVideo = true;
 
         /// ANCHOR Audio parse
         if (RequestedStreamType == NetworkStreamType.AudioOnly || RequestedStreamType == NetworkStreamType.VideoAndAudio || RequestedStreamType == NetworkStreamType.VideoaAndAudioAndMetadata) //Если один из этих типов, то пытаемся распознать аудио
@@ -123,7 +126,7 @@ public class RtspSessionParser4 : RtspResponseParser2
                     // name.
                     if (audio.Contains("mpeg"))
                     {
-                        encoding = EncodingFormats.mpeg4_generic.ToString();
+                        encoding = EncodingFormats.MPEG4GenericAudio.ToString();
                         string mode = SDPKey.GetFieldValue(sourceLower, "mode", new char[] { ';' }, new char[] { '%' });
                         writer.Write(encoding.Length);
                         writer.Write(Encoding.UTF8.GetBytes(encoding));
@@ -153,41 +156,41 @@ public class RtspSessionParser4 : RtspResponseParser2
                     }
                     else if (audio.Contains("pcma"))
                     {
-                        encoding = EncodingFormats.PCMA.ToString();
+                        encoding = EncodingFormats.G711A.ToString();
                         writer.Write(encoding.Length);
                         writer.Write(Encoding.UTF8.GetBytes(encoding));
                     }
                     else if (audio.Contains("pcmu"))
                     {
-                        encoding = EncodingFormats.PCMU.ToString();
+                        encoding = EncodingFormats.G711U.ToString();
                         writer.Write(encoding.Length);
                         writer.Write(Encoding.UTF8.GetBytes(encoding));
                     }
                     else
                     {
                         Logger.Log("Macroscop не поддерживает тип кодека " + audio);
-                        encoding = EncodingFormats.Unknown.ToString();
+                        encoding = EncodingFormats.Undefined.ToString();
                         writer.Write(encoding.Length);
                         writer.Write(Encoding.UTF8.GetBytes(encoding));
                     }
                     // Copies the written bytes out before the writer and stream are closed.
-                    AudioConfig = new byte[mstr.Length];
+                    AudioDecoderConfig = new byte[mstr.Length];
                     mstr.Seek(0, SeekOrigin.Begin);
-                    mstr.Read(AudioConfig, 0, (int)mstr.Length);
+                    mstr.Read(AudioDecoderConfig, 0, (int)mstr.Length);
 
                     writer.Close();
                     mstr.Close();
-                    StreamState2.HasAudio = true;
+                    Capabilities.HasAudio = true;
                 }
                 else
                 {
-                    StreamState2.HasAudio = false;
+                    Capabilities.HasAudio = false;
                     Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
                 }
             }
             else
             {
-                StreamState2.HasAudio = false;
+                Capabilities.HasAudio = false;
                 Logger.LogError("В RTP-сообщении отсутствует информация для аудиодекодера. Возможно, устройство не поддерживает звук.");
             }
         }
@@ -215,11 +218,11 @@ public class RtspSessionParser4 : RtspResponseParser2
                 //Адрес канала метаданных
                 MetadataControlUrl = SDPKey.GetFieldValue(streamInfoString, "control", new char[] { ':' }, new char[] { '%' });
                 MetadataControlUrl = MetadataControlUrl.Contains("rtsp") ? MetadataControlUrl : "";
-                StreamState2.HasMetadata = true;
+                Capabilities.HasMetadata = true;
             }
             else
             {
-                StreamState2.HasMetadata = false;
+                Capabilities.HasMetadata = false;
                 Logger.LogError("В RTP-сообщении отсутствует информация для метадаты. Возможно, устройство не поддерживает метаданные.");
             }
         }
@@ -227,35 +230,35 @@ public class RtspSessionParser4 : RtspResponseParser2
         /// ANCHOR Video parse
         if (RequestedStreamType == NetworkStreamType.VideoOnly) //Если требуется только видео-поток, то не даем спарситься аудио и метадате, чтобы не запрашивать их по setup-запросу
         {
-            StreamState2.HasAudio = false;
-            StreamState2.HasMetadata = false;
+            Capabilities.HasAudio = false;
+            Capabilities.HasMetadata = false;
         }
 
         /// ANCHOR Выбор типа потока
         //Создается нужная комбинация типа потока в зависимости от того, какие флаги были выставлены методом
-        if (StreamState2.HasVideo && StreamState2.HasAudio && StreamState2.HasMetadata)
+        if (Capabilities.HasVideo && Capabilities.HasAudio && Capabilities.HasMetadata)
         {
-            NegotiatedStreamType = NetworkStreamType.VideoaAndAudioAndMetadata;
+            StreamType = NetworkStreamType.VideoaAndAudioAndMetadata;
         }
-        else if (StreamState2.HasVideo && StreamState2.HasAudio && !StreamState2.HasMetadata)
+        else if (Capabilities.HasVideo && Capabilities.HasAudio && !Capabilities.HasMetadata)
         {
-            NegotiatedStreamType = NetworkStreamType.VideoAndAudio;
+            StreamType = NetworkStreamType.VideoAndAudio;
         }
-        else if (StreamState2.HasVideo && !StreamState2.HasAudio && StreamState2.HasMetadata)
+        else if (Capabilities.HasVideo && !Capabilities.HasAudio && Capabilities.HasMetadata)
         {
-            NegotiatedStreamType = NetworkStreamType.VideoAndMetadata;
+            StreamType = NetworkStreamType.VideoAndMetadata;
         }
-        else if (StreamState2.HasVideo && !StreamState2.HasAudio && !StreamState2.HasMetadata)
+        else if (Capabilities.HasVideo && !Capabilities.HasAudio && !Capabilities.HasMetadata)
         {
-            NegotiatedStreamType = NetworkStreamType.VideoOnly;
+            StreamType = NetworkStreamType.VideoOnly;
         }
-        else if (!StreamState2.HasVideo && !StreamState2.HasAudio && StreamState2.HasMetadata)
+        else if (!Capabilities.HasVideo && !Capabilities.HasAudio && Capabilities.HasMetadata)
         {
-            NegotiatedStreamType = NetworkStreamType.MetadataOnly;
+            StreamType = NetworkStreamType.MetadataOnly;
         }
-        else if (!StreamState2.HasVideo && StreamState2.HasAudio && !StreamState2.HasMetadata)
+        else if (!Capabilities.HasVideo && Capabilities.HasAudio && !Capabilities.HasMetadata)
         {
-            NegotiatedStreamType = NetworkStreamType.AudioOnly;
+            StreamType = NetworkStreamType.AudioOnly;
         }
 
         // True here only means that a video payload type was found.

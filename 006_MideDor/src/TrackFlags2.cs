@@ -8,6 +8,8 @@ public struct TrackFlags2
     // set by RtspResponseParser11 from the DESCRIBE reply's audio track
     public bool HasAudio;
     public bool HasMetadata;
+    // set by RtspSessionParser4 from the DESCRIBE reply's video track
+    public bool HasVideo;
 
     public void Reset()
     {

@@ -84,6 +84,8 @@ namespace Basic.Deprecated
     ADPCMA = 51,
     G711alaw = 52,
     // 006's RtspResponseHandler (LTV) writes these names (ToString) into its audio config: MPEG-4 audio, G.726, AMR, A-law, mu-law
-    LtvMpeg4Audio = 53, LtvG726Audio = 54, LtvAmrAudio = 55, LtvG711ALawAudio = 56, LtvG711MuLawAudio = 57
+    LtvMpeg4Audio = 53, LtvG726Audio = 54, LtvAmrAudio = 55, LtvG711ALawAudio = 56, LtvG711MuLawAudio = 57,
+    // 006's RtspSessionParser4 names a G.723.1 audio track by this
+    G7231 = 58
   }
 }
