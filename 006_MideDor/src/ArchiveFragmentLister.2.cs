@@ -1,6 +1,6 @@
-public class ArchiveFragmentLister : ArchiveFragmentProvider
+public class PsiaArchiveFragmentLister : ArchiveFragmentProvider
 {
-    public ArchiveFragmentLister(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
+    public PsiaArchiveFragmentLister(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams) : base(conParams)
     {
     }
 
@@ -11,6 +11,6 @@ public class ArchiveFragmentLister : ArchiveFragmentProvider
         var track = ep.GetTrackByChannel(ConParams.ChannelNum);
         var clientContainer = new PositionSearchTrack(ConParams, track.TrackId);
         // No extra search filter is passed, so every fragment in the range is returned.
-        return clientContainer.GetFragments(b, c, null);
+        return clientContainer.GetArchiveFragments(b, c, null);
     }
 }

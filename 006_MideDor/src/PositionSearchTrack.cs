@@ -1,6 +1,8 @@
+using PsiaArchiveSearcher = ArchiveSearcher;
+
 public class PositionSearchTrack : PsiaArchiveSearcher
 {
-    protected override string SearchPositionTag
+    protected override string SearchResultPosition
     {
         // The tag spelling must match the device's XML exactly.
         get { return "searchResultPostion"; }
