@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Basic.Device.Storage.Archive;
+using HttpRequestSender = CgiWebClient;
+using FindFileParams = MediaFileFindParams;
 
 /// <summary>
 /// Fetches recorded segments for a UTC range; camera times are converted through the camera's own
@@ -40,7 +42,7 @@ internal class CameraArchiveFinder
         {
             if (!found)
             {
-                Logger.LogInfo(String.Format("No archive fragments found from {0} to {1}", startUtc, endUtc));
+                Logger.Info(String.Format("No archive fragments found from {0} to {1}", startUtc, endUtc));
                 return new List<ArchiveFragmentWithMediaPathAndPort>();
             }
             List<ArchiveFragmentWithMediaPathAndPort> fragments = CollectFragments(finder.Result, localEnd);
@@ -167,7 +169,7 @@ internal class CameraArchiveFinder
         }
         // The zone index from the camera selects an entry in the offset table; an index outside
         // the table throws here after the flag is already set.
-        TimeSpan offset = MelnonexTimeZoneOffsets.UtcOffsetsByIndex[response.Params.table.TimeZone];
+        TimeSpan offset = TimeZoneOffsets.UtcOffsets[response.Params.table.TimeZone];
         // The custom zone has a fixed offset and no daylight rules, so times across a daylight
         // change all convert with the same offset.
         _cameraTimeZone = TimeZoneInfo.CreateCustomTimeZone("404452C5-E101-43E4-8104-5179F1040938", offset, string.Empty, string.Empty);

@@ -2,6 +2,8 @@ using System.Net;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using IRequestSender = CgiWebClient;
+using JsonRequestContent = WebRequestData;
 
 /// <summary>
 /// Wraps login, logout and JSON-RPC calls over HTTPS, carrying the session in both the request body
@@ -61,7 +63,7 @@ internal class CameraRpcClient
         string json = JsonConvert.SerializeObject(call);
         JsonRequestContent content = new JsonRequestContent(json);
         CgiRequest2 request = CreateRequest("/RPC2", _sessionToken);
-        string responseText = HttpRequestHelper.Execute(_commandExecutor, request, content);
+        string responseText = HttpRequestHelper.ExecutePostRequestBody(_commandExecutor, request, content);
         TResponse response = JsonConvert.DeserializeObject<TResponse>(responseText);
         return response;
     }
@@ -84,9 +86,9 @@ internal class CameraRpcClient
     /// </summary>
     private static string ComputeAuthHash(string login, string password, string realm, string random)
     {
-        return BasicAuthEncoder.ComputeHash(
+        return BasicAuthEncoder.ComputeMd5Hash(
                    login + ":" + random + ":" +
-                   BasicAuthEncoder.ComputeHash(login + ":" + realm + ":" + password)
+                   BasicAuthEncoder.ComputeMd5Hash(login + ":" + realm + ":" + password)
                ) + password;
     }
 
@@ -126,7 +128,7 @@ internal class CameraRpcClient
     {
         JsonRequestContent content = CreateLoginContent(_conParams.Login, null, null);
         CgiRequest2 request = CreateRequest(LoginPath);
-        string responseText = HttpRequestHelper.Execute(_commandExecutor, request, content);
+        string responseText = HttpRequestHelper.ExecutePostRequestBody(_commandExecutor, request, content);
         return responseText;
     }
 
@@ -135,7 +137,7 @@ internal class CameraRpcClient
         string hash = ComputeAuthHash(_conParams.Login, _conParams.Password, auth.Realm, auth.Random);
         JsonRequestContent content = CreateLoginContent(_conParams.Login, hash, _session);
         CgiRequest2 request = CreateRequest(LoginPath, _sessionToken);
-        string responseText = HttpRequestHelper.Execute(_commandExecutor, request, content);
+        string responseText = HttpRequestHelper.ExecutePostRequestBody(_commandExecutor, request, content);
         return responseText;
     }
 
