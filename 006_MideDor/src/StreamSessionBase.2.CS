@@ -4,18 +4,15 @@ using Basic.Collections;
 using Basic.Config;
 using Basic.Data;
 using Basic.Deprecated;
-using Basic.Deprecated.DbObjects.Css;
 using Gardalor.Services;
 using Basic.Deprecated.SharedPlace;
 using Gardalor.Misc;
-using Gardalor.Misc.HttpUtility;
 using MideDor.DevCon.Panasonic.Models.IO;
 using Basic.Utils.Network;
-using ContBox.Errors;
 using Gardalor.Utils;
-using MideDor.VideoServiceProviding;
 using System.Text.RegularExpressions;
 using Gardalor.Config;
+using PanoramicModeController = CommonCameraCommands;
 
 public abstract class StreamSessionBase {
   protected readonly ConnectionParameters ConParams;
@@ -60,7 +57,7 @@ public abstract class StreamSessionBase {
       }
     }
 
-    panoramicModeController?.RestoreMode();
+    panoramicModeController?.DecrementUsage();
   }
 
   public virtual string FetchUid() {
@@ -79,7 +76,7 @@ public abstract class StreamSessionBase {
     } catch(System.Threading.ThreadInterruptedException) {
       return null;
     } catch(Exception exc) {
-      Logger.Exception(exc, "{DAE61040-0982-4D17-B22A-2877D9975F7D}");
+      Logger.LogException(exc, "{DAE61040-0982-4D17-B22A-2877D9975F7D}");
       return null;
     }
   }
@@ -104,7 +101,7 @@ public abstract class StreamSessionBase {
     } catch(System.Threading.ThreadAbortException) {
     } catch(System.Threading.ThreadInterruptedException) {
     } catch(Exception exc) {
-      Logger.Exception(exc, "{D2D45496-45A7-4266-AA31-3C7B209A5FF3}");
+      Logger.LogException(exc, "{D2D45496-45A7-4266-AA31-3C7B209A5FF3}");
     }
   }
 
