@@ -1,3 +1,4 @@
+using AudioReceiveStream = AxisAudioReceiveStream;
 using Gardalor.RealTimeFrameProviding;
 using System.Collections.Generic;
 
