@@ -311,3 +311,7 @@ namespace Basic.Devices.Service.Relay { }
 namespace Basic.Devices.Service.Velocity { }
 namespace Basic.Devices.Service.Video { }
 namespace Basic.TaggedParameters { }
+namespace Basic.Deprecated.DbObjects.Css { }
+namespace Gardalor.Misc.HttpUtility { }
+namespace ContBox.Errors { }
+namespace MideDor.VideoServiceProviding { }
