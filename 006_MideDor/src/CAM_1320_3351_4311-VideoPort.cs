@@ -50,7 +50,7 @@ public abstract class BaseStreamProvider : CameraStreamBase
 	protected override void PlaybackLoop(CancellationToken b)
 	{
 		videoSource = new VideoStreamDecoder(memoryManager);
-		videoSource.FrameReceived += OnFrameReceived;
+		videoSource.FrameReceived += PushFrame;
 
 		session.StartStreaming(OnVideoChunk, OnAudioChunk, b);
 	}
@@ -64,21 +64,21 @@ public abstract class BaseStreamProvider : CameraStreamBase
 	}
 }
 
-public class VideoStreamProvider : BaseStreamProvider
+public class SurveonVideoStreamProvider : BaseStreamProvider
 {
 	private readonly SurveonCameraClient cameraClient;
 
-	public VideoStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
+	public SurveonVideoStreamProvider(ConnectionParameters conParams, SubStreamParameters subParams) :
 		base(conParams, subParams)
 	{
 		cameraClient = new SurveonCameraClient(this.ConParams);
 	}
 
-	protected override bool ConnectCore(CancellationToken b)
+	protected override bool OpenStream(CancellationToken b)
 	{
-		SetDefaultPort(80);
+		SetServerAndPort(80);
 		cameraPort = cameraClient.GetCameraPort(SurveonPortType.TCP);
 
-		return base.ConnectCore(b);
+		return base.OpenStream(b);
 	}
 }
