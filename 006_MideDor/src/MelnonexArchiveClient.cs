@@ -164,6 +164,12 @@ internal class MelnonexArchiveClient
         HttpRequestExecutor.ExecuteGetRequest(_httpRequester, _conParams, requestPath);
     }
 
+    // The channel the search asks for; SingleChannelSource (the one-channel Garvolix client) overrides it.
+    protected virtual int GetChannelNumber()
+    {
+        return _conParams.ChannelNum;
+    }
+
     private string GetRequestPath(DateTime startTime, DateTime endTime, int objId)
     {
         var fileTypes = new[] {"dav", "mp4"};
@@ -172,9 +178,9 @@ internal class MelnonexArchiveClient
 
         // Device channels are zero-based; a configured channel 0 is also sent as 0, the same as
         // channel 1.
-        var channelParamValue = _conParams.ChannelNum == 0
+        var channelParamValue = GetChannelNumber() == 0
                                     ? 0
-                                    : _conParams.ChannelNum - 1;
+                                    : GetChannelNumber() - 1;
 
         var requestParams = String.Format(
             "/cgi-bin/mediaFileFind.cgi?action=findFile&object={0}&condition.Channel={1}&condition.StartTime={2}&condition.EndTime={3}&condition.Types[0]={4}&condition.Types[1]={5}",
