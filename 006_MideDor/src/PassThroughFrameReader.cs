@@ -1,4 +1,5 @@
 using System.IO;
+using FrameReader = StreamFrameReader;
 
 public class PassThroughFrameReader : 
     FrameReader
