@@ -1,5 +1,6 @@
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
+using FocusStreamBase = OnvifPtzController;
 
 /// <summary>
 /// Класс для работы с камерами Uniview с поддержкой ручной фокусировки.
@@ -10,13 +11,13 @@ public class FocusCapableStream : FocusStreamBase
 
     #region Получение информации о параметрах камеры
 
-    public override void GetDevCapabilities()
+    public override void Reinitialization()
     {
-        base.GetDevCapabilities();
+        base.Reinitialization();
 
         // Set after the base call so the base capability query cannot overwrite it; manual focus
         // is reported for every device.
-        PtzCapabilities.ManualFocusSupports = true;
+        Capabilities.ManualFocusSupports = true;
     }
 
     #endregion
