@@ -1,4 +1,5 @@
 using Gardalor.RealTimeFrameProviding;
+using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// Main video stream: RTSP path /avc on port 554.
@@ -8,12 +9,12 @@ internal class BrilavioPrimeProvider : RtspStreamBase2
     public BrilavioPrimeProvider(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams) { }
 
-    protected override string _Wo9D6XDf3P2ISebiqIAvkINo2SkA()
+    protected override string GetMediaPath()
     {
         return "/avc";
     }
 
-    protected override int _4PDSGSGaxgcMQyfFTaJwIQ9rpiU()
+    protected override int GetTcpPort()
     {
         return 554;
     }

@@ -16,6 +16,7 @@ using WebServerVersionVerificator = RegexVerificator;
 using NetworkPortDescriptors = NetworkPortCatalog;
 using BuiltInAnalystDescription = ThermalAlarmAnalystDescription;
 using AnalystRtspStream = ThermalAlarmAnalyst;
+using AltRtspStream = BrilavioPrimeProvider;
 
 /// <summary>
 /// Registers two device types, D-Series and AX, with the host. The model names come from the static

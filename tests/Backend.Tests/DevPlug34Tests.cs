@@ -39,7 +39,7 @@ namespace Backend.Tests
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
             });
             Assert.Equal(typeof(global::ThermalAlarmAnalyst), service.AnalystTypes[analyst.Id]);
-            Assert.Equal(typeof(AltRtspStream), service.StreamClasses[ChannelStreamTypes.Primary]);
+            Assert.Equal(typeof(BrilavioPrimeProvider), service.StreamClasses[ChannelStreamTypes.Primary]);
         }
 
         // The main stream asks the camera for /ch2; with two sub-stream sets the alternative stream is there too, on /ch3.
