@@ -25,10 +25,10 @@ public abstract class H264StreamBase5 : FrameProviderBase3
     {
         Gardalor.Frames.RawFrame rawFrame = frame;
         FrameProviderBase3.PublishRawFrame(rawFrame);
-        base.DeliverFrame(rawFrame);
+        base.PushFrame(rawFrame);
     }
 
-    protected override bool StartStream(CancellationToken cancellation)
+    protected override bool OpenStream(CancellationToken cancellation)
     {
         FrameCallbacks.Reset();
 

@@ -184,6 +184,7 @@ namespace Gardalor.RealTimeFrameProviding.Utils { }
 namespace Gardalor.RealTimeVideo { }
 namespace Gardalor.Reporting { }
 namespace Gardalor.SettingData { }
+namespace Gardalor.SystemLog { }
 namespace Gardalor.Utilite.Logger { }
 namespace Gardalor.Utility { }
 namespace Gardalor.Utils.BetterNetRequestSending { }
