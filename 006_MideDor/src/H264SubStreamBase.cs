@@ -1,8 +1,9 @@
 using Gardalor.Frames.Video;
 using System.Threading;
+using H264FrameAssembler14 = H264RtpDepacketizer;
 
     //Обработчик видеопотока для потока в формате H.264
-	public abstract class H264SubStreamBase : HttpStreamProviderBase
+	public abstract class H264SubStreamBase : HttpStreamSourceBase3
 	{
         protected H264FrameAssembler14 decoder;
 		
@@ -13,13 +14,13 @@ using System.Threading;
         /// Splits the response on 00 00 01 start codes and passes each unit, with its leading code,
         /// to the assembler.
         /// </summary>
-        protected override void ReadH264Loop( CancellationToken stopMark)
+        protected override void PlaybackLoop( CancellationToken stopMark)
 		{
 			var startMarker = new byte[] { 0x00, 0x00, 0x01 };
 			var endMarker = new byte[] { 0x00, 0x00, 0x01 };
 
             decoder = new H264FrameAssembler14();
-            decoder.FrameReady = OnFrameDecoded;
+            decoder.FrameReceived = OnFrameDecoded;
             // A new assembler per loop, so no partial frame is carried over from an earlier
             // connection.
             decoder.Reset();
@@ -35,7 +36,7 @@ using System.Threading;
                     throw new Basic.Device.CameraService.SubStreamException(@"MeritLilin_H264_SubStream. Парсер возвратил пустой массив.");
 				}
 
-                decoder.ProcessNalUnit( nalUnit, 0, nalUnit.Length, false, StreamId, ref FrameTimestamp );
+                decoder.ProcessNalUnit( nalUnit, 0, nalUnit.Length, false, StreamId, ref startTicks );
             }
 		}
 
@@ -43,6 +44,6 @@ using System.Threading;
         {
             // Published before being queued.
             FrameProviderBase3.PublishRawFrame( frame );
-            base.EnqueueFrame( frame );
+            base.PushFrame( frame );
         }
 	}
