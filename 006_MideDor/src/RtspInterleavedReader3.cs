@@ -1,3 +1,5 @@
+using OutgoingPacket3 = OutgoingPacket;
+using RtpPacket7 = RtpPacket13;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -43,10 +45,10 @@ using System.Threading;
 			byte[] RTCP_pack_Header = new byte[] { 0x24, 0x01, 0x00, 0x34 };
 
             //SR body
-            byte[] RTCP_SR_Body = FrameListPacket.BuildFrameMessage(packNumber, RTCP_SSRC, 0, 0, 0, 0, 0, 0);
+            byte[] RTCP_SR_Body = ReceiverReport2.BuildReceiverReport(packNumber, RTCP_SSRC, 0, 0, 0, 0, 0, 0);
 
             //DESCRIPTION BODY
-            byte[] RTCP_DESCRIPTION_Body = TextPacket2.BuildTextMessage(packNumber, 1, 10, Dns.GetHostName());
+            byte[] RTCP_DESCRIPTION_Body = SourceDescription.BuildSourceDescription(packNumber, 1, 10, Dns.GetHostName());
 
             //BIG RTCP PACKET
             RTCP_pack_Header = ByteArrayJoiner.Concat2(RTCP_pack_Header, RTCP_SR_Body).ToArray();
@@ -89,7 +91,7 @@ using System.Threading;
 						byte rtpGroup = (byte)buffer[currentIndex];
 						bool channelCountain = false;
 						foreach (OutgoingPacket3 rtp_ch in rtpChannelsIds){
-							if(rtp_ch.Channel == rtpGroup){
+							if(rtp_ch.PayloadType == rtpGroup){
 								channelCountain = true;
 								break;
 							}
@@ -115,12 +117,12 @@ using System.Threading;
 						if(channelCountain){						
 							RtpPacket7 rtpHeader = new RtpPacket7(buffer, currentIndex, packetSize);
 
-							packNumber = rtpHeader.Ssrc;
+							packNumber = rtpHeader.SynchronizationSource;
 
 							// Проверяем, нужно ли возвратить потоку данные.
 							bool requestStream = false;
 							foreach(OutgoingPacket3 rtp_ch in rtpChannelsIds){
-								if(rtp_ch.Channel == rtpGroup && rtp_ch.Size == rtpHeader.PayloadType){
+								if(rtp_ch.PayloadType == rtpGroup && rtp_ch.Timestamp == rtpHeader.PayloadType){
 									requestStream = true;
 									break;
 								}
@@ -131,7 +133,7 @@ using System.Threading;
 
 								bool rtp_sequence_skip = false;
 								foreach(OutgoingPacket3 rtp_ch in rtpChannelsIds){
-									if(rtp_ch.Channel == rtpGroup && rtp_ch.Size == rtpHeader.PayloadType){
+									if(rtp_ch.PayloadType == rtpGroup && rtp_ch.Timestamp == rtpHeader.PayloadType){
 										lastSequenceNumber = rtp_ch.SequenceNumber;
 										rtp_sequence_skip = rtp_ch.IsEnabled;
 										break;
@@ -140,29 +142,29 @@ using System.Threading;
 								if((unchecked((ushort)(newSequenceNumber - lastSequenceNumber)) == (ushort)1 ) || rtp_sequence_skip)
 								{
 									foreach(OutgoingPacket3 rtp_ch in rtpChannelsIds){
-										if(rtp_ch.Channel == rtpGroup && rtp_ch.Size == rtpHeader.PayloadType){											
+										if(rtp_ch.PayloadType == rtpGroup && rtp_ch.Timestamp == rtpHeader.PayloadType){											
 											byte[] tmpDataStream = null;
 											if(rtp_ch.Payload != null){												
-												if(rtp_ch.Urgent & rtp_sequence_skip || !(rtp_ch.Urgent))
+												if(rtp_ch.Marker & rtp_sequence_skip || !(rtp_ch.Marker))
 												{
 													tmpDataStream = new byte[rtpHeader.PayloadLength + rtp_ch.Payload.Length];
 													Buffer.BlockCopy(rtp_ch.Payload, 0, tmpDataStream, 0, rtp_ch.Payload.Length);
-													Buffer.BlockCopy(rtpHeader.RawData, rtpHeader.PayloadOffset, tmpDataStream, rtp_ch.Payload.Length, rtpHeader.PayloadLength);
+													Buffer.BlockCopy(rtpHeader.Data, rtpHeader.PayloadOffset, tmpDataStream, rtp_ch.Payload.Length, rtpHeader.PayloadLength);
 												}else{														
 													tmpDataStream = new byte[rtpHeader.PayloadLength];
-													Buffer.BlockCopy(rtpHeader.RawData, rtpHeader.PayloadOffset, tmpDataStream, 0, rtpHeader.PayloadLength);										
+													Buffer.BlockCopy(rtpHeader.Data, rtpHeader.PayloadOffset, tmpDataStream, 0, rtpHeader.PayloadLength);										
 												}
 											}
 											else{
 												tmpDataStream = new byte[rtpHeader.PayloadLength];
-												Buffer.BlockCopy(rtpHeader.RawData, rtpHeader.PayloadOffset, tmpDataStream, 0, rtpHeader.PayloadLength);
+												Buffer.BlockCopy(rtpHeader.Data, rtpHeader.PayloadOffset, tmpDataStream, 0, rtpHeader.PayloadLength);
 											}										
-											if(tmpDataStream != null && tmpDataStream.Length != 0 && rtp_ch.SendCallback != null){
-												rtp_ch.SendCallback(tmpDataStream, rtpHeader.Marker);
+											if(tmpDataStream != null && tmpDataStream.Length != 0 && rtp_ch.OnPayloadSent != null){
+												rtp_ch.OnPayloadSent(tmpDataStream, rtpHeader.Marker);
 											}
 											if(rtpHeader.HasExtension)
 											{
-												rtp_ch.BufferCallback(rtpHeader.getPacketFrameTime);
+												rtp_ch.OnComplete(rtpHeader.ExtensionData);
 											}
 											break;
 										}
@@ -172,11 +174,11 @@ using System.Threading;
 								{
 									// если при получении данных был пропущен rtp-пакет, то испускаем пустые данные
 									foreach(OutgoingPacket3 rtp_ch in rtpChannelsIds){
-										if(rtp_ch.Channel == rtpGroup && rtp_ch.Size == rtpHeader.PayloadType){
-											rtp_ch.SendCallback(null, rtpHeader.Marker);																					
+										if(rtp_ch.PayloadType == rtpGroup && rtp_ch.Timestamp == rtpHeader.PayloadType){
+											rtp_ch.OnPayloadSent(null, rtpHeader.Marker);																					
 											if(rtpHeader.HasExtension)
 											{
-												rtp_ch.BufferCallback(rtpHeader.getPacketFrameTime);
+												rtp_ch.OnComplete(rtpHeader.ExtensionData);
 											}
 											break;
 										}
@@ -184,7 +186,7 @@ using System.Threading;
 								}
 
 								foreach(OutgoingPacket3 rtp_ch in rtpChannelsIds){
-									if(rtp_ch.Channel == rtpGroup && rtp_ch.Size == rtpHeader.PayloadType)
+									if(rtp_ch.PayloadType == rtpGroup && rtp_ch.Timestamp == rtpHeader.PayloadType)
 									{
 										rtp_ch.SequenceNumber = newSequenceNumber;
 										rtp_ch.IsEnabled = false;

@@ -1,6 +1,9 @@
 using System;
 using System.Net.Sockets;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using AuthenticationType = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType;
 
 /// <summary>
 /// Класс специализированный для работы с сессией RTSP по протоколу TCP
@@ -116,7 +119,7 @@ public abstract class TcpRtspConnection : RtspClientBase12
             {
                 // The result is false when there is no connection, so false covers both "not sent"
                 // and a send error.
-                result = RtspClientBase12.RtspMakeSms_O_TCP(Connection.GetStream(), strCmd, commandType);
+                result = RtspClientBase12.WriteToStream(Connection.GetStream(), strCmd, commandType);
             }
         }
         catch (Exception exc)
@@ -138,7 +141,7 @@ public abstract class TcpRtspConnection : RtspClientBase12
             // end. readLen and the command type go along unchanged.
             if (Connection != null && Connection.GetStream() != null)
             {
-                return RtspClientBase12.RtspReadSms_O_TCP(Connection.GetStream(), HeaderTerminator, readLen, commandType);
+                return RtspClientBase12.ReadFromStream(Connection.GetStream(), HeaderTerminator, readLen, commandType);
             }
         }
         catch (Exception exc)
@@ -162,10 +165,10 @@ public abstract class TcpRtspConnection : RtspClientBase12
         // It also carries the current SessionId, which may still be empty when OPTIONS is sent
         // before any SETUP.
         string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
-                                       (SessionState.CSeq++).ToString(),
+                                       (SessionState.PacketCounter++).ToString(),
                                        ClientInfo.UserAgent,
                                        SessionState.SessionId,
-                                       StringEncoder.Base64Encode(string.Format("{0}:{1}", Uri, Host)));
+                                       BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", Uri, Host)));
         return request;
     }
     /// <summary>
@@ -207,14 +210,14 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n",
                                         UserName,
                                         Password,
-                                        (SessionState.CSeq++).ToString(),
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent);
                 break;
             case AuthenticationType.Basic:
                 request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
                                         UserName,
                                         Password,
-                                        (SessionState.CSeq++).ToString(),
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         "Basic " + BasicAuthEncoder.EncodeBasic(Uri, Host));
                 break;
@@ -223,14 +226,14 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
                                         UserName,
                                         Password,
-                                        (SessionState.CSeq++).ToString(),
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
-                                        "Digest "+ BasicAuthEncoder.CalcDigestWithoutQop(Uri, 
+                                        "Digest "+ BasicAuthEncoder.EncodeDigest(Uri, 
                                                                                          Host, 
                                                                                          SessionState.DigestChallenge.Realm, 
                                                                                          SessionState.DigestChallenge.Nonce, 
                                                                                          "DESCRIBE", 
-                                                                                         SessionState.DigestChallenge.DigestUri, 
+                                                                                         "rtsp://" + UserName + Password, 
                                                                                          ""));
                 break;
 
@@ -242,7 +245,7 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
                                         UserName,
                                         Password,
-                                        (SessionState.CSeq++).ToString(),
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         responseDigestStr);
                 break;
@@ -278,7 +281,7 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 // Only the DigestWithoutQop branch stores a DigestChallenge2. All the
                 // DigestWithoutQop request builders read Realm, Nonce and DigestUri from it, so
                 // this branch must have run before any of them.
-                SessionState.DigestChallenge = new DigestChallenge2(answerDESCRIBE, "rtsp://" + UserName + Password);
+                SessionState.DigestChallenge = HttpAuthenticator.ParseDigestChallenge(answerDESCRIBE);
             }
             else if(answerDESCRIBE.Contains("Digest") && answerDESCRIBE.Contains("qop"))
             {
@@ -309,16 +312,16 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 // connection rather than on separate UDP ports. The same transport is requested in
                 // both SETUP builders.
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.ControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.VideoTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent);
                 break;
             case AuthenticationType.Basic:
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.ControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.VideoTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         "Basic " + BasicAuthEncoder.EncodeBasic(Uri, Host));
                 break;
@@ -326,16 +329,16 @@ public abstract class TcpRtspConnection : RtspClientBase12
             case AuthenticationType.DigestWithoutQop:
 
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.ControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.VideoTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
-                                        "Digest "+BasicAuthEncoder.CalcDigestWithoutQop(Uri, 
+                                        "Digest "+BasicAuthEncoder.EncodeDigest(Uri, 
                                                                                        Host, 
                                                                                        SessionState.DigestChallenge.Realm, 
                                                                                        SessionState.DigestChallenge.Nonce, 
                                                                                        "SETUP", 
-                                                                                       SessionState.DigestChallenge.DigestUri, 
+                                                                                       "rtsp://" + UserName + Password, 
                                                                                        ""));
                 break;
 
@@ -343,9 +346,9 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 string responseDigestStr = "";
                                         
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.ControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.VideoTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         responseDigestStr);
                 break;
@@ -386,17 +389,17 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 // This second SETUP uses SessionControlPath and sends the SessionId header, so it
                 // is meant to follow a successful first SETUP that gave the session an id.
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.SessionControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.AudioTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         SessionState.SessionId,
                                         ClientInfo.UserAgent);
                 break;
             case AuthenticationType.Basic:
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.SessionControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.AudioTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         SessionState.SessionId,
                                         ClientInfo.UserAgent,
                                         "Basic " + BasicAuthEncoder.EncodeBasic(Uri, Host));
@@ -404,17 +407,17 @@ public abstract class TcpRtspConnection : RtspClientBase12
 
             case AuthenticationType.DigestWithoutQop:
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.SessionControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.AudioTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         SessionState.SessionId,
                                         ClientInfo.UserAgent,
-                                        "Digest "+BasicAuthEncoder.CalcDigestWithoutQop(Uri, 
+                                        "Digest "+BasicAuthEncoder.EncodeDigest(Uri, 
                                                                                        Host, 
                                                                                        SessionState.DigestChallenge.Realm, 
                                                                                        SessionState.DigestChallenge.Nonce, 
                                                                                        "SETUP", 
-                                                                                       SessionState.DigestChallenge.DigestUri, 
+                                                                                       "rtsp://" + UserName + Password, 
                                                                                        ""));
                 break;
 
@@ -423,9 +426,9 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 string responseDigestStr = "";
                                         
                 request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n",
-                                        SessionState.Url,
-                                        SessionState.SessionControlPath,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        SessionState.AudioTrackId,
+                                        (SessionState.PacketCounter++).ToString(),
                                         SessionState.SessionId,
                                         ClientInfo.UserAgent,
                                         responseDigestStr);
@@ -466,8 +469,8 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 // Only the unauthenticated PLAY sends Range: npt=0.000-. The authenticated
                 // variants leave the start position to the camera.
                 request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nRange: npt=0.000-\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         SessionState.SessionId);
                 break;
@@ -475,8 +478,8 @@ public abstract class TcpRtspConnection : RtspClientBase12
             case AuthenticationType.Basic:
 
                 request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         "Basic " + BasicAuthEncoder.EncodeBasic(Uri, Host),
                                         SessionState.SessionId);
@@ -484,15 +487,15 @@ public abstract class TcpRtspConnection : RtspClientBase12
 
             case AuthenticationType.DigestWithoutQop:
                 request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
-                                        "Digest " + BasicAuthEncoder.CalcDigestWithoutQop(Uri, 
+                                        "Digest " + BasicAuthEncoder.EncodeDigest(Uri, 
                                                                                           Host, 
                                                                                           SessionState.DigestChallenge.Realm, 
                                                                                           SessionState.DigestChallenge.Nonce, 
                                                                                           "PLAY", 
-                                                                                          SessionState.DigestChallenge.DigestUri, 
+                                                                                          "rtsp://" + UserName + Password, 
                                                                                           ""),
                                         SessionState.SessionId);
                 break;
@@ -501,8 +504,8 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 string responseDigestStr = "";
                                         
                 request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         responseDigestStr,
                                         SessionState.SessionId);
@@ -544,8 +547,8 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 // TEARDOWN names the session through the Session header, so it must carry the same
                 // SessionId that PLAY used.
                 request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         SessionState.SessionId);
                 break;
@@ -553,8 +556,8 @@ public abstract class TcpRtspConnection : RtspClientBase12
             case AuthenticationType.Basic:
 
                 request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         "Basic " + BasicAuthEncoder.EncodeBasic(Uri, Host),
                                         SessionState.SessionId);
@@ -562,15 +565,15 @@ public abstract class TcpRtspConnection : RtspClientBase12
 
             case AuthenticationType.DigestWithoutQop:
                 request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
-                                        "Digest " + BasicAuthEncoder.CalcDigestWithoutQop(Uri, 
+                                        "Digest " + BasicAuthEncoder.EncodeDigest(Uri, 
                                                                                           Host, 
                                                                                           SessionState.DigestChallenge.Realm, 
                                                                                           SessionState.DigestChallenge.Nonce, 
                                                                                           "TEARDOWN", 
-                                                                                          SessionState.DigestChallenge.DigestUri, 
+                                                                                          "rtsp://" + UserName + Password, 
                                                                                           ""),
                                         SessionState.SessionId);
                 break;
@@ -579,8 +582,8 @@ public abstract class TcpRtspConnection : RtspClientBase12
                 string responseDigestStr = "";
                                         
                 request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                        SessionState.Url,
-                                        (SessionState.CSeq++).ToString(),
+                                        SessionState.ContentBase,
+                                        (SessionState.PacketCounter++).ToString(),
                                         ClientInfo.UserAgent,
                                         responseDigestStr,
                                         SessionState.SessionId);
