@@ -1,3 +1,4 @@
+using OutgoingPacket3 = OutgoingPacket;
 using Gardalor.Config;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using System;

@@ -3,6 +3,8 @@ using System.Text;
 using Basic.Deprecated;
 using System.IO;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
+using HeaderParser = TextParser;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
 
 public class SdpParser2 : RtspParserBase3
 {

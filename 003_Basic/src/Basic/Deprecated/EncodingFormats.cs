@@ -86,6 +86,9 @@ namespace Basic.Deprecated
     // 006's RtspResponseHandler (LTV) writes these names (ToString) into its audio config: MPEG-4 audio, G.726, AMR, A-law, mu-law
     LtvMpeg4Audio = 53, LtvG726Audio = 54, LtvAmrAudio = 55, LtvG711ALawAudio = 56, LtvG711MuLawAudio = 57,
     // 006's RtspSessionParser4 names a G.723.1 audio track by this
-    G7231 = 58
+    G7231 = 58,
+    // 006's SdpParser2 writes these names (ToString) into its audio config: MPEG-4 audio, G.726 and, for any other
+    // track, Speex (AMR under the existing name)
+    MPEG4var = 59, G726_16 = 60, Speex = 61
   }
 }
