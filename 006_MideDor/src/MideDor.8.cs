@@ -29,6 +29,8 @@ using Gardalor.ReportResultCode;
 using Basic.Utils.Strings;
 using System.CodeDom.Compiler;
 using Basic.Security;
+using OutgoingPacket3 = OutgoingPacket;
+using RtpPacket7 = RtpPacket13;
 
 public class RtpInterleavedReader
 {
@@ -52,8 +54,8 @@ public class RtpInterleavedReader
         uint SSRC = (uint)(0xC259CF00 + DateTime.Now.Second);
         //Заголовок пакета
         byte[] rtcp = new byte[] { 0x24, 0x01, 0x00, 0x34 };
-        byte[] rtcpContent = FrameListPacket.BuildFrameMessage(remoteSsrc, SSRC, 0, 0, 0, 0, 0, 0);
-        byte[] rtcpSDES = TextPacket2.BuildTextMessage(remoteSsrc, 1, 10, Dns.GetHostName());
+        byte[] rtcpContent = ReceiverReport2.BuildReceiverReport(remoteSsrc, SSRC, 0, 0, 0, 0, 0, 0);
+        byte[] rtcpSDES = SourceDescription.BuildSourceDescription(remoteSsrc, 1, 10, Dns.GetHostName());
         rtcp = ByteArrayJoiner.Concat2(rtcp, rtcpContent).ToArray();
         rtcp = ByteArrayJoiner.Concat2(rtcp, rtcpSDES).ToArray();
 
@@ -97,7 +99,7 @@ public class RtpInterleavedReader
                     isRtpPayload = false;
                     foreach (OutgoingPacket3 cmd in lcmds)
                     {
-                        if (cmd.Channel == messageType)
+                        if (cmd.PayloadType == messageType)
                         {
                             isRtpPayload = true;
                             break;
@@ -126,12 +128,12 @@ public class RtpInterleavedReader
                     if (isRtpPayload)
                     {
                         RtpPacket7 rtpPack = new RtpPacket7(tempBuf, i, rtpLen);
-                        remoteSsrc = rtpPack.Ssrc;
+                        remoteSsrc = rtpPack.SynchronizationSource;
 
                         bool isContained = false;
                         foreach (OutgoingPacket3 cmd2 in lcmds)
                         {
-                            if (cmd2.Channel == messageType && cmd2.Size == rtpPack.PayloadType)
+                            if (cmd2.PayloadType == messageType && cmd2.Timestamp == rtpPack.PayloadType)
                             {
                                 isContained = true;
                                 break;
@@ -142,7 +144,7 @@ public class RtpInterleavedReader
                             curPacket = rtpPack.SequenceNumber;
                             foreach (OutgoingPacket3 cmd2 in lcmds)
                             {
-                                if (cmd2.Channel == messageType && cmd2.Size == rtpPack.PayloadType)
+                                if (cmd2.PayloadType == messageType && cmd2.Timestamp == rtpPack.PayloadType)
                                 {
                                     currentFragment = cmd2.SequenceNumber;
                                     isFirstFragment = cmd2.IsEnabled;
@@ -154,36 +156,36 @@ public class RtpInterleavedReader
                             {
                                 foreach (OutgoingPacket3 cmd in lcmds)
                                 {
-                                    if (cmd.Channel == messageType && cmd.Size == rtpPack.PayloadType)
+                                    if (cmd.PayloadType == messageType && cmd.Timestamp == rtpPack.PayloadType)
                                     {
-                                        if (cmd.SendCallback != null)
+                                        if (cmd.OnPayloadSent != null)
                                         {
                                             byte[] data = null;
                                             if (cmd.Payload != null)
                                             {
-                                                if (((cmd.Urgent && isFirstFragment) || !cmd.Urgent))
+                                                if (((cmd.Marker && isFirstFragment) || !cmd.Marker))
                                                 {
                                                     data = new byte[rtpPack.PayloadLength + cmd.Payload.Length];
                                                     Buffer.BlockCopy(cmd.Payload, 0, data, 0, cmd.Payload.Length);
-                                                    Buffer.BlockCopy(rtpPack.RawData, rtpPack.PayloadOffset, data, cmd.Payload.Length, rtpPack.PayloadLength);
+                                                    Buffer.BlockCopy(rtpPack.Data, rtpPack.PayloadOffset, data, cmd.Payload.Length, rtpPack.PayloadLength);
                                                 }
                                                 else
                                                 {
                                                     data = new byte[rtpPack.PayloadLength];
-                                                    Buffer.BlockCopy(rtpPack.RawData, rtpPack.PayloadOffset, data, 0, rtpPack.PayloadLength);
+                                                    Buffer.BlockCopy(rtpPack.Data, rtpPack.PayloadOffset, data, 0, rtpPack.PayloadLength);
                                                 }
                                             }
                                             else
                                             {
                                                 data = new byte[rtpPack.PayloadLength];
-                                                Buffer.BlockCopy(rtpPack.RawData, rtpPack.PayloadOffset, data, 0, rtpPack.PayloadLength);
+                                                Buffer.BlockCopy(rtpPack.Data, rtpPack.PayloadOffset, data, 0, rtpPack.PayloadLength);
                                             }
-                                            if (data != null && data.Length > 0 && cmd.SendCallback != null)
-                                                cmd.SendCallback(data, rtpPack.Marker);
+                                            if (data != null && data.Length > 0 && cmd.OnPayloadSent != null)
+                                                cmd.OnPayloadSent(data, rtpPack.Marker);
                                         }
                                         if (!rtpPack.HasExtension)
                                             break;
-                                        cmd.BufferCallback(rtpPack.timeStamp);
+                                        cmd.OnComplete(rtpPack.ExtensionData);
                                         break;
                                     }
                                 }
@@ -191,18 +193,18 @@ public class RtpInterleavedReader
                             else
                                 foreach (OutgoingPacket3 cmd in lcmds)
                                 {
-                                    if (cmd.Channel == messageType && cmd.Size == rtpPack.PayloadType)
+                                    if (cmd.PayloadType == messageType && cmd.Timestamp == rtpPack.PayloadType)
                                     {
-                                        cmd.SendCallback(null, rtpPack.Marker);
+                                        cmd.OnPayloadSent(null, rtpPack.Marker);
                                         if (!rtpPack.HasExtension)
                                             break;
-                                        cmd.BufferCallback(rtpPack.timeStamp);
+                                        cmd.OnComplete(rtpPack.ExtensionData);
                                         break;
                                     }
                                 }
                             foreach (OutgoingPacket3 cmd in lcmds)
                             {
-                                if (cmd.Channel == messageType && cmd.Size == rtpPack.PayloadType)
+                                if (cmd.PayloadType == messageType && cmd.Timestamp == rtpPack.PayloadType)
                                 {
                                     cmd.SequenceNumber = curPacket;
                                     cmd.IsEnabled = false;

@@ -1,3 +1,4 @@
+using OutgoingPacket3 = OutgoingPacket;
 #region Using Directives
 using System;
 using System.Collections.Generic;
@@ -223,7 +224,7 @@ public class RtspStreamClient4 : TcpRtspConnection
   /// </summary>
   public void PushSoundFrame(RawSoundFrame soundFrame)
   {
-    _RtspCommunicator.SendSoundFrame(soundFrame);
+    _RtspCommunicator.SendAudioFrame(soundFrame);
   }
 
 }
