@@ -1,3 +1,4 @@
+using OutgoingPacket3 = OutgoingPacket;
 #region Using Directives
 using System;
 using System.Net.Sockets;
@@ -155,7 +156,7 @@ public class RtspStreamClientWithSound : TcpRtspConnection
         Convert.ToByte( SessionState.RtpChannelRange ), 
         Convert.ToByte( SessionState.RtcpChannelRange ), 
         SessionState.VideoPayloadType, 
-        FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.RTSP),
+        FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264Rtsp),
         false, 
         callbackVideoData,
         callbackMetaData
@@ -241,7 +242,7 @@ public class RtspStreamClientWithSound : TcpRtspConnection
   /// </summary>
   public void PushSoundFrame(RawSoundFrame soundFrame)
   {
-    _RtspCommunicator.SendSoundFrame(soundFrame);     
+    _RtspCommunicator.SendAudioFrame(soundFrame);     
   }
 
 }
