@@ -316,3 +316,7 @@ namespace Basic.Deprecated.DbObjects.Css { }
 namespace Gardalor.Misc.HttpUtility { }
 namespace ContBox.Errors { }
 namespace MideDor.VideoServiceProviding { }
+namespace Basic.Utils.ByteOperation { }
+namespace Gardalor.ReportResultCode { }
+namespace Basic.Utils.Strings { }
+namespace Basic.Security { }
