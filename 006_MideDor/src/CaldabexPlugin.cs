@@ -23,7 +23,7 @@ using DefaultDeviceVerificator = MatchingVerificator;
 using DeviceRegistration = CameraTypeRegistration;
 using BasicCameraStream = HttpStreamCamera;
 using ExtendedCameraStream = MjpegStreamCamera;
-using Caldabex3xxxStreamProvider = ViguardVideoStream;
+using Caldabex3xxxStreamProvider = MainSubRtspStream;
 using Caldabex6xxxStreamProvider = FrameStreamProvider;
 // Enigma's PTZ: the vendor's PTZ controller of the same four arguments (Vingtor's). Smena's JPEG stream: its GetStream.cgi
 // family's JPEG stream session. Altair (its motion is the Beward B-series'): the B-series' RTSP video (BewardDevicePlugin).

@@ -12,7 +12,7 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 24, 29-31 (part devPlug59, session 22): the ViGUARD plug-in (ViguardPlugin.cs) loaded by the server's plug-in
-    // host; its 4G/Wi-Fi camera's main stream (ViguardVideoStream, RTSP) made through the registry as the server makes it,
+    // host; its 4G/Wi-Fi camera's main stream (ViguardVideoStream = the first-commit MainSubRtspStream, RTSP) made through the registry as the server makes it,
     // against DevicePluginChannelTests' RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug59Tests
@@ -24,8 +24,8 @@ namespace Backend.Tests
         private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
 
-        // The host registers the ViGUARD type with its archive speeds; a channel's main stream plays /main on the port of
-        // the channel's address and hands on the H.264 key frame.
+        // The host registers the ViGUARD type with its archive speeds; a channel's main stream plays /main on 554 (mapped
+        // to the stand-in's port) and hands on the H.264 key frame.
         [Fact]
         public void ViguardChannelPlaysTheMainStreamOfTheCamera()
         {
@@ -40,7 +40,8 @@ namespace Backend.Tests
                 IpDevicesCommon.SystemStarted = true;
                 var cameraService = registry.ConstructCameraService(new SecChannel
                 {
-                    Id = Guid.NewGuid(), Name = "viguard", DevTypeId = Viguard, Ip = "127.0.0.1:" + ((IPEndPoint)rtsp.LocalEndpoint).Port,
+                    Id = Guid.NewGuid(), Name = "viguard", DevTypeId = Viguard, Ip = "127.0.0.1",
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } },
                     Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
                 });
@@ -50,7 +51,7 @@ namespace Backend.Tests
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.IsType<ViguardVideoStream>(driver);
+                    Assert.IsType<MainSubRtspStream>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                 }
