@@ -28,7 +28,7 @@ public class InterleavedStreamReader3 : BufferedFrameReader3
             int? lastCheck = null;
             int readCount = 0;
             int startVvtkPacket = 0;
-            while ((readCount = this.BaseStream.Read(buffer, BufferEnd, this.ReadChunkSize)) > 0 && cancellationToken.IsCancellationRequested == false)
+            while ((readCount = this.BaseStream.Read(buffer, BufferEnd, ReadChunkSize)) > 0 && cancellationToken.IsCancellationRequested == false)
             {
                 //выставляем то что реально считали
                 BufferEnd += readCount;
@@ -66,7 +66,7 @@ public class InterleavedStreamReader3 : BufferedFrameReader3
                             BufferEnd = LastReadCount;
                         }
                         EnsureCapacity(ReadChunkSize);
-                        readCount = this.BaseStream.Read(buffer, BufferEnd, this.ReadChunkSize);
+                        readCount = this.BaseStream.Read(buffer, BufferEnd, ReadChunkSize);
                         // End of stream in the middle of a packet ends reading, and the partial
                         // packet is dropped.
                         if (readCount <= 0)
