@@ -11,6 +11,7 @@ using Basic;
 using Basic.Exceptions;
 using Basic.Protocols.RtspRtp.Rtsp;
 using Basic.Utils;
+using BackoffTimer = DelayMaker; // the built timer of that work: waits out the interval (InsertDelay)
 
 /// <summary>
 /// Обнаружение потери видеосигнала аналоговой камеры на основании данных из журнала регистратора
@@ -75,12 +76,12 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IAnalogStatusChecke
             while (!_disposed)
             {
                 UpdateVideoLostListInternal();
-                timer.Wait();
+                timer.InsertDelay();
             }
         }
         catch (Exception ex)
         {
-            Logger.WriteException(ex, "Ошибка при проверке на наличие потери видеосигнала аналоговой камеры");
+            Logger.WriteExceptionInfo(ex, "Ошибка при проверке на наличие потери видеосигнала аналоговой камеры");
         }
     }
 
@@ -120,11 +121,11 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IAnalogStatusChecke
         try
         {
             // Выполнение команды, результат - просто строка xml в Body
-            commandOutput = CameraCommandSender.ExecutePostRequest(_executor, params1, params2);
+            commandOutput = CameraCommandSender.ExecutePost(_executor, params1, params2);
         }
         catch (CgiCommandExecutorException ex)
         {
-            Logger.WriteException(ex.InnerException, "Ошибка при выполнении запроса к журналу регистратора");
+            Logger.WriteExceptionInfo(ex.InnerException, "Ошибка при выполнении запроса к журналу регистратора");
 
             // Если ошибка 400 - прекратим дальнейшие попытки, видимо, 
             // такие регистраторы не способны обработать POST-запросы
@@ -133,7 +134,7 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IAnalogStatusChecke
                 _disposed = true;
             //Иначе ждем когда вылетит таймаут
             else if (!_disposed)
-                _noConnectionTimeoutInMilliseconds.Wait();
+                _noConnectionTimeoutInMilliseconds.InsertDelay();
             // Nothing is parsed after a failed request, so known channel states stay as they were.
             return;
         }
@@ -215,7 +216,7 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IAnalogStatusChecke
                 )
             );
         // Times are sent as local time with a literal "Z" suffix and whole seconds only.
-        return document1.FormatAsString();
+        return document1.ToXmlString();
     }
 
     public void Dispose()
@@ -223,6 +224,6 @@ class AnalogCameraVideoLostCheckerFromPsiaLog : IDisposable, IAnalogStatusChecke
         _disposed = true;
         // Waits up to 1 s for the loop to notice _disposed, then kills the thread.
         if (!_thread.Join(UpdatingIntervalMilliseconds))
-            _thread.KillIfExists();
+            _thread.StopThread();
     }
 }

@@ -320,3 +320,4 @@ namespace Basic.Utils.ByteOperation { }
 namespace Gardalor.ReportResultCode { }
 namespace Basic.Utils.Strings { }
 namespace Basic.Security { }
+namespace Gardalor.Licensing2 { }
