@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MetadataTransferItem = FrameCallbackEntry; // the out NewRag.cs's pair, moved to NewRag.FrameCallbackEntry.cs
 
 public class InterleavedStreamReader3 : BufferedFrameReader3
     {

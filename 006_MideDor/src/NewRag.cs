@@ -6,18 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 
 
-public class FrameCallbackEntry
-{
-    public Action<byte[]> FrameCallback;
-    public string Tag;
-
-    public FrameCallbackEntry(Action<byte[]> callback, string tag)
-    {
-        FrameCallback = callback;
-        Tag = tag;
-    }
-}
-
 public abstract class CameraStreamProvider8 : Mpeg4StreamProviderBase2
 {
     protected StreamSession streamer;
