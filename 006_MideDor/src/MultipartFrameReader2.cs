@@ -15,7 +15,7 @@ public class MultipartFrameReader2 : FrameBufferReader
     public MultipartFrameReader2(Stream stream)
         : base(stream)
     {
-        MinHeaderScanLength = "Content-Length".Length;
+        LastFrameSize = "Content-Length".Length;
         headerFound = false;
         contentLength = -1;
         contentType = String.Empty;
@@ -24,10 +24,10 @@ public class MultipartFrameReader2 : FrameBufferReader
     private bool ParseHeader()
     {
         bool found = false;
-        int i = BufferStart + 45;
+        int i = ReadOffset + 45;
         int j = i;
         int a = (i + 1);
-        while (found == false && i < BufferEnd)
+        while (found == false && i < WriteOffset)
         {
             if (Buffer[i] == 10)
             {
@@ -65,8 +65,8 @@ public class MultipartFrameReader2 : FrameBufferReader
 
         if (found)
         {
-            BufferStart = i;
-            AvailableBytes = BufferEnd - BufferStart;
+            ReadOffset = i;
+            BytesAvailable = WriteOffset - ReadOffset;
         }
         else
         {
@@ -85,48 +85,48 @@ public class MultipartFrameReader2 : FrameBufferReader
     /// <exception cref="System.Exception">
     /// В случае возникновения ошибки при обработке потока выбросит исключение.
     /// </exception>
-    public override byte[] ReadNextPart()
+    public override byte[] GetFrameData()
     {
         byte[] result = null;
         contentLength = -1;
         contentType = string.Empty;
         while (result == null)
         {
-            if (AvailableBytes >= contentLength && headerFound == true)
+            if (BytesAvailable >= contentLength && headerFound == true)
             {
                 result = new byte[contentLength];
-                System.Buffer.BlockCopy(Buffer, BufferStart, result, 0, contentLength);
-                BufferStart += contentLength;
-                AvailableBytes = BufferEnd - BufferStart;
+                System.Buffer.BlockCopy(Buffer, ReadOffset, result, 0, contentLength);
+                ReadOffset += contentLength;
+                BytesAvailable = WriteOffset - ReadOffset;
                 headerFound = false;
                 break;
             }
 
-            if (AvailableBytes > MinHeaderScanLength && headerFound == false)
+            if (BytesAvailable > LastFrameSize && headerFound == false)
             {
                 headerFound = ParseHeader();
             }
 
-            if (headerFound == false || AvailableBytes < contentLength)
+            if (headerFound == false || BytesAvailable < contentLength)
             {
-                if (BufferCapacity - BufferEnd < ReadChunkSize)
+                if (BufferCapacity - WriteOffset < MaxGrowthChunk)
                 {
-                    if (AvailableBytes != 0 && BufferStart != 0)
+                    if (BytesAvailable != 0 && ReadOffset != 0)
                     {
-                        if (AvailableBytes + BufferStart <= Buffer.Length)
+                        if (BytesAvailable + ReadOffset <= Buffer.Length)
                         {
-                            System.Buffer.BlockCopy(Buffer, BufferStart, Buffer, 0, AvailableBytes);
+                            System.Buffer.BlockCopy(Buffer, ReadOffset, Buffer, 0, BytesAvailable);
                         }
                         else
                         {
-                            throw new Exception("Ошибка: " + AvailableBytes.ToString() + " + " + BufferStart.ToString() + " > " + Buffer.Length.ToString());
+                            throw new Exception("Ошибка: " + BytesAvailable.ToString() + " + " + ReadOffset.ToString() + " > " + Buffer.Length.ToString());
                         }
                     }
-                    BufferStart = 0;
-                    BufferEnd = AvailableBytes;
+                    ReadOffset = 0;
+                    WriteOffset = BytesAvailable;
                 }
 
-                if (ReadIntoBuffer(ReadChunkSize) == 0)
+                if (ReadBytes(MaxGrowthChunk) == 0)
                 {
                     return null;
                 }

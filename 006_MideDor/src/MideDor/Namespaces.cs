@@ -104,6 +104,7 @@ namespace Basic.Utils.Common.Logging { }
 namespace Basic.Utils.Extensions { }
 namespace Basic.Utils.Net { }
 namespace Basic.Utils.Network { }
+namespace Basic.Utils.Streams { }
 namespace Basic.Utils.String.Extensions { }
 namespace Basic.Utils.Text { }
 namespace Basic.Utils.Threading { }
