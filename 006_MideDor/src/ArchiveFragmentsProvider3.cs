@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
+using ArchiveClient = FtpFileClient;
 
 class ArchiveFragmentsProvider3 : ArchiveFragmentProvider
 {
@@ -22,7 +23,7 @@ class ArchiveFragmentsProvider3 : ArchiveFragmentProvider
 	public override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
 	{
 		List<ArchiveFragment> fragments = new List<ArchiveFragment>();
-		List<string> fileNames = _archiveClient._SC9qu5Ca6z2GUxkjR67KFonqONA();
+		List<string> fileNames = _archiveClient.GetRemoteFileList();
 
 		foreach(string fileName in fileNames)
 		{

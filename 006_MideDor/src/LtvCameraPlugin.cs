@@ -27,7 +27,6 @@ using PlaybackSubStream = IsapiArchiveStream;
 using ArchivePlaybackProvider2 = IsapiArchiveStream;
 using ArchiveFragmentReader4 = IsapiArchiveStream;
 using ArchiveSubStream = IsapiArchiveStream;
-using ArchiveFragmentsProvider3 = ArchiveFragmentProvider3;
 using ArchiveFragmentsProvider = ArchiveFragmentProvider3;
 using PlaybackArchiveSource = ArchiveFragmentProvider3;
 using ArchiveFragmentProvider9 = ArchiveFragmentProvider3;
