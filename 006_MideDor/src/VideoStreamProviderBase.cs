@@ -2,6 +2,7 @@ using System;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.Sessions;
 using Gardalor.Frames.Video;
+using Mpeg4Depacketizer = Mpeg4StreamParser2;
 
 public abstract class VideoStreamProviderBase : FrameProviderBase2
 {
@@ -9,25 +10,25 @@ public abstract class VideoStreamProviderBase : FrameProviderBase2
 
     public VideoStreamProviderBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
-        mpeg4Depacketizer.FrameReady = new Mpeg4Depacketizer.Mpeg4FrameHandler(HandleMpeg4Frame);
+        mpeg4Depacketizer.FrameReceived = new Mpeg4Depacketizer.Mpeg4FrameHandler(HandleMpeg4Frame);
     }
 
-    protected override bool PrepareStream()
+    protected override bool OpenStream(System.Threading.CancellationToken token)
     {
-        mpeg4Depacketizer.Start();
+        mpeg4Depacketizer.Reset();
         StreamId = Guid.NewGuid();
-        FrameIndex = 0;
+        startTicks = 0;
 
-        ChannelId = Guid.NewGuid();
-        ChannelSequence = 0;
+        streamId = Guid.NewGuid();
+        endTicks = 0;
 
         return true;
     }
 
     protected void HandleMpeg4Frame(RawMPEG4Frame newFrame)
     {
-        FrameProviderBase2.UpdateFrameInfo(newFrame);
-        base.OnRawVideoFrame(newFrame);
+        FrameProviderBase2.StampFrame(newFrame);
+        base.PushFrame(newFrame);
     }
 
 }
