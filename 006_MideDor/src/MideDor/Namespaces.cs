@@ -322,3 +322,4 @@ namespace Gardalor.ReportResultCode { }
 namespace Basic.Utils.Strings { }
 namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
+namespace Gardalor.RealTimeFrameProviding.Sessions { }
