@@ -10,6 +10,12 @@ using Gardalor.Frames.Video;
 using Gardalor.Config;
 
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+// Its session RtspSessionWithMetadata (out) is the built Acumen RtspSourceWithMetadata: the same 13 arguments and set-up,
+// the codec config handed to video first; its packet joiner FrameBuffer7 (out) the built FrameAccumulator.
+using RtspSessionWithMetadata = RtspSourceWithMetadata;
+using FrameBuffer7 = FrameAccumulator;
+using RtspStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
+using ParameterParser = TextParser;
 
 public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 {
@@ -28,7 +34,7 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 	{
 	}
 
-	protected override bool Connect(CancellationToken token)
+	protected override bool OpenStream(CancellationToken token)
 	{
 		RtspStreamType streamType = RtspStreamType.None;
 
@@ -53,22 +59,22 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 			}
 		}
 
-		base.Connect(token);
+		base.OpenStream(token);
 
 		FrameAssembler5.Reset();
 
 		rtspSession = new RtspSessionWithMetadata(conParams.Login, conParams.Password, streamType, host, port, Path2, conParams.IsNarrow, UseMetadata, UseVideo, UseAudio, UsePacking, HasParameterSets, conParams.IsIpv6Enabled);
 
-		return rtspSession.StartStream();
+		return rtspSession.Connect();
 	}
 
-	protected override void Disconnect()
+	protected override void ClearSources()
 	{
 		try
 		{
 			if (rtspSession != null)
 			{
-				rtspSession.Stop();
+				rtspSession.CloseConnections();
 				rtspSession = null;
 			}
 		}
@@ -87,17 +93,17 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 			return;
 		}
 
-		byte[] frame = FrameAssembler5.AddPacket(data, marker);
+		byte[] frame = FrameAssembler5.Append(data, marker);
 
 		if (frame != null)
 		{
-			List<byte[]> frames = FrameBuffer7.SplitFrames(frame, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
+			List<byte[]> frames = FrameBuffer7.SplitAtMarkerBoundary(frame, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
 
 			foreach (byte[] part in frames)
 			{
 				if (part != null && part.Length != 0)
 				{
-					Mpeg4Parser.ProcessData(part, 0, part.Length, StreamId, ref FrameTimestamp);
+					Mpeg4Parser.HandleFrameData(part, 0, part.Length, StreamId, ref startTicks);
 				}
 			}
 		}
@@ -110,15 +116,15 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 			return;
 		}
 
-		int codecNameLength = BitConverter.ToInt32(rtspSession.Session.AudioFormatInfo, 0);
+		int codecNameLength = BitConverter.ToInt32(rtspSession.Session.AudioDecoderConfig, 0);
 
-		string codecName = Encoding.UTF8.GetString(rtspSession.Session.AudioFormatInfo, 4, codecNameLength).Trim();
+		string codecName = Encoding.UTF8.GetString(rtspSession.Session.AudioDecoderConfig, 4, codecNameLength).Trim();
 
 		RawSoundFrame frame = null;
 
 		if (String.Compare(codecName, Basic.Deprecated.EncodingFormats.AAC.ToString(), true) == 0)
 		{
-			string formatParams = Encoding.ASCII.GetString(rtspSession.Session.AudioFormatInfo, 4 + codecNameLength, rtspSession.Session.AudioFormatInfo.Length - 4 - codecNameLength);
+			string formatParams = Encoding.ASCII.GetString(rtspSession.Session.AudioDecoderConfig, 4 + codecNameLength, rtspSession.Session.AudioDecoderConfig.Length - 4 - codecNameLength);
 
 			int config = int.Parse(ParameterParser.GetFieldValue(formatParams, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
 			int sizeLength = int.Parse(ParameterParser.GetFieldValue(formatParams, "SizeLength", new char[] { '=' }, new char[] { ';' }));
@@ -143,9 +149,9 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 		}
 		else if (String.Compare(codecName, Basic.Deprecated.EncodingFormats.G726.ToString(), true) == 0)
 		{
-			string bitrateText = Encoding.ASCII.GetString(rtspSession.Session.AudioFormatInfo, 4 + codecNameLength, rtspSession.Session.AudioFormatInfo.Length - 4 - codecNameLength);
+			string bitrateText = Encoding.ASCII.GetString(rtspSession.Session.AudioDecoderConfig, 4 + codecNameLength, rtspSession.Session.AudioDecoderConfig.Length - 4 - codecNameLength);
 
-			frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(bitrateText) * 1000, GBitOrder.FirstInFirstOut);
+			frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(bitrateText) * 1000, GBitOrder.LittleEndian);
 		}
 		else if (String.Compare(codecName, Basic.Deprecated.EncodingFormats.GSMAMR.ToString(), true) == 0)
 		{
@@ -164,8 +170,8 @@ public abstract class RtpTcpFrameProvider : RtpVideoFrameProvider
 	{
 	}
 
-	protected override void ReceiveFrames(CancellationToken token)
+	protected override void PlaybackLoop(CancellationToken token)
 	{
-		rtspSession.StartReceiving(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[], bool>(OnMetadata), new Action<byte[]>(OnControlData));
+		rtspSession.StartReceiving(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), new Action<byte[], bool>(OnMetadata), new Action<byte[]>(OnControlData), token);
 	}
 }
