@@ -18,7 +18,7 @@ public class MjpegHttpStream : MjpegStreamBase
 
         if (!subParams.IsUsingCamResolutionSetting)
         {
-            string newVideoResolution = ResolutionFormatter.Format(subParams.VideoResolution);
+            string newVideoResolution = ResolutionFormatter.ToResolutionCode(subParams.VideoResolution);
             existedParameters.Add("Resolution", newVideoResolution);
         }
         else
@@ -61,28 +61,28 @@ public class MjpegHttpStream : MjpegStreamBase
       : base(conParams, subParams)
     { }
 
-    protected override bool PrepareConnection()
+    protected override bool OpenStream(System.Threading.CancellationToken b)
     {
-        Host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
-        Port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
+        host = NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Host, conParams.Address);
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
 
         if (conParams.IsSoundOn)
         {
-            Path = "/nphVideo?Mode=0&";
+            Path2 = "/nphVideo?Mode=0&";
         }
         else {
-            Path = "/nphMotionJpeg?";
+            Path2 = "/nphMotionJpeg?";
         }
-        ContentBase = string.Format("http://{0}:{1}{2}{3}", Host, Port, Path, BuildQueryString());
-        return base.PrepareConnection();
+        ContentBase = string.Format("http://{0}:{1}{2}{3}", host, port, Path2, BuildQueryString());
+        return base.OpenStream(b);
     }
 
-    protected override string BuildAudioUrl()
+    protected string BuildAudioUrl()
     {
         return null;
     }
 
-    protected override string BuildTalkbackUrl()
+    protected string BuildTalkbackUrl()
     {
         return null;
     }
