@@ -2,11 +2,11 @@ using System.Net;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// The WV-NS32x/NW47x main stream: the camera's nph MJPEG stream (as PrimaryVideoStream2), and the settings its
+/// The WV-NS32x/NW47x main stream: the camera's nph MJPEG stream (MjpegHttpStream), and the settings its
 /// type's SetDeviceParameters pushes to the camera first: the stream's resolution and compression through the camera's
 /// setdata CGI (the command form of the sister CommonCameraCommands; README: the parameter names chosen).
 /// </summary>
-public class CameraSettingsAdapter : PrimaryVideoStream2
+public class CameraSettingsAdapter : MjpegHttpStream
 {
     public CameraSettingsAdapter(ConnectionParameters conParams, SubStreamParameters subParams)
         : base(conParams, subParams)

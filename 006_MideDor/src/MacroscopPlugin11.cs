@@ -25,6 +25,7 @@ using PanasonicWjAlarmSource = PanasonicIPro_IPCameraController_Ext_PersistentAl
 using PanasonicBusinessEventSource = MideDor.PanasonicPtzController;
 using NetworkDeviceFinder2 = UpnpFinder;
 using PanasonicSdFrameProvider = ArchiveStream;
+using PrimaryVideoStream2 = MjpegHttpStream;
 
 /// <summary>
 /// Плагин.

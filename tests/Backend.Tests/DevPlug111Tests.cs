@@ -13,8 +13,8 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 24, 29-31 (part mp11, session 24): the Panasonic plug-in (MacroscopPlugin11) loaded by the server's plug-in
-    // host; a Business (BB-/BL-/KX-) channel's MJPEG main stream through its driver PrimaryVideoStream2 (the camera's nph
-    // server-push JPEG resource on the built HttpMediaStreamProviderBase), made through the registry as the server makes
+    // host; a Business (BB-/BL-/KX-) channel's MJPEG main stream through its driver PrimaryVideoStream2 (the first-commit
+    // MjpegHttpStream: the camera's nph server-push JPEG resource), made through the registry as the server makes
     // it, from part dev24j's stand-in HTTP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug111Tests
@@ -24,7 +24,7 @@ namespace Backend.Tests
         private static readonly byte[] Picture = { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x04, 0x4A, 0x46, 0xFF, 0xD9 };
 
         // The host registers the Panasonic types (the iPro type under its alternative id too); a Business channel's MJPEG
-        // main stream asks the camera for /nphMotionJpeg at the stream's resolution and hands on each JPEG part.
+        // main stream asks the camera for /nphMotionJpeg at the stream's resolution, frame rate and quality and hands on each JPEG.
         [Fact]
         public void BusinessChannelStreamsTheCamerasNphMotionJpeg()
         {
@@ -37,7 +37,7 @@ namespace Backend.Tests
                 .Concat(Picture).Concat(Encoding.ASCII.GetBytes("\r\n")).ToArray();
             var requests = new List<string>();
             var camera = Dev24jTests.Camera(requests, "multipart/x-mixed-replace; boundary=myboundary", part,
-                new[] { "GET /nphMotionJpeg?Resolution=320x240&Quality=Standard HTTP/1.1" });
+                new[] { "GET /nphMotionJpeg?Resolution=320x240&Framerate=5&Quality=Standard HTTP/1.1" });
             try
             {
                 IpDevicesCommon.SystemStarted = true;
@@ -45,7 +45,7 @@ namespace Backend.Tests
                 {
                     Id = Guid.NewGuid(), Name = "bb-hcm", DevTypeId = Business, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
                     Login = "admin", Password = "secret",
-                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG, VideoResolution = new System.Drawing.Size(320, 240) }
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG, VideoResolution = new System.Drawing.Size(320, 240), LiveFrameRate = 5, CompressionLevel = 5 }
                 });
                 var frames = new List<NewRawFrameEventArgs>();
                 cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
@@ -53,14 +53,14 @@ namespace Backend.Tests
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.IsType<PrimaryVideoStream2>(driver);
+                    Assert.IsType<MjpegHttpStream>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 1; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames)
                     {
                         var data = ((Gardalor.Frames.Video.RawMJPEGFrame)frames[1].Frame).UndecodedRefData;
                         Assert.Equal(Picture, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
                     }
-                    lock (requests) Assert.Equal("GET /nphMotionJpeg?Resolution=320x240&Quality=Standard HTTP/1.1", requests[0]);
+                    lock (requests) Assert.Equal("GET /nphMotionJpeg?Resolution=320x240&Framerate=5&Quality=Standard HTTP/1.1", requests[0]);
                 }
                 finally
                 {
