@@ -10,6 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.Discovery;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.GeoVision.Models.GV_IOBox.IO;
+using H265StreamSource = CameraStreamProvider3;
 
 
 /// <summary>

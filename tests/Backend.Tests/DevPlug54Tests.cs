@@ -73,5 +73,41 @@ namespace Backend.Tests
                 Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
             }
         }
+
+        // Part wvo2 (session 36): a GV bullet's MPEG-4 stream is the first-commit CameraStreamProvider3 (aliased as
+        // H265StreamSource in GeoVisionPlugin.2.cs): the RTSP port read off param.cgi, then DESCRIBE /mpeg4 on it.
+        [Fact]
+        public void BulletCameraMpeg4ChannelDescribesMpeg4OnTheRtspPortItsParameterPageGives()
+        {
+            var requests = new List<string>();
+            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, requests);
+            var camera = Dev5moTests.HttpCamera(path => "Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "geovision", DevTypeId = new Guid(GeoVisionPlugin.BulletCameraTypeGuid),
+                Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (requests) return requests.Any(r => r.StartsWith("DESCRIBE")); }, 10000), string.Join("|", requests.ToArray()));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                rtsp.Stop();
+                camera.Stop();
+            }
+            Assert.IsType<CameraStreamProvider3>(driver);
+            lock (requests)
+            {
+                Assert.StartsWith("GET /cgi-bin/admin/param.cgi?action=list&group=Network.RTSP.Port ", requests[0]);
+                Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/mpeg4 ", requests.First(r => r.StartsWith("DESCRIBE")));
+            }
+        }
     }
 }
