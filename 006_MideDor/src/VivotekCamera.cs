@@ -54,7 +54,7 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
         }
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {            
         try
         {
@@ -70,7 +70,7 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
         }
     }
 
-    protected override void BeginReceiving(System.Threading.CancellationToken cancellationToken)
+    protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
     {
         // rtspClient must be set by a successful OpenStream first, or this throws.
         rtspClient.StartReceiving(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), cancellationToken);
@@ -90,10 +90,10 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
             // false and the last one passes the caller's flag.
             for (int i = 0; i < listFrames.Count - 1; i++)
             {
-                frameAssembler.ParseNalUnit(listFrames[i], 0, listFrames[i].Length, false, StreamId, ref FrameTimestamp);
+                frameAssembler.ParseNalUnit(listFrames[i], 0, listFrames[i].Length, false, StreamId, ref startTicks);
             }
 
-            frameAssembler.ParseNalUnit(listFrames[listFrames.Count - 1], 0, listFrames[listFrames.Count - 1].Length, bLast, StreamId, ref FrameTimestamp);
+            frameAssembler.ParseNalUnit(listFrames[listFrames.Count - 1], 0, listFrames[listFrames.Count - 1].Length, bLast, StreamId, ref startTicks);
         }
     }
     protected virtual void OnAudioData(byte[] bytes, bool bLast)
@@ -106,14 +106,14 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
         // AudioConfig layout: a 4-byte length, then the encoding name in that many bytes, then
         // codec parameters up to the end. For example, a length of 3 followed by "AAC" puts the
         // parameters at offset 7.
-        int iLenEncType = BitConverter.ToInt32(rtspClient.StreamInfo.AudioConfig, 0);
-        string strEncType = Encoding.UTF8.GetString(rtspClient.StreamInfo.AudioConfig, 4, iLenEncType).Trim();
+        int iLenEncType = BitConverter.ToInt32(rtspClient.StreamInfo.AudioConfigBytes, 0);
+        string strEncType = Encoding.UTF8.GetString(rtspClient.StreamInfo.AudioConfigBytes, 4, iLenEncType).Trim();
 
         RawSoundFrame rsf = null;
         // Codec names match case-insensitively after trimming.
         if (string.Compare(strEncType, Basic.Deprecated.EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string strAACMedialInfo = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfig, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfig.Length - 4 - iLenEncType);
+            string strAACMedialInfo = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfigBytes, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfigBytes.Length - 4 - iLenEncType);
             // config is read as hex. SizeLength, IndexLength and IndexDeltaLength are required,
             // and int.Parse throws if one is absent or not a number.
             int iConfig = int.Parse(StringParser.GetFieldValue(strAACMedialInfo, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -140,7 +140,7 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
         }
         else if (string.Compare(strEncType, Basic.Deprecated.EncodingFormats.G726.ToString(), true) == 0)
         {
-            string strG726Info = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfig, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfig.Length - 4 - iLenEncType);
+            string strG726Info = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfigBytes, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfigBytes.Length - 4 - iLenEncType);
             // The parameter text is read as kbit/s and scaled to bit/s, so "32" gives 32000.
             rsf = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(bytes), int.Parse(strG726Info) * 1000, default(GBitOrder));
         }
@@ -151,7 +151,7 @@ public abstract class RtpOverHttpStream : RtpStreamBase2
 
         FrameProviderBase3.PublishRawFrame(rsf);
 
-        base.ProcessSoundFrame(rsf);
+        base.PushSoundFrame(rsf);
     }
 }
 
@@ -233,7 +233,7 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         return connected;
     }
 
-    protected override void CloseStream()
+    protected override void ClearSources()
     {
         try
         {
@@ -252,7 +252,7 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         }
     }
 
-    protected override void BeginReceiving(System.Threading.CancellationToken cancellationToken)
+    protected override void PlaybackLoop(System.Threading.CancellationToken cancellationToken)
     {
         rtspClient.StartReceiving(new Action<byte[], bool>(OnVideoData), new Action<byte[], bool>(OnAudioData), cancellationToken);
     }
@@ -268,10 +268,10 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         {
             for (int i = 0; i < listFrames.Count - 1; i++)
             {
-                frameAssembler.ParseNalUnit(listFrames[i], 0, listFrames[i].Length, false, StreamId, ref FrameTimestamp);
+                frameAssembler.ParseNalUnit(listFrames[i], 0, listFrames[i].Length, false, StreamId, ref startTicks);
             }
 
-            frameAssembler.ParseNalUnit(listFrames[listFrames.Count - 1], 0, listFrames[listFrames.Count - 1].Length, bLast, StreamId, ref FrameTimestamp);
+            frameAssembler.ParseNalUnit(listFrames[listFrames.Count - 1], 0, listFrames[listFrames.Count - 1].Length, bLast, StreamId, ref startTicks);
         }
     }
     protected virtual void OnAudioData(byte[] bytes, bool bLast)
@@ -282,13 +282,13 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         }
 
         // Same AudioConfig layout as above: a 4-byte name length, the name, then the parameters.
-        int iLenEncType = BitConverter.ToInt32(rtspClient.StreamInfo.AudioConfig, 0);
-        string strEncType = Encoding.UTF8.GetString(rtspClient.StreamInfo.AudioConfig, 4, iLenEncType).Trim();
+        int iLenEncType = BitConverter.ToInt32(rtspClient.StreamInfo.AudioConfigBytes, 0);
+        string strEncType = Encoding.UTF8.GetString(rtspClient.StreamInfo.AudioConfigBytes, 4, iLenEncType).Trim();
 
         RawSoundFrame rsf = null;
         if (string.Compare(strEncType, Basic.Deprecated.EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string strAACMedialInfo = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfig, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfig.Length - 4 - iLenEncType);
+            string strAACMedialInfo = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfigBytes, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfigBytes.Length - 4 - iLenEncType);
             int iConfig = int.Parse(StringParser.GetFieldValue(strAACMedialInfo, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
             int iSizeLength = int.Parse(StringParser.GetFieldValue(strAACMedialInfo, "SizeLength", new char[] { '=' }, new char[] { ';' }));
             int iIndexLength = int.Parse(StringParser.GetFieldValue(strAACMedialInfo, "IndexLength", new char[] { '=' }, new char[] { ';' }));
@@ -308,7 +308,7 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
             }
             rsf = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(bytes_g711));
         }
-        else if (string.Compare(strEncType, Basic.Deprecated.EncodingFormats.G711a.ToString(), true) == 0)
+        else if (string.Compare(strEncType, Basic.Deprecated.EncodingFormats.G711A.ToString(), true) == 0)
         {
             byte[] bytes_g711 = g711Decoder.Decode(bytes);
             if (bytes_g711 == null)
@@ -319,7 +319,7 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         }
         else if (string.Compare(strEncType, Basic.Deprecated.EncodingFormats.G726.ToString(), true) == 0)
         {
-            string strG726Info = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfig, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfig.Length - 4 - iLenEncType);
+            string strG726Info = Encoding.ASCII.GetString(rtspClient.StreamInfo.AudioConfigBytes, 4 + iLenEncType, rtspClient.StreamInfo.AudioConfigBytes.Length - 4 - iLenEncType);
             // The G.726 rate is given in kbit/s and multiplied by 1000.
             rsf = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(bytes), int.Parse(strG726Info) * 1000, default(GBitOrder));
         }
@@ -331,6 +331,6 @@ public abstract class RtpStreamWithTcpFallback : RtpStreamBase2
         // The frame is published raw first, then handed to the base sound processing.
         FrameProviderBase3.PublishRawFrame(rsf);
 
-        base.ProcessSoundFrame(rsf);
+        base.PushSoundFrame(rsf);
     }
 }
