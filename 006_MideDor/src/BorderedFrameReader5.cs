@@ -17,7 +17,7 @@ public class BorderedFrameReader5 : FrameReaderBase
     {
         // Data is searched only when more bytes are buffered than the longer marker, so a marker
         // cut off at the buffer end can still be matched after the next read.
-        HeaderProbeLength = Math.Max(start_sign.Length, close_sign.Length);
+        MinHeaderLength = Math.Max(start_sign.Length, close_sign.Length);
         StartMarker = start_sign;
         EndMarker = close_sign;
 
@@ -28,25 +28,25 @@ public class BorderedFrameReader5 : FrameReaderBase
         EndIndex = -1;
     }
 
-    public override byte[] ReadSegment()
+    public override byte[] ReadFrame()
     {
         byte[] result = null;
         bool bWasToEnd = false;
         while (result == null)
         {
 
-            if (AvailableBytes > HeaderProbeLength) // Есть что-то кроме заголовка
+            if (Available > MinHeaderLength) // Есть что-то кроме заголовка
             {
                 if (ExpectingStart)
                 {
-                    StartIndex = ByteSearch.IndexOf2(Buffer, StartMarker, FrameStart, AvailableBytes);
+                    StartIndex = ByteSearch.IndexOf2(Buffer, StartMarker, ReadPosition, Available);
 
                     if (StartIndex == -1)
                     {
                         // No start marker found: only the last marker-length bytes are kept for
                         // the next search, since a marker may straddle the read boundary.
-                        FrameStart = BufferEnd - StartMarker.Length;
-                        AvailableBytes = BufferEnd - FrameStart;
+                        ReadPosition = BufferEnd - StartMarker.Length;
+                        Available = BufferEnd - ReadPosition;
                     }
                     else
                     {
@@ -59,8 +59,8 @@ public class BorderedFrameReader5 : FrameReaderBase
                             BufferEnd = StartMarker.Length;
                         }
 
-                        FrameStart = StartIndex + StartMarker.Length;
-                        AvailableBytes = BufferEnd - FrameStart;
+                        ReadPosition = StartIndex + StartMarker.Length;
+                        Available = BufferEnd - ReadPosition;
                         ExpectingStart = false;
                         ExpectingEnd = true;
                         continue;
@@ -71,20 +71,20 @@ public class BorderedFrameReader5 : FrameReaderBase
                 {
                     // The end marker is searched only after the start marker, so the frame spans
                     // StartIndex to EndIndex.
-                    EndIndex = ByteSearch.IndexOf2(Buffer, EndMarker, FrameStart, AvailableBytes);
+                    EndIndex = ByteSearch.IndexOf2(Buffer, EndMarker, ReadPosition, Available);
 
                     if (EndIndex == -1)
                     {
-                        FrameStart = BufferEnd - EndMarker.Length;
-                        AvailableBytes = BufferEnd - FrameStart;
+                        ReadPosition = BufferEnd - EndMarker.Length;
+                        Available = BufferEnd - ReadPosition;
                         bWasToEnd = true;
                     }
                     else
                     {
-                        // FrameStart stays on the end marker, so the same bytes can serve as the
+                        // ReadPosition stays on the end marker, so the same bytes can serve as the
                         // next frame's start marker when both markers are equal.
-                        FrameStart = EndIndex;
-                        AvailableBytes = BufferEnd - FrameStart;
+                        ReadPosition = EndIndex;
+                        Available = BufferEnd - ReadPosition;
 
                         ExpectingStart = true;
                         ExpectingEnd = false;
@@ -123,7 +123,7 @@ public class BorderedFrameReader5 : FrameReaderBase
 
             }
 
-            if (AvailableBytes <= HeaderProbeLength)
+            if (Available <= MinHeaderLength)
             {
                 // While a frame is open, the buffer is shifted so the frame start is at zero; the
                 // search resumes near the end if an end search already ran, otherwise just after
@@ -135,14 +135,14 @@ public class BorderedFrameReader5 : FrameReaderBase
                     StartIndex = 0;
                     if (bWasToEnd)
                     {
-                        FrameStart = BufferEnd - EndMarker.Length;
+                        ReadPosition = BufferEnd - EndMarker.Length;
                     }
                     else
                     {
-                        FrameStart = StartMarker.Length;
+                        ReadPosition = StartMarker.Length;
                     }
 
-                    AvailableBytes = BufferEnd - FrameStart;
+                    Available = BufferEnd - ReadPosition;
 
                     bWasToEnd = false; // Если до этого режима не было, значит больше и не будет.
                 }
@@ -150,15 +150,15 @@ public class BorderedFrameReader5 : FrameReaderBase
                 // With no frame open, only the unconsumed tail is shifted to the front.
                 if (StartIndex == -1 && BufferCapacity - BufferEnd < ReadChunkSize)
                 {
-                    System.Buffer.BlockCopy(Buffer, FrameStart, Buffer, 0, BufferEnd - FrameStart);
-                    BufferEnd -= FrameStart;
-                    FrameStart = 0;
-                    AvailableBytes = BufferEnd - FrameStart;
+                    System.Buffer.BlockCopy(Buffer, ReadPosition, Buffer, 0, BufferEnd - ReadPosition);
+                    BufferEnd -= ReadPosition;
+                    ReadPosition = 0;
+                    Available = BufferEnd - ReadPosition;
                 }
 
 
                 // The loop ends on end of stream, returning null.
-                if (ReadMore(ReadChunkSize) <= 0)
+                if (ReadFromStream(ReadChunkSize) <= 0)
                     break;
             }
         }
