@@ -12,6 +12,11 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
 using System.Collections.Generic;
+// Its base, the out RtspCameraProviderBase (RtspClientBase3 over the out FrameProviderBase3), is joined to the built
+// RTSP base as part ltv26a joined RtspLiveStreamProvider (part g1): OpenConnection = OpenStream, host = ipAddress,
+// Path2 = auxiliaryText (GetMediaPath), port = the RTSP port (GetTcpPort), Credentials2 = credentials;
+// CameraHttpClient3.SendRequestForValues = GetKeyValues (name=value lines).
+using RtspCameraProviderBase = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 /// <summary>
 /// Finds the RTSP port through the camera's CGI interface and can push resolution and frame rate to
@@ -25,21 +30,21 @@ public class CgiActionStream : RtspCameraProviderBase {
         : base(conParams, subParams) {
     }
 
-    protected override bool OpenConnection(CancellationToken token) {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
+    protected override bool OpenStream(CancellationToken token) {
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Ip, conParams.Address);
         // At this point port is the HTTP port from the address, 80 if none is given.
         port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
         // Kept separately because port is replaced by the RTSP port below, while the CGI request
         // still needs the HTTP one.
         httpPort = port;
         string localAddress = "";
-        if (subParams.StreamType == StreamTypes.MainStream)
+        if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
         {
             // Besides returning the port, these calls set Path2 to the stream's live path, so they
             // must run before the base connection opens.
             localAddress = GetMainStreamPort();
         }
-        else if (subParams.StreamType == StreamTypes.SubStream)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
             localAddress = GetSubStreamPort();
         }
@@ -48,29 +53,29 @@ public class CgiActionStream : RtspCameraProviderBase {
         if (string.IsNullOrEmpty(localAddress))
             return false;
         port = int.Parse(localAddress);
-        return base.OpenConnection(token);
+        return base.OpenStream(token);
     }
-    protected override string GetMainStreamPort()
+    protected virtual string GetMainStreamPort()
     {
-        Path2 = "/live/main";
+        auxiliaryText = "/live/main";
         return RequestRtspPort();
     }
-    protected override string GetSubStreamPort()
+    protected virtual string GetSubStreamPort()
     {
-        Path2 = "/live/second";
+        auxiliaryText = "/live/second";
         return RequestRtspPort();
     }
     private string RequestRtspPort()
     {
-        Dictionary<string, string> answer = CameraHttpClient3.SendRequestForValues(Credentials2,
-            string.Format("http://{0}:{1}{2}", host, httpPort, "/cgi-bin/action.fcgi?api=get_setup.network.service"));
+        Dictionary<string, string> answer = CameraHttpClient3.GetKeyValues(credentials,
+            string.Format("http://{0}:{1}{2}", ipAddress, httpPort, "/cgi-bin/action.fcgi?api=get_setup.network.service"));
         string result = null;
         foreach (string key in answer.Keys) {
             // Only builds a readable text of the answer for the log.
             result += key + ": " + answer[key] + "\n";
         }
         Logger.Log("Определение порта данных." + Environment.NewLine +
-            "Запрос: " + string.Format("http://{0}:{1}{2}", host, httpPort, "/cgi-bin/action.fcgi?api=get_setup.network.service") + Environment.NewLine +
+            "Запрос: " + string.Format("http://{0}:{1}{2}", ipAddress, httpPort, "/cgi-bin/action.fcgi?api=get_setup.network.service") + Environment.NewLine +
             "Ответ: " + result);
         return answer.ContainsKey("rtspport") ? answer["rtspport"] : null;
     }
@@ -83,7 +88,7 @@ public class CgiActionStream : RtspCameraProviderBase {
 
         string stream = "";
         // The camera numbers its streams in setting keys: 0 for the main stream, 1 for any other.
-        if (subParams.StreamType == StreamTypes.MainStream)
+        if (subParams.StreamType == Gardalor.StreamTypes.MainStream)
             stream = "0";
         else
             stream = "1";
