@@ -7,6 +7,13 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Collections;
 using Basic.Protocols.RtspRtp.Rtsp;
 using MideDor.DevCon.Melnonex.Cam.Releases._3370;
+using MideDor.DevCon.Melnonex.Cam.Archive;
+// Joined by use to 003's RTSP archive base, as the built Melnonex ArchiveRtspStream.cs (part hid2): the stream base =
+// ArchiveFrameSourceBase, the play request = RtspPlayRequest (same argument order; ArchiveReader is another built
+// class, so renamed in place), the npt range = IPlayRange.
+using MelnonexStreamBase = ArchiveFrameSourceBase;
+using ArchiveRtspParameters = RtspConnectionBase;
+using ArchiveFilter = IPlayRange;
 
 public class MelnonexArchiveStream: MelnonexStreamBase
 {
@@ -16,21 +23,21 @@ public class MelnonexArchiveStream: MelnonexStreamBase
     {
         _filesFinder = new MediaFilesFinderApi(conParams);
         // The archive is always read as H264. RTSP transports are tried by alternation.
-        DynacolorStreamConfig.VideoFormat = VideoStreamFormats.H264;
-        DynacolorStreamConfig.SetConnectionOrder(RtspProtocolConnectionOrder.Alternation);
+        StreamOptions4.VideoFormat = VideoStreamFormats.H264;
+        StreamOptions4.ConnectionOrder = RtspProtocolConnectionOrder.FirstTCPThenHTTP;
     }
 
     /// <summary>
     /// Indexes _mediaPaths with the same index as _archiveFragments. Both lists come from separate
     /// searches, so they line up only if the camera returns the same files both times.
     /// </summary>
-    protected override string GetStreamPath()
-        => _mediaPaths[_currentFragmentIndex].MediaPath;
+    protected override string GetMediaPath()
+        => _mediaPaths[FragmentIndex].MediaPath;
 
     /// <summary>
     /// The archive always uses RTSP port 554, whatever the connection settings.
     /// </summary>
-    protected override int GetRtspPort() => 554;
+    protected override int GetTcpPort() => 554;
 
     protected override List<ArchiveFragment> GetArchiveFragments(DateTime from, DateTime to)
     {
@@ -40,16 +47,18 @@ public class MelnonexArchiveStream: MelnonexStreamBase
         return _filesFinder.FindFragments(from, to);
     }
 
-    protected override TimeSpan GetTimeOffset() => TimeSpan.Zero;
+    protected TimeSpan GetTimeOffset() => TimeSpan.Zero;
 
-    protected override string GetProtocolVersion() => "1.000";
+    protected override TimeSpan GetFrameDuration() => TimeSpan.Zero;
 
-    protected override ArchiveRtspParameters CreateArchiveParameters(FrameSink frameSink)
+    protected override string GetScale() => "1.000";
+
+    protected override ArchiveRtspParameters CreateTcpTransport(FrameSink frameSink)
     {
         // The seek offset is measured from the start of the current fragment, not from the archive
         // start.
-        NptPlaybackRange range = new NptPlaybackRange(_playbackStart, _archiveFragments[_currentFragmentIndex].StartTime);
-        return new ArchiveReader(frameSink, _rtspSettings, _playbackStart, _playbackEnd, _playbackSpeed, null, range);
+        NptPlaybackRange range = new NptPlaybackRange(ActualStartTime, Fragments[FragmentIndex].StartTime);
+        return new RtspPlayRequest(frameSink, tcpClientFactory, ActualStartTime, ActualEndTime, ScaleText, null, range);
     }
 }
 
@@ -64,7 +73,7 @@ internal class NptPlaybackRange: ArchiveFilter
         _playbackStart = playbackStart;
     }
 
-    public string ToNptString()
+    public string FormatRange()
     {
         // Rounded to whole seconds. For example, a playback start 90.6 s after fragment start
         // gives "npt=91.000-", an open-ended range. A start before the fragment gives a negative
