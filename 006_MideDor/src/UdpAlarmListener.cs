@@ -39,11 +39,11 @@ public class UdpAlarmListener : FrameProviderBase3
         endPoint = new IPEndPoint(IPAddress.Parse(localAddress), port);
     }
     private volatile bool isListening = false;
-    protected override bool TryStart(CancellationToken cancellationToken)
+    protected override bool OpenStream(CancellationToken cancellationToken)
     {
         return this.isListening = true;
     }
-    protected override void StopListening()
+    protected override void ClearSources()
     {
         this.isListening = false;
         if (client != null)
@@ -52,10 +52,10 @@ public class UdpAlarmListener : FrameProviderBase3
             this.client = null;
         }
     }
-    protected override void ListenLoop(CancellationToken cancellationToken)
+    protected override void PlaybackLoop(CancellationToken cancellationToken)
     {
     	IPEndPoint remoteEndPoint = null;
-        this.client = SocketFactory2.CreateUdpClient(endPoint.Address.ToString(), endPoint.Port, this.GetReceiveTimeout(), this.GetSendTimeout(), false, false);
+        this.client = UdpClientFactory.Create(endPoint.Address.ToString(), endPoint.Port, this.IsNarrow, true, false, false);
 
 
         while (this.isListening && !cancellationToken.IsCancellationRequested)
@@ -65,9 +65,9 @@ public class UdpAlarmListener : FrameProviderBase3
             {
                 string receivedStr = System.Text.ASCIIEncoding.ASCII.GetString(buffer, 0, buffer.Length);
                 String alarmSourceId = TextParser.GetFieldValue(receivedStr, "AlarmSourceId=", new char[] { '"' }, new char[] { '"' });
-                this.SetAlarmInputState((ToAlarmIndex(alarmSourceId)), 1);
+                this.OnInputSignalLevelChanged((ToAlarmIndex(alarmSourceId)), 1);
                 System.Threading.Thread.Sleep(3000);
-                this.SetAlarmInputState((ToAlarmIndex(alarmSourceId)), 0);
+                this.OnInputSignalLevelChanged((ToAlarmIndex(alarmSourceId)), 0);
             }
         }
     }
