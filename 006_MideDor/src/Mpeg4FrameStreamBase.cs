@@ -11,6 +11,8 @@ using Basic.Utils.Network;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading;
+// HttpFrameStreamBase (nowhere) = the built HttpStreamSourceBase3: the same constructor, ResponseStream and read hook.
+using HttpFrameStreamBase = HttpStreamSourceBase3;
 
 /// <summary>
 /// Base for MPEG-4 over HTTP: it splits each HTTP chunk at frame start codes and hands the pieces
@@ -25,7 +27,7 @@ public abstract class Mpeg4FrameStreamBase : HttpFrameStreamBase
     {
     }
 
-    protected override void ReadFrames(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // A new assembler is made and reset on every read session so no state from an earlier
         // connection carries over.
@@ -61,7 +63,7 @@ public abstract class Mpeg4FrameStreamBase : HttpFrameStreamBase
         foreach (byte[] item in frames)
         {
             // The timestamp is passed by ref, so the assembler moves it forward across frames.
-            Parser.ProcessBuffer(item, 0, item.Length, StreamId, ref FrameTimestamp);
+            Parser.ProcessBuffer(item, 0, item.Length, StreamId, ref startTicks);
         }
         return;
     }
@@ -69,6 +71,6 @@ public abstract class Mpeg4FrameStreamBase : HttpFrameStreamBase
     protected void OnMpeg4Frame(RawMPEG4Frame frame)
     {
         PublishRawFrame(frame);
-        this.DeliverFrame(frame);
+        this.PushFrame(frame);
     }
 }

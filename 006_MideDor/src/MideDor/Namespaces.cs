@@ -323,3 +323,7 @@ namespace Basic.Utils.Strings { }
 namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
 namespace Gardalor.RealTimeFrameProviding.Sessions { }
+namespace Basic.Frames.Container { }
+namespace Basic.Frames.Video { }
+namespace Basic.GizmoClient { }
+namespace Basic.RealTimeFrameProviding { }
