@@ -323,4 +323,11 @@ namespace Basic.Utils.Strings { }
 namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
 namespace Gardalor.RealTimeFrameProviding.Sessions { }
+<<<<<<< HEAD
 namespace MideDor.DevCon.Melnonex.Cam.Releases._3370 { }
+=======
+namespace Basic.Frames.Container { }
+namespace Basic.Frames.Video { }
+namespace Basic.GizmoClient { }
+namespace Basic.RealTimeFrameProviding { }
+>>>>>>> part/p5
