@@ -6,6 +6,10 @@ using Basic.Utils.General;
 using System.Threading;
 using Basic.Utils.Network;
 using Gardalor;
+// Its base, the out RtspSoundStreamSource (its RTSPClient nowhere), is joined to the built RTSP base as
+// SubStreamRtspProvider.2.cs (the same camera's sub stream) is (part p3): TryConnect = OpenStream, host = ipAddress,
+// rtspPort = port, Path2 = auxiliaryText (GetMediaPath), Credentials2 = credentials; GetCommandResults = GetKeyValues.
+using RtspSoundStreamSource = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 
 public class CNB_LDC3050IR : RtspSoundStreamSource
 {
@@ -14,6 +18,9 @@ public class CNB_LDC3050IR : RtspSoundStreamSource
     /// these.
     /// </summary>
     private static int[] allowedFps = new int[] { 1, 5, 15, 30 };
+
+    // The first commit's switches of its own RTSP client; the built base's session decides them itself, nothing reads them.
+    protected bool sendKeepAlive, requestAudioTrack, requestVideoTrack;
 
     /// <summary>
     /// Конструктор класса CNB_LDC3050IR.
@@ -34,38 +41,38 @@ public class CNB_LDC3050IR : RtspSoundStreamSource
     /// Программное получение RTSP-ссылки на видеопоток.
     /// </summary>
     /// <returns></returns>
-    protected override bool TryConnect(CancellationToken tkn)
+    protected override bool OpenStream(CancellationToken tkn)
     {
-        host = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
+        ipAddress = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.IP, conParams.Address);
 
         // The port from the address, or 554 when none is given; GetSettings may overwrite it with
         // the port the camera reports.
-        rtspPort = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.TCPPort, "554"));
+        port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.TCPPort, "554"));
 
         // The stream info from the address is kept only when the stream type is neither Main nor
         // Sub; both branches below replace it.
-        Path2 = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.StreamInfo, string.Empty);
-        if (subParams.StreamType == StreamTypes.Main)
+        auxiliaryText = NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.MediaPath, string.Empty);
+        if (subParams.StreamType == Gardalor.StreamTypes.Main)
         {
-            Path2 = GetMainPath();
+            auxiliaryText = GetMainPath();
         }
-        else if (subParams.StreamType == StreamTypes.Sub)
+        else if (subParams.StreamType == Gardalor.StreamTypes.Sub)
         {
             //URI дополнительного потока.
-            Path2 = GetSubPath();
+            auxiliaryText = GetSubPath();
         }
 
         // GetMainPath and GetSubPath must run before this line, since they can change rtspPort
         // through GetSettings.
-        ContentBase = string.Format("rtsp://{0}:{1}{2}", host, rtspPort, Path2);
-        return base.TryConnect(tkn);
+        ContentBase = string.Format("rtsp://{0}:{1}{2}", ipAddress, port, auxiliaryText);
+        return base.OpenStream(tkn);
     }
 
     /// <summary>
     /// возвращает url основного потока
     /// </summary>
     /// <returns></returns>
-    protected override string GetMainPath()
+    protected virtual string GetMainPath()
     {
         GetSettings();
         return "/main";
@@ -74,7 +81,7 @@ public class CNB_LDC3050IR : RtspSoundStreamSource
     /// выдает  url дополнительного потока
     /// </summary>
     /// <returns></returns>
-    protected override string GetSubPath()
+    protected virtual string GetSubPath()
     {
         GetSettings();
         return "/sub";
@@ -83,10 +90,10 @@ public class CNB_LDC3050IR : RtspSoundStreamSource
     {
         // Asks the camera over HTTP for its configured RTSP port, using the full address string,
         // port included.
-        Dictionary<string, string> pParams = CameraHttpClient3.GetCommandResults(Credentials2, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
+        Dictionary<string, string> pParams = CameraHttpClient3.GetKeyValues(credentials, string.Format("http://{0}{1}", conParams.Address, "/cgi-bin/Param.cgi?action=list&group=rtp.rtspport"));
         // If the value does not parse, TryParse sets rtspPort to 0 rather than keeping the earlier
         // port.
-        int.TryParse(pParams["rtp.rtspport"], out rtspPort);
+        int.TryParse(pParams["rtp.rtspport"], out port);
     }
 
 
