@@ -324,3 +324,4 @@ namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
 namespace Gardalor.RealTimeFrameProviding.Sessions { }
 namespace Basic.Utils.General { }
+namespace Gardalor.IpCameras { }
