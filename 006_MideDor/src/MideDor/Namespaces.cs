@@ -324,6 +324,7 @@ namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
 namespace Gardalor.RealTimeFrameProviding.Sessions { }
 <<<<<<< HEAD
+<<<<<<< HEAD
 namespace MideDor.DevCon.Melnonex.Cam.Releases._3370 { }
 =======
 namespace Basic.Frames.Container { }
@@ -331,3 +332,7 @@ namespace Basic.Frames.Video { }
 namespace Basic.GizmoClient { }
 namespace Basic.RealTimeFrameProviding { }
 >>>>>>> part/p5
+=======
+namespace Basic.Utils.General { }
+namespace Gardalor.IpCameras { }
+>>>>>>> part/p3
