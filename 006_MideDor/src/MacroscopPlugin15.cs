@@ -153,7 +153,7 @@ public class MacroscopPlugin15 : Gardalor.IPlugin
             cameraServiceProvider.AnalystTypes[motionAnalyst.Id] = typeof(MotionAnalystStream);
             cameraServiceProvider.AnalystTypes[objectAnalyst.Id] = typeof(ObjectAnalystStream);
             cameraServiceProvider.AnalystTypes[trackingAnalyst.Id] = typeof(TrackingAnalystStream);
-            cameraServiceProvider.AnalystTypes[countingAnalyst.Id] = typeof(CountingAnalystStream);
+            cameraServiceProvider.AnalystTypes[countingAnalyst.Id] = typeof(PeopleCountingEventSimulator);
 
             return cameraServiceProvider;
         };

@@ -3,18 +3,18 @@ using System.Threading;
 using Basic.Data;
 using Basic.Device.Analysts.PeopleCounting;
 
-class PeopleCountingEventSimulator : FrameProviderBase2
+class PeopleCountingEventSimulator : CameraStreamBase
 {
     public PeopleCountingEventSimulator(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams)
     {
     }
 
-    protected override bool _GetAnalystConfig(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         return true;
     }
 
-    protected override void OnSetup()
+    protected override void ClearSources()
     {
     }
 
@@ -22,12 +22,12 @@ class PeopleCountingEventSimulator : FrameProviderBase2
     /// Four alarm types 1 s apart, then a counter update with no delay of its own, so counters go
     /// out every 4 s.
     /// </summary>
-    protected override void _GetAnalystEvents(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         int personsIn = 0;
         int personsOut = 0;
         bool overcrowded = false;
-        while (!token.IsCancellationRequested && !_appClosed)
+        while (!token.IsCancellationRequested && !isRunning)
         {
             SendCameraBuiltInAnalystEvent(new CameraBuiltInPeopleCountingAlarmEvent(PeopleCountingAlarmType.PassagewayBlockage));
             Thread.Sleep(1000);

@@ -29,6 +29,38 @@ namespace Backend.Tests
                 type.CameraBuiltInAnalystDescriptions.Select(a => a.GetType().Name).ToArray());
         }
 
+        // The counting analyst (session 37: the first-commit PeopleCountingEventSimulator, not a written copy) started on a
+        // channel of the type sends its four alarm types, then the counters, all zeros on the first pass.
+        [Fact]
+        public void CountingAnalystSendsItsAlarmsThenTheCounters()
+        {
+            var analystId = PluginFactory.GetDeviceRegistry().DevTypes[VirtualIpCam].CameraBuiltInAnalystDescriptions[3].Id;
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "virtual", DevTypeId = VirtualIpCam, ChannelNum = 1, Ip = "127.0.0.1:1",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var service = (CameraStreamProvider)PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var events = new List<object>();
+            service.NewRawEvent += (sender, e) => { lock (events) events.Add(e.Event); };
+            service.StartCameraBuiltInAnalyst(analystId);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.OfType<Basic.Device.Analysts.PeopleCounting.CameraBuiltInPeopleCountersUpdatedEvent>().Any(); }, 10000));
+            }
+            finally
+            {
+                service.StopCameraBuiltInAnalyst(analystId);
+            }
+            lock (events)
+            {
+                Assert.Equal(new[] { 5, 6, 7, 8 }, events.OfType<Basic.Device.Analysts.PeopleCounting.CameraBuiltInPeopleCountingAlarmEvent>().Take(4).Select(e => e.AlarmType).ToArray());
+                var counters = events.OfType<Basic.Device.Analysts.PeopleCounting.CameraBuiltInPeopleCountersUpdatedEvent>().First();
+                Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { counters.EnteredPeopleCount, counters.ExitedPeopleCount, counters.CapacityCount, counters.TotalPeopleCount });
+            }
+        }
+
         // The main stream of an MJPEG channel asks the channel's port for the /mjpeg/main stream and hands on the pictures
         // (the stream's own table names the main one /main; session 31: its numbered keys named).
         [Fact]

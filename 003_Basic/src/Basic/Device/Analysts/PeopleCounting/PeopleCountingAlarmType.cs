@@ -28,6 +28,14 @@ namespace Basic.Device.Analysts.PeopleCounting
     [Description("Plugins.Cameras.Analysts.PeopleCountingAlarmType.CapacityExceeded")]
     PeopleCapacityExceeded = 3,
     [Description("Plugins.Cameras.Analysts.PeopleCountingAlarmType.TotalPeopleCountExceeded")]
-    TotalPeopleExceeded = 4
+    TotalPeopleExceeded = 4,
+    [Description("Plugins.Cameras.Analysts.PeopleCountingAlarmType.PassagewayBlockage")]
+    PassagewayBlockage = 5,
+    [Description("Plugins.Cameras.Analysts.PeopleCountingAlarmType.PersonInGap")]
+    PersonInGap = 6,
+    [Description("Plugins.Cameras.Analysts.PeopleCountingAlarmType.PersonsInExitAreaExceeded")]
+    PersonsInExitAreaExceeded = 7,
+    [Description("Plugins.Cameras.Analysts.PeopleCountingAlarmType.PersonsInAreaExceeded")]
+    PersonsInAreaExceeded = 8
   }
 }
