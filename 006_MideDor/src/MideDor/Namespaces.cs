@@ -323,16 +323,10 @@ namespace Basic.Utils.Strings { }
 namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
 namespace Gardalor.RealTimeFrameProviding.Sessions { }
-<<<<<<< HEAD
-<<<<<<< HEAD
 namespace MideDor.DevCon.Melnonex.Cam.Releases._3370 { }
-=======
 namespace Basic.Frames.Container { }
 namespace Basic.Frames.Video { }
 namespace Basic.GizmoClient { }
 namespace Basic.RealTimeFrameProviding { }
->>>>>>> part/p5
-=======
 namespace Basic.Utils.General { }
 namespace Gardalor.IpCameras { }
->>>>>>> part/p3
