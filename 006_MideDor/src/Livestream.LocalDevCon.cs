@@ -511,6 +511,8 @@ public abstract class RtspSessionState4
     public int CSeq;
     public string Authorization;
     public bool AllowVideoOnly;
+    // Whether the HTTP-tunnel source (RtspSource2) was asked for a metadata track; set by it, read nowhere.
+    public bool HasMetadataTrack;
     // The names 006's Caldabex interleaved reader (gardalor.cs's InterleavedRtpReceiver, CameraStreaming's reader's other
     // version) gives these members, as the Caldabex source (RtspStreamSource3) sets them in the order RtspSourceWithInit does.
     public bool HasMetadata { get { return HasAudioTrack; } set { HasAudioTrack = value; } }

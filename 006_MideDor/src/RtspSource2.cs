@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+using RtspStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
 
-public class RtspSource2 : RtspHttpTunnelClient
+public class RtspSource2 : DistributionNative
 {
     public RtspSource2(string DescrFormat, string sourceID, RtspStreamType type, string serverAddress, int serverPort, string resourcePath, bool sendOptionsCommand, bool keepAlive, bool hasAudio, bool supportsTcpInterleaving, bool hasMetadata, bool requiresConfig, bool isDebugOutput)
         : base(DescrFormat, sourceID, type, serverAddress, serverPort, resourcePath, sendOptionsCommand, isDebugOutput)
@@ -71,16 +72,16 @@ public class RtspSource2 : RtspHttpTunnelClient
         return SessionData.ParseMetaSetupResponse(File, true);
     }
 
-    public override void ReceiveLoop(Action<byte[], bool> CmdSender, Action<byte[], bool> dataSenderVideo, Action<byte[], bool> dataSenderAudio, Action<byte[]> filesSender, CancellationToken token)
+    public override void StartReceiving(Action<byte[], bool> CmdSender, Action<byte[], bool> dataSenderVideo, Action<byte[], bool> dataSenderAudio, Action<byte[]> filesSender, CancellationToken token)
     {
-        List<RtpInterleavedReceiver> list = new List<RtpInterleavedReceiver>();
+        List<RtpChannelReceiver> list = new List<RtpChannelReceiver>();
 
         // get video data merged with audio if need
         if (SessionData.StreamType == RtspStreamType.VideoAndAudio || SessionData.StreamType == RtspStreamType.VideoOnly || SessionData.StreamType == RtspStreamType.VideoaAndAudioAndMetadata || SessionData.StreamType == RtspStreamType.VideoAndMetadata)
         {
             // The video track is the only one built with frame start bytes, and its packets go to
             // CmdSender rather than to dataSenderVideo.
-            RtpInterleavedReceiver rtpReceiver = new RtpInterleavedReceiver(Convert.ToByte(SessionData.SetupInterleavedStart), Convert.ToByte(SessionData.SetupInterleavedEnd), SessionData.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.JPEG), false, CmdSender, filesSender);
+            RtpChannelReceiver rtpReceiver = new RtpChannelReceiver(Convert.ToByte(SessionData.SetupInterleavedStart), Convert.ToByte(SessionData.SetupInterleavedEnd), SessionData.VideoPayloadType, FrameStartCodes.GetFrameStartBytes(Gardalor.Config.VideoStreamFormats.JPEG), false, CmdSender, filesSender);
             list.Add(rtpReceiver);
 
             // Parameter sets are pushed once, before the reader starts, so the receiving side
@@ -95,7 +96,7 @@ public class RtspSource2 : RtspHttpTunnelClient
         {
             // Audio payloads are routed through dataSenderVideo, so audio shares the video sink
             // here.
-            RtpInterleavedReceiver rtpReceiver = new RtpInterleavedReceiver(Convert.ToByte(SessionData.AltSetupInterleavedStart), Convert.ToByte(SessionData.AltSetupInterleavedEnd), SessionData.AudioPayloadType, null, false, dataSenderVideo, filesSender);
+            RtpChannelReceiver rtpReceiver = new RtpChannelReceiver(Convert.ToByte(SessionData.AltSetupInterleavedStart), Convert.ToByte(SessionData.AltSetupInterleavedEnd), SessionData.AudioPayloadType, null, false, dataSenderVideo, filesSender);
             list.Add(rtpReceiver);
         }
 
@@ -104,7 +105,7 @@ public class RtspSource2 : RtspHttpTunnelClient
         {
             // Metadata payloads are routed through dataSenderAudio, so each sender argument is one
             // slot past its name.
-            RtpInterleavedReceiver rtpReceiver = new RtpInterleavedReceiver(Convert.ToByte(SessionData.MetaSetupInterleavedStart), Convert.ToByte(SessionData.MetaSetupInterleavedEnd), SessionData.MetadataPayloadType, null, false, dataSenderAudio, filesSender);
+            RtpChannelReceiver rtpReceiver = new RtpChannelReceiver(Convert.ToByte(SessionData.MetaSetupInterleavedStart), Convert.ToByte(SessionData.MetaSetupInterleavedEnd), SessionData.MetadataPayloadType, null, false, dataSenderAudio, filesSender);
             list.Add(rtpReceiver);
         }
 
@@ -114,7 +115,7 @@ public class RtspSource2 : RtspHttpTunnelClient
         {
             // GetConnection supplies the incoming interleaved data and PostConnection is passed
             // alongside it; both connections must already be open.
-            InterleavedStreamReader streamReader = new InterleavedStreamReader(GetConnection.GetStream(), PostConnection.GetStream(), list, SessionData);
+            CameraStreaming.InterleavedRtpReader streamReader = new CameraStreaming.InterleavedRtpReader(_requestClient.GetStream(), PostConnection.GetStream(), list, SessionData);
             streamReader.ReceiveLoop(token);
         }
         else
