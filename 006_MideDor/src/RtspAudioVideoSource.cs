@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Threading;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+using OutgoingPacket3 = OutgoingPacket;
 
 
 ///Клиент для получения H.264 видеопотока по протоколу RTSP через HTTP.
-public class RtspAudioVideoSource : RtspHttpTunnelClient
+public class RtspAudioVideoSource : RtspHttpTunnelClient3
 {
     /// <summary>
     /// Session state is a SessionDescription so that StartReceiving can read its SpropSps and
@@ -111,7 +112,7 @@ public class RtspAudioVideoSource : RtspHttpTunnelClient
         {
             // The reader takes both the GET and POST tunnel streams, the two halves of the HTTP
             // tunnel.
-            RtspInterleavedReader3 streamReceiverController = new RtspInterleavedReader3(m_tcpClientForHttpConnection.GetStream(), PostConnection.GetStream(), streamReceivers, SessionState);
+            RtspInterleavedReader3 streamReceiverController = new RtspInterleavedReader3(_FirstSock.GetStream(), PostConnection.GetStream(), streamReceivers, SessionState);
             streamReceiverController.ReadInterleavedStream(cancellationToken);
         }
         else

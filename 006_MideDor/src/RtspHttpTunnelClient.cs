@@ -10,7 +10,7 @@ using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 /// Requests go out on PostConnection and every reply is read from _FirstSock. Both are created in
 /// OpenTunnel and released in CloseConnections.
 /// </summary>
-public abstract class RtspHttpTunnelClient : RtspClientBase12
+public abstract class RtspHttpTunnelClient3 : RtspClientBase12
 {
     /// <summary>
     /// Сокет для отправки запроса
@@ -28,7 +28,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     /// </summary>
     protected string RtspVersion = "HTTP/1.";
     
-    public RtspHttpTunnelClient(String clientId, String appInstanceId, RtspStreamType type, String url, Int32 port, String streamName, Boolean usesUdp, Boolean useTls)
+    public RtspHttpTunnelClient3(String clientId, String appInstanceId, RtspStreamType type, String url, Int32 port, String streamName, Boolean usesUdp, Boolean useTls)
         : base(clientId, appInstanceId, type, url, port, streamName, usesUdp, useTls)
     { }
 
@@ -109,8 +109,8 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                               cookie,
                                               ClientInfo.UserAgent,
                                               UserName,
-                                              ServerRtspPort,
-                                              StringTools.ToBase64(String.Format("{0}:{1}", Uri, Host)));
+                                              Port,
+                                              BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Uri, Host)));
             // The POST socket is created now but connected only after the GET has been answered
             // with 200.
             PostConnection = SocketFactory.CreateClient(UseInterleaved, UseKeepAlive);
@@ -132,10 +132,10 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                                 "32767 ",
                                                 ClientInfo.UserAgent,
                                                 UserName,
-                                                StringTools.ToBase64(String.Format("{0}:{1}", Uri, Host)));
+                                                BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Uri, Host)));
             // The GET connection must be open and accepted before the POST is sent, because the
             // server can only attach the POST to an existing GET with the same cookie.
-            _FirstSock.Connect(UserName, ServerRtspPort);
+            _FirstSock.Connect(UserName, Port);
             if (!SendCommand(msg, RtspCommandType.Init1))
             {
                 Logger.Log("Неудача при посылке GET-запроса камере.");
@@ -150,7 +150,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             }
             // The status code is the space-delimited token after the version prefix. For example,
             // "HTTP/1.1 200 OK" gives "200".
-            String rtspReplyCode = CommonTools.GetFieldValue(replyMessage, RtspVersion, new Char[] { ' ' }, new Char[] { ' ' });
+            String rtspReplyCode = StringParser.GetFieldValue(replyMessage, RtspVersion, new Char[] { ' ' }, new Char[] { ' ' });
             // A non-numeric code makes Convert.ToInt32 throw. The outer catch turns that into a
             // false return.
             if (rtspReplyCode == String.Empty || Convert.ToInt32(rtspReplyCode, CultureInfo.InvariantCulture) != 200)
@@ -159,7 +159,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             }
             // Success is reported as soon as the POST header is sent. No reply is read for it,
             // since answers to tunnelled requests come back on the GET connection.
-            PostConnection.Connect(UserName, ServerRtspPort);
+            PostConnection.Connect(UserName, Port);
             if (!SendCommand(msg2, RtspCommandType.Init2))
             {
                 Logger.Log("Неудача при посылке POST-запроса камере.");
@@ -261,13 +261,13 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                             "User-Agent: {1}\r\n" +
                             "Session: {2}\r\n" +
                             "Authorization: Basic {3}" + "\r\n\r\n",
-                            SessionState.CSeq++,
+                            SessionState.PacketCounter++,
                             ClientInfo.UserAgent,
                             SessionState.SessionId,
-                            StringTools.ToBase64(String.Format("{0}:{1}", Uri, Host)));
+                            BitConverterHelper.ToBase64Ascii(String.Format("{0}:{1}", Uri, Host)));
         // The whole request is Base64-encoded because it travels as the body of the tunnelling
         // POST.
-        return StringTools.ToBase64(msg);
+        return BitConverterHelper.ToBase64Ascii(msg);
     }
 
     /// <summary>
@@ -279,7 +279,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     {
         // This has no try/catch, so a non-numeric status code makes Convert.ToInt32 throw to the
         // caller. The same holds for the other Validate methods.
-        String rtspReplyCode = CommonTools.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
+        String rtspReplyCode = StringParser.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
         if (rtspReplyCode == String.Empty || Convert.ToInt32(rtspReplyCode, CultureInfo.InvariantCulture) != 200)
         {
             return false;
@@ -306,7 +306,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                 "Accept: application/sdp\r\n\r\n",
                                 UserName,
                                 Password,
-                                SessionState.CSeq++,
+                                SessionState.PacketCounter++,
                                 ClientInfo.UserAgent);
         }
         else
@@ -320,7 +320,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             {
                 // Digest mode relies on SessionState.DigestChallenge. ValidateDescribeResponse
                 // sets it at the same moment it selects DigestWithoutQop.
-                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "DESCRIBE", SessionState.DigestChallenge.DigestUri, ""));
+                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "DESCRIBE", String.Format("rtsp://{0}{1}", UserName, Password), ""));
             }
             else if (Authentication == AuthenticationType.DigestWithQop)
             {
@@ -333,11 +333,11 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                           "Accept: application/sdp\r\n\r\n",
                                           UserName,
                                           Password,
-                                          SessionState.CSeq++,
+                                          SessionState.PacketCounter++,
                                           ClientInfo.UserAgent,
                                           authorization);
         }
-        return StringTools.ToBase64(msg);
+        return BitConverterHelper.ToBase64Ascii(msg);
     }
 
     /// <summary>
@@ -347,7 +347,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     /// <returns>признак успешности выполнения запроса</returns>
     protected override Boolean ValidateDescribeResponse(String data)
     {
-        String rtspReplyCode = CommonTools.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
+        String rtspReplyCode = StringParser.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
         // On 401 the response picks the sign-in scheme and false is returned, so the caller can
         // send DESCRIBE again with credentials.
         if (rtspReplyCode != String.Empty && Convert.ToInt32(rtspReplyCode) == 401)
@@ -364,7 +364,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                     // The challenge is parsed from the 401 text together with the URI used in
                     // DESCRIBE. Later SETUP, PLAY and TEARDOWN requests reuse it for their digest
                     // responses.
-                    SessionState.DigestChallenge = new DigestChallenge2(data, String.Format("rtsp://{0}{1}", UserName, Password));
+                    SessionState.DigestChallenge = HttpAuthenticator.ParseDigestChallenge(data);
                 }
                 else
                     if (data.Contains("Digest") && data.Contains("qop"))
@@ -399,8 +399,8 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                      "User-Agent: {3}\r\n" +
                                      "Transport: RTP/AVP/TCP;unicast" + "\r\n\r\n",
                                       SessionState.ContentBase,
-                                      SessionState.FirstTrackControl,
-                                      SessionState.CSeq++,
+                                      SessionState.VideoTrackId,
+                                      SessionState.PacketCounter++,
                                       ClientInfo.UserAgent);
         }
         else
@@ -414,7 +414,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             {
                 // The digest is computed with method "SETUP". The method name is part of the
                 // digest input, so each request type passes its own name.
-                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "SETUP", SessionState.DigestChallenge.DigestUri, ""));
+                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "SETUP", String.Format("rtsp://{0}{1}", UserName, Password), ""));
             }
             else
                 if (Authentication == AuthenticationType.DigestWithQop)
@@ -428,12 +428,12 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                              "Authorization: {4}\r\n" +
                                              "Transport: RTP/AVP/TCP;unicast" + "\r\n\r\n",
                                               SessionState.ContentBase,
-                                              SessionState.FirstTrackControl,
-                                              SessionState.CSeq++,
+                                              SessionState.VideoTrackId,
+                                              SessionState.PacketCounter++,
                                               ClientInfo.UserAgent,
                                               authorization);
         }
-        return StringTools.ToBase64(msg);
+        return BitConverterHelper.ToBase64Ascii(msg);
     }
 
     /// <summary>
@@ -443,7 +443,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     /// <returns>признак успешности выполнения запроса</returns>
     protected override Boolean ValidateSetupResponse(String data)
     {
-        String rtspReplyCode = CommonTools.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
+        String rtspReplyCode = StringParser.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
         if (rtspReplyCode == String.Empty || Convert.ToInt32(rtspReplyCode) != 200)
         {
             return false;
@@ -478,8 +478,8 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                      "User-Agent: {4}\r\n" +
                                      "Transport: RTP/AVP/TCP;unicast" + "\r\n\r\n",
                                       SessionState.ContentBase,
-                                      SessionState.SecondTrackControl,
-                                      SessionState.CSeq++,
+                                      SessionState.AudioTrackId,
+                                      SessionState.PacketCounter++,
                                       SessionState.SessionId,
                                       ClientInfo.UserAgent);
         }
@@ -492,7 +492,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             }
             else if (Authentication == AuthenticationType.DigestWithoutQop)
             {
-                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "SETUP", SessionState.DigestChallenge.DigestUri, ""));
+                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "SETUP", String.Format("rtsp://{0}{1}", UserName, Password), ""));
             }
             else
                 if (Authentication == AuthenticationType.DigestWithQop)
@@ -506,13 +506,13 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                              "Authorization: {5}\r\n" +
                                              "Transport: RTP/AVP/TCP;unicast" + "\r\n\r\n",
                                               SessionState.ContentBase,
-                                              SessionState.SecondTrackControl,
-                                              SessionState.CSeq++,
+                                              SessionState.AudioTrackId,
+                                              SessionState.PacketCounter++,
                                               SessionState.SessionId,
                                               ClientInfo.UserAgent,
                                               authorization);
         }
-        return StringTools.ToBase64(msg);
+        return BitConverterHelper.ToBase64Ascii(msg);
     }
 
     /// <summary>
@@ -522,7 +522,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     /// <returns>признак успешности выполнения запроса</returns>
     protected override Boolean ValidateSessionSetupResponse(String data)
     {
-        String rtspReplyCode = CommonTools.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
+        String rtspReplyCode = StringParser.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
         if (rtspReplyCode == String.Empty || Convert.ToInt32(rtspReplyCode) != 200)
         {
             return false;
@@ -546,7 +546,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                     "Range: npt=0.000-\r\n" +
                     "Session: {3}\r\n\r\n",
                      SessionState.ContentBase,
-                     SessionState.CSeq++,
+                     SessionState.PacketCounter++,
                      ClientInfo.UserAgent,
                      SessionState.SessionId);
         }
@@ -559,7 +559,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             }
             else if (Authentication == AuthenticationType.DigestWithoutQop)
             {
-                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "PLAY", SessionState.DigestChallenge.DigestUri, ""));
+                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "PLAY", String.Format("rtsp://{0}{1}", UserName, Password), ""));
             }
             else
                 if (Authentication == AuthenticationType.DigestWithQop)
@@ -576,12 +576,12 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                              "Authorization: {3}\r\n" +
                                              "Session: {4}\r\n\r\n",
                                               SessionState.ContentBase,
-                                              SessionState.CSeq++,
+                                              SessionState.PacketCounter++,
                                               ClientInfo.UserAgent,
                                               authorization,
                                               SessionState.SessionId);
         }
-        return StringTools.ToBase64(msg);
+        return BitConverterHelper.ToBase64Ascii(msg);
     }
 
     /// <summary>
@@ -591,7 +591,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     /// <returns>признак успешности выполнения запроса</returns>
     protected override Boolean ValidatePlayResponse(String data)
     {
-        String rtspReplyCode = CommonTools.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
+        String rtspReplyCode = StringParser.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
         if (rtspReplyCode == String.Empty || Convert.ToInt32(rtspReplyCode) != 200)
         {
             return false;
@@ -615,7 +615,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                     "User-Agent: {2}\r\n" +
                     "Session: {3}\r\n\r\n",
                      SessionState.ContentBase,
-                     SessionState.CSeq++,
+                     SessionState.PacketCounter++,
                      ClientInfo.UserAgent,
                      SessionState.SessionId);
         }
@@ -630,7 +630,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
             {
                 // This uses the same challenge and nonce as the earlier requests. Only the method
                 // name in the digest input changes.
-                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "TEARDOWN", SessionState.DigestChallenge.DigestUri, ""));
+                authorization = String.Format("Digest {0}", BasicAuthEncoder.BuildDigestAuthorization(Uri, Host, SessionState.DigestChallenge.Realm, SessionState.DigestChallenge.Nonce, "TEARDOWN", String.Format("rtsp://{0}{1}", UserName, Password), ""));
             }
             else
                 if (Authentication == AuthenticationType.DigestWithQop)
@@ -644,12 +644,12 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
                                              "Authorization: {3}\r\n" +
                                              "Session: {4}\r\n\r\n",
                                               SessionState.ContentBase,
-                                              SessionState.CSeq++,
+                                              SessionState.PacketCounter++,
                                               ClientInfo.UserAgent,
                                               authorization,
                                               SessionState.SessionId);
         }
-        return StringTools.ToBase64(msg);
+        return BitConverterHelper.ToBase64Ascii(msg);
     }
 
     /// <summary>
@@ -659,7 +659,7 @@ public abstract class RtspHttpTunnelClient : RtspClientBase12
     /// <returns>признак успешности выполнения запроса</returns>
     protected override Boolean ValidateTeardownResponse(String data)
     {
-        String rtspReplyCode = CommonTools.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
+        String rtspReplyCode = StringParser.GetFieldValue(data, "RTSP/1.0", new Char[] { ' ' }, new Char[] { ' ' });
         if (rtspReplyCode == String.Empty || Convert.ToInt32(rtspReplyCode) != 200)
         {
             return false;
