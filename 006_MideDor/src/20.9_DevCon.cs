@@ -7,6 +7,10 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
+// Joined to the built bases (part p4): FrameProviderBase3 is LegacyFrameProvider (Connect/Disconnect/StartStreaming =
+// OpenStream/ClearSources/PlaybackLoop); the assembler's feed/callback are ProcessData/FrameReceived; StreamInfo.Buf is
+// the SDP parser's AudioConfigBytes, its codec names those GenericSdpParser writes; SDPParser is TextParser.
+using SDPParser = TextParser;
 
 public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
 {
@@ -17,7 +21,7 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
         : base(conParams, subParams)
     { }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // Each connect starts new stream ids with timestamps at zero, so frames from an earlier
         // session are not treated as part of this one. This duplicates base.Connect, which this
@@ -81,7 +85,7 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
         return res;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -98,7 +102,7 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         // Connect must have returned true first, otherwise streamClient may be null. The token
         // ends the receive loop.
@@ -112,7 +116,7 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
 
         // Chunks are passed to the assembler, which calls OnMjpegFrame once a complete JPEG is
         // gathered.
-        frameSink._AddFrameToCheckedFrames(data, 0, data.Length);
+        frameSink.ProcessData(data, 0, data.Length);
     }
 
     protected virtual void OnSoundData(byte[] data, bool recvTimeout)
@@ -122,16 +126,16 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
 
         // StreamInfo.Buf is read as a 4-byte length N, then N bytes of encoding name, then the SDP
         // text to the end of the buffer. A length larger than the buffer makes GetString throw.
-        int headerLength = BitConverter.ToInt32(streamClient.StreamInfo.Buf, 0);
+        int headerLength = BitConverter.ToInt32(streamClient.StreamInfo.AudioConfigBytes, 0);
         
-        string prefix = System.Text.Encoding.UTF8.GetString(streamClient.StreamInfo.Buf, 4, headerLength).Trim();
+        string prefix = System.Text.Encoding.UTF8.GetString(streamClient.StreamInfo.AudioConfigBytes, 4, headerLength).Trim();
         RawSoundFrame sndFrm = null;
-        if (string.Compare(prefix, EncodingFormats.PRFX_MPEG4_GENERIC.ToString(), true) == 0)
+        if (string.Compare(prefix, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
         {
             // For MPEG4-GENERIC the SDP tail supplies the AU header layout. config is parsed as
             // hex, and SizeLength, IndexLength and IndexDeltaLength as decimal. If any of these is
             // missing or malformed, int.Parse throws out of the sound callback.
-            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.Buf, 4 + headerLength, streamClient.StreamInfo.Buf.Length - 4 - headerLength);
+            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.AudioConfigBytes, 4 + headerLength, streamClient.StreamInfo.AudioConfigBytes.Length - 4 - headerLength);
             int config = int.Parse(SDPParser.GetFieldValue(sdp, "config", new char[]{'='}, new char[]{';'}), System.Globalization.NumberStyles.AllowHexSpecifier);
             int length_size = int.Parse(SDPParser.GetFieldValue(sdp, "SizeLength", new char[] { '=' }, new char[] { ';' }));
             int index_length = int.Parse(SDPParser.GetFieldValue(sdp, "IndexLength", new char[] { '=' }, new char[] { ';' }));
@@ -141,31 +145,31 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
             int.TryParse(SDPParser.GetFieldValue(sdp, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
             sndFrm = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), config, indexDelta_length, index_length, length_size, bitrate);
         }
-        else if (string.Compare(prefix, EncodingFormats.PRFX_G711.ToString(), true) == 0)
+        else if (string.Compare(prefix, EncodingFormats.G711.ToString(), true) == 0)
         {
             byte[] decodedData;
-            decodedData = g711Transcoder.GetValidPTData(data);
+            decodedData = g711Transcoder.Decode(data);
             // A null result means the transcoder has no complete output for this packet yet, so
             // nothing is published.
             if (decodedData == null)
                 return;
             sndFrm = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decodedData));
         }
-        else if (string.Compare(prefix, EncodingFormats.PRFX_G726.ToString(), true) == 0)
+        else if (string.Compare(prefix, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.Buf, 4 + headerLength, streamClient.StreamInfo.Buf.Length - 4 - headerLength);
+            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.AudioConfigBytes, 4 + headerLength, streamClient.StreamInfo.AudioConfigBytes.Length - 4 - headerLength);
             // For G.726 the whole SDP tail must be a bare decimal number, scaled by 1000. For
             // example, "32" gives 32000.
             sndFrm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(sdp) * 1000, default(GBitOrder));
         }
-        else if (string.Compare(prefix, EncodingFormats.PRFX_GSMAMR.ToString(), true) == 0)
+        else if (string.Compare(prefix, EncodingFormats.AMR.ToString(), true) == 0)
         {
             sndFrm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
         // When the prefix matches none of the four formats, sndFrm is still null and that null is
         // what gets published and pushed.
         PublishRawFrame(sndFrm);
-        base.pushSoundFrame(sndFrm);
+        base.PushSoundFrame(sndFrm);
     }
 }
 
@@ -178,11 +182,11 @@ public abstract class TcpRtpProvider : MjpegProviderBase
         : base(conParams, subParams)
     { }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         // This only resets stream ids and timestamps. Unlike the HTTP variant, host and port are
         // used exactly as set elsewhere, with no fallback.
-        base.Connect(token);
+        base.OpenStream(token);
 
         if (conParams.IsSoundOn)
             streamClient = new TcpRtspSource(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
@@ -191,7 +195,7 @@ public abstract class TcpRtpProvider : MjpegProviderBase
         return streamClient.Connect();
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -208,7 +212,7 @@ public abstract class TcpRtpProvider : MjpegProviderBase
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         streamClient.StartReceiving(OnVideoData, OnSoundData, token);
     }
@@ -218,7 +222,7 @@ public abstract class TcpRtpProvider : MjpegProviderBase
         if (data == null || data.Length == 0)
             return;
 
-        frameSink._AddFrameToCheckedFrames(data, 0, data.Length);
+        frameSink.ProcessData(data, 0, data.Length);
     }
 
     protected virtual void OnSoundData(byte[] data, bool recvTimeout)
@@ -228,13 +232,13 @@ public abstract class TcpRtpProvider : MjpegProviderBase
 
         // This uses the same buffer layout as in the HTTP variant: a 4-byte length, the encoding
         // name, then the SDP text.
-        int headerLength = BitConverter.ToInt32(streamClient.StreamInfo.Buf, 0);
+        int headerLength = BitConverter.ToInt32(streamClient.StreamInfo.AudioConfigBytes, 0);
 
-        string prefix = System.Text.Encoding.UTF8.GetString(streamClient.StreamInfo.Buf, 4, headerLength).Trim();
+        string prefix = System.Text.Encoding.UTF8.GetString(streamClient.StreamInfo.AudioConfigBytes, 4, headerLength).Trim();
         RawSoundFrame sndFrm = null;
-        if (string.Compare(prefix, EncodingFormats.PRFX_MPEG4_GENERIC.ToString(), true) == 0)
+        if (string.Compare(prefix, EncodingFormats.MPEG4_AAC.ToString(), true) == 0)
         {
-            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.Buf, 4 + headerLength, streamClient.StreamInfo.Buf.Length - 4 - headerLength);
+            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.AudioConfigBytes, 4 + headerLength, streamClient.StreamInfo.AudioConfigBytes.Length - 4 - headerLength);
             int config = int.Parse(SDPParser.GetFieldValue(sdp, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
             int length_size = int.Parse(SDPParser.GetFieldValue(sdp, "SizeLength", new char[] { '=' }, new char[] { ';' }));
             int index_length = int.Parse(SDPParser.GetFieldValue(sdp, "IndexLength", new char[] { '=' }, new char[] { ';' }));
@@ -243,25 +247,25 @@ public abstract class TcpRtpProvider : MjpegProviderBase
             int.TryParse(SDPParser.GetFieldValue(sdp, "bitrate", new char[] { '=' }, new char[] { ';' }), out bitrate);
             sndFrm = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), config, indexDelta_length, index_length, length_size, bitrate);
         }
-        else if (string.Compare(prefix, EncodingFormats.PRFX_G711.ToString(), true) == 0)
+        else if (string.Compare(prefix, EncodingFormats.G711.ToString(), true) == 0)
         {
             byte[] decodedData;
-            decodedData = g711Transcoder.GetValidPTData(data);
+            decodedData = g711Transcoder.Decode(data);
             if (decodedData == null)
                 return;
             sndFrm = new RawG711UFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(decodedData));
         }
-        else if (string.Compare(prefix, EncodingFormats.PRFX_G726.ToString(), true) == 0)
+        else if (string.Compare(prefix, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.Buf, 4 + headerLength, streamClient.StreamInfo.Buf.Length - 4 - headerLength);
+            string sdp = System.Text.Encoding.ASCII.GetString(streamClient.StreamInfo.AudioConfigBytes, 4 + headerLength, streamClient.StreamInfo.AudioConfigBytes.Length - 4 - headerLength);
             sndFrm = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(sdp) * 1000, default(GBitOrder));
         }
-        else if (string.Compare(prefix, EncodingFormats.PRFX_GSMAMR.ToString(), true) == 0)
+        else if (string.Compare(prefix, EncodingFormats.AMR.ToString(), true) == 0)
         {
             sndFrm = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(data));
         }
         PublishRawFrame(sndFrm);
-        base.pushSoundFrame(sndFrm);
+        base.PushSoundFrame(sndFrm);
     }
 }
 
@@ -277,10 +281,10 @@ public abstract class MjpegProviderBase : FrameProviderBase3
         : base(conParams, subParams)
     {
         frameSink = new MjpegFrameAssembler(ReferencedBytesFactory);
-        frameSink.FGatherPipelineReceivedFrame = OnMjpegFrame;
+        frameSink.FrameReceived = OnMjpegFrame;
     }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
         StreamId = Guid.NewGuid(); FrameTimestamp = 0;
         MetadataStreamId = Guid.NewGuid(); MetadataTimestamp = 0;
@@ -292,6 +296,6 @@ public abstract class MjpegProviderBase : FrameProviderBase3
         // The raw frame is published before it is pushed into the pipeline, matching the order
         // used for sound frames.
         PublishRawFrame(rawFrm);
-        base.pushFrame(rawFrm);
+        base.PushFrame(rawFrm);
     }
 }
