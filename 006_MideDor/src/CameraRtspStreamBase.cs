@@ -14,6 +14,10 @@ using Gardalor.Frames.Video.Interframes;
 using Basic.Deprecated;
 using Gardalor.Config;
 using Basic.Utils.Common;
+// Joined to the built bases (part p4): RtspClientBase is the ZalraRex RTSPScheme (as in RtspTcpCameraBase.cs), its
+// SessionState.SoundFormat the parser's AudioConfig; Connect/Disconnect/StartStreaming = OpenStream/ClearSources/
+// PlaybackLoop; SplitOnDelimiterShared = FrameAssembler6.SplitOnSequence, ProcessFrame = ProcessNalUnit (ref startTicks).
+using RtspClientBase = RTSPScheme;
 
 
 public abstract class CameraRtspStreamBase : H264FrameProviderBase
@@ -23,9 +27,9 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
 
     public CameraRtspStreamBase(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.Connect(token);
+        base.OpenStream(token);
 
         try
         {
@@ -45,7 +49,7 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
             return false;
         }
     }
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -60,7 +64,7 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
             throw;
         }
     }
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         this.Client.SetFrameCallbacks(OnVideoData, OnSoundData);
     }
@@ -70,14 +74,14 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
         {
             return;
         }
-        List<byte[]> parts = FrameAssembler2.SplitOnDelimiterShared(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
+        List<byte[]> parts = FrameAssembler6.SplitOnSequence(data, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
         if (parts.Count > 0)
         {
             for (int i = 0; i < parts.Count - 1; i++)
             {
-                this.FrameSink.ProcessFrame(parts[i], 0, parts[i].Length, false, StreamId, ref FrameTimestamp);
+                this.FrameSink.ProcessNalUnit(parts[i], 0, parts[i].Length, false, StreamId, ref startTicks);
             }
-            this.FrameSink.ProcessFrame(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, marker, StreamId, ref FrameTimestamp);
+            this.FrameSink.ProcessNalUnit(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, marker, StreamId, ref startTicks);
         }
     }
     private void OnSoundData(byte[] data, bool marker)
@@ -87,14 +91,14 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
             return;
         }
 
-        int nameLength = BitConverter.ToInt32(this.Client.SessionState.SoundFormat, 0);
-        var formatName = Encoding.UTF8.GetString(this.Client.SessionState.SoundFormat, 4, nameLength).Trim();
+        int nameLength = BitConverter.ToInt32(this.Client.SessionState.AudioConfig, 0);
+        var formatName = Encoding.UTF8.GetString(this.Client.SessionState.AudioConfig, 4, nameLength).Trim();
 
         RawSoundFrame frame = null;
 
         if (string.Compare(formatName, EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.SoundFormat, 4 + nameLength, this.Client.SessionState.SoundFormat.Length - 4 - nameLength);
+            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.AudioConfig, 4 + nameLength, this.Client.SessionState.AudioConfig.Length - 4 - nameLength);
             int config = int.Parse(FieldParser.GetFieldValue(parameters, "config", new char[] { '=' }, new char[] { ';' }), System.Globalization.NumberStyles.AllowHexSpecifier);
             int sizeLength = int.Parse(FieldParser.GetFieldValue(parameters, "SizeLength", new char[] { '=' }, new char[] { ';' }));
             int indexLength = int.Parse(FieldParser.GetFieldValue(parameters, "IndexLength", new char[] { '=' }, new char[] { ';' }));
@@ -114,9 +118,9 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
         }
         else if (string.Compare(formatName, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.SoundFormat, 4 + nameLength,
+            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.AudioConfig, 4 + nameLength,
 
-                        this.Client.SessionState.SoundFormat.Length - 4 - nameLength);
+                        this.Client.SessionState.AudioConfig.Length - 4 - nameLength);
 
             frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(parameters) * 1000, GBitOrder.BigEndian);
 
@@ -128,7 +132,7 @@ public abstract class CameraRtspStreamBase : H264FrameProviderBase
 
         FrameProviderBase3.PublishRawFrame(frame);
 
-        base.OnSoundFrame(frame);
+        base.PushSoundFrame(frame);
     }
 
 }

@@ -323,3 +323,6 @@ namespace Basic.Utils.Strings { }
 namespace Basic.Security { }
 namespace Gardalor.Licensing2 { }
 namespace Gardalor.RealTimeFrameProviding.Sessions { }
+namespace Gardalor.Frames.StaticVideo { }
+namespace Gardalor.StreamActivitySources.StaticVideo { }
+namespace Gardalor.Frames.Video.Interframes { }
