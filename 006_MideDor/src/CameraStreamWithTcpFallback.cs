@@ -14,6 +14,10 @@ using Gardalor.Frames.Video.Interframes;
 using Basic.Deprecated;
 using Gardalor.Config;
 using Basic.Utils.Common;
+// Joined as CameraRtspStreamBase.cs (part p4): RtspClientBase is the ZalraRex RTSPScheme, SessionState.AudioConfig its
+// AudioConfig; Connect/Disconnect/StartStreaming = OpenStream/ClearSources/PlaybackLoop; SplitOnDelimiterShared =
+// FrameAssembler6.SplitOnSequence, ProcessFrame = ProcessNalUnit; GetSessionName, on no built base, is its own virtual.
+using RtspClientBase = RTSPScheme;
 
 
 public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
@@ -25,9 +29,9 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
     public CameraStreamWithTcpFallback(ConnectionParameters conParams, SubStreamParameters subParams) :
                         base(conParams, subParams) { }
 
-    protected override bool Connect(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        base.Connect(token);
+        base.OpenStream(token);
 
         bool connected = false;
 
@@ -86,7 +90,7 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
         return connected;
     }
 
-    protected override void Disconnect()
+    protected override void ClearSources()
     {
         try
         {
@@ -103,7 +107,7 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         this.Client.SetFrameCallbacks(OnVideoData, OnSoundData);
     }
@@ -116,7 +120,7 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
             return;
         }
 
-        List<byte[]> parts = FrameAssembler2.SplitOnDelimiterShared(data,
+        List<byte[]> parts = FrameAssembler6.SplitOnSequence(data,
 
                                     FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264));
 
@@ -124,9 +128,9 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
         {
             for (int i = 0; i < parts.Count - 1; i++)
             {
-                this.FrameSink.ProcessFrame(parts[i], 0, parts[i].Length, false, StreamId, ref FrameTimestamp);
+                this.FrameSink.ProcessNalUnit(parts[i], 0, parts[i].Length, false, StreamId, ref startTicks);
             }
-            this.FrameSink.ProcessFrame(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, marker, StreamId, ref FrameTimestamp);
+            this.FrameSink.ProcessNalUnit(parts[parts.Count - 1], 0, parts[parts.Count - 1].Length, marker, StreamId, ref startTicks);
         }
     }
 
@@ -137,16 +141,16 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
             return;
         }
 
-        int nameLength = BitConverter.ToInt32(this.Client.SessionState.SoundFormat, 0);
-        var formatName = Encoding.UTF8.GetString(this.Client.SessionState.SoundFormat, 4, nameLength).Trim();
+        int nameLength = BitConverter.ToInt32(this.Client.SessionState.AudioConfig, 0);
+        var formatName = Encoding.UTF8.GetString(this.Client.SessionState.AudioConfig, 4, nameLength).Trim();
 
         RawSoundFrame frame = null;
 
         if (string.Compare(formatName, EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.SoundFormat, 4 + nameLength,
+            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.AudioConfig, 4 + nameLength,
 
-                        this.Client.SessionState.SoundFormat.Length - 4 - nameLength);
+                        this.Client.SessionState.AudioConfig.Length - 4 - nameLength);
 
             int config = int.Parse(FieldParser.GetFieldValue(parameters, "config", new char[] { '=' }, new char[] { ';' }),
                         System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -177,9 +181,9 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
         }
         else if (string.Compare(formatName, EncodingFormats.G726.ToString(), true) == 0)
         {
-            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.SoundFormat, 4 + nameLength,
+            string parameters = Encoding.ASCII.GetString(this.Client.SessionState.AudioConfig, 4 + nameLength,
 
-                        this.Client.SessionState.SoundFormat.Length - 4 - nameLength);
+                        this.Client.SessionState.AudioConfig.Length - 4 - nameLength);
 
             frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(data), int.Parse(parameters) * 1000, GBitOrder.BigEndian);
 
@@ -191,10 +195,10 @@ public abstract class CameraStreamWithTcpFallback : H264FrameProviderBase
 
         FrameProviderBase3.PublishRawFrame(frame);
 
-        base.OnSoundFrame(frame);
+        base.PushSoundFrame(frame);
     }
 
-    protected override string GetSessionName()
+    protected virtual string GetSessionName()
     {
         return null;
     }
