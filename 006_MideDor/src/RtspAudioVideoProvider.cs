@@ -8,6 +8,14 @@ using Gardalor.Config;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Threading;
 using EncodingFormats = Basic.Deprecated.EncodingFormats;
+// Joined to built classes (part p4): its base (the out RtspVideoProviderBase.cs: an H.264 assembler reset with new ids on
+// open) is H264FrameProviderBase (PayloadAssembler.AddPayload = FrameSink.ProcessNalUnit), hooks = OpenStream/ClearSources/
+// PlaybackLoop; the Caldabex client of 12 arguments is RtspSessionSecondary on RtspClientBase2 (as AudioRtspSourceBase.cs),
+// Stop = StopSession, Session.AudioSpecificConfig = Connection.AudioConfigBytes; G726_32/GSM_AMR = the G726/AMR its parser writes.
+using RtspVideoProviderBase = H264FrameProviderBase;
+using RtspSourceBase = RtspClientBase2;
+using InterleavedRtspSource = RtspSessionSecondary;
+using SdpParameters = TextParser;
 
 public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 {
@@ -24,9 +32,9 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 
 	}
 
-    protected override bool OpenConnection(CancellationToken token)
+    protected override bool OpenStream(CancellationToken token)
     {
-        AudioDecoder.Clear();
+        AudioDecoder.Reset();
 
 		var streamType = RtspStreamType.None;
 		if (conParams.IsSoundOn)
@@ -34,7 +42,7 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 		else
 			streamType = RtspStreamType.VideoOnly;
 
-        base.OpenConnection( token );
+        base.OpenStream( token );
         try {
 		    Client = new InterleavedRtspSource( conParams.Login, 
                 conParams.Password,
@@ -53,16 +61,16 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
         }
 	}
 
-    protected override void CloseConnection()
+    protected override void ClearSources()
     {
         if (Client != null)
         {
-		    Client.Stop();
+		    Client.StopSession();
 		    Client = null;
         }
     }
 
-    protected override void StartStreaming(CancellationToken token)
+    protected override void PlaybackLoop(CancellationToken token)
     {
         Client.StartStreaming(OnVideoData, OnAudioData, OnMetadata, token);
     }
@@ -78,9 +86,9 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 		if (frames.Count > 0)
 		{
 			for (int i = 0; i < frames.Count - 1; i++ )
-				PayloadAssembler.AddPayload( frames[i], 0, frames[i].Length, false, StreamId,  ref FrameTimestamp );
+				FrameSink.ProcessNalUnit( frames[i], 0, frames[i].Length, false, StreamId,  ref startTicks );
 
-			PayloadAssembler.AddPayload( frames[ frames.Count - 1], 0, frames[ frames.Count - 1].Length, marker, StreamId,  ref FrameTimestamp );
+			FrameSink.ProcessNalUnit( frames[ frames.Count - 1], 0, frames[ frames.Count - 1].Length, marker, StreamId,  ref startTicks );
 		}
     }
 
@@ -89,12 +97,12 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 		if (data == null || data.Length == 0)
 			return;
 
-		int encodingNameLength = BitConverter.ToInt32( Client.Session.AudioSpecificConfig, 0 );
-		string encodingName = Encoding.UTF8.GetString( Client.Session.AudioSpecificConfig, 4, encodingNameLength ).Trim();
+		int encodingNameLength = BitConverter.ToInt32( Client.Connection.AudioConfigBytes, 0 );
+		string encodingName = Encoding.UTF8.GetString( Client.Connection.AudioConfigBytes, 4, encodingNameLength ).Trim();
 		RawSoundFrame frame = null;
 		if ( string.Compare( encodingName, EncodingFormats.AAC.ToString(), true ) == 0 )
 		{
-			string str_AfterAVFormat = Encoding.ASCII.GetString( Client.Session.AudioSpecificConfig, 4 + encodingNameLength,  Client.Session.AudioSpecificConfig.Length - 4 - encodingNameLength );
+			string str_AfterAVFormat = Encoding.ASCII.GetString( Client.Connection.AudioConfigBytes, 4 + encodingNameLength,  Client.Connection.AudioConfigBytes.Length - 4 - encodingNameLength );
 			int config = int.Parse( SdpParameters.GetFieldValue( str_AfterAVFormat, "config", new char[] { '=' }, new char[] { ';' } ), System.Globalization.NumberStyles.AllowHexSpecifier );
 			int sizeLength = int.Parse( SdpParameters.GetFieldValue( str_AfterAVFormat, "SizeLength", new char[] { '=' }, new char[] { ';' } ) );
 			int indexLength = int.Parse( SdpParameters.GetFieldValue( str_AfterAVFormat, "IndexLength", new char[] { '=' }, new char[] { ';' } ) );
@@ -110,19 +118,19 @@ public abstract class RtspAudioVideoProvider : RtspVideoProviderBase
 				return;
 			frame = new RawG711UFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( decoded ) );
 		}
-		else if ( string.Compare( encodingName, EncodingFormats.G726_32.ToString(), true ) == 0 )
+		else if ( string.Compare( encodingName, EncodingFormats.G726.ToString(), true ) == 0 )
 		{
-			string str_AfterAVFormat = Encoding.ASCII.GetString( Client.Session.AudioSpecificConfig, 4 + encodingNameLength,  Client.Session.AudioSpecificConfig.Length - 4 - encodingNameLength );
-			frame = new RawG726Frame( ReferencedBytesFactory.CreateReferencedBytesFrom( data ), int.Parse( str_AfterAVFormat ) * 1000, GBitOrder.Forward );
+			string str_AfterAVFormat = Encoding.ASCII.GetString( Client.Connection.AudioConfigBytes, 4 + encodingNameLength,  Client.Connection.AudioConfigBytes.Length - 4 - encodingNameLength );
+			frame = new RawG726Frame( ReferencedBytesFactory.CreateReferencedBytesFrom( data ), int.Parse( str_AfterAVFormat ) * 1000, GBitOrder.BigEndian );
 		}
-		else if ( string.Compare( encodingName, EncodingFormats.GSM_AMR.ToString(), true ) == 0 )
+		else if ( string.Compare( encodingName, EncodingFormats.AMR.ToString(), true ) == 0 )
 		{
 			frame = new RawGSMAMRFrame( ReferencedBytesFactory.CreateReferencedBytesFrom( data ) );
 		}
 
 
         FrameProviderBase3.PublishRawFrame( frame );
-		base.OnAudioFrame( frame );
+		base.PushSoundFrame( frame );
     }
 
     protected virtual void OnMetadata(byte[] metadata)
