@@ -330,3 +330,6 @@ namespace Basic.GizmoClient { }
 namespace Basic.RealTimeFrameProviding { }
 namespace Basic.Utils.General { }
 namespace Gardalor.IpCameras { }
+namespace Gardalor.Frames.StaticVideo { }
+namespace Gardalor.StreamActivitySources.StaticVideo { }
+namespace Gardalor.Frames.Video.Interframes { }
