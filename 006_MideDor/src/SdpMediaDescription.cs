@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Net.Sockets;
-using MideDor.DevCon.MeritLilin.Models.DALTENIA.Basic.RTP.Core;
+using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using Gardalor.Config;
 using System.IO;
 
@@ -10,7 +10,7 @@ using System.IO;
 /// Holds the parsed SDP and SETUP data, plus the H.264 SPS and PPS each prefixed with the start
 /// code.
 /// </summary>
-public class SdpMediaDescription : SessionInfo
+public class SdpMediaDescription : RtspResponseParserBase
 {
     public byte[] SpropSps;
     public byte[] SpropPps;

@@ -89,6 +89,9 @@ namespace Basic.Deprecated
     G7231 = 58,
     // 006's SdpParser2 writes these names (ToString) into its audio config: MPEG-4 audio, G.726 and, for any other
     // track, Speex (AMR under the existing name)
-    MPEG4var = 59, G726_16 = 60, Speex = 61
+    MPEG4var = 59, G726_16 = 60, Speex = 61,
+    // 006's SdpMediaDescription (the MeritLilin SDP parser) writes these names (ToString) into its audio config:
+    // MPEG-4 generic audio and, for any rtpmap not mpeg/726/AMR, mu-law
+    mpeg4_generic = 62, G711_U = 63
   }
 }
