@@ -33,7 +33,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         }
         return result;
     }
-    protected override bool Connect()
+    protected override bool OpenConnection()
     {
         try
         {
@@ -91,13 +91,13 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     }
 
     #region DESCRIBE
-    protected override string BuildOptionsCommand()
+    protected override string BuildOptionsRequest()
     {
         string OPTIONS_COMMAND = System.String.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n",
-        Session.SequenceNumber++,
-        Session.SessionId,
+        Session.CSeq++,
+        Session.SessionId3,
         ClientInfo.UserAgent,
-        Base64Helper.Encode((UserName + ":" + Password)));
+        BitConverterHelper.ToBase64Ascii((UserName + ":" + Password)));
 
         return OPTIONS_COMMAND;
     }
@@ -110,7 +110,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         }
         return true;
     }
-    protected override string BuildDescribeCommand()
+    protected override string BuildDescribeRequest()
     {
         System.String DESCRIBE_COMMAND = "";
         if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
@@ -118,7 +118,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             DESCRIBE_COMMAND = System.String.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAccept: application/sdp\r\n\r\n",
                                                     Host,
                                                     RequestPath,
-                                                    Session.SequenceNumber++,
+                                                    Session.CSeq++,
                                                     ClientInfo.UserAgent);
         }
         else
@@ -132,24 +132,24 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
-                                                                           Session.DigestChallenge.Realm,
-                                                                           Session.DigestChallenge.Nonce,
+                                                                           Session.Challenge.Realm,
+                                                                           Session.Challenge.Nonce,
                                                                            "DESCRIBE",
-                                                                           Session.DigestChallenge.Uri,
+                                                                           Session.Challenge.Uri,
                                                                            "");
             }
             else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
-            Session.AuthorizationHeader = AUTHORIZATION;
+            Session.SpareNote = AUTHORIZATION;
 
             DESCRIBE_COMMAND = System.String.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n",
                                                         Host,
                                                         RequestPath,
-                                                        Session.SequenceNumber++,
+                                                        Session.CSeq++,
                                                         ClientInfo.UserAgent,
-                                                        Session.AuthorizationHeader);
+                                                        Session.SpareNote);
         }
         return DESCRIBE_COMMAND;
     }
@@ -161,7 +161,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             if (response.Contains("Digest") && !response.Contains("qop"))
             {
                 AuthenticationMode = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithoutQop;
-                Session.DigestChallenge = new DigestChallenge10(response, "rtsp://" + Host + RequestPath);
+                Session.Challenge = new DigestChallenge10(response, "rtsp://" + Host + RequestPath);
             }
             else if (response.Contains("Basic"))
             {
@@ -182,15 +182,15 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     }
     #endregion
     #region SETUP
-    protected override string BuildSetupCommand()
+    protected override string BuildSetupVideoRequest()
     {
         System.String SETUP_COMMAND = "";
         if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
             SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.FirstTrackControl : "/" + Session.FirstTrackControl,
-                                                    Session.SequenceNumber++,
+                                                    Session.ContentBase2,
+                                                    Session.ContentBase2.Substring(Session.ContentBase2.Length - 1) == "/" ? Session.VideoTrackId : "/" + Session.VideoTrackId,
+                                                    Session.CSeq++,
                                                     ClientInfo.UserAgent);
         }
         else
@@ -204,24 +204,24 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
-                                                                           Session.DigestChallenge.Realm,
-                                                                           Session.DigestChallenge.Nonce,
+                                                                           Session.Challenge.Realm,
+                                                                           Session.Challenge.Nonce,
                                                                            "SETUP",
-                                                                           Session.DigestChallenge.Uri,
+                                                                           Session.Challenge.Uri,
                                                                            "");
             }
             else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
-            Session.AuthorizationHeader = AUTHORIZATION;
+            Session.SpareNote = AUTHORIZATION;
 
             SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.FirstTrackControl : "/" + Session.FirstTrackControl,
-                                                    Session.SequenceNumber++,
+                                                    Session.ContentBase2,
+                                                    Session.ContentBase2.Substring(Session.ContentBase2.Length - 1) == "/" ? Session.VideoTrackId : "/" + Session.VideoTrackId,
+                                                    Session.CSeq++,
                                                     ClientInfo.UserAgent,
-                                                    Session.AuthorizationHeader);
+                                                    Session.SpareNote);
         }
         return SETUP_COMMAND;
     }
@@ -234,7 +234,7 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         }
         return true;
     }
-    protected override string BuildInterleavedCommand()
+    protected override string BuildSetupAudioRequest()
     {
         int posOfSymb = RequestPath.IndexOf("?");
         string stream = string.Empty;
@@ -251,10 +251,10 @@ public abstract class RtspTcpSession3 : RtspClientBase4
         {
 
             SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.SecondTrackControl : "/" + Session.SecondTrackControl,
-                                                    Session.SequenceNumber++,
-                                                    Session.SessionId,
+                                                    Session.ContentBase2,
+                                                    Session.ContentBase2.Substring(Session.ContentBase2.Length - 1) == "/" ? Session.AudioTrackId2 : "/" + Session.AudioTrackId2,
+                                                    Session.CSeq++,
+                                                    Session.SessionId3,
                                                     ClientInfo.UserAgent);
         }
         else
@@ -268,24 +268,24 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
-                                                                           Session.DigestChallenge.Realm,
-                                                                           Session.DigestChallenge.Nonce,
+                                                                           Session.Challenge.Realm,
+                                                                           Session.Challenge.Nonce,
                                                                            "SETUP",
-                                                                           Session.DigestChallenge.Uri,
+                                                                           Session.Challenge.Uri,
                                                                            "");
             }
             else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
-            Session.AuthorizationHeader = AUTHORIZATION;
+            Session.SpareNote = AUTHORIZATION;
             SETUP_COMMAND = System.String.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.ContentBase.Substring(Session.ContentBase.Length - 1) == "/" ? Session.SecondTrackControl : "/" + Session.SecondTrackControl,
-                                                    Session.SequenceNumber++,
-                                                    Session.SessionId,
+                                                    Session.ContentBase2,
+                                                    Session.ContentBase2.Substring(Session.ContentBase2.Length - 1) == "/" ? Session.AudioTrackId2 : "/" + Session.AudioTrackId2,
+                                                    Session.CSeq++,
+                                                    Session.SessionId3,
                                                     ClientInfo.UserAgent,
-                                                    Session.AuthorizationHeader);
+                                                    Session.SpareNote);
         }
         return SETUP_COMMAND;
     }
@@ -300,16 +300,16 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     }
     #endregion
     #region PLAY
-    protected override string BuildPlayCommand()
+    protected override string BuildPlayRequest()
     {
         System.String PLAY_COMMAND = "";
         if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
 
             PLAY_COMMAND = System.String.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\nRange: npt=0.000-\r\n\r\n",
-                                            Session.ContentBase,
-                                            Session.SequenceNumber++,
-                                            ClientInfo.UserAgent, Session.SessionId);
+                                            Session.ContentBase2,
+                                            Session.CSeq++,
+                                            ClientInfo.UserAgent, Session.SessionId3);
         }
         else
         {
@@ -322,23 +322,23 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
-                                                                           Session.DigestChallenge.Realm,
-                                                                           Session.DigestChallenge.Nonce,
+                                                                           Session.Challenge.Realm,
+                                                                           Session.Challenge.Nonce,
                                                                            "PLAY",
-                                                                           Session.DigestChallenge.Uri,
+                                                                           Session.Challenge.Uri,
                                                                            "");
             }
             else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
-            Session.AuthorizationHeader = AUTHORIZATION;
+            Session.SpareNote = AUTHORIZATION;
 
             PLAY_COMMAND = System.String.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.SequenceNumber++,
+                                                    Session.ContentBase2,
+                                                    Session.CSeq++,
                                                     ClientInfo.UserAgent,
-                                                    Session.AuthorizationHeader, Session.SessionId);
+                                                    Session.SpareNote, Session.SessionId3);
         }
         return PLAY_COMMAND;
     }
@@ -353,16 +353,16 @@ public abstract class RtspTcpSession3 : RtspClientBase4
     }
     #endregion
     #region TEARDOWN
-    protected override string BuildTeardownCommand()
+    protected override string BuildTeardownRequest()
     {
         System.String TEARDOWN_COMMAND = "";
         if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.Without)
         {
             TEARDOWN_COMMAND = System.String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.SequenceNumber++,
+                                                    Session.ContentBase2,
+                                                    Session.CSeq++,
                                                     ClientInfo.UserAgent,
-                                                    Session.SessionId);
+                                                    Session.SessionId3);
         }
         else
         {
@@ -375,24 +375,24 @@ public abstract class RtspTcpSession3 : RtspClientBase4
             {
                 AUTHORIZATION = "Digest " + BasicAuthEncoder.EncodeDigest(UserName,
                                                                            Password,
-                                                                           Session.DigestChallenge.Realm,
-                                                                           Session.DigestChallenge.Nonce,
+                                                                           Session.Challenge.Realm,
+                                                                           Session.Challenge.Nonce,
                                                                            "TEARDOWN",
-                                                                           Session.DigestChallenge.Uri,
+                                                                           Session.Challenge.Uri,
                                                                            "");
             }
             else if (AuthenticationMode == MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType.DigestWithQop)
             {
                 AUTHORIZATION = "";
             }
-            Session.AuthorizationHeader = AUTHORIZATION;
+            Session.SpareNote = AUTHORIZATION;
 
             TEARDOWN_COMMAND = System.String.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n",
-                                                    Session.ContentBase,
-                                                    Session.SequenceNumber++,
+                                                    Session.ContentBase2,
+                                                    Session.CSeq++,
                                                     ClientInfo.UserAgent,
-                                                    Session.AuthorizationHeader,
-                                                    Session.SessionId);
+                                                    Session.SpareNote,
+                                                    Session.SessionId3);
         }
         return TEARDOWN_COMMAND;
     }

@@ -25,7 +25,9 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// </summary>
         DigestWithoutQop = 3,
         // part net: the name RtspClientBase2 gives None
-        NotRequired = None
+        NotRequired = None,
+        // part p1: the name RtspTcpSession3 gives None
+        Without = None
     }
 
 
