@@ -8,6 +8,8 @@ using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 
 using Basic;
 using Basic.Deprecated;
+using SendRequest2 = ChannelState;
+using RtspInterleavedReader4 = RtspSession2;
 
 public class RtspStreamSource5 : RtspTcpSession3
 {
@@ -41,7 +43,7 @@ public class RtspStreamSource5 : RtspTcpSession3
 		Session.IsEnabled = isEnabled;
 		Session.RequestedStreamType = streamType;
 		Session.IsSecondFlag = isSecondFlag;
-		Session.IsThirdFlag = isThirdFlag;
+		Session.IsReady = isThirdFlag;
 		// Default control URL built from host, port and request path; a Content-Base header in the
 		// DESCRIBE response replaces it.
 		Session.ContentBase2 = string.Format ("rtsp://{0}:{1}{2}",Host,rtspPort,RequestPath);
@@ -94,7 +96,7 @@ public class RtspStreamSource5 : RtspTcpSession3
 				Convert.ToByte(Session.SetupInterleavedStart), 
 				Convert.ToByte(Session.SetupInterleavedEnd),
 				Session.VideoPayloadNumber,
-				VideoStreamFormats.Rtsp264.GetFrameStartBytes(),
+				FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.H264Rtsp),
 				false,						
 				outVideoDataAction,
 				outMetaDataAction);			
