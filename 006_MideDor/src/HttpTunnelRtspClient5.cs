@@ -1,6 +1,10 @@
 using System;
 using System.Net.Sockets;
 using MideDor.DevCon.J2000.Basic.RTP.Core;
+using RtspCommandType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspCommandType;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using AuthenticationType = MideDor.DevCon.Caldabex.Basic.RTP.Core.AuthenticationType;
+using HeaderParser = TextParser;
 
 /// <summary>
 /// This is an RTSP client tunnelled over HTTP. It reads from a GET connection, writes commands on a
@@ -73,12 +77,12 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             // current millisecond, 0 to 999. The request line ends as "HTTP/1." followed by "1".
             // The Authorization header is added only when a user name or password is set;
             // otherwise string.Format ignores argument {6}.
-            string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", RequestPath, HttpVersionPrefix, sessionCookie, ClientInfo.UserAgent, Host, Port, Base64Encoder.Encode(string.Format("{0}:{1}", UserName, Password)));
+            string getRequest = string.Format("GET {0} {1}1\r\nx-sessioncookie: {2}\r\nUser-Agent: {3}\r\nHost: {4}:{5}\r\nConnection: Keep-Alive\r\nAccept: application/x-rtsp-tunnelled\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", RequestPath, HttpVersionPrefix, sessionCookie, ClientInfo.UserAgent, Host, Port, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", UserName, Password)));
             PostConnection = SocketFactory.CreateClient(IsTcpTransport, IsInterleavedTransport);
             // The POST carries the Base64-encoded RTSP commands. Its Content-Length is a large
             // fixed value, so the body is never complete after any single command. Unlike the GET,
             // its Host header has no port.
-            string postRequest = string.Format("POST {0} {1}1\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", RequestPath, HttpVersionPrefix, sessionCookie, "32767 ", ClientInfo.UserAgent, Host, Base64Encoder.Encode(string.Format("{0}:{1}", UserName, Password)));
+            string postRequest = string.Format("POST {0} {1}1\r\nContent-Type: application/x-rtsp-tunnelled\r\nx-sessioncookie: {2}\r\nContent-Length: {3}\r\nUser-Agent: {4}\r\nHost: {5}\r\nConnection: Keep-Alive\r\nPragma: no-cache\r\nCache-Control: no-cache\r\n" + (string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password) ? "" : "Authorization: Basic {6}\r\n") + "\r\n", RequestPath, HttpVersionPrefix, sessionCookie, "32767 ", ClientInfo.UserAgent, Host, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", UserName, Password)));
             // The GET connection must be open and answered with 200 before the POST connection is
             // opened. Every later response is read from the GET connection.
             GetConnection.Connect(Host, Port);
@@ -87,7 +91,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
                 Logger.Log("Неудача при посылке GET-запроса камере.");
                 return false;
             }
-            string response = ReadResponse(ReadTimeout, RtspCommandType.Init1);
+            string response = ReceiveResponse(ReadTimeout, RtspCommandType.Init1);
             if (response == null)
             {
                 Logger.Log("Ошибка при чтении ответа на GET-запрос.");
@@ -128,12 +132,12 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             {
                 if (GetConnection != null && GetConnection.GetStream() != null)
                 {
-                    return RtspClientBase4.WriteToStream(GetConnection.GetStream(), command, commandType);
+                    return RtspClientBase4.WriteCommand(GetConnection.GetStream(), command, commandType);
                 }
             }
             else if (PostConnection != null && PostConnection.GetStream() != null)
             {
-                return RtspClientBase4.WriteToStream(PostConnection.GetStream(), command, commandType);
+                return RtspClientBase4.WriteCommand(PostConnection.GetStream(), command, commandType);
             }
             return false;
         }
@@ -144,7 +148,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         }
     }
 
-    protected override string ReadResponse(int timeout, RtspCommandType commandType)
+    protected override string ReceiveResponse(int timeout, RtspCommandType commandType)
     {
         try
         {
@@ -152,7 +156,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             // arrive on the GET connection, so null means it is not open or reading failed.
             if (GetConnection != null && GetConnection.GetStream() != null)
             {
-                return RtspClientBase4.ReadFromStream(GetConnection.GetStream(), HeaderTerminator, timeout, commandType);
+                return RtspClientBase4.ReadResponse(GetConnection.GetStream(), HeaderTerminator, timeout, commandType);
             }
             return null;
         }
@@ -167,8 +171,8 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
     {
         // The whole RTSP request is Base64-encoded before it is written to the POST connection.
         // Each Build method increments CSeq once.
-        string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", Session.CSeq++, Session.SessionId, ClientInfo.UserAgent, Base64Encoder.Encode(string.Format("{0}:{1}", UserName, Password)));
-        return Base64Encoder.Encode(request);
+        string request = string.Format("OPTIONS * RTSP/1.0\r\nCSeq: {0}\r\nUser-Agent: {1}\r\nSession: {2}\r\nAuthorization: Basic {3}\r\n\r\n", Session.CSeq++, Session.SessionId3, ClientInfo.UserAgent, BitConverterHelper.ToBase64Ascii(string.Format("{0}:{1}", UserName, Password)));
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     /// <summary>
@@ -204,7 +208,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             {
                 // The method name goes into the digest hash, so each builder passes its own
                 // request method.
-                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.DigestChallenge.Realm, Session.DigestChallenge.Nonce, "DESCRIBE", Session.DigestChallenge.Uri, "");
+                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "DESCRIBE", Session.Challenge.Uri, "");
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithQop)
             {
@@ -212,7 +216,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             }
             request = string.Format("DESCRIBE rtsp://{0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nAccept: application/sdp\r\n\r\n", Host, RequestPath, Session.CSeq++, ClientInfo.UserAgent, authorization);
         }
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateDescribeResponse(string response)
@@ -231,7 +235,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             else if (response.Contains("Digest") && !response.Contains("qop"))
             {
                 AuthenticationMode = AuthenticationType.DigestWithoutQop;
-                Session.DigestChallenge = new DigestChallenge10(response, "rtsp://" + Host + RequestPath);
+                Session.Challenge = new DigestChallenge10(response, "rtsp://" + Host + RequestPath);
             }
             else if (response.Contains("Digest") && response.Contains("qop"))
             {
@@ -246,14 +250,14 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         return true;
     }
 
-    protected override string BuildSetupRequest()
+    protected override string BuildSetupVideoRequest()
     {
         string request = "";
         if (AuthenticationMode == AuthenticationType.None)
         {
             // The SETUP URL is the content base followed by the track control, and the transport
             // asks for RTP over TCP.
-            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase, Session.TrackControl, Session.CSeq++, ClientInfo.UserAgent);
+            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase2, Session.VideoTrackId, Session.CSeq++, ClientInfo.UserAgent);
         }
         else
         {
@@ -264,15 +268,15 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
-                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.DigestChallenge.Realm, Session.DigestChallenge.Nonce, "SETUP", Session.DigestChallenge.Uri, "");
+                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "SETUP", Session.Challenge.Uri, "");
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithQop)
             {
                 authorization = "";
             }
-            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase, Session.TrackControl, Session.CSeq++, ClientInfo.UserAgent, authorization);
+            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nUser-Agent: {3}\r\nAuthorization: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase2, Session.VideoTrackId, Session.CSeq++, ClientInfo.UserAgent, authorization);
         }
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateSetupResponse(string response)
@@ -285,7 +289,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         return true;
     }
 
-    protected override string BuildInterleavedSetupRequest()
+    protected override string BuildSetupAudioRequest()
     {
         int queryIndex = RequestPath.IndexOf("?");
         string pathWithoutQuery = string.Empty;
@@ -302,7 +306,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         {
             // This second SETUP carries the Session id returned by the first one, so the new track
             // joins the same session.
-            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase, Session.InterleavedTrackControl, Session.CSeq++, Session.SessionId, ClientInfo.UserAgent);
+            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase2, Session.AudioTrackId2, Session.CSeq++, Session.SessionId3, ClientInfo.UserAgent);
         }
         else
         {
@@ -313,15 +317,15 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
-                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.DigestChallenge.Realm, Session.DigestChallenge.Nonce, "SETUP", Session.DigestChallenge.Uri, "");
+                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "SETUP", Session.Challenge.Uri, "");
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithQop)
             {
                 authorization = "";
             }
-            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase, Session.InterleavedTrackControl, Session.CSeq++, Session.SessionId, ClientInfo.UserAgent, authorization);
+            request = string.Format("SETUP {0}{1} RTSP/1.0\r\nCSeq: {2}\r\nSession: {3}\r\nUser-Agent: {4}\r\nAuthorization: {5}\r\nTransport: RTP/AVP/TCP;unicast\r\n\r\n", Session.ContentBase2, Session.AudioTrackId2, Session.CSeq++, Session.SessionId3, ClientInfo.UserAgent, authorization);
         }
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateInterleavedResponse(string response)
@@ -340,7 +344,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         if (AuthenticationMode == AuthenticationType.None)
         {
             // "npt=0.000-" asks for playback from the start with no end time.
-            request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nSession: {3}\r\n\r\n", Session.ContentBase, Session.CSeq++, ClientInfo.UserAgent, Session.SessionId);
+            request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nSession: {3}\r\n\r\n", Session.ContentBase2, Session.CSeq++, ClientInfo.UserAgent, Session.SessionId3);
         }
         else
         {
@@ -351,15 +355,15 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
-                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.DigestChallenge.Realm, Session.DigestChallenge.Nonce, "PLAY", Session.DigestChallenge.Uri, "");
+                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "PLAY", Session.Challenge.Uri, "");
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithQop)
             {
                 authorization = "";
             }
-            request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", Session.ContentBase, Session.CSeq++, ClientInfo.UserAgent, authorization, Session.SessionId);
+            request = string.Format("PLAY {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nRange: npt=0.000-\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", Session.ContentBase2, Session.CSeq++, ClientInfo.UserAgent, authorization, Session.SessionId3);
         }
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidatePlayResponse(string response)
@@ -378,7 +382,7 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
         if (AuthenticationMode == AuthenticationType.None)
         {
             // TEARDOWN names the session to close through the Session header.
-            request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n", Session.ContentBase, Session.CSeq++, ClientInfo.UserAgent, Session.SessionId);
+            request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nSession: {3}\r\n\r\n", Session.ContentBase2, Session.CSeq++, ClientInfo.UserAgent, Session.SessionId3);
         }
         else
         {
@@ -389,15 +393,15 @@ public abstract class HttpTunnelRtspClient5 : RtspClientBase4
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithoutQop)
             {
-                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.DigestChallenge.Realm, Session.DigestChallenge.Nonce, "TEARDOWN", Session.DigestChallenge.Uri, "");
+                authorization = "Digest " + BasicAuthEncoder.EncodeDigest(UserName, Password, Session.Challenge.Realm, Session.Challenge.Nonce, "TEARDOWN", Session.Challenge.Uri, "");
             }
             else if (AuthenticationMode == AuthenticationType.DigestWithQop)
             {
                 authorization = "";
             }
-            request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", Session.ContentBase, Session.CSeq++, ClientInfo.UserAgent, authorization, Session.SessionId);
+            request = string.Format("TEARDOWN {0} RTSP/1.0\r\nCSeq: {1}\r\nUser-Agent: {2}\r\nAuthorization: {3}\r\nSession: {4}\r\n\r\n", Session.ContentBase2, Session.CSeq++, ClientInfo.UserAgent, authorization, Session.SessionId3);
         }
-        return Base64Encoder.Encode(request);
+        return BitConverterHelper.ToBase64Ascii(request);
     }
 
     protected override bool ValidateTeardownResponse(string response)
