@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Threading;
 using MideDor.DevCon.CALLEVEL.Basic.RTP.Core;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
+using OutgoingPacket3 = OutgoingPacket;
 
 
 ///Клиент для получения H.264 видеопотока по протоколу RTSP через TCP.
-public class RtspVideoSource : RtspHttpTunnelClient
+public class RtspVideoSource : RtspHttpTunnelClient3
 {
     /// <summary>
     /// Session state is an RtspResponseParser9 so that StartReceiving can read its ConfigBytes; the
@@ -102,7 +103,7 @@ public class RtspVideoSource : RtspHttpTunnelClient
         if (streamReceivers.Count > 0)
         {
             // Reading blocks until cancellation, delivering frames and errors to the callbacks.
-            RtspInterleavedReader3 streamReceiverController = new RtspInterleavedReader3(m_tcpClientForHttpConnection.GetStream(), PostConnection.GetStream(), streamReceivers, SessionState);
+            RtspInterleavedReader3 streamReceiverController = new RtspInterleavedReader3(_FirstSock.GetStream(), PostConnection.GetStream(), streamReceivers, SessionState);
             streamReceiverController.ReadInterleavedStream(cancellationToken);
         }
         else
