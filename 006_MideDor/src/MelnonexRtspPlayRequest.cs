@@ -5,7 +5,7 @@ using System;
 /// Builds the RTSP PLAY request for archive playback, reusing the path, sequence counter, session
 /// id and auth state held in MelnonexSessionInfo.
 /// </summary>
-internal class MelnonexRtspPlayRequest : ArchiveReader
+internal class MelnonexRtspPlayRequest : RtspPlayRequest
 {
     public MelnonexRtspPlayRequest(
         FrameSink frameSink,
@@ -27,28 +27,28 @@ internal class MelnonexRtspPlayRequest : ArchiveReader
 
     }
 
-    protected override string CreatePlayRequest()
+    protected override string BuildPlayRequest()
     {
         // CSeq is post-incremented here, so every call to this method consumes one sequence number
         // even if the request is never sent.
         string request = String.Format(
                     "PLAY rtsp://{0}{1} RTSP/1.0\r\nCSeq:{2}\r\nUser-Agent:{3}\r\nSession:{4}\r\n",
                     Host,
-                    MelnonexSessionInfo.Path,
-                    MelnonexSessionInfo.CSeq++,
-                    MelnonexSessionInfo.UserAgent,
-                    MelnonexSessionInfo.SessionId
+                    StreamInfo.VideoCodecLine,
+                    StreamInfo.ChannelCount++,
+                    StreamInfo.ServerName,
+                    StreamInfo.SessionId
         );
         // Without authentication the request is the header block plus the terminating blank line
         // only.
-        if (AuthType != AuthenticationType.NoAuthenticationRequired)
+        if (AuthType != AuthenticationType.None)
         {
             int nonceCount = 0;
             string authorization = "";
             if (AuthType == AuthenticationType.Basic)
             {
                 authorization =
-                    "Basic " + MelnonexDigestAuthenticator.GetBasicCredentials(
+                    "Basic " + AuthenticationHelper.ComputeBasicAuthToken(
                         Login,
                         Password
                     );
@@ -56,17 +56,17 @@ internal class MelnonexRtspPlayRequest : ArchiveReader
             else if (AuthType == AuthenticationType.Digest)
             {
                 authorization =
-                    "Digest " + MelnonexDigestAuthenticator.GetDigestResponse(
+                    "Digest " + AuthenticationHelper.BuildDigestAuthorization(
                         Login,
                         Password,
-                        MelnonexSessionInfo.Authentication.Realm,
-                        MelnonexSessionInfo.Authentication.Nonce,
+                        StreamInfo.Challenge.Realm,
+                        StreamInfo.Challenge.Nonce,
                         "PLAY",
-                        MelnonexSessionInfo.Authentication.Uri,
-                        MelnonexSessionInfo.Authentication.Opaque
+                        StreamInfo.Challenge.UserName,
+                        StreamInfo.Challenge.Opaque
                     );
             }
-            else if (AuthType == AuthenticationType.DigestMS4IS)
+            else if (AuthType == AuthenticationType.DigestAuthQop)
             {
                 // This scheme counts requests on one nonce: the count is raised and written back
                 // before hashing, so the first PLAY on a nonce sends 1 and the next sends 2.
@@ -74,25 +74,25 @@ internal class MelnonexRtspPlayRequest : ArchiveReader
 
                 string login = Login;
                 string password = Password;
-                string realm = MelnonexSessionInfo.Authentication.Realm;
-                string nonce = MelnonexSessionInfo.Authentication.Nonce;
-                AuthState authState = MelnonexSessionInfo.Authentication;
+                string realm = StreamInfo.Challenge.Realm;
+                string nonce = StreamInfo.Challenge.Nonce;
+                DigestChallenge authState = StreamInfo.Challenge;
                 nonceCount = authState.NonceCount + 1;
                 authState.NonceCount = nonceCount;
 
                 authorization =
                     digestPrefix +
-                    MelnonexDigestAuthenticator.GetMs4IsDigestResponse(
+                    AuthenticationHelper.BuildDigestAuthorizationWithQop(
                         login,
                         password,
                         realm,
                         nonce,
                         nonceCount,
-                        MelnonexSessionInfo.Authentication.ClientNonce,
-                        MelnonexSessionInfo.Authentication.Qop,
+                        StreamInfo.Challenge.ClientNonce,
+                        StreamInfo.Challenge.Qop,
                         "PLAY",
-                        MelnonexSessionInfo.Authentication.Uri,
-                        MelnonexSessionInfo.Authentication.Opaque
+                        StreamInfo.Challenge.UserName,
+                        StreamInfo.Challenge.Opaque
                     );
             }
 
