@@ -15,6 +15,11 @@ using Basic.Diagnostics;
 using Gardalor.Frames.Archive;
 using Gardalor.PowerVision.Providers;
 using System.Globalization;
+using RtspSessionBase = RtspSessionBase6;
+using HttpTunnelRtspClient2 = RtspTunnelBufferedClient;
+using RtspClient2 = RtspSingleStreamClient;
+using RtspStreamType = MideDor.DevCon.Caldabex.Basic.RTP.Core.RtspStreamType;
+using ParameterParser = ResponseParser;
 
 /// <summary>- Алгоритм получения видеопотока по протоколу RTSP over HTTP (RTP over HTTP).
 /// </summary>
@@ -39,7 +44,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
     {
     }
 
-    protected override bool ConnectCore(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // A new stream id and a zeroed timestamp on every connect keep frames from an earlier
         // session out of the new stream.
@@ -52,7 +57,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
         try
         {
             // The port comes from the address and defaults to 80 when none is given.
-            port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Utils.Network.AddressPart.Port, "80"));
+            port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, Basic.Utils.Network.AddressPart.Port, "80"));
             if (conParams.IsSoundOn)
             {
                 rtspClient = new HttpTunnelRtspClient2(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
@@ -62,7 +67,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
                 rtspClient = new HttpTunnelRtspClient2(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
 
-            connect = rtspClient.Connect();
+            connect = rtspClient.StartSession();
         }
         catch (Exception e)
         {
@@ -76,7 +81,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
             {
                 if (rtspClient != null)
                 {
-                    rtspClient.Disconnect();
+                    rtspClient.StopSession();
                     rtspClient = null;
                 }
             }
@@ -99,19 +104,19 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
                 rtspClient = new RtspClient2(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
             }
             // Exceptions from this second attempt are not caught and reach the caller.
-            connect = rtspClient.Connect();
+            connect = rtspClient.StartSession();
         }
 
        return connect;
     }
 
-    protected override void DisconnectCore()
+    protected override void ClearSources()
     {
         try
         {
             if (rtspClient != null)
             {
-                rtspClient.Disconnect();
+                rtspClient.StopSession();
                 rtspClient = null;
             }
         }
@@ -125,9 +130,9 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
         }
     }
 
-    protected override void ReceiveCore(CancellationToken b)
+    protected override void PlaybackLoop(CancellationToken b)
     {
-        rtspClient.StartStreaming(OnVideoData, OnAudioData, b);
+        rtspClient.StartReceiving(OnVideoData, OnAudioData, b);
     }
 
     private void OnVideoData(byte[] b, bool c)
@@ -138,7 +143,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
             return;
         }
 
-        mjpegReceiver.HandleFrameData(b, 0, b.Length);
+        mjpegReceiver.ProcessData(b, 0, b.Length);
     }
 
     private void OnAudioData(byte[] b, bool c)
@@ -150,28 +155,28 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
 
         // StreamConfig.Data starts with a 4-byte length, then the encoding name, then the format
         // parameters. Data shorter than 4 bytes is skipped.
-        if (rtspClient.StreamConfig.Data == null || rtspClient.StreamConfig.Data.Length < 4)
+        if (rtspClient.StreamState.AudioConfig == null || rtspClient.StreamState.AudioConfig.Length < 4)
         {
             return;
         }
 
         // BitConverter reads in machine byte order, which is little-endian on x86.
-        int i = BitConverter.ToInt32(rtspClient.StreamConfig.Data, 0);
+        int i = BitConverter.ToInt32(rtspClient.StreamState.AudioConfig, 0);
 
         // A length that is negative or runs past the end of the data drops the packet instead of
         // throwing.
-        if (i < 0 || i > rtspClient.StreamConfig.Data.Length - 4)
+        if (i < 0 || i > rtspClient.StreamState.AudioConfig.Length - 4)
         {
             return;
         }
 
-        string s = Encoding.UTF8.GetString(rtspClient.StreamConfig.Data, 4, i).Trim();
+        string s = Encoding.UTF8.GetString(rtspClient.StreamState.AudioConfig, 4, i).Trim();
 
         RawSoundFrame frame = null;
 
         if (String.Compare(s, EncodingFormats.AAC.ToString(), true) == 0)
         {
-            string txt1 = Encoding.ASCII.GetString(rtspClient.StreamConfig.Data, 4 + i, rtspClient.StreamConfig.Data.Length - 4 - i);
+            string txt1 = Encoding.ASCII.GetString(rtspClient.StreamState.AudioConfig, 4 + i, rtspClient.StreamState.AudioConfig.Length - 4 - i);
 
             // config is parsed as hexadecimal, while the other AAC fields are parsed as decimal.
             int config = Int32.Parse(ParameterParser.GetFieldValue(txt1, "config", new Char[] { '=' }, new Char[] { ';' }), NumberStyles.AllowHexSpecifier);
@@ -189,7 +194,7 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
 
             frame = new RawRTPAACFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(b), config, indexdeltaLength, indexLength, sizeLength, samplingFrequency);
         }
-        else if (String.Compare(s, EncodingFormats.G711_U.ToString(), true) == 0)
+        else if (String.Compare(s, EncodingFormats.G711U.ToString(), true) == 0)
         {
             byte[] rawG711Data = g711Decoder.Decode(b);
 
@@ -205,20 +210,20 @@ public abstract class MjpegHttpTunnelStreamBase : MjpegStreamBase5
         {
             // For G726 the whole parameter text must be a number in kbit/s. For example, "32"
             // gives 32000.
-            string txt1 = Encoding.ASCII.GetString(rtspClient.StreamConfig.Data, 4 + i, rtspClient.StreamConfig.Data.Length - 4 - i);
+            string txt1 = Encoding.ASCII.GetString(rtspClient.StreamState.AudioConfig, 4 + i, rtspClient.StreamState.AudioConfig.Length - 4 - i);
 
             frame = new RawG726Frame(ReferencedBytesFactory.CreateReferencedBytesFrom(b),
                 Int32.Parse(txt1) * 1000,
-                GBitOrder.LeastSignificant);
+                GBitOrder.Lsb);
         }
-        else if (String.Compare(s, EncodingFormats.GSM_AMR.ToString(), true) == 0)
+        else if (String.Compare(s, EncodingFormats.GSMAMR.ToString(), true) == 0)
         {
             frame = new RawGSMAMRFrame(ReferencedBytesFactory.CreateReferencedBytesFrom(b));
         }
 
         FrameProviderBase3.PublishRawFrame(frame);
 
-        OnSoundFrame(frame);
+        PushSecondaryFrame(frame);
     }
 }
 
@@ -242,7 +247,7 @@ public abstract class MjpegStreamBase5 : FrameProviderBase3
         mjpegReceiver.FrameReceived = new MjpegFrameAssembler.FrameHandler(OnFrameReceived);
     }
 
-    protected override bool ConnectCore(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         StreamId = Guid.NewGuid();
         FrameTimestamp = 0;
@@ -257,7 +262,7 @@ public abstract class MjpegStreamBase5 : FrameProviderBase3
         // The frame is published before OnVideoFrame is raised.
         FrameProviderBase3.PublishRawFrame(b);
 
-        OnVideoFrame(b);
+        PushFrame(b);
     }
 }
 
@@ -279,7 +284,7 @@ public abstract class Mpeg4StreamBase4 : FrameProviderBase3
         mpeg4Parser.FrameReceived = new Mpeg4FrameParser5.FrameHandler(OnFrameReceived);
     }
 
-    protected override bool ConnectCore(CancellationToken b)
+    protected override bool OpenStream(CancellationToken b)
     {
         // The parser is reset so that a partial frame from the last session is not joined to the
         // new stream.
@@ -296,11 +301,11 @@ public abstract class Mpeg4StreamBase4 : FrameProviderBase3
     {
         FrameProviderBase3.PublishRawFrame(b);
 
-        OnVideoFrame(b);
+        PushFrame(b);
     }
 }
 
-public abstract class PacketHeader
+public abstract class PacketHeader14
 {
     public Byte Version;
     public Byte Padding;
@@ -308,7 +313,7 @@ public abstract class PacketHeader
     public Byte PacketType;
     public Int32 Size;
 
-    public PacketHeader(byte[] b, int c, int d)
+    public PacketHeader14(byte[] b, int c, int d)
     {
         // The four header bytes at c must exist, so null input or a negative offset throws before
         // any byte is read.
@@ -394,7 +399,7 @@ public class ConfigHeader
     }
 }
 
-public class IndexPacket : PacketHeader
+public class IndexPacket : PacketHeader14
 {
     public Int32 SourceId;
     public Int64 Position;
@@ -419,7 +424,7 @@ public class IndexPacket : PacketHeader
     }
 }
 
-public class EntryListPacket : PacketHeader
+public class EntryListPacket : PacketHeader14
 {
     public Int32 SourceId;
     public FrameIndexEntry2[] Entries;
@@ -459,7 +464,7 @@ public class EntryListPacket : PacketHeader
         // The Size field is 7, and the 32-bit words after the header take 7 * 4 = 28 bytes. That
         // makes 32 bytes in total.
         byte[] x = new byte[dd * 4 + 4];
-        // Version 2, no padding and Bits 1 pack into 0x81, which the PacketHeader constructor
+        // Version 2, no padding and Bits 1 pack into 0x81, which the PacketHeader14 constructor
         // reads back as a one-entry packet.
         x[0] = (byte)((aa << 6) | (bb << 5) | (cc & 0x1f));
         x[1] = EntryListType;
@@ -509,7 +514,7 @@ public class EntryListPacket : PacketHeader
     public static byte EntryListType = 0xC9;
 }
 
-public class NamedPacket : PacketHeader
+public class NamedPacket : PacketHeader14
 {
     public ConfigHeader ConfigHeader;
 

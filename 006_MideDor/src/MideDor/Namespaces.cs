@@ -330,3 +330,7 @@ namespace Basic.GizmoClient { }
 namespace Basic.RealTimeFrameProviding { }
 namespace Basic.Utils.General { }
 namespace Gardalor.IpCameras { }
+namespace Gardalor.Collections { }
+namespace MideDor.DevCon.Trendnet.Basic.RTP.Auxiliary { }
+namespace Gardalor.Frames.Archive { }
+namespace Gardalor.PowerVision.Providers { }
