@@ -20,6 +20,7 @@ using Gardalor.Frames;
 
 using GardalorAddins;
 using GardalorAddins.Logging;
+using ByteReader = LittleEndianReader;
 
 
 
@@ -29,7 +30,7 @@ using GardalorAddins.Logging;
 /// session on the main service port.
 /// </summary>
 public class
-FrameStreamClient
+FrameStreamClient2
 : FrameProviderBase2
 {
   /// <summary>
@@ -142,7 +143,7 @@ FrameStreamClient
     };
 
   public
-  FrameStreamClient
+  FrameStreamClient2
   (
   ConnectionParameters
   conParams,
@@ -155,14 +156,14 @@ FrameStreamClient
     subParams)
   {
     this
-    .SetDefaultPort
+    .SetServerAndPort
     (
     80);
 
     // The back-channel default port number is used as a key. The port actually dialled is whatever
     // value the storage holds for that key.
     this
-    .controlPort
+    .port
     =
     this
     .ConParams
@@ -179,7 +180,7 @@ FrameStreamClient
   /// </summary>
   protected override
   bool
-  ConnectSession
+  OpenStream
   (
   CancellationToken
   token)
@@ -200,7 +201,7 @@ FrameStreamClient
     new
     KenoMdLoginClient
     (
-    this
+    this.conParams
     .GetCredential
     (),
 
@@ -236,7 +237,7 @@ FrameStreamClient
     this
     .host,
     this
-    .controlPort);
+    .port);
 
 
     this
@@ -254,7 +255,7 @@ FrameStreamClient
 
 
   protected override void
-  DisconnectSession()
+  ClearSources()
   {
     // Each resource is checked for null so that a session that failed partway can still be torn
     // down, and a repeated call does nothing.
@@ -282,8 +283,8 @@ FrameStreamClient
     !=
     null)
     {
-      TcpCloser
-      .Close
+      TcpExtensions
+      .CloseClient
       (
       this
       .soundClient);
@@ -297,7 +298,7 @@ FrameStreamClient
 
 
   protected override void
-  SendSoundLoop
+  PlaybackLoop
   (
   CancellationToken
   token)
@@ -381,7 +382,7 @@ FrameStreamClient
         .DataAvailable)
         {
           StreamHelper
-          .ReadExactly
+          .ReadFully
           (
           this
           .soundStream,
@@ -393,9 +394,9 @@ FrameStreamClient
           int
           length
           =
-          ((IByteReader)this
+          ((ByteReader)this
           .byteReader)
-          .ReadInt32
+          .GetInt32FromBytes
           (
           this
           .receiveBuffer,
@@ -465,7 +466,7 @@ FrameStreamClient
 
 
       StreamHelper
-      .ReadExactly
+      .ReadFully
       (
       stream,
 
@@ -481,7 +482,7 @@ FrameStreamClient
 
 
   protected override void
-  EnqueueSoundFrame
+  PushSoundFrame
   (
   RawSoundFrame
   frame)
@@ -593,7 +594,7 @@ KenoMdLoginClient
 
 
   private
-  ThreadHelper
+  WorkerThread
   keepAliveThread;
 
 
@@ -764,8 +765,8 @@ KenoMdLoginClient
     string
     mac
     =
-    MacAddressResolver
-    .GetMacAddress
+    NetworkInterfaceHelper
+    .GetBestMatchingName
     (
     this
     .host);
@@ -817,7 +818,7 @@ KenoMdLoginClient
 
 
     StreamHelper
-    .ReadExactly
+    .ReadFully
     (
     this
     .stream,
@@ -829,9 +830,9 @@ KenoMdLoginClient
     int
     length
     =
-    ((IByteReader)this
+    ((ByteReader)this
     .byteReader)
-    .ReadInt32
+    .GetInt32FromBytes
     (
     buffer,
     LengthOffset);
@@ -869,7 +870,7 @@ KenoMdLoginClient
 
 
     StreamHelper
-    .ReadExactly
+    .ReadFully
     (
     this
     .stream,
@@ -880,9 +881,9 @@ KenoMdLoginClient
 
     length
     =
-    ((IByteReader)this
+    ((ByteReader)this
     .byteReader)
-    .ReadInt32
+    .GetInt32FromBytes
     (
     buffer,
     LengthOffset);
@@ -920,7 +921,7 @@ KenoMdLoginClient
 
 
     StreamHelper
-    .ReadExactly
+    .ReadFully
     (
     this
     .stream,
@@ -931,9 +932,9 @@ KenoMdLoginClient
 
     length
     =
-    ((IByteReader)this
+    ((ByteReader)this
     .byteReader)
-    .ReadInt32
+    .GetInt32FromBytes
     (
     buffer,
     LengthOffset);
@@ -961,11 +962,11 @@ KenoMdLoginClient
     this
     .keepAliveThread
     =
-    ThreadHelper
+    WorkerThread
     .Start
     (
     new
-    KeepAliveWorker
+    ListenHandler
     (
     this
     .KeepAlive
@@ -1006,8 +1007,8 @@ KenoMdLoginClient
     {
       // If the worker is blocked in a read, closing the socket makes that read throw, and
       // KeepAlive logs it and ends.
-      TcpCloser
-      .Close
+      TcpExtensions
+      .CloseClient
       (
       this
       .tcpClient);
@@ -1028,7 +1029,7 @@ KenoMdLoginClient
   private void
   KeepAlive
   (
-  CancelToken
+  ThreadContext
   cancelToken)
   {
     try
@@ -1077,7 +1078,7 @@ KenoMdLoginClient
 
 
         StreamHelper
-        .ReadExactly
+        .ReadFully
         (
         this
         .stream,
@@ -1089,9 +1090,9 @@ KenoMdLoginClient
         int
         length
         =
-        ((IByteReader)this
+        ((ByteReader)this
         .byteReader)
-        .ReadInt32
+        .GetInt32FromBytes
         (
         buffer,
         LengthOffset);
@@ -1110,7 +1111,7 @@ KenoMdLoginClient
 
         // The next heartbeat is sent only after the reply is fully read and this wait completes.
         timer
-        .Wait
+        .WaitIfNeeded
         ();
       }
     } catch(Exception
@@ -1169,7 +1170,7 @@ KenoMdLoginClient
 
 
       StreamHelper
-      .ReadExactly
+      .ReadFully
       (
       stream,
 
@@ -1226,9 +1227,9 @@ KenoMdLoginClient
     byte[]
     lengthBytes
     =
-    ((IByteReader)this
+    ((ByteReader)this
     .byteReader)
-    .ToBytes
+    .GetBytes
     (
     body
     .Length);

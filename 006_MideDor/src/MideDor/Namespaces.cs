@@ -334,3 +334,6 @@ namespace Gardalor.Collections { }
 namespace MideDor.DevCon.Trendnet.Basic.RTP.Auxiliary { }
 namespace Gardalor.Frames.Archive { }
 namespace Gardalor.PowerVision.Providers { }
+namespace GardalorAddins { }
+namespace GardalorAddins.Logging { }
+namespace Gardalor.RealTimeFrameProviding.OutputQueues { }
