@@ -333,3 +333,10 @@ namespace Gardalor.IpCameras { }
 namespace Gardalor.Frames.StaticVideo { }
 namespace Gardalor.StreamActivitySources.StaticVideo { }
 namespace Gardalor.Frames.Video.Interframes { }
+namespace Gardalor.Collections { }
+namespace MideDor.DevCon.Trendnet.Basic.RTP.Auxiliary { }
+namespace Gardalor.Frames.Archive { }
+namespace Gardalor.PowerVision.Providers { }
+namespace GardalorAddins { }
+namespace GardalorAddins.Logging { }
+namespace Gardalor.RealTimeFrameProviding.OutputQueues { }
