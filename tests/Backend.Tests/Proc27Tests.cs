@@ -27,10 +27,17 @@ namespace Backend.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
+        // The web socket host starts just after the HTTP listener whose answer ends ServerRuns.WaitForStart.
+        private static int WebSocketPort(IServiceLocator services)
+        {
+            var host = services.Resolve<MainWebSocketHost>();
+            Assert.True(SpinWait.SpinUntil(() => host.Port > 0, Wait));
+            return host.Port;
+        }
+
         private static ClientWebSocket Connect(IServiceLocator services)
         {
-            var port = services.Resolve<MainWebSocketHost>().Port;
-            Assert.True(port > 0);
+            var port = WebSocketPort(services);
             var socket = new ClientWebSocket();
             using (var timeout = new CancellationTokenSource(Wait))
                 socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/webapi/ws"), timeout.Token).Wait();
@@ -152,7 +159,7 @@ namespace Backend.Tests
         {
             ClientServerProcsTests.WithServer((url, services) =>
             {
-                var wsUrl = new ServerUrls("http://127.0.0.1:" + services.Resolve<MainWebSocketHost>().Port + "/");
+                var wsUrl = new ServerUrls("http://127.0.0.1:" + WebSocketPort(services) + "/");
                 using (var monitor = new ServersUrlAvailabilityMonitor())
                 {
                     using (var connection = new WebSocketConnection(new WebSocketConnectionInfo(wsUrl, ClientServerProcsTests.Viewer), monitor))
@@ -250,7 +257,7 @@ namespace Backend.Tests
                     var live = channels.GetRealTimeCameraChannel(channel.Id);
                     using (var monitor = new ServersUrlAvailabilityMonitor())
                     {
-                        var server = new ToTheServersWebSocket(new ServerUrls("http://127.0.0.1:" + services.Resolve<MainWebSocketHost>().Port + "/"), monitor);
+                        var server = new ToTheServersWebSocket(new ServerUrls("http://127.0.0.1:" + WebSocketPort(services) + "/"), monitor);
                         var pipe = new AbstractCommandPipe(live, server, new Sink(), new CoreEventsDistributor());
                         Assert.True(pipe.StartAsync().Wait(Wait));
                         Assert.True(server.Subscribed.Task.Wait(Wait));
