@@ -15,6 +15,7 @@ using DevCon.Tmp.Foundation.Net.DigestAuth;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MideDor.DevCon.PSIA.Archive;
+using RequestContent = WebRequestData;
 
 /// <summary>
 /// Drives a PTZ camera over its HTTP XML interface. Most endpoints are hard-wired to channel 1;
@@ -56,6 +57,9 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
 
     protected override string PtzPath { get { return "/PTZCtrl"; } }
 
+    private Gardalor.IpDevices.PTZ.PtzCapabilities PtzCapabilities2 => Capabilities;
+    private CgiWebClient HttpCommandSender => (CgiWebClient)CgiExecutor;
+
     #endregion //properties
 
     #region methods
@@ -65,9 +69,9 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
     /// capabilities query, so this method makes a network call and can throw if the device is
     /// unreachable.
     /// </summary>
-    public override void ConfigureCapabilities()
+    public override void Reinitialization()
     {
-        base.ConfigureCapabilities();
+        base.Reinitialization();
 
         PtzCapabilities2.AutoFocusSupports = true;
 
@@ -94,7 +98,7 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
     /// The first focus step switches the camera to MANUAL focus once. After that, the flag stays
     /// cleared until something sets it again.
     /// </summary>
-    protected override void FocusIn(int speed)
+    protected override void FocusNearContinuous(int speed)
     {
         if (ManualModePending)
         {
@@ -111,7 +115,7 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
         SendRequest(url, body);
     }
 
-    protected override void FocusOut(int speed)
+    protected override void FocusFarContinuous(int speed)
     {
         if (ManualModePending)
         {
@@ -240,12 +244,12 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
 
     public override void StepZoomIn(int step)
     {
-        ZoomIn(step);
+        ZoomInContinuous(step);
     }
 
     public override void StepZoomOut(int step)
     {
-        ZoomOut(step);
+        ZoomOutContinuous(step);
     }
 
     /// <summary>
@@ -296,12 +300,12 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
         SetInfraredMode("day");
     }
 
-    public override void EnableLightSuppression()
+    public override void TurnOnBackLightMode()
     {
         SetLightSuppression(true);
     }
 
-    public override void DisableLightSuppression()
+    public override void TurnOffBackLightMode()
     {
         SetLightSuppression(false);
     }
@@ -309,7 +313,7 @@ internal class IsapiPtzControl : PsiaPtzControl //PtzDeviceBase
     /// The move request is followed at once by a stop request on the same endpoint. The camera
     /// therefore only moves for as long as one round trip takes.
     /// </summary>
-    public override void ContinuousMove(Int32 pan, Int32 tilt, Double zoom)
+    public void ContinuousMove(Int32 pan, Int32 tilt, Double zoom)
     {
         StartContinuousMove(pan, tilt, zoom);
 

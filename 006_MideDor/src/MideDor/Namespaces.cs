@@ -330,3 +330,8 @@ namespace Basic.GizmoClient { }
 namespace Basic.RealTimeFrameProviding { }
 namespace Basic.Utils.General { }
 namespace Gardalor.IpCameras { }
+namespace Gardalor.IpDevices.AuxCommands { }
+namespace Gardalor.IpDevices.ObjectDetection { }
+namespace Gardalor.IpDevices.PtzControl { }
+namespace DevCon.Tmp.Foundation.Net.Cgi.Xpath { }
+namespace DevCon.Tmp.Foundation.Net.DigestAuth { }
