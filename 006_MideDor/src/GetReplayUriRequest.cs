@@ -488,3 +488,12 @@ public class GetMetadataSearchResultsRequest
         WaitTime = waitTime;
     }
 }
+
+// The answer to GetMetadataSearchResults, as the out Recordingsearch.cs gives it; the search contract
+// (ISearchPortService.2.cs) names it.
+[MessageContract(WrapperName = "GetMetadataSearchResultsResponse", WrapperNamespace = "http://www.onvif.org/ver10/search/wsdl", IsWrapped = true)]
+public class GetMetadataSearchResultsResponse
+{
+    [MessageBodyMember(Namespace = "http://www.onvif.org/ver10/search/wsdl", Order = 0)]
+    public FindMetadataResultList ResultList;
+}
