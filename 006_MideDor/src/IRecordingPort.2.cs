@@ -1,3 +1,5 @@
+using MideDor.OnvifRecordingControl;
+
 [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
 [System.ServiceModel.ServiceContractAttribute(Namespace="http://www.onvif.org/ver10/recording/wsdl", ConfigurationName="OnvifRecordingControl.RecordingPort")]
 public interface IRecordingPort {

@@ -33,4 +33,36 @@ namespace MideDor.OnvifRecordingControl {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
     public class ArrayOfFileProgress {
     }
+    
+    /// <summary>The recording service's capabilities and the recording, track and job types that the recording
+    /// contract (IRecordingPort.2.cs) names; nothing reads their members.</summary>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/recording/wsdl")]
+    public class Capabilities {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/recording/wsdl")]
+    public class RecordingOptions {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class RecordingConfiguration {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class TrackConfiguration {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class RecordingJobConfiguration {
+    }
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.onvif.org/ver10/schema")]
+    public class RecordingJobStateInformation {
+    }
 }

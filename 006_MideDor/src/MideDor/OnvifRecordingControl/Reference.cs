@@ -189,4 +189,10 @@ namespace MideDor.OnvifRecordingControl {
             this.AnyElement = anyElement;
         }
     }
+    
+    // GetRecordings' request (no body), as the out CameraStreaming/onvif_recording_search_proxy.cs gives it; the
+    // recording contract (IRecordingPort.2.cs) names it.
+    [System.ServiceModel.MessageContractAttribute(WrapperName="GetRecordings", WrapperNamespace="http://www.onvif.org/ver10/recording/wsdl", IsWrapped=true)]
+    public class GetRecordingsRequest {
+    }
 }
