@@ -340,3 +340,8 @@ namespace Gardalor.PowerVision.Providers { }
 namespace GardalorAddins { }
 namespace GardalorAddins.Logging { }
 namespace Gardalor.RealTimeFrameProviding.OutputQueues { }
+namespace Gardalor.IpDevices.AuxCommands { }
+namespace Gardalor.IpDevices.ObjectDetection { }
+namespace Gardalor.IpDevices.PtzControl { }
+namespace DevCon.Tmp.Foundation.Net.Cgi.Xpath { }
+namespace DevCon.Tmp.Foundation.Net.DigestAuth { }
