@@ -460,12 +460,7 @@ namespace MideDor.OnvifImaging
 
 namespace MideDor.OnvifRecordingControl
 {
-    [ServiceContract(Namespace = "http://www.onvif.org/ver10/recording/wsdl", Name = "RecordingPort")]
-    internal interface RecordingPort
-    {
-    }
-
-    internal class RecordingPortClient : ClientBase<RecordingPort>
+    internal class RecordingPortClient : ClientBase<global::IRecordingPort>
     {
         public RecordingPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
@@ -475,24 +470,8 @@ namespace MideDor.OnvifRecordingControl
 
 namespace MideDor.OnvifRecordingSearch
 {
-    [ServiceContract(Namespace = "http://www.onvif.org/ver10/search/wsdl", Name = "SearchPort")]
-    internal interface SearchPort
-    {
-        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/FindRecordings", ReplyAction = "*"), XmlSerializerFormat]
-        FindRecordingsResponse FindRecordings(FindRecordingsRequest request);
-
-        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/GetRecordingSearchResults", ReplyAction = "*"), XmlSerializerFormat]
-        GetRecordingSearchResultsResponse GetRecordingSearchResults(GetRecordingSearchResultsRequest request);
-
-        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/FindEvents", ReplyAction = "*"), XmlSerializerFormat]
-        FindEventsResponse FindEvents(FindEventsRequest request);
-
-        [OperationContract(Action = "http://www.onvif.org/ver10/search/wsdl/GetEventSearchResults", ReplyAction = "*"), XmlSerializerFormat]
-        global::GetEventSearchResultsResponse GetEventSearchResults(global::GetEventSearchResultsRequest request);
-    }
-
     // The recording and event searches ArchiveWatcher runs: a search started for its token, its results asked page by page.
-    internal class SearchPortClient : ClientBase<SearchPort>
+    internal class SearchPortClient : ClientBase<global::ISearchPortService>
     {
         public SearchPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
@@ -500,17 +479,17 @@ namespace MideDor.OnvifRecordingSearch
 
         public string FindRecordings(SearchScope scope, int maxMatches, string keepAliveTime)
         {
-            return Channel.FindRecordings(new FindRecordingsRequest(scope, maxMatches, keepAliveTime)).SearchToken;
+            return Channel.FindRecordings(new global::FindRecordingsRequest(scope, maxMatches, keepAliveTime)).SearchToken;
         }
 
         public FindRecordingResultList GetRecordingSearchResults(string searchToken, int minResults, int maxResults, string waitTime)
         {
-            return Channel.GetRecordingSearchResults(new GetRecordingSearchResultsRequest(searchToken, minResults, maxResults, waitTime)).ResultList;
+            return Channel.GetRecordingSearchResults(new global::GetRecordingSearchResultsRequest(searchToken, minResults, maxResults, waitTime)).ResultList;
         }
 
         public string FindEvents(System.DateTime startPoint, System.DateTime endPoint, SearchScope scope, EventFilter searchFilter, bool includeStartState, int maxMatches, string keepAliveTime)
         {
-            return Channel.FindEvents(new FindEventsRequest(startPoint, endPoint, scope, searchFilter, includeStartState, maxMatches, keepAliveTime)).SearchToken;
+            return Channel.FindEvents(new global::FindEventsRequest(startPoint, endPoint, scope, searchFilter, includeStartState, maxMatches, keepAliveTime)).SearchToken;
         }
 
         public FindEventResultList GetEventSearchResults(string searchToken, int minResults, int maxResults, string waitTime)
@@ -522,14 +501,19 @@ namespace MideDor.OnvifRecordingSearch
 
 namespace MideDor.OnvifReplay
 {
-    [ServiceContract(Namespace = "http://www.onvif.org/ver10/replay/wsdl", Name = "ReplayPort")]
-    internal interface ReplayPort
+    /// <summary>The replay service's capabilities and configuration, the schema types the first-commit contract
+    /// (IReplayPort.cs) names; nothing reads their members.</summary>
+    [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/replay/wsdl")]
+    public class Capabilities
     {
-        [OperationContract(Action = "http://www.onvif.org/ver10/replay/wsdl/GetReplayUri", ReplyAction = "*"), XmlSerializerFormat]
-        global::GetReplayUriResponse GetReplayUri(global::GetReplayUriRequest request);
     }
 
-    internal class ReplayPortClient : ClientBase<ReplayPort>
+    [System.Xml.Serialization.XmlType(Namespace = "http://www.onvif.org/ver10/schema")]
+    public class ReplayConfiguration
+    {
+    }
+
+    internal class ReplayPortClient : ClientBase<global::IReplayPort>
     {
         public ReplayPortClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
         {
