@@ -25,7 +25,7 @@ using MideDor.DevCon.Beward.Models.BD_Series.IO;
 using BdrVideoSubStream = RtspStreamProviderPrimary;
 using BewardBSeriesVideoSubStream = RtspStreamProviderPrimary;
 using GenericSubStream = RtspStreamProviderPrimary;
-using SeeComVideoSubStream = SeeComSnpAfSeekingSubStream;
+using SeeComVideoSubStream = SeeComSnpRtspStream;
 using BewardBSeriesAudioOutSubStream = AudioTransmitStream2;
 using BewardBdAudioOutSubStream = AudioTransmitStream2;
 using Beward_BK_Cgi_AudioOut_SubStream = AudioTransmitStream2;

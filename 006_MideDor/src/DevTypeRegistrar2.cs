@@ -10,6 +10,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.SeeCom.Models.SNP.Alarm;
 using ChannelStreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
+using SeeComSnpAfSeekingSubStream = SeeComSnpRtspStream;
 
 /// <summary>
 /// Registers a device type built on the SNP AF stream and PTZ classes under the given id, brand and

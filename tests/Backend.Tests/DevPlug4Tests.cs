@@ -24,7 +24,7 @@ namespace Backend.Tests
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
         // The four plug-ins register their types with the server's host; a channel of the SNP AF type (its H.264 main
-        // stream, SeeComSnpAfSeekingSubStream) asks the camera's RTSP port (the channel's port 554) for the base path (the
+        // stream, the first-commit SeeComSnpRtspStream of Plugin.2.cs) asks the camera's RTSP port (the channel's port 554) for the base path (the
         // main stream's, no "/1") and hands the key frame to the server's main stream.
         [Fact]
         public void PluginsRegisterTheirTypesAndAnSnpAfChannelStreamsTheCamerasH264()
@@ -64,7 +64,7 @@ namespace Backend.Tests
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.IsType<SeeComSnpAfSeekingSubStream>(driver);
+                    Assert.IsType<SeeComSnpRtspStream>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
                     lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
                     lock (requests) Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+ ", requests.First(r => r.StartsWith("DESCRIBE")));
