@@ -151,11 +151,11 @@ namespace Backend.Tests
         }
 
         // The Ai-IC types' data-channel drivers: an Ai-ICxx MPEG-4 channel (FrameDecodingCameraStream, joined to
-        // RawDataCameraStream) and an Ai-IC59 H.264 channel (the written SingleStreamHandler on HttpPortDiscoveryStream)
+        // RawDataCameraStream) and an Ai-IC59 H.264 channel (the built HttpPortDiscoveryStream, as the Ai-ICxx's H.264)
         // learn their ports from ServerInfo.cgi, log in on the data channel and hand on the key frame of the RTSP stream.
         [Theory]
         [InlineData(CameraDevicePlugin2.IcxxDeviceTypeGuid, VideoStreamFormats.Mpeg4, "JPEG", typeof(MideDor.RawDataCameraStream), typeof(Gardalor.Frames.Video.RawMJPEGFrame))]
-        [InlineData(CameraDevicePlugin2.Ic59DeviceTypeGuid, VideoStreamFormats.H264, "H264", typeof(MideDor.SingleStreamHandler), typeof(Gardalor.Frames.Video.RawH264IFrame))]
+        [InlineData(CameraDevicePlugin2.Ic59DeviceTypeGuid, VideoStreamFormats.H264, "H264", typeof(MideDor.HttpPortDiscoveryStream), typeof(Gardalor.Frames.Video.RawH264IFrame))]
         public void AiIcChannelStreamsOverTheDataChannelPorts(string type, VideoStreamFormats format, string codec, Type driverType, Type frameType)
         {
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 " + codec + "/90000\r\n" +
