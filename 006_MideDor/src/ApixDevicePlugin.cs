@@ -23,6 +23,7 @@ using BoxE2DigitalOutputs = CameraDigitalOutputs;
 using Evidence_ApixBoxE2_AlarmSubStream = DigitalInputMonitor2;
 using Evidence_ApixBoxE2_DetectionSubStream = TcpFrameProvider3;
 using Evidence_ApixBulletE4_DetectionSubStream = TcpFrameProvider3;
+using UdpSoundStreamProvider = UdpAudioUplink;
 
 /// <summary>
 /// Plug-in that registers the Apix camera family with the host. Every model is keyed by a fixed

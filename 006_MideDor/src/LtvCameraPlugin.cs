@@ -37,6 +37,7 @@ using IoPortController = AlarmPortDigitalOutputs;
 using HttpDeviceFinder = LtvDeviceFinder;
 using NvrPriorityVerificator = EnumPriorityVerificator;
 using VerificationStrategyBase = EnumPriorityVerificator;
+using UdpSoundStreamProvider = UdpAudioUplink;
 
 public partial class LtvCameraPlugin : IPlugin
 {

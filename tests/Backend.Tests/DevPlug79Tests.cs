@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
+using Gardalor.Frames.Sound;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
@@ -15,7 +17,7 @@ namespace Backend.Tests
     // Issues 24, 29-31 (part devPlug79, session 23): the Apix plug-in (006 ApixDevicePlugin.cs, brand Evidence) loaded
     // by the server's plug-in host; its Dome/M2 type picks its main stream's driver by the channel's format: an H.264
     // channel's main stream (the server's SubStreamA) is the VDG HTTP stream H264CameraSource, read from Dev5moTests' web
-    // camera on 127.0.0.1.
+    // camera on 127.0.0.1. Part w3 (session 37): the Box/E2 type's sound to the camera is the first-commit UdpAudioUplink.
     [Collection("LogFacade.LogManager")]
     public class DevPlug79Tests
     {
@@ -87,6 +89,45 @@ namespace Backend.Tests
             finally
             {
                 camera.Stop();
+            }
+        }
+
+        [Fact]
+        public void ApixBoxE2SoundGoesToTheCamerasAudioPortInDatagramsOfTwoHundredBytes()
+        {
+            // The type's AudioDirect slot (UdpSoundStreamProvider = the first-commit UdpAudioUplink) sends to the camera's
+            // port 5432, fixed by its protocol: the stand-in camera listens on a loopback address of its own, so the port
+            // is free.
+            var random = new Random();
+            var address = new IPAddress(new byte[] { 127, (byte)random.Next(1, 255), (byte)random.Next(1, 255), (byte)random.Next(2, 255) });
+            var camera = new UdpClient(new IPEndPoint(address, 5432));
+            try
+            {
+                camera.Client.ReceiveTimeout = 10000;
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "apix-box", DevTypeId = new Guid("ECD00FD8-0B64-4D17-B48E-BD96A985682E"),
+                    Ip = address.ToString(), Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main)
+                });
+                byte[] sound = Enumerable.Range(0, 500).Select(i => (byte)i).ToArray();
+                try
+                {
+                    using (var memory = new BytesMemoryManager(1 << 20, 4096))
+                        cameraService.SendSound(new RawG711UFrame(memory.CreateReferencedBytesFrom(sound, 0, sound.Length)));
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    Assert.Equal(sound.Take(200).ToArray(), camera.Receive(ref from));
+                    Assert.Equal(sound.Skip(200).Take(200).ToArray(), camera.Receive(ref from));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.AudioDirect));
+                }
+            }
+            finally
+            {
+                camera.Close();
             }
         }
     }
