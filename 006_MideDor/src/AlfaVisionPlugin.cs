@@ -11,7 +11,7 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Arecont_DetectionSubStream = CameraStreaming.ArecontAlarmSubStream;
-using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 using DefaultVideoStream = RtspStreamProviderPrimary;
 // The out Plugin.cs's two Arecont streams are the older versions of these built ones (the same ETag/JPEG parts, the same
 // RTSP path and port hooks), as its ArecontPlugin is the built ArecontVisionPlugin's.

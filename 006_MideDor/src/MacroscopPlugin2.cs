@@ -290,7 +290,7 @@ public class MacroscopPlugin2 : IPlugin
 		   
 		                              // The N-series detection is served by a handler type from
 		                              // the Beward namespace.
-		                              res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream);
+		                              res.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof (CameraStreaming.InputAlarmSubStream);
 
 		                              // N-series maps the primary handlers without checking
 		                              // subParams[0]'s format. That matches the two media stream

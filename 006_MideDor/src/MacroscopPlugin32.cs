@@ -130,7 +130,7 @@ public class MacroscopPlugin32 : Gardalor.IPlugin
             var service = new CameraService(conParam, subParams);
             // IO is mapped to the alarm substream class. The media stream infos below include IO
             // in SupportedStreamTypes to match, so keep the two in step.
-            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream);
+            service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(CameraStreaming.InputAlarmSubStream);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(OdisWdrStreamProvider);
             service.StreamProviderTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryStream] = typeof(OdisWdrStreamProvider);
             // Secondary and SecondaryH264 get a provider only when exactly two substream parameter

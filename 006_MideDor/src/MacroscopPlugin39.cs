@@ -7,7 +7,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.KENO.Models.KN_BE_CE_DExxxxxx.Discovery;
-using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 using Gardalor.Config;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Discovery;

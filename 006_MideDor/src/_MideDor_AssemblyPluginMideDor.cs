@@ -40,7 +40,7 @@ using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxx
 using StreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
 // The KENO BE/CE/DE family's drivers as MacroscopPlugin39 joins them (Beward clones, README, part devPlug82); the
 // generic sub-stream is the AxyCam alarm reader, as the plug-in's sister registration (CameraDevicePlugin.cs) names it.
-using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream;
+using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 using DefaultVideoStream = RtspStreamProviderPrimary;
 using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
 using ConnectionParamsHolder = RtspStreamSettings;

@@ -15,7 +15,7 @@ namespace Backend.Tests
     // host; its WDR type's main stream (the built Beward RTSP stream RtspStreamProviderPrimary) made through the registry
     // as the server makes it: the RTSP port asked of Dev5moTests' stand-in web camera (/cgi-bin/rtsp_cgi), the video from
     // DevicePluginChannelTests' stand-in RTSP camera on that port; and its IO stream (Beward_BSeries_AlarmSubStream,
-    // written) reading a stand-in's input states, all on 127.0.0.1.
+    // the first-commit CameraStreaming.InputAlarmSubStream since part w3) reading a stand-in's input states, all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DevPlug40Tests
     {
@@ -89,7 +89,7 @@ namespace Backend.Tests
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Wdr, false, false, false, false,
                     "admin", "secret", false, false, true, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
-                var driver = new MideDor.DevCon.Beward.Models.B_Series.IO.Beward_BSeries_AlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
+                var driver = new CameraStreaming.InputAlarmSubStream(conParams, new SubStreamParameters(StreamTypes.Main));
                 var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
                 driver.EventReceived += (sender, args) =>
                 {

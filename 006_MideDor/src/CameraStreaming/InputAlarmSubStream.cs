@@ -3,6 +3,10 @@ using Basic;
 using Basic.Device.Alarm;
 using System.Net;
 using System.Threading;
+// Part w3: the Beward N/B-series inputs stream the plug-ins name Beward_BSeries_AlarmSubStream; its helpers under the
+// built names: the Beward paths CgiPaths, the inputs-count query of ContactStateQueries, the "inputN=V" reader Axis_2xx_IO_Helper.
+using PortCgiSettings = CgiPaths;
+using InputStateIOHelper = MideDor.DevCon.Axis.Models.Axis_2xxCam.IO.Axis_2xx_IO_Helper;
 
 namespace CameraStreaming
 {
@@ -27,15 +31,15 @@ namespace CameraStreaming
 		/// </summary>
 		protected override bool OpenStream(CancellationToken cancellationToken)
 		{
-			SetDefaultPort(80);
-			base.IOHelper = new InputStateIOHelper(base.OnInputStateChanged);
-			inputStatePath = CgiPathBuilder.BuildPortPath(GetConnectionConfig(), DigitalPortType.Input, CgiSettings.GetBasePath(), CgiSettings.GetInputPath());
+			SetServerAndPort(80);
+			base.IOHelper = new InputStateIOHelper(base.OnInputSignalLevelChanged);
+			inputStatePath = ContactStateQueries.CreateContactStateUpdateQuery(conParams, DigitalPortType.Input, CgiSettings.AdminParamPath, CgiSettings.InputPath);
 			return base.OpenStream(cancellationToken);
 		}
 
 		protected override AlarmType GetAlarmDataType(string data)
 		{
-			return AlarmType.InputActivation;
+			return AlarmType.DigitalInput;
 		}
 
 		/// <summary>
@@ -44,8 +48,8 @@ namespace CameraStreaming
 		/// </summary>
 		protected override string RecieveData(CancellationToken cancellationToken)
 		{
-			WebRequest request = StreamHelpers.WebRequestFactory.CreateGetRequest(new StreamHelpers.RequestSettings(GetConnectionConfig(), inputStatePath));
-			return CgiCommandExecutor.Execute(request);
+			WebRequest request = WebRequestFactory.CreateGetRequest(new RequestSettings(conParams, inputStatePath));
+			return CgiCommandExecutor.DownloadString(request);
 		}
 	}
 }

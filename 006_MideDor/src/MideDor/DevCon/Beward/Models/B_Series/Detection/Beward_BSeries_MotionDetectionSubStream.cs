@@ -7,8 +7,9 @@ using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.Beward.Models.B_Series.IO;
-// AlarmData: the data the built B-series alarm stream (its base) reads, the inputs' states.
-using AlarmData = System.Collections.Generic.List<Gardalor.IpDevices.IO.DigitalPort>;
+// AlarmData: the data the B-series alarm stream (its base, the first-commit CameraStreaming.InputAlarmSubStream, part w3) reads, the answer text.
+using AlarmData = System.String;
+using Beward_BSeries_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 
 
 namespace MideDor.DevCon.Beward.Models.B_Series.Detection
