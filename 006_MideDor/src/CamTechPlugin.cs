@@ -9,7 +9,7 @@ using MideDor;
 // registrar's recorder (part camtech25).
 using Uniview_Cam_DetectionSubStream = OnvifLiveStream;
 using RtspSoundProvider = RtspUrlResolver;
-using DvrLiveStream = NvrMainStreamFrameSource;
+using DvrLiveStream = UnicastStream;
 using IDIS_DvrAlarmSubStream = OnvifLiveStream;
 using System;
 using System.Collections.Generic;

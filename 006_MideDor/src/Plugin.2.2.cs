@@ -218,23 +218,3 @@ public class UniviewPlugin : IPlugin
 
     #endregion
 }
-
-class UnicastStream : CameraStreamBase4
-{
-    public UnicastStream(ConnectionParameters conParams, SubStreamParameters subParams) : base(conParams, subParams) { }
-
-    protected override int RtspPort()
-    {
-        // The port is fixed at 554, whatever the connection parameters hold.
-        return 554;
-    }
-
-    protected override string GetRequestPath()
-    {
-        // Every stream type other than Main is requested as s1. Example: channel 2, non-main
-        // stream gives "/unicast/c2/s1/live".
-        int streamId = subParams.StreamType == StreamTypes.Main ? 0 : 1;
-        string result = string.Format("/unicast/c{0}/s{1}/live", conParams.ChannelNum, streamId);
-        return result;
-    }
-}

@@ -16,6 +16,7 @@ using OutputSoundCodecResolver = RtspUrlResolver;
 using NvrChannelModule = ArchiveSearchProvider;
 using NvrPtzController = MideDor.HttpPtzController2;
 using NvrPlaybackFrameSource = OnvifLiveStream;
+using NvrMainStreamFrameSource = UnicastStream;
 
 
 public static class UniviewDeviceRegistrar

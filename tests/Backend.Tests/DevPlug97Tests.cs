@@ -17,7 +17,7 @@ namespace Backend.Tests
 {
     // Issues 24, 29-31 (part uniview24, session 24): the Uniview plug-in (UniviewDeviceRegistrar.cs: UniviewPlugin, its camera
     // registrar and its recorder registrar) loaded by the server's plug-in host; a recorder channel's live stream
-    // (NvrMainStreamFrameSource) from DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port) and a
+    // (NvrMainStreamFrameSource: the first commit's UnicastStream) from DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port) and a
     // camera channel's LAPI PTZ controller against Dev5moTests' web camera, both on 127.0.0.1, made through the registry.
     [Collection("LogFacade.LogManager")]
     public class DevPlug97Tests
@@ -63,7 +63,7 @@ namespace Backend.Tests
             try
             {
                 Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", rtspRequests));
-                Assert.IsType<NvrMainStreamFrameSource>(driver);
+                Assert.IsType<UnicastStream>(driver);
                 lock (frames)
                 {
                     Assert.Equal(ChannelStreamTypes.SubStreamA, frames[0].StreamType);
