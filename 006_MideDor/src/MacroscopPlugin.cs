@@ -12,7 +12,6 @@ using MideDor.DevCon.Beward.Models.B_Series.IO;
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using Beward_BSeries_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 
 /// <summary>
 /// Registers three model groups of the brand, each with its own device type and media stream info.
