@@ -1,3 +1,4 @@
+using DeviceFinderBase = FinderBase;
 using System;
 using System.IO;
 using System.Collections.Generic;

@@ -23,4 +23,7 @@ public abstract class FinderBase : IDeviceFinder
 
         DeviceFound?.Invoke(this, new DeviceFoundArgs(deviceInfo));
     }
+
+    /// <summary>RaiseDeviceFound under the name the finders on "DeviceFinderBase" (this class, by per-file alias) call.</summary>
+    protected void OnDeviceFound(DeviceInformation deviceInfo) { RaiseDeviceFound(deviceInfo); }
 }

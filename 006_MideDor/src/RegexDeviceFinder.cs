@@ -5,7 +5,7 @@ using Gardalor.IpDevices.Discovery;
 /// Finds the devices whose model name matches a pattern (the MicroDigital NetworkCameraPlugin's Ixxxx and N types, each
 /// in a kit of its own with no verificator): the UPnP search, as 003's RegexDiscoveryKit pairs it with its regular expressions.
 /// </summary>
-public class RegexDeviceFinder : DeviceFinderBase
+public class RegexDeviceFinder : FinderBase
 {
     private readonly Regex modelRegex;
     private UpnpFinder finder;

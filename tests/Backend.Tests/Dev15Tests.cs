@@ -14,10 +14,10 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class Dev15Tests
     {
-        private static DeviceFinderBase Finder(string name) =>
-            (DeviceFinderBase)Activator.CreateInstance(typeof(UdpDeviceFinderBase).Assembly.GetType(name, true), true);
+        private static FinderBase Finder(string name) =>
+            (FinderBase)Activator.CreateInstance(typeof(UdpDeviceFinderBase).Assembly.GetType(name, true), true);
 
-        private static List<DeviceInformation> Search(DeviceFinderBase finder, Action whileSearching)
+        private static List<DeviceInformation> Search(FinderBase finder, Action whileSearching)
         {
             var found = new List<DeviceInformation>();
             finder.DeviceFound += (sender, e) => { lock (found) found.Add(e.DeviceInformation); };

@@ -23,26 +23,4 @@ namespace Gardalor.IpDevices.Discovery
 
         public DeviceInformation DeviceInformation { get; private set; }
     }
-
-    /// <summary>Base of the finders: each reports what it finds through <see cref="OnDeviceFound"/>.</summary>
-    public abstract class DeviceFinderBase : IDeviceFinder
-    {
-        public event EventHandler<DeviceFoundArgs> DeviceFound;
-
-        public abstract string GetName();
-
-        public abstract void StartSearch();
-
-        public abstract void StopSearch();
-
-        /// <summary>Stamps the device with this finder and raises <see cref="DeviceFound"/>; null is dropped.</summary>
-        protected void OnDeviceFound(DeviceInformation deviceInformation)
-        {
-            if (deviceInformation == null)
-                return;
-            deviceInformation.FinderName = GetName();
-            deviceInformation.FinderType = GetType();
-            DeviceFound?.Invoke(this, new DeviceFoundArgs(deviceInformation));
-        }
-    }
 }

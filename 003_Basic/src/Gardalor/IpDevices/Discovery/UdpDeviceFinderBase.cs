@@ -1,3 +1,4 @@
+using DeviceFinderBase = FinderBase;
 using System;
 using System.Net;
 using System.Net.Sockets;
