@@ -3,8 +3,9 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using System.Net;
-// The RTSP session of the out base SimpleStreamProvider is 003's RTSP provider (host/Path2 = ipAddress/auxiliaryText).
-using SimpleStreamProvider = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
+// Its out base SimpleStreamProvider (Vivotek's MPEG-4 RTSP source) is the built AudioVideoRtspSourceBase, as in
+// RtspFrameProviderBase3.cs (part a4, session 38; host/Path2 = ipAddress/auxiliaryText).
+using SimpleStreamProvider = AudioVideoRtspSourceBase;
 
 /// <summary>
 /// Класс, предоставляющий механизмы для получения кадров камер Vivotek,
