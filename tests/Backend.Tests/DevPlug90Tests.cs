@@ -70,5 +70,52 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // Part r6 (session 38): the IP-P0xx.x is the OMNY PRO's make (the Omny control port, RtspAudioStream): its inputs
+        // stream is the OMNY inputs reader, which raises the input a stand-in's control port on 127.0.0.1 reports.
+        [Fact]
+        public void IpP0xxInputsStreamReadsTheOmnyControlPort()
+        {
+            var camera = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            System.Net.Sockets.TcpClient accepted = null;
+            camera.BeginAcceptTcpClient(ar =>
+            {
+                var raised = System.Text.Encoding.ASCII.GetBytes("INNER:ALARM:INPORT:1:1\r\n");
+                try { accepted = camera.EndAcceptTcpClient(ar); accepted.GetStream().Write(raised, 0, raised.Length); } catch (Exception) { }
+            }, null);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "cam", DevTypeId = IpP0xx, Ip = "127.0.0.1", Login = "admin", Password = "admin", IsIOProcessingOn = true,
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { CommonPortNames.OmnyServicePort, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+                });
+                var levels = new List<int>();
+                ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+                {
+                    var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (input != null) lock (levels) levels.Add(input.Level);
+                };
+                cameraService.StartStream(ChannelStreamTypes.IO);
+                var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+                try
+                {
+                    Assert.IsType<MideDor.DevCon.OMNY.OmnyCam.Detection.OmnyDetectionSubStream>(stream);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (levels) return levels.Contains(1); }, 10000));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, stream);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+                if (accepted != null) accepted.Close();
+            }
+        }
     }
 }
