@@ -21,7 +21,7 @@ using SecondaryStream2 = DefaultSubStream;
 using SviX5xxVideoStream = DefaultSubStream;
 using PrimaryVideoStream = BrickcomMediaPlayerStream;
 using SpezVision_SVI_912_DetectionSubStream = BrickcomMediaPlayerStream;
-using SVI642MAlarmSubStream = BrickcomMediaPlayerStream;
+using SVI642MAlarmSubStream = OnvifLiveStream;
 using BroadcastDeviceFinder5 = UpnpFinder;
 using DefaultDeviceVerificator = MatchingVerificator;
 

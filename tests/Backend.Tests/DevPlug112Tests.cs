@@ -95,5 +95,18 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
+        // Part r6 (session 38): the SVI-x4xx (an ONVIF-found IPC) reads its inputs and motion, its IO and MdStream slots,
+        // through the ONVIF event stream OnvifLiveStream; its video stays the vendor's RTSP driver.
+        [Fact]
+        public void SviX4xxInputsAndMotionSlotsTakeTheOnvifEventStream()
+        {
+            var x4xx = new Guid(SpezVisionPlugin.SviX4xxTypeId);
+            var conParams = new SecChannel { Id = Guid.NewGuid(), DevTypeId = x4xx, Ip = "127.0.0.1" }.ExtractConnectionParameters();
+            var service = (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[x4xx].GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main) });
+            Assert.Equal(typeof(OnvifLiveStream), service.SubStreamTypes[ChannelStreamTypes.IO]);
+            Assert.Equal(typeof(OnvifLiveStream), service.SubStreamTypes[ChannelStreamTypes.MdStream]);
+            Assert.Equal(typeof(BrickcomMediaPlayerStream), service.SubStreamTypes[ChannelStreamTypes.Primary]);
+        }
     }
 }
