@@ -10,7 +10,7 @@ using MideDor;
 using Uniview_Cam_DetectionSubStream = OnvifLiveStream;
 using RtspSoundProvider = RtspUrlResolver;
 using DvrLiveStream = UnicastStream;
-using IDIS_DvrAlarmSubStream = OnvifLiveStream;
+using IDIS_DvrAlarmSubStream = EventStreamProvider;
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
