@@ -10,7 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 using MideDor;
 // Part garvolix34: the drivers this plug-in names, joined to the built classes doing that work (README).
 using BelravioDeviceFinder = DHDiscovery3;
-using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
+using GenericSubStream = GarvolixAudioStream;
 using Ipc2NcxxxxxSubStream = MelnonexArchiveSubStream;
 using GarvolixSeriesConnectionHandler = CameraStreaming.CameraAlarmOutputController;
 using Garvolix1xCamConnectionHandler = CameraStreaming.CameraAlarmOutputController;
