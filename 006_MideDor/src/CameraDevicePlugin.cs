@@ -14,7 +14,7 @@ using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxx
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO;
 using BelravioDeviceFinder = DHDiscovery3;
 using PriorityVerificator = EnumPriorityVerificator;
-using GenericSubStream = MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream;
+using GenericSubStream = GarvolixAudioStream;
 using Beward_BSeries_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 
 public class CameraDevicePlugin : IPlugin
