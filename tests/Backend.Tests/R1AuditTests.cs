@@ -56,6 +56,46 @@ namespace Backend.Tests
             }
         }
 
+        // The BD series' inputs slot (Beward_BD_IO_SubStream) is the Beward inputs poll, on the same param.cgi/io CGI pair as
+        // the type's own outputs controller BewardDigitalIo: the inputs counted, their states asked and raised.
+        [Fact]
+        public void BdSeriesInputsStreamPollsTheBewardInputsCgi()
+        {
+            var requests = new List<string>();
+            var web = DevRtspTests.WebCamera(new Dictionary<string, string>
+            {
+                { "/cgi-bin/admin/param.cgi?action=list&group=Input", "NbrOfInputs=2\r\n" },
+                { "/cgi-bin/io/input.cgi?checkactive=1,2", "input1=0\r\ninput2=1\r\n" }
+            }, requests);
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "bd-io", DevTypeId = new Guid("EB0442F7-99AE-40e1-B189-55B6F8D4282D"),
+                Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret", IsIOProcessingOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            });
+            var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            ((CameraStreamProvider)cameraService).NewRawEvent += (sender, e) =>
+            {
+                var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                if (input != null)
+                    lock (events) events.Add(input);
+            };
+            cameraService.StartStream(ChannelStreamTypes.IO);
+            var stream = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO);
+            try
+            {
+                Assert.IsType<CameraStreaming.InputAlarmSubStream>(stream);
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count > 1; }, 10000), string.Join("|", Copy(requests)));
+                lock (events) Assert.Equal(new[] { "1:0", "2:1" }, events.Take(2).Select(e => e.InputNumber + ":" + e.Level));
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, stream);
+                web.Stop();
+            }
+        }
+
         private static string[] Copy(List<string> requests)
         {
             lock (requests)
