@@ -136,7 +136,7 @@ namespace Backend.Tests
             }
         }
 
-        private static string DvripRead(NetworkStream stream)
+        internal static string DvripRead(NetworkStream stream)
         {
             byte[] header = DvripReadExactly(stream, 20);
             return BitConverter.ToUInt16(header, 14) + " " + Encoding.ASCII.GetString(DvripReadExactly(stream, BitConverter.ToInt32(header, 16)));
@@ -150,12 +150,12 @@ namespace Backend.Tests
             return data;
         }
 
-        private static void DvripWrite(NetworkStream stream, int command, string body)
+        internal static void DvripWrite(NetworkStream stream, int command, string body)
         {
             DvripPacket(stream, 0x1FF, command, Encoding.ASCII.GetBytes(body));
         }
 
-        private static void DvripPacket(NetworkStream stream, int head, int command, byte[] payload)
+        internal static void DvripPacket(NetworkStream stream, int head, int command, byte[] payload)
         {
             var packet = new List<byte>();
             packet.AddRange(BitConverter.GetBytes(head));

@@ -15,57 +15,11 @@ using Xunit;
 namespace Backend.Tests
 {
     // Issues 24, 29-31 (part devPlug71, session 23): the iCAM plug-in (006 IcamDevicePlugin.cs) loaded by the server's
-    // plug-in host, and its MJPEG driver streaming from a stand-in camera on 127.0.0.1 through a channel of its type.
+    // plug-in host, and its DVRIP driver streaming from a stand-in camera on 127.0.0.1 through a channel of its type.
     [Collection("LogFacade.LogManager")] // the plug-ins and their drivers log through the host's camera log manager
     public class DevPlug71Tests
     {
         private const string IcamType = "98C84BE7-8D2C-4111-B6CB-7012355529D7";
-        private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0, 4, 7, 1, 0xFF, 0xD9 };
-
-        private static string ReadRequest(Stream stream)
-        {
-            var bytes = new List<byte>();
-            while (bytes.Count < 4 || !bytes.Skip(bytes.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
-            {
-                int b = stream.ReadByte();
-                if (b < 0)
-                    return null;
-                bytes.Add((byte)b);
-            }
-            return Encoding.ASCII.GetString(bytes.ToArray());
-        }
-
-        // A camera's HTTP server on loopback: notes each request and answers with an endless multipart JPEG stream.
-        private static TcpListener MjpegCamera(List<string> requests)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    for (;;)
-                    {
-                        using (var client = listener.AcceptTcpClient())
-                        using (var stream = client.GetStream())
-                        {
-                            lock (requests) requests.Add(ReadRequest(stream));
-                            try
-                            {
-                                var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=push\r\n\r\n");
-                                stream.Write(head, 0, head.Length);
-                                var part = Encoding.ASCII.GetBytes("--push\r\nContent-Type: image/jpeg\r\n\r\n").Concat(Jpeg).Concat(new byte[] { 13, 10 }).ToArray();
-                                for (;; Thread.Sleep(50))
-                                    stream.Write(part, 0, part.Length);
-                            }
-                            catch (IOException) { } // the driver hung up
-                        }
-                    }
-                }
-                catch (Exception) { } // the test stopped the listener
-            }) { IsBackground = true }.Start();
-            return listener;
-        }
 
         [Fact]
         public void ServersPluginHostRegistersTheIcamType()
@@ -74,21 +28,48 @@ namespace Backend.Tests
             Assert.Equal("iCAM camera", type.DevTypeBrandName + " " + type.DevTypeModelName);
         }
 
-        // HTTP/MJPEG: an iCAM channel reads the camera's picture stream (the first-commit MjpegHttpSubStream, part twins30a:
-        // /mjpg/video.mjpg on the port of the address) and cuts each picture out of it for the main stream.
+        // DVRIP (part a2): an iCAM channel's main stream is the DVRIP reader (FrameStreamProvider) on the type's 34567 data
+        // port: login (1000), keep-alive (1006), the claim (1413) on a second connection, the start (1410) on the first;
+        // the media packet's I-frame (00 00 01 FC) is handed on when the next frame (00 00 01 FD) starts.
         [Fact]
-        public void IcamChannelStreamsTheCamerasMjpeg()
+        public void IcamChannelStreamsItsMainStreamOverDvrip()
         {
-            var requests = new List<string>();
-            var camera = MjpegCamera(requests);
-            var chDef = new SecChannel
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var commands = new List<string>();
+            new Thread(() =>
             {
-                Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(IcamType),
-                Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
-                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG },
-            };
+                try
+                {
+                    using (var control = listener.AcceptTcpClient())
+                    {
+                        var c = control.GetStream();
+                        lock (commands) commands.Add(DevPlug36Tests.DvripRead(c)); DevPlug36Tests.DvripWrite(c, 1001, "{ \"AliveInterval\" : 20, \"Ret\" : 100, \"SessionID\" : \"0x0000000B\" }\n");
+                        lock (commands) commands.Add(DevPlug36Tests.DvripRead(c)); DevPlug36Tests.DvripWrite(c, 1007, "{ \"Ret\" : 100 }\n");
+                        using (var media = listener.AcceptTcpClient())
+                        {
+                            var m = media.GetStream();
+                            lock (commands) commands.Add(DevPlug36Tests.DvripRead(m)); DevPlug36Tests.DvripWrite(m, 1414, "{ \"Ret\" : 100 }\n");
+                            lock (commands) commands.Add(DevPlug36Tests.DvripRead(c)); DevPlug36Tests.DvripWrite(c, 1411, "{ \"Ret\" : 100 }\n");
+                            byte[] h264 = { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80,
+                                0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
+                            var payload = new List<byte> { 0, 0, 1, 0xFC, 0, 0, 40, 30, 0, 0x42, 0, 0, 0, 0, 0, (byte)h264.Length };
+                            payload.AddRange(h264);
+                            payload.AddRange(new byte[] { 0, 0, 1, 0xFD, 0, 0, 0, 2, 0x41, 0x9A });
+                            DevPlug36Tests.DvripPacket(m, 0x1FF, 0, payload.ToArray());
+                            m.Read(new byte[1], 0, 1);
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
             IpDevicesCommon.SystemStarted = true;
-            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(IcamType), Ip = "127.0.0.1", Login = "admin", Password = "",
+                ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 34567, new ExternalNetworkPortInfo(((IPEndPoint)listener.LocalEndpoint).Port, true) } },
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+            });
             var frames = new List<NewRawFrameEventArgs>();
             cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
             CameraStreamBase driver = null;
@@ -96,20 +77,15 @@ namespace Backend.Tests
             {
                 cameraService.StartStream(ChannelStreamTypes.SubStreamA);
                 driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
-                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
-                Assert.IsType<MjpegHttpSubStream>(driver);
-                lock (frames)
-                {
-                    Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frames[0].Frame);
-                    var data = frames[0].Frame.UndecodedRefData;
-                    Assert.Equal(Jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
-                }
-                lock (requests) Assert.StartsWith("GET /mjpg/video.mjpg ", requests[0]);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 15000), string.Join("|", commands.ToArray()));
+                Assert.IsType<FrameStreamProvider>(driver);
+                lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                lock (commands) Assert.Equal(new[] { "1000", "1006", "1413", "1410" }, commands.Select(x => x.Split(' ')[0]));
             }
             finally
             {
                 LiveStreamStop.Await(cameraService.Release, driver);
-                camera.Stop();
+                listener.Stop();
             }
         }
     }
