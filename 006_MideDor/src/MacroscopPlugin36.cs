@@ -20,7 +20,7 @@ using Dvs310DigitalOutputs = GpoOutputController;
 using DLinkVideoStream = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 using SdCardArchiveProvider = VivotekArchiveProvider;
 using ArchiveSubStreamReader = PsiaArchiveStream;
-using DLinkAudioStream9xx = AudioSubStream;
+using DLinkAudioStream9xx = FennoDorAudioProvider;
 using DLinkMjpegStream68xx = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.MjpegCameraStream;
 using VideoPortLocator = MideDor.DevCon.Trendnet.Basic.PhysicalDevices.AcvsCameraStream;
 

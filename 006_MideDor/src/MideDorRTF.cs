@@ -41,7 +41,7 @@ public class FennoDorAudioProvider : AudioFrameReceiverBase
         // ParseMessageReq depends on both. The format takes its sample rate, channels, bit depth
         // and frame size from the codec after it has been configured.
         _toAudioAssembler = new AudioFrameDispatcher(ReferencedBytesFactory);
-        _toAudioAssembler.FrameReceived += base.PushFrame;
+        _toAudioAssembler.FrameReceived += base.PushSecondaryFrame;
         _g711ACodec = new WavHeader();
         _g711ACodec.Parse(networkStream);
         _adudioFr = new PcmAudioFormat((int)_g711ACodec.SampleRate, _g711ACodec.BitsPerSample,

@@ -246,6 +246,78 @@ namespace Backend.Tests
             }
         }
 
+        // MideDorRTF.cs' FennoDorAudioProvider (the same type's sound, joined part r5, session 38): the main stream's
+        // sound is the GET of /audio.cgi, a 44-byte WAV header and then its PCM, handed on at the header's rate.
+        [Fact]
+        public void DcsSoundAsksAudioCgiAndHandsOnItsPcm()
+        {
+            var header = new byte[44];
+            Encoding.ASCII.GetBytes("RIFF").CopyTo(header, 0);
+            Encoding.ASCII.GetBytes("WAVEfmt ").CopyTo(header, 8);
+            BitConverter.GetBytes((ushort)1).CopyTo(header, 20);
+            BitConverter.GetBytes((ushort)1).CopyTo(header, 22);
+            BitConverter.GetBytes(8000).CopyTo(header, 24);
+            BitConverter.GetBytes(16000).CopyTo(header, 28);
+            BitConverter.GetBytes((ushort)2).CopyTo(header, 32);
+            BitConverter.GetBytes((ushort)16).CopyTo(header, 34);
+            Encoding.ASCII.GetBytes("data").CopyTo(header, 36);
+            var requests = new List<string>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var c = listener.AcceptTcpClient())
+                    using (var st = c.GetStream())
+                    {
+                        var head = new List<byte>();
+                        while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n"))
+                        {
+                            int b = st.ReadByte();
+                            if (b < 0) break;
+                            head.Add((byte)b);
+                        }
+                        lock (requests) requests.Add(Encoding.ASCII.GetString(head.ToArray()).Split('\r')[0]);
+                        var h = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: audio/wav\r\nConnection: close\r\n\r\n");
+                        st.Write(h, 0, h.Length);
+                        st.Write(header, 0, header.Length);
+                        for (byte k = 1; ; k++)
+                        {
+                            st.Write(Enumerable.Repeat(k, 320).ToArray(), 0, 320);
+                            Thread.Sleep(20);
+                        }
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = Dcs9xxType, Ip = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port,
+                Login = "admin", Password = "secret", IsSoundOn = true,
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            cameraService.StartStream(ChannelStreamTypes.SoundMainStream);
+            var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.PrimarySecondary);
+            try
+            {
+                Assert.IsType<FennoDorAudioProvider>(driver);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
+                lock (frames)
+                    Assert.Equal(8000, Assert.IsType<Gardalor.Frames.Sound.RawPCMFrame>(frames[0].Frame).SamplesPerSecond);
+                lock (requests) Assert.StartsWith("GET /audio.cgi ", requests[0]);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                listener.Stop();
+            }
+        }
+
         // MideDorRTF.cs' DLinkPtzController2 (the same type's PTZ): home and a step right are POSTed to the camera's
         // /pantiltcontrol.cgi as its single-move command (code 4 home with both 30-step distances, 5 right).
         [Fact]
