@@ -59,9 +59,9 @@ public static class UniviewDeviceRegistrar
         cam.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
         cam.PtzController = new MideDor.HttpPtzController2(conParams);
 
-        cam.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(OnvifLiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
         cam.StreamProviderTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspSoundStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.MotionDetector] = typeof(OnvifLiveStream);
+        cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(OnvifLiveStream);
         // Both archive stream types use the same lazy class.
         cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(LazyArchiveStream);
         cam.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(LazyArchiveStream);
@@ -92,7 +92,7 @@ public static class UniviewDeviceRegistrar
 
       MediaStream_Capabilities mediaCaps = new MediaStream_Capabilities();
       mediaCaps.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary
-        | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event
+        | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO
         | ChannelStreamTypes.MdStream | ChannelStreamTypes.MotionDetection | ChannelStreamTypes.MainVideoOverlay;
       // Four entries, one per StreamType1 to StreamType4, each pairing that stream with the
       // channel number as its extra parameter.
@@ -260,8 +260,8 @@ internal static class NvrDeviceRegistrar
         cam.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(NvrMainStreamFrameSource);
         cam.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(CgiArchiveStream);
         cam.StreamProviderTypes[ChannelStreamTypes.SecondaryArchive] = typeof(CgiArchiveStream);
-        cam.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(NvrPlaybackFrameSource);
-        cam.StreamProviderTypes[ChannelStreamTypes.MotionDetector] = typeof(NvrPlaybackFrameSource);
+        cam.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(NvrPlaybackFrameSource);
+        cam.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(NvrPlaybackFrameSource);
         // Main and secondary live sources go on StreamType1/3 always; StreamType2/4 get one only
         // when the channel has exactly two sub-streams, so a single-stream channel gets no
         // provider for them.
@@ -291,8 +291,8 @@ internal static class NvrDeviceRegistrar
           ChannelStreamTypes.ExtraStream |
           ChannelStreamTypes.PrimarySecondary |
           ChannelStreamTypes.ExtraArchiveStream |
-          ChannelStreamTypes.MotionDetector |
-          ChannelStreamTypes.Event |
+          ChannelStreamTypes.MdStream |
+          ChannelStreamTypes.IO |
           ChannelStreamTypes.PrimaryArchive |
           ChannelStreamTypes.SecondaryArchive;
 
@@ -313,8 +313,8 @@ internal static class NvrDeviceRegistrar
           ChannelStreamTypes.ExtraStream |
           ChannelStreamTypes.PrimarySecondary |
           ChannelStreamTypes.ExtraArchiveStream |
-          ChannelStreamTypes.MotionDetector |
-          ChannelStreamTypes.Event;
+          ChannelStreamTypes.MdStream |
+          ChannelStreamTypes.IO;
 
         MediaStreamRegistrar.RegisterIfKnownFormat(host, streamInfo);
       }
