@@ -68,9 +68,9 @@ public class CamTechPlugin : IPlugin
             x.DigitalOutputs = new DigitalOutputsAdapter2(conParams, null);
             x.PtzController = new HttpPtzController2(conParams);
             x.ArchiveProvider = new ArchiveProvider2(conParams);
-            x.SubStreamTypes[ChannelStreamTypes.Event] = typeof(OnvifLiveStream);
+            x.SubStreamTypes[ChannelStreamTypes.IO] = typeof(OnvifLiveStream);
             x.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(RtspSoundStream);
-            x.SubStreamTypes[ChannelStreamTypes.MotionDetector] = typeof(Uniview_Cam_DetectionSubStream);
+            x.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(Uniview_Cam_DetectionSubStream);
             x.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(LazyArchiveStream);
             x.SubStreamTypes[ChannelStreamTypes.SecondaryArchive] = typeof(LazyArchiveStream);
             x.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspStreamSource);
@@ -104,7 +104,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib;
         s.ConnectionType = NetworkConnectionTypes.Tcp;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -121,7 +121,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg;
         s.ConnectionType = NetworkConnectionTypes.Tcp;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -138,7 +138,7 @@ public class CamTechPlugin : IPlugin
         s.DeviceTypeGuid = e.DeviceTypeGuid;
         s.StreamFormat = Gardalor.Config.VideoStreamFormats.VCIH264;
         s.ConnectionType = NetworkConnectionTypes.Tcp;
-        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event;
+        s.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
         s.Capabilities.SupportedExtraParameters = new[]
         {
             DeviceParameters.GopSize,
@@ -199,8 +199,8 @@ public class CamTechPlugin : IPlugin
         {
             var f = new CameraService(conParam, subParams);
             f.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(DvrLiveStream);
-            f.SubStreamTypes[ChannelStreamTypes.MotionDetector] = typeof(IDIS_DvrAlarmSubStream);
-            f.SubStreamTypes[ChannelStreamTypes.Event] = typeof(IDIS_DvrAlarmSubStream);
+            f.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(IDIS_DvrAlarmSubStream);
+            f.SubStreamTypes[ChannelStreamTypes.IO] = typeof(IDIS_DvrAlarmSubStream);
             f.SubStreamTypes[ChannelStreamTypes.PrimaryArchive] = typeof(DvrArchiveSettings);
             // The archive provider gets the data port descriptor, which the static constructor has
             // already created by the time this delegate runs.
@@ -215,7 +215,7 @@ public class CamTechPlugin : IPlugin
             StreamFormat = Gardalor.Config.VideoStreamFormats.MJpeg_zlib,
             ConnectionType = NetworkConnectionTypes.Tcp
         };
-        a.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MotionDetector | ChannelStreamTypes.Event | ChannelStreamTypes.PrimaryArchive;
+        a.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.PrimaryArchive;
         var s = a;
         b.RegisterMediaStreamInfo(s);
     }
