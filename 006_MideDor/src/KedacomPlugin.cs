@@ -131,7 +131,7 @@ public class KedacomPlugin : IPlugin
 	        cameraService.StreamClasses[ChannelStreamTypes.Extra2Stream] = typeof(VideoStream);
 	        cameraService.StreamClasses[ChannelStreamTypes.Extra3Stream] = typeof(VideoStream);
 	        // Event streams come from ONVIF; every other stream type uses VideoStream.
-	        cameraService.StreamClasses[ChannelStreamTypes.Event] = typeof(OnvifLiveStream);
+	        cameraService.StreamClasses[ChannelStreamTypes.MdStream] = typeof(OnvifLiveStream);
 
 	        // Second stream and live output get a provider only when exactly two sub-stream
 	        // parameter sets are given.
@@ -157,7 +157,7 @@ public class KedacomPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                        ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream |
-                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.Event
+                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.MdStream
             }
         });
 
@@ -170,7 +170,7 @@ public class KedacomPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                        ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream |
-                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.Event
+                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.MdStream
             }
         });
 
@@ -183,7 +183,7 @@ public class KedacomPlugin : IPlugin
             {
                 SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream |
                                        ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream |
-                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.Event
+                                       ChannelStreamTypes.VideoLive | ChannelStreamTypes.MdStream
             }
         });
     }

@@ -81,7 +81,7 @@ namespace Backend.Tests
             var conParams = new SecChannel { Id = Guid.NewGuid(), DevTypeId = KedacomIpc, Ip = "127.0.0.1" }.ExtractConnectionParameters();
             var one = (CameraService)type.GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main) });
             Assert.Equal(typeof(MacroscopMediaStream), one.StreamProviderTypes[ChannelStreamTypes.Primary]);
-            Assert.Equal(typeof(OnvifLiveStream), one.StreamProviderTypes[ChannelStreamTypes.Event]);
+            Assert.Equal(typeof(OnvifLiveStream), one.StreamProviderTypes[ChannelStreamTypes.MdStream]);
             Assert.Null(one.StreamProviderTypes[ChannelStreamTypes.ExtraStream]);
             Assert.IsType<KedacomPtzController>(one.PtzController);
             var two = (CameraService)type.GetCameraService(conParams, new[] { new SubStreamParameters(StreamTypes.Main), new SubStreamParameters(StreamTypes.Extra) });
