@@ -54,7 +54,7 @@ public class CameraDevicePlugin : IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			// One alarm handler type serves both the sound output and Main channel types. These
 			// match the two stream types registered below.
-			service.StreamClasses[ChannelStreamTypes.Event] = typeof(BelravioErdAlarmSubStream);
+			service.StreamClasses[ChannelStreamTypes.IO] = typeof(BelravioErdAlarmSubStream);
 			service.StreamClasses[ChannelStreamTypes.Primary] = typeof(BelravioErdAlarmSubStream);
 			return service;
 		};
@@ -65,7 +65,7 @@ public class CameraDevicePlugin : IPlugin
 			StreamFormat = VideoStreamFormats.Onvif,
 			ConnectionType = (NetworkConnectionTypes.IP | NetworkConnectionTypes.ExternalPort)
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Event | ChannelStreamTypes.Primary);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.IO | ChannelStreamTypes.Primary);
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo2);
 	}
@@ -105,7 +105,7 @@ public class CameraDevicePlugin : IPlugin
 			CameraService service = new CameraService(conParam, subParams);
 			service.StreamClasses[ChannelStreamTypes.Event] = typeof(BELRAVIO_DD3_AlarmSubStream);
 			service.StreamClasses[ChannelStreamTypes.IO] = typeof(BELRAVIO_DD3_AlarmSubStream);
-			service.StreamClasses[ChannelStreamTypes.Sound] = typeof(GenericSubStream);
+			service.StreamClasses[ChannelStreamTypes.AudioDirect] = typeof(GenericSubStream);
 			// Each sub stream's type is split into a primary and a secondary channel type, and
 			// both get the MJPEG provider. A later sub stream that maps to the same type replaces
 			// the handler, so the last one wins. These assignments come after the fixed ones
@@ -129,7 +129,7 @@ public class CameraDevicePlugin : IPlugin
 		};
 		// The Veldedor-format entry covers local and cellular connections. The Onvif entry below
 		// covers only local-external connections, with the same set of stream types.
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream);
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream);
 		MediaStream_RegInfo mediaStream_RegInfo2 = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo2);
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
@@ -138,7 +138,7 @@ public class CameraDevicePlugin : IPlugin
 			StreamFormat = VideoStreamFormats.Onvif,
 			ConnectionType = NetworkConnectionTypes.ExternalPort
 		};
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream);
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = (ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO | ChannelStreamTypes.Event | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream);
 		MediaStream_RegInfo mediaStream_RegInfo4 = mediaStream_RegInfo3;
 		host.RegisterMediaStreamInfo(mediaStream_RegInfo4);
 	}
