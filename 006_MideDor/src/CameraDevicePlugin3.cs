@@ -138,7 +138,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 				// and IPC43WDN models map it to GenericSubStream.
 				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
 				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
-				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(GarvolixAudioStream);
+				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(GarvolixAudioStream);
 				service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryArchive] = typeof(GarvolixArchiveBackupSubStream);
 				// Each sub-stream is keyed by its StreamType. Both its video and audio slots map
 				// to the same provider, and a repeated StreamType overwrites the earlier entry. An
@@ -190,7 +190,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(GARVOLIX_IPC43WDN_AlarmSubStream);
 			service.DigitalOutputsController = new AlarmOutputsProvider(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(GenericSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(GenericSubStream);
 			// Same per-StreamType mapping as the other Melnonex-style models. The last sub-stream
 			// with a given StreamType wins.
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
@@ -248,7 +248,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			// The optical zoom control is handed to the archive provider. The third argument is
 			// left null.
 			service.AnalystControllerSource = new ArchiveFragmentProvider3(conParam, opticalZoomControl, null);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(VeldedorAudioSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(VeldedorAudioSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimaryArchive] = typeof(GarvolixArchiveSubStreamFactory);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Primary] = typeof(GarvolixLiveSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary] = typeof(GarvolixLiveSubStream);
@@ -417,7 +417,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		devRegInfo.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
 		{
 			CameraService service = new CameraService(conParam, subParams);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(Ips4100AMetaSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(Ips4100AMetaSubStream);
 			// subParams[0] is read without a length check, so an empty array throws here. A format
 			// other than H.264 or H.265 leaves the primary slots unmapped.
 			if (subParams[0].StreamFormat == Gardalor.Config.VideoStreamFormats.H264)
@@ -874,7 +874,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 			service.DigitalOutputsController = new GarvolixSeriesConnectionHandler(conParam);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(GarvoLix_IPC_Series_AlarmSubStream);
 			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.MdStream] = typeof(GarvoLix_IPC_Series_DetectionSubStream);
-			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.Sound] = typeof(GenericSubStream);
+			service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(GenericSubStream);
 			foreach (Gardalor.RealTimeFrameProviding.SubStreamParameters subStreamParameters in subParams)
 			{
 				Gardalor.IpDevices.ChannelStreamTypes key = StreamTypeExtensions.ToPrimaryChannelType(subStreamParameters.StreamType);
