@@ -72,7 +72,7 @@ public class GeoVisionPlugin : IPlugin {
             vsDev.SubStreamProviders[ChannelStreamTypes.ExtraStream  ] = typeof( OnvifStreamConnection );
             vsDev.SubStreamProviders[ChannelStreamTypes.Secondary      ] = typeof( OnvifStreamConnection );
             vsDev.SubStreamProviders[ChannelStreamTypes.MjpegSecondary      ] = typeof( OnvifStreamConnection );
-            vsDev.SubStreamProviders[ChannelStreamTypes.Event] = typeof( OnvifStreamConnection );
+            vsDev.SubStreamProviders[ChannelStreamTypes.MdStream] = typeof( OnvifStreamConnection );
             return vsDev;
         };
 
@@ -84,7 +84,7 @@ public class GeoVisionPlugin : IPlugin {
         MediaStreamRegistrationExtensions.RegisterMediaStreams( host, vsDevTypeGuid, new VideoStreamFormats[] { VideoStreamFormats.H264 },
             NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP,
             new MediaStream_Capabilities() {
-                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Event
+                SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.MdStream
             } );
     }
 
@@ -303,7 +303,7 @@ public class GeoVisionPlugin : IPlugin {
             };
 
             // Motion events come from a separate TCP provider, whatever format the video uses.
-            ret.StreamClasses [ChannelStreamTypes.Event] = typeof( TcpMotionProvider );
+            ret.StreamClasses [ChannelStreamTypes.MdStream] = typeof( TcpMotionProvider );
 
             // subParams has to hold at least one entry. If the first format is neither MJPEG nor
             // H.264, the main stream keys get no provider.
@@ -348,7 +348,7 @@ public class GeoVisionPlugin : IPlugin {
         };
         // Both formats declare the events stream, which matches the TCP motion provider mapped
         // above.
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Event;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo( mjpegStreamInfo );
 
         MediaStream_RegInfo h264StreamInfo = new MediaStream_RegInfo() {
@@ -356,7 +356,7 @@ public class GeoVisionPlugin : IPlugin {
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.RTSP | NetworkConnectionTypes.HTTP
         };
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Event;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Secondary | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.MdStream;
         host.RegisterMediaStreamInfo( h264StreamInfo );
     }
 }

@@ -49,7 +49,7 @@ namespace Backend.Tests
                 MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }
             });
             Assert.Equal(typeof(MideDor.H264FrameProvider5), speedDome.StreamClasses[ChannelStreamTypes.Primary]);
-            Assert.Equal(typeof(MideDor.TcpMotionProvider), speedDome.StreamClasses[ChannelStreamTypes.Event]);
+            Assert.Equal(typeof(MideDor.TcpMotionProvider), speedDome.StreamClasses[ChannelStreamTypes.MdStream]);
             Assert.IsType<MideDor.CgiPtzController4>(speedDome.PtzController);
             var ioBox = (CameraService)registry.ConstructCameraService(new SecChannel
             {
