@@ -698,7 +698,7 @@ public class GeoVisionPlugin : IPlugin
             plugin.PtzController = new MideDor.CgiPtzController4(conParam.Address, conParam.Login, conParam.Password);
             // The metadata channel is assigned whatever the video format, which matches
             // MetadataLive being listed in both stream entries below.
-            plugin.StreamSourceTypes[ChannelStreamTypes.Event] = typeof(MideDor.TcpMotionProvider);
+            plugin.StreamSourceTypes[ChannelStreamTypes.MdStream] = typeof(MideDor.TcpMotionProvider);
             // Speed dome uses JpegStreamSource and H264StreamSource2, not the handler types used
             // by the other camera types.
             if (subParams[0].StreamFormat == VideoStreamFormats.MJPEG) {
@@ -730,7 +730,7 @@ public class GeoVisionPlugin : IPlugin
         mjpegStreamInfo.StreamFormat = VideoStreamFormats.MJPEG;
         mjpegStreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
         // MetadataLive is listed here as well as the four video stream types.
-        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary | ChannelStreamTypes.Event;
+        mjpegStreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream;
         mjpegStreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mjpegStreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(mjpegStreamInfo);
@@ -739,7 +739,7 @@ public class GeoVisionPlugin : IPlugin
         h264StreamInfo.DeviceTypeGuid = new Guid(SpeedDomeTypeGuid);
         h264StreamInfo.StreamFormat = VideoStreamFormats.H264;
         h264StreamInfo.ConnectionType = NetworkConnectionTypes.Udp | NetworkConnectionTypes.Tcp;
-        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary | ChannelStreamTypes.Event;
+        h264StreamInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.MjpegSecondary | ChannelStreamTypes.Secondary | ChannelStreamTypes.Primary | ChannelStreamTypes.MdStream;
         h264StreamInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         h264StreamInfo.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
         host.RegisterMediaStreamInfo(h264StreamInfo);
