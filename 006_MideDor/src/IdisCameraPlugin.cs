@@ -75,7 +75,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
                 // One IdisStreamProvider type serves live, archive and sound streams; motion and
                 // other events use EventStreamProvider.
                 var m = new CameraService(conParam, subParams);
-                m.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(EventStreamProvider);
+                m.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(EventStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(IdisStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.PrimarySecondary] = typeof(IdisStreamProvider);
                 m.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(IdisStreamProvider);
@@ -104,7 +104,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.MJPEG,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream }
         };
         // Both formats declare the same stream types, events and archive included.
         host.RegisterMediaStreamInfo(e);
@@ -115,7 +115,7 @@ public class IdisCameraPlugin : Gardalor.IPlugin
             DeviceTypeGuid = new Guid(IdisTypeGuid),
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Accessible,
-            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Event }
+            Capabilities = { SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.PrimarySecondary | ChannelStreamTypes.SecondaryArchive | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.PrimaryArchive | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream }
         };
         host.RegisterMediaStreamInfo(f);
     }
