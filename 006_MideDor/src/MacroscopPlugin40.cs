@@ -172,8 +172,8 @@ public class MacroscopPlugin40: IPlugin
 			CameraService cameraService = new CameraService(conParam, subParams);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Primary] = typeof(HoneywellEquipStreamProvider);
 			cameraService.StreamProviderTypes[ChannelStreamTypes.Extra2Stream] = typeof(HoneywellEquipStreamProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.MotionDetector] = typeof(HoneywellEquipStreamProvider);
-			cameraService.StreamProviderTypes[ChannelStreamTypes.InputSignals] = typeof(HoneywellEquipStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(HoneywellEquipStreamProvider);
+			cameraService.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(HoneywellEquipStreamProvider);
 			// A request with one sub-stream, or more than two, leaves keys 2 and 8 unmapped.
 			if (subParams.Length == 2)
 			{
@@ -191,7 +191,7 @@ public class MacroscopPlugin40: IPlugin
 			StreamFormat = VideoStreamFormats.MPEG4,
 			ConnectionType = NetworkConnectionTypes.Rtsp
 		};
-		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.MotionDetector;
+		mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.IO | ChannelStreamTypes.MdStream;
 		MediaStream_RegInfo mediaStreamInfo = mediaStream_RegInfo;
 		host.RegisterMediaStreamInfo(mediaStreamInfo);
 		MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo
@@ -200,7 +200,7 @@ public class MacroscopPlugin40: IPlugin
 			StreamFormat = VideoStreamFormats.H264,
 			ConnectionType = NetworkConnectionTypes.Rtsp
 		};
-		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.MotionDetector;
+		mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.IO | ChannelStreamTypes.MdStream;
 		MediaStream_RegInfo mediaStreamInfo2 = mediaStream_RegInfo2;
 		host.RegisterMediaStreamInfo(mediaStreamInfo2);
 		MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
@@ -209,7 +209,7 @@ public class MacroscopPlugin40: IPlugin
 			StreamFormat = VideoStreamFormats.MJPEG,
 			ConnectionType = NetworkConnectionTypes.Rtsp
 		};
-		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.InputSignals | ChannelStreamTypes.MotionDetector;
+		mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.IO | ChannelStreamTypes.MdStream;
 		MediaStream_RegInfo mediaStreamInfo3 = mediaStream_RegInfo3;
 		host.RegisterMediaStreamInfo(mediaStreamInfo3);
 	}

@@ -186,6 +186,36 @@ namespace Backend.Tests
             }
         }
 
+        // The inputs as the server starts them on their own (StartReceivingFrames(IO)): the EQUIP driver now fills the IO
+        // slot (part f1; it was InputSignals, which nothing starts), plays the camera's session and raises its answer.
+        [Fact]
+        public void EquipSeriesInputsStreamStartsOnItsOwnAndRaisesTheCamerasAnswer()
+        {
+            var requests = new List<string>();
+            var camera = EquipCamera(requests, "<AlarmInput>1</AlarmInput>\r\n");
+            var cameraService = EquipChannel(camera, true);
+            var inputs = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
+            CameraStreamBase driver = null;
+            try
+            {
+                cameraService.StartStream(ChannelStreamTypes.IO);
+                driver = Assert.IsType<HoneywellEquipStreamProvider>(((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.IO));
+                driver.EventReceived += (sender, e) =>
+                {
+                    var input = e.Event as Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent;
+                    if (input != null)
+                        lock (inputs) inputs.Add(input);
+                };
+                Assert.True(SpinWait.SpinUntil(() => { lock (inputs) return inputs.Count > 0; }, 15000), string.Join("|", Snapshot(requests)));
+                lock (inputs) Assert.Equal(1, inputs[0].Level);
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+
         private static string[] Snapshot(List<string> requests)
         {
             lock (requests) return requests.ToArray();
