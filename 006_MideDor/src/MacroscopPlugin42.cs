@@ -89,7 +89,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		devType.GetCameraService = delegate(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams) {
 			CameraService service = new CameraService (conParam, subParams);
 			service.DigitalOutputs = new AlarmOutputController4 (conParam);
-			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.Event] = typeof(EventSubStream);
+			service.StreamProviderTypes [Gardalor.IpDevices.ChannelStreamTypes.IO] = typeof(EventSubStream);
 			// subParams[0] is read without a length check, so the host must always pass at least
 			// one element. A main stream that is not H264 leaves Main and MainJpeg unset for this
 			// model, even though an MJPEG format is registered below.
@@ -130,7 +130,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 		mjpegInfo.ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast;
 		// The MJPEG entry for this model leaves out Main and MainJpeg, which fits the service
 		// factory above, where MJPEG is only given a provider on the sub stream.
-		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
+		mjpegInfo.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
 		mjpegInfo.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		mjpegInfo.Capabilities.SupportedDeviceParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		host.RegisterMediaStreamInfo (mjpegInfo);
@@ -139,7 +139,7 @@ public class MacroscopPlugin42 : Gardalor.IPlugin
 			StreamFormat = Gardalor.Config.VideoStreamFormats.H264,
 			ConnectionType = Gardalor.IpDevices.Registration.NetworkConnectionTypes.Unicast,
 		};
-		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.Event | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
+		h264Stream.Capabilities.SupportedStreamTypes = (Gardalor.IpDevices.ChannelStreamTypes.Primary | Gardalor.IpDevices.ChannelStreamTypes.PrimarySecondary | Gardalor.IpDevices.ChannelStreamTypes.ExtraArchiveStream | Gardalor.IpDevices.ChannelStreamTypes.IO | Gardalor.IpDevices.ChannelStreamTypes.ExtraStream);
 		h264Stream.Capabilities.SupportedExtraParameters = new Gardalor.IpDevices.Registration.DeviceParameters[2];
 		// The two slots of SupportedDeviceParameters appear to line up with the two subParams
 		// positions. Here only the first slot carries a parameter and the second keeps the enum
