@@ -188,7 +188,7 @@ public class MacroscopPlugin6 : IPlugin
             };
             cameraService_17.StreamProviderTypes[ChannelStreamTypes.IO] = typeof(Psia_AlarmSubStream);
             cameraService_17.StreamProviderTypes[ChannelStreamTypes.Sound] = typeof(VeldedorAudioSubStream);
-            cameraService_17.StreamProviderTypes[ChannelStreamTypes.Event] = typeof(AlertStreamFrameProvider);
+            cameraService_17.StreamProviderTypes[ChannelStreamTypes.MdStream] = typeof(AlertStreamFrameProvider);
             // Both trailing arguments are passed as null.
             cameraService_17.ArchiveFragmentProvider = new ArchiveFragmentProvider3(conParam, null, null);
             cameraService_17.StreamProviderTypes[ChannelStreamTypes.PrimaryArchive] = typeof(PsiaArchivePlaybackStream);
@@ -213,7 +213,7 @@ public class MacroscopPlugin6 : IPlugin
         };
         // MJPEG leaves out MainStream, ThirdStream and ArchivePlayback, so those stream types are
         // not offered in this format.
-        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
+        mediaStream_RegInfo.Capabilities.SupportedStreamTypes = ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info = mediaStream_RegInfo;
         b.RegisterMediaStreamInfo(mediaStream_Info);
         MediaStream_RegInfo mediaStream_RegInfo2 = new MediaStream_RegInfo
@@ -222,7 +222,7 @@ public class MacroscopPlugin6 : IPlugin
             StreamFormat = VideoStreamFormats.MPEG4,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
+        mediaStream_RegInfo2.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info2 = mediaStream_RegInfo2;
         b.RegisterMediaStreamInfo(mediaStream_Info2);
         MediaStream_RegInfo mediaStream_RegInfo3 = new MediaStream_RegInfo
@@ -231,7 +231,7 @@ public class MacroscopPlugin6 : IPlugin
             StreamFormat = VideoStreamFormats.H264,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
+        mediaStream_RegInfo3.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info3 = mediaStream_RegInfo3;
         b.RegisterMediaStreamInfo(mediaStream_Info3);
         MediaStream_RegInfo mediaStream_RegInfo4 = new MediaStream_RegInfo
@@ -240,7 +240,7 @@ public class MacroscopPlugin6 : IPlugin
             StreamFormat = VideoStreamFormats.H265,
             ConnectionType = NetworkConnectionTypes.Http
         };
-        mediaStream_RegInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
+        mediaStream_RegInfo4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.MainStream | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.Extra2Stream | ChannelStreamTypes.Extra3Stream | ChannelStreamTypes.Sound | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Extra2ArchiveStream | ChannelStreamTypes.Extra3ArchiveStream;
         MediaStream_RegInfo mediaStream_Info4 = mediaStream_RegInfo4;
         // The last format goes through MediaStreamRegistrar, unlike the three direct host calls
         // above.
