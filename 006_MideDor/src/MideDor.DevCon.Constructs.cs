@@ -84,10 +84,10 @@ public class GtiDevicePlugin : IPlugin {
 			svc.AudioSource = new AudioFrameSource(conParam);
 
 			// Привязка потоков по умолчанию
-			svc.StreamClasses[ChannelStreamTypes.Event] = typeof(EventStreamProvider);
+			svc.StreamClasses[ChannelStreamTypes.IO] = typeof(EventStreamProvider);
 			// The VodAudio slot is bound to the alarm stream type, while live audio comes from
 			// AudioSource above.
-			svc.StreamClasses[ChannelStreamTypes.Sound] = typeof(AlarmStream);
+			svc.StreamClasses[ChannelStreamTypes.MdStream] = typeof(AlarmStream);
 
 			// Основной поток
 			svc.StreamClasses[ChannelStreamTypes.Primary] = typeof(StreamUriRtspStream);
@@ -118,7 +118,7 @@ public class GtiDevicePlugin : IPlugin {
 		// though the variable names do not match the formats they register.
 		fmtDesc_MJPEG.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | 
 			ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream | 
-			ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event;
+			ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
 		ipAddress.RegisterMediaStreamInfo(fmtDesc_MJPEG);
 
@@ -131,7 +131,7 @@ public class GtiDevicePlugin : IPlugin {
 			};
 		fmtDesc_mpeg4.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | 
 			ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream | 
-			ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.Sound | ChannelStreamTypes.Event;
+			ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.MdStream | ChannelStreamTypes.IO;
 
 		ipAddress.RegisterMediaStreamInfo(fmtDesc_mpeg4);
 	}
