@@ -76,7 +76,7 @@ public class AxyCamPlugin : IPlugin
                         var cameraService = new CameraService(conParam, subParams);
 
                         // Stream functions
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Event] = typeof(AxyCamAtnSeriesDetectionSubStream);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.MdStream] = typeof(AxyCamAtnSeriesDetectionSubStream);
                         // The same stream type handles both main and secondary video.
                         cameraService.SubStreamTypes[ChannelStreamTypes.Primary] = typeof(RtspAudioStream);
                         // Secondary video is set up only when exactly two sets of stream
@@ -213,7 +213,7 @@ static class ADSeriesCommon
                         // One RTSP stream type serves both video and sound, so each sound stream
                         // shares its URL with the matching video stream.
                         cameraService.SubStreamTypes[ChannelStreamTypes.PrimarySecondary] = typeof(RtspLiveStream2);
-                        cameraService.SubStreamTypes[ChannelStreamTypes.Event] = typeof(AxyCamAdSeriesAlarmSubStream);
+                        cameraService.SubStreamTypes[ChannelStreamTypes.IO] = typeof(AxyCamAdSeriesAlarmSubStream);
                         // The external control slot carries the talk-back sound stream.
                         cameraService.SubStreamTypes[ChannelStreamTypes.AudioDirect] = typeof(BvtLiveStream);
                         // Secondary video and sound are added only when exactly two sets of stream
@@ -265,7 +265,7 @@ static class ADSeriesCommon
                         ChannelStreamTypes.PrimarySecondary |
                         ChannelStreamTypes.ExtraArchiveStream |
                         ChannelStreamTypes.AudioDirect |
-                        ChannelStreamTypes.Event,
+                        ChannelStreamTypes.IO,
                 },
             };
 
@@ -286,7 +286,7 @@ static class ADSeriesCommon
                         ChannelStreamTypes.PrimarySecondary |
                         ChannelStreamTypes.ExtraArchiveStream |
                         ChannelStreamTypes.AudioDirect |
-                        ChannelStreamTypes.Event,
+                        ChannelStreamTypes.IO,
                 },
             };
 
