@@ -101,7 +101,7 @@ public class TecSecPlugin : IPlugin
 
             // Maps each stream type to the class the camera service instantiates when that stream
             // is opened.
-            serv.StreamClasses[ChannelStreamTypes.Event] = typeof(MideDor.DevCon.Dynacolor.IO.Dynacolor_IO_SubStream);
+            serv.StreamClasses[ChannelStreamTypes.IO] = typeof(MideDor.DevCon.Dynacolor.IO.Dynacolor_IO_SubStream);
             serv.StreamClasses[ChannelStreamTypes.MdStream] = typeof(DynacolorMotionDetectionStream);
             serv.StreamClasses[ChannelStreamTypes.Mjpeg] = typeof(DynacolorMotionDetectionStream);
             serv.StreamClasses[ChannelStreamTypes.Primary] = typeof(DynacolorMotionDetectionStream);
@@ -133,7 +133,7 @@ public class TecSecPlugin : IPlugin
                                                         | ChannelStreamTypes.Primary
                                                         | ChannelStreamTypes.ExtraStream
                                                         | ChannelStreamTypes.MdStream
-                                                        | ChannelStreamTypes.Event;
+                                                        | ChannelStreamTypes.IO;
 
         // Two parameter slots each, left as default elements.
         mainRegInfo.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
@@ -153,7 +153,7 @@ public class TecSecPlugin : IPlugin
                                                             | ChannelStreamTypes.Primary
                                                             | ChannelStreamTypes.ExtraStream
                                                             | ChannelStreamTypes.MdStream
-                                                            | ChannelStreamTypes.Event;
+                                                            | ChannelStreamTypes.IO;
 
         mainRegInfoHTTP.Capabilities.SupportedExtraParameters = new DeviceParameters[2];
         mainRegInfoHTTP.Capabilities.SupportedDeviceParameters = new DeviceParameters[2];
