@@ -90,7 +90,7 @@ public class ThreeDEyesPlugin : IPlugin
             cameraService.StreamTypeMap[ChannelStreamTypes.ExtraStream] = typeof(OnvifStream);
             // Alarm events come from a stream type defined outside this plugin. PtzTrackingEvents
             // must also stay in the supported types registered below.
-            cameraService.StreamTypeMap[ChannelStreamTypes.Event] = typeof(EventStreamProvider);
+            cameraService.StreamTypeMap[ChannelStreamTypes.IO] = typeof(EventStreamProvider);
 
             cameraService.AudioSource = new AudioFrameSource(conParam);
 
@@ -119,7 +119,7 @@ public class ThreeDEyesPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.RTSP_over_TCP
         };
         mediaStreamManager.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream |
-        ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.Event;
+        ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
         b.RegisterMediaStreamInfo(mediaStreamManager);
 
         var mediaStreamManager1 = new MediaStream_RegInfo
@@ -129,7 +129,7 @@ public class ThreeDEyesPlugin : IPlugin
             ConnectionType = NetworkConnectionTypes.RTSP_over_TCP
         };
         mediaStreamManager1.Capabilities.SupportedStreamTypes = ChannelStreamTypes.Primary | ChannelStreamTypes.MainArchiveStream | ChannelStreamTypes.ExtraStream |
-        ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.Event;
+        ChannelStreamTypes.ExtraArchiveStream | ChannelStreamTypes.AudioDirect | ChannelStreamTypes.IO;
         b.RegisterMediaStreamInfo(mediaStreamManager1);
     }
 
