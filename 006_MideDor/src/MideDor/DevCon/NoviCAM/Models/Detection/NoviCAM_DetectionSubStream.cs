@@ -1,3 +1,4 @@
+using System;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
@@ -5,18 +6,27 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.NoviCAM.Models.Detection
 {
     /// <summary>
-    /// The login ArchiveFileQuery asks of it on its own connection to the device's port 34567: the DVRIP login
-    /// (command 1000, the password's hash), as DvripSession logs its command connection in, and the session id of the
-    /// answer, as the hex text after "0x".
+    /// The NOVIcam detection stream the plug-ins put in their channels' detection slots, as its DVRIP sister
+    /// Caldabex_6xxx_DetectionSubStream: the metadata track of the camera's RTSP stream (DefaultSubStream), its video left
+    /// to the channel's video streams (no file lays out the 34567 port's alarm messages). And the login ArchiveFileQuery
+    /// asks of it (made with no sub-stream parameters, never started) on its own connection to the device's port 34567:
+    /// the DVRIP login (command 1000, the password's hash), as DvripSession logs its command connection in, and the
+    /// session id of the answer, as the hex text after "0x".
     /// </summary>
-    internal class NoviCAM_DetectionSubStream
+    internal class NoviCAM_DetectionSubStream : DefaultSubStream
     {
         private readonly ConnectionParameters _conParams;
         private string _sessionId;
 
         public NoviCAM_DetectionSubStream(ConnectionParameters conParams, SubStreamParameters subParams)
+            : base(conParams, subParams ?? new SubStreamParameters(Gardalor.StreamTypes.Primary))
         {
             _conParams = conParams;
+        }
+
+        protected override Action<Gardalor.Frames.Video.RawVideoFrame> VideoFrameHandler
+        {
+            get { return frame => { }; }
         }
 
         public bool Authentificate(NetworkStream stream)
