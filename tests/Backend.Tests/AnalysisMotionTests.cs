@@ -36,7 +36,7 @@ namespace Backend.Tests
         [Fact]
         public void ServerLoadsTheMotionDetectorPluginAndItsDetectorSeesMotion()
         {
-            // The test project's build puts the plug-in under Plugins/MotionDetector beside the tests.
+            // The server's build puts the plug-in under Plugins/MotionDetector beside the program (and the tests).
             var host = PluginFactory.GetDeviceRegistry();
             var detector = host.CreateMotionDetector();
 
@@ -56,7 +56,7 @@ namespace Backend.Tests
             var folder = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "b"));
             File.WriteAllBytes(Path.Combine(folder, "native.dll"), new byte[] { 0x7f, 0x45, 0x4c, 0x46, 2, 1, 1 });
-            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionDetector.Server.dll");
+            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "MotionDetector", "MotionDetector.Server.dll");
             File.Copy(plugin, Path.Combine(folder, "MotionDetector.Server.dll"));
             File.Copy(plugin, Path.Combine(folder, "b", "MotionDetector.Server.dll"));
             try
