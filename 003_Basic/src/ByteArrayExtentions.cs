@@ -195,7 +195,7 @@ public static class ByteArrayExtentions
         return p >> shift & 1;
     }
 
-    // Written (part mobotix25; 006 MobotixCamMjpegImageTransport.cs calls it): whether the chunk's last bytes are the
+    // Written (006 MobotixCamMjpegImageTransport.cs calls it): whether the chunk's last bytes are the
     // pattern, as StartsWith tells of its first.
     public static bool EndsWith(ByteDataChunk chunk, byte[] pattern)
     {

@@ -1,4 +1,4 @@
-// Moved whole out of the out MACROSCOPAlarmInputSubStream.cs (part twins30d): the class RtspConnectionBase and
+// Moved whole out of the out MACROSCOPAlarmInputSubStream.cs: the class RtspConnectionBase and
 // RtspHttpTunnelClient call; the out file's RtspSubstreamBase still waits (RtspStreamSettings/RtpChannelType version).
 using Basic.Protocols.RtspRtp.Rtsp;
 

@@ -78,7 +78,7 @@ public class RequestSettings
         Cookie = cookie;
     }
 
-    /// <summary>Written (part beward27, from GardalorCameraEmulator's relay command): the request goes as POST.</summary>
+    /// <summary>Written (from GardalorCameraEmulator's relay command): the request goes as POST.</summary>
     public bool IsPost { get; set; }
 
     public void SetPost(bool isPost)

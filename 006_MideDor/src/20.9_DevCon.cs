@@ -7,7 +7,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
-// Joined to the built bases (part p4): FrameProviderBase3 is LegacyFrameProvider (Connect/Disconnect/StartStreaming =
+// Joined to the built bases: FrameProviderBase3 is LegacyFrameProvider (Connect/Disconnect/StartStreaming =
 // OpenStream/ClearSources/PlaybackLoop); the assembler's feed/callback are ProcessData/FrameReceived; StreamInfo.Buf is
 // the SDP parser's AudioConfigBytes, its codec names those GenericSdpParser writes; SDPParser is TextParser.
 using SDPParser = TextParser;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 
-// Moved whole (part ltv26b) from the out BriteVioeviceInternal.cs: the archive list of the LTV RNE recorder
+// Moved whole from the out BriteVioeviceInternal.cs: the archive list of the LTV RNE recorder
 // (MideDorMultiChanDevice.cs ArchiveQueryBase2) merges its fragments with it.
 public static class ArchiveFragmentMerger {
     /// <summary>

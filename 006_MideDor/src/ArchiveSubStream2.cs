@@ -2,7 +2,7 @@ using Basic.Protocols.RtspRtp.Rtsp;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (part devPlug68; EtroVisionPlugin.cs maps it to the EVxxxx/Nxx series' event stream, declared nowhere; no file
+/// Written (EtroVisionPlugin.cs maps it to the EVxxxx/Nxx series' event stream, declared nowhere; no file
 /// gives the camera's event wire): the live stream's RTSP session asked for its metadata track only, whose events the
 /// base hands on as its camera motion detection and inputs settings ask.
 /// </summary>

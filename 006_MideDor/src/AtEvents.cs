@@ -6,7 +6,7 @@ using Basic.Exceptions;
 using Basic.Protocols.RtspRtp.Rtsp;
 using System;
 using System.Text;
-// Part misc26a: the E2 bullet's RTSP base joined to the Apix family's built RTSP driver (port query and paths).
+// The E2 bullet's RTSP base joined to the Apix family's built RTSP driver (port query and paths).
 using SecondarySubStream2 = CameraStreamProvider3;
 
 internal class DigitalOutputs : DigitalOutputsControllerBase

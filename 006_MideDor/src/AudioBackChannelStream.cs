@@ -4,7 +4,7 @@ using System.Threading;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
-// The RTP header it sends is the built RtpHeader (BuildPacket writes it interleaved, part devPlug82).
+// The RTP header it sends is the built RtpHeader (BuildPacket writes it interleaved).
 using RtpPacket10 = RtpHeader;
 
 /// <summary>

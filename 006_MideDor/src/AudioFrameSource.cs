@@ -2,7 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// The camera's sound source ThreeDEyesPlugin hands its CameraService (AudioSource): stands nowhere and only that
-/// constructor names it, so it holds the connection parameters it is made with; nothing reads it (README, part devPlug64).
+/// constructor names it, so it holds the connection parameters it is made with; nothing reads it (README).
 /// </summary>
 public class AudioFrameSource
 {

@@ -10,7 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Audio;
 using MideDor.DevCon.DLink.Models.DLink_NIPCA_Series.Core;
-// Part vivdlink27: the framework names joined to the built classes doing that work (README).
+// The framework names joined to the built classes doing that work (README).
 using HeaderChannel = SingleParser;
 using ActiPacketReader = CustomStreamParser;
 using PcmSoundFormat = PcmAudioFormat;

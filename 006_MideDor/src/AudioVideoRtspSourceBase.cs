@@ -71,7 +71,7 @@ public abstract class AudioVideoRtspSourceBase : Mpeg4RtspSourceBase
         if (array != null)
         {
             // MPEG-4's start codes are asked under MPEG4, the one MPEG-4 member GetFrameStartBytes answers (MPEG4_ISO gave
-            // none, so no frame came out; part rtsp27).
+            // none, so no frame came out).
             List<byte[]> collection = FrameAccumulator2.SplitAtMarkerByte(array, FrameStartCodes.GetFrameStartBytes(VideoStreamFormats.MPEG4));
             foreach (byte[] array2 in collection)
             {

@@ -1,7 +1,7 @@
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (part omny30; 006 MacroscopPlugin22.cs hands one to the OMNY PRO v1's camera service as its AuxiliaryFeatures,
+/// Written (006 MacroscopPlugin22.cs hands one to the OMNY PRO v1's camera service as its AuxiliaryFeatures,
 /// declared nowhere): the camera's auxiliary features on the channel's connection. Its one caller only makes it, and the
 /// service reads nothing of it, so it keeps the channel's connection and no more.
 /// </summary>

@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Text.RegularExpressions;
-// Part aviosys25: the 9070's drivers, named nowhere under these names, joined to the built classes doing their work
+// The 9070's drivers, named nowhere under these names, joined to the built classes doing their work
 // (its MJPEG = the Aviosys /ipcam/mjpeg.cgi stream, as MjpegCamera.2.cs repeats it; its UDP JPEG = the built
 // /udpvideo.cgi stream of the same packets, as UdpJpegStream.cs repeats it).
 using MjpegCamera = MideDor.DevCon.Aviosys.Basic.Parser.HttpMjpegSubStream;

@@ -11,7 +11,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Discovery;
 using Gardalor.RealTimeFrameProviding;
-// Part aviosys25: names standing nowhere joined to the built classes doing their work (README): the vendor's finder = the
+// Names standing nowhere joined to the built classes doing their work (README): the vendor's finder = the
 // UPnP search that keeps the devices of a model pattern, the verificators = the built regex and allow-all ones.
 using AvtechDeviceFinder = RegexDeviceFinder;
 using DefaultDeviceVerificator = MatchingVerificator;

@@ -3,7 +3,7 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Custom;
-// Part axis27: moved whole from the out Axis_MxxxPxxx_Qxxx_Cam.cs; the names of its framework joined to the built classes
+// Moved whole from the out Axis_MxxxPxxx_Qxxx_Cam.cs; the names of its framework joined to the built classes
 // doing that work (README): the HTTP connection base (InitiateConnection/CreateDataSource/RunReceiveLoop/
 // GetAudioReceivePath = OpenStream/CreateRtpParser/PlaybackLoop/GetMediaPath, AudioChannel.GetStream() = the response
 // stream), the ACTi-form packet reader and header channel (as EnotevoRawCamDevCon.cs), the AAC codec, the raw chunk

@@ -16,7 +16,7 @@ using MideDor.DevCon.Axis.Discovery;
 using MideDor.DevCon.Axis.Models.Axis_2xxCam.IO;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam;
 using MideDor.DevCon.Axis.Models.Axis_MxxxPxxxQxxxCam.IO;
-// The Axis drivers this plug-in names, as built (README, part devPlug47): the fragment list (list.cgi), the regex
+// The Axis drivers this plug-in names, as built (README): the fragment list (list.cgi), the regex
 // verificator, the camera's sound (receive.cgi), the lens (opticssetup.cgi).
 using ArchiveFragmentLister = AxisArchiveProvider;
 using AxisRegexDeviceVerificator = RegexVerificator;

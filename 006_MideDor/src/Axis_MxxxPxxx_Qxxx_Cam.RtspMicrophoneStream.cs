@@ -1,4 +1,4 @@
-// Moved whole out of the out Axis_MxxxPxxx_Qxxx_Cam.cs (part ovr, as part axis30 moved its other streams): the class
+// Moved whole out of the out Axis_MxxxPxxx_Qxxx_Cam.cs (as its other streams were moved): the class
 // RtspMicrophoneStream, the M/P/Q microphone sound asked over RTSP at the path AxisStreamingSource.BuildStreamUri gives,
 // on the RTSP port param.cgi gives, TCP only. Joined (README): RtspFrameProvider = 003's (the file's own using),
 // StreamType() = GetStreamType(), NetworkStreamType.RTP_OVER_TCP = AudioOnly (the base hands it on as the media asked

@@ -12,8 +12,8 @@ using Basic.Utils.Cgi;
 using MideDor.DevCon.Beward.Models.BDR6V.Detection;
 using MideDor.DevCon.Beward.Models.BDR6V.IO;
 using MideDor.DevCon.Beward.Models.BDR6V.Video;
-// Part beward27: the recorder's provider base and packet readers joined to the built ones doing that work (as part
-// aviosys25 joined the same family in EnotevoRawCamDevCon.cs): the stream base is CameraStreamBase, the HTTP media
+// The recorder's provider base and packet readers joined to the built ones doing that work (as the
+// same family is joined in EnotevoRawCamDevCon.cs): the stream base is CameraStreamBase, the HTTP media
 // connection HttpStreamClient, the packet reader SingleParser on a CustomStreamParser, the packet HeaderedChunk; the
 // N1000 camera's motion helper the N series' CameraStreaming.MotionDetectionHelper (the same detection?type=motion parts
 // MotionStream reads); the outputs controller the first commit's GardalorCameraEmulator (the same THREAD_ID relay).
@@ -56,7 +56,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 
 	protected override bool OpenStream(CancellationToken token)
 	{
-		// Written (part beward27): the base set the recorder's address and port (80 unless the address gives one).
+		// Written: the base set the recorder's address and port (80 unless the address gives one).
 		SetServerAndPort(80);
 		// Set before any request so login and stream reads use this timeout.
 		_SetReceivingTimeout(80);
@@ -278,7 +278,7 @@ internal class BewardBdr6vProvider : BdrProviderBase, IDigitalOutputsProvider
 		return _connectionId;
 	}
 
-	// Written (part beward27; the base BdrProviderBase, nowhere, dispatched each channel of the recorder's one stream):
+	// Written (the base BdrProviderBase, nowhere, dispatched each channel of the recorder's one stream):
 	// this stream's channel is ConParams.ChannelNum, the packets' ChannelIndex counting from 0; each channel's video and
 	// sound are assembled apart, only this channel's are the stream's frames and events.
 	private int _receivingTimeout;

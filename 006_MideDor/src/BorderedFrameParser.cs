@@ -8,7 +8,7 @@ using Gardalor.Frames;
 using Gardalor.Frames.Audio;
 using Gardalor.Frames.Video;
 
-// IncomingBorder (the IRZ namespace's, declared nowhere) = 003's pattern parser's (the same four members; part lg24).
+// IncomingBorder (the IRZ namespace's, declared nowhere) = 003's pattern parser's (the same four members).
 using IncomingBorder = Basic.Parsing.TransportLevel.Pattern.IncomingBorder;
 
 /// <summary>

@@ -397,4 +397,4 @@ public class ArchiveStreamProvider : CameraStreamBase {
     }
 }
 
-// ArchiveFragmentMerger: moved whole (part ltv26b) to ArchiveFragmentMerger.cs, built for the RNE archive list.
+// ArchiveFragmentMerger: moved whole to ArchiveFragmentMerger.cs, built for the RNE archive list.

@@ -16,7 +16,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.FrameReceiving.Jpeg;
 using Gardalor.RealTimeFrameProviding.EventReceiving.Macroscop;
 
-// Joined (part devPlug85): the ISAPI analyst stream (the alert stream read part by part) is the built IsapiAnalystSubstream.
+// Joined: the ISAPI analyst stream (the alert stream read part by part) is the built IsapiAnalystSubstream.
 using IsapiBuiltInAnalystStream = IsapiAnalystSubstream;
 
 

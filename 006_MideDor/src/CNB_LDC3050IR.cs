@@ -7,7 +7,7 @@ using System.Threading;
 using Basic.Utils.Network;
 using Gardalor;
 // Its base, the out RtspSoundStreamSource (its RTSPClient nowhere), is joined to the built RTSP base as
-// SubStreamRtspProvider.2.cs (the same camera's sub stream) is (part p3): TryConnect = OpenStream, host = ipAddress,
+// SubStreamRtspProvider.2.cs (the same camera's sub stream) is: TryConnect = OpenStream, host = ipAddress,
 // rtspPort = port, Path2 = auxiliaryText (GetMediaPath), Credentials2 = credentials; GetCommandResults = GetKeyValues.
 using RtspSoundStreamSource = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 

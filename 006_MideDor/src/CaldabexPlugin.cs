@@ -13,7 +13,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.Beward.Models.B_Series.Detection;
 using MideDor.DevCon.iTech.Models.iTech_IPe_PTZ.Detection;
 using MacroscopSDK;
-// The drivers the registrations name under other names (part caldabex33b): the Caldabex 6xxx detection (as ViguardPlugin),
+// The drivers the registrations name under other names: the Caldabex 6xxx detection (as ViguardPlugin),
 // the HTTP and default finders/verificators (as MicroDigitalPlugin, Plugin.3), the Smena HTTP streams (the built
 // HttpStreamCamera/MjpegStreamCamera with their static SetCameraSettings), the Tanto stream (ViguardPlugin's, slot for
 // slot) and the Enigma stream: the vendor's 34567 media protocol, which the built FrameStreamProvider speaks (DvripSession).

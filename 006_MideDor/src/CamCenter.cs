@@ -5,7 +5,7 @@ using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.SimpleIP.Models.Simpleip_SPC.Video;
 using MideDor.DevCon.SimpleIP.Models.Simpleip.Video;
-// The SPC session on the camera's serverport (nowhere under this name) is the written SimpleIpSubStream (README, part simpleip2).
+// The SPC session on the camera's serverport (nowhere under this name) is the written SimpleIpSubStream (README).
 using Session = MideDor.DevCon.SimpleIP.Models.Simpleip.Video.SimpleIpSubStream;
 
 public abstract class CameraStreamBase5

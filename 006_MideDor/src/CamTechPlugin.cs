@@ -6,7 +6,7 @@ using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using MideDor;
 // The camera is line for line the Uniview camera of UniviewDeviceRegistrar, the recorder gets the drivers of that
-// registrar's recorder (part camtech25).
+// registrar's recorder.
 using Uniview_Cam_DetectionSubStream = OnvifLiveStream;
 using RtspSoundProvider = RtspUrlResolver;
 using DvrLiveStream = UnicastStream;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text.RegularExpressions;
 using Gardalor.RealTimeFrameProviding;
-// Part aviosys25: the request body and the asynchronous request, named nowhere under these names, joined to the built
+// The request body and the asynchronous request, named nowhere under these names, joined to the built
 // WebRequestData and AsyncHttpStreamReader (through WebRequestAsyncExtensions: the same arguments, the reply as text).
 using _gb7BeTeAhoo5l56kMNeRHqN3v0M = WebRequestData;
 using AsyncRequestHelper = WebRequestAsyncExtensions;

@@ -6,9 +6,9 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Config;
 using MideDor;
-// The Ai-ICxx MPEG-4 driver: the built RawDataCameraStream, the same ServerInfo.cgi port query and data channel (README, part acumen33).
+// The Ai-ICxx MPEG-4 driver: the built RawDataCameraStream, the same ServerInfo.cgi port query and data channel (README).
 using FrameDecodingCameraStream = MideDor.RawDataCameraStream;
-// The Ai-IC59's only driver: the family's built HttpPortDiscoveryStream, as the Ai-ICxx registers it for H.264 (part w2, session 37).
+// The Ai-IC59's only driver: the family's built HttpPortDiscoveryStream, as the Ai-ICxx registers it for H.264.
 using SingleStreamHandler = MideDor.HttpPortDiscoveryStream;
 
 public class CameraDevicePlugin2 : IPlugin

@@ -8,7 +8,7 @@ using MideDor.DevCon.PSIA.IO;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor;
-// Part garvolix34: the drivers this plug-in names, joined to the built classes doing that work (README).
+// The drivers this plug-in names, joined to the built classes doing that work (README).
 using BelravioDeviceFinder = DHDiscovery3;
 using GenericSubStream = GarvolixAudioStream;
 using Ipc2NcxxxxxSubStream = MelnonexArchiveSubStream;
@@ -573,7 +573,7 @@ public class CameraDevicePlugin3 : Gardalor.IPlugin
 		{
 			// A new Guid object is created on each call, but it always has the same value. The
 			// host sees this as the plugin's fixed identity.
-			return new Guid("86413F3E-F454-47B6-A5FB-BC13AF1297F3"); // part garvolix34: its own id (the first commit's 65E00308-... is the J2000 plug-in's, MacroscopPlugin26.cs)
+			return new Guid("86413F3E-F454-47B6-A5FB-BC13AF1297F3"); // Its own id (the first commit's 65E00308-... is the J2000 plug-in's, MacroscopPlugin26.cs)
 		}
 	}
 

@@ -14,7 +14,7 @@ using Gardalor.Frames.Video.Interframes;
 using Basic.Deprecated;
 using Gardalor.Config;
 using Basic.Utils.Common;
-// Joined to the built bases (part p4): RtspClientBase is the ZalraRex RTSPScheme (as in RtspTcpCameraBase.cs), its
+// Joined to the built bases: RtspClientBase is the ZalraRex RTSPScheme (as in RtspTcpCameraBase.cs), its
 // SessionState.SoundFormat the parser's AudioConfig; Connect/Disconnect/StartStreaming = OpenStream/ClearSources/
 // PlaybackLoop; SplitOnDelimiterShared = FrameAssembler6.SplitOnSequence, ProcessFrame = ProcessNalUnit (ref startTicks).
 using RtspClientBase = RTSPScheme;

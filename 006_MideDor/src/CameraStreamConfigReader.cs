@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Exceptions;
 using HttpRequestSender = CgiWebClient;
 
-// Moved verbatim out of the out _MideDor_AssemblyPluginMideDor.cs (part devPlug68): EtroVision's stream settings reader.
+// Moved verbatim out of the out _MideDor_AssemblyPluginMideDor.cs: EtroVision's stream settings reader.
 public class CameraStreamConfigReader
 {
 	private readonly SubStreamParameters _subParams;

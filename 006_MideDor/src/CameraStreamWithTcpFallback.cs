@@ -14,7 +14,7 @@ using Gardalor.Frames.Video.Interframes;
 using Basic.Deprecated;
 using Gardalor.Config;
 using Basic.Utils.Common;
-// Joined as CameraRtspStreamBase.cs (part p4): RtspClientBase is the ZalraRex RTSPScheme, SessionState.AudioConfig its
+// Joined as CameraRtspStreamBase.cs: RtspClientBase is the ZalraRex RTSPScheme, SessionState.AudioConfig its
 // AudioConfig; Connect/Disconnect/StartStreaming = OpenStream/ClearSources/PlaybackLoop; SplitOnDelimiterShared =
 // FrameAssembler6.SplitOnSequence, ProcessFrame = ProcessNalUnit; GetSessionName, on no built base, is its own virtual.
 using RtspClientBase = RTSPScheme;

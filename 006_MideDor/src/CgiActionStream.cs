@@ -13,7 +13,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Device.CameraService;
 using System.Collections.Generic;
 // Its base, the out RtspCameraProviderBase (RtspClientBase3 over the out FrameProviderBase3), is joined to the built
-// RTSP base as part ltv26a joined RtspLiveStreamProvider (part g1): OpenConnection = OpenStream, host = ipAddress,
+// RTSP base as RtspLiveStreamProvider is joined: OpenConnection = OpenStream, host = ipAddress,
 // Path2 = auxiliaryText (GetMediaPath), port = the RTSP port (GetTcpPort), Credentials2 = credentials;
 // CameraHttpClient3.SendRequestForValues = GetKeyValues (name=value lines).
 using RtspCameraProviderBase = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;

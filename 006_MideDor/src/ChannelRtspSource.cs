@@ -40,7 +40,7 @@ internal class ChannelRtspSource : RtspStreamBase2
     /// </summary>
     /// <returns></returns>
     // No hook of the built base asks for the transport (its GetStreamType is the media kinds): the constructor's
-    // ConnectionOrder = OnlyTCP sets it, so this is no override (part httpmpeg30).
+    // ConnectionOrder = OnlyTCP sets it, so this is no override.
     protected NetworkStreamType GetNetworkStreamType()
     {
         return NetworkStreamType.TCPInterleaved;

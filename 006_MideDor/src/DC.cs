@@ -9,7 +9,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
 using Basic.Parsing.TransportLevel.Custom;
 using MideDor.DevCon.ConicsInfinityNs;
-// Part infinity34: the NS series stream's framework names joined to the built classes doing that work (README).
+// The NS series stream's framework names joined to the built classes doing that work (README).
 using HeaderChannel = SingleParser;
 using NalUnitValidator = H264VideoCodec;
 using ByteBufferReaderBaseSecondary = H264FrameBuilder;

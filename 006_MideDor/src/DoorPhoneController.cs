@@ -89,7 +89,7 @@ public class DoorPhoneController
     {
         DoorClosed?.Invoke(this, EventArgs.Empty);
     }
-    // The members DoorPhoneStream and NetworkDigitalOutputsController call (part devPlug82): the panel's call input
+    // The members DoorPhoneStream and NetworkDigitalOutputsController call: the panel's call input
     // (the stream's input level 1) starts a call at the next Poll, which ends after the same 30 minutes as an open
     // door; OpenDoor raises the door-open handlers; the controller claims no output of its own.
     private Action _callStarted;

@@ -1,7 +1,7 @@
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.IO;
 using Gardalor.RealTimeFrameProviding;
-// The stream gives the service its outputs as the built streams do (part devPlug82).
+// The stream gives the service its outputs as the built streams do.
 using IDigitalOutputsProvider = IDigitalOutputsControllerFactory;
 
 public class DoorPhoneStream : OnvifLiveStream, IDigitalOutputsProvider

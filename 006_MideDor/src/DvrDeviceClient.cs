@@ -1,5 +1,5 @@
 /// <summary>
-/// Written (part devPlug35; 006 Compro.cs's DvrPlugin makes one for its camera service, declared nowhere): the DVR's
+/// Written (006 Compro.cs's DvrPlugin makes one for its camera service, declared nowhere): the DVR's
 /// client on the channel's address and login; its callers only make it, so it only keeps them.
 /// </summary>
 public class DvrDeviceClient

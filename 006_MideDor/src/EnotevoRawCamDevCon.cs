@@ -11,7 +11,7 @@ using Basic.Data;
 using Basic.Device.Ptz;
 using Basic.Parsing.TransportLevel.Custom;
 using MideDor.DevCon.Aviosys.Models.Aviosys_9360;
-// Part aviosys25: the names of the two Aviosys drivers' framework joined to the built classes doing that work (README).
+// The names of the two Aviosys drivers' framework joined to the built classes doing that work (README).
 using AlarmSession = HttpStreamClient;
 using ArecontTransport = ParserConfigurationStore;
 using ArecontRequestHeaders = HttpParserSettings;
@@ -57,7 +57,7 @@ internal class FrameStreamReader3 : CameraStreamBase {
             publishParser.Submit(chunk.Buffer, chunk.BeginOffset, chunk.Length, true, _videoCodec);
         }
     }
-    // Written (part aviosys25; its base, nowhere, kept one frame source per value of the chunk's codec byte): the
+    // Written (its base, nowhere, kept one frame source per value of the chunk's codec byte): the
     // source of that value, made on first use, its frames handed on as the stream's.
     private readonly System.Collections.Generic.Dictionary<int, VideoFrameSource> _frameSources = new System.Collections.Generic.Dictionary<int, VideoFrameSource>();
     private VideoFrameSource GetFrameSource(int codecType) {

@@ -5,7 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Gardalor.IpDevices.Discovery;
 
-// Moved verbatim out of the out _MideDor_AssemblyPluginMideDor.cs (part devPlug68), its hooks renamed to 003's UdpDeviceFinderBase's.
+// Moved verbatim out of the out _MideDor_AssemblyPluginMideDor.cs, its hooks renamed to 003's UdpDeviceFinderBase's.
 internal class EtroVisionDeviceFinder : UdpDeviceFinderBase
 {
 	/// <summary>

@@ -7,7 +7,7 @@ using System.ServiceModel;
 /// <summary>
 /// Класс, необходимый для чтения и вывода Mpeg потока. 
 /// </summary>
-// Its base's RTSP hooks stand on the built RTSP base (part p3), as DetectionRtspProvider overrides them:
+// Its base's RTSP hooks stand on the built RTSP base, as DetectionRtspProvider overrides them:
 // GetPort = GetTcpPort, GetStreamPath = GetMediaPath; the additional stream is the channel's Extra one.
 public class FoscamRtspStream : Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider
 {

@@ -1,4 +1,4 @@
-// Moved whole out of the out FramesProvider.cs (part samsung30, issues 29-31): the Samsung WiseNet archive (ArchivePlaybackStream2,
+// Moved whole out of the out FramesProvider.cs: the Samsung WiseNet archive (ArchivePlaybackStream2,
 // RtspArchiveClient), its names joined to the built classes doing that work by the aliases below and hooks renamed in place.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
-// Part garvolix34: the base is the PSIA archive stream (the same constructor and CreateDeviceClient hook).
+// The base is the PSIA archive stream (the same constructor and CreateDeviceClient hook).
 using ArchiveSubStreamFactoryBase = PsiaArchiveStream;
 
 // ReSharper disable once CheckNamespace

@@ -330,15 +330,15 @@ public class RtspSession3 : RtspSessionBase2
 /// </summary>
 public abstract class RtspSessionBase2
 {
-	// part net: the flag RtspClientBase2.SetupVideo reads (under its obfuscated name, which is kept) before it
+	// The flag RtspClientBase2.SetupVideo reads (under its obfuscated name, which is kept) before it
 	// puts the stream's own address in ContentBase; nothing sets it, so it stays false.
 	public bool _L9e3R1K2VY4ORx60HAS7LkJCVbf;
 
-	// part rtsp3: the Authorization header text TcpRtspClient2 keeps with the session (its DESCRIBE builder sets it,
+	// The Authorization header text TcpRtspClient2 keeps with the session (its DESCRIBE builder sets it,
 	// then sends it); the digest challenge stays in Authorization.
 	public string AuthorizationHeader;
 
-	// part rtsp3: set by the RtspSessionPrimary/Secondary/Alternate clients from their constructor; nothing reads it.
+	// Set by the RtspSessionPrimary/Secondary/Alternate clients from their constructor; nothing reads it.
 	public bool NeedSendUserAgent;
 
 	/// <summary>

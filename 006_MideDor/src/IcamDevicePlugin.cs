@@ -18,7 +18,7 @@ using Gardalor.IpDevices.Discovery;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using iCam_S2_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 // The stream is the DVRIP reader on the 34567 data port (the out MideDor_Source.cs's StreamFrameProvider, a repeat of the
-// built FrameStreamProvider; the other version registers FrameStreamProvider itself), part a2.
+// built FrameStreamProvider; the other version registers FrameStreamProvider itself).
 using StreamFrameProvider = FrameStreamProvider;
 
 public class IcamDevicePlugin : IPlugin

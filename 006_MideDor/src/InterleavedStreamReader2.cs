@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Collections.Generic;
-// Joined (part rtsp27): its channel record (a hidden name) = the built PendingFrameRecord, which RtspReceiver3 hands it
+// Joined: its channel record (a hidden name) = the built PendingFrameRecord, which RtspReceiver3 hands it
 // (Size = Timestamp, the payload type or extension profile matched; SequenceNumber = Sequence; IsPending = IsActive;
 // Payload = Data; IsReliable = IsKeyFrame); the packet's extension bytes (a hidden name) = RtpPacket20.ExtensionData.
 using _Dlr9G07Nedg6JvtG03lgj3n6nND = PendingFrameRecord;

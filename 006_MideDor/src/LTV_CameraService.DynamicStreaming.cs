@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor.IpDevices.Storage.Archive;
 
-// Moved whole (part ltv25) from the out LTV_CameraService.cs, whose cloud archive stream waits on ArchiveReadLoopBase
+// Moved whole from the out LTV_CameraService.cs, whose cloud archive stream waits on ArchiveReadLoopBase
 // (nowhere): the SelfExt dynamic streaming channels and the archive list on them (LtvCameraPlugin's NVR-M series).
 // Their ApiRoot = the ISAPI provider's GetHttpBaseAddress ("/ISAPI").
 /// <summary>

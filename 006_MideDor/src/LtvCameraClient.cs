@@ -168,7 +168,7 @@ internal class LtvCameraClient
     }
 
     /// <summary>
-    /// The alarm output's state (part ptza28, as LtvEventOutputsController calls it): asked under the firmware's
+    /// The alarm output's state (as LtvEventOutputsController calls it): asked under the firmware's
     /// AlarmOutputKeys event name (camget's alarm_out.1.enable, else event.alarm.output.status); an empty reply throws.
     /// </summary>
     public string GetAlarmOutputsState()

@@ -11,7 +11,7 @@ using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.RealTimeFrameProviding;
-// Joined (part mp30): the 1st generation's MJPEG stream is the 2nd's (the same "/mjpeg" and imagesize command), the
+// Joined: the 1st generation's MJPEG stream is the 2nd's (the same "/mjpeg" and imagesize command), the
 // 6th generation's "/image1|2" JPEG and H.264 streams the built JpegImageProvider and FilteredVideoProvider.
 using Generation1MjpegStream = MjpegCameraStream5;
 using JpegImageStream = JpegImageProvider;

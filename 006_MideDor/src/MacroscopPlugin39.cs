@@ -13,7 +13,7 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Discovery;
 using Basic.Device.Discovery.Verificators.RegularExpression;
 using System.Net;
-// A Beward clone: its drivers are the built Beward/Garvolix ones (README, part devPlug82).
+// A Beward clone: its drivers are the built Beward/Garvolix ones (README).
 using DefaultVideoStream = RtspStreamProviderPrimary;
 using RawTcpVideoStream = CameraFrameProvider;
 using ArchiveStream2 = AudioTransmitStream2;

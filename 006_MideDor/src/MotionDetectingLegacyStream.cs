@@ -4,7 +4,7 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.Frames.Sound;
 // Its base, the out RtspFrameProvider6 (RTSP video, sound and a metadata channel on RtspStreamClient4), does the built
-// RTSP base's work (part rtsp27), as MotionDetectingStreamBase.cs's: StartClient/CloseClient = OpenStream/ClearSources,
+// RTSP base's work, as MotionDetectingStreamBase.cs's: StartClient/CloseClient = OpenStream/ClearSources,
 // host = ipAddress, Credentials2 = credentials, the misc-data callback = OnMetadataData, OnSoundFrame = PushSoundFrame;
 // the client's duplex sound sender (the built DuplexAudioSender on the RTSP connection's TCP stream) is rtspClient.
 using RtspFrameProvider6 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;

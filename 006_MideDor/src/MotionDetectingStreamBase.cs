@@ -2,7 +2,7 @@ using System;
 using Gardalor.Frames.Sound;
 using Gardalor.RealTimeFrameProviding;
 // Its base, the out CameraSoundStreamBase (RTSP video, sound and a metadata track on RtspStreamClientWithSound), does the
-// built RTSP base's work (part rtsp27): Connect/Disconnect = OpenStream/ClearSources, host = ipAddress, Credentials2 =
+// built RTSP base's work: Connect/Disconnect = OpenStream/ClearSources, host = ipAddress, Credentials2 =
 // credentials, the metadata callback = OnMetadataData, OnSoundFrame = PushSoundFrame; the client's duplex sound sender
 // (the built DuplexAudioSender on the RTSP connection's TCP stream) is RtspStream.
 using CameraSoundStreamBase = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;

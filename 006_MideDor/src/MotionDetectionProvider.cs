@@ -10,7 +10,7 @@ using Gardalor.RealTimeFrameProviding;
 
 using MideDor.DevCon.QBOR.Models.Detection;
 // The camera's multipart motion-data stream (a path, the parts' boundary, each part handed on) is 003's
-// HttpStreamProviderBase, as part dev24x joined the other event streams.
+// HttpStreamProviderBase, as the other event streams are.
 using EventStreamBase = HttpStreamProviderBase;
 
 /// <summary>

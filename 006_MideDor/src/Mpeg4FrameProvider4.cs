@@ -3,7 +3,7 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written (part melradex24; 006 FullStreamCam.RtpStreamerForIpmCamera.cs derives the Melradex IPM cameras' MPEG-4 stream
+/// Written (006 FullStreamCam.RtpStreamerForIpmCamera.cs derives the Melradex IPM cameras' MPEG-4 stream
 /// Mpeg4StreamBase5 from it, declared nowhere): an MPEG-4 stream on the built LegacyFrameProvider under the hooks its
 /// drivers override (StartStreaming/StartReceiving/ReleaseClient = OpenStream/PlaybackLoop/ClearSources, the data port and
 /// fallback URL their own), its mpeg4Parser the built Mpeg4FrameParser3, whose frames are stamped and pushed as the

@@ -16,7 +16,7 @@ using Basic.Device.Discovery.Verificators.RegularExpression;
 using MideDor.DevCon.VeldeDor.Discovery;
 using MideDor.DevCon.NoviCAM.Models.Detection;
 using MideDor.DevCon.PSIA.IO;
-// Joined (part devPlug80): the Veldedor-family drivers these names mean, as the built ISAPI/PSIA registrars bind them.
+// Joined: the Veldedor-family drivers these names mean, as the built ISAPI/PSIA registrars bind them.
 using VeldeDor_MjpegSubStream = PsiaMjpegStream;
 using NoviCAM_TrackletExtendingCameraService = PsiaPtzControl;
 using NoviCam_ArchiveSubStream = ArchiveSubStreamProvider2;

@@ -13,7 +13,7 @@ using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.RealTimeFrameProviding.Cameras;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-// Joined (part devPlug90): the drivers these names mean, as the built sister plug-ins bind them.
+// Joined: the drivers these names mean, as the built sister plug-ins bind them.
 using OptimusIP_DetectionSubStream = MideDor.DevCon.OMNY.OmnyCam.Detection.OmnyDetectionSubStream;
 using iTech_IPe_PTZ_DetectionSubStream = MideDor.DevCon.Caldabex.Models.Caldabex_6xxx.Detection.Caldabex_6xxx_DetectionSubStream;
 using Cam854ChannelStream = DefaultSubStream;

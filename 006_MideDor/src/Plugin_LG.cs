@@ -10,7 +10,7 @@ using Gardalor.IpDevices.NetworkPorts;
 using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Basic.Device.Discovery.Verificators.RegularExpression;
-// Joined to built classes doing the same work (part lg24): the DNS-SD verificator = 003's RegexVerificator (the
+// Joined to built classes doing the same work: the DNS-SD verificator = 003's RegexVerificator (the
 // two regexes and flags), the relay outputs = the ONVIF relay outputs of DigitalOutputsAdapter2, the sub stream's
 // sound receiver = the L-series RTSP stream.
 using DsDeviceVerificator = RegexVerificator;

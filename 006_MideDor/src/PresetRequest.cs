@@ -3,7 +3,7 @@ using System.Net;
 using System.Threading;
 
 /// <summary>
-/// Written (part devPlug35; 006 PtzController9 names it, declared nowhere): the request of a continuous PTZ move, the
+/// Written (006 PtzController9 names it, declared nowhere): the request of a continuous PTZ move, the
 /// camera's login and the commands the move sends; the controller swaps the commands under CriticalSection while the
 /// loop (HttpDeviceHelper.GetRequestByHTTPWebRequestAsync) sends them again and again.
 /// </summary>

@@ -2,7 +2,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 
 /// <summary>
-/// Written (part devPlug67; 006 QTechPlugin.cs maps it to each configured stream of the QVC-A2SBR22IPC and to its sound,
+/// Written (006 QTechPlugin.cs maps it to each configured stream of the QVC-A2SBR22IPC and to its sound,
 /// declared nowhere): the camera's H.264/MJPEG stream over RTSP/RTP (with its sound when the channel has sound on). No
 /// file gives the camera's path or port: the media path the channel's address gives after its host and port ("/" when
 /// it gives none), on the RTSP port 554 unless the channel sets the camera's port 554 to another.

@@ -8,7 +8,7 @@ using Gardalor.Config;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
 using System.Threading;
 using EncodingFormats = Basic.Deprecated.EncodingFormats;
-// Joined to built classes (part p4): its base (the out RtspVideoProviderBase.cs: an H.264 assembler reset with new ids on
+// Joined to built classes: its base (the out RtspVideoProviderBase.cs: an H.264 assembler reset with new ids on
 // open) is H264FrameProviderBase (PayloadAssembler.AddPayload = FrameSink.ProcessNalUnit), hooks = OpenStream/ClearSources/
 // PlaybackLoop; the Caldabex client of 12 arguments is RtspSessionSecondary on RtspClientBase2 (as AudioRtspSourceBase.cs),
 // Stop = StopSession, Session.AudioSpecificConfig = Connection.AudioConfigBytes; G726_32/GSM_AMR = the G726/AMR its parser writes.

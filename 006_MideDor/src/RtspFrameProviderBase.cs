@@ -12,7 +12,7 @@ using Gardalor.Frames.Sound;
 using Basic;
 using Basic.Deprecated;
 // Its client RtspStreamSource8 (out, on the out TcpRtspClient5) is the built Acumen RtspSourceWithInit: the same 13
-// arguments, session set-up and SPS/PPS handed on first (as part caldabex33b joined such a source in RtspFrameSource.cs).
+// arguments, session set-up and SPS/PPS handed on first (as such a source is joined in RtspFrameSource.cs).
 using RtspStreamSource8 = RtspSourceWithInit;
 using RtspStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
 using ParameterParser = TextParser;

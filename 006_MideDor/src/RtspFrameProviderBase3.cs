@@ -4,7 +4,7 @@ using System.Threading;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
 // Its out base SimpleStreamProvider (an MPEG-4 RTSP source: a client's video split at MPEG-4 start codes into the
-// frame parser, AAC/PCMU/G.726/AMR sound) is the built AudioVideoRtspSourceBase's work line for line (part rtsp27):
+// frame parser, AAC/PCMU/G.726/AMR sound) is the built AudioVideoRtspSourceBase's work line for line:
 // Connect/StartStreaming/Disconnect = OpenStream/PlaybackLoop/ClearSources, OnSoundData = OnAudioData, Port = port;
 // StreamRuntime.Initialize() = FrameParser.Reset() (the first step of its own base's connect, Mpeg4RtspSourceBase's);
 // OnMotionRegions/OnMotionCleared = OnMotionDetected/OnNoMotionDetected; the header's MotionInfo = its region set Regions.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Gardalor.Config;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
-// The Caldabex RTSP client's stack, joined to the built one that does the same work (part caldabex33b): its source
+// The Caldabex RTSP client's stack, joined to the built one that does the same work: its source
 // (the same 13 arguments, the same session set-up and SPS/PPS handed on first) is the Acumen family's RtspSourceWithInit,
 // its per-channel receiver and interleaved reader CameraStreaming's, its session parser the one with the SPS/PPS.
 using RtspStreamSource3 = RtspSourceWithInit;

@@ -1,5 +1,5 @@
-// Its base, the out CameraStreamBase4 (the NVR Pro's own RTSP client RtspStreamClient3 and ArchiveStreamSettings; part
-// ltv25 measured that family), is joined to the built RTSP base (part ltv26a): Connect = OpenStream, SetDefaultPort =
+// Its base, the out CameraStreamBase4 (the NVR Pro's own RTSP client RtspStreamClient3 and ArchiveStreamSettings),
+// is joined to the built RTSP base: Connect = OpenStream, SetDefaultPort =
 // SetServerAndPort, host = ipAddress, Path2 = auxiliaryText, the DESCRIBE URL streamUrl = the media path
 // (auxiliaryText), its settings rtspConfig = StreamOptions4 (SetEncodingFormat = SetEncodingType), Credentials2 = credentials;
 // HttpHelper.RequestParameters = CameraHttpClient3.GetKeyValues (name=value lines).

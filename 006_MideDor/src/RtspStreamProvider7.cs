@@ -5,7 +5,7 @@ using Basic.Deprecated;
 using Basic.Queues;
 using Basic.Utils.Network;
 using MideDor.DevCon.Caldabex.Basic.RTP.Core;
-// Its client RtspFrameSource stands on the built Acumen RTSP source (part caldabex33b), whose stream types these are.
+// Its client RtspFrameSource stands on the built Acumen RTSP source, whose stream types these are.
 using RtspStreamType = MideDor.DevCon.Acumen.Basic.RTP.Core.RtspStreamType;
 
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using MideDor.DevCon.ZalraRex.Basic.RTP.Core;
-// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3 (part icamera29).
+// The channel record and the interleaved reader (stream + channel list, one read loop) are the built PendingFrameRecord/InterleavedPacketReader3.
 using RtpFrameBuffer3 = PendingFrameRecord;
 using InterleavedPacketReader = InterleavedPacketReader3;
 

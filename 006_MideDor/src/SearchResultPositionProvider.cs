@@ -1,7 +1,7 @@
 using Gardalor.RealTimeFrameProviding;
 
 // Named by the first-commit ForwardArchiveStream.cs (the LTV PSIA recorders' archive) and ArchiveFragmentProvider.3.cs,
-// declared nowhere (part ltv26b): the PSIA device client whose search pages by the position element that its vendor's
+// declared nowhere: the PSIA device client whose search pages by the position element that its vendor's
 // sister searchers (PositionSearchTrack.cs, ArchiveSearchHelper.cs, the built VideoMotionArchiveSearch) spell
 // "searchResultPostion"; the rest (paths, times, paging) is the built PsiaDeviceClient's.
 /// <summary>

@@ -17,7 +17,7 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceModel.Discovery;
 using System.Text.RegularExpressions;
-// The drivers the plug-in names, joined to the built classes of their work (README, part simpleip2): the V06 type's RTSP
+// The drivers the plug-in names, joined to the built classes of their work (README): the V06 type's RTSP
 // streams are the SimpleIP clone's (006 GallaDorPlugin.cs) built ones, the same /0/login:password/main|sub path on the
 // rtspport of /content/advc.asp; the camera object is the camera's address, login and password for the service;
 // the SPCHD type's aux stream is its one stream driver.

@@ -22,7 +22,7 @@ using IChunkSource = ParserParameters;
 using BorderPattern = PatternParser3;
 
 /// <summary>
-/// Written (part mp30; 006 MacroscopPlugin30 maps it to the SNC type's video and sound of both streams, H.264 and
+/// Written (006 MacroscopPlugin30 maps it to the SNC type's video and sound of both streams, H.264 and
 /// MJPEG alike, declared nowhere): the same vendor's HTTP streams (H264CameraStream's "/h264", MjpegJpegCameraStream's
 /// "/mjpeg", "audioin=on" with the sound, "speed" when the frame rate is the server's) on the same bases' parsing:
 /// the multipart parts by their content type (JpegStreamBase, SoundAndVideoStreamBase with sound), H.264 without

@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 using Basic.Utils.Network;
 using System.Net;
 // Its out base SimpleStreamProvider (Vivotek's MPEG-4 RTSP source) is the built AudioVideoRtspSourceBase, as in
-// RtspFrameProviderBase3.cs (part a4, session 38; host/Path2 = ipAddress/auxiliaryText).
+// RtspFrameProviderBase3.cs (host/Path2 = ipAddress/auxiliaryText).
 using SimpleStreamProvider = AudioVideoRtspSourceBase;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
-// Joined (part rtsp27): sdpParser = the base's StreamState; its channel records and '$' reader = the built
+// Joined: sdpParser = the base's StreamState; its channel records and '$' reader = the built
 // PendingFrameRecord/InterleavedPacketReader3 (ReadPackets = ReadInterleavedFrames), as RtspTunnelFrameClient.cs.
 using RtpChannelDescriptor = PendingFrameRecord;
 using InterleavedPacketReader2 = InterleavedPacketReader3;

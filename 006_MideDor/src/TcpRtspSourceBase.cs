@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using MideDor.DevCon.Vivotek.Basic.RTP.Core;
-// The Vivotek RTP utilities (namespace nowhere) are the built helpers of that work (part rtsp27): NetUtils.GetFieldValue =
+// The Vivotek RTP utilities (namespace nowhere) are the built helpers of that work: NetUtils.GetFieldValue =
 // TextParser.GetFieldValue, StrUtils.EncodeToBase64 = BitConverterHelper.ToBase64Ascii (as the built tunnel client
 // RtspTunnelClientBase on the same RtspClientBase13); _Port = the base's Port.
 using NetUtils = TextParser;

@@ -2,7 +2,7 @@ using System.Net.Sockets;
 using Gardalor;
 using Gardalor.RealTimeFrameProviding;
 
-// Moved whole out of Plugin.3.cs (part devPlug90): another version of the built CameraStreaming.UdpStreamSource
+// Moved whole out of Plugin.3.cs: another version of the built CameraStreaming.UdpStreamSource
 // (MoxaPlugin.cs names it UdpSubStream); it stays out as its repeat.
 class UdpSubStream : RtspStreamBase2
 {

@@ -17,7 +17,7 @@ using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.VeldeDor.Discovery;
 using MideDor.DevCon.PSIA.IO;
 
-// Joined (part devPlug85): the ISAPI/PSIA drivers these names mean, as the built registrars and this file's older twin
+// Joined: the ISAPI/PSIA drivers these names mean, as the built registrars and this file's older twin
 // VeldedorPlugin.2.cs bind the same models.
 using CameraServiceProvider = Gardalor.IpDevices.Registration.CameraService;
 using DeviceFinder = UpnpFinder;

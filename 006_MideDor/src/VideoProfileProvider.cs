@@ -8,7 +8,7 @@ using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Gardalor.IpDevices;
 using Basic.Utils.Cgi;
-// Joined to 003's built SD-card archive bases (part lg24): the archive stream = ArchivePlaybackSource, its records
+// Joined to 003's built SD-card archive bases: the archive stream = ArchivePlaybackSource, its records
 // provider = FileDownloadPipeline, a downloaded record's reader =
 // the file's HTTP response, the HTTP sender = CgiWebClient; a record (start, end, path, size)
 // = RemoteFileInfo, renamed in place.

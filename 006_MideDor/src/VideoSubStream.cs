@@ -7,7 +7,7 @@ using MideDor.DevCon.Melradex.Cameras.Melradex.Models.Melradex_IPMCam.Video;
 using ByteArrayHelper = MideDor.DevCon.CNB.Basic.RTP.ChunkAssembler;
 
 /// <summary>
-/// Written (part melradex24; 006 MelradexPlugin.cs maps the STC-IPM3095A's main and secondary MJPEG and MPEG-4 streams to
+/// Written (006 MelradexPlugin.cs maps the STC-IPM3095A's main and secondary MJPEG and MPEG-4 streams to
 /// it, declared nowhere; the type's streams go over TCP): the IPM camera's video over the vendor's B2 session, as its
 /// sister drivers MelradexCameraStream and CameraStreamProvider7 (006 FullStreamCam.*ForIpmCamera.cs) take it: the data
 /// port asked at /cgi-bin/cmd/system?PORT_VIDEO on the address' HTTP port (80 if none), a video-only session, its MJPEG

@@ -8,7 +8,7 @@ using Basic.Data;
 using Basic.Exceptions;
 using Basic.Utils.Network;
 using MideDor.DevCon.Vidigi.Basic.Video;
-// Part misc26a: the receiver (the built VdgClient) takes the Caldabex VDG stream kinds (the same values).
+// The receiver (the built VdgClient) takes the Caldabex VDG stream kinds (the same values).
 using VdgStreamType = MideDor.DevCon.Caldabex.Models.Caldabex_xxx.Video.VdgStreamType;
 using System;
 using System.Collections.Generic;

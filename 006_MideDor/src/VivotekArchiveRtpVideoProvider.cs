@@ -5,7 +5,7 @@ using Gardalor.Frames.Video;
 using Gardalor.IpDevices.Storage.Archive;
 using Gardalor.RealTimeFrameProviding;
 using Basic.Data;
-// Part vivdlink27: the out RTSP archive base and its request are the built ones doing that work, as in PsiaArchiveStream.cs (README).
+// The out RTSP archive base and its request are the built ones doing that work, as in PsiaArchiveStream.cs (README).
 using ArchiveStreamBase = ArchiveFrameSourceBase;
 using RtspRequestBase = RtspPlayRequest;
 using CgiQueryParameters = IPlayRange;

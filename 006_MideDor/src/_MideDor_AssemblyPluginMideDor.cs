@@ -38,7 +38,7 @@ using MideDor.DevCon.Sartura.Models.SS_13409_x.IO;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx;
 using MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO;
 using StreamTypes = Gardalor.IpDevices.ChannelStreamTypes;
-// The KENO BE/CE/DE family's drivers as MacroscopPlugin39 joins them (Beward clones, README, part devPlug82); the
+// The KENO BE/CE/DE family's drivers as MacroscopPlugin39 joins them (Beward clones, README); the
 // generic sub-stream is the AxyCam alarm reader, as the plug-in's sister registration (CameraDevicePlugin.cs) names it.
 using KENO_KN_BE_CE_DExxxxxx_AlarmSubStream = CameraStreaming.InputAlarmSubStream;
 using DefaultVideoStream = RtspStreamProviderPrimary;

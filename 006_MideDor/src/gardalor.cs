@@ -13,7 +13,7 @@ using System.ServiceModel.Discovery;
 using System.Text;
 using System.Threading;
 using System.Windows;
-// Joins (part caldabex33b): the alarm source's base is the built HTTP stream base (HttpStreamProvider5.cs is its other
+// Joins: the alarm source's base is the built HTTP stream base (HttpStreamProvider5.cs is its other
 // version, whose ConnectToServer/Reset are its OpenStream/ClearSources); its field parser is TextParser. The interleaved
 // reader below is CameraStreaming.InterleavedRtpReader's other version: its channels, session state, receiver report.
 using HttpStreamProvider5 = HttpStreamProvider;

@@ -11,8 +11,7 @@ using Basic.Data;
 using Basic.Utils;
 using Basic.Utils.Network;
 using MideDor.DevCon.Vivotek.Models.VivotekCam.Detection;
-// The out RTSP base RtspStreamBase2 is 003's RTSP provider, as in RtspSubStream3.cs (RtspFrameProviderBase3.cs in, part
-// rtsp27); the
+// The out RTSP base RtspStreamBase2 is 003's RTSP provider, as in RtspSubStream3.cs (RtspFrameProviderBase3.cs in the build); the
 // Vivotek detection helper is 003's OnvifDetectionHelper, as in the built VivotekRtpFramePlayer.
 using RtspStreamBase2 = Basic.Device.Ip.Cameras.Common.Rtp.RtspFrameProvider;
 using VivotekCamDetectionHelper = Basic.Device.Alarm.Detection.OnvifDetectionHelper;

@@ -1,5 +1,5 @@
 // The server parts' name of the archive (ServerHost's watchdog, statistics logger and polling workers) is the archive
-// manager itself (part arch25u).
+// manager itself.
 global using ArchiveChannelManager = ArchiveManager2;
 using System;
 using System.Collections.Generic;

@@ -220,7 +220,7 @@ namespace Localization.Strings
             }
         }
 
-        // Part plates3: the car catalogue import/export and the file window messages (091).
+        // The car catalogue import/export and the file window messages (091).
         public static partial class Catalog
         {
             public static string ImportFile

@@ -1,4 +1,4 @@
-// The Calvara analyst's names for classes built under other names (see README, part plates7).
+// The Calvara analyst's names for classes built under other names (see README).
 global using PluginAnalystBase = CarPlateAnalyst;
 global using MotionFrame = MotionSnapshot;
 global using VitXmlFeature = PlateRecognition.Server.Calvara.Features.FeatureXml.CalvaraXmlFeature;

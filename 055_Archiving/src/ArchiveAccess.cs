@@ -78,7 +78,7 @@ public interface DependencyStream : IDisposable
 /// How many frames one read gives and in which direction; OnlyIFrames: key frames only (set for backward reads and
 /// skips; 055's reader asks it as "load depends"), each frame given with its dependencies; SkipTime: milliseconds of
 /// frames skipped between two frames given. One class under the names the archive engine's streams give it (ReadOptions,
-/// ReadParameters, ArchiveReadParametrs, FileReadRequest, ChunkReadOptions; issue 25, part arch25e).
+/// ReadParameters, ArchiveReadParametrs, FileReadRequest, ChunkReadOptions).
 /// </summary>
 public class ReadParams
 {
@@ -108,7 +108,7 @@ public class RawFrameWithDependencies
 
 /// <summary>
 /// How a read of an archive stream ended; Error: the stream found no file (left) to read from (the archive engine's
-/// MediaContinuousReader, part arch25e).
+/// MediaContinuousReader).
 /// </summary>
 public enum MediaStreamStatuses
 {

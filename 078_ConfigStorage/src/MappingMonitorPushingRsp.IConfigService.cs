@@ -1,4 +1,4 @@
-// Moved whole out of the out MappingMonitorPushingRsp.cs (part twins30g): the interface the built storage services
+// Moved whole out of the out MappingMonitorPushingRsp.cs: the interface the built storage services
 // take (AccessValidator, ServerConfigService, PluginConfigService); the out file's IMonitoringInfoPusher repeats IMonitoringInfoPusher.cs.
 using Gardalor;
 using Gardalor.ConfigProviding;

@@ -1,4 +1,4 @@
-// Moved whole out of the out Archive.2.2.cs (part twins30g): the interface the built DiskWriteMonitor implements.
+// Moved whole out of the out Archive.2.2.cs: the interface the built DiskWriteMonitor implements.
 using System;
 
 internal interface IDriveEventSink {

@@ -4,7 +4,7 @@ using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
 /// A chunk's row in the archive's records (MediaChunk.DataFromSql): the frame's time, id, how many frames before it
-/// it needs, its coding and whether its source stream has B-frames. Written from its callers (issue 25).
+/// it needs, its coding and whether its source stream has B-frames. Written from its callers.
 /// </summary>
 internal class ArchiveChunkDataForInsert
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// ArchiveFileReader's other partial half (its fields; nowhere in the first commit, written from its body, issue 25):
+/// ArchiveFileReader's other partial half (its fields; nowhere in the first commit, written from its body):
 /// the file's stream, the file, the loader of its links when the link table has none, the drive's read semaphore and
 /// the links once loaded.
 /// </summary>

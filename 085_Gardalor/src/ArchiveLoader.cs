@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Gardalor.NewArchive;
 using Archive;
-using ArchiveFile = ArchiveStreamKey; // the storage layer's file record under its built name (part arch25c)
+using ArchiveFile = ArchiveStreamKey; // the storage layer's file record under its built name
 using FoundStoryTimes = FileGroupingByDepth; // the depth groups IndexlessFileRecovery and ArchiveIndexGenerator take
 using IndexLinkSource = LoadedIndexes;
 using ArchiveLocation = ServerIdName; // an index's two Guids: index file, folder

@@ -5,8 +5,8 @@ using System.Collections.ObjectModel;
 /// <summary>
 /// One chain of a media description's files close in time, oldest first (StorageSequence keeps several, ordered by
 /// their first file): its files, their days (DayGapCalculator: each file's span and the gaps between them, each gap
-/// clipped to the allowed hole size) and its neighbours' lookups. Written from its one caller, StorageSequence (issue
-/// 25, part arch25k); the drives' availability it is given is kept, no caller says more of its use.
+/// clipped to the allowed hole size) and its neighbours' lookups. Written from its one caller, StorageSequence;
+/// the drives' availability it is given is kept, no caller says more of its use.
 /// </summary>
 internal class ChainCache
 {

@@ -1,6 +1,5 @@
 /// <summary>
-/// A chunk read from an archive file with the position of its record (RecordSnapshot.ToData). Written from its callers
-/// (issue 25).
+/// A chunk read from an archive file with the position of its record (RecordSnapshot.ToData). Written from its callers.
 /// </summary>
 internal class ChunkData
 {

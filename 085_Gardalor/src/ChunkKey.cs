@@ -1,6 +1,6 @@
 /// <summary>
 /// The key of a chunk read from an archive file (RecordSnapshot.Key): the chunk itself, read from the record's data.
-/// Written from its callers (issue 25).
+/// Written from its callers.
 /// </summary>
 internal class ChunkKey
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 
 /// <summary>
-/// Written from its callers (issue 25, part arch25e): MediaContinuousReader asks whether a block read at the start of
+/// Written from its callers: MediaContinuousReader asks whether a block read at the start of
 /// a file reaches the end of its chain there, so that the chunks it still lacks lie in the file before.
 /// </summary>
 internal partial class ClusterChainReader

@@ -10,15 +10,15 @@ namespace Gardalor.RealTimeFrameProviding
         DirectorActionEvent,
         None,
         Service,
-        // web3: an alarm event (the HTTP API's IsAlarmEvent)
+        // an alarm event (the HTTP API's IsAlarmEvent)
         Alarm,
         // 111: an event read back from the archive (the face panel's archive items)
         Archive,
-        // plates9: the opening event of a composite event (091's car report compares only it with the catalogue)
+        // the opening event of a composite event (091's car report compares only it with the catalogue)
         BeginComposite,
-        // client11: 065's InfoChannelReceiver files the info channel's connection events under it (a value of its own)
+        // 065's InfoChannelReceiver files the info channel's connection events under it (a value of its own)
         Default,
-        // plates091: 091's plate archive files a plate event of alarm level 0 under it (the alarm ones under Alarm)
+        // 091's plate archive files a plate event of alarm level 0 under it (the alarm ones under Alarm)
         NonAlarm
     }
 }

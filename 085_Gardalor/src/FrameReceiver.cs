@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Written from its callers (issue 25, part arch25w): what the external sync worker asks of the channel's archive before
+/// Written from its callers: what the external sync worker asks of the channel's archive before
 /// a download (ArchiveReplicationWorker.StartDownload): the time of the last frame it holds, null when it holds none,
 /// the point the sync goes on from.
 /// </summary>

@@ -1,7 +1,7 @@
 using Gardalor.NewArchive;
 
 /// <summary>
-/// Written from its callers (issue 25, part arch25i): a chunk handed to the archive to be stored (ArchiveManager2.SaveFrameIfEnabled makes it, SaveFrame applies its
+/// Written from its callers: a chunk handed to the archive to be stored (ArchiveManager2.SaveFrameIfEnabled makes it, SaveFrame applies its
 /// Chunk to the archive set).
 /// </summary>
 internal class FrameSaveRequest

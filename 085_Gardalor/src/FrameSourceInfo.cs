@@ -1,7 +1,7 @@
 using Gardalor.RealTimeFrameProviding;
 
 /// <summary>
-/// Written from its callers (issue 25, part arch25w): the archive the external sync worker writes the downloaded frames
+/// Written from its callers: the archive the external sync worker writes the downloaded frames
 /// into (ArchiveReplicationWorker.ProcessPendingFrame): whether it takes frames now (false when it is overloaded: the
 /// worker pauses) and the batch of frames to save, in their order.
 /// </summary>

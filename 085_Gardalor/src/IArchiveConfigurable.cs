@@ -1,5 +1,5 @@
 /// <summary>
-/// Written from its callers (issue 25, part arch25i): an archive whose settings come from the archive config (ArchiveManager2 names it in its base list only; no member of
+/// Written from its callers: an archive whose settings come from the archive config (ArchiveManager2 names it in its base list only; no member of
 /// it is called anywhere).
 /// </summary>
 public interface IArchiveConfigurable

@@ -1,5 +1,5 @@
 /// <summary>
-/// Written from its callers (issue 25, part arch25e): the archive's media readers (ArchiveMediaReader) take the source's
+/// Written from its callers: the archive's media readers (ArchiveMediaReader) take the source's
 /// table of files' link snapshots, which answers their fragment searches without opening each file.
 /// </summary>
 internal partial interface IArchiveSource

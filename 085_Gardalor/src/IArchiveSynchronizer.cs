@@ -1,5 +1,5 @@
 /// <summary>
-/// Written from its callers (issue 25, part arch25i): the keeper of one channel's archive in step with another source (ArchiveChannelBase and its UptimeArchive and
+/// Written from its callers: the keeper of one channel's archive in step with another source (ArchiveChannelBase and its UptimeArchive and
 /// ReplicationArchive, as ArchiveManager2.CreateArchiveSynchronizer and CreateExternalReplicationArchiveSynchronizer
 /// hand them out); its callers call no member of it.
 /// </summary>

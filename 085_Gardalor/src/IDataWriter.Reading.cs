@@ -1,7 +1,7 @@
 /// <summary>
 /// The result of a seek in an archive file (IArchiveSearcher.SeekRecord; ContinuousFileReader): the blocks read so far
-/// and how the read ended; WriteRecord reads the next batch into them. Written from its callers (issue 25, part
-/// arch25e): MediaContinuousReader and ChunkHelpers read these two.
+/// and how the read ended; WriteRecord reads the next batch into them. Written from its callers:
+/// MediaContinuousReader and ChunkHelpers read these two.
 /// </summary>
 internal partial interface IDataWriter
 {

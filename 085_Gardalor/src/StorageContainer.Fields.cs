@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Written from its body (issue 25, part arch25t): the storage container's fields, as its constructor sets them and
+/// Written from its body: the storage container's fields, as its constructor sets them and
 /// its body reads them.
 /// </summary>
 internal partial class StorageContainer

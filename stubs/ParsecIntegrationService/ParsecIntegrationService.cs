@@ -2,7 +2,7 @@
 // IntegrationServiceSoapClient calls: an HttpListener on 127.0.0.1 answering the SOAP 1.1 operations the event
 // receivers call (OpenSession against its domains' logins, GetHardwareEventsResolved: the domain's events past the
 // index asked for, as the service's JSON strings, CloseSession), the settings editor's GetDomains and face sync's
-// GetOrgUnitsHierarhy, GetOrgUnitsHierarhyWithPersons, GetPersonScheduleFixes, GetPerson and GetOrgUnit (part access9), with the events,
+// GetOrgUnitsHierarhy, GetOrgUnitsHierarhyWithPersons, GetPersonScheduleFixes, GetPerson and GetOrgUnit, with the events,
 // org units and persons a caller adds.
 using System;
 using System.Collections.Generic;

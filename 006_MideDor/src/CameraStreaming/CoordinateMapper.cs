@@ -1,7 +1,7 @@
 namespace StreamHelpers
 {
     /// <summary>
-    /// Written (part melnonex24; named by the Melnonex thermal monitor moved from 006 CameraStreaming/Lethe.cs and by the
+    /// Written (named by the Melnonex thermal monitor moved from 006 CameraStreaming/Lethe.cs and by the
     /// out CameraStreaming/PtzCamera.cs, declared nowhere): maps a value of the device's range linearly onto another range,
     /// given as (source maximum, source minimum, target maximum, target minimum), as the monitor maps the camera's
     /// 0..8192 coordinates onto 0..1.

@@ -3,7 +3,7 @@ using Basic;
 using Basic.Device.Alarm;
 using System.Net;
 using System.Threading;
-// Part w3: the Beward N/B-series inputs stream the plug-ins name Beward_BSeries_AlarmSubStream; its helpers under the
+// The Beward N/B-series inputs stream the plug-ins name Beward_BSeries_AlarmSubStream; its helpers under the
 // built names: the Beward paths CgiPaths, the inputs-count query of ContactStateQueries, the "inputN=V" reader Axis_2xx_IO_Helper.
 using PortCgiSettings = CgiPaths;
 using InputStateIOHelper = MideDor.DevCon.Axis.Models.Axis_2xxCam.IO.Axis_2xx_IO_Helper;

@@ -1,4 +1,4 @@
-// Part dev24t: ArchiveStreamSettings, the RTSP settings 28 out 006 files make (new ArchiveStreamSettings(conParams[,
+// ArchiveStreamSettings, the RTSP settings 28 out 006 files make (new ArchiveStreamSettings(conParams[,
 // subParams])) and hand to their RTSP sessions from the streams' transport hooks, is 003's RtspStreamSettings (the same
 // constructors, the same VideoFormat/connection settings; ArchiveStreamBase4.cs and ConceptArchiveStream.cs renamed it so).
 global using ArchiveStreamSettings = RtspStreamSettings;

@@ -3,7 +3,7 @@
 // SoundFrameSource (a sound payload with its codec in, a RawSoundFrame delegate out) is 003's AudioFrameDispatcher, as
 // SoundFrameAssembler is; the sound codec they are handed and that the Axis/EverFocus/MicroDigital helpers make
 // (AudioCodec: G711UCodec, G726Codec, AAC, PCM) is 003's CodecBase; each file's member names are renamed in it
-// (README, part dev24s).
+// (README).
 global using VideoFrameSource = VideoStreamDecoder;
 global using SoundFrameSource = AudioFrameDispatcher;
 global using AudioCodec = CodecBase;

@@ -1,4 +1,4 @@
-// The empty namespaces the usings of JvcPlugin.cs name (nothing is declared in them; part devPlug73).
+// The empty namespaces the usings of JvcPlugin.cs name (nothing is declared in them).
 namespace Gardalor.Frames.Video.YuvStreaming { }
 namespace Basic.BinaryValueConversion { }
 namespace Basic.Parsing.TransportLevel.Chunks { }

@@ -1,4 +1,4 @@
-// Part dev24w (issues 24, 29-31, session 19). The VDG stream client of 006's HTTP VDG streams (VdgStreamReceiver: the
+// The VDG stream client of 006's HTTP VDG streams (VdgStreamReceiver: the
 // credentials, address, port, stream URL, narrow flag, VdgStreamType and video channel ids; Connect, a stop, and
 // StartReceiving with four packet handlers and the stop token) is 006's built VdgClient: the same GET of the stream URL
 // with Basic credentials, the same 20-byte packet header and the same channel ids (video ids, 5 sound, 0 and 6 the

@@ -47,7 +47,7 @@ public class BigEndianReader
         return (uint)(buffer[offset] | (buffer[offset + 1] << 8) | (buffer[offset + 2] << 16) | (buffer[offset + 3] << 24));
     }
 
-    /// <summary>The 32-bit length field from offset, in the reader's byte order (part beward27: the Beward BDR-6V
+    /// <summary>The 32-bit length field from offset, in the reader's byte order (the Beward BDR-6V
     /// packet header's GetUint32).</summary>
     public virtual int GetUint32(byte[] buffer, int offset)
     {
@@ -75,7 +75,7 @@ public class PayloadLengthReader : BigEndianReader
 {
 }
 
-/// <summary>The reader of a length field sent lowest byte first (part beward27: the Beward BDR-8V packet header, whose
+/// <summary>The reader of a length field sent lowest byte first (the Beward BDR-8V packet header, whose
 /// length byte order is the other one than the BDR-6V's PayloadLengthReader).</summary>
 public class LittleEndianLengthReader : BigEndianReader
 {

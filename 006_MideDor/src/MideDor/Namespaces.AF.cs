@@ -1,5 +1,5 @@
 // The namespaces that top-level 006 files of the range 0-9/A-F import ("using") while no built file declares them
-// (part dev3af; 006_MideDor/src/MideDor/Namespaces.cs holds the subfolders' ones): declared here so that those directives resolve.
+// (006_MideDor/src/MideDor/Namespaces.cs holds the subfolders' ones): declared here so that those directives resolve.
 namespace Basic.Streaming { }
 namespace Basic.Web { }
 namespace Gardalor.Common.Util { }

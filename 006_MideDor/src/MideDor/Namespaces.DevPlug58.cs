@@ -1,4 +1,4 @@
-// The namespaces that the ALinking plug-in brought in by part devPlug58 (006 ALinkingPlugin.cs) imports ("using") while
+// The namespaces that the ALinking plug-in (006 ALinkingPlugin.cs) imports ("using") while
 // no built file declares them: declared here so that those directives resolve.
 namespace Basic.CommonUtil { }
 namespace Basic.Config.SettingsComparing { }

@@ -1,5 +1,5 @@
-// The namespace that the iCAM plug-in brought in by part devPlug71 (006 IcamDevicePlugin.cs) imports ("using") while no
+// The namespace that the iCAM plug-in (006 IcamDevicePlugin.cs) imports ("using") while no
 // built file declares it: declared here so that the directive resolves.
 namespace MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.PanoramicCamera.Registration { }
-// Its own namespace (its MJPEG stream is the built MjpegHttpSubStream, part twins30a), imported the same way.
+// Its own namespace (its MJPEG stream is the built MjpegHttpSubStream), imported the same way.
 namespace MideDor.DevCon.iCAM { }

@@ -1,4 +1,4 @@
-// The namespaces that the camera plug-ins directly in 006_MideDor/src brought in by part dev25p import ("using") while
+// The namespaces that the camera plug-ins directly in 006_MideDor/src import ("using") while
 // no built file declares them: declared here so that those directives resolve.
 namespace Basic.Device.DeviceDiscovery { }
 namespace Basic.Utils.IO { }

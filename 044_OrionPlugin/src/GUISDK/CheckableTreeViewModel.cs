@@ -8,7 +8,7 @@ namespace GUISDK
         Group,
         RemoteDevice,
         CheckableItem,
-        // people counting part: a camera of a channel tree (CheckableChannelTreeBuilder)
+        // people counting: a camera of a channel tree (CheckableChannelTreeBuilder)
         Camera,
         // 009's queue counter report: a zone of a camera (QueueCounterReport.AddZonesToChannelInTree)
         Merger,

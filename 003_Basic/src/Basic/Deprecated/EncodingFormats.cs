@@ -14,7 +14,7 @@ namespace Basic.Deprecated
   public enum EncodingFormats
   {
     Undefined = 0,
-    // part rtsp3: the codec names H264SdpParser (006 MideDorRtpMessages.cs) writes (ToString) into its audio config
+    // The codec names H264SdpParser (006 MideDorRtpMessages.cs) writes (ToString) into its audio config
     MPEG4_AAC = 26,
     AMR = 27,
     MJPEG = 1,
@@ -35,11 +35,11 @@ namespace Basic.Deprecated
     MSADPCM = 16,
     RTPAAC = 17,
     MPEGAudio = 18,
-    // part rtsp: the codec names RtspSessionParser writes (ToString) into its audio config
+    // The codec names RtspSessionParser writes (ToString) into its audio config
     MP3 = 19,
     AMR_WEBM = 20,
     G711 = 21,
-    // part net: the codec names RtspSession3 (006 Gen.cs) writes (ToString) into its audio config
+    // The codec names RtspSession3 (006 Gen.cs) writes (ToString) into its audio config
     MPEGLevel3 = 22,
     AudioG726 = 23,
     AudioWAMR = 24,

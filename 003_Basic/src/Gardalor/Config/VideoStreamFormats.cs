@@ -2,7 +2,7 @@ namespace Gardalor.Config
 {
     /// <summary>
     /// Coding format of a video stream. Names that differ only in spelling (MJPEG, MJpeg, Mjpeg) stand for
-    /// one format. 006's first-commit plug-ins fix 1 to 4 by raw casts (README, part mend26); the other names take
+    /// one format. 006's first-commit plug-ins fix 1 to 4 by raw casts (README); the other names take
     /// the free numbers after them.
     /// </summary>
     public enum VideoStreamFormats
@@ -33,10 +33,10 @@ namespace Gardalor.Config
         RFC5109,
         // The gateway's name of a camera's JPEG pictures stream (098).
         JPEG_Mjpeg = MJPEG,
-        // Part dev1 (006 A-L): the RTSP spellings of the codecs (006 DeviceRecordingClient).
+        // The RTSP spellings of the codecs (006 DeviceRecordingClient).
         H264Rtsp = H264,
         H265Rtsp = H265,
-        // The formats the plug-ins of issue 30 (006 top level, G to O) name beside the codecs; nothing fixes their
+        // The formats the plug-ins of 006's top level (G to O) name beside the codecs; nothing fixes their
         // numbers (40 to 49, clear of the codecs').
         /// <summary>A format of the device's own, told apart by the stream's content types (006 MacroscopPlugin28).</summary>
         Custom = 40,

@@ -4,7 +4,7 @@ using MideDor.DevCon.Vivotek.Basic.RTP.Core;
 using Basic.RTP;
 using MideDor.DevCon.Vivotek.DevCon.Primitives.Video;
 using System.Threading;
-// Joined (part rtsp27): its base RtspClientBase is the built Vivotek TCP client that makes the RtspTrackParser3 state and
+// Joined: its base RtspClientBase is the built Vivotek TCP client that makes the RtspTrackParser3 state and
 // reads video and audio (TcpRtspSource3, on TcpRtspSourceBase/RtspClientBase13); its channel records RTPFrameDescr =
 // PendingFrameRecord (the same channel, RTCP channel, payload type, prefix, flag, callback).
 using RtspClientBase = TcpRtspSource3;

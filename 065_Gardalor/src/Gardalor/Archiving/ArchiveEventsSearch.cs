@@ -192,7 +192,6 @@ namespace Gardalor.Archiving
 	public enum FrameSearchDirection
 	{
 		Nearest,
-		// part face2
 		Precise = Nearest,
 		Next,
 		Prev,

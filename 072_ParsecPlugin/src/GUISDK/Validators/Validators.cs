@@ -6,15 +6,15 @@ namespace GUISDK.Validators
     {
         Valid,
         Invalid,
-        // people counting part: the report settings' validator names these
+        // people counting: the report settings' validator names these
         Success = Valid,
         InProgress = Invalid,
         // Parsec's general settings: the status of a field that passed
         NoError = Valid,
-        // face recognition part: the scheduled report's groups validator names these
+        // face recognition: the scheduled report's groups validator names these
         Successful = Valid,
         Error = Invalid,
-        // plates9: 091's scheduled report's groups converter (no message: nothing to flag; a message: wrong)
+        // 091's scheduled report's groups converter (no message: nothing to flag; a message: wrong)
         Undefined = Valid,
         Wrong = Invalid
     }

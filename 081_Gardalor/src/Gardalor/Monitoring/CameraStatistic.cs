@@ -94,7 +94,7 @@ namespace Gardalor.Monitoring
 		NoCameraSoundSecond,
 		Failure,
 		Disabled,
-		// part integ: the messenger's server info skips it as not yet failed; nothing sets it
+		// The messenger's server info skips it as not yet failed; nothing sets it
 		ConnectionPending
 	}
 }

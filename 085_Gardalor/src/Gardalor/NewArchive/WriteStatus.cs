@@ -3,8 +3,8 @@ namespace Gardalor.NewArchive
 	/// <summary>
 	/// The outcome of writing one chunk to the archive (ChunksWriter, AsyncCombiner's WriteRecord): written, failed,
 	/// written in part, no file to write to (the writer then opens a new file and tries once more:
-	/// ArchiveWriteHelpers.IsTerminalStatus, whose WrittenToDb is NoRecord, part arch25q), written in a simulation, and
-	/// WrittenToDisk, which no built writer returns. Written from its callers (issue 25).
+	/// ArchiveWriteHelpers.IsTerminalStatus, whose WrittenToDb is NoRecord), written in a simulation, and
+	/// WrittenToDisk, which no built writer returns. Written from its callers.
 	/// </summary>
 	internal enum WriteStatus
 	{

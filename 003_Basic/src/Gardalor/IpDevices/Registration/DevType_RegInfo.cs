@@ -116,7 +116,7 @@ namespace Gardalor.IpDevices.Registration
     public enum DevType_Capabilities : long
     {
         None = 0,
-        // The names the plug-ins of issue 30 (006 top level, G to O) give their types; nothing reads them or fixes their
+        // The names the plug-ins of 006's top level (G to O) give their types; nothing reads them or fixes their
         // bits, so each takes a bit of its own (bits 45 to 60).
         /// <summary>The device streams media (006 NessPlugin, MacroscopPlugin.3.cs).</summary>
         HasMediaStreams = 1L << 45,
@@ -136,7 +136,7 @@ namespace Gardalor.IpDevices.Registration
         /// bits 45 to 60 being taken, the second takes bit 6, which no name held).</summary>
         EventStreamSupported = 1L << 56,
         CheckMediaConnection = 1L << 6,
-        // JassunPlugin (issue 29, devA): the device answers HTTP; it can tell its local channel numbers.
+        // JassunPlugin: the device answers HTTP; it can tell its local channel numbers.
         HttpAddressable = 1L << 1,
         LocalChannelNumbersQueryable = 1L << 2,
         /// <summary>HeivisionPlugin's only capability (its one stream is the vendor TCP CameraStreamProvider6).</summary>
@@ -148,7 +148,7 @@ namespace Gardalor.IpDevices.Registration
         DevType_DoHaveConfigurableParameters = DeviceParamsSupport,
         /// <summary>MbkLightPlugin's name of the device's (ONVIF) event stream.</summary>
         OnvifDevEvents = EventStreamSupported,
-        // The names the plug-ins of issue 31 (006 top level, P to Z) give their types (nothing reads them; bits 52 on).
+        // The names the plug-ins of 006's top level (P to Z) give their types (nothing reads them; bits 52 on).
         /// <summary>A reserved bit the Qihan type sets (006 QihanPlugin).</summary>
         RESERVED = 1L << 52,
         /// <summary>The device is controlled with external events (006 QuidoEthPlugin).</summary>
@@ -175,7 +175,7 @@ namespace Gardalor.IpDevices.Registration
         WriteRTSPServerB = 1L << 33,
         NetCameraHost = 1L << 34,
 
-        // The names the device plug-ins brought in by the devices part give their types; nothing reads them or fixes
+        // The names the device plug-ins below give their types; nothing reads them or fixes
         // their bits, so each takes a bit of its own.
         /// <summary>The device is an input/output module (006 IcpDasPlugin).</summary>
         IODevice = 1L << 35,
@@ -220,7 +220,7 @@ namespace Gardalor.IpDevices.Registration
         /// <summary>The device detects motion itself.</summary>
         MotionDetection = 1L << 44,
 
-        // The names the plug-ins of issue 29 (006 top level, digits and A-F) give their types; nothing reads them or
+        // The names the plug-ins of 006's top level (digits and A-F) give their types; nothing reads them or
         // fixes their bits, so each takes a bit of its own (bits 9 to 19, then 22 to 31).
         /// <summary>The device takes extended parameters (006 CamerasPlugin).</summary>
         ExtendedParameters = 1L << 9,
@@ -314,7 +314,7 @@ namespace Gardalor.IpDevices.Registration
     public enum NetworkConnectionTypes
     {
         None = 0,
-        // The connections the plug-ins of issue 30 (006 top level, G to O) name; nothing reads them or fixes a bit (bits
+        // The connections the plug-ins of 006's top level (G to O) name; nothing reads them or fixes a bit (bits
         // 16 to 23).
         /// <summary>Over both of the device's connections (006 NessPlugin).</summary>
         Both = 1 << 16,
@@ -337,7 +337,7 @@ namespace Gardalor.IpDevices.Registration
         TCP = Tcp,
         Rtsp = 64,
         RTSP = Rtsp,
-        // The connections the plug-ins of issue 29 (006 top level, digits and A-F) name; nothing reads them or fixes a
+        // The connections the plug-ins of 006's top level (digits and A-F) name; nothing reads them or fixes a
         // bit (bits 24 to 31).
         /// <summary>Over secure HTTP (006 AlteronPlugin).</summary>
         SecureHTTP = 1 << 24,
@@ -351,7 +351,7 @@ namespace Gardalor.IpDevices.Registration
         Accessible = 1 << 31,
         /// <summary>The connection Dallmeier's types (006 DallmeierPlugin) register their formats over; nothing reads it: bit 12.</summary>
         MASK = 1 << 12,
-        /// <summary>Over the device's IP network (006 RtspRtpPlugin; issue 31 takes bits from the top down).</summary>
+        /// <summary>Over the device's IP network (006 RtspRtpPlugin; the plug-ins of 006's top level, P to Z, take bits from the top down).</summary>
         IP = 1 << 30,
         /// <summary>Over the device's external port (006 IpCamPlugin).</summary>
         ExternalPort = 1 << 29,

@@ -9,7 +9,7 @@ using Gardalor.IpDevices.OutputSoundCodecs;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using MideDor.DevCon.J2000.Models.Dwv120Ir1Dn.DetectionIO;
-// Part infinity34: the IP cameras' live stream is the family's RTSP stream, as the J2000 plug-in names it
+// The IP cameras' live stream is the family's RTSP stream, as the J2000 plug-in names it
 // (MacroscopPlugin26.cs).
 using SecondarySubStream2 = GarvolixLiveSubStream;
 

@@ -11,7 +11,7 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Dynacolor.IO
 {
     /// <summary>
-    /// Written (part devPlug68; DynacolorPlugin.cs maps it to the camera's event stream, declared nowhere): the camera's
+    /// Written (DynacolorPlugin.cs maps it to the camera's event stream, declared nowhere): the camera's
     /// inputs on the built alarm stream base, polled at the IO status CGI its outputs controller (DynacolorIoController)
     /// reads, "/cgi-bin/admin/eventdata.cgi?action=get&amp;group=IO", through Dynacolor_IO_Helper; raised through the
     /// built ModbusIOHelper.

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 namespace MideDor.DevCon.Melnonex.Discovery
 {
     /// <summary>
-    /// Written (part devPlug67; 006 MelnonexPlugin.cs's (IPC, SD)-Series kit, declared nowhere): passes, with the given
+    /// Written (006 MelnonexPlugin.cs's (IPC, SD)-Series kit, declared nowhere): passes, with the given
     /// priority, a device whose discovery answer matches the regex (the plug-in's DeviceClass pattern), on the built
     /// AdditionalParameterVerificator: the answer is the one the kit's finder (the built DHDiscovery3) keeps.
     /// </summary>

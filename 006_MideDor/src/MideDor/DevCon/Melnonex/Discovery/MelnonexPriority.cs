@@ -1,7 +1,7 @@
 namespace MideDor.DevCon.Melnonex.Discovery
 {
     /// <summary>
-    /// Written (part devPlug67; 006 MelnonexPlugin.cs gives its HCVI-Series ONVIF verificator this priority, declared
+    /// Written (006 MelnonexPlugin.cs gives its HCVI-Series ONVIF verificator this priority, declared
     /// nowhere): its value is the 0 its name carries.
     /// </summary>
     public enum MelnonexPriority

@@ -8,7 +8,7 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.AxyCam.Models.Alarm
 {
     /// <summary>
-    /// Written (part devPlug55; 006 BergerPlugin.cs registers it for the BG-IP4X's alarm stream, declared nowhere): the
+    /// Written (006 BergerPlugin.cs registers it for the BG-IP4X's alarm stream, declared nowhere): the
     /// camera's inputs on the built alarm stream base, through the Melnonex alarm CGI of the built DynacolorAlarmClient
     /// (the type is a Melnonex clone): the inputs' count once ("getInSlots"), then their states as a mask ("getInStates",
     /// bit i = input i, as the outputs' "getOutSlots"/"getOutStates"), raised through the built ModbusIOHelper.

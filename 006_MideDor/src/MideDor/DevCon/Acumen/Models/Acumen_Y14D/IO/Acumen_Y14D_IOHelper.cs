@@ -6,7 +6,7 @@ using Basic.Device.Alarm.DigitalInputs;
 namespace MideDor.DevCon.Acumen.Models.Acumen_Y14D.IO
 {
     /// <summary>
-    /// Written (part acumen33; AlarmMotionProvider hands it each part of the camera's "/getalarmmotion" stream as
+    /// Written (AlarmMotionProvider hands it each part of the camera's "/getalarmmotion" stream as
     /// text, declared nowhere, with the count of inputs): the number after "alarm" in a part, input i being bit i of it.
     /// </summary>
     internal class Acumen_Y14D_IOHelper : DigitalInputsHelperBase<string>

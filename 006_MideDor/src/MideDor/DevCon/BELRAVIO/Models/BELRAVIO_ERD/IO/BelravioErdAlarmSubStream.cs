@@ -12,7 +12,7 @@ using MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO.Snmp;
 namespace MideDor.DevCon.BELRAVIO.Models.BELRAVIO_ERD.IO
 {
     /// <summary>
-    /// Written (part belravio25; 006 CameraDevicePlugin.cs registers it for the ERD board's streams, declared nowhere):
+    /// Written (006 CameraDevicePlugin.cs registers it for the ERD board's streams, declared nowhere):
     /// the board's inputs on the built alarm stream base, read as the vendor's SnmpClient (out) reads an SNMPv1 board:
     /// one GetNext request per input object of the ERD v1 profile (ErdV1Profile, out: 1.3.6.1.4.1.40418.2.2.3.1, .3, .4,
     /// .5, .6), an input active when its integer is 2; over UDP to the channel's address (its port, else

@@ -4,7 +4,7 @@ using Basic.Device.Alarm.DigitalInputs;
 namespace MideDor.DevCon.Beward.Models.BDR6V.IO
 {
     /// <summary>
-    /// The Beward BDR-6V/8V recorder's alarm inputs (written, part beward27, from BewardBdr6vProvider): the provider hands
+    /// The Beward BDR-6V/8V recorder's alarm inputs (written from BewardBdr6vProvider): the provider hands
     /// it the alarm byte of each packet header (byte 24); input i is bit i of it, the byte's eight bits eight inputs.
     /// </summary>
     internal class Beward_BDR_InputsHelper : DigitalInputsHelperBase<byte>

@@ -9,7 +9,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// The none.
         /// </summary>
         None = 0,
-        // part rtsp3: the name TunnelledRtspClient/TcpRtspClient2 give None
+        // The name TunnelledRtspClient/TcpRtspClient2 give None
         NoAuthentication = None,
         NoN = None,
         /// <summary>
@@ -24,9 +24,9 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// The digest without qop.
         /// </summary>
         DigestWithoutQop = 3,
-        // part net: the name RtspClientBase2 gives None
+        // The name RtspClientBase2 gives None
         NotRequired = None,
-        // part p1: the name RtspTcpSession3 gives None
+        // The name RtspTcpSession3 gives None
         Without = None
     }
 
@@ -138,7 +138,7 @@ namespace MideDor.DevCon.Caldabex.Basic.RTP.Core
         /// The video aand audio andmetadata.
         /// </summary>
         VideoaAndAudioAndMetadata = 5,
-        // part net: the name RtspClientBase2 gives None
+        // The name RtspClientBase2 gives None
         NotSpecified = None
     }
 }

@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.EtroVision.Models.EV1180Series.IO
 {
     /// <summary>
-    /// Written (part devPlug68; EtroVisionPlugin.cs maps it to the EVxxxx/Nxx series' alarm and output-audio streams,
+    /// Written (EtroVisionPlugin.cs maps it to the EVxxxx/Nxx series' alarm and output-audio streams,
     /// declared nowhere; no file gives the camera's inputs wire): the inputs' events of the RTSP metadata track, as the
     /// event stream ArchiveSubStream2 reads them.
     /// </summary>

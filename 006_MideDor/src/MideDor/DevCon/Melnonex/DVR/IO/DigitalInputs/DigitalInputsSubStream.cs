@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.Melnonex.DVR.IO.DigitalInputs
 {
     /// <summary>
-    /// Written (part devPlug67; 006 MelnonexPlugin.cs maps it to the HCVI recorder's inputs, declared nowhere): the
+    /// Written (006 MelnonexPlugin.cs maps it to the HCVI recorder's inputs, declared nowhere): the
     /// Melnonex inputs stream built for the Melnonex clones (the alarm CGI of DynacolorAlarmClient, the client of the
     /// plug-in's own outputs DynacolorDigitalOutputs).
     /// </summary>

@@ -38,7 +38,7 @@ namespace MideDor.DevCon.Samsung.Cameras.WiseNet.IO
     }
 
     /// <summary>Reads the "AlarmInput.n=True|False" lines of the camera's event status (inputs numbered from 1) with the
-    /// first-commit DigitalPortParser, which reads the outputs' "AlarmOutput.n" lines of the same page (part twins30a).</summary>
+    /// first-commit DigitalPortParser, which reads the outputs' "AlarmOutput.n" lines of the same page.</summary>
     public class Samsung_WiseNet_InputsHelper : DigitalInputsHelperBase<string>
     {
         public Samsung_WiseNet_InputsHelper(Action<int, int> processDigitalInputsSignal) : base(processDigitalInputsSignal)

@@ -10,7 +10,7 @@ namespace MideDor.DevCon.SimpleIP.Models.Simpleip.Video
     /// The SimpleIP SPC cameras' media stream on the "serverport" their /content/advc.asp page gives (the sub-stream of
     /// 006 MideDor/CameraStreamBase.cs and the session of CamCenter.cs's MJPEG and H.264 bases). No file gives its wire
     /// format, so it is read as the same vendor's HTTP media stream (the SPCHD type's FrameStreamProvider2): a
-    /// multipart answer whose image parts are video and audio parts sound. Chosen (README, part simpleip2): the request
+    /// multipart answer whose image parts are video and audio parts sound. Chosen (README): the request
     /// "/" with the vendor's "?audiostream=1" when sound is asked, the timeouts of 003's LegacyHttpCameraStream.
     /// </summary>
     public class SimpleIpSubStream

@@ -3,7 +3,7 @@ using Gardalor.RealTimeFrameProviding;
 namespace MideDor.DevCon.BELRAVIO.Models.Belravio_Melnonex_Clone.Models.BELRAVIO_Dxxx.IO
 {
     /// <summary>
-    /// Written (part devPlug67; 006 MelnonexPlugin.cs maps it to the alarm inputs of both its series, declared nowhere):
+    /// Written (006 MelnonexPlugin.cs maps it to the alarm inputs of both its series, declared nowhere):
     /// the Melnonex inputs stream built for the Melnonex clones (the alarm CGI of DynacolorAlarmClient).
     /// </summary>
     internal class BELRAVIO_DD3_AlarmSubStream : MideDor.DevCon.AxyCam.Models.Alarm.AxyCamAdSeriesAlarmSubStream
