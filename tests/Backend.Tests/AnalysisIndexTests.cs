@@ -1,3 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using Gardalor;
 using Gardalor.Analysis;
 using Xunit;
 
@@ -17,6 +22,36 @@ namespace Backend.Tests
             Assert.False(GeometryChecks.IsHeightConsistent(152, 40, 1, 240, perspective, 1.8));
             Assert.False(GeometryChecks.IsHeightConsistent(0, 24, 1, 240, perspective, 1.8));
             Assert.True(GeometryChecks.IsHeightConsistent(0, 24, 1, 240, null, 1.8));
+        }
+
+        // An index file (its length, then the index's bytes with their format id) is read back into the colour
+        // index it holds, and its person descriptor keeps the parts' colours.
+        [Fact]
+        public void IndexFileIsReadBackIntoItsPersonDescriptor()
+        {
+            new MacroscopIndex().Initialize(new ServerPluginHost(null));
+            var person = new Gardalor.Analysis.ObjectIndexing.HumanIndex();
+            person.Parts.Add(new ClusterStatistics(0.5, 0.3, 200, 30, 30, 0.6, 2));
+            person.Parts.Add(new ClusterStatistics(0.5, 0.8, 20, 30, 180, 0.4, 3));
+            byte[] bytes = new MacroscopIndex { Pattern = person }.SerializeWithId();
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (var writer = new BinaryWriter(File.Create(path)))
+                {
+                    writer.Write(bytes.Length);
+                    writer.Write(bytes);
+                }
+
+                ObjectIndex read = IndexFileLoader.TryLoadIndexData(path);
+
+                Assert.IsType<Gardalor.Analysis.ObjectIndexing.HumanIndex>(read);
+                Assert.Equal(new[] { 200.0, 180.0 }, new[] { read.Parts[0].MeanRed, read.Parts[1].MeanBlue });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -1,8 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Windows;
 using Gardalor;
 using Gardalor.Analysis;
+using Gardalor.Analysis.CrossCameraTracking;
+using Gardalor.Archiving;
+using Gardalor.Archiving.InteractiveSearch;
+using Gardalor.ClientServer;
+using Gardalor.Config;
+using Gardalor.ConfigProviding;
+using Gardalor.NewArchive;
 using Xunit;
 
 namespace Backend.Tests
@@ -47,30 +57,6 @@ namespace Backend.Tests
             var map = detector.Detect(FrameWithBlock(48, 20, 1));
             Assert.True(map.motionObjectMap[22, 42] > 0);
             Assert.All(map.motionObjects, o => Assert.True(o.MinX >= 40 && o.MaxX < 56));
-        }
-
-        // A file of the plug-in folder that is no assembly is skipped, and a plug-in lying twice is initialized once.
-        [Fact]
-        public void PluginFolderWithANativeFileAndARepeatedPlugin()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "b"));
-            File.WriteAllBytes(Path.Combine(folder, "native.dll"), new byte[] { 0x7f, 0x45, 0x4c, 0x46, 2, 1, 1 });
-            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins", "MotionDetector", "MotionDetector.Server.dll");
-            File.Copy(plugin, Path.Combine(folder, "MotionDetector.Server.dll"));
-            File.Copy(plugin, Path.Combine(folder, "b", "MotionDetector.Server.dll"));
-            try
-            {
-                var host = new ServerPluginHost(null);
-                host.LoadPlugins(folder);
-
-                Assert.Single(host.Plugins);
-                Assert.Equal(new[] { typeof(MotionDetector) }, host.MotionDetectorTypes);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
         }
 
         // A block moving in the left half: the first frame only sets the reference, then motion is seen in the left
@@ -137,6 +123,72 @@ namespace Backend.Tests
             frame.GetBgr24Bytes()[(2 * Width + 2) * 3 + 1] = 255;
             frame.GetBgr24Bytes()[(2 * Width + 2) * 3 + 2] = 255;
             Assert.Null(detector.Detect(frame));
+        }
+
+        // A motion object that came out as a ring (the outline of a 10x10 square) has its enclosed hole filled: the
+        // map marks the inside as the object and the object is rebuilt with all 100 pixels.
+        [Fact]
+        public void EnclosedHoleOfMotionObjectIsFilled()
+        {
+            const int size = 20;
+            var map = new short[size, size];
+            var xs = new List<short>();
+            var ys = new List<short>();
+            for (short y = 5; y < 15; y++)
+                for (short x = 5; x < 15; x++)
+                    if (x == 5 || x == 14 || y == 5 || y == 14)
+                    {
+                        map[y, x] = 1;
+                        xs.Add(x);
+                        ys.Add(y);
+                    }
+            var motion = new MotionMap(map, new List<MotionObject> { new MotionObject(xs.ToArray(), ys.ToArray(), size, size) });
+
+            MotionMaskProcessor.FillMotionHoles(motion, new byte[size * size * 3]);
+
+            Assert.Equal(1, motion.motionObjectMap[10, 10]);
+            Assert.Equal(0, motion.motionObjectMap[2, 2]);
+            Assert.Equal(100, motion.motionObjects[0].ObjectPixelsCount);
+        }
+
+        private const int Width2 = 108, Height2 = 72;
+
+        private static readonly Guid DetectorPluginId = new Guid("E867C520-AC1E-4443-AC04-781DA54104FA");
+
+        // A grey frame with a white 18x24 block (two by two of the detector's 9x12 elements) at (x, y).
+        private static IFrame FrameWithBlock2(int x, int y, int second)
+        {
+            var data = new byte[Width2 * Height2 * 3];
+            for (int i = 0; i < data.Length; i++) data[i] = 60;
+            for (int row = y; row < y + 24; row++)
+                for (int col = x; col < x + 18; col++)
+                    for (int c = 0; c < 3; c++) data[(row * Width2 + col) * 3 + c] = 250;
+            var image = new ImageData(Width2, Height2, data, new DateTime(2026, 1, 1).AddSeconds(second), 24, Width2 * 3);
+            return new ImageDataFrame(image, second > 0);
+        }
+
+        // The server's plug-in host loads the motion detector plug-in E867C520, which registers its detector; a detector
+        // made from that registration learns the first frame, then finds the block that moved, over the elements it
+        // covers and left, and nothing once the picture is its learned background again.
+        [Fact]
+        public void ServerLoadsTheMotionDetectorPluginAndItsDetectorFindsTheMovingBlock()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+            Assert.Contains(host.Plugins, p => p.Id == DetectorPluginId);
+            var type = host.MotionDetectorTypes.Single(t => t == typeof(MacroscopMotionDetector));
+            var detector = (ZoneDetectorBase)Activator.CreateInstance(type, true);
+            detector.SetZones(new[] { new MDZone(new byte[,] { { 1 } }, 10f, 0f, 0f, Guid.NewGuid()) });
+
+            Assert.Null(detector.Detect(FrameWithBlock2(9, 12, 0)));
+            var map = detector.Detect(FrameWithBlock2(45, 12, 1));
+
+            Assert.NotNull(map);
+            Assert.Equal(Width2, map.Width);
+            Assert.Equal(2, map.MotionObjectsCount);
+            Assert.Equal(new[] { 9, 45 }, map.motionObjects.Select(o => (int)o.MinX).OrderBy(x => x));
+            Assert.All(map.motionObjects, o => Assert.True(o.MinY == 12 && o.MaxY == 35 && o.ObjectWidth == 18));
+            Assert.Equal(0, map.motionObjectMap[50, 30]);
+            Assert.Null(detector.Detect(FrameWithBlock2(9, 12, 2)));
         }
     }
 }

@@ -1,7 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using Gardalor;
 using Gardalor.Analysis;
+using Gardalor.Analysis.NeuroTracking;
 using Gardalor.Archiving.InteractiveSearch;
+using Gardalor.ClientServer;
+using Gardalor.Config;
 using Xunit;
 
 namespace Backend.Tests
@@ -44,6 +51,7 @@ namespace Backend.Tests
             search.DeserializedPatternIndexes[0] = other;
             Assert.Equal(0, found.FindMatches(search, ref value));
         }
+
             private static Gardalor.Analysis.ObjectIndexing.HumanIndex Person(double[] top, double[] legs)
         {
             var person = new Gardalor.Analysis.ObjectIndexing.HumanIndex();
@@ -71,6 +79,18 @@ namespace Backend.Tests
             search.DeserializedPatternIndexes[0] = new MacroscopIndex { Pattern = Person(new double[] { 30, 200, 30 }, new double[] { 128, 128, 128 }) };
             Assert.Equal(0, found.FindMatches(search, ref value));
             Assert.True(value >= 0.5);
+        }
+
+        // The server's plug-in host also takes the plug-ins built into its library: the index format plug-in is
+        // initialized there, so a person's stored index bytes are read back as the index that wrote them.
+        [Fact]
+        public void ServerPluginHostTakesTheIndexFormatOfItsLibrary()
+        {
+            var host = PluginFactory.GetDeviceRegistry();
+
+            Assert.Contains(host.Plugins, p => p is MacroscopIndex);
+            var found = IndexSerializer.GetInstance().Deserialize(CrossCameraTrackingTests.Person(new double[] { 200, 30, 30 }, new double[] { 20, 30, 180 }).SerializeWithId());
+            Assert.True(CrossCameraTrackingTests.IsRedTop(found));
         }
     }
 }

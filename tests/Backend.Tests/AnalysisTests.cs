@@ -1,27 +1,15 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows;
+using Gardalor;
+using Gardalor.Analysis;
 using Xunit;
 
 namespace Backend.Tests
 {
     public class AnalysisTests
     {
-        // Tracker: the points of one frame are matched to the moved points of the next (Kuhn-Munkres on distances).
-        [Fact]
-        public void MatchPointsFollowsEachPointToItsMovedPosition()
-        {
-            var before = new[] { new Point(0, 0), new Point(10, 0), new Point(0, 10) };
-            var after = new[] { new Point(1, 11), new Point(0, 1), new Point(11, 0) };
-            Assert.Equal(new[] { 1, 2, 0 }, TrackMatching.MatchPoints(before, after));
-        }
-
-        // More points before than after: the point that left the scene is matched to nothing (-1).
-        [Fact]
-        public void MatchPointsLeavesAVanishedPointUnmatched()
-        {
-            var before = new[] { new Point(0, 0), new Point(50, 50), new Point(100, 0) };
-            var after = new[] { new Point(99, 1), new Point(1, 1) };
-            Assert.Equal(new[] { 1, -1, 0 }, TrackMatching.MatchPoints(before, after));
-        }
             // Frame pre-filter: a 3x3 median removes a single bright pixel; the border, without a full window, stays zero.
         [Fact]
         public void MedianFilterRemovesAnImpulse()
@@ -51,6 +39,27 @@ namespace Backend.Tests
             var order = new System.Collections.Generic.List<int>();
             while (queue.Count > 0) order.Add(queue.RemoveMin().Index);
             Assert.Equal(new[] { 3, 1, 0, 2 }, order);
+        }
+
+        // A frame black on its left half and white on its right has edges only in the Sobel windows that straddle the
+        // border: 2 of the 8 window columns, so a quarter of the windows; a uniform frame has none.
+        [Fact]
+        public void EdgeDensityCountsWindowsOnTheBorder()
+        {
+            const int size = 10;
+            var pixels = new byte[size * size * 3];
+            var mask = new byte[size, size];
+            for (int x = 0; x < size; x++)
+                for (int y = 0; y < size; y++)
+                {
+                    mask[x, y] = 1;
+                    if (x >= 5)
+                        for (int c = 0; c < 3; c++)
+                            pixels[(y * size + x) * 3 + c] = 255;
+                }
+
+            Assert.Equal(0.25, ImageFilters2.ComputeEdgeDensity(pixels, mask, size, size, 100, size * 3));
+            Assert.Equal(0.0, ImageFilters2.ComputeEdgeDensity(new byte[size * size * 3], mask, size, size, 100, size * 3));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Windows;
 using Xunit;
 
 namespace Backend.Tests
@@ -68,6 +69,24 @@ namespace Backend.Tests
             Assert.False(TrajectoryMatcher.MatchesTrajectory(
                 new HistoryFrame(new RectangleF(0.30f, 0.40f, 0.10f, 0.30f), Start.AddSeconds(11), RedAndBlue()),
                 SeenOnce(), true, out similarity));
+        }
+
+        // Tracker: the points of one frame are matched to the moved points of the next (Kuhn-Munkres on distances).
+        [Fact]
+        public void MatchPointsFollowsEachPointToItsMovedPosition()
+        {
+            var before = new[] { new System.Windows.Point(0, 0), new System.Windows.Point(10, 0), new System.Windows.Point(0, 10) };
+            var after = new[] { new System.Windows.Point(1, 11), new System.Windows.Point(0, 1), new System.Windows.Point(11, 0) };
+            Assert.Equal(new[] { 1, 2, 0 }, TrackMatching.MatchPoints(before, after));
+        }
+
+        // More points before than after: the point that left the scene is matched to nothing (-1).
+        [Fact]
+        public void MatchPointsLeavesAVanishedPointUnmatched()
+        {
+            var before = new[] { new System.Windows.Point(0, 0), new System.Windows.Point(50, 50), new System.Windows.Point(100, 0) };
+            var after = new[] { new System.Windows.Point(99, 1), new System.Windows.Point(1, 1) };
+            Assert.Equal(new[] { 1, -1, 0 }, TrackMatching.MatchPoints(before, after));
         }
     }
 }

@@ -1,8 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Andromeda;
+using GUISDK;
+using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -11,6 +19,10 @@ namespace Backend.Tests
     // 059's scenario action (its plug-in's registration waits on the plug-in host's RegisterExternalAction): run for an
     // event, it sends the alarm receiver of its settings (on this computer) its Contact ID line, ended by byte 20, and
     // takes the receiver's answer.
+    //
+    // 033's local archive player (a WPF program: its window is never made here): the services its module registers
+    // as its constructor takes them, and the archive (ArchiveManager2 as the player opens it) over archive files taken
+    // in from the user's folders, as MainWindow's LoadOldArchive and its channel pick read it.
     public class AndromedaActionTests
     {
         [Fact]
@@ -49,6 +61,15 @@ namespace Backend.Tests
             {
                 receiver.Stop();
             }
+        }
+
+        // 059's Andromeda plug-in is loaded by the server's plug-in host from the server's library and registers its
+        // scenario action there, where the server's scenarios find it.
+        [Fact]
+        public void TheAndromedaPluginRegistersItsActionWithTheServersPluginHost()
+        {
+            var actions = PluginFactory.GetDeviceRegistry().ExternalActionTypes;
+            Assert.Equal(typeof(Andromeda.AndromedaExternalAction), actions[typeof(Andromeda.AndromedaExternalAction).GUID]);
         }
     }
 }

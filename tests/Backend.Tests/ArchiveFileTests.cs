@@ -14,7 +14,9 @@ namespace Backend.Tests
     public class ArchiveFileTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-files-" + Guid.NewGuid().ToString("N"));
+
         readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
+
         static readonly DateTime Start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
 
         // The decoding service's part in reading: the raw frame of the stored encoding around the stored data.

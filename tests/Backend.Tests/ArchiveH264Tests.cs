@@ -25,14 +25,17 @@ namespace Backend.Tests
     // Issue 6: a live H.264 channel recorded by the server's archive reads back decodable. The camera (RTSP over TCP on
     // loopback) sends its parameter sets (SPS, PPS) as units of their own before each key slice; the camera layer's
     // frame builder keeps them as the key frame's SpecInitData, and the archive keeps a frame's bytes only.
-    [Collection("LogFacade.LogManager")] // the camera's stream logs through the host's camera log manager
+    [Collection("LogFacade.LogManager")]
     public class ArchiveH264Tests : IDisposable
     {
         // A key frame of 32 x 32 as libavcodec's x264 encoder writes it (dark left half, bright right half): SPS, PPS,
         // then the IDR slice (CpuDecodingTests' key frame).
         static readonly byte[] KeyFrame = Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A=");
+
         static readonly byte[] Sps = KeyFrame.Skip(4).Take(21).ToArray();
+
         static readonly byte[] Pps = KeyFrame.Skip(29).Take(4).ToArray();
+
         static readonly byte[] Idr = KeyFrame.Skip(36).ToArray();
 
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-h264-" + Guid.NewGuid().ToString("N"));
@@ -273,6 +276,7 @@ namespace Backend.Tests
                 camera.Stop();
             }
         }
+
         // An HEVC key frame of 64 x 64 as libavcodec's x265 encoder writes it (dark left half, bright right half): VPS,
         // SPS, PPS, then the IDR slice.
         static readonly byte[] HevcKeyFrame = Convert.FromBase64String(

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("LogFacade.LogManager")] // the RTSP client logs through the host's log manager
+    [Collection("LogFacade.LogManager")]
     public class ArchivePlayRequestTests
     {
         private static string ReadRequest(Stream stream)

@@ -10,6 +10,7 @@ using Gardalor.ClientServer;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.Frames;
+using Gardalor.Frames.Sound;
 using Gardalor.Frames.Video;
 using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
@@ -17,13 +18,164 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The archive's side of the fragments requests: a channel's recorded fragments read from its archive files.
+    //
+    // The intervals request as the running main server answers it (as ServerContextTests runs the server): the archive
+    // module registers its processor; over HTTP it needs the licence, so without a key it is refused (403, not 404),
+    // and the server, whose archive is made only once a licence is loaded, has no archive the processor could read.
+    //
     // Issue 5 (part b2): a client asks the running main server for a channel's archive frames and fragments. The
     // archive module registers the processors; over HTTP they need the licence (403 without a key, not 404); the
     // server's request locator hands the same request to its processor, which checks the user's archive rights first.
     // Without a licence the server makes no archive, so an allowed request is answered with nothing.
     [Collection("Environment.ExitCode")]
-    public class ArchiveProvidingServerTests
+    public class ArchiveProvidingTests : IDisposable
     {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-providing-" + Guid.NewGuid().ToString("N"));
+
+        readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
+
+        RecordedArchive _server;
+
+        sealed class StoredFrames : FrameDecodingService
+        {
+            readonly BytesMemoryManager _bytes;
+            public StoredFrames(BytesMemoryManager bytes) { _bytes = bytes; }
+
+            public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData)
+            {
+                return RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length)));
+            }
+
+            public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
+            {
+                throw new NotSupportedException();
+            }
+
+            public ISoundConverter CreateSoundConverter() { throw new NotSupportedException(); }
+
+            public Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric() { throw new NotSupportedException(); }
+            public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
+        }
+
+        public void Dispose()
+        {
+            if (_server != null)
+                _server.Dispose();
+            if (Directory.Exists(_dir))
+                Directory.Delete(_dir, true);
+        }
+
+        // The channel's video key frames a second apart from the first time, recorded by one run of the server's archive
+        // (one archive file).
+        void RecordFile(Guid channel, DateTime first, int count)
+        {
+            var seq = Guid.NewGuid();
+            _server.Record(channel, Enumerable.Range(0, count).Select(i =>
+            {
+                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 0, 0, 0, 1, 0x65, (byte)i })));
+                raw.TimeStamp = first.AddSeconds(i);
+                raw.Id = new FrameId { SeqId = seq, NumInSeq = i };
+                return raw;
+            }));
+        }
+
+        // The fragments between two times are the files' stretches cut to the times; the rough fragments around a time
+        // are the files starting no further from it than the nearest start on its side plus a day.
+        [Fact]
+        public void ChannelFragmentsAreItsFilesStretchesAndTheRoughOnesLieWithinADayOfTheNearest()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 12, 10, 10, 0, 0, DateTimeKind.Utc);
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
+            RecordFile(channel, day.AddDays(-5), 3);
+            RecordFile(channel, day.AddDays(-2), 3);
+            RecordFile(channel, day.AddDays(-1).AddHours(-1), 3);
+            RecordFile(channel, day.AddHours(1), 3);
+            RecordFile(channel, day.AddDays(3), 3);
+            var archive = _server.Open(channel);
+
+            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
+            {
+                var fragments = reader.FindFragments(day.AddDays(-2).AddSeconds(1), day.AddHours(1).AddSeconds(1));
+                Assert.Equal(new[] { day.AddDays(-2).AddSeconds(1), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, fragments.Select(f => f.FromTimeUtc));
+                Assert.Equal(new[] { day.AddDays(-2).AddSeconds(2), day.AddDays(-1).AddHours(-1).AddSeconds(2), day.AddHours(1).AddSeconds(1) }, fragments.Select(f => f.ToTimeUtc));
+
+                // Before the time the nearest start is 1 day 1 hour away (window 2 days 1 hour), after it 1 hour (window 1 day 1 hour).
+                var rough = reader.FindFragmentsRude(day);
+                Assert.Equal(new[] { day.AddDays(-2), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, rough.Select(f => f.FromTimeUtc));
+                Assert.Equal(day.AddHours(1).AddSeconds(2), rough.Last().ToTimeUtc);
+            }
+        }
+
+        sealed class Fragments : IVideoFragmentProvider
+        {
+            public readonly List<VideoFragment> List = new List<VideoFragment>();
+
+            public IEnumerable<VideoFragment> GetVideoFragments(Guid channelId, DateTime from, DateTime to) { return List; }
+        }
+
+        // The RTSP archive token lists the channel's periods merged down to 100: a group of three is joined across its
+        // smaller gap, and the merging stops as soon as 100 remain.
+        [Fact]
+        public void ArchiveTokenMergesTheFirstGroupAcrossItsSmallerGapDownToAHundredPeriods()
+        {
+            var channel = Guid.NewGuid();
+            var start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var fragments = new Fragments();
+            var begin = start;
+            for (int i = 0; i < 101; i++)
+            {
+                fragments.List.Add(new VideoFragment(channel, new FrameLink(channel, begin), new FrameLink(channel, begin.AddSeconds(10))));
+                begin = begin.AddSeconds(10 + (i == 0 ? 5 : 3));
+            }
+
+            var periods = new ArchiveAccessTokenSource(channel, fragments).GetAccessToken().Split(';');
+
+            Assert.Equal(100, periods.Length);
+            Assert.Equal("clock=20261201T100000Z-20261201T100010Z", periods[0]);
+            Assert.Equal("clock=20261201T100015Z-20261201T100038Z", periods[1]);
+            Assert.Equal("clock=20261201T100041Z-20261201T100051Z", periods[2]);
+            Assert.Equal(101, fragments.List.Count);
+        }
+
+        [Fact]
+        public void RunningServerRefusesTheArchiveIntervalsWithoutALicence()
+        {
+            var channel = Guid.NewGuid();
+            var day = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = ServerRuns.WaitForStart(run);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                var auth = AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+                var request = new ArchiveDateTimeIntervalsRequest(new ServerUrls(url), new List<Guid> { channel }, day, day.AddDays(1), ArchiveTypes.Archive, auth);
+
+                // A connection the just started listener dropped (no answer at all) is tried again.
+                System.Net.WebException refused = null;
+                for (var attempt = 0; attempt < 3 && (refused == null || refused.Response == null); attempt++)
+                {
+                    if (attempt > 0)
+                        Thread.Sleep(1000);
+                    refused = Assert.Throws<System.Net.WebException>(() => ServerExecutor.Send(request));
+                }
+                Assert.True(refused.Response != null, refused.Status + ": " + refused.Message);
+                Assert.Equal(System.Net.HttpStatusCode.Forbidden, ((System.Net.HttpWebResponse)refused.Response).StatusCode);
+                Assert.Null(ServerContext.GetArchiveReader());
+                Assert.Empty(new Gardalor.ClientServer.ArchiveProcessors.ArchiveDateTimeIntervalRequestProcessor().Process(request));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
         // The rights RequestAccessValidator reads: the active configuration store's configuration, else its backup's.
         internal static CommonConfig RightsConfig(ServiceRun run)
         {
@@ -143,117 +295,6 @@ namespace Backend.Tests
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
             }
-        }
-    }
-
-    // The archive's side of the fragments requests: a channel's recorded fragments read from its archive files.
-    [Collection("Environment.ExitCode")]
-    public class ArchiveProvidingTests : IDisposable
-    {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-providing-" + Guid.NewGuid().ToString("N"));
-        readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
-        RecordedArchive _server;
-
-        sealed class StoredFrames : FrameDecodingService
-        {
-            readonly BytesMemoryManager _bytes;
-            public StoredFrames(BytesMemoryManager bytes) { _bytes = bytes; }
-
-            public RawFrameWrapper CreateRawFrame(FrameTypes ft, FrameEncodingFormats ef, ReusableArray<byte> undecData)
-            {
-                return RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(undecData.Data, undecData.Offset, undecData.Length)));
-            }
-
-            public DecodedAsyncDistributor CreateCpuAsyncDistributor(IRawFramesProvider rawFramesProvider, Gardalor.IpDevices.ChannelStreamTypes channelStreamType, IFrameSubscriber subscriber)
-            {
-                throw new NotSupportedException();
-            }
-
-            public ISoundConverter CreateSoundConverter() { throw new NotSupportedException(); }
-
-            public Gardalor.Sound.ISoundEncoderFabric CreateSoundEncoderFabric() { throw new NotSupportedException(); }
-            public IAudioDecoder CreateSoundDecoder(bool option = false) { throw new NotSupportedException(); }
-        }
-
-        public void Dispose()
-        {
-            if (_server != null)
-                _server.Dispose();
-            if (Directory.Exists(_dir))
-                Directory.Delete(_dir, true);
-        }
-
-        // The channel's video key frames a second apart from the first time, recorded by one run of the server's archive
-        // (one archive file).
-        void RecordFile(Guid channel, DateTime first, int count)
-        {
-            var seq = Guid.NewGuid();
-            _server.Record(channel, Enumerable.Range(0, count).Select(i =>
-            {
-                var raw = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(_bytes.CreateReferencedBytesFrom(new byte[] { 0, 0, 0, 1, 0x65, (byte)i })));
-                raw.TimeStamp = first.AddSeconds(i);
-                raw.Id = new FrameId { SeqId = seq, NumInSeq = i };
-                return raw;
-            }));
-        }
-
-        // The fragments between two times are the files' stretches cut to the times; the rough fragments around a time
-        // are the files starting no further from it than the nearest start on its side plus a day.
-        [Fact]
-        public void ChannelFragmentsAreItsFilesStretchesAndTheRoughOnesLieWithinADayOfTheNearest()
-        {
-            var channel = Guid.NewGuid();
-            var day = new DateTime(2026, 12, 10, 10, 0, 0, DateTimeKind.Utc);
-            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
-            RecordFile(channel, day.AddDays(-5), 3);
-            RecordFile(channel, day.AddDays(-2), 3);
-            RecordFile(channel, day.AddDays(-1).AddHours(-1), 3);
-            RecordFile(channel, day.AddHours(1), 3);
-            RecordFile(channel, day.AddDays(3), 3);
-            var archive = _server.Open(channel);
-
-            using (var reader = ((ArchiveReader)archive).CreateMediaReader(new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel)))
-            {
-                var fragments = reader.FindFragments(day.AddDays(-2).AddSeconds(1), day.AddHours(1).AddSeconds(1));
-                Assert.Equal(new[] { day.AddDays(-2).AddSeconds(1), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, fragments.Select(f => f.FromTimeUtc));
-                Assert.Equal(new[] { day.AddDays(-2).AddSeconds(2), day.AddDays(-1).AddHours(-1).AddSeconds(2), day.AddHours(1).AddSeconds(1) }, fragments.Select(f => f.ToTimeUtc));
-
-                // Before the time the nearest start is 1 day 1 hour away (window 2 days 1 hour), after it 1 hour (window 1 day 1 hour).
-                var rough = reader.FindFragmentsRude(day);
-                Assert.Equal(new[] { day.AddDays(-2), day.AddDays(-1).AddHours(-1), day.AddHours(1) }, rough.Select(f => f.FromTimeUtc));
-                Assert.Equal(day.AddHours(1).AddSeconds(2), rough.Last().ToTimeUtc);
-            }
-        }
-
-        sealed class Fragments : IVideoFragmentProvider
-        {
-            public readonly List<VideoFragment> List = new List<VideoFragment>();
-
-            public IEnumerable<VideoFragment> GetVideoFragments(Guid channelId, DateTime from, DateTime to) { return List; }
-        }
-
-        // The RTSP archive token lists the channel's periods merged down to 100: a group of three is joined across its
-        // smaller gap, and the merging stops as soon as 100 remain.
-        [Fact]
-        public void ArchiveTokenMergesTheFirstGroupAcrossItsSmallerGapDownToAHundredPeriods()
-        {
-            var channel = Guid.NewGuid();
-            var start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
-            var fragments = new Fragments();
-            var begin = start;
-            for (int i = 0; i < 101; i++)
-            {
-                fragments.List.Add(new VideoFragment(channel, new FrameLink(channel, begin), new FrameLink(channel, begin.AddSeconds(10))));
-                begin = begin.AddSeconds(10 + (i == 0 ? 5 : 3));
-            }
-
-            var periods = new ArchiveAccessTokenSource(channel, fragments).GetAccessToken().Split(';');
-
-            Assert.Equal(100, periods.Length);
-            Assert.Equal("clock=20261201T100000Z-20261201T100010Z", periods[0]);
-            Assert.Equal("clock=20261201T100015Z-20261201T100038Z", periods[1]);
-            Assert.Equal("clock=20261201T100041Z-20261201T100051Z", periods[2]);
-            Assert.Equal(101, fragments.List.Count);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Backend.Tests
 {
     // Issue 6: a live channel with its archive on, started by the running server, records its frames into the
     // server's archive, which reads them back by time.
-    [Collection("LogFacade.LogManager")] // the camera's stream logs through the host's camera log manager
+    [Collection("LogFacade.LogManager")]
     public class ArchiveRecordingTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-recording-" + Guid.NewGuid().ToString("N"));

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using FirebirdSql.Data.FirebirdClient;
 using Gardalor;
+using Gardalor.Archiving;
 using Gardalor.Archiving.ExternalSync;
+using Gardalor.Config;
 using Gardalor.Frames;
 using Gardalor.Frames.Video;
+using Gardalor.NewArchive;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
@@ -99,6 +104,31 @@ namespace Backend.Tests
                     Assert.Null(first.BeginScope(100, 60000));
                 }
             }
+        }
+
+        [Fact]
+        public void ActivityToSyncIsFoundThenDroppedOnceSyncedAndKeptAcrossSaveAndLoad()
+        {
+            var tracker = new SyncIntervalTracker(2000);
+            var finder = new SyncIntervalFinder();
+            foreach (var s in new[] { 0, 1, 3 })
+                tracker.RecordActivity(ArchiveEngineTests.T(0, s)); // within 2 s of each other: one interval
+
+            // With one interval, nothing is due until twice the margin has passed; then it runs up to a margin before now.
+            Assert.False(finder.TryFindInterval(tracker.GetIntervals(), ArchiveEngineTests.T(0, 1), 1000, out _));
+            Assert.True(finder.TryFindInterval(tracker.GetIntervals(), ArchiveEngineTests.T(0, 5), 1000, out var due));
+            Assert.Equal(ArchiveEngineTests.T(0), due.Start);
+            Assert.Equal(ArchiveEngineTests.T(0, 4), due.End);
+
+            tracker.RecordActivity(ArchiveEngineTests.T(0, 5));
+            tracker.RecordActivity(ArchiveEngineTests.T(0, 6));
+            tracker.MergeInterval(due); // synced: what is left starts where the synced part ended
+
+            var reloaded = new SyncIntervalTracker(2000);
+            reloaded.LoadFromBytes(tracker.SaveToBytes());
+            var left = Assert.Single(reloaded.GetIntervals());
+            Assert.Equal(ArchiveEngineTests.T(0, 4), left.Start);
+            Assert.Equal(ArchiveEngineTests.T(0, 6), left.End);
         }
     }
 }

@@ -7,6 +7,9 @@ namespace Backend.Tests
     // Issue 35: the visualizers of cameras' built-in analytics (017), plug-ins the server's plug-in host loads from its
     // library, each registered for the analyst whose events it draws (the id that analyst's description reports). The
     // visualizers draw with WPF, which does not run under Mono.
+    //
+    // Issue 35, part client7: the plate panel of cameras' built-in plate recognition (017). Its plug-in is loaded by
+    // the server's plug-in host. The panel and its list's items are WPF (PresentationCore), which does not run under Mono.
     public class CameraAnalystVisualizersTests
     {
         [Fact]
@@ -21,6 +24,14 @@ namespace Backend.Tests
             Assert.Equal(new[] { AnalystGuids.AnalystId8 }, visualizers["PeopleCountingPluginVisualizer"]);
             Assert.True(visualizers.ContainsKey("InformationStringsVisualiser"));
             Assert.True(visualizers.ContainsKey("AreaPeopleCountingPluginVisualizer"));
+        }
+
+        [Fact]
+        public void PlateVisualizerIsRegisteredForThePlateAnalyst()
+        {
+            var visualizers = PluginFactory.GetDeviceRegistry().RTVisualizers.ToDictionary(p => p.Key.Name, p => p.Value);
+
+            Assert.Equal(new[] { AnalystGuids.AnalystId2 }, visualizers["PlateRecognitionPlugin2"]);
         }
     }
 }

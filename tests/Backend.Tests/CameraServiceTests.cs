@@ -5,7 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Basic.Protocols.RtspRtp.Rtsp;
 using Gardalor;
 using Gardalor.Frames.Video;
 using Gardalor.IpDevices;
@@ -16,10 +18,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("LogFacade.LogManager")] // the streams log through the host's camera log manager
+    [Collection("LogFacade.LogManager")]
     public class CameraServiceTests
     {
         private static readonly byte[] Jpeg1 = { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 };
+
         private static readonly byte[] Jpeg2 = { 0xFF, 0xD8, 9, 8, 7, 0xFF, 0xD9 };
 
         // A camera's MJPEG page on loopback, answering one connection.
@@ -125,6 +128,7 @@ namespace Backend.Tests
             lock (events)
                 Assert.Contains(events, e => e is EstablishedPhysicalConnectionDeviceEvent);
         }
+
             // A plug-in's stream that gives its camera's video and sound (FrameSourceDevice, so one connection is shared),
         // and a video frame of a second channel the camera does not have.
         private class VideoAndSoundStream : FrameSourceDevice
@@ -184,6 +188,7 @@ namespace Backend.Tests
                 Assert.Equal(Jpeg1.Length, frames[0].Frame.UndecodedRefData.Length);
             }
         }
+
             // A plug-in's class for the camera's loudspeaker: it serves all the channel's substreams and takes the sound sent.
         private class SpeakerStream : CameraStreamBase
         {
@@ -224,6 +229,69 @@ namespace Backend.Tests
             finally
             {
                 LiveStreamStop.Await(service.Release, service.GetStream(ChannelStreamTypes.AudioDirect));
+            }
+        }
+
+        // A plug-in's loudspeaker stream over the sound queue (SoundQueueStreamBase): it plays one frame at a time.
+        private class QueuedSpeakerStream : SoundQueueStreamBase
+        {
+            public static readonly List<Gardalor.Frames.Sound.RawSoundFrame> Played = new List<Gardalor.Frames.Sound.RawSoundFrame>();
+            public static readonly ManualResetEventSlim Playing = new ManualResetEventSlim();
+            public static readonly ManualResetEventSlim Speaker = new ManualResetEventSlim();
+            public static readonly ManualResetEventSlim SecondPlayed = new ManualResetEventSlim();
+
+            // Serving all the channel's substreams, as the loudspeaker's plug-in classes take them.
+            public QueuedSpeakerStream(Gardalor.RealTimeFrameProviding.ConnectionParameters conParams, Gardalor.RealTimeFrameProviding.SubStreamParameters[] subParams)
+                : base(conParams, subParams[0])
+            {
+            }
+
+            protected override bool OpenStream(CancellationToken token) => true;
+
+            protected override void ClearSources()
+            {
+            }
+
+            protected override void ProcessSoundFrame(Gardalor.Frames.Sound.RawSoundFrame frame)
+            {
+                lock (Played)
+                    Played.Add(frame);
+                Playing.Set();
+                Speaker.Wait(5000);  // the speaker is busy with this frame
+                if (Played.Count == 2)
+                    SecondPlayed.Set();
+            }
+        }
+
+        [Fact]
+        public void SoundSentFasterThanTheSpeakerPlaysIsDroppedAtOnceWhenItsQueueOverflows()
+        {
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basicc-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
+            var camera = new Gardalor.RealTimeFrameProviding.ConnectionParameters(Guid.NewGuid(), "127.0.0.1:80", 1, Guid.Empty, false, false, false, false,
+                "admin", "secret", false, false, false, false,
+                new Dictionary<int, Gardalor.RealTimeFrameProviding.ExternalNetworkPortInfo>(), null, null, null, false, false, false);
+            var service = new Gardalor.IpDevices.Registration.CameraService(camera, new[] { new Gardalor.RealTimeFrameProviding.SubStreamParameters(StreamTypes.Primary) });
+            service.SubStreamTypes[Gardalor.IpDevices.ChannelStreamTypes.AudioDirect] = typeof(QueuedSpeakerStream);
+            var frames = Enumerable.Range(0, 5).Select(i => new Gardalor.Frames.Sound.RawG711UFrame()).ToArray();
+            try
+            {
+                service.SendSound(frames[0]);
+                Assert.True(QueuedSpeakerStream.Playing.Wait(10000));
+                // Two frames wait; the third is one too many: the queue (OutputSoundQueue of 2) is emptied.
+                service.SendSound(frames[1]);
+                service.SendSound(frames[2]);
+                service.SendSound(frames[3]);
+                service.SendSound(frames[4]);
+                QueuedSpeakerStream.Speaker.Set();
+                Assert.True(QueuedSpeakerStream.SecondPlayed.Wait(10000));
+                lock (QueuedSpeakerStream.Played)
+                    Assert.Equal(new[] { frames[0], frames[4] }, QueuedSpeakerStream.Played);
+            }
+            finally
+            {
+                QueuedSpeakerStream.Speaker.Set();
+                LiveStreamStop.Await(service.Release, service.GetStream(Gardalor.IpDevices.ChannelStreamTypes.AudioDirect));
             }
         }
     }

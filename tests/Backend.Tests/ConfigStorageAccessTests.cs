@@ -12,6 +12,10 @@ namespace Backend.Tests
 {
     // Request access validation (AccessValidator): the user's group rights and the channel's forbidden groups, read
     // from the store's configuration or, while no store is attached, from this server's own configuration.
+    //
+    // The running main server's request validator (RequestValidator: RequestAccessValidator, registered by 081's
+    // ConnectionModule) reads the channels' forbidden groups from the store's configuration for live video, and lets
+    // a configuration request through for a group that may configure or the super user only.
     public class ConfigStorageAccessTests
     {
         // Knows the users of a configuration by login (stands in for the server's authorizator, written elsewhere).
@@ -89,14 +93,7 @@ namespace Backend.Tests
             request.AuthInfo = AuthInfo.CreateFromStrings("root", "");
             Assert.Null(validator.ValidateConfigRequest(request, null));
         }
-    }
 
-    // The running main server's request validator (RequestValidator: RequestAccessValidator, registered by 081's
-    // ConnectionModule) reads the channels' forbidden groups from the store's configuration for live video, and lets
-    // a configuration request through for a group that may configure or the super user only.
-    [Collection("Environment.ExitCode")]
-    public class ConfigStorageServerAccessTests
-    {
         [Fact]
         public void TheRunningServersValidatorChecksLiveVideoAndConfiguringAgainstTheStore()
         {
@@ -112,7 +109,7 @@ namespace Backend.Tests
                 config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = guards });
                 config.AddUser(new User { Name = "admin", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Admins", CanConfigure = true } });
                 var channel = Guid.NewGuid();
-                var stored = ArchiveProvidingServerTests.RightsConfig(run);
+                var stored = ArchiveProvidingTests.RightsConfig(run);
                 stored.ChannelsBindings[channel] = new ChannelBindings();
                 stored.ChannelsBindings[channel].ForbiddenGroupsRT.Add(guards);
 

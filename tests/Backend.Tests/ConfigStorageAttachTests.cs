@@ -19,7 +19,9 @@ namespace Backend.Tests
     public class ConfigStorageAttachTests : IDisposable
     {
         private readonly bool _storeExisted = Directory.Exists(StoragePaths.ConfigStoragePath);
+
         private readonly bool _backupExisted = Directory.Exists(ConfigStoragePaths.BackupRootPath);
+
         private readonly bool _storageInfoExisted = File.Exists(StoragePaths.ServerConfigsPath);
 
         public void Dispose()
@@ -98,8 +100,11 @@ namespace Backend.Tests
         }
 
         private static readonly string PassHash = MD5Helper.MD5Hash("secret");
+
         private static readonly AuthInfo Root = AuthInfo.CreateFromStrings("root", PassHash);
+
         private static readonly AuthInfo Admin = AuthInfo.CreateFromStrings("admin", PassHash);
+
         private static readonly AuthInfo Junior = AuthInfo.CreateFromStrings("junior", PassHash);
 
         private static CommonConfig Own()

@@ -4,14 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using ConfigStorage.Common;
+using ConfigStorage.StorageProviding;
 using Gardalor;
 using Gardalor.ClientServer;
 using Gardalor.ClientServer.RemoteClientControl;
 using Gardalor.ClientServer.Videowall;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
-using ConfigStorage.Common;
-using ConfigStorage.StorageProviding;
 using Newtonsoft.Json.Linq;
 using Xunit;
 

@@ -20,6 +20,7 @@ namespace Backend.Tests
     public class ConfigStoragePluginStorageTests : IDisposable
     {
         private static readonly string[] StorageInfoFiles = new[] { "", ".bak", ".tmp" }.Select(s => StoragePaths.ServerConfigsPath + s).ToArray();
+
         private readonly Dictionary<string, byte[]> _savedFiles = StorageInfoFiles.Where(File.Exists).ToDictionary(f => f, File.ReadAllBytes);
 
         public ConfigStoragePluginStorageTests()

@@ -15,6 +15,7 @@ namespace Backend.Tests
     public class ConfigStoragePluginStoreTests : IDisposable
     {
         private readonly bool _storeExisted = Directory.Exists(ConfigStoragePaths.ConfigStorageRootPath);
+
         private readonly bool _backupExisted = Directory.Exists(ConfigStoragePaths.BackupRootPath);
 
         public void Dispose()

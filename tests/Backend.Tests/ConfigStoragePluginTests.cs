@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using ConfigStorage.Requests;
+using ConfigStorage.StorageProviding;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.ClientServer;
@@ -16,8 +18,6 @@ using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.Frames.Video;
 using Gardalor.RealTimeFrameProviding;
-using ConfigStorage.Requests;
-using ConfigStorage.StorageProviding;
 using Xunit;
 
 namespace Backend.Tests

@@ -1,19 +1,28 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using ConfigStorage.Common;
 using Gardalor;
+using Gardalor.Analysis.TrackerNS;
 using Gardalor.ClientServer.RemoteClientControl;
 using Gardalor.ClientServer.Videowall;
 using Gardalor.Config;
+using Gardalor.Config.ConfigHash;
 using Gardalor.ConfigProviding;
+using Gardalor.Rest.Exceptions;
 using Xunit;
 
 namespace Backend.Tests
 {
     // The plug-in's store receiver (ConfigStorageClient) asks a store served over 127.0.0.1 for its time, and the
     // server's TimeSynchronizer checks its clock against it.
+    //
+    // The store's requests as the server answers them: the ConfigStorageModule registers the store's service and
+    // processors with the server's run; once the service is set up over the store's files and the store is
+    // active, the server's request manager on 127.0.0.1 answers the store's time to the superuser.
     [Collection("Environment.ExitCode")]
     public class ConfigStorageReceiverTests : IDisposable
     {
@@ -151,6 +160,68 @@ namespace Backend.Tests
 
             var set = Assert.Single(clock.Set);
             Assert.InRange((set - DateTime.UtcNow).TotalSeconds, 9, 11);
+        }
+
+        private sealed class App2 : IChannelEvents
+        {
+            public readonly string Url;
+            public IServiceLocator Locator;
+            private Gardalor.ClientServer.ClientServerMgr _manager;
+
+            public App2(int port) { Url = "http://127.0.0.1:" + port + "/"; }
+
+            public void Construct(IServiceLocator serviceLocator)
+            {
+                Locator = serviceLocator;
+                _manager = serviceLocator.Resolve<Gardalor.ClientServer.ClientServerMgr>();
+                _manager.Start(Url);
+            }
+
+            public void Run(ApplicationTerminator appTerminator) { }
+            public void Release() { _manager.Dispose(); }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ActiveStoreAnswersItsTimeToTheSuperuserOnly()
+        {
+            var passHash = MD5Helper.MD5Hash("secret");
+            var own = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
+            var server = new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } };
+            own.AddServer(server);
+
+            var app = new App2(FreePort());
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var store = app.Locator.Resolve<IConfigSynchronizer>();
+                var settings = app.Locator.Resolve<ConnectionSettings>();
+                store.SynchronizeServerConfig(new OwnConfig(own), new TimedServersConnections(), new VideowallLicenseChecker(settings), settings, new NoMonitoring());
+                store.ConfigWriter.RemoveServerConfig(server.Id);
+
+                var urls = new Gardalor.ClientServer.ServerUrls(app.Url);
+                var before = DateTime.UtcNow;
+                var label = (DateTimeLabel)Gardalor.ClientServer.ServerExecutor.Execute(
+                    new ConfigStorage.Requests.GetStorageDateTimeLabelRequest(urls, AuthInfo.CreateFromStrings("root", passHash)));
+                Assert.InRange(label.DateTimeUtc, before, DateTime.UtcNow);
+
+                var refused = Assert.Throws<ConfigStorageException>(() => Gardalor.ClientServer.ServerExecutor.Execute(
+                    new ConfigStorage.Requests.GetStorageDateTimeLabelRequest(urls, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("wrong")))));
+                Assert.IsType<ConfigStorageAuthException>(refused.InnerException);
+            }
+            finally
+            {
+                run.Stop();
+            }
         }
     }
 }

@@ -5,10 +5,10 @@ using System.Reflection;
 using System.Threading.Tasks;
 using ConfigStorage.Common;
 using Gardalor;
-using Gardalor.ClientServer.Videowall;
-using Gardalor.Config.ConfigHash;
 using Gardalor.Analysis.TrackerNS;
+using Gardalor.ClientServer.Videowall;
 using Gardalor.Config;
+using Gardalor.Config.ConfigHash;
 using Gardalor.ConfigProviding;
 using Gardalor.Rest.Exceptions;
 using Xunit;
@@ -241,113 +241,6 @@ namespace Backend.Tests
             Assert.Equal(CntResetPeriodType.Week, converter.ToCountResetPeriodType(168));
             Assert.Equal(12, converter.ToIntervalInHours(CntResetPeriodType.HalfDay));
             Assert.Throws<RestParsingException>(() => converter.ToCountResetPeriodType(6));
-        }
-    }
-}
-
-namespace Backend.Tests
-{
-    // The store's requests as the server answers them: the ConfigStorageModule registers the store's service and
-    // processors with the server's run; once the service is set up over the store's files and the store is
-    // active, the server's request manager on 127.0.0.1 answers the store's time to the superuser.
-    [Collection("Environment.ExitCode")]
-    public class ConfigStorageServerTests : IDisposable
-    {
-        private readonly bool _storeExisted = Directory.Exists(StoragePaths.ConfigStoragePath);
-
-        public void Dispose()
-        {
-            if (!_storeExisted && Directory.Exists(StoragePaths.ConfigStoragePath))
-                Directory.Delete(StoragePaths.ConfigStoragePath, true);
-        }
-
-        private sealed class RootModule : RegistrationModule
-        {
-            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
-            {
-                registry.Register<ConnectionModule>();
-                registry.Register<ConfigStorageModule>();
-            }
-        }
-
-        private sealed class App : IChannelEvents
-        {
-            public readonly string Url;
-            public IServiceLocator Locator;
-            private Gardalor.ClientServer.ClientServerMgr _manager;
-
-            public App(int port) { Url = "http://127.0.0.1:" + port + "/"; }
-
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                Locator = serviceLocator;
-                _manager = serviceLocator.Resolve<Gardalor.ClientServer.ClientServerMgr>();
-                _manager.Start(Url);
-            }
-
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
-        }
-
-        private class OwnConfig : IConfigFileStorage
-        {
-            private readonly CommonConfig _config;
-            public OwnConfig(CommonConfig config) { _config = config; }
-            public CommonConfig GetConfig() => _config;
-            public CommonConfig GetConfigFromFile() => _config;
-            public VideowallConfig GetVideowallConfig() => null;
-            public byte[] GetServerConfigBytes(Guid serverId) => null;
-            public void SaveVideowallConfig(VideowallConfig videowallConfig) { }
-            public void SaveFileBytes(string fileName, byte[] bytes) { }
-            public void MakeBackup(CommonConfig newConfig) { }
-        }
-
-        private class NoMonitoring : IMonitoringInfoPusher
-        {
-            public Task<bool> TryPushMonitoringInfoAsync(CommonConfig commonConfig) => Task.FromResult(false);
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        [Fact]
-        public void ActiveStoreAnswersItsTimeToTheSuperuserOnly()
-        {
-            var passHash = MD5Helper.MD5Hash("secret");
-            var own = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
-            var server = new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } };
-            own.AddServer(server);
-
-            var app = new App(FreePort());
-            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
-            run.Start();
-            try
-            {
-                var store = app.Locator.Resolve<IConfigSynchronizer>();
-                var settings = app.Locator.Resolve<ConnectionSettings>();
-                store.SynchronizeServerConfig(new OwnConfig(own), new TimedServersConnections(), new VideowallLicenseChecker(settings), settings, new NoMonitoring());
-                store.ConfigWriter.RemoveServerConfig(server.Id);
-
-                var urls = new Gardalor.ClientServer.ServerUrls(app.Url);
-                var before = DateTime.UtcNow;
-                var label = (DateTimeLabel)Gardalor.ClientServer.ServerExecutor.Execute(
-                    new ConfigStorage.Requests.GetStorageDateTimeLabelRequest(urls, AuthInfo.CreateFromStrings("root", passHash)));
-                Assert.InRange(label.DateTimeUtc, before, DateTime.UtcNow);
-
-                var refused = Assert.Throws<ConfigStorageException>(() => Gardalor.ClientServer.ServerExecutor.Execute(
-                    new ConfigStorage.Requests.GetStorageDateTimeLabelRequest(urls, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("wrong")))));
-                Assert.IsType<ConfigStorageAuthException>(refused.InnerException);
-            }
-            finally
-            {
-                run.Stop();
-            }
         }
     }
 }

@@ -1,17 +1,20 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.DecodingSystem;
 using Gardalor.IpDevices;
+using Gardalor.PlatformDependent.Daemon.Exceptions;
 using Gardalor.RealTimeFrameProviding;
+using QuabeTec.DecodingServer.ClientSide.VideoProviding;
 using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("Environment.ExitCode")] // the decoding server opens its command channel under one name for the process
+    [Collection("Environment.ExitCode")]
     public class DecodingClientTests
     {
         // The decoding service's part in serving a client: the distributor of a subscriber's decoded frames, over the
@@ -59,7 +62,7 @@ namespace Backend.Tests
         [Fact]
         public void ClientsDecodingSystemAttachesToTheServerAndGetsWhatItsSubscriberIsHanded()
         {
-            DecodingDaemonTests.UseANewCommandChannelName();
+            DecodingServerTests.UseANewCommandChannelName();
             var decoding = new Distributors();
             using (new Mutex(true, ServerConstants.DecodingServerAppMutexName))
             using (new RawFrameProviderService(decoding).CreateLocalProvider())
@@ -115,6 +118,60 @@ namespace Backend.Tests
             system.Stopped += (sender, e) => stopped.Set();
             system.Dispose();
             Assert.True(stopped.Wait(5000));
+        }
+
+        // A decoding client's distributor of one subscriber's frames (DecodedVideoDistributor over the decoding
+        // service's distributor, ConcurrentFrameLimiter): every status reaches the client, with the frame when it is of
+        // the client's kind (here the frames read back from shared memory) or none; a frame of another kind is held
+        // back; the error notice does not come in the first five seconds; disposing it ends the delivery and disposes
+        // the service's distributor.
+        [Fact]
+        public void ClientsDistributorHandsOnItsKindOfFramesAndEndsWithTheServicesDistributor()
+        {
+            var serviceDistributor = new ConcurrentFrameLimiter(0);
+            var serviceDistributorDisposed = false;
+            serviceDistributor.Disposed += () => serviceDistributorDisposed = true;
+            var subscriberId = Guid.NewGuid();
+            var distributor = new DecodedVideoDistributor<ReferencedFrame2>(serviceDistributor, subscriberId);
+            var statuses = new List<DecodedFrameStatus>();
+            var notices = 0;
+            distributor.FrameDecoded += (status, frame) => { Assert.Null(frame); statuses.Add(status); };
+            distributor.FrameDecodedWithError += () => notices++;
+
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.CanNotDecode, null);
+            var sound = new SoundFrameReference(new Gardalor.Sound.MSADPCMFrame(ByteArrayFactory.Create(new byte[256]), 8000, 1));
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.Decoded, sound);
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.GenerationError, null);
+            Assert.Equal(new List<DecodedFrameStatus> { DecodedFrameStatus.CanNotDecode, DecodedFrameStatus.GenerationError }, statuses);
+            Assert.Equal(0, notices);
+            Assert.Equal(subscriberId, distributor.SubscriberId);
+
+            distributor.Dispose();
+            Assert.True(serviceDistributorDisposed);
+            serviceDistributor.OnFrameDecoded(DecodedFrameStatus.Decoded, null);
+            Assert.Equal(2, statuses.Count);
+        }
+
+        // A decoding client's subscriber (DecodingSubscriberFactory, from the client's render settings): decoded to
+        // RGB32 at the render size; where the client limits MJPEG decoding, the limit applies to MJPEG only, and a
+        // limit of 0 keeps the decoding rate.
+        [Fact]
+        public void ClientsSubscriberLimitsOnlyMjpegDecodingAndOnlyToAPositiveRate()
+        {
+            var render = new VideoRenderParams { MjpegFrameRateLimited = true, MjpegFrameRateLimit = 5 };
+            var limited = DecodingSubscriberFactory.GetDecodingSystemSubscriber(render, Guid.NewGuid(), new Int32Size(320, 240), RotationModes.Default, IppScaleQuality.Linear);
+            Assert.True(limited.SubscriberParams.DecodingFpsLimitOnlyForMjpeg);
+            Assert.Equal(5.0, limited.SubscriberParams.DecodingFps);
+            Assert.Equal(320, limited.SubscriberParams.PostDecodingParameters.ScaledWidth);
+            Assert.Equal(McPixelFormats.RGB32, limited.SubscriberParams.PostDecodingParameters.PixelFormat);
+
+            var unlimitedRate = new IFrameSubscriber(Guid.NewGuid(), VideoRequiredTypes.Normal, 1).SubscriberParams.DecodingFps;
+            render.MjpegFrameRateLimit = 0;
+            var zero = DecodingSubscriberFactory.GetDecodingSystemSubscriber(render, Guid.NewGuid(), new Int32Size(320, 240), RotationModes.Default, IppScaleQuality.Linear);
+            Assert.True(zero.SubscriberParams.DecodingFpsLimitOnlyForMjpeg);
+            Assert.Equal(unlimitedRate, zero.SubscriberParams.DecodingFps);
+            render.MjpegFrameRateLimited = false;
+            Assert.False(DecodingSubscriberFactory.GetDecodingSystemSubscriber(render, Guid.NewGuid(), new Int32Size(320, 240), RotationModes.Default, IppScaleQuality.Linear).SubscriberParams.DecodingFpsLimitOnlyForMjpeg);
         }
     }
 }

@@ -1,19 +1,29 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.Config;
 using Gardalor.DecodingSystem;
+using Gardalor.Frames.Sound;
 using Gardalor.IpDevices;
+using Gardalor.PlatformInvoke.FFmpeg;
 using Gardalor.RealTimeFrameProviding;
+using Gardalor.Sound;
+using QuabeTec.Decoders.Video.Common;
+using QuabeTec.DecodingServer.Common.Serializing;
+using QuabeTec.DecodingServer.Common.Serializing.Commands;
+using QuabeTec.DecodingServer.Common.SharedMemory;
+using QuabeTec.Frames;
 using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("Environment.ExitCode")] // the decoding server opens its command channel under one name for the process
+    [Collection("Environment.ExitCode")]
     public class DecodingExchangeTests
     {
         // The H.264 key frame of DecoderFactoryTests (32x32, left half red, right half blue; parameter sets: 31 bytes).
@@ -29,7 +39,7 @@ namespace Backend.Tests
         [Fact]
         public void ClientHandsAFrameAndGetsThePictureBackThroughSharedMemory()
         {
-            DecodingDaemonTests.UseANewCommandChannelName();
+            DecodingServerTests.UseANewCommandChannelName();
             var run = CameraServiceFactory.RunService<ServerServicesModule>(new EmbeddedServerWatchdog(), new CommandLineOptions(new string[0], false));
             using (new Mutex(true, ServerConstants.DecodingServerAppMutexName))
             {
@@ -156,6 +166,112 @@ namespace Backend.Tests
             finally
             {
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(memory);
+            }
+        }
+
+        private static readonly int HeaderSize = Marshal.SizeOf<CommandHeader>();
+
+        private static byte[] Write(CommandHeader header, int writtenSize, int bufferSize)
+        {
+            var bytes = new byte[bufferSize];
+            var ptr = Marshal.AllocHGlobal(HeaderSize);
+            try
+            {
+                Marshal.StructureToPtr(header, ptr, false);
+                Marshal.Copy(ptr, bytes, 0, Math.Min(writtenSize, HeaderSize));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
+            BitConverter.GetBytes(writtenSize).CopyTo(bytes, 0);
+            return bytes;
+        }
+
+        private static CommandHeader Read(byte[] bytes, out int consumed)
+        {
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                var start = handle.AddrOfPinnedObject();
+                var ptr = start;
+                var left = bytes.Length;
+                var header = new BackwardCompatibilityStructureDeserializer<CommandHeader>().Deserialize(ref ptr, ref left);
+                consumed = (int)(ptr.ToInt64() - start.ToInt64());
+                Assert.Equal(bytes.Length - consumed, left);
+                return header;
+            }
+            finally
+            {
+                handle.Free();
+            }
+        }
+
+        // A client's command header crosses the shared memory as it was written, by a client of this version or of
+        // an older or newer one.
+        [Fact]
+        public void CommandHeaderIsReadFromAnyVersionOfTheClient()
+        {
+            var clientId = Guid.NewGuid();
+            var requestId = Guid.NewGuid();
+            var header = new CommandHeader(clientId, requestId, CommandType.KeepAlive);
+
+            var same = Read(Write(header, HeaderSize, HeaderSize + 8), out var consumed);
+            Assert.Equal(HeaderSize, consumed);
+            Assert.Equal(clientId, same.ClientId);
+            Assert.Equal(requestId, same.RequestId);
+            Assert.Equal(CommandType.KeepAlive, same.Command);
+
+            // An older client wrote no command field: it reads as the first command, and the reader moves on by
+            // what was written.
+            var older = Read(Write(header, HeaderSize - 4, HeaderSize + 8), out consumed);
+            Assert.Equal(HeaderSize - 4, consumed);
+            Assert.Equal(requestId, older.RequestId);
+            Assert.Equal(CommandType.Attach, older.Command);
+            Assert.Equal(HeaderSize, older.SerializableHeaderSize);
+
+            // A newer client's longer header is read as far as this version knows it and skipped whole.
+            var newer = Read(Write(header, HeaderSize + 6, HeaderSize + 8), out consumed);
+            Assert.Equal(HeaderSize + 6, consumed);
+            Assert.Equal(CommandType.KeepAlive, newer.Command);
+        }
+
+        [Fact]
+        public void DamagedOrCutHeaderIsRefused()
+        {
+            var header = new CommandHeader(Guid.NewGuid(), Guid.NewGuid(), CommandType.Remove);
+            Assert.Throws<InvalidDataException>(() => Read(Write(header, 0, HeaderSize), out _));
+            Assert.Throws<InvalidDataException>(() => Read(Write(header, HeaderSize + 1, HeaderSize), out _));
+            Assert.Throws<InvalidDataException>(() => Read(new byte[3], out _));
+        }
+
+        private static byte[] ReadFrame(IFrameReader reader)
+        {
+            using (var frame = reader.ReadFrame(1000, CancellationToken.None))
+            using (var bytes = frame.GetPlaneData())
+                return bytes.ToByteArray();
+        }
+
+        // Frames cross a named shared memory from its writer (the server) to its reader (a client) in the order they
+        // were written; a block is written again only after its frame has been read.
+        [Fact]
+        public void FramesCrossSharedMemoryInTheOrderWritten()
+        {
+            var platform = new SharedMemoryClientPlatform();
+            var name = "DecodingTests_" + Guid.NewGuid().ToString("N");
+            using (var writer = platform.CreateSharedMemoryAccessor(name, SharedMemoryFileMode.Create, 16, 2))
+            using (var reader = platform.CreateSharedMemoryReader(name, SharedMemoryFileMode.OpenExisting, 16, 2))
+            {
+                Assert.False(reader.TryReadFrame(out _));
+                writer.Write(new byte[] { 0, 1, 2, 3 }, 1, 3, 1000, CancellationToken.None);
+                writer.Write(new byte[] { 9, 8 }, 0, 2, 1000, CancellationToken.None);
+                Assert.Throws<TimeoutException>(() => writer.Write(new byte[] { 7 }, 0, 1, 50, CancellationToken.None));
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, ReadFrame(reader));
+                writer.Write(new byte[] { 7 }, 0, 1, 1000, CancellationToken.None);
+                Assert.Equal(new byte[] { 9, 8 }, ReadFrame(reader));
+                Assert.Equal(new byte[] { 7 }, ReadFrame(reader));
+                Assert.False(reader.TryReadFrame(out _));
             }
         }
     }

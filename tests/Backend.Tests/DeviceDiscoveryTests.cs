@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -7,14 +8,24 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Basic.Device.MultiChanneling;
+using Basic.Exceptions;
+using Basic.Queues;
+using Gardalor;
+using Gardalor.Frames.Sound;
+using Gardalor.Frames.Video;
 using Gardalor.IpDevices.Discovery;
+using Gardalor.RealTimeFrameProviding;
 using Xunit;
 
 namespace Backend.Tests
 {
     // The devices part: the discovery kits the device plug-ins register (DevType_RegInfo.GetDiscoveryKit) search the
     // network through their finders; each search is tried against a stand-in device on this machine.
-    [Collection("LogFacade.LogManager")] // the plug-ins set the host's camera log manager
+    //
+    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
+    // stand-in camera on 127.0.0.1.
+    [Collection("LogFacade.LogManager")]
     public class DeviceDiscoveryTests
     {
         private static List<DeviceInformation> Search(IDeviceFinder finder, Func<List<DeviceInformation>, bool> enough)
@@ -120,6 +131,36 @@ namespace Backend.Tests
                 camera.StopDevice();
                 Intel.UPNP.UPnPDevice.SsdpEndPoint = ssdp;
             }
+        }
+
+        [Fact]
+        public void RegexVerificatorJudgesFoundDevicesByBrandAndModel()
+        {
+            var verificator = new RegexVerificator(new Regex("Acme"), new Regex(@"IPC-\d+"));
+
+            Assert.Equal(VerificationType.Allowed, verificator.IdentifyDevice(new DeviceInformation { BrandName = "Acme", ModelName = "IPC-200" }));
+            // The brand matches but the model does not: the device belongs to the brand, not to this type.
+            Assert.Equal(VerificationType.Denied, verificator.IdentifyDevice(new DeviceInformation { BrandName = "Acme", ModelName = "NVR-8" }));
+            Assert.Equal(VerificationType.Skip, verificator.IdentifyDevice(new DeviceInformation { BrandName = "Other", ModelName = "Cam" }));
+            var announced = new DeviceInformation { ModelName = "X" };
+            announced.AdditionalParameters.Add("FriendlyName", "Acme IPC-7 dome");
+            Assert.Equal(VerificationType.Allowed, verificator.IdentifyDevice(announced));
+
+            // The more specific verificator (longer model pattern) comes first; a brand-only one comes last.
+            var specific = new RegexVerificator(new Regex("Acme"), new Regex(@"IPC-20\d"));
+            var brandOnly = new RegexVerificator(new Regex("Acme"));
+            Assert.True(specific.CompareTo(verificator) < 0);
+            Assert.True(verificator.CompareTo(brandOnly) < 0);
+            Assert.Equal(VerificationType.Allowed, brandOnly.IdentifyDevice(new DeviceInformation { BrandName = "Acme", ModelName = "NVR-8" }));
+        }
+
+    
+        // PermissiveOnvifVerificator: the ONVIF finder's verificator that takes any device, whatever its brand and model.
+        [Fact]
+        public void PermissiveOnvifVerificatorAllowsAnyDevice()
+        {
+            var device = new Gardalor.IpDevices.Discovery.DeviceInformation { IpAddress = "127.0.0.1", BrandName = "Nobody", ModelName = "X-1" };
+            Assert.Equal(Gardalor.IpDevices.Discovery.VerificationType.Allowed, new PermissiveOnvifVerificator().IdentifyDevice(device));
         }
     }
 }

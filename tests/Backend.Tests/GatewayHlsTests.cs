@@ -17,6 +17,94 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    public class GatewayHlsTests : IClassFixture<GatewayFixture>
+    {
+        readonly GatewayFixture _gateway;
+
+        readonly string _credentials;
+
+        public GatewayHlsTests(GatewayFixture gateway)
+        {
+            _gateway = gateway;
+            _credentials = "channelid=" + gateway.ChannelId + "&login=operator&password=" + gateway.Password;
+        }
+
+        // A player asks for the channel's HLS session, then reads its playlist and a segment.
+        [Fact]
+        public void GatewayServesAPlaylistAndSegmentsOfAChannelsLiveVideo()
+        {
+            // The session: the name of its playlist once the first segment is cut. (Written by a UTF-8 writer: the
+            // name follows the byte order mark, which a reader of the text drops.)
+            var playList = new StreamReader(new MemoryStream(_gateway.Get("hls/?" + _credentials))).ReadToEnd();
+            Assert.Matches("^[0-9a-f]{32}\\.m3u8$", playList);
+
+            // A player reads the playlist and its segments with the user's credentials (the password's hash).
+            var basic = "operator:" + _gateway.Password;
+            var lines = Encoding.UTF8.GetString(_gateway.Get("hls/" + playList, basicCredentials: basic)).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("#EXTM3U", lines[0]);
+            Assert.Contains("#EXT-X-MEDIA-SEQUENCE:0", lines);
+            var duration = double.Parse(lines.First(l => l.StartsWith("#EXTINF:")).Substring(8).TrimEnd(','), System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(duration, 1.9, 2.1);
+            var segment = lines.First(l => !l.StartsWith("#"));
+            Assert.Equal(playList.Substring(0, 32) + "0.ts", segment);
+
+            // An MPEG transport stream: 188-byte packets, its program's table naming an H.264 stream (type 0x1B), and
+            // the key frame's slice in its packets.
+            var ts = _gateway.Get("hls/" + segment, basicCredentials: basic);
+            Assert.True(ts.Length > 0 && ts.Length % 188 == 0);
+            Assert.True(Enumerable.Range(0, ts.Length / 188).All(p => ts[p * 188] == 0x47));
+            var pmt = Enumerable.Range(0, ts.Length / 188).Select(p => ts.Skip(p * 188).Take(188).ToArray())
+                .First(p => ((p[1] & 0x1F) << 8 | p[2]) == 0x1000);
+            Assert.Equal(0x1B, pmt[5 + 12]);
+            var slice = GatewayFixture.KeyFrame.Skip(36).Take(8).ToArray();
+            Assert.Contains(Enumerable.Range(0, ts.Length - slice.Length), i => ts.Skip(i).Take(slice.Length).SequenceEqual(slice));
+        }
+
+        // Wrong credentials are refused before a session is opened (naming the scheme a player answers with); a
+        // playlist of a session the gateway does not hold is answered with nothing.
+        [Fact]
+        public void GatewayRefusesWrongCredentialsAndUnknownSessions()
+        {
+            var refused = Assert.Throws<WebException>(() => _gateway.Get("hls/?channelid=" + _gateway.ChannelId + "&login=operator&password=" + MD5Helper.MD5Hash("wrong")));
+            var response = (HttpWebResponse)refused.Response;
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            Assert.StartsWith("Basic", response.Headers[HttpResponseHeader.WwwAuthenticate]);
+            Assert.Empty(_gateway.Get("hls/" + Guid.NewGuid().ToString("N") + ".m3u8", basicCredentials: "operator:" + _gateway.Password));
+        }
+
+        // The channel's picture for a web page ("site"): a frame decoded, and encoded as JPEG at the camera's size.
+        [Fact]
+        public void GatewayAnswersAChannelsPictureAsJpeg()
+        {
+            using (var picture = new Bitmap(new MemoryStream(_gateway.Get("site?" + _credentials + "&resolutionx=320&resolutiony=240"))))
+            {
+                Assert.Equal(32, picture.Width);
+                Assert.Equal(32, picture.Height);
+                // The key frame's picture: dark on the left, bright on the right.
+                Assert.True(picture.GetPixel(2, 16).GetBrightness() < 0.3);
+                Assert.True(picture.GetPixel(29, 16).GetBrightness() > 0.7);
+            }
+        }
+
+        // The channel's live video as FLV: the header, the stream's metadata, the H.264 decoder configuration from the
+        // key frame's parameter sets, then the frames' tags.
+        [Fact]
+        public void GatewayStreamsAChannelsLiveVideoAsFlv()
+        {
+            var flv = _gateway.Get("flv?" + _credentials, 1000);
+            Assert.Equal("FLV", Encoding.ASCII.GetString(flv, 0, 3));
+            var metadata = 13;
+            Assert.Equal(0x12, flv[metadata]);
+            Assert.Contains("onMetaData", Encoding.ASCII.GetString(flv, metadata, 40));
+            var decoderConfiguration = metadata + 11 + (flv[metadata + 1] << 16 | flv[metadata + 2] << 8 | flv[metadata + 3]) + 4;
+            Assert.Equal(9, flv[decoderConfiguration]);
+            // AVC key frame (0x17), sequence header (0), the composition time (3 bytes), configuration version 1, then
+            // the SPS's profile (0x42).
+            var configuration = flv.Skip(decoderConfiguration + 11).Take(7).ToArray();
+            Assert.Equal(new byte[] { 0x17, 0, 1, 0x42 }, new[] { configuration[0], configuration[1], configuration[5], configuration[6] });
+        }
+    }
+
     // The HLS gateway (098, SymeZo.exe) started as its server starts it (its settings and the server's id), over the
     // configuration the server keeps. Its channel is another server's: the gateway takes the channel's video from the
     // server holding it, and a stand-in for that server on 127.0.0.1 answers the gateway's proxy requests with a
@@ -161,93 +249,6 @@ namespace Backend.Tests
                 File.Delete(file);
             if (_previousBackup != null)
                 File.WriteAllBytes(_backup, _previousBackup);
-        }
-    }
-
-    public class GatewayHlsTests : IClassFixture<GatewayFixture>
-    {
-        readonly GatewayFixture _gateway;
-        readonly string _credentials;
-
-        public GatewayHlsTests(GatewayFixture gateway)
-        {
-            _gateway = gateway;
-            _credentials = "channelid=" + gateway.ChannelId + "&login=operator&password=" + gateway.Password;
-        }
-
-        // A player asks for the channel's HLS session, then reads its playlist and a segment.
-        [Fact]
-        public void GatewayServesAPlaylistAndSegmentsOfAChannelsLiveVideo()
-        {
-            // The session: the name of its playlist once the first segment is cut. (Written by a UTF-8 writer: the
-            // name follows the byte order mark, which a reader of the text drops.)
-            var playList = new StreamReader(new MemoryStream(_gateway.Get("hls/?" + _credentials))).ReadToEnd();
-            Assert.Matches("^[0-9a-f]{32}\\.m3u8$", playList);
-
-            // A player reads the playlist and its segments with the user's credentials (the password's hash).
-            var basic = "operator:" + _gateway.Password;
-            var lines = Encoding.UTF8.GetString(_gateway.Get("hls/" + playList, basicCredentials: basic)).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal("#EXTM3U", lines[0]);
-            Assert.Contains("#EXT-X-MEDIA-SEQUENCE:0", lines);
-            var duration = double.Parse(lines.First(l => l.StartsWith("#EXTINF:")).Substring(8).TrimEnd(','), System.Globalization.CultureInfo.InvariantCulture);
-            Assert.InRange(duration, 1.9, 2.1);
-            var segment = lines.First(l => !l.StartsWith("#"));
-            Assert.Equal(playList.Substring(0, 32) + "0.ts", segment);
-
-            // An MPEG transport stream: 188-byte packets, its program's table naming an H.264 stream (type 0x1B), and
-            // the key frame's slice in its packets.
-            var ts = _gateway.Get("hls/" + segment, basicCredentials: basic);
-            Assert.True(ts.Length > 0 && ts.Length % 188 == 0);
-            Assert.True(Enumerable.Range(0, ts.Length / 188).All(p => ts[p * 188] == 0x47));
-            var pmt = Enumerable.Range(0, ts.Length / 188).Select(p => ts.Skip(p * 188).Take(188).ToArray())
-                .First(p => ((p[1] & 0x1F) << 8 | p[2]) == 0x1000);
-            Assert.Equal(0x1B, pmt[5 + 12]);
-            var slice = GatewayFixture.KeyFrame.Skip(36).Take(8).ToArray();
-            Assert.Contains(Enumerable.Range(0, ts.Length - slice.Length), i => ts.Skip(i).Take(slice.Length).SequenceEqual(slice));
-        }
-
-        // Wrong credentials are refused before a session is opened (naming the scheme a player answers with); a
-        // playlist of a session the gateway does not hold is answered with nothing.
-        [Fact]
-        public void GatewayRefusesWrongCredentialsAndUnknownSessions()
-        {
-            var refused = Assert.Throws<WebException>(() => _gateway.Get("hls/?channelid=" + _gateway.ChannelId + "&login=operator&password=" + MD5Helper.MD5Hash("wrong")));
-            var response = (HttpWebResponse)refused.Response;
-            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
-            Assert.StartsWith("Basic", response.Headers[HttpResponseHeader.WwwAuthenticate]);
-            Assert.Empty(_gateway.Get("hls/" + Guid.NewGuid().ToString("N") + ".m3u8", basicCredentials: "operator:" + _gateway.Password));
-        }
-
-        // The channel's picture for a web page ("site"): a frame decoded, and encoded as JPEG at the camera's size.
-        [Fact]
-        public void GatewayAnswersAChannelsPictureAsJpeg()
-        {
-            using (var picture = new Bitmap(new MemoryStream(_gateway.Get("site?" + _credentials + "&resolutionx=320&resolutiony=240"))))
-            {
-                Assert.Equal(32, picture.Width);
-                Assert.Equal(32, picture.Height);
-                // The key frame's picture: dark on the left, bright on the right.
-                Assert.True(picture.GetPixel(2, 16).GetBrightness() < 0.3);
-                Assert.True(picture.GetPixel(29, 16).GetBrightness() > 0.7);
-            }
-        }
-
-        // The channel's live video as FLV: the header, the stream's metadata, the H.264 decoder configuration from the
-        // key frame's parameter sets, then the frames' tags.
-        [Fact]
-        public void GatewayStreamsAChannelsLiveVideoAsFlv()
-        {
-            var flv = _gateway.Get("flv?" + _credentials, 1000);
-            Assert.Equal("FLV", Encoding.ASCII.GetString(flv, 0, 3));
-            var metadata = 13;
-            Assert.Equal(0x12, flv[metadata]);
-            Assert.Contains("onMetaData", Encoding.ASCII.GetString(flv, metadata, 40));
-            var decoderConfiguration = metadata + 11 + (flv[metadata + 1] << 16 | flv[metadata + 2] << 8 | flv[metadata + 3]) + 4;
-            Assert.Equal(9, flv[decoderConfiguration]);
-            // AVC key frame (0x17), sequence header (0), the composition time (3 bytes), configuration version 1, then
-            // the SPS's profile (0x42).
-            var configuration = flv.Skip(decoderConfiguration + 11).Take(7).ToArray();
-            Assert.Equal(new byte[] { 0x17, 0, 1, 0x42 }, new[] { configuration[0], configuration[1], configuration[5], configuration[6] });
         }
     }
 }

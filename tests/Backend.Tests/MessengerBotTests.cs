@@ -1,20 +1,36 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
+using ConfigStorage.StorageProviding;
 using Gardalor;
-using Gardalor.ClientServer;
+using Gardalor.Analysis.FaceRecognition;
 using Gardalor.Archiving;
+using Gardalor.Client;
+using Gardalor.ClientServer;
+using Gardalor.ClientServer.SelfDiagnostics;
+using Gardalor.ClientServer.WebSockets;
+using Gardalor.CloudIntegration;
+using Gardalor.CloudIntegration.DataTransferObjects;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
-using Gardalor.NewArchive;
-using Gardalor.MobilePush;
+using Gardalor.MessengerBotIntegration;
 using Gardalor.MessengerBotIntegration.DataTransferObject;
+using Gardalor.MessengerBotIntegration.Responses;
+using Gardalor.MessengerBotIntegrationDTO;
+using Gardalor.MobilePush;
+using Gardalor.NewArchive;
+using Gardalor.SelfDiagnostics.Issues;
+using MessengerBotIntegration;
 using MessengerBotIntegration.SmartAssistant;
 using MessengerBotIntegration.SmartAssistant.RequestProcessors;
 using MessengerBotIntegration.SmartAssistant.Types;
@@ -27,6 +43,21 @@ namespace Backend.Tests
 {
     // The messenger bot's smart assistant (090): its request processors answer the assistant's requests through a video
     // server's face module REST API (its stand-in on 127.0.0.1).
+    //
+    // The messenger bot's smart assistant (090): SmartAssistantService picks the processor of a request by its type and
+    // the processor answers the assistant.
+    //
+    // The messenger bot plug-in (090) loaded by the running server (SingleServerConfigModule): its request router is
+    // built by the server's container and answers the bot's "getserverinfo" with this server's info.
+    //
+    // Part diag12: the running server's one self-diagnostics store (078's SelfDiagnostics2) hands the issues it adds to
+    // the messenger bot's channel monitor (090's MessengerChannelsMonitor, through its SelfDiagnostics view).
+    //
+    // The bot service's users (090): BotUserService over BotServiceClient3 and BotServiceClient2 against a bot
+    // service stand-in on 127.0.0.1.
+    //
+    // Part wire12: the messenger bot plug-in's processors that nothing registered, now registered by the plug-in
+    // (MessengerBotPlugin, which the running server's SingleServerConfigModule loads) and answered by the running server.
     [Collection("Environment.ExitCode")]
     public class MessengerBotTests
     {
@@ -267,6 +298,703 @@ namespace Backend.Tests
             Assert.True(command.ProcessCommandAsync("{}").Wait(10000));
             Assert.True(assistant.Started.IsSet);
             Assert.True(command.ReleaseAsync().Wait(10000));
+        }
+
+        // The storage's full configuration: here this server's own (a clean machine's server keeps no storage).
+        private sealed class OwnConfig : IMultiServerConfigProvider
+        {
+            private readonly ISingleServerConfigReader _reader;
+            public OwnConfig(ISingleServerConfigReader reader) { _reader = reader; }
+            public event System.Action ConfigChanged { add { } remove { } }
+            public CommonConfig GetFullConfig() { return _reader.TryGetSingleServerConfig().Config; }
+            public System.Guid GetDeviceId() { return _reader.TryGetServerId(); }
+            public void Refresh() { }
+        }
+
+        // The bot's real-time events: started against the running server, the subscriber takes the full configuration,
+        // opens an info channel to each of its servers on this server's own port and
+        // subscribes the channels with face analytics; stopped, it lets go of them.
+        [Fact]
+        public void ChannelEventSubscriberOpensTheServersInfoChannels()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var reader = run.Services.Resolve<ISingleServerConfigReader>();
+                var provider = new OwnConfig(reader);
+                var subscriber = new ChannelEventSubscriber(reader, provider);
+
+                var before = InfoChannel.GetAllInfoChannels().ToList();
+                subscriber.Start();
+                var full = provider.GetFullConfig();
+                Assert.NotNull(full);
+                Assert.NotEmpty(full.Servers);
+                // One new info channel a server of the configuration.
+                Assert.Equal(full.Servers.Count(), InfoChannel.GetAllInfoChannels().Count(c => !before.Contains(c)));
+                subscriber.Stop();
+            }
+            finally
+            {
+                InfoChannel.StopAllInfoChannels();
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class Assistant2 : ISmartAssistantClient
+        {
+            public readonly List<ServerResponse> Responses = new List<ServerResponse>();
+            public Task StartAsync() { return Task.FromResult(0); }
+            public Task DisconnectAsync() { return Task.FromResult(0); }
+            public Task SendCommandAsync<T>(SmartAssistantMethod method, T data) { return Task.FromResult(0); }
+            public Task SendServerResponseAsync(ServerResponse serverResponse) { lock (Responses) Responses.Add(serverResponse); return Task.FromResult(0); }
+        }
+
+        private sealed class FullConfig : IMultiServerConfigProvider
+        {
+            public event Action ConfigChanged { add { } remove { } }
+            public CommonConfig GetFullConfig() { return new CommonConfig(); }
+            public Guid GetDeviceId() { return Guid.Empty; }
+            public void Refresh() { }
+        }
+
+        // "showwhen/faceseen" (any case): the person search over a system without face channels answers OK with no
+        // sightings, without asking any server.
+        [Fact]
+        public void ShowWhenPersonSeenIsRoutedAndAnsweredWithNoSightings()
+        {
+            var service = new SmartAssistantService(new FullConfig(), null, null, null, null, null, null, null, null, null, null);
+            var assistant = new Assistant2();
+            var request = new SmartAssistantRequest
+            {
+                Type = "ShowWhen/FaceSeen", RequestId = Guid.NewGuid(), Login = "root", Password = MD5Helper.MD5Hash("pass"),
+                Parameters = JToken.Parse("{\"PersonId\":\"" + Guid.NewGuid() + "\",\"StartTimeUtc\":\"2026-01-01T00:00:00Z\",\"FinishTimeUtc\":\"2026-01-02T00:00:00Z\",\"MaxEntryCount\":5,\"SearchLastAppearance\":false}")
+            };
+
+            var processor = service.HandleSmartAssistantRequest(request, assistant);
+            Assert.True(processor.ProcessRequestAsync().Wait(30000));
+
+            var response = Assert.Single(assistant.Responses);
+            Assert.Equal(request.RequestId, response.RequestId);
+            var answer = JsonConvert.DeserializeObject<PayloadWrapper<List<PersonSearchResult>>>(response.ResponsePayload);
+            Assert.Equal(HttpStatusCode.OK, answer.Code);
+            Assert.Empty(answer.Payload);
+            Assert.Throws<ArgumentOutOfRangeException>(() => service.HandleSmartAssistantRequest(new SmartAssistantRequest { Type = "nosuchrequest" }, assistant));
+        }
+
+        private sealed class Connector : IMessengerBotConnector
+        {
+            public readonly List<ServerInfoResponse> Sent = new List<ServerInfoResponse>();
+            public bool IsConnected { get { return true; } }
+            public event Action IsConnectedChanged { add { } remove { } }
+            public Task ConnectAsync() { return Task.FromResult(0); }
+            public Task DisconnectAsync() { return Task.FromResult(0); }
+            public Task SendFrameAsync(FrameWithSystemToken frame) { return Task.FromResult(0); }
+            public Task SendServerInfoAsync(ServerInfoResponse serverSystemDesc) { lock (Sent) Sent.Add(serverSystemDesc); return Task.FromResult(0); }
+            public Task<bool> TrySendConfigAsync(CommonConfig configWithSystemToken) { return Task.FromResult(true); }
+            public Task SendNotificationAsync(Notification notification) { return Task.FromResult(0); }
+            public Task SendMonitoringEventAsync(SystemMonitoringEvent systemMonitoringEvent) { return Task.FromResult(0); }
+            public Task RemoveChannelAsync(Guid channelId) { return Task.FromResult(0); }
+        }
+
+        [Fact]
+        public void RunningServerRoutesBotServerInfoRequest()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var router = Assert.IsType<MessengerRequestRouter>(run.Services.Resolve<IBotConnectionFactory>());
+                var connector = new Connector();
+                var request = new MessengerRequest { Type = RequestTypes.ServerInfoRequestType, RequestId = Guid.NewGuid() };
+
+                var handler = router.OpenConnection("GetServerInfo", connector);
+                Assert.True(handler.SendMessengerRequestAsync(request).Wait(30000));
+
+                var response = Assert.Single(connector.Sent);
+                Assert.Equal(request.RequestId, response.RequestId);
+                Assert.Equal(run.Services.Resolve<ISingleServerConfigReader>().TryGetServerId(), response.ServerId);
+                Assert.NotNull(response.ServerInfo);
+                Assert.Throws<ArgumentOutOfRangeException>(() => router.OpenConnection("nosuchrequest", connector));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class ConfigReader : ISingleServerConfigReader
+        {
+            public CommonConfig Config;
+            public Guid ServerId;
+            public SingleServerConfig TryGetSingleServerConfig() { return new SingleServerConfig(Config); }
+            public Guid TryGetServerId() { return ServerId; }
+        }
+
+        private static byte[] Jpeg(int width, int height)
+        {
+            using (var frame = new Bitmap(width, height))
+            using (var stream = new MemoryStream())
+            {
+                frame.Save(stream, ImageFormat.Jpeg);
+                return stream.ToArray();
+            }
+        }
+
+        // The bot's face photo: one archive frame at the best shot from this server's own "mobile" request (its port
+        // from the server's entry in the configuration), the reply's text header cut off; a first frame of the
+        // 240x180 preview size on a channel is asked for once more, later ones on that channel are not.
+        [Fact]
+        public void FrameSnapshotServiceAsksThisServerForTheFrameAndRetriesAPreviewOnce()
+        {
+            var replies = new Queue<byte[]>(new[] { Jpeg(240, 180), Jpeg(320, 240), Jpeg(240, 180) });
+            var requests = new List<string>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var serving = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream, Encoding.ASCII);
+                            var head = new StringBuilder();
+                            string line;
+                            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                                head.AppendLine(line);
+                            lock (requests) requests.Add(head.ToString());
+                            byte[] jpeg;
+                            lock (replies) jpeg = replies.Dequeue();
+                            var body = new MemoryStream();
+                            var header = Encoding.ASCII.GetBytes("Content-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n");
+                            body.Write(header, 0, header.Length);
+                            body.Write(jpeg, 0, jpeg.Length);
+                            var response = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(response, 0, response.Length);
+                            body.WriteTo(stream);
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true };
+            serving.Start();
+            try
+            {
+                var server = new SecServer { Id = Guid.NewGuid() };
+                server.ServerNetworkInfo.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                var config = new CommonConfig();
+                config.AddServer(server);
+                var service = new FrameSnapshotService(new DaemonService(new ConfigReader { Config = config, ServerId = server.Id }));
+                var channelId = Guid.NewGuid();
+                var bestShot = new DateTime(2021, 3, 5, 14, 7, 9, 123);
+
+                var auth = AuthInfo.CreateFromStrings("root", "pass");
+                var first = service.GetPhotoAsync(auth, channelId, bestShot);
+                Assert.True(first.Wait(TimeSpan.FromSeconds(20)));
+                using (var frame = new Bitmap(new MemoryStream(first.Result)))
+                    Assert.Equal(320, frame.Width);
+                var second = service.GetPhotoAsync(auth, channelId, bestShot);
+                Assert.True(second.Wait(TimeSpan.FromSeconds(20)));
+                using (var frame = new Bitmap(new MemoryStream(second.Result)))
+                    Assert.Equal(240, frame.Width);
+                lock (requests)
+                {
+                    Assert.Equal(3, requests.Count);
+                    Assert.Contains("GET /mobile?oneframeonly=true&channelid=" + channelId, requests[0]);
+                    Assert.Contains("mode=archive&starttime=05.03.2021%2014:07:09.123", requests[0]);
+                    Assert.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("root:pass")), requests[0]);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        private sealed class Connector2 : IMessengerBotConnector
+        {
+            public readonly List<SystemMonitoringEvent> Events = new List<SystemMonitoringEvent>();
+            public bool IsConnected { get; set; }
+            public event Action IsConnectedChanged;
+            public Task ConnectAsync() { return Task.FromResult(0); }
+            public Task DisconnectAsync() { return Task.FromResult(0); }
+            public Task SendFrameAsync(FrameWithSystemToken frame) { return Task.FromResult(0); }
+            public Task SendServerInfoAsync(ServerInfoResponse serverSystemDesc) { return Task.FromResult(0); }
+            public Task<bool> TrySendConfigAsync(CommonConfig config) { return Task.FromResult(true); }
+            public Task SendNotificationAsync(Notification notification) { return Task.FromResult(0); }
+            public Task SendMonitoringEventAsync(SystemMonitoringEvent systemMonitoringEvent) { Events.Add(systemMonitoringEvent); return Task.FromResult(0); }
+            public Task RemoveChannelAsync(Guid channelId) { return Task.FromResult(0); }
+        }
+
+        // The bot's outage events: opened, the monitor posts a connection lost issue of the self-diagnostics as an
+        // outage of its source with the system's token (read at Open); other issues, a disconnected bot or a closed
+        // monitor post nothing.
+        [Fact]
+        public void MessengerChannelsMonitorPostsConnectionLostIssuesAsOutages()
+        {
+            var config = new CommonConfig();
+            config.BotServiceSettings.SystemToken = Guid.NewGuid();
+            var connector = new Connector2 { IsConnected = true };
+            var diagnostics = new SelfDiagnostics(new SelfDiagnostics2());
+            var monitor = new MessengerChannelsMonitor(connector, diagnostics, new ConfigReader { Config = config });
+            var source = Guid.NewGuid();
+
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+            monitor.Open();
+            diagnostics.AddIssue(new Issue(IssueCode.UnableToAuthenticate, source, "camera 1"));
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+            connector.IsConnected = false;
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+            connector.IsConnected = true;
+            monitor.Close();
+            diagnostics.AddIssue(new Issue(IssueCode.ConnectionLost, source, "camera 1"));
+
+            var posted = Assert.Single(connector.Events);
+            Assert.Equal(source, posted.EventSourceId);
+            Assert.Equal("camera 1", posted.EventSourceName);
+            Assert.Equal(SystemMonitoringEventTypes.Outage, posted.EventType);
+            Assert.Equal(config.BotServiceSettings.SystemToken, posted.SystemToken);
+        }
+
+        private static Connector3 Bot;
+
+        private sealed class Connector3 : IMessengerBotConnector
+        {
+            public readonly List<SystemMonitoringEvent> Events = new List<SystemMonitoringEvent>();
+            public bool IsConnected { get; set; }
+            public event Action IsConnectedChanged;
+            public Task ConnectAsync() { IsConnected = true; return Task.FromResult(0); }
+            public Task DisconnectAsync() { IsConnected = false; return Task.FromResult(0); }
+            public Task SendFrameAsync(FrameWithSystemToken frame) { return Task.FromResult(0); }
+            public Task SendServerInfoAsync(ServerInfoResponse serverSystemDesc) { return Task.FromResult(0); }
+            public Task<bool> TrySendConfigAsync(CommonConfig config) { return Task.FromResult(true); }
+            public Task SendNotificationAsync(Notification notification) { return Task.FromResult(0); }
+            public Task SendMonitoringEventAsync(SystemMonitoringEvent systemMonitoringEvent) { lock (Events) Events.Add(systemMonitoringEvent); return Task.FromResult(0); }
+            public Task RemoveChannelAsync(Guid channelId) { return Task.FromResult(0); }
+        }
+
+        // The running server's modules, the bot's connector standing in for the bot service's link.
+        private sealed class RootModule : RegistrationModule
+        {
+            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
+            {
+                registry.Register<SingleServerConfigModule>();
+            }
+
+            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
+            {
+                registry.RegisterInstance<IMessengerBotConnector>(Bot);
+            }
+        }
+
+        // Connected, the bot's monitor is handed the problem a "simulateproblem" request raises in the server's store
+        // (named by its target; not a lost connection, so nothing is posted), and a lost connection the store adds is
+        // posted to the bot as an outage of its camera.
+        [Fact]
+        public void IssuesOfTheServersStoreReachTheBotsMonitor()
+        {
+            Bot = new Connector3();
+            var run = CameraServiceFactory.RunService<RootModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                Assert.True(run.Services.Resolve<IMessengerConfigChangeListener>().ConnectAsync().Wait(10000));
+                var handed = new List<Issue>();
+                run.Services.Resolve<SelfDiagnostics>().OnIssueAdd(issue => { lock (handed) handed.Add(issue); });
+
+                var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/command?type=simulateproblem&problem=archive");
+                request.Timeout = 30000;
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("root:" + MD5Helper.MD5Hash("rootpass")));
+                using (var answer = (HttpWebResponse)request.GetResponse())
+                    Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                var simulated = Assert.Single(handed);
+                Assert.Equal(IssueCode.Archive, simulated.GetCode());
+                Assert.Equal("HttpApi", simulated.GetSourceName());
+                Assert.Empty(Bot.Events);
+
+                var camera = Guid.NewGuid();
+                ((ISelfDiagnosticsEditor)run.Services.Resolve<ISelfDiagnostics>()).AddIssue(new IssueState(IssueCode.ConnectionLost) { CameraId = camera, Target = "camera 1" });
+                var posted = Assert.Single(Bot.Events);
+                Assert.Equal(camera, posted.EventSourceId);
+                Assert.Equal("camera 1", posted.EventSourceName);
+                Assert.Equal(SystemMonitoringEventTypes.Outage, posted.EventType);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class Connector4 : IMessengerBotConnector
+        {
+            public readonly List<string> Calls = new List<string>();
+            public readonly TaskCompletionSource<CommonConfig> Sent = new TaskCompletionSource<CommonConfig>();
+            public bool IsConnected { get; private set; }
+            public event Action IsConnectedChanged;
+            public Task ConnectAsync() { Calls.Add("connect"); IsConnected = true; return Task.FromResult(0); }
+            public Task DisconnectAsync() { Calls.Add("disconnect"); IsConnected = false; return Task.FromResult(0); }
+            public Task SendFrameAsync(FrameWithSystemToken frame) { return Task.FromResult(0); }
+            public Task SendServerInfoAsync(ServerInfoResponse serverSystemDesc) { return Task.FromResult(0); }
+            public Task<bool> TrySendConfigAsync(CommonConfig config) { Sent.TrySetResult(config); return Task.FromResult(true); }
+            public Task SendNotificationAsync(Notification notification) { return Task.FromResult(0); }
+            public Task SendMonitoringEventAsync(SystemMonitoringEvent systemMonitoringEvent) { return Task.FromResult(0); }
+            public Task RemoveChannelAsync(Guid channelId) { Calls.Add("remove " + channelId); return Task.FromResult(0); }
+        }
+
+        private sealed class Monitor : ISessionControl
+        {
+            public readonly List<string> Calls = new List<string>();
+            public void Open() { Calls.Add("open"); }
+            public void Close() { Calls.Add("close"); }
+        }
+
+        // The bot service follows the settings of the running server: enabled, it connects, opens the channels'
+        // monitoring and asks this server over Http for its storage id (only the storage's own server pushes the
+        // configuration); a new token removes the old token's channel; disabled, it disconnects.
+        [Fact]
+        public void MessengerBotServiceFollowsTheBotServiceSettings()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var reader = run.Services.Resolve<ISingleServerConfigReader>();
+                // The store this server is attached to stands elsewhere (a clean machine has none saved yet).
+                var common = reader.TryGetSingleServerConfig().Config;
+                var superUser = AuthInfo.CreateFromStrings(common.SuperUser, common.SuperPass);
+                run.Services.Resolve<IConfigServiceHost>().StorageService.SaveStorageInfo(superUser, new StorageInfo(superUser, new ServerLocation("http://127.0.0.1:9000", null), Guid.NewGuid()));
+                var connector = new Connector4();
+                var monitor = new Monitor();
+                var service = new MessengerBotService(monitor, connector, reader);
+                var first = Guid.NewGuid();
+                var second = Guid.NewGuid();
+                var account = new AccountCredential();
+
+                Assert.True(service.NotifyConfigChangedAsync(new CommonConfig { BotServiceSettings = new BotServiceSettings { SystemToken = first, CompanyAccount = account } }).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(new[] { "connect" }, connector.Calls);
+                Assert.Equal(new[] { "open" }, monitor.Calls);
+                Assert.True(service.IsBotServiceConnected);
+                // This server's id is not the id of the storage it keeps (StorageInfo.StorageId), so it pushes no configuration.
+                Assert.False(connector.Sent.Task.IsCompleted);
+
+                Assert.True(service.NotifyConfigChangedAsync(new CommonConfig { BotServiceSettings = new BotServiceSettings { SystemToken = second, CompanyAccount = account } }).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(new[] { "connect", "remove " + first, "disconnect", "connect" }, connector.Calls);
+
+                Assert.True(service.NotifyConfigChangedAsync(new CommonConfig { BotServiceSettings = new BotServiceSettings { SystemToken = second, IsBotServiceIntegrationDisabled = true } }).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal("disconnect", connector.Calls[connector.Calls.Count - 1]);
+                Assert.Equal(new[] { "open", "close", "open", "close" }, monitor.Calls);
+                Assert.False(service.IsBotServiceConnected);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class Frames : IFaceImagePreparingService
+        {
+            public byte[] Frame;
+            public Task<byte[]> GetPhotoAsync(AuthInfo authInfo, Guid channelId, DateTime bestShotTime) { return Task.FromResult(Frame); }
+        }
+
+        // The face photo of a face event: the frame at the best shot with the face's place (fractions of the frame)
+        // marked, as JPEG; an empty frame gives no photo.
+        [Fact]
+        public void FaceImageServiceMarksTheFaceOnTheFrame()
+        {
+            byte[] jpeg;
+            using (var frame = new Bitmap(200, 100))
+            using (var stream = new MemoryStream())
+            {
+                using (var graphics = Graphics.FromImage(frame))
+                    graphics.Clear(Color.White);
+                frame.Save(stream, ImageFormat.Jpeg);
+                jpeg = stream.ToArray();
+            }
+            var frames = new Frames { Frame = jpeg };
+            var service = new FaceImageService(frames);
+            var photo = service.GetFacePhotoAsync(AuthInfo.GetDefault(), new FaceDetectedNotifyEventAttachments(Guid.NewGuid(), 0.25, 0.5, 0.5, 0.25, 0.9), Guid.NewGuid(), DateTime.Now).Result;
+            using (var marked = new Bitmap(new MemoryStream(photo)))
+            {
+                Assert.Equal(200, marked.Width);
+                var edge = marked.GetPixel(100, 50);
+                Assert.True(edge.R - edge.G > 50, edge.ToString());
+                Assert.True(marked.GetPixel(20, 20).G > 200, marked.GetPixel(20, 20).ToString());
+            }
+
+            frames.Frame = new byte[0];
+            Assert.Null(service.GetFacePhotoAsync(AuthInfo.GetDefault(), new FaceDetectedNotifyEventAttachments(Guid.NewGuid(), 0.25, 0.5, 0.5, 0.25, 0.9), Guid.NewGuid(), DateTime.Now).Result);
+        }
+
+        private sealed class ConfigReader2 : ICommonConfigReader
+        {
+            public readonly CommonConfig Config = new CommonConfig();
+
+            public CommonConfig GetCommonConfig() { return Config; }
+        }
+
+        [Fact]
+        public void BotUsersAreReadWithTheAccountAndShownOnlyForExistingGroups()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var group = new UserGroup();
+            var reader = new ConfigReader2();
+            reader.Config.AddUserGroup(group);
+            var systemToken = Guid.NewGuid();
+            reader.Config.BotServiceSettings = new BotServiceSettings
+            {
+                SystemToken = systemToken,
+                CompanyAccount = new AccountCredential { UserName = "company", PasswordHash = "hash" }
+            };
+            var requests = new List<string>();
+            string authorization = null;
+            var bot = new HttpListener();
+            bot.Prefixes.Add(url);
+            bot.Start();
+            var serving = Task.Run(() =>
+            {
+                for (var i = 0; i < 2; i++)
+                {
+                    var context = bot.GetContext();
+                    requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+                    authorization = context.Request.Headers["Authorization"];
+                    var body = Encoding.UTF8.GetBytes(context.Request.HttpMethod == "GET"
+                        ? "[{\"Token\":\"" + Guid.NewGuid() + "\",\"Email\":\"a@mail\",\"GroupToken\":\"" + group.Id + "\"}," +
+                          "{\"Token\":\"" + Guid.NewGuid() + "\",\"Email\":\"b@mail\",\"GroupToken\":\"" + Guid.NewGuid() + "\"}]"
+                        : "");
+                    // A user that is registered already: the service answers Conflict.
+                    context.Response.StatusCode = context.Request.HttpMethod == "GET" ? 200 : 409;
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            var botUrl = new MessengerBotService2();
+            botUrl.SetBotUrl(url);
+            var users = new BotUserService(new BotServiceClient3(botUrl, new BotServiceClient2(reader, new ProxyFactory()), new StatusCodeMapper()), reader);
+            try
+            {
+                var answer = users.GetBotUsersAsync().Result;
+                Assert.Equal(ResultStatus.Success, answer.GetResultStatus());
+                Assert.Equal("a@mail", Assert.Single(answer.Data).Email);
+                Assert.Equal("b@mail", users.GetBotUserAsync("b@mail").Result.Data.Email);
+
+                var registered = users.RegisterUserAsync(new BotUser { Token = Guid.NewGuid(), Email = "c@mail", GroupToken = group.Id }).Result;
+                Assert.Equal(ResultStatus.Conflict, registered.GetResultStatus());
+                Assert.Single(users.GetCachedBotUsers());
+                Assert.True(serving.Wait(10000));
+                Assert.Equal(new[] { "GET /api/v2/systems/" + systemToken + "/users", "POST /api/v1/systems/" + systemToken + "/users" }, requests);
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("company:hash")), authorization);
+            }
+            finally
+            {
+                bot.Close();
+            }
+
+            // A service that does not answer: ConnectionError, and the list read before stays.
+            Assert.Equal(ResultStatus.ConnectionError, users.RefreshUsersAsync().Result.GetResultStatus());
+            Assert.Single(users.GetCachedBotUsers());
+            users.ClearCache();
+            Assert.Equal(ResultStatus.ConnectionError, users.GetBotUsersAsync().Result.GetResultStatus());
+            Assert.Empty(users.GetCachedBotUsers());
+        }
+
+        private sealed class OwnServer : ISingleServerConfigReader
+        {
+            public readonly Guid ServerId = Guid.NewGuid();
+            public readonly CommonConfig Config = new CommonConfig();
+
+            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
+            public Guid TryGetServerId() => ServerId;
+        }
+
+        // The bot's hub client (MessengerBotService3) opens its hub at the bot service's address with this server's id,
+        // the system token and the company account; a service that refuses the hub fails the connect.
+        [Fact]
+        public void BotHubIsOpenedWithTheServerIdSystemTokenAndAccount()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var server = new OwnServer();
+            server.Config.BotServiceSettings = new BotServiceSettings
+            {
+                SystemToken = Guid.NewGuid(),
+                CompanyAccount = new AccountCredential { UserName = "company", PasswordHash = "hash" }
+            };
+            HttpListenerRequest negotiate = null;
+            var bot = new HttpListener();
+            bot.Prefixes.Add(url);
+            bot.Start();
+            var serving = Task.Run(() =>
+            {
+                var context = bot.GetContext();
+                negotiate = context.Request;
+                context.Response.StatusCode = 500;
+                context.Response.Close();
+            });
+            var botUrl = new MessengerBotService2();
+            botUrl.SetBotUrl(url);
+            var hub = new MessengerBotService3(server, botUrl, new ProxyFactory(), null);
+            try
+            {
+                var connect = hub.ConnectAsync();
+                Assert.True(serving.Wait(10000));
+                Assert.ThrowsAny<Exception>(() => connect.Wait(10000));
+                Assert.False(hub.IsConnected);
+                Assert.Equal("/signalr/negotiate", negotiate.Url.AbsolutePath);
+                Assert.Equal(server.ServerId.ToString(), negotiate.QueryString["ServerId"]);
+                Assert.Equal(server.Config.BotServiceSettings.SystemToken.ToString(), negotiate.QueryString["SystemToken"]);
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("company:hash")), negotiate.Headers["Authorization"]);
+            }
+            finally
+            {
+                hub.DisconnectAsync().Wait(10000);
+                bot.Close();
+            }
+        }
+
+        private static ServiceRun Start()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            return run;
+        }
+
+        private static string Url(ServiceRun run)
+        {
+            return "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+        }
+
+        // "connecttosmartassistant": unknown credentials are refused; the super user's request is answered 200 and starts
+        // the assistant's hub connection, which asks the assistant's address (pointed at this machine) to negotiate.
+        [Fact]
+        public void ConnectRequestStartsTheAssistantsConnection()
+        {
+            var hub = new TcpListener(IPAddress.Loopback, 0);
+            hub.Start();
+            var assistantParams = DebugParams.Instance.DebugSmartAssistantParams;
+            var kept = assistantParams.WebServiceAddress;
+            assistantParams.WebServiceAddress = "http://127.0.0.1:" + ((IPEndPoint)hub.LocalEndpoint).Port + "/";
+            var run = Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                Func<string, HttpStatusCode> connect = password =>
+                {
+                    var request = (HttpWebRequest)WebRequest.Create(Url(run) + "connecttosmartassistant");
+                    request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("root:" + MD5Helper.MD5Hash(password)));
+                    request.Timeout = 10000;
+                    try
+                    {
+                        using (var answer = (HttpWebResponse)request.GetResponse())
+                            return answer.StatusCode;
+                    }
+                    catch (WebException e) when (e.Response != null)
+                    {
+                        return ((HttpWebResponse)e.Response).StatusCode;
+                    }
+                };
+                Assert.Equal(HttpStatusCode.Unauthorized, connect("guess"));
+                var asked = new TaskCompletionSource<string>();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        using (var client = hub.AcceptTcpClient())
+                        {
+                            client.ReceiveTimeout = 10000;
+                            var buffer = new byte[1024];
+                            var read = client.GetStream().Read(buffer, 0, buffer.Length);
+                            var answer = Encoding.ASCII.GetBytes("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                            client.GetStream().Write(answer, 0, answer.Length);
+                            asked.TrySetResult(Encoding.ASCII.GetString(buffer, 0, read));
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        asked.TrySetException(e);
+                    }
+                }) { IsBackground = true }.Start();
+                Assert.Equal(HttpStatusCode.OK, connect("rootpass"));
+                Assert.True(asked.Task.Wait(20000));
+                Assert.Contains("negotiate", asked.Task.Result);
+            }
+            finally
+            {
+                assistantParams.WebServiceAddress = kept;
+                hub.Stop();
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        // The assistant's diagnostics request as another server sends it (ServerExecutor, as SystemDiagnocticInfoRequestProcessor
+        // does), answered by the running server with its id and info.
+        [Fact]
+        public void ServerDiagnosticInfoRequestIsAnsweredByTheRunningServer()
+        {
+            var run = Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var request = new ServerDiagnosticInfoRequest(new ServerUrls(Url(run))) { TimeoutMs = 10000 };
+                var answer = Assert.IsType<ServerInfoResponse>(ServerExecutor.Execute(request));
+                Assert.Equal(run.Services.Resolve<ISingleServerConfigReader>().TryGetServerId(), answer.ServerId);
+                Assert.NotNull(answer.ServerInfo);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        private sealed class Connection2 : ConnectionController
+        {
+            public Guid GetClientId() { return Guid.NewGuid(); }
+            public AuthInfo GetAuthInfo() { return null; }
+            public Task SendResponseAsync(CommandResponse response) { return Task.FromResult(0); }
+            public Task CloseConnectionAsync(System.Net.WebSockets.WebSocketCloseStatus closeStatus, string statusDescription) { return Task.FromResult(0); }
+        }
+
+        // A web-socket client's messenger command: the running server's command factory makes its processor.
+        [Fact]
+        public void MessengerWebSocketCommandHasItsProcessorInTheRunningServer()
+        {
+            var run = Start();
+            try
+            {
+                ServerRuns.WaitForStart(run);
+                var command = run.Services.Resolve<ICommandProcessorsFactory>().CreateCommandProcessor(CommandType.MessengerRequest, new Connection2());
+                Assert.IsType<WebSocketCommandHandler>(command);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
         }
     }
 }

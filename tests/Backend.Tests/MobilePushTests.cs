@@ -1,20 +1,34 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Archiving;
 using Gardalor.ClientServer;
+using Gardalor.ClientServer.ServerUpdate;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
 using Gardalor.MobilePush;
+using Gardalor.ServerUpdate;
+using Gardalor.ServerUpdate.Requests;
 using Xunit;
 
 namespace Backend.Tests
 {
     // The server's mobile push service as ChannelModule registers it (MobilePush over MessageSender, the device registry
-    // and the server's answers). The device list's file beside the program is shared with ServerUpdatePushTests, so
+    // and the server's answers). The device list's file beside the program is shared with ServerUpdateTests, so
     // both run in one collection.
-    [Collection("Test collection for Backend.Tests.ServerUpdatePushTests")]
+    //
+    // 081's client-server requests brought in by part r5, answered by the running server (started as the other
+    // client-server tests start it) over HTTP.
+    //
+    // A server update package pushed in packets (PushServerUpdatePacketRequestProcessor over PushFileRequestProcessor):
+    // each packet through a new processor, as ClientServerMgr makes one a request.
+    [Collection("Test collection for Backend.Tests.ServerUpdateTests")]
     public class MobilePushTests
     {
         private sealed class ThisServer : ISingleServerConfigReader
@@ -82,6 +96,118 @@ namespace Backend.Tests
             finally
             {
                 otherServer.Close();
+                File.Delete(file);
+            }
+        }
+
+        // ChannelModule registers MobilePushRequestProcessor: the push messages another server forwards (MessageSender
+        // sends its stored messages on to the other servers so) are marked Any and handed to the running server's mobile
+        // push service; over HTTP the request needs the licence (403 without a key).
+        [Fact]
+        public void TheRunningServerTakesThePushMessagesAnotherServerForwards()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = ServerRuns.WaitForStart(run);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                var op = new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } };
+                config.AddUser(op);
+                var auth = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
+                var message = new MobilePushRunnableMessage { UsersToSend = new List<User> { op }, MessageToSend = "alarm", DateTime = DateTime.Now, SendType = MobilePushSendType.InStorage };
+                var request = new MobilePushRequest(url, Guid.NewGuid(), auth, new[] { message });
+
+                var locator = run.Services.Resolve<IRequestProcessorLocator>();
+                var processor = locator.ProcessRequest(request, new RequestParameters(null, null, null, null, null, auth, null));
+                Assert.IsType<Gardalor.ClientServer.MobilePushRequestProcessor>(processor);
+                Assert.Empty(processor.Process(request));
+                Assert.Equal(MobilePushSendType.Any, message.SendType);
+
+                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new MobilePushRequest(url, Guid.NewGuid(), auth, new[] { new MobilePushRunnableMessage { UsersToSend = new List<User> { op } } })));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+            // ConnectionModule registers the raw request "mobilepush" (081's MobilePushRequestProcessor.cs): a configured user's
+        // device subscribes to the server's push notifications (kept by the registered device registry under the user's
+        // name, the debug Apple app's os "iosdebug" as AppleDebug), asks whether it is subscribed and unsubscribes; an
+        // os the server does not push to is refused (403), a missing parameter is a bad request.
+        [Fact]
+        public void AUsersMobileDeviceSubscribesToTheRunningServersPushNotifications()
+        {
+            var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var state = ServerRuns.WaitForStart(run);
+                var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
+                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
+                var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/mobilepush?token=";
+                var token = "r5-" + Guid.NewGuid().ToString("N");
+                Func<string, string, Tuple<HttpStatusCode, string>> ask = (mode, os) =>
+                {
+                    var request = (HttpWebRequest)WebRequest.Create(url + token + "&id=dev1&devicename=phone&os=" + os + (mode == null ? "" : "&mode=" + mode));
+                    request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("op:" + MD5Helper.MD5Hash("pass")));
+                    try
+                    {
+                        using (var response = (HttpWebResponse)request.GetResponse())
+                        using (var reader = new StreamReader(response.GetResponseStream()))
+                            return Tuple.Create(response.StatusCode, reader.ReadToEnd());
+                    }
+                    catch (WebException e) when (e.Response != null)
+                    {
+                        return Tuple.Create(((HttpWebResponse)e.Response).StatusCode, "");
+                    }
+                };
+                var registry = run.Services.Resolve<IMobilePushDeviceRegistry>();
+
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "True"), ask("SubscribeDevice", "iosdebug"));
+                var device = Assert.Single(registry.MobilePushDevices, d => d.Token == token);
+                Assert.Equal(MobilePushOs.AppleDebug, device.MobileOs);
+                Assert.Equal("op", device.UserName);
+                Assert.Equal("phone", device.DeviceName);
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "True"), ask("IsDeviceSubscribed", "iosdebug"));
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "True"), ask("UnsubscribeDevice", "iosdebug"));
+                Assert.Equal(Tuple.Create(HttpStatusCode.OK, "False"), ask("IsDeviceSubscribed", "iosdebug"));
+
+                Assert.Equal(HttpStatusCode.Forbidden, ask("SubscribeDevice", "symbian").Item1);
+                Assert.Equal(HttpStatusCode.BadRequest, ask(null, "android").Item1);
+                Assert.DoesNotContain(registry.MobilePushDevices, d => d.Token == token);
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
+        }
+
+        // The mobile push devices' registry the inactive-device sweeper (IDisposableService) checks: MobileDeviceStorage
+        // over its XML file beside the program.
+        [Fact]
+        public void ARegisteredDeviceIsKeptAcrossRestartsWithItsSystem()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobilePush\\PushConfig.xml");
+            try
+            {
+                IMobilePushDeviceRegistry registry = new MobileDeviceStorage();
+                Assert.True(registry.AddDevice(new MobilePushAppleDeviceInfo { Token = "ABC" }));
+
+                IMobilePushDeviceRegistry restarted = new MobileDeviceStorage();
+                var device = Assert.Single(restarted.MobilePushDevices);
+                Assert.Equal(MobilePushOs.Apple, device.MobileOs);
+                Assert.True(restarted.IsDeviceRegistered(new MobilePushAndroidDeviceInfo { Token = "abc" }));
+                Assert.True(restarted.RemoveDevice(device));
+                Assert.Empty(new MobileDeviceStorage().Devices);
+            }
+            finally
+            {
                 File.Delete(file);
             }
         }

@@ -20,49 +20,6 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The monitoring server (109) as its program starts it (AgentMain over MonitoringSettings.xml beside the program)
-    // watching the running main server, once for the class (AgentMain is the process's).
-    public sealed class MonitoringServerRun : IDisposable
-    {
-        private readonly ServiceRun _server;
-        private readonly string _settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AgentMain.SettingsFileName);
-
-        public MonitoringServerRun()
-        {
-            _server = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
-            _server.Start();
-            ServerRuns.WaitForStart(_server);
-            ServerPort = _server.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            File.WriteAllText(_settingsFile, "<MonitoringCommonConfig><port>" + port + "</port><globalTestingInterval>1</globalTestingInterval>"
-                + "<snmpTrap>false</snmpTrap><servers><MonitoringServerSettings><ServerUrl>127.0.0.1:" + ServerPort + "</ServerUrl>"
-                + "<ServerLogin>root</ServerLogin><ServerPass></ServerPass><isAlarmCpu>true</isAlarmCpu><alarm_cpu>50</alarm_cpu>"
-                + "</MonitoringServerSettings></servers></MonitoringCommonConfig>");
-            Url = "http://127.0.0.1:" + port;
-            AgentMain.Initialize();
-        }
-
-        public int ServerPort { get; private set; }
-
-        public string Url { get; private set; }
-
-        public MonitoringInfo ServerMonitoringInfo
-        {
-            get { return _server.Services.Resolve<ICommonConfigReader>().GetCommonConfig().MonitoringInfo; }
-        }
-
-        public void Dispose()
-        {
-            AgentMain.Release();
-            File.Delete(_settingsFile);
-            _server.Terminator.Terminate(0, "test");
-            _server.Stop();
-        }
-    }
-
     // It reports the server, and what the server's monitoring agent pushes (the agent's pusher straight to it, or the
     // agent's JSON passed on by the main server as the monitoring's proxy) is what it reports of the server's machine, to the XML queries
     // and to its clients' system state; the client's settings screen reads and applies its settings.
@@ -202,6 +159,49 @@ namespace Backend.Tests
                 using (var response = (HttpWebResponse)ex.Response)
                     return response.StatusCode;
             }
+        }
+    }
+
+    // The monitoring server (109) as its program starts it (AgentMain over MonitoringSettings.xml beside the program)
+    // watching the running main server, once for the class (AgentMain is the process's).
+    public sealed class MonitoringServerRun : IDisposable
+    {
+        private readonly ServiceRun _server;
+        private readonly string _settingsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AgentMain.SettingsFileName);
+
+        public MonitoringServerRun()
+        {
+            _server = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
+            _server.Start();
+            ServerRuns.WaitForStart(_server);
+            ServerPort = _server.Services.Resolve<ISingleServerConfigReader>().GetServerPort();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            File.WriteAllText(_settingsFile, "<MonitoringCommonConfig><port>" + port + "</port><globalTestingInterval>1</globalTestingInterval>"
+                + "<snmpTrap>false</snmpTrap><servers><MonitoringServerSettings><ServerUrl>127.0.0.1:" + ServerPort + "</ServerUrl>"
+                + "<ServerLogin>root</ServerLogin><ServerPass></ServerPass><isAlarmCpu>true</isAlarmCpu><alarm_cpu>50</alarm_cpu>"
+                + "</MonitoringServerSettings></servers></MonitoringCommonConfig>");
+            Url = "http://127.0.0.1:" + port;
+            AgentMain.Initialize();
+        }
+
+        public int ServerPort { get; private set; }
+
+        public string Url { get; private set; }
+
+        public MonitoringInfo ServerMonitoringInfo
+        {
+            get { return _server.Services.Resolve<ICommonConfigReader>().GetCommonConfig().MonitoringInfo; }
+        }
+
+        public void Dispose()
+        {
+            AgentMain.Release();
+            File.Delete(_settingsFile);
+            _server.Terminator.Terminate(0, "test");
+            _server.Stop();
         }
     }
 }

@@ -188,6 +188,7 @@ namespace Backend.Tests
                 Assert.Equal(4, ch.Analyser.MotionFrameCount);
             }
         }
+
         // What the motion request gets from the decoding service (before, a FrameBGRSmall request was decoded and given
         // nothing: the decoder filled the converted picture for another bit, in a 32-bit format the frame does not hand
         // on): the decoded key frame as 24-bit rows of the frame's size, the block where the camera's picture has it.

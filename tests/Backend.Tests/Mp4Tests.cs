@@ -10,7 +10,9 @@ namespace Backend.Tests
     public class Mp4Tests
     {
         static byte[] U16(int v) => new[] { (byte)(v >> 8), (byte)v };
+
         static byte[] U32(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+
         static byte[] Zeros(int n) => new byte[n];
 
         static byte[] Box(string type, params byte[][] parts)
@@ -23,8 +25,11 @@ namespace Backend.Tests
             Box(type, new[] { U32(versionAndFlags) }.Concat(parts).ToArray());
 
         static readonly byte[] Sps = { 0x67, 0x42, 0x00, 0x1E };
+
         static readonly byte[] Pps = { 0x68, 0xCE, 0x38, 0x80 };
+
         static readonly byte[] Sample1 = { 0, 0, 0, 3, 0x65, 0x88, 0x84 };
+
         static readonly byte[] Sample2 = { 0, 0, 0, 2, 0x41, 0x9A };
 
         // ftyp, moov (mvhd, one H.264 trak) and mdat with two samples in one chunk; only sample 1 is

@@ -1,18 +1,25 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Gardalor;
+using Gardalor.ClientServer;
 using Gardalor.ClientServer.Onvif.ServiceReferences.Event;
+using Gardalor.ClientServer.WebSockets;
 using Gardalor.Config;
+using Gardalor.ConfigProviding;
 using Gardalor.IpDevices;
 using Gardalor.IpDevices.Registration;
 using Gardalor.RealTimeFrameProviding;
 using GardalorServer;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Backend.Tests
@@ -21,10 +28,15 @@ namespace Backend.Tests
     // over HTTP on port 80, the operation named by the Content-Type's action (Mono drops the message the body-action
     // selector hands back), the "onvif" account (empty password) in a WS-Security UsernameToken. One running server with
     // one live H.264 channel, an analyst attached, and its RTSP server settings switched on.
+    //
+    // 081's web-socket stream-statistics command on the running server (as ServerInfoAndTimeRequestsTests runs it):
+    // ConnectionModule registers the command's processor and StreamsStatisticsService, which asks this server's own
+    // HTTP API (127.0.0.1, the configured client-server port) for the cameras' statistics.
     [Collection("Environment.ExitCode")]
     public class OnvifServerTests : IClassFixture<OnvifServerTests.RunningServer>
     {
         const string Schema = "http://www.onvif.org/ver10/schema";
+
         readonly RunningServer _server;
 
         public OnvifServerTests(RunningServer server)
@@ -291,6 +303,45 @@ namespace Backend.Tests
                 ((IAsyncClosable)subscription).CloseAsync().Wait();
                 listener.Dispose();
                 factory.Abort();
+            }
+        }
+
+        // 081's ExpiryTimer (an ONVIF subscription's termination timer): moved later, it closes its owner only at the new
+        // time, and once. The owner is an IAsyncClosable (internal), answered here through a remoting proxy.
+        private sealed class ClosableOwner : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public int Closes;
+            public ClosableOwner(Type contract) : base(contract) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                if (call.MethodName == "CloseAsync")
+                    Interlocked.Increment(ref Closes);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(Task.FromResult(0), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ARescheduledExpiryTimerClosesItsOwnerOnlyAtTheNewTimeAndOnce()
+        {
+            var assembly = typeof(ClientServerMgr).Assembly;
+            var owner = new ClosableOwner(assembly.GetType("IAsyncClosable", true));
+            var timer = (IDisposable)Activator.CreateInstance(assembly.GetType("ExpiryTimer", true),
+                owner.GetTransparentProxy(), DateTime.UtcNow.AddMilliseconds(200).Ticks);
+            try
+            {
+                timer.GetType().GetMethod("Reschedule").Invoke(timer, new object[] { DateTime.UtcNow.AddMilliseconds(900).Ticks });
+                Thread.Sleep(500);
+                Assert.Equal(0, owner.Closes);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
+                while (owner.Closes == 0 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(20);
+                Thread.Sleep(300);
+                Assert.Equal(1, owner.Closes);
+            }
+            finally
+            {
+                timer.Dispose();
             }
         }
     }

@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using GUISDK;
 using Gardalor;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.RealTimeFrameProviding;
-using GUISDK;
+using Newtonsoft.Json.Linq;
 using PosTerminalStandIn;
+using ProWatchHubStandIn;
 using Xunit;
+using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
@@ -17,6 +22,10 @@ namespace Backend.Tests
     // and its receipt journal's menu item for the processor's id, and sets up its log; the processor, made by the host
     // and started with a channel's settings, reads the terminal's printer port (the stand-in stubs/PosTerminal on
     // 127.0.0.1), drops the ESC/POS commands, and raises each row and each finished receipt.
+    //
+    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
+    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
+    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
     public class PosTerminalPluginTests
     {
         private static string Field(RawEvent e, string name) => (string)e?.GetType().GetField(name).GetValue(e);
@@ -144,6 +153,27 @@ namespace Backend.Tests
             // The stored events of the asked type on the asked channels, a page at most.
             public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams p) => new FindSpecialEventsResult(null,
                 Events.Where(e => p.SelectedChannels.Contains(e.ChannelId) && e.RawEvent.GetType().GUID == p.SelectedEventTypeId).Take(p.Limit).ToArray());
+        }
+
+        // 074: the terminal's printer port takes the connection; once the terminal is gone the test fails.
+        [Fact]
+        public void PosConnectionTestConnectsToTheTerminal()
+        {
+            PluginFactory.GetDeviceRegistry();
+            var settings = new PosTerminalPlugin.Settings.PosTerminalChannelSettings { Address = "127.0.0.1" };
+            PosConnectionTestViewModel viewModel;
+            using (var terminal = new PosTerminal())
+            {
+                settings.Port = terminal.Port;
+                viewModel = new PosConnectionTestViewModel(settings);
+                viewModel.TestConnectionCommand.Execute(null);
+                ZallerenPluginTests.WaitFor(() => viewModel.ConnectionStatus != null);
+                Assert.Equal("OK", viewModel.ConnectionStatus);
+            }
+            viewModel = new PosConnectionTestViewModel(settings);
+            viewModel.TestConnectionCommand.Execute(null);
+            ZallerenPluginTests.WaitFor(() => viewModel.ConnectionStatus != null);
+            Assert.NotEqual("OK", viewModel.ConnectionStatus);
         }
     }
 }

@@ -1,20 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.Events;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json.Linq;
+using PosTerminalStandIn;
 using ProWatchHubStandIn;
 using Xunit;
+using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
     // Issue 45: 104's ProWatch processor, registered by its plug-in through the server's plug-in host and attached to a
     // channel, subscribes to the access-control system's SignalR hub (the stand-in stubs/ProWatchHub on 127.0.0.1) and
     // raises the events and alarms of the channel's chosen logical devices as the channel's ProWatchEvent.
+    //
+    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
+    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
+    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
     public class ProWatchPluginTests
     {
         private sealed class Camera : ICameraServiceProvider
@@ -88,6 +95,25 @@ namespace Backend.Tests
                         alarm = Next(events, 10000);
                     Assert.Equal("forced open", Field(alarm, "eventDescription"));
                     Assert.Equal(true, Field(alarm, "isAlarmEvent"));
+                }
+            }
+        }
+
+        // 104: settings other than the defaults are tested as the window opens: the logical devices over REST and the
+        // hub's subscribe; a user the system does not know is told as a wrong user name by both.
+        [Fact]
+        public void ProWatchConnectionTestTellsAnUnknownUser()
+        {
+            PluginFactory.GetDeviceRegistry();
+            using (var hub = new ProWatchHub("operator"))
+            {
+                foreach (var user in new[] { "operator", "guest" })
+                {
+                    var settings = new TelreVan.Settings.ProWatchGeneralSettings { Ip = "127.0.0.1", RestPort = (ushort)hub.Port, SignalRPort = (ushort)hub.Port, UserName = user };
+                    var expected = user == "operator" ? TelreVan.Settings.GeneralSettings.ConnectionTestStatus.TestSuccessful
+                        : TelreVan.Settings.GeneralSettings.ConnectionTestStatus.WrongUserName;
+                    using (var viewModel = new ProWatchConnectionTestViewModel(settings))
+                        ZallerenPluginTests.WaitFor(() => viewModel.RestConnectionTestStatus == expected && viewModel.SignalRConnectionTestStatus == expected);
                 }
             }
         }

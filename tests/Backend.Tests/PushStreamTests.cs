@@ -19,7 +19,9 @@ namespace Backend.Tests
     public class PushStreamTests
     {
         private readonly SecChannel _channel = new SecChannel { Name = "push", PushDeviceTypes = PushTypes.PushAvigilon };
+
         private readonly List<NewRawFrameEventArgs> _received = new List<NewRawFrameEventArgs>();
+
         private readonly List<object> _commands = new List<object>();
 
         // Plays the agent: its control link, then for each "cnct" a transmitter link sending the frames of send(link number).

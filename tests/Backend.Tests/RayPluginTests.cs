@@ -1,17 +1,26 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
+using Newtonsoft.Json.Linq;
+using PosTerminalStandIn;
+using ProWatchHubStandIn;
 using RayPlugin;
 using Xunit;
+using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
     // Issue 45: 076's Ray processor, registered by its plug-in through the server's plug-in host and attached to a
     // channel, polls the Ray database (main.targets, a MariaDB server the test starts on 127.0.0.1) and raises each new
     // plate that its car catalogue holds as the channel's RayEvent.
+    //
+    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
+    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
+    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
     public class RayPluginTests
     {
         [Fact]
@@ -45,6 +54,24 @@ namespace Backend.Tests
                     // The plate the catalogue lacks raises nothing.
                     e = events.Dequeue(2000);
                     Assert.False(e?.RawEvent is RayEvent);
+                }
+            }
+        }
+
+        // 076: the settings window's check opens the Ray database; a wrong password is told as a failed sign-in.
+        [Fact]
+        public void RayConnectionCheckOpensTheDatabase()
+        {
+            PluginFactory.GetDeviceRegistry();
+            using (var db = new MariaDbServer())
+            {
+                db.Sql("create database main; create user 'r'@'%' identified by 'p'; grant select on main.* to 'r'@'%';");
+                foreach (var password in new[] { "p", "wrong" })
+                {
+                    var viewModel = new RayPlugin.SettingsWindowViewModel(new RayPlugin.ConnectionSettings { ServerIp = "127.0.0.1", Port = db.Port, UserName = "r", UserPassword = password });
+                    viewModel.CheckConnectionCommand.Execute(null);
+                    var expected = password == "p" ? RayPlugin.ConnectionStatus.Success : RayPlugin.ConnectionStatus.AuthenticationFailed;
+                    ZallerenPluginTests.WaitFor(() => viewModel.ConnectionStatus == expected);
                 }
             }
         }

@@ -16,6 +16,7 @@ namespace Backend.Tests
     public class RtspServerHostTests
     {
         static readonly byte[] Sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA8, 0x28, 0x0F, 0x64 };
+
         static readonly byte[] Pps = { 0x68, 0xCE, 0x3C, 0x80 };
 
         // The archive as the server's receivers hand it over: one H.264 key frame (its parameter sets beside it) at the

@@ -1,13 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Gardalor;
+using Gardalor.Archiving;
+using Gardalor.ClientServer;
+using Gardalor.ClientServer.Rtsp.Requests;
 using Gardalor.ClientServer.Rtsp.Utils;
+using Gardalor.ClientServer.WebSockets;
 using Gardalor.Config;
+using Gardalor.Network.WebSockets;
 using Xunit;
 
 namespace Backend.Tests
 {
+    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
+    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
+    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
+    //
+    // The RTSP/HTTP request's credentials as the server reads them from its Authorization header.
     public class RtspServerTests
     {
         // A 32x16 picture as GDI+ encodes it (baseline, 4:2:0, the standard Huffman tables).
@@ -80,6 +93,70 @@ namespace Backend.Tests
             jpeg[dht + 5 + 16] ^= 1;
             using (var bytes = memory.CreateReferencedBytesFrom(jpeg))
                 Assert.Throws<RtspHuffmanCoeffsException>(() => MjpegPacketizer.Packetize(memory, bytes, ref sequence, 0u, 255u, 255, 200));
+        }
+
+            // Real-time frames to RTSP clients, the requests: a request line is told apart by its method (RTSP
+        // tunnelled over HTTP first), an OPTIONS request gives its address and sequence number, and without a
+        // sequence number it is a bad request.
+        [Fact]
+        public void AnRtspRequestIsClassifiedAndParsedAndOneWithoutCSeqIsRefused()
+        {
+            const string options = "OPTIONS rtsp://127.0.0.1:554/rtsp?channel=1 RTSP/1.0\r\nCSeq: 7\r\n\r\n";
+            Assert.True(RtspCommandsBuilder.IsRtspRequest(options));
+            Assert.Equal(CommandTypes.Options, RtspCommandsBuilder.GetCommandType(options));
+            Assert.Equal(CommandTypes.HttpGet, RtspCommandsBuilder.GetCommandType("GET /rtsp HTTP/1.0\r\nAccept: application/x-rtsp-tunnelled\r\n\r\n"));
+            Assert.Equal(CommandTypes.Unknown, RtspCommandsBuilder.GetCommandType("RECORD rtsp://127.0.0.1/ RTSP/1.0\r\nCSeq: 1\r\n"));
+
+            var request = OptionsRequest.Parse(options);
+            Assert.Equal("rtsp://127.0.0.1:554/rtsp?channel=1", request.Url);
+            Assert.Equal(7, request.CSeq);
+            Assert.Contains("Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER, PAUSE", request.CreateResponse(true).Serialize());
+
+            Assert.Throws<Gardalor.ClientServer.Rtsp.Exceptions.RtspBadRequestException>(() => OptionsRequest.Parse("OPTIONS rtsp://127.0.0.1/ RTSP/1.0\r\n\r\n"));
+        }
+
+            // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
+        // into RTP packets, a large unit as FU-A fragments (start, middle, end; the marker on the last),
+        // the sequence number advancing per packet; once the packets are sent and let go, every byte
+        // goes back to the memory manager.
+        [Fact]
+        public void AnH264FrameBecomesRtpPacketsAndGivesItsMemoryBack()
+        {
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            var frame = new byte[] { 0, 0, 0, 1, 0x67, 1, 2, 3, 0, 0, 0, 1, 0x65 }.Concat(Enumerable.Repeat((byte)7, 3000)).ToArray();
+            ushort sequenceNumber = 100;
+            var packets = new List<RtpPacket>();
+            using (var frameBytes = memory.CreateReferencedBytesFrom(frame))
+            using (var units = BytesReferencer.SplitNalUnits(frameBytes, true))
+            {
+                Assert.Equal(new[] { 4, 3001 }, units.Select(u => u.Length).ToArray());
+                foreach (var unit in units)
+                    using (var unitPackets = FuaRtpPacketizer.PacketizeFragmented(memory, unit, ref sequenceNumber, 9000))
+                        packets.AddRange(unitPackets.Select(p => (RtpPacket)p.CreateReferencedCopy()));
+            }
+
+            Assert.Equal(104, sequenceNumber);
+            Assert.Equal(new ushort[] { 100, 101, 102, 103 }, packets.Select(p => p.SequenceNumber).ToArray());
+            Assert.Equal(new[] { 4, 1442, 1442, 122 }, packets.Select(p => p.Payload.Length).ToArray());
+            Assert.Equal(new byte[] { 0x85, 0x05, 0x45 }, packets.Skip(1).Select(p => p.Payload[1]).ToArray());
+            Assert.All(packets.Skip(1), p => Assert.Equal(0x7C, p.Payload[0]));
+            Assert.Equal(new[] { true, false, false, true }, packets.Select(p => p.Marker).ToArray());
+
+            packets.ForEach(p => p.Dispose());
+            Assert.Equal(0, memory.BytesInUse);
+        }
+
+        [Fact]
+        public void ParseAuthorization_ReadsBasicCredentials_NullWithoutThem()
+        {
+            var header = Convert.ToBase64String(Encoding.UTF8.GetBytes("operator:5f4dcc3b:x"));
+            var request = "DESCRIBE rtsp://127.0.0.1/live RTSP/1.0\r\nCSeq: 2\r\nAuthorization: Basic " + header + "\r\n\r\n";
+
+            var authInfo = AuthorizationParser.ParseAuthorization(request);
+
+            Assert.Equal("operator", authInfo.UserName);
+            Assert.Equal("5f4dcc3b:x", authInfo.Password);
+            Assert.Null(AuthorizationParser.ParseAuthorization("OPTIONS * RTSP/1.0\r\nCSeq: 1\r\n\r\n"));
         }
     }
 }

@@ -1,14 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Text;
 using System.Threading;
 using AcsNetworkServer;
 using CalraTec;
 using CommonTools.DataQueue;
+using ExternalSystemDataSync.Common;
+using Gardalor;
+using Gardalor.ExternalSystemSync;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
-using Gardalor;
 using MiteNo;
+using SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter;
 using Xunit;
 
 namespace Backend.Tests
@@ -18,6 +26,17 @@ namespace Backend.Tests
     // to the server's network service (a stand-in on 127.0.0.1), reads the newest event and then hands on each event the
     // server logs after it; the channel's filter passes or drops it and the channel raises the integration's event. The
     // plug-in also hands the host its face provider factory for the external system.
+    //
+    // Issue 46 (024): the access-control server's CAN converter entities. A network converter as the server sends it
+    // (its address a USB converter's, its gateway the framework's IPAddress fields) reads through the first-commit
+    // contracts: the address kind is the converter file's UsbCanConverterAddress and the gateway the proxy's
+    // IPAddress contract (renamed apart from the framework's class, its wire name kept).
+    //
+    // Issue 46: the access-control integration (024) reads the outside system's data: the face provider factory its
+    // plug-in (MiteNoDefenition, loaded by PluginFactory) registers for the external system connects, with the
+    // integration's general settings as the host hands them (JSON), to the server's network service (a stand-in on
+    // 127.0.0.1) and lists its employee groups (the tree, flattened) and employees, and a person with the person's
+    // groups (up to the top one) and photos.
     public class RusGuardTests
     {
         private sealed class Camera : ICameraServiceProvider
@@ -80,6 +99,126 @@ namespace Backend.Tests
                     RusGuardClientSingleton.GetEventsMonitor(settings, null).Dispose();
                 }
                 Assert.Equal(0, server.SessionCount);
+            }
+        }
+
+        private const string Ns = "http://schemas.datacontract.org/2004/07/SyteLin.BeltaNo.DAL.Entities.Driver.CanDriversViaUsbConverter";
+
+        [Fact]
+        public void LanConverterFromServerReadsAddressAndGateway()
+        {
+            var xml = "<LanCanConverter xmlns=\"" + Ns + "\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">" +
+                      "<Address><Tag>Usb</Tag><UsbCanConverterAddress><Channel>2</Channel>" +
+                      "<SerialNumber>A5-0042</SerialNumber></UsbCanConverterAddress></Address>" +
+                      "<ControllerPort>7000</ControllerPort>" +
+                      "<Gateway xmlns:n=\"http://schemas.datacontract.org/2004/07/System.Net\">" +
+                      "<n:m_Address>167880896</n:m_Address><n:m_Family>InterNetwork</n:m_Family>" +
+                      "<n:m_HashCode>0</n:m_HashCode><n:m_Numbers i:nil=\"true\"/><n:m_ScopeId>0</n:m_ScopeId></Gateway>" +
+                      "</LanCanConverter>";
+
+            var serializer = new DataContractSerializer(typeof(LanCanConverter));
+            LanCanConverter converter;
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
+                converter = (LanCanConverter)serializer.ReadObject(stream);
+
+            Assert.Equal(CanConverterAddress.TagEnum.Usb, converter.Address.Tag);
+            Assert.Equal("A5-0042", converter.Address.UsbCanConverterAddress.SerialNumber);
+            Assert.Equal(2, converter.Address.UsbCanConverterAddress.Channel);
+            Assert.Equal(7000, converter.ControllerPort);
+            Assert.Equal(167880896L, converter.Gateway.m_Address);
+            Assert.Equal(System.Net.Sockets.AddressFamily.InterNetwork, converter.Gateway.m_Family);
+        }
+
+        private static IExternalFaceProvider Connect(NetworkServer server)
+        {
+            var factory = PluginFactory.GetDeviceRegistry().FaceProviderFactories[MiteNoDefenition.FaceSyncId];
+            var settings = new RusGuardGeneralSettings { ServerPath = server.Url, UserName = "Admin", Password = "" };
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(settings);
+            var provider = factory.CreateConnectionAsync(json, Guid.NewGuid());
+            Assert.True(provider.Wait(30000));
+            return provider.Result;
+        }
+
+        [Fact]
+        public void FaceProviderReadsTheServersGroupsEmployeesAndPhotos()
+        {
+            using (var server = new NetworkServer(FreePort()))
+            {
+                var staff = new AcsEmployeeGroup { ID = "g2", Name = "Staff", EmployeeGroups = new AcsEmployeeGroup[0] };
+                server.AddGroup(new AcsEmployeeGroup { ID = "g1", Name = "Office", EmployeeGroups = new[] { staff } });
+                server.AddEmployee(new AcsEmployeeFull { ID = "e1", FirstName = "Ann", SecondName = "B", LastName = "Lee", EmployeeGroupID = "g2" },
+                    new byte[] { 1, 2, 3 }, new byte[] { 4 });
+                server.AddEmployee(new AcsEmployeeFull { ID = "e2", FirstName = "Bob", LastName = "Ray", EmployeeGroupID = "g1", IsRemoved = true });
+
+                using (var provider = Connect(server))
+                {
+                    Assert.Equal(1, server.SessionCount);
+                    Assert.Equal(1, provider.GetGroupsCountAsync().Result);
+                    var groups = provider.GetGroupsAsync(0, 100).Result.ToList();
+                    Assert.Equal(new[] { "g1", "g2" }, groups.Select(g => g.ExternalId));
+                    Assert.Equal("Staff", groups[1].Name);
+
+                    var persons = provider.GetPersonsAsync(0, 100).Result.ToList();
+                    Assert.Equal("e1", Assert.Single(persons).ExternalId);
+                    Assert.Equal("Lee", persons[0].SecondName);
+                    Assert.Empty(provider.GetPersonsAsync(100, 100).Result);
+
+                    var person = provider.FindPersonWithPhotoByIdAsync("e1").Result;
+                    Assert.Equal(new[] { "g2", "g1" }, person.ExternalGroupsIds);
+                    Assert.Equal(new[] { "AQID", "BA==" }, person.FaceImagesInBase64);
+                    Assert.Equal(MiteNoDefenition.FaceSyncId.ToString(), person.ExternalSystemId);
+                    Assert.Null(provider.FindPersonWithPhotoByIdAsync("e2").Result);
+                }
+                Assert.Equal(0, server.SessionCount);
+            }
+        }
+
+        private sealed class Log : IMcLogger
+        {
+            public readonly List<string> Lines = new List<string>();
+            public string Name { get { return "RusGuard"; } }
+            private void Add(string line) { lock (Lines) Lines.Add(line); }
+            public void LogInfo(string info) { Add(info); }
+            public void LogError(string info) { Add(info); }
+            public void LogException(Exception e, string info) { Add(info); }
+            public void LogDebug(string info) { Add(info); }
+            public void LogDebugException(Exception ex, string info) { Add(info); }
+            public void LogInfoException(Exception ex, string info) { Add(info); }
+        }
+
+        // The settings window's connection test (GeneralSettingsViewModel's command runs RusGuardClient.TestConnectionAsync):
+        // a session opens on the server; a port nothing listens on is "can't connect", written to the plug-in's log.
+        [Fact]
+        public void ConnectionTestTellsAReachableServerFromAClosedPort()
+        {
+            var log = new Log();
+            using (var server = new NetworkServer(FreePort()))
+            {
+                var settings = new RusGuardGeneralSettings { ServerPath = server.Url, UserName = "Admin", Password = "" };
+                var status = RusGuardClient.TestConnectionAsync(settings, log);
+                Assert.True(status.Wait(30000));
+                Assert.Equal(ConnectionStatus.Ok, status.Result);
+                Assert.Equal(1, server.SessionCount);
+            }
+            var closed = new RusGuardGeneralSettings { ServerPath = "http://127.0.0.1:" + FreePort() + "/LNetworkServer/LNetworkService.svc" };
+            var refused = RusGuardClient.TestConnectionAsync(closed, log);
+            Assert.True(refused.Wait(30000));
+            Assert.Equal(ConnectionStatus.CantConnect, refused.Result);
+            Assert.Contains("Can't connect", Assert.Single(log.Lines));
+        }
+
+        [Fact]
+        public void PersonAskedForBeforeTheGroupsWereReadIsAnExternalSystemError()
+        {
+            using (var server = new NetworkServer(FreePort()))
+            {
+                server.AddEmployee(new AcsEmployeeFull { ID = "e1", FirstName = "Ann", LastName = "Lee", EmployeeGroupID = "g1" });
+                using (var provider = Connect(server))
+                {
+                    var error = Assert.Throws<AggregateException>(() => provider.FindPersonWithPhotoByIdAsync("e1").Wait(30000));
+                    var external = Assert.IsType<ExternalSystemException>(error.InnerException);
+                    Assert.IsType<KeyNotFoundException>(external.InnerException);
+                }
             }
         }
     }

@@ -23,7 +23,7 @@ namespace Backend.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                ArchiveManager2 archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
+                ArchiveManager2 archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(dir, "archive.xml")), true, new ArchiveDrivesService(), new ArchiveEngineTests.NoDecoding(), new ConfigReader());
                 Assert.Equal(0, archive.LastWorkTickCount);
                 archive.Start();
                 for (var i = 0; i < 50 && archive.LastWorkTickCount == 0; i++)

@@ -1,18 +1,30 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Gardalor;
 using Gardalor.ClientServer;
+using Gardalor.ClientServer.ClientSession;
 using Gardalor.Config;
 using Gardalor.ConfigProviding;
+using Gardalor.IpDevices.Commands;
 using Xunit;
 
 namespace Backend.Tests
 {
     // 081's server-info and time-sync requests, registered by ChannelModule and answered by the running server (as
-    // ClientServerCommandsTests runs it).
+    // ChannelCommandsTests runs it).
+    //
+    // Binary requests of the ConnectionModule's processors, answered by the server's request manager on 127.0.0.1.
+    //
+    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
+    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
+    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
+    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
+    // drives for the archive need no licence and are answered over HTTP.
     [Collection("Environment.ExitCode")]
     public class ServerInfoAndTimeRequestsTests
     {
@@ -90,8 +102,31 @@ namespace Backend.Tests
             }
         }
 
+        // Any known user reads the server's clock; setting it takes a user who may configure the server
+        // (or the super user): others are denied before the clock is touched.
         [Fact]
-        public void AClientsEventBatchIsMarkedWithItsClientAndUserAndWrongCredentialsAreSkipped()
+        public void AUserReadsTheServerClockButMayNotSetItWithoutConfigureRights()
+        {
+            var group = new UserGroup { CanConfigure = false };
+            var config = new CommonConfig { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("rootpass") };
+            config.AddUserGroup(group);
+            config.AddUser(new User { Name = "anna", PassHash = MD5Helper.MD5Hash("pass"), Group = group });
+            var anna = AuthInfo.CreateFromStrings("anna", MD5Helper.MD5Hash("pass"));
+            var before = DateTime.UtcNow;
+            var answers = ClientServerRequestsTests.Run(config, url => new[]
+            {
+                ServerExecutor.Execute(new SetOrGetTimeRequest(url, anna, SetOrGetTimeRequest.SetOrGetTimeAction.Get, 0)),
+                Assert.Throws<ServerAccessDeniedException>(() => ServerExecutor.Execute(
+                    new SetOrGetTimeRequest(url, anna, SetOrGetTimeRequest.SetOrGetTimeAction.Set, new DateTime(2000, 1, 1).Ticks)))
+            });
+            var status = (SetOrGetTimeRequest.McTimeStatus)answers[0];
+            Assert.InRange(new DateTime(status.UtcTicks, DateTimeKind.Utc), before, DateTime.UtcNow);
+            Assert.Equal(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now), status.UtcOffset);
+            Assert.Equal("SetOrGetTimeRequestProcessor", ((Exception)answers[1]).Message);
+        }
+
+        [Fact]
+        public void TheRunningServerTellsItsStatusToAnyoneAndItsDrivesToWhoMayConfigure()
         {
             var run = CameraServiceFactory.RunService<SingleServerConfigModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
@@ -99,32 +134,30 @@ namespace Backend.Tests
             {
                 var state = ServerRuns.WaitForStart(run);
                 var config = run.Services.Resolve<ICommonConfigReader>().GetCommonConfig();
-                config.AddUser(new User { Name = "op", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Operators" } });
-                var op = AuthInfo.CreateFromStrings("op", MD5Helper.MD5Hash("pass"));
+                config.SuperUser = "root";
+                config.SuperPass = MD5Helper.MD5Hash("rootpass");
+                config.AddUser(new User { Name = "guard", PassHash = MD5Helper.MD5Hash("pass"), Group = new UserGroup { Name = "Guards" } });
                 var url = "http://127.0.0.1:" + run.Services.Resolve<ISingleServerConfigReader>().GetServerPort() + "/";
-                Func<Gardalor.RealTimeFrameProviding.GenerateEventCommand> systemEvent = () => new Gardalor.RealTimeFrameProviding.GenerateEventCommand(
-                    Gardalor.RealTimeFrameProviding.CoreEvent.CreateSystemEvent(null, null, Gardalor.RealTimeFrameProviding.EventCategories.System));
 
-                // Registered (not 404), but the batch needs the licence; the multicast keep-alive does not, and with
-                // no multicast sender made it is answered with nothing.
-                var refused = Assert.Throws<WebException>(() => ServerExecutor.Send(new MultipleCommandsRequest(url, new[] { systemEvent() }, op)));
-                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
-                Assert.Empty(ServerExecutor.Send(new KeepAliveMulticastRequest(url, Guid.NewGuid(), op, StreamTypes.Main, Guid.NewGuid())));
+                // The raw "status" request needs no credentials: four lines, the last the server's version.
+                var status = (HttpWebRequest)WebRequest.Create(url + "status");
+                using (var response = (HttpWebResponse)status.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                    var lines = reader.ReadToEnd().Split('\n');
+                    Assert.Equal(4, lines.Length);
+                    Assert.EndsWith("3.5.34", lines[3]);
+                    Assert.Contains(state.GetServerState().ToString(), lines[1]);
+                }
 
-                // Through the server's locator: a system event's command runs on no channel; it is marked with the
-                // client's name and user.
-                var locator = run.Services.Resolve<IRequestProcessorLocator>();
-                var client = new ClientConnection(new IPEndPoint(IPAddress.Loopback, 50125), 0, Guid.NewGuid(), ClientType.Desktop, Guid.Empty) { UserName = "op" };
-                var command = systemEvent();
-                var batch = new MultipleCommandsRequest(url, new[] { command }, op);
-                Assert.Empty(locator.ProcessRequest(batch, new RequestParameters(client, null, null, null, null, op, null)).Process(batch));
-                Assert.Equal(("127.0.0.1" + "op").GetHashCode(), command.ClientId);
+                // The drives: one list of the ready drives, sizes in megabytes.
+                var answer = ServerExecutor.Send(new DrivesInfoRequest(url, AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("rootpass"))));
+                var drives = Assert.IsType<List<ArchiveDriveInfo>>(Assert.Single(answer));
+                Assert.Contains(drives, d => d.Name == "/" && d.TotalSize > 0 && d.FreeSpace <= d.TotalSize);
 
-                // A command under wrong credentials is skipped, not run.
-                var skipped = systemEvent();
-                var wrong = new MultipleCommandsRequest(url, new[] { skipped }, AuthInfo.CreateFromStrings("op", "wrong"));
-                Assert.Empty(locator.ProcessRequest(wrong, new RequestParameters(client, null, null, null, null, wrong.AuthInfo, null)).Process(wrong));
-                Assert.Equal(0, skipped.ClientId);
+                // A user whose group may not configure is refused.
+                Assert.Throws<ServerRequestErrorException>(() => ServerExecutor.Send(new DrivesInfoRequest(url, AuthInfo.CreateFromStrings("guard", MD5Helper.MD5Hash("pass")))));
             }
             finally
             {

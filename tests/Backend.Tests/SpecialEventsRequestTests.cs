@@ -40,7 +40,7 @@ namespace Backend.Tests
                 typeof(TrackElementEvent).GUID, null, time.AddMinutes(-1), time.AddMinutes(1), true, 0, 10, null, ArchiveTypes.Video, null);
         }
 
-        // The running main server without a key (as ArchiveIssueServerTests runs it): over HTTP the request needs the
+        // The running main server without a key (as ArchiveProvidingTests runs it): over HTTP the request needs the
         // licence, so each is refused (403, not 404: its processor is registered); the server's request locator hands the
         // same request to its processor, which answers nothing while the server has no archive (made only once a
         // licence is loaded).
@@ -108,7 +108,7 @@ namespace Backend.Tests
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
-            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new Archive7Tests.NoDecoding(), new ConfigReader());
+            var archive = new ArchiveManager2(config, true, new ArchiveDrivesService(), new ArchiveEngineTests.NoDecoding(), new ConfigReader());
             archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
             var drives = new List<ArchiveDriveSettings>
             {

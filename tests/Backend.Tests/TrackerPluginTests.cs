@@ -4,13 +4,13 @@ using System.Diagnostics;
 using System.Threading;
 using CommonTools.DataQueue;
 using Gardalor;
+using Gardalor.Analysis.TrackerNS;
 using Gardalor.Archiving;
 using Gardalor.Config;
 using Gardalor.DecodingSystem;
 using Gardalor.IpDevices;
 using Gardalor.RealTimeFrameProviding;
 using Xunit;
-using Gardalor.Analysis.TrackerNS;
 
 namespace Backend.Tests
 {
@@ -18,6 +18,7 @@ namespace Backend.Tests
     public class TrackerPluginTests
     {
         private const int Width = 64, Height = 48;
+
         private static readonly Guid AnalystId = new Guid("86C4DA90-11F3-4EF6-9420-8EAEB1D565A0");
 
         private sealed class Camera : ICameraServiceProvider

@@ -18,15 +18,5 @@ namespace Backend.Tests
             var visualizer = registry.RTVisualizers.Single(p => p.Key.Name == "TrackerVisualizer");
             Assert.Equal(new[] { new Guid("86C4DA90-11F3-4EF6-9420-8EAEB1D565A0") }, visualizer.Value);
         }
-
-        [Fact]
-        public void InteractiveSearchClientPluginRegistersItsVisualizerForItsAnalystClient()
-        {
-            var registry = PluginFactory.GetDeviceRegistry();
-
-            var client = registry.AnalystClientTypes.Single(t => t.Name == "InteractiveSearchAnalystClient");
-            var visualizer = registry.RTVisualizers.Single(p => p.Key.Name == "InteractiveSearchPluginVisualiser");
-            Assert.Equal(new[] { client.GUID }, visualizer.Value);
-        }
     }
 }

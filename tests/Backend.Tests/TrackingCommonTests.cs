@@ -6,8 +6,8 @@ using Gardalor.Analysis.TrackerNS;
 using Gardalor.Analysis.VideoAnalysts;
 using Tracking.Common;
 using Tracking.Common.Events;
-using TrackAlertZoneElementEvent = Tracking.Common.Events.TrackAlertZoneElementEvent;
 using Xunit;
+using TrackAlertZoneElementEvent = Tracking.Common.Events.TrackAlertZoneElementEvent;
 
 namespace Backend.Tests
 {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    [Collection("Timing")] // it waits a fixed time for the search's answers: it runs alone, not beside other tests
+    [Collection("Timing")]
     public class UpnpDiscoveryTests
     {
         private static string Description(string friendlyName)

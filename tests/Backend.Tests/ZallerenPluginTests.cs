@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 using CommonTools.DataQueue;
 using Gardalor;
 using Gardalor.Events;
 using Gardalor.RealTimeFrameProviding;
 using Newtonsoft.Json.Linq;
+using PosTerminalStandIn;
+using ProWatchHubStandIn;
 using Xunit;
 using ZallerenServerStandIn;
 
@@ -15,6 +18,10 @@ namespace Backend.Tests
     // takes a token from the access-control server's REST API, subscribes to its SignalR hub (the stand-in
     // stubs/ZallerenServer on 127.0.0.1) and raises the live events of the channel's chosen doors as the channel's
     // ZallerenEvent.
+    //
+    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
+    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
+    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
     public class ZallerenPluginTests
     {
         private static JObject LiveEvent(int eventType, int device, string user) => new JObject
@@ -102,6 +109,55 @@ namespace Backend.Tests
                 action.Run(null);
                 Assert.True(server.OpenedDoors.TryTake(out var door, 30000));
                 Assert.Equal(21, door);
+            }
+        }
+
+        internal static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 30000)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        private static ZallerenConnectionTestViewModel Zalleren(ZallerenServer server, string password)
+        {
+            var settings = (VelvoVik.Settings.ZallerenGeneralSettings)Activator.CreateInstance(typeof(VelvoVik.Settings.ZallerenGeneralSettings), true);
+            settings.ServerPath = "127.0.0.1";
+            settings.RestServerPort = server.Port;
+            settings.SignalRServerPort = server.Port;
+            settings.UserName = "engineer";
+            settings.Password = password;
+            return new ZallerenConnectionTestViewModel(settings);
+        }
+
+        // 029: the REST test reads the door tree with a token, the SignalR test connects to the hub; both pass, or both
+        // are told unauthorized on a wrong password.
+        [Fact]
+        public void ZallerenConnectionTestReadsTheDoorTreeAndConnectsToTheHub()
+        {
+            PluginFactory.GetDeviceRegistry();
+            using (var server = new ZallerenServer("engineer", "secret"))
+            {
+                server.RootDoors.Add(new JObject { ["id"] = 1, ["name"] = "Main entrance" });
+                var viewModel = Zalleren(server, "secret");
+                TokenContainer tree = null;
+                bool? completed = null;
+                viewModel.RestResponseReceived += t => tree = t;
+                viewModel.ConnectionTestsCompleted += ok => completed = ok;
+                viewModel.TestConnectionCommand.Execute(null);
+                WaitFor(() => completed != null);
+                Assert.True(completed);
+                Assert.Equal("Main entrance", Assert.Single(tree.Session.RootDoors).Name);
+
+                viewModel = Zalleren(server, "wrong");
+                completed = null;
+                viewModel.ConnectionTestsCompleted += ok => completed = ok;
+                viewModel.TestConnectionCommand.Execute(null);
+                WaitFor(() => completed != null);
+                Assert.False(completed);
+                Assert.Equal(VelvoVik.Settings.GeneralSettings.ConnectionTestStatus.Unauthorized, viewModel.RestConnectionTestStatus);
+                Assert.Equal(VelvoVik.Settings.GeneralSettings.ConnectionTestStatus.Unauthorized, viewModel.SignalRConnectionTestStatus);
             }
         }
     }

@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using ActivityMonitoring.Common;
+using ActivityMonitoring.Common.Report;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.Analysis.ActivityMonitoring;
+using Gardalor.Archiving;
+using Gardalor.Config;
+using Gardalor.DecodingSystem;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Gardalor.ScheduledReports;
+using Gardalor.ScheduledReports.ReportResults;
+using OfficeOpenXml;
+using ShelfFullness.Common;
+using Xunit;
+using Point = System.Windows.Point;
+
+namespace Backend.Tests
+{
+    // Issue 41, part screens11: 099's staff activity report (StaffActivityReport, WPF: its type is read, not made) is
+    // registered by the activity monitoring plug-in; the report's builder (ActivityReportBuilder, internal: reached by
+    // its name in the library) folds each zone's archived activity events into periods, which the report charts and
+    // its Excel export sums.
+    //
+    // Issue 41: activity monitoring (077): its common plug-in, loaded by PluginFactory, registers its events; its
+    // scheduled report (ActivityMonitoringReportGenerator): the zones the report
+    // names, read from each channel's analyst settings, their report events read from the archive in pages, folded
+    // into active periods and written to the workbook's activity sheet.
+    //
+    // Issue 40: the detectors' plug-ins, loaded by the server's plug-in host (PluginFactory), run by a channel's analyser
+    // (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded pictures made here.
+    //
+    // Issue 41, part hats7: the shelf editor's check of its zones before they are saved (028's ShelfImageValidator over
+    // ShelfZone and ZoneGeometryChecker): one message a failed check, naming its zones; a zone failing one check is not
+    // tried by the later ones.
+    public class ActivityMonitoringPluginTests
+    {
+        private sealed class Archive : IArchiveEventsReader
+        {
+            public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
+            public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { throw new NotSupportedException(); }
+            public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { throw new NotSupportedException(); }
+            public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+                out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest) { throw new NotSupportedException(); }
+
+            public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams p)
+            {
+                var found = Events.Where(e => p.SelectedChannels.Contains(e.ChannelId) && e.RawEvent.GetType().GUID == p.SelectedEventTypeId
+                    && e.RawEvent.EventTime >= p.StartTime && e.RawEvent.EventTime <= p.FinishTime).Take(p.Limit).ToArray();
+                return new FindSpecialEventsResult(null, found);
+            }
+        }
+
+        private sealed class ArchivedEvent : IArchiveEvent
+        {
+            public Guid ChannelId { get; set; }
+            public RawEvent RawEvent { get; set; }
+            public EventCategories EventCategory => EventCategories.None;
+        }
+
+        private sealed class Building : GUISDK.Reports.IReportBuildingContext
+        {
+            public void InvokeUiSync(Action action) { action(); }
+            public void ThrowIfCancellationRequested() { }
+        }
+
+        [Fact]
+        public void ActivityMonitoringPluginRegistersTheStaffActivityReportForItsAnalyst()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var analyst = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
+
+            Assert.True(registry.Analysts.ContainsKey(analyst));
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "ActivityMonitoring.GUI.Report.StaffActivityReport");
+            var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
+            Assert.Equal(analyst, attached.PluginId);
+        }
+
+        [Fact]
+        public void ReportBuilderSplitsAZonesActivityAtPausesOfTwoMinutes()
+        {
+            var channel = Guid.NewGuid();
+            var zone = Guid.NewGuid();
+            var start = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc);
+            var archive = new Archive();
+            // Active 10:00 to 10:04, again at 10:10 after a pause of over two minutes, inactive at 10:11; another zone's event dropped.
+            foreach (var at in new[] { 60, 61, 62, 63, 64, 70 })
+                archive.Events.Add(new ArchivedEvent { ChannelId = channel, RawEvent = new ActivityMonitoringReportEvent(zone, Activity.Active) { EventTime = start.AddMinutes(at) } });
+            archive.Events.Add(new ArchivedEvent { ChannelId = channel, RawEvent = new ActivityMonitoringReportEvent(zone, Activity.Inactive) { EventTime = start.AddMinutes(71) } });
+            archive.Events.Add(new ArchivedEvent { ChannelId = channel, RawEvent = new ActivityMonitoringReportEvent(Guid.NewGuid(), Activity.Active) { EventTime = start.AddMinutes(65) } });
+
+            var state = new ActivityReportState(start, start.AddHours(3),
+                new List<ActivityZoneDescription> { new ActivityZoneDescription("Counter", channel, zone) });
+            var builder = typeof(ActivityZoneDescription).Assembly.GetType("ActivityReportBuilder");
+            var data = builder.GetMethod("BuildReportData").Invoke(null, new object[] { state, archive, new Building() });
+
+            var active = (TimeSpan)data.GetType().GetMethod("GetActiveDuration").Invoke(data, new object[] { zone, start, start.AddHours(3) });
+            Assert.Equal(TimeSpan.FromMinutes(5), active);
+        }
+
+        private sealed class Archive2 : IArchiveEventsReader
+        {
+            public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
+            public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { return new List<RawChannelInfo> { new RawChannelInfo(Channel, "Hall", "127.0.0.1") }; }
+            public List<EventTypeInfo> GetEventTypes(bool? onlyUnifiedLogEvents, bool isOnlyWithGuiName) { throw new NotSupportedException(); }
+            public FindUnifiedLogEventsResult FindUnifiedLogEvents(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public Task<FindUnifiedLogEventsResult> FindUnifiedLogEventsAsync(UnifiedLogEventsSearchParams searchParams) { throw new NotSupportedException(); }
+            public bool FindVideoFrameNearest(Guid srcId, DateTime time, out int width, out int height, out int stride, out int format,
+                out byte[] bytes, out DateTime? frameTime, FrameSearchDirection dir = FrameSearchDirection.Nearest) { throw new NotSupportedException(); }
+
+            // The report events of the asked type on the asked channels from the asked time on, a page at most.
+            public FindSpecialEventsResult FindSpecialEvents(SpecialEventsSearchParams p)
+            {
+                var found = Events.Where(e => p.SelectedChannels.Contains(e.ChannelId) && e.RawEvent.GetType().GUID == p.SelectedEventTypeId
+                    && e.RawEvent.EventTime >= p.StartTime && e.RawEvent.EventTime <= p.FinishTime).Take(p.Limit).ToArray();
+                return new FindSpecialEventsResult(null, found);
+            }
+        }
+
+        private sealed class Config : IPluginsConfigReader
+        {
+            public ActivityMonitoringSettings Settings;
+            public SecChannel FindChannel(Guid channelId) { throw new NotSupportedException(); }
+            public PluginSettings GetFullPluginSettingsForChannel(Guid pluginId, Guid channelId)
+            {
+                return new PluginSettings { channelSpecificSettings = channelId == Channel ? Settings : null };
+            }
+            public object FindGeneralPluginSettings(Guid pluginId) { return null; }
+            public bool ConfigExists { get { return true; } }
+            public IEnumerable<SecChannel> GetChannels() { throw new NotSupportedException(); }
+            public ISecObjectDescription RootSecObjectDescription { get { return new ConfigRootDescription(GetChannels()); } }
+            public Guid GetServerIdByChannel(Guid channelId) { throw new NotSupportedException(); }
+            public string GetServerName(Guid serverId) { throw new NotSupportedException(); }
+            public Guid GetSystemIdByServer(Guid serverId) { throw new NotSupportedException(); }
+            public string GetSystemName(Guid systemId) { throw new NotSupportedException(); }
+            public IEnumerable<IPlanDescription> GetPlans() { throw new NotSupportedException(); }
+        }
+
+        private static readonly Guid Channel = Guid.NewGuid();
+
+        // A time cell of the workbook read back (stored as a date number).
+        private static DateTime At(object cell)
+        {
+            return cell is DateTime time ? time : DateTime.FromOADate((double)cell);
+        }
+
+        [Fact]
+        public void ReportHasTheZonesActivePeriodsFromItsArchivedEvents()
+        {
+            Assert.Contains(typeof(ActivityMonitoringActiveEvent), PluginFactory.GetDeviceRegistry().ExternalEventTypes);
+            var settings = new ActivityMonitoringSettings(null);
+            var zone = settings.MonitoringZones[0];
+            var start = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc);
+            var archive = new Archive2();
+            // Active each minute from 10:00 to 10:04, a pause of over two minutes, active again at 10:10, inactive 10:11.
+            foreach (var at in new[] { 60, 61, 62, 63, 64, 70 })
+                archive.Events.Add(new ArchivedEvent { ChannelId = Channel, RawEvent = new ActivityMonitoringReportEvent(zone.Id, Activity.Active) { EventTime = start.AddMinutes(at) } });
+            archive.Events.Add(new ArchivedEvent { ChannelId = Channel, RawEvent = new ActivityMonitoringReportEvent(zone.Id, Activity.Inactive) { EventTime = start.AddMinutes(71) } });
+            archive.Events.Add(new ArchivedEvent { ChannelId = Channel, RawEvent = new ActivityMonitoringReportEvent(Guid.NewGuid(), Activity.Active) { EventTime = start.AddMinutes(65) } });
+
+            var reportSettings = new ActivityMonitoringScheduledReportSettings
+            {
+                ChannelIds = new List<Guid> { Channel }, ZoneIds = new List<Guid> { zone.Id },
+                Period = new ReportPeriod(start.AddHours(3), TimeSpan.FromHours(3)), ScheduledReportType = ScheduledReportType.Xlsx,
+            };
+            var result = (XlsxReportResult)ActivityMonitoringReportGenerator.Instance
+                .GenerateReportAsync(reportSettings, archive, new Config { Settings = settings }, CancellationToken.None).Result;
+
+            using (var book = new ExcelPackage(new System.IO.MemoryStream(result.XlsxBytes.Single())))
+            {
+                var sheet = book.Workbook.Worksheets[1];
+                Assert.Equal("Hall", sheet.Cells[3, 1].Value);
+                Assert.Equal(zone.Name, sheet.Cells[3, 2].Value);
+                Assert.Equal(start.AddMinutes(60).ToLocalTime(), At(sheet.Cells[3, 4].Value));
+                Assert.Equal(start.AddMinutes(64).ToLocalTime(), At(sheet.Cells[3, 5].Value));
+                Assert.Equal(start.AddMinutes(70).ToLocalTime(), At(sheet.Cells[4, 4].Value));
+                Assert.Equal(start.AddMinutes(71).ToLocalTime(), At(sheet.Cells[4, 5].Value));
+                Assert.Null(sheet.Cells[5, 1].Value);
+            }
+        }
+
+        // Issue 41: the activity monitoring analyst (099, its server plug-in ActivityMonitoringServerPlugin) with its
+        // default zone (the whole frame), which starts active: after the motion of a box (the zones are laid over the
+        // motion map's size then), a still scene (no motion map) lets the zone's activity fade over its inactive time (a
+        // minute) until the zone's inactivity alarm is raised.
+        [Fact]
+        public void StillSceneMakesTheActivityZoneInactive()
+        {
+            var analystId = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
+            var start = new DateTime(2024, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            using (var channel = new SmokeFireDetectorPluginTests.AnalysedChannel(analystId))
+            {
+                channel.Frame(SmokeFireDetectorPluginTests.Scene(), start);
+                channel.Frame(SmokeFireDetectorPluginTests.Scene(20, 16, 12, 12), start.AddSeconds(10));
+                for (int i = 2; i <= 30; i++)
+                    channel.Frame(SmokeFireDetectorPluginTests.Scene(), start.AddSeconds(10 * i));
+                var inactive = channel.Next<ActivityMonitoring.Common.ActivityMonitoringInactiveEvent>();
+                Assert.NotNull(inactive);
+                Assert.Equal(analystId, Assert.IsType<ExternalEventInitiator>(inactive.EventInitiator).ExternalPluginId);
+            }
+        }
+
+        // 086's client plug-in of the activity monitoring analyst, initialized by the server's plug-in host: its analyst
+        // client (the settings editor's side) copies a channel's settings with new zone ids and names their zones.
+        [Fact]
+        public void ActivityMonitoringClientCopiesSettingsWithNewZoneIds()
+        {
+            var host = new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "hats7-log-" + Guid.NewGuid().ToString("N")), "Cameras"));
+            new ActivityMonitoringClientPlugin().Initialize(host);
+            var analystId = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
+            var client = (IVideoAnalystClient)Activator.CreateInstance(host.AnalystClientTypes.Single(t => t.GUID == analystId));
+            Assert.Contains(host.RTVisualizers, v => v.Value.Contains(analystId));
+
+            var settings = ActivityMonitoringSettings.DefaultSettings();
+            var copy = (ActivityMonitoringSettings)client.GetChannelSpecificSettingsCopy(settings);
+            Assert.Equal(settings.MonitoringZones.Count, copy.MonitoringZones.Count);
+            Assert.NotEqual(settings.MonitoringZones[0].Id, copy.MonitoringZones[0].Id);
+            Assert.Equal(copy.MonitoringZones.Select(z => z.Id), client.GetZones(copy).Select(z => z.Id));
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Gardalor;
+using Gardalor.Analysis;
+using Gardalor.Archiving;
+using Gardalor.Config;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 39, part heat7: the client plug-ins of the crowd counter (112) and the queue counter (009), loaded by the
+    // server's plug-in host from the library, register their analyst clients and visualizers. Their settings windows
+    // and visualizers draw with WPF, which does not run under Mono.
+    //
+    // Issue 39, part plugs10: 053's queue counter report and 011's crowd counter report, registered by their plug-ins
+    // as the server's plug-in host loads them. Their screens are WPF (not run under Mono), so the types are read, not made.
+    //
+    // Issue 39: the heat map, queue counter and crowd counter analysts, registered by their plug-ins and loaded by the
+    // server's plug-in host (PluginFactory), made and initialized as a channel's analyser makes them, on pictures with
+    // the motion the server's detector found.
+    public class CrowdCounterPluginTests
+    {
+        [Fact]
+        public void CrowdCounterClientPluginRegistersItsClientAndVisualizerForTheCrowdCounterAnalyst()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+
+            var client = registry.AnalystClientTypes.Single(t => t.FullName == "PluginClient");
+            Assert.Equal(new Guid("65051ABD-6493-4078-A187-628A1E04FCEF"), client.GUID);
+            var visualizer = registry.RTVisualizers.Single(p => p.Key.FullName == "CrowdCounter.Client.CrowdCountVisualizer");
+            Assert.Equal(new[] { client.GUID }, visualizer.Value);
+        }
+
+        // 011's crowd counter report, registered by the crowd counter's client plug-in (112) for its analyst client.
+        [Fact]
+        public void CrowdCounterClientPluginRegistersItsReportForTheCrowdCounter()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var client = registry.AnalystClientTypes.Single(t => t.FullName == "PluginClient");
+
+            var report = Assert.Single(registry.ReportTypes, t => t.FullName == "CrowdCounter.GUI.Report.CrowdCounterReport");
+            var attached = report.GetCustomAttributes(typeof(Gardalor.GUI.Reports.ReportPluginAttribute), false)
+                .Cast<Gardalor.GUI.Reports.ReportPluginAttribute>().Single();
+            Assert.Equal(client.GUID, attached.PluginId);
+        }
+
+        // The crowd counter (011) counts a zone's people from the motion objects against a person's height from the
+        // perspective (here 0.2 of the frame high anywhere: 6 cells): a filled 10x10 object is 100 / 6 people, weighted
+        // by how it fills its box (0.5 / (100 / 81)), 6 people. It raises the counts ("zone:count;"), an alert over the
+        // zone's maximum and the visualiser's data. It takes a picture each 3 s at most.
+        [Fact]
+        public void CrowdCounterCountsItsZoneAndAlertsOverTheLimit()
+        {
+            var settings = CrowdCounter.Common.CrowdCounterSettings.DefaultSettings();
+            settings.PerspectiveSettings = new PerspectiveSettings { H1 = 0.2, H2 = 0.2, Y1 = 0.2, Y2 = 0.8 };
+            settings.DetectionAreas[0].CntMax = 5;
+            lock (HeatMapsPluginTests.Raised) HeatMapsPluginTests.Raised.Clear();
+            var analyst = HeatMapsPluginTests.Create(new Guid("65051ABD-6493-4078-A187-628A1E04FCEF"), settings);
+            Thread.Sleep(3100);
+            HeatMapsPluginTests.Frame(analyst, DateTime.UtcNow, 5, 5);
+            analyst.Dispose();
+
+            lock (HeatMapsPluginTests.Raised)
+            {
+                Assert.Equal("0:6;", HeatMapsPluginTests.Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountEvent).Key.Comment);
+                var alert = HeatMapsPluginTests.Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountAlertEvent);
+                Assert.True(alert.Value);
+                Assert.Equal(6, ((CrowdCounter.Common.CrowdCountAlertEvent)alert.Key).ZoneCnt);
+                var vis = Assert.IsType<CrowdCounter.Common.CrowdCountVisEvent>(HeatMapsPluginTests.Raised.Find(e => e.Key is CrowdCounter.Common.CrowdCountVisEvent).Key);
+                Assert.Equal(6, Assert.Single(vis.Data).Cnt);
+            }
+        }
+    }
+}

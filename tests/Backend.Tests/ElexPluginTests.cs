@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part devPlug32, session 21): the Elex plug-in (ElexPlugin, a Caldabex 6xxx type) loaded by the
+    // server's plug-in host, and its channel's main stream on the built Caldabex Alert type's driver (DefaultSubStream,
+    // RTSP) made through the registry as the server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its
+    // 554 mapped to the stand-in's port) on 127.0.0.1.
+    [Collection("LogFacade.LogManager")]
+    public class ElexPluginTests
+    {
+        private static readonly Guid Elex = new Guid("EB0E620B-9749-4FF9-9BE2-5EC3750294E3");
+
+        // The host registers the type with its 34567 detection port beside the default port; a channel of its H.264 format
+        // plays /tcp_live/ch0_0 on the camera's RTSP port and hands on the key frame.
+        [Fact]
+        public void ElexChannelStreamsTheCamerasMainRtspStream()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var type = registry.DevTypes[Elex];
+            Assert.Equal("Elex IP-series", type.DevTypeBrandName + " " + type.DevTypeModelName);
+            Assert.Contains(type.ExternalNetworkPortDescriptors, port => port.PortKey == 34567 && port.PortType == Gardalor.IpDevices.NetworkPorts.NetworkPortType.ListenTcp);
+
+            var requests = new List<string>();
+            var camera = DevicePluginChannelTests.RtspCamera(LogipixPluginTests.Sdp, LogipixPluginTests.StapA, requests);
+            try
+            {
+                IpDevicesCommon.SystemStarted = true;
+                var cameraService = registry.ConstructCameraService(new SecChannel
+                {
+                    Id = Guid.NewGuid(), Name = "elex", DevTypeId = Elex, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                    MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
+                    ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
+                });
+                var frames = new List<NewRawFrameEventArgs>();
+                cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                try
+                {
+                    Assert.IsType<DefaultSubStream>(driver);
+                    Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
+                    lock (frames) Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(frames[0].Frame);
+                    lock (requests) Assert.Contains("/tcp_live/ch0_0 ", requests.First(r => r.StartsWith("DESCRIBE")));
+                }
+                finally
+                {
+                    LiveStreamStop.Await(cameraService.Release, driver);
+                }
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+    }
+}

@@ -1,0 +1,378 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Basic.Device.Analysts.InformationStrings;
+using Basic.Device.Analysts.TrackingMetadata;
+using Basic.Device.MediaStreaming.Codecs;
+using Basic.Parsing.TransportLevel.Pattern;
+using Basic.Protocols.RtspRtp.Rtsp;
+using Gardalor;
+using Gardalor.CameraAnalytics.Settings;
+using Gardalor.Frames.Video;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Devices (issues 30, 24), part devGO2 (session 15): the 006 drivers' other H.264 assemblers (G-O), on the built
+    // SliceHeaderParser and ByteSearch, each fed a stand-in camera's RTP payloads (each behind the 4-byte start code the
+    // drivers put in front): SPS, PPS, an IDR slice in two FU-A fragments (the second with the RTP marker), then a P
+    // slice as a single NAL unit.
+    //
+    // Devices (issue 24), part dev24h (session 17): FrameAssembler3, the video assembler ~45 out 006 streams name, joined
+    // to 003's VideoStreamDecoder (IFrameContext = its codec); SeiFilter, the H.264 assembler the Android and filtered
+    // streams make, fed one NAL unit a call as they feed it.
+    //
+    // Devices (issues 29-31), part dev4h264 (session 9): the H.264 RTP depacketizer of the 006 drivers, on the H.264
+    // SliceHeaderParser, fed a stand-in camera's RTP payloads (each behind the 4-byte start code the drivers put in front).
+    //
+    // Devices 3 (issue 30), part dev5gl (session 10): the H.264 frame assemblers of files G to L brought in this round
+    // (H264FrameAssembler13 of H264RtspProviderBase, H264StreamParser of the Compro driver), fed the NAL units a stand-in
+    // camera sends (each behind the 4-byte start code the drivers put in front).
+    [Collection("LogFacade.LogManager")]
+    public class H264FrameBuilderTests
+    {
+        private static readonly byte[] Sps = { 0x67, 0x42, 0xC0, 0x1E, 0x97, 0x40, 0xA0, 0xFC, 0x80 }; // log2_max_frame_num 8
+
+        private static readonly byte[] Pps = { 0x68, 0xCE, 0x38, 0x80 };
+
+        private delegate void Feed(byte[] data, int offset, int length, bool marker, Guid id, ref long position);
+
+        private static byte[] Packet(params byte[] payload)
+        {
+            return new byte[] { 0, 0, 0, 1 }.Concat(payload).ToArray();
+        }
+
+        private static byte[] Bytes(RawH264Frame frame)
+        {
+            return frame.UndecodedRefData.Buffer.Skip(frame.UndecodedRefData.Offset).Take(frame.UndecodedRefData.Length).ToArray();
+        }
+
+        private static void StartHost()
+        {
+            // As the camera server starts: the plug-in host gives the drivers their memory manager.
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "backend-tests-log"), "Cameras")));
+        }
+
+        // The camera's stream through one assembler; its frames are checked: a key frame carrying SPS and PPS in front of
+        // the joined IDR slice, then the P slice as it came.
+        private static void AssertCameraStream(Feed feed, List<RawH264Frame> frames)
+        {
+            long position = 0;
+            feed(Packet(Sps), 0, Sps.Length + 4, false, Guid.Empty, ref position);
+            feed(Packet(Pps), 0, Pps.Length + 4, false, Guid.Empty, ref position);
+            // IDR slice (slice_type 7) in two FU-A fragments (indicator 0x7C, headers start 0x85 / end 0x45).
+            feed(Packet(0x7C, 0x85, 0x88, 0x81, 0xFF), 0, 9, false, Guid.Empty, ref position);
+            feed(Packet(0x7C, 0x45, 0xFF, 0xFC), 0, 8, true, Guid.Empty, ref position);
+            // P slice (slice_type 5).
+            feed(Packet(0x41, 0x9A, 0x07, 0xFF, 0xFF, 0xF0), 0, 10, true, Guid.Empty, ref position);
+
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(H264_FrameTypes.I, frames[0].FrameType);
+            var init = Packet(Sps).Concat(Packet(Pps)).ToArray();
+            Assert.Equal(init.Concat(Packet(0x65, 0x88, 0x81, 0xFF, 0xFF, 0xFC)).ToArray(), Bytes(frames[0]));
+            Assert.Equal(H264_FrameTypes.P, frames[1].FrameType);
+            Assert.Equal(Packet(0x41, 0x9A, 0x07, 0xFF, 0xFF, 0xF0), Bytes(frames[1]));
+        }
+
+        [Fact]
+        public void H264AssemblerJoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var assembler = new H264Assembler();
+            assembler.FrameReady = frames.Add;
+            AssertCameraStream(assembler._Run_Decoding, frames);
+        }
+
+        [Fact]
+        public void H264Depacketizer2JoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var depacketizer = new H264Depacketizer2();
+            depacketizer.FrameReady = frames.Add;
+            AssertCameraStream(depacketizer.ProcessNalUnit, frames);
+        }
+
+        [Fact]
+        public void H264Depacketizer5JoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var depacketizer = new H264Depacketizer5();
+            depacketizer.FrameReceived = frames.Add;
+            AssertCameraStream(depacketizer.ProcessNalUnit, frames);
+        }
+
+        [Fact]
+        public void H264FrameAssembler5JoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var assembler = new H264FrameAssembler5();
+            assembler.FrameReceived = frames.Add;
+            AssertCameraStream(assembler.ProcessNalUnit, frames);
+        }
+
+        [Fact]
+        public void H264FrameAssembler8JoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var assembler = new H264FrameAssembler8();
+            assembler.FrameReady = frames.Add;
+            AssertCameraStream(assembler.ProcessNalUnit, frames);
+        }
+
+        [Fact]
+        public void H264FrameExtractorJoinsTheCamerasFragmentsIntoAKeyFrameAndAPFrame()
+        {
+            StartHost();
+            var frames = new List<RawH264Frame>();
+            var extractor = new H264FrameExtractor();
+            extractor.FrameReceived = frames.Add;
+            AssertCameraStream(extractor.ParseNalUnit, frames);
+        }
+
+        [Fact]
+        public void AnnexBStreamIsSplitIntoNalUnitsAndGivesAKeyFrame()
+        {
+            // SPS (id 0), PPS (id 0, SPS 0) and an IDR slice (first_mb 0, slice_type 7 = I), each
+            // behind a four-byte start code, as a camera sends an H.264 elementary stream.
+            byte[] sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            byte[] pps = { 0x68, 0xCE, 0x38, 0x80 };
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x00, 0x00, 0x00, 0x01, 0x65, 0x11 };
+            byte[] stream = Concat(new byte[] { 9, 9 }, H264FrameBuilder.StartCode, sps, H264FrameBuilder.StartCode, pps,
+                H264FrameBuilder.StartCode, idr);
+
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var builder = new H264FrameBuilder(memory);
+                builder.ProcessNalUnit(stream, 0, stream.Length);
+                var frame = builder.GetNextFrame();
+
+                var key = Assert.IsType<RawH264IFrame>(frame);
+                // The parameter sets are kept with their start codes and lead the key frame's bytes; the slice runs
+                // to the end of the block (a slice ends the search, so the second slice stays in it).
+                Assert.Equal(Concat(H264FrameBuilder.StartCode, sps, H264FrameBuilder.StartCode, pps), key.SpecInitData);
+                Assert.Equal(key.SpecInitData.Length + 4 + idr.Length, key.UndecodedRefData.Length);
+                Assert.Null(builder.GetNextFrame());
+            }
+        }
+
+        [Fact]
+        public void RtpFuAFragmentsAreJoinedIntoOneSlice()
+        {
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var builder = new H264FrameBuilder(memory);
+                // Single-NAL RTP payloads: SPS, PPS; then an IDR slice in two FU-A packets
+                // (indicator NRI 3 type 28; headers S+type 5, E+type 5).
+                foreach (var payload in new[]
+                {
+                    new byte[] { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 },
+                    new byte[] { 0x68, 0xCE, 0x38, 0x80 },
+                    new byte[] { 0x7C, 0x85, 0x88, 0x84, 0x00 },
+                    new byte[] { 0x7C, 0x45, 0x33, 0xFF },
+                })
+                {
+                    builder.ProcessNalUnit(payload, 0, payload.Length);
+                }
+
+                var key = Assert.IsType<RawH264IFrame>(builder.GetNextFrame());
+                var data = key.UndecodedRefData;
+                var bytes = new byte[data.Length];
+                System.Buffer.BlockCopy(data.Buffer, data.Offset, bytes, 0, data.Length);
+                Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF }, bytes);
+            }
+        }
+
+        internal static byte[] Concat(params byte[][] parts)
+        {
+            var all = new System.Collections.Generic.List<byte>();
+            foreach (var p in parts) all.AddRange(p);
+            return all.ToArray();
+        }
+
+        [Fact]
+        public void H264NalParserDropsMalformedNalUnitsAndKeepsAnSpsUntilAPpsNamesIt()
+        {
+            byte[] start = H264FrameBuilder.StartCode;
+            byte[] sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0 };
+            byte[] pps = { 0x68, 0xCE, 0x38, 0x80 };
+            byte[] forbidden = { 0xE7, 0x42, 0x00, 0x1F };  // forbidden_zero_bit set
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            byte[] stream = start.Concat(sps).Concat(start).Concat(forbidden).Concat(start).Concat(pps).Concat(start).Concat(idr).ToArray();
+
+            using (var memory = new Gardalor.BytesMemoryManager(1 << 20, 4096))
+            {
+                var parser = new H264NalParser(memory);
+                parser.ProcessNalUnit(stream, 0, stream.Length);
+                var key = Assert.IsType<Gardalor.Frames.Video.RawH264IFrame>(parser.GetNextFrame());
+                Assert.Equal(start.Concat(sps).Concat(start).Concat(pps).ToArray(), key.SpecInitData);
+            }
+        }
+
+        [Fact]
+        public void H264FrameOverTheBuffersTenMegabytesIsRefusedAndTheBuilderGoesOnAfterItsReset()
+        {
+            var slice = new byte[4 << 20];  // 4 MB of one I slice, in the frame builder's byte buffer (ByteStreamBuffer of 10 MB)
+            for (int i = 0; i < slice.Length; i++)
+                slice[i] = 0x55;
+            slice[0] = 0x65;
+            slice[1] = 0x88;
+            using (var memory = new BytesMemoryManager(1 << 20, 4096))
+            {
+                var builder = new H264FrameBuilder(memory);
+                builder.ProcessNalUnit(RtspClientTests.Sps, 0, RtspClientTests.Sps.Length);
+                builder.ProcessNalUnit(RtspClientTests.Pps, 0, RtspClientTests.Pps.Length);
+                builder.ProcessNalUnit(slice, 0, slice.Length);
+                builder.ProcessNalUnit(slice, 0, slice.Length);
+                Assert.Throws<Basic.Exceptions.DataSizeOutOfRangeException>(() => builder.ProcessNalUnit(slice, 0, slice.Length));
+
+                // As the stream does on an error: the builder starts over and takes the next frame.
+                builder.Reset();
+                builder.ProcessNalUnit(RtspClientTests.Idr3, 0, RtspClientTests.Idr3.Length);
+                var key = Assert.IsType<RawH264IFrame>(builder.GetNextFrame());
+                var start = H264FrameBuilder.StartCode;
+                Assert.Equal(start.Concat(RtspClientTests.Sps).Concat(start).Concat(RtspClientTests.Pps).Concat(start).Concat(RtspClientTests.Idr3).ToArray(), RtspClientTests.Bytes(key.UndecodedRefData));
+            }
+        }
+
+        [Fact]
+        public void FrameSplitOverChunksComesOutWholeAtTheFrameEnd()
+        {
+            var sps = new byte[] { 0x67, 0x42, 0x00, 0x1E, 0x80 };
+            var pps = new byte[] { 0x68, 0xC0 };
+            var sei = new byte[] { 0x06, 0x05, 0x01, 0xAA, 0x80 };
+            var slice1 = new byte[] { 0x65, 0x88, 0x84, 0x21, 0x10 }; // first_mb 0, slice type 7 (I)
+            var slice2 = new byte[] { 0x65, 0x5C, 0x42, 0x13, 0x37 };
+            var frames = new List<Gardalor.Frames.Video.RawVideoFrame>();
+            using (var bytes = new BytesMemoryManager(1 << 20, 4096))
+            {
+                VideoStreamDecoder assembler = new SeiFilter(bytes); // FrameAssembler3 in the drivers
+                VideoCodec2 context = new H264VideoCodec(false); // IFrameContext, ChunkQueue in the drivers
+                assembler.FrameReceived += frames.Add;
+                foreach (var unit in new[] { sps, pps, sei, slice1 })
+                {
+                    assembler.Submit(unit, 0, unit.Length, false, context);
+                }
+                Assert.Empty(frames);
+                assembler.Submit(slice2, 0, slice2.Length, true, context);
+
+                var frame = Assert.IsType<RawH264IFrame>(Assert.Single(frames));
+                var startCode = new byte[] { 0, 0, 0, 1 };
+                var expected = startCode.Concat(sps).Concat(startCode).Concat(pps)
+                    .Concat(startCode).Concat(slice1).Concat(startCode).Concat(slice2).ToArray();
+                var data = frame.UndecodedRefData;
+                Assert.Equal(expected, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+            }
+        }
+
+        private static H264Depacketizer Depacketizer(List<RawH264Frame> frames)
+        {
+            // As the camera server starts: the plug-in host gives the drivers their memory manager.
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "backend-tests-log"), "Cameras")));
+            var depacketizer = new H264Depacketizer();
+            depacketizer.FrameReady = frames.Add;
+            depacketizer.ProcessNalUnit(Packet(Sps), 0, Sps.Length + 4, false, Guid.Empty, ref position);
+            depacketizer.ProcessNalUnit(Packet(Pps), 0, Pps.Length + 4, false, Guid.Empty, ref position);
+            return depacketizer;
+        }
+
+        private static long position;
+
+        [Fact]
+        public void DepacketizerJoinsACamerasFuAFragmentsIntoAKeyFrameAndASingleNalIntoAPFrame()
+        {
+            var frames = new List<RawH264Frame>();
+            var depacketizer = Depacketizer(frames);
+            // IDR slice (slice_type 7) in two FU-A fragments (indicator 0x7C, headers start 0x85 / end 0x45), the
+            // second with the RTP marker; then a P slice (slice_type 5) as a single NAL unit.
+            depacketizer.ProcessNalUnit(Packet(0x7C, 0x85, 0x88, 0x81, 0xFF), 0, 9, false, Guid.Empty, ref position);
+            depacketizer.ProcessNalUnit(Packet(0x7C, 0x45, 0xFF, 0xFC), 0, 8, true, Guid.Empty, ref position);
+            depacketizer.ProcessNalUnit(Packet(0x41, 0x9A, 0x07, 0xFF, 0xFF, 0xF0), 0, 10, true, Guid.Empty, ref position);
+
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(H264_FrameTypes.I, frames[0].FrameType);
+            var init = Packet(Sps).Concat(Packet(Pps)).ToArray();
+            Assert.Equal(init.Concat(Packet(0x65, 0x88, 0x81, 0xFF, 0xFF, 0xFC)).ToArray(), Bytes(frames[0]));
+            Assert.Equal(H264_FrameTypes.P, frames[1].FrameType);
+            Assert.Equal(Packet(0x41, 0x9A, 0x07, 0xFF, 0xFF, 0xF0), Bytes(frames[1]));
+        }
+
+        [Fact]
+        public void DepacketizerStopsOnABSlice()
+        {
+            var frames = new List<RawH264Frame>();
+            var depacketizer = Depacketizer(frames);
+            depacketizer.ProcessNalUnit(Packet(0x65, 0x88, 0x81, 0xFF, 0xFF, 0xFC), 0, 10, true, Guid.Empty, ref position);
+            // slice_type 6: a B slice, which the drivers do not take.
+            Assert.Throws<Exception>(() => depacketizer.ProcessNalUnit(Packet(0x01, 0x9E, 0x07, 0xFF, 0xFF, 0xF0), 0, 10, true, Guid.Empty, ref position));
+            Assert.Single(frames);
+        }
+
+        private static readonly byte[] Idr = { 0x65, 0x88, 0x81, 0xFF, 0xFF, 0xFC };  // slice_type 7 (I)
+
+        private static readonly byte[] P = { 0x41, 0x9A, 0x07, 0xFF, 0xFF, 0xF0 };    // slice_type 5 (P)
+
+        private static void StartHost2()
+        {
+            // As the camera server starts: the plug-in host gives the assemblers their memory manager.
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "backend-tests-log"), "Cameras")));
+        }
+
+        // H264FrameAssembler13: delta frames are dropped until the first key frame; the key frame goes out with the
+        // camera's SPS/PPS in front, the next P slice alone.
+        [Fact]
+        public void FrameAssembler13PutsTheParameterSetsBeforeTheKeyFrameAndDropsDeltaFramesBeforeIt()
+        {
+            StartHost2();
+            var frames = new List<RawH264Frame>();
+            var assembler = new H264FrameAssembler13();
+            assembler.FrameReady = frames.Add;
+            foreach (var unit in new[] { Sps, Pps })
+                assembler.AddNalUnit(Packet(unit), 0, unit.Length + 4, false, Guid.Empty, ref position);
+            assembler.AddNalUnit(Packet(P), 0, P.Length + 4, true, Guid.Empty, ref position);
+            Assert.Empty(frames);
+
+            assembler.AddNalUnit(Packet(Idr), 0, Idr.Length + 4, true, Guid.Empty, ref position);
+            assembler.AddNalUnit(Packet(P), 0, P.Length + 4, true, Guid.Empty, ref position);
+
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(H264_FrameTypes.I, frames[0].FrameType);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frames[0]));
+            Assert.Equal(H264_FrameTypes.P, frames[1].FrameType);
+            Assert.Equal(Packet(P), Bytes(frames[1]));
+        }
+
+        // H264StreamParser: an IDR slice in two FU-A fragments is joined into one key frame (its NAL header rebuilt
+        // from the FU indicator and header); a B slice, which the cameras of its driver never send, stops the stream.
+        [Fact]
+        public void StreamParserJoinsFuAFragmentsIntoAKeyFrameAndStopsOnABSlice()
+        {
+            StartHost2();
+            var frames = new List<RawH264Frame>();
+            var parser = new H264StreamParser();
+            parser.FrameHandler = frames.Add;
+            foreach (var unit in new[] { Sps, Pps })
+                parser.ProcessNalUnit(Packet(unit), 0, unit.Length + 4, false, Guid.Empty, ref position);
+            parser.ProcessNalUnit(Packet(0x7C, 0x85, 0x88, 0x81, 0xFF), 0, 9, false, Guid.Empty, ref position);
+            parser.ProcessNalUnit(Packet(0x7C, 0x45, 0xFF, 0xFC), 0, 8, true, Guid.Empty, ref position);
+
+            Assert.Single(frames);
+            Assert.Equal(H264_FrameTypes.I, frames[0].FrameType);
+            Assert.Equal(Packet(Sps).Concat(Packet(Pps)).Concat(Packet(Idr)).ToArray(), Bytes(frames[0]));
+            Assert.Throws<Exception>(() => parser.ProcessNalUnit(Packet(0x01, 0x9E, 0x07, 0xFF, 0xFF, 0xF0), 0, 10, true, Guid.Empty, ref position));
+            Assert.Single(frames);
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issues 24, 29-31 (part dev25p): the camera plug-ins of 006's top-level files that came in in session 15, loaded by
+    // the server's plug-in host, and a driver of one of them streaming from a stand-in camera on 127.0.0.1 through a
+    // channel of its type.
+    [Collection("LogFacade.LogManager")]
+    public class IQinVisionPluginTests
+    {
+        private const string IQinVisionType = "921F47BF-3B3D-48a7-A07A-A4C6886DA24E";
+
+        private static string ReadRequest(Stream stream)
+        {
+            var bytes = new List<byte>();
+            while (bytes.Count < 4 || !bytes.Skip(bytes.Count - 4).SequenceEqual(new byte[] { 13, 10, 13, 10 }))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                bytes.Add((byte)b);
+            }
+            return Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        // A camera's HTTP server on loopback: notes the request and answers with a multipart stream of the given JPEG
+        // pictures (parts without lengths, as a server push sends them), one every 50 ms until the driver hangs up.
+        private static TcpListener PushCamera(byte[] jpeg, List<string> requests)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        lock (requests) requests.Add(ReadRequest(stream));
+                        var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=push\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        var part = Encoding.ASCII.GetBytes("--push\r\nContent-Type: image/jpeg\r\n\r\n")
+                            .Concat(jpeg).Concat(new byte[] { 13, 10 }).ToArray();
+                        for (;; Thread.Sleep(50))
+                            stream.Write(part, 0, part.Length);
+                    }
+                }
+                catch (Exception) { } // the driver hung up or the test stopped the listener
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void PluginHostRegistersTheIQinVisionType()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+            var info = registry.DevTypes[new Guid(IQinVisionType)];
+            Assert.Equal("IQinVision IQeye 300 Series", info.DevTypeBrandName + " " + info.DevTypeModelName);
+        }
+
+        // HTTP/MJPEG: the IQinVision type's channel with the MJPEG format asks the camera for its snapshot push
+        // (/now.jpg?snap=spush) without a login (the driver gives none, whatever the channel holds), cuts each picture
+        // from its start to its end marker and gives it to the server's main stream.
+        [Fact]
+        public void IQinVisionChannelStreamsTheCamerasPushedPictures()
+        {
+            var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 4, 1, 2, 0xFF, 0xD9 };
+            var requests = new List<string>();
+            var camera = PushCamera(jpeg, requests);
+            var chDef = new SecChannel
+            {
+                Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(IQinVisionType),
+                Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, Login = "admin", Password = "secret",
+                MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MJPEG },
+            };
+            IpDevicesCommon.SystemStarted = true;
+            var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
+            var frames = new List<NewRawFrameEventArgs>();
+            cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
+            CameraStreamBase driver = null;
+            try
+            {
+                cameraService.StartStream(ChannelStreamTypes.SubStreamA);
+                driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
+                Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000));
+                NewRawFrameEventArgs frame;
+                lock (frames) frame = frames[0];
+                Assert.IsType<SnapshotSubStream>(driver);
+                Assert.Equal(ChannelStreamTypes.SubStreamA, frame.StreamType);
+                Assert.IsType<Gardalor.Frames.Video.RawMJPEGFrame>(frame.Frame);
+                var data = frame.Frame.UndecodedRefData;
+                Assert.Equal(jpeg, data.Buffer.Skip(data.Offset).Take(data.Length).ToArray());
+                lock (requests)
+                {
+                    Assert.StartsWith("GET /now.jpg?snap=spush ", requests[0]);
+                    Assert.DoesNotContain("Authorization:", requests[0]);
+                }
+            }
+            finally
+            {
+                LiveStreamStop.Await(cameraService.Release, driver);
+                camera.Stop();
+            }
+        }
+    }
+}

@@ -1,0 +1,149 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using CommonTools.DataQueue;
+using Gardalor;
+using Gardalor.Config;
+using Gardalor.DecodingSystem;
+using Gardalor.IpDevices;
+using Gardalor.RealTimeFrameProviding;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Issue 40 (part detect7): the client plug-ins of motion blur (046's MotionBlurPlugin) and smoke and fire (103's
+    // SmokeFireDetectorClientPlugin), loaded by the server's plug-in host from the library, register their analyst
+    // clients and visualizers for their analysts. Their settings windows and visualizers draw with WPF, which does not
+    // run under Mono.
+    //
+    // Issue 40: the detectors' plug-ins, loaded by the server's plug-in host (PluginFactory), run by a channel's analyser
+    // (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded pictures made here.
+    public class MotionBlurPluginTests
+    {
+        [Fact]
+        public void MotionBlurClientPluginRegistersItsAnalystClientAndVisualizer()
+        {
+            var registry = PluginFactory.GetDeviceRegistry();
+
+            var client = registry.AnalystClientTypes.Single(t => t.Name == "MotionBlurAnalystClient");
+            Assert.Equal(new Guid("9B4CFCBB-8144-4F27-865D-D5DFAA8C44F9"), client.GUID);
+            var visualizer = registry.RTVisualizers.Single(p => p.Key.Name == "MotionBlurVisualizer");
+            Assert.Equal(new[] { client.GUID }, visualizer.Value);
+        }
+
+        private sealed class BgrFrame : IReferencedImage, IUnsafeBytes
+        {
+            private GCHandle _pin;
+
+            public BgrFrame(int width, int height)
+            {
+                Size = new Size(width, height);
+                Bytes = new byte[width * height * 3];
+            }
+
+            public byte[] Bytes { get; private set; }
+            public Size Size { get; private set; }
+            public int Stride { get { return Size.Width * 3; } }
+            public int BitPerPixel { get { return 24; } }
+            public IntPtr Ptr { get { return _pin.AddrOfPinnedObject(); } }
+            public int Length { get { return Bytes.Length; } }
+            public IUnsafeBytes CreateSubBytes(int offset) { throw new NotSupportedException(); }
+
+            public IUnsafeBytes TryGetUnsafeBytes()
+            {
+                _pin = GCHandle.Alloc(Bytes, GCHandleType.Pinned);
+                return this;
+            }
+
+            public void Dispose()
+            {
+                _pin.Free();
+            }
+
+            public byte Blue(int x, int y) { return Bytes[(y * Size.Width + x) * 3]; }
+            public byte Green(int x, int y) { return Bytes[(y * Size.Width + x) * 3 + 1]; }
+        }
+
+        private static IVideoTransformer CreateBlurTransformer(short[,] mask)
+        {
+            // 046's transformer as the motion blur visualizer makes it, the client's scaler its resizer (no requester:
+            // the mask is the one the analyst would answer).
+            var type = typeof(IImageResizer).Assembly.GetType("BlurTransformer", true);
+            var transformer = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, new object[] { null, ImageResizerProvider.GetResizer() }, null);
+            type.GetProperty("BlurOptions").SetValue(transformer, MotionBlur.Common.BlurOptions.Low);
+            // The mask is for the frame size: it comes (the visualizer's timer) after the first frame has set it.
+            ((IVideoTransformer)transformer).TransformFrame(Gradient(), new BgrFrame(32, 32));
+            type.GetProperty("MotionMask").SetValue(transformer, mask);
+            return (IVideoTransformer)transformer;
+        }
+
+        private static BgrFrame Gradient()
+        {
+            var frame = new BgrFrame(32, 32);
+            for (int y = 0; y < 32; y++)
+                for (int x = 0; x < 32; x++)
+                {
+                    frame.Bytes[(y * 32 + x) * 3] = (byte)x;
+                    frame.Bytes[(y * 32 + x) * 3 + 1] = (byte)y;
+                }
+            return frame;
+        }
+
+        // A mask cell (8x8 pixels) with motion is pixelated: its pixels take the colour of their block's top-left
+        // pixel (blocks of 12 at the low level); cells without motion keep the scaled frame.
+        [Fact]
+        public void BlurTransformerPixelatesOnlyTheCellsWithMotion()
+        {
+            var mask = new short[4, 4];
+            mask[0, 0] = 1;
+            var transformer = CreateBlurTransformer(mask);
+            var target = new BgrFrame(32, 32);
+
+            Assert.True(transformer.TransformFrame(Gradient(), target).IsTransformed);
+
+            Assert.Equal(0, target.Blue(5, 3));
+            Assert.Equal(0, target.Green(5, 3));
+            Assert.Equal(20, target.Blue(20, 9));
+            Assert.Equal(9, target.Green(20, 9));
+        }
+
+        // Until the analyst's mask has come the frame is blacked out, not shown unblurred.
+        [Fact]
+        public void BlurTransformerBlacksOutTheFrameWithoutAMask()
+        {
+            var transformer = CreateBlurTransformer(null);
+            var target = new BgrFrame(32, 32);
+
+            Assert.True(transformer.TransformFrame(Gradient(), target).IsTransformed);
+
+            Assert.Equal(0, target.Blue(20, 9));
+            Assert.Equal(0, target.Green(20, 9));
+        }
+
+        // The motion blur analyst (062): the client's request for its mask (MaskRequester's command, as the server hands
+        // a client's command to the channel's analyst) gets the channel's zone as 8x8 cells and the zone's blur level.
+        [Fact]
+        public void MotionBlurMaskCoversTheChannelsBlurZone()
+        {
+            var analystId = new Guid("9B4CFCBB-8144-4F27-865D-D5DFAA8C44F9");
+            var zone = new MotionBlur.Common.BlurZone(Guid.NewGuid(), new[] { new System.Windows.Point(0.5, 0), new System.Windows.Point(1, 0.5) }, "z");
+            var settings = new MotionBlur.Common.ChannelSpecificSettings(new System.Collections.Generic.List<MotionBlur.Common.BlurZone> { zone }, MotionBlur.Common.BlurOptions.High);
+            using (var channel = new SmokeFireDetectorPluginTests.AnalysedChannel(analystId, settings))
+            {
+                var result = Assert.IsType<MotionBlur.Common.MotionBlurGetMaskAndSettingsCommandResult>(
+                    channel.Command(analystId, new MotionBlur.Common.MotionBlurGetMaskAndSettingsCommand(SmokeFireDetectorPluginTests.Width, SmokeFireDetectorPluginTests.Height)));
+                Assert.Equal(MotionBlur.Common.BlurOptions.High, result.BlurOptions);
+                Assert.Equal(new[] { 6, 8 }, new[] { result.MotionMask.GetLength(0), result.MotionMask.GetLength(1) });
+                Assert.Equal(1, result.MotionMask[0, 7]);
+                Assert.Equal(1, result.MotionMask[2, 4]);
+                Assert.Equal(0, result.MotionMask[0, 3]);
+                Assert.Equal(0, result.MotionMask[3, 7]);
+            }
+        }
+    }
+}
