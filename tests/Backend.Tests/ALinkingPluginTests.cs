@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug58, session 22): the ALinking plug-in loaded by the server's plug-in host; a channel
-    // of its second RTSP format (MPEG-4) made through the registry as the server makes it, its driver (006 MideDor/Apexis.cs's
+    // The ALinking plug-in, loaded by the server's plug-in host: its type and RTSP formats; a channel of its second RTSP
+    // format (MPEG-4) made through the registry as the server makes it, its driver (006 MideDor/Apexis.cs's
     // Mpeg4FrameProvider7) streaming MPEG-4 from a stand-in camera on 127.0.0.1 (DevicePluginChannelTests' RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class ALinkingPluginTests

@@ -14,12 +14,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 40 (part detect9): 100's abandoned object client plug-in (AbandonedObjectClientPlugin, 511C5456-...21),
-    // loaded by the plug-in host from the library, registers its analyst client and visualiser for the abandoned object
-    // analyst (EDF48EE0-...). Its settings window and visualiser draw with WPF, which does not run under Mono.
-    //
-    // Issue 40: the detectors' plug-ins, loaded by the server's plug-in host (PluginFactory), run by a channel's analyser
-    // (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded pictures made here.
+    // The abandoned object analyst (EDF48EE0-...). Its client plug-ins (100's AbandonedObjectClientPlugin, 511C5456-...21,
+    // and the detector's client plug-in), loaded by the plug-in host from the library, register their analyst client and
+    // visualiser; its settings view model is driven directly (its settings window and visualiser draw with WPF, which does
+    // not run under Mono). The detector's plug-in, loaded by the server's plug-in host (PluginFactory), is run by a
+    // channel's analyser (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded
+    // pictures made here.
     public class AbandonedObjectPluginTests
     {
         [Fact]

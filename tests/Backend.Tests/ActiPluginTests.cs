@@ -21,21 +21,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issue 24), part dev25s (session 15): the drivers' parts of 006_MideDor/src's subfolders brought in this
-    // session, each against a stand-in camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
-    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
-    //
-    // Devices (issue 24), part dev24g (session 17): AudioStreamBase, the base of the 006 talk-back streams, joined to 003's
-    // SoundQueueStreamBase; the streams that came in, each as a channel's loudspeaker stream (a CameraService's SendSound)
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Part devPlug49 (issues 24, 29-31, session 22): ACTi's plug-in (006 ActiPlugin.cs) loaded by the server's plug-in
-    // host, a channel of its RTSP type streaming from a stand-in camera on 127.0.0.1 (ports 0).
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // ACTi cameras, each test against a stand-in camera on 127.0.0.1: ACTi's plug-in (006 ActiPlugin.cs) loaded by the
+    // server's plug-in host, a channel of its RTSP type streaming and its archive playing (ports 0); the drivers' parts of
+    // 006_MideDor/src's subfolders (the alarm stream's motion and inputs helpers, the archive fragment provider over the
+    // camera's system CGI); the UDP device finder on 003's UdpDeviceFinderBase (on the finders' own ports, fixed by their
+    // code); AudioPushStream on AudioStreamBase (the base of the 006 talk-back streams, on 003's SoundQueueStreamBase) as a
+    // channel's loudspeaker stream (a CameraService's SendSound); the PTZ controller on 003's PtzControllerBase.
+    // The stand-in cameras and helpers declared here serve other plug-ins' tests too.
     [Collection("LogFacade.LogManager")]
     public class ActiPluginTests
     {

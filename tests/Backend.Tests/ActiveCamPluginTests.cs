@@ -11,9 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug10, session 18): the ActiveCam plug-in (MacroscopPlugin14) loaded by the server's
-    // plug-in host, and a channel of its AC-D4031 type streaming from a stand-in camera on 127.0.0.1 (part devRtsp's
-    // web camera for the port page, DevicePluginChannelTests' RTSP camera).
+    // The ActiveCam plug-in (MacroscopPlugin14) loaded by the server's plug-in host, and a channel of its AC-D4031 type
+    // streaming from stand-in cameras on 127.0.0.1 (a web camera for the port page, DevicePluginChannelTests' RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class ActiveCamPluginTests
     {

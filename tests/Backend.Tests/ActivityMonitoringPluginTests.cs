@@ -25,22 +25,16 @@ using Point = System.Windows.Point;
 
 namespace Backend.Tests
 {
-    // Issue 41, part screens11: 099's staff activity report (StaffActivityReport, WPF: its type is read, not made) is
-    // registered by the activity monitoring plug-in; the report's builder (ActivityReportBuilder, internal: reached by
-    // its name in the library) folds each zone's archived activity events into periods, which the report charts and
-    // its Excel export sums.
-    //
-    // Issue 41: activity monitoring (077): its common plug-in, loaded by PluginFactory, registers its events; its
-    // scheduled report (ActivityMonitoringReportGenerator): the zones the report
-    // names, read from each channel's analyst settings, their report events read from the archive in pages, folded
-    // into active periods and written to the workbook's activity sheet.
-    //
-    // Issue 40: the detectors' plug-ins, loaded by the server's plug-in host (PluginFactory), run by a channel's analyser
-    // (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded pictures made here.
-    //
-    // Issue 41, part hats7: the shelf editor's check of its zones before they are saved (028's ShelfImageValidator over
-    // ShelfZone and ZoneGeometryChecker): one message a failed check, naming its zones; a zone failing one check is not
-    // tried by the later ones.
+    // Activity monitoring (077, 086, 099), its plug-ins loaded by the server's plug-in host (PluginFactory):
+    // - 099's staff activity report (StaffActivityReport, WPF: its type is read, not made), registered by the plug-in; the
+    //   report's builder (ActivityReportBuilder, internal: reached by its name in the library) folds each zone's archived
+    //   activity events into periods, which the report charts and its Excel export sums;
+    // - the scheduled report (ActivityMonitoringReportGenerator): the zones the report names, read from each channel's
+    //   analyst settings, their report events read from the archive in pages, folded into active periods and written to
+    //   the workbook's activity sheet;
+    // - the analyst, run by a channel's analyser (wired as ServerHost.InitOneChannel wires one with the server's motion
+    //   detector) on decoded pictures made here;
+    // - 086's client plug-in: its analyst client's copy of a channel's settings.
     public class ActivityMonitoringPluginTests
     {
         private sealed class Archive : IArchiveEventsReader
@@ -109,7 +103,8 @@ namespace Backend.Tests
             Assert.Equal(TimeSpan.FromMinutes(5), active);
         }
 
-        private sealed class Archive2 : IArchiveEventsReader
+        // The archive as Archive, which also lists the report's channel (Hall).
+        private sealed class ArchiveWithChannel : IArchiveEventsReader
         {
             public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
             public List<RawChannelInfo> GetChannels(Guid? filteredPlugin) { return new List<RawChannelInfo> { new RawChannelInfo(Channel, "Hall", "127.0.0.1") }; }
@@ -162,7 +157,7 @@ namespace Backend.Tests
             var settings = new ActivityMonitoringSettings(null);
             var zone = settings.MonitoringZones[0];
             var start = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc);
-            var archive = new Archive2();
+            var archive = new ArchiveWithChannel();
             // Active each minute from 10:00 to 10:04, a pause of over two minutes, active again at 10:10, inactive 10:11.
             foreach (var at in new[] { 60, 61, 62, 63, 64, 70 })
                 archive.Events.Add(new ArchivedEvent { ChannelId = Channel, RawEvent = new ActivityMonitoringReportEvent(zone.Id, Activity.Active) { EventTime = start.AddMinutes(at) } });
@@ -190,7 +185,7 @@ namespace Backend.Tests
             }
         }
 
-        // Issue 41: the activity monitoring analyst (099, its server plug-in ActivityMonitoringServerPlugin) with its
+        // The activity monitoring analyst (099, its server plug-in ActivityMonitoringServerPlugin) with its
         // default zone (the whole frame), which starts active: after the motion of a box (the zones are laid over the
         // motion map's size then), a still scene (no motion map) lets the zone's activity fade over its inactive time (a
         // minute) until the zone's inactivity alarm is raised.

@@ -16,15 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part acumen33, session 33): the Acumen plug-in (CameraDevicePlugin2: Ai-ICxx, Ai-IC59, AiP-Y, AiP-A)
-    // loaded by the server's plug-in host under its own id; channels made through the registry as the server makes them,
-    // each stream played by the type's driver against stand-in cameras on 127.0.0.1.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // Part over13: 006 drivers whose hooks were named otherwise than their built base declares, against stand-in cameras
-    // on 127.0.0.1.
+    // The Acumen plug-in (CameraDevicePlugin2: Ai-ICxx, Ai-IC59, AiP-Y, AiP-A) loaded by the server's plug-in host under
+    // its own id; channels made through the registry as the server makes them, each stream played by the type's driver
+    // against stand-in cameras on 127.0.0.1. Also the drivers and helpers of 006_MideDor/src those types use, driven
+    // directly (RtspH264Stream, H264StreamProvider4 on the built RtspFrameProvider, CameraHttpHelper), against stand-in
+    // cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class AcumenPluginTests
     {
@@ -160,7 +156,7 @@ namespace Backend.Tests
             }
         }
 
-        // The Ai-IC types' data-channel drivers: an Ai-ICxx MPEG-4 channel (FrameDecodingCameraStream, joined to
+        // The Ai-IC types' data-channel drivers: an Ai-ICxx MPEG-4 channel (FrameDecodingCameraStream, built as
         // RawDataCameraStream) and an Ai-IC59 H.264 channel (the built HttpPortDiscoveryStream, as the Ai-ICxx's H.264)
         // learn their ports from ServerInfo.cgi, log in on the data channel and hand on the key frame of the RTSP stream.
         [Theory]

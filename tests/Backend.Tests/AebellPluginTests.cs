@@ -11,9 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part aebell25 (session 25): the Aebell plug-in (006 DevicePlugin.2.cs, class
-    // AebellDevicePlugin) loaded by the server's plug-in host, and a BL-E800PCB-HD13-18 channel played through the vendor's
-    // RTSP stream (PsiaMpeg4Stream2, /mpeg4 on 554) from DevicePluginChannelTests' RTSP camera on 127.0.0.1.
+    // The Aebell plug-in (006 DevicePlugin.2.cs, class AebellDevicePlugin) loaded by the server's plug-in host: its six
+    // models, and a BL-E800PCB-HD13-18 channel played through the vendor's RTSP stream (PsiaMpeg4Stream2, /mpeg4 on 554)
+    // from DevicePluginChannelTests' RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class AebellPluginTests
     {

@@ -16,20 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug46, session 22): the Sigma plug-in (SigmaPlugin, its type registered by
-    // DevTypeRegistrar) loaded by the server's plug-in host, and an ivs01 channel's MJPEG main stream (MjpegFrameSource2
-    // on MicroDigitalSourceBase, on 003's HttpMediaStreamProviderBase) from a stand-in MicroDigital device on 127.0.0.1:
-    // its /admin/sysinfo.asp names a recorder, its fwstream.cgi answers parts of a 50-byte frame header and a JPEG. The
-    // Aksilium plug-in (AksiliumPlugin, its base model registered by CameraTypeRegistration) and that model's device
-    // archive (ArchiveFragmentProvider11 over ArchiveFileQuery) listing the record files of a stand-in DVRIP device's file
-    // query on 127.0.0.1.
-    //
-    // Issues 29-31 (part numeric30b, session 30): stream keys the first commit wrote as numbers, named as the built members
-    // the server asks. A type registered by CameraTypeRegistration (Aksilium's base model) streams its main video under
-    // the server's SubStreamA (Primary, the key once written 1) from GallaDorPluginTests' stand-in DVRIP device; the Iptronic
-    // IPC's detection stream (once key 32) starts under the server's MdStream and plays the camera's RTSP stream of
-    // DevicePluginChannelTests' stand-in camera, both on 127.0.0.1. The types written 65541 (0x10005) register
-    // Video | Ptz | ExternalNetworkPorts, so the REST connection settings keep a channel's PTZ on (as LtvPluginTests).
+    // The Aksilium plug-in (AksiliumPlugin, its base model registered by CameraTypeRegistration) loaded by the server's
+    // plug-in host: its two types; the base model's device archive (ArchiveFragmentProvider11 over ArchiveFileQuery)
+    // listing the record files of a stand-in DVRIP device's file query; a channel of the base model (a type registered by
+    // CameraTypeRegistration) streaming its main video under the server's SubStreamA (Primary) from NavigardPluginTests'
+    // stand-in DVRIP device. All on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class AksiliumPluginTests
     {
@@ -37,7 +28,7 @@ namespace Backend.Tests
 
         private static readonly Guid AksiliumMotor = new Guid("0B9CBBCA-AE3C-4A9E-96B2-2193052B2CAD");
 
-        // A packet of the device: its 20-byte header (0x1ff, session 0x0B, sequence, command, length), then the text.
+        // A packet of the device: its 20-byte header (0x1ff, session id 0x0B, sequence, command, length), then the text.
         private static byte[] Packet(ushort command, string text)
         {
             var body = Encoding.ASCII.GetBytes(text);
@@ -55,7 +46,7 @@ namespace Backend.Tests
             return BitConverter.ToUInt16(header, 14) + " " + Encoding.ASCII.GetString(body);
         }
 
-        // The device on its port 34567 (mapped to the stand-in's port): answers the login with session 0x0B and the file
+        // The device on its port 34567 (mapped to the stand-in's port): answers the login with session id 0x0B and the file
         // query (1440) with its list (1441) of two files.
         private static TcpListener DvripDevice(List<string> commands)
         {

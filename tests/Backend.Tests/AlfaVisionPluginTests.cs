@@ -13,16 +13,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug91, session 23): the AlfaVision plug-in (AlfaVisionPlugin.cs) loaded by the server's
-    // plug-in host; its AV-IPWxxx(2015) channel (the KENO/WAPA clone) made through the registry as the server makes it,
-    // the main stream (DefaultVideoStream, the built Beward RTSP stream RtspStreamProviderPrimary) asking the RTSP port
-    // of DeviceStreamsTests' stand-in web camera and playing DevicePluginChannelTests' stand-in RTSP camera there, on 127.0.0.1.
-    //
-    // Issues 29-31 (part arecont27, session 27): the AlfaVision plug-in's AV-IPWxxx(2014) type names the Arecont pair
-    // ArecontVideoStream/RtspVideoStream (the out Plugin.cs), joined to the first commit's built ArecontJpegStream/
-    // ArecontRtspStream, which now build their paths on the first commit's MediaPathBuilder: a channel made through the
-    // registry as the server makes it asks a stand-in camera on 127.0.0.1 (DLinkPluginTests' web camera) for its
-    // sensor size (and RTSP port), then streams from it.
+    // The AlfaVision plug-in (AlfaVisionPlugin.cs) loaded by the server's plug-in host: its types, and channels made
+    // through the registry as the server makes them, on 127.0.0.1:
+    // - AV-IPWxxx(2015) (the KENO/WAPA clone): the main stream (DefaultVideoStream, the built Beward RTSP stream
+    //   RtspStreamProviderPrimary) asks the RTSP port of a stand-in web camera and plays DevicePluginChannelTests'
+    //   stand-in RTSP camera there;
+    // - AV-IPWxxx(2014): its Arecont streams (ArecontVideoStream/RtspVideoStream, built as ArecontJpegStream/
+    //   ArecontRtspStream, their paths made by MediaPathBuilder) ask a stand-in camera (DLinkPluginTests' web camera) for
+    //   its sensor size (and RTSP port), then stream from it.
     [Collection("LogFacade.LogManager")]
     public class AlfaVisionPluginTests
     {

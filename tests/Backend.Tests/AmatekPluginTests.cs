@@ -16,15 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug20, session 20): the Amatek plug-in (006 IpDevPluginClass.cs) loaded by the server's
-    // plug-in host; a channel of its PTZ type made through the registry as the server makes it: its main stream
-    // (VideoSubStreamSource) from DevicePluginChannelTests' RTSP camera, its camera motion (OnvifAlarmStream over the
-    // shared OnvifClient2) from OnvifPluginTests' ONVIF camera; the Linksys plug-in's (006 LinksysPlugin.cs) MJPEG channel from
-    // JassunPluginTests' HTTP camera; all on 127.0.0.1 (ports 0).
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
+    // The Amatek plug-in (006 IpDevPluginClass.cs) loaded by the server's plug-in host; a channel of its PTZ type made
+    // through the registry as the server makes it: its main stream (VideoSubStreamSource) from DevicePluginChannelTests'
+    // RTSP camera, its camera motion (OnvifAlarmStream over the shared OnvifClient2) from OnvifPluginTests' ONVIF camera;
+    // and the plug-in's MJPEG stream (MjpegStream2), made as the plug-in makes it, against a stand-in HTTP camera. All on
+    // 127.0.0.1 (ports 0).
     [Collection("LogFacade.LogManager")]
     public class AmatekPluginTests
     {

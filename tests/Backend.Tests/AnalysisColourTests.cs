@@ -17,6 +17,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The object analysis's colour work, on pictures and clusters made here: an object's colour clusters (split by hue by
+    // ColorClusterAnalyzer and by ColorClusterer3, merged by density, small background patches removed), a frame's
+    // uniform-area entries (EntryBuilder) and its white balance (ImageColorProcessor).
     public class AnalysisColourTests
     {
         // Colour clusters without pixels merge by density: place weighted by density, colour given again in CIE Lab

@@ -5,6 +5,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The descriptor a client gets of a found object (ObjectIndexConverter.CreateDescriptor): its class, its parts' names
+    // and colours, its dominant colour and the search's certainty.
     public class AnalysisDescriptorTests
     {
         // What a client is told of a found person: its class, its parts' names and colours (the red top as the torso,

@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The object index's checks and files: the detectors' perspective height check (GeometryChecks) and an index file read
+    // back by IndexFileLoader into its person descriptor.
     public class AnalysisIndexTests
     {
         // The detectors' height check: a person box passes only when its height is what the camera's perspective

@@ -17,6 +17,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The motion detectors on frames made here: the motion-detector plug-ins loaded by the server's plug-in host (the
+    // server's MotionDetector and MacroscopMotionDetector), the detector's zones, restarts and minimum object size, and the
+    // filling of holes in a motion map's objects.
     public class AnalysisMotionTests
     {
         private const int Width = 64, Height = 48;
@@ -151,19 +154,19 @@ namespace Backend.Tests
             Assert.Equal(100, motion.motionObjects[0].ObjectPixelsCount);
         }
 
-        private const int Width2 = 108, Height2 = 72;
+        private const int MacroscopFrameWidth = 108, MacroscopFrameHeight = 72;
 
         private static readonly Guid DetectorPluginId = new Guid("E867C520-AC1E-4443-AC04-781DA54104FA");
 
         // A grey frame with a white 18x24 block (two by two of the detector's 9x12 elements) at (x, y).
-        private static IFrame FrameWithBlock2(int x, int y, int second)
+        private static IFrame MacroscopFrameWithBlock(int x, int y, int second)
         {
-            var data = new byte[Width2 * Height2 * 3];
+            var data = new byte[MacroscopFrameWidth * MacroscopFrameHeight * 3];
             for (int i = 0; i < data.Length; i++) data[i] = 60;
             for (int row = y; row < y + 24; row++)
                 for (int col = x; col < x + 18; col++)
-                    for (int c = 0; c < 3; c++) data[(row * Width2 + col) * 3 + c] = 250;
-            var image = new ImageData(Width2, Height2, data, new DateTime(2026, 1, 1).AddSeconds(second), 24, Width2 * 3);
+                    for (int c = 0; c < 3; c++) data[(row * MacroscopFrameWidth + col) * 3 + c] = 250;
+            var image = new ImageData(MacroscopFrameWidth, MacroscopFrameHeight, data, new DateTime(2026, 1, 1).AddSeconds(second), 24, MacroscopFrameWidth * 3);
             return new ImageDataFrame(image, second > 0);
         }
 
@@ -179,16 +182,16 @@ namespace Backend.Tests
             var detector = (ZoneDetectorBase)Activator.CreateInstance(type, true);
             detector.SetZones(new[] { new MDZone(new byte[,] { { 1 } }, 10f, 0f, 0f, Guid.NewGuid()) });
 
-            Assert.Null(detector.Detect(FrameWithBlock2(9, 12, 0)));
-            var map = detector.Detect(FrameWithBlock2(45, 12, 1));
+            Assert.Null(detector.Detect(MacroscopFrameWithBlock(9, 12, 0)));
+            var map = detector.Detect(MacroscopFrameWithBlock(45, 12, 1));
 
             Assert.NotNull(map);
-            Assert.Equal(Width2, map.Width);
+            Assert.Equal(MacroscopFrameWidth, map.Width);
             Assert.Equal(2, map.MotionObjectsCount);
             Assert.Equal(new[] { 9, 45 }, map.motionObjects.Select(o => (int)o.MinX).OrderBy(x => x));
             Assert.All(map.motionObjects, o => Assert.True(o.MinY == 12 && o.MaxY == 35 && o.ObjectWidth == 18));
             Assert.Equal(0, map.motionObjectMap[50, 30]);
-            Assert.Null(detector.Detect(FrameWithBlock2(9, 12, 2)));
+            Assert.Null(detector.Detect(MacroscopFrameWithBlock(9, 12, 2)));
         }
     }
 }

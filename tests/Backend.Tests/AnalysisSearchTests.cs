@@ -13,6 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The object index search: an object's colour index stored as bytes through the index format plug-in (loaded by the
+    // server's plug-in host, or built into its library), read back by its format id and found by a similar example; the
+    // strong search over people's part descriptors.
     public class AnalysisSearchTests
     {
         private static ColorCluster Cluster(double x, double y, double r, double g, double b, double share)

@@ -8,9 +8,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The analysis's picture filters and helpers: the median pre-filter, the priority queue of the seeded region growing
+    // (DetectionMerger) and the Sobel edge density.
     public class AnalysisTests
     {
-            // Frame pre-filter: a 3x3 median removes a single bright pixel; the border, without a full window, stays zero.
+        // Frame pre-filter: a 3x3 median removes a single bright pixel; the border, without a full window, stays zero.
         [Fact]
         public void MedianFilterRemovesAnImpulse()
         {

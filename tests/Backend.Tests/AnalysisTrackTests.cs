@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The tracker: whether a sighting continues a person's track (TrajectoryMatcher, by place, time, box size and clothes)
+    // and the matching of one frame's points to the next's (TrackMatching.MatchPoints).
     public class AnalysisTrackTests
     {
         private static readonly DateTime Start = new DateTime(2026, 1, 1, 12, 0, 0);

@@ -5,6 +5,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The cross-camera model of the plans (CameraTransitModel): walking times between cameras, over stairs to other floors,
+    // and the earliest arrival at each camera from a person's sightings.
     public class AnalysisTransitTests
     {
         private static readonly Guid Hall1 = Guid.NewGuid(), Hall2 = Guid.NewGuid(), Yard = Guid.NewGuid();

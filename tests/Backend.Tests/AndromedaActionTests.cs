@@ -16,13 +16,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 059's scenario action (its plug-in's registration waits on the plug-in host's RegisterExternalAction): run for an
-    // event, it sends the alarm receiver of its settings (on this computer) its Contact ID line, ended by byte 20, and
-    // takes the receiver's answer.
-    //
-    // 033's local archive player (a WPF program: its window is never made here): the services its module registers
-    // as its constructor takes them, and the archive (ArchiveManager2 as the player opens it) over archive files taken
-    // in from the user's folders, as MainWindow's LoadOldArchive and its channel pick read it.
+    // 059's Andromeda plug-in, loaded by the server's plug-in host from the server's library, and its scenario action
+    // (its plug-in's registration waits on the plug-in host's RegisterExternalAction): run for an event, it sends the
+    // alarm receiver of its settings (on this computer) its Contact ID line, ended by byte 20, and takes the receiver's
+    // answer.
     public class AndromedaActionTests
     {
         [Fact]

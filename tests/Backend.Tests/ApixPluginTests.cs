@@ -16,19 +16,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug79, session 23): the Apix plug-in (006 ApixDevicePlugin.cs, brand Evidence) loaded
-    // by the server's plug-in host; its Dome/M2 type picks its main stream's driver by the channel's format: an H.264
-    // channel's main stream (the server's SubStreamA) is the VDG HTTP stream H264CameraSource, read from DeviceStreamsTests' web
-    // camera on 127.0.0.1. Part w3 (session 37): the Box/E2 type's sound to the camera is the first-commit UdpAudioUplink.
-    //
-    // Devices 2-4 (issues 24, 29-31), part io16 (session 12): the alarm input streams, relay/alarm output controllers and
-    // the output codec reader directly in 006_MideDor/src, against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part misc26a, session 26): the first commit's own drivers joined to the plug-ins that name them, each
-    // streamed through the plug-in as the server's plug-in host registers it, from a stand-in camera on 127.0.0.1.
-    //
-    // Devices 4 (issue 31): the 006 plug-ins of files P to Z, registered by the server's plug-in host, and their drivers
-    // against stand-in cameras on 127.0.0.1.
+    // The Apix plug-in (006 ApixDevicePlugin.cs, brand Evidence) loaded by the server's plug-in host, its channels made
+    // through the registry and its drivers, each against a stand-in camera on 127.0.0.1:
+    // - the Dome/M2 type picks its main stream's driver by the channel's format: an H.264 channel's main stream (the
+    //   server's SubStreamA) is the VDG HTTP stream H264CameraSource, read from DeviceStreamsTests' web camera;
+    // - the Box/E2 type's sound to the camera is the built UdpAudioUplink;
+    // - the output codec reader (OutputCodecResolver) of 006_MideDor/src;
+    // - the Bullet/E2 type's RTSP stream (AtEvents.cs's RtspConnectionProvider);
+    // - the Apix type's vendor TCP motion feed (TcpFrameProvider3).
     [Collection("LogFacade.LogManager")]
     public class ApixPluginTests
     {
@@ -106,7 +101,7 @@ namespace Backend.Tests
         [Fact]
         public void ApixBoxE2SoundGoesToTheCamerasAudioPortInDatagramsOfTwoHundredBytes()
         {
-            // The type's AudioDirect slot (UdpSoundStreamProvider = the first-commit UdpAudioUplink) sends to the camera's
+            // The type's AudioDirect slot (UdpSoundStreamProvider, built as UdpAudioUplink) sends to the camera's
             // port 5432, fixed by its protocol: the stand-in camera listens on a loopback address of its own, so the port
             // is free.
             var random = new Random();

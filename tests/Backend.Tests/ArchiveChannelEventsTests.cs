@@ -16,12 +16,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part ev): a channel's events saved in the archive's events database. The running server starts its
-    // archive (Init over a drive loaded from disk, on the Firebird 3 server of .ci/run on 127.0.0.1:3050), registers the
-    // channel with it (RegisterArchiveChannels: ServerHost.AddArchiveChannel), makes the analysers with it
-    // (InitializeAnalysersFabric) and starts the channel (RealTimeChannelManager: the analyser's event queue attached to
-    // the live channel); an event raised on the channel through its ServerEventReceiver (as ExternalEventProcessor
-    // raises one) reaches the archive's events database and is found by the archive's event query.
+    // A channel's events saved in the archive's events database. The running server starts its archive (Init over a
+    // drive loaded from disk, on the Firebird 3 server of .ci/run on 127.0.0.1:3050), registers the channel with it
+    // (RegisterArchiveChannels: ServerHost.AddArchiveChannel), makes the analysers with it (InitializeAnalysersFabric)
+    // and starts the channel (RealTimeChannelManager: the analyser's event queue attached to the live channel); an
+    // event raised on the channel through its ServerEventReceiver (as ExternalEventProcessor raises one) reaches the
+    // archive's events database and is found by the archive's event query.
     [Collection("Environment.ExitCode")]
     public class ArchiveChannelEventsTests : IDisposable
     {

@@ -13,11 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
-    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
-    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
-    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
-    // drives for the archive need no licence and are answered over HTTP.
+    // The client-server request for the archive's drives (CheckLogicDriveRequest, registered by the main server),
+    // answered by the running server (as ServerStartTests runs it): a configuring client has the server make, reserve
+    // and renew an archive folder with its logic drive; a user whose group may not configure is refused
+    // (RequestAccessValidator).
     [Collection("Environment.ExitCode")]
     public class ArchiveDrivesTests
     {

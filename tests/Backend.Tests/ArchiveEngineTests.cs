@@ -18,42 +18,24 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 25 (part arch25e): the archive engine's read side. A stretch is written on a DriveArchiveStore drive, its
-    // files recovered after a restart (FileRecovery) and their write segments kept in the link table (FileLinkCache);
-    // the engine's media reader (ArchiveMediaReader, MediaReaderBase) lists its fragments by time and opens its streams
-    // (MediaContinuousReader, CompositeMediaReader, ThinningMediaStream, EmptyMediaStream, RawFramesStream).
-    //
-    // Issue 25 (part arch25g): the storage layer's write side that came in with 085 Archive.cs and PendingQueueStore.cs:
-    // the file links cache with its byte limit (ArchiveIndexPreloader over the built FileLinkCache), the write queues
-    // kept per stream (PendingQueueStore, served by ArchiveWriteHelpers), the archive's written-drive types
-    // (TransferRateMonitor) and the order in which drives are chosen (DriveStatus).
-    //
-    // Issue 25 (part arch25h): the archive engine's read-back by time. A stretch written on a DriveArchiveStore drive
-    // and recovered after a restart (FileRecovery) is read through the engine's media reader (ArchiveMediaReader), its
-    // stream (MediaContinuousReader) over a file reader on the FileReaderBase seek and batch reads, and the frame stream
-    // (RawFramesStream); and the storage layer's free space per drive for writing (StorageDriveSelector).
-    //
-    // Issue 25 (part arch25j): the archive engine's file writer. Frames written by StreamArchiveWriter (ArchiveWriterBase,
-    // each chunk's header and data made by FileMediaChunkHeaderFactory311) into a file preallocated on a
-    // DriveArchiveStore drive are recovered after a restart (FileRecovery) and read back by time through the built read
-    // side, as in ArchiveEngineTests; a chunk that does not fit closes the file for writing. Odd frames depend on the key frame
-    // before them: a forward read gives every frame in one read, each record's links lead on and back as the readers take them; the writer marks the key frames as the recovery does.
-    //
-    // Issue 25 (part arch25k): the archive engine's file reader (ArchiveFileReader, as the storage container makes it:
-    // the file's stream on its drive, the drive's read semaphore, the link table and the drives by id) reads back a
-    // stretch written on a drive folder by time, batch after batch, and a block moved to another drive through the
-    // pointer left in its place.
-    //
-    // Issue 25 (part arch25q): the archive engine's write base (ArchiveWriterBase2) and its drive writer (ChunksWriter).
-    // A stream's frames handed to the base (ApplyChange) are queued, taken by the drive's writer thread and written into
-    // archive files on a DriveArchiveStore drive: the first frame opens a file (through ISessionConverter, the base's
-    // Convert), a frame that no longer fits closes it, the next file is opened and the old one set to reading; after
-    // the files are recovered from the drive they hold every frame, in order, one after another; a key frame more than
-    // 20 minutes from the file's last frame goes to a new file. The base's file
-    // opening is abstract (StorageContainer's, out): here it makes a StreamArchiveWriter on the drive, as arch25j's test.
-    //
-    // Issue 25 (part archive7): a channel's stream into the archive is the engine's RawFrameArchiveWriter
-    // (ArchiveManager2.CreateFramesWriterStream), which turns each frame into its stream's chunk before the archive saves it.
+    // The archive engine (085), on DriveArchiveStore drives in temp folders, without a running server:
+    // - the stream descriptions (MediaDescriptionStore), the thinning throttle (LayerThrottle) and the queue's limits;
+    // - the read side: a stretch written on a drive, its files recovered after a restart (FileRecovery) and their write
+    //   segments kept in the link table (FileLinkCache), read through the engine's media reader (ArchiveMediaReader,
+    //   CompositeMediaReader), which lists its fragments by time and opens its streams (MediaContinuousReader over a
+    //   file reader on the FileReaderBase seek and batch reads, EmptyMediaStream, RawFramesStream);
+    // - the file writer: frames written by StreamArchiveWriter (each chunk's header and data made by
+    //   FileMediaChunkHeaderFactory311) into a preallocated file, recovered and read back by time; a chunk that does
+    //   not fit closes the file for writing; the writer marks the key frames as the recovery does;
+    // - the file reader (ArchiveFileReader, as the storage container makes it: the file's stream on its drive, the
+    //   drive's read semaphore, the link table and the drives by id): a stretch read back by time, batch after batch,
+    //   and a block moved to another drive read through the pointer left in its place;
+    // - the write base (ArchiveWriterBase2) and its drive writer (ChunksWriter): frames handed to the base
+    //   (ApplyChange) are queued, taken by the drive's writer thread and written into archive files one after another
+    //   (the file opening, StorageContainer's, made here with a StreamArchiveWriter on the drive); a key frame more
+    //   than 20 minutes from the file's last frame goes to a new file;
+    // - a channel's stream into the archive (ArchiveManager2.CreateFramesWriterStream: RawFrameArchiveWriter), the
+    //   merging of recorded fragments and intervals (FragmentMerger), and the archive's restart after a shutdown.
     public class ArchiveEngineTests
     {
         // The archive's stream descriptions (what ArchiveManager2 registers for each thinning rule of a channel): a
@@ -112,16 +94,19 @@ namespace Backend.Tests
             Assert.Equal(10240, limits.GetSizeMegabytes());
         }
 
-        private class NoExternalSpace : IDriveSpaceInfo
+        // A drive with no other files on it: the space taken outside the archive is Occupied (none unless set).
+        internal class NoExternalSpace : IDriveSpaceInfo
         {
+            public long Occupied;
+
             public long GetDriveOccupiedBytes()
             {
-                return 0;
+                return Occupied;
             }
         }
 
-        // The drive's file index as the storage container keeps it (FilesCache, still out): the recovered files in
-        // time order; LoopBack makes the last file's next one the first again.
+        // The drive's file index as the storage container keeps it (as FilesCache does): the recovered files in time
+        // order; LoopBack makes the last file's next one the first again.
         private class FileList : IArchiveFileIndex
         {
             public readonly List<FileAccessEvent> Files = new List<FileAccessEvent>();
@@ -347,19 +332,9 @@ namespace Backend.Tests
             Assert.Equal(FragmentTypes.Video, FragmentTypeMapper.ToFragmentType(new ArchiveMediaDescriptionKey(stream, 7)));
         }
 
-        internal class NoExternalSpace2 : IDriveSpaceInfo
-        {
-            public long Occupied;
-
-            public long GetDriveOccupiedBytes()
-            {
-                return Occupied;
-            }
-        }
-
-        // The drive's file index as the storage container keeps it (FilesCache, still out): the recovered files in
-        // time order.
-        internal class FileList2 : IArchiveFileIndex
+        // The drive's file index as the storage container keeps it (as FilesCache does): the recovered files in time
+        // order, without LoopBack and start time.
+        internal class PlainFileList : IArchiveFileIndex
         {
             public readonly List<FileAccessEvent> Files = new List<FileAccessEvent>();
 
@@ -395,8 +370,8 @@ namespace Backend.Tests
             public bool TryGetLastTime(Guid channelId, out DateTime lastTime) { throw new NotSupportedException(); }
         }
 
-        // A file reader as the drive's concrete reader (ArchiveFileReader, still out) is one: a record's header and its
-        // chunk read at a position of the file; the seek and the batches are FileReaderBase's own.
+        // A file reader of the drive made here as its concrete reader (ArchiveFileReader) is one: a record's header and
+        // its chunk read at a position of the file; the seek and the batches are FileReaderBase's own.
         internal sealed class DriveFileReader : FileReaderBase
         {
             private readonly FileAccessEvent _file;
@@ -447,9 +422,9 @@ namespace Backend.Tests
         }
 
         // The drive as the media readers see it: its file index, its files' link snapshots and a reader per file.
-        internal class DriveSource2 : IArchiveSource
+        internal class DriveSourceWithReaders : IArchiveSource
         {
-            public readonly FileList2 Index = new FileList2();
+            public readonly PlainFileList Index = new PlainFileList();
             public readonly FileLinkCache Links = new FileLinkCache();
             public readonly Dictionary<FileAccessEvent, ArchiveStreamKey> Keys = new Dictionary<FileAccessEvent, ArchiveStreamKey>();
             public DriveArchiveStore Store;
@@ -474,25 +449,16 @@ namespace Backend.Tests
             public ArchiveIoStats GetStatus() { throw new NotSupportedException(); }
         }
 
-        internal sealed class NoDecoders2 : IDecoderFactory
-        {
-            public DecoderBase CreateFrameDecoder(FrameDecoderTypes decoderType, DecodingSubscriberParams parameters, IppDeinterlacingMethod deinterlacingMethod = IppDeinterlacingMethod.Auto) { throw new NotSupportedException(); }
-            public DxvaBalancer GetDxvaBalancer() { throw new NotSupportedException(); }
-            public DecoderBase CreateDecoderForSource(ChannelSizeKey sourceKey, DecodingSubscriberParams parameters) { throw new NotSupportedException(); }
-            public SoundDecoder CreateSoundDecoderFromFrame(SoundFrame frame) { throw new NotSupportedException(); }
-            public SoundDecoder CreateSoundDecoderFromFrameEx(SoundDecoder decoder, SoundFrame frame) { throw new NotSupportedException(); }
-        }
+        private static readonly DateTime ReadBackStart = new DateTime(2026, 12, 16, 10, 0, 0, DateTimeKind.Utc);
 
-        private static readonly DateTime Start2 = new DateTime(2026, 12, 16, 10, 0, 0, DateTimeKind.Utc);
-
-        // Writes one file of the stream: a key frame each second after Start, each record's header linking, as the
-        // writer does, to where the next starts and back to the previous (the first to none), its data the frame's
-        // chunk; then recovers the file as after a restart.
-        private static void WriteFile2(DriveSource2 source, Guid driveId, ArchiveMediaDescriptionKey description,
+        // Writes one file of the stream: a key frame each second after ReadBackStart, each record's header linking, as
+        // the writer does, to where the next starts and back to the previous (the first to none), its data the frame's
+        // chunk; then recovers the file as after a restart and gives it to the source's readers.
+        private static void WriteFileForReaders(DriveSourceWithReaders source, Guid driveId, ArchiveMediaDescriptionKey description,
             Guid sequence, List<IntPtr> handles, params int[] seconds)
         {
             var key = new ArchiveStreamKey(description, driveId, Guid.NewGuid(), Guid.NewGuid());
-            var first = new ChunkTimeKey(Start2.AddSeconds(seconds[0]), 0);
+            var first = new ChunkTimeKey(ReadBackStart.AddSeconds(seconds[0]), 0);
             var identity = new FileIdentity(first, first, 4096, driveId, key.FileId, default(PointD));
             using (var stream = source.Store.ReadSamples(key, 4096, false))
             {
@@ -512,7 +478,7 @@ namespace Backend.Tests
                     data.WriteTo(payload, 0);
                     var end = offset + StoredRecord2.SerializedSize + payload.Length;
                     var record = new StoredRecord2(offset, payload.Length, end, previous,
-                        Start2.AddSeconds(seconds[i]), 0, 0);
+                        ReadBackStart.AddSeconds(seconds[i]), 0, 0);
                     var header = new byte[StoredRecord2.SerializedSize];
                     record.WriteTo(header, 0);
                     stream.Write(header, 0, header.Length);
@@ -543,55 +509,55 @@ namespace Backend.Tests
                 var driveId = Guid.NewGuid();
                 var channel = Guid.NewGuid();
                 var description = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel);
-                var source = new DriveSource2
+                var source = new DriveSourceWithReaders
                 {
-                    Store = new DriveArchiveStore(new StorageDriveInfo(driveId, root, 0, 1L << 30, 4096), new NoExternalSpace2(), null, 1),
+                    Store = new DriveArchiveStore(new StorageDriveInfo(driveId, root, 0, 1L << 30, 4096), new NoExternalSpace(), null, 1),
                     Description = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)
                 };
                 var sequence = Guid.NewGuid();
-                WriteFile2(source, driveId, description, sequence, handles, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+                WriteFileForReaders(source, driveId, description, sequence, handles, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
 
-                var decoding = new FrameServiceFactory(new NoDecoders2(), new ChannelsConfigReader(new CommonConfigHolder(new CommonConfig())));
+                var decoding = new FrameServiceFactory(new NoDecoders(), new ChannelsConfigReader(new CommonConfigHolder(new CommonConfig())));
                 var reader = new ArchiveMediaReader(description, source);
                 try
                 {
                     // Sought between two frames: the stream starts at the first frame after the time.
-                    using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start2.AddSeconds(3.5), SearchTypes.AfterOrEqual), source.Description))
+                    using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(ReadBackStart.AddSeconds(3.5), SearchTypes.AfterOrEqual), source.Description))
                     {
                         MediaStreamStatuses status;
                         var read = frames.Read(new ReadParams { FramesCount = 3, ReadForvard = true }, out status);
                         Assert.Equal(MediaStreamStatuses.OK, status);
-                        Assert.Equal(new[] { 4, 5, 6 }.Select(s => Start2.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
+                        Assert.Equal(new[] { 4, 5, 6 }.Select(s => ReadBackStart.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
                         Assert.Equal(new long[] { 4, 5, 6 }, read.Select(f => f.Chunk.Id.NumInSeq));
                         Assert.All(read, f => Assert.Equal(sequence, f.Chunk.Id.SeqId));
 
                         // On to the stretch's end: what is left, then Error (no file after it).
                         read = frames.Read(new ReadParams { FramesCount = 10, ReadForvard = true }, out status);
-                        Assert.Equal(new[] { 7, 8, 9 }.Select(s => Start2.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
+                        Assert.Equal(new[] { 7, 8, 9 }.Select(s => ReadBackStart.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
                         Assert.Equal(MediaStreamStatuses.Error, status);
                     }
 
                     // Sought at a frame's own time: that frame first.
-                    using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start2.AddSeconds(2), SearchTypes.AfterOrEqual), source.Description))
+                    using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(ReadBackStart.AddSeconds(2), SearchTypes.AfterOrEqual), source.Description))
                     {
                         MediaStreamStatuses status;
                         var read = frames.Read(new ReadParams { FramesCount = 2, ReadForvard = true }, out status);
-                        Assert.Equal(new[] { Start2.AddSeconds(2), Start2.AddSeconds(3) }, read.Select(f => f.Chunk.TimeStamp));
+                        Assert.Equal(new[] { ReadBackStart.AddSeconds(2), ReadBackStart.AddSeconds(3) }, read.Select(f => f.Chunk.TimeStamp));
                     }
 
                     // Sought nearest (a client's seek: 055's reader, 065's and 081's readers ask Nearest): the frame
                     // nearest to the time on either side, also at the stretch's first frame, which has none before it.
                     foreach (var sought in new[] { Tuple.Create(3.8, 4), Tuple.Create(0.0, 0) })
-                        using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start2.AddSeconds(sought.Item1), SearchTypes.Nearest), source.Description))
+                        using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(ReadBackStart.AddSeconds(sought.Item1), SearchTypes.Nearest), source.Description))
                         {
                             MediaStreamStatuses status;
                             var read = frames.Read(new ReadParams { FramesCount = 1, ReadForvard = true }, out status);
-                            Assert.Equal(Start2.AddSeconds(sought.Item2), Assert.Single(read).Chunk.TimeStamp);
+                            Assert.Equal(ReadBackStart.AddSeconds(sought.Item2), Assert.Single(read).Chunk.TimeStamp);
                         }
 
                     // Sought after the stretch: no file holds the time, no reader is opened and nothing is read.
                     var opened = source.ReadersOpened;
-                    using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start2.AddSeconds(30), SearchTypes.AfterOrEqual), source.Description))
+                    using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(ReadBackStart.AddSeconds(30), SearchTypes.AfterOrEqual), source.Description))
                     {
                         MediaStreamStatuses status;
                         Assert.Empty(frames.Read(new ReadParams { FramesCount = 2, ReadForvard = true }, out status));
@@ -613,7 +579,7 @@ namespace Backend.Tests
             }
         }
 
-        private static readonly DateTime Start3 = new DateTime(2026, 12, 16, 11, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime FileWriterStart = new DateTime(2026, 12, 16, 11, 0, 0, DateTimeKind.Utc);
 
         [Fact]
         public void FramesWrittenToTheDriveAreReadBackUntilTheFileIsFull()
@@ -625,13 +591,13 @@ namespace Backend.Tests
                 var driveId = Guid.NewGuid();
                 var channel = Guid.NewGuid();
                 var description = new ArchiveMediaDescriptionKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel);
-                var source = new ArchiveEngineTests.DriveSource2
+                var source = new DriveSourceWithReaders
                 {
                     Store = new DriveArchiveStore(new StorageDriveInfo(driveId, root, 0, 1L << 30, 4096), new NoSpace(), null, 1),
                     Description = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, channel)
                 };
                 var key = new ArchiveStreamKey(description, driveId, Guid.NewGuid(), Guid.NewGuid());
-                var first = new ChunkTimeKey(Start3, 0);
+                var first = new ChunkTimeKey(FileWriterStart, 0);
                 var handle = ArchiveRecord.AllocateNative(key, FileStatuses.WritingAndReading, new FileIdentity(first, first, 4096, driveId, key.FileId, default(PointD)));
                 handles.Add(handle);
                 var sequence = Guid.NewGuid();
@@ -644,7 +610,7 @@ namespace Backend.Tests
                     do
                     {
                         var chunk = MediaChunk.Create(source.Description,
-                            new ArchiveChunkDataForInsert(Start3.AddSeconds(written), new FrameId { SeqId = sequence, NumInSeq = written }, written % 2,
+                            new ArchiveChunkDataForInsert(FileWriterStart.AddSeconds(written), new FrameId { SeqId = sequence, NumInSeq = written }, written % 2,
                                 written % 2 == 0 ? FrameEncodingFormats.H264I : FrameEncodingFormats.H264P, false),
                             null, new ByteArrayReference(new byte[] { 0, 0, 0, 1, (byte)written }));
                         result = writer.OpenRecord(new FileMediaChunkReadState(chunk));
@@ -670,21 +636,21 @@ namespace Backend.Tests
                 var file = new FileAccessEvent(ArchiveRecord.FromNative(handle), handle);
                 source.Keys[file] = key;
                 source.Index.Files.Add(file);
-                Assert.Equal(Start3.AddSeconds(written - 1), file.Record.GetVersion().Volume.Time);
+                Assert.Equal(FileWriterStart.AddSeconds(written - 1), file.Record.GetVersion().Volume.Time);
 
-                var decoding = new FrameServiceFactory(new ArchiveEngineTests.NoDecoders2(), new ChannelsConfigReader(new CommonConfigHolder(new CommonConfig())));
+                var decoding = new FrameServiceFactory(new NoDecoders(), new ChannelsConfigReader(new CommonConfigHolder(new CommonConfig())));
                 var reader = new ArchiveMediaReader(description, source);
                 try
                 {
                     foreach (var second in new[] { 0, written - 1 })
                     {
-                        using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(Start3.AddSeconds(second), SearchTypes.AfterOrEqual), source.Description))
+                        using (var frames = new RawFramesStream(decoding, (IArchiveReaderSource)reader.CreateStream(FileWriterStart.AddSeconds(second), SearchTypes.AfterOrEqual), source.Description))
                         {
                             MediaStreamStatuses status;
                             // From the first frame: all of them, in order, in one read; from the last: that one.
                             var read = frames.Read(new ReadParams { FramesCount = written - second, ReadForvard = true }, out status);
                             Assert.Equal(MediaStreamStatuses.OK, status);
-                            Assert.Equal(Enumerable.Range(second, written - second).Select(s => Start3.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
+                            Assert.Equal(Enumerable.Range(second, written - second).Select(s => FileWriterStart.AddSeconds(s)), read.Select(f => f.Chunk.TimeStamp));
                             Assert.Equal(Enumerable.Range(second, written - second).Select(s => (long)s), read.Select(f => f.Chunk.Id.NumInSeq));
                             Assert.All(read, f => Assert.Equal(sequence, f.Chunk.Id.SeqId));
                         }
@@ -740,7 +706,7 @@ namespace Backend.Tests
             return data.Buffer.Skip(data.Offset).Take(data.Length).ToArray();
         }
 
-        internal static readonly DateTime Start4 = new DateTime(2026, 12, 16, 11, 0, 0, DateTimeKind.Utc);
+        internal static readonly DateTime FileReaderStart = new DateTime(2026, 12, 16, 11, 0, 0, DateTimeKind.Utc);
 
         private static byte[] Chunk(Guid sequence, int number, byte[] data)
         {
@@ -756,7 +722,7 @@ namespace Backend.Tests
         }
 
         // One record: its header (linking forward to the next record, the last to none) and the chunk's bytes.
-        private static long WriteRecord2(IDataStream stream, long offset, bool last, DateTime time, byte[] payload)
+        private static long WriteLinkedRecord(IDataStream stream, long offset, bool last, DateTime time, byte[] payload)
         {
             var end = offset + StoredRecord2.SerializedSize + payload.Length;
             var record = new StoredRecord2(offset, payload.Length, end, last ? -1L : end, time, 0, 0);
@@ -767,11 +733,12 @@ namespace Backend.Tests
             return end;
         }
 
-        // Writes a file of key frames at the given seconds after Start, then recovers it as after a restart.
-        private static FileAccessEvent WriteFile3(DriveArchiveStore store, ArchiveStreamKey key, FileLinkCache links,
+        // Writes a file of key frames at the given seconds after FileReaderStart, each record's chunk bytes given by
+        // payload, then recovers it as after a restart.
+        private static FileAccessEvent WriteFileOfChunks(DriveArchiveStore store, ArchiveStreamKey key, FileLinkCache links,
             List<IntPtr> handles, int[] seconds, Func<int, byte[]> payload)
         {
-            var first = new ChunkTimeKey(Start4.AddSeconds(seconds[0]), 0);
+            var first = new ChunkTimeKey(FileReaderStart.AddSeconds(seconds[0]), 0);
             var identity = new FileIdentity(first, first, 4096, key.DriveId, key.FileId, default(PointD));
             using (var stream = store.ReadSamples(key, 4096, false))
             {
@@ -780,7 +747,7 @@ namespace Backend.Tests
                 stream.Write(head, 0, head.Length);
                 long offset = head.Length;
                 for (var i = 0; i < seconds.Length; i++)
-                    offset = WriteRecord2(stream, offset, i == seconds.Length - 1, Start4.AddSeconds(seconds[i]), payload(seconds[i]));
+                    offset = WriteLinkedRecord(stream, offset, i == seconds.Length - 1, FileReaderStart.AddSeconds(seconds[i]), payload(seconds[i]));
             }
             IntPtr handle;
             FolderSnapshot snapshot;
@@ -812,16 +779,16 @@ namespace Backend.Tests
                 var key = new ArchiveStreamKey(new ArchiveMediaDescriptionKey(media), driveId, Guid.NewGuid(), Guid.NewGuid());
                 var sequence = Guid.NewGuid();
                 var links = new FileLinkCache();
-                var file = WriteFile3(store, key, links, handles, new[] { 0, 1, 2, 3, 4, 5, 6, 7 },
+                var file = WriteFileOfChunks(store, key, links, handles, new[] { 0, 1, 2, 3, 4, 5, 6, 7 },
                     s => Chunk(sequence, s, new byte[] { 0, 0, 0, 1, (byte)s }));
 
                 using (var reader = Open(store, key, file, new LinkLoader(), links, new Dictionary<Guid, DriveCacheService>()))
                 {
                     // Sought between two frames: the first after the time, with its stream and its data.
-                    var result = reader.SeekRecord(Start4.AddSeconds(2.5), SearchTypes.AfterOrEqual, true);
+                    var result = reader.SeekRecord(FileReaderStart.AddSeconds(2.5), SearchTypes.AfterOrEqual, true);
                     Assert.Equal(FileReadingStatuses.Success, result.ReadingStatus);
                     var chunk = result.Batches[0].Head.Key.KeyData;
-                    Assert.Equal(Start4.AddSeconds(3), chunk.DataFromSql.TimeStamp);
+                    Assert.Equal(FileReaderStart.AddSeconds(3), chunk.DataFromSql.TimeStamp);
                     Assert.Equal(3, chunk.DataFromSql.FrameId.NumInSeq);
                     Assert.Equal(sequence, chunk.DataFromSql.FrameId.SeqId);
                     Assert.Equal(media, chunk.Description);
@@ -830,13 +797,13 @@ namespace Backend.Tests
                     // The next batch goes on from there; the last one ends at the file's end.
                     result.WriteRecord(new ReadParams { FramesCount = 2, ReadForvard = true });
                     Assert.Equal(FileReadingStatuses.Success, result.ReadingStatus);
-                    Assert.Equal(new[] { 4, 5 }.Select(s => Start4.AddSeconds(s)), result.Batches.Select(b => b.Head.Key.KeyData.DataFromSql.TimeStamp));
+                    Assert.Equal(new[] { 4, 5 }.Select(s => FileReaderStart.AddSeconds(s)), result.Batches.Select(b => b.Head.Key.KeyData.DataFromSql.TimeStamp));
                     result.WriteRecord(new ReadParams { FramesCount = 5, ReadForvard = true });
                     Assert.Equal(FileReadingStatuses.ReachEndOfFile, result.ReadingStatus);
                     Assert.Equal(new long[] { 6, 7 }, result.Batches.Where(b => b != null).Select(b => b.Head.Key.KeyData.DataFromSql.FrameId.NumInSeq));
 
                     // After the stretch: nothing found, end of file.
-                    Assert.Equal(FileReadingStatuses.ReachEndOfFile, reader.SeekRecord(Start4.AddSeconds(30), SearchTypes.AfterOrEqual, true).ReadingStatus);
+                    Assert.Equal(FileReadingStatuses.ReachEndOfFile, reader.SeekRecord(FileReaderStart.AddSeconds(30), SearchTypes.AfterOrEqual, true).ReadingStatus);
 
                     // The file's links are the link table's (as recovered).
                     Assert.Equal(links.GetLinks(file.Pointer).Files, reader.GetFileLinks().Files);
@@ -869,14 +836,14 @@ namespace Backend.Tests
                 var movedKey = new ArchiveStreamKey(description, second.StorageDrive.DriveId, Guid.NewGuid(), Guid.NewGuid());
                 long movedLength;
                 using (var stream = second.ReadSamples(movedKey, 4096, false))
-                    movedLength = WriteRecord2(stream, 0, true, Start4.AddSeconds(1), Chunk(sequence, 1, new byte[] { 0, 0, 0, 1, 42 }));
+                    movedLength = WriteLinkedRecord(stream, 0, true, FileReaderStart.AddSeconds(1), Chunk(sequence, 1, new byte[] { 0, 0, 0, 1, 42 }));
 
                 // In its place on the first drive: a chunk whose data points at it (stamp, offset, length).
                 var pointer = new byte[ArchiveHeader.HeaderSize];
                 BinarySerializer.Write(new ArchiveHeader(0, movedLength, movedKey), pointer, 0);
                 var key = new ArchiveStreamKey(description, first.StorageDrive.DriveId, Guid.NewGuid(), Guid.NewGuid());
                 var links = new FileLinkCache();
-                var file = WriteFile3(first, key, links, handles, new[] { 0, 1, 2 },
+                var file = WriteFileOfChunks(first, key, links, handles, new[] { 0, 1, 2 },
                     s => Chunk(sequence, s, s == 1 ? pointer : new byte[] { 0, 0, 0, 1, (byte)s }));
 
                 var secondLinks = new FileLinkCache();
@@ -898,10 +865,10 @@ namespace Backend.Tests
 
                 using (var reader = Open(first, key, file, loader, links, drives))
                 {
-                    var result = reader.SeekRecord(Start4.AddSeconds(1), SearchTypes.AfterOrEqual, true);
+                    var result = reader.SeekRecord(FileReaderStart.AddSeconds(1), SearchTypes.AfterOrEqual, true);
                     var chunk = result.Batches[0].Head.Key.KeyData;
                     Assert.Equal(new byte[] { 0, 0, 0, 1, 42 }, Bytes(chunk.UndecodedUserData));
-                    Assert.Equal(Start4.AddSeconds(1), chunk.DataFromSql.TimeStamp);
+                    Assert.Equal(FileReaderStart.AddSeconds(1), chunk.DataFromSql.TimeStamp);
                     Assert.Equal(media, chunk.Description);
 
                     // The frames around it are read from the file itself.
@@ -920,7 +887,7 @@ namespace Backend.Tests
             }
         }
 
-        private static readonly DateTime Start5 = new DateTime(2026, 12, 16, 14, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime WriteQueueStart = new DateTime(2026, 12, 16, 14, 0, 0, DateTimeKind.Utc);
 
         [Fact]
         public void QueuedFramesAreWrittenIntoOneFileAfterAnother()
@@ -929,7 +896,7 @@ namespace Backend.Tests
             {
                 const int frames = 200;
                 for (var i = 0; i < frames; i++)
-                    rig.Queue(Start5.AddSeconds(i), i % 2); // odd frames depend on the key frame before them
+                    rig.Queue(WriteQueueStart.AddSeconds(i), i % 2); // odd frames depend on the key frame before them
 
                 // The drive's writer empties the queue.
                 rig.WaitWritten();
@@ -942,14 +909,14 @@ namespace Backend.Tests
                 Assert.Equal(files.Last().Pointer, rig.Index.GetFileByKey(rig.Description).Pointer);
 
                 // After a restart: the files recovered from the drive hold the frames one after another.
-                var next = Start5;
+                var next = WriteQueueStart;
                 foreach (var identity in rig.Recover())
                 {
                     Assert.Equal(next, identity.Created.Time);
                     Assert.True(identity.Volume.Time >= identity.Created.Time);
                     next = identity.Volume.Time.AddSeconds(1);
                 }
-                Assert.Equal(Start5.AddSeconds(frames), next);
+                Assert.Equal(WriteQueueStart.AddSeconds(frames), next);
             }
         }
 
@@ -958,9 +925,9 @@ namespace Backend.Tests
         {
             using (var rig = new Rig())
             {
-                var late = Start5.AddMinutes(30);
-                rig.Queue(Start5, 0);
-                rig.Queue(Start5.AddSeconds(1), 1);
+                var late = WriteQueueStart.AddMinutes(30);
+                rig.Queue(WriteQueueStart, 0);
+                rig.Queue(WriteQueueStart.AddSeconds(1), 1);
                 // More than 20 minutes after the file's last frame: the file is given up, a new one holds the rest.
                 rig.Queue(late, 0);
                 rig.Queue(late.AddSeconds(1), 1);
@@ -969,8 +936,8 @@ namespace Backend.Tests
                 Assert.Equal(4, rig.Saved);
                 Assert.Equal(2, rig.Container.Files.Count);
                 var recovered = rig.Recover();
-                Assert.Equal(new[] { Start5, late }, recovered.Select(f => f.Created.Time));
-                Assert.Equal(new[] { Start5.AddSeconds(1), late.AddSeconds(1) }, recovered.Select(f => f.Volume.Time));
+                Assert.Equal(new[] { WriteQueueStart, late }, recovered.Select(f => f.Created.Time));
+                Assert.Equal(new[] { WriteQueueStart.AddSeconds(1), late.AddSeconds(1) }, recovered.Select(f => f.Volume.Time));
             }
         }
 
@@ -1048,7 +1015,7 @@ namespace Backend.Tests
             }
         }
 
-        // The file opening StorageContainer (out) does for the base, on the one drive.
+        // The file opening StorageContainer does for the base, made here on the one drive.
         private class Container : ArchiveWriterBase2
         {
             private readonly IArchiveFileIndex _index;
@@ -1189,11 +1156,6 @@ namespace Backend.Tests
             Assert.Equal(T(0).AddDays(1), merged[1].StartArchiveDateTime);
         }
 
-        private sealed class ConfigReader2 : ICommonConfigReader
-        {
-            public CommonConfig GetCommonConfig() { return new CommonConfig(); }
-        }
-
         private static void WaitForTickAfter(ArchiveManager2 archive, int tick)
         {
             for (var i = 0; i < 50 && archive.LastWorkTickCount == tick; i++)
@@ -1206,7 +1168,7 @@ namespace Backend.Tests
         [Fact]
         public void ArchiveRestartsAfterShutdown()
         {
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), false, new ArchiveDrivesService(), new ArchiveEngineTests.NoDecoding(), new ConfigReader2());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-" + Guid.NewGuid().ToString("N") + ".xml")), false, new ArchiveDrivesService(), new NoDecoding(), new ConfigReader());
             Assert.Equal(ArchiveSystemState.Uninitialized, archive.GetSystemState());
 
             archive.Init();

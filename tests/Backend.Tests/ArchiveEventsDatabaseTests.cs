@@ -18,11 +18,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part m): the archive's events database as the server's archive keeps it (ArchiveManager2 over its drive
-    // collection; the query service started by StartArchiveWriter), on the Firebird 3 server of .ci/run on
-    // 127.0.0.1:3050 (SYSDBA, "masterkey" or FIREBIRD_PASSWORD).
-    //
-    // Issue 6: the events writer as the server starts its archive. The server's start calls only the archive's Init
+    // The archive's events database, on the Firebird 3 server of .ci/run on 127.0.0.1:3050 (SYSDBA, "masterkey" or
+    // FIREBIRD_PASSWORD): as the server's archive keeps it (ArchiveManager2 over its drive collection; the query
+    // service started by StartArchiveWriter); its event tables, savers (DbSaverBase), track search and nbackup restore;
+    // and the events writer as the server starts its archive. The server's start calls only the archive's Init
     // (ServerHost's first run); an archive that uses its database then starts its events database and takes the running
     // server's system events into it, as the archive engine's constructor subscribes. The running server here is the
     // main server without a key (as ServerStartTests runs it): it registers itself and its system events channel.
@@ -38,7 +37,7 @@ namespace Backend.Tests
         public void Dispose()
         {
             try { Directory.Delete(_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-            try { Directory.Delete(_dir2, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            try { Directory.Delete(_serverDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
 
         // A drive loaded from disk (ArchiveDriveLoader) is a video drive of the drive collection: the archive's start
@@ -239,8 +238,8 @@ namespace Backend.Tests
             return row;
         }
 
-        // The program's Firebird saver (FirebirdArchiveDbManager) is not built yet: this one saves a buffer the same
-        // way, creating the table on first use and writing the rows in one transaction.
+        // A saver made here that saves a buffer the way the program's Firebird saver (FirebirdArchiveDbManager) does,
+        // creating the table on first use and writing the rows in one transaction.
         class FirebirdSaver : DbSaverBase
         {
             readonly string _connection;
@@ -425,8 +424,8 @@ namespace Backend.Tests
                 using (var db = new FbConnection(connection))
                 {
                     db.Open();
-                    Save2(db, Event(otherChannel, time, "someone else"));
-                    Save2(db, Event(channel, time.AddSeconds(1), "Ivan Petrov"));
+                    SaveToEventTable(db, Event(otherChannel, time, "someone else"));
+                    SaveToEventTable(db, Event(channel, time.AddSeconds(1), "Ivan Petrov"));
 
                     var description = EventCatalog.GetInstance().EventDescriptions[typeof(CameraBuiltInAccessControlEvent).GUID];
                     FirebirdTable table = ArchiveTableCompiler.CompileSpecialLogTable(ArchiveDbConverter.CompileDefault(description), true);
@@ -475,7 +474,7 @@ namespace Backend.Tests
         }
 
         // TrySaveTable's steps: create the table on first use, prepare the insert once, write the row.
-        static void Save2(FbConnection db, CoreEvent coreEvent)
+        static void SaveToEventTable(FbConnection db, CoreEvent coreEvent)
         {
             FirebirdTable row = ArchiveTableCompiler.CompileSpecialLogTable(ArchiveDbConverter.TryConvertToArchiveDbData(coreEvent), true);
             using (var cmd = new FbCommand("", db))
@@ -492,18 +491,18 @@ namespace Backend.Tests
             }
         }
 
-        readonly string _dir2 = Path.Combine(Path.GetTempPath(), "archive-events-server-" + Guid.NewGuid().ToString("N"));
+        readonly string _serverDir = Path.Combine(Path.GetTempPath(), "archive-events-server-" + Guid.NewGuid().ToString("N"));
 
         [Fact]
         public void StartedArchiveSavesTheRunningServersSystemEventsAndShutdownStopsItsWriter()
         {
             Guid driveId = Guid.NewGuid(), track = Guid.NewGuid();
-            var baseDir = Path.Combine(_dir2, "drive1");
+            var baseDir = Path.Combine(_serverDir, "drive1");
             Directory.CreateDirectory(Path.Combine(baseDir, "db"));
             new ArchiveLogicDriveConfig(Path.Combine(baseDir, "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, baseDir).Serialize();
             if (Environment.OSVersion.Platform == PlatformID.Unix)
-                System.Diagnostics.Process.Start("chmod", "-R 777 " + _dir2).WaitForExit(); // the Firebird server writes there
-            var config = new ArchiveConfig(Path.Combine(_dir2, "archive.xml"));
+                System.Diagnostics.Process.Start("chmod", "-R 777 " + _serverDir).WaitForExit(); // the Firebird server writes there
+            var config = new ArchiveConfig(Path.Combine(_serverDir, "archive.xml"));
             config.FirebirdConfig.User = "SYSDBA";
             config.FirebirdConfig.Password = Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
             config.FirebirdConfig.Pooling = false;
@@ -519,7 +518,7 @@ namespace Backend.Tests
                 archive.SetArchiveEnabled(ArchiveManager2.ServerSourceId, true);
                 var drives = new List<ArchiveDriveSettings>
                 {
-                    new ArchiveDriveSettings { DriveName = _dir2, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000, EnableArchiveOnDrive = true, EnableDatabaseOnDrive = true },
+                    new ArchiveDriveSettings { DriveName = _serverDir, Path = "drive1", DriveStatus = ArchiveDriveStatus.Correct, DriveId = driveId, MinFreeSpace = 1000, MaxArchiveSize = 1000, EnableArchiveOnDrive = true, EnableDatabaseOnDrive = true },
                 };
                 ServerContext.ServerSettings.archiveDrivesList.AddRange(drives);
                 ArchiveDriveLoader.LoadLogicDrivesFromDisks(archive, new ArchiveHoleSizeProvider(archive.CommonConfigReader, config), drives, drives, new List<Guid>(), new List<string>(), config, ArchiveManager2.ServerSourceId);
@@ -652,7 +651,7 @@ namespace Backend.Tests
             }
         }
 
-            // Needs a Firebird 3 server on 127.0.0.1:3050 whose SYSDBA password is "masterkey" (or FIREBIRD_PASSWORD);
+        // Needs a Firebird 3 server on 127.0.0.1:3050 whose SYSDBA password is "masterkey" (or FIREBIRD_PASSWORD);
         // .ci/run installs firebird3.0-server and starts it.
         [Fact]
         public void TrackSearchProcedureFindsTheTrackElementsThatCrossTheLine()

@@ -21,11 +21,10 @@ using ArchiveChannelInfo = Gardalor.Archiving.ArchiveExport.ArchiveChannelInfo;
 
 namespace Backend.Tests
 {
-    // Part export17 (issue 27): 081's "downloadarchivefile" (DownloadArchiveFileProcessor, ConnectionModule) and the
-    // archive export engine it runs (ArchiveExportProcessor: a channel's archive frames into an MP4 file).
-    //
-    // Part ext27 (issue 27): 081's "exportarchive" (ExportArchiveProcessor in ExternalCommands/_ext.cs, registered by
-    // ConnectionModule) answered by the running main server (no licence key) as a client sends it over HTTP.
+    // The archive's export: the export engine (ArchiveExportProcessor: a channel's archive frames into an MP4 file) run
+    // on the archive of the running server, and 081's requests answered by the running main server (no licence key) as
+    // a client sends them over HTTP: "downloadarchivefile" (DownloadArchiveFileProcessor, ConnectionModule) and
+    // "exportarchive" (ExportArchiveProcessor in ExternalCommands/_ext.cs, registered by ConnectionModule).
     [Collection("Environment.ExitCode")]
     public class ArchiveExportTests
     {

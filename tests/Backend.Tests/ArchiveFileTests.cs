@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // An archive file as a logic drive creates, records and deletes it: frames recorded into it read back by time after
+    // the file is reopened, and a deleted file leaves no data nor header copies.
     public class ArchiveFileTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-files-" + Guid.NewGuid().ToString("N"));

@@ -10,6 +10,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The events reader's frame lookup (ArchiveEventsReader.FindVideoFrameNearest) over the archive's frames receivers,
+    // as the client's remote receiver hands over what the server streams.
     public class ArchiveFramesTests
     {
         // A receiver as the client's remote receiver hands over what the server streams: a batch per splitter (the

@@ -22,9 +22,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6: a live H.264 channel recorded by the server's archive reads back decodable. The camera (RTSP over TCP on
+    // A live H.264 channel recorded by the server's archive reads back decodable. The camera (RTSP over TCP on
     // loopback) sends its parameter sets (SPS, PPS) as units of their own before each key slice; the camera layer's
-    // frame builder keeps them as the key frame's SpecInitData, and the archive keeps a frame's bytes only.
+    // frame builder keeps them as the key frame's SpecInitData, and the archive keeps a frame's bytes only. An HEVC key
+    // frame in the archive's frame layout reads back with its parameter sets and decodes too.
     [Collection("LogFacade.LogManager")]
     public class ArchiveH264Tests : IDisposable
     {

@@ -15,9 +15,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 25 (part arch25v): the server's archive on its engine (085 ArchiveManager2.cs), started as BrirarelService
-    // starts it: the server's settings name the drive with the archive and the database on it, the ring's archive is
-    // enabled, the drive is loaded from its config and from the disk, the channel registered with its thinning plan, Init.
+    // The server's archive on its engine (085 ArchiveManager2.cs), started as BrirarelService starts it: the server's
+    // settings name the drive with the archive and the database on it, the ring's archive is enabled, the drive is
+    // loaded from its config and from the disk, the channel registered with its thinning plan, Init. A channel's frames
+    // are recorded and read back, also after a restart; a channel's event is saved into the drive's Firebird database
+    // (the Firebird 3 server of .ci/run on 127.0.0.1:3050).
     [Collection("Environment.ExitCode")]
     public class ArchiveManagerTests : IDisposable
     {

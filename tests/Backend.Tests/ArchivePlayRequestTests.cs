@@ -13,6 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The RTSP play request of a camera's archive playback (RtspPlayRequest, as
+    // ArchiveFrameSourceBase.CreateTcpTransport builds it), against a stand-in archive camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ArchivePlayRequestTests
     {

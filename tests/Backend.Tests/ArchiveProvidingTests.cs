@@ -18,16 +18,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The archive's side of the fragments requests: a channel's recorded fragments read from its archive files.
-    //
-    // The intervals request as the running main server answers it (as ServerContextTests runs the server): the archive
-    // module registers its processor; over HTTP it needs the licence, so without a key it is refused (403, not 404),
-    // and the server, whose archive is made only once a licence is loaded, has no archive the processor could read.
-    //
-    // Issue 5 (part b2): a client asks the running main server for a channel's archive frames and fragments. The
-    // archive module registers the processors; over HTTP they need the licence (403 without a key, not 404); the
-    // server's request locator hands the same request to its processor, which checks the user's archive rights first.
-    // Without a licence the server makes no archive, so an allowed request is answered with nothing.
+    // The archive's answers to clients: a channel's recorded fragments read from its archive files, and the RTSP
+    // archive token's periods. The running main server (as ServerContextTests runs it) answers a client's requests for
+    // a channel's archive frames, fragments and intervals: the archive module registers the processors; over HTTP they
+    // need the licence (403 without a key, not 404); the server's request locator hands the same request to its
+    // processor, which checks the user's archive rights first. Without a licence the server makes no archive, so an
+    // allowed request is answered with nothing.
     [Collection("Environment.ExitCode")]
     public class ArchiveProvidingTests : IDisposable
     {

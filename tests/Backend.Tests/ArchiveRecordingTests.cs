@@ -19,8 +19,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6: a live channel with its archive on, started by the running server, records its frames into the
-    // server's archive, which reads them back by time.
+    // A live channel with its archive on, started by the running server, records its frames into the server's archive,
+    // which reads them back by time, also after the server's next start.
     [Collection("LogFacade.LogManager")]
     public class ArchiveRecordingTests : IDisposable
     {

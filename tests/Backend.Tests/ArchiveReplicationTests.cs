@@ -16,14 +16,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
-    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
-    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
-    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
-    // drives for the archive need no licence and are answered over HTTP.
+    // The archive's replication: the external sync's schedule window (ReplicationSynchronizer), the replication config
+    // file, and the replication state request of 081 that the main server registers, answered by the running server (as
+    // ServerStartTests runs it). The request's processor needs the licence, so it is refused over HTTP without a key;
+    // the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same request to its
+    // processor, which the user's rights are checked by (RequestAccessValidator).
     public class ArchiveReplicationTests
     {
-            sealed class ServerRole : IReplicationServerInfo
+        sealed class ServerRole : IReplicationServerInfo
         {
             public bool IsReplicationServer => true;
             public bool IsArchiveServer { get; set; }

@@ -17,8 +17,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part d): the server's archive as ServerHost makes and starts it (ArchiveManager2 over the archive's
-    // drive collection, space cleaner and events database).
+    // The server's archive as ServerHost and BrirarelService make and start it (ArchiveManager2 over the archive's
+    // drive collection, space cleaner and events database), recorded into by a channel's frames as its analyser hands
+    // them on and read back through the archive service the archive module registers: the nearest frame, playback with
+    // sound, the clean-up by the channel's configured depth, the drives taken at the start and a channel's intervals.
     [Collection("Environment.ExitCode")]
     public class ArchiveServiceTests : IDisposable
     {
@@ -76,8 +78,6 @@ namespace Backend.Tests
                 _server.Dispose();
             if (Directory.Exists(_dir))
                 Directory.Delete(_dir, true);
-            if (Directory.Exists(_dir2))
-                Directory.Delete(_dir2, true);
         }
 
         // The channel's frames as its analyser hands them to the archive: a key frame every third frame, 200 ms apart,
@@ -136,8 +136,6 @@ namespace Backend.Tests
             Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65 }.Concat(Enumerable.Range(0, 53).Select(b => (byte)(b + 3))), data.Buffer.Skip(data.Offset).Take(data.Length));
             Assert.Equal(p.SessionId, batch.sessionId);
         }
-
-        readonly string _dir2 = Path.Combine(Path.GetTempPath(), "archive-issue-" + Guid.NewGuid().ToString("N"));
 
         static readonly DateTime Recent = new DateTime(DateTime.UtcNow.AddMinutes(-10).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
 
@@ -206,7 +204,7 @@ namespace Backend.Tests
         public void ForwardPlaybackWithSoundGivesTheSoundStreamInItsSoundBatches()
         {
             var channel = Guid.NewGuid();
-            _server = new RecordedArchive(_dir2, new StoredFrames(_bytes));
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
             _server.Record(channel, VideoAndSound(4));
             var archive = _server.Open(channel);
 
@@ -245,7 +243,7 @@ namespace Backend.Tests
             var channel = Guid.NewGuid();
             var oldTime = new DateTime(DateTime.UtcNow.AddDays(-40).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
             var newTime = new DateTime(DateTime.UtcNow.AddDays(-2).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
-            _server = new RecordedArchive(_dir2, new StoredFrames(_bytes));
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
             _server.Record(channel, KeyFrames(oldTime, 3));
             _server.Record(channel, KeyFrames(newTime, 3));
             var request = new ArchiveMediaKey(ArchiveTypes.Video, Gardalor.NewArchive.MediaTypes.Video, channel);
@@ -279,8 +277,8 @@ namespace Backend.Tests
         [Fact]
         public void NewDriveGetsAConfigOfThisArchiveAndADriveOfAnotherArchiveIsRefused()
         {
-            var config = new ArchiveConfig(Path.Combine(_dir2, "archive.xml")) { ArchiveId = Guid.NewGuid() };
-            string newRoot = Path.Combine(_dir2, "hdd1"), foreignRoot = Path.Combine(_dir2, "hdd2");
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml")) { ArchiveId = Guid.NewGuid() };
+            string newRoot = Path.Combine(_dir, "hdd1"), foreignRoot = Path.Combine(_dir, "hdd2");
             Directory.CreateDirectory(Path.Combine(newRoot, "archive"));
             Directory.CreateDirectory(Path.Combine(foreignRoot, "archive"));
             var foreignDriveId = Guid.NewGuid();
@@ -314,8 +312,8 @@ namespace Backend.Tests
         [Fact]
         public void ASecondDriveWithTheSameLogicDriveIdIsADuplicate()
         {
-            var config = new ArchiveConfig(Path.Combine(_dir2, "archive.xml")) { ArchiveId = Guid.NewGuid() };
-            var root = Path.Combine(_dir2, "hdd1");
+            var config = new ArchiveConfig(Path.Combine(_dir, "archive.xml")) { ArchiveId = Guid.NewGuid() };
+            var root = Path.Combine(_dir, "hdd1");
             Directory.CreateDirectory(Path.Combine(root, "archive"));
             var driveId = Guid.NewGuid();
             new ArchiveLogicDriveConfig(Path.Combine(root, "archive", "ArchiveLogicDrive.xml"), driveId, ArchiveManager2.ServerSourceId, Path.Combine(root, "archive")) { ArchiveId = config.ArchiveId }.Serialize();
@@ -339,7 +337,7 @@ namespace Backend.Tests
         {
             var channel = Guid.NewGuid();
             var day = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
-            _server = new RecordedArchive(_dir2, new StoredFrames(_bytes));
+            _server = new RecordedArchive(_dir, new StoredFrames(_bytes));
             _server.Record(channel, KeyFrames(day, 3));
             _server.Record(channel, KeyFrames(day.AddHours(2), 3));
             _server.Record(channel, KeyFrames(day.AddDays(1), 3));

@@ -15,51 +15,33 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 25 (part arch25f): the storage layer's drive half: which drives can be written (DriveAvailabilityTracker),
-    // a folder's file index kept beside the folder (DriveWorkerStarterDummy, the index generator's
-    // ISequenceFilter), and the writers that still hold data (SynchronizerRegistry, PendingDataWatcher).
-    //
-    // Issue 25 (part arch25c): the storage layer's file record is ArchiveStreamKey (the layer's ArchiveFile and StreamKey);
-    // FileInitializerDictionary keeps a value per file by the file's description, folder and id, as the index
-    // holder keeps each file's indexes.
-    //
-    // Issue 25 (part arch25d): the storage layer's drive (DriveArchiveStore) and the file recovery that rebuilds an
-    // archive file's write history from its records after a restart (FileRecovery, StoredRecord2, WriteHistoryTracker).
-    //
-    // Issue 25 (part arch25g): the storage layer's write side that came in with 085 Archive.cs and PendingQueueStore.cs:
-    // the file links cache with its byte limit (ArchiveIndexPreloader over the built FileLinkCache), the write queues
-    // kept per stream (PendingQueueStore, served by ArchiveWriteHelpers), the archive's written-drive types
-    // (TransferRateMonitor) and the order in which drives are chosen (DriveStatus).
-    //
-    // Issue 25 (part arch25h): the archive engine's read-back by time. A stretch written on a DriveArchiveStore drive
-    // and recovered after a restart (FileRecovery) is read through the engine's media reader (ArchiveMediaReader), its
-    // stream (MediaContinuousReader) over a file reader on the FileReaderBase seek and batch reads, and the frame stream
-    // (RawFramesStream); and the storage layer's free space per drive for writing (StorageDriveSelector).
-    //
-    // Issue 25 (part arch25k): the archive engine's file reader (ArchiveFileReader, as the storage container makes it:
-    // the file's stream on its drive, the drive's read semaphore, the link table and the drives by id) reads back a
-    // stretch written on a drive folder by time, batch after batch, and a block moved to another drive through the
-    // pointer left in its place.
-    //
-    // Issue 25 (part arch25m): a drive's archive loaded back from its folder after a restart (ArchiveLoader, as
-    // StorageContainer loads each drive): the files found on the drive are matched to the saved folder indexes, their
-    // links handed to the links table, and a file no index holds is left for the indexless recovery.
-    //
-    // Issue 25 (part arch25o): the archive's clean-up by the configured depth (FilesCache, the drive's stream file
-    // index, as ArchiveManager2 makes it): a stream's files written on a drive folder over several days; the files
-    // past the channel's maximum depth are handed out oldest first and deleted from the drive as StorageContainer
-    // deletes them, the rest stay; the clean-up by free space (FileDeletionScheduler) then picks the oldest file past the minimum depth.
-    //
-    // Issue 25 (part arch25r): the archive mode of a channel, as the storage container asks it for a stream's file
-    // size (ChannelArchiveModeProvider over the common config reader StorageContainer is given): the channel's
-    // configured mode for its streams; a stream of a channel the config does not hold gets the default, Both. And the
-    // drives' order for a new file (ArchiveDriveHelper.SortDrives, StorageContainer's drive choice): drives whose
-    // writer has finished last, an overused drive (most of the pending chunks) before them, the least filled first.
-    //
-    // Issue 25 (part arch25t): the storage container (StorageContainer) on one DriveArchiveStore drive: loaded, handed a
-    // stream's frames, it picks the drive, makes the files there and writes them; released, it leaves the drive's
-    // channel info file; a new container loading the same drive finds the files again, from the first frame's time
-    // to the last, and the stream's channel.
+    // The archive's storage layer (085), on DriveArchiveStore drives in temp folders, without a running server:
+    // - the drives: which can be written (DriveAvailabilityTracker), a folder's file index kept beside the folder
+    //   (DriveWorkerStarterDummy, the index generator's ISequenceFilter), the writers that still hold data
+    //   (SynchronizerRegistry, PendingDataWatcher), the written-drive types (TransferRateMonitor), the order in which
+    //   drives are chosen (DriveStatus, and ArchiveDriveHelper.SortDrives for a new file: the least filled first, an
+    //   overused drive and drives whose writer has finished last) and the free space per drive for writing
+    //   (StorageDriveSelector);
+    // - the file record (ArchiveStreamKey, the layer's ArchiveFile and StreamKey) and FileInitializerDictionary, which
+    //   keeps a value per file by the file's description, folder and id, as the index holder keeps each file's indexes;
+    // - the file recovery that rebuilds an archive file's write history from its records after a restart (FileRecovery,
+    //   StoredRecord2, WriteHistoryTracker);
+    // - the file links cache with its byte limit (ArchiveIndexPreloader over FileLinkCache), the links saved in a
+    //   folder's index loaded back, and the write queues kept per stream (PendingQueueStore, served by
+    //   ArchiveWriteHelpers);
+    // - a drive's archive loaded back from its folder after a restart (ArchiveLoader, as StorageContainer loads each
+    //   drive): the files found on the drive matched to the saved folder indexes, their links handed to the links
+    //   table, a file no index holds left for the indexless recovery;
+    // - a stream's depth and the clean-up by the configured depth (FilesCache, the drive's stream file index, as
+    //   ArchiveManager2 makes it): the files past the channel's maximum depth handed out oldest first and deleted from
+    //   the drive as StorageContainer deletes them; the clean-up by free space (FileDeletionScheduler) then picks the
+    //   oldest file past the minimum depth;
+    // - the archive mode of a channel, as the storage container asks it for a stream's file size
+    //   (ChannelArchiveModeProvider): the channel's configured mode, or Both for a channel the config does not hold;
+    // - the storage container (StorageContainer) on one drive: handed a stream's frames, it makes the files and writes
+    //   them; released, it leaves the drive's channel info file, and a new container loading the same drive finds the
+    //   files and the stream's channel again;
+    // - the readers' semaphore (ULocker): a reader waits for a free slot and times out.
     public class ArchiveStorageTests
     {
         private class NoExternalSpace : IDriveSpaceInfo
@@ -529,10 +511,10 @@ namespace Backend.Tests
             try
             {
                 const long limit = 64L << 20;
-                var external = new ArchiveEngineTests.NoExternalSpace2();
+                var external = new ArchiveEngineTests.NoExternalSpace();
                 var first = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "a"), 0, limit, 4096), external, new ArchiveDrivesService(), 1);
-                var second = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "b"), 0, limit, 4096), new ArchiveEngineTests.NoExternalSpace2(), new ArchiveDrivesService(), 1);
-                var unreadable = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "c"), 0, limit, 4096), new ArchiveEngineTests.NoExternalSpace2(), null, 1);
+                var second = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "b"), 0, limit, 4096), new ArchiveEngineTests.NoExternalSpace(), new ArchiveDrivesService(), 1);
+                var unreadable = new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), Path.Combine(root, "c"), 0, limit, 4096), new ArchiveEngineTests.NoExternalSpace(), null, 1);
                 IIndexStore tracker = new StorageDriveSelector(new[] { first, second, unreadable });
 
                 var space = tracker.FindIndex(first, 1L << 20);
@@ -582,7 +564,7 @@ namespace Backend.Tests
                 Func<double, double, FileAccessEvent> file = (from, to) =>
                 {
                     var key = new ArchiveStreamKey(description, driveId, Guid.NewGuid(), Guid.NewGuid());
-                    var identity = new FileIdentity(new ChunkTimeKey(ArchiveEngineTests.Start4.AddHours(from), 0), new ChunkTimeKey(ArchiveEngineTests.Start4.AddHours(to), 0),
+                    var identity = new FileIdentity(new ChunkTimeKey(ArchiveEngineTests.FileReaderStart.AddHours(from), 0), new ChunkTimeKey(ArchiveEngineTests.FileReaderStart.AddHours(to), 0),
                         4096, driveId, key.FileId, default(PointD));
                     var handle = ArchiveRecord.AllocateNative(key, FileStatuses.Reading, identity);
                     handles.Add(handle);
@@ -595,14 +577,14 @@ namespace Backend.Tests
                 var c = file(20, 22);
                 foreach (var f in new[] { a, b, c })
                     files.RemoveFile(f); // the class's name for adding a file as its current one
-                Assert.Equal(7 / 24.0, files.GetTimeValue(ArchiveEngineTests.Start4.AddHours(22)), 9);
-                Assert.Equal(9 / 24.0, files.GetTimeValue(ArchiveEngineTests.Start4.AddHours(24)), 9);
-                Assert.Equal(7 / 24.0, files.GetTimeValue(ArchiveEngineTests.Start4.AddHours(40)), 9);
+                Assert.Equal(7 / 24.0, files.GetTimeValue(ArchiveEngineTests.FileReaderStart.AddHours(22)), 9);
+                Assert.Equal(9 / 24.0, files.GetTimeValue(ArchiveEngineTests.FileReaderStart.AddHours(24)), 9);
+                Assert.Equal(7 / 24.0, files.GetTimeValue(ArchiveEngineTests.FileReaderStart.AddHours(40)), 9);
 
                 // A file more than a day after the chain's first starts another; the gap between chains is clipped too.
                 var d = file(50, 51);
                 files.RemoveFile(d);
-                Assert.Equal(8 / 24.0, files.GetTimeValue(ArchiveEngineTests.Start4.AddHours(51)), 9);
+                Assert.Equal(8 / 24.0, files.GetTimeValue(ArchiveEngineTests.FileReaderStart.AddHours(51)), 9);
                 Assert.Equal(d.Pointer, files.GetParent(c).Pointer);
                 Assert.Equal(c.Pointer, files.GetNextSibling(d).Pointer);
                 Assert.Equal(b.Pointer, files.GetParent(a).Pointer);
@@ -611,11 +593,11 @@ namespace Backend.Tests
                 Assert.Equal(d.Pointer, files.GetCurrentEntry().Pointer);
                 DateTime oldest;
                 Assert.True(files.TryGetFileTime(driveId, out oldest));
-                Assert.Equal(ArchiveEngineTests.Start4, oldest);
+                Assert.Equal(ArchiveEngineTests.FileReaderStart, oldest);
 
                 // A file taken out (AddFile, the class's name) takes its days and its gaps with it.
                 files.AddFile(b);
-                Assert.Equal(5 / 24.0, files.GetTimeValue(ArchiveEngineTests.Start4.AddHours(51)), 9);
+                Assert.Equal(5 / 24.0, files.GetTimeValue(ArchiveEngineTests.FileReaderStart.AddHours(51)), 9);
                 Assert.Equal(c.Pointer, files.GetParent(a).Pointer);
             }
             finally
@@ -766,15 +748,8 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class NoExternalSpace2 : IDriveSpaceInfo
-        {
-            public long GetDriveOccupiedBytes()
-            {
-                return 0;
-            }
-        }
-
-        private sealed class Writer2 : IIndexedFlagSet
+        // A drive's writer as the drives' order sees it: its drive, whether it has finished and its pending chunks.
+        private sealed class DriveWriter : IIndexedFlagSet
         {
             public Guid DriveId { get; set; }
             public bool IsFinished { get; set; }
@@ -802,8 +777,8 @@ namespace Backend.Tests
             const long Gb = 1L << 30;
             var sizes = new[] { 100 * Gb, 100 * Gb, 200 * Gb, 100 * Gb };
             var drives = sizes.Select(size => new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), "/tmp/arch25r", 0, size, 4096),
-                new NoExternalSpace2(), null, 1)).ToList();
-            var writers = drives.Select(d => new Writer2 { DriveId = d.StorageDrive.DriveId, Pending = 100 }).ToList();
+                new NoExternalSpace(), null, 1)).ToList();
+            var writers = drives.Select(d => new DriveWriter { DriveId = d.StorageDrive.DriveId, Pending = 100 }).ToList();
             writers[0].IsFinished = true;
             writers[1].Pending = 1200; // 1200 of 1500 pending chunks: overused
             var made = new DriveUsageTracker(); // the bytes of the files made on each drive, as the writer base adds them

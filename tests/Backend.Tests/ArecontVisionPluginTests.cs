@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug95, session 23): the Arecont Vision plug-in (006 ArecontVisionPlugin.cs) loaded by the
-    // server's plug-in host; an H.264 channel made through the registry as the server makes it, its driver
-    // (ArecontRtspStream on 003's RtspFrameProvider) streaming from a stand-in camera on 127.0.0.1 (DevicePluginChannelTests'
-    // RTSP camera).
+    // The Arecont Vision plug-in (006 ArecontVisionPlugin.cs) loaded by the server's plug-in host: its type and
+    // formats, and an H.264 channel made through the registry as the server makes it, its driver (ArecontRtspStream on
+    // 003's RtspFrameProvider) streaming from stand-in cameras on 127.0.0.1 (AlfaVisionPluginTests' Arecont web camera,
+    // DevicePluginChannelTests' RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class ArecontVisionPluginTests
     {
@@ -37,7 +37,7 @@ namespace Backend.Tests
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
             var requests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(sdp, StapA, requests);
-            // Part arecont27: the camera names its RTSP port and sensor size on its web port (MediaPathBuilder).
+            // The camera names its RTSP port and sensor size on its web port (MediaPathBuilder).
             var web = AlfaVisionPluginTests.ArecontCamera(requests, ((IPEndPoint)rtsp.LocalEndpoint).Port, null);
             var chDef = new SecChannel
             {

@@ -24,6 +24,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // Sound frames and their formats: the sound frame queue (SoundFrameQueue) cutting frames into equal pieces, the WAV
+    // header (WavHeader) read from a wave file's start, and the AAC parser (AdtsFrameParser) of RTP AAC packets.
     [Collection("LogFacade.LogManager")]
     public class AudioFramesTests
     {

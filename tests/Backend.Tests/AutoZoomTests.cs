@@ -3,9 +3,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 35: the auto zoom (114): the visualizer's transformer zooms the viewer's frames into the rectangle of the
-    // analyst's last zoom event, a tenth of the way a frame. (Under Mono the plug-in's analyst, holding a WPF window,
-    // does not load, and its visualizer draws with WPF.)
+    // The auto zoom (114): the visualizer's transformer zooms the viewer's frames into the rectangle of the analyst's
+    // last zoom event, a tenth of the way a frame. (Under Mono the plug-in's analyst, holding a WPF window, does not
+    // load, and its visualizer draws with WPF.)
     public class AutoZoomTests
     {
         [Fact]

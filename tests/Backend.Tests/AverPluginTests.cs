@@ -11,16 +11,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part axis30, session 30): the two Axis H.264 streams moved out of the out Axis_MxxxPxxx_Qxxx_Cam.cs,
-    // each in the slot its first-commit plug-in names: an Axis M/P/Q channel's H.264 (AxisDevicePlugin: AxisSoundStream,
-    // media.amp read over HTTP) and an Aver discoverable channel's H.264 (MacroscopPlugin9: the RTSP AxisMotionStream,
-    // renamed AxisRtspMotionStream), made through the registry as the server makes them, against stand-in cameras on
-    // 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part mp9, session 24): the Aver plug-in (006 MacroscopPlugin9.cs) loaded by the server's plug-in
-    // host with its two types, and an FB2028-T1 channel's main H.264 stream played through LiveMediaStream from a
-    // stand-in RTSP camera on 127.0.0.1 (the driver's port 554 pointed at it); the ITCam plug-in (006 MideDor.AC-IPC1T2A.cs)
-    // and its JPEG channel read through TimeoutFrameProvider from a stand-in HTTP camera.
+    // The Aver plug-in (006 MacroscopPlugin9.cs) loaded by the server's plug-in host with its two types, and channels
+    // made through the registry as the server makes them, against stand-in cameras on 127.0.0.1: the discoverable
+    // type's H.264 (the RTSP AxisRtspMotionStream: the RTSP port read off param.cgi, media.amp played on it) and an
+    // FB2028-T1 channel's main H.264 stream played through LiveMediaStream (the driver's port 554 pointed at the
+    // stand-in RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class AverPluginTests
     {

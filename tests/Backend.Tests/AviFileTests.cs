@@ -14,6 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The AVI file reader (AviFile) over a minimal AVI file as a camera's archive holds it: its video frames with their
+    // times, and a seek past the end refused.
     [Collection("LogFacade.LogManager")]
     public class AviFileTests
     {

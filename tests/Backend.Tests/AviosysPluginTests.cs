@@ -18,23 +18,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part aviosys25 (session 25): the Aviosys plug-in (006 AviosysDevicePlugin) loaded by the
-    // server's plug-in host, and its two drivers of EnotevoRawCamDevCon.cs made through the registry as the server makes
-    // them against a stand-in camera on 127.0.0.1: the 9360's VideoDataReader (/vdata.v, the 16-byte packet headers) and
-    // the 9100's FrameStreamReader3 (/GetData.cgi, multipart parts); the AVTech plug-in (006 AvtechDevicePlugin) and its
-    // AvtechRtspStream against DeviceStreamsTests' web camera and DevicePluginChannelTests' RTSP camera (its 554 mapped).
-    //
-    // Devices (issue 24), part cam11 (session 11): the DevCon/<vendor> drivers of 006_MideDor/src/MideDor, each against a
-    // stand-in camera on 127.0.0.1 that answers one GET with a multipart reply of the given parts.
-    //
-    // Devices (issues 24, 29-31), part devPlug35 (session 21): the Compro plug-in (006 MacroscopPlugin46) and Compro.cs's
-    // DVR plug-in loaded by the server's plug-in host, a Compro channel's H.264 main stream (H267 on RtspFrameProvider)
-    // made through the registry as the server makes it against DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its
-    // 554 mapped to the stand-in's port), and the Compro input stream EventViewerStream (006 ProvTrassirEvents.cs, on
-    // LegacyFrameProvider's hooks) against DeviceStreamsTests' web camera.
-    //
-    // Devices 3 (issue 30), part devgo (session 8): the 006 plug-ins of files G to O brought in this round, registered by
-    // the server's plug-in host, a channel of each type started as the server starts it against a stand-in camera on
+    // The Aviosys plug-in (006 AviosysDevicePlugin) loaded by the server's plug-in host: its models, and channels made
+    // through the registry as the server makes them against a stand-in camera on 127.0.0.1: the 9360's VideoDataReader
+    // (/vdata.v, the 16-byte packet headers) and the 9100's FrameStreamReader3 (/GetData.cgi, multipart parts) of
+    // EnotevoRawCamDevCon.cs. Also the Aviosys drivers of 006_MideDor/src/MideDor's DevCon folder (the MPEG-4, MJPEG
+    // and TCP streams) and the IP Power 9212 switch's input stream and client, each against a stand-in camera on
     // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class AviosysPluginTests
@@ -184,7 +172,7 @@ namespace Backend.Tests
             Assert.Equal(pVop, TrendNetPluginTests.Bytes(frames[1]));
         }
 
-        // IpPowerAlarmSubStream (written, the IP Power 9212's inputs): with input processing on it reads the switch's model
+        // IpPowerAlarmSubStream (the IP Power 9212's inputs): with input processing on it reads the switch's model
         // from /setname.htm and its inputs from /ioreadr.htm with the password cookie, and reports the input that is on.
         [Fact]
         public void IpPowerAlarmStreamReportsTheSwitchsInputThatIsOn()
@@ -220,7 +208,7 @@ namespace Backend.Tests
             }
         }
 
-            // IpPowerModel.cs (the IP Power 9212 switch of AviosysDevicePlugin): the client sends the password in the
+        // IpPowerModel.cs (the IP Power 9212 switch of AviosysDevicePlugin): the client sends the password in the
         // switch's cookie, not in HTTP authentication, and tells the model from its /setname.htm page.
         [Fact]
         public void IpPowerClientSendsThePasswordCookieAndTellsTheModel()

@@ -17,14 +17,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 2 (issues 29, 24), part devAF4 (session 16): files 0-9 and A-F directly in 006_MideDor/src: the drivers
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part aviosys25 (session 25): the Aviosys plug-in (006 AviosysDevicePlugin) loaded by the
-    // server's plug-in host, and its two drivers of EnotevoRawCamDevCon.cs made through the registry as the server makes
-    // them against a stand-in camera on 127.0.0.1: the 9360's VideoDataReader (/vdata.v, the 16-byte packet headers) and
-    // the 9100's FrameStreamReader3 (/GetData.cgi, multipart parts); the AVTech plug-in (006 AvtechDevicePlugin) and its
-    // AvtechRtspStream against DeviceStreamsTests' web camera and DevicePluginChannelTests' RTSP camera (its 554 mapped).
+    // AVTech cameras, against stand-in cameras on 127.0.0.1: the AVTech plug-in (006 AvtechDevicePlugin) loaded by the
+    // server's plug-in host and a channel of its type made through the registry as the server makes it
+    // (AvtechRtspStream, against DeviceStreamsTests' web camera and DevicePluginChannelTests' RTSP camera, its 554
+    // mapped); the drivers of 006_MideDor/src: the PTZ controller, the audio output and the digital outputs.
     [Collection("LogFacade.LogManager")]
     public class AvtechPluginTests
     {
@@ -49,7 +45,7 @@ namespace Backend.Tests
             return Encoding.ASCII.GetString(bytes.ToArray());
         }
 
-            // AvtechPtzController: the capabilities read from Capability.cgi (pan and tilt give the eight directions, zoom the
+        // AvtechPtzController: the capabilities read from Capability.cgi (pan and tilt give the eight directions, zoom the
         // continuous zoom); a continuous move and a zoom go to the camera's serial port as the PTZ protocol's packets.
         [Fact]
         public void AvtechPtzControllerReadsItsCapabilitiesAndWritesTheMoveAndZoomPacketsToTheSerialPort()

@@ -24,54 +24,23 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part dev25t (session 16): the Axis PTZ camera's optics (006's MideDor/OpticsSetup:
-    // zoom and focus through /axis-cgi/opticssetup.cgi) on its device command interface IStringStorage, answered with
-    // the camera's own poll reply, and the camera's command sender (MideDor/AxisCameraCommands) against a stand-in
-    // Axis camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part axis30, session 30): the two Axis H.264 streams moved out of the out Axis_MxxxPxxx_Qxxx_Cam.cs,
-    // each in the slot its first-commit plug-in names: an Axis M/P/Q channel's H.264 (AxisDevicePlugin: AxisSoundStream,
-    // media.amp read over HTTP) and an Aver discoverable channel's H.264 (MacroscopPlugin9: the RTSP AxisMotionStream,
-    // renamed AxisRtspMotionStream), made through the registry as the server makes them, against stand-in cameras on
-    // 127.0.0.1.
-    //
-    // Devices (issue 24), part dev24g (session 17): AudioStreamBase, the base of the 006 talk-back streams, joined to 003's
-    // SoundQueueStreamBase; the streams that came in, each as a channel's loudspeaker stream (a CameraService's SendSound)
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Devices (issue 24), part dev24n (session 18): the Axis audio receive (AxisAudioReceiver on AxisAudioStreamReaderBase,
-    // its SoundFrameAssembler = 003's AudioFrameDispatcher, its multipart parser = HttpBodyChunkParser) against part
-    // dev24j's stand-in camera on 127.0.0.1 sending /axis-cgi/audio/receive.cgi's multipart sound.
-    //
-    // Devices (issues 24, 29-31), part dev24s (session 19): the Axis helper AxisStreamingSource (in on the joined AudioCodec =
-    // CodecBase) reads the camera's audio codec from /axis-cgi/param.cgi of a stand-in camera on 127.0.0.1; MacroscopPlugin18's
-    // MPEG-4 driver Mpeg4FrameProvider3 (on MultipartAvStreamBase, its VideoFrameSource/SoundFrameSource joined) streams
-    // from part dev24j's stand-in HTTP camera.
-    //
-    // Devices 2 (issue 29), part dev5ab (session 10): drivers of 006_MideDor/src (digits, A, B) brought in this round,
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Devices (issues 30, 24), part devGO3 (session 15): the Axis camera's IR light control (006's LightController) on
-    // its device command interface IStringStorage, answered with the camera's own replies: its parameter list and its
-    // light control API's light information.
-    //
-    // Issues 24, 29-31 (part devPlug47, session 22): the Axis plug-in (AxisDevicePlugin) loaded by the server's plug-in
-    // host, and a 2xx channel's H.264 stream (AxisSoundStream since part axis30) made through the registry as the server
-    // makes it, its video from DeviceStreamsTests' stand-in web camera on 127.0.0.1.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part axis27, session 27): the first-commit Axis drivers the Axis plug-in (AxisDevicePlugin) names,
-    // joined in place of the aliases to other built classes: an M/P/Q channel made through the registry as the server
-    // makes it, against DeviceStreamsTests' stand-in web camera on 127.0.0.1: its PTZ (AxisPtzCamera, ptz.cgi) and its sound
-    // slot (AxisAudioReceiveStream, receive.cgi singlepart with the codec off param.cgi).
-    //
-    // Part opts13: 006's RTSP streams on the built RtspFrameProvider that set their options through StreamOptions4 (the
-    // base's RTSP client settings), against a stand-in RTSP camera on 127.0.0.1.
-    //
-    // Files M-Z of 006_MideDor/src (issues 24, 29-31), part other16b (session 12): the SDP track parsers, each
-    // on the DESCRIBE answer its camera sends.
+    // Axis cameras, each against stand-in cameras on 127.0.0.1:
+    // - the Axis plug-in (AxisDevicePlugin) loaded by the server's plug-in host: its types, and channels made through
+    //   the registry as the server makes them: a 2xx channel's and an M/P/Q channel's H.264 (AxisSoundStream, media.amp
+    //   read over HTTP), an M/P/Q channel's JPEG (AxisMotionStream), its PTZ (AxisPtzCamera, ptz.cgi) and its sound
+    //   slot (AxisAudioReceiveStream, receive.cgi singlepart with the codec off param.cgi);
+    // - the Axis PTZ camera's optics (006's MideDor/OpticsSetup: zoom and focus through /axis-cgi/opticssetup.cgi) and
+    //   IR light control (006's LightController) on its device command interface IStringStorage, answered with the
+    //   camera's own replies, and the camera's command sender (MideDor/AxisCameraCommands);
+    // - the talk-back stream AxisAudioTransmitter (on AudioStreamBase, on 003's SoundQueueStreamBase) as a channel's
+    //   loudspeaker stream (a CameraService's SendSound), and the audio receive (AxisAudioReceiver on
+    //   AxisAudioStreamReaderBase, its SoundFrameAssembler = 003's AudioFrameDispatcher, its multipart parser =
+    //   HttpBodyChunkParser) from /axis-cgi/audio/receive.cgi's multipart sound;
+    // - the helpers and drivers of 006_MideDor/src: AxisStreamingSource reading the camera's audio codec from
+    //   /axis-cgi/param.cgi, the SD card archive (AxisArchiveProvider), the firmware version, the 2xx PTZ adapter, the
+    //   digital outputs and input status, the RTSP H.264 stream on the built RtspFrameProvider (RtspH264Provider), and
+    //   the panoramic view areas (PanoramicModeResolver). The stand-in cameras and helpers declared here serve other
+    //   plug-ins' tests too.
     [Collection("LogFacade.LogManager")]
     public class AxisPluginTests
     {
@@ -532,7 +501,7 @@ namespace Backend.Tests
 
         // The camera's side of IStringStorage: GETs answered from its parameter list, POSTs to the light control API
         // answered with its lights; every command is kept in the order it came.
-        private sealed class AxisCamera2 : IStringStorage
+        private sealed class AxisLightsCamera : IStringStorage
         {
             public readonly List<string> Commands = new List<string>();
             public string Parameters;
@@ -567,7 +536,7 @@ namespace Backend.Tests
         [Fact]
         public void LightControllerFindsTheIrCutFilterAndSwitchesTheCamerasIrLights()
         {
-            var camera = new AxisCamera2
+            var camera = new AxisLightsCamera
             {
                 Parameters = "root.Brand.ProdNbr=Q6045-E\nroot.ImageSource.I0.DayNight.IrCutFilter=auto\nroot.PTZ.Various.V1.IrCutFilter=auto\n",
                 LightInformation = Lights,
@@ -597,7 +566,7 @@ namespace Backend.Tests
         public void LightControllerStaysOffWhenTheCameraHasNoLightControlApi()
         {
             // An older camera answers the light API with an error page, not JSON: no light command is ever sent.
-            var camera = new AxisCamera2
+            var camera = new AxisLightsCamera
             {
                 Parameters = "root.PTZ.Various.IrCutFilter=on\n",
                 LightInformation = "<html><body>404 Not Found</body></html>",
@@ -622,13 +591,13 @@ namespace Backend.Tests
             Assert.Equal("P(13xx,14xx,32xx,33xx), Q16xx, M1145(-L)", types[new Guid("E3F62966-ACC3-4BC0-88DD-D391FCF9516F")].DevTypeModelName);
         }
 
-        // A 2xx channel's main stream in H.264 is the first commit's AxisSoundStream (part axis30; was pointed at the
-        // RTSP AxisRtspSubStream): /axis-media/media.amp?videocodec=h264 read over HTTP, the body an H.264 key frame.
+        // A 2xx channel's main stream in H.264 is AxisSoundStream: /axis-media/media.amp?videocodec=h264 read over HTTP,
+        // the body an H.264 key frame.
         [Fact]
         public void Axis2xxChannelStreamsH264FromMediaAmpOverHttp()
         {
             var webRequests = new List<string>();
-            var camera = StandInCameras.HttpCamera(AxisPluginTests.H264Part, webRequests);
+            var camera = StandInCameras.HttpCamera(H264Part, webRequests);
             var chDef = new SecChannel
             {
                 Id = Guid.NewGuid(), Name = "axis", DevTypeId = Axis2xx, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
@@ -660,8 +629,8 @@ namespace Backend.Tests
                 Assert.StartsWith("GET /axis-media/media.amp?videocodec=h264", webRequests[0]);
         }
 
-        // An M/P/Q channel's main stream in JPEG is the written AxisMotionStream: the camera's MJPEG page over HTTP, its
-        // pictures handed on.
+        // An M/P/Q channel's main stream in JPEG is AxisMotionStream: the camera's MJPEG page over HTTP, its pictures
+        // handed on.
         [Fact]
         public void AxisMpqChannelStreamsJpegFromTheMjpegPage()
         {
@@ -887,7 +856,7 @@ namespace Backend.Tests
 
         private static readonly Guid AxisMpq = new Guid(AxisDevicePlugin.AxisMxxxxDeviceGuid);
 
-        private static ICameraServiceProvider Channel2(TcpListener camera)
+        private static ICameraServiceProvider MpqChannel(TcpListener camera)
         {
             var chDef = new SecChannel
             {
@@ -910,7 +879,7 @@ namespace Backend.Tests
                 path.Contains("query=presetposall") ? "presetposno1=Door\r\npresetposno2=Gate\r\n" : "", requests);
             try
             {
-                var ptz = ((CameraStreamProvider)Channel2(camera)).GetPtzController();
+                var ptz = ((CameraStreamProvider)MpqChannel(camera)).GetPtzController();
                 Assert.IsType<AxisPtzCamera>(ptz);
                 ptz.Reinitialization();
                 Assert.Equal(new[] { "Door", "Gate" }, ptz.GetPresetsNames());
@@ -936,7 +905,7 @@ namespace Backend.Tests
             var camera = StandInCameras.HttpCamera(path => path.StartsWith("/axis-cgi/param.cgi")
                 ? System.Text.Encoding.ASCII.GetBytes("root.Audio.A0.AudioEncoding=g711\r\nroot.Audio.A0.BitRate=64000\r\nroot.Audio.A0.SampleRate=8000\r\n")
                 : sound, requests);
-            var cameraService = Channel2(camera);
+            var cameraService = MpqChannel(camera);
             var frames = new List<NewRawFrameEventArgs>();
             cameraService.NewRawFrame += (sender, args) => { lock (frames) frames.Add(args); };
             cameraService.StartStream(ChannelStreamTypes.SoundMainStream);
@@ -968,7 +937,7 @@ namespace Backend.Tests
 
         // An address without a port: the camera's RTSP port (554 in the stream) is the stand-in's, entered as the channel's
         // external RTSP port.
-        internal static ConnectionParameters Camera3(TcpListener rtsp, string address)
+        internal static ConnectionParameters ParamsWithRtspPort(TcpListener rtsp, string address)
         {
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "opts13-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
@@ -984,7 +953,7 @@ namespace Backend.Tests
             var rtsp = DevicePluginChannelTests.RtspCamera(H264Sdp, StapA, requests);
             try
             {
-                var driver = create(Camera3(rtsp, address(rtsp)));
+                var driver = create(ParamsWithRtspPort(rtsp, address(rtsp)));
                 var frames = new List<Gardalor.Frames.RawFrame>();
                 driver.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
                 driver.StartSessionInternal();
@@ -1005,8 +974,8 @@ namespace Backend.Tests
             }
         }
 
-        // A stand-in HTTP camera: answers each request (one a connection) with the body given.
-        private static TcpListener HttpCamera2(string body, List<string> requests)
+        // A stand-in HTTP camera: answers each request (one a connection) with the body given, keeping each request's head.
+        private static TcpListener OneBodyCamera(string body, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -1043,7 +1012,7 @@ namespace Backend.Tests
             {
                 var describe = Describe(rtsp =>
                 {
-                    http = HttpCamera2("RTSPCmdPort=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", requests);
+                    http = OneBodyCamera("RTSPCmdPort=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", requests);
                     return "127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port;
                 }, c => new RtspH264Provider(c, new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 }));
                 Assert.Matches(@"^DESCRIBE rtsp://127\.0\.0\.1:\d+/3gpp ", describe);

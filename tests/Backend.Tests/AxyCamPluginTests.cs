@@ -11,12 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug68, session 23): the EtroVision plug-in (EtroVisionPlugin) loaded by the server's
-    // plug-in host; an EVxxxx/Nxx channel made through the registry as the server makes it, its main stream (LiveSubStream)
-    // reading the RTSP path from the stand-in camera's /config/stream.cgi (CameraStreamConfigReader) and streaming the
-    // H.264 there from a stand-in RTSP camera on 127.0.0.1 (the channel's port 554 pointed at it); the Dynacolor plug-in
-    // (DynacolorPlugin.cs) the same way, its main stream (DynacolorMotionDetectionStream) playing the format's "/h264";
-    // the AxyCam plug-in (ProtVrsAlarmDVR.cs), an ATN channel's main stream (RtspAudioStream) playing "/1".
+    // The AxyCam plug-in (ProtVrsAlarmDVR.cs) loaded by the server's plug-in host: its types, and an ATN channel made
+    // through the registry as the server makes it, its main stream (RtspAudioStream) playing "/1" from a stand-in RTSP
+    // camera on 127.0.0.1 (the channel's port 554 pointed at it).
     [Collection("LogFacade.LogManager")]
     public class AxyCamPluginTests
     {

@@ -13,10 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part belravio25, session 25): the BELRAVIO plug-in (006 CameraDevicePlugin.cs, D77FDBF1-...) loaded
-    // by the server's plug-in host with its five types; a CI-Dv2 channel's main stream played through
-    // BersanMjpegStreamProvider from a stand-in RTSP camera on 127.0.0.1 (the driver's port 37777 pointed at it), and the
-    // ERD board's inputs read over SNMPv1 from a stand-in agent on 127.0.0.1.
+    // The BELRAVIO plug-in (006 CameraDevicePlugin.cs, D77FDBF1-...) loaded by the server's plug-in host with its five
+    // types; a CI-Dv2 channel's main stream played through BersanMjpegStreamProvider from a stand-in RTSP camera on
+    // 127.0.0.1 (the driver's port 37777 pointed at it), and the ERD board's inputs read over SNMPv1 from a stand-in
+    // agent on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class BelravioPluginTests
     {

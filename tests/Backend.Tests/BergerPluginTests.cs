@@ -13,10 +13,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug55, session 22): the Berger plug-in (BergerPlugin) loaded by the server's plug-in host;
-    // a BG-IPX20 channel made through the registry as the server makes it, its H.264 main stream (UrlStreamProvider, the
-    // type the plug-in maps each configured stream's video and sound names to) streaming from a stand-in RTSP camera on
-    // 127.0.0.1 (the channel's port 554 pointed at it).
+    // The Berger plug-in (BergerPlugin) loaded by the server's plug-in host: its types; a BG-IPX20 channel made through
+    // the registry as the server makes it, its H.264 main stream (UrlStreamProvider, the type the plug-in maps each
+    // configured stream's video and sound names to) streaming from a stand-in RTSP camera on 127.0.0.1 (the channel's
+    // port 554 pointed at it); the BG-IP4X kit's discovery filter and its alarm stream (AxyCamAdSeriesAlarmSubStream)
+    // against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class BergerPluginTests
     {

@@ -18,18 +18,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug69, session 23): the Bosch plug-in (006 BoschPlugin.cs) loaded by the server's plug-in
-    // host; a channel of its type made through the registry as the server makes it, against stand-ins on 127.0.0.1
-    // (DeviceStreamsTests' web camera, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port): its video
-    // (BoschVideoStream, part axis27; before it BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP); the Bersan plug-in (006 DeviceRegistrationPlugin.cs)
-    // likewise, its BSI-S530 channel's video (BersanRtspStreamProvider).
-    //
-    // Devices 2 (issue 29), part devAF2 (session 15): the drivers and parsers of 006_MideDor/src ([0-9A-F]*) that came
-    // in, each against a stand-in camera on 127.0.0.1 or a camera's own text.
-    //
-    // Issues 24, 29-31 (part shells24, session 24): the written classes that did no work, mended, each through the channel
-    // its plug-in makes from the server's registry, against stand-ins on 127.0.0.1: the Bersan S530's and the EtroVision
-    // EVxxxx's outputs, the EVxxxx's PTZ, the Polyvision PVC's PTZ and the SyleBex CO-PRO's inputs.
+    // The Bersan plug-in (006 DeviceRegistrationPlugin.cs) loaded by the server's plug-in host: its types, and a
+    // BSI-S530 channel made through the registry as the server makes it, against stand-ins on 127.0.0.1: its video
+    // (BersanRtspStreamProvider, on the port of its network page) and its outputs. Also the Bersan drivers of
+    // 006_MideDor/src: the device client's two-step login and the inputs helper on the ONVIF message.
     [Collection("LogFacade.LogManager")]
     public class BersanPluginTests
     {

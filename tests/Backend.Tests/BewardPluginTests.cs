@@ -26,60 +26,24 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part beward24, session 24): the Beward plug-in (BewardDevicePlugin.cs) loaded by the server's
-    // plug-in host; its B-Series channel made through the registry as the server makes it, the main stream
-    // (BewardBSeriesVideoSubStream, joined to the built Beward RTSP stream RtspStreamProviderPrimary) asking the RTSP port
-    // of DeviceStreamsTests' stand-in web camera and playing DevicePluginChannelTests' stand-in RTSP camera there, on 127.0.0.1.
-    //
-    // Issues 29-31 (part archbase29, session 29): the Beward plug-in's BD-series archive plays through the first commit's
-    // own BDSeriesArchiveSourceManager (on 003's ArchivePlaybackSource): the record files listed by storagemanagement.cgi,
-    // each downloaded (BewardArchiveSearch on FileDownloadPipeline, HttpFragmentSource) from a stand-in web camera
-    // (DeviceStreamsTests) on 127.0.0.1 and read as AVI (StreamParsersTests' file).
-    //
-    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
-    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Devices 2 (issue 29), part dev5ab (session 10): drivers of 006_MideDor/src (digits, A, B) brought in this round,
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Devices 2 (issue 29), part devAF (session 14): the drivers of 006_MideDor/src ([0-9A-F]*) that came in, each
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 4 (issue 31, with 24), part devPZ3 (session 15): the stream readers and packet parsers of 006_MideDor/src
-    // (P-R) that came in: the frame reader that hands on each read whole, the B-series camera's packet, frame and
-    // frame-descriptor headers and the audio descriptor they read, each over a camera's bytes laid out as they parse them.
-    //
-    // Devices 4 (issues 24, 31), part devPZ (session 14): files P-Z directly in 006_MideDor/src: the camera's built-in
-    // analytics events read off its metadata stream, and the archive's packed frame times.
-    //
-    // Issues 29-31 (part gapalias30a, session 30): the Beward plug-in's BK (ZL_NVR) type, whose live stream is the
-    // recorder's RealMonitorSubStream, plays its archive through the recorder's DvrArchiveSubStream (its
-    // BewardBkPlaybackSubStream/BewardBkArchiveProvider re-pointed from the Beward cameras' playback), against
-    // ScsiPluginTests' stand-ins on 127.0.0.1 (DeviceStreamsTests' web recorder, DevicePluginChannelTests' RTSP recorder).
-    //
-    // Issues 29-31 (part misc26a, session 26): the first commit's own drivers joined to the plug-ins that name them, each
-    // streamed through the plug-in as the server's plug-in host registers it, from a stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part beward27b, session 27): the Beward plug-in's BDR-xxV archive plays through the first commit's
-    // own ArchivePlaybackStream4 (in place of the alias to BewardBSeriesPlaybackSubStream), from a stand-in web recorder
-    // (DigitalOutputsControllerTests) and RTSP recorder (DevicePluginChannelTests) on 127.0.0.1.
-    //
-    // Issues 29-31 (part beward27, session 27): the Beward plug-in's BDR recorder type streams through the first commit's
-    // own BewardBdr6vProvider (Beward_BDR6V_CapturerCore.cs), from a stand-in recorder on 127.0.0.1.
-    //
-    // Issues 29-31 (part r1, session 38): the Beward plug-in's repointed aliases, each through the registry as the server
-    // makes the channel, against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 29-31 (part slots31, session 31): the stream slots the server's channels start, and the drivers the plug-ins
-    // fill them with.
-    //
-    // Issues 24, 29-31 (part sweep25a, session 25): the Beward BDR-xxV recorder's inputs stream, the first-commit
-    // CameraStreaming.Bdr16vAlarmStream that BewardDevicePlugin registers as BDR16V_AlarmSubStream, made through the
-    // registry as the server makes it and polling a stand-in recorder on 127.0.0.1.
+    // The Beward plug-in (BewardDevicePlugin.cs) loaded by the server's plug-in host, its channels made through the
+    // registry as the server makes them and the Beward drivers of 006_MideDor/src, each against stand-ins on 127.0.0.1:
+    // - the B-Series main stream (BewardBSeriesVideoSubStream, built as the Beward RTSP stream
+    //   RtspStreamProviderPrimary) asking the RTSP port of DeviceStreamsTests' stand-in web camera and playing
+    //   DevicePluginChannelTests' stand-in RTSP camera there, and its playback;
+    // - the BD-series archive through BDSeriesArchiveSourceManager (on 003's ArchivePlaybackSource): the record files
+    //   listed by storagemanagement.cgi, each downloaded (BewardArchiveSearch on FileDownloadPipeline,
+    //   HttpFragmentSource) and read as AVI (AviFileTests' file), and the BD series' inputs;
+    // - the BK (ZL_NVR) type, whose live stream is the recorder's RealMonitorSubStream, playing its archive through the
+    //   recorder's DvrArchiveSubStream (ScsiPluginTests' stand-ins);
+    // - the BDR recorder types: the BDR-xxV archive through ArchivePlaybackStream4, the BDR6V stream
+    //   (BewardBdr6vProvider, Beward_BDR6V_CapturerCore.cs) and the BDR-xxV inputs stream
+    //   (CameraStreaming.Bdr16vAlarmStream, registered as BDR16V_AlarmSubStream);
+    // - the N series' motion streams, as the server starts a channel's camera motion detector (MdStream), its talk-back
+    //   and outputs;
+    // - the UDP device finder on 003's UdpDeviceFinderBase (on the finders' own ports, fixed by their code), the PTZ
+    //   controller, the archive provider, and the B-series camera's packet, frame and frame-descriptor headers and the
+    //   archive's packed frame times, each over a camera's bytes laid out as they parse them.
     [Collection("LogFacade.LogManager")]
     public class BewardPluginTests
     {
@@ -630,8 +594,8 @@ namespace Backend.Tests
         }
 
         // Beward N13xxx/N35110: MotionStream.cs's MotionStream reads the camera's motion stream
-        // /cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5 (parts split at "--myboundary") through the first
-        // commit's MotionDetectionHelper: a part's "mdN=on" is motion, "mdN=off" its end.
+        // /cgi-bin/admin/detection?type=motion&group=0,1,2,3,4,5 (parts split at "--myboundary") through
+        // MotionDetectionHelper: a part's "mdN=on" is motion, "mdN=off" its end.
         [Fact]
         public void BewardNSeriesMotionDetectionStreamReportsTheCamerasMotionParts()
         {
@@ -782,12 +746,12 @@ namespace Backend.Tests
                 try
                 {
                     Assert.Equal("BewardBdr6vProvider", driver.GetType().Name);
-                    // The same provider serves the type's inputs and motion slots, as the first commit maps them.
+                    // The same provider serves the type's inputs and motion slots, as the plug-in maps them.
                     var slots = ((Gardalor.IpDevices.Registration.CameraService)cameraService).SubStreamTypes;
                     Assert.Equal("BewardBdr6vProvider", slots[ChannelStreamTypes.IO].Name);
                     Assert.Equal("BewardBdr6vProvider", slots[ChannelStreamTypes.MotionDetection].Name);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000), string.Join("|", requests.ToArray()));
-                    // Its outputs controller (the first commit's GardalorCameraEmulator) switches the relay by POST under
+                    // Its outputs controller (GardalorCameraEmulator) switches the relay by POST under
                     // the session's THREAD_ID.
                     var outputs = ((IDigitalOutputsControllerFactory)driver).CreateDigitalOutputsController();
                     outputs.Reinitialization();
@@ -902,7 +866,7 @@ namespace Backend.Tests
         // The server starts a channel's camera motion detector as MdStream when the channel's IsCamMDEnabled is on
         // (RealTimeChannelManager.StartRtChannel); the Beward N series 13xxx type fills the camera's motion detection
         // under MotionDetection only (the name the proxy's processor gates on the same flag). The camera service runs
-        // that driver (the first commit's MotionStream), which asks the camera's motion alarms.
+        // that driver (MotionStream), which asks the camera's motion alarms.
         [Fact]
         public void ServersMdStreamRunsTheMotionDetectionDriverABewardTypeRegisters()
         {

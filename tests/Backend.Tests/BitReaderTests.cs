@@ -2,9 +2,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The bit reader (BitReader) the H.264/HEVC parameter-set readers rest on: bits most significant first, Exp-Golomb
+    // codes.
     public class BitReaderTests
     {
-        // What the H.264/HEVC parameter-set readers rest on: bits most significant first, Exp-Golomb codes.
         private sealed class InOrder : BitSource
         {
             public override int ReadBit(BitReader reader, int bytePosition) => bytePosition;

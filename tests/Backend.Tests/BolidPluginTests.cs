@@ -12,11 +12,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part belravio24, session 24): the Bolid and TrueIP (Belravio) plug-ins (006 BolidPlugin.cs,
-    // BelravioPlugin.cs) loaded by the server's plug-in host, both registering their type through the Belravio
-    // Melnonex-clone registration (CameraRegistration); a Bolid VCI channel made through the registry as the server makes
-    // it streams its main stream over RTSP (RealMonitorStreamProvider) from DevicePluginChannelTests' RTSP camera, its 554
-    // mapped to the stand-in's port; its outputs are read from ZavioPluginTests' web camera.
+    // The Bolid plug-in (006 BolidPlugin.cs) loaded by the server's plug-in host, registering its type through the
+    // Belravio Melnonex-clone registration (CameraRegistration); a Bolid VCI channel made through the registry as the
+    // server makes it streams its main stream over RTSP (RealMonitorStreamProvider) from DevicePluginChannelTests' RTSP
+    // camera, its 554 mapped to the stand-in's port; its outputs are read from ZavioPluginTests' web camera. All on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class BolidPluginTests
     {

@@ -16,14 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug69, session 23): the Bosch plug-in (006 BoschPlugin.cs) loaded by the server's plug-in
-    // host; a channel of its type made through the registry as the server makes it, against stand-ins on 127.0.0.1
-    // (DeviceStreamsTests' web camera, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port): its video
-    // (BoschVideoStream, part axis27; before it BoschRtspSubStream) and its PTZ (PtzController10, RCP over HTTP); the Bersan plug-in (006 DeviceRegistrationPlugin.cs)
-    // likewise, its BSI-S530 channel's video (BersanRtspStreamProvider).
-    //
-    // Devices 2 (issue 29), part dev5ab (session 10): drivers of 006_MideDor/src (digits, A, B) brought in this round,
-    // against stand-in cameras on 127.0.0.1.
+    // The Bosch plug-in (006 BoschPlugin.cs) loaded by the server's plug-in host: its type, and a channel of it made
+    // through the registry as the server makes it, against stand-ins on 127.0.0.1 (DeviceStreamsTests' web camera,
+    // DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port): its video (BoschVideoStream), its
+    // inputs and its PTZ (PtzController10, RCP over HTTP). Also BoschStreamSource, the RTSP streams of
+    // MacroscopPlugin2.2's Bosch type, against a stand-in RTSP camera.
     [Collection("LogFacade.LogManager")]
     public class BoschPluginTests
     {

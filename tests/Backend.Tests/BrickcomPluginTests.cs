@@ -14,16 +14,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug23, session 20): the Brickcom plug-in (BrickcomPlugin) loaded by the server's plug-in
-    // host, and its channel's main stream (BrickcomMediaPlayerStream on 003's RtspFrameProvider) made through the
-    // registry as the server makes it: the stream's path and size asked of DeviceStreamsTests' stand-in web camera, the
-    // video from DevicePluginChannelTests' stand-in RTSP camera (its 554 mapped to the stand-in's port), both on 127.0.0.1.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // Part opts13: 006's RTSP streams on the built RtspFrameProvider that set their options through StreamOptions4 (the
-    // base's RTSP client settings), against a stand-in RTSP camera on 127.0.0.1.
+    // The Brickcom plug-in (BrickcomPlugin) loaded by the server's plug-in host, and its channel made through the
+    // registry as the server makes it, against stand-ins on 127.0.0.1: its main stream (BrickcomMediaPlayerStream on
+    // 003's RtspFrameProvider), the stream's path and size asked of DeviceStreamsTests' stand-in web camera, the video
+    // from DevicePluginChannelTests' stand-in RTSP camera (its 554 mapped to the stand-in's port); its alarm stream and
+    // its PTZ (CgiPtzController7). Also the second stream (BrickcomSecondStreamProvider), on the built
+    // RtspFrameProvider, which sets its options through StreamOptions4 (the base's RTSP client settings).
     [Collection("LogFacade.LogManager")]
     public class BrickcomPluginTests
     {
@@ -82,7 +78,7 @@ namespace Backend.Tests
                 Assert.Contains("/stream/bidirect/channel1 ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
         }
 
-        // The plug-in's alarm stream (Tantos_TSiC211F_AlarmSubStream, written): with input processing on it reads the
+        // The plug-in's alarm stream (Tantos_TSiC211F_AlarmSubStream): with input processing on it reads the
         // camera's gpio.cgi answer and reports di1's state as the server's input 1.
         [Fact]
         public void AlarmStreamReportsTheCamerasFirstInput()
@@ -143,7 +139,7 @@ namespace Backend.Tests
 
         // BrickcomSecondStreamProvider: the sub stream asks for /stream2 on the RTSP port, with the Brickcom player's
         // user agent, and hands on the key frame. The sub stream is the channel's alternative stream as the server makes
-        // it (StreamTypes.Extra; session 31: the drivers' StreamTypes.Sub is its name, not a stream of its own).
+        // it (StreamTypes.Extra: the drivers' StreamTypes.Sub is its name, not a stream of its own).
         [Fact]
         public void BrickcomSecondStreamDescribesStream2WithTheBrickcomUserAgent()
         {

@@ -17,9 +17,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug70, session 23): the BRINEVAN plug-in (006 MacroscopPlugin24.cs) loaded by the
-    // server's plug-in host; its ABR type's MJPEG main stream (MjpegCameraSource, the VDG HTTP stream) from
-    // DeviceStreamsTests' web camera on 127.0.0.1: the codec asked of /GetMultimedia.cgi, then the VDG packets of /GetStream.cgi.
+    // The BRINEVAN plug-in (006 MacroscopPlugin24.cs) loaded by the server's plug-in host; its ABR type's MJPEG main
+    // stream (MjpegCameraSource, the VDG HTTP stream) from DeviceStreamsTests' web camera on 127.0.0.1: the codec asked
+    // of /GetMultimedia.cgi, then the VDG packets of /GetStream.cgi. Also the Brinevan family's GPIO outputs and inputs
+    // helper, against a stand-in camera's CGI pages on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class BrinevanPluginTests
     {

@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug87, session 23): the BSP plug-in (006 MacroscopPlugin16.cs, F9330237-...) loaded by the
-    // server's plug-in host with its seven types; a "BO,DO,DI)20" channel made through the registry as the server makes it:
-    // its main stream (PortOverrideCameraService, on the built PSIA stream) takes the path from the camera's ISAPI
-    // streaming channel list of DigitalOutputsControllerTests' stand-in web camera but plays it on the RTSP port 554 (here set to
+    // The BSP plug-in (006 MacroscopPlugin16.cs, F9330237-...) loaded by the server's plug-in host with its seven
+    // types; a "BO,DO,DI)20" channel made through the registry as the server makes it: its main stream
+    // (PortOverrideCameraService, on the built PSIA stream) takes the path from the camera's ISAPI streaming channel
+    // list of DigitalOutputsControllerTests' stand-in web camera but plays it on the RTSP port 554 (here set to
     // DevicePluginChannelTests' stand-in RTSP camera), not on the port the list names.
     [Collection("LogFacade.LogManager")]
     public class BspPluginTests

@@ -17,16 +17,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issue 24), part dev24g (session 17): AudioStreamBase, the base of the 006 talk-back streams, joined to 003's
-    // SoundQueueStreamBase; the streams that came in, each as a channel's loudspeaker stream (a CameraService's SendSound)
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 2 (issue 29), part dev5ab (session 10): drivers of 006_MideDor/src (digits, A, B) brought in this round,
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
+    // The BVT cameras' vendor protocol (006_MideDor/src), against a stand-in camera on 127.0.0.1: the control link
+    // (BvtProtocolClient on the camera's port 6000), the live stream (BvtLiveStream) and the talk-back stream
+    // (BvtVideoStream over BvtClient, on AudioStreamBase, the base of the 006 talk-back streams, on 003's
+    // SoundQueueStreamBase) as a channel's loudspeaker stream (a CameraService's SendSound). The drivers are made as
+    // their plug-ins make them.
     [Collection("LogFacade.LogManager")]
     public class BvtProtocolTests
     {

@@ -13,13 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part caldabex33b, session 33): the CaldaBex plug-in (CaldabexPlugin.cs, under its own id) loaded by the
-    // server's plug-in host, and its Vingtor type's main stream (RtspStreamProvider7 on the written RtspFrameProviderBase4,
-    // its client RtspFrameSource on the built Acumen RTSP source) against stand-in cameras on 127.0.0.1: the web page
-    // giving the RTSP listen port, and DevicePluginChannelTests' RTSP camera.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
+    // The CaldaBex plug-in (CaldabexPlugin.cs, under its own id) loaded by the server's plug-in host: its types, and
+    // its Vingtor type's main stream (RtspStreamProvider7 on RtspFrameProviderBase4, its client RtspFrameSource on the
+    // built Acumen RTSP source) against stand-in cameras on 127.0.0.1: the web page giving the RTSP listen port, and
+    // DevicePluginChannelTests' RTSP camera. Also its PTZ controller (PtzCameraController4) of 006_MideDor/src.
     [Collection("LogFacade.LogManager")]
     public class CaldabexPluginTests
     {

@@ -14,6 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The Callevel cameras' inputs helper (006_MideDor/src): the new API's reply preferred, an unnumbered alarm taken
+    // as input one.
     [Collection("LogFacade.LogManager")]
     public class CallevelPluginTests
     {

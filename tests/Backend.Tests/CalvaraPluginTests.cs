@@ -23,20 +23,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 43 (part plates17): the Vit client's settings window (091's VitSettingsWindow with VitSettingsVm, which the
-    // built VitClient opens; WPF: followed through the code) asks the server's Calvara analyst for its settings, the
-    // countries the engine's licence allows, whether a key is loaded and whether the SDK is installed; the client gives
-    // its parking zones to the host as its general zones.
-    //
-    // Issue 43, 034's Calvara plug-in (AutoVprsPlugin), loaded by the server's plug-in host: once the engine and its SDK
-    // are installed it registers its analyst (PlateAnalystPlugin on 068's CarPlateAnalyst), which takes the channel's
-    // frames with motion to its recognizer; the recognizer loads its modules only for the features of a HASP key, and
-    // with no key (no licence manager here) it is not opened and no plate is read.
-    //
-    // Issue 43 (part plates8): 091's client plug-in (PlateRecognition.Client.PluginDefinition), loaded by the plug-in host
-    // from the library, registers its visualizer, the car catalogue's menu item and the analyst clients of the two plate
-    // engines; the clients, created by type name as the host creates them, hand the host copies of a channel's settings.
-    // The visualizer, catalogue window and settings editors are WPF (followed through the code).
+    // The Calvara plate recognition: 034's Calvara plug-in (AutoVprsPlugin), loaded by the server's plug-in host with
+    // the engine and its SDK installed in a temp folder: its analyst (PlateAnalystPlugin on 068's CarPlateAnalyst)
+    // answers the Vit client's settings window (091's VitSettingsWindow with VitSettingsVm, which the built VitClient
+    // opens; WPF: followed through the code) with its settings, the countries the engine's licence allows, whether a
+    // key is loaded and whether the SDK is installed; it takes the channel's frames with motion to its recognizer,
+    // which loads its modules only for the features of a HASP key, so with no key (no licence manager here) it is not
+    // opened and no plate is read. Also 091's Vit client, created by type name as the host creates it (its parking
+    // zones as the host's general zones, copies of a channel's settings), and 070's export of the archived plates.
     public class CalvaraPluginTests : IDisposable
     {
         private static readonly Guid CalvaraAnalystId = new Guid("b102c212-4e53-3ba0-83a3-e761274bcba9");
@@ -75,7 +69,6 @@ namespace Backend.Tests
             ReadSdkPaths();
             typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             try { Directory.Delete(_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-            try { Directory.Delete(_dir2, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
 
         [Fact]
@@ -83,7 +76,7 @@ namespace Backend.Tests
         {
             var host = PluginFactory.GetDeviceRegistry();
             var plugin = host.Plugins.Single(p => p.GetType().Name == "AutoVprsPlugin");
-            // The engine and the SDK installed (as CalvaraPluginTests), with one country's templates folder.
+            // The engine and the SDK installed, with one country's templates folder.
             Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules"));
             var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
             using (var key = machine.CreateSubKey(_key))
@@ -150,15 +143,14 @@ namespace Backend.Tests
             Assert.Empty(client.GetGeneralZones(null));
         }
 
-        readonly string _dir2 = Path.Combine(Path.GetTempPath(), "plates7-" + Guid.NewGuid().ToString("N"));
-
         private sealed class AppInfo : IPluginAppInfo
         {
             public string AppPath { get; set; }
             public string CommonApplicationConfigPath { get; set; }
         }
 
-        private sealed class Log2 : IMcLogger
+        // A logger that keeps every line it is given.
+        private sealed class RecordingLog : IMcLogger
         {
             public readonly List<string> Lines = new List<string>();
             public string Name { get { return "AutoVPRS"; } }
@@ -199,28 +191,28 @@ namespace Backend.Tests
 
             // The engine (its key names its folder, with its modules) and the SDK (its key names its folder: modules for
             // both key vendors, the version file) installed. The SDK's paths are read once: read again.
-            Directory.CreateDirectory(Path.Combine(_dir2, "engine", "modules"));
-            Directory.CreateDirectory(Path.Combine(_dir2, "app", "Databases"));
+            Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules"));
+            Directory.CreateDirectory(Path.Combine(_dir, "app", "Databases"));
             var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default);
             using (var key = machine.CreateSubKey(_key))
-                key.SetValue("Path", Path.Combine(_dir2, "engine"));
+                key.SetValue("Path", Path.Combine(_dir, "engine"));
             using (var key = machine.CreateSubKey(SdkKey))
-                key.SetValue("Path", Path.Combine(_dir2, "sdk"));
+                key.SetValue("Path", Path.Combine(_dir, "sdk"));
             typeof(SpecialPaths).TypeInitializer.Invoke(null, null);
             Directory.CreateDirectory(SpecialPaths.AaotbFolderPath);
             Directory.CreateDirectory(SpecialPaths.EoawtFolderPath);
             Directory.CreateDirectory(Path.GetDirectoryName(SpecialPaths.SdkVersionFilePath));
             File.WriteAllText(SpecialPaths.SdkVersionFilePath, SpecialPaths.RequiredSdkVersion);
             if (Environment.OSVersion.Platform == PlatformID.Unix)
-                Process.Start("chmod", "-R 777 " + _dir2).WaitForExit(); // the Firebird server writes the catalogue there
+                Process.Start("chmod", "-R 777 " + _dir).WaitForExit(); // the Firebird server writes the catalogue there
             typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
             plugin.Initialize(host);
             var analyst = host.CreateAnalyst(CalvaraAnalystId);
             Assert.Equal("PlateAnalystPlugin", analyst.GetType().Name);
-            var log = new Log2();
+            var log = new RecordingLog();
             PlateRecognitionCommon.Logger = log;
-            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir2, "app"), CommonApplicationConfigPath = _dir2 };
+            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir, "app"), CommonApplicationConfigPath = _dir };
             var events = new List<object>();
             analyst.GenerateEvent = (e, alarm) => { lock (events) events.Add(e); };
             var settings = new PluginSettings { channelSpecificSettings = new ChannelSettings(), generalSettings = new GeneralSettings() };
@@ -247,7 +239,7 @@ namespace Backend.Tests
             }
         }
 
-            private sealed class ArchivedEvent : IArchiveEvent
+        private sealed class ArchivedEvent : IArchiveEvent
         {
             public Guid ChannelId { get; set; }
             public RawEvent RawEvent { get; set; }

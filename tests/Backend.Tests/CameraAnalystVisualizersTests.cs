@@ -4,12 +4,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 35: the visualizers of cameras' built-in analytics (017), plug-ins the server's plug-in host loads from its
-    // library, each registered for the analyst whose events it draws (the id that analyst's description reports). The
-    // visualizers draw with WPF, which does not run under Mono.
-    //
-    // Issue 35, part client7: the plate panel of cameras' built-in plate recognition (017). Its plug-in is loaded by
-    // the server's plug-in host. The panel and its list's items are WPF (PresentationCore), which does not run under Mono.
+    // The visualizers of cameras' built-in analytics (017), plug-ins the server's plug-in host loads from its library,
+    // each registered for the analyst whose events it draws (the id that analyst's description reports), and the plate
+    // panel of cameras' built-in plate recognition (017), registered for the plate analyst. The visualizers and the
+    // panel draw with WPF (PresentationCore), which does not run under Mono.
     public class CameraAnalystVisualizersTests
     {
         [Fact]

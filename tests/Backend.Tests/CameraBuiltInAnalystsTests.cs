@@ -28,33 +28,19 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 3 (issues 30, 24), part devGO (session 14): files directly in 006_MideDor/src named [G-Og-o]*.
-    //
-    // Part basic9 (issues 23, 24): 003's fuller BasicPlugin, loaded by the server's plug-in host, registers all the
-    // camera built-in analytics' events; the camera log and host factory holders are one under both names.
-    //
-    // Session 31 (part camanalyst31): a camera analyst switched on in the channel's settings (CameraBuiltInAnalystSettingsJson,
-    // as 065's SecChannelSettingsAdapter writes it) comes into the channel's ConnectionParameters (SecChannel.ExtractConnectionParameters)
-    // and runs while the channel processes events: RealTimeCameraChannel.StartEventsProcessing starts it on the camera service
-    // (CameraStreamProvider.StartCameraBuiltInAnalyst), its event comes out with the service's stream events, and
-    // StopEventsProcessing stops it. The Melnonex IPC Firmware 2.800+ type (MelnonexPluginTests) and PanasonicPluginTests' stand-in camera.
-    //
-    // Devices 2 (issues 24, 29), part dev17a (session 13): files directly in 006_MideDor/src named [0-9A-Fa-f]*.
-    //
-    // Devices 2 (issue 29), part devAF2 (session 15): the drivers and parsers of 006_MideDor/src ([0-9A-F]*) that came
-    // in, each against a stand-in camera on 127.0.0.1 or a camera's own text.
-    //
-    // Devices (issues 30, 24), part devGO2 (session 15): the 006 drivers' other H.264 assemblers (G-O), on the built
-    // SliceHeaderParser and ByteSearch, each fed a stand-in camera's RTP payloads (each behind the 4-byte start code the
-    // drivers put in front): SPS, PPS, an IDR slice in two FU-A fragments (the second with the RTP marker), then a P
-    // slice as a single NAL unit.
-    //
-    // Devices 4 (issues 24, 31), part devPZ (session 14): files P-Z directly in 006_MideDor/src: the camera's built-in
-    // analytics events read off its metadata stream, and the archive's packed frame times.
-    //
-    // Devices 2-4 (issues 24, 29-31), part other16a (session 12): the thermal camera's face capture entry
-    // (006_MideDor/src/FaceCapture.cs, FaceCaptureRecord.cs), read from the JSON the camera sends, where the
-    // flags come as text; the 2N access unit's log subscription (AccessUnitEventMonitor) against a stand-in unit.
+    // Cameras' built-in analytics:
+    // - 003's BasicPlugin, loaded by the server's plug-in host, registers all the camera built-in analytics' events;
+    // - a camera analyst switched on in the channel's settings (CameraBuiltInAnalystSettingsJson, as 065's
+    //   SecChannelSettingsAdapter writes it) comes into the channel's ConnectionParameters
+    //   (SecChannel.ExtractConnectionParameters) and runs while the channel processes events:
+    //   RealTimeCameraChannel.StartEventsProcessing starts it on the camera service
+    //   (CameraStreamProvider.StartCameraBuiltInAnalyst), its event comes out with the service's stream events, and
+    //   StopEventsProcessing stops it (the Melnonex IPC Firmware 2.800+ type against PanasonicPluginTests' stand-in
+    //   camera on 127.0.0.1);
+    // - the analyst streams and event simulators of 006_MideDor/src, made as the camera server makes a device's stream;
+    // - the events read off a camera's ONVIF metadata stream (the metadata stream handler and the events' parser);
+    // - the thermal camera's face capture entry (006_MideDor/src/FaceCapture.cs, FaceCaptureRecord.cs), read from the
+    //   JSON the camera sends, where the flags come as text.
     [Collection("LogFacade.LogManager")]
     public class CameraBuiltInAnalystsTests
     {
@@ -326,7 +312,7 @@ namespace Backend.Tests
             Assert.IsType<CameraBuiltInTamperingEvent>(Assert.Single(ParseAsTheStreamDoes(Channel(AnalystGuids.TamperingAnalystId))));
         }
 
-            // Starts an analyst stream as the channel does and collects its events of type T until the first one came.
+        // Starts an analyst stream as the channel does and collects its events of type T until the first one came.
         private static T FirstEvent<T>(string typeName) where T : class
         {
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));

@@ -18,6 +18,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The camera service (CameraService) over the streams a device plug-in registers: the main stream started and its
+    // frames handed on under the started type, a main stream and its sound sharing one stream, and the sound sent to
+    // the camera's loudspeaker stream (directly, and over the sound queue of SoundQueueStreamBase, which drops what
+    // overflows).
     [Collection("LogFacade.LogManager")]
     public class CameraServiceTests
     {
@@ -129,7 +133,7 @@ namespace Backend.Tests
                 Assert.Contains(events, e => e is EstablishedPhysicalConnectionDeviceEvent);
         }
 
-            // A plug-in's stream that gives its camera's video and sound (FrameSourceDevice, so one connection is shared),
+        // A plug-in's stream that gives its camera's video and sound (FrameSourceDevice, so one connection is shared),
         // and a video frame of a second channel the camera does not have.
         private class VideoAndSoundStream : FrameSourceDevice
         {
@@ -189,7 +193,7 @@ namespace Backend.Tests
             }
         }
 
-            // A plug-in's class for the camera's loudspeaker: it serves all the channel's substreams and takes the sound sent.
+        // A plug-in's class for the camera's loudspeaker: it serves all the channel's substreams and takes the sound sent.
         private class SpeakerStream : CameraStreamBase
         {
             public readonly List<Gardalor.Frames.Sound.RawSoundFrame> Sent = new List<Gardalor.Frames.Sound.RawSoundFrame>();

@@ -15,13 +15,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 29: the camera plug-ins of 006's top-level files (digits and A to F), loaded by the server's plug-in host,
-    // and a driver of each protocol family streaming from a stand-in camera on 127.0.0.1 through a channel of its type.
-    //
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The CCTV Discover camera plug-in (one of 006's top-level files), loaded by the server's plug-in host: a channel
+    // of its type made through the registry, its vendor TCP driver (CameraStreamProvider6) streaming from a stand-in
+    // camera on 127.0.0.1, and the driver's PTZ (StreamPtzController) on the camera's control port.
     [Collection("LogFacade.LogManager")]
     public class CctvDiscoverPluginTests
     {
