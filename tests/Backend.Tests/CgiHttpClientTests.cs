@@ -20,6 +20,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The camera drivers' HTTP clients for CGI commands (CgiWebClient, CgiHttpClient, CameraHttpClient and the web
+    // request factory): requests, logins and replies against stand-in cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class CgiHttpClientTests
     {

@@ -16,19 +16,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 065's client side of channel commands (ServerCommandSender, one a server, as ServerRoutingCommandProcessor makes
-    // it) against the running server (as ServerStartTests runs it).
-    //
-    // 065's client command processors (issue 27, part cli17) against the running server.
-    //
-    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
-    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
-    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
-    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
-    // drives for the archive need no licence and are answered over HTTP.
-    //
-    // 081's server-info and time-sync requests, registered by ChannelModule and answered by the running server (as
-    // ChannelCommandsTests runs it).
+    // Channel commands: 065's client side (ServerCommandSender, one a server, as ServerRoutingCommandProcessor makes
+    // it; the routing and proxy command processors) and 081's client command processors the main server registers
+    // (ChannelModule, ConnectionModule), against the running server (as ServerStartTests runs it). A request whose
+    // processor needs the licence is refused over HTTP without a key; the server's request locator (ClientServerMgr, as
+    // a proxying locator calls it) hands the same request to its processor, which the user's rights are checked by
+    // (RequestAccessValidator).
     [Collection("Environment.ExitCode")]
     public class ChannelCommandsTests
     {

@@ -20,11 +20,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part config12: the configuration store's commands ConfigStorageModule and RequestProcessorLocator bring in, each
-    // through the running server's modules (ConnectionModule and ConfigStorageModule).
-    //
-    // Part core10: the requests it made answered, each through the running server's modules (ConnectionModule and
-    // ConfigStorageModule).
+    // PTZ on a channel: the "ptz" request answered through the running server's modules (ConnectionModule and
+    // ConfigStorageModule) over 127.0.0.1, and the PTZ commands a running channel's device runs on its PTZ controller
+    // (a stand-in controller here).
     [Collection("Environment.ExitCode")]
     public class ChannelPtzTests
     {
@@ -170,7 +168,7 @@ namespace Backend.Tests
             Assert.NotNull(Assert.IsType<PtzCapabilitiesEvent>(capabilities).Capabilities);
         }
 
-        private sealed class Camera2 : PtzControllerBase
+        private sealed class PositionCamera : PtzControllerBase
         {
             public int ZoomedOut;
             public override string[] GetPresetsNames() => new string[0];
@@ -191,7 +189,7 @@ namespace Backend.Tests
             channel.CommandProcessor.IpDeviceCommandsService.EventReceiver = receiver;
             channel.EventReceiver = receiver;
             channel.StartEventsProcessing();
-            var camera = new Camera2();
+            var camera = new PositionCamera();
             channel.CommandProcessor.IpDeviceCommandsService.SetPtzController(camera, new System.Collections.Generic.List<Gardalor.Tour.PtzTour>(),
                 Gardalor.Config.RotationModes.Default, Gardalor.Config.RotationModes.Default);
 

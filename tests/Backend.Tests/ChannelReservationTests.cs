@@ -21,13 +21,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // A live channel: a queue attached to a stream starts that stream on the camera service, each frame the
-    // camera service receives reaches the queue with the frames it depends on, and the last queue detached stops
-    // the stream.
-    //
-    // The server's start path (ServiceStartup.Run): a ServiceWrapper around the application, run by
-    // CameraServiceFactory.RunService with the root module; modules register, the application is
-    // constructed and set going, and released when its run is terminated.
+    // Channel reservation: the reservation watch (ServerAvailabilityReceiver) polls a server whose channels this server
+    // reserves with ServerIsAvailableRequest (a stand-in on 127.0.0.1) and, when it does not answer, tells this server
+    // to take its reserved channels over; the primary servers' failure count, the reserve registry
+    // (ReservedChannelsManager) and the reserving service (ReservingService) with its cap.
     [Collection("Timing")]
     public class ChannelReservationTests
     {
@@ -246,8 +243,7 @@ namespace Backend.Tests
         }
     }
 
-    // Reservation watch (ServerAvailabilityReceiver): a server whose channels this server reserves is polled with
-    // ServerIsAvailableRequest; when it does not answer, this server is told to take its reserved channels over.
+    // The tests of the "Timing" collection run alone, beside no other test.
     [CollectionDefinition("Timing", DisableParallelization = true)]
     public class TimingCollection
     {

@@ -27,26 +27,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issues 24, 31), part devSZ2 (session 15): files S-Z and other signs directly in 006_MideDor/src: the
-    // drivers against stand-in cameras on 127.0.0.1, the parsers on a camera's real answers.
-    //
-    // 081's binary requests of this pass, answered on the running server through its processor locator (over the wire
-    // they need the licence: 403 without a key).
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Devices 2 (issue 29), part devAF2 (session 15): the drivers and parsers of 006_MideDor/src ([0-9A-F]*) that came
-    // in, each against a stand-in camera on 127.0.0.1 or a camera's own text.
-    //
-    // Issue 27 (part web2): 081's raw (HTTP) request processors still out before, registered by ConnectionModule and
-    // answered by the running main server (no licence key).
-    //
-    // Part sound31: a channel's live sound. The server's channel manager (RealTimeChannelManager.InitOneChannel) wires a
-    // channel's sound only when the type's media stream supports SoundMainStream; the plug-ins name the main stream's
-    // sound PrimarySecondary (the map CameraService starts it through), a few fill the map under SoundMainStream itself.
-    // A sound channel of either kind of built type runs the plug-in's sound driver once the channel manager starts it.
+    // A channel's sound: the two-way audio controllers and sound senders of 006_MideDor/src against stand-in cameras on
+    // 127.0.0.1; 081's sound requests answered by the running main server (the output sound codec through its processor
+    // locator, as over the wire it needs the licence: 403 without a key; "sendsound" by the raw (HTTP) request
+    // processor ConnectionModule registers); and a channel's live sound. The server's channel manager
+    // (RealTimeChannelManager.InitOneChannel) wires a channel's sound only when the type's media stream supports
+    // SoundMainStream; the plug-ins name the main stream's sound PrimarySecondary (the map CameraService starts it
+    // through), a few fill the map under SoundMainStream itself. A sound channel of either kind of built type runs the
+    // plug-in's sound driver once the channel manager starts it.
     public class ChannelSoundTests
     {
         private static ConnectionParameters Camera(string address)

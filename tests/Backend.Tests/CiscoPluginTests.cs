@@ -12,16 +12,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug22, session 20): the Cisco, IDIS and Dallmeier plug-ins (CiscoCameraPlugin,
-    // IdisCameraPlugin, DallmeierPlugin) loaded by the server's plug-in host; a CIVS-IPC-2935 channel's alternative stream
-    // (its CiscoRtspStreamProvider, joined to the vendor's SavStreamProvider) and an IDIS DC and a Dallmeier DDF channel's
-    // main stream (IdisStreamProvider on the built ONVIF connection) made through the registry as the server makes them, against DevicePluginChannelTests' RTSP camera (its
-    // 554 mapped to the stand-in's port) and OnvifPluginTests' ONVIF camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The Cisco plug-in (CiscoCameraPlugin) loaded by the server's plug-in host: its three types; a CIVS-IPC-2935
+    // channel's alternative stream (its CiscoRtspStreamProvider, an alias of the vendor's SavStreamProvider) made
+    // through the registry as the server makes it, against DevicePluginChannelTests' RTSP camera (its 554 mapped to the
+    // stand-in's port); the 2935's PTZ against a stand-in web camera. All on 127.0.0.1. StreamKeyFrame, StapA and Sdp
+    // serve IdisPluginTests too.
     [Collection("LogFacade.LogManager")]
     public class CiscoPluginTests
     {

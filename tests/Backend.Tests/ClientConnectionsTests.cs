@@ -19,15 +19,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
-    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
-    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
-    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
-    // drives for the archive need no licence and are answered over HTTP.
-    //
-    // 081's web-socket stream-statistics command on the running server (as ServerInfoAndTimeRequestsTests runs it):
-    // ConnectionModule registers the command's processor and StreamsStatisticsService, which asks this server's own
-    // HTTP API (127.0.0.1, the configured client-server port) for the cameras' statistics.
+    // The server's connected clients, through the running main server (as ServerStartTests runs it) and the requests
+    // and commands of 081 its ConnectionModule registers. A client's session keep-alive needs the licence and is
+    // refused over HTTP without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it)
+    // hands the same request to its processor, which the user's rights are checked by (RequestAccessValidator). Remote
+    // client connections are counted through the running server's web-socket command processors.
     [Collection("Environment.ExitCode")]
     public class ClientConnectionsTests
     {
@@ -71,8 +67,6 @@ namespace Backend.Tests
                 run.Stop();
             }
         }
-
-    
 
         // A remote client connection another server counts here (web-socket commands through the running server's
         // command processors): a user's clients are taken up to the group's limit; a client already counted is taken

@@ -17,12 +17,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
-    //
-    // Part web7: the server commands of the raw "command" request (ConfigStorageModule's RequestProcessorLocator) and
-    // the requests of 081 brought in by it, each through the running server.
+    // The Client API's REST resources (/api/config/description, /api/channels/{id}/status): their resolvers as the
+    // server's modules register them (ConnectionModule, ServiceModule), and the REST controller of the raw (HTTP)
+    // request manager the ConnectionModule registers with the server's run, started on 127.0.0.1 (web-socket support:
+    // Mono's listener takes no web sockets).
     [Collection("Environment.ExitCode")]
     public class ClientRestApiTests
     {

@@ -16,16 +16,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
-    //
-    // Binary requests of the ConnectionModule's processors, answered by the server's request manager on 127.0.0.1.
-    //
-    // The multicast server's subscriptions (ChannelClientTracker keyed by ChannelStreamKey), the worker its
-    // senders run on (AgentBase), and the request processors' counts the server's overload check reads.
-    //
-    // The server's request manager as the request processor locator the config-storage plug-in decorates.
+    // The server's request manager (ClientServerMgr) as the ConnectionModule registers it with the server's run:
+    // started on 127.0.0.1, it answers each raw (HTTP) or binary request with the processor registered for the
+    // request's name or type, once the server's authorizator lets it through (web-socket support: Mono's listener takes
+    // no web sockets); as the request processor locator the config-storage plug-in decorates, it hands a request to its
+    // processor. Also the request processors' counts the server's overload check reads. RootModule, App, FreePort and
+    // Run serve other request tests.
     [Collection("Environment.ExitCode")]
     public class ClientServerRequestsTests
     {
@@ -194,27 +190,10 @@ namespace Backend.Tests
             }
         }
 
-        internal sealed class App2 : IChannelEvents
-        {
-            public readonly string Url;
-            public ClientServerMgr Manager;
-
-            public App2(int port) { Url = "http://127.0.0.1:" + port + "/"; }
-
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                Manager = serviceLocator.Resolve<ClientServerMgr>();
-                Manager.Start(Url);
-            }
-
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { Manager.Dispose(); }
-        }
-
         internal static T Run<T>(CommonConfig config, Func<string, T> request)
         {
             ConfigModule.Config = config;
-            var app = new App2(FreePort());
+            var app = new App(FreePort());
             var run = CameraServiceFactory.RunService<ConfigModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
@@ -278,7 +257,7 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class App3 : IChannelEvents
+        private sealed class LocatorApp : IChannelEvents
         {
             public IRequestProcessorLocator Locator;
 
@@ -296,7 +275,7 @@ namespace Backend.Tests
         [Fact]
         public void ARequestReachesItsRegisteredProcessorThroughTheLocator()
         {
-            var app = new App3();
+            var app = new LocatorApp();
             var run = CameraServiceFactory.RunService<LocatorModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try

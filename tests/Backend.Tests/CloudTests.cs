@@ -30,19 +30,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The cloud gateway's REST requests (047): CloudRequestExecutor against a cloud stand-in on 127.0.0.1.
-    //
-    // 047's peer-to-peer side: the server's link to the cloud's signal server (PeerToPeerManager over SignalServerConnection
-    // and SystemInformationUpdater, against the running server and a cloud and signal server stand-in on 127.0.0.1 in the
-    // test), and a peer link between a client (ServerPeerManager) and a server (PeerConnector) over the LiteNetLib stand-in.
-    //
-    // 047's PeerServerService: the server's side of a client's peer link. A client (ServerPeerManager) links to it through
-    // the cloud's signal server (a stand-in handing the client's end points to the peer service and the server's back)
-    // and STUN (CloudTests' stand-in); a request sent over the link is answered by the running server's request manager
-    // through a network worker, its answer coming back on the request's channel.
-    //
-    // The bot service's users (090): BotUserService over BotServiceClient3 and BotServiceClient2 against a bot
-    // service stand-in on 127.0.0.1.
+    // The cloud's side of the server (047) against stand-ins on 127.0.0.1: the cloud gateway's REST requests
+    // (CloudRequestExecutor); the server's link to the cloud's signal server (PeerToPeerManager over
+    // SignalServerConnection and SystemInformationUpdater, against the running server and a cloud and signal server
+    // stand-in); a peer link between a client (ServerPeerManager) and a server (PeerConnector) over the LiteNetLib
+    // stand-in, each end finding its public end point through STUN; PeerServerService, the server's side of a client's
+    // peer link, through which a request is answered by the running server's request manager through a network worker,
+    // its answer coming back on the request's channel.
     public class CloudTests
     {
         [Fact]
@@ -472,12 +466,13 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class SignalServer2 : IPeerConnectionService
+        // The cloud's signal server between a client and the server's PeerServerService.
+        private sealed class PeerServiceSignalServer : IPeerConnectionService
         {
             private readonly IMobileRegistry _server;
             public IPeerConnection ServerPeer;
 
-            public SignalServer2(IMobileRegistry server) { _server = server; }
+            public PeerServiceSignalServer(IMobileRegistry server) { _server = server; }
 
             public async Task<PeerServerConnectionInfoForClient> GetPeerServerConnectionInfoAsync(CloudAccountCredentials credentials, Guid peerUniqueId, PeerClientConnectionInfo clientInformation)
             {
@@ -542,7 +537,7 @@ namespace Backend.Tests
                 var handshaker = new StunEndPointDiscoverer(new CloudTests.StunCloud { Port = ((IPEndPoint)stun.Client.LocalEndPoint).Port });
                 peerServer = new PeerServerService(new PeerConnector(handshaker), run.Services.Resolve<IAuthorizator>(), new ProxyConnectionChecker(), run.Services.Resolve<DisabledFeaturesInfoProvider>());
                 peerServer.SetWorkerObserver(run.Services.Resolve<ClientServerMgr>());
-                var signalServer = new SignalServer2(peerServer);
+                var signalServer = new PeerServiceSignalServer(peerServer);
                 var client = new ServerPeerManager(handshaker, signalServer, new MultiServerConfigReader(new CloudTests.NoConfig()), new CloudTests.CredentialsChanged(), new CloudTests.Account { ServerId = Guid.NewGuid() });
                 peer = client.GetOrCreatePeer(new CloudAccountCredentials("owner@mail", "secret"), "http://127.0.0.1:8080");
                 Assert.True(CloudTests.WaitFor(() => { try { return signalServer.ServerPeer.RemoteEndPoint != null; } catch (InvalidOperationException) { return false; } }));
@@ -564,16 +559,6 @@ namespace Backend.Tests
                 stun.Close();
                 run.Terminator.Terminate(0, "test");
                 run.Stop();
-            }
-        }
-
-        private sealed class StunCloud2 : IScenarioRegistry
-        {
-            public int Port;
-
-            public Task<CloudResponse<StunServerInformation>> GetStunServerInformationAsync()
-            {
-                return Task.FromResult(new CloudResponse<StunServerInformation>(HttpStatusCode.OK, new StunServerInformation { Host = "127.0.0.1", Port = Port }, ""));
             }
         }
 
@@ -618,7 +603,7 @@ namespace Backend.Tests
             try
             {
                 socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                var discoverer = new StunEndPointDiscoverer(new StunCloud2 { Port = ((IPEndPoint)stun.Client.LocalEndPoint).Port });
+                var discoverer = new StunEndPointDiscoverer(new StunCloud { Port = ((IPEndPoint)stun.Client.LocalEndPoint).Port });
                 var handshake = discoverer.PerformHandshake(socket);
                 Assert.True(handshake.Wait(20000));
                 Assert.True(handshake.Result.Enabled);

@@ -15,11 +15,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part cnb25, session 25): the CNB plug-in (006 MacroscopPlugin42.cs) loaded by the server's plug-in
-    // host; an A-Model channel's H.264 main stream played through RtspCameraProvider, which asks the camera's RTSP port
-    // on its Param.cgi (a stand-in web camera on 127.0.0.1) and plays the stand-in RTSP camera there.
-    //
-    // Part streamal16: 006 stream providers joined to the built stream bases, against stand-in cameras on 127.0.0.1.
+    // The CNB plug-in (006 MacroscopPlugin42.cs) loaded by the server's plug-in host, and its stream providers on 003's
+    // stream bases, against stand-in cameras on 127.0.0.1: an A-Model channel's H.264 main stream played through
+    // RtspCameraProvider, which asks the camera's RTSP port on its Param.cgi (a stand-in web camera) and plays the
+    // stand-in RTSP camera there; the G-Model's detection stream and the metadata stream's inputs, read from event.cgi.
     [Collection("LogFacade.LogManager")]
     public class CnbPluginTests
     {

@@ -10,9 +10,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The main server's first start: a server with no configuration makes a one-server configuration (empty super
-    // account) and saves the store's location it creates on itself under that account (ServerStorageInitializer →
-    // StorageAccessService.SaveStorageInfo, which lets only who may configure do it).
+    // The common configuration as a server reads it: the server's own, reserved and replicated channels by their
+    // bindings; the configuration readers CommonConfigModule binds; and the main server's first start, where a server
+    // with no configuration makes a one-server configuration (empty super account) and saves the store's location it
+    // creates on itself under that account (ServerStorageInitializer → StorageAccessService.SaveStorageInfo, which lets
+    // only who may configure do it).
     public class CommonConfigTests
     {
         private static SecChannel AddChannel(CommonConfig config, string name, ChannelBindings bindings)

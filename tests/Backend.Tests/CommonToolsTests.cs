@@ -12,6 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The common tools the analysts and reports share: trajectories, geometry, the data queue, safe binary
+    // serialization, image tools, perspective, the detection replication engine and the scheduled reports' intervals
+    // and summary.
     public class CommonToolsTests
     {
         // Tracking: an object moving steadily is predicted ahead; one standing still is stuck.

@@ -15,15 +15,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug35 (session 21): the Compro plug-in (006 MacroscopPlugin46) and Compro.cs's
-    // DVR plug-in loaded by the server's plug-in host, a Compro channel's H.264 main stream (H267 on RtspFrameProvider)
-    // made through the registry as the server makes it against DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its
-    // 554 mapped to the stand-in's port), and the Compro input stream EventViewerStream (006 ProvTrassirEvents.cs, on
-    // LegacyFrameProvider's hooks) against DeviceStreamsTests' web camera.
-    //
-    // Part dev5cf (issue 29): 006 drivers of files C to F against stand-in cameras on 127.0.0.1.
-    //
-    // Part streamal16: 006 stream providers joined to the built stream bases, against stand-in cameras on 127.0.0.1.
+    // The Compro plug-in (006 MacroscopPlugin46) and Compro.cs's DVR plug-in loaded by the server's plug-in host, and
+    // the Compro's drivers against stand-in cameras on 127.0.0.1: a Compro channel's H.264 main stream (H267 on
+    // RtspFrameProvider) made through the registry as the server makes it, against DevicePluginChannelTests' RTSP
+    // camera (its 554 mapped to the stand-in's port); its PTZ and relay outputs over CGI; its input stream
+    // EventViewerStream (006 ProvTrassirEvents.cs) and motion stream EventImageStream, both on LegacyFrameProvider's
+    // hooks, against a stand-in web camera.
     [Collection("LogFacade.LogManager")]
     public class ComproPluginTests
     {
@@ -76,7 +73,7 @@ namespace Backend.Tests
         }
 
         // PtzController9 (the Compro's PTZ): a continuous move right sends the camera's speed (50 of 100 as 5 of 10) and
-        // direction, and again while the move lasts (the written PresetRequest loop); Stop ends it.
+        // direction, and again while the move lasts (the driver's PresetRequest loop); Stop ends it.
         [Fact]
         public void ComproPtzRepeatsTheMoveUntilStopped()
         {

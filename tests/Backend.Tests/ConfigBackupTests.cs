@@ -5,9 +5,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's start path (ServiceStartup.Run): a ServiceWrapper around the application, run by
-    // CameraServiceFactory.RunService with the root module; modules register, the application is
-    // constructed and set going, and released when its run is terminated.
+    // The server's configuration backup: SnapshotArchiver's dated snapshots and ConfigBackupManager's periodic settings
+    // backup to the data folder and the archive drives, in temporary folders.
     [Collection("Environment.ExitCode")]
     public class ConfigBackupTests
     {

@@ -11,11 +11,10 @@ using Xunit;
 namespace Backend.Tests
 {
     // Request access validation (AccessValidator): the user's group rights and the channel's forbidden groups, read
-    // from the store's configuration or, while no store is attached, from this server's own configuration.
-    //
-    // The running main server's request validator (RequestValidator: RequestAccessValidator, registered by 081's
-    // ConnectionModule) reads the channels' forbidden groups from the store's configuration for live video, and lets
-    // a configuration request through for a group that may configure or the super user only.
+    // from the store's configuration or, while no store is attached, from this server's own configuration. The running
+    // main server's request validator (RequestValidator: RequestAccessValidator, registered by 081's ConnectionModule)
+    // reads the channels' forbidden groups from the store's configuration for live video, and lets a configuration
+    // request through for a group that may configure or the super user only.
     public class ConfigStorageAccessTests
     {
         // Knows the users of a configuration by login (stands in for the server's authorizator, written elsewhere).

@@ -18,25 +18,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The channel commands of the config-storage plug-in: the raw "command" request ConfigStorageModule registers, its
-    // command found by the request's type and run for the request's user.
-    //
-    // Part config11: the self-diagnostics requests ConfigStorageModule registers, each through the running server's
-    // modules (ConnectionModule and ConfigStorageModule).
-    //
-    // Part config12: the configuration store's commands ConfigStorageModule and RequestProcessorLocator bring in, each
-    // through the running server's modules (ConnectionModule and ConfigStorageModule).
-    //
-    // The config-storage commands part core8 brought in, through the raw "command" request ConfigStorageModule
-    // registers and the RequestProcessorLocator that finds the command by the request's type.
-    //
-    // Part core9: the requests it made answered, each through the running server's modules (ConnectionModule,
-    // ConfigStorageModule and the raw "command" request's RequestProcessorLocator).
-    //
-    // Part params31c: parameters the written methods dropped, through the running server as ConfigStorageCommandsTests runs it.
-    //
-    // Part web7: the server commands of the raw "command" request (ConfigStorageModule's RequestProcessorLocator) and
-    // the requests of 081 brought in by it, each through the running server.
+    // The raw "command" request of the config-storage plug-in (ConfigStorageModule registers it; its
+    // RequestProcessorLocator finds the command by the request's type and runs it for the request's user), with the
+    // self-diagnostics commands, each through the running server's modules (ConnectionModule and ConfigStorageModule)
+    // on 127.0.0.1: commands refused for want of the user's rights or of their arguments, and commands run on a running
+    // channel (its recording, outputs, states and archive).
     [Collection("Environment.ExitCode")]
     public class ConfigStorageCommandsTests
     {
@@ -297,7 +283,7 @@ namespace Backend.Tests
             listener.Start();
             var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<ConfigStorageRequestsTests.RootModule6>(new ConfigStorageRequestsTests.App6(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<ConfigStorageRequestsTests.ConfigModule>(new ConfigStorageRequestsTests.App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {
@@ -339,14 +325,7 @@ namespace Backend.Tests
             Assert.Equal("Invalid arguments", text);
         }
 
-        private sealed class OneChannel2 : IVideoServerBehaviour
-        {
-            public RealTimeCameraChannel Channel;
-            public RealTimeCameraChannel GetRtChannel(Guid channelId, AuthInfo authInfo) =>
-                Channel.ChannelId == channelId ? Channel : null;
-        }
-
-        private static HttpStatusCode Get2(string url, string user, string passHash)
+        private static HttpStatusCode GetStatus(string url, string user, string passHash)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Timeout = 10000;
@@ -369,7 +348,7 @@ namespace Backend.Tests
             ConfigStorageRequestsTests.Config.AddUser(new User { Name = "admin", PassHash = passHash, Group = new UserGroup { Name = "Admins", IsAdmin = true, CanManageRec = true } });
             var channel = new RealTimeCameraChannel(true, true) { ChannelId = secChannel.Id, ChDef = secChannel };
             channel.CommandProcessor = new ServerCommandProcessor(channel);
-            ConfigStorageRequestsTests.Channels = new OneChannel2 { Channel = channel };
+            ConfigStorageRequestsTests.Channels = new OneChannel { Channel = channel };
             return channel;
         }
 
@@ -379,13 +358,13 @@ namespace Backend.Tests
         public void RecordingCommandStartsAndStopsTheChannelsRecording()
         {
             var channel = OneRunningChannel(out var passHash);
-            var run = ConfigStorageRequestsTests.Run3(out var url);
+            var run = ConfigStorageRequestsTests.RunWithChannels(out var url);
             try
             {
                 var command = url + "command?type=recording&channelid=" + channel.ChannelId;
-                Assert.Equal(HttpStatusCode.OK, Get2(command + "&mode=start&interval=5", "admin", passHash));
+                Assert.Equal(HttpStatusCode.OK, GetStatus(command + "&mode=start&interval=5", "admin", passHash));
                 Assert.True(channel.State.ArchiveRec);
-                Assert.Equal(HttpStatusCode.OK, Get2(command + "&mode=stop", "admin", passHash));
+                Assert.Equal(HttpStatusCode.OK, GetStatus(command + "&mode=stop", "admin", passHash));
                 Assert.False(channel.State.ArchiveRec);
             }
             finally
@@ -401,10 +380,10 @@ namespace Backend.Tests
         public void ArchiveRecordRateLimitIsLiftedOnTheRunningChannel()
         {
             var channel = OneRunningChannel(out var passHash);
-            var run = ConfigStorageRequestsTests.Run3(out var url);
+            var run = ConfigStorageRequestsTests.RunWithChannels(out var url);
             try
             {
-                Assert.Equal(HttpStatusCode.OK, Get2(url + "command?type=disablelimitarchiverecordrate&interval=10&channelid=" + channel.ChannelId, "admin", passHash));
+                Assert.Equal(HttpStatusCode.OK, GetStatus(url + "command?type=disablelimitarchiverecordrate&interval=10&channelid=" + channel.ChannelId, "admin", passHash));
             }
             finally
             {
@@ -432,7 +411,7 @@ namespace Backend.Tests
                 new Gardalor.RealTimeFrameProviding.RealTimeCameraChannel[0];
         }
 
-        private sealed class RootModule2 : RegistrationModule
+        private sealed class UnlicensedModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -463,7 +442,7 @@ namespace Backend.Tests
             listener.Start();
             var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule2>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<UnlicensedModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {
@@ -489,7 +468,7 @@ namespace Backend.Tests
 
         internal static ArchiveFramesReceiverFabric Archive;
 
-        internal sealed class RootModule3 : RegistrationModule
+        internal sealed class RunningChannelsModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -518,7 +497,7 @@ namespace Backend.Tests
             listener.Start();
             url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule3>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<RunningChannelsModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             return run;
         }
@@ -569,7 +548,7 @@ namespace Backend.Tests
             }
         }
 
-            // A channel's archive holding one frame: each receiver sends it, then the archive's end.
+        // A channel's archive holding one frame: each receiver sends it, then the archive's end.
         private sealed class OneFrameArchive : ArchiveFramesReceiverFabric
         {
             public DateTime FrameTime;

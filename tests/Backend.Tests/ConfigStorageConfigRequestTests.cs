@@ -14,7 +14,7 @@ namespace Backend.Tests
 {
     // The store's configuration writer and reader as the server answers them over 127.0.0.1: a server's ports saved
     // through the store read back the same through the store's zipped configuration after a restart (new server
-    // instances over the same store folder).
+    // instances over the same store folder); a server that is not the store passes the read on to the store.
     [Collection("Environment.ExitCode")]
     public class ConfigStorageConfigRequestTests : IDisposable
     {

@@ -13,15 +13,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The store's location as a server keeps it (StorageAccessService, the server's IStorageService): set through the
-    // server's own request processor over 127.0.0.1, it holds after the store restarts, and another server of the
-    // system passes the store's reads on to it (read through the store's client, ConfigStorageServerClient): the store's
-    // configuration info and whether a server is attached to the store. A store deactivated through the server stays
-    // inactive after the restart.
-    //
-    // A store activated through the server's own request processor over 127.0.0.1 (ActivateStorageRequestProcessor):
-    // the server keeps the activated server's location, read back by GetStorageLocationRequest; a user who may not
-    // configure is refused and the location stays as it was.
+    // The store's location as a server keeps it (StorageAccessService, the server's IStorageService), through the
+    // server's own request processors over 127.0.0.1: set through the server, it holds after the store restarts, and
+    // another server of the system passes the store's reads on to it (read through the store's client,
+    // ConfigStorageServerClient): the store's configuration info and whether a server is attached to the store. A store
+    // deactivated through the server stays inactive after the restart. A store activated through the server
+    // (ActivateStorageRequestProcessor) is the location the server keeps, read back by GetStorageLocationRequest; a
+    // user who may not configure is refused and the location stays as it was.
     [Collection("Environment.ExitCode")]
     public class ConfigStorageLocationTests : IDisposable
     {
@@ -192,28 +190,6 @@ namespace Backend.Tests
             }, activate: false);
         }
 
-        private sealed class OwnServer2 : ISingleServerConfigReader
-        {
-            public static Guid Id;
-            public static CommonConfig Config;
-            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
-            public Guid TryGetServerId() => Id;
-        }
-
-        private sealed class RootModule2 : RegistrationModule
-        {
-            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
-            {
-                registry.Register<ConnectionModule>();
-                registry.Register<ConfigStorageModule>();
-            }
-
-            public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
-            {
-                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer2());
-            }
-        }
-
         [Fact]
         public void ActivatedStoreIsTheLocationTheServerKeeps()
         {
@@ -226,11 +202,11 @@ namespace Backend.Tests
             var own = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
             own.AddServer(new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = port } });
             var auth = AuthInfo.CreateFromStrings("root", passHash);
-            OwnServer2.Id = Guid.NewGuid();
-            OwnServer2.Config = own;
+            OwnServer.Id = Guid.NewGuid();
+            OwnServer.Config = own;
 
             var app = new App(url);
-            var run = CameraServiceFactory.RunService<RootModule2>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {

@@ -15,7 +15,8 @@ namespace Backend.Tests
 {
     // The config-storage plug-in's start on a server (ServerStorageInitializer.EnsureCurrentServerStorage): a server
     // that knows no store creates one on itself (backup, activation, its one-server config, the store's location kept
-    // by the server's StorageAccessService); a server attached to a store somewhere else only gets its own config.
+    // by the server's StorageAccessService); a server attached to a store somewhere else only gets its own config. The
+    // storage sync (ServerProvidingWorker) compares this machine's clock with the store it is started on.
     [Collection("Environment.ExitCode")]
     public class ConfigStoragePluginStorageTests : IDisposable
     {

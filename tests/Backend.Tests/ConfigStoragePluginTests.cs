@@ -22,8 +22,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The plug-in's replication service (ClusterReplicationService): a channel recorded by another server is
-    // replicated from that server's archive, frame after frame, from the start time until its archive ends.
+    // The config-storage plug-in's services: the replication service (ClusterReplicationService), by which a channel
+    // recorded by another server is replicated from that server's archive, frame after frame, from the start time until
+    // its archive ends; and the report of the connected clients' monitors to a store on another server (a loopback
+    // listener).
     public class ConfigStoragePluginTests
     {
         // The store can't be reached: the replicator takes the configuration from the local backup.

@@ -17,11 +17,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The plug-in's store receiver (ConfigStorageClient) asks a store served over 127.0.0.1 for its time, and the
-    // server's TimeSynchronizer checks its clock against it.
-    //
-    // The store's requests as the server answers them: the ConfigStorageModule registers the store's service and
-    // processors with the server's run; once the service is set up over the store's files and the store is
+    // The store's time: the plug-in's store receiver (ConfigStorageClient) asks a store served over 127.0.0.1 for it,
+    // and the server's TimeSynchronizer checks its clock against it. The ConfigStorageModule registers the store's
+    // service and processors with the server's run; once the service is set up over the store's files and the store is
     // active, the server's request manager on 127.0.0.1 answers the store's time to the superuser.
     [Collection("Environment.ExitCode")]
     public class ConfigStorageReceiverTests : IDisposable
@@ -162,34 +160,6 @@ namespace Backend.Tests
             Assert.InRange((set - DateTime.UtcNow).TotalSeconds, 9, 11);
         }
 
-        private sealed class App2 : IChannelEvents
-        {
-            public readonly string Url;
-            public IServiceLocator Locator;
-            private Gardalor.ClientServer.ClientServerMgr _manager;
-
-            public App2(int port) { Url = "http://127.0.0.1:" + port + "/"; }
-
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                Locator = serviceLocator;
-                _manager = serviceLocator.Resolve<Gardalor.ClientServer.ClientServerMgr>();
-                _manager.Start(Url);
-            }
-
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void ActiveStoreAnswersItsTimeToTheSuperuserOnly()
         {
@@ -198,7 +168,7 @@ namespace Backend.Tests
             var server = new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } };
             own.AddServer(server);
 
-            var app = new App2(FreePort());
+            var app = new App();
             var run = CameraServiceFactory.RunService<RootModule>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try

@@ -21,26 +21,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The store's requests ConfigStorageModule registers, answered by the server over 127.0.0.1: the store's status (read
-    // through the store's client), the servers' connection times, this server's own config revisions and those of the
-    // multi-server backup the plug-in keeps, the store made anew on a server by an admin of this server.
-    //
-    // Part config11: the self-diagnostics requests ConfigStorageModule registers, each through the running server's
-    // modules (ConnectionModule and ConfigStorageModule).
-    //
-    // The store's server-address request as the server answers it over 127.0.0.1.
-    //
-    // The store's writing requests as the server answers them over 127.0.0.1: what a request stores reads back the
-    // same from the store's files by a store made anew on the same folder (as after a restart).
-    //
-    // Part core10: the requests it made answered, each through the running server's modules (ConnectionModule and
-    // ConfigStorageModule).
-    //
-    // The config-storage commands part core8 brought in, through the raw "command" request ConfigStorageModule
-    // registers and the RequestProcessorLocator that finds the command by the request's type.
-    //
-    // Part core9: the requests it made answered, each through the running server's modules (ConnectionModule,
-    // ConfigStorageModule and the raw "command" request's RequestProcessorLocator).
+    // The store's requests ConfigStorageModule registers, answered by the server over 127.0.0.1 through the running
+    // server's modules (ConnectionModule, ConfigStorageModule and the raw "command" request's RequestProcessorLocator):
+    // the store's status (read through the store's client), the servers' connection times, this server's own config
+    // revisions and those of the multi-server backup the plug-in keeps, the store made anew on a server by an admin of
+    // this server; the server-address request; the writing requests, whose data reads back the same from the store's
+    // files by a store made anew on the same folder (as after a restart); the self-diagnostics requests; and the
+    // requests behind the licence, whose processors the running server finds (not 404) and which it refuses without a
+    // key (403).
     [Collection("Environment.ExitCode")]
     public class ConfigStorageRequestsTests : IDisposable
     {
@@ -90,7 +78,7 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class App : IChannelEvents
+        internal sealed class App : IChannelEvents
         {
             private readonly string _url;
             public IServiceLocator Locator;
@@ -276,7 +264,7 @@ namespace Backend.Tests
 
         internal static CommonConfig Config;
 
-        internal sealed class OwnServer2 : ISingleServerConfigReader
+        internal sealed class OwnServerWithoutId : ISingleServerConfigReader
         {
             public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
             public Guid TryGetServerId() => Guid.Empty;
@@ -292,7 +280,7 @@ namespace Backend.Tests
             public LicParams LicenseParameters => null;
         }
 
-        internal sealed class RootModule2 : RegistrationModule
+        internal sealed class UnlicensedConfigModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -303,25 +291,11 @@ namespace Backend.Tests
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
             {
                 registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
-                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer2());
+                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServerWithoutId());
                 registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
                 registry.RegisterInstance<Gardalor.Config.ConfigProviding.IServerSettingsCache>(new FreshSettings());
                 registry.RegisterInstance<ILicenseParametersReader>(new NoLicence());
             }
-        }
-
-        internal sealed class App2 : IChannelEvents
-        {
-            private readonly string _url;
-            private ClientServerMgr _manager;
-            public App2(string url) { _url = url; }
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                _manager = serviceLocator.Resolve<ClientServerMgr>();
-                _manager.Start(_url);
-            }
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
         }
 
         internal static ServiceRun Run(out string url)
@@ -330,7 +304,7 @@ namespace Backend.Tests
             listener.Start();
             url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule2>(new App2(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<UnlicensedConfigModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             return run;
         }
@@ -432,7 +406,7 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class RootModule3 : RegistrationModule
+        private sealed class StoreModules : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -441,13 +415,13 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class App3 : IChannelEvents
+        private sealed class FreePortApp : IChannelEvents
         {
             public readonly string Url;
             public IServiceLocator Locator;
             private Gardalor.ClientServer.ClientServerMgr _manager;
 
-            public App3()
+            public FreePortApp()
             {
                 var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
                 listener.Start();
@@ -469,8 +443,8 @@ namespace Backend.Tests
         [Fact]
         public void ServersIpRequestIsAnsweredByItsProcessorBehindTheLicence()
         {
-            var app = new App3();
-            var run = CameraServiceFactory.RunService<RootModule3>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            var app = new FreePortApp();
+            var run = CameraServiceFactory.RunService<StoreModules>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {
@@ -486,40 +460,6 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class RootModule4 : RegistrationModule
-        {
-            public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
-            {
-                registry.Register<ConnectionModule>();
-                registry.Register<ConfigStorageModule>();
-            }
-        }
-
-        private sealed class App4 : IChannelEvents
-        {
-            public readonly string Url;
-            public IServiceLocator Locator;
-            private Gardalor.ClientServer.ClientServerMgr _manager;
-
-            public App4()
-            {
-                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                listener.Start();
-                Url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/";
-                listener.Stop();
-            }
-
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                Locator = serviceLocator;
-                _manager = serviceLocator.Resolve<Gardalor.ClientServer.ClientServerMgr>();
-                _manager.Start(Url);
-            }
-
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
-        }
-
         [Fact]
         public void ServersLicenceStoredThroughTheServerReadsBackAfterARestart()
         {
@@ -528,8 +468,8 @@ namespace Backend.Tests
             var server = new SecServer { Name = "main", ServerNetworkInfo = new ServerNetworkInfo { Ip = "127.0.0.1", Port = 8080 } };
             own.AddServer(server);
 
-            var app = new App4();
-            var run = CameraServiceFactory.RunService<RootModule4>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
+            var app = new FreePortApp();
+            var run = CameraServiceFactory.RunService<StoreModules>(app, new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {
@@ -556,12 +496,6 @@ namespace Backend.Tests
             Assert.Equal(new[] { 16, 4, 1 }, read.Servers.Single(s => s.Id == server.Id).LicParams.GetLicValues());
         }
 
-        internal sealed class OwnServer3 : ISingleServerConfigReader
-        {
-            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
-            public Guid TryGetServerId() => Guid.Empty;
-        }
-
         internal sealed class NoChannels : IRtChannelsProvider
         {
             public bool IsRealTimeCameraChannelExist(Guid channelId) => false;
@@ -569,7 +503,7 @@ namespace Backend.Tests
             public System.Collections.Generic.IEnumerable<RealTimeCameraChannel> GetAllRealTimeCameraChannels() => new RealTimeCameraChannel[0];
         }
 
-        internal sealed class RootModule5 : RegistrationModule
+        internal sealed class UnlicensedNoChannelsModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -580,7 +514,7 @@ namespace Backend.Tests
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
             {
                 registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
-                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer3());
+                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServerWithoutId());
                 registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
                 registry.RegisterInstance<Gardalor.Config.ConfigProviding.IServerSettingsCache>(new FreshSettings());
                 registry.RegisterInstance<ILicenseParametersReader>(new NoLicence());
@@ -588,27 +522,13 @@ namespace Backend.Tests
             }
         }
 
-        internal sealed class App5 : IChannelEvents
-        {
-            private readonly string _url;
-            private ClientServerMgr _manager;
-            public App5(string url) { _url = url; }
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                _manager = serviceLocator.Resolve<ClientServerMgr>();
-                _manager.Start(_url);
-            }
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
-        }
-
-        internal static ServiceRun Run2(out string url)
+        internal static ServiceRun RunWithoutChannels(out string url)
         {
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule5>(new App5(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<UnlicensedNoChannelsModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             return run;
         }
@@ -621,7 +541,7 @@ namespace Backend.Tests
         {
             var passHash = MD5Helper.MD5Hash("secret");
             Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
-            var run = Run2(out var url);
+            var run = RunWithoutChannels(out var url);
             try
             {
                 var auth = AuthInfo.CreateFromStrings("root", passHash);
@@ -638,13 +558,7 @@ namespace Backend.Tests
             }
         }
 
-        internal sealed class OwnServer4 : ISingleServerConfigReader
-        {
-            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
-            public Guid TryGetServerId() => Guid.Empty;
-        }
-
-        internal sealed class RootModule6 : RegistrationModule
+        internal sealed class ConfigModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -655,23 +569,9 @@ namespace Backend.Tests
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
             {
                 registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
-                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer4());
+                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServerWithoutId());
                 registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
             }
-        }
-
-        internal sealed class App6 : IChannelEvents
-        {
-            private readonly string _url;
-            private ClientServerMgr _manager;
-            public App6(string url) { _url = url; }
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                _manager = serviceLocator.Resolve<ClientServerMgr>();
-                _manager.Start(_url);
-            }
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
         }
 
         // The face database size the licences allow is behind the licence: the running server finds the request's
@@ -684,7 +584,7 @@ namespace Backend.Tests
             listener.Start();
             var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule6>(new App6(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<ConfigModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {
@@ -711,7 +611,7 @@ namespace Backend.Tests
             listener.Start();
             var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule6>(new App6(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<ConfigModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
             {
@@ -727,13 +627,7 @@ namespace Backend.Tests
 
         internal static IVideoServerBehaviour Channels;
 
-        internal sealed class OwnServer5 : ISingleServerConfigReader
-        {
-            public SingleServerConfig TryGetSingleServerConfig() => new SingleServerConfig(Config);
-            public Guid TryGetServerId() => Guid.Empty;
-        }
-
-        internal sealed class RootModule7 : RegistrationModule
+        internal sealed class ConfigAndChannelsModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -744,34 +638,20 @@ namespace Backend.Tests
             public override void RegisterServices(ServiceRegistry2 registry, ExecutionContext context)
             {
                 registry.RegisterInstance<ICommonConfigReader>(new CommonConfigHolder(Config));
-                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServer5());
+                registry.RegisterInstance<ISingleServerConfigReader>(new OwnServerWithoutId());
                 registry.RegisterInstance<ISingleServerConfigWriter>(new SingleServerConfigModifier(true));
                 if (Channels != null)
                     registry.RegisterInstance<IVideoServerBehaviour>(Channels);
             }
         }
 
-        internal sealed class App7 : IChannelEvents
-        {
-            private readonly string _url;
-            private ClientServerMgr _manager;
-            public App7(string url) { _url = url; }
-            public void Construct(IServiceLocator serviceLocator)
-            {
-                _manager = serviceLocator.Resolve<ClientServerMgr>();
-                _manager.Start(_url);
-            }
-            public void Run(ApplicationTerminator appTerminator) { }
-            public void Release() { _manager.Dispose(); }
-        }
-
-        internal static ServiceRun Run3(out string url)
+        internal static ServiceRun RunWithChannels(out string url)
         {
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule7>(new App7(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<ConfigAndChannelsModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             return run;
         }
@@ -783,7 +663,7 @@ namespace Backend.Tests
         {
             var passHash = MD5Helper.MD5Hash("secret");
             Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
-            var run = Run3(out var url);
+            var run = RunWithChannels(out var url);
             try
             {
                 var saved = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
@@ -805,7 +685,7 @@ namespace Backend.Tests
         {
             var passHash = MD5Helper.MD5Hash("secret");
             Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
-            var run = Run3(out var url);
+            var run = RunWithChannels(out var url);
             try
             {
                 var refused = Assert.Throws<WebException>(() => ServerExecutor.Execute(new Gardalor.ClientServer.RemoteClientControl.RedirectClientSideProcessorRequest(
@@ -826,7 +706,7 @@ namespace Backend.Tests
         {
             var passHash = MD5Helper.MD5Hash("secret");
             Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
-            var run = Run3(out var url);
+            var run = RunWithChannels(out var url);
             try
             {
                 var result = new Gardalor.ClientServer.RemoteClientControl.RemoteClientCommandResult(Guid.NewGuid(), "done", null);
@@ -848,7 +728,7 @@ namespace Backend.Tests
         {
             var passHash = MD5Helper.MD5Hash("secret");
             Config = new CommonConfig("system") { SuperUser = "root", SuperPass = passHash };
-            var run = Run3(out var url);
+            var run = RunWithChannels(out var url);
             try
             {
                 var auth = AuthInfo.CreateFromStrings("root", passHash);

@@ -18,31 +18,18 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>
-    /// The /configure REST objects of the config store, read from the store's CommonConfig under the licence's
-    /// left-out features (the storage registers DisabledFeaturesInfo with everything left out).
-    /// </summary>
-    //
-    // Issues 29-31 (part collapse31b, session 31): the GNS C series (006 GnsPlugin.cs, HardDiskUsageScanSupport) and the
-    // OMNY NVR (006 MacroscopPlugin22.cs, StoragingToLocalDevice) name no archive playback and build no archive provider;
-    // the configuration's REST archive settings (078 ArchiveSettingsModifier over ArchiveSupportChecker, the server's
-    // plug-in host) refuse a device archive on them and take it on the types that play one back (GNS A series, OMNY BASE).
-    //
-    /// <summary>
-    /// The /configure REST objects that change the store's CommonConfig: a channel's server bindings and the removal of
-    /// cameras together with the users left without any camera.
-    /// </summary>
-    //
-    // Issues 29-31 (part numeric30b, session 30): stream keys the first commit wrote as numbers, named as the built members
-    // the server asks. A type registered by CameraTypeRegistration (Aksilium's base model) streams its main video under
-    // the server's SubStreamA (Primary, the key once written 1) from GallaDorPluginTests' stand-in DVRIP device; the Iptronic
-    // IPC's detection stream (once key 32) starts under the server's MdStream and plays the camera's RTSP stream of
-    // DevicePluginChannelTests' stand-in camera, both on 127.0.0.1. The types written 65541 (0x10005) register
-    // Video | Ptz | ExternalNetworkPorts, so the REST connection settings keep a channel's PTZ on (as LtvPluginTests).
-    //
-    // Part videocaps31: the plug-ins name a media stream's video Primary/ExtraStream/Extra2Stream and its camera motion
-    // detection MotionDetection (Beward, Surveon, ...); the readers of MediaStream_Capabilities.SupportedStreamTypes ask
-    // the server channel's names SubStreamA/B/C and MdStream, which CameraService maps to the plug-ins' slots.
+    // The /configure REST objects of the config store, read from and changing the store's CommonConfig: the users under
+    // the licence's left-out features (the storage registers DisabledFeaturesInfo with everything left out); a
+    // channel's server bindings; the removal of cameras together with the users left without any camera; the archive
+    // settings (078 ArchiveSettingsModifier over ArchiveSupportChecker, the server's plug-in host), the connection
+    // settings, the device catalog and the motion settings, as the device types registered by the plug-ins allow them.
+    // The GNS C series (006 GnsPlugin.cs, HardDiskUsageScanSupport) and the OMNY NVR (006 MacroscopPlugin22.cs,
+    // StoragingToLocalDevice) name no archive playback and build no archive provider: a device archive is refused on
+    // them and taken on the types that play one back (GNS A series, OMNY BASE). The types registered as 65541 (0x10005)
+    // have Video | Ptz | ExternalNetworkPorts, so the connection settings keep a channel's PTZ on (as LtvPluginTests).
+    // The plug-ins name a media stream's video Primary/ExtraStream/Extra2Stream and its camera motion detection
+    // MotionDetection (Beward, Surveon, ...); the readers of MediaStream_Capabilities.SupportedStreamTypes ask the
+    // server channel's names SubStreamA/B/C and MdStream, which CameraService maps to the plug-ins' slots.
     public class ConfigStorageRestTests
     {
         static readonly DisabledFeaturesInfoProvider NoLicence = new DisabledFeaturesInfoProvider(new DisabledFeaturesInfo(true, true));

@@ -15,8 +15,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The configuration store's files (ConfigManager over a StorageFileSet): what is written reads back the same
-    // from a store made anew on the same folder, as after a restart.
+    // The configuration store's files (ConfigManager over a StorageFileSet) and its service (ConfigStorageService):
+    // what is written reads back the same from a store made anew on the same folder, as after a restart; stored
+    // revisions and the configuration's hash; the REST system objects (the monitoring form, users) written onto the
+    // configuration and read back from the store; the REST people counter's reset interval.
     public class ConfigStorageTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "cs_" + Guid.NewGuid().ToString("N"));

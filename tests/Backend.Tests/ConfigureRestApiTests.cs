@@ -15,10 +15,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The configuration's REST API (raw request "configure", 078's ConfigureRequestProcessor and ResourceResolver) as
-    // the started server answers it on its port: an administrator's HTTP Basic credentials (name : password hash) read
-    // the store's users and add one; wrong ones are refused (401); a resource the code puts behind the licence refuses
-    // without it.
+    // The configuration's REST API (raw request "configure", 078's ConfigureRequestProcessor and ResourceResolver) and
+    // the Client API's cameras (raw request "api") as the started server answers them on its port: an administrator's
+    // HTTP Basic credentials (name : password hash) read the store's users and add one; wrong ones are refused (401); a
+    // resource the code puts behind the licence refuses without it.
     [Collection("Environment.ExitCode")]
     public class ConfigureRestApiTests : IDisposable
     {

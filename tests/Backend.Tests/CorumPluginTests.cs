@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug39, session 21): the Corum plug-in loaded by the server's plug-in host, and a channel
-    // of its type streaming H.264 from a stand-in camera on 127.0.0.1 (part samename30c: through the VDG H264CameraSource).
+    // The Corum plug-in loaded by the server's plug-in host, and a channel of its type streaming H.264 from a stand-in
+    // camera on 127.0.0.1 through the VDG H264CameraSource.
     [Collection("LogFacade.LogManager")]
     public class CorumPluginTests
     {
@@ -41,11 +41,11 @@ namespace Backend.Tests
             return packet;
         }
 
-        // Corum is a Vidigi (VDG) camera, as its sound driver CorumAudioStream (/GetStream.cgi?Audio=0): the type's video
-        // format Jpeg maps the server's main stream to the VDG H.264 driver (part samename30c: H264CameraSource, which
-        // does the out MideDor/H264CameraStream.cs's work; the Sony /h264 H264CameraStream was the wrong class of that
-        // name). It asks /GetMultimedia.cgi?CH=0 for the codec, then reads the VDG packets of /GetStream.cgi?Video=0 and
-        // hands the server's main stream an H.264 frame.
+        // Corum is a Vidigi (VDG) camera, as its sound driver CorumAudioStream (/GetStream.cgi?Audio=0): the type's
+        // video format Jpeg maps the server's main stream to the VDG H.264 driver (H264CameraSource, which does the
+        // work of the left-out MideDor/H264CameraStream.cs; the Sony /h264 H264CameraStream is another class of that
+        // name). It asks /GetMultimedia.cgi?CH=0 for the codec, then reads the VDG packets of /GetStream.cgi?Video=0
+        // and hands the server's main stream an H.264 frame.
         [Fact]
         public void CorumChannelStreamsTheCamerasH264FromItsVdgStream()
         {

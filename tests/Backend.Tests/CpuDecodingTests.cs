@@ -17,6 +17,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // Frame decoding on the CPU: H.264 frames through their frame class and the FFmpeg decoder the decoder factory
+    // gives them, JPEG frames through the native JPEG decoder, and the server's own H.264 decoder.
     public class CpuDecodingTests
     {
         // Two H.264 frames of 32 x 32 as libavcodec's x264 encoder writes them: the key frame (dark left half, bright

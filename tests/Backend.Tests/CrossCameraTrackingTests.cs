@@ -31,13 +31,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
-    //
-    // 065's client side of channel commands (ServerCommandSender, one a server, as ServerRoutingCommandProcessor makes
-    // it) against the running server (as ServerStartTests runs it).
-    //
+    // Cross-camera tracking: the search's tracking worker and the representatives it picks from stored person indexes;
+    // the trajectories between cameras and, in the client's plan timeline (065's PlanTrajectoryService), across plans;
+    // where a found part's link goes in a result list; the neuro tracking; the running server's tracking processors
+    // (start, step, result save) as its request locator finds them, and the client's side of a tracking (065's step,
+    // CrossCameraTrackingClient) against the running server on 127.0.0.1.
     // RuntimeContext.Config is the process's configuration: the tests that set it run one at a time.
     public class CrossCameraTrackingTests
     {
@@ -178,7 +176,7 @@ namespace Backend.Tests
             }
         }
 
-            // Cross-camera tracking, the trajectory between two cameras: the path turns once at a right
+        // Cross-camera tracking, the trajectory between two cameras: the path turns once at a right
         // angle, and the corner's time splits the interval in proportion to the two legs.
         [Fact]
         public void ATrajectoryBetweenCamerasTurnsOnceWithTimeSplitByTheLegs()
@@ -195,7 +193,7 @@ namespace Backend.Tests
             Assert.Equal(new System.Windows.Point(15, 10), ClientLib.TrajectoryMath.InterpolateOrthogonal(to, from, start.AddSeconds(40), start, start.AddSeconds(25)));
         }
 
-            // Cross-camera tracking, a camera's part of a trajectory: the path runs through the camera's point at
+        // Cross-camera tracking, a camera's part of a trajectory: the path runs through the camera's point at
         // its middle time, each half turning once; the samples drawn are the halves' corners and the camera's point.
         [Fact]
         public void ACameraTrajectorySegmentIsSampledAtItsCornersAndItsCameraPoint()
@@ -328,7 +326,7 @@ namespace Backend.Tests
 
         // A part the client's search found, as its engine queues it (FramePartWithReqId over the server's link) and
         // the track keeps it (SearchFrameWrapper).
-        static ExcludedObject Found2(Guid channelId, double seconds)
+        static ExcludedObject ClientFoundPart(Guid channelId, double seconds)
         {
             var link = new FramePartLink(Guid.NewGuid(), channelId, T0.AddSeconds(seconds), null, new Rect(0.1, 0.1, 0.2, 0.4), new byte[] { 1 });
             return new SearchFrameWrapper(new FramePartWithReqId(Guid.NewGuid(), link));
@@ -367,7 +365,7 @@ namespace Backend.Tests
             WithPlans(new List<Plan> { plan }, () =>
             {
                 var service = (PlanTrajectoryService)new TrackingServiceFactory(new AnalysisServiceFactory(), new NoDecoding()).CreateServiceContext();
-                service.SetSourceParts(new List<ExcludedObject> { Found2(door, 14), Found2(hall, 0), Found2(door, 10), Found2(hall, 4) });
+                service.SetSourceParts(new List<ExcludedObject> { ClientFoundPart(door, 14), ClientFoundPart(hall, 0), ClientFoundPart(door, 10), ClientFoundPart(hall, 4) });
 
                 Assert.Equal(new Point(0, 0), service.CreatePartAt(T0.AddSeconds(1)).Point);
                 Assert.Equal(new Point(10, 0), service.CreatePartAt(T0.AddSeconds(3)).Point);
@@ -400,7 +398,7 @@ namespace Backend.Tests
             WithPlans(new List<Plan> { ground, upper }, () =>
             {
                 var service = new PlanTrajectoryService();
-                service.SetSourceParts(new List<ExcludedObject> { Found2(hall, 0), Found2(hall, 4), Found2(office, 10), Found2(office, 14) });
+                service.SetSourceParts(new List<ExcludedObject> { ClientFoundPart(hall, 0), ClientFoundPart(hall, 4), ClientFoundPart(office, 10), ClientFoundPart(office, 14) });
 
                 var leaving = service.CreatePartAt(T0.AddSeconds(5));
                 Assert.Equal(ground.Id, leaving.PlanId);
@@ -434,7 +432,7 @@ namespace Backend.Tests
             WithPlans(new List<Plan> { plan }, () =>
             {
                 var service = new PlanTrajectoryService { IsOrthogonal = true };
-                service.SetSourceParts(new List<ExcludedObject> { Found2(hall, 0), Found2(hall, 4), Found2(door, 10), Found2(door, 14) });
+                service.SetSourceParts(new List<ExcludedObject> { ClientFoundPart(hall, 0), ClientFoundPart(hall, 4), ClientFoundPart(door, 10), ClientFoundPart(door, 14) });
 
                 Assert.Equal(new Point(0, 40), service.CreatePartAt(T0.AddSeconds(4)).Point);
                 Assert.Equal(new Point(0, 70), service.CreatePartAt(T0.AddSeconds(5.5)).Point);

@@ -13,16 +13,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 39, part heat7: the client plug-ins of the crowd counter (112) and the queue counter (009), loaded by the
-    // server's plug-in host from the library, register their analyst clients and visualizers. Their settings windows
-    // and visualizers draw with WPF, which does not run under Mono.
-    //
-    // Issue 39, part plugs10: 053's queue counter report and 011's crowd counter report, registered by their plug-ins
-    // as the server's plug-in host loads them. Their screens are WPF (not run under Mono), so the types are read, not made.
-    //
-    // Issue 39: the heat map, queue counter and crowd counter analysts, registered by their plug-ins and loaded by the
-    // server's plug-in host (PluginFactory), made and initialized as a channel's analyser makes them, on pictures with
-    // the motion the server's detector found.
+    // The crowd counter analyst (011) and its client plug-in (112), loaded by the server's plug-in host from the
+    // library: the client plug-in registers the analyst client, its visualizer and 011's report (their windows and
+    // visualizers draw with WPF, which does not run under Mono, so those types are read, not made); the analyst is made
+    // and initialized as a channel's analyser makes it (HeatMapsPluginTests' helpers), on pictures with the motion the
+    // server's detector found.
     public class CrowdCounterPluginTests
     {
         [Fact]

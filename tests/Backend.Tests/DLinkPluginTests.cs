@@ -20,34 +20,18 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part dlink24, session 24): the D-Link plug-in (006 MacroscopPlugin36.cs) loaded by the server's
-    // plug-in host, and its DCS-900 MJPEG driver (VideoCgiStream.cs) streaming from a stand-in camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev24o (session 18): the HTTP/MJPEG stream providers on the built HTTP classes
-    // (MjpegFrameReceiver: HttpStreamClient read by HttpMultipartParser; CgiJpegStreamProvider: HttpStreamSourceBase cut
-    // between the JPEG markers) against part dev24j's stand-in camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev24r (session 18): the D-Link HTTP streams (DLinkFrameProvider on DLinkStreamBase:
-    // the camera's profile list from /config/stream_info.cgi read by CameraConfigClient, the profile of the stream's
-    // format opened with HttpStreamClient and cut by HttpMultipartParser) against a stand-in D-Link camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev24u (session 19): SequenceCheckedStream (the D-Link H.264/MPEG-4 stream the
-    // D-Link plug-in registers: its packets with a 40-byte sequence-numbered header, read by 003's SingleParser over the
-    // HTTP stream) against a stand-in D-Link camera on 127.0.0.1; UdpPacketReceiver (RTP over UDP to a StreamChannel).
-    //
-    // Part dev5cf (issue 29): 006 drivers of files C to F against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 29-31 (part dlinkwise26, session 26): the Samsung plug-in (CameraPlugin.cs) running through the first
-    // commit's own drivers that came in for the names it registers, from stand-in cameras on 127.0.0.1.
-    //
-    // Issues 29-31 (part vivdlink27, session 27): D-Link and Vivotek plug-in names that were aliased to built classes of
-    // other work, now run through the first commit's own drivers, from stand-in cameras on 127.0.0.1.
-    //
-    // Part mjpeg13 (issues 24, 30, session 11): drivers of 006_MideDor/src/[MH]*.cs against stand-in cameras on 127.0.0.1.
-    //
-    // The D-Link PTZ drivers of 006_MideDor/src/MideDor (CgiPtzDriver, LegacyPtzDriver: the PTZ that MacroscopPlugin36
-    // gives its DCS-3420/66xx cameras), joined to 003's PtzControllerBase, part ptz25 (session 15), against a stand-in
-    // camera on 127.0.0.1.
+    // The D-Link plug-in (006 MacroscopPlugin36.cs) loaded by the server's plug-in host, and the drivers of D-Link and
+    // related cameras against stand-in cameras on 127.0.0.1: the DCS-900 MJPEG driver (VideoCgiStream.cs); the
+    // HTTP/MJPEG stream providers on the built HTTP classes (MjpegFrameReceiver: HttpStreamClient read by
+    // HttpMultipartParser; CgiJpegStreamProvider: HttpStreamSourceBase cut between the JPEG markers); the D-Link HTTP
+    // streams (DLinkFrameProvider on DLinkStreamBase: the camera's profile list from /config/stream_info.cgi read by
+    // CameraConfigClient, the profile of the stream's format opened with HttpStreamClient and cut by
+    // HttpMultipartParser); SequenceCheckedStream (the D-Link H.264/MPEG-4 stream the plug-in registers: its packets
+    // with a 40-byte sequence-numbered header, read by 003's SingleParser over the HTTP stream); the DCS types' H.264,
+    // sound and PTZ drivers (MideDorRTF.cs, MacroscopStreamClient.cs); the NIPCA PTZ, outputs, inputs and sound; the
+    // first device type's relay and input monitor (Http.cs); and the D-Link PTZ drivers of 006_MideDor/src/MideDor
+    // (CgiPtzDriver, LegacyPtzDriver: the PTZ that MacroscopPlugin36 gives its DCS-3420/66xx cameras) on 003's
+    // PtzControllerBase. Its stand-in cameras and helpers serve other plug-ins' tests too.
     [Collection("LogFacade.LogManager")]
     public class DLinkPluginTests
     {
@@ -392,7 +376,7 @@ namespace Backend.Tests
 
         // The camera: /config/stream_info.cgi lists one H.264 profile, its path answers with packets (SPS, PPS, slice,
         // sequence numbers counting up) until the client hangs up.
-        private static TcpListener Camera2(List<string> requests)
+        private static TcpListener SequencedH264Camera(List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -452,7 +436,7 @@ namespace Backend.Tests
         public void SequenceCheckedStreamDeliversTheCamerasPacketsAsFrames()
         {
             var requests = new List<string>();
-            var camera = Camera2(requests);
+            var camera = SequencedH264Camera(requests);
             try
             {
                 new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24u-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
@@ -606,8 +590,8 @@ namespace Backend.Tests
             }
         }
 
-        // MideDorRTF.cs' FennoDorAudioProvider (the same type's sound, joined part r5, session 38): the main stream's
-        // sound is the GET of /audio.cgi, a 44-byte WAV header and then its PCM, handed on at the header's rate.
+        // MideDorRTF.cs' FennoDorAudioProvider (the same type's sound): the main stream's sound is the GET of
+        // /audio.cgi, a 44-byte WAV header and then its PCM, handed on at the header's rate.
         [Fact]
         public void DcsSoundAsksAudioCgiAndHandsOnItsPcm()
         {
@@ -908,7 +892,7 @@ namespace Backend.Tests
             }
         }
 
-            // A camera's digital-input helper as an alarm stream holds it: the helper reports each input whose state
+        // A camera's digital-input helper as an alarm stream holds it: the helper reports each input whose state
         // changed to the stream's callback.
         internal static Basic.Device.Alarm.DigitalInputs.IDigitalInputsHelper<T> InputsHelper<T>(string typeName, List<string> signals)
         {
@@ -1036,7 +1020,7 @@ namespace Backend.Tests
 
         // A stand-in camera: notes "METHOD path" (path unescaped) of each request, one request a connection, and answers
         // with the text the responder gives for the path.
-        private static TcpListener Camera4(List<string> requests, Func<string, string> answer = null)
+        private static TcpListener LegacyPtzCamera(List<string> requests, Func<string, string> answer = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -1104,7 +1088,7 @@ namespace Backend.Tests
         public void LegacyPtzDriverKeepsTheFirstPresetGroupAndRecallsByName()
         {
             var requests = new List<string>();
-            var camera = Camera4(requests, path => path.StartsWith("/cgi-bin/sysinfo.cgi") ? SysInfo("31") : "OK");
+            var camera = LegacyPtzCamera(requests, path => path.StartsWith("/cgi-bin/sysinfo.cgi") ? SysInfo("31") : "OK");
             try
             {
                 var ptz = Driver(camera);
@@ -1125,7 +1109,7 @@ namespace Backend.Tests
         public void LegacyPtzDriverRefusesACameraWithoutPan()
         {
             var requests = new List<string>();
-            var camera = Camera4(requests, path => SysInfo("25"));
+            var camera = LegacyPtzCamera(requests, path => SysInfo("25"));
             try
             {
                 var ptz = Driver(camera);
@@ -1141,7 +1125,7 @@ namespace Backend.Tests
         public void LegacyPtzDriverRepeatsAMoveUntilStopped()
         {
             var requests = new List<string>();
-            var camera = Camera4(requests);
+            var camera = LegacyPtzCamera(requests);
             WorkerThread loop = null;
             try
             {
@@ -1166,13 +1150,12 @@ namespace Backend.Tests
             }
         }
 
-        // CleanUp (the host's call when the channel closes) ends a running zoom loop: LegacyPtzDriver once stopped a
-        // field of its own that nothing set, so the zoom went on.
+        // CleanUp (the host's call when the channel closes) ends a running zoom loop.
         [Fact]
         public void LegacyPtzDriverCleanUpEndsTheZoomLoop()
         {
             var requests = new List<string>();
-            var camera = Camera4(requests);
+            var camera = LegacyPtzCamera(requests);
             WorkerThread loop = null;
             try
             {

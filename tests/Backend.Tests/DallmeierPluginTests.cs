@@ -12,10 +12,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The Dallmeier plug-in's PTZ, through the channel the plug-in makes from the server's registry, against a stand-in
+    // ONVIF camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DallmeierPluginTests
     {

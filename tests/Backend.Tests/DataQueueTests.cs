@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // Basic.Queues' DataQueue: a bounded queue that hands its items out in order and drops the oldest when full.
     [Collection("LogFacade.LogManager")]
     public class DataQueueTests
     {

@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The server's decoding service (FrameModule's FrameServiceFactory over DecoderFactory) decoding an archived H.264
+    // key frame with FFmpeg.
     public class DecoderFactoryTests
     {
         // An H.264 key frame (SPS, PPS and one IDR slice, 32x32, 4:2:0): the left half red, the right half blue; its

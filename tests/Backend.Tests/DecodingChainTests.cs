@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The decoding system's GOP analyser, which lets the decoding skip a stream's dependent frames.
     public class DecodingChainTests
     {
         static readonly DateTime Start = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);

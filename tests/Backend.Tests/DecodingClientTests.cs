@@ -14,6 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The client side of decoding: a client's subscriber, its decoding system over the decoding server (run in this
+    // process) and the distributor of one subscriber's frames.
     [Collection("Environment.ExitCode")]
     public class DecodingClientTests
     {
@@ -53,12 +55,13 @@ namespace Backend.Tests
             }
         }
 
-        // A client's subscriber (DecodingSubscriberFactory) and its decoding system over the decoding server (SharedMemoryDecodingSystemFactory: SharedMemoryFrameWriter
-        // and its connector, BackgroundUpdatingOfSubscription) with the server running in this process, as the decoding
-        // server program holds its mutex: subscribing attaches the subscriber on the server through the command channel
-        // (the server reads the channel's raw frames from the source it made for the client), what the server's
-        // distributor hands the subscriber reaches the client's listener through the shared memory, and disposing the
-        // system removes the subscriber from the server.
+        // A client's subscriber (DecodingSubscriberFactory) and its decoding system over the decoding server
+        // (SharedMemoryDecodingSystemFactory: SharedMemoryFrameWriter and its connector,
+        // BackgroundUpdatingOfSubscription) with the server running in this process, as the decoding server program
+        // holds its mutex: subscribing attaches the subscriber on the server through the command channel (the server
+        // reads the channel's raw frames from the source it made for the client), what the server's distributor hands
+        // the subscriber reaches the client's listener through the shared memory, and disposing the system removes the
+        // subscriber from the server.
         [Fact]
         public void ClientsDecodingSystemAttachesToTheServerAndGetsWhatItsSubscriberIsHanded()
         {

@@ -23,6 +23,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The exchange between the decoding server program and its clients through shared memory: the frames and pictures
+    // with their headers, the command headers of any client version, the order of the frames.
     [Collection("Environment.ExitCode")]
     public class DecodingExchangeTests
     {

@@ -2,6 +2,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // A decoding subscriber's options (DecodingSubscriberOptions): cloning and copying.
     public class DecodingOptionsTests
     {
         // A clone owns its own parameters; CopyFrom fills the parameters object already held, so its holders see the

@@ -16,6 +16,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The decoding server program as its start composes it (ServerStartup, ServerServicesModule, DecodingModule): its
+    // start and stop, and the clients it serves through its shared-memory command channel, in this process.
     [Collection("Environment.ExitCode")]
     public class DecodingServerTests
     {

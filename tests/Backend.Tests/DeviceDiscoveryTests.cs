@@ -20,11 +20,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The devices part: the discovery kits the device plug-ins register (DevType_RegInfo.GetDiscoveryKit) search the
-    // network through their finders; each search is tried against a stand-in device on this machine.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
+    // Device discovery: the discovery kits the device plug-ins register (DevType_RegInfo.GetDiscoveryKit) search the
+    // network through their finders, each against a stand-in device on this machine (127.0.0.1 or the broadcast
+    // addresses); the kits' verificators judge what was found by brand and model.
     [Collection("LogFacade.LogManager")]
     public class DeviceDiscoveryTests
     {

@@ -15,18 +15,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part r10: a 006 device plug-in built into the server's library (the Colin CL-xxxx type of MacroscopPlugin.2.cs)
-    // registers its device type when the server's plug-in host loads, and a channel of that type streams from a
-    // camera through 006's driver as the server's RealTimeChannelManager wires a channel.
-    //
-    // Devices 3 (issue 30): the 006 plug-ins of files G to O, registered by the server's plug-in host, and their drivers
-    // against stand-in cameras on 127.0.0.1, a channel of each type started as the server's channel starts it.
-    //
-    // Devices 4 (issue 31): the 006 plug-ins of files P to Z, registered by the server's plug-in host, and their drivers
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Issue 29: the camera plug-ins of 006's top-level files (digits and A to F), loaded by the server's plug-in host,
-    // and a driver of each protocol family streaming from a stand-in camera on 127.0.0.1 through a channel of its type.
+    // The camera plug-ins of 006 built into the server's library (such as the Colin CL-xxxx type of
+    // MacroscopPlugin.2.cs), registered by the server's plug-in host, and their drivers against stand-in cameras on
+    // 127.0.0.1: a channel of each type started as the server's RealTimeChannelManager starts it, streaming from the
+    // camera through 006's driver. The stand-in cameras (RtspCamera, RtspCamera2) and the channel helpers (Stream,
+    // Stream2, Channel, FirstMainFrame) serve the plug-ins' own test classes.
     [Collection("LogFacade.LogManager")]
     public class DevicePluginChannelTests
     {
@@ -98,7 +91,7 @@ namespace Backend.Tests
             Assert.True(registry.DevTypes.ContainsKey(ColinDeviceType));
             Assert.Equal("Colin", registry.DevTypes[ColinDeviceType].DevTypeBrandName);
             Assert.Equal("CL-xxxx", registry.DevTypes[ColinDeviceType].DevTypeModelName);
-            // The plug-in's main and extra slots, answered also as the server's channel streams A and B (part videocaps31).
+            // The plug-in's main and extra slots, answered also as the server's channel streams A and B.
             Assert.Equal(ChannelStreamTypes.Primary | ChannelStreamTypes.ExtraStream | ChannelStreamTypes.SubStreamA | ChannelStreamTypes.SubStreamB,
                 registry.RtfrReferences[ColinDeviceType][VideoStreamFormats.MPEG4].Capabilities.SupportedStreamTypes);
             Assert.Equal(554, Assert.Single(registry.DevTypes[ColinDeviceType].ExternalNetworkPortDescriptors).PortKey);
@@ -159,9 +152,9 @@ namespace Backend.Tests
             }
         }
 
-        // The devices part: the Sigrand IPcam type (006 XiDevicePlugin), registered by the server's plug-in host, gives
-        // each of its three formats its PSIA driver; a channel of the type set to MPEG-4 streams the camera's key frame
-        // to the server under its main stream.
+        // The Sigrand IPcam type (006 XiDevicePlugin), registered by the server's plug-in host, gives each of its three
+        // formats its PSIA driver; a channel of the type set to MPEG-4 streams the camera's key frame to the server
+        // under its main stream.
         [Fact]
         public void SigrandChannelStreamsTheCamerasMpeg4ThroughThePsiaDriverOfItsFormat()
         {
@@ -266,11 +259,12 @@ namespace Backend.Tests
             return frames;
         }
 
-        // RTSP: the NESS "Cameras" type (MacroscopPlugin.3.cs, its class renamed NessPlugin beside the built Colin plug-in
-        // of that name) asks its camera for /ch00/0 (Ch00Stream, as CamerasPlugin.cs) on the RTSP port for the main stream; the MSB MP736 type
-        // (MacroscopPlugin37) gives an H.264 main stream to its MacroscopSubStream driver, the Qihan type (QihanPlugin,
-        // issue 31) and the Proto-X type (MacroscopPlugin4.2.cs) to their DefaultSubStream driver, the MBK Light type
-        // (MbkLightPlugin) to its StanderLiveStream driver, the XVI type (XviDevicePlugin) to PsiaMpeg4Stream2.
+        // RTSP: the NESS "Cameras" type (MacroscopPlugin.3.cs, its class renamed NessPlugin beside the built Colin
+        // plug-in of that name) asks its camera for /ch00/0 (Ch00Stream, as CamerasPlugin.cs) on the RTSP port for the
+        // main stream; the MSB MP736 type (MacroscopPlugin37) gives an H.264 main stream to its MacroscopSubStream
+        // driver, the Qihan type (QihanPlugin) and the Proto-X type (MacroscopPlugin4.2.cs) to their DefaultSubStream
+        // driver, the MBK Light type (MbkLightPlugin) to its StanderLiveStream driver, the XVI type (XviDevicePlugin)
+        // to PsiaMpeg4Stream2.
         [Theory]
         [InlineData("5BB19BCD-223B-4AF9-99D6-DF11F8743598", "NESS", typeof(Ch00Stream), "/ch00/0")]
         [InlineData("7FC5BF1D-C768-4B1D-ACD9-2032AB348795", "MSB", typeof(MacroscopSubStream), "/ch0_0.h264")]
@@ -304,13 +298,14 @@ namespace Backend.Tests
             }
         }
 
-        // An H.264 key frame (SPS, PPS, IDR slice) as one RTP packet, the units aggregated (STAP-A).
-        internal static readonly byte[] H264KeyFrame = StapA2(Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A="));
+        // An H.264 key frame (SPS, PPS, IDR slice) as one RTP packet, the units aggregated (STAP-A); ToStapA aggregates
+        // the units of an Annex B key frame.
+        internal static readonly byte[] H264KeyFrame = ToStapA(Convert.FromBase64String("AAAAAWdCwAraJaEAAAMAAQAAAwAyjxImoAAAAAFozg/IAAABZYiEOiYoAAjHyYoAAl5V14A="));
 
         internal const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
             "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
 
-        private static byte[] StapA2(byte[] annexB)
+        private static byte[] ToStapA(byte[] annexB)
         {
             var units = new[] { annexB.Skip(4).Take(21), annexB.Skip(29).Take(4), annexB.Skip(36) }.Select(u => u.ToArray());
             return new byte[] { 0x78 }.Concat(units.SelectMany(u => new[] { (byte)(u.Length >> 8), (byte)u.Length }.Concat(u))).ToArray();
@@ -361,9 +356,10 @@ namespace Backend.Tests
             return frames;
         }
 
-        // RTSP whose port the camera's web page tells: the RaySharp type (RaySharpDevicePlugin) reads the RTSP port from
-        // /ini.htm on the channel's address and asks for /0 for the main stream (the RTSP/RTP type's row moved to
-        // GenericDevicePluginTests: that type streams from the address the user enters); the DiGivi type (MacroscopPlugin10) and the Expert ES type (ExpertPlugin) from its admin network page, asking for /channel1.
+        // RTSP whose port the camera's web page tells: the RaySharp type (RaySharpDevicePlugin) reads the RTSP port
+        // from /ini.htm on the channel's address and asks for /0 for the main stream (the RTSP/RTP type, which streams
+        // from the address the user enters, is tested in GenericDevicePluginTests); the DiGivi type (MacroscopPlugin10)
+        // and the Expert ES type (ExpertPlugin) from its admin network page, asking for /channel1.
         [Theory]
         [InlineData("33F32704-83E0-4991-B5E8-9654F374642B", typeof(PortDiscoveryStream2), "/ini.htm", "<html>rtspport={0}<br></html>", "/0")]
         [InlineData("5919C131-7955-4E2D-9CEA-AAF77600F86C", typeof(PortDiscoveryStream), "/cgi-bin/admin/network.cgi?msubmenu=ip&action=view", "rtsp_port={0}\r\ncontrol_port=7777\r\n", "/channel1")]
@@ -522,15 +518,15 @@ namespace Backend.Tests
                 { "823A6734-826F-4C4A-947C-B720137A9830", "Alteron Type 3" },
                 { "70D55B5C-EF96-4B78-AC49-961F27D02F13", "BCSEE BP10X-S70E" },
                 { "AD42B1E2-346E-45FF-96CF-312857F679CF", "Alert APD-xxxx IPC" },
-                { "43BA3BAC-0546-4CFB-A067-41824A2AB02D", "VIDSTAR VSx-xxxxxx" }, // MacroscopPlugin29 (issue 30)
+                { "43BA3BAC-0546-4CFB-A067-41824A2AB02D", "VIDSTAR VSx-xxxxxx" }, // MacroscopPlugin29
                 { "9CB0B0DC-396D-489A-BF01-CCE7FA9AFE61", "Grandstream GXVxxxx" },
                 { "9E66BE22-586B-4B30-A478-C5C66823A30A", "Jassun JSI-C,D,DV,DPV,XV-200,300IR" },
                 { "4062655A-DB43-4F1D-AAEC-6695966511A5", "Heivision BL-xxxx" },
                 { "1E78B09D-AEEF-4443-A834-2DE3659A27F5", "Grundig GCI-K1526T" },
                 { "730E8BB9-7B1C-4C19-8AE0-853D93CD1BA6", "Expert ES,ENS-241Z12N" },
-                { "90F46A71-9E10-4652-96B6-907B8ACDFCA0", "Shany SNC-series" }, // ShanyPlugin (issue 31), DiscoveryRegistrar
-                { "46C6C1E3-E00F-4C84-8E06-44738C79BD93", "Osiris I-BENxx" }, // OsirisPlugin (part dev2), DiscoveryRegistrar
-                { "317D484A-05E5-42D2-AD03-C5F14F6D714B", "SOWA K-series" }, // SowaDevicePlugin (issue 31): loaded with an id of its own
+                { "90F46A71-9E10-4652-96B6-907B8ACDFCA0", "Shany SNC-series" }, // ShanyPlugin, DiscoveryRegistrar
+                { "46C6C1E3-E00F-4C84-8E06-44738C79BD93", "Osiris I-BENxx" }, // OsirisPlugin, DiscoveryRegistrar
+                { "317D484A-05E5-42D2-AD03-C5F14F6D714B", "SOWA K-series" }, // SowaDevicePlugin: loaded with an id of its own
                 { "848377AF-DD9C-451B-984E-F3BE44C43F40", "SOWA S-series" },
             };
             foreach (var type in expected)

@@ -19,11 +19,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part dev5cf (issue 29): 006 drivers of files C to F against stand-in cameras on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
+    // The camera drivers of 006 that report inputs, motion and alarms (streams, their parsers and helpers), each made
+    // as its plug-in makes it and asked for its job against a stand-in camera on 127.0.0.1. Camera2 and Camera3 give
+    // other plug-ins' tests a stand-in camera's connection parameters.
     [Collection("LogFacade.LogManager")]
     public class DeviceStreamsTests
     {

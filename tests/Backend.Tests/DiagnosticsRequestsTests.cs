@@ -20,11 +20,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 27: the request processors of 081's ClientServer folder, registered by the server's modules, answered by the
-    // running main server (no licence key) as a client sends them over HTTP.
-    //
-    // 081's binary request processors as the ConnectionModule registers them, answered by the server's request
-    // manager on 127.0.0.1.
+    // The diagnostics requests of 081's ClientServer folder (the computer's adapters, drives, commands and watchdog;
+    // the server's logs), registered by the server's modules (ConnectionModule, DiagnosticsModule) and answered by a
+    // running server (no licence key) as a client sends them over HTTP on 127.0.0.1.
     [Collection("Environment.ExitCode")]
     public class DiagnosticsRequestsTests
     {

@@ -15,11 +15,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 2-4 (issues 24, 29-31), part io16 (session 12): the alarm input streams, relay/alarm output controllers and
-    // the output codec reader directly in 006_MideDor/src, against a stand-in camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part cs16 (session 12): the files of 006_MideDor/src/CameraStreaming and its small
-    // sibling folders, each against a stand-in camera on 127.0.0.1.
+    // The cameras' digital output controllers (relay and alarm outputs) of 006_MideDor/src and its CameraStreaming
+    // folder, made as the channel makes them for a camera, each against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class DigitalOutputsControllerTests
     {
@@ -117,8 +114,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { "GET /vb.htm?setgpo=1 HTTP/1.1 " }, Switch("GpoRelayOutputController", 0, (line, body) => "OK setgpo"));
         }
 
-            // CameraStreaming/GpioRelayOutput (on 003's DigitalOutputsControllerBase): only output 0 exists, sent as the
-        // device's Out1 through /SetGPIO.cgi; re-initialising the outputs drives Out1 low.
+            // CameraStreaming/GpioRelayOutput (on 003's DigitalOutputsControllerBase): only output 0 exists, sent as
+            // the device's Out1 through /SetGPIO.cgi; re-initialising the outputs drives Out1 low.
         [Fact]
         public void GpioRelayOutputSwitchesOnlyOutputZeroAsOut1()
         {

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The doorphone's call (UserActionController): ringing, the user's actions, the end of the call.
     public class DoorphoneTests
     {
         // A doorphone call: ringing, the user accepts, opens the door and finishes; the call ends once.

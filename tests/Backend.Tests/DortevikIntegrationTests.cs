@@ -17,14 +17,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part web7: the server commands of the raw "command" request (ConfigStorageModule's RequestProcessorLocator) and
-    // the requests of 081 brought in by it, each through the running server.
-    //
-    // Part core10: the requests it made answered, each through the running server's modules (ConnectionModule and
-    // ConfigStorageModule).
-    //
-    // Issue 27: 081's HTTP (raw) request processors of the site's integrations, registered by ConnectionModule and
-    // answered by the running main server (no licence key).
+    // The Dortevik integration's requests (081's HTTP raw request processors of the site's integrations, registered by
+    // ConnectionModule): refused by the running main server (no licence key) while the server's settings leave the
+    // integration off; the cameras' statuses "getcameras" answers, from the server's channel status provider.
     [Collection("Environment.ExitCode")]
     public class DortevikIntegrationTests
     {
@@ -71,13 +66,13 @@ namespace Backend.Tests
             Assert.Equal("working", (string)camera["status"]);
         }
 
-            // "execute" (the Dortevik integration's PTZ commands, no sign-in) is refused with its JSON error while the
+        // "execute" (the Dortevik integration's PTZ commands, no sign-in) is refused with its JSON error while the
         // server's settings leave the integration off (as a fresh server's do).
         [Fact]
         public void PtzExecuteOfTheDortevikIntegrationIsRefusedWhileItIsOff()
         {
             ConfigStorageRequestsTests.Config = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("secret") };
-            var run = ConfigStorageRequestsTests.Run2(out var url);
+            var run = ConfigStorageRequestsTests.RunWithoutChannels(out var url);
             try
             {
                 var refused = Assert.Throws<WebException>(() => WebRequest.Create(url + "execute?action=getposition").GetResponse().Dispose());

@@ -14,19 +14,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part cmp26a (issues 29-31, session 26): out files under a built class's name, compared; the ones doing other work
-    // came in renamed. Here the Dynacolor EVC plug-in's event stream (CameraStreamProvider.cs, in as
-    // CameraStreamProvider11, on OnvifLiveStream with its own ONVIF client options) against OnvifPluginTests' stand-in ONVIF
-    // camera on 127.0.0.1 (port 0).
-    //
-    // Devices 2 (issues 24, 29), part dev17a (session 13): files directly in 006_MideDor/src named [0-9A-Fa-f]*.
-    //
-    // Issues 24, 29-31 (part devPlug68, session 23): the EtroVision plug-in (EtroVisionPlugin) loaded by the server's
-    // plug-in host; an EVxxxx/Nxx channel made through the registry as the server makes it, its main stream (LiveSubStream)
-    // reading the RTSP path from the stand-in camera's /config/stream.cgi (CameraStreamConfigReader) and streaming the
-    // H.264 there from a stand-in RTSP camera on 127.0.0.1 (the channel's port 554 pointed at it); the Dynacolor plug-in
-    // (DynacolorPlugin.cs) the same way, its main stream (DynacolorMotionDetectionStream) playing the format's "/h264";
-    // the AxyCam plug-in (ProtVrsAlarmDVR.cs), an ATN channel's main stream (RtspAudioStream) playing "/1".
+    // The Dynacolor plug-in (DynacolorPlugin.cs) loaded by the server's plug-in host, and its drivers against stand-ins
+    // on 127.0.0.1: the EVC-DN's event stream (CameraStreamProvider.cs, built as CameraStreamProvider11, on
+    // OnvifLiveStream with its own ONVIF client options) against OnvifPluginTests' stand-in ONVIF camera (port 0); the
+    // recorder's archive provider and the PTZ control over CGI; a channel made through the registry as the server makes
+    // it, its main stream (DynacolorMotionDetectionStream) playing the format's "/h264" from a stand-in RTSP camera
+    // (the channel's port 554 pointed at it).
     [Collection("LogFacade.LogManager")]
     public class DynacolorPluginTests
     {
@@ -79,9 +72,9 @@ namespace Backend.Tests
             }
         }
 
-        // ArchiveFragmentProvider.cs, in as ArchiveFragmentProvider18 (the archive provider on the 003 base over the built
-        // ArchiveFragmentReader2): the recorder's fragment list through /cgi-bin/system?...V2_QUERYLS with the channel's
-        // login, the next page asked from the count already read while the reply says MOREDATA.
+        // ArchiveFragmentProvider.cs, built as ArchiveFragmentProvider18 (the archive provider on the 003 base over the
+        // built ArchiveFragmentReader2): the recorder's fragment list through /cgi-bin/system?...V2_QUERYLS with the
+        // channel's login, the next page asked from the count already read while the reply says MOREDATA.
         [Fact]
         public void ArchiveProviderPagesTheRecordersFragmentList()
         {

@@ -13,14 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // PTZ controllers of 006_MideDor/src on 003's PtzControllerBase (issues 29-31), part ptz13 (session 11), against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part devPlug44, session 22): the Surveon and Easyn plug-ins (SurveonDevicePlugin, EasynDevicePlugin)
-    // loaded by the server's plug-in host; a channel of each made through the registry as the server makes it, streaming
-    // from a stand-in camera on 127.0.0.1: a Surveon CAM-1320's main stream (ValidatedMotionStreamProvider over
-    // TcpStreamSession; AvtechPluginTests' web server with the Surveon login, and the camera's TCP video port it names), an Easyn
-    // F series' main stream (FSeriesStreamer, the H3 series' RTSP tunnelled in one HTTP GET).
+    // Easyn cameras' drivers against stand-in cameras on 127.0.0.1: the Hi3510 PTZ controller (006_MideDor/src, on
+    // 003's PtzControllerBase); the Easyn plug-in (EasynDevicePlugin) loaded by the server's plug-in host, an F series
+    // channel made through the registry as the server makes it, its main stream (FSeriesStreamer, the H3 series' RTSP
+    // tunnelled in one HTTP GET). Camera and Address serve other plug-ins' tests.
     [Collection("LogFacade.LogManager")]
     public class EasynPluginTests
     {

@@ -13,10 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug32, session 21): the Elex plug-in (ElexPlugin, a Caldabex 6xxx type) loaded by the
-    // server's plug-in host, and its channel's main stream on the built Caldabex Alert type's driver (DefaultSubStream,
-    // RTSP) made through the registry as the server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its
-    // 554 mapped to the stand-in's port) on 127.0.0.1.
+    // The Elex plug-in (ElexPlugin, a Caldabex 6xxx type) loaded by the server's plug-in host, and its channel's main
+    // stream on the built Caldabex Alert type's driver (DefaultSubStream, RTSP), made through the registry as the
+    // server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its 554 mapped to the stand-in's port) on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ElexPluginTests
     {

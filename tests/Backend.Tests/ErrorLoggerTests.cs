@@ -4,9 +4,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part unread31a: members set but never read. The server (ServerHost.Run) and the standalone server
-    // (StandaloneApp, its OutOfMemoryReleaseAction) hand ErrorLogger their shutdown; the log now runs it on an
-    // out-of-memory error, once, and not while the program exits on purpose (ErrorLogger.IsExiting).
+    // The server (ServerHost.Run) and the standalone server (StandaloneApp, its OutOfMemoryReleaseAction) hand
+    // ErrorLogger their shutdown; the log runs it on an out-of-memory error, once, and not while the program exits on
+    // purpose (ErrorLogger.IsExiting).
     public class ErrorLoggerTests
     {
         [Fact]

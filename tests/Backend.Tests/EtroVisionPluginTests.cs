@@ -13,16 +13,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part shells24, session 24): the written classes that did no work, mended, each through the channel
-    // its plug-in makes from the server's registry, against stand-ins on 127.0.0.1: the Bersan S530's and the EtroVision
-    // EVxxxx's outputs, the EVxxxx's PTZ, the Polyvision PVC's PTZ and the SyleBex CO-PRO's inputs.
-    //
-    // Issues 24, 29-31 (part devPlug68, session 23): the EtroVision plug-in (EtroVisionPlugin) loaded by the server's
-    // plug-in host; an EVxxxx/Nxx channel made through the registry as the server makes it, its main stream (LiveSubStream)
-    // reading the RTSP path from the stand-in camera's /config/stream.cgi (CameraStreamConfigReader) and streaming the
-    // H.264 there from a stand-in RTSP camera on 127.0.0.1 (the channel's port 554 pointed at it); the Dynacolor plug-in
-    // (DynacolorPlugin.cs) the same way, its main stream (DynacolorMotionDetectionStream) playing the format's "/h264";
-    // the AxyCam plug-in (ProtVrsAlarmDVR.cs), an ATN channel's main stream (RtspAudioStream) playing "/1".
+    // The EtroVision plug-in (EtroVisionPlugin) loaded by the server's plug-in host, and channels made through the
+    // server's registry as the server makes them, against stand-ins on 127.0.0.1: the EVxxxx's outputs and PTZ over
+    // CGI; an EVxxxx/Nxx channel's main stream (LiveSubStream) reading the RTSP path from the stand-in camera's
+    // /config/stream.cgi (CameraStreamConfigReader) and streaming the H.264 there from a stand-in RTSP camera (the
+    // channel's port 554 pointed at it). Its helpers serve the tests of other plug-ins (AxyCam, Bersan, Dynacolor,
+    // Polyvision).
     [Collection("LogFacade.LogManager")]
     public class EtroVisionPluginTests
     {
@@ -72,7 +68,7 @@ namespace Backend.Tests
             }
         }
 
-        // The EVxxxx's PTZ (the NIPCA DLinkPtzDevice, joined): a camera that gives no answer to get_pos takes the /config/
+        // The EVxxxx's PTZ (the NIPCA DLinkPtzDevice): a camera that gives no answer to get_pos takes the /config/
         // branch, its presets read from ptz_preset_list.cgi and one gone to by name.
         [Fact]
         public void EtroVisionPtzGoesToAPresetThroughTheConfigPtzCommands()

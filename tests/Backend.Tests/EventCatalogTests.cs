@@ -13,6 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The event catalog (EventCatalog, EventDescriptionCatalog) built from the event types of the loaded assemblies,
+    // with this file's own event types.
     public class EventCatalogTests
     {
         [Fact]

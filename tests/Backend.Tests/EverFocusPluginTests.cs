@@ -17,21 +17,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part everfocus24, session 24): the EverFocus plug-in (006 EverFocusPlugin.cs) loaded by the
-    // server's plug-in host, and its cgiStream driver (CgiStreamProvider2 on StreamProviderBase6 and DevEverFocus.cs'
-    // CgiStreamClient) streaming from a stand-in camera on 127.0.0.1 through a channel of its EAN 850A type.
-    //
-    // Devices (issues 24, 29-31), part cs16 (session 12): the files of 006_MideDor/src/CameraStreaming and its small
-    // sibling folders, each against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 2 (issue 29), part dev5ab (session 10): drivers of 006_MideDor/src (digits, A, B) brought in this round,
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // PTZ controllers of 006_MideDor/src on 003's PtzControllerBase (issues 29-31), part ptz13 (session 11), against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // The EverFocus plug-in (006 EverFocusPlugin.cs) loaded by the server's plug-in host, and its drivers against
+    // stand-in cameras on 127.0.0.1: the cgiStream driver (CgiStreamProvider2 on StreamProviderBase6 and
+    // DevEverFocus.cs' CgiStreamClient) streaming through a channel of its EAN 850A type; two-way audio
+    // (PlugIn/AudioUploadProvider, AudioTransmitStream); the PTZ controllers of 006_MideDor/src on 003's
+    // PtzControllerBase (Epn3600PtzController, CgiPtzController5, PsiaSerialPtzController). Camera, Address and Params
+    // serve other plug-ins' tests.
     [Collection("LogFacade.LogManager")]
     public class EverFocusPluginTests
     {

@@ -30,27 +30,20 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 42 (part face10): 111's client plug-in (FaceRecognition.Client.PluginDefinition), loaded by the plug-in host
-    // from the library, registers the face panel's visualizer and the two face database buttons for the three face
-    // analysts, and the analysts' three clients. The visualizer, its panel and the database windows are WPF (followed
-    // through the code).
-    //
-    // Part face13 (issue 42): the face client's database commands (111 FaceDatabaseRemoteProvider) and the face report's
-    // search by likeness (111 AsyncCommandSender's FindFaceCommand) reach the channel's face analyst (075 FaceAnalyst,
-    // loaded by the host) through the tool set, and its executors answer them from the face database (Firebird) and
-    // the archive.
-    //
-    // Issue 42 (the client's face database): the face groups' report (111's FaceGroupsReportExporter, which the group
-    // editor's export command runs after its save dialog): one row a group with its faces, then the database's total.
-    //
-    // Issue 42 (part face8): the visitor statistics report's CSV export (111's VisitorsReportCsvExporter over the
-    // server's BuildVisitorReportCommandResult): totals, the breakdowns by gender, emotion and age range, a row a step.
-    //
-    // Issue 42 (part face9): the client's face context reads a channel's alarm temperature through 108's
+    // Face recognition as the server's plug-in host loads it from the library. The face analyst (075 FaceAnalyst) on a
+    // channel, with its face database (Firebird) and engines: the 3DiVi module over the SDK bridge's stand-in, the
+    // older FaceVACS plug-in, the face detector. 111's client plug-in (FaceRecognition.Client.PluginDefinition)
+    // registers the face panel's visualizer and the two face database buttons for the three face analysts, and the
+    // analysts' three clients (the visualizer, its panel and the database windows are WPF, followed through the code).
+    // The face client's database commands (111 FaceDatabaseRemoteProvider) and the face report's search by likeness
+    // (111 AsyncCommandSender's FindFaceCommand) reach the channel's face analyst through the tool set, and its
+    // executors answer them from the face database and the archive. The client's reports: the face groups' report
+    // (111's FaceGroupsReportExporter, which the group editor's export command runs after its save dialog), one row a
+    // group with its faces, then the database's total; the visitor statistics report's CSV export (111's
+    // VisitorsReportCsvExporter over the server's BuildVisitorReportCommandResult); the face report's PDF export (111's
+    // PdfFaceReportExporter), one table row a face, its columns those of the analyst's module; the face report's
+    // filters on the face events' table. The client's face context reads a channel's alarm temperature through 108's
     // FaceTemperatureUtils from the camera analysts' settings the channel keeps as JSON ($type names checked first).
-    //
-    // Issue 42 (client reports): the face report's PDF export (111's PdfFaceReportExporter, which the report's export
-    // hands its found faces): one table row a face, its columns those of the analyst's module, written as a PDF file.
     public class FaceRecognitionTests
     {
         private const int Width = 64, Height = 48;
@@ -315,8 +308,8 @@ namespace Backend.Tests
             public EventCategories EventCategory { get { return EventCategories.None; } }
         }
 
-        // A picture: a bright band across the top or the bottom half.
-        private static byte[] Jpeg2(bool top)
+        // A JPEG picture: a bright band across the top or the bottom half.
+        private static byte[] BandJpeg(bool top)
         {
             using (var bitmap = new Bitmap(Width, Height, PixelFormat.Format24bppRgb))
             using (var stream = new MemoryStream())
@@ -364,7 +357,7 @@ namespace Backend.Tests
         {
             var sdkPath = (string)typeof(FaceAnalyst).GetMethod("GetSdkPath", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(analyst, null);
             var dirs = new[] { sdkPath, Path.Combine("/tmp", sdkPath) };
-            Cleanup2(dirs);
+            Cleanup(dirs);
             if (!withSdk)
                 return dirs;
             Directory.CreateDirectory(Path.Combine(sdkPath, "etc"));
@@ -385,13 +378,6 @@ namespace Backend.Tests
             });
         }
 
-        private static void Cleanup2(string[] dirs)
-        {
-            foreach (var dir in dirs)
-                if (Directory.Exists(dir))
-                    Directory.Delete(dir, true);
-        }
-
         [Fact]
         public void FaceDatabaseCommandsAreAnsweredFromTheStore()
         {
@@ -402,7 +388,7 @@ namespace Backend.Tests
             {
                 Initialize(analyst, tools);
                 var provider = RemoteProvider(tools);
-                var photo = new FacePattern(new ImageCompressed24Bit { Data = Jpeg2(true) }, default(FaceCompressedIndex));
+                var photo = new FacePattern(new ImageCompressed24Bit { Data = BandJpeg(true) }, default(FaceCompressedIndex));
                 // Before the channel's first frame there is no analyzer to read a face: the photo editor is refused.
                 Assert.Equal("FaceCommandProcessingException", Refusal(() => Call<FindFaceDataCommandResult>(provider, "GetFaceDataAsync", photo)));
 
@@ -410,7 +396,7 @@ namespace Backend.Tests
                     new MotionMap(new short[1, 1], new List<MotionObject>()), null);
                 var person = new FaceRecord { LastName = "Petrov" };
                 var patterns = new FacePatterns();
-                patterns.Array.Add(new FacePattern(new ImageCompressed24Bit { Data = Jpeg2(true) }, new FaceCompressedIndex(null)));
+                patterns.Array.Add(new FacePattern(new ImageCompressed24Bit { Data = BandJpeg(true) }, new FaceCompressedIndex(null)));
                 Assert.False(((FaceCommandResult)analyst.ProcessCommand(new AddPersonCommand(person, patterns, null))).IsCommandFail);
 
                 // The record is kept at once; its photos' indices as the store reloads them from the database (every 20 s).
@@ -431,14 +417,14 @@ namespace Backend.Tests
                     new List<FaceCompressedIndex> { new FaceCompressedIndex(faceData.Index, 1), new FaceCompressedIndex(null) }, 90);
                 Assert.Contains(person.Id, similar.SimilarRecordsIds);
                 var other = Call<FindFaceDataCommandResult>(provider, "GetFaceDataAsync",
-                    new FacePattern(new ImageCompressed24Bit { Data = Jpeg2(false) }, default(FaceCompressedIndex))).FaceData;
+                    new FacePattern(new ImageCompressed24Bit { Data = BandJpeg(false) }, default(FaceCompressedIndex))).FaceData;
                 Assert.DoesNotContain(person.Id, Call<FindSimilarRecordsCommandResult>(provider, "FindSimilarRecordsAsync",
                     new List<FaceCompressedIndex> { new FaceCompressedIndex(other.Index, 1) }, 90).SimilarRecordsIds);
             }
             finally
             {
                 analyst.Dispose();
-                Cleanup2(dirs);
+                Cleanup(dirs);
             }
         }
 
@@ -455,7 +441,7 @@ namespace Backend.Tests
                     new MotionMap(new short[1, 1], new List<MotionObject>()), null);
                 var provider = RemoteProvider(tools);
                 byte[] Index(bool top) => Call<FindFaceDataCommandResult>(provider, "GetFaceDataAsync",
-                    new FacePattern(new ImageCompressed24Bit { Data = Jpeg2(top) }, default(FaceCompressedIndex))).FaceData.Index;
+                    new FacePattern(new ImageCompressed24Bit { Data = BandJpeg(top) }, default(FaceCompressedIndex))).FaceData.Index;
                 var sought = Index(true);
                 var start = new DateTime(2026, 3, 2, 9, 0, 0, DateTimeKind.Utc);
                 var indices = new[] { Index(false), sought, null, sought };
@@ -486,7 +472,7 @@ namespace Backend.Tests
             finally
             {
                 analyst.Dispose();
-                Cleanup2(dirs);
+                Cleanup(dirs);
             }
         }
 
@@ -505,7 +491,7 @@ namespace Backend.Tests
                 Assert.Empty(Call<Dictionary<Guid, List<bool>>>(provider, "GetFaceStatusesAsync"));
                 Assert.Equal("FaceCommandLicenseException", Refusal(() => Call<bool>(provider, "NeedUpdateIndices")));
                 Assert.Equal("FaceCommandLicenseException", Refusal(() => Call<FindFaceDataCommandResult>(provider, "GetFaceDataAsync",
-                    new FacePattern(new ImageCompressed24Bit { Data = Jpeg2(true) }, default(FaceCompressedIndex)))));
+                    new FacePattern(new ImageCompressed24Bit { Data = BandJpeg(true) }, default(FaceCompressedIndex)))));
                 Assert.Equal("FaceCommandLicenseException", Refusal(() => Call<FindSimilarRecordsCommandResult>(provider, "FindSimilarRecordsAsync",
                     new List<FaceCompressedIndex> { new FaceCompressedIndex(new byte[] { 1 }, 1) }, 90)));
                 var found = FindFace(tools, new FindFaceCommand(new byte[] { 1 }, 1, DateTime.MinValue, DateTime.MaxValue, false, new List<Guid> { tools.ChannelId }, 90));
@@ -515,7 +501,7 @@ namespace Backend.Tests
             finally
             {
                 analyst.Dispose();
-                Cleanup2(dirs);
+                Cleanup(dirs);
             }
         }
 

@@ -11,11 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part small24b, session 24): the Falcon Eye plug-in (006 _MideDor_AssemblyPluginMideDor.cs) loaded
-    // by the server's plug-in host; an SD-series channel with a main and an alternative stream, the alternative one
-    // (mapped under its channel type by the plug-in's loop over the stream parameters) played through
-    // BersanMjpegStreamProvider from a stand-in RTSP camera on 127.0.0.1 (DevicePluginChannelTests' camera, the
-    // driver's port 37777 pointed at it).
+    // The Falcon Eye plug-in (006 _MideDor_AssemblyPluginMideDor.cs) loaded by the server's plug-in host; an SD-series
+    // channel with a main and an alternative stream, the alternative one (mapped under its channel type by the
+    // plug-in's loop over the stream parameters) played through BersanMjpegStreamProvider from a stand-in RTSP camera
+    // on 127.0.0.1 (DevicePluginChannelTests' camera, the driver's port 37777 pointed at it).
     [Collection("LogFacade.LogManager")]
     public class FalconEyePluginTests
     {

@@ -14,6 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // FileDownloadPipeline, the download of a camera's recorded files, against a stand-in SD card served over HTTP on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class FileDownloadPipelineTests
     {
@@ -29,7 +31,7 @@ namespace Backend.Tests
                 _files = files;
             }
 
-            protected override int GetChunkCount() => 1; // megabytes (the first-commit downloaders give 60)
+            protected override int GetChunkCount() => 1; // megabytes (the product's downloaders give 60)
 
             protected override WebResponse OpenDownload(RemoteFileInfo fileInfo) => WebRequest.Create(_baseUrl + fileInfo.FileName).GetResponse();
 

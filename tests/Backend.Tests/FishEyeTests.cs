@@ -14,12 +14,11 @@ using Size = System.Drawing.Size;
 
 namespace Backend.Tests
 {
-    // Issue 35: the fisheye plug-in (020) as the server's plug-in host loads it, and the dewarping its visualizer passes
-    // the live frames through (FishEyeVideoTransformer over the dewarping engines).
-    //
-    // Issue 35: 020's fisheye circle selector, placed in the plug-in's settings editor (FishEyeSettingsEditor) over
-    // the editor's view model, whose circle becomes the settings the analyst client hands back. WPF does not run
-    // under Mono: the editor is read from its compiled markup, the circle is followed through the view model.
+    // The fisheye plug-in (020) as the server's plug-in host loads it, and the dewarping its visualizer passes the live
+    // frames through (FishEyeVideoTransformer over the dewarping engines); its circle selector, placed in the plug-in's
+    // settings editor (FishEyeSettingsEditor) over the editor's view model, whose circle becomes the settings the
+    // analyst client hands back. WPF does not run under Mono: the editor is read from its compiled markup, the circle
+    // is followed through the view model.
     public class FishEyeTests
     {
         private const int Width = 160, Height = 120;

@@ -14,12 +14,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug34 (session 21): the FLIR plug-in (006 FlirPlugin.cs) loaded by the server's
-    // plug-in host; a D-Series channel made through the registry as the server makes it, its streams read by the
-    // plug-in's RtspStream from DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its 554 mapped to the stand-in's port).
-    //
-    // Devices 2-4 (issues 24, 29-31), part io16 (session 12): the alarm input streams, relay/alarm output controllers and
-    // the output codec reader directly in 006_MideDor/src, against a stand-in camera on 127.0.0.1.
+    // The FLIR plug-in (006 FlirPlugin.cs) loaded by the server's plug-in host: its types and the AX's thermal alarm
+    // analyst; a D-Series channel made through the registry as the server makes it, its streams read by the plug-in's
+    // RtspStream from DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port) and its PTZ
+    // speaking to a stand-in web camera; all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class FlirPluginTests
     {
