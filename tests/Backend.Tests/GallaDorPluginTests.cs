@@ -13,12 +13,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug31, session 21): the GallaDor plug-in (GallaDorPlugin) loaded by the server's plug-in
-    // host, and its SimpleIP channel's main stream (PrimaryRtspStreamSource on 003's RtspFrameProvider) made through the
-    // registry as the server makes it: the RTSP port read from DeviceStreamsTests' stand-in web camera's settings page, the
-    // video from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1; the NAVIGARD plug-in
-    // (CaldabexDevicePlugin) and its 30A0801's stream (FrameStreamProvider over DvripSession) from a stand-in device of
-    // that protocol on 127.0.0.1; the Honeywell plug-in (MacroscopPlugin40).
+    // The GallaDor plug-in (GallaDorPlugin) loaded by the server's plug-in host: its types registered, and channels of
+    // them made through the registry as the server makes them. The SimpleIP's main stream (PrimaryRtspStreamSource on
+    // 003's RtspFrameProvider) reads the RTSP port from a stand-in web camera's settings page and plays the video of
+    // DevicePluginChannelTests' stand-in RTSP camera; the IR-IP2's plays that camera on its mapped port; all on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class GallaDorPluginTests
     {
@@ -89,7 +88,7 @@ namespace Backend.Tests
                 Assert.StartsWith("DESCRIBE rtsp://127.0.0.1:" + rtspPort + "/0/admin:secret/main ", rtspRequests.First(r => r.StartsWith("DESCRIBE")));
         }
 
-        // The IR-IP2's MPEG-4 stream (GallaDorFormatThreeHandler, written) plays the format's path /3 on the camera's
+        // The IR-IP2's MPEG-4 stream (GallaDorFormatThreeHandler) plays the format's path /3 on the camera's
         // RTSP port 554, mapped to the stand-in's port as a user maps it.
         [Fact]
         public void IrIp2ChannelPlaysItsFormatsPath()

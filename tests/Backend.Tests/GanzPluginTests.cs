@@ -16,19 +16,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part http27, session 27): the Ganz plug-in's (006 IpDevicePlugin3.cs) RTSP drivers on their own
-    // first-commit bases and the Ganz RTSP client layer (RtspTcpSession.2.cs = GanzRtspTcpSession and its clients), as
-    // the server's plug-in host registers them, each asking a stand-in web camera (127.0.0.1) its RTSP port and then
-    // playing a stand-in RTSP camera there.
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Issues 24, 29-31 (part ganz25, session 25): the Ganz plug-in (006 IpDevicePlugin3.cs) loaded by the server's plug-in
-    // host; a ZN-(NH, Y, CS, D100VE) channel's H.264 stream played through H264CameraProvider, which asks the stand-in web
-    // camera (127.0.0.1) its RTSP port, the stream that carries H.264 and that stream's RTSP address on /nvc-cgi, then
-    // plays the stand-in RTSP camera there through the Ganz RTSP client (RtspStreamProvider8, part http27).
+    // The Ganz plug-in (006 IpDevicePlugin3.cs) loaded by the server's plug-in host, its types registered and channels
+    // of them made through the registry as the server makes them: each RTSP driver asks a stand-in web camera
+    // (127.0.0.1) its RTSP port (the ZN-(NH, Y, CS, D100VE) also the stream that carries its format and that stream's
+    // RTSP address on /nvc-cgi), then plays a stand-in RTSP camera there through the Ganz RTSP client layer
+    // (RtspTcpSession.2.cs = GanzRtspTcpSession and its clients, RtspStreamProvider8). The MJPEG drivers (MjpegStream,
+    // MjpegCameraSubStream) are made as their plug-ins make them and read a stand-in camera on 127.0.0.1 over HTTP.
     [Collection("LogFacade.LogManager")]
     public class GanzPluginTests
     {
@@ -181,8 +174,8 @@ namespace Backend.Tests
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
-        // The Ganz client (RtspVideoAndAudioClient, part http27) takes the parameter sets from the SDP.
-        private const string Sdp2 = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
+        // The Ganz client (RtspVideoAndAudioClient) takes the parameter sets from the SDP.
+        private const string NhH264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e;sprop-parameter-sets=Z0IAHpWg,aM44gA==\r\na=control:trackID=1\r\n";
 
         private const string Param = "/nvc-cgi/admin/param.fcgi?action=list&group=";
@@ -197,7 +190,7 @@ namespace Backend.Tests
                 registry.RtfrReferences[Nh].Keys.OrderBy(f => f));
 
             var rtspRequests = new List<string>();
-            var rtsp = DevicePluginChannelTests.RtspCamera(Sdp2, StapA, rtspRequests);
+            var rtsp = DevicePluginChannelTests.RtspCamera(NhH264Sdp, StapA, rtspRequests);
             int rtspPort = ((IPEndPoint)rtsp.LocalEndpoint).Port;
             var webRequests = new List<string>();
             // Stream 0 carries MPEG-4, stream 1 H.264: the driver takes stream 1's address.

@@ -17,10 +17,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part garvolix34, session 34): the GarvoLix plug-in (006 CameraDevicePlugin3.cs, under its own id)
-    // loaded by the server's plug-in host; a channel of its IPC11S/IPC12SW/IPC42L type made through the registry as the
-    // server makes it plays the family's RTSP stream (GarvolixLiveSubStream) from DevicePluginChannelTests' stand-in
-    // RTSP camera on 127.0.0.1, its port from port 0.
+    // The GarvoLix plug-in (006 CameraDevicePlugin3.cs, under its own id) loaded by the server's plug-in host; a
+    // channel of its IPC11S/IPC12SW/IPC42L type made through the registry as the server makes it plays the family's
+    // RTSP stream (GarvolixLiveSubStream) from DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1, its port
+    // from port 0. The R04-08-LB recorder's archive reader (FrameReader2) reads a stream of ZLAV packets, and the
+    // IPC43WDN's inputs helper is given the camera's alarm texts.
     [Collection("LogFacade.LogManager")]
     public class GarvolixPluginTests
     {

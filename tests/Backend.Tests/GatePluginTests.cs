@@ -9,9 +9,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 45: the gate plug-in (039), loaded by the server's PluginFactory, registers its internal scenario action;
-    // run with a recognized plate, the action sends the plate's packet (region left off) to the gate controller, a
-    // listener on 127.0.0.1.
+    // The gate plug-in (039), loaded by the server's PluginFactory, registers its internal scenario action; run with a
+    // recognized plate, the action sends the plate's packet (region left off) to the gate controller, a listener on
+    // 127.0.0.1.
     public class GatePluginTests
     {
         [Fact]

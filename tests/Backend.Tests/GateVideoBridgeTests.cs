@@ -15,15 +15,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 45: 051's gate video bridge keeps its settings (server, user, window places, start task) in
-    // GateVideoBridge.settings under the client's config folder: loaded at start, saved from its settings form.
-    //
-    // Issue 45: 051's gate video bridge starts on the built host (App: CameraServiceFactory.RunService with
-    // GateVideoBridgeModule). Its AppConstructor holds WPF windows and is not made here; the probe takes from the
-    // module graph what AppConstructor.Construct takes.
-    //
-    // Issue 45: 051's gate video bridge takes its configuration from the server named in its settings
-    // (ServerBridge.GetConfigFromServer, ClientConfigHolder) and builds its live channels from it (RtChannelsProvider).
+    // 051's gate video bridge: its settings (server, user, window places, start task) kept in GateVideoBridge.settings
+    // under the client's config folder, loaded at start and saved from its settings form; its start on the built host
+    // (App: CameraServiceFactory.RunService with GateVideoBridgeModule), where AppConstructor holds WPF windows and is
+    // not made here, so a probe takes from the module graph what AppConstructor.Construct takes; and its configuration
+    // taken from the server named in its settings (ServerBridge.GetConfigFromServer, ClientConfigHolder), from which it
+    // builds its live channels (RtChannelsProvider).
     public class GateVideoBridgeTests
     {
         private sealed class ConfigRoot : IClientConfigRootPathProvider

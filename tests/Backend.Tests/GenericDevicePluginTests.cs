@@ -15,8 +15,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 3 (issue 30): the 006 plug-ins of files G to O, registered by the server's plug-in host, and their drivers
-    // against stand-in cameras on 127.0.0.1, a channel of each type started as the server's channel starts it.
+    // The generic device plug-ins of 006 (RTSP/RTP by address, HTTP (MJPEG) device), registered by the server's plug-in
+    // host, and their drivers against stand-in cameras on 127.0.0.1, a channel of each type started as the server's
+    // channel starts it.
     public class GenericDevicePluginTests
     {
         // A channel of the generic RTSP/RTP type (006 RtspRtpPlugin, registered by the server's plug-in host) streams

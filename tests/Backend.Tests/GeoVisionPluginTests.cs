@@ -12,15 +12,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug54, session 22): the GeoVision plug-in (GeoVisionPlugin.2.cs) loaded by the server's plug-in
-    // host, and a GV-BX box camera's H.264 main stream (the vendor's H264FrameProvider5: the RTSP port read off param.cgi)
-    // made through the registry as the server makes it, against DeviceStreamsTests' web camera and DevicePluginChannelTests' RTSP
-    // camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part geovision34, session 34): the older GeoVision plug-in (006 GeoVisionPlugin.cs, MideDor.GeoVisionPlugin
-    // under its own id) loaded by the server's plug-in host beside GeoVisionPlugin.2.cs: its two own types (the ONVIF PTZ
-    // family and the VS21600 video server) come in, while the two type ids it shares with .2 (speed dome, GV-IOBox) keep
-    // .2's registration; a VS21600 channel streams against OnvifPluginTests' stand-in ONVIF camera and an RTSP camera on 127.0.0.1.
+    // The GeoVision plug-ins loaded by the server's plug-in host: GeoVisionPlugin.2.cs and beside it the older 006
+    // GeoVisionPlugin.cs (MideDor.GeoVisionPlugin, under its own id), whose two own types (the ONVIF PTZ family and the
+    // VS21600 video server) are registered while the two type ids it shares with .2 (speed dome, GV-IOBox) keep .2's
+    // registration. Channels made through the registry as the server makes them: a GV-BX box camera's H.264 main stream
+    // (the vendor's H264FrameProvider5) and a GV bullet's MPEG-4 stream read the RTSP port off param.cgi of a stand-in
+    // web camera and play DevicePluginChannelTests' RTSP camera; a VS21600 channel streams against OnvifPluginTests'
+    // stand-in ONVIF camera and an RTSP camera; all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class GeoVisionPluginTests
     {
@@ -80,8 +78,8 @@ namespace Backend.Tests
             }
         }
 
-        // Part wvo2 (session 36): a GV bullet's MPEG-4 stream is the first-commit CameraStreamProvider3 (aliased as
-        // H265StreamSource in GeoVisionPlugin.2.cs): the RTSP port read off param.cgi, then DESCRIBE /mpeg4 on it.
+        // A GV bullet's MPEG-4 stream is CameraStreamProvider3 (aliased as H265StreamSource in GeoVisionPlugin.2.cs):
+        // the RTSP port read off param.cgi, then DESCRIBE /mpeg4 on it.
         [Fact]
         public void BulletCameraMpeg4ChannelDescribesMpeg4OnTheRtspPortItsParameterPageGives()
         {

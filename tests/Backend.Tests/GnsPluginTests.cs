@@ -14,14 +14,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part gns24, session 24): the J2000 plug-in (MacroscopPlugin26) and the GNS plug-in (GnsPlugin)
-    // loaded by the server's plug-in host; channels made through the registry as the server makes them: the J2000
-    // (B,C,PW) type's stream (RtspPortResolver2, on the built RtspFrameProvider) against DeviceStreamsTests' web camera and
-    // DevicePluginChannelTests' RTSP camera on 127.0.0.1, the GNS C1201L type's main stream (the VDG HTTP stream
-    // VideoFormatStreamProvider) against the web camera; the C series' finder and keyed verificators on a reply.
-    //
-    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
-    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
+    // The GNS plug-in (GnsPlugin) loaded by the server's plug-in host: its types registered, and a C1201L channel made
+    // through the registry as the server makes it, its main stream (the VDG HTTP stream VideoFormatStreamProvider)
+    // against a stand-in web camera on 127.0.0.1; the C series' finder and keyed verificators on a reply; the B series'
+    // UDP device finder (on 003's UdpDeviceFinderBase) against a stand-in camera on 127.0.0.1, on the finder's own
+    // port, fixed by its code.
     [Collection("LogFacade.LogManager")]
     public class GnsPluginTests
     {

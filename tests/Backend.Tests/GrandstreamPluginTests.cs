@@ -15,8 +15,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 29: the camera plug-ins of 006's top-level files (digits and A to F), loaded by the server's plug-in host,
-    // and a driver of each protocol family streaming from a stand-in camera on 127.0.0.1 through a channel of its type.
+    // The Grandstream plug-in loaded by the server's plug-in host: channels of its type made through the registry as
+    // the server makes them, its H.264 driver streaming from a stand-in RTSP camera and its relay stream polling a
+    // stand-in web camera, both on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class GrandstreamPluginTests
     {

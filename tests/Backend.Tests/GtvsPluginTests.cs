@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part small24a, session 24): the GTvs and E-ronix plug-ins (006 MideDor.DevCon.Constructs.cs) loaded
-    // by the server's plug-in host; a channel of each made through the registry as the server makes it plays
-    // DevicePluginChannelTests' stand-in RTSP camera (the channel's 554 mapped to its port): the GTvs stream asks its path
-    // of the camera's StreamUri CGI (DeviceStreamsTests' stand-in web camera), the E-ronix stream takes /cam0_N; all on 127.0.0.1.
+    // The GTvs and E-ronix plug-ins (006 MideDor.DevCon.Constructs.cs) loaded by the server's plug-in host, their types
+    // registered; a GTvs channel made through the registry as the server makes it plays DevicePluginChannelTests'
+    // stand-in RTSP camera (the channel's 554 mapped to its port) on the path it asks of the camera's StreamUri CGI (a
+    // stand-in web camera); all on 127.0.0.1. StreamMain plays an E-ronix channel the same way for EronixPluginTests.
     [Collection("LogFacade.LogManager")]
     public class GtvsPluginTests
     {

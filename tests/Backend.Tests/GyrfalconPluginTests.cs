@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 44: 015's Gyrfalcon processor, registered by its plug-in through the server's plug-in host and attached to a
+    // 015's Gyrfalcon processor, registered by its plug-in through the server's plug-in host and attached to a
     // channel, polls the Gyrfalcon picture database (arena.Pictures, a MariaDB server the test starts on 127.0.0.1) and
     // raises each new plate that its car catalogue holds as the channel's GyrfalconEvent.
     public class GyrfalconPluginTests

@@ -21,21 +21,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 30, 24), part devGO2 (session 15): the 006 drivers' other H.264 assemblers (G-O), on the built
-    // SliceHeaderParser and ByteSearch, each fed a stand-in camera's RTP payloads (each behind the 4-byte start code the
-    // drivers put in front): SPS, PPS, an IDR slice in two FU-A fragments (the second with the RTP marker), then a P
-    // slice as a single NAL unit.
-    //
-    // Devices (issue 24), part dev24h (session 17): FrameAssembler3, the video assembler ~45 out 006 streams name, joined
-    // to 003's VideoStreamDecoder (IFrameContext = its codec); SeiFilter, the H.264 assembler the Android and filtered
+    // The H.264 frame builders: the built H264FrameBuilder and H264NalParser, fed an elementary stream or RTP payloads;
+    // the 006 drivers' assemblers and depacketizers (H264Assembler, H264Depacketizer and its numbered kin,
+    // H264FrameAssembler5/8/13, H264FrameExtractor, H264StreamParser of the Compro driver), on the built
+    // SliceHeaderParser and ByteSearch, each fed a stand-in camera's RTP payloads behind the 4-byte start code the
+    // drivers put in front: SPS, PPS, an IDR slice in two FU-A fragments (the second with the RTP marker), then a P
+    // slice as a single NAL unit; and FrameAssembler3, the video assembler about 45 of the 006 streams name, joined to
+    // 003's VideoStreamDecoder (IFrameContext = its codec): SeiFilter, the H.264 assembler the Android and filtered
     // streams make, fed one NAL unit a call as they feed it.
-    //
-    // Devices (issues 29-31), part dev4h264 (session 9): the H.264 RTP depacketizer of the 006 drivers, on the H.264
-    // SliceHeaderParser, fed a stand-in camera's RTP payloads (each behind the 4-byte start code the drivers put in front).
-    //
-    // Devices 3 (issue 30), part dev5gl (session 10): the H.264 frame assemblers of files G to L brought in this round
-    // (H264FrameAssembler13 of H264RtspProviderBase, H264StreamParser of the Compro driver), fed the NAL units a stand-in
-    // camera sends (each behind the 4-byte start code the drivers put in front).
     [Collection("LogFacade.LogManager")]
     public class H264FrameBuilderTests
     {
@@ -57,7 +50,7 @@ namespace Backend.Tests
 
         private static void StartHost()
         {
-            // As the camera server starts: the plug-in host gives the drivers their memory manager.
+            // As the camera server starts: the plug-in host gives the drivers and assemblers their memory manager.
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "backend-tests-log"), "Cameras")));
         }
 
@@ -324,18 +317,13 @@ namespace Backend.Tests
 
         private static readonly byte[] P = { 0x41, 0x9A, 0x07, 0xFF, 0xFF, 0xF0 };    // slice_type 5 (P)
 
-        private static void StartHost2()
-        {
-            // As the camera server starts: the plug-in host gives the assemblers their memory manager.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "backend-tests-log"), "Cameras")));
-        }
 
         // H264FrameAssembler13: delta frames are dropped until the first key frame; the key frame goes out with the
         // camera's SPS/PPS in front, the next P slice alone.
         [Fact]
         public void FrameAssembler13PutsTheParameterSetsBeforeTheKeyFrameAndDropsDeltaFramesBeforeIt()
         {
-            StartHost2();
+            StartHost();
             var frames = new List<RawH264Frame>();
             var assembler = new H264FrameAssembler13();
             assembler.FrameReady = frames.Add;
@@ -359,7 +347,7 @@ namespace Backend.Tests
         [Fact]
         public void StreamParserJoinsFuAFragmentsIntoAKeyFrameAndStopsOnABSlice()
         {
-            StartHost2();
+            StartHost();
             var frames = new List<RawH264Frame>();
             var parser = new H264StreamParser();
             parser.FrameHandler = frames.Add;

@@ -20,25 +20,15 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Issues 29-31, 24 (part devPlug5, session 17): the camera plug-in that came in (HanwhaWiseNetPlugin), loaded by the
-    // server's plug-in host, its type's channel streaming from a stand-in camera on 127.0.0.1 (part devRtsp's web camera,
-    // DevicePluginChannelTests' RTSP camera).
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31, part hanwha34 (session 34): the fuller Hanwha plug-in (Plugin_.cs's HanwhaPlugin, id 0820E8F3-..., in
-    // place of the built HanwhaWiseNetPlugin), loaded by the server's plug-in host. Its WiseNet SA channel's video is
-    // HanwhaPluginTests' (pointed at the plug-in's HanwhaStreamUrlProvider); here the SA channel's built-in analyst stream
-    // (CommonAlarmStream) and the multi-sensor channel's focus/zoom PTZ (FocusZoomPtzController), each against a stand-in
-    // camera on 127.0.0.1 (PanasonicPluginTests' multipart camera, ZavioPluginTests' web camera).
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // The Hanwha plug-in loaded by the server's plug-in host: the fuller HanwhaPlugin (Plugin_.cs, id 0820E8F3-...)
+    // holds the WiseNet SA and multi-sensor types in place of the built HanwhaWiseNetPlugin. A WiseNet channel made
+    // through the registry as the server makes it streams its profile through HanwhaStreamUrlProvider from a stand-in
+    // web camera and DevicePluginChannelTests' RTSP camera; the SA channel's built-in analyst stream
+    // (CommonAlarmStream) runs against PanasonicPluginTests' multipart camera, the multi-sensor channel's focus/zoom
+    // PTZ (FocusZoomPtzController) against a stand-in web camera. The 006 classes beside them (HanwhaCgiClient,
+    // HanwhaStreamUrlProvider, PsiaChannelManager, the Samsung camera archive, WiseNetPtzController on 003's
+    // PtzControllerBase) are made as their plug-ins make them and asked for their job against stand-in cameras. All
+    // cameras are on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class HanwhaPluginTests
     {
@@ -153,9 +143,9 @@ namespace Backend.Tests
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
-        // HanwhaWiseNetPlugin: the server's plug-in host registers the WiseNet type (JPEG, H.264, H.265 over RTSP); the
-        // server's main stream of a channel of it is WiseNetStreamSource, which reads the RTSP port and the video profiles
-        // from the camera, asks for the profile of the channel's format and profile name and hands on the key frame.
+        // The server's plug-in host registers the WiseNet type (JPEG, H.264, H.265 over RTSP); the server's main stream
+        // of a channel of it reads the RTSP port and the video profiles from the camera, asks for the profile of the
+        // channel's format and profile name and hands on the key frame.
         [Fact]
         public void WiseNetChannelStreamsTheCamerasProfileOnTheRtspPortTheCameraGives()
         {
@@ -192,7 +182,8 @@ namespace Backend.Tests
                 var driver = ((CameraStreamProvider)cameraService).GetStream(ChannelStreamTypes.Primary);
                 try
                 {
-                    Assert.IsType<HanwhaStreamUrlProvider>(driver); // part hanwha34: the fuller HanwhaPlugin (Plugin_.cs) now has the id
+                    // The fuller HanwhaPlugin's stream (Plugin_.cs), not HanwhaWiseNetPlugin's WiseNetStreamSource.
+                    Assert.IsType<HanwhaStreamUrlProvider>(driver);
                     Assert.True(SpinWait.SpinUntil(() => { lock (frames) return frames.Count > 0; }, 10000),
                         string.Join("|", webRequests.Concat(rtspRequests)));
                     lock (frames)

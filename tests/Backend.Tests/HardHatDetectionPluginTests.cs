@@ -18,17 +18,13 @@ using Point = System.Windows.Point;
 
 namespace Backend.Tests
 {
-    // Issue 41: the hard hat (049), mask (079) and shelf fullness (087) common plug-ins, loaded by the server's plug-in host (PluginFactory),
-    // register their events; the server's event catalog describes them, and an alert tells what is missing and where.
-    //
-    // Issue 41, part face12: 042's hard hat client plug-in (BEC05C55), loaded by the plug-in host: its analyst client
-    // (the settings editor's side of the server analyst AC4507D5) and its visualiser for that analyst's channels (WPF:
-    // named, not made). The client edits a deep copy of a channel's settings and names each alert zone as a zone or a line.
-    //
-    // Issue 41 (part hats17): the hard hat plug-in's track states. The server-side plug-in (049, loaded by the plug-in
-    // host) registers the visualisation event that carries each track's safety gear state and the alert zones to the
-    // client's HardHatVisualizer (042); the event goes through the server's serializer and is read back by the
-    // safe reader, which takes only marked types.
+    // The hard hat plug-ins, loaded by the server's plug-in host (PluginFactory). The common plug-in (049) registers
+    // its events: the server's event catalog describes them, and an alert tells what is missing and where; its
+    // visualisation event carries each track's safety gear state and the alert zones to the client's HardHatVisualizer
+    // (042), through the server's serializer and back by the safe reader, which takes only marked types. 042's client
+    // plug-in (BEC05C55) registers its analyst client (the settings editor's side of the server analyst AC4507D5) and
+    // its visualiser for that analyst's channels (WPF: named, not made); the client edits a deep copy of a channel's
+    // settings and names each alert zone as a zone or a line.
     public class HardHatDetectionPluginTests
     {
         internal sealed class Zones : IToStringConverter

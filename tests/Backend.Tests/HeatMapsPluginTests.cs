@@ -14,22 +14,17 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 39, part heat10: 019's heat map report (HeatMapsReport, its settings screens) comes in. The report and its
-    // screens hold WPF-typed fields, and the days of the week are WPF-backed combo items, so the report's request is
-    // followed through its settings' view model, HeatMapsReportSettingsViewModel, on the paths the report checks
-    // before it builds: the view model turns the settings into the heat map's search criteria or says what is wrong.
-    //
-    // Issue 39, part heat9: the heat map client plug-in (037, "HeatMaps.Client"), picked up by the server's plug-in host
-    // from the library beside 019's analyst plug-in. Its Initialize registers its analyst client, 019's visualizer
-    // (WPF-typed fields: under Mono the host logs it "not initialized") and 019's field-of-view picture provider; so
-    // the client is taken from the plug-in's assembly by its name, as the host registers it, and no WPF type is read.
-    //
-    // Issue 39, part plugs10: 053's queue counter report and 011's crowd counter report, registered by their plug-ins
-    // as the server's plug-in host loads them. Their screens are WPF (not run under Mono), so the types are read, not made.
-    //
-    // Issue 39: the heat map, queue counter and crowd counter analysts, registered by their plug-ins and loaded by the
-    // server's plug-in host (PluginFactory), made and initialized as a channel's analyser makes them, on pictures with
-    // the motion the server's detector found.
+    // The heat map plug-ins, loaded by the server's plug-in host (PluginFactory): 019's analyst plug-in, the client
+    // plug-in (037, "HeatMaps.Client") picked up from the library beside it, and 023's common plug-in
+    // ("HeatMaps.Common"). The client plug-in's Initialize registers its analyst client, 019's visualizer (WPF-typed
+    // fields: under Mono the host logs it "not initialized") and 019's field-of-view picture provider; so the client is
+    // taken from the plug-in's assembly by its name, as the host registers it, and no WPF type is read. 019's heat map
+    // report (HeatMapsReport, its settings screens) holds WPF-typed fields, and the days of the week are WPF-backed
+    // combo items, so the report's request is followed through its settings' view model,
+    // HeatMapsReportSettingsViewModel, on the paths the report checks before it builds: the view model turns the
+    // settings into the heat map's search criteria or says what is wrong. The heat map analyst is made and initialized
+    // as a channel's analyser makes it (Create, Frame: the queue and crowd counter analysts are made the same way), on
+    // pictures with the motion the server's detector found.
     public class HeatMapsPluginTests
     {
         [Fact]
@@ -165,8 +160,8 @@ namespace Backend.Tests
             Assert.Empty(client.GetZones(settings));
         }
 
-        // 019's heat map report (in since part heat10), now registered by 019's heat map plug-in as its other version
-        // (HeatMapPlugin.2.cs, left out) registers it, for the heat map analyst.
+        // 019's heat map report, registered by 019's heat map plug-in as its other version (HeatMapPlugin.2.cs, left
+        // out) registers it, for the heat map analyst.
         [Fact]
         public void HeatMapPluginRegistersItsReportForTheHeatMapAnalyst()
         {
@@ -211,9 +206,6 @@ namespace Backend.Tests
             analyst.ProcessFrame(image, motion, new BackgroundImage { Background = new ImageData(image) });
         }
 
-        // The queue counter (053) counts the people of its zone from the motion objects' area against a person's box: a
-        // 100-cell object in a 1200-cell map with a person 0.1 x 0.1 (60 % filled) is 13 people. It raises the zone
-        // counts (QueueCountEvent, "zone:count;"), the visualiser's data and, over the zone's limit, an alert.
         // 023's common plug-in ("HeatMaps.Common") is loaded by the server's plug-in host beside 019's analyst plug-in,
         // and the heat map events it names are known to the server.
         [Fact]

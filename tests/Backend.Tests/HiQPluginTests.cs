@@ -11,9 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug28 (session 21): the Echolot (006 Plugin.Echolot.cs) and HiQ
-    // (006 MideDor.HiQ.cs) plug-ins loaded by the server's plug-in host, and a JPEG channel of each made through the
-    // registry as the server makes it, its main stream streaming from DeviceStreamsTests' web camera on 127.0.0.1.
+    // The HiQ plug-in (006 MideDor.HiQ.cs) loaded by the server's plug-in host, and a JPEG channel of its type made
+    // through the registry as the server makes it (as EcholotPluginTests makes its channels), its main stream streaming
+    // from a stand-in web camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class HiQPluginTests
     {

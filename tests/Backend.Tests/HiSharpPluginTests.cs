@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part hisharp33, session 33): the fuller HI SHARP plug-in (DeviceRegistrationPlugin2, id 0F60EB20, the
-    // built HiSharpPlugin's now out as its repeat) loaded by the server's plug-in host, and its DVR fw 1.0.x type's live
-    // (NvrLiveSubStream) and archive (TimezoneArchiveStream) streams against stand-in recorders on 127.0.0.1; the TecSec
-    // plug-in (TecSecPlugin.2.cs) under its own id and its xx-E3 channel against a stand-in board.
+    // The fuller HI SHARP plug-in (DeviceRegistrationPlugin2, id 0F60EB20; the built HiSharpPlugin is left out as its
+    // repeat) loaded by the server's plug-in host with its four types, and its DVR fw 1.0.x type's live
+    // (NvrLiveSubStream) and archive (TimezoneArchiveStream) streams made through the registry as the server makes
+    // them, against stand-in recorders (a web and an RTSP stand-in) on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class HiSharpPluginTests
     {

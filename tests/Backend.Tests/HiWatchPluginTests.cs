@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug89, session 23): the HiWatch plug-in (HiWatchPlugin.cs, 658C9FF8-...) loaded by the server's
-    // plug-in host: its recorder type through the ISAPI recorder registration (DeviceTypeRegistration.2.cs), its camera type
-    // through the ISAPI camera registrar (CameraRegistrar.2.cs); a camera channel made through the registry as the server makes
-    // it streams from the stand-ins on 127.0.0.1 (the web camera of DigitalOutputsControllerTests, the RTSP camera of DevicePluginChannelTests).
+    // The HiWatch plug-in (HiWatchPlugin.cs, 658C9FF8-...) loaded by the server's plug-in host: its recorder type
+    // through the ISAPI recorder registration (DeviceTypeRegistration.2.cs), its camera type through the ISAPI camera
+    // registrar (CameraRegistrar.2.cs); a camera channel made through the registry as the server makes it streams from
+    // stand-ins on 127.0.0.1 (a web camera and DevicePluginChannelTests' RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class HiWatchPluginTests
     {

@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug17, session 20): the Hillo plug-in (HilloPlugin.cs, its registrar PluginRegistrar.cs)
-    // loaded by the server's plug-in host, its channel's live stream (SubStreamSource) and archive (ArchiveSubStream3 with
-    // its LAPI records reader) made through the registry as the server makes them, against stand-ins on 127.0.0.1
-    // (DeviceStreamsTests' web camera for the LAPI pages, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port).
+    // The Hillo plug-in (HilloPlugin.cs, its registrar PluginRegistrar.cs) loaded by the server's plug-in host, its
+    // channel's live stream (SubStreamSource) and archive (ArchiveSubStream3 with its LAPI records reader) made through
+    // the registry as the server makes them, against stand-ins on 127.0.0.1 (a web camera for the LAPI pages,
+    // DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port).
     [Collection("LogFacade.LogManager")]
     public class HilloPluginTests
     {

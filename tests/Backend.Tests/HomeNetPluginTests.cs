@@ -11,9 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug93, session 23): the HomeNet plug-in (006 MacroscopPlugin6.cs) loaded by the server's
-    // plug-in host with its K200 and 2300 types, and a 2300 channel's main H.264 stream played through
-    // BersanMjpegStreamProvider from a stand-in RTSP camera on 127.0.0.1 (the driver's port 37777 pointed at it).
+    // The HomeNet plug-in (006 MacroscopPlugin6.cs) loaded by the server's plug-in host with its K200 and 2300 types,
+    // and a 2300 channel's main H.264 stream played through BersanMjpegStreamProvider from a stand-in RTSP camera on
+    // 127.0.0.1 (the driver's port 37777 pointed at it).
     [Collection("LogFacade.LogManager")]
     public class HomeNetPluginTests
     {

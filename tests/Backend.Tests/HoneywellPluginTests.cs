@@ -16,26 +16,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, part honeywell30b: the fuller Honeywell plug-in (MacroscopPlugin40, the built copy of the plug-in
-    // with id 3201141B-...) and its EQUIP Series driver (HoneywellEquipStreamProvider on the built RtspFrameProvider,
-    // its interleaved wrapper RtspInterleavedStream and the SET_PARAMETER keep-alive HoneywellMPEGRtspController),
-    // through a channel of the EQUIP Series type and a stand-in RTSP camera on 127.0.0.1.
-    //
-    // The 006 PTZ drivers on PtzDeviceBase, joined to 003's PtzControllerBase (issue 24), part dev24d (session 16), against
-    // a stand-in camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part devPlug31, session 21): the GallaDor plug-in (GallaDorPlugin) loaded by the server's plug-in
-    // host, and its SimpleIP channel's main stream (PrimaryRtspStreamSource on 003's RtspFrameProvider) made through the
-    // registry as the server makes it: the RTSP port read from DeviceStreamsTests' stand-in web camera's settings page, the
-    // video from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1; the NAVIGARD plug-in
-    // (CaldabexDevicePlugin) and its 30A0801's stream (FrameStreamProvider over DvripSession) from a stand-in device of
-    // that protocol on 127.0.0.1; the Honeywell plug-in (MacroscopPlugin40).
-    //
-    // PTZ controllers of 006_MideDor/src on 003's PtzControllerBase (issues 29-31), part ptz14 (session 11), against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // The Honeywell plug-in as the server's plug-in host loads it: the fuller MacroscopPlugin40 (the built copy of the
+    // plug-in with id 3201141B-...) and its EQUIP Series driver (HoneywellEquipStreamProvider on the built
+    // RtspFrameProvider, its interleaved wrapper RtspInterleavedStream and the SET_PARAMETER keep-alive
+    // HoneywellMPEGRtspController), through a channel of the EQUIP Series type and a stand-in RTSP camera on 127.0.0.1;
+    // its HISD-2201-WE channel's MJPEG stream from a stand-in MJPEG camera. The PTZ controllers of its cameras in
+    // 006_MideDor/src (GoformPtzDevice on PtzDeviceBase, JsonPtzController, GetRequestPtzController), joined to 003's
+    // PtzControllerBase, are made as the plug-in makes them and run against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class HoneywellPluginTests
     {
@@ -203,8 +190,8 @@ namespace Backend.Tests
             }
         }
 
-        // The inputs as the server starts them on their own (StartReceivingFrames(IO)): the EQUIP driver now fills the IO
-        // slot (part f1; it was InputSignals, which nothing starts), plays the camera's session and raises its answer.
+        // The inputs as the server starts them on their own (StartReceivingFrames(IO)): the EQUIP driver fills the IO
+        // slot, plays the camera's session and raises its answer.
         [Fact]
         public void EquipSeriesInputsStreamStartsOnItsOwnAndRaisesTheCamerasAnswer()
         {

@@ -16,14 +16,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 27 (part web3): 081's request processors still out before, registered by ConnectionModule and answered by
-    // the running main server (no licence key).
-    //
-    // Issue 27 (part web4): 081's request processors still out before, registered by ConnectionModule and answered by
-    // the running main server (no licence key).
-    //
-    // Part web7: the server commands of the raw "command" request (ConfigStorageModule's RequestProcessorLocator) and
-    // the requests of 081 brought in by it, each through the running server.
+    // The HTTP API's event requests: 081's request processors, registered by ConnectionModule, and the server commands
+    // of the raw "command" request (ConfigStorageModule's RequestProcessorLocator), each answered by the running main
+    // server (no licence key); and the JSON an event is written as.
     [Collection("Environment.ExitCode")]
     public class HttpApiEventsTests
     {

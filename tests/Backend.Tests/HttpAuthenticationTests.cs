@@ -31,14 +31,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 2 (issue 29), part devAF2 (session 15): the drivers and parsers of 006_MideDor/src ([0-9A-F]*) that came
-    // in, each against a stand-in camera on 127.0.0.1 or a camera's own text.
-    //
-    // Devices 2 (issue 29), part devAF3 (session 15): the drivers of 006_MideDor/src ([0-9A-F]*) that came in, each
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
-    // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
+    // HTTP and RTSP authentication as the cameras' drivers speak it: the digest and basic authorizations and the
+    // challenge readers (AuthenticationHelper, HttpAuthenticator, DigestChallenge, AuthenticationParser,
+    // DigestChallenge8) on a camera's own text, and the drivers' logins of 006_MideDor/src (CameraCgiSession,
+    // CameraSession, the web login's SessionAuthenticator), each against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class HttpAuthenticationTests
     {
@@ -219,8 +215,8 @@ namespace Backend.Tests
             }
         }
 
-        // The camera's web server on loopback: each request's head is kept and answered with the text the responder
-        // gives for its first line, one request a connection.
+        // The camera's web server on loopback as HttpCamera, but a reply the responder gives whole (status line first)
+        // goes out as it is.
         internal sealed class HttpCamera2 : IDisposable
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);

@@ -29,29 +29,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 081's HTTP request processors as ConnectionModule registers them with the server's run and its request manager
-    // (ClientServerMgr, started on 127.0.0.1 on a free port) answers them.
-    //
-    // Issue 27: the request processors of 081's ClientServer folder, registered by the server's modules, answered by the
-    // running main server (no licence key) as a client sends them over HTTP.
-    //
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
-    //
-    // Part core11: the raw requests it brought in, each answered through the running server's ConnectionModule.
-    //
-    // Part core12: "motionfragments" (081's MotionFragmentsRequestProcessor and its MotionFragmentMerger) and "mjpeg"
-    // (081's MjpegRequestProcessor).
-    //
-    // Part proc17 (issue 27): 081's raw "update_server" (UpdateServerProcessor, UpdateModule) and "silverlight"
-    // (SilverlightRequestProcessor, ConnectionModule), answered by the running main server.
-    //
-    // Issue 27 (part web2): 081's raw (HTTP) request processors still out before, registered by ConnectionModule and
-    // answered by the running main server (no licence key).
-    //
-    // Issue 27: 081's HTTP (raw) request processors of the site's integrations, registered by ConnectionModule and
-    // answered by the running main server (no licence key).
+    // 081's HTTP (raw) request processors (its ClientServer folder) as ConnectionModule registers them with the
+    // server's run: the request manager (ClientServerMgr, started on 127.0.0.1 on a free port) answers each request
+    // with the processor registered for the request's name (web-socket support: Mono's listener takes no web sockets),
+    // as the running main server does without a licence key when a client sends them over HTTP: the web files, the
+    // site's integrations and the gateway, the older clients' requests, "data", "mjpeg" (MjpegRequestProcessor),
+    // "silverlight" (SilverlightRequestProcessor), "hls" and "cameras".
     [Collection("Environment.ExitCode")]
     public class HttpProcessorsTests
     {
@@ -391,7 +374,8 @@ namespace Backend.Tests
             public LicParams LicenseParameters => null;
         }
 
-        private sealed class RootModule2 : RegistrationModule
+        // ConnectionModule over a configuration of the server's own, fresh settings and no licence.
+        private sealed class UnlicensedRootModule : RegistrationModule
         {
             public override void RegisterModules(ModuleRegistry registry, ExecutionContext context)
             {
@@ -408,11 +392,12 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class App2 : IChannelEvents
+        // The request manager started on the given address.
+        private sealed class AppAtUrl : IChannelEvents
         {
             private readonly string _url;
             private ClientServerMgr _manager;
-            public App2(string url) { _url = url; }
+            public AppAtUrl(string url) { _url = url; }
             public void Construct(IServiceLocator serviceLocator)
             {
                 _manager = serviceLocator.Resolve<ClientServerMgr>();
@@ -428,7 +413,7 @@ namespace Backend.Tests
             listener.Start();
             url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            var run = CameraServiceFactory.RunService<RootModule2>(new App2(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            var run = CameraServiceFactory.RunService<UnlicensedRootModule>(new AppAtUrl(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             return run;
         }

@@ -16,19 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issue 24), part dev24k (session 17): JpegStreamProviderBase on the built HttpStreamSourceBase (the HTTP
-    // GET of ContentBase, its response stream cut between the JPEG markers) against part dev24j's stand-in camera on
-    // 127.0.0.1, sending JPEG pictures one after another.
-    //
-    // Devices (issues 24, 29-31), part dev24o (session 18): the HTTP/MJPEG stream providers on the built HTTP classes
-    // (MjpegFrameReceiver: HttpStreamClient read by HttpMultipartParser; CgiJpegStreamProvider: HttpStreamSourceBase cut
-    // between the JPEG markers) against part dev24j's stand-in camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Issues 29-31 (part misc26c, session 26): out first-commit classes of the names built plug-ins' drivers alias, joined.
+    // The drivers' HTTP and MJPEG stream providers on the built HTTP classes: HttpStreamProviderBase and
+    // LegacyHttpCameraStream (its Basic authentication), JpegStreamProviderBase on HttpStreamSourceBase (the HTTP GET
+    // of ContentBase, its response stream cut between the JPEG markers), MjpegFrameReceiver (HttpStreamClient read by
+    // HttpMultipartParser), NovusMjpegStream and ImageCameraStream (on its own base MarkerBoundedStream); each made as
+    // its plug-in makes it and run against a stand-in camera on 127.0.0.1 that sends JPEG pictures one after another.
     [Collection("LogFacade.LogManager")]
     public class HttpStreamProviderTests
     {

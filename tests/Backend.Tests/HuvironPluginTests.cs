@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part huviron25, session 25): the Huviron plug-in (006 CameraPlugin3.cs) loaded by the server's
-    // plug-in host; a channel of its SK-N490XAI(DN) type played through the plug-in's own driver MjpegCamera2 (on
-    // AudioRtspSourceBase and the built RTSP client RtspSessionSecondary), which asks the camera's /mjpeg over RTSP
-    // (DevicePluginChannelTests' stand-in camera on 127.0.0.1) and hands on the JPEG picture of the RTP packets.
+    // The Huviron plug-in (006 CameraPlugin3.cs) loaded by the server's plug-in host; a channel of its SK-N490XAI(DN)
+    // type played through the plug-in's own driver MjpegCamera2 (on AudioRtspSourceBase and the built RTSP client
+    // RtspSessionSecondary), which asks the camera's /mjpeg over RTSP (DevicePluginChannelTests' stand-in camera on
+    // 127.0.0.1) and hands on the JPEG picture of the RTP packets.
     [Collection("LogFacade.LogManager")]
     public class HuvironPluginTests
     {

@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug72, session 23): the EDS plug-in (MacroscopPlugin41, a Caldabex 6xxx type) loaded by
-    // the server's plug-in host; its EVDA channel's main stream on the built Caldabex Alert type's driver (DefaultSubStream,
-    // RTSP) made through the registry as the server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its 554
-    // mapped to the stand-in's port) on 127.0.0.1.
+    // The IPc plug-in (MacroscopPlugin3) loaded by the server's plug-in host; channels of its types made through the
+    // registry as the server makes them: an IPc-09's MJPEG stream from a stand-in web camera and RombPluginTests'
+    // stand-in data port, an IPc-3300's H.264 stream from DevicePluginChannelTests' stand-in RTSP camera (its 554
+    // mapped to the stand-in's port), all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class IPcPluginTests
     {

@@ -14,9 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part dev25p): the camera plug-ins of 006's top-level files that came in in session 15, loaded by
-    // the server's plug-in host, and a driver of one of them streaming from a stand-in camera on 127.0.0.1 through a
-    // channel of its type.
+    // The IQinVision plug-in loaded by the server's plug-in host, and its MJPEG driver streaming from a stand-in camera
+    // on 127.0.0.1 through a channel of its type.
     [Collection("LogFacade.LogManager")]
     public class IQinVisionPluginTests
     {

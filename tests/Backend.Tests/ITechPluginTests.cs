@@ -12,11 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug48, session 22): the iTech PRO, Divitec and Umbrella plug-ins (ITechPlugin.cs) and the
-    // QBOR plug-in (QborCameraPlugin.cs) loaded by the server's plug-in host; channels made through the registry as the
-    // server makes them: the iTech IP-x type's main stream (VideoFormatStreamProvider, the VDG HTTP stream) and inputs
-    // (Brinevan_AlarmSubStream) against DeviceStreamsTests' web camera on 127.0.0.1, the QBOR WF2 type's H.264 stream
-    // (H264StreamProvider9) against it and DevicePluginChannelTests' RTSP camera.
+    // The iTech PRO, Divitec and Umbrella plug-ins (ITechPlugin.cs) loaded by the server's plug-in host; channels of
+    // the iTech IP-x type made through the registry as the server makes them: its main stream
+    // (VideoFormatStreamProvider, the VDG HTTP stream) and inputs (Brinevan_AlarmSubStream) against a stand-in web
+    // camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ITechPluginTests
     {

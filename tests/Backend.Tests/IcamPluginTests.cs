@@ -14,8 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug71, session 23): the iCAM plug-in (006 IcamDevicePlugin.cs) loaded by the server's
-    // plug-in host, and its DVRIP driver streaming from a stand-in camera on 127.0.0.1 through a channel of its type.
+    // The iCAM plug-in (006 IcamDevicePlugin.cs) loaded by the server's plug-in host, and its DVRIP driver streaming
+    // from a stand-in camera on 127.0.0.1 through a channel of its type.
     [Collection("LogFacade.LogManager")]
     public class IcamPluginTests
     {
@@ -28,9 +28,9 @@ namespace Backend.Tests
             Assert.Equal("iCAM camera", type.DevTypeBrandName + " " + type.DevTypeModelName);
         }
 
-        // DVRIP (part a2): an iCAM channel's main stream is the DVRIP reader (FrameStreamProvider) on the type's 34567 data
-        // port: login (1000), keep-alive (1006), the claim (1413) on a second connection, the start (1410) on the first;
-        // the media packet's I-frame (00 00 01 FC) is handed on when the next frame (00 00 01 FD) starts.
+        // DVRIP: an iCAM channel's main stream is the DVRIP reader (FrameStreamProvider) on the type's 34567 data port:
+        // login (1000), keep-alive (1006), the claim (1413) on a second connection, the start (1410) on the first; the
+        // media packet's I-frame (00 00 01 FC) is handed on when the next frame (00 00 01 FD) starts.
         [Fact]
         public void IcamChannelStreamsItsMainStreamOverDvrip()
         {

@@ -15,7 +15,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part mjpeg13 (issues 24, 30, session 11): drivers of 006_MideDor/src/[MH]*.cs against stand-in cameras on 127.0.0.1.
+    // The ICP DAS I/O module plug-in (006 IcpDasPlugin) and its drivers against stand-in modules on 127.0.0.1: the
+    // module's web pages (I/O counts and unit number) and its Modbus TCP server, polled by a channel's alarm stream.
     public class IcpDasPluginTests
     {
         [Fact]
@@ -73,7 +74,7 @@ namespace Backend.Tests
             }
         }
 
-            // An ICP DAS module's Modbus TCP server on loopback: answers read discrete inputs (function 2) with the given
+        // An ICP DAS module's Modbus TCP server on loopback: answers read discrete inputs (function 2) with the given
         // input byte and records each request.
         private static TcpListener ModbusModule(byte inputs, List<byte[]> requests)
         {
@@ -153,7 +154,7 @@ namespace Backend.Tests
             }
         }
 
-            // The remote I/O module's port counts (ModbusTcpCommunicationHelper.cs, IoPortCountReader, as the ICP DAS I/O
+        // The remote I/O module's port counts (ModbusTcpCommunicationHelper.cs, IoPortCountReader, as the ICP DAS I/O
         // device reads them): DICH/DOCH of the module's HMI page; a page without them is a parsing failure.
         [Fact]
         public void IoPortCountReaderReadsTheCountsOfTheHmiPage()

@@ -13,13 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part dev5cf (issue 29): 006 drivers of files C to F against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 29-31, 24 (part devPlug22, session 20): the Cisco, IDIS and Dallmeier plug-ins (CiscoCameraPlugin,
-    // IdisCameraPlugin, DallmeierPlugin) loaded by the server's plug-in host; a CIVS-IPC-2935 channel's alternative stream
-    // (its CiscoRtspStreamProvider, joined to the vendor's SavStreamProvider) and an IDIS DC and a Dallmeier DDF channel's
-    // main stream (IdisStreamProvider on the built ONVIF connection) made through the registry as the server makes them, against DevicePluginChannelTests' RTSP camera (its
-    // 554 mapped to the stand-in's port) and OnvifPluginTests' ONVIF camera on 127.0.0.1.
+    // The IDIS and Dallmeier plug-ins (IdisCameraPlugin, DallmeierPlugin) loaded by the server's plug-in host: an IDIS
+    // DC and a Dallmeier DDF channel's main stream (IdisStreamProvider on the built ONVIF connection) made through the
+    // registry as the server makes them, against DevicePluginChannelTests' RTSP camera and OnvifPluginTests' ONVIF
+    // camera on 127.0.0.1; and the serial DVR channel's output controller of the 006 drivers, on a stream in memory.
     [Collection("LogFacade.LogManager")]
     public class IdisPluginTests
     {

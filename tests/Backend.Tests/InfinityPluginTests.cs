@@ -13,11 +13,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part infinity34, session 34): the Infinity plug-in (MideDor/DevCon/ConicsInfinityNs/InfinityPlugin.cs)
-    // loaded by the server's plug-in host; channels of its two types made through the registry as the server makes
-    // them: the IP cameras' main stream (the family's RTSP GarvolixLiveSubStream) from DevicePluginChannelTests' stand-in
-    // RTSP camera, the NS series' main stream (DC.cs ValidatingFrameStream) from a stand-in NS recorder on its video port,
-    // both on 127.0.0.1 with ports from port 0.
+    // The Infinity plug-in (MideDor/DevCon/ConicsInfinityNs/InfinityPlugin.cs) loaded by the server's plug-in host;
+    // channels of its two types made through the registry as the server makes them: the IP cameras' main stream (the
+    // family's RTSP GarvolixLiveSubStream) from DevicePluginChannelTests' stand-in RTSP camera, the NS series' main
+    // stream (DC.cs ValidatingFrameStream) from a stand-in NS recorder on its video port, both on 127.0.0.1 with ports
+    // from port 0; the NS series' device archive and archive stream against a stand-in recorder's web pages.
     [Collection("LogFacade.LogManager")]
     public class InfinityPluginTests
     {

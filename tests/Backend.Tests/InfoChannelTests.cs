@@ -24,18 +24,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part infochannel31: the info channel's server side (InfoChannelRequestProcessor) answering the built client
-    // (065's InfoChannel) through the running server's modules (ConnectionModule, ConfigStorageModule).
-    //
-    /// <summary>
-    /// Payloads of channel events as they reach a client: the info channel's executor (CommandRequestExecutor)
-    /// reads the server's streamed answer, one BinarySerializer object after another, through the safe binder.
-    /// </summary>
-    //
-    /// <summary>
-    /// The tracker's channel events as they reach a client: the info channel's executor (CommandRequestExecutor)
-    /// reads the server's streamed answer, one BinarySerializer object after another, through the safe binder.
-    /// </summary>
+    // The info channel: its server side (InfoChannelRequestProcessor) answering the built client (065's InfoChannel)
+    // through the running server's modules (ConnectionModule, ConfigStorageModule); and the payloads of channel events
+    // (PTZ answers, the tracker's track events) as they reach a client: the info channel's executor
+    // (CommandRequestExecutor) reads the server's streamed answer, one BinarySerializer object after another, through
+    // the safe binder.
     [Collection("Environment.ExitCode")]
     public class InfoChannelTests
     {

@@ -21,9 +21,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 38: the client plug-ins of tracking (106's TrackingPlugin, id 88320B41) and interactive search (027's
-    // InteractiveSearchClientPlugin), loaded by the server's plug-in host from the library, register their analyst
-    // clients and visualizers. Their settings windows and visualizers draw with WPF, which does not run under Mono.
+    // The interactive search. The server's side (088): the search index loaded by the server's plug-in host, the motion
+    // object store and InteractiveSearchWorker over a PostgreSQL server started on 127.0.0.1, and the running server's
+    // InteractiveSearchRequestProcessor; a cross-camera search's walking times; the client's side (027): the search
+    // settings, and InteractiveSearchClientPlugin, loaded by the server's plug-in host from the library, registering
+    // its analyst client and visualizer (its settings windows and visualizers draw with WPF, which does not run under
+    // Mono).
     public class InteractiveSearchTests
     {
         // The server's plug-in host loads the interactive search (088); its index (McIndex over a PersonIndex) is

@@ -21,14 +21,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 30, 24), part devGO4 (session 16): the Concept Smoke Screen IP Card plug-in (MacroscopPlugin45)
-    // loaded by the server's plug-in host, a channel of its type switching the card's outputs, and the VeldeDor camera's
-    // sound output connection (OutputSoundClient on AudioOutputConnection) against stand-ins on 127.0.0.1.
-    //
-    // Devices (issues 30, 24), part devGO2 (session 15): the 006 drivers' other H.264 assemblers (G-O), on the built
-    // SliceHeaderParser and ByteSearch, each fed a stand-in camera's RTP payloads (each behind the 4-byte start code the
-    // drivers put in front): SPS, PPS, an IDR slice in two FU-A fragments (the second with the RTP marker), then a P
-    // slice as a single NAL unit.
+    // The Concept Smoke Screen IP Card plug-in (MacroscopPlugin45) loaded by the server's plug-in host: a channel of
+    // its type switching the card's outputs, and the card's outputs driver (IpCardDigitalOutputs) made on its own,
+    // against a stand-in card on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class IpCardPluginTests
     {

@@ -17,9 +17,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 003 and the 006 subfolders, part basic8 (issue 24, session 8): the IPEYE plug-in (006 MideDor/IpeyePlugin.cs),
-    // registered by the server's plug-in host, its channel streaming from a stand-in camera on 127.0.0.1 and its PTZ
-    // controller (IpeyePtzCamera) reading the camera's preset list over the TopSee control port.
+    // The IPEYE plug-in (006 MideDor/IpeyePlugin.cs), registered by the server's plug-in host, its channel streaming
+    // from a stand-in camera on 127.0.0.1 and its PTZ controller (IpeyePtzCamera) reading the camera's preset list over
+    // the TopSee control port.
     [Collection("LogFacade.LogManager")]
     public class IpeyePluginTests
     {
@@ -272,7 +272,7 @@ namespace Backend.Tests
             }
         }
 
-            [Fact]
+        [Fact]
         public void IpeyeMessageHeaderReadsTheBigEndianPayloadLengthBehindItsSignature()
         {
             // Two bytes of a previous packet, then the signature and a payload of 0x0102 = 258 bytes.

@@ -16,17 +16,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug36 (session 21): the Iptronic plug-in (006 IpDevicePlugin.cs) loaded by the
-    // server's plug-in host; an IP2 channel made through the registry as the server makes it streams its main stream
-    // (RtspLiveStream) from DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port); an IPC channel's
-    // main stream (FrameStreamProvider over DvripSession) logs in to a stand-in DVRIP camera on 127.0.0.1 and decodes its frame.
-    //
-    // Issues 29-31 (part numeric30b, session 30): stream keys the first commit wrote as numbers, named as the built members
-    // the server asks. A type registered by CameraTypeRegistration (Aksilium's base model) streams its main video under
-    // the server's SubStreamA (Primary, the key once written 1) from GallaDorPluginTests' stand-in DVRIP device; the Iptronic
-    // IPC's detection stream (once key 32) starts under the server's MdStream and plays the camera's RTSP stream of
-    // DevicePluginChannelTests' stand-in camera, both on 127.0.0.1. The types written 65541 (0x10005) register
-    // Video | Ptz | ExternalNetworkPorts, so the REST connection settings keep a channel's PTZ on (as LtvPluginTests).
+    // The Iptronic plug-in (006 IpDevicePlugin.cs) loaded by the server's plug-in host; channels made through the
+    // registry as the server makes them: an IP2 channel streams its main stream (RtspLiveStream) from
+    // DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port); an IPC channel's main stream
+    // (FrameStreamProvider over DvripSession) logs in to a stand-in DVRIP camera on 127.0.0.1 and decodes its frame,
+    // and its detection stream starts under the server's MdStream and plays the RTSP camera's stream. The DVRIP helpers
+    // serve other plug-ins' DVRIP stand-ins too.
     [Collection("LogFacade.LogManager")]
     public class IptronicPluginTests
     {
@@ -177,8 +172,6 @@ namespace Backend.Tests
             stream.Write(packet.ToArray(), 0, packet.Count);
         }
 
-        private static readonly Guid IptronicIpc = new Guid("02E2B104-BB63-4369-9C01-727478F19E7A");
-
         [Fact]
         public void IptronicIpcDetectionStreamStartsUnderTheServersMdStream()
         {
@@ -192,7 +185,7 @@ namespace Backend.Tests
                 IpDevicesCommon.SystemStarted = true;
                 var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(new SecChannel
                 {
-                    Id = Guid.NewGuid(), Name = "ipc", DevTypeId = IptronicIpc, Ip = "127.0.0.1", Login = "admin", Password = "secret",
+                    Id = Guid.NewGuid(), Name = "ipc", DevTypeId = Ipc, Ip = "127.0.0.1", Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
                     ExternalNetworkPorts = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } }
                 });

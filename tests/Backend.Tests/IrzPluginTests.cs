@@ -13,11 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part lg24, session 24): the LG L-series plug-in (Plugin_LG.cs, 859F7DAB-...) loaded by the server's
-    // plug-in host: its type's channel made through the registry streams from DevicePluginChannelTests' stand-in RTSP camera
-    // on the port the camera's SOAP service gives, and its camera service asks the camera's enabled video profiles
-    // (VideoProfileProvider, /httpapi?GetVideoProfileAlias) of DeviceStreamsTests' stand-in web camera; the IRZ VKVR plug-in
-    // (MacroscopPlugin12.cs, 576827DC-...): its channel's UDP stream (UdpVideoStream) from a stand-in camera; all on 127.0.0.1.
+    // The IRZ VKVR plug-in (MacroscopPlugin12.cs, 576827DC-...) loaded by the server's plug-in host: its channel, made
+    // through the registry as the server makes it, plays its UDP stream (UdpVideoStream) from a stand-in camera on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class IrzPluginTests
     {

@@ -14,8 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Files M-Z of 006_MideDor/src (issues 24, 29-31), part other16b (session 12): the SDP track parsers, each
-    // on the DESCRIBE answer its camera sends.
+    // The two-way audio client of the ISAPI cameras (IsapiAudioChannelClient, 006_MideDor/src's
+    // TwoWayAudioDataSender.cs) against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class IsapiAudioChannelClientTests
     {

@@ -11,10 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part mp9, session 24): the Aver plug-in (006 MacroscopPlugin9.cs) loaded by the server's plug-in
-    // host with its two types, and an FB2028-T1 channel's main H.264 stream played through LiveMediaStream from a
-    // stand-in RTSP camera on 127.0.0.1 (the driver's port 554 pointed at it); the ITCam plug-in (006 MideDor.AC-IPC1T2A.cs)
-    // and its JPEG channel read through TimeoutFrameProvider from a stand-in HTTP camera.
+    // The ITCam plug-in (006 MideDor.AC-IPC1T2A.cs) loaded by the server's plug-in host, and its JPEG channel, made
+    // through the registry as the server makes it, read through TimeoutFrameProvider from a stand-in HTTP camera on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ItCamPluginTests
     {

@@ -11,11 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part gns24, session 24): the J2000 plug-in (MacroscopPlugin26) and the GNS plug-in (GnsPlugin)
-    // loaded by the server's plug-in host; channels made through the registry as the server makes them: the J2000
-    // (B,C,PW) type's stream (RtspPortResolver2, on the built RtspFrameProvider) against DeviceStreamsTests' web camera and
-    // DevicePluginChannelTests' RTSP camera on 127.0.0.1, the GNS C1201L type's main stream (the VDG HTTP stream
-    // VideoFormatStreamProvider) against the web camera; the C series' finder and keyed verificators on a reply.
+    // The J2000 plug-in (MacroscopPlugin26) loaded by the server's plug-in host; a channel of its (B,C,PW) type made
+    // through the registry as the server makes it streams (RtspPortResolver2, on the built RtspFrameProvider) against a
+    // stand-in web camera and DevicePluginChannelTests' RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class J2000PluginTests
     {

@@ -14,9 +14,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issue 24), part dev24j (session 17): ChunkParser (the parser hook's return type) joined to 003's
-    // ParserParameters, BorderPatternMatcher to PatternParser3, read by PatternParser2; the JassunJSI H.264 provider
-    // against a stand-in camera on 127.0.0.1 that serves /api/video over plain HTTP.
+    // The JassunJSI H.264 provider, made as its plug-in makes it, against a stand-in camera on 127.0.0.1 that serves
+    // /api/video over plain HTTP; its stream is cut by the drivers' parsers: ChunkParser (the parser hook's return
+    // type) joined to 003's ParserParameters, BorderPatternMatcher to PatternParser3, read by PatternParser2.
     [Collection("LogFacade.LogManager")]
     public class JassunPluginTests
     {

@@ -13,14 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug73, session 23): the Virtual Camera plug-in (006 VirtualCameraPlugin.cs) loaded by the
-    // server's plug-in host; a VirtCam 1.0 channel made through the registry reads the multipart stream of a stand-in
-    // camera on 127.0.0.1 (MediaFrameStream), and the PTZ virtual camera's controller (DvrPtzController2) sends its
-    // ptz.cgi start/stop commands to a stand-in web camera (DeviceStreamsTests'); the JVC plug-in (006 JvcPlugin.cs) loaded
-    // the same way, its JPEG channel asking a stand-in camera's /api/video for pictures (JpegStream of MediaClientJpeg.cs).
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // The JVC plug-in (006 JvcPlugin.cs) loaded by the server's plug-in host: its JPEG channel, made through the
+    // registry as the server makes it, asks a stand-in camera's /api/video for pictures (JpegStream of
+    // MediaClientJpeg.cs); and the JVC cameras' PTZ controller (PtzController6, joined to 003's PtzControllerBase); all
+    // against stand-in cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class JvcPluginTests
     {

@@ -12,10 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug72, session 23): the EDS plug-in (MacroscopPlugin41, a Caldabex 6xxx type) loaded by
-    // the server's plug-in host; its EVDA channel's main stream on the built Caldabex Alert type's driver (DefaultSubStream,
-    // RTSP) made through the registry as the server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its 554
-    // mapped to the stand-in's port) on 127.0.0.1.
+    // The K&D plug-in (KdPlugin, MacroscopPlugin4.cs) loaded by the server's plug-in host; an MJPEG channel of its type
+    // made through the registry as the server makes it reads the data port off a stand-in camera's login page and
+    // streams from a stand-in data port (FrameStreamClient), both on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class KdPluginTests
     {

@@ -20,17 +20,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug57, session 22): the Kedacom plug-in (KedacomPlugin) loaded by the server's plug-in
-    // host, a channel of its IPC type streaming through its live stream (the built MacroscopMediaStream: the RTSP port
-    // asked at /kdsapi/network/1/port, then /id=0) from stand-in cameras on 127.0.0.1, and its PTZ controller
-    // (PtzController2.2.cs) sending the kdsapi move command.
-    //
-    // Issues 24, 29-31 (part dev24t, session 19): more RTSP archive streams on 003's ArchiveFrameSourceBase (ArchiveStreamBase/
-    // ArchiveStreamBase2 of the first commit), made as a channel makes them against stand-ins on 127.0.0.1 (DeviceStreamsTests'
-    // web camera for the fragment search, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port).
-    //
-    // Devices 4 (issues 24, 31), part devPZ (session 14): files P-Z directly in 006_MideDor/src: the camera's built-in
-    // analytics events read off its metadata stream, and the archive's packed frame times.
+    // The Kedacom plug-in (KedacomPlugin) loaded by the server's plug-in host, a channel of its IPC type streaming
+    // through its live stream (the built MacroscopMediaStream: the RTSP port asked at /kdsapi/network/1/port, then
+    // /id=0) from stand-in cameras on 127.0.0.1, and its PTZ controller (PtzController2.2.cs, PtzCommandBuilder)
+    // sending the kdsapi move command. The Kedacom archive (KedacomArchiveStream, an RTSP archive stream on 003's
+    // ArchiveFrameSourceBase, and its fragments provider) made as a channel makes it against stand-ins on 127.0.0.1 (a
+    // web camera for the fragment search, an RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class KedacomPluginTests
     {

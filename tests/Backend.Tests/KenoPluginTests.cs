@@ -18,16 +18,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug82, session 23): the KENO plug-in (MacroscopPlugin39, a Beward clone) loaded by the
-    // server's plug-in host; its KN-(BE,CE,DE) channel made through the registry as the server makes it, the main stream
-    // (DefaultVideoStream, the built Beward RTSP stream RtspStreamProviderPrimary) asking the RTSP port of DeviceStreamsTests'
-    // stand-in web camera and playing DevicePluginChannelTests' stand-in RTSP camera on that port, all on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
-    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
-    //
-    // Stream/provider files M-Z of 006_MideDor/src (issues 24, 29-31), part streammz16 (session 12), against a
-    // stand-in camera on 127.0.0.1.
+    // The KENO plug-in (MacroscopPlugin39, a Beward clone) loaded by the server's plug-in host; its KN-(BE,CE,DE)
+    // channel made through the registry as the server makes it, the main stream (DefaultVideoStream, the built Beward
+    // RTSP stream RtspStreamProviderPrimary) asking the RTSP port of a stand-in web camera and playing
+    // DevicePluginChannelTests' stand-in RTSP camera on that port, all on 127.0.0.1. The KENO classes of
+    // 006_MideDor/src beside it: the KN-PVN1BR's UDP device finder against a stand-in camera on 127.0.0.1 (the finder's
+    // own port, fixed by its code), its door phone input helper, and the preset names of its PTZ (PresetNamesProvider)
+    // against a stand-in camera.
     [Collection("LogFacade.LogManager")]
     public class KenoPluginTests
     {
@@ -119,7 +116,7 @@ namespace Backend.Tests
             }
         }
 
-            [Fact]
+        [Fact]
         public void KenoDoorPhoneInputOpensTheDoorOnAClosedContactAndReportsEachInputChangeOnce()
         {
             var door = new DoorPhoneController();

@@ -14,15 +14,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part lg24, session 24): the LG L-series plug-in (Plugin_LG.cs, 859F7DAB-...) loaded by the server's
-    // plug-in host: its type's channel made through the registry streams from DevicePluginChannelTests' stand-in RTSP camera
-    // on the port the camera's SOAP service gives, and its camera service asks the camera's enabled video profiles
-    // (VideoProfileProvider, /httpapi?GetVideoProfileAlias) of DeviceStreamsTests' stand-in web camera; the IRZ VKVR plug-in
-    // (MacroscopPlugin12.cs, 576827DC-...): its channel's UDP stream (UdpVideoStream) from a stand-in camera; all on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part devPlug38, session 21): the LG L-series stream of the out Plugin_LG
-    // (VH_RealTimeFrameProviding_dH265 on 003's RtspFrameProvider): its RTSP port asked of the camera's SOAP service
-    // (DeviceStreamsTests' stand-in web camera), its video from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1.
+    // The LG L-series plug-in (Plugin_LG.cs, 859F7DAB-...) loaded by the server's plug-in host: its type's channel made
+    // through the registry streams from DevicePluginChannelTests' stand-in RTSP camera on the port the camera's SOAP
+    // service gives, and its camera service asks the camera's enabled video profiles (VideoProfileProvider,
+    // /httpapi?GetVideoProfileAlias) and lists its SD-card files, of a stand-in web camera. The L-series stream of the
+    // Plugin_LG left out of the build (VH_RealTimeFrameProviding_dH265 on 003's RtspFrameProvider), made on its own:
+    // its RTSP port asked of the camera's SOAP service, its video from the RTSP camera. All on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class LgPluginTests
     {

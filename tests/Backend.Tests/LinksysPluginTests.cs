@@ -11,11 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug20, session 20): the Amatek plug-in (006 IpDevPluginClass.cs) loaded by the server's
-    // plug-in host; a channel of its PTZ type made through the registry as the server makes it: its main stream
-    // (VideoSubStreamSource) from DevicePluginChannelTests' RTSP camera, its camera motion (OnvifAlarmStream over the
-    // shared OnvifClient2) from OnvifPluginTests' ONVIF camera; the Linksys plug-in's (006 LinksysPlugin.cs) MJPEG channel from
-    // JassunPluginTests' HTTP camera; all on 127.0.0.1 (ports 0).
+    // The Linksys plug-in (006 LinksysPlugin.cs) loaded by the server's plug-in host, and its MJPEG channel, made
+    // through the registry as the server makes it, streaming from a stand-in HTTP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class LinksysPluginTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 067's log pack utility over logs made for the try in the programs' data folder (AppDataLocator): the pack its
+    // 067's log pack utility over logs made for the test in the programs' data folder (AppDataLocator): the pack its
     // view's pack command runs (LogPackUtilService, after the save dialog) and the analyser its log viewer runs.
     public class LogPackUtilTests
     {

@@ -13,10 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug32, session 21): the Elex plug-in (ElexPlugin, a Caldabex 6xxx type) loaded by the
-    // server's plug-in host, and its channel's main stream on the built Caldabex Alert type's driver (DefaultSubStream,
-    // RTSP) made through the registry as the server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its
-    // 554 mapped to the stand-in's port) on 127.0.0.1.
+    // The Logipix plug-in (LogipixPlugin) loaded by the server's plug-in host: channels of its type made through the
+    // registry as the server makes them, the main stream playing DevicePluginChannelTests' stand-in RTSP camera on the
+    // path a stand-in web camera names, the inputs stream polling a stand-in web camera; all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class LogipixPluginTests
     {

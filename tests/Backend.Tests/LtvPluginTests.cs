@@ -19,66 +19,15 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part ltv26a, session 26): LTV drivers that stood aliased to other classes, now the plug-in's own
-    // (006 LtvCameraPlugin.cs), made through the registry as the server's host registers them and driven against
-    // HttpAuthenticationTests' stand-in web camera on 127.0.0.1.
-    //
-    // Part r4 (issues 29-31, session 38): the LTV T series' one detection stream, which the plug-in maps to both its
-    // detection and its alarm-input slots (006 LtvCameraPlugin.cs), is the shared ONVIF event stream OnvifLiveStream:
-    // started for the inputs slot it pulls OnvifPluginTests' stand-in ONVIF camera (127.0.0.1, port 0) and raises the input.
-    //
-    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
-    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
-    //
-    // Issues 24, 29-31 (part ltv25, session 25): the LTV plug-in (006 LtvCameraPlugin.cs) loaded by the server's plug-in
-    // host registers its 21 types (its own and those of the shared Uniview/ISAPI registrars); its L-series channel's main
-    // stream is the LTV RTSP driver LtvStreamProvider, which reads the firmware and the RTSP port from the camera's
-    // /ini.htm (ZavioPluginTests' web camera on 127.0.0.1) and plays /Streaming/channels/1 from DevicePluginChannelTests'
-    // RTSP camera.
-    //
-    // Devices 2-4 (issues 24, 29-31), part io16 (session 12): the alarm input streams, relay/alarm output controllers and
-    // the output codec reader directly in 006_MideDor/src, against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part ltv26b, session 26): the LTV plug-in's NVR-M series, loaded by the server's plug-in host, runs
-    // through its first-commit drivers (ChannelStreamProvider.2.cs, ForwardArchiveStream.cs) in place of the aliases to
-    // other families' classes, against the web camera of DigitalOutputsControllerTests and the RTSP camera of DevicePluginChannelTests.
-    //
-    // Issues 29-31 (part ltv27, session 27): the LTV T series' own drivers (006 LtvCameraPlugin.cs), which stood aliased
-    // to other classes: its RTSP stream (RtspStreamProvider.2.cs, in as LtvHSeriesRtspStream) and its PTZ
-    // (LtvPtzController.2.cs), both through LtvCameraClient's set/get or camset/camget CGI, made through the registry as
-    // the server's host registers them and driven against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 29-31 (part rtsp27, session 27): RTSP driver bases that stood aliased to the built RTSP base, now in as the
-    // plug-ins' own, made through the registry as the server's host registers them, against stand-ins on 127.0.0.1.
-    //
-    // Issues 29-31 (part analyst28, session 28): the LTV plug-in's NVR-E series registered again through the first
-    // commit's own registrar (006 NvrTypeRegistration.cs, in), loaded by the server's plug-in host, against the web
-    // camera of DigitalOutputsControllerTests on 127.0.0.1.
-    //
-    // Issues 29-31 (part members29a, session 29): the LTV T series' two alarm outputs (006 DigitalOutputsController.cs,
-    // in as LtvTSeriesOutputsController: the built DigitalOutputsController.3.cs is the serial DVR channel's) through
-    // LtvCameraClient's camget/camset CGI, against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part mend25, session 25): the LTV RTM/GTVR recorder's outputs controller, RecordModeController
-    // (006 RecordModeController.cs with its RecordModeWriter), takes output ids 1000-1004 as record-mode commands: it
-    // reads the channel's PSIA record track from DeviceStreamsTests' web camera on 127.0.0.1 and puts it back with the mode set.
-    //
-    // Issues 29-31 (part mis1, session 36): the LTV T series' archive list (006 LtvCameraPlugin.cs's
-    // ArchiveFragmentsProvider3, on the FTP file lister FtpFileClient), made through the registry and read from a
-    // stand-in camera FTP server on 127.0.0.1.
-    //
-    // Issues 29-31 (part numeric30a, session 30): the LTV plug-in (006 LtvCameraPlugin.cs) registers its L series with the
-    // capabilities its first commit numbered 65541 (0x10005), named as SdpDevicePlugin.cs' comment fixes them: Video | Ptz |
-    // ExternalNetworkPorts. The configuration's REST connection settings (078 RestConnectionSettingsApplier over
-    // ArchiveSupportChecker, the server's plug-in host) then take a PTZ channel of that type (the numbered bits held no Ptz
-    // and refused it).
-    //
-    // Same-name files (issues 29-31), part cmp26c (session 26): 006's RtspLiveStream.2.cs, another driver than the built
-    // RtspLiveStream (in as RtspLiveStream3, on the built RtspFrameProvider), asks the camera's fixed
-    // /Streaming/Unicast/channels/<channel><01|02> on 554 (the channel's 554 mapped to a stand-in RTSP camera) and streams
-    // its key frame.
-    //
-    // Issues 29-31 (part slots32, session 32): stream slots whose registered class the camera service could not make.
+    // The LTV plug-in (006 LtvCameraPlugin.cs) loaded by the server's plug-in host with its 21 types (its own, those of
+    // the shared Uniview/ISAPI registrars, and the NVR-E series through 006 NvrTypeRegistration.cs), and the drivers of
+    // its series made through the registry as the server's host registers them (a few as the plug-in makes them),
+    // driven against stand-ins on 127.0.0.1: HttpAuthenticationTests' web camera, OnvifPluginTests' ONVIF camera,
+    // DevicePluginChannelTests' RTSP camera (the channel's 554 mapped to it), a camera FTP server. The L, T and Pro
+    // series' streams, PTZ, inputs and outputs (the T series' through LtvCameraClient's set/get or camset/camget CGI),
+    // the NVR-M, NVR-E and RNE recorders' live streams and archives (the NVR-M's on ChannelStreamProvider.2.cs and
+    // ForwardArchiveStream.cs), the RTM/GTVR recorder's record-mode outputs, and the M series' UDP finder (on 003's
+    // UdpDeviceFinderBase, its own port fixed by its code).
     [Collection("LogFacade.LogManager")]
     public class LtvPluginTests
     {
@@ -129,9 +78,9 @@ namespace Backend.Tests
             }
         }
 
-        // The Pro series' MJPEG stream, BasicCameraStreamProvider (moved from MideDor.8.cs), as the type's device-parameter
-        // hook hands it a format-1 stream: the codec settings read from action.fcgi and posted back with the JPEG quality
-        // the compression level gives (50 of 0..100 -> 50), the frame rate (the camera's own, as the channel asks) left.
+        // The Pro series' MJPEG stream, BasicCameraStreamProvider, as the type's device-parameter hook hands it a
+        // format-1 stream: the codec settings read from action.fcgi and posted back with the JPEG quality the
+        // compression level gives (50 of 0..100 -> 50), the frame rate (the camera's own, as the channel asks) left.
         [Fact]
         public void ProSeriesSetsTheMjpegQualityInTheCamerasCodecSettings()
         {
@@ -205,6 +154,9 @@ namespace Backend.Tests
 
         private static readonly Guid TSeries = new Guid("EE9B2020-0685-4EBF-A6F4-30E8129EF9D5");
 
+        // The T series' one detection stream, which the plug-in maps to both its detection and its alarm-input slots,
+        // is the shared ONVIF event stream OnvifLiveStream: started for the inputs slot it pulls the ONVIF camera's
+        // messages and raises the input.
         [Fact]
         public void LtvTSeriesInputsSlotRaisesTheCamerasOnvifDigitalInput()
         {
@@ -302,6 +254,9 @@ namespace Backend.Tests
 
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
+        // The host registers the plug-in's 21 types; an L-series channel's main stream is the LTV RTSP driver
+        // LtvStreamProvider, which reads the firmware and the RTSP port from the camera's /ini.htm and plays
+        // /Streaming/channels/1 there.
         [Fact]
         public void LtvLSeriesChannelStreamsTheH264OfTheRtspPortTheCameraNames()
         {
@@ -383,9 +338,9 @@ namespace Backend.Tests
             }
         }
 
-        // The NVR-M series' archive list (DynamicArchiveFragmentProvider, moved from LTV_CameraService.cs): the channel's
-        // track is found among the ISAPI record tracks through the SelfExt dynamic streaming channels and video inputs,
-        // then searched through the PSIA device client (firmware 5.5: times in UTC).
+        // The NVR-M series' archive list (DynamicArchiveFragmentProvider): the channel's track is found among the ISAPI
+        // record tracks through the SelfExt dynamic streaming channels and video inputs, then searched through the PSIA
+        // device client (firmware 5.5: times in UTC).
         [Fact]
         public void NvrMSeriesArchiveListSearchesTheTrackOfTheDynamicStreamingChannel()
         {
@@ -724,8 +679,9 @@ namespace Backend.Tests
             }
         }
 
-        // Its live video goes to the recorder's RTSP sub-stream, and its archive list comes from the device's time zone,
-        // then SearchByTime on the channel, the fragment's start and its seconds element (not the RNE's attribute).
+        // The NVR-E series (registered through 006 NvrTypeRegistration.cs): its live video goes to the recorder's RTSP
+        // sub-stream, and its archive list comes from the device's time zone, then SearchByTime on the channel, the
+        // fragment's start and its seconds element (not the RNE's attribute).
         [Fact]
         public void NvrESeriesListsTheArchiveItsTimeSearchFinds()
         {
@@ -761,7 +717,9 @@ namespace Backend.Tests
             }
         }
 
-        // A camera answering camget: the idle states (output 1 normally closed, output 2 normally open) give two outputs;
+        // The T series' two alarm outputs (006 DigitalOutputsController.cs as LtvTSeriesOutputsController; the built
+        // DigitalOutputsController.3.cs is the serial DVR channel's), through LtvCameraClient's camget/camset CGI. A
+        // camera answering camget: the idle states (output 1 normally closed, output 2 normally open) give two outputs;
         // the states read open/open report output 1 active (away from its closed idle) and output 2 not; switching the
         // second output on writes trigger=on for the camera's output 2.
         [Fact]
@@ -793,6 +751,9 @@ namespace Backend.Tests
             }
         }
 
+        // The RTM/GTVR recorder's outputs controller, RecordModeController (006 RecordModeController.cs with its
+        // RecordModeWriter), takes output ids 1000-1004 as record-mode commands: it reads the channel's PSIA record
+        // track from the camera and puts it back with the mode set.
         [Fact]
         public void LtvRecorderOutput1002PutsTheTrackBackInEventRecordMode()
         {
@@ -826,8 +787,9 @@ namespace Backend.Tests
             }
         }
 
-        // The recordings' names hold start and end as local MMddyyHHmmss; names without them are skipped, and only
-        // files overlapping the asked range are kept.
+        // The T series' archive list (ArchiveFragmentsProvider3, on the FTP file lister FtpFileClient), made through
+        // the registry and read from a stand-in camera FTP server. The recordings' names hold start and end as local
+        // MMddyyHHmmss; names without them are skipped, and only files overlapping the asked range are kept.
         [Fact]
         public void TSeriesArchiveListsTheRecordingsTheCameraNamesOverFtp()
         {
@@ -917,6 +879,9 @@ namespace Backend.Tests
             }) { IsBackground = true }.Start();
         }
 
+        // The L series is registered with the capabilities Video | Ptz | ExternalNetworkPorts (65541, 0x10005), so the
+        // configuration's REST connection settings (078 RestConnectionSettingsApplier over ArchiveSupportChecker, the
+        // server's plug-in host) take a PTZ channel of that type.
         [Fact]
         public void LtvLSeriesTakesPtzThroughTheRestConnectionSettings()
         {
@@ -930,6 +895,9 @@ namespace Backend.Tests
             Assert.True(channel.IsPTZ);
         }
 
+        // 006's RtspLiveStream.2.cs, another driver than the built RtspLiveStream (built as RtspLiveStream3, on the
+        // built RtspFrameProvider), asks the camera's fixed /Streaming/Unicast/channels/<channel><01|02> on 554 (the
+        // channel's 554 mapped to a stand-in RTSP camera) and streams its key frame.
         [Fact]
         public void UnicastChannelStreamAsksTheChannelsPathAndStreamsTheKeyFrame()
         {
@@ -967,10 +935,10 @@ namespace Backend.Tests
             }
         }
 
-        // The LTV NVR-E series (LtvCameraPlugin through NvrTypeRegistration) mapped its archive slot to DayArchiveStream,
-        // whose only constructor is protected (MissingMethodException when the server's device archive started it). Its
-        // built form plays the recorder: the fragment its plain time search finds (the <seconds> element, as the type's
-        // archive list reads it) asked on the chID/date/time/timelen path in the device's zone.
+        // The LTV NVR-E series (LtvCameraPlugin through NvrTypeRegistration) maps its archive slot to DayArchiveStream,
+        // which the server's device archive makes and starts: it plays the recorder, the fragment its plain time search
+        // finds (the <seconds> element, as the type's archive list reads it) asked on the chID/date/time/timelen path
+        // in the device's zone.
         [Fact]
         public void NvrESeriesArchiveSlotPlaysTheRecordersArchive()
         {

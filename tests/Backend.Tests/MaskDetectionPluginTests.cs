@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 41: the hard hat (049), mask (079) and shelf fullness (087) common plug-ins, loaded by the server's plug-in host (PluginFactory),
-    // register their events; the server's event catalog describes them, and an alert tells what is missing and where.
+    // The mask common plug-in (079), loaded by the server's plug-in host (PluginFactory), registers its events; the
+    // server's event catalog describes them.
     public class MaskDetectionPluginTests
     {
         [Fact]

@@ -18,33 +18,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part dev24t, session 19): more RTSP archive streams on 003's ArchiveFrameSourceBase (ArchiveStreamBase/
-    // ArchiveStreamBase2 of the first commit), made as a channel makes them against stand-ins on 127.0.0.1 (DeviceStreamsTests'
-    // web camera for the fragment search, DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port).
-    //
-    // Issues 24, 29-31 (part dev24q, session 18): the RTSP archive streams on 003's ArchiveFrameSourceBase. The Melnonex
-    // recorder's archive (ConceptArchiveStream.cs) started as a channel starts it against a stand-in recorder on 127.0.0.1
-    // (DeviceStreamsTests' web camera for the mediaFileFind search, DevicePluginChannelTests' RTSP camera, its 554 mapped to the
-    // stand-in's port).
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Devices (issues 24, 29-31), part melnonex24 (session 24): the Melnonex plug-in (006 DevicePlugin.cs, the newer
-    // version of MelnonexPlugin.cs) loaded by the server's plug-in host with its five types; a channel of its (IPC, SD)-Series
-    // (Firmware 2.800+) made through the registry streams its main stream over RTSP (DynacolorLiveStream) from
-    // DevicePluginChannelTests' RTSP camera; the type's thermal analyst (ThermalAlarmProvider) reads the camera's event
-    // stream from PanasonicPluginTests' camera.
-    //
-    // Devices (issues 24, 29-31), part devPlug67 (session 23): the QTech and Melnonex plug-ins (006 QTechPlugin.cs,
-    // MelnonexPlugin.cs) loaded by the server's plug-in host; a channel of the QTech QVC-A2SBR22IPC and one of the Melnonex
-    // (IPC, SD)-Series made through the registry as the server makes them stream their main stream over RTSP
-    // (QtechQvc_A2Sbr22Ipc_UnknownSubStream, DynacolorLiveStream) from DevicePluginChannelTests' RTSP camera, its 554
-    // mapped to the stand-in's port.
-    //
-    // PTZ controllers of 006_MideDor/src on 003's PtzControllerBase (issues 29-31), part ptz13 (session 11), against a
-    // stand-in camera on 127.0.0.1.
+    // The Melnonex plug-in (006 DevicePlugin.cs, the newer version of MelnonexPlugin.cs) loaded by the server's plug-in
+    // host with its five types; channels of its (IPC, SD)-Series made through the registry as the server makes them
+    // stream their main stream over RTSP (DynacolorLiveStream) from DevicePluginChannelTests' RTSP camera, its 554
+    // mapped to the stand-in's port; the type's thermal analyst (ThermalAlarmProvider) reads the camera's event stream
+    // from PanasonicPluginTests' camera. The recorders' RTSP archive streams on 003's ArchiveFrameSourceBase
+    // (ConceptArchiveStream.cs, DvrArchiveSubStream) and archive searches (mediaFileFind), the real-time stream and the
+    // focus/zoom PTZ (FocusZoomCameraService, on 003's PtzControllerBase) are made as a channel makes them, against
+    // stand-ins on 127.0.0.1 (a web camera for the mediaFileFind search, DevicePluginChannelTests' RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class MelnonexPluginTests
     {
@@ -364,8 +345,8 @@ namespace Backend.Tests
 
         private static readonly Guid MelnonexIpcSd = new Guid("651BB7C7-24C4-400D-97D0-59B20E381F8C");
 
-        // The Melnonex plug-in (DevicePlugin.cs since part melnonex24, the newer version of MelnonexPlugin.cs): both series
-        // registered; the (IPC, SD)-Series' main stream (the Melnonex-clone registration's) asks the camera's realmonitor path of
+        // The Melnonex plug-in (DevicePlugin.cs, the newer version of MelnonexPlugin.cs): both series registered; the
+        // (IPC, SD)-Series' main stream (the Melnonex-clone registration's) asks the camera's realmonitor path of
         // channel 1 (the channel's 0 sent as 1), subtype 0.
         [Fact]
         public void MelnonexIpcChannelStreamsTheRealmonitorPathOfItsMainStream()

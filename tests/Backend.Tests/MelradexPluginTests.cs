@@ -16,13 +16,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part melradex24 (session 24): the Melradex plug-in (006 MelradexPlugin.cs) loaded by the
-    // server's plug-in host; a channel of its STC-(IPC, IPM, IPX) type made through the registry as the server makes it
-    // streams MJPEG through MelradexCameraStream: the data port asked over HTTP, then the vendor's B2 session on it.
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
+    // The Melradex plug-in (006 MelradexPlugin.cs) loaded by the server's plug-in host; a channel of its STC-(IPC, IPM,
+    // IPX) type made through the registry as the server makes it streams MJPEG through MelradexCameraStream: the data
+    // port asked over HTTP, then the vendor's B2 session on it. The Neyro series' motion stream and NvcPtzController
+    // are made as their plug-ins make them. All against stand-in cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class MelradexPluginTests
     {

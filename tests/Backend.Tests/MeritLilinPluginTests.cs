@@ -15,15 +15,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug18 (session 20): the drivers of the Merit Lilin plug-in (006 AxisPlugin.cs,
-    // still out) that came in, each against a stand-in on 127.0.0.1: RtspH264SubStream on 003's RtspFrameProvider and
-    // the DVR's PTZ controller DvrPtzController on 003's PtzControllerBase.
-    //
-    // Part dev5cf (issue 29): 006 drivers of files C to F against stand-in cameras on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part devPlug26 (session 20): the Merit Lilin plug-in (006 AxisPlugin.cs) loaded by the
-    // server's plug-in host, and its DALTENIA channel's MJPEG stream (HttpCameraStream3 on MjpegSubStreamBase6) made
-    // through the registry as the server makes it, against DeviceStreamsTests' web camera on 127.0.0.1.
+    // The Merit Lilin plug-in (006 AxisPlugin.cs) loaded by the server's plug-in host, and its DALTENIA channel's MJPEG
+    // stream (HttpCameraStream3 on MjpegSubStreamBase6) made through the registry as the server makes it, against a
+    // stand-in web camera on 127.0.0.1. Its drivers made as the plug-in makes them, each against a stand-in on
+    // 127.0.0.1: RtspH264SubStream on 003's RtspFrameProvider, the DVR's PTZ controller DvrPtzController on 003's
+    // PtzControllerBase, and the DVR types' HTTP binary video (CgiVideoConnection).
     [Collection("LogFacade.LogManager")]
     public class MeritLilinPluginTests
     {

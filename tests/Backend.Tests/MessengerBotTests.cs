@@ -41,23 +41,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The messenger bot's smart assistant (090): its request processors answer the assistant's requests through a video
-    // server's face module REST API (its stand-in on 127.0.0.1).
-    //
-    // The messenger bot's smart assistant (090): SmartAssistantService picks the processor of a request by its type and
-    // the processor answers the assistant.
-    //
-    // The messenger bot plug-in (090) loaded by the running server (SingleServerConfigModule): its request router is
-    // built by the server's container and answers the bot's "getserverinfo" with this server's info.
-    //
-    // Part diag12: the running server's one self-diagnostics store (078's SelfDiagnostics2) hands the issues it adds to
-    // the messenger bot's channel monitor (090's MessengerChannelsMonitor, through its SelfDiagnostics view).
-    //
-    // The bot service's users (090): BotUserService over BotServiceClient3 and BotServiceClient2 against a bot
-    // service stand-in on 127.0.0.1.
-    //
-    // Part wire12: the messenger bot plug-in's processors that nothing registered, now registered by the plug-in
-    // (MessengerBotPlugin, which the running server's SingleServerConfigModule loads) and answered by the running server.
+    // The messenger bot plug-in (090, MessengerBotPlugin) loaded by the running server (SingleServerConfigModule): its
+    // request router, built by the server's container, answers the bot's "getserverinfo" with this server's info, and
+    // the processors the plug-in registers are answered by the running server. Its smart assistant:
+    // SmartAssistantService picks the processor of a request by its type, and the processors answer the assistant's
+    // requests through a video server's face module REST API (its stand-in on 127.0.0.1). The running server's one
+    // self-diagnostics store (078's SelfDiagnostics2) hands the issues it adds to the bot's channel monitor (090's
+    // MessengerChannelsMonitor, through its SelfDiagnostics view). The bot service's users: BotUserService over
+    // BotServiceClient3 and BotServiceClient2 against a bot service stand-in on 127.0.0.1.
     [Collection("Environment.ExitCode")]
     public class MessengerBotTests
     {
@@ -343,7 +334,8 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class Assistant2 : ISmartAssistantClient
+        // An assistant that keeps the responses it is sent under a lock.
+        private sealed class LockingAssistant : ISmartAssistantClient
         {
             public readonly List<ServerResponse> Responses = new List<ServerResponse>();
             public Task StartAsync() { return Task.FromResult(0); }
@@ -366,7 +358,7 @@ namespace Backend.Tests
         public void ShowWhenPersonSeenIsRoutedAndAnsweredWithNoSightings()
         {
             var service = new SmartAssistantService(new FullConfig(), null, null, null, null, null, null, null, null, null, null);
-            var assistant = new Assistant2();
+            var assistant = new LockingAssistant();
             var request = new SmartAssistantRequest
             {
                 Type = "ShowWhen/FaceSeen", RequestId = Guid.NewGuid(), Login = "root", Password = MD5Helper.MD5Hash("pass"),
@@ -518,7 +510,8 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class Connector2 : IMessengerBotConnector
+        // A bot link whose connection the test sets; it keeps the monitoring events it is sent.
+        private sealed class MonitoringEventsConnector : IMessengerBotConnector
         {
             public readonly List<SystemMonitoringEvent> Events = new List<SystemMonitoringEvent>();
             public bool IsConnected { get; set; }
@@ -541,7 +534,7 @@ namespace Backend.Tests
         {
             var config = new CommonConfig();
             config.BotServiceSettings.SystemToken = Guid.NewGuid();
-            var connector = new Connector2 { IsConnected = true };
+            var connector = new MonitoringEventsConnector { IsConnected = true };
             var diagnostics = new SelfDiagnostics(new SelfDiagnostics2());
             var monitor = new MessengerChannelsMonitor(connector, diagnostics, new ConfigReader { Config = config });
             var source = Guid.NewGuid();
@@ -563,9 +556,11 @@ namespace Backend.Tests
             Assert.Equal(config.BotServiceSettings.SystemToken, posted.SystemToken);
         }
 
-        private static Connector3 Bot;
+        private static BotLinkConnector Bot;
 
-        private sealed class Connector3 : IMessengerBotConnector
+        // The running server's link to the bot service: connects and disconnects when asked, keeps the monitoring
+        // events it is sent.
+        private sealed class BotLinkConnector : IMessengerBotConnector
         {
             public readonly List<SystemMonitoringEvent> Events = new List<SystemMonitoringEvent>();
             public bool IsConnected { get; set; }
@@ -600,7 +595,7 @@ namespace Backend.Tests
         [Fact]
         public void IssuesOfTheServersStoreReachTheBotsMonitor()
         {
-            Bot = new Connector3();
+            Bot = new BotLinkConnector();
             var run = CameraServiceFactory.RunService<RootModule>(new ServiceWrapper(new ServerHost(), new ServiceInstaller("GalsaVel")), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             try
@@ -637,7 +632,8 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class Connector4 : IMessengerBotConnector
+        // A bot link that records its calls (connect, disconnect, a channel removed) and the configuration it is sent.
+        private sealed class RecordingConnector : IMessengerBotConnector
         {
             public readonly List<string> Calls = new List<string>();
             public readonly TaskCompletionSource<CommonConfig> Sent = new TaskCompletionSource<CommonConfig>();
@@ -676,7 +672,7 @@ namespace Backend.Tests
                 var common = reader.TryGetSingleServerConfig().Config;
                 var superUser = AuthInfo.CreateFromStrings(common.SuperUser, common.SuperPass);
                 run.Services.Resolve<IConfigServiceHost>().StorageService.SaveStorageInfo(superUser, new StorageInfo(superUser, new ServerLocation("http://127.0.0.1:9000", null), Guid.NewGuid()));
-                var connector = new Connector4();
+                var connector = new RecordingConnector();
                 var monitor = new Monitor();
                 var service = new MessengerBotService(monitor, connector, reader);
                 var first = Guid.NewGuid();
@@ -740,7 +736,7 @@ namespace Backend.Tests
             Assert.Null(service.GetFacePhotoAsync(AuthInfo.GetDefault(), new FaceDetectedNotifyEventAttachments(Guid.NewGuid(), 0.25, 0.5, 0.5, 0.25, 0.9), Guid.NewGuid(), DateTime.Now).Result);
         }
 
-        private sealed class ConfigReader2 : ICommonConfigReader
+        private sealed class CommonConfigReader : ICommonConfigReader
         {
             public readonly CommonConfig Config = new CommonConfig();
 
@@ -755,7 +751,7 @@ namespace Backend.Tests
             var url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
             var group = new UserGroup();
-            var reader = new ConfigReader2();
+            var reader = new CommonConfigReader();
             reader.Config.AddUserGroup(group);
             var systemToken = Guid.NewGuid();
             reader.Config.BotServiceSettings = new BotServiceSettings
@@ -971,13 +967,6 @@ namespace Backend.Tests
             }
         }
 
-        private sealed class Connection2 : ConnectionController
-        {
-            public Guid GetClientId() { return Guid.NewGuid(); }
-            public AuthInfo GetAuthInfo() { return null; }
-            public Task SendResponseAsync(CommandResponse response) { return Task.FromResult(0); }
-            public Task CloseConnectionAsync(System.Net.WebSockets.WebSocketCloseStatus closeStatus, string statusDescription) { return Task.FromResult(0); }
-        }
 
         // A web-socket client's messenger command: the running server's command factory makes its processor.
         [Fact]
@@ -987,7 +976,7 @@ namespace Backend.Tests
             try
             {
                 ServerRuns.WaitForStart(run);
-                var command = run.Services.Resolve<ICommandProcessorsFactory>().CreateCommandProcessor(CommandType.MessengerRequest, new Connection2());
+                var command = run.Services.Resolve<ICommandProcessorsFactory>().CreateCommandProcessor(CommandType.MessengerRequest, new Connection());
                 Assert.IsType<WebSocketCommandHandler>(command);
             }
             finally

@@ -17,24 +17,17 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug52, session 22): the MicroDigital plug-in (MicroDigitalPlugin; since part microdigital33 its fuller version NetworkCameraPlugin) loaded by the server's
-    // plug-in host; an MDC L channel made through the registry as the server makes it, its JPEG stream
-    // (RtspMultiFormatSource) playing from a stand-in RTSP camera on 127.0.0.1 (DevicePluginChannelTests' camera).
-    //
-    // Issues 29-31 (part httpmpeg30, session 30): the MicroDigital AH recorder's reader ChannelRtspSource (first-commit,
-    // now in) as the server's plug-in host registers it (NetworkCameraPlugin since part microdigital33); its main stream runs the vendor's
-    // RtspKeepAliveSession: a GET_PARAMETER with the credential block before PLAY, the three commands and the final one
-    // after it; a stand-in recorder on 127.0.0.1 (port 0) answers them and then streams one JPEG picture over RTP.
-    //
-    // Issues 29-31 (part judge29d, session 29): RtspArchiveFrameProvider.cs (the archive source of the out MicroDigital
-    // plug-in version NetworkCameraPlugin.cs), on the built ArchiveMainStream with the plain ArchiveQueryBase2 (the
-    // duration as a <seconds> element), made as a channel makes it against DeviceStreamsTests' web camera (time zone and
-    // SearchByTime) and DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port) on 127.0.0.1.
-    //
-    // Issues 29-31 (part microdigital33, session 33): the MicroDigital plug-in in its fuller version (006
-    // NetworkCameraPlugin.cs, six types; the five-type MicroDigitalPlugin.cs now out as its repeat) loaded by the server's
-    // plug-in host; an MDR AH4000 channel made through the registry streams through the recorder's NvrLiveSubStream from
-    // a stand-in recorder on 127.0.0.1 (its web port answering the stream capabilities, its RTSP port the stream).
+    // The MicroDigital plug-in in its fuller version (006 NetworkCameraPlugin.cs, six types; the five-type
+    // MicroDigitalPlugin.cs is left out as its repeat) loaded by the server's plug-in host, and channels made through
+    // the registry as the server makes them: an MDC L channel's JPEG stream (RtspMultiFormatSource) from
+    // DevicePluginChannelTests' stand-in RTSP camera; the AH recorder's reader ChannelRtspSource, whose main stream
+    // runs the vendor's RtspKeepAliveSession (a GET_PARAMETER with the credential block before PLAY, the three commands
+    // and the final one after it) against a stand-in recorder that answers them and then streams one JPEG picture over
+    // RTP; an MDR AH4000 channel through the recorder's NvrLiveSubStream from a stand-in recorder (its web port
+    // answering the stream capabilities, its RTSP port the stream). Its archive source RtspArchiveFrameProvider.cs, on
+    // the built ArchiveMainStream with the plain ArchiveQueryBase2 (the duration as a <seconds> element), made as a
+    // channel makes it against a web camera (time zone and SearchByTime) and an RTSP camera (its 554 mapped to the
+    // stand-in's port). All stand-ins on 127.0.0.1, their ports from port 0.
     [Collection("LogFacade.LogManager")]
     public class MicroDigitalPluginTests
     {
@@ -258,7 +251,7 @@ namespace Backend.Tests
         private static readonly Guid Ah4000 = new Guid(NetworkCameraPlugin.Ah4000Guid);
 
         // The host keeps the fuller version under the plug-in's id; its M series is registered by the Uniview registrar
-        // (a camera service, no longer discovery alone) and Initialize goes on to the AH4000 registered after it.
+        // (a camera service, not discovery alone) and Initialize goes on to the AH4000 registered after it.
         [Fact]
         public void ServersPluginHostRegistersTheSixMicroDigitalTypes()
         {

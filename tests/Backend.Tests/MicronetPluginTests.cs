@@ -14,9 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 24 (part dev24): the camera plug-ins of 006's top-level files that came in with the framework's shared
-    // names, loaded by the server's plug-in host, and a driver of one of them streaming from a stand-in camera on
-    // 127.0.0.1 through a channel of its type.
+    // The Micronet plug-in loaded by the server's plug-in host, and its MJPEG driver streaming from a stand-in camera
+    // on 127.0.0.1 through a channel of its type.
     [Collection("LogFacade.LogManager")]
     public class MicronetPluginTests
     {

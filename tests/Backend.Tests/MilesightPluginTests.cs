@@ -17,19 +17,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>
-    /// Part devGO5 (issue 30): the Milesight data header and the TCP-interleaved reader of 006_MideDor/src.
-    /// </summary>
-    //
-    // Issues 24, 29-31 (part devPlug78, session 23): the Milesight camera's built-in analysts (the closure of the out
-    // MilesightPlugin.cs, 006 MideDor.2.cs and its analysts): the analysts' sub-stream polls a stand-in camera's alarm
-    // statuses on 127.0.0.1 and reports the analysts the channel enabled; the person and face analysts' stream likewise.
-    //
-    // Issues 24, 29-31 (part devPlug83, session 23): the Milesight plug-in (006 MilesightPlugin.cs, 8253451A-...) loaded by
-    // the server's plug-in host; a channel of its "Milesight Cam" type made through the registry as the server makes it,
-    // its main stream played from DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its port 554 mapped there).
-    //
-    // Part mjpeg13 (issues 24, 30, session 11): drivers of 006_MideDor/src/[MH]*.cs against stand-in cameras on 127.0.0.1.
+    // The Milesight plug-in (006 MilesightPlugin.cs, 8253451A-...) loaded by the server's plug-in host with its two
+    // types; a channel of its "Milesight Cam" type made through the registry as the server makes it, its main stream
+    // played from DevicePluginChannelTests' RTSP camera on 127.0.0.1 (its port 554 mapped there). The Milesight classes
+    // of 006_MideDor/src beside it: the data header and the TCP-interleaved reader; the camera's built-in analysts (006
+    // MideDor.2.cs), whose sub-stream and person/face stream poll a stand-in camera's alarm statuses on 127.0.0.1 and
+    // report the analysts the channel enabled; the relay controller (MilesightIoDevice) against a stand-in camera.
     public class MilesightPluginTests
     {
         private static byte[] MilesightPacket(int codecType, uint timestamp, byte[] payload)
@@ -234,7 +227,7 @@ namespace Backend.Tests
             }
         }
 
-            // The Milesight relay controller (MilesightIoDevice, internal, made by the Milesight plug-in as the device's
+        // The Milesight relay controller (MilesightIoDevice, internal, made by the Milesight plug-in as the device's
         // IoDevice): asks operator.cgi for the relay states, keeps the reported count of outputs sorted by index, a
         // logical state "0" being output on; switching sends trigger.event.io for the output.
         [Fact]

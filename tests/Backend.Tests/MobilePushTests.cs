@@ -19,15 +19,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's mobile push service as ChannelModule registers it (MobilePush over MessageSender, the device registry
-    // and the server's answers). The device list's file beside the program is shared with ServerUpdateTests, so
-    // both run in one collection.
-    //
-    // 081's client-server requests brought in by part r5, answered by the running server (started as the other
-    // client-server tests start it) over HTTP.
-    //
-    // A server update package pushed in packets (PushServerUpdatePacketRequestProcessor over PushFileRequestProcessor):
-    // each packet through a new processor, as ClientServerMgr makes one a request.
+    // The server's mobile push service as ChannelModule registers it (MobilePush over MessageSender, the device
+    // registry and the server's answers), and 081's mobile push requests answered by the running server (started as the
+    // other client-server tests start it) over HTTP. The device list's file beside the program is shared with
+    // ServerUpdateTests, so both run in one collection.
     [Collection("Test collection for Backend.Tests.ServerUpdateTests")]
     public class MobilePushTests
     {
@@ -135,10 +130,10 @@ namespace Backend.Tests
             }
         }
 
-            // ConnectionModule registers the raw request "mobilepush" (081's MobilePushRequestProcessor.cs): a configured user's
-        // device subscribes to the server's push notifications (kept by the registered device registry under the user's
-        // name, the debug Apple app's os "iosdebug" as AppleDebug), asks whether it is subscribed and unsubscribes; an
-        // os the server does not push to is refused (403), a missing parameter is a bad request.
+        // ConnectionModule registers the raw request "mobilepush" (081's MobilePushRequestProcessor.cs): a configured
+        // user's device subscribes to the server's push notifications (kept by the registered device registry under the
+        // user's name, the debug Apple app's os "iosdebug" as AppleDebug), asks whether it is subscribed and
+        // unsubscribes; an os the server does not push to is refused (403), a missing parameter is a bad request.
         [Fact]
         public void AUsersMobileDeviceSubscribesToTheRunningServersPushNotifications()
         {

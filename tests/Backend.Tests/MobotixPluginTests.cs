@@ -16,14 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug74, session 23; part mobotix25, session 25: through the fuller 006 MobotixPlugin.cs,
-    // whose MJPEG format takes the place of the older MobotixPlugin.3.cs's MPEG-4 one): the Mobotix plug-in loaded by the
-    // server's plug-in host, and a channel of its type streaming the camera's JPEG pictures from a stand-in camera on
-    // 127.0.0.1 through MobotixMjpegSubStream (on JpegSubStream, on the built CommonCameraStream).
-    //
-    // Devices 3 (issue 30), part dev5mo (session 10): the 006 drivers of files M to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
+    // The Mobotix plug-in (the fuller 006 MobotixPlugin.cs, whose MJPEG format takes the place of the older
+    // MobotixPlugin.3.cs's MPEG-4 one) loaded by the server's plug-in host, and channels of its type streaming the
+    // camera's JPEG pictures through MobotixMjpegSubStream (on JpegSubStream, on the built CommonCameraStream), its
+    // MxPEG pictures and its alarm inputs, from stand-in cameras on 127.0.0.1. The stream's camera settings and the PTZ
+    // controller (MobotixPtzController) are made as the plug-in makes them, against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class MobotixPluginTests
     {
