@@ -20,9 +20,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // It reports the server, and what the server's monitoring agent pushes (the agent's pusher straight to it, or the
-    // agent's JSON passed on by the main server as the monitoring's proxy) is what it reports of the server's machine, to the XML queries
-    // and to its clients' system state; the client's settings screen reads and applies its settings.
+    // The monitoring server (109), started as its program starts it, watching the running main server: it reports the
+    // server, and what the server's monitoring agent pushes (the agent's pusher straight to it, or the agent's JSON
+    // passed on by the main server as the monitoring's proxy) is what it reports of the server's machine, to the XML
+    // queries and to its clients' system state; the client's settings screen reads and applies its settings.
     [Collection("Environment.ExitCode")]
     public class MonitoringServerTests : IClassFixture<MonitoringServerRun>
     {

@@ -15,13 +15,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 40 (part detect7): the client plug-ins of motion blur (046's MotionBlurPlugin) and smoke and fire (103's
-    // SmokeFireDetectorClientPlugin), loaded by the server's plug-in host from the library, register their analyst
-    // clients and visualizers for their analysts. Their settings windows and visualizers draw with WPF, which does not
-    // run under Mono.
-    //
-    // Issue 40: the detectors' plug-ins, loaded by the server's plug-in host (PluginFactory), run by a channel's analyser
-    // (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded pictures made here.
+    // Motion blur: the client plug-in (046's MotionBlurPlugin), loaded by the server's plug-in host (PluginFactory)
+    // from the library, registers its analyst client and visualizer; the visualizer's blur transformer on pictures made
+    // here (its settings window and the visualizer's drawing are WPF, which does not run under Mono); the analyst
+    // (062), run by a channel's analyser wired as ServerHost.InitOneChannel wires one, answers the client's mask
+    // request.
     public class MotionBlurPluginTests
     {
         [Fact]

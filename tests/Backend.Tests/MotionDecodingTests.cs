@@ -14,8 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's motion detection fed by the decoding service itself: the camera's encoded H.264 frames go through the
-    // live channel to the analyser's motion collector (the decoding service's synchronous distributor, asked for
+    // The server's motion detection fed by the decoding service itself: the camera's encoded H.264 frames go through
+    // the live channel to the analyser's motion collector (the decoding service's synchronous distributor, asked for
     // VideoRequiredTypes.Motion | Scene as ServerHost.InitOneChannel asks), which decodes them; the analyser runs the
     // plug-in's detector on the decoded pictures and raises motion as channel events.
     public class MotionDecodingTests
@@ -189,9 +189,9 @@ namespace Backend.Tests
             }
         }
 
-        // What the motion request gets from the decoding service (before, a FrameBGRSmall request was decoded and given
-        // nothing: the decoder filled the converted picture for another bit, in a 32-bit format the frame does not hand
-        // on): the decoded key frame as 24-bit rows of the frame's size, the block where the camera's picture has it.
+        // What the motion request gets from the decoding service: the decoded key frame as 24-bit rows of the frame's
+        // size (not a converted picture in a 32-bit format the frame does not hand on), the block where the camera's
+        // picture has it.
         [Fact]
         public void MotionRequestGetsTheDecodedPictureAs24BitRows()
         {

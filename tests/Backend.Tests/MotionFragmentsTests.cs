@@ -14,8 +14,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part core12: "motionfragments" (081's MotionFragmentsRequestProcessor and its MotionFragmentMerger) and "mjpeg"
-    // (081's MjpegRequestProcessor).
+    // The server's "motionfragments" request (081's MotionFragmentsRequestProcessor and its MotionFragmentMerger), on a
+    // server run of its own (ConnectionModule, ArchiveModule and FrameModule, no licence) answering HTTP on 127.0.0.1.
+    // The run and its HTTP helpers also serve HttpProcessorsTests' "mjpeg" (081's MjpegRequestProcessor) test.
     [Collection("Environment.ExitCode")]
     public class MotionFragmentsTests
     {

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The archive's MP4 reader (Basic.Parsing.ContentLevel) over a movie built box by box in memory.
     public class Mp4Tests
     {
         static byte[] U16(int v) => new[] { (byte)(v >> 8), (byte)v };

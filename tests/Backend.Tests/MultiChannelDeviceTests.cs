@@ -15,10 +15,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // MultiChannelDevice and its manager: one device per stream key, opening and closing its channels over one
+    // connection, with a device whose connection hooks stand in for the camera.
     [Collection("LogFacade.LogManager")]
     public class MultiChannelDeviceTests
     {
-            // A device serving several channels over one connection (its connection hooks stand in for the camera).
+        // A device serving several channels over one connection (its connection hooks stand in for the camera).
         public class LoopbackMultiChannelDevice : MultiChannelDevice
         {
             public readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();

@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The multicast server's subscriptions (ChannelClientTracker keyed by ChannelStreamKey), the worker its
-    // senders run on (AgentBase), and the request processors' counts the server's overload check reads.
+    // The multicast server's subscriptions (ChannelClientTracker keyed by ChannelStreamKey) and the worker its
+    // senders run on (AgentBase).
     public class MulticastServerTests
     {
         [Fact]

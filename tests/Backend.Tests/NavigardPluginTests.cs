@@ -13,19 +13,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug31, session 21): the GallaDor plug-in (GallaDorPlugin) loaded by the server's plug-in
-    // host, and its SimpleIP channel's main stream (PrimaryRtspStreamSource on 003's RtspFrameProvider) made through the
-    // registry as the server makes it: the RTSP port read from DeviceStreamsTests' stand-in web camera's settings page, the
-    // video from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1; the NAVIGARD plug-in
-    // (CaldabexDevicePlugin) and its 30A0801's stream (FrameStreamProvider over DvripSession) from a stand-in device of
-    // that protocol on 127.0.0.1; the Honeywell plug-in (MacroscopPlugin40).
+    // The NAVIGARD plug-in (CaldabexDevicePlugin) loaded by the server's plug-in host: its 30A0801's stream
+    // (FrameStreamProvider over DvripSession) from a stand-in device of that protocol on 127.0.0.1, and its RTSP type's
+    // stream from DevicePluginChannelTests' stand-in RTSP camera on the port a stand-in SOAP service gives.
     [Collection("LogFacade.LogManager")]
     public class NavigardPluginTests
     {
     
         private static readonly Guid Navigard = new Guid("F38D2F89-C805-485C-AF24-445992EB3BDE");
 
-        // A packet of the device's protocol: its 20-byte header (0x1ff, session 0x0B, sequence, command, length).
+        // A packet of the device's protocol: its 20-byte header (0x1ff, session id 0x0B, sequence, command, length).
         private static byte[] Packet(int sequence, ushort command, byte[] body)
         {
             return new byte[] { 0xFF, 1, 0, 0, 0x0B, 0, 0, 0 }.Concat(BitConverter.GetBytes(sequence)).Concat(new byte[] { 0, 0 })
@@ -43,7 +40,7 @@ namespace Backend.Tests
             stream.Write(answer, 0, answer.Length);
         }
 
-        // The device on loopback: answers the login (session 0x0B, keep-alive every 20 s), the keep-alive, the media
+        // The device on loopback: answers the login (session id 0x0B, keep-alive every 20 s), the keep-alive, the media
         // connection's claim and the command connection's start, then sends the frame on the media connection as
         // numbered packets every 50 ms until the driver hangs up.
         internal static TcpListener DvripDevice(byte[] frame, List<ushort> commands)
@@ -122,8 +119,9 @@ namespace Backend.Tests
             }
         }
 
-        // The 30A0801's RTSP type (LG_RtspProcessingHandler = the L-series handler VH_RealTimeFrameProviding_dH265) with the camera's profiles in use plays
-        // /Master-0?profile=Master-0 on the RTSP port the camera's SOAP service gives (GetRTSPPort).
+        // The 30A0801's RTSP type (LG_RtspProcessingHandler = the L-series handler VH_RealTimeFrameProviding_dH265)
+        // with the camera's profiles in use plays /Master-0?profile=Master-0 on the RTSP port the camera's SOAP service
+        // gives (GetRTSPPort).
         [Fact]
         public void NavigardRtspChannelPlaysTheMasterProfileOnThePortTheSoapServiceGives()
         {

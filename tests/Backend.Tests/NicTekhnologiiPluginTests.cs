@@ -12,9 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug25, session 20): the NIC-Tekhnologii panoramic plug-in (PanoramicCameraPlugin) loaded by
-    // the server's plug-in host: its two models, the 2Mp one's streams (PanoramicStreamProvider = PanoramicAreaStreamProvider,
-    // the sensors on OnvifLiveStream), and a channel of the 8Mp model streaming through AvStreamSource from DevicePluginChannelTests'
+    // The NIC-Tekhnologii panoramic plug-in (PanoramicCameraPlugin) loaded by the server's plug-in host: its two
+    // models, the 2Mp one's streams (PanoramicStreamProvider = PanoramicAreaStreamProvider, the sensors on
+    // OnvifLiveStream), and a channel of the 8Mp model streaming through AvStreamSource from DevicePluginChannelTests'
     // RTSP camera on 127.0.0.1 (its 554 mapped to the stand-in's port).
     [Collection("LogFacade.LogManager")]
     public class NicTekhnologiiPluginTests

@@ -16,18 +16,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31), part dev2pz (session 8): files of 006_MideDor/src from P to Z brought in this round.
-    //
-    // Issues 24, 29-31 (part devPlug80, session 23): the NOVIcam plug-in (006 NoviCamPlugin.cs, 832E1BEF-...) loaded by the
-    // server's plug-in host; a channel of its "Pro xxxx" type made through the registry as the server makes it, against
-    // PsiaPluginTests' stand-ins on 127.0.0.1 (the web camera of DigitalOutputsControllerTests, the RTSP camera of DevicePluginChannelTests).
-    //
-    // 006 stream providers on missing frame-provider bases, part framebase29 (issues 29-31, session 29): the files brought
-    // in, each through the base the program joins it to, against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part f4, session 38): the NOVIcam IP-series channel (NoviCamPlugin.cs, 34EBCA38-...) made through the
-    // registry starts its MdStream slot, NoviCAM_DetectionSubStream: the camera's RTSP stream of DevicePluginChannelTests'
-    // stand-in camera on 127.0.0.1, as AksiliumPluginTests starts its Caldabex sister.
+    // The NOVIcam plug-in (006 NoviCamPlugin.cs, 832E1BEF-...) and the NoviCam drivers, against stand-in cameras on
+    // 127.0.0.1. The plug-in loaded by the server's plug-in host; a channel of its "Pro xxxx" type made through the
+    // registry as the server makes it, against PsiaPluginTests' stand-ins (the web camera of
+    // DigitalOutputsControllerTests, the RTSP camera of DevicePluginChannelTests). The IP-series channel (34EBCA38-...)
+    // made through the registry starts its MdStream slot, NoviCAM_DetectionSubStream: the camera's RTSP stream of
+    // DevicePluginChannelTests' stand-in camera, as AksiliumPluginTests starts its Caldabex sister. The archive source
+    // in the camera's time zone, the DVRIP-Web login's password key, and the stream ids request on its
+    // frame-provider base (NetworkDeviceBase).
     [Collection("LogFacade.LogManager")]
     public class NoviCamPluginTests
     {

@@ -12,11 +12,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part ipc30, session 30): the Obdalix plug-in (MacroscopPlugin33, IPC-6049/IPC-7061) loaded by the
-    // server's plug-in host; an IPC-6049 channel's streams made through the registry as the server makes them, played by
-    // the type's RTSP drivers (PrimarySecondaryFrameProvider for MPEG-4, IndexedCameraFrameProvider for MJPEG, on the
-    // written RtspFrameSourceBase) from DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1 (its 554 mapped to
-    // the stand-in's port).
+    // The Obdalix plug-in (MacroscopPlugin33, IPC-6049/IPC-7061) loaded by the server's plug-in host; an IPC-6049
+    // channel's streams made through the registry as the server makes them, played by the type's RTSP drivers
+    // (PrimarySecondaryFrameProvider for MPEG-4, IndexedCameraFrameProvider for MJPEG, on RtspFrameSourceBase) from
+    // DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1 (its 554 mapped to the stand-in's port); the
+    // IPC-7061's MJPEG stream from DeviceStreamsTests' web cameras.
     [Collection("LogFacade.LogManager")]
     public class ObdalixPluginTests
     {

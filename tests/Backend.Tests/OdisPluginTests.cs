@@ -11,11 +11,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug40, session 21): the ODIS plug-in (MacroscopPlugin32) loaded by the server's plug-in
-    // host; its WDR type's main stream (the built Beward RTSP stream RtspStreamProviderPrimary) made through the registry
-    // as the server makes it: the RTSP port asked of DeviceStreamsTests' stand-in web camera (/cgi-bin/rtsp_cgi), the video from
-    // DevicePluginChannelTests' stand-in RTSP camera on that port; and its IO stream (Beward_BSeries_AlarmSubStream,
-    // the first-commit CameraStreaming.InputAlarmSubStream since part w3) reading a stand-in's input states, all on 127.0.0.1.
+    // The ODIS plug-in (MacroscopPlugin32) loaded by the server's plug-in host; its WDR type's main stream (the built
+    // Beward RTSP stream RtspStreamProviderPrimary) made through the registry as the server makes it: the RTSP port
+    // asked of DeviceStreamsTests' stand-in web camera (/cgi-bin/rtsp_cgi), the video from DevicePluginChannelTests'
+    // stand-in RTSP camera on that port; and its IO stream (Beward_BSeries_AlarmSubStream, on
+    // CameraStreaming.InputAlarmSubStream) reading a stand-in's input states, all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class OdisPluginTests
     {

@@ -12,9 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part devPlug41 (issues 24, 29-31, session 21): OinOne's plug-in (006 MacroscopPlugin43.cs) loaded by the server's
-    // plug-in host, its camera's channel streaming through the ONVIF driver against OnvifPluginTests' stand-in ONVIF camera and
-    // an RTSP camera on 127.0.0.1 (ports 0).
+    // OinOne's plug-in (006 MacroscopPlugin43.cs) loaded by the server's plug-in host, its camera's channel streaming
+    // through the ONVIF driver against OnvifPluginTests' stand-in ONVIF camera and an RTSP camera on 127.0.0.1
+    // (ports 0).
     [Collection("LogFacade.LogManager")]
     public class OinOnePluginTests
     {

@@ -18,20 +18,18 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Review (issues 29-31), part ctors31 (session 31): archive drivers the camera service could not make. A channel of
-    // each type below made through the server's registry; its camera service (003 CameraStreamProvider) makes the
-    // driver of the archive slot the server starts (PrimaryArchive, the one ArchiveMask hands the archive controller's
-    // play parameters), as the driver's (ConnectionParameters, ArchiveSubStreamParameters) constructor asks.
-    //
-    // Issues 29-31 (part omny30, session 30): the OMNY plug-in (MacroscopPlugin22, its own plug-in id) loaded by the
-    // server's plug-in host; an OMNY PRO channel's inputs stream made through the registry as the server makes it, the
-    // written OmnyDetectionSubStream reading a stand-in camera's Omny control port on 127.0.0.1 (its key 8000 mapped to
-    // the stand-in's port) through the first-commit OMNY_DigitalInputsHelper.
+    // The OMNY plug-in (MacroscopPlugin22, its own plug-in id) loaded by the server's plug-in host. An OMNY channel
+    // made through the server's registry: its camera service (003 CameraStreamProvider) makes the driver of the archive
+    // slot the server starts (PrimaryArchive, the one ArchiveMask hands the archive controller's play parameters), as
+    // the driver's (ConnectionParameters, ArchiveSubStreamParameters) constructor asks. The device's time zone and
+    // archive search over HTTP against stand-in cameras on 127.0.0.1; an OMNY PRO channel's inputs stream made through
+    // the registry as the server makes it, OmnyDetectionSubStream reading a stand-in camera's Omny control port on
+    // 127.0.0.1 (its key 8000 mapped to the stand-in's port) through OMNY_DigitalInputsHelper.
     [Collection("LogFacade.LogManager")]
     public class OmnyPluginTests
     {
         // OMNY's archive (with its ArchiveFragmentProvider7 fragments) is Gardalor.IpDevices.ArchivePlaybackStream3, not
-        // the global live HTTP class of that name that the plug-in's bare name resolved to.
+        // the global live HTTP class of that name.
         [Fact]
         public void OmnyMakesTheFragmentArchiveDriverOnTheArchiveSlot()
         {

@@ -25,39 +25,17 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part dev24v (issues 24, 29-31, session 19): the ONVIF plug-in's camera service (006 OnvifFrameProvider) and its live
-    // stream (OnvifStreamConnection on 003's RtspFrameProvider, asking the camera's media service over the built
-    // OnvifStreamProvider/MediaClient), against a stand-in ONVIF camera and DevicePluginChannelTests' RTSP camera on
-    // 127.0.0.1 (ports 0).
-    //
-    // Part dev24z (issues 24, 29-31, session 20): the ONVIF plug-in's recording information provider (006's
-    // ArchiveFragmentSource.cs, renamed OnvifArchiveFragmentSource) on its device client ArchiveWatcher, its capability
-    // probe (OnvifCapabilityProbe) and its stream names provider on the profile T client, against OnvifPluginTests' stand-in ONVIF camera (127.0.0.1, port 0).
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Part devPlug33 (issues 24, 29-31, session 21): the generic ONVIF camera plug-in (006 OnvifPlugin.cs) loaded by the
-    // server's plug-in host, its channel's live stream, and its archive (OnvifArchiveStream, the ONVIF replay over RTSP),
-    // against OnvifPluginTests' stand-in ONVIF camera and an RTSP camera on 127.0.0.1 (ports 0).
-    //
-    // The Dynacolor/ProxisCctv plug-ins' ONVIF PTZ controller (006 OnvifPtzController.3.cs on OnvifPtzFrameProvider, part onvif29),
-    // part devPlug3 (issues 29-31, 24, session 17), against a stand-in ONVIF camera on 127.0.0.1.
-    //
-    // Part onvif29 (issues 29-31, session 29): the ONVIF PTZ session 006 OnvifPtzFrameProvider.cs (first commit, now the
-    // session of the built OnvifPtzController.3.cs) over the WCF PTZ/imaging clients of OnvifClients.cs, against
-    // OnvifPluginTests' stand-in ONVIF camera on 127.0.0.1 (port 0).
-    //
-    // Review (issues 29-31), part onvifslots31 (session 31): the ONVIF camera's sound and metadata slots. A channel of the
-    // ONVIF plug-in's type (OnvifPlugin.cs, main and alternative stream) made through the server's registry; its camera
-    // service (006 OnvifFrameProvider) makes the slot's driver as the slot's start does (CreateStream of the registered
-    // class). OnvifStreamConnection takes (ConnectionParameters, SubStreamParameters[], bool) only: the base's
-    // (ConnectionParameters, SubStreamParameters[]) made MissingMethodException on these slots.
-    //
-    // Part params31a (issues 29-31, session 31): the written ONVIF device client (006 OnvifClients.cs DeviceClient) now
-    // sends what its first-commit callers ask: the capability categories of GetCapabilities and GetServices'
-    // IncludeCapability (an element the ONVIF schema requires), against OnvifPluginTests' stand-in camera (127.0.0.1, port 0).
+    // The generic ONVIF camera plug-in (006 OnvifPlugin.cs) and the ONVIF clients under it, against the stand-in ONVIF
+    // cameras below and DevicePluginChannelTests' RTSP camera on 127.0.0.1 (ports 0). The plug-in, loaded by the
+    // server's plug-in host: its camera service (006 OnvifFrameProvider), its channel's live stream
+    // (OnvifStreamConnection on 003's RtspFrameProvider, asking the camera's media service over OnvifStreamProvider and
+    // MediaClient), its events, outputs, sound and metadata slots, and its archive (OnvifArchiveStream, the ONVIF
+    // replay over RTSP). Its recording information provider (OnvifArchiveFragmentSource, 006's
+    // ArchiveFragmentSource.cs) on its device client ArchiveWatcher, its capability probe (OnvifCapabilityProbe) and
+    // its stream names provider on the profile T client. The Dynacolor/ProxisCctv plug-ins' ONVIF PTZ controller (006
+    // OnvifPtzController.3.cs) and its PTZ session (006 OnvifPtzFrameProvider.cs) over the WCF PTZ/imaging clients of
+    // OnvifClients.cs. The ONVIF device client (006 OnvifClients.cs DeviceClient) asks the capability categories of
+    // GetCapabilities and GetServices' IncludeCapability (an element the ONVIF schema requires).
     [Collection("LogFacade.LogManager")]
     public class OnvifPluginTests
     {
@@ -445,7 +423,7 @@ namespace Backend.Tests
             Assert.Equal(headers, behaviors.Count);
         }
 
-        private static readonly Guid OnvifCamera2 = new Guid("D25F9C3D-FF11-4EA3-9049-532B0F4757AB");
+        private static readonly Guid OnvifCameraType = new Guid("D25F9C3D-FF11-4EA3-9049-532B0F4757AB");
 
         private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
@@ -456,12 +434,12 @@ namespace Backend.Tests
         public void ServersPluginHostRegistersTheOnvifTypeAndItsChannelStreamsTheProfilesUri()
         {
             var registry = PluginFactory.GetDeviceRegistry();
-            var type = registry.DevTypes[OnvifCamera2];
+            var type = registry.DevTypes[OnvifCameraType];
             Assert.Equal("ONVIF Compatible device", type.DevTypeBrandName + " " + type.DevTypeModelName);
             Assert.Equal(new[] { 1d }, type.ArchivePlaybackSpeeds);
             Assert.NotNull(type.GetAdditionalCapabilities);
             Assert.Equal(new[] { VideoStreamFormats.H264, VideoStreamFormats.MJPEG, VideoStreamFormats.MPEG4, VideoStreamFormats.MPEG4_ISO }.OrderBy(f => f),
-                registry.RtfrReferences[OnvifCamera2].Keys.OrderBy(f => f));
+                registry.RtfrReferences[OnvifCameraType].Keys.OrderBy(f => f));
 
             var rtspRequests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(Sdp, StapA, rtspRequests);
@@ -471,7 +449,7 @@ namespace Backend.Tests
             {
                 var chDef = new SecChannel
                 {
-                    Id = Guid.NewGuid(), Name = "onvif", DevTypeId = OnvifCamera2, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
+                    Id = Guid.NewGuid(), Name = "onvif", DevTypeId = OnvifCameraType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,
                     Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264, IsUsingCamResolutionSetting = true,
                         IsUsingCamFrameRateSetting = true, IsUsingCamCompressionSetting = true, IsUsingCamProfileSetting = true }
@@ -554,7 +532,7 @@ namespace Backend.Tests
         }
 
         // The archive made as the camera service makes an archive stream (connection, play parameters, sub-streams): it
-        // finds the recording's sessions through the camera's search service (OnvifPluginTests' answers: 01:00-01:30 and
+        // finds the recording's sessions through the camera's search service (the test's answers: 01:00-01:30 and
         // 02:00-12:00), SETUPs the replay URI's path on its port with "Require: onvif-replay", PLAYs from the asked time,
         // and stamps the key frame with the NTP time of the replay header extension.
         [Fact]
@@ -784,6 +762,9 @@ namespace Backend.Tests
             }
         }
 
+        // The sound and metadata slots of a channel of the plug-in's type (main and alternative stream) made through
+        // the server's registry: its camera service makes the slot's driver as the slot's start does (CreateStream of
+        // the registered class). OnvifStreamConnection takes (ConnectionParameters, SubStreamParameters[], bool) only.
         [Fact]
         public void OnvifSoundAndMotionSlotsMakeTheStreamConnection()
         {

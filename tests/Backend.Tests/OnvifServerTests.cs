@@ -24,14 +24,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's ONVIF side (081's OnvifServer, started by the server's start) as an ONVIF client reaches it: SOAP 1.2
-    // over HTTP on port 80, the operation named by the Content-Type's action (Mono drops the message the body-action
-    // selector hands back), the "onvif" account (empty password) in a WS-Security UsernameToken. One running server with
-    // one live H.264 channel, an analyst attached, and its RTSP server settings switched on.
-    //
-    // 081's web-socket stream-statistics command on the running server (as ServerInfoAndTimeRequestsTests runs it):
-    // ConnectionModule registers the command's processor and StreamsStatisticsService, which asks this server's own
-    // HTTP API (127.0.0.1, the configured client-server port) for the cameras' statistics.
+    // The server's ONVIF side (081's OnvifServer, started by the server's start) as an ONVIF client reaches it:
+    // SOAP 1.2 over HTTP on port 80, the operation named by the Content-Type's action (Mono drops the message the
+    // body-action selector hands back), the "onvif" account (empty password) in a WS-Security UsernameToken. One
+    // running server with one live H.264 channel, an analyst attached, and its RTSP server settings switched on. 006's
+    // ONVIF clients (the device client and the generic plug-in's stream provider) are checked against it too.
     [Collection("Environment.ExitCode")]
     public class OnvifServerTests : IClassFixture<OnvifServerTests.RunningServer>
     {

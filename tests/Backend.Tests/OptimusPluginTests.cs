@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug90, session 23): the Optimus plug-in (Plugin.3.cs) loaded by the server's plug-in host,
-    // its four types registered; an IP-P0xx.x(xxx)D channel made through the registry as the server makes it, its main
-    // stream (OptimusRtspStreamProvider) playing "/ch01/0" from a stand-in RTSP camera on 127.0.0.1 (the channel's port
-    // 554 pointed at it).
+    // The Optimus plug-in (Plugin.3.cs) loaded by the server's plug-in host, its four types registered; an
+    // IP-P0xx.x(xxx)D channel made through the registry as the server makes it, its main stream
+    // (OptimusRtspStreamProvider) playing "/ch01/0" from a stand-in RTSP camera on 127.0.0.1 (the channel's port 554
+    // pointed at it); the IP-P0xx.x channel's inputs stream against a stand-in control port.
     [Collection("LogFacade.LogManager")]
     public class OptimusPluginTests
     {
@@ -74,8 +74,8 @@ namespace Backend.Tests
             }
         }
 
-        // Part r6 (session 38): the IP-P0xx.x is the OMNY PRO's make (the Omny control port, RtspAudioStream): its inputs
-        // stream is the OMNY inputs reader, which raises the input a stand-in's control port on 127.0.0.1 reports.
+        // The IP-P0xx.x is the OMNY PRO's make (the Omny control port, RtspAudioStream): its inputs stream is the OMNY
+        // inputs reader, which raises the input a stand-in's control port on 127.0.0.1 reports.
         [Fact]
         public void IpP0xxInputsStreamReadsTheOmnyControlPort()
         {

@@ -16,20 +16,17 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 35: the bridge to the alarm system (101): the alarm system's COM server hands each datagram to the bridge's
-    // event sink as bytes; the sink reads the camera events back and passes them on.
-    //
-    // Issue 35 (part bridge35): the alarm-system bridge (101) speaks the wire codes of OrionPacket.cs (the newer
-    // protocol its sync thread reads and writes): the datagrams it hands the alarm system's COM server and reads from
-    // it carry those codes (ClientIsClosing 11, CameraStateQuery 12, OnCameraConnected 1200), not the older protocol's.
-    //
-    // Issue 35 (part bridge35b): the alarm-system bridge's sync thread turns its bound cameras' channel events into the
-    // camera packets it sends the alarm system. SyncThread itself keeps its monitors (WPF windows) in a field, so Mono
-    // cannot load it: its job is followed here through the pieces it joins, as its code calls them: the camera's live
-    // channel made by the bridge's video server side (VideoServerBridge: its events come from the info channel to the
-    // channel's server), the channels' event queue attached to it as the sync thread attaches its own, the camera's
-    // state taking each event (OrionCameraState.ApplyChannelEvent, as SyncThread.OnRealTimeChannelEvent does) and the
-    // datagram handed to the alarm system's COM server by the bridge's OrionBridge (as the sync thread's loop sends it).
+    // The bridge to the alarm system (101). The alarm system's COM server hands each datagram to the bridge's event
+    // sink as bytes; the sink reads the camera events back and passes them on. The bridge speaks the wire codes of
+    // OrionPacket.cs (the newer protocol its sync thread reads and writes): the datagrams it hands the alarm system's
+    // COM server and reads from it carry those codes (ClientIsClosing 11, CameraStateQuery 12, OnCameraConnected 1200),
+    // not the older protocol's. The bridge's sync thread turns its bound cameras' channel events into the camera
+    // packets it sends the alarm system. SyncThread itself keeps its monitors (WPF windows) in a field, so Mono cannot
+    // load it: its job is followed here through the pieces it joins, as its code calls them: the camera's live channel
+    // made by the bridge's video server side (VideoServerBridge: its events come from the info channel to the channel's
+    // server), the channels' event queue attached to it as the sync thread attaches its own, the camera's state taking
+    // each event (OrionCameraState.ApplyChannelEvent, as SyncThread.OnRealTimeChannelEvent does) and the datagram
+    // handed to the alarm system's COM server by the bridge's OrionBridge (as the sync thread's loop sends it).
     public class OrionBridgeTests
     {
         [Fact]

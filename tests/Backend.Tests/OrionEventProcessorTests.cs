@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 44: 002's Orion processor, registered by its plug-in through the server's plug-in host and attached to a
+    // 002's Orion processor, registered by its plug-in through the server's plug-in host and attached to a
     // channel, polls the Orion Pro log table (the stand-in database stubs/OrionProSql on 127.0.0.1) and raises each new
     // row as the channel's OrionRecognizedEvent.
     public class OrionEventProcessorTests

@@ -17,18 +17,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 44: 044's Orion plug-in (over Orion Pro's SOAP service; the stand-in stubs/OrionProSoap on 127.0.0.1),
-    // registered through the server's plug-in host: its processor, attached to a channel, logs in, loads the sections,
-    // device items and event types, polls the events and raises those of the channel's chosen readers as OrionEvent.
-    //
-    // Issue 44 (part access7): 072's Parsec plug-in (and 044's Orion two-factor verification, below), registered through the server's plug-in host: its processor,
-    // attached to a channel, opens a session on the integration service (the stand-in stubs/ParsecIntegrationService on
-    // 127.0.0.1) and raises the events of the channel's chosen doors as the channel's ParsecEvent.
-    //
-    // Issue 44 (part access9): 044's Orion face sync, registered through the server's plug-in host: the face provider the
-    // Orion plug-in registers logs in to Orion Pro's SOAP service (the stand-in stubs/OrionProSoap on 127.0.0.1) and lists
-    // its persons (the dismissed left out) and companies as the external system's persons and groups; its settings'
-    // connection test; 072's Parsec face sync lists the domain's persons (the stand-in stubs/ParsecIntegrationService).
+    // 044's Orion plug-in (over Orion Pro's SOAP service; the stand-in stubs/OrionProSoap on 127.0.0.1), registered
+    // through the server's plug-in host: its processor, attached to a channel, logs in, loads the sections, device
+    // items and event types, polls the events and raises those of the channel's chosen readers as OrionEvent; its
+    // two-factor verification opens the door for a face and a waiting card of one person. Its face sync: the face
+    // provider the plug-in registers logs in to the SOAP service and lists its persons (the dismissed left out) and
+    // companies as the external system's persons and groups. Its settings' connection test, and a wrong password.
     public class OrionSoapPluginTests
     {
         private sealed class Camera : ICameraServiceProvider
@@ -95,7 +89,7 @@ namespace Backend.Tests
             }
         }
 
-            // 044's Orion plug-in, two-factor verification: with it on for the channel, the processor pairs the channel's
+        // 044's Orion plug-in, two-factor verification: with it on for the channel, the processor pairs the channel's
         // recognized face with the Orion card event of the same person that waits for confirmation and opens the door
         // through Orion's ControlItems (the stand-in stubs/OrionProSoap records the command), then raises the door-opened
         // event. The channel's own events reach the processor through its ServerEventReceiver, as the server's
@@ -115,7 +109,7 @@ namespace Backend.Tests
                 general.GetType().GetProperty("Address").SetValue(general, orion.Address);
                 general.GetType().GetProperty("Login").SetValue(general, "operator");
                 general.GetType().GetProperty("Password").SetValue(general, "secret");
-                var channelSettings = Activator.CreateInstance(asm.GetType("OrionPlugin.Settings.OrionChannelSettings", true), ParsecPluginTests.Any2, null,
+                var channelSettings = Activator.CreateInstance(asm.GetType("OrionPlugin.Settings.OrionChannelSettings", true), ParsecPluginTests.AnyInstance, null,
                     new object[] { new List<int> { 7 }, new List<int>(), new List<int>(), true }, null);
 
                 var events = new DataQueue<CoreEvent>(100);

@@ -16,25 +16,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part mp11, session 24): the Panasonic plug-in (MacroscopPlugin11) loaded by the server's plug-in
-    // host; a Business (BB-/BL-/KX-) channel's MJPEG main stream through its driver PrimaryVideoStream2 (the first-commit
-    // MjpegHttpStream: the camera's nph server-push JPEG resource), made through the registry as the server makes
-    // it, from part dev24j's stand-in HTTP camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev24x (session 19): the alarm/event streams whose EventStreamBase is 003's
-    // HttpStreamProviderBase (the camera's multipart event stream opened with HttpStreamClient, cut by
-    // HttpMultipartParser), against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part gapalias30b, session 30): the Panasonic plug-in's (MacroscopPlugin11) WJ series hands the service
-    // its own alarm outputs (PanasonicWjAlarmSource, declared nowhere), which the first commit sets apart from the simple
-    // provider of the single cameras; it is the built terminal-numbered iPro outputs controller, against a stand-in
-    // camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part misc26b, session 26): first-commit drivers joined to the plug-ins that name them.
-    //
-    // Issues 29-31 (part misc27a, session 27): the first commit's own drivers joined to the plug-ins that name them in
-    // place of an alias to another class, each streamed through the plug-in as the server's plug-in host registers it,
-    // from a stand-in camera on 127.0.0.1.
+    // The Panasonic plug-in (MacroscopPlugin11) loaded by the server's plug-in host, against stand-in cameras on
+    // 127.0.0.1. A Business (BB-/BL-/KX-) channel's MJPEG main stream through its driver PrimaryVideoStream2
+    // (MjpegHttpStream: the camera's nph server-push JPEG resource), made through the registry as the server makes it,
+    // and its PTZ; the iPro cameras' input stream on 003's HttpStreamProviderBase (the camera's multipart event stream
+    // opened with HttpStreamClient, cut by HttpMultipartParser) and their H.264 stream; the WJ series' own alarm
+    // outputs (PanasonicWjAlarmSource, apart from the simple provider of the single cameras), which are the
+    // terminal-numbered iPro outputs controller; and the WV-TW310's archive over FTP.
     [Collection("LogFacade.LogManager")]
     public class PanasonicPluginTests
     {

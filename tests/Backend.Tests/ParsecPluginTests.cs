@@ -22,32 +22,19 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 44: 072's event receivers (the processor's source of events): a channel's receivers context, made by the
-    // receivers manager from the plug-in's settings, opens a session on the integration service (the stand-in
-    // stubs/ParsecIntegrationService on 127.0.0.1), polls its resolved events and hands on those of the channel's doors.
-    //
-    // Issue 44 (part access12): 072's Parsec two-factor verification, through the server's plug-in host: the processor,
-    // with two-factor verification on for the channel, subscribes to the access-control system's ONVIF events (the
-    // stand-in stubs/ParsecOnvifService on 127.0.0.1); a request of the channel's access point is answered Denied while
-    // no face was recognized, and Granted once the channel's face recognition comes.
-    //
-    // Issue 44 (part access7): 072's Parsec plug-in (and 044's Orion two-factor verification, below), registered through the server's plug-in host: its processor,
-    // attached to a channel, opens a session on the integration service (the stand-in stubs/ParsecIntegrationService on
-    // 127.0.0.1) and raises the events of the channel's chosen doors as the channel's ParsecEvent.
-    //
-    // Issue 44 (part access9): 044's Orion face sync, registered through the server's plug-in host: the face provider the
-    // Orion plug-in registers logs in to Orion Pro's SOAP service (the stand-in stubs/OrionProSoap on 127.0.0.1) and lists
-    // its persons (the dismissed left out) and companies as the external system's persons and groups; its settings'
-    // connection test; 072's Parsec face sync lists the domain's persons (the stand-in stubs/ParsecIntegrationService).
-    //
-    // Issue 44 (part orion17): 072's receivers manager shares one ParsecEventReceiver (the first commit's domain
-    // receiver, started on the integration service client) among the channels of a domain: one session on the service
-    // (the stand-in stubs/ParsecIntegrationService on 127.0.0.1), each channel's context handing on its own doors'
-    // events; a channel's release leaves the receiver running for the others.
-    //
-    // Part params31a (issues 29-31, session 31): the written ONVIF device client (006 OnvifClients.cs DeviceClient) now
-    // sends what its first-commit callers ask: the capability categories of GetCapabilities and GetServices'
-    // IncludeCapability (an element the ONVIF schema requires), against OnvifPluginTests' stand-in camera (127.0.0.1, port 0).
+    // 072's Parsec plug-in, registered through the server's plug-in host, against the stand-in integration service
+    // (stubs/ParsecIntegrationService) and ONVIF service (stubs/ParsecOnvifService) on 127.0.0.1. Its processor,
+    // attached to a channel, opens a session on the integration service and raises the events of the channel's chosen
+    // doors as the channel's ParsecEvent. Its event receivers (the processor's source of events): a channel's receivers
+    // context, made by the receivers manager from the plug-in's settings, opens a session on the integration service,
+    // polls its resolved events and hands on those of the channel's doors; the manager shares one ParsecEventReceiver
+    // (the domain receiver, started on the integration service client) among the channels of a domain, each channel's
+    // context handing on its own doors' events, and a channel's release leaves the receiver running for the others.
+    // Two-factor verification: with it on for the channel, the processor subscribes to the access-control system's
+    // ONVIF events; a request of the channel's access point is answered Denied while no face was recognized, and
+    // Granted once the channel's face recognition comes. The settings' ONVIF connection test, the face sync's provider
+    // (the domain's org units and persons), and the DeviceServiceResolver's GetServices with IncludeCapability (an
+    // element the ONVIF schema requires), against OnvifPluginTests' stand-in camera (127.0.0.1, port 0).
     public class ParsecPluginTests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -218,9 +205,9 @@ namespace Backend.Tests
             }
         }
 
-        internal const BindingFlags Any2 = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        internal const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static object Field(object o, string name) => o.GetType().GetField(name, Any2).GetValue(o);
+        private static object Field(object o, string name) => o.GetType().GetField(name, AnyInstance).GetValue(o);
 
         [Fact]
         public void AnEventOfAChosenDoorBecomesTheChannelsParsecEvent()
@@ -264,7 +251,7 @@ namespace Backend.Tests
             }
         }
 
-            [Fact]
+        [Fact]
         public void TheRegisteredFaceProviderListsTheDomainsOrgUnitsAsGroups()
         {
             var parsecSystemId = new Guid("A64D2A4C-867B-459F-94C3-9BE0F45681C8");
@@ -298,7 +285,8 @@ namespace Backend.Tests
         }
 
         // 072's Parsec face sync: the face provider the Parsec plug-in registers lists the domain's persons (those with a
-        // schedule fix of type 8 left out) from the org unit hierarchy with persons, and a person with photo and org unit, and finds the org unit.
+        // schedule fix of type 8 left out) from the org unit hierarchy with persons, and a person with photo and org
+        // unit, and finds the org unit.
         [Fact]
         public void TheRegisteredParsecFaceProviderListsTheDomainsPersons()
         {
@@ -343,13 +331,11 @@ namespace Backend.Tests
             public void Add(object message) => Messages.Add(message);
         }
 
-        private static Type T2(string name) => typeof(ParsecIntegrationServer).Assembly.GetType("ParsecPlugin." + name, true);
-
         private static IDisposable CreateContext(object general, Guid door, Sink sink)
         {
-            var channel = Activator.CreateInstance(T2("Settings.ChannelSpecificSettings.ParsecChannelSpecificSettings"), true);
+            var channel = Activator.CreateInstance(T("Settings.ChannelSpecificSettings.ParsecChannelSpecificSettings"), true);
             ((IDictionary)Get(channel, "DomainNameDeviceIdsDictionary"))["SYSTEM"] = new List<Guid> { door };
-            var create = T2("ParsecEventMessagesReceiversManager").GetMethod("CreateReceiversContextAsync", Any);
+            var create = T("ParsecEventMessagesReceiversManager").GetMethod("CreateReceiversContextAsync", Any);
             var task = (Task)create.Invoke(null, new[] { general, channel, CancellationToken.None });
             var context = (IDisposable)task.GetType().GetProperty("Result").GetValue(task);
             var received = context.GetType().GetEvent("MessageReceived", Any);
@@ -365,10 +351,10 @@ namespace Backend.Tests
             using (var service = new ParsecIntegrationServer())
             {
                 service.AddDomain("SYSTEM", "parsec", "secret");
-                var general = Activator.CreateInstance(T2("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
+                var general = Activator.CreateInstance(T("Settings.GeneralSettings.ParsecGeneralConnectionSettings"), true);
                 general.GetType().GetProperty("Address").SetValue(general, "127.0.0.1");
                 general.GetType().GetProperty("Port").SetValue(general, (ushort)service.Port);
-                var domains = Array.CreateInstance(T2("Settings.GeneralSettings.DomainConnectionSettings"), 1);
+                var domains = Array.CreateInstance(T("Settings.GeneralSettings.DomainConnectionSettings"), 1);
                 domains.SetValue(Activator.CreateInstance(domains.GetType().GetElementType(), "SYSTEM", "parsec", "secret"), 0);
                 general.GetType().GetProperty("ConnectionSettingsToDomains").SetValue(general, domains);
 

@@ -16,13 +16,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug32, session 21): the Elex plug-in (ElexPlugin, a Caldabex 6xxx type) loaded by the
-    // server's plug-in host, and its channel's main stream on the built Caldabex Alert type's driver (DefaultSubStream,
-    // RTSP) made through the registry as the server makes it, from DevicePluginChannelTests' stand-in RTSP camera (its
-    // 554 mapped to the stand-in's port) on 127.0.0.1.
-    //
-    // Issues 29-31, 24 (part devPlug27, session 21): the Pelco IPSXME036-2X type (registered by PelcoSpectraPlugin, the
-    // fuller version of the out PelcoPlugin.cs) and its PTZ driver PelcoPtzCamera against a stand-in camera.
+    // The Pelco cameras, loaded by the server's plug-in host, against stand-in web cameras on 127.0.0.1: the Spectra IV
+    // IP's stream and PTZ over its web session, a channel made through the registry as the server makes it; the
+    // IPSXME036-2X type (registered by PelcoSpectraPlugin, the fuller version of the left-out PelcoPlugin.cs) and its
+    // PTZ driver PelcoPtzCamera.
     [Collection("LogFacade.LogManager")]
     public class PelcoPluginTests
     {

@@ -14,10 +14,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part small24c, session 24): the Macroscop people counter and cloud proxy plug-in (006
-    // h8irMgETWqg_x.cs) loaded by the server's plug-in host; the people counter's channel streams MJPEG from
-    // JassunPluginTests' stand-in camera on 127.0.0.1 (MjpegFrameReceiver, /mjpeg.cgi), the cloud proxy's channel takes the
-    // frames a client sent for the camera (081's external binary frames store).
+    // The Macroscop people counter and cloud proxy plug-in (006 h8irMgETWqg_x.cs) loaded by the server's plug-in host;
+    // the people counter's channel streams MJPEG from JassunPluginTests' stand-in camera on 127.0.0.1
+    // (MjpegFrameReceiver, /mjpeg.cgi), the cloud proxy's channel takes the frames a client sent for the camera (081's
+    // external binary frames store).
     [Collection("LogFacade.LogManager")]
     public class PeopleCounterCloudProxyPluginTests
     {

@@ -23,14 +23,13 @@ using TrackerSettings = Gardalor.Analysis.TrackerNS.ChannelSettings;
 
 namespace Backend.Tests
 {
-    // Issue 37: the people counting plug-in (008), loaded by the server's plug-in host, counts on a channel's pictures.
-    //
-    // Issue 37: the people counting report (004) reads each chosen channel's counting variant from the configuration
-    // (PcVariantHelper, as the report and its Excel exporter call it) through the server's analysts' tool set.
-    //
-    // Issue 37: the 2D people counting configurator (004's settings editor view model, as the analyst client's ShowSettings
-    // makes it from the channel's settings and the client's settings host and reads the edited alert back from it); the
-    // server analyst's scheduled report (089's generator, which the analyst hands its channel and archive).
+    // People counting: the plug-in (008), loaded by the server's plug-in host, counts on a channel's pictures; its 2D
+    // and 3D client plug-ins register their clients, visualisers and report; the report (004) reads each chosen
+    // channel's counting variant from the configuration (PcVariantHelper, as the report and its Excel exporter call it)
+    // through the server's analysts' tool set; the 2D configurator (004's settings editor view model, as the analyst
+    // client's ShowSettings makes it from the channel's settings and the client's settings host and reads the edited
+    // alert back from it); the server analyst's scheduled report (089's generator, which the analyst hands its channel
+    // and archive).
     public class PeopleCountingTests
     {
         private const int Width = 64, Height = 48;

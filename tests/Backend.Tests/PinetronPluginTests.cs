@@ -14,16 +14,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part pinetron25 (session 25): the POWERTONE and Pishion plug-ins (006 MideDor.4.cs)
-    // loaded by the server's plug-in host, a PWT-series channel made through the registry as the server makes it and
-    // played by its RtspStreamProvider5 from a stand-in RTSP camera on 127.0.0.1; the file's Pinetron archive: its
-    // ArchiveProvider walking /search.cgi of a stand-in recorder, and ArchivePlaybackProvider reading the recorder's
-    // /playback.cgi packets (StreamPacketParser, through PinetronDataReceiver) into frames of the recorded time.
-    //
-    // Issues 29-31 (part pinetron33, session 33): the Pinetron plug-in (006 MideDor2017MacroscopSDK.cs, its own plug-in id
-    // now, beside the built RtspRtpPlugin) loaded by the server's plug-in host; an X-series channel made through the registry
-    // plays the recorder's /monitor.cgi through PinetronCamera, and an XM3xxx channel's archive stream plays /playback.cgi
-    // through PinetronXm30ArchivePlaybackProvider, both from PowertonePluginTests' stand-in recorder on 127.0.0.1.
+    // Pinetron recorders. The Pinetron archive of 006 MideDor.4.cs: its ArchiveProvider walking /search.cgi of a
+    // stand-in recorder, and ArchivePlaybackProvider reading the recorder's /playback.cgi packets (StreamPacketParser,
+    // through PinetronDataReceiver) into frames of the recorded time. The Pinetron plug-in (006
+    // MideDor2017MacroscopSDK.cs, with its own plug-in id, beside RtspRtpPlugin) loaded by the server's plug-in host:
+    // an X-series channel made through the registry plays the recorder's /monitor.cgi through PinetronCamera, and an
+    // XM3xxx channel's archive stream plays /playback.cgi through PinetronXm30ArchivePlaybackProvider, both from the
+    // stand-in recorder on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class PinetronPluginTests
     {
@@ -171,8 +168,8 @@ namespace Backend.Tests
             };
         }
 
-        // The host registers the three Pinetron types and still the RTSP/RTP type of the plug-in whose id this one had; an
-        // X-series channel's main stream asks /info.cgi for the camera count (4) and plays every channel (mask F) of
+        // The host registers the three Pinetron types and, beside them, RtspRtpPlugin's RTSP/RTP type; an X-series
+        // channel's main stream asks /info.cgi for the camera count (4) and plays every channel (mask F) of
         // /monitor.cgi, handing on the H.264 key frame of its own channel.
         [Fact]
         public void XSeriesChannelPlaysMonitorCgiThroughPinetronCamera()

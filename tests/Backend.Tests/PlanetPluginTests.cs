@@ -14,9 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug56, session 22): the Planet plug-in (006 PlanetCameraPlugin.cs) loaded by the server's
-    // plug-in host, and its ICA-110 and ICA-HM230 drivers streaming from a stand-in camera on 127.0.0.1 through a channel
-    // of their types.
+    // The Planet plug-in (006 PlanetCameraPlugin.cs) loaded by the server's plug-in host, and its ICA-110 and ICA-HM230
+    // drivers streaming from a stand-in camera on 127.0.0.1 through a channel of their types.
     [Collection("LogFacade.LogManager")]
     public class PlanetPluginTests
     {

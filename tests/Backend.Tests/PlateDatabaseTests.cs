@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 43: the plate plug-in's car database (FdbQuery) on the Firebird 3 server of .ci/run on 127.0.0.1:3050
+    // The plate plug-in's car database (FdbQuery) on the Firebird 3 server of .ci/run on 127.0.0.1:3050
     // (SYSDBA, "masterkey" or FIREBIRD_PASSWORD): groups and cars are added, a car is found by a part of its plate
     // and by its group, and is removed.
     public class PlateDatabaseTests : IDisposable

@@ -42,33 +42,26 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 43: the plate recognition plug-in (005's RecognitionPlugin), loaded by the server's plug-in host, registers its
+    // Plate recognition. The plug-in (005's RecognitionPlugin), loaded by the server's plug-in host, registers its
     // analyst once the engine is installed (its registry key and folders). The analyst, on 068's CarPlateAnalyst, keeps
     // the car catalogue in Firebird (.ci/run's server on 127.0.0.1:3050) through the clients' car commands; a plate the
     // engine (the Recar2 stand-in) reads on a frame is identified from the catalogue, and its group opens the barrier.
-    //
-    /// <summary>091's file window export: the plates found in the archive go out as CSV through 070's exporter.</summary>
-    //
-    // Part plates14 (issue 43): 091's parking counting report reads the zones' status events of the period from the
-    // archive (DbEventFinder, page by page, once per query option set) and turns them into its rows (CountingReportDataGenerator):
-    // cars in and out per chart step, the cars in all configured zones after each change. The report itself holds WPF
-    // views, so its own internal data classes are reached here as BaseParkingCountingReport joins them.
-    //
-    // Issue 43 (part plates8): 091's client plug-in (PlateRecognition.Client.PluginDefinition), loaded by the plug-in host
-    // from the library, registers its visualizer, the car catalogue's menu item and the analyst clients of the two plate
-    // engines; the clients, created by type name as the host creates them, hand the host copies of a channel's settings.
-    // The visualizer, catalogue window and settings editors are WPF (followed through the code).
-    //
-    // Issue 43, 091's car report (session 9): the report's export (CarReportExport's button) writes the plate events of
-    // the report's channels and period, read from the archive, into the file the user chose.
-    //
-    // Issue 43: the settings editor's database check (091's DataBaseSettingsVm, 070's CheckFirebirdConnection) sends
-    // CheckRemoteDbConnCommand to the channel's analyst; 068's CarPlateAnalyst answers it by opening the catalogue on
-    // the edited server as a dedicated setup opens it (068's CarCatalogStorage): true only when it opens.
-    //
-    // Part serve11 (issue 43): the file window's catalogue client (070 DbClient over DatabaseCommandProcessor) sends its
-    // database commands to a plate channel; 068's CarPlateAnalyst (the plug-in's analyst, loaded by the host) carries
-    // them out as its car commands on the Firebird catalogue (.ci/run's server on 127.0.0.1:3050).
+    // The file window's catalogue client (070 DbClient over DatabaseCommandProcessor) sends its database commands to a
+    // plate channel, whose analyst carries them out as its car commands on the catalogue; its export writes the plates
+    // found in the archive as CSV through 070's exporter. 091's client plug-in
+    // (PlateRecognition.Client.PluginDefinition), loaded by the plug-in host from the library, registers its
+    // visualizer, the car catalogue's menu item and the analyst clients of the two plate engines; the clients, created
+    // by type name as the host creates them, hand the host copies of a channel's settings (the visualizer, catalogue
+    // window and settings editors are WPF, followed through the code). 091's reports: the parking counting report reads
+    // the zones' status events of the period from the archive (DbEventFinder, page by page, once per query option set)
+    // and turns them into its rows (CountingReportDataGenerator: cars in and out per chart step, the cars in all
+    // configured zones after each change; the report holds WPF views, so its internal data classes are reached as
+    // BaseParkingCountingReport joins them); the car report's export (CarReportExport's button) writes the plate events
+    // of the report's channels and period into the file the user chose; the unified search's direction filter. The
+    // settings editor's database check (091's DataBaseSettingsVm, 070's CheckFirebirdConnection) sends
+    // CheckRemoteDbConnCommand to the channel's analyst, which answers it by opening the catalogue on the edited server
+    // as a dedicated setup opens it (068's CarCatalogStorage): true only when it opens. Also the client's visitor
+    // report, counted by the face analyst.
     public class PlateRecognitionTests : IDisposable
     {
         private static readonly Guid AnalystId = new Guid("5E779E1C-6AC9-4561-A004-1F4B11760B31");
@@ -141,10 +134,8 @@ namespace Backend.Tests
             try { RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).DeleteSubKeyTree(_key, false); } catch (Exception) { }
             try { Directory.Delete(_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             try { File.Delete(_file); } catch (IOException) { }
-            try { Directory.Delete(_dir2, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             PlateRecognitionCommon.HostToolSet = null;
             DatabaseCommandProcessor.HostToolSet = null;
-            try { Directory.Delete(_dir3, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
 
         [Fact]
@@ -502,7 +493,7 @@ namespace Backend.Tests
 
         readonly string _file = Path.Combine(Path.GetTempPath(), "plates9-" + Guid.NewGuid().ToString("N") + ".csv");
 
-        private sealed class ToolSet2 : IPluginClientToolSet, IPluginsConfigReader
+        private sealed class EmptyClientToolSet : IPluginClientToolSet, IPluginsConfigReader
         {
             public IArchiveEventsReader ArchiveEventsReader { get { return null; } }
             public IPluginsConfigReader ConfigReader { get { return this; } }
@@ -529,7 +520,7 @@ namespace Backend.Tests
 
         private sealed class Context : ICarContext
         {
-            public IPluginClientToolSet PluginToolSet { get; } = new ToolSet2();
+            public IPluginClientToolSet PluginToolSet { get; } = new EmptyClientToolSet();
             public PlateDatabaseClientCache ClientCache { get; } = new PlateDatabaseClientCache(new PlateDatabaseDescription(Guid.NewGuid(), Guid.Empty, "Office - Server 1"));
             public ICarDatabasePresenter DatabasePresenter { get { return null; } }
         }
@@ -543,7 +534,7 @@ namespace Backend.Tests
 
         // The archive as the server's reader answers a search: the channel's events of the period, in time order,
         // the offset skipped, at most the limit.
-        private sealed class Archive2 : IArchiveEventsReader
+        private sealed class EventsArchive : IArchiveEventsReader
         {
             public readonly Guid Channel = Guid.NewGuid();
             public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
@@ -574,7 +565,7 @@ namespace Backend.Tests
         [Fact]
         public void ReportExportWritesThePeriodsPlatesToTheChosenFile()
         {
-            var archive = new Archive2();
+            var archive = new EventsArchive();
             var start = new DateTime(2026, 3, 1, 8, 0, 0, DateTimeKind.Utc);
             foreach (var (text, minutes) in new[] { ("B777OP99", 5), ("A123BC77", 0), ("E555EE55", 120) })
                 archive.Events.Add(new ArchivedEvent
@@ -648,7 +639,7 @@ namespace Backend.Tests
             PlateRecognitionCommon.Logger = log;
             var saved = new GeneralSettings { IsDedicated = true, IpAddress = "127.0.0.1", Port = 3050 };
             var host = new SettingsHost { Answer = true };
-            var vm = new DataBaseSettingsVm(Guid.NewGuid(), new ToolSet2(), saved, new ChannelSettings(), host);
+            var vm = new DataBaseSettingsVm(Guid.NewGuid(), new EmptyClientToolSet(), saved, new ChannelSettings(), host);
             vm.Port = 3051;
 
             Assert.Equal(Localization.Strings.FaceRecognitionPlugin.SettingsWindow.Success, CheckConnection(vm));
@@ -663,21 +654,19 @@ namespace Backend.Tests
                 Assert.Contains(log.Lines, l => l.Contains("127.0.0.1:3051"));
         }
 
-        readonly string _dir2 = Path.Combine(Path.GetTempPath(), "recog10-" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void AnalystAnswersTheDatabaseCheckForTheEditedServer()
         {
             var host = PluginFactory.GetDeviceRegistry();
             var plugin = host.Plugins.OfType<RecognitionPlugin>().Single();
-            Directory.CreateDirectory(Path.Combine(_dir2, "engine", "modules", "recar2"));
-            Directory.CreateDirectory(Path.Combine(_dir2, "app", "Databases"));
+            Directory.CreateDirectory(Path.Combine(_dir, "engine", "modules", "recar2"));
+            Directory.CreateDirectory(Path.Combine(_dir, "app", "Databases"));
             using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).CreateSubKey(_key))
-                key.SetValue("Path", Path.Combine(_dir2, "engine"));
+                key.SetValue("Path", Path.Combine(_dir, "engine"));
             typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             plugin.Initialize(host);
             var analyst = host.CreateAnalyst(AnalystId);
-            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir2, "app"), CommonApplicationConfigPath = _dir2 };
+            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir, "app"), CommonApplicationConfigPath = _dir };
 
             // A port no server listens on: the check answers false (not null, as for a command it does not take).
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -691,7 +680,7 @@ namespace Backend.Tests
             Assert.Null(analyst.ProcessCommand(settings));
         }
 
-            // 091's parking zone row: over 85 % taken flags the zone, and the free places never go below zero.
+        // 091's parking zone row: over 85 % taken flags the zone, and the free places never go below zero.
         [Fact]
         public void ParkingZoneRowFlagsAFullZone()
         {
@@ -730,7 +719,7 @@ namespace Backend.Tests
 
         // The client's tool set with three channels carrying the Vit plate engine and one without: the channel a
         // catalogue command reaches answers it through the Vit engine (the other engine answers nothing).
-        private sealed class ToolSet3 : IPluginClientToolSet, IPluginsConfigReader
+        private sealed class VitChannelsToolSet : IPluginClientToolSet, IPluginsConfigReader
         {
             public readonly List<SecChannel> Channels = new List<SecChannel>();
             public readonly List<Tuple<Guid, List<Guid>, object>> Sent = new List<Tuple<Guid, List<Guid>, object>>();
@@ -763,9 +752,9 @@ namespace Backend.Tests
             public string GetSystemName(Guid systemId) { return "Office"; }
         }
 
-        private static ToolSet3 Install()
+        private static VitChannelsToolSet Install()
         {
-            var toolSet = new ToolSet3();
+            var toolSet = new VitChannelsToolSet();
             for (int i = 0; i < 3; i++)
                 toolSet.Channels.Add(new SecChannel { Id = Guid.NewGuid(), Name = "gate " + i, AnalyticModules = new List<Guid> { VitEngine } });
             toolSet.Channels.Add(new SecChannel { Id = Guid.NewGuid(), Name = "hall", AnalyticModules = new List<Guid>() });
@@ -836,13 +825,11 @@ namespace Backend.Tests
             }
         }
 
-        readonly string _dir3 = Path.Combine(Path.GetTempPath(), "serve11-" + Guid.NewGuid().ToString("N"));
-
         [Fact]
         public void FileWindowsCatalogueIsKeptByTheChannelsAnalyst()
         {
             var tools = new ToolSet();
-            var analyst = StartAnalyst2(tools, new List<object>());
+            var analyst = StartAnalyst(tools, new List<object>());
             PlateRecognitionCommon.HostToolSet = tools;
             DatabaseCommandProcessor.HostToolSet = tools;
             try
@@ -884,7 +871,7 @@ namespace Backend.Tests
         public void UnknownCatalogueCommandIsRefused()
         {
             var tools = new ToolSet();
-            var analyst = StartAnalyst2(tools, new List<object>());
+            var analyst = StartAnalyst(tools, new List<object>());
             try
             {
                 Assert.False(((DatabaseCommandResult)analyst.ProcessCommand(new UnknownCmd())).IsOk);
@@ -896,10 +883,10 @@ namespace Backend.Tests
             }
         }
 
-        // Part serve11 (issue 42): the client's visitor report (111 VisitorsReport) sends BuildVisitorReportCommand to the
-        // first selected channel's face analyst (075 FaceAnalyst, loaded by the host); the analyst reads the channel's
-        // face events of the period from the archive (its tool set's reader) and counts them an hour at a time, in all
-        // and once a visitor.
+        // The client's visitor report (111 VisitorsReport) sends BuildVisitorReportCommand to the first selected
+        // channel's face analyst (075 FaceAnalyst, loaded by the host); the analyst reads the channel's face events of
+        // the period from the archive (its tool set's reader) and counts them an hour at a time, in all and once a
+        // visitor.
         private sealed class FaceArchive : IArchiveEventsReader
         {
             public readonly List<IArchiveEvent> Events = new List<IArchiveEvent>();
@@ -1017,30 +1004,5 @@ namespace Backend.Tests
 
         [Serializable]
         private sealed class UnknownCmd : DatabaseCommand { }
-
-        private VideoAnalyst StartAnalyst2(ToolSet tools, List<object> events)
-        {
-            var host = PluginFactory.GetDeviceRegistry();
-            var plugin = host.Plugins.OfType<RecognitionPlugin>().Single();
-            Assert.Contains(typeof(PlateRecognizedEvent), host.ExternalEventTypes); // 070's common plug-in registers the events
-
-            // The engine installed: its key gives its folder, which holds its modules (none needed by the stand-in).
-            Directory.CreateDirectory(Path.Combine(_dir3, "engine", "modules", "recar2"));
-            Directory.CreateDirectory(Path.Combine(_dir3, "app", "Databases"));
-            if (Environment.OSVersion.Platform == PlatformID.Unix)
-                Process.Start("chmod", "-R 777 " + _dir3).WaitForExit(); // the Firebird server writes the catalogue there
-            using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).CreateSubKey(_key))
-                key.SetValue("Path", Path.Combine(_dir3, "engine"));
-            // What the host found when it loaded the plug-in (no engine yet) is kept for the process: found again.
-            typeof(EngineLibraryPaths).GetField("_isModuleExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            plugin.Initialize(host);
-            var analyst = host.CreateAnalyst(AnalystId);
-            Assert.IsType<PlateRecognitionAnalyst>(analyst);
-            PlateRecognitionCommon.AppInfo = new AppInfo { AppPath = Path.Combine(_dir3, "app"), CommonApplicationConfigPath = _dir3 };
-
-            analyst.GenerateEvent = (e, alarm) => { lock (events) events.Add(e); };
-            analyst.Initialize(tools.ChannelId, tools, new PluginEnvironment { pluginSettings = tools.Settings });
-            return tools.Analyst = analyst;
-        }
     }
 }

@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    // The platform services (095) as the server uses them where Windows' services and WMI are missing: the daemon
+    // service's state, the network adapters and the clock's synchronisation.
     [Collection("Environment.ExitCode")]
     public class PlatformServicesTests
     {

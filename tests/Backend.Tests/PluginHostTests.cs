@@ -28,22 +28,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 23: what the plug-ins register through IPluginHost, loaded by the server's plug-in host (PluginFactory) and
-    // used by the running server's parts.
-    //
-    // 065's client side of channel commands (ServerCommandSender, one a server, as ServerRoutingCommandProcessor makes
-    // it) against the running server (as ServerStartTests runs it).
-    //
-    // Issue 24 (part dev24): the camera plug-ins of 006's top-level files that came in with the framework's shared
-    // names, loaded by the server's plug-in host, and a driver of one of them streaming from a stand-in camera on
-    // 127.0.0.1 through a channel of its type.
-    //
-    // Issue 23, part dto17: the event-to-DTO converters the plug-ins register through IPluginHost
-    // (RegisterEventToDtoConverter), kept by the server's plug-in host and used by 081's DispatchingEventDtoConverter.
-    //
-    // Issue 23, part host17: an analyst plug-in loaded by the server's plug-in host runs on a channel fed by a stand-in
-    // camera (its device type registered through the host, its camera service made by the host as ServerHost.InitOneChannel
-    // makes one) and raises an event that the server records (the analyser hands the channel's events to its archive).
+    // The server's plug-in host (PluginFactory's ServerPluginHost): what the plug-ins register through IPluginHost,
+    // used by the running server's parts. Analysts, event processors, scenario actions, device types and their media
+    // streams, and the event-to-DTO converters (RegisterEventToDtoConverter) used by 081's
+    // DispatchingEventDtoConverter; the plug-in folder's loading. An analyst plug-in runs on a channel fed by a
+    // stand-in camera (its device type registered through the host, its camera service made by the host as
+    // ServerHost.InitOneChannel makes one) and raises an event that the server records (the analyser hands the
+    // channel's events to its archive).
     public class PluginHostTests
     {
         private const int Width = 64, Height = 48;
@@ -302,7 +293,7 @@ namespace Backend.Tests
         }
 
         // The stand-in camera: each frame it is told to send goes out as an H.264 key frame on the channel's main stream.
-        private sealed class Camera2 : ICameraServiceProvider
+        private sealed class H264Camera : ICameraServiceProvider
         {
             public event NewRawFrameEventHandler NewRawFrame;
             public void StartStream(ChannelStreamTypes t) { }
@@ -383,7 +374,7 @@ namespace Backend.Tests
         }
 
         // The camera sends a picture; the test waits for the analyser to take it.
-        private static void Send(Camera2 camera, ChannelAnalyser analyser, Func<int, int, int> luma)
+        private static void Send(H264Camera camera, ChannelAnalyser analyser, Func<int, int, int> luma)
         {
             var before = analyser.MotionFrameCount;
             camera.Send(luma);
@@ -407,7 +398,7 @@ namespace Backend.Tests
             var host = PluginFactory.GetDeviceRegistry();
             Assert.True(host.Analysts.ContainsKey(analystId));
 
-            var camera = new Camera2();
+            var camera = new H264Camera();
             var devType = new DevType_RegInfo { DeviceTypeGuid = Guid.NewGuid() };
             devType.GetCameraService = (conParams, subParams) => camera;
             host.RegisterDevType(devType);

@@ -14,13 +14,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug92, session 23): the Polyvision plug-in (PolyvisionPlugin.cs, DAB6C155-...) loaded by the
-    // server's plug-in host: its PVDR recorder through the built recorder registration (CameraTypeRegistration), its P-series
-    // camera's channel made through the registry streams from the stand-in RTSP camera of DevicePluginChannelTests on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part shells24, session 24): the written classes that did no work, mended, each through the channel
-    // its plug-in makes from the server's registry, against stand-ins on 127.0.0.1: the Bersan S530's and the EtroVision
-    // EVxxxx's outputs, the EVxxxx's PTZ, the Polyvision PVC's PTZ and the SyleBex CO-PRO's inputs.
+    // The Polyvision plug-in (PolyvisionPlugin.cs, DAB6C155-...) loaded by the server's plug-in host: its PVDR recorder
+    // through the built recorder registration (CameraTypeRegistration), its P-series camera's channel made through the
+    // registry streams from the stand-in RTSP camera of DevicePluginChannelTests on 127.0.0.1, and the PVC's PTZ,
+    // through the channel its plug-in makes from the server's registry, against a stand-in ONVIF camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class PolyvisionPluginTests
     {

@@ -18,14 +18,11 @@ using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
-    // Issue 45: 074's POS terminal plug-in, loaded by the server's PluginFactory, registers its processor, its visualizer
-    // and its receipt journal's menu item for the processor's id, and sets up its log; the processor, made by the host
-    // and started with a channel's settings, reads the terminal's printer port (the stand-in stubs/PosTerminal on
-    // 127.0.0.1), drops the ESC/POS commands, and raises each row and each finished receipt.
-    //
-    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
-    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
-    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
+    // 074's POS terminal plug-in, loaded by the server's PluginFactory, registers its processor, its visualizer and its
+    // receipt journal's menu item for the processor's id, and sets up its log; the processor, made by the host and
+    // started with a channel's settings, reads the terminal's printer port (the stand-in stubs/PosTerminal on
+    // 127.0.0.1), drops the ESC/POS commands, and raises each row and each finished receipt. The receipt journal reads
+    // the archived receipts, and the settings window's view model tests the connection to the terminal.
     public class PosTerminalPluginTests
     {
         private static string Field(RawEvent e, string name) => (string)e?.GetType().GetField(name).GetValue(e);

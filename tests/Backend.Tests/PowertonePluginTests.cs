@@ -14,11 +14,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part pinetron25 (session 25): the POWERTONE and Pishion plug-ins (006 MideDor.4.cs)
-    // loaded by the server's plug-in host, a PWT-series channel made through the registry as the server makes it and
-    // played by its RtspStreamProvider5 from a stand-in RTSP camera on 127.0.0.1; the file's Pinetron archive: its
-    // ArchiveProvider walking /search.cgi of a stand-in recorder, and ArchivePlaybackProvider reading the recorder's
-    // /playback.cgi packets (StreamPacketParser, through PinetronDataReceiver) into frames of the recorded time.
+    // The POWERTONE and Pishion plug-ins (006 MideDor.4.cs) loaded by the server's plug-in host, a PWT-series channel
+    // made through the registry as the server makes it and played by its RtspStreamProvider5 from a stand-in RTSP
+    // camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class PowertonePluginTests
     {

@@ -15,13 +15,11 @@ using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
-    // Issue 45: 104's ProWatch processor, registered by its plug-in through the server's plug-in host and attached to a
-    // channel, subscribes to the access-control system's SignalR hub (the stand-in stubs/ProWatchHub on 127.0.0.1) and
-    // raises the events and alarms of the channel's chosen logical devices as the channel's ProWatchEvent.
-    //
-    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
-    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
-    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
+    // 104's ProWatch processor, registered by its plug-in through the server's plug-in host and attached to a channel,
+    // subscribes to the access-control system's SignalR hub (the stand-in stubs/ProWatchHub on 127.0.0.1) and raises
+    // the events and alarms of the channel's chosen logical devices as the channel's ProWatchEvent. The settings window
+    // tests the connection through the view model it is made with (the plug-in loaded through the server's
+    // PluginFactory first, as the window opens from a loaded plug-in); a refused sign-in is told as such.
     public class ProWatchPluginTests
     {
         private sealed class Camera : ICameraServiceProvider

@@ -15,8 +15,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 31, 24 (part devPR4, session 16): the camera plug-ins of 006_MideDor/src's files P-R that came in, loaded by
-    // the server's plug-in host, each type's channel streaming from a stand-in camera on 127.0.0.1.
+    // The Prof Video camera plug-in (ProfVideoPlugin) loaded by the server's plug-in host, its channel streaming from a
+    // stand-in RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ProfVideoPluginTests
     {

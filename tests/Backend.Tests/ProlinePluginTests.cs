@@ -12,8 +12,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31, part devP: files directly in 006_MideDor/src from P to R): the plug-ins registered by the
-    // server's plug-in host, a channel of each type started as the server starts it, against a stand-in camera on 127.0.0.1.
+    // The Proline camera plug-in (ProlinePlugin) registered by the server's plug-in host, a channel of its type started
+    // as the server starts it, against a stand-in RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ProlinePluginTests
     {

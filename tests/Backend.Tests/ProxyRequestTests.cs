@@ -17,10 +17,9 @@ using Xunit;
 namespace Backend.Tests
 {
     // A proxy server passes a client's request on to the server it names (ProxyRedirectUrls) and hands that server's
-    // answer back: the request the proxy answers is the ProxyServerStreamedRequest its parameters carry.
-    //
-    // The server's web session serves what the configuration storage's plug-in hands it (its ProxyAwareRequestProcessor
-    // over the request manager): a proxied request that comes over HTTP is passed on to the server it names.
+    // answer back: the request the proxy answers is the ProxyServerStreamedRequest its parameters carry. The server's
+    // web session serves what the configuration storage's plug-in hands it (its ProxyAwareRequestProcessor over the
+    // request manager): a proxied request that comes over HTTP is passed on to the server it names.
     public class ProxyRequestTests
     {
         private static int FreePort()

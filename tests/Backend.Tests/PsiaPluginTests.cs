@@ -18,29 +18,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug16, session 20): the PSIA plug-in (PsiaCameraPlugin) loaded by the server's plug-in
-    // host; a channel of its type made through the registry as the server makes it, against stand-ins on 127.0.0.1
-    // (DigitalOutputsControllerTests' web camera, DevicePluginChannelTests' RTSP camera): its video (PsiaStreamProvider), its inputs
-    // (Psia_AlarmSubStream) and its PTZ (PsiaPtzControl).
-    //
-    // Devices (issues 24, 29-31), part dev24x (session 19): the alarm/event streams whose EventStreamBase is 003's
-    // HttpStreamProviderBase (the camera's multipart event stream opened with HttpStreamClient, cut by
-    // HttpMultipartParser), against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part dev24y, session 19): PsiaStreamProvider, the PSIA cameras' RTSP video stream, on 003's
-    // RtspFrameProvider, mapped as the PSIA plug-ins map it in a CameraService: its path and RTSP port are the ones the
-    // camera's /PSIA/Streaming/channels list gives for the channel (stand-in web camera of ZavioPluginTests and
-    // DevicePluginChannelTests' RTSP camera, both on 127.0.0.1, port 0).
-    //
-    // Devices 4 (issue 31), part dev3pz (session 9): plug-ins of 006_MideDor/src from P to Z brought in this round,
-    // registered by the server's plug-in host, a channel of their type against stand-in cameras on 127.0.0.1.
-    //
-    // Devices 2 (issue 29), part devAF3 (session 15): the drivers of 006_MideDor/src ([0-9A-F]*) that came in, each
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part devPlug30, session 21): drivers of the ISAPI registrar's closure (006 CameraRegistrar.2.cs,
-    // still out): the PSIA/ISAPI device client of its archive (PsiaDeviceClient.cs) and the ITC plate detector of its
-    // plate analyst (PlateRecognitionProvider.cs with UzisProtocol.cs's AlertParser), against stand-in cameras on 127.0.0.1.
+    // The PSIA cameras, against stand-ins on 127.0.0.1. The PSIA plug-in (PsiaCameraPlugin) loaded by the server's
+    // plug-in host; a channel of its type made through the registry as the server makes it, against
+    // DigitalOutputsControllerTests' web camera and DevicePluginChannelTests' RTSP camera: its video
+    // (PsiaStreamProvider), its inputs (Psia_AlarmSubStream) and its PTZ (PsiaPtzControl). PsiaStreamProvider, the PSIA
+    // cameras' RTSP video stream, on 003's RtspFrameProvider, mapped as the PSIA plug-ins map it in a CameraService:
+    // its path and RTSP port are the ones the camera's /PSIA/Streaming/channels list gives for the channel (stand-in
+    // web camera of ZavioPluginTests). The motion alert stream on 003's HttpStreamProviderBase (the camera's multipart
+    // event stream opened with HttpStreamClient, cut by HttpMultipartParser); the sub stream, the inputs helper, the
+    // output controller and the H.264 driver; and the PSIA/ISAPI device client of the ISAPI registrar's archive
+    // (PsiaDeviceClient.cs, 006 CameraRegistrar.2.cs left out) with its archive searcher.
     [Collection("LogFacade.LogManager")]
     public class PsiaPluginTests
     {

@@ -23,33 +23,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Drivers of 006_MideDor/src/MideDor brought in by part md16 (issues 24, 29-31, session 12), against a stand-in
-    // camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Devices 4 (issues 24, 31), part devPZ (session 14): files P-Z directly in 006_MideDor/src: the camera's built-in
-    // analytics events read off its metadata stream, and the archive's packed frame times.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // 006 files with four to eight errors, part mid29 (issues 29-31, session 29): the drivers brought in, each asked for
-    // its job against a stand-in camera on 127.0.0.1.
-    //
-    // 006_MideDor one-gap files, part misc29a (issues 29-31, session 29): the files that came in, against a stand-in
-    // camera on 127.0.0.1.
-    //
-    // PTZ controllers of 006_MideDor/src on 003's PtzControllerBase (issues 29-31), part ptz13 (session 11), against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // PTZ controllers of 006_MideDor/src on 003's PtzControllerBase (issues 29-31), part ptz14 (session 11), against a
-    // stand-in camera on 127.0.0.1.
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // The PTZ controllers of 006_MideDor's drivers (on 003's PtzControllerBase and PtzEmulationController, and the
+    // Pelco-D command encoder), each made as its plug-in makes it and asked for its job against a stand-in camera on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class PtzControllerTests
     {
@@ -357,7 +333,7 @@ namespace Backend.Tests
             }
         }
 
-            [Fact]
+        [Fact]
         public void PtzControlDriverZoomsAndStopsTurnsAutofocusOffForAFocusMoveAndGoesToPresetsNumberedFromOne()
         {
             var requests = new List<string>();

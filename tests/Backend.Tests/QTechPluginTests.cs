@@ -11,11 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug67 (session 23): the QTech and Melnonex plug-ins (006 QTechPlugin.cs,
-    // MelnonexPlugin.cs) loaded by the server's plug-in host; a channel of the QTech QVC-A2SBR22IPC and one of the Melnonex
-    // (IPC, SD)-Series made through the registry as the server makes them stream their main stream over RTSP
-    // (QtechQvc_A2Sbr22Ipc_UnknownSubStream, DynacolorLiveStream) from DevicePluginChannelTests' RTSP camera, its 554
-    // mapped to the stand-in's port.
+    // The QTech plug-in (006 QTechPlugin.cs) loaded by the server's plug-in host: a channel of the QTech QVC-A2SBR22IPC
+    // made through the registry as the server makes it streams its main stream over RTSP
+    // (QtechQvc_A2Sbr22Ipc_UnknownSubStream) from DevicePluginChannelTests' RTSP camera, its 554 mapped to the
+    // stand-in's port. StreamMain serves MelnonexPluginTests' channels too.
     [Collection("LogFacade.LogManager")]
     public class QTechPluginTests
     {

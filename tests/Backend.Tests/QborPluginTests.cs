@@ -17,11 +17,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug48, session 22): the iTech PRO, Divitec and Umbrella plug-ins (ITechPlugin.cs) and the
-    // QBOR plug-in (QborCameraPlugin.cs) loaded by the server's plug-in host; channels made through the registry as the
-    // server makes them: the iTech IP-x type's main stream (VideoFormatStreamProvider, the VDG HTTP stream) and inputs
-    // (Brinevan_AlarmSubStream) against DeviceStreamsTests' web camera on 127.0.0.1, the QBOR WF2 type's H.264 stream
-    // (H264StreamProvider9) against it and DevicePluginChannelTests' RTSP camera.
+    // The QBOR plug-in (QborCameraPlugin.cs) loaded by the server's plug-in host: a WF2 channel made through the
+    // registry as the server makes it plays its H.264 stream (H264StreamProvider9) against DeviceStreamsTests' web
+    // camera and DevicePluginChannelTests' RTSP camera on 127.0.0.1; the sound uplink posts to a stand-in speaker
+    // camera; the inputs helper of the QBOR OD2025HD reads the camera's input states.
     [Collection("LogFacade.LogManager")]
     public class QborPluginTests
     {

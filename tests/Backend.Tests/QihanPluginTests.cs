@@ -12,10 +12,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The Qihan camera driver's PTZ, through the driver's own PTZ controller against a stand-in HTTP camera on
+    // 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class QihanPluginTests
     {

@@ -15,23 +15,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 39, part heat17: the queue counter's REST settings (045 `PluginSettingsConverter`, its DTOs and validator),
-    // with the JSON converter the server hands its plug-ins and REST resources (078 `NewtonsoftJsonConverter`).
-    //
-    // Issue 39, part heat7: the client plug-ins of the crowd counter (112) and the queue counter (009), loaded by the
-    // server's plug-in host from the library, register their analyst clients and visualizers. Their settings windows
-    // and visualizers draw with WPF, which does not run under Mono.
-    //
-    // Issue 39, part plugs10: 053's queue counter report and 011's crowd counter report, registered by their plug-ins
-    // as the server's plug-in host loads them. Their screens are WPF (not run under Mono), so the types are read, not made.
-    //
-    // Issue 39, part plugs11: 009's queue counter report (the client generation's report, analyst client 35FC4843),
-    // registered by 009's client plug-in as the server's plug-in host loads it. Its screens are WPF (not run under Mono),
-    // so the report type is read, not made.
-    //
-    // Issue 39: the heat map, queue counter and crowd counter analysts, registered by their plug-ins and loaded by the
-    // server's plug-in host (PluginFactory), made and initialized as a channel's analyser makes them, on pictures with
-    // the motion the server's detector found.
+    // The queue counter: its REST settings (045 `PluginSettingsConverter`, its DTOs and validator) with the JSON
+    // converter the server hands its plug-ins and REST resources (078 `NewtonsoftJsonConverter`); its client plug-in
+    // (009) and settings screen; its reports (053's, and 009's client report for analyst client 35FC4843), registered
+    // as the server's plug-in host loads the plug-ins (their screens are WPF, which does not run under Mono, so the
+    // types are read, not made); and its analyst, loaded by the server's plug-in host (PluginFactory), made and
+    // initialized as a channel's analyser makes it, on pictures with the motion the server's detector found.
     public class QueueCounterPluginTests
     {
         private static PluginSettingsConverter NewConverter()
@@ -51,7 +40,8 @@ namespace Backend.Tests
             return new PluginSettings { channelSpecificSettings = new ChannelSpecificSettings(zones.ToList()) };
         }
 
-        // The zones written to the REST JSON come back from it as they were (contour, smoothing, sensitivity, alert); a JSON without zones keeps the current ones.
+        // The zones written to the REST JSON come back from it as they were (contour, smoothing, sensitivity, alert); a
+        // JSON without zones keeps the current ones.
         [Fact]
         public void RestSettingsCarryTheZonesBothWays()
         {

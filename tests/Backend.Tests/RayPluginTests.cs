@@ -14,13 +14,11 @@ using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
-    // Issue 45: 076's Ray processor, registered by its plug-in through the server's plug-in host and attached to a
-    // channel, polls the Ray database (main.targets, a MariaDB server the test starts on 127.0.0.1) and raises each new
-    // plate that its car catalogue holds as the channel's RayEvent.
-    //
-    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
-    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
-    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
+    // 076's Ray processor, registered by its plug-in through the server's plug-in host and attached to a channel, polls
+    // the Ray database (main.targets, a MariaDB server the test starts on 127.0.0.1) and raises each new plate that its
+    // car catalogue holds as the channel's RayEvent. The settings window's check opens the database through the view
+    // model the window is made with (the plug-in loaded through the server's PluginFactory first, as the window opens
+    // from a loaded plug-in); a refused sign-in is told as such.
     public class RayPluginTests
     {
         [Fact]

@@ -15,21 +15,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // A live channel: a queue attached to a stream starts that stream on the camera service, each frame the
-    // camera service receives reaches the queue with the frames it depends on, and the last queue detached stops
-    // the stream.
-    //
-    // Session 31 (part eventsout31): a camera's own event, as the live channel hands it on (RealTimeCameraChannelTests), reaching
-    // the info channel's client: the server writes each channel event as one BinarySerializer object, the client's
-    // executor reads it back through BinarySerializer.Deserialize5 (BinaryFormatter and the safe binder, InfoChannelTests).
-    //
-    // The events the server generates for a channel it serves (ServerHost.DistributeCoreEvent hands them to the
-    // channel's ServerEventReceiver) reach the channel's listeners only while the receiver is started.
-    //
-    // Session 31 (part rawevents31): a camera's own events (here its inputs) go from its camera service
-    // (CameraStreamProvider.NewRawEvent) to the live channel's event queues as the channel's events: a channel of the PSIA
-    // plug-in's type (PsiaPluginTests) made through the registry as the server makes it, its inputs stream (Psia_AlarmSubStream)
-    // polling a stand-in camera on 127.0.0.1.
+    // A live channel (RealTimeCameraChannel): a queue attached to a stream starts that stream on the camera service,
+    // each frame the camera service receives reaches the queue with the frames it depends on, and the last queue
+    // detached stops the stream. The events the server generates for a channel it serves
+    // (ServerHost.DistributeCoreEvent hands them to the channel's ServerEventReceiver) reach the channel's listeners
+    // only while the receiver is started. A camera's own events (here its inputs) go from its camera service
+    // (CameraStreamProvider.NewRawEvent) to the live channel's event queues as the channel's events: a channel of the
+    // PSIA plug-in's type (PsiaPluginTests) made through the registry as the server makes it, its inputs stream
+    // (Psia_AlarmSubStream) polling a stand-in camera on 127.0.0.1. Such an event reaches the info channel's client:
+    // the server writes each channel event as one BinarySerializer object, the client's executor reads it back through
+    // BinarySerializer.Deserialize5 (BinaryFormatter and the safe binder, InfoChannelTests).
     public class RealTimeCameraChannelTests
     {
         private sealed class Camera : ICameraServiceProvider

@@ -22,15 +22,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 065's client parts against the server's own request handling on 127.0.0.1.
-    //
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
+    // The client's remote archive (065's client parts: archive sources, fragments, the frames receiver and the
+    // intervals cache) against the running server's own request handling on 127.0.0.1, which gives no archive without a
+    // licence.
     [Collection("Environment.ExitCode")]
     public class RemoteArchiveTests
     {
-            // The client's archive sources of a channel (ArchiveSourceProvider, the connection service the intervals
+        // The client's archive sources of a channel (ArchiveSourceProvider, the connection service the intervals
         // service asks): on the channel's server its event archive and, within the client's start-up time, its
         // operational archive; on its reserving server the reserving archive (and its operational one). The intervals
         // service then asks the running server at those addresses, which gives none without a licence.
@@ -79,7 +77,7 @@ namespace Backend.Tests
             }
         }
 
-            // The archive chosen to play from (ArchiveFragmentUtils.CalculateDistances): the one whose fragments come
+        // The archive chosen to play from (ArchiveFragmentUtils.CalculateDistances): the one whose fragments come
         // nearest the time, on a tie the one of lower rank; groups left to the detailed loading are not chosen.
         [Fact]
         public void NearestArchiveComesFirstAndATieGoesToTheLowerRank()
@@ -208,7 +206,7 @@ namespace Backend.Tests
             }
         }
 
-            // Remote archive intervals: the client's cache of a channel's intervals keeps whole days, joins
+        // Remote archive intervals: the client's cache of a channel's intervals keeps whole days, joins
         // what arrives later into what it holds, and keeps each channel apart.
         [Fact]
         public void ArchiveIntervalsArriveAsWholeDaysJoinedPerChannel()

@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug63, session 22): the Romb plug-in (006 RombPlugin.cs) loaded by the server's plug-in
-    // host; its 0712 channel's MJPEG main stream (MjpegStream4 on CameraStreamClient2) reads the data port off the
-    // camera's /login.asp page (DeviceStreamsTests' stand-in web camera), logs in there in two steps and hands on the JPEG of
-    // the first framed packet, from a stand-in camera on 127.0.0.1 speaking what CameraStreamClient2 writes and reads.
+    // The Romb plug-in (006 RombPlugin.cs) loaded by the server's plug-in host; its 0712 channel's MJPEG main stream
+    // (MjpegStream4 on CameraStreamClient2) reads the data port off the camera's /login.asp page (DeviceStreamsTests'
+    // stand-in web camera), logs in there in two steps and hands on the JPEG of the first framed packet, from a
+    // stand-in camera on 127.0.0.1 speaking what CameraStreamClient2 writes and reads.
     [Collection("LogFacade.LogManager")]
     public class RombPluginTests
     {

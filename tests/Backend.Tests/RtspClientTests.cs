@@ -29,31 +29,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part rtspreq29: the RTSP sources and connections of 006 that came in by joining the built parts.
-    //
-    // Files G-O directly in 006_MideDor/src (issues 24, 30), part dev17b (session 13).
-    //
-    // Devices (issues 24, 29-31), part dev24m (session 18): the TCP RTSP client's three sources (RtspSourcePlain,
-    // RtspSourceWithInit, RtspSourceWithMetadata on RtspStreamClient) connect to a stand-in camera on 127.0.0.1
-    // (DevicePluginChannelTests' RTSP camera: OPTIONS, DESCRIBE, SETUP, PLAY, then interleaved RTP on channel 0) and
-    // their interleaved reader (CameraStreaming.InterleavedRtpReader) hands the key frame, after the start code, to the
-    // video callback; the two drivers on them (006 MideDor's HttpPortDiscoveryStream on H264CameraSource2 and
-    // RawDataCameraStream on GenericCameraSource) learn their ports from ServerInfo.cgi, open the data channel and stream.
-    //
-    // Devices (issues 24, 29-31), part dev24u (session 19): SequenceCheckedStream (the D-Link H.264/MPEG-4 stream the
-    // D-Link plug-in registers: its packets with a 40-byte sequence-numbered header, read by 003's SingleParser over the
-    // HTTP stream) against a stand-in D-Link camera on 127.0.0.1; UdpPacketReceiver (RTP over UDP to a StreamChannel).
-    //
-    /// <summary>
-    /// Part devGO5 (issue 30): the Milesight data header and the TCP-interleaved reader of 006_MideDor/src.
-    /// </summary>
-    //
-    // Issues 31, 24 (part devPR4, session 16): the camera plug-ins of 006_MideDor/src's files P-R that came in, loaded by
-    // the server's plug-in host, each type's channel streaming from a stand-in camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part icamera29, session 29): 006's ZalraRex RTSP clients on their base RTSPScheme (session state the
-    // built RtpMessageProcessorBase, interleaved reading by the built InterleavedPacketReader3), against a stand-in
-    // camera on 127.0.0.1.
+    // The RTSP clients of 006's drivers, against stand-in cameras on 127.0.0.1 (RTSP over TCP with interleaved RTP,
+    // RTSP tunnelled in HTTP, RTP over UDP): their sources and sessions (Vivotek, EQUIP, Linksys and others' TCP and
+    // tunnel sessions, with Basic and Digest logins), the TCP RTSP client's three sources (RtspSourcePlain,
+    // RtspSourceWithInit, RtspSourceWithMetadata on RtspStreamClient) and their interleaved reader
+    // (CameraStreaming.InterleavedRtpReader), the TCP-interleaved reader of 006_MideDor/src, UdpPacketReceiver (RTP
+    // over UDP to a StreamChannel), the RTP packet and header classes, and 006's ZalraRex RTSP clients on their base
+    // RTSPScheme (session state RtpMessageProcessorBase, interleaved reading by InterleavedPacketReader3).
     [Collection("LogFacade.LogManager")]
     public class RtspClientTests
     {
@@ -413,12 +395,12 @@ namespace Backend.Tests
             }
         }
 
-        private static readonly byte[] Idr2 = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20, 0x30, 0x40, 0x50, 0x60, 0x70 };  // I slice
+        private static readonly byte[] FragmentedIdr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20, 0x30, 0x40, 0x50, 0x60, 0x70 };  // I slice
 
         private static readonly byte[] Slice = { 0x41, 0x9A, 0x20, 0x11, 0x22, 0x33, 0x44, 0x55 };  // P slice
 
-        // One RTP packet of payload type 96, interleaved on channel 0.
-        private static byte[] Rtp2(ushort seq, uint time, bool marker, byte[] payload)
+        // One RTP packet of payload type 96 with the given timestamp, interleaved on channel 0.
+        private static byte[] TimedRtp(ushort seq, uint time, bool marker, byte[] payload)
         {
             int length = 12 + payload.Length;
             var header = new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
@@ -445,7 +427,7 @@ namespace Backend.Tests
 
         // A camera on loopback that wants Basic credentials for DESCRIBE and, after PLAY, sends an I frame (SPS and
         // PPS as single NAL units, the slice in FU-A fragments), a P frame and RTCP over the RTSP connection.
-        private static Thread Camera2(TcpListener listener, List<string> requests)
+        private static Thread BasicAuthCamera(TcpListener listener, List<string> requests)
         {
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var thread = new Thread(() =>
@@ -477,14 +459,14 @@ namespace Backend.Tests
                         if (request.StartsWith("PLAY"))
                         {
                             ushort seq = 1000;
-                            bytes.AddRange(Rtp2(seq++, 0, false, Sps));
-                            bytes.AddRange(Rtp2(seq++, 0, false, Pps));
-                            var fragments = FuA(Idr2, 5);
+                            bytes.AddRange(TimedRtp(seq++, 0, false, Sps));
+                            bytes.AddRange(TimedRtp(seq++, 0, false, Pps));
+                            var fragments = FuA(FragmentedIdr, 5);
                             for (int i = 0; i < fragments.Count; i++)
-                                bytes.AddRange(Rtp2(seq++, 0, i == fragments.Count - 1, fragments[i]));
+                                bytes.AddRange(TimedRtp(seq++, 0, i == fragments.Count - 1, fragments[i]));
                             fragments = FuA(Slice, 4);
                             for (int i = 0; i < fragments.Count; i++)
-                                bytes.AddRange(Rtp2(seq++, 3600, i == fragments.Count - 1, fragments[i]));
+                                bytes.AddRange(TimedRtp(seq++, 3600, i == fragments.Count - 1, fragments[i]));
                             bytes.AddRange(Rtcp);
                         }
                         stream.Write(bytes.ToArray(), 0, bytes.Count);
@@ -504,7 +486,7 @@ namespace Backend.Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<string>();
-            var camera = Camera2(listener, requests);
+            var camera = BasicAuthCamera(listener, requests);
             try
             {
                 var settings = new RtspStreamSettings
@@ -541,7 +523,7 @@ namespace Backend.Tests
                 var key = Assert.IsType<RawH264IFrame>(frames[0]);
                 Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).ToArray(), key.SpecInitData);
                 // The key frame leads with the parameter sets (a frame read on its own decodes); the next one does not.
-                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(Idr2).ToArray(), Bytes(key.UndecodedRefData));
+                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(FragmentedIdr).ToArray(), Bytes(key.UndecodedRefData));
                 Assert.Equal(start.Concat(Slice).ToArray(), Bytes(Assert.IsType<RawH264PFrame>(frames[1]).UndecodedRefData));
             }
             finally
@@ -558,7 +540,7 @@ namespace Backend.Tests
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<string>();
-            var camera = Camera2(listener, requests);
+            var camera = BasicAuthCamera(listener, requests);
             try
             {
                 var settings = new RtspStreamSettings
@@ -695,9 +677,10 @@ namespace Backend.Tests
         // enough that the stream holds them before the camera's BYE.
         internal static readonly byte[] Idr3 = new byte[] { 0x65, 0x88, 0x84, 0x00 }.Concat(Enumerable.Range(1, 60).Select(i => (byte)i)).ToArray();  // I slice
 
-        private static readonly byte[] Slice2 = new byte[] { 0x41, 0x9A, 0x20, 0x11 }.Concat(Enumerable.Range(1, 60).Select(i => (byte)(i * 3))).ToArray();  // P slice
+        private static readonly byte[] LongSlice = new byte[] { 0x41, 0x9A, 0x20, 0x11 }.Concat(Enumerable.Range(1, 60).Select(i => (byte)(i * 3))).ToArray();  // P slice
 
-        private static byte[] Rtp3(ushort seq, bool marker, byte[] payload)
+        // One RTP packet of payload type 96 and timestamp 0, interleaved on channel 0.
+        private static byte[] RtpAtTimeZero(ushort seq, bool marker, byte[] payload)
         {
             int length = 12 + payload.Length;
             return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
@@ -793,7 +776,7 @@ namespace Backend.Tests
                                 else if (request.StartsWith("PLAY"))
                                 {
                                     Send(getStream, head + "Session: 4711\r\n\r\n",
-                                        Rtp3(1, false, Sps).Concat(Rtp3(2, false, Pps)).Concat(Rtp3(3, true, Idr3)).Concat(Rtp3(4, true, Slice2)).Concat(Bye));
+                                        RtpAtTimeZero(1, false, Sps).Concat(RtpAtTimeZero(2, false, Pps)).Concat(RtpAtTimeZero(3, true, Idr3)).Concat(RtpAtTimeZero(4, true, LongSlice)).Concat(Bye));
                                     break;
                                 }
                             }
@@ -1144,7 +1127,7 @@ namespace Backend.Tests
             }
         }
 
-        private static byte[] Rtp4(ushort sequence, bool marker, byte[] payload)
+        private static byte[] RtpDatagram(ushort sequence, bool marker, byte[] payload)
         {
             var packet = new byte[12 + payload.Length];
             packet[0] = 0x80;
@@ -1157,7 +1140,7 @@ namespace Backend.Tests
 
         // The channel's datagrams in turn: the first of a frame gets the start code, the next in sequence does not; a
         // gap in the numbering is reported as a null payload.
-        private static List<Tuple<byte[], bool>> Receive2(params byte[][] datagrams)
+        private static List<Tuple<byte[], bool>> ReceiveDatagrams(params byte[][] datagrams)
         {
             var got = new List<Tuple<byte[], bool>>();
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -1180,7 +1163,7 @@ namespace Backend.Tests
         [Fact]
         public void UdpPacketReceiverPrefixesTheFrameStartOnly()
         {
-            var got = Receive2(Rtp4(7, false, new byte[] { 0x65, 1 }), Rtp4(8, true, new byte[] { 2, 3 }));
+            var got = ReceiveDatagrams(RtpDatagram(7, false, new byte[] { 0x65, 1 }), RtpDatagram(8, true, new byte[] { 2, 3 }));
             Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65, 1 }, got[0].Item1);
             Assert.False(got[0].Item2);
             Assert.Equal(new byte[] { 2, 3 }, got[1].Item1);
@@ -1190,13 +1173,14 @@ namespace Backend.Tests
         [Fact]
         public void UdpPacketReceiverReportsASequenceGapAsNull()
         {
-            var got = Receive2(Rtp4(7, false, new byte[] { 0x65, 1 }), Rtp4(9, true, new byte[] { 2, 3 }));
+            var got = ReceiveDatagrams(RtpDatagram(7, false, new byte[] { 0x65, 1 }), RtpDatagram(9, true, new byte[] { 2, 3 }));
             Assert.Null(got[1].Item1);
             Assert.True(got[1].Item2);
         }
 
-        // A TCP-interleaved packet as InterleavedReader reads it: '$', the channel, four bytes, the 16-bit length, the RTP packet.
-        private static byte[] Interleaved2(byte channel, byte payloadType, ushort seq, uint timestamp, bool marker, params byte[] payload)
+        // A TCP-interleaved packet as InterleavedReader reads it: '$', the channel, four bytes, the 16-bit length, the
+        // RTP packet.
+        private static byte[] InterleavedReaderPacket(byte channel, byte payloadType, ushort seq, uint timestamp, bool marker, params byte[] payload)
         {
             int length = 12 + payload.Length;
             return new byte[] { 0x24, channel, 0, 0, 0, 0, (byte)(length >> 8), (byte)length,
@@ -1211,10 +1195,10 @@ namespace Backend.Tests
             // packet 2 is missing; a packet of channel 5, which no port reads, is passed over.
             var got = new List<Tuple<byte[], bool>>();
             var ports = new List<SendRequest> { new SendRequest(0, 1, 96, new byte[] { 0, 0, 0, 1 }, false, (data, mark) => got.Add(Tuple.Create(data, mark))) };
-            var bytes = Interleaved2(0, 96, 1, 1000, false, 0x65, 1)
-                .Concat(Interleaved2(5, 96, 7, 1000, false, 9, 9))
-                .Concat(Interleaved2(0, 96, 3, 1000, false, 0x65, 3))
-                .Concat(Interleaved2(0, 96, 4, 1000, true, 0x65, 4))
+            var bytes = InterleavedReaderPacket(0, 96, 1, 1000, false, 0x65, 1)
+                .Concat(InterleavedReaderPacket(5, 96, 7, 1000, false, 9, 9))
+                .Concat(InterleavedReaderPacket(0, 96, 3, 1000, false, 0x65, 3))
+                .Concat(InterleavedReaderPacket(0, 96, 4, 1000, true, 0x65, 4))
                 .ToArray();
 
             // The stream's end is an error to the reader ("socket read error 3").
@@ -1239,9 +1223,9 @@ namespace Backend.Tests
                 new SendRequest(0, 1, 96, null, false, (data, mark) => video.Add(data)),
                 new SendRequest(2, 3, 100, null, false, (data, mark) => metadata.Add(data)),
             };
-            var bytes = new List<byte>(Interleaved2(2, 100, 1, 500, true, 7, 7));
+            var bytes = new List<byte>(InterleavedReaderPacket(2, 100, 1, 500, true, 7, 7));
             for (ushort seq = 1; seq <= 10; seq++)
-                bytes.AddRange(Interleaved2(0, 96, seq, 1000u * seq, true, 0x65, (byte)seq));
+                bytes.AddRange(InterleavedReaderPacket(0, 96, seq, 1000u * seq, true, 0x65, (byte)seq));
 
             Assert.Throws<Exception>(() => new InterleavedReader(new MemoryStream(bytes.ToArray()), ports, new SdpTrackParser3()).ReadTimer(CancellationToken.None));
 
@@ -1249,13 +1233,6 @@ namespace Backend.Tests
             Assert.Equal(2, metadata.Count);
             Assert.Equal(new byte[] { 7, 7 }, metadata[0]);
             Assert.Equal(new byte[] { 0 }, metadata[1]);
-        }
-
-        internal static byte[] Rtp5(ushort seq, bool marker, byte[] payload)
-        {
-            int length = 12 + payload.Length;
-            return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
-                0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
         }
 
         // The camera's RTSP server on loopback: answers with the given SDP and, after PLAY, sends the given RTP payloads
@@ -1285,7 +1262,7 @@ namespace Backend.Tests
                             stream.Write(bytes, 0, bytes.Length);
                             for (ushort seq = 1; request.StartsWith("PLAY"); seq += (ushort)frame.Length)
                             {
-                                bytes = frame.SelectMany((payload, i) => Rtp5((ushort)(seq + i), i == frame.Length - 1, payload)).ToArray();
+                                bytes = frame.SelectMany((payload, i) => RtpAtTimeZero((ushort)(seq + i), i == frame.Length - 1, payload)).ToArray();
                                 stream.Write(bytes, 0, bytes.Length);
                                 Thread.Sleep(50);
                             }
@@ -1315,7 +1292,7 @@ namespace Backend.Tests
                     using (var stream = client.GetStream())
                     {
                         const string reply = "RTSP/1.0 200 OK\r\nCSeq: 4\r\nSession: 7\r\n\r\n";
-                        var bytes = Encoding.ASCII.GetBytes(reply).Concat(Rtp5(1, true, Idr)).ToArray();
+                        var bytes = Encoding.ASCII.GetBytes(reply).Concat(RtpAtTimeZero(1, true, Idr)).ToArray();
                         cameraStream.Write(bytes, 0, bytes.Length);
 
                         var tail = Encoding.ASCII.GetBytes("\r\n\r\n");
@@ -1332,9 +1309,9 @@ namespace Backend.Tests
         }
 
         // RtspStreamSession (the Linksys cameras' RTSP session over TCP, with its SDP parser RtspSdpParser2): on a new
-        // connection DESCRIBE, SETUP of the described video track and PLAY on the camera's address and path with the login as Basic
-        // authorization; streaming hands on the MPEG-4 configuration the SDP gives (flagged as configuration), then the
-        // payloads of the camera's interleaved RTP packets with their marker.
+        // connection DESCRIBE, SETUP of the described video track and PLAY on the camera's address and path with the
+        // login as Basic authorization; streaming hands on the MPEG-4 configuration the SDP gives (flagged as
+        // configuration), then the payloads of the camera's interleaved RTP packets with their marker.
         [Fact]
         public void RtspStreamSessionPlaysTheDescribedVideoTrackAndHandsOnItsConfigurationThenItsPayloads()
         {
@@ -1414,13 +1391,6 @@ namespace Backend.Tests
             Assert.ThrowsAny<Exception>(() => new CameraStreaming.RtpPacket(b, 0, b.Length));
         }
 
-        private static byte[] Rtp6(ushort seq, bool marker, byte[] payload)
-        {
-            int length = 12 + payload.Length;
-            return new byte[] { 0x24, 0, (byte)(length >> 8), (byte)length, 0x80, (byte)((marker ? 0x80 : 0) | 96), (byte)(seq >> 8), (byte)seq,
-                0, 0, 0, 0, 0x11, 0x22, 0x33, 0x44 }.Concat(payload).ToArray();
-        }
-
         private const string Mpeg4Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B001\r\na=control:track1\r\n";
 
@@ -1430,7 +1400,7 @@ namespace Backend.Tests
 
         // The camera's RTSP server on loopback: answers DESCRIBE with the SDP, SETUP with interleaved channels 0-1 and,
         // after answering PLAY, sends one frame in two RTP packets on channel 0 and hangs up.
-        private static TcpListener RtspCamera2(List<string> requests)
+        private static TcpListener Mpeg4Camera(List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -1455,7 +1425,7 @@ namespace Backend.Tests
                             stream.Write(bytes, 0, bytes.Length);
                             if (request.StartsWith("PLAY"))
                             {
-                                bytes = Rtp6(1, false, Part1).Concat(Rtp6(2, true, Part2)).ToArray();
+                                bytes = RtpAtTimeZero(1, false, Part1).Concat(RtpAtTimeZero(2, true, Part2)).ToArray();
                                 stream.Write(bytes, 0, bytes.Length);
                                 break;
                             }
@@ -1468,9 +1438,9 @@ namespace Backend.Tests
         }
 
         // The camera's RTSP-over-HTTP tunnel on loopback: a GET connection answered 200 that carries every answer back,
-        // then a POST connection whose body is the base64 RTSP requests; the RTSP answers are those of RtspCamera, and
+        // then a POST connection whose body is the base64 RTSP requests; the RTSP answers are those of Mpeg4Camera, and
         // after answering PLAY it sends the frame's two RTP packets on the GET connection and hangs up.
-        private static TcpListener TunnelCamera2(List<string> requests)
+        private static TcpListener Mpeg4TunnelCamera(List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -1511,7 +1481,7 @@ namespace Backend.Tests
                                 getStream.Write(bytes, 0, bytes.Length);
                                 if (request.StartsWith("PLAY"))
                                 {
-                                    bytes = Rtp6(1, false, Part1).Concat(Rtp6(2, true, Part2)).ToArray();
+                                    bytes = RtpAtTimeZero(1, false, Part1).Concat(RtpAtTimeZero(2, true, Part2)).ToArray();
                                     getStream.Write(bytes, 0, bytes.Length);
                                     break;
                                 }
@@ -1561,7 +1531,7 @@ namespace Backend.Tests
         public void RtspStreamSession2PlaysTheCamerasVideoInterleaved()
         {
             var requests = new List<string>();
-            var camera = RtspCamera2(requests);
+            var camera = Mpeg4Camera(requests);
             int port = ((IPEndPoint)camera.LocalEndpoint).Port;
             var session = new RtspStreamSession2("admin", "secret", MideDor.DevCon.ZalraRex.Basic.RTP.Core.RtspStreamType.VideoOnly, "127.0.0.1", port, "/live/ch0", false, false);
             try
@@ -1593,7 +1563,7 @@ namespace Backend.Tests
         public void RtspHttpTunnelCameraPlaysTheCamerasVideoThroughTheHttpTunnel()
         {
             var requests = new List<string>();
-            var camera = TunnelCamera2(requests);
+            var camera = Mpeg4TunnelCamera(requests);
             int port = ((IPEndPoint)camera.LocalEndpoint).Port;
             var session = new RtspHttpTunnelCamera("admin", "secret", MideDor.DevCon.ZalraRex.Basic.RTP.Core.RtspStreamType.VideoOnly, "127.0.0.1", port, "/live/ch0", false, false);
             try

@@ -24,39 +24,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issue 24), part dev24b (session 14): the RTSP stream providers of 006_MideDor/src/CameraStreaming joined to
-    // 003's RtspFrameProvider, each against a stand-in camera on 127.0.0.1 (its HTTP configuration page and its RTSP server).
-    //
-    // Devices (issue 24), part dev24f (session 17): RTSP drivers of 006 written on the bases RtspStreamBase2 and
-    // RtspStreamBase, pointed at 003's built RtspFrameProvider, started as a channel starts them against a stand-in
-    // camera on 127.0.0.1 (part devRtsp's web camera, DevicePluginChannelTests' RTSP camera).
-    //
-    // Devices (issues 24, 29-31), part dev24m (session 18): the TCP RTSP client's three sources (RtspSourcePlain,
-    // RtspSourceWithInit, RtspSourceWithMetadata on RtspStreamClient) connect to a stand-in camera on 127.0.0.1
-    // (DevicePluginChannelTests' RTSP camera: OPTIONS, DESCRIBE, SETUP, PLAY, then interleaved RTP on channel 0) and
-    // their interleaved reader (CameraStreaming.InterleavedRtpReader) hands the key frame, after the start code, to the
-    // video callback; the two drivers on them (006 MideDor's HttpPortDiscoveryStream on H264CameraSource2 and
-    // RawDataCameraStream on GenericCameraSource) learn their ports from ServerInfo.cgi, open the data channel and stream.
-    //
-    // Devices (issue 24), part dev25s (session 15): the drivers' parts of 006_MideDor/src's subfolders brought in this
-    // session, each against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Devices 4 (issue 31), part dev3pz (session 9): plug-ins of 006_MideDor/src from P to Z brought in this round,
-    // registered by the server's plug-in host, a channel of their type against stand-in cameras on 127.0.0.1.
-    //
-    // Devices 2 (issue 29), part devAF2 (session 15): the drivers and parsers of 006_MideDor/src ([0-9A-F]*) that came
-    // in, each against a stand-in camera on 127.0.0.1 or a camera's own text.
-    //
-    // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
-    // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part devgo (session 8): the 006 plug-ins of files G to O brought in this round, registered by
-    // the server's plug-in host, a channel of each type started as the server starts it against a stand-in camera on
-    // 127.0.0.1.
+    // 006's RTSP stream drivers (006_MideDor's CameraStreaming and the plug-ins' own) on 003's RtspFrameProvider and
+    // the bases RtspStreamBase and RtspStreamBase2, each made as its plug-in makes it and started as a channel starts
+    // it against a stand-in camera on 127.0.0.1 (its HTTP configuration page and its RTSP server, this class's own or
+    // DevicePluginChannelTests'): the port and path each reads from the camera or its settings, the logins some need,
+    // and the key frame handed on. The drivers on the TCP RTSP client's sources (006 MideDor's HttpPortDiscoveryStream
+    // on H264CameraSource2 and RawDataCameraStream on GenericCameraSource) learn their ports from ServerInfo.cgi, open
+    // the data channel and stream. Also the camera configuration and URL builder the drivers take their paths from.
     [Collection("LogFacade.LogManager")]
     public class RtspFrameProviderTests
     {
@@ -411,45 +385,6 @@ namespace Backend.Tests
             }
         }
 
-        // The camera's RTSP server on loopback: answers with the given SDP and, after PLAY, sends the given RTP payloads
-        // interleaved on channel 0 (the last one of each round with the marker) until the driver hangs up.
-        private static TcpListener RtspCamera2(string sdp, byte[][] frame, List<string> requests)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    using (var client = listener.AcceptTcpClient())
-                    using (var stream = client.GetStream())
-                    {
-                        string request;
-                        while ((request = ActiPluginTests.ReadRequest(stream)) != null)
-                        {
-                            lock (requests) requests.Add(request);
-                            string head = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value + "\r\n";
-                            string answer = head + "Session: 7\r\n\r\n";
-                            if (request.StartsWith("DESCRIBE"))
-                                answer = head + "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
-                            else if (request.StartsWith("SETUP"))
-                                answer = head + "Session: 7;timeout=60\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n\r\n";
-                            var bytes = Encoding.ASCII.GetBytes(answer);
-                            stream.Write(bytes, 0, bytes.Length);
-                            for (ushort seq = 1; request.StartsWith("PLAY"); seq += (ushort)frame.Length)
-                            {
-                                bytes = frame.SelectMany((payload, i) => Rtp((ushort)(seq + i), i == frame.Length - 1, payload)).ToArray();
-                                stream.Write(bytes, 0, bytes.Length);
-                                Thread.Sleep(50);
-                            }
-                        }
-                    }
-                }
-                catch (Exception) { } // the driver hung up or the test stopped the listener
-            }) { IsBackground = true }.Start();
-            return listener;
-        }
-
         private const string H264Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
             "a=fmtp:96 packetization-mode=1;profile-level-id=42001e\r\na=control:trackID=1\r\n";
 
@@ -459,7 +394,7 @@ namespace Backend.Tests
         public void H264FrameProvider5AsksTheCameraForItsRtspPortAndStreamsTheMainPath()
         {
             var requests = new List<string>();
-            var rtsp = RtspCamera2(H264Sdp, new[] { Sps, Pps, Idr }, requests);
+            var rtsp = RtspCamera(H264Sdp, new[] { Sps, Pps, Idr }, requests);
             var http = ActiPluginTests.HttpCamera(line => "Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\n", requests);
             try
             {
@@ -517,9 +452,10 @@ namespace Backend.Tests
             }
         }
 
-        // RTSP drivers of P-Z files whose plug-ins are out or in other parts' files (CiscoCameraPlugin, MacroscopPlugin19,
-        // MacroscopPlugin11, Truen.cs; SimpleRtspProvider is named by no plug-in), started on their own as a channel starts them: each asks the camera for its main
-        // stream's path (no sound) on the channel's RTSP port and hands on the H.264 key frame.
+        // RTSP drivers of the plug-ins CiscoCameraPlugin, MacroscopPlugin19, MacroscopPlugin11 and Truen.cs
+        // (SimpleRtspProvider is named by no plug-in), started on their own as a channel starts them, with the plug-in
+        // host's log of their own: each asks the camera for its main stream's path (no sound) on the channel's RTSP
+        // port and hands on the H.264 key frame.
         [Theory]
         [InlineData(typeof(SavStreamProvider), "/img/h264video.sav")]
         [InlineData(typeof(RtspStreamSource4), "/profile1")]
@@ -575,9 +511,9 @@ namespace Backend.Tests
             }
         }
 
-        // The RTSP driver of the SightCtrl API (RtspStreamProvider4), mapped to the channel's main video as its plug-ins
-        // (CameraDevicePlugin3, BewardDevicePlugin, out) map it: before connecting it reads the camera's RTSP parameters
-        // page and asks for the media path and on the port the page gives.
+        // The RTSP driver of the SightCtrl API (RtspStreamProvider4), mapped to the channel's main video as its
+        // plug-ins (CameraDevicePlugin3, BewardDevicePlugin, left out of the build) map it: before connecting it reads
+        // the camera's RTSP parameters page and asks for the media path and on the port the page gives.
         [Fact]
         public void RtspStreamProvider4StreamsTheH264OfThePathAndPortTheCamerasRtspParametersGive()
         {
@@ -640,8 +576,8 @@ namespace Backend.Tests
             Assert.Equal(554, main.GetServerRtspPort());
         }
 
-            // RTSP drivers of G-O files brought onto the built RtspFrameProvider (their base's path and port hooks under
-        // GetMediaPath/GetTcpPort, their transport lists as its connection order), started as a channel starts them:
+        // RTSP drivers on RtspFrameProvider (their base's path and port hooks under GetMediaPath/GetTcpPort, their
+        // transport lists as its connection order), started as a channel starts them with the server's plug-in host:
         // each asks the camera for its main stream's path on the channel's RTSP port and hands on the H.264 key frame.
         [Theory]
         [InlineData(typeof(MediaVideoRtspFrameProvider), "/media/video1")]
@@ -649,7 +585,7 @@ namespace Backend.Tests
         [InlineData(typeof(OptimusRtspStreamProvider), "/ch01/0")]
         [InlineData(typeof(OnvifRtspUnicastConnection), "/rtsp/unicast/DefaultProfile-01")]
         [InlineData(typeof(Mp4FrameProvider), "/video.mp4")]
-        public void RtspDriverAsksForItsMainStreamPathAndHandsOnTheKeyFrame2(Type driverType, string path)
+        public void DriverOnRtspFrameProviderAsksForItsMainStreamPathAndHandsOnTheKeyFrame(Type driverType, string path)
         {
             var stapA = new byte[] { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +

@@ -16,17 +16,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 3 (issue 30): the 006 plug-ins of files G to O, registered by the server's plug-in host, and their drivers
-    // against stand-in cameras on 127.0.0.1, a channel of each type started as the server's channel starts it.
-    //
-    // Stream/provider files M-Z of 006_MideDor/src (issues 24, 29-31), part streammz16 (session 12), against a
-    // stand-in camera on 127.0.0.1.
+    // 006's RTSP stream drivers started on their own as a channel starts them, against DevicePluginChannelTests'
+    // stand-in RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class RtspProviderTests
     {
-        // RTSP drivers of G-O files whose plug-ins are in other parts' files (CameraDevicePlugin3, ProlinePlugin,
-        // MacroscopPlugin37), started on their own as a channel starts them: each asks the camera for its main stream's
-        // path on the channel's RTSP port and hands on the H.264 key frame.
+        // RTSP drivers of the plug-ins CameraDevicePlugin3, ProlinePlugin and MacroscopPlugin37, started on their own
+        // as a channel starts them: each asks the camera for its main stream's path on the channel's RTSP port and
+        // hands on the H.264 key frame.
         [Theory]
         [InlineData(typeof(GarvolixLiveSubStream), "/GarvoLix/1/1")]
         [InlineData(typeof(LiveSdpSubStream), "/live/0/h264.sdp")]

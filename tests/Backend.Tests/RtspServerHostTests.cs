@@ -12,7 +12,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Waits on ServerContext: RtspServerHost comes into the build with ServerHost (014); then this file is renamed .cs.
+    // The server's RTSP port (RtspServerHost) serving a channel's archive to an RTSP client on 127.0.0.1, the archive
+    // handed over by stand-in archive receivers.
     public class RtspServerHostTests
     {
         static readonly byte[] Sps = { 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA8, 0x28, 0x0F, 0x64 };

@@ -16,11 +16,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
-    //
-    // The RTSP/HTTP request's credentials as the server reads them from its Authorization header.
+    // The server's RTSP side, on its classes without a running server: an RTSP URL checked against the channels and
+    // the user's rights, a client's request line classified and parsed, the credentials read from its Authorization
+    // header, and the frames packed into RTP packets (JPEG as RFC 2435 says, H.264 with FU-A fragments).
     public class RtspServerTests
     {
         // A 32x16 picture as GDI+ encodes it (baseline, 4:2:0, the standard Huffman tables).
@@ -95,9 +93,9 @@ namespace Backend.Tests
                 Assert.Throws<RtspHuffmanCoeffsException>(() => MjpegPacketizer.Packetize(memory, bytes, ref sequence, 0u, 255u, 255, 200));
         }
 
-            // Real-time frames to RTSP clients, the requests: a request line is told apart by its method (RTSP
-        // tunnelled over HTTP first), an OPTIONS request gives its address and sequence number, and without a
-        // sequence number it is a bad request.
+        // An RTSP client's request: a request line is told apart by its method (RTSP tunnelled over HTTP first),
+        // an OPTIONS request gives its address and sequence number, and without a sequence number it is a bad
+        // request.
         [Fact]
         public void AnRtspRequestIsClassifiedAndParsedAndOneWithoutCSeqIsRefused()
         {
@@ -115,7 +113,7 @@ namespace Backend.Tests
             Assert.Throws<Gardalor.ClientServer.Rtsp.Exceptions.RtspBadRequestException>(() => OptionsRequest.Parse("OPTIONS rtsp://127.0.0.1/ RTSP/1.0\r\n\r\n"));
         }
 
-            // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
+        // Real-time frames to RTSP clients: a frame's H.264 units are split at their start codes and put
         // into RTP packets, a large unit as FU-A fragments (start, middle, end; the marker on the last),
         // the sequence number advancing per packet; once the packets are sent and let go, every byte
         // goes back to the memory manager.

@@ -21,22 +21,17 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 46: the access-control integration (024): its plug-in (MiteNoDefenition, loaded by PluginFactory) registers
+    // The RusGuard access-control integration (024). Its plug-in (MiteNoDefenition, loaded by PluginFactory) registers
     // its event processor, which a channel starts with the integration's general settings: its events monitor connects
-    // to the server's network service (a stand-in on 127.0.0.1), reads the newest event and then hands on each event the
-    // server logs after it; the channel's filter passes or drops it and the channel raises the integration's event. The
-    // plug-in also hands the host its face provider factory for the external system.
-    //
-    // Issue 46 (024): the access-control server's CAN converter entities. A network converter as the server sends it
-    // (its address a USB converter's, its gateway the framework's IPAddress fields) reads through the first-commit
-    // contracts: the address kind is the converter file's UsbCanConverterAddress and the gateway the proxy's
-    // IPAddress contract (renamed apart from the framework's class, its wire name kept).
-    //
-    // Issue 46: the access-control integration (024) reads the outside system's data: the face provider factory its
-    // plug-in (MiteNoDefenition, loaded by PluginFactory) registers for the external system connects, with the
-    // integration's general settings as the host hands them (JSON), to the server's network service (a stand-in on
-    // 127.0.0.1) and lists its employee groups (the tree, flattened) and employees, and a person with the person's
-    // groups (up to the top one) and photos.
+    // to the server's network service (a stand-in on 127.0.0.1), reads the newest event and then hands on each event
+    // the server logs after it; the channel's filter passes or drops it and the channel raises the integration's event.
+    // The face provider factory the plug-in registers for the external system connects, with the integration's general
+    // settings as the host hands them (JSON), to the same service and lists its employee groups (the tree, flattened)
+    // and employees, and a person with the person's groups (up to the top one) and photos. The access-control server's
+    // CAN converter entities: a network converter as the server sends it (its address a USB converter's, its gateway
+    // the framework's IPAddress fields) reads through the contracts: the address kind is the converter file's
+    // UsbCanConverterAddress and the gateway the proxy's IPAddress contract (renamed apart from the framework's class,
+    // its wire name kept). The settings window's connection test.
     public class RusGuardTests
     {
         private sealed class Camera : ICameraServiceProvider
