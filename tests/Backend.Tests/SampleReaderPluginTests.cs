@@ -14,14 +14,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 24 (part dev24): the camera plug-ins of 006's top-level files that came in with the framework's shared
-    // names, loaded by the server's plug-in host, and a driver of one of them streaming from a stand-in camera on
-    // 127.0.0.1 through a channel of its type.
+    // The sample reader plug-in (one of 006's top-level camera plug-ins), loaded by the server's plug-in host: a channel
+    // of its type made from the server's registry plays the pictures of a folder through the camera service.
     [Collection("LogFacade.LogManager")]
     public class SampleReaderPluginTests
     {
     
-        // Files: the sample reader's channel with the VPU format plays the pictures of the folder its settings name
+        // The sample reader's channel with the VPU format plays the pictures of the folder its settings name
         // through FileWatchFrameSource, each file (named with its time, DateTime.ToBinary after the first dot) given to
         // the server's main stream as one JPEG picture, in the order and at the spacing of their times.
         [Fact]

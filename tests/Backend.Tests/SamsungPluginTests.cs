@@ -17,22 +17,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part dlinkwise26, session 26): the Samsung plug-in (CameraPlugin.cs) running through the first
-    // commit's own drivers that came in for the names it registers, from stand-in cameras on 127.0.0.1.
-    //
-    // Review (issues 29-31), part ctors31 (session 31): archive drivers the camera service could not make. A channel of
-    // each type below made through the server's registry; its camera service (003 CameraStreamProvider) makes the
-    // driver of the archive slot the server starts (PrimaryArchive, the one ArchiveMask hands the archive controller's
-    // play parameters), as the driver's (ConnectionParameters, ArchiveSubStreamParameters) constructor asks.
-    //
-    // Issues 24, 29-31 (part samsung24, session 24): the Samsung camera plug-in that came in (CameraPlugin.cs), loaded by
-    // the server's plug-in host, a channel of its Techwin type streaming from a stand-in camera on 127.0.0.1 (part
-    // devRtsp's web camera, DevicePluginChannelTests' RTSP camera).
-    //
-    // Devices 2-4 (issues 24, 29-31), part io16 (session 12): the alarm input streams, relay/alarm output controllers and
-    // the output codec reader directly in 006_MideDor/src, against a stand-in camera on 127.0.0.1.
-    //
-    // Part twins30a (issues 29-31): written classes joined to the first-commit classes that do their work.
+    // The Samsung camera plug-in (CameraPlugin.cs), loaded by the server's plug-in host, running through the drivers of
+    // the names it registers: channels of its Techwin, WiseNet and SNB/SNP/SNC types made from the server's registry
+    // stream, move and play the archive from stand-in cameras on 127.0.0.1 (StandInCameras' web camera,
+    // DevicePluginChannelTests' RTSP camera). The archive driver is the one the channel's camera service (003
+    // CameraStreamProvider) makes for the archive slot the server starts (PrimaryArchive, the one ArchiveMask hands the
+    // archive controller's play parameters), through the driver's (ConnectionParameters, ArchiveSubStreamParameters)
+    // constructor. The WiseNet alarm inputs stream and the alarm outputs controller of 006_MideDor/src are driven
+    // directly against a stand-in camera.
     [Collection("LogFacade.LogManager")]
     public class SamsungPluginTests
     {
@@ -213,8 +205,9 @@ namespace Backend.Tests
             return service.CreateStream(service.StreamClasses[ChannelStreamTypes.PrimaryArchive], ChannelStreamTypes.PrimaryArchive);
         }
 
-        // The first commit's archive slot (Samsung "Archive", Vivotek "Primary_Archive_Playback") had been renamed to
-        // MainArchiveStream, which is no archive slot: the archive was never made.
+        // The archive slot the plug-ins name (Samsung "Archive", Vivotek "Primary_Archive_Playback") is the server's
+        // PrimaryArchive slot (not MainArchiveStream, which is no archive slot): the camera service makes the archive
+        // driver there.
         [Fact]
         public void SamsungWiseNetAndVivotekMakeTheirArchiveDriverOnTheArchiveSlot()
         {
@@ -284,8 +277,8 @@ namespace Backend.Tests
             }
         }
 
-        // The WiseNet archive (part samsung30: the first-commit ArchivePlaybackStream2 the plug-in maps to its archive
-        // stream): the recorded profile's format and the timeline asked of a stand-in camera's stw-cgi on 127.0.0.1,
+        // The WiseNet archive (ArchivePlaybackStream2, which the plug-in maps to its archive stream): the recorded
+        // profile's format and the timeline asked of a stand-in camera's stw-cgi on 127.0.0.1,
         // /recording/play.smp played (its 554 mapped to the stand-in's RTSP port) from the asked time at the asked speed;
         // the speed the camera's PLAY reply gives back (Scale) replaces the asked one, and the key frame comes out
         // stamped with the asked time.
@@ -439,7 +432,7 @@ namespace Backend.Tests
         }
 
         // The Samsung WiseNet inputs stream polls the camera's eventstatus.cgi and reads its "AlarmInput.n" lines with the
-        // first-commit DigitalPortParser (the parser of the same page's "AlarmOutput.n" lines): input 2 raised when True.
+        // DigitalPortParser (the parser of the same page's "AlarmOutput.n" lines): input 2 raised when True.
         [Fact]
         public void SamsungWiseNetInputsStreamRaisesTheAlarmInputOfTheEventStatus()
         {

@@ -13,9 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug4, session 17): the SeeCom, Dynacolor (EVC), ProxisCctv and Sanetron plug-ins loaded
-    // by the server's plug-in host, an SNP AF channel streaming from a stand-in RTSP camera, the SNP AF alarm stream
-    // polling a stand-in web camera's inputs and the Sanetron PTZ driving one, on 127.0.0.1.
+    // The Sanetron plug-in loaded by the server's plug-in host: the PTZ controller of a Sanetron channel made from the
+    // server's registry, as its camera service hands it, driving a stand-in web camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SanetronPluginTests
     {

@@ -17,17 +17,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part sanyo25, session 25): the Sanyo VCC plug-in (006 MideDor.2.2.cs) loaded by the server's
-    // plug-in host; the older type's main and alternative H.264 streams are MjpegStreamProvider7 (its MultipartStreamProvider on
-    // the built HttpStreamFrameProvider): a first GET of the camera's root for its cookies, then /liveimg.cgi's server
-    // push, read by HeaderedFrameReader2 from JassunPluginTests' stand-in camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // PTZ controllers of 006_MideDor/src joined to 003's PtzControllerBase (issues 29-31), part ptz16 (session 12), against
-    // a stand-in camera on 127.0.0.1.
+    // The Sanyo VCC plug-in (006 MideDor.2.2.cs) loaded by the server's plug-in host; the older type's main and
+    // alternative H.264 streams are MjpegStreamProvider7 (its MultipartStreamProvider on the built
+    // HttpStreamFrameProvider): a first GET of the camera's root for its cookies, then /liveimg.cgi's server push, read by
+    // HeaderedFrameReader2 from a stand-in camera on 127.0.0.1. The RTSP driver of MideDor.2.2's cameras
+    // (HttpFrameProvider) and the PTZ controller CgiPtzController8 (on 003's PtzControllerBase) are made directly, as
+    // their plug-ins make them, and asked for their job against stand-in cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SanyoPluginTests
     {

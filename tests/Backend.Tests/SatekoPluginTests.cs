@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug86, session 23): the Sateko and Vidatec plug-ins (006 SatekoCameraPlugin.cs) loaded by
+    // The Sateko and Vidatec plug-ins (006 SatekoCameraPlugin.cs) loaded by
     // the server's plug-in host, and a Sateko channel's main stream played through BersanMjpegStreamProvider from a
     // stand-in RTSP camera on 127.0.0.1 (DevicePluginChannelTests' camera, the driver's port 37777 pointed at it).
     [Collection("LogFacade.LogManager")]

@@ -13,11 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 24, 29-31), part devPlug29 (session 21): the Moxa V-Port and Satvision SVI plug-ins (006 MoxaPlugin.cs,
-    // MacroscopPlugin19.cs) loaded by the server's plug-in host; channels made through the registry as the server makes
-    // them stream from DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port): the V-Port's second
-    // stream (UdpSubStream, joined to CameraStreaming.UdpStreamSource), the SVI's main stream (RtspStreamSource4); the
-    // V-Port's PTZ controller (MoxaPtzController) asks DeviceStreamsTests' web camera on 127.0.0.1.
+    // The Satvision SVI plug-in (006 MacroscopPlugin19.cs) loaded by the server's plug-in host: a channel made through the
+    // registry as the server makes it streams its main stream (RtspStreamSource4) from DevicePluginChannelTests' RTSP
+    // camera on 127.0.0.1 (its 554 mapped to the stand-in's port).
     [Collection("LogFacade.LogManager")]
     public class SatvisionPluginTests
     {

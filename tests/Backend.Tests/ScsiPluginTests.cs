@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug14, session 19): the SCSI NVR plug-in (ScsiPlugin) loaded by the server's plug-in host,
-    // its channel's live stream (RealMonitorSubStream) and its archive (DvrArchiveSubStream) made through the registry as
-    // the server makes them, against MelnonexPluginTests' stand-ins on 127.0.0.1 (DeviceStreamsTests' web camera, DevicePluginChannelTests'
-    // RTSP camera, its 554 mapped to the stand-in's port).
+    // The SCSI NVR plug-in (ScsiPlugin) loaded by the server's plug-in host, its channel's live stream
+    // (RealMonitorSubStream) and its archive (DvrArchiveSubStream) made through the registry as the server makes them,
+    // against stand-ins on 127.0.0.1 (a stand-in web camera and DevicePluginChannelTests' RTSP camera, its 554 mapped to
+    // the stand-in's port).
     [Collection("LogFacade.LogManager")]
     public class ScsiPluginTests
     {

@@ -37,31 +37,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issues 24, 31), part devPZ (session 14): files P-Z directly in 006_MideDor/src: the camera's built-in
-    // analytics events read off its metadata stream, and the archive's packed frame times.
-    //
-    // Devices 2 (issues 24, 29), part dev17a (session 13): files directly in 006_MideDor/src named [0-9A-Fa-f]*.
-    //
-    // Devices 4 (issues 24, 31), part dev17c (session 13): files P-Z directly in 006_MideDor/src: the Uniview archive
-    // search against a stand-in camera on 127.0.0.1, the SDP parser on a camera's DESCRIBE answer.
-    //
-    // Issues 31, 24 (part devPR4, session 16): the camera plug-ins of 006_MideDor/src's files P-R that came in, loaded by
-    // the server's plug-in host, each type's channel streaming from a stand-in camera on 127.0.0.1.
-    //
-    // Devices 4 (issues 24, 31), part devSZ2 (session 15): files S-Z and other signs directly in 006_MideDor/src: the
-    // drivers against stand-in cameras on 127.0.0.1, the parsers on a camera's real answers.
-    //
-    // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
-    // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 2-4 (issues 24, 29-31), part other16a (session 12): the thermal camera's face capture entry
-    // (006_MideDor/src/FaceCapture.cs, FaceCaptureRecord.cs), read from the JSON the camera sends, where the
-    // flags come as text; the 2N access unit's log subscription (AccessUnitEventMonitor) against a stand-in unit.
-    //
-    // Files M-Z of 006_MideDor/src (issues 24, 29-31), part other16b (session 12): the SDP track parsers, each
-    // on the DESCRIBE answer its camera sends.
-    //
-    // Part streamal16: 006 stream providers joined to the built stream bases, against stand-in cameras on 127.0.0.1.
+    // The SDP and RTSP reply parsers of 006_MideDor/src's camera drivers, each on the real DESCRIBE (and, where it reads
+    // one, SETUP) answer its camera sends: the video and audio tracks, their payload types, parameter sets and decoder
+    // configs, the audio set-up handed to the decoder, and the session, timeout and channels of the SETUP answer.
     public class SdpParserTests
     {
         // A camera's DESCRIBE answer (the SDP), H.264 or MPEG-4 video and one audio track.

@@ -15,12 +15,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug4, session 17): the SeeCom, Dynacolor (EVC), ProxisCctv and Sanetron plug-ins loaded
-    // by the server's plug-in host, an SNP AF channel streaming from a stand-in RTSP camera, the SNP AF alarm stream
-    // polling a stand-in web camera's inputs and the Sanetron PTZ driving one, on 127.0.0.1.
-    //
-    // Devices 2-4 (issues 29-31), part devacps13 (session 11): files directly in 006_MideDor/src (A, C, P, S) against a
-    // stand-in camera on 127.0.0.1.
+    // The SeeCom, Dynacolor (EVC), ProxisCctv and Sanetron plug-ins loaded by the server's plug-in host, and an SNP AF
+    // channel made from the registry streaming from a stand-in RTSP camera; the SNP AF alarm stream and PTZ controller of
+    // 006_MideDor/src made directly, polling a stand-in web camera's inputs and driving one, on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SeeComPluginTests
     {
@@ -29,7 +26,7 @@ namespace Backend.Tests
         private static readonly byte[] StapA = { 0x18, 0, 6, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 4, 0x68, 0xCE, 0x38, 0x80, 0, 8, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 };
 
         // The four plug-ins register their types with the server's host; a channel of the SNP AF type (its H.264 main
-        // stream, the first-commit SeeComSnpRtspStream of Plugin.2.cs) asks the camera's RTSP port (the channel's port 554) for the base path (the
+        // stream, SeeComSnpRtspStream of Plugin.2.cs) asks the camera's RTSP port (the channel's port 554) for the base path (the
         // main stream's, no "/1") and hands the key frame to the server's main stream.
         [Fact]
         public void PluginsRegisterTheirTypesAndAnSnpAfChannelStreamsTheCamerasH264()

@@ -15,16 +15,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // 081's server-info and time-sync requests, registered by ChannelModule and answered by the running server (as
-    // ChannelCommandsTests runs it).
-    //
-    // Binary requests of the ConnectionModule's processors, answered by the server's request manager on 127.0.0.1.
-    //
-    // Client-server requests of 081 that the main server registers (ChannelModule, ConnectionModule), answered by the
-    // running server (as ServerStartTests runs it). A request whose processor needs the licence is refused over HTTP
-    // without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the same
-    // request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and the
-    // drives for the archive need no licence and are answered over HTTP.
+    // 081's server-info, clock, status and drives requests that the main server registers (ChannelModule,
+    // ConnectionModule), answered by the running server (as ServerStartTests runs it) or by the server's request
+    // manager on 127.0.0.1 (as ClientServerRequestsTests runs it). A request whose processor needs the licence is refused
+    // over HTTP without a key; the server's request locator (ClientServerMgr, as a proxying locator calls it) hands the
+    // same request to its processor, which the user's rights are checked by (RequestAccessValidator). The raw status and
+    // the drives for the archive need no licence and are answered over HTTP.
     [Collection("Environment.ExitCode")]
     public class ServerInfoAndTimeRequestsTests
     {

@@ -21,15 +21,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 27: the request processors of 081's ClientServer folder, registered by the server's modules, answered by the
-    // running main server (no licence key) as a client sends them over HTTP.
-    //
-    // 081's client-server requests brought in by part r5, answered by the running server (started as the other
-    // client-server tests start it) over HTTP.
-    //
-    // The server's start path (ServiceStartup.Run): a ServiceWrapper around the application, run by
-    // CameraServiceFactory.RunService with the root module; modules register, the application is
-    // constructed and set going, and released when its run is terminated.
+    // The server's settings: the request processors of 081's ClientServer folder that read and apply them, registered
+    // by the server's modules and answered by the running main server (no licence key, started as ServerStartTests starts
+    // it) as a client sends them over HTTP; and this server's own settings as SingleServerConfigModifier saves and reads
+    // them.
     [Collection("Environment.ExitCode")]
     public class ServerSettingsTests
     {
@@ -128,9 +123,6 @@ namespace Backend.Tests
             }
         }
 
-        // The server's channel reservation (ServiceModule binds IServerReserving to ReservingService; ServerHost takes it
-        // under both): the reserved channels fill the tracker, at most the given number of channels reserve at once,
-        // and the disabled ones are counted anew from the list.
         // This server's own settings (SingleServerConfigModifier, the single-server config writer and reader that
         // SingleServerConfigModule registers): with nothing stored the port is 8080; settings made and saved through
         // it are read back after a restart (a new modifier over the same folder), stamped with the running server's

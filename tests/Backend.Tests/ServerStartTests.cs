@@ -8,14 +8,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The main server as ServiceStartup.Run starts it (build/Server's Main): the ServerHost in its ServiceWrapper, run
-    // by CameraServiceFactory over SingleServerConfigModule's modules. With no licence key (the dongle stand-ins find
-    // none) the server's own start sets the state Failed; its client-server port still answers, and the run stops and
-    // releases the host.
-    //
-    // The server's start path (ServiceStartup.Run): a ServiceWrapper around the application, run by
-    // CameraServiceFactory.RunService with the root module; modules register, the application is
-    // constructed and set going, and released when its run is terminated.
+    // The server's start path (ServiceStartup.Run, build/Server's Main): a ServiceWrapper around the application, run by
+    // CameraServiceFactory.RunService with the root module; modules register, the application is constructed and set
+    // going, and released when its run is terminated. The main server runs so: the ServerHost in its ServiceWrapper over
+    // SingleServerConfigModule's modules. With no licence key (the dongle stand-ins find none) the server's own start sets
+    // the state Failed; its client-server port still answers, and the run stops and releases the host.
     [Collection("Environment.ExitCode")]
     public class ServerStartTests
     {

@@ -20,17 +20,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 27: the request processors of 081's ClientServer folder, registered by the server's modules, answered by the
-    // running main server (no licence key) as a client sends them over HTTP.
-    //
-    // 081's binary requests of this pass, answered on the running server through its processor locator (over the wire
-    // they need the licence: 403 without a key).
-    //
-    // Part proc17 (issue 27): 081's raw "update_server" (UpdateServerProcessor, UpdateModule) and "silverlight"
-    // (SilverlightRequestProcessor, ConnectionModule), answered by the running main server.
-    //
-    // A server update package pushed in packets (PushServerUpdatePacketRequestProcessor over PushFileRequestProcessor):
-    // each packet through a new processor, as ClientServerMgr makes one a request.
+    // The server's update and licence requests of 081's ClientServer folder, registered by the server's modules and
+    // answered by the running main server (no licence key) as a client sends them over HTTP, or on the running server
+    // through its processor locator (over the wire the requests behind the licence get 403 without a key); among them
+    // the raw "update_server" (UpdateServerProcessor, UpdateModule). A server update package pushed in packets
+    // (PushServerUpdatePacketRequestProcessor over PushFileRequestProcessor): each packet through a new processor, as
+    // ClientServerMgr makes one a request.
     [Collection("Environment.ExitCode")]
     public class ServerUpdateTests
     {
@@ -181,7 +176,7 @@ namespace Backend.Tests
             }
         }
 
-            // ServiceModule registers RunServerRevertRequestProcessor over the server's ServerUpdateService (its
+        // ServiceModule registers RunServerRevertRequestProcessor over the server's ServerUpdateService (its
         // ServerUpdateController: RunRevert is the service's RevertUpdate): a user who may configure is refused while
         // no previous server folder stands beside this one (no revert possible); one who may not is refused access.
         [Fact]

@@ -26,25 +26,15 @@ using Point = System.Windows.Point;
 
 namespace Backend.Tests
 {
-    // Issue 41, part hats9: the shelf report's chart step (028's ShelfReportBuilder, ArchiveReportView.xaml.cs) and its
-    // CSV export (028's CsvReportExporter), as ShelfReport joins them to the buckets and events of ReportDataExtractor;
-    // the shelf zone editor's model (028's ShelfZonesViewModel, ChannelSettingsVM.cs).
-    //
-    // Issue 41: the hard hat (049), mask (079) and shelf fullness (087) common plug-ins, loaded by the server's plug-in host (PluginFactory),
-    // register their events; the server's event catalog describes them, and an alert tells what is missing and where.
-    //
-    // Issue 41, part hats7: the shelf editor's check of its zones before they are saved (028's ShelfImageValidator over
-    // ShelfZone and ZoneGeometryChecker): one message a failed check, naming its zones; a zone failing one check is not
-    // tried by the later ones.
-    //
-    // Issue 41, part screens11: 099's staff activity report (StaffActivityReport, WPF: its type is read, not made) is
-    // registered by the activity monitoring plug-in; the report's builder (ActivityReportBuilder, internal: reached by
-    // its name in the library) folds each zone's archived activity events into periods, which the report charts and
-    // its Excel export sums.
-    //
-    // Issue 41 (client reports): the shelf report's build step (028's ReportDataExtractor, run by ShelfReport's
-    // BuildReportInBackgroundThread): a zone's shelf state events read from the archive, cut into the report's steps,
-    // each step the share of it the shelf stood empty, its empty intervals, or no data.
+    // The shelf fullness plug-ins. The common plug-in (087), loaded by the server's plug-in host (PluginFactory),
+    // registers its events; the server's event catalog describes them, and its alert tells what is missing and where.
+    // 028's client plug-in: its analyst client, visualiser and report; the report's build step (028's ReportDataExtractor,
+    // run by ShelfReport's BuildReportInBackgroundThread: a zone's shelf state events read from the archive, cut into the
+    // report's steps, each step the share of it the shelf stood empty, its empty intervals, or no data), its chart step
+    // (028's ShelfReportBuilder, ArchiveReportView.xaml.cs) and its CSV export (028's CsvReportExporter), as ShelfReport
+    // joins them; the shelf zone editor's model (028's ShelfZonesViewModel, ChannelSettingsVM.cs) and its check of the
+    // zones before they are saved (028's ShelfImageValidator over ShelfZone and ZoneGeometryChecker): one message a
+    // failed check, naming its zones; a zone failing one check is not tried by the later ones.
     public class ShelfFullnessPluginTests
     {
         private static ZoneDescription Zone(string channelName)
@@ -138,7 +128,8 @@ namespace Backend.Tests
             Assert.Equal(Localization.Strings.Plugins.ShelfFullness.ShelfIsEmpty + ": Milk. " + Localization.Strings.Plugins.ShelfFullness.Fullness + ": 12%", text);
         }
 
-        private static ShelfZone Zone2(string name, bool withPicture, params Point[] points)
+        // A shelf zone as the editor holds it: its polygon, with or without the shelf's picture.
+        private static ShelfZone EditorZone(string name, bool withPicture, params Point[] points)
         {
             var polygon = new GUISDK.ZonePolygon(name) { Points = points.ToList() };
             var picture = withPicture ? new ImageData(4, 4, new byte[48], DateTime.MinValue, 24, 12) : null;
@@ -152,10 +143,10 @@ namespace Backend.Tests
         [Fact]
         public void ShelfValidatorNamesEachZoneUnderItsFirstFailedCheck()
         {
-            var noPicture = Zone2("Zone1", false, Square(0.1, 0.5));
-            var tooSmall = Zone2("Zone2", true, Square(0.1, 0.15));
-            var moved = Zone2("Zone3", true, Square(0.1, 0.5));
-            var good = Zone2("Zone4", true, Square(0.2, 0.6));
+            var noPicture = EditorZone("Zone1", false, Square(0.1, 0.5));
+            var tooSmall = EditorZone("Zone2", true, Square(0.1, 0.15));
+            var moved = EditorZone("Zone3", true, Square(0.1, 0.5));
+            var good = EditorZone("Zone4", true, Square(0.2, 0.6));
             var shelves = new List<ShelfZone> { noPicture, tooSmall, moved, good };
             var scaled = new List<Point[]> { Square(0.1, 0.5), Square(0.1, 0.15), Square(0.1, 0.52), Square(0.2, 0.6) };
 

@@ -11,10 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug53, session 22): the Si-Cam plug-in (SibUsPlugin) loaded by the server's plug-in host;
-    // its SC-DSxxx channel made through the registry as the server makes it, the main stream (SiCamSubStream, the built
-    // Beward RTSP stream RtspStreamProviderPrimary) asking the RTSP port of DeviceStreamsTests' stand-in web camera and playing
-    // DevicePluginChannelTests' stand-in RTSP camera on that port, all on 127.0.0.1.
+    // The Si-Cam plug-in (SibUsPlugin) loaded by the server's plug-in host; its SC-DSxxx channel made through the registry
+    // as the server makes it, the main stream (SiCamSubStream, the built Beward RTSP stream RtspStreamProviderPrimary)
+    // asking the RTSP port of a stand-in web camera and playing DevicePluginChannelTests' stand-in RTSP camera on that
+    // port, all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SiCamPluginTests
     {

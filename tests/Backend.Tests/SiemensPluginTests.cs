@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31), part dev5pz (session 10): plug-ins of 006_MideDor/src from P to Z brought in this round,
-    // registered by the server's plug-in host, a channel of their type against stand-in cameras on 127.0.0.1.
+    // The Siemens CCMS plug-in of 006_MideDor/src, registered by the server's plug-in host: a channel of its type
+    // streaming from stand-in cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SiemensPluginTests
     {

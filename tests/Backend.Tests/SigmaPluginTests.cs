@@ -14,24 +14,14 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part collapse31a, session 31): the Sigma plug-in's camera service (DevTypeRegistrar), as the server's
-    // plug-in host builds it for a channel, gives each of the four stream slots the driver of its own stream's format:
-    // the first commit's Main/Sub take the main stream's format and Aux/SubAux the alternative one's. Sub had been
-    // folded into ExtraStream (Aux's slot), so the main stream's secondary slot (PrimarySecondary, where the server's
-    // CameraService puts the main stream's sound) had no driver.
-    //
-    // Issues 24, 29-31 (part devPlug46, session 22): the Sigma plug-in (SigmaPlugin, its type registered by
-    // DevTypeRegistrar) loaded by the server's plug-in host, and an ivs01 channel's MJPEG main stream (MjpegFrameSource2
-    // on MicroDigitalSourceBase, on 003's HttpMediaStreamProviderBase) from a stand-in MicroDigital device on 127.0.0.1:
-    // its /admin/sysinfo.asp names a recorder, its fwstream.cgi answers parts of a 50-byte frame header and a JPEG. The
-    // Aksilium plug-in (AksiliumPlugin, its base model registered by CameraTypeRegistration) and that model's device
-    // archive (ArchiveFragmentProvider11 over ArchiveFileQuery) listing the record files of a stand-in DVRIP device's file
-    // query on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The Sigma plug-in (SigmaPlugin, its type registered by DevTypeRegistrar) loaded by the server's plug-in host. Its
+    // camera service, as the host builds it for a channel, gives each of the four stream slots the driver of its own
+    // stream's format: Main/Sub take the main stream's format and Aux/SubAux the alternative one's (Sub is the main
+    // stream's secondary slot, PrimarySecondary, where the server's CameraService puts the main stream's sound, not
+    // ExtraStream, Aux's slot). An ivs01 channel's MJPEG main stream (MjpegFrameSource2 on MicroDigitalSourceBase, on
+    // 003's HttpMediaStreamProviderBase) plays from a stand-in MicroDigital device on 127.0.0.1: its /admin/sysinfo.asp
+    // names a recorder, its fwstream.cgi answers parts of a 50-byte frame header and a JPEG. The channel's PTZ and
+    // outputs, through the channel the plug-in makes from the server's registry, drive a stand-in on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SigmaPluginTests
     {

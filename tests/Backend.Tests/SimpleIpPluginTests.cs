@@ -12,9 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part simpleip2, session 25): the SimpleIP plug-in (SimpleIpPlugin.cs) loaded by the server's
-    // plug-in host; an SPC-(6xx,7xx) [new] channel made through the registry as the server makes it streams from
-    // DeviceStreamsTests' web cameras on 127.0.0.1: the port its /content/advc.asp page gives, then the picture read there.
+    // The SimpleIP plug-in (SimpleIpPlugin.cs) loaded by the server's plug-in host; its channels made through the
+    // registry as the server makes them stream from stand-in web cameras on 127.0.0.1: an SPC-(6xx,7xx) [new] channel
+    // from the port its /content/advc.asp page gives, then the picture read there; an SPCHD-2xx channel from the
+    // camera's MPEG-4 script.
     [Collection("LogFacade.LogManager")]
     public class SimpleIpPluginTests
     {

@@ -18,18 +18,12 @@ using Strings = Localization.Strings;
 
 namespace Backend.Tests
 {
-    // Issue 40: the detectors' plug-ins, loaded by the server's plug-in host (PluginFactory), run by a channel's analyser
-    // (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded pictures made here.
-    //
-    // Issue 40 (part detect17): the tampering plug-in (082's TamperingPlugin), loaded by the server's plug-in host from
-    // the library, registers beside its analyst (run in PluginHostTests) its visualiser and its settings client (102's
-    // TamperingAnalystClient, whose window edits a TamperingSettingsViewModel). The window and the visualiser draw with
-    // WPF, which does not run under Mono.
-    //
-    // Issue 40 (part detect7): the client plug-ins of motion blur (046's MotionBlurPlugin) and smoke and fire (103's
-    // SmokeFireDetectorClientPlugin), loaded by the server's plug-in host from the library, register their analyst
-    // clients and visualizers for their analysts. Their settings windows and visualizers draw with WPF, which does not
-    // run under Mono.
+    // The smoke and fire detector plug-ins. The analyst, loaded by the server's plug-in host (PluginFactory), is run by a
+    // channel's analyser (wired as ServerHost.InitOneChannel wires one with the server's motion detector) on decoded
+    // pictures made here (AnalysedChannel and Scene, which the other detectors' tests use too). The client plug-in
+    // (103's SmokeFireDetectorClientPlugin), loaded by the server's plug-in host from the library, registers its analyst
+    // client and visualizers for the analyst; its warning view model keeps the reported statuses. The settings window and
+    // the visualizers draw with WPF, which does not run under Mono.
     public class SmokeFireDetectorPluginTests
     {
         internal const int Width = 64, Height = 48;

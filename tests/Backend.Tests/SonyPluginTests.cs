@@ -16,18 +16,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issue 24), part dev24p (session 18): the detection poller of ObjectDetectionProvider.2.cs on the built
-    // HttpStreamSourceBase (the GET of /command/mddata.cgi cut between CR LF CR LF and "--") and JpegImageProvider.cs on
-    // the built HttpMediaStreamProviderBase (a multipart GET of /image1 or /image2), against part dev24j's stand-in
-    // camera on 127.0.0.1, which serves the request lines it is given and answers any other with 404.
-    //
-    // Issues 24, 29-31 (part mp30, session 24): the Sony plug-in (006 MacroscopPlugin30) loaded by the server's plug-in
-    // host, and a channel of its SNC type streaming H.264 from a stand-in camera on 127.0.0.1 through SncCameraStream.
+    // The Sony plug-in (006 MacroscopPlugin30) loaded by the server's plug-in host, and a channel of its SNC type
+    // streaming H.264 from a stand-in camera on 127.0.0.1 through SncCameraStream. The Sony drivers made directly: the
+    // detection poller of ObjectDetectionProvider.2.cs on the built HttpStreamSourceBase (the GET of /command/mddata.cgi
+    // cut between CR LF CR LF and "--") and JpegImageProvider.cs on the built HttpMediaStreamProviderBase (a multipart GET
+    // of /image1 or /image2), against StandInCameras' camera on 127.0.0.1, which serves the request lines it is given
+    // and answers any other with 404.
     [Collection("LogFacade.LogManager")]
     public class SonyPluginTests
     {
-        // A camera without zones: the provider posts its default zone (key "1", the whole picture); a streamed part
-        // naming zone 1 with a count above zero comes out as motion in that zone.
+        // The connection of a channel to the stand-in camera, with the server's basic plug-in set up.
         private static ConnectionParameters Camera(System.Net.Sockets.TcpListener camera)
         {
             new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24p-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
@@ -71,6 +69,8 @@ namespace Backend.Tests
             }
         }
 
+        // A camera without zones: the provider posts its default zone (key "1", the whole picture); a streamed part
+        // naming zone 1 with a count above zero comes out as motion in that zone.
         [Fact]
         public void ObjectDetectionProviderReportsMotionInTheDefaultZoneItPosted()
         {
@@ -120,7 +120,7 @@ namespace Backend.Tests
 
         // A stand-in camera: answers the first request with a multipart reply whose parts are the given H.264 access
         // units, typed video/h264, and keeps the connection open.
-        private static TcpListener Camera2(List<string> requests, params byte[][] parts)
+        private static TcpListener H264Camera(List<string> requests, params byte[][] parts)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -166,7 +166,7 @@ namespace Backend.Tests
         {
             var au = new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0x00, 0x1E, 0x95, 0xA0, 0, 0, 0, 1, 0x68, 0xCE, 0x38, 0x80, 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
             var requests = new List<string>();
-            var camera = Camera2(requests, au, au);
+            var camera = H264Camera(requests, au, au);
             var chDef = new SecChannel
             {
                 Id = Guid.NewGuid(), Name = "cam", DevTypeId = SncType, Ip = "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port,

@@ -144,7 +144,7 @@ namespace Backend.Tests
             Assert.Equal(new short[] { 3250, 6430 }, new[] { BitConverter.ToInt16(pcm, 0), BitConverter.ToInt16(pcm, 318) });
         }
 
-            // A camera's MPEG audio frame (layer II, 32 kHz mono, 32 kbit/s: a 1 kHz tone) is decoded through the native
+        // A camera's MPEG audio frame (layer II, 32 kHz mono, 32 kbit/s: a 1 kHz tone) is decoded through the native
         // MP3 codec into 16-bit PCM; the frame takes its rate and channels from what the codec found in it.
         [Fact]
         public void MpegAudioFrameIsDecodedThroughTheMp3Codec()
@@ -172,7 +172,7 @@ namespace Backend.Tests
             }
         }
 
-            // A camera's AAC sound as RTP brings it (RFC 3640): the SDP's config (AAC LC, 16 kHz, mono) gives the stream's
+        // A camera's AAC sound as RTP brings it (RFC 3640): the SDP's config (AAC LC, 16 kHz, mono) gives the stream's
         // format, the payload's AU header gives the access unit (here a 1 kHz tone), and the AAC codec decodes it to
         // 16-bit PCM.
         [Fact]
@@ -211,7 +211,7 @@ namespace Backend.Tests
             }
         }
 
-            // Sound for a camera that takes G.711 mu-law is encoded in portions of 160 bytes (20 ms); a camera's G.711
+        // Sound for a camera that takes G.711 mu-law is encoded in portions of 160 bytes (20 ms); a camera's G.711
         // decoding of a portion gives the sound back within the codec's rounding.
         [Fact]
         public void SoundForTheCameraIsEncodedToG711InPortions()

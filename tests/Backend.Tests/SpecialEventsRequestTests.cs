@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 6 (part ev2): a client's search of the archive's saved events (SpecialEventsRequest, and of the unified log,
+    // A client's search of the archive's saved events (SpecialEventsRequest, and of the unified log,
     // UnifiedLogEventsRequest, as the client's events reader sends them) reaches the server's processors, registered by
     // the archive module, which ask the server's archive (ArchiveReader.FindSpecialEvents/FindUnifiedLogEvents: the
     // events database's query) for the saved events.

@@ -12,13 +12,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part spez24, session 24): the SpezVision plug-in (006 SpezVisionPlugin.cs) loaded by the server's
-    // plug-in host registers its seven types; its SVI-101 type picks each stream's driver by that stream's format, the
-    // detection stream following the second stream's: with an H.264 main and an MJPEG second stream, the main stream (the
-    // server's SubStreamA) is the VDG HTTP stream H264CameraSource, read from DeviceStreamsTests' web camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part misc26a, session 26): the first commit's own drivers joined to the plug-ins that name them, each
-    // streamed through the plug-in as the server's plug-in host registers it, from a stand-in camera on 127.0.0.1.
+    // The SpezVision plug-in (006 SpezVisionPlugin.cs) loaded by the server's plug-in host registers its seven types; each
+    // type's drivers are streamed through the plug-in as the host registers it, from a stand-in web camera on 127.0.0.1.
+    // Its SVI-101 type picks each stream's driver by that stream's format, the detection stream following the second
+    // stream's: with an H.264 main and an MJPEG second stream, the main stream (the server's SubStreamA) is the VDG HTTP
+    // stream H264CameraSource; the SVI-x4xx reads its inputs and motion through the ONVIF event stream.
     [Collection("LogFacade.LogManager")]
     public class SpezVisionPluginTests
     {
@@ -99,7 +97,7 @@ namespace Backend.Tests
             }
         }
 
-        // Part r6 (session 38): the SVI-x4xx (an ONVIF-found IPC) reads its inputs and motion, its IO and MdStream slots,
+        // The SVI-x4xx (an ONVIF-found IPC) reads its inputs and motion, its IO and MdStream slots,
         // through the ONVIF event stream OnvifLiveStream; its video stays the vendor's RTSP driver.
         [Fact]
         public void SviX4xxInputsAndMotionSlotsTakeTheOnvifEventStream()

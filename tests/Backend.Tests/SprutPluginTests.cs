@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4, part devpz (issue 31, session 8): 006 plug-ins of files P to Z loaded by the server's plug-in host,
-    // their drivers against stand-in devices on 127.0.0.1.
+    // The Sprut plug-in (006 SprutDevicePlugin) loaded by the server's plug-in host: a channel of its SR-series type
+    // streaming sound from a stand-in device on 127.0.0.1 through the type's driver.
     [Collection("LogFacade.LogManager")]
     public class SprutPluginTests
     {

@@ -12,10 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug75, session 23): the ST plug-in (MacroscopPlugin35, 06AD2EAC-...) and the ABUS plug-in
-    // (AbusTvipPlugin) loaded by the server's plug-in host; a channel of the ST-series (ONVIF) type and of the TVIP type made
-    // through the registry as the server makes it, against OnvifPluginTests' stand-in ONVIF camera and DevicePluginChannelTests'
-    // RTSP camera on 127.0.0.1 (ports 0).
+    // The ST plug-in (MacroscopPlugin35, 06AD2EAC-...) loaded by the server's plug-in host; a channel of its ST-series
+    // (ONVIF) type made through the registry as the server makes it, against OnvifPluginTests' stand-in ONVIF camera and
+    // DevicePluginChannelTests' RTSP camera on 127.0.0.1 (ports 0).
     [Collection("LogFacade.LogManager")]
     public class StPluginTests
     {

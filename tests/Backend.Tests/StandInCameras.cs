@@ -32,7 +32,7 @@ namespace Backend.Tests
             return Camera(requests, "video/h264", JassunPluginTests.StartCode.Concat(JassunPluginTests.Sps).Concat(JassunPluginTests.StartCode).Concat(JassunPluginTests.Pps).Concat(JassunPluginTests.StartCode).Concat(JassunPluginTests.Idr).ToArray(), served);
         }
 
-        // The same camera sending `part` of `contentType` over and over (part dev24k's JPEG stream too).
+        // The same camera sending `part` of `contentType` over and over.
         internal static TcpListener Camera(List<string> requests, string contentType, byte[] part, string[] served)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -231,7 +231,7 @@ namespace Backend.Tests
             return listener;
         }
 
-            // A camera's web server on 127.0.0.1: reads each request with its body (one a connection) and answers with the
+        // A camera's web server on 127.0.0.1: reads each request with its body (one a connection) and answers with the
         // body that answer gives for the request line and body.
         internal static TcpListener HttpCamera(Func<string, string, string> answer, List<string> requests)
         {

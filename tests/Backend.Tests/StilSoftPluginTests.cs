@@ -13,10 +13,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug45, session 22): the SDP plug-in (SdpDevicePlugin, 134A74E8-...) loaded by the server's
-    // plug-in host with the ISAPI registrar (CameraRegistrar.2.cs) its SDP-825 version 2 type goes through; a channel of
-    // that type made through the registry as the server makes it, against PsiaPluginTests' stand-ins on 127.0.0.1 (the web
-    // camera of DigitalOutputsControllerTests, the RTSP camera of DevicePluginChannelTests).
+    // The SDP plug-in (SdpDevicePlugin, 134A74E8-...) loaded by the server's plug-in host with the ISAPI registrar
+    // (CameraRegistrar.2.cs) its SDP-825 version 2 type goes through; a channel of that type made through the registry as
+    // the server makes it, against stand-ins on 127.0.0.1 (StandInCameras' web camera, DevicePluginChannelTests' RTSP
+    // camera).
     [Collection("LogFacade.LogManager")]
     public class StilSoftPluginTests
     {

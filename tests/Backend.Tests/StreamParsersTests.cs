@@ -32,18 +32,15 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part basic9 (issues 23, 24): 003's fuller BasicPlugin, loaded by the server's plug-in host, registers all the
-    // camera built-in analytics' events; the camera log and host factory holders are one under both names.
-    //
-    // Files G-O directly in 006_MideDor/src (issues 24, 30), part dev17b (session 13).
-    //
-    // Devices (issue 24), part dev24l (session 17): MideDor15's PrefixedChunkParser on 003's FrameParserBase (its
-    // ChunkParserBase), its StreamParserParameters on ParserParameters (its IChunkSource), made by the parser factory
-    // as the plate provider makes it and read from part dev24j's stand-in camera on 127.0.0.1.
-    //
-    // Devices 4 (issue 31, with 24), part devPZ3 (session 15): the stream readers and packet parsers of 006_MideDor/src
-    // (P-R) that came in: the frame reader that hands on each read whole, the B-series camera's packet, frame and
-    // frame-descriptor headers and the audio descriptor they read, each over a camera's bytes laid out as they parse them.
+    // The stream parsers and readers that cut a camera's bytes into frames and packets, each over a camera's bytes laid
+    // out as they parse them or read from a stand-in camera on 127.0.0.1: MJPEG over HTTP (multipart parts by
+    // Content-Length or boundary), raw JPEG streams cut at their markers, the RTSP MJPEG providers' frame assembler, the
+    // custom header packet parser and the chunk splitter; MideDor15's PrefixedChunkParser on 003's FrameParserBase
+    // (its ChunkParserBase), its StreamParserParameters on ParserParameters (its IChunkSource), made by the parser factory
+    // as the plate provider makes it; the stream readers of 006_MideDor/src (the frame reader that hands on each read
+    // whole, the delimited reader, the tagged motion block). The streams and parsers take their memory manager and camera
+    // log from 003's BasicPlugin as the server's plug-in host loads it; the camera log and host factory holders are one
+    // under both names.
     [Collection("LogFacade.LogManager")]
     public class StreamParsersTests
     {
@@ -375,7 +372,7 @@ namespace Backend.Tests
             Assert.Equal((byte)200, next.Buffer[next.BeginOffset]);
         }
 
-        private static byte[] Part2(string headers, byte[] body)
+        private static byte[] PartWithHeaders(string headers, byte[] body)
         {
             return Encoding.ASCII.GetBytes(headers).Concat(body).Concat(Encoding.ASCII.GetBytes("\r\n")).ToArray();
         }
@@ -387,8 +384,8 @@ namespace Backend.Tests
         {
             var one = new byte[] { 0xFF, 0xD8, 1, 2, 0xFF, 0xD9 };
             var two = Enumerable.Range(0, 300000).Select(i => (byte)i).ToArray();
-            var bytes = Part2("--myboundary\r\nContent-Type: image/jpeg\r\nContent-Length: 6\r\n\r\n", one)
-                .Concat(Part2("--myboundary\r\nContent-Type: image/jpeg\r\nDataLen: 300000\r\n\r\n", two)).ToArray();
+            var bytes = PartWithHeaders("--myboundary\r\nContent-Type: image/jpeg\r\nContent-Length: 6\r\n\r\n", one)
+                .Concat(PartWithHeaders("--myboundary\r\nContent-Type: image/jpeg\r\nDataLen: 300000\r\n\r\n", two)).ToArray();
             var reader = new MjpegFrameReader(new MemoryStream(bytes));
 
             Assert.Equal(one, reader.ReadSegment());

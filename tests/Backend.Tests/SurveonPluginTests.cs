@@ -17,19 +17,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug44, session 22): the Surveon and Easyn plug-ins (SurveonDevicePlugin, EasynDevicePlugin)
-    // loaded by the server's plug-in host; a channel of each made through the registry as the server makes it, streaming
-    // from a stand-in camera on 127.0.0.1: a Surveon CAM-1320's main stream (ValidatedMotionStreamProvider over
-    // TcpStreamSession; AvtechPluginTests' web server with the Surveon login, and the camera's TCP video port it names), an Easyn
-    // F series' main stream (FSeriesStreamer, the H3 series' RTSP tunnelled in one HTTP GET).
-    //
-    // Devices 2 (issues 29, 24), part devAF4 (session 16): files 0-9 and A-F directly in 006_MideDor/src: the drivers
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The Surveon and Easyn plug-ins (SurveonDevicePlugin, EasynDevicePlugin) loaded by the server's plug-in host; a
+    // Surveon CAM-1320 channel made through the registry as the server makes it streams from stand-ins on 127.0.0.1 (its
+    // main stream ValidatedMotionStreamProvider over TcpStreamSession: StandInCameras' web server with the Surveon login,
+    // and the camera's TCP video port it names). The Surveon drivers made directly: the CAM-1301's RTSP stream and the
+    // CAM-1320's built-in motion read off the video's SEI units.
     [Collection("LogFacade.LogManager")]
     public class SurveonPluginTests
     {

@@ -11,11 +11,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug76, session 23): the SyleBex plug-in (006 MacroscopPlugin20.cs) loaded by the server's
-    // plug-in host with its six types; a CO-PRO channel made through the registry as the server makes it: its main stream
-    // (SyleBexStreamProvider, on 003's RtspFrameProvider through the Surveon camera client) asks AvtechPluginTests' stand-in
-    // web camera for the stream's name and the RTSP port, then plays that path from DevicePluginChannelTests' stand-in
-    // RTSP camera, both on 127.0.0.1.
+    // The SyleBex plug-in (006 MacroscopPlugin20.cs) loaded by the server's plug-in host with its six types; a CO-PRO
+    // channel made through the registry as the server makes it: its main stream (SyleBexStreamProvider, on 003's
+    // RtspFrameProvider through the Surveon camera client) asks a stand-in web camera for the stream's name and the RTSP
+    // port, then plays that path from DevicePluginChannelTests' stand-in RTSP camera, both on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class SyleBexPluginTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug61, session 22): the TFortis plug-in (TFortisPlugin) loaded by the server's plug-in
+    // The TFortis plug-in (TFortisPlugin) loaded by the server's plug-in
     // host; its TELEPORT-1 channel made through the registry as the server makes it, the main stream (LiveFrameSubStream,
     // on RtspFrameProvider) playing DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]

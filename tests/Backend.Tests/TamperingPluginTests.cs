@@ -8,7 +8,7 @@ using Strings = Localization.Strings;
 
 namespace Backend.Tests
 {
-    // Issue 40 (part detect17): the tampering plug-in (082's TamperingPlugin), loaded by the server's plug-in host from
+    // The tampering plug-in (082's TamperingPlugin), loaded by the server's plug-in host from
     // the library, registers beside its analyst (run in PluginHostTests) its visualiser and its settings client (102's
     // TamperingAnalystClient, whose window edits a TamperingSettingsViewModel). The window and the visualiser draw with
     // WPF, which does not run under Mono.

@@ -18,22 +18,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug77, session 23): the Tantos plug-in (TantosPlugin) loaded by the server's plug-in host;
-    // its TSi-(Be,De,Vn,Dn) type's stream (TantosRealTimeStream, on the built RtspFrameProvider) made through the registry
-    // as the server makes it, against DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1; the multi type's inputs
-    // stream (GARVOLIX_IPC43WDN_AlarmSubStream, written) against DeviceStreamsTests' stand-in web camera; the TSi-(Be,De,Vn,Dn)
-    // motion stream (TantosBeDeVnDnAlarmSubStream, written) against a stand-in of the camera's /tdkcgi.
-    //
-    // Devices (issues 24, 29-31), part dev15 (session 12): the UDP device finders of 006_MideDor/src on 003's
-    // UdpDeviceFinderBase, each against a stand-in camera on 127.0.0.1 (the finders' own ports, fixed by their code).
-    //
-    // Devices 2 (issues 29, 24), part devAF4 (session 16): files 0-9 and A-F directly in 006_MideDor/src: the drivers
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part shells25, session 25): the written classes that did no work, joined to the built classes doing
-    // it or mended, each through the channel its plug-in makes from the server's registry (or its driver), against
-    // stand-ins on 127.0.0.1: the Sigma PTZ and outputs, the Cisco CIVS-IPC-2935's, the Dallmeier DDZ's, the Tantos SDW's and
-    // the Qihan camera's PTZ.
+    // The Tantos plug-in (TantosPlugin) loaded by the server's plug-in host; its TSi-(Be,De,Vn,Dn) type's stream
+    // (TantosRealTimeStream, on the built RtspFrameProvider) made through the registry as the server makes it, against
+    // DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1; the multi type's inputs stream
+    // (GARVOLIX_IPC43WDN_AlarmSubStream) against a stand-in web camera; the TSi-(Be,De,Vn,Dn) motion stream
+    // (TantosBeDeVnDnAlarmSubStream) and its event subscription against a stand-in of the camera's /tdkcgi; the sound
+    // uplink, the inputs helper and the TSi-SDW's PTZ (through the channel the plug-in makes from the server's registry),
+    // each against a stand-in on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class TantosPluginTests
     {

@@ -11,14 +11,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part hisharp33, session 33): the fuller HI SHARP plug-in (DeviceRegistrationPlugin2, id 0F60EB20, the
-    // built HiSharpPlugin's now out as its repeat) loaded by the server's plug-in host, and its DVR fw 1.0.x type's live
-    // (NvrLiveSubStream) and archive (TimezoneArchiveStream) streams against stand-in recorders on 127.0.0.1; the TecSec
-    // plug-in (TecSecPlugin.2.cs) under its own id and its xx-E3 channel against a stand-in board.
+    // The TecSec plug-in (TecSecPlugin.2.cs) loaded by the server's plug-in host under its own id, and its xx-E3 channel,
+    // made through the registry as the server makes it, against a stand-in board on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class TecSecPluginTests
     {
-        // The TecSec plug-in (TecSecPlugin.2.cs) comes in under a plug-in id of its own beside the built Uniview plug-in
+        // The TecSec plug-in (TecSecPlugin.2.cs) loads under a plug-in id of its own beside the built Uniview plug-in,
         // whose id its file carried (1BF6D3DF); its xx-E3 channel in the type's MJPEG format plays the board's /jpeg
         // through the Dynacolor driver it names, its H4/H5 type is the Uniview registrar's.
         [Fact]

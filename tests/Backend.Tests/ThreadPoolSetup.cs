@@ -13,12 +13,12 @@ namespace System.Runtime.CompilerServices
 namespace Backend.Tests
 {
     // The whole suite runs in one process, where the servers of many tests keep pool threads waiting in their listener
-    // and collector loops; Mono's pool adds threads slowly, so a later test's requests could starve and the run hang
-    // (seen in full runs under load). The pool starts with enough threads for the suite. The servers of the suite's
-    // tests all answer on one port (8080), and the process's clients share its connections: a request that an earlier
-    // test's poller or stream still holds open can keep later tests' requests waiting for one of the two connections a
-    // host:port gets by default until they time out (a whole run's server tests timed out once, in an order of the
-    // classes that xunit draws anew each run), so the process may open as many as its tests need.
+    // and collector loops; Mono's pool adds threads slowly, so under load a later test's requests could starve and the
+    // run hang. The pool starts with enough threads for the suite. The servers of the suite's tests all answer on one
+    // port (8080), and the process's clients share its connections: a request that an earlier test's poller or stream
+    // still holds open can keep later tests' requests waiting for one of the two connections a host:port gets by default
+    // until they time out (whether it does hangs on the order of the classes, which xunit draws anew each run), so the
+    // process may open as many as its tests need.
     internal static class ThreadPoolSetup
     {
         private static Timer versionReset;
@@ -30,9 +30,9 @@ namespace Backend.Tests
             System.Net.ServicePointManager.DefaultConnectionLimit = 512;
             // Mono's web client keeps the HTTP version a host:port last answered with (its ServicePoint, kept until it has
             // been idle for 100 s) and asks with HTTP/1.0 after a 1.0 answer. Many stand-in cameras answer HTTP/1.0 and the
-            // tests' listeners take ports the system hands out anew, so a later test's camera on a reused port got an
-            // HTTP/1.0 request (one test in each of the last full runs). A shorter idle time races the runtime's own
-            // clean-up against a driver's next poll; instead a point with no connection open forgets a 1.0 answer.
+            // tests' listeners take ports the system hands out anew, so a later test's camera on a reused port would get
+            // an HTTP/1.0 request. A shorter idle time races the runtime's own clean-up against a driver's next poll;
+            // instead a point with no connection open forgets a 1.0 answer.
             var points = typeof(System.Net.ServicePointManager).GetField("servicePoints", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null) as IDictionary;
             var setVersion = typeof(System.Net.ServicePoint).GetMethod("SetVersion", BindingFlags.NonPublic | BindingFlags.Instance);
             if (points != null && setVersion != null)
@@ -52,9 +52,9 @@ namespace Backend.Tests
                     }
                 }, null, 100, 100);
             // Device streams are stopped with Thread.Abort, and 081's RTSP logs (Logger, RtspLogger) are made on first use
-            // by a Lazy that keeps the exception it met: a stream aborted while it made them left every later RTSP log call
-            // of the process throwing that abort (nine device classes failed so in one full run, in an order xunit drew).
-            // The logs are made before any test.
+            // by a Lazy that keeps the exception it met: a stream aborted while it made them would leave every later RTSP
+            // log call of the process throwing that abort (in whichever device classes xunit's order puts after it). The
+            // logs are made before any test.
             Logger.WriteDebug("Tests start");
             Logger.Warning("Tests start");
             RtspLogger.LogDebug("Tests start");

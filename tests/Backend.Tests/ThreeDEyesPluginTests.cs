@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug64, session 22): the 3DEyes plug-in (006 ThreeDEyesPlugin.cs) loaded by the server's
-    // plug-in host; its channel made through the registry as the server makes it: the main stream (OnvifStream) reads the
-    // RTSP port off the camera's /Management/port.asp page (DeviceStreamsTests' stand-in web camera) and plays
-    // DevicePluginChannelTests' stand-in RTSP camera's first profile there; all on 127.0.0.1.
+    // The 3DEyes plug-in (006 ThreeDEyesPlugin.cs) loaded by the server's plug-in host; its channel made through the
+    // registry as the server makes it: the main stream (OnvifStream) reads the RTSP port off the camera's
+    // /Management/port.asp page (a stand-in web camera) and plays DevicePluginChannelTests' stand-in RTSP camera's first
+    // profile there; all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ThreeDEyesPluginTests
     {

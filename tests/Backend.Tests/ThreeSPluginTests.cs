@@ -16,13 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part threes34, session 34): the 3S plug-in (ThreeSDevicePlugin, N10xx) loaded by the server's plug-in
-    // host; an N10xx channel made through the registry as the server makes it, its drivers (H264MotionStreamSource,
-    // MjpegStreamSource on 003's RtspFrameProvider) reading the RTSP port off a stand-in web camera's param.cgi and playing
-    // DevicePluginChannelTests' stand-in RTSP camera there, and its inputs stream (ThreeS_IOSubStream) polling the web camera.
-    //
-    // Devices 2-4 (issues 24, 29-31), part io16 (session 12): the alarm input streams, relay/alarm output controllers and
-    // the output codec reader directly in 006_MideDor/src, against a stand-in camera on 127.0.0.1.
+    // The 3S plug-in (ThreeSDevicePlugin, N10xx) loaded by the server's plug-in host; an N10xx channel made through the
+    // registry as the server makes it, its drivers (H264MotionStreamSource, MjpegStreamSource on 003's RtspFrameProvider)
+    // reading the RTSP port off a stand-in web camera's param.cgi and playing DevicePluginChannelTests' stand-in RTSP
+    // camera there, and its inputs stream (ThreeS_IOSubStream) polling the web camera; the plug-in's relay output
+    // controller of 006_MideDor/src made directly, against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ThreeSPluginTests
     {

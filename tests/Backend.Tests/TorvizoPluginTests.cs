@@ -19,19 +19,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part torvizo25, session 25): the Torvizo plug-in (MacroscopPlugin2.cs) loaded by the server's
-    // plug-in host; a V-series channel made through the registry as the server makes it, its driver (Port80TorvizoStream
-    // on TorvizoStreamBase) logging in to a stand-in camera on 127.0.0.1 over the vendor's TCP protocol
-    // ("code^fields$$boundary\r\n" messages) and handing on the H.264 of its video messages.
-    //
-    // Devices (issue 24), part cam11 (session 11): the DevCon/<vendor> drivers of 006_MideDor/src/MideDor, each against a
-    // stand-in camera on 127.0.0.1 that answers one GET with a multipart reply of the given parts.
-    //
-    // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
-    // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
-    //
-    // Stream/provider files M-Z of 006_MideDor/src (issues 24, 29-31), part streammz16 (session 12), against a
-    // stand-in camera on 127.0.0.1.
+    // The Torvizo plug-in (MacroscopPlugin2.cs) loaded by the server's plug-in host; a V-series channel made through the
+    // registry as the server makes it, its driver (Port80TorvizoStream on TorvizoStreamBase) logging in to a stand-in
+    // camera on 127.0.0.1 over the vendor's TCP protocol ("code^fields$$boundary\r\n" messages) and handing on the H.264 of
+    // its video messages. The Torvizo classes of 006_MideDor/src made directly: the device finder against a stand-in
+    // camera on 127.0.0.1, the discovery verifier on a device's discovery answer, and the RTSP stream of the plug-in's
+    // sub-streams against a stand-in RTSP camera.
     [Collection("LogFacade.LogManager")]
     public class TorvizoPluginTests
     {
@@ -166,7 +159,7 @@ namespace Backend.Tests
             lock (requests) Assert.Contains("103^0^0$$boundary\r\n180^0^0$$boundary\r\n", requests.ToString());
         }
 
-            // Torvizo V-Series finder (on 003's UdpDeviceFinderBase): broadcasts the vendor's query to UDP 10000 from port
+        // Torvizo V-Series finder (on 003's UdpDeviceFinderBase): broadcasts the vendor's query to UDP 10000 from port
         // 9999 (the finder's own ports); a camera answering with its web and video ports is found with both.
         [Fact]
         public void TorvizoFinderFindsACameraAnsweringTheBroadcastQueryWithItsPorts()

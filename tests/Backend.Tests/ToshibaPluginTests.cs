@@ -13,9 +13,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 3 (issue 30), part devgo (session 8): the 006 plug-ins of files G to O brought in this round, registered by
-    // the server's plug-in host, a channel of each type started as the server starts it against a stand-in camera on
-    // 127.0.0.1.
+    // The Toshiba plug-in of 006 (MideDor.9.cs, ToshibaPlugin), registered by the server's plug-in host: a channel of its
+    // IK-WB0X type started as the server starts it against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ToshibaPluginTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 38: the tracker plug-in (056), loaded by the server's plug-in host, follows objects on a channel's pictures.
+    // The tracker plug-in (056), loaded by the server's plug-in host, follows objects on a channel's pictures.
     public class TrackerPluginTests
     {
         private const int Width = 64, Height = 48;

@@ -4,9 +4,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 38: the client plug-ins of tracking (106's TrackingPlugin, id 88320B41) and interactive search (027's
-    // InteractiveSearchClientPlugin), loaded by the server's plug-in host from the library, register their analyst
-    // clients and visualizers. Their settings windows and visualizers draw with WPF, which does not run under Mono.
+    // The tracking client plug-in (106's TrackingPlugin, id 88320B41), loaded by the server's plug-in host from the
+    // library, registers its analyst client and visualizer. Its settings window and visualizer draw with WPF, which does
+    // not run under Mono.
     public class TrackingClientTests
     {
         [Fact]

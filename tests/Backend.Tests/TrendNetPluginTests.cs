@@ -17,19 +17,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug50, session 22): the TrendNet plug-in (TrendNetPlugin) loaded by the server's plug-in host,
-    // and a TTV-IP572P channel's H.264 second stream (H264CameraStream2: D-Link packets over HTTP) made through the registry as
-    // the server makes it, against DeviceStreamsTests' stand-in web camera on 127.0.0.1.
-    //
-    // Devices (issue 24), part cam11 (session 11): the DevCon/<vendor> drivers of 006_MideDor/src/MideDor, each against a
-    // stand-in camera on 127.0.0.1 that answers one GET with a multipart reply of the given parts.
-    //
-    // Devices 2-4 (issues 29-31), part dev12 (session 10): drivers of 006_MideDor/src on the HTTP stream bases of part
-    // dev5gl, against a stand-in camera on 127.0.0.1.
-    //
-    // Devices (issue 24), part dev24c (session 16): FrameProviderBase2, the base most out 006 streams name, joined to 003's
-    // LegacyFrameProvider; AudioReceiver, a sound stream over its HTTP form (AudioFrameReceiverBase), against a stand-in
-    // camera on 127.0.0.1 that serves /audiocontrol.cgi and /audio.cgi.
+    // The TrendNet plug-in (TrendNetPlugin) loaded by the server's plug-in host, and a TTV-IP572P channel's H.264 second
+    // stream (H264CameraStream2: D-Link packets over HTTP) made through the registry as the server makes it, against a
+    // stand-in web camera on 127.0.0.1. The TrendNet drivers of 006_MideDor/src (DevCon/<vendor>, and those on the HTTP
+    // stream bases) made directly, each against a stand-in camera on 127.0.0.1 (Camera answers one GET with a multipart
+    // reply of the given parts); among them AudioReceiver, a sound stream over its HTTP form (AudioFrameReceiverBase on
+    // FrameProviderBase2, the base many 006 streams name, on 003's LegacyFrameProvider), against a stand-in camera
+    // that serves /audiocontrol.cgi and /audio.cgi.
     [Collection("LogFacade.LogManager")]
     public class TrendNetPluginTests
     {
@@ -199,7 +193,7 @@ namespace Backend.Tests
             Assert.Equal(jpeg, Bytes(frames[0]));
         }
 
-            // Trendnet MotionEventStream (on TcpStreamBase): GET /cgi/web_event.cgi over a plain socket with the
+        // Trendnet MotionEventStream (on TcpStreamBase): GET /cgi/web_event.cgi over a plain socket with the
         // credentials sent up front; the camera's "motion_detected_1" lines become motion over the whole frame and its end.
         [Fact]
         public void TrendnetMotionEventStreamTurnsTheCamerasEventLinesIntoMotionEvents()

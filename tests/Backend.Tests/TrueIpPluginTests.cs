@@ -17,15 +17,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug12, session 19): the TI-6000WD intercom client (TrueIpIntercomClient, internal)
-    // against a stand-in call station on 127.0.0.1: the station registers, the client answers with the packet
-    // ResponseMessageFactory builds from its template, and the station's alarm reaches the client's AlarmReceived.
-    //
-    // Issues 24, 29-31 (part belravio24, session 24): the Bolid and TrueIP (Belravio) plug-ins (006 BolidPlugin.cs,
-    // BelravioPlugin.cs) loaded by the server's plug-in host, both registering their type through the Belravio
-    // Melnonex-clone registration (CameraRegistration); a Bolid VCI channel made through the registry as the server makes
-    // it streams its main stream over RTSP (RealMonitorStreamProvider) from DevicePluginChannelTests' RTSP camera, its 554
-    // mapped to the stand-in's port; its outputs are read from ZavioPluginTests' web camera.
+    // The TrueIP TI-6000WD: its intercom client (TrueIpIntercomClient, internal) against a stand-in call station on
+    // 127.0.0.1 (the station registers, the client answers with the packet ResponseMessageFactory builds from its
+    // template, and the station's alarm reaches the client's AlarmReceived), and the TrueIP (Belravio) plug-in (006
+    // BelravioPlugin.cs) loaded by the server's plug-in host, registering its type and discovery kit.
     [Collection("LogFacade.LogManager")]
     public class TrueIpPluginTests
     {
@@ -196,7 +191,8 @@ namespace Backend.Tests
 
         private static readonly Guid TrueIpTi6000 = new Guid(BelravioPlugin.TrueIpModelGuid);
 
-        // TrueIP TI-6000WD (BelravioPlugin): registered through the same registration; its kit's Belravio multicast finder
+        // TrueIP TI-6000WD (BelravioPlugin): registered through the Belravio Melnonex-clone registration (CameraRegistration,
+        // as the Bolid plug-in registers its type); its kit's Belravio multicast finder
         // (DHDiscovery3) comes with the plug-in's filter, which allows a device whose DHDiscover reply names Apla (or
         // Alpa) as its vendor and skips any other.
         [Fact]

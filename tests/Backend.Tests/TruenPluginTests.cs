@@ -16,15 +16,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug62, session 22): the Truen plug-in (006 Truen.cs, CameraPlugin2) loaded by the server's
-    // plug-in host; its TCAM channel made through the registry as the server makes it: the main stream (the built
-    // UnicStreamProvider) reads the RTSP port off the camera's /manager/network.html page (DeviceStreamsTests' stand-in web
-    // camera) and plays DevicePluginChannelTests' stand-in RTSP camera there; its PTZ (TruenCameraPtzControl) sends the
-    // camera's httpapi commands; all on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
+    // The Truen plug-in (006 Truen.cs, CameraPlugin2) loaded by the server's plug-in host; its TCAM channel made through
+    // the registry as the server makes it: the main stream (the built UnicStreamProvider) reads the RTSP port off the
+    // camera's /manager/network.html page (a stand-in web camera) and plays DevicePluginChannelTests' stand-in RTSP camera
+    // there; its PTZ (TruenCameraPtzControl) sends the camera's httpapi commands; all on 127.0.0.1. The Truen cameras'
+    // motion stream is made directly, as its plug-in makes it, against a stand-in camera.
     [Collection("LogFacade.LogManager")]
     public class TruenPluginTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug84, session 23): the TVT plug-in (MacroscopPlugin13) loaded by the server's plug-in
+    // The TVT plug-in (MacroscopPlugin13) loaded by the server's plug-in
     // host: its TD-2304SS-C lists the LTV recorder's data port; its TD-9322's MJPEG channel (Mpeg4StreamHandler, = the
     // built MjpegStream6) streams the pictures of the page its address names from a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]

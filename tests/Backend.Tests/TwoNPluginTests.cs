@@ -15,13 +15,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug9, session 18): the camera plug-ins that came in (2N IpDevicePlugin2, WatchMaster IP),
-    // loaded by the server's plug-in host, and a channel of the 2N IP Solo type streaming from a stand-in RTSP camera on
-    // 127.0.0.1 (DevicePluginChannelTests' camera, its 554 mapped to the stand-in's port).
-    //
-    // Devices 2-4 (issues 24, 29-31), part other16a (session 12): the thermal camera's face capture entry
-    // (006_MideDor/src/FaceCapture.cs, FaceCaptureRecord.cs), read from the JSON the camera sends, where the
-    // flags come as text; the 2N access unit's log subscription (AccessUnitEventMonitor) against a stand-in unit.
+    // The 2N plug-in (IpDevicePlugin2) and the WatchMaster IP plug-in, loaded by the server's plug-in host; a channel of
+    // the 2N IP Solo type streaming from a stand-in RTSP camera on 127.0.0.1 (DevicePluginChannelTests' camera, its 554
+    // mapped to the stand-in's port), and the 2N Access Unit's log subscription (its channel's events stream and
+    // AccessUnitEventMonitor) against a stand-in unit on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class TwoNPluginTests
     {

@@ -15,8 +15,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31), part dev3pz (session 9): plug-ins of 006_MideDor/src from P to Z brought in this round,
-    // registered by the server's plug-in host, a channel of their type against stand-in cameras on 127.0.0.1.
+    // The Ubiquiti airCam plug-in of 006_MideDor/src (UbiquitiPlugin), registered by the server's plug-in host: a channel
+    // of its type against stand-in cameras on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class UbiquitiPluginTests
     {

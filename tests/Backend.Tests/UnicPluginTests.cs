@@ -19,14 +19,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug11, session 19): the Unic UIP-250HD (MacroscopPlugin18) and HI SHARP plug-ins loaded
-    // by the server's plug-in host, and a channel of the Unic type streaming from a stand-in camera on 127.0.0.1
-    // (TrendNetPluginTests' multipart camera).
-    //
-    // Devices (issues 24, 29-31), part dev24s (session 19): the Axis helper AxisStreamingSource (in on the joined AudioCodec =
-    // CodecBase) reads the camera's audio codec from /axis-cgi/param.cgi of a stand-in camera on 127.0.0.1; MacroscopPlugin18's
-    // MPEG-4 driver Mpeg4FrameProvider3 (on MultipartAvStreamBase, its VideoFrameSource/SoundFrameSource joined) streams
-    // from part dev24j's stand-in HTTP camera.
+    // The Unic UIP-250HD (MacroscopPlugin18) and HI SHARP plug-ins loaded by the server's plug-in host, and channels of
+    // the Unic type streaming from stand-in cameras on 127.0.0.1 (TrendNetPluginTests' multipart camera, StandInCameras'
+    // HTTP camera): MacroscopPlugin18's MJPEG driver and its MPEG-4 driver Mpeg4FrameProvider3 (on MultipartAvStreamBase,
+    // with its VideoFrameSource and SoundFrameSource), which hands on the pictures and the sound.
     [Collection("LogFacade.LogManager")]
     public class UnicPluginTests
     {

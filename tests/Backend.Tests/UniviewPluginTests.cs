@@ -24,46 +24,17 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part uniview24, session 24): the Uniview plug-in (UniviewDeviceRegistrar.cs: UniviewPlugin, its camera
-    // registrar and its recorder registrar) loaded by the server's plug-in host; a recorder channel's live stream
-    // (NvrMainStreamFrameSource: the first commit's UnicastStream) from DevicePluginChannelTests' RTSP camera (its 554 mapped to the stand-in's port) and a
-    // camera channel's LAPI PTZ controller against DeviceStreamsTests' web camera, both on 127.0.0.1, made through the registry.
-    //
-    // Devices 4 (issues 24, 31), part dev17c (session 13): files P-Z directly in 006_MideDor/src: the Uniview archive
-    // search against a stand-in camera on 127.0.0.1, the SDP parser on a camera's DESCRIBE answer.
-    //
-    // The 006 PTZ drivers on PtzDeviceBase, joined to 003's PtzControllerBase (issue 24), part dev24d (session 16), against
-    // a stand-in camera on 127.0.0.1.
-    //
-    // Devices 2 (issue 29), part devAF2 (session 15): the drivers and parsers of 006_MideDor/src ([0-9A-F]*) that came
-    // in, each against a stand-in camera on 127.0.0.1 or a camera's own text.
-    //
-    // Devices 2 (issue 29), part devAF3 (session 15): the drivers of 006_MideDor/src ([0-9A-F]*) that came in, each
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 4 (issue 31, with 24), part devPZ2 (session 15): the LAPI camera's PTZ preset controller and its stream
-    // configurator, the DRS camera's RTSP port resolver (006_MideDor/src, P-R), each against a stand-in camera web server
-    // on 127.0.0.1.
-    //
-    // Issues 29-31, 24 (part devPlug7, session 18): SubStreamSource, the live stream driver of the Hillo/Uniview
-    // registrars (PluginRegistrar.cs, UniviewDeviceRegistrar.cs), on 003's RtspFrameProvider with the built Uniview LAPI
-    // path reader, and RtspStreamSource on it (RTSP over TCP), started as a channel starts it against a stand-in camera on 127.0.0.1 (part devRtsp's web camera,
-    // DevicePluginChannelTests' RTSP camera, its 554 mapped to the stand-in's port).
-    //
-    // Devices (issues 31, 24), part devRtsp (session 16): the drivers that waited on part devSZ3's RtspUrlBuilder and
-    // StreamInfoReader: RtspFrameProvider3 streaming from a stand-in camera on 127.0.0.1, MideDor's
-    // DeviceCapabilitiesProvider2 reading a stand-in camera's stream ids.
-    //
-    // Devices 4 (issues 24, 31), part devSZ3 (session 16): files S-Z and other signs directly in 006_MideDor/src: the
-    // discovery verifier on a device's discovery answer, the web login against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part devgo (session 8): the 006 plug-ins of files G to O brought in this round, registered by
-    // the server's plug-in host, a channel of each type started as the server starts it against a stand-in camera on
-    // 127.0.0.1.
-    //
-    // Issues 29-31 (part misc27b, session 27): the Uniview recorder type (UniviewDeviceRegistrar.cs), loaded by the server's
-    // plug-in host, plays its archive through its first-commit driver CgiArchiveStream.cs in place of the alias to the
-    // camera's LazyArchiveStream, against the web camera of DigitalOutputsControllerTests and the RTSP camera of DevicePluginChannelTests.
+    // The Uniview plug-in (UniviewDeviceRegistrar.cs: UniviewPlugin, its camera registrar and its recorder registrar)
+    // loaded by the server's plug-in host, its channels made through the registry as the server makes them: a recorder
+    // channel's live stream (NvrMainStreamFrameSource: UnicastStream) and archive (its driver CgiArchiveStream.cs, in
+    // place of an alias to the camera's LazyArchiveStream), a camera channel's LAPI PTZ controller and its loudspeaker's
+    // RTSP back channel. The Uniview drivers of 006_MideDor/src made directly, as a channel starts them: the live stream
+    // drivers of the Hillo/Uniview registrars (SubStreamSource, on 003's RtspFrameProvider with the built Uniview LAPI
+    // path reader, and RtspStreamSource on it, RTSP over TCP), the recorder's archive search, the PTZ drivers on
+    // PtzDeviceBase (on 003's PtzControllerBase), the LAPI camera's PTZ preset controller, stream configurator
+    // and video configurator, the web login's digest answer, and the readers of the camera's stream ids. All against
+    // stand-ins on 127.0.0.1 (web cameras, DevicePluginChannelTests' RTSP camera with its 554 mapped to the stand-in's
+    // port) or a camera's own text.
     [Collection("LogFacade.LogManager")]
     public class UniviewPluginTests
     {
@@ -249,7 +220,7 @@ namespace Backend.Tests
 
         // A stand-in camera: answers each HTTP request (head and body read) with reply(body, path), one request a
         // connection, and notes "METHOD path body".
-        private static TcpListener Camera2(List<string> requests, Func<string, string, string> reply)
+        private static TcpListener ArchiveSearchCamera(List<string> requests, Func<string, string, string> reply)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -305,7 +276,7 @@ namespace Backend.Tests
         public void UniviewArchiveSearchLogsInAndListsTheRecordedFragments()
         {
             var requests = new List<string>();
-            var camera = Camera2(requests, (body, path) =>
+            var camera = ArchiveSearchCamera(requests, (body, path) =>
             {
                 if (path != "/cgi-bin/main-cgi") return null;
                 if (body.Contains("szUserLoginCert")) return "{\"u32UserLoginHandle\":4711,\"u32ErrorCode\":0}";
@@ -383,7 +354,7 @@ namespace Backend.Tests
 
         // HttpPtzController2 (IP+Zoom/Focus cameras, made by the Uniview registrar with the channel's connection parameters):
         // its capabilities are zoom and focus without pan/tilt; a continuous zoom through IPtzController is the driver's own
-        // (the base's now virtual ContiniousZoomIn): the speed request, then the zoom command; the stop is its own command.
+        // (the base's virtual ContiniousZoomIn): the speed request, then the zoom command; the stop is its own command.
         [Fact]
         public void HttpPtzController2ZoomsWithSpeedThenCommandAndStops()
         {
@@ -514,7 +485,7 @@ namespace Backend.Tests
             }
         }
 
-        internal static ConnectionParameters Camera4(TcpListener http)
+        internal static ConnectionParameters HttpCameraParams(TcpListener http)
         {
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)http.LocalEndpoint).Port, 1, Guid.Empty,
                 false, false, false, false, "admin", "secret", false, false, false, false, null, null, null, null, false, false, false);
@@ -582,7 +553,7 @@ namespace Backend.Tests
             }, requests);
             try
             {
-                var controller = new PtzPresetController(Camera4(http));
+                var controller = new PtzPresetController(HttpCameraParams(http));
 
                 Assert.Equal(new[] { "Door", "Gate" }, controller.GetPresets());
                 controller.GotoPreset(1);
@@ -614,7 +585,7 @@ namespace Backend.Tests
             }, requests);
             try
             {
-                var controller = new PtzPresetController(Camera4(http));
+                var controller = new PtzPresetController(HttpCameraParams(http));
 
                 Assert.Throws<NotSupportedException>(() => controller.GetPresets());
                 Assert.Throws<InvalidOperationException>(() => controller.GotoPreset(0));
@@ -637,7 +608,7 @@ namespace Backend.Tests
             }, requests);
             try
             {
-                var conParams = Camera4(http);
+                var conParams = HttpCameraParams(http);
                 var configurator = new RtspStreamConfigurator(conParams,
                     new SubStreamParameters(StreamTypes.Extra) { IsUsingCamProfileSetting = true });
 
@@ -706,7 +677,7 @@ namespace Backend.Tests
             }
         }
 
-        // MideDor's DeviceCapabilitiesProvider2 (set on the camera service by the out PluginRegistrar.cs): the capabilities
+        // MideDor's DeviceCapabilitiesProvider2 (set on the camera service by PluginRegistrar.cs, left out of the build): the capabilities
         // are the ids of the streams the camera's LAPI answer has enabled, read off the caller's thread.
         [Fact]
         public void DeviceCapabilitiesProvider2GivesTheIdsOfTheCamerasEnabledStreams()

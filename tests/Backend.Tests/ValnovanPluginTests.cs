@@ -14,8 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31): the 006 plug-ins of files P to Z, registered by the server's plug-in host, and their drivers
-    // against stand-in cameras on 127.0.0.1.
+    // The Valnovan plug-in of 006 (ValnovanPlugin), registered by the server's plug-in host: a channel of its type
+    // streaming from a stand-in RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ValnovanPluginTests
     {

@@ -13,12 +13,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part dev24w, session 19): the VDG HTTP stream (VdgStreamReceiver = the built VdgClient) under
-    // FrameSourceBase, through H264CameraSource against a stand-in camera on 127.0.0.1 (DeviceStreamsTests' web camera): the
-    // codec asked of /GetMultimedia.cgi, then the VDG packets of /GetStream.cgi.
-    //
-    // Devices 2-4 (issues 29-31), part devrest13 (session 11): drivers of 006_MideDor/src (B, D-L, N-O, T-Z),
-    // against a stand-in camera on 127.0.0.1.
+    // The VDG HTTP stream (VdgStreamReceiver = the built VdgClient) under FrameSourceBase and the drivers of
+    // 006_MideDor/src on it (H264CameraSource, MjpegCameraSource, AudioStreamProvider5), against a stand-in camera on
+    // 127.0.0.1: the codec asked of /GetMultimedia.cgi, then the VDG packets of /GetStream.cgi.
     [Collection("LogFacade.LogManager")]
     public class VdgStreamTests
     {
@@ -191,19 +188,6 @@ namespace Backend.Tests
             }
         }
 
-        // One VDG packet: the 20-byte header (sync "3297", channel id in byte 5, the payload length in bits 1-23 of
-        // bytes 12-15), then the payload.
-        private static byte[] VdgPacket2(byte channel, byte[] payload)
-        {
-            byte[] p = new byte[20 + payload.Length];
-            p[0] = 51; p[1] = 50; p[2] = 57; p[3] = 55;
-            p[5] = channel;
-            int l = payload.Length;
-            p[12] = (byte)((l & 127) << 1); p[13] = (byte)(l >> 7); p[14] = (byte)(l >> 15);
-            Buffer.BlockCopy(payload, 0, p, 20, l);
-            return p;
-        }
-
         // VdgClient (FrameStreamReader2 on the built FrameBufferReader): opens the camera's HTTP stream with Basic login and
         // hands each packet's payload to the subscriber of its channel; packets of other channels are dropped.
         [Fact]
@@ -231,7 +215,7 @@ namespace Backend.Tests
                         request = Encoding.ASCII.GetString(head.ToArray());
                         byte[] h = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/octet-stream\r\n\r\n");
                         s.Write(h, 0, h.Length);
-                        foreach (byte[] p in new[] { VdgPacket2(1, a), VdgPacket2(9, b), VdgPacket2(1, c) })
+                        foreach (byte[] p in new[] { VdgPacket(1, a), VdgPacket(9, b), VdgPacket(1, c) })
                             s.Write(p, 0, p.Length);
                         Thread.Sleep(3000);
                     }

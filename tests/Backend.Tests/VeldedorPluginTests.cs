@@ -21,33 +21,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices (issues 30, 24), part devGO4 (session 16): the Concept Smoke Screen IP Card plug-in (MacroscopPlugin45)
-    // loaded by the server's plug-in host, a channel of its type switching the card's outputs, and the VeldeDor camera's
-    // sound output connection (OutputSoundClient on AudioOutputConnection) against stand-ins on 127.0.0.1.
-    //
-    // Devices (issue 24), part dev24g (session 17): AudioStreamBase, the base of the 006 talk-back streams, joined to 003's
-    // SoundQueueStreamBase; the streams that came in, each as a channel's loudspeaker stream (a CameraService's SendSound)
-    // against a stand-in camera on 127.0.0.1.
-    //
-    // Devices (issues 24, 29-31), part dev24x (session 19): the alarm/event streams whose EventStreamBase is 003's
-    // HttpStreamProviderBase (the camera's multipart event stream opened with HttpStreamClient, cut by
-    // HttpMultipartParser), against a stand-in camera on 127.0.0.1.
-    //
-    // Devices 3 (issue 30), part dev3go (session 9): the 006 drivers of files G to O brought in this round, each asked
-    // for its job against a stand-in camera on 127.0.0.1 (their plug-ins are still out, so the drivers are made as
-    // their plug-ins make them).
-    //
-    // Issues 24, 29-31 (part devPlug30, session 21): drivers of the ISAPI registrar's closure (006 CameraRegistrar.2.cs,
-    // still out): the PSIA/ISAPI device client of its archive (PsiaDeviceClient.cs) and the ITC plate detector of its
-    // plate analyst (PlateRecognitionProvider.cs with UzisProtocol.cs's AlertParser), against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part devPlug85, session 23): the VeldeDor plug-in (VeldedorPlugin.cs, FE571283-...) loaded by the
-    // server's plug-in host with its eight types; a channel of its DS-2DF5284 speed dome made through the registry as the
-    // server makes it, against stand-ins on 127.0.0.1 (DigitalOutputsControllerTests' web camera, DevicePluginChannelTests' RTSP camera).
-    //
-    // Issues 29-31 (part beward27b, session 27): the Beward plug-in's BDR-xxV archive plays through the first commit's
-    // own ArchivePlaybackStream4 (in place of the alias to BewardBSeriesPlaybackSubStream), from a stand-in web recorder
-    // (DigitalOutputsControllerTests) and RTSP recorder (DevicePluginChannelTests) on 127.0.0.1.
+    // The VeldeDor (ISAPI) devices. The VeldeDor plug-in (VeldedorPlugin.cs, FE571283-...) loaded by the server's plug-in
+    // host with its eight types; a channel of its DS-2DF5284 speed dome made through the registry as the server makes it,
+    // against stand-ins on 127.0.0.1 (a stand-in web camera, DevicePluginChannelTests' RTSP camera). The drivers of the
+    // plug-in and of the ISAPI registrar's closure (006 CameraRegistrar.2.cs), made directly as their plug-ins make them,
+    // each against a stand-in camera on 127.0.0.1: the camera's sound output connection (OutputSoundClient on
+    // AudioOutputConnection) and its loudspeaker stream (on AudioStreamBase, the base of the 006 talk-back streams,
+    // on 003's SoundQueueStreamBase, driven as a CameraService's SendSound drives it); the alarm/event streams
+    // whose EventStreamBase is 003's HttpStreamProviderBase (the camera's multipart alert stream opened with
+    // HttpStreamClient, cut by HttpMultipartParser); the ISAPI outputs; the ITC plate detector of the plate analyst
+    // (PlateRecognitionProvider.cs with UzisProtocol.cs's AlertParser) and the iDS-TCM's plate stream.
     [Collection("LogFacade.LogManager")]
     public class VeldedorPluginTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug66, session 23): the Verint plug-in (MacroscopPlugin7) loaded by the server's plug-in
+    // The Verint plug-in (MacroscopPlugin7) loaded by the server's plug-in
     // host; its S5xxx type's main stream (VivotekRtpFramePlayer, on the built RtspFrameProvider) made through the registry
     // as the server makes it, against a stand-in web camera and DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
@@ -73,7 +73,7 @@ namespace Backend.Tests
             }
         }
 
-        // The S5xxx type's inputs stream (the first-commit DigitalInputPoller, part twins30a) reads the camera's getdi.cgi
+        // The S5xxx type's inputs stream (DigitalInputPoller) reads the camera's getdi.cgi
         // for the inputs' first states, then polls it and raises only an input whose value changes in a later answer.
         [Fact]
         public void VerintInputsStreamRaisesTheInputTheCameraChanges()

@@ -12,10 +12,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part simpleip25, session 25): the ViDigi plug-in (ViDigiPlugin.cs) loaded by the server's plug-in
-    // host; an IPC channel made through the registry as the server makes it: its main stream (the VDG HTTP stream), its
-    // PTZ controller (HCvs11_stripped.cs's PtzCameraControl2) and its inputs stream (GpioInputMonitor) against
-    // DeviceStreamsTests' web camera on 127.0.0.1; the Sarmatt plug-in (MacroscopPlugin27.cs) and its H.264 stream the same way.
+    // The ViDigi plug-in (ViDigiPlugin.cs) loaded by the server's plug-in host; an IPC channel made through the registry
+    // as the server makes it: its main stream (the VDG HTTP stream), its PTZ controller (HCvs11_stripped.cs's
+    // PtzCameraControl2) and its inputs stream (GpioInputMonitor) against a stand-in web camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ViDigiPluginTests
     {

@@ -22,19 +22,15 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issue 27, part pipe17: the web-socket frame serializer (081 RawFrameSerializer.cs, the class
+    // The video analytics server's side of 081. The web-socket frame serializer (081 RawFrameSerializer.cs, the class
     // WebSocketRawFrameSerializer) that the analytics pipe sends a channel's frames with: header, the wrapper through the
-    // common BinarySerializer, the frame's bytes apart, the camera id; read back as the receiving side does.
-    //
-    // Part proc27 (issue 27): 081's web-socket connection (MainWebSocketConnection over WebSocketController), served by
-    // the running main server at webapi/ws on its web-socket port (MainWebSocketHost, started with the client server):
-    // a client signs in with its first message, then its commands reach the command processors ConnectionModule
-    // registers; a failed sign-in, or binary data before one, ends the connection.
-    //
-    // Part va17 (issue 27): 081's web-socket command "CreateVideoAnalyticsServerCamera" (ConnectionModule, through the
-    // command processors' registry as the connection calls it: Mono's listener takes no web sockets), answered by the
-    // running main server: only an analytics server takes a camera, only for a user the balancer
-    // (RemoteVideoAnalyticsServerProvider) lets in; the camera is saved in the configuration store for the connection's life.
+    // common BinarySerializer, the frame's bytes apart, the camera id; read back as the receiving side does. The analytics
+    // pipe of a channel against the running main server's web-socket connection (MainWebSocketConnection over
+    // WebSocketController, at webapi/ws on its web-socket port). The web-socket command "CreateVideoAnalyticsServerCamera"
+    // (ConnectionModule, through the command processors' registry as the connection calls it: Mono's listener takes no
+    // web sockets), answered by the running main server: only an analytics server takes a camera, only for a user the
+    // balancer (RemoteVideoAnalyticsServerProvider) lets in; the camera is saved in the configuration store for the
+    // connection's life.
     public class VideoAnalyticsServerTests
     {
         [Fact]

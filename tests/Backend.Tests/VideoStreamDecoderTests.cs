@@ -16,8 +16,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31), part dev5pz (session 10): plug-ins of 006_MideDor/src from P to Z brought in this round,
-    // registered by the server's plug-in host, a channel of their type against stand-in cameras on 127.0.0.1.
+    // The video stream decoders and parsers that make frames of a camera's stream: VideoStreamDecoder on H.265 RTP
+    // payloads (a fragmented key slice) and RFC 2435 JPEG fragments, and the MPEG-4 stream parsers and reader that split
+    // the stream at its start codes and give the key frame its headers, each on bytes laid out as a camera sends them.
     [Collection("LogFacade.LogManager")]
     public class VideoStreamDecoderTests
     {

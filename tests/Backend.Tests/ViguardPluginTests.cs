@@ -11,9 +11,9 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug59, session 22): the ViGUARD plug-in (ViguardPlugin.cs) loaded by the server's plug-in
-    // host; its 4G/Wi-Fi camera's main stream (ViguardVideoStream = the first-commit MainSubRtspStream, RTSP) made through the registry as the server makes it,
-    // against DevicePluginChannelTests' RTSP camera on 127.0.0.1.
+    // The ViGUARD plug-in (ViguardPlugin.cs) loaded by the server's plug-in host; its 4G/Wi-Fi camera's main stream
+    // (ViguardVideoStream = MainSubRtspStream, RTSP) made through the registry as the server makes it, against
+    // DevicePluginChannelTests' RTSP camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class ViguardPluginTests
     {

@@ -18,21 +18,13 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug88, session 23): the Macroscop Virtual Ip Camera plug-in (006 MacroscopPlugin15.cs)
-    // loaded by the server's plug-in host with its four built-in analysts; a channel of its type made through the registry
-    // reads the MJPEG stream of a stand-in camera on 127.0.0.1 through VirtualCameraStream.
-    //
-    // Devices 2 (issues 29, 24), part devAF4 (session 16): files 0-9 and A-F directly in 006_MideDor/src: the drivers
-    // against stand-in cameras on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part devPlug73, session 23): the Virtual Camera plug-in (006 VirtualCameraPlugin.cs) loaded by the
-    // server's plug-in host; a VirtCam 1.0 channel made through the registry reads the multipart stream of a stand-in
-    // camera on 127.0.0.1 (MediaFrameStream), and the PTZ virtual camera's controller (DvrPtzController2) sends its
-    // ptz.cgi start/stop commands to a stand-in web camera (DeviceStreamsTests'); the JVC plug-in (006 JvcPlugin.cs) loaded
-    // the same way, its JPEG channel asking a stand-in camera's /api/video for pictures (JpegStream of MediaClientJpeg.cs).
-    //
-    // Stream/provider files M-Z of 006_MideDor/src (issues 24, 29-31), part streammz16 (session 12), against a
-    // stand-in camera on 127.0.0.1.
+    // The virtual camera plug-ins, loaded by the server's plug-in host, each against stand-in cameras on 127.0.0.1. The
+    // Macroscop Virtual Ip Camera plug-in (006 MacroscopPlugin15.cs) with its four built-in analysts: a channel of its
+    // type made through the registry reads the MJPEG stream of a stand-in camera through VirtualCameraStream; its inputs
+    // stream and simulated PTZ controller. The Virtual Camera plug-in (006 VirtualCameraPlugin.cs), which also registers
+    // the JVC type: a VirtCam 1.0 channel made through the registry reads the multipart stream of a stand-in camera
+    // (MediaFrameStream), and the PTZ virtual camera's controller (DvrPtzController2) sends its ptz.cgi start/stop
+    // commands to a stand-in web camera.
     [Collection("LogFacade.LogManager")]
     public class VirtualCameraPluginTests
     {
@@ -47,7 +39,7 @@ namespace Backend.Tests
                 type.CameraBuiltInAnalystDescriptions.Select(a => a.GetType().Name).ToArray());
         }
 
-        // The counting analyst (session 37: the first-commit PeopleCountingEventSimulator, not a written copy) started on a
+        // The counting analyst (PeopleCountingEventSimulator) started on a
         // channel of the type sends its four alarm types, then the counters, all zeros on the first pass.
         [Fact]
         public void CountingAnalystSendsItsAlarmsThenTheCounters()
@@ -80,7 +72,7 @@ namespace Backend.Tests
         }
 
         // The main stream of an MJPEG channel asks the channel's port for the /mjpeg/main stream and hands on the pictures
-        // (the stream's own table names the main one /main; session 31: its numbered keys named).
+        // (the stream's own table names the main one /main).
         [Fact]
         public void ChannelStreamsTheMjpegMainStreamOfTheVirtualCamera()
         {
@@ -114,8 +106,8 @@ namespace Backend.Tests
             }
         }
 
-        // The digital inputs sub-stream (written: no file gives the camera's JSON-RPC methods) POSTs its request to the
-        // camera's data port and reports each input of the answer's list as a signal level, numbered from 1.
+        // The digital inputs sub-stream POSTs its JSON-RPC request to the camera's data port and reports each input of
+        // the answer's list as a signal level, numbered from 1.
         [Fact]
         public void DigitalInputsSubStreamReportsTheInputsOfTheJsonRpcAnswer()
         {
@@ -172,7 +164,7 @@ namespace Backend.Tests
             }
         }
 
-            // CameraPtzController (CameraPtzController.2.cs, the virtual IP camera's simulated PTZ): every control offered, all
+        // CameraPtzController (CameraPtzController.2.cs, the virtual IP camera's simulated PTZ): every control offered, all
         // the move directions, and the fixed list of 25 named presets.
         [Fact]
         public void SimulatedCameraPtzControllerOffersEveryControlAndTwentyFiveNamedPresets()

@@ -18,22 +18,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31 (part vivotek26, session 26): VivotekPlugin's own first-commit drivers, made through the registry as the
-    // server makes them, against DeviceStreamsTests' stand-in web camera and DevicePluginChannelTests' stand-in RTSP camera.
-    //
-    // Devices (issues 24, 29-31), part cs16 (session 12): the files of 006_MideDor/src/CameraStreaming and its small
-    // sibling folders, each against a stand-in camera on 127.0.0.1.
-    //
-    // Issues 24, 29-31 (part vivotek24, session 24): the Vivotek plug-in (VivotekPlugin) loaded by the server's plug-in
-    // host; its SD/IP/FD type's main stream (the plug-in's VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream, on the
-    // built VivotekRtpFramePlayer) made through the registry as the server makes it, against DeviceStreamsTests' stand-in web
-    // camera and DevicePluginChannelTests' stand-in RTSP camera on 127.0.0.1.
-    //
-    // Issues 29-31 (part rtsp27, session 27): RTSP driver bases that stood aliased to the built RTSP base, now in as the
-    // plug-ins' own, made through the registry as the server's host registers them, against stand-ins on 127.0.0.1.
-    //
-    // Issues 29-31 (part vivdlink27, session 27): D-Link and Vivotek plug-in names that were aliased to built classes of
-    // other work, now run through the first commit's own drivers, from stand-in cameras on 127.0.0.1.
+    // The Vivotek plug-in (VivotekPlugin) loaded by the server's plug-in host, its types' drivers (the plug-in's own
+    // and the RTSP driver bases it names) made through the registry as the server makes them: the SD/IP/FD type's main
+    // stream (the plug-in's VivotekCamH264StreamHQChunkJpeg = VivotekRtspSubStream, on the built VivotekRtpFramePlayer),
+    // the PT-71xx, IP-8332 and IZ-7151 streams, the PTZ controller, the digital I/O controller and the archive, against
+    // stand-ins on 127.0.0.1 (web cameras, DevicePluginChannelTests' stand-in RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class VivotekPluginTests
     {
@@ -147,11 +136,11 @@ namespace Backend.Tests
         private static readonly byte[] Vop = { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 };
 
         // The config a camera's SDP carries: the visual object sequence, visual object, video object and its layer (the
-        // IP-8332's MPEG-4 parser starts frames only after all of them, part rtsp27).
+        // IP-8332's MPEG-4 parser starts frames only after all of them).
         private const string Mpeg4Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\n" +
             "a=rtpmap:96 MP4V-ES/90000\r\na=fmtp:96 profile-level-id=1;config=000001B001000001B509000001000000012000845D4C28;\r\na=control:trackID=1\r\n";
 
-            // A camera's web server on loopback: records each request line and answers every request with the given body.
+        // A camera's web server on loopback: records each request line and answers every request with the given body.
         internal static TcpListener HttpCamera(string body, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -488,7 +477,7 @@ namespace Backend.Tests
             return listener;
         }
 
-            // VivotekArchiveStream (the Vivotek types' archive): the recordings of lsctrlrec.cgi, then RTSP on the camera's 554
+        // VivotekArchiveStream (the Vivotek types' archive): the recordings of lsctrlrec.cgi, then RTSP on the camera's 554
         // at /mod.sdp with the UTC start and end, a PLAY with Range and Speed; each frame takes the camera clock its RTP
         // header extension carries (19 bytes in: flags, then seconds since 1970 and milliseconds, big-endian).
         [Fact]

@@ -14,9 +14,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 4 (issue 31, with 24), part devPZ2 (session 15): the LAPI camera's PTZ preset controller and its stream
-    // configurator, the DRS camera's RTSP port resolver (006_MideDor/src, P-R), each against a stand-in camera web server
-    // on 127.0.0.1.
+    // The DRS WatchMaster camera's RTSP port resolver (RtspPortResolver3, 006_MideDor/src) against a stand-in camera web
+    // server on 127.0.0.1 (UniviewPluginTests' HttpCamera).
     public class WatchMasterPluginTests
     {
         [Fact]
@@ -29,7 +28,7 @@ namespace Backend.Tests
             }, requests, "Set-cookie: session=4711;\r\n");
             try
             {
-                var conParams = UniviewPluginTests.Camera4(http);
+                var conParams = UniviewPluginTests.HttpCameraParams(http);
 
                 Assert.Equal(8554, RtspPortResolver3.GetRtspPort(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }));
                 Assert.Equal(8555, RtspPortResolver3.GetRtspPort(conParams, new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.JPEG }));
@@ -58,7 +57,7 @@ namespace Backend.Tests
                 "Set-cookie: session=0;\r\n");
             try
             {
-                Assert.Throws<Gardalor.IpDevices.Exceptions.UnauthorizedException>(() => RtspPortResolver3.GetRtspPort(UniviewPluginTests.Camera4(http),
+                Assert.Throws<Gardalor.IpDevices.Exceptions.UnauthorizedException>(() => RtspPortResolver3.GetRtspPort(UniviewPluginTests.HttpCameraParams(http),
                     new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 }));
             }
             finally

@@ -30,23 +30,15 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The web-socket commands as the ConnectionModule registers them (Mono's listener takes no web sockets, so
-    // the command goes through the dispatcher as the connection calls it): a client's keep-alive reaches the
-    // KeepAliveCommandProcessor through the command processors' registry and is acknowledged with its request id.
-    //
-    // Issue 27: the request processors of 081's ClientServer folder, registered by the server's modules, answered by the
-    // running main server (no licence key) as a client sends them over HTTP.
-    //
-    // The server's raw (HTTP) requests: the ConnectionModule registers the request manager and its
-    // processors with the server's run; the manager, started on 127.0.0.1, answers each request with the
-    // processor registered for the request's name (web-socket support: Mono's listener takes no web sockets).
-    //
-    // Issue 27, part evt17: a web-socket client's subscription to a channel's events. The running server's
-    // ConnectionModule registers SubscribeEventsCommandProcessor/UnsubscribeEventsCommandProcessor over
-    // EventSenderCommandProcessorService (Mono's listener takes no web sockets, so the commands go through the command
-    // processors' registry as the connection hands them): a signed-in user subscribes to a live channel in the plug-ins'
-    // DTO format, an event raised on the channel reaches the connection as its DTO, unsubscribing stops it, and an
-    // unknown subscriber is answered with an error.
+    // The web-socket commands as the ConnectionModule registers them, on the running main server (no licence key) or
+    // the server's request manager started on 127.0.0.1 (Mono's listener takes no web sockets, so each command goes
+    // through the command processors' registry as the connection hands it): a client's keep-alive reaches the
+    // KeepAliveCommandProcessor and is acknowledged with its request id; a plug-in command for a channel the server
+    // does not analyse is answered with an error; media streams are started, stopped and reported as the connection
+    // allows; a command no processor serves is refused and the error message crosses the wire; and a signed-in user's
+    // subscription to a live channel's events (SubscribeEventsCommandProcessor/UnsubscribeEventsCommandProcessor over
+    // EventSenderCommandProcessorService) brings each event raised on the channel to the connection as its DTO, in the
+    // plug-ins' DTO format, until it unsubscribes; an unknown subscriber is answered with an error.
     [Collection("Environment.ExitCode")]
     public class WebSocketCommandsTests
     {
@@ -211,7 +203,7 @@ namespace Backend.Tests
             });
         }
 
-            // The web-socket message layer as the ConnectionModule registers it: a command that no registered
+        // The web-socket message layer as the ConnectionModule registers it: a command that no registered
         // processor serves is refused by the command processors' registry, and the error message the server then sends crosses the wire
         // (64-byte header, JSON payload) with the command's request id and type.
         [Fact]
@@ -254,7 +246,7 @@ namespace Backend.Tests
             public Gardalor.IpDevices.IO.IDigitalOutputsController GetDigitalOutputsController() { return null; }
         }
 
-        sealed class Connection2 : ConnectionController
+        sealed class OperatorConnection : ConnectionController
         {
             private readonly List<CommandResponse> _sent = new List<CommandResponse>();
             public Guid GetClientId() { return Guid.NewGuid(); }
@@ -315,7 +307,7 @@ namespace Backend.Tests
                 channels.StartRtChannel(channel.Id);
                 var receiver = Assert.IsType<ServerEventReceiver>(channels.GetRealTimeCameraChannel(channel.Id).EventReceiver);
 
-                var connection = new Connection2();
+                var connection = new OperatorConnection();
                 processors = run.Services.Resolve<ICommandProcessor>();
                 var subscriber = Guid.NewGuid();
                 processors.ProcessCommand(CommandType.SubscribeEvents, connection).ProcessCommandAsync(Subscribe(subscriber, channel.Id)).Wait();

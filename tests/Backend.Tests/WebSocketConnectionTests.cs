@@ -25,13 +25,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Part proc27 (issue 27): 081's web-socket connection (MainWebSocketConnection over WebSocketController), served by
-    // the running main server at webapi/ws on its web-socket port (MainWebSocketHost, started with the client server):
-    // a client signs in with its first message, then its commands reach the command processors ConnectionModule
-    // registers; a failed sign-in, or binary data before one, ends the connection.
-    //
-    // 081's binary requests of this pass, answered on the running server through its processor locator (over the wire
-    // they need the licence: 403 without a key).
+    // 081's web-socket connection (MainWebSocketConnection over WebSocketController), served by the running main server
+    // at webapi/ws on its web-socket port (MainWebSocketHost, started with the client server): a client signs in with
+    // its first message, then its commands reach the command processors ConnectionModule registers; a failed sign-in,
+    // or binary data before one, ends the connection. The client side: 081's WebSocketConnection against the running
+    // server's web socket, and the web-socket addresses of other servers.
     [Collection("Environment.ExitCode")]
     public class WebSocketConnectionTests
     {
@@ -208,9 +206,9 @@ namespace Backend.Tests
             });
         }
 
-            // Another server's web-socket address as 081's multi-server connections make it from its HTTP addresses: the
+        // Another server's web-socket address as 081's multi-server connections make it from its HTTP addresses: the
         // same host and port under ws (wss for https) at /webapi/ws; two infos of the same server and user are equal
-        // (the URLs compared by value: it compared them by reference, so no two infos were ever equal).
+        // (the URLs compared by value, not by reference).
         [Fact]
         public void AServersWebSocketAddressIsItsHttpAddressUnderTheWebSocketScheme()
         {

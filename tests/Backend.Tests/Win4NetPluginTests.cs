@@ -11,12 +11,11 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part camtech25, session 25): the Win4NET and Neovizus plug-ins (moved out of the out
-    // MideDor2017MacroscopSDK.cs) and the CamTech plug-in (moved out of the out MideDor.7.cs) loaded by the server's
-    // plug-in host; a Clebo-MD20 channel's main stream on its PortOverrideStream: the ONVIF port read from the camera's
-    // getconfig CGI, the stream URI asked of the ONVIF service on that port (OnvifPluginTests' stand-in), its path read over
-    // RTSP (DevicePluginChannelTests' camera) to the key frame; a CamTechNXT channel's main stream on RtspStreamSource: the
-    // path of the camera's LAPI answer (part devRtsp's web camera) read over RTSP to the key frame.
+    // The Win4NET and Neovizus plug-ins (the classes of MideDor2017MacroscopSDK.cs, which stays out of the build, in
+    // files of their own) loaded by the server's plug-in host; a Clebo-MD20 channel's main stream on its
+    // PortOverrideStream: the ONVIF port read from the camera's getconfig CGI (a stand-in web camera), the stream URI
+    // asked of the ONVIF service on that port (OnvifPluginTests' stand-in), its path read over RTSP
+    // (DevicePluginChannelTests' camera) to the key frame; all on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class Win4NetPluginTests
     {

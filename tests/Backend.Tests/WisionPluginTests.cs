@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 29-31, 24 (part devPlug8, session 18): the camera plug-ins that came in, loaded by the server's plug-in host,
-    // and a channel of the Wision type streaming from a stand-in camera on 127.0.0.1 (TrendNetPluginTests' multipart camera).
+    // The Wision plug-in (WisionPlugin) and the Fazera plug-in, loaded by the server's plug-in host, and a channel of the
+    // Wision type streaming from a stand-in camera on 127.0.0.1 (TrendNetPluginTests' multipart camera).
     [Collection("LogFacade.LogManager")]
     public class WisionPluginTests
     {

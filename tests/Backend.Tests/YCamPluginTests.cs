@@ -13,13 +13,12 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Devices 3 (issue 30), part devgo (session 8): the 006 plug-ins of files G to O brought in this round, registered by
-    // the server's plug-in host, a channel of each type started as the server starts it against a stand-in camera on
-    // 127.0.0.1.
+    // The Y-Cam plug-in of 006 (MacroscopPlugin21), registered by the server's plug-in host: a channel of its type
+    // started as the server starts it against a stand-in camera on 127.0.0.1.
     [Collection("LogFacade.LogManager")]
     public class YCamPluginTests
     {
-            // A channel of the type started as the server starts its main stream; the first frame's stream and the requests.
+        // A channel of the type started as the server starts its main stream; the first frame's stream and the requests.
         private static List<NewRawFrameEventArgs> Stream(SecChannel chDef, Type driverType, Func<string> requests)
         {
             IpDevicesCommon.SystemStarted = true;

@@ -14,14 +14,12 @@ using ZallerenServerStandIn;
 
 namespace Backend.Tests
 {
-    // Issue 45: 029's processor, registered by its plug-in through the server's plug-in host and attached to a channel,
-    // takes a token from the access-control server's REST API, subscribes to its SignalR hub (the stand-in
-    // stubs/ZallerenServer on 127.0.0.1) and raises the live events of the channel's chosen doors as the channel's
-    // ZallerenEvent.
-    //
-    // Issue 45: the integrations' settings windows test the connection to their outside systems (the stand-ins on
-    // 127.0.0.1, MariaDB for Ray) through the view models the windows are made with; a refused sign-in is told as such.
-    // The plug-ins are loaded through the server's PluginFactory first, as the windows open from a loaded plug-in.
+    // The Zalleren access-control integration (029), against the stand-in access-control server stubs/ZallerenServer on
+    // 127.0.0.1. Its processor, registered by its plug-in through the server's plug-in host and attached to a channel,
+    // takes a token from the server's REST API, subscribes to its SignalR hub and raises the live events of the
+    // channel's chosen doors as the channel's ZallerenEvent; its open-door action opens a named door. Its settings
+    // window tests the connection through the view model the window is made with; a refused sign-in is told as such.
+    // The plug-in is loaded through the server's PluginFactory first, as the window opens from a loaded plug-in.
     public class ZallerenPluginTests
     {
         private static JObject LiveEvent(int eventType, int device, string user) => new JObject

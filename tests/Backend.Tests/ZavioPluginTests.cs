@@ -14,14 +14,10 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Issues 24, 29-31 (part devPlug51, session 22): the Zavio plug-in (MacroscopPlugin23) loaded by the server's plug-in
-    // host; an F3110 channel made through the registry as the server makes it, its H.264 main stream (RtspFrameProvider3)
-    // streaming from a stand-in camera on 127.0.0.1 (ZavioPluginTests' web page with the RTSP port, DevicePluginChannelTests'
-    // RTSP camera).
-    //
-    // Devices (issues 31, 24), part devRtsp (session 16): the drivers that waited on part devSZ3's RtspUrlBuilder and
-    // StreamInfoReader: RtspFrameProvider3 streaming from a stand-in camera on 127.0.0.1, MideDor's
-    // DeviceCapabilitiesProvider2 reading a stand-in camera's stream ids.
+    // The Zavio plug-in (MacroscopPlugin23) loaded by the server's plug-in host; an F3110 channel made through the
+    // registry as the server makes it, and a camera service given the driver as the plug-in maps it: the H.264 main
+    // stream (RtspFrameProvider3, which uses RtspUrlBuilder) streaming from stand-ins on 127.0.0.1 (a web page with the RTSP
+    // port, DevicePluginChannelTests' RTSP camera).
     [Collection("LogFacade.LogManager")]
     public class ZavioPluginTests
     {
