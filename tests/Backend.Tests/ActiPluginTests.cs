@@ -33,7 +33,7 @@ namespace Backend.Tests
     {
         internal static ConnectionParameters Camera(int port)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev25s-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "acti-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -240,7 +240,7 @@ namespace Backend.Tests
 
         internal static CameraService Loudspeaker(Type streamType, string address, Dictionary<int, ExternalNetworkPortInfo> ports = null)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24g-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "acti-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var camera = new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false, "admin", "secret",
                 false, false, false, false, ports ?? new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -259,7 +259,7 @@ namespace Backend.Tests
         }
 
         // The camera: each connection on its own thread, handed to serve.
-        internal static TcpListener Camera2(Action<Stream> serve)
+        internal static TcpListener ServingCamera(Action<Stream> serve)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -299,7 +299,7 @@ namespace Backend.Tests
                 "Connection: Keep-Alive\r\nCache-Control: no-cache\r\nAuthorization: Basic YWRtaW46c2VjcmV0\r\n\r\n";
             var received = new List<string>();
             var done = new ManualResetEventSlim();
-            var camera = Camera2(stream =>
+            var camera = ServingCamera(stream =>
             {
                 lock (received) received.Add(Encoding.ASCII.GetString(Read(stream, head.Length + part.Length + 3)));
                 lock (received) received.Add(Encoding.ASCII.GetString(Read(stream, part.Length + 2)));
@@ -399,9 +399,9 @@ namespace Backend.Tests
             }
         }
 
-        internal static ConnectionParameters Camera3(int port)
+        internal static ConnectionParameters CameraOnPort(int port)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev3af-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "acti-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, true, false,
@@ -418,7 +418,7 @@ namespace Backend.Tests
                 : "StartUTC=\"1700002000\" StopUTC=\"1700002030\"\r\n");
             try
             {
-                var provider = new ArchiveFragmentProvider6(Camera3(camera.Port));
+                var provider = new ArchiveFragmentProvider6(CameraOnPort(camera.Port));
                 var from = new DateTime(2023, 11, 14, 0, 0, 0, DateTimeKind.Utc);
                 var fragments = provider.GetArchiveFragments(from, from.AddDays(1));
 
@@ -519,7 +519,7 @@ namespace Backend.Tests
                 : query.Contains("V2_QUERYLS") ? "StartUTC=\"" + (seconds - 600) + "\" StopUTC=\"" + (seconds + 600) + "\"" : "", webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-plug49-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "acti-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);

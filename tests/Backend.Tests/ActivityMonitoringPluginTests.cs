@@ -211,7 +211,7 @@ namespace Backend.Tests
         [Fact]
         public void ActivityMonitoringClientCopiesSettingsWithNewZoneIds()
         {
-            var host = new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "hats7-log-" + Guid.NewGuid().ToString("N")), "Cameras"));
+            var host = new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "activity-monitoring-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras"));
             new ActivityMonitoringClientPlugin().Initialize(host);
             var analystId = new Guid("C1E048A3-362B-4902-B588-51EA50A4B497");
             var client = (IVideoAnalystClient)Activator.CreateInstance(host.AnalystClientTypes.Single(t => t.GUID == analystId));

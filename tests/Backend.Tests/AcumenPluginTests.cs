@@ -206,7 +206,7 @@ namespace Backend.Tests
         public void CameraHttpHelperReadsTheSpookPortFromHttpAsp()
         {
             var requests = new List<string>();
-            var camera = AxisPluginTests.Camera2(new Dictionary<string, string>
+            var camera = AxisPluginTests.PagesCamera(new Dictionary<string, string>
             {
                 { "/http.asp", "var http_port = Number(80);\r\nvar old_spook_port = Number(6002);\r\n" }
             }, requests);
@@ -347,7 +347,7 @@ namespace Backend.Tests
         private static ConnectionParameters Camera(TcpListener camera)
         {
             // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "over13-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "acumen-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);

@@ -29,7 +29,7 @@ namespace Backend.Tests
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
                 "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
             var requests = new List<string>();
-            var camera = DevicePluginChannelTests.RtspCamera2(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
+            var camera = DevicePluginChannelTests.RtspUnitsCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
                 keyFrame.Skip(29).Take(4).ToArray(), keyFrame.Skip(36).ToArray());
             var cameraService = DevicePluginChannelTests.Channel(new Guid("D827694F-8627-4E47-BBC6-CA668BF7A151"), VideoStreamFormats.H264,
                 new Dictionary<int, int> { { 554, ((IPEndPoint)camera.LocalEndpoint).Port } });

@@ -119,7 +119,7 @@ namespace Backend.Tests
             var requests = new List<string>();
             var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 16, 0x4A, 0x46, 0x49, 0x46, 0, 1, 1, 0, 0, 1, 0, 1, 0, 0, 0xFF, 0xD9 };
             var camera = StandInCameras.HttpCamera(path => jpeg, requests);
-            var stream = new MjpegStream2(DeviceStreamsTests.Camera2(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+            var stream = new MjpegStream2(DeviceStreamsTests.CameraWithPorts(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
             var frames = new List<RawFrame>();
             stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
             stream.StartSessionInternal();

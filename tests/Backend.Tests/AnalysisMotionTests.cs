@@ -154,19 +154,19 @@ namespace Backend.Tests
             Assert.Equal(100, motion.motionObjects[0].ObjectPixelsCount);
         }
 
-        private const int MacroscopFrameWidth = 108, MacroscopFrameHeight = 72;
+        private const int AnalysisDetectorFrameWidth = 108, AnalysisDetectorFrameHeight = 72;
 
         private static readonly Guid DetectorPluginId = new Guid("E867C520-AC1E-4443-AC04-781DA54104FA");
 
         // A grey frame with a white 18x24 block (two by two of the detector's 9x12 elements) at (x, y).
-        private static IFrame MacroscopFrameWithBlock(int x, int y, int second)
+        private static IFrame AnalysisDetectorFrameWithBlock(int x, int y, int second)
         {
-            var data = new byte[MacroscopFrameWidth * MacroscopFrameHeight * 3];
+            var data = new byte[AnalysisDetectorFrameWidth * AnalysisDetectorFrameHeight * 3];
             for (int i = 0; i < data.Length; i++) data[i] = 60;
             for (int row = y; row < y + 24; row++)
                 for (int col = x; col < x + 18; col++)
-                    for (int c = 0; c < 3; c++) data[(row * MacroscopFrameWidth + col) * 3 + c] = 250;
-            var image = new ImageData(MacroscopFrameWidth, MacroscopFrameHeight, data, new DateTime(2026, 1, 1).AddSeconds(second), 24, MacroscopFrameWidth * 3);
+                    for (int c = 0; c < 3; c++) data[(row * AnalysisDetectorFrameWidth + col) * 3 + c] = 250;
+            var image = new ImageData(AnalysisDetectorFrameWidth, AnalysisDetectorFrameHeight, data, new DateTime(2026, 1, 1).AddSeconds(second), 24, AnalysisDetectorFrameWidth * 3);
             return new ImageDataFrame(image, second > 0);
         }
 
@@ -182,16 +182,16 @@ namespace Backend.Tests
             var detector = (ZoneDetectorBase)Activator.CreateInstance(type, true);
             detector.SetZones(new[] { new MDZone(new byte[,] { { 1 } }, 10f, 0f, 0f, Guid.NewGuid()) });
 
-            Assert.Null(detector.Detect(MacroscopFrameWithBlock(9, 12, 0)));
-            var map = detector.Detect(MacroscopFrameWithBlock(45, 12, 1));
+            Assert.Null(detector.Detect(AnalysisDetectorFrameWithBlock(9, 12, 0)));
+            var map = detector.Detect(AnalysisDetectorFrameWithBlock(45, 12, 1));
 
             Assert.NotNull(map);
-            Assert.Equal(MacroscopFrameWidth, map.Width);
+            Assert.Equal(AnalysisDetectorFrameWidth, map.Width);
             Assert.Equal(2, map.MotionObjectsCount);
             Assert.Equal(new[] { 9, 45 }, map.motionObjects.Select(o => (int)o.MinX).OrderBy(x => x));
             Assert.All(map.motionObjects, o => Assert.True(o.MinY == 12 && o.MaxY == 35 && o.ObjectWidth == 18));
             Assert.Equal(0, map.motionObjectMap[50, 30]);
-            Assert.Null(detector.Detect(MacroscopFrameWithBlock(9, 12, 2)));
+            Assert.Null(detector.Detect(AnalysisDetectorFrameWithBlock(9, 12, 2)));
         }
     }
 }

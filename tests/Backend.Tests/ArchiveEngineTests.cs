@@ -221,7 +221,7 @@ namespace Backend.Tests
 
         private static void WithStretch(Action<DriveSource, ArchiveMediaDescriptionKey> test)
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25e-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             try
             {
@@ -502,7 +502,7 @@ namespace Backend.Tests
         [Fact]
         public void AStretchWrittenOnTheDriveIsReadBackByTime()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25h-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             try
             {
@@ -584,7 +584,7 @@ namespace Backend.Tests
         [Fact]
         public void FramesWrittenToTheDriveAreReadBackUntilTheFileIsFull()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25j-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             try
             {
@@ -769,7 +769,7 @@ namespace Backend.Tests
         [Fact]
         public void AStretchOnTheDriveIsReadBackByTimeInBatches()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25k-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             try
             {
@@ -821,7 +821,7 @@ namespace Backend.Tests
         [Fact]
         public void ABlockMovedToAnotherDriveIsReadThroughItsPointer()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25k-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             ArchiveIndexGenerator generator = null;
             try
@@ -944,7 +944,7 @@ namespace Backend.Tests
         // A write base on one DriveArchiveStore drive in a temp dir, with a FilesCache index of the stream's layer 0.
         private class Rig : IDisposable
         {
-            private readonly string _root = Path.Combine(Path.GetTempPath(), "arch25q-" + Guid.NewGuid().ToString("N"));
+            private readonly string _root = Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N"));
             private readonly List<IntPtr> _handles = new List<IntPtr>();
             private readonly Guid _driveId = Guid.NewGuid();
             private readonly Guid _sequence = Guid.NewGuid();
@@ -1091,7 +1091,7 @@ namespace Backend.Tests
         public void ChannelStreamPassesADependentFrameOnlyAfterTheFrameItFollows()
         {
             var bytes = new BytesMemoryManager(1024 * 1024, 4096);
-            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive7-" + Guid.NewGuid().ToString("N") + ".xml")), true, new ArchiveDrivesService(), new NoDecoding(), new ConfigReader());
+            var archive = new ArchiveManager2(new ArchiveConfig(Path.Combine(Path.GetTempPath(), "archive-engine-" + Guid.NewGuid().ToString("N") + ".xml")), true, new ArchiveDrivesService(), new NoDecoding(), new ConfigReader());
             var writer = (RawFrameArchiveWriter)archive.CreateFramesWriterStream(ArchiveTypes.MainArchive, Guid.NewGuid());
             var seq = Guid.NewGuid();
             var key = RawFrameWrapper.CreateFromRawFrame(new RawH264IFrame(bytes.CreateReferencedBytesFrom(new byte[] { 0, 0, 0, 1, 0x65, 1, 2, 3 })));

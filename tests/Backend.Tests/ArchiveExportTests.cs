@@ -87,7 +87,7 @@ namespace Backend.Tests
         [Fact]
         public void ExportReadsTheFramesTheServersArchiveKeeps()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "export17-" + Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Path.GetTempPath(), "archive-export-" + Guid.NewGuid().ToString("N"));
             var driveId = Guid.NewGuid();
             var baseDir = Path.Combine(dir, "drive1");
             Directory.CreateDirectory(baseDir);
@@ -191,7 +191,7 @@ namespace Backend.Tests
         [Fact]
         public void ExportOfAnEmptyStretchOrIntoAMissingFolderFails()
         {
-            var path = Path.Combine(Path.GetTempPath(), "export17-" + Guid.NewGuid().ToString("N") + ".mp4");
+            var path = Path.Combine(Path.GetTempPath(), "archive-export-" + Guid.NewGuid().ToString("N") + ".mp4");
             Assert.Equal(ExportArchiveErrorType.ExporterError, Export(path, Start.AddHours(-2), Start.AddHours(-1)));
             Assert.False(File.Exists(path));
             Assert.Equal(ExportArchiveErrorType.DestinationDirectoryError,

@@ -23,7 +23,7 @@ namespace Backend.Tests
     [Collection("Environment.ExitCode")]
     public class ArchiveManagerTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "arch25v-" + Guid.NewGuid().ToString("N"));
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "archive-manager-" + Guid.NewGuid().ToString("N"));
 
         readonly BytesMemoryManager _bytes = new BytesMemoryManager(16 * 1024 * 1024, 64 * 1024);
 

@@ -90,7 +90,7 @@ namespace Backend.Tests
         [Fact]
         public void TheOpenedArchiveFindsAChannelsFirstTimeAndTheFileHoldingAMoment()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "prog17-" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "archive-player-" + Guid.NewGuid().ToString("N"));
             var archive = new ArchiveManager2(new ArchiveConfig("", Guid.NewGuid()), false, folder, new PlayerDecoding(), new CommonConfigHolder(new CommonConfig("")));
             var channel = Guid.NewGuid();
             var t0 = new DateTime(2026, 1, 1, 10, 0, 0, DateTimeKind.Utc);

@@ -83,7 +83,7 @@ namespace Backend.Tests
 
         private static string NewRoot()
         {
-            return Path.Combine(Path.GetTempPath(), "arch25f-" + Guid.NewGuid().ToString("N"));
+            return Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
         }
 
         private static DriveArchiveStore NewDrive(string root, ArchiveDrivesService drivesService)
@@ -263,7 +263,7 @@ namespace Backend.Tests
         [Fact]
         public void AFileWrittenOnTheDriveIsRecoveredUpToItsLastWholeRecord()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25d-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             var handle = IntPtr.Zero;
             try
             {
@@ -373,7 +373,7 @@ namespace Backend.Tests
         [Fact]
         public void AFilesLinksSavedInItsFolderIndexAreLoadedBackFromTheDrive()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25g-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             var handle = IntPtr.Zero;
             var other = IntPtr.Zero;
             ArchiveIndexGenerator generator = null;
@@ -451,7 +451,7 @@ namespace Backend.Tests
         [Fact]
         public void TheRateMonitorReportsTheTypesOfTheDrivesWrittenTo()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25g-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             try
             {
                 var main = Guid.NewGuid();
@@ -507,7 +507,7 @@ namespace Backend.Tests
         [Fact]
         public void TheDriveForWritingIsChosenByItsFreeSpace()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25h-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             try
             {
                 const long limit = 64L << 20;
@@ -610,7 +610,7 @@ namespace Backend.Tests
         [Fact]
         public void ADrivesFilesAreMatchedToTheirSavedIndexWhenTheArchiveIsLoaded()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25m-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             var writers = new List<IArchiveWriter>();
             try
@@ -676,7 +676,7 @@ namespace Backend.Tests
         [Fact]
         public void TheCleanupByDepthDeletesTheFilesPastTheDepthAndKeepsTheRest()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25o-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             var handles = new List<IntPtr>();
             try
             {
@@ -776,7 +776,7 @@ namespace Backend.Tests
         {
             const long Gb = 1L << 30;
             var sizes = new[] { 100 * Gb, 100 * Gb, 200 * Gb, 100 * Gb };
-            var drives = sizes.Select(size => new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), "/tmp/arch25r", 0, size, 4096),
+            var drives = sizes.Select(size => new DriveArchiveStore(new StorageDriveInfo(Guid.NewGuid(), "/tmp/archive-drive", 0, size, 4096),
                 new NoExternalSpace(), null, 1)).ToList();
             var writers = drives.Select(d => new DriveWriter { DriveId = d.StorageDrive.DriveId, Pending = 100 }).ToList();
             writers[0].IsFinished = true;
@@ -812,7 +812,7 @@ namespace Backend.Tests
         [Fact]
         public void FramesWrittenThroughTheContainerAreFoundByTheNextContainerOnTheDrive()
         {
-            var root = Path.Combine(Path.GetTempPath(), "arch25t-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "archive-storage-" + Guid.NewGuid().ToString("N"));
             var driveId = Guid.NewGuid();
             var sequence = Guid.NewGuid();
             var stream = new ArchiveMediaKey(ArchiveTypes.MainArchive, Gardalor.NewArchive.MediaTypes.Video, Guid.NewGuid());

@@ -26,7 +26,7 @@ namespace Backend.Tests
     {
         internal static ConnectionParameters Camera(string address, Dictionary<int, ExternalNetworkPortInfo> ports)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devaf4-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "avtech-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, ports, null, null, null, false, false, false);

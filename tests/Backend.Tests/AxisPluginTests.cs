@@ -122,7 +122,7 @@ namespace Backend.Tests
         public void AxisCameraCommandsPollTheCamerasOpticsAndSendTheZoomStepWithItsSessionCookie()
         {
             // AxisCameraCommands' fire-and-forget commands read their answers into buffers of the host's memory manager.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev25t-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "axis-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             using (var camera = new HttpCamera(line => line.Contains("&monitor=poll") ? "zoomPosition=\"0.50\" focusPosition=\"0.20\"" : ""))
             {
                 var optics = MideDor.OpticsSetup.Create("1", new MideDor.AxisCameraCommands(camera.Connection()));
@@ -270,7 +270,7 @@ namespace Backend.Tests
             var requests = new List<string>();
             byte[] sound = null;
             var soundCame = new ManualResetEventSlim();
-            var camera = ActiPluginTests.Camera2(stream =>
+            var camera = ActiPluginTests.ServingCamera(stream =>
             {
                 string request = BvtProtocolTests.ReadHead(stream);
                 lock (requests) requests.Add(request);
@@ -328,7 +328,7 @@ namespace Backend.Tests
                 new[] { "GET /axis-cgi/audio/receive.cgi?httptype=multipart HTTP/1.1" });
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24n-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "axis-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "admin", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -447,7 +447,7 @@ namespace Backend.Tests
                   "</recordings></root>" : "");
             try
             {
-                var provider = new AxisArchiveProvider(ActiPluginTests.Camera3(camera.Port));
+                var provider = new AxisArchiveProvider(ActiPluginTests.CameraOnPort(camera.Port));
                 var fragments = provider.GetArchiveFragments(new DateTime(2020, 5, 1, 0, 0, 0, DateTimeKind.Utc),
                     new DateTime(2020, 5, 2, 0, 0, 0, DateTimeKind.Utc));
 
@@ -665,7 +665,7 @@ namespace Backend.Tests
         }
 
         // A stand-in camera: answers each request with the body pages maps its path to ("OK" otherwise), one request a connection.
-        internal static TcpListener Camera2(Dictionary<string, string> pages, List<string> requests)
+        internal static TcpListener PagesCamera(Dictionary<string, string> pages, List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -714,7 +714,7 @@ namespace Backend.Tests
         public void Axis2xxAdapterAsksOpticsSetupForTheZoomStep()
         {
             var requests = new List<string>();
-            var camera = Camera2(new Dictionary<string, string>(), requests);
+            var camera = PagesCamera(new Dictionary<string, string>(), requests);
             try
             {
                 var ptz = new Axis_2xx_Ptz_GardalorAdapter(Params(camera));
@@ -732,7 +732,7 @@ namespace Backend.Tests
         public void AxisDigitalOutputsControllerReadsTheStatesOfAllOutputs()
         {
             var requests = new List<string>();
-            var camera = Camera2(new Dictionary<string, string>
+            var camera = PagesCamera(new Dictionary<string, string>
             {
                 { "/axis-cgi/operator/param.cgi?action=list&group=Output", "root.Output.NbrOfOutputs=2\r\n" },
                 { "/axis-cgi/io/output.cgi?check=1,2", "output1=1\r\noutput2=0\r\n" }
@@ -840,7 +840,7 @@ namespace Backend.Tests
         public void BadInputStatusReplyKeepsThePreviousStates()
         {
             // The host's camera log receives the parse error, as BasicPlugin.Initialize sets it.
-            LogFacade.LogManager = new Gardalor.McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "devices2-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new Gardalor.McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "axis-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var signals = new List<string>();
             var helper = new Axis_2xx_IO_Helper((index, value) => signals.Add(index + "=" + value));
             helper.ProcessAlarmInData("input1=1\r\n");
@@ -939,7 +939,7 @@ namespace Backend.Tests
         // external RTSP port.
         internal static ConnectionParameters ParamsWithRtspPort(TcpListener rtsp, string address)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "opts13-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "axis-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false, "admin", "secret", false, false, false, false,
                 address.Contains(":") ? new Dictionary<int, ExternalNetworkPortInfo>()

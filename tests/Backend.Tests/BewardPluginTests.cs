@@ -115,7 +115,7 @@ namespace Backend.Tests
                 : query.StartsWith("/cgi-bin/admin/storagemanagement.cgi?action=list") ? "A0_20260101_100000.avi 2026-01-02 10:00:00 2097152\r\n" : "", webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-plug107-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "beward-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -275,7 +275,7 @@ namespace Backend.Tests
 
         internal static ConnectionParameters Camera(string address, Dictionary<int, ExternalNetworkPortInfo> ports)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-5ab-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "beward-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false, "admin", "secret",
                 false, false, false, false, ports, null, null, null, false, false, false);

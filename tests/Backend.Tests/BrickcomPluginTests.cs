@@ -126,7 +126,7 @@ namespace Backend.Tests
         public void CgiPtzController7PostsTheZoomStepToPtzCgi()
         {
             var requests = new List<string>();
-            var camera = AxisPluginTests.Camera2(new Dictionary<string, string> { { "/cgi-bin/ptz.cgi", "OK" } }, requests);
+            var camera = AxisPluginTests.PagesCamera(new Dictionary<string, string> { { "/cgi-bin/ptz.cgi", "OK" } }, requests);
             try
             {
                 var ptz = new CgiPtzController7(AxisPluginTests.Params(camera));

@@ -45,7 +45,7 @@ namespace Backend.Tests
             var received = new List<string>();
             byte[] sound = null;
             var done = new ManualResetEventSlim();
-            var camera = ActiPluginTests.Camera2(stream =>
+            var camera = ActiPluginTests.ServingCamera(stream =>
             {
                 lock (received) received.Add(ReadHead(stream));
                 stream.Write(Encoding.ASCII.GetBytes("BVT/1.0 200 OK\r\nuserid: 7\r\ncseq: 1\r\n".PadRight(51)), 0, 51);
@@ -180,7 +180,7 @@ namespace Backend.Tests
             try
             {
                 int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                var client = new BvtProtocolClient(DeviceStreamsTests.Camera2(listener, new Dictionary<int, ExternalNetworkPortInfo> { { BvtProtocolClient.ControlPortKey, new ExternalNetworkPortInfo(port, true) } }));
+                var client = new BvtProtocolClient(DeviceStreamsTests.CameraWithPorts(listener, new Dictionary<int, ExternalNetworkPortInfo> { { BvtProtocolClient.ControlPortKey, new ExternalNetworkPortInfo(port, true) } }));
                 Assert.Equal(loggedIn, client.Connect());
                 if (loggedIn)
                 {

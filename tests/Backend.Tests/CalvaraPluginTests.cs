@@ -37,7 +37,7 @@ namespace Backend.Tests
 
         private const string SdkKey = @"SOFTWARE\Brirarel\BrirarelAuto\";
 
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "plates17-" + Guid.NewGuid().ToString("N"));
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "calvara-plugin-" + Guid.NewGuid().ToString("N"));
 
         readonly string _key = RegistryPathHelper.AddKeyToRegistryId(@"Auto\", RegistryKeyLocation.Info, RegistryKeyLocationMode.Id);
 

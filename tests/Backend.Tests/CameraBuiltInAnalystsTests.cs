@@ -315,7 +315,7 @@ namespace Backend.Tests
         // Starts an analyst stream as the channel does and collects its events of type T until the first one came.
         private static T FirstEvent<T>(string typeName) where T : class
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "camera-built-in-analysts-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:80", 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);

@@ -28,7 +28,7 @@ namespace Backend.Tests
         public CgiHttpClientTests()
         {
             // The camera plug-ins' log, as the server's plug-in host sets it.
-            LogFacade.LogManager = new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "devices4-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "cgi-http-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
         }
 
         // A camera's CGI endpoint on loopback: records the last request and answers with the given status and body.
@@ -296,7 +296,7 @@ namespace Backend.Tests
                 target.StartsWith("/cgi-bin/getcamera.cgi") ? "rtspPort=\"7554\";" : "");
             try
             {
-                var client = new CameraHttpClient(ActiPluginTests.Camera3(camera.Port));
+                var client = new CameraHttpClient(ActiPluginTests.CameraOnPort(camera.Port));
                 Assert.False(client.IsNewFw());
                 Assert.Equal(8554, client.GetRtspPort());
                 Assert.DoesNotContain("/cgi-bin/getcamera.cgi", camera.Requests);

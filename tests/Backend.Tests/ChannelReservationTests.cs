@@ -208,6 +208,9 @@ namespace Backend.Tests
             Assert.True(registry.TryReserve(second));
         }
 
+        // The server's channel reservation (ServiceModule binds IServerReserving to ReservingService; ServerHost takes it
+        // under both): the reserved channels fill the tracker, at most the given number of channels reserve at once, and
+        // the disabled ones are counted anew from the list.
         [Fact]
         public void ReservationKeepsToTheCapAndRecountsDisabledChannels()
         {

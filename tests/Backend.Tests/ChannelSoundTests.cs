@@ -143,7 +143,7 @@ namespace Backend.Tests
             try
             {
                 camera.Client.ReceiveTimeout = 10000;
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devsz2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "channel-sound-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
                 var uplink = (CameraStreamBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("UdpAudioUplink", true),
                     Camera(address.ToString()), new SubStreamParameters(StreamTypes.Main));

@@ -491,7 +491,7 @@ namespace Backend.Tests
             }
         }
 
-        internal static ServiceRun Run2(out string url)
+        internal static ServiceRun RunWithRunningChannels(out string url)
         {
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -502,7 +502,7 @@ namespace Backend.Tests
             return run;
         }
 
-        internal static string Get3(string url, string user, string passHash)
+        internal static string GetWithLogin(string url, string user, string passHash)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + passHash));
@@ -530,10 +530,10 @@ namespace Backend.Tests
             channel.State.ArchiveRec = true;
             channel.State.SetStreamState(Gardalor.IpDevices.ChannelStreamTypes.SubStreamA, Gardalor.RealTimeFrameProviding.StreamState.Online);
             Channels = new OneChannel { Channel = channel };
-            var run = Run2(out var url);
+            var run = RunWithRunningChannels(out var url);
             try
             {
-                var states = JArray.Parse(Get3(url + "command?type=getchannelsstates", "admin", passHash));
+                var states = JArray.Parse(GetWithLogin(url + "command?type=getchannelsstates", "admin", passHash));
                 var state = Assert.Single(states);
                 Assert.Equal(secChannel.Id, (Guid)state["Id"]);
                 Assert.True((bool)state["IsRecordingOn"]);
@@ -594,16 +594,16 @@ namespace Backend.Tests
             Config.ChannelsBindings[secChannel.Id].ForbidRealTimeForGroup(viewers);
             Channels = null;
             Archive = new OneFrameArchive { FrameTime = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) };
-            var run = Run2(out var url);
+            var run = RunWithRunningChannels(out var url);
             try
             {
                 var ask = url + "command?type=findarchive&channelid=" + secChannel.Id + "&searchtime=";
-                var found = JObject.Parse(Get3(ask + "01.12.2026%2010:00:00", "admin", passHash));
+                var found = JObject.Parse(GetWithLogin(ask + "01.12.2026%2010:00:00", "admin", passHash));
                 Assert.True((bool)found["HasArchive"]);
                 Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), ((DateTime)found["NearestFrameTimestamp"]).ToUniversalTime());
-                var far = JObject.Parse(Get3(ask + "01.12.2026%2010:00:05", "admin", passHash));
+                var far = JObject.Parse(GetWithLogin(ask + "01.12.2026%2010:00:05", "admin", passHash));
                 Assert.False((bool)far["HasArchive"]);
-                var refused = Assert.Throws<WebException>(() => Get3(ask + "01.12.2026%2010:00:00", "viewer", passHash));
+                var refused = Assert.Throws<WebException>(() => GetWithLogin(ask + "01.12.2026%2010:00:00", "viewer", passHash));
                 Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)refused.Response).StatusCode);
                 refused.Response.Dispose();
             }

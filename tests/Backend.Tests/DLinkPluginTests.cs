@@ -298,7 +298,7 @@ namespace Backend.Tests
             var camera = Camera(requests, config, text, video);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24r-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dlink-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "admin", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -439,7 +439,7 @@ namespace Backend.Tests
             var camera = SequencedH264Camera(requests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24u-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dlink-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "admin", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -478,7 +478,7 @@ namespace Backend.Tests
                 ? "<html><body>\nmodel=DCS\n<br>version=2.01.04<br>\nbuild=1207<br>\n</body></html>" : "");
             try
             {
-                var provider = new DeviceInfoProvider(ActiPluginTests.Camera3(camera.Port));
+                var provider = new DeviceInfoProvider(ActiPluginTests.CameraOnPort(camera.Port));
                 DeviceCapabilities capabilities = null;
                 Exception failure = null;
                 using (var done = new ManualResetEventSlim())
@@ -912,10 +912,10 @@ namespace Backend.Tests
             Assert.Equal(new[] { "1=0", "0=1", "1=1" }, signals);
         }
 
-        internal static ConnectionParameters Camera3(TcpListener camera)
+        internal static ConnectionParameters CameraParams(TcpListener camera)
         {
             // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mjpeg13-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dlink-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
         }
@@ -962,7 +962,7 @@ namespace Backend.Tests
             var camera = HttpCamera(index => "OK", requests);
             try
             {
-                var controller = new DigitalOutputController2(Camera3(camera));
+                var controller = new DigitalOutputController2(CameraParams(camera));
                 controller.Reinitialization();
                 controller.SetOutput(2, 1);
                 lock (requests)
@@ -988,7 +988,7 @@ namespace Backend.Tests
             try
             {
                 IpDevicesCommon.SystemStarted = true;
-                var driver = new DigitalInputMonitor(Camera3(camera), new SubStreamParameters(StreamTypes.Main));
+                var driver = new DigitalInputMonitor(CameraParams(camera), new SubStreamParameters(StreamTypes.Main));
                 var events = new List<Gardalor.IpDevices.Events.InputSignalLevelChangedDeviceEvent>();
                 driver.EventReceived += (sender, args) =>
                 {

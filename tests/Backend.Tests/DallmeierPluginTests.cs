@@ -22,7 +22,7 @@ namespace Backend.Tests
         public void DallmeierDdzPtzGoesHomeOverOnvif()
         {
             var requests = new List<string>();
-            var camera = OnvifPluginTests.Camera(requests, OnvifPluginTests.Answers2);
+            var camera = OnvifPluginTests.Camera(requests, OnvifPluginTests.ImagingAnswers);
             try
             {
                 var ptz = SigmaPluginTests.Channel(DallmeierPlugin.DDF_3000_TYPE_GUID, camera, VideoStreamFormats.MJPEG).GetPtzController();

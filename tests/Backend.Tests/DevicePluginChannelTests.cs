@@ -18,8 +18,8 @@ namespace Backend.Tests
     // The camera plug-ins of 006 built into the server's library (such as the Colin CL-xxxx type of
     // MacroscopPlugin.2.cs), registered by the server's plug-in host, and their drivers against stand-in cameras on
     // 127.0.0.1: a channel of each type started as the server's RealTimeChannelManager starts it, streaming from the
-    // camera through 006's driver. The stand-in cameras (RtspCamera, RtspCamera2) and the channel helpers (Stream,
-    // Stream2, Channel, FirstMainFrame) serve the plug-ins' own test classes.
+    // camera through 006's driver. The stand-in cameras (RtspCamera, RtspUnitsCamera) and the channel helpers (Stream,
+    // DriverStream, Channel, FirstMainFrame) serve the plug-ins' own test classes.
     [Collection("LogFacade.LogManager")]
     public class DevicePluginChannelTests
     {
@@ -336,7 +336,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        internal static List<NewRawFrameEventArgs> Stream2(SecChannel chDef, ChannelStreamTypes driverStream, Type driverType, List<string> requests)
+        internal static List<NewRawFrameEventArgs> DriverStream(SecChannel chDef, ChannelStreamTypes driverStream, Type driverType, List<string> requests)
         {
             IpDevicesCommon.SystemStarted = true;
             var cameraService = PluginFactory.GetDeviceRegistry().ConstructCameraService(chDef);
@@ -372,7 +372,7 @@ namespace Backend.Tests
             var web = WebCamera(p => p == page ? string.Format(body, ((IPEndPoint)camera.LocalEndpoint).Port) : "", pages);
             try
             {
-                var frames = Stream2(new SecChannel
+                var frames = DriverStream(new SecChannel
                 {
                     Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid(type), Ip = "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 },
@@ -434,7 +434,7 @@ namespace Backend.Tests
 
         // A camera's RTSP server on loopback: answers with the SDP and, after PLAY, sends a frame every 50 ms, each of
         // its units (such as H.264's SPS, PPS and slice) an RTP packet interleaved on channel 0, the marker on the last.
-        internal static TcpListener RtspCamera2(string sdp, List<string> requests, params byte[][] units)
+        internal static TcpListener RtspUnitsCamera(string sdp, List<string> requests, params byte[][] units)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -548,7 +548,7 @@ namespace Backend.Tests
             string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=Session\r\nt=0 0\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n" +
                 "a=fmtp:96 packetization-mode=1;profile-level-id=42c00a\r\na=control:trackID=1\r\n";
             var requests = new List<string>();
-            var camera = RtspCamera2(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
+            var camera = RtspUnitsCamera(sdp, requests, keyFrame.Skip(4).Take(21).ToArray(),
                 keyFrame.Skip(29).Take(4).ToArray(), keyFrame.Skip(36).ToArray());
             var web = new TcpListener(IPAddress.Loopback, 0);
             web.Start();

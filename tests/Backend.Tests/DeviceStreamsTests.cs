@@ -20,7 +20,7 @@ using Xunit;
 namespace Backend.Tests
 {
     // The camera drivers of 006 that report inputs, motion and alarms (streams, their parsers and helpers), each made
-    // as its plug-in makes it and asked for its job against a stand-in camera on 127.0.0.1. Camera2 and Camera3 give
+    // as its plug-in makes it and asked for its job against a stand-in camera on 127.0.0.1. CameraWithPorts and CameraAt give
     // other plug-ins' tests a stand-in camera's connection parameters.
     [Collection("LogFacade.LogManager")]
     public class DeviceStreamsTests
@@ -171,10 +171,10 @@ namespace Backend.Tests
             }
         }
 
-        internal static ConnectionParameters Camera2(TcpListener camera, Dictionary<int, ExternalNetworkPortInfo> ports = null)
+        internal static ConnectionParameters CameraWithPorts(TcpListener camera, Dictionary<int, ExternalNetworkPortInfo> ports = null)
         {
             // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev5mo-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "device-streams-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             // A camera whose ports are all named apart is addressed by its host alone.
             string address = ports == null ? "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port : "127.0.0.1";
@@ -193,7 +193,7 @@ namespace Backend.Tests
                 for (int column = 0; column < 12; column++)
                     mask.Append(row < 4 && column < 6 ? '1' : '0');
             var camera = StandInCameras.HttpCamera(path => "enable=1\r\nsensitivity=50\r\ncount=1\r\narea0=" + mask + "\r\nname0=Door\r\n", requests);
-            Camera2(camera);
+            CameraWithPorts(camera);
             var detected = new List<System.Windows.Rect[]>();
             int stopped = 0;
             var manager = new MotionAreaManager(rects => { lock (detected) detected.Add(rects); }, () => Interlocked.Increment(ref stopped),
@@ -241,7 +241,7 @@ namespace Backend.Tests
             var requests = new List<string>();
             var camera = StandInCameras.HttpCamera(path => "Motion_Detection=0\r\nAlarm_in=1\r\n", requests);
             var events = new List<RawEvent>();
-            var stream = new AlarmInputMonitor(Camera2(camera), new SubStreamParameters(StreamTypes.Main));
+            var stream = new AlarmInputMonitor(CameraWithPorts(camera), new SubStreamParameters(StreamTypes.Main));
             stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
             stream.StartSessionInternal();
             try
@@ -262,10 +262,10 @@ namespace Backend.Tests
             }
         }
 
-        internal static ConnectionParameters Camera3(string address)
+        internal static ConnectionParameters CameraAt(string address)
         {
             // As the camera server starts: the plug-in host gives the streams their memory manager and log.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devices11-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "device-streams-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -299,7 +299,7 @@ namespace Backend.Tests
             camera.IsBackground = true;
             camera.Start();
 
-            var stream = new TcpMotionProvider(Camera3("127.0.0.1:80"), new SubStreamParameters(Gardalor.StreamTypes.Main));
+            var stream = new TcpMotionProvider(CameraAt("127.0.0.1:80"), new SubStreamParameters(Gardalor.StreamTypes.Main));
             stream.EventReceived += (sender, e) => { lock (events) events.Add(e.Event); };
             stream.StartSessionInternal();
             try

@@ -22,7 +22,7 @@ namespace Backend.Tests
     {
         internal static ConnectionParameters Params(TcpListener camera)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "io16-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "digital-outputs-controller-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
         }
@@ -156,7 +156,7 @@ namespace Backend.Tests
         // A camera's output controller as the channel creates it for the camera at the given address.
         internal static global::DigitalOutputsControllerBase OutputController(string typeName, TcpListener camera)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "digital-outputs-controller-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
             return (global::DigitalOutputsControllerBase)Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType(typeName, true), conParams);

@@ -30,7 +30,7 @@ namespace Backend.Tests
         {
             ConfigStorageCommandsTests.AdminConfig();
             ConfigStorageCommandsTests.Channels = null;
-            var run = ConfigStorageCommandsTests.Run2(out var url);
+            var run = ConfigStorageCommandsTests.RunWithRunningChannels(out var url);
             try
             {
                 var refused = Assert.Throws<WebException>(() => WebRequest.Create(url + "getcameras").GetResponse().Dispose());

@@ -175,7 +175,7 @@ namespace Backend.Tests
 
         internal static ConnectionParameters Params(TcpListener listener)
         {
-            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "cs16-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "ever-focus-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, 1, Guid.Empty,
                 false, false, false, false, "admin", "secret", false, false, false, false,

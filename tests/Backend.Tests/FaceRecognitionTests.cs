@@ -658,7 +658,7 @@ namespace Backend.Tests
         [Fact]
         public void FaceReportFiltersSelectTheMatchingFaceEvents()
         {
-            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "recog11-" + Guid.NewGuid().ToString("N"));
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "face-recognition-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(dir);
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 System.Diagnostics.Process.Start("chmod", "777 " + dir).WaitForExit();

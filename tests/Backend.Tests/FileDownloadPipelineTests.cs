@@ -41,7 +41,7 @@ namespace Backend.Tests
         [Fact]
         public void ArchiveDownloadPipelineHandsOutTheCardsFilesInOrderAndThenSaysNoMoreFiles()
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basic8-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "file-download-pipeline-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;

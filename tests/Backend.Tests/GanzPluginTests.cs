@@ -154,7 +154,7 @@ namespace Backend.Tests
             var camera = StandInCameras.HttpCamera(path => path.StartsWith("/cgi-bin/admin/getparam.cgi")
                 ? Encoding.ASCII.GetBytes("videoin_c0_s0_codectype='h264'\r\nvideoin_c0_s1_codectype='mjpeg'\r\nnetwork_http_s0_accessname='video.h264'\r\nnetwork_http_s1_accessname='video2.mjpg'\r\n")
                 : multipart.ToArray(), requests);
-            var stream = new MjpegStream(DeviceStreamsTests.Camera2(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+            var stream = new MjpegStream(DeviceStreamsTests.CameraWithPorts(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
             var frames = new List<RawFrame>();
             stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
             stream.StartSessionInternal();

@@ -31,7 +31,7 @@ namespace Backend.Tests
         [Fact]
         public void BridgeSettingsAreSavedAndLoadedBack()
         {
-            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate78-" + Guid.NewGuid().ToString("N")) };
+            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate-video-bridge-" + Guid.NewGuid().ToString("N")) };
             try
             {
                 GateVideoBridgeSettings.LoadSettings(root);
@@ -70,7 +70,7 @@ namespace Backend.Tests
         [Fact]
         public void DamagedSettingsFileGivesDefaults()
         {
-            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate78-" + Guid.NewGuid().ToString("N")) };
+            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate-video-bridge-" + Guid.NewGuid().ToString("N")) };
             Directory.CreateDirectory(root.ConfigPaths);
             try
             {
@@ -154,7 +154,7 @@ namespace Backend.Tests
             int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate9-" + Guid.NewGuid().ToString("N")) };
+            var root = new ConfigRoot { ConfigPaths = Path.Combine(Path.GetTempPath(), "gate-video-bridge-" + Guid.NewGuid().ToString("N")) };
             try
             {
                 GateVideoBridgeSettings.LoadSettings(root);

@@ -34,7 +34,7 @@ namespace Backend.Tests
             int port = ((IPEndPoint)camera.LocalEndpoint).Port;
             try
             {
-                var frames = DevicePluginChannelTests.Stream2(new SecChannel
+                var frames = DevicePluginChannelTests.DriverStream(new SecChannel
                 {
                     Id = Guid.NewGuid(), Name = "cam", DevTypeId = new Guid("3C3CB287-3365-452c-ACF3-9758CECABF4B"),
                     Ip = "127.0.0.1:" + port + "/some/path" + options, Login = "admin", Password = "secret",

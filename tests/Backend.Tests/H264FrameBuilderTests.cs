@@ -233,10 +233,10 @@ namespace Backend.Tests
 
                 // As the stream does on an error: the builder starts over and takes the next frame.
                 builder.Reset();
-                builder.ProcessNalUnit(RtspClientTests.Idr3, 0, RtspClientTests.Idr3.Length);
+                builder.ProcessNalUnit(RtspClientTests.LongIdr, 0, RtspClientTests.LongIdr.Length);
                 var key = Assert.IsType<RawH264IFrame>(builder.GetNextFrame());
                 var start = H264FrameBuilder.StartCode;
-                Assert.Equal(start.Concat(RtspClientTests.Sps).Concat(start).Concat(RtspClientTests.Pps).Concat(start).Concat(RtspClientTests.Idr3).ToArray(), RtspClientTests.Bytes(key.UndecodedRefData));
+                Assert.Equal(start.Concat(RtspClientTests.Sps).Concat(start).Concat(RtspClientTests.Pps).Concat(start).Concat(RtspClientTests.LongIdr).ToArray(), RtspClientTests.Bytes(key.UndecodedRefData));
             }
         }
 

@@ -35,7 +35,7 @@ namespace Backend.Tests
         internal static ConnectionParameters Camera(TcpListener camera)
         {
             // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev3go9-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "hanwha-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -213,7 +213,7 @@ namespace Backend.Tests
         {
             const string ns = "xmlns=\"urn:psialliance-org\"";
             var requests = new List<string>();
-            var camera = AxisPluginTests.Camera2(new Dictionary<string, string>
+            var camera = AxisPluginTests.PagesCamera(new Dictionary<string, string>
             {
                 { "/PSIA/Streaming/channels", "<?xml version=\"1.0\"?><StreamingChannelList " + ns + ">" +
                     "<StreamingChannel><id>101</id><Transport><rtspPortNo>554</rtspPortNo><Unicast><rtpTransportType>RTP/TCP</rtpTransportType></Unicast></Transport></StreamingChannel>" +
@@ -232,7 +232,7 @@ namespace Backend.Tests
         }
 
         /// <summary>A stand-in HTTP camera on 127.0.0.1: answers each request (one a connection) with the body for its path.</summary>
-        internal static TcpListener HttpCamera2(Func<string, string> answer, List<string> requests, out Thread camera)
+        internal static TcpListener HttpCameraOnThread(Func<string, string> answer, List<string> requests, out Thread camera)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -267,12 +267,12 @@ namespace Backend.Tests
             // A stand-in Samsung WiseNet camera on 127.0.0.1: its clock is UTC+3 (POSIX STWT-3), it has one recording.
             var requests = new List<string>();
             Thread camera;
-            var listener = HttpCamera2(path => path.Contains("msubmenu=date") ? "POSIXTimeZone=STWT-3\r\n"
+            var listener = HttpCameraOnThread(path => path.Contains("msubmenu=date") ? "POSIXTimeZone=STWT-3\r\n"
                 : path.Contains("msubmenu=timeline") ? "Results.0.StartTime=2026-12-01 13:00:00\r\nResults.0.EndTime=2026-12-01 14:30:00\r\n" : "", requests, out camera);
             try
             {
                 var archive = Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("CameraStreaming.CameraArchive", true),
-                    DeviceStreamsTests.Camera3("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port));
+                    DeviceStreamsTests.CameraAt("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port));
                 var fragments = (List<ArchiveFragment>)archive.GetType().GetMethod("GetArchiveFragments").Invoke(archive, new object[] {
                     new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc), new DateTime(2026, 12, 1, 12, 0, 0, DateTimeKind.Utc) });
                 var fragment = Assert.Single(fragments);

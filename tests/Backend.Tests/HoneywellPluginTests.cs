@@ -233,11 +233,11 @@ namespace Backend.Tests
         {
             var requests = new List<string>();
             var seen = new CountdownEvent(2);
-            var camera = UniviewPluginTests.Camera3(requests, seen);
+            var camera = UniviewPluginTests.CountingCamera(requests, seen);
             try
             {
                 var ptz = (IPtzController)Activator.CreateInstance(
-                    typeof(PtzControllerBase).Assembly.GetType("GoformPtzDevice", true), UniviewPluginTests.Params2(camera));
+                    typeof(PtzControllerBase).Assembly.GetType("GoformPtzDevice", true), UniviewPluginTests.CameraParams(camera));
                 ptz.ContiniousMove(30, 40);
                 ptz.Stop();
                 Assert.True(seen.Wait(10000));
@@ -292,7 +292,7 @@ namespace Backend.Tests
         public void JsonMovesAndStopsThroughFrmPtz()
         {
             var requests = new List<string>();
-            var camera = PtzControllerTests.Camera2(requests);
+            var camera = PtzControllerTests.OkCamera(requests);
             try
             {
                 var ptz = new JsonPtzController(PtzControllerTests.Params(camera));

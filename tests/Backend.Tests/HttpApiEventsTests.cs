@@ -103,10 +103,10 @@ namespace Backend.Tests
         {
             var passHash = ConfigStorageCommandsTests.AdminConfig();
             ConfigStorageCommandsTests.Channels = null;
-            var run = ConfigStorageCommandsTests.Run2(out var url);
+            var run = ConfigStorageCommandsTests.RunWithRunningChannels(out var url);
             try
             {
-                var listed = JArray.Parse(ConfigStorageCommandsTests.Get3(url + "command?type=getallregisteredevents", "admin", passHash))
+                var listed = JArray.Parse(ConfigStorageCommandsTests.GetWithLogin(url + "command?type=getallregisteredevents", "admin", passHash))
                     .Select(e => (Guid)e["Id"]).ToList();
                 var expected = EventCatalog.GetInstance().EventDescriptions.Values
                     .Where(d => !string.IsNullOrEmpty(d.GUIName) && d.EventType.GetCustomAttributes(true)

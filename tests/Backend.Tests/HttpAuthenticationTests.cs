@@ -217,13 +217,13 @@ namespace Backend.Tests
 
         // The camera's web server on loopback as HttpCamera, but a reply the responder gives whole (status line first)
         // goes out as it is.
-        internal sealed class HttpCamera2 : IDisposable
+        internal sealed class RawReplyHttpCamera : IDisposable
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly Thread _thread;
             public readonly List<string> Requests = new List<string>();
 
-            public HttpCamera2(Func<string, string> responder)
+            public RawReplyHttpCamera(Func<string, string> responder)
             {
                 _listener.Start();
                 _thread = new Thread(() =>
@@ -285,7 +285,7 @@ namespace Backend.Tests
         [Fact]
         public void CameraSessionLogsInSavesTheCgiSessionUnderTheUserIdAndLogsOut()
         {
-            using (var camera = new HttpCamera2(line =>
+            using (var camera = new RawReplyHttpCamera(line =>
                 line.StartsWith("POST /api/login ") ? "{\"error\":false,\"id\":\"9f2c41\"}"
                 : line.StartsWith("GET /Nexus.cgi?action=SERVERWhoAmI") ? "{\"name\":\"admin\", \"id\" : 17}"
                 : "{\"error\":false}"))
@@ -322,7 +322,7 @@ namespace Backend.Tests
 
         // The camera's web interface on loopback: answers each request by its path with the given extra header lines
         // and body ("ok" when none is given; 404 for other paths); every request is kept as "METHOD path|Cookie header|body".
-        internal static TcpListener HttpCamera3(Dictionary<string, string> headersByPath, List<string> requests,
+        internal static TcpListener HeaderPagesCamera(Dictionary<string, string> headersByPath, List<string> requests,
             Dictionary<string, string> bodiesByPath = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -385,7 +385,7 @@ namespace Backend.Tests
                 { "/content/login.php", string.Empty },
             };
             var requests = new List<string>();
-            var camera = HttpCamera3(pages, requests);
+            var camera = HeaderPagesCamera(pages, requests);
             try
             {
                 var type = typeof(RequestSettings).Assembly.GetType("SessionAuthenticator", true);
@@ -413,7 +413,7 @@ namespace Backend.Tests
         {
             var pages = new Dictionary<string, string> { { "/", "Set-Cookie: lang=en; path=/\r\n" } };
             var requests = new List<string>();
-            var camera = HttpCamera3(pages, requests);
+            var camera = HeaderPagesCamera(pages, requests);
             try
             {
                 var type = typeof(RequestSettings).Assembly.GetType("SessionAuthenticator", true);

@@ -310,7 +310,7 @@ namespace Backend.Tests
             var camera = StandInCameras.Camera(requests, "image/jpeg", picture, new[] { "GET /image HTTP/1.1" });
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24k-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "http-stream-provider-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "admin", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -344,7 +344,7 @@ namespace Backend.Tests
         // As the camera server starts a channel: the plug-in host gives the drivers their memory manager and log.
         internal static List<RawMJPEGFrame> Play(string typeName, TcpListener camera, bool multiChannel, int channel)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24o-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "http-stream-provider-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, channel, Guid.Empty, multiChannel, false, false, false,
                 "admin", "admin", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -408,7 +408,7 @@ namespace Backend.Tests
             camera = StandInCameras.HttpCamera(path => path.StartsWith("/cgi-bin/admin/param.cgi")
                 ? Encoding.ASCII.GetBytes("Network.HTTP.MjpegPort=" + ((IPEndPoint)camera.LocalEndpoint).Port + "\r\n")
                 : multipart.ToArray(), requests);
-            var stream = new NovusMjpegStream(DeviceStreamsTests.Camera2(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
+            var stream = new NovusMjpegStream(DeviceStreamsTests.CameraWithPorts(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = Gardalor.Config.VideoStreamFormats.MJPEG });
             var frames = new List<RawFrame>();
             stream.RawFrameReceived += (sender, args) => { lock (frames) frames.Add(args.Frame); };
             stream.StartSessionInternal();

@@ -163,10 +163,10 @@ namespace Backend.Tests
             var camera = DLinkPluginTests.HttpCamera(index => index == 0 ? "var DICH=8;\r\nvar DOCH=4;\r\n" : "<html></html>", requests);
             try
             {
-                var counts = IoPortCountReader.GetInputsAndOutputsCount(DLinkPluginTests.Camera3(camera));
+                var counts = IoPortCountReader.GetInputsAndOutputsCount(DLinkPluginTests.CameraParams(camera));
                 Assert.Equal(8, counts.InputPortsCount);
                 Assert.Equal(4, counts.OutputsCount);
-                Assert.Throws<Basic.Exceptions.ParsingException>(() => IoPortCountReader.GetInputsAndOutputsCount(DLinkPluginTests.Camera3(camera)));
+                Assert.Throws<Basic.Exceptions.ParsingException>(() => IoPortCountReader.GetInputsAndOutputsCount(DLinkPluginTests.CameraParams(camera)));
                 lock (requests) Assert.StartsWith("GET /cgi_get?page=javahmi.htm HTTP", requests[0]);
             }
             finally

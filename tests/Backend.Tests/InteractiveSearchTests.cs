@@ -196,7 +196,7 @@ namespace Backend.Tests
         {
             var configPath = Path.Combine(AppDataLocator.GetAppDataPath(), "ArchiveConfig");
             var saved = File.Exists(configPath) ? File.ReadAllBytes(configPath) : null;
-            var archivePath = Path.Combine(Path.GetTempPath(), "track12-" + Guid.NewGuid().ToString("N") + ".xml");
+            var archivePath = Path.Combine(Path.GetTempPath(), "interactive-search-" + Guid.NewGuid().ToString("N") + ".xml");
             try
             {
                 using (var server = new PostgreSqlServer())

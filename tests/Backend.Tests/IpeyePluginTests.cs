@@ -170,7 +170,7 @@ namespace Backend.Tests
         // the channel's RTSP port (554 on the device) is set to the port the stand-in camera listens on.
         internal static CameraStreamBase CreateStream(Type type, int channel, int rtspPort, SubStreamParameters subParams)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-h2-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "ipeye-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", channel, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false,

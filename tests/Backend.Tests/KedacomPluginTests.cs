@@ -217,7 +217,7 @@ namespace Backend.Tests
                 target == "/kdsapi/rec/1/getrecdata" ? pages.Dequeue() : "");
             try
             {
-                var provider = new ArchiveFragmentsProvider2(ActiPluginTests.Camera3(camera.Port), null);
+                var provider = new ArchiveFragmentsProvider2(ActiPluginTests.CameraOnPort(camera.Port), null);
                 var fragments = provider.GetArchiveFragments(new DateTime(2016, 10, 5, 21, 0, 0, DateTimeKind.Utc),
                     new DateTime(2016, 10, 6, 21, 0, 0, DateTimeKind.Utc));
 

@@ -31,7 +31,7 @@ namespace Backend.Tests
     [Collection("LogFacade.LogManager")]
     public class LtvPluginTests
     {
-        private static Gardalor.IpDevices.Registration.CameraService Service(string typeId, HttpAuthenticationTests.HttpCamera2 camera)
+        private static Gardalor.IpDevices.Registration.CameraService Service(string typeId, HttpAuthenticationTests.RawReplyHttpCamera camera)
         {
             return (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[new Guid(typeId)].GetCameraService(camera.Connection(),
                 new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = (VideoStreamFormats)3 } });
@@ -42,7 +42,7 @@ namespace Backend.Tests
         [Fact]
         public void Rtm082PtzGoesHomeUnderTheIsapiRoot()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line => line.StartsWith("GET ") ? "<PTZChannel><id>7</id></PTZChannel>" : "<ResponseStatus/>"))
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line => line.StartsWith("GET ") ? "<PTZChannel><id>7</id></PTZChannel>" : "<ResponseStatus/>"))
             {
                 var ptz = Service("BD78B69E-CA2B-4D13-BCB3-46CAE29DABB8", camera).PtzController;
                 Assert.Equal("StreamProviderFactory", ptz.GetType().Name);
@@ -62,7 +62,7 @@ namespace Backend.Tests
         [Fact]
         public void ProSeriesPtzPansThroughActionFcgiAndStopsAtTheCentre()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line => "OK"))
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line => "OK"))
             {
                 var ptz = Service("2E8EE912-12F6-4CF3-8145-1DCC47D78D38", camera).PtzController;
                 Assert.IsType<PtzController8>(ptz);
@@ -85,7 +85,7 @@ namespace Backend.Tests
         public void ProSeriesSetsTheMjpegQualityInTheCamerasCodecSettings()
         {
             int answered = 0;
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line => Interlocked.Increment(ref answered) == 1 ? "resolution0=1280x720&fps0=25&jpegqual=80" : "OK"))
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line => Interlocked.Increment(ref answered) == 1 ? "resolution0=1280x720&fps0=25&jpegqual=80" : "OK"))
             {
                 var subParams = new SubStreamParameters(StreamTypes.Main)
                 {
@@ -318,7 +318,7 @@ namespace Backend.Tests
         public void ProSeriesSetsTheMainStreamsResolutionInTheCamerasCodecSettings()
         {
             int answered = 0;
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line => Interlocked.Increment(ref answered) == 1
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line => Interlocked.Increment(ref answered) == 1
                 ? "resolution0=1920x1080&fps0=25&resolution1=640x360&fps1=15" : "OK"))
             {
                 var subParams = new SubStreamParameters(StreamTypes.Main)
@@ -344,7 +344,7 @@ namespace Backend.Tests
         [Fact]
         public void NvrMSeriesArchiveListSearchesTheTrackOfTheDynamicStreamingChannel()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line =>
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
                 line.StartsWith("GET /ISAPI/Custom/SelfExt/ContentMgmt/DynStreaming/channels ") ? "<List><dynStreamingChannel><id>101</id></dynStreamingChannel></List>"
                 : line.StartsWith("GET /ISAPI/ContentMgmt/record/tracks ") ? "<TrackList><Track><id>101</id><SrcChannel>1</SrcChannel></Track></TrackList>"
                 : line.StartsWith("GET /ISAPI/Custom/SelfExt/ContentMgmt/DynVideo/inputs ") ? "<List><DynVideoInputChannel><id>1</id></DynVideoInputChannel></List>"
@@ -570,7 +570,7 @@ namespace Backend.Tests
                 "a=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;sprop-parameter-sets=Z0IAHpWg,aM44gA==\r\na=control:trackID=1\r\n";
             var rtspRequests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(sdp, new byte[] { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 }, rtspRequests);
-            using (var web = new HttpAuthenticationTests.HttpCamera2(line => line.Contains("/cgi-bin/get?network.rtsp") ? "{\"network.rtsp.stream.1.url\":[\"ok\", \"live/ch00_0\"]}" : ""))
+            using (var web = new HttpAuthenticationTests.RawReplyHttpCamera(line => line.Contains("/cgi-bin/get?network.rtsp") ? "{\"network.rtsp.stream.1.url\":[\"ok\", \"live/ch00_0\"]}" : ""))
             {
                 var ports = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)rtsp.LocalEndpoint).Port, true) } };
                 var at = web.Connection();
@@ -612,7 +612,7 @@ namespace Backend.Tests
         [Fact]
         public void TSeriesPtzPansThroughCamsetAndStopsWithAZeroMove()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line => line.Contains("fw_version") ? "{\"system.information.fw_version\":[\"ok\", \"V2.1\"]}" : "OK"))
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line => line.Contains("fw_version") ? "{\"system.information.fw_version\":[\"ok\", \"V2.1\"]}" : "OK"))
             {
                 var ptz = ((Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[new Guid(TSeriesTypeId)]
                     .GetCameraService(camera.Connection(), new[] { new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 } })).PtzController;
@@ -725,7 +725,7 @@ namespace Backend.Tests
         [Fact]
         public void TSeriesOutputsReadIdleStatesAndSwitchTheCamerasOutputTwo()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line =>
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
                 line.Contains("fw_version") ? "{\"ipcam.system.information.fw_version\":[\"ok\", \"V2.1\"]}"
                 : line.Contains("idle_state") ? "{\"ipcam.event.sink.alarm_out.1.idle_state\":[\"ok\", \"nc\"], \"ipcam.event.sink.alarm_out.2.idle_state\":[\"ok\", \"no\"]}"
                 : line.Contains(".status") ? "{\"ipcam.event.sink.alarm_out.1.status\":[\"ok\", \"open\"], \"ipcam.event.sink.alarm_out.2.status\":[\"ok\", \"open\"]}"
@@ -907,7 +907,7 @@ namespace Backend.Tests
             var camera = DevicePluginChannelTests.RtspCamera(sdp, new byte[] { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF, 0x10, 0x20 }, requests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-26c-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "ltv-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var ports = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } };
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,

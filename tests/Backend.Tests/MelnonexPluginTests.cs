@@ -36,7 +36,7 @@ namespace Backend.Tests
 
         internal static ConnectionParameters Channel(int webPort, int rtspPort)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24t-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "melnonex-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var ports = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } };
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + webPort, 1, Guid.Empty, false, false, false, false,
@@ -159,7 +159,7 @@ namespace Backend.Tests
                     : query.Contains("action=findNextFile") ? "found=0\r\n" : "OK\r\n", webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24q-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "melnonex-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var ports = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } };
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
@@ -211,7 +211,7 @@ namespace Backend.Tests
                     : "OK\r\n", requests);
             try
             {
-                var fragments = new MediaFileFinder(DeviceStreamsTests.Camera2(camera)).FindArchiveFragments(new DateTime(2026, 1, 2, 0, 0, 0), new DateTime(2026, 1, 2, 23, 0, 0));
+                var fragments = new MediaFileFinder(DeviceStreamsTests.CameraWithPorts(camera)).FindArchiveFragments(new DateTime(2026, 1, 2, 0, 0, 0), new DateTime(2026, 1, 2, 23, 0, 0));
                 var fragment = Assert.Single(fragments);
                 Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Local).ToUniversalTime(), fragment.StartTime);
                 lock (requests)
@@ -240,7 +240,7 @@ namespace Backend.Tests
             try
             {
                 var start = new DateTime(2026, 1, 2, 0, 0, 0, DateTimeKind.Local);
-                var fragment = Assert.Single(new MediaFilesFinderApi(DeviceStreamsTests.Camera2(camera)).FindFragments(start, start.AddHours(23)));
+                var fragment = Assert.Single(new MediaFilesFinderApi(DeviceStreamsTests.CameraWithPorts(camera)).FindFragments(start, start.AddHours(23)));
                 Assert.Equal(new DateTime(2026, 1, 2, 10, 0, 0, DateTimeKind.Local).ToUniversalTime(), fragment.StartTime.ToUniversalTime());
                 lock (requests)
                 {

@@ -191,7 +191,7 @@ namespace Backend.Tests
             var camera = StandInCameras.HttpCamera(path => path.Contains("query=ptzinfo") ? "ptzid=7\r\n" : "OK", requests);
             try
             {
-                var ptz = new NvcPtzController(DeviceStreamsTests.Camera2(camera));
+                var ptz = new NvcPtzController(DeviceStreamsTests.CameraWithPorts(camera));
                 ptz.Reinitialization();
                 Assert.StartsWith("GET /nvc-cgi/ptz/ptz2.fcgi?query=ptzinfo ", MobotixPluginTests.Last(requests));
                 Assert.True(ptz.GetCapabilities().ContiniousZoomSupports);

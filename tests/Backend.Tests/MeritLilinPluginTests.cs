@@ -25,7 +25,7 @@ namespace Backend.Tests
     {
         public MeritLilinPluginTests()
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devplug18-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "merit-lilin-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
         }
 
         private static ConnectionParameters Camera(string address, Dictionary<int, ExternalNetworkPortInfo> ports)
@@ -147,7 +147,7 @@ namespace Backend.Tests
             var camera = BinaryVideoCamera(idr, requests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dev5cf-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "merit-lilin-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var driver = new CgiVideoConnection(ComproPluginTests.Camera(camera), new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.H264 });
                 var frames = new List<Gardalor.Frames.RawFrame>();

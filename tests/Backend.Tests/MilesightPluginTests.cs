@@ -240,7 +240,7 @@ namespace Backend.Tests
             try
             {
                 var type = typeof(BasicPlugin).Assembly.GetType("MilesightIoDevice", true);
-                var device = (Gardalor.IpDevices.IO.IDigitalOutputsController)Activator.CreateInstance(type, DLinkPluginTests.Camera3(camera));
+                var device = (Gardalor.IpDevices.IO.IDigitalOutputsController)Activator.CreateInstance(type, DLinkPluginTests.CameraParams(camera));
                 var states = device.GetOutputsStates();
                 device.SetOutput(2, 1);
                 Assert.Equal(new[] { "1:1", "2:0" }, states.ConvertAll(p => p.Index + ":" + p.Value).ToArray());

@@ -269,7 +269,7 @@ namespace Backend.Tests
             var camera = StandInCameras.HttpCamera(path => "OK", requests);
             try
             {
-                var ptz = new MobotixPtzController(DeviceStreamsTests.Camera2(camera));
+                var ptz = new MobotixPtzController(DeviceStreamsTests.CameraWithPorts(camera));
                 ptz.Reinitialization();
                 Assert.Equal(16, ptz.GetPresetsNames().Length);
                 ptz.SetPresetPosition(0);

@@ -136,7 +136,7 @@ namespace Backend.Tests
         [Fact]
         public void ModbusAlarmStreamPollsTheUnitsInputsReportsTheClosedOneAndSendsItsPlaceholderPicture()
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "basic8-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "modbus-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<byte[]>();

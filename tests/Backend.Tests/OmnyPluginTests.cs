@@ -42,11 +42,11 @@ namespace Backend.Tests
             // The device writes its offset with the sign turned round: GMT-3 is UTC+3.
             var requests = new List<string>();
             Thread camera;
-            var listener = HanwhaPluginTests.HttpCamera2(path => "<systime><tz>GMT-3:30</tz></systime>", requests, out camera);
+            var listener = HanwhaPluginTests.HttpCameraOnThread(path => "<systime><tz>GMT-3:30</tz></systime>", requests, out camera);
             try
             {
                 var provider = Activator.CreateInstance(typeof(CameraStreamBase).Assembly.GetType("Gardalor.IpDevices.DeviceTimeZoneProvider", true),
-                    DeviceStreamsTests.Camera3("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), new CgiWebClient());
+                    DeviceStreamsTests.CameraAt("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port), new CgiWebClient());
                 var zone = (TimeZoneInfo)provider.GetType().GetMethod("GetTimeZone").Invoke(provider, null);
                 Assert.Equal(new TimeSpan(3, 30, 0), zone.BaseUtcOffset);
                 lock (requests)

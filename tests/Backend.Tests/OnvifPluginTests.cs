@@ -111,7 +111,7 @@ namespace Backend.Tests
             var camera = OnvifCamera(requests, answers, ((IPEndPoint)rtsp.LocalEndpoint).Port);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24v-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "onvif-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", cameraMotion, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -560,7 +560,7 @@ namespace Backend.Tests
             var camera = OnvifPluginTests.OnvifCamera(requests, answers, ((IPEndPoint)rtsp.LocalEndpoint).Port);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-p33-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "onvif-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 int port = ((IPEndPoint)camera.LocalEndpoint).Port;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "admin", "secret", false, false,
@@ -646,7 +646,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        internal static readonly Dictionary<string, string> Answers2 = new Dictionary<string, string>
+        internal static readonly Dictionary<string, string> ImagingAnswers = new Dictionary<string, string>
         {
             { "GetCapabilities", "<GetCapabilitiesResponse xmlns=\"http://www.onvif.org/ver10/device/wsdl\"><Capabilities>"
                 + "<tt:Imaging><tt:XAddr>{0}/onvif/imaging</tt:XAddr></tt:Imaging><tt:Media><tt:XAddr>{0}/onvif/media</tt:XAddr></tt:Media>"
@@ -682,7 +682,7 @@ namespace Backend.Tests
         public void OnvifPtzControllerSendsItsOnvifCallsToTheCamera()
         {
             var requests = new List<string>();
-            var camera = Camera(requests, Answers2);
+            var camera = Camera(requests, ImagingAnswers);
             try
             {
                 var ptz = Controller(camera);
@@ -723,7 +723,7 @@ namespace Backend.Tests
         [Fact]
         public void OnvifPtzSessionAttachesTheCamerasPtzConfigurationAndMovesInItsSpace()
         {
-            var answers = new Dictionary<string, string>(OnvifPluginTests.Answers2)
+            var answers = new Dictionary<string, string>(OnvifPluginTests.ImagingAnswers)
             {
                 { "GetConfigurations", "<GetConfigurationsResponse xmlns=\"http://www.onvif.org/ver20/ptz/wsdl\"><PTZConfiguration token=\"ptz7\">"
                     + "<tt:Name>ptz</tt:Name><tt:DefaultContinuousPanTiltVelocitySpace>http://127.0.0.1/own-space</tt:DefaultContinuousPanTiltVelocitySpace>"

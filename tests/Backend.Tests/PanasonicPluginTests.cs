@@ -158,7 +158,7 @@ namespace Backend.Tests
         // As the camera server starts a channel's stream of `typeName`: the events it raises until `enough` says so.
         internal static List<RawEvent> Run(string typeName, TcpListener camera, Func<List<RawEvent>, bool> enough, bool cameraMotion = false)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24x-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "panasonic-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "admin", cameraMotion, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -216,7 +216,7 @@ namespace Backend.Tests
         [Fact]
         public void WjSeriesOutputsNameTheTerminalTheyDrive()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line =>
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
                 line.StartsWith("GET /cgi-bin/getdata") ? "ATRMIN1,\"2\"\r\nATRMIN2,\"2\"\r\nATRMIN3,\"3\"\r\n" : "OK"))
             {
                 var service = (Gardalor.IpDevices.Registration.CameraService)PluginFactory.GetDeviceRegistry().DevTypes[WjSeries]

@@ -131,7 +131,7 @@ namespace Backend.Tests
             var requests = new List<string>();
             var packets = Packet(0, 1781690400, 250000, AnnexB).Concat(Packet(1, 1781690400, 250000, AnnexB)).ToArray();
             var recorder = PlaybackRecorder(packets, requests);
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "devplug121-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "pinetron-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var asked = new DateTime(2026, 6, 17, 10, 0, 0, DateTimeKind.Utc);
             var driver = new ArchivePlaybackProvider(Recorder(recorder), new ArchiveSubStreamParameters(asked, DvrSearchMode.Exact, true, 1.0));

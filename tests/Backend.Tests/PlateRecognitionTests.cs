@@ -286,7 +286,7 @@ namespace Backend.Tests
         [Fact]
         public void UnifiedSearchDirectionFilterFindsOnlyTheChosenDirection()
         {
-            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "plates12-" + Guid.NewGuid().ToString("N"));
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "plate-recognition-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(dir);
             if (Environment.OSVersion.Platform == PlatformID.Unix)
                 System.Diagnostics.Process.Start("chmod", "777 " + dir).WaitForExit();
@@ -491,7 +491,7 @@ namespace Backend.Tests
             Assert.Null(client.GetChannelSpecificSettingsCopy(null));
         }
 
-        readonly string _file = Path.Combine(Path.GetTempPath(), "plates9-" + Guid.NewGuid().ToString("N") + ".csv");
+        readonly string _file = Path.Combine(Path.GetTempPath(), "plate-recognition-" + Guid.NewGuid().ToString("N") + ".csv");
 
         private sealed class EmptyClientToolSet : IPluginClientToolSet, IPluginsConfigReader
         {

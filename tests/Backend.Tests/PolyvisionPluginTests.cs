@@ -71,7 +71,7 @@ namespace Backend.Tests
         public void PolyvisionPvcPtzGoesHomeOverOnvif()
         {
             var requests = new List<string>();
-            var camera = OnvifPluginTests.Camera(requests, OnvifPluginTests.Answers2);
+            var camera = OnvifPluginTests.Camera(requests, OnvifPluginTests.ImagingAnswers);
             try
             {
                 var ptz = EtroVisionPluginTests.Channel("5644A011-FB4B-4052-B4AD-B1B8C810878F", camera).GetPtzController();

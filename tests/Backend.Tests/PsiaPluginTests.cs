@@ -182,7 +182,7 @@ namespace Backend.Tests
             var web = StandInCameras.WebCamera(pages, webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24y-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "psia-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -236,7 +236,7 @@ namespace Backend.Tests
             var web = UbiquitiPluginTests.WebCamera(request => Tuple.Create("Content-Type: text/html\r\n", "httpport=80<br>\r\nrtspport=" + rtspPort + "<br>\r\n"), webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-3pz-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "psia-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -266,7 +266,7 @@ namespace Backend.Tests
         public void ArchiveSearcherPagesThroughTheSearchUnderOneSearchIdUntilTheCameraSaysOk()
         {
             int searches = 0;
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line =>
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
             {
                 if (line.StartsWith("GET /PSIA/System/deviceInfo "))
                     return "<DeviceInfo><firmwareVersion>V5.5.0</firmwareVersion></DeviceInfo>";
@@ -311,7 +311,7 @@ namespace Backend.Tests
         [Fact]
         public void PsiaDeviceClientSearchesAnOldFirmwareInItsTimeZoneAndKeepsTheFragmentsPlaybackPath()
         {
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line =>
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
                 line.StartsWith("GET /PSIA/System/deviceInfo ") ? "<DeviceInfo><firmwareVersion>V5.3.0</firmwareVersion></DeviceInfo>"
                 : line.StartsWith("GET /PSIA/System/time/timeZone ") ? "<TimeZone>CST-8:00:00</TimeZone>"
                 : "<CMSearchResult xmlns=\"urn:psialliance-org\"><responseStatusStrg>OK</responseStatusStrg><matchList><searchMatchItem>" +

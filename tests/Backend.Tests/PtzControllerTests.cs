@@ -202,7 +202,7 @@ namespace Backend.Tests
         public void AxisPtzControllerGoesToAPresetByTheNameTheCameraListed()
         {
             var requests = new List<string>();
-            var camera = AxisPluginTests.Camera2(new Dictionary<string, string>
+            var camera = AxisPluginTests.PagesCamera(new Dictionary<string, string>
             {
                 { "/cgi-bin/operator/param?action=list&group=PTZ.PresetPos", "root.PTZ.PresetPos.P0.Name=x\r\nroot.PTZ.PresetPos.P1.Pos=Gate\r\nroot.PTZ.PresetPos.P2.Pos=Yard\r\n" }
             }, requests);
@@ -372,7 +372,7 @@ namespace Backend.Tests
             // The camera's PTZ channel answer: the channel's own id comes first, the ChannelID the PTZ URLs use after it.
             const string answer = "<PTZChannel xmlns=\"http://www.std-cgi.com/ver20/XMLSchema\"><id>1</id>" +
                                   "<ChannelID>3</ChannelID></PTZChannel>";
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line => line.StartsWith("GET /ISAPI/PTZCtrl/channels/1 ") ? answer : "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"))
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line => line.StartsWith("GET /ISAPI/PTZCtrl/channels/1 ") ? answer : "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"))
             {
                 // ChannelIdController is internal to the library: reached through its type.
                 Type type = typeof(CgiWebClient).Assembly.GetType("ChannelIdController", true);
@@ -412,7 +412,7 @@ namespace Backend.Tests
         }
 
         // A stand-in camera: answers each request with "OK", one request a connection, and notes "METHOD path [body]".
-        internal static TcpListener Camera2(List<string> requests)
+        internal static TcpListener OkCamera(List<string> requests)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -459,7 +459,7 @@ namespace Backend.Tests
         public void IpCamPansThroughCamset()
         {
             var requests = new List<string>();
-            var camera = Camera2(requests);
+            var camera = OkCamera(requests);
             try
             {
                 var ptz = new IpCamPtzController(Params(camera));
@@ -475,7 +475,7 @@ namespace Backend.Tests
         public void IpCamSkipsRepeatedZoomAndStopsIt()
         {
             var requests = new List<string>();
-            var camera = Camera2(requests);
+            var camera = OkCamera(requests);
             try
             {
                 var ptz = new IpCamPtzController(Params(camera));

@@ -166,6 +166,9 @@ namespace Backend.Tests
             Assert.Equal(new Dictionary<int, int> { { 2, 5 }, { 0, 0 } }, counts);
         }
 
+        // The queue counter (053) counts the people of its zone from the motion objects' area against a person's box: a
+        // 100-cell object in a 1200-cell map with a person 0.1 x 0.1 (60 % filled) is 13 people. It raises the zone
+        // counts (QueueCountEvent, "zone:count;"), the visualiser's data and, over the zone's limit, an alert.
         [Fact]
         public void QueueCounterCountsItsZoneAndAlertsOverTheLimit()
         {

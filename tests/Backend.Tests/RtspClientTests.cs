@@ -200,7 +200,7 @@ namespace Backend.Tests
         [Fact]
         public void VivotekTcpSourceSendsTheDescribedParameterSetsThenFramesWithTheStartCode()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -236,7 +236,7 @@ namespace Backend.Tests
         [Fact]
         public void GenericTcpSourcePassesThePayloadsOfItsTrackAsTheyCome()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -286,7 +286,7 @@ namespace Backend.Tests
         [Fact]
         public void EquipInterleavedConnectionPlaysAnMpeg4TrackWithoutConfigThatTheBuiltSessionRefuses()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -329,7 +329,7 @@ namespace Backend.Tests
         [Fact]
         public void TunnelledMpeg4SourceSendsTheDescribedConfigThenThePayloads()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -367,7 +367,7 @@ namespace Backend.Tests
         [Fact]
         public void TunnelledGenericSourcePassesThePayloadsOfItsTrack()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtspreq29-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -482,7 +482,7 @@ namespace Backend.Tests
         [Fact]
         public void RtspTcpSessionLogsInPlaysAndItsInterleavedFuAPacketsGiveWholeH264Frames()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic5-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<string>();
@@ -536,7 +536,7 @@ namespace Backend.Tests
         [Fact]
         public void RtspTcpSessionGivesUpWhenTheCameraRefusesItsBasicCredentials()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic5-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<string>();
@@ -640,7 +640,7 @@ namespace Backend.Tests
         [Fact]
         public void RtspTcpSessionAnswersADigestCameraWithTheResponseOfEachRequestsMethod()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic7-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-client-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requests = new List<string>();
@@ -675,7 +675,7 @@ namespace Backend.Tests
 
         // The receiver reads 72 bytes ahead of each packet's RTP header (RtspRtpHeader.DefaultPacketSize): slices long
         // enough that the stream holds them before the camera's BYE.
-        internal static readonly byte[] Idr3 = new byte[] { 0x65, 0x88, 0x84, 0x00 }.Concat(Enumerable.Range(1, 60).Select(i => (byte)i)).ToArray();  // I slice
+        internal static readonly byte[] LongIdr = new byte[] { 0x65, 0x88, 0x84, 0x00 }.Concat(Enumerable.Range(1, 60).Select(i => (byte)i)).ToArray();  // I slice
 
         private static readonly byte[] LongSlice = new byte[] { 0x41, 0x9A, 0x20, 0x11 }.Concat(Enumerable.Range(1, 60).Select(i => (byte)(i * 3))).ToArray();  // P slice
 
@@ -776,7 +776,7 @@ namespace Backend.Tests
                                 else if (request.StartsWith("PLAY"))
                                 {
                                     Send(getStream, head + "Session: 4711\r\n\r\n",
-                                        RtpAtTimeZero(1, false, Sps).Concat(RtpAtTimeZero(2, false, Pps)).Concat(RtpAtTimeZero(3, true, Idr3)).Concat(RtpAtTimeZero(4, true, LongSlice)).Concat(Bye));
+                                        RtpAtTimeZero(1, false, Sps).Concat(RtpAtTimeZero(2, false, Pps)).Concat(RtpAtTimeZero(3, true, LongIdr)).Concat(RtpAtTimeZero(4, true, LongSlice)).Concat(Bye));
                                     break;
                                 }
                             }
@@ -836,7 +836,7 @@ namespace Backend.Tests
                 Assert.Equal(2, frames.Count);
                 var key = Assert.IsType<RawH264IFrame>(frames[0]);
                 Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).ToArray(), key.SpecInitData);
-                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(Idr3).ToArray(), Bytes(key.UndecodedRefData));
+                Assert.Equal(start.Concat(Sps).Concat(start).Concat(Pps).Concat(start).Concat(LongIdr).ToArray(), Bytes(key.UndecodedRefData));
                 Assert.IsType<RawH264PFrame>(frames[1]);
             }
             finally

@@ -43,7 +43,7 @@ namespace Backend.Tests
         // As the camera server starts a channel: the plug-in host gives the drivers their memory manager and log.
         private static CameraStreamBase CreateStream(string typeName, string address, Dictionary<int, ExternalNetworkPortInfo> ports, SubStreamParameters subParams)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24b-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-frame-provider-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, ports, null, null, null, false, false, false);
@@ -281,7 +281,7 @@ namespace Backend.Tests
             var web = StandInCameras.WebCamera(pages, webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24f-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-frame-provider-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var ports = new Dictionary<int, ExternalNetworkPortInfo>();
                 if (portPage == null)
@@ -356,7 +356,7 @@ namespace Backend.Tests
             var web = StandInCameras.WebCamera(pages, webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-24m-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-frame-provider-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                     "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
@@ -470,7 +470,7 @@ namespace Backend.Tests
             var camera = DevicePluginChannelTests.RtspCamera(sdp, UbiquitiPluginTests.StapA, requests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-3pz-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "rtsp-frame-provider-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false, "admin", "secret",
                     false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(((IPEndPoint)camera.LocalEndpoint).Port, true) } },
@@ -526,7 +526,7 @@ namespace Backend.Tests
             var rtspRequests = new List<string>();
             var rtsp = DevicePluginChannelTests.RtspCamera(sdp, keyFrame, rtspRequests);
             var webRequests = new List<string>();
-            var web = HttpAuthenticationTests.HttpCamera3(new Dictionary<string, string> { { page, string.Empty } }, webRequests, new Dictionary<string, string>
+            var web = HttpAuthenticationTests.HeaderPagesCamera(new Dictionary<string, string> { { page, string.Empty } }, webRequests, new Dictionary<string, string>
             {
                 { page, "root.General.Network.RTSP.Port=" + ((IPEndPoint)rtsp.LocalEndpoint).Port + "\r\nroot.General.Network.RTSP.R0.UMEDIA=live/ch00_0\r\n" },
             });

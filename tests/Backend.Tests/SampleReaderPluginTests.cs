@@ -26,7 +26,7 @@ namespace Backend.Tests
         [Fact]
         public void SampleReaderChannelPlaysTheFoldersTimedPictures()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "dev24-samples-" + Guid.NewGuid().ToString("N"));
+            var dir = Path.Combine(Path.GetTempPath(), "sample-reader-plugin-samples-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var pictures = new[]
             {

@@ -139,7 +139,7 @@ namespace Backend.Tests
                 "a=fmtp:96 packetization-mode=1;profile-level-id=42001f;sprop-parameter-sets=Z0IAH5WoFAFuQA==,aM48gA==\r\n" +
                 "a=control:trackID=1\r\n" +
                 "m=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000\r\na=control:trackID=2\r\n";
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic4-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "sdp-parser-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var parser = new H264SdpMediaParser(false)
             {
                 RequestedStreamType = NetworkStreamType.VideoAndAudio,
@@ -174,7 +174,7 @@ namespace Backend.Tests
                 "m=video 0 RTP/AVP 96\r\nb=AS:4096\r\na=rtpmap:96 H265/90000\r\na=control:trackID=1\r\n" +
                 "m=audio 0 RTP/AVP 0\r\na=rtpmap:0 PCMU/8000\r\na=control:trackID=2\r\n";
 
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "basic8-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "sdp-parser-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var info = new VideoStreamInfo { RequestedStreamType = NetworkStreamType.VideoOnly };
             Assert.True(info.ConfigureStreams(describe, false));
 

@@ -131,7 +131,7 @@ namespace Backend.Tests
         public void SeeComSnpAfPtzControllerSetsTheSpeedBeforeTheZoomCommand()
         {
             var requests = new List<string>();
-            var camera = AxisPluginTests.Camera2(new Dictionary<string, string>(), requests);
+            var camera = AxisPluginTests.PagesCamera(new Dictionary<string, string>(), requests);
             try
             {
                 var ptz = new SeeComSnpAfPtzController(AxisPluginTests.Params(camera));

@@ -239,7 +239,7 @@ namespace Backend.Tests
             try
             {
                 // As the camera server starts: the plug-in host gives the drivers their memory manager and log.
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "streammz16-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "torvizo-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var driver = new PathSelectingRtspStream(KenoPluginTests.Params(rtsp), new SubStreamParameters(StreamTypes.Alternative) { StreamFormat = Gardalor.Config.VideoStreamFormats.H264 });
                 var frames = new List<Gardalor.Frames.RawFrame>();

@@ -146,7 +146,7 @@ namespace Backend.Tests
 
         internal static ConnectionParameters Params(TcpListener listener)
         {
-            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "cam11-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "trend-net-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, 1, Guid.Empty,
                 false, false, false, false, "admin", "secret", false, false, false, false,
@@ -302,7 +302,7 @@ namespace Backend.Tests
                 catch (Exception) { } // the test stopped the listener
             }) { IsBackground = true }.Start();
 
-            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "dev12-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new Gardalor.ServerPluginHost(new Gardalor.McLogMgr(Path.Combine(Path.GetTempPath(), "trend-net-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             Gardalor.IpDevices.IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, 1, Guid.Empty,
                 false, false, false, false, "admin", "secret", false, false, false, false,
@@ -335,7 +335,7 @@ namespace Backend.Tests
         // As the camera server starts a channel: the plug-in host gives the drivers their memory manager and log.
         private static CameraStreamBase CreateStream(string typeName, string address)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev24c-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "trend-net-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), address, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);

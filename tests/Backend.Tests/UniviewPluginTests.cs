@@ -260,7 +260,7 @@ namespace Backend.Tests
 
         private static ConnectionParameters Params(TcpListener camera)
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev17c-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "uniview-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false);
         }
@@ -308,7 +308,7 @@ namespace Backend.Tests
         }
 
         // A stand-in camera: notes "METHOD path [body]" (path unescaped) of each request, one request a connection, answers 200 OK.
-        internal static TcpListener Camera3(List<string> requests, CountdownEvent seen)
+        internal static TcpListener CountingCamera(List<string> requests, CountdownEvent seen)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -345,7 +345,7 @@ namespace Backend.Tests
             return listener;
         }
 
-        internal static ConnectionParameters Params2(TcpListener camera)
+        internal static ConnectionParameters CameraParams(TcpListener camera)
         {
             return new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
                 false, false, false, false, "admin", "admin", false, false, true, false,
@@ -360,11 +360,11 @@ namespace Backend.Tests
         {
             var requests = new List<string>();
             var seen = new CountdownEvent(3);
-            var camera = Camera3(requests, seen);
+            var camera = CountingCamera(requests, seen);
             try
             {
                 var ptz = (IPtzController)Activator.CreateInstance(
-                    typeof(PtzControllerBase).Assembly.GetType("HttpPtzController2", true), Params2(camera));
+                    typeof(PtzControllerBase).Assembly.GetType("HttpPtzController2", true), CameraParams(camera));
                 ptz.Reinitialization();
                 Assert.True(ptz.GetCapabilities().ContiniousZoomSupports);
                 Assert.Equal(PanTiltDirection.None, ptz.GetCapabilities().SupportedContiniousMoveDirections);
@@ -385,11 +385,11 @@ namespace Backend.Tests
         {
             var requests = new List<string>();
             var seen = new CountdownEvent(2);
-            var camera = Camera3(requests, seen);
+            var camera = CountingCamera(requests, seen);
             try
             {
                 var ptz = (IPtzController)Activator.CreateInstance(
-                    typeof(PtzControllerBase).Assembly.GetType("HttpPtzController2", true), Params2(camera));
+                    typeof(PtzControllerBase).Assembly.GetType("HttpPtzController2", true), CameraParams(camera));
                 ptz.ContiniousFocusFar(50);
                 Assert.True(seen.Wait(10000));
                 lock (requests)
@@ -407,7 +407,7 @@ namespace Backend.Tests
             try
             {
                 string mediaPath;
-                Assert.True(CameraMedia.TryGetMediaPath(ActiPluginTests.Camera3(camera.Port), out mediaPath));
+                Assert.True(CameraMedia.TryGetMediaPath(ActiPluginTests.CameraOnPort(camera.Port), out mediaPath));
                 Assert.Equal("/LAPI/V1.0/Channel/0/Media/RecordStream", camera.Requests.Single());
                 Assert.Equal("/media/video1/record", mediaPath);
             }
@@ -448,7 +448,7 @@ namespace Backend.Tests
         public void DeviceHttpClientAnswersTheDigestChallengeAndSearchesTheRecordsUnderIt()
         {
             bool challenged = false;
-            using (var camera = new HttpAuthenticationTests.HttpCamera2(line =>
+            using (var camera = new HttpAuthenticationTests.RawReplyHttpCamera(line =>
             {
                 if (!challenged)
                 {
@@ -645,7 +645,7 @@ namespace Backend.Tests
             var web = StandInCameras.WebCamera(pages, webRequests);
             try
             {
-                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "midedor-plug7-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+                new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "uniview-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
                 IpDevicesCommon.SystemStarted = true;
                 var ports = new Dictionary<int, ExternalNetworkPortInfo> { { 554, new ExternalNetworkPortInfo(rtspPort, true) } };
                 var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
@@ -728,7 +728,7 @@ namespace Backend.Tests
                 "{\"StreamID\":1,\"VideoStreamCfg\":{\"IsEnable\":1,\"EncodeFmt\":6,\"Resolution\":{\"Width\":720,\"Height\":576}}}," +
                 "{\"StreamID\":2,\"VideoStreamCfg\":{\"IsEnable\":0,\"EncodeFmt\":3,\"Resolution\":{\"Width\":352,\"Height\":288}}}]}}}";
             var requests = new List<string>();
-            var camera = HttpAuthenticationTests.HttpCamera3(new Dictionary<string, string> { { path, string.Empty } }, requests,
+            var camera = HttpAuthenticationTests.HeaderPagesCamera(new Dictionary<string, string> { { path, string.Empty } }, requests,
                 new Dictionary<string, string> { { path, answer } });
             try
             {
@@ -747,9 +747,9 @@ namespace Backend.Tests
         [Fact]
         public void StreamInfoReaderFallsBackToTheThreeStandardStreamsWhenTheCameraRefusesTheQuery()
         {
-            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "devsz3-log-" + Guid.NewGuid().ToString("N")), "Cameras");
+            LogFacade.LogManager = new McLogMgr(Path.Combine(Path.GetTempPath(), "uniview-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras");
             var requests = new List<string>();
-            var camera = HttpAuthenticationTests.HttpCamera3(new Dictionary<string, string>(), requests);
+            var camera = HttpAuthenticationTests.HeaderPagesCamera(new Dictionary<string, string>(), requests);
             try
             {
                 Assert.Equal(new[] { "0", "1", "2" }, StreamInfoReader.GetStreamIds(HttpAuthenticationTests.Camera("127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port)));

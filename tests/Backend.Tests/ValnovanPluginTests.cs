@@ -34,7 +34,7 @@ namespace Backend.Tests
             var camera = DevicePluginChannelTests.RtspCamera(sdp, new byte[] { 0, 0, 1, 0xB6, 0x10, 0x20, 0x30, 0x40, 0x50 }, requests);
             try
             {
-                var frames = DevicePluginChannelTests.Stream2(new SecChannel
+                var frames = DevicePluginChannelTests.DriverStream(new SecChannel
                 {
                     Id = Guid.NewGuid(), Name = "cam", DevTypeId = valnovan, Ip = "127.0.0.1", Login = "admin", Password = "secret",
                     MainStreamSettings = new SubStreamParameters(StreamTypes.Main) { StreamFormat = VideoStreamFormats.MPEG4 },

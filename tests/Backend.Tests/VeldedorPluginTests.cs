@@ -148,7 +148,7 @@ namespace Backend.Tests
             byte[] sound = null;
             var soundCame = new ManualResetEventSlim();
             var closed = new ManualResetEventSlim();
-            var camera = ActiPluginTests.Camera2(stream =>
+            var camera = ActiPluginTests.ServingCamera(stream =>
             {
                 string request = BvtProtocolTests.ReadHead(stream);
                 string line = request.Substring(0, request.IndexOf(" HTTP/"));
@@ -388,7 +388,7 @@ namespace Backend.Tests
                 new[] { "application/xml", "<EventNotificationAlert><eventType>AccessControllerEvent</eventType></EventNotificationAlert>" },
                 new[] { "application/json", "{\"eventType\":\"AccessControllerEvent\",\"AccessControllerEvent\":{\"majorEventType\":2,\"subEventType\":75}}" },
                 new[] { "application/json", "{\"eventType\":\"AccessControllerEvent\",\"AccessControllerEvent\":{\"majorEventType\":5,\"subEventType\":75,\"employeeNoString\":\"1001\",\"name\":\"Ivan\"}}" });
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "devplug85-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldedor-plugin-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             IpDevicesCommon.SystemStarted = true;
             var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty, false, false, false, false,
                 "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(), null, null, null, false, false, false)

@@ -157,7 +157,7 @@ namespace Backend.Tests
         public void Mpeg4StreamParserDropsPFramesBeforeTheFirstKeyFrameAndGivesTheKeyFrameItsHeaders()
         {
             // The parser takes its memory manager from the factory BasicPlugin hands to PluginHostHolder.
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "dev4snd-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(Path.Combine(Path.GetTempPath(), "video-stream-decoder-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             var parser = new Mpeg4StreamParser2();
             var frames = new List<RawMPEG4Frame>();
             parser.FrameReceived = frames.Add;
@@ -195,7 +195,7 @@ namespace Backend.Tests
         [Fact]
         public void Mpeg4StreamReaderDropsPFramesBeforeTheKeyFrameAndPutsTheHeadersInFrontOfIt()
         {
-            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "midedor-5pz-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
+            new BasicPlugin().Initialize(new ServerPluginHost(new McLogMgr(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "video-stream-decoder-log-" + Guid.NewGuid().ToString("N")), "Cameras")));
             var reader = new Mpeg4StreamReader();
             var frames = new List<Gardalor.Frames.Video.RawMPEG4Frame>();
             reader.FrameReceived = frames.Add;
