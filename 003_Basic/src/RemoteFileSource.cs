@@ -17,12 +17,12 @@ public class RemoteFileSource : Basic.IStreamProvider
 
     public RemoteFileSource(Gardalor.RealTimeFrameProviding.ConnectionParameters conParam, string fileUri)
     {
-        var action = new HttpRequestParameters(conParam, fileUri);
+        var action = new RequestSettings(conParam, fileUri);
 
         request = WebRequestFactory.CreateGetRequest(action);
     }
 
-    public RemoteFileSource(HttpRequestParameters parameters)
+    public RemoteFileSource(RequestSettings parameters)
     {
         request  = WebRequestFactory.CreateGetRequest(parameters);
     }

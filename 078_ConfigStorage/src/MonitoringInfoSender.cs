@@ -5,6 +5,7 @@ using Gardalor.Monitoring;
 using System.Threading.Tasks;
 using Gardalor.Util;
 using Newtonsoft.Json;
+using SylaFen.Json;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;

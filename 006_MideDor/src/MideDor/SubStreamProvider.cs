@@ -10,7 +10,7 @@ namespace Midedor
 	/// Sub-stream provider using the base implementation unchanged.
 	/// </summary>
 	public class SubStreamProvider
-		: StreamProviderBase
+		: StreamProviderBase12
 	{
 		public SubStreamProvider( ConnectionParameters conParams, SubStreamParameters subParams )
 			: base( conParams, subParams )
