@@ -10,13 +10,13 @@ using System;
 using System.Linq;
 
 [RawRequestProcessorRegInfo(RequestName = "activateuserscenario", RequestProcessorType = typeof(ActivateUserScenarioHandler), NeedAuth = true)]
-class ActivateUserScenarioHandler : PtzHandlerBase
+class ActivateUserScenarioHandler : ChannelRequestProcessorBase
 {
     private readonly CoreEventsDistributor _coreEventsDistributor;
     private readonly IChannelsConfigReader _channelsConfigReader;
 
-    public ActivateUserScenarioHandler(PlatformServicesProvider platformServicesProvider, RequestValidator requestValidator, IAuthorizator authorizator, IConfigService serverProvidingService, IChannelsConfigReader channelsConfigReader, CoreEventsDistributor coreEventsDistributor, ServersUrlAvailabilityMonitor serversUrlAvailabilityMonitor)
-        : base(platformServicesProvider, requestValidator, authorizator, serverProvidingService, channelsConfigReader, serversUrlAvailabilityMonitor)
+    public ActivateUserScenarioHandler(IPlatformServicesProvider platformServicesProvider, RequestValidator requestValidator, IAuthorizator authorizator, ICommonConfigReader serverProvidingService, IChannelsConfigReader channelsConfigReader, CoreEventsDistributor coreEventsDistributor)
+        : base(platformServicesProvider, requestValidator, authorizator, serverProvidingService, channelsConfigReader)
     {
         _channelsConfigReader = channelsConfigReader;
         _coreEventsDistributor = coreEventsDistributor;
@@ -28,10 +28,10 @@ class ActivateUserScenarioHandler : PtzHandlerBase
         Response.AppendHeader("Access-Control-Allow-Origin", "*");
 
         // The CORS header is added before the base preparation so every response carries it.
-        base.BeforeHandleRequest();
+        base.PrepareResponse();
     }
 
-    public override void ProcessRequest()
+    public override void Execute()
     {
         try
         {
@@ -40,17 +40,13 @@ class ActivateUserScenarioHandler : PtzHandlerBase
                 throw new Exception("Fail on parse query parameter channelid");
             }
 
-            // Sets InitiatorChannelId before reading ChannelId, which the config lookup below
-            // uses.
-            InitiatorChannelId = channelId;
-
-            var channelConfig = _channelsConfigReader.FindChannelConfig(ChannelId);
+            var channelConfig = _channelsConfigReader.FindChannelConfig(channelId);
 
             if (channelConfig == null)
             {
-                // A channel this server does not know leads to a server URL refresh instead of an
-                // error, and no event is raised.
-                UpdateServerUrls();
+                // A channel this server does not know is passed on to the server that has it, and no
+                // event is raised here.
+                ForwardToServerIfNeeded();
                 return;
             }
 
@@ -75,7 +71,7 @@ class ActivateUserScenarioHandler : PtzHandlerBase
                 throw new Exception($"UserScenario not found: {scenarioId}");
             }
 
-            var fromAddress = Request.RemoteEndPoint?.Address.ToString();
+            var fromAddress = _request.RemoteEndPoint?.Address.ToString();
             var userId = User.Id;
             var scenarioName = scenario.Name;
 

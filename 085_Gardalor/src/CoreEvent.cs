@@ -37,7 +37,7 @@ namespace Gardalor.RealTimeFrameProviding
             return new CoreEvent(SystemEventId, rawEvent, initiator, categories);
         }
 
-        public static CoreEvent CreateChannelEvent(Guid channelId, RawEvent rawEvent, EventInitiator initiator, EventCategories categories)
+        public static CoreEvent CreateChannelEvent(Guid channelId, RawEvent rawEvent, EventInitiator initiator, EventCategories categories = EventCategories.None)
         {
             return new CoreEvent(channelId, rawEvent, initiator, categories);
         }

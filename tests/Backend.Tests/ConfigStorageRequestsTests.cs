@@ -625,6 +625,46 @@ namespace Backend.Tests
             }
         }
 
+        // The HTTP "activateuserscenario" (a user runs one of a channel's user scenarios) is answered by its processor
+        // on the running server: only for a signed-in user (401 without credentials), with the header that lets a
+        // browser page read the answer.
+        [Fact]
+        public void ActivateUserScenarioIsAnsweredForASignedInUser()
+        {
+            Config = new CommonConfig("system") { SuperUser = "root", SuperPass = MD5Helper.MD5Hash("secret") };
+            var channel = new SecChannel { Name = "cam" };
+            var scenario = new UserScenario { Name = "lights" };
+            channel.UserScenarios.Add(scenario);
+            Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, channel);
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            var run = CameraServiceFactory.RunService<ConfigModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
+            run.Start();
+            try
+            {
+                var address = url + "activateuserscenario?channelid=" + channel.Id + "&scenarioid=" + scenario.Id;
+                var anonymous = (HttpWebRequest)WebRequest.Create(address);
+                anonymous.Timeout = 30000;
+                var refusal = Assert.Throws<WebException>(() => anonymous.GetResponse().Dispose());
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refusal.Response).StatusCode);
+
+                var request = (HttpWebRequest)WebRequest.Create(address);
+                request.Timeout = 30000;
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("root:" + MD5Helper.MD5Hash("secret")));
+                using (var answer = (HttpWebResponse)request.GetResponse())
+                {
+                    Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                    Assert.Equal("*", answer.Headers["Access-Control-Allow-Origin"]);
+                }
+            }
+            finally
+            {
+                run.Stop();
+            }
+        }
+
         internal static IVideoServerBehaviour Channels;
 
         internal sealed class ConfigAndChannelsModule : RegistrationModule

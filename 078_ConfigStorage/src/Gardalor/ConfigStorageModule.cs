@@ -93,6 +93,8 @@ namespace Gardalor
 			registry.Register<PlateEventsExportProcessor>();
 			// The HTTP "ptz": a user's PTZ command on a channel's camera (its presets and capabilities asked, as XML or JSON).
 			registry.Register<PtzRequestProcessor>();
+			// The HTTP "activateuserscenario": a user runs one of a channel's user scenarios (its event goes to the server).
+			registry.Register<ActivateUserScenarioHandler>();
 			// A client's info channel (065's InfoChannel): its channels' and the system events, and its subscriptions.
 			registry.Register<Gardalor.ClientServer.InfoChannelRequestProcessor>();
 			registry.Register<Gardalor.ClientServer.SubscribeEventsRequestProcessor>();
