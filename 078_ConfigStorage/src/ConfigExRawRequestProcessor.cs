@@ -11,9 +11,9 @@ using Gardalor.Config.XmlSerialization;
 [RawRequestProcessorRegInfo(NeedAuth = true, RequestName = "configex", RequestProcessorType = typeof(ConfigExRawRequestProcessor))]
 internal class ConfigExRawRequestProcessor : RawRequestProcessor
 {
-	private readonly IConfigService _serverProvidingService;
+	private readonly IConfigServiceHost _serverProvidingService;
 
-	public ConfigExRawRequestProcessor(IConfigService a)
+	public ConfigExRawRequestProcessor(IConfigServiceHost a)
 	{
 		_serverProvidingService = a;
 	}
@@ -34,18 +34,18 @@ internal class ConfigExRawRequestProcessor : RawRequestProcessor
 		// rather than returning an error to the caller.
 		try
 		{
-			RequestStatistics.Register("ConfigEx", Array.Empty<string>());
+			HttpControlNotificator.SendActionNotification("ConfigEx");
 			CommonConfig singleUserConfig = GetFullSingleUserConfig();
 			// If GetFullSingleUserConfig returned null after a logged failure, this call throws a
 			// NullReferenceException that the outer catch logs.
 			User authorizedUser = singleUserConfig.GetAuthorizedUser(base.GetAuthInfo());
-			XmlConfig xmlConfig = XmlConfigPreparer.CreateXmlConfig(singleUserConfig, authorizedUser, _serverProvidingService.SystemInfoEntityBlock.GetSystemInfo());
-			WebContentHelper contentHelper = WebContentHelper.Create(base.GetRequestDataExchanger(), base.GetServerProvidingService().GetRightsCalculatorFactory(), false);
-			string s = contentHelper.SerializeValue(xmlConfig);
+			XmlConfig xmlConfig = XmlConfigPreparer.CreateXmlConfig(singleUserConfig, authorizedUser);
+			ResponseFormatter contentHelper = ResponseFormatter.Create(base.GetQueryParameters(), base.HttpRequestContext.Headers, false);
+			string s = contentHelper.Format(xmlConfig);
 			// Content length is set from the UTF-8 byte count, not the string length; non-ASCII
 			// text takes more bytes than characters.
 			byte[] bytes = Encoding.UTF8.GetBytes(s);
-			base.GetResponse().SetContentType(contentHelper.GetContentType());
+			base.GetResponse().SetContentType(contentHelper.ContentType);
 			base.GetResponse().SetContentLength(bytes.LongLength);
 			base.GetResponse().GetOutputStream().Write(bytes, 0, bytes.Length);
 		}
@@ -63,9 +63,9 @@ internal class ConfigExRawRequestProcessor : RawRequestProcessor
 		CommonConfig result = null;
 		try
 		{
-			// An empty server URL and the third argument set to true ask for the locally held
-			// config.
-			result = _serverProvidingService.ConfigStorageService.TryGetConfigForUser(base.GetAuthInfo(), string.Empty, true);
+			// The backup this server holds of the store's configuration, cut for the request's user (an
+			// empty server URL and no server id: the servers' addresses are left as stored).
+			result = _serverProvidingService.ConfigStorageService.GetSingleUserConfig(base.GetAuthInfo(), string.Empty, Guid.Empty);
 		}
 		catch (Exception x)
 		{

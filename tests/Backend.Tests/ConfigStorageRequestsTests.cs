@@ -262,6 +262,36 @@ namespace Backend.Tests
             });
         }
 
+        // GetFullConfigRequest (the store's whole configuration, which merging two systems asks the attached system for):
+        // the running server finds its processor and, without a key, refuses it (403). Behind the licence, the processor
+        // the module gives answers the store's configuration to who may configure it, and refuses a wrong password and a
+        // user without the right to configure.
+        [Fact]
+        public void TheStoresWholeConfigurationIsGivenToWhoMayConfigure()
+        {
+            var own = Own();
+            var channel = new SecChannel { Name = "cam" };
+            own.ChannelsConfig.AddChannel(own.ChannelsConfig.RootSecObject, channel);
+            own.AddUser(new User { Name = "operator", PassHash = PassHash, Group = new UserGroup { Name = "Operators" } });
+            RunStore(own, (url, locator) =>
+            {
+                Assert.Equal(HttpStatusCode.Forbidden, Refusal(new GetFullConfigRequest(new ServerUrls(url), Root)));
+
+                var processors = locator.Resolve<IRequestProcessorLocator>();
+                Func<AuthInfo, System.Collections.Generic.IList<object>> get = auth =>
+                {
+                    var request = new GetFullConfigRequest(new ServerUrls(url), auth);
+                    return processors.ProcessRequest(request, new RequestParameters(null, null, null, null, null, auth, null)).Process(request);
+                };
+                var config = Assert.IsType<CommonConfig>(Assert.Single(get(Root)));
+                Assert.Equal("cam", config.ChannelsConfig.SecChannels.Single(c => c.Id == channel.Id).Name);
+                var wrong = Assert.Throws<ConfigStorageException>(() => get(AuthInfo.CreateFromStrings("root", MD5Helper.MD5Hash("wrong"))));
+                Assert.IsType<ConfigStorageAuthException>(wrong.InnerException);
+                var viewer = Assert.Throws<ConfigStorageException>(() => get(AuthInfo.CreateFromStrings("operator", PassHash)));
+                Assert.IsType<ConfigStorageNoRigthsToConfigureException>(viewer.InnerException);
+            });
+        }
+
         internal static CommonConfig Config;
 
         internal sealed class OwnServerWithoutId : ISingleServerConfigReader
@@ -694,6 +724,44 @@ namespace Backend.Tests
             var run = CameraServiceFactory.RunService<ConfigAndChannelsModule>(new App(url), new CommandLineOptions(new[] { "Server.exe" }, true));
             run.Start();
             return run;
+        }
+
+        // The HTTP "configex" (the configuration as the signed-in user may see it), from the store's configuration this
+        // server keeps: the server and the channel the user's group may watch, not the one forbidden to it; without
+        // credentials it is refused (401).
+        [Fact]
+        public void ConfigExportGivesTheSignedInUserTheServersAndTheChannelsHeMaySee()
+        {
+            Config = Own();
+            var group = new UserGroup { Name = "Operators" };
+            Config.AddUser(new User { Name = "admin", PassHash = PassHash, Group = group });
+            var allowed = new SecChannel { Name = "gate" };
+            var forbidden = new SecChannel { Name = "office" };
+            foreach (var channel in new[] { allowed, forbidden })
+            {
+                Config.ChannelsConfig.AddChannel(Config.ChannelsConfig.RootSecObject, channel);
+                Config.ChannelsBindings[channel.Id] = new ChannelBindings { ServerId = Config.Servers.Single().Id };
+            }
+            Config.ChannelsBindings[forbidden.Id].ForbidRealTimeForGroup(group);
+            var run = RunWithChannels(out var url);
+            try
+            {
+                var host = run.Services.Resolve<IConfigServiceHost>();
+                var backup = new ConfigService(host.DisabledFeaturesInfo, host);
+                host.Initialize(backup, null);
+                backup.SaveConfig(Config);
+
+                var anonymous = Assert.Throws<WebException>(() => WebRequest.Create(url + "configex").GetResponse().Dispose());
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)anonymous.Response).StatusCode);
+                var answer = JObject.Parse(Get(url + "configex?responsetype=json", PassHash));
+                Assert.Equal("main", (string)answer["Servers"].Single()["Name"]);
+                Assert.Equal(new[] { allowed.Id }, answer["Channels"].Select(channel => (Guid)channel["Id"]));
+            }
+            finally
+            {
+                run.Terminator.Terminate(0, "test");
+                run.Stop();
+            }
         }
 
         // SaveConfigRequest: the running server finds the storage's processor saving a client's configuration (not

@@ -44,6 +44,7 @@ namespace Gardalor
 			registry.Register<SaveClientsInfoToStorageRequestProcessor>();
 			registry.Register<SaveServerPortRequestProcessor>();
 			registry.Register<GetFullZippedConfigRequestProcessor>();
+			registry.Register<GetFullConfigRequestProcessor>();
 			registry.Register<GetStorageCommonConfigInfoRequestProcessor>();
 			registry.Register<ModifyStorageLocationRequestProcessor>();
 			registry.Register<GetStorageLocationRequestProcessor>();
@@ -95,6 +96,8 @@ namespace Gardalor
 			registry.Register<PtzRequestProcessor>();
 			// The HTTP "activateuserscenario": a user runs one of a channel's user scenarios (its event goes to the server).
 			registry.Register<ActivateUserScenarioHandler>();
+			// The HTTP "configex": the configuration as the signed-in user may see it (its servers and channels, XML or JSON).
+			registry.Register<ConfigExRawRequestProcessor>();
 			// A client's info channel (065's InfoChannel): its channels' and the system events, and its subscriptions.
 			registry.Register<Gardalor.ClientServer.InfoChannelRequestProcessor>();
 			registry.Register<Gardalor.ClientServer.SubscribeEventsRequestProcessor>();

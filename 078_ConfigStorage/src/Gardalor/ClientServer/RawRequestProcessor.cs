@@ -113,10 +113,16 @@ namespace Gardalor.ClientServer
 		{
 		}
 
+		/// <summary>The headers that let pages of other origins read the answer; set before the request is processed. By default none.</summary>
+		protected virtual void SetCorsHeaders()
+		{
+		}
+
 		protected override void SetResponseHeaders()
 		{
 			base.SetResponseHeaders();
 			SetNoCacheHeaders();
+			SetCorsHeaders();
 		}
 
 		public override void Process()

@@ -378,6 +378,11 @@ namespace Gardalor.ClientServer
             _response.AddHeader(name, value);
         }
 
+        public void AppendHeader(string name, string value)
+        {
+            _response.AppendHeader(name, value);
+        }
+
         public void SetSendChunked(bool sendChunked)
         {
             _response.SendChunked = sendChunked;
