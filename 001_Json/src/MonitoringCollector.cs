@@ -69,7 +69,15 @@ class MonitoringCollector
         // _computerInfo.Adapters; every access to them must take it.
         lock (this._bytesCounters)
         {
+            foreach (var oldCounter in this._bandwidthCounters)
+            {
+                oldCounter.Dispose();
+            }
             this._bandwidthCounters.Clear();
+            foreach (var oldCounter in this._bytesCounters)
+            {
+                oldCounter.Dispose();
+            }
             this._bytesCounters.Clear();  
             
             // Copies the previous readings so adapters that are still present keep their last
@@ -109,6 +117,9 @@ class MonitoringCollector
                     CounterName = "Bytes Total/sec",
                     InstanceName = itf
                 };
+
+                // A rate counter returns 0 on its first read, so take that read here.
+                speedCounter.NextValue();
 
                 this._bytesCounters.Add(speedCounter);
 
@@ -201,7 +212,7 @@ class MonitoringCollector
                                     {
                                         if (ni.Id.ToUpperInvariant() == cB.InstanceName.ToUpperInvariant())
                                         {
-                                            bytesperSec = ni.Speed * 8;
+                                            bytesperSec = ni.Speed;
                                             break;
                                         }
                                     }
