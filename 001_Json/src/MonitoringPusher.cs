@@ -35,29 +35,18 @@ class MonitoringPusher
         this._pushTask.StartAsync();
     }
 
-    Task StartMonitoringLoop()
-    {
-        var t = new Task(MonitoringLoop, TaskCreationOptions.LongRunning);
-        t.Start();
-        return t;
-    }
-
-    /// <summary>
-    /// async void: the catch below is the only place an exception from the push can be seen, since
-    /// nothing awaits this method.
-    /// </summary>
-    async void MonitoringLoop()
+    async Task StartMonitoringLoop()
     {
         try
         {
-            await this.PushMonitoringInfoAsync();
+            await Task.Run(() => this.PushMonitoringInfoAsync());
         }
         catch (Exception ex)
         {
             ErrorLogger.LogException(ex, string.Format("Ошибка при отправки данных в мониторинг."));
         }
     }
-    
+
     public async Task PushMonitoringInfoAsync()
     {
         SerializedDataWithAuth<WorkstationInfo> data = null;
@@ -81,7 +70,7 @@ class MonitoringPusher
                 string userName;
                 string pass;
                 // First() throws if Servers is empty; the exception reaches the logging catch in
-                // MonitoringLoop.
+                // StartMonitoringLoop.
                 var sw = c.Servers.First();
                 string server = string.Format("{0}:{1}", sw.Ip, sw.Port);
 
@@ -91,7 +80,7 @@ class MonitoringPusher
                 using (var sha = new SHA1Managed())
                 {
                     // GetBytes throws on a null password, which is also only logged by
-                    // MonitoringLoop.
+                    // StartMonitoringLoop.
                     var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(pass));
                     // Lowercase hex, two characters per byte: a SHA-1 hash always gives 40
                     // characters.
