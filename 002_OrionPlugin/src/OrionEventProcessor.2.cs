@@ -236,7 +236,7 @@ namespace OrionPlugin
                 // pruned here therefore stay in the file until the next save.
                 SaveOldEventsToFile();
                 /// отфильтровываем старые события, для уменьшения размера списка
-                _orionEvents.Events.ToList().Where(pair => (beginReadTimeLocal - pair.Value).Minutes > 10).ToList().ForEach(pair => _orionEvents.Events.Remove(pair.Key));
+                _orionEvents.Events.ToList().Where(pair => (beginReadTimeLocal - pair.Value).TotalMinutes > 10).ToList().ForEach(pair => _orionEvents.Events.Remove(pair.Key));
             }
             
         }
@@ -271,7 +271,7 @@ namespace OrionPlugin
                     {
                         // Logs server, database and user, but not the password.
                         AlrLogMgr.LogInfo($"Подключение к Бд Орион login: {orionSettings.Server}, bd: {orionSettings.DataBase}, user: {orionSettings.User}");
-                        while (conn.State != ConnectionState.Connecting)
+                        while (!_terminated && conn.State != ConnectionState.Connecting)
                         {
                             // Управление подключением
                             try
