@@ -213,7 +213,6 @@ public class AdtsFrameParser
         if (31 == objectType)
         {
             objectType = reader.ReadBits(6);
-            reader.ReadBits(5);
             objectType += 32;
         }
 
