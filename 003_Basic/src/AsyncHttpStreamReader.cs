@@ -66,6 +66,8 @@ public class AsyncHttpStreamReader
         // The IAsyncResult must be the state returned by BeginRequest; any other implementation
         // throws InvalidCastException.
         var state = (AsyncReadState)asyncResult;
+        state.AsyncWaitHandle.WaitOne();
+        state.AsyncWaitHandle.Close();
         ((IDisposable)state.buffer).Dispose();
         if (state.responseStream != null)
         {
@@ -114,6 +116,7 @@ public class AsyncHttpStreamReader
         }
 
         state.encoding = encoding;
+        state.decoder = encoding.GetDecoder();
         ReadNext(state);
     }
 
@@ -168,9 +171,11 @@ public class AsyncHttpStreamReader
         if (bytesRead > 0)
         {
             IReferencedBytes buffer = state.buffer;
-            // Each chunk is decoded separately, so a multi-byte character split across two
-            // 4096-byte reads is decoded incorrectly.
-            state.responseText.Append(state.encoding.GetString(buffer.Buffer, buffer.Offset, bytesRead));
+            // Chunks go through one decoder, so a multi-byte character split across two
+            // 4096-byte reads is decoded correctly.
+            char[] chars = new char[state.encoding.GetMaxCharCount(bytesRead)];
+            int charCount = state.decoder.GetChars(buffer.Buffer, buffer.Offset, bytesRead, chars, 0);
+            state.responseText.Append(chars, 0, charCount);
             return false;
         }
 
@@ -220,6 +225,7 @@ public class AsyncHttpStreamReader
         public HttpWebResponse response;
         public Stream responseStream;
         public Encoding encoding;
+        public Decoder decoder;
         public Exception exception;
         public AsyncCallback callback;
         public object userState;
