@@ -9,10 +9,10 @@ using Basic.Exceptions;
 public class AuthenticationParser
 {
 	/// <summary>
-	/// qop is optional in the group; realm and nonce must be quoted and contain no spaces to be
-	/// captured.
+	/// qop is optional in the group; realm, nonce and qop must be quoted, and nonce must contain
+	/// no spaces to be captured.
 	/// </summary>
-	private readonly Regex _digestValueParserRegex = new Regex("Digest\\s+realm=\"(?<realm>\\S+)\".*?nonce=\"(?<nonce>\\S+)\"(.*qop=\"(?<qop>\\S+)\")?", RegexOptions.IgnoreCase);
+	private readonly Regex _digestValueParserRegex = new Regex("Digest\\s+realm=\"(?<realm>[^\"]*)\".*?nonce=\"(?<nonce>\\S+)\"(.*qop=\"(?<qop>[^\"]+)\")?", RegexOptions.IgnoreCase);
 
 	/// <summary>
 	/// Параметры авторизации
@@ -61,14 +61,21 @@ public class AuthenticationParser
 				if (match.Groups["qop"].Success)
 				{
 					var qop = match.Groups["qop"].Value;
-					// Only qop "auth" is accepted, compared case-insensitively; a list of values
-					// such as "auth,auth-int" is rejected.
-					if (String.Compare(qop, "auth", StringComparison.InvariantCultureIgnoreCase) != 0)
+					// Only qop "auth" is accepted, compared case-insensitively, alone or within a
+					// list of values such as "auth,auth-int".
+					var authOffered = false;
+					foreach (var option in qop.Split(','))
+					{
+						if (String.Compare(option.Trim(), "auth", StringComparison.InvariantCultureIgnoreCase) == 0)
+							authOffered = true;
+					}
+
+					if (!authOffered)
 					{
 						throw new UnsupportedException(String.Format("Не поддерживаемое значение поля qop = {0}", qop));
 					}
 
-					return new DigestAuthenticator2(Credential, realm, nonce, qop, RequestUri);
+					return new DigestAuthenticator2(Credential, realm, nonce, "auth", RequestUri);
 				}
 
 				// Without qop, the header is built in the form that has no nonce count and no
