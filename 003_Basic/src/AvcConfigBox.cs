@@ -27,6 +27,8 @@ public class AvcConfigBox : Mp4Box
         this.ProfileCompatibility = 0;
         this.LevelIndication = 0;
         this.NalLengthSize = 0;
+        this.SequenceParameterSets = new System.Collections.Generic.List<byte[]>();
+        this.PictureParameterSets = new System.Collections.Generic.List<byte[]>();
     }
 
     public AvcConfigBox(uint size, BoxStream stream)
@@ -47,8 +49,8 @@ public class AvcConfigBox : Mp4Box
         stream.Seek(start);
         this.ConfigurationVersion = stream.ReadUInt8();
         this.ProfileIndication = stream.ReadUInt8();
-        this.LevelIndication = stream.ReadUInt8();
         this.ProfileCompatibility = stream.ReadUInt8();
+        this.LevelIndication = stream.ReadUInt8();
         byte lengthByte = stream.ReadUInt8();
         // The low two bits store the NAL length size minus one, so a byte of 0xFF gives 4 and 0xFC
         // gives 1.
@@ -117,8 +119,8 @@ public class AvcConfigBox : Mp4Box
     {
         stream.WriteUInt8(this.ConfigurationVersion);
         stream.WriteUInt8(this.ProfileIndication);
-        stream.WriteUInt8(this.LevelIndication);
         stream.WriteUInt8(this.ProfileCompatibility);
+        stream.WriteUInt8(this.LevelIndication);
         // The top six bits are reserved and written as ones; a NalLengthSize outside 1..4 leaves
         // the field at zero, meaning 1.
         byte lengthByte = 0xfc;
