@@ -69,6 +69,7 @@ public class RtspRtpSession : ParserParams, System.Xml.Serialization.IXmlSeriali
         RtpStreamInfo.BitRate = (int)intSerializer.Deserialize(reader);
         RtpStreamInfo.GroupOfPicture = (int)intSerializer.Deserialize(reader);
         RtpStreamInfo.Port = (int)intSerializer.Deserialize(reader);
+        reader.ReadEndElement();
     }
 
     public void WriteXml(System.Xml.XmlWriter writer)
@@ -94,9 +95,9 @@ public struct UnixTime
     {
         get
         {
-            TimeSpan localTime = DateTime.Now - new DateTime(1970, 1, 1);
-            // The fractional part of the seconds is scaled to microseconds. DateTime.Now is local
-            // time, so the value is offset by the local UTC offset.
+            TimeSpan localTime = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            // The fractional part of the seconds is scaled to microseconds. DateTime.UtcNow is UTC,
+            // so the value has no local UTC offset.
             var ntpTime = new UnixTime() { Seconds = (long)localTime.TotalSeconds, Microseconds = (long)((localTime.TotalSeconds - (long)localTime.TotalSeconds) * 1000000) };
             return ntpTime;
         }
@@ -293,9 +294,9 @@ public class RtpStatistics
             _lastTransit = transit;
             if (distant < 0)
                 distant = -distant;
-            // This is an exponential average with gain 1/16. Jitter is truncated to uint before
-            // use, so fractional progress made between packets is dropped.
-            _jitter = Jitter + ((distant - Jitter) / 16.0);
+            // This is an exponential average with gain 1/16. The unrounded value is kept between
+            // packets, so fractional progress accumulates.
+            _jitter = _jitter + ((distant - _jitter) / 16.0);
         }
 
 
