@@ -145,6 +145,8 @@ public class WebTextFetcher
         // the first request via PreAuthenticate.
         SetCredential(req, credential);
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
         Stream s2 = s1.GetResponseStream();
         StreamReader sr;
 
@@ -178,6 +180,8 @@ public class WebTextFetcher
         // reuse.
         req.Abort();
         return lines.ToArray();
+        }
+        finally { s1.Close(); }
     }
     #endregion
 
@@ -201,6 +205,8 @@ public class WebTextFetcher
         }
 
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
         Stream s2 = s1.GetResponseStream();
         StreamReader sr;
 
@@ -227,6 +233,8 @@ public class WebTextFetcher
         s1.Close();
         req.Abort();
         return lines.ToArray();
+        }
+        finally { s1.Close(); }
     }
     #endregion
 
@@ -252,6 +260,8 @@ public class WebTextFetcher
         requestStream.Close();
 
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
         Stream s2 = s1.GetResponseStream();
         StreamReader sr;
 
@@ -278,6 +288,8 @@ public class WebTextFetcher
         s1.Close();
         req.Abort();
         return lines.ToArray();
+        }
+        finally { s1.Close(); }
     }
 
     //Возвращает ответ от HTTP-сервера на POST-запрос с cookie
@@ -310,6 +322,8 @@ public class WebTextFetcher
         requestStream.Close();
 
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
         Stream s2 = s1.GetResponseStream();
         StreamReader sr;
 
@@ -336,6 +350,8 @@ public class WebTextFetcher
         s1.Close();
         req.Abort();
         return lines.ToArray();
+        }
+        finally { s1.Close(); }
     }
 
     #endregion
@@ -363,6 +379,8 @@ public class WebTextFetcher
         requestStream.Close();
 
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
         Stream s2 = s1.GetResponseStream();
         StreamReader sr;
 
@@ -390,6 +408,8 @@ public class WebTextFetcher
         req.Abort();
 
         return lines.ToArray();
+        }
+        finally { s1.Close(); }
     }
     #endregion
 
@@ -416,6 +436,8 @@ public class WebTextFetcher
         req.CookieContainer = new CookieContainer();
         SetCredential(req, credential);
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
 
         // Проверка на выход
         if (s1.StatusCode != HttpStatusCode.OK &&
@@ -477,6 +499,8 @@ public class WebTextFetcher
         s1.Close();
         req.Abort();
         return result;
+        }
+        finally { s1.Close(); }
     }
     #endregion
 
@@ -495,6 +519,8 @@ public class WebTextFetcher
         req.Headers.Add(System.Net.HttpRequestHeader.Cookie, cookie);
         SetCredential(req, credential);
         HttpWebResponse s1 = (HttpWebResponse)req.GetResponse();
+        try
+        {
         Stream s2 = s1.GetResponseStream();
 
         StreamReader sr;
@@ -522,6 +548,8 @@ public class WebTextFetcher
         s1.Close();
         req.Abort();
         return lines.ToArray();
+        }
+        finally { s1.Close(); }
     }
     #endregion
 
@@ -647,7 +675,9 @@ public class WebTextFetcher
                         break;
                     }
 
-                    string body = WebTextFetcher.FetchFirstLine(reference.Credential, reference.Hosts[i]);
+                    string body;
+                    try { body = WebTextFetcher.FetchFirstLine(reference.Credential, reference.Hosts[i]); }
+                    catch (WebException) { body = ""; }
                     if (custom != null)
                     {
                         for (int j = 0; j < reference.Content.Length; j++)
