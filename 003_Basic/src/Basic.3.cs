@@ -58,7 +58,7 @@ public sealed class RtspStreamSettings
                     _encoding = "mpeg";
                     break;
                 case EncodingFormats.G7221:
-                    _encoding = "g7231";
+                    _encoding = "g7221";
                     break;
                 default:
                     _encoding = string.Empty;
@@ -295,8 +295,7 @@ public class H264SdpMediaParser : SdpTrackParser
             new[] { '=' },
             new[] { '%', '?', ' ', ';' });
 
-        // sps and pps stay empty unless RTP has started, so before that the track still gets
-        // parameter sets, built from two empty decodes.
+        // sps and pps are read only once RTP has started.
         if (IsRtpStarted)
         {
             var parameters = register.Split(',');
@@ -314,9 +313,9 @@ public class H264SdpMediaParser : SdpTrackParser
             }
         }
 
-        // Parameter sets are replaced only when the description carries sprop-parameter-sets, so a
-        // track without them keeps whatever was set before.
-        if (!String.IsNullOrEmpty(register))
+        // Parameter sets are replaced only when RTP has started and the description carries
+        // sprop-parameter-sets, so otherwise the track keeps whatever was set before.
+        if (IsRtpStarted && !String.IsNullOrEmpty(register))
         {
             byte[] convertedSps = BitConverterHelper.DecodeBase64(sps);
             byte[] convertedPps = BitConverterHelper.DecodeBase64(pps);
