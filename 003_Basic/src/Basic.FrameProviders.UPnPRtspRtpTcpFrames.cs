@@ -62,7 +62,15 @@ public class UdpRtspClient : RtspCameraClient
         if( ret.Client.SendBufferSize < 0x10000 )
             ret.Client.SendBufferSize = 0x10000;
         IPEndPoint endpoint = new IPEndPoint( ipAnyAddress, port );
-        ret.Client.Bind( endpoint );
+        try
+        {
+            ret.Client.Bind( endpoint );
+        }
+        catch
+        {
+            ret.Close();
+            throw;
+        }
 
         return ret;
     }
@@ -81,6 +89,16 @@ public class UdpRtspClient : RtspCameraClient
     /// </summary>
     private void PrepareTransportsForRtsp()
     {
+        if( _dataClient != null )
+        {
+            _dataClient.Close();
+            _dataClient = null;
+        }
+        if( _controlClient != null )
+        {
+            _controlClient.Close();
+            _controlClient = null;
+        }
         _dataClient = PrepareUdpClient( 0 );
         int dataPort = ((IPEndPoint)_dataClient.Client.LocalEndPoint).Port;
         _controlClient = PrepareUdpClient( dataPort + 1 );
