@@ -316,6 +316,7 @@ public class FixedBlockBuffer
             if (_buffer != null)
             {
                 System.Array.Copy(_buffer, buffer, Math.Min(_blockSize, _filled));
+                _filled = Math.Min(_blockSize, _filled);
             }
 
             _buffer = buffer;
