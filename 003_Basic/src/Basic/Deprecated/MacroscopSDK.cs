@@ -864,13 +864,15 @@ namespace Basic.Deprecated.SharedPlace
                     // The requested key is added first, so its own item is always among the
                     // candidates and is signalled when a value is later set under that exact key.
                     CheckKeyAndAddItIfNotExists(key);
+                    itemsList.Add(InnerDictionary[key]);
+                    waitHandlesList.Add(InnerDictionary[key].ExistEvent);
 
                     foreach (var kvp in InnerDictionary)
                     {
                         // Entries cleared by ClearItem hold null and are skipped. The order of
                         // itemsList and waitHandlesList is kept identical, so the index from
                         // WaitAny selects the matching item.
-                        if (kvp.Key.Matches(key, keyFieldType) && kvp.Value != null)
+                        if (kvp.Key.Matches(key, keyFieldType) && kvp.Value != null && !kvp.Key.Equals(key) && waitHandlesList.Count < 64)
                         {
                             itemsList.Add(kvp.Value);
                             waitHandlesList.Add(kvp.Value.ExistEvent);
@@ -879,7 +881,7 @@ namespace Basic.Deprecated.SharedPlace
                 }
 
                 // WaitAny returns the index of a signalled handle. When several are signalled, it
-                // returns the lowest index, which follows the dictionary's enumeration order.
+                // returns the lowest index, which follows the order the handles were added in.
                 int idx = WaitHandle.WaitAny(waitHandlesList.ToArray(), timeoutMs);
 
                 // 0x102 is the value of WaitHandle.WaitTimeout.
@@ -1070,9 +1072,9 @@ internal class SampleStatistics
         // the example above only 300 counts and AboveThresholdCount is 1.
         var threshold = Maximum * 0.9;
         AboveThresholdCount = totalPackageSizes.Count(size => size > threshold);
-        // This uses integer division on both steps. With the default 5000 ms, the divisor is 5, so
+        // The count is scaled to one second with integer division. With the default 5000 ms,
         // 1 packet gives 0 per second and 12 packets give 2.
-        PerSecondRate = AboveThresholdCount / (intervalMs / 1000);
+        PerSecondRate = (int)(AboveThresholdCount * 1000L / Math.Max(intervalMs, 1));
 
         // The list is cleared after all values are computed, so each interval starts from an empty
         // list. The values published through the properties stay unchanged until the next interval
