@@ -139,10 +139,12 @@ namespace Basic
             }
             else
             {
-                // In absolute mode maxX and maxY are taken as the size, so Right and Bottom then
-                // hold the size instead of the far edge.
+                // In absolute mode maxX and maxY are taken as the size, so Right and Bottom are
+                // then the near edge plus that size.
                 Width = Right;
                 Height = Bottom;
+                Right = Left + Width;
+                Bottom = Top + Height;
             }
         }
 
