@@ -60,9 +60,9 @@ namespace Basic.Device.Alarm
 
 		protected override void Process(CancellationToken cancellationToken)
 		{
-			// The parser is replaced on every Process call, before the base loop starts reading
-			// chunks through it.
-			_parser = ParserFactory.Create<HttpMultipartParser>(ALARM_TIMEOUT_MS);
+			// The multipart parser is rebuilt over the client's buffer on every Process call, before
+			// the base loop starts reading chunks through it.
+			_parser = ParserFactory.Create<HttpMultipartParser>(CreateParser());
 			base.Process(cancellationToken);
 		}
 
