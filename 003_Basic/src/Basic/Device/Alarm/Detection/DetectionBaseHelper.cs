@@ -152,9 +152,11 @@ namespace Basic.Device.Alarm.Detection
                     if (_areas.Count <= 0)
                     {
                         LogFacade.LogErrorMessage("No camera motion detection areas were received - will use default area");
-                        // After a successful swap _areasUpdating is the live list, so this area
-                        // goes straight into _areas.
+                        // A fresh list holding the default area is built and swapped in, so the
+                        // list being enumerated is never changed.
+                        _areasUpdating = new List<TArea>();
                         AddArea(new TArea());
+                        Interlocked.Exchange(ref _areas, _areasUpdating);
                     }
                 }
             }
