@@ -51,18 +51,29 @@ namespace Basic.Device.CameraService
                 // Handler is attached before the second IsConnected check, so a connect that lands
                 // between the two checks still signals the event instead of being missed.
                 var subStreamConnectedEvent = new AutoResetEvent(false);
-                subStream.Connected += (s, a) => subStreamConnectedEvent.Set();
-                // Waits at most 15000 ms (15 s) for the first connection before giving up.
-                if (!subStream.IsConnected && !subStreamConnectedEvent.WaitOne(15000))
+                void OnSubStreamFirstConnected(object s, object a) { subStreamConnectedEvent.Set(); }
+                subStream.Connected += OnSubStreamFirstConnected;
+                try
                 {
-                    throw new TimeoutException("Не удалось проинициализировать контроллер за указанный интервал времени");
+                    // Waits at most 15000 ms (15 s) for the first connection before giving up.
+                    if (!subStream.IsConnected && !subStreamConnectedEvent.WaitOne(15000))
+                    {
+                        throw new TimeoutException("Не удалось проинициализировать контроллер за указанный интервал времени");
+                    }
+                }
+                finally
+                {
+                    subStream.Connected -= OnSubStreamFirstConnected;
+                    subStreamConnectedEvent.Dispose();
                 }
             }
 
-            // These handlers are added on every call, so calling Reinitialization twice on one
-            // stream doubles them.
-            subStream.Connected += (s, a) => ControllerReinitializationInternal(s);
-            subStream.Disconnected += (s, a) => CleanUpInternal();
+            // These handlers are removed before being added, so calling Reinitialization twice on one
+            // stream keeps a single subscription of each.
+            subStream.Connected -= OnSubStreamConnected;
+            subStream.Disconnected -= OnSubStreamDisconnected;
+            subStream.Connected += OnSubStreamConnected;
+            subStream.Disconnected += OnSubStreamDisconnected;
 
             ControllerReinitializationInternal(subStream);
         }
@@ -106,6 +117,16 @@ namespace Basic.Device.CameraService
             {
                 LogFacade.LogExceptionMessage(ex, "Ошибка при реинициализации контроллера", "{09238BD3-CFF5-433B-93EF-D215E303F94C}");
             }
+        }
+
+        private void OnSubStreamConnected(object s, object a)
+        {
+            ControllerReinitializationInternal(s);
+        }
+
+        private void OnSubStreamDisconnected(object s, object a)
+        {
+            CleanUpInternal();
         }
 
         private void CleanUpInternal()
