@@ -216,6 +216,7 @@ namespace Basic.Device.Ptz
         /// </summary>
         protected void StartCommandSending(T command)
         {
+            _internalLoopTerminated.Reset();
             _terminate = false;
             _commandQueue.Enqueue(command);
         }
