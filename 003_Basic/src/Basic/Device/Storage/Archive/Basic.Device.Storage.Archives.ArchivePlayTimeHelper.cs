@@ -268,7 +268,7 @@ namespace Basic.Device.Storage.Archive
 			else if (ArchiveSubParams.StartTime < _archiveFragments[0].StartTime)
 			{
 				_actualStartTime = _archiveFragments[0].Duration.TotalMinutes > PlayingTimeFromEndOfFragmentMin
-					? _archiveFragments[0].StartTime.AddMinutes(-PlayingTimeFromEndOfFragmentMin)
+					? _archiveFragments[0].StartTime.AddMinutes(PlayingTimeFromEndOfFragmentMin)
 					: _archiveFragments[0].EndTime;
 			}
 			else
