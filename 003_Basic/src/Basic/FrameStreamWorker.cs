@@ -92,6 +92,10 @@ namespace Basic
         protected virtual void ConnectAndReceive()
         {
             WaitForConnection();
+            if (frameSource.IsStopRequested)
+            {
+                return;
+            }
             frameSource.CopyAuxiliaryData();
             frameSource.StartReceive();
         }
@@ -104,6 +108,10 @@ namespace Basic
         {
             while (!frameSource.TryConnect())
             {
+                if (frameSource.IsStopRequested)
+                {
+                    return;
+                }
                 frameSource.Reinitialize();
                 frameSource.MarkError(CurrentBackoffMs);
                 System.Threading.Thread.Sleep(CurrentBackoffMs + RandomSource.Next(50, 500));
