@@ -136,9 +136,12 @@ namespace Basic.Queues
 				// name does not remove the old entry.
 				if (_groupName != null)
 				{
-					if (!DataQueueBase<T>.GroupOverloadFlags.ContainsKey(_groupName))
+					lock (DataQueueBase<T>.GroupOverloadFlags)
 					{
-						DataQueueBase<T>.GroupOverloadFlags.Add(_groupName, false);
+						if (!DataQueueBase<T>.GroupOverloadFlags.ContainsKey(_groupName))
+						{
+							DataQueueBase<T>.GroupOverloadFlags.Add(_groupName, false);
+						}
 					}
 				}
 			}
@@ -334,7 +337,10 @@ namespace Basic.Queues
 							groupOverloaded = true;
 							if (_groupName != null)
 							{
-								GroupOverloadFlags[_groupName] = true;
+								lock (GroupOverloadFlags)
+								{
+									GroupOverloadFlags[_groupName] = true;
+								}
 							}
 						}
 
@@ -497,12 +503,14 @@ namespace Basic.Queues
 		/// <returns>Массив данных, удаленных из очереди задач</returns>
 		public List<T> DequeueAll(out WaitHandle waitHandle)
 		{
-			// Returns null, not an empty list, when there is nothing. This method does not check
-			// whether the queue has been disposed.
+			// Returns null, not an empty list, when there is nothing. A disposed queue returns
+			// null without a handle.
 			List<T> tr = null;
 			waitHandle = null;
 			lock (SyncObj)
 			{
+				if (_isDisposed) return tr;
+
 				if (_Count > 0)
 				{
 					tr = new List<T>();
@@ -623,6 +631,7 @@ namespace Basic.Queues
 				// touch the closed handle. GetWaitHandle may still hand out the closed event.
 				_isDisposed = true;
 				_notifyHandler = null;
+				_wh.Set();
 				_wh.Close();
 				try
 				{
