@@ -13,7 +13,7 @@ public struct BasicLimitInformation
   public nuint MinimumWorkingSetSize;
   public nuint MaximumWorkingSetSize;
   public uint ActiveProcessLimit;
-  public long Affinity;
+  public nuint Affinity;
   public uint PriorityClass;
   public uint SchedulingClass;
 }
