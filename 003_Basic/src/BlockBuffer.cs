@@ -70,6 +70,7 @@ public class BlockBuffer
 				byte[] array = new byte[blockSize];
 				if (remainder != null) {
 					Array.Copy(remainder, array, Math.Min(blockSize, remainderLength));
+					remainderLength = Math.Min(blockSize, remainderLength);
 				}
 
 				remainder = array;
