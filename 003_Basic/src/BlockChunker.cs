@@ -229,9 +229,10 @@ public class BlockChunker
 			var currentBuffer = new Byte[_baseFrameLength];
 			if (_newBuffer != null)
 			{
-				// When the block size shrinks, held bytes beyond the new size are dropped, but
-				// _newBufferLength is not reduced here.
+				// When the block size shrinks, held bytes beyond the new size are dropped and
+				// _newBufferLength is reduced to match.
 				Buffer.BlockCopy(_newBuffer, 0, currentBuffer, 0, Math.Min(_baseFrameLength, _newBufferLength));
+				_newBufferLength = Math.Min(_baseFrameLength, _newBufferLength);
 			}
 
 			_newBuffer = currentBuffer;
