@@ -84,16 +84,20 @@ public partial class BonjourFinder : DeviceFinderBase {
       {
         if(!_CanExecute) return;//Если боннжура у нас вообще нет-делать ничего не нужно. У нас ошибка при запуске
         Process[] processes;
-        processes = System.Diagnostics.Process.GetProcessesByName(PROCESS_NAME);//убивам все запущенные запросы
-        // Every process with this name is killed, including a responder that was already running
-        // before StartSearch.
+        processes = System.Diagnostics.Process.GetProcessesByName(PROCESS_NAME);//убивам запущенный нами процесс
+        // A process with this name is killed only when this code launched the responder; one that
+        // was already running before StartSearch is left alone.
         foreach (var p in processes)
         {
-          p.Kill();
+          if(_tempFile != null)
+            p.Kill();
           p.Dispose();
         }
         if(_tempFile != null)
+        {
           _tempFile.Dispose();//Если Bonjour уже работает, нам хватит и уже запущенного экзешника :). 
+          _tempFile = null;
+        }
         if(_browserListPtr != IntPtr.Zero)
         {
           if(_bonjourWasStarted)//Если мы не смогли запустить операцию, то выбросится исключение
@@ -211,12 +215,12 @@ public partial class BonjourFinder : DeviceFinderBase {
         int i = 0;
         var re = new string[]{"model","modelname","name","manufact","device","brand","Mac"};
 
-        // The loop is bounded by the character count of data, while the index walks the UTF-8 byte
-        // array. With multibyte text the two lengths differ, and GetString can throw on a length
-        // that runs past the end.
-        while(i < data.Length)
+        // The loop is bounded by the length of the UTF-8 byte array that the index walks, and each
+        // entry length is limited to the bytes that remain.
+        while(i < encoding.Length)
         {
             int len = encoding[i++];
+            len = Math.Min(len, encoding.Length - i);
             var str = System.Text.Encoding.UTF8.GetString(encoding,i,len);           
             i+= len;//Пропускаем чтенную строку
 
@@ -227,12 +231,12 @@ public partial class BonjourFinder : DeviceFinderBase {
                 var key = kvPair[0].ToLower();
                 var value = kvPair[1].ToLower();
                 // The first matching pattern in array order wins, so a key "modelname" is stored
-                // under "model". If two entries map to the same pattern, Add throws on the
-                // duplicate key and the device is dropped through the caller's catch.
+                // under "model". If two entries map to the same pattern, the later value replaces
+                // the earlier one.
                 foreach(var rs in re)
                     if(key.IndexOf(rs, StringComparison.InvariantCultureIgnoreCase) != -1)
                     {
-                        model.Add(rs,value);
+                        model[rs] = value;
                         break;
                     }
             }
