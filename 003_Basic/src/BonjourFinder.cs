@@ -97,15 +97,15 @@ public partial class BonjourFinder : FinderBase
 
             if (_NrPPBd7C5vqZEY1n3LIaOwM6RP4 != IntPtr.Zero)
             {
-                if (_ynpyhyhJLVEBqk4aH8PuYDKwrpD)
-                {
-                    // Both the stop call and the release call must succeed; either failing raises
-                    // an error, but the finally block still clears the started flag.
-                    if (!BonjourNative._pd1WuD615o2GlpNmLyTlB7khrNj(_NrPPBd7C5vqZEY1n3LIaOwM6RP4) || BonjourNative._WNKcKYK1QA30LO8cYcBhlgXxClA(_NrPPBd7C5vqZEY1n3LIaOwM6RP4) != 0)
-                        throw new DiscoveryException("Не удалось остановить автопоиск Bonjour {A0206796-57ED-4155-B765-772954ED99EB}");
-                }
+                // The search is stopped only if it started, but the handle is always released;
+                // either call failing raises an error, and the finally block still clears the
+                // started flag.
+                var stopped = !_ynpyhyhJLVEBqk4aH8PuYDKwrpD || BonjourNative._pd1WuD615o2GlpNmLyTlB7khrNj(_NrPPBd7C5vqZEY1n3LIaOwM6RP4);
+                var released = BonjourNative._WNKcKYK1QA30LO8cYcBhlgXxClA(_NrPPBd7C5vqZEY1n3LIaOwM6RP4) == 0;
                 _NrPPBd7C5vqZEY1n3LIaOwM6RP4 = IntPtr.Zero;
                 _63FskLjhLY2cSQWpodzsgDvPlYH = null;
+                if (!stopped || !released)
+                    throw new DiscoveryException("Не удалось остановить автопоиск Bonjour {A0206796-57ED-4155-B765-772954ED99EB}");
             }
         }
         finally
@@ -273,9 +273,10 @@ public partial class BonjourFinder : FinderBase
                         // keys array matters; "modelname" matches "model" first.
                         if (key.IndexOf(keys[i], StringComparison.InvariantCultureIgnoreCase) != -1)
                         {
-                            // Add throws on a duplicate key, such as two entries that both map to
-                            // "model", and the whole record is then lost to AddDevice's catch.
-                            result.Add(keys[i], value);
+                            // On a duplicate key, such as two entries that both map to "model",
+                            // the first value is kept.
+                            if (!result.ContainsKey(keys[i]))
+                                result.Add(keys[i], value);
                             break;
                         }
                     }
