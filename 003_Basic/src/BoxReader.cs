@@ -24,6 +24,7 @@ public class BoxReader
    public BoxReader(BoxStream stream, BoxParser parser, Boolean stopAfterMovie)
    {
       Boxes = new List<Mp4Box>();
+      IsComplete = true;
       Boolean reading = true;
       while(reading)
       {
