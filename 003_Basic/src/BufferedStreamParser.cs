@@ -64,6 +64,8 @@ public class BufferedStreamParser : PacketStreamReader {
 							lock (syncRoot) {
 								bytesRead = BaseStream.Read(mGlobalDataBuffer, localEnd, KoefReadBufferSize);
 							}
+							if (bytesRead == 0)
+								break;
 							localEnd += bytesRead;
 							localDataLen = localEnd - localBegin;
 							markerPos = ByteSearch.IndexOf(mGlobalDataBuffer, mSyncMarker, localBegin, localDataLen);
