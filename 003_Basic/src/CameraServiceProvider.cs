@@ -378,7 +378,12 @@ public class CameraServiceProvider : ICameraServiceProvider
 		}
 		else
 		{
-			var stream = activeStreams[e.StreamType];
+			CameraStreamBase stream;
+
+			lock (syncRoot)
+			{
+				stream = activeStreams[e.StreamType];
+			}
 
 			if (stream != null)
 			{
@@ -481,11 +486,14 @@ public class CameraServiceProvider : ICameraServiceProvider
 			{
 				ChannelStreamTypes msk = ChannelStreamTypes.InvalidType;
 
-				foreach (var value in Enum.GetValues(typeof (ChannelStreamTypes)))
+				lock (syncRoot)
 				{
-					if (activeStreams[(ChannelStreamTypes) value] == sender)
+					foreach (var value in Enum.GetValues(typeof (ChannelStreamTypes)))
 					{
-						msk |= (ChannelStreamTypes) value;
+						if (activeStreams[(ChannelStreamTypes) value] == sender)
+						{
+							msk |= (ChannelStreamTypes) value;
+						}
 					}
 				}
 
