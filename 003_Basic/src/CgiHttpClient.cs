@@ -46,6 +46,8 @@ public static class CgiHttpClient
 				}
 			}
 			var resp = (HttpWebResponse)req.GetResponse();
+			try
+			{
 
 			Stream stream = resp.GetResponseStream();
 			StreamReader sr;
@@ -103,6 +105,11 @@ public static class CgiHttpClient
 			req.Abort();
 
 			return result.ToArray();
+			}
+			finally
+			{
+				resp.Close();
+			}
 		}
 		catch (WebException webEx)
 		{
@@ -1283,8 +1290,7 @@ public static class CgiHttpClient
 			requestStream.Write(dataByte, 0, dataByte.Length);
 			requestStream.Close();
 
-			// The response is never closed here, so its connection stays open until it is
-			// collected.
+			// The response is closed once its headers have been copied.
 			var resp = (HttpWebResponse)req.GetResponse();
 
 			foreach (object l in resp.Headers)
@@ -1293,6 +1299,7 @@ public static class CgiHttpClient
 				// one entry per name, so Add should not collide.
 				result.Add(l.ToString(), resp.Headers[l.ToString()]);
 			}
+			resp.Close();
 			return result;
 		}
 		catch (UnauthorizedException)
@@ -1339,6 +1346,7 @@ public static class CgiHttpClient
 			{
 				result.Add(l.ToString(), resp.Headers[l.ToString()]);
 			}
+			resp.Close();
 
 			return result;
 		}
