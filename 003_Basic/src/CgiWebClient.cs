@@ -45,11 +45,11 @@ public class CgiWebClient : CgiCommandExecutorBase
         }
 
         Encoding encoding = Encoding.UTF8;
-        if (!string.IsNullOrEmpty(response.ContentEncoding))
+        if (!string.IsNullOrEmpty(response.CharacterSet))
         {
             try
             {
-                encoding = Encoding.GetEncoding(Regex.Replace(response.ContentEncoding, "\"", string.Empty));
+                encoding = Encoding.GetEncoding(Regex.Replace(response.CharacterSet, "\"", string.Empty));
 
                 // Кодировка с CodePage 28591 заменяется на 1251-ую.
                 if (encoding.CodePage == 28591)
@@ -278,15 +278,15 @@ public class CgiWebClient : CgiCommandExecutorBase
         var dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
         foreach (var item in list)
         {
-            // The last '=' splits the line, so "a=b=c" gives the key "a=b" and the value "c".
-            int index = item.LastIndexOf('=');
+            // The first '=' splits the line, so "a=b=c" gives the key "a" and the value "b=c".
+            int index = item.IndexOf('=');
             if (index != -1)
             {
                 string name = item.Substring(0, index).Trim();
                 string value = item.Substring(index + 1, item.Length - index - 1).Trim();
-                // Keys are compared ignoring case, so two lines such as "Name=1" and "name=2" make
-                // Add throw.
-                dictionary.Add(name, value);
+                // Keys are compared ignoring case, so for two lines such as "Name=1" and "name=2"
+                // the last value is kept.
+                dictionary[name] = value;
             }
         }
 
