@@ -146,6 +146,7 @@ public class ChunkSplitter  {
             }
 
             _buffer = newBuffer;
+            _dataAdded = Math.Min(_splitSize, _dataAdded);
         }
     }
 }
