@@ -98,7 +98,7 @@ public partial class ChunkedStreamParser : StreamParserBase
 
                     // With the header included the payload begins at the packet start, otherwise
                     // it starts after the header.
-                    int packetLength = readOffset + (includeHeader ? packetInfo.HeaderLength : 0);
+                    int packetLength = readOffset + (includeHeader ? 0 : packetInfo.HeaderLength);
                     dataChunk.BeginOffset = packetLength;
                     dataChunk.Length = packetInfo.PayloadLength;
                     bufferInformationAppender(dataChunk, packetInfo.Tag); // Вставляем информацию о пакете в буфер данных.
@@ -145,6 +145,10 @@ public partial class ChunkedStreamParser : StreamParserBase
                                 }
                             }
 
+                            if (readCounter == 0)
+                            {
+                                break; // Входной поток закончился.
+                            }
                             writeOffset += readCounter; // Количество считанных данных.
                             availableLength = writeOffset - readOffset;
                             signatureOffset = BufferSearcher.IndexOf(buffer, syncBytes, readOffset, availableLength);
