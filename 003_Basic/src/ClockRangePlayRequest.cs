@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Basic.Protocols.RtspRtp;
 
 /// <summary>
@@ -11,14 +12,14 @@ public class ClockRangePlayRequest : RtspTunnelClient, IScalableRequest
     private readonly string scale;
 
     /// <summary>
-    /// Parsed with the current culture, so a scale such as "1.000" may be read wrongly where the
+    /// Parsed with the invariant culture, so a scale such as "1.000" is read the same way where the
     /// decimal separator is a comma.
     /// </summary>
     public double Speed
     {
         get
         {
-            return double.Parse(scale);
+            return double.Parse(scale, CultureInfo.InvariantCulture);
         }
     }
 
