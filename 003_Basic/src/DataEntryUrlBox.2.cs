@@ -45,7 +45,8 @@ public class DataEntryUrlBox : Box
             if (Size > 12)
             {
                 byte[] URLBytes = System.Text.Encoding.UTF8.GetBytes(Location);
-                oWriteStream.WriteBytes(URLBytes, URLBytes.Length + 1);
+                oWriteStream.WriteBytes(URLBytes, URLBytes.Length);
+                oWriteStream.WriteUInt8((byte)0);
                 int stuffBytesLen = (int)Size - (12 + URLBytes.Length + 1);
                 while (stuffBytesLen-- > 0)
                 {
