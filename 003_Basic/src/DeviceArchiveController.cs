@@ -66,13 +66,18 @@ public class DeviceArchiveController : IDeviceArchiveController
 
         // The first request starts a long-running task; later requests chain onto that same first
         // task, not onto each other.
-        if (_fragmentsGetterTask == null)
+        var isFirstRequest = false;
+        lock (_unprocessedGetterRequests)
         {
-            _fragmentsGetterTask = new Task(action, TaskCreationOptions.LongRunning);
-            _unprocessedGetterRequests.Add(cancellationTokenSource);
-            _fragmentsGetterTask.Start();
+            if (_fragmentsGetterTask == null)
+            {
+                _fragmentsGetterTask = new Task(action, TaskCreationOptions.LongRunning);
+                _unprocessedGetterRequests.Add(cancellationTokenSource);
+                _fragmentsGetterTask.Start();
+                isFirstRequest = true;
+            }
         }
-        else
+        if (!isFirstRequest)
         {
             var cancelPreviousRequest = false;
             lock (_unprocessedGetterRequests)
@@ -88,6 +93,7 @@ public class DeviceArchiveController : IDeviceArchiveController
                     }
                     _unprocessedGetterRequests.Clear();
                 }
+                _unprocessedGetterRequests.Add(cancellationTokenSource);
             }
             if (cancelPreviousRequest && !_fragmentsGetterTask.Wait(15000))
             {
