@@ -7,8 +7,8 @@ using Basic.Parsing.ContentLevel.Mp4Parser;
 public class EsDescriptor : BaseDescriptor
 {
    // Constants
-   public const int OcrStreamFlag = 4;
-   public const int StreamDependencyFlag = 1;
+   public const int OcrStreamFlag = 1;
+   public const int StreamDependencyFlag = 4;
    public const int UrlFlag = 2;
    // Members
    ushort dependsOnEsId;
@@ -79,7 +79,6 @@ public class EsDescriptor : BaseDescriptor
          byte[] urlBytes = System.Text.Encoding.UTF8.GetBytes(Url);
          stream.WriteUInt8((byte)urlBytes.Length);
          stream.WriteBytes(urlBytes, urlBytes.Length);
-         stream.WriteUInt8(0);
       }
       if((Flags & OcrStreamFlag) != 0u)
       {
