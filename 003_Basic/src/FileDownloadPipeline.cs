@@ -97,10 +97,11 @@ public abstract class FileDownloadPipeline
 
 			// Back-pressure: the worker waits until the consumer has taken the queue down to half
 			// its limit. Stop sets the event so this wait ends.
+			this._queueDrainedEvent.Reset();
 			while (this._fileQueue.Count > this._fileQueue.MaxSize / 2)
 			{
-				this._queueDrainedEvent.Reset();
 				this._queueDrainedEvent.WaitOne();
+				this._queueDrainedEvent.Reset();
 			}
 		}
 	}
