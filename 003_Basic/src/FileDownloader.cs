@@ -109,12 +109,13 @@ public abstract class FileDownloader
                 _dataQueue.Enqueue(new DownloadedFile(fileName, downloadedBytes));
             }
 
-            // Reset before WaitOne so only a Set that comes after this check wakes the thread.
+            // Reset before checking the count, so a Set that comes after the check still wakes the thread.
             // Stop sets the event after clearing the queue, which ends the loop.
+            _addedDataQueueEvent.Reset();
             while (_dataQueue.Count > _dataQueue.MaxSize / 2)
             {
-                _addedDataQueueEvent.Reset();
                 _addedDataQueueEvent.WaitOne();
+                _addedDataQueueEvent.Reset();
             }
         }
     }
