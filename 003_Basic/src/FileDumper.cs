@@ -142,8 +142,8 @@ public class DeviceDumpWriter : DumpWriter
 }
 
 /// <summary>
-/// Base writer that keeps .src, .res and an optional .meta file per dump name; every member returns
-/// early while Enabled is false.
+/// Base writer that keeps .src, .res and an optional .meta file per dump name; every member but
+/// Dispose returns early while Enabled is false.
 /// </summary>
 public class DumpWriter : IDisposable
 {
@@ -312,12 +312,12 @@ public class DumpWriter : IDisposable
     }
 
     /// <summary>
-    /// Returns early while Enabled is false, so turning dumping off before Dispose leaves the files
-    /// open.
+    /// Returns early while Enabled is false and no file is open; open files are closed even after
+    /// dumping is turned off.
     /// </summary>
     public void Dispose()
     {
-        if (!Enabled)
+        if (!Enabled && _src_file == null && _res_file == null && _meta_file == null)
             return;
         if (_alreadyDisposed)
         {
