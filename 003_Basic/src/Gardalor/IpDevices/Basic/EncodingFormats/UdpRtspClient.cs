@@ -75,7 +75,15 @@ namespace Gardalor.IpDevices.Basic.EncodingFormats {
             if (tClient.Client.ReceiveBufferSize < 65536) tClient.Client.ReceiveBufferSize = 65536;
             if (tClient.Client.SendBufferSize < 65536) tClient.Client.SendBufferSize = 65536;
             var endpoint = new IPEndPoint(addr, port);
-            tClient.Client.Bind(endpoint);
+            try
+            {
+                tClient.Client.Bind(endpoint);
+            }
+            catch
+            {
+                tClient.Close();
+                throw;
+            }
             return tClient;
         }
 
@@ -173,17 +181,26 @@ namespace Gardalor.IpDevices.Basic.EncodingFormats {
                 Logger.Warning("Could not parse RTP/RTCP ports from SETUP response. Will use client ports instead.");
             }
 
-            // IPAddress.Parse needs a literal IP; a host name throws here.
-            var epRtp = new IPEndPoint(IPAddress.Parse(host), rtp);
+            // A literal IP is used as is; a host name is resolved to an address of the socket's family.
+            var hostAddress = ResolveHost(host, rtpClient.Client.AddressFamily);
+            var epRtp = new IPEndPoint(hostAddress, rtp);
             UdpClientExtensions2.SendDatagram(rtpClient, HolePunchBytes, HolePunchBytes.Length, epRtp);
             UdpClientExtensions2.SendDatagram(rtpClient, HolePunchBytes, HolePunchBytes.Length, epRtp);
 
-            var epRtcp = new IPEndPoint(IPAddress.Parse(host), rtcp);
+            var epRtcp = new IPEndPoint(hostAddress, rtcp);
             // The RTCP socket is connected to the server, so from then on it only sends to, and
             // receives from, that endpoint. The RTP socket stays unconnected.
             rtcpClient.Connect(epRtcp);
             UdpClientExtensions2.SendDatagram(rtcpClient, HolePunchBytes, HolePunchBytes.Length);
             UdpClientExtensions2.SendDatagram(rtcpClient, HolePunchBytes, HolePunchBytes.Length);
+        }
+
+        private static IPAddress ResolveHost(string host, AddressFamily family)
+        {
+            IPAddress address;
+            if (IPAddress.TryParse(host, out address)) return address;
+            var addresses = Dns.GetHostAddresses(host);
+            return Array.Find(addresses, a => a.AddressFamily == family) ?? addresses[0];
         }
 
         /// <summary>
