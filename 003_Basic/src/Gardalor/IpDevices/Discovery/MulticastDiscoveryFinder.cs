@@ -16,6 +16,10 @@ namespace Gardalor.IpDevices.Discovery
 		/// instance.
 		/// </summary>
 		private bool membershipAdded;
+		/// <summary>
+		/// Interfaces for which joining the group has already been attempted.
+		/// </summary>
+		private readonly HashSet<IPAddress> joinedAddresses = new HashSet<IPAddress>();
 
 		/// <summary>UDP-порт, используемый устройствами данного типа.</summary>
 		protected abstract int MulticastPort { get; }
@@ -39,20 +43,21 @@ namespace Gardalor.IpDevices.Discovery
 			{
 				// Membership is joined per interface during the first pass only; later passes only
 				// send.
-				if (!membershipAdded)
+				if (!membershipAdded && joinedAddresses.Add(address))
 				{
 					var multicastOption = new MulticastOption(broadcastIP, address);
 					// Вызывать AddMembership() нужно всего один раз, потому что иначе у каждого адаптера будет
 					// дополнительная подпись, из-за чего все пакеты будут дублироваться.
 					udpClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, multicastOption);
 				}
+				udpClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, address.GetAddressBytes());
 				var remoteEP = new IPEndPoint(broadcastIP, MulticastPort);
 				// Синхронные вызовы постепенно уменьшают нагрузку на систему, так как у них есть таймаут.
 				// Асинхронные же перегружают систему и приводят к пропуску ответов.
 				udpClient.Send(packet, packet.Length, remoteEP);
 			}
-			// Set only after every interface was joined; if a join throws midway, the next pass
-			// joins all interfaces again.
+			// Set only after a full pass; if a join throws midway, the next pass joins only the
+			// interfaces not yet attempted.
 			membershipAdded = true;
 		}
 	}
