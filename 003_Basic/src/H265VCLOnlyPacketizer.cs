@@ -12,7 +12,7 @@ static internal class HevcNaluTypeExtensions
 {
 	public static bool IsIntraPictureNalu(this HevcNaluType type)
 	{
-		return type >= HevcNaluType.NAL_BLA_W_LP && type <= HevcNaluType.NAL_VPS;
+		return type >= HevcNaluType.NAL_BLA_W_LP && type <= HevcNaluType.NAL_CRA_NUT;
 	}	public static bool IsIdrNalu(this HevcNaluType type)
 	{
 		return type == HevcNaluType.NAL_IDR_W_RADL || type == HevcNaluType.NAL_IDR_N_LP;
