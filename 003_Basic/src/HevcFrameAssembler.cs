@@ -294,11 +294,15 @@ internal class HevcFrameAssembler {
 		//P-Frame P-Frame Slice
 	    if (slice_type == HevcSliceType.PredictedSlice) 
 	    {
-			if (wrongFrameState)
+			if (wrongFrameState) {
+				((IDisposable)referencedBytes).Dispose();
 				return null;
+			}
 			
-			if (++pFramesCounter > VideoCodec2.DefaultCodecLatency)
+			if (++pFramesCounter > VideoCodec2.DefaultCodecLatency) {
+				((IDisposable)referencedBytes).Dispose();
 			    throw new DataSizeOutOfRangeException($"Слишком большой размер GOV (более {VideoCodec2.DefaultCodecLatency}), уменьшите размер GOV в настройке камеры.");
+			}
 			
 			return new RawHevcPFrame(referencedBytes);
 		}
@@ -306,16 +310,21 @@ internal class HevcFrameAssembler {
 		//B Frame 
 		if (slice_type == HevcSliceType.DirectPredictedSlice ) 
 		{
-			if (wrongFrameState)
+			if (wrongFrameState) {
+				((IDisposable)referencedBytes).Dispose();
 				return null;	
+			}
 			
-			if (++pFramesCounter > VideoCodec2.DefaultCodecLatency)
+			if (++pFramesCounter > VideoCodec2.DefaultCodecLatency) {
+				((IDisposable)referencedBytes).Dispose();
 			    throw new DataSizeOutOfRangeException($"Слишком большой размер GOV (более {VideoCodec2.DefaultCodecLatency}), уменьшите размер GOV в настройке камеры.");
+			}
 			
 			return new RawHevcBFrame(referencedBytes);
 		}
 
         LogFacade.LogDebugMessage(string.Format("Неверный тип кадра: {0}", slice_type));
+        ((IDisposable)referencedBytes).Dispose();
         wrongFrameState = true;
         return null;
 	}
