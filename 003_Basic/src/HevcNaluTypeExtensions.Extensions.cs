@@ -4,11 +4,11 @@ internal static class HevcNaluTypeExtensions {
 	public static bool IsVCL(this HevcNaluType type) {
 		// Range checks here and below depend on the numeric order of HevcNaluType members;
 		// reordering or renumbering the enum changes every result.
-		return type >= HevcNaluType.NAL_BLA_W_LP && type <= HevcNaluType.NAL_VPS;
+		return type < HevcNaluType.NAL_VPS;
 	}
 
 	public static bool IsIRAP(this HevcNaluType type) {
-		return type == HevcNaluType.NAL_IDR_W_RADL || type == HevcNaluType.NAL_IDR_N_LP;
+		return type >= HevcNaluType.NAL_BLA_W_LP && type <= HevcNaluType.NAL_CRA;
 	}
 
 	public static bool IsBLA(this HevcNaluType type) {
