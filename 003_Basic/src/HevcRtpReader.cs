@@ -8,7 +8,7 @@ internal class HevcRtpDepacketizer  {
     {
         _chunks.Clear();
         int end = offset + length;
-        offset += 2;
+        offset += 2 + donlSize;
         while (offset < end) {
             if (end - offset < 2) {
                 throw new HevcPacketException("Truncated NAL unit size in RTP/HEVC aggregation packet");
@@ -20,6 +20,9 @@ internal class HevcRtpDepacketizer  {
             }
             _chunks.Add(new ByteDataChunk(data, offset, size));
             offset += size;
+            if (donlSize > 0 && offset < end) {
+                offset += 1;
+            }
         }
         return _chunks;
     }
@@ -40,6 +43,7 @@ internal class HevcRtpDepacketizer  {
         int naluLength = length - donlSize - 1;
         if (isStart) {
             _waitingForStart = false;
+            _fragmentBuffer.Reset();
             byte[] payloadHeader = new byte[2];
             Buffer.BlockCopy(data, offset, payloadHeader, 0, 2);
             data[naluOffset] = (byte)(naluType << 1);
