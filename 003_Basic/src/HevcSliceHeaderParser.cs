@@ -224,7 +224,7 @@ internal class PictureParameterSetParser {
         PictureParameterSet pps = new PictureParameterSet(data, offset, length) {
             PpsId = reader.ReadUnsignedExpGolomb()
         };
-        if (pps.PpsId > 256) {
+        if (pps.PpsId >= 256) {
             throw new HevcRangeException(string.Format("PPS id out of range {0}", pps.PpsId));
         }
         pps.SpsId = reader.ReadUnsignedExpGolomb();
