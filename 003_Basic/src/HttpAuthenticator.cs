@@ -84,6 +84,15 @@ public class HttpAuthenticator
                 realm = realmGroup.Value;
             }
         }
+        // A qop list that offers "auth" among its options is reduced to "auth".
+        foreach (string option in qop.Split(','))
+        {
+            if (StringMatcher.EqualsIgnoreCase(option.Trim(), "auth"))
+            {
+                qop = "auth";
+                break;
+            }
+        }
         if (string.IsNullOrEmpty(nonce) || string.IsNullOrEmpty(realm))
         {
             throw new ParsingException("Failed to parse digest authentication parameters.");
