@@ -48,6 +48,8 @@ public static class HttpDeviceHelper
                 }
             }
             var response = (HttpWebResponse) rq.GetResponse();
+            try
+            {
             var stream = response.GetResponseStream();
 
             StreamReader reader;
@@ -108,13 +110,16 @@ public static class HttpDeviceHelper
             response.Close();
             rq.Abort();
             return readData.ToArray();
+            }
+            finally
+            {
+                response.Close();
+            }
         }
         catch (WebException wex)
         {
-            // A 401 is spotted by searching the whole exception text, not by checking the status
-            // code. Any other WebException whose text contains "401" is also turned into
-            // UnauthorizedException.
-            if (wex.ToString().Contains("401"))
+            // A 401 is spotted by checking the status code of the error response.
+            if (wex.Response is HttpWebResponse && ((HttpWebResponse) wex.Response).StatusCode == HttpStatusCode.Unauthorized)
             {
                 throw new UnauthorizedException();
             }
@@ -283,6 +288,8 @@ public static class HttpDeviceHelper
         outStream.Write(postData, 0, postData.Length);
         outStream.Close();
         var response = (HttpWebResponse)rq.GetResponse();
+        try
+        {
         var stream = response.GetResponseStream();
 
         StreamReader reader;
@@ -320,6 +327,11 @@ public static class HttpDeviceHelper
         response.Close();
         rq.Abort();
         return readData.ToArray();
+        }
+        finally
+        {
+            response.Close();
+        }
     }
 
     /// <summary>
@@ -498,12 +510,12 @@ public static class HttpDeviceHelper
         var response = (HttpWebResponse) rq.GetResponse();
         // When this branch is taken, the reply body is never read. The result is one "name=value;"
         // string for each cookie, and isCookiedData is set to true.
-        if (response.StatusCode != HttpStatusCode.OK ||
-            response.StatusCode != HttpStatusCode.Created ||
-            response.StatusCode != HttpStatusCode.Accepted ||
-            response.StatusCode != HttpStatusCode.NonAuthoritativeInformation ||
-            response.StatusCode != HttpStatusCode.NoContent ||
-            response.StatusCode != HttpStatusCode.ResetContent ||
+        if (response.StatusCode != HttpStatusCode.OK &&
+            response.StatusCode != HttpStatusCode.Created &&
+            response.StatusCode != HttpStatusCode.Accepted &&
+            response.StatusCode != HttpStatusCode.NonAuthoritativeInformation &&
+            response.StatusCode != HttpStatusCode.NoContent &&
+            response.StatusCode != HttpStatusCode.ResetContent &&
             response.StatusCode != HttpStatusCode.PartialContent)
         {
             string[] ar=new string[response.Cookies.Count];
