@@ -126,8 +126,8 @@ public class HttpRequestParameters
     }
 
     /// <summary>
-    /// Port falls back to 80 when the address carries none, even when the secure flag selects
-    /// https.
+    /// Port falls back to 80 when the address carries none; GetNetworkPortFromAddress turns that
+    /// into 443 when the secure flag selects https.
     /// </summary>
     public HttpRequestParameters(ConnectionParameters connectionParameters, string queryPath)
     {
