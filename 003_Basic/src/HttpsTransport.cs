@@ -13,7 +13,7 @@ class HttpsTransport : RtspHttpTunnelClient
 	protected override Stream GetNetworkStream(TcpClient client)
 	{
 		SslStream sslStream = new SslStream(client.GetStream(), true, (sender, certificate, chain, errors) => { return true; });
-		sslStream.AuthenticateAsClient(string.Format("{0}:{1}", Host, Port));
+		sslStream.AuthenticateAsClient(string.Format("{0}", Host));
 		return sslStream;
 	}
 }
