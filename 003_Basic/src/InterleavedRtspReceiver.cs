@@ -164,7 +164,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                         {
                                             if (IsSequenceUnique(packetHeader, item))
                                             {
-                                                if (item.PayloadType == packetHeader.PayloadType)
+                                                if (item.PayloadType == packetHeader.PayloadType && item.Context != null)
                                                 {
                                                     item.Context(null, false, 0d);
                                                 }
@@ -218,7 +218,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                             int payloadLength = packetLength - packetHeader.HeaderLength - extentionSize;
                                             if (packetHeader.Padding && payloadLength > 0)
                                             {
-                                                payloadLength = payloadLength - receiveBuffer[bufferOffset + payloadLength - 1];
+                                                payloadLength = payloadLength - receiveBuffer[bufferOffset + extentionSize + payloadLength - 1];
                                             }
                                             if (payloadLength <= 0)
                                             {
@@ -260,7 +260,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                                     }
                                                     item.LastTimestamp = packetHeader.Timestamp;
                                                 }
-                                                item.Context(content, packetHeader.Marker, (double)(item.ReceiveTicks * 1000L) / maxValue);
+                                                item.Context(content, packetHeader.Marker, maxValue != 0 ? (double)(item.ReceiveTicks * 1000L) / maxValue : 0d);
                                                 if (IsInitialized)
                                                 {
                                                     logger.RegisterEvent(DateTime.UtcNow);
