@@ -70,7 +70,7 @@ public class LegacyHttpParser : FrameParserBase
                     }
                 }
 
-                result = tmp == "" && packetLength > 0;
+                result = tmp == "" && packetLength >= 0;
             }
             begin = i;
         }
