@@ -134,6 +134,11 @@ public class LegacyStreamReader : StreamReaderBase
                                                                       bufferFill, readSize);
                             }
 
+                            if (bytesRead == 0)
+                            {
+                                break;
+                            }
+
                             bufferFill += bytesRead;
                             available = bufferFill - readOffset;
                             markerPosition = ByteSearch.FindMarker(
