@@ -110,6 +110,10 @@ public static class LogHelper
 
 	public static void TraceBytes(Basic.Data.ByteDataChunk chunk)
 	{
+		if (chunk.Length <= 0) {
+			Trace.WriteLine(string.Empty);
+			return;
+		}
 		TraceBytes(chunk.Buffer, chunk.BeginOffset, chunk.Length);
 	}
 
