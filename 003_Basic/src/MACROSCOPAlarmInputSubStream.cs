@@ -57,11 +57,12 @@ public abstract class RtspSubstreamBase : RtspFrameProvider
 
         // Modify default parameters by additional parameters.
         var additionalParameters = subParams.AdditionalParams;
+        var originalAdditionalParameters = additionalParameters;
         if (additionalParameters != null)
         {
-            // Lowercasing here is what lets the case-sensitive patterns below ("mediapath=",
-            // "rtsptransport=", "connectionorder=") match, and ApplyBoolParameter lowercases its
-            // keys to match. It also lowercases the media path value taken from these settings.
+            // Lowercasing here is what lets the case-sensitive patterns below
+            // ("rtsptransport=", "connectionorder=") match, and ApplyBoolParameter lowercases its
+            // keys to match. The media path is read from the original settings so its case is kept.
             additionalParameters = additionalParameters.ToLowerInvariant();
             ApplyAdditionalParameters(additionalParameters);
         }
@@ -76,7 +77,7 @@ public abstract class RtspSubstreamBase : RtspFrameProvider
 
         // A media path from the extra settings wins over the default one; null here means neither
         // source gave one.
-        client.MediaPath = GetMediaPath(additionalParameters);
+        client.MediaPath = GetMediaPath(originalAdditionalParameters);
         if (client.MediaPath == null)
         {
             throw new Basic.Exceptions.ConnectionException("No RTSP MediaPath found for connection");
@@ -257,7 +258,7 @@ public abstract class RtspSubstreamBase : RtspFrameProvider
 
         // Takes the text between the quotes of mediapath="..."; the lazy match stops at the first
         // closing quote. For input mediapath="/live/1", the result is /live/1.
-        var regMediaPath = new Regex(@"(?<=mediapath="").*?(?="")");
+        var regMediaPath = new Regex(@"(?<=mediapath="").*?(?="")", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         var matchMapediaPath = regMediaPath.Match(additionalParameters);
         mediaPath = matchMapediaPath.Value;
 
