@@ -31,10 +31,25 @@ public class ModbusDeviceInfo
             return false;
         }
 
-        // InputsBaseAddress plays no part in equality, and GetHashCode is not overridden to match.
+        // Every field plays a part in equality, and GetHashCode is overridden to match.
         return item.UnitId == UnitId
             && item.InputsCount == InputsCount
             && item.OutputsCount == OutputsCount
-            && item.OutputsBaseAddress == OutputsBaseAddress;
+            && item.OutputsBaseAddress == OutputsBaseAddress
+            && item.InputsBaseAddress == InputsBaseAddress;
+    }
+
+    public override int GetHashCode()
+    {
+        unchecked
+        {
+            int hash = 17;
+            hash = hash * 31 + UnitId;
+            hash = hash * 31 + InputsCount;
+            hash = hash * 31 + OutputsCount;
+            hash = hash * 31 + OutputsBaseAddress;
+            hash = hash * 31 + InputsBaseAddress;
+            return hash;
+        }
     }
 }
