@@ -16,7 +16,7 @@ public class ModbusTcpConnection : IDisposable
     private const string ConnectionClosedMessage = "Соединение было закрыто.";
 
     private const byte UnitIdentifier = 0;
-    private const ushort RequestDataLength = 4;
+    private const ushort RequestDataLength = 6;
     private const int MaxResponseLength = 65542;
     private const int DataLengthByteIndex = 5;
     private const int ResponseHeaderLength = 6;
@@ -102,7 +102,7 @@ public class ModbusTcpConnection : IDisposable
         var digitalPortIndex = 0;
         for (var dataByteIndex = 1; dataByteIndex <= dataBytes; dataByteIndex++)
         {
-            var offset = response.Length - dataByteIndex;
+            var offset = 2 + dataByteIndex;
             var dataByte = response[offset];
 
             for (var bitIndex = 0; bitIndex < 8 && digitalPortIndex < digitalPortsCount; digitalPortIndex++, bitIndex++)
@@ -146,7 +146,10 @@ public class ModbusTcpConnection : IDisposable
 
         if (IsErrorResponse(responseBytes))
         {
-            throw new ClientException(RetrieveErrorMessage(responseBytes));
+            using (responseBytes)
+            {
+                throw new ClientException(RetrieveErrorMessage(responseBytes));
+            }
         }
 
         return responseBytes;
@@ -223,10 +226,27 @@ public class ModbusTcpConnection : IDisposable
 
             try
             {
-                networkStream.Read(
-                    responseBytes.Buffer,
-                    responseBytes.Offset,
-                    MaxResponseLength);
+                var receivedLength = 0;
+                var expectedLength = ResponseHeaderLength;
+                while (receivedLength < expectedLength)
+                {
+                    var readLength = networkStream.Read(
+                        responseBytes.Buffer,
+                        responseBytes.Offset + receivedLength,
+                        MaxResponseLength - receivedLength);
+                    if (readLength == 0)
+                    {
+                        throw new IOException(ConnectionClosedMessage);
+                    }
+
+                    receivedLength += readLength;
+                    if (receivedLength >= ResponseHeaderLength)
+                    {
+                        expectedLength = ResponseHeaderLength +
+                            ((responseBytes.Buffer[responseBytes.Offset + 4] << 8) |
+                             responseBytes.Buffer[responseBytes.Offset + 5]);
+                    }
+                }
             }
             catch (IOException exception)
             {
