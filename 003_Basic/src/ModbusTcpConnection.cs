@@ -136,12 +136,12 @@ public class ModbusTcpConnection : IDisposable
 		var numberOfDataBytes = data[2];
 
 		var result = new List<DigitalPort>(portQuantity);
-		// Data bytes are taken from the end of the response backwards, and the bits of each byte
+		// Data bytes are taken in order after the byte count, and the bits of each byte
 		// from least significant upwards. Numbering stops at portQuantity even when the last byte
 		// has unused bits.
 		for (int i = 0, k = 1; k <= numberOfDataBytes; k++)
 		{
-			int position = data.Length - k;
+			int position = 2 + k;
 			byte dataByte = data[position];
 
 			for (int j = 0; j < 8 && i < portQuantity; i++, j++)
@@ -193,7 +193,9 @@ public class ModbusTcpConnection : IDisposable
 		// Error checking happens outside the lock, on a response this call alone owns.
 		if (IsError(response))
 		{
-			throw new ModbusException(GetErrorDescription(response));
+			var description = GetErrorDescription(response);
+			response.Dispose();
+			throw new ModbusException(description);
 		}
 
 		return response;
@@ -255,13 +257,13 @@ public class ModbusTcpConnection : IDisposable
 		using (var protocolIdentifierBytes = RtcpPacketType.BigEndian.GetBytesRef((ushort)6, _bytesMemoryManager))
 		using (var mergeDataToMessageLength = _bytesMemoryManager.CreateReferencedBytes(8))
 		{
-			int startIndex = mergeDataToMessageLength.Offset;
+			int startIndex = 0;
 
 			ReferencedBytesExtensions.CopyFrom(mergeDataToMessageLength, transactionIdentifierBytes, 0); startIndex += transactionIdentifierBytes.Length;
 			ReferencedBytesExtensions.CopyFrom(mergeDataToMessageLength, ConstantBytes, startIndex); startIndex += ConstantBytes.Length;
 			ReferencedBytesExtensions.CopyFrom(mergeDataToMessageLength, protocolIdentifierBytes, startIndex); startIndex += protocolIdentifierBytes.Length;
-			mergeDataToMessageLength.Buffer[startIndex] = _modbusDeviceInfomation.UnitId; startIndex++;
-			mergeDataToMessageLength.Buffer[startIndex] = code;
+			mergeDataToMessageLength.Buffer[mergeDataToMessageLength.Offset + startIndex] = _modbusDeviceInfomation.UnitId; startIndex++;
+			mergeDataToMessageLength.Buffer[mergeDataToMessageLength.Offset + startIndex] = code;
 			
 			ReferencedBytesExtensions.CopyFrom(query, mergeDataToMessageLength, 0);
 			ReferencedBytesExtensions.CopyFrom(query, data, 8);
