@@ -7,8 +7,8 @@ public class Mp4DecoderConfigTag : Descriptor
     public Mp4DecoderConfigTag(BoxStream oReadStream, Mp4DescriptorTag eDescriptorTag, uint u32ChildLength, uint u32HeadSize)
         : base(eDescriptorTag, u32ChildLength, u32HeadSize)
     {
-        Data = new byte[(int)u32HeadSize];
-        oReadStream.SafeToMemory(Data, (int)u32HeadSize);
+        Data = new byte[(int)u32ChildLength];
+        oReadStream.SafeToMemory(Data, (int)u32ChildLength);
     }
 
     public override void Write(BoxStream oWriteStream)
