@@ -103,7 +103,7 @@ public class Mp4FrameReader : IDisposable, IFrameStream
                             Size = length,
                             Offset = offset,
                             Timestamp = ts,
-                            IsKeyFrame = stssBox != null && stssBox.ContainsEntry(sampleIdx),
+                            IsKeyFrame = stssBox != null && stssBox.ContainsEntry((uint)(stszIdx + 1)),
                         };
                         frames.Add(framePos);
                         if (stszIdx == stszBox.Entries.Count)
