@@ -43,6 +43,9 @@ public abstract class MulticastFinderBase : UdpDeviceSearcher
             }
 
             // рассылаем запрос на каждый адаптер
+            Udp.Client.SetSocketOption(SocketOptionLevel.IP,
+                SocketOptionName.MulticastInterface,
+                address.GetAddressBytes());
             var endPoint = new IPEndPoint(multicastSendAddress, Port);
             // One request per local interface, sent to the group at Port.
             Udp.Send(request, request.Length, endPoint);
