@@ -72,6 +72,7 @@ internal class NalChunkSplitter
 		if (start)
 		{
 			_waitingForStart = false;
+			_fragmentBuffer.Clear();
 			// Builds the reassembled unit header in place from the indicator's top three bits and
 			// the FU header's type bits, overwriting the input buffer.
 			nalu[index + size + 1] = (byte)(((nalu[index] & 0xE0)) + (nalu[index + 1] & 0x1F));
