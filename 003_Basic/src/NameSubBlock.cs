@@ -65,9 +65,9 @@ NameSubBlock
         stream.WriteByte(1);
         stream.WriteByte((byte)itemLength);
         stream.Write(data, 0, itemLength);
-        // Padding uses the full encoded length rather than the capped one, so names over 255 bytes
-        // get fewer pad bytes than SerializedLength counts.
-        for (int i = 0, c = SerializedLength - 2 - data.Length; i < c; i++)
+        // Padding uses the capped length, so names over 255 bytes
+        // get as many pad bytes as SerializedLength counts.
+        for (int i = 0, c = SerializedLength - 2 - itemLength; i < c; i++)
         {
             stream.WriteByte(0);
         }
