@@ -42,19 +42,25 @@ internal class ObjectComparer
             if (ignores.Contains(property.Name))
                 continue;
 
-            // A null property value on either side reaches the null check of the recursive call
-            // and throws ArgumentNullException.
+            // A null property value on either side is equal only when the other side is null too.
             object val1 = type.GetProperty(property.Name, property.PropertyType).GetValue(obj1, null);
             object val2 = type.GetProperty(property.Name, property.PropertyType).GetValue(obj2, null);
 
-            // Only the type of val1 picks the comparison branch. Strings are not value types, so
-            // they fall into the recursive property comparison.
+            if (val1 == null || val2 == null)
+            {
+                if (val1 != val2)
+                    return false;
+                continue;
+            }
+
+            // Only the type of val1 picks the comparison branch. Strings are compared with Equals,
+            // like value types.
             if (val1 is Array)
             {
                 if (!EnumrableEquals(val1, val2))
                     return false;
             }
-            else if (!(val1 is ValueType))
+            else if (!(val1 is ValueType) && !(val1 is string))
             {
                 if (!PropertiesEquals(val1, val2))
                     return false;
