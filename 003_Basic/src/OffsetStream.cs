@@ -60,8 +60,9 @@ public class OffsetStream : BoxStream
 
     public override void _4ysLeienxR1avbNoeUacS0AlOIj(long position)
     {
-        // Moves only the inner stream and leaves this stream's Position unchanged.
+        // Moves the inner stream and sets this stream's Position to match.
         _inner._4ysLeienxR1avbNoeUacS0AlOIj(_offset + position);
+        Position = position;
     }
 
     public override int _O0ISson4pMXD8heiSfrtDDIV47b(byte[] buffer, int offset, int count)
