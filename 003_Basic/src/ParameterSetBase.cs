@@ -66,13 +66,13 @@ internal class PictureParameterSetParser
         var pps = new PictureParameterSet(data, offset, length);
 
         pps.PpsId = (int)reader.ReadUnsignedExpGolomb(); // pps_pic_parameter_set_id
-        if (pps.PpsId > 256) {
+        if (pps.PpsId >= PictureParameterSet.MaxPpsCount) {
             throw new ValueOutOfRangeException(
                 string.Format("PPS id out of range {0}", pps.PpsId));
         }
 
         pps.SpsId = (int)reader.ReadUnsignedExpGolomb(); // pps_seq_parameter_set_id
-        if (pps.SpsId > 32) {
+        if (pps.SpsId >= 32) {
             throw new ValueOutOfRangeException(
                 string.Format("SPS id out of range {0}", pps.SpsId));
         }
