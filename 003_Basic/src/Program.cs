@@ -199,6 +199,7 @@ public class ParserConfigurationStore : ParserParameters, IXmlSerializable
         }
         XmlSerializer serializer2 = new XmlSerializer(typeof(HttpParserSettings));
         ParserSettings = (HttpParserSettings)serializer2.Deserialize(reader);
+        reader.ReadEndElement();
     }
 
     public void WriteXml(System.Xml.XmlWriter writer)
@@ -549,13 +550,13 @@ public static class SocketKeepAliveExtensions
     {
         if (UseIoControlKeepAlive)
         {
-            // The keep-alive structure holds three 32-bit values: on/off flag, then interval, then
-            // time, in that order. The count argument is not used on this path.
+            // The keep-alive structure holds three 32-bit values: on/off flag, then time, then
+            // interval, in that order. The count argument is not used on this path.
             byte[] keepAlive = new byte[12];
 
             Array.Copy(BitConverter.GetBytes((UInt32)1), 0, keepAlive, 0, 4);
-            Array.Copy(BitConverter.GetBytes((UInt32)keepAliveInterval), 0, keepAlive, 4, 4);
-            Array.Copy(BitConverter.GetBytes((UInt32)keepAliveTime), 0, keepAlive, 8, 4);
+            Array.Copy(BitConverter.GetBytes((UInt32)keepAliveTime), 0, keepAlive, 4, 4);
+            Array.Copy(BitConverter.GetBytes((UInt32)keepAliveInterval), 0, keepAlive, 8, 4);
 
             s.IOControl(IOControlCode.KeepAliveValues, keepAlive, null);
         }
@@ -594,7 +595,7 @@ public static class SocketKeepAliveExtensions
 
 internal static class SocketOptionsSetter
 {
-    [DllImport("libc")]
+    [DllImport("libc", SetLastError = true)]
     static extern int setsockopt(int socket, int level, int option_name, ref int option_value, uint option_len);
 
     public static void SetSocketOption(Socket s, SocketOptionLevel level, LibC.CrossPlatformSocketOptionName optName, int optValue)
@@ -603,7 +604,7 @@ internal static class SocketOptionsSetter
         int result = setsockopt((int)s.Handle, (int)level, (int)optName, ref optValue, 4/*size of int*/);
         if (result != 0)
         {
-            throw new SocketException(result);
+            throw new SocketException(Marshal.GetLastWin32Error());
         }
     }
 }
