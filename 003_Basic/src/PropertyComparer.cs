@@ -49,7 +49,7 @@ internal class PropertyComparer
     foreach (var info in properties1.GetProperties(BindingFlags.Instance | BindingFlags.Public))
     {
       // Check if property is in ignore list
-      if (!ignoreList.Contains(info.Name))
+      if (!ignoreList.Contains(info.Name) && info.GetIndexParameters().Length == 0)
       {
         // Get the property values
         object val1 =
@@ -68,7 +68,7 @@ internal class PropertyComparer
             return false;
           }
         }
-        else if (val1 is ValueType)
+        else if (val1 is ValueType || val1 is string)
         {
           // Use a bitwise compare for value-types
           if (!val1.Equals(val2))
