@@ -40,9 +40,17 @@ public class PtzPreset
 		if (other == null)
 			return false;
 
-		// Equals is overridden but GetHashCode is not, so equal presets can hash differently in
+		// Equals and GetHashCode both use Id and Name, so equal presets hash alike in
 		// dictionaries and sets.
 		return (Id == other.Id && Name == other.Name);
+	}
+
+	/// <summary>
+	/// Возвращает хеш-код контейнера.
+	/// </summary>
+	public override int GetHashCode()
+	{
+		return Id ^ (Name != null ? Name.GetHashCode() : 0);
 	}
 
 	#endregion Переопределенные методы базовых классов.
