@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Gardalor;
 using Basic.Protocols.RtspRtp;
 
@@ -11,13 +12,13 @@ public class RangePlayRequest : TcpRtspClient, IScalableRequest
     protected string ScaleValue;
     protected readonly INameProvider timeRange;
     /// <summary>
-    /// Parsed with the current culture, the same as the clock request.
+    /// Parsed with the invariant culture, matching the dot-separated Scale header value.
     /// </summary>
     public double Speed
     {
         get
         {
-            return double.Parse(ScaleValue);
+            return double.Parse(ScaleValue, CultureInfo.InvariantCulture);
         }
 
     }
