@@ -9,7 +9,15 @@ public class ReaderFactory
     {
         ReferencedBytesStream stream = new ReferencedBytesStream();
         stream.Attach(bytes);
-        return Create((Stream)stream);
+        try
+        {
+            return Create((Stream)stream);
+        }
+        catch
+        {
+            stream.Dispose();
+            throw;
+        }
     }
 
     public static Mp4SampleReader Create(Stream stream)
