@@ -32,7 +32,7 @@ public class RtcpSenderReport : RtcpPacket
     {
         get
         {
-            return base.Size + 20 +
+            return base.Size + 24 +
                    (ReportBlocks != null ? ReportBlocks.Sum(x => x.Size) : 0);
         }
     }
@@ -52,8 +52,8 @@ public class RtcpSenderReport : RtcpPacket
         {
             var stat2 = new RtcpReportBlock { SourceSsrc = reader.ReadUInt32() };
             var xxx = reader.ReadInt32();
-            stat2.FractionLost = xxx & 0xff;
-            stat2.CumulativeLost = xxx >> 8;
+            stat2.FractionLost = (xxx >> 24) & 0xff;
+            stat2.CumulativeLost = (xxx << 8) >> 8;
             stat2.ExtendedHighestSequence = reader.ReadUInt32();
             stat2.InterarrivalJitter = reader.ReadUInt32();
             stat2.LastSenderReport = reader.ReadUInt32();
