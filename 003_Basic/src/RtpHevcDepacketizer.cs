@@ -58,6 +58,10 @@ internal class RtpHevcDepacketizer
         // RFC 7798: 4.4. Fragmentation Units (FUs)
         // https://tools.ietf.org/html/rfc7798#section-4.4
 
+        if (dataLength < 3) {
+            throw new PacketFormatException("Truncated RTP/HEVC fragmentation unit");
+        }
+
         byte fuBits = bytes[dataStart + 2];
         bool startBit = (fuBits >> 7) != 0;
         bool endBit = ((fuBits >> 6) & 0x01) != 0;
@@ -73,6 +77,10 @@ internal class RtpHevcDepacketizer
 
         var index = dataStart + nal_size_length + 1;
         var length = dataLength - nal_size_length - 1;
+
+        if (length < 2) {
+            throw new PacketFormatException("Truncated RTP/HEVC fragmentation unit");
+        }
 
         if (startBit) { // start of fragmented packet
             _waitingForStart = false;
