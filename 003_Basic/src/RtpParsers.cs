@@ -9,9 +9,9 @@ public struct UnixTime2
     {
         get
         {
-            // Local time, not UTC, is measured from the epoch, so values include the machine's
+            // UTC time is measured from the epoch, so values do not depend on the machine's
             // time zone offset.
-            TimeSpan time = DateTime.Now - new DateTime(1970, 1, 1);
+            TimeSpan time = DateTime.UtcNow - new DateTime(1970, 1, 1);
 
             return new UnixTime2()
             {
@@ -285,9 +285,8 @@ public class RtpSourceStatistics
                 transit_delta = -transit_delta;
             }
 
-            // Running estimate with gain 1/16; reading Jitter truncates the previous value to a
-            // whole number first.
-            this.jitter = Jitter + 0.0625 * (transit_delta - (long)Jitter);
+            // Running estimate with gain 1/16, kept at full precision between steps.
+            this.jitter = jitter + 0.0625 * (transit_delta - jitter);
         }
 
         // Without a sender report the first packet's arrival time becomes the reference for
@@ -298,9 +297,9 @@ public class RtpSourceStatistics
             _reference_time = current_time;
         }
 
-        // The unsigned difference is taken before the division, so a timestamp earlier than the
-        // reference wraps to a large positive value.
-        double time_diff = (double)(rtp_timestamp - _reference_RTP_timestamp) / clock_rate;
+        // The difference is read as signed before the division, so a timestamp earlier than the
+        // reference gives a negative value.
+        double time_diff = (double)(int)(rtp_timestamp - _reference_RTP_timestamp) / clock_rate;
 
         uint seconds;
         uint microseconds;
