@@ -186,7 +186,7 @@ public class RtpStreamReader : MediaTransport {
                                 }
                                 extensionSize = extensionLength + sizeof(int);
                                 extensionChunk.BeginOffset = offset;
-                                extensionChunk.Length = extensionLength;
+                                extensionChunk.Length = extensionSize;
                             }
                             // With padding, the last byte of the packet holds the pad count, which
                             // is removed from the payload.
