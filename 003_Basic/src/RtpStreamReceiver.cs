@@ -122,8 +122,8 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 
 			while (_rtcpStream.DataAvailable)
 			{
-				_rtcpStream.Read(buffer, 0, buffer.Length);
-				OnControlDataReceived(buffer);
+				int controlLength = _rtcpStream.Read(buffer, 0, buffer.Length);
+				OnControlDataReceived(buffer.Take(controlLength).ToArray());
 			}
 
 			int payloadLength = dataEndPoint.Read(buffer, 0, buffer.Length);
@@ -166,7 +166,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 						{
 							if (IsSequenceUnique(rtpContentInfo, queue))
 							{
-								if (queue.PayloadType == rtpContentInfo.PayloadType)
+								if (queue.PayloadType == rtpContentInfo.PayloadType && queue.Context != null)
 								{
 									queue.Context(null, false, 0d);
 								}
