@@ -252,9 +252,9 @@ public class RtspCameraClient : RtspClientBase
                 throw new Gardalor.IpDevices.Exceptions.UnauthorizedException();
             }
 
-            // Basic is checked first, so a challenge that mentions both schemes is answered with
-            // Basic.
-            if(data.Contains("Basic"))
+            // Basic is chosen only when Digest is not offered, so a challenge that mentions both
+            // schemes is answered with Digest.
+            if(data.Contains("Basic") && !data.Contains("Digest"))
             {
                 AuthType = AuthenticationType.Basic;
             }
