@@ -155,7 +155,7 @@ public abstract class RtspClientBase
                     int contentLength;
                     // A reply with no Content-Length header, or with a length of 0, is taken to
                     // end at the header terminator, so reading stops here.
-                    if (!int.TryParse(Regex.Match(header, @"Content-Length\s*:\s*(?<value>\d+)").Groups["value"].Value, out contentLength) || contentLength == 0)
+                    if (!int.TryParse(Regex.Match(header, @"Content-Length\s*:\s*(?<value>\d+)", RegexOptions.IgnoreCase).Groups["value"].Value, out contentLength) || contentLength == 0)
                         break;
 
                     // This is the total reply size: the header, the blank-line terminator and the
@@ -402,7 +402,7 @@ public abstract class RtspClientBase
             ErrorLogger.LogMessage("Начинается отправление OPTIONS." + Environment.NewLine
                  + "Запрос: " + HideCredentials(request));
 
-            if (!SendAndReceive(request, out response, RequestTimeout, Basic.Protocols.RtspRtp.Rtsp.RtspCommandType.Describe))
+            if (!SendAndReceive(request, out response, RequestTimeout, Basic.Protocols.RtspRtp.Rtsp.RtspCommandType.Options))
                 return false;
 
             ErrorLogger.LogMessage("Принят ответ на запрос OPTIONS." + Environment.NewLine + "Ответ: " + response);
@@ -570,7 +570,7 @@ public abstract class RtspClientBase
 
         if (StreamType == Basic.Protocols.RtspRtp.Rtsp.NetworkStreamType.AudioOutput)
         {
-            if (!ProcessAudioOutputResponse(response)) return false;
+            return ProcessAudioOutputResponse(response);
         }
         // The reply is checked by ValidateAudioOutputResponse, which by default uses the audio
         // SETUP check.
