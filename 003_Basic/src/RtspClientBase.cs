@@ -842,7 +842,7 @@ public abstract class RtspClientBase
 				path = Path.Substring(0, queryIndex);
 			}
 
-			StreamDescriptor.RequestUrl = string.Format("rtsp://{0}{1}", Host, path);
+			StreamDescriptor.RequestUrl = string.Format("rtsp://{0}:{1}{2}", Host, Port, path);
 		}
 	}
 
