@@ -436,7 +436,7 @@ public abstract class RtspConnectionBase
 
 			LogFacade.LogDebugMessage("Начинается отправление OPTIONS." + Environment.NewLine + "Запрос: " + HideCredentials(request));
 
-			if (!ExchangeCommand(request, out response, ResponseTimeout, RtspCommandType.Describe))
+			if (!ExchangeCommand(request, out response, ResponseTimeout, RtspCommandType.Options))
 			{
 				return false;				
 
