@@ -280,7 +280,8 @@ public abstract class RtspRtpParserBase : IFrameParser {
                     string str_buffer;
                     string str_response = string.Empty;
                     // Reading continues until the camera closes the connection, so a camera that
-                    // keeps the socket open blocks this call.
+                    // keeps the socket open holds this call for at most one second.
+                    network_stream.ReadTimeout = 1000;
                     while ((str_buffer = stream_reader.ReadLine()) != null) {
                         str_response += str_buffer;
                     }
@@ -349,10 +350,10 @@ public abstract class RtspRtpParserBase : IFrameParser {
                 uint n1 = unchecked(rtcp_info.ExtendedMaxSequence - rtcp_info.ExpectedPrior);
                 uint n2 = unchecked(n1 - rtcp_info.ReceivedInInterval);
                 byte fraction_lost;
-                if (n1 == 0)
+                if (n1 == 0 || rtcp_info.ReceivedInInterval >= n1)
                     fraction_lost = 0;
                 else
-                    fraction_lost = (byte)((n2 << 8) / n1);
+                    fraction_lost = (byte)(((ulong)n2 << 8) / n1);
 
                 uint p1 = rtcp_info.LastSrNtpSeconds;
                 uint p2 = rtcp_info.LastSrNtpFraction;
@@ -427,9 +428,9 @@ public abstract class RtspRtpParserBase : IFrameParser {
 
                 //Send
                 try {
-                    // With no output stream, the method returns early, which also skips the
+                    // With no transport stream, the method returns early, which also skips the
                     // interval recalculation.
-                    if (OutputStream == null)
+                    if (Transport == null)
                         return;
 
                     if (Session.Base64Transport) {
