@@ -165,7 +165,7 @@ public abstract partial class RtspRtpStreamBase : IParser {
             uint y = s.MaxSequence - s.BaseSequence;
             uint h = y - s.ReceivedPackets;
             byte i;
-            if (y == 0) {
+            if (y == 0 || s.ReceivedPackets > y) {
                 i = 0;
             } else {
                 // Fraction lost in 1/256 units, for example 5 lost of 100 expected gives (5 << 8)
