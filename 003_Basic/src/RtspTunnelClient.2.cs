@@ -439,7 +439,9 @@ public class RtspTunnelClient : RtspClientBase
 
             else if (response.Contains("Digest"))
             {
-                AuthType = AuthenticationType.DigestNoneQop;
+                AuthType = response.Contains("qop")
+                    ? AuthenticationType.DigestAuthQop
+                    : AuthenticationType.DigestNoneQop;
                 StreamInfo.InitDigestData = new DigestAuthState(response,
                     "rtsp://" + Host + Path,
                     "rtsp://" + Host + Path);
@@ -508,7 +510,7 @@ public class RtspTunnelClient : RtspClientBase
             : StreamInfo.MetadataControlString;
 
         string query = String.Format(
-            "SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n",
+            "SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=2-3\r\n",
             result, StreamInfo.CSeq++, StreamInfo.SessionDescription, StreamInfo.StreamUrl);
         if (AuthType != AuthenticationType.Unknown)
         {
@@ -546,7 +548,7 @@ public class RtspTunnelClient : RtspClientBase
             : StreamInfo.AudioControlString;
 
         string query = String.Format(
-            "SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n", result, StreamInfo.CSeq++,
+            "SETUP {0} RTSP/1.0\r\nCSeq: {1}\r\nSession: {2}\r\nUser-Agent: {3}\r\nTransport: RTP/AVP/TCP;unicast;interleaved=4-5\r\n", result, StreamInfo.CSeq++,
             StreamInfo.SessionDescription, StreamInfo.StreamUrl);
         if (AuthType != AuthenticationType.Unknown)
         {
