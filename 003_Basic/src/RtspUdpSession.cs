@@ -43,6 +43,8 @@ public class RtspUdpSession : RtspTcpSession
         // UseInterleaved picks IPv6 here and in the bind address, so both must change together.
         UdpClient clientForPort = new UdpClient(UseInterleaved ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork);            
 
+        try
+        {
         // Socket timeouts are 15000 ms, or 45000 ms on narrow bandwidth.
         int udpTimeout = 15000;
         if(ConnectionParams.IsNarrowBandwidth)
@@ -74,6 +76,12 @@ public class RtspUdpSession : RtspTcpSession
         // Port 0 lets the OS choose a free port, which is read back from LocalEndPoint afterwards.
         IPEndPoint endPointTo = new IPEndPoint(UseInterleaved ? IPAddress.IPv6Any : IPAddress.Any, localPort);
         clientForPort.Client.Bind(endPointTo);
+        }
+        catch
+        {
+            clientForPort.Close();
+            throw;
+        }
 
         return clientForPort;
     }
