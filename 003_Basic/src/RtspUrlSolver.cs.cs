@@ -263,9 +263,8 @@ public static class AddressParser
 
     private static string GetMediaPathForStream(string address, string mediaPath, int offset)
     {
-        // The path is read from the address without removing the scheme. The ip getter strips the
-        // scheme, but this one and the port getter do not.
-        return GetAddressPart(SkipKeyOptions(address, offset), AddressPart.MediaPath, mediaPath);
+        // The scheme is removed before the path is read, as in the ip and port getters.
+        return GetAddressPart(StripScheme(SkipKeyOptions(address, offset)), AddressPart.MediaPath, mediaPath);
     }
 
     private static string GetIpAddressForStream(string address, string defaultAddress, int offset)
@@ -275,7 +274,7 @@ public static class AddressParser
 
     private static string GetPortForStream(string address, string defaultPort, int offset)
     {
-        return GetAddressPart(SkipKeyOptions(address, offset), AddressPart.Port, defaultPort);
+        return GetAddressPart(StripScheme(SkipKeyOptions(address, offset)), AddressPart.Port, defaultPort);
     }
 
     /// <summary>
