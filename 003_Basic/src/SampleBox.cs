@@ -24,6 +24,8 @@ public class SampleBox : Box2 {
         Depth = 0;
         Scope = 0;
         SizeCode = 0;
+        HeaderEntries = new System.Collections.Generic.List<byte[]>();
+        TrailerEntries = new System.Collections.Generic.List<byte[]>();
     }
     public SampleBox(uint size, BoxStream stream) : base(size, BoxType.AvcC) {
         long start = stream.Position;
@@ -34,7 +36,7 @@ public class SampleBox : Box2 {
         }
         // The whole body is copied into Payload first, then the stream is rewound so the fields
         // below are parsed from those same bytes.
-        Payload = new byte[(int)size];
+        Payload = new byte[(int)size - 8];
         stream.ReadBytes(Payload, Payload.Length);
         stream.Seek(start);
         Channel = stream.ReadUInt8();
