@@ -54,7 +54,7 @@ public class SampleToChunkBox : Box
 
         // Restarts from the cached run when the sample is not before that run's first sample;
         // otherwise it walks from run 0.
-        if (sample >= _cache.FirstSample)
+        if (sample > _cache.FirstSample)
         {
             chunkIndex = _cache.ChunkIndex;
             firstSample = _cache.FirstSample;
@@ -78,8 +78,8 @@ public class SampleToChunkBox : Box
                 return;
             }
             firstSample = firstSample + run.SampleCount;
-            // The product is formed in uint before it is added to the ulong total.
-            runOffset = runOffset + run.SampleCount * run.SampleDelta;
+            // The product is formed in ulong before it is added to the ulong total.
+            runOffset = runOffset + (ulong)run.SampleCount * run.SampleDelta;
         }
 
         // Reached when the sample lies past the last run.
