@@ -54,7 +54,7 @@ public class SdpH264VideoParser : MediaDescriptionFilter
 		}
 		// Parameter sets are replaced only when the attribute holds a value; otherwise the earlier
 		// config is kept.
-		if (!string.IsNullOrEmpty(text))
+		if (IsMediaFound && !string.IsNullOrEmpty(text))
 		{
 			byte[] sps = Base64Decoder.Decode(text2);
 			byte[] pps = Base64Decoder.Decode(text3);
