@@ -4,7 +4,7 @@
 /// </summary>
 class SequenceParameterSet : ParameterSetBase
 {
-    public const int MaxSequenceParameterSetId = 32;
+    public const int MaxSequenceParameterSetId = 16;
     public const int MaxVideoParameterSetId = 16;
     public const int MaxCtbLog2Size = 6;
     public const int MaxSubLayersCount = 7;
@@ -86,7 +86,7 @@ class SequenceParameterSetReader
         // Must run before the ID below, since the profile data's length depends on MaxSubLayers.
         p.ScalingListData = profileTierLevelReader.ReadSubLayers(p.MaxSubLayers);
         p.SequenceParameterSetId = reader.ReadUnsignedExpGolomb();
-        if (p.SequenceParameterSetId > SequenceParameterSet.MaxSequenceParameterSetId)
+        if (p.SequenceParameterSetId >= SequenceParameterSet.MaxSequenceParameterSetId)
         {
             throw new ValueOutOfRangeException(string.Format("sps_seq_parameter_set_id id out of range {0}", p.SequenceParameterSetId));
         }
