@@ -66,6 +66,8 @@ public class SerializableHttpSession : StreamWrapper, IXmlSerializable
 
         var requestSettingsSerializer = new XmlSerializer(typeof(HttpParserSettings));
         Settings = (HttpParserSettings)requestSettingsSerializer.Deserialize(reader);
+
+        reader.ReadEndElement();
     }
 
     /// <summary>
