@@ -83,7 +83,11 @@ public class SingleParserV12 : FrameParserBase
 
                         while (!crushOcsaionBoolMarker && (BufferCapacity - DataEnd) >= ChunkSize)
                         {
+                            if (cancellationToken.IsCancellationRequested)
+                                return;
                             var BytesRead = InputStream.Read(Buffer, DataEnd, ChunkSize);
+                            if (BytesRead == 0)
+                                break;
                             DataEnd += BytesRead;
                             Count = DataEnd - StartOffset;
 
