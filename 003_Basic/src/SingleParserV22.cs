@@ -36,6 +36,8 @@ public class SingleParserV22 : FrameParserBase
 
             while (Count >= RequiredLength)
             {
+                DataChunk.BeginOffset = StartOffset;
+                DataChunk.Length = Count;
                 messageInfo = messageInfoCalculator(DataChunk);
                 if (ByteSearch.ArrayEquals(messageInfo.Data, beginCharacters))
                 {
@@ -81,6 +83,8 @@ public class SingleParserV22 : FrameParserBase
                         while (!crushOcsaionBoolMarker && (BufferCapacity - DataEnd) >= ChunkSize)
                         {
                             var BytesRead = InputStream.Read(Buffer, DataEnd, ChunkSize);
+                            if (BytesRead == 0)
+                                break;
                             DataEnd += BytesRead;
                             Count = DataEnd - StartOffset;
 
