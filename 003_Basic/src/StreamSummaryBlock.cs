@@ -39,9 +39,9 @@ StreamSummaryBlock
     {
         get
         {
-            // Twenty bytes follow the base header: sender SSRC, two NTP words, RTP timestamp and
-            // one more word; each report block adds its ByteSize.
-            return base.HeaderSize + 20
+            // Twenty-four bytes follow the base header: sender SSRC, two NTP words, RTP timestamp and
+            // two more words; each report block adds its ByteSize.
+            return base.HeaderSize + 24
                 + (Chunks != null ?
                     Chunks.Sum(
                         x => x.ByteSize) : 0);
