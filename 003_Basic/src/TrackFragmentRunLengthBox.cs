@@ -209,7 +209,17 @@ public class TrackFragmentRunLengthBox : Box
     {
         get
         {
-            if (base.Size == 16 && _oTrackRunSamples != null && _oTrackRunSamples.Count > 0)
+            uint u32FixedLen = 16;
+            if (0 != (Flags & DataOffsetPresentFlag))
+            {
+                u32FixedLen += 4;
+            }
+            if (0 != (Flags & FirstSampleFlagsPresent))
+            {
+                u32FixedLen += 4;
+            }
+
+            if (base.Size == u32FixedLen && _oTrackRunSamples != null && _oTrackRunSamples.Count > 0)
             {
                 int i32SampleLen = 0;
                 if (0 != (Flags & SampleDurationPresentFlag))
