@@ -91,7 +91,7 @@ public class TrackRunBox : FullBox
 	{
 		get
 		{
-			if (base.Size != 16 || Samples == null || Samples.Count == 0)
+			if (base.Size != 16u + ((Flags & DataOffsetFlag) != 0 ? 4u : 0u) + ((Flags & FirstSampleFlagsFlag) != 0 ? 4u : 0u) || Samples == null || Samples.Count == 0)
 				return base.Size;
 
 			Int32 c = 0;
