@@ -13,6 +13,7 @@ public static class UdpClientFactory {
         AddressFamily family = useIpv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
         IPAddress anyAddress = useIpv6 ? IPAddress.IPv6Any : IPAddress.Any;
         UdpClient client = new UdpClient(family);
+        try {
         int timeout = 15000;
         if (longTimeout) {
             // A long timeout is 45000 ms instead of 15000 ms, for both send and receive.
@@ -38,6 +39,10 @@ public static class UdpClientFactory {
             // Without a port the socket binds to the any-address on a system-chosen port, and
             // localAddress is ignored.
             client.Client.Bind(new IPEndPoint(anyAddress, 0));
+        }
+        } catch {
+            client.Close();
+            throw;
         }
         return client;
     }
