@@ -18,7 +18,6 @@ public abstract class UdpDeviceFinder : IDeviceFinder
     public override void StartSearch()
     {
         _discoverThread = ThreadFactory.StartBackgroundThread("CustomDeviceFinder", DiscoverThread);
-        _discoverThread.Start();
     }
 
     public override void StopSearch()
