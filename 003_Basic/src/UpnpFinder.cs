@@ -81,7 +81,7 @@ public partial class UpnpFinder : FinderBase
 
     public override void StopSearch()
     {
-        // The list is not cleared afterwards, so a second StopSearch would visit locators that are
+        // The list is cleared afterwards, so a second StopSearch does not visit locators that are
         // already disposed.
         foreach (var deviceLocator in _SpxY4NrIdjzFFAtMZNwmStplQlb)
         {
@@ -90,6 +90,7 @@ public partial class UpnpFinder : FinderBase
             deviceLocator.DeviceUnavailable -= OnDeviceUnavailable;
             deviceLocator.Dispose();
         }
+        _SpxY4NrIdjzFFAtMZNwmStplQlb.Clear();
 
         if (_UpvIIyDD0j2HH7UgrtwPAbEcM2p != null)
         {
