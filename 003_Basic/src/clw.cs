@@ -102,7 +102,7 @@ public sealed class RtspStreamOptions
                 _codecName = "mpeg";
                 break;
             case Basic.Deprecated.EncodingFormats.G7221:
-                _codecName = "g7231";
+                _codecName = "g7221";
                 break;
             default:
                 _codecName = System.String.Empty;
