@@ -56,7 +56,7 @@ public static class ReportBitmapConverter {
         BitmapEncoder encoder = new BmpBitmapEncoder();
         encoder.Frames.Add(BitmapFrame.Create(bitmapImage));
         encoder.Save(outStream);
-        var bitmap = new Bitmap(outStream);
+        using var bitmap = new Bitmap(outStream);
         // The copy lets the returned Bitmap outlive the disposed stream.
         return new Bitmap(bitmap);
     }
@@ -68,6 +68,7 @@ public static class ReportBitmapConverter {
         memory.Position = 0;
         BitmapImage bitmapImage = new();
         bitmapImage.BeginInit();
+        bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
         bitmapImage.StreamSource = memory;
         bitmapImage.EndInit();
         return bitmapImage;
