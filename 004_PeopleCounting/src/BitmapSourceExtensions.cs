@@ -21,6 +21,7 @@ internal static class BitmapSourceExtensions {
             // This copy drops its dependence on the stream, so it stays usable after the stream is
             // disposed.
             newBitmap = new Bitmap(bitmap);
+            bitmap.Dispose();
         }
 
         return newBitmap;
