@@ -139,6 +139,7 @@ class CsvReportExporter : ChartReportExporterBase
         catch (System.IO.IOException ex)
         {
             DefaultTracer.TraceException(ex, "SaveReport");
+            RaiseMessage(ex.Message);
         }
     }        
 }
