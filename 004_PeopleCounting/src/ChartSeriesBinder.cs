@@ -55,9 +55,11 @@ internal class ChartSeriesBinder
         {
             case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.Enter:
                 _outSeries.DataContext = null;
+                _insideSeries.DataContext = null;
                 break;
             case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.Out:
                 _inSeries.DataContext = null;
+                _insideSeries.DataContext = null;
                 break;
             case Gardalor.Analysis.TrackerNS.PeopleCountingVariant.None:
                 break;
