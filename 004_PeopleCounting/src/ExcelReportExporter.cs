@@ -158,12 +158,12 @@ internal class ExcelReportExporter : ChartReportExporterBase
             {
                 enteringSheet.Cells[1, 1].Value = Localization.Strings.GUI.Tracker.MainWindowPC.ExcelExportTime;
 
-                // The counter is rebuilt here to place headers, but channels with a null record
-                // are counted too, so header columns shift only when every record is present.
+                // The counter is rebuilt here to place headers, skipping channels with a null
+                // record as the data loop does.
                 enteringColumnCount = 0;
                 for (k = 0; k < _selectedChannels.Count; k++)
                 {
-                    if (_pcVariants[_selectedChannels[k]] != PeopleCountingVariant.Exiting)
+                    if (_reportData.Records[k] != null && _pcVariants[_selectedChannels[k]] != PeopleCountingVariant.Exiting)
                     {
                         enteringSheet.Cells[1, 2 + enteringColumnCount].Value = channelList[k];
                         enteringColumnCount++;
@@ -182,7 +182,7 @@ internal class ExcelReportExporter : ChartReportExporterBase
                 exitingColumnCount = 0;
                 for (k = 0; k < _selectedChannels.Count; k++)
                 {
-                    if (_pcVariants[_selectedChannels[k]] != PeopleCountingVariant.Entering)
+                    if (_reportData.Records[k] != null && _pcVariants[_selectedChannels[k]] != PeopleCountingVariant.Entering)
                     {
                         exitingSheet.Cells[1, 2 + exitingColumnCount].Value = channelList[k];
                         exitingColumnCount++;
@@ -200,7 +200,7 @@ internal class ExcelReportExporter : ChartReportExporterBase
                 insideColumnCount = 0;
                 for (k = 0; k < _selectedChannels.Count; k++)
                 {
-                    if (_pcVariants[_selectedChannels[k]] == PeopleCountingVariant.Inside)
+                    if (_reportData.Records[k] != null && _pcVariants[_selectedChannels[k]] == PeopleCountingVariant.Inside)
                     {
                         insideSheet.Cells[1, 2 + insideColumnCount].Value = channelList[k];
                         insideColumnCount++;
