@@ -20,8 +20,10 @@ internal class JpegReportExporter : ChartReportExporterBase
     {
         // CreateReportImage needs the three charts and the size set in the constructor.
         var img = CreateReportImage();
-        System.Drawing.Bitmap bitmap = Gardalor.GUI.GUIcommon.ToBitmap(img);
-        // Bitmap.Save overwrites an existing file at path.
-        bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+        using (System.Drawing.Bitmap bitmap = Gardalor.GUI.GUIcommon.ToBitmap(img))
+        {
+            // Bitmap.Save overwrites an existing file at path.
+            bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+        }
     }
 }
