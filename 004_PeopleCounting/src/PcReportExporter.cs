@@ -161,6 +161,7 @@ class CsvPcReportExporter : PcReportExporter
         {
             // Журналирование ошибки
             ErrorLogger.Log(err, "SaveReport");
+            RaiseStatusMessage(MainWindowPC.ShowMessageUnsuccessfullExport);
         }
     }
 }
@@ -330,10 +331,12 @@ class ExcelPcReportExporter : PcReportExporter
             {
                 sheet_enter.Cells[1, 1].Value = MainWindowPC.ExcelExportTime;
                 // The counter is reset and rebuilt so the header names line up with the data
-                // columns; null segments are not skipped here.
+                // columns; null segments are skipped here as well.
                 indentCountIn = 0;
                 for (int i = 0; i < _AllSelectedChannels.Count; i++)
                 {
+                    if (_reportData.ReportDataSegments[i] == null)
+                        continue;
                     PeopleCountingVariant variant = _PcVariants[_AllSelectedChannels[i]];
                     if (variant != PeopleCountingVariant.Out)
                     {
@@ -352,6 +355,8 @@ class ExcelPcReportExporter : PcReportExporter
                 indentCountOut = 0;
                 for (int i = 0; i < _AllSelectedChannels.Count; i++)
                 {
+                    if (_reportData.ReportDataSegments[i] == null)
+                        continue;
                     PeopleCountingVariant variant = _PcVariants[_AllSelectedChannels[i]];
                     if (variant != PeopleCountingVariant.Enter)
                     {
@@ -368,6 +373,8 @@ class ExcelPcReportExporter : PcReportExporter
                 indentCountInside = 0;
                 for (int i = 0; i < _AllSelectedChannels.Count; i++)
                 {
+                    if (_reportData.ReportDataSegments[i] == null)
+                        continue;
                     PeopleCountingVariant variant = _PcVariants[_AllSelectedChannels[i]];
                     if (variant == PeopleCountingVariant.None)
                     {
@@ -446,8 +453,10 @@ class ImagePcReportExporter : PcReportExporter
         var result = RenderReportImage();
 
         // The WPF bitmap is converted to a System.Drawing bitmap so it can be saved as JPEG.
-        var result_bitmap = Gardalor.GUI.GUIcommon.ToBitmap(result);
-        result_bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+        using (var result_bitmap = Gardalor.GUI.GUIcommon.ToBitmap(result))
+        {
+            result_bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+        }
     }
 }
 
