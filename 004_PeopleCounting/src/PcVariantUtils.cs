@@ -47,9 +47,13 @@ internal static class PcVariantUtils
         }
         catch (Exception exc)
         {
-            // An exception here stops the loop, so the map can be partial: channels after the
-            // failing one have no entry.
+            // An exception here stops the loop, so channels without an entry are recorded as None
+            // and the combined variant is not decided by the channels read before the failure.
             ErrorLogger.Log(exc, "Ошибка при определении, используется ли метод подсчета посетителей на основе оптического потока");
+            if (channelIds != null)
+                foreach (Guid channelId in channelIds)
+                    if (!pcVariants.ContainsKey(channelId))
+                        pcVariants[channelId] = PeopleCountingVariant.None;
         }
 
         return pcVariants;
