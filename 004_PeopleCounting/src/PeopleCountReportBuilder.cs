@@ -85,11 +85,6 @@ internal sealed class PeopleCountReportBuilder
             FindSpecialEventsResult res = _myReader.FindSpecialEvents(paramsBeginAt);
             var evBeginAt = PeopleCountingHelpers.GetCorrectResult(res);
 
-            // Accumulate adds into the first non-null event it receives, so the begin total
-            // overwrites that channel's own event object. The sum only exists to be compared
-            // against the end total.
-            evBeginAtTotal = Accumulate(evBeginAt, evBeginAtTotal);
-
             // Finds the event nearest the period end. The window is widened by one second past the
             // end so an event stamped exactly at the end is still found.
             SpecialEventsSearchParams paramsEndAt = new SpecialEventsSearchParams(
@@ -108,6 +103,12 @@ internal sealed class PeopleCountReportBuilder
 
             res = _myReader.FindSpecialEvents(paramsEndAt);
             var evEndAt = PeopleCountingHelpers.GetCorrectResult(res);
+
+            // Accumulate adds into the first non-null event it receives, so the begin total
+            // overwrites that channel's own event object. The sum only exists to be compared
+            // against the end total. A channel with no event in the period adds to neither total.
+            if (evEndAt != null)
+                evBeginAtTotal = Accumulate(evBeginAt, evBeginAtTotal);
             evEndAtTotal = Accumulate(evEndAt, evEndAtTotal);
         }
 
