@@ -505,11 +505,11 @@ internal partial class PeopleCounterVisualizer : Gardalor.GUI.PluginVisualiser
       _lastSettingsQueryTime = DateTime.Now;
 
       GeneralSettings settings = (GeneralSettings)val;
-      // The zero time from the reply is taken only if the period held before this reply was not
-      // None. The period is replaced after that check.
+      // The period is replaced first, and the zero time from the reply is taken only if the new
+      // period is not None.
+      _countingPeriod = settings.CountingPeriod;
       if (_countingPeriod.RPType != CntResetPeriodType.None)
         _zeroTime = settings.ZeroCountingTime;
-      _countingPeriod = settings.CountingPeriod;
       _isUpdateRequired = true;
     }
   }
@@ -885,14 +885,14 @@ internal partial class PeopleCounterVisualizer : Gardalor.GUI.PluginVisualiser
   private bool _isCountersInitialized = false;
 
   /// <summary>
-  /// The line toggle is always switched on. The track toggle is switched on only on optical-flow
-  /// channels. Both handlers run so that the parameters follow the menu state.
+  /// The line toggle is always switched on. The track toggle is switched on only on channels not
+  /// counted by optical flow. Both handlers run so that the parameters follow the menu state.
   /// </summary>
   protected override void ResetToDefaults()
   {
     ((MenuItem)_showLine).IsChecked = true;
     OnShowLineChanged(null);
-    if (_isOpticalFlowChannel)
+    if (!_isOpticalFlowChannel)
     {
       ((MenuItem)_showTracks).IsChecked = true; 
     }
