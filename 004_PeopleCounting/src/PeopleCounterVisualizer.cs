@@ -532,9 +532,9 @@ internal partial class PeopleCounterVisualizer : Gardalor.GUI.PluginVisualiser {
 
             _lastDateTimeChannelSettings = DateTime.Now;
             var param = (GeneralSettings)channelInfo;
-            // The zero time is taken from the reply only when the previously known period is not
+            // The zero time is taken from the reply only when the period in the reply is not
             // None. After that check, the period itself is replaced.
-            if (_countingPeriod.RPType != CntResetPeriodType.None)
+            if (param.CountingPeriod.RPType != CntResetPeriodType.None)
                 _zeroCountingTime = param.ZeroCountingTime;
             _countingPeriod = param.CountingPeriod;
             _isDrawEventInThisChanel = true;
