@@ -256,7 +256,7 @@ namespace PeopleCounting.Client.GUI.Configurator
 
                         // Width 2 keeps the path visible after the image is stretched to fill the
                         // viewer.
-                        System.Drawing.Pen pen = new System.Drawing.Pen(new SolidBrush(ConvertGuidToColor(guid)), 2);
+                        System.Drawing.Pen pen = new System.Drawing.Pen(ConvertGuidToColor(guid), 2);
                         TrajectoryNode startNode = track.Nodes[0];
                         TrajectoryNode endNode = track.Nodes[0];
                         TrajectoryNode middleNode = track.Nodes[0];
@@ -285,6 +285,7 @@ namespace PeopleCounting.Client.GUI.Configurator
                         // When the loop ran zero times (two nodes, or a step past numLines)
                         // middleNode is still node 0, so this draws the first-to-last segment.
                         DrawLine(g, middleNode, endNode, sourceImgWidth, sourceImgHeight, pen);
+                        pen.Dispose();
                     }
                 }
             }
