@@ -274,11 +274,13 @@ namespace PeopleCounting.Client.GUI.Configurator
             string message = Strings.GUI.Tracker.DialogWindow.Warning;
             // The warning is always shown before the folder dialog opens.
             McMessageBox.Show(null, warning, message, McMessageBoxButton.OK, MessageBoxType.Warning);
-            SystemHelper.FolderBrowserDialog folderDlg = new SystemHelper.FolderBrowserDialog();
+            using (SystemHelper.FolderBrowserDialog folderDlg = new SystemHelper.FolderBrowserDialog())
+            {
             bool flag = folderDlg.ShowDialog() == SystemHelper.DialogResult.OK;
             // The path changes only when the user confirms with OK; cancelling keeps the previous
             // value.
             if (flag) PathToSavedPcData = folderDlg.SelectedPath;
+            }
         }
         #endregion //Private methods
     }
