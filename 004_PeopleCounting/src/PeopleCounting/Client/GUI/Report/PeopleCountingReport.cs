@@ -415,7 +415,7 @@ namespace PeopleCounting.Client.GUI.Report
                 default:
                     // Month stepping goes through local time so the next month starts at a local
                     // midnight; December rolls into January of the next year.
-                    res = res.ToLocalTime();
+                    res = res.Kind == DateTimeKind.Utc ? res.ToLocalTime() : res;
                     if (res.Month + 1 < 13)
                     {
                         res = new DateTime(res.Year, res.Month + 1, 1, 0, 0, 0);
@@ -425,7 +425,7 @@ namespace PeopleCounting.Client.GUI.Report
                         res = new DateTime(res.Year + 1, 1, 1, 0, 0, 0);
                     }
 
-                    res = res.ToUniversalTime();
+                    res = time.Kind == DateTimeKind.Utc ? res.ToUniversalTime() : res;
                     return res;
             }
         }
