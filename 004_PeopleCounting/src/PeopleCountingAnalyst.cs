@@ -161,10 +161,13 @@ public class PeopleCountingAnalyst : BaseTrackerAnalyst
             PeopleCountingCriticalFpsEvent evt = new PeopleCountingCriticalFpsEvent(base.GetRealTimeNow(), fps);
             GenerateEvent(evt, false);
 
-            // This adds the same handler again on each low-FPS frame where the processor asks for
-            // it, so GenerateEvent may fire more than once per event.
+            // On each low-FPS frame where the processor asks for it, the handler is removed and
+            // added back, so GenerateEvent stays subscribed exactly once.
             if (_processor.NeedRecreateOnLowFrames())
+            {
+                _processor.GenerateEvent -= GenerateEvent;
                 _processor.GenerateEvent += GenerateEvent;
+            }
         }
 
         _processor.ProcessImage(imageData, backgroundImage);
