@@ -267,7 +267,7 @@ internal class PeopleCountingAnalystClient
 
    public bool NeedFrameDecodingService()
    {
-      return false;
+      return true;
    }
 
    public List<VideoAnalystZone> GetZones(object channelSpecificSettings)
