@@ -180,7 +180,7 @@ internal class PcDataArchiver
         this._dataWriter.AppendData(stringBuilder, pcData);
         try
         {
-            // The file is opened in append mode with UTF-8. IO errors are swallowed, so the data
+            // The file is opened in append mode with UTF-8. IO errors are logged, and the data
             // for that interval is lost with no retry.
             using (StreamWriter streamWriter = new StreamWriter(csvFilePath, true, Encoding.UTF8))
             {
@@ -188,8 +188,9 @@ internal class PcDataArchiver
                 streamWriter.Close();
             }
         }
-        catch (IOException)
+        catch (IOException exception)
         {
+            _k2HZLNJbtAMUD1e26BS8Ee0gyoS._xIejkrE2Tq8EypwzMicK49OGFFc(exception, string.Format("PcCount: write to {0} failed", csvFilePath));
         }
     }
 
@@ -460,10 +461,9 @@ internal static class PcVariantHelper
             foreach (Guid channelId in channelIds)
             {
                 PluginSettings fullPluginSettingsForChannel = pluginsConfigReader.GetFullPluginSettingsForChannel(pluginId, channelId);
-                // Channels without ChannelSettings count as Old. A channel whose settings have an
-                // empty Alerts list throws here, which ends the loop, so later channels are
-                // missing from the result.
-                PeopleCountingVariant pCVariant = (fullPluginSettingsForChannel.channelSpecificSettings as ChannelSettings)?.Alerts[0].PCVariant ?? PeopleCountingVariant.Old;
+                // Channels without ChannelSettings, or whose settings have an empty Alerts list,
+                // count as Old.
+                PeopleCountingVariant pCVariant = (fullPluginSettingsForChannel.channelSpecificSettings as ChannelSettings)?.Alerts.FirstOrDefault()?.PCVariant ?? PeopleCountingVariant.Old;
                 guids.Add(channelId, pCVariant);
             }
         }
