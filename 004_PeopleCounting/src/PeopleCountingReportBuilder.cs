@@ -173,8 +173,8 @@ internal class PeopleCountingReportBuilder
         DateTime dateTime = startTimeUtc.ToLocalTime();
         string labelForDictionary = ConvertToDictionaryLabel(dateTime, timeIndex);
         // A step whose label is already in the summary is skipped for every channel, so labels
-        // that repeat are not duplicated. Minute labels are only "HH:mm", so 10:00 on a second day
-        // matches 10:00 on the first and is skipped.
+        // that repeat are not duplicated. Minute labels carry the day and month as well, so 10:00
+        // on a second day does not match 10:00 on the first.
         foreach (var pair in reportData.SummaryRecord.InSeries)
         {
             if (pair.Key == labelForDictionary)
@@ -289,7 +289,7 @@ internal class PeopleCountingReportBuilder
         switch (timeStepIndex)
         {
             case 0:
-                return dateTime.ToString(HourMinuteFormat, _culture);
+                return dateTime.ToString(HourMinuteFormat + " " + DayMonthFormat, _culture);
             case 1:
                 return dateTime.ToString(_hourLabelFormat, _culture);
             case 2:
