@@ -106,9 +106,11 @@ internal static class PeopleCountingHelpers
 
      fontSize *= 0.75; ///Почему то измерение текста преувеличивает его в размере
 
-     var messureRes = System.Windows.Forms.TextRenderer.MeasureText(
+     System.Drawing.Size messureRes;
+     using (var font = new Font(GUISDK.Themes.StyleDictionary.RegularFontFamily.Source, (float)fontSize))
+         messureRes = System.Windows.Forms.TextRenderer.MeasureText(
              clusterResStr,
-             new Font(GUISDK.Themes.StyleDictionary.RegularFontFamily.Source, (float)fontSize));
+             font);
 
      // The label goes 5 px right of the line end when the line runs rightward, otherwise its width
      // to the left, clamped at 0.
