@@ -32,12 +32,18 @@ class OnvifDiscoveryProbe
         {
             try
             {
-                System.Threading.AutoResetEvent foundEvent = new System.Threading.AutoResetEvent(false);
+                using (System.Threading.AutoResetEvent foundEvent = new System.Threading.AutoResetEvent(false))
 
                 using (DiscoveryClient discoveryClient = Create_DiscoveryClient())
                 {
                     discoveryClient.FindProgressChanged += new System.EventHandler<FindProgressChangedEventArgs>(OnFindProgressChanged);
-                    discoveryClient.FindCompleted += (s, e) => foundEvent.Set();
+                    // A find cancelled while the client closes reports its completion later, on a
+                    // pool thread, when the event may already be disposed.
+                    discoveryClient.FindCompleted += (s, e) =>
+                    {
+                        try { foundEvent.Set(); }
+                        catch (ObjectDisposedException) { }
+                    };
                     using (new OperationContextScope(discoveryClient.InnerChannel))
                     {
                         // One message id is set for the scope, so every repeated probe in this
