@@ -36,10 +36,10 @@ public abstract class RealTimeSource_DevCon_HTTP : MjpegProviderBase
             // address has none.
             port = int.Parse(NetworkAddressHelper.GetAddressPart(conParams.Address, AddressPart.Port, "80"));
 
-            // Both branches build a VideoOnly tunnel, so sound is only requested on the TCP
-            // fallback.
+            // The tunnel requests sound together with video when sound is enabled, as the TCP
+            // fallback does.
             if (conParams.IsSoundOn)
-                streamClient = new RtspTunnelClient(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
+                streamClient = new RtspTunnelClient(conParams.Login, conParams.Password, RtspStreamType.VideoAndAudio, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
             else
                 streamClient = new RtspTunnelClient(conParams.Login, conParams.Password, RtspStreamType.VideoOnly, host, port, Path2, conParams.IsNarrow, conParams.IsIpv6Enabled);
             // A false result and an exception are both treated as failure and lead to the TCP
