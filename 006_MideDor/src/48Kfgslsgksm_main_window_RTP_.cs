@@ -209,6 +209,11 @@ public abstract class RtspFallbackFrameSource : MjpegFrameSourceBase
         }
 
 
+        if (raw == null)
+        {
+            return;
+        }
+
         FrameProviderBase2.StampFrame(raw);
         base.PublishSoundFrame(raw);
     }
@@ -376,6 +381,11 @@ public abstract class RtspFrameSource : MjpegFrameSourceBase
             raw = new Gardalor.Frames.Sound.RawGSMAMRFrame(ReferencedBytes.CreateReferencedBytesFrom(b));
         }
 
+
+        if (raw == null)
+        {
+            return;
+        }
 
         FrameProviderBase2.StampFrame(raw);
         base.PublishSoundFrame(raw);
