@@ -120,7 +120,7 @@ public class AvtechPtzController : PtzControllerBase
         // The repeated group keeps every comma-separated item as a separate capture, e.g.
         // "Capability.PTZ=Pan,Tilt,Zoom" gives three captures. With no match the loop runs zero
         // times and every direction stays off.
-        Match match = Regex.Match(response, @"Capability\.PTZ=((?<Capability>\w+),?)+");
+        Match match = Regex.Match(response ?? string.Empty, @"Capability\.PTZ=((?<Capability>\w+),?)+");
         // Reset first so that flags from an earlier call do not survive a camera that now reports
         // fewer features.
         Capabilities.SupportedContiniousMoveDirections = 0;
