@@ -74,9 +74,9 @@ public class ActiMediaHeader : CustomHeaderBase
                 : dataLength - (_videoHeaderLength - _baseHeaderLength);
 
             HeaderLength = _videoHeaderLength;
-            // The packet length leaves out the header extension, so it equals the 12-byte base
-            // header plus the payload.
-            PacketLength = _baseHeaderLength + PayloadLength;
+            // The packet length includes the header extension, so it equals the full header
+            // plus the payload.
+            PacketLength = HeaderLength + PayloadLength;
         }
         else
         {
@@ -87,7 +87,7 @@ public class ActiMediaHeader : CustomHeaderBase
                 : dataLength - (_soundHeaderLength - _baseHeaderLength);
 
             HeaderLength = _soundHeaderLength;
-            PacketLength = _baseHeaderLength + PayloadLength;
+            PacketLength = HeaderLength + PayloadLength;
         }
     }
 }
