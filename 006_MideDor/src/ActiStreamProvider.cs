@@ -189,9 +189,12 @@ public class ActiStreamProvider : CameraStreamBase
 
         _stream.Write(sendBytes, 0, sendBytes.Length);
 
-        // The 128-byte request buffer is reused for the reply. A single Read may return fewer
-        // bytes than were sent, and that case counts as a failed login.
-        int recvBytes = _stream.Read(sendBytes, 0, 128);
+        // The 128-byte request buffer is reused for the reply. If the stream ends before all
+        // 128 bytes arrive, that case counts as a failed login.
+        int recvBytes = 0;
+        int readCount;
+        while (recvBytes < 128 && (readCount = _stream.Read(sendBytes, recvBytes, 128 - recvBytes)) > 0)
+            recvBytes += readCount;
         if (recvBytes == 128) return true;
 
         ErrorLogger.LogError("Ответ камеры " + recvBytes.ToString(CultureInfo.InvariantCulture) + " байт " +
