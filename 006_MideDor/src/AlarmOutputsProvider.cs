@@ -21,7 +21,7 @@ internal class AlarmOutputsProvider : DigitalOutputsControllerBase
         int i = 1;
 
         var result = new List<DigitalPort>();
-        for (; i < AlarmPortsCount; i++)
+        for (; i <= AlarmPortsCount; i++)
         {
             string url = string.Format(
                 "/cgi-bin/param.cgi?userName={0}&password={1}&action=get&type=alarmOut&alarmOutID={2}",
