@@ -75,10 +75,12 @@ public class AltCameraStreamProvider : PacketFrameProviderBase
     {
         try
         {
-            TcpClient client = SocketFactory.CreateDefaultTcpClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
-            client.Connect(this.cameraHost, 0x2789);
-            client.Close();
-            this.cameraHttpPort = 0x2789;
+            using (TcpClient client = SocketFactory.CreateDefaultTcpClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled))
+            {
+                client.Connect(this.cameraHost, 10081);
+                client.Close();
+            }
+            this.cameraHttpPort = 10081;
             return;
         }
         catch (SocketException)
@@ -89,7 +91,7 @@ public class AltCameraStreamProvider : PacketFrameProviderBase
         {
             Logger.WriteException(exception, "sgdghfgjfkjgdhkyeq");
         }
-        this.cameraHttpPort = 0x2788;
+        this.cameraHttpPort = 10080;
     }
 
     /// <summary>
@@ -211,7 +213,7 @@ public class AltCameraStreamProvider : PacketFrameProviderBase
             // and divides by the compression level. Integer division truncates toward zero. A
             // compression level of zero throws here.
             int targetRate = ((dataRate[minIndex] * subParams.CompressionLevel) - ((subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (dataRate[maxIndex] - dataRate[minIndex]))) / subParams.CompressionLevel;
-            int bestRate = 0;
+            int bestRate = dataRate[0];
             int bestDifference = Math.Abs((int) (dataRate[0] - targetRate));
             // Picks the table entry nearest the target. The strict comparison keeps the earlier
             // entry on ties.
