@@ -97,7 +97,8 @@ public class ArchiveFileFinder
                 break;
             }
             //установим новую дату как  конечную дату последнего найденного фрагмента
-            d = rv.Last().EndTime.ToLocalTime();
+            var pageFragments = ParseArchiveFragments(rawResponse, DateTime.MinValue, DateTime.MaxValue);
+            d = pageFragments.Last().EndTime.ToLocalTime();
         }
         return rv;
     }
@@ -233,8 +234,8 @@ public class ArchiveFileFinder
     /// </summary>
     private static string CreateTimePosition(DateTime tm)
     {
-        // "%" separates date and time in the query; the parts are unpadded, e.g. 2024-3-5%7:8:9.
-        var startTm = String.Format("{0}-{1}-{2}%{3}:{4}:{5}", tm.Year, tm.Month, tm.Day, tm.Hour, tm.Minute, tm.Second);
+        // An encoded space "%20" separates date and time in the query; the parts are unpadded, e.g. 2024-3-5%207:8:9.
+        var startTm = String.Format("{0}-{1}-{2}%20{3}:{4}:{5}", tm.Year, tm.Month, tm.Day, tm.Hour, tm.Minute, tm.Second);
         return startTm;
     }
 
