@@ -86,9 +86,9 @@ internal class ArchiveFileListReader
         string fileName = match.Groups["fileName"].Value;
         string pathToArchiveFragment = @"/cgi-bin/admin/storagemanagement.cgi?action=download&filename=" + fileName;
 
-        // int.Parse throws for a size too large for int; the regex only limits the minimum digit
-        // count.
-        int fileSize = int.Parse(match.Groups["fileSize"].Value);
+        // Sizes beyond the int range are capped at int.MaxValue; the regex only limits the minimum
+        // digit count.
+        int fileSize = (int)Math.Min(long.Parse(match.Groups["fileSize"].Value, CultureInfo.InvariantCulture), int.MaxValue);
         ArchiveFileRecord neArchiveFragment = new ArchiveFileRecord(startDateTime, stopDateTime, pathToArchiveFragment, fileSize);
         return neArchiveFragment;
     }
