@@ -45,7 +45,8 @@ internal class ArchiveFileQuery
         try
         {
             var endTime = end.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
-            var networkStream = CreateFileQueryStream();
+            using (var networkStream = CreateFileQueryStream())
+            {
             // The query needs its own authenticated session on a fresh connection; its session id
             // is hex text, parsed for the transport and sent back as text in the query.
             if (!_DetectionSubStream.Authentificate(networkStream))
@@ -80,6 +81,7 @@ internal class ArchiveFileQuery
             while (curActualStartTime < end.ToLocalTime() && curFilesCount == queryFilesMaxCount);
 
             return result;
+            }
         }
         catch (ProtocolValidationException ex)
         {
