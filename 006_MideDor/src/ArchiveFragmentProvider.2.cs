@@ -22,14 +22,15 @@ class ArchiveFragmentProvider : ArchiveFragmentProviderBase
 		DateTime current = from;
 
 		// Pages hold at most 60 fragments. Each next page starts at the end time of the last
-		// fragment collected, and the loop stops at the first empty page.
+		// fragment collected, and the loop stops at the first page with no fragment ending after it.
 		while (true)
 		{
 			string startTime = current.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
 			string request = "/vb.htm?page=sdexplorer&maintype=0&time_start=" + startTime
 				+ "&time_end=" + endTime + "&iDisplayLength=60";
 			string response = CameraHttpClient2.ExecuteGetRequest(_cgiExecutor, ConParams, request);
-			List<ArchiveFragment> page = ArchiveFragmentParser.ParseArchiveFragments(response);
+			List<ArchiveFragment> page = ArchiveFragmentParser.ParseArchiveFragments(response)
+				.Where(f => f.EndTime > current).ToList();
 
 			if (page.Count == 0)
 			{
