@@ -171,6 +171,10 @@ internal class ArchiveFragmentsClient
                     // Trims the overlap so that no two fragments share a second. For example, if
                     // the previous fragment ends at 01:29:42 and the next begins at 01:29:40 or
                     // 01:29:42, the new begin becomes 01:29:43.
+                    if (lastFragment.EndTime >= endUTCTime)
+                    {
+                        continue;
+                    }
                     if (lastFragment.EndTime >= beginUTCTime)
                     {
                         beginUTCTime = lastFragment.EndTime.AddSeconds(1);
@@ -295,7 +299,7 @@ internal class ArchiveFragmentsClient
     private static string ConvertUtcToKedacomTimeZone(DateTime utc, TimeZoneInfo kedacomTimeZoneInfo)
     {
         DateTime realTime = TimeZoneInfo.ConvertTimeFromUtc(utc, kedacomTimeZoneInfo);
-        string formattedTimeString = realTime.ToString(RecTimeFormat);
+        string formattedTimeString = realTime.ToString(RecTimeFormat, CultureInfo.InvariantCulture);
         return formattedTimeString;
     }
 }
