@@ -91,6 +91,7 @@ using Basic.Device.Storage.Archive;
 			_fragments = _playTimeHelper.GetArchiveFragments();
 			SkipPassedFragments();
 			_currentTime = _fragmentStartTime;
+			_fragmentStartedAt = DateTime.UtcNow;
 			return base.Connect(token);
 		}
 		/// <summary>
@@ -151,6 +152,7 @@ using Basic.Device.Storage.Archive;
 				_fragmentIndex = 0;
 				SkipPassedFragments();
 				_currentTime = _fragmentStartTime;
+				_fragmentStartedAt = DateTime.UtcNow;
 			}
 			frame.TimeStamp = _currentTime;
 			base.PushFrame(frame);
