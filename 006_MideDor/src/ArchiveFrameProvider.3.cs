@@ -44,19 +44,34 @@ internal class ArchiveFrameProvider : FrameProviderBase6
 		// The camera sends at rate=max, and pacing is left to speedControl. A null StopTime
 		// formats as empty, leaving stoptime blank.
 		MjpegStreamReader obj = new MjpegStreamReader(host, port, $"/axis-cgi/record/play.cgi?recordingid={b.RecordingId}&mediatype=video&rate=max&starttime={b.StartTime:o}&stoptime={b.StopTime:o}", new NetworkCredential(ConParams.Login, ConParams.Password), (MjpegRequest)null, ConParams.IsIpv6Enabled);
-		obj.Connect();
-		// The base timestamp has to be set before any chunk is processed, because OnVideoFrame
-		// reads it.
-		currentTimeStamp = b.StartTime;
-		stopTime = b.StopTime;
-		ChunkReader httpOut = new ChunkReader();
-		FrameParser httpIn = new FrameParser(obj.GetResponseStream(), obj.GetContentType(), new ParserOptions());
-		((IParserInitializer)httpOut).InitializeParameters((ChunkParser)httpIn);
-		ByteChunkQueue output = new ByteChunkQueue();
-		while (true)
+		IDisposable responseStream = null;
+		try
 		{
-			ByteDataChunk byteDataChunk = ((IChunkSource)httpOut).ReadChunk();
-			videoFrameSource.ProcessChunk(byteDataChunk, true, output);
+			obj.Connect();
+			// The base timestamp has to be set before any chunk is processed, because OnVideoFrame
+			// reads it.
+			currentTimeStamp = b.StartTime;
+			stopTime = b.StopTime;
+			ChunkReader httpOut = new ChunkReader();
+			var stream = obj.GetResponseStream();
+			responseStream = stream as IDisposable;
+			FrameParser httpIn = new FrameParser(stream, obj.GetContentType(), new ParserOptions());
+			((IParserInitializer)httpOut).InitializeParameters((ChunkParser)httpIn);
+			ByteChunkQueue output = new ByteChunkQueue();
+			while (true)
+			{
+				ByteDataChunk byteDataChunk = ((IChunkSource)httpOut).ReadChunk();
+				if (byteDataChunk == null)
+				{
+					break;
+				}
+				videoFrameSource.ProcessChunk(byteDataChunk, true, output);
+			}
+		}
+		finally
+		{
+			responseStream?.Dispose();
+			(obj as IDisposable)?.Dispose();
 		}
 	}
 
