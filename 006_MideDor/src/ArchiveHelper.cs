@@ -169,7 +169,7 @@ public static class ArchiveHelper
             if (Math.Abs(timeZoneOffsetRawMinutesValue) > 100)
             {
                 hoursOffset = timeZoneOffsetRawMinutesValue / 100;
-                minutesOffset = (int)((timeZoneOffsetRawMinutesValue / 100.0 - hoursOffset) * 60);
+                minutesOffset = timeZoneOffsetRawMinutesValue % 100 * 60 / 100;
             }
             else
             {
