@@ -83,7 +83,7 @@ public class ArchivePlaybackProvider : CameraStreamBase
                 {
                     startTime = absMinTime.Value;
                 }
-                else 
+                else if (!absMinTime.HasValue)
                 {
                     startTime = new DateTime(2000, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
                 }
@@ -470,11 +470,11 @@ public class ArchivePlaybackProvider : CameraStreamBase
         int startWorkTime = Environment.TickCount;
 
         List<ArchiveFragment> archFrags = new List<ArchiveFragment>();
+        HttpWebResponse getResponse = null;
         try
         {
             NetworkCredential credentials = new NetworkCredential(conParams.Login, conParams.Password);
             HttpWebRequest getRequest = null;
-            HttpWebResponse getResponse = null;
             System.IO.Stream responseStream = null;
             // The recorder's tree is in local time, so the bounds are converted to local time
             // before their fields are compared with year, month, day, hour and minute numbers.
@@ -634,8 +634,8 @@ public class ArchivePlaybackProvider : CameraStreamBase
 
                 }
             }
-            // The last response is closed only on normal completion. On the error paths, the
-            // methods return without reaching this.
+            // The last response is closed here on normal completion. The general error handler
+            // below closes it on that path.
             if (getResponse != null)
             {
                 getResponse.Close();
@@ -649,6 +649,10 @@ public class ArchivePlaybackProvider : CameraStreamBase
         catch (Exception exc)
         {
             Logger._VtswobqXQCXTwXFCmRtcgAtHVCh(exc.Message + " get fragments pinetron");
+            if (getResponse != null)
+            {
+                getResponse.Close();
+            }
             return null;
         }
         return archFrags;
