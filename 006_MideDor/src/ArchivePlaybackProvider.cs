@@ -107,9 +107,9 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                     absoluteMinTime = absoluteMinTime2.Value;
                 else
                 {
-                    // When neither bound applies, or the search returned null, the start time
-                    // becomes this fixed UTC value.
-                    absoluteMinTime = new DateTime(2000, 01, 01, 0, 0, 0, DateTimeKind.Utc);
+                    // When neither bound applies, or the search returned null, the requested
+                    // start time is kept.
+                    absoluteMinTime = archiveSubParams.StartTime;
                 }
             }
             // Closing failures are only logged so that the URL is still built and the second
@@ -601,12 +601,12 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         // rather than the fragments collected so far.
         int tickCount = Environment.TickCount;
         List<ArchiveFragment> result = new List<ArchiveFragment>();
+        HttpWebRequest getRequest = null;
+        HttpWebResponse getResponse = null;
+        Stream responseStream = null;
         try
         {
             NetworkCredential nc = new NetworkCredential(conParams.Login, conParams.Password);
-            HttpWebRequest getRequest = null;
-            HttpWebResponse getResponse = null;
-            Stream responseStream = null;
 
             // Bounds are compared in local time because the device lists years, months, days,
             // hours and minutes in its local calendar.
@@ -770,10 +770,6 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
                     }
                 }
             }
-            // Only the last response handed back through the shared ref is closed here. On an
-            // exception it is not closed at all.
-            if (getResponse != null)
-                getResponse.Close();
         }
         catch (ThreadAbortException ex)
         {
@@ -786,6 +782,13 @@ public class ArchivePlaybackProvider : PinetronVideoSourceBase
         {
             Logger.Log(ex.Message + " get fragments pinetron");
             return null;
+        }
+        finally
+        {
+            // Only the last response handed back through the shared ref is closed here, on
+            // every exit path.
+            if (getResponse != null)
+                getResponse.Close();
         }
         return result;
     }
