@@ -123,11 +123,10 @@ using Newtonsoft.Json;
                 if (deserializeResponse.Code.Equals("Error", System.StringComparison.InvariantCultureIgnoreCase))
                 {
                     Logger.LogVerbose(string.Format("Playback unregister запрос вернул ошибку: {0}", deserializeResponse.Message));
-                    return;
                 }
             }
 
-            // The base stream is stopped only after both recorder requests succeed.
+            // The base stream is stopped only after the playback stop request succeeds.
             base.StopStream();
         }
 
