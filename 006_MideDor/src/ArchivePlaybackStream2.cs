@@ -86,6 +86,7 @@ class ArchivePlaybackStream2 : ArchivePlaybackStreamBase
         _fragments = _playTimeHelper.GetArchiveFragments();
         _SkipPassedFragments();
         _currentTime = _segmentStartTime;
+        _segmentStartedAt = DateTime.UtcNow;
         return base._GetAnalystConfig(token);
     }
 
@@ -146,6 +147,7 @@ class ArchivePlaybackStream2 : ArchivePlaybackStreamBase
             _fragmentIndex = 0;
             _SkipPassedFragments();
             _currentTime = _segmentStartTime;
+            _segmentStartedAt = DateTime.UtcNow;
         }
 
         ((RawFrame)frame).TimeStamp = _currentTime;
