@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Basic;
 using Basic.Attributes;
@@ -50,7 +51,7 @@ internal class ArchivePlaybackSubStream : ArchiveStreamBase
         // different time, playback jumps to that start. For example, a fragment ending at 10:00:00
         // followed by one starting at 10:05:00 triggers a restart at 10:05:00 once a frame at or
         // after 09:59:59 arrives.
-        if (currentFrameTime >= archiveFragments[currentFragmentIndex].EndTime.AddSeconds(-1) && archiveFragments[currentFragmentIndex].EndTime != archiveFragments[currentFragmentIndex + 1].StartTime)
+        if (currentFragmentIndex + 1 < archiveFragments.Count() && currentFrameTime >= archiveFragments[currentFragmentIndex].EndTime.AddSeconds(-1) && archiveFragments[currentFragmentIndex].EndTime != archiveFragments[currentFragmentIndex + 1].StartTime)
         {
             ArchiveSubParams.StartTime = archiveFragments[currentFragmentIndex + 1].StartTime;
             playbackState.RestartRequested = true;
