@@ -31,12 +31,15 @@ internal static class PcVariantHelper {
                     ? channelSettings.Alerts[0].PCVariant
                     : PeopleCountingVariant.Default;
                 // A duplicate channel id makes Add throw. That exception, like any other, is
-                // logged, and the partly filled dictionary is returned.
+                // logged, and channels left without an entry get the default variant.
                 pcVariants.Add(channelId, pcVariant);
             }
         } catch (Exception ex) {
             ErrorLogger.LogException(ex,
                 $@"Ошибка при определении, используется ли метод подсчета посетителей на основе оптического потока");
+            if (channelIds != null)
+                foreach (var channelId in channelIds)
+                    if (!pcVariants.ContainsKey(channelId)) pcVariants[channelId] = PeopleCountingVariant.Default;
         }
 
         return pcVariants;
