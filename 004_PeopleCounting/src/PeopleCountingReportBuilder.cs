@@ -68,9 +68,6 @@ internal class PeopleCountingReportBuilder
             FindSpecialEventsResult e_FindRes = _archiveEventsReader.FindSpecialEvents(e1);
 
             var ev1 = PeopleCountingResultHelper.GetCorrectResult(e_FindRes);
-            // The first non-null result becomes the accumulator object itself, and later channels'
-            // counts are added into it.
-            accEV_1 = Accumulate(ev1, accEV_1);
 
             // This search is the mirror of the first: it starts at the start time and extends one
             // margin past the end.
@@ -79,6 +76,10 @@ internal class PeopleCountingReportBuilder
             context.ThrowIfCancellationRequested();
             e_FindRes = _archiveEventsReader.FindSpecialEvents(e2);
             var ev2 = PeopleCountingResultHelper.GetCorrectResult(e_FindRes);
+            // The first non-null result becomes the accumulator object itself, and later channels'
+            // counts are added into it. A channel with no reading in the period adds to neither sum.
+            if (ev2 != null)
+                accEV_1 = Accumulate(ev1, accEV_1);
             accEV_2 = Accumulate(ev2, accEV_2);
         }
 
