@@ -418,9 +418,9 @@ namespace Alrelin.ZalraRo.GUI.Report
                     result += TimeSpan.FromDays(7);
                     return result;
                 default:
-                    // The month step is done in local time and then converted back to UTC.
-                    // December rolls over to January of the next year.
-                    result = result.ToLocalTime();
+                    // The month step is done in local time and converted back to UTC when the time
+                    // was given in UTC. December rolls over to January of the next year.
+                    result = result.Kind == DateTimeKind.Utc ? result.ToLocalTime() : result;
                     if (result.Month + 1 < 13)
                     {
                         result = new DateTime(result.Year, result.Month + 1, 1, 0, 0, 0);
@@ -429,7 +429,7 @@ namespace Alrelin.ZalraRo.GUI.Report
                     {
                         result = new DateTime(result.Year + 1, 1, 1, 0, 0, 0);
                     }
-                    result = result.ToUniversalTime();
+                    result = time.Kind == DateTimeKind.Utc ? result.ToUniversalTime() : result;
                     return result;
             }
         }
