@@ -351,6 +351,26 @@ namespace Backend.Tests
             lenient.ProcessPackets<InterleavedRtpHeader>(CancellationToken.None); // logged, and the processing ends
         }
 
+        // The headered-packet parsers (SingleParserV12, SingleParserV22) over a stream that ends while they look for the
+        // next start marker: the search stops with an error instead of reading the closed stream forever.
+        [Fact]
+        public void HeaderedPacketParsersStopWhenTheStreamEndsBeforeAStartMarker()
+        {
+            byte[] marker = { 0x55, 0xAA };
+            Func<ByteDataChunk, SegmentHeader> cutter = b => new SegmentHeader(new[] { b.Buffer[b.BeginOffset], b.Buffer[b.BeginOffset + 1] }, 0, 0, 0, 0, 0);
+            Action<ByteDataChunk, byte> handler = (b, c) => { };
+            var parsers = new Action[]
+            {
+                () => new SingleParserV12(new MemoryStream(Enumerable.Repeat((byte)1, 64).ToArray()), cutter, handler, 4, marker).ProcessPackets(CancellationToken.None),
+                () => new SingleParserV22(new MemoryStream(Enumerable.Repeat((byte)1, 64).ToArray()), cutter, handler, 4, marker).ProcessPackets(CancellationToken.None),
+            };
+            foreach (var parse in parsers)
+            {
+                var run = System.Threading.Tasks.Task.Run(() => Assert.Throws<ParsingException>(parse));
+                Assert.True(run.Wait(10000));
+            }
+        }
+
         [Fact]
         public void ChunkSplitterGivesWholeBlocksAndKeepsTheRest()
         {
