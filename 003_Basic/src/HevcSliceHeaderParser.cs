@@ -228,7 +228,7 @@ internal class PictureParameterSetParser {
             throw new HevcRangeException(string.Format("PPS id out of range {0}", pps.PpsId));
         }
         pps.SpsId = reader.ReadUnsignedExpGolomb();
-        if (pps.SpsId > 32) {
+        if (pps.SpsId >= 32) {
             throw new HevcRangeException(string.Format("SPS id out of range {0}", pps.SpsId));
         }
         pps.DependentSlicesEnabled = reader.ReadBit() != 0;
