@@ -197,16 +197,16 @@ public class ModbusTcpConnection : IDisposable
             {
                 using (var pduBytes = _bytesMemoryManager.CreateReferencedBytes(8))
                 {
-                    int startOffset = pduBytes.Offset;
+                    int startOffset = 0;
                     ByteArrayCopier.Copy(pduBytes, requestIdBytes, 0);
                     startOffset += requestIdBytes.Length;
                     ByteArrayCopier.Copy(pduBytes, ProtocolIdentifier, startOffset);
                     startOffset += ProtocolIdentifier.Length;
                     ByteArrayCopier.Copy(pduBytes, dataLengthBytes, startOffset);
                     startOffset += dataLengthBytes.Length;
-                    pduBytes.Buffer[startOffset] = UnitIdentifier;
+                    pduBytes.Buffer[pduBytes.Offset + startOffset] = UnitIdentifier;
                     startOffset++;
-                    pduBytes.Buffer[startOffset] = modbusCommand;
+                    pduBytes.Buffer[pduBytes.Offset + startOffset] = modbusCommand;
 
                     ByteArrayCopier.Copy(queryBytes, pduBytes, 0);
                     ByteArrayCopier.Copy(queryBytes, query, 8);
