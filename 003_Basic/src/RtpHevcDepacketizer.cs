@@ -84,6 +84,7 @@ internal class RtpHevcDepacketizer
 
         if (startBit) { // start of fragmented packet
             _waitingForStart = false;
+            _assembler.Clear();
 
             // 2 bytes of NAULH
             var naulh = new byte[2];
