@@ -18,8 +18,8 @@ internal class PropertyComparer
   /// False - если хотябы одно свойство не совпадает.</returns>
   public static bool PropertiesEquals<T>(T obj1, T obj2, params string[] ignore) where T : class
   {
-    // Nulls are rejected at every level, so the recursive calls below also throw for a null
-    // property value or array item.
+    // Null arguments are rejected, so a null array item, compared through the recursive call in
+    // CompareArrays, also throws.
     if (obj1 == null)
     {
       throw new ArgumentNullException("obj1");
@@ -59,6 +59,16 @@ internal class PropertyComparer
         // GetValue throws.
         object val2 =
             properties1.GetProperty(info.Name, info.PropertyType).GetValue(obj2, null);
+
+        // A null value on either side is equal only when the other side is null too.
+        if (val1 == null || val2 == null)
+        {
+          if (val1 != val2)
+          {
+            return false;
+          }
+          continue;
+        }
 
         // Arrays are compared item by item in CompareArrays, not by reference.
         if (val1 is Array)
