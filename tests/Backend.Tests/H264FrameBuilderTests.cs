@@ -362,5 +362,18 @@ namespace Backend.Tests
             Assert.Throws<Exception>(() => parser.ProcessNalUnit(Packet(0x01, 0x9E, 0x07, 0xFF, 0xFF, 0xF0), 0, 10, true, Guid.Empty, ref position));
             Assert.Single(frames);
         }
+
+        [Fact]
+        public void FragmentedUnitWhoseEndWasLostIsNotPutInFrontOfTheNextUnit()
+        {
+            var splitter = new NalChunkSplitter();
+
+            // FU-A fragments of IDR slices: a start whose end never comes, then the next unit's start and end.
+            splitter.SplitFragmentedNalUnit(new byte[] { 0x7C, 0x85, 0xAA, 0xAA }, 0, 4, 0);
+            splitter.SplitFragmentedNalUnit(new byte[] { 0x7C, 0x85, 0xBB }, 0, 3, 0);
+            var unit = splitter.SplitFragmentedNalUnit(new byte[] { 0x7C, 0x45, 0xCC }, 0, 3, 0).Single();
+
+            Assert.Equal(new byte[] { 0x65, 0xBB, 0xCC }, unit.Buffer.Skip(unit.BeginOffset).Take(unit.Length).ToArray());
+        }
     }
 }

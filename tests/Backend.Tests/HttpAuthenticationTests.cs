@@ -72,6 +72,17 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void HttpAuthenticatorAnswersAQopListThatOffersAuthWithAuth()
+        {
+            var authenticator = new HttpAuthenticator(new NetworkCredential("Aladdin", "open sesame"), "/dir/index.html");
+
+            var digest = (DigestAuthenticator)authenticator.CreateAuthenticator(
+                "Digest realm=\"testrealm@host.com\", qop=\"auth,auth-int\", nonce=\"dcd98b7102dd2f0e8b11d0f600bfb0c093\"");
+
+            Assert.Equal("auth", digest.Qop);
+        }
+
+        [Fact]
         public void DigestChallengeReadsTheRtspCamerasWwwAuthenticateValue()
         {
 #pragma warning disable 618

@@ -180,5 +180,46 @@ namespace Backend.Tests
                 Assert.Equal(FrameKinds.MockMjpegPayload, picture.Buffer.Skip(picture.Offset).Take(picture.Length).ToArray());
             }
         }
+
+        [Fact]
+        public void ReadOfSixteenPortsGivesPortsZeroToSevenTheFirstDataByte()
+        {
+            // unit 1, read coils, two data bytes: port 0 on in the first, port 15 on in the second
+            using (var response = new BytesMemoryManager(1 << 20, 4096).CreateReferencedBytesFrom(new byte[] { 1, 1, 2, 0x01, 0x80 }))
+            {
+                var ports = ModbusTcpConnection.ParseDigitalPorts(response, 16);
+
+                Assert.Equal(Enumerable.Range(0, 16), ports.Select(p => p.Index));
+                Assert.Equal(new[] { 0, 15 }, ports.Where(p => p.Value == 1).Select(p => p.Index));
+            }
+        }
+
+        [Fact]
+        public void UnitsExceptionReplyGivesItsBytesBackToTheMemoryManager()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var unit = ModbusUnit(listener, new List<byte[]>());
+            var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1", 1, Guid.Empty, false, false, false, false,
+                "", "", false, false, true, false,
+                new Dictionary<int, ExternalNetworkPortInfo> { { 502, new ExternalNetworkPortInfo(((IPEndPoint)listener.LocalEndpoint).Port, false) } },
+                null, null, null, false, false, false);
+            var info = new ModbusDeviceInfo(1, 8, 0, 4, 16);
+            var memory = new BytesMemoryManager(1 << 20, 4096);
+            var connection = new ModbusTcpConnection(conParams, info, new StandardTcpClientFactory(), memory);
+            try
+            {
+                connection.Connect();
+
+                Assert.Throws<ModbusException>(() => new ModbusDigitalOutputsController(connection, conParams, info).SetOutput(9, 1));
+                Assert.Equal(0L, memory.BytesInUse);
+            }
+            finally
+            {
+                connection.Dispose();
+                listener.Stop();
+                unit.Join(5000);
+            }
+        }
     }
 }
