@@ -260,7 +260,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 									queue.LastTimestamp = rtpContentInfo.Timestamp;
 								}
 
-								queue.Context(payloadChunk, rtpContentInfo.Marker, (double)(queue.ReceiveTicks * 1000L) / clockRate);
+								queue.Context(payloadChunk, rtpContentInfo.Marker, clockRate != 0 ? (double)(queue.ReceiveTicks * 1000L) / clockRate : 0d);
 
 								if (IsInitialized)
 									logger.RegisterEvent(DateTime.UtcNow);
