@@ -12,7 +12,7 @@ public struct JobLimitInfo
     public UIntPtr MinWorkingSetSize;
     public UIntPtr MaxWorkingSetSize;
     public uint ActiveProcessLimit;
-    public long Affinity;
+    public UIntPtr Affinity;
     public uint PriorityClass;
     public uint SchedulingClass;
 }

@@ -36,7 +36,7 @@ namespace Basic
 
         public uint ActiveProcessLimit;
 
-        public long Affinity;
+        public UIntPtr Affinity;
 
         public uint PriorityClass;
 
