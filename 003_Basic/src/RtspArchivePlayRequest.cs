@@ -12,7 +12,7 @@ public class RtspArchivePlayRequest : RtspTunnelClient, IPlaybackSpeed
     private readonly string _scale;
 
     [System.Runtime.CompilerServices.SpecialName]
-    public double PlaybackSpeed() { return double.Parse(_scale); }
+    public double PlaybackSpeed() { return double.Parse(_scale, System.Globalization.CultureInfo.InvariantCulture); }
 
     public RtspArchivePlayRequest(RtspStreamSettings settings, System.DateTime startTime, System.DateTime endTime, string scale = "1.000", string userAgent = null)
         : base(settings)

@@ -13,7 +13,7 @@ public class RtspArchiveRangePlayRequest : RtspCameraClient, IPlaybackSpeed
     protected string scaleText;
     private readonly IDeviceNameProvider _rangeProvider;
     [System.Runtime.CompilerServices.SpecialName]
-    public double PlaybackSpeed() { return double.Parse(scaleText); }
+    public double PlaybackSpeed() { return double.Parse(scaleText, System.Globalization.CultureInfo.InvariantCulture); }
 
     public RtspArchiveRangePlayRequest(RtspStreamSettings settings, ITcpClientFactory clientFactory,
         DateTime startTime, DateTime endTime, string rate = "1.000", string uAg = null, IDeviceNameProvider rangeProvider = null
