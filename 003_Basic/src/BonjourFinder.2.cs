@@ -100,18 +100,19 @@ public partial class BonjourFinder : DeviceFinderBase {
         }
         if(_browserListPtr != IntPtr.Zero)
         {
+          var result = true;
           if(_bonjourWasStarted)//Если мы не смогли запустить операцию, то выбросится исключение
           {
-             var result =  Basic.BonjourNative.StopBrowser(_browserListPtr);
-             // FreeBrowser runs only if StopBrowser succeeded, because the || short-circuits; a
-             // nonzero result from FreeBrowser is treated as failure.
-             if(!result || Basic.BonjourNative.DestroyBrowser(_browserListPtr) != 0)           
-               throw new DiscoveryException("Не удалось остановить автопоиск Bonjour {A0206796-57ED-4155-B765-772954ED99EB}");
+             result =  Basic.BonjourNative.StopBrowser(_browserListPtr);
           }
-          // The pointer and callback are cleared only after a successful stop or when the browser
-          // was never started; if the stop throws, they keep their old values.
+          // DestroyBrowser runs even when StopBrowser failed or the browser never started; a
+          // nonzero result from it is treated as failure. The pointer and callback are cleared
+          // before the error is raised.
+          var destroyed = Basic.BonjourNative.DestroyBrowser(_browserListPtr) == 0;
           _browserListPtr = IntPtr.Zero;
           _browseCallback = null;
+          if(!result || !destroyed)
+            throw new DiscoveryException("Не удалось остановить автопоиск Bonjour {A0206796-57ED-4155-B765-772954ED99EB}");
         }
       }
       finally

@@ -87,13 +87,17 @@ public partial class BonjourFinder : FinderBase
                 return;
 
             // Убиваем процесс
+            // Only a responder that this code launched is killed; one that was already running
+            // before StartSearch has no tracker and is left alone.
             foreach (var process in Process.GetProcessesByName(_F3rlX47cnVFWjqEGD2oj5suAm6W))
             {
-                process.Kill();
+                if (_5SWpiWbx9aZFyalDKz7kp4SUbCj != null)
+                    process.Kill();
                 process.Dispose();
             }
 
             _5SWpiWbx9aZFyalDKz7kp4SUbCj?.Dispose();
+            _5SWpiWbx9aZFyalDKz7kp4SUbCj = null;
 
             if (_NrPPBd7C5vqZEY1n3LIaOwM6RP4 != IntPtr.Zero)
             {
@@ -246,18 +250,19 @@ public partial class BonjourFinder : FinderBase
     private Dictionary<string, string> ParseTxtRecord(string txtRecord)
     {
         var result = new Dictionary<string, string>();
-        // Length bytes are read from the UTF-8 bytes, but the loop bound uses the string length;
-        // with multi-byte characters these two counts differ.
+        // Length bytes and entries are read from the UTF-8 bytes, and the loop is bounded by their
+        // count; an entry length is limited to the bytes that remain.
         var bytes = Encoding.UTF8.GetBytes(txtRecord);
 
         int position = 0;
         string[] keys = new string[] { "model", "modelname", "name", "manufact", "device", "brand", "Mac" };
         {
-            while (position < txtRecord.Length)
+            while (position < bytes.Length)
             {
                 // Each entry is one length byte followed by that many bytes, so "\x07model=X"
                 // gives length 7 and the entry "model=X".
                 int length = bytes[position++];
+                length = Math.Min(length, bytes.Length - position);
                 string entry = System.Text.Encoding.UTF8.GetString(bytes, position, length);
                 position += length;
 
