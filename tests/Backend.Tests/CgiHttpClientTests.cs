@@ -106,7 +106,7 @@ namespace Backend.Tests
                 Assert.Equal("GET", camera.Method);
                 Assert.Equal("/cgi-bin/param.cgi?action=list", camera.Path);
                 Assert.Equal(2, values.Count);
-                Assert.Equal("b", values["title=a"]);
+                Assert.Equal("a=b", values["title"]);
             }
         }
 

@@ -92,5 +92,24 @@ namespace Backend.Tests
             var error = Assert.Throws<Exception>(() => ReaderFactory.Create(new MemoryStream(cut)));
             Assert.Equal("INVALID_FORMAT", error.Message);
         }
+
+        // An elementary stream descriptor with a URL and an OCR stream id (flag bits 0x60): each optional
+        // field is read by its own flag, and the descriptor is written back byte for byte.
+        [Fact]
+        public void EsDescriptorReadsItsOptionalFieldsByTheirFlagsAndWritesThemBack()
+        {
+            var bytes = new byte[] { 0x03, 9, 0x00, 0x01, 0x60, 3, (byte)'a', (byte)'b', (byte)'c', 0x00, 0x07 };
+
+            var descriptor = (EsDescriptor)new DescriptorReader().ReadDescriptor(new BoxStream(new MemoryStream(bytes)));
+
+            Assert.Equal(1, descriptor.EsId);
+            Assert.Equal(0, descriptor.DependsOnEsId);
+            Assert.Equal("abc", descriptor.Url);
+            Assert.Equal(7, descriptor.OcrStreamId);
+
+            var written = new MemoryStream();
+            descriptor.Write(new BoxStream(written));
+            Assert.Equal(bytes, written.ToArray());
+        }
     }
 }

@@ -392,6 +392,23 @@ namespace Backend.Tests
             Assert.Equal((byte)200, next.Buffer[next.BeginOffset]);
         }
 
+        [Fact]
+        public void ChunkSplitterKeepsWorkingAfterItsSizeShrinksBelowTheHeldBytes()
+        {
+            var splitter = new ChunkSplitter(100);
+            var data = new byte[80];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = (byte)i;
+
+            Assert.Null(splitter.Add(data, 0, 80));
+            // Only the first 50 held bytes fit the smaller size; they make the next block.
+            splitter.SplitSize = 50;
+            var chunk = splitter.Add(new byte[10], 0, 10);
+
+            Assert.Equal(50, chunk.Length);
+            Assert.Equal((byte)49, chunk.Buffer[chunk.BeginOffset + 49]);
+        }
+
         private static byte[] PartWithHeaders(string headers, byte[] body)
         {
             return Encoding.ASCII.GetBytes(headers).Concat(body).Concat(Encoding.ASCII.GetBytes("\r\n")).ToArray();
