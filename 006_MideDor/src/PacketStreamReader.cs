@@ -98,6 +98,8 @@ public class PacketStreamReader : PacketStreamBase
 						while (!found && BufferSize - WriteOffset >= 100)
 						{
 							readCount = SourceStream.Read(DataBuffer, WriteOffset, 100);
+							if (readCount == 0)
+								break;
 							WriteOffset += readCount;
 							BytesAvailable = WriteOffset - ReadOffset;
 							nextPacket = ByteSequenceSearch.IndexOfSequence(DataBuffer, _signature, ReadOffset, BytesAvailable);
