@@ -647,9 +647,9 @@ public static class CgiHttpClient
 			if (lines == null) return resultMas;
 			for (int i = 0; i < lines.Length; i++)
 			{
-				// The split is on the last '=', so in "a=b=c" the key is "a=b" and the value is
-				// "c". Lines with no '=' are skipped.
-				int posEqual = lines[i].LastIndexOf('=');
+				// The split is on the first '=', so in "a=b=c" the key is "a" and the value is
+				// "b=c". Lines with no '=' are skipped.
+				int posEqual = lines[i].IndexOf('=');
 				if (posEqual != -1)
 				{
 					try
@@ -707,7 +707,7 @@ public static class CgiHttpClient
 	            if (lines == null) return dictionary;
 	            for (int i = 0; i < lines.Length; i++)
 	            {
-	                int posEqual = lines[i].LastIndexOf('=');
+	                int posEqual = lines[i].IndexOf('=');
 	                if (posEqual != -1)
 	                {
 	                    try
@@ -763,7 +763,7 @@ public static class CgiHttpClient
 			if (lines == null) return resultMas;
 			for (int i = 0; i < lines.Length; i++)
 			{
-				int posEqual = lines[i].LastIndexOf('=');
+				int posEqual = lines[i].IndexOf('=');
 				if (posEqual != -1)
 				{
 					try
@@ -815,7 +815,7 @@ public static class CgiHttpClient
 			if (lines == null) return resultMas;
 			for (int i = 0; i < lines.Length; i++)
 			{
-				int posEqual = lines[i].LastIndexOf('=');
+				int posEqual = lines[i].IndexOf('=');
 				if (posEqual != -1)
 				{
 					try

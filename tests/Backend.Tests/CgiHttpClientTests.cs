@@ -212,8 +212,8 @@ namespace Backend.Tests
 
                 Assert.Equal(2, values.Count);
                 Assert.Equal("50", values["Brightness"]);
-                // The split is on the last '='.
-                Assert.Equal("b", values["Title=a"]);
+                // The split is on the first '='.
+                Assert.Equal("a=b", values["Title"]);
             }
         }
 
