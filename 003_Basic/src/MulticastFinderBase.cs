@@ -18,6 +18,7 @@ public abstract class MulticastFinderBase : UdpDeviceSearcher
     private readonly IEnumerable<IPAddress> _localIpv4Addresses;
 
     private bool _wasMclgrpReqSent;
+    private readonly HashSet<IPAddress> _joinedAddresses = new HashSet<IPAddress>();
 
     protected MulticastFinderBase()
     {
@@ -32,9 +33,9 @@ public abstract class MulticastFinderBase : UdpDeviceSearcher
 
         foreach (var address in _localIpv4Addresses)
         {
-            // Membership is added on the first send only; a second AddMembership for the same
-            // group and interface would fail.
-            if (!_wasMclgrpReqSent) // посылаем мембершип-реквест только первый раз
+            // Membership is added on the first send only, once for each interface; a second
+            // AddMembership for the same group and interface would fail.
+            if (!_wasMclgrpReqSent && _joinedAddresses.Add(address)) // посылаем мембершип-реквест только первый раз
             {
                 var mreq = new MulticastOption(multicastSendAddress, address);
                 Udp.Client.SetSocketOption(SocketOptionLevel.IP,
