@@ -361,7 +361,7 @@ internal sealed class PeopleCountReportBuilder
         switch (timeIndex)
         {
             case (int)PcTimePeriod.Min:
-                return date.ToString(DateFormatTime, _culture);
+                return date.ToString(DateFormatTime + " " + DateFormatDay, _culture);
 
             case (int)PcTimePeriod.Hour:
                 return date.ToString(_labelDateFormat, _culture);
