@@ -25,9 +25,9 @@ internal static class PcVariantHelper {
                     pluginsConfigReader.GetFullPluginSettingsForChannel(trackerPluginId, channelId);
                 var channelSettings =
                     pluginSettings.channelSpecificSettings as ChannelSettings;
-                // Only the first alert is read. Channels without ChannelSettings default to
-                // OutOfBoundsDetection.
-                var pcVariant = channelSettings != null
+                // Only the first alert is read. Channels without ChannelSettings, or whose settings
+                // have no alert, default to OutOfBoundsDetection.
+                var pcVariant = channelSettings != null && channelSettings.Alerts.Count > 0
                     ? channelSettings.Alerts[0].PCVariant
                     : PeopleCountingVariant.Default;
                 // A duplicate channel id makes Add throw. That exception, like any other, is
