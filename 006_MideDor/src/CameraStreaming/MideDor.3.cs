@@ -463,7 +463,7 @@ namespace CameraStreaming
                                  | (int)data[offset + 9] << 8 | (int)data[offset + 8]) - 32;
 
                 HeaderLength = 44;
-                PacketLength = 12 + PayloadLength;
+                PacketLength = HeaderLength + PayloadLength;
 
             }
             else
@@ -471,7 +471,7 @@ namespace CameraStreaming
                 PayloadLength = ((int)data[offset + 11] << 24 | (int)data[offset + 10] << 16
                                  | (int)data[offset + 9] << 8 | (int)data[offset + 8]) - 16;
                 HeaderLength = 28;
-                PacketLength = 12 + PayloadLength;
+                PacketLength = HeaderLength + PayloadLength;
             }
         }
     }
