@@ -76,8 +76,11 @@ public class ActiAudioStreamProvider : CameraStreamBase
         _stream.Write(_authBuffer, 0, _authBuffer.Length);
 
         //Считаем подтверждение от сервера
-        var resultCode = _stream.Read(_authBuffer, 0, 128);
-        // Only a full 128-byte reply in a single Read counts as success.
+        // The reply may arrive over several reads; only a full 128-byte reply counts as success.
+        var resultCode = 0;
+        int readCount;
+        while (resultCode < 128 && (readCount = _stream.Read(_authBuffer, resultCode, 128 - resultCode)) > 0)
+            resultCode += readCount;
         return resultCode == _authBuffer.Length;
     }
 

@@ -74,9 +74,14 @@ namespace CameraStreaming
             // отправляем пакет входа в систему
             networkStream.Write(packetBuffer, 0, 128);
             // The camera's reply is read into the same buffer that held the login packet.
-            // Connecting succeeds only if Read returns exactly 128 bytes in this one call; a
-            // shorter read counts as a failed login, and the base routine is then not called.
-            return (networkStream.Read(packetBuffer, 0, 128) == 128) && base.OpenStream(token);
+            // Connecting succeeds only once all 128 bytes have arrived, over as many reads as it
+            // takes; a stream that ends sooner counts as a failed login, and the base routine is
+            // then not called.
+            int received = 0;
+            int readCount;
+            while (received < 128 && (readCount = networkStream.Read(packetBuffer, received, 128 - received)) > 0)
+                received += readCount;
+            return (received == 128) && base.OpenStream(token);
         }
 
         protected override AlarmType GetAlarmDataType(byte[] data)
