@@ -55,10 +55,12 @@ public class CameraStreamProvider : FrameProviderBase2
     {
         try
         {
-            TcpClient client = SocketFactory.CreateDefaultTcpClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled);
-            client.Connect(this.cameraHost, 0x2789);
-            client.Close();
-            this.cameraHttpPort = 0x2789;
+            using (TcpClient client = SocketFactory.CreateDefaultTcpClient(this.conParams.IsNarrow, this.conParams.IsIpv6Enabled))
+            {
+                client.Connect(this.cameraHost, 10081);
+                client.Close();
+            }
+            this.cameraHttpPort = 10081;
             return;
         }
         catch (SocketException)
@@ -69,7 +71,7 @@ public class CameraStreamProvider : FrameProviderBase2
         {
             Logger.WriteException(exception, "sgdghfgjfkjgdhkyeq");
         }
-        this.cameraHttpPort = 0x2788;
+        this.cameraHttpPort = 10080;
     }
 
     /// <summary>
@@ -188,7 +190,7 @@ public class CameraStreamProvider : FrameProviderBase2
             // Maps the compression settings onto the bitrate table span. Integer division
             // truncates, and a compression level of zero throws.
             int targetRate = ((dataRate[minIndex] * subParams.CompressionLevel) - ((subParams.CompressionRange.MaxValue - subParams.CompressionRange.MinValue) * (dataRate[maxIndex] - dataRate[minIndex]))) / subParams.CompressionLevel;
-            int bestRate = 0;
+            int bestRate = dataRate[0];
             int bestDifference = Math.Abs((int) (dataRate[0] - targetRate));
             // Keeps the entry closest to the target. On a tie, the earlier entry wins.
             for (int i = 0; i < dataRate.Length; i++)
