@@ -64,11 +64,13 @@ public class IndexedCameraFrameProvider : RtspFrameSourceBase
     {
         try
         {
-            TcpClient client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            // A blocking connect with no timeout, so a port that never answers holds up the
-            // connect call.
-            client.Connect(host, 10081);
-            client.Close();
+            using (TcpClient client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled))
+            {
+                // A blocking connect with no timeout, so a port that never answers holds up the
+                // connect call.
+                client.Connect(host, 10081);
+                client.Close();
+            }
             _port = 10081;
             return;
         }

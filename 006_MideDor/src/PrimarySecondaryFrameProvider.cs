@@ -64,11 +64,13 @@ public class PrimarySecondaryFrameProvider : RtspFrameSourceBase
     {
         try
         {
-            TcpClient client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled);
-            // Blocking connect with no timeout, which delays every session reset while the port
-            // stays silent.
-            client.Connect(host, 10081);
-            client.Close();
+            using (TcpClient client = SocketFactory.CreateClient(conParams.IsNarrow, conParams.IsIpv6Enabled))
+            {
+                // Blocking connect with no timeout, which delays every session reset while the port
+                // stays silent.
+                client.Connect(host, 10081);
+                client.Close();
+            }
             _port = 10081;
             return;
         }
