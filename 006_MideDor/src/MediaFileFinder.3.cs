@@ -93,8 +93,8 @@ public class MediaFileFinder
 
 	static String FormatSearchTime(DateTime time)
 	{
-		// Fields are not zero-padded, e.g. 2024-3-5%7:4:9.
-		return String.Format("{0}-{1}-{2}%{3}:{4}:{5}",
+		// Fields are not zero-padded and an encoded space joins date and time, e.g. 2024-3-5%207:4:9.
+		return String.Format("{0}-{1}-{2}%20{3}:{4}:{5}",
 			time.Year,
 			time.Month,
 			time.Day,

@@ -106,9 +106,9 @@ public class MediaFileFinder
 
     private static string FormatDateTime(DateTime dateTime)
     {
-        // Fields are not zero padded and the date and time are joined by a literal percent sign,
-        // so 5 March 2021 09:07:03 becomes "2021-3-5%9:7:3".
-        return string.Format("{0}-{1}-{2}%{3}:{4}:{5}", dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour,
+        // Fields are not zero padded and the date and time are joined by an encoded space, so
+        // 5 March 2021 09:07:03 becomes "2021-3-5%209:7:3".
+        return string.Format("{0}-{1}-{2}%20{3}:{4}:{5}", dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour,
               dateTime.Minute, dateTime.Second);
     }
 
