@@ -81,7 +81,7 @@ internal class ArchiveListing
       "/cgi-bin/admin/storagemanagement.cgi?action=download&filename=" +
         fileName;
 
-    int size = int.Parse(match.Groups["fileSize"].Value);
+    int size = (int)Math.Min(long.Parse(match.Groups["fileSize"].Value, CultureInfo.InvariantCulture), int.MaxValue);
     return new ArchiveEntry(start, end, downloadLink, size);
   }
 }
