@@ -31,13 +31,14 @@ internal class MobotixArchiveProvider : ArchiveProviderBase
 			var result = HttpRequestHelper.ExecuteGetRequest(
 				RequestSender, ConParams, requestString);
 
-			var parsed = ArchiveFragmentParser.ParseArchiveFragments(result);
+			var parsed = ArchiveFragmentParser.ParseArchiveFragments(result)
+				.Where(f => f.EndTime > tStart).ToList();
 			if (parsed.Count == 0)
 				break;
 			
 			retval.AddRange(parsed);
-			// The next page starts at the last fragment's end, and the loop stops only on an empty
-			// page.
+			// The next page starts at the last fragment's end, and the loop stops on a page with no
+			// fragment ending after its start.
 			tStart = retval.Last().EndTime;
 		}
 
