@@ -116,7 +116,7 @@ public static class CameraMedia
 			hours = mappedOffset / 100;
 
 			// Truncation to int drops fractional minutes.
-			minutes = (int)((((double)mappedOffset) / 100 - hours) * 60);
+			minutes = mappedOffset % 100 * 60 / 100;
 		}
 		else
 		{
