@@ -155,11 +155,10 @@ internal class ArchivePlaybackStream4 : ArchiveStreamBase
         if (unregisterResult.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
         {
           Logger.LogError(string.Format("Playback unregister запрос вернул ошибку: {0}", unregisterResult.Message));
-          return;
         }
 
       }
-      // The base stop runs only when both HTTP calls report no error.
+      // The base stop runs only when the playback stop request reports no error.
       base.ClearSources();
     }
 

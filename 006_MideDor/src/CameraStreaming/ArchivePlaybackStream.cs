@@ -146,7 +146,6 @@ namespace CameraStreaming
                 if (playbackUnregisterData.Code.Equals("Error", StringComparison.InvariantCultureIgnoreCase))
                 {
                     Logger.Warning($"Playback Unregister The request returned the error: {playbackUnregisterData.Msg}");
-                    return;
                 }
                 #endregion
             }
