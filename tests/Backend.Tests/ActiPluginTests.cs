@@ -112,6 +112,43 @@ namespace Backend.Tests
             return packet;
         }
 
+        // An ACTi media packet: the 12-byte head (start code 00 00 01 B2, the type, flags, two bytes, then the length of
+        // all that follows the head, low byte first), the type's header extension (32 bytes for video, 16 for sound), the data.
+        private static byte[] ActiMediaPacket(byte type, int extension, byte[] data)
+        {
+            int length = extension + data.Length;
+            var packet = new byte[12 + length];
+            new byte[] { 0, 0, 1, 0xB2, type, 0, 0, 0, (byte)length, (byte)(length >> 8), 0, 0 }.CopyTo(packet, 0);
+            data.CopyTo(packet, 12 + extension);
+            return packet;
+        }
+
+        // An H.264 packet, then a G.711 sound packet, read as ActiStreamProvider reads its stream: each packet's whole
+        // data is handed on, and the second packet is found right after the first.
+        [Fact]
+        public void ActiMediaHeaderHandsOnEachPacketsWholeDataThroughTheCustomHeaderParser()
+        {
+            var video = new byte[] { 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x21 };
+            var sound = Enumerable.Range(1, 20).Select(i => (byte)i).ToArray();
+            var bytes = ActiMediaPacket(5, 32, video).Concat(ActiMediaPacket(7, 16, sound)).ToArray();
+            var parser = new ParserFactoryImpl().CreateParser<SingleParser>(new CustomStreamParser(new MemoryStream(bytes)));
+            var types = new List<MideDor.DevCon.ACTi.Models.ActiCxxKxxTxx.Video.B2type>();
+            var payloads = new List<byte[]>();
+            parser.PacketHandler = (header, data) =>
+            {
+                types.Add(((ActiMediaHeader)header).VideoType);
+                var copy = new byte[data.Length];
+                Buffer.BlockCopy(data.Buffer, data.BeginOffset, copy, 0, data.Length);
+                payloads.Add(copy);
+            };
+
+            Assert.Throws<EndOfStreamException>(() => parser.ProcessPackets<ActiMediaHeader>(CancellationToken.None));
+
+            Assert.Equal("H264,G711U", string.Join(",", types));
+            Assert.Equal(video, payloads[0]);
+            Assert.Equal(sound, payloads[1]);
+        }
+
         [Fact]
         public void ActiMotionHelperReadsTheCamerasAreasAndReportsTheAreaWhoseBitIsSet()
         {

@@ -454,6 +454,35 @@ namespace Backend.Tests
             }
         }
 
+        // A record file of 3 GB in the camera's storage list is listed with the other one, its size held at the
+        // largest int.
+        [Fact]
+        public void BewardArchiveProviderListsARecordFileLargerThan2Gb()
+        {
+            string list = "A0_20260101_100000.avi 2026-01-01 10:10:00 3000000000\r\n" +
+                          "A0_20260101_101000.avi 2026-01-01 10:20:00 2097152\r\n";
+            var requests = new List<string>();
+            var camera = HttpCamera(list, requests);
+            try
+            {
+                var conParams = new ConnectionParameters(Guid.NewGuid(), "127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port, 1, Guid.Empty,
+                    false, false, false, false, "admin", "secret", false, false, false, false, new Dictionary<int, ExternalNetworkPortInfo>(),
+                    null, null, null, false, false, false);
+                var provider = (ArchiveFragmentProvider)Activator.CreateInstance(
+                    typeof(ArchiveFragmentProvider).Assembly.GetType("BewardArchiveProvider", true), conParams);
+
+                var start = new DateTime(2026, 1, 1, 10, 0, 0, DateTimeKind.Local).ToUniversalTime();
+                var fragments = provider.GetArchiveFragments(start.AddHours(-1), start.AddHours(1));
+
+                Assert.Equal(new[] { start, new DateTime(2026, 1, 1, 10, 10, 0, DateTimeKind.Local).ToUniversalTime() },
+                    fragments.Select(f => f.StartTime));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         private static void PutInt(byte[] buffer, int index, int value)
         {
             buffer[index] = (byte)value;

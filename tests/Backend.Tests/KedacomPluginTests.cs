@@ -237,6 +237,35 @@ namespace Backend.Tests
             }
         }
 
+        // A record lying wholly within the one before it (camera time 01:20:00 to 01:25:00 inside 01:14:03 to 01:29:42)
+        // adds no fragment; the record after them is listed from its own start.
+        [Fact]
+        public void KedacomArchiveRecordInsideThePreviousOneIsNotListed()
+        {
+            var camera = new ActiPluginTests.CgiCamera(target =>
+                target == "/kdsapi/link/authenticationid" ? "<contentroot><authenticationid>a1b2</authenticationid></contentroot>" :
+                target == "/kdsapi/system/time/info" ? "<contentroot><timezone>+03:00</timezone></contentroot>" :
+                target == "/kdsapi/rec/1/preparegetrecdata" ? "<contentroot><preparerecdatainfo><id>7</id></preparerecdatainfo></contentroot>" :
+                target == "/kdsapi/rec/1/getrecdata" ? "<root>" +
+                    "<recdata><begintime>2016-10-06T01:14:03</begintime><endtime>2016-10-06T01:29:42</endtime></recdata>" +
+                    "<recdata><begintime>2016-10-06T01:20:00</begintime><endtime>2016-10-06T01:25:00</endtime></recdata>" +
+                    "<recdata><begintime>2016-10-06T05:14:03</begintime><endtime>2016-10-06T05:22:57</endtime></recdata>" +
+                    "<isfinished>true</isfinished></root>" : "");
+            try
+            {
+                var provider = new ArchiveFragmentsProvider2(ActiPluginTests.CameraOnPort(camera.Port), null);
+                var fragments = provider.GetArchiveFragments(new DateTime(2016, 10, 5, 21, 0, 0, DateTimeKind.Utc),
+                    new DateTime(2016, 10, 6, 21, 0, 0, DateTimeKind.Utc));
+
+                Assert.Equal(new[] { new DateTime(2016, 10, 5, 22, 14, 3), new DateTime(2016, 10, 6, 2, 14, 3) }, fragments.Select(f => f.StartTime));
+                Assert.Equal(new[] { new DateTime(2016, 10, 5, 22, 29, 42), new DateTime(2016, 10, 6, 2, 22, 57) }, fragments.Select(f => f.EndTime));
+            }
+            finally
+            {
+                camera.Stop();
+            }
+        }
+
         [Fact]
         public void PtzCommandBuilderWrapsEachMoveInTheSignedXmlRequestAndRefusesAnActionWithoutAMacro()
         {
