@@ -232,12 +232,11 @@ namespace OrionPlugin
                     // The registry is saved before pruning, so the file also holds entries about
                     // to be removed. Pruning happens only when the query returned rows.
                     SaveOldEventsToFile();
-                    // Uses the Minutes component (0-59) of the age. An entry 11 minutes old gives
-                    // 11 and is removed; one 65 minutes old gives 5 and is kept.
+                    // Entries more than 10 minutes old are removed.
                     _orionEvents.Events.ToList()
                         .Where(
                             pair =>
-                                ((startTimeLocal - pair.Value).Minutes > 10))
+                                ((startTimeLocal - pair.Value).TotalMinutes > 10))
                         .ToList()
                         .ForEach(pair => _orionEvents.Events.Remove(pair.Key));
                 }
