@@ -197,7 +197,6 @@ public class AdtsFrameReader
         if (objectType == 31)
         {
             objectType = bitStreamParser.ReadBits(6);
-            bitStreamParser.ReadBits(5);
             objectType += 32;
         }
         return objectType;
