@@ -763,7 +763,8 @@ public class WebTextFetcher
                     {
                         // The reply is discarded. The request serves only to keep the session with
                         // the host alive.
-                        WebTextFetcher.FetchFirstLine(credential, body);
+                        try { WebTextFetcher.FetchFirstLine(credential, body); }
+                        catch (WebException) { }
                     }
 
                     // With size 0 the index resets to 0, because ++i is 1 and 1 >= 0.
