@@ -18,7 +18,7 @@ namespace Basic.Parsing.ContentLevel.AviParser.Exceptions
         {
         }
         public OpenFileFailedException(string message, Exception ex)
-            : base(message)
+            : base(message, ex)
         {
         }
         /// <summary>
