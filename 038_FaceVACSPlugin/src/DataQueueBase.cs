@@ -136,8 +136,11 @@ namespace FaceVACSPlugin
                 groupName = value;
                 if (groupName != null)
                 {
-                    if (!GroupOverloadFlags.ContainsKey(groupName))
-                        GroupOverloadFlags.Add(groupName, false);
+                    lock (GroupOverloadFlags)
+                    {
+                        if (!GroupOverloadFlags.ContainsKey(groupName))
+                            GroupOverloadFlags.Add(groupName, false);
+                    }
                 }
             }
         }
@@ -379,7 +382,8 @@ namespace FaceVACSPlugin
                             doAnalyserOverload = true;
                             // если был вытеснен
                             if (groupName != null)
-                                GroupOverloadFlags[groupName] = true;
+                                lock (GroupOverloadFlags)
+                                    GroupOverloadFlags[groupName] = true;
                         }
                         // The number of items actually dropped. Example: maxSize 10, Count 11
                         // after add, shrink to 10, so shrinkedCnt grows by 1.
@@ -520,7 +524,7 @@ namespace FaceVACSPlugin
 
         /// <summary>
         /// Drains every item in one locked pass. Returns null, not an empty list, when nothing was
-        /// queued; unlike Dequeue, this does not check isDisposed first.
+        /// queued or the queue is disposed.
         /// </summary>
         public List<T> DequeueAll(out WaitHandle waitHandle)
         {
@@ -528,6 +532,9 @@ namespace FaceVACSPlugin
             waitHandle = null;
             lock (syncObj)
             {
+                if (isDisposed)
+                    return dataList;
+
                 if (this._Count > 0)
                 {
                     dataList = new List<T>();
@@ -641,6 +648,7 @@ namespace FaceVACSPlugin
             lock (syncObj)
             {
                 isDisposed = true;
+                wh.Set();
                 wh.Close();
                 try
                 {

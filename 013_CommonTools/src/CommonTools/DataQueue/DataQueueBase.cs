@@ -492,6 +492,7 @@ namespace CommonTools.DataQueue
 				// it under the same lock, never touch the closed handle.
 				_isDisposed = true;
 				_notifyHandler = null;
+				_wh.Set();
 				_wh.Close();
 				try
 				{
