@@ -35,5 +35,18 @@ namespace Backend.Tests
             Assert.Equal(0, queue.Dequeue(10));
             queue.Dispose();
         }
+
+        [Fact]
+        public void DisposeWakesAReaderWaitingWithoutTimeout()
+        {
+            var queue = new DataQueue<int>(2);
+            var reader = System.Threading.Tasks.Task.Run(() => queue.Dequeue(Timeout.Infinite));
+            Thread.Sleep(200);
+
+            queue.Dispose();
+
+            Assert.True(reader.Wait(5000));
+            Assert.Equal(0, reader.Result);
+        }
     }
 }

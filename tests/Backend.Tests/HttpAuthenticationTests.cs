@@ -118,6 +118,18 @@ namespace Backend.Tests
             Assert.Throws<Basic.Exceptions.UnsupportedException>(() => parser.GetAuthenticationProvider("Digest realm=\"cam\", nonce=\"abc123\", qop=\"auth-int\""));
         }
 
+        [Fact]
+        public void AuthenticationParserAnswersARealmWithSpacesAndAQopListThatOffersAuth()
+        {
+            var parser = new AuthenticationParser(new NetworkCredential("admin", "secret"), "/cgi-bin/x");
+
+            var digest = Assert.IsType<DigestAuthenticator2>(parser.GetAuthenticationProvider("Digest realm=\"IP Camera\", nonce=\"4e8d\", qop=\"auth,auth-int\""));
+            string header = digest.Process("GET");
+            string expected = Md5(Md5("admin:IP Camera:secret") + ":4e8d:00000001:" + digest.ClientNonce + ":auth:" + Md5("GET:/cgi-bin/x"));
+            Assert.StartsWith("Digest username=\"admin\", realm=\"IP Camera\", nonce=\"4e8d\"", header);
+            Assert.Contains("response=\"" + expected + "\"", header);
+        }
+
         // The camera's web server on loopback: each request's head is kept and answered with the text the responder
         // gives for its first line, one request a connection.
         internal sealed class HttpCamera : IDisposable
