@@ -680,7 +680,7 @@ public abstract class RtspClientBase
 							"Запрос: " + HideCredentials(request)
 						);
 
-			if (!ExchangeMessage(request, out response, Timeout, RtspCommandType.Describe))
+			if (!ExchangeMessage(request, out response, Timeout, RtspCommandType.Options))
 			{
 				return false;
 			}
