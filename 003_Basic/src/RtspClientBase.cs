@@ -377,7 +377,7 @@ public abstract class RtspClientBase
 
 				// Only the header part before the terminator is matched, so a "Content-Length"
 				// string inside the body cannot be picked up.
-				Match match = Regex.Match(Encoding.UTF8.GetString(buffer, 0, headerEnd), "Content-Length\\s*:\\s*(?<value>\\d+)");
+				Match match = Regex.Match(Encoding.UTF8.GetString(buffer, 0, headerEnd), "Content-Length\\s*:\\s*(?<value>\\d+)", RegexOptions.IgnoreCase);
 
 				int contentLength;
 

@@ -174,7 +174,7 @@ public abstract class RtspConnectionBase
 	            string headerValueFromResponse = Encoding.UTF8.GetString(content, 0, headerLength);
 	            string pattern = @"Content-Length\s*:\s*(?<value>\d+)";
 
-	            var match = Regex.Match(headerValueFromResponse, pattern);
+	            var match = Regex.Match(headerValueFromResponse, pattern, RegexOptions.IgnoreCase);
 
 	            int parsedValue;
 
