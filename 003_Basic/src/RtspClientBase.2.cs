@@ -438,7 +438,7 @@ public abstract class RtspClientBase
                        ? Basic.Protocols.RtspRtp.Rtsp.AuthenticationType.DigestAuthQop
                        : Basic.Protocols.RtspRtp.Rtsp.AuthenticationType.DigestNoneQop;
                     // The digest state is rebuilt from each 401 reply that contains a challenge,
-                    // so a new nonce replaces the old one. The URI is built with the port, unlike
+                    // so a new nonce replaces the old one. The URI is built with the port, like
                     // the base URI set in UpdateBaseUri.
                     StreamInfo.DigestState = new DigestAuthState(response
                                                                                         , string.Format("rtsp://{0}:{1}{2}", Host, Port, Path)
@@ -503,7 +503,7 @@ public abstract class RtspClientBase
             int index = Path.IndexOf('?');
             string uri = Path;
             if (index != -1) uri = Path.Substring(0, index);
-            StreamInfo.BaseUri = string.Format("rtsp://{0}{1}", Host, uri);
+            StreamInfo.BaseUri = string.Format("rtsp://{0}:{1}{2}", Host, Port, uri);
         }
     }
 
