@@ -213,7 +213,7 @@ public class InterleavedRtspReceiver : RtspRtpStreamBase
                                                 }
                                                 extentionSize = extentionLegth + 4;
                                                 extention.BeginOffset = bufferOffset;
-                                                extention.Length = extentionLegth;
+                                                extention.Length = extentionSize;
                                             }
                                             int payloadLength = packetLength - packetHeader.HeaderLength - extentionSize;
                                             if (packetHeader.Padding && payloadLength > 0)

@@ -194,7 +194,7 @@ internal class RtpFrameReader : RtspRtpParserBase
 								padsize = xsize + 4;
 
 								extensionChunk.BeginOffset = offset;
-								extensionChunk.Length = xsize;
+								extensionChunk.Length = padsize;
 							}
 
 							var payloadSize = readBytes - rtp.HeaderLength - padsize;

@@ -209,7 +209,7 @@ public class RtpStreamReceiver : RtspRtpStreamBase
 
 								rtpHeaderExtensionSize = rtpHeaderExtensionSizeTotal + 4;
 								extensionChunk.BeginOffset = rtpContentOffset;
-								extensionChunk.Length = rtpHeaderExtensionSizeTotal;
+								extensionChunk.Length = rtpHeaderExtensionSize;
 							}
 
 							int dataLength = payloadLength - rtpContentInfo.HeaderLength - rtpHeaderExtensionSize;
