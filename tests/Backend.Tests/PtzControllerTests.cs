@@ -88,6 +88,15 @@ namespace Backend.Tests
             finally { camera.Stop(); }
         }
 
+        // Two presets with the same number and name are equal, so a set keeps one of them.
+        [Fact]
+        public void EqualPtzPresetsAreOneInASet()
+        {
+            var presets = new HashSet<PtzPreset> { new PtzPreset(3, "gate"), new PtzPreset(3, "gate") };
+            Assert.Single(presets);
+            Assert.Contains(new PtzPreset(3, "gate"), presets);
+        }
+
         // Stop before any command sends nothing: no last action to stop.
         [Fact]
         public void CgiPtz4StopWhenIdleSendsNothing()

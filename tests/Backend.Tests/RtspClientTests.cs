@@ -1178,6 +1178,17 @@ namespace Backend.Tests
             Assert.True(got[1].Item2);
         }
 
+        // RtpSourceStatistics at clock rate 1: marked packets taken in one go, each RTP timestamp 10 ahead of the last,
+        // differ in transit by 10 units, and the jitter estimate comes close to 10.
+        [Fact]
+        public void RtpSourceStatisticsJitterFollowsASmallSteadyTransitVariation()
+        {
+            var statistics = new RtpSourceStatistics(1);
+            for (ushort seq = 1; seq <= 100; seq++)
+                statistics.ProcessPacket(seq, 10u * seq, 1, true);
+            Assert.InRange(statistics.Jitter, 8u, 11u);
+        }
+
         // A TCP-interleaved packet as InterleavedReader reads it: '$', the channel, four bytes, the 16-bit length, the
         // RTP packet.
         private static byte[] InterleavedReaderPacket(byte channel, byte payloadType, ushort seq, uint timestamp, bool marker, params byte[] payload)
