@@ -19,9 +19,9 @@ class ExecutionTimeLogger : IPathRegistry
 
     public void RegisterPath(string logInfoMessage)
     {
-        // The stopwatch is never reset, so time adds up across pairs of calls. Two pairs of 1 s
-        // each log 1.0 and then 2.0. Overlapping pairs share the one stopwatch.
-        stopwatch.Start();
+        // The stopwatch restarts at each call, so each pair of calls is timed on its own. Two pairs
+        // of 1 s each log 1.0. Overlapping pairs share the one stopwatch.
+        stopwatch.Restart();
         LogStart(logInfoMessage);
     }
 
