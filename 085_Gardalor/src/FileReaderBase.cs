@@ -43,6 +43,8 @@ internal abstract class FileReaderBase : IDisposable, IArchiveSearcher
                 _result = null;
             }
 
+            _lastReadFileLink = null;
+
             StoredRecord2 fileLink;
             var counter = 0;
             // A file waiting for deletion is reported as a read error without touching its
