@@ -467,7 +467,8 @@ public abstract class ArchiveFileBase
             {
                 // The stream always returns to the current frame position. Writing the prefix
                 // therefore never moves where the next frame goes.
-                this.WriteStream.Position = this.Header.FilePosition;
+                if (this.WriteStream != null && this.WriteStream.CanSeek)
+                    this.WriteStream.Position = this.Header.FilePosition;
             }
         }
     }
