@@ -741,7 +741,7 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
                         queryOptions.AddComparison(0, ArchiveDbDataComparisonTypes.GreaterOrEqualThan, options.StartTime.Value);
                     }
 
-                    DateTime? configStartDateTime = GetConfigStartDateTime(dbId, ArchiveDriveRegistry, options.SelectedEventTypes.Items);
+                    DateTime? configStartDateTime = GetConfigStartDateTime(dbId, ArchiveDriveRegistry, options.SelectedChannels.Items);
                     if (configStartDateTime.HasValue)
                     {
                         queryOptions.AddComparison(0, ArchiveDbDataComparisonTypes.GreaterOrEqualThan, configStartDateTime.Value);
@@ -1059,6 +1059,7 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
             }
 
             using (FbConnection db = this.OpenDatabase(file))
+            using (FbCommand searchCommand = new FbCommand("", db))
             {
                 ArchiveQuery prd =
                     ArchiveTableCompiler.CompileForSpecialTable(
@@ -1068,7 +1069,7 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
                 // The command returned by EnsureQueryPrepared is reused for the second pass.
                 // SetParameters overwrites its CommandText; the parameters already on it are kept,
                 // and new ones are added beside them.
-                FbCommand command = new FbCommand("", db);
+                FbCommand command = searchCommand;
 
                 if (!this.EnsureQueryPrepared(command, dbId, prd))
                 {
@@ -1099,6 +1100,7 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
                 // start time, with FIRST reduced by what the first pass found. For example, with
                 // 50 wanted and 3 found in the first pass, FIRST is 47.
                 FbCommand page1Command = new FbCommand("", db);
+                using (page1Command)
                 {
                     state.isFirstPass = true;
                     state.alreadyFound = 0;
@@ -1612,10 +1614,9 @@ public partial class FirebirdArchiveDbManager : ArchiveDbManagerBase
                         {
                             ArchiveDataLine row = ArchiveTableCompiler.ToArchiveData(prd);
 
-                            // The searchMotionObjects flag chooses the query table and then, in
-                            // reverse, the event type used for decoding; the flow stays exactly as
-                            // written.
-                            if (searchMotionObjects)
+                            // The searchMotionObjects flag chooses both the query table and the
+                            // event type used for decoding.
+                            if (!searchMotionObjects)
                             {
                                 CoreEvent evt =
                                     EventCompiler.DecompileToEvent(
