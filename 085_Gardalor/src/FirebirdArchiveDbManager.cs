@@ -122,9 +122,10 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
         IOException exceptionOfTypeIOException = null;
         do
         {
+            FbConnection fbConnection = null;
             try
             {
-                FbConnection fbConnection = new FbConnection(connectionBuilderString);
+                fbConnection = new FbConnection(connectionBuilderString);
                 fbConnection.Open();
 
                 // A successful open marks the server as up and clears the failed-attempt stamp.
@@ -137,6 +138,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
             }
             catch (IOException ex)
             {
+                fbConnection?.Dispose();
                 LoggerFactory.WriteOnlyDebugInfo(ex, "OPEN DATABASE FILE EXCEPTION");
                 // Only the first IOException is kept for the final log message. Later ones are
                 // only logged as they happen.
@@ -790,7 +792,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
                     }
 
                     DateTime? guaranteedTimestamp =
-                        GetEarliestArchiveTime(dbId, Settings, options.SelectedEventTypes.Items);
+                        GetEarliestArchiveTime(dbId, Settings, options.SelectedChannels.Items);
                     if (guaranteedTimestamp != null)
                     {
                         options1.AddComparison(0, ArchiveDbDataComparisonTypes.GreaterOrEqual, guaranteedTimestamp.Value);
@@ -1157,10 +1159,11 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
 
                 var channels = new List<Guid> { p.Channel };
                 var guaranteedFilteringTimeThreshold = GetEarliestArchiveTime(dbId, Settings, channels);
-                // Without a known earliest archive time the search returns nothing. The value
-                // itself is not passed to the query.
+                // Without a known earliest archive time the search returns nothing. The search
+                // starts no earlier than that time.
                 if (guaranteedFilteringTimeThreshold == null) return 0;
-                cmd.CommandText = searchQuery.ComposeSearchByTrackerBounds(qo, p.FromTime);
+                cmd.CommandText = searchQuery.ComposeSearchByTrackerBounds(qo,
+                    p.FromTime > guaranteedFilteringTimeThreshold.Value ? p.FromTime : guaranteedFilteringTimeThreshold.Value);
 
                 cmd.Parameters.AddWithValue("@srcid", p.Channel);
                 using (FbDataReader dr = cmd.ExecuteReader())
@@ -1301,7 +1304,7 @@ public partial class FirebirdArchiveDbManager : DbSaverBase
                         return 0;
                     }
 
-                    options.AddComparison(0, ArchiveDbDataComparisonTypes.NotEqual, frameId);
+                    options.AddComparison(0, ArchiveDbDataComparisonTypes.EqualIn, time);
 
                     // When isBegin is set, rows whose column 8 is null are excluded.
                     if (isBegin)
