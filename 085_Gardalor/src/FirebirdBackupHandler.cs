@@ -310,15 +310,17 @@ class FirebirdBackupHandler : FirebirdBackupBase
 
             backupProcess.Start();
 
+            var outputTask = backupProcess.StandardOutput.ReadToEndAsync();
+            var errorTask = backupProcess.StandardError.ReadToEndAsync();
+
             WaitForProcessToFinish(backupProcess, timeoutMs);
 
-            // The exit code is read only after the wait returns; on a timeout the exception is
-            // thrown first and the process is not killed here.
+            // The exit code is read only after the wait returns; on a timeout the process is
+            // killed and the exception is thrown.
             if (backupProcess.ExitCode != 0)
             {
-                // Output is read only after exit, so a tool writing more than the pipe buffer
-                // could block before it exits.
-                throw new BackupException($"Process exited with error. ExitCode:{backupProcess.ExitCode}", backupProcess.StandardOutput.ReadToEnd(), backupProcess.StandardError.ReadToEnd());
+                // Output is drained while the tool runs, so a full pipe cannot block it.
+                throw new BackupException($"Process exited with error. ExitCode:{backupProcess.ExitCode}", outputTask.Result, errorTask.Result);
             }
         }
     }
@@ -334,6 +336,15 @@ class FirebirdBackupHandler : FirebirdBackupBase
             var finished = backupProcess.WaitForExit(timeoutMs);
             if (!finished)
             {
+                try
+                {
+                    backupProcess.Kill();
+                    backupProcess.WaitForExit();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+
                 throw new TimeoutException($"Не удалось выполнить процесс за указанное время {timeoutMs} мс.");
             }
         }
