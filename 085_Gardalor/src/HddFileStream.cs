@@ -67,8 +67,8 @@ internal class HddFileStream : IDisposable, IFrameStream, IDataStream
 			catch (Exception ex)
 			{
 				ArchiveLogs.ErrorLogger.LogInfoException(ex, $"Не смогли открыть/создать поток по пути = {path}, длина в байтах = {length}, режим восстановление файла = {(recoveryMode ? "Yes" : "No")}");
-				// A failed open for writing deletes the file, even in recovery mode where it
-				// already existed, then the original exception is rethrown.
+				// A failed open for writing deletes the file only if this call created it,
+				// then the original exception is rethrown.
 				if (forWrite)
 				{
 					try
@@ -76,8 +76,11 @@ internal class HddFileStream : IDisposable, IFrameStream, IDataStream
 						if (_fileStream != null)
 						{
 							_fileStream.Dispose();
+							if (!recoveryMode)
+							{
+								File.Delete(path);
+							}
 						}
-						File.Delete(path);
 					}
 					catch (Exception ex2)
 					{
