@@ -244,7 +244,7 @@ for select distinct te.TIMESTMP, te.SRCID, te.COMMENT, te.ALARM,
             suspend;
         end
 
-        if(resCount = (:elemcount))   then
+        if(elemcount > 0 AND resCount = (:elemcount))   then
         begin
         exit;
         end
