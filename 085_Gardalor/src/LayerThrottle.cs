@@ -35,7 +35,7 @@ internal class LayerThrottle
 
         //Если данные будут читаться по нормализованным счётчикам до конца архива (до его нормализованного конца), то не дросселируем
         if (stream.skipThrottle)
-            return false;
+            return true;
 
         //Дросселируем по необходимому fps
         return ShouldAcceptByFps(storage, currentPrecDescr, stream);

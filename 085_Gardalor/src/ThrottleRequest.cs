@@ -12,7 +12,7 @@ internal class ThrottleRequest
     public readonly DateTime requestTime;
 
     /// <summary>
-    /// When skipThrottle is true, LayerThrottle rejects the frame for an enabled layer.
+    /// When skipThrottle is true, LayerThrottle accepts the frame without throttling.
     /// </summary>
     public ThrottleRequest(StorageDescription storageDescription, bool minIndexEqualThinningStopPosition, DateTime thinningStopPosition)
     {
