@@ -92,6 +92,11 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
             // Initialize; every later call reads onward from the current session.
             if (_isFirstRead && _status == MediaStreamStatuses.Ok)
             {
+                if (readParams.Count == 0)
+                {
+                    status = _status;
+                    return result;
+                }
                 MediaChunkWithDependencies chunk;
                 // With KeyFramesOnly, a positioned frame that is not a key frame is replaced by
                 // its first dependency, and the stream steps back one key frame so reading resumes
@@ -249,6 +254,10 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
         {
             if (missing == 0)
             {
+                if (reader != null)
+                {
+                    reader.Dispose();
+                }
                 return true;
             }
             if (reader == null)
@@ -263,6 +272,7 @@ internal class MediaContinuousReader : IMediaStreamBase<MediaChunkWithDependenci
                 // more slots than remain, cannot supply the missing frames.
                 if (entry.Chunk.Info.GroupId != first.Chunk.Info.GroupId || missing < entry.GopPosition)
                 {
+                    reader.Dispose();
                     return false;
                 }
                 // Dependencies are filled from the back: the file's last frame goes nearest to the
