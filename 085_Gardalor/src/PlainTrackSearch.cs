@@ -192,7 +192,7 @@ for select TIMESTMP, SRCID, COMMENT, ALARM,
             suspend;
         end
 
-        if(resCount = (:elemcount))   then
+        if(elemcount > 0 AND resCount = (:elemcount))   then
         begin
         exit;
         end
