@@ -72,9 +72,11 @@ public class PlateDirectionMigration
             // The column, its position and the index are committed together in one transaction.
             using var fbTransaction = connection.BeginTransaction();
             fCommand.Transaction = fbTransaction;
-            using var dbDataReader = fCommand.ExecuteReader();
+            bool directionExists;
+            using (var dbDataReader = fCommand.ExecuteReader())
+                directionExists = dbDataReader.Read();
             // An existing DIRECTION field means the table is already migrated.
-            if (dbDataReader.Read()) return true;
+            if (directionExists) return true;
             LoggerFactory.GetLogger("ErrorAutoVPRS").LogDebug("Начали добавлять в таблицу новое поле: Direction");
             fCommand.CommandText = "ALTER TABLE plates add direction integer";
             fCommand.ExecuteNonQuery();
