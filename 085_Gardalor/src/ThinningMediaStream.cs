@@ -28,6 +28,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
         _archiveInfo = listData;
         _archiveSource = orchestrator;
         _seekVideoIFrame = seekVideoIFrameOnBosun;
+        _lastReadTime = playPosition;
         
         // Only layers with a known minimum index date take part; if none has one, the constructor
         // throws.
@@ -162,7 +163,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
         ReadParameters readParams)
     {
         // Each chunk is checked against the layer that should cover its start time; the first
-        // rejected chunk reopens the stream at that layer's start, and the rest of the batch is
+        // rejected chunk reopens the stream in that layer at the chunk's time, and the rest of the batch is
         // dropped.
         foreach (var currentItem in dataList)
         {
@@ -172,7 +173,7 @@ internal class ThinningMediaStream : IMediaStreamBase<MediaChunkWithDependencies
             {
                 OpenStream(
                     compareStorage.Segment,
-                    compareStorage.Timestamp,
+                    readSpan,
                     SearchTypes.CurrentKeyFrame);
                 return;
             }
