@@ -56,7 +56,7 @@ public class ThinningPlan
             thinningsSettings.Layer1.MinDeepnessInDays,
             thinningsSettings.Layer1.MaxDeepnessInDays);
         var layer1PrecessingDescription = new ThinningLayer(
-            layerEnabled: true,
+            layerEnabled: thinningsSettings.Layer1.LayerEnabled == true,
             layerNumber: 1,
             requiredFps: thinningsSettings.Layer1.RequiredFps);
         result.AddRule(
