@@ -29,7 +29,7 @@ public class ThinningPlan
         var nullFps = ThinningLayer.Disabled;
         // When layer 1 is on, full-rate video covers only up to layer 1's max depth; older video
         // belongs to the thinned layers.
-        var mainSpan = new Point2D(s.Layer1.LayerEnabled ? s.Layer1.MaxDeepnessInDays : chDef.ArchiveMinDeepnessInDays, chDef.ArchiveMaxDeepnessInDays);
+        var mainSpan = new Point2D(s != null && s.Layer1.LayerEnabled ? s.Layer1.MaxDeepnessInDays : chDef.ArchiveMinDeepnessInDays, chDef.ArchiveMaxDeepnessInDays);
         var mainRule = new ThinningRule(nullFps, mainSpan);
         result.AddRule(mainRule);
 
@@ -37,7 +37,7 @@ public class ThinningPlan
         // exactly one rule.
         if (disabledFeaturesInfo.IsArchivingThinningDisabled()) return result;
 
-        if (s.Layer1.LayerEnabled)
+        if (s != null && s.Layer1.LayerEnabled)
         {
             var layer = s.Layer1;
             var fps = new ThinningLayer(true, 1, layer.RequiredFps);
