@@ -8,13 +8,13 @@ class ConfigRuleProvider : IThinningRuleProvider
     }
 
     /// <summary>
-    /// The result of TryGetRecordItem is ignored, so a missing record leaves b at its default and
-    /// b.Layer is read anyway.
+    /// A drive with no record in the index gets the disabled layer.
     /// </summary>
     public ThinningLayer FindEntry(ArchiveDrive a)
     {
         ActualChannelDef b;
-        _recordIndex.TryGetRecordItem(a, out b);
+        if (!_recordIndex.TryGetRecordItem(a, out b) || b == null)
+            return ThinningLayer.Disabled;
         return b.Layer;
     }
 }
