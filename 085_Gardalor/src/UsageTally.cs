@@ -28,14 +28,14 @@ class UsageTally
     }
 
     /// <summary>
-    /// The enumerator is handed out after the lock is released, so an AddBytes during enumeration
-    /// makes it throw InvalidOperationException.
+    /// The enumerator walks a copy taken under the lock, so an AddBytes during enumeration
+    /// does not affect it.
     /// </summary>
     public Dictionary<ChunkStartKey, long>.Enumerator GetEntries()
     {
         lock (syncRoot)
         {
-            return bytesByChunk.GetEnumerator();
+            return new Dictionary<ChunkStartKey, long>(bytesByChunk).GetEnumerator();
         }
     }
     public bool TryGetBytes(ChunkStartKey chunkStartTime, out long chunkSizeInBytes)
