@@ -327,16 +327,15 @@ internal class GbakFileHandler : FileHandlerBase
         int level = GetNBackupLevel(dbFile) + 1;
         string destinationPath = dbFile.GetPath();
         var builder = new StringBuilder();
-        builder.Append("-U SYSDBA -P masterkey ");
         builder.Append(
                 $"-B {level} \"{dbFile.SourceFile}\" \"{destinationPath}\"");
         logger.LogDebug($"Сформированы параметры бэкапа: {builder}");
+        builder.Insert(0, CredentialArgs());
         return builder.ToString();
     }
     private string ParamsForRestoreCommand(IDatabaseFile dbFile)
     {
         var builder = new StringBuilder();
-        builder.Append("-U SYSDBA -P masterkey ");
         builder.Append($"-R \"{dbFile.DestinationFile}\" ");
         var backupFiles = dbFile.GetPendingFiles();
         // Shorter names come first, and equal lengths are ordered case-insensitively, so "a.1"
@@ -347,15 +346,20 @@ internal class GbakFileHandler : FileHandlerBase
             builder.Append($"\"{backupFile}\" ");
         }
         logger.LogDebug($"Сформированы параметры восстановления: {builder}");
+        builder.Insert(0, CredentialArgs());
         return builder.ToString();
     }
     private string ParamsForUnlockCommand(IDatabaseFile dbFile)
     {
         var builder = new StringBuilder();
-        builder.Append("-U SYSDBA -P masterkey ");
         builder.Append($"-N \"{dbFile.SourceFile}\" ");
         logger.LogDebug($"Сформированы параметры разблокировки: {builder}");
+        builder.Insert(0, CredentialArgs());
         return builder.ToString();
+    }
+    private string CredentialArgs()
+    {
+        return $"-U \"{archiveConfig.FirebirdConfig.User}\" -P \"{archiveConfig.FirebirdConfig.Password}\" ";
     }
     private string ParamsForFixateCommand(IDatabaseFile dbFile)
     {
@@ -391,13 +395,15 @@ internal class GbakFileHandler : FileHandlerBase
         {
             process.StartInfo = processStartInfo;
             process.Start();
+            var outputTask = process.StandardOutput.ReadToEndAsync();
+            var errorTask = process.StandardError.ReadToEndAsync();
             WaitForProcessExit(process, timeout);
-            // A nonzero exit throws with both captured streams. Output is read only after exit, so
-            // a child that fills a redirected pipe can block before it finishes.
+            // A nonzero exit throws with both captured streams. Both streams are drained while the
+            // process runs, so a full redirected pipe does not block the child.
             if (process.ExitCode != 0)
             {
                 throw new FirebirdException($"Process exited with error. ExitCode:{process.ExitCode}",
-                        process.StandardOutput.ReadToEnd(), process.StandardError.ReadToEnd());
+                        outputTask.Result, errorTask.Result);
             }
         }
     }
@@ -411,6 +417,14 @@ internal class GbakFileHandler : FileHandlerBase
         }
         if (!process.WaitForExit(timeout))
         {
+            try
+            {
+                process.Kill();
+            }
+            catch (Exception e)
+            {
+                logger.LogDebug($"Не удалось завершить процесс: {e.Message}");
+            }
             throw new TimeoutException($"Не удалось выполнить процесс за указанное время {timeout} мс.");
         }
     }
