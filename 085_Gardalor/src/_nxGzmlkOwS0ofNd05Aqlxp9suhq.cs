@@ -236,6 +236,11 @@ internal class IndexlessFileRecovery
         catch (Exception ex)
         {
             ArchiveLogs.ErrorLogger.LogInfoException(ex, "Не смогли восстановить файл без индекса.");
+            if (handle != IntPtr.Zero)
+            {
+                ArchiveRecord.FreeNative(handle);
+                handle = IntPtr.Zero;
+            }
             return false;
         }
     }
