@@ -30,6 +30,12 @@ namespace ActivityMonitoring.Client
         [Obsolete]
         public ParameterWithChangeHandler<bool> ShowAnalystResult;
 
+        [OnDeserializing]
+        private void OnDeserializingMethod(System.Runtime.Serialization.StreamingContext context)
+        {
+            _isShowAnalystResult = true;
+        }
+
         /// <summary>
         /// Moves a value from the obsolete field into the new flag, then drops it so it is not
         /// written again.
