@@ -61,7 +61,7 @@ public class MoDbStorageManager
 			}
 
 			{
-				DateTime threshold = GetLatestFirstFrameTime();
+				DateTime threshold = GetEarliestFirstFrameTime();
 				_lastFlushTime = now;
 				// Blocks the caller under the lock for up to 60 seconds; if cleanup takes longer,
 				// the wait ends but the task keeps running.
@@ -74,23 +74,23 @@ public class MoDbStorageManager
 	}
 
 	/// <summary>
-	/// Returns the latest of the cameras' earliest archived frames, so only data older than every
+	/// Returns the earliest of the cameras' earliest archived frames, so only data older than every
 	/// camera's archive start is removed. Returns DateTime.MinValue when no camera reports a frame.
 	/// </summary>
-	private DateTime GetLatestFirstFrameTime()
+	private DateTime GetEarliestFirstFrameTime()
 	{
-		var timeStamp = DateTime.MinValue;
+		DateTime? timeStamp = null;
 		foreach (var cameraId in _cameraIds)
 		{
 			_eventsReader.FindVideoFrameNearest(cameraId, DateTime.MinValue, out _, out _, out _, out _, out _,
 				out DateTime? firstFrameTs, FrameSearchDirection.Next);
-			if (firstFrameTs != null && firstFrameTs > timeStamp)
+			if (firstFrameTs != null && (timeStamp == null || firstFrameTs < timeStamp))
 			{
 				timeStamp = firstFrameTs.Value;
 			}
 		}
 
-		return timeStamp;
+		return timeStamp ?? DateTime.MinValue;
 	}
 
 	private readonly object _syncRoot = new object();
