@@ -311,9 +311,9 @@ public class CrossCameraSearchCoordinator
 
         while (true)
         {
-            // This check runs before dequeuing, so once every server is finished the remaining
-            // queued objects are not published.
-            if (AllSearchesFinished())
+            // This check runs before dequeuing, so completion is reported only once every server
+            // is finished and no queued objects remain.
+            if (AllSearchesFinished() && _channelQueues.Values.All(q => q.Count == 0))
             {
                 NotifyFinished();
                 break;
@@ -359,7 +359,7 @@ public class CrossCameraSearchCoordinator
             _servers = null;
         }
 
-        while (((DataQueueBase<DataWithReqId>) _incomingQueue).Count != 0) _ = (FramePartWithReqId)_incomingQueue.Dequeue();
+        while (((DataQueueBase<DataWithReqId>) _incomingQueue).Count != 0) _ = _incomingQueue.Dequeue();
 
         _receivedNewObject = null;
         _searchFinishedCallback = null;
