@@ -66,8 +66,9 @@ class DatabaseInitializer
 
             return true;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            PluginContext.LogManager?.LogException(ex, string.Empty);
             return false;
         }
     }
