@@ -101,10 +101,10 @@ public class MotionIndexSelector : IIndexator
                 }
             }
 
-            // When this holds, every manual index is added a second time, so the result can hold
-            // duplicates.
+            // When this holds, the manual indexes are collected afresh, so each appears once.
             if (anyManualPatternsExist && unavailableIndexesAutoPatterns.Count <= IndexatedPatternsOffsetCount)
             {
+                resultIndexes.Clear();
                 foreach (IndexatorPattern manualPattern in unavailableIndexesManualPatterns)
                 {
                     MotionObjectIndex manualIndex = manualPattern.GetDeserializedIndex() as MotionObjectIndex;
@@ -141,7 +141,7 @@ public class MotionIndexSelector : IIndexator
                 CreateClusters(templateIndex, availableIndexes, 3, bestClusters);
             // A fitness above the template score triggers a second, greedy seeded pass. Both
             // passes append to the same list, so results of both are kept.
-            if (firstClusterFitness > templateIndex.ObjectIndex.Score)
+            if (templateIndex.ObjectIndex != null && firstClusterFitness > templateIndex.ObjectIndex.Score)
             {
                 // Iterations are one per six indexed patterns, capped at 10; e.g. 20 patterns give
                 // 3.
@@ -196,9 +196,8 @@ public class MotionIndexSelector : IIndexator
 
         for (int i = 0; i < numberOfObjects; i++)
         {
-            // This reads the score before the null check below, so a null object index at i throws
-            // here.
-            var sensitivity = mcindexes[i].Score;
+            // A null object index at i takes the first readable index's score.
+            var sensitivity = mcindexes[i]?.Score ?? mcindexes.FirstOrDefault(x => x != null)?.Score ?? 0;
             distanceMatr[i, i] = 0;
             for (int j = i + 1; j < numberOfObjects; j++)
             {
@@ -343,8 +342,8 @@ internal static class KMedoidsClustering
             }
         }
 
-        // Drops the smallest cluster each round by setting its medoid to -1. Entries at or below 0
-        // are skipped, so index 0 is never picked as smallest.
+        // Drops the smallest cluster each round by setting its medoid to -1. Entries of -1
+        // are skipped.
         for (byte addMisses = 0; addMisses < iteratinonsMissed; addMisses++)
         {
             if (mclustersindex == -1)
@@ -358,7 +357,7 @@ internal static class KMedoidsClustering
 
             for (int i = 0; i < numberOfClusters; i++)
             {
-                if (bestClusterMapping[i] <= 0)
+                if (bestClusterMapping[i] < 0)
                 {
                     continue;
                 }
@@ -389,8 +388,8 @@ internal static class KMedoidsClustering
     public static double ClusterFromRandomMedoids(int numberOfIndexes, int numberOfClusters,
         double[,] distanceMatrix, out int[] clusters, double muxSensitivity)
     {
-        // With no more indexes than clusters, each index is its own medoid and empty slots point
-        // at index 0.
+        // With no more indexes than clusters, each index is its own medoid and empty slots hold
+        // -1.
         if (numberOfIndexes <= numberOfClusters)
         {
             clusters = new int[numberOfClusters];
@@ -401,7 +400,7 @@ internal static class KMedoidsClustering
 
             for (int i = numberOfIndexes; i < numberOfClusters; i++)
             {
-                clusters[i] = 0;
+                clusters[i] = -1;
             }
 
             return 0;
@@ -502,9 +501,9 @@ internal static class KMedoidsClustering
         List<int> selectedClusters = new List<int>();
         for (int i = 0; i < candidates.Length; i++)
         {
-            // Drops the -1 medoids, and index 0 too, so the result can be shorter than the cluster
+            // Drops the -1 medoids, so the result can be shorter than the cluster
             // count.
-            if (candidates[i] > 0)
+            if (candidates[i] >= 0)
             {
                 selectedClusters.Add(candidates[i]);
             }
