@@ -29,8 +29,7 @@ internal static class PatternMatcher
         GetPredictedBox(history, current.Time, out var predictedBox, out var historySpan);
         // The gap check uses only the last pattern; over 10 s always fails regardless of position.
         var timeDifference = (float)(current.Time - lastPattern.Time).TotalMilliseconds;
-        // Shrinks every bound toward the origin as the gap grows relative to the span of recent
-        // history.
+        // Narrows the margin as the gap shrinks relative to the span of recent history.
         var scale = timeDifference / (timeDifference + historySpan);
         if (timeDifference > 10000)
         {
@@ -40,14 +39,14 @@ internal static class PatternMatcher
         // vertically.
         var adjustX = Multiplier * timeDifference;
         var adjustY = MultiplierSmall * timeDifference;
-        var left = (predictedBox.Left + adjustX) * scale;
-        var right = (predictedBox.Right + adjustX) * scale;
-        var top = (predictedBox.Top + adjustY) * scale;
-        var bottom = (predictedBox.Bottom + adjustY) * scale;
-        var negativeLeft = (predictedBox.Left - adjustX) * scale;
-        var negativeRight = (predictedBox.Right - adjustX) * scale;
-        var negativeTop = (predictedBox.Top - adjustY) * scale;
-        var negativeBottom = (predictedBox.Bottom - adjustY) * scale;
+        var left = predictedBox.Left + adjustX * scale;
+        var right = predictedBox.Right + adjustX * scale;
+        var top = predictedBox.Top + adjustY * scale;
+        var bottom = predictedBox.Bottom + adjustY * scale;
+        var negativeLeft = predictedBox.Left - adjustX * scale;
+        var negativeRight = predictedBox.Right - adjustX * scale;
+        var negativeTop = predictedBox.Top - adjustY * scale;
+        var negativeBottom = predictedBox.Bottom - adjustY * scale;
         var negativeRectangle = new System.Drawing.RectangleF(negativeLeft, negativeTop, negativeRight - negativeLeft, negativeBottom - negativeTop);
         var positiveRectangle = new System.Drawing.RectangleF(left, top, right - left, bottom - top);
         if (!IsBoxWithinBounds(negativeRectangle, positiveRectangle, currentBox, XCenterDelta, YDelta))
@@ -89,7 +88,8 @@ internal static class PatternMatcher
     }
     private static bool IsValueWithinBounds(double lowerBound, double upperBound, double scalingRatio, double actualValue)
     {
-        return actualValue >= lowerBound && actualValue <= upperBound;
+        var margin = (upperBound - lowerBound) * scalingRatio;
+        return actualValue >= lowerBound - margin && actualValue <= upperBound + margin;
     }
 
     /// <summary>
