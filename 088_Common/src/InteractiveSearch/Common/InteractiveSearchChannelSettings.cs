@@ -98,7 +98,7 @@ public class InteractiveSearchChannelSettings : IChannelSettings
         _minObjY = settings.MinObjY;
         _maxObjY = settings.MaxObjY;
         // The zone is rebuilt from the source map instead of sharing the source's zone instance.
-        _detectionZone = new ZoneBase(settings.DetectionZone.Map);
+        _detectionZone = settings.DetectionZone != null ? new ZoneBase(settings.DetectionZone.Map) : null!;
         _isIndexerEnabled = settings.IsIndexing;
         _objectClasses = settings.DetectionClasses;
     }
