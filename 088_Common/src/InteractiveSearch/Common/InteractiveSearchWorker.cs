@@ -257,7 +257,15 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
 
             // The next page starts at the latest time in this page, so objects at exactly that
             // time may come back again.
-            prevTimestamp = movingObjects.Max(obj => obj.timestmp);
+            DateTime pageMaxTimestamp = movingObjects.Max(obj => obj.timestmp);
+            if (pageMaxTimestamp <= prevTimestamp)
+            {
+                // Страница не продвинулась по времени
+                break;
+            }
+
+            DateTime pageFromTimestamp = prevTimestamp;
+            prevTimestamp = pageMaxTimestamp;
 
             //поиск заново с временем последнего найденного объекта
             searchParams.ChannelParams[0] = new InteractiveSearchChannelParams
@@ -270,7 +278,7 @@ public class InteractiveSearchWorker : BufferHelper<ArchiveFramePartResult>
             searchParams.fromTime = prevTimestamp;
 
             // Only motion objects close to some tracker object are kept.
-            result.AddRange(SearchHelpers.FilterLinksByProximity(movingObjects, trackerObjects));
+            result.AddRange(SearchHelpers.FilterLinksByProximity(movingObjects.Where(obj => obj.timestmp > pageFromTimestamp).ToList(), trackerObjects));
         }
 
         searchParams.ChannelParams[0] = currentSearchParams;
