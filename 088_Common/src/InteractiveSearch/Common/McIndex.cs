@@ -195,7 +195,7 @@ public class McIndex : MotionObjectIndex, IPlugin
             bool anyMatch = false;
             foreach (MotionObjectIndex patternIndex in indexatorParams.DeserializedPatternIndexes)
             {
-                bool isSimilar = ObjectIndex!.Compare(((McIndex)patternIndex).ObjectIndex!, out _);
+                bool isSimilar = ObjectIndex != null && ObjectIndex.Compare(((McIndex)patternIndex).ObjectIndex!, out _);
 
                 if (isSimilar)
                 {
@@ -211,6 +211,11 @@ public class McIndex : MotionObjectIndex, IPlugin
 
             // Возвращаем, что все-найденные похожи
             return indexatorParams.GetSimilarCountToAcceptForIndexator();
+        }
+
+        if (ObjectIndex == null && patterns.Count > 0)
+        {
+            return 0;
         }
 
         int similarCount = 0;
