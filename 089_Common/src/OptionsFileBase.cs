@@ -78,8 +78,11 @@ public abstract class OptionsFileBase
 				Directory.CreateDirectory(folder);
 			}
 			File.Move(path2, path);
-			// Removes the whole old folder, including any other files left in it.
-			Directory.Delete(oldFolder, recursive: true);
+			// Removes the old folder once no other files are left in it.
+			if (Directory.GetFileSystemEntries(oldFolder).Length == 0)
+			{
+				Directory.Delete(oldFolder, recursive: false);
+			}
 		}
 		catch (Exception ex)
 		{
