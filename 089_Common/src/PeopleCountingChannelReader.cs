@@ -109,7 +109,7 @@ sealed class PeopleCountingChannelReader
             // When the first event in the step is also the only reading taken (no earlier counter
             // value), its full totals cannot be trusted as a delta, so each side is capped at 1;
             // otherwise the step counts from the first reading in the step to the last.
-            if (ev2 != evBeg)
+            if (ev2.EventTime != evBeg.EventTime)
             {
                 inCount = ev2.InCount - evBeg.InCount;
                 outCount = ev2.OutCount - evBeg.OutCount;
