@@ -129,7 +129,7 @@ public class PeopleCountingFileManager
       if (IsFileForPeriod(fileName, saveTime))
       {
         _logger.LogInfo($"lastTimeSavedFile:{saveTime} Найден существующий файл с именем {fileName}");
-        return Path.Combine(_pathToSavedPcData, fileName);
+        return Path.Combine(_pathToSavedPcData, Path.GetFileName(fileName));
       }
       
     }
