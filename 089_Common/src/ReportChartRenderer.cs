@@ -78,6 +78,7 @@ sealed class ReportChartRenderer
 			var backgroundBrush = new SolidBrush(Color.White);
 			var backgroundRect = new Rectangle(0, 0, size.Width, size.Height);
 			graphics.FillRectangle(backgroundBrush, backgroundRect);
+			backgroundBrush.Dispose();
 
 			var intervalsCount = data.Intervals.Count;
 			// Plot width is the bitmap width minus HorOffset on each side (2 × 50 = 100). Example:
@@ -148,6 +149,9 @@ sealed class ReportChartRenderer
 
 		graphics.FillRectangle(exitSeriesBrush, new Rectangle(5, intervalNameOffset + 5, 20, LegendRectSize));
 		graphics.DrawString($"{Strings.Plugins.PeopleCounting.GUI.Report.ExitSeries}", _titleFont, Brushes.Black, 30, intervalNameOffset);
+
+		enterSeriesBrush.Dispose();
+		exitSeriesBrush.Dispose();
 	}
 
 	private void DrawIntervalValues(Size reportSize, IReadOnlyList<CountBucket> intervalsData, PeopleCountingScheduledReportSettings peopleCountingReportSettings, Graphics graphics)
@@ -166,6 +170,8 @@ sealed class ReportChartRenderer
 
 	private void DrawBars(Size reportSize, IReadOnlyList<CountBucket> intervalsData, PeopleCountingScheduledReportSettings peopleCountingReportSettings, Graphics graphics, bool useMargin)
 	{
+		if (intervalsData.Count == 0) return;
+
 		var width = reportSize.Width;
 		var height = reportSize.Height;
 		// Gap between neighbouring pairs is a quarter of the bar width, at least 1 px, split
@@ -241,6 +247,9 @@ sealed class ReportChartRenderer
 			graphics.DrawString(value2, _titleFont, Brushes.Black, currentBarOffset - (size.Width / 2), rectIn.Bottom + 7 + 14);
 			lastValue = value2;
 		}
+
+		backgroundBrush.Dispose();
+		forgroundBrush.Dispose();
 	}
 
 	private void DrawAxisArea(Size reportSize, PeopleCountingScheduledReportData data, Graphics graphics)
