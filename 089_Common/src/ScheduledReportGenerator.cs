@@ -20,6 +20,8 @@ public sealed class ScheduledReportGenerator
     readonly CsvReportGenerator _reportCsv;
     List<PeopleCountingScheduledReportData> _reportCachedData;
     IScheduledReportSettings _lastSettings;
+    Guid _lastChannelId;
+    IArchiveEventsReader _lastReader;
 
     public static ScheduledReportGenerator Instance => _instance.Value;
 
@@ -40,20 +42,22 @@ public sealed class ScheduledReportGenerator
     public async Task<IScheduledReportResult> GenerateReportAsync(IScheduledReportSettings reportSettings, IArchiveEventsReader archiveEventsReader, Guid channelId, CancellationToken token)
     {
         var reader = new PeopleCountingChannelReader(archiveEventsReader, channelId);
-        // The archive is re-read only when the settings differ from the last call; equal settings
-        // reuse the cached data even for a different channelId or reader.
-        if (!reportSettings.Equals(_lastSettings))
+        // The archive is re-read only when the settings, channelId or reader differ from the last call.
+        if (!reportSettings.Equals(_lastSettings) || channelId != _lastChannelId || !ReferenceEquals(archiveEventsReader, _lastReader))
         {
+            _lastSettings = null;
             _reportCachedData = await reader.ReadDataAsync(reportSettings, token);
         }
 
-        // A cancelled call throws here, before the settings are stored, so the next call still
-        // compares against the previous settings.
+        // A cancelled call throws here, before the settings are stored; if the data was re-read,
+        // the stored settings were cleared, so the next call reads again.
         token.ThrowIfCancellationRequested();
 
         // A copy is stored so later changes to the caller's settings object cannot make it compare
         // equal to the cached state.
         _lastSettings = new PeopleCountingScheduledReportSettings((PeopleCountingScheduledReportSettings)reportSettings);
+        _lastChannelId = channelId;
+        _lastReader = archiveEventsReader;
         var reportDescription = ReportTextBuilder.GetSummary(reportSettings, Strings.Tracker.Plugins.PCCountingPluginName);
         switch (reportSettings.ScheduledReportType)
         {
