@@ -32,8 +32,9 @@ internal class ScheduledReportWriter
         // reserve 2400 chars and the builder grows past that as needed.
         var reportText = new StringBuilder(CharsPerRecord * records.Count);
         var channels = archiveEventsReader.GetChannels(null);
-        // Find returns null when no channel has this id, so reading Name then throws.
-        var channelName = channels.Find(ch => ch.Id == channelId).Name;
+        // Find returns null when no channel has this id, so the name is left empty, as in the
+        // other report forms.
+        var channelName = channels.Find(ch => ch.Id == channelId)?.Name ?? string.Empty;
         BuildReportHeader(records, settings, reportText, channelName);
         BuildReportTable(records, reportText);
         return reportText.ToString();
