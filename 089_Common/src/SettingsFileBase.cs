@@ -100,8 +100,11 @@ public abstract class SettingsFileBase
             }
 
             File.Move( oldPath, newPath );
-            // Removes the whole old folder, including any other files left in it.
-            Directory.Delete( oldFolder, true );
+            // Removes the old folder only once nothing else is left in it.
+            if ( Directory.GetFileSystemEntries( oldFolder ).Length == 0 )
+            {
+                Directory.Delete( oldFolder, false );
+            }
         }
         catch ( Exception i )
         {
