@@ -89,9 +89,8 @@ public abstract class XmlHelper
     
     public static XmlNodeList GetChildNodesByPath(XmlDocument dc, string nodeName)
     {
-        // Searches under the document's first child, which must be the root element for the path
-        // to resolve.
-        XmlNode node = dc.FirstChild.SelectSingleNode(nodeName);
+        // Searches under the document's root element, skipping any XML declaration before it.
+        XmlNode node = dc.DocumentElement.SelectSingleNode(nodeName);
         if (node != null) return node.ChildNodes;
         return null;
     }
