@@ -23,10 +23,10 @@ internal class ArchiveFrameHandler : MessengerRequestProcessorBase {
 	protected override async Task<FrameWithDateDisposibleWrapper>
 		GetFrameAsync( MessengerRequestParameters parameters ) {
 		try {
-			// The requested time is treated as local time and turned into UTC using the base
-			// offset only, so daylight saving is not applied. For example, 12:00 at UTC+3 becomes
+			// The requested time is treated as local time and turned into UTC using the offset
+			// in effect at that time, so daylight saving is applied. For example, 12:00 at UTC+3 becomes
 			// 09:00 UTC.
-			DateTime frameTimeUtc = parameters.FrameTime - TimeZoneInfo.Local.BaseUtcOffset;
+			DateTime frameTimeUtc = parameters.FrameTime - TimeZoneInfo.Local.GetUtcOffset( parameters.FrameTime );
 			DecodingFrameSession frameSession = null;
 			DateTime frameTime = default( DateTime );
 
