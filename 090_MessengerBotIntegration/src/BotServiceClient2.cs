@@ -61,8 +61,9 @@ class BotServiceClient2 : IService, IHttpRequestSender
 
             return (HttpWebResponse)await httpWebRequest.GetResponseAsync();
         }
-        catch (UriFormatException)
+        catch (UriFormatException ex)
         {
+            this._logger.LogException((Exception)ex, string.Format("Invalid bot service request address {0}", (object)uri));
             return null;
         }
         catch (WebException ex)
