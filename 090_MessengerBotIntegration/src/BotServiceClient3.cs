@@ -5,6 +5,7 @@ using Gardalor.MessengerBotIntegration.Responses;
 using Gardalor.MessengerBotIntegrationDTO;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -297,13 +298,21 @@ internal class BotServiceClient3 : Gardalor.IService, BotServiceClient, IUserSer
     }
 
     /// <summary>
-    /// Reads the whole response body into a buffer sized from ContentLength and deserializes it as
+    /// Reads the whole response body into a buffer, sized from ContentLength when the server sends one, and deserializes it as
     /// JSON into T. The stream is disposed here, and the response is disposed by the caller.
     /// </summary>
     private static async Task<T> ReadResponseAsync<T>(HttpWebResponse response)
     {
         using (var stream = response.GetResponseStream())
         {
+            if (response.ContentLength < 0)
+            {
+                using (var memory = new MemoryStream())
+                {
+                    await stream.CopyToAsync(memory);
+                    return JsonSerializer.Deserialize<T>(Encoding.UTF8.GetString(memory.ToArray()));
+                }
+            }
             var buffer = new byte[response.ContentLength];
             var offset = 0;
             // Reads until ContentLength bytes have arrived, since one ReadAsync call may return
