@@ -81,10 +81,10 @@ public class BotUserService : IService, IBotUserStore
         var companyAccount = serviceSettings.CompanyAccount;
         var systemToken = serviceSettings.SystemToken;
         var resultInfo = await _botServiceClient.DeleteUserAsync(companyAccount, systemToken, botUser.Token);
-        // If nothing has loaded the list yet, _botUsers is null here and Remove throws even though
-        // the service already deleted the user.
+        // If nothing has loaded the list yet, _botUsers is null here and there is nothing to remove
+        // after the service deleted the user.
         if (resultInfo.GetResultStatus() == ResultStatus.Success)
-            _botUsers.Remove(botUser);
+            _botUsers?.Remove(botUser);
 
         return resultInfo;
     }
