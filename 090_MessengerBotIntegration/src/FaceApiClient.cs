@@ -341,7 +341,15 @@ internal class SmartAssistantFaceApiClient : IFacesClient
 	/// </summary>
 	private string GetErrorMessage(string content)
 	{
-		RestErrorDescription restErrorDescription = JsonConvert.DeserializeObject<RestErrorDescription>(content);
+		RestErrorDescription restErrorDescription;
+		try
+		{
+			restErrorDescription = JsonConvert.DeserializeObject<RestErrorDescription>(content);
+		}
+		catch (JsonException)
+		{
+			restErrorDescription = null;
+		}
 		if (restErrorDescription != null)
 		{
 			return restErrorDescription.ErrorMessage;
