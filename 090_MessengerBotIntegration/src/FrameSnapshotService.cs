@@ -129,7 +129,7 @@ internal class FrameSnapshotService : IService, IFaceImagePreparingService
 
         // For startIndex 0, count 256 and a 4-byte pattern, the last candidate start is 252, so
         // the match stays inside the searched window.
-        var lastStartIndex = count + startIndex - arrayPattern.Length;
+        var lastStartIndex = Math.Min(count + startIndex, arraySource.Length) - arrayPattern.Length;
 
         for (var jStart = startIndex; jStart <= lastStartIndex; jStart++)
         {
