@@ -81,13 +81,20 @@ public class KeepAliveManager : IService , IChannelSubscriptionService
 
 	private async Task KeepAliveAsync () 
 	{
-		await _client.StartAsync ();
+		try
+		{
+			await _client.StartAsync ();
+		}
+		catch (Exception)
+		{
+			// A failed restart is retried on the next timer tick.
+		}
 	}
 
 	/// <summary>
 	/// Timer callback runs on a thread-pool thread without taking _lock, so a restart can overlap
-	/// Enable or Disable; async void means an exception from StartAsync is not observed by any
-	/// caller.
+	/// Enable or Disable; a failed StartAsync is caught in KeepAliveAsync, so nothing escapes this
+	/// async void handler.
 	/// </summary>
 	private async void OnTimerElapsed (Object sender, ElapsedEventArgs e) => await KeepAliveAsync ();
 }
