@@ -51,6 +51,7 @@ internal class MessengerBotService : IService, IMessengerConfigChangeListener
             if (_isStarted) return;
             // Attached before connecting so a connection change raised during ConnectAsync also
             // triggers a configuration push.
+            _messengerBotConnection.IsConnectedChanged -= OnIsConnectedChanged;
             _messengerBotConnection.IsConnectedChanged += OnIsConnectedChanged;
             await _messengerBotConnection.ConnectAsync();
             _messengerBotChannelsMonitoring.Open();
@@ -102,7 +103,7 @@ internal class MessengerBotService : IService, IMessengerConfigChangeListener
                 await ResetSystemTokenAsync(_settings.SystemToken);
                 await ReconnectAsync();
             }
-            else if (isCompanyAccountChanged)
+            else if (isCompanyAccountChanged || _settings.IsBotServiceIntegrationDisabled)
             {
                 await ReconnectAsync();
             }
