@@ -30,9 +30,8 @@ internal class ServiceEndpoints : IEndpointSource, Gardalor.IService {
             if (!string.IsNullOrEmpty(m_botServiceUrl))
                 return m_botServiceUrl;
 
-            // File content is used as read, without trimming, so a trailing newline stays in the
-            // URL. An empty file gives an empty string, which is not cached, so the file is read
-            // again on every get.
+            // File content is trimmed before use. An empty file gives the default URL, which is
+            // cached like any other value.
             m_botServiceUrl = ReadServiceUrlFromFile(BotUrlFileName, DefaultBotUrl,
                 AppSettings.GetLogger("MessengerBotService"));
 
@@ -68,7 +67,9 @@ internal class ServiceEndpoints : IEndpointSource, Gardalor.IService {
                 System.IO.Path.Combine(path1, path))) {
             try {
                 serviceUrl = System.IO.File.ReadAllText(
-                    System.IO.Path.Combine(path1, path));
+                    System.IO.Path.Combine(path1, path)).Trim();
+                if (serviceUrl.Length == 0)
+                    serviceUrl = defaultValue;
             }
             catch (System.Exception ex) {
                 // A read failure keeps the default and logs it; a missing file gives the default
