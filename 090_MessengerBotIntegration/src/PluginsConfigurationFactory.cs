@@ -13,15 +13,16 @@ public static class PluginsConfigurationFactory {
 			PluginsConfigurationsCollection = new List<PluginInfo>()
 		};
         try {
-            // The query is lazy: Where, SelectMany and Distinct run when the collection is
-            // enumerated, so exceptions raised then escape this try block.
+            // The query is materialized here: Where, SelectMany and Distinct run inside
+            // this try block, so exceptions raised by them are caught below.
             var currentPlugins = commonConfig
                 .ChannelsConfig
                 .SecChannels
                 .Where(x => !x.IsDisabled)
                 .SelectMany(x => x.GetAvailableAnalystPlugins(x.Id))
                 .Distinct()
-                .Select(x => new PluginInfo { Id = x });
+                .Select(x => new PluginInfo { Id = x })
+                .ToList();
             pluginsConfiguration.PluginsConfigurationsCollection = currentPlugins;
         } catch (Exception e) {
             SmartAssistantLoggers.ServiceLogger.LogException(
