@@ -69,7 +69,12 @@ internal class QueueDataProvider : IQueueClient {
         return wrapper;
     }
 	private string GetErrorMessage(string responseBody) {
-		var errorDescription = JsonConvert.DeserializeObject<RestErrorDescription>(responseBody);
+		RestErrorDescription errorDescription;
+		try {
+			errorDescription = JsonConvert.DeserializeObject<RestErrorDescription>(responseBody);
+		} catch (JsonException) {
+			errorDescription = null;
+		}
 		// A body that deserializes to null, such as an empty body, is returned as raw text with an
 		// "ERROR: " prefix.
 		if (errorDescription == null) {
