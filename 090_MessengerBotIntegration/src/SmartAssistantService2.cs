@@ -129,6 +129,14 @@ internal class SmartAssistantService2 : IService, ISmartAssistantClient
                               { "ServerId", serverId.ToString() },
                               { "SystemToken", systemToken.ToString() }
                           };
+            if (this._connection != null)
+            {
+                this._connection.Closed -= this.Connection_Closed;
+                this._connection.Reconnected -= this.Connection_Reconnected;
+                this._connection.StateChanged -= this.Connection_StateChanged;
+                this._connection.Dispose();
+            }
+
             this._connection = new HubConnection(messengerIgServiceUrl, headers);
 
             this._hubProxy = this._connection.CreateHubProxy("SmartAssistantCommunicationHub");
