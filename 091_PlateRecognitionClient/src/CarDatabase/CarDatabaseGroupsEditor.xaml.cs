@@ -37,6 +37,8 @@ namespace PlateRecognition.Client.CarDatabase
                 {
                     // Cleared and refilled on every change so the list never keeps items that were
                     // deselected.
+                    if (_carDatabaseGroupsEditorVm == null)
+                        return;
                     _carDatabaseGroupsEditorVm.SelectedCarGroupList.Clear();
                     foreach (var item in (sender as StyledListView).SelectedItems)
                     {
