@@ -287,12 +287,11 @@ namespace PlateRecognition.Client.CarDatabase
 
             try
             {
-                // Each pass removes SelectedCarGroup's id. The loop ends only when
-                // SelectedCarGroupList becomes empty, which depends on the view updating that list
-                // after each removal.
-                while (SelectedCarGroupList.Count > 0)
+                // Each selected group is removed by its own id, taken from a snapshot of
+                // SelectedCarGroupList, so the view updating that list does not affect the pass.
+                foreach (var selectedGroup in SelectedCarGroupList.ToList())
                 {
-                    await DeleteGroupAsync(SelectedCarGroup.Id);
+                    await DeleteGroupAsync(selectedGroup.Id);
                 }
             }
             catch (Exception ex)
@@ -382,15 +381,15 @@ namespace PlateRecognition.Client.CarDatabase
                     return;
                 }
 
-                // The listed item is changed before the server call; if the update fails, the list
-                // keeps the new values while the server may keep the old ones.
+                await _plateDatabaseClientCache.UpdateGroupAsync(carGroup);
+
+                // The listed item is changed only after the server accepts the update; if the
+                // update fails, the list keeps the old values.
                 removedGroup.ArgbColor = SelectedCarGroup.ArgbColor;
                 removedGroup.IsAlarm = SelectedCarGroup.IsAlarm;
                 removedGroup.IsBarrierAccess = SelectedCarGroup.IsBarrierAccess;
                 removedGroup.Name = SelectedCarGroup.Name;
                 SelectedCarGroup = null;
-
-                await _plateDatabaseClientCache.UpdateGroupAsync(carGroup);
 
                 GroupsUpdated?.Invoke();
             }
