@@ -61,8 +61,7 @@ namespace PlateRecognition.Client.CarDatabase
 
         private void OnKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // Only the Ctrl keys set the flag, yet releasing any key clears it, so Ctrl+A followed
-            // by releasing A reports Ctrl as released.
+            // Only the Ctrl keys set the flag, and only releasing a Ctrl key clears it.
             if (e.Key == System.Windows.Input.Key.LeftCtrl || e.Key == System.Windows.Input.Key.RightCtrl)
             {
                 _carDatabaseVm.IsCtrlPressed = true;
@@ -71,7 +70,10 @@ namespace PlateRecognition.Client.CarDatabase
 
         private void OnKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            _carDatabaseVm.IsCtrlPressed = false;
+            if (e.Key == System.Windows.Input.Key.LeftCtrl || e.Key == System.Windows.Input.Key.RightCtrl)
+            {
+                _carDatabaseVm.IsCtrlPressed = false;
+            }
         }
     }
 }
