@@ -181,8 +181,8 @@ namespace PlateRecognition.Client.Common
                 Height = (plateEvent.B - plateEvent.T) * frameHeight + 20
             };
 
-            // Only the left and top edges are clamped; the width is not reduced after clamping, so
-            // the rectangle may extend past the right or bottom edge.
+            // The left and top edges are clamped to zero; the width and height are then reduced
+            // so that the rectangle does not extend past the right or bottom edge.
             if (rect.X < 0)
             {
                 rect.X = 0;
@@ -191,6 +191,16 @@ namespace PlateRecognition.Client.Common
             if (rect.Y < 0)
             {
                 rect.Y = 0;
+            }
+
+            if (rect.Right > frameWidth + margin.Left)
+            {
+                rect.Width = Math.Max(0, frameWidth + margin.Left - rect.X);
+            }
+
+            if (rect.Bottom > frameHeight + margin.Top)
+            {
+                rect.Height = Math.Max(0, frameHeight + margin.Top - rect.Y);
             }
             return rect;
         }
@@ -207,7 +217,7 @@ namespace PlateRecognition.Client.Common
 
             var renderTargetBitmap = new RenderTargetBitmap(
                 (int)(frameworkElement.ActualWidth + frameworkElement.Margin.Left),
-                (int)frameworkElement.ActualHeight,
+                (int)(frameworkElement.ActualHeight + frameworkElement.Margin.Top),
                 96d,
                 96d,
                 PixelFormats.Pbgra32);
