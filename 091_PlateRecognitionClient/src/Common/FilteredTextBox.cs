@@ -33,35 +33,36 @@ namespace PlateRecognition.Client.Common
         {
             base.OnPreviewTextInput(e);
 
-            // Convert.ToChar(string) throws unless the text is exactly one character long.
-            char ch = Convert.ToChar(e.Text);
-
-            switch (Type)
+            // One text input event may carry several characters, so each one is checked.
+            foreach (char ch in e.Text)
             {
-                case FilteredTextBoxType.Digits:
-                    if (!char.IsDigit(ch))
-                        e.Handled = true;
-                    break;
-                case FilteredTextBoxType.Letters:
-                    if (!char.IsLetter(ch))
-                        e.Handled = true;
-                    break;
-                case FilteredTextBoxType.Punctuation:
-                    if (!char.IsPunctuation(ch))
-                        e.Handled = true;
-                    break;
-                case FilteredTextBoxType.Symbol:
-                    if (!char.IsSymbol(ch))
-                        e.Handled = true;
-                    break;
-                case FilteredTextBoxType.Text:
-                    // Text allows letters, digits, whitespace and hyphen, for example "AB 12-3".
-                    if (!char.IsDigit(ch) && !char.IsLetter(ch) && !char.IsWhiteSpace(ch) && ch != '-')
-                        e.Handled = true;
-                    break;
-                // Any, the default, accepts everything.
-                case FilteredTextBoxType.Any:
-                    break;
+                switch (Type)
+                {
+                    case FilteredTextBoxType.Digits:
+                        if (!char.IsDigit(ch))
+                            e.Handled = true;
+                        break;
+                    case FilteredTextBoxType.Letters:
+                        if (!char.IsLetter(ch))
+                            e.Handled = true;
+                        break;
+                    case FilteredTextBoxType.Punctuation:
+                        if (!char.IsPunctuation(ch))
+                            e.Handled = true;
+                        break;
+                    case FilteredTextBoxType.Symbol:
+                        if (!char.IsSymbol(ch))
+                            e.Handled = true;
+                        break;
+                    case FilteredTextBoxType.Text:
+                        // Text allows letters, digits, whitespace and hyphen, for example "AB 12-3".
+                        if (!char.IsDigit(ch) && !char.IsLetter(ch) && !char.IsWhiteSpace(ch) && ch != '-')
+                            e.Handled = true;
+                        break;
+                    // Any, the default, accepts everything.
+                    case FilteredTextBoxType.Any:
+                        break;
+                }
             }
         }
     }
