@@ -340,6 +340,9 @@ namespace PlateRecognition.Client.Common
                         _calendar.SelectedDatesChanged += new EventHandler<SelectionChangedEventArgs>(calendar_SelectedDatesChanged);
                     }
                 }
+                // The calendar opens just below the text box, whose height is known only once it
+                // has been laid out.
+                _popUp.VerticalOffset = _textBox.ActualHeight;
                 _popUp.IsOpen = !_popUp.IsOpen;
             }
         }
@@ -388,6 +391,8 @@ namespace PlateRecognition.Client.Common
 
         private void calendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.AddedItems.Count == 0)
+                return;
             // Checked is set first so that InternalValue reads the stored value instead of
             // DateTime.MinValue.
             Checked = true;
@@ -397,7 +402,7 @@ namespace PlateRecognition.Client.Common
             // value is 1 March 14:30:15 gives 5 March 14:30:15.
             DateTime Date1 = new DateTime(selected.Year, selected.Month, selected.Day, InternalValue.Hour, InternalValue.Minute, InternalValue.Second, InternalValue.Kind);
             DateTime Date2 = new DateTime(InternalValue.Year, InternalValue.Month, InternalValue.Day, InternalValue.Hour, InternalValue.Minute, InternalValue.Second, InternalValue.Kind);
-            Value = Date1.AddTicks((Date2 - InternalValue).Ticks);
+            Value = Date1.AddTicks((InternalValue - Date2).Ticks);
             _blockManager.Render();
         }
         #endregion
