@@ -36,6 +36,7 @@ namespace PlateRecognition.Client.Common
         private bool _isInitialized;
         private bool _isCacheLoading;
         private bool _cacheLoadingCompleted;
+        private int _cacheVersion;
 
         private Task _autoUpdatingTask;
 
@@ -128,13 +129,19 @@ namespace PlateRecognition.Client.Common
         {
             PlateRecognitionCommon.Logger.LogInfo("Updating cache");
             // Both server calls finish before the semaphore is taken, so readers are not blocked
-            // by network latency. The lists are then swapped in as a whole.
+            // by network latency. The lists are then swapped in as a whole, unless a local edit
+            // was made while fetching.
+            var version = _cacheVersion;
             var groups = await _databaseRemoteProvider.GetGroupsAsync();
             var records = await _databaseRemoteProvider.GetRecordsAsync();
-            await _semaphore.WaitAsync();
-            _cachedGroups = groups;
             // ToDictionary throws on duplicate Ids, and the old cache is kept in that case.
-            _cachedRecords = records.ToDictionary(x => x.Id);
+            var recordsById = records.ToDictionary(x => x.Id);
+            await _semaphore.WaitAsync();
+            if (version == _cacheVersion)
+            {
+                _cachedGroups = groups;
+                _cachedRecords = recordsById;
+            }
             _semaphore.Release();
             PlateRecognitionCommon.Logger.LogInfo("Cache updated");
         }
@@ -145,6 +152,7 @@ namespace PlateRecognition.Client.Common
             await _databaseRemoteProvider.UpdateRecordAsync(carRecord);
             await _semaphore.WaitAsync();
             _cachedRecords[carRecord.Id] = carRecord;
+            _cacheVersion++;
             _semaphore.Release();
         }
 
@@ -153,6 +161,7 @@ namespace PlateRecognition.Client.Common
             await _databaseRemoteProvider.AddRecordAsync(carRecord);
             await _semaphore.WaitAsync();
             _cachedRecords[carRecord.Id] = carRecord;
+            _cacheVersion++;
             _semaphore.Release();
         }
 
@@ -161,6 +170,7 @@ namespace PlateRecognition.Client.Common
             await _databaseRemoteProvider.RemoveRecordAsync(carRecord);
             await _semaphore.WaitAsync();
             _cachedRecords.Remove(carRecord.Id);
+            _cacheVersion++;
             _semaphore.Release();
         }
 
@@ -168,6 +178,7 @@ namespace PlateRecognition.Client.Common
         {
             await _databaseRemoteProvider.UpdateGroupAsync(carGroup);
             await _semaphore.WaitAsync();
+            _cacheVersion++;
             // Remove then add acts as an upsert, so a group Id appears at most once; the edited
             // group moves to the end of the list.
             _cachedGroups.RemoveAll(CarGroup => CarGroup.Id == carGroup.Id);
@@ -179,6 +190,7 @@ namespace PlateRecognition.Client.Common
         {
             await _databaseRemoteProvider.AddGroupAsync(carGroup);
             await _semaphore.WaitAsync();
+            _cacheVersion++;
             _cachedGroups.RemoveAll(CarGroup => CarGroup.Id == carGroup.Id);
             _cachedGroups.Add(carGroup);
             _semaphore.Release();
@@ -188,6 +200,7 @@ namespace PlateRecognition.Client.Common
         {
             await _databaseRemoteProvider.RemoveGroupAsync(carGroup);
             await _semaphore.WaitAsync();
+            _cacheVersion++;
             _cachedGroups.RemoveAll(CarGroup => CarGroup.Id == carGroup.Id);
             _semaphore.Release();
         }
