@@ -93,7 +93,7 @@ namespace PlateRecognition.Client.Common
                 }
                 else
                 {
-                    weekDays = -7;
+                    weekDays = -6;
                 }
                 // The range ends at midnight on this week's Monday and starts seven days before
                 // it.
