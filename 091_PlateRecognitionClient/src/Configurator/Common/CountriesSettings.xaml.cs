@@ -200,8 +200,8 @@ namespace PlateRecognition.Client.Configurator.Common
                             SetCountry(curCountry);
                         }
                     }
-                    // Runs after all countries are added, because the target index of each move is
-                    // the key's position in _checkedCountries.
+                    // Runs after all countries are added, because each move places the next used
+                    // country in the key order of _checkedCountries.
                     SortUsedCountriesByPriority();
                     SortCountriesByName();
                     if (Countries.Items.Count > 0)
@@ -222,17 +222,16 @@ namespace PlateRecognition.Client.Configurator.Common
         /// </summary>
         private void SortUsedCountriesByPriority()
         {
-            // Moves each used country to its key's index in _checkedCountries. Example: keys
-            // "7","3" with list [3,7]: "7" moves from index 1 to 0, giving [7,3]. A key whose
-            // country was filtered out still counts in the index and can push a later move past
-            // the end of the list.
+            // Moves each used country to the next position in the key order of _checkedCountries.
+            // Example: keys "7","3" with list [3,7]: "7" moves from index 1 to 0, giving [7,3]. A
+            // key whose country was filtered out takes no position.
+            var newIndex = 0;
             foreach (var pair in _checkedCountries)
             {
                 foreach (var obj in _usedCountriesWithTemplates.Where(obj => obj.Country.Id == pair.Key))
                 {
                     var oldIndex = _usedCountriesWithTemplates.IndexOf(obj);
-                    var newIndex = _checkedCountries.Keys.ToList().IndexOf(pair.Key);
-                    _usedCountriesWithTemplates.Move(oldIndex, newIndex);
+                    _usedCountriesWithTemplates.Move(oldIndex, newIndex++);
                     break;
                 }
             }
@@ -316,7 +315,7 @@ namespace PlateRecognition.Client.Configurator.Common
                     {
                         _usedCountriesWithTemplates.Insert(targetIndex + 1, source);
                         _usedCountriesWithTemplates.RemoveAt(sourceIndex);
-                        UsedCountries.SelectedIndex = targetIndex + 1;
+                        UsedCountries.SelectedIndex = targetIndex;
                     }
                     else
                     {
