@@ -152,8 +152,8 @@ namespace PlateRecognition.Client.Configurator.Common
 
         /// <summary>
         /// This is async void because it handles a command. Exceptions are caught here because none
-        /// may leave an async void method. After a failure, CheckDbResult keeps the in-progress
-        /// text.
+        /// may leave an async void method. After a failure, CheckDbResult shows that the server is
+        /// not available.
         /// </summary>
         private async void CheckDbConnection(object o)
         {
@@ -164,6 +164,7 @@ namespace PlateRecognition.Client.Configurator.Common
             catch (Exception ex)
             {
                 PlateRecognitionCommon.Logger.LogException(ex, "Failed to connect to the firebird server.");
+                CheckDbResult = Strings.FaceRecognitionPlugin.SettingsWindow.ServerIsNotAvailable;
             }
         }
 
