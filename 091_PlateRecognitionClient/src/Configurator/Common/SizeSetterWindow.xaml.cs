@@ -188,14 +188,18 @@ namespace PlateRecognition.Client.Configurator.Common
             // 0.505 or 0.495.
             if (e.Delta > 0)
             {
-                _value.Height = _value.Height + _value.Height / 100;
-                _value.Width = _value.Width + _value.Width / 100;
+                _value.Height = Math.Min(_value.Height + _value.Height / 100, 1.0 - _value.Y);
+                _value.Width = Math.Min(_value.Width + _value.Width / 100, 1.0 - _value.X);
+                _rect = _value;
+                _rect.Scale(cdFrame.Width.Value, rdFrame.Height.Value);
                 Redraw();
             }
             else
             {
                 _value.Height = _value.Height - _value.Height / 100;
                 _value.Width = _value.Width - _value.Width / 100;
+                _rect = _value;
+                _rect.Scale(cdFrame.Width.Value, rdFrame.Height.Value);
                 Redraw();
             }
         }
