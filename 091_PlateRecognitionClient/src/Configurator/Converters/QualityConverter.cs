@@ -46,15 +46,15 @@ namespace PlateRecognition.Client.Configurator.Converters
             switch (quality)
             {
                 case DetectionQuality.Minimum:
-                    return 5;
+                    return 5u;
                 case DetectionQuality.Low:
-                    return 10;
+                    return 10u;
                 case DetectionQuality.Medium:
-                    return 25;
+                    return 25u;
                 case DetectionQuality.High:
-                    return 50;
+                    return 50u;
                 case DetectionQuality.Maximum:
-                    return 80;
+                    return 80u;
                 default:
                     throw new ArgumentException($"Unsupported Detection Quality: {quality}");
             }
