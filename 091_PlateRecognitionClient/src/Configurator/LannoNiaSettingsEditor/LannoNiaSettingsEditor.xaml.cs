@@ -624,6 +624,9 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
             if (fileChosen.GetValueOrDefault() == true)
             {
                 string filePath = dialog.FileName;
+                var previousChannelSettings = Settings.ChannelSettings?.CloneJson<LannoNiaChannelSettings>();
+                var previousCountries = CountriesWithTemplates.ToList();
+                var previousSelectedCountry = SelectedCountry;
                 try
                 {
                     // The file is applied to the current channel settings in place, and the
@@ -647,8 +650,14 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
                     Close();
                     McMessageBox.ShowInfo(this, WindowPluginSettings.SettingsImportSuccess);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    PlateRecognitionCommon.Logger.LogException(ex, "LannoNiaClient: Failed to import the settings file.");
+                    Settings.ChannelSettings = previousChannelSettings;
+                    CountriesWithTemplates = new ObservableCollection<CountryWithTemplates>(previousCountries);
+                    SelectedCountry = previousSelectedCountry;
+                    DataContext = null;
+                    DataContext = this;
                     McMessageBox.ShowInfo(this, WindowPluginSettings.SettingsImportError);
                 }
             }
