@@ -250,7 +250,9 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
                     {
                         if (ch.Name == "ChannelName")
                         {
-                            if (new Guid(ch.Attributes?.GetNamedItem("Value")?.Value.Split('_')[1]) == channelId)
+                            var parts = ch.Attributes?.GetNamedItem("Value")?.Value?.Split('_');
+                            Guid guid;
+                            if (parts != null && parts.Length > 1 && Guid.TryParse(parts[1], out guid) && guid == channelId)
                                 return node;
                         }
                     }
@@ -258,8 +260,8 @@ namespace PlateRecognition.Client.Configurator.LannoNiaSettingsEditor
             }
             catch (Exception)
             {
-                // Any malformed ChannelName stops the whole search and returns null, even if a
-                // later channel would have matched.
+                // A malformed ChannelName is skipped; any other error stops the search and
+                // returns null.
                 return null;
             }
             return null;
