@@ -178,8 +178,8 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
         }
 
         /// <summary>
-        /// If the cache has not finished loading, FilterGroups keeps the list it already had and
-        /// only the message is set.
+        /// If the cache has not finished loading, FilterGroups holds the saved groups, all checked,
+        /// and the message is set.
         /// </summary>
         private void InitializeGroups(IReadOnlyCollection<CarGroup> groups)
         {
@@ -188,6 +188,12 @@ namespace PlateRecognition.Client.Configurator.ScheduledReports
                 var filterGroupsVms = new ComboWithCheckBoxesItems<CarGroupComboWithCheckBoxesVm>();
                 if (!_carContext.ClientCache.CacheLoadingCompleted)
                 {
+                    foreach (CarGroup carGroup in groups)
+                    {
+                        filterGroupsVms.Add(new CarGroupComboWithCheckBoxesVm(carGroup, true, BrushColorIntConverterHelper.GetColorFromInt(carGroup.Color)));
+                    }
+
+                    FilterGroups = filterGroupsVms;
                     string name = GetPluginNameById(_analystId);
                     ValidationMessage = string.Format(Localization.Strings.FaceRecognitionPlugin.Reports.ScheduledReportGroupsError, name);
                     return;
