@@ -20,8 +20,9 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
             foreach (var autoTemplate in country.Templates)
             {
                 using (var ms = new MemoryStream(autoTemplate.TemplateImage))
+                using (var sourceImage = Image.FromStream(ms))
                 {
-                    var autoTemplateBitmpImage = BitmapImageUtils.BitmapToBitmapImage(Image.FromStream(ms));
+                    var autoTemplateBitmpImage = BitmapImageUtils.BitmapToBitmapImage(sourceImage);
                     var template = new AutoTemplate { TemplateNumber = autoTemplate.TemplateNumber, TemplateImage = autoTemplateBitmpImage };
                     AutoTemplates.Add(template);
                     // Subscribed per template so that checking any template selects the country
