@@ -23,10 +23,12 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor.DirectionEditor
         }
 
         /// <summary>
-        /// Returns the button's own direction as the new Dir.
+        /// Returns the button's own direction as the new Dir when the button is checked.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            if (!(value is bool && (bool)value))
+                return Binding.DoNothing;
             var dir = (VodiMotiondir)parameter;
             return dir;
         }
