@@ -184,7 +184,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 				}
 
 				countryWithTemplates.IsSelected = _checkedCountries
-					.Select(c => c.DllName).Contains(country.DllName);
+					.Any(c => string.Equals(c.DllName, country.DllName, StringComparison.OrdinalIgnoreCase));
 
 				countryWithTemplates.AreAllPropertiesValidChanged += ValidateCountriesTemplates;
 
