@@ -93,6 +93,14 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
             foreach (VitCountry country in allowedCountries)
                 SetCountry(country);
 
+            if (_checkedCountries != null)
+            {
+                List<CountriesWithTemplates> used = _usedCountriesWithTemplates
+                    .OrderBy(x => _checkedCountries.FindIndex(c => c.DllName == x.Country.DllName)).ToList();
+                for (int i = 0; i < used.Count; i++)
+                    _usedCountriesWithTemplates.Move(_usedCountriesWithTemplates.IndexOf(used[i]), i);
+            }
+
             SortCountriesByName();
 
             if (Countries.Items.Count > 0)
@@ -160,8 +168,8 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
                 foreach (AutoVPRSCountry country in _checkedCountries)
                     if (country.DllName == currentCountry.DllName)
                         selectedCountry = true;
-            // A country from the saved list goes to the used list in the order of
-            // allowedCountries, not the saved order.
+            // A country from the saved list goes to the used list; SetCountriesAndTemplates then
+            // restores the saved order.
             if (selectedCountry)
                 _usedCountriesWithTemplates.Add(country1);
             else
@@ -189,7 +197,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
                     {
                         _usedCountriesWithTemplates.Insert(targetIndex + 1, current);
                         _usedCountriesWithTemplates.RemoveAt(sourceIndex);
-                        UsedCountries.SelectedIndex = targetIndex + 1;
+                        UsedCountries.SelectedIndex = targetIndex;
                     }
                     else
                     {
