@@ -105,7 +105,7 @@ namespace PlateRecognition.Client.Configurator.VitSettingsEditor
 			set
 			{
 				this._selectedCountry = value;
-				this.Templates = this.SelectedCountry.AutoTemplates;
+				this.Templates = this.SelectedCountry?.AutoTemplates;
 				this.NotifyPropertyChanged("SelectedCountry");
 			}
 		}
