@@ -707,10 +707,10 @@ namespace PlateRecognition.Client.FileWindow
                 if (indForInsert >= 0)
                 {
                     var inserted = new ArchiveEvent(recordFromCache.PlateEvent, recordFromCache.ChannelId, Convert.ToInt32(recordFromCache.IsAlarm));
-                    // Making room shifts every event one slot toward the start of the array, so
-                    // the event at index 0 drops out and the array keeps its length. The cached
-                    // event then overwrites the slot at indForInsert.
-                    for (var i = 0; i < _curParams.ResultDetected.Events.Length - 1; i++)
+                    // Making room shifts the events before indForInsert one slot toward the start
+                    // of the array, so the event at index 0 drops out and the array keeps its
+                    // length. The cached event then overwrites the slot at indForInsert.
+                    for (var i = 0; i < indForInsert; i++)
                     {
                         _curParams.ResultDetected.Events[i] = _curParams.ResultDetected.Events[i + 1];
                     }
@@ -915,10 +915,10 @@ namespace PlateRecognition.Client.FileWindow
 
         private void ArchiveVideoViewer_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (_lvEvents.Count > 0)
+            if (_lvEvents.Count > 0 && LvRecords.SelectedIndex >= 0)
             {
                 var index = LvRecords.SelectedIndex;
-                // It is assumed here that SelectedIndex is valid whenever the list is not empty.
+                // Only a valid SelectedIndex reaches this point.
                 var tmpRecord = _lvEvents[index];
 
                 if (_curParams.UserChangedSelection || _curParams.NeedUpdateSelectedItemWhenPlateCame)
