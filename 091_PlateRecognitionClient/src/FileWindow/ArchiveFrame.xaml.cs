@@ -84,7 +84,7 @@ namespace PlateRecognition.Client.FileWindow
                 bool needSetNoFrame = true;
                 int targetWidht = 0;
                 int targetHeight = 0;
-                while (_workRun)
+                while (_workRun && _workThread == Thread.CurrentThread)
                 {
                     // Returns null when nothing arrives within 500 ms, which drives the NoFrame
                     // branch below.
@@ -199,7 +199,7 @@ namespace PlateRecognition.Client.FileWindow
             {
                 if (frameFound)
                 {
-                    if (width != 0 || height != 0 || stride != 0 || format == 0 || pixels != null)
+                    if (width != 0 && height != 0 && stride != 0 && pixels != null)
                     {
                         var sourceBitmap = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr24, null);
                         sourceBitmap.WritePixels(new Int32Rect(0, 0, width, height), pixels, stride, 0);
