@@ -94,8 +94,11 @@ namespace PlateRecognition.Client.FileWindow
 
         public void Dispose()
         {
-            // Not under the lock, so a concurrent add may interleave with clearing.
-            _cacheMembers.Clear();
+            // Under the lock, so a concurrent add cannot interleave with clearing.
+            lock (_cacheMembers)
+            {
+                _cacheMembers.Clear();
+            }
         }
     }
 }
