@@ -52,6 +52,7 @@ namespace PlateRecognition.Client.FileWindow
             {
                 PageSelector.RecordsPerPage = 50;
                 AutoVPRSPlugin.PluginConfig.Config.CatalogConfig.RecordsPerPage = PageSelector.RecordsPerPage;
+                _recordsPerPage = PageSelector.RecordsPerPage;
             }
             else
             {
