@@ -172,6 +172,10 @@ namespace PlateRecognition.Client.FileWindow
             Application.Current.Dispatcher.Invoke(SDKCommon.DefaultPluginDispatcherPriority, new Action(
                 delegate
                 {
+                    if (_isLocked)
+                    {
+                        return;
+                    }
                     LvMetaInfoEventRecord newRecord = null;
                     foreach (RawChannelInfo info in _attachedChannelsInfo)
                     {
