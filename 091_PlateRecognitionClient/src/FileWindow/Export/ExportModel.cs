@@ -196,7 +196,7 @@ namespace PlateRecognition.Client.FileWindow.Export
                                     }
                                     else if (curStartTime != null)
                                         percDone = (100 * (exportResult.TimeUtc - (DateTime)curStartTime).TotalSeconds /
-                                                    (_curFilter.EndTime - (DateTime)curStartTime).TotalSeconds);
+                                                    (_curFilter.EndTime.ToUniversalTime() - (DateTime)curStartTime).TotalSeconds);
                                     OnChangeProgressPercentValue(percDone);
                                 }
                                 catch (Exception ex)
@@ -231,6 +231,7 @@ namespace PlateRecognition.Client.FileWindow.Export
                                     OnChangeExportStatus(Strings.AutoVPRSPlugin.ExportControlMain.Ending + " " + loadedCnt);
                                 } catch (Exception ex)
                                 {
+                                    OnChangeExportStatus(Strings.AutoVPRSPlugin.ExportControlMain.ErrorMsg);
                                     PlateRecognitionCommon.Logger.LogException(ex, "fdfkmbfmkfjdufrfdj");
                                 }
                             });
@@ -278,6 +279,12 @@ namespace PlateRecognition.Client.FileWindow.Export
             catch (Exception exc)
             {
                 PlateRecognitionCommon.Logger.LogException(exc, "fdfgfdogkgkfkfk");
+                BeginInvokeIfRequired(() =>
+                {
+                    OnChangeExportStatus(Strings.AutoVPRSPlugin.ExportControlMain.ErrorMsg);
+                    OnExportIsFinished(true);
+                    OnSelectStopOrExitOption(Strings.AutoVPRSPlugin.ExportControlMain.CloseButton);
+                });
             }
         }
 
