@@ -202,6 +202,7 @@ internal class ExportViewModel : INotifyPropertyChanged
     private string _exportStatus;
     private bool _exportIsFinished;
     private DbFilter _curFilter;
+    private bool _modelEventsAttached;
     #endregion
 
     #region Methods
@@ -222,13 +223,17 @@ internal class ExportViewModel : INotifyPropertyChanged
             SelectStopOrExitOption = ExportControlMain.CloseButton;
             ExportIsClosed = Visibility.Visible;
             _model.SetOptions(parent, channelsMap, lvEvents, options);
-            // Each call adds another set of handlers to the model's events. Handlers from earlier
-            // calls stay attached, so one model event then updates these properties once per call.
-            _model.ExportIsFinished += (b) => { ExportIsFinished = b; };
-            _model.SelectStopOrExitOption += (s) => { SelectStopOrExitOption = s; };
-            _model.ExportIsClosed += (visibility) => { ExportIsClosed = visibility; };
-            _model.ChangeExportStatus += (s) => { ExportStatus = s; };
-            _model.ChangeProgressPercentValue += (d) => { ProgressPercentValue = d; };
+            // The handlers are attached to the model's events on the first call only, so one model
+            // event updates these properties once.
+            if (!_modelEventsAttached)
+            {
+                _modelEventsAttached = true;
+                _model.ExportIsFinished += (b) => { ExportIsFinished = b; };
+                _model.SelectStopOrExitOption += (s) => { SelectStopOrExitOption = s; };
+                _model.ExportIsClosed += (visibility) => { ExportIsClosed = visibility; };
+                _model.ChangeExportStatus += (s) => { ExportStatus = s; };
+                _model.ChangeProgressPercentValue += (d) => { ProgressPercentValue = d; };
+            }
             // Disabling and dimming the parent controls comes last. If an earlier step throws, the
             // panel may already be visible while the parents stay enabled.
             foreach (UIElement element in parent)
@@ -250,8 +255,8 @@ internal class ExportViewModel : INotifyPropertyChanged
     {
         var curFilter = CurFilter;
         // The command parameter must be an object array: the sender at index 0 and the hosting
-        // UserControl at index 1. Presets_Click writes through ref into the local copy only;
-        // CurFilter is not reassigned here.
+        // UserControl at index 1. The chosen preset sets the times on the filter object itself,
+        // which CurFilter and the model share; the reference is not replaced.
         Presets.Presets_Click(((object[])obj)[0], new RoutedEventArgs(), ref curFilter, (UserControl)((object[])obj)[1]);
     }
 
