@@ -264,8 +264,12 @@ namespace PlateRecognition.Client.FileWindow
             if (Filter == null)
                 return;
 
-            // This only ever turns selections on. Items already checked but absent from Filter
-            // stay checked.
+            // Every selection is cleared first and then rebuilt from Filter, so items absent from
+            // Filter end up unchecked.
+            foreach (var item in _groups)
+            {
+                item.IsSelected = false;
+            }
             foreach (var guid in Filter.Groups)
             {
                 foreach (var item in _groups)
@@ -276,6 +280,10 @@ namespace PlateRecognition.Client.FileWindow
             }
             CbGroups.SetText();
 
+            foreach (var item in _channels)
+            {
+                item.IsSelected = false;
+            }
             foreach (var guid in Filter.Channels)
             {
                 foreach (var item in _channels)
@@ -286,6 +294,10 @@ namespace PlateRecognition.Client.FileWindow
             }
             CbChannels.SetText();
 
+            foreach (var item in _directions)
+            {
+                item.IsSelected = false;
+            }
             foreach (var direction in Filter.Directions)
             {
                 foreach (var item in _directions)
