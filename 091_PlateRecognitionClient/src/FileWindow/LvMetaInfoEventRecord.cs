@@ -163,6 +163,7 @@ namespace PlateRecognition.Client.FileWindow
         {
             get
             {
+                if (RawChannel == null) return -2;
                 var settings = PlateRecognitionCommon.CurrentSettings(ChannelId);
                 var usingDirection = settings != null ? settings.PluginUseDirection : false;
 
@@ -301,6 +302,7 @@ namespace PlateRecognition.Client.FileWindow
                     else
                     {
                         sGroups = "-";
+                        BackgroundColor = null;
                     }
                     Groups = sGroups;
                 }
@@ -309,7 +311,7 @@ namespace PlateRecognition.Client.FileWindow
 
         /// <summary>
         /// Walks PlateTextFormat and takes the next plate character for each 'z', 'X' or 'x'. A
-        /// space follows the last 'z' or 'X' of a run, and '|' also adds a space. Example: format
+        /// space follows the last 'z' or 'X' of a run, and '|' adds a space unless one was just added. Example: format
         /// "XzzzXX|zz" with text "a123bc77" gives "A 123 BC 77". The plate text must have at least
         /// as many characters as the format has letters.
         /// </summary>
@@ -347,7 +349,7 @@ namespace PlateRecognition.Client.FileWindow
                         {
                             resultPlateString += char.ToUpper(plateString[j++]);
                         }
-                        if (plateTextFormat[i] == '|')
+                        if (plateTextFormat[i] == '|' && (i == 0 || (plateTextFormat[i - 1] != 'X' && plateTextFormat[i - 1] != 'z')))
                         {
                             resultPlateString += " ";
                         }
