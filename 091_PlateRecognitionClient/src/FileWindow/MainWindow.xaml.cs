@@ -131,7 +131,7 @@ namespace PlateRecognition.Client.FileWindow
 
             foreach (var channelInfo in PlateRecognitionCommon.ChannelsWithPlateRecognition)
             {
-                _attachedChannelsInfo.Add(channelInfo);
+                _attachedChannelsInfo.Remove(channelInfo);
                 PlateRecognitionCommon.HostToolSet.SetEventsHandler(_subscrId, channelInfo.Id, null);
             }
 
