@@ -58,8 +58,8 @@ namespace PlateRecognition.Client.ImportExport
             }
             catch (Exception exception)
             {
-                string errorMsg = Strings.AutoVPRSPlugin.CarCatalog.ExportErrorMsg;
-                PlateRecognitionCommon.Logger.LogException(exception, errorMsg);
+                Msg = Strings.AutoVPRSPlugin.CarCatalog.ExportErrorMsg;
+                PlateRecognitionCommon.Logger.LogException(exception, Msg);
                 return false;
             }
         }
