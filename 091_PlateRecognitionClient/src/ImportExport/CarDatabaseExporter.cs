@@ -59,8 +59,8 @@ namespace PlateRecognition.Client.ImportExport
             }
             catch (Exception ex)
             {
-                string msg = LocalizationStrings.AutoVPRSPlugin.CarCatalog.ExportErrorMsg;
-                PlateRecognitionCommon.Logger.LogException(ex, msg);
+                Msg = LocalizationStrings.AutoVPRSPlugin.CarCatalog.ExportErrorMsg;
+                PlateRecognitionCommon.Logger.LogException(ex, Msg);
             }
 
             return false;
