@@ -129,11 +129,12 @@ namespace PlateRecognition.Client.ImportExport
                 while (lineString != null)
                 {
                     var lineArray = lineString.Split(new []{';'});
-                    // A single line with fewer than 12 fields discards every record read so far
-                    // and stops, so a malformed file imports no records.
+                    // A single line with fewer than 12 fields discards every record and new group
+                    // read so far and stops, so a malformed file imports no records.
                     if (lineArray.Length < 12)
                     {
                         carCatalogRecords.Clear();
+                        carNewGroups.Clear();
                         break;
                     }
 
@@ -160,10 +161,9 @@ namespace PlateRecognition.Client.ImportExport
                         .Select(grName => new CarGroup(Guid.NewGuid(), grName, -1)).ToList();
                     carNewGroups.AddRange(allNewGroupsAdded);
                     allCarCatalogGroups.AddRange(allNewGroupsAdded);
-                    // Groups are then picked by exact name, so a name matched only through Like is
-                    // not attached.
+                    // Groups are then picked with the same Like match used above.
                     var carGroups =
-                        allCarCatalogGroups.Where(carCatalogGroup => carGroupNames.Contains(carCatalogGroup.Name)).ToList();
+                        allCarCatalogGroups.Where(carCatalogGroup => carGroupNames.Any(n => !String.IsNullOrEmpty(n) && carCatalogGroup.Like(n))).ToList();
 
                     // Columns 5 to 7 are appended to the comment separated by ", "; a leading
                     // separator left by an empty AdditionalInfo is removed, for example "", "x",
