@@ -124,6 +124,7 @@ namespace PlateRecognition.Client.Report
             // extrTime becomes the cut-off where every full source still has data; sources that
             // returned fewer than count are complete and do not move it.
             var extrTime = sortByDesc ? DateTime.MinValue : DateTime.MaxValue;
+            var hasMoreItems = false;
 
             try
             {
@@ -186,6 +187,7 @@ namespace PlateRecognition.Client.Report
                     // request.
                     if (eventsList.Count == count)
                     {
+                        hasMoreItems = true;
                         if (sortByDesc)
                         {
                             // A full page with no parsed items would make Last throw; the catch
@@ -234,9 +236,8 @@ namespace PlateRecognition.Client.Report
 
             NewItemsFromArchive?.Invoke(resList);
 
-            // Uses only the last pair's event count, so whether more items remain is judged from
-            // the last source alone.
-            if (eventsList.Count < count)
+            // More items remain if any source returned a full page.
+            if (!hasMoreItems)
                 EndOfItems?.Invoke(StatusOfArchiveRequest.NoItems);
             else
                 EndOfItems?.Invoke(StatusOfArchiveRequest.HasItems);
