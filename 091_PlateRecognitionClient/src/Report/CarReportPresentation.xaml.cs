@@ -61,7 +61,7 @@ namespace PlateRecognition.Client.Report
 		}
 
 		public static readonly DependencyProperty SelectedCarIsRecognizedProperty =
-			DependencyProperty.Register("SelectedCarIsRecognized", typeof(bool), typeof(CarReportPresentation), new PropertyMetadata(null));
+			DependencyProperty.Register("SelectedCarIsRecognized", typeof(bool), typeof(CarReportPresentation), new PropertyMetadata(false));
 
 		public bool? SelectedItemNotNull
 		{
