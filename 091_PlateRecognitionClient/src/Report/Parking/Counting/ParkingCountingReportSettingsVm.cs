@@ -248,13 +248,13 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 			List<CarRecord> recordsAsync;
 			try
 			{
-				// A failed cache read is logged and treated as an empty record list.
+				// A failed cache read is logged and passed on to the caller.
 				recordsAsync = await _carContext.ClientCache.GetRecordsAsync();
 			}
 			catch (Exception ex)
 			{
 				PlateRecognitionCommon.Logger.LogException(ex, "ReportSettings-searchCarByGroup");
-				recordsAsync = new List<CarRecord>();
+				throw;
 			}
 			foreach (CarRecord item in recordsAsync)
 			{
@@ -343,8 +343,8 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 		}
 
 		/// <summary>
-		/// The steps offered depend on the span. Minute is offered up to 60 minutes, Hour up to 12
-		/// hours, Day up to 2 days and Week up to 60 days, each from its own length upward. Month
+		/// The steps offered depend on the span. Minute is offered up to 60 minutes, Hour up to one
+		/// day, Day up to one week and Week up to 60 days, each from its own length upward. Month
 		/// is offered from its length upward. An end before the start gives a negative span, so
 		/// only Minute is offered.
 		/// </summary>
@@ -356,11 +356,11 @@ namespace PlateRecognition.Client.Report.Parking.Counting
 			{
 				ChartSteps.Add(ChartStep.Minute);
 			}
-			if (span >= ChartStep.Hour.ConvertToTimeSpan() && span <= TimeSpan.FromHours(12.0))
+			if (span >= ChartStep.Hour.ConvertToTimeSpan() && span <= ChartStep.Day.ConvertToTimeSpan())
 			{
 				ChartSteps.Add(ChartStep.Hour);
 			}
-			if (span >= ChartStep.Day.ConvertToTimeSpan() && span <= TimeSpan.FromDays(2.0))
+			if (span >= ChartStep.Day.ConvertToTimeSpan() && span <= ChartStep.Week.ConvertToTimeSpan())
 			{
 				ChartSteps.Add(ChartStep.Day);
 			}
