@@ -146,12 +146,12 @@ namespace PlateRecognition.Client.Report.Parking.Traffic
             IsEntryTimeReal = record.EntryTimeIsReal;
             IsExitTimeReal = record.ExitTimeIsReal;
             IsTotalTimeInZoneReal = record.IsTotalTimeSpentInZoneReal;
-            // The format shows only the hours component of the TimeSpan, so 90 minutes renders as
+            // The format shows the total hours of the TimeSpan, so 90 minutes renders as
             // "01:30:00".
-            AllowableTime = TimeSpan.FromMinutes(record.ZoneSettings.MaxAllowedTimeMinutes).ToString(@"hh\:mm\:ss");
-            TotalTimeInZone = record.TotalTimeSpentInZone.ToString(@"hh\:mm\:ss");
+            AllowableTime = FormatDuration(TimeSpan.FromMinutes(record.ZoneSettings.MaxAllowedTimeMinutes));
+            TotalTimeInZone = FormatDuration(record.TotalTimeSpentInZone);
             ParkingTimeExceeded = record.ParkingTimeExceeded;
-            TimeExceededValue = record.TimeExceededValue.ToString(@"hh\:mm\:ss");
+            TimeExceededValue = FormatDuration(record.TimeExceededValue);
             Zone = record.ZoneSettings;
             // Each group name goes on its own line. A record with no groups gives an empty string.
             GroupsString = string.Join(Environment.NewLine, record.Groups.Select(g => g.Name));
@@ -160,6 +160,12 @@ namespace PlateRecognition.Client.Report.Parking.Traffic
             OpenExitTimeCommand = new GUISDK.Controls.RelayCommand(o => OpenArchive(ExitTimeUtc));
             LoadPreviewCommand = new GUISDK.Controls.RelayCommand(o => LoadImagesAsync());
             UnloadPreviewCommand = new GUISDK.Controls.RelayCommand(o => UnloadImages());
+        }
+
+        private static string FormatDuration(TimeSpan value)
+        {
+            var duration = value.Duration();
+            return $"{(long)duration.TotalHours:00}:{duration.Minutes:00}:{duration.Seconds:00}";
         }
 
         private void OpenArchive(DateTime time)
