@@ -240,9 +240,8 @@ namespace PlateRecognition.Client.UnifiedSearch
                 }
 
                 do{
-                    // An exception inside one iteration is logged and the loop continues. The
-                    // condition is checked again on the same events, so the same event is retried
-                    // rather than skipped.
+                    // An exception inside one iteration is logged and the loop stops, so a
+                    // failing event is not retried over and over.
                     try
                     {
                         var iarchiveEvent = events.Events[0];
@@ -274,12 +273,13 @@ namespace PlateRecognition.Client.UnifiedSearch
                     catch (Exception ex)
                     {
                         PlateRecognitionCommon.Logger.LogException(ex, "Error in getting AutoSearchResult");
+                        break;
                     }
-                } while (events.Events.Length != 0);
+                } while (events.Events != null && events.Events.Length != 0);
 
                 // Leaving the loop through break keeps the last fetched event, so this reports
                 // false when a full page ended with more results possibly waiting.
-                lastEventReached = events.Events.Length == 0;
+                lastEventReached = events.Events == null || events.Events.Length == 0;
             }
             finally
             {
