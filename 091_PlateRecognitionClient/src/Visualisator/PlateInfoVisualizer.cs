@@ -446,13 +446,15 @@ namespace PlateRecognition.Client.Visualisator
                   }), SDKCommon.DefaultPluginDispatcherPriority);
                }
 
-               // Not reached if sending throws, which leaves _barrierOpenCommandHandled false so
-               // later clicks keep returning early.
-               _barrierOpenCommandHandled = true;
             }
             catch (Exception exception)
             {
                PlateRecognitionCommon.Logger.LogException(exception, "Ошибка при попытке открыть шлагбаум");
+            }
+            finally
+            {
+               // Set again whether or not sending succeeded, so later clicks are accepted.
+               _barrierOpenCommandHandled = true;
             }
 
          }));
@@ -490,13 +492,15 @@ namespace PlateRecognition.Client.Visualisator
                   }), SDKCommon.DefaultPluginDispatcherPriority);
                }
 
-               // Not reached if sending throws, which leaves _barrierCloseCommandHandled false so
-               // later clicks keep returning early.
-               _barrierCloseCommandHandled = true;
             }
             catch (Exception exception)
             {
                PlateRecognitionCommon.Logger.LogException(exception, "Ошибка при попытке закрыть шлагбаум");
+            }
+            finally
+            {
+               // Set again whether or not sending succeeded, so later clicks are accepted.
+               _barrierCloseCommandHandled = true;
             }
          }));
       }
@@ -677,7 +681,7 @@ namespace PlateRecognition.Client.Visualisator
          }
 
          // The 28 subtracted here is a fixed offset taken from the container's height.
-         _slotsContainer.Height = userControlsContainer.ActualHeight - 28;
+         _slotsContainer.Height = Math.Max(0, userControlsContainer.ActualHeight - 28);
       }
 
       #endregion
