@@ -284,6 +284,7 @@ namespace PlateRecognition.Client.Visualizing
             if (_isGroupIdenticalPlates != settings.IsGroupIdenticalPlates)
             {
                 _isGroupIdenticalPlates = settings.IsGroupIdenticalPlates;
+                _isLoadingErrorDetected = true;
                 LoadElements();
             }
 
@@ -450,9 +451,10 @@ namespace PlateRecognition.Client.Visualizing
             try
             {
                 var carCatalog = await _carContext.ClientCache.GetRecordsAsync();
+                var itemsSnapshot = Items.ToList();
                 await Task.Run(() =>
                 {
-                    foreach (var carReportRecordVm in Items)
+                    foreach (var carReportRecordVm in itemsSnapshot)
                     {
                         // Plates are compared with spaces removed. When several catalog records
                         // match, the last one applied wins.
