@@ -108,8 +108,11 @@ namespace PlateRecognition.Client.Visualizing
                 // plate view are cleared so a stale plate is not left on screen.
                 if (!(_drawingPanel as IPluginArchiveViewer).IsNeedVisualizeEvent(_nullablePlateEventToVisualize.EventTime))
                 {
-                    _drawingPanel.ClearVisual();
-                    _carViewerPlateView.Visibility = Visibility.Hidden;
+                    Invoking.BeginInvokeIfRequired(() =>
+                    {
+                        _drawingPanel.ClearVisual();
+                        _carViewerPlateView.Visibility = Visibility.Hidden;
+                    });
                     return;
                 }
 
