@@ -207,9 +207,9 @@ namespace PlateRecognition.Client.Visualizing
 
         private void OnDrawingCanvasSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // Narrowing the panel hides the view. Widening it does not show it again; only the
-            // next archive frame does.
-            if (_drawingPanel.PanelWidth < 370)
+            // Narrowing or shortening the panel hides the view. Widening it or making it taller does
+            // not show it again; only the next archive frame does.
+            if (_drawingPanel.PanelWidth < 370 || _drawingPanel.PanelHeight <= 370)
             {
                 _carViewerPlateView.Visibility = Visibility.Collapsed;
             }
