@@ -78,6 +78,9 @@ namespace PlateRecognition.Client.Visualizing
 			if (generalSettings == null)
 				return;
 
+			_timer?.Dispose();
+			_threadWrapper?.InterruptAndStop();
+			_threadWrapper?.Join(5000);
 			// Refilled in place, because this same instance was already handed to the controller
 			// above.
 			_parkingZones.Clear();
