@@ -59,7 +59,7 @@ namespace PlateRecognition.Client.Visualizing.Parking
 		protected override bool CanProcessOk(object o)
 		{
 			// OK needs a non-empty comment as well as a valid count.
-			return !string.IsNullOrEmpty(Comment) && AreAllPropertiesValid;
+			return !string.IsNullOrEmpty(Comment) && !string.IsNullOrEmpty(NewAutoCountString) && AreAllPropertiesValid;
 		}
 
 		private void ValidateNewAutoCount()
