@@ -259,7 +259,7 @@ public class MotionDetector : ZoneDetectorBase
 	/// </summary>
 	~MotionDetector()
 	{
-		_detector.Dispose();
+		_detector?.Dispose();
 	}
 
 	public override MotionMap Detect(IFrame frame)
