@@ -68,9 +68,10 @@ internal class CustomH264Decoder : H264DecoderBase
             // была ли [от декодера] запрошена индексация
             var needImageProcessing = ConsumeRequiredFlag(ref requiredTypes);
             byte[] dumpTimestampBuffer = null;
-            // Only P-frames are passed as reference frames; any other type, including I, is passed
+            // I- and P-frames are passed as reference frames; any other type is passed
             // as non-reference.
-            var bIsReference = (frameBuffer.FrameType == VideoCodecFrameType.P);
+            var bIsReference = (frameBuffer.FrameType == VideoCodecFrameType.P ||
+                                frameBuffer.FrameType == VideoCodecFrameType.I);
             var streamBuf = frameBuffer.Buffer;
             var decodeRez = DecoderWrapper.DecodeBuffer(
                 bIsReference, streamBuf, ref requiredTypes,
