@@ -75,6 +75,7 @@ namespace Decoders.Windows.Format.NMjpeg
             // sharing the same name.
             if (!isCreated)
             {
+                outObject.Dispose();
                 throw new Exception("45760E31-6D95-44E4-BD48-D91DC1CBE1DF");
             }
 
