@@ -82,14 +82,15 @@ internal class Direct3DDeviceWrapper : IDirectViewWindow, IDirectViewDevice, IDi
 				}
 			}
 		}
-		finally
+		catch
 		{
-			// Raising the error in finally covers both a thrown creation and the case where no
-			// adapter matches the monitor, so no instance exists without a device.
-			if (this.device == null)
-			{
-				throw new GardalorException("No D3D9DeviceEx");
-			}
+			throw;
+		}
+		// Raising the error after the try covers the case where no adapter matches the
+		// monitor, so no instance exists without a device.
+		if (this.device == null)
+		{
+			throw new GardalorException("No D3D9DeviceEx");
 		}
 	}
 
