@@ -156,11 +156,11 @@ internal class DxvaAccelerationProvider : DecoderSettings
     }
 
     /// <summary>
-    /// Returns the remote-session check as it stands.
+    /// Returns true only outside a remote session.
     /// </summary>
     public bool IsDxvaSupported()
     {
-        return RemoteSessionChecker.IsRemoteSession();
+        return !RemoteSessionChecker.IsRemoteSession();
     }
 
     private readonly Guid mGpuDeviceIdentifier;
