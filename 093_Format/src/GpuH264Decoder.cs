@@ -190,13 +190,6 @@ internal class GpuH264Decoder : H264DecoderBase, IDecoderExtension
         DecodeStatus decodeStatus = DecodeStatus.Error;
         try
         {
-            // блок для дропа I-фреймов
-            if (frameBuffer.FrameType == VideoCodecFrameType.I)
-            {
-                // I-frames are not decoded here: they return Pending and request no output types.
-                decodingOutputParamsInner.NeededVideoTypes = 0;
-                return DecodeStatus.Pending;
-            }
             var requiredTypes = inputParams.RequiredVideoTypes;
             // была ли [от декодера] запрошена индексация
             var needImageProcessing = ConsumeRequiredFlag(ref requiredTypes);
@@ -205,9 +198,10 @@ internal class GpuH264Decoder : H264DecoderBase, IDecoderExtension
             // calls rather than arrival times.
             var t1 = DateTime.UtcNow;
             byte[] gpuTimeInfo = null;
-            // Only P-frames are passed as reference frames; any other non-I type is passed as
+            // I-frames and P-frames are passed as reference frames; any other type is passed as
             // non-reference.
-            var bIsReference = frameBuffer.FrameType == VideoCodecFrameType.P;
+            var bIsReference = frameBuffer.FrameType == VideoCodecFrameType.P
+                || frameBuffer.FrameType == VideoCodecFrameType.I;
             var streamBuf = frameBuffer.Buffer;
             var decodeRes = DecoderWrapper.DecodeBuffer(
                 bIsReference, streamBuf, ref requiredTypes,
