@@ -63,8 +63,8 @@ internal class JpegNativeDecoder : JpegDecoderBase
                     jpegHeight = h;
 
                     // Runs after j_header because the output size is known only once the header
-                    // gives width, height and colour space.
-                    EnsureBufferSize(w, h, _jpegDecodeInfo.InputColorSpace);
+                    // gives width and height; the output is always YUV 4:2:0.
+                    EnsureBufferSize(w, h, JColorSpace.JcsYuvh2V2);
 
                     // The output pointer is valid only while decodeBuffer is pinned, so every
                     // native write into it has to finish inside this block.
