@@ -67,16 +67,17 @@ namespace MonitoringClient
 
         private void ApplySettings()
         {
+            int smtpPort = Convert.ToInt32(tbSmtpPort.Text);
+            int smtpInterval = Convert.ToInt32(tbSMTPInterval.Text.ToString());
             cmnConf.MailFrom = tbMailFrom.Text;
-            String[] arr = null;
+            String[] arr = new String[0];
             if (tbMailTo.Text != String.Empty)
             {
                 // Entries are kept as typed, with no trimming, so "a, b" stores " b" with its
                 // leading space.
                 arr = tbMailTo.Text.Split(',');
             }
-            // An empty recipients box leaves cmnConf.MailTo untouched, so the old list survives
-            // rather than being cleared.
+            // An empty recipients box clears cmnConf.MailTo, so the old list does not survive.
             if (arr != null)
             {
                 if (cmnConf.MailTo != null) { cmnConf.MailTo.Clear(); }
@@ -88,13 +89,12 @@ namespace MonitoringClient
             }
             cmnConf.MailBody = tbBody.Text;
             cmnConf.SmtpHost = tbSmtp.Text;
-            // Convert.ToInt32 throws on non-numeric or out-of-range text, after the earlier fields
-            // are already written to cmnConf, so a failed apply leaves the shared settings partly
-            // updated; the caller's catch reports it and the dialog stays open.
-            cmnConf.SmtpPort = Convert.ToInt32(tbSmtpPort.Text);
+            // Convert.ToInt32 throws on non-numeric or out-of-range text before any field is
+            // written to cmnConf; the caller's catch reports it and the dialog stays open.
+            cmnConf.SmtpPort = smtpPort;
             cmnConf.SmtpUserName = tbSmtpName.Text;
             cmnConf.SmtpPassword = pbSmtpPass.Password;
-            cmnConf.SmtpInterval = Convert.ToInt32(tbSMTPInterval.Text.ToString());
+            cmnConf.SmtpInterval = smtpInterval;
         }
 
         private void bTest_Click(object sender, RoutedEventArgs e)
