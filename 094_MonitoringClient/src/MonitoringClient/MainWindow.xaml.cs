@@ -62,6 +62,7 @@ namespace MonitoringClient
             catch (Exception ex)
             {
                 SharedLIB.ErrorHandling.RegisterErrorAndContinueCurrentOperation(ex, "Ошибка при запуске клиента");
+                Environment.Exit(1);
             }
         }
         #endregion
