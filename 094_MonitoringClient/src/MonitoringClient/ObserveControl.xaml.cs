@@ -412,18 +412,16 @@ namespace MonitoringClient
                                     sp.Children[2].Visibility = Visibility.Hidden;
                                 }
                             }
-                            // Once the matching tree item is found the inner scan stops, so the
-                            // error flag below is only set on iterations before the match.
+                            // Once the matching tree item is found the inner scan stops; the
+                            // error flag below is checked after the scan.
                             break;
                         }
                     }
-                    // This sits inside the item loop after the match check, so it is reached for
-                    // non-matching items only; a channel that is the first child never raises the
-                    // flag.
-                    if (!ch.IsUnknownState && ch.HasErrors)
-                    {
-                        dvrchanged = true;
-                    }
+                }
+                // This sits after the item loop, so it is reached once for every channel.
+                if (!ch.IsUnknownState && ch.HasErrors)
+                {
+                    dvrchanged = true;
                 }
 
             }
@@ -932,7 +930,7 @@ namespace MonitoringClient
                 dvrHdd.Visibility = Visibility.Hidden;
                 labelURL.Content = serverInfo.ServerName + " (" + serverIp + ":" + serverInfo.ServerPort + ")";
                 PerformanceServerInfo perfInfo = serverInfo.PerformServerInfo;
-                if (perfInfo.IsAvailable)
+                if (perfInfo != null && perfInfo.IsAvailable)
                 {
                     labelServAv.Foreground = Brushes.Black;
                     labelAvailable.Foreground = Brushes.Black;
@@ -985,7 +983,7 @@ namespace MonitoringClient
                     labelState.Content = Localization.Strings.McMonitorClient.ObserveControl.UnknownState;
                 }
 
-                if (perfInfo.IsAvailable)
+                if (perfInfo != null && perfInfo.IsAvailable)
                 {
                     if (serverInfo.SubSystemStates.ArchiveOverload)
                     {
@@ -1104,12 +1102,14 @@ namespace MonitoringClient
                             string work = Localization.Strings.McMonitorClient.ObserveControl.DontWork;
                             if (dhwinfo.IsSMARTEnabled)
                             {
+                                notNull = true;
                                 if(dhwinfo.IsDriveCorrect == true)
                                 {
                                     work = Localization.Strings.McMonitorClient.ObserveControl.Work;
                                 }
                                 else
                                 {
+                                    correct = false;
                                     labelTestHddLb.Foreground = Brushes.Red;
                                 }
                             }
@@ -1181,8 +1181,8 @@ namespace MonitoringClient
                         {
                             lstbTestHdd.Items.Remove(li);
                         }
-                        // notNull and correct keep their initial values in this method, so the
-                        // summary is always the SMART-disabled text.
+                        // notNull is set when any drive has SMART enabled, correct is cleared when
+                        // such a drive is not correct.
                         if (notNull)
                         {
                             if (correct)
@@ -1464,6 +1464,7 @@ namespace MonitoringClient
                 if (errorChannelFound == true) // Отображение жесткого диска регистратора при условии ошибки
                 {
                     dvrHdd.Visibility = Visibility.Visible;
+                    lstbDvrHdd.Items.Clear();
                     foreach (DvrHddInfo hddInfo in dvrSt.HddInfo.Values)
                     {
                         string work = Localization.Strings.McMonitorClient.ObserveControl.DontWork;
@@ -1574,7 +1575,7 @@ namespace MonitoringClient
                 foreach (UIElement c in IO.Children)
                 {
                     Ellipse el = c as Ellipse;
-                    if (el != null && channelState.IOInputStates.Count > 0)
+                    if (el != null && j < channelState.IOInputStates.Count)
                     {
                         if (channelState.IOInputStates[j] == 0)
                         {
