@@ -13,8 +13,8 @@ namespace MonitoringClient
         private MonitoringCommonConfig cmnConf;
 
         /// <summary>
-        /// A null config leaves both boxes empty. Clicking the button after that fails, because the
-        /// click handler writes to the config without checking it.
+        /// A null config leaves both boxes empty. Clicking the button after that closes the form
+        /// without writing anything.
         /// </summary>
         public SNMPSettings(MonitoringCommonConfig cmnConf)
         {
@@ -33,17 +33,23 @@ namespace MonitoringClient
             string ip = "127.0.0.1";
             int port = 165;
             int interval = 30;
+            int parsed;
             // A colon at the start or at the end fails this check. The default IP and port are
             // then written back instead.
             if (sep > 0 && sep < tbSNMP.Text.Length - 1)
             {
                 ip = tbSNMP.Text.Substring(0, sep);
-                int.TryParse(tbSNMP.Text.Substring(sep + 1), out port);
+                if (int.TryParse(tbSNMP.Text.Substring(sep + 1), out parsed))
+                    port = parsed;
             }
-            int.TryParse(tbSNMPInterval.Text, out interval);
-            this.cmnConf.SnmpIP = ip;
-            this.cmnConf.SnmpPort = port;
-            this.cmnConf.SnmpInterval = interval;
+            if (int.TryParse(tbSNMPInterval.Text, out parsed))
+                interval = parsed;
+            if (this.cmnConf != null)
+            {
+                this.cmnConf.SnmpIP = ip;
+                this.cmnConf.SnmpPort = port;
+                this.cmnConf.SnmpInterval = interval;
+            }
             // Закрыть родительскую форму
             Window w = Gardalor.GUI.GUIcommon.FindAncestor<Window>(this);
             if (w != null)
