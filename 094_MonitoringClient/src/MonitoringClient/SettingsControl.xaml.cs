@@ -178,7 +178,9 @@ namespace MonitoringClient
             {
                 return;
             }
+            serversUrl.Remove(monitoringServerSettings.ServerUrl);
             monitoringServerSettings.ServerUrl = text;
+            serversUrl.Add(text);
             ((TextBlock)((StackPanel)listBoxItem.Content).Children[1]).Text = text;
         }
 
@@ -221,7 +223,7 @@ namespace MonitoringClient
         {
             try
             {
-                spChbGroup.DataContext = (((ListBoxItem)lbServers.SelectedItem).Tag as MonitoringServerSettings);
+                spChbGroup.DataContext = lbServers.SelectedItem == null ? null : (((ListBoxItem)lbServers.SelectedItem).Tag as MonitoringServerSettings);
             }
             catch (Exception ex)
             {
@@ -454,6 +456,13 @@ namespace MonitoringClient
             {
                 monitoringSmsSettings = smsSettings;
             }
+            var origPortName = monitoringSmsSettings.portName;
+            var origBaudRate = monitoringSmsSettings.baudRate;
+            var origParity = monitoringSmsSettings.parity;
+            var origDataBits = monitoringSmsSettings.dataBits;
+            var origStopBits = monitoringSmsSettings.stopBits;
+            var origPhoneNumber = monitoringSmsSettings.phoneNumber;
+            var origInterval = monitoringSmsSettings.interval;
             StackPanel stackPanel = new StackPanel();
             stackPanel.Margin = new Thickness(10.0);
             SelectActionTemplate selectActionTemplate = new SelectActionTemplate();
@@ -821,6 +830,16 @@ namespace MonitoringClient
             if (dialogResult != null && dialogResult == true)
             {
                 this._cmnConf.SmsSettings = monitoringSmsSettings;
+            }
+            else
+            {
+                monitoringSmsSettings.portName = origPortName;
+                monitoringSmsSettings.baudRate = origBaudRate;
+                monitoringSmsSettings.parity = origParity;
+                monitoringSmsSettings.dataBits = origDataBits;
+                monitoringSmsSettings.stopBits = origStopBits;
+                monitoringSmsSettings.phoneNumber = origPhoneNumber;
+                monitoringSmsSettings.interval = origInterval;
             }
         }
 
