@@ -27,8 +27,16 @@ internal class ActiveDirectoryUserContext : IDisposable
     public static ActiveDirectoryUserContext Create(ActiveDirectoryUser activeDirectoryUser, DirectoryEntry directoryEntry)
     {
         var principalContext = CreatePrincipalContext(activeDirectoryUser, directoryEntry);
-        var userPrincipal = FindUserPrincipal(activeDirectoryUser, principalContext);
-        return new ActiveDirectoryUserContext(principalContext, userPrincipal);
+        try
+        {
+            var userPrincipal = FindUserPrincipal(activeDirectoryUser, principalContext);
+            return new ActiveDirectoryUserContext(principalContext, userPrincipal);
+        }
+        catch
+        {
+            principalContext.Dispose();
+            throw;
+        }
     }
 
     /// <summary>
@@ -65,7 +73,7 @@ internal class ActiveDirectoryUserContext : IDisposable
         {
             var groups = _userPrincipal.GetAuthorizationGroups();
             groupPrincipals = ToGroupPrincipals(groups);
-            return false;
+            return true;
         }
         catch (PrincipalException ex)
         {
@@ -85,13 +93,18 @@ internal class ActiveDirectoryUserContext : IDisposable
         {
             return false;
         }
-        var foundGroup = GroupPrincipal.FindByIdentity(_principalContext, IdentityType.Sid, group.ObjectSid);
-        if (foundGroup == null)
+        using (var foundGroup = GroupPrincipal.FindByIdentity(_principalContext, IdentityType.Sid, group.ObjectSid))
         {
-            return false;
-        }
+            if (foundGroup == null)
+            {
+                return false;
+            }
 
-        usersList = foundGroup.GetMembers(recursive).OfType<UserPrincipal>().ToList();
+            using (var members = foundGroup.GetMembers(recursive))
+            {
+                usersList = members.OfType<UserPrincipal>().ToList();
+            }
+        }
         return true;
     }
 
@@ -163,19 +176,26 @@ internal class ActiveDirectoryUserContext : IDisposable
     private List<GroupPrincipal> ToGroupPrincipals(IEnumerable<Principal> groups)
     {
         var result = new List<GroupPrincipal>();
-        foreach (var group in groups)
+        using (var enumerator = groups.GetEnumerator())
         {
-            try
+            while (true)
             {
-                var groupPrincipal = group as GroupPrincipal;
-                if (groupPrincipal != null)
+                try
                 {
-                    result.Add(groupPrincipal);
+                    if (!enumerator.MoveNext())
+                    {
+                        break;
+                    }
+                    var groupPrincipal = enumerator.Current as GroupPrincipal;
+                    if (groupPrincipal != null)
+                    {
+                        result.Add(groupPrincipal);
+                    }
                 }
-            }
-            catch (NoMatchingPrincipalException)
-            {
-                ErrorLogger.LogError("NoMatchingPrincipalException", String.Format("Error in enumerating groups for user {0} ", _userPrincipal.UserPrincipalName));
+                catch (NoMatchingPrincipalException)
+                {
+                    ErrorLogger.LogError("NoMatchingPrincipalException", String.Format("Error in enumerating groups for user {0} ", _userPrincipal.UserPrincipalName));
+                }
             }
         }
         return result;
